@@ -1,0 +1,15 @@
+using Unibase.Platform.Integrations.Providers;
+
+namespace Galmelio.Integrations.Busy.Providers
+{
+    public class VoucherBusyProvider : IIntegrationProvider
+    {
+        /// <summary>
+        /// Parameterless, so the provider can be created without any arguments.
+        /// </summary>
+        public VoucherBusyProvider()
+        {
+            ;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using Unibase.Platform.Managers;
+
+namespace Galmelio.Transact.Offers.Managers;
+
+internal partial class OfferManager : BaseManager, IOfferManager
+{
+}

@@ -1,0 +1,14 @@
+using Galmelio.Transact.Orders.Managers;
+using Unibase.Dependency;
+
+namespace Galmelio.Transact.Orders;
+/// <summary>
+/// Makes IOrderManager resolvable, which PurchaseIndentPrintProvider.GetHtmlAsync relies on.
+/// </summary>
+internal class OrdersDependencyProvider : IDependencyProvider
+{
+    public void BuildContainer(IUnibaseContainer container)
+    {
+        container.RegisterType<IOrderManager, OrderManager>();
+    }
+}

@@ -1,0 +1,61 @@
+using System.Dynamic;
+using System.Net.Http;
+using Unibase.Platform.Utils;
+using Unibase.Platform.Objects;
+using Unibase.Core;
+using Unibase.Core.Services;
+using Unibase.Core.Objects;
+using Unibase.Platform.Integrations.Providers;
+using Unibase.Platform.Services;
+using Transact = Galmelio.Transact.BusinessEntities;
+using CRM = Galmelio.CRM.BusinessEntities;
+using Unibase.Helpers;
+using Unibase.Platform.Core.Services;
+using Unibase.Platform.Core.Services.Store.Relational;
+using Galmelio.Transact.Integrations.Fulfillment.Orders;
+using Unibase.Payments;
+
+namespace Galmelio.Integrations.Tally.Providers
+{
+    internal partial class PaymentsTallyProvider : IIntegrationProvider
+    {
+        /// <summary>
+        /// Builds one inventory line as sibling XML elements with no wrapping element, so the
+        /// caller must place the result inside its own enclosing element. Values are concatenated
+        /// as they are, with no escaping.
+        /// </summary>
+        public string ToInventoryXmlString(dynamic data, string costCenterName, string branchName)
+        {
+            string xml = "";
+            // The space before the closing tag becomes part of the stock item name in the output.
+            xml += (string)"<STOCKITEMNAME>" + data.StockItemName +" </STOCKITEMNAME>";
+            xml += "<ISDEEMEDPOSITIVE>" + data.IsDeemedPositive + "</ISDEEMEDPOSITIVE>";
+            xml += "<AMOUNT>" + data.RowAmount + "</AMOUNT>";
+            xml += "<ACTUALQTY>" + data.Quantity + "</ACTUALQTY>";
+            // Actual and billed quantity always carry the same value.
+            xml += "<BILLEDQTY>" + data.Quantity + "</BILLEDQTY>";
+            xml += "<DISCOUNT>" + data.Discount + "</DISCOUNT>";
+            xml += "<RATE>" + data.Rate + "</RATE>";
+            // A null allocation collection adds nothing.
+            if (data.AccountAllocations != null)
+            {
+                foreach (var accountAllocation in data.AccountAllocations)
+                {
+                    xml += ToAccountAllocXmlString(accountAllocation, costCenterName);
+                }
+
+            }
+            if (data.BatchAllocations != null)
+            {
+                foreach (var batchA in data.BatchAllocations)
+                {
+                    // Only batch allocations get a list wrapper here.
+                    xml += "<BATCHALLOCATIONS.LIST>" + ToBatchAllocXmlString(batchA, branchName) + "</BATCHALLOCATIONS.LIST>";
+                }
+
+            }
+
+            return xml;
+        }
+    }
+}

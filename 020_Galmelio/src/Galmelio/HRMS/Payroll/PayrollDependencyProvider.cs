@@ -1,0 +1,15 @@
+using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers;
+using Unibase.Dependency;
+
+namespace Galmelio.HRMS.Payroll;
+
+internal class PayrollDependencyProvider : IDependencyProvider
+{
+    public void BuildContainer(IUnibaseContainer container)
+    {
+        // Lets DependencyConfig.Resolve<IPayRollManager> hand out PayRollManager, which the
+        // payslip print provider depends on.
+        container.RegisterType<IPayRollManager, PayRollManager>();
+    }
+}

@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Galmelio.Hrms.Payroll.Infos;
+using Galmelio.Hrms.Payroll.Infos.TDS;
+using Galmelio.Hrms.Payroll.Requests;
+using Unibase.Core.Helpers.AutoComplete;
+using Unibase.Platform.Data;
+using Unibase.Platform.Managers;
+
+namespace Payroll.Managers.Interfaces
+{
+    /// <summary>
+    /// Payroll operations exposed through the platform manager contract; every member is
+    /// asynchronous and returns a response wrapper rather than a bare value.
+    /// </summary>
+    public interface IPayRollManager : IManager
+    {
+        Task<SelectResponse> GetSalaryEarningDetailsAsync(SelectRequest srequest);
+
+
+
+        /// <summary>
+        /// The previous text and term narrow the option list, and the auth token is passed through
+        /// explicitly rather than read from the request.
+        /// </summary>
+        Task<SelectResponse<List<Option>>> EarningTypeAutoCompleteAsync(SelectRequest request, string previoustext, string term, string authtoken);
+
+
+
+        Task<SelectResponse> GetSalaryDeductionDetailsAsync(SelectRequest srequest);
+
+
+
+        /// <summary>
+        /// Options are limited by the name shown on the payslip in addition to the previous text
+        /// and search term.
+        /// </summary>
+        Task<SelectResponse<List<Option>>> deductionplanautocompleteDetailslist(SelectRequest request, string nameinpayslip, string previoustext, string term, string authtoken);
+
+
+
+        Task<SelectResponse<EmployeeSalaryObject>> GetSalaryTemplateDetailsAsync(SelectRequest srequest, long templateId);
+
+
+
+        Task<SelectResponse<EmployeeSalaryObject>> GetSalaryDetailsByEmployeeId(SelectRequest srequest, long employeeid);
+
+
+
+        Task<SelectResponse<EmployeeSalaryObject>> GetReviseSalaryDetailsAsync(SelectRequest srequest, long employeeid);
+
+
+
+        Task<SelectResponse<EmployeeSalaryObject>> GetReviseEmployeeSalaryDetailsByEmployeeIdAsync(SelectRequest srequest, long employeeid);
+
+
+
+        /// <summary>
+        /// Changes the status of a single pay-run employee, identified by the pay-run employee id,
+        /// not the employee id.
+        /// </summary>
+        Task<ActionResponse> UpdatePayRunStatusAsync(ActionRequest request, long payrunemployeeid, int payrunstatusid);
+
+
+
+        Task<SelectResponse> GetSalaryReimbursementDetailsAsync(SelectRequest srequest);
+
+
+
+        Task<SelectResponse<List<Option>>> ReimbursementplanautocompleteeDetailslist(SelectRequest request, string reimbursementtype, string previoustext, string term, string authtoken);
+
+
+
+        /// <summary>
+        /// The investment is looked up by name, so the name must match a stored investment.
+        /// </summary>
+        Task<SelectResponse<TDSInvestments>> getOtherInvestmentMaxLimit(SelectRequest srequest,string otherInvestmentName);
+
+
+
+        Task<SelectResponse<TDSInvestments>> GetTdsInvestmentDetails(SelectRequest srequest, string tdsInvestmentName);
+
+        Task<SelectResponse> GetReimbursementDataAsync(SelectRequest srequest, long reimbursementtypeid);
+
+        Task<SelectResponse> GetTdsDetailsByEmployeeId(SelectRequest srequest, long employeeId);
+
+		Task<SelectResponse<InvestmentsJsonObject>> GetEmployeeOldRegimeDetailsAsync(SelectRequest srequest, long employeeId);
+
+		Task<SelectResponse<InvestmentsJsonObject>> GetEmployeeNewRegimeDetailsAsync(SelectRequest srequest, long employeeId);
+		Task<SelectResponse<List<SalaryComponents>>> GetEmployeetaxDetailsByEmployeeId(SelectRequest srequest, long EmployeeId);
+
+		Task<SelectResponse<PayRunEmployee>> GetPayrunEmployeeAsync(SelectRequest request, long payrunemployeeid);
+
+
+		/// <summary>
+		/// Takes the pay-run id, unlike GetPayrunEmployeeAsync, which takes the pay-run employee
+		/// id.
+		/// </summary>
+		Task<SelectResponse<PayRunEmployee>> GetPayrunEmployeeByPayrunIdAsync(SelectRequest request, long payrunid);
+	}
+}

@@ -1,0 +1,23 @@
+namespace Galmelio.Transact.Accounting.Enums
+{
+    /// <summary>
+    /// JournalAllocType 
+    /// </summary>
+    public enum JournalAllocType
+    {
+        /// <summary>
+        /// NewRef : 1 
+        /// </summary>
+        NewRef = 1,
+
+        /// <summary>
+        /// Adjust : 2 
+        /// </summary>
+        Adjust = 2,
+
+        /// <summary>
+        /// Advance : 3 
+        /// </summary>
+        Advance = 3,
+    }
+}

@@ -1,0 +1,17 @@
+namespace Galmelio.Transact.Inventory.Enums
+{
+    /// <summary>
+    /// Coupons and Discount share this enum with stockable kinds such as Item and Assembly.
+    /// </summary>
+    public enum InventoryType
+    {
+        Item = 1,
+        Service = 2,
+        Package = 3,
+        Assembly = 4,
+        Coupons = 5,
+        Discount = 6,
+        Expense = 7,
+        Subscription =8
+    }
+}

@@ -1,0 +1,12 @@
+namespace Galmelio.Transact.Inventory.Enums
+{
+    /// <summary>
+    /// Values start at 1, so a default (zero) StockType matches no named type.
+    /// </summary>
+    public enum StockType
+    {
+        Item = 1,
+        Package = 2,
+        Asset = 3
+    }
+}

@@ -1,0 +1,11 @@
+namespace Galmelio.Transact.Invoices.Enums
+{
+    /// <summary>
+    /// Explicit values keep stored numbers stable across releases.
+    /// </summary>
+    public enum InvoiceApplyType
+    {
+        Sales = 1,
+        Purchases = 2
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace Galmelio.Transact.Invoices.Enums
+{
+    /// <summary>
+    /// Numbers follow lifecycle order from Draft to Paid; Void is last.
+    /// </summary>
+    public enum InvoiceStatus
+    {
+        Draft = 1,
+        Active = 2,
+        Confirmed = 3,
+        PartialPaid = 4,
+        Paid = 5,
+        Void = 6
+
+    }
+}

@@ -1,0 +1,13 @@
+namespace Galmelio.Transact.Orders.Enums
+{
+    public enum CompositePriceType
+    {
+        /// <summary>
+        /// None is 1, not 0, so a default-initialised field holds no defined member.
+        /// </summary>
+        None = 1,
+        CompositePrice = 2,
+        PiecePrice = 3,
+        Both = 4
+    }
+}

@@ -1,0 +1,16 @@
+namespace Galmelio.Transact.Orders.Enums
+{
+    public enum OrderStatus
+    {
+        /// <summary>
+        /// Values start at 1; keep existing numbers when adding statuses, since they may be stored.
+        /// </summary>
+        Draft = 1,
+        Approval = 2,
+        Active = 3,
+        Rejected = 4,
+        Partial = 5,
+        Completed = 6,
+        Void = 7
+    }
+}

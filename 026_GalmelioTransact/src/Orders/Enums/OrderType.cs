@@ -1,0 +1,26 @@
+namespace Galmelio.Transact.Orders.Enums
+{
+    /// <summary>
+    /// Sales and purchase kinds mostly come in adjacent pairs, e.g. SalesClaim 5 and PurchaseClaim
+    /// 6; keep the numbers fixed, since they may be stored.
+    /// </summary>
+    public enum OrderType
+    {
+        Sales = 1,
+        Purchase = 2,
+        SalesOpportunity = 3,
+        PurchaseOpportunity = 4,
+        SalesClaim = 5,
+        PurchaseClaim = 6,
+        SalesEstimate = 7,
+        PurchaseEstimate = 8,
+        OrderTransfer = 9,
+        InwardOrder = 10,
+        OutwardOrder = 11,
+        SalesContract = 12,
+        PurchaseContract = 13,
+        PurchasePlanning = 14,
+        WorkOrder = 15,
+        ProductionPlanning = 16
+    }
+}

@@ -1,0 +1,10 @@
+namespace Galmelio.Transact.Automation.Managers
+{
+    #region EmployeeLeverageManager
+
+    internal partial class EmployeeLeverageManager
+    {
+
+    }
+    #endregion
+}

@@ -1,0 +1,101 @@
+using System;
+using Unibase.Helpers.FileHelper;
+using System.Xml;
+using System.Dynamic;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using System.Collections.Generic;
+using System.Data.Common;
+using Unibase.Platform.Keys;
+using Unibase.Dependency;
+using Unibase.Helpers.TypeHelper;
+using Unibase.Helpers.JsonHelper;
+using Unibase.Platform.Data;
+using Unibase.Platform.Attributes;
+using Unibase.Platform.Search.Parameters;
+using Unibase.Platform.Data.Services;
+using Unibase.Platform.Objects;
+using Unibase.Platform.Utilities;
+using Unibase.Platform.Apps.Managers;
+using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Forms.Data;
+using Unibase.Platform.Forms.Requests;
+using Unibase.Platform.Forms.Managers;
+using Unibase.Platform.Forms.Services;
+using Unibase.Platform.Suppliers.Managers;
+using Unibase.Platform.Apps.Requests;
+using Unibase.Platform.Localize.Utility;
+using Unibase.Platform.Apps.Constants;
+
+using Unibase.Data.Sql;
+using Unibase.Data.Expressions;
+using System.Linq.Expressions;
+using Galmelio.Transact.Api.Data;
+using Galmelio.Transact.Api.Manager;
+using Galmelio.Transact.Api.Service;
+using Galmelio.Transact.Forms;
+using Galmelio.Transact.Api.Requests;
+using Galmelio.Transact.Items;
+using Galmelio.Transact.Utilities;
+using Galmelio.CRM;
+using Galmelio.Paybacks.Responses;
+
+namespace Galmelio.Paybacks.Providers.ActionProviders
+{
+    /// <summary>
+    /// Form action provider for Actions.CouponPackage that hands the submitted data back without
+    /// changing it.
+    /// </summary>
+    public class CouponPackageActionProvider : BaseFormActionProvider,IFormActionProvider
+    { 
+        public string ControllerClass
+        {
+            get { return "Galmelio.Paybacks.Providers.ActionProviders.CouponPackageActionProvider"; }
+        }
+
+        public string FormActionName
+        {
+            get { return "CouponPackage"; }
+        }
+
+        public string Description
+        {
+            get { return "CouponPackage Action Provider"; }
+        }
+
+        public UniqueKey UniqueId
+        {
+            get { return Actions.CouponPackage; }
+        }
+
+        public int ActionType {
+            get { return 1; }
+        }
+        
+        /// <summary>
+        /// Always reports success; nothing is read from or written to the repository.
+        /// </summary>
+        public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
+        {                      
+            var IdValue = providerObject.IdValue;
+            var obj = providerObject.RequestObject;
+            var docParametersList = providerObject.DocParametersList;
+            long defaultPKValue = providerObject.DefaultPKValue;
+            SelectRequest srequest = SelectRequest.FromRequest(request);
+            // Obj is only set when RequestObject is an ExpandoObject. Any other dictionary, or a
+            // non-dictionary, leaves Obj null while still reporting success.
+            var dictObj = obj as IDictionary<string, object>;
+            FormActionResponse returnresponse = new FormActionResponse();
+            returnresponse.Obj = dictObj as ExpandoObject;
+            // Echoes the platform's default primary key, so the caller sees the same key it
+            // supplied.
+            returnresponse.PkValue = defaultPKValue;
+            return ActionResponse<FormActionResponse>.CreateSuccessResponse("success", returnresponse);
+        }
+
+        public List<UniqueKey> AppliedApps
+        {
+            get { return new List<UniqueKey>() { Actions.CouponPackage }; }
+        }        
+    }
+}

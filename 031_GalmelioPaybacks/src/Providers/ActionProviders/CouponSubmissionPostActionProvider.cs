@@ -1,0 +1,69 @@
+using Galmelio.Paybacks.Providers.Services;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Unibase.Platform.Request.Service;
+using Galmelio.Paybacks.Services;
+using Unibase.Platform.DocEngine.Providers.Custom;
+using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.DocEngine.Data;
+using Unibase.Platform.Data;
+using Unibase.Platform.EntityAttributes;
+using Unibase.Platform.Entities;
+using Unibase.Platform.Forms.Requests;
+using Unibase.Platform.Reflection;
+using Unibase.Types;
+using Unibase.Platform.Exceptions;
+using Galmelio.CRM.Providers.Services;
+using Unibase.SMS.Services;
+using System.Data.Common;
+using System.Dynamic;
+using Unibase.Helpers;
+using Unibase.Platform.Keys;
+using Unibase.Platform.Enums;
+using Unibase.Platform.Responses;
+using Utilities;
+
+namespace Galmelio.Paybacks.Providers.ActionProviders
+{
+    /// <summary>
+    /// Runs after a coupon submission is saved. It reads the record but changes nothing and returns
+    /// no response.
+    /// </summary>
+    public class CouponSubmissionPostActionProvider : BaseFormActionProvider, IFormActionProvider
+    {
+        public string ControllerClass => "Galmelio.Paybacks.Providers.ActionProviders.CouponSubmissionPostActionProvider";
+        public string FormActionName => "CouponSubmissionPostAction";
+        public string Description => "CouponSubmission Post Action Provider";
+        public UniqueKey UniqueId
+        {
+            get
+            {
+                return Actions.CouponSubmission;
+            }
+        }
+
+        /// <summary>
+        /// Marks this provider as a post action, so it runs after the save, not before it.
+        /// </summary>
+        public int ActionType => (int)FormActionType.Post;
+
+        public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request,
+                FormActionProviderObject providerObject)
+        {
+            var IdValue = providerObject.IdValue;
+            // The hard cast throws if the request object is not an ExpandoObject, even though none
+            // of its fields are read afterwards.
+            dynamic obj = (ExpandoObject)providerObject.RequestObject;
+            var docParametersList = providerObject.DocParametersList;
+            var defaultPKValue = providerObject.DefaultPKValue;
+
+            // A null result means this hook hands no response back to the caller.
+            return null;
+        }
+        /// <summary>
+        /// Lists the coupon submission form action, the same key that UniqueId returns.
+        /// </summary>
+        public List<UniqueKey> AppliedApps => new List<UniqueKey> { Actions.CouponSubmission };
+    }
+}
