@@ -1,4 +1,3 @@
-using Unibase.Platform.Core;
 using Unibase.Platform.Keys;
 
 namespace Galmelio.CRM;
@@ -807,4 +806,44 @@ $"EnableStageUserLock");
     KeyParameters.App,
    UniqueType.ACTION,
     $"SessionCases");
+
+    //Actions Domain
+    public static UniqueKey ChangeRouteManagerDefinitionStageChange = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"ChangeRouteManagerDefinitionStageChange");
+
+    //Actions Domain
+    public static UniqueKey SaveChangeRouteManager = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"SaveChangeRouteManager");
+
+    //Actions Domain
+    public static UniqueKey ChangeSchedulerType = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"ChangeSchedulerType");
+
+    //Actions Domain
+    public static UniqueKey SaveRouteSchedules = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"SaveRouteSchedules");
+
+    //Actions Domain
+    public static UniqueKey StartTripGroupValidation = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"StartTripGroupValidation");
 }

@@ -5,20 +5,17 @@ using System.Dynamic;
 using System.Threading.Tasks;
 using Galmelio.CRM.Routes.Managers;
 using Galmelio.CRM.Routes.Requests;
-using Unibase.Core.Data;
+using Unibase.Data;
 using Unibase.Core.Helpers;
-using Unibase.Core.Linq;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
-using Unibase.Platform.Forms.Entities;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Providers;
 using Convert = System.Convert;
 
 namespace Galmelio.CRM.Routes.ActionProviders

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using System;
-using Galmelio.CRM.Routes.Providers.Requests;
 using Galmelio.CRM.Routes.Infos;
 using System.Dynamic;
 using AutoMapper;
@@ -21,7 +20,6 @@ using Unibase.Data.Enums;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Series.Managers;
-using Unibase.Platform.Comments.Managers;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Requests;
 

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using System.Linq;
 
 using System;
-using Galmelio.CRM.Routes.Providers.Requests;
 using Galmelio.CRM.Routes.Infos;
 using System.Dynamic;
 using AutoMapper;
@@ -23,7 +22,6 @@ using Unibase.Data.Enums;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Series.Managers;
-using Unibase.Platform.Comments.Managers;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Requests;
 

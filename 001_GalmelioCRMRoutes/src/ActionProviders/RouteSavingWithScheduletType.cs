@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using System.Linq;
 
 using System;
-using Galmelio.CRM.Routes.Providers.Requests;
 using Galmelio.CRM.Routes.Infos;
 using Galmelio.CRM.Routes.Managers;
 using Microsoft.Extensions.Logging;
@@ -31,7 +30,6 @@ using Galmelio.CRM.Routes.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Series.Managers;
-using Unibase.Platform.Comments.Managers;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Requests;
 
@@ -194,12 +192,12 @@ namespace Galmelio.CRM.Routes.ActionProviders
                 };
                 // This code is drawn even when the inactive route already exists and it goes
                 // unused.
-                ActionResponse<GeneratedSeries> seriesCode = await seriesManagers.GenerateSeriesCodeAsync(request, Routeseriesrequests);
-                if (seriesCode.Status == ResponseStatus.Error)
+                ActionResponse<GeneratedSeries> seriesCodes = await seriesManagers.GenerateSeriesCodeAsync(request, Routeseriesrequests);
+                if (seriesCodes.Status == ResponseStatus.Error)
                 {
-                    return ActionResponse<FormActionResponse>.CreateErrorResponse("1", seriesCode.Message);
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("1", seriesCodes.Message);
                 }
-                RouteCode = seriesCode.Result.SeriesCode;
+                RouteCode = seriesCodes.Result.SeriesCode;
 
                 string InActiveRouteName = Employeename + "-(In-Active)";
                 var select1 = new Select()

@@ -2,7 +2,6 @@ namespace Galmelio.CRM.Routes.ActionProviders
 {
     using static Unibase.Dependency.DependencyConfig;
     using System.Threading.Tasks;
-    using Galmelio.CRM.Routes.CreateProviders;
     using Galmelio.CRM.Routes.Managers;
     using Galmelio.CRM.Routes.Requests;
     using Unibase.Platform.Data;
@@ -10,22 +9,16 @@ namespace Galmelio.CRM.Routes.ActionProviders
     using Unibase.Platform.Forms.Providers;
     using Unibase.Platform.Keys;
     using Unibase.Platform.Managers;
-    using Unibase.Platform.Logging;
-    using Unibase.Platform.Exceptions;
     using Unibase.Platform.Forms.Infos;
     using System.Linq;
     using Galmelio.CRM.Routes.Infos;
     using Unibase.Data.Expressions;
     using Unibase.Data.Sql;
-    using Unibase.Data.Models;
-    using Unibase.Platform.Common;
     using System;
     using System.Collections.Generic;
     using System.Data;
     using System.Dynamic;
     using Unibase.Data.Enums;
-    using Unibase.Data.Mappers;
-    using Unibase.Data.Sql.Extensions;
 
     /// <summary>
     /// Runs before a trip group is started and refuses the start if the current user already has an

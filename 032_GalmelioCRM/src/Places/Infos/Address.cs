@@ -1,10 +1,8 @@
 using System;
 using Unibase.Data;
-using Unibase.Data.Entity;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Data.Enums;
 using Galmelio.CRM.Places.Enums;
 using Unibase.Data.Sorting;

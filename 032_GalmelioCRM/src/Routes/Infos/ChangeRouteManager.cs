@@ -138,5 +138,15 @@ public class ChangeRouteManager : BaseInfo, IInfo
         /// the joined ss alias, so it depends on the query above staying joined.
         /// </summary>
         RefStatusId,
+
+        /// <summary>
+        /// The kind of manager change; type 2 refers to routes.
+        /// </summary>
+        RouteManagerDefinitionTypeId,
+
+        /// <summary>
+        /// The id of the record the change refers to, such as a route.
+        /// </summary>
+        RefId,
 }
 }

@@ -137,5 +137,11 @@ public interface IRouteManager : IManager
     /// ready for it to be empty when nothing is assigned.
     /// </summary>
     Task<SelectResponse<List<Route>>> GetMyRoutesAsync(SelectRequest srequest);
+
+    Task<ActionResponse<RouteSchedule>> saveWeekdaysSchedulerNewAsync(ActionRequest arequest, Requests.RouteSchedule model);
+
+    Task<SelectResponse<List<ChangeRouteManager>>> GetChangeRouteManagersAsync(SelectRequest srequest, long RouteId);
+
+    Task<SelectResponse<ChangeRouteManagerDefinition>> GetChangeRouteManagerDefinitionByGuidAsync(SelectRequest srequest, string VersionGuid);
     #endregion
 }

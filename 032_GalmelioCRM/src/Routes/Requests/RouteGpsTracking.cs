@@ -115,6 +115,27 @@ namespace Galmelio.CRM.Routes.Requests
             get;
             set;
         }
+
+        [DebuggerNonUserCode]
+        public int VisitCount
+        {
+            get;
+            set;
+        }
+
+        [DebuggerNonUserCode]
+        public string ImageURL
+        {
+            get;
+            set;
+        }
+
+        [DebuggerNonUserCode]
+        public bool IsReVisit
+        {
+            get;
+            set;
+        }
       
     }
 }

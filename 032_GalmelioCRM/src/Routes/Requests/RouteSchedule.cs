@@ -38,5 +38,6 @@ namespace Galmelio.CRM.Routes.Requests
         /// how it relates to the week lists.
         /// </summary>
         public List<string> WeekWise { get; set; }
+        public int SchedulerType { get; set; }
     }
 }

@@ -4,7 +4,6 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Keys;
 using System;
 

@@ -1,0 +1,22 @@
+-- Tables of the Unibase platform stand-in (stubs/): installed apps, stages, doc types, followers,
+-- numbering series and the API log.
+CREATE TABLE IF NOT EXISTS unibase_installedapps (
+    installedappid bigserial PRIMARY KEY, uniquename varchar(200) NOT NULL, apptitle varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_stagestatus (
+    stagestatusid bigserial PRIMARY KEY, refstatusid int NOT NULL, stagestatusname varchar(100));
+CREATE TABLE IF NOT EXISTS unibase_stages (
+    stageid bigserial PRIMARY KEY, installedappid bigint, stagename varchar(100), refstatusid int, stageindex int DEFAULT 0, stagestatusid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_doctypes (
+    doctypeid bigserial PRIMARY KEY, doctypename varchar(200), tablename varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_followers (
+    followerid bigserial PRIMARY KEY, followid bigint, refguid varchar(50), contactid bigint, issystemgenerated boolean,
+    createdby bigint, createddate timestamp, tenantid bigint);
+CREATE TABLE IF NOT EXISTS unibase_series (
+    seriesid bigserial PRIMARY KEY, seriesname varchar(100), prefix varchar(50) DEFAULT '', nextnumber bigint DEFAULT 1, padding int DEFAULT 4,
+    tenantid bigint);
+CREATE TABLE IF NOT EXISTS unibase_apilogs (
+    apilogid bigserial PRIMARY KEY, apiname varchar(200), iserror boolean, statuscode int, refguid varchar(50), refid bigint,
+    stacktrace text, responseobject text, requestobject text, tenantid bigint, createddate timestamp);

@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Dynamic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
+using Unibase.Core.Helpers;
+using Unibase.Data;
+using Unibase.Dependency;
+using Unibase.Platform.Apps.Managers;
+using Unibase.Platform.Data;
+using Unibase.Platform.DataSources.Attributes;
+using Unibase.Platform.Forms.Managers;
+using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Forms.Requests;
+using Unibase.Platform.Reminders.Managers;
+using Unibase.Platform.Series.Managers;
+
+namespace Unibase.Host
+{
+    /// <summary>Stand-in for the Unibase platform's web host: builds the container, runs every part's
+    /// dependency and startup providers, and serves the program's entry points on 127.0.0.1.
+    /// Sign-in is a stand-in: the request names its user and tenant (X-User-Id, X-Tenant-Id,
+    /// X-User-Name headers, or user/tenant in the query).</summary>
+    public static class HostApp
+    {
+        public static readonly Assembly Program = Assembly.Load("Galmelio");
+        private static readonly Dictionary<string, MethodInfo> Actions = new Dictionary<string, MethodInfo>();
+        private static readonly Dictionary<string, MethodInfo> Selects = new Dictionary<string, MethodInfo>();
+        private static readonly Dictionary<string, Type> FormProviders = new Dictionary<string, Type>();
+        private static readonly Dictionary<string, Type> FieldProviders = new Dictionary<string, Type>();
+        private static bool _started;
+
+        /// <summary>What the platform does at start: the container, then every part's providers.</summary>
+        public static void Start()
+        {
+            lock (Actions)
+            {
+                if (_started) return;
+                _started = true;
+                var c = DependencyConfig.Container;
+                c.RegisterType<IDbContext, DbContext>();
+                c.RegisterType<IAppManager, AppManager>();
+                c.RegisterType<IStageManager, StageManager>();
+                c.RegisterType<IDocTypeManager, DocTypeManager>();
+                c.RegisterType<IFollowerManager, FollowerManager>();
+                c.RegisterType<ISeriesManager, SeriesManager>();
+                c.RegisterType<IReminderManager, ReminderManager>();
+                c.RegisterType<IFileHelper, FileHelper>();
+                var types = Program.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
+                foreach (var t in types.Where(t => typeof(IDependencyProvider).IsAssignableFrom(t)))
+                    ((IDependencyProvider)Activator.CreateInstance(t, true)).BuildContainer(c);
+                foreach (var t in types.Where(t => typeof(IStartupProvider).IsAssignableFrom(t)))
+                    ((IStartupProvider)Activator.CreateInstance(t, true)).Initialize();
+                foreach (var t in types)
+                {
+                    foreach (var m in t.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                    {
+                        var a = m.GetCustomAttribute<ActionMethodAttribute>();
+                        if (a != null) Actions[Key(a.PackageName, a.AppName, a.ModuleName, a.MethodName)] = m;
+                        var s = m.GetCustomAttribute<SelectMethodAttribute>();
+                        if (s != null) Selects[Key(s.PackageName, s.AppName, s.ModuleName, s.MethodName)] = m;
+                    }
+                    if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders[UniqueId(t)] = t;
+                    if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders[UniqueId(t)] = t;
+                }
+            }
+        }
+
+        private static string Key(params string[] parts) => string.Join("/", parts).ToLowerInvariant();
+
+        private static string UniqueId(Type t) =>
+            t.GetProperty("UniqueId")?.GetValue(Activator.CreateInstance(t, true))?.ToString() ?? t.FullName;
+
+        public static WebApplication Build(string[] args)
+        {
+            Start();
+            var builder = WebApplication.CreateBuilder(args);
+            builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
+            builder.Services.AddControllers().AddApplicationPart(Program);
+            var app = builder.Build();
+            app.MapControllers();
+            app.MapMethods("/action/{package}/{app}/{module}/{method}", new[] { "POST" }, ctx => Call(ctx, Actions));
+            app.MapMethods("/select/{package}/{app}/{module}/{method}", new[] { "GET", "POST" }, ctx => Call(ctx, Selects));
+            app.MapPost("/form/{uniqueKey}", FormAction);
+            app.MapPost("/field/{uniqueKey}", FieldChange);
+            return app;
+        }
+
+        /// <summary>The stand-in sign-in: the identity the request names, created as the platform does.</summary>
+        public static AppIdentity Identity(HttpContext ctx)
+        {
+            string Read(string header, string query) => ctx.Request.Headers[header].FirstOrDefault() ?? ctx.Request.Query[query].FirstOrDefault();
+            return AppIdentity.Create(long.Parse(Read("X-User-Id", "user") ?? "1"), long.Parse(Read("X-Tenant-Id", "tenant") ?? "1"), Read("X-User-Name", "username") ?? "user");
+        }
+
+        private static async Task<string> Body(HttpContext ctx)
+        {
+            using var reader = new StreamReader(ctx.Request.Body);
+            return await reader.ReadToEndAsync();
+        }
+
+        private static async Task Write(HttpContext ctx, object result)
+        {
+            ctx.Response.ContentType = "application/json";
+            await ctx.Response.WriteAsync(JsonConvert.SerializeObject(result, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, Converters = { new StringEnumConverter() } }));
+        }
+
+        private static object Instance(Type type)
+        {
+            var iface = type.GetInterfaces().FirstOrDefault(i => DependencyConfig.Container.IsRegistered(i) && i.IsAssignableFrom(type));
+            return iface != null ? DependencyConfig.Container.Resolve(iface) : Activator.CreateInstance(type, true);
+        }
+
+        private static async Task<object> Await(object task)
+        {
+            if (task is Task t)
+            {
+                await t;
+                return t.GetType().GetProperty("Result")?.GetValue(t);
+            }
+            return task;
+        }
+
+        private static async Task Call(HttpContext ctx, Dictionary<string, MethodInfo> index)
+        {
+            var r = ctx.Request.RouteValues;
+            if (!index.TryGetValue(Key((string)r["package"], (string)r["app"], (string)r["module"], (string)r["method"]), out var method))
+            {
+                ctx.Response.StatusCode = 404;
+                return;
+            }
+            var attr = (object)method.GetCustomAttribute<ActionMethodAttribute>() ?? method.GetCustomAttribute<SelectMethodAttribute>();
+            var body = await Body(ctx);
+            var identity = Identity(ctx);
+            var ps = method.GetParameters();
+            var args = new object[ps.Length];
+            for (int i = 0; i < ps.Length; i++)
+            {
+                var p = ps[i];
+                if (p.ParameterType == typeof(ActionRequest)) { args[i] = new ActionRequest { Identity = identity }; continue; }
+                if (p.ParameterType == typeof(SelectRequest)) { args[i] = new SelectRequest(identity); continue; }
+                var name = (string)attr.GetType().GetProperty("ParamName" + i)?.GetValue(attr) ?? p.Name;
+                var value = ctx.Request.Query.FirstOrDefault(q => string.Equals(q.Key, name, StringComparison.OrdinalIgnoreCase) || string.Equals(q.Key, p.Name, StringComparison.OrdinalIgnoreCase)).Value.FirstOrDefault();
+                if (value != null) args[i] = Db.ConvertTo(value, p.ParameterType);
+                else if (!string.IsNullOrWhiteSpace(body) && p.ParameterType.IsClass && p.ParameterType != typeof(string)) args[i] = JsonConvert.DeserializeObject(body, p.ParameterType);
+                else args[i] = p.HasDefaultValue ? p.DefaultValue : (p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null);
+            }
+            await Write(ctx, await Await(method.Invoke(Instance(method.DeclaringType), args)));
+        }
+
+        /// <summary>Turns posted JSON into what the providers read: Expando objects, with the
+        /// DocParameters lists as DocParameter lists.</summary>
+        private static object Plain(JToken token)
+        {
+            switch (token)
+            {
+                case JObject o:
+                    IDictionary<string, object> e = new ExpandoObject();
+                    foreach (var prop in o.Properties())
+                        e[prop.Name] = prop.Name.Equals("DocParameters", StringComparison.OrdinalIgnoreCase) && prop.Value is JArray docs ? DocParameters(docs) : Plain(prop.Value);
+                    return e;
+                case JArray a:
+                    return a.Select(Plain).ToList();
+                case JValue v:
+                    return v.Value;
+                default:
+                    return null;
+            }
+        }
+
+        private static List<DocParameter> DocParameters(JArray docs) =>
+            docs.OfType<JObject>().Select(d => new DocParameter
+            {
+                DocType = (string)d.GetValue("DocType", StringComparison.OrdinalIgnoreCase),
+                Parameters = (ExpandoObject)Plain(d.GetValue("Parameters", StringComparison.OrdinalIgnoreCase) ?? new JObject())
+            }).ToList();
+
+        /// <summary>A form save's action: body {"idValue", "defaultPKValue", "requestObject", "docParametersList"}.</summary>
+        private static async Task FormAction(HttpContext ctx)
+        {
+            if (!FormProviders.TryGetValue((string)ctx.Request.RouteValues["uniqueKey"], out var type)) { ctx.Response.StatusCode = 404; return; }
+            var body = JObject.Parse(await Body(ctx));
+            JToken Get(string name) => body.GetValue(name, StringComparison.OrdinalIgnoreCase);
+            var obj = new FormActionProviderObject
+            {
+                IdValue = Plain(Get("idValue")),
+                DefaultPKValue = Get("defaultPKValue")?.Value<long>() ?? 0,
+                RequestObject = (ExpandoObject)Plain(Get("requestObject") ?? new JObject()),
+                DocParametersList = Get("docParametersList") is JArray docs ? DocParameters(docs) : new List<DocParameter>()
+            };
+            var provider = (IFormActionProvider)Activator.CreateInstance(type, true);
+            await Write(ctx, await provider.ExecuteAsync(new ActionRequest { Identity = Identity(ctx) }, obj));
+        }
+
+        /// <summary>A field change: body {"versionguid", "oldId", "newId"}; ?event=changed runs the after-change side.</summary>
+        private static async Task FieldChange(HttpContext ctx)
+        {
+            if (!FieldProviders.TryGetValue((string)ctx.Request.RouteValues["uniqueKey"], out var type)) { ctx.Response.StatusCode = 404; return; }
+            var obj = JsonConvert.DeserializeObject<DocPropertyActionObj>(await Body(ctx));
+            var provider = (IDocPropertyActionProvider)Activator.CreateInstance(type, true);
+            var request = new ActionRequest { Identity = Identity(ctx) };
+            var result = ctx.Request.Query["event"] == "changed" ? provider.OnChangedAsync(request, obj) : provider.OnChangingAsync(request, obj);
+            await Write(ctx, result == null ? null : await result);
+        }
+    }
+}

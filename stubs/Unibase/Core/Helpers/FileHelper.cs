@@ -1,0 +1,22 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace Unibase.Core.Helpers
+{
+    /// <summary>Stand-in (Unibase platform): writes files under the folder of the GALMELIO_FILES setting
+    /// (default: galmelio-files in the temp folder); the path is the one the file asks for.</summary>
+    public class FileHelper : IFileHelper
+    {
+        public static string Root => Environment.GetEnvironmentVariable("GALMELIO_FILES") ?? Path.Combine(Path.GetTempPath(), "galmelio-files");
+
+        public async Task<string> SaveFileAsync(Files.Requests.File file, long tenantId)
+        {
+            var relative = file.FilePath ?? Path.Combine(tenantId.ToString(), file.FileName);
+            var full = Path.Combine(Root, relative);
+            Directory.CreateDirectory(Path.GetDirectoryName(full));
+            await System.IO.File.WriteAllBytesAsync(full, Convert.FromBase64String(file.Content ?? ""));
+            return relative;
+        }
+    }
+}

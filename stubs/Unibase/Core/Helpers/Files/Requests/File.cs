@@ -1,0 +1,16 @@
+namespace Unibase.Core.Helpers.Files.Requests
+{
+    /// <summary>Stand-in (Unibase platform): a file to store, given as base64 content.</summary>
+    public class File
+    {
+        public File(string content, string fileName)
+        {
+            Content = content;
+            FileName = fileName;
+        }
+
+        public string Content { get; set; }
+        public string FileName { get; set; }
+        public string FilePath { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+
+namespace Unibase.Core.Helpers
+{
+    /// <summary>Stand-in (Unibase platform): JSON through Newtonsoft.Json.</summary>
+    public static class JsonHelper
+    {
+        public static T DeserializeJson<T>(this string json) => JsonConvert.DeserializeObject<T>(json);
+
+        public static string SerializeJson(this object obj) => JsonConvert.SerializeObject(obj);
+    }
+}

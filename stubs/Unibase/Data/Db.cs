@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Npgsql;
+using NpgsqlTypes;
+
+namespace Unibase.Data
+{
+    /// <summary>Stand-in (Unibase platform): runs SQL on PostgreSQL through Npgsql. The database comes
+    /// from the GALMELIO_DB setting (a connection string), with a default for this machine.</summary>
+    public static class Db
+    {
+        static Db() { AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true); }
+
+        public static string ConnectionString =>
+            Environment.GetEnvironmentVariable("GALMELIO_DB") ?? "Host=127.0.0.1;Port=5432;Username=postgres;Database=galmelio";
+
+        /// <summary>Runs work on the session's connection when a transaction is open, else on a new one.</summary>
+        public static async Task<T> RunAsync<T>(ConnectionInfo connection, string sql, IEnumerable<Parameter> parameters, Func<NpgsqlCommand, Task<T>> work)
+        {
+            var session = connection?.Session;
+            NpgsqlConnection conn = session != null && session.InTransaction ? session.Connection : null;
+            bool own = conn == null;
+            if (own)
+            {
+                conn = new NpgsqlConnection(connection?.ConnectionString ?? ConnectionString);
+                await conn.OpenAsync();
+            }
+            try
+            {
+                using var cmd = new NpgsqlCommand(null, conn, own ? null : session.Transaction);
+                cmd.CommandText = Bind(cmd, sql, parameters);
+                return await work(cmd);
+            }
+            finally
+            {
+                if (own) await conn.DisposeAsync();
+            }
+        }
+
+        /// <summary>Adds the parameters that the text names (@name or :name) and returns the text with @ placeholders.</summary>
+        public static string Bind(NpgsqlCommand cmd, string sql, IEnumerable<Parameter> parameters)
+        {
+            foreach (var p in parameters ?? Enumerable.Empty<Parameter>())
+            {
+                var name = p.PlainName;
+                if (string.IsNullOrEmpty(name) || cmd.Parameters.Contains(name)) continue;
+                var pattern = @"(?<![:\w])[@:]" + Regex.Escape(name) + @"\b";
+                if (!Regex.IsMatch(sql, pattern, RegexOptions.IgnoreCase)) continue;
+                sql = Regex.Replace(sql, pattern, "@" + name, RegexOptions.IgnoreCase);
+                cmd.Parameters.Add(ToNpgsql(name, p.Value));
+            }
+            return sql;
+        }
+
+        public static NpgsqlParameter ToNpgsql(string name, object value)
+        {
+            if (value == null || value is DBNull) return new NpgsqlParameter(name, NpgsqlDbType.Unknown) { Value = DBNull.Value };
+            if (value is Enum) value = Convert.ToInt64(value);
+            // Text goes in untyped, as a literal would, so that PostgreSQL reads it as the column's type.
+            if (value is string || value is char || value is Guid) return new NpgsqlParameter(name, NpgsqlDbType.Unknown) { Value = value.ToString() };
+            return new NpgsqlParameter(name, value);
+        }
+
+        public static async Task<DataTable> TableAsync(ConnectionInfo connection, string sql, IEnumerable<Parameter> parameters) =>
+            await RunAsync(connection, sql, parameters, async cmd =>
+            {
+                var table = new DataTable();
+                using var reader = await cmd.ExecuteReaderAsync();
+                table.Load(reader);
+                return table;
+            });
+
+        public static Task<int> ExecuteAsync(ConnectionInfo connection, string sql, IEnumerable<Parameter> parameters) =>
+            RunAsync(connection, sql, parameters, cmd => cmd.ExecuteNonQueryAsync());
+
+        public static Task<object> ScalarAsync(ConnectionInfo connection, string sql, IEnumerable<Parameter> parameters) =>
+            RunAsync(connection, sql, parameters, cmd => cmd.ExecuteScalarAsync());
+
+        /// <summary>Converts a database value to the type a caller asks for.</summary>
+        public static object ConvertTo(object value, Type type)
+        {
+            var target = Nullable.GetUnderlyingType(type) ?? type;
+            if (value == null || value is DBNull)
+                return type.IsValueType && Nullable.GetUnderlyingType(type) == null ? Activator.CreateInstance(type) : null;
+            if (target.IsInstanceOfType(value)) return value;
+            if (target.IsEnum) return Enum.ToObject(target, Convert.ToInt64(value));
+            if (target == typeof(Guid)) return Guid.Parse(value.ToString());
+            if (target == typeof(DateOnly)) return DateOnly.FromDateTime(Convert.ToDateTime(value));
+            if (target == typeof(TimeSpan) && value is TimeOnly t) return t.ToTimeSpan();
+            if (target == typeof(DateTime) && value is DateOnly d) return d.ToDateTime(TimeOnly.MinValue);
+            if (target == typeof(string)) return value is DateTime dt ? dt.ToString("yyyy-MM-dd HH:mm:ss") : value.ToString();
+            if (target == typeof(bool) && !(value is bool)) return Convert.ToInt64(value) != 0;
+            return Convert.ChangeType(value, target, System.Globalization.CultureInfo.InvariantCulture);
+        }
+    }
+}

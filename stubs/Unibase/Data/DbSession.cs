@@ -1,0 +1,38 @@
+using System;
+using System.Threading.Tasks;
+using Npgsql;
+
+namespace Unibase.Data
+{
+    /// <summary>Stand-in (Unibase platform): the open connection and transaction that the copies of
+    /// one request share between BeginTransaction and Commit or Rollback.</summary>
+    public class DbSession
+    {
+        public NpgsqlConnection Connection { get; private set; }
+        public NpgsqlTransaction Transaction { get; private set; }
+        public bool InTransaction => Transaction != null;
+
+        public async Task BeginAsync()
+        {
+            Connection = new NpgsqlConnection(Db.ConnectionString);
+            await Connection.OpenAsync();
+            Transaction = await Connection.BeginTransactionAsync();
+        }
+
+        public async Task EndAsync(bool commit)
+        {
+            if (Transaction == null) return;
+            try
+            {
+                if (commit) await Transaction.CommitAsync(); else await Transaction.RollbackAsync();
+            }
+            finally
+            {
+                await Transaction.DisposeAsync();
+                await Connection.DisposeAsync();
+                Transaction = null;
+                Connection = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,76 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Unibase.Data.Sql;
+
+namespace Unibase.Data.Expressions
+{
+    /// <summary>Stand-in (Unibase platform): a WHERE condition. Values become parameters; column names
+    /// are written as given.</summary>
+    public class Exp
+    {
+        private readonly Func<SqlBuilder, string> _render;
+
+        private Exp(Func<SqlBuilder, string> render) { _render = render; }
+
+        public string ToSql(SqlBuilder builder) => _render(builder);
+
+        public override string ToString() => ToSql(new SqlBuilder());
+
+        private static string Col(object column) => column?.ToString();
+
+        private static Exp Compare(object column, string op, object value, string paramName = null) =>
+            new Exp(b => value == null || value is DBNull
+                ? Col(column) + (op == "<>" ? " IS NOT NULL" : " IS NULL")
+                : Col(column) + " " + op + " " + b.Add(paramName ?? Col(column), value));
+
+        public static Exp Empty => null;
+        public static Exp True => new Exp(b => "1 = 1");
+
+        public static Exp Eq(object column, object value, string paramName = null) => Compare(column, "=", value, paramName);
+        public static Exp NotEq(object column, object value, string paramName = null) => Compare(column, "<>", value, paramName);
+        public static Exp EqString(object column, string value) => Compare(column, "=", value);
+        public static Exp EqCaseInSensitive(object column, string value) =>
+            new Exp(b => "lower(" + Col(column) + "::text) = lower(" + b.Add(Col(column), value) + ")");
+        public static Exp Gt(object column, object value, string paramName = null) => Compare(column, ">", value, paramName);
+        public static Exp Ge(object column, object value, string paramName = null) => Compare(column, ">=", value, paramName);
+        public static Exp Lt(object column, object value, string paramName = null) => Compare(column, "<", value, paramName);
+        public static Exp Le(object column, object value, string paramName = null) => Compare(column, "<=", value, paramName);
+        public static Exp Null(object column) => new Exp(b => Col(column) + " IS NULL");
+        public static Exp Between(object column, object from, object to) =>
+            new Exp(b => Col(column) + " BETWEEN " + b.Add(Col(column), from) + " AND " + b.Add(Col(column), to));
+
+        /// <summary>Contains match, case-insensitive; a value that carries its own % is used as it is.</summary>
+        public static Exp Like(object column, object value) =>
+            new Exp(b => Col(column) + "::text ILIKE " + b.Add(Col(column), LikeValue(value)));
+        public static Exp NotLike(object column, object value) =>
+            new Exp(b => Col(column) + "::text NOT ILIKE " + b.Add(Col(column), LikeValue(value)));
+        private static string LikeValue(object value) { var s = value?.ToString() ?? ""; return s.Contains('%') ? s : "%" + s + "%"; }
+
+        public static Exp EqColumns(string left, string right) => new Exp(b => left + " = " + right);
+        public static Exp GtColumns(string left, string right) => new Exp(b => left + " > " + right);
+        public static Exp LeC(string left, string right) => new Exp(b => left + " <= " + right);
+
+        public static Exp In(object column, object values) => new Exp(b => InSql(b, Col(column), values, false));
+        public static Exp In(object column, params object[] values) => new Exp(b => InSql(b, Col(column), values, false));
+        public static Exp NotIn(object column, object values) => new Exp(b => InSql(b, Col(column), values, true));
+        public static Exp InQuery(object column, Select query) => new Exp(b => Col(column) + " IN (" + query.ToSql(b) + ")");
+
+        private static string InSql(SqlBuilder b, string column, object values, bool not)
+        {
+            if (values is Select sub) return column + (not ? " NOT IN (" : " IN (") + sub.ToSql(b) + ")";
+            var list = values is IEnumerable e && !(values is string) ? e.Cast<object>().ToList() : new List<object> { values };
+            if (list.Count == 0) return not ? "1 = 1" : "1 = 0";
+            return column + (not ? " NOT IN (" : " IN (") + string.Join(", ", list.Select(v => b.Add(column, v))) + ")";
+        }
+
+        public static Exp And(params Exp[] exps) => exps.Aggregate((Exp)null, (a, e) => a & e);
+        public static Exp Or(params Exp[] exps) => exps.Aggregate((Exp)null, (a, e) => a | e);
+        public static Exp Not(Exp exp) => !exp;
+
+        public static Exp operator &(Exp a, Exp b) => a == null ? b : b == null ? a : new Exp(s => "(" + a.ToSql(s) + " AND " + b.ToSql(s) + ")");
+        public static Exp operator |(Exp a, Exp b) => a == null ? b : b == null ? a : new Exp(s => "(" + a.ToSql(s) + " OR " + b.ToSql(s) + ")");
+        public static Exp operator !(Exp a) => a == null ? null : new Exp(s => "NOT (" + a.ToSql(s) + ")");
+    }
+}

@@ -1,0 +1,17 @@
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Apps.Infos
+{
+    /// <summary>Stand-in (Unibase platform): an app installed for a tenant (table unibase_installedapps).</summary>
+    public class InstalledApp : BaseInfo, IInfo
+    {
+        public long InstalledAppId { get; set; }
+        public string UniqueName { get; set; }
+        public string AppTitle { get; set; }
+
+        public string __TableName => "unibase_installedapps";
+
+        public SortList GetDefaultSort() => new SortList { new Sort("installedappid") };
+    }
+}

@@ -1,0 +1,20 @@
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Apps.Infos
+{
+    /// <summary>Stand-in (Unibase platform): a workflow stage of an installed app (table
+    /// unibase_stages); RefStatusId is the kind of stage, the same in every app.</summary>
+    public class Stage : BaseInfo, IInfo
+    {
+        public long StageId { get; set; }
+        public long InstalledAppId { get; set; }
+        public string StageName { get; set; }
+        public int RefStatusId { get; set; }
+        public int StageIndex { get; set; }
+
+        public string __TableName => "unibase_stages";
+
+        public SortList GetDefaultSort() => new SortList { new Sort("stageindex"), new Sort("stageid") };
+    }
+}

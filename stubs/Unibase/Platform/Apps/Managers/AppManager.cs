@@ -1,0 +1,19 @@
+using System.Threading.Tasks;
+using Unibase.Data.Expressions;
+using Unibase.Platform.Apps.Infos;
+using Unibase.Platform.Data;
+using Unibase.Platform.Managers;
+
+namespace Unibase.Platform.Apps.Managers
+{
+    /// <summary>Stand-in (Unibase platform): reads unibase_installedapps.</summary>
+    public class AppManager : BaseManager, IAppManager
+    {
+        public Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, string uniqueName)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("uniquename", uniqueName));
+            return GetSingleAsync<InstalledApp>(srequest);
+        }
+    }
+}

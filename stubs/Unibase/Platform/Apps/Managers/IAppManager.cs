@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+using Unibase.Platform.Apps.Infos;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Apps.Managers
+{
+    /// <summary>Stand-in (Unibase platform): the apps installed for a tenant.</summary>
+    public interface IAppManager
+    {
+        Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, string uniqueName);
+    }
+}

@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+using Unibase.Platform.Apps.Infos;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Apps.Managers
+{
+    /// <summary>Stand-in (Unibase platform): the workflow stages of the installed apps.</summary>
+    public interface IStageManager
+    {
+        Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long stageId);
+        Task<SelectResponse<Stage>> GetFirstStageAsync(SelectRequest request, long installedAppId, int refStatusId);
+    }
+}

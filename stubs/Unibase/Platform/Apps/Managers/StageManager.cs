@@ -1,0 +1,27 @@
+using System.Threading.Tasks;
+using Unibase.Data.Expressions;
+using Unibase.Platform.Apps.Infos;
+using Unibase.Platform.Data;
+using Unibase.Platform.Managers;
+
+namespace Unibase.Platform.Apps.Managers
+{
+    /// <summary>Stand-in (Unibase platform): reads unibase_stages.</summary>
+    public class StageManager : BaseManager, IStageManager
+    {
+        public Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long stageId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("stageid", stageId));
+            return GetSingleAsync<Stage>(srequest);
+        }
+
+        /// <summary>The app's first stage (by index) of the given kind.</summary>
+        public Task<SelectResponse<Stage>> GetFirstStageAsync(SelectRequest request, long installedAppId, int refStatusId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("refstatusid", refStatusId));
+            return GetSingleAsync<Stage>(srequest);
+        }
+    }
+}

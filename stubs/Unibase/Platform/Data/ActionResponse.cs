@@ -1,0 +1,34 @@
+namespace Unibase.Platform.Data
+{
+    /// <summary>Stand-in (Unibase platform): the answer of an action.</summary>
+    public class ActionResponse
+    {
+        public ResponseStatus Status { get; set; } = ResponseStatus.Success;
+        public string Code { get; set; }
+        public string Message { get; set; }
+        public object Result { get; set; }
+        public object PkValue { get; set; }
+
+        public static ActionResponse CreateSuccessResponse(string message, object result = null) =>
+            new ActionResponse { Message = message, Result = result };
+
+        public static ActionResponse CreateErrorResponse(object code, string message) =>
+            new ActionResponse { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
+    }
+
+    /// <summary>Stand-in (Unibase platform): the answer of an action, typed.</summary>
+    public class ActionResponse<T>
+    {
+        public ResponseStatus Status { get; set; } = ResponseStatus.Success;
+        public string Code { get; set; }
+        public string Message { get; set; }
+        public T Result { get; set; }
+        public object PkValue { get; set; }
+
+        public static ActionResponse<T> CreateSuccessResponse(string message, T result = default) =>
+            new ActionResponse<T> { Message = message, Result = result };
+
+        public static ActionResponse<T> CreateErrorResponse(object code, string message) =>
+            new ActionResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace Unibase.Platform.Data
+{
+    /// <summary>Stand-in (Unibase platform): base of the written rows, with the common columns of every
+    /// table, which the repository fills on save.</summary>
+    public class BaseEntity
+    {
+        public bool __IsNewEntity { get; set; }
+        public long createdby { get; set; }
+        public DateTime createddate { get; set; }
+        public long? lastupdatedby { get; set; }
+        public DateTime? lastupdateddate { get; set; }
+        public long tenantid { get; set; }
+        public string versionguid { get; set; }
+        public int statusid { get; set; }
+    }
+}

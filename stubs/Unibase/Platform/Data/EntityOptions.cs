@@ -1,0 +1,14 @@
+namespace Unibase.Platform.Data
+{
+    /// <summary>Stand-in (Unibase platform): a row named by table, key column and key, for a save or
+    /// delete without an Entity class.</summary>
+    public class EntityOptions
+    {
+        public string TableName { get; set; }
+        public string PkColumn { get; set; }
+        public object Id { get; set; }
+        public bool IsNewEntity { get; set; }
+        public bool IsIdentity { get; set; }
+        public bool IsExcludeFromAudit { get; set; }
+    }
+}

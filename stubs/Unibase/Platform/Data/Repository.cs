@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Threading.Tasks;
+using Unibase.Data;
+using Unibase.Data.Expressions;
+using Unibase.Data.Sql;
+
+namespace Unibase.Platform.Data
+{
+    /// <summary>Stand-in (Unibase platform): reads and writes Entities and runs query objects for a
+    /// manager. Failures come back as error responses.</summary>
+    public class Repository
+    {
+        private static readonly string[] Audit = { "createdby", "createddate", "tenantid", "versionguid" };
+
+        public async Task<T> GetAsync<T>(SelectRequest request, object id) where T : new()
+        {
+            var probe = (dynamic)new T();
+            string table = probe.__TableName, pk = probe.__PkColumn;
+            var select = new Select(table).AllColumns().Where(pk, id);
+            var dt = await Db.TableAsync(request.Connection, select.ToString(), select.GetParameters());
+            if (dt.Rows.Count == 0) return default;
+            var entity = RowMapper.Map<T>(dt.Rows[0]);
+            ((dynamic)entity).__Id = (dynamic)Db.ConvertTo(dt.Rows[0][pk], ((object)probe.__Id).GetType());
+            return entity;
+        }
+
+        /// <summary>Inserts a new entity (its key comes back in __Id) or updates the row of __Id.</summary>
+        public async Task<ActionResponse<T>> SaveAsync<T>(BaseRequest request, T entity)
+        {
+            try
+            {
+                dynamic e = entity;
+                string table = e.__TableName, pk = e.__PkColumn;
+                var values = RowMapper.Properties(entity.GetType()).Values
+                    .Where(p => !p.Name.StartsWith("__") && p.CanRead && !string.Equals(p.Name, pk, StringComparison.OrdinalIgnoreCase)
+                        && (p.PropertyType.IsValueType || p.PropertyType == typeof(string) || p.PropertyType == typeof(byte[])))
+                    .ToDictionary(p => p.Name.ToLowerInvariant(), p => p.GetValue(entity));
+                bool isNew = entity is BaseEntity be ? be.__IsNewEntity || Convert.ToInt64(e.__Id) == 0 : Convert.ToInt64(e.__Id) == 0;
+                var id = await SaveRowAsync(request, table, pk, isNew ? null : (object)e.__Id, values);
+                e.__Id = (dynamic)Db.ConvertTo(id, ((object)e.__Id).GetType());
+                var pkProp = RowMapper.Properties(entity.GetType()).GetValueOrDefault(pk);
+                if (pkProp != null && pkProp.CanWrite) pkProp.SetValue(entity, Db.ConvertTo(id, pkProp.PropertyType));
+                if (entity is BaseEntity b) { b.versionguid = (string)values["versionguid"]; b.__IsNewEntity = false; }
+                return new ActionResponse<T> { Result = entity, PkValue = id, Message = "Saved" };
+            }
+            catch (Exception ex)
+            {
+                return ActionResponse<T>.CreateErrorResponse("1", ex.Message);
+            }
+        }
+
+        /// <summary>Inserts or updates the row named by the options with the given column values.</summary>
+        public async Task<ActionResponse> SaveAsync(BaseRequest request, EntityOptions options, Dictionary<string, object> values)
+        {
+            try
+            {
+                var row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                foreach (var v in values ?? new Dictionary<string, object>()) if (!v.Key.StartsWith("__")) row[v.Key] = v.Value;
+                var id = await SaveRowAsync(request, options.TableName, options.PkColumn, options.IsNewEntity ? null : options.Id, row);
+                return new ActionResponse { PkValue = id, Result = id, Message = "Saved" };
+            }
+            catch (Exception ex)
+            {
+                return ActionResponse.CreateErrorResponse("1", ex.Message);
+            }
+        }
+
+        private static async Task<object> SaveRowAsync(BaseRequest request, string table, string pk, object id, Dictionary<string, object> values)
+        {
+            var identity = request.Identity;
+            if (id == null)
+            {
+                if (!values.ContainsKey("createdby") || Convert.ToInt64(values["createdby"] ?? 0) == 0) values["createdby"] = identity?.UserId ?? 0;
+                if (!values.ContainsKey("createddate") || values["createddate"] is DateTime d && d == default) values["createddate"] = DateTime.Now;
+                if (!values.ContainsKey("tenantid") || Convert.ToInt64(values["tenantid"] ?? 0) == 0) values["tenantid"] = identity?.TenantId ?? 0;
+                if (!values.ContainsKey("statusid") || Convert.ToInt64(values["statusid"] ?? 0) == 0) values["statusid"] = 1;
+                values["versionguid"] = Guid.NewGuid().ToString();
+                var b = new SqlBuilder();
+                var sql = "INSERT INTO " + table + " (" + string.Join(", ", values.Keys) + ") VALUES ("
+                    + string.Join(", ", values.Select(v => b.Add(v.Key, v.Value))) + ") RETURNING " + pk;
+                return await Db.ScalarAsync(request.Connection, sql, b.Parameters);
+            }
+            foreach (var a in Audit) values.Remove(a);
+            values["lastupdatedby"] = identity?.UserId ?? 0;
+            values["lastupdateddate"] = DateTime.Now;
+            var update = new Update(table).Values(values).Where(pk, id);
+            await Db.ExecuteAsync(request.Connection, update.ToString(), update.GetParameters());
+            return id;
+        }
+
+        public async Task<ActionResponse> DeleteAsync(BaseRequest request, EntityOptions options)
+        {
+            try
+            {
+                var b = new SqlBuilder();
+                var sql = "DELETE FROM " + options.TableName + " WHERE " + options.PkColumn + " = " + b.Add(options.PkColumn, options.Id);
+                var count = await Db.ExecuteAsync(request.Connection, sql, b.Parameters);
+                return ActionResponse.CreateSuccessResponse("Deleted", count);
+            }
+            catch (Exception ex)
+            {
+                return ActionResponse.CreateErrorResponse("1", ex.Message);
+            }
+        }
+
+        public async Task<ActionResponse> ExecuteAsync(BaseRequest request, ISqlInstruction query)
+        {
+            try
+            {
+                var b = new SqlBuilder();
+                var count = await Db.ExecuteAsync(request.Connection, query.ToSql(b), b.Parameters);
+                return ActionResponse.CreateSuccessResponse("Executed", count);
+            }
+            catch (Exception ex)
+            {
+                return ActionResponse.CreateErrorResponse("1", ex.Message);
+            }
+        }
+
+        /// <summary>Calls a stored procedure with named arguments.</summary>
+        public async Task<ActionResponse> ExecuteProcedureAsync(BaseRequest request, string name, List<Parameter> parameters)
+        {
+            try
+            {
+                var count = await new DbContext().ExecuteAsync(request.Connection, name, Unibase.Data.Enums.InstructionType.Procedure, parameters);
+                return ActionResponse.CreateSuccessResponse("Executed", count);
+            }
+            catch (Exception ex)
+            {
+                return ActionResponse.CreateErrorResponse("1", ex.Message);
+            }
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using Unibase.Data.Expressions;
+using Unibase.Data.Sorting;
+
+namespace Unibase.Platform.Data
+{
+    /// <summary>Stand-in (Unibase platform): the request of a read, with its filter, sort and paging.</summary>
+    public class SelectRequest : BaseRequest
+    {
+        private Exp _filter;
+
+        public SelectRequest() { }
+
+        public SelectRequest(AppIdentity identity) { Identity = identity; }
+
+        public SortList Sort { get; private set; }
+        public int Page { get; private set; }
+        public int Rows { get; private set; }
+
+        /// <summary>A new request with the same identity and session, and no filter.</summary>
+        public static SelectRequest FromRequest(BaseRequest request) =>
+            new SelectRequest { Identity = request.Identity, Session = request.Session };
+
+        public Exp Filter() => _filter;
+
+        public void Filter(Exp exp) { _filter = exp; }
+
+        public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }
+
+        public SelectRequest SetPaging(int page, int rows) { Page = page; Rows = rows; return this; }
+    }
+}

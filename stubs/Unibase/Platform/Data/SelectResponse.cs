@@ -1,0 +1,34 @@
+namespace Unibase.Platform.Data
+{
+    /// <summary>Stand-in (Unibase platform): the answer of a read.</summary>
+    public class SelectResponse
+    {
+        public ResponseStatus Status { get; set; } = ResponseStatus.Success;
+        public string Code { get; set; }
+        public string Message { get; set; }
+        public object Result { get; set; }
+        public long TotalRecords { get; set; }
+
+        public static SelectResponse CreateSuccessResponse(string message, object result = null) =>
+            new SelectResponse { Message = message, Result = result };
+
+        public static SelectResponse CreateErrorResponse(object code, string message) =>
+            new SelectResponse { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
+    }
+
+    /// <summary>Stand-in (Unibase platform): the answer of a read, typed.</summary>
+    public class SelectResponse<T>
+    {
+        public ResponseStatus Status { get; set; } = ResponseStatus.Success;
+        public string Code { get; set; }
+        public string Message { get; set; }
+        public T Result { get; set; }
+        public long TotalRecords { get; set; }
+
+        public static SelectResponse<T> CreateSuccessResponse(string message, T result = default) =>
+            new SelectResponse<T> { Message = message, Result = result };
+
+        public static SelectResponse<T> CreateErrorResponse(object code, string message) =>
+            new SelectResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
+    }
+}

@@ -1,0 +1,17 @@
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Forms.Infos
+{
+    /// <summary>Stand-in (Unibase platform): a document type, the form over one table (table unibase_doctypes).</summary>
+    public class DocType : BaseInfo, IInfo
+    {
+        public long DocTypeId { get; set; }
+        public string DocTypeName { get; set; }
+        public string TableName { get; set; }
+
+        public string __TableName => "unibase_doctypes";
+
+        public SortList GetDefaultSort() => new SortList { new Sort("doctypeid") };
+    }
+}

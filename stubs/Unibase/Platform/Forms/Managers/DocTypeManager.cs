@@ -1,0 +1,26 @@
+using System.Threading.Tasks;
+using Unibase.Data.Expressions;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Infos;
+using Unibase.Platform.Managers;
+
+namespace Unibase.Platform.Forms.Managers
+{
+    /// <summary>Stand-in (Unibase platform): reads unibase_doctypes.</summary>
+    public class DocTypeManager : BaseManager, IDocTypeManager
+    {
+        public Task<SelectResponse<DocType>> GetDocTypeAsync(SelectRequest request, string docTypeName)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.EqCaseInSensitive("doctypename", docTypeName));
+            return GetSingleAsync<DocType>(srequest);
+        }
+
+        public Task<SelectResponse<DocType>> GetDocTypeByTableAsync(SelectRequest request, string tableName)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.EqCaseInSensitive("tablename", tableName));
+            return GetSingleAsync<DocType>(srequest);
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Unibase.Data;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Requests;
+using Unibase.Platform.Managers;
+
+namespace Unibase.Platform.Forms.Managers
+{
+    /// <summary>Stand-in (Unibase platform): writes one unibase_followers row for each listed contact
+    /// that does not follow the record yet.</summary>
+    public class FollowerManager : BaseManager, IFollowerManager
+    {
+        public async Task<ActionResponse> SaveFollowerAsync(ActionRequest request, Follower follower)
+        {
+            try
+            {
+                var ids = (follower.ContactIds ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(s => long.Parse(s.Trim())).Distinct();
+                foreach (var contactId in ids)
+                {
+                    await Db.ExecuteAsync(request.Connection,
+                        "INSERT INTO unibase_followers (followid, refguid, contactid, issystemgenerated, createdby, createddate, tenantid) " +
+                        "SELECT @followid, @refguid::varchar, @contactid, @issystemgenerated, @createdby, now(), @tenantid WHERE NOT EXISTS " +
+                        "(SELECT 1 FROM unibase_followers WHERE refguid = @refguid::varchar AND contactid = @contactid)",
+                        new List<Parameter>
+                        {
+                            new Parameter("followid", follower.FollowId), new Parameter("refguid", follower.RefGuid),
+                            new Parameter("contactid", contactId), new Parameter("issystemgenerated", follower.IsSystemGenerated),
+                            new Parameter("createdby", follower.UserId), new Parameter("tenantid", request.Identity?.TenantId ?? 0)
+                        });
+                }
+                return ActionResponse.CreateSuccessResponse("Followers saved");
+            }
+            catch (Exception ex)
+            {
+                return ActionResponse.CreateErrorResponse("1", ex.Message);
+            }
+        }
+    }
+}

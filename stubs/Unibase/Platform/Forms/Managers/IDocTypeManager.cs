@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Infos;
+
+namespace Unibase.Platform.Forms.Managers
+{
+    /// <summary>Stand-in (Unibase platform): the document types of the forms.</summary>
+    public interface IDocTypeManager
+    {
+        Task<SelectResponse<DocType>> GetDocTypeAsync(SelectRequest request, string docTypeName);
+        Task<SelectResponse<DocType>> GetDocTypeByTableAsync(SelectRequest request, string tableName);
+    }
+}

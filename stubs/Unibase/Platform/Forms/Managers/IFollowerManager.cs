@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Requests;
+
+namespace Unibase.Platform.Forms.Managers
+{
+    /// <summary>Stand-in (Unibase platform): who follows a record.</summary>
+    public interface IFollowerManager
+    {
+        Task<ActionResponse> SaveFollowerAsync(ActionRequest request, Follower follower);
+    }
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using System.Dynamic;
+using Unibase.Platform.Forms.Requests;
+
+namespace Unibase.Platform.Forms.Providers
+{
+    /// <summary>Stand-in (Unibase platform): what a form action provider gets: the record's id, the
+    /// posted form (RequestObject, with RequestObj and DocParameters inside) and its documents.</summary>
+    public class FormActionProviderObject
+    {
+        public object IdValue { get; set; }
+        public ExpandoObject RequestObject { get; set; }
+        public List<DocParameter> DocParametersList { get; set; }
+        public long DefaultPKValue { get; set; }
+    }
+}

@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Unibase.Data;
+using Unibase.Data.Sorting;
+using Unibase.Data.Sql;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Managers
+{
+    /// <summary>Stand-in (Unibase platform): base of the managers. Reads an Info as its query wrapped
+    /// in a sub-select, so that the request's filter and sort name the Info's columns.</summary>
+    public class BaseManager
+    {
+        public static IDbContext _dbContext = new DbContext();
+        public static Repository _repository = new Repository();
+
+        protected T Resolve<T>() => Unibase.Dependency.DependencyConfig.Resolve<T>();
+
+        public ConnectionInfo GetConnectionAsync(BaseRequest request) => request.Connection;
+
+        public ConnectionInfo GetConnection(BaseRequest request) => request.Connection;
+
+        private static (string Sql, List<Parameter> Parameters) InfoQuery<T>(SelectRequest request, bool single) where T : new()
+        {
+            var info = new T();
+            var b = new SqlBuilder();
+            var query = info is BaseInfo bi ? bi.GetQuery() : new Select(((IInfo)info).__TableName).AllColumns();
+            var sql = "SELECT * FROM (" + query.ToSql(b) + ") AS info";
+            var filter = request.Filter();
+            if (filter != null) sql += " WHERE " + filter.ToSql(b);
+            var sort = request.Sort != null && request.Sort.Count > 0 ? request.Sort : (info as IInfo)?.GetDefaultSort();
+            if (sort != null && sort.Count > 0) sql += " ORDER BY " + sort;
+            if (single) sql += " LIMIT 1";
+            else if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + (request.Page * request.Rows);
+            return (sql, b.Parameters);
+        }
+
+        public async Task<SelectResponse<T>> GetSingleAsync<T>(SelectRequest request) where T : new()
+        {
+            var (sql, parameters) = InfoQuery<T>(request, true);
+            var dt = await Db.TableAsync(request.Connection, sql, parameters);
+            return new SelectResponse<T> { Result = dt.Rows.Count == 0 ? default : RowMapper.Map<T>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
+        }
+
+        public async Task<SelectResponse<List<T>>> GetListAsync<T>(SelectRequest request) where T : new()
+        {
+            var (sql, parameters) = InfoQuery<T>(request, false);
+            var list = RowMapper.MapAll<T>(await Db.TableAsync(request.Connection, sql, parameters));
+            return new SelectResponse<List<T>> { Result = list, TotalRecords = list.Count };
+        }
+
+        public Task<DataTable> GetDataTableAsync(BaseRequest request, string sql, List<Parameter> parameters = null) =>
+            Db.TableAsync(request.Connection, sql, parameters);
+
+        public Task<DataTable> GetDataTableAsync(BaseRequest request, Select select, List<Parameter> parameters = null) =>
+            Db.TableAsync(request.Connection, select.ToString(), select.GetParameters().Concat(parameters ?? new List<Parameter>()));
+
+        /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none).</summary>
+        public async Task<SelectResponse<Json>> GetJsonAsync(SelectRequest request, string name, SelectOptions options)
+        {
+            var dt = await Db.TableAsync(request.Connection, options.Query, options.Parameters);
+            return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Threading.Tasks;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Reminders.Managers
+{
+    /// <summary>Stand-in (Unibase platform): runs work as a platform task of an installed app.</summary>
+    public interface IReminderManager
+    {
+        Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify, long installedAppId);
+    }
+}

@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+using Unibase.Platform.Data;
+using Unibase.Platform.Series.Infos;
+using Unibase.Platform.Series.Requests;
+
+namespace Unibase.Platform.Series.Managers
+{
+    /// <summary>Stand-in (Unibase platform): numbering series for record codes.</summary>
+    public interface ISeriesManager
+    {
+        Task<ActionResponse<GeneratedSeries>> GenerateSeriesCodeAsync(ActionRequest request, GenerateSeries series);
+    }
+}

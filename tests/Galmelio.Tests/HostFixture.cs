@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Npgsql;
+using Xunit;
+
+namespace Galmelio.Tests
+{
+    /// <summary>The platform host started once for all tests, on a free port of 127.0.0.1, and the database.</summary>
+    public class HostFixture : IAsyncLifetime
+    {
+        public static string ConnectionString => Unibase.Data.Db.ConnectionString;
+        private WebApplication _app;
+        public HttpClient Client { get; private set; }
+
+        public async Task InitializeAsync()
+        {
+            _app = Unibase.Host.HostApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            await _app.StartAsync();
+            var address = _app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
+            Client = new HttpClient { BaseAddress = new Uri(address) };
+            Client.DefaultRequestHeaders.Add("X-User-Id", "7");
+            Client.DefaultRequestHeaders.Add("X-Tenant-Id", "1");
+        }
+
+        public async Task DisposeAsync() => await _app.DisposeAsync();
+
+        public async Task<JToken> PostAsync(string path, object body = null)
+        {
+            var content = new StringContent(body == null ? "" : JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            var response = await Client.PostAsync(path, content);
+            var text = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, path + ": " + (int)response.StatusCode + " " + text);
+            return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
+        }
+
+        public async Task<JToken> GetAsync(string path)
+        {
+            var response = await Client.GetAsync(path);
+            var text = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, path + ": " + (int)response.StatusCode + " " + text);
+            return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
+        }
+
+        /// <summary>Runs SQL with parameters; gives back the first column of the first row.</summary>
+        public static async Task<object> SqlAsync(string sql, params (string Name, object Value)[] parameters)
+        {
+            await using var conn = new NpgsqlConnection(ConnectionString);
+            await conn.OpenAsync();
+            await using var cmd = new NpgsqlCommand(sql, conn);
+            foreach (var p in parameters) cmd.Parameters.AddWithValue(p.Name, p.Value ?? DBNull.Value);
+            return await cmd.ExecuteScalarAsync();
+        }
+    }
+
+    [CollectionDefinition("host")]
+    public class HostCollection : ICollectionFixture<HostFixture> { }
+}
