@@ -3,10 +3,7 @@ using Unibase.Data;
 using System.Linq.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Enums;
-using Unibase.Data.Helpers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
-using Unibase.Application.Common;
 using Unibase.Platform.Common;
 namespace Galmelio.CRM.Cities.Infos
 {

@@ -5,7 +5,6 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 
 
 namespace Galmelio.CRM.Companies.Infos

@@ -1,8 +1,6 @@
 using Unibase.Data;
-using Unibase.Data.Entity;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Data.Enums;
 using Galmelio.CRM;
 using System;

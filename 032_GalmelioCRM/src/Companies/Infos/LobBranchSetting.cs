@@ -1,9 +1,7 @@
 using Unibase.Data;
-using Unibase.Data.Entity;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Data.Enums;
 using Galmelio.CRM;
 using Unibase.Data.Sorting;

@@ -5,7 +5,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Galmelio.CRM.Companies.Infos;
 using Galmelio.CRM.Contacts.Infos;
-using Galmelio.CRM.Contacts.Providers;
 
 namespace Galmelio.CRM.Companies.Managers
 {

@@ -1,4 +1,3 @@
-using Unibase.Platform.Objects;
 using Unibase.Platform.Data;
 
 namespace Galmelio.CRM.Companies.Requests

@@ -1,5 +1,4 @@
 #pragma warning disable
-using Unibase.Core.Parsers;
 
 namespace Galmelio.CRM.Contacts.Enums
 {

@@ -1,10 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using Unibase.Data;
-using Unibase.Data.Entity;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Data.Enums;
 using Galmelio.CRM.Contacts.Requests;
 using Unibase.Data.Sorting;

@@ -3,18 +3,14 @@ namespace Galmelio.CRM.Contacts.Infos
     using System.Data.Common;
 
     using Unibase.Data.Expressions;
-    using Unibase.Data.Reports.Customization;
     using Unibase.Data.Sorting;
     using Unibase.Data.Sql;
-    using Unibase.Data.Values;
 
     using Unibase.Platform.Common;
     using Unibase.Platform.Data;
     using Unibase.Platform;
-    using Unibase.Platform.Schemas;
 
     using Unibase.Data;
-    using Unibase.Data.Defs.Reports;
 
     /// <summary>
     /// Each row pairs one customer type with one of its subtypes, so a type appears once per

@@ -6,7 +6,6 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Enums;
 
 namespace Galmelio.CRM.Contacts.Infos
 {

@@ -2,12 +2,12 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Core.Helpers.AutoComplete;
 using Unibase.Platform.Common.Infos;
-using Unibase.Platform.Common.Requests;
 using Unibase.Platform.Data;
 using Unibase.Platform.GPS.Infos;
 using Unibase.Platform.Managers;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Requests;
+using Manager = Galmelio.CRM.Contacts.Infos.Manager;
 
 namespace Galmelio.CRM.Contacts.Managers
 {

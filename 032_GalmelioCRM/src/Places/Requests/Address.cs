@@ -2,10 +2,8 @@ using Galmelio.CRM.Contacts;
 using Galmelio.CRM.Places.Enums;
 using System;
 using Unibase.Data;
-using Unibase.Data.Entity;
 using Unibase.Data.Sorting;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.CRM.Places.Requests
 {

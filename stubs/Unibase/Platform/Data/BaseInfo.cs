@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Unibase.Data.Sql;
 
 namespace Unibase.Platform.Data
@@ -18,5 +19,15 @@ namespace Unibase.Platform.Data
         public enum Property { CreatedBy, CreatedDate, LastUpdatedBy, LastUpdatedDate, TenantId, VersionGuid, StatusId }
 
         public virtual Select GetQuery() => new Select(((IInfo)this).__TableName).AllColumns();
+
+        /// <summary>The query of a read for this request; the Info's own query unless it needs the request.</summary>
+        public virtual Select GetQuery(SelectRequest request) => GetQuery();
+
+        /// <summary>The columns that hold a user's id (audit columns); Infos add their own.</summary>
+        public List<UserColumn> GetDefautUserColumns() => new List<UserColumn>
+        {
+            new UserColumn { ColumnName = "CreatedBy", IsEmployee = false },
+            new UserColumn { ColumnName = "LastUpdatedBy", IsEmployee = false }
+        };
     }
 }

@@ -1,0 +1,8 @@
+namespace Unibase.Platform.Common.Infos
+{
+    /// <summary>Stand-in (Unibase platform): a tenant of the platform.</summary>
+    public class Tenant
+    {
+        public long TenantId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Unibase.Platform.Data
+{
+    /// <summary>Stand-in (Unibase platform): a one-time code request.</summary>
+    public class Otp : BaseRequest
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Unibase.Platform.GPS.Infos
+{
+    /// <summary>Stand-in (Unibase platform): a point on the map.</summary>
+    public class GPSLocation
+    {
+    }
+}
