@@ -7,6 +7,10 @@ namespace Unibase.Core.Helpers
     {
         public static T DeserializeJson<T>(this string json) => JsonConvert.DeserializeObject<T>(json);
 
+        /// <summary>The object's JSON text (or the text itself) read as T.</summary>
+        public static T DeserializeJson<T>(object json) =>
+            JsonConvert.DeserializeObject<T>(json as string ?? JsonConvert.SerializeObject(json));
+
         public static string SerializeJson(this object obj) => JsonConvert.SerializeObject(obj);
     }
 }

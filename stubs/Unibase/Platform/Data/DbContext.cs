@@ -25,6 +25,9 @@ namespace Unibase.Platform.Data
         public Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
             Db.TableAsync(connection, Text(sql, type, parameters), parameters);
 
+        public Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql) =>
+            Db.TableAsync(connection, sql, null);
+
         public async Task<Json> GetJsonAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null)
         {
             var table = await GetTableAsync(connection, sql, type, parameters);
