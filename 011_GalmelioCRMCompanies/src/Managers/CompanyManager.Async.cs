@@ -5,46 +5,27 @@ using System.Data;
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
-using Unibase.Data.Entity;
-using Unibase.Data.Entity.Models;
 using System.Threading.Tasks;
 using Unibase.Platform.Data;
 using Dependency = Unibase.Dependency.DependencyConfig;
-using Unibase.CR.File.Managers;
-using Unibase.CR.File.Requests;
-using Unibase.CR.File.Infos;
 using Unibase.Platform.Common.Managers;
 using Unibase.Core.Helpers;
 using Unibase.Platform.Common.Infos;
-using Unibase.Bootstrap.Helpers.Tables;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Data.Attributes;
-using Unibase.Platform.Membership;
-using Unibase.Platform.Common.Requests;
 using Unibase.Security.Principal;
-using Unibase.Platform.Helpers;
-using Unibase.Cryptography.Decrypt;
-using Unibase.Platform.Exceptions;
-using Unibase.Platform.CrossCutting;
 using Galmelio.CRM.Places.Managers;
 using Galmelio.CRM.Places.Requests;
 
 using Galmelio.CRM.Companies.Infos;
 using Unibase.Platform.Managers;
-using Unibase.Platform.DataSources.Providers;
 
 using Galmelio.CRM.Contacts.Infos;
-using Unibase.Platform.Common.Misc.Questions;
 using Unibase.Core.Helpers.AutoComplete;
 
 using Unibase.Core.Helpers.Files.Requests;
 using Unibase.Core.Helpers.Files;
-using Galmelio.CRM.Common.StorageManagers;
 
 using Galmelio.CRM.Contacts.Managers;
-using Galmelio.CRM.Requirements.Managers;
-using Galmelio.CRM.Products.Managers;
-using Unibase.Core.Extensions;
 using Galmelio.CRM.Places.Infos;
 namespace Galmelio.CRM.Companies.Managers
 {

@@ -35,6 +35,7 @@ namespace Galmelio.CRM.Companies.Infos
 			LastUpdatedDate,
 			DefaultContactId,
 			PurchaseLockDate,
+			IsActive,
 		}
 
 		#region Members

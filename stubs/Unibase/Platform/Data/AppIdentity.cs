@@ -16,8 +16,15 @@ namespace Unibase.Platform.Data
         public string Latd { get; set; }
         public string LgId { get; set; }
 
+        public string SessionId { get; set; }
+        public bool IsAdmin { get; set; }
+        public bool SecDataEnabled { get; set; }
+
         /// <summary>The user's settings (branchid, companyid, ...); null when the user has none.</summary>
         public List<Setting> Settings { get; set; }
+
+        /// <summary>Runs the OnIdentityCreated handlers for an identity built again (same session).</summary>
+        public static void Raise(AppIdentity identity) => OnIdentityCreated?.Invoke(identity);
 
         /// <summary>The setting under the key (case-insensitive), or null.</summary>
         public Setting GetSetting(string key) =>
@@ -26,8 +33,9 @@ namespace Unibase.Platform.Data
         /// <summary>Creates the identity and runs the handlers that the parts hooked at start.</summary>
         public static AppIdentity Create(long userId, long tenantId, string name)
         {
-            var identity = new AppIdentity { UserId = userId, TenantId = tenantId, Name = name };
+            var identity = new AppIdentity { UserId = userId, TenantId = tenantId, Name = name, SessionId = Guid.NewGuid().ToString("N") };
             OnIdentityCreated?.Invoke(identity);
+            Unibase.Security.Principal.IdentityRegistry.Register(identity);
             return identity;
         }
     }

@@ -20,6 +20,9 @@ namespace Unibase.Platform.Data
         public static SelectRequest FromRequest(BaseRequest request) =>
             new SelectRequest { Identity = request.Identity, Session = request.Session };
 
+        /// <summary>Whether the signed-in user reads only the rows of the own tenant (secure data).</summary>
+        public bool IsSecDataEnabled => Identity != null && Identity.SecDataEnabled;
+
         public Exp Filter() => _filter;
 
         public void Filter(Exp exp) { _filter = exp; }

@@ -12,5 +12,6 @@ namespace Unibase.Core.Helpers.Files.Requests
         public string Content { get; set; }
         public string FileName { get; set; }
         public string FilePath { get; set; }
+        public string FileType { get; set; }
     }
 }

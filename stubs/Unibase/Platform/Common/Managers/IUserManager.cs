@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Common.Managers
+{
+    /// <summary>Stand-in (Unibase platform): the platform's users and their sessions.</summary>
+    public interface IUserManager
+    {
+        Task<AppIdentity> ReGenerateIdentityAsync(string sessionId);
+    }
+}
