@@ -8,7 +8,7 @@ using Unibase.Platform.Managers;
 
 namespace Galmelio.CRM.Contacts.Managers
 {
-    public class LeadManager : BaseManager, ILeadManager
+    public partial class LeadManager : BaseManager, ILeadManager
     {
         [SelectMethod(PackageName = "galmelio", AppName = "crm", ModuleName = "leads", MethodName = "getleadbyleadid", UniqueName = "galmelio_crm_leads_getleadbyleadid", Description = "getleadbyleadid", ApiName = "getleadbyleadid", ParamName1 = "leadid")]
         public SelectResponse<Lead> GetLead(SelectRequest srequest, long LeadId)
@@ -16,7 +16,7 @@ namespace Galmelio.CRM.Contacts.Managers
             // The caller's existing filter is kept and narrowed, so any conditions already on the
             // request still apply alongside the identifier match.
             Exp filter = srequest.Filter();
-            filter &= Exp.Eq(Lead.Property.Id.ToString(), LeadId);
+            filter &= Exp.Eq(Lead.Property.LeadId.ToString(), LeadId);
             // The combined filter must be written back before the lookup, since GetSingle reads it
             // from the request.
             srequest.Filter(filter);

@@ -45,6 +45,9 @@ namespace Unibase.Platform.Managers
             return new SelectResponse<T> { Result = dt.Rows.Count == 0 ? default : RowMapper.Map<T>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
         }
 
+        public SelectResponse<T> GetSingle<T>(SelectRequest request) where T : new() =>
+            GetSingleAsync<T>(request).GetAwaiter().GetResult();
+
         public async Task<SelectResponse<List<T>>> GetListAsync<T>(SelectRequest request) where T : new()
         {
             var (sql, parameters) = InfoQuery<T>(request, false);
