@@ -20,3 +20,12 @@ CREATE TABLE IF NOT EXISTS unibase_series (
 CREATE TABLE IF NOT EXISTS unibase_apilogs (
     apilogid bigserial PRIMARY KEY, apiname varchar(200), iserror boolean, statuscode int, refguid varchar(50), refid bigint,
     stacktrace text, responseobject text, requestobject text, tenantid bigint, createddate timestamp);
+CREATE TABLE IF NOT EXISTS unibase_templates (
+    templateid bigserial PRIMARY KEY, templatename varchar(200), providername varchar(200), templatetext text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_forms (
+    formid bigserial PRIMARY KEY, uniquename varchar(200), tablename varchar(200), pkcolumn varchar(100), forminstalledappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_connectedtenants (
+    connectedtenantid bigserial PRIMARY KEY, parenttenantid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -28,7 +28,7 @@ namespace Galmelio.CRM.Contacts.Managers
             var exp = srequest.Filter();
             // The id condition is ANDed onto whatever filter the caller already set, so a caller
             // filter can only narrow the match.
-            exp = exp & Exp.Eq(OrgContact.Property.OrgcontactId.ToString(), OrgContactId);
+            exp = exp & Exp.Eq(OrgContact.Property.OrgContactId.ToString(), OrgContactId);
             srequest.Filter(exp);
             SelectResponse<OrgContact> info = await GetSingleAsync<OrgContact>(srequest);
             return info;
@@ -45,12 +45,12 @@ namespace Galmelio.CRM.Contacts.Managers
             // Without one, the organisation name is matched against the contact's Name column.
             if (!string.IsNullOrEmpty(OrgContactName))
             {
-                exp = exp & Exp.Eq(OrgContact.Property.Name.ToString(), OrgContactName);
-                exp = exp & Exp.Eq(OrgContact.Property.Orgname.ToString(), OrganizationName);
+                exp = exp & Exp.Eq(OrgContact.Property.ContactName.ToString(), OrgContactName);
+                exp = exp & Exp.Eq(OrgContact.Property.OrganizationName.ToString(), OrganizationName);
             }
             else
             {
-                exp = exp & Exp.Eq(OrgContact.Property.Name.ToString(), OrganizationName);
+                exp = exp & Exp.Eq(OrgContact.Property.ContactName.ToString(), OrganizationName);
             }
             srequest.Filter(exp);
             // Only a single record is returned even if several contacts share the same name.
@@ -72,7 +72,7 @@ namespace Galmelio.CRM.Contacts.Managers
             // The organisation id is ANDed onto the caller's existing filter rather than replacing
             // it.
             var exp = srequest.Filter();
-            exp = exp & Exp.Eq(OrgContact.Property.Orgid.ToString(), OrgId);
+            exp = exp & Exp.Eq(OrgContact.Property.OrgId.ToString(), OrgId);
             srequest.Filter(exp);
             SelectResponse<List<OrgContact>> info = await GetListAsync<OrgContact>(srequest);
 
@@ -110,7 +110,7 @@ namespace Galmelio.CRM.Contacts.Managers
                 // This filter is added to the same request that was already used for the
                 // organisation and contact lookups, so any caller filter still applies here.
                 var exp = srequest.Filter();
-                exp = exp & Exp.Eq(OrgContact.Property.OrgcontactId.ToString(), defaultspocid);
+                exp = exp & Exp.Eq(OrgContact.Property.OrgContactId.ToString(), defaultspocid);
                 srequest.Filter(exp);
 
                 var spocInfo = await GetSingleAsync<Galmelio.CRM.Contacts.Infos.OrgContact>(srequest);

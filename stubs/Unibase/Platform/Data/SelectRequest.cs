@@ -12,6 +12,9 @@ namespace Unibase.Platform.Data
 
         public SelectRequest(AppIdentity identity) { Identity = identity; }
 
+        /// <summary>The role setting (permission) the read runs under.</summary>
+        public string RoleSetting { get; set; }
+
         public SortList Sort { get; private set; }
         public int Page { get; private set; }
         public int Rows { get; private set; }

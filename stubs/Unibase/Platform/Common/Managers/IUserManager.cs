@@ -7,5 +7,6 @@ namespace Unibase.Platform.Common.Managers
     public interface IUserManager
     {
         Task<AppIdentity> ReGenerateIdentityAsync(string sessionId);
+        Task<AppIdentity> GenerateAdminAuthenticationAsync(long tenantId);
     }
 }

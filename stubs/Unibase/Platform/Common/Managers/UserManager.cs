@@ -23,5 +23,13 @@ namespace Unibase.Platform.Common.Managers
             IdentityRegistry.Register(identity);
             return Task.FromResult(identity);
         }
+    
+        /// <summary>An admin identity of the tenant (as the platform signs in its system user there).</summary>
+        public Task<AppIdentity> GenerateAdminAuthenticationAsync(long tenantId)
+        {
+            var identity = AppIdentity.Create(0, tenantId, "admin");
+            identity.IsAdmin = true;
+            return Task.FromResult(identity);
+        }
     }
 }

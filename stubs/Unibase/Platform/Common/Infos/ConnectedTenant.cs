@@ -1,0 +1,17 @@
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Common.Infos
+{
+    /// <summary>Stand-in (Unibase platform): a tenant connected to a parent tenant, whose shared masters
+    /// it reads (table unibase_connectedtenants).</summary>
+    public class ConnectedTenant : BaseInfo, IInfo
+    {
+        public long ConnectedTenantId { get; set; }
+        public long ParentTenantId { get; set; }
+
+        public string __TableName => "unibase_connectedtenants";
+
+        public SortList GetDefaultSort() => new SortList { new Sort("connectedtenantid") };
+    }
+}
