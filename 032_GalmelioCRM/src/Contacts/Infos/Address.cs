@@ -156,7 +156,8 @@ namespace Galmelio.CRM.Contacts.Infos
                        "c.cityname",
                        "ca.iscashcustomer",
                        "coalesce(country.countryid, 0) as countryid",
-                       "country.countryname"
+                       "country.countryname",
+                       "ca.displaysequence"
 
                        };
             // Only the city join is inner: an address without a valid city is left out of every
@@ -203,7 +204,8 @@ namespace Galmelio.CRM.Contacts.Infos
             TenantId = 23,
             VersionGuid = 24,
             AliasName = 25,
-            CountryId = 26
+            CountryId = 26,
+            DisplaySequence = 27
         }
     }
 }

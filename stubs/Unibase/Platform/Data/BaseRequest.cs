@@ -22,6 +22,12 @@ namespace Unibase.Platform.Data
 
         public Task RollbackTransactionAsync(string method = null, string file = null, int line = 0) => Session.EndAsync(false);
 
+        public RequestTransaction BeginTransaction() => BeginTransactionAsync().GetAwaiter().GetResult();
+
+        public void CommitTransaction() => CommitTransactionAsync().GetAwaiter().GetResult();
+
+        public void RollbackTransaction() => RollbackTransactionAsync().GetAwaiter().GetResult();
+
         public ConnectionInfo Connection => new ConnectionInfo { ConnectionString = Db.ConnectionString, Session = Session };
     }
 }

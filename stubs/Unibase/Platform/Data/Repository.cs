@@ -106,6 +106,12 @@ namespace Unibase.Platform.Data
             }
         }
 
+        public ActionResponse Execute(BaseRequest request, ISqlInstruction query) =>
+            ExecuteAsync(request, query).GetAwaiter().GetResult();
+
+        public ActionResponse Save(BaseRequest request, EntityOptions options, Dictionary<string, object> values) =>
+            SaveAsync(request, options, values).GetAwaiter().GetResult();
+
         public async Task<ActionResponse> ExecuteAsync(BaseRequest request, ISqlInstruction query)
         {
             try

@@ -55,6 +55,12 @@ namespace Unibase.Platform.Managers
             return new SelectResponse<List<T>> { Result = list, TotalRecords = list.Count };
         }
 
+        public SelectResponse<List<T>> GetList<T>(SelectRequest request) where T : new() =>
+            GetListAsync<T>(request).GetAwaiter().GetResult();
+
+        public DataTable GetDataTable(BaseRequest request, Select select, List<Parameter> parameters = null) =>
+            GetDataTableAsync(request, select, parameters).GetAwaiter().GetResult();
+
         public Task<DataTable> GetDataTableAsync(BaseRequest request, string sql, List<Parameter> parameters = null) =>
             Db.TableAsync(request.Connection, sql, parameters);
 
