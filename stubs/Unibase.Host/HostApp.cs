@@ -55,6 +55,8 @@ namespace Unibase.Host
                 c.RegisterType<ISeriesManager, SeriesManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
                 c.RegisterType<IFileHelper, FileHelper>();
+                c.RegisterType<ITagManager, TagManager>();
+                c.RegisterType<Unibase.Platform.Membership.Managers.IMembershipManager, Unibase.Platform.Membership.Managers.MembershipManager>();
                 c.RegisterType<Unibase.Platform.Common.Managers.ICommonManager, Unibase.Platform.Common.Managers.CommonManager>();
                 c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<Unibase.Platform.Common.Managers.IUserManager, Unibase.Platform.Common.Managers.UserManager>();

@@ -181,5 +181,12 @@ namespace Galmelio.CRM.Contacts.Entities
             return sortList;
         }
         #endregion
+
+        /// <summary>
+        /// The table's name and the columns named by callers that write the address without the entity.
+        /// </summary>
+        public const string ObjectName = "galmeliocrm_contactaddress";
+
+        public enum Property { ContactAddressId, AddressLine1, AddressName, CityId, ContactId, GstInDetailId, OwnerId, StatusId, ZipCode }
     }
 }

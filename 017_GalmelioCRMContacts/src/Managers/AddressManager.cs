@@ -13,10 +13,23 @@ using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
+using Unibase.Data.SqlClient;
+using Unibase.Core.Configurations;
+using Unibase.Platform.Core.SchemaInfo;
+using Unibase.Core.Extensions;
 using Unibase.Dependency;
+using Unibase.Security.Objects;
+using Unibase.Security.Managers;
+using Unibase.Notifier;
+using Unibase.Platform.Core.Emailer.Token;
+using Unibase.Platform.Core;
+using Unibase.Net.Http;
 using System.Net;
 using System.Net.Http;
+using Unibase.Helpers;
 using System.Threading.Tasks;
+using Unibase.Net.Mime;
+using Unibase.Core.FileUpload;
 
 
 namespace Galmelio.CRM.Contacts.Managers

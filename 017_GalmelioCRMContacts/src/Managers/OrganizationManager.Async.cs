@@ -1,6 +1,5 @@
 namespace Galmelio.CRM.Contacts.Managers
 {
-	using Unibase.Platform.Data.Bridge;
 	using Galmelio.CRM.Contacts.Infos;
 	using Galmelio.CRM.Contacts.Entities;
 	using Galmelio.CRM.Contacts.Requests;
@@ -15,9 +14,8 @@ namespace Galmelio.CRM.Contacts.Managers
 	using System.Data;
 	using System.Linq;
 	using Unibase.Data.Expressions;
+	using EXP = Unibase.Data.Expressions.Exp;
 	using System.Formats.Asn1;
-	using Galmelio.CRM.Contacts.Entities.Bridges;
-	using Galmelio.CRM.Contacts.Infos.Bridges;
 	using Unibase.Core.Helpers.AutoComplete;
 	using Unibase.Platform.Common.Infos;
 
@@ -786,7 +784,7 @@ namespace Galmelio.CRM.Contacts.Managers
 
 		public async Task<SelectResponse<Infos.Organization>> GetOrganizationByAssignedTenantIdAsync (SelectRequest request,long AssignedTenantId)
 		{
-			Exp exp = EXP.Eq(Organization.Property.AssignedTenantId.ToString(), AssignedTenantId);
+			Exp exp = EXP.Eq(Organization.Property.AssaignedTenantId.ToString(), AssignedTenantId);
 			request.Filter(exp);
 			return await base.GetSingleAsync<Organization>(request);
 		}
@@ -829,14 +827,14 @@ namespace Galmelio.CRM.Contacts.Managers
 			
 			
 			if(!string.IsNullOrEmpty(term)&&term!="undefined")
-				exp &= EXP.Like(Places.Infos.District.Property.DistrictName.ToString(), term);
+				exp &= EXP.Like(Places.Infos.District.Property.districtname.ToString(), term);
 			if(StateId!= ",")
 			{
 				var selectedStateIds =StateId.Split(new[] { ',' })
 				.Where(x => !string.IsNullOrEmpty(x)).ToArray();
 
 				long[] StateIds = selectedStateIds.Select(x => long.Parse(x)).ToArray();
-				exp&=EXP.In(Places.Infos.District.Property.StateId.ToString(),StateIds);
+				exp&=EXP.In(Places.Infos.District.Property.stateid.ToString(),StateIds);
 			}
 
 			request.Filter(exp);
@@ -896,7 +894,7 @@ namespace Galmelio.CRM.Contacts.Managers
 		        string emailAddress = spcInfo.Result.EmailAddress;
 		        string phoneNumber = spcInfo.Result.PhoneNumber;
               
-                Unibase.Security.Principal.AppIdentity identity = await _userManager.GenerateAdminAuthenticationAsync(AssaignedTenantId);
+                Unibase.Platform.Data.AppIdentity identity = await _userManager.GenerateAdminAuthenticationAsync(AssaignedTenantId);
                 ActionRequest arequest1 = new ActionRequest() { Identity = identity };
                 SelectRequest parentsrequest = SelectRequest.FromRequest(arequest1);
                 

@@ -2,6 +2,8 @@
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
+using Unibase.Data.AutoMap;
+using Unibase.Data.MetaMap;
 using Unibase.Data.Sorting;
 using Unibase.Platform.Data;
 using System;
@@ -156,8 +158,7 @@ namespace Galmelio.CRM.Contacts.Infos
                        "c.cityname",
                        "ca.iscashcustomer",
                        "coalesce(country.countryid, 0) as countryid",
-                       "country.countryname",
-                       "ca.displaysequence"
+                       "country.countryname"
 
                        };
             // Only the city join is inner: an address without a valid city is left out of every
@@ -204,8 +205,7 @@ namespace Galmelio.CRM.Contacts.Infos
             TenantId = 23,
             VersionGuid = 24,
             AliasName = 25,
-            CountryId = 26,
-            DisplaySequence = 27
+            CountryId = 26
         }
     }
 }

@@ -91,7 +91,9 @@ namespace Galmelio.CRM.Contacts.Infos
             ContactAddressId,
             ContactPointStatusId,
             LobId,
-            LobName
+            LobName,
+            RefId,
+            RefTableId
         }
 
         #endregion

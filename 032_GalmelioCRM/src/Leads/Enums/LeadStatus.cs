@@ -11,5 +11,5 @@ public enum LeadStatus
     /// separate decision.
     /// </summary>
     Lead = 1, Qualify = 2, Confirmed = 3, Rejected = 4, Relieved = 5, Hold = 6,
-    Prospect = 7, Unverified = 9
+    Prospect = 7, Customer = 8, Unverified = 9
 }

@@ -43,6 +43,7 @@ namespace Galmelio.CRM.Places.Infos
 			VersionGuid,
 			AliasName,
 			CountryId,
+			CityName,
 			
 		}
 		

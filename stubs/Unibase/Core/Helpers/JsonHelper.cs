@@ -12,5 +12,9 @@ namespace Unibase.Core.Helpers
             JsonConvert.DeserializeObject<T>(json as string ?? JsonConvert.SerializeObject(json));
 
         public static string SerializeJson(this object obj) => JsonConvert.SerializeObject(obj);
+
+        /// <summary>The table's rows as column/value maps (see DataTableExtensions.ToJson).</summary>
+        public static System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>> ToJson(System.Data.DataTable table) =>
+            Unibase.Data.DataTableExtensions.ToJson(table);
     }
 }

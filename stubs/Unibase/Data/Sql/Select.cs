@@ -29,6 +29,7 @@ namespace Unibase.Data.Sql
         public Select Columns(params string[] columns) { _columns.AddRange(columns); return this; }
         public Select AllColumns() { _columns.Add("*"); return this; }
         public Select SelectCount() { _columns.Add("count(*)"); return this; }
+        public Select SelectCount(string expression, string alias) { _columns.Add("count(" + expression + ") AS " + alias); return this; }
         public Select SelectSum(string expression, string alias = null) { _columns.Add("sum(" + expression + ")" + (alias == null ? "" : " AS " + alias)); return this; }
         public Select SelectMax(string expression, string alias = null) { _columns.Add("max(" + expression + ")" + (alias == null ? "" : " AS " + alias)); return this; }
         public Select InnerJoin(string table, Exp on) { _joins.Add(("INNER JOIN", table, on)); return this; }
@@ -39,6 +40,7 @@ namespace Unibase.Data.Sql
         public Select GroupBy(params string[] columns) { _groupBy.AddRange(columns); return this; }
         public Select Having(Exp exp) { _having &= exp; return this; }
         public Select OrderBy(string column, bool ascending = true) { _orderBy.Add(column + (ascending ? " ASC" : " DESC")); return this; }
+        public Select OrderBy(Unibase.Data.Sorting.SortList sorts) { foreach (var s in sorts) _orderBy.Add(s.ToString()); return this; }
         public Select Distinct() { _distinct = true; return this; }
         public Select Top(int count) { _limit = count; return this; }
         public Select SetMaxResults(int count) { _limit = count; return this; }

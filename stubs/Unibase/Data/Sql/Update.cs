@@ -7,11 +7,15 @@ namespace Unibase.Data.Sql
     /// <summary>Stand-in (Unibase platform): an UPDATE built in steps; values go in as parameters.</summary>
     public class Update : ISqlInstruction
     {
-        private readonly string _table;
+        private string _table;
         private readonly List<KeyValuePair<string, object>> _values = new List<KeyValuePair<string, object>>();
         private Exp _where;
 
         public Update(string table) { _table = table; }
+
+        public Update() { }
+
+        public Update From(string table) { _table = table; return this; }
 
         public Update Value(string column, object value) { _values.Add(new KeyValuePair<string, object>(column, value)); return this; }
         public Update Values(IDictionary<string, object> values) { _values.AddRange(values); return this; }

@@ -3,6 +3,9 @@ namespace Unibase.Platform.Data
     /// <summary>Stand-in (Unibase platform): the request of an action (a save, a command).</summary>
     public class ActionRequest : BaseRequest
     {
+        /// <summary>Whether the action runs on the platform's common (cross-tenant) tables.</summary>
+        public bool IsCommonRequest { get; set; }
+
         public static ActionRequest FromRequest(BaseRequest request) =>
             new ActionRequest { Identity = request.Identity, Session = request.Session };
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Unibase.Platform.Data
 {
@@ -19,16 +18,30 @@ namespace Unibase.Platform.Data
         public string SessionId { get; set; }
         public bool IsAdmin { get; set; }
         public bool SecDataEnabled { get; set; }
+        public bool IsRestrictedUser { get; set; }
 
-        /// <summary>The user's settings (branchid, companyid, ...); null when the user has none.</summary>
-        public List<Setting> Settings { get; set; }
+        /// <summary>The session settings (branch, company, ...) that the sign-in handlers add; null until
+        /// the first is added.</summary>
+        public Dictionary<string, object> Settings { get; set; }
+
+        public void AddSetting(string name, object value)
+        {
+            Settings ??= new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            Settings[name] = value;
+        }
+
+        /// <summary>The setting under the name (its value as text), or null when it was not added.</summary>
+        public Setting GetSetting(string name) =>
+            Settings != null && Settings.TryGetValue(name, out var value)
+                ? new Setting { SettingName = name, SettingValue = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) }
+                : null;
+
+        /// <summary>The setting as T; a setting not added reads as T's default.</summary>
+        public T GetSetting<T>(string name) =>
+            Settings != null && Settings.TryGetValue(name, out var value) && value != null ? (T)Unibase.Data.Db.ConvertTo(value, typeof(T)) : default;
 
         /// <summary>Runs the OnIdentityCreated handlers for an identity built again (same session).</summary>
         public static void Raise(AppIdentity identity) => OnIdentityCreated?.Invoke(identity);
-
-        /// <summary>The setting under the key (case-insensitive), or null.</summary>
-        public Setting GetSetting(string key) =>
-            Settings?.FirstOrDefault(s => string.Equals(s.SettingKey, key, StringComparison.OrdinalIgnoreCase));
 
         /// <summary>Creates the identity and runs the handlers that the parts hooked at start.</summary>
         public static AppIdentity Create(long userId, long tenantId, string name)

@@ -28,6 +28,14 @@ namespace Unibase.Platform.Data
 
         public void RollbackTransaction() => RollbackTransactionAsync().GetAwaiter().GetResult();
 
+        /// <summary>The request's context (identity and database session) to hand to a new request;
+        /// setting it takes over the given request's identity and session.</summary>
+        public BaseRequest Transaction
+        {
+            get => this;
+            set { if (value != null) { Identity = value.Identity; Session = value.Session; } }
+        }
+
         public ConnectionInfo Connection => new ConnectionInfo { ConnectionString = Db.ConnectionString, Session = Session };
     }
 }

@@ -91,6 +91,13 @@ namespace Unibase.Platform.Data
             return id;
         }
 
+        /// <summary>Deletes the row of the entity type's table whose key is the id.</summary>
+        public Task<ActionResponse> DeleteAsync<T>(BaseRequest request, object id) where T : new()
+        {
+            dynamic probe = new T();
+            return DeleteAsync(request, new EntityOptions { TableName = probe.__TableName, PkColumn = probe.__PkColumn, Id = id });
+        }
+
         public async Task<ActionResponse> DeleteAsync(BaseRequest request, EntityOptions options)
         {
             try

@@ -12,6 +12,13 @@ namespace Unibase.Platform.Data
 
         public SelectRequest(AppIdentity identity) { Identity = identity; }
 
+        /// <summary>A request in the context of another request's Transaction (its identity and database
+        /// session); any other transaction object (or null) gives a request of its own.</summary>
+        public SelectRequest(object transaction)
+        {
+            if (transaction is BaseRequest request) { Identity = request.Identity; Session = request.Session; }
+        }
+
         /// <summary>The role setting (permission) the read runs under.</summary>
         public string RoleSetting { get; set; }
 
@@ -28,7 +35,7 @@ namespace Unibase.Platform.Data
 
         public Exp Filter() => _filter;
 
-        public void Filter(Exp exp) { _filter = exp; }
+        public Exp Filter(Exp exp) { _filter = exp; return _filter; }
 
         public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }
 

@@ -28,6 +28,9 @@ namespace Unibase.Platform.Data
         public static SelectResponse<T> CreateSuccessResponse(string message, T result = default) =>
             new SelectResponse<T> { Message = message, Result = result };
 
+        public static SelectResponse<T> CreateSuccessResponse(string message, T result, long totalRecords) =>
+            new SelectResponse<T> { Message = message, Result = result, TotalRecords = totalRecords };
+
         public static SelectResponse<T> CreateErrorResponse(object code, string message) =>
             new SelectResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
     }

@@ -4,7 +4,7 @@ namespace Unibase.Platform.Data
     public class Setting
     {
         public long SettingId { get; set; }
-        public string SettingKey { get; set; }
+        public string SettingName { get; set; }
         public string SettingValue { get; set; }
     }
 }

@@ -123,7 +123,8 @@ namespace Galmelio.CRM.Publish.Infos.Routes
         public enum Property
         {
             routeaddressid,
-            statusid
+            statusid,
+            RouteIndex
         }
 
         [DebuggerNonUserCode]	

@@ -23,5 +23,14 @@ namespace Unibase.Platform.Apps.Managers
             srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("refstatusid", refStatusId));
             return GetSingleAsync<Stage>(srequest);
         }
+
+        /// <summary>The app's first stage (by index) whose stage status has the given name.</summary>
+        public Task<SelectResponse<Stage>> GetStageByStageStatusAsync(SelectRequest request, long installedAppId, string stageStatusName)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            var statuses = new Unibase.Data.Sql.Select("unibase_stagestatus").Columns("stagestatusid").Where(Exp.EqCaseInSensitive("stagestatusname", stageStatusName));
+            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.In("stagestatusid", statuses));
+            return GetSingleAsync<Stage>(srequest);
+        }
     }
 }

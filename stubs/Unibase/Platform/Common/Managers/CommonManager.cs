@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Common.Infos;
@@ -15,6 +16,27 @@ namespace Unibase.Platform.Common.Managers
             var srequest = SelectRequest.FromRequest(request);
             srequest.Filter(Exp.Eq("tenantid", tenantId));
             return GetSingleAsync<ConnectedTenant>(srequest);
+        }
+
+        /// <summary>The tenants the user (by unibase id) may enter.</summary>
+        public Task<SelectResponse<List<UserTenant>>> GetUserTenantsAsync(SelectRequest request, string unibaseId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("unibaseid", unibaseId));
+            return GetListAsync<UserTenant>(srequest);
+        }
+
+        /// <summary>Adds (key 0) or updates the user's access to a tenant.</summary>
+        public Task<ActionResponse> SaveUserTenantAsync(ActionRequest request, Requests.UserTenant userTenant)
+        {
+            var values = new Dictionary<string, object>
+            {
+                ["tenantid"] = userTenant.TenantId, ["unibaseid"] = userTenant.UnibaseId, ["statusid"] = userTenant.StatusId,
+                ["isdefault"] = userTenant.IsDefault, ["totaltickets"] = userTenant.TotalTickets, ["totalanswered"] = userTenant.TotalAnswered,
+                ["pendingtickets"] = userTenant.PendingTickets, ["autologin"] = userTenant.AutoLogin
+            };
+            var options = new EntityOptions { TableName = "unibasecmn_usertenants", PkColumn = "usertenantid", Id = userTenant.UserTenantId, IsNewEntity = userTenant.UserTenantId == 0, IsIdentity = true };
+            return _repository.SaveAsync(request, options, values);
         }
     }
 }

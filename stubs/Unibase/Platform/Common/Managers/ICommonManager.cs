@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Platform.Common.Infos;
 using Unibase.Platform.Data;
@@ -8,5 +9,7 @@ namespace Unibase.Platform.Common.Managers
     public interface ICommonManager
     {
         Task<SelectResponse<ConnectedTenant>> GetConnectedTenantAsync(SelectRequest request, long tenantId);
+        Task<SelectResponse<List<UserTenant>>> GetUserTenantsAsync(SelectRequest request, string unibaseId);
+        Task<ActionResponse> SaveUserTenantAsync(ActionRequest request, Requests.UserTenant userTenant);
     }
 }

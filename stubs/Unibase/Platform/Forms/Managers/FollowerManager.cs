@@ -38,5 +38,24 @@ namespace Unibase.Platform.Forms.Managers
                 return ActionResponse.CreateErrorResponse("1", ex.Message);
             }
         }
+
+        /// <summary>The followers of the record (by its guid).</summary>
+        public Task<SelectResponse<List<Infos.Follower>>> GetFollowersAsync(SelectRequest request, string refGuid)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Unibase.Data.Expressions.Exp.Eq("refguid", refGuid));
+            return GetListAsync<Infos.Follower>(srequest);
+        }
+
+        /// <summary>Makes the user a follower of the record (RefGuid, else FollowGuid).</summary>
+        public async Task<ActionResponse> AddFollowerAsync(ActionRequest request, Follower follower)
+        {
+            var values = new Dictionary<string, object>
+            {
+                ["followid"] = follower.FollowId, ["refguid"] = follower.RefGuid ?? follower.FollowGuid, ["contactid"] = follower.UserId,
+                ["issystemgenerated"] = follower.IsSystemGenerated, ["installedappid"] = follower.InstalledAppId, ["ismanager"] = follower.IsManager
+            };
+            return await _repository.SaveAsync(request, new EntityOptions { TableName = "unibase_followers", PkColumn = "followerid", IsNewEntity = true, IsIdentity = true }, values);
+        }
     }
 }

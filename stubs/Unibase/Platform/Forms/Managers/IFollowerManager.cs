@@ -8,5 +8,7 @@ namespace Unibase.Platform.Forms.Managers
     public interface IFollowerManager
     {
         Task<ActionResponse> SaveFollowerAsync(ActionRequest request, Follower follower);
+        Task<SelectResponse<System.Collections.Generic.List<Infos.Follower>>> GetFollowersAsync(SelectRequest request, string refGuid);
+        Task<ActionResponse> AddFollowerAsync(ActionRequest request, Follower follower);
     }
 }

@@ -1,7 +1,6 @@
 using Galmelio.CRM.Contacts.Entities;
 using Galmelio.CRM.Contacts.Enums;
 using Galmelio.CRM.Contacts.Managers;
-using Galmelio.CRM.Infos;
 using Galmelio.CRM.Places.Infos;
 using Galmelio.CRM.Places.Requests;
 using Galmelio.CRM.Requests;
@@ -19,8 +18,6 @@ using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Data.Helpers;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Files.Managers;
-using Unibase.Platform.Files.Requests;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Managers;
@@ -28,30 +25,18 @@ using Unibase.Platform.Membership.Managers;
 using Unibase.Platform.Membership.Requests;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
-using Unibase.Platform.Services.Managers;
-using Unibase.Platform.Services.Requests;
-using Unibase.Platform.Tenants.Infos;
-using Unibase.Platform.Tenants.Managers;
-using Unibase.ServiceBase.Managers;
 using User = Unibase.Platform.Membership.Requests.User;
 using Unibase.Platform.Managers;
-using Galmelio.CRM.Activities.Managers;
 using Unibase.Data.Sql;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using System.Data.Common;
 using Galmelio.CRM.Contacts.Infos;
-using Galmelio.CRM.SharedKernel.Helpers;
-using Unibase.Platform.Data.Membership;
 using Unibase.Data.Enums;
 using Unibase.Data.Sorting;
-using Galmelio.CRM.Kernel.Helpers;
 using System.Net;
 using Galmelio.CRM.Places.Entities;
-using Unibase.Helpers.Json_Helper;
-using Unibase.Platform.Data.GPS;
-using Unibase.Platform.Tags.Managers;
-using Galmelio.CRM.Kernel.Utils;
+using Galmelio.CRM.Publish.Infos.Routes;
 using Galmelio.CRM.Leads.Enums;
 
 namespace Galmelio.CRM.Places.Managers
@@ -258,7 +243,7 @@ namespace Galmelio.CRM.Places.Managers
             Exp filter = srequest.Filter();
             filter &= Exp.Eq(Galmelio.CRM.Places.Infos.Address.Property.ContactId.ToString(), ContactId);
             if (!string.IsNullOrEmpty(AddressName))
-                filter &= Exp.EqString(Galmelio.CRM.Places.Infos.Address.Property.AddrName.ToString(), AddressName);
+                filter &= Exp.EqString(Galmelio.CRM.Places.Infos.Address.Property.AddressName.ToString(), AddressName);
             srequest.Filter(filter);
             // Descending id order makes the single result the most recently created match when
             // several addresses share a name.

@@ -1,0 +1,17 @@
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Forms.Infos
+{
+    /// <summary>Stand-in (Unibase platform): a tag that records of a form can carry (table unibasecmn_tags,
+    /// the table the code's own SQL joins).</summary>
+    public class Tag : BaseInfo, IInfo
+    {
+        public long TagId { get; set; }
+        public string TagName { get; set; }
+
+        public string __TableName => "unibasecmn_tags";
+
+        public SortList GetDefaultSort() => new SortList { new Sort("tagid") };
+    }
+}

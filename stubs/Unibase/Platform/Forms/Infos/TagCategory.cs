@@ -1,0 +1,17 @@
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Forms.Infos
+{
+    /// <summary>Stand-in (Unibase platform): a category of tags by its unique id (table unibasecmn_tagcategories).</summary>
+    public class TagCategory : BaseInfo, IInfo
+    {
+        public long TagCategoryId { get; set; }
+        public string CategoryName { get; set; }
+        public string UniqueId { get; set; }
+
+        public string __TableName => "unibasecmn_tagcategories";
+
+        public SortList GetDefaultSort() => new SortList { new Sort("tagcategoryid") };
+    }
+}
