@@ -5,11 +5,11 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_contacts (
 CREATE TABLE IF NOT EXISTS galmeliocrm_contactaddress (
     contactaddressid bigserial PRIMARY KEY, contactid bigint, aliasname varchar(200), addressname varchar(200), addressline1 varchar(500), addressline2 varchar(500),
     addrlatd varchar(50), addrlgtd varchar(50), geotaggeddate timestamp, cityid bigint, zipcode varchar(20), bizcontactid bigint, landmark varchar(200),
-    defaulttransporterid bigint, assignedportalid bigint, gstindetailid bigint, iscashcustomer boolean,
+    defaulttransporterid bigint, assignedportalid bigint, gstindetailid bigint, iscashcustomer boolean, isgpslock boolean DEFAULT false, gpslockeddate timestamp,
     latid varchar(50), lngid varchar(50), ownerid bigint, remoteid varchar(100), sourceid int, ipaddress varchar(50), deviceid varchar(100), installedappid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_routedefinition (
-    routedefinitionid bigserial PRIMARY KEY, routename varchar(200), code varchar(50), employeeid bigint, schedulertypeid int, schedulerdate text, seriesid bigint,
+    routedefinitionid bigserial PRIMARY KEY, routename varchar(200), code varchar(50), employeeid bigint, schedulertypeid int, schedulerdate text, seriesid bigint, inactiveroute boolean,
     latid varchar(50), lngid varchar(50), ownerid bigint, remoteid varchar(100), sourceid int, ipaddress varchar(50), deviceid varchar(100), installedappid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_routeschedule (
@@ -19,7 +19,7 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_routeaddresses (
     routeaddressid bigserial PRIMARY KEY, routeid bigint, contactaddressid bigint, routeindex int,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_changeroutemanagerdefinition (
-    routemanagerdefinitionid bigserial PRIMARY KEY, routemanagerdefinitiontypeid int, olddsrid bigint, newdsrid bigint, fromdate timestamp, todate timestamp, stageid bigint,
+    routemanagerdefinitionid bigserial PRIMARY KEY, routemanagerdefinitiontypeid int, olddsrid bigint, newdsrid bigint, fromdate timestamp, todate timestamp, stageid bigint, issystemlock boolean,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_changeroutemanager (
     routemanagerid bigserial PRIMARY KEY, routemanagerdefinitionid bigint, routemanagerdefinitiontypeid int, routeid bigint, refid bigint, routename varchar(200),
@@ -31,6 +31,15 @@ CREATE TABLE IF NOT EXISTS galmeliogpstracking_trips (
 CREATE TABLE IF NOT EXISTS galmeliogpstracking_triplogs (
     triplogid bigserial PRIMARY KEY, tripid bigint, triplogstatusid int, checkintime timestamp, checkouttime timestamp, imageurl text,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliogpstracking_tripgroups (
+    tripgroupid bigserial PRIMARY KEY, tripgroupstatusid int, startdate timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The places an address joins (Galmelio.CRM.Places.Infos.Address).
+CREATE TABLE IF NOT EXISTS galmeliocrm_countries (countryid bigserial PRIMARY KEY, countryname varchar(100), tenantid bigint, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_states (stateid bigserial PRIMARY KEY, statename varchar(100), statecode varchar(10), countryid bigint, tenantid bigint, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_districts (districtid bigserial PRIMARY KEY, districtname varchar(100), stateid bigint, tenantid bigint, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_cities (cityid bigserial PRIMARY KEY, cityname varchar(100), districtid bigint, tenantid bigint, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_gstindetails (gstindetailid bigserial PRIMARY KEY, gstinno varchar(20), tenantid bigint, statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_routeslog (
     routeslogid bigserial PRIMARY KEY, logtypeid int, routeid bigint, oldvalue text, refid bigint, createdby bigint, createddate timestamp DEFAULT now());
 

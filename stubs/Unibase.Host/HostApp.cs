@@ -87,6 +87,16 @@ namespace Unibase.Host
             builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
             builder.Services.AddControllers().AddApplicationPart(Program);
             var app = builder.Build();
+            app.Use(async (ctx, next) =>
+            {
+                // What an entry point throws comes back as the platform's error response.
+                try { await next(); }
+                catch (Exception ex)
+                {
+                    ctx.Response.StatusCode = 500;
+                    await Write(ctx, ActionResponse.CreateErrorResponse("500", (ex is TargetInvocationException t ? t.InnerException : ex).Message));
+                }
+            });
             app.MapControllers();
             app.MapMethods("/action/{package}/{app}/{module}/{method}", new[] { "POST" }, ctx => Call(ctx, Actions));
             app.MapMethods("/select/{package}/{app}/{module}/{method}", new[] { "GET", "POST" }, ctx => Call(ctx, Selects));

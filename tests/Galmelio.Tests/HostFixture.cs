@@ -34,12 +34,14 @@ namespace Galmelio.Tests
 
         public async Task DisposeAsync() => await _app.DisposeAsync();
 
-        public async Task<JToken> PostAsync(string path, object body = null)
+        /// <summary>Posts as the given user (default 7); ok: false takes an error status too.</summary>
+        public async Task<JToken> PostAsync(string path, object body = null, long? user = null, bool ok = true)
         {
-            var content = new StringContent(body == null ? "" : JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = await Client.PostAsync(path, content);
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new StringContent(body == null ? "" : JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json") };
+            if (user != null) request.Headers.Add("X-User-Id", user.ToString());
+            var response = await Client.SendAsync(request);
             var text = await response.Content.ReadAsStringAsync();
-            Assert.True(response.IsSuccessStatusCode, path + ": " + (int)response.StatusCode + " " + text);
+            Assert.True(!ok || response.IsSuccessStatusCode, path + ": " + (int)response.StatusCode + " " + text);
             return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
         }
 

@@ -669,12 +669,14 @@ namespace Galmelio.CRM.Routes.Managers
         /// Picks a date from DateList for each entry in WeekDays, grouping day numbers by their
         /// position in a seven-day cycle (1, 8, 15, 22, 29 and so on). It then adds a schedule for
         /// that date if the assignee has none on this route. An empty entry is skipped. An entry
-        /// outside 1–31 leaves the previous date in place.
+        /// outside 1–31 leaves the previous date in place. GetDateListAsync keys the week's dates
+        /// by day number; they are keyed here by day name, which the switch reads.
         /// </summary>
         public async Task<ActionResponse<RouteSchedule>> GenerateScheduleDateAsync(Dictionary<string, DateTime> DateList, List<string> WeekDays, ActionRequest request, RouteScheduleRequest model)
         {
             try
             {
+                DateList = DateList.Values.ToDictionary(d => d.DayOfWeek.ToString());
 
                 SelectRequest srequest = SelectRequest.FromRequest(request);
                 ActionRequest arequest = new ActionRequest()

@@ -52,15 +52,19 @@ namespace Unibase.Platform.Data
             }
         }
 
-        /// <summary>Inserts or updates the row named by the options with the given column values.</summary>
+        /// <summary>Inserts or updates the row named by the options with the given column values; gives back the values and the key.</summary>
         public async Task<ActionResponse> SaveAsync(BaseRequest request, EntityOptions options, Dictionary<string, object> values)
         {
             try
             {
                 var row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                 foreach (var v in values ?? new Dictionary<string, object>()) if (!v.Key.StartsWith("__")) row[v.Key] = v.Value;
+                // A new row's key is the database's to give.
+                if (options.IsNewEntity) row.Remove(options.PkColumn);
                 var id = await SaveRowAsync(request, options.TableName, options.PkColumn, options.IsNewEntity ? null : options.Id, row);
-                return new ActionResponse { PkValue = id, Result = id, Message = "Saved" };
+                // The saved values come back with the row's key under "_Id", where the callers read it.
+                row["_Id"] = id;
+                return new ActionResponse { PkValue = id, Result = row, Message = "Saved" };
             }
             catch (Exception ex)
             {
