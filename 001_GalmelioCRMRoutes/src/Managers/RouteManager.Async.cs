@@ -927,6 +927,7 @@ namespace Galmelio.CRM.Routes.Managers
             var dbcon = DependencyConfig.Resolve<IDbContext>();
 
             var exp = request.Filter();
+            // Address's query selects no routeid column, so this filter fails on the database.
             exp &= Exp.Eq(Address.Property.RouteId.ToString(), RouteId);
             request.Filter(exp);
             return await GetListAsync<Address>(request);
