@@ -55,6 +55,8 @@ namespace Unibase.Host
                 c.RegisterType<ISeriesManager, SeriesManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
                 c.RegisterType<IFileHelper, FileHelper>();
+                c.RegisterType<Unibase.Platform.Membership.Managers.IIdentityManager, Unibase.Platform.Membership.Managers.IdentityManager>();
+                c.RegisterType<Unibase.Platform.Themes.Managers.IThemeManager, Unibase.Platform.Themes.Managers.ThemeManager>();
                 c.RegisterType<ITagManager, TagManager>();
                 c.RegisterType<Unibase.Platform.Membership.Managers.IMembershipManager, Unibase.Platform.Membership.Managers.MembershipManager>();
                 c.RegisterType<Unibase.Platform.Common.Managers.ICommonManager, Unibase.Platform.Common.Managers.CommonManager>();

@@ -6,6 +6,16 @@ namespace Unibase.Platform.Membership.Infos
     /// <summary>Stand-in (Unibase platform): a user of the platform (table unibasecmn_users).</summary>
     public class User : BaseInfo, IInfo
     {
+        /// <summary>The count of signed-in users a part gives the platform; a failure's text goes in error.</summary>
+        public delegate SelectResponse UserLoginCountHandler(SelectRequest request, ref string error);
+
+        /// <summary>Raised when the platform asks for the count of signed-in users (licence of users).</summary>
+        public static event UserLoginCountHandler OnUserLoginCount;
+
+        /// <summary>Asks the hooked handler for the count; null when no part hooked one.</summary>
+        public static SelectResponse GetUserLoginCount(SelectRequest request, ref string error) =>
+            OnUserLoginCount?.Invoke(request, ref error);
+
         public long UserId { get; set; }
         public string UserName { get; set; }
         public string UnibaseId { get; set; }

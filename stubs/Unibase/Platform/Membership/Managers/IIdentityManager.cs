@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Membership.Managers
+{
+    /// <summary>Stand-in (Unibase platform): users' roles and sign-ins.</summary>
+    public interface IIdentityManager
+    {
+        Task<SelectResponse<List<UserRole>>> GetUserRolesAsync(SelectRequest request, long userId);
+        Task<SelectResponse<Role>> GetRoleAsync(SelectRequest request, long roleId);
+        Task<SelectResponse<List<UserLogin>>> UserLoginsAsync(SelectRequest request, long userId);
+    }
+}

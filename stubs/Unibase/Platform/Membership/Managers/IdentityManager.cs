@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Unibase.Data.Expressions;
+using Unibase.Platform.Data;
+using Unibase.Platform.Managers;
+
+namespace Unibase.Platform.Membership.Managers
+{
+    /// <summary>Stand-in (Unibase platform): reads unibasecmn_userroles, unibasecmn_roles and unibasecmn_userlogins.</summary>
+    public class IdentityManager : BaseManager, IIdentityManager
+    {
+        /// <summary>The user's roles, within the request's filter and in its sort.</summary>
+        public Task<SelectResponse<List<UserRole>>> GetUserRolesAsync(SelectRequest request, long userId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(request.Filter() & Exp.Eq("userid", userId));
+            if (request.Sort != null) srequest.SortBy(request.Sort);
+            return GetListAsync<UserRole>(srequest);
+        }
+
+        public Task<SelectResponse<Role>> GetRoleAsync(SelectRequest request, long roleId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("roleid", roleId));
+            return GetSingleAsync<Role>(srequest);
+        }
+
+        public Task<SelectResponse<List<UserLogin>>> UserLoginsAsync(SelectRequest request, long userId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("userid", userId));
+            return GetListAsync<UserLogin>(srequest);
+        }
+    }
+}
