@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Unibase.Platform.Data
 {
@@ -14,11 +15,40 @@ namespace Unibase.Platform.Data
         public string Latd { get; set; }
         public string LgId { get; set; }
 
+        public string SessionId { get; set; }
+        public bool IsAdmin { get; set; }
+        public bool SecDataEnabled { get; set; }
+        public bool IsRestrictedUser { get; set; }
+
+        /// <summary>The session settings (branch, company, ...) that the sign-in handlers add; null until
+        /// the first is added.</summary>
+        public Dictionary<string, object> Settings { get; set; }
+
+        public void AddSetting(string name, object value)
+        {
+            Settings ??= new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            Settings[name] = value;
+        }
+
+        /// <summary>The setting under the name (its value as text), or null when it was not added.</summary>
+        public Setting GetSetting(string name) =>
+            Settings != null && Settings.TryGetValue(name, out var value)
+                ? new Setting { SettingName = name, SettingValue = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) }
+                : null;
+
+        /// <summary>The setting as T; a setting not added reads as T's default.</summary>
+        public T GetSetting<T>(string name) =>
+            Settings != null && Settings.TryGetValue(name, out var value) && value != null ? (T)Unibase.Data.Db.ConvertTo(value, typeof(T)) : default;
+
+        /// <summary>Runs the OnIdentityCreated handlers for an identity built again (same session).</summary>
+        public static void Raise(AppIdentity identity) => OnIdentityCreated?.Invoke(identity);
+
         /// <summary>Creates the identity and runs the handlers that the parts hooked at start.</summary>
         public static AppIdentity Create(long userId, long tenantId, string name)
         {
-            var identity = new AppIdentity { UserId = userId, TenantId = tenantId, Name = name };
+            var identity = new AppIdentity { UserId = userId, TenantId = tenantId, Name = name, SessionId = Guid.NewGuid().ToString("N") };
             OnIdentityCreated?.Invoke(identity);
+            Unibase.Security.Principal.IdentityRegistry.Register(identity);
             return identity;
         }
     }

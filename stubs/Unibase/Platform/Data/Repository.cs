@@ -95,6 +95,13 @@ namespace Unibase.Platform.Data
             return id;
         }
 
+        /// <summary>Deletes the row of the entity type's table whose key is the id.</summary>
+        public Task<ActionResponse> DeleteAsync<T>(BaseRequest request, object id) where T : new()
+        {
+            dynamic probe = new T();
+            return DeleteAsync(request, new EntityOptions { TableName = probe.__TableName, PkColumn = probe.__PkColumn, Id = id });
+        }
+
         public async Task<ActionResponse> DeleteAsync(BaseRequest request, EntityOptions options)
         {
             try
@@ -109,6 +116,12 @@ namespace Unibase.Platform.Data
                 return ActionResponse.CreateErrorResponse("1", ex.Message);
             }
         }
+
+        public ActionResponse Execute(BaseRequest request, ISqlInstruction query) =>
+            ExecuteAsync(request, query).GetAwaiter().GetResult();
+
+        public ActionResponse Save(BaseRequest request, EntityOptions options, Dictionary<string, object> values) =>
+            SaveAsync(request, options, values).GetAwaiter().GetResult();
 
         public async Task<ActionResponse> ExecuteAsync(BaseRequest request, ISqlInstruction query)
         {
