@@ -1,7 +1,5 @@
 using System;
 using Unibase.Platform.Data;
-using Unibase.Platform.Db;
-using Unibase.Platform.Entity;
 
 namespace Galmelio.Transact.Providers
 {

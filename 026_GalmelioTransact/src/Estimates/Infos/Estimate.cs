@@ -1,9 +1,7 @@
 using Unibase.Data;
-using Unibase.Data.Db;
 using Unibase.Data.Sql;
 using Unibase.Data.Sorting;
 using Unibase.Data.Expressions;
-using Unibase.Platform.CommonApp.Infos;
 using Unibase.Platform.Data;
 using Unibase.Platform.Series.Infos;
 using System;
@@ -11,9 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Galmelio.Transact.Automation.Infos;
-using Galmelio.CRM.Contacts.Infos;
-using Galmelio.CRM.CRM.Infos;
-using Galmelio.Transact.Catalogs.Infos;
 namespace Galmelio.Transact.Estimates.Infos
 {
 	public class Estimate : BaseInfo, IInfo

@@ -1,14 +1,9 @@
 using System;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Sorting;
-using Unibase.Data.Attributes;
-using Unibase.PlatformEx.DCMS.Declaration;
-using Unibase.Platform.Objects.Processes;
 using Unibase.Data.Expressions;
 using Galmelio.Transact.Inventory.Infos;
-using Ubc.AppFramework.Objects;
 using System.Collections.Generic;
 using Galmelio.Transact.Inventory.Requests;
 

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Galmelio.CRM.Contacts;
-using Galmelio.CRM.MasterData.Infos;
 
 namespace Galmelio.Transact.Estimates.Requests
 {

@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Unibase.Data;
 using Unibase.Platform;
-using Unibase.Platform.Core;
 using Unibase.Platform.Data;
 using Galmelio.Transact.Inventory.Requests;
 using Galmelio.Transact.Inventory.Infos;

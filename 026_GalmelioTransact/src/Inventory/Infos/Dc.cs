@@ -1,18 +1,11 @@
-using Unibase.Data.Constants;
 using Unibase.Data.Enums;
 using Unibase.Platform.Data;
 using Unibase.Data.Sql.Definitions;
-using Unibase.Data.Sql.Functions;
-using Unibase.Data.Conditions;
 using System;
-using System.ComponentModel.DataAnnotations;
 
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
-using Unibase.Data.Sql.Joins;
-using Unibase.Data.Sql.Aggregates;
-using Unibase.Data.Sql.Conditionals;
 
 
 namespace Galmelio.Transact.Inventory.Infos

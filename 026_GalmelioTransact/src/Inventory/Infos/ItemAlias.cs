@@ -1,6 +1,5 @@
 using System;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Data.Sql;

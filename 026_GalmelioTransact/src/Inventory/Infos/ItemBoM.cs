@@ -1,5 +1,4 @@
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using System;
 using System.Data;
 using Unibase.Data;

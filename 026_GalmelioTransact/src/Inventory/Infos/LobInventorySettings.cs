@@ -2,7 +2,6 @@ using Unibase.Data.Sql;
 using Unibase.Data.Sorting;
 using Unibase.Platform.Data;
 using Unibase.Data.Expressions;
-using Unibase.Data.Common;
 
 namespace Galmelio.Transact.Inventory.Infos
 {

@@ -4,10 +4,8 @@ namespace Galmelio.Transact.Inventory.Infos
 	using Unibase.Data;
 	using Unibase.Data.Sql;
 	using Unibase.Data.Expressions;
-	using Unibase.Data.Spatial;
 			using Unibase.Data.Sorting;
 
-	using Galmelio.CRM.Employees.Repositories;
 	
 	public class Operations : BaseInfo, IInfo
 	{

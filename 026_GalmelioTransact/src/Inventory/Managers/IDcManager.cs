@@ -10,7 +10,6 @@ using System.Dynamic;
 using System;
 using Galmelio.Transact.Orders.Infos;
 using Unibase.Platform.Templates.Infos;
-using Galmelio.CRM.Infos;
 #endregion
 
 namespace Galmelio.Transact.Inventory.Managers

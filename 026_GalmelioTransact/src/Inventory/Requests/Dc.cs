@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Unibase.Platform.Core;
 using Unibase.Platform.Data;
 using Galmelio.Transact.Inventory.Requests;
 using Galmelio.Transact.Inventory.Enums;

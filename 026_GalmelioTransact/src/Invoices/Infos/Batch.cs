@@ -6,7 +6,6 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Galmelio.Transact.Invoices.Entities;
-using Galmelio.Transact.Taxation.Entities;
 using Unibase.Platform.Data;
 
 

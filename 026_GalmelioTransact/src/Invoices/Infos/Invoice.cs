@@ -22,6 +22,7 @@ public class Invoice : BaseInfo, IInfo
     public DateTime InvoiceDate { get; set; }
     public DateTime DueDate { get; set; }
     public string StageName { get; set; }
+    public long StageId { get; set; }
     public string StageShortCode { get; set; }
     public string StageColorCode { get; set; }
     public int InvoiceStatusId { get; set; }

@@ -1,14 +1,10 @@
-using Galmelio.Transact.Contacts.Infos;
 using System.Text.Json.Serialization;
 using Unibase.Data;
-using Unibase.Data.CommonProperties;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
-using Unibase.Platform.Core.Common.Constants;
 using Unibase.Platform.Data;
-using static Galmelio.Transact.Contacts.Infos.Contact;
 
 namespace Galmelio.Transact.Invoices.Infos
 {

@@ -6,12 +6,10 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;
 using Unibase.Data;
-using Unibase.Data.CommonProperties;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
-using Unibase.Platform.Core.Common.Constants;
 using Unibase.Platform.Data;
 using static Galmelio.Transact.Invoices.Infos.InvoiceItem;
 

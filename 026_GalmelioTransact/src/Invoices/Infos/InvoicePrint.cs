@@ -5,8 +5,6 @@ using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Enums;
-using Unibase.Platform.Enums;
-using Unibase.Platform.Objects.Enums;
 namespace Galmelio.Transact.Invoices.Infos
 {
 	[Serializable]

@@ -7,7 +7,6 @@ using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 using InventoryInfo = Galmelio.Transact.Inventory.Infos;
-using Transact = Galmelio.Transact.Invoices.Services;
 namespace Galmelio.Transact.Invoices.Infos
 {
     /// <summary>

@@ -5,8 +5,6 @@ using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 using Unibase.Data.Sorting;
 using Unibase.Data.Enums;
-using Unibase.Platform.Utilities;
-using Unibase.Platform.Taskflow;
 using System.ComponentModel.DataAnnotations;
 
 namespace Galmelio.Transact.Invoices.Infos

@@ -1,12 +1,8 @@
-using ContractsServices = Galmelio.Transact.Invoices.Services;
 using Contracts=Galmelio.Transact.Invoices.Requests;
 using Unibase.Platform.Data;
 using Unibase.Data.Sorting;
 using Unibase.Data;
 using Unibase.Data.Enums;
-using Unibase.Platform.Utilities;
-using Unibase.Platform.Taskflow;
-using Unibase.Platform.Access;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using System.ComponentModel.DataAnnotations;

@@ -1,9 +1,7 @@
-using Galmelio.Transact.Invoices.Services;
 using System;
 using Unibase.Data;
 using Unibase.Data.Sorting;
 using Unibase.Platform.Data;
-using Unibase.Platform.Utilities;
 
 namespace Galmelio.Transact.Invoices.Infos
 {

@@ -1,7 +1,6 @@
 using Unibase.Data;
 using Unibase.Data.Sorting;
 using Unibase.Platform.Data;
-using Unibase.Platform.Utilities;
 
 namespace Galmelio.Transact.Invoices.Infos
 {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Core.Helpers.AutoComplete;
-using Unibase.Platform.Common.Infos;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Templates.Infos;

@@ -4,28 +4,13 @@ using System.Collections.Concurrent;
 
 using Unibase.Data;
 using Unibase.Data.Expressions;
-using Unibase.Data.ECM.Expressions;
 using Unibase.Data.Enums;
 using Unibase.Data.Sql;
 using Galmelio.Transact.Invoices.Entities;
 using Galmelio.Transact.Invoices.Enums;
 using Unibase.Platform.Data;
-using Unibase.Platform.Core.Diagnostics;
-using Galmelio.Transact.Data.Sql;
-using Galmelio.CRM.Core.Storage;
-using Galmelio.CRM.Core.Base.Infos;
 using Galmelio.Transact.Taxes.Infos;
-using Galmelio.Transact.TaxationComputes.Requests;
-using Galmelio.Transact.TaxationComputes.Responses;
-using Galmelio.Transact.Taxes.Responses;
 using Galmelio.Transact.Invoices.Infos;
-using Galmelio.Transact.TaxationComputes;
-using Galmelio.CRM.Core.Logic;
-using Galmelio.Transact.Opportunities.Logics;
-using Galmelio.Transact.Data;
-using Galmelio.Transact.Integrations.Requests;
-using Galmelio.CRM.Core;
-using Galmelio.Transact.Taxation.Entities;
 
 namespace Galmelio.Transact.Invoices.Requests
 {

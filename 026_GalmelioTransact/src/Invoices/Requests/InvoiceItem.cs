@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Galmelio.Transact.Invoices.Enums;
 using Unibase.Platform.Data;
 using Galmelio.Transact.Taxes.Infos;
-using Galmelio.Transact.Items.Infos;
 
 namespace Galmelio.Transact.Invoices.Requests
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Unibase.Platform.Data;
-using Galmelio.Transact.Sql;
 
 namespace Galmelio.Transact.Invoices.Requests
 {

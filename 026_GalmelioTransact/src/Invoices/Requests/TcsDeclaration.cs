@@ -1,7 +1,6 @@
 using System;
 using Unibase.Data;
 using Unibase.Platform.Data;
-using Unibase.Platform.Handler;
 
 namespace Galmelio.Transact.Invoices.Requests
 {

@@ -1,17 +1,9 @@
 using Unibase.Data.Sorting;
 using Unibase.Data.Enums;
 using Unibase.Platform.Data;
-using Unibase.Platform.StaticMembers;
 using System.Data.Common;
-using Galmelio.CRM.Modules.Common;
-using Unibase.Platform.BizManagers;
-using Unibase.Platform.Objects.Entities;
 using Unibase.Data;
-using Unibase.Helpers;
-using Unibase.Core.Data.OData;
 using System.Data.SqlClient;
-using Unibase.Data.Parser;
-using Unibase.Data.Entities;
 
 namespace Galmelio.Transact.Modules.Operations
 {

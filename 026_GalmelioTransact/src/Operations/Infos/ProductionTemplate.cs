@@ -1,5 +1,4 @@
 using Unibase.Data.Enums;
-using Unibase.Data.Platform;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;

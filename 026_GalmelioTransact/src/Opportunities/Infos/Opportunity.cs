@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
+using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Series.Infos;
 using Galmelio.Transact.Automation.Infos;

@@ -1,5 +1,6 @@
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
+using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 
 namespace Galmelio.Transact.Opportunities.Infos

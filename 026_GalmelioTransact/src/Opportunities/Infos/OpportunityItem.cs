@@ -1,8 +1,8 @@
 using System;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
+using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
-using Galmelio.CRM.Infos;
 using Galmelio.Transact.Orders.Enums;
 using Galmelio.Transact.Orders.Infos;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Unibase.Platform.Data;
 using Unibase.Data.Sql;
-using Unibase.Platform.Utilities;
 using Galmelio.Transact.Orders.Enums;
 using Galmelio.Transact.Orders.Requests;
 

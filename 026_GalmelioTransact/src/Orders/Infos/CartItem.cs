@@ -3,7 +3,6 @@ using Unibase.Data.Enums;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Transact.Orders.Infos
 {

@@ -4,13 +4,9 @@ using System.Collections.Generic;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
-using Unibase.Platform.Attributes;
-using Unibase.Platform.Configuration;
 using Unibase.Platform.Data;
 using Unibase.Platform.Series.Infos;
-using Unibase.Platform.Objects;
 
-using Galmelio.CRM.Companies.Infos;
 using Galmelio.Transact.Estimates.Infos;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Opportunities.Infos;

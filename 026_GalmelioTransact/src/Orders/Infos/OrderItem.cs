@@ -1,9 +1,8 @@
 using Galmelio.Transact.Inventory.Infos;
+using Galmelio.Transact.Taxes.Infos;
 using System;
 using System.Collections.Generic;
-using Unibase.Data.Entity;
 using Unibase.Data.Expressions;
-using Unibase.Data.Models;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
@@ -234,8 +233,8 @@ namespace Galmelio.Transact.Orders.Infos
                   $"abs(oi.{OrderItem.Property.RowTotal.ToString().ToLower()} - oi.rowdiscount + oi.{OrderItem.Property.TaxTotal.ToString().ToLower()})::numeric(18,{rof.ToString()}) AS rowtotalwithdiscountandtax",
                   $"oi.{OrderItem.Property.ExciseAmount.ToString().ToLower()}::numeric(18,{rof.ToString()}) AS {OrderItem.Property.ExciseAmount.ToString().ToLower()}",
                   "tg." + TaxGroup.Property.TaxGroupName.ToString().ToLower(),
-                  "uom." + UOMDetails.Property.UnitName.ToString().ToLower(),
-                  "uom." + UOMDetails.Property.UnitId.ToString().ToLower(),
+                  "uom." + Uom.Property.UnitName.ToString().ToLower(),
+                  "uom." + Uom.Property.UnitId.ToString().ToLower(),
                   "oi." + OrderItem.Property.TaxTotal.ToString().ToLower(),
                   "oi." + OrderItem.Property.Description.ToString().ToLower(),
                   "o." + Order.Property.OrderNo.ToString().ToLower(),
@@ -345,8 +344,8 @@ namespace Galmelio.Transact.Orders.Infos
                   $"abs(oi.{OrderItem.Property.RowTotal.ToString().ToLower()} - oi.rowdiscount + oi.{OrderItem.Property.TaxTotal.ToString().ToLower()})::numeric(18,{rof.ToString()}) AS rowtotalwithdiscountandtax",
                   $"oi.{OrderItem.Property.ExciseAmount.ToString().ToLower()}::numeric(18,{rof.ToString()}) AS {OrderItem.Property.ExciseAmount.ToString().ToLower()}",
                   "tg." + TaxGroup.Property.TaxGroupName.ToString().ToLower(),
-                  "uom." + UOMDetails.Property.UnitName.ToString().ToLower(),
-                  "uom." + UOMDetails.Property.UnitId.ToString().ToLower(),
+                  "uom." + Uom.Property.UnitName.ToString().ToLower(),
+                  "uom." + Uom.Property.UnitId.ToString().ToLower(),
                   "oi." + OrderItem.Property.TaxTotal.ToString().ToLower(),
                   "oi." + OrderItem.Property.Description.ToString().ToLower(),
                   "o." + Order.Property.OrderNo.ToString().ToLower(),

@@ -1,8 +1,5 @@
-using Unibase.Data.ModelFactory;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Data.Enums;
-using Unibase.Data.Mapper;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Data.Sorting;

@@ -1,15 +1,9 @@
 using System.Threading.Tasks;
 using System.Collections.Generic;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Accessors;
-using Unibase.Platform.DataHelpers;
 using Unibase.Platform.Data;
-using Unibase.Application.Objects;
 using Unibase.Platform.Managers;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Enums;
-using Galmelio.Transact.Orders.Metas;
-using Galmelio.Transact.Orders.Specs;
 using Unibase.Core.Helpers;
 using Unibase.Platform.Templates.Infos;
 
@@ -147,7 +141,7 @@ namespace Galmelio.Transact.Orders.Managers
 		/// </summary>
 		Task<decimal> _GetTotalAsync( SelectRequest srequest, long orderItemId, decimal TotalDiscount, decimal TotalTax, decimal AfterDiscountAmount, decimal CalculatedUnitPrice);
 		Task<decimal> _GetInvoicedQtyAsync( SelectRequest srequest, long OrderId, long ItemId);
-		Task<SelectResponse<List<AutoComplete.Option>>> GetPendingItemsSummaryAsync(SelectRequest request, long Id, string Orderitemids, int Dctype, string term, string authtoken);
+		Task<SelectResponse<List<Unibase.Core.Helpers.AutoComplete.Option>>> GetPendingItemsSummaryAsync(SelectRequest request, long Id, string Orderitemids, int Dctype, string term, string authtoken);
 		Task<SelectResponse<OrderItemSummary>> GetItemPendingQtyAsync(SelectRequest request, long OrderId, long ItemId, int Dctype, long OrderItemId);
 		Task<SelectResponse<List<OrderItem>>> GetNonInvoicedOrderItemsAsync( SelectRequest srequest, long OrderId,string ItemIds);
 		Task<ActionResponse<OrderItem>> _RefreshFocItemsAsync(ActionRequest request, long OrderId);

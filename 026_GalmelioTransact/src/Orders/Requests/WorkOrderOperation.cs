@@ -1,4 +1,3 @@
-using Galmelio.Transact.Manufacturing.Infos;
 using System.Runtime.Serialization;
 using Unibase.Platform.Data;
 

@@ -1,15 +1,13 @@
-using Galmelio.CRM.Companies.Infos;
-using Galmelio.CRM.Contacts.Infos;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Requests;
+using JournalEntry = Galmelio.Transact.Accounting.Infos.JournalEntry;
+using JournalAlloc = Galmelio.Transact.Accounting.Requests.JournalAlloc;
 using Unibase.Platform.Data;
 using Galmelio.Transact.Payments.Infos;
-using Galmelio.Transact.SalesOrders.Requests;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Platform;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Tenants.Infos;
 
 namespace Galmelio.Transact.Payments.Managers
 {

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using Galmelio.Transact.Accounting.Requests;
-using Galmelio.Transact.ARAP.Requests;
 using Galmelio.Transact.Invoices.Requests;
-using Galmelio.Transact.SalesReturns;
 using Unibase.Platform.Data;
 using Galmelio.Transact.Accounting.Infos;
-using Galmelio.Transact.ARAP.Infos;
-using Galmelio.Transact.Runtime.Requests;
 using Galmelio.Transact.Invoices.Infos;
+using JournalEntry = Galmelio.Transact.Accounting.Requests.JournalEntry;
 namespace Galmelio.Transact.Payments.Requests
 {
     /// <summary>

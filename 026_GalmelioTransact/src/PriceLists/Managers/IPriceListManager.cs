@@ -13,8 +13,6 @@ using Unibase.Core.Helpers.AutoComplete;
 using System;
 using System.Data;
 using Galmelio.Transact;
-using Galmelio.Transact.SalesOrders.Requests;
-using Galmelio.Transact.TransactionBatches.Requests;
 
 namespace Galmelio.Transact.PriceLists.Managers
 {

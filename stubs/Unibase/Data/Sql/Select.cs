@@ -20,7 +20,7 @@ namespace Unibase.Data.Sql
         private int? _limit;
 
         public Select() { }
-        public Select(string table) { _from = table; }
+        public Select(string tableName) { _from = tableName; }
         public Select(params string[] columns) { _columns.AddRange(columns); }
 
         public Select From(string table) { _from = table; return this; }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Unibase.Platform.Data
 {
@@ -13,6 +14,26 @@ namespace Unibase.Platform.Data
         public string Name { get; set; }
         public string Latd { get; set; }
         public string LgId { get; set; }
+
+        /// <summary>The session settings (branch, company, roundoff...) that the sign-in handlers add;
+        /// null until the first is added.</summary>
+        public Dictionary<string, object> Settings { get; set; }
+
+        public void AddSetting(string name, object value)
+        {
+            Settings ??= new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            Settings[name] = value;
+        }
+
+        public object GetSetting(string name) =>
+            Settings != null && Settings.TryGetValue(name, out var value) ? value : null;
+
+        /// <summary>The setting as T; a setting not given reads as T's default.</summary>
+        public T GetSetting<T>(string name)
+        {
+            var value = GetSetting(name);
+            return value == null ? default : (T)Unibase.Data.Db.ConvertTo(value, typeof(T));
+        }
 
         /// <summary>Creates the identity and runs the handlers that the parts hooked at start.</summary>
         public static AppIdentity Create(long userId, long tenantId, string name)

@@ -7,6 +7,8 @@ namespace Unibase.Platform.Data
     public class BaseEntity
     {
         public bool __IsNewEntity { get; set; }
+        /// <summary>Whether the database gives the key (identity); else the caller sets it.</summary>
+        public virtual bool __IsIdentity => true;
         public long createdby { get; set; }
         public DateTime createddate { get; set; }
         public long? lastupdatedby { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Unibase.Data.Sql;
 
 namespace Unibase.Platform.Data
@@ -18,5 +19,17 @@ namespace Unibase.Platform.Data
         public enum Property { CreatedBy, CreatedDate, LastUpdatedBy, LastUpdatedDate, TenantId, VersionGuid, StatusId }
 
         public virtual Select GetQuery() => new Select(((IInfo)this).__TableName).AllColumns();
+
+        /// <summary>The query for a request (an Info may shape it by the request's settings).</summary>
+        public virtual Select GetQuery(SelectRequest srequest) => GetQuery();
+
+        /// <summary>The columns of the row that hold users: the creator and the last editor.</summary>
+        public List<UserColumn> GetDefautUserColumns() => new List<UserColumn>
+        {
+            new UserColumn { ColumnName = "CreatedBy", IsEmployee = true },
+            new UserColumn { ColumnName = "LastUpdatedBy", IsEmployee = true }
+        };
+
+        public virtual List<UserColumn> GetUserColumns() => GetDefautUserColumns();
     }
 }

@@ -4,7 +4,7 @@ using Unibase.Data.Sorting;
 namespace Unibase.Platform.Data
 {
     /// <summary>Stand-in (Unibase platform): the request of a read, with its filter, sort and paging.</summary>
-    public class SelectRequest : BaseRequest
+    public class SelectRequest : Request
     {
         private Exp _filter;
 

@@ -1,22 +1,13 @@
 using System;
 using System.Threading.Tasks;
-using Unibase.Consts;
 using Unibase.Core;
-using Unibase.Core.Timelines;
-using Unibase.DataType;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Messages;
-using Unibase.Platform.Osc.Contracts;
-using Unibase.Platform.Osc.Managers;
 using Unibase.Platform.Templates.Infos;
 using Unibase.Platform.Templates.Providers;
-using Unibase.Services;
-using Unibase.Services.CRM.Crm;
 
 using Galmelio.Transact.Estimates.Managers;
-using Galmelio.Transact.Estimates.Repositories;
 
 namespace Galmelio.Extensions.Transact.Providers.TemplateProviders
 {

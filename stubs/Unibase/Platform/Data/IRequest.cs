@@ -1,0 +1,7 @@
+namespace Unibase.Platform.Data
+{
+    /// <summary>Stand-in (Unibase platform): a request object that a form saves.</summary>
+    public interface IRequest
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Unibase.Platform.Data
+{
+    /// <summary>Stand-in (Unibase platform): a request as the Infos see it (the base of the reads).</summary>
+    public class Request : BaseRequest
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Unibase.Platform.Data
+{
+    /// <summary>Stand-in (Unibase platform): a named setting and its value.</summary>
+    public class Setting
+    {
+        public long SettingId { get; set; }
+        public string SettingName { get; set; }
+        public string SettingValue { get; set; }
+    }
+}

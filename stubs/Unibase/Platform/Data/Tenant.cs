@@ -1,0 +1,9 @@
+namespace Unibase.Platform.Data
+{
+    /// <summary>Stand-in (Unibase platform): a tenant.</summary>
+    public class Tenant
+    {
+        public long TenantId { get; set; }
+        public string TenantName { get; set; }
+    }
+}
