@@ -5,16 +5,16 @@ using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
 using Galmelio.Transact.Accounting.Infos;
-using Ellano.Core.Helpers;
-using Ellano.Data;
-using Ellano.Data.Expressions;
-using Ellano.Data.Sql;
-using Ellano.Dependency;
-using Ellano.Platform.Apps.Managers;
-using Ellano.Platform.Data;
-using Ellano.Platform.Forms.Providers;
-using Ellano.Platform.Portability.Infos;
-using Ellano.Platform.Portability.Managers;
+using Unibase.Core.Helpers;
+using Unibase.Data;
+using Unibase.Data.Expressions;
+using Unibase.Data.Sql;
+using Unibase.Dependency;
+using Unibase.Platform.Apps.Managers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Portability.Infos;
+using Unibase.Platform.Portability.Managers;
 
 namespace Galmelio.Transact.Ledgers.ActionProviders
 {
@@ -107,7 +107,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                 filepathid = response["filepathid"];
                 if (filepathid.ToString() != "")
                 {
-                    dynamic files = JsonHelper.DeserializeJson<List<Ellano.Core.Helpers.Files.Requests.File>>(filepathid.ToString());
+                    dynamic files = JsonHelper.DeserializeJson<List<Unibase.Core.Helpers.Files.Requests.File>>(filepathid.ToString());
                     IFileHelper fileHelper = DependencyConfig.Resolve<IFileHelper>();
                     // A list whose first entry has FileId 0 must have at least a second entry,
                     // because the path is always taken from index 1.

@@ -6,18 +6,18 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
-using Ellano.Core.Forms.Actions;
-using Ellano.Core.Helpers;
-using Ellano.Data;
-using Ellano.Data.Enums;
-using Ellano.Data.Expressions;
-using Ellano.Data.Sql;
-using Ellano.Dependency;
-using Ellano.Platform.Core.Forms.Actions;
-using Ellano.Platform.Core.Managers;
-using Ellano.Platform.Data;
-using Ellano.Platform.Forms.Providers;
-using Ellano.Platform.Managers;
+using Unibase.Core.Forms.Actions;
+using Unibase.Core.Helpers;
+using Unibase.Data;
+using Unibase.Data.Enums;
+using Unibase.Data.Expressions;
+using Unibase.Data.Sql;
+using Unibase.Dependency;
+using Unibase.Platform.Core.Forms.Actions;
+using Unibase.Platform.Core.Managers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Managers;
 
 namespace Galmelio.Transact.Ledgers.ActionProviders
 {

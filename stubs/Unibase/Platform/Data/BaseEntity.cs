@@ -9,6 +9,9 @@ namespace Unibase.Platform.Data
         public bool __IsNewEntity { get; set; }
         /// <summary>Whether the database gives the key (identity); else the caller sets it.</summary>
         public virtual bool __IsIdentity => true;
+        /// <summary>The table and key column, for entities that give them by overriding.</summary>
+        public virtual string __TableName => null;
+        public virtual string __PkColumn => null;
         public long createdby { get; set; }
         public DateTime createddate { get; set; }
         public long? lastupdatedby { get; set; }
