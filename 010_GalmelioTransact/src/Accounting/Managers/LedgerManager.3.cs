@@ -20,7 +20,6 @@ using Unibase.Data.Information;
 using Unibase.Data.Values;
 using Galmelio.Transact.Accounting.DataSources.Extensions;
 using Unibase.Core.Utilities;
-using static Unibase.Platform.DataSources.Extensions.DataSourceOperations;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.DataSources.QueryBuilders;
 using Unibase.Common.Services;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Platform.Managers;
-using static Unibase.Platform.Configurations.Configurator;
 using Unibase.Platform.Data;
 using Unibase.Data.Models;
 using Unibase.Data.Sql;

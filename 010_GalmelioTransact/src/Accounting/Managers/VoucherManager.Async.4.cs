@@ -41,7 +41,6 @@ namespace Galmelio.Transact.Accounting.Managers
     using Unibase.Platform.AttachmentLibrary.Requests;
     using Unibase.Platform.AttachmentLibrary.Managers;
     using Galmelio.CRM.Infos;
-    using InvoiceAdvances;
     using Galmelio.Transact.Taxes.Managers;
     using System.Net.Http;
     using Unibase.Platform.Common.Infos;
@@ -51,7 +50,6 @@ namespace Galmelio.Transact.Accounting.Managers
     using Unibase.Platform.Entities;
     using Unibase.Platform.DataSources.Attributes;
     using Galmelio.Transact.Accounting.Entities.Vouchers;
-    using static global::InvoiceAdvances.Constants.InvoiceAdvanceConstants;
     using Journal = Galmelio.Transact.Accounting.Infos.Journal;
     using JournalEntry = Galmelio.Transact.Accounting.Requests.JournalEntry;
 

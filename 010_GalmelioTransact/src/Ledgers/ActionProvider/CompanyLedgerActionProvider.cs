@@ -13,12 +13,10 @@ using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Constants;
 using Unibase.Platform.Data;
-using Unibase.Platform.Extensions;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Services;
 
 namespace Galmelio.Transact.Ledgers.ActionProvider
 {

@@ -14,7 +14,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
         public string ControllerClass => "Galmelio.Transact.Providers.ActionProviders.Ledgers.BalanceSheetPreActionProviders";
         public string FormActionName => "Balance Sheet Pre Action Providers";
         public string Description => $"BalanceSheet PreActionProviders";
-        public Keys.UniqueKey UniqueId => Forms.Actions.BalanceSheetPreAction;
+        public Unibase.Platform.Keys.UniqueKey UniqueId => Galmelio.Transact.Actions.BalanceSheetPreAction;
         /// <summary>
         /// Runs before the save, so returning an error here prevents the row from being written.
         /// </summary>
@@ -71,7 +71,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
             response.PkValue = defaultPKValue;
             return ActionResponse<FormActionResponse>.CreateSuccessResponse("Sucess", response);
         }
-        public List<Keys.UniqueKey> AppliedApps => new() { Forms.Actions.BalanceSheetPreAction };
+        public List<Unibase.Platform.Keys.UniqueKey> AppliedApps => new() { Galmelio.Transact.Actions.BalanceSheetPreAction };
 
     }
 }

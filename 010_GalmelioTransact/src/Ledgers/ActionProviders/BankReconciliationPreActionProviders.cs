@@ -5,7 +5,6 @@ using Galmelio.Sales.Managers;
 using Galmelio.Scope.Infos;
 using Galmelio.Scope.Managers;
 using Galmelio.Transact.Accounting.Infos;
-using Galmelio.Transact.Ledger.Managers;
 using Unibase.Core.Enums;
 using Unibase.Core.Extensions;
 using Unibase.Core.Helpers;
@@ -47,7 +46,6 @@ using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Portability.Services;
 using Unibase.Platform.Security.Infos;
-using Galmelio.Transact.Ledger.Provider.Ledgers.ActionProviders;
 
 using Unibase.Platform.Actions.Managers;
 using Unibase.Platform.Actions.Interfaces;
@@ -61,7 +59,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
 	/// rows into bank reconciliation records, and returns counts, credit and debit totals, the
 	/// column mapping and the file details in Response.Data.
 	/// </summary>
-	public class BankReconciliationPreActionProviders : BaseFormActionProvider, IFormActionProvider
+	public partial class BankReconciliationPreActionProviders : BaseFormActionProvider, IFormActionProvider
 	{
 		public string ControllerClass => "Galmelio.Transact.Providers.ActionProviders.Ledgers.BankReconciliationPreActionProviders";
 		public string FormActionName { get { return "Bank Reconciliation Pre Action Providers"; } }

@@ -8,7 +8,6 @@ using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
-using Unibase.Web;
 
 namespace Galmelio.Transact.Ledgers.ActionProviders
 {

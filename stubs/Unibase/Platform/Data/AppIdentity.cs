@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Unibase.Platform.Data
 {
@@ -15,24 +16,35 @@ namespace Unibase.Platform.Data
         public string Latd { get; set; }
         public string LgId { get; set; }
 
-        /// <summary>The session settings (branch, company, roundoff...) that the sign-in handlers add;
+        /// <summary>The user's settings (branchid, companyid, roundoff...) that the sign-in handlers add;
         /// null until the first is added.</summary>
-        public Dictionary<string, object> Settings { get; set; }
+        public List<Setting> Settings { get; set; }
 
-        public void AddSetting(string name, object value)
+        private Tenant _tenant;
+
+        /// <summary>The tenant of the user (its asset url, when one is set).</summary>
+        public Tenant Tenant
         {
-            Settings ??= new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            Settings[name] = value;
+            get => _tenant ??= new Tenant { TenantId = TenantId };
+            set => _tenant = value;
         }
 
-        public object GetSetting(string name) =>
-            Settings != null && Settings.TryGetValue(name, out var value) ? value : null;
-
-        /// <summary>The setting as T; a setting not given reads as T's default.</summary>
-        public T GetSetting<T>(string name)
+        public void AddSetting(string key, object value)
         {
-            var value = GetSetting(name);
-            return value == null ? default : (T)Unibase.Data.Db.ConvertTo(value, typeof(T));
+            Settings ??= new List<Setting>();
+            Settings.RemoveAll(s => string.Equals(s.SettingKey, key, StringComparison.OrdinalIgnoreCase));
+            Settings.Add(new Setting { SettingKey = key, SettingValue = value?.ToString() });
+        }
+
+        /// <summary>The setting under the key (case-insensitive), or null.</summary>
+        public Setting GetSetting(string key) =>
+            Settings?.FirstOrDefault(s => string.Equals(s.SettingKey, key, StringComparison.OrdinalIgnoreCase));
+
+        /// <summary>The setting's value as T; a setting not given reads as T's default.</summary>
+        public T GetSetting<T>(string key)
+        {
+            var value = GetSetting(key)?.SettingValue;
+            return string.IsNullOrEmpty(value) ? default : (T)Unibase.Data.Db.ConvertTo(value, typeof(T));
         }
 
         /// <summary>Creates the identity and runs the handlers that the parts hooked at start.</summary>

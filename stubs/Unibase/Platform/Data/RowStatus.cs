@@ -1,11 +1,15 @@
 namespace Unibase.Platform.Data
 {
-    /// <summary>Stand-in (Unibase platform): the status of a row (statusid); the code names each
-    /// state in several spellings.</summary>
+    /// <summary>Stand-in (Unibase platform): the statusid of a row (1 active, 2 inactive); the other
+    /// names are the same two values.</summary>
     public enum RowStatus
     {
-        Active = 1, Activated = Active, Enabled = Active,
-        Inactive = 0, Deactivated = Inactive, Disabled = Inactive,
-        Deleted = 2
+        None = 0,
+        Active = 1,
+        Inactive = 2,
+        Activated = Active,
+        Deactivated = Inactive,
+        Enabled = Active,
+        Disabled = Inactive
     }
 }

@@ -5,5 +5,6 @@ namespace Unibase.Platform.Data
     {
         public long TenantId { get; set; }
         public string TenantName { get; set; }
+        public string AssetUrl { get; set; }
     }
 }

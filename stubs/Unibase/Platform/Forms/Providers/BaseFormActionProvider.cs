@@ -1,9 +1,14 @@
+using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 
 namespace Unibase.Platform.Forms.Providers
 {
-    /// <summary>Stand-in (Unibase platform): base of the form action providers, with a manager's data access.</summary>
+    /// <summary>Stand-in (Unibase platform): base of the form action providers, with a manager's data
+    /// access; a provider may give its name, key and action type by overriding.</summary>
     public class BaseFormActionProvider : BaseManager
     {
+        public virtual string Description => null;
+        public virtual UniqueKey UniqueId => null;
+        public virtual int ActionType => 0;
     }
 }

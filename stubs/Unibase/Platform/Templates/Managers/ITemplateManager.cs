@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Unibase.Platform.Data;
+using Unibase.Platform.Templates.Infos;
+
+namespace Unibase.Platform.Templates.Managers
+{
+    /// <summary>Stand-in (Unibase platform): reads the templates of the tenant.</summary>
+    public interface ITemplateManager
+    {
+        Task<SelectResponse<List<Template>>> GetTemplatesAsync(SelectRequest request, string providerName);
+        Task<SelectResponse<Template>> GetTemplateAsync(SelectRequest request, long templateId);
+        Task<SelectResponse<List<CopyItem>>> GetCopyItemsAsync(SelectRequest request, long templateId);
+    }
+}
