@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Unibase.Platform.Data
 {
@@ -42,6 +43,15 @@ namespace Unibase.Platform.Data
 
         /// <summary>Runs the OnIdentityCreated handlers for an identity built again (same session).</summary>
         public static void Raise(AppIdentity identity) => OnIdentityCreated?.Invoke(identity);
+
+        private Tenant _tenant;
+
+        /// <summary>The tenant of the user (its asset url, when one is set).</summary>
+        public Tenant Tenant
+        {
+            get => _tenant ??= new Tenant { TenantId = TenantId };
+            set => _tenant = value;
+        }
 
         /// <summary>Creates the identity and runs the handlers that the parts hooked at start.</summary>
         public static AppIdentity Create(long userId, long tenantId, string name)

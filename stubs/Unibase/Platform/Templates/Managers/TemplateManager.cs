@@ -23,5 +23,12 @@ namespace Unibase.Platform.Templates.Managers
             srequest.Filter(Exp.Eq("templateid", templateId));
             return GetSingleAsync<Template>(srequest);
         }
+
+        public Task<SelectResponse<List<CopyItem>>> GetCopyItemsAsync(SelectRequest request, long templateId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("templateid", templateId));
+            return GetListAsync<CopyItem>(srequest);
+        }
     }
 }
