@@ -197,7 +197,7 @@ namespace Galmelio.CRM.Contacts.Managers
         public Task<SelectResponse> GetContactByDesignationAsync(SelectRequest request, long DesignationId) =>
             throw new NotImplementedException("ContactManager.GetContactByDesignationAsync");
 
-        public Task<SelectResponse<Unibase.Platform.Common.Infos.Tenant>> GetTenantAsync(SelectRequest srequest, long TenantId) =>
+        public Task<SelectResponse<Unibase.Platform.Data.Tenant>> GetTenantAsync(SelectRequest srequest, long TenantId) =>
             throw new NotImplementedException("ContactManager.GetTenantAsync");
 
         public Task<ActionResponse<Infos.SelfDeclaration>> SaveSelfDeclarationAsync(ActionRequest request, Requests.SelfDeclaration requestObject) =>

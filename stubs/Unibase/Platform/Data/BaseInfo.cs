@@ -29,5 +29,7 @@ namespace Unibase.Platform.Data
             new UserColumn { ColumnName = "CreatedBy", IsEmployee = false },
             new UserColumn { ColumnName = "LastUpdatedBy", IsEmployee = false }
         };
+
+        public virtual List<UserColumn> GetUserColumns() => GetDefautUserColumns();
     }
 }

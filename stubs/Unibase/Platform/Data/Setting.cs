@@ -5,6 +5,7 @@ namespace Unibase.Platform.Data
     {
         public long SettingId { get; set; }
         public string SettingName { get; set; }
+        public string SettingKey { get; set; }
         public string SettingValue { get; set; }
     }
 }

@@ -1,4 +1,3 @@
-using Unibase.Platform.Common.Infos;
 using Unibase.Platform.Data;
 
 namespace Unibase.Platform.Tenants.Providers
