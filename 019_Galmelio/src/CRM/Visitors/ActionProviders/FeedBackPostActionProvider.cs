@@ -11,18 +11,12 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Managers.Options;
-using Unibase.Platform.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms;
-using Unibase.Platform.Messaging.Managers;
 using Galmelio.CRM.Visitors.Managers;
 using Unibase.Platform.Templates.Managers;
 using Unibase.Platform.Templates;
-using Unibase.Platform.Object.Managers;
-using Unibase.Platform.Object;
-using Unibase.Helpers.JsonHelper;
 
 namespace CRM.Visitors.ActionProviders
 {

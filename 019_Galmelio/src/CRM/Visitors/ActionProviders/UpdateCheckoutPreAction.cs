@@ -8,7 +8,6 @@ using Unibase.Data.Sql;
 using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Data;
-using Unibase.Hosting;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;

@@ -5,32 +5,19 @@ using System.Data.Common;
 using System.Threading.Tasks;
 using Unibase.Data;
 using Unibase.Data.Sql;
-using Unibase.Data.Models;
-using Unibase.Platform.Objects;
-using Unibase.Exceptions;
 using Unibase.Platform;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Newtonsoft.Json;
-using Unibase.Core.Json;
-using Unibase.Processes.Managers;
-using Unibase.Processes.Entities;
-using Unibase.Platform.Files;
-using Unibase.Platform.UniqueIDGenerator;
-using Unibase.Reporting.Managers;
 using Galmelio.CRM.Visitors.Managers;
-using Unibase.Web;
 using System.Linq;
 using Unibase.Dependency;
 using Unibase.Platform.Forms.Providers;
 using Newtonsoft.Json.Linq;
-using Galmelio.CRM.Managers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Apps.Managers;
 using Galmelio.CRM.Entities;
 using Unibase.Core.Helpers;
-using Unibase.Platform.Utility.Obj;
-using Unibase.Platform.Utility.Conversion;
 
 namespace Galmelio.CRM.Visitors.ActionProviders
 {

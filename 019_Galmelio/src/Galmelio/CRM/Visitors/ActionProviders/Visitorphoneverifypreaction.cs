@@ -9,7 +9,6 @@ using System.Dynamic;
 using Unibase.Platform.Data;
 using Unibase.Data.Sql;
 using Unibase.Data;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Keys;
 
 namespace Galmelio.CRM.Visitors.ActionProviders

@@ -1,18 +1,10 @@
 using System;
-using Unibase.Platform.CachingProviders;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Templates.Providers;
 using System.Threading.Tasks;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Data;
-using Unibase.Platform.SearchFilters;
-using Unibase.Platform.Managers.Admin;
-using Unibase.Platform.Equations;
-using Unibase.Platform.TextHelpers;
-using Unibase.Platform.Log;
-using Unibase.Platform.Files;
 using Unibase.Dependency;
-using Unibase.Platform.Import.Parsers;
 using Galmelio.CRM.Visitors.Managers;
 using Unibase.Platform.Templates.Infos;
 
