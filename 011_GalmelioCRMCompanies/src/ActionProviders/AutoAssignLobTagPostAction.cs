@@ -1,4 +1,3 @@
-using Galmelio.CRM.Companies.Enums;
 using Galmelio.CRM.Companies.Infos;
 using Galmelio.CRM.Companies.Managers;
 using Galmelio.CRM.Contacts.Enums;

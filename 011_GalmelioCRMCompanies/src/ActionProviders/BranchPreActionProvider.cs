@@ -1,9 +1,7 @@
 using Galmelio.CRM.Companies.Infos;
 using Galmelio.CRM.Companies.Managers;
-using static Galmelio.CRM.UniqueNames;
 using Unibase.Data;
 using Unibase.Data.Sql;
-using Unibase.Ensure;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;

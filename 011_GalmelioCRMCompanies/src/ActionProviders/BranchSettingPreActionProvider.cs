@@ -8,7 +8,6 @@ using Unibase.Core.Helpers;
 using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
-using Unibase.Platform.Core.Commands.Schemas;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Managers;

@@ -8,11 +8,8 @@ using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects;
-using IxneTo;
 using Unibase.Platform.Forms.Constants;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Domains.Managers;
 
 namespace Galmelio.CRM.Companies.ActionProviders
 {

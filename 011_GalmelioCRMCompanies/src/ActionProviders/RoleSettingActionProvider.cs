@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Unibase.Core;
 using Unibase.Dependency;
-using Unibase.Helpers;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
@@ -15,8 +14,6 @@ using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
-using Unibase.Platform.ViewDefinations.Extensions;
-using Unibase.Platform.Views.Helpers;
 
 namespace Galmelio.CRM.Companies.ActionProviders
 {
@@ -87,7 +84,7 @@ namespace Galmelio.CRM.Companies.ActionProviders
 
                     long useconidr = Convert.ToInt64(contactinfo.Parameters["contactid"]);
 
-                    var dbcon = DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+                    var dbcon = DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
                     // The role's contactid column receives the contact's userid parameter, not its
                     // contactid.
                     string query = "update unibasepermissions_userroles set contactid=" + useconidrro + " where userroleid=" + userro;

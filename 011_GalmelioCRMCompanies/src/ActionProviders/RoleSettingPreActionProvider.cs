@@ -4,7 +4,6 @@ using System.Data;
 using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Dependency;
-using Unibase.Platform.Core;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Data;
 using Unibase.Data;

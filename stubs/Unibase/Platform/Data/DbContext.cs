@@ -19,6 +19,8 @@ namespace Unibase.Platform.Data
         public int Execute(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
             ExecuteAsync(connection, sql, type, parameters).GetAwaiter().GetResult();
 
+        public Task<int> ExecuteAsync(ConnectionInfo connection, string sql) => Db.ExecuteAsync(connection, sql, null);
+
         public Task<int> ExecuteAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
             Db.ExecuteAsync(connection, Text(sql, type, parameters), parameters);
 

@@ -9,6 +9,7 @@ namespace Unibase.Platform.Data
     /// <summary>Stand-in (Unibase platform): runs SQL text on a connection.</summary>
     public interface IDbContext
     {
+        Task<int> ExecuteAsync(ConnectionInfo connection, string sql);
         int Execute(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
         Task<int> ExecuteAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
         Task<T> ExecuteScalarAsync<T>(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);

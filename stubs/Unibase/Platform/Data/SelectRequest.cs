@@ -35,6 +35,9 @@ namespace Unibase.Platform.Data
 
         public Exp Filter() => _filter;
 
+        /// <summary>The request's filter, paging and sort as one object.</summary>
+        public SelectSettings GetSettings() => new SelectSettings { Filter = _filter, PageIndex = Page, PageSize = Rows, Sort = Sort };
+
         public Exp Filter(Exp exp) { _filter = exp; return _filter; }
 
         public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }

@@ -15,5 +15,20 @@ namespace Unibase.Platform.Apps.Managers
             srequest.Filter(Exp.Eq("uniquename", uniqueName));
             return GetSingleAsync<InstalledApp>(srequest);
         }
+
+        public Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, long installedAppId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId));
+            return GetSingleAsync<InstalledApp>(srequest);
+        }
+
+        /// <summary>The apps installed for the request's tenant.</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<InstalledApp>>> GetInstalledAppsAsync(SelectRequest request)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("tenantid", request.Identity.TenantId));
+            return GetListAsync<InstalledApp>(srequest);
+        }
     }
 }

@@ -8,5 +8,7 @@ namespace Unibase.Platform.Apps.Managers
     public interface IAppManager
     {
         Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, string uniqueName);
+        Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, long installedAppId);
+        Task<SelectResponse<System.Collections.Generic.List<InstalledApp>>> GetInstalledAppsAsync(SelectRequest request);
     }
 }

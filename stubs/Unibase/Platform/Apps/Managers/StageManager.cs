@@ -24,6 +24,16 @@ namespace Unibase.Platform.Apps.Managers
             return GetSingleAsync<Stage>(srequest);
         }
 
+        /// <summary>The app's stages in their order (only the active ones when asked).</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<Stage>>> GetStagesAsync(SelectRequest request, long installedAppId, bool activeOnly = false)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            var exp = Exp.Eq("installedappid", installedAppId);
+            if (activeOnly) exp &= Exp.Eq("statusid", 1);
+            srequest.Filter(exp);
+            return GetListAsync<Stage>(srequest);
+        }
+
         /// <summary>The app's first stage (by index) whose stage status has the given name.</summary>
         public Task<SelectResponse<Stage>> GetStageByStageStatusAsync(SelectRequest request, long installedAppId, string stageStatusName)
         {

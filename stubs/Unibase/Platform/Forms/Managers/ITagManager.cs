@@ -9,6 +9,8 @@ namespace Unibase.Platform.Forms.Managers
     {
         Task<SelectResponse<Tag>> GetTagAsync(SelectRequest request, long tagId);
         Task<SelectResponse<Tag>> GetTagAsync(SelectRequest request, string tagName);
+        Task<SelectResponse<System.Collections.Generic.List<GroupWiseTag>>> GetGroupWiseTagByRefidandTaggroupidAsync(SelectRequest request, long refId, long tagGroupId);
+        Task<ActionResponse> SaveGroupWiseTagAsync(ActionRequest request, long tagGroupId, long refId);
         Task<SelectResponse<System.Collections.Generic.List<TagCategory>>> GetTagCategoryByUniqueIdsAsync(SelectRequest request, string uniqueIds);
         Task<SelectResponse<System.Collections.Generic.List<Tag>>> GetTagsByTagCategoryIdAsync(SelectRequest request, long tagCategoryId);
     }

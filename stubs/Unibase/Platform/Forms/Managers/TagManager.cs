@@ -23,6 +23,21 @@ namespace Unibase.Platform.Forms.Managers
             return GetSingleAsync<Tag>(srequest);
         }
 
+        /// <summary>The tag groups given to the record (refid) in the group.</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<GroupWiseTag>>> GetGroupWiseTagByRefidandTaggroupidAsync(SelectRequest request, long refId, long tagGroupId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("refid", refId) & Exp.Eq("taggroupid", tagGroupId) & Exp.Eq("statusid", 1));
+            return GetListAsync<GroupWiseTag>(srequest);
+        }
+
+        /// <summary>Gives the tag group to the record (refid).</summary>
+        public Task<ActionResponse> SaveGroupWiseTagAsync(ActionRequest request, long tagGroupId, long refId)
+        {
+            var values = new System.Collections.Generic.Dictionary<string, object> { ["taggroupid"] = tagGroupId, ["refid"] = refId };
+            return _repository.SaveAsync(request, new EntityOptions { TableName = "unibasecmn_groupwisetags", PkColumn = "groupwisetagid", IsNewEntity = true, IsIdentity = true }, values);
+        }
+
         /// <summary>The tag categories of the comma-separated unique ids.</summary>
         public Task<SelectResponse<System.Collections.Generic.List<TagCategory>>> GetTagCategoryByUniqueIdsAsync(SelectRequest request, string uniqueIds)
         {
