@@ -4,8 +4,6 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Dynamic;
 
-using Unibase.Platform.Objects;
-using Unibase.Platform.Utilities;
 
 namespace Galmelio.Transact.Payments.Entities
 {

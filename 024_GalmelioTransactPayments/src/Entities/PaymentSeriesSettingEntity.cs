@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Dynamic;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Utilities;
 
 namespace Galmelio.Transact.Payments.Entities
 {
