@@ -1,20 +1,20 @@
-using Ellano.Platform.Data;
-using Ellano.Platform.Forms.Providers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Providers;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
-using Ellano.Platform.Managers;
-using Ellano.Core.Helpers;
-using Ellano.Data.Sql;
-using Ellano.Dependency;
-using Ellano.Forms;
-using Ellano.Data;
-using Ellano.Data.Enums;
+using Unibase.Platform.Managers;
+using Unibase.Core.Helpers;
+using Unibase.Data.Sql;
+using Unibase.Dependency;
+using Unibase.Forms;
+using Unibase.Data;
+using Unibase.Data.Enums;
 using System.Collections;
 using System.Linq;
-using Ellano.Platform.Forms.Requests;
-using Ellano.Data.Expressions;
+using Unibase.Platform.Forms.Requests;
+using Unibase.Data.Expressions;
 using Galmelio.Transact.Orders.Constants;
 
 namespace Galmelio.Transact.Orders.ActionProviders
@@ -47,7 +47,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
             }
         }
 
-        public Ellano.Platform.Keys.UniqueKey UniqueId
+        public Unibase.Platform.Keys.UniqueKey UniqueId
         {
             get
             {
@@ -200,7 +200,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
             response.PkValue = keyValue;
             return ActionResponse<FormActionResponse>.CreateSuccessResponse("OrdersSettings Saved Successfully", response); ;
         }
-        public List<Ellano.Platform.Keys.UniqueKey> AppliedApps => new List<Ellano.Platform.Keys.UniqueKey>();
+        public List<Unibase.Platform.Keys.UniqueKey> AppliedApps => new List<Unibase.Platform.Keys.UniqueKey>();
         #endregion
     }
 }

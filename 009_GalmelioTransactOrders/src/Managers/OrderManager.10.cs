@@ -3,19 +3,19 @@ using Galmelio.Inventory.Items.Managers;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Jsons;
 using Galmelio.Transact.StageFlows.Managers;
-using Ellano.Core.Helpers;
-using Ellano.Core.Jsons;
-using Ellano.Data;
-using Ellano.Data.Expressions;
-using Ellano.Data.Sql;
-using Ellano.Data.Sorting;
-using Ellano.Dependency;
-using Ellano.Helpers.JsonHelper;
-using Ellano.Platform.Apps.Managers;
-using Ellano.Platform.Data;
-using Ellano.Platform.Helpers;
-using Ellano.Platform.Managers;
-using Ellano.Platform.ProcessQueues.Managers;
+using Unibase.Core.Helpers;
+using Unibase.Core.Jsons;
+using Unibase.Data;
+using Unibase.Data.Expressions;
+using Unibase.Data.Sql;
+using Unibase.Data.Sorting;
+using Unibase.Dependency;
+using Unibase.Helpers.JsonHelper;
+using Unibase.Platform.Apps.Managers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Helpers;
+using Unibase.Platform.Managers;
+using Unibase.Platform.ProcessQueues.Managers;
 using Galmelio.Inventory.Products.Managers;
 using Galmelio.Transact.Estimates.Managers;
 using Galmelio.Transact.Commerce.Managers;
@@ -54,7 +54,7 @@ namespace Galmelio.Transact.Orders.Managers
             var InfoList = new SelectResponse<List<OrderItem>>();
 
             // Sort
-            srequest.SortBy(new SortList() { new Sort("itemid", Ellano.Data.Enums.SortOrder.Descending) });
+            srequest.SortBy(new SortList() { new Sort("itemid", Unibase.Data.Enums.SortOrder.Descending) });
 
             SelectOptions options = new SelectOptions()
             {
@@ -108,9 +108,9 @@ namespace Galmelio.Transact.Orders.Managers
             }
             for (int i = 0; i < obj.Count; i++)
             {
-                decimal SuggestedQty = Ellano.Platform.Helpers.RoundHelper.AwayFromZero(srequest, ((obj[i].PackCount * obj[i].PackSize) * obj[i].SuggestedPacks) + (obj[i].Pieces * obj[i].PackSize));
-                decimal RowGrossAmount = Ellano.Platform.Helpers.RoundHelper.AwayFromZero(srequest, Ellano.Platform.Helpers.RoundHelper.AwayFromZero(srequest, (obj[i].UnitPrice)) * SuggestedQty);
-                decimal RowAccessableAmount = Ellano.Platform.Helpers.RoundHelper.AwayFromZero(srequest, Ellano.Platform.Helpers.RoundHelper.AwayFromZero(srequest, (obj[i].UnitPrice)) * SuggestedQty);
+                decimal SuggestedQty = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest, ((obj[i].PackCount * obj[i].PackSize) * obj[i].SuggestedPacks) + (obj[i].Pieces * obj[i].PackSize));
+                decimal RowGrossAmount = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest, Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest, (obj[i].UnitPrice)) * SuggestedQty);
+                decimal RowAccessableAmount = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest, Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest, (obj[i].UnitPrice)) * SuggestedQty);
 
                 if (!string.IsNullOrEmpty(obj[i].UnitName))
                 {
@@ -190,7 +190,7 @@ namespace Galmelio.Transact.Orders.Managers
                 var _values = new Dictionary<string, object>()
             {{ "closedate", DateTime.UtcNow}};
 
-                Update update_result = new Update("galmeliotransact_estimates").Values(_values).Where<Ellano.Data.Expressions.ComparisonExpression>(Exp.Eq("estimateid", EstimateId));
+                Update update_result = new Update("galmeliotransact_estimates").Values(_values).Where<Unibase.Data.Expressions.ComparisonExpression>(Exp.Eq("estimateid", EstimateId));
                 ActionResponse res = await _repository.ExecuteAsync(arequest, update_result);
             }
 

@@ -24,21 +24,21 @@ using Galmelio.Transact.Prices.Infos;
 using Galmelio.Transact.Prices.Managers;
 using Galmelio.Transact.Tax.Infos;
 using Galmelio.Transact.Tax.Managers;
-using Ellano.Core.Helpers.AutoComplete;
-using Ellano.Data.Expressions;
-using Ellano.Dependency;
-using Ellano.Helpers.JsonHelper;
-using Ellano.Helpers.NumberHelper;
-using Ellano.Platform.Apps.Infos;
-using Ellano.Platform.Apps.Managers;
-using Ellano.Platform.Communications.Managers;
-using Ellano.Platform.Communications.Requests;
-using Ellano.Platform.Data;
-using Ellano.Platform.DataSources.Attributes;
-using Ellano.Platform.Entities;
-using Ellano.Platform.Managers;
-using Ellano.Platform.Objects.ExpressionsEx;
-using Task = Ellano.Platform.Communications.Infos.Task;
+using Unibase.Core.Helpers.AutoComplete;
+using Unibase.Data.Expressions;
+using Unibase.Dependency;
+using Unibase.Helpers.JsonHelper;
+using Unibase.Helpers.NumberHelper;
+using Unibase.Platform.Apps.Infos;
+using Unibase.Platform.Apps.Managers;
+using Unibase.Platform.Communications.Managers;
+using Unibase.Platform.Communications.Requests;
+using Unibase.Platform.Data;
+using Unibase.Platform.DataSources.Attributes;
+using Unibase.Platform.Entities;
+using Unibase.Platform.Managers;
+using Unibase.Platform.Objects.ExpressionsEx;
+using Task = Unibase.Platform.Communications.Infos.Task;
 
 namespace Galmelio.Transact.Orders.Managers;
 
@@ -251,9 +251,9 @@ internal partial class OrderManager : BaseManager_Ext, IOrderManager
 				return ActionResponse<List<WorkOrderOperation>>.CreateErrorResponse("1", "Job Card App Not Found");
 			}
 			// If no first stage is found, StageId stays 0 and the task is still saved.
-			SelectResponse<Ellano.Platform.Apps.Infos.Stage> stageInfo = await _stageManager.GetFirstStageAsync(srequest, InstalledAppInfo.Result.InstalledAppId, 1);
+			SelectResponse<Unibase.Platform.Apps.Infos.Stage> stageInfo = await _stageManager.GetFirstStageAsync(srequest, InstalledAppInfo.Result.InstalledAppId, 1);
 			if (stageInfo.Result != null) StageId = stageInfo.Result!.StageId;
-			Ellano.Platform.Communications.Requests.Task task_req = new()
+			Unibase.Platform.Communications.Requests.Task task_req = new()
 			{
 				TaskId = TaskId,
 				FromUserId = srequest.Identity.UserId,

@@ -7,18 +7,18 @@ using Galmelio.Transact.Inventory.Enums;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Orders.Enums;
 using Galmelio.Transact.Orders.Infos;
-using Ellano.Data.Expressions;
-using Ellano.Data.Sql;
-using Ellano.Dependency;
-using Ellano.Platform.Data;
-using Ellano.Platform.Helpers;
-using Ellano.CDN;
-using Ellano.Core.Ecommerce.Carts.Managers;
-using Ellano.Core.Ecommerce.Carts.Requests;
-using Ellano.Platform.DataSources.Attributes;
-using Ellano.Platform.Managers;
-using Ellano.Platform.Managers.Events;
-using Ellano.Platform.Managers.Exceptions;
+using Unibase.Data.Expressions;
+using Unibase.Data.Sql;
+using Unibase.Dependency;
+using Unibase.Platform.Data;
+using Unibase.Platform.Helpers;
+using Unibase.CDN;
+using Unibase.Core.Ecommerce.Carts.Managers;
+using Unibase.Core.Ecommerce.Carts.Requests;
+using Unibase.Platform.DataSources.Attributes;
+using Unibase.Platform.Managers;
+using Unibase.Platform.Managers.Events;
+using Unibase.Platform.Managers.Exceptions;
 using Galmelio.CRM.Employees.Managers;
 using Galmelio.Transact.Orders.Requests;
 
@@ -92,9 +92,9 @@ namespace Galmelio.Transact.Orders.Managers
             // Sorting BranchId in descending order puts a branch-specific row ahead of the
             // branch-0 row. The single returned row therefore prefers the branch's own setting
             // over the line-wide one.
-            srequest.SortBy(new Ellano.Data.Sorting.SortList()
+            srequest.SortBy(new Unibase.Data.Sorting.SortList()
             {
-                new Ellano.Data.Sorting.Sort(LobInventorySettings.Property.BranchId.ToString(), Ellano.Data.Enums.SortOrder.Descending)
+                new Unibase.Data.Sorting.Sort(LobInventorySettings.Property.BranchId.ToString(), Unibase.Data.Enums.SortOrder.Descending)
                 
             }
             );
@@ -146,7 +146,7 @@ namespace Galmelio.Transact.Orders.Managers
                 Sql = select.ToString();
                 // In a payback purchase, DirectDelivery challans carry the claimed stock coming
                 // in, using the in_deliveredqty column.
-                ClaimIn_Qty = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(srequest), Sql, Ellano.Data.Enums.InstructionType.Sql, select.GetParameters(SqlDialect.Default()));
+                ClaimIn_Qty = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(srequest), Sql, Unibase.Data.Enums.InstructionType.Sql, select.GetParameters(SqlDialect.Default()));
                 var ClaimInOutQty_Col = new string[] { "sum(COALESCE(out_deliveredqty, 0::numeric)) as Claimin_outqty" };
                 select = new Select()
                     .From("GalmelioTransact_DcItems dci")
@@ -157,7 +157,7 @@ namespace Galmelio.Transact.Orders.Managers
                 Sql = select.ToString();
                 // Outward challans against this claim record stock sent back out after it came in.
                 // The summary reports this as ClaimIn_DcQty.
-                ClaimInOut_Qty = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(srequest), Sql, Ellano.Data.Enums.InstructionType.Sql, select.GetParameters(SqlDialect.Default()));
+                ClaimInOut_Qty = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(srequest), Sql, Unibase.Data.Enums.InstructionType.Sql, select.GetParameters(SqlDialect.Default()));
                 var OutQty_Col = new string[] { "sum(COALESCE(out_deliveredqty, 0::numeric)) as out_qty" };
                 select = new Select()
                     .From("GalmelioTransact_DcItems dci")
@@ -166,7 +166,7 @@ namespace Galmelio.Transact.Orders.Managers
                     .Where("oi.OrderId", ClaimId).Where("dc.DcTypeId", (long)DcType.DirectOutwards)
                     .Columns(OutQty_Col);
                 Sql = select.ToString();
-                Out_Qty = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(srequest), Sql, Ellano.Data.Enums.InstructionType.Sql, select.GetParameters(SqlDialect.Default()));
+                Out_Qty = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(srequest), Sql, Unibase.Data.Enums.InstructionType.Sql, select.GetParameters(SqlDialect.Default()));
                 // Example: 10 ordered and 6 received through DirectDelivery leaves 4 still to come
                 // in.
                 ClaimIn_PendingQty = Qty - ClaimIn_Qty;
@@ -194,7 +194,7 @@ namespace Galmelio.Transact.Orders.Managers
                 Sql = select.ToString();
                 // In a payback sale, DirectOutwards challans carry the claimed stock going out,
                 // using the out_deliveredqty column.
-                ClaimOut_Qty = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(srequest), Sql, Ellano.Data.Enums.InstructionType.Sql, select.GetParameters(SqlDialect.Default()));
+                ClaimOut_Qty = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(srequest), Sql, Unibase.Data.Enums.InstructionType.Sql, select.GetParameters(SqlDialect.Default()));
                 var ClaimInQty_Col = new string[] { "sum(COALESCE(in_deliveredqty, 0::numeric)) as Claimin_qty" };
                 select = new Select()
                             .From("GalmelioTransact_DcItems dci")
@@ -204,7 +204,7 @@ namespace Galmelio.Transact.Orders.Managers
                 Sql = select.ToString();
                 // DirectDelivery and Inward quantities are both counted as stock returned for this
                 // sale claim.
-                ClaimIn_Qty = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(srequest), Sql, Ellano.Data.Enums.InstructionType.Sql, select.GetParameters(SqlDialect.Default()));
+                ClaimIn_Qty = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(srequest), Sql, Unibase.Data.Enums.InstructionType.Sql, select.GetParameters(SqlDialect.Default()));
                 var InQty_Col = new string[] { "sum(COALESCE(in_deliveredqty, 0::numeric)) as in_qty" };
                 select = new Select()
                             .From("GalmelioTransact_DcItems dci")
@@ -212,7 +212,7 @@ namespace Galmelio.Transact.Orders.Managers
                             .InnerJoin("GalmelioTransact_OrderItems oi", Exp.EqColumns("oi.orderitemid", "dci.orderitemid"))
                             .Where("oi.OrderId", ClaimId).Where("dc.DcTypeId", (long)DcType.Inward).Columns(InQty_Col);
                 Sql = select.ToString();
-                In_Qty = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(srequest), Sql, Ellano.Data.Enums.InstructionType.Sql, select.GetParameters(SqlDialect.Default()));
+                In_Qty = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(srequest), Sql, Unibase.Data.Enums.InstructionType.Sql, select.GetParameters(SqlDialect.Default()));
                 // Example: 10 ordered and 8 sent out through DirectOutwards leaves 2 still to go
                 // out.
                 ClaimOut_PendingQty = Qty - ClaimOut_Qty;

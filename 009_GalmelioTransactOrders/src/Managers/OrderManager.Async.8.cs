@@ -6,16 +6,16 @@ using System.Web;
 using Newtonsoft.Json;
 using System.Data.Common;
 
-using Ellano.Platform;
-using Ellano.Platform.Data;
-using Ellano.Platform.Managers;
-using Ellano.Platform.Objects;
-using Ellano.Platform.Utils.EntitySchema;
-using Ellano.Platform.Branding.Managers;
-using Ellano.Platform.Branding.Infos;
-using Ellano.Platform.Helpers;
+using Unibase.Platform;
+using Unibase.Platform.Data;
+using Unibase.Platform.Managers;
+using Unibase.Platform.Objects;
+using Unibase.Platform.Utils.EntitySchema;
+using Unibase.Platform.Branding.Managers;
+using Unibase.Platform.Branding.Infos;
+using Unibase.Platform.Helpers;
 
-using Ellano.Helpers.NumberHelper;
+using Unibase.Helpers.NumberHelper;
 
 using Galmelio.Paybacks.Infos;
 using Galmelio.Paybacks.Managers;
@@ -200,7 +200,7 @@ namespace Galmelio.Transact.Orders.Managers
                         point = 1;
                     }
 
-                    var schemeManager = Ellano.Dependency.DependencyConfig.Resolve<ISchemeManager>();
+                    var schemeManager = Unibase.Dependency.DependencyConfig.Resolve<ISchemeManager>();
 
                     // The signed difference is passed as is, so the points manager receives
                     // negative values as well as positive ones.

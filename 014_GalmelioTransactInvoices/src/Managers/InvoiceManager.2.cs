@@ -3,8 +3,8 @@ using Galmelio.Transact.Invoices.Requests;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Ellano.Platform.Data;
-using Ellano.Platform.Managers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Managers;
 
 namespace Galmelio.Transact.Invoices.Managers
 {
@@ -16,7 +16,7 @@ namespace Galmelio.Transact.Invoices.Managers
         /// </summary>
         public async Task<SelectResponse<Invoice>> GetInvoiceByGuidAsync(SelectRequest request, string VersionGuid)
         {
-            var exp = Ellano.Data.Expressions.Exp.Eq(Invoice.Property.VersionGuid.ToString(), VersionGuid);
+            var exp = Unibase.Data.Expressions.Exp.Eq(Invoice.Property.VersionGuid.ToString(), VersionGuid);
             request.Filter(exp);
             return await GetSingleAsync<Invoice>(request);
         }
@@ -24,7 +24,7 @@ namespace Galmelio.Transact.Invoices.Managers
         {
             // Uses the same filter pattern as the lookup by VersionGuid, but on RefId, and returns
             // a list because several invoices can share one RefId.
-            var exp = Ellano.Data.Expressions.Exp.Eq(Invoice.Property.RefId.ToString(), RefId);
+            var exp = Unibase.Data.Expressions.Exp.Eq(Invoice.Property.RefId.ToString(), RefId);
             request.Filter(exp);
             return await GetListAsync<Invoice>(request);
         }

@@ -22,21 +22,21 @@ using Galmelio.Transact.Payments.Managers;
 using Galmelio.Transact.Stages.Managers;
 using Galmelio.Transact.Tags.Managers;
 using Galmelio.Transact.Tickets.Managers;
-using Ellano.Core.Managers;
-using Ellano.Data.Expressions;
-using Ellano.Data.Models;
-using Ellano.Data.QT.Models;
-using Ellano.Data.Sorting;
-using Ellano.Data.Sql;
-using Ellano.Data.SqlClient;
-using Ellano.Dependency;
-using Ellano.Helpers;
-using Ellano.Platform.Coms.Managers;
-using Ellano.Platform.Data;
-using Ellano.Platform.Managers;
-using Ellano.Platform.Tenants.Managers;
-using Ellano.Remote.Service.Transactions.Managers;
-using Ellano.Services;
+using Unibase.Core.Managers;
+using Unibase.Data.Expressions;
+using Unibase.Data.Models;
+using Unibase.Data.QT.Models;
+using Unibase.Data.Sorting;
+using Unibase.Data.Sql;
+using Unibase.Data.SqlClient;
+using Unibase.Dependency;
+using Unibase.Helpers;
+using Unibase.Platform.Coms.Managers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Managers;
+using Unibase.Platform.Tenants.Managers;
+using Unibase.Remote.Service.Transactions.Managers;
+using Unibase.Services;
 
 namespace Galmelio.Transact.Invoices.Managers
 {
@@ -169,7 +169,7 @@ namespace Galmelio.Transact.Invoices.Managers
             // end because saved allocations are appended after the loop.
             var sl = new SortList
             {
-                new Sort(Accounting.Infos.JournalAlloc.Property.JournalDate.ToString(),Ellano.Data.Enums.SortOrder.ASC)
+                new Sort(Accounting.Infos.JournalAlloc.Property.JournalDate.ToString(),Unibase.Data.Enums.SortOrder.ASC)
             };
 
             var SRequest = new SelectRequest() { Identity = srequest.Identity };

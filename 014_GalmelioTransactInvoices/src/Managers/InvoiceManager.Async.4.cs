@@ -1,18 +1,18 @@
-using Ellano.Platform.DataSources.Attributes;
-using Ellano.Platform.Data;
+using Unibase.Platform.DataSources.Attributes;
+using Unibase.Platform.Data;
 using System.Threading.Tasks;
 using System.Net.Http;
 using System.Collections.Generic;
 using System;
 using System.Linq;
 using System.Data.Common;
-using Ellano.Data.Sql;
-using Ellano.Data.Expressions;
-using Ellano.Platform.Helpers;
-using Ellano.Core.Helpers.AutoComplete;
-using Ellano.Platform.Services;
+using Unibase.Data.Sql;
+using Unibase.Data.Expressions;
+using Unibase.Platform.Helpers;
+using Unibase.Core.Helpers.AutoComplete;
+using Unibase.Platform.Services;
 using Galmelio.CRM.Contacts.Managers;
-using Ellano.Platform.Backgrounds;
+using Unibase.Platform.Backgrounds;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.CRM.Tenants.Managers;
@@ -24,8 +24,8 @@ using Galmelio.CRM.Tenants.Infos;
 using Galmelio.CRM.Contacts.Constants;
 using Galmelio.CRM.Tenants.Constants;
 using Galmelio.CRM.LOBs.Constants;
-using Ellano.Core.Helpers;
-using Ellano.Dependency;
+using Unibase.Core.Helpers;
+using Unibase.Dependency;
 
 
 
@@ -40,11 +40,11 @@ using Galmelio.Transact.Orders.Entities;
 using Galmelio.CRM.UserActivities.Constants;
 
 
-using Ellano.Platform.Types;
-using Ellano.Platform.Managers;
+using Unibase.Platform.Types;
+using Unibase.Platform.Managers;
 
 using Galmelio.Transact.Inventory.Constants;
-using Ellano.Data.Mapper;
+using Unibase.Data.Mapper;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Invoices.Interfaces;
 using Galmelio.Transact.Invoices.Managers;
@@ -218,7 +218,7 @@ namespace Galmelio.Transact.Invoices.Managers
             dict.Add("additionaldiscountvalue", RoundHelper.AwayFromZero(srequest, addlDiscount));
             // Writes straight to the invoices table, so any logic tied to saving an invoice entity
             // does not run for these columns.
-            var p = new Ellano.Data.Sql.Update("GalmelioTransact_Invoices").Values(dict).Where(Exp.Eq("Invoiceid", InvoiceId));
+            var p = new Unibase.Data.Sql.Update("GalmelioTransact_Invoices").Values(dict).Where(Exp.Eq("Invoiceid", InvoiceId));
 
             var res = await _repository.ExecuteAsync(request, p);
 
@@ -258,7 +258,7 @@ namespace Galmelio.Transact.Invoices.Managers
               
                 var connection = GetConnectionAsync(request);
 
-                await _dbContext.ExecuteAsync(connection, sql, Ellano.Data.Enums.InstructionType.Text, null);
+                await _dbContext.ExecuteAsync(connection, sql, Unibase.Data.Enums.InstructionType.Text, null);
             }
             catch(Exception ex)
             {
@@ -317,7 +317,7 @@ namespace Galmelio.Transact.Invoices.Managers
             dict.Add("salespersonid", salespersonid);
             dict.Add("lastupdateddate", DateTime.UtcNow);
 
-            var update = new Ellano.Data.Sql.Update("GalmelioTransact_Invoices").Values(dict).Where(Exp.Eq("Invoiceid", invoiceid));
+            var update = new Unibase.Data.Sql.Update("GalmelioTransact_Invoices").Values(dict).Where(Exp.Eq("Invoiceid", invoiceid));
             var res = await _repository.ExecuteAsync(request, update);
             // The message chosen for an EXECUTED status reads "Not Updated", and every other
             // status falls through to "Updated Successfully"; callers get a success response on

@@ -6,13 +6,13 @@ using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Orders.Enums;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Taxes.Enums;
-using Ellano.Data.Expressions;
-using Ellano.Dependency;
-using Ellano.Platform.Data;
-using Ellano.Platform.DataSources.Attributes;
-using Ellano.Platform.Managers;
-using Ellano.Platform.Objects;
-using Ellano.Platform.Utilities;
+using Unibase.Data.Expressions;
+using Unibase.Dependency;
+using Unibase.Platform.Data;
+using Unibase.Platform.DataSources.Attributes;
+using Unibase.Platform.Managers;
+using Unibase.Platform.Objects;
+using Unibase.Platform.Utilities;
 
 namespace Galmelio.Transact.Inventory.Managers
 {

@@ -6,27 +6,27 @@ using System.Threading.Tasks;
 using System.Collections;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Accounting.Requests;
-using Ellano.Platform.Forms.Providers;
-using Ellano.Platform.Forms.Requests;
-using Ellano.Platform.Keys;
-using Ellano.Data.Expressions;
-using Ellano.Platform.Object.Managers;
-using Ellano.Platform.Data;
-using Ellano.Platform.Onboards.Managers;
-using Ellano.Platform.Logger;
-using Ellano.Platform.Managers;
+using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Forms.Requests;
+using Unibase.Platform.Keys;
+using Unibase.Data.Expressions;
+using Unibase.Platform.Object.Managers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Onboards.Managers;
+using Unibase.Platform.Logger;
+using Unibase.Platform.Managers;
 using Galmelio.Transact.Base;
 using Galmelio.Transact.Payments.Managers;
 using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Payments.Enums;
-using Ellano.Core.Helpers;
+using Unibase.Core.Helpers;
 using Galmelio.Transact.Payments.Infos;
-using Ellano.Platform.Series.Managers;
-using Ellano.Platform.Series.Requests;
+using Unibase.Platform.Series.Managers;
+using Unibase.Platform.Series.Requests;
 using Galmelio.Transact.Wallets.Managers;
-using Ellano.Platform.Helpers;
-using Ellano.Costing.Products.Managers;
-using Ellano.Platform.Objects.Managers;
+using Unibase.Platform.Helpers;
+using Unibase.Costing.Products.Managers;
+using Unibase.Platform.Objects.Managers;
 using Galmelio.Transact.Accounting.Entities;
 
 
@@ -56,9 +56,9 @@ namespace Galmelio.Transact.Payments.ActionProviders
             try
             {
                 var srequest = SelectRequest.FromRequest(request);
-                var voucherManager = Ellano.Dependency.DependencyConfig.Resolve<IVoucherManager>();
-                var paymentManager = Ellano.Dependency.DependencyConfig.Resolve<IPaymentManager>();
-                var seriesManager = Ellano.Dependency.DependencyConfig.Resolve<ISeriesManager>();
+                var voucherManager = Unibase.Dependency.DependencyConfig.Resolve<IVoucherManager>();
+                var paymentManager = Unibase.Dependency.DependencyConfig.Resolve<IPaymentManager>();
+                var seriesManager = Unibase.Dependency.DependencyConfig.Resolve<ISeriesManager>();
 
                 var dictObj = obj as IDictionary<string, object>;
 
@@ -500,7 +500,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         {
 
 
-                            var walletManager = Ellano.Dependency.DependencyConfig.Resolve<IWalletManager>();
+                            var walletManager = Unibase.Dependency.DependencyConfig.Resolve<IWalletManager>();
 
                             var couponsubmissions = requestObj["couponsubmission"];
                             var refAllocNo = Convert.ChangeType(requestObj["refallocrefno"].ToString(), typeof(string)).ToString();
