@@ -20,7 +20,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
     /// Pre-save check for branch-setting forms. Any one clash returns an error and the save stops.
     /// Otherwise the request object goes back, possibly with a new "updateguid" added.
     /// </summary>
-    public class OrderSettingsPreActionProvider : BaseFormActionProvider, IFormActionProvider
+    public partial class OrderSettingsPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
         public async Task<ActionResponse<FormActionResponse>> ActionExecute(ProviderObject providerObject, Request request)
         {

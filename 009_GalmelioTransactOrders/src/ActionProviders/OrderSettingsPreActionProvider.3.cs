@@ -50,7 +50,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
     /// come back as a success response whose alert type is Failed, so callers must read AlertType
     /// rather than the response status.
     /// </summary>
-    public class OrderSettingsPreActionProvider : BaseFormActionProvider, IFormActionProvider
+    public partial class OrderSettingsPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
         public new async Task<ActionResponse<FormActionResponse>> ExecuteAync(ActionRequest request, FormActionObj obj)
         {

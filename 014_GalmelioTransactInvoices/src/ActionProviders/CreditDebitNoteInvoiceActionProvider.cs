@@ -64,7 +64,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
     /// Form action that builds a credit or debit note invoice from a sales order, using the
     /// submitted invoice values and the order's own organization, contact and line of business.
     /// </summary>
-    public class CreditDebitNoteInvoiceActionProvider:BaseFormActionProvider,IFormActionProvider
+    public partial class CreditDebitNoteInvoiceActionProvider:BaseFormActionProvider,IFormActionProvider
     {
         public String ControllerClass => "Galmelio.Transact.Providers.ActionProviders.Invoices.CreditDebitNoteInvoiceActionProvider";
 
