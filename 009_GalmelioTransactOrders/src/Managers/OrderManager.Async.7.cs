@@ -21,6 +21,7 @@ using static Galmelio.Transact.Estimates.Schema;
 
 namespace Galmelio.Transact.Orders.Managers
 {
+	using Constants = Galmelio.Transact.Estimates.Schema.Constants;
 	internal partial class OrderManager : BaseManager_Ext, IOrderManager
 	{
 		#region public methods

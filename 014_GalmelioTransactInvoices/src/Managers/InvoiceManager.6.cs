@@ -218,7 +218,7 @@ namespace Galmelio.Transact.Invoices.Managers
             return ol;
         }
 
-        [SelectMethod(ApiName = "AutoPendingEBItemsForInvoicebyInvoiceId", AppName = AppConstants.transact, Description = "AutoPendingEBItemsForInvoicebyInvoiceId", UniqueName = UniqueNames.galmelio_transact_invoices_AutoPendingEBItemsForInvoicebyInvoiceId, MethodName = InvoiceAction.Misc.AutoPendingEBItemsForInvoicebyInvoiceId, ModuleName = ModuleConstants.Misc.Invoices, PackageName = PackageConstants.core, ParamName1 = Invoices.Infos.InvoiceItem.Property.InvoiceId, ParamName2 = Orders.Constants.OrderItemConstants.Property.ItemIds, ParamName3 = EBConstants.Property.Term, ParamName4 = EBConstants.Property.AuthToken)]
+        [SelectMethod(ApiName = "AutoPendingEBItemsForInvoicebyInvoiceId", AppName = AppConstants.transact, Description = "AutoPendingEBItemsForInvoicebyInvoiceId", UniqueName = UniqueNames.galmelio_transact_invoices_AutoPendingEBItemsForInvoicebyInvoiceId, MethodName = InvoiceAction.Misc.AutoPendingEBItemsForInvoicebyInvoiceId, ModuleName = ModuleConstants.Misc.Invoices, PackageName = PackageConstants.core, ParamName1 = nameof(Invoices.Infos.InvoiceItem.Property.InvoiceId), ParamName2 = Orders.Constants.OrderItemConstants.Property.ItemIds, ParamName3 = EBConstants.Property.Term, ParamName4 = EBConstants.Property.AuthToken)]
         public async Task<SelectResponse<List<Option>>> AutoPendingEBItemsForInvoicebyInvoiceIdAsync(SelectRequest srequest, long InvoiceId, string ItemIds, string term, string authToken)
         {
 
