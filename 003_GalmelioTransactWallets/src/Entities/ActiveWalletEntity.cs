@@ -1,10 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using Unibase.Entities;
 using Unibase.Platform.Data;
 
 namespace Galmelio.Transact.Wallets.Entities;
-using Unibase.Platform.Objects;
 
 /// <summary>
 /// Maps to the active wallets table; the table name here must match __TableName below, since both

@@ -1,10 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using Unibase.Entities;
 using Unibase.Platform.Data;
 
 namespace Galmelio.Transact.Wallets.Entities;
-using Unibase.Platform.Objects;
 
 /// <summary>
 /// Table name must stay in step with __TableName below; both name the wallets table.

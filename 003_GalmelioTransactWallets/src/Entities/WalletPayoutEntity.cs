@@ -1,10 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using Unibase.Entities;
 using Unibase.Platform.Data;
 
 namespace Galmelio.Transact.Wallets.Entities;
-using Unibase.Platform.Objects;
 
 /// <summary>
 /// Table name is repeated in __TableName and both must change together.

@@ -1,10 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using Unibase.Entities;
 using Unibase.Platform.Data;
 
 namespace Galmelio.Transact.Wallets.Entities;
-using Unibase.Platform.Objects;
 
 /// <summary>
 /// The table name is singular, unlike the other wallet tables; __TableName repeats it and must

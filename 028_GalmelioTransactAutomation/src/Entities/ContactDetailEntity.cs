@@ -1,5 +1,4 @@
 using System;
-using Galmelio.CRM.Entities;
 using Unibase.Platform;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Data.Sql;
 using Unibase.Data.Sorting;
 using Unibase.Platform.Forms.Infos;
-using Unibase.Data.Attributes;
 
 namespace Galmelio.Transact.Automation.Infos
 {  /// <detail>

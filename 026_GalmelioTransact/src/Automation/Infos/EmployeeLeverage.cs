@@ -1,8 +1,6 @@
-using Unibase.Platform.Objects;
 using Unibase.Platform.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Sorting;
-using Unibase.Data.Attributes;
 
 namespace Galmelio.Transact.Automation.Infos
 {

@@ -1,5 +1,4 @@
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Data.Sql;
 using Unibase.Data.Sorting;
 using Unibase.Platform.Forms.Infos;

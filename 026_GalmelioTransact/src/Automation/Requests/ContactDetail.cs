@@ -1,8 +1,5 @@
 using System;
-using Ubc.AppFramework.Base;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Objects.Processes;
 
 namespace Galmelio.Transact.Automation.Requests
 {

@@ -2,7 +2,6 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Galmelio.CRM.Contacts;
 using System;
 
 namespace Galmelio.Transact.Expenses.Infos

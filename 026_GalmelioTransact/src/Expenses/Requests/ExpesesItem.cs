@@ -3,7 +3,6 @@ using System;
 
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Galmelio.CRM.Contacts;
 
 namespace Galmelio.Transact.Expenses.Requests
 {

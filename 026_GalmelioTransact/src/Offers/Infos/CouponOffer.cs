@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Unibase.Data.Expressions;
-using Unibase.Data.Platform;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Entities;
 
 namespace Galmelio.Transact.Offers.Infos
 {
-    public class CouponOffer : BaseInfo, IInfo
+    public class CouponOffer : BaseInfo
     {
         public long OfferId { get; set; }
         public string OfferName { get; set; }

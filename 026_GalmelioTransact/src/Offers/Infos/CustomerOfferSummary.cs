@@ -1,4 +1,3 @@
-using Unibase.Data.Platform;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 using Unibase.Data.Expressions;

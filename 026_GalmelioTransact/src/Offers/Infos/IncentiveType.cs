@@ -1,6 +1,5 @@
 using System;
 using Unibase.Data.Enums;
-using Unibase.Data.Platform;
 using Unibase.Data.Sorting;
 using Unibase.Platform.Data;
 

@@ -1,7 +1,6 @@
 using System;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
-using Unibase.Data.Platform;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;

@@ -1,10 +1,8 @@
 using System;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
-using Unibase.Data.Platform;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Entities;
 
 namespace Galmelio.Transact.Offers.Infos
 {

@@ -5,7 +5,6 @@ using Unibase.Platform.Data;
 using Unibase.Data.Expressions;
 
 using Unibase.Data;
-using Unibase.Data.Utility;
 using Unibase.Data.Sql;
 using Unibase.Data.Sorting;
 using Unibase.Data.Enums;

@@ -5,10 +5,7 @@ using Unibase.Platform.Data;
 
 using Unibase.Data;
 using Unibase.Data.Sql;
-using Unibase.Data.Extension;
-using Unibase.Data.QueryBuilder;
 
-using Unibase.Data.Utility;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Enums;

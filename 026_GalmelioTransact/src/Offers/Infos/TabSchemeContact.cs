@@ -1,7 +1,6 @@
 using Unibase.Data;
 using Unibase.Platform.Data;
 using Unibase.Data;
-using Unibase.Data.Utility;
 using Unibase.Data.Sql;
 
 using Unibase.Data.Sorting;

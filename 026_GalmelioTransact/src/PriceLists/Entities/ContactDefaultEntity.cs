@@ -1,4 +1,3 @@
-using Unibase.Data.Entity;
 using Unibase.Data.Sql;
 using System;
 using System.ComponentModel.DataAnnotations;

@@ -6,7 +6,6 @@ namespace Galmelio.Transact.Taxes.Infos
     using System;
     using System.Collections.Generic;
     using Unibase.Data.Expressions;
-    using Unibase.Data.Fetching;
     using Unibase.Data.Schema;
     using Unibase.Data.Sorting;
     using Unibase.Data.Sql;

@@ -1,9 +1,7 @@
 using System;
-using Unibase.Data.Fetching;
 using Unibase.Data.Schema;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
-using Unibase.Platform.Core;
 using Unibase.Platform.Data;
 using Unibase.Data.Expressions;
 using Galmelio.CRM;

@@ -1,11 +1,9 @@
 using System;
 using Unibase.Data.Expressions;
-using Unibase.Data.Fetching;
 using Unibase.Data.Schema;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Data.Enums;
-using Unibase.Platform.Core;
 using Unibase.Platform.Data;
 
 namespace Galmelio.Transact.Taxes.Infos

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Unibase.Data.Schema;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
-using Unibase.Data.Fetching;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Galmelio.Transact.Invoices.Enums;

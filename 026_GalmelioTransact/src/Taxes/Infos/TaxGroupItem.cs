@@ -1,14 +1,10 @@
 using System;
 using Unibase.Data.Sql;
 using Unibase.Data.Schema;
-using Unibase.Data.Fetching;
 using Unibase.Data.Expressions;
-using Unibase.Platform.Entry;
 using Unibase.Data.Sorting;
 using Unibase.Data.Enums;
 using Unibase.Platform.Data;
-using Unibase.Protocol;
-using Unibase.Platform.Core;
 
 namespace Galmelio.Transact.Taxes.Infos
 {

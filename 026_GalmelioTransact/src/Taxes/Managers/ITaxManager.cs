@@ -3,27 +3,12 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Platform;
 using Unibase.Platform.Managers;
-using Galmelio.CRM.Companies.Managers;
-using Galmelio.CRM.Contacts.Managers;
-using Galmelio.CRM.Products.Managers;
-using Galmelio.Transact.Accounting.Managers;
-using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Invoices.Enums;
-using Galmelio.Transact.Invoices.Managers;
 using Galmelio.Transact.Taxes.Enums;
 using Galmelio.Transact.Taxes.Infos;
-using Galmelio.Transact.Taxes.Requests;
 using System;
-using Galmelio.Transact.Accounting.Infos;
 using Unibase.Core.Helpers.AutoComplete;
-using Galmelio.CRM.Companies.Infos;
-using Unibase.Core.Managers.Twilio.Requests;
-using Galmelio.CRM.Programs.Managers;
 using Galmelio.Transact.Automation.Managers;
-using Galmelio.Transact.Invoices.Infos;
-using Unibase.Platform.Tenants.Managers;
-using Galmelio.Transact.SalesOrders.Requests;
-using Galmelio.Transact.TransactionBatches.Requests;
 
 namespace Galmelio.Transact.Taxes.Managers
 {

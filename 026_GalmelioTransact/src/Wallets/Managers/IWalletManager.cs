@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Ellano.Platform.Data;
-using Ellano.Platform.Managers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Managers;
 using Galmelio.Transact.Wallets.Infos;
 
 namespace Galmelio.Transact.Wallets.Managers

@@ -17,6 +17,13 @@ namespace Unibase.Platform.Data
 
         public enum Property { CreatedBy, CreatedDate, LastUpdatedBy, LastUpdatedDate, TenantId, VersionGuid, StatusId }
 
+        /// <summary>The columns of every Info that hold a user: who created and who last changed the row.</summary>
+        public System.Collections.Generic.List<UserColumn> GetDefautUserColumns() => new System.Collections.Generic.List<UserColumn>
+        {
+            new UserColumn { ColumnName = "createdby", IsEmployee = true },
+            new UserColumn { ColumnName = "lastupdatedby", IsEmployee = true },
+        };
+
         public virtual Select GetQuery() => new Select(((IInfo)this).__TableName).AllColumns();
     }
 }

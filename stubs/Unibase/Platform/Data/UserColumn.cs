@@ -1,0 +1,10 @@
+namespace Unibase.Platform.Data
+{
+    /// <summary>Stand-in (Unibase platform): a column of an Info that holds a user id, and whether that
+    /// user is an employee.</summary>
+    public class UserColumn
+    {
+        public string ColumnName { get; set; }
+        public bool IsEmployee { get; set; }
+    }
+}
