@@ -4,7 +4,6 @@ using Unibase.Data.Sorting;
 using Unibase.Data.Enums;
 using System;
 using System.Collections.Generic;
-using Unibase.Data.Columns;
 using Unibase.Data.Expressions;
 
 namespace Galmelio.Transact.Accounting.Infos

@@ -5,7 +5,6 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Enums;
 using Unibase.Data.Sorting;
 using System.ComponentModel.DataAnnotations;
-using Unibase.Platform.Base.Enums;
 using Galmelio.Transact.Accounting.Enums;
 
 namespace Galmelio.Transact.Accounting.Infos

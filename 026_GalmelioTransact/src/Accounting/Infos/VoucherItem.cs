@@ -2,7 +2,6 @@ namespace Galmelio.Transact.Accounting.Infos
 {
     using System;
     using Unibase.Platform;
-    using Unibase.Platform.Core.Helpers;
     using Unibase.Platform.Data;
     using Unibase.Data.Sorting;
     using Unibase.Data.Sql;

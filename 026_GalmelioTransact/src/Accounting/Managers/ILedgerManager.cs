@@ -13,6 +13,7 @@ namespace Galmelio.Transact.Accounting.Managers
     using Unibase.Core.Helpers.AutoComplete;
     using Unibase.Data;
     using Ledger = Infos.Ledger;
+    using LedgerGroup = Infos.LedgerGroup;
     /// <summary>
     /// Service contract for ledgers, ledger groups, fiscal years, balance sheet ordering and bank
     /// reconciliation.

@@ -1,6 +1,4 @@
 using Unibase.Data;
-using Unibase.Data.Aggregate;
-using Unibase.Data.Annotations;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;

@@ -7,6 +7,8 @@ namespace Unibase.Platform.Data
     public class BaseEntity
     {
         public bool __IsNewEntity { get; set; }
+        /// <summary>True when the database generates the key on insert; false when the caller gives it in __Id.</summary>
+        public virtual bool __IsIdentity => true;
         public long createdby { get; set; }
         public DateTime createddate { get; set; }
         public long? lastupdatedby { get; set; }

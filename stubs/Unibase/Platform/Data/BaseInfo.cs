@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Unibase.Data.Sql;
 
 namespace Unibase.Platform.Data
@@ -17,13 +18,19 @@ namespace Unibase.Platform.Data
 
         public enum Property { CreatedBy, CreatedDate, LastUpdatedBy, LastUpdatedDate, TenantId, VersionGuid, StatusId }
 
-        /// <summary>The columns of every Info that hold a user: who created and who last changed the row.</summary>
-        public System.Collections.Generic.List<UserColumn> GetDefautUserColumns() => new System.Collections.Generic.List<UserColumn>
+        public virtual Select GetQuery() => new Select(((IInfo)this).__TableName).AllColumns();
+
+        /// <summary>The query of a read for this request; the Info's own query unless it needs the request.</summary>
+        public virtual Select GetQuery(SelectRequest request) => GetQuery();
+
+        /// <summary>The columns that hold a user's id (audit columns); Infos add their own.</summary>
+        public List<UserColumn> GetDefautUserColumns() => new List<UserColumn>
         {
-            new UserColumn { ColumnName = "createdby", IsEmployee = true },
-            new UserColumn { ColumnName = "lastupdatedby", IsEmployee = true },
+            new UserColumn { ColumnName = "CreatedBy", IsEmployee = false },
+            new UserColumn { ColumnName = "LastUpdatedBy", IsEmployee = false }
         };
 
-        public virtual Select GetQuery() => new Select(((IInfo)this).__TableName).AllColumns();
+        /// <summary>The columns of this Info that hold a user's id; the audit columns unless the Info adds its own.</summary>
+        public virtual List<UserColumn> GetUserColumns() => GetDefautUserColumns();
     }
 }

@@ -8,11 +8,3 @@ namespace Unibase.Platform.Data
         string __PkColumn { get; }
     }
 }
-
-namespace Unibase.Platform.Data
-{
-    /// <summary>Stand-in (Unibase platform): an entity whatever its key type.</summary>
-    public interface IEntity
-    {
-    }
-}

@@ -1,6 +1,6 @@
 namespace Unibase.Platform.Data
 {
-    /// <summary>Stand-in (Unibase platform): marks a request object (a form's data) that a manager saves.</summary>
+    /// <summary>Stand-in (Unibase platform): marks a request model that a form or action posts.</summary>
     public interface IRequest
     {
     }

@@ -39,6 +39,7 @@ namespace Unibase.Platform.Data
                         && (p.PropertyType.IsValueType || p.PropertyType == typeof(string) || p.PropertyType == typeof(byte[])))
                     .ToDictionary(p => p.Name.ToLowerInvariant(), p => p.GetValue(entity));
                 bool isNew = entity is BaseEntity be ? be.__IsNewEntity || Convert.ToInt64(e.__Id) == 0 : Convert.ToInt64(e.__Id) == 0;
+                if (isNew && entity is BaseEntity given && !given.__IsIdentity) values[pk.ToLowerInvariant()] = (object)e.__Id;
                 var id = await SaveRowAsync(request, table, pk, isNew ? null : (object)e.__Id, values);
                 e.__Id = (dynamic)Db.ConvertTo(id, ((object)e.__Id).GetType());
                 var pkProp = RowMapper.Properties(entity.GetType()).GetValueOrDefault(pk);

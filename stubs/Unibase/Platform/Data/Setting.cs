@@ -1,0 +1,10 @@
+namespace Unibase.Platform.Data
+{
+    /// <summary>Stand-in (Unibase platform): a setting, a value under a key (of the tenant or of the signed-in user).</summary>
+    public class Setting
+    {
+        public long SettingId { get; set; }
+        public string SettingKey { get; set; }
+        public string SettingValue { get; set; }
+    }
+}
