@@ -3,12 +3,20 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Platform;
 using Unibase.Platform.Managers;
+using Galmelio.Transact.Accounting.Managers;
+using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Invoices.Enums;
+using Galmelio.Transact.Invoices.Managers;
 using Galmelio.Transact.Taxes.Enums;
 using Galmelio.Transact.Taxes.Infos;
+using Galmelio.Transact.Taxes.Requests;
+using Tax = Galmelio.Transact.Taxes.Infos.Tax;
+using BranchWiseLedger = Galmelio.Transact.Taxes.Infos.BranchWiseLedger;
 using System;
+using Galmelio.Transact.Accounting.Infos;
 using Unibase.Core.Helpers.AutoComplete;
 using Galmelio.Transact.Automation.Managers;
+using Galmelio.Transact.Invoices.Infos;
 
 namespace Galmelio.Transact.Taxes.Managers
 {

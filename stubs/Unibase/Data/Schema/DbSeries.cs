@@ -1,7 +1,7 @@
 namespace Unibase.Data.Schema
 {
-    /// <summary>Stand-in (Unibase platform): the names of the tables that queries join and of their
-    /// columns, each column qualified by its table so that joined tables with like columns stay apart.</summary>
+    /// <summary>Stand-in (Unibase platform): the schema's table names and their columns, each column
+    /// named as table.column for queries that join tables.</summary>
     public static class DbSeries
     {
         public static class ContactAddress
@@ -85,7 +85,7 @@ namespace Unibase.Data.Schema
 
         public static class TaxClass
         {
-            public const string __TableName = "galmeliotransact_taxclasses";
+            public const string __TableName = "galmeliotransact_taxclassifications";
             public const string TaxClassId = __TableName + ".taxclassid";
             public const string TaxClassName = __TableName + ".taxclassname";
         }

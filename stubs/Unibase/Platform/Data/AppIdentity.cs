@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Unibase.Platform.Data
 {
@@ -16,20 +15,24 @@ namespace Unibase.Platform.Data
         public string Latd { get; set; }
         public string LgId { get; set; }
 
-        /// <summary>The user's settings (branchid, companyid, ...); null when the user has none.</summary>
-        public List<Setting> Settings { get; set; }
+        /// <summary>The session settings (branch, company, roundoff...) that the sign-in handlers add;
+        /// null until the first is added.</summary>
+        public Dictionary<string, object> Settings { get; set; }
 
-        /// <summary>The setting under the key (case-insensitive), or null.</summary>
-        public Setting GetSetting(string key) =>
-            Settings?.FirstOrDefault(s => string.Equals(s.SettingKey, key, StringComparison.OrdinalIgnoreCase));
-
-        /// <summary>The value of the setting under the key as T; T's default when the user has no such setting.</summary>
-        public T GetSetting<T>(string key)
+        public void AddSetting(string name, object value)
         {
-            var value = GetSetting(key)?.SettingValue;
-            if (string.IsNullOrEmpty(value)) return default;
-            var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-            return (T)Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+            Settings ??= new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            Settings[name] = value;
+        }
+
+        public object GetSetting(string name) =>
+            Settings != null && Settings.TryGetValue(name, out var value) ? value : null;
+
+        /// <summary>The setting as T; a setting not given reads as T's default.</summary>
+        public T GetSetting<T>(string name)
+        {
+            var value = GetSetting(name);
+            return value == null ? default : (T)Unibase.Data.Db.ConvertTo(value, typeof(T));
         }
 
         /// <summary>Creates the identity and runs the handlers that the parts hooked at start.</summary>

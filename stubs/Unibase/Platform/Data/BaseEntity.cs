@@ -7,7 +7,7 @@ namespace Unibase.Platform.Data
     public class BaseEntity
     {
         public bool __IsNewEntity { get; set; }
-        /// <summary>True when the database generates the key on insert; false when the caller gives it in __Id.</summary>
+        /// <summary>Whether the database gives the key (identity); else the caller sets it.</summary>
         public virtual bool __IsIdentity => true;
         public long createdby { get; set; }
         public DateTime createddate { get; set; }

@@ -20,17 +20,16 @@ namespace Unibase.Platform.Data
 
         public virtual Select GetQuery() => new Select(((IInfo)this).__TableName).AllColumns();
 
-        /// <summary>The query of a read for this request; the Info's own query unless it needs the request.</summary>
-        public virtual Select GetQuery(SelectRequest request) => GetQuery();
+        /// <summary>The query for a request (an Info may shape it by the request's settings).</summary>
+        public virtual Select GetQuery(SelectRequest srequest) => GetQuery();
 
-        /// <summary>The columns that hold a user's id (audit columns); Infos add their own.</summary>
+        /// <summary>The columns of the row that hold users: the creator and the last editor.</summary>
         public List<UserColumn> GetDefautUserColumns() => new List<UserColumn>
         {
-            new UserColumn { ColumnName = "CreatedBy", IsEmployee = false },
-            new UserColumn { ColumnName = "LastUpdatedBy", IsEmployee = false }
+            new UserColumn { ColumnName = "CreatedBy", IsEmployee = true },
+            new UserColumn { ColumnName = "LastUpdatedBy", IsEmployee = true }
         };
 
-        /// <summary>The columns of this Info that hold a user's id; the audit columns unless the Info adds its own.</summary>
         public virtual List<UserColumn> GetUserColumns() => GetDefautUserColumns();
     }
 }
