@@ -53,6 +53,7 @@ namespace Unibase.Host
                 c.RegisterType<IDocTypeManager, DocTypeManager>();
                 c.RegisterType<IFollowerManager, FollowerManager>();
                 c.RegisterType<ISeriesManager, SeriesManager>();
+                c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
                 c.RegisterType<IFileHelper, FileHelper>();
                 var types = Program.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
@@ -181,7 +182,9 @@ namespace Unibase.Host
             docs.OfType<JObject>().Select(d => new DocParameter
             {
                 DocType = (string)d.GetValue("DocType", StringComparison.OrdinalIgnoreCase),
-                Parameters = (ExpandoObject)Plain(d.GetValue("Parameters", StringComparison.OrdinalIgnoreCase) ?? new JObject())
+                Parameters = (ExpandoObject)Plain(d.GetValue("Parameters", StringComparison.OrdinalIgnoreCase) ?? new JObject()),
+                PrimaryKeyColumn = (string)d.GetValue("PrimaryKeyColumn", StringComparison.OrdinalIgnoreCase),
+                Pk_DatatypeUniqueKey = (string)d.GetValue("Pk_DatatypeUniqueKey", StringComparison.OrdinalIgnoreCase) ?? typeof(long).FullName
             }).ToList();
 
         /// <summary>A form save's action: body {"idValue", "defaultPKValue", "requestObject", "docParametersList"}.</summary>

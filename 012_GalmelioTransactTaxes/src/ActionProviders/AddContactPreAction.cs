@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Galmelio.Transact.Automation.Managers;
 using Galmelio.Transact.PriceLists.Infos;
 using Unibase.Data;
-using Unibase.Data.Objects;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Infos;

@@ -1,34 +1,18 @@
 using System;
-using Unibase.Platform.Actions.Requests;
-using Unibase.Platform.Actions.Results;
-using Unibase.Platform.Content.Constants;
-using Unibase.Platform.Content.Managers;
-using Unibase.Platform.DataSource.Managers;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Menu.Managers;
-using Unibase.Platform.Rules.Managers;
-using Unibase.Platform.Datasource.Subscribers;
-using Unibase.Platform.Content.Managers.Articles;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Dynamic;
 using System.Security.Cryptography;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
-using Unibase.Platform.Filters.Requests;
 using Unibase.Data;
-using Unibase.Platform.Objects.Providers.ActionProviders;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Dependency;
 using Galmelio.Transact.Coupons.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Filters.Actions;
-using Unibase.Platform.Filters.Results;
-using Unibase.Platform.Infos;
-using Unibase.Platform.Forms.Actions;
-using Unibase.Platform.Forms.Results;
 using Unibase.Platform.Forms.Infos;
 
 namespace Galmelio.Transact.Coupons.ActionProviders
@@ -79,7 +63,7 @@ namespace Galmelio.Transact.Coupons.ActionProviders
                 if (IsNewEntity)
                 {
                     //Setting Call 
-                    var settingInfo = await _couponManager.GetCouponSettingAsync(srequest, branchid, 0, "Galmelio_Extension_Transact_Coupons_Setting_CouponNoSeries");
+                    var settingInfo = await _couponManager.GetCouponSettingAsync(srequest, branchid, 0, "Galmelio_Extension_Transact_Coupons_Setting_CouponNoSeries", 0);
                     var jsonRes = Unibase.Core.Helpers.JsonHelper.DeserializeJson(settingInfo.Result.Data, typeof(IDictionary<string, object>[])) as IDictionary<string, object>[];
                     if (jsonRes.Length == 0) return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "Please Configure Coupon number format in Coupon settings.");
                     if (settingInfo != null)

@@ -11,6 +11,7 @@ using Unibase.Dependency;
 using System.Dynamic;
 using Galmelio.Transact.Expenses.Requests;
 using Galmelio.Transact.Expenses.Infos;
+using Tires = Galmelio.Transact.Expenses.Requests.Tires;
 
 namespace Galmelio.Transact.Expenses.ActionProviders
 {

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Unibase.Core;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;

@@ -8,5 +8,13 @@ namespace Unibase.Core.Helpers
         public static T DeserializeJson<T>(this string json) => JsonConvert.DeserializeObject<T>(json);
 
         public static string SerializeJson(this object obj) => JsonConvert.SerializeObject(obj);
+
+        /// <summary>JSON text (or an object, through its JSON) read as the given type.</summary>
+        public static object DeserializeJson(object json, System.Type type) =>
+            JsonConvert.DeserializeObject(json as string ?? JsonConvert.SerializeObject(json), type);
+
+        /// <summary>A table's rows as column/value maps, ready to be serialized as a JSON array.</summary>
+        public static System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>> ToJson(System.Data.DataTable table) =>
+            Unibase.Data.DataTableExtensions.ToJson(table);
     }
 }

@@ -25,13 +25,15 @@ namespace Unibase.Platform.Data
             Settings[name] = value;
         }
 
-        public object GetSetting(string name) =>
-            Settings != null && Settings.TryGetValue(name, out var value) ? value : null;
+        /// <summary>The setting under the name, its value as text; null when it was not given.</summary>
+        public Setting GetSetting(string name) =>
+            Settings != null && Settings.TryGetValue(name, out var value) && value != null
+                ? new Setting { SettingName = name, SettingValue = value.ToString() } : null;
 
         /// <summary>The setting as T; a setting not given reads as T's default.</summary>
         public T GetSetting<T>(string name)
         {
-            var value = GetSetting(name);
+            var value = Settings != null && Settings.TryGetValue(name, out var v) ? v : null;
             return value == null ? default : (T)Unibase.Data.Db.ConvertTo(value, typeof(T));
         }
 

@@ -6,5 +6,8 @@ namespace Unibase.Platform.Data
         public long SettingId { get; set; }
         public string SettingName { get; set; }
         public string SettingValue { get; set; }
+
+        /// <summary>The value, so that a setting reads as its value where text is wanted.</summary>
+        public override string ToString() => SettingValue;
     }
 }

@@ -1,4 +1,6 @@
+using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
+using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 
 namespace Unibase.Platform.Apps.Infos
@@ -12,8 +14,15 @@ namespace Unibase.Platform.Apps.Infos
         public string StageName { get; set; }
         public int RefStatusId { get; set; }
         public int StageIndex { get; set; }
+        public long StageStatusId { get; set; }
+        public string StageStatusName { get; set; }
 
         public string __TableName => "unibase_stages";
+
+        /// <summary>The stages with the name of their stage status (unibase_stagestatus).</summary>
+        public override Select GetQuery() => new Select("unibase_stages")
+            .Columns("unibase_stages.*", "unibase_stagestatus.stagestatusname")
+            .LeftOuterJoin("unibase_stagestatus", Exp.EqColumns("unibase_stages.stagestatusid", "unibase_stagestatus.stagestatusid"));
 
         public SortList GetDefaultSort() => new SortList { new Sort("stageindex"), new Sort("stageid") };
     }

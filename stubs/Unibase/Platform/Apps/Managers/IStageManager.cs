@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Data;
@@ -9,5 +10,7 @@ namespace Unibase.Platform.Apps.Managers
     {
         Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long stageId);
         Task<SelectResponse<Stage>> GetFirstStageAsync(SelectRequest request, long installedAppId, int refStatusId);
+        Task<SelectResponse<List<Stage>>> GetStagesAsync(SelectRequest request, long installedAppId);
+        Task<SelectResponse<Stage>> GetStageByStageStatusAsync(SelectRequest request, long installedAppId, string stageStatusName);
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Apps.Infos;
@@ -21,6 +22,22 @@ namespace Unibase.Platform.Apps.Managers
         {
             var srequest = SelectRequest.FromRequest(request);
             srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("refstatusid", refStatusId));
+            return GetSingleAsync<Stage>(srequest);
+        }
+
+        /// <summary>The app's stages in their order.</summary>
+        public Task<SelectResponse<List<Stage>>> GetStagesAsync(SelectRequest request, long installedAppId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId));
+            return GetListAsync<Stage>(srequest);
+        }
+
+        /// <summary>The app's first stage (by index) whose stage status has the given name.</summary>
+        public Task<SelectResponse<Stage>> GetStageByStageStatusAsync(SelectRequest request, long installedAppId, string stageStatusName)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("stagestatusname", stageStatusName));
             return GetSingleAsync<Stage>(srequest);
         }
     }

@@ -6,6 +6,9 @@ namespace Unibase.Platform.Forms.Requests
     public class DocParameter
     {
         public string DocType { get; set; }
-        public ExpandoObject Parameters { get; set; }
+        public dynamic Parameters { get; set; }
+        /// <summary>The key column of the document's table, and the .NET type name of its key.</summary>
+        public string PrimaryKeyColumn { get; set; }
+        public string Pk_DatatypeUniqueKey { get; set; }
     }
 }

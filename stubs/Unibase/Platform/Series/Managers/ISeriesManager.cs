@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Platform.Data;
 using Unibase.Platform.Series.Infos;
@@ -9,5 +10,7 @@ namespace Unibase.Platform.Series.Managers
     public interface ISeriesManager
     {
         Task<ActionResponse<GeneratedSeries>> GenerateSeriesCodeAsync(ActionRequest request, GenerateSeries series);
+        Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term);
+        Task<SelectResponse<Infos.Series>> GetActiveSeriesAsync(SelectRequest request, long installedAppId);
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Data;
+using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Series.Infos;
@@ -22,6 +23,22 @@ namespace Unibase.Platform.Series.Managers
             var row = table.Rows[0];
             var code = row["prefix"] + Convert.ToInt64(row["number"]).ToString().PadLeft(Convert.ToInt32(row["padding"]), '0');
             return ActionResponse<GeneratedSeries>.CreateSuccessResponse("Series generated", new GeneratedSeries { SeriesId = series.SeriesId, SeriesCode = code });
+        }
+
+        /// <summary>The series whose name holds the term (all of them for an empty term), in the request's order.</summary>
+        public Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term)
+        {
+            var srequest = SelectRequest.FromRequest(request).SortBy(request.Sort);
+            if (!string.IsNullOrEmpty(term)) srequest.Filter(Exp.Like("seriesname", term));
+            return GetListAsync<Infos.Series>(srequest);
+        }
+
+        /// <summary>The active series (statusid 1) of the installed app, the first by id.</summary>
+        public Task<SelectResponse<Infos.Series>> GetActiveSeriesAsync(SelectRequest request, long installedAppId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("statusid", 1));
+            return GetSingleAsync<Infos.Series>(srequest);
         }
     }
 }

@@ -1,0 +1,19 @@
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Forms.Infos
+{
+    /// <summary>Stand-in (Unibase platform): a form by its unique name, over one table (table unibase_forms).</summary>
+    public class Form : BaseInfo, IInfo
+    {
+        public long FormId { get; set; }
+        public string UniqueName { get; set; }
+        public string TableName { get; set; }
+        public string PkColumn { get; set; }
+        public long FormInstalledAppId { get; set; }
+
+        public string __TableName => "unibase_forms";
+
+        public SortList GetDefaultSort() => new SortList { new Sort("formid") };
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Unibase.Data;
+using Unibase.Data.Expressions;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Infos;
+using Unibase.Platform.Managers;
+
+namespace Unibase.Platform.Forms.Managers
+{
+    /// <summary>Stand-in (Unibase platform): reads unibase_forms; a form's data is saved into the form's
+    /// table, as a new row when its key is 0 or missing, else onto the row of that key.</summary>
+    public class FormManager : BaseManager, IFormManager
+    {
+        public Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, string uniqueName)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.EqCaseInSensitive("uniquename", uniqueName));
+            return GetSingleAsync<Form>(srequest);
+        }
+
+        /// <summary>The data's fields that are columns of the form's table are saved (names match
+        /// case-insensitively); the others (display names of lookups and the like) are left.</summary>
+        public async Task<ActionResponse<long>> SaveDynFormAsync(ActionRequest request, long formId, object data)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("formid", formId));
+            var form = (await GetSingleAsync<Form>(srequest)).Result;
+            if (form == null) return ActionResponse<long>.CreateErrorResponse("404", "Form not found");
+            var fields = data as IDictionary<string, object>
+                ?? data.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(data));
+            var columns = await Db.TableAsync(request.Connection,
+                "SELECT column_name FROM information_schema.columns WHERE table_name = @t",
+                new List<Parameter> { new Parameter("@t", form.TableName.ToLowerInvariant()) });
+            var names = new HashSet<string>(columns.Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]), StringComparer.OrdinalIgnoreCase);
+            var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            object id = null;
+            foreach (var f in fields)
+            {
+                if (string.Equals(f.Key, form.PkColumn, StringComparison.OrdinalIgnoreCase)) { id = f.Value; continue; }
+                if (names.Contains(f.Key)) values[f.Key.ToLowerInvariant()] = f.Value;
+            }
+            bool isNew = id == null || Convert.ToInt64(id) == 0;
+            var options = new EntityOptions { TableName = form.TableName, PkColumn = form.PkColumn, Id = id, IsNewEntity = isNew, IsIdentity = true };
+            var saved = await _repository.SaveAsync(request, options, values);
+            if (saved.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(saved.Code, saved.Message);
+            var newId = Convert.ToInt64(saved.PkValue);
+            return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
+        }
+    }
+}

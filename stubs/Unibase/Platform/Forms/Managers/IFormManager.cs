@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Infos;
+
+namespace Unibase.Platform.Forms.Managers
+{
+    /// <summary>Stand-in (Unibase platform): forms and the saving of their data.</summary>
+    public interface IFormManager
+    {
+        Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, string uniqueName);
+        Task<ActionResponse<long>> SaveDynFormAsync(ActionRequest request, long formId, object data);
+    }
+}
