@@ -7,5 +7,8 @@ namespace Unibase.Platform.Data
         public string SettingName { get; set; }
         public string SettingKey { get; set; }
         public string SettingValue { get; set; }
+
+        /// <summary>The value, so that a setting reads as its value where text is wanted.</summary>
+        public override string ToString() => SettingValue;
     }
 }
