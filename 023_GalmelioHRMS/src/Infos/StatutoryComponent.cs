@@ -1,17 +1,11 @@
 using System;
 using System.Dynamic;
 using System.Linq;
-using Ellano.Data.Qom.Helpers;
-using Ellano.Data.Sorting;
-using Ellano.Data.Sql;
-using Ellano.Platform.Managers;
-using Ellano.Platform.Data;
-using Ellano.Data.Sql.Strings;
-using Ellano.Stories.Infos;
+using Unibase.Data.Sorting;
+using Unibase.Data.Sql;
+using Unibase.Platform.Managers;
+using Unibase.Platform.Data;
 using System.Data.Common;
-using Ellano.Platform.Objects.Info;
-using Ellano.Helpers;
-using Ellano.Platform.Objects.Info.LogInfo;
 
 namespace Galmelio.HRMS.Infos
 {
@@ -76,7 +70,7 @@ namespace Galmelio.HRMS.Infos
         /// Get Query
         /// </summary>
         /// <returns></returns>
-        public override Ellano.Data.Sql.Select GetQuery()
+        public override Unibase.Data.Sql.Select GetQuery()
         {
             // Column order here does not follow the Property enum: statusid sits between
             // esienabled and lwfenabled and has no property on this class.
@@ -92,19 +86,19 @@ namespace Galmelio.HRMS.Infos
                 "galmeliohrms_statutorycomponents.lwfenabled", 
 		"galmeliohrms_statutorycomponents.employeeId"};
             // Selects only the listed columns from this table, with no join or filter.
-            return new Ellano.Data.Sql.Select(__TableName).Columns(columns);
+            return new Unibase.Data.Sql.Select(__TableName).Columns(columns);
         }
 
         /// <summary>
         /// Get Default Sort
         /// </summary>
         /// <returns></returns>
-        public Ellano.Data.Sorting.SortList GetDefaultSort()
+        public Unibase.Data.Sorting.SortList GetDefaultSort()
         {
-            Ellano.Data.Sorting.SortList sortList = new Ellano.Data.Sorting.SortList();
+            Unibase.Data.Sorting.SortList sortList = new Unibase.Data.Sorting.SortList();
                 // Ascending by the identity column, so unsorted lists come back in insertion order
                 // of ids.
-                sortList.Add(new Ellano.Data.Sorting.Sort("statutorycomponentid", Ellano.Data.Enums.SortOrder.Asc));
+                sortList.Add(new Unibase.Data.Sorting.Sort("statutorycomponentid", Unibase.Data.Enums.SortOrder.Asc));
             return sortList;
         }
         

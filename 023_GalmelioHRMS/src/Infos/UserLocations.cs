@@ -1,16 +1,10 @@
 using System;
 using System.Dynamic;
-using Ellano.Data.Qom.Helpers;
-using Ellano.Data.Sorting;
-using Ellano.Data.Sql;
-using Ellano.Platform.Managers;
-using Ellano.Platform.Data;
-using Ellano.Data.Sql.Strings;
-using Ellano.Stories.Infos;
+using Unibase.Data.Sorting;
+using Unibase.Data.Sql;
+using Unibase.Platform.Managers;
+using Unibase.Platform.Data;
 using System.Data.Common;
-using Ellano.Platform.Objects.Info;
-using Ellano.Helpers;
-using Ellano.Platform.Objects.Info.LogInfo;
 
 namespace Galmelio.HRMS.Infos
 {

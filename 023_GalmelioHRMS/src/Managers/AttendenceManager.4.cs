@@ -1,12 +1,12 @@
-using Ellano.Core.Helpers;
-using Ellano.Helpers.DateHelper;
-using Ellano.Platform;
-using Ellano.Platform.Data;
-using Ellano.Platform.DataSources.Attributes;
-using Ellano.Platform.Managers;
-using Ellano.Platform.Objects;
-using Ellano.Platform.Objects.Helpers;
-using Ellano.Platform.Utilities;
+using Unibase.Core.Helpers;
+using Unibase.Helpers.DateHelper;
+using Unibase.Platform;
+using Unibase.Platform.Data;
+using Unibase.Platform.DataSources.Attributes;
+using Unibase.Platform.Managers;
+using Unibase.Platform.Objects;
+using Unibase.Platform.Objects.Helpers;
+using Unibase.Platform.Utilities;
 using Galmelio.Transact;
 using Galmelio.HRMS.Data;
 using Galmelio.CRM.Data.Segments;
@@ -21,12 +21,12 @@ using System.Dynamic;
 using System.IO.Compression;
 using System.Threading.Tasks;
 using System.Text.Json;
-using Ellano.Platform.Data.Entities;
+using Unibase.Platform.Data.Entities;
 using DateTime = System.DateTime;
-using Ellano.Platform.ServiceProcess.Managers;
-using Ellano.Platform.GPS.Managers;
-using Ellano.Platform.Forms.Managers;
-using Ellano.Dependency;
+using Unibase.Platform.ServiceProcess.Managers;
+using Unibase.Platform.GPS.Managers;
+using Unibase.Platform.Forms.Managers;
+using Unibase.Dependency;
 namespace Galmelio.HRMS.Managers
 {
       internal partial class AttendenceManager : BaseManager, IAttendenceManager

@@ -4,23 +4,23 @@ using System.Data;
 using System.Data.Common;
 using System.Threading.Tasks;
 using Galmelio.CRM.Managers;
-using Ellano.BizCanvas;
-using Ellano.Core;
-using Ellano.Core.Managers;
-using Ellano.Data;
-using Ellano.Data.Sql;
-using Ellano.Platform.Data;
-using Ellano.Platform.Forms.Entities;
-using Ellano.Platform.Forms.Providers;
-using Ellano.Platform.Managers;
-using Ellano.Platform.GPS.Entities;
+using Unibase.BizCanvas;
+using Unibase.Core;
+using Unibase.Core.Managers;
+using Unibase.Data;
+using Unibase.Data.Sql;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Entities;
+using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Managers;
+using Unibase.Platform.GPS.Entities;
 using Galmelio.Transact.Data;
 using Galmelio.Transact.Entities;
 using Galmelio.Transact.Managers;
-using Ellano.Platform.Providers;
+using Unibase.Platform.Providers;
 using Galmelio.Transact;
-using Ellano.Helpers.DateHelper;
-using Ellano.Helpers.JsonHelper;
+using Unibase.Helpers.DateHelper;
+using Unibase.Helpers.JsonHelper;
 using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.Http;
 using Microsoft.IdentityModel.Tokens;
@@ -65,7 +65,7 @@ namespace Galmelio.HRMS.Managers
                         .Where("aggregatedate", DateTime.UtcNow.Date), request.SqlDialect);
             if (records.Count == 0)
             {
-                var entityRequest = new Ellano.Platform.Data.EntityOptions
+                var entityRequest = new Unibase.Platform.Data.EntityOptions
                 {
                     IsIdentity = true,
                     IsNewEntity = true,
@@ -140,7 +140,7 @@ namespace Galmelio.HRMS.Managers
                 }
                 if (records[0]["activities"].ToString() == "[]")
                 {
-                    var entityRequest = new Ellano.Platform.Data.EntityOptions
+                    var entityRequest = new Unibase.Platform.Data.EntityOptions
                     {
                         IsIdentity = true,
                         IsNewEntity = false,
@@ -167,7 +167,7 @@ namespace Galmelio.HRMS.Managers
                 }
                 else
                 {
-                    var entityRequest = new Ellano.Platform.Data.EntityOptions
+                    var entityRequest = new Unibase.Platform.Data.EntityOptions
                     {
                         IsIdentity = true,
                         IsNewEntity = false,
@@ -205,7 +205,7 @@ namespace Galmelio.HRMS.Managers
             var oldscheduledata = await GetDataTableAsync(selectrequest, SqlDialect.Default());
             if (oldscheduledata.Count > 0)
             {
-                var entityRequest2 = new Ellano.Platform.Data.EntityOptions
+                var entityRequest2 = new Unibase.Platform.Data.EntityOptions
                 {
                     IsIdentity = true,
                     IsNewEntity = false,

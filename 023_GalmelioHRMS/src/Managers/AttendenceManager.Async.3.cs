@@ -3,19 +3,19 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
-using Ellano.Data;
-using Ellano.Data.Enums;
-using Ellano.Data.Expressions;
-using Ellano.Data.Sql;
-using Ellano.Dependency;
-using Ellano.Platform.Apps.Managers;
-using Ellano.Platform.Data;
-using Ellano.Platform.Managers;
-using Ellano.Core.Helpers;
-using Ellano.Core.Helpers.Files.Requests;
+using Unibase.Data;
+using Unibase.Data.Enums;
+using Unibase.Data.Expressions;
+using Unibase.Data.Sql;
+using Unibase.Dependency;
+using Unibase.Platform.Apps.Managers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Managers;
+using Unibase.Core.Helpers;
+using Unibase.Core.Helpers.Files.Requests;
 using Galmelio.Hrms.Domain;
-using Ellano.Platform.Forms.Requests;
-using Ellano.Platform.Forms.Managers;
+using Unibase.Platform.Forms.Requests;
+using Unibase.Platform.Forms.Managers;
 
 namespace Galmelio.HRMS.Managers
 {
@@ -86,7 +86,7 @@ namespace Galmelio.HRMS.Managers
                         attendanceType = (int)AttendanceTypes.CheckIn;
 
                         var fileHelper = DependencyConfig.Resolve<IFileHelper>();
-                        var file = new Ellano.Core.Helpers.Files.Requests.File(Image, "EmployeeImage.png");
+                        var file = new Unibase.Core.Helpers.Files.Requests.File(Image, "EmployeeImage.png");
                         downloadPath = await fileHelper.SaveFileAsync(file, request.Identity.TenantId);
                         CheckInFileData = System.Convert.FromBase64String(Image);
                     }

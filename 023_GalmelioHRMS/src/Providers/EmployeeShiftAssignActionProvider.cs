@@ -2,20 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
-using Ellano.Helpers;
-using Ellano.Platform.Apps;
-using Ellano.Platform.Apps.Managers;
-using Ellano.Platform.Cache;
-using Ellano.Platform.Configuration.Managers;
-using Ellano.Platform.Data;
-using Ellano.Platform.Forms;
-using Ellano.Platform.Forms.Providers;
-using Ellano.Platform.Forms.Requests;
-using Ellano.Platform.Keys;
-using Ellano.Platform.Objects.Info;
+using Unibase.Helpers;
+using Unibase.Platform.Apps;
+using Unibase.Platform.Apps.Managers;
+using Unibase.Platform.Cache;
+using Unibase.Platform.Configuration.Managers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms;
+using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Forms.Requests;
+using Unibase.Platform.Keys;
+using Unibase.Platform.Objects.Info;
 using Galmelio.HRMS.Managers;
-using Ellano.Dependency;
-using static Ellano.Objects.Constants.Resources;
+using Unibase.Dependency;
+using static Unibase.Objects.Constants.Resources;
 
 namespace Galmelio.HRMS.Providers
 {

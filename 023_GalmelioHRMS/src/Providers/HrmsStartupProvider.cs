@@ -1,18 +1,18 @@
 using System;
 using System.Security.Principal;
 using System.Threading.Tasks;
-using Ellano.Dependency;
-using Ellano.Logging;
-using Ellano.Platform.Configuration;
-using Ellano.Platform.Configuration.Managers;
-using Ellano.Platform.Data;
-using Ellano.Security;
-using Ellano.Security.Principal;
+using Unibase.Dependency;
+using Unibase.Logging;
+using Unibase.Platform.Configuration;
+using Unibase.Platform.Configuration.Managers;
+using Unibase.Platform.Data;
+using Unibase.Security;
+using Unibase.Security.Principal;
 using Galmelio.HRMS.Managers;
-using Ellano.Platform.Apps.Managers;
-using Ellano.Platform.Cache;
-using Ellano.Platform.Objects.Events;
-using Ellano.Platform.Managers.EventArguments;
+using Unibase.Platform.Apps.Managers;
+using Unibase.Platform.Cache;
+using Unibase.Platform.Objects.Events;
+using Unibase.Platform.Managers.EventArguments;
 
 namespace Galmelio.HRMS.Providers
 {

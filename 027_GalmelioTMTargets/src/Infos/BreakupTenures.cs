@@ -1,19 +1,10 @@
 using System;
 using System.Web;
 using Unibase.Platform.Data;
-using Unibase.Platform.Data.Enums;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Resources.Infos;
 using CTMThemes = Galmelio.TM.Targets;
 using System.Data.SqlTypes;
-using Unibase.Platform.Utilities;
-using Unibase.Data.Entity.Models;
 using UnibaseApps = Unibase.Platform.Apps;
 using UnibaseCrmContact = Galmelio.CRM.Contacts;
-using UnibaseCrmCommon = Galmelio.CRM.Common;
-using UnibaseCrmCustomers = Galmelio.CRM.Customers;
-using UnibaseContacts = Unibase.Platform.Contacts;
-using Galmelio.TM.Targets.Enums;
 
 namespace Galmelio.TM.Targets.Infos
 {

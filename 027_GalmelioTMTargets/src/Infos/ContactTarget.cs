@@ -2,16 +2,8 @@ using System;
 using System.Web;
 using System.Xml.Serialization;
 using Unibase.Platform.Data;
-using Unibase.Platform.Data.Enums;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Utilities;
 using UnibaseApps = Unibase.Platform.Apps;
 using UnibaseCrmContact = Galmelio.CRM.Contacts;
-using UnibaseCrmCommon = Galmelio.CRM.Common;
-using UnibaseCrmCustomers = Galmelio.CRM.Customers;
-using UnibaseContacts = Unibase.Platform.Contacts;
-using Unibase.Platform.Resources.Infos;
-using Galmelio.TM.Targets.Enums;
 
 namespace Galmelio.TM.Targets.Infos
 {

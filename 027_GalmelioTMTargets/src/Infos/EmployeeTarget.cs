@@ -1,10 +1,6 @@
 using System;
 using System.Linq;
 using Unibase.Platform.Data;
-using Unibase.Platform.Data.Enums;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Resources.Infos;
-using Galmelio.TM.Targets.Enums;
 
 namespace Galmelio.TM.Targets.Infos
 {

@@ -1,4 +1,3 @@
-using Galmelio.TM.Targets.Enums;
 
 namespace Galmelio.TM.Targets.Infos
 {

@@ -4,22 +4,22 @@ using System.IO;
 using System.Data;
 using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
-using Ellano.Platform.DataSources;
-using Ellano.Platform.DataSources.Attributes;
-using Ellano.Core;
-using Ellano.Platform.Forms.Managers;
-using Ellano.Data.Core;
-using Ellano.Platform.Managers;
-using Ellano.Platform.Data;
-using Ellano.Platform.Forms.Infos;
-using Ellano.Platform.Objects;
-using Ellano.Core.Helpers;
-using Ellano.Core.Helpers.Files.Infos;
-using Ellano.Dependency;
-using Ellano.Platform.Core.Args;
-using Ellano.Platform.Core;
-using Ellano.Data.Expressions;
-using Ellano.Platform;
+using Unibase.Platform.DataSources;
+using Unibase.Platform.DataSources.Attributes;
+using Unibase.Core;
+using Unibase.Platform.Forms.Managers;
+using Unibase.Data.Core;
+using Unibase.Platform.Managers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Infos;
+using Unibase.Platform.Objects;
+using Unibase.Core.Helpers;
+using Unibase.Core.Helpers.Files.Infos;
+using Unibase.Dependency;
+using Unibase.Platform.Core.Args;
+using Unibase.Platform.Core;
+using Unibase.Data.Expressions;
+using Unibase.Platform;
 using Galmelio.TM.Targets.Infos;
 using Galmelio.TM.Objects.Targets.Infos;
 using Galmelio.TM.Objects.Targets.Requests;
@@ -39,7 +39,7 @@ namespace Galmelio.TM.Targets.Managers
         /// is all-or-nothing: the first invalid tenure, contact, tag or value rolls back the
         /// transaction and returns a "417" error.
         /// </summary>
-        public async Task<ActionResponse<List<string>>> _ImportTargetsAsync(ActionRequest arequest, long TargetDefinitionId, Ellano.Core.Helpers.Files.Infos.File fileInfo)
+        public async Task<ActionResponse<List<string>>> _ImportTargetsAsync(ActionRequest arequest, long TargetDefinitionId, Unibase.Core.Helpers.Files.Infos.File fileInfo)
         {
             IFileHelper _filehelper = DependencyConfig.Resolve<IFileHelper>();
 
@@ -54,7 +54,7 @@ namespace Galmelio.TM.Targets.Managers
 
                     string Pathoffile = fileInfo.FullName;
 
-                    Ellano.Core.Helpers.Files.Infos.File fileinfo = _filehelper.GetFileInfo(Pathoffile);
+                    Unibase.Core.Helpers.Files.Infos.File fileinfo = _filehelper.GetFileInfo(Pathoffile);
 
                     // The extension decides the reader. Any other type leaves targetdt as an empty
                     // table, which then reports "No Records Found".

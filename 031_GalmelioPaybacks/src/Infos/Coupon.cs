@@ -1,11 +1,8 @@
-using Galmelio.CRM.Enums;
-using Galmelio.CRM.Infos;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Paybacks.Infos
 {

@@ -1,6 +1,5 @@
 using Unibase.Data.Sorting;
 using Unibase.Data.Enums;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Data;
 
 namespace Galmelio.Paybacks.Infos

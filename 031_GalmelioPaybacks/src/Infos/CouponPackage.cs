@@ -1,7 +1,6 @@
 using Unibase.Data.Enums;
 using Unibase.Data.Sorting;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Paybacks.Infos
 {

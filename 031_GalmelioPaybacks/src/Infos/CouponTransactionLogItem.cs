@@ -2,7 +2,6 @@ using Galmelio.Paybacks.Infos;
 using Unibase.Data.Enums;
 using Unibase.Data.Sorting;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 namespace Galmelio.Paybacks.Infos
 {
     /// <summary>

@@ -1,16 +1,16 @@
 using System;
 using Galmelio.HRMS.Payroll.Managers.Interfaces;
-using Ellano.Dependency;
+using Unibase.Dependency;
 using Galmelio.Hrms.Actions;
 using Galmelio.HRMS.Payroll.Managers;
-using Ellano.Platform.Data;
-using Ellano.Platform.Keys;
-using Ellano.Platform.Forms.Providers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Keys;
+using Unibase.Platform.Forms.Providers;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
-using Ellano.Platform.Forms.Requests;
-using Ellano.Platform.Apps.Managers;
+using Unibase.Platform.Forms.Requests;
+using Unibase.Platform.Apps.Managers;
 
 namespace Payroll.ActionProviders
 {

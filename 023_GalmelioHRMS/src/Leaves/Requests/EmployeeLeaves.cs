@@ -1,7 +1,5 @@
 using Unibase.Platform.Data;
-using Unibase.Platform.Serialization;
 using System.Xml.Serialization;
-using Unibase.Platform.Mediums.Requests;
 
 namespace Galmelio.HRMS.Leaves.Requests
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Unibase.Data.Sql;
 
 namespace Unibase.Platform.Data
@@ -18,5 +19,16 @@ namespace Unibase.Platform.Data
         public enum Property { CreatedBy, CreatedDate, LastUpdatedBy, LastUpdatedDate, TenantId, VersionGuid, StatusId }
 
         public virtual Select GetQuery() => new Select(((IInfo)this).__TableName).AllColumns();
+
+        /// <summary>The query for one request (an Info may read the caller's settings); the plain query by default.</summary>
+        public virtual Select GetQuery(SelectRequest request) => GetQuery();
+
+        /// <summary>The columns that name users (whose rights filter the rows): the common ones.</summary>
+        public virtual List<UserColumn> GetUserColumns() => GetDefautUserColumns();
+
+        public List<UserColumn> GetDefautUserColumns() => new List<UserColumn>
+        {
+            new UserColumn { ColumnName = "CreatedBy", IsEmployee = true },
+        };
     }
 }

@@ -27,7 +27,7 @@ namespace Unibase.Platform.Managers
         {
             var info = new T();
             var b = new SqlBuilder();
-            var query = info is BaseInfo bi ? bi.GetQuery() : new Select(((IInfo)info).__TableName).AllColumns();
+            var query = info is BaseInfo bi ? bi.GetQuery(request) : new Select(((IInfo)info).__TableName).AllColumns();
             var sql = "SELECT * FROM (" + query.ToSql(b) + ") AS info";
             var filter = request.Filter();
             if (filter != null) sql += " WHERE " + filter.ToSql(b);

@@ -1,8 +1,6 @@
 using Unibase.Data;
 using Unibase.Data.Sql;
-using Trans = Unibase.Data.Sql.Transact;
 using Unibase.Platform.Data;
-using Unibase.Helpers;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

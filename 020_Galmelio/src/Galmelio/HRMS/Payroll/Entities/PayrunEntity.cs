@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
-using Galmelio.Transact.Entities;
 using Unibase.Platform.Data;
 
 namespace Galmelio.HRMS.Payroll.Entities

@@ -1,6 +1,6 @@
-using Ellano.Data.Sql;
-using Ellano.Data.Sorting;
-using Ellano.Platform.Data;
+using Unibase.Data.Sql;
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
 
 namespace Galmelio.Hrms.Payroll.Infos
 {
@@ -32,7 +32,7 @@ namespace Galmelio.Hrms.Payroll.Infos
             var sortList = new SortList();
             // Newest records come first; the query selects createddate so this sort column is
             // present in the result.
-            sortList.Add(new Sort("createddate", Ellano.Data.Enums.SortOrder.DESC));
+            sortList.Add(new Sort("createddate", Unibase.Data.Enums.SortOrder.DESC));
             return sortList;
         }
 

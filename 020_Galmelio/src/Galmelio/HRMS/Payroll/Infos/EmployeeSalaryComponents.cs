@@ -1,8 +1,7 @@
-using Galmelio.Transact.Accounting;
 using System;
-using Ellano.Data.Sql;
-using Ellano.Data.Sorting;
-using Ellano.Platform.Data;
+using Unibase.Data.Sql;
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
 
 namespace Galmelio.Hrms.Payroll.Infos
 {
@@ -58,7 +57,7 @@ namespace Galmelio.Hrms.Payroll.Infos
             var sortList = new SortList();
             // Unlike the other records, this name starts with a capital letter; it matches only if
             // the database folds unquoted identifiers to lower case.
-            sortList.Add(new Sort("Createddate", Ellano.Data.Enums.SortOrder.DESC));
+            sortList.Add(new Sort("Createddate", Unibase.Data.Enums.SortOrder.DESC));
             return sortList;
         }
 
@@ -99,9 +98,9 @@ namespace Galmelio.Hrms.Payroll.Infos
                          " when public.galmeliopayroll_salarycomponents.calculationtypeid=3 then '% of CTC'"+
                          " else '' end as calculationtypename",
                         "galmeliopayroll_salarytemplate.templatename"})
-                   .InnerJoin("galmeliopayroll_employeesalarycomponents es", Ellano.Data.Expressions.Exp.EqColumns("galmeliopayroll_employeesalarydetails.employeesalarydetailid", "es.employeesalaryid"))
-                    .InnerJoin("galmeliopayroll_salarycomponents", Ellano.Data.Expressions.Exp.EqColumns("galmeliopayroll_salarycomponents.salarycomponentid", "es.salarycomponentid"))
-                    .InnerJoin("galmeliopayroll_salarytemplate", Ellano.Data.Expressions.Exp.EqColumns("galmeliopayroll_salarytemplate.templateid", "galmeliopayroll_employeesalarydetails.salarytemplateid"))
+                   .InnerJoin("galmeliopayroll_employeesalarycomponents es", Unibase.Data.Expressions.Exp.EqColumns("galmeliopayroll_employeesalarydetails.employeesalarydetailid", "es.employeesalaryid"))
+                    .InnerJoin("galmeliopayroll_salarycomponents", Unibase.Data.Expressions.Exp.EqColumns("galmeliopayroll_salarycomponents.salarycomponentid", "es.salarycomponentid"))
+                    .InnerJoin("galmeliopayroll_salarytemplate", Unibase.Data.Expressions.Exp.EqColumns("galmeliopayroll_salarytemplate.templateid", "galmeliopayroll_employeesalarydetails.salarytemplateid"))
                    ;
         }
     }

@@ -1,7 +1,7 @@
 using System;
-using Ellano.Data.Sql;
-using Ellano.Data.Sorting;
-using Ellano.Platform.Data;
+using Unibase.Data.Sql;
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
 
 namespace Galmelio.Hrms.Payroll.Infos
 {
@@ -53,7 +53,7 @@ namespace Galmelio.Hrms.Payroll.Infos
             var sortList = new SortList();
             // Newest effective date first, so the first row for an employee is the latest
             // revision.
-            sortList.Add(new Sort("revisesalaryeffectivefrom", Ellano.Data.Enums.SortOrder.DESC));
+            sortList.Add(new Sort("revisesalaryeffectivefrom", Unibase.Data.Enums.SortOrder.DESC));
             return sortList;
         }
 
@@ -80,9 +80,9 @@ namespace Galmelio.Hrms.Payroll.Infos
                         "public.galmeliocrm_employees.code",
                         "public.ellano_stagestatus.refstatusid",
                         "public.galmeliocrm_employees.designationid" })
-                   .InnerJoin("public.galmeliocrm_employees", Ellano.Data.Expressions.Exp.EqColumns("public.galmeliocrm_employees.employeeid", "public.galmeliopayroll_employeesalarydetails.employeeid"))
-                    .InnerJoin("public.ellano_stages", Ellano.Data.Expressions.Exp.EqColumns("public.ellano_stages.stageid", "public.galmeliocrm_employees.stageid"))
-                    .InnerJoin("public.ellano_stagestatus", Ellano.Data.Expressions.Exp.EqColumns("public.ellano_stagestatus.stagestatusid", "public.ellano_stages.stagestatusid"))
+                   .InnerJoin("public.galmeliocrm_employees", Unibase.Data.Expressions.Exp.EqColumns("public.galmeliocrm_employees.employeeid", "public.galmeliopayroll_employeesalarydetails.employeeid"))
+                    .InnerJoin("public.ellano_stages", Unibase.Data.Expressions.Exp.EqColumns("public.ellano_stages.stageid", "public.galmeliocrm_employees.stageid"))
+                    .InnerJoin("public.ellano_stagestatus", Unibase.Data.Expressions.Exp.EqColumns("public.ellano_stagestatus.stagestatusid", "public.ellano_stages.stagestatusid"))
                    ;
         }
     }

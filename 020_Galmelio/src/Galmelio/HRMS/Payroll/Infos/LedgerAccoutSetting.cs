@@ -1,11 +1,8 @@
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
-using Unibase.Data.Functions.String;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Galmelio.Transact.Entities;
-using Unibase.Platform.Types;
 
 namespace Galmelio.HRMS.Payroll.Infos
 {

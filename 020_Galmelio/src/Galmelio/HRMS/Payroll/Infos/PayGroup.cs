@@ -1,6 +1,6 @@
-using Ellano.Data.Sql;
-using Ellano.Data.Sorting;
-using Ellano.Platform.Data;
+using Unibase.Data.Sql;
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
 
 namespace Galmelio.Hrms.Payroll.Infos
 {
@@ -49,7 +49,7 @@ namespace Galmelio.Hrms.Payroll.Infos
         public SortList GetDefaultSort()
         {
             var sortList = new SortList();
-            sortList.Add(new Sort("createddate", Ellano.Data.Enums.SortOrder.DESC));
+            sortList.Add(new Sort("createddate", Unibase.Data.Enums.SortOrder.DESC));
             return sortList;
         }
 

@@ -1,15 +1,10 @@
-using Galmelio.Hrms.Infos;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Enums;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Platform;
-using Unibase.Helpers.JsonHelper;
-using Trans = Unibase.Data.Sql.Transact;
-using Galmelio.Transact.SqlColumnSchema;
 
 
 

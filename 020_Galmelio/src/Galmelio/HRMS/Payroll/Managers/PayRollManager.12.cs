@@ -1,5 +1,5 @@
 using Galmelio.HRMS.Payroll.Managers.Interfaces;
-using Ellano.Platform.Managers;
+using Unibase.Platform.Managers;
 
 namespace Galmelio.Hrms.Payroll.Managers
 {

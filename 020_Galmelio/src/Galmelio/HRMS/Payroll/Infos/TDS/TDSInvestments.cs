@@ -5,11 +5,7 @@ using Unibase.Data.Enums;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Platform;
-using Unibase.Helpers.JsonHelper;
-using Trans = Unibase.Data.Sql.Transact;
-using Galmelio.Transact.SqlColumnSchema;
 
 namespace Galmelio.Hrms.Payroll.Infos.TDS
 {
