@@ -16,8 +16,6 @@ using Unibase.Platform.DataSources.Logicals;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Objects;
 using Unibase.Security.Managers;
-using ApprovalsInfo = Unibase.Security.Infos.Approvals;
-using CommonHelper = Unibase.Helpers.CommonHelper;
 
 #endregion SDK Namespaces
 

@@ -2,6 +2,7 @@ using Galmelio.HRMS.Managers.Helpers;
 using Unibase.Platform;
 using Unibase.Platform.Expressions;
 using Unibase.Platform.Data;
+using Unibase.Platform.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Infos;
@@ -10,7 +11,6 @@ using Unibase.Platform.Messages.Mails;
 using Unibase.Platform.Messages.Notifications;
 using Unibase.Platform.Messages.Sms;
 using Unibase.Platform.Objects;
-using static Unibase.Platform.Data.DataRequestExtendedObject;
 
 using Galmelio.CRM.Runtime.Data;
 using Galmelio.HRMS.Infos;

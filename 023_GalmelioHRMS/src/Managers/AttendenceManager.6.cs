@@ -32,7 +32,7 @@ using System.Net.Http.Headers;
 
 namespace Galmelio.HRMS.Managers
 {
-    internal class AttendenceManager : BaseManager, IAttendenceManager
+    internal partial class AttendenceManager : BaseManager, IAttendenceManager
     {
 
         public async Task<ActionResponse<FormActionResponse>> saveGetGeofences(string obj)

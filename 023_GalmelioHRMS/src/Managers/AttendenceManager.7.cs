@@ -23,8 +23,6 @@ using Galmelio.Transact.Managers;
 using Galmelio.Transact.ViewModels;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.GPS;
-using static Galmelio.HRMS.Constants.Constants;
-using static Galmelio.HRMS.Constants.EventDefinitionConstants;
 using Unibase.Data.Sql;
 using Unibase.Helpers.DictionaryHelper;
 using Galmelio.HRMS.Common;

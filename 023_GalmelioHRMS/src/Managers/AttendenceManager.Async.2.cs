@@ -39,6 +39,7 @@ using Unibase.Platform.Forms.Interfaces;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Managers;
+using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Providers;
 
 using Unibase.Platform.Services.Managers;

@@ -12,7 +12,6 @@ using Unibase.Data.Models;
 using Unibase.Data.Sql;
 using Unibase.Data.Sql.Builders;
 using Unibase.Data.Models.Repositories;
-using static Unibase.Data.Sql.Builders.QueryBuilder;
 using Unibase.Data.Expressions;
 using Unibase.Data.Enums;
 using Unibase.Data.Sorting;
@@ -27,8 +26,6 @@ using Galmelio.HRMS.Infos.Enums;
 using Galmelio.HRMS.Leaves.Requests;
 using Galmelio.HRMS.Managers.Inputs;
 using Unibase.Platform.GPS.Managers;
-using static Galmelio.HRMS.Infos.Enums.PolicyMaster;
-using static Galmelio.HRMS.Infos.Enums.Holiday;
 using Unibase.Platform.Metadata.Managers;
 
 namespace Galmelio.HRMS.Managers

@@ -22,8 +22,6 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.Objects;
 using Unibase.PlatformManagers;
 using Unibase.Security.Managers;
-using CommonHelper = Unibase.Helpers.CommonHelper;
-using Point = Unibase.Platform.DataSources.Logicals.GPS.Point;
 
 #endregion SDK Namespaces
 

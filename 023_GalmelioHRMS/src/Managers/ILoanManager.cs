@@ -14,7 +14,7 @@ using Unibase.Platform.Exceptions;
 using Galmelio.HRMS.Validations;
 using Unibase.Helpers.Mail;
 using Unibase.Core;
-using Galmelio.HRMS.Resources;
+using static Galmelio.HRMS.Resources;
 using Galmelio.HRMS.Managers.Base;
 using Unibase.Helpers.DateHelper;
 

@@ -27,7 +27,7 @@ using Unibase.Forms.Helpers;
 using Unibase.Forms.Managers;
 using Unibase.Forms.Requests;
 using Unibase.Forms.Resources;
-using Galmelio.HRMS.Resources;
+using static Galmelio.HRMS.Resources;
 using Unibase.Platform.Apps.Requests;
 using Galmelio.CRM.Resources;
 using Unibase.Platform.Users.Managers;
@@ -46,7 +46,6 @@ using Unibase.Platform.Resources;
 using Unibase.Platform.Integrations.Requests;
 using Unibase.Platform.Integrations.Helpers;
 using Unibase.Core.Web;
-using static Galmelio.HRMS.Resources.Constants;
 
 namespace Galmelio.HRMS.Managers
 {

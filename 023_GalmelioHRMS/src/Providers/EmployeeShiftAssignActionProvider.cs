@@ -15,7 +15,6 @@ using Unibase.Platform.Keys;
 using Unibase.Platform.Objects.Info;
 using Galmelio.HRMS.Managers;
 using Unibase.Dependency;
-using static Unibase.Objects.Constants.Resources;
 
 namespace Galmelio.HRMS.Providers
 {

@@ -18,7 +18,7 @@ using Galmelio.CRM.Objects.Contacts.Data;
 using Galmelio.CRM.Contacts.Managers;
 using Unibase.Dependency;
 using Galmelio.Sales.LOBs;
-using Galmelio.Unibase.Objects.TagCategories.Data;
+using Unibase.Objects.TagCategories.Data;
 using Galmelio.CRM.Objects.Contacts.Infos;
 using Unibase.Platform.DataSources.Attributes;
 

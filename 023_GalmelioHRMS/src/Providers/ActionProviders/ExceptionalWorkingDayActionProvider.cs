@@ -14,7 +14,7 @@ using Unibase.Dependency;
 using System.Data.Common;
 using System.Collections;
 using Unibase.Platform.Keys;
-using Galmelio.HRMS.Resources;
+using static Galmelio.HRMS.Resources;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Galmelio.CRM.Contracts;
 using Galmelio.HRMS.Managers;
-using Galmelio.HRMS.Resources;
+using static Galmelio.HRMS.Resources;
 using Galmelio.Transact.Contracts;
 using Unibase.Data;
 using Unibase.Data.Sql;

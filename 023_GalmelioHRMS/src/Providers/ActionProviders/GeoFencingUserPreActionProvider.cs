@@ -15,7 +15,6 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Objects;
 using System.Data;
 using DataTable = System.Data.DataTable;
-using File = Unibase.Platform.Objects.File;
 
 using Fluentx.Mail;
 using Unibase.Data.Expressions;

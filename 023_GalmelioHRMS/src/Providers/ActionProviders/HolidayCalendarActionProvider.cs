@@ -4,7 +4,7 @@ using Galmelio.HRMS.Attendance.Resources;
 using Galmelio.HRMS.Leaves.Requests;
 using Galmelio.HRMS.Managers;
 using Galmelio.HRMS.Objects;
-using Galmelio.HRMS.Resources;
+using static Galmelio.HRMS.Resources;
 using Unibase.Core;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;

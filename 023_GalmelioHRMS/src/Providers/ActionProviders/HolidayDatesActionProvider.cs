@@ -15,7 +15,7 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.Forms.Requests;
 
 using dict = System.Collections.Generic.Dictionary<string, object>;
-using Galmelio.HRMS.Resources;
+using static Galmelio.HRMS.Resources;
 using System.Dynamic;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;

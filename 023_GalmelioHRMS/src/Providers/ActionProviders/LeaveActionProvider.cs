@@ -3,7 +3,7 @@ using Galmelio.HRMS.Infos;
 using Galmelio.HRMS.Leaves.Requests;
 using Galmelio.HRMS.Managers;
 using System.Linq;
-using Galmelio.HRMS.Resources;
+using static Galmelio.HRMS.Resources;
 using Unibase.Core;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;

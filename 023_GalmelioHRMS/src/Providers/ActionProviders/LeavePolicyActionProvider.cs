@@ -1,5 +1,5 @@
 using Galmelio.HRMS.Managers;
-using Galmelio.HRMS.Resources;
+using static Galmelio.HRMS.Resources;
 using System.Dynamic;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;

@@ -8,7 +8,7 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using System.Dynamic;
-using Galmelio.HRMS.Resources;
+using static Galmelio.HRMS.Resources;
 
 
 

@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using Galmelio.HRMS.Managers;
-using Galmelio.HRMS.Resources;
+using static Galmelio.HRMS.Resources;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;

@@ -27,7 +27,6 @@ using Unibase.Helpers.DateHelper;
 using Galmelio.CRM.Contacts.Infos;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Objects.Other;
-using Journal = Galmelio.Transact.Accounting.Requests.Journal;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

@@ -19,7 +19,6 @@ using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Forms.Transformation;
 using Unibase.Platform.Keys;
 using static Galmelio.HRMS.Resources;
-using HelperExtensions = Unibase.Core.HelperExtensions;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

@@ -6,8 +6,6 @@ using Unibase.Platform.Definitions;
 using Unibase.Platform.Execution;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
-using static Unibase.Platform.Resources.Metadata;
-using Doc = Unibase.Platform.Forms.Requests.DocParameter;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
-using Galmelio.HRMS.Resources;
+using static Galmelio.HRMS.Resources;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;

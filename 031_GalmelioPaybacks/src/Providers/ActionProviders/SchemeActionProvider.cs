@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms;
-using static Unibase.Platform.Forms.Providers.Actions;
 using Unibase.Platform.Keys;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Objects.Services;
