@@ -85,6 +85,7 @@ namespace Unibase.Host
             Start();
             var builder = WebApplication.CreateBuilder(args);
             builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
+            Unibase.Configurations.ConfigurationRegistry.Configuration = builder.Configuration;
             builder.Services.AddControllers().AddApplicationPart(Program);
             var app = builder.Build();
             app.MapControllers();

@@ -6,8 +6,6 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
-using Unibase.Value;
 
 namespace Galmelio.Support.Infos
 {

@@ -1,10 +1,7 @@
 using System;
 using System.Linq.Expressions;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Web.Security;
 using Unibase.Core;
-using Unibase.Value;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Data.Sorting;

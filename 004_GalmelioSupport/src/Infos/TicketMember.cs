@@ -4,9 +4,6 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Web.Security;
-using Unibase.Value;
 using System;
 using System.Linq.Expressions;
 

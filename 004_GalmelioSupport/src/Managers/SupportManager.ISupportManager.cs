@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using ComInfo = Galmelio.CRM.Contacts.Infos.Contact;
-using ComOrgInfo = Galmelio.CRM.Organizations.Infos.Organization;
-using Empinfo = Unibase.Core.Infos.Employee;
 namespace Galmelio.Support.Managers
 {
     public interface ISupportManager : IManager

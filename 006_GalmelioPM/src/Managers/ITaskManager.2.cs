@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Unibase.Data;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Themes.Requests;
 
 namespace Galmelio.PM.Managers
@@ -14,7 +13,7 @@ namespace Galmelio.PM.Managers
     /// Contract for the project-management task service. Every member is asynchronous, and each
     /// takes the platform's select or action request first, ahead of its own arguments.
     /// </summary>
-    public interface ITaskManager : IManager
+    public partial interface ITaskManager : IManager
     {
         /// <summary>
         /// Returns Infos.Task, while UpdateTimerAsync and ErasePauseButtonAsync take Requests.Task.

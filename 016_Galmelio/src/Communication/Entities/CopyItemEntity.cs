@@ -1,4 +1,3 @@
-using Unibase.Data.Attributes;
 using Unibase.Platform.Data;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -1,7 +1,5 @@
 using System;
-using Unibase.Helpers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Communication.Entities
 {

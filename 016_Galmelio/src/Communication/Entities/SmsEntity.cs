@@ -1,7 +1,5 @@
 using System;
 using Unibase.Platform.Data;
-using Unibase.Platform.Reminders.Entities;
-using Unibase.Platform.UI.Entities;
 
 namespace Galmelio.Communication.Entities
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using Unibase.Data.Attributes;
 using Unibase.Platform.Data;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using Unibase.Platform.Entities;
 
 namespace Galmelio.Communication.Entities
 {

@@ -1,12 +1,8 @@
-using Unibase.Helpers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Sorting;
 using System.Collections.Generic;
-using Unibase.Platform.Core;
-using Unibase.Helpers.JsonHelper;
 
 namespace  Galmelio.Communication.Infos
 {

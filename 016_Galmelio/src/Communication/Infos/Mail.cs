@@ -1,15 +1,12 @@
 using System;
-using Unibase.Helpers;
 using Unibase.Platform.Data;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Platform.Objects;
 using Unibase.Data.Sorting;
 using System.Collections.Generic;
 using Galmelio.Communication.Requests;
 using Galmelio.Communication.Enums;
-using Unibase.Platform.Core;
 
 namespace  Galmelio.Communication.Infos
 {

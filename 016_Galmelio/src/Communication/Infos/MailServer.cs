@@ -1,12 +1,9 @@
-using Unibase.Helpers;
 using Unibase.Platform.Data;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Platform.Objects;
 using Unibase.Data.Sorting;
 using System.Collections.Generic;
-using Unibase.Platform.Core;
 
 namespace  Galmelio.Communication.Infos
 {

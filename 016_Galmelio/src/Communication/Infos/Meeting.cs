@@ -1,13 +1,9 @@
 using System;
-using Unibase.Helpers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Sorting;
 using System.Collections.Generic;
-using Unibase.Platform.Core;
-using Unibase.Helpers.JsonHelper;
 using Galmelio.Communication.Requests;
 
 namespace  Galmelio.Communication.Infos

@@ -1,14 +1,10 @@
 using System;
-using Unibase.Helpers;
 
 using Unibase.Platform.Data;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Platform.Objects;
 using Unibase.Data.Sorting;
-using Unibase.Platform.Core;
-using Unibase.Helpers.JsonHelper;
 
 namespace  Galmelio.Communication.Infos
 {

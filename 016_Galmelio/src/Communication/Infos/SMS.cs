@@ -1,10 +1,8 @@
 using System;
-using Unibase.Helpers;
 using Unibase.Platform.Data;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Platform.Objects;
 using Unibase.Data.Sorting;
 
 namespace  Galmelio.Communication.Infos

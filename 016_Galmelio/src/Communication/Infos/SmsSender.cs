@@ -1,11 +1,8 @@
-using Unibase.Helpers;
 using Unibase.Platform.Data;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Platform.Objects;
 using Unibase.Data.Sorting;
-using Unibase.Platform.Core;
 
 namespace  Galmelio.Communication.Infos
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Unibase.Data.Attributes;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Enums;

@@ -1,4 +1,3 @@
-using Unibase.Data.Attributes;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Enums;

@@ -1,5 +1,4 @@
 using Galmelio.Communication.Entities;
-using Galmelio.Communication.HtmlParsers;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -8,7 +8,6 @@ using Unibase.Platform.Data;
 using System.Net.Mail;
 using System.Net;
 using System.Net.Http;
-using Galmelio.Communication.SendMails;
 using Galmelio.Communication.Managers;
 using Unibase.Dependency;
 using System.Threading.Tasks;

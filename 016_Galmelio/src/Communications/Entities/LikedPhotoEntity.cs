@@ -4,10 +4,8 @@ using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
-using Unibase.Data.Sql.Function.Date;
 using Unibase.Platform.Data;
 using Sorts = Unibase.Data.Sorting;
-using SqlType = Unibase.Data.Sql.Type;
 namespace Galmelio.Communications.Entities
 {
     internal class LikedPhotoEntity : BaseEntity, IEntity<Int64>

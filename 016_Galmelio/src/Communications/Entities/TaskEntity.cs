@@ -1,7 +1,4 @@
-using Unibase.Data.Schemas;
-using Unibase.Data.QueryGenerators;
 using System;
-using Unibase.Connectors;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Unibase.Platform;

@@ -1,6 +1,4 @@
 using System;
-using Unibase.Data.Schemas;
-using Unibase.Data.QueryGenerators;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;

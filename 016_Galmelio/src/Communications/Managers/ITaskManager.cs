@@ -1,23 +1,17 @@
-using UniMail;
-using Unibase.Data.Common.DTO;
 using System.Collections.Generic;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
-using Unibase.Data.QueryGenerators;
 using Unibase.Data.Sorting;
 using Unibase.Platform;
-using Galmelio.CRM.Entities;
-using Galmelio.CRM.Infos;
-using Galmelio.CRM.Requests;
 using System.Reflection.Metadata;
 using Galmelio.Communications.Entities;
 using Galmelio.Communications.Infos;
 using System.Net.Http.Headers;
-using Unibase.Data.Extensions.General;
 using System.Dynamic;
+using Task = Galmelio.Communications.Infos.Task;
 namespace Galmelio.Communications.Managers
 {
     public interface ITaskManager: IManager

@@ -1,5 +1,4 @@
 using System;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Communications.Requests
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Communications.Requests
 {

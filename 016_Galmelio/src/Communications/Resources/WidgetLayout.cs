@@ -1,6 +1,4 @@
 using Unibase.Platform.Keys;
-using Unibase.Platform.Themes.Enums;
-using Unibase.Platform.Themes.Providers;
 
 namespace Galmelio.Communications.Resources
 {

@@ -3,18 +3,13 @@ using System.Data.Common;
 
 
 using Unibase.Data.Expressions;
-using Unibase.Data.Reports.Customization;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
-using Unibase.Data.Values;
 
-using Unibase.Platform.Common;
 using Unibase.Platform.Data;
 using Unibase.Platform;
-using Unibase.Platform.Schemas;
 
 using Unibase.Data;
-using Unibase.Data.Defs.Reports;
 
 namespace Galmelio.CRM.Contacts.Infos
 {

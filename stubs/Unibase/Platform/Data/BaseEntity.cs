@@ -7,6 +7,7 @@ namespace Unibase.Platform.Data
     public class BaseEntity
     {
         public bool __IsNewEntity { get; set; }
+        public virtual bool __IsIdentity => false;
         public long createdby { get; set; }
         public DateTime createddate { get; set; }
         public long? lastupdatedby { get; set; }

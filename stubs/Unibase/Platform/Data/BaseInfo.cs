@@ -17,6 +17,7 @@ namespace Unibase.Platform.Data
 
         public enum Property { CreatedBy, CreatedDate, LastUpdatedBy, LastUpdatedDate, TenantId, VersionGuid, StatusId }
 
+        public virtual string __PkColumn => null;
         public virtual Select GetQuery() => new Select(((IInfo)this).__TableName).AllColumns();
     }
 }

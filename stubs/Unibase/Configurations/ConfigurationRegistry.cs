@@ -1,0 +1,17 @@
+using Microsoft.Extensions.Configuration;
+
+namespace Unibase.Configurations
+{
+    /// <summary>Stand-in (Unibase platform): the hosted configuration. The host sets it from its own
+    /// settings; until then it reads the environment variables.</summary>
+    public static class ConfigurationRegistry
+    {
+        private static IConfiguration _configuration;
+
+        public static IConfiguration Configuration
+        {
+            get => _configuration ??= new ConfigurationBuilder().AddEnvironmentVariables().Build();
+            set => _configuration = value;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Forms.Infos
+{
+    /// <summary>Stand-in (Unibase platform): a tag that records of a form can carry (table unibase_tags).</summary>
+    public class Tag : BaseInfo, IInfo
+    {
+        public long TagId { get; set; }
+        public string TagName { get; set; }
+
+        public string __TableName => "unibase_tags";
+
+        public SortList GetDefaultSort() => new SortList { new Sort("tagid") };
+    }
+}
