@@ -1,7 +1,7 @@
 -- Tables of the Unibase platform stand-in (stubs/): installed apps, stages, doc types, followers,
 -- numbering series and the API log.
 CREATE TABLE IF NOT EXISTS unibase_installedapps (
-    installedappid bigserial PRIMARY KEY, uniquename varchar(200) NOT NULL, apptitle varchar(200),
+    installedappid bigserial PRIMARY KEY, uniquename varchar(200) NOT NULL, apptitle varchar(200), tablename varchar(200),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS unibase_stagestatus (
     stagestatusid bigserial PRIMARY KEY, refstatusid int NOT NULL, stagestatusname varchar(100));
@@ -20,3 +20,7 @@ CREATE TABLE IF NOT EXISTS unibase_series (
 CREATE TABLE IF NOT EXISTS unibase_apilogs (
     apilogid bigserial PRIMARY KEY, apiname varchar(200), iserror boolean, statuscode int, refguid varchar(50), refid bigint,
     stacktrace text, responseobject text, requestobject text, tenantid bigint, createddate timestamp);
+ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS tablename varchar(200);
+CREATE TABLE IF NOT EXISTS unibase_forms (
+    formid bigserial PRIMARY KEY, uniqueid varchar(300), forminstalledappid bigint, tablename varchar(200), pkcolumnname varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

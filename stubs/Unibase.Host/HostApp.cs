@@ -52,6 +52,7 @@ namespace Unibase.Host
                 c.RegisterType<IStageManager, StageManager>();
                 c.RegisterType<IDocTypeManager, DocTypeManager>();
                 c.RegisterType<IFollowerManager, FollowerManager>();
+                c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<ISeriesManager, SeriesManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
                 c.RegisterType<IFileHelper, FileHelper>();

@@ -21,6 +21,8 @@ namespace Galmelio.PM.Infos
         
         public long TaskId { get; set; }
 
+        public long StageId { get; set; }
+
         /// <summary>
         /// This is nullable because the totalduration column falls back to alerttime whenever the
         /// due date or start date is NULL.

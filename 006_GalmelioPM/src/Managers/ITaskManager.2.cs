@@ -34,9 +34,9 @@ namespace Galmelio.PM.Managers
         Task<SelectResponse> GetSessionLogAsync(SelectRequest request, long SessionId);
         Task<SelectResponse> GetSessionLogDetailsAsync(SelectRequest request, long TaskId);
         Task<SelectResponse> GetSessionLogsAsync(SelectRequest request, long TaskId);
-        Task<ActionResponse> UpdateSessionLogEndDateAsync(ActionRequest request, ExpandoObject obj);
+        Task<ActionResponse> UpdateSessionLogEndDateAsync(ActionRequest request, dynamic obj);
         Task<SelectResponse> GetSessionLogBySessionIdAsync(SelectRequest request, long SessionId);
-        Task<ActionResponse> UpdateSessionAsync(ActionRequest request, ExpandoObject obj);
+        Task<ActionResponse> UpdateSessionAsync(ActionRequest request, dynamic obj);
         Task<ActionResponse> UpdateTimerAsync(ActionRequest request, Requests.Task obj);
         Task<SelectResponse> GetSessionAsync(SelectRequest request, long SessionId);
         Task<ActionResponse> DeleteSessionAsync(ActionRequest request, long SessionId);

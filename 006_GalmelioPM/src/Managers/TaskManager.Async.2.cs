@@ -15,10 +15,7 @@ namespace Galmelio.PM.Managers
     using Unibase.Data.Models;
     using Unibase.Data.Objects;
     using Unibase.Data.Storage;
-    using static Unibase.Data.Sql.Statements;
     using Unibase.Data.Expressions;
-    using Descriptors = Galmelio.PM.Descriptors;
-    using static Galmelio.CRM.Objects.Constants;
     using Unibase.Platform.Country;
     using Unibase.Platform.Data;
     using Unibase.Platform.DataSources.Attributes;

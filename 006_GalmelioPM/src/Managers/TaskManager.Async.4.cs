@@ -15,6 +15,8 @@ using Unibase.Platform.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
+using Unibase.Data;
+using Unibase.Data.Enums;
 using Unibase.Core.Helpers;
 using System.ComponentModel;
 using Unibase.Platform.DataSources.Attributes;
@@ -91,13 +93,13 @@ namespace Galmelio.PM.Managers
                 var parameters = new List<Parameter>();
                 parameters.Add(new Parameter("@PkId", TaskId));
                 var connection = GetConnectionAsync(request);
-                ReturnValue = await _dbContext.ExecuteAsync(connection, sql, Enums.InstructionType.Sql, parameters);
+                ReturnValue = await _dbContext.ExecuteAsync(connection, sql, InstructionType.Sql, parameters);
              
             }
             return ActionResponse.CreateSuccessResponse("Task deleted successfully");
         }
 
-        public async Task<SelectResponse<Unibase.Data.Json>> GetMilestoneAsync(SelectRequest request, long MilestoneId)
+        public async Task<SelectResponse<Unibase.Platform.Data.Json>> GetMilestoneAsync(SelectRequest request, long MilestoneId)
         {
             var select = new Select()
                    .AllColumns()
@@ -123,7 +125,7 @@ namespace Galmelio.PM.Managers
                 new Sort("MileStoneId", SortOrder.Descending)
             });
 
-            SelectResponse<Unibase.Data.Json> data = await GetJsonAsync(request, "", SelectOptions);
+            SelectResponse<Unibase.Platform.Data.Json> data = await GetJsonAsync(request, "", SelectOptions);
             return data;
         }
 
@@ -143,7 +145,7 @@ namespace Galmelio.PM.Managers
             using (var requestTrans = await request.BeginTransactionAsync())
             {
                 SelectRequest selectRequest = SelectRequest.FromRequest(request);
-                SelectResponse<Unibase.Data.Json> entity = await GetMilestoneAsync(selectRequest, Id);
+                SelectResponse<Unibase.Platform.Data.Json> entity = await GetMilestoneAsync(selectRequest, Id);
                 // The status is written only if the milestone exists. Success is reported in
                 // either case, and the SaveAsync result is not checked.
                 var SystemTextJson = JsonHelper.DeserializeJson<List<Dictionary<string, object>>>(entity.Result.Data);
@@ -181,7 +183,7 @@ namespace Galmelio.PM.Managers
             }
         }
 
-        public async Task<SelectResponse<Unibase.Data.Json>> GetTeamMemberAsync(SelectRequest request, long TeamMemberId)
+        public async Task<SelectResponse<Unibase.Platform.Data.Json>> GetTeamMemberAsync(SelectRequest request, long TeamMemberId)
         {
             var select = new Select()
                    .AllColumns()
@@ -204,7 +206,7 @@ namespace Galmelio.PM.Managers
                 new Sort("TeamMemberId", SortOrder.Descending)
             });
 
-            SelectResponse<Unibase.Data.Json> data = await GetJsonAsync(request, "", SelectOptions);
+            SelectResponse<Unibase.Platform.Data.Json> data = await GetJsonAsync(request, "", SelectOptions);
             return data;
         }
 
@@ -233,7 +235,7 @@ namespace Galmelio.PM.Managers
             return ActionResponse.CreateSuccessResponse("Team Member deleted successfully");
         }
 
-        public async Task<SelectResponse<Unibase.Data.Json>> GetTasksAsync(SelectRequest request)
+        public async Task<SelectResponse<Unibase.Platform.Data.Json>> GetTasksAsync(SelectRequest request)
         {
 
             var select = new Select()
@@ -253,23 +255,23 @@ namespace Galmelio.PM.Managers
                 new Sort("TaskId", SortOrder.Descending)
             });
 
-            SelectResponse<Unibase.Data.Json> data = await GetJsonAsync(request, "", SelectOptions);
+            SelectResponse<Unibase.Platform.Data.Json> data = await GetJsonAsync(request, "", SelectOptions);
             return data;
         }
 
         [SelectMethod(ApiName = "get assigntasks", AppName = "pm", Description = "get assigntasks by memberid", UniqueName = "unibase_pm_tasks_getassigntask", MethodName = "getassigntotasks", ModuleName = "tasks", PackageName = "unibase", ParamName1 = "memberid")]
-        public async Task<SelectResponse<Unibase.Data.Json>> GetAssignToTasksAsync(SelectRequest request, long MemberId)
+        public async Task<SelectResponse<Unibase.Platform.Data.Json>> GetAssignToTasksAsync(SelectRequest request, long MemberId)
         {
             var exp = request.Filter();
             // The assignedto condition is added to any filter the caller sent, and the combined
             // filter is then handed to GetTasksAsync.
             exp &= Exp.Eq(("assignedto"), (MemberId));
             request.Filter(exp);
-            SelectResponse<Unibase.Data.Json> InfoList = await GetTasksAsync(request);
+            SelectResponse<Unibase.Platform.Data.Json> InfoList = await GetTasksAsync(request);
             return InfoList;
         }
 
-        public async Task<SelectResponse<Unibase.Data.Json>> GetProjectTeamAsync(SelectRequest request, long ProjectTeamId)
+        public async Task<SelectResponse<Unibase.Platform.Data.Json>> GetProjectTeamAsync(SelectRequest request, long ProjectTeamId)
         {
             var select = new Select()
                    .AllColumns()
@@ -292,13 +294,13 @@ namespace Galmelio.PM.Managers
                 new Sort("ProjectTeamId", SortOrder.Descending)
             });
 
-            SelectResponse<Unibase.Data.Json> data = await GetJsonAsync(request, "", SelectOptions);
+            SelectResponse<Unibase.Platform.Data.Json> data = await GetJsonAsync(request, "", SelectOptions);
             return data;
         }
 
         [SelectMethod(ApiName = "get taskgroupList", ParamName1 = "projectteamid", ParamName2 = "pageindex", ParamName3 = "pagesize", ParamName4 = "search",
           AppName = "pm", Description = "get taskgroups by projectteamid", UniqueName = "unibase_pm_projects_getprojecttaskgroups", MethodName = "gettaskgroups", ModuleName = "tasks", PackageName = "unibase")]
-        public async Task<SelectResponse<Unibase.Data.Json>> GetTaskGroupsAsync(SelectRequest request, long ProjectTeamId, int PageIndex, int Pagesize, string search)
+        public async Task<SelectResponse<Unibase.Platform.Data.Json>> GetTaskGroupsAsync(SelectRequest request, long ProjectTeamId, int PageIndex, int Pagesize, string search)
         {
             try
             {
@@ -306,7 +308,7 @@ namespace Galmelio.PM.Managers
                 // The same request object is passed to the project-team lookup. That lookup adds
                 // its own ProjectTeamId filter and sort to the request. The filter used for task
                 // groups is the exp captured before that call, and it is reapplied at line 314.
-                SelectResponse<Unibase.Data.Json> projectteamInfo = await GetProjectTeamAsync(request, ProjectTeamId);
+                SelectResponse<Unibase.Platform.Data.Json> projectteamInfo = await GetProjectTeamAsync(request, ProjectTeamId);
                 var jsonRes = JsonHelper.DeserializeJson(projectteamInfo.Result.Data, typeof(IDictionary<string, object>[])) as IDictionary<string, object>[];
                 // This indexes the first row directly. An unknown ProjectTeamId gives an empty
                 // array and throws IndexOutOfRange, which the catch reports as an error. The key
@@ -352,12 +354,12 @@ namespace Galmelio.PM.Managers
                 request.SetPaging(PageIndex, Pagesize);
                 // This calls the parameterless overload, which reads the filter and paging set on
                 // the request just above.
-                SelectResponse<Unibase.Data.Json> InfoList = await GetTaskGroupsAsync(request);
+                SelectResponse<Unibase.Platform.Data.Json> InfoList = await GetTaskGroupsAsync(request);
                 return InfoList;
             }
             catch (System.Exception ex)
             {
-                return SelectResponse<Unibase.Data.Json>.CreateErrorResponse(GetErrorCodeAsync(this.GetType().Name, MethodBase.GetCurrentMethod().Name, ex.Message.ToString()), ex.Message.ToString());
+                return SelectResponse<Unibase.Platform.Data.Json>.CreateErrorResponse(GetErrorCodeAsync(this.GetType().Name, MethodBase.GetCurrentMethod().Name, ex.Message.ToString()), ex.Message.ToString());
             }
 
         }
@@ -432,7 +434,7 @@ namespace Galmelio.PM.Managers
 
 
         [SelectMethod(ApiName = "get issuelistBytaskid", AppName = "pm", Description = "get issuelist based on taskid", UniqueName = "unibase_app_pm_getissuelistsbyid", MethodName = "getissuelists", ModuleName = "tasks", PackageName = "unibase", ParamName1 = "taskid")]
-        public async Task<SelectResponse<Unibase.Data.Json>> GetIssuesAsync(SelectRequest request, long TaskId)
+        public async Task<SelectResponse<Unibase.Platform.Data.Json>> GetIssuesAsync(SelectRequest request, long TaskId)
         {
             var select = new Select()
                    .AllColumns()
@@ -455,7 +457,7 @@ namespace Galmelio.PM.Managers
                 new Sort("TaskId", SortOrder.Descending)
             });
 
-            SelectResponse<Unibase.Data.Json> data = await GetJsonAsync(request, "", SelectOptions);
+            SelectResponse<Unibase.Platform.Data.Json> data = await GetJsonAsync(request, "", SelectOptions);
             return data;
         }
 
@@ -483,7 +485,7 @@ namespace Galmelio.PM.Managers
 
             SelectRequest selrequest = SelectRequest.FromRequest(arequest);
             // The date range, widget id and title are taken unchanged from the widget request.
-            SelectResponse<Unibase.Data.Json> projectInfo = await GetTaskSummaryAsync(selrequest, DynamicParameter.FromDate, DynamicParameter.ToDate, DynamicParameter.WidgetId, DynamicParameter.Title);
+            SelectResponse<Unibase.Platform.Data.Json> projectInfo = await GetTaskSummaryAsync(selrequest, DynamicParameter.FromDate, DynamicParameter.ToDate, DynamicParameter.WidgetId, DynamicParameter.Title);
 
             return projectInfo;
         }

@@ -19,6 +19,7 @@ using Unibase.Data.SqlMappers;
 using Unibase.Data.Sql;
 using Unibase.Data;
 using Unibase.Data.Sorting;
+using Unibase.Dependency;
 using Unibase.Data.Sql.Expressions;
 
 using Dapper;
@@ -38,7 +39,6 @@ using Unibase.Platform.Utility;
 using Unibase.Platform.Runtime;
 using Unibase.Platform.Security;
 using Newtonsoft.Json.Converters;
-using Utility = Unibase.Platform.Utility.Utility;
 using Unibase.Platform.DataSources.Service;
 using Unibase.Platform.DataSources;
 using System.ServiceModel.Channels;
@@ -61,7 +61,6 @@ using Galmelio.CRM.Settings.Managers;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.PM.Tasks.Resources.Common;
 using Comm_Infos = Galmelio.Communications.Infos;
-using ReceiverTaskMsg = Galmelio.Communications.Infos.ReceiverTaskMessage;
 using Unibase.Platform.Apps.Contacts.Requests;
 
 namespace Galmelio.PM.Managers

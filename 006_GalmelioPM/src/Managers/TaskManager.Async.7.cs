@@ -2,6 +2,7 @@ using Galmelio.Storage.App.Items;
 using Galmelio.Storage.App.Managers;
 using PM.Tasks.Managers;
 using Unibase.Core.Helpers.Files.Requests;
+using File = Unibase.Core.Helpers.Files.Requests.File;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
 using Galmelio.PM.Requests;

@@ -15,7 +15,7 @@ namespace Galmelio.PM.Managers
 {
     internal partial class TaskManager : BaseManager, ITaskManager
     {
-        public async Task<ActionResponse> UpdateSessionLogEndDateAsync(Request request, dynamic obj)
+        public async Task<ActionResponse> UpdateSessionLogEndDateAsync(ActionRequest request, dynamic obj)
         {
             using var transaction = await request.BeginTransactionAsync("UpdateSessionLogEndDateAsync");
 

@@ -12,6 +12,8 @@ using Galmelio.PM.Responses;
 using Unibase.Core;
 using Unibase.Core.Helpers;
 using Unibase.Data;
+using Unibase.Data.Expressions;
+using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Globalization;

@@ -42,7 +42,7 @@ using Unibase.Logger;
 using Unibase.Platform.Connectors.Requests;
 
 
-using Galmelio.PM.Resources;
+using static Galmelio.PM.Resources;
 
 using Unibase.Platform.OAuth.Managers;
 using Unibase.Platform.OAuth.Infos;

@@ -1,5 +1,5 @@
 using Galmelio.PM.Managers;
-using Galmelio.PM.Resources;
+using static Galmelio.PM.Resources;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;

@@ -24,7 +24,6 @@ namespace Galmelio.PM.Providers.ActionProviders
     using Unibase.Platform.Series.Managers;
     using Unibase.Platform.Core.UI;
     using Unibase.Platform.Data.Extensions;
-    using static Unibase.Platform.Utilities.PlatformHelper;
     using System.Text.Json;
     using Galmelio.PM.Managers;
     using Unibase.Platform.Apps.Managers;
@@ -33,7 +32,7 @@ namespace Galmelio.PM.Providers.ActionProviders
     /// Post-save action for the user story form that copies a chosen template story's documentation
     /// entries and tasks onto the story just saved.
     /// </summary>
-    internal class UserStoryTemplateActionProvider : BaseFormActionProvider, IFormActionProvider
+    internal partial class UserStoryTemplateActionProvider : BaseFormActionProvider, IFormActionProvider
     {
         public async Task<ActionResponse<FormActionResponse>> PostSaveFormActionProviderAsync(SelectRequest request, ProviderObject providerObject)
         {

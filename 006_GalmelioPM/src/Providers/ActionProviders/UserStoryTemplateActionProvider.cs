@@ -4,7 +4,7 @@ using System.Dynamic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Galmelio.PM.Managers;
-using Galmelio.PM.Resources;
+using static Galmelio.PM.Resources;
 using Unibase.Data;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Common.Helpers;

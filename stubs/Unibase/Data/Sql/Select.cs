@@ -24,12 +24,14 @@ namespace Unibase.Data.Sql
         public Select(params string[] columns) { _columns.AddRange(columns); }
 
         public Select From(string table) { _from = table; return this; }
+        public Select From(string[] tables) { _from = string.Join(", ", tables); return this; }
         public Select FromQuery(Select query) { _fromQuery = query; return this; }
         public Select FromQuery(string query) { _fromQuery = query; return this; }
         public Select Columns(params string[] columns) { _columns.AddRange(columns); return this; }
         public Select AllColumns() { _columns.Add("*"); return this; }
         public Select SelectCount() { _columns.Add("count(*)"); return this; }
         public Select SelectSum(string expression, string alias = null) { _columns.Add("sum(" + expression + ")" + (alias == null ? "" : " AS " + alias)); return this; }
+        public Select SelectMin(string expression, string alias = null) { _columns.Add("min(" + expression + ")" + (alias == null ? "" : " AS " + alias)); return this; }
         public Select SelectMax(string expression, string alias = null) { _columns.Add("max(" + expression + ")" + (alias == null ? "" : " AS " + alias)); return this; }
         public Select InnerJoin(string table, Exp on) { _joins.Add(("INNER JOIN", table, on)); return this; }
         public Select LeftOuterJoin(string table, Exp on) { _joins.Add(("LEFT OUTER JOIN", table, on)); return this; }

@@ -10,6 +10,7 @@ namespace Unibase.Platform.Data
     public interface IDbContext
     {
         Task<int> ExecuteAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
+        Task<int> ExecuteAsync(ConnectionInfo connection, string sql);
         Task<T> ExecuteScalarAsync<T>(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
         Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
         Task<Json> GetJsonAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);

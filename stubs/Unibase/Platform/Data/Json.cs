@@ -4,5 +4,6 @@ namespace Unibase.Platform.Data
     public class Json
     {
         public string Data { get; set; }
+        public override string ToString() => Data;
     }
 }

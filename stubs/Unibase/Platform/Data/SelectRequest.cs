@@ -11,6 +11,10 @@ namespace Unibase.Platform.Data
         public SelectRequest() { }
 
         public SelectRequest(AppIdentity identity) { Identity = identity; }
+        /// <summary>A request that runs in the given database session (the caller's transaction).</summary>
+        public SelectRequest(Unibase.Data.DbSession session, AppIdentity identity = null) { Session = session; Identity = identity; }
+        public bool CountEnabled { get; private set; }
+        public SelectRequest EnableCount() { CountEnabled = true; return this; }
 
         public SortList Sort { get; private set; }
         public int Page { get; private set; }

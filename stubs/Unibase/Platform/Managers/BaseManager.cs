@@ -17,6 +17,8 @@ namespace Unibase.Platform.Managers
         public static IDbContext _dbContext = new DbContext();
         public static Repository _repository = new Repository();
 
+        /// <summary>The error code of a failure in a manager's method: its class and method.</summary>
+        public string GetErrorCodeAsync(string className, string methodName, string message) => className + "." + methodName;
         protected T Resolve<T>() => Unibase.Dependency.DependencyConfig.Resolve<T>();
 
         public ConnectionInfo GetConnectionAsync(BaseRequest request) => request.Connection;

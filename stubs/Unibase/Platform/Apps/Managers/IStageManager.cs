@@ -9,5 +9,7 @@ namespace Unibase.Platform.Apps.Managers
     {
         Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long stageId);
         Task<SelectResponse<Stage>> GetFirstStageAsync(SelectRequest request, long installedAppId, int refStatusId);
+        Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long installedAppId, string stageName);
+        Task<ActionResponse> ChangeStageAsync(ActionRequest request, ChangeStage obj);
     }
 }

@@ -23,5 +23,27 @@ namespace Unibase.Platform.Apps.Managers
             srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("refstatusid", refStatusId));
             return GetSingleAsync<Stage>(srequest);
         }
+        /// <summary>The app's stage of the given name.</summary>
+        public Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long installedAppId, string stageName)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("stagename", stageName));
+            return GetSingleAsync<Stage>(srequest);
+        }
+        /// <summary>Moves the app's record of the VersionGuid to the new stage, in the app's table
+        /// (unibase_installedapps.tablename); the record must still be at OldStageId when one is given.</summary>
+        public async Task<ActionResponse> ChangeStageAsync(ActionRequest request, ChangeStage obj)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", obj.InstalledAppId));
+            var app = await GetSingleAsync<InstalledApp>(srequest);
+            if (app.Result == null || string.IsNullOrEmpty(app.Result.TableName))
+                return ActionResponse.CreateErrorResponse("STAGE404", "The app has no table to change the stage in.");
+            var update = new Unibase.Data.Sql.Update(app.Result.TableName).Value("stageid", obj.StageId).Where(Exp.Eq("versionguid", obj.VersionGuid));
+            if (obj.OldStageId > 0) update.Where(Exp.Eq("stageid", obj.OldStageId));
+            var result = await _repository.ExecuteAsync(request, update);
+            if (result.Status == ResponseStatus.Error) return result;
+            return ActionResponse.CreateSuccessResponse("Stage changed successfully.", obj.StageId);
+        }
     }
 }
