@@ -1,9 +1,7 @@
 using System;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
-using Unibase.Security.Principal;
 using CALBETRA.Managers;
-using Unibase.Core.Dependency;
 using System.Data;
 
 namespace Galmelio.CALBETRA.Providers

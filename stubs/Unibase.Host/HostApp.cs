@@ -53,6 +53,7 @@ namespace Unibase.Host
                 c.RegisterType<IDocTypeManager, DocTypeManager>();
                 c.RegisterType<IFollowerManager, FollowerManager>();
                 c.RegisterType<IFormManager, FormManager>();
+                c.RegisterType<Unibase.Platform.Automation.Managers.IRuleManager, Unibase.Platform.Automation.Managers.RuleManager>();
                 c.RegisterType<ISeriesManager, SeriesManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
                 c.RegisterType<IFileHelper, FileHelper>();

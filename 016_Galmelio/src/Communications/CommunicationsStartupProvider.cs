@@ -5,13 +5,10 @@ using System;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Unibase.Dependency;
-using Unibase.Helpers.EmailHelper;
 using Unibase.Platform.Automation.Managers;
 using Unibase.Platform.Automation.Requests;
 using Unibase.Platform.Data;
-using Unibase.Platform.Providers;
 using Unibase.Platform.Reminders.Managers;
-using Unibase.Platform.Sms.Managers;
 
 
 namespace Galmelio.Communications

@@ -1,9 +1,6 @@
-using Galmelio.Communication.Constants;
-using Galmelio.Communication.Database;
 using Galmelio.Communication.Infos;
 using Galmelio.Communication.Requests;
 using Galmelio.CRM;
-using Galmelio.CRM.Managers;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -14,11 +11,8 @@ using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Json;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects.Constants;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Data;
 
 namespace Galmelio.Communication.Managers
@@ -43,7 +37,7 @@ namespace Galmelio.Communication.Managers
         public async Task<ActionResponse<Meeting>> DeleteInvitedPeopleAsync(ActionRequest request, long meetingId, long contactId, string contactName)
         {
             Meeting meeting = new Meeting();
-            Unibase.Data.IDbContext dbcon = DependencyConfig.Resolve<IDbContext>();
+            IDbContext dbcon = DependencyConfig.Resolve<IDbContext>();
             var srequest = SelectRequest.FromRequest(request);
             // The meeting is read first because the update rewrites the whole follower and
             // colleague columns from these values. Result is dereferenced directly, so an unknown
@@ -110,7 +104,7 @@ namespace Galmelio.Communication.Managers
         public async Task<ActionResponse<Meeting>> DeleteInvitedPeopleAsync_old(ActionRequest request, long meetingId, long ContactId, string ContactName)
         {
             Meeting meeting = new Meeting();
-            Unibase.Data.IDbContext dbcon = DependencyConfig.Resolve<IDbContext>();
+            IDbContext dbcon = DependencyConfig.Resolve<IDbContext>();
 
             var srequest = SelectRequest.FromRequest(request);
             var meetinginfo = await this.GetMeetingAsync(srequest, meetingId);
@@ -475,7 +469,7 @@ namespace Galmelio.Communication.Managers
         public async Task<ActionResponse> DeleteCohost(ActionRequest request , long MeetingId , string CohostId,string Cohost_text)
         {
             SelectRequest Srequest = SelectRequest.FromRequest(request);
-            Unibase.Data.IDbContext dbcon = DependencyConfig.Resolve<IDbContext>();
+            IDbContext dbcon = DependencyConfig.Resolve<IDbContext>();
             var Meetinginfo = await GetMeetingAsync(Srequest, MeetingId);
             var Cohostinfo = Meetinginfo.Result.Cohosts;
             var cohost_text = Meetinginfo.Result.Cohosts_Text;

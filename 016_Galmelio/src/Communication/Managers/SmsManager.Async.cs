@@ -19,6 +19,7 @@ using Galmelio.Communication.Enums;
 using Unibase.Platform.Data;
 using System.Data;
 using Galmelio.Communication.Constants;
+using Sms = Galmelio.Communication.Infos.Sms;
 
 namespace Galmelio.Communication.Managers
 {

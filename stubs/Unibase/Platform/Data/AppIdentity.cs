@@ -13,6 +13,9 @@ namespace Unibase.Platform.Data
         public string Name { get; set; }
         public string Latd { get; set; }
         public string LgId { get; set; }
+        /// <summary>Values the parts keep for the signed-in user (by name).</summary>
+        public System.Collections.Generic.Dictionary<string, object> Settings { get; } = new System.Collections.Generic.Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        public void AddSetting(string name, object value) { Settings[name] = value; }
 
         /// <summary>Creates the identity and runs the handlers that the parts hooked at start.</summary>
         public static AppIdentity Create(long userId, long tenantId, string name)

@@ -18,6 +18,10 @@ namespace Unibase.Platform.Data
             return new RequestTransaction(this, true);
         }
 
+        /// <summary>The older, blocking forms of the transaction calls.</summary>
+        public RequestTransaction BeginTransaction() => BeginTransactionAsync().GetAwaiter().GetResult();
+        public void CommitTransaction() => CommitTransactionAsync().GetAwaiter().GetResult();
+        public void RollbackTransaction() => RollbackTransactionAsync().GetAwaiter().GetResult();
         public Task CommitTransactionAsync(string method = null, string file = null, int line = 0) => Session.EndAsync(true);
 
         public Task RollbackTransactionAsync(string method = null, string file = null, int line = 0) => Session.EndAsync(false);

@@ -16,6 +16,8 @@ namespace Unibase.Platform.Data
                 ? "CALL " + sql + "(" + string.Join(", ", (parameters ?? new List<Parameter>()).Select(p => p.PlainName + " => @" + p.PlainName)) + ")"
                 : sql;
 
+        public int Execute(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
+            ExecuteAsync(connection, sql, type, parameters).GetAwaiter().GetResult();
         public Task<int> ExecuteAsync(ConnectionInfo connection, string sql) => Db.ExecuteAsync(connection, sql, null);
         public Task<int> ExecuteAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
             Db.ExecuteAsync(connection, Text(sql, type, parameters), parameters);

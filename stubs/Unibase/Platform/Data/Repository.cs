@@ -27,6 +27,16 @@ namespace Unibase.Platform.Data
             return entity;
         }
 
+        /// <summary>The older, blocking forms of GetAsync, SaveAsync and DeleteAsync.</summary>
+        public T Get<T>(SelectRequest request, object id) where T : new() => GetAsync<T>(request, id).GetAwaiter().GetResult();
+        public ActionResponse<T> Save<T>(BaseRequest request, T entity) => SaveAsync(request, entity).GetAwaiter().GetResult();
+        /// <summary>Deletes the row of the entity type's table whose key is id.</summary>
+        public ActionResponse Delete<T>(BaseRequest request, object id) where T : new()
+        {
+            dynamic probe = new T();
+            return DeleteAsync(request, new EntityOptions { TableName = probe.__TableName, PkColumn = probe.__PkColumn, Id = id }).GetAwaiter().GetResult();
+        }
+
         /// <summary>Inserts a new entity (its key comes back in __Id) or updates the row of __Id.</summary>
         public async Task<ActionResponse<T>> SaveAsync<T>(BaseRequest request, T entity)
         {

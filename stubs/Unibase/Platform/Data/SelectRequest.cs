@@ -13,6 +13,9 @@ namespace Unibase.Platform.Data
         public SelectRequest(AppIdentity identity) { Identity = identity; }
         /// <summary>A request that runs in the given database session (the caller's transaction).</summary>
         public SelectRequest(Unibase.Data.DbSession session, AppIdentity identity = null) { Session = session; Identity = identity; }
+        /// <summary>A request outside the caller's transaction (the platform's older form; a null
+        /// transaction reads on a connection of its own).</summary>
+        public SelectRequest(System.Data.IDbTransaction transaction, AppIdentity identity = null) { Identity = identity; }
         public bool CountEnabled { get; private set; }
         public SelectRequest EnableCount() { CountEnabled = true; return this; }
 

@@ -54,6 +54,10 @@ namespace Unibase.Platform.Managers
             return new SelectResponse<List<T>> { Result = list, TotalRecords = list.Count };
         }
 
+        /// <summary>The older, blocking forms of the reads.</summary>
+        public SelectResponse<T> GetSingle<T>(SelectRequest request) where T : new() => GetSingleAsync<T>(request).GetAwaiter().GetResult();
+        public SelectResponse<List<T>> GetList<T>(SelectRequest request) where T : new() => GetListAsync<T>(request).GetAwaiter().GetResult();
+        public DataTable GetDataTable(BaseRequest request, string sql, List<Parameter> parameters = null) => GetDataTableAsync(request, sql, parameters).GetAwaiter().GetResult();
         public Task<DataTable> GetDataTableAsync(BaseRequest request, string sql, List<Parameter> parameters = null) =>
             Db.TableAsync(request.Connection, sql, parameters);
 

@@ -20,7 +20,7 @@ using System.Text.Json;
 
 namespace Galmelio.Communications.Managers.Events
 {
-    public class EventManager : BaseManager, IEventManager
+    public partial class EventManager : BaseManager, IEventManager, Galmelio.Communication.Managers.IEventManager
     {
         public SelectResponse<Infos.LikedPhoto> GetLikedPhotos(SelectRequest request, long LikedPhotoId)
         {

@@ -7,6 +7,8 @@ namespace Unibase.Platform.Reminders.Managers
     /// <summary>Stand-in (Unibase platform): runs work as a platform task of an installed app.</summary>
     public interface IReminderManager
     {
+        /// <summary>How many reminders (or, with isTask, tasks) an executed automation step made.</summary>
+        Task<long> GetReminderCountAsync(SelectRequest request, string executedActionId, bool isTask);
         Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify, long installedAppId);
     }
 }

@@ -7,6 +7,13 @@ namespace Unibase.Platform.Reminders.Managers
     /// <summary>Stand-in (Unibase platform): runs the task at once and reports how it ended.</summary>
     public class ReminderManager : IReminderManager
     {
+        public async Task<long> GetReminderCountAsync(SelectRequest request, string executedActionId, bool isTask)
+        {
+            var sql = "SELECT count(*) FROM " + (isTask ? "unibasecommunications_tasks" : "unibase_reminders") + " WHERE executedactionid = @executedactionid";
+            var value = await Unibase.Data.Db.ScalarAsync(request.Connection, sql, new[] { new Unibase.Data.Parameter("@executedactionid", executedActionId) });
+            return System.Convert.ToInt64(value);
+        }
+
         public async Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify, long installedAppId)
         {
             try
