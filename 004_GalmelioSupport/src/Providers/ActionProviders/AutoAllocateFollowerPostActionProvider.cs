@@ -23,7 +23,6 @@ using Unibase.Platform.Keys;
 using Unibase.Platform.Logger;
 using Unibase.Platform.Managers;
 using O = Unibase.Data.Expressions.Exp;
-using TS = Galmelio.Support.Managers.Helper.ExtractHelper;
 
 namespace Galmelio.Support.Providers.ActionProviders
 {

@@ -20,7 +20,7 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Membership.Infos;
 using Unibase.Platform.Membership.Managers;
-using SelectOptions = Unibase.Platform.Managers.SelectOptions;
+using SelectOptions = Unibase.Platform.Data.SelectOptions;
 using Unibase.Platform.Keys;
 using static Galmelio.Support.Actions;
 

@@ -3,17 +3,17 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
 using Galmelio.CRM.Contacts.Managers;
-using Ellano.Platform.Common.Managers;
-using Ellano.Platform.Data;
-using Ellano.Platform.Forms.Providers;
-using Ellano.Platform.Forms.Requests;
-using Ellano.Platform.Keys;
-using Ellano.Platform.Membership.Managers;
-using Ellano.Data.Sql;
-using Ellano.Data.Expressions;
-using Ellano.Platform.Managers;
-using Ellano.Dependency;
-using Ellano.Security.Principal;
+using Unibase.Platform.Common.Managers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Forms.Requests;
+using Unibase.Platform.Keys;
+using Unibase.Platform.Membership.Managers;
+using Unibase.Data.Sql;
+using Unibase.Data.Expressions;
+using Unibase.Platform.Managers;
+using Unibase.Dependency;
+using Unibase.Security.Principal;
 
 namespace Galmelio.Support.Providers.ActionProviders
 {

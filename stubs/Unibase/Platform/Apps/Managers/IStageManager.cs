@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Unibase.Platform.Apps.Infos;
+using Unibase.Platform.Apps.Requests;
 using Unibase.Platform.Data;
 
 namespace Unibase.Platform.Apps.Managers

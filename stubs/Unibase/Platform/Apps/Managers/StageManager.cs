@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Apps.Infos;
+using Unibase.Platform.Apps.Requests;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 

@@ -1,4 +1,4 @@
-namespace Unibase.Platform.Apps.Managers
+namespace Unibase.Platform.Apps.Requests
 {
     /// <summary>Stand-in (Unibase platform): moves a record of an installed app (named by its
     /// VersionGuid) from OldStageId to StageId.</summary>
