@@ -29,7 +29,7 @@ namespace Unibase.Platform.Data
 
         public Exp Filter() => _filter;
 
-        public void Filter(Exp exp) { _filter = exp; }
+        public SelectRequest Filter(Exp exp) { _filter = exp; return this; }
 
         public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }
 

@@ -16,6 +16,8 @@ namespace Unibase.Platform.Managers
     {
         public static IDbContext _dbContext = new DbContext();
         public static Repository _repository = new Repository();
+        public static NsRepository _nsRepository = new NsRepository();
+        public static NsDbContext _nsdbContext = new NsDbContext();
 
         /// <summary>The error code of a failure in a manager's method: its class and method.</summary>
         public string GetErrorCodeAsync(string className, string methodName, string message) => className + "." + methodName;
