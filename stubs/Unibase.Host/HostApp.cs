@@ -52,6 +52,8 @@ namespace Unibase.Host
                 c.RegisterType<IStageManager, StageManager>();
                 c.RegisterType<IDocTypeManager, DocTypeManager>();
                 c.RegisterType<IFollowerManager, FollowerManager>();
+                c.RegisterType<IFormManager, FormManager>();
+                c.RegisterType<Unibase.Platform.Automation.Managers.IRuleManager, Unibase.Platform.Automation.Managers.RuleManager>();
                 c.RegisterType<ISeriesManager, SeriesManager>();
                 c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
@@ -92,6 +94,7 @@ namespace Unibase.Host
             Start();
             var builder = WebApplication.CreateBuilder(args);
             builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
+            Unibase.Configurations.ConfigurationRegistry.Configuration = builder.Configuration;
             builder.Services.AddControllers().AddApplicationPart(Program);
             var app = builder.Build();
             app.Use(async (ctx, next) =>

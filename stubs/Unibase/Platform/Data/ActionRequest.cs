@@ -6,6 +6,8 @@ namespace Unibase.Platform.Data
         /// <summary>Whether the action runs on the platform's common (cross-tenant) tables.</summary>
         public bool IsCommonRequest { get; set; }
 
+        /// <summary>Set by a caller that has already checked the user's rights for what follows.</summary>
+        public bool DisablePermissionCheck { get; set; }
         public static ActionRequest FromRequest(BaseRequest request) =>
             new ActionRequest { Identity = request.Identity, Session = request.Session };
     }

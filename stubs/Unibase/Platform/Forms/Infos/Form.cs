@@ -10,6 +10,8 @@ namespace Unibase.Platform.Forms.Infos
         public string UniqueName { get; set; }
         public string TableName { get; set; }
         public string PkColumn { get; set; }
+        public string UniqueId { get => UniqueName; set => UniqueName = value; }
+        public string PkColumnName { get => PkColumn; set => PkColumn = value; }
         public long FormInstalledAppId { get; set; }
 
         public string __TableName => "unibase_forms";
