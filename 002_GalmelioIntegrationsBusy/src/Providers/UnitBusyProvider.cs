@@ -4,15 +4,15 @@ using Galmelio.Transact.Integrations.Constants;
 using Galmelio.Transact.Integrations.Managers;
 using System.Data.Common;
 using System.Xml;
-using Ellano.Core.Helpers;
-using Ellano.Data.Expressions;
-using Ellano.Dependency;
-using Ellano.Platform.Data;
-using Ellano.Platform.Integrations;
-using Ellano.Platform.Integrations.Enums;
-using Ellano.Platform.Integrations.Infos;
-using Ellano.Platform.Integrations.Providers;
-using Ellano.Platform.Keys;
+using Unibase.Core.Helpers;
+using Unibase.Data.Expressions;
+using Unibase.Dependency;
+using Unibase.Platform.Data;
+using Unibase.Platform.Integrations;
+using Unibase.Platform.Integrations.Enums;
+using Unibase.Platform.Integrations.Infos;
+using Unibase.Platform.Integrations.Providers;
+using Unibase.Platform.Keys;
 using UOM = Galmelio.Transact.Integrations.Infos.UOM;
 
 namespace Galmelio.Integrations.Busy.Providers

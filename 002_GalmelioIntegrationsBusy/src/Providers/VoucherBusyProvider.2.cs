@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Galmelio.Integrations.Busy.Helpers;
 using Galmelio.Transact.Integrations.Enums;
-using Ellano.Platform.Core;
-using Ellano.Platform.Data;
-using Ellano.Platform.Integrations.Providers;
+using Unibase.Platform.Core;
+using Unibase.Platform.Data;
+using Unibase.Platform.Integrations.Providers;
 
 namespace Galmelio.Integrations.Busy.Providers
 {

@@ -1,24 +1,24 @@
 using System;
 using System.Linq;
-using Ellano.Platform.Integrations.Builder;
-using Ellano.Platform.Integrations.Entities;
-using Ellano.Platform.Integrations.Providers;
-using Ellano.Platform.Integrations.DB;
+using Unibase.Platform.Integrations.Builder;
+using Unibase.Platform.Integrations.Entities;
+using Unibase.Platform.Integrations.Providers;
+using Unibase.Platform.Integrations.DB;
 using static System.Net.WebRequestMethods;
 using System.Net.Http;
-using Ellano.Platform.Integrations.Models;
+using Unibase.Platform.Integrations.Models;
 using Galmelio.Transact.Integrations.Busy.Models.Request;
 using System.Xml.Serialization;
-using Ellano.Platform.Integrations.Controllers;
-using ConnectionConfiguration = Ellano.Platform.Integrations.Entities.ConnectionConfiguration;
-using Ellano.Platform.Web.Models;
-using Ellano.Platform.Utils;
+using Unibase.Platform.Integrations.Controllers;
+using ConnectionConfiguration = Unibase.Platform.Integrations.Entities.ConnectionConfiguration;
+using Unibase.Platform.Web.Models;
+using Unibase.Platform.Utils;
 using Galmelio.Transact.Integrations;
-using Ellano.Core;
+using Unibase.Core;
 using Galmelio.Integrations.Busy.WebModels.Voucher;
-using Ellano.Platform.UQL;
-using Ellano.Platform.Objects;
-using Ellano.Platform.Objects.CoreExtended;
+using Unibase.Platform.UQL;
+using Unibase.Platform.Objects;
+using Unibase.Platform.Objects.CoreExtended;
 using Galmelio.Integrations.Busy.Models.Requests;
 
 namespace Galmelio.Integrations.Busy.Providers

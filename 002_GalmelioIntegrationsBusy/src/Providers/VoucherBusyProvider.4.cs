@@ -3,20 +3,20 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.Common;
 
-using Ellano.Core.Objects;
-using Ellano.Platform.Integrations.Models;
-using Ellano.Platform.Integrations.Providers;
-using Ellano.Platform.Objects;
+using Unibase.Core.Objects;
+using Unibase.Platform.Integrations.Models;
+using Unibase.Platform.Integrations.Providers;
+using Unibase.Platform.Objects;
 
-using Ellano.Core.Helpers;
+using Unibase.Core.Helpers;
 
 using System.Xml.Serialization;
 
 using Galmelio.Integrations.Base;
 using System.Collections;
 using Galmelio.CRM.Objects;
-using Ellano.Platform.Objects.Connection;
-using Ellano.Helpers.LogHelper;
+using Unibase.Platform.Objects.Connection;
+using Unibase.Helpers.LogHelper;
 using System.Net.Http;
 using System.Text.Json;
 using Galmelio.Transact.Integrations.Infos;

@@ -1,7 +1,6 @@
 using System;
 using Galmelio.Integrations.Tally.Enums;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Integrations.Tally.Infos
 {

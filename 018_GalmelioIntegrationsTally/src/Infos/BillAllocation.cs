@@ -1,6 +1,5 @@
 using System;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Integrations.Tally.Infos
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Galmelio.CRM.Contacts.Infos;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Integrations.Tally.Infos
 {

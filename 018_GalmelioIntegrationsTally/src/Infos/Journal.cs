@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Integrations.Tally.Infos
 {

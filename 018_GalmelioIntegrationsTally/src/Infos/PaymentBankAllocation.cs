@@ -1,13 +1,12 @@
 using System;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Integrations.Tally.Infos
 {
     /// <summary>
     /// Bank details of one payment, read from its journal and payment rows.
     /// </summary>
-    public class PaymentBankAllocation : BaseInfo, IInfo
+    public partial class PaymentBankAllocation : BaseInfo, IInfo
     {
         public long PaymentId { get; set; }
 

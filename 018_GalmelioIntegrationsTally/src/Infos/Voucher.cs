@@ -1,10 +1,7 @@
-using Galmelio.CRM.Contacts.Enums;
 using Galmelio.CRM.Contacts.Infos;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Unibase.Data.DataExtensions;
-using Unibase.Helpers.XmlHelper;
 using Unibase.Platform.Data;
 
 namespace Galmelio.Integrations.Tally.Infos

@@ -2,11 +2,8 @@ using Unibase.Data.Sorting;
 using Unibase.Platform.Data;
 using Unibase.Data.Enums;
 using Unibase.Data.Sql;
-using Unibase.Data.Sql.Functions;
-using Unibase.Platform.Objects;
 using System.Xml.Serialization;
 using Unibase.Data;
-using Unibase.Platform.Objects.Folders.Infos;
 
 namespace Galmelio.Integrations.Tally.Infos
 {

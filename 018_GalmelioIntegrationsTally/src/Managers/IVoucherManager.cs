@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Galmelio.Integrations.Tally.Infos;
+using Dc = Galmelio.Transact.Integrations.Infos.Dc;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 

@@ -3,13 +3,13 @@ using System.Dynamic;
 using System.Security;
 using System.Web;
 using Galmelio.Transact;
-using Ellano.Platform.Objects;
-using Ellano.Platform.Objects.Transactions;
-using Ellano.Platform.Integrations.Providers;
+using Unibase.Platform.Objects;
+using Unibase.Platform.Objects.Transactions;
+using Unibase.Platform.Integrations.Providers;
 
 using Newtonsoft.Json;
 using Galmelio.CRM.Helpers;
-using Ellano.Core.BgTemplates;
+using Unibase.Core.BgTemplates;
 using Galmelio.Integrations.Tally;
 
 namespace Galmelio.Integrations.Tally.Providers

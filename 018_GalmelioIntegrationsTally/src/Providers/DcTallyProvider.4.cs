@@ -1,7 +1,7 @@
 using System;
 using Galmelio.Transact.Integrations.Enums;
-using Ellano.Helpers;
-using Ellano.Platform.Integrations.Providers;
+using Unibase.Helpers;
+using Unibase.Platform.Integrations.Providers;
 
 namespace Galmelio.Integrations.Tally.Providers
 {

@@ -2,23 +2,23 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Ellano.Platform.Data;
-using Ellano.Platform.Keys;
-using Ellano.Platform.Integrations.Infos;
-using Ellano.Platform.Integrations.Enums;
+using Unibase.Platform.Data;
+using Unibase.Platform.Keys;
+using Unibase.Platform.Integrations.Infos;
+using Unibase.Platform.Integrations.Enums;
 using System.Runtime.Serialization.Json;
 using System.Text.Json;
 using Galmelio.Transact.Integrations.Managers;
 using Galmelio.Transact.Integrations.Infos;
 using Galmelio.Integrations.Tally.Helpers;
 using Galmelio.Transact.Integrations.Enums;
-using Ellano.Platform.Integrations.Providers;
+using Unibase.Platform.Integrations.Providers;
 using Newtonsoft.Json;
 using Galmelio.Integrations.Tally.Entities;
-using Ellano.Core.Helpers;
+using Unibase.Core.Helpers;
 using Galmelio.Integrations.Tally.Resources;
-using Ellano.Platform.Keys.Enums;
-using Ellano.Dependency;
+using Unibase.Platform.Keys.Enums;
+using Unibase.Dependency;
 
 namespace Galmelio.Integrations.Tally.Providers
 {
@@ -39,11 +39,11 @@ namespace Galmelio.Integrations.Tally.Providers
                 return new Package("Galmelio.Integrations.Tally.Providers.DcTallyProvider", "Galmelio.Integration.Tally");
             }
         }
-        public Ellano.Platform.Integrations.Enums.ApiType ApiType
+        public Unibase.Platform.Integrations.Enums.ApiType ApiType
         {
             get
             {
-                return Ellano.Platform.Integrations.Enums.ApiType.Stock;
+                return Unibase.Platform.Integrations.Enums.ApiType.Stock;
             }
         }
 
@@ -138,7 +138,7 @@ namespace Galmelio.Integrations.Tally.Providers
                         {
                             var result = await SaveInventoryVoucherToTallyAsync(aRequest, voucher, Url, "Invoice Voucher View", dataApiLogId, serviceIntegratorId, true);
                             string finalResult = "";
-                            if (result.Status == Ellano.Platform.Data.ResponseStatus.Success)
+                            if (result.Status == Unibase.Platform.Data.ResponseStatus.Success)
                             {
                                 finalResult = "\nPayment/Receipt " + voucher.VoucherNumber + " Saved";
                             }
@@ -183,7 +183,7 @@ namespace Galmelio.Integrations.Tally.Providers
             {
                 return await Helper.PostDataAsync(request, xml, tallyUrl, dataApiLogId, serviceIntegratorId);
             }
-            return Ellano.Platform.Data.ActionResponse.CreateSuccessResponse("Success", xml);
+            return Unibase.Platform.Data.ActionResponse.CreateSuccessResponse("Success", xml);
         }
         #endregion
     }

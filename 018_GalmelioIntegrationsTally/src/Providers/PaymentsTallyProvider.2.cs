@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Security;
 using System.Text.Json;
 using System.Xml.Serialization;
-using Ellano.Core.Helpers;
-using Ellano.Platform.Integrations.Providers;
+using Unibase.Core.Helpers;
+using Unibase.Platform.Integrations.Providers;
 
 namespace Galmelio.Integrations.Tally.Providers
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Security;
 using Newtonsoft.Json;
-using Ellano.Platform.Integrations.Providers;
+using Unibase.Platform.Integrations.Providers;
 
 namespace Galmelio.Integrations.Tally.Providers
 {

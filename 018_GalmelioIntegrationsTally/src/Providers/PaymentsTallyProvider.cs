@@ -5,24 +5,24 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Ellano.Core.Helpers;
-using Ellano.Dependency;
+using Unibase.Core.Helpers;
+using Unibase.Dependency;
 using Galmelio.Integrations.Tally.Helpers;
 
-using Ellano.Platform.Data;
-using Ellano.Platform.Integrations.Providers;
-using Ellano.Platform.Keys;
-using Ellano.Platform.Integrations.Enums;
-using Ellano.Platform.Integrations.WebLibrary;
-using Ellano.Platform.Integrations.Infos;
+using Unibase.Platform.Data;
+using Unibase.Platform.Integrations.Providers;
+using Unibase.Platform.Keys;
+using Unibase.Platform.Integrations.Enums;
+using Unibase.Platform.Integrations.WebLibrary;
+using Unibase.Platform.Integrations.Infos;
 
 
-using Request = Ellano.Platform.Data.Request;
-using ProviderInfo = Ellano.Platform.Integrations.Infos.Integration;
-using ProviderSetting = Ellano.Platform.Integrations.Infos.ProviderSetting;
-using ServiceSetting = Ellano.Platform.Integrations.Infos.ServiceSetting;
+using Request = Unibase.Platform.Data.Request;
+using ProviderInfo = Unibase.Platform.Integrations.Infos.Integration;
+using ProviderSetting = Unibase.Platform.Integrations.Infos.ProviderSetting;
+using ServiceSetting = Unibase.Platform.Integrations.Infos.ServiceSetting;
 using Action = Galmelio.Transact.Integrations.Enums.Action;
-using static Ellano.Core.SqlHelper;
+using static Unibase.Core.SqlHelper;
 
 namespace Galmelio.Integrations.Tally.Providers
 {

@@ -6,8 +6,6 @@ using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 
-using Galmelio.Transact.Entities.Constants;
-using Galmelio.Transact.Integrations.Constants;
 namespace Galmelio.Transact.Integrations.Infos
 {
     /// <summary>

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 
 using Unibase.Data;
-using Unibase.Data.Core;
 using Unibase.Platform.Data;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 
-using Galmelio.Transact.Entities.Constants;
-using Galmelio.Transact.Integrations.Constants;
 using Galmelio.CRM.Places.Infos;
 
 namespace Galmelio.Transact.Integrations.Infos

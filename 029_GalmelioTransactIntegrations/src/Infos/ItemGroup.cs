@@ -1,8 +1,6 @@
-using Ellano.Platform.Core;
-using Ellano.Data.Sql;
-using Ellano.Data.Domains;
-using Ellano.Data.Sorting;
-using Ellano.Platform.Data;
+using Unibase.Data.Sql;
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
 
 namespace Galmelio.Transact.Integrations.Infos
 {
@@ -48,7 +46,7 @@ namespace Galmelio.Transact.Integrations.Infos
         {
             SortList sortList = new SortList();
             // Sorting by id keeps paged exports stable across calls.
-            sortList.Add(new Sort("ItemGroupId", Ellano.Data.Enums.SortOrder.Ascending));
+            sortList.Add(new Sort("ItemGroupId", Unibase.Data.Enums.SortOrder.Ascending));
             return sortList;
         }
     }

@@ -1,11 +1,9 @@
 using System;
 
-using Ellano.Platform.Core;
-using Ellano.Data.Sql;
-using Ellano.Data.Domains;
-using Ellano.Data.Sorting;
-using Ellano.Platform.Data;
-using Ellano.Data.Expressions;
+using Unibase.Data.Sql;
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+using Unibase.Data.Expressions;
 
 
 namespace Galmelio.Transact.Integrations.Infos
@@ -49,7 +47,7 @@ namespace Galmelio.Transact.Integrations.Infos
         public SortList GetDefaultSort()
         {
             SortList sortList = new SortList();
-            sortList.Add(new Sort("LedgerId", Ellano.Data.Enums.SortOrder.Ascending));
+            sortList.Add(new Sort("LedgerId", Unibase.Data.Enums.SortOrder.Ascending));
             return sortList;
         }
 

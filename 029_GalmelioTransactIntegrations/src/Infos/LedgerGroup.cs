@@ -1,9 +1,7 @@
-using Ellano.Platform.Core;
-using Ellano.Data.Sql;
-using Ellano.Data.Domains;
-using Ellano.Data.Sorting;
-using Ellano.Platform.Data;
-using Ellano.Data.Expressions;
+using Unibase.Data.Sql;
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+using Unibase.Data.Expressions;
 
 
 namespace Galmelio.Transact.Integrations.Infos
@@ -50,7 +48,7 @@ namespace Galmelio.Transact.Integrations.Infos
         public SortList GetDefaultSort()
         {
             SortList sortList = new SortList();
-            sortList.Add(new Sort("LedgerGroupId", Ellano.Data.Enums.SortOrder.Ascending));
+            sortList.Add(new Sort("LedgerGroupId", Unibase.Data.Enums.SortOrder.Ascending));
             return sortList;
         }
     }

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 
-using Ellano.Platform.Core;
-using Ellano.Data.Sql;
-using Ellano.Data.Domains;
-using Ellano.Data.Sorting;
-using Ellano.Platform.Data;
-using Ellano.Data.Expressions;
+using Unibase.Data.Sql;
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+using Unibase.Data.Expressions;
 
 namespace Galmelio.Transact.Integrations.Infos
 {
@@ -105,7 +103,7 @@ namespace Galmelio.Transact.Integrations.Infos
         {
             SortList sortList = new SortList();
             // Sorting by VoucherId keeps paged exports in a stable order.
-            sortList.Add(new Sort("VoucherId", Ellano.Data.Enums.SortOrder.Ascending));
+            sortList.Add(new Sort("VoucherId", Unibase.Data.Enums.SortOrder.Ascending));
             return sortList;
         }
     }

@@ -1,9 +1,7 @@
-using Ellano.Platform.Core;
-using Ellano.Data.Sql;
-using Ellano.Data.Domains;
-using Ellano.Data.Sorting;
-using Ellano.Platform.Data;
-using Ellano.Data.Expressions;
+using Unibase.Data.Sql;
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+using Unibase.Data.Expressions;
 
 
 namespace Galmelio.Transact.Integrations.Infos
@@ -83,7 +81,7 @@ namespace Galmelio.Transact.Integrations.Infos
         public SortList GetDefaultSort()
         {
             SortList sortList = new SortList();
-            sortList.Add(new Sort("PaymentId", Ellano.Data.Enums.SortOrder.Ascending));
+            sortList.Add(new Sort("PaymentId", Unibase.Data.Enums.SortOrder.Ascending));
             return sortList;
         }
     }

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 
-using Ellano.Platform.Core;
-using Ellano.Data.Sql;
-using Ellano.Data.Domains;
-using Ellano.Data.Sorting;
-using Ellano.Platform.Data;
-using Ellano.Data.Expressions;
+using Unibase.Data.Sql;
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+using Unibase.Data.Expressions;
 
 
 namespace Galmelio.Transact.Integrations.Infos
@@ -66,7 +64,7 @@ namespace Galmelio.Transact.Integrations.Infos
             SortList sortList = new SortList();
             // The sort uses the raw column entryindex rather than a property, so it keeps the
             // entries in their original posting order.
-            sortList.Add(new Sort("entryindex", Ellano.Data.Enums.SortOrder.Ascending));
+            sortList.Add(new Sort("entryindex", Unibase.Data.Enums.SortOrder.Ascending));
             return sortList;
         }
     }

@@ -1,8 +1,6 @@
-using Ellano.Platform.Core;
-using Ellano.Data.Sql;
-using Ellano.Data.Domains;
-using Ellano.Data.Sorting;
-using Ellano.Platform.Data;
+using Unibase.Data.Sql;
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
 
 namespace Galmelio.Transact.Integrations.Infos
 {
@@ -45,7 +43,7 @@ namespace Galmelio.Transact.Integrations.Infos
         public SortList GetDefaultSort()
         {
             SortList sortList = new SortList();
-            sortList.Add(new Sort("UnitId", Ellano.Data.Enums.SortOrder.Ascending));
+            sortList.Add(new Sort("UnitId", Unibase.Data.Enums.SortOrder.Ascending));
             return sortList;
         }
     }

@@ -1,11 +1,9 @@
 using Unibase.Platform.Data;
 using Unibase.Core;
-using Unibase.Core.Querying;
 using Unibase.Data.Enums;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Sql = Unibase.Data.Sql;
-using Unibase.Core.Querying.Parameters;
 
 namespace Galmelio.Transact.Integrations.EInvoice.Infos
 {

@@ -1,4 +1,3 @@
-using Galmelio.Transact.Integrations.Attributes;
 using Galmelio.Transact.Integrations.Enums;
 using System.Collections.Generic;
 

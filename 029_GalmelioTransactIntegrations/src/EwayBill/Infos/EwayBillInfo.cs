@@ -5,6 +5,7 @@ using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using System;
 using System.Dynamic;
+using System.Runtime.Serialization;
 
 namespace Galmelio.Transact.Integrations.EwayBill.Infos
 {

@@ -4,16 +4,9 @@ using System.Text.Json.Serialization;
 using Unibase.Core.Helpers;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
-using Unibase.Platform.Application;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Logs.Providers;
-using Unibase.Platform.Business.Products.Managers;
-using Unibase.Platform.Business.Products.Infos;
 using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Managers.Providers;
-using Unibase.Platform.Core.Managers;
-using Unibase.Platform.Integrations.Requests;
 using Unibase.Dependency;
 
 namespace Galmelio.Transact.Integrations.EwayBill.Requests

@@ -4,12 +4,9 @@ namespace Galmelio.Transact.Integrations.EwayBill.Requests
     /// Cancel response body; success must be checked before result is read, since result may be
     /// absent on failure.
     /// </summary>
-    public class CancelResultSet
+    public partial class CancelResultSet
     {
-        public bool success { get; set; }
-        public Result result { get; set; }
         public object error { get; set; }
-        public string message { get; set; }
         public string responseId { get; set; }
     }
 
@@ -22,6 +19,9 @@ namespace Galmelio.Transact.Integrations.EwayBill.Requests
         /// </summary>
         public string cancelDate { get; set; }
         public string error { get; set; }
+        public string ewayBillNo { get; set; }
+        public string ewayBillDate { get; set; }
+        public string validUpto { get; set; }
     }
 
 

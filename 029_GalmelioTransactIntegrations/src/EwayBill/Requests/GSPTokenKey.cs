@@ -2,11 +2,7 @@ using System.Dynamic;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Platform.Application;
 using Unibase.Platform.Data;
-using Unibase.Platform.Logs.Providers;
-using Unibase.Platform.Interfaces;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Keys;
 using System.Text.Json.Serialization;
 

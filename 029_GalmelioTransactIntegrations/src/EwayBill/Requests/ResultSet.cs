@@ -2,13 +2,8 @@ using System.Dynamic;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Platform.Application;
 using Unibase.Platform.Data;
-using Unibase.Platform.Logs.Providers;
-using Unibase.Platform.Interfaces;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Accounts.Infos;
 using System.Text.Json.Serialization;
 
 namespace Galmelio.Transact.Integrations.EwayBill.Requests
@@ -27,7 +22,7 @@ namespace Galmelio.Transact.Integrations.EwayBill.Requests
     /// <summary>
     /// Same envelope shape as ResultSet, but the result holds the cancellation details.
     /// </summary>
-    public class CancelResultSet
+    public partial class CancelResultSet
     {
         public bool success { get; set; }
         public string message { get; set; }

@@ -2,8 +2,6 @@
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
-using Unibase.Data.AutoMap;
-using Unibase.Data.MetaMap;
 using Unibase.Data.Sorting;
 using Unibase.Platform.Data;
 using System;

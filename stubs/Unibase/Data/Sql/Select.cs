@@ -8,7 +8,7 @@ namespace Unibase.Data.Sql
     public class Select : ISqlInstruction
     {
         private readonly List<string> _columns = new List<string>();
-        private readonly List<(string Kind, string Table, Exp On)> _joins = new List<(string, string, Exp)>();
+        private readonly List<(string Kind, object Table, Exp On)> _joins = new List<(string, object, Exp)>();
         private readonly List<string> _groupBy = new List<string>();
         private readonly List<string> _orderBy = new List<string>();
         private readonly List<Select> _unions = new List<Select>();
@@ -34,6 +34,9 @@ namespace Unibase.Data.Sql
         public Select InnerJoin(string table, Exp on) { _joins.Add(("INNER JOIN", table, on)); return this; }
         public Select LeftOuterJoin(string table, Exp on) { _joins.Add(("LEFT OUTER JOIN", table, on)); return this; }
         public Select RightOuterJoin(string table, Exp on) { _joins.Add(("RIGHT OUTER JOIN", table, on)); return this; }
+        public Select InnerJoin(Select query, string alias, Exp on) { _joins.Add(("INNER JOIN", (query, alias), on)); return this; }
+        public Select LeftOuterJoin(Select query, string alias, Exp on) { _joins.Add(("LEFT OUTER JOIN", (query, alias), on)); return this; }
+        public Select RightOuterJoin(Select query, string alias, Exp on) { _joins.Add(("RIGHT OUTER JOIN", (query, alias), on)); return this; }
         public Select Where(Exp exp) { _where &= exp; return this; }
         public Select Where(string column, object value) { _where &= Exp.Eq(column, value); return this; }
         public Select GroupBy(params string[] columns) { _groupBy.AddRange(columns); return this; }
@@ -51,7 +54,8 @@ namespace Unibase.Data.Sql
                 sql += " FROM (" + (_fromQuery is Select s ? s.ToSql(b) : _fromQuery.ToString()) + ") AS subquery";
             else if (_from != null)
                 sql += " FROM " + _from;
-            foreach (var j in _joins) sql += " " + j.Kind + " " + j.Table + " ON " + j.On.ToSql(b);
+            foreach (var j in _joins)
+                sql += " " + j.Kind + " " + (j.Table is System.ValueTuple<Select, string> q ? "(" + q.Item1.ToSql(b) + ") AS " + q.Item2 : j.Table) + " ON " + j.On.ToSql(b);
             if (_where != null) sql += " WHERE " + _where.ToSql(b);
             if (_groupBy.Count > 0) sql += " GROUP BY " + string.Join(", ", _groupBy);
             if (_having != null) sql += " HAVING " + _having.ToSql(b);

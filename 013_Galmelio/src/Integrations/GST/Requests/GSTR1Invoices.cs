@@ -1,6 +1,5 @@
 using System;
 using Unibase.Platform.Data;
-using Galmelio.Integrations.GST.Providers;
 
 namespace Integrations.GST.Requests
 {

@@ -3,15 +3,10 @@ using System;
 using Unibase.Platform.Data;
 
 using Unibase.Data.Attributes;
-using Unibase.Platform.DTOs;
 using Unibase.Data.Sorting;
 
-using Unibase.Platform.Objects;
 using Unibase.Data.Sql;
-using Unibase.Platform.Utilities;
-using Unibase.Data.Utilities;
 using Unibase.Data.Expressions;
-using Unibase.Platform.DTOs.Projections;
 
 namespace Galmelio.Extensions.Transact.Dtos
 {

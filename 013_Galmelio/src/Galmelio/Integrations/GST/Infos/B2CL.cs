@@ -3,12 +3,9 @@
 using System;
 using System.Linq;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Data.Sql;
 using Unibase.Data.Sorting;
-using Unibase.Data.Sorting.Sorter;
 using Unibase.Data.Expressions;
-using Constants=Unibase.Platform.Common.Constants;
 
 #endregion
 

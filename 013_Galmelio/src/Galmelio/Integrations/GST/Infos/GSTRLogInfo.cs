@@ -3,7 +3,6 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Integrations.GST.Infos
 {

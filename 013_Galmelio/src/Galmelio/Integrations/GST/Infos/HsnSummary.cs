@@ -2,9 +2,7 @@ using System;
 using Unibase.Data.Attributes;
 using Unibase.Platform.Data;
 using Unibase.Data.Sql;
-using Unibase.Platform.Objects;
 using Unibase.Data.Sorting;
-using Unibase.Platform.DTOs;
 using Unibase.Data.Expressions;
 
 

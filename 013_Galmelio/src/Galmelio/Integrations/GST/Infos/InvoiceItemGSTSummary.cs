@@ -5,9 +5,7 @@ using System.Linq;
 using Unibase.Data.Attributes;
 using Unibase.Platform.Data;
 using Unibase.Data.Sql;
-using Unibase.Platform.Objects;
 using Unibase.Data.Sorting;
-using Unibase.Platform.DTOs;
 using Unibase.Data.Expressions;
 using Galmelio.Integrations.GST.Enums;
 
