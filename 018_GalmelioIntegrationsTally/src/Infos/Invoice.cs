@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Galmelio.CRM.Contacts.Infos;
+using Galmelio.CRM.Places.Infos;
 using Unibase.Platform.Data;
 
 namespace Galmelio.Integrations.Tally.Infos

@@ -1,4 +1,4 @@
-using Galmelio.CRM.Contacts.Infos;
+using Galmelio.CRM.Places.Infos;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
