@@ -4,7 +4,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Common.XmlHelper;
 using Unibase.Platform.Integrations.Infos;
 using Unibase.Platform;
-using Filters = Unibase.Platform.Filters;
 using Unibase.Platform.Integrations;
 using Galmelio.Integrations.Tally.Infos;
 using System.Linq;

@@ -1,6 +1,7 @@
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.Integrations.Tally.Enums;
 using Galmelio.Integrations.Tally.Infos;
+using Dc = Galmelio.Transact.Integrations.Infos.Dc;
 using Galmelio.Transact.Accounting.Managers;
 using System;
 using System.Collections.Generic;

@@ -53,8 +53,6 @@ namespace Galmelio.Transact.Integrations.EwayBill.Managers
     using Galmelio.Transact;
 	using CRM.Places.Managers;
     using CRM.Places.Infos;
-	using CRM.Places.Data;
-	using CRM.Places.Data.Mappers;
 	using Newtonsoft.Json.Linq;
     /// <summary>
     /// Reads e-way bill records, renders the printable permit, and builds the request payload for

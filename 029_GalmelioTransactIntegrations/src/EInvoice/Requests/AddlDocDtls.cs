@@ -1,0 +1,9 @@
+namespace Galmelio.Transact.Integrations.EInvoice.Requests
+{
+    /// <summary>
+    /// Supporting document reference; the payload sends the list empty.
+    /// </summary>
+    public class AddlDocDtls
+    {
+    }
+}
