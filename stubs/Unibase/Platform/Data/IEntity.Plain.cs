@@ -1,7 +1,0 @@
-namespace Unibase.Platform.Data
-{
-    /// <summary>Stand-in (Unibase platform): marks a written row without naming its key's type.</summary>
-    public interface IEntity
-    {
-    }
-}
