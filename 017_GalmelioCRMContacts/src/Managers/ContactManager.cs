@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Galmelio.CRM.Contacts.Infos;
 using Unibase.Core.Helpers.AutoComplete;
 using Unibase.Data.Expressions;
+using Unibase.Platform.Common.Infos;
 using Unibase.Platform.Data;
 using Unibase.Platform.GPS.Infos;
 using Unibase.Platform.Managers;

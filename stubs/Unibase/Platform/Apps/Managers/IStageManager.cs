@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Platform.Apps.Infos;
+using Unibase.Platform.Apps.Requests;
 using Unibase.Platform.Data;
 
 namespace Unibase.Platform.Apps.Managers
@@ -9,7 +11,9 @@ namespace Unibase.Platform.Apps.Managers
     {
         Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long stageId);
         Task<SelectResponse<Stage>> GetFirstStageAsync(SelectRequest request, long installedAppId, int refStatusId);
-        Task<SelectResponse<System.Collections.Generic.List<Stage>>> GetStagesAsync(SelectRequest request, long installedAppId, bool activeOnly = false);
+        Task<SelectResponse<List<Stage>>> GetStagesAsync(SelectRequest request, long installedAppId, bool activeOnly = false);
         Task<SelectResponse<Stage>> GetStageByStageStatusAsync(SelectRequest request, long installedAppId, string stageStatusName);
+        Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long installedAppId, string stageName);
+        Task<ActionResponse> ChangeStageAsync(ActionRequest request, ChangeStage obj);
     }
 }
