@@ -846,4 +846,60 @@ $"EnableStageUserLock");
        KeyParameters.App,
        UniqueType.ACTION,
         $"StartTripGroupValidation");
+
+    //Actions Domain
+    public static UniqueKey AddressAndLoBValidation = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"AddressAndLoBValidation");
+
+    //Actions Domain
+    public static UniqueKey ContactValidateDefaults = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"ContactValidateDefaults");
+
+    //Actions Domain
+    public static UniqueKey CustomerStagePre = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"CustomerStagePre");
+
+    //Actions Domain
+    public static UniqueKey E_KYCValidation = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"E_KYCValidation");
+
+    //Actions Domain
+    public static UniqueKey EmployeeStagePre = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"EmployeeStagePre");
+
+    //Actions Domain
+    public static UniqueKey EmployeeTagValidationPreAction = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"EmployeeTagValidationPreAction");
+
+    //Actions Domain
+    public static UniqueKey SpocValidations = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"SpocValidations");
 }

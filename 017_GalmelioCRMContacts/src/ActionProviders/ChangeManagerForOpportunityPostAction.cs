@@ -10,17 +10,12 @@ using Galmelio.CRM.Contacts.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Forms.Infos;
-using Unibase.Platform.Forms.Templates;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Pages.Managers;
-using Unibase.Platform.Pages.Providers;
 using System.Collections;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
 using System;
-using Unibase.Core.Serializable;
 using System.Xml;
 
 

@@ -10,13 +10,10 @@ using System.Linq;
 using Unibase.Data.Enums;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Data;
-using Unibase.Data.Sql.SqlStatement;
 using Unibase.Data.Sql;
-using Unibase.Platform.Filter;
 using Galmelio.CRM.Places.Infos;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Forms.Managers;
-using Unibase.Data.Sql.QueryPagination;
 using Galmelio.CRM.Places.Managers;
 
 namespace Galmelio.CRM.Contacts.ActionProviders

@@ -15,7 +15,6 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.CRM.Contacts.ActionProviders
 {

@@ -11,17 +11,13 @@ using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Data.Models.Requests;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Constants;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
-using Unibase.Platform.RuleStores;
 
 using System.Data;
-using Unibase.Platform.GlobalConstants;
 
 namespace Galmelio.CRM.Contacts.ActionProviders
 {

@@ -8,7 +8,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

@@ -8,8 +8,6 @@ using Unibase.Platform.Forms.Constants;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
-using Unibase.Platform.RuleStores;
-using Unibase.Platform.GlobalConstants;
 using Galmelio.CRM.Requests;
 using System.Threading.Tasks;
 using Galmelio.Transact.Accounting.Managers;

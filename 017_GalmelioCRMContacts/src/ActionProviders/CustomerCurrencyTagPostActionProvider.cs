@@ -5,35 +5,26 @@ using Unibase.Data.Enums;
 using Unibase.Data.Sql;
 using global::Galmelio.CRM.Contacts.Managers;
 using global::Galmelio.CRM.Contacts.Infos;
-using global::Galmelio.CRM.Contacts.Providers;
 using global::Galmelio.CRM.Contacts.Requests;
 using global::Galmelio.CRM.Providers;
-using Unibase.Core.Exceptions;
-using Unibase.Core.Extensions;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Users;
 using System.Dynamic;
 using System.Xml;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Keys;
 using System.Net.Mail;
-using Unibase.Core.Platform.Memberships;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Forms.Infos;
 using System.Linq;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Platform.Users.Infos;
-using Unibase.Platform.Contacts.Infos;
-using Unibase.Platform.Security;
 using Galmelio.CRM.Contacts;
 using System.Text.Json.Nodes;
 using Newtonsoft.Json;
-using Unibase.Platform.Crm.Activities.Managers;
 
 /// <summary>
 /// Form action that moves a customer's currency onto its organisation record and tags the

@@ -1,7 +1,6 @@
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.CRM.Places.Managers;
-using Galmelio.CRM.Products.Managers;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Infos;
@@ -14,12 +13,8 @@ using Newtonsoft.Json;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Galmelio.CRM.Placement.Infos;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
-using Galmelio.CRM.Signups.Controllers;
-using Galmelio.Transact.SDK.Entities;
-using Galmelio.Transact.SDK;
 
 namespace Galmelio.CRM.Contacts.ActionProviders
 {

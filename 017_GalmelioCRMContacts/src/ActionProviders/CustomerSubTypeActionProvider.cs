@@ -5,32 +5,23 @@ using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Data.Sql;
 using global::Galmelio.CRM.Providers;
-using Unibase.Core.Exceptions;
-using Unibase.Core.Extensions;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
-using Unibase.Platform.Crm.Providers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Documents;
 using Unibase.Platform.Forms;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;
 using global::Galmelio.CRM.Contacts.Infos;
 using global::Galmelio.CRM.Contacts.Managers;
 using global::Galmelio.CRM.Contacts.Requests;
-using global::Galmelio.CRM.Contacts.Providers;
 using System.Dynamic;
 using System.Xml;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Keys;
 using System.Net.Mail;
-using Unibase.Core.Platform.Memberships;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Platform.Users.Infos;
-using Unibase.Core.Platform.Workflow.Providers;
-using Unibase.Platform.Workflow.Providers;
 
 
 /// <summary>

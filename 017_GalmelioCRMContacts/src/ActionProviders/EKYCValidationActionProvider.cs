@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Galmelio.CRM.Contacts.ActionProviders;
 using Unibase.Data;
 using Unibase.Dependency;
-using Unibase.Platform.Core;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;

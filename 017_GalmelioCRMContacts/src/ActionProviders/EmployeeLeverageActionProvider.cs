@@ -5,19 +5,14 @@ using System.Threading.Tasks;
 using Unibase.Platform.Data;
 using Unibase.Dependency;
 using System.Dynamic;
-using Unibase.Platform.Utilities.Providers;
-using Unibase.Platform.Forms.Interface;
 using Unibase.Platform.Keys;
 using Newtonsoft.Json.Linq;
 using Unibase.Data;
-using Unibase.Platform.Data.Extensions;
 using Newtonsoft.Json;
 using Unibase.Data.Sql;
 using Unibase.Data.Enums;
 using System.Data;
 using System.Linq;
-using Unibase.Apps.LegalEntity.Models;
-using Unibase.Platform.Entities;
 
 
 namespace Galmelio.CRM.Contacts.ActionProviders

@@ -2,16 +2,12 @@ using System.Dynamic;
 using System.Threading.Tasks;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
-using Galmelio.CRM.Infos;
-using Unibase.Core.Extensions;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Caching;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Managers.Users;
 using System.Collections.Generic;
 using System.Linq;
 

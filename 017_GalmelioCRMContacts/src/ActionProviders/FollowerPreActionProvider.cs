@@ -10,30 +10,23 @@ using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.ContentType.Managers;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Infos;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Common.Managers;
 using Unibase.Platform.Common.Infos;
 using Unibase.Platform.Membership;
 using Unibase.Platform.Membership.Infos;
 using Unibase.Platform.Membership.Managers;
-using Unibase.Platform.Security;
-using Unibase.Platform.ObjectData.Managers;
-using Unibase.Platform.ObjectData.Infos;
 
 using Galmelio.CRM.Contacts.Managers;
 
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
 
-using Galmelio.CRM.Contacts.Actions;
 
-using Unibase.Platform.Exceptions;
 
 using Unibase.Platform.Forms.Requests;
 

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Data;
-using Unibase.Data.Models;
 using Unibase.Platform.Data;
-using Unibase.Platform.Entities;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects;
-using Unibase.Platform.WorkFlow;
 using Unibase.Dependency;
 
 namespace Galmelio.CRM.Contacts.ActionProviders

@@ -1,32 +1,17 @@
 using System;
 using System.Threading.Tasks;
-using Unibase.Platform.Entities;
-using Unibase.Platform.Requests;
-using Unibase.Platform.ObjectCode;
 using Unibase.Platform.Data;
 using System.Dynamic;
 using System.Collections.Generic;
-using Brivabex.CRM.Peanut.Actions.DataProviders;
-using Unibase.Platform.Action;
-using Unibase.Platform.Assertions;
-using Unibase.Platform.Cryptography;
-using Unibase.Platform.DateTimeHelpers;
-using Unibase.Platform.UserContext;
-using Unibase.Application.Entities;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Forms.Providers;
-using Brivabex.CRM.Peanut.Batch.Entities;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects.Connectors;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Unibase.Data;
 using Unibase.Data.Sql;
 
-using Unibase.Platform.FuncHelper;
-using Brivabex.CRM.Peanut.Actions.Helpers;
 
 using System.Linq;
 using System.Security;

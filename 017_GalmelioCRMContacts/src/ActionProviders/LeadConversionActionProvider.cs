@@ -10,7 +10,6 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
-using Unibase.Platform.Forms.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;

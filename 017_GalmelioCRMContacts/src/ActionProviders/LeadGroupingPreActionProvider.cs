@@ -5,7 +5,6 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Data.Enums;
 using Unibase.Platform.Data;
-using Unibase.Platform.Defaults;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;

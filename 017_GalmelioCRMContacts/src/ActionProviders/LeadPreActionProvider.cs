@@ -7,7 +7,6 @@ using Unibase.Data.Sql;
 using Unibase.Data.Enums;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Defaults;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;

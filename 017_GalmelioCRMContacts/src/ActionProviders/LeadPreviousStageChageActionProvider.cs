@@ -7,23 +7,14 @@ using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Common.Managers;
 using Unibase.Data.Enums;
 using Unibase.Data.Sql;
-using Unibase.Platform.RefItems.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Forms.Infos;
-using Unibase.Platform.QueueTasks;
-using Unibase.Platform.Tx.Managers;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Dependency;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Contacts.Managers;
-using Unibase.Platform.Quartz;
-using Unibase.Platform.Objects.User;
-using Unibase.Platform.Workflow.Managers;
-using Unibase.Platform.Contacts.Infos;
-using Unibase.Platform.Tx.Infos;
 
 namespace Galmelio.CRM.Contacts.ActionProviders
 {

@@ -1,8 +1,6 @@
 using Galmelio.CRM.Companies.Infos;
 using Galmelio.CRM.Companies.Managers;
-using Unibase.Platform.Contracts;
 using Unibase.Platform.Data;
-using Unibase.Platform.Forms.Inputs;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;

@@ -6,14 +6,10 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using System.Threading.Tasks;
 using Unibase.Data.Enums;
-using Unibase.Platform.Attributes;
-using Unibase.Platform.Branch.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects.Data;
 using Galmelio.CRM.Contacts.Managers;
 using Unibase.Dependency;
-using Galmelio.CRM.Common.Enums;
 
 namespace Galmelio.CRM.Contacts.ActionProviders
 {

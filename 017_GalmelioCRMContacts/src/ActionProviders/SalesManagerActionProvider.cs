@@ -11,7 +11,6 @@ using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Common;
 using Unibase.Platform.Data;
-using Unibase.Platform.Extensions;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;

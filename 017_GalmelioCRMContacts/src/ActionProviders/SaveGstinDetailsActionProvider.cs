@@ -10,15 +10,7 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Core;
-using Unibase.Platform.Staff.Permissions.Managers;
-using Galmelio.CRM.Contacts.DTO;
 using Galmelio.CRM.Contacts.Managers;
-using Unibase.Platform.Generic;
-using Galmelio.Transact.Core.Managers;
-using Galmelio.Transact.Entities;
-using Galmelio.Transact.Core.Connector;
-using Galmelio.Transact.Managers;
-using Unibase.Platform.Forms.Controls.Datagrid;
 using System.Text.RegularExpressions;
 
 namespace Galmelio.CRM.Contacts.ActionProviders

@@ -10,9 +10,7 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Forms.Models;
 using Unibase.Platform.Forms.Managers;
-using Unibase.Platform.Importer.Sheet;
 using System.Linq;
 using System.Threading.Tasks;
 

@@ -3,7 +3,6 @@ using System.Dynamic;
 using System.Threading.Tasks;
 using Galmelio.CRM.Contacts.Managers;
 using Unibase.Data.Sql;
-using Unibase.Platform.Admin.Managers;
 using Unibase.Platform.Common.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
@@ -11,7 +10,6 @@ using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Membership.Managers;
-using Unibase.Platform.Objects.Managers;
 using Unibase.Dependency;
 
 namespace Galmelio.CRM.Contacts.ActionProviders

@@ -1,7 +1,5 @@
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
-using Galmelio.Transact.Infos;
-using Galmelio.Transact.Managers;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -15,7 +13,6 @@ using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Core;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;

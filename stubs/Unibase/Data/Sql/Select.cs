@@ -41,6 +41,8 @@ namespace Unibase.Data.Sql
         public Select LeftOuterJoin(Select query, string alias, Exp on) { _joins.Add(("LEFT OUTER JOIN", (query, alias), on)); return this; }
         public Select RightOuterJoin(Select query, string alias, Exp on) { _joins.Add(("RIGHT OUTER JOIN", (query, alias), on)); return this; }
         public Select Where(Exp exp) { _where &= exp; return this; }
+        /// <summary>The select's condition so far.</summary>
+        public Exp Where() => _where;
         public Select Where(string column, object value) { _where &= Exp.Eq(column, value); return this; }
         public Select GroupBy(params string[] columns) { _groupBy.AddRange(columns); return this; }
         public Select Having(Exp exp) { _having &= exp; return this; }

@@ -30,5 +30,8 @@ namespace Unibase.Platform.Data
 
         public static ActionResponse<T> CreateErrorResponse(object code, string message) =>
             new ActionResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
+
+        public static ActionResponse<T> CreateErrorResponse(object code, string message, T result) =>
+            new ActionResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message, Result = result };
     }
 }

@@ -22,6 +22,9 @@ namespace Unibase.Platform.Data
         public Task<int> ExecuteAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
             Db.ExecuteAsync(connection, Text(sql, type, parameters), parameters);
 
+        public Task<T> ExecuteScalarAsync<T>(ConnectionInfo connection, string sql) =>
+            ExecuteScalarAsync<T>(connection, sql, InstructionType.Text, null);
+
         public async Task<T> ExecuteScalarAsync<T>(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
             (T)Db.ConvertTo(await Db.ScalarAsync(connection, Text(sql, type, parameters), parameters), typeof(T));
 

@@ -13,6 +13,7 @@ namespace Unibase.Platform.Data
         int Execute(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
         Task<int> ExecuteAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
         Task<T> ExecuteScalarAsync<T>(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
+        Task<T> ExecuteScalarAsync<T>(ConnectionInfo connection, string sql);
         Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
         Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql);
         Task<Json> GetJsonAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
