@@ -902,4 +902,20 @@ $"EnableStageUserLock");
        KeyParameters.App,
        UniqueType.ACTION,
         $"SpocValidations");
+
+    //Actions Domain
+    public static UniqueKey EmployeeValidatePreAction = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"EmployeeValidatePreAction");
+
+    //Actions Domain
+    public static UniqueKey SalesPerson = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"SalesPerson");
 }

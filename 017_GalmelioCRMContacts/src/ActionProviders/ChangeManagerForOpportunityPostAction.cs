@@ -49,7 +49,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
         {
             get
             {
-                return Galmelio.CRM.Contacts.Actions.ChangeManagerForOpportunity;
+                return Galmelio.CRM.Actions.ChangeManagerForOpportunity;
             }
         }
         public int ActionType

@@ -54,7 +54,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
         public UniqueKey UniqueId
         {
-            get => Galmelio.CRM.Enums.Actions.ChangeSalesPerson;
+            get => Galmelio.CRM.Actions.ChangeSalesPerson;
         }
 
         public int ActionType { get => 1; }

@@ -18,9 +18,9 @@ namespace Galmelio.CRM.Contacts.ActionProviders
         private async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, object IdValue, ExpandoObject obj, List<DocParameter> docParametersList, long defaultPKValue)
         {
             IDictionary<string, dynamic> dictObj = obj;
-            var _dbContext = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+            var _dbContext = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
             SelectRequest srequest = SelectRequest.FromRequest(request);
-            var dbcon = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+            var dbcon = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
 
             var stateid = dictObj["stateid"].ToString();
             string sql = new Unibase.Data.Sql.Select("galmelio_country").AllColumns().

@@ -95,7 +95,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 exp &= Exp.Eq(Address.Property.ContactId.ToString(), ContactId);
                 // On edit, the address being saved is excluded, so keeping its own unchanged name
                 // is not reported as a duplicate.
-                exp &= !Exp.Eq(Address.Property.AddressId.ToString(), Convert.ToInt64(AddressId));
+                exp &= !Exp.Eq(Address.Property.ContactAddressId.ToString(), Convert.ToInt64(AddressId));
                 srequest.Filter(exp);
                 var options = new SelectOptions
                 {

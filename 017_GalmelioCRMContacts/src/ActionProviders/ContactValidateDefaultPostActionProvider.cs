@@ -1,3 +1,4 @@
+using Galmelio.CRM.Places.Managers;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
 using Unibase.Data;

@@ -22,6 +22,7 @@ using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Forms.Infos;
 using System.Linq;
 using Unibase.Platform.Apps.Infos;
+using Unibase.Platform.Security;
 using Galmelio.CRM.Contacts;
 using System.Text.Json.Nodes;
 using Newtonsoft.Json;

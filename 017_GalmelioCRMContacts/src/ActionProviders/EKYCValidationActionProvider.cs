@@ -45,7 +45,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 			List<DocParameter> docParametersList = providerObject.DocParametersList;
 			long DefaultPKValue = providerObject.DefaultPKValue;
 
-			Unibase.Data.IDbContext _dbContext = DependencyConfig.Resolve<IDbContext>();
+			Unibase.Platform.Data.IDbContext _dbContext = DependencyConfig.Resolve<IDbContext>();
 			SelectRequest sRequest = SelectRequest.FromRequest(request);
 
 			// A missing key and a null value both read as an empty string here, so each counts as

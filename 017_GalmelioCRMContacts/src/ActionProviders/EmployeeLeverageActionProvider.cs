@@ -61,7 +61,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 			{
 				// The same key is listed in AppliedApps, so the provider registers itself as its
 				// own applied app.
-				return Unibase.Apps.Action.Actions.EmployeeleverageActionprovider;
+				return Actions.EmployeeleverageActionprovider;
 			}
 		}
 		/// <summary>
@@ -151,7 +151,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 			{
 				return new List<UniqueKey>()
 				{
-					Unibase.Apps.Action.Actions.EmployeeleverageActionprovider
+					Actions.EmployeeleverageActionprovider
 				};
 			}
 		}

@@ -14,6 +14,7 @@ using Unibase.Platform.Common.Infos;
 using Unibase.Platform.Membership;
 using Unibase.Platform.Membership.Infos;
 using Unibase.Platform.Membership.Managers;
+using Unibase.Platform.Security;
 
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;

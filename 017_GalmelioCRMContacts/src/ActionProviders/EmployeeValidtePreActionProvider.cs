@@ -1,3 +1,4 @@
+using Galmelio.CRM.Places.Infos;
 using Galmelio.CRM.Contacts.Managers;
 using System;
 using System.Collections.Concurrent;
@@ -40,7 +41,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
         public UniqueKey UniqueId
         {
-            get { return Keys.Actions.EmployeeValidatePreAction; }
+            get { return Actions.EmployeeValidatePreAction; }
         }
 
         public int ActionType
@@ -383,7 +384,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             get
             {
                 // The action is applied only for the Branch key.
-                return new List<UniqueKey> { Keys.Actions.Branch };
+                return new List<UniqueKey> { Actions.Branch };
             }
         }
         #endregion

@@ -43,9 +43,9 @@ namespace Galmelio.CRM.Contacts.ActionProviders
         public ActionResponse<System.Dynamic.ExpandoObject> Execute(ActionRequest request, object idValue, System.Dynamic.ExpandoObject obj, List<DocParameter> docParametersList, ref long defaultPKValue)
         {
             IDictionary<string, dynamic> dictObj = obj;
-            var _dbContext = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+            var _dbContext = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
             SelectRequest srequest = SelectRequest.FromRequest(request);
-            var dbcon = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+            var dbcon = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
 
             long employeeid = Convert.ToInt64(Convert.ChangeType(dictObj["employeeid"].ToString(), typeof(Object)));
             long employeeleverageid = Convert.ToInt64(Convert.ChangeType(dictObj["employeeleverageid"].ToString(), typeof(Object)));
@@ -78,9 +78,9 @@ namespace Galmelio.CRM.Contacts.ActionProviders
         private async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, object IdValue, ExpandoObject obj, List<DocParameter> docParametersList, long defaultPKValue)
         {
             IDictionary<string, dynamic> dictObj = obj;
-            var _dbContext = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+            var _dbContext = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
             SelectRequest srequest = SelectRequest.FromRequest(request);
-            var dbcon = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+            var dbcon = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
 
             long employeeid = Convert.ToInt64(Convert.ChangeType(dictObj["employeeid"].ToString(), typeof(Object)));
             long employeeleverageid = Convert.ToInt64(Convert.ChangeType(dictObj["employeeleverageid"].ToString(), typeof(Object)));

@@ -21,6 +21,7 @@ using Unibase.Platform.Common.Infos;
 using Unibase.Platform.Membership;
 using Unibase.Platform.Membership.Infos;
 using Unibase.Platform.Membership.Managers;
+using Unibase.Platform.Security;
 
 using Galmelio.CRM.Contacts.Managers;
 

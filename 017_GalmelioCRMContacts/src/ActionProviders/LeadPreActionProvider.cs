@@ -1,3 +1,4 @@
+using Galmelio.CRM.Leads.Enums;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.CRM.Leads.Managers;

@@ -1,3 +1,4 @@
+using Galmelio.CRM.Common.Enums;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

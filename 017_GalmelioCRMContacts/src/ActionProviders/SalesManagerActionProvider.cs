@@ -54,7 +54,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
         {
             get
             {
-                return Resources.Actions.SalesPerson;
+                return Actions.SalesPerson;
             }
         }
 
@@ -84,7 +84,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 // The tag groups read here drive both the delete below and the insert loop, so
                 // both work from the same set of tags.
                 var lstGroupWiseTags = await tagManager.GetGroupWiseTagAsync(selectRequest1, contactid);
-                var dbContext = DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+                var dbContext = DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
                 // Only manager rows of this contact's own addresses are removed, and only for
                 // business lines whose tag group is no longer among the contact's tags, so links
                 // for lines the contact still carries are kept. This runs before the insert loop,

@@ -55,7 +55,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
         {
             get
             {
-                return Contacts.Actions.SaveGstinDetails;
+                return Actions.SaveGstinDetails;
             }
         }
 
@@ -128,7 +128,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             {
                 return new List<Unibase.Platform.Keys.UniqueKey>()
                 {
-                    Contacts.Actions.Customers
+                    Actions.Customers
                 };
             }
         }

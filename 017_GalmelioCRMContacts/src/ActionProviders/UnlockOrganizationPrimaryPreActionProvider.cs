@@ -8,9 +8,12 @@ using Unibase.Platform.Keys;
 using System.Text.Json;
 using Unibase.Core;
 using Unibase.Platform.Data;
+using Unibase.Platform.Objects;
 using System.Threading.Tasks;
 using Unibase.Security.Principal;
 using Unibase.Platform.Common.Managers;
+using Unibase.Platform.Integrations.Providers;
+using Unibase.Platform.Integrations.Requests;
 using Galmelio.CRM.Contacts.Infos;
 
 namespace Galmelio.CRM.Contacts.ActionProviders

@@ -58,7 +58,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
         public UniqueKey UniqueId
         {
-            get { return Keys.Contacts.Actions.UploadUserImage; }
+            get { return Keys.Actions.UploadUserImage; }
         }
         public List<UniqueKey> AppliedApps
         {
@@ -66,7 +66,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             {
                 List<UniqueKey> appKeys = new List<UniqueKey>()
                 {
-                    Keys.Contacts.Actions.UploadUserImage
+                    Keys.Actions.UploadUserImage
                 };
                 return appKeys;
             }

@@ -27,6 +27,7 @@ namespace Galmelio.CRM.Contacts.Infos
 
         #region properties
         public long ChangeManagerId { get; set; }
+        public long StageId { get; set; }
         public long OldManagerId { get; set; }
         public long NewManagerId { get; set; }
         public long LobId { get; set; }

@@ -21,6 +21,8 @@ namespace Galmelio.CRM.Contacts.Infos
     {
         public long EmployeeId { get; set; }
         public string EmployeeName { get; set; }
+        public long StageId { get; set; }
+        public string StageName { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }
 
@@ -117,7 +119,7 @@ namespace Galmelio.CRM.Contacts.Infos
                  "galmeliocrm_employees.firstname", 
                  "galmeliocrm_employees.lastname", 
                  "galmeliocrm_employees.designationid",
-                 "galmeliocrm_designations.designationname", "galmeliocrm_employees.panno","galmeliocrm_employees.managerid", "galmeliocrm_employees.tenantid", "galmeliocrm_employees.installedappid", "unibase_stages.colorcode", "unibase_stages.shortcode", "galmeliocrm_employees.stageid", "galmeliocrm_employees.versionguid", 
+                 "galmeliocrm_designations.designationname", "galmeliocrm_employees.panno","galmeliocrm_employees.managerid", "galmeliocrm_employees.tenantid", "galmeliocrm_employees.installedappid", "unibase_stages.colorcode", "unibase_stages.shortcode", "unibase_stages.stagename", "galmeliocrm_employees.stageid", "galmeliocrm_employees.versionguid", 
                  "galmeliocrm_employees.seriesid", "concat(m.firstname, m.lastname) AS managername", 
                  "unibasecmn_users.unibaseid", 
                  "galmeliocrm_employees.createdby", 

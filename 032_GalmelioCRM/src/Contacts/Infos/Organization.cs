@@ -21,6 +21,7 @@ namespace Galmelio.CRM.Contacts.Infos
 
 
         public long OrganizationId {get;set;}
+        public long StageId { get; set; }
 
         public string CIN { get; set; }
 

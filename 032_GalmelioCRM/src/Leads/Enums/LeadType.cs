@@ -10,5 +10,6 @@ public enum LeadType
     /// moved.
     /// </summary>
     Organization = 1, Individual = 2,
-    Account = 3
+    Account = 3,
+    B2B = Organization, B2C = Individual, B2BandB2C = Account
 }

@@ -3,6 +3,8 @@ namespace Unibase.Platform.Data
     /// <summary>Stand-in (Unibase platform): the answer of an action.</summary>
     public class ActionResponse
     {
+        /// <summary>The errors of a failed action (null when there are none).</summary>
+        public System.Collections.Generic.List<string> Errors { get; set; }
         public ResponseStatus Status { get; set; } = ResponseStatus.Success;
         public string Code { get; set; }
         public string Message { get; set; }

@@ -18,6 +18,7 @@ namespace Unibase.Platform.Data
         public string LgId { get; set; }
 
         public string SessionId { get; set; }
+        public string UnibaseId { get; set; }
         public bool IsAdmin { get; set; }
         public bool SecDataEnabled { get; set; }
         public bool IsRestrictedUser { get; set; }

@@ -13,6 +13,13 @@ namespace Unibase.Security.Principal
             if (identity?.SessionId != null) Identities[identity.SessionId] = identity;
         }
 
+        /// <summary>Ends every session of the user (by unibase id).</summary>
+        public static void RemoveUser(string unibaseId)
+        {
+            foreach (var pair in Identities)
+                if (unibaseId != null && pair.Value.UnibaseId == unibaseId) Identities.TryRemove(pair.Key, out _);
+        }
+
         public static AppIdentity GetIdentityBySessionId(string sessionId) =>
             sessionId != null && Identities.TryGetValue(sessionId, out var identity) ? identity : null;
     }

@@ -8,5 +8,9 @@ namespace Unibase.Platform.Common.Managers
     {
         Task<AppIdentity> ReGenerateIdentityAsync(string sessionId);
         Task<AppIdentity> GenerateAdminAuthenticationAsync(long tenantId);
+        Task<ActionResponse> ChangeUserEmailLoginAsync(ActionRequest request, string unibaseId, string emailAddress);
+        Task<ActionResponse> ChangeUserPhoneNumberLoginAsync(ActionRequest request, string unibaseId, string phoneNumber);
+        Task<ActionResponse> DeleteUserAsync(ActionRequest request, string unibaseId);
+        Task<ActionResponse> EnableUserLockAsync(ActionRequest request, string unibaseId);
     }
 }

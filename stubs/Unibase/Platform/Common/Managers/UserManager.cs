@@ -24,6 +24,22 @@ namespace Unibase.Platform.Common.Managers
             return Task.FromResult(identity);
         }
     
+        /// <summary>The user's sign-in e-mail becomes the given one.</summary>
+        public Task<ActionResponse> ChangeUserEmailLoginAsync(ActionRequest request, string unibaseId, string emailAddress) =>
+            _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value("emailaddress", emailAddress).Where("unibaseid", unibaseId));
+
+        /// <summary>The user's sign-in phone number becomes the given one.</summary>
+        public Task<ActionResponse> ChangeUserPhoneNumberLoginAsync(ActionRequest request, string unibaseId, string phoneNumber) =>
+            _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value("phonenumber", phoneNumber).Where("unibaseid", unibaseId));
+
+        /// <summary>Marks the user deleted (statusid 2); the row stays for the records that name it.</summary>
+        public Task<ActionResponse> DeleteUserAsync(ActionRequest request, string unibaseId) =>
+            _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value("statusid", 2).Where("unibaseid", unibaseId));
+
+        /// <summary>Locks the user out of signing in.</summary>
+        public Task<ActionResponse> EnableUserLockAsync(ActionRequest request, string unibaseId) =>
+            _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value("islocked", true).Where("unibaseid", unibaseId));
+
         /// <summary>An admin identity of the tenant (as the platform signs in its system user there).</summary>
         public Task<AppIdentity> GenerateAdminAuthenticationAsync(long tenantId)
         {

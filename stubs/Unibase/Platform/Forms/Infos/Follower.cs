@@ -12,6 +12,12 @@ namespace Unibase.Platform.Forms.Infos
         public long ContactId { get; set; }
         public bool IsSystemGenerated { get; set; }
         public bool IsManager { get; set; }
+        public long UserId { get; set; }
+        public string FollowGuid { get; set; }
+
+        /// <summary>The follower row, its contact as the user and its record guid as the follow guid.</summary>
+        public override Unibase.Data.Sql.Select GetQuery() =>
+            new Unibase.Data.Sql.Select("unibase_followers").Columns("*", "contactid AS userid", "refguid AS followguid");
 
         public string __TableName => "unibase_followers";
 

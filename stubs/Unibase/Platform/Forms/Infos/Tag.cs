@@ -9,6 +9,8 @@ namespace Unibase.Platform.Forms.Infos
     {
         public long TagId { get; set; }
         public string TagName { get; set; }
+        public string ShortCode { get; set; }
+        public long TagItemId { get; set; }
 
         public string __TableName => "unibasecmn_tags";
 

@@ -16,6 +16,14 @@ namespace Unibase.Platform.Forms.Managers
             return GetSingleAsync<DocType>(srequest);
         }
 
+        /// <summary>The properties (columns) of the doc type.</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<DocProperty>>> GetDocPropertyByDocTypeIdAsync(SelectRequest request, long docTypeId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("doctypeid", docTypeId));
+            return GetListAsync<DocProperty>(srequest);
+        }
+
         public Task<SelectResponse<DocType>> GetDocTypeByTableAsync(SelectRequest request, string tableName)
         {
             var srequest = SelectRequest.FromRequest(request);

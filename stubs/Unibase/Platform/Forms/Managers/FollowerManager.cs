@@ -57,5 +57,24 @@ namespace Unibase.Platform.Forms.Managers
             };
             return await _repository.SaveAsync(request, new EntityOptions { TableName = "unibase_followers", PkColumn = "followerid", IsNewEntity = true, IsIdentity = true }, values);
         }
+
+        /// <summary>The user's following of the record (by the record's id), or null.</summary>
+        public Task<SelectResponse<Infos.Follower>> GetFollowerbyfollowidAsync(SelectRequest request, long userId, long followId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Unibase.Data.Expressions.Exp.Eq("userid", userId) & Unibase.Data.Expressions.Exp.Eq("followid", followId));
+            return GetSingleAsync<Infos.Follower>(srequest);
+        }
+
+        /// <summary>Writes the follower's user, record and guid onto its row (FollowerId).</summary>
+        public async Task<ActionResponse> UpdateFollowerAsync(ActionRequest request, Follower follower)
+        {
+            var values = new Dictionary<string, object>
+            {
+                ["followid"] = follower.FollowId, ["contactid"] = follower.UserId, ["refguid"] = follower.RefGuid ?? follower.FollowGuid,
+                ["issystemgenerated"] = follower.IsSystemGenerated
+            };
+            return await _repository.SaveAsync(request, new EntityOptions { TableName = "unibase_followers", PkColumn = "followerid", Id = follower.FollowerId, IsNewEntity = false }, values);
+        }
     }
 }

@@ -22,6 +22,13 @@ namespace Unibase.Platform.Forms.Managers
             return GetSingleAsync<Form>(srequest);
         }
 
+        public Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, long formId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("formid", formId));
+            return GetSingleAsync<Form>(srequest);
+        }
+
         /// <summary>The data's fields that are columns of the form's table are saved (names match
         /// case-insensitively); the others (display names of lookups and the like) are left.</summary>
         public async Task<ActionResponse<long>> SaveDynFormAsync(ActionRequest request, long formId, object data)

@@ -10,5 +10,7 @@ namespace Unibase.Platform.Forms.Managers
         Task<ActionResponse> SaveFollowerAsync(ActionRequest request, Follower follower);
         Task<SelectResponse<System.Collections.Generic.List<Infos.Follower>>> GetFollowersAsync(SelectRequest request, string refGuid);
         Task<ActionResponse> AddFollowerAsync(ActionRequest request, Follower follower);
+        Task<SelectResponse<Infos.Follower>> GetFollowerbyfollowidAsync(SelectRequest request, long userId, long followId);
+        Task<ActionResponse> UpdateFollowerAsync(ActionRequest request, Follower follower);
     }
 }

@@ -9,6 +9,7 @@ namespace Unibase.Platform.Forms.Managers
     public interface IFormManager
     {
         Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, string uniqueName);
+        Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, long formId);
         Task<ActionResponse<long>> SaveDynFormAsync(ActionRequest request, long formId, object data);
         Task<ActionResponse> SaveDynamicFormAsync(ActionRequest request, long formId, ExpandoObject obj, object parentObject, long recordId, bool skipPermissionCheck);
     }

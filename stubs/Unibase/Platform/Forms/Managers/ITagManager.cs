@@ -11,6 +11,11 @@ namespace Unibase.Platform.Forms.Managers
         Task<SelectResponse<Tag>> GetTagAsync(SelectRequest request, string tagName);
         Task<SelectResponse<System.Collections.Generic.List<GroupWiseTag>>> GetGroupWiseTagByRefidandTaggroupidAsync(SelectRequest request, long refId, long tagGroupId);
         Task<ActionResponse> SaveGroupWiseTagAsync(ActionRequest request, long tagGroupId, long refId);
+        Task<SelectResponse<System.Collections.Generic.List<GroupWiseTag>>> GetGroupWiseTagAsync(SelectRequest request, long refId);
+        Task<SelectResponse<System.Collections.Generic.List<Tag>>> GetTagsAsync(SelectRequest request);
+        Task<SelectResponse<System.Collections.Generic.List<Requests.TagItem>>> GetTagItemsByRefIdAsync(SelectRequest request, long refId);
+        Task<ActionResponse> SaveTagItemAsync(ActionRequest request, Requests.TagItem tagItem);
+        Task<SelectResponse<System.Collections.Generic.List<TagGroup>>> GetTagGroupsByCurrentUserAsync(SelectRequest request, string term);
         Task<SelectResponse<System.Collections.Generic.List<TagCategory>>> GetTagCategoryByUniqueIdsAsync(SelectRequest request, string uniqueIds);
         Task<SelectResponse<System.Collections.Generic.List<Tag>>> GetTagsByTagCategoryIdAsync(SelectRequest request, long tagCategoryId);
     }

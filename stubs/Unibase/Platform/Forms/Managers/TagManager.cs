@@ -38,6 +38,49 @@ namespace Unibase.Platform.Forms.Managers
             return _repository.SaveAsync(request, new EntityOptions { TableName = "unibasecmn_groupwisetags", PkColumn = "groupwisetagid", IsNewEntity = true, IsIdentity = true }, values);
         }
 
+        /// <summary>The tag groups given to the record (refid).</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<GroupWiseTag>>> GetGroupWiseTagAsync(SelectRequest request, long refId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("refid", refId) & Exp.Eq("statusid", 1));
+            return GetListAsync<GroupWiseTag>(srequest);
+        }
+
+        /// <summary>The tenant's active tags.</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<Tag>>> GetTagsAsync(SelectRequest request)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("tenantid", request.Identity.TenantId) & Exp.Eq("statusid", 1));
+            return GetListAsync<Tag>(srequest);
+        }
+
+        /// <summary>The tags given to the record (refid), with the tags' names.</summary>
+        public async Task<SelectResponse<System.Collections.Generic.List<Requests.TagItem>>> GetTagItemsByRefIdAsync(SelectRequest request, long refId)
+        {
+            var dt = await Unibase.Data.Db.TableAsync(request.Connection,
+                "SELECT ti.tagitemid, ti.tagid, ti.refid, t.tagname AS tagnames FROM unibasecmn_tagitems ti INNER JOIN unibasecmn_tags t ON t.tagid = ti.tagid WHERE ti.refid = @refid AND ti.statusid = 1",
+                new System.Collections.Generic.List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("@refid", refId) });
+            var items = RowMapper.MapAll<Requests.TagItem>(dt);
+            return new SelectResponse<System.Collections.Generic.List<Requests.TagItem>> { Result = items, TotalRecords = items.Count };
+        }
+
+        /// <summary>Gives the tag to the record (a new tag item when TagItemId is 0, else that item).</summary>
+        public Task<ActionResponse> SaveTagItemAsync(ActionRequest request, Requests.TagItem tagItem)
+        {
+            var values = new System.Collections.Generic.Dictionary<string, object> { ["tagid"] = tagItem.TagId, ["refid"] = tagItem.RefId };
+            return _repository.SaveAsync(request, new EntityOptions { TableName = "unibasecmn_tagitems", PkColumn = "tagitemid", Id = tagItem.TagItemId, IsNewEntity = tagItem.TagItemId == 0, IsIdentity = true }, values);
+        }
+
+        /// <summary>The tag groups of the signed-in user's tenant whose name has the term.</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<TagGroup>>> GetTagGroupsByCurrentUserAsync(SelectRequest request, string term)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            var exp = Exp.Eq("tenantid", request.Identity.TenantId) & Exp.Eq("statusid", 1);
+            if (!string.IsNullOrEmpty(term)) exp &= Exp.Like("groupname", term);
+            srequest.Filter(exp);
+            return GetListAsync<TagGroup>(srequest);
+        }
+
         /// <summary>The tag categories of the comma-separated unique ids.</summary>
         public Task<SelectResponse<System.Collections.Generic.List<TagCategory>>> GetTagCategoryByUniqueIdsAsync(SelectRequest request, string uniqueIds)
         {

@@ -21,6 +21,7 @@ namespace Unibase.Platform.Membership.Infos
         public string UnibaseId { get; set; }
         public string EmailAddress { get; set; }
         public string PhoneNumber { get; set; }
+        public bool LoginEnabled { get; set; }
 
         public string __TableName => "unibasecmn_users";
 

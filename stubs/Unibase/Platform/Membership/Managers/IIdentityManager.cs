@@ -10,5 +10,8 @@ namespace Unibase.Platform.Membership.Managers
         Task<SelectResponse<List<UserRole>>> GetUserRolesAsync(SelectRequest request, long userId);
         Task<SelectResponse<Role>> GetRoleAsync(SelectRequest request, long roleId);
         Task<SelectResponse<List<UserLogin>>> UserLoginsAsync(SelectRequest request, long userId);
+        Task<SelectResponse<Infos.User>> GetUserAsync(SelectRequest request, string unibaseId);
+        Task<SelectResponse<Infos.User>> GetUserAsync(SelectRequest request, long userId);
+        Task<ActionResponse> DisableLoginAsync(ActionRequest request, string unibaseId);
     }
 }

@@ -25,6 +25,24 @@ namespace Unibase.Platform.Membership.Managers
             return GetSingleAsync<Role>(srequest);
         }
 
+        public Task<SelectResponse<Infos.User>> GetUserAsync(SelectRequest request, string unibaseId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("unibaseid", unibaseId));
+            return GetSingleAsync<Infos.User>(srequest);
+        }
+
+        public Task<SelectResponse<Infos.User>> GetUserAsync(SelectRequest request, long userId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("userid", userId));
+            return GetSingleAsync<Infos.User>(srequest);
+        }
+
+        /// <summary>The user can no longer sign in (loginenabled false).</summary>
+        public Task<ActionResponse> DisableLoginAsync(ActionRequest request, string unibaseId) =>
+            _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value("loginenabled", false).Where("unibaseid", unibaseId));
+
         public Task<SelectResponse<List<UserLogin>>> UserLoginsAsync(SelectRequest request, long userId)
         {
             var srequest = SelectRequest.FromRequest(request);

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace Unibase.Platform.Forms.Requests
+{
+    /// <summary>Stand-in (Unibase platform): a tag given to a record (row of unibasecmn_tagitems), as a
+    /// tag control posts it (with the items under it).</summary>
+    public class TagItem
+    {
+        public long TagItemId { get; set; }
+        public long TagId { get; set; }
+        public string TagNames { get; set; }
+        public long RefId { get; set; }
+        public List<TagItem> TagItems { get; set; }
+    }
+}
