@@ -918,4 +918,12 @@ $"EnableStageUserLock");
        KeyParameters.App,
        UniqueType.ACTION,
         $"SalesPerson");
+
+    //Actions Domain
+    public static UniqueKey CustomerTags_primary = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"CustomerTags_primary");
 }

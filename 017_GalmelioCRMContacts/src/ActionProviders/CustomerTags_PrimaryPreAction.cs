@@ -1,3 +1,4 @@
+using Unibase.Platform.Keys;
 using Galmelio.CRM.Contacts.Managers;
 using System;
 using System.Collections.Generic;
@@ -39,11 +40,11 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             }
         }
 
-        public Keys.UniqueKey UniqueId
+        public UniqueKey UniqueId
         {
             get
             {
-                return Keys.Actions.CustomerTags_primary;
+                return Actions.CustomerTags_primary;
             }
         }
 
@@ -52,11 +53,11 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             get { return 1; }
         }
 
-        public List<Keys.UniqueKey> AppliedApps
+        public List<UniqueKey> AppliedApps
         {
             get
             {
-                return new List<Keys.UniqueKey>() { Keys.Actions.Customers };
+                return new List<UniqueKey>() { Actions.Customers };
             }
         }
 

@@ -7,7 +7,6 @@ using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
-using Actions = Unibase.Platform.Keys.Actions;
 
 namespace Galmelio.CRM.Contacts.ActionProviders
 {

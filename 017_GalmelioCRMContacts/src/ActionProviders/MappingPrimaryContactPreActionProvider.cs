@@ -7,17 +7,12 @@ using System.Text.Json;
 using Unibase;
 using Unibase.Data;
 using Unibase.Data.Expressions;
-using Unibase.Data.Operators;
-using Unibase.Data.Sql.Entity;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Forms.Event;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Core.Helpers;
-using ExpressionType = Unibase.Data.Operators.ExpressionType;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
 

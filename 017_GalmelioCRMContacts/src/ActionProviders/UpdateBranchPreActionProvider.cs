@@ -2,10 +2,8 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
-using B = Unibase.Platform.Objects.Bindings;
 using System;
 using System.Collections.Generic;
-using Unibase.Platform.Objects;
 using Unibase.Core;
 using System.Dynamic;
 using Unibase.Data.Expressions;
@@ -13,8 +11,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
 using Galmelio.CRM.Contacts;
 using Galmelio.CRM.Companies.Infos;
-using Boolean = Unibase.Data.Expressions.Boolean;
-using Object = Unibase.Platform.Objects.Object;
 
 namespace Galmelio.CRM.Contacts.ActionProviders
 {

@@ -1,40 +1,21 @@
-using Galmelio.CRM.Contacts.Models.Keys;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Dynamic;
-using Galmelio.Crypto;
-using Unibase.Platform.Units.UngUsers.Models;
-using Galmelio.CRM.Contacts.Models.Keys;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Forms.Responses;
-using Unibase.Platform.RealityAddress;
-using Galmelio.CRM.Contacts.Models.Keys;
-using Unibase.Platform.Logs.Bases;
-using Unibase.Platform.Logs.Keys;
 using Newtonsoft.Json;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform.Data;
-using static Galmelio.CRM.Contacts.Models.Keys.Actions;
-using Unibase.Platform.Forms.Checkers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects.Tables;
-using Unibase.Platform.Data.SQL;
 using Unibase.Data;
 using Newtonsoft.Json.Linq;
-using Unibase.Exceptions;
-using Unibase.Data.Sql.Inserts;
 using Unibase.Platform;
 using Unibase.Data.Sql;
-using Unibase.Platform.Objects.HelperDataObjects;
 using System.Data;
-using Unibase.Platform.Forms.Providers.Triggers;
 using Unibase.Platform.Keys;
 using Object = System.Object;
 using Unibase.Data.Sql;
-using Unibase.CommonModules;
 
 namespace Galmelio.CRM.Contacts.ActionProviders
 {

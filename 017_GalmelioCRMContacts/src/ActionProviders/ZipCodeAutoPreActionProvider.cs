@@ -1,21 +1,19 @@
 using System;
 using System.Collections.Generic;
-using Ellano.Dependency;
+using Unibase.Dependency;
 using System.Dynamic;
-using Ellano.Core.Helpers;
-using Ellano.Core;
-using Ellano.Platform.Data;
+using Unibase.Core.Helpers;
+using Unibase.Core;
+using Unibase.Platform.Data;
 using Newtonsoft.Json;
-using Ellano.Platform.Forms.Infos;
-using Ellano.Platform.Forms.Managers;
-using Ellano.Platform.Forms.Requests;
-using Ellano.Platform.Keys;
-using Ellano.Platform.Forms.Providers;
-using Ellano.Data.Sql;
-using Ellano.Platform.Core.Infos;
-using Ellano.Data;
-using Ellano.Platform.Core.Managers;
-using Ellano.Data.Enums;
+using Unibase.Platform.Forms.Infos;
+using Unibase.Platform.Forms.Managers;
+using Unibase.Platform.Forms.Requests;
+using Unibase.Platform.Keys;
+using Unibase.Platform.Forms.Providers;
+using Unibase.Data.Sql;
+using Unibase.Data;
+using Unibase.Data.Enums;
 using Galmelio.CRM.Places.Managers;
 using Galmelio.CRM.Places.Infos;
 
@@ -45,10 +43,10 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 List<DocParameter> docParameters = providerObject.DocParametersList;
                 long defaultPkValue = providerObject.DefaultPKValue;
                 IDictionary<string, dynamic> obj = actionDynamicObject;
-                var db = Ellano.Dependency.DependencyConfig.Resolve<IDbContext>();
-                var cityManager = Ellano.Dependency.DependencyConfig.Resolve<ICityManager>();
-                var formManager = Ellano.Dependency.DependencyConfig.Resolve<IFormManager>();
-                SelectRequest selectRequest = Ellano.Platform.Data.SelectRequest.FromRequest(request);
+                var db = Unibase.Dependency.DependencyConfig.Resolve<IDbContext>();
+                var cityManager = Unibase.Dependency.DependencyConfig.Resolve<ICityManager>();
+                var formManager = Unibase.Dependency.DependencyConfig.Resolve<IFormManager>();
+                SelectRequest selectRequest = Unibase.Platform.Data.SelectRequest.FromRequest(request);
 
                 var connectionInfo = GetConnectionAsync(request);
                 // Get ZipCode details

@@ -134,12 +134,12 @@ namespace Unibase.Platform.Data
         public ActionResponse Save(BaseRequest request, EntityOptions options, Dictionary<string, object> values) =>
             SaveAsync(request, options, values).GetAwaiter().GetResult();
 
-        public async Task<ActionResponse> ExecuteAsync(BaseRequest request, ISqlInstruction query)
+        public async Task<ActionResponse> ExecuteAsync(BaseRequest request, ISqlInstruction entity)
         {
             try
             {
                 var b = new SqlBuilder();
-                var count = await Db.ExecuteAsync(request.Connection, query.ToSql(b), b.Parameters);
+                var count = await Db.ExecuteAsync(request.Connection, entity.ToSql(b), b.Parameters);
                 return ActionResponse.CreateSuccessResponse("Executed", count);
             }
             catch (Exception ex)

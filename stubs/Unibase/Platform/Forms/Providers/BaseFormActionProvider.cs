@@ -10,5 +10,7 @@ namespace Unibase.Platform.Forms.Providers
         public virtual string Description => null;
         public virtual UniqueKey UniqueId => null;
         public virtual int ActionType => 0;
+        /// <summary>Whether a failure of the provider may be passed over (the save goes on).</summary>
+        public virtual bool isOptional => false;
     }
 }
