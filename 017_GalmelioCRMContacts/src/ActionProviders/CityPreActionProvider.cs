@@ -39,7 +39,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         var Id = IdValue.ToLong();
                         var _TntConn = SelectRequest.TenantConnectionInfo(request.TenantId);
                         var UserMgr = IoC.Resolve<IUserManager>();
-                        Unibase.Platform.Data.IDbContext _TntCtx = DataHelper.GetCurrentDbContext(_TntConn);
+                        Unibase.Data.IDbContext _TntCtx = DataHelper.GetCurrentDbContext(_TntConn);
                         var _Icm = IoC.Resolve<ICommonManager>();
                         var _Connected = await UserMgr.FindConnectedTenantAsync(_TntConn, new SelectRequest
                         {

@@ -1,4 +1,3 @@
-using Galmelio.CRMProviders;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,12 +1,5 @@
-using Unibase.Core.Providers;
-using Unibase.Platform.BusinessRule;
-using Unibase.Platform.Entities;
 using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.IWFRequest;
-using Unibase.Platform.Json;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Objects.FormAction;
 
 namespace Galmelio.CRM.Contacts.ActionProviders
 {

@@ -1,4 +1,3 @@
-using Galmelio.CRMProviders;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;

@@ -31,6 +31,9 @@ namespace Unibase.Platform.Data
         public Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
             Db.TableAsync(connection, Text(sql, type, parameters), parameters);
 
+        public DataTable GetTable(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
+            GetTableAsync(connection, sql, type, parameters).GetAwaiter().GetResult();
+
         public Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql) =>
             Db.TableAsync(connection, sql, null);
 

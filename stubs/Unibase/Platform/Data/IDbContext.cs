@@ -16,6 +16,7 @@ namespace Unibase.Platform.Data
         Task<T> ExecuteScalarAsync<T>(ConnectionInfo connection, string sql);
         Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
         Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql);
+        DataTable GetTable(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
         Task<Json> GetJsonAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
     }
 }

@@ -1,3 +1,5 @@
+using System.Threading.Tasks;
+using Unibase.Platform.Data;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 
@@ -12,5 +14,10 @@ namespace Unibase.Platform.Forms.Providers
         public virtual int ActionType => 0;
         /// <summary>Whether a failure of the provider may be passed over (the save goes on).</summary>
         public virtual bool isOptional => false;
+
+        /// <summary>The action of a provider that adds none: the form's values go on unchanged.</summary>
+        public virtual Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject) =>
+            Task.FromResult(ActionResponse<FormActionResponse>.CreateSuccessResponse("success",
+                new FormActionResponse { Obj = providerObject.RequestObject, PkValue = providerObject.DefaultPKValue }));
     }
 }
