@@ -37,6 +37,7 @@ namespace Unibase.Host
         private static readonly Dictionary<string, MethodInfo> Selects = new Dictionary<string, MethodInfo>();
         private static readonly Dictionary<string, Type> FormProviders = new Dictionary<string, Type>();
         private static readonly Dictionary<string, Type> FieldProviders = new Dictionary<string, Type>();
+        private static readonly Dictionary<string, Type> Providers = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
         private static bool _started;
 
         /// <summary>What the platform does at start: the container, then every part's providers.</summary>
@@ -80,6 +81,12 @@ namespace Unibase.Host
                     }
                     if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders[UniqueId(t)] = t;
                     if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders[UniqueId(t)] = t;
+                    // Template, print, scan, integration, tenant, report, widget, list, app and automation providers.
+                    if (t.Name.EndsWith("Provider") && t.GetInterfaces().Any(i => i.Namespace != null && i.Namespace.StartsWith("Unibase")))
+                    {
+                        Providers[t.Name] = t;
+                        if (t.GetProperty("UniqueId") != null) Providers[UniqueId(t)] = t;
+                    }
                 }
             }
         }
@@ -112,6 +119,7 @@ namespace Unibase.Host
             app.MapMethods("/select/{package}/{app}/{module}/{method}", new[] { "GET", "POST" }, ctx => Call(ctx, Selects));
             app.MapPost("/form/{uniqueKey}", FormAction);
             app.MapPost("/field/{uniqueKey}", FieldChange);
+            app.MapPost("/provider/{name}/{method}", ProviderCall);
             return app;
         }
 
@@ -221,6 +229,31 @@ namespace Unibase.Host
             };
             var provider = (IFormActionProvider)Activator.CreateInstance(type, true);
             await Write(ctx, await provider.ExecuteAsync(new ActionRequest { Identity = Identity(ctx) }, obj));
+        }
+
+        /// <summary>Any other provider (template, print, scan, integration, ...), by class name or UniqueKey:
+        /// its method's arguments come from the JSON body (and query) by parameter name; the request
+        /// arguments are made for the signed-in user.</summary>
+        private static async Task ProviderCall(HttpContext ctx)
+        {
+            var name = (string)ctx.Request.RouteValues["method"];
+            if (!Providers.TryGetValue((string)ctx.Request.RouteValues["name"], out var type)) { ctx.Response.StatusCode = 404; return; }
+            var method = type.GetMethods().FirstOrDefault(m => string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase));
+            if (method == null) { ctx.Response.StatusCode = 404; return; }
+            var text = await Body(ctx);
+            var body = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
+            var identity = Identity(ctx);
+            var args = method.GetParameters().Select(p =>
+            {
+                if (p.ParameterType == typeof(ActionRequest)) return new ActionRequest { Identity = identity };
+                if (p.ParameterType == typeof(SelectRequest)) return new SelectRequest(identity);
+                var query = ctx.Request.Query[p.Name].FirstOrDefault();
+                if (query != null) return Db.ConvertTo(query, p.ParameterType);
+                var token = body.GetValue(p.Name, StringComparison.OrdinalIgnoreCase);
+                if (token != null) return p.ParameterType == typeof(object) || p.ParameterType == typeof(ExpandoObject) ? Plain(token) : token.ToObject(p.ParameterType);
+                return p.HasDefaultValue ? p.DefaultValue : (p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null);
+            }).ToArray();
+            await Write(ctx, await Await(method.Invoke(Activator.CreateInstance(type, true), args)));
         }
 
         /// <summary>A field change: body {"versionguid", "oldId", "newId"}; ?event=changed runs the after-change side.</summary>
