@@ -6,7 +6,8 @@ namespace Unibase.Platform.Forms.Requests
     public class DocParameter
     {
         public string DocType { get; set; }
-        public dynamic Parameters { get; set; }
+        /// <summary>The saved row's values by column (an ExpandoObject the host fills).</summary>
+        public System.Collections.Generic.IDictionary<string, object> Parameters { get; set; }
         /// <summary>The key column of the document's table, and the .NET type name of its key.</summary>
         public string PrimaryKeyColumn { get; set; }
         public string Pk_DatatypeUniqueKey { get; set; }
