@@ -56,6 +56,8 @@ namespace Unibase.Host
                 c.RegisterType<IReminderManager, ReminderManager>();
                 c.RegisterType<IFileHelper, FileHelper>();
                 c.RegisterType<Unibase.Platform.Templates.Managers.ITemplateManager, Unibase.Platform.Templates.Managers.TemplateManager>();
+                c.RegisterType<Unibase.Platform.Apps.Managers.IPartitionManager, Unibase.Platform.Apps.Managers.PartitionManager>();
+                c.RegisterType<Unibase.Platform.Analytics.Managers.IReportManager, Unibase.Platform.Analytics.Managers.ReportManager>();
                 var types = Program.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
                 foreach (var t in types.Where(t => typeof(IDependencyProvider).IsAssignableFrom(t)))
                     ((IDependencyProvider)Activator.CreateInstance(t, true)).BuildContainer(c);

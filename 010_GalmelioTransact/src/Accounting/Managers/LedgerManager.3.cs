@@ -9,6 +9,8 @@ using Galmelio.Transact.Accounting.DataSources.QueryBuilders;
 using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Requests;
+using Unibase.Data.Sql;
+using Ledger = Galmelio.Transact.Accounting.Infos.Ledger;
 using Unibase.Core;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Extensions;
@@ -176,7 +178,7 @@ namespace Galmelio.Transact.Accounting.Managers
                     exp &= Exp.Like(Ledger.Property.LedgerName.ToString(), term);
                 }
                 // Ledgers with AccountType 0 are excluded, which leaves only account-type ledgers.
-                exp &= !Exp.Eq(Ledger.Property.AccountType.ToString(), 0);
+                exp &= !Exp.Eq(Ledger.Property.AccountTypeId.ToString(), 0);
                 request.Filter(exp);
                 // Only the first 10 matches are fetched. NotActive ledgers are removed after
                 // paging, so fewer than 10 may come back even when more exist.

@@ -231,7 +231,7 @@ namespace Galmelio.Transact.Accounting.Managers
                     param.Add(new Parameter("@balsheetid", ids));
                     param.Add(new Parameter("@indexno", g));
 
-                    var _dbContext = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+                    var _dbContext = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
                     string sql = "update galmeliotransact_balancesheetgroups set index = @indexno where balsheetid = @balsheetid";
 
                     var dtUpdate = await _dbContext.ExecuteAsync(GetConnectionAsync(request), sql, InstructionType.Direct, param);
@@ -295,7 +295,7 @@ namespace Galmelio.Transact.Accounting.Managers
             DataTable innerData;
             try
             {
-                var _dbContext = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+                var _dbContext = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
                 // This uses the same lookup as GetLedgerChildAndParentsDataAsync. The ledger
                 // branch groups by ledgerid and uses last_value so each ledger yields one row.
                 string sql = "select * from (select lg.LedgerGroupId as childid,case when ParentId = 0 then lg.ledgertypeid else lg.parentid end  as ParentId,"

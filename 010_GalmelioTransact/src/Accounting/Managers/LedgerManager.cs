@@ -110,7 +110,7 @@ namespace Galmelio.Transact.Accounting.Managers
                     parameters.Add(new Parameter("@galmeliotransact_paymentsettings.settingname", discount));
                     parameters.Add(new Parameter("@galmeliotransact_paymentsettings.paymenttypeid", paymenttypeid));
 
-                    var _dbContext = DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+                    var _dbContext = DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
                     var dt = await _dbContext.GetTableAsync(GetConnectionAsync(request), selectSQL.ToString(), Unibase.Data.Enums.InstructionType.Sql, parameters);
                     if (dt.Rows.Count > 0)
                     {
@@ -306,7 +306,7 @@ namespace Galmelio.Transact.Accounting.Managers
         public async Task<SelectResponse<LedgerGroup>> GetLedgerGroupAsync(SelectRequest request, string LedgerGroupName)
         {
             // Like the ledger lookups, this overwrites the request's filter.
-            request.Filter(Exp.Eq(LedgerGroup.Property.LedgerGroupName.ToString(), LedgerGroupName));
+            request.Filter(Exp.Eq(LedgerGroup.Property.GroupName.ToString(), LedgerGroupName));
             SelectResponse<LedgerGroup> info = await GetSingleAsync<LedgerGroup>(request);
             return info;
         }

@@ -390,7 +390,7 @@ namespace Galmelio.Transact.Accounting.Managers
             exp &= Exp.Eq(JournalEntry.Property.LedgerId.ToString(), LedgerId);
             exp &= Exp.Eq(JournalEntry.Property.TaxGroupId.ToString(), TaxGroupId);
             if (!string.IsNullOrEmpty(RefNo))
-                exp &= Exp.Eq(JournalEntry.Property.RefNo.ToString(), RefNo);
+                exp &= Exp.Eq(JournalEntry.Property.EntryRefNo.ToString(), RefNo);
 
             request.Filter(exp);
 

@@ -55,7 +55,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                     // request passes through unchanged.
                     if (PortalGroupOpBalLedgerId != 0)
                     {
-                        Unibase.Data.IDbContext _dbContext = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+                        Unibase.Platform.Data.IDbContext _dbContext = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
                         string selectLBQ = "select * from galmeliotransact_portalgroupledgersopbaldetails where portalgroupopballedgerid=" + PortalGroupOpBalLedgerId;
                         var ledobdt = await _dbContext.GetTableAsync(GetConnectionAsync(srequest), selectLBQ, Unibase.Data.Enums.InstructionType.SqlSelect);
 

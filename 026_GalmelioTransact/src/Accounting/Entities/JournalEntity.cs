@@ -41,6 +41,7 @@ namespace Galmelio.Transact.Accounting.Entities
         public int DecimalPoints { get; set; }
         public string Notes { get; set; }
         public string OperatorType { get; set; }
+        public string remoteid { get; set; }
         public long InstalledAppId { get; set; }
         public int TaxClassificationId { get; set; }
         public decimal ConversionRate { get; set; }

@@ -26,5 +26,7 @@ namespace Galmelio.Transact.Accounting.Enums
         /// Reconciled : 4 
         /// </summary>
         Reconciled = 4,
+        Approved = Active,
+        Available = Reconciled,
     }
 }

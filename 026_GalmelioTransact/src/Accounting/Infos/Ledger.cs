@@ -131,7 +131,9 @@ namespace Galmelio.Transact.Accounting.Infos
 			ShortCode = 13,
 			Code = 14,
             GroupName = 15,
-			LedgerGroupName = 16
+			LedgerGroupName = 16,
+			Email = 17,
+			PhoneNo = 18
         }
 
 		public string __TableName

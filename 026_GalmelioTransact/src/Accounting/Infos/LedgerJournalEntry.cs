@@ -38,7 +38,10 @@ namespace Galmelio.Transact.Accounting.Infos
             JournalRefNo,
             AccountName,
             ReconcileNo,
-            ReconcileDate
+            ReconcileDate,
+            JournalNofilter,
+            BranchName,
+            IsOrderStatus
         }
         /// <summary>
         /// A row for paged output, holding an id and the display cells for that row.
@@ -167,6 +170,9 @@ namespace Galmelio.Transact.Accounting.Infos
                 "unibase_stages.stagename",
                 "galmeliotransact_journals.branchid",
 	            "galmeliotransact_journalentries.journalentryid",
+                "galmeliotransact_journals.JournalNo AS JournalNofilter",
+                "galmeliocrm_contactaddress.AliasName AS BranchName",
+                "NULL::varchar AS IsOrderStatus",
             };
             // Every journal entry row is joined to the journal's first and second ledgers through
             // inner joins, so a journal whose FirstLedgerId or SecondLedgerId has no matching

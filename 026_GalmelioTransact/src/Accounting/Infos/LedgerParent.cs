@@ -22,6 +22,9 @@ namespace Galmelio.Transact.Accounting.Infos
         public long ParentId { get; set; }
         public long LedgerId { get; set; }
         public string LedgerName { get; set; }
+        public long childId { get; set; }
+        public long parentId { get; set; }
+        public string LedgerParents { get; set; }
 
         public string __TableName
         {

@@ -73,6 +73,7 @@ namespace Galmelio.Transact.Accounting.Infos
 			LastUpdatedDate = 9,
 			Terms = 10,
 			IsDefault = 11,
+			Lock = 12,
 		}
 
 		public string __TableName

@@ -12,6 +12,7 @@ namespace Galmelio.Transact.Accounting.Requests
     public class Journal : BaseRequest
     {
         public long JournalId { get; set; }
+        public int StatusId { get; set; }
         public DateTime JournalDate { get; set; }
         public int JournalTypeId { get; set; }
         public string RefId { get; set; }

@@ -3,6 +3,9 @@ namespace Unibase.Platform.Data
     /// <summary>Stand-in (Unibase platform): the request of an action (a save, a command).</summary>
     public class ActionRequest : BaseRequest
     {
+        /// <summary>Set by code that runs on the platform's behalf; the stand-in checks no permissions.</summary>
+        public bool DisablePermissionCheck { get; set; }
+
         public static ActionRequest FromRequest(BaseRequest request) =>
             new ActionRequest { Identity = request.Identity, Session = request.Session };
     }

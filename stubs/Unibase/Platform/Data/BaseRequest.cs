@@ -11,6 +11,9 @@ namespace Unibase.Platform.Data
 
         public DbSession Session { get; set; } = new DbSession();
 
+        /// <summary>The database session (and its open transaction) of the request, to share with a new request.</summary>
+        public DbSession Transaction => Session;
+
         public async Task<RequestTransaction> BeginTransactionAsync(string method = null, string file = null, int line = 0)
         {
             if (Session.InTransaction) return new RequestTransaction(this, false);

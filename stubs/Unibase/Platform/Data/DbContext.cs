@@ -22,7 +22,7 @@ namespace Unibase.Platform.Data
         public async Task<T> ExecuteScalarAsync<T>(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
             (T)Db.ConvertTo(await Db.ScalarAsync(connection, Text(sql, type, parameters), parameters), typeof(T));
 
-        public Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
+        public Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql, InstructionType type = InstructionType.Text, List<Parameter> parameters = null) =>
             Db.TableAsync(connection, Text(sql, type, parameters), parameters);
 
         public async Task<Json> GetJsonAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null)

@@ -11,7 +11,7 @@ namespace Unibase.Platform.Data
     {
         Task<int> ExecuteAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
         Task<T> ExecuteScalarAsync<T>(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
-        Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
+        Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql, InstructionType type = InstructionType.Text, List<Parameter> parameters = null);
         Task<Json> GetJsonAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
     }
 }

@@ -39,6 +39,8 @@ namespace Unibase.Platform.Data
                         && (p.PropertyType.IsValueType || p.PropertyType == typeof(string) || p.PropertyType == typeof(byte[])))
                     .ToDictionary(p => p.Name.ToLowerInvariant(), p => p.GetValue(entity));
                 bool isNew = entity is BaseEntity be ? be.__IsNewEntity || Convert.ToInt64(e.__Id) == 0 : Convert.ToInt64(e.__Id) == 0;
+                // A key the database does not give (__IsIdentity false) is written with the row.
+                if (isNew && entity is BaseEntity nb && !nb.__IsIdentity) values[pk.ToLowerInvariant()] = (object)e.__Id;
                 var id = await SaveRowAsync(request, table, pk, isNew ? null : (object)e.__Id, values);
                 e.__Id = (dynamic)Db.ConvertTo(id, ((object)e.__Id).GetType());
                 var pkProp = RowMapper.Properties(entity.GetType()).GetValueOrDefault(pk);
@@ -89,6 +91,33 @@ namespace Unibase.Platform.Data
             var update = new Update(table).Values(values).Where(pk, id);
             await Db.ExecuteAsync(request.Connection, update.ToString(), update.GetParameters());
             return id;
+        }
+
+        /// <summary>The entities of T's table that the request's filter keeps, each with its key in __Id.</summary>
+        public async Task<List<T>> GetListAsync<T>(SelectRequest request) where T : new()
+        {
+            var probe = (dynamic)new T();
+            string table = probe.__TableName, pk = probe.__PkColumn;
+            var b = new SqlBuilder();
+            var sql = "SELECT * FROM " + table;
+            var filter = request.Filter();
+            if (filter != null) sql += " WHERE " + filter.ToSql(b);
+            var dt = await Db.TableAsync(request.Connection, sql, b.Parameters);
+            var list = new List<T>();
+            foreach (System.Data.DataRow row in dt.Rows)
+            {
+                var entity = RowMapper.Map<T>(row);
+                ((dynamic)entity).__Id = (dynamic)Db.ConvertTo(row[pk], ((object)probe.__Id).GetType());
+                list.Add(entity);
+            }
+            return list;
+        }
+
+        /// <summary>Deletes the row of T's table with the key given.</summary>
+        public Task<ActionResponse> DeleteAsync<T>(BaseRequest request, object id) where T : new()
+        {
+            var probe = (dynamic)new T();
+            return DeleteAsync(request, new EntityOptions { TableName = probe.__TableName, PkColumn = probe.__PkColumn, Id = id });
         }
 
         public async Task<ActionResponse> DeleteAsync(BaseRequest request, EntityOptions options)

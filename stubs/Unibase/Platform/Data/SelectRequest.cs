@@ -10,7 +10,18 @@ namespace Unibase.Platform.Data
 
         public SelectRequest() { }
 
-        public SelectRequest(AppIdentity identity) { Identity = identity; }
+        /// <summary>A request of the identity given, or on the session (and transaction) of another
+        /// request (its Transaction).</summary>
+        public SelectRequest(object context)
+        {
+            if (context is AppIdentity identity) Identity = identity;
+            else if (context is Unibase.Data.DbSession session) Session = session;
+        }
+
+        private SelectSettings _settings;
+
+        /// <summary>The paging of the read, as settings.</summary>
+        public SelectSettings GetSettings() => _settings ??= new SelectSettings(this);
 
         public SortList Sort { get; private set; }
         public int Page { get; private set; }

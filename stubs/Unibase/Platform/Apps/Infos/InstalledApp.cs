@@ -9,6 +9,7 @@ namespace Unibase.Platform.Apps.Infos
         public long InstalledAppId { get; set; }
         public string UniqueName { get; set; }
         public string AppTitle { get; set; }
+        public long AppKeyId { get; set; }
 
         public string __TableName => "unibase_installedapps";
 

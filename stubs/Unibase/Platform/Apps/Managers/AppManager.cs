@@ -15,5 +15,12 @@ namespace Unibase.Platform.Apps.Managers
             srequest.Filter(Exp.Eq("uniquename", uniqueName));
             return GetSingleAsync<InstalledApp>(srequest);
         }
+
+        public Task<SelectResponse<InstalledApp>> GetInstalledAppByAppTitleAsync(SelectRequest request, string appTitle)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("apptitle", appTitle));
+            return GetSingleAsync<InstalledApp>(srequest);
+        }
     }
 }

@@ -8,5 +8,6 @@ namespace Unibase.Platform.Apps.Managers
     public interface IAppManager
     {
         Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, string uniqueName);
+        Task<SelectResponse<InstalledApp>> GetInstalledAppByAppTitleAsync(SelectRequest request, string appTitle);
     }
 }

@@ -9,5 +9,6 @@ namespace Unibase.Platform.Apps.Managers
     {
         Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long stageId);
         Task<SelectResponse<Stage>> GetFirstStageAsync(SelectRequest request, long installedAppId, int refStatusId);
+        Task<SelectResponse<System.Collections.Generic.List<Stage>>> GetStagesByRefStatusIdAsync(SelectRequest request, long installedAppId, int refStatusId);
     }
 }

@@ -23,5 +23,13 @@ namespace Unibase.Platform.Apps.Managers
             srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("refstatusid", refStatusId));
             return GetSingleAsync<Stage>(srequest);
         }
+
+        /// <summary>The app's stages of the given kind, in stage order.</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<Stage>>> GetStagesByRefStatusIdAsync(SelectRequest request, long installedAppId, int refStatusId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("refstatusid", refStatusId));
+            return GetListAsync<Stage>(srequest);
+        }
     }
 }

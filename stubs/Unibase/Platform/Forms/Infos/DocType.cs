@@ -9,6 +9,7 @@ namespace Unibase.Platform.Forms.Infos
         public long DocTypeId { get; set; }
         public string DocTypeName { get; set; }
         public string TableName { get; set; }
+        public bool EnablePartition { get; set; }
 
         public string __TableName => "unibase_doctypes";
 

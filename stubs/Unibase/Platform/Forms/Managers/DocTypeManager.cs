@@ -22,5 +22,8 @@ namespace Unibase.Platform.Forms.Managers
             srequest.Filter(Exp.EqCaseInSensitive("tablename", tableName));
             return GetSingleAsync<DocType>(srequest);
         }
+
+        public Task<SelectResponse<System.Collections.Generic.List<DocType>>> GetDocTypesAsync(SelectRequest request) =>
+            GetListAsync<DocType>(SelectRequest.FromRequest(request));
     }
 }

@@ -9,5 +9,6 @@ namespace Unibase.Platform.Forms.Managers
     {
         Task<SelectResponse<DocType>> GetDocTypeAsync(SelectRequest request, string docTypeName);
         Task<SelectResponse<DocType>> GetDocTypeByTableAsync(SelectRequest request, string tableName);
+        Task<SelectResponse<System.Collections.Generic.List<DocType>>> GetDocTypesAsync(SelectRequest request);
     }
 }

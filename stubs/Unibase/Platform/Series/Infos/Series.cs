@@ -1,9 +1,22 @@
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+
 namespace Unibase.Platform.Series.Infos
 {
-    /// <summary>Stand-in (Unibase platform): a numbering series.</summary>
-    public class Series
+    /// <summary>Stand-in (Unibase platform): a numbering series (table unibase_series), of an app
+    /// (appkeyid, installedappid), one of them the default.</summary>
+    public class Series : BaseInfo, IInfo
     {
         public long SeriesId { get; set; }
         public string SeriesName { get; set; }
+        public long AppKeyId { get; set; }
+        public long InstalledAppId { get; set; }
+        public bool IsDefault { get; set; }
+
+        public new enum Property { SeriesId, SeriesName, AppKeyId, InstalledAppId, IsDefault }
+
+        public string __TableName => "unibase_series";
+
+        public SortList GetDefaultSort() => new SortList { new Sort("seriesid") };
     }
 }

@@ -23,5 +23,25 @@ namespace Unibase.Platform.Series.Managers
             var code = row["prefix"] + Convert.ToInt64(row["number"]).ToString().PadLeft(Convert.ToInt32(row["padding"]), '0');
             return ActionResponse<GeneratedSeries>.CreateSuccessResponse("Series generated", new GeneratedSeries { SeriesId = series.SeriesId, SeriesCode = code });
         }
+
+        /// <summary>The series of the request's filter (if any) that also match the condition given.</summary>
+        private SelectRequest Where(SelectRequest request, Unibase.Data.Expressions.Exp exp)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(request.Filter() & exp);
+            return srequest;
+        }
+
+        public Task<SelectResponse<Infos.Series>> GetSeriesAsync(SelectRequest request, long seriesId) =>
+            GetSingleAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("seriesid", seriesId)));
+
+        public Task<SelectResponse<Infos.Series>> GetSeriesAsync(SelectRequest request, long appKeyId, string seriesName) =>
+            GetSingleAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("appkeyid", appKeyId) & Unibase.Data.Expressions.Exp.Eq("seriesname", seriesName)));
+
+        public Task<SelectResponse<List<Infos.Series>>> GetSeriesbyAppkeyAsync(SelectRequest request, long appKeyId) =>
+            GetListAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("appkeyid", appKeyId)));
+
+        public Task<SelectResponse<List<Infos.Series>>> GetSeriesByInstallAppIdAsync(SelectRequest request, long installedAppId) =>
+            GetListAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("installedappid", installedAppId)));
     }
 }

@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Apps.Managers
+{
+    /// <summary>Stand-in (Unibase platform): the partition tables made for the doc types.</summary>
+    public interface IPartitionManager
+    {
+        Task<SelectResponse<Unibase.Platform.Apps.Infos.PartitionLog>> GetPartitionLogByDocTypeAndPartitionAsync(SelectRequest request, long docTypeId, long partitionId);
+        Task<ActionResponse> SavePartitionLogAsync(ActionRequest request, Unibase.Platform.Apps.Requests.PartitionLog obj);
+    }
+}
