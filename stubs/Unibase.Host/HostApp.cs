@@ -53,8 +53,14 @@ namespace Unibase.Host
                 c.RegisterType<IDocTypeManager, DocTypeManager>();
                 c.RegisterType<IFollowerManager, FollowerManager>();
                 c.RegisterType<ISeriesManager, SeriesManager>();
+                c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
                 c.RegisterType<IFileHelper, FileHelper>();
+                c.RegisterType<ITagManager, TagManager>();
+                c.RegisterType<Unibase.Platform.Membership.Managers.IMembershipManager, Unibase.Platform.Membership.Managers.MembershipManager>();
+                c.RegisterType<Unibase.Platform.Common.Managers.ICommonManager, Unibase.Platform.Common.Managers.CommonManager>();
+                c.RegisterType<IFormManager, FormManager>();
+                c.RegisterType<Unibase.Platform.Common.Managers.IUserManager, Unibase.Platform.Common.Managers.UserManager>();
                 c.RegisterType<Unibase.Platform.Templates.Managers.ITemplateManager, Unibase.Platform.Templates.Managers.TemplateManager>();
                 c.RegisterType<Unibase.Platform.Apps.Managers.IPartitionManager, Unibase.Platform.Apps.Managers.PartitionManager>();
                 c.RegisterType<Unibase.Platform.Analytics.Managers.IReportManager, Unibase.Platform.Analytics.Managers.ReportManager>();
@@ -90,6 +96,16 @@ namespace Unibase.Host
             builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
             builder.Services.AddControllers().AddApplicationPart(Program);
             var app = builder.Build();
+            app.Use(async (ctx, next) =>
+            {
+                // What an entry point throws comes back as the platform's error response.
+                try { await next(); }
+                catch (Exception ex)
+                {
+                    ctx.Response.StatusCode = 500;
+                    await Write(ctx, ActionResponse.CreateErrorResponse("500", (ex is TargetInvocationException t ? t.InnerException : ex).Message));
+                }
+            });
             app.MapControllers();
             app.MapMethods("/action/{package}/{app}/{module}/{method}", new[] { "POST" }, ctx => Call(ctx, Actions));
             app.MapMethods("/select/{package}/{app}/{module}/{method}", new[] { "GET", "POST" }, ctx => Call(ctx, Selects));
@@ -184,7 +200,9 @@ namespace Unibase.Host
             docs.OfType<JObject>().Select(d => new DocParameter
             {
                 DocType = (string)d.GetValue("DocType", StringComparison.OrdinalIgnoreCase),
-                Parameters = (ExpandoObject)Plain(d.GetValue("Parameters", StringComparison.OrdinalIgnoreCase) ?? new JObject())
+                Parameters = (ExpandoObject)Plain(d.GetValue("Parameters", StringComparison.OrdinalIgnoreCase) ?? new JObject()),
+                PrimaryKeyColumn = (string)d.GetValue("PrimaryKeyColumn", StringComparison.OrdinalIgnoreCase),
+                Pk_DatatypeUniqueKey = (string)d.GetValue("Pk_DatatypeUniqueKey", StringComparison.OrdinalIgnoreCase) ?? typeof(long).FullName
             }).ToList();
 
         /// <summary>A form save's action: body {"idValue", "defaultPKValue", "requestObject", "docParametersList"}.</summary>

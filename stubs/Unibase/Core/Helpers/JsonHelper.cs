@@ -13,21 +13,14 @@ namespace Unibase.Core.Helpers
         public static T DeserializeJson<T>(object json) =>
             JsonConvert.DeserializeObject<T>(json as string ?? JsonConvert.SerializeObject(json));
 
-        public static object DeserializeJson(string json, System.Type type) => JsonConvert.DeserializeObject(json, type);
-
         public static string SerializeJson(this object obj) => JsonConvert.SerializeObject(obj);
 
-        /// <summary>The rows of a table as column-name/value maps (DBNull as null).</summary>
-        public static List<Dictionary<string, object>> ToJson(this DataTable table)
-        {
-            var rows = new List<Dictionary<string, object>>();
-            foreach (DataRow row in table.Rows)
-            {
-                var map = new Dictionary<string, object>();
-                foreach (DataColumn col in table.Columns) map[col.ColumnName] = row[col] == System.DBNull.Value ? null : row[col];
-                rows.Add(map);
-            }
-            return rows;
-        }
+        /// <summary>JSON text (or an object, through its JSON) read as the given type.</summary>
+        public static object DeserializeJson(object json, System.Type type) =>
+            JsonConvert.DeserializeObject(json as string ?? JsonConvert.SerializeObject(json), type);
+
+        /// <summary>A table's rows as column/value maps, ready to be serialized as a JSON array.</summary>
+        public static System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>> ToJson(System.Data.DataTable table) =>
+            Unibase.Data.DataTableExtensions.ToJson(table);
     }
 }

@@ -6,6 +6,9 @@ namespace Unibase.Platform.Data
         /// <summary>Set by code that runs on the platform's behalf; the stand-in checks no permissions.</summary>
         public bool DisablePermissionCheck { get; set; }
 
+        /// <summary>Whether the action runs on the platform's common (cross-tenant) tables.</summary>
+        public bool IsCommonRequest { get; set; }
+
         public static ActionRequest FromRequest(BaseRequest request) =>
             new ActionRequest { Identity = request.Identity, Session = request.Session };
     }

@@ -11,9 +11,6 @@ namespace Unibase.Platform.Data
 
         public DbSession Session { get; set; } = new DbSession();
 
-        /// <summary>The database session (and its open transaction) of the request, to share with a new request.</summary>
-        public DbSession Transaction => Session;
-
         public async Task<RequestTransaction> BeginTransactionAsync(string method = null, string file = null, int line = 0)
         {
             if (Session.InTransaction) return new RequestTransaction(this, false);
@@ -24,6 +21,20 @@ namespace Unibase.Platform.Data
         public Task CommitTransactionAsync(string method = null, string file = null, int line = 0) => Session.EndAsync(true);
 
         public Task RollbackTransactionAsync(string method = null, string file = null, int line = 0) => Session.EndAsync(false);
+
+        public RequestTransaction BeginTransaction() => BeginTransactionAsync().GetAwaiter().GetResult();
+
+        public void CommitTransaction() => CommitTransactionAsync().GetAwaiter().GetResult();
+
+        public void RollbackTransaction() => RollbackTransactionAsync().GetAwaiter().GetResult();
+
+        /// <summary>The request's context (identity and database session) to hand to a new request;
+        /// setting it takes over the given request's identity and session.</summary>
+        public BaseRequest Transaction
+        {
+            get => this;
+            set { if (value != null) { Identity = value.Identity; Session = value.Session; } }
+        }
 
         public ConnectionInfo Connection => new ConnectionInfo { ConnectionString = Db.ConnectionString, Session = Session };
     }

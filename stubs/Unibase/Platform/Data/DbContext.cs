@@ -16,14 +16,20 @@ namespace Unibase.Platform.Data
                 ? "CALL " + sql + "(" + string.Join(", ", (parameters ?? new List<Parameter>()).Select(p => p.PlainName + " => @" + p.PlainName)) + ")"
                 : sql;
 
+        public int Execute(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
+            ExecuteAsync(connection, sql, type, parameters).GetAwaiter().GetResult();
+
         public Task<int> ExecuteAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
             Db.ExecuteAsync(connection, Text(sql, type, parameters), parameters);
 
         public async Task<T> ExecuteScalarAsync<T>(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
             (T)Db.ConvertTo(await Db.ScalarAsync(connection, Text(sql, type, parameters), parameters), typeof(T));
 
-        public Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql, InstructionType type = InstructionType.Text, List<Parameter> parameters = null) =>
+        public Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
             Db.TableAsync(connection, Text(sql, type, parameters), parameters);
+
+        public Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql) =>
+            Db.TableAsync(connection, sql, null);
 
         public async Task<Json> GetJsonAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null)
         {

@@ -10,18 +10,21 @@ namespace Unibase.Platform.Data
 
         public SelectRequest() { }
 
-        /// <summary>A request of the identity given, or on the session (and transaction) of another
-        /// request (its Transaction).</summary>
-        public SelectRequest(object context)
-        {
-            if (context is AppIdentity identity) Identity = identity;
-            else if (context is Unibase.Data.DbSession session) Session = session;
-        }
-
         private SelectSettings _settings;
 
         /// <summary>The paging of the read, as settings.</summary>
         public SelectSettings GetSettings() => _settings ??= new SelectSettings(this);
+
+        /// <summary>A request in the context of another request's Transaction (its identity and database
+        /// session); any other transaction object (or null) gives a request of its own.</summary>
+        public SelectRequest(object transaction)
+        {
+            if (transaction is BaseRequest request) { Identity = request.Identity; Session = request.Session; }
+            else if (transaction is AppIdentity identity) Identity = identity;
+        }
+
+        /// <summary>The role setting (permission) the read runs under.</summary>
+        public string RoleSetting { get; set; }
 
         public SortList Sort { get; private set; }
         public int Page { get; private set; }
@@ -31,9 +34,12 @@ namespace Unibase.Platform.Data
         public static SelectRequest FromRequest(BaseRequest request) =>
             new SelectRequest { Identity = request.Identity, Session = request.Session };
 
+        /// <summary>Whether the signed-in user reads only the rows of the own tenant (secure data).</summary>
+        public bool IsSecDataEnabled => Identity != null && Identity.SecDataEnabled;
+
         public Exp Filter() => _filter;
 
-        public void Filter(Exp exp) { _filter = exp; }
+        public Exp Filter(Exp exp) { _filter = exp; return _filter; }
 
         public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }
 

@@ -4,7 +4,11 @@ namespace Unibase.Platform.Data
     public class Setting
     {
         public long SettingId { get; set; }
+        public string SettingName { get; set; }
         public string SettingKey { get; set; }
         public string SettingValue { get; set; }
+
+        /// <summary>The value, so that a setting reads as its value where text is wanted.</summary>
+        public override string ToString() => SettingValue;
     }
 }

@@ -45,12 +45,21 @@ namespace Unibase.Platform.Managers
             return new SelectResponse<T> { Result = dt.Rows.Count == 0 ? default : RowMapper.Map<T>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
         }
 
+        public SelectResponse<T> GetSingle<T>(SelectRequest request) where T : new() =>
+            GetSingleAsync<T>(request).GetAwaiter().GetResult();
+
         public async Task<SelectResponse<List<T>>> GetListAsync<T>(SelectRequest request) where T : new()
         {
             var (sql, parameters) = InfoQuery<T>(request, false);
             var list = RowMapper.MapAll<T>(await Db.TableAsync(request.Connection, sql, parameters));
             return new SelectResponse<List<T>> { Result = list, TotalRecords = list.Count };
         }
+
+        public SelectResponse<List<T>> GetList<T>(SelectRequest request) where T : new() =>
+            GetListAsync<T>(request).GetAwaiter().GetResult();
+
+        public DataTable GetDataTable(BaseRequest request, Select select, List<Parameter> parameters = null) =>
+            GetDataTableAsync(request, select, parameters).GetAwaiter().GetResult();
 
         public Task<DataTable> GetDataTableAsync(BaseRequest request, string sql, List<Parameter> parameters = null) =>
             Db.TableAsync(request.Connection, sql, parameters);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Platform.Data;
 using Unibase.Platform.Series.Infos;
@@ -13,5 +14,7 @@ namespace Unibase.Platform.Series.Managers
         Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetSeriesAsync(SelectRequest request, long appKeyId, string seriesName);
         Task<SelectResponse<System.Collections.Generic.List<Unibase.Platform.Series.Infos.Series>>> GetSeriesbyAppkeyAsync(SelectRequest request, long appKeyId);
         Task<SelectResponse<System.Collections.Generic.List<Unibase.Platform.Series.Infos.Series>>> GetSeriesByInstallAppIdAsync(SelectRequest request, long installedAppId);
+        Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term);
+        Task<SelectResponse<Infos.Series>> GetActiveSeriesAsync(SelectRequest request, long installedAppId);
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Data;
+using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Series.Infos;
@@ -43,5 +44,21 @@ namespace Unibase.Platform.Series.Managers
 
         public Task<SelectResponse<List<Infos.Series>>> GetSeriesByInstallAppIdAsync(SelectRequest request, long installedAppId) =>
             GetListAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("installedappid", installedAppId)));
+
+        /// <summary>The series whose name holds the term (all of them for an empty term), in the request's order.</summary>
+        public Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term)
+        {
+            var srequest = SelectRequest.FromRequest(request).SortBy(request.Sort);
+            if (!string.IsNullOrEmpty(term)) srequest.Filter(Exp.Like("seriesname", term));
+            return GetListAsync<Infos.Series>(srequest);
+        }
+
+        /// <summary>The active series (statusid 1) of the installed app, the first by id.</summary>
+        public Task<SelectResponse<Infos.Series>> GetActiveSeriesAsync(SelectRequest request, long installedAppId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("statusid", 1));
+            return GetSingleAsync<Infos.Series>(srequest);
+        }
     }
 }
