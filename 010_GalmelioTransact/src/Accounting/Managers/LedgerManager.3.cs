@@ -5,7 +5,6 @@ using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Galmelio.Transact.Accounting.DataSources.QueryBuilders;
 using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Requests;
@@ -13,23 +12,14 @@ using Unibase.Data.Sql;
 using Ledger = Galmelio.Transact.Accounting.Infos.Ledger;
 using Unibase.Core;
 using Unibase.Platform.Data;
-using Unibase.Platform.DataSources.Extensions;
 using Unibase.Platform.Managers;
 
 using Unibase.Data;
 using Unibase.Data.Expressions;
-using Unibase.Data.Information;
-using Unibase.Data.Values;
-using Galmelio.Transact.Accounting.DataSources.Extensions;
-using Unibase.Core.Utilities;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.DataSources.QueryBuilders;
-using Unibase.Common.Services;
-using Unibase.Common.Mapping;
 using System.Data;
 using Unibase.Dependency;
 using Unibase.Core.Helpers.AutoComplete;
-using Unibase.Core.Types;
 
 namespace Galmelio.Transact.Accounting.Managers
 {

@@ -2,19 +2,11 @@ using Galmelio.Transact.Accounting.Entities;
 using Galmelio.Transact.Accounting.Infos;
 using Unibase.Platform.Data;
 using Unibase.Core;
-using Galmelio.Transact.Configuration;
 using Unibase.Core.Helpers;
 using System;
-using Unibase.Core.Collections;
 using System.Threading.Tasks;
-using Galmelio.Transact.Objects.Interfaces.Accounting;
-using Unibase.Platform.Objects;
-using Galmelio.Transact.Data.Models.UserProfiles;
 using System.Collections.Generic;
 using System.Dynamic;
-using Galmelio.Transact.Accounting.Filters;
-using Galmelio.Transact.Entities.Domains;
-using Unibase.Platform.Exceptions;
 using Unibase.Platform.Managers;
 
 namespace Galmelio.Transact.Accounting.Managers

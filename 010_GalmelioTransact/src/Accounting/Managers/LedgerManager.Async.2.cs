@@ -2,19 +2,13 @@ using System;
 using System.Threading.Tasks;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Requests;
-using Unibase.Core.Managers;
-using Unibase.Core.Services.Managers;
 using Unibase.Dependency;
-using Unibase.Platform.Core.Services.Managers;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
-using Unibase.Platform.Services.Managers;
 using System.Collections.Generic;
 using System.Dynamic;
 using Unibase.Platform.Managers;
-using Unibase.Helpers.ExcelHelper;
-using Galmelio.CRM.Infos;
 
 namespace Galmelio.Transact.Accounting.Managers
 {

@@ -8,8 +8,6 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Security;
-using Unibase.Platform.Exceptions;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Data;

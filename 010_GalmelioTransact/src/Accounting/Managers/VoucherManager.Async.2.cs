@@ -4,7 +4,6 @@ using System.Text.Json;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.Transact.Accounting.Entities;
 using Galmelio.Transact.Accounting.Infos;
-using Galmelio.Transact.Accounting.Services;
 using Galmelio.Transact.Payments.Infos;
 using Galmelio.Transact.Payments.Managers;
 
@@ -16,28 +15,13 @@ using System.Linq;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 
-using Unibase.Core.Infos;
-using Unibase.Core.Services;
-using Unibase.Core.Services.Formatters;
 using Unibase.Data.Expressions;
-using Unibase.Helpers.ExcelHelper;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Media.Infos;
-using Unibase.Platform.Media.Managers;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Managers;
-using Unibase.Platform.Users.DefaultTemplates.Infos;
-using Unibase.Platform.Users.DefaultTemplates.Managers;
-using Unibase.Platform.Users.Managers;
-using Unibase.Platform.Users.ReferenceLists.Infos;
-using Unibase.Platform.Users.ReferenceLists.Managers;
 using Galmelio.Transact.Accounting.Managers;
-using Unibase.Platform.Users.ReferenceLists.Requests;
-using Unibase.Platform.Users.Logging.Managers;
-using Unibase.Platform.Data.Exceptions;
 
 namespace Galmelio.Transact.Accounting.Managers
 {

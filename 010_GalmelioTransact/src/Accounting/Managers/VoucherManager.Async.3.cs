@@ -1,5 +1,4 @@
 using Galmelio.Transact.Accounting.Infos;
-using Galmelio.Transact.Accounting.TransactionTypes;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Galmelio.Transact.Accounting.Entities;
