@@ -1,4 +1,3 @@
-using Galmelio.Transact.Forms;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

@@ -1,4 +1,3 @@
-using Galmelio.Transact.ActionProviders;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using System;

@@ -9,7 +9,6 @@ using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Helpers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Galmelio.Transact.Accounting.Managers;

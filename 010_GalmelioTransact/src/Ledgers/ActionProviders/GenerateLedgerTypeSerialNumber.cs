@@ -6,13 +6,8 @@ using System.Threading.Tasks;
 
 using Unibase.Platform;
 using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Forms.Interfaces;
-using Unibase.Core.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Logging.Managers;
-using Unibase.Platform.Logging.Messengers.Requests;
 using Unibase.Platform.Managers;
-using Galmelio.Platform.Keys;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Core;

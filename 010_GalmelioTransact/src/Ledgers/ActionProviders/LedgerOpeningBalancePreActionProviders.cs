@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Platform.Data;
-using Unibase.Platform.Exceptions;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Memory;
 using System.Dynamic;
 using Unibase.Core;
 using Unibase.Data.Sql;
-using Unibase.Helpers.JsonHelper;
 
 namespace Galmelio.Transact.Ledgers.ActionProviders
 {
@@ -21,7 +18,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
         public String ControllerClass => "Galmelio.Transact.Providers.ActionProviders.Ledgers.LedgerOpeningBalancePreActionProviders";
         public String FormActionName => "Ledger Opening Balance Pre Action Providers";
         public String Description => "Ledger Opening Balance Pre Action Providers";
-        public UniqueKey UniqueId => Transact.Keys.Actions.LedgerOpeningPreBalance;
+        public UniqueKey UniqueId => Actions.LedgerOpeningPreBalance;
         public Int32 ActionType => 1;
 
 
@@ -89,6 +86,6 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
         /// <summary>
         /// Ties this pre-action to the ledger opening balance save.
         /// </summary>
-        public List<UniqueKey> AppliedApps => new List<UniqueKey> { Transact.Keys.Actions.LedgerOpeningBalance };
+        public List<UniqueKey> AppliedApps => new List<UniqueKey> { Actions.LedgerOpeningBalance };
     }
 }

@@ -17,7 +17,6 @@ using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.I18n;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Series.Infos;
@@ -36,7 +35,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
 
         public string Description => "Duplicate Journal Entries ActionProvider";
 
-        public UniqueKey UniqueId => UniqueKeys.Forms.Actions.DuplicateJournalEntries;
+        public UniqueKey UniqueId => Actions.DuplicateJournalEntries;
 
         public int ActionType => 2;
 

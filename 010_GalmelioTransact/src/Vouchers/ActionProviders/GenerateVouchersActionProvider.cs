@@ -7,7 +7,6 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using System.Dynamic;
-using Unibase.Platform.Tokens.Infos;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Data;
@@ -17,15 +16,11 @@ using Unibase.Platform.Keys;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Accounting.Entities;
 using Galmelio.Transact.Accounting.Requests;
-using Unibase.Data.Parameters;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Inventory.Entities;
 using Galmelio.Transact.Inventory.Infos;
-using Unibase.Platform.Entities;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Apps.Entities;
 using Unibase.Platform.Series.Managers;
-using Unibase.Platform.Series.Entities;
 using Unibase.Platform.Series.Requests;
 using Unibase.Platform.Series.Infos;
 using Unibase.Dependency;
@@ -53,7 +48,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
 
         public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {
-            string idValue = providerObject.IdValue;
+            string idValue = Convert.ToString(providerObject.IdValue);
             ExpandoObject dataObject = providerObject.RequestObject;
             List<DocParameter> docParametersList = providerObject.DocParametersList;
             long defaultPKValue = providerObject.DefaultPKValue;
@@ -112,11 +107,11 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
                 {
                     // Only rows with a non-zero DcItemId count, so a Sold or SaleReturned row
                     // without an item adds nothing to either total.
-                    if (ird.DcTypeId == (long)TransactionTypes.Sold && ird.DcItemId != 0)
+                    if (ird.DcTypeId == (long)Galmelio.Transact.Inventory.Enums.DcType.Outward && ird.DcItemId != 0)
                     {
                         THeldS += ird.UPrice * ird.DeliveredQty;
                     }
-                    if (ird.DcTypeId == (long)TransactionTypes.SaleReturned && ird.DcItemId != 0)
+                    if (ird.DcTypeId == (long)Galmelio.Transact.Inventory.Enums.DcType.ClaimInward && ird.DcItemId != 0)
                     {
                         THeldsR += ird.UPrice * ird.DeliveredQty;
                     }

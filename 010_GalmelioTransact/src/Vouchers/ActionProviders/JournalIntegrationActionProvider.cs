@@ -3,7 +3,8 @@ using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Accounting.Requests;
-using Galmelio.Transact.Modules.Accounting;
+using JournalEntry = Galmelio.Transact.Accounting.Requests.JournalEntry;
+using JournalAlloc = Galmelio.Transact.Accounting.Requests.JournalAlloc;
 using Microsoft.Extensions.Configuration;
 using System;
 using System.Collections.Generic;
@@ -11,17 +12,13 @@ using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
-using Unibase.Localization.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Exceptions;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Menus;
-using Unibase.Platform.Modules;
 
 namespace Galmelio.Transact.Vouchers.ActionProviders
 {
@@ -30,7 +27,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
         public string ControllerClass => "Galmelio.Transact.Providers.ActionProviders.Vouchers.JournalIntegrationActionProvider";
         public string FormActionName => "JournalIntegration";
         public string Description => "JournalIntegration ActionProvider";
-        public UniqueKey UniqueId => Keys.Actions.JournalIntegration;
+        public UniqueKey UniqueId => Actions.JournalIntegration;
         public int ActionType => 1;
         public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {

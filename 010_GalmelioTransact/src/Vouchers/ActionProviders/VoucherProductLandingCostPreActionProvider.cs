@@ -60,7 +60,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
         {
             get
             {
-                return Galmelio.Transact.Vouchers.Actions.PreVoucherProductionLandingCost;
+                return Galmelio.Transact.Actions.PreVoucherProductionLandingCost;
             }
         }
 

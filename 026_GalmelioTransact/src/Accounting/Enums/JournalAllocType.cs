@@ -19,5 +19,6 @@ namespace Galmelio.Transact.Accounting.Enums
         /// Advance : 3 
         /// </summary>
         Advance = 3,
+        Ledger = 4,
     }
 }

@@ -59,5 +59,6 @@ namespace Galmelio.Transact.Accounting.Enums
         /// Debit Note : 11
         /// </summary>
         DebitNote = 11,
+        Voucher = 12,
     }
 }

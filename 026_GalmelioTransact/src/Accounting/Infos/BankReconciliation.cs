@@ -71,6 +71,8 @@ namespace Galmelio.Transact.Accounting.Infos
 			set;
 		}
 
+		public long StageId { get; set; }
+
 		public long FilePathId
 		{
 			get;

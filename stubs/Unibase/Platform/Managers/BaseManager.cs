@@ -61,6 +61,9 @@ namespace Unibase.Platform.Managers
         public DataTable GetDataTable(BaseRequest request, Select select, List<Parameter> parameters = null) =>
             GetDataTableAsync(request, select, parameters).GetAwaiter().GetResult();
 
+        public Task<DataTable> GetDataTableAsync(Select select, BaseRequest request, List<Parameter> parameters = null) =>
+            GetDataTableAsync(request, select, parameters);
+
         public Task<DataTable> GetDataTableAsync(BaseRequest request, string sql, List<Parameter> parameters = null) =>
             Db.TableAsync(request.Connection, sql, parameters);
 

@@ -8,5 +8,6 @@ namespace Unibase.Platform.Apps.Managers
     {
         Task<SelectResponse<Unibase.Platform.Apps.Infos.PartitionLog>> GetPartitionLogByDocTypeAndPartitionAsync(SelectRequest request, long docTypeId, long partitionId);
         Task<ActionResponse> SavePartitionLogAsync(ActionRequest request, Unibase.Platform.Apps.Requests.PartitionLog obj);
+        Task<ActionResponse<Unibase.Platform.Apps.Requests.Partition>> SavePartitionAsync(ActionRequest request, Unibase.Platform.Apps.Requests.Partition obj);
     }
 }

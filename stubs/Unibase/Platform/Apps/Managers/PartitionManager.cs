@@ -16,6 +16,28 @@ namespace Unibase.Platform.Apps.Managers
             return GetSingleAsync<Unibase.Platform.Apps.Infos.PartitionLog>(srequest);
         }
 
+        /// <summary>Adds the partition (a new id when PartitionId is 0) or rewrites its row; the
+        /// answer carries it with its id.</summary>
+        public async Task<ActionResponse<Unibase.Platform.Apps.Requests.Partition>> SavePartitionAsync(ActionRequest request, Unibase.Platform.Apps.Requests.Partition obj)
+        {
+            var values = new Dictionary<string, object>
+            {
+                { "partitionname", obj.PartitionName }, { "fromdate", obj.FromDate }, { "todate", obj.ToDate }, { "refid", obj.RefId }
+            };
+            bool isNew = obj.PartitionId == 0;
+            if (!isNew)
+            {
+                var exists = await GetDataTableAsync(request, "SELECT partitionid FROM unibase_partitions WHERE partitionid = @partitionid",
+                    new List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("partitionid", obj.PartitionId) });
+                if (exists.Rows.Count == 0) { isNew = true; values["partitionid"] = obj.PartitionId; }
+            }
+            var options = new EntityOptions { IsNewEntity = isNew, IsIdentity = obj.PartitionId == 0, Id = obj.PartitionId, TableName = "unibase_partitions", PkColumn = "partitionid" };
+            var saved = await _repository.SaveAsync(request, options, values);
+            if (saved.Status == ResponseStatus.Error) return ActionResponse<Unibase.Platform.Apps.Requests.Partition>.CreateErrorResponse(saved.Code, saved.Message);
+            obj.PartitionId = System.Convert.ToInt64(saved.PkValue);
+            return ActionResponse<Unibase.Platform.Apps.Requests.Partition>.CreateSuccessResponse("Partition saved", obj);
+        }
+
         public Task<ActionResponse> SavePartitionLogAsync(ActionRequest request, Unibase.Platform.Apps.Requests.PartitionLog obj)
         {
             var options = new EntityOptions { IsNewEntity = obj.PartitionLogId == 0, IsIdentity = true, Id = obj.PartitionLogId, TableName = "unibase_partitionlogs", PkColumn = "partitionlogid" };

@@ -12,6 +12,8 @@ namespace Unibase.Platform.Series.Infos
         public long AppKeyId { get; set; }
         public long InstalledAppId { get; set; }
         public bool IsDefault { get; set; }
+        /// <summary>The code the series would give next (filled by GetTempNextNumberAsync).</summary>
+        public string SeriesCode { get; set; }
 
         public new enum Property { SeriesId, SeriesName, AppKeyId, InstalledAppId, IsDefault }
 

@@ -11,6 +11,8 @@ namespace Unibase.Platform.Series.Managers
     {
         Task<ActionResponse<GeneratedSeries>> GenerateSeriesCodeAsync(ActionRequest request, GenerateSeries series);
         Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetSeriesAsync(SelectRequest request, long seriesId);
+        Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetSeriesByInstallAppIdandAppKeyidAsync(SelectRequest request, long installedAppId, long appKeyId);
+        Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetTempNextNumberAsync(SelectRequest request, long seriesId, System.DateTime transactionDate);
         Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetSeriesAsync(SelectRequest request, long appKeyId, string seriesName);
         Task<SelectResponse<System.Collections.Generic.List<Unibase.Platform.Series.Infos.Series>>> GetSeriesbyAppkeyAsync(SelectRequest request, long appKeyId);
         Task<SelectResponse<System.Collections.Generic.List<Unibase.Platform.Series.Infos.Series>>> GetSeriesByInstallAppIdAsync(SelectRequest request, long installedAppId);

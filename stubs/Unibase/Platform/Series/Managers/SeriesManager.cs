@@ -36,6 +36,25 @@ namespace Unibase.Platform.Series.Managers
         public Task<SelectResponse<Infos.Series>> GetSeriesAsync(SelectRequest request, long seriesId) =>
             GetSingleAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("seriesid", seriesId)));
 
+        public Task<SelectResponse<Infos.Series>> GetSeriesByInstallAppIdandAppKeyidAsync(SelectRequest request, long installedAppId, long appKeyId) =>
+            GetSingleAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("installedappid", installedAppId) & Unibase.Data.Expressions.Exp.Eq("appkeyid", appKeyId)));
+
+        /// <summary>The code the series would give next, without taking the number.</summary>
+        public async Task<SelectResponse<Infos.Series>> GetTempNextNumberAsync(SelectRequest request, long seriesId, DateTime transactionDate)
+        {
+            var table = await Db.TableAsync(request.Connection,
+                "SELECT seriesid, seriesname, prefix, nextnumber, padding FROM unibase_series WHERE seriesid = @seriesid",
+                new List<Parameter> { new Parameter("seriesid", seriesId) });
+            if (table.Rows.Count == 0) return SelectResponse<Infos.Series>.CreateErrorResponse("404", "Series not found");
+            var row = table.Rows[0];
+            return SelectResponse<Infos.Series>.CreateSuccessResponse("Series", new Infos.Series
+            {
+                SeriesId = seriesId,
+                SeriesName = row["seriesname"] as string,
+                SeriesCode = row["prefix"] + Convert.ToInt64(row["nextnumber"]).ToString().PadLeft(Convert.ToInt32(row["padding"]), '0')
+            });
+        }
+
         public Task<SelectResponse<Infos.Series>> GetSeriesAsync(SelectRequest request, long appKeyId, string seriesName) =>
             GetSingleAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("appkeyid", appKeyId) & Unibase.Data.Expressions.Exp.Eq("seriesname", seriesName)));
 
