@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Unibase.Data;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Themes.Requests;
 
 namespace Galmelio.PM.Managers
@@ -14,7 +13,7 @@ namespace Galmelio.PM.Managers
     /// Contract for the project-management task service. Every member is asynchronous, and each
     /// takes the platform's select or action request first, ahead of its own arguments.
     /// </summary>
-    public interface ITaskManager : IManager
+    public partial interface ITaskManager : IManager
     {
         /// <summary>
         /// Returns Infos.Task, while UpdateTimerAsync and ErasePauseButtonAsync take Requests.Task.
@@ -35,9 +34,9 @@ namespace Galmelio.PM.Managers
         Task<SelectResponse> GetSessionLogAsync(SelectRequest request, long SessionId);
         Task<SelectResponse> GetSessionLogDetailsAsync(SelectRequest request, long TaskId);
         Task<SelectResponse> GetSessionLogsAsync(SelectRequest request, long TaskId);
-        Task<ActionResponse> UpdateSessionLogEndDateAsync(ActionRequest request, ExpandoObject obj);
+        Task<ActionResponse> UpdateSessionLogEndDateAsync(ActionRequest request, dynamic obj);
         Task<SelectResponse> GetSessionLogBySessionIdAsync(SelectRequest request, long SessionId);
-        Task<ActionResponse> UpdateSessionAsync(ActionRequest request, ExpandoObject obj);
+        Task<ActionResponse> UpdateSessionAsync(ActionRequest request, dynamic obj);
         Task<ActionResponse> UpdateTimerAsync(ActionRequest request, Requests.Task obj);
         Task<SelectResponse> GetSessionAsync(SelectRequest request, long SessionId);
         Task<ActionResponse> DeleteSessionAsync(ActionRequest request, long SessionId);
