@@ -1,0 +1,95 @@
+-- Transact accounting (parts 010 and 026): journals, entries, allocations, ledgers, payment terms.
+CREATE TABLE IF NOT EXISTS galmeliotransact_journaltypes (
+    journaltypeid serial PRIMARY KEY, journaltypename varchar(200), systemname varchar(300), urlformat varchar(300), applytypeid int,
+    accountid bigint, installedappid bigint, seriesid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_journals (
+    journalid bigserial PRIMARY KEY, journaldate timestamp, refdate timestamp, journaltypeid int, refid varchar(100), refno varchar(100),
+    journalno varchar(100), tempjournalno varchar(100), issystemgenerated boolean DEFAULT false, issystemlock boolean DEFAULT false, seriesid bigint,
+    totalamount numeric(18,4) DEFAULT 0, firstledgerid bigint, secondledgerid bigint, branchid bigint, journalstatusid int,
+    reconcileno varchar(100), reconciledate timestamp, bankid bigint, bankbranch varchar(200), bankrefno varchar(100), bankrefdate timestamp,
+    paymentmodeid int, contactid bigint, decimalpoints int, notes text, operatortype varchar(20), installedappid bigint, taxclassificationid int,
+    conversionrate numeric(18,6) DEFAULT 1, currencyid bigint, remoteid varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_journalentries (
+    journalentryid bigserial PRIMARY KEY, journalid bigint, ledgerid bigint, debit numeric(18,4) DEFAULT 0, credit numeric(18,4) DEFAULT 0,
+    caninclude boolean DEFAULT true, description text, contactid bigint, refno varchar(100), taxgroupid bigint, entryindex int, paymentmodeid int,
+    refdate timestamp, chequeno varchar(100), chequedate timestamp, bankid bigint, bankbranch varchar(200), paymentsettingtypeid int,
+    reconcileno varchar(100), reconciledate timestamp, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_journalallocs (
+    journalallocid bigserial PRIMARY KEY, alloctypeid int, journalid bigint, journalentryid bigint, ledgerid bigint, refallocid bigint DEFAULT 0,
+    refno varchar(100), notes text, debit numeric(18,4) DEFAULT 0, credit numeric(18,4) DEFAULT 0, adjustedamount numeric(18,4) DEFAULT 0,
+    clearanceamount numeric(18,4) DEFAULT 0, discountamount numeric(18,4) DEFAULT 0, exchangeratedifference numeric(18,4) DEFAULT 0,
+    tdsamount numeric(18,4) DEFAULT 0, installedappid bigint, duedays int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_vouchers (
+    voucherid bigint PRIMARY KEY, stageid bigint, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_recurjournals (
+    recurjournalid bigint PRIMARY KEY, recurtypeid int, startdate timestamp, enddate timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_productlandingcost (
+    productlandingcostid bigserial PRIMARY KEY, invoiceid bigint, voucherid bigint, amount numeric(18,4),
+    createdby bigint, createddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_ledgertypes (
+    ledgertypeid serial PRIMARY KEY, ledgertypename varchar(200), seriesid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_ledgergroups (
+    ledgergroupid bigserial PRIMARY KEY, groupname varchar(200), seriesid bigint, installedappid bigint, code varchar(100), ledgertypeid int,
+    parentid bigint, description text, providerkey varchar(200), seriesgroupid bigint, systemgenerated boolean DEFAULT false, portalgroupids varchar(500),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_ledgers (
+    ledgerid bigserial PRIMARY KEY, fiscalyearid bigint, ledgergroupid bigint, seriesid bigint, installedappid bigint, parentid bigint,
+    cb numeric(18,4) DEFAULT 0, ob numeric(18,4) DEFAULT 0, ledgername varchar(300), shortcode varchar(100), obaction varchar(20), description text,
+    notes text, obamount numeric(18,4) DEFAULT 0, obdate timestamp, mincredit numeric(18,4), mindebit numeric(18,4), maxcredit numeric(18,4),
+    maxdebit numeric(18,4), objournalid bigint, refguid uuid, issystemgenerated boolean DEFAULT false, defaulttaxgroupid bigint,
+    portalgroupids varchar(500), portalids varchar(500), enabletds boolean DEFAULT false, enablereversechg boolean DEFAULT false,
+    enableitc boolean DEFAULT false, enabletcs boolean DEFAULT false, contactid bigint, code varchar(100), obactionid bigint,
+    ledgerdefinitionid bigint, accounttypeid bigint DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_ledgerparents (
+    ledgerparentid bigserial PRIMARY KEY, parentid bigint, ledgerid bigint, ledgername varchar(300),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_banks (
+    bankid bigserial PRIMARY KEY, bankname varchar(200), tenantid bigint, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_paymentmodes (
+    paymentmodeid serial PRIMARY KEY, paymentmodename varchar(100), tenantid bigint, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_paymentterms (
+    paymenttermid bigserial PRIMARY KEY, paymenttermname varchar(200), description text, terms text, duedays int, code varchar(100), seriesid bigint,
+    partialpaymentterm boolean DEFAULT false, applyonamount boolean DEFAULT false, paymenttermtypeid int, isdefault boolean DEFAULT false,
+    lock boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_paymenttermitems (
+    paymenttermitemid bigserial PRIMARY KEY, paymenttermid bigint, description text, duetypeid int, duerate int, latefee numeric(18,4),
+    latefeetypeid int, latetenure int, latetenuretypeid int, duetypevalue varchar(100), gracedays int, enableaging boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_fiscalyears (
+    fiscalyearid bigserial PRIMARY KEY, fiscalyearname varchar(100), fromdate timestamp, todate timestamp, partitionid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_balancesheetgroups (
+    balsheetid bigserial PRIMARY KEY, ledgertypeid bigint, ledgergroupid bigint, reporttypeid bigint, index int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_reconciliation (
+    bankreconcileid bigserial PRIMARY KEY, portabilityid bigint, ledgerid bigint, fromdate timestamp, todate timestamp, statementfromdate timestamp,
+    statementtodate timestamp, filepathname varchar(500), filepathid bigint, installedappid bigint, stageid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_reconciliationdetails (
+    reconciliationdetailsid bigserial PRIMARY KEY, bankreconcileid bigint, ledgerid bigint, refid2 bigint, refid3 bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Platform tables and columns the accounting code names (partitions, template copies, series of apps).
+CREATE TABLE IF NOT EXISTS unibase_partitions (
+    partitionid bigserial PRIMARY KEY, partitionname varchar(100), fromdate timestamp, todate timestamp, refid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_partitionlogs (
+    partitionlogid bigserial PRIMARY KEY, partitionid bigint, doctypeid bigint, partitiontablename varchar(300),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_templatecopyitems (
+    copyitemid bigserial PRIMARY KEY, templateid bigint, copyitemname varchar(100), displayindex int DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS appkeyid bigint;
+ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS installedappid bigint;
+ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS isdefault int DEFAULT 0;
+ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
+ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS appkeyid bigint;
+ALTER TABLE unibase_doctypes ADD COLUMN IF NOT EXISTS enablepartition boolean DEFAULT false;

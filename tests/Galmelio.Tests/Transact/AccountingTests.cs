@@ -1,0 +1,69 @@
+using System;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Transact
+{
+    /// <summary>010_GalmelioTransact (ledgers, vouchers, payment terms) through the host.</summary>
+    [Collection("host")]
+    public class AccountingTests
+    {
+        private readonly HostFixture _host;
+
+        public AccountingTests(HostFixture host) { _host = host; }
+
+        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
+
+        [Fact]
+        public async Task GetPaymentTerm_GivesTheTermOfTheId()
+        {
+            var name = "Net 30 " + Guid.NewGuid();
+            var id = await Id("insert into galmeliotransact_paymentterms (paymenttermname, duedays, statusid, tenantid) values (@n, 30, 1, 1) returning paymenttermid", ("n", name));
+
+            var found = await _host.GetAsync($"/select/galmelio/transact/paymentterms/getpaymentterm?paymenttermid={id}");
+            var missing = await _host.GetAsync("/select/galmelio/transact/paymentterms/getpaymentterm?paymenttermid=-1");
+
+            Assert.Equal(name, (string)found["Result"]["PaymentTermName"]);
+            Assert.Equal(30, (int)found["Result"]["DueDays"]);
+            Assert.Equal(JTokenType.Null, missing["Result"].Type);
+        }
+
+        [Fact]
+        public async Task GetJournalEntryData_GivesTheEntryOfTheLedgerInTheJournal()
+        {
+            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var cash = await Id("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Cash', 1) returning ledgerid");
+            var bank = await Id("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Bank', 1) returning ledgerid");
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, tenantid) values (now(), @t, 'J-1', 250, @c, @b, 2, 1) returning journalid",
+                ("t", type), ("c", cash), ("b", bank));
+            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @l, 250, 0, 1, 1)", ("j", journal), ("l", cash));
+            var bankEntry = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @l, 0, 250, 2, 1) returning journalentryid", ("j", journal), ("l", bank));
+
+            var entry = await _host.GetAsync($"/select/galmelio/transact/vouchers/getjournalentrydata?journalid={journal}&ledgerid={bank}");
+
+            Assert.Equal(bankEntry, (long)entry["Result"]["JournalEntryId"]);
+            Assert.Equal(250m, (decimal)entry["Result"]["Credit"]);
+            Assert.Equal("Bank", (string)entry["Result"]["LedgerName"]);
+        }
+
+        [Fact]
+        public async Task GetDefaultVoucherSeries_GivesTheDefaultSeriesOfTheVouchersApp()
+        {
+            var appKey = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await Sql("delete from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers'");
+            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, appkeyid, tenantid) values ('Galmelio_Extension_Transact_Vouchers_App_Vouchers', 'Vouchers', @k, 1) returning installedappid", ("k", appKey));
+            await Sql("insert into unibase_series (seriesname, appkeyid, installedappid, isdefault, tenantid) values ('Other', @k, @a, 0, 1)", ("k", appKey), ("a", app));
+            var series = await Id("insert into unibase_series (seriesname, appkeyid, installedappid, isdefault, tenantid) values ('Cash Vouchers', @k, @a, 1, 1) returning seriesid", ("k", appKey), ("a", app));
+
+            var result = await _host.GetAsync("/select/galmelio/transact/vouchers/getdefaultvoucherseries");
+
+            var value = JObject.Parse((string)result["Result"]);
+            Assert.Equal(series, (long)value["seriesId"]);
+            Assert.Equal("Cash Vouchers", (string)value["seriesName"]);
+            Assert.Equal(app, (long)value["installedAppId"]);
+        }
+    }
+}
