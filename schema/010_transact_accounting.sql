@@ -24,7 +24,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_journalallocs (
     tdsamount numeric(18,4) DEFAULT 0, installedappid bigint, duedays int,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_vouchers (
-    voucherid bigint PRIMARY KEY, stageid bigint, installedappid bigint,
+    voucherid bigint PRIMARY KEY, stageid bigint, installedappid bigint, templateid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_recurjournals (
     recurjournalid bigint PRIMARY KEY, recurtypeid int, startdate timestamp, enddate timestamp,

@@ -93,6 +93,7 @@ namespace Unibase.Data
             if (target == typeof(TimeSpan) && value is TimeOnly t) return t.ToTimeSpan();
             if (target == typeof(DateTime) && value is DateOnly d) return d.ToDateTime(TimeOnly.MinValue);
             if (target == typeof(string)) return value is DateTime dt ? dt.ToString("yyyy-MM-dd HH:mm:ss") : value.ToString();
+            if (target == typeof(bool) && value is string text && bool.TryParse(text, out var flag)) return flag;
             if (target == typeof(bool) && !(value is bool)) return Convert.ToInt64(value) != 0;
             return Convert.ChangeType(value, target, System.Globalization.CultureInfo.InvariantCulture);
         }

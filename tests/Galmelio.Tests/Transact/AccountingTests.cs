@@ -65,5 +65,36 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Cash Vouchers", (string)value["seriesName"]);
             Assert.Equal(app, (long)value["installedAppId"]);
         }
+            [Fact]
+        public async Task VouchersTemplate_PrintsTheJournalOnceACopy()
+        {
+            // No sign-in handler gives the user a branch here, so the voucher is printed for branch 0.
+            var company = await Id("insert into galmeliocrm_companies (companyname) values ('Acme') returning companyid");
+            await Sql("delete from galmeliocrm_branches where branchid = 0");
+            await Sql("insert into galmeliocrm_branches (branchid, companyid, phone) values (0, @c, '555')", ("c", company));
+            var provider = Galmelio.Transact.TemplateProviders.Vouchers.ToString();
+            await Sql("delete from unibase_templates where providername = @p", ("p", provider));
+            var template = await Id("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Voucher', @p, @t, 1) returning templateid",
+                ("p", provider), ("t", "<h1>{{CopyTitle}} {{journalno}}</h1><table><tr id=\"item-row\"><td></td></tr></table><p>{{Totaldebit}}</p>"));
+            await Sql("insert into unibase_templatecopyitems (templateid, copyitemname, displayindex) values (@t, 'Original', 1), (@t, 'Duplicate', 2)", ("t", template));
+            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var cash = await Id("insert into galmeliotransact_ledgers (ledgername, code, tenantid) values ('Cash', 'C1', 1) returning ledgerid");
+            var bank = await Id("insert into galmeliotransact_ledgers (ledgername, code, tenantid) values ('Bank', 'B1', 1) returning ledgerid");
+            var number = "JV-" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, branchid, tenantid) values (now(), @t, @n, 250, @c, @b, 2, 0, 1) returning journalid",
+                ("t", type), ("n", number), ("c", cash), ("b", bank));
+            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @c, 250, 0, 1, 1), (@j, @b, 0, 250, 2, 1)", ("j", journal), ("c", cash), ("b", bank));
+
+            var html = (string)await _host.PostAsync($"/provider/VouchersTemplateProvider/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={journal}");
+            var none = (string)await _host.PostAsync("/provider/VouchersTemplateProvider/GetHtmlAsync?TemplateId=0&IsExcise=false&Id=-1");
+
+            Assert.Contains("<h1>Original " + number + "</h1>", html);
+            Assert.Contains("<h1>Duplicate " + number + "</h1>", html);
+            Assert.Contains("<p class='pagebreak'></p>", html);
+            Assert.Contains("<td align='left'>Cash</td>", html);
+            Assert.Contains("<td align='left'>Bank</td>", html);
+            Assert.Contains("<p>250.00</p>", html);
+            Assert.Equal("Voucher Not Found", none);
+        }
     }
 }
