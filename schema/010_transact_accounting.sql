@@ -43,10 +43,10 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_ledgers (
     ledgerid bigserial PRIMARY KEY, fiscalyearid bigint, ledgergroupid bigint, seriesid bigint, installedappid bigint, parentid bigint,
     cb numeric(18,4) DEFAULT 0, ob numeric(18,4) DEFAULT 0, ledgername varchar(300), shortcode varchar(100), obaction varchar(20), description text,
     notes text, obamount numeric(18,4) DEFAULT 0, obdate timestamp, mincredit numeric(18,4), mindebit numeric(18,4), maxcredit numeric(18,4),
-    maxdebit numeric(18,4), objournalid bigint, refguid uuid, issystemgenerated boolean DEFAULT false, defaulttaxgroupid bigint,
+    maxdebit numeric(18,4), objournalid bigint, refguid varchar(100), issystemgenerated boolean DEFAULT false, defaulttaxgroupid bigint,
     portalgroupids varchar(500), portalids varchar(500), enabletds boolean DEFAULT false, enablereversechg boolean DEFAULT false,
     enableitc boolean DEFAULT false, enabletcs boolean DEFAULT false, contactid bigint, code varchar(100), obactionid bigint,
-    ledgerdefinitionid bigint, accounttypeid bigint DEFAULT 0,
+    ledgerdefinitionid bigint, accounttypeid bigint DEFAULT 0, latid varchar(50), lngid varchar(50), sourceid int, ownerid bigint, remoteid varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_ledgerparents (
     ledgerparentid bigserial PRIMARY KEY, parentid bigint, ledgerid bigint, ledgername varchar(300),

@@ -13,3 +13,8 @@ ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS aliasname varcha
 ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS currencyid bigint;
 CREATE TABLE IF NOT EXISTS unibase_currency (currencyid bigserial PRIMARY KEY);
 ALTER TABLE unibase_currency ADD COLUMN IF NOT EXISTS shortcode varchar(20);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS email varchar(200);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS phoneno varchar(50);
+CREATE TABLE IF NOT EXISTS unibase_status (statusid int PRIMARY KEY);
+ALTER TABLE unibase_status ADD COLUMN IF NOT EXISTS statusname varchar(100);
+INSERT INTO unibase_status (statusid, statusname) VALUES (1, 'Active'), (2, 'Inactive') ON CONFLICT DO NOTHING;

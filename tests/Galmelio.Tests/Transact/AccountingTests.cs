@@ -96,5 +96,45 @@ namespace Galmelio.Tests.Transact
             Assert.Contains("<p>250.00</p>", html);
             Assert.Equal("Voucher Not Found", none);
         }
+            private static async Task<long> NewLedgerAsync(string name, long contact = 0)
+        {
+            var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Current Assets', @t, 1) returning ledgergroupid", ("t", type));
+            return await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values (@n, @g, @c, 1, 1) returning ledgerid", ("n", name), ("g", group), ("c", contact));
+        }
+
+        [Fact]
+        public async Task GetLedgerByLedgerId_GivesTheLedgerWithItsGroup()
+        {
+            var name = "Ledger " + Guid.NewGuid();
+            var ledger = await NewLedgerAsync(name);
+
+            var result = await _host.GetAsync($"/select/galmelio/transact/ledgers/getledgerbyledgerid?ledgerid={ledger}");
+
+            Assert.Equal(name, (string)result["Result"]["LedgerName"]);
+            Assert.Equal("Current Assets", (string)result["Result"]["LedgerGroupName"]);
+        }
+
+        [Fact]
+        public async Task LedgerAutoComplete_FindsByNameOrContactPhoneWithTheBalance_AndEndsWithCreateNew()
+        {
+            var word = "Zq" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var phone = Random.Shared.NextInt64(1_000_000_000, 9_999_999_999).ToString();
+            var contact = await Id("insert into galmeliocrm_contacts (contactname, phoneno, tenantid) values ('Buyer', @p, 1) returning contactid", ("p", phone));
+            var byName = await NewLedgerAsync(word + " Sales");
+            var byPhone = await NewLedgerAsync("Buyer account " + Guid.NewGuid(), contact);
+            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'J-2', 2, 1) returning journalid", ("t", type));
+            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @l, 120, 20, 1)", ("j", journal), ("l", byName));
+
+            var named = (JArray)(await _host.GetAsync($"/select/galmelio/transact/ledgers/ledgerautocomplete?term={word}"))["Result"];
+            var phoned = (JArray)(await _host.GetAsync($"/select/galmelio/transact/ledgers/ledgerautocomplete?term={phone}"))["Result"];
+
+            Assert.Equal(2, named.Count);
+            Assert.Equal(byName.ToString(), (string)named[0]["Id"]);
+            Assert.Equal(100m, decimal.Parse((string)named[0]["AddlData"], System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Equal("-1", (string)named[1]["Id"]);
+            Assert.Contains(phoned, o => (string)o["Id"] == byPhone.ToString());
+        }
     }
 }

@@ -161,7 +161,7 @@ namespace Galmelio.Transact.Accounting.Infos
 			, "GalmelioTransact_Ledgers.PortalGroupIds" ,"GalmelioTransact_Ledgers.PortalIds","GalmelioTransact_Ledgers.ContactId","GalmelioTransact_Ledgers.EnableTDS"
 			, "GalmelioTransact_Ledgers.EnableReverseChg","GalmelioTransact_Ledgers.EnableITC",
 			"GalmelioTransact_Ledgers.EnableTCS"
-            ,"GalmelioTransact_LedgerGroups.GroupName AS LedgerGroupName","GalmelioTransact_LedgerGroups.LedgerTypeId","GalmelioTransact_LedgerTypes.LedgerTypeName","GalmelioCrm_Contacts.ContactName",
+            ,"GalmelioTransact_LedgerGroups.GroupName AS LedgerGroupName","GalmelioTransact_LedgerGroups.LedgerTypeId","GalmelioTransact_LedgerTypes.LedgerTypeName","GalmelioCrm_Contacts.ContactName","GalmelioCrm_Contacts.Email","GalmelioCrm_Contacts.PhoneNo",
 			"GalmelioTransact_Ledgers.StatusId","GalmelioTransact_Ledgers.CreatedDate","GalmelioTransact_Ledgers.CreatedBy","GalmelioTransact_Ledgers.LastUpdatedDate"
 			,"GalmelioTransact_Ledgers.LastUpdatedBy","GalmelioTransact_Ledgers.LatId","GalmelioTransact_Ledgers.LngId","GalmelioTransact_Ledgers.SourceId"
             ,"GalmelioTransact_Ledgers.OwnerId","GalmelioTransact_Ledgers.RemoteId","GalmelioTransact_Ledgers.TenantId","unibase_status.StatusName", "GalmelioTransact_Ledgers.Description","GalmelioTransact_Ledgers.Code",
