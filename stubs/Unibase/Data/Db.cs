@@ -49,7 +49,16 @@ namespace Unibase.Data
                 var name = p.PlainName;
                 if (string.IsNullOrEmpty(name) || cmd.Parameters.Contains(name)) continue;
                 var pattern = @"(?<![:\w])[@:]" + Regex.Escape(name) + @"\b";
-                if (!Regex.IsMatch(sql, pattern, RegexOptions.IgnoreCase)) continue;
+                if (!Regex.IsMatch(sql, pattern, RegexOptions.IgnoreCase))
+                {
+                    // A parameter named after a table.column ("@bsg.reporttypeid") fills the placeholder
+                    // that a query object's text gives that column ("@bsg_reporttypeid").
+                    var placeholder = Regex.Replace(name, @"[^A-Za-z0-9_]", "_").ToLowerInvariant().Trim('_');
+                    if (placeholder == name || cmd.Parameters.Contains(placeholder)) continue;
+                    name = placeholder;
+                    pattern = @"(?<![:\w])[@:]" + Regex.Escape(name) + @"\b";
+                    if (!Regex.IsMatch(sql, pattern, RegexOptions.IgnoreCase)) continue;
+                }
                 sql = Regex.Replace(sql, pattern, "@" + name, RegexOptions.IgnoreCase);
                 cmd.Parameters.Add(ToNpgsql(name, p.Value));
             }

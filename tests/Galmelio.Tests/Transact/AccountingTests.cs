@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -135,6 +136,24 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(100m, decimal.Parse((string)named[0]["AddlData"], System.Globalization.CultureInfo.InvariantCulture));
             Assert.Equal("-1", (string)named[1]["Id"]);
             Assert.Contains(phoned, o => (string)o["Id"] == byPhone.ToString());
+        }
+            [Fact]
+        public async Task UpdateBalSheetIndexes_OrdersTheGroupsAsGiven_AndAllBalanceSheetsListsThemSo()
+        {
+            var report = Random.Shared.Next(1000, 1_000_000);
+            var assets = await Id("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Assets', 1) returning ledgergroupid");
+            var income = await Id("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Income', 1) returning ledgergroupid");
+            var first = await Id("insert into galmeliotransact_balancesheetgroups (ledgergroupid, reporttypeid, index, tenantid) values (@g, @r, 1, 1) returning balsheetid", ("g", assets), ("r", report));
+            var second = await Id("insert into galmeliotransact_balancesheetgroups (ledgergroupid, reporttypeid, index, tenantid) values (@g, @r, 2, 1) returning balsheetid", ("g", income), ("r", report));
+
+            var updated = await _host.PostAsync("/action/galmelio/transact/ledgers/UpdateBalSheetIndexes", new { balsheetids = $"[{second}, {first}]", reporttypeid = report.ToString() });
+            var empty = await _host.PostAsync("/action/galmelio/transact/ledgers/UpdateBalSheetIndexes", new { balsheetids = "[]", reporttypeid = report.ToString() });
+            var list = (JArray)(await _host.PostAsync($"/action/galmelio/transact/ledgers/AllBalanceSheets?Reporttypeid={report}"))["Result"];
+
+            Assert.NotEqual("error", ((string)updated["Status"]).ToLowerInvariant());
+            Assert.Equal("error", ((string)empty["Status"]).ToLowerInvariant());
+            Assert.Equal(new[] { "Income", "Assets" }, list.Select(r => (string)r["groupname"]).ToArray());
+            Assert.Equal(1, (int)list[0]["index"]);
         }
     }
 }
