@@ -1,14 +1,30 @@
-using Unibase.Data.Expressions;
-using Unibase.Data.Sorting;
-
 namespace Unibase.Platform.Data
 {
-    /// <summary>Stand-in (Unibase platform): a read request's filter, paging and sort.</summary>
+    /// <summary>Stand-in (Unibase platform): the paging of a read request, page index and page size.</summary>
     public class SelectSettings
     {
-        public Exp Filter { get; set; }
-        public int PageIndex { get; set; }
-        public int PageSize { get; set; }
-        public SortList Sort { get; set; }
+        private readonly SelectRequest _request;
+
+        public SelectSettings(SelectRequest request) { _request = request; }
+
+        public Unibase.Data.Expressions.Exp Filter
+        {
+            get => _request.Filter();
+            set => _request.Filter(value);
+        }
+
+        public Unibase.Data.Sorting.SortList Sort => _request.Sort;
+
+        public int PageIndex
+        {
+            get => _request.Page;
+            set => _request.SetPaging(value, _request.Rows);
+        }
+
+        public int PageSize
+        {
+            get => _request.Rows;
+            set => _request.SetPaging(_request.Page, value);
+        }
     }
 }

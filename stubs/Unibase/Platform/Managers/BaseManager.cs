@@ -65,6 +65,9 @@ namespace Unibase.Platform.Managers
         public DataTable GetDataTable(BaseRequest request, Select select, List<Parameter> parameters = null) =>
             GetDataTableAsync(request, select, parameters).GetAwaiter().GetResult();
 
+        public Task<DataTable> GetDataTableAsync(Select select, BaseRequest request, List<Parameter> parameters = null) =>
+            GetDataTableAsync(request, select, parameters);
+
         /// <summary>The older, blocking forms of the reads.</summary>
         public DataTable GetDataTable(BaseRequest request, string sql, List<Parameter> parameters = null) => GetDataTableAsync(request, sql, parameters).GetAwaiter().GetResult();
         public Task<DataTable> GetDataTableAsync(BaseRequest request, string sql, List<Parameter> parameters = null) =>
