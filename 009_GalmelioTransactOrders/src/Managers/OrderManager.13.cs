@@ -47,6 +47,7 @@ using Galmelio.Transact.Infos;
 using Unibase.Platform.Core.Requests;
 using Unibase.Whatsapp.Infos;
 
+using Order = Galmelio.Transact.Orders.Infos.Order;
 namespace Galmelio.Transact.Orders.Managers
 {
     internal partial class OrderManager : BaseManager_Ext, IOrderManager

@@ -82,6 +82,7 @@ using Galmelio.Transact.Orders.Mobile.Payloads.V1;
 using Unibase.Platform.Attachments.Managers;
 using Galmelio.Transact.Common.AIO.Client.Managers;
 
+using Order = Galmelio.Transact.Orders.Infos.Order;
 namespace Galmelio.Transact.Orders.Managers
 {
     internal partial class OrderManager : BaseManager_Ext, IOrderManager

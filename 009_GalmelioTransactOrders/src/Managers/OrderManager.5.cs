@@ -55,6 +55,7 @@ using Galmelio.Transact.Taxes.Infos;
 using Galmelio.Transact.Invoices.Enums;
 using Unibase.Platform.Helpers;
 
+using Order = Galmelio.Transact.Orders.Requests.Order;
 namespace Galmelio.Transact.Orders.Managers
 {
     internal partial class OrderManager : BaseManager_Ext, IOrderManager

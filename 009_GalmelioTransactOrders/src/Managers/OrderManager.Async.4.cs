@@ -54,6 +54,7 @@ using Unibase.Platform.Object.Helpers;
 using Galmelio.Transact.Orders.Helpers;
 using Galmelio.Transact.Items.Managers;
 
+using OrderItem = Galmelio.Transact.Orders.Infos.OrderItem;
 namespace Galmelio.Transact.Orders.Managers;
 
 partial class OrderManager : BaseManager_Ext, IOrderManager

@@ -89,6 +89,8 @@ using Galmelio.Transact.Coupons.Requests;
 using Galmelio.Transact.Coupons.Managers;
 using Galmelio.Transact.Coupons.Infos;
 
+using Order = Galmelio.Transact.Orders.Infos.Order;
+using OrderItem = Galmelio.Transact.Orders.Infos.OrderItem;
 namespace Galmelio.Transact.Orders.Managers
 {
     internal partial class OrderManager : BaseManager_Ext, IOrderManager

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 
+using Invoice = Galmelio.Transact.Invoices.Infos.Invoice;
 namespace Galmelio.Transact.Invoices.Managers
 {
     internal partial class InvoiceManager : BaseManager, IInvoiceManager, IManager

@@ -54,6 +54,7 @@ using Galmelio.CRM.Contacts.Managers;
 using Galmelio.CRM.Contacts.Requests;
 using Galmelio.Transact.POS.Requests;
 
+using Invoice = Galmelio.Transact.Invoices.Infos.Invoice;
 namespace Galmelio.Transact.Invoices.Managers
 {
 	internal partial class InvoiceManager : BaseManager, IInvoiceManager

@@ -22,6 +22,7 @@ using System.Threading.Tasks;
 using Unibase.Platform.Apps.Infos;
 using Stock = Galmelio.Transact.Inventory.Infos.Stock;
 
+using DcItem = Galmelio.Transact.Inventory.Infos.DcItem;
 namespace Galmelio.Transact.Inventory.ActionProviders
 {
     public class GenerateSerialNoActionProvider : BaseFormActionProvider, IFormActionProvider

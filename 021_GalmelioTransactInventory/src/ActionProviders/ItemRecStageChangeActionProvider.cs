@@ -26,6 +26,7 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Managers;
 
+using DcItem = Galmelio.Transact.Inventory.Requests.DcItem;
 namespace Galmelio.Transact.Inventory.ActionProviders
 {
     class ItemRecStageChangeActionProvider : BaseDocPropertyActionProvider, IDocPropertyActionProvider

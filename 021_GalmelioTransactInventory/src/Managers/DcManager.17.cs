@@ -15,6 +15,8 @@ using Unibase.Core.Infos;
 using Unibase.Core.Managers;
 using System.Dynamic;
 
+using Dc = Galmelio.Transact.Inventory.Infos.Dc;
+using DcItem = Galmelio.Transact.Inventory.Infos.DcItem;
 namespace Galmelio.Transact.Inventory.Managers;
 internal partial class DcManager : BaseManager_Ext, IDcManager
 {

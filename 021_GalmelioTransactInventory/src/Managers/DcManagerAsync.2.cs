@@ -38,6 +38,8 @@ using Unibase.Dependency;
 using Galmelio.Transact.Invoices.Infos;
 using ItemAvailability = Galmelio.Transact.Inventory.Infos.ItemAvailability;
 
+using Dc = Galmelio.Transact.Inventory.Infos.Dc;
+using DcItem = Galmelio.Transact.Inventory.Infos.DcItem;
 namespace Galmelio.Transact.Inventory.Managers
 {
     internal partial class DcManager : BaseManager_Ext, IDcManager

@@ -57,6 +57,7 @@ using Unibase.Transact.Mappings;
 using Unibase.Transact.Models;
 using Galmelio.Transact.Orders.Managers;
 
+using Dc = Galmelio.Transact.Inventory.Infos.Dc;
 namespace Galmelio.Transact.Inventory.Managers
 {
     using Column = Unibase.Data.Sql.Column;

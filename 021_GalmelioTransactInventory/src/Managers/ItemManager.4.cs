@@ -40,6 +40,7 @@ using Unibase.Data.Parser;
 using System.Data;
 using System.Web;
 
+using Item = Galmelio.Transact.Inventory.Infos.Item;
 namespace Galmelio.Transact.Inventory.Managers;
 
 internal partial class ItemManager : BaseManager, IItemManager

@@ -35,6 +35,8 @@ using Unibase.Helpers.ExcelHelper;
 using Item = Galmelio.Transact.Inventory.Infos.Item;
 using Warranty = Galmelio.Transact.Inventory.Infos.Warranty;
 
+using ItemAvailability = Galmelio.Transact.Inventory.Infos.ItemAvailability;
+using ItemWarranty = Galmelio.Transact.Inventory.Infos.ItemWarranty;
 namespace Galmelio.Transact.Inventory.Managers
 {
     internal partial class ItemManager : BaseManager, IItemManager

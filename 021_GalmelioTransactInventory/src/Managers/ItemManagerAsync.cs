@@ -41,6 +41,8 @@ using Exp = Unibase.Data.Expressions.Exp;
 using System.Web;
 using Galmelio.Transact.Inventory.Temps;
 using Unibase.Data.Enums;
+using Item = Galmelio.Transact.Inventory.Infos.Item;
+using ItemWarranty = Galmelio.Transact.Inventory.Requests.ItemWarranty;
 namespace Galmelio.Transact.Inventory.Managers
 {
     internal partial class ItemManager : BaseManager, IItemManager

@@ -27,7 +27,6 @@ using Galmelio.Transact.PriceLists.Helpers;
 using Galmelio.Transact.Items.Objects;
 using Galmelio.Transact.Objects;
 using Galmelio.Transact.Automation.Infos;
-using Galmelio.Transact.PriceLists.Infos.PriceList;
 using Galmelio.Transact.PriceLists.Services;
 
 namespace Galmelio.Transact.PriceLists.Managers

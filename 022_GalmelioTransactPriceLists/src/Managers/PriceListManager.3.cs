@@ -11,8 +11,6 @@ using Galmelio.Transact.PriceLists.Exceptions;
 using Galmelio.Transact.PriceLists.Infos;
 using Galmelio.Transact.PriceLists.Managers;
 using Galmelio.Transact.PriceValues.Managers;
-using Galmelio.Transact.Reports.Services;
-using Galmelio.Transact.Reports.Services.TaxInfo;
 using Galmelio.Transact.Services;
 using Galmelio.Transact.Shipments.Infos;
 using System;

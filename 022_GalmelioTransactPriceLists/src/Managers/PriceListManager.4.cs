@@ -59,6 +59,7 @@ using static Unibase.Platform.Managers.BaseManager;
 using Unibase.Data.Entity;
 using Unibase.Collections;
 
+using Batch = Galmelio.Transact.Invoices.Infos.Batch;
 namespace Galmelio.Transact.PriceLists.Managers
 {    
     internal partial class PriceListManager : BaseManager, IPriceListManager

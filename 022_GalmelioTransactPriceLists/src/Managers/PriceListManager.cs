@@ -21,7 +21,6 @@ using Galmelio.Transact.PriceLists.Resources;
 using Unibase.Core.Helpers;
 using Unibase.Helpers.ExcelHelper;
 using Galmelio.Transact.Inventory.Infos;
-using bl = Galmelio.Transact.Core;
 using Unibase.Data.Sorting;
 using System.Web;
 

@@ -16,6 +16,7 @@ using System.Threading.Tasks;
 using System;
 using System.Linq;
 
+using MRP = Galmelio.Transact.PriceLists.Infos.MRP;
 namespace Galmelio.Transact.PriceLists.Managers
 {
     #region PriceList

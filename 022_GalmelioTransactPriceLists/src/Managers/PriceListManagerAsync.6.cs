@@ -38,7 +38,7 @@ namespace Galmelio.Transact.PriceLists.Managers
         /// <summary>
         /// Implements ImportAppDataAsync
         /// </summary>
-        async Task<ActionResponse<List<string>>> PriceLists.Managers.IPriceListManager.ImportAppDataAsync(RequestBase request, DataTable dt)
+        public async Task<ActionResponse<List<string>>> ImportAppDataAsync(ActionRequest request, DataTable dt, string DataApiLogId)
         {
             // Built once, before any row transaction begins, so it carries the request's
             // transaction as it stands at that point; it is only used to load the price codes a

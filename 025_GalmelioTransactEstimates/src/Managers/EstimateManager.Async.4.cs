@@ -46,6 +46,7 @@ using Galmelio.Transact.Estimates.Requests;
 using Unibase.Platform.Transmissions.Attributes;
 
 
+using EstimateItem = Galmelio.Transact.Estimates.Infos.EstimateItem;
 namespace Galmelio.Transact.Estimates.Managers
 {
     internal partial class EstimateManager : BaseManager_Ext, IEstimateManager

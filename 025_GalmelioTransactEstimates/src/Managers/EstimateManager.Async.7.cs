@@ -92,7 +92,7 @@ namespace Galmelio.Transact.Estimates.Managers
 
 
 
-        internal async Task<ActionResponse>_UpdateEstimateStatusOnAddedItemAsync(ActionRequest request, long EstimateId)
+        public async Task<ActionResponse>_UpdateEstimateStatusOnAddedItemAsync(ActionRequest request, long EstimateId)
         {
             // Reading the estimate, its stage and its items, and the stage update, all run inside
             // one transaction.
