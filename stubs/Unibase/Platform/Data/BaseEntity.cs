@@ -7,8 +7,11 @@ namespace Unibase.Platform.Data
     public class BaseEntity
     {
         public bool __IsNewEntity { get; set; }
-        /// <summary>True when the database generates the key on insert; false when the caller gives it in __Id.</summary>
+        /// <summary>Whether the database gives the key (identity); else the caller sets it.</summary>
         public virtual bool __IsIdentity => true;
+        /// <summary>The table and key column, for entities that give them by overriding.</summary>
+        public virtual string __TableName => null;
+        public virtual string __PkColumn => null;
         public long createdby { get; set; }
         public DateTime createddate { get; set; }
         public long? lastupdatedby { get; set; }
