@@ -3,31 +3,19 @@ using System;
 using System.Web;
 using Unibase.Data.Sql;
 using Unibase.Data;
-using Unibase.Data.Strategies;
 using Unibase.Data.Enums;
 using Unibase.Data.Sorting;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Data;
-using Unibase.Core.Exceptions;
-using Unibase.Platform.Objects;
-using Unibase.Core.Validations;
 using System.Threading.Tasks;
-using Unibase.Data.Schemas;
 using Unibase.Dependency;
-using Unibase.Platform.Objects.Extensions;
 using System.Collections.Generic;
-using Unibase.Core.Extensions;
 using System.Data.Common;
 using System.Data;
 using System.Linq;
 using Galmelio.Transact.PriceLists.Infos;
-using Galmelio.Transact.PriceLists.Objects;
-using Galmelio.Transact.PriceLists.Helpers;
-using Galmelio.Transact.Items.Objects;
-using Galmelio.Transact.Objects;
 using Galmelio.Transact.Automation.Infos;
-using Galmelio.Transact.PriceLists.Services;
 
 namespace Galmelio.Transact.PriceLists.Managers
 {

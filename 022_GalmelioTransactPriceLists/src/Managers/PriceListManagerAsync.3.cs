@@ -1,4 +1,3 @@
-using Galmelio.Transact.PriceLists.Bases;
 using Galmelio.Transact.PriceLists.Entities;
 using Galmelio.Transact.PriceLists.Infos;
 
@@ -6,10 +5,8 @@ using Unibase.Core.Helpers;
 using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Platform.Data;
-using Unibase.Platform.Filters;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
 using Unibase.Data.Expressions;
 using Unibase.Security.Principal;
 using Unibase.Data.Sorting;

@@ -7,20 +7,15 @@ using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 using Unibase.Data.Enums;
 using Unibase.Dependency;
-using Unibase.Platform.Objects;
-using Atto.Annotations;
-using Unibase.Platform.DataSources.Enums;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
 using Galmelio.Transact.PriceLists.Infos;
 using Unibase.Data.Sorting;
-using Unibase.Platform.Objects.User;
 using Unibase.Data.Expressions;
 using Galmelio.Transact.Invoices.Entities;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Invoices.Managers;
-using Unibase.Helpers.ExcelHelper;
 
 namespace Galmelio.Transact.PriceLists.Managers
 {

@@ -6,38 +6,20 @@ using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.PriceLists.Infos;
 using Galmelio.Transact.Providers;
 using Galmelio.Transact.PriceLists.Requests;
-using Unibase.Auth.Common;
-using Unibase.Auth.Common.Sessions;
-using Unibase.Auth.OAuth;
-using Unibase.Auth.OAuth.Managers;
-using Unibase.Caching;
 using Unibase.Dependency;
-using Unibase.Helpers.JsonHelper;
-using Unibase.Logging;
-using Unibase.Platform.AppKeys.Managers;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Attachments.Managers;
 using Unibase.Platform.Common;
 using Unibase.Platform.Common.Managers;
-using Unibase.Platform.DataSources.Managers;
-using Unibase.Platform.DataSources.Requests;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Series.Managers;
-using Unibase.Platform.Transactions;
-using Unibase.Security.Cryptography;
-using ACommon = Unibase.Auth.Common;
-using Galmelio.Transact.PriceLists.Utilities;
-using Unibase.Helpers.ExcelHelper;
 using System.Data;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Mail;
 using Unibase.Platform.Common.Infos;
-using Unibase.Data.Entity;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
-using Unibase.Platform.Common.Enums;
 
 namespace Galmelio.Transact.PriceLists.Managers
 {

@@ -5,7 +5,6 @@ using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
-using Unibase.Services;
 namespace Galmelio.Transact.PriceLists.Managers
 {
 	using System;
@@ -16,14 +15,9 @@ namespace Galmelio.Transact.PriceLists.Managers
 	using Unibase.Platform.Data;
 	using Unibase.Platform.DataSources.Attributes;
 	using Unibase.Platform.Managers;
-	using Unibase.Services;
-	using Unibase.Data.Entity;
 	using Unibase.Data.Expressions;
 	using Unibase.Data.Sorting;
 	using Unibase.Platform.DataSources.Attributes;
-	using Unibase.Platform.Entities;
-	using Unibase.Platform.Exceptions;
-	using Unibase.Transactions;
 	using Galmelio.Transact.PriceLists.Entities;
 	using Infos = Galmelio.Transact.PriceLists.Infos;
 	using Requests = Galmelio.Transact.PriceLists.Requests;

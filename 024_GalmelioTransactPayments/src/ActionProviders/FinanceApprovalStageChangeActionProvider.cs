@@ -9,7 +9,6 @@ using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Data.Sql;
 using System.Data.Common;
-using static Unibase.Data.Sql.Create;
 using Unibase.Platform.Managers;
 using static Unibase.Data.Sql.Update;
 using System.Data;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Accounting.Mappings;
 using CoreFM = Unibase.Platform.Forms;
-using OrgManager = Galmelio.CRM.CustomerManagement.Managers;
 using Unibase.Data.Sql;
 using Unibase.Data.Enums;
 using Unibase.Data;

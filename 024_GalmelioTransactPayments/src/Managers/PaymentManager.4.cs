@@ -23,7 +23,6 @@ using Unibase.Platform.Series.Managers;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DynamicListProperty = Unibase.Platform.Formbase.Infos.DynaMapList;
 using System.Text.Json;
 using Galmelio.Core.Helpers;
 using LedgerInfo = Galmelio.Transact.Accounting.Infos.Ledger;

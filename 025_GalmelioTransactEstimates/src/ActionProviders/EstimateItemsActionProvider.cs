@@ -15,8 +15,6 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Helpers;
-using Unibase.Platform.CRM.Managers;
-using Unibase.Platform.Objects;
 using Unibase.Data;
 using System;
 using Unibase.Data.Enums;

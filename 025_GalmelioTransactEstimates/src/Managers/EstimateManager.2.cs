@@ -15,32 +15,23 @@ using System.Threading.Tasks;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.FileStream;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects.Enums;
 using _rows = System.Collections.Generic.KeyValuePair<Unibase.Platform.Data.ActionRequest, System.Collections.Generic.List<Galmelio.Transact.Estimates.Requests.EstimateItem>>;
 using Galmelio.Transact.Automation.Managers;
 using Unibase.Data;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
-using Galmelio.CRM.Platform.Managers;
-using Unibase.Platform.Objects.Enums;
 using Galmelio.Transact.Offers.Infos;
 using Galmelio.Transact.Offers.Managers;
 using Galmelio.Transact.PriceLists.Managers;
-using Unibase.Platform.CustomForm;
-using Unibase.Platform.CustomField.Entities;
-using Galmelio.CRM.Platform.Entities;
 using Galmelio.Transact.PriceLists.Infos;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Taxes.Managers;
 using Galmelio.Transact.Taxes.Infos;
 using Unibase.Dependency;
-using Unibase.Helpers;
-using static Unibase.FileStream.Managers.FileTypes.FileType3;
 
 namespace Galmelio.Transact.Estimates.Managers
 {

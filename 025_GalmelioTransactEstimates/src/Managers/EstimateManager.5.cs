@@ -11,8 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
-using Unibase.Platform.Core;
-using Unibase.Platform.Core.Enums;
 using Unibase.Platform.Data;
 using Unibase.Platform.Data.Helpers;
 using Unibase.Platform.Managers;

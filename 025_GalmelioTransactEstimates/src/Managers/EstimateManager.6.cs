@@ -2,11 +2,8 @@ using Galmelio.CRM;
 using Galmelio.Transact.Estimates.Entities;
 using Newtonsoft.Json;
 using System.Linq.Expressions;
-using Unibase.Helpers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
-using Galmelio.Transact.Extentions;
 
 namespace Galmelio.Transact.Estimates.Managers
 {

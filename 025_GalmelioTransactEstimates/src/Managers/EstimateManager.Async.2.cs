@@ -1,31 +1,17 @@
 using Galmelio.Transact.Estimates.Infos;
-using Galmelio.Transact.Estimates.Interfaces;
 using Galmelio.Transact.Orders.Enums;
-using Galmelio.Transact.Request.Managers;
-using Galmelio.Transact.Stocks.Enums;
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Linq;
 using System.Threading.Tasks;
-using Unibase.Data.Entities;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Helpers;
-using Galmelio.CRM.Opportunities.Managers;
-using Galmelio.Transact.Stocks.Interfaces;
-using static Unibase.Platform.Common.Constants.CollectionTypes;
-using static Galmelio.Transact.Estimates.Contracts.Constants.StageConstants;
 using Unibase.Platform.Forms;
 using Unibase.Platform.Forms.Managers;
-using Unibase.Platform.Collect.Enums;
-using Unibase.Platform.Core.Functions;
-using Galmelio.Transact.Estimates.Contracts.Constants;
-using Galmelio.Transact.Estimates.Helpers;
-using Galmelio.CRM.Opportunities.Contracts.Constants;
 
 namespace Galmelio.Transact.Estimates.Managers;
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Dependency;
-using Unibase.Helpers.StringHelper;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Data;
@@ -17,12 +16,8 @@ using Galmelio.Transact.Estimates.Infos;
 using Galmelio.Transact.Estimates.Managers;
 using Galmelio.Transact.Inventory.Entities;
 using Galmelio.Transact.Inventory.Managers;
-using Unibase.Platform.Apps.Entities;
-using Unibase.Platform.DataSources.Managers;
 using Unibase.Platform.Apps.Managers;
-using Galmelio.Transact.Estimates.Managers.Interface;
 using Galmelio.Transact.Invoices.Managers;
-using Galmelio.Transact.Common.Managers;
 
 namespace Galmelio.Transact.Estimates.Managers
 {

@@ -1,29 +1,14 @@
 using Galmelio.Transact.Estimates.Infos;
-using Galmelio.Transact.Estimates.ViewInfos;
-using Galmelio.Transact.Estimates.DomainModels;
 using Galmelio.Transact.Estimates.Requests;
-using Galmelio.Transact.Estimates.Responses;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Managers;
-using Galmelio.Transact.Inventory.DC;
 using Galmelio.Transact.Inventory.Constants;
-using Galmelio.Transact.Constants;
-using Galmelio.Events.Constants;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Helpers.CsvHelper.Dynamic;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Constants;
-using Unibase.Platform.Managers.Attributes;
-using Unibase.Platform.Apps.Requests;
-using Unibase.Platform.Apps.ViewInfos;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Platform.Notification.Args;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Constants.Apps;
-using Unibase.Platform.Constants.Lov;
-using Unibase.Platform.Utilities;
-using Unibase.Platform.ViewInfos;
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
@@ -32,21 +17,9 @@ using System.Threading.Tasks;
 using System;
 using System.Collections.Generic;
 using Galmelio.Transact.Inventory.Requests;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Dependency;
-using Galmelio.Transact.Constants.Inventory;
-using Unibase.Platform.Apps.Helpers;
 using System.Web;
-using Unibase.Platform.Common.Constants;
-using Galmelio.CRM.Managers;
 
-using static Galmelio.Events.Constants.SystemEventDefinitions;
-using static Unibase.Platform.Constants.SystemEventDefinitions;
-using Galmelio.Transact.Helpers;
-using Galmelio.Transact.Constants.Cloud;
-using Unibase.Data.Entity.Meta.Attributes;
-using Galmelio.Transact.Estimates.Helpers;
-using Galmelio.Transact.Constants.Estimate;
 
 namespace Galmelio.Transact.Estimates.Managers
 {

@@ -7,6 +7,7 @@ namespace Unibase.Platform.Forms.Providers
     /// access; a provider may give its name, key and action type by overriding.</summary>
     public class BaseFormActionProvider : BaseManager
     {
+        public virtual string FormActionName => null;
         public virtual string Description => null;
         public virtual UniqueKey UniqueId => null;
         public virtual int ActionType => 0;

@@ -22,7 +22,6 @@ using Galmelio.Transact.Tenders.Manager;
 using Galmelio.Transact.Contacts.GridRequests;
 using System.Diagnostics.Contracts;
 using Unibase.Data.Expressions;
-using Converter = Unibase.Platform.Utilities.Converter;
 using System.Data;
 
 namespace Galmelio.CRM.Contacts.ActionProviders
