@@ -52,7 +52,10 @@ namespace Unibase.Host
                 c.RegisterType<IStageManager, StageManager>();
                 c.RegisterType<IDocTypeManager, DocTypeManager>();
                 c.RegisterType<IFollowerManager, FollowerManager>();
+                c.RegisterType<IFormManager, FormManager>();
+                c.RegisterType<Unibase.Platform.Automation.Managers.IRuleManager, Unibase.Platform.Automation.Managers.RuleManager>();
                 c.RegisterType<ISeriesManager, SeriesManager>();
+                c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
                 c.RegisterType<IFileHelper, FileHelper>();
                 c.RegisterType<ITagManager, TagManager>();
@@ -91,6 +94,7 @@ namespace Unibase.Host
             Start();
             var builder = WebApplication.CreateBuilder(args);
             builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
+            Unibase.Configurations.ConfigurationRegistry.Configuration = builder.Configuration;
             builder.Services.AddControllers().AddApplicationPart(Program);
             var app = builder.Build();
             app.Use(async (ctx, next) =>
@@ -197,7 +201,9 @@ namespace Unibase.Host
             docs.OfType<JObject>().Select(d => new DocParameter
             {
                 DocType = (string)d.GetValue("DocType", StringComparison.OrdinalIgnoreCase),
-                Parameters = (ExpandoObject)Plain(d.GetValue("Parameters", StringComparison.OrdinalIgnoreCase) ?? new JObject())
+                Parameters = (ExpandoObject)Plain(d.GetValue("Parameters", StringComparison.OrdinalIgnoreCase) ?? new JObject()),
+                PrimaryKeyColumn = (string)d.GetValue("PrimaryKeyColumn", StringComparison.OrdinalIgnoreCase),
+                Pk_DatatypeUniqueKey = (string)d.GetValue("Pk_DatatypeUniqueKey", StringComparison.OrdinalIgnoreCase) ?? typeof(long).FullName
             }).ToList();
 
         /// <summary>A form save's action: body {"idValue", "defaultPKValue", "requestObject", "docParametersList"}.</summary>

@@ -13,7 +13,11 @@ namespace Unibase.Core.Helpers
 
         public static string SerializeJson(this object obj) => JsonConvert.SerializeObject(obj);
 
-        /// <summary>The table's rows as column/value maps (see DataTableExtensions.ToJson).</summary>
+        /// <summary>JSON text (or an object, through its JSON) read as the given type.</summary>
+        public static object DeserializeJson(object json, System.Type type) =>
+            JsonConvert.DeserializeObject(json as string ?? JsonConvert.SerializeObject(json), type);
+
+        /// <summary>A table's rows as column/value maps, ready to be serialized as a JSON array.</summary>
         public static System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>> ToJson(System.Data.DataTable table) =>
             Unibase.Data.DataTableExtensions.ToJson(table);
     }

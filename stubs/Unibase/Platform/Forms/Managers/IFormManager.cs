@@ -1,3 +1,4 @@
+using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Infos;
@@ -9,5 +10,6 @@ namespace Unibase.Platform.Forms.Managers
     {
         Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, string uniqueName);
         Task<ActionResponse<long>> SaveDynFormAsync(ActionRequest request, long formId, object data);
+        Task<ActionResponse> SaveDynamicFormAsync(ActionRequest request, long formId, ExpandoObject obj, object parentObject, long recordId, bool skipPermissionCheck);
     }
 }
