@@ -3,11 +3,12 @@ namespace Unibase.Platform.Data
     /// <summary>Stand-in (Unibase platform): the request of an action (a save, a command).</summary>
     public class ActionRequest : BaseRequest
     {
+        /// <summary>Set by code that runs on the platform's behalf; the stand-in checks no permissions.</summary>
+        public bool DisablePermissionCheck { get; set; }
+
         /// <summary>Whether the action runs on the platform's common (cross-tenant) tables.</summary>
         public bool IsCommonRequest { get; set; }
 
-        /// <summary>Set by a caller that has already checked the user's rights for what follows.</summary>
-        public bool DisablePermissionCheck { get; set; }
         public static ActionRequest FromRequest(BaseRequest request) =>
             new ActionRequest { Identity = request.Identity, Session = request.Session };
     }
