@@ -57,6 +57,8 @@ namespace Unibase.Host
                 c.RegisterType<ISeriesManager, SeriesManager>();
                 c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
+                c.RegisterType<Unibase.Platform.AppKeys.Managers.IAppKeyManager, Unibase.Platform.AppKeys.Managers.AppKeyManager>();
+                c.RegisterType<Unibase.Platform.DataSources.Managers.IDataApiManager, Unibase.Platform.DataSources.Managers.DataApiManager>();
                 c.RegisterType<IFileHelper, FileHelper>();
                 c.RegisterType<ITagManager, TagManager>();
                 c.RegisterType<Unibase.Platform.Membership.Managers.IMembershipManager, Unibase.Platform.Membership.Managers.MembershipManager>();

@@ -27,6 +27,8 @@ using Unibase.Core.Helpers.Files.Requests;
 using static Unibase.Platform.Managers.BaseManager;
 
 using Batch = Galmelio.Transact.Invoices.Infos.Batch;
+using Unibase.Platform.DataSources.Managers;
+using Unibase.Platform.DataSources.Requests;
 namespace Galmelio.Transact.PriceLists.Managers
 {    
     internal partial class PriceListManager : BaseManager, IPriceListManager

@@ -21,6 +21,9 @@ using Unibase.Platform.Common.Infos;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 
+using Unibase.Platform.AppKeys.Managers;
+using Unibase.Platform.DataSources.Managers;
+using Unibase.Platform.DataSources.Requests;
 namespace Galmelio.Transact.PriceLists.Managers
 {
     internal partial class PriceListManager : BaseManager, IPriceListManager
@@ -400,7 +403,7 @@ public async Task<ActionResponse<List<string>>> AllTenantsImportPriceListDataAsy
                 objDataApiLog.ErrorCount = 0;
                 objDataApiLog.TenantName = "";
 
-                var syncLogResponse = await dataApiManager.SaveApiLogItemAsync(areq, objDataApiLog);
+                var syncLogResponse = await dataApiManager.SaveApiLogItemAsync(request, objDataApiLog);
             }
         }
     }

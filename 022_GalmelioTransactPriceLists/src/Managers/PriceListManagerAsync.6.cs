@@ -18,6 +18,9 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Managers;
 
+using Unibase.Platform.AppKeys.Managers;
+using Unibase.Platform.DataSources.Managers;
+using Unibase.Platform.DataSources.Requests;
 namespace Galmelio.Transact.PriceLists.Managers
 {
     internal partial class PriceListManager : BaseManager, IPriceListManager

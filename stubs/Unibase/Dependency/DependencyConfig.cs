@@ -6,5 +6,8 @@ namespace Unibase.Dependency
         public static UnibaseContainer Container { get; set; } = new UnibaseContainer();
 
         public static T Resolve<T>() => (T)Container.Resolve(typeof(T));
+
+        /// <summary>Resolves by the registration's name; the stand-in registers one type an interface, so the name picks the same.</summary>
+        public static T Resolve<T>(string name) => Resolve<T>();
     }
 }

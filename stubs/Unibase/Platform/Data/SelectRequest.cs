@@ -13,6 +13,7 @@ namespace Unibase.Platform.Data
         public SelectRequest(AppIdentity identity) { Identity = identity; }
         public bool CountEnabled { get; private set; }
         public SelectRequest EnableCount() { CountEnabled = true; return this; }
+        public SelectRequest EnableCount(bool enable) { CountEnabled = enable; return this; }
         private SelectSettings _settings;
 
         /// <summary>The paging of the read, as settings.</summary>

@@ -9,6 +9,6 @@ namespace Unibase.Platform.Reminders.Managers
     {
         /// <summary>How many reminders (or, with isTask, tasks) an executed automation step made.</summary>
         Task<long> GetReminderCountAsync(SelectRequest request, string executedActionId, bool isTask);
-        Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify, long installedAppId);
+        Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify = false, long installedAppId = 0);
     }
 }

@@ -14,7 +14,7 @@ namespace Unibase.Platform.Reminders.Managers
             return System.Convert.ToInt64(value);
         }
 
-        public async Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify, long installedAppId)
+        public async Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify = false, long installedAppId = 0)
         {
             try
             {
