@@ -308,9 +308,9 @@ namespace Galmelio.Transact.PriceLists.Managers
                 // any other value falls back to whole packs.
                 decimal Qty = setting switch
                 {
-                    InventoryApplyType.Pack => Packs,
+                    InventoryApplyType.Packs => Packs,
                     InventoryApplyType.Pieces => Pieces,
-                    InventoryApplyType.Both or InventoryApplyType.UOM => MrpQty,
+                    InventoryApplyType.PacksAndPieces or InventoryApplyType.Quantity => MrpQty,
                     _ => Packs,
                 };
                 var info = new Batch()

@@ -29,6 +29,7 @@ using static Unibase.Platform.Managers.BaseManager;
 using Batch = Galmelio.Transact.Invoices.Infos.Batch;
 using Unibase.Platform.DataSources.Managers;
 using Unibase.Platform.DataSources.Requests;
+using PriceCode = Galmelio.Transact.PriceLists.Infos.PriceCode;
 namespace Galmelio.Transact.PriceLists.Managers
 {    
     internal partial class PriceListManager : BaseManager, IPriceListManager

@@ -317,7 +317,7 @@ namespace Galmelio.Transact.PriceLists.Managers
         public async Task<SelectResponse<List<Item>>> GetItemsByLobAsync(SelectRequest request, long LobId)
         {
             Exp exp = request.Filter();
-            exp &= Exp.Eq(Item.Property.LOBId.ToString(), LobId);
+            exp &= Exp.Eq(Item.Property.LobId.ToString(), LobId);
             request.Filter(exp);
             var objlist = await GetListAsync<Item>(request);
             return objlist;

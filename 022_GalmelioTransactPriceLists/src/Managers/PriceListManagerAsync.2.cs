@@ -17,6 +17,7 @@ using System;
 using System.Linq;
 
 using MRP = Galmelio.Transact.PriceLists.Infos.MRP;
+using CustomPrice = Galmelio.Transact.PriceLists.Requests.CustomPrice;
 namespace Galmelio.Transact.PriceLists.Managers
 {
     #region PriceList

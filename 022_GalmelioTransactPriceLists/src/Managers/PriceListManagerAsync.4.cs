@@ -130,10 +130,10 @@ namespace Galmelio.Transact.PriceLists.Managers
             // Throws if the item is not found, because Result is dereferenced without a check.
             var iteminfo = await itemManager.GetItemAsync(request, ItemId);
             var mrpinfo = await GetMrpsAsync(request, BranchId, iteminfo.Result.LobId, DcType, ItemId);
-            Galmelio.Transact.Orders.Enums.OrderType type = Galmelio.Transact.Orders.Enums.OrderType.SalesOrder;
+            Galmelio.Transact.Orders.Enums.OrderType type = Galmelio.Transact.Orders.Enums.OrderType.Sales;
             if (DcType == 1)
             {
-                type = Galmelio.Transact.Orders.Enums.OrderType.PurchaseOrder;
+                type = Galmelio.Transact.Orders.Enums.OrderType.Purchase;
             }
             bool IsClaim = false;
             if (DcType == 3 || DcType == 4)

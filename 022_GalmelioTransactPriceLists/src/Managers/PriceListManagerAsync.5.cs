@@ -81,8 +81,8 @@ public async Task<ActionResponse<List<string>>> AllTenantsImportPriceListDataAsy
                         dynamic SKU = "";
 
                         dynamic ItemName = dt.Rows[k][PriceListProvider.Property.ItemName.ToString()];
-                        dynamic ItemMrp = dt.Rows[k][PriceListProvider.Property.MRP.ToString()];
-                        dynamic ItemCostPrice = dt.Rows[k][PriceListProvider.Property.ItemCost.ToString()];
+                        dynamic ItemMrp = dt.Rows[k][PriceListProvider.Property.Mrp.ToString()];
+                        dynamic ItemCostPrice = dt.Rows[k][PriceListProvider.Property.PurchasePrice.ToString()];
 
                         var itemFilter = itemTrans.Filter();
                         // The SKU column is used only when the item name is empty. A filled name
@@ -90,8 +90,8 @@ public async Task<ActionResponse<List<string>>> AllTenantsImportPriceListDataAsy
                         // error messages can quote it.
                         if (String.IsNullOrEmpty(Convert.ToString(ItemName)))
                         {
-                            SKU = dt.Rows[k][PriceListProvider.Property.SKU.ToString()];
-                            itemFilter &= Exp.Eq(Item.Property.ItemSkucode.ToString(), dt.Rows[k][PriceListProvider.Property.SKU.ToString()]);
+                            SKU = dt.Rows[k][PriceListProvider.Property.ItemSku.ToString()];
+                            itemFilter &= Exp.Eq(Item.Property.SKU.ToString(), dt.Rows[k][PriceListProvider.Property.ItemSku.ToString()]);
                         }
                         else
                         {
@@ -207,7 +207,7 @@ public async Task<ActionResponse<List<string>>> AllTenantsImportPriceListDataAsy
                                     Requests.PriceList priceList = new Requests.PriceList
                                     {
 
-                                        PriceListDate = Convert.ToDateTime(dt.Rows[k][PriceListProvider.Property.ListDate.ToString()]),
+                                        PriceListDate = Convert.ToDateTime(dt.Rows[k][PriceListProvider.Property.PriceListDate.ToString()]),
                                         PriceListName = dt.Rows[k][PriceListProvider.Property.PriceListName.ToString()] as string,
                                         LobId = item.LobId,
                                         AveragePrice = 0,

@@ -98,8 +98,8 @@ namespace Galmelio.Transact.PriceLists.Managers
                         // the cell text first.
                         if (String.IsNullOrEmpty(Convert.ToString(itemId)))
                         {
-                            itemName = dt.Rows[rowNo][PriceListProvider.Property.Sku.ToString()];
-                            filter &= Exp.Eq(Item.Property.Sku.ToString(), dt.Rows[rowNo][PriceListProvider.Property.Sku.ToString()].ToString().Trim());
+                            itemName = dt.Rows[rowNo][PriceListProvider.Property.ItemSku.ToString()];
+                            filter &= Exp.Eq(Item.Property.SKU.ToString(), dt.Rows[rowNo][PriceListProvider.Property.ItemSku.ToString()].ToString().Trim());
                         }
                         else
                         {
@@ -289,7 +289,7 @@ namespace Galmelio.Transact.PriceLists.Managers
 
                         var priceListData = new Requests.PriceList
                         {
-                            PriceListDate = Convert.ToDateTime(dt.Rows[rowNo][PriceListProvider.Property.Date.ToString()]),
+                            PriceListDate = Convert.ToDateTime(dt.Rows[rowNo][PriceListProvider.Property.PriceListDate.ToString()]),
                             PriceListName = dt.Rows[rowNo][PriceListProvider.Property.PriceListName.ToString()] as string,
                             LobId = item.LobId,
                             AveragePrice = 0,

@@ -360,7 +360,7 @@ namespace Galmelio.Transact.PriceLists.Managers
 		}
 
 
-		public async Task<SelectResponse<Infos.PriceValue>> GetPriceValueAsync(SelectRequest srequest, long PriceListId, long ItemId, long? MrpId)
+		public async Task<SelectResponse<Infos.PriceValue>> GetPriceValueAsync(SelectRequest srequest, long PriceListId, long ItemId, long? MrpId = null)
 		{
 			Exp exp = srequest.Filter();
 			exp &= Exp.Eq(Infos.PriceValue.Property.ItemId.ToString(), ItemId);
@@ -422,7 +422,7 @@ namespace Galmelio.Transact.PriceLists.Managers
 				exp &= Exp.Like(Galmelio.Transact.Inventory.Infos.Item.Property.ItemName.ToString(), query);
 				// This OR is applied to the whole expression built so far, so an item-code match
 				// is accepted even when the earlier conditions do not hold.
-				exp |= Exp.Like(Galmelio.Transact.Inventory.Infos.Item.Property.ItemCode.ToString(), query);
+				exp |= Exp.Like(Galmelio.Transact.Inventory.Infos.Item.Property.SKU.ToString(), query);
 				srequest.Filter(exp);
 			}
 			var Request = new SelectRequest() { Identity = srequest.Identity };

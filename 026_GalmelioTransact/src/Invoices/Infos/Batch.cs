@@ -54,6 +54,7 @@ namespace Galmelio.Transact.Invoices.Infos
             BatchNo,
             ItemId,
             MrpId,
+            BranchId,
         }
 
         /// <summary>

@@ -72,7 +72,8 @@ namespace Galmelio.Transact.PriceLists.Infos
             PriceListId=3,
             ItemId=4,
             PriceValueId=5,
-            PriceListStatusId=6
+            PriceListStatusId=6,
+            IsDefault=7
         }
         #endregion
     }

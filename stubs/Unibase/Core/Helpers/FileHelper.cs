@@ -18,5 +18,18 @@ namespace Unibase.Core.Helpers
             await System.IO.File.WriteAllBytesAsync(full, Convert.FromBase64String(file.Content ?? ""));
             return relative;
         }
+
+        public Task<Files.Infos.File> GetFileInfoAsync(string path)
+        {
+            var info = new FileInfo(Path.IsPathRooted(path) ? path : Path.Combine(Root, path));
+            return Task.FromResult(new Files.Infos.File { FileName = info.Name, FilePath = info });
+        }
+
+        public string CreateTempPath(long tenantId)
+        {
+            var folder = Path.Combine(Root, tenantId.ToString(), "temp", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
     }
 }

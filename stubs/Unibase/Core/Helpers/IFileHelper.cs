@@ -6,5 +6,9 @@ namespace Unibase.Core.Helpers
     public interface IFileHelper
     {
         Task<string> SaveFileAsync(Files.Requests.File file, long tenantId);
+        /// <summary>The stored file at the path.</summary>
+        Task<Files.Infos.File> GetFileInfoAsync(string path);
+        /// <summary>A new empty folder for the tenant's temporary files.</summary>
+        string CreateTempPath(long tenantId);
     }
 }

@@ -24,6 +24,12 @@ namespace Unibase.Platform.Data
         public string Message { get; set; }
         public T Result { get; set; }
         public object PkValue { get; set; }
+        /// <summary>The errors of a failed action (null when there are none).</summary>
+        public System.Collections.Generic.List<string> Errors { get; set; }
+
+        /// <summary>A failure whose message lists the given errors.</summary>
+        public static ActionResponse<T> CreateErrorResponse(object code, System.Collections.Generic.List<string> errors) =>
+            new ActionResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Errors = errors, Message = errors == null ? null : string.Join(", ", errors) };
 
         public static ActionResponse<T> CreateSuccessResponse(string message, T result = default) =>
             new ActionResponse<T> { Message = message, Result = result };

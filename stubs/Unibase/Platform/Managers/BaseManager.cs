@@ -21,6 +21,9 @@ namespace Unibase.Platform.Managers
 
         /// <summary>The error code of a failure in a manager's method: its class and method.</summary>
         public string GetErrorCodeAsync(string className, string methodName, string message) => className + "." + methodName;
+        /// <summary>A finished task, for methods that must stay asynchronous with nothing to wait for.</summary>
+        public System.Threading.Tasks.Task DoNothingAsync() => System.Threading.Tasks.Task.CompletedTask;
+
         protected T Resolve<T>() => Unibase.Dependency.DependencyConfig.Resolve<T>();
 
         public ConnectionInfo GetConnectionAsync(BaseRequest request) => request.Connection;

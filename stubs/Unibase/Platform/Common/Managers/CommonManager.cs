@@ -18,6 +18,25 @@ namespace Unibase.Platform.Common.Managers
             return GetSingleAsync<ConnectedTenant>(srequest);
         }
 
+        /// <summary>The child tenants are the rows of unibase_connectedtenants whose parent is the request's
+        /// tenant; each runs with its admin identity. The answer is a failure when any child's run failed.</summary>
+        public async Task<ActionResponse> ExecuteForAllChildTenantsAsync<TInput, TResult>(System.Func<ActionRequest, TInput, Task<ActionResponse<TResult>>> work, ActionRequest request, TInput input, string name)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("parenttenantid", request.Identity.TenantId));
+            var children = await GetListAsync<ConnectedTenant>(srequest);
+            var users = Unibase.Dependency.DependencyConfig.Resolve<IUserManager>();
+            var failed = new List<string>();
+            foreach (var child in children.Result ?? new List<ConnectedTenant>())
+            {
+                var childRequest = new ActionRequest { Identity = await users.GenerateAdminAuthenticationAsync(child.TenantId) };
+                var result = await work(childRequest, input);
+                if (result != null && result.Status != ResponseStatus.Success) failed.Add(child.TenantId + ": " + result.Message);
+            }
+            return failed.Count == 0 ? ActionResponse.CreateSuccessResponse(name + " done for " + (children.Result?.Count ?? 0) + " tenants")
+                : ActionResponse.CreateErrorResponse("1", name + " failed for " + string.Join("; ", failed));
+        }
+
         /// <summary>The tenants the user (by unibase id) may enter.</summary>
         public Task<SelectResponse<List<UserTenant>>> GetUserTenantsAsync(SelectRequest request, string unibaseId)
         {

@@ -9,6 +9,8 @@ namespace Unibase.Platform.Common.Managers
     public interface ICommonManager
     {
         Task<SelectResponse<ConnectedTenant>> GetConnectedTenantAsync(SelectRequest request, long tenantId);
+        /// <summary>Runs the work for each tenant connected to the request's tenant, as that tenant's admin.</summary>
+        Task<ActionResponse> ExecuteForAllChildTenantsAsync<TInput, TResult>(System.Func<ActionRequest, TInput, Task<ActionResponse<TResult>>> work, ActionRequest request, TInput input, string name);
         Task<SelectResponse<List<UserTenant>>> GetUserTenantsAsync(SelectRequest request, string unibaseId);
         Task<ActionResponse> SaveUserTenantAsync(ActionRequest request, Requests.UserTenant userTenant);
     }

@@ -12,7 +12,8 @@ namespace Unibase.Platform.DataSources.Managers
     {
         public async Task<ActionResponse> SaveDataApiLogAsync(ActionRequest request, DataApiLog log)
         {
-            bool isNew = log.IsNew || log.DataApiLogId == 0;
+            long id = KeyOf(log);
+            bool isNew = log.IsNew || id == 0;
             var values = new Dictionary<string, object>
             {
                 ["apiname"] = log.ApiName, ["apitypeid"] = log.ApiTypeId, ["statuscode"] = log.StatusCode,
@@ -20,17 +21,20 @@ namespace Unibase.Platform.DataSources.Managers
                 ["refcolumnname1"] = log.RefColumnName1, ["refcolumnvalue1"] = log.RefColumnValue1,
                 ["refcolumnname2"] = log.RefColumnName2, ["refcolumnvalue2"] = log.RefColumnValue2,
             };
-            var saved = await _repository.SaveAsync(request, new EntityOptions { TableName = "unibase_dataapilogs", PkColumn = "dataapilogid", Id = log.DataApiLogId, IsNewEntity = isNew, IsIdentity = true }, values);
+            var saved = await _repository.SaveAsync(request, new EntityOptions { TableName = "unibase_dataapilogs", PkColumn = "dataapilogid", Id = id, IsNewEntity = isNew, IsIdentity = true }, values);
             // The callers read the log's key from Result.
             if (saved.Status == ResponseStatus.Success) saved.Result = saved.PkValue;
             return saved;
         }
 
+        private static long KeyOf(DataApiLog log) =>
+            log.DataApiLogId == null || string.IsNullOrWhiteSpace(log.DataApiLogId.ToString()) ? 0 : System.Convert.ToInt64(log.DataApiLogId);
+
         public Task<ActionResponse> SaveApiLogItemAsync(ActionRequest request, DataApiLog log)
         {
             var values = new Dictionary<string, object>
             {
-                ["dataapilogid"] = log.DataApiLogId, ["apiname"] = log.ApiName, ["apitypeid"] = log.ApiTypeId,
+                ["dataapilogid"] = KeyOf(log), ["apiname"] = log.ApiName, ["apitypeid"] = log.ApiTypeId,
                 ["statuscode"] = log.StatusCode, ["errorcount"] = log.ErrorCount, ["tenantname"] = log.TenantName,
                 ["refguid"] = log.RefGuid, ["refid"] = log.RefId,
                 ["refcolumnname1"] = log.RefColumnName1, ["refcolumnvalue1"] = log.RefColumnValue1,

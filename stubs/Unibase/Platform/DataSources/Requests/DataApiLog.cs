@@ -4,7 +4,8 @@ namespace Unibase.Platform.DataSources.Requests
     /// (IsNew) and the items it adds under the header's DataApiLogId.</summary>
     public class DataApiLog
     {
-        public long DataApiLogId { get; set; }
+        /// <summary>The header's key; callers give it as text (read back from a response) or as a number.</summary>
+        public object DataApiLogId { get; set; }
         public bool IsNew { get; set; }
         public string ApiName { get; set; }
         public int ApiTypeId { get; set; }

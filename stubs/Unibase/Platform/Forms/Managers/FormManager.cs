@@ -22,6 +22,22 @@ namespace Unibase.Platform.Forms.Managers
             return GetSingleAsync<Form>(srequest);
         }
 
+        /// <summary>An instance of each concrete form action provider class in the loaded assemblies.</summary>
+        public List<Unibase.Platform.Forms.Providers.IFormActionProvider> GetActionProvidersAsync() =>
+            AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .Where(t => t.IsClass && !t.IsAbstract && typeof(Unibase.Platform.Forms.Providers.IFormActionProvider).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+                .Select(t => (Unibase.Platform.Forms.Providers.IFormActionProvider)Activator.CreateInstance(t))
+                .ToList();
+
+        /// <summary>The form action of the name (its provider class in ControllerClass).</summary>
+        public Task<SelectResponse<FormAction>> GetruleFormActionAsync(SelectRequest request, string formActionName)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.EqCaseInSensitive(FormAction.Property.FormActionName.ToString(), formActionName));
+            return GetSingleAsync<FormAction>(srequest);
+        }
+
         /// <summary>The data's fields that are columns of the form's table are saved (names match
         /// case-insensitively); the others (display names of lookups and the like) are left.</summary>
         public async Task<ActionResponse<long>> SaveDynFormAsync(ActionRequest request, long formId, object data)

@@ -9,6 +9,9 @@ namespace Unibase.Platform.Forms.Managers
     public interface IFormManager
     {
         Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, string uniqueName);
+        /// <summary>Every form action provider of the program (the callers use the list at once).</summary>
+        System.Collections.Generic.List<Unibase.Platform.Forms.Providers.IFormActionProvider> GetActionProvidersAsync();
+        Task<SelectResponse<FormAction>> GetruleFormActionAsync(SelectRequest request, string formActionName);
         Task<ActionResponse<long>> SaveDynFormAsync(ActionRequest request, long formId, object data);
         Task<ActionResponse> SaveDynamicFormAsync(ActionRequest request, long formId, ExpandoObject obj, object parentObject, long recordId, bool skipPermissionCheck);
     }

@@ -12,5 +12,7 @@ namespace Unibase.Platform.Forms.Providers
         public ExpandoObject RequestObject { get; set; }
         public List<DocParameter> DocParametersList { get; set; }
         public long DefaultPKValue { get; set; }
+        public long FormId { get; set; }
+        public long InstalledAppId { get; set; }
     }
 }

@@ -15,6 +15,8 @@ namespace Unibase.Platform.Forms.Providers
     public interface IFormActionProvider
     {
         UniqueKey UniqueId { get; }
+        /// <summary>The provider's class name, by which a form action row names it.</summary>
+        string ControllerClass => GetType().FullName;
 
         Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {

@@ -10,5 +10,7 @@ namespace Unibase.Platform.Reminders.Managers
         /// <summary>How many reminders (or, with isTask, tasks) an executed automation step made.</summary>
         Task<long> GetReminderCountAsync(SelectRequest request, string executedActionId, bool isTask);
         Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify = false, long installedAppId = 0);
+        /// <summary>A task whose work gives a result; the result is not kept.</summary>
+        Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<Task<T>> work, bool notify = false, long installedAppId = 0);
     }
 }

@@ -14,6 +14,9 @@ namespace Unibase.Platform.Reminders.Managers
             return System.Convert.ToInt64(value);
         }
 
+        public Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<Task<T>> work, bool notify = false, long installedAppId = 0) =>
+            RunUnibaseTaskAsync(request, name, (Func<Task>)(() => work()), notify, installedAppId);
+
         public async Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify = false, long installedAppId = 0)
         {
             try

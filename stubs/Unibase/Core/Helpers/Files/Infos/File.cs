@@ -7,5 +7,9 @@ namespace Unibase.Core.Helpers.Files.Infos
     {
         public string FileName { get; set; }
         public FileInfo FilePath { get; set; }
+        /// <summary>The file's full path.</summary>
+        public string FullName => FilePath?.FullName;
+        /// <summary>The file's extension, with its dot (".csv").</summary>
+        public string FileType => FilePath?.Extension;
     }
 }
