@@ -47,6 +47,7 @@ using Unibase.Platform.Workflows.Managers;
 using Unibase.Platform.Workflows.Requests;
 using Unibase.Shared.Cache.Managers;
 
+using Payment = Galmelio.Transact.Payments.Infos.Payment;
 namespace Galmelio.Transact.Payments.Managers
 {
     internal partial class PaymentManager : BaseManager, IPaymentManager
@@ -56,7 +57,7 @@ namespace Galmelio.Transact.Payments.Managers
         /// failure, including a thrown exception, is returned as an error response instead of being
         /// rethrown.
         /// </summary>
-        public async Task<ActionResponse<Payment>> AddPayment(ActionRequest request, PaymentActionRequest paymentReq)
+        public async Task<ActionResponse<Payment>> SavePaymentByInvoiceDataAsync(ActionRequest request, Payments.Requests.Payment paymentReq)
         {
             try
             {

@@ -26,6 +26,7 @@ using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 
+using Payment = Galmelio.Transact.Payments.Infos.Payment;
 namespace Galmelio.Transact.Payments.Managers
 {
     partial class PaymentManager

@@ -23,6 +23,7 @@ using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Accounting.Managers;
 
+using Setting = Unibase.Platform.Common.Infos.Setting;
 namespace Galmelio.Transact.Payments.Managers
 {
     using Galmelio.Transact.Payments.Enums;
