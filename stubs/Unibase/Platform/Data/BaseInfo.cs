@@ -20,15 +20,16 @@ namespace Unibase.Platform.Data
 
         public virtual Select GetQuery() => new Select(((IInfo)this).__TableName).AllColumns();
 
-        /// <summary>The query for one request (an Info may read the caller's settings); the plain query by default.</summary>
+        /// <summary>The query of a read for this request; the Info's own query unless it needs the request.</summary>
         public virtual Select GetQuery(SelectRequest request) => GetQuery();
 
-        /// <summary>The columns that name users (whose rights filter the rows): the common ones.</summary>
-        public virtual List<UserColumn> GetUserColumns() => GetDefautUserColumns();
-
+        /// <summary>The columns that hold a user's id (audit columns); Infos add their own.</summary>
         public List<UserColumn> GetDefautUserColumns() => new List<UserColumn>
         {
-            new UserColumn { ColumnName = "CreatedBy", IsEmployee = true },
+            new UserColumn { ColumnName = "CreatedBy", IsEmployee = false },
+            new UserColumn { ColumnName = "LastUpdatedBy", IsEmployee = false }
         };
+
+        public virtual List<UserColumn> GetUserColumns() => GetDefautUserColumns();
     }
 }

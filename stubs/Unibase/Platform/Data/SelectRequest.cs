@@ -4,13 +4,23 @@ using Unibase.Data.Sorting;
 namespace Unibase.Platform.Data
 {
     /// <summary>Stand-in (Unibase platform): the request of a read, with its filter, sort and paging.</summary>
-    public class SelectRequest : BaseRequest
+    public class SelectRequest : Request
     {
         private Exp _filter;
 
         public SelectRequest() { }
 
         public SelectRequest(AppIdentity identity) { Identity = identity; }
+
+        /// <summary>A request in the context of another request's Transaction (its identity and database
+        /// session); any other transaction object (or null) gives a request of its own.</summary>
+        public SelectRequest(object transaction)
+        {
+            if (transaction is BaseRequest request) { Identity = request.Identity; Session = request.Session; }
+        }
+
+        /// <summary>The role setting (permission) the read runs under.</summary>
+        public string RoleSetting { get; set; }
 
         public SortList Sort { get; private set; }
         public int Page { get; private set; }
@@ -20,9 +30,12 @@ namespace Unibase.Platform.Data
         public static SelectRequest FromRequest(BaseRequest request) =>
             new SelectRequest { Identity = request.Identity, Session = request.Session };
 
+        /// <summary>Whether the signed-in user reads only the rows of the own tenant (secure data).</summary>
+        public bool IsSecDataEnabled => Identity != null && Identity.SecDataEnabled;
+
         public Exp Filter() => _filter;
 
-        public void Filter(Exp exp) { _filter = exp; }
+        public Exp Filter(Exp exp) { _filter = exp; return _filter; }
 
         public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }
 
