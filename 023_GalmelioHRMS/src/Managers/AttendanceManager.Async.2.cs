@@ -9,19 +9,15 @@ namespace Galmelio.HRMS.Managers
     using System.Threading.Tasks;
     using Unibase.Core.Helpers;
     using Unibase.Data;
-    using Unibase.Data.Entities;
     using Unibase.Data.Expressions;
-    using Unibase.Data.Properties;
     using Unibase.Data.Sql;
     using Unibase.Data.Sorting;
     using Unibase.Platform.Data;
-    using Unibase.Platform.Manager.Attendances;
     using Unibase.Platform.Managers;
     using Unibase.Platform.DataSources.Attributes;
     using Galmelio.CRM.Contacts.Infos;
     using Galmelio.CRM.Contacts.Managers;
     using Unibase.Dependency;
-    using Unibase.Core.Data.Entity;
 
     internal partial class AttendenceManager
     {

@@ -1,4 +1,3 @@
-using Galmelio.Apps.CRM.Core;
 using Microsoft.CSharp.RuntimeBinder;
 using System;
 using System.Collections.Generic;
@@ -9,7 +8,6 @@ using Unibase.Core.Helpers.Files.Requests;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Platform.Bussiness;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 

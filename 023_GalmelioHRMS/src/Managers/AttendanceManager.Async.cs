@@ -8,35 +8,15 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using Unibase.Core.Helpers;
 using Unibase.Core.Helpers.Files.Requests;
-using Unibase.Core.Helpers.Pdf;
-using Unibase.Core.Helpers.Pdf.Dtos;
-using Unibase.Core.Helpers.Pdf.Interfaces;
-using Unibase.Core.Requests.WhatsApp;
 using Unibase.Data;
-using Unibase.Data.Dtos;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Platform.Attendance.Dtos;
-using Unibase.Platform.Bots;
-using Unibase.Platform.Bots.Interfaces;
-using Unibase.Platform.Bots.Managers;
-using Unibase.Platform.Clients.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Data.Events.Requests;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Extensions;
 using Unibase.Platform.GPS;
-using Unibase.Platform.Integrations.Managers;
-using Unibase.Platform.Integrations.Requests;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Membership.Infos;
-using Unibase.Platform.Messengers.Email;
-using Unibase.Platform.Messengers.Email.Managers;
-using Unibase.Platform.Messengers.Email.Requests;
-using Unibase.Platform.Messengers.WhatsApp;
-using Unibase.Platform.Messengers.WhatsApp.Managers;
-using Unibase.Platform.Messengers.WhatsApp.Requests;
 
 namespace Galmelio.HRMS.Managers
 {

@@ -11,8 +11,6 @@ using Unibase.Platform.Managers;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Galmelio.HRMS.FaceRecognitions.Requests;
-using Galmelio.HRMS.FaceRecognitions.Responses;
 using Galmelio.HRMS.Infos;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.HRMS.Leaves.Requests;

@@ -1,10 +1,8 @@
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.HRMS.Infos;
-using Galmelio.HRMS.Integrations.Managers;
 using Galmelio.HRMS.Leaves.Requests;
 using Unibase.Core.Helpers;
-using Unibase.Core.Services;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
@@ -12,9 +10,7 @@ using Unibase.Dependency;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Db.Managers;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects.Managers;
 
 namespace Galmelio.HRMS.Managers
 {

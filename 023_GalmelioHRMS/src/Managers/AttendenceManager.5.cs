@@ -1,29 +1,11 @@
-using Galmelio.HRMS.Managers.Helpers;
 using Unibase.Platform;
-using Unibase.Platform.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Helpers;
-using Unibase.Platform.Infos;
-using Unibase.Platform.Messages.Helpers;
-using Unibase.Platform.Messages.Mails;
-using Unibase.Platform.Messages.Notifications;
-using Unibase.Platform.Messages.Sms;
-using Unibase.Platform.Objects;
 
-using Galmelio.CRM.Runtime.Data;
 using Galmelio.HRMS.Infos;
 using Galmelio.HRMS.Providers;
-using Galmelio.HRMS.Runtime.Data;
-using Galmelio.HRMS.Runtime.Data.Entities;
-using Galmelio.HRMS.Runtime.Data.Helpers;
-using Galmelio.Transact.Managers.Helpers;
-using Unibase.Core.Reports;
-using Unibase.Helpers;
-using Unibase.Helpers.DateHelper;
-using Unibase.Helpers.JsonHelper;
-using Unibase.Platform.Types;
 using System.Net.Http;
 using System.Dynamic;
 

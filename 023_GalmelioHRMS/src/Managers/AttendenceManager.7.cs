@@ -4,33 +4,13 @@ using System.Data;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Galmelio.HRMS.ViewModels;
 using Unibase.Platform;
-using Unibase.Platform.Core;
 using Unibase.Platform.Data;
-using Unibase.Platform.GPS.ViewModels;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Transact.Constants;
-using Unibase.Platform.Transact.Managers;
-using Unibase.Platform.Utilities;
-using Unibase.Core.Utilities;
-using Unibase.Helpers.DateHelper;
-using Unibase.Helpers.JsonHelper;
 using System.Text.Json;
-using Galmelio.Transact.Enums;
-using Galmelio.Transact.Managers;
-using Galmelio.Transact.ViewModels;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.GPS;
 using Unibase.Data.Sql;
-using Unibase.Helpers.DictionaryHelper;
-using Galmelio.HRMS.Common;
-using Galmelio.HRMS.Schema;
-using Galmelio.CRM.Managers;
-using Galmelio.HRMS.Model.ViewModels;
-using Galmelio.HRMS.DataSource;
-using Unibase.Platform.BizLogic.Tables;
 
 namespace Galmelio.HRMS.Managers
 {

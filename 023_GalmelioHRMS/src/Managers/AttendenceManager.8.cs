@@ -1,8 +1,5 @@
 using Galmelio.CRM.Contacts;
 using Galmelio.CRM.Contacts.Infos;
-using Galmelio.CRM.Contracts;
-using Galmelio.CRM.Contracts.Managers;
-using Galmelio.HRMS.Blueprints;
 using Galmelio.HRMS.Infos;
 using System;
 using System.Collections.Generic;
@@ -11,21 +8,11 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Blueprints;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Views;
 using Unibase.Core;
-using Unibase.Core.Objects;
 using Unibase.Data;
-using Unibase.Core.Actions;
-using Unibase.Data.Models;
 using Galmelio.CRM.Contacts.Managers;
-using Unibase.Platform.Objects.Collections;
-using Unibase.Platform.Core.Apps.Data;
-using Unibase.Platform.Utilities;
-using Unibase.Helpers.DateHelper;
 
 namespace Galmelio.HRMS.Managers
 {

@@ -1,25 +1,11 @@
-using Galmelio.BAL;
 using Galmelio.CRM.Contacts.Infos;
-using Galmelio.CRM.Sales.Infos;
 using Galmelio.HRMS.Infos;
-using Galmelio.HRMS.Repositories;
-using Galmelio.HRMS.Utils;
-using Galmelio.Transact.Core.Infos;
-using Galmelio.Transact.Core.Providers.Managers;
-using Galmelio.Transact.Invoices.Earnings.Managers;
-using Galmelio.Transact.LOPs.Mannagers;
-using Unibase.Core.Utils;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Apps.Objects;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Security;
 using System.Dynamic;
 using System.Text.Json;
-using Unibase.Helpers.JsonHelper;
 using Galmelio.CRM.Contacts.Managers;
-using Unibase.Helpers.DateHelper;
-using Galmelio.MashupData.OTData;
 using Unibase.Platform.GPS;
 namespace Galmelio.HRMS.Managers
 {

@@ -13,7 +13,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Unibase.Core.Helpers;
 using Unibase.Core.Helpers.Files.Requests;
-using Galmelio.Hrms.Domain;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Forms.Managers;
 

@@ -8,25 +8,16 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Data;
-using Unibase.Data.Models;
 using Unibase.Data.Sql;
-using Unibase.Data.Sql.Builders;
-using Unibase.Data.Models.Repositories;
 using Unibase.Data.Expressions;
 using Unibase.Data.Enums;
 using Unibase.Data.Sorting;
 using Unibase.Core.Helpers;
-using Unibase.Core.Logging;
 using Unibase.Dependency;
-using Unibase.Helpers.JsonHelper;
 using Galmelio.CRM.Contacts.Managers;
 
 using Galmelio.HRMS.Infos;
-using Galmelio.HRMS.Infos.Enums;
 using Galmelio.HRMS.Leaves.Requests;
-using Galmelio.HRMS.Managers.Inputs;
-using Unibase.Platform.GPS.Managers;
-using Unibase.Platform.Metadata.Managers;
 
 namespace Galmelio.HRMS.Managers
 {

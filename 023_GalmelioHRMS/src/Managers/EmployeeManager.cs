@@ -2,26 +2,14 @@
 
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
-using Galmelio.CRM.Forms.Managers;
 using Galmelio.HRMS.Infos;
-using Galmelio.HRMS.Infos.Lites;
 using Galmelio.Transact.Invoices.Infos;
 using Newtonsoft.Json;
 using Unibase.Core;
 using Unibase.Data.Expressions;
-using Unibase.DataSources;
-using Unibase.Exceptions;
-using Unibase.Helpers;
-using Unibase.Managers;
-using Unibase.MessageAdapters.Messaging.Sms;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.DataSources.LogicalModules;
-using Unibase.Platform.DataSources.Logicals;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
-using Unibase.PlatformManagers;
-using Unibase.Security.Managers;
 
 #endregion SDK Namespaces
 

@@ -2,21 +2,11 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Platform.Managers;
-using Unibase.Helpers;
-using Unibase.Helpers.CompileHelper;
 using Unibase.Platform;
 using Unibase.Platform.Data;
-using Unibase.Platform.Validations;
-using Galmelio.HRMS.Repos;
 using Galmelio.HRMS.Infos;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Exceptions;
-using Galmelio.HRMS.Validations;
-using Unibase.Helpers.Mail;
 using Unibase.Core;
 using static Galmelio.HRMS.Resources;
-using Galmelio.HRMS.Managers.Base;
-using Unibase.Helpers.DateHelper;
 
 namespace Galmelio.HRMS.Managers
 {

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using System.ComponentModel.DataAnnotations;
 using System.Collections.Generic;
-using Galmelio.HRMS.Requests;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Galmelio.HRMS.Infos;
@@ -12,40 +11,10 @@ using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
-using Unibase.Data.Sql.Extended;
-using Unibase.Data.Sql.Extensions;
-using Unibase.Platform.Data.Resources;
-using Unibase.Platform.Extensions;
-using Unibase.Platform.Payments.Requests;
-using Unibase.Core.Dynamic;
-using Unibase.Core.Extensions;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
-using Unibase.Dependency.Extensions;
-using Unibase.Forms.Enums;
-using Unibase.Forms.Helpers;
-using Unibase.Forms.Managers;
-using Unibase.Forms.Requests;
-using Unibase.Forms.Resources;
 using static Galmelio.HRMS.Resources;
-using Unibase.Platform.Apps.Requests;
-using Galmelio.CRM.Resources;
-using Unibase.Platform.Users.Managers;
-using Unibase.Platform.Users.Infos;
 using Unibase.Platform.Common.Managers;
-using Unibase.Platform.Organizations.Managers;
-using Unibase.Platform.Locations.Managers;
-using Unibase.Platform.Locations.Infos;
-using Unibase.Platform.Payments.Managers;
-using Unibase.Platform.Payments.Infos;
-using Unibase.Platform.Notifications.Requests;
-using Unibase.Platform.Notifications.Managers;
-using Unibase.Platform.Notifications.Infos;
-using Unibase.ITConsole.IT.Integrations;
-using Unibase.Platform.Resources;
-using Unibase.Platform.Integrations.Requests;
-using Unibase.Platform.Integrations.Helpers;
-using Unibase.Core.Web;
 
 namespace Galmelio.HRMS.Managers
 {

@@ -2,17 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
-using Unibase.Helpers;
 using Unibase.Platform.Apps;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Cache;
-using Unibase.Platform.Configuration.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects.Info;
 using Galmelio.HRMS.Managers;
 using Unibase.Dependency;
 

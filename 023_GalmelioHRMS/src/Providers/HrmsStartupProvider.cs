@@ -2,17 +2,11 @@ using System;
 using System.Security.Principal;
 using System.Threading.Tasks;
 using Unibase.Dependency;
-using Unibase.Logging;
-using Unibase.Platform.Configuration;
-using Unibase.Platform.Configuration.Managers;
 using Unibase.Platform.Data;
 using Unibase.Security;
 using Unibase.Security.Principal;
 using Galmelio.HRMS.Managers;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Cache;
-using Unibase.Platform.Objects.Events;
-using Unibase.Platform.Managers.EventArguments;
 
 namespace Galmelio.HRMS.Providers
 {

@@ -3,31 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Unibase.Core;
-using Unibase.Platform.Common.Attributes;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Forms.Responses;
-using Unibase.Platform.GPS.DataProviders;
 using Unibase.Platform.Keys;
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Platform.Forms;
-using Unibase.Platform.Dynamic;
-using Galmelio.CRM.Contacts.DataProviders;
-using Galmelio.CRM.Data;
-using Galmelio.HRMS.Data;
 using System.Dynamic;
 using Galmelio.CRM.Contacts;
 using Galmelio.CRM.Contacts.Managers;
-using Unibase.Service.Data.CachingFramework;
-using Galmelio.CRM.Contacts.DomainModels;
-using Unibase.Helpers.DateHelper;
 using Galmelio.HRMS.Managers;
-using Galmelio.HRMS.Contracts;
 using Unibase.Dependency;
-using Unibase.Helpers.ExceptionHelper;
-using Unibase.Platform.Configuration;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

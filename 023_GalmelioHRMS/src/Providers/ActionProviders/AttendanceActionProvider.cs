@@ -1,9 +1,7 @@
 using Galmelio.CRM.Contacts.Managers;
-using Galmelio.CRM.Contacts.Models;
 using Galmelio.HRMS.Managers;
 using Unibase.Data;
 using Unibase.Dependency;
-using Unibase.Helpers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;

@@ -6,7 +6,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using System.Dynamic;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Forms.Requests;
 using System;
 using Galmelio.HRMS.Managers;

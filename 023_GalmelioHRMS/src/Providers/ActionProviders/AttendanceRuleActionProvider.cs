@@ -10,15 +10,11 @@ namespace Galmelio.HRMS.Providers.ActionProviders
     using Unibase.Dependency;
     using Unibase.Platform.Apps.Managers;
     using Unibase.Platform.Data;
-    using Unibase.Platform.Exceptions;
     using Unibase.Platform.Forms.Managers;
     using Unibase.Platform.Forms.Providers;
     using Unibase.Platform.Forms.Requests;
     using Unibase.Platform.Keys;
     using System.Linq;
-    using Unibase.Platform.Forms.Enums;
-    using Unibase.Platform.Forms.Models;
-    using Unibase.Platform.FormBuilder.Requests;
     using Galmelio.HRMS.Managers;
     using System.Data;
 

@@ -4,17 +4,12 @@ using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
-using Galmelio.CRM.Managers;
 using Galmelio.HRMS.Managers;
-using Unibase.Platform.Entity.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Entity;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Security.Managers;
-using Unibase.Helpers.StringHelpers;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

@@ -11,29 +11,15 @@ using Unibase.Data.Expressions;
 using static Galmelio.HRMS.Resources;
 using Unibase.Platform.Data;
 using System.Data;
-using Unibase.Platform.Objects;
-using Unibase.Platform.ObjectSchema;
-using Unibase.Platform.Collections;
 using Unibase.Platform.Keys;
 using Galmelio.HRMS.Managers;
 using Galmelio.HRMS.Enums;
 using Newtonsoft.Json.Linq;
 using System.Linq.Expressions;
 using Newtonsoft.Json;
-using Unibase.Data.Models;
 using Unibase.Platform.Helpers;
-using Unibase.Platform.BaseServices;
-using Unibase.Core.TenantManagerService;
-using Unibase.Helpers.JsonHelper;
-using Unibase.Platform.Forms.Objects;
-using Unibase.Platform.Catalog;
-using Unibase.Helpers.DateHelper;
 using PlatformData = Unibase.Platform.Data;
-using Unibase.Platform.Core.BaseServices.AddressBook;
-using Unibase.Platform.Core.Managers.Forms;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.ObjectSchema.Resources;
-using Galmelio.Apps.TransactConfiguration.Managers;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

@@ -3,7 +3,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using System.Threading.Tasks;
-using Unibase.Platform.Models;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 using Unibase.Dependency;
@@ -12,7 +11,6 @@ using System;
 using System.Dynamic;
 using Unibase.Core.Helpers;
 using Galmelio.HRMS.Leaves.Requests;
-using Unibase.Helpers.JsonHelper;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
-using Galmelio.CRM.Managers;
 using Galmelio.HRMS.Managers;
 using Unibase.Data;
 using Unibase.Data.Enums;

@@ -8,15 +8,11 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Apps.Requests;
 using Unibase.Platform.Data;
-using Unibase.Platform.Entities.Entity;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Forms.Templates;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Helpers;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

@@ -8,8 +8,6 @@ using Unibase.Core;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Helpers;
-using Unibase.Platform.Core.Utilities;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;

@@ -12,16 +12,11 @@ using Unibase.Platform.Keys;
 using Unibase.Data.Sql;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Email.Managers;
-using Unibase.Platform.Content.Managers;
 using Unibase.Dependency;
-using Unibase.Platform.Forms.Types;
 using Unibase.Data;
 using Unibase.Platform.Managers;
 using Unibase.Data.Expressions;
-using Unibase.Platform.Security.Entities;
 using System.Linq;
-using Unibase.Platform.Entities.Managers;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

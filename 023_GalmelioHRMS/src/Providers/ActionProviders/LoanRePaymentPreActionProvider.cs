@@ -2,31 +2,26 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Dependency;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Organizations.Managers;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
-using Unibase.Platform.Users.Managers;
-using Unibase.Platform.GPS.Managers;
 using Resources = Galmelio.HRMS.Resources;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Requests;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.HRMS.Managers;
-using Galmelio.HRMS.Data.Requests;
-using Galmelio.HRMS.Data.Infos;
 using System.Dynamic;
-using Unibase.Helpers.DateHelper;
 using Galmelio.CRM.Contacts.Infos;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Objects.Other;
+using Journal = Galmelio.Transact.Accounting.Requests.Journal;
+using JournalEntry = Galmelio.Transact.Accounting.Requests.JournalEntry;
+using JournalAlloc = Galmelio.Transact.Accounting.Requests.JournalAlloc;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

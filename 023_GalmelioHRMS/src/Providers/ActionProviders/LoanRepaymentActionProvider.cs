@@ -9,17 +9,11 @@ using System.Threading.Tasks;
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Platform.Common.Managers;
-using Unibase.Platform.Common.Models;
-using Unibase.Platform.Common.Models.Responses;
 using Unibase.Platform.Data;
-using Unibase.Platform.Extensions;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Forms.Services;
-using Unibase.Platform.Handlers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

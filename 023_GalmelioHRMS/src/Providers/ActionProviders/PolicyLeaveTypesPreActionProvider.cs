@@ -6,17 +6,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using Unibase.Core;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Managers.Metadata;
 using Unibase.Data;
-using Unibase.Data.Model;
-using Unibase.Data.Service;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 using Unibase.Dependency;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Forms.Transformation;
 using Unibase.Platform.Keys;
 using static Galmelio.HRMS.Resources;
 

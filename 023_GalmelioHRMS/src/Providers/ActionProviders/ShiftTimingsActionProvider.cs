@@ -1,15 +1,11 @@
-using Unibase.Core.DataModel;
-using Unibase.Objects;
-using Unibase.Platform.Admin;
 using Unibase.Platform.Data;
-using Unibase.Platform.Definitions;
-using Unibase.Platform.Execution;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
+using Doc = Unibase.Platform.Forms.Requests.DocParameter;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

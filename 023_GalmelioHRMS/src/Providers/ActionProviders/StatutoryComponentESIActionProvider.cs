@@ -2,20 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Dynamic;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Objects.Parser.CommandParser;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
-using Galmelio.HRMS.Keys;
 using Galmelio.HRMS.Providers.ActionProviders;
 using System.Data.Common;
-using Unibase.Platform.Core.DataPacketValue;
-using Unibase.Platform.Forms.Dtos;
-using Unibase.Platform.Forms.Responses;
-using Unibase.Helpers.DateHelper;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Unibase.Platform.Core;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using System.Dynamic;
-using Unibase.Helpers;
 using System.Text.RegularExpressions;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
