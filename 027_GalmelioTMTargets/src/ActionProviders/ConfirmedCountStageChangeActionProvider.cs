@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
 using Galmelio.CRM.Contacts;
-using Galmelio.CRM.Contacts.Dao.Managers;
 using Galmelio.CRM.Contacts.Managers;
 using Resources = Galmelio.TM.Resources;
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
-using Unibase.Platform.Forms.Models;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 

@@ -2,7 +2,7 @@ using System.Dynamic;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Data;
 using Unibase.Platform.Objects;
-using Resources = Galmelio.TM.Targets.Resources;
+using Resources = Galmelio.TM.Resources;
 using Unibase.Data.Sql;
 using Unibase.Data;
 using Unibase.Platform.Forms.Providers;

@@ -1,4 +1,3 @@
-using Galmelio.Core.Provider;
 using Microsoft.Extensions.Configuration;
 using System;
 using System.Collections.Generic;
@@ -10,10 +9,10 @@ using System.Xml;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
-using Galmelio.TM.Targets.Managers;
 using Unibase.Platform.Forms.Requests;
 using Galmelio.CRM;
 using Unibase.Data;
+using Galmelio.TM.Targets.Managers;
 
 namespace Galmelio.TM.Targets.ActionProviders
 {

@@ -7,21 +7,17 @@ using System.Threading.Tasks;
 
 using Unibase.Core.Helpers;
 using Unibase.Data;
-using Unibase.Data.Entensions;
 using Unibase.Data.Enums;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
-using Unibase.Platform.Entities;
-using Unibase.Platform.Filters;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
 using Galmelio.TM.Targets.Infos;
-using Galmelio.TM.Targets.Managers;
 using Galmelio.TM.Targets.Requests;
+using Galmelio.TM.Targets.Managers;
 
 
 namespace Galmelio.TM.Targets.ActionProviders

@@ -1,4 +1,4 @@
-using Galmelio.TM.Resources;
+using static Galmelio.TM.Resources;
 using Unibase.Platform.Keys;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-using Galmelio.TM.Resources;
+using static Galmelio.TM.Resources;
 using System.Collections.Generic;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Forms.Providers;

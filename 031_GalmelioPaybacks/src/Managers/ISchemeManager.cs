@@ -3,21 +3,18 @@ using System.Threading.Tasks;
 using System.Web;
 
 using Newtonsoft.Json;
-using Galmelio.CRM.Infos;
 using Galmelio.Paybacks.Infos;
 using Galmelio.Paybacks.Requests;
-using Galmelio.Transact.Data;
+using Coupon = Galmelio.Paybacks.Infos.Coupon;
+using LoyaltyAudits = Galmelio.Paybacks.Infos.LoyaltyAudits;
 using Galmelio.Transact.Offers.Infos;
 using Galmelio.Transact.Inventory.Infos;
-using Unibase.Core.Utilities;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
 using System;
 using System.Net.Http;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using Galmelio.CRM.Data;
 
 namespace Galmelio.Paybacks.Managers
 {

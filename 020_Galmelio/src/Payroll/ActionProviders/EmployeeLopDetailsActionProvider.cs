@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
 using Galmelio.Hrms;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using Galmelio.Hrms.Payroll.Infos;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
@@ -11,6 +10,7 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Payroll.ActionProviders
 {

@@ -3,22 +3,15 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
-using Unibase.Platform.Back.Core;
-using Unibase.Platform.Back.Providers;
 using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Back;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Data;
 using Unibase.Data.Sql;
-using Unibase.Data.Objects;
 using System.Data;
-using Unibase.Platform.Core;
 using Unibase.Data.Expressions;
 using Galmelio.Hrms.Payroll.Infos;
-using Unibase.Platform.Entities;
 
 
 namespace Payroll.ActionProviders

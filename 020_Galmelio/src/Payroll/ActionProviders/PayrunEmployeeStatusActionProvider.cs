@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
 using Galmelio.Hrms.Payroll.Infos;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Payroll.ActionProviders
 {

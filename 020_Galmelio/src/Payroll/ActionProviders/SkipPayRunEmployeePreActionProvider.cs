@@ -8,12 +8,12 @@ using Unibase.Platform.Keys;
 using System.Dynamic;
 using System.Linq.Expressions;
 using System;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Apps.Infos;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Payroll.ActionProviders
 {

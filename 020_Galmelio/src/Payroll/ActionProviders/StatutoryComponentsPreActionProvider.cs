@@ -1,8 +1,6 @@
 using System;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using Unibase.Dependency;
-using Galmelio.Hrms.Actions;
-using Galmelio.HRMS.Payroll.Managers;
+using static Galmelio.Hrms.Actions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Forms.Providers;
@@ -11,6 +9,8 @@ using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Apps.Managers;
+using Galmelio.Hrms.Payroll.Managers;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Payroll.ActionProviders
 {

@@ -1,10 +1,10 @@
 using System.Threading.Tasks;
 using Galmelio.Hrms;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Templates.Providers;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Payroll.TemplateProvider
 {

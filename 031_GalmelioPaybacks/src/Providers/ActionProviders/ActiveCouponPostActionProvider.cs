@@ -1,33 +1,14 @@
-using Galmelio.CRM.Dashboards.Data;
-using Galmelio.CRM.Dashboards.Requests;
 using Galmelio.Paybacks.Enums;
-using Galmelio.Paybacks.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Dependency;
-using Unibase.Helpers.JsonHelper;
-using Unibase.Platform.Accounts.Enums;
-using Unibase.Platform.Accounts.Managers;
-using Unibase.Platform.Accounts.Requests;
 using Unibase.Platform.Apps.Enums;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Apps.ProcessRules;
-using Unibase.Platform.Apps.ViewObjects;
-using Unibase.Platform.Core.Databases.Query;
-using Unibase.Platform.Core.Enums;
-using Unibase.Platform.Core.Models;
-using Unibase.Platform.Core.Providers;
-using Unibase.Platform.Core.Settings;
 using Unibase.Platform.Data;
-using Unibase.Platform.Forms.Enums;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Security.Managers;
-using Unibase.Platform.Security.Managers.ViewManagers;
-using Unibase.Platform.Security.Requests;
 
 namespace Galmelio.Paybacks.Providers.ActionProviders
 {

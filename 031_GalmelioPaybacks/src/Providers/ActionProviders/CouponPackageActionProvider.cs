@@ -1,5 +1,4 @@
 using System;
-using Unibase.Helpers.FileHelper;
 using System.Xml;
 using System.Dynamic;
 using System.Threading.Tasks;
@@ -8,37 +7,16 @@ using System.Collections.Generic;
 using System.Data.Common;
 using Unibase.Platform.Keys;
 using Unibase.Dependency;
-using Unibase.Helpers.TypeHelper;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform.Data;
-using Unibase.Platform.Attributes;
-using Unibase.Platform.Search.Parameters;
-using Unibase.Platform.Data.Services;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Utilities;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Forms.Data;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Forms.Managers;
-using Unibase.Platform.Forms.Services;
-using Unibase.Platform.Suppliers.Managers;
-using Unibase.Platform.Apps.Requests;
-using Unibase.Platform.Localize.Utility;
-using Unibase.Platform.Apps.Constants;
 
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using System.Linq.Expressions;
-using Galmelio.Transact.Api.Data;
-using Galmelio.Transact.Api.Manager;
-using Galmelio.Transact.Api.Service;
-using Galmelio.Transact.Forms;
-using Galmelio.Transact.Api.Requests;
-using Galmelio.Transact.Items;
-using Galmelio.Transact.Utilities;
 using Galmelio.CRM;
-using Galmelio.Paybacks.Responses;
 
 namespace Galmelio.Paybacks.Providers.ActionProviders
 {

@@ -1,28 +1,12 @@
-using Galmelio.Paybacks.Providers.Services;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Unibase.Platform.Request.Service;
-using Galmelio.Paybacks.Services;
-using Unibase.Platform.DocEngine.Providers.Custom;
 using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.DocEngine.Data;
 using Unibase.Platform.Data;
-using Unibase.Platform.EntityAttributes;
-using Unibase.Platform.Entities;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Reflection;
-using Unibase.Types;
-using Unibase.Platform.Exceptions;
-using Galmelio.CRM.Providers.Services;
-using Unibase.SMS.Services;
 using System.Data.Common;
 using System.Dynamic;
-using Unibase.Helpers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Enums;
-using Unibase.Platform.Responses;
-using Utilities;
 
 namespace Galmelio.Paybacks.Providers.ActionProviders
 {

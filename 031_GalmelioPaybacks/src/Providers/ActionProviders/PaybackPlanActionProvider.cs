@@ -3,7 +3,6 @@ using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Core.Helpers;
 using Unibase.Data.Expressions;
-using Unibase.Data.Expressions.Visitors;
 using Unibase.Data.Sql;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;

@@ -1,4 +1,4 @@
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using Galmelio.Hrms.Payroll.Managers;
 using Unibase.Dependency;
 

@@ -7,7 +7,7 @@ using Unibase.Core.Helpers.AutoComplete;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 
-namespace Payroll.Managers.Interfaces
+namespace Galmelio.Hrms.Payroll.Managers.Interfaces
 {
     /// <summary>
     /// Payroll operations exposed through the platform manager contract; every member is

@@ -1,36 +1,24 @@
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using Galmelio.CRM.Contacts.Managers;
-using Galmelio.CRM.Contacts.Services;
-using Unibase.Core.Constants;
-using Unibase.Core.FullTextSearch;
 using Unibase.Core.Helpers;
 using Unibase.Data;
 using Unibase.Dependency;
-using Unibase.Helpers;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Platform.Core.Helpers;
-using Unibase.Platform.Core.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Extensions;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Forms.Services;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Dynamic;
-using Unibase.Platform.Transact.Payroll;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.Hrms.Payroll.Infos;
-using Unibase.Platform.Core.Services;
 using Unibase.Platform.Apps.Managers;
-using Galmelio.Hrms.Payroll.Services.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Galmelio.Hrms.Payroll.ActionProviders
 {

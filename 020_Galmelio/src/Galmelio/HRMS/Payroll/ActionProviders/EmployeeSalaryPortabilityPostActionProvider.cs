@@ -4,34 +4,21 @@ using System.Data;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
-using Galmelio.Hrms.Infos;
-using Galmelio.Hrms.Interfaces;
 using Galmelio.Hrms.Payroll.Entities;
-using Galmelio.Hrms.Payroll.Entities.Interfaces;
 using Galmelio.Hrms.Payroll.Infos;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
-using Galmelio.HRMS.Payroll.QueryHandlers.Interface;
-using Galmelio.HRMS.Payroll.Repository;
-using Galmelio.HRMS.Payroll.Repository.Interfaces;
-using Galmelio.Transact.Managers.Interfaces;
-using Galmelio.Transact.Queries.Interface;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms;
-using Unibase.Platform.Forms.Converters;
-using Unibase.Platform.Forms.Forms.Interfaces;
 using Unibase.Platform.Forms.Infos;
-using Unibase.Platform.Forms.Managers.Interfaces;
-using Unibase.Platform.Forms.Models;
 using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Forms.Repositories.Interfaces;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
+using Galmelio.HRMS.Infos;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Galmelio.Hrms.Payroll.ActionProviders
 {

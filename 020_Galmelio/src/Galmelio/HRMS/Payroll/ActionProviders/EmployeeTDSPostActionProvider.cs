@@ -1,5 +1,4 @@
 #nullable disable
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -11,6 +10,7 @@ using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Galmelio.Hrms.Payroll.ActionProviders
 {

@@ -1,6 +1,5 @@
 using Galmelio.Hrms;
 using Galmelio.Hrms.Payroll.Infos;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -10,13 +9,12 @@ using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Platform.Base;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects.Mvc;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Galmelio.HRMS.Payroll.ActionProviders
 {

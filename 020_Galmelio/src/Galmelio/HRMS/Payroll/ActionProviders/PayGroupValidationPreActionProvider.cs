@@ -7,21 +7,11 @@ using System.Threading.Tasks;
 using System.Dynamic;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Data;
-using Unibase.Platform.Validations;
-using Unibase.BizApps.Data.SQL;
-using Unibase.Data.Query.APIHelpers;
-using Unibase.Platform.Queue;
-using Unibase.Platform.Queue.Objects;
 
 using Newtonsoft.Json;
 
-using Unibase.Data.SQL;
-using Unibase.Platform.BizApps.Objects;
-using Unibase.Platform.Queue.Core;
-using MongoDB.Driver;
 using Unibase.Platform.Keys;
 using Galmelio.Hrms;
 namespace Galmelio.HRMS.Payroll.ActionProviders

@@ -1,10 +1,8 @@
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Dynamic;
 using System.Threading.Tasks;
-using Unibase.Core.Extensions;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
@@ -15,6 +13,7 @@ using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Galmelio.Hrms.Payroll.ActionProviders
 {

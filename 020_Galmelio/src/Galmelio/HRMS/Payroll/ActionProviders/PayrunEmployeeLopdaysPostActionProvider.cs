@@ -3,15 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Galmelio.Hrms;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Requests;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Galmelio.HRMS.Payroll.ActionProviders
 {

@@ -12,7 +12,6 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Series.Requests;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using Unibase.Platform.Apps.Enums;
 using System.Data;
 using Unibase.Data.Sql;
@@ -22,6 +21,7 @@ using Galmelio.Hrms;
 using Galmelio.Hrms.Payroll.Infos;
 using Unibase.Platform.Series.Managers;
 using Galmelio.HRMS.Managers;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Galmelio.HRMS.Payroll.ActionProviders
 {

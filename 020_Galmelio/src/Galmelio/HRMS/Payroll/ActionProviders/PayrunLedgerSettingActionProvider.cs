@@ -1,6 +1,5 @@
 using Galmelio.Hrms;
 using Galmelio.Hrms.Payroll.Infos;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -15,6 +14,7 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Series.Requests;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Galmelio.HRMS.Payroll.ActionProviders
 {

@@ -1,5 +1,4 @@
 using Galmelio.Hrms;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -12,6 +11,7 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Series.Requests;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Galmelio.HRMS.Payroll.ActionProviders
 {

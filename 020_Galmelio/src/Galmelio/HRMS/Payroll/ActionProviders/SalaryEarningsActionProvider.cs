@@ -11,7 +11,6 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Projects.Payroll;
 
 namespace Galmelio.Hrms.Payroll.ActionProviders
 {

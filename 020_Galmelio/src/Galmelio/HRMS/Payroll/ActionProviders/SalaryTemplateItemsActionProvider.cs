@@ -1,6 +1,6 @@
 using Galmelio.Hrms.Payroll.Enums;
 using Galmelio.Hrms.Payroll.Infos;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using Galmelio.Hrms.Payroll.Requests;
 using Unibase.Core.Helpers;
 using Unibase.Data;

@@ -1,4 +1,3 @@
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using Galmelio.Hrms.Payroll.Infos;
 using Galmelio.Hrms.Payroll.Requests;
 using Unibase.Core.Helpers;
@@ -6,11 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
-using Unibase.Data.Attributes;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Data.Utility;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Infos;
@@ -20,6 +17,7 @@ using Unibase.Platform.Forms.Requests;
 using static Unibase.Platform.Managers.BaseManager;
 using Request = Unibase.Platform.Data.Request;
 using System.Linq;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 
 namespace Galmelio.Hrms.Payroll.ActionProviders

@@ -7,8 +7,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
-using Galmelio.Hrms.Helpers;
-using Unibase.Helpers.JsonHelper;
 using System.Text.Json;
 using Unibase.Data;
 using Unibase.Platform.Constants;

@@ -1,8 +1,5 @@
-using Galmelio.Hrms.Constants;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
-using Unibase.Platform.Actions.Providers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
@@ -14,6 +11,7 @@ using System.Dynamic;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Galmelio.Hrms.Payroll.ActionProviders
 {

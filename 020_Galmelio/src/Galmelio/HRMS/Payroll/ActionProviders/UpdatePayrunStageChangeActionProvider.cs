@@ -9,8 +9,6 @@ using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Apps.Requests;
-using Unibase.Platform.Contacts.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
@@ -22,23 +20,17 @@ using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Keys;
 using Galmelio.HRMS.Payroll;
 using Newtonsoft.Json.Linq;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
 using Unibase.Dependency;
 using System.Data;
-using Unibase.Platform.Apps.Entities;
-using Unibase.Platform.Contacts.Requests;
-using Unibase.Platform.Files.Managers;
 using Galmelio.Transact.Accounting.Requests;
 using System.Collections.Concurrent;
-using Unibase.Web.Domain;
 using Galmelio.Transact.Accounting.Managers;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
 using Galmelio.Transact;
-using Unibase.Platform.ManagerReferences;
 using Galmelio.Transact.Accounting.Entities;
 using System.Text.Json;
-using Unibase.Platform.Setups.Infos;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Galmelio.Hrms.Payroll.ActionProviders
 {

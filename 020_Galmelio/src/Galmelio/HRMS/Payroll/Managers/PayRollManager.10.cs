@@ -3,8 +3,8 @@ namespace Galmelio.Hrms.Payroll.Managers
     using Galmelio.Hrms.Payroll.Entities;
     using Galmelio.Hrms.Payroll.Helpers;
     using Galmelio.HRMS.Payroll.Infos;
-    using Galmelio.HRMS.Payroll.Managers.Interfaces;
-    using Galmelio.HRMS.Payroll.Requests;
+    using Galmelio.Hrms.Payroll.Managers.Interfaces;
+    using Galmelio.Hrms.Payroll.Requests;
     using Galmelio.Transact.Accounting.Entities;
     using Galmelio.Transact.Accounting.Infos;
     using Galmelio.Transact.Accounting.Managers;

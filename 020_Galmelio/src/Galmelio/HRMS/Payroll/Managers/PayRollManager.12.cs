@@ -1,4 +1,4 @@
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using Unibase.Platform.Managers;
 
 namespace Galmelio.Hrms.Payroll.Managers

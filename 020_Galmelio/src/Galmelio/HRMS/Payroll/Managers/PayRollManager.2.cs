@@ -1,5 +1,5 @@
 using Galmelio.Hrms.Payroll.Infos;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using Galmelio.HRMS.Managers;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using Galmelio.Hrms.Payroll.Infos;
 using Galmelio.Hrms.Payroll.Infos.TDS;
 using Galmelio.HRMS.Payroll.Infos;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using Unibase.Base.Cache;
 using Unibase.Data.Dynamic;
 using Unibase.Data.Enums;

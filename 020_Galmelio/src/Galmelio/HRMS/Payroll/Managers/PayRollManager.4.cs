@@ -3,7 +3,7 @@ using Galmelio.Hrms.Payroll.Infos;
 using Galmelio.HRMS.Payroll.Infos.Excels;
 using Galmelio.HRMS.Payroll.Infos.Filters;
 using Galmelio.HRMS.Payroll.Managers.Delegates;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using MongoDB.Bson;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,6 +1,6 @@
 using Galmelio.Hrms.Payroll.Enums;
 using Galmelio.Hrms.Payroll.Infos;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using Galmelio.Hrms.Payroll.Requests;
 using Galmelio.Transact.Managers.Interfaces;
 using MongoDB.Driver;

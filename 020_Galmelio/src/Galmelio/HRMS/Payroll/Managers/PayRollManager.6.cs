@@ -8,7 +8,7 @@ using Galmelio.Hrms.Payroll.Infos;
 using Galmelio.Hrms.Payroll.Infos.PayrollProcess;
 using Galmelio.Hrms.Payroll.Requests;
 using Galmelio.Hrms.Payroll.Responses;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using Unibase.Core.Exceptions;
 using Unibase.Core.Extensions;
 using Unibase.Data.Expressions;

@@ -14,7 +14,7 @@ using Unibase.Dependency;
 using Unibase.Platform.DataSources.Attributes;
 
 using Galmelio.Hrms.Payroll.Infos;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 
 namespace Galmelio.Hrms.Payroll.Managers
 {

@@ -21,7 +21,7 @@ namespace Galmelio.Hrms.Payroll.Managers
     using Galmelio.HRMS.Infos;
     using Galmelio.HRMS.Managers;
     using Galmelio.Hrms.Payroll.Infos;
-    using Galmelio.HRMS.Payroll.Managers.Interfaces;
+    using Galmelio.Hrms.Payroll.Managers.Interfaces;
     using Unibase.Configurations;
     using Unibase.Core.Helpers;
     using Unibase.Data;

@@ -1,4 +1,4 @@
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using Galmelio.HRMS.Payroll.Managers.Requests;
 using Galmelio.Transact.Accounting.Entities;
 using Galmelio.Transact.Accounting.Infos;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Galmelio.HRMS.Managers;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using Galmelio.Hrms.Payroll.Entities;
 using Galmelio.Hrms.Payroll.Infos;
 using Unibase.Dependency;

@@ -1,5 +1,5 @@
 using Galmelio.Hrms.Payroll.Infos;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;

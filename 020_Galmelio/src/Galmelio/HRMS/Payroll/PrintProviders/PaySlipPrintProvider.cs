@@ -1,4 +1,4 @@
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using System.Threading.Tasks;
 using Unibase.Dependency;
 using Unibase.Platform.Data;

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Galmelio.TM.Targets.Infos;
+using Unibase.Platform.Data;
+using Unibase.Platform.Managers;
+
+namespace Galmelio.TM.Targets.Managers
+{
+    /// <summary>The target manager as the providers reach it through the container.</summary>
+    public interface ITargetManager : IManager
+    {
+        Task<SelectResponse<List<BreakupTenuresDates>>> GetBreakupDatesAsync(SelectRequest srequest, string FromDate, string ToDate, long TargetDefinitionId, string BreakupTenureId);
+    }
+}
