@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Galmelio.CRM.Contacts.Infos;
+using Galmelio.CRM.Places.Infos;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Integrations.Tally.Infos
 {
