@@ -18,6 +18,8 @@ namespace Unibase.Platform.Data
         public string LgId { get; set; }
 
         public string SessionId { get; set; }
+        /// <summary>The device the user signed in from (written with the rows the user saves).</summary>
+        public string DeviceId { get; set; }
         public bool IsAdmin { get; set; }
         public bool SecDataEnabled { get; set; }
         public bool IsRestrictedUser { get; set; }

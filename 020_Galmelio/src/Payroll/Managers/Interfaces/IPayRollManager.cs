@@ -97,5 +97,28 @@ namespace Galmelio.Hrms.Payroll.Managers.Interfaces
 		/// id.
 		/// </summary>
 		Task<SelectResponse<PayRunEmployee>> GetPayrunEmployeeByPayrunIdAsync(SelectRequest request, long payrunid);
-	}
+	
+        // Members the providers call (written in PayRollManager).
+        Task<SelectResponse<TdsRegime>> CalculateTDSAsync(SelectRequest sRequest, long EmployeeId, bool IsNewTaxRegime, decimal AnnualCTC);
+        Task<ActionResponse<List<PayRunEmployeeSalaryComponents>>> CaluclateEmpSalaryComponentsAsync(ActionRequest aRequest,long PayrunEmployeeId);
+        Task<ActionResponse> DeleteEmployeeSalaryDetailsByIDAsync(ActionRequest request, long employeesalarydetailid, long employeeId);
+        Task<ActionResponse> DeletePayRunEmployeeByIDAsync(ActionRequest request, long payRunId, long employeeId);
+        Task<SelectResponse<List<string>>> GetAllEmployeeCountByPayrunIdAsync(SelectRequest srequest, long payrunid);
+        Task<SelectResponse<List<SalaryComponents>>> GetCtcCalculateAsync(SelectRequest sRequest, decimal Ctc, List<SalaryComponents> salaryTemplates);
+        Task<SelectResponse<List<string>>> GetEmployeeCountByPayrunIdOnStatusIdAsync(SelectRequest srequest, long payrunid);
+        Task<SelectResponse<List<EmployeeSalaryComponents>>> GetEmployeeSalaryComponentDetailsByEmployeeIdAsync(SelectRequest Srequest, long EmployeeId);
+        Task<SelectResponse<List<EmployeeSalaryDetails>>> GetEmployeeSalaryListAsync(SelectRequest srequest);
+        Task<SelectResponse<List<PayRunEmployeeSalaryComponents>>> GetEmployeeTerminateSalaryComponentsAsync(SelectRequest srequest, long payrunemployeeid);
+        Task<SelectResponse<List<PayRun>>> GetPayRunDetailsAsync(SelectRequest srequest);
+        Task<SelectResponse<List<PayRunEmployeeSalaryComponents>>> GetPayRunEmployeeSalaryComponentsAsync(SelectRequest srequest, long PayRunEmployeeId);
+        Task<SelectResponse<Unibase.Platform.Templates.Infos.PrintTemplate>> GetPaySlipHtmlAsync(SelectRequest srequest, long payrunEmployeeId);
+        Task<SelectResponse<PayRunEmployee>> GetPayrunEmployeeByEmployeeIdAsync(SelectRequest srequest, long EmployeeId);
+        Task<SelectResponse<List<SalaryComponents>>> GetSalaryComponentsAsync(SelectRequest srequest);
+        Task<SelectResponse<List<SalaryTemplate>>> GetSalaryTemplateByIdAsync(SelectRequest srequest, long TemplateId);
+        Task<SelectResponse<List<SalaryTemplateItems>>> GetSalaryTemplateItemsByTemplateIdAsync(SelectRequest srequest, long TemplateId);
+        Task<SelectResponse<StatutoryComponents>> GetStatutoryTypeNameAsync(SelectRequest srequest, long SettingId);
+        Task<ActionResponse<LedgerAccoutSetting>> LedgerAccountPayRunAsync(ActionRequest aRequest, long PayRunId);
+        Task<ActionResponse> RefreshTerminatePayRunAsync(ActionRequest aRequest, long PayRunId, long EmployeeId);
+        Task<ActionResponse> ResetPayRunAsync(ActionRequest aRequest, long PayRunId);
+    }
 }

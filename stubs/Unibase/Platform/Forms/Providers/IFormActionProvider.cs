@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
-using System.Reflection;
 using System.Threading.Tasks;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Requests;
@@ -18,13 +17,9 @@ namespace Unibase.Platform.Forms.Providers
 
         Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {
-            var execute = GetType().GetMethod("Execute", new[] { typeof(ActionRequest), typeof(object), typeof(ExpandoObject), typeof(List<DocParameter>), typeof(long).MakeByRefType() });
-            if (execute == null) throw new NotImplementedException(GetType().FullName + ".ExecuteAsync");
-            var args = new object[] { request, providerObject.IdValue, providerObject.RequestObject, providerObject.DocParametersList, providerObject.DefaultPKValue };
-            ActionResponse<ExpandoObject> result;
-            try { result = (ActionResponse<ExpandoObject>)execute.Invoke(this, args); }
-            catch (TargetInvocationException ex) when (ex.InnerException != null) { throw ex.InnerException; }
-            providerObject.DefaultPKValue = (long)args[4];
+            long defaultPKValue = providerObject.DefaultPKValue;
+            var result = Execute(request, providerObject.IdValue, providerObject.RequestObject, providerObject.DocParametersList, ref defaultPKValue);
+            providerObject.DefaultPKValue = defaultPKValue;
             return Task.FromResult(new ActionResponse<FormActionResponse>
             {
                 Status = result.Status,
@@ -34,5 +29,9 @@ namespace Unibase.Platform.Forms.Providers
                 Result = new FormActionResponse { Obj = result.Result, PkValue = providerObject.DefaultPKValue }
             });
         }
+
+        /// <summary>The older, synchronous form (a provider gives it publicly or as IFormActionProvider.Execute).</summary>
+        ActionResponse<ExpandoObject> Execute(ActionRequest request, object IdValue, ExpandoObject obj, List<DocParameter> docParametersList, ref long defaultPKValue) =>
+            throw new NotImplementedException(GetType().FullName + ".ExecuteAsync");
     }
 }

@@ -30,6 +30,7 @@ namespace Galmelio.Hrms.Payroll.Entities
         /// </summary>
         public decimal AmountMonthly { get; set; }
         public decimal AmountAnnually { get; set; }
+        public string deviceid { get; set; }
         public string __PkColumn => "EmployeeSalaryComponentId";
         public long __Id { get; set; }
         public string __TableName => "galmeliopayroll_employeesalarycomponents";

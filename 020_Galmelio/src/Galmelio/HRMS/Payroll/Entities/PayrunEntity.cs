@@ -28,6 +28,7 @@ namespace Galmelio.HRMS.Payroll.Entities
         public DateTime PaymentDate { get; set; }
         public long SeriesId { get; set; }
         public string Code { get; set; }
+        public string deviceid { get; set; }
         public string __PkColumn => "payrunid";
         public string __TableName => "galmeliopayroll_payrun";
         public override bool __IsIdentity => true;

@@ -4,7 +4,7 @@ using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 
-namespace Galmelio.HRMS.Payroll.Infos
+namespace Galmelio.Hrms.Payroll.Infos
 {
 	/// <summary>
 	/// Read model that joins salary components to the amounts paid per pay run employee and to

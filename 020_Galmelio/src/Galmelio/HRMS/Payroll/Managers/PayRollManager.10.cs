@@ -2,7 +2,7 @@ namespace Galmelio.Hrms.Payroll.Managers
 {
     using Galmelio.Hrms.Payroll.Entities;
     using Galmelio.Hrms.Payroll.Helpers;
-    using Galmelio.HRMS.Payroll.Infos;
+    using Galmelio.Hrms.Payroll.Infos;
     using Galmelio.Hrms.Payroll.Managers.Interfaces;
     using Galmelio.Hrms.Payroll.Requests;
     using Galmelio.Transact.Accounting.Entities;

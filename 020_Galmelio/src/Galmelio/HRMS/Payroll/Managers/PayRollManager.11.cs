@@ -6,7 +6,7 @@ using Galmelio.HRMS.Employees.Managers;
 using Galmelio.HRMS.Infos;
 using Galmelio.HRMS.Payroll.DataAccess;
 using Galmelio.HRMS.Payroll.DataAccess.Interfaces;
-using Galmelio.HRMS.Payroll.Infos;
+using Galmelio.Hrms.Payroll.Infos;
 using Galmelio.HRMS.Payroll.Libraries;
 using Galmelio.HRMS.Payroll.Libraries.Interfaces;
 using Galmelio.Hrms.Payroll.Managers.Interfaces;

@@ -1,6 +1,6 @@
 using Galmelio.Hrms.Payroll.Infos;
 using Galmelio.Hrms.Payroll.Infos.TDS;
-using Galmelio.HRMS.Payroll.Infos;
+using Galmelio.Hrms.Payroll.Infos;
 using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using Unibase.Base.Cache;
 using Unibase.Data.Dynamic;

@@ -31,7 +31,7 @@ using MongoDB.Driver;
 using Galmelio.HRMS.Performance_Appraisals.Managers.Interfaces;
 using Galmelio.HRMS.Masters.Managers.Interfaces;
 using Galmelio.Hrms.Payroll.Managers.Interfaces;
-using Galmelio.HRMS.Payroll.Infos;
+using Galmelio.Hrms.Payroll.Infos;
 
 namespace Galmelio.Hrms.Payroll.Managers
 {

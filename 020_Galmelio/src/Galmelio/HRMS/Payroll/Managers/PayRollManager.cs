@@ -8,7 +8,7 @@ using Unibase.Platform.Objects;
 using Unibase.Core.Helpers.Utils;
 using Unibase.Core.Helpers.AutoComplete;
 using Unibase.Data;
-using Galmelio.HRMS.Payroll.Infos;
+using Galmelio.Hrms.Payroll.Infos;
 using Galmelio.Hrms.Payroll.Infos.Filters;
 using System.Data.Common;
 using Galmelio.CRM.Enum;

@@ -1,0 +1,15 @@
+namespace Unibase.Platform.Forms.Providers
+{
+    /// <summary>Stand-in (Unibase platform): the kind of an action provider, as its int ActionType: 1 runs before
+    /// the save, 2 after it; the other kinds are run on their own.</summary>
+    public enum FormActionTypes
+    {
+        PreAction = 1,
+        Post = 2,
+        AddEdit = 3,
+        Custom = 4,
+        DocPropertyChanged = 5,
+        FormAction = 6,
+        SaveAction = 7,
+    }
+}
