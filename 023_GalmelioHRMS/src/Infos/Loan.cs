@@ -40,6 +40,7 @@ namespace Galmelio.HRMS.Infos
         public int LoanTypeId { get; set; }
         public decimal Perquisiterate { get; set; }
         public long InstalledAppId { get; set; }
+        public long StageId { get; set; }
         public string Reason { get; set; }
         public string Code { get; set; }
         public DateTime DisbursementDate { get; set; }

@@ -15,6 +15,7 @@ using Unibase.Core.Helpers;
 using Unibase.Dependency;
 using static Galmelio.HRMS.Resources;
 using Unibase.Platform.Common.Managers;
+using Unibase.Platform.Apps.Requests;
 
 namespace Galmelio.HRMS.Managers
 {

@@ -14,6 +14,7 @@ using Unibase.Core.Helpers;
 using Galmelio.HRMS.Leaves.Requests;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Forms.Managers;
+using Unibase.Platform.Apps.Requests;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

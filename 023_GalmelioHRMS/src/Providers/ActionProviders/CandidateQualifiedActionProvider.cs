@@ -20,6 +20,7 @@ using Newtonsoft.Json;
 using Unibase.Platform.Helpers;
 using PlatformData = Unibase.Platform.Data;
 using Unibase.Platform.Forms.Requests;
+using CommonHelpers = Unibase.Platform.Helpers;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

@@ -13,6 +13,7 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
+using Unibase.Platform.Apps.Requests;
 
 namespace Galmelio.HRMS.Providers.ActionProviders
 {

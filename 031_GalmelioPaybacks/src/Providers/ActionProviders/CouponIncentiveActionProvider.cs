@@ -12,6 +12,7 @@ using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Forms.Managers;
+using Unibase.Platform.Apps.Requests;
 
 namespace Galmelio.Paybacks.Providers.ActionProviders
 {

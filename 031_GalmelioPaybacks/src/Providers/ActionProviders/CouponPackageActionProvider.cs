@@ -17,6 +17,7 @@ using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using System.Linq.Expressions;
 using Galmelio.CRM;
+using Unibase.Platform.Apps.Requests;
 
 namespace Galmelio.Paybacks.Providers.ActionProviders
 {

@@ -74,7 +74,7 @@ namespace Unibase.Platform.Managers
             Db.TableAsync(request.Connection, select.ToString(), select.GetParameters().Concat(parameters ?? new List<Parameter>()));
 
         /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none).</summary>
-        public async Task<SelectResponse<Json>> GetJsonAsync(SelectRequest request, string name, SelectOptions options)
+        public async Task<SelectResponse<Json>> GetJsonAsync(SelectRequest request, string name = null, SelectOptions options = null)
         {
             var dt = await Db.TableAsync(request.Connection, options.Query, options.Parameters);
             return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };

@@ -18,6 +18,7 @@ using static Unibase.Platform.Managers.BaseManager;
 using Request = Unibase.Platform.Data.Request;
 using System.Linq;
 using Galmelio.Hrms.Payroll.Managers.Interfaces;
+using Unibase.Data.Attributes;
 
 
 namespace Galmelio.Hrms.Payroll.ActionProviders

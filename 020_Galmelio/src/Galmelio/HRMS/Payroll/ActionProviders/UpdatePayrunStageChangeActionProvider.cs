@@ -31,6 +31,7 @@ using Galmelio.Transact;
 using Galmelio.Transact.Accounting.Entities;
 using System.Text.Json;
 using Galmelio.Hrms.Payroll.Managers.Interfaces;
+using Unibase.Platform.Apps.Requests;
 
 namespace Galmelio.Hrms.Payroll.ActionProviders
 {

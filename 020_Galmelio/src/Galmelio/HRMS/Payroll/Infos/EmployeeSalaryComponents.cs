@@ -2,6 +2,7 @@ using System;
 using Unibase.Data.Sql;
 using Unibase.Data.Sorting;
 using Unibase.Platform.Data;
+using Galmelio.Transact.Accounting;
 
 namespace Galmelio.Hrms.Payroll.Infos
 {
