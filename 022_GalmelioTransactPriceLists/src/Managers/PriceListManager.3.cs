@@ -3,18 +3,11 @@ using Galmelio.Transact.Inventory.Enums;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Invoices.Infos;
-using Galmelio.Transact.Invoices.Stores;
 using Galmelio.Transact.Orders.Enums;
 using Galmelio.Transact.Orders.Managers;
 using Galmelio.Transact.PriceLists;
-using Galmelio.Transact.PriceLists.Exceptions;
 using Galmelio.Transact.PriceLists.Infos;
 using Galmelio.Transact.PriceLists.Managers;
-using Galmelio.Transact.PriceValues.Managers;
-using Galmelio.Transact.Reports.Services;
-using Galmelio.Transact.Reports.Services.TaxInfo;
-using Galmelio.Transact.Services;
-using Galmelio.Transact.Shipments.Infos;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -315,9 +308,9 @@ namespace Galmelio.Transact.PriceLists.Managers
                 // any other value falls back to whole packs.
                 decimal Qty = setting switch
                 {
-                    InventoryApplyType.Pack => Packs,
+                    InventoryApplyType.Packs => Packs,
                     InventoryApplyType.Pieces => Pieces,
-                    InventoryApplyType.Both or InventoryApplyType.UOM => MrpQty,
+                    InventoryApplyType.PacksAndPieces or InventoryApplyType.Quantity => MrpQty,
                     _ => Packs,
                 };
                 var info = new Batch()

@@ -7,21 +7,14 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Galmelio.Transact.Providers;
-using Galmelio.Transact.Configuration;
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Enums;
-using Unibase.Platform.Exceptions;
 using Unibase.Data.Expressions;
-using Unibase.Data.Keys;
 using Galmelio.Transact.PriceLists;
 using Galmelio.Transact.PriceLists.Infos;
-using Galmelio.Transact.PriceLists.Exceptions;
-using Galmelio.Transact.PriceLists.Resources;
 using Unibase.Core.Helpers;
-using Unibase.Helpers.ExcelHelper;
 using Galmelio.Transact.Inventory.Infos;
-using bl = Galmelio.Transact.Core;
 using Unibase.Data.Sorting;
 using System.Web;
 
@@ -324,7 +317,7 @@ namespace Galmelio.Transact.PriceLists.Managers
         public async Task<SelectResponse<List<Item>>> GetItemsByLobAsync(SelectRequest request, long LobId)
         {
             Exp exp = request.Filter();
-            exp &= Exp.Eq(Item.Property.LOBId.ToString(), LobId);
+            exp &= Exp.Eq(Item.Property.LobId.ToString(), LobId);
             request.Filter(exp);
             var objlist = await GetListAsync<Item>(request);
             return objlist;
