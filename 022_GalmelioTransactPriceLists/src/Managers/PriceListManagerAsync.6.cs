@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
-using Galmelio.Transact.Imports.Managers;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.PriceLists.Infos;
@@ -13,20 +12,15 @@ using Galmelio.Transact.PriceLists.Requests;
 using Galmelio.Transact.Providers;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
-using Unibase.Helpers.ExcelHelper;
-using Unibase.Helpers.JsonHelper;
-using Unibase.Platform.AppKeys.Infos;
-using Unibase.Platform.AppKeys.Managers;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.DataSources.Managers;
-using Unibase.Platform.DataSources.Requests;
-using Unibase.Platform.Interfaces;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Managers;
 
+using Unibase.Platform.AppKeys.Managers;
+using Unibase.Platform.DataSources.Managers;
+using Unibase.Platform.DataSources.Requests;
 namespace Galmelio.Transact.PriceLists.Managers
 {
     internal partial class PriceListManager : BaseManager, IPriceListManager
@@ -38,7 +32,7 @@ namespace Galmelio.Transact.PriceLists.Managers
         /// <summary>
         /// Implements ImportAppDataAsync
         /// </summary>
-        async Task<ActionResponse<List<string>>> PriceLists.Managers.IPriceListManager.ImportAppDataAsync(RequestBase request, DataTable dt)
+        public async Task<ActionResponse<List<string>>> ImportAppDataAsync(ActionRequest request, DataTable dt, string DataApiLogId)
         {
             // Built once, before any row transaction begins, so it carries the request's
             // transaction as it stands at that point; it is only used to load the price codes a
@@ -104,8 +98,8 @@ namespace Galmelio.Transact.PriceLists.Managers
                         // the cell text first.
                         if (String.IsNullOrEmpty(Convert.ToString(itemId)))
                         {
-                            itemName = dt.Rows[rowNo][PriceListProvider.Property.Sku.ToString()];
-                            filter &= Exp.Eq(Item.Property.Sku.ToString(), dt.Rows[rowNo][PriceListProvider.Property.Sku.ToString()].ToString().Trim());
+                            itemName = dt.Rows[rowNo][PriceListProvider.Property.ItemSku.ToString()];
+                            filter &= Exp.Eq(Item.Property.SKU.ToString(), dt.Rows[rowNo][PriceListProvider.Property.ItemSku.ToString()].ToString().Trim());
                         }
                         else
                         {
@@ -295,7 +289,7 @@ namespace Galmelio.Transact.PriceLists.Managers
 
                         var priceListData = new Requests.PriceList
                         {
-                            PriceListDate = Convert.ToDateTime(dt.Rows[rowNo][PriceListProvider.Property.Date.ToString()]),
+                            PriceListDate = Convert.ToDateTime(dt.Rows[rowNo][PriceListProvider.Property.PriceListDate.ToString()]),
                             PriceListName = dt.Rows[rowNo][PriceListProvider.Property.PriceListName.ToString()] as string,
                             LobId = item.LobId,
                             AveragePrice = 0,

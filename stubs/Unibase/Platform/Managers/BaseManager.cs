@@ -21,6 +21,9 @@ namespace Unibase.Platform.Managers
 
         /// <summary>The error code of a failure in a manager's method: its class and method.</summary>
         public string GetErrorCodeAsync(string className, string methodName, string message) => className + "." + methodName;
+        /// <summary>A finished task, for methods that must stay asynchronous with nothing to wait for.</summary>
+        public System.Threading.Tasks.Task DoNothingAsync() => System.Threading.Tasks.Task.CompletedTask;
+
         protected T Resolve<T>() => Unibase.Dependency.DependencyConfig.Resolve<T>();
 
         public ConnectionInfo GetConnectionAsync(BaseRequest request) => request.Connection;
@@ -65,6 +68,9 @@ namespace Unibase.Platform.Managers
         public DataTable GetDataTable(BaseRequest request, Select select, List<Parameter> parameters = null) =>
             GetDataTableAsync(request, select, parameters).GetAwaiter().GetResult();
 
+        public Task<DataTable> GetDataTableAsync(Select select, BaseRequest request, List<Parameter> parameters = null) =>
+            GetDataTableAsync(request, select, parameters);
+
         /// <summary>The older, blocking forms of the reads.</summary>
         public DataTable GetDataTable(BaseRequest request, string sql, List<Parameter> parameters = null) => GetDataTableAsync(request, sql, parameters).GetAwaiter().GetResult();
         public Task<DataTable> GetDataTableAsync(BaseRequest request, string sql, List<Parameter> parameters = null) =>
@@ -74,7 +80,7 @@ namespace Unibase.Platform.Managers
             Db.TableAsync(request.Connection, select.ToString(), select.GetParameters().Concat(parameters ?? new List<Parameter>()));
 
         /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none).</summary>
-        public async Task<SelectResponse<Json>> GetJsonAsync(SelectRequest request, string name, SelectOptions options)
+        public async Task<SelectResponse<Json>> GetJsonAsync(SelectRequest request, string name = null, SelectOptions options = null)
         {
             var dt = await Db.TableAsync(request.Connection, options.Query, options.Parameters);
             return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };

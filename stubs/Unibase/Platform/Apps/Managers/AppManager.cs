@@ -30,5 +30,11 @@ namespace Unibase.Platform.Apps.Managers
             srequest.Filter(Exp.Eq("tenantid", request.Identity.TenantId));
             return GetListAsync<InstalledApp>(srequest);
         }
+        public Task<SelectResponse<InstalledApp>> GetInstalledAppByAppTitleAsync(SelectRequest request, string appTitle)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("apptitle", appTitle));
+            return GetSingleAsync<InstalledApp>(srequest);
+        }
     }
 }

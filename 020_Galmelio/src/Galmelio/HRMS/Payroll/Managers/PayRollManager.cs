@@ -1,5 +1,5 @@
 using Galmelio.Hrms.Payroll.Infos;
-using Galmelio.HRMS.Payroll.Managers.Interfaces;
+using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
@@ -8,7 +8,7 @@ using Unibase.Platform.Objects;
 using Unibase.Core.Helpers.Utils;
 using Unibase.Core.Helpers.AutoComplete;
 using Unibase.Data;
-using Galmelio.HRMS.Payroll.Infos;
+using Galmelio.Hrms.Payroll.Infos;
 using Galmelio.Hrms.Payroll.Infos.Filters;
 using System.Data.Common;
 using Galmelio.CRM.Enum;
