@@ -22,3 +22,83 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_visitoremails (
     visitoremailid bigserial PRIMARY KEY, visitorid bigint, emailid varchar(200), tenantid bigint, statusid int DEFAULT 1);
 ALTER TABLE unibase_followers ADD COLUMN IF NOT EXISTS installedappid bigint;
 ALTER TABLE unibase_followers ADD COLUMN IF NOT EXISTS ismanager boolean DEFAULT false;
+-- The contact (Contact, Employee Infos) and the tables its reads join, for sign-in (CrmStartupProvider).
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS accountid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS aliasname varchar(200);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS cin varchar(50);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS contacttypeid int;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS dateformatid int;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS deactivatedby bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS deactivateddate timestamp;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS decideddate timestamp;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS deciderid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS defaultaddressid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS defaultbranchid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS defaultemailid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS defaultloginemail bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS defaultloginphonenumber bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS defaultnumberid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS defaulttenantid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS defaulturlid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS deviceid varchar(100);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS dob timestamp;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS galmelioid varchar(50);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS globalcin varchar(50);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS installedappid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS ipaddress varchar(50);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS isemployee boolean DEFAULT false;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS joindate timestamp;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS languageid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS latid varchar(50);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS legalname varchar(200);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS lngid varchar(50);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS multinames varchar(500);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS notes text;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS numberbox varchar(50);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS ownerid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS photourl varchar(500);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS reasonid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS refcontactid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS remoteid varchar(100);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS requesterid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS sourceid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS stageupdateddate timestamp;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS timeformatid int;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS timezoneoffset int;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS titleid int;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS userid bigint;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS genderid int;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS maritalstatusid int;
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS roundoff int;
+CREATE TABLE IF NOT EXISTS galmeliocrm_orgcontacts (
+    orgcontactid bigint PRIMARY KEY, orgid bigint, orggroupid bigint, designationid bigint, stageid bigint, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_organizations (
+    organizationid bigint PRIMARY KEY, organizationtypeid int, organizationgroupid bigint, defaultorgcontactid bigint, installedappid bigint, stageid bigint,
+    assaignedtenantid bigint, cityparentid bigint, remoteid varchar(100), cin varchar(50),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_contacttitles (contacttitleid bigserial PRIMARY KEY, titlename varchar(50));
+CREATE TABLE IF NOT EXISTS galmeliocrm_contactemails (
+    contactemailid bigserial PRIMARY KEY, contactid bigint, emailaddress varchar(200), tenantid bigint, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_contactnumbers (
+    contactnumberid bigserial PRIMARY KEY, contactid bigint, phonenumber varchar(20), phonetypeid int, isverified boolean DEFAULT false, tenantid bigint, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_designations (
+    designationid bigserial PRIMARY KEY, designationname varchar(100), appliedtypeid int, tenantid bigint, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibasecmn_users (
+    userid bigint PRIMARY KEY, username varchar(200), unibaseid varchar(50), emailaddress varchar(200), phonenumber varchar(20), cin varchar(50),
+    defaulttenantid bigint, defaultpartitionid bigint, isrestricteduser boolean DEFAULT false, loginenabled boolean DEFAULT true, islocked boolean DEFAULT false,
+    themeid bigint, displaymodeid bigint, photourl varchar(500),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibasecmn_userroles (
+    userroleid bigserial PRIMARY KEY, userid bigint, roleid bigint, createddate timestamp, lastupdateddate timestamp, tenantid bigint, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibasecmn_userlogins (userloginid bigserial PRIMARY KEY, userid bigint, createddate timestamp, tenantid bigint, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibasethemes_themes (themeid bigserial PRIMARY KEY, layoutid bigint, detailsviewid bigint, backgroundimageid bigint);
+CREATE TABLE IF NOT EXISTS unibasethemes_displaymodes (
+    displaymodeid bigserial PRIMARY KEY, paletteid bigint, primarycolor varchar(20), secondarycolor varchar(20), highlightcolor varchar(20), highlighttextcolor varchar(20),
+    primarytextcolor varchar(20), secondarytextcolor varchar(20), transparentprimarycolor varchar(20));
+CREATE TABLE IF NOT EXISTS unibasethemes_layouts (layoutid bigserial PRIMARY KEY, layoutname varchar(100), layoutindex numeric DEFAULT 0, isstructenable boolean DEFAULT false);
+CREATE TABLE IF NOT EXISTS unibasethemes_detailsviews (detailsviewid bigserial PRIMARY KEY, detailsviewindex numeric DEFAULT 0);
+CREATE TABLE IF NOT EXISTS unibasethemes_backgroundimages (backgroundimageid bigserial PRIMARY KEY, thumbnail varchar(500));
+CREATE TABLE IF NOT EXISTS unibasethemes_navigations (navigationid bigserial PRIMARY KEY, companyid bigint);
+ALTER TABLE unibase_stages ADD COLUMN IF NOT EXISTS colorcode varchar(20);
+ALTER TABLE unibase_stages ADD COLUMN IF NOT EXISTS shortcode varchar(20);

@@ -16,6 +16,8 @@ namespace Galmelio.Tests.CRM
 
         private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
 
+        private static long NewPerson() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+
         private static Task<long> NewLobAsync(string name, int active) =>
             Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values (@n, 'L', @a, 1, 1) returning lobid", ("n", name), ("a", active));
 
@@ -47,7 +49,7 @@ namespace Galmelio.Tests.CRM
         private static async Task<string> NewVisitorAsync(int refStatus, string name)
         {
             var code = Guid.NewGuid().ToString("N").Substring(0, 10);
-            var host = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Host', 1, 1) returning contactid");
+            var host = await Id("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Host', 1, 1) returning contactid", ("c", NewPerson()));
             await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, lastname, tenantid) values (@e, 'Host', 'One', 1)", ("e", host));
             var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Pune', 1) returning cityid");
             var stage = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Visit') returning stagestatusid) " +
@@ -82,6 +84,25 @@ namespace Galmelio.Tests.CRM
 
             Assert.Equal("417", (string)result["Code"]);
             Assert.Equal("you have been already checked out", (string)result["Message"]);
+        }
+    
+        [Fact]
+        public async Task ChangeBranchSignsInAgainWithTheNewBranch()
+        {
+            var user = NewPerson();
+            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1)", ("u", user), ("g", "u" + user));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, userid, statusid, tenantid) values (@u, 'Employee', 0, @u, 1, 1)", ("u", user));
+            var stage = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid) " +
+                "insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) select 'Active', 1, stagestatusid, 1 from ss returning stageid");
+            await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, installedappid, tenantid) values (@u, 'Employee', @s, 41, 1)", ("u", user), ("s", stage));
+            var branch = NewPerson();
+
+            var result = await _host.PostAsync($"/action/galmelio/crm/companies/changebranch?branchid={branch}&partitionid=3", user: user);
+
+            Assert.Equal(branch, (long)result["Result"]["Settings"]["branchid"]);
+            Assert.Equal(41, (long)result["Result"]["Settings"]["installedappid"]);
+            Assert.Equal(branch, Convert.ToInt64(await HostFixture.SqlAsync("select defaultbranchid from galmeliocrm_contacts where contactid = @u", ("u", user))));
+            Assert.Equal(3L, Convert.ToInt64(await HostFixture.SqlAsync("select defaultpartitionid from unibasecmn_users where userid = @u", ("u", user))));
         }
     }
 }
