@@ -56,6 +56,12 @@ namespace Unibase.Host
                 c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
                 c.RegisterType<IFileHelper, FileHelper>();
+                c.RegisterType<ITagManager, TagManager>();
+                c.RegisterType<Unibase.Platform.Membership.Managers.IMembershipManager, Unibase.Platform.Membership.Managers.MembershipManager>();
+                c.RegisterType<Unibase.Platform.Common.Managers.ICommonManager, Unibase.Platform.Common.Managers.CommonManager>();
+                c.RegisterType<IFormManager, FormManager>();
+                c.RegisterType<Unibase.Platform.Common.Managers.IUserManager, Unibase.Platform.Common.Managers.UserManager>();
+                c.RegisterType<Unibase.Platform.Templates.Managers.ITemplateManager, Unibase.Platform.Templates.Managers.TemplateManager>();
                 var types = Program.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
                 foreach (var t in types.Where(t => typeof(IDependencyProvider).IsAssignableFrom(t)))
                     ((IDependencyProvider)Activator.CreateInstance(t, true)).BuildContainer(c);
@@ -88,6 +94,16 @@ namespace Unibase.Host
             builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
             builder.Services.AddControllers().AddApplicationPart(Program);
             var app = builder.Build();
+            app.Use(async (ctx, next) =>
+            {
+                // What an entry point throws comes back as the platform's error response.
+                try { await next(); }
+                catch (Exception ex)
+                {
+                    ctx.Response.StatusCode = 500;
+                    await Write(ctx, ActionResponse.CreateErrorResponse("500", (ex is TargetInvocationException t ? t.InnerException : ex).Message));
+                }
+            });
             app.MapControllers();
             app.MapMethods("/action/{package}/{app}/{module}/{method}", new[] { "POST" }, ctx => Call(ctx, Actions));
             app.MapMethods("/select/{package}/{app}/{module}/{method}", new[] { "GET", "POST" }, ctx => Call(ctx, Selects));

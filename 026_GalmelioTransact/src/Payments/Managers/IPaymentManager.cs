@@ -3,6 +3,7 @@ using Galmelio.Transact.Accounting.Requests;
 using JournalEntry = Galmelio.Transact.Accounting.Infos.JournalEntry;
 using JournalAlloc = Galmelio.Transact.Accounting.Requests.JournalAlloc;
 using Unibase.Platform.Data;
+using Galmelio.CRM.Companies.Infos;
 using Galmelio.Transact.Payments.Infos;
 using System.Collections.Generic;
 using System.Threading.Tasks;

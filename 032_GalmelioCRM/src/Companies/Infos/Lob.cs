@@ -1,8 +1,6 @@
 using Unibase.Data;
-using Unibase.Data.Entity;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
 using Unibase.Data.Enums;
 using Galmelio.CRM;
 using System;
@@ -37,6 +35,7 @@ namespace Galmelio.CRM.Companies.Infos
 			LastUpdatedDate,
 			DefaultContactId,
 			PurchaseLockDate,
+			IsActive,
 		}
 
 		#region Members

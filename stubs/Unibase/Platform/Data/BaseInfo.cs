@@ -20,14 +20,14 @@ namespace Unibase.Platform.Data
 
         public virtual Select GetQuery() => new Select(((IInfo)this).__TableName).AllColumns();
 
-        /// <summary>The query for a request (an Info may shape it by the request's settings).</summary>
-        public virtual Select GetQuery(SelectRequest srequest) => GetQuery();
+        /// <summary>The query of a read for this request; the Info's own query unless it needs the request.</summary>
+        public virtual Select GetQuery(SelectRequest request) => GetQuery();
 
-        /// <summary>The columns of the row that hold users: the creator and the last editor.</summary>
+        /// <summary>The columns that hold a user's id (audit columns); Infos add their own.</summary>
         public List<UserColumn> GetDefautUserColumns() => new List<UserColumn>
         {
-            new UserColumn { ColumnName = "CreatedBy", IsEmployee = true },
-            new UserColumn { ColumnName = "LastUpdatedBy", IsEmployee = true }
+            new UserColumn { ColumnName = "CreatedBy", IsEmployee = false },
+            new UserColumn { ColumnName = "LastUpdatedBy", IsEmployee = false }
         };
 
         public virtual List<UserColumn> GetUserColumns() => GetDefautUserColumns();

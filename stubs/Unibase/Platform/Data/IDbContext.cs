@@ -9,9 +9,11 @@ namespace Unibase.Platform.Data
     /// <summary>Stand-in (Unibase platform): runs SQL text on a connection.</summary>
     public interface IDbContext
     {
+        int Execute(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
         Task<int> ExecuteAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
         Task<T> ExecuteScalarAsync<T>(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
         Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
+        Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql);
         Task<Json> GetJsonAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
     }
 }

@@ -53,15 +53,19 @@ namespace Unibase.Platform.Data
             }
         }
 
-        /// <summary>Inserts or updates the row named by the options with the given column values.</summary>
+        /// <summary>Inserts or updates the row named by the options with the given column values; gives back the values and the key.</summary>
         public async Task<ActionResponse> SaveAsync(BaseRequest request, EntityOptions options, Dictionary<string, object> values)
         {
             try
             {
                 var row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                 foreach (var v in values ?? new Dictionary<string, object>()) if (!v.Key.StartsWith("__")) row[v.Key] = v.Value;
+                // A new row's key is the database's to give.
+                if (options.IsNewEntity) row.Remove(options.PkColumn);
                 var id = await SaveRowAsync(request, options.TableName, options.PkColumn, options.IsNewEntity ? null : options.Id, row);
-                return new ActionResponse { PkValue = id, Result = id, Message = "Saved" };
+                // The saved values come back with the row's key under "_Id", where the callers read it.
+                row["_Id"] = id;
+                return new ActionResponse { PkValue = id, Result = row, Message = "Saved" };
             }
             catch (Exception ex)
             {
@@ -92,6 +96,13 @@ namespace Unibase.Platform.Data
             return id;
         }
 
+        /// <summary>Deletes the row of the entity type's table whose key is the id.</summary>
+        public Task<ActionResponse> DeleteAsync<T>(BaseRequest request, object id) where T : new()
+        {
+            dynamic probe = new T();
+            return DeleteAsync(request, new EntityOptions { TableName = probe.__TableName, PkColumn = probe.__PkColumn, Id = id });
+        }
+
         public async Task<ActionResponse> DeleteAsync(BaseRequest request, EntityOptions options)
         {
             try
@@ -106,6 +117,12 @@ namespace Unibase.Platform.Data
                 return ActionResponse.CreateErrorResponse("1", ex.Message);
             }
         }
+
+        public ActionResponse Execute(BaseRequest request, ISqlInstruction query) =>
+            ExecuteAsync(request, query).GetAwaiter().GetResult();
+
+        public ActionResponse Save(BaseRequest request, EntityOptions options, Dictionary<string, object> values) =>
+            SaveAsync(request, options, values).GetAwaiter().GetResult();
 
         public async Task<ActionResponse> ExecuteAsync(BaseRequest request, ISqlInstruction query)
         {

@@ -37,7 +37,8 @@ namespace Unibase.Platform.Apps.Managers
         public Task<SelectResponse<Stage>> GetStageByStageStatusAsync(SelectRequest request, long installedAppId, string stageStatusName)
         {
             var srequest = SelectRequest.FromRequest(request);
-            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("stagestatusname", stageStatusName));
+            var statuses = new Unibase.Data.Sql.Select("unibase_stagestatus").Columns("stagestatusid").Where(Exp.EqCaseInSensitive("stagestatusname", stageStatusName));
+            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.In("stagestatusid", statuses));
             return GetSingleAsync<Stage>(srequest);
         }
     }
