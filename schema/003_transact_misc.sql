@@ -5,3 +5,6 @@ CREATE TABLE IF NOT EXISTS unibase_forms (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS installedappid bigint;
 ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
+ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS appkeyid bigint;
+ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS tablename varchar(200);
+ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS appkeyid bigint;

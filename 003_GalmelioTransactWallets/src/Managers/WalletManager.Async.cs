@@ -18,14 +18,10 @@ namespace Galmelio.Transact.Wallets.Managers
     using global::Unibase.Platform.Apps.Requests;
     using global::Unibase.Platform.Data;
     using global::Unibase.Platform.DataSources.Attributes;
-    using global::Unibase.Platform.Entities.Managers;
     using global::Unibase.Platform.Managers;
-    using global::Unibase.Platform.Models;
-    using global::Unibase.Platform.Resources;
     using global::Unibase.Platform.Series.Managers;
     using Unibase.Platform.Series.Requests;
     using global::Unibase.Platform.Series.Infos;
-    using global::Unibase.Platform.Utils;
     using System;
     using System.Collections.Generic;
     using System.Dynamic;
@@ -595,7 +591,7 @@ namespace Galmelio.Transact.Wallets.Managers
             string payoutrequestDate = payoutRequestDate.ToString("yyyy/MM/dd");
             var exp = req.Filter();
             exp = exp & Exp.Eq(Galmelio.Transact.Wallets.Infos.WalletPayoutRequest.Property.ContactId.ToString(), contactId);
-            exp = exp & Exp.Eq(Galmelio.Transact.Wallets.Infos.WalletPayoutRequest.Property.RequestType.ToString(), requestType);
+            exp = exp & Exp.Eq(Galmelio.Transact.Wallets.Infos.WalletPayoutRequest.Property.requesttype.ToString(), requestType);
             req.Filter(exp);
             var wlist = await base.GetSingleAsync<Galmelio.Transact.Wallets.Infos.WalletPayoutRequest>(req);
             return wlist;
@@ -637,7 +633,7 @@ namespace Galmelio.Transact.Wallets.Managers
         public async Task<SelectResponse<WalletPayoutRequest>> GetPayoutRequestByGuidAsync(SelectRequest req, string versionGuId)
         {
             var exp = req.Filter();
-            exp = exp & Exp.Eq(Galmelio.Transact.Wallets.Infos.WalletPayoutRequest.Property.VersionGuId.ToString(), versionGuId);
+            exp = exp & Exp.Eq(Galmelio.Transact.Wallets.Infos.WalletPayoutRequest.Property.VersionGuid.ToString(), versionGuId);
             req.Filter(exp);
             var wlist = await base.GetSingleAsync<Galmelio.Transact.Wallets.Infos.WalletPayoutRequest>(req);
             return wlist;

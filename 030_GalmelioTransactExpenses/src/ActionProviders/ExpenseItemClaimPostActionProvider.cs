@@ -1,6 +1,5 @@
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.Transact.Accounting.Managers;
-using Galmelio.Transact.Accounting.Providers;
 using Galmelio.Transact.Expenses.Infos;
 using Galmelio.Transact.Expenses.Managers.Interfaces;
 using System;

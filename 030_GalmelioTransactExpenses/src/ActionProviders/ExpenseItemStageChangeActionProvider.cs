@@ -15,7 +15,6 @@ using Unibase.Data;
 using Unibase.Platform.Managers;
 using Unibase.Data.Enums;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Platform.Apps.Keys;
 using Unibase.Platform.Keys;
 using Galmelio.Transact.Accounting.Infos;
 using Unibase.Platform.Forms.Providers;

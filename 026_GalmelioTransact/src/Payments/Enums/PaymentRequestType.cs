@@ -6,6 +6,7 @@ namespace Galmelio.Transact.Payments.Enums
     public enum PaymentRequestType
     {
         In = 1,
-        Out
+        Out,
+        Finance
     }
 }

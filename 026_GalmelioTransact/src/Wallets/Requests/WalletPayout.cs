@@ -35,6 +35,7 @@ namespace Galmelio.Transact.Wallets.Requests
         public decimal nettabvalue { get; set; }
         public long invoiceid { get; set; }
         public bool Isreturn { get; set; }
+        public int StatusId { get; set; }
 
         /// <summary>
         /// Always succeeds; this model itself enforces no rule on amounts or ids.

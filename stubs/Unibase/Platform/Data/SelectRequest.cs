@@ -39,6 +39,9 @@ namespace Unibase.Platform.Data
 
         public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }
 
+        /// <summary>The request's paging settings.</summary>
+        public SelectSettings GetSettings() => new SelectSettings(this);
+
         public SelectRequest SetPaging(int page, int rows) { Page = page; Rows = rows; return this; }
     }
 }

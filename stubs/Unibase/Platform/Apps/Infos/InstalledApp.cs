@@ -9,6 +9,11 @@ namespace Unibase.Platform.Apps.Infos
         public long InstalledAppId { get; set; }
         public string UniqueName { get; set; }
         public string AppTitle { get; set; }
+        public string TableName { get; set; }
+        public long AppKeyId { get; set; }
+
+        /// <summary>The app's unique name, as the callers that list the apps name it.</summary>
+        public string UniqueId => UniqueName;
 
         public string __TableName => "unibase_installedapps";
 

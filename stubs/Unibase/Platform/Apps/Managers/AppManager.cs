@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Apps.Infos;
@@ -15,5 +16,16 @@ namespace Unibase.Platform.Apps.Managers
             srequest.Filter(Exp.Eq("uniquename", uniqueName));
             return GetSingleAsync<InstalledApp>(srequest);
         }
+
+        public Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, long installedAppId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId));
+            return GetSingleAsync<InstalledApp>(srequest);
+        }
+
+        /// <summary>The tenant's installed apps.</summary>
+        public Task<SelectResponse<List<InstalledApp>>> GetInstalledAppsAsync(SelectRequest request) =>
+            GetListAsync<InstalledApp>(SelectRequest.FromRequest(request));
     }
 }

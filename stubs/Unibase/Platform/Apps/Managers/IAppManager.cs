@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Data;
@@ -8,5 +9,7 @@ namespace Unibase.Platform.Apps.Managers
     public interface IAppManager
     {
         Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, string uniqueName);
+        Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, long installedAppId);
+        Task<SelectResponse<List<InstalledApp>>> GetInstalledAppsAsync(SelectRequest request);
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Platform.Apps.Infos;
+using Unibase.Platform.Apps.Requests;
 using Unibase.Platform.Data;
 
 namespace Unibase.Platform.Apps.Managers
@@ -12,5 +13,6 @@ namespace Unibase.Platform.Apps.Managers
         Task<SelectResponse<Stage>> GetFirstStageAsync(SelectRequest request, long installedAppId, int refStatusId);
         Task<SelectResponse<List<Stage>>> GetStagesAsync(SelectRequest request, long installedAppId);
         Task<SelectResponse<Stage>> GetStageByStageStatusAsync(SelectRequest request, long installedAppId, string stageStatusName);
+        Task<ActionResponse> ChangeStageAsync(ActionRequest request, ChangeStage obj);
     }
 }

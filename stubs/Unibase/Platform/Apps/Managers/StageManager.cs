@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Apps.Infos;
+using Unibase.Platform.Apps.Requests;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 
@@ -40,6 +41,22 @@ namespace Unibase.Platform.Apps.Managers
             var statuses = new Unibase.Data.Sql.Select("unibase_stagestatus").Columns("stagestatusid").Where(Exp.EqCaseInSensitive("stagestatusname", stageStatusName));
             srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.In("stagestatusid", statuses));
             return GetSingleAsync<Stage>(srequest);
+        }
+
+        /// <summary>Moves the app's record of the VersionGuid to the new stage, in the app's table
+        /// (unibase_installedapps.tablename); the record must still be at OldStageId when one is given.</summary>
+        public async Task<ActionResponse> ChangeStageAsync(ActionRequest request, ChangeStage obj)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", obj.InstalledAppId));
+            var app = await GetSingleAsync<InstalledApp>(srequest);
+            if (app.Result == null || string.IsNullOrEmpty(app.Result.TableName))
+                return ActionResponse.CreateErrorResponse("STAGE404", "The app has no table to change the stage in.");
+            var update = new Unibase.Data.Sql.Update(app.Result.TableName).Value("stageid", obj.StageId).Where(Exp.Eq("versionguid", obj.VersionGuid));
+            if (obj.OldStageId > 0) update.Where(Exp.Eq("stageid", obj.OldStageId));
+            var result = await _repository.ExecuteAsync(request, update);
+            if (result.Status == ResponseStatus.Error) return result;
+            return ActionResponse.CreateSuccessResponse("Stage changed successfully.", obj.StageId);
         }
     }
 }

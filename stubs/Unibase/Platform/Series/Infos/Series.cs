@@ -10,6 +10,7 @@ namespace Unibase.Platform.Series.Infos
         public long SeriesId { get; set; }
         public string SeriesName { get; set; }
         public long InstalledAppId { get; set; }
+        public long AppKeyId { get; set; }
 
         public string __TableName => "unibase_series";
 

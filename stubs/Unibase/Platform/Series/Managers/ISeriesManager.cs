@@ -12,5 +12,6 @@ namespace Unibase.Platform.Series.Managers
         Task<ActionResponse<GeneratedSeries>> GenerateSeriesCodeAsync(ActionRequest request, GenerateSeries series);
         Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term);
         Task<SelectResponse<Infos.Series>> GetActiveSeriesAsync(SelectRequest request, long installedAppId);
+        Task<SelectResponse<Infos.Series>> GetSeriesByInstallAppIdandAppKeyidAsync(SelectRequest request, long installedAppId, long appKeyId);
     }
 }

@@ -40,5 +40,13 @@ namespace Unibase.Platform.Series.Managers
             srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("statusid", 1));
             return GetSingleAsync<Infos.Series>(srequest);
         }
+
+        /// <summary>The series of the installed app under the app key, the first by id.</summary>
+        public Task<SelectResponse<Infos.Series>> GetSeriesByInstallAppIdandAppKeyidAsync(SelectRequest request, long installedAppId, long appKeyId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("appkeyid", appKeyId));
+            return GetSingleAsync<Infos.Series>(srequest);
+        }
     }
 }
