@@ -17,7 +17,7 @@ namespace Unibase.Core.Helpers
         public static object DeserializeJson(object json, System.Type type) =>
             JsonConvert.DeserializeObject(json as string ?? JsonConvert.SerializeObject(json), type);
 
-        /// <summary>The table's rows as column/value maps (see DataTableExtensions.ToJson).</summary>
+        /// <summary>A table's rows as column/value maps, ready to be serialized as a JSON array.</summary>
         public static System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>> ToJson(System.Data.DataTable table) =>
             Unibase.Data.DataTableExtensions.ToJson(table);
     }
