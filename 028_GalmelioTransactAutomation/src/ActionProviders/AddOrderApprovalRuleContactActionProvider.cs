@@ -10,7 +10,6 @@ using Galmelio.Transact.PriceLists.Infos;
 using Unibase.Platform.Managers;
 using System.Collections.Generic;
 using Unibase.Data.Sorting;
-using Json = Unibase.Data.Json;
 using Unibase.Data.Enums;
 using Unibase.Data;
 using Unibase.Data.Expressions;

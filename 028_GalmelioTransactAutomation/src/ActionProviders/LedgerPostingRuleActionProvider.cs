@@ -13,7 +13,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
-using static Galmelio.Transact.Automation.Constants.Types;
 
 namespace Galmelio.Transact.Automation.ActionProviders
 {
@@ -22,7 +21,7 @@ namespace Galmelio.Transact.Automation.ActionProviders
         public string ControllerClass { get { return "Galmelio.Transact.Objects.Providers.ActionProviders.LedgerPostingRuleActionProvider"; } }
         public string FormActionName { get { return "LedgerPosting Rule"; } }
         public string Description { get { return "LedgerPosting ActionProvider"; } }
-        public UniqueKey UniqueId { get { return Galmelio.Transact.Automation.Constants.Actions.LedgerPostingRule; } }
+        public UniqueKey UniqueId { get { return Galmelio.Transact.Actions.LedgerPostingRule; } }
         public int ActionType { get { return (int)FormActionTypes.Custom; } }
 
         /// <summary>
@@ -252,7 +251,7 @@ namespace Galmelio.Transact.Automation.ActionProviders
 
         public List<UniqueKey> AppliedApps
         {
-            get { return new List<UniqueKey> { Galmelio.Transact.Automation.Constants.Actions.LedgerPostingRule }; }
+            get { return new List<UniqueKey> { Galmelio.Transact.Actions.LedgerPostingRule }; }
         }
     }
 

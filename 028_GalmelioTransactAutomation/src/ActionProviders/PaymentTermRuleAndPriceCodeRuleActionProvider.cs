@@ -9,7 +9,6 @@ using Unibase.Extensions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
-using static Unibase.Data.Enums.CommonEnums;
 
 
 

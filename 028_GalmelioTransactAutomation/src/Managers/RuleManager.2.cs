@@ -20,6 +20,7 @@ using Galmelio.Transact.Automation.Infos;
 using Galmelio.Transact.Automation.Entities;
 using Galmelio.Transact.PriceLists.Requests;
 using Galmelio.Transact.Automation.Requests;
+using ContactDefault = Galmelio.Transact.PriceLists.Requests.ContactDefault;
 
 namespace Galmelio.Transact.Automation.Managers
 {

@@ -19,6 +19,7 @@ using Unibase.Platform.Managers;
 using Galmelio.Transact.Automation.Src.Helpers;
 using Unibase.Data.Extensions;
 using Galmelio.Transact.Automation.Infos;
+using ContactDetail = Galmelio.Transact.Automation.Requests.ContactDetail;
 
 namespace Galmelio.Transact.Automation.Managers
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Unibase.Platform.Data;
+using Unibase.Platform.Managers;
 using Unibase.Security;
 using Unibase.Security.Principal;
 using Galmelio.Transact.PriceLists.Managers;

@@ -19,7 +19,7 @@ using Unibase.Platform.Objects;
 using Unibase.Platform.Security;
 using Unibase.Platform.Transaction;
 using Unibase.Platform.Utilities;
-using Org = Galmelio.CRM.Entities.OrganizationEntity;
+using ContactDetail = Galmelio.Transact.Automation.Infos.ContactDetail;
 namespace Galmelio.Transact.Automation.Managers
 {
     partial class RuleManager : BaseManager, IRuleManager

@@ -7,7 +7,7 @@ using System.Data.Common;
 // Import Infos
 using Galmelio.Transact.Automation.Infos;
 using Galmelio.Transact.PriceLists.Infos;
-using SelectOptions = Unibase.Platform.Managers.SelectOptions;
+using SelectOptions = Unibase.Platform.Data.SelectOptions;
 using Unibase.Platform.Managers;
 using Unibase.Platform.DataSources.Attributes; //Accessing Attributes
 using Unibase.Platform.Data; //Accessing Request
@@ -22,6 +22,7 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Platform.Helpers;
 using Unibase.Data.Sorting;
+using ContactDetail = Galmelio.Transact.Automation.Requests.ContactDetail;
 //Accessing Objects and Collections
 using Dictionary = System.Collections.Generic.Dictionary<string, object>;
 
