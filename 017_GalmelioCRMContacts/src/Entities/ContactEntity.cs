@@ -5,9 +5,13 @@ using Unibase.Data.Enums;
 namespace Galmelio.CRM.Contacts.Entities
 {
     /// <summary>
-    /// Has no members.
+    /// A contact row as the automation rules write its credit limit.
     /// </summary>
-    class ContactEntity
+    class ContactEntity : BaseEntity, IEntity<long>
     {
+        public long __Id { get; set; }
+        public override string __TableName => "galmeliocrm_contacts";
+        public override string __PkColumn => "contactid";
+        public string CreditLimit { get; set; }
     }
 }

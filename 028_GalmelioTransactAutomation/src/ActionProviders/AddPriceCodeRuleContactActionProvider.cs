@@ -5,21 +5,14 @@ using System.Dynamic;
 using System.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Data;
-using Unibase.Data.Mapping;
 using Unibase.Data.Sql;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms;
-using Unibase.Platform.Components.Automation;
 using Unibase.Platform.Keys;
-using Unibase.Platform.CRM.Common;
 using Unibase.Dependency;
 using Newtonsoft.Json.Linq;
-using Unibase.Platform.CRM.Objects;
-using Unibase.Platform.Contracts;
-using Galmelio.Transact.Objects.Operations;
-using Galmelio.Transact.Objects;
 
 
 namespace Galmelio.Transact.Automation.ActionProviders

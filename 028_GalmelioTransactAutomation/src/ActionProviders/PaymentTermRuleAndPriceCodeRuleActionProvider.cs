@@ -1,11 +1,9 @@
 using Galmelio.Transact.Automation.Managers;
-using Galmelio.Transact.Objects.Requests;
 using Galmelio.Transact.PriceLists.Managers;
 using Galmelio.Transact.PriceLists.Requests;
 using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Dependency;
-using Unibase.Extensions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;

@@ -9,7 +9,6 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.Data;
 using Unibase.Core.Helpers;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.BaseExtension.Managers;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Reminders.Managers;
 

@@ -16,16 +16,10 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Entities;
-using Unibase.Platform.UniQL;
-using Unibase.Platform.Web.Helpers;
-using Unibase.Platform.Security;
 using Unibase.Platform.Apps.Infos;
 
 using Galmelio.Transact.Automation.Infos;
 using Galmelio.Transact.Automation.Entities;
-using Galmelio.Transact.Automation.Helper;
-using Galmelio.Transact.Automation.Extensions;
 using Galmelio.Transact.PriceLists.Infos;
 using Newtonsoft.Json;
 using Unibase.Platform.Reminders.Managers;

@@ -10,48 +10,21 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 
-using Unibase.Globalization;
-using Unibase.Core.Reversion;
-using Unibase.Core.ItemConfig;
-using Unibase.Core.Ordering;
-using Unibase.Core.Linking;
 using Unibase.Dependency;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Managers.Exceptions;
 using Unibase.Platform.Data;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Objects.Fields;
-using Unibase.Platform.Accounts.Infos;
-using Unibase.Platform.Accounts.Managers;
-using Unibase.Platform.Workflows.Managers;
-using Unibase.Platform.Notification;
-using Unibase.Platform.Notification.Managers;
-using Unibase.Platform.Notification.Infos;
-using Unibase.Platform.Objects.Maths;
 
 using Unibase.Platform.DataSources;
-using Unibase.Platform.DataSources.Tables;
-using Unibase.Platform.DataSources.Views;
-using Unibase.Platform.DataSources.Fields;
-using Unibase.Platform.DataSources.Plugins;
-using Unibase.Platform.DataSources.Plugins.Infos;
-using Unibase.Platform.DataSources.Plugins.Pocos;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Workflows.Infos;
 using Unibase.Platform.Reminders.Managers;
 using Unibase.Platform.Apps.Managers;
 
-using Galmelio.Transact.SalesOrders.Infos;
 using Galmelio.Transact.PriceLists.Entities;
 using Galmelio.Transact.PriceLists.Infos;
 using Galmelio.Transact.Automation.Entities;
 using Galmelio.Transact.Automation.Infos;
-using Galmelio.Transact.Accounts.Entities;
-using Galmelio.Transact.Accounts.Infos;
-using Galmelio.Transact.Accounts.Managers;
 using Galmelio.CRM.Contacts.Managers;
 using System.Data.Common;
-using Galmelio.Transact.LOVs.Managers;
 using Galmelio.CRM;
 using Newtonsoft.Json.Linq;
 using Unibase.Core.Helpers;
@@ -301,7 +274,7 @@ namespace Galmelio.Transact.Automation.Managers
                     }
                     else
                     {
-                        conEntity = await this._repository.GetAsync<ContactDefaultEntity>(srequest, conDefault.Result.ContactDefaultId);
+                        conEntity = await _repository.GetAsync<ContactDefaultEntity>(srequest, conDefault.Result.ContactDefaultId);
                     }
 
                     conEntity.ContactId = Contact_Id;
@@ -315,7 +288,7 @@ namespace Galmelio.Transact.Automation.Managers
                     conEntity.IsOrderApprovalAutomated = 1;
                     conEntity.IsOrderApprovalManualContact = false;
 
-                    var result = await this._repository.SaveAsync<ContactDefaultEntity>(request, conEntity);
+                    var result = await _repository.SaveAsync<ContactDefaultEntity>(request, conEntity);
                 }
             }
 

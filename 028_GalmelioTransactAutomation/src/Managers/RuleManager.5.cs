@@ -24,7 +24,6 @@ using ActionRequest = Unibase.Platform.Data.ActionRequest;
 using ActionResponse = Unibase.Platform.Data.ActionResponse;
 using SelectResponse = Unibase.Platform.Data.SelectResponse;
 using Transaction = Unibase.Platform.Data.RequestTransaction;
-using Unibase.Platform.Data.Filters;
 using Unibase.Data.Sql;
 using Galmelio.Transact.PriceLists.Managers;
 

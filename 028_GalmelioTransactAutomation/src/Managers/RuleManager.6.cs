@@ -1,8 +1,5 @@
 using Galmelio.Transact.Automation.Entities;
 using Galmelio.Transact.Automation.Requests;
-using Galmelio.Transact.Entities;
-using Galmelio.Transact.Objects;
-using Galmelio.Transact.Tasks;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -11,13 +8,10 @@ using System.Threading.Tasks;
 using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
-using Unibase.Data.Services;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
-using Galmelio.Transact.Automation.Src.Helpers;
-using Unibase.Data.Extensions;
 using Galmelio.Transact.Automation.Infos;
 using ContactDetail = Galmelio.Transact.Automation.Requests.ContactDetail;
 

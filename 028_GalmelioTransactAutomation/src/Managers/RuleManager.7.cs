@@ -1,6 +1,5 @@
 using Galmelio.Transact.Automation.Entities;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Web;
 
 namespace Galmelio.Transact.Automation.Managers
 {

@@ -5,23 +5,16 @@ using Unibase.Platform.Managers;
 using Unibase.Security;
 using Unibase.Security.Principal;
 using Galmelio.Transact.PriceLists.Managers;
-using Unibase.Platform.Entities;
 using Galmelio.Transact.PriceLists.Infos;
 using Unibase.Dependency;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Galmelio.Transact.PriceLists.Requests;
 using System.Linq;
-using Galmelio.Transact.PriceLists.Domain.Entities;
 using Galmelio.Transact.PriceLists.Entities;
 using Galmelio.CRM;
-using Galmelio.CRM.Managers;
-using Galmelio.CRM.Domain.Entities;
 using Galmelio.Transact.Automation.Infos;
 using Galmelio.Transact.Automation.Entities;
-using Galmelio.Transact.Automation.Domain.Entities;
-using Unibase.Platform.Objects;
-using Galmelio.Transact.Automation.Domain.Requests;
 using ContactDefault = Galmelio.Transact.PriceLists.Requests.ContactDefault;
 
 namespace Galmelio.Transact.Automation.Managers{
@@ -37,7 +30,7 @@ namespace Galmelio.Transact.Automation.Managers{
 		public async Task<ActionResponse> SavePaymentTermRuleDefaultContactAsync(ActionRequest req, ContactDefault model){
 		using(RequestTransaction requestTrans = await req.BeginTransactionAsync()){
         	try{
-				var dbcon = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+				var dbcon = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
 				var manager = DependencyConfig.Resolve<IPriceListManager>();
 				var result = new ActionResponse<PriceLists.Infos.ContactDefault>();
 				var requestObject = new ContactDefault();
@@ -255,7 +248,7 @@ namespace Galmelio.Transact.Automation.Managers{
         {
 			try
 			{
-				var dbcon = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+				var dbcon = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
 				var identity = request.Identity;
 				var manager = DependencyConfig.Resolve<IPriceListManager>();
 				var result = new ActionResponse<PriceLists.Infos.ContactDefault>();

@@ -10,15 +10,9 @@ using Galmelio.Transact.Automation.Requests;
 using Galmelio.Transact.PriceLists.Entities;
 using Galmelio.Transact.PriceLists.Infos;
 using Unibase.Data.Expressions;
-using Unibase.Data.Sql.Expressions;
-using Unibase.Exceptions;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Security;
-using Unibase.Platform.Transaction;
-using Unibase.Platform.Utilities;
 using ContactDetail = Galmelio.Transact.Automation.Infos.ContactDetail;
 namespace Galmelio.Transact.Automation.Managers
 {

@@ -21,6 +21,16 @@ namespace Galmelio.Transact.Automation.Managers
         }
 
         /// <summary>
+        /// The credit and automation details of one contact, by contact id.
+        /// </summary>
+        public async Task<SelectResponse<ContactDetail>> GetdetailsByIdAsync(SelectRequest request, long ContactId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq(ContactDetail.Property.ContactId.ToString(), ContactId));
+            return await GetSingleAsync<ContactDetail>(srequest);
+        }
+
+        /// <summary>
         /// The payment-term counterpart of AddPriceCodeRuleAsync: writes a payment-term exclusion row
         /// for one contact, taking LobId and PaymentTermId from the rule. With IsDelete set, the
         /// row's payment-term columns are cleared instead.

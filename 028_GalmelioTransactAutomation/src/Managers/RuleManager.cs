@@ -295,7 +295,7 @@ namespace Galmelio.Transact.Automation.Managers
         public async Task<ActionResponse> UpdateCreditLimitRuleContactAsync(ActionRequest request, ContactDetail model)
         {
             SelectRequest srequest = SelectRequest.FromRequest(request);
-            SelectResponse<CreditRule> CL_Rule = await GetCreditRuleAsync(srequest, model.RuleId);
+            SelectResponse<CreditRule> CL_Rule = await GetCreditRuleAsync(srequest, model.CreditRuleId ?? 0);
             if (CL_Rule.Result != null)
             {
                 var CRule = CL_Rule.Result;

@@ -35,7 +35,7 @@ namespace Galmelio.Transact.Automation.Infos
             IsOverrideCreditLimit,
             IsAutomated,
             sapcin,
-            PanNo
+            PanNo, CreditRuleId, SapInNumber, IsDeleted
         }
 
         /// <summary>

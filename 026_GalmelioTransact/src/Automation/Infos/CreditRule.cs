@@ -25,8 +25,7 @@ namespace Galmelio.Transact.Automation.Infos
             IncludedTags,
             TenantId,
             StatusId,
-            ErrorMessage
-
+            ErrorMessage, Id
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace Galmelio.Transact.Automation.Infos
             SeriesRuleStatus,
             AppKeyId,
             AppInstalledAppId,
-            PaymentModeId
+            PaymentModeId, InstallAppId, AppIsActive, JournalTypeId
         }
         #endregion
         public long SeriesSettingId { get; set; }

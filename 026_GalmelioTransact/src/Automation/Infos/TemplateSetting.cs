@@ -26,7 +26,7 @@ namespace Galmelio.Transact.Automation.Infos
             InstalledAppId,
             TemplateRuleId,
             StatusId,
-            ParentStatusId
+            ParentStatusId, InstallAppId, GroupId, AppIsActive
         }
         #endregion
         public long TemplateSettingId { get; set; }

@@ -12,7 +12,7 @@ namespace Galmelio.Transact.Automation.Managers
     /// </summary>
     public interface IContactDetailManager : IManager
     {
-        Task<SelectResponse<Galmelio.Transact.PriceLists.Infos.ContactDefault>> GetContactDefaultAsync(SelectRequest srequest, long ContactId, long LobId, long BranchId);
+        Task<SelectResponse<Galmelio.Transact.PriceLists.Infos.ContactDefault>> GetContactDefaultAsync(SelectRequest srequest, long ContactId, long LobId, long BranchId = 0);
 
         Task<SelectResponse<EmployeeLeverage>> GetLeverageAsync(SelectRequest srequest, long EmployeeId, long LobId);
 

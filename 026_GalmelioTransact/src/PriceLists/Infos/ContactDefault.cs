@@ -112,10 +112,7 @@ namespace Galmelio.Transact.PriceLists.Infos
             PaymentTermPortalId=10,
             PaymentTermBranchId = 11,
             PaymentTermBranch =12,
-            PriceCodeId =13
-
-
-
+            PriceCodeId =13, LineOfBusinessId, BranchIds, IsDeleted, Id
         }
         #endregion
     }

@@ -89,7 +89,7 @@ namespace Galmelio.Transact.PriceLists.Managers
 
         Task<ActionResponse> SavePriceListDataAsync(ActionRequest request, Requests.PriceList model);
 
-        Task<SelectResponse> ConfigureAsync(SelectRequest request, string VersionGuid, string rulename, long pkid, long LobId = 0);
+        Task<SelectResponse> ConfigureAsync(SelectRequest request, string VersionGuid, string rulename, long pkid = 0, long LobId = 0);
 
         Task<SelectResponse<List<MRP>>> GetMrpsAsync(SelectRequest srequest, long itemid);
 

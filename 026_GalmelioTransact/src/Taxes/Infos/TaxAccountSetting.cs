@@ -54,7 +54,7 @@ namespace Galmelio.Transact.Taxes.Infos
             LedgerPostingRuleId,
             ParentStatusId,
             StatusId,
-            TenantId
+            TenantId, AppIsActive
         }
 
         public string __TableName

@@ -5,6 +5,6 @@ namespace Unibase.Data.Enums
     public enum InstructionType
     {
         Text, Sql, SqlText, SQLText, SQL, Select, Read, Query, QueryString, SqlQuery, SqlSelect, Direct,
-        Parameterized, DML, Delete, Update, TsqlStatement, Procedure, StoredProcedure
+        Parameterized, DML, Delete, Update, TsqlStatement, Select_Dynamic, Procedure, StoredProcedure
     }
 }

@@ -24,6 +24,7 @@ namespace Unibase.Data.Sql
         public Select(params string[] columns) { _columns.AddRange(columns); }
 
         public Select From(string table) { _from = table; return this; }
+        public Select From(string[] tables) { _from = string.Join(", ", tables); return this; }
         public Select FromQuery(Select query) { _fromQuery = query; return this; }
         public Select FromQuery(string query) { _fromQuery = query; return this; }
         public Select Columns(params string[] columns) { _columns.AddRange(columns); return this; }

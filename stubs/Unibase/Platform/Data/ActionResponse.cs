@@ -9,7 +9,7 @@ namespace Unibase.Platform.Data
         public object Result { get; set; }
         public object PkValue { get; set; }
 
-        public static ActionResponse CreateSuccessResponse(string message, object result = null) =>
+        public static ActionResponse CreateSuccessResponse(string message = null, object result = null) =>
             new ActionResponse { Message = message, Result = result };
 
         public static ActionResponse CreateErrorResponse(object code, string message) =>
@@ -30,5 +30,9 @@ namespace Unibase.Platform.Data
 
         public static ActionResponse<T> CreateErrorResponse(object code, string message) =>
             new ActionResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
+
+        /// <summary>A typed answer read as an untyped one (same status, message and result).</summary>
+        public static implicit operator ActionResponse(ActionResponse<T> response) =>
+            response == null ? null : new ActionResponse { Status = response.Status, Code = response.Code, Message = response.Message, Result = response.Result, PkValue = response.PkValue };
     }
 }

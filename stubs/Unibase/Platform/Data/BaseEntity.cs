@@ -7,6 +7,8 @@ namespace Unibase.Platform.Data
     public class BaseEntity
     {
         public bool __IsNewEntity { get; set; }
+        /// <summary>The JSON of the values the caller changes, for the platform's audit; the stand-in keeps no audit.</summary>
+        public string __OriginalJson { get; set; }
         /// <summary>Whether the database gives the key (identity); else the caller sets it.</summary>
         public virtual bool __IsIdentity => true;
         /// <summary>The table and key column, for entities that give them by overriding.</summary>

@@ -11,6 +11,7 @@ namespace Unibase.Platform.Apps.Infos
         public string AppTitle { get; set; }
         public string TableName { get; set; }
         public long AppKeyId { get; set; }
+        public long GroupId { get; set; }
 
         /// <summary>The app's unique name, as the callers that list the apps name it.</summary>
         public string UniqueId => UniqueName;

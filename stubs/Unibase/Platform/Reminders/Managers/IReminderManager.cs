@@ -8,5 +8,8 @@ namespace Unibase.Platform.Reminders.Managers
     public interface IReminderManager
     {
         Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify, long installedAppId);
+        Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify, long installedAppId, long refId);
+        Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<T> work, bool notify, long installedAppId = 0) where T : Task;
+        Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<T> work, bool notify, long installedAppId, long refId) where T : Task;
     }
 }
