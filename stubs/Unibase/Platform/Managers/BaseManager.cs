@@ -16,7 +16,11 @@ namespace Unibase.Platform.Managers
     {
         public static IDbContext _dbContext = new DbContext();
         public static Repository _repository = new Repository();
+        public static NsRepository _nsRepository = new NsRepository();
+        public static NsDbContext _nsdbContext = new NsDbContext();
 
+        /// <summary>The error code of a failure in a manager's method: its class and method.</summary>
+        public string GetErrorCodeAsync(string className, string methodName, string message) => className + "." + methodName;
         protected T Resolve<T>() => Unibase.Dependency.DependencyConfig.Resolve<T>();
 
         public ConnectionInfo GetConnectionAsync(BaseRequest request) => request.Connection;
@@ -61,6 +65,8 @@ namespace Unibase.Platform.Managers
         public DataTable GetDataTable(BaseRequest request, Select select, List<Parameter> parameters = null) =>
             GetDataTableAsync(request, select, parameters).GetAwaiter().GetResult();
 
+        /// <summary>The older, blocking forms of the reads.</summary>
+        public DataTable GetDataTable(BaseRequest request, string sql, List<Parameter> parameters = null) => GetDataTableAsync(request, sql, parameters).GetAwaiter().GetResult();
         public Task<DataTable> GetDataTableAsync(BaseRequest request, string sql, List<Parameter> parameters = null) =>
             Db.TableAsync(request.Connection, sql, parameters);
 

@@ -43,6 +43,13 @@ namespace Unibase.Platform.Apps.Managers
             return GetSingleAsync<Stage>(srequest);
         }
 
+        /// <summary>The app's stage of the given name.</summary>
+        public Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long installedAppId, string stageName)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("stagename", stageName));
+            return GetSingleAsync<Stage>(srequest);
+        }
         /// <summary>Moves the app's record of the VersionGuid to the new stage, in the app's table
         /// (unibase_installedapps.tablename); the record must still be at OldStageId when one is given.</summary>
         public async Task<ActionResponse> ChangeStageAsync(ActionRequest request, ChangeStage obj)

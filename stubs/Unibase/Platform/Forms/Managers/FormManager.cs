@@ -1,3 +1,4 @@
+using System.Dynamic;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,6 +49,17 @@ namespace Unibase.Platform.Forms.Managers
             if (saved.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(saved.Code, saved.Message);
             var newId = Convert.ToInt64(saved.PkValue);
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
+        }
+    
+
+        public async Task<ActionResponse> SaveDynamicFormAsync(ActionRequest request, long formId, ExpandoObject obj, object parentObject, long recordId, bool skipPermissionCheck)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("formid", formId));
+            var form = await GetSingleAsync<Form>(srequest);
+            if (form.Result == null) return ActionResponse.CreateErrorResponse("FORM404", "Form not found");
+            var options = new EntityOptions { TableName = form.Result.TableName, PkColumn = form.Result.PkColumn, Id = recordId, IsNewEntity = recordId == 0 };
+            return await _repository.SaveAsync(request, options, new Dictionary<string, object>(obj));
         }
     }
 }

@@ -17,6 +17,13 @@ namespace Unibase.Platform.Reminders.Managers
         public Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<T> work, bool notify, long installedAppId, long refId) where T : Task =>
             RunUnibaseTaskAsync(request, name, () => (Task)work(), notify, installedAppId);
 
+        public async Task<long> GetReminderCountAsync(SelectRequest request, string executedActionId, bool isTask)
+        {
+            var sql = "SELECT count(*) FROM " + (isTask ? "unibasecommunications_tasks" : "unibase_reminders") + " WHERE executedactionid = @executedactionid";
+            var value = await Unibase.Data.Db.ScalarAsync(request.Connection, sql, new[] { new Unibase.Data.Parameter("@executedactionid", executedActionId) });
+            return System.Convert.ToInt64(value);
+        }
+
         public async Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify, long installedAppId)
         {
             try

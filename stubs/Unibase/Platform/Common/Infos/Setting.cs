@@ -1,4 +1,4 @@
-namespace Unibase.Platform.Data
+namespace Unibase.Platform.Common.Infos
 {
     /// <summary>Stand-in (Unibase platform): a setting, a value under a key (of the tenant or of the signed-in user).</summary>
     public class Setting
