@@ -101,7 +101,7 @@ namespace Galmelio.Transact
 
         public static UniqueKey CreatePlan = ActionKey("CreatePlan"), PayoutRequestPostAction = ActionKey("PayoutRequestPostAction"), OfferContactsPreActionProvider = ActionKey("OfferContactsPreActionProvider");
 
-        public static UniqueKey WalletPayoutStageChange = ActionKey("WalletPayoutStageChange"), OfferStageChangeActionProvider = ActionKey("OfferStageChangeActionProvider");
+        public static UniqueKey WalletPayoutStageChange = ActionKey("WalletPayoutStageChange"), OfferStageChangeActionProvider = ActionKey("OfferStageChangeActionProvider"), OfferStageChangeActionProvider_Sprl = ActionKey("OfferStageChangeActionProvider_Sprl"), AddingPlanItems_Sprl = ActionKey("AddingPlanItems_Sprl");
 
         public static UniqueKey OfferPreActionProvider = ActionKey("OfferPreActionProvider"), OfferIncludedTagsActionProvider = ActionKey("OfferIncludedTagsActionProvider"), PlanStatusChangePreActionProvider = ActionKey("PlanStatusChangePreActionProvider"), AddingPlanItems = ActionKey("AddingPlanItems"), PlanDeactivate = ActionKey("PlanDeactivate"), LuckyCouponPostAction = ActionKey("LuckyCouponPostAction"), GenerateLedgerTypeSerialNumber = ActionKey("LedGenerateLedgerTypeSerialNumbergers");
 

@@ -1,4 +1,3 @@
-using Galmelio.Transact.Objects.Providers.Actions;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -8,19 +7,14 @@ using System.Threading.Tasks;
 using Unibase.Core.Helpers;
 using Unibase.Data;
 using Unibase.Data.Expressions;
-using Unibase.Data.Objects;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Objects;
-using Unibase.Platform.Objects.Providers;
 using SelectRequest = Unibase.Platform.Data.SelectRequest;
 using System.Text.Json;
-using Unibase.Platform.Core.Helpers;
-using Unibase.Platform.Objects.Providers.Requests;
-using Galmelio.CRM.Objects.Providers.Objects;
 using Galmelio.Transact.Offers.Managers;
 
 namespace Galmelio.Transact.Offers.ActionProviders

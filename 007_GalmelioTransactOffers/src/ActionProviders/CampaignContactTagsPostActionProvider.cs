@@ -14,7 +14,6 @@ using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 using System.Linq;
 using Unibase.Data.Expressions;
-using Unibase.Helpers;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Keys;
 using Galmelio.Transact.Offers.Managers;
@@ -22,6 +21,7 @@ using Galmelio.Transact.Offers.Infos;
 using Galmelio.Transact.Offers.Requests;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.CRM.Contacts.Infos;
+using OfferContact = Galmelio.Transact.Offers.Infos.OfferContact;
 
 
 namespace Galmelio.Transact.Offers.ActionProviders
@@ -182,7 +182,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
                                 // The enrolment is keyed by the organization's own id. The query's
                                 // first row supplies only OrganizationId.
                                 SelectResponse<Contact> contactinfo = await manager.GetContactAsync(selectRequest, OrgList.Result.OrganizationId);
-                                OfferContact ReqObj = new OfferContact();
+                                Requests.OfferContact ReqObj = new Requests.OfferContact();
                                 long OfferContactId = 0;
                                 // DecidedDate stays DateTime.MinValue when the contact has none.
                                 // The max() below then falls back to the offer's FromDate.

@@ -8,7 +8,6 @@ using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Helpers;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms;
@@ -20,6 +19,7 @@ using Galmelio.Transact.Offers.Infos;
 using Galmelio.Transact.Offers.Requests;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.CRM.Contacts.Infos;
+using OfferContact = Galmelio.Transact.Offers.Infos.OfferContact;
 
 namespace Galmelio.Transact.Offers.ActionProviders
 {
@@ -168,7 +168,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
 								// null check, so a missing contact throws and rolls back.
 								SelectResponse<Contact> contactinfo = await contactmanager.GetContactAsync(selectRequest, OrgList.Result.OrganizationId);
 							
-								OfferContact ReqObj = new OfferContact();
+								Requests.OfferContact ReqObj = new Requests.OfferContact();
 								long OfferContactId = 0;
 								DateTime.TryParse(contactinfo.Result.DecidedDate.ToString(), out DecidedDate);
 								if (contactinfo.Result  != null && OrgList1.Rows.Count > 0)

@@ -10,17 +10,11 @@ using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
 using Unibase.Dependency;
-using Unibase.Platform.Contacts.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Forms.Extensions;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Forms.RulesEngine.Managers;
-using Unibase.Platform.Infos;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Reminders.Managers;
-using Unibase.Platform.Voucher.Managers;
-using Unibase.Platform.Voucher.Objects;
 
 namespace Galmelio.Transact.Offers.ActionProviders
 {
@@ -217,7 +211,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
                         OrganizationId = order.OrganizationId,
                         CompanyId = order.CompanyId,
                         OrderTypeId = order.OrderTypeId,
-                        StageId = order.StageId
+                        StageId = order.OrderStageId
                     };
                     // The save result is not checked; a failed save does not stop later orders or
                     // change the success response.

@@ -5,7 +5,6 @@ using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
-using Unibase.Platform.Forms.Extensions;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 

@@ -5,12 +5,10 @@ using System.Threading.Tasks;
 using Unibase.Data;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
-using Unibase.Platform.Forms.Interface;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Galmelio.Transact.Offers.Managers;
-using Unibase.Helpers.JsonHelper;
 
 namespace Galmelio.Transact.Offers.ActionProviders
 {

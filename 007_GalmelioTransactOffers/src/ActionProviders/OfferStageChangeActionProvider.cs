@@ -9,8 +9,6 @@ using Unibase.Dependency;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Forms.Interface;
-using Unibase.Platform.Forms.Model;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using Galmelio.Transact.Offers.Infos;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Unibase.Dependency;
 using Galmelio.Transact.Offers.Managers;
-using Unibase.Platform.Apps.Constants;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;

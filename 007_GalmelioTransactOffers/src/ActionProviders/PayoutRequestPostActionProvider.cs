@@ -4,14 +4,11 @@ using System.Dynamic;
 using Galmelio.Transact.Wallets.Managers;
 using Galmelio.Transact.Wallets.Requests;
 using Unibase.Dependency;
-using Unibase.Platform.Apps.Constants;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects.Providers;
-using Unibase.Platform.Providers;
 using System;
 using System.Threading.Tasks;
 

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Dynamic;
 using System.Threading.Tasks;
-using Galmelio.Transact.Offers.Constants;
 using Galmelio.Transact.Offers.Infos;
 using Galmelio.Transact.Offers.Managers;
 using Unibase.Core.Helpers;
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Platform.Apps.Constants;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
@@ -18,7 +16,6 @@ using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Galmelio.Transact.Providers.Actions;
 using Unibase.Data.Expressions;
 
 

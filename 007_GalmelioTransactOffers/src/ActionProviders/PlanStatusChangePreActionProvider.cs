@@ -2,8 +2,6 @@ using Galmelio.Transact.Offers.Managers;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Unibase.Data.Reports;
-using Unibase.Data.Reports.Objects;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;

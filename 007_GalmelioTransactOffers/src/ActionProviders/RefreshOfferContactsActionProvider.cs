@@ -1,4 +1,3 @@
-using Galmelio.Transact.Objects.Providers;
 using Galmelio.Transact.Offers.Infos;
 using Galmelio.Transact.Offers.Managers;
 using Unibase.Dependency;

@@ -1,15 +1,10 @@
-using Galmelio.Transact.Offers.Keys;
 using Galmelio.Transact.Offers.Managers;
 using Unibase.Dependency;
 using Unibase.Platform;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Forms.Responses;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Security;
-using Unibase.Platform.Security.Keys;
-using Unibase.Utility;
 using System.Dynamic;
 
 namespace Galmelio.Transact.Offers.ActionProviders

@@ -9,7 +9,6 @@ using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms;
-using Unibase.Platform.Forms.Keys;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;

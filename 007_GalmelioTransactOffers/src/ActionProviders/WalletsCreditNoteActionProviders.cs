@@ -5,7 +5,6 @@ using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
 using Unibase.Data;
-using Unibase.Data.Contracts;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
@@ -21,9 +20,6 @@ using Galmelio.Transact.Wallets.Managers;
 using Galmelio.Transact.Wallets.Requests;
 using Unibase.Dependency;
 using Unibase.Platform.Helpers;
-using Unibase.Platform.Util;
-using Unibase.Platform.Services.Tasks;
-using Unibase.Platform.Services.TimeLines.Managers;
 using Galmelio.Transact.Invoices.Managers;
 
 namespace Galmelio.Transact.Offers.ActionProviders
@@ -221,7 +217,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
                         OrganizationId = order.OrganizationId,
                         CompanyId = order.CompanyId,
                         OrderTypeId = order.OrderTypeId,
-                        StageId = order.StageId,
+                        StageId = order.OrderStageId,
                     };
                     ActionResponse<Orders.Infos.Order> result2 = await _orderManager.SaveOrderAsync(request, odr);
                 }

@@ -45,7 +45,7 @@ namespace Galmelio.Transact.Offers.Infos
             IsExcludeOffer,
             RefreshContacts,
             LobId,
-            InvoiceApplyTypeId
+            InvoiceApplyTypeId, RefStatusId, LOBId, IsAuto
         }
         public long OfferId { get; set; }
         public string OfferName { get; set; }

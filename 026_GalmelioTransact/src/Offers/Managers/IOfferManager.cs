@@ -44,7 +44,7 @@ namespace Galmelio.Transact.Offers.Managers
         /// <summary>
         /// The isstagechange flag changes how tag inclusion is evaluated for the offer.
         /// </summary>
-        Task<bool> GetOfferIncludedTagsAsync(SelectRequest request, long OfferId, bool isstagechange);
+        Task<bool> GetOfferIncludedTagsAsync(SelectRequest request, long OfferId, bool isstagechange = false);
         Task<ActionResponse> GenerateWalletsAsyncAsync(ActionRequest request, long OfferId, long ContactId);
         Task<SelectResponse<Offer>> GetOfferGroupByOfferIdAsync(SelectRequest request, long OfferId);
         Task<SelectResponse<Offer>> GetOffersbyoffernameAsync(SelectRequest request, string offername);

@@ -11,6 +11,8 @@ namespace Galmelio.Transact.Orders.Enums
         Rejected = 4,
         Partial = 5,
         Completed = 6,
-        Void = 7
+        Void = 7,
+        ReturnRequest = 8,
+        FreeOfCostIssued = 9
     }
 }

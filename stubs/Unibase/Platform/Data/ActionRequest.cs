@@ -1,7 +1,7 @@
 namespace Unibase.Platform.Data
 {
     /// <summary>Stand-in (Unibase platform): the request of an action (a save, a command).</summary>
-    public class ActionRequest : BaseRequest
+    public class ActionRequest : Request
     {
         /// <summary>Whether the action runs on the platform's common (cross-tenant) tables.</summary>
         public bool IsCommonRequest { get; set; }

@@ -148,6 +148,13 @@ namespace Unibase.Platform.Data
             }
         }
 
+        /// <summary>Runs the instruction and gives the first column of its first row (null when none).</summary>
+        public async Task<object> ExecuteScalarAsync(BaseRequest request, ISqlInstruction query)
+        {
+            var b = new SqlBuilder();
+            return await Db.ScalarAsync(request.Connection, query.ToSql(b), b.Parameters);
+        }
+
         /// <summary>Calls a stored procedure with named arguments.</summary>
         public async Task<ActionResponse> ExecuteProcedureAsync(BaseRequest request, string name, List<Parameter> parameters)
         {

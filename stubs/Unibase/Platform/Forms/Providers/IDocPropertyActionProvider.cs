@@ -9,7 +9,9 @@ namespace Unibase.Platform.Forms.Providers
     public interface IDocPropertyActionProvider
     {
         UniqueKey UniqueId { get; }
-        Task<ActionResponse> OnChangingAsync(ActionRequest request, DocPropertyActionObj obj);
+        /// <summary>A provider that writes no before-change side lets the change go on.</summary>
+        Task<ActionResponse> OnChangingAsync(ActionRequest request, DocPropertyActionObj obj) =>
+            Task.FromResult(ActionResponse.CreateSuccessResponse("Success"));
         Task<ActionResponse> OnChangedAsync(ActionRequest request, DocPropertyActionObj obj);
     }
 }
