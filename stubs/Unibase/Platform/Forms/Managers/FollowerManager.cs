@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Unibase.Data;
+using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Managers;
@@ -48,6 +49,14 @@ namespace Unibase.Platform.Forms.Managers
         }
 
         /// <summary>Makes the user a follower of the record (RefGuid, else FollowGuid).</summary>
+        /// <summary>The user's follow of the record (followid), or none.</summary>
+        public Task<SelectResponse<Infos.Follower>> GetFollowerAsync(SelectRequest request, long userId, long followId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("contactid", userId) & Exp.Eq("followid", followId));
+            return GetSingleAsync<Infos.Follower>(srequest);
+        }
+
         public async Task<ActionResponse> AddFollowerAsync(ActionRequest request, Follower follower)
         {
             var values = new Dictionary<string, object>

@@ -10,5 +10,6 @@ namespace Unibase.Platform.Forms.Managers
         Task<ActionResponse> SaveFollowerAsync(ActionRequest request, Follower follower);
         Task<SelectResponse<System.Collections.Generic.List<Infos.Follower>>> GetFollowersAsync(SelectRequest request, string refGuid);
         Task<ActionResponse> AddFollowerAsync(ActionRequest request, Follower follower);
+        Task<SelectResponse<Infos.Follower>> GetFollowerAsync(SelectRequest request, long userId, long followId);
     }
 }

@@ -8,6 +8,7 @@ namespace Unibase.Platform.Forms.Managers
     public interface ITagManager
     {
         Task<SelectResponse<Tag>> GetTagAsync(SelectRequest request, long tagId);
+        Task<SelectResponse<TagCategory>> GetTagCategoryAsync(SelectRequest request, string uniqueId);
         Task<SelectResponse<Tag>> GetTagAsync(SelectRequest request, string tagName);
         Task<SelectResponse<System.Collections.Generic.List<TagCategory>>> GetTagCategoryByUniqueIdsAsync(SelectRequest request, string uniqueIds);
         Task<SelectResponse<System.Collections.Generic.List<Tag>>> GetTagsByTagCategoryIdAsync(SelectRequest request, long tagCategoryId);

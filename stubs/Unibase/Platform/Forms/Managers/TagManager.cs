@@ -9,6 +9,14 @@ namespace Unibase.Platform.Forms.Managers
     /// <summary>Stand-in (Unibase platform): reads unibasecmn_tags.</summary>
     public class TagManager : BaseManager, ITagManager
     {
+        /// <summary>The tag category of the unique id.</summary>
+        public Task<SelectResponse<TagCategory>> GetTagCategoryAsync(SelectRequest request, string uniqueId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("uniqueid", uniqueId));
+            return GetSingleAsync<TagCategory>(srequest);
+        }
+
         public Task<SelectResponse<Tag>> GetTagAsync(SelectRequest request, long tagId)
         {
             var srequest = SelectRequest.FromRequest(request);
