@@ -49,6 +49,7 @@ namespace Unibase.Platform.Data
 
         public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }
 
+
         public SelectRequest SetPaging(int page, int rows) { Page = page; Rows = rows; return this; }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Data;
