@@ -4,10 +4,7 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Managers;
 using System.Collections.Generic;
-using Unibase.Platform.Data.Logging;
-using Unibase.Platform.MetaData.Codes.Managers;
 using Unibase.Platform.Series.Requests;
-using Unibase.Platform.Infos;
 using System.Linq;
 using Galmelio.Paybacks.Managers;
 using Galmelio.Paybacks.Infos;
@@ -22,19 +19,13 @@ using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Apps.Infos;
 using Galmelio.Transact.Payments.Managers;
 
-using Galmelio.CRM.Partners.Managers;
-using Galmelio.CRM.Partners.Infos;
 using Unibase.Data.Enums;
 using Unibase.Data;
 
 using Galmelio.Transact.Offers.Infos;
 using Galmelio.Transact.Offers.Enums;
-using unibase.Platform.Contacts.Managers;
-using unibase.Platform.Contacts.Infos;
-using unibase.Platform.Contacts.Enums;
 using Galmelio.Paybacks.Enums;
 
-using Unibase.Helpers.JsonHelper;
 using Galmelio.Transact.Inventory.Infos;
 
 namespace Galmelio.Paybacks.Managers

@@ -5,12 +5,9 @@ using Unibase.Platform;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Galmelio.Paybacks.Infos;
-using Galmelio.Paybacks.Resources;
 using Galmelio.Paybacks.Managers;
 using Unibase.Platform.DataSources.Attributes;
 using Galmelio.Paybacks.Requests;
-using Unibase.Platform.Security;
-using Unibase.Utilities;
 using System.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
@@ -21,9 +18,7 @@ using Galmelio.CRM.Contacts.Infos;
 using System.Dynamic;
 using System.Linq;
 using Unibase.Platform.Forms.Managers;
-using Unibase.Data.Sql.Ddl;
 using Unibase.Platform.Automation.Managers;
-using Unibase.Platform.Queues;
 
 namespace Galmelio.Paybacks.Managers
 {

@@ -4,14 +4,10 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Unibase.Platform;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Contacts;
-using Unibase.Helpers;
 using Unibase.Platform.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
-using Unibase.Helpers.JsonHelper;
 
 using MSFUNDSInfo = Galmelio.Paybacks.Infos;
 using MSFUNDSInfos = Galmelio.Paybacks.Infos;
@@ -24,19 +20,11 @@ using MSFUNDSRequest = Galmelio.Paybacks.Requests;
 using Unibase.Platform.Reminders.Managers;
 using Unibase.Dependency;
 using Newtonsoft.Json.Linq;
-using Galmelio.CRM.Procurements.Enums;
-using Galmelio.CRM.Procurements.Managers;
-using Galmelio.CRM.Procurements.Infos;
-using Unibase.Platform.DataSources.Managers;
 using Galmelio.CRM.Contacts.Enums;
 using MSFUNDSRequests = Galmelio.Paybacks.Requests;
 using Galmelio.Paybacks.Managers;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Infos;
-using Unibase.Platform.Users.Managers;
-using Galmelio.CRM.Orders.Infos;
-using Unibase.Platform.Users.Infos;
-using Galmelio.CRM.Orders.Managers;
 using System.Runtime.CompilerServices;
 
 namespace Galmelio.Paybacks.Managers

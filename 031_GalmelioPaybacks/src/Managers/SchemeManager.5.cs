@@ -6,16 +6,10 @@ using System.Linq.Expressions;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Data;
 using Unibase.Data;
-using Unibase.Data.Entity;
 using Unibase.Core;
-using Unibase.Core.Model;
 using Galmelio.Paybacks.Infos;
-using Galmelio.CRM.Managers;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Infos;
-using Galmelio.Transact.Managers;
-using Galmelio.Transact.Infos.PayU;
-using Galmelio.Transact.Helpers;
 
 
 namespace Galmelio.Paybacks.Managers

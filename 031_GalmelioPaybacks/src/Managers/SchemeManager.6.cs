@@ -1,26 +1,12 @@
-using Galmelio.CRM.Forms.Managers;
-using Galmelio.CRM.Managers;
 using Galmelio.Paybacks.Infos;
-using Galmelio.Paybacks.Services;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Security;
-using Unibase.Platform.Security.Managers;
-using Unibase.Platform.Settings.Infos;
-using Unibase.Platform.Settings.Managers;
-using Unibase.Platform.Storage.Managers;
-using Galmelio.Transact.Managers;
-using Galmelio.Transact.Infos;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Threading.Tasks;
-using Unibase.Platform.Objects.Extensions;
 using Unibase.Platform.Forms.Infos;
-using Unibase.Core.Settings;
-using Unibase.Platform.WorkFlow.Managers;
 using Unibase.Dependency;
 using IManager = Unibase.Platform.Managers.IManager;
 

@@ -13,21 +13,9 @@ using Unibase.Data.Sorting;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Core.Identity;
-using Unibase.Platform.Core.Extensions;
-using Unibase.Platform.Core.Localization;
-using Unibase.Platform.Core.Cache;
-using Unibase.Platform.Core.Config;
-using Unibase.Platform.Objects;
-using Unibase.Helpers;
-using Unibase.Helpers.UniqueCodeGenerator;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Infos;
-using Galmelio.CRM.Infos;
-using Galmelio.CRM.Managers;
 using Galmelio.Paybacks.Infos;
-using Galmelio.CRM.Helpers;
-using Galmelio.Paybacks.Helpers;
 
 namespace Galmelio.Paybacks.Managers
 {
