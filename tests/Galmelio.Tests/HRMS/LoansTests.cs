@@ -1,0 +1,64 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.HRMS
+{
+    /// <summary>023_GalmelioHRMS loans through the host.</summary>
+    [Collection("host")]
+    public class LoansTests
+    {
+        private readonly HostFixture _host;
+
+        public LoansTests(HostFixture host) { _host = host; }
+
+        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
+
+        private static Task<long> NewEmployeeAsync() =>
+            Id("insert into galmeliocrm_employees (firstname, lastname, code, statusid, tenantid) values ('Asha', 'Rao', @c, 1, 1) returning employeeid", ("c", "E" + Guid.NewGuid().ToString("N")[..6]));
+
+        private static Task<long> NewLoanAsync(long employee, long app = 0, long stage = 0, string guid = null) =>
+            Id("insert into galmeliohrms_loans (employeeid, loanamount, loantypeid, installedappid, stageid, code, versionguid, statusid, tenantid) values (@e, 5000, 1, @a, @s, 'LN-1', @g, 1, 1) returning loanid",
+                ("e", employee), ("a", app), ("s", stage), ("g", guid ?? Guid.NewGuid().ToString()));
+
+        [Fact]
+        public async Task GetLoanGivesTheLoanWithItsEmployeeAndDisbursal()
+        {
+            var employee = await NewEmployeeAsync();
+            var loan = await NewLoanAsync(employee);
+            await Sql("insert into galmeliohrms_loandisbursals (loanid, installmentstartdate, totalinstallments, statusid, tenantid) values (@l, '2026-01-01', 10, 1, 1)", ("l", loan));
+            var result = (JObject)(await _host.GetAsync($"/select/galmelio/hrms/loans/getloan?loanid={loan}"))["Result"];
+            Assert.Equal(loan, (long)result["LoanId"]);
+            Assert.Equal(employee, (long)result["EmployeeId"]);
+            Assert.Equal(10, (long)result["TotalInstallments"]);
+        }
+
+        [Fact]
+        public async Task DisbursementDetailsListOnlyTheEmployeesLoansAndKeepUndisbursedOnes()
+        {
+            var employee = await NewEmployeeAsync();
+            var other = await NewEmployeeAsync();
+            var loan = await NewLoanAsync(employee);
+            await NewLoanAsync(other);
+            var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/loans/getdisbursementdetails?employeeid={employee}"))["Result"];
+            Assert.Equal(new[] { loan }, rows.Select(r => (long)r["LoanId"]).ToArray());
+            Assert.Equal(0, (long)rows[0]["LoanDisbursalId"]);
+        }
+
+        [Fact]
+        public async Task UpdateLoanStageMovesTheLoanToTheActiveStage()
+        {
+            var app = await Id("insert into unibase_installedapps (uniquename, tablename, tenantid) values ('Galmelio_Extension_HRMs_Loans_App_Loans', 'galmeliohrms_loans', 1) returning installedappid");
+            var draft = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) values (@a, 'Draft', 1, 1) returning stageid", ("a", app));
+            var active = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) values (@a, 'Active', 2, 1) returning stageid", ("a", app));
+            var loan = await NewLoanAsync(await NewEmployeeAsync(), app, draft);
+            var result = await _host.PostAsync($"/action/galmelio/hrms/loans/updateloanstage?loanid={loan}");
+            Assert.Equal("Stage Change Successfully.", (string)result["Message"]);
+            Assert.Equal(active, Convert.ToInt64(await Sql("select stageid from galmeliohrms_loans where loanid = @l", ("l", loan))));
+        }
+    }
+}
