@@ -13,5 +13,8 @@ namespace Unibase.Configurations
             get => _configuration ??= new ConfigurationBuilder().AddEnvironmentVariables().Build();
             set => _configuration = value;
         }
+
+        /// <summary>The name of the environment the host runs in (setting "Environment").</summary>
+        public static string GetEnvironment() => Configuration["Environment"];
     }
 }

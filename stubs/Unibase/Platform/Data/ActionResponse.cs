@@ -3,6 +3,8 @@ namespace Unibase.Platform.Data
     /// <summary>Stand-in (Unibase platform): the answer of an action.</summary>
     public class ActionResponse
     {
+        /// <summary>The errors of a failed action (null when there are none).</summary>
+        public System.Collections.Generic.List<string> Errors { get; set; }
         public ResponseStatus Status { get; set; } = ResponseStatus.Success;
         public string Code { get; set; }
         public string Message { get; set; }
@@ -30,5 +32,8 @@ namespace Unibase.Platform.Data
 
         public static ActionResponse<T> CreateErrorResponse(object code, string message) =>
             new ActionResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
+
+        public static ActionResponse<T> CreateErrorResponse(object code, string message, T result) =>
+            new ActionResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message, Result = result };
     }
 }

@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Unibase.Data.Expressions;
+using Unibase.Platform.Data;
+using Unibase.Platform.Managers;
+
+namespace Unibase.Platform.Membership.Managers
+{
+    /// <summary>Stand-in (Unibase platform): reads unibasecmn_userroles, unibasecmn_roles and unibasecmn_userlogins.</summary>
+    public class IdentityManager : BaseManager, IIdentityManager
+    {
+        /// <summary>The user's roles, within the request's filter and in its sort.</summary>
+        public Task<SelectResponse<List<UserRole>>> GetUserRolesAsync(SelectRequest request, long userId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(request.Filter() & Exp.Eq("userid", userId));
+            if (request.Sort != null) srequest.SortBy(request.Sort);
+            return GetListAsync<UserRole>(srequest);
+        }
+
+        public Task<SelectResponse<Role>> GetRoleAsync(SelectRequest request, long roleId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("roleid", roleId));
+            return GetSingleAsync<Role>(srequest);
+        }
+
+        public Task<SelectResponse<Infos.User>> GetUserAsync(SelectRequest request, string unibaseId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("unibaseid", unibaseId));
+            return GetSingleAsync<Infos.User>(srequest);
+        }
+
+        public Task<SelectResponse<Infos.User>> GetUserAsync(SelectRequest request, long userId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("userid", userId));
+            return GetSingleAsync<Infos.User>(srequest);
+        }
+
+        /// <summary>The user can no longer sign in (loginenabled false).</summary>
+        public Task<ActionResponse> DisableLoginAsync(ActionRequest request, string unibaseId) =>
+            _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value("loginenabled", false).Where("unibaseid", unibaseId));
+
+        public Task<SelectResponse<List<UserLogin>>> UserLoginsAsync(SelectRequest request, long userId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("userid", userId));
+            return GetListAsync<UserLogin>(srequest);
+        }
+    }
+}
