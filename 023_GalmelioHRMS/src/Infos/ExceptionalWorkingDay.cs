@@ -35,6 +35,7 @@ namespace Galmelio.HRMS.Infos
         public short Applicable { get; set; }
         public string Shifts { get; set; }
         public string Branches { get; set; }
+        public long StageId { get; set; }
         public string __TableName { get { return "galmeliohrms_exceptionworkingdays"; } }
 
         public SortList GetDefaultSort()

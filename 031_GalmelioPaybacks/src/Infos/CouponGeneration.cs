@@ -19,6 +19,7 @@ namespace Galmelio.Paybacks.Infos
         public decimal GeneratedQuantity { get; set; }
         public string CreatedbyName { get; set; }
         public long InstalledAppId { get; set; }
+        public long StageId { get; set; }
         public long ItemId { get; set; }
         public long QuantityReceived { get; set; }
         public long SeriesId { get; set; }

@@ -208,7 +208,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
 
                         // Every row saved by this action is tagged as a regularization entry, not
                         // a normal attendance entry.
-                        int _attendanceType = (int)AttendanceType.Regularization;
+                        int _attendanceType = (int)AttendanceTypes.Regularization;
 
                         var requestAttendence = new AttendanceRequest()
                         {

@@ -33,7 +33,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
 
         public UniqueKey UniqueId
         {
-            get { return Resources.Actions.statutorycomponent; }
+            get { return Resources.Actions.StatutoryComponent; }
         }
 
         public int ActionType

@@ -64,7 +64,7 @@ namespace Unibase.Platform.Data
         }
 
         /// <summary>Inserts or updates the row named by the options with the given column values; gives back the values and the key.</summary>
-        public async Task<ActionResponse> SaveAsync(BaseRequest request, EntityOptions options, Dictionary<string, object> values)
+        public async Task<ActionResponse> SaveAsync(BaseRequest request, EntityOptions options, IDictionary<string, object> values)
         {
             try
             {

@@ -18,6 +18,7 @@ namespace Galmelio.Hrms.Payroll.Infos
 		public DateTime ToDate { get; set; }
         public string PayrunName { get; set; }
         public long InstalledappId { get; set; }
+        public long StageId { get; set; }
         public int PayRunTypeId { get; set; }
         public int RefStatusId { get; set; }
         public long PayGroupId { get; set; }
