@@ -5,8 +5,9 @@ namespace Unibase.Platform.Data
     {
         /// <summary>Set by a caller that has already checked the user's rights for what follows.</summary>
         public bool DisablePermissionCheck { get; set; }
-        /// <summary>The database session (and its open transaction) the action runs in.</summary>
-        public Unibase.Data.DbSession Transaction => Session;
+        /// <summary>Whether the action runs on the platform's common (cross-tenant) tables.</summary>
+        public bool IsCommonRequest { get; set; }
+
         public static ActionRequest FromRequest(BaseRequest request) =>
             new ActionRequest { Identity = request.Identity, Session = request.Session };
     }

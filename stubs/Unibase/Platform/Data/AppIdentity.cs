@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Unibase.Platform.Data
 {
@@ -13,15 +15,50 @@ namespace Unibase.Platform.Data
         public string Name { get; set; }
         public string Latd { get; set; }
         public string LgId { get; set; }
-        /// <summary>Values the parts keep for the signed-in user (by name).</summary>
-        public System.Collections.Generic.Dictionary<string, object> Settings { get; } = new System.Collections.Generic.Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-        public void AddSetting(string name, object value) { Settings[name] = value; }
+
+        public string SessionId { get; set; }
+        public bool IsAdmin { get; set; }
+        public bool SecDataEnabled { get; set; }
+        public bool IsRestrictedUser { get; set; }
+
+        /// <summary>The session settings (branch, company, ...) that the sign-in handlers add; null until
+        /// the first is added.</summary>
+        public Dictionary<string, object> Settings { get; set; }
+
+        public void AddSetting(string name, object value)
+        {
+            Settings ??= new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            Settings[name] = value;
+        }
+
+        /// <summary>The setting under the name (its value as text), or null when it was not added.</summary>
+        public Setting GetSetting(string name) =>
+            Settings != null && Settings.TryGetValue(name, out var value)
+                ? new Setting { SettingName = name, SettingValue = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) }
+                : null;
+
+        /// <summary>The setting as T; a setting not added reads as T's default.</summary>
+        public T GetSetting<T>(string name) =>
+            Settings != null && Settings.TryGetValue(name, out var value) && value != null ? (T)Unibase.Data.Db.ConvertTo(value, typeof(T)) : default;
+
+        /// <summary>Runs the OnIdentityCreated handlers for an identity built again (same session).</summary>
+        public static void Raise(AppIdentity identity) => OnIdentityCreated?.Invoke(identity);
+
+        private Tenant _tenant;
+
+        /// <summary>The tenant of the user (its asset url, when one is set).</summary>
+        public Tenant Tenant
+        {
+            get => _tenant ??= new Tenant { TenantId = TenantId };
+            set => _tenant = value;
+        }
 
         /// <summary>Creates the identity and runs the handlers that the parts hooked at start.</summary>
         public static AppIdentity Create(long userId, long tenantId, string name)
         {
-            var identity = new AppIdentity { UserId = userId, TenantId = tenantId, Name = name };
+            var identity = new AppIdentity { UserId = userId, TenantId = tenantId, Name = name, SessionId = Guid.NewGuid().ToString("N") };
             OnIdentityCreated?.Invoke(identity);
+            Unibase.Security.Principal.IdentityRegistry.Register(identity);
             return identity;
         }
     }

@@ -19,6 +19,7 @@ namespace Unibase.Platform.Data
         public int Execute(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
             ExecuteAsync(connection, sql, type, parameters).GetAwaiter().GetResult();
         public Task<int> ExecuteAsync(ConnectionInfo connection, string sql) => Db.ExecuteAsync(connection, sql, null);
+
         public Task<int> ExecuteAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
             Db.ExecuteAsync(connection, Text(sql, type, parameters), parameters);
 
@@ -27,6 +28,9 @@ namespace Unibase.Platform.Data
 
         public Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null) =>
             Db.TableAsync(connection, Text(sql, type, parameters), parameters);
+
+        public Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql) =>
+            Db.TableAsync(connection, sql, null);
 
         public async Task<Json> GetJsonAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null)
         {

@@ -1,6 +1,6 @@
 namespace Unibase.Platform.Data
 {
-    /// <summary>Stand-in (Unibase platform): marks a request model that a form or action posts.</summary>
+    /// <summary>Stand-in (Unibase platform): a request object that a form saves.</summary>
     public interface IRequest
     {
     }

@@ -1,13 +1,15 @@
 namespace Unibase.Platform.Data
 {
-    /// <summary>Stand-in (Unibase platform): the status of a row, stored as its integer value in StatusId.</summary>
+    /// <summary>Stand-in (Unibase platform): the statusid of a row (1 active, 2 inactive); the other
+    /// names are the same two values.</summary>
     public enum RowStatus
     {
+        None = 0,
         Active = 1,
         Inactive = 2,
-        Enabled = 3,
-        Disabled = 4,
-        Activated = 5,
-        Deactivated = 6
+        Activated = Active,
+        Deactivated = Inactive,
+        Enabled = Active,
+        Disabled = Inactive
     }
 }

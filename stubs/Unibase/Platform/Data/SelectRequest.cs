@@ -4,20 +4,25 @@ using Unibase.Data.Sorting;
 namespace Unibase.Platform.Data
 {
     /// <summary>Stand-in (Unibase platform): the request of a read, with its filter, sort and paging.</summary>
-    public class SelectRequest : BaseRequest
+    public class SelectRequest : Request
     {
         private Exp _filter;
 
         public SelectRequest() { }
 
         public SelectRequest(AppIdentity identity) { Identity = identity; }
-        /// <summary>A request that runs in the given database session (the caller's transaction).</summary>
-        public SelectRequest(Unibase.Data.DbSession session, AppIdentity identity = null) { Session = session; Identity = identity; }
-        /// <summary>A request outside the caller's transaction (the platform's older form; a null
-        /// transaction reads on a connection of its own).</summary>
-        public SelectRequest(System.Data.IDbTransaction transaction, AppIdentity identity = null) { Identity = identity; }
         public bool CountEnabled { get; private set; }
         public SelectRequest EnableCount() { CountEnabled = true; return this; }
+
+        /// <summary>A request in the context of another request's Transaction (its identity and database
+        /// session); any other transaction object (or null) gives a request of its own.</summary>
+        public SelectRequest(object transaction)
+        {
+            if (transaction is BaseRequest request) { Identity = request.Identity; Session = request.Session; }
+        }
+
+        /// <summary>The role setting (permission) the read runs under.</summary>
+        public string RoleSetting { get; set; }
 
         public SortList Sort { get; private set; }
         public int Page { get; private set; }
@@ -26,6 +31,9 @@ namespace Unibase.Platform.Data
         /// <summary>A new request with the same identity and session, and no filter.</summary>
         public static SelectRequest FromRequest(BaseRequest request) =>
             new SelectRequest { Identity = request.Identity, Session = request.Session };
+
+        /// <summary>Whether the signed-in user reads only the rows of the own tenant (secure data).</summary>
+        public bool IsSecDataEnabled => Identity != null && Identity.SecDataEnabled;
 
         public Exp Filter() => _filter;
 

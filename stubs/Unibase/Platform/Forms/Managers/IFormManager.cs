@@ -1,14 +1,14 @@
-using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Infos;
 
 namespace Unibase.Platform.Forms.Managers
 {
-    /// <summary>Stand-in (Unibase platform): the forms and the saving of their records.</summary>
+    /// <summary>Stand-in (Unibase platform): forms and the saving of their data.</summary>
     public interface IFormManager
     {
-        Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, string uniqueId);
-        Task<ActionResponse> SaveDynamicFormAsync(ActionRequest request, long formId, ExpandoObject obj, object parentObject, long recordId, bool skipPermissionCheck);
+        Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, string uniqueName);
+        Task<ActionResponse<long>> SaveDynFormAsync(ActionRequest request, long formId, object data);
+        Task<ActionResponse> SaveDynamicFormAsync(ActionRequest request, long formId, System.Dynamic.ExpandoObject obj, object parentObject, long recordId, bool skipPermissionCheck);
     }
 }
