@@ -9,16 +9,12 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Data.Sorting;
 using Unibase.Core.Helpers;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Managers.Enums;
-using Galmelio.CRM.Accounts.Info;
 using unibase_app_pm=Galmelio.PM;
 using Galmelio.PM.Requests;
 using Galmelio.PM.Infos;
-using Galmelio.PM.Data.Enums;
 
 namespace Galmelio.PM.Managers
 {

@@ -1,16 +1,10 @@
 using System;
-using Unibase.Common;
-using Unibase.Core.Models;
-using Unibase.Data.Entity;
 using Unibase.Platform;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects.Commands;
-using Unibase.Platform.Objects.Endpoint;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Reflection;
 using System.Threading.Tasks;
-using Galmelio.CRM.Infos;
 using Unibase.Platform.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
@@ -22,7 +16,6 @@ using System.ComponentModel;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Security.Principal;
 using Galmelio.PM.Infos;
-using Unibase.Platform.Db.Entity;
 
 namespace Galmelio.PM.Managers
 {

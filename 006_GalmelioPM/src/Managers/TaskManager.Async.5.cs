@@ -3,7 +3,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Core.Helpers;
-using Unibase.Core.Extensions;
 
 using System;
 using System.Linq;
@@ -11,57 +10,34 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Data;
-using Unibase.Platform.Objects;
-using Unibase.Platform.ResponseCodes;
-using Unibase.Data.Misc;
 using Unibase.Data.Expressions;
-using Unibase.Data.SqlMappers;
 using Unibase.Data.Sql;
 using Unibase.Data;
 using Unibase.Data.Sorting;
 using Unibase.Dependency;
-using Unibase.Data.Sql.Expressions;
 
-using Dapper;
-using ChoETL;
 
-using Unibase.Apps;
 using System.Security.Cryptography;
 using Unibase.Security.Principal;
 using Newtonsoft.Json;
 using System.Text.Json;
-using Unibase.Platform.Security.DTO;
-using Unibase.Platform.Security.Managers;
 using Unibase.Platform.Common.Managers;
 using Newtonsoft.Json.Linq;
-using Unibase.Platform.Ext;
-using Unibase.Platform.Utility;
-using Unibase.Platform.Runtime;
-using Unibase.Platform.Security;
 using Newtonsoft.Json.Converters;
-using Unibase.Platform.DataSources.Service;
 using Unibase.Platform.DataSources;
-using System.ServiceModel.Channels;
 
-using Galmelio.PM.Tasks.Resources;
 using System.Dynamic;
 
 using Comm = Galmelio.Communications;
 using CRM = Galmelio.CRM.Contacts;
-using Aspose.Cells;
-using Microsoft.ML;
-using Microsoft.ML.Data;
 using Microsoft.AspNetCore.Http;
 using Galmelio.Communications;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Apps.Requests;
 using Unibase.Platform.Apps.Infos;
 using Task = Galmelio.PM.Infos.Task;
-using Galmelio.CRM.Settings.Managers;
 using Galmelio.CRM.Contacts.Managers;
-using Galmelio.PM.Tasks.Resources.Common;
 using Comm_Infos = Galmelio.Communications.Infos;
-using Unibase.Platform.Apps.Contacts.Requests;
 
 namespace Galmelio.PM.Managers
 {

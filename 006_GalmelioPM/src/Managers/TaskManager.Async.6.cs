@@ -13,7 +13,6 @@ using Unibase.Platform.Apps.Requests;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Services;
 using Unibase.Data.Expressions;
 using Unibase.Data;
 using Unibase.Data.Enums;

@@ -8,7 +8,6 @@ using Unibase.Data.Sql;
 using Unibase.Core.Helpers;
 using Unibase.Data;
 using Unibase.Platform.Data;
-using Unibase.Platform.Extensions;
 using Unibase.Platform.Managers;
 
 namespace Galmelio.PM.Managers

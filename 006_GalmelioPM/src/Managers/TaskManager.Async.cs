@@ -8,7 +8,6 @@ using Galmelio.CRM;
 using Galmelio.PM;
 using Galmelio.PM.Infos;
 using Galmelio.PM.Requests;
-using Galmelio.PM.Responses;
 using Unibase.Core;
 using Unibase.Core.Helpers;
 using Unibase.Data;
@@ -16,11 +15,7 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Globalization;
 using Unibase.Platform.Managers;
-using Unibase.Workflow;
-using Unibase.Helpers.System_Text_Json;
-using Unibase.Helpers;
 namespace Galmelio.PM.Managers
 {
 	internal partial class TaskManager
