@@ -53,15 +53,14 @@ namespace Unibase.Host
                 c.RegisterType<IDocTypeManager, DocTypeManager>();
                 c.RegisterType<IFollowerManager, FollowerManager>();
                 c.RegisterType<IFormManager, FormManager>();
+                c.RegisterType<Unibase.Security.ITokenHelper, Unibase.Security.TokenHelper>();
                 c.RegisterType<Unibase.Platform.Automation.Managers.IRuleManager, Unibase.Platform.Automation.Managers.RuleManager>();
                 c.RegisterType<ISeriesManager, SeriesManager>();
-                c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
                 c.RegisterType<IFileHelper, FileHelper>();
                 c.RegisterType<ITagManager, TagManager>();
                 c.RegisterType<Unibase.Platform.Membership.Managers.IMembershipManager, Unibase.Platform.Membership.Managers.MembershipManager>();
                 c.RegisterType<Unibase.Platform.Common.Managers.ICommonManager, Unibase.Platform.Common.Managers.CommonManager>();
-                c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<Unibase.Platform.Common.Managers.IUserManager, Unibase.Platform.Common.Managers.UserManager>();
                 c.RegisterType<Unibase.Platform.Templates.Managers.ITemplateManager, Unibase.Platform.Templates.Managers.TemplateManager>();
                 var types = Program.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();

@@ -1,15 +1,11 @@
 using Galmelio.Communication.Entities;
 using Galmelio.Communication.Infos;
-using Galmelio.Communication.Interfaces;
 using Galmelio.Communication.Requests;
-using Galmelio.Communication.Responses;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
 using Unibase.Core.Helpers.AutoComplete;
 using Unibase.Data.Expressions;
-using Unibase.Data.SQL;
 using Unibase.Dependency;
-using Unibase.Platform.Core.Configurations;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Membership.Infos;
@@ -18,7 +14,6 @@ using Unibase.Security;
 using Galmelio.Communication.Enums;
 using Unibase.Platform.Data;
 using System.Data;
-using Galmelio.Communication.Constants;
 using Sms = Galmelio.Communication.Infos.Sms;
 
 namespace Galmelio.Communication.Managers
