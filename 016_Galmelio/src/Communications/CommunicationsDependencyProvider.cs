@@ -1,4 +1,5 @@
 using Galmelio.Communication.Managers;
+using Galmelio.Communications.Managers.Events;
 using Unibase.Dependency;
 
 namespace Galmelio.Communications

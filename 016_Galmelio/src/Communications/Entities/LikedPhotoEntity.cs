@@ -8,6 +8,7 @@ using Unibase.Platform.Data;
 using Sorts = Unibase.Data.Sorting;
 namespace Galmelio.Communications.Entities
 {
+    using Infos = Galmelio.Communication.Infos;
     internal class LikedPhotoEntity : BaseEntity, IEntity<Int64>
     {
 		public Int64 __Id { get; set; }

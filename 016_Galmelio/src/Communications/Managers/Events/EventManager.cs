@@ -14,13 +14,14 @@ using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
 using Unibase.Core;
 using Unibase.Core.Helpers;
-using Unibase.Helpers.EmailHelper;
-using Unibase.Helpers.FileHelper;
 using System.Text.Json;
 
 namespace Galmelio.Communications.Managers.Events
 {
-    public partial class EventManager : BaseManager, IEventManager, Galmelio.Communication.Managers.IEventManager
+    using Galmelio.Communication.Managers;
+    using Infos = Galmelio.Communication.Infos;
+    using Requests = Galmelio.Communication.Requests;
+    public partial class EventManager : BaseManager, IEventManager
     {
         public SelectResponse<Infos.LikedPhoto> GetLikedPhotos(SelectRequest request, long LikedPhotoId)
         {
