@@ -22,10 +22,9 @@ namespace Unibase.Platform.Data
 
         public Task RollbackTransactionAsync(string method = null, string file = null, int line = 0) => Session.EndAsync(false);
 
+        /// <summary>The older, blocking forms of the transaction calls.</summary>
         public RequestTransaction BeginTransaction() => BeginTransactionAsync().GetAwaiter().GetResult();
-
         public void CommitTransaction() => CommitTransactionAsync().GetAwaiter().GetResult();
-
         public void RollbackTransaction() => RollbackTransactionAsync().GetAwaiter().GetResult();
 
         /// <summary>The request's context (identity and database session) to hand to a new request;

@@ -25,6 +25,24 @@ namespace Unibase.Platform.Apps.Managers
             srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("refstatusid", refStatusId));
             return GetSingleAsync<Stage>(srequest);
         }
+
+        /// <summary>The app's stages in their order.</summary>
+        public Task<SelectResponse<List<Stage>>> GetStagesAsync(SelectRequest request, long installedAppId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId));
+            return GetListAsync<Stage>(srequest);
+        }
+
+        /// <summary>The app's first stage (by index) whose stage status has the given name.</summary>
+        public Task<SelectResponse<Stage>> GetStageByStageStatusAsync(SelectRequest request, long installedAppId, string stageStatusName)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            var statuses = new Unibase.Data.Sql.Select("unibase_stagestatus").Columns("stagestatusid").Where(Exp.EqCaseInSensitive("stagestatusname", stageStatusName));
+            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.In("stagestatusid", statuses));
+            return GetSingleAsync<Stage>(srequest);
+        }
+
         /// <summary>The app's stage of the given name.</summary>
         public Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long installedAppId, string stageName)
         {
@@ -46,23 +64,6 @@ namespace Unibase.Platform.Apps.Managers
             var result = await _repository.ExecuteAsync(request, update);
             if (result.Status == ResponseStatus.Error) return result;
             return ActionResponse.CreateSuccessResponse("Stage changed successfully.", obj.StageId);
-        }
-
-        /// <summary>The app's stages in their order.</summary>
-        public Task<SelectResponse<List<Stage>>> GetStagesAsync(SelectRequest request, long installedAppId)
-        {
-            var srequest = SelectRequest.FromRequest(request);
-            srequest.Filter(Exp.Eq("installedappid", installedAppId));
-            return GetListAsync<Stage>(srequest);
-        }
-
-        /// <summary>The app's first stage (by index) whose stage status has the given name.</summary>
-        public Task<SelectResponse<Stage>> GetStageByStageStatusAsync(SelectRequest request, long installedAppId, string stageStatusName)
-        {
-            var srequest = SelectRequest.FromRequest(request);
-            var statuses = new Unibase.Data.Sql.Select("unibase_stagestatus").Columns("stagestatusid").Where(Exp.EqCaseInSensitive("stagestatusname", stageStatusName));
-            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.In("stagestatusid", statuses));
-            return GetSingleAsync<Stage>(srequest);
         }
     }
 }

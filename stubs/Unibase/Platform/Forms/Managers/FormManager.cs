@@ -1,3 +1,4 @@
+using System.Dynamic;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,5 +66,6 @@ namespace Unibase.Platform.Forms.Managers
             var newId = Convert.ToInt64(saved.PkValue);
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
         }
+
     }
 }
