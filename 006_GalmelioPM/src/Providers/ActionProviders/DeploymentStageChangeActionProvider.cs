@@ -5,22 +5,18 @@ using System.Data.SqlTypes;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
-using ChoETL;
 using Newtonsoft.Json.Linq;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Core.Resources;
 using Unibase.Platform.Data;
-using Unibase.Platform.DataValues;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Storage.ObjectStorage.Managers;
 
 
 namespace Galmelio.PM.Providers.ActionProviders

@@ -5,11 +5,8 @@ using System.Threading.Tasks;
 
 using Unibase.Platform.Forms.Providers;
 
-using Unibase.Helpers;
 using Unibase.Platform;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Query.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Requests;
 

@@ -9,47 +9,22 @@ using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Utilities;
 using Unibase.Platform.Apps;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Core.CommonUtils;
-using Unibase.Core.CodeUtil;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Core;
-using Unibase.Platform.Trails;
-using Unibase.Platform.Web.Utilities;
-using Unibase.Platform.Filters;
 using Unibase.Dependency;
-using Unibase.Platform.Notifications;
-using Unibase.Platform.Web.Notifications;
 
-using Unibase.Platform.EMail;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Data.Count;
-using Unibase.Platform.Fields;
-using Unibase.Platform.Extns;
 using System.Linq.Expressions;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Core.Managers;
-using Unibase.Platform.Apps.ExprConditions.Managers;
 
-using Unibase.Support.IO;
-using Unibase.Support.Redis;
-using Unibase.Platform.EMail.Managers;
-using Unibase.Platform.EMail.Requests;
-using Unibase.Logger;
-using Unibase.Platform.Connectors.Requests;
 
 
 using static Galmelio.PM.Resources;
 
-using Unibase.Platform.OAuth.Managers;
-using Unibase.Platform.OAuth.Infos;
 using Microsoft.VisualBasic;
 
 using System.Xml;
-using Galmelio.CRM.Auth;
 
 namespace Galmelio.PM.Providers.ActionProviders
 {
