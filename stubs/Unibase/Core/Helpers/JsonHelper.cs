@@ -14,6 +14,10 @@ namespace Unibase.Core.Helpers
         public static string SerializeJson(this object obj) => JsonConvert.SerializeObject(obj);
 
         /// <summary>JSON text (or an object, through its JSON) read as the given type.</summary>
+        /// <summary>As DeserializeJson(json, type), with the serializer's settings (null for the defaults).</summary>
+        public static object DeserializeJson(object json, System.Type type, JsonSerializerSettings settings) =>
+            JsonConvert.DeserializeObject(json as string ?? JsonConvert.SerializeObject(json), type, settings);
+
         public static object DeserializeJson(object json, System.Type type) =>
             JsonConvert.DeserializeObject(json as string ?? JsonConvert.SerializeObject(json), type);
 

@@ -8,8 +8,6 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Services;
-using Unibase.Su;
 
 namespace Galmelio.Communication.Providers.ActionProviders
 {

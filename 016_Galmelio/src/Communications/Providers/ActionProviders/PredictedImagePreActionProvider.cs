@@ -18,6 +18,7 @@ using Unibase.Platform.Managers;
 
 namespace Galmelio.Communications.Providers.ActionProviders
 {
+    using Keys = Unibase.Platform.Keys;
     /// <summary>
     /// Pre-save action for the Gallery app that returns the submitted form data for saving only
     /// when no predicted-image record already has the same path and image number.

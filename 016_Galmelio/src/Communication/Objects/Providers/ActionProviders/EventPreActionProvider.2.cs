@@ -24,7 +24,7 @@ using Unibase.Dependency;
 
 namespace Galmelio.Communication.Objects.Providers.ActionProviders
 {
-    public class EventPreActionProvider : BaseManager, IFormActionProvider
+    public partial class EventPreActionProvider : BaseManager, IFormActionProvider
     {
         #region Public Methods
         public async Task<ActionResponse<FormActionResponse>> RunAction(FormProviderObject providerObject, SelectRequest request)

@@ -26,7 +26,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
     /// the events sharing that guest's meeting, then the meeting itself. It ends by handing over to
     /// the base implementation.
     /// </summary>
-    public class EventPreActionProvider : BaseManager, IFormActionProvider
+    public partial class EventPreActionProvider : BaseManager, IFormActionProvider
     {
         public string ControllerClass => GetType().AssemblyQualifiedName;
         public string FormActionName => "EventPreActionProvider";

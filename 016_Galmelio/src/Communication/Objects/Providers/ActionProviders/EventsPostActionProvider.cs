@@ -7,12 +7,10 @@ using System.Linq;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Exceptions;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Communication.Objects.Providers.ActionProviders
 {

@@ -8,11 +8,9 @@ using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.Files.Requests;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects.Managers;
 
 namespace Galmelio.Communications.Providers.ActionProviders.Meetings
 {
