@@ -16,8 +16,6 @@ using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Common.Infos;
-using Unibase.Platform.Core.Infos;
-using Unibase.Core.Storage.Constants;
 
 namespace Galmelio.Support.Providers.ActionProviders
 {
