@@ -11,3 +11,12 @@ CREATE TABLE IF NOT EXISTS unibasecommunications_tasks (
     alerttime varchar(50), seriesid bigint, priorityid bigint, stricttask boolean, dependencytype varchar(50), isreopened boolean, duration varchar(50),
     reason text, latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocommunications_likedphotos (
+    likedphotoid bigserial PRIMARY KEY, photoid bigint, likedby bigint, liked boolean,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocommuncations_sms (
+    smsid varchar(100) PRIMARY KEY, smsproviderid bigint, smssenderid bigint, smsbody text, fromuserid bigint, touserid bigint, tophonenumber varchar(50),
+    deliveryreport text, issystemgenerated boolean, ruleactionid bigint, executedactionid varchar(100), executestatusid int, recipientstatusid int,
+    recipientstatus varchar(100), fromusername varchar(200), tousername varchar(200), seriesname varchar(200), providername varchar(200), senddate timestamp, templatename varchar(200),
+    templateid bigint, description text, pk_id varchar(100), statusname varchar(100), sendername varchar(200), url text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

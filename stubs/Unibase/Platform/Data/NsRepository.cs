@@ -14,21 +14,21 @@ namespace Unibase.Platform.Data
     {
         public async Task<T> GetAsync<T>(SelectRequest request, object id) where T : new()
         {
-            dynamic probe = new T();
-            string table = probe.__TableName, pk = probe.__PkColumn;
+            object probe = new T();
+            string table = EntityMeta.Text(probe, "__TableName"), pk = EntityMeta.Text(probe, "__PkColumn");
             var select = new Select(table).AllColumns().Where(pk, id);
             var dt = await Db.TableAsync(request.Connection, select.ToString(), select.GetParameters());
             if (dt.Rows.Count == 0) return default;
             var entity = RowMapper.Map<T>(dt.Rows[0]);
-            ((dynamic)entity).__Id = Convert.ToString(dt.Rows[0][pk]);
+            EntityMeta.Set(entity, "__Id", Convert.ToString(dt.Rows[0][pk]));
             return entity;
         }
 
         /// <summary>The entity type's rows that match the request's filter.</summary>
         public async Task<List<T>> GetListAsync<T>(SelectRequest request) where T : new()
         {
-            dynamic probe = new T();
-            string table = probe.__TableName, pk = probe.__PkColumn;
+            object probe = new T();
+            string table = EntityMeta.Text(probe, "__TableName"), pk = EntityMeta.Text(probe, "__PkColumn");
             var b = new SqlBuilder();
             var sql = "SELECT * FROM " + table;
             if (request.Filter() != null) sql += " WHERE " + request.Filter().ToSql(b);
@@ -37,7 +37,7 @@ namespace Unibase.Platform.Data
             foreach (System.Data.DataRow row in dt.Rows)
             {
                 var entity = RowMapper.Map<T>(row);
-                ((dynamic)entity).__Id = Convert.ToString(row[pk]);
+                EntityMeta.Set(entity, "__Id", Convert.ToString(row[pk]));
                 list.Add(entity);
             }
             return list;
@@ -47,8 +47,8 @@ namespace Unibase.Platform.Data
         {
             try
             {
-                dynamic e = entity;
-                string table = e.__TableName, pk = e.__PkColumn, id = e.__Id;
+                object e = entity;
+                string table = EntityMeta.Text(e, "__TableName"), pk = EntityMeta.Text(e, "__PkColumn"), id = EntityMeta.Text(e, "__Id");
                 var values = RowMapper.Properties(entity.GetType()).Values
                     .Where(p => !p.Name.StartsWith("__") && p.CanRead && !string.Equals(p.Name, pk, StringComparison.OrdinalIgnoreCase)
                         && (p.PropertyType.IsValueType || p.PropertyType == typeof(string)))
@@ -76,7 +76,7 @@ namespace Unibase.Platform.Data
                     var update = new Update(table).Values(values).Where(pk, id);
                     await Db.ExecuteAsync(request.Connection, update.ToString(), update.GetParameters());
                 }
-                e.__Id = id;
+                EntityMeta.Set(e, "__Id", id);
                 if (entity is BaseEntity saved) saved.__IsNewEntity = false;
                 return new ActionResponse<T> { Result = entity, PkValue = id, Message = "Saved" };
             }

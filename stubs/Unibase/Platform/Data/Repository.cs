@@ -17,13 +17,13 @@ namespace Unibase.Platform.Data
 
         public async Task<T> GetAsync<T>(SelectRequest request, object id) where T : new()
         {
-            var probe = (dynamic)new T();
-            string table = probe.__TableName, pk = probe.__PkColumn;
+            object probe = new T();
+            string table = EntityMeta.Text(probe, "__TableName"), pk = EntityMeta.Text(probe, "__PkColumn");
             var select = new Select(table).AllColumns().Where(pk, id);
             var dt = await Db.TableAsync(request.Connection, select.ToString(), select.GetParameters());
             if (dt.Rows.Count == 0) return default;
             var entity = RowMapper.Map<T>(dt.Rows[0]);
-            ((dynamic)entity).__Id = (dynamic)Db.ConvertTo(dt.Rows[0][pk], ((object)probe.__Id).GetType());
+            EntityMeta.Set(entity, "__Id", dt.Rows[0][pk]);
             return entity;
         }
 
@@ -33,8 +33,8 @@ namespace Unibase.Platform.Data
         /// <summary>Deletes the row of the entity type's table whose key is id.</summary>
         public ActionResponse Delete<T>(BaseRequest request, object id) where T : new()
         {
-            dynamic probe = new T();
-            return DeleteAsync(request, new EntityOptions { TableName = probe.__TableName, PkColumn = probe.__PkColumn, Id = id }).GetAwaiter().GetResult();
+            object probe = new T();
+            return DeleteAsync(request, new EntityOptions { TableName = EntityMeta.Text(probe, "__TableName"), PkColumn = EntityMeta.Text(probe, "__PkColumn"), Id = id }).GetAwaiter().GetResult();
         }
 
         /// <summary>Inserts a new entity (its key comes back in __Id) or updates the row of __Id.</summary>
@@ -42,19 +42,20 @@ namespace Unibase.Platform.Data
         {
             try
             {
-                dynamic e = entity;
-                string table = e.__TableName, pk = e.__PkColumn;
+                object e = entity;
+                string table = EntityMeta.Text(e, "__TableName"), pk = EntityMeta.Text(e, "__PkColumn");
                 var values = RowMapper.Properties(entity.GetType()).Values
                     .Where(p => !p.Name.StartsWith("__") && p.CanRead && !string.Equals(p.Name, pk, StringComparison.OrdinalIgnoreCase)
                         && (p.PropertyType.IsValueType || p.PropertyType == typeof(string) || p.PropertyType == typeof(byte[])))
                     .ToDictionary(p => p.Name.ToLowerInvariant(), p => p.GetValue(entity));
-                bool isNew = entity is BaseEntity be ? be.__IsNewEntity || Convert.ToInt64(e.__Id) == 0 : Convert.ToInt64(e.__Id) == 0;
-                if (isNew && entity is BaseEntity given && !given.__IsIdentity) values[pk.ToLowerInvariant()] = (object)e.__Id;
-                var id = await SaveRowAsync(request, table, pk, isNew ? null : (object)e.__Id, values);
-                e.__Id = (dynamic)Db.ConvertTo(id, ((object)e.__Id).GetType());
+                var key = EntityMeta.Get(e, "__Id");
+                bool isNew = entity is BaseEntity be ? be.__IsNewEntity || Convert.ToInt64(key) == 0 : Convert.ToInt64(key) == 0;
+                if (isNew && entity is BaseEntity && !Convert.ToBoolean(EntityMeta.Get(e, "__IsIdentity"))) values[pk.ToLowerInvariant()] = key;
+                var id = await SaveRowAsync(request, table, pk, isNew ? null : key, values);
+                EntityMeta.Set(e, "__Id", id);
                 var pkProp = RowMapper.Properties(entity.GetType()).GetValueOrDefault(pk);
                 if (pkProp != null && pkProp.CanWrite) pkProp.SetValue(entity, Db.ConvertTo(id, pkProp.PropertyType));
-                if (entity is BaseEntity b) { b.versionguid = (string)values["versionguid"]; b.__IsNewEntity = false; }
+                if (entity is BaseEntity b) { if (values.TryGetValue("versionguid", out var guid)) b.versionguid = (string)guid; b.__IsNewEntity = false; }
                 return new ActionResponse<T> { Result = entity, PkValue = id, Message = "Saved" };
             }
             catch (Exception ex)
@@ -109,8 +110,8 @@ namespace Unibase.Platform.Data
         /// <summary>Deletes the row of the entity type's table whose key is the id.</summary>
         public Task<ActionResponse> DeleteAsync<T>(BaseRequest request, object id) where T : new()
         {
-            dynamic probe = new T();
-            return DeleteAsync(request, new EntityOptions { TableName = probe.__TableName, PkColumn = probe.__PkColumn, Id = id });
+            object probe = new T();
+            return DeleteAsync(request, new EntityOptions { TableName = EntityMeta.Text(probe, "__TableName"), PkColumn = EntityMeta.Text(probe, "__PkColumn"), Id = id });
         }
 
         public async Task<ActionResponse> DeleteAsync(BaseRequest request, EntityOptions options)

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Galmelio.Support.Managers;
+using Unibase.Dependency;
+using Unibase.Platform.Automation.Requests;
+using Unibase.Platform.Data;
+using Xunit;
+
+namespace Galmelio.Tests.Suite
+{
+    /// <summary>Support (004), CALBETRA (005), PM (006) and Communications (016) through the host.</summary>
+    [Collection("host")]
+    public class SuiteTests
+    {
+        private readonly HostFixture _host;
+
+        public SuiteTests(HostFixture host) { _host = host; }
+
+        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
+
+        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+
+        [Fact]
+        public async Task PmDeleteChecklistRemovesTheRow()
+        {
+            var id = await Id("insert into galmeliocommunications_checklist (taskid, checklistname, tenantid) values (1, 'Check', 1) returning checklistid");
+            var res = await _host.PostAsync("/action/unibase/pm/tasks/deletechecklist?checklistid=" + id);
+            Assert.True(Enum.Parse<ResponseStatus>((string)res["Status"]) == ResponseStatus.Success, res.ToString());
+            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliocommunications_checklist where checklistid = @id", ("id", id))));
+        }
+
+        [Fact]
+        public async Task CommunicationsLikedPhotoSavesOneRowPerUserAndPhoto()
+        {
+            var photo = NewId();
+            var first = await _host.PostAsync("/action/galmelio/communications/events/likedphoto", new { PhotoId = photo, Liked = true });
+            Assert.True(Enum.Parse<ResponseStatus>((string)first["Status"]) == ResponseStatus.Success, first.ToString());
+            // A second like of the same photo by the same user updates that row.
+            var second = await _host.PostAsync("/action/galmelio/communications/events/likedphoto", new { PhotoId = photo, Liked = false });
+            Assert.True(Enum.Parse<ResponseStatus>((string)second["Status"]) == ResponseStatus.Success, second.ToString());
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliocommunications_likedphotos where photoid = @p and likedby = 7", ("p", photo))));
+            Assert.False((bool)await Sql("select liked from galmeliocommunications_likedphotos where photoid = @p", ("p", photo)));
+        }
+
+        [Fact]
+        public async Task CommunicationsStartupCountsTheSmsOfAnExecutedStep()
+        {
+            var step = Guid.NewGuid().ToString();
+            for (int i = 0; i < 2; i++)
+                await Sql("insert into galmeliocommuncations_sms (smsid, executedactionid, tenantid) values (@id, @s, 1)", ("id", Guid.NewGuid().ToString()), ("s", step));
+            var action = new ExecuteAction { ActionTypeName = "Send Sms", ExecuteActionId = step };
+            ExecuteAction.Executed(new ActionRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } }, action);
+            Assert.Equal(2, action.ReminderCount);
+            // Another step type leaves the count alone.
+            var other = new ExecuteAction { ActionTypeName = "send sms", ExecuteActionId = step };
+            ExecuteAction.Executed(new ActionRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } }, other);
+            Assert.Equal(0, other.ReminderCount);
+        }
+
+        [Fact]
+        public async Task CalbetraPreActionRenamesTheOrganization()
+        {
+            var org = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Old', 1) returning contactid");
+            await _host.PostAsync("/form/Galmelio_ADMIN_CRM_CRM_ACTION_SprlcPreAction", new { requestObject = new { orgname = "O'Neil Traders", organizationid = org.ToString() } });
+            Assert.Equal("O'Neil Traders", (string)await Sql("select contactname from galmeliocrm_contacts where contactid = @c", ("c", org)));
+            // A changed customer name goes to the contact name, the organization name to the legal name.
+            await _host.PostAsync("/form/Galmelio_ADMIN_CRM_CRM_ACTION_SprlcPreAction", new { requestObject = new { chanedcustomername = "New Name", orgname = "Legal", organizationid = org.ToString() } });
+            Assert.Equal("New Name|Legal", (string)await Sql("select contactname || '|' || legalname from galmeliocrm_contacts where contactid = @c", ("c", org)));
+        }
+
+        [Fact]
+        public async Task CalbetraSignInKeepsTheUsersSapCode()
+        {
+            var user = await Id("insert into galmeliocrm_contacts (contactname, cin, tenantid) values ('User', 'SAP-77', 1) returning contactid");
+            var identity = AppIdentity.Create(user, 1, "user");
+            Assert.Equal("SAP-77", identity.GetSetting<string>("sapcin"));
+            var none = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('No code', 1) returning contactid");
+            Assert.Null(AppIdentity.Create(none, 1, "user").GetSetting("sapcin"));
+        }
+
+        [Fact]
+        public async Task SupportSavesLevelMembersAndReadsThemByLevel()
+        {
+            var level = NewId();
+            var manager = DependencyConfig.Resolve<ISupportManager>();
+            var request = new ActionRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } };
+            var saved = await manager.SaveLevelMemberAsync(request, new List<Galmelio.Support.Requests.LevelMember>
+            {
+                new() { LevelId = level, UserId = 11, LevelGroupId = 3 },
+                new() { LevelId = level, UserId = 12, LevelGroupId = 3 }
+            });
+            Assert.Equal(ResponseStatus.Success, saved.Status);
+            Assert.Equal(2, saved.Result.Count);
+            var read = await manager.GetLevelMembersAsync(SelectRequest.FromRequest(request), level, 12);
+            Assert.Equal(12, read.Result.UserId);
+        }
+    }
+}
