@@ -16,7 +16,6 @@ namespace Unibase.Platform.Apps.Infos
         public long GroupId { get; set; }
 
         /// <summary>The app's unique name, as the callers that list the apps name it.</summary>
-        public string UniqueId => UniqueName;
 
         public string __TableName => "unibase_installedapps";
 

@@ -73,16 +73,23 @@ namespace Unibase.Platform.Forms.Managers
             var newId = Convert.ToInt64(saved.PkValue);
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
         }
+
     
 
-        public async Task<ActionResponse> SaveDynamicFormAsync(ActionRequest request, long formId, ExpandoObject obj, object parentObject, long recordId, bool skipPermissionCheck)
+        /// <summary>The posted form saved as a row of the form's table (a new row when recordId is
+        /// 0); the result is the row's key.</summary>
+        public async Task<ActionResponse> SaveDynamicFormAsync(ActionRequest request, long formId, System.Dynamic.ExpandoObject obj, object parentObject, long recordId, bool skipPermissionCheck)
         {
-            var srequest = SelectRequest.FromRequest(request);
-            srequest.Filter(Exp.Eq("formid", formId));
-            var form = await GetSingleAsync<Form>(srequest);
-            if (form.Result == null) return ActionResponse.CreateErrorResponse("FORM404", "Form not found");
-            var options = new EntityOptions { TableName = form.Result.TableName, PkColumn = form.Result.PkColumn, Id = recordId, IsNewEntity = recordId == 0 };
-            return await _repository.SaveAsync(request, options, new Dictionary<string, object>(obj));
+            var data = new Dictionary<string, object>(obj, StringComparer.OrdinalIgnoreCase);
+            if (recordId > 0)
+            {
+                var srequest = SelectRequest.FromRequest(request);
+                srequest.Filter(Exp.Eq("formid", formId));
+                var form = (await GetSingleAsync<Form>(srequest)).Result;
+                if (form != null) data[form.PkColumn] = recordId;
+            }
+            var saved = await SaveDynFormAsync(request, formId, data);
+            return new ActionResponse { Status = saved.Status, Code = saved.Code, Message = saved.Message, Result = saved.Result, PkValue = saved.PkValue };
         }
     }
 }
