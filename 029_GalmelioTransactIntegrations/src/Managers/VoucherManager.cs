@@ -5,6 +5,7 @@ using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Company.Infos;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Integrations.Infos;
+using Journal = Galmelio.Transact.Integrations.Infos.Journal;
 using Galmelio.Transact.Integrations;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;

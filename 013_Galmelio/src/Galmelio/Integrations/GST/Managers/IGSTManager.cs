@@ -37,7 +37,7 @@ namespace Galmelio.Integrations.GST.Managers
         Task<ActionResponse> SaveGSTRToGSTPortalAsync(ActionRequest ActionRequest, GSTR1Data gstobj);
         Task<SelectResponse<List<B2BInvoices>>> GetB2bInvoicesAsync(SelectRequest request, DateTime fromdate, DateTime todate, int invoicetypeid, string GSTNo,List<long> Invoiceids,List<decimal> Rates, bool isSelectedInvoicesChecked);
         Task<SelectResponse<List<InvoiceItemGSTSummary>>> GetInvoiceItemGSTSummaryAsync(SelectRequest request, long Invoiceid);
-        Task<SelectResponse<List<SalesReturn>>> GetSalesReturnAsync(SelectRequest request, DateTime fromdate, DateTime todate, int invoicetypeid, string GSTNo, List<long> Invoiceids, int TaxClassificationId);
+        Task<SelectResponse<List<Infos.SalesReturn>>> GetSalesReturnAsync(SelectRequest request, DateTime fromdate, DateTime todate, int invoicetypeid, string GSTNo, List<long> Invoiceids, int TaxClassificationId);
         /// <summary>
         /// Each Build method fills one section of the GSTR1Data object for one tax classification
         /// entry.

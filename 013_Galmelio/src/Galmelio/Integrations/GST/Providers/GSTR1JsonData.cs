@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Text.Json.Serialization;
+using Galmelio.Integrations.GST.Infos;
 
 namespace Galmelio.Integrations.GST.Providers
 {

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+namespace Galmelio.Integrations.GST.Providers
+{
+    /// <summary>
+    /// One credit note to an unregistered party, with its item lines.
+    /// </summary>
+    public class CreditNoteUnRegisteredData
+    {
+        public string ntty { get; set; }
+        public string nt_num { get; set; }
+        public string nt_dt { get; set; }
+        public string pos { get; set; }
+        public string rchrg { get; set; }
+        public string inv_typ { get; set; }
+        public decimal val { get; set; }
+        public IList<Items> itms { get; set; }
+    }
+}
