@@ -1,6 +1,5 @@
 using Galmelio.Integrations.GST.Enums;
 using Galmelio.Integrations.GST.Infos;
-using Galmelio.Integrations.GST.Models;
 using Galmelio.Integrations.GST.Providers;
 using Galmelio.Integrations.GST.Requests;
 using Microsoft.Extensions.Configuration;
@@ -10,15 +9,10 @@ using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Unibase.Data.Expressions;
-using Unibase.Data.Reflection;
 using Unibase.Data.Sql;
-using Unibase.Data.Utilities;
 using Unibase.Platform.Data;
-using Unibase.Platform.DTOs;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Utilities;
 using Unibase.Core;
 
 namespace Galmelio.Integrations.GST.Managers
