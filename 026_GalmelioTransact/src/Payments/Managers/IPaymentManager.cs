@@ -4,6 +4,7 @@ using JournalEntry = Galmelio.Transact.Accounting.Infos.JournalEntry;
 using JournalAlloc = Galmelio.Transact.Accounting.Requests.JournalAlloc;
 using Unibase.Platform.Data;
 using Galmelio.CRM.Companies.Infos;
+using Unibase.Platform.Common.Infos;
 using Galmelio.Transact.Payments.Infos;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,4 +1,5 @@
 using System;
+using Unibase.Platform.Common.Infos;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -18,6 +18,7 @@ namespace Unibase.Platform.Data
 
         public enum Property { CreatedBy, CreatedDate, LastUpdatedBy, LastUpdatedDate, TenantId, VersionGuid, StatusId }
 
+        public virtual string __PkColumn => null;
         public virtual Select GetQuery() => new Select(((IInfo)this).__TableName).AllColumns();
 
         /// <summary>The query of a read for this request; the Info's own query unless it needs the request.</summary>

@@ -11,6 +11,8 @@ namespace Unibase.Platform.Data
         public SelectRequest() { }
 
         public SelectRequest(AppIdentity identity) { Identity = identity; }
+        public bool CountEnabled { get; private set; }
+        public SelectRequest EnableCount() { CountEnabled = true; return this; }
 
         /// <summary>A request in the context of another request's Transaction (its identity and database
         /// session); any other transaction object (or null) gives a request of its own.</summary>
