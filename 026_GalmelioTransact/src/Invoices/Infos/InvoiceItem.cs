@@ -382,6 +382,7 @@ namespace Galmelio.Transact.Invoices.Infos
             SKU,
             TaxGroupId,
             TaxGroupName,
+            TaxId,
             PackSize,
             PackCount,
             UnitName,

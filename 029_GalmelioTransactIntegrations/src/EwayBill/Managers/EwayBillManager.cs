@@ -7,45 +7,25 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using Unibase.Dependency;
 using Unibase.Data.Sql;
-using Unibase.Data.Sql.Views;
-using Unibase.Data.Extenstions;
 using Unibase.Data.Expressions;
-using Unibase.Data.Sql.Poco;
-using Unibase.Data.Sql.Helpers;
-using Unibase.DocumentStore.Options;
-using Unibase.DocumentStore.Fields;
-using Unibase.Packages.Committer;
-using Unibase.Packages.Committer.Mappers;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Data.Mappers;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Widgets;
-using Unibase.Platform.Widgets.Fields;
 using System.Net;
-using Unibase.Platform.Groups;
 using Galmelio.CRM.Places.Managers;
-using Unibase.Platform.Dispatchers;
-using Unibase.Platform.Dropdowns.Managers;
-using Unibase.Platform.Dropdowns.Infos;
-using Unibase.Platform.Dropdowns.Data;
-using Unibase.Platform.Dropdowns.Data.Mappers;
-using Unibase.Platform.Code.Managers;
 using Galmelio.Transact.Invoices.Managers;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Integrations.GST.Managers;
+using Galmelio.Integrations.GST.Infos;
 using Unibase.Platform.Templates.Helpers;
 using Unibase.Platform.Templates.Infos;
 using Unibase.Platform.Templates.Managers;
 using Unibase.Helpers.RegexHelper;
 using Unibase.Platform.Templates;
-using Galmelio.Data.Masters;
 using Unibase.Core.Helpers;
 using Newtonsoft.Json;
 using Galmelio.Transact.Integrations.EwayBill.Infos;
 using Galmelio.Transact.Integrations.EwayBill.Requests;
-using Galmelio.Transact.Integrations.EwayBill.Mappers;
-using Unibase.Platform.Dispatchers.Managers;
 
 
 namespace Galmelio.Transact.Integrations.EwayBill.Managers
@@ -137,7 +117,7 @@ namespace Galmelio.Transact.Integrations.EwayBill.Managers
 
             // This filter stays on srequest, so it also applies to the template lookup that
             // follows.
-            srequest.Filter(Exp.Eq(InvoicePrint.Property.EwaybillID.ToString(), Ewaybillinfo.Result.EwayBillId));
+            srequest.Filter(Exp.Eq(InvoicePrint.Property.EwaybillId.ToString(), Ewaybillinfo.Result.EwayBillId));
             SelectResponse<Galmelio.Transact.Invoices.Infos.InvoicePrint> InvoiceAddresInfo = await InvoiceManager.GetInvoicePrintAsync(srequest, InvoiceId);
 
             if (InvoiceAddresInfo.Result == null)

@@ -10,6 +10,7 @@ namespace Unibase.Platform.Templates.Infos
         public string TemplateName { get; set; }
         public string ProviderName { get; set; }
         public string TemplateText { get; set; }
+        public string TemplateImageUrl { get; set; }
 
         public string __TableName => "unibase_templates";
 

@@ -11,5 +11,6 @@ namespace Unibase.Platform.Templates.Managers
         Task<SelectResponse<List<Template>>> GetTemplatesAsync(SelectRequest request, string providerName);
         Task<SelectResponse<Template>> GetTemplateAsync(SelectRequest request, long templateId);
         Task<SelectResponse<List<CopyItem>>> GetCopyItemsAsync(SelectRequest request, long templateId);
+        Task<SelectResponse<TemplateSetting>> GetTemplateSettingAsync(SelectRequest request, long objectTypeId, long addtionalId, long installedAppId);
     }
 }

@@ -30,5 +30,13 @@ namespace Unibase.Platform.Templates.Managers
             srequest.Filter(Exp.Eq("templateid", templateId));
             return GetListAsync<CopyItem>(srequest);
         }
+
+        public Task<SelectResponse<TemplateSetting>> GetTemplateSettingAsync(SelectRequest request, long objectTypeId, long addtionalId, long installedAppId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("objecttypeid", objectTypeId) & Exp.Eq("additionalid", addtionalId) & Exp.Eq("installedappid", installedAppId)
+                & Exp.Eq("statusid", 1) & Exp.Eq("tenantid", request.Identity.TenantId));
+            return GetSingleAsync<TemplateSetting>(srequest);
+        }
     }
 }
