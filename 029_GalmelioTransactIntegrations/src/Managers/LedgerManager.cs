@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Unibase.Platform.Data;
 using Unibase.Platform.Helpers;
-using Unibase.Platform.Infos;
 using Unibase.Platform.Integrations.Infos;
 using Unibase.Platform.Managers;
 

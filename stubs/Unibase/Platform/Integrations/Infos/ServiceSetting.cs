@@ -1,0 +1,11 @@
+namespace Unibase.Platform.Integrations.Infos
+{
+    /// <summary>Stand-in (Unibase platform): one setting of an integration service (name, type and value),
+    /// handed to the integration's provider and managers.</summary>
+    public class ServiceSetting
+    {
+        public long SettingTypeId { get; set; }
+        public string SettingName { get; set; }
+        public string SettingValue { get; set; }
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Unibase.Platform.Data;
+using Unibase.Platform.Integrations.Requests;
+
+namespace Unibase.Platform.Integrations.Managers
+{
+    /// <summary>Stand-in (Unibase platform): posts the service's JSON body, with its headers, to
+    /// {GALMELIO_INTEGRATIONS}/{service code} (default http://127.0.0.1:5090, this machine) and hands
+    /// back the reply's text as Result; a reply that is not 2xx, or no reply, is a failed response.</summary>
+    public class IntegratorManager : IIntegratorManager
+    {
+        private static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+
+        public static string BaseUrl => (Environment.GetEnvironmentVariable("GALMELIO_INTEGRATIONS") ?? "http://127.0.0.1:5090").TrimEnd('/');
+
+        public async Task<ActionResponse> ExecuteRequestByServiceCodeAsync(BaseRequest request, string serviceCode, ExecuteService service)
+        {
+            var message = new HttpRequestMessage(HttpMethod.Post, BaseUrl + "/" + Uri.EscapeDataString(serviceCode))
+            {
+                Content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(service?.PayLoad), Encoding.UTF8, "application/json")
+            };
+            if (service?.Headers != null)
+                foreach (var h in service.Headers)
+                    message.Headers.TryAddWithoutValidation(h.Key, Convert.ToString(h.Value));
+            try
+            {
+                using var reply = await Http.SendAsync(message);
+                var text = await reply.Content.ReadAsStringAsync();
+                if (!reply.IsSuccessStatusCode)
+                    return new ActionResponse { Status = ResponseStatus.Failed, Code = ((int)reply.StatusCode).ToString(), Message = text, Result = text };
+                return ActionResponse.CreateSuccessResponse("Success", text);
+            }
+            catch (HttpRequestException ex)
+            {
+                return ActionResponse.CreateErrorResponse("503", serviceCode + ": " + ex.Message);
+            }
+        }
+    }
+}
