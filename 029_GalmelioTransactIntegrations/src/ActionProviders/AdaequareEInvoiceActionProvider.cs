@@ -22,15 +22,11 @@ using Unibase.Dependency;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Enums;
-using Unibase.Platform.Forms.Managers.ActionManagers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Integrations.Managers;
 using Unibase.Platform.Integrations.Requests;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Keys.LedgerMaster;
-using Unibase.Platform.Keys.Tax;
 
 namespace Galmelio.Transact.Integrations.Actionproviders;
 

@@ -1,17 +1,6 @@
-using Galmelio.Adaequare.GST;
-using Galmelio.BDM.Helpers;
-using Galmelio.Transact.Carriers.Actionproviders;
-using Galmelio.Transact.Data.QueryBuilder;
-using Galmelio.Transact.Integrations.Adaequare.Infos;
 using Galmelio.Transact.Integrations.Enums;
 using Galmelio.Transact.Integrations.EInvoice.Requests;
 using Galmelio.Transact.Integrations.Managers;
-using Galmelio.Transact.Integrations.Requests;
-using Galmelio.Transact.Integrations.Sql;
-using Galmelio.Transact.Integrations.Sql.Builders;
-using Galmelio.Transact.Providers.ActionProviders;
-using Galmelio.Transact.Sql.Builders;
-using Galmelio.Transact.TransactIntegrations.Managers;
 using Galmelio.Transact.Invoices.Managers;
 using Galmelio.Transact.Invoices.Infos;
 using Unibase.Core.Helpers;
@@ -36,8 +25,6 @@ using System.Net;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Galmelio.Transact.Integrations.EInvoice.Infos;
-using Galmelio.Transact.Base.Sql;
-using Galmelio.Transact.Integrations.EInvoice.Managers;
 using System.Globalization;
 
 namespace Galmelio.Transact.Integrations.Actionproviders

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Galmelio.Transact.Integrations.EInvoice.Requests;
 
 namespace Galmelio.Transact.Integrations.EInvoice.Infos
 {

@@ -9,32 +9,16 @@ using System.Threading.Tasks;
 using System.Globalization;
 
 using Unibase.Core.Helpers;
-using Unibase.Core.Managers;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Platform.Application;
 using Unibase.Platform.Data;
-using Unibase.Platform.Logs.Providers;
-using Unibase.Platform.Interfaces;
-using Unibase.Platform.Objects;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Business.Documents.Managers;
-using Unibase.Platform.Business.Documents.Infos;
-using Unibase.Platform.Business.Events;
-using Unibase.Platform.Business.DocTags.Managers;
-using Unibase.Platform.Business.DocTags.Infos;
-using Unibase.Platform.Stages.Application;
-using Unibase.Platform.Stages.Keys;
-using Unibase.Platform.Business.Contacts.Managers;
-using Unibase.Platform.Business.Contacts.Infos;
-using Unibase.Platform.Business.IVRs.Requests;
 using Unibase.Platform.Integrations.Managers;
 using Unibase.Platform.Integrations.Requests;
-using Unibase.Platform.Business.EmailTemplates.Providers;
 using Galmelio.Transact.Integrations.EwayBill.Managers;
 using Galmelio.Transact.Integrations.EwayBill.Infos;
 using Galmelio.Transact.Integrations.EwayBill.Requests;
@@ -88,7 +72,7 @@ namespace Galmelio.Transact.Integrations.EwayBill.Providers.ActionProviders
         {
             get
             {
-                return new List<UniqueKey>() { Transact.Integrations.EwayBill.Providers.ActionProviders.Actions.EwayBill,Transact.Providers.ActionProviders.Actions.Invoice };
+                return new List<UniqueKey>() { Actions.EwayBill,Actions.Invoice };
             }
         }
         /// <summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 
@@ -10,5 +11,6 @@ namespace Unibase.Platform.Forms.Providers
         public virtual string Description => null;
         public virtual UniqueKey UniqueId => null;
         public virtual int ActionType => 0;
+        public virtual List<UniqueKey> AppliedApps => null;
     }
 }

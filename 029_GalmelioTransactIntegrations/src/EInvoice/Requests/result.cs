@@ -1,4 +1,4 @@
-namespace Galmelio.Transact.Integrations.EInvoice
+namespace Galmelio.Transact.Integrations.EInvoice.Requests
 {
     /// <summary>
     /// Result block of an IRN reply: the registration number, acknowledgement, signed documents
