@@ -3,3 +3,6 @@ ALTER TABLE unibase_templates ADD COLUMN IF NOT EXISTS templateimageurl varchar(
 CREATE TABLE IF NOT EXISTS unibase_templatesettings (
     templatesettingid bigserial PRIMARY KEY, objecttypeid bigint, additionalid bigint, installedappid bigint, templateid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_dataapilogs (
+    dataapilogrowid bigserial PRIMARY KEY, dataapilogid varchar(100), refid bigint, statuscode int, exceptionmessage text, stacktrace text,
+    innerexception text, tenantid bigint, createddate timestamp);

@@ -66,6 +66,7 @@ namespace Unibase.Host
                 c.RegisterType<Unibase.Platform.Common.Managers.IUserManager, Unibase.Platform.Common.Managers.UserManager>();
                 c.RegisterType<Unibase.Platform.Templates.Managers.ITemplateManager, Unibase.Platform.Templates.Managers.TemplateManager>();
                 c.RegisterType<Unibase.Platform.Integrations.Managers.IIntegratorManager, Unibase.Platform.Integrations.Managers.IntegratorManager>();
+                c.RegisterType<IDataApiManager, DataApiManager>();
                 var types = Program.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
                 foreach (var t in types.Where(t => typeof(IDependencyProvider).IsAssignableFrom(t)))
                     ((IDependencyProvider)Activator.CreateInstance(t, true)).BuildContainer(c);

@@ -27,7 +27,7 @@ namespace Galmelio.Integrations.Busy.Providers
 	public partial class VoucherBusyProvider : IIntegrationProvider
 	{
 		public string ServiceName => "Voucher Busy Provider";
-		public Unibase.Platform.Keys.Package ControllerClass => new Unibase.Platform.Keys.Package("Galmelio.Integrations.Busy.Providers.VoucherBusyProvider", "Galmelio.Integration.Busy");
+		public Unibase.Platform.Data.Package ControllerClass => new Unibase.Platform.Data.Package("Galmelio.Integrations.Busy.Providers.VoucherBusyProvider", "Galmelio.Integration.Busy");
 		public Unibase.Platform.Integrations.Enums.ApiType ApiType => Unibase.Platform.Integrations.Enums.ApiType.DataPull;
 		public Unibase.Platform.Keys.UniqueKey UniqueId => Services.VoucherBusyProvider;
 

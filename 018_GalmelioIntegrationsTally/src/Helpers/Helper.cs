@@ -7,8 +7,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
-using Unibase.Platform.DataSources.Managers;
-using Unibase.Platform.DataSources.Requests;
 using Unibase.Platform.Keys;
 
 namespace Galmelio.Integrations.Tally.Helpers

@@ -1,7 +1,6 @@
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Integrations.Providers;
-using Unibase.Platform.KeyHandler.Identifiers;
 using Unibase.Platform.Integrations.Enums;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Integrations.Infos;

@@ -1,30 +1,17 @@
-using Galmelio.Transact.Constants;
 using Galmelio.Transact.Integrations.Enums;
 using Unibase.Platform.Integrations.Providers;
 using System.Collections.Generic;
 using System.Web;
 using System;
-using Galmelio.Transact.Integrations.Models;
 using Galmelio.Transact.Integrations.Managers;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
 using System.Text.Json;
 using Unibase.Core;
 using Galmelio.Transact.Integrations;
-using Unibase.Core.Enums;
-using Galmelio.Transact.Integrations.Integrations.Invoices;
-using Galmelio.Transact.Models;
 using Galmelio.Transact;
-using Galmelio.Transact.Managers;
-using Galmelio.Transact.Entities;
-using Galmelio.CRM.Models;
-using Unibase.Platform.Core.Extensions;
-using Unibase.Platform.Objects.Helpers;
-using Unibase.Helpers.XmlHelper;
 using System.Linq.Expressions;
 using System.Security;
-using Unibase.Helpers.JsonHelper;
-using Unibase.Platform.Core.Extentions;
 
 namespace Galmelio.Integrations.Tally.Providers
 {

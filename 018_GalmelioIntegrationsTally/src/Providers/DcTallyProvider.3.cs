@@ -3,13 +3,9 @@ using System.Dynamic;
 using System.Security;
 using System.Web;
 using Galmelio.Transact;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Objects.Transactions;
 using Unibase.Platform.Integrations.Providers;
 
 using Newtonsoft.Json;
-using Galmelio.CRM.Helpers;
-using Unibase.Core.BgTemplates;
 using Galmelio.Integrations.Tally;
 
 namespace Galmelio.Integrations.Tally.Providers

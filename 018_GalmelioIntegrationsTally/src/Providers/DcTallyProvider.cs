@@ -14,10 +14,8 @@ using Galmelio.Integrations.Tally.Helpers;
 using Galmelio.Transact.Integrations.Enums;
 using Unibase.Platform.Integrations.Providers;
 using Newtonsoft.Json;
-using Galmelio.Integrations.Tally.Entities;
 using Unibase.Core.Helpers;
 using Galmelio.Integrations.Tally.Resources;
-using Unibase.Platform.Keys.Enums;
 using Unibase.Dependency;
 
 namespace Galmelio.Integrations.Tally.Providers
@@ -177,7 +175,7 @@ namespace Galmelio.Integrations.Tally.Providers
             // The dynamic cast makes the ToInventoryVoucherXmlString overload be chosen at runtime
             // from postdata's actual type, so an unsupported type fails only at runtime.
             string xml = "<ENVELOPE><HEADER><VERSION>1</VERSION><TALLYREQUEST>Import</TALLYREQUEST><TYPE>Data</TYPE><ID>Vouchers</ID></HEADER><BODY><DESC></DESC><DATA><TALLYMESSAGE>" +
-                this.ToInventoryVoucherXmlString(Galmelio.Transact.Integrations.Enums.Action.Insert, (dynamic)postdata) +
+                this.ToInventoryVoucherXmlString(Galmelio.Transact.Integrations.Enums.Action.Create, (dynamic)postdata) +
                 "</TALLYMESSAGE></DATA></BODY></ENVELOPE>";
             if (isSave)
             {

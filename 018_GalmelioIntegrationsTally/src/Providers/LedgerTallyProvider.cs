@@ -40,11 +40,11 @@ namespace Galmelio.Integrations.Tally.Providers
             }
         }
 
-        public Unibase.Platform.Keys.Package ControllerClass
+        public Unibase.Platform.Data.Package ControllerClass
         {
             get
             {
-                return new Unibase.Platform.Keys.Package("Galmelio.Integrations.Tally.Providers.LedgerTallyProvider", "Galmelio.Integration.Tally");
+                return new Unibase.Platform.Data.Package("Galmelio.Integrations.Tally.Providers.LedgerTallyProvider", "Galmelio.Integration.Tally");
             }
         }
 

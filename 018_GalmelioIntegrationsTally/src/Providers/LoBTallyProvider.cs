@@ -9,11 +9,8 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Integrations.Providers;
 using Unibase.Platform.Integrations.Enums;
-using Unibase.Platform.Objects.Interfaces;
-using Unibase.Platform.Objects.Bases;
 using Unibase.Core.Helpers;
 using Unibase.Data.Expressions;
-using Unibase.Helpers.XmlHelper;
 using Unibase;
 namespace Galmelio.Integrations.Tally.Providers
 {
@@ -48,7 +45,7 @@ namespace Galmelio.Integrations.Tally.Providers
             Exp exp = selectRequest.Filter();
             // Records count as changed if modified between the last sync and the current local
             // time, both ends inclusive, on top of any filter the caller already set.
-            exp &= Exp.Between(Galmelio.CRM.Companies.Infos.Lob.Property.ModifiedDate.ToString(), lastSyncDate, DateTime.Now);
+            exp &= Exp.Between(Galmelio.CRM.Companies.Infos.Lob.Property.LastUpdatedDate.ToString(), lastSyncDate, DateTime.Now);
             selectRequest.Filter(exp);
 
             // A missing setting gives null, which Convert.ToBoolean reads as false. Any other text

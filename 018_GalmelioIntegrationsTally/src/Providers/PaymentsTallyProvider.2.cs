@@ -60,9 +60,5 @@ namespace Galmelio.Integrations.Tally.Providers
             return str;
         }
 
-        private static string EscapeXmlText(object value)
-        {
-            return SecurityElement.Escape(value?.ToString());
-        }
     }
 }

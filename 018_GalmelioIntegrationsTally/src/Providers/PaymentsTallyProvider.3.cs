@@ -7,8 +7,6 @@ using Unibase.Core.Services;
 using Unibase.Core.Objects;
 using Unibase.Platform.Integrations.Providers;
 using Unibase.Platform.Services;
-using Transact = Galmelio.Transact.BusinessEntities;
-using CRM = Galmelio.CRM.BusinessEntities;
 using Unibase.Helpers;
 using Unibase.Platform.Core.Services;
 using Unibase.Platform.Core.Services.Store.Relational;

@@ -18,11 +18,9 @@ using Unibase.Platform.Integrations.Infos;
 
 
 using Request = Unibase.Platform.Data.Request;
-using ProviderInfo = Unibase.Platform.Integrations.Infos.Integration;
 using ProviderSetting = Unibase.Platform.Integrations.Infos.ProviderSetting;
 using ServiceSetting = Unibase.Platform.Integrations.Infos.ServiceSetting;
 using Action = Galmelio.Transact.Integrations.Enums.Action;
-using static Unibase.Core.SqlHelper;
 
 namespace Galmelio.Integrations.Tally.Providers
 {

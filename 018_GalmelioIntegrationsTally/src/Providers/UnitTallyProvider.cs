@@ -8,21 +8,15 @@ using System.Text.Json;
 using Galmelio.Transact.Integrations.Managers;
 using Galmelio.Transact.Integrations.Infos;
 using Galmelio.Transact.Integrations.Enums;
-using Galmelio.Transact.Integrations.Providers;
 
 using Unibase.Core.Helpers;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
-using Unibase.Extensions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Core.Validations.Rules;
 using Unibase.Platform.Integrations.Enums;
-using Unibase.Platform.Infos;
 using Unibase.Platform.Integrations.Infos;
 using Unibase.Platform.Integrations.Providers;
-using Unibase.Extensions.XmlHelper;
 
 using static Galmelio.Transact.Integrations.Infos.UOM.Property;
 using Galmelio.Integrations.Tally.Resources;
@@ -58,7 +52,7 @@ namespace Galmelio.Integrations.Tally.Providers
             // Only units updated from the last sync up to now are selected; the upper bound is
             // read at call time, so the "To" date in the empty-log message can differ slightly
             // from this one.
-            exp &= Exp.Between(UpdatedDate.ToString(), lastSyncDate, DateTime.Now);
+            exp &= Exp.Between(LastUpdatedDate.ToString(), lastSyncDate, DateTime.Now);
 
             selectRequest.Filter(exp);
             bool isJson = Convert.ToBoolean(settings.Where(s => s.SettingName == "ISJSON").Select(s => s.SettingValue).FirstOrDefault());

@@ -59,7 +59,7 @@ class VoucherTypeTallyProvider : IIntegrationProvider
         Exp exp = selectRequest.Filter();
         // Only series updated between the last sync and now are selected; the range is added to
         // any filter the caller already set, not replacing it.
-        exp &= Exp.Between(Series.Property.LastUpdated.ToString(), lastSyncDate, DateTime.Now);
+        exp &= Exp.Between(Series.Property.LastUpdatedDate.ToString(), lastSyncDate, DateTime.Now);
         selectRequest.Filter(exp);
         // A missing setting yields null, which Convert.ToBoolean turns into false, so an absent
         // flag switches that mode off.

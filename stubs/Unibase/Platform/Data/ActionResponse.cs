@@ -14,6 +14,8 @@ namespace Unibase.Platform.Data
 
         public static ActionResponse CreateErrorResponse(object code, string message) =>
             new ActionResponse { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
+        public static ActionResponse CreateErrorResponse(object code, System.Collections.Generic.List<string> messages) =>
+            CreateErrorResponse(code, string.Join("; ", messages));
     }
 
     /// <summary>Stand-in (Unibase platform): the answer of an action, typed.</summary>

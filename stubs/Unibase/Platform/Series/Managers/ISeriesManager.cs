@@ -10,7 +10,7 @@ namespace Unibase.Platform.Series.Managers
     public interface ISeriesManager
     {
         Task<ActionResponse<GeneratedSeries>> GenerateSeriesCodeAsync(ActionRequest request, GenerateSeries series);
-        Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term);
+        Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term = null);
         Task<SelectResponse<Infos.Series>> GetActiveSeriesAsync(SelectRequest request, long installedAppId);
     }
 }

@@ -26,7 +26,7 @@ namespace Unibase.Platform.Series.Managers
         }
 
         /// <summary>The series whose name holds the term (all of them for an empty term), in the request's order.</summary>
-        public Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term)
+        public Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term = null)
         {
             var srequest = SelectRequest.FromRequest(request).SortBy(request.Sort);
             if (!string.IsNullOrEmpty(term)) srequest.Filter(Exp.Like("seriesname", term));
