@@ -7,37 +7,22 @@ using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
 using Unibase.Data;
-using Unibase.Data.Entity;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
 
-using Unibase.Helpers;
 using Unibase.Platform;
 using Unibase.Platform.Keys;
 using Galmelio.CRM.Places.Managers;
 using Galmelio.CRM.Places.Infos;
-using Galmelio.CRM.Managers;
-using Unibase.Core.Logging;
-using Unibase.Platform.Exceptions;
 using Unibase.Core;
-using Unibase.Platform.Query;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms;
 using Unibase.Platform.Data;
 using System.Data.Common;
-using Unibase.Web.Path;
-using Galmelio.Platform.Query.Infos;
-using Galmelio.Platform.Utils.Queue;
-using Galmelio.CRM.Infos;
-using Galmelio.CRM.Enums;
-using Galmelio.CRM.Utils;
-using Galmelio.CRM.WorkFlows;
-using Unibase.Data.Sql.Builders;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Data.Entity;
 using Newtonsoft.Json.Linq;
 using Galmelio.CRM.Contacts.Managers;
 
@@ -69,7 +54,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
         public UniqueKey UniqueId
         {
-            get => Galmelio.CRM.Enums.Actions.ChangeSalesPerson;
+            get => Galmelio.CRM.Actions.ChangeSalesPerson;
         }
 
         public int ActionType { get => 1; }

@@ -14,15 +14,10 @@ using Unibase.Core.Helpers;
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Platform.Core.Extensions;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Files.Managers;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Messaging.Managers;
-using Unibase.Platform.Notifications.Managers;
-using Unibase.Platform.Notifications.Infos;
 using Unibase.Platform.Series.Managers;
 using System;
 using System.Collections.Generic;
@@ -31,9 +26,7 @@ using System.Data.Common;
 using System.Linq;
 using System.Threading.Tasks;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Core.Managers;
 using Galmelio.Transact;
-using Galmelio.Transact.Util;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Series.Infos;
 using Galmelio.Transact.Accounting.Infos;
@@ -43,9 +36,9 @@ using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Enums;
 using Unibase.Platform.Forms.Infos;
 using Galmelio.Transact.Estimates.Requests;
-using Unibase.Platform.Transmissions.Attributes;
 
 
+using EstimateItem = Galmelio.Transact.Estimates.Infos.EstimateItem;
 namespace Galmelio.Transact.Estimates.Managers
 {
     internal partial class EstimateManager : BaseManager_Ext, IEstimateManager

@@ -5,29 +5,21 @@ using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Galmelio.Transact.Accounting.DataSources.QueryBuilders;
 using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Requests;
+using Unibase.Data.Sql;
+using Ledger = Galmelio.Transact.Accounting.Infos.Ledger;
 using Unibase.Core;
 using Unibase.Platform.Data;
-using Unibase.Platform.DataSources.Extensions;
 using Unibase.Platform.Managers;
 
 using Unibase.Data;
 using Unibase.Data.Expressions;
-using Unibase.Data.Information;
-using Unibase.Data.Values;
-using Galmelio.Transact.Accounting.DataSources.Extensions;
-using Unibase.Core.Utilities;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.DataSources.QueryBuilders;
-using Unibase.Common.Services;
-using Unibase.Common.Mapping;
 using System.Data;
 using Unibase.Dependency;
 using Unibase.Core.Helpers.AutoComplete;
-using Unibase.Core.Types;
 
 namespace Galmelio.Transact.Accounting.Managers
 {
@@ -176,7 +168,7 @@ namespace Galmelio.Transact.Accounting.Managers
                     exp &= Exp.Like(Ledger.Property.LedgerName.ToString(), term);
                 }
                 // Ledgers with AccountType 0 are excluded, which leaves only account-type ledgers.
-                exp &= !Exp.Eq(Ledger.Property.AccountType.ToString(), 0);
+                exp &= !Exp.Eq(Ledger.Property.AccountTypeId.ToString(), 0);
                 request.Filter(exp);
                 // Only the first 10 matches are fetched. NotActive ledgers are removed after
                 // paging, so fewer than 10 may come back even when more exist.
