@@ -65,7 +65,7 @@ namespace Unibase.Platform.Series.Managers
             GetListAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("installedappid", installedAppId)));
 
         /// <summary>The series whose name holds the term (all of them for an empty term), in the request's order.</summary>
-        public Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term)
+        public Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term = null)
         {
             var srequest = SelectRequest.FromRequest(request).SortBy(request.Sort);
             if (!string.IsNullOrEmpty(term)) srequest.Filter(Exp.Like("seriesname", term));
