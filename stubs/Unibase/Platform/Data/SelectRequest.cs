@@ -43,11 +43,10 @@ namespace Unibase.Platform.Data
 
         public Exp Filter() => _filter;
 
-        /// <summary>The request's filter, paging and sort as one object.</summary>
-
-        public Exp Filter(Exp exp) { _filter = exp; return _filter; }
+        public SelectRequest Filter(Exp exp) { _filter = exp; return this; }
 
         public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }
+
 
         public SelectRequest SetPaging(int page, int rows) { Page = page; Rows = rows; return this; }
     }

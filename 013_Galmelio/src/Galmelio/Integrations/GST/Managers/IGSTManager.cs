@@ -1,6 +1,5 @@
 using Galmelio.Integrations.GST.Enums;
 using Galmelio.Integrations.GST.Infos;
-using Galmelio.Integrations.GST.Models;
 using Galmelio.Integrations.GST.Providers;
 using Galmelio.Integrations.GST.Requests;
 using Microsoft.Extensions.Configuration;
@@ -10,15 +9,10 @@ using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Unibase.Data.Expressions;
-using Unibase.Data.Reflection;
 using Unibase.Data.Sql;
-using Unibase.Data.Utilities;
 using Unibase.Platform.Data;
-using Unibase.Platform.DTOs;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Utilities;
 using Unibase.Core;
 
 namespace Galmelio.Integrations.GST.Managers
@@ -37,7 +31,7 @@ namespace Galmelio.Integrations.GST.Managers
         Task<ActionResponse> SaveGSTRToGSTPortalAsync(ActionRequest ActionRequest, GSTR1Data gstobj);
         Task<SelectResponse<List<B2BInvoices>>> GetB2bInvoicesAsync(SelectRequest request, DateTime fromdate, DateTime todate, int invoicetypeid, string GSTNo,List<long> Invoiceids,List<decimal> Rates, bool isSelectedInvoicesChecked);
         Task<SelectResponse<List<InvoiceItemGSTSummary>>> GetInvoiceItemGSTSummaryAsync(SelectRequest request, long Invoiceid);
-        Task<SelectResponse<List<SalesReturn>>> GetSalesReturnAsync(SelectRequest request, DateTime fromdate, DateTime todate, int invoicetypeid, string GSTNo, List<long> Invoiceids, int TaxClassificationId);
+        Task<SelectResponse<List<Infos.SalesReturn>>> GetSalesReturnAsync(SelectRequest request, DateTime fromdate, DateTime todate, int invoicetypeid, string GSTNo, List<long> Invoiceids, int TaxClassificationId);
         /// <summary>
         /// Each Build method fills one section of the GSTR1Data object for one tax classification
         /// entry.
