@@ -10,6 +10,27 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_employees (
     employeeid bigint PRIMARY KEY, firstname varchar(100), lastname varchar(100), code varchar(50), designationid bigint, managerid bigint, stageid bigint,
     installedappid bigint, seriesid bigint, panno varchar(20), attendancedeviceid varchar(50), profile text, zoneids varchar(200), photourl varchar(500),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- (023 may have made the employees table first, with fewer columns)
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS firstname varchar(100);
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS lastname varchar(100);
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS code varchar(50);
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS designationid bigint;
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS managerid bigint;
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS stageid bigint;
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS installedappid bigint;
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS seriesid bigint;
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS panno varchar(20);
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS attendancedeviceid varchar(50);
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS profile text;
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS zoneids varchar(200);
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS photourl varchar(500);
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS createdby bigint;
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS createddate timestamp;
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS tenantid bigint;
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+ALTER TABLE galmeliocrm_employees ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 CREATE TABLE IF NOT EXISTS galmeliocrm_visitors (
     visitorid bigserial PRIMARY KEY, code varchar(50), fullname varchar(200), title int, purposeofvisit int, employeeid bigint, cityid bigint, stageid bigint,
     alternatenumber bigint, photourl varchar(500), installedappid bigint, organizationname varchar(200), comingfrom varchar(200), accesscode varchar(50),
