@@ -5,33 +5,21 @@ using System.Dynamic;
 using System.Data.Common;
 using System.Text.Json;
 using System.Threading.Tasks;
-using Ellano.Configurations;
-using Ellano.Core.Data;
-using Ellano.Core.Services;
-using Ellano.Core.Helpers;
-using Ellano.Core.Helpers.Files;
-using Ellano.Core.Helpers.Files.Requests;
-using Ellano.Platform.Galmelio.Objects;
-using Ellano.Platform.Galmelio.Objects.Processors;
-using Ellano.Platform.Data;
-using Ellano.Platform.Forms.Providers;
-using Ellano.Platform.Keys;
-using Ellano.Platform.Objects;
-using Ellano.Platform.Objects.Processors;
-using Ellano.Platform.Objects.Requests;
-using Ellano.Platform.Forms.Requests;
-using Ellano.Platform.Forms.Helpers;
-using Ellano.Data.Queries;
-using Ellano.Platform.Membership.Managers;
-using Ellano.Integrations.Google;
-using Ellano.Platform.GPS;
-using Ellano.Web.API;
-using Ellano.Platform.Keys.API;
+using Unibase.Configurations;
+using Unibase.Core.Helpers;
+using Unibase.Core.Helpers.Files;
+using Unibase.Core.Helpers.Files.Requests;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Keys;
+using Unibase.Platform.Objects;
+using Unibase.Platform.Forms.Requests;
+using Unibase.Platform.Membership.Managers;
+using Unibase.Platform.GPS;
 using System.Text.Json.Nodes;
-using Ellano.Platform.Membership.Infos;
-using Ellano.Platform.Integrations.Managers;
-using Ellano.Helpers.Queries;
-using Ellano.Dependency;
+using Unibase.Platform.Membership.Infos;
+using Unibase.Platform.Integrations.Managers;
+using Unibase.Dependency;
 namespace Galmelio.CRM.Contacts.ActionProviders
 {
     public class UploadUserImagePostActionProvider : BaseFormActionProvider, IFormActionProvider
@@ -58,7 +46,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
         public UniqueKey UniqueId
         {
-            get { return Keys.Contacts.Actions.UploadUserImage; }
+            get { return Actions.UploadUserImage; }
         }
         public List<UniqueKey> AppliedApps
         {
@@ -66,7 +54,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             {
                 List<UniqueKey> appKeys = new List<UniqueKey>()
                 {
-                    Keys.Contacts.Actions.UploadUserImage
+                    Actions.UploadUserImage
                 };
                 return appKeys;
             }
@@ -103,7 +91,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 // When no user is found, the photo is still sent, under the initial ellanoid
                 // value.
                 if(userdata.Result!=null)
-                ellanoid = userdata.Result.EllanoId;
+                ellanoid = userdata.Result.UnibaseId;
             }
             string  photourl ="";
             if (employeesinfo.Parameters.ContainsKey("photourl"))
@@ -111,14 +99,14 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 photourl = employeesinfo.Parameters["photourl"].ToString();
             }
             string    currenturl = ConfigurationRegistry.Configuration["currenturl"];
-            Ellano.Core.Helpers.Files.Requests.File imageFileObj = new Ellano.Core.Helpers.Files.Requests.File();
+            Unibase.Core.Helpers.Files.Requests.File imageFileObj = new Unibase.Core.Helpers.Files.Requests.File();
             
             // Without a photo URL no call goes to the recognition service, and the save still
             // reports success.
             if (!String.IsNullOrEmpty(photourl))
             {
 
-                Ellano.Core.Helpers.Files.Infos.File fileinfo = await _fileHelper.GetFileInfoAsync(photourl);
+                Unibase.Core.Helpers.Files.Infos.File fileinfo = await _fileHelper.GetFileInfoAsync(photourl);
                 imageFileObj.FileData = fileinfo.FileData;
                 // The face service keys the registration by file name, so the photo is stored
                 // under the user's EllanoId, not the employee id.
@@ -126,7 +114,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 imageFileObj.FileType = fileinfo.FileType;
                 imageFileObj.FilePath = currenturl;
 
-                var executeService = new Ellano.Platform.Integrations.Requests.ExecuteService();
+                var executeService = new Unibase.Platform.Integrations.Requests.ExecuteService();
                 // Serializing and then deserializing the typed file object turns it into the
                 // ExpandoObject that ExecuteService.PayLoad takes.
                 string imageObj = JsonSerializer.Serialize(imageFileObj);

@@ -9,7 +9,12 @@ namespace Unibase.Core.Helpers.Files.Requests
             FileName = fileName;
         }
 
+        public File() { }
+
         public string Content { get; set; }
+
+        /// <summary>The content (base64), by its other name.</summary>
+        public string FileData { get => Content; set => Content = value; }
         public string FileName { get; set; }
         public string FilePath { get; set; }
         public string FileType { get; set; }
