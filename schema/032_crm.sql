@@ -123,3 +123,11 @@ CREATE TABLE IF NOT EXISTS unibasethemes_backgroundimages (backgroundimageid big
 CREATE TABLE IF NOT EXISTS unibasethemes_navigations (navigationid bigserial PRIMARY KEY, companyid bigint);
 ALTER TABLE unibase_stages ADD COLUMN IF NOT EXISTS colorcode varchar(20);
 ALTER TABLE unibase_stages ADD COLUMN IF NOT EXISTS shortcode varchar(20);
+-- A contact's links to companies (the tcscontacts grid) and the customer qualification matrix rows.
+CREATE TABLE IF NOT EXISTS galmeliocrm_tcscontacts (
+    tcscontactid bigserial PRIMARY KEY, contactid bigint, companyid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_customerqualificationmatrix (
+    qualificationmatrixitemid bigserial PRIMARY KEY, customerqualificationmatrixid bigint, customersubtypeid bigint, customertypeid bigint, leadid bigint,
+    description varchar(500), installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Galmelio.CRM.Contacts.Infos;
 using Unibase.Core.Helpers.AutoComplete;
+using Unibase.Data;
 using Unibase.Data.Expressions;
+using Unibase.Data.Sql;
 using Unibase.Platform.Common.Infos;
 using Unibase.Platform.Data;
 using Unibase.Platform.GPS.Infos;
@@ -192,8 +194,9 @@ namespace Galmelio.CRM.Contacts.Managers
         public Task<SelectResponse<GpsUser>> GpsUserStatusAsync(SelectRequest request, string SessionId) =>
             throw new NotImplementedException("ContactManager.GpsUserStatusAsync");
 
+        /// <summary>Removes the contact's link to a company (a galmeliocrm_tcscontacts row).</summary>
         public Task<ActionResponse> DeleteTcsContactAsync(ActionRequest arequest, long Id) =>
-            throw new NotImplementedException("ContactManager.DeleteTcsContactAsync");
+            _repository.DeleteAsync(arequest, new EntityOptions { TableName = "galmeliocrm_tcscontacts", PkColumn = "tcscontactid", Id = Id });
 
         public Task<SelectResponse> GetContactByDesignationAsync(SelectRequest request, long DesignationId) =>
             throw new NotImplementedException("ContactManager.GetContactByDesignationAsync");
@@ -227,20 +230,33 @@ namespace Galmelio.CRM.Contacts.Managers
         public Task<SelectResponse<List<Dictionary<string, object>>>> GetCustomerSubTypesAsync(SelectRequest request, long CustomerTypeId) =>
             throw new NotImplementedException("ContactManager.GetCustomerSubTypesAsync");
 
+        /// <summary>The rows (one a customer sub type) of the qualification matrix.</summary>
         public Task<SelectResponse<List<Dictionary<string, object>>>> GetCustomerQualificationMatrixAsync(SelectRequest request, long CustomerQualificationMatrixId) =>
-            throw new NotImplementedException("ContactManager.GetCustomerQualificationMatrixAsync");
+            RowsAsync(request, new Select("galmeliocrm_customerqualificationmatrix").AllColumns()
+                .Where(Exp.Eq("customerqualificationmatrixid", CustomerQualificationMatrixId) & Exp.Eq("statusid", 1)));
 
+        /// <summary>Removes every row of the qualification matrix.</summary>
         public Task<ActionResponse> DeleteCustomerQualificationMatrixAsync(ActionRequest request, long CustomerQualificationMatrixId) =>
-            throw new NotImplementedException("ContactManager.DeleteCustomerQualificationMatrixAsync");
+            _repository.DeleteAsync(request, new EntityOptions { TableName = "galmeliocrm_customerqualificationmatrix", PkColumn = "customerqualificationmatrixid", Id = CustomerQualificationMatrixId });
 
-        public Task<ActionResponse> SaveCustomerQualificationAsync(ActionRequest request, Requests.CustomerQualificationMatrix obj) =>
-            throw new NotImplementedException("ContactManager.SaveCustomerQualificationAsync");
+        /// <summary>Adds a row (a customer sub type of a customer type) to the qualification matrix.</summary>
+        public Task<ActionResponse> SaveCustomerQualificationAsync(ActionRequest request, Requests.CustomerQualificationMatrix obj)
+        {
+            var values = new Dictionary<string, object>
+            {
+                ["customerqualificationmatrixid"] = obj.CustomerQualificationMatrixId, ["customersubtypeid"] = obj.CustomerSubTypeId,
+                ["customertypeid"] = obj.CustomerTypeId, ["leadid"] = obj.LeadId, ["description"] = obj.Description, ["installedappid"] = obj.InstalledappId
+            };
+            return _repository.SaveAsync(request, new EntityOptions { TableName = "galmeliocrm_customerqualificationmatrix", PkColumn = "qualificationmatrixitemid", IsNewEntity = true, IsIdentity = true }, values);
+        }
 
         public Task<SelectResponse<List<Dictionary<string, object>>>> GetCustomerSubTypeAsync(SelectRequest request, long CustomerSubTypeId) =>
             throw new NotImplementedException("ContactManager.GetCustomerSubTypeAsync");
 
+        /// <summary>The contact's links to the company (galmeliocrm_tcscontacts rows).</summary>
         public Task<SelectResponse<List<Dictionary<string, object>>>> GetTCSContactCompanyIdandContactIdAsync(SelectRequest request, long ContactId, long CompanyId) =>
-            throw new NotImplementedException("ContactManager.GetTCSContactCompanyIdandContactIdAsync");
+            RowsAsync(request, new Select("galmeliocrm_tcscontacts").AllColumns()
+                .Where(Exp.Eq("contactid", ContactId) & Exp.Eq("companyid", CompanyId) & Exp.Eq("statusid", 1)));
 
         public Task<SelectResponse<Organization>> GetOrganizationByCINAsync(SelectRequest request, string CIN) =>
             GetOrganizationByAsync(request, Exp.Eq(Organization.Property.CIN.ToString(), CIN));
@@ -307,11 +323,13 @@ namespace Galmelio.CRM.Contacts.Managers
         public Task<ActionResponse> TerminationStageAsync(ActionRequest request, long employeeid) =>
             throw new NotImplementedException("ContactManager.TerminationStageAsync");
 
+        /// <summary>The count (TotalRecords) of the tenant's employees who may sign in.</summary>
         public Task<SelectResponse> GetCurrentInternalUserLoginCount(SelectRequest request) =>
-            throw new NotImplementedException("ContactManager.GetCurrentInternalUserLoginCount");
+            CountLoginsAsync(request, false);
 
+        /// <summary>The count (TotalRecords) of the tenant's active employees who may sign in.</summary>
         public Task<SelectResponse> GetCurrentInternalUserLoginActiveCount(SelectRequest request) =>
-            throw new NotImplementedException("ContactManager.GetCurrentInternalUserLoginActiveCount");
+            CountLoginsAsync(request, true);
         #endregion
 
         public Task<SelectResponse<Organization>> GetOrganizationAsync(SelectRequest request, long Organizationid) =>
@@ -328,6 +346,23 @@ namespace Galmelio.CRM.Contacts.Managers
 
         public Task<SelectResponse> GetBankByNameAsync(SelectRequest request, string Name) =>
             throw new NotImplementedException("ContactManager.GetBankByNameAsync");
+
+        private async Task<SelectResponse> CountLoginsAsync(SelectRequest request, bool activeOnly)
+        {
+            var select = new Select("galmeliocrm_employees e").Columns("count(*)")
+                .InnerJoin("unibasecmn_users u", Exp.EqColumns("u.userid", "e.employeeid"))
+                .Where(Exp.Eq("u.loginenabled", true) & Exp.Eq("e.tenantid", request.Identity.TenantId));
+            if (activeOnly) select.Where(Exp.Eq("e.statusid", 1));
+            var dt = await GetDataTableAsync(request, select);
+            var count = Convert.ToInt64(dt.Rows[0][0]);
+            return new SelectResponse { Result = count, TotalRecords = count };
+        }
+
+        private async Task<SelectResponse<List<Dictionary<string, object>>>> RowsAsync(SelectRequest request, Select select)
+        {
+            var rows = (await GetDataTableAsync(request, select)).ToJson();
+            return new SelectResponse<List<Dictionary<string, object>>> { Result = rows, TotalRecords = rows.Count };
+        }
 
         private async Task<SelectResponse<Contact>> GetContactByAsync(SelectRequest srequest, Exp condition)
         {

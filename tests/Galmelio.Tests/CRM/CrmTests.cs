@@ -104,5 +104,23 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(branch, Convert.ToInt64(await HostFixture.SqlAsync("select defaultbranchid from galmeliocrm_contacts where contactid = @u", ("u", user))));
             Assert.Equal(3L, Convert.ToInt64(await HostFixture.SqlAsync("select defaultpartitionid from unibasecmn_users where userid = @u", ("u", user))));
         }
+    
+        [Fact]
+        public async Task TcsContactsRefusesACompanyTheContactHasAlready()
+        {
+            var contact = NewPerson();
+            var name = "Company " + Guid.NewGuid();
+            var linked = await Id("insert into galmeliocrm_companies (companyname) values (@n) returning companyid", ("n", name));
+            var other = await Id("insert into galmeliocrm_companies (companyname) values ('Other') returning companyid");
+            await HostFixture.SqlAsync("insert into galmeliocrm_tcscontacts (contactid, companyid, statusid, tenantid) values (@c, @co, 1, 1)", ("c", contact), ("co", linked));
+
+            var refused = await _host.PostAsync("/form/Galmelio_ADMIN_CRM_CRM_ACTION_TcsContactsAction",
+                new { defaultPKValue = contact, requestObject = new { contactid = contact, tcscontacts = new[] { new { companyid = linked } } } }, ok: false);
+            var passed = await _host.PostAsync("/form/Galmelio_ADMIN_CRM_CRM_ACTION_TcsContactsAction",
+                new { defaultPKValue = contact, requestObject = new { contactid = contact, tcscontacts = new[] { new { companyid = other } } } });
+
+            Assert.Equal(name + " Already Exists", (string)refused["Message"]);
+            Assert.Equal("Success", (string)passed["Message"]);
+        }
     }
 }
