@@ -131,3 +131,7 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_customerqualificationmatrix (
     qualificationmatrixitemid bigserial PRIMARY KEY, customerqualificationmatrixid bigint, customersubtypeid bigint, customertypeid bigint, leadid bigint,
     description varchar(500), installedappid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Settings by name (of a record by refguid, or of the tenant), which the contact and company managers read.
+CREATE TABLE IF NOT EXISTS unibase_settings (
+    settingid bigserial PRIMARY KEY, refguid varchar(50), settingname varchar(200), settingvalue text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -10,6 +10,8 @@ using Unibase.Platform.Common.Infos;
 using Unibase.Platform.Data;
 using Unibase.Platform.GPS.Infos;
 using Unibase.Platform.Managers;
+using Unibase.Platform.Series.Managers;
+using Unibase.Platform.Series.Requests;
 using Manager = Galmelio.CRM.Contacts.Infos.Manager;
 
 namespace Galmelio.CRM.Contacts.Managers
@@ -185,11 +187,33 @@ namespace Galmelio.CRM.Contacts.Managers
         public Task<ActionResponse> sendOtpAsync(ActionRequest request, Otp ObjReq) =>
             throw new NotImplementedException("ContactManager.sendOtpAsync");
 
-        public Task<SelectResponse<Setting>> GetSettingByKeyAsync(SelectRequest request, string UniqueKey) =>
-            throw new NotImplementedException("ContactManager.GetSettingByKeyAsync");
+        /// <summary>The setting of the request's tenant under the key (unibase_settings), or none.</summary>
+        public async Task<SelectResponse<Setting>> GetSettingByKeyAsync(SelectRequest request, string UniqueKey)
+        {
+            var select = new Select("unibase_settings").Columns("settingid", "settingname", "settingvalue")
+                .Where(Exp.Eq("settingname", UniqueKey) & Exp.Eq("tenantid", request.Identity.TenantId)).Top(1);
+            var dt = await GetDataTableAsync(request, select);
+            if (dt.Rows.Count == 0) return new SelectResponse<Setting>();
+            var setting = new Setting
+            {
+                SettingId = Convert.ToInt64(dt.Rows[0]["settingid"]), SettingName = dt.Rows[0]["settingname"].ToString(),
+                SettingKey = UniqueKey, SettingValue = dt.Rows[0]["settingvalue"].ToString()
+            };
+            return new SelectResponse<Setting> { Result = setting, TotalRecords = 1 };
+        }
 
-        public Task<string> GenerateSeriesAsync(ActionRequest request, long Installedappid) =>
-            throw new NotImplementedException("ContactManager.GenerateSeriesAsync");
+        /// <summary>The next code (CIN) of the app's active series; null when the app has no series.</summary>
+        public async Task<string> GenerateSeriesAsync(ActionRequest request, long Installedappid)
+        {
+            var seriesManager = Resolve<ISeriesManager>();
+            var series = await seriesManager.GetActiveSeriesAsync(SelectRequest.FromRequest(request), Installedappid);
+            if (series.Result == null) return null;
+            var code = await seriesManager.GenerateSeriesCodeAsync(request, new GenerateSeries
+            {
+                SeriesId = series.Result.SeriesId, TransactionDate = DateTime.Now, TableName = "galmeliocrm_contacts", SeriesColumnName = "cin"
+            });
+            return code.Result?.SeriesCode;
+        }
 
         public Task<SelectResponse<GpsUser>> GpsUserStatusAsync(SelectRequest request, string SessionId) =>
             throw new NotImplementedException("ContactManager.GpsUserStatusAsync");
