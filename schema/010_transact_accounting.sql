@@ -93,3 +93,38 @@ ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS isdefault int DEFAULT 0;
 ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS appkeyid bigint;
 ALTER TABLE unibase_doctypes ADD COLUMN IF NOT EXISTS enablepartition boolean DEFAULT false;
+ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS ischild boolean DEFAULT false;
+ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS parentgroup varchar(200);
+ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS latid varchar(50);
+ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS lngid varchar(50);
+ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS providerkeyid bigint;
+ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS createurl varchar(500);
+ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS widgetur varchar(500);
+ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS providerclass varchar(500);
+CREATE TABLE IF NOT EXISTS galmeliotransact_journalalloctypes (
+    journalalloctypeid int PRIMARY KEY, journalalloctypename varchar(100));
+INSERT INTO galmeliotransact_journalalloctypes (journalalloctypeid, journalalloctypename) VALUES (1, 'NewRef'), (2, 'Adjust'), (3, 'Advance'), (4, 'Ledger')
+    ON CONFLICT DO NOTHING;
+CREATE TABLE IF NOT EXISTS galmeliotransact_lobledgers (
+    lobledgerid bigserial PRIMARY KEY, lobid bigint, updateguid varchar(50),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_lobledgersettings (
+    lobledgersettingid bigserial PRIMARY KEY, lobid bigint, branchid bigint DEFAULT 0, settingname varchar(200), settingvalue1 varchar(200),
+    settingvalue2 varchar(200), updateguid varchar(50),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_paymentsettings (
+    paymentsettingid bigserial PRIMARY KEY, settingname varchar(200), paymenttypeid int, branchid bigint DEFAULT 0, settingtypeid int,
+    settingledgerid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The reports' amounts in the journal's currency: eval('100 * 1.5') gives the product.
+CREATE OR REPLACE FUNCTION eval(expression text) RETURNS numeric AS $$
+DECLARE result numeric;
+BEGIN
+    EXECUTE 'SELECT (' || expression || ')::numeric' INTO result;
+    RETURN result;
+END;
+$$ LANGUAGE plpgsql;
+CREATE TABLE IF NOT EXISTS galmeliotransact_reporttypes (
+    reporttypeid bigint PRIMARY KEY, reporttype varchar(100));
+INSERT INTO galmeliotransact_reporttypes (reporttypeid, reporttype) VALUES (1, 'Balance Sheet'), (2, 'Trial Balance'), (3, 'Profit And Loss'),
+    (4, 'Operating Income'), (5, 'Operating Expense'), (6, 'Non Operating Income'), (7, 'Non Operating Expense') ON CONFLICT DO NOTHING;
