@@ -155,5 +155,25 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(new[] { "Income", "Assets" }, list.Select(r => (string)r["groupname"]).ToArray());
             Assert.Equal(1, (int)list[0]["index"]);
         }
+            [Fact]
+        public async Task SaveReconcile_StampsTheEntriesWithTheReconcileNumberAndDate()
+        {
+            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'J-3', 2, 1) returning journalid", ("t", type));
+            var byId = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, tenantid) values (@j, @l, 75, 1) returning journalentryid", ("j", journal), ("l", bank));
+            var other = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var byLedger = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, tenantid) values (@j, @l, 75, 1) returning journalentryid", ("j", journal), ("l", other));
+
+            var result = await _host.PostAsync("/action/galmelio/transact/ledgers/savereconcile", new[]
+            {
+                new { JournalId = journal, LedgerId = bank, JournalEntryId = byId, ReconciliationDetailsId = 0, BankReconcileId = 0, ReconcileNo = "R-1", ReconcileDate = "05/03/2024" },
+                new { JournalId = journal, LedgerId = other, JournalEntryId = 0L, ReconciliationDetailsId = 0, BankReconcileId = 0, ReconcileNo = "R-2", ReconcileDate = "06/03/2024" }
+            });
+
+            Assert.NotEqual("error", ((string)result["Status"]).ToLowerInvariant());
+            Assert.Equal("R-1 2024-03-05", (string)await Sql("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byId)));
+            Assert.Equal("R-2 2024-03-06", (string)await Sql("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byLedger)));
+        }
     }
 }
