@@ -1,3 +1,4 @@
+using Galmelio.CRM.Places.Managers;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
 using Unibase.Data;
@@ -8,7 +9,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

@@ -16,6 +16,8 @@ using System.Threading.Tasks;
 using System;
 using System.Linq;
 
+using MRP = Galmelio.Transact.PriceLists.Infos.MRP;
+using CustomPrice = Galmelio.Transact.PriceLists.Requests.CustomPrice;
 namespace Galmelio.Transact.PriceLists.Managers
 {
     #region PriceList

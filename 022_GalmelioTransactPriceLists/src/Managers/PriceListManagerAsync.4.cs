@@ -7,20 +7,15 @@ using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 using Unibase.Data.Enums;
 using Unibase.Dependency;
-using Unibase.Platform.Objects;
-using Atto.Annotations;
-using Unibase.Platform.DataSources.Enums;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
 using Galmelio.Transact.PriceLists.Infos;
 using Unibase.Data.Sorting;
-using Unibase.Platform.Objects.User;
 using Unibase.Data.Expressions;
 using Galmelio.Transact.Invoices.Entities;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Invoices.Managers;
-using Unibase.Helpers.ExcelHelper;
 
 namespace Galmelio.Transact.PriceLists.Managers
 {
@@ -135,10 +130,10 @@ namespace Galmelio.Transact.PriceLists.Managers
             // Throws if the item is not found, because Result is dereferenced without a check.
             var iteminfo = await itemManager.GetItemAsync(request, ItemId);
             var mrpinfo = await GetMrpsAsync(request, BranchId, iteminfo.Result.LobId, DcType, ItemId);
-            Galmelio.Transact.Orders.Enums.OrderType type = Galmelio.Transact.Orders.Enums.OrderType.SalesOrder;
+            Galmelio.Transact.Orders.Enums.OrderType type = Galmelio.Transact.Orders.Enums.OrderType.Sales;
             if (DcType == 1)
             {
-                type = Galmelio.Transact.Orders.Enums.OrderType.PurchaseOrder;
+                type = Galmelio.Transact.Orders.Enums.OrderType.Purchase;
             }
             bool IsClaim = false;
             if (DcType == 3 || DcType == 4)

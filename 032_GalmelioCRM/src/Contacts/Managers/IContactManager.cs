@@ -120,7 +120,7 @@ namespace Galmelio.CRM.Contacts.Managers
         Task<ActionResponse> DeleteTcsContactAsync(ActionRequest arequest, long Id);
 
         Task<SelectResponse> GetContactByDesignationAsync(SelectRequest request, long DesignationId);
-        Task<SelectResponse<Unibase.Platform.Common.Infos.Tenant>> GetTenantAsync(SelectRequest srequest, long TenantId);
+        Task<SelectResponse<Unibase.Platform.Data.Tenant>> GetTenantAsync(SelectRequest srequest, long TenantId);
 
 
         /// <summary>
