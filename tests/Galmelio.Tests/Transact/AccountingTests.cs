@@ -175,5 +175,30 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("R-1 2024-03-05", (string)await Sql("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byId)));
             Assert.Equal("R-2 2024-03-06", (string)await Sql("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byLedger)));
         }
+            [Fact]
+        public async Task FiscalYearPost_SavesThePartition_PointsTheYearAtIt_AndMakesThePartitionTables()
+        {
+            var parent = "tc_fyparts_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            await Sql($"create table {parent} (id bigint, partitionid bigint) partition by list (partitionid)");
+            await Sql("update unibase_doctypes set enablepartition = false");
+            await Sql("insert into unibase_doctypes (doctypename, tablename, enablepartition, tenantid) values (@n, @n, true, 1)", ("n", parent));
+            var year = await Id("insert into galmeliotransact_fiscalyears (fiscalyearname, tenantid) values ('FY 25-26', 1) returning fiscalyearid");
+            var key = Galmelio.Transact.Actions.FiscalYearPostAction.ToString();
+
+            await _host.PostAsync("/form/" + key, new
+            {
+                defaultPKValue = year,
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "galmeliotransact_fiscalyears", Parameters = new { fiscalyearid = year, fiscalyearname = "FY 25-26", fromdate = "2025-04-01", todate = "2026-03-31", partitionid = 0 } } }
+                }
+            });
+
+            var partition = Convert.ToInt64(await Sql("select partitionid from galmeliotransact_fiscalyears where fiscalyearid = @y", ("y", year)));
+            Assert.NotEqual(0, partition);
+            Assert.Equal("FY 25-26", (string)await Sql("select partitionname from unibase_partitions where partitionid = @p and refid = @y", ("p", partition), ("y", year)));
+            Assert.Equal(parent + "_" + partition, (string)await Sql("select partitiontablename from unibase_partitionlogs where partitionid = @p", ("p", partition)));
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from pg_tables where tablename = @t", ("t", parent + "_" + partition))));
+        }
     }
 }
