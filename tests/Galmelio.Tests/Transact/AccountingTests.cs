@@ -200,5 +200,22 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(parent + "_" + partition, (string)await Sql("select partitiontablename from unibase_partitionlogs where partitionid = @p", ("p", partition)));
             Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from pg_tables where tablename = @t", ("t", parent + "_" + partition))));
         }
+            [Fact]
+        public async Task GetLobLedgerSetting_GivesTheSettingOfTheLobAndBranchWithItsLedger()
+        {
+            var lob = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var guid = Guid.NewGuid().ToString();
+            var ledger = await NewLedgerAsync("Discount " + guid);
+            var lobLedger = await Id("insert into galmeliotransact_lobledgers (lobid, updateguid, tenantid) values (@l, @g, 1) returning lobledgerid", ("l", lob), ("g", guid));
+            await Sql("insert into galmeliotransact_lobledgersettings (lobid, branchid, settingname, settingvalue1, updateguid, tenantid) values (@l, 0, 'DiscountLedger', @v, @g, 1), (@l, 0, 'RoundOffLedger', '0', @g, 1)",
+                ("l", lob), ("v", ledger.ToString()), ("g", guid));
+
+            var result = await _host.GetAsync($"/select/galmelio/transact/ledgers/getlobledgersetting?lobid={lob}&settingname=DiscountLedger&branchid=0");
+
+            Assert.Equal(lobLedger, (long)result["Result"]["LobLedgerId"]);
+            Assert.Equal(ledger.ToString(), (string)result["Result"]["SettingValue1"]);
+            Assert.Equal("Discount " + guid, (string)result["Result"]["LedgerName"]);
+            Assert.Equal("All", (string)result["Result"]["BranchName"]);
+        }
     }
 }
