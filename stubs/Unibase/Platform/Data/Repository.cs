@@ -64,7 +64,7 @@ namespace Unibase.Platform.Data
         }
 
         /// <summary>Inserts or updates the row named by the options with the given column values; gives back the values and the key.</summary>
-        public async Task<ActionResponse> SaveAsync(BaseRequest request, EntityOptions options, Dictionary<string, object> values)
+        public async Task<ActionResponse> SaveAsync(BaseRequest request, EntityOptions options, IDictionary<string, object> values)
         {
             try
             {
@@ -166,6 +166,13 @@ namespace Unibase.Platform.Data
             {
                 return ActionResponse.CreateErrorResponse("1", ex.Message);
             }
+        }
+
+        /// <summary>Runs the instruction and gives the first column of its first row (null when none).</summary>
+        public async Task<object> ExecuteScalarAsync(BaseRequest request, ISqlInstruction query)
+        {
+            var b = new SqlBuilder();
+            return await Db.ScalarAsync(request.Connection, query.ToSql(b), b.Parameters);
         }
 
         /// <summary>Calls a stored procedure with named arguments.</summary>

@@ -79,5 +79,6 @@ namespace Unibase.Platform.Series.Managers
             srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("statusid", 1));
             return GetSingleAsync<Infos.Series>(srequest);
         }
+
     }
 }
