@@ -15,9 +15,6 @@ namespace Unibase.Platform.Apps.Infos
         public string TableName { get; set; }
         public long GroupId { get; set; }
 
-        /// <summary>The app's unique name, as the callers that list the apps name it.</summary>
-        public string UniqueId => UniqueName;
-
         public string __TableName => "unibase_installedapps";
 
         public SortList GetDefaultSort() => new SortList { new Sort("installedappid") };
