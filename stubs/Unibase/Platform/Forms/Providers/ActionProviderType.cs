@@ -12,6 +12,7 @@ namespace Unibase.Platform.Forms.Providers
         FormAction = 4,
         PreAction = 1,
         PostAction = 2,
-        JsonForm = 4
+        JsonForm = 4,
+        Post = 2
     }
 }
