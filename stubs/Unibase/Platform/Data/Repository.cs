@@ -17,13 +17,13 @@ namespace Unibase.Platform.Data
 
         public async Task<T> GetAsync<T>(SelectRequest request, object id) where T : new()
         {
-            var probe = (dynamic)new T();
+            var probe = new EntityView(new T());
             string table = probe.__TableName, pk = probe.__PkColumn;
             var select = new Select(table).AllColumns().Where(pk, id);
             var dt = await Db.TableAsync(request.Connection, select.ToString(), select.GetParameters());
             if (dt.Rows.Count == 0) return default;
             var entity = RowMapper.Map<T>(dt.Rows[0]);
-            ((dynamic)entity).__Id = (dynamic)Db.ConvertTo(dt.Rows[0][pk], ((object)probe.__Id).GetType());
+            new EntityView(entity).__Id = dt.Rows[0][pk];
             return entity;
         }
 
@@ -33,7 +33,7 @@ namespace Unibase.Platform.Data
         /// <summary>Deletes the row of the entity type's table whose key is id.</summary>
         public ActionResponse Delete<T>(BaseRequest request, object id) where T : new()
         {
-            dynamic probe = new T();
+            var probe = new EntityView(new T());
             return DeleteAsync(request, new EntityOptions { TableName = probe.__TableName, PkColumn = probe.__PkColumn, Id = id }).GetAwaiter().GetResult();
         }
 
@@ -42,16 +42,16 @@ namespace Unibase.Platform.Data
         {
             try
             {
-                dynamic e = entity;
+                var e = new EntityView(entity);
                 string table = e.__TableName, pk = e.__PkColumn;
                 var values = RowMapper.Properties(entity.GetType()).Values
                     .Where(p => !p.Name.StartsWith("__") && p.CanRead && !string.Equals(p.Name, pk, StringComparison.OrdinalIgnoreCase)
                         && (p.PropertyType.IsValueType || p.PropertyType == typeof(string) || p.PropertyType == typeof(byte[])))
                     .ToDictionary(p => p.Name.ToLowerInvariant(), p => p.GetValue(entity));
                 bool isNew = entity is BaseEntity be ? be.__IsNewEntity || Convert.ToInt64(e.__Id) == 0 : Convert.ToInt64(e.__Id) == 0;
-                if (isNew && entity is BaseEntity given && !given.__IsIdentity) values[pk.ToLowerInvariant()] = (object)e.__Id;
+                if (isNew && entity is BaseEntity && !e.__IsIdentity) values[pk.ToLowerInvariant()] = e.__Id;
                 var id = await SaveRowAsync(request, table, pk, isNew ? null : (object)e.__Id, values);
-                e.__Id = (dynamic)Db.ConvertTo(id, ((object)e.__Id).GetType());
+                e.__Id = id;
                 var pkProp = RowMapper.Properties(entity.GetType()).GetValueOrDefault(pk);
                 if (pkProp != null && pkProp.CanWrite) pkProp.SetValue(entity, Db.ConvertTo(id, pkProp.PropertyType));
                 if (entity is BaseEntity b) { b.versionguid = (string)values["versionguid"]; b.__IsNewEntity = false; }
@@ -109,7 +109,7 @@ namespace Unibase.Platform.Data
         /// <summary>The entities of T's table that the request's filter keeps, each with its key in __Id.</summary>
         public async Task<List<T>> GetListAsync<T>(SelectRequest request) where T : new()
         {
-            var probe = (dynamic)new T();
+            var probe = new EntityView(new T());
             string table = probe.__TableName, pk = probe.__PkColumn;
             var b = new SqlBuilder();
             var sql = "SELECT * FROM " + table;
@@ -120,7 +120,7 @@ namespace Unibase.Platform.Data
             foreach (System.Data.DataRow row in dt.Rows)
             {
                 var entity = RowMapper.Map<T>(row);
-                ((dynamic)entity).__Id = (dynamic)Db.ConvertTo(row[pk], ((object)probe.__Id).GetType());
+                new EntityView(entity).__Id = row[pk];
                 list.Add(entity);
             }
             return list;
@@ -129,7 +129,7 @@ namespace Unibase.Platform.Data
         /// <summary>Deletes the row of the entity type's table whose key is the id.</summary>
         public Task<ActionResponse> DeleteAsync<T>(BaseRequest request, object id) where T : new()
         {
-            dynamic probe = new T();
+            var probe = new EntityView(new T());
             return DeleteAsync(request, new EntityOptions { TableName = probe.__TableName, PkColumn = probe.__PkColumn, Id = id });
         }
 
