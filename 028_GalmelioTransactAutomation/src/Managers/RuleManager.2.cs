@@ -9,7 +9,6 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.Data;
 using Unibase.Core.Helpers;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.BaseExtension.Managers;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Reminders.Managers;
 
@@ -20,6 +19,7 @@ using Galmelio.Transact.Automation.Infos;
 using Galmelio.Transact.Automation.Entities;
 using Galmelio.Transact.PriceLists.Requests;
 using Galmelio.Transact.Automation.Requests;
+using ContactDefault = Galmelio.Transact.PriceLists.Requests.ContactDefault;
 
 namespace Galmelio.Transact.Automation.Managers
 {

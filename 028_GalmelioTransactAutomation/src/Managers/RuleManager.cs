@@ -7,7 +7,7 @@ using System.Data.Common;
 // Import Infos
 using Galmelio.Transact.Automation.Infos;
 using Galmelio.Transact.PriceLists.Infos;
-using SelectOptions = Unibase.Platform.Managers.SelectOptions;
+using SelectOptions = Unibase.Platform.Data.SelectOptions;
 using Unibase.Platform.Managers;
 using Unibase.Platform.DataSources.Attributes; //Accessing Attributes
 using Unibase.Platform.Data; //Accessing Request
@@ -22,6 +22,7 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Platform.Helpers;
 using Unibase.Data.Sorting;
+using ContactDetail = Galmelio.Transact.Automation.Requests.ContactDetail;
 //Accessing Objects and Collections
 using Dictionary = System.Collections.Generic.Dictionary<string, object>;
 
@@ -294,7 +295,7 @@ namespace Galmelio.Transact.Automation.Managers
         public async Task<ActionResponse> UpdateCreditLimitRuleContactAsync(ActionRequest request, ContactDetail model)
         {
             SelectRequest srequest = SelectRequest.FromRequest(request);
-            SelectResponse<CreditRule> CL_Rule = await GetCreditRuleAsync(srequest, model.RuleId);
+            SelectResponse<CreditRule> CL_Rule = await GetCreditRuleAsync(srequest, model.CreditRuleId ?? 0);
             if (CL_Rule.Result != null)
             {
                 var CRule = CL_Rule.Result;

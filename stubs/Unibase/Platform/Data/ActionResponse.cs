@@ -3,17 +3,21 @@ namespace Unibase.Platform.Data
     /// <summary>Stand-in (Unibase platform): the answer of an action.</summary>
     public class ActionResponse
     {
+        /// <summary>The errors of a failed action (null when there are none).</summary>
+        public System.Collections.Generic.List<string> Errors { get; set; }
         public ResponseStatus Status { get; set; } = ResponseStatus.Success;
         public string Code { get; set; }
         public string Message { get; set; }
         public object Result { get; set; }
         public object PkValue { get; set; }
 
-        public static ActionResponse CreateSuccessResponse(string message, object result = null) =>
+        public static ActionResponse CreateSuccessResponse(string message = null, object result = null) =>
             new ActionResponse { Message = message, Result = result };
 
         public static ActionResponse CreateErrorResponse(object code, string message) =>
             new ActionResponse { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
+        public static ActionResponse CreateErrorResponse(object code, System.Collections.Generic.List<string> messages) =>
+            CreateErrorResponse(code, string.Join("; ", messages));
     }
 
     /// <summary>Stand-in (Unibase platform): the answer of an action, typed.</summary>
@@ -36,5 +40,11 @@ namespace Unibase.Platform.Data
 
         public static ActionResponse<T> CreateErrorResponse(object code, string message) =>
             new ActionResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
+
+        public static ActionResponse<T> CreateErrorResponse(object code, string message, T result) =>
+            new ActionResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message, Result = result };
+        /// <summary>A typed answer read as an untyped one (same status, message and result).</summary>
+        public static implicit operator ActionResponse(ActionResponse<T> response) =>
+            response == null ? null : new ActionResponse { Status = response.Status, Code = response.Code, Message = response.Message, Result = response.Result, PkValue = response.PkValue };
     }
 }

@@ -7,6 +7,14 @@ namespace Unibase.Platform.Data
 
         public SelectSettings(SelectRequest request) { _request = request; }
 
+        public Unibase.Data.Expressions.Exp Filter
+        {
+            get => _request.Filter();
+            set => _request.Filter(value);
+        }
+
+        public Unibase.Data.Sorting.SortList Sort => _request.Sort;
+
         public int PageIndex
         {
             get => _request.Page;

@@ -34,11 +34,13 @@ namespace Unibase.Platform.Apps.Managers
             return GetListAsync<Stage>(srequest);
         }
 
-        /// <summary>The app's stages in their order.</summary>
-        public Task<SelectResponse<List<Stage>>> GetStagesAsync(SelectRequest request, long installedAppId)
+        /// <summary>The app's stages in their order (only the active ones when asked).</summary>
+        public Task<SelectResponse<List<Stage>>> GetStagesAsync(SelectRequest request, long installedAppId, bool activeOnly = false)
         {
             var srequest = SelectRequest.FromRequest(request);
-            srequest.Filter(Exp.Eq("installedappid", installedAppId));
+            var exp = Exp.Eq("installedappid", installedAppId);
+            if (activeOnly) exp &= Exp.Eq("statusid", 1);
+            srequest.Filter(exp);
             return GetListAsync<Stage>(srequest);
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Unibase.Data;
+using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Managers;
@@ -48,6 +49,14 @@ namespace Unibase.Platform.Forms.Managers
         }
 
         /// <summary>Makes the user a follower of the record (RefGuid, else FollowGuid).</summary>
+        /// <summary>The user's follow of the record (followid), or none.</summary>
+        public Task<SelectResponse<Infos.Follower>> GetFollowerAsync(SelectRequest request, long userId, long followId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("contactid", userId) & Exp.Eq("followid", followId));
+            return GetSingleAsync<Infos.Follower>(srequest);
+        }
+
         public async Task<ActionResponse> AddFollowerAsync(ActionRequest request, Follower follower)
         {
             var values = new Dictionary<string, object>
@@ -56,6 +65,25 @@ namespace Unibase.Platform.Forms.Managers
                 ["issystemgenerated"] = follower.IsSystemGenerated, ["installedappid"] = follower.InstalledAppId, ["ismanager"] = follower.IsManager
             };
             return await _repository.SaveAsync(request, new EntityOptions { TableName = "unibase_followers", PkColumn = "followerid", IsNewEntity = true, IsIdentity = true }, values);
+        }
+
+        /// <summary>The user's following of the record (by the record's id), or null.</summary>
+        public Task<SelectResponse<Infos.Follower>> GetFollowerbyfollowidAsync(SelectRequest request, long userId, long followId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Unibase.Data.Expressions.Exp.Eq("userid", userId) & Unibase.Data.Expressions.Exp.Eq("followid", followId));
+            return GetSingleAsync<Infos.Follower>(srequest);
+        }
+
+        /// <summary>Writes the follower's user, record and guid onto its row (FollowerId).</summary>
+        public async Task<ActionResponse> UpdateFollowerAsync(ActionRequest request, Follower follower)
+        {
+            var values = new Dictionary<string, object>
+            {
+                ["followid"] = follower.FollowId, ["contactid"] = follower.UserId, ["refguid"] = follower.RefGuid ?? follower.FollowGuid,
+                ["issystemgenerated"] = follower.IsSystemGenerated
+            };
+            return await _repository.SaveAsync(request, new EntityOptions { TableName = "unibase_followers", PkColumn = "followerid", Id = follower.FollowerId, IsNewEntity = false }, values);
         }
     }
 }

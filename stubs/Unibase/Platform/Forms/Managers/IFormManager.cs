@@ -9,6 +9,7 @@ namespace Unibase.Platform.Forms.Managers
     public interface IFormManager
     {
         Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, string uniqueName);
+        Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, long formId);
         /// <summary>Every form action provider of the program (the callers use the list at once).</summary>
         System.Collections.Generic.List<Unibase.Platform.Forms.Providers.IFormActionProvider> GetActionProvidersAsync();
         Task<SelectResponse<FormAction>> GetruleFormActionAsync(SelectRequest request, string formActionName);

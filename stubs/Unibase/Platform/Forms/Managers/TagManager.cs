@@ -9,6 +9,14 @@ namespace Unibase.Platform.Forms.Managers
     /// <summary>Stand-in (Unibase platform): reads unibasecmn_tags.</summary>
     public class TagManager : BaseManager, ITagManager
     {
+        /// <summary>The tag category of the unique id.</summary>
+        public Task<SelectResponse<TagCategory>> GetTagCategoryAsync(SelectRequest request, string uniqueId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("uniqueid", uniqueId));
+            return GetSingleAsync<TagCategory>(srequest);
+        }
+
         public Task<SelectResponse<Tag>> GetTagAsync(SelectRequest request, long tagId)
         {
             var srequest = SelectRequest.FromRequest(request);
@@ -21,6 +29,64 @@ namespace Unibase.Platform.Forms.Managers
             var srequest = SelectRequest.FromRequest(request);
             srequest.Filter(Exp.EqCaseInSensitive("tagname", tagName) & Exp.Eq("tenantid", request.Identity.TenantId));
             return GetSingleAsync<Tag>(srequest);
+        }
+
+        /// <summary>The tag groups given to the record (refid) in the group.</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<GroupWiseTag>>> GetGroupWiseTagByRefidandTaggroupidAsync(SelectRequest request, long refId, long tagGroupId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("refid", refId) & Exp.Eq("taggroupid", tagGroupId) & Exp.Eq("statusid", 1));
+            return GetListAsync<GroupWiseTag>(srequest);
+        }
+
+        /// <summary>Gives the tag group to the record (refid).</summary>
+        public Task<ActionResponse> SaveGroupWiseTagAsync(ActionRequest request, long tagGroupId, long refId)
+        {
+            var values = new System.Collections.Generic.Dictionary<string, object> { ["taggroupid"] = tagGroupId, ["refid"] = refId };
+            return _repository.SaveAsync(request, new EntityOptions { TableName = "unibasecmn_groupwisetags", PkColumn = "groupwisetagid", IsNewEntity = true, IsIdentity = true }, values);
+        }
+
+        /// <summary>The tag groups given to the record (refid).</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<GroupWiseTag>>> GetGroupWiseTagAsync(SelectRequest request, long refId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("refid", refId) & Exp.Eq("statusid", 1));
+            return GetListAsync<GroupWiseTag>(srequest);
+        }
+
+        /// <summary>The tenant's active tags.</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<Tag>>> GetTagsAsync(SelectRequest request)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("tenantid", request.Identity.TenantId) & Exp.Eq("statusid", 1));
+            return GetListAsync<Tag>(srequest);
+        }
+
+        /// <summary>The tags given to the record (refid), with the tags' names.</summary>
+        public async Task<SelectResponse<System.Collections.Generic.List<Requests.TagItem>>> GetTagItemsByRefIdAsync(SelectRequest request, long refId)
+        {
+            var dt = await Unibase.Data.Db.TableAsync(request.Connection,
+                "SELECT ti.tagitemid, ti.tagid, ti.refid, t.tagname AS tagnames FROM unibasecmn_tagitems ti INNER JOIN unibasecmn_tags t ON t.tagid = ti.tagid WHERE ti.refid = @refid AND ti.statusid = 1",
+                new System.Collections.Generic.List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("@refid", refId) });
+            var items = RowMapper.MapAll<Requests.TagItem>(dt);
+            return new SelectResponse<System.Collections.Generic.List<Requests.TagItem>> { Result = items, TotalRecords = items.Count };
+        }
+
+        /// <summary>Gives the tag to the record (a new tag item when TagItemId is 0, else that item).</summary>
+        public Task<ActionResponse> SaveTagItemAsync(ActionRequest request, Requests.TagItem tagItem)
+        {
+            var values = new System.Collections.Generic.Dictionary<string, object> { ["tagid"] = tagItem.TagId, ["refid"] = tagItem.RefId };
+            return _repository.SaveAsync(request, new EntityOptions { TableName = "unibasecmn_tagitems", PkColumn = "tagitemid", Id = tagItem.TagItemId, IsNewEntity = tagItem.TagItemId == 0, IsIdentity = true }, values);
+        }
+
+        /// <summary>The tag groups of the signed-in user's tenant whose name has the term.</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<TagGroup>>> GetTagGroupsByCurrentUserAsync(SelectRequest request, string term)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            var exp = Exp.Eq("tenantid", request.Identity.TenantId) & Exp.Eq("statusid", 1);
+            if (!string.IsNullOrEmpty(term)) exp &= Exp.Like("groupname", term);
+            srequest.Filter(exp);
+            return GetListAsync<TagGroup>(srequest);
         }
 
         /// <summary>The tag categories of the comma-separated unique ids.</summary>

@@ -10,5 +10,9 @@ namespace Unibase.Platform.Forms.Providers
         PostActionProvider = 2,
         Form = 3,
         FormAction = 4,
+        PreAction = 1,
+        PostAction = 2,
+        JsonForm = 4,
+        Post = 2
     }
 }

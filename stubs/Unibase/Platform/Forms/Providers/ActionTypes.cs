@@ -13,5 +13,6 @@ namespace Unibase.Platform.Forms.Providers
         Custom = 5,
         DataControlButton = 6,
         Service = 7,
+        Changing
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 
@@ -11,5 +12,8 @@ namespace Unibase.Platform.Forms.Providers
         public virtual string Description => null;
         public virtual UniqueKey UniqueId => null;
         public virtual int ActionType => 0;
+        public virtual List<UniqueKey> AppliedApps => null;
+        /// <summary>Whether a failure of the provider may be passed over (the save goes on).</summary>
+        public virtual bool isOptional => false;
     }
 }

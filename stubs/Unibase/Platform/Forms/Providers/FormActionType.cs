@@ -15,6 +15,6 @@ namespace Unibase.Platform.Forms.Providers
         Provider = 6,
         Trigger = 7,
         UserStoryTemplateCreation = 8,
-        View = 9,
+        View = 9
     }
 }

@@ -10,6 +10,6 @@ namespace Unibase.Platform.Forms.Providers
         Custom = 4,
         DocPropertyChanged = 5,
         FormAction = 6,
-        SaveAction = 7,
+        SaveAction = 7
     }
 }

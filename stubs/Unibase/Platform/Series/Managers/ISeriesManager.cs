@@ -11,10 +11,12 @@ namespace Unibase.Platform.Series.Managers
     {
         Task<ActionResponse<GeneratedSeries>> GenerateSeriesCodeAsync(ActionRequest request, GenerateSeries series);
         Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetSeriesAsync(SelectRequest request, long seriesId);
+        Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetSeriesByInstallAppIdandAppKeyidAsync(SelectRequest request, long installedAppId, long appKeyId);
+        Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetTempNextNumberAsync(SelectRequest request, long seriesId, System.DateTime transactionDate);
         Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetSeriesAsync(SelectRequest request, long appKeyId, string seriesName);
         Task<SelectResponse<System.Collections.Generic.List<Unibase.Platform.Series.Infos.Series>>> GetSeriesbyAppkeyAsync(SelectRequest request, long appKeyId);
         Task<SelectResponse<System.Collections.Generic.List<Unibase.Platform.Series.Infos.Series>>> GetSeriesByInstallAppIdAsync(SelectRequest request, long installedAppId);
-        Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term);
+        Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term = null);
         Task<SelectResponse<Infos.Series>> GetActiveSeriesAsync(SelectRequest request, long installedAppId);
     }
 }

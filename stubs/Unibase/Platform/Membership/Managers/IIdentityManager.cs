@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Membership.Managers
+{
+    /// <summary>Stand-in (Unibase platform): users' roles and sign-ins.</summary>
+    public interface IIdentityManager
+    {
+        Task<SelectResponse<List<UserRole>>> GetUserRolesAsync(SelectRequest request, long userId);
+        Task<SelectResponse<Role>> GetRoleAsync(SelectRequest request, long roleId);
+        Task<SelectResponse<List<UserLogin>>> UserLoginsAsync(SelectRequest request, long userId);
+        Task<SelectResponse<Infos.User>> GetUserAsync(SelectRequest request, string unibaseId);
+        Task<SelectResponse<Infos.User>> GetUserAsync(SelectRequest request, long userId);
+        Task<ActionResponse> DisableLoginAsync(ActionRequest request, string unibaseId);
+    }
+}
