@@ -1,3 +1,4 @@
+using Galmelio.CRM.Leads.Enums;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.CRM.Leads.Managers;
@@ -7,7 +8,6 @@ using Unibase.Data.Sql;
 using Unibase.Data.Enums;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Defaults;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;

@@ -3,6 +3,8 @@ namespace Unibase.Platform.Data
     /// <summary>Stand-in (Unibase platform): the answer of an action.</summary>
     public class ActionResponse
     {
+        /// <summary>The errors of a failed action (null when there are none).</summary>
+        public System.Collections.Generic.List<string> Errors { get; set; }
         public ResponseStatus Status { get; set; } = ResponseStatus.Success;
         public string Code { get; set; }
         public string Message { get; set; }
@@ -34,5 +36,8 @@ namespace Unibase.Platform.Data
         /// <summary>A typed answer read as an untyped one (same status, message and result).</summary>
         public static implicit operator ActionResponse(ActionResponse<T> response) =>
             response == null ? null : new ActionResponse { Status = response.Status, Code = response.Code, Message = response.Message, Result = response.Result, PkValue = response.PkValue };
+
+        public static ActionResponse<T> CreateErrorResponse(object code, string message, T result) =>
+            new ActionResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message, Result = result };
     }
 }

@@ -10,6 +10,10 @@ namespace Unibase.Platform.Data
 
         public SelectRequest() { }
 
+        private SelectSettings _settings;
+
+        /// <summary>The paging of the read, as settings.</summary>
+        public SelectSettings GetSettings() => _settings ??= new SelectSettings(this);
         public SelectRequest(AppIdentity identity) { Identity = identity; }
         public bool CountEnabled { get; private set; }
         public SelectRequest EnableCount() { CountEnabled = true; return this; }
@@ -19,6 +23,7 @@ namespace Unibase.Platform.Data
         public SelectRequest(object transaction)
         {
             if (transaction is BaseRequest request) { Identity = request.Identity; Session = request.Session; }
+            else if (transaction is AppIdentity identity) Identity = identity;
         }
 
         /// <summary>The role setting (permission) the read runs under.</summary>
@@ -37,12 +42,11 @@ namespace Unibase.Platform.Data
 
         public Exp Filter() => _filter;
 
+        /// <summary>The request's filter, paging and sort as one object.</summary>
+
         public Exp Filter(Exp exp) { _filter = exp; return _filter; }
 
         public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }
-
-        /// <summary>The request's paging settings.</summary>
-        public SelectSettings GetSettings() => new SelectSettings(this);
 
         public SelectRequest SetPaging(int page, int rows) { Page = page; Rows = rows; return this; }
     }

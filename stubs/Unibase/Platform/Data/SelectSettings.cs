@@ -1,11 +1,19 @@
 namespace Unibase.Platform.Data
 {
-    /// <summary>Stand-in (Unibase platform): the paging settings of a read; setting them pages the request.</summary>
+    /// <summary>Stand-in (Unibase platform): the paging of a read request, page index and page size.</summary>
     public class SelectSettings
     {
         private readonly SelectRequest _request;
 
         public SelectSettings(SelectRequest request) { _request = request; }
+
+        public Unibase.Data.Expressions.Exp Filter
+        {
+            get => _request.Filter();
+            set => _request.Filter(value);
+        }
+
+        public Unibase.Data.Sorting.SortList Sort => _request.Sort;
 
         public int PageIndex
         {

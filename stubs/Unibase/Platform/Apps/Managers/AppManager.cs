@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Apps.Infos;
@@ -24,8 +23,12 @@ namespace Unibase.Platform.Apps.Managers
             return GetSingleAsync<InstalledApp>(srequest);
         }
 
-        /// <summary>The tenant's installed apps.</summary>
-        public Task<SelectResponse<List<InstalledApp>>> GetInstalledAppsAsync(SelectRequest request) =>
-            GetListAsync<InstalledApp>(SelectRequest.FromRequest(request));
+        /// <summary>The apps installed for the request's tenant.</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<InstalledApp>>> GetInstalledAppsAsync(SelectRequest request)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("tenantid", request.Identity.TenantId));
+            return GetListAsync<InstalledApp>(srequest);
+        }
     }
 }

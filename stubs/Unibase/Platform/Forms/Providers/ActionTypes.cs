@@ -1,9 +1,12 @@
 namespace Unibase.Platform.Forms.Providers
 {
-    /// <summary>Stand-in (Unibase platform): when a field change provider runs (ActionType of a provider).</summary>
+    /// <summary>Stand-in (Unibase platform): when a form action or a field change provider runs.</summary>
     public enum ActionTypes
     {
-        Changing,
-        Changed
+        Pre = 1,
+        PreAction = Pre,
+        Post = 2,
+        Changing = 3,
+        Changed = 4
     }
 }
