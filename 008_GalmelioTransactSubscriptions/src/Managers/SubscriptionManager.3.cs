@@ -27,6 +27,7 @@ using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Inventory.Managers;
 using System.Runtime.CompilerServices;
 using System.Diagnostics;
+using SubscriptionOrderDetails = Galmelio.Transact.Subscriptions.Infos.SubscriptionOrderDetails;
 
 namespace Galmelio.Transact.Subscriptions.Managers
 {

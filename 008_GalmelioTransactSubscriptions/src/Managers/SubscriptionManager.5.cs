@@ -36,6 +36,7 @@ using Unibase.Platform.Templates.Helpers;
 using Unibase.Platform.Templates.Infos;
 using Unibase.Platform.Templates.Managers;
 using Unibase.Security.Principal;
+using User = Unibase.Platform.Membership.Infos.User;
 
 
 namespace Galmelio.Transact.Subscriptions.Managers

@@ -5,7 +5,6 @@ using Galmelio.Transact.Modules.Subscriptions.Managers.Validators;
 using Galmelio.Transact.Subscriptions.Entities;
 using Galmelio.Transact.Subscriptions.Infos;
 using Galmelio.Transact.Subscriptions.Requests;
-using Secrets = Unibase.Platform.Infos.Secrets;
 using Galmelio.CRM.Contacts.Managers;
 using Unibase.Dependency;
 using System.Text.Json;

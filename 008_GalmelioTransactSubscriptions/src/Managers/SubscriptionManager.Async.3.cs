@@ -27,6 +27,8 @@ using Unibase.Platform.Membership.Infos;
 using Unibase.Platform.Membership.Managers;
 using Unibase.Platform.Membership.Requests;
 using Unibase.Platform.Membership.Responses;
+using AddonsItems = Galmelio.Transact.Subscriptions.Infos.AddonsItems;
+using User = Unibase.Platform.Membership.Infos.User;
 
 namespace Galmelio.Transact.Subscriptions.Managers
 {

@@ -20,6 +20,7 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Common.Requests;
 using Unibase.Platform.Common.Validators;
 using Unibase.Platform.Common.Managers;
+using Unibase.Platform.Managers;
 using Unibase.Platform.Sms.Requests;
 using Unibase.Platform.User.Infos;
 using Unibase.Platform.User.Entities;

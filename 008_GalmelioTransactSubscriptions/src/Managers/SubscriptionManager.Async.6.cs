@@ -38,6 +38,8 @@ using Unibase.Platform.Reminders.Managers;
 using Galmelio.Transact.Orders.Managers;
 using Galmelio.Transact.Subscriptions;
 using Galmelio.Transact.Inventory.Infos;
+using SubscriptionOrderDetails = Galmelio.Transact.Subscriptions.Infos.SubscriptionOrderDetails;
+using SubscriptionPaymentDetails = Galmelio.Transact.Subscriptions.Infos.SubscriptionPaymentDetails;
 
 namespace Galmelio.Transact.Subscriptions.Managers
 {

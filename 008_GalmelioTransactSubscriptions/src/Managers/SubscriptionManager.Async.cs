@@ -36,6 +36,7 @@ using Galmelio.CRM.Contacts.Managers;
 using Galmelio.CRM.Leads.Managers;
 using System.Text.Json;
 using Unibase.Core.Extensions;
+using SubscriptionPaymentDetails = Galmelio.Transact.Subscriptions.Infos.SubscriptionPaymentDetails;
 
 
 namespace Galmelio.Transact.Subscriptions.Managers
