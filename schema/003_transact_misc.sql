@@ -16,3 +16,16 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_coupons (
 CREATE TABLE IF NOT EXISTS galmeliotransact_employeeleverages (
     employeeleverageid bigserial PRIMARY KEY, employeeid bigint, employeename varchar(200), leveragepercent numeric(18,2), lobid bigint, lineofbusinessid bigint, lobname varchar(200),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Contact defaults of the automation rules (028), which the Taxes AddContact action (012) checks and saves.
+CREATE TABLE IF NOT EXISTS galmeliotransact_paymentterms (
+    paymenttermid bigserial PRIMARY KEY, paymenttermname varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_contactdefault (
+    contactdefaultid bigserial PRIMARY KEY, contactid bigint, lobid bigint, paymenttermid bigint, pricecodeid bigint, skurecommendationid bigint, collectionid bigint,
+    orderapprovalid bigint, paymenttermportalid varchar(200), pricecodeportalid varchar(200), paymenttermruleid bigint, pricecoderuleid bigint, orderapprovalruleid bigint,
+    manualpaymentterm boolean DEFAULT false, manualpricecode boolean DEFAULT false, manualorderapproval boolean DEFAULT false,
+    isorderapprovalautomated bigint DEFAULT 0, isorderapprovalexcluded boolean DEFAULT false, ispaymenttermautomated bigint DEFAULT 0, ispaymenttermexcluded boolean DEFAULT false,
+    ispricecodeautomated bigint DEFAULT 0, ispricecodeexcluded boolean DEFAULT false, ispricecodemanualcontact boolean DEFAULT false, ispaymenttermmanualcontact boolean DEFAULT false,
+    isorderapprovalmanualcontact boolean DEFAULT false, branchids varchar(200), isdeleted boolean DEFAULT false, installedappid bigint,
+    latid varchar(50), lngid varchar(50), ownerid bigint, remoteid varchar(100), sourceid bigint, ipaddress varchar(50), deviceid varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

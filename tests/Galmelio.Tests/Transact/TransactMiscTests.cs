@@ -56,5 +56,30 @@ namespace Galmelio.Tests.Transact
             var result = await _host.PostAsync("/select/galmelio/transact/wallets/getpayoutrequestsubmissionstages?stagename=x");
             Assert.Equal(new[] { "Submitted", "Paid" }, result["Result"].Select(s => (string)s["StageName"]).ToArray());
         }
+
+        /// <summary>A form save through a provider of a CustomAction key.</summary>
+        private Task<JToken> CustomForm(string action, object requestObject, bool ok = true) =>
+            _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_CustomAction_" + action, new { defaultPKValue = 0, requestObject }, ok: ok);
+
+        [Fact]
+        public async Task AddContactToAPriceCodeRuleSavesItThroughTheRulesForm()
+        {
+            await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Transact_PriceCodeRules_CreatePriceCodeRules', 'galmeliotransact_contactdefault', 'contactdefaultid', 1 " +
+                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Transact_PriceCodeRules_CreatePriceCodeRules')");
+            var contact = NewId();
+            var result = await CustomForm("AddContact", new { pricecoderuleid = 5, contactid = contact, lobid = 2 });
+            Assert.Equal("Customer Added Successfully", (string)result["Message"]);
+            Assert.Equal(5L, Convert.ToInt64(await Sql("select pricecoderuleid from galmeliotransact_contactdefault where contactid = @c and lobid = 2", ("c", contact))));
+        }
+
+        [Fact]
+        public async Task AddContactRefusesAContactAlreadyInTheLineOfBusiness()
+        {
+            var contact = NewId();
+            await Sql("insert into galmeliotransact_contactdefault (contactid, lobid, pricecoderuleid, ispricecodeexcluded, tenantid) values (@c, 2, 9, false, 1)", ("c", contact));
+            var result = await CustomForm("AddContact", new { pricecoderuleid = 5, contactid = contact, lobid = 2 }, ok: false);
+            Assert.Equal("Customer Already Exist In This Rule", (string)result["Message"]);
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_contactdefault where contactid = @c", ("c", contact))));
+        }
     }
 }
