@@ -58,6 +58,8 @@ namespace Unibase.Host
                 c.RegisterType<ISeriesManager, SeriesManager>();
                 c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
+                c.RegisterType<Unibase.Platform.AppKeys.Managers.IAppKeyManager, Unibase.Platform.AppKeys.Managers.AppKeyManager>();
+                c.RegisterType<Unibase.Platform.DataSources.Managers.IDataApiManager, Unibase.Platform.DataSources.Managers.DataApiManager>();
                 c.RegisterType<IFileHelper, FileHelper>();
                 c.RegisterType<Unibase.Platform.Membership.Managers.IIdentityManager, Unibase.Platform.Membership.Managers.IdentityManager>();
                 c.RegisterType<Unibase.Platform.Themes.Managers.IThemeManager, Unibase.Platform.Themes.Managers.ThemeManager>();
@@ -67,6 +69,8 @@ namespace Unibase.Host
                 c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<Unibase.Platform.Common.Managers.IUserManager, Unibase.Platform.Common.Managers.UserManager>();
                 c.RegisterType<Unibase.Platform.Templates.Managers.ITemplateManager, Unibase.Platform.Templates.Managers.TemplateManager>();
+                c.RegisterType<Unibase.Platform.Apps.Managers.IPartitionManager, Unibase.Platform.Apps.Managers.PartitionManager>();
+                c.RegisterType<Unibase.Platform.Analytics.Managers.IReportManager, Unibase.Platform.Analytics.Managers.ReportManager>();
                 var types = Program.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
                 foreach (var t in types.Where(t => typeof(IDependencyProvider).IsAssignableFrom(t)))
                     ((IDependencyProvider)Activator.CreateInstance(t, true)).BuildContainer(c);

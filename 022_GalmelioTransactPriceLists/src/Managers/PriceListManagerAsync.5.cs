@@ -6,39 +6,24 @@ using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.PriceLists.Infos;
 using Galmelio.Transact.Providers;
 using Galmelio.Transact.PriceLists.Requests;
-using Unibase.Auth.Common;
-using Unibase.Auth.Common.Sessions;
-using Unibase.Auth.OAuth;
-using Unibase.Auth.OAuth.Managers;
-using Unibase.Caching;
 using Unibase.Dependency;
-using Unibase.Helpers.JsonHelper;
-using Unibase.Logging;
-using Unibase.Platform.AppKeys.Managers;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Attachments.Managers;
 using Unibase.Platform.Common;
 using Unibase.Platform.Common.Managers;
-using Unibase.Platform.DataSources.Managers;
-using Unibase.Platform.DataSources.Requests;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Series.Managers;
-using Unibase.Platform.Transactions;
-using Unibase.Security.Cryptography;
-using ACommon = Unibase.Auth.Common;
-using Galmelio.Transact.PriceLists.Utilities;
-using Unibase.Helpers.ExcelHelper;
 using System.Data;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Mail;
 using Unibase.Platform.Common.Infos;
-using Unibase.Data.Entity;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
-using Unibase.Platform.Common.Enums;
 
+using Unibase.Platform.AppKeys.Managers;
+using Unibase.Platform.DataSources.Managers;
+using Unibase.Platform.DataSources.Requests;
 namespace Galmelio.Transact.PriceLists.Managers
 {
     internal partial class PriceListManager : BaseManager, IPriceListManager
@@ -96,8 +81,8 @@ public async Task<ActionResponse<List<string>>> AllTenantsImportPriceListDataAsy
                         dynamic SKU = "";
 
                         dynamic ItemName = dt.Rows[k][PriceListProvider.Property.ItemName.ToString()];
-                        dynamic ItemMrp = dt.Rows[k][PriceListProvider.Property.MRP.ToString()];
-                        dynamic ItemCostPrice = dt.Rows[k][PriceListProvider.Property.ItemCost.ToString()];
+                        dynamic ItemMrp = dt.Rows[k][PriceListProvider.Property.Mrp.ToString()];
+                        dynamic ItemCostPrice = dt.Rows[k][PriceListProvider.Property.PurchasePrice.ToString()];
 
                         var itemFilter = itemTrans.Filter();
                         // The SKU column is used only when the item name is empty. A filled name
@@ -105,8 +90,8 @@ public async Task<ActionResponse<List<string>>> AllTenantsImportPriceListDataAsy
                         // error messages can quote it.
                         if (String.IsNullOrEmpty(Convert.ToString(ItemName)))
                         {
-                            SKU = dt.Rows[k][PriceListProvider.Property.SKU.ToString()];
-                            itemFilter &= Exp.Eq(Item.Property.ItemSkucode.ToString(), dt.Rows[k][PriceListProvider.Property.SKU.ToString()]);
+                            SKU = dt.Rows[k][PriceListProvider.Property.ItemSku.ToString()];
+                            itemFilter &= Exp.Eq(Item.Property.SKU.ToString(), dt.Rows[k][PriceListProvider.Property.ItemSku.ToString()]);
                         }
                         else
                         {
@@ -222,7 +207,7 @@ public async Task<ActionResponse<List<string>>> AllTenantsImportPriceListDataAsy
                                     Requests.PriceList priceList = new Requests.PriceList
                                     {
 
-                                        PriceListDate = Convert.ToDateTime(dt.Rows[k][PriceListProvider.Property.ListDate.ToString()]),
+                                        PriceListDate = Convert.ToDateTime(dt.Rows[k][PriceListProvider.Property.PriceListDate.ToString()]),
                                         PriceListName = dt.Rows[k][PriceListProvider.Property.PriceListName.ToString()] as string,
                                         LobId = item.LobId,
                                         AveragePrice = 0,
@@ -418,7 +403,7 @@ public async Task<ActionResponse<List<string>>> AllTenantsImportPriceListDataAsy
                 objDataApiLog.ErrorCount = 0;
                 objDataApiLog.TenantName = "";
 
-                var syncLogResponse = await dataApiManager.SaveApiLogItemAsync(areq, objDataApiLog);
+                var syncLogResponse = await dataApiManager.SaveApiLogItemAsync(request, objDataApiLog);
             }
         }
     }

@@ -1,36 +1,17 @@
-using Galmelio.CRM.Managers;
-using Galmelio.CRM.Resources;
 using Galmelio.HRMS.Managers;
-using Galmelio.HRMS.Storage;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Events.Managers;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Forms.Models;
-using Unibase.Platform.Forms.StorageModels.CategoryWise;
-using Unibase.Platform.Identity.Managers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Langs.Managers;
-using Unibase.Platform.Security.Managers;
-using Unibase.Platform.Security.Utilities;
-using Unibase.Platform.Core.Configs;
-using Unibase.Platform.Users.Managers;
-using Unibase.Platform.Storage.Extensions.Connector;
-using Unibase.Platform.Core.Utilities.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Dynamic;
 using System.Threading.Tasks;
-using Unibase.Platform.Forms.Utilities;
-using Unibase.Platform.Core.Utilities.Helpers;
 using Unibase.Core.Helpers;
 using Galmelio.HRMS.Leaves.Requests;
-using Galmelio.Transact.EmployeeEngine.Infos;
-using Galmelio.Transact.EmployeeEngine.Managers;
-using Galmelio.Transact.EmployeeEngine.Requests;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Apps.Requests;
@@ -227,7 +208,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
 
                         // Every row saved by this action is tagged as a regularization entry, not
                         // a normal attendance entry.
-                        int _attendanceType = (int)AttendanceType.Regularization;
+                        int _attendanceType = (int)AttendanceTypes.Regularization;
 
                         var requestAttendence = new AttendanceRequest()
                         {

@@ -8,6 +8,7 @@ namespace Unibase.Platform.Data
 
         /// <summary>Set by a caller that has already checked the user's rights for what follows.</summary>
         public bool DisablePermissionCheck { get; set; }
+
         public static ActionRequest FromRequest(BaseRequest request) =>
             new ActionRequest { Identity = request.Identity, Session = request.Session };
     }

@@ -10,13 +10,14 @@ namespace Unibase.Platform.Data
 
         public SelectRequest() { }
 
+        public SelectRequest(AppIdentity identity) { Identity = identity; }
+        public bool CountEnabled { get; private set; }
+        public SelectRequest EnableCount() { CountEnabled = true; return this; }
+        public SelectRequest EnableCount(bool enable) { CountEnabled = enable; return this; }
         private SelectSettings _settings;
 
         /// <summary>The paging of the read, as settings.</summary>
         public SelectSettings GetSettings() => _settings ??= new SelectSettings(this);
-        public SelectRequest(AppIdentity identity) { Identity = identity; }
-        public bool CountEnabled { get; private set; }
-        public SelectRequest EnableCount() { CountEnabled = true; return this; }
 
         /// <summary>A request in the context of another request's Transaction (its identity and database
         /// session); any other transaction object (or null) gives a request of its own.</summary>
@@ -47,6 +48,7 @@ namespace Unibase.Platform.Data
         public Exp Filter(Exp exp) { _filter = exp; return _filter; }
 
         public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }
+
 
         public SelectRequest SetPaging(int page, int rows) { Page = page; Rows = rows; return this; }
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Apps.Infos;
@@ -29,6 +30,12 @@ namespace Unibase.Platform.Apps.Managers
             var srequest = SelectRequest.FromRequest(request);
             srequest.Filter(Exp.Eq("tenantid", request.Identity.TenantId));
             return GetListAsync<InstalledApp>(srequest);
+        }
+        public Task<SelectResponse<InstalledApp>> GetInstalledAppByAppTitleAsync(SelectRequest request, string appTitle)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("apptitle", appTitle));
+            return GetSingleAsync<InstalledApp>(srequest);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Data;
@@ -10,5 +11,6 @@ namespace Unibase.Platform.Apps.Managers
         Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, string uniqueName);
         Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, long installedAppId);
         Task<SelectResponse<System.Collections.Generic.List<InstalledApp>>> GetInstalledAppsAsync(SelectRequest request);
+        Task<SelectResponse<InstalledApp>> GetInstalledAppByAppTitleAsync(SelectRequest request, string appTitle);
     }
 }

@@ -26,6 +26,14 @@ namespace Unibase.Platform.Apps.Managers
             return GetSingleAsync<Stage>(srequest);
         }
 
+        /// <summary>The app's stages of the given kind, in stage order.</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<Stage>>> GetStagesByRefStatusIdAsync(SelectRequest request, long installedAppId, int refStatusId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("refstatusid", refStatusId));
+            return GetListAsync<Stage>(srequest);
+        }
+
         /// <summary>The app's stages in their order (only the active ones when asked).</summary>
         public Task<SelectResponse<List<Stage>>> GetStagesAsync(SelectRequest request, long installedAppId, bool activeOnly = false)
         {

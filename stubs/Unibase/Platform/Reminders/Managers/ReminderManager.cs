@@ -11,11 +11,8 @@ namespace Unibase.Platform.Reminders.Managers
         public Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify, long installedAppId, long refId) =>
             RunUnibaseTaskAsync(request, name, work, notify, installedAppId);
 
-        public Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<T> work, bool notify, long installedAppId = 0) where T : Task =>
-            RunUnibaseTaskAsync(request, name, () => (Task)work(), notify, installedAppId);
-
         public Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<T> work, bool notify, long installedAppId, long refId) where T : Task =>
-            RunUnibaseTaskAsync(request, name, () => (Task)work(), notify, installedAppId);
+            RunUnibaseTaskAsync(request, name, work, notify, installedAppId);
 
         public async Task<long> GetReminderCountAsync(SelectRequest request, string executedActionId, bool isTask)
         {
@@ -24,7 +21,10 @@ namespace Unibase.Platform.Reminders.Managers
             return System.Convert.ToInt64(value);
         }
 
-        public async Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify, long installedAppId)
+        public Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<T> work, bool notify = false, long installedAppId = 0) where T : Task =>
+            RunUnibaseTaskAsync(request, name, (Func<Task>)(() => work()), notify, installedAppId);
+
+        public async Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify = false, long installedAppId = 0)
         {
             try
             {
