@@ -81,5 +81,26 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Customer Already Exist In This Rule", (string)result["Message"]);
             Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_contactdefault where contactid = @c", ("c", contact))));
         }
+
+        private static Task<long> NewContactDefaultAsync(long contact) =>
+            Id("insert into galmeliotransact_contactdefault (contactid, lobid, paymenttermid, paymenttermruleid, ispaymenttermautomated, tenantid) values (@c, 1, 3, 4, 1, 1) returning contactdefaultid", ("c", contact));
+
+        [Fact]
+        public async Task UpdatePaymentTermRuleContactPutsTheRulesTermOnTheContact()
+        {
+            var id = await NewContactDefaultAsync(NewId());
+            var result = await _host.PostAsync("/action/galmelio/transact/automationrules/updatepaymenttermrulecontact",
+                new { ContactDefaultId = id, IsPaymentTermAutomated = 1, PaymentTermId = 8, PaymentTermRuleId = 9, LobId = 2 });
+            Assert.Equal("Payment Term Rule Contact Updated Successfully", (string)result["Message"]);
+            Assert.Equal("8,9,2", await Sql("select concat_ws(',', paymenttermid, paymenttermruleid, lobid) from galmeliotransact_contactdefault where contactdefaultid = @id", ("id", id)));
+        }
+
+        [Fact]
+        public async Task UpdatePaymentTermRuleContactNotAutomatedRemovesTheContactDefault()
+        {
+            var id = await NewContactDefaultAsync(NewId());
+            await _host.PostAsync("/action/galmelio/transact/automationrules/updatepaymenttermrulecontact", new { ContactDefaultId = id, IsPaymentTermAutomated = 0 });
+            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_contactdefault where contactdefaultid = @id", ("id", id))));
+        }
     }
 }
