@@ -12,3 +12,7 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_loandisbursals (
 CREATE TABLE IF NOT EXISTS galmeliohrms_loanrepaymentdetails (
     repaymentdetailid bigserial PRIMARY KEY, loanid bigint, amount numeric(18,2), repaymentdate timestamp,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- HRMS (023): holidays of a shift.
+CREATE TABLE IF NOT EXISTS galmeliohrms_holidays (
+    holidayid bigserial PRIMARY KEY, holidayrequestid bigint, holidayname varchar(200), holidaydate timestamp, isweekend boolean DEFAULT false, shiftid bigint, isworkingday boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -1,0 +1,40 @@
+using System;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.HRMS
+{
+    /// <summary>023_GalmelioHRMS holidays through the host.</summary>
+    [Collection("host")]
+    public class HolidaysTests
+    {
+        private readonly HostFixture _host;
+
+        public HolidaysTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> NewHolidayAsync(long shift, string date, string name) =>
+            Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_holidays (holidayname, holidaydate, shiftid, statusid, tenantid) values (@n, @d::timestamp + interval '9 hours', @s, 1, 1) returning holidayid",
+                ("n", name), ("d", date), ("s", shift)));
+
+        [Fact]
+        public async Task HolidayByDateAndShiftMatchesTheDayOfThatShiftOnly()
+        {
+            var shift = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var holiday = await NewHolidayAsync(shift, "2026-01-26", "Republic Day");
+            await NewHolidayAsync(shift + 1, "2026-01-26", "Other shift");
+            var result = (JObject)(await _host.GetAsync($"/select/galmelio/hrms/holidays/getholidaysbydateandShiftid?holidaydate=2026-01-26&shiftid={shift}"))["Result"];
+            Assert.Equal(holiday, (long)result["HolidayId"]);
+            Assert.Equal("Republic Day", (string)result["HoliDayName"]);
+        }
+
+        [Fact]
+        public async Task HolidayByDateAndShiftIsEmptyOnAnotherDay()
+        {
+            var shift = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await NewHolidayAsync(shift, "2026-01-26", "Republic Day");
+            var response = await _host.GetAsync($"/select/galmelio/hrms/holidays/getholidaysbydateandShiftid?holidaydate=2026-01-27&shiftid={shift}");
+            Assert.Equal(JTokenType.Null, response["Result"].Type);
+        }
+    }
+}
