@@ -1,89 +1,26 @@
-using Galmelio.Extension.Transact.SalesEstimate.App.Managers;
-using Galmelio.Transact.Estimates.Events;
 using Galmelio.Transact.Estimates.Infos;
-using Galmelio.Transact.Estimates.Responses;
 using Galmelio.Transact.Orders.Enums;
 using Unibase.Dependency;
-using Unibase.Data.Crud.Dto;
-using Unibase.MessageBroker.Producer.Managers;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Apps.Util;
-using Unibase.Platform.Caches;
 using Unibase.Platform.Data;
-using Unibase.Platform.Data.EntityStates;
-using Unibase.Platform.Exception;
-using Unibase.Platform.Infos;
-using Unibase.Platform.Infos.Constraints;
-using Unibase.Platform.Infos.DependencyRelationships;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Notification.Managers;
-using Unibase.Platform.Util;
-using Unibase.Platform.Util.ExecutionContext;
-using Unibase.Platform.Util.ExecutionContext.Util;
-using Unibase.Platform.Validators;
-using Unibase.Platform.Infos.TransactionalRelationships;
-using Unibase.Platform.Objects;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Unibase.Data.Expressions;
 using System.Data;
 using System.ComponentModel.DataAnnotations;
-using Unibase.Platform.Core.Helper;
-using Unibase.Platform.Data.Transaction;
-using Unibase.Helpers.JsonHelper;
-using Unibase.Platform.Core.Util;
-using Galmelio.Transact.Loadings.Managers;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Platform.Objects.Enums;
 using System.Threading.Tasks;
 using System;
-using Unibase.Platform.Util.ErrorResource;
-using Unibase.Platform.Util.ErrorResource.Util;
-using Galmelio.Extension.Transact.PurchaseEstimate.App.Managers;
-using Unibase.Data.Utility;
-using Unibase.Platform.Util.DLP;
-using Galmelio.CRM.ACL.Managers;
-using Galmelio.CRM.Vendors.Managers;
 using Galmelio.CRM.Contacts.Managers;
-using Unibase.Platform.Notification.Events;
-using Unibase.Platform.Objects.Enums.EN_US;
-using Unibase.Platform.Util.Http;
-using Galmelio.CRM.Common.Util;
-using Unibase.Platform.Infos.Dto;
 using System.Data.Common;
 using Unibase.Data.Schema;
-using Unibase.Data.DbSchema;
 using System.Text.Json;
 using Galmelio.CRM.Companies.Managers;
-using Galmelio.Extension.Transact.PurchaseContract.App.Managers;
 using Galmelio.CRM.Contacts.Infos;
 using System.Collections.Generic;
-using Unibase.Service.Replication.Schema;
-using Galmelio.Extension.Transact.SalesContract.App.Managers;
-using StackExchange.Redis;
-using Bit = Unibase.Data.Expressions.Bit;
-using EntityState = Unibase.Platform.Data.EntityState;
-using Unibase.Platform.Localization.Managers;
 using Galmelio.Transact.Estimates.Enums;
-using Galmelio.Transact.Estimates.Infos.SCM;
-using Galmelio.Transact.Estimates.Resources;
-using Unibase.Platform.Data.Transaction.Deferred;
-using Galmelio.Transact.Orders.Responses;
-using Galmelio.CRM.Products.Managers;
-using Galmelio.Transact.Estimates.Infos.Common;
-using Galmelio.Base.Infos;
-using Galmelio.Transact.Estimates.Infos.CQ;
-using Galmelio.Transact.Estimates.Infos.Purchase;
-using Galmelio.Transact.Estimates.Infos.Sales;
 using Unibase.Data;
-using Unibase.Platform.Objects.Spec;
-using Unibase.Functions.Validators;
-using Unibase.Platform.Util.DLP.Util;
-using Galmelio.Transact.Estimates.Responses.Common;
-using Galmelio.Transact.Estimates.Infos.QCheck;
-using Galmelio.Transact.Settings.Managers;
-using Galmelio.Transact.Settings.Responses;
-using Galmelio.Transact.Settings.Infos;
 
 namespace Galmelio.Transact.Estimates.Managers
 {
@@ -92,7 +29,7 @@ namespace Galmelio.Transact.Estimates.Managers
 
 
 
-        internal async Task<ActionResponse>_UpdateEstimateStatusOnAddedItemAsync(ActionRequest request, long EstimateId)
+        public async Task<ActionResponse>_UpdateEstimateStatusOnAddedItemAsync(ActionRequest request, long EstimateId)
         {
             // Reading the estimate, its stage and its items, and the stage update, all run inside
             // one transaction.

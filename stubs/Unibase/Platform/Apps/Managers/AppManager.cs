@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Apps.Infos;

@@ -12,5 +12,6 @@ namespace Unibase.Platform.Forms.Managers
         Task<ActionResponse> AddFollowerAsync(ActionRequest request, Follower follower);
         Task<SelectResponse<Infos.Follower>> GetFollowerbyfollowidAsync(SelectRequest request, long userId, long followId);
         Task<ActionResponse> UpdateFollowerAsync(ActionRequest request, Follower follower);
+        Task<SelectResponse<Infos.Follower>> GetFollowerAsync(SelectRequest request, long userId, long followId);
     }
 }
