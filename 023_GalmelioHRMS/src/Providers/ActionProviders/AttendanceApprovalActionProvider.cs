@@ -12,6 +12,7 @@ using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Core.Helpers;
 using Galmelio.HRMS.Leaves.Requests;
+using Galmelio.HRMS.Enums;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Apps.Requests;

@@ -37,7 +37,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
             var _attendenceManager = DependencyConfig.Resolve<IAttendenceManager>();
 
             IDictionary<string, object> dictObj = obj;
-            List<DocParameter> docParameters = dictObj["DocParameters"];
+            List<DocParameter> docParameters = (List<DocParameter>)dictObj["DocParameters"];
             IDictionary<string, object> requestObj = dictObj["RequestObj"] as IDictionary<string, object>;
             // Only the doc parameter whose DocType matches "galmeliohrms_candidateinformation" in
             // any letter case is used; if none is present, Find returns null and the next line

@@ -31,6 +31,13 @@ namespace Unibase.Platform.Apps.Managers
             srequest.Filter(Exp.Eq("tenantid", request.Identity.TenantId));
             return GetListAsync<InstalledApp>(srequest);
         }
+        /// <summary>The tenant's installed apps of one unique name.</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<InstalledApp>>> GetInstalledAppsAsync(SelectRequest request, string uniqueName)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("tenantid", request.Identity.TenantId) & Exp.Eq("uniquename", uniqueName));
+            return GetListAsync<InstalledApp>(srequest);
+        }
         public Task<SelectResponse<InstalledApp>> GetInstalledAppByAppTitleAsync(SelectRequest request, string appTitle)
         {
             var srequest = SelectRequest.FromRequest(request);

@@ -63,6 +63,16 @@ namespace Unibase.Platform.Forms.Managers
         }
 
         /// <summary>The tags given to the record (refid), with the tags' names.</summary>
+        /// <summary>The records (refid) that carry one tag.</summary>
+        public async Task<SelectResponse<System.Collections.Generic.List<Requests.TagItem>>> GetTagItemsByTagIdAsync(SelectRequest request, long tagId)
+        {
+            var dt = await Unibase.Data.Db.TableAsync(request.Connection,
+                "SELECT ti.tagitemid, ti.tagid, ti.refid, t.tagname AS tagnames FROM unibasecmn_tagitems ti INNER JOIN unibasecmn_tags t ON t.tagid = ti.tagid WHERE ti.tagid = @tagid AND ti.statusid = 1",
+                new System.Collections.Generic.List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("@tagid", tagId) });
+            var items = RowMapper.MapAll<Requests.TagItem>(dt);
+            return new SelectResponse<System.Collections.Generic.List<Requests.TagItem>> { Result = items, TotalRecords = items.Count };
+        }
+
         public async Task<SelectResponse<System.Collections.Generic.List<Requests.TagItem>>> GetTagItemsByRefIdAsync(SelectRequest request, long refId)
         {
             var dt = await Unibase.Data.Db.TableAsync(request.Connection,

@@ -7,6 +7,7 @@ using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Inventory.Requests;
 using Unibase.Data;
 using Unibase.Data.Sql;
+using Unibase.Data.Expressions;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
