@@ -155,5 +155,67 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(new[] { "Income", "Assets" }, list.Select(r => (string)r["groupname"]).ToArray());
             Assert.Equal(1, (int)list[0]["index"]);
         }
+            [Fact]
+        public async Task SaveReconcile_StampsTheEntriesWithTheReconcileNumberAndDate()
+        {
+            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'J-3', 2, 1) returning journalid", ("t", type));
+            var byId = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, tenantid) values (@j, @l, 75, 1) returning journalentryid", ("j", journal), ("l", bank));
+            var other = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var byLedger = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, tenantid) values (@j, @l, 75, 1) returning journalentryid", ("j", journal), ("l", other));
+
+            var result = await _host.PostAsync("/action/galmelio/transact/ledgers/savereconcile", new[]
+            {
+                new { JournalId = journal, LedgerId = bank, JournalEntryId = byId, ReconciliationDetailsId = 0, BankReconcileId = 0, ReconcileNo = "R-1", ReconcileDate = "05/03/2024" },
+                new { JournalId = journal, LedgerId = other, JournalEntryId = 0L, ReconciliationDetailsId = 0, BankReconcileId = 0, ReconcileNo = "R-2", ReconcileDate = "06/03/2024" }
+            });
+
+            Assert.NotEqual("error", ((string)result["Status"]).ToLowerInvariant());
+            Assert.Equal("R-1 2024-03-05", (string)await Sql("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byId)));
+            Assert.Equal("R-2 2024-03-06", (string)await Sql("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byLedger)));
+        }
+            [Fact]
+        public async Task FiscalYearPost_SavesThePartition_PointsTheYearAtIt_AndMakesThePartitionTables()
+        {
+            var parent = "tc_fyparts_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            await Sql($"create table {parent} (id bigint, partitionid bigint) partition by list (partitionid)");
+            await Sql("update unibase_doctypes set enablepartition = false");
+            await Sql("insert into unibase_doctypes (doctypename, tablename, enablepartition, tenantid) values (@n, @n, true, 1)", ("n", parent));
+            var year = await Id("insert into galmeliotransact_fiscalyears (fiscalyearname, tenantid) values ('FY 25-26', 1) returning fiscalyearid");
+            var key = Galmelio.Transact.Actions.FiscalYearPostAction.ToString();
+
+            await _host.PostAsync("/form/" + key, new
+            {
+                defaultPKValue = year,
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "galmeliotransact_fiscalyears", Parameters = new { fiscalyearid = year, fiscalyearname = "FY 25-26", fromdate = "2025-04-01", todate = "2026-03-31", partitionid = 0 } } }
+                }
+            });
+
+            var partition = Convert.ToInt64(await Sql("select partitionid from galmeliotransact_fiscalyears where fiscalyearid = @y", ("y", year)));
+            Assert.NotEqual(0, partition);
+            Assert.Equal("FY 25-26", (string)await Sql("select partitionname from unibase_partitions where partitionid = @p and refid = @y", ("p", partition), ("y", year)));
+            Assert.Equal(parent + "_" + partition, (string)await Sql("select partitiontablename from unibase_partitionlogs where partitionid = @p", ("p", partition)));
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from pg_tables where tablename = @t", ("t", parent + "_" + partition))));
+        }
+            [Fact]
+        public async Task GetLobLedgerSetting_GivesTheSettingOfTheLobAndBranchWithItsLedger()
+        {
+            var lob = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var guid = Guid.NewGuid().ToString();
+            var ledger = await NewLedgerAsync("Discount " + guid);
+            var lobLedger = await Id("insert into galmeliotransact_lobledgers (lobid, updateguid, tenantid) values (@l, @g, 1) returning lobledgerid", ("l", lob), ("g", guid));
+            await Sql("insert into galmeliotransact_lobledgersettings (lobid, branchid, settingname, settingvalue1, updateguid, tenantid) values (@l, 0, 'DiscountLedger', @v, @g, 1), (@l, 0, 'RoundOffLedger', '0', @g, 1)",
+                ("l", lob), ("v", ledger.ToString()), ("g", guid));
+
+            var result = await _host.GetAsync($"/select/galmelio/transact/ledgers/getlobledgersetting?lobid={lob}&settingname=DiscountLedger&branchid=0");
+
+            Assert.Equal(lobLedger, (long)result["Result"]["LobLedgerId"]);
+            Assert.Equal(ledger.ToString(), (string)result["Result"]["SettingValue1"]);
+            Assert.Equal("Discount " + guid, (string)result["Result"]["LedgerName"]);
+            Assert.Equal("All", (string)result["Result"]["BranchName"]);
+        }
     }
 }

@@ -43,9 +43,7 @@ namespace Unibase.Platform.Data
 
         public Exp Filter() => _filter;
 
-        /// <summary>The request's filter, paging and sort as one object.</summary>
-
-        public Exp Filter(Exp exp) { _filter = exp; return _filter; }
+        public SelectRequest Filter(Exp exp) { _filter = exp; return this; }
 
         public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }
 
