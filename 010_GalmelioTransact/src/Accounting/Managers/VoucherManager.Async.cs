@@ -11,19 +11,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Unibase.Core.Text;
 using Galmelio.CRM;
-using Galmelio.CRM.Managers;
-using Galmelio.CRM.Accounts.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
-using Galmelio.Transact.Products.Managers;
 using Galmelio.Transact.Orders.Managers;
 using Galmelio.Transact.Payments.Managers;
 using Unibase.Data.Expressions;
 using Unibase.Data;
 using Unibase.Data.Enums;
-using Unibase.Data.Entity;
 using Galmelio.Transact.Invoices.Entities;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Payments.Entities;
@@ -390,7 +385,7 @@ namespace Galmelio.Transact.Accounting.Managers
             exp &= Exp.Eq(JournalEntry.Property.LedgerId.ToString(), LedgerId);
             exp &= Exp.Eq(JournalEntry.Property.TaxGroupId.ToString(), TaxGroupId);
             if (!string.IsNullOrEmpty(RefNo))
-                exp &= Exp.Eq(JournalEntry.Property.RefNo.ToString(), RefNo);
+                exp &= Exp.Eq(JournalEntry.Property.EntryRefNo.ToString(), RefNo);
 
             request.Filter(exp);
 

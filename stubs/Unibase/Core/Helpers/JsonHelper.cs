@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Data;
 using Newtonsoft.Json;
 
 namespace Unibase.Core.Helpers

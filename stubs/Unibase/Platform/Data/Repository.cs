@@ -107,6 +107,26 @@ namespace Unibase.Platform.Data
             return id;
         }
 
+        /// <summary>The entities of T's table that the request's filter keeps, each with its key in __Id.</summary>
+        public async Task<List<T>> GetListAsync<T>(SelectRequest request) where T : new()
+        {
+            var probe = (dynamic)new T();
+            string table = probe.__TableName, pk = probe.__PkColumn;
+            var b = new SqlBuilder();
+            var sql = "SELECT * FROM " + table;
+            var filter = request.Filter();
+            if (filter != null) sql += " WHERE " + filter.ToSql(b);
+            var dt = await Db.TableAsync(request.Connection, sql, b.Parameters);
+            var list = new List<T>();
+            foreach (System.Data.DataRow row in dt.Rows)
+            {
+                var entity = RowMapper.Map<T>(row);
+                ((dynamic)entity).__Id = (dynamic)Db.ConvertTo(row[pk], ((object)probe.__Id).GetType());
+                list.Add(entity);
+            }
+            return list;
+        }
+
         /// <summary>Deletes the row of the entity type's table whose key is the id.</summary>
         public Task<ActionResponse> DeleteAsync<T>(BaseRequest request, object id) where T : new()
         {
@@ -135,12 +155,12 @@ namespace Unibase.Platform.Data
         public ActionResponse Save(BaseRequest request, EntityOptions options, Dictionary<string, object> values) =>
             SaveAsync(request, options, values).GetAwaiter().GetResult();
 
-        public async Task<ActionResponse> ExecuteAsync(BaseRequest request, ISqlInstruction query)
+        public async Task<ActionResponse> ExecuteAsync(BaseRequest request, ISqlInstruction entity)
         {
             try
             {
                 var b = new SqlBuilder();
-                var count = await Db.ExecuteAsync(request.Connection, query.ToSql(b), b.Parameters);
+                var count = await Db.ExecuteAsync(request.Connection, entity.ToSql(b), b.Parameters);
                 return ActionResponse.CreateSuccessResponse("Executed", count);
             }
             catch (Exception ex)

@@ -13,12 +13,18 @@ namespace Unibase.Platform.Data
         public SelectRequest(AppIdentity identity) { Identity = identity; }
         public bool CountEnabled { get; private set; }
         public SelectRequest EnableCount() { CountEnabled = true; return this; }
+        public SelectRequest EnableCount(bool enable) { CountEnabled = enable; return this; }
+        private SelectSettings _settings;
+
+        /// <summary>The paging of the read, as settings.</summary>
+        public SelectSettings GetSettings() => _settings ??= new SelectSettings(this);
 
         /// <summary>A request in the context of another request's Transaction (its identity and database
         /// session); any other transaction object (or null) gives a request of its own.</summary>
         public SelectRequest(object transaction)
         {
             if (transaction is BaseRequest request) { Identity = request.Identity; Session = request.Session; }
+            else if (transaction is AppIdentity identity) Identity = identity;
         }
 
         /// <summary>The role setting (permission) the read runs under.</summary>
