@@ -11,3 +11,4 @@ CREATE TABLE IF NOT EXISTS galmeliopm_projectteams (
 CREATE TABLE IF NOT EXISTS galmeliopm_milestones (
     milestoneid bigserial PRIMARY KEY, projectid bigint, milestonename varchar(200), startdate timestamp, enddate timestamp, stageid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS serieskeyid int;

@@ -22,7 +22,7 @@ namespace Galmelio.PM.Providers.ActionProviders
 
 		public UniqueKey UniqueId => Resources.Actions.ProjectTeam;
 
-		public int ActionType => (int)Unibase.Platform.Data.FormActionTypes.SaveAction;
+		public int ActionType => (int)Unibase.Platform.Forms.Providers.FormActionTypes.SaveAction;
 
 		public async Task<ActionResponse<Unibase.Platform.Forms.Providers.FormActionResponse>> ExecuteAsync(ActionRequest request, object IdValue,
 			ExpandoObject obj, List<DocParameter> docParametersList, long defaultPKValue)

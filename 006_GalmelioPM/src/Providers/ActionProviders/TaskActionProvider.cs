@@ -1,12 +1,8 @@
-using Galmelio.PM.Communications.Models;
 using Galmelio.PM.Managers;
 using Galmelio.PM.Objects;
-using Galmelio.PM.Objects.Container;
 using Unibase.Dependency;
-using Unibase.Helpers.TypeHelpers;
 using Unibase.Platform.Communications.Enums;
 using Unibase.Platform.Data;
-using Unibase.Platform.Forms.Controls;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;

@@ -8,17 +8,15 @@ using Unibase.Platform;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Extensions;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects;
 using Galmelio.PM.Managers;
-using Galmelio.PM.Objects.Extensions;
 using Galmelio.PM.Infos;
 
 namespace Galmelio.PM.Providers.ActionProviders
 {
+    using Data = Unibase.Data;
     public class TaskStageChangeActionProvider : BaseDocPropertyActionProvider, IDocPropertyActionProvider
     {
 		public string ControllerClass
