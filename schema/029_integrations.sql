@@ -3,3 +3,4 @@ ALTER TABLE unibase_templates ADD COLUMN IF NOT EXISTS templateimageurl varchar(
 CREATE TABLE IF NOT EXISTS unibase_templatesettings (
     templatesettingid bigserial PRIMARY KEY, objecttypeid bigint, additionalid bigint, installedappid bigint, templateid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE unibase_apilogs ADD COLUMN IF NOT EXISTS parentid varchar(100);

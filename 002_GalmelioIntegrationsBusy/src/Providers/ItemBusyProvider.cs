@@ -13,7 +13,6 @@ using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Integrations.Enums;
 using Unibase.Platform.Integrations.Infos;
-using Unibase.Platform.Integrations.Objects;
 using Unibase.Platform.Integrations.Providers;
 using Unibase.Platform.Keys;
 using Galmelio.Transact.Integrations.Infos;
@@ -22,7 +21,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Text.Json;
 using Unibase.Helpers.LogHelper;
-using Unibase.Platform.Objects;
 
 namespace Galmelio.Integrations.Busy.Providers
 {
@@ -61,7 +59,7 @@ namespace Galmelio.Integrations.Busy.Providers
             Exp exp = selectRequest.Filter();
             // Only items updated between the last sync and now are read, so each run picks up just
             // the recent changes.
-            exp &= Exp.Between(Item.Property.UpdatedOn.ToString(), lastSyncDate, DateTime.Now);
+            exp &= Exp.Between(Item.Property.LastUpdatedDate.ToString(), lastSyncDate, DateTime.Now);
             selectRequest.Filter(exp);
             // Convert.ToBoolean of a missing setting gives false. When both flags are set, the XML
             // branch wins.

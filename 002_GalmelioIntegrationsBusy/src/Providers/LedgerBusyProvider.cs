@@ -14,18 +14,9 @@ using Unibase.Core.Helpers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Integrations.Enums;
 using Unibase.Platform.Integrations.Infos;
-using Unibase.Platform.Integrations.Parsers;
 using Unibase.Platform.Integrations.Providers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Tracing;
-using Unibase.Platform.Undefined;
-using Unibase.Profile;
-using Galmelio.CRM.Attachments;
-using Galmelio.CRM.Data.Objects;
-using Galmelio.Integrations.Busy.Linkups;
 using Galmelio.Integrations.Busy.Resources;
-using Galmelio.Integrations.Busy.Api;
 using Galmelio.Transact;
 using Galmelio.Transact.Integrations.Managers;
 using Unibase.Dependency;
@@ -87,6 +78,11 @@ namespace Galmelio.Integrations.Busy.Providers
             return null;
         }
 
+        public async Task<object> BuildRequestAsync(SelectRequest selectRequest, object postData, List<ServiceSetting> settings, List<ProviderSetting> pSettings, DateTime lastSyncDate, string dataApiLogId, long serviceIntegratorId)
+        {
+            return null;
+        }
+
         /// <summary>
         /// Execute request as an asynchronous operation.
         /// </summary>
@@ -115,7 +111,7 @@ namespace Galmelio.Integrations.Busy.Providers
 
                 // Limits the request to ledgers changed between the last sync and now. The upper
                 // bound is DateTime.Now, not toDate, even when isToDate is set.
-                exp &= Exp.Between(Infos.Ledger.Property.LastUpdated.ToString(), lastSyncDate, DateTime.Now);
+                exp &= Exp.Between(Infos.Ledger.Property.LastUpdatedDate.ToString(), lastSyncDate, DateTime.Now);
                 selectRequest.Filter(exp);
 
                 // A missing setting gives null, and Convert.ToBoolean(null) is false. A value that

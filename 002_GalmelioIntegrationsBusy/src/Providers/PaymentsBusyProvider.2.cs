@@ -14,7 +14,6 @@ using System.Net.Http;
 using Unibase.Platform.Common;
 using System.Net.Http.Headers;
 using static System.Collections.Specialized.BitVector32;
-using static Unibase.Helpers.JsonHelper.Response;
 using Unibase.Helpers.LogHelper;
 using Galmelio.Transact.Integrations.Enums;
 

@@ -1,6 +1,5 @@
 using Galmelio.Integrations.Busy.Helpers;
 using Galmelio.Integrations.Busy.Resources;
-using Galmelio.Transact.Integrations.Constants;
 using Galmelio.Transact.Integrations.Managers;
 using System.Data.Common;
 using System.Xml;
@@ -65,7 +64,7 @@ namespace Galmelio.Integrations.Busy.Providers
                 var filtex = selectRequest.Filter();
                 // Narrows the caller's filter to units modified between the last sync and now, so
                 // each run only picks changed units.
-                filtex &= Exp.Between(UOM.Property.ModifiedOn.ToString(), lastSyncDate, DateTime.Now);
+                filtex &= Exp.Between(UOM.Property.LastUpdatedDate.ToString(), lastSyncDate, DateTime.Now);
                 selectRequest.Filter(filtex);
                 // A missing setting yields null, which Convert.ToBoolean reads as false.
                 bool isJson = Convert.ToBoolean(settings.Where(s => s.SettingName == "ISJSON").Select(s => s.SettingValue).FirstOrDefault());

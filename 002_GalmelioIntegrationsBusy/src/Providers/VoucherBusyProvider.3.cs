@@ -10,7 +10,6 @@ using Unibase.Platform.Integrations.Models;
 using Galmelio.Transact.Integrations.Busy.Models.Request;
 using System.Xml.Serialization;
 using Unibase.Platform.Integrations.Controllers;
-using ConnectionConfiguration = Unibase.Platform.Integrations.Entities.ConnectionConfiguration;
 using Unibase.Platform.Web.Models;
 using Unibase.Platform.Utils;
 using Galmelio.Transact.Integrations;

@@ -2,7 +2,7 @@ using Unibase.Platform.Integrations.Providers;
 
 namespace Galmelio.Integrations.Busy.Providers
 {
-    public class VoucherBusyProvider : IIntegrationProvider
+    public partial class VoucherBusyProvider : IIntegrationProvider
     {
         /// <summary>
         /// Parameterless, so the provider can be created without any arguments.

@@ -25,6 +25,8 @@ namespace Unibase.Core.Loggers
         public string ResponseObject { get; set; }
         public string RefGuid { get; set; }
         public long RefId { get; set; }
+        /// <summary>The data API log the call belongs to.</summary>
+        public string ParentId { get; set; }
         public string Identity { get; set; }
     }
 }

@@ -15,13 +15,13 @@ namespace Unibase.Core.Loggers
         private static async Task<string> WriteAsync(ApiLog log, long tenantId, bool isError)
         {
             await Db.ExecuteAsync(null,
-                "INSERT INTO unibase_apilogs (apiname, iserror, statuscode, refguid, refid, stacktrace, responseobject, requestobject, tenantid, createddate) " +
-                "VALUES (@apiname, @iserror, @statuscode, @refguid, @refid, @stacktrace, @responseobject, @requestobject, @tenantid, now())",
+                "INSERT INTO unibase_apilogs (apiname, iserror, statuscode, refguid, refid, stacktrace, responseobject, requestobject, parentid, tenantid, createddate) " +
+                "VALUES (@apiname, @iserror, @statuscode, @refguid, @refid, @stacktrace, @responseobject, @requestobject, @parentid, @tenantid, now())",
                 new List<Parameter>
                 {
                     new Parameter("apiname", log.ApiName), new Parameter("iserror", isError), new Parameter("statuscode", log.StatusCode),
                     new Parameter("refguid", log.RefGuid), new Parameter("refid", log.RefId), new Parameter("stacktrace", log.StackTrace),
-                    new Parameter("responseobject", log.ResponseObject), new Parameter("requestobject", log.RequestObject), new Parameter("tenantid", tenantId)
+                    new Parameter("responseobject", log.ResponseObject), new Parameter("requestobject", log.RequestObject), new Parameter("parentid", log.ParentId), new Parameter("tenantid", tenantId)
                 });
             return log.RefGuid;
         }
