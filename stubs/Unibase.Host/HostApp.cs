@@ -54,9 +54,9 @@ namespace Unibase.Host
                 c.RegisterType<IDocTypeManager, DocTypeManager>();
                 c.RegisterType<IFollowerManager, FollowerManager>();
                 c.RegisterType<IFormManager, FormManager>();
+                c.RegisterType<Unibase.Security.ITokenHelper, Unibase.Security.TokenHelper>();
                 c.RegisterType<Unibase.Platform.Automation.Managers.IRuleManager, Unibase.Platform.Automation.Managers.RuleManager>();
                 c.RegisterType<ISeriesManager, SeriesManager>();
-                c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
                 c.RegisterType<Unibase.Platform.AppKeys.Managers.IAppKeyManager, Unibase.Platform.AppKeys.Managers.AppKeyManager>();
                 c.RegisterType<Unibase.Platform.DataSources.Managers.IDataApiManager, Unibase.Platform.DataSources.Managers.DataApiManager>();
@@ -66,7 +66,6 @@ namespace Unibase.Host
                 c.RegisterType<ITagManager, TagManager>();
                 c.RegisterType<Unibase.Platform.Membership.Managers.IMembershipManager, Unibase.Platform.Membership.Managers.MembershipManager>();
                 c.RegisterType<Unibase.Platform.Common.Managers.ICommonManager, Unibase.Platform.Common.Managers.CommonManager>();
-                c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<Unibase.Platform.Common.Managers.IUserManager, Unibase.Platform.Common.Managers.UserManager>();
                 c.RegisterType<Unibase.Platform.Templates.Managers.ITemplateManager, Unibase.Platform.Templates.Managers.TemplateManager>();
                 c.RegisterType<Unibase.Platform.Integrations.Managers.IIntegratorManager, Unibase.Platform.Integrations.Managers.IntegratorManager>();

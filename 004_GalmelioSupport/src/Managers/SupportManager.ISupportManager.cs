@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using ComInfo = Galmelio.CRM.Contacts.Infos.Contact;
+using Setting = Galmelio.Support.Infos.Setting;
 namespace Galmelio.Support.Managers
 {
     public interface ISupportManager : IManager

@@ -13,6 +13,7 @@ using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Managers;
 using ComInfo = Galmelio.CRM.Contacts.Infos.Contact;
+using Setting = Galmelio.Support.Infos.Setting;
 
 namespace Galmelio.Support.Managers
 {

@@ -8,6 +8,7 @@ namespace Unibase.Platform.Forms.Managers
     public interface ITagManager
     {
         Task<SelectResponse<Tag>> GetTagAsync(SelectRequest request, long tagId);
+        Task<SelectResponse<TagCategory>> GetTagCategoryAsync(SelectRequest request, string uniqueId);
         Task<SelectResponse<Tag>> GetTagAsync(SelectRequest request, string tagName);
         Task<SelectResponse<System.Collections.Generic.List<GroupWiseTag>>> GetGroupWiseTagByRefidandTaggroupidAsync(SelectRequest request, long refId, long tagGroupId);
         Task<ActionResponse> SaveGroupWiseTagAsync(ActionRequest request, long tagGroupId, long refId);
