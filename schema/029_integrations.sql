@@ -4,3 +4,27 @@ CREATE TABLE IF NOT EXISTS unibase_templatesettings (
     templatesettingid bigserial PRIMARY KEY, objecttypeid bigint, additionalid bigint, installedappid bigint, templateid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 ALTER TABLE unibase_apilogs ADD COLUMN IF NOT EXISTS parentid varchar(100);
+-- E-way bills (029) and their lookups.
+CREATE TABLE IF NOT EXISTS galmeliotransact_supplytypes (
+    supplytypeid bigserial PRIMARY KEY, supplytype varchar(10), supplytypename varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_subsupplytypes (
+    subsupplytypeid bigint, supplytypeid bigint, subsupplytype varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_doctypes (
+    doctypeid bigserial PRIMARY KEY, doctype bigint, subsupplytypeid bigint, doctypename varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_unittypes (
+    unittypeid bigserial PRIMARY KEY, unittype varchar(20), unittypename varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_ewaybill (
+    ewaybillid bigserial PRIMARY KEY, transactiontypeid bigint, supplytypeid bigint, subsupplytypeid bigint, doctypeid bigint,
+    approxdistance bigint, frompincode bigint, topincode bigint, transporterdocdate timestamp, transporterdocno varchar(50),
+    shiptogstin varchar(20), shiptotradename varchar(200), dispatchfromgstin varchar(20), dispatchfromtradename varchar(200),
+    transporttypeid bigint, invoiceid bigint, dcid bigint, isdc boolean DEFAULT false, refid bigint,
+    transportername varchar(200), transportergstin varchar(20), transporterid bigint, vehicleno varchar(20), vehicletype varchar(50),
+    unittypeid bigint, transmode int, installedappid bigint, branchid bigint,
+    ewaybillno varchar(20), ewaybilldate varchar(30), validupto varchar(30), cancelrmrk varchar(200), cancelrsncode int,
+    cancelleddate timestamp, cancelled_date varchar(30), fromplace varchar(100), fromstatecode int, toplace varchar(100), tostatecode int,
+    reasoncode int, reasonrem varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -145,7 +145,7 @@ namespace Unibase.Host
         private static async Task Write(HttpContext ctx, object result)
         {
             ctx.Response.ContentType = "application/json";
-            await ctx.Response.WriteAsync(JsonConvert.SerializeObject(result, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, Converters = { new StringEnumConverter() } }));
+            await ctx.Response.WriteAsync(JsonConvert.SerializeObject(result, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, ContractResolver = new AllPropertiesResolver(), Converters = { new StringEnumConverter() } }));
         }
 
         private static object Instance(Type type)
