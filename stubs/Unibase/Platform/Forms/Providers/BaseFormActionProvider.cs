@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
+using Unibase.Platform.Data;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 
@@ -15,5 +17,10 @@ namespace Unibase.Platform.Forms.Providers
         public virtual List<UniqueKey> AppliedApps => null;
         /// <summary>Whether a failure of the provider may be passed over (the save goes on).</summary>
         public virtual bool isOptional => false;
+
+        /// <summary>The action of a provider that adds none: the form's values go on unchanged.</summary>
+        public virtual Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject) =>
+            Task.FromResult(ActionResponse<FormActionResponse>.CreateSuccessResponse("success",
+                new FormActionResponse { Obj = providerObject.RequestObject, PkValue = providerObject.DefaultPKValue }));
     }
 }
