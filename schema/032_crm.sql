@@ -135,3 +135,4 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_customerqualificationmatrix (
 CREATE TABLE IF NOT EXISTS unibase_settings (
     settingid bigserial PRIMARY KEY, refguid varchar(50), settingname varchar(200), settingvalue text,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS activestatus int DEFAULT 1;

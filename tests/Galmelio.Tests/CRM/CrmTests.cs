@@ -122,5 +122,22 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(name + " Already Exists", (string)refused["Message"]);
             Assert.Equal("Success", (string)passed["Message"]);
         }
+    
+        [Fact]
+        public async Task ChangeDefaultAddressMakesTheAddressTheContactsDefault()
+        {
+            var contact = NewPerson();
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultaddressid, statusid, tenantid) values (@c, 'Customer', 0, 1, 1)", ("c", contact));
+            var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Nagpur', 1) returning cityid");
+            var address = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, cityid, statusid, activestatus, tenantid) values (@c, 'Godown', @city, 2, 2, 1) returning contactaddressid",
+                ("c", contact), ("city", city));
+
+            await _host.PostAsync("/action/galmelio/crm/address/changedefaultaddress", new { ContactId = contact, ContactAddressId = address });
+            var result = await _host.PostAsync($"/select/galmelio/crm/address/getdefaultaddressbycontactid?contactid={contact}");
+
+            Assert.Equal(address, (long)result["Result"]["ContactAddressId"]);
+            Assert.Equal("Nagpur", (string)result["Result"]["CityName"]);
+            Assert.Equal(1, (int)result["Result"]["StatusId"]);
+        }
     }
 }
