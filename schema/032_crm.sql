@@ -136,3 +136,11 @@ CREATE TABLE IF NOT EXISTS unibase_settings (
     settingid bigserial PRIMARY KEY, refguid varchar(50), settingname varchar(200), settingvalue text,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS activestatus int DEFAULT 1;
+-- Leads (Lead Info: the lead with its designation, branch address and two cities).
+CREATE TABLE IF NOT EXISTS galmeliocrm_leads (
+    leadid bigserial PRIMARY KEY, code varchar(50), organizationname varchar(200), organizationemail varchar(200), contactpersonname varchar(200),
+    email varchar(200), phonenumber varchar(20), contactnumber bigint, contactnumbers varchar(200), url varchar(500), description text,
+    designationid bigint, branchid bigint, contactid bigint, managerid bigint, leadtype int, installedappid bigint,
+    addressname1 varchar(200), addressname2 varchar(200), addressline11 varchar(500), addressline12 varchar(500), addressline21 varchar(500), addressline22 varchar(500),
+    cityid1 bigint, cityid2 bigint, landmark1 varchar(200), landmark2 varchar(200), pincode1 varchar(20), pincode2 varchar(20), isverified boolean,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -139,5 +139,22 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("Nagpur", (string)result["Result"]["CityName"]);
             Assert.Equal(1, (int)result["Result"]["StatusId"]);
         }
+    
+        [Fact]
+        public async Task GetLeadByLeadIdGivesTheLeadWithItsCities()
+        {
+            var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Indore', 1) returning cityid");
+            var designation = await Id("insert into galmeliocrm_designations (designationname, tenantid) values ('Buyer', 1) returning designationid");
+            var name = "Lead " + Guid.NewGuid();
+            var lead = await Id("insert into galmeliocrm_leads (organizationname, contactpersonname, email, designationid, cityid1, leadtype, statusid, tenantid) " +
+                "values (@n, 'Person', 'lead@example.com', @d, @c, 1, 1, 1) returning leadid", ("n", name), ("d", designation), ("c", city));
+
+            var result = await _host.PostAsync($"/select/galmelio/crm/leads/getleadbyleadid?leadid={lead}");
+
+            Assert.Equal(lead, (long)result["Result"]["LeadId"]);
+            Assert.Equal(name, (string)result["Result"]["OrganizationName"]);
+            Assert.Equal("Indore", (string)result["Result"]["Address_CityName1"]);
+            Assert.Equal("Buyer", (string)result["Result"]["DesignationName"]);
+        }
     }
 }
