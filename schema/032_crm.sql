@@ -144,3 +144,6 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_leads (
     addressname1 varchar(200), addressname2 varchar(200), addressline11 varchar(500), addressline12 varchar(500), addressline21 varchar(500), addressline22 varchar(500),
     cityid1 bigint, cityid2 bigint, landmark1 varchar(200), landmark2 varchar(200), pincode1 varchar(20), pincode2 varchar(20), isverified boolean,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_branchtypes (
+    branchtypeid bigint PRIMARY KEY, branchtypename varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

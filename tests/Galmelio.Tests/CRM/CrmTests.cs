@@ -156,5 +156,20 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("Indore", (string)result["Result"]["Address_CityName1"]);
             Assert.Equal("Buyer", (string)result["Result"]["DesignationName"]);
         }
+    
+        [Fact]
+        public async Task RefreshBranchTypesWritesTheThreeTypesOnceAndOnlyForASignedInCaller()
+        {
+            using var anonymous = new System.Net.Http.HttpClient { BaseAddress = _host.Client.BaseAddress };
+            var refused = await anonymous.PostAsync("/apis/galmelio/crm/companies/refreshbranchtypes", null);
+
+            await _host.PostAsync("/apis/galmelio/crm/companies/refreshbranchtypes");
+            await _host.PostAsync("/apis/galmelio/crm/companies/refreshbranchtypes");
+
+            Assert.Equal(401, (int)refused.StatusCode);
+            var types = Convert.ToInt64(await HostFixture.SqlAsync(
+                "select count(*) from galmeliocrm_branchtypes where branchtypename in ('Warehouse', 'Branch', 'Warehouse/Branch')"));
+            Assert.Equal(3L, types);
+        }
     }
 }

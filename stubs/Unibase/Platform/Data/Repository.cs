@@ -71,8 +71,16 @@ namespace Unibase.Platform.Data
             {
                 var row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                 foreach (var v in values ?? new Dictionary<string, object>()) if (!v.Key.StartsWith("__")) row[v.Key] = v.Value;
-                // A new row's key is the database's to give.
-                if (options.IsNewEntity) row.Remove(options.PkColumn);
+                // A new row's key is the database's to give, unless the options say the key is not an
+                // identity: then the caller's key (in the values, else the options' Id) is written.
+                if (options.IsNewEntity)
+                {
+                    var given = row.TryGetValue(options.PkColumn, out var g) ? g : options.Id;
+                    row.Remove(options.PkColumn);
+                    if (!options.IsIdentity && given != null && !(given is string text && (text.Length == 0 || text == "0"))
+                        && !(given is IConvertible && !(given is string) && Convert.ToDecimal(given) == 0))
+                        row[options.PkColumn] = given;
+                }
                 var id = await SaveRowAsync(request, options.TableName, options.PkColumn, options.IsNewEntity ? null : options.Id, row);
                 // The saved values come back with the row's key under "_Id", where the callers read it.
                 row["_Id"] = id;
