@@ -171,5 +171,21 @@ namespace Galmelio.Tests.CRM
                 "select count(*) from galmeliocrm_branchtypes where branchtypename in ('Warehouse', 'Branch', 'Warehouse/Branch')"));
             Assert.Equal(3L, types);
         }
+    
+        [Fact]
+        public async Task VisitorTemplateFillsTheVisitorsPass()
+        {
+            const string provider = "Galmelio_Extension_CRM_CRM_TemplateProvider_Visitors";
+            if (Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibase_templates where providername = @p and tenantid = 1", ("p", provider))) == 0)
+                await HostFixture.SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Pass', @p, @t, 1)",
+                    ("p", provider), ("t", "{{fullname}} meets {{HostName}} in {{cityname}} for {{purposeofvisit}}"));
+            var name = "Visitor " + Guid.NewGuid();
+            var code = await NewVisitorAsync(1, name);
+            var visitor = await Id("select visitorid from galmeliocrm_visitors where code = @c", ("c", code));
+
+            var html = await _host.PostAsync("/provider/VisitorTemplateProvider/GetHtmlAsync", new { TemplateId = 0, IsExcise = false, visitorid = visitor });
+
+            Assert.Equal(name + " meets Host in Pune for Official Meeting", (string)html);
+        }
     }
 }
