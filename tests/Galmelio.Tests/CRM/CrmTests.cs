@@ -187,5 +187,28 @@ namespace Galmelio.Tests.CRM
 
             Assert.Equal(name + " meets Host in Pune for Official Meeting", (string)html);
         }
+    
+        private static Task<long> NewStageAsync(int refStatus) =>
+            Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Lead') returning stagestatusid) " +
+                "insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) select 'Lead', @s, stagestatusid, 1 from ss returning stageid", ("s", refStatus));
+
+        [Fact]
+        public async Task AConvertedLeadMovesOnlyToClosedUnwon()
+        {
+            var converted = await NewStageAsync(3);
+            var open = await NewStageAsync(1);
+            var unwon = await NewStageAsync(4);
+            var guid = Guid.NewGuid().ToString();
+            await HostFixture.SqlAsync("insert into galmeliocrm_leads (organizationname, versionguid, statusid, tenantid) values ('Lead', @g, 1, 1)", ("g", guid));
+            const string field = "/field/Galmelio_ADMIN_CRM_CRM_ACTION_LeadPreviousStageChange";
+
+            var back = await _host.PostAsync(field, new { versionguid = guid, oldId = converted, newId = open }, ok: false);
+            var closed = await _host.PostAsync(field, new { versionguid = guid, oldId = converted, newId = unwon });
+            var skipped = await _host.PostAsync(field, new { versionguid = guid, oldId = open, newId = converted }, ok: false);
+
+            Assert.Equal("Confirmed Stage Cannot Be Moved To Previous Stages", (string)back["Message"]);
+            Assert.Equal("Success", (string)closed["Message"]);
+            Assert.Equal("To Convert Lead : Please Click On Confirm Button", (string)skipped["Message"]);
+        }
     }
 }
