@@ -153,7 +153,7 @@ namespace Galmelio.Transact.Automation.Managers{
 		public async Task<SelectResponse<PriceCodeRule>> GetPriceCodeRuleAsync(SelectRequest request, long Id)
         {
 			var filter = request.Filter();
-			filter &= Exp.Eq(PriceCodeRule.Property.Id.ToString(), Id);
+			filter &= Exp.Eq(PriceCodeRule.Property.PriceCodeRuleId.ToString(), Id);
 			request.Filter(filter);
 			var info = await GetSingleAsync<PriceCodeRule>(request);
 			return info;

@@ -188,7 +188,7 @@ namespace Galmelio.Transact.Automation.Managers
             exp &= Exp.Eq(CreditRule.properties.StatusId.ToString(), StatusId);
             request.Filter(exp);
             if (CreditRuleId != 0)
-                exp &= Exp.Eq(CreditRule.properties.Id.ToString(), CreditRuleId);
+                exp &= Exp.Eq(CreditRule.properties.CreditRuleId.ToString(), CreditRuleId);
             var rrequest = new SelectRequest(request.Transaction) { Identity = request.Identity };
             
             var infoList = await GetListAsync<CreditRule>(rrequest);
@@ -394,7 +394,7 @@ namespace Galmelio.Transact.Automation.Managers
         {
             var req = srequest.Filter();
             // No IsDeleted condition, so a soft-deleted default is returned too.
-            req &= Exp.Eq(ContactDefault.Property.Id.ToString(), Id);
+            req &= Exp.Eq(ContactDefault.Property.ContactDefaultId.ToString(), Id);
             srequest.Filter(req);
             var info = await GetSingleAsync<ContactDefault>(srequest);
             return info;
@@ -406,7 +406,7 @@ namespace Galmelio.Transact.Automation.Managers
             // lookup by id.
             request.Filter(null);
             var filter = request.Filter();
-            filter &= Exp.Eq(CreditRule.properties.Id.ToString(), Id);
+            filter &= Exp.Eq(CreditRule.properties.CreditRuleId.ToString(), Id);
             request.Filter(filter);
             var info = await GetSingleAsync<CreditRule>(request);
             return info;

@@ -102,5 +102,14 @@ namespace Galmelio.Tests.Transact
             await _host.PostAsync("/action/galmelio/transact/automationrules/updatepaymenttermrulecontact", new { ContactDefaultId = id, IsPaymentTermAutomated = 0 });
             Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_contactdefault where contactdefaultid = @id", ("id", id))));
         }
+
+        [Fact]
+        public async Task SavePaymentTermRuleDefaultContactSavesTheContactsDefaultForTheLineOfBusiness()
+        {
+            var contact = NewId();
+            await _host.PostAsync("/action/galmelio/transact/automationrules/savepaymenttermruledefaultcontact",
+                new { ContactId = contact, LobId = 4, PaymentTermId = 6, PaymentTermRuleId = 7, IsPaymentTermAutomated = 0 });
+            Assert.Equal("6,7", await Sql("select concat_ws(',', paymenttermid, paymenttermruleid) from galmeliotransact_contactdefault where contactid = @c and lobid = 4", ("c", contact)));
+        }
     }
 }

@@ -25,7 +25,7 @@ namespace Galmelio.Transact.Automation.Infos
             IncludedTags,
             TenantId,
             StatusId,
-            ErrorMessage, Id
+            ErrorMessage
         }
 
         /// <summary>

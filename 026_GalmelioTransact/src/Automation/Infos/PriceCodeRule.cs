@@ -33,7 +33,7 @@ namespace Galmelio.Transact.Automation.Infos
             TenantId,
             Description,
             RuleProviderId,
-            StatusId, Id
+            StatusId
         }
         #endregion
         public long PriceCodeRuleId { get; set; }
