@@ -11,7 +11,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_coupons (
     couponid bigserial PRIMARY KEY, couponname varchar(200), couponno varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_employeeleverages (
-    employeeleverageid bigserial PRIMARY KEY, employeeid bigint, employeename varchar(200), leveragepercent numeric(18,2), lobid bigint, lineofbusinessid bigint, lobname varchar(200),
+    employeeleverageid bigserial PRIMARY KEY, employeeid bigint, employeename varchar(200), leveragepercent numeric(18,2), lobid bigint, lobname varchar(200),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Contact defaults of the automation rules (028), which the Taxes AddContact action (012) checks and saves
 -- (their payment terms are in 010_transact_accounting.sql).

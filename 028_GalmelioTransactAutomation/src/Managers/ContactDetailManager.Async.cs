@@ -27,7 +27,7 @@ namespace Galmelio.Transact.Automation.Managers
         public async Task<SelectResponse<Galmelio.Transact.PriceLists.Infos.ContactDefault>> GetContactDefaultAsync(SelectRequest srequest, long ContactId, long LobId, long BranchId)
         {
             Exp exp = srequest.Filter();
-            exp &= Exp.Eq(ContactDefault.Property.LineOfBusinessId.ToString(), LobId);
+            exp &= Exp.Eq(ContactDefault.Property.LobId.ToString(), LobId);
             exp &= Exp.Eq(ContactDefault.Property.ContactId.ToString(), ContactId);
             // A zero branch skips branch filtering; otherwise a default also matches when its
             // branch list is empty or "0", meaning every branch.
@@ -42,7 +42,7 @@ namespace Galmelio.Transact.Automation.Managers
         {
             Exp exp = srequest.Filter();
             exp &= Exp.Eq(EmployeeLeverage.Property.EmployeeId.ToString(), EmployeeId);
-            exp &= Exp.Eq(EmployeeLeverage.Property.LineOfBusinessId.ToString(), LobId);
+            exp &= Exp.Eq(EmployeeLeverage.Property.LobId.ToString(), LobId);
             srequest.Filter(exp);
             var info = await GetSingleAsync<EmployeeLeverage>(srequest);
             return info;
@@ -223,7 +223,7 @@ namespace Galmelio.Transact.Automation.Managers
         {
             // Convert.ToInt64 throws on a null-free but non-numeric or overflowing number, so the
             // caller must pass digits only.
-            request.Filter(Exp.Eq(ContactDetail.Property.SapInNumber.ToString(), Convert.ToInt64(No)));
+            request.Filter(Exp.Eq(ContactDetail.Property.sapcin.ToString(), Convert.ToInt64(No)));
             var List = await GetSingleAsync<ContactDetail>(request);
             return List;
         }

@@ -103,7 +103,7 @@ namespace Galmelio.Transact.Automation.Managers
 			// specific matches ahead of the shared zero rows.
 			long[] BranchIds = { 0, BranchId };
 			long[] LobIds = { 0, LobId };
-			exp &= Exp.Eq(SeriesSetting.Property.InstallAppId.ToString(), InstalledAppId);
+			exp &= Exp.Eq(SeriesSetting.Property.InstalledAppId.ToString(), InstalledAppId);
 			exp &= Exp.In(SeriesSetting.Property.LobId.ToString(), LobIds);
 			exp &= Exp.In(SeriesSetting.Property.BranchId.ToString(), BranchIds);
 			exp &= Exp.Eq(SeriesSetting.Property.AppIsActive.ToString(), 1);
@@ -119,7 +119,7 @@ namespace Galmelio.Transact.Automation.Managers
 			Exp exp = request.Filter();
 			long[] BranchIds = { 0, BranchId };
 			long[] LobIds = { 0, LobId };
-			exp &= Exp.Eq(SeriesSetting.Property.InstallAppId.ToString(), InstalledAppId);
+			exp &= Exp.Eq(SeriesSetting.Property.InstalledAppId.ToString(), InstalledAppId);
 			exp &= Exp.In(SeriesSetting.Property.LobId.ToString(), LobIds);
 			exp &= Exp.In(SeriesSetting.Property.BranchId.ToString(), BranchIds);
 			exp &= Exp.Eq(SeriesSetting.Property.PaymentModeId.ToString(), PaymentModeId);
@@ -150,7 +150,7 @@ namespace Galmelio.Transact.Automation.Managers
 		{
 			Exp exp = Exp.Eq(TemplateSetting.Property.LobId.ToString(), LobId);
 			exp &= Exp.Eq(TemplateSetting.Property.BranchId.ToString(), BranchId);
-			exp &= Exp.Eq(TemplateSetting.Property.InstallAppId.ToString(), InstalledAppId);
+			exp &= Exp.Eq(TemplateSetting.Property.InstalledAppId.ToString(), InstalledAppId);
 			// Only group 1 templates are returned, and the branch and lob must match exactly, with
 			// no fallback to shared rows.
 			exp &= Exp.Eq(TemplateSetting.Property.GroupId.ToString(), 1);

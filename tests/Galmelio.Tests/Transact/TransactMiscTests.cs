@@ -34,7 +34,7 @@ namespace Galmelio.Tests.Transact
         public async Task EmployeeLeverageIsTheEmployeesRowForTheLineOfBusiness()
         {
             var employee = NewId();
-            await Sql("insert into galmeliotransact_employeeleverages (employeeid, lineofbusinessid, lobid, leveragepercent, tenantid) values (@e, 1, 1, 10, 1), (@e, 2, 2, 25, 1)", ("e", employee));
+            await Sql("insert into galmeliotransact_employeeleverages (employeeid, lobid, leveragepercent, tenantid) values (@e, 1, 10, 1), (@e, 2, 25, 1)", ("e", employee));
             var result = await _host.PostAsync($"/select/galmelio/transact/employeeleverages/getemployeeleverage?employeeid={employee}&lobid=2");
             Assert.Equal(25m, (decimal)result["Result"]["LeveragePercent"]);
         }
@@ -43,7 +43,7 @@ namespace Galmelio.Tests.Transact
         public async Task EmployeeLeverageOfAnotherLineOfBusinessIsNone()
         {
             var employee = NewId();
-            await Sql("insert into galmeliotransact_employeeleverages (employeeid, lineofbusinessid, lobid, leveragepercent, tenantid) values (@e, 1, 1, 10, 1)", ("e", employee));
+            await Sql("insert into galmeliotransact_employeeleverages (employeeid, lobid, leveragepercent, tenantid) values (@e, 1, 10, 1)", ("e", employee));
             var result = await _host.PostAsync($"/select/galmelio/transact/employeeleverages/getemployeeleverage?employeeid={employee}&lobid=3");
             Assert.Equal(JTokenType.Null, result["Result"].Type);
         }

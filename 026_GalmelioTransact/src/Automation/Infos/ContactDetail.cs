@@ -35,7 +35,7 @@ namespace Galmelio.Transact.Automation.Infos
             IsOverrideCreditLimit,
             IsAutomated,
             sapcin,
-            PanNo, CreditRuleId, SapInNumber, IsDeleted
+            PanNo, CreditRuleId, IsDeleted
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace Galmelio.Transact.Automation.Infos
             EmployeeName,
             LeveragePercent,
             LobId,
-            EmployeeLeverageId, LineOfBusinessId
+            EmployeeLeverageId
         }
 
         [IgnoreProperty]

@@ -31,7 +31,7 @@ namespace Galmelio.Transact.Automation.Infos
             SeriesRuleStatus,
             AppKeyId,
             AppInstalledAppId,
-            PaymentModeId, InstallAppId, AppIsActive, JournalTypeId
+            PaymentModeId, AppIsActive, JournalTypeId
         }
         #endregion
         public long SeriesSettingId { get; set; }

@@ -26,7 +26,7 @@ namespace Galmelio.Transact.Automation.Infos
             InstalledAppId,
             TemplateRuleId,
             StatusId,
-            ParentStatusId, InstallAppId, GroupId, AppIsActive
+            ParentStatusId, GroupId, AppIsActive
         }
         #endregion
         public long TemplateSettingId { get; set; }

@@ -112,7 +112,7 @@ namespace Galmelio.Transact.PriceLists.Infos
             PaymentTermPortalId=10,
             PaymentTermBranchId = 11,
             PaymentTermBranch =12,
-            PriceCodeId =13, Lock = 14, IsProspect = 15, LastUpdatedDate = 16, IsPrimary = 17, LineOfBusinessId, BranchIds, IsDeleted
+            PriceCodeId =13, Lock = 14, IsProspect = 15, LastUpdatedDate = 16, IsPrimary = 17, BranchIds, IsDeleted
 
 
 
