@@ -10,6 +10,9 @@ ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS groupid bigint;
 CREATE TABLE IF NOT EXISTS galmeliotransact_coupons (
     couponid bigserial PRIMARY KEY, couponname varchar(200), couponno varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_couponsredeemed (
+    couponredeemid bigserial PRIMARY KEY, couponid bigint, redeemdate timestamp, redeemvalue numeric(18,2),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_employeeleverages (
     employeeleverageid bigserial PRIMARY KEY, employeeid bigint, employeename varchar(200), leveragepercent numeric(18,2), lobid bigint, lobname varchar(200),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

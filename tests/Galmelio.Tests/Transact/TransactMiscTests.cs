@@ -111,5 +111,26 @@ namespace Galmelio.Tests.Transact
                 new { ContactId = contact, LobId = 4, PaymentTermId = 6, PaymentTermRuleId = 7, IsPaymentTermAutomated = 0 });
             Assert.Equal("6,7", await Sql("select concat_ws(',', paymenttermid, paymenttermruleid) from galmeliotransact_contactdefault where contactid = @c and lobid = 4", ("c", contact)));
         }
+
+        private static Task<long> NewCouponAsync() =>
+            Id("insert into galmeliotransact_coupons (couponname, statusid, tenantid) values (@n, 1, 1) returning couponid", ("n", "Coupon " + Guid.NewGuid()));
+
+        [Fact]
+        public async Task DeleteCouponRemovesACouponNotYetAdjusted()
+        {
+            var id = await NewCouponAsync();
+            await _host.PostAsync($"/action/unibase/transact/coupons/deletecoupon?couponid={id}");
+            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_coupons where couponid = @id", ("id", id))));
+        }
+
+        [Fact]
+        public async Task DeleteCouponKeepsAnAdjustedCoupon()
+        {
+            var id = await NewCouponAsync();
+            await Sql("insert into galmeliotransact_couponsredeemed (couponid, redeemvalue, tenantid) values (@id, 50, 1)", ("id", id));
+            var result = await _host.PostAsync($"/action/unibase/transact/coupons/deletecoupon?couponid={id}", ok: false);
+            Assert.Equal("This Coupon is already adjusted and cannot be deleted", (string)result["Message"]);
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_coupons where couponid = @id", ("id", id))));
+        }
     }
 }
