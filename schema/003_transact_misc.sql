@@ -27,3 +27,11 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_contactdefault (
     isorderapprovalmanualcontact boolean DEFAULT false, branchids varchar(200), isdeleted boolean DEFAULT false, installedappid bigint,
     latid varchar(50), lngid varchar(50), ownerid bigint, remoteid varchar(100), sourceid bigint, ipaddress varchar(50), deviceid varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Wallets (003): payout requests and the platform's view of stages with their status names.
+CREATE TABLE IF NOT EXISTS galmeliotransact_payoutrequest (
+    payoutrequestid bigserial PRIMARY KEY, walletid bigint, contactid bigint, stageid bigint, seriesid bigint, code varchar(100), description text,
+    redeemvalue numeric(18,2), walletvalue numeric(18,2), requesttype int, payoutrequestdate timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE OR REPLACE VIEW vw_unibase_stageinfo AS
+    SELECT s.stageid, s.installedappid, s.stagename, s.refstatusid, s.stageindex, s.stagestatusid, ss.stagestatusname, s.tenantid
+    FROM unibase_stages s LEFT JOIN unibase_stagestatus ss ON ss.stagestatusid = s.stagestatusid;

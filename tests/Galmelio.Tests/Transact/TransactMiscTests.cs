@@ -132,5 +132,17 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("This Coupon is already adjusted and cannot be deleted", (string)result["Message"]);
             Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_coupons where couponid = @id", ("id", id))));
         }
+
+        [Fact]
+        public async Task PayoutRequestStageChangeMovesTheRequestToTheStageOfTheStatus()
+        {
+            var status = "Settled " + Guid.NewGuid();
+            var stage = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, @s) returning stagestatusid) " +
+                "insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) select 'Settled', 3, stagestatusid, 1 from ss returning stageid", ("s", status));
+            var request = await Id("insert into galmeliotransact_payoutrequest (contactid, stageid, redeemvalue, tenantid) values (@c, 0, 100, 1) returning payoutrequestid", ("c", NewId()));
+            var result = await _host.PostAsync("/action/galmelio/transact/wallets/payoutrequestsubmissonstagechanged", new[] { new { PayoutRequestId = request, StageStatusName = status } });
+            Assert.Equal("payoutrequest submission's stage changed successfully", (string)result["Message"]);
+            Assert.Equal(stage, Convert.ToInt64(await Sql("select stageid from galmeliotransact_payoutrequest where payoutrequestid = @id", ("id", request))));
+        }
     }
 }
