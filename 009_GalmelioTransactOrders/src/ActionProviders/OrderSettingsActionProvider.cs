@@ -8,7 +8,6 @@ using Unibase.Platform.Managers;
 using Unibase.Core.Helpers;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Forms;
 using Unibase.Data;
 using Unibase.Data.Enums;
 using System.Collections;

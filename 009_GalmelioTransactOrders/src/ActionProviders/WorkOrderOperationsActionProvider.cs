@@ -6,7 +6,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Dependency;
-using Unibase.Platform.Utils;
 using Galmelio.Transact.Orders.Managers;
 
 namespace Galmelio.Transact.Orders.ActionProviders

@@ -9,13 +9,10 @@ using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Encrypters;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Forms.Responses;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Logger;
 using Galmelio.Transact.Invoices.Managers;
 using Galmelio.Transact.Invoices.Infos;
 

@@ -1,4 +1,3 @@
-using Galmelio.Transact.Payments.Providers.ActionRequests;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -15,7 +14,6 @@ using System.Data;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using static Unibase.Data.Expressions.Exp;
-using Unibase.Platform.Apps.Entities;
 using Unibase.Platform.Apps.Infos;
 
 namespace Galmelio.Transact.Payments.ActionProviders

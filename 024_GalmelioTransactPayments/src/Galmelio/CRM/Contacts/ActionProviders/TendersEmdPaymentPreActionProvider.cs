@@ -11,7 +11,6 @@ using Galmelio.Transact.Payments.Managers;
 using System.Linq;
 using Unibase.Data.Sql;
 using System.Data;
-using Unibase.Data.Expressions.Core;
 using Unibase.Data.Expressions;
 using Unibase.Data;
 
