@@ -77,15 +77,11 @@ namespace Unibase.Platform.Managers
             Db.TableAsync(request.Connection, sql, parameters);
 
         /// <summary>Runs a statement of the caller's own SQL, with its parameters; gives the rows it touched.</summary>
-        public Task<int> ExecuteAsync(BaseRequest request, string sql, List<Parameter> parameters) => Db.ExecuteAsync(request.Connection, sql, parameters);
+        public Task<int> ExecuteAsync(BaseRequest request, string sql, List<Parameter> parameters = null) => Db.ExecuteAsync(request.Connection, sql, parameters ?? new List<Parameter>());
         public Task<DataTable> GetDataTableAsync(BaseRequest request, Select select, List<Parameter> parameters = null) =>
             Db.TableAsync(request.Connection, select.ToString(), select.GetParameters().Concat(parameters ?? new List<Parameter>()));
 
         /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none).</summary>
-        /// <summary>Runs the given SQL with its parameters; the number of rows it touched.</summary>
-        public Task<int> ExecuteAsync(BaseRequest request, string sql, List<Parameter> parameters = null) =>
-            Db.ExecuteAsync(request.Connection, sql, parameters ?? new List<Parameter>());
-
         public async Task<SelectResponse<Json>> GetJsonAsync(SelectRequest request, string name = null, SelectOptions options = null)
         {
             var dt = await Db.TableAsync(request.Connection, options.Query, options.Parameters);
