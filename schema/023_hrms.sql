@@ -1,7 +1,4 @@
--- HRMS (023): the tables the loan jobs read and write.
-CREATE TABLE IF NOT EXISTS galmeliocrm_employees (
-    employeeid bigserial PRIMARY KEY, firstname varchar(200), lastname varchar(200), code varchar(100),
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- HRMS (023): the tables the loan jobs read and write (employees: 032_crm.sql).
 CREATE TABLE IF NOT EXISTS galmeliohrms_loans (
     loanid bigserial PRIMARY KEY, employeeid bigint, loanamount numeric(18,2), loantypeid int, perquisiterate numeric(18,2), installedappid bigint, stageid bigint,
     code varchar(100), reason text, disbursementdate timestamp,

@@ -19,7 +19,8 @@ namespace Galmelio.Tests.HRMS
         private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
 
         private static Task<long> NewEmployeeAsync() =>
-            Id("insert into galmeliocrm_employees (firstname, lastname, code, statusid, tenantid) values ('Asha', 'Rao', @c, 1, 1) returning employeeid", ("c", "E" + Guid.NewGuid().ToString("N")[..6]));
+            Id("insert into galmeliocrm_employees (employeeid, firstname, lastname, code, statusid, tenantid) values (@id, 'Asha', 'Rao', @c, 1, 1) returning employeeid",
+                ("id", Random.Shared.NextInt64(1_000_000, 1_000_000_000)), ("c", "E" + Guid.NewGuid().ToString("N")[..6]));
 
         private static Task<long> NewLoanAsync(long employee, long app = 0, long stage = 0, string guid = null) =>
             Id("insert into galmeliohrms_loans (employeeid, loanamount, loantypeid, installedappid, stageid, code, versionguid, statusid, tenantid) values (@e, 5000, 1, @a, @s, 'LN-1', @g, 1, 1) returning loanid",

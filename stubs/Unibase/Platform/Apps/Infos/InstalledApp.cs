@@ -8,6 +8,8 @@ namespace Unibase.Platform.Apps.Infos
     {
         public long InstalledAppId { get; set; }
         public string UniqueName { get; set; }
+        /// <summary>The app's unique name, as the callers that list apps name it.</summary>
+        public string UniqueId => UniqueName;
         public string AppTitle { get; set; }
         public long AppKeyId { get; set; }
         public string TableName { get; set; }
