@@ -13,3 +13,8 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_loanrepaymentdetails (
 CREATE TABLE IF NOT EXISTS galmeliohrms_holidays (
     holidayid bigserial PRIMARY KEY, holidayrequestid bigint, holidayname varchar(200), holidaydate timestamp, isweekend boolean DEFAULT false, shiftid bigint, isworkingday boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- HRMS (023): the statutory numbers and switches of an employee.
+CREATE TABLE IF NOT EXISTS galmeliohrms_statutorycomponents (
+    statutorycomponentid bigserial PRIMARY KEY, employeeid bigint, pfaccountnumber varchar(50), uannumber bigint, esinumber varchar(50),
+    pfenabled boolean DEFAULT false, ptenabled boolean DEFAULT false, esienabled boolean DEFAULT false, lwfenabled boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
