@@ -19,6 +19,11 @@ namespace Unibase.Data
             Transaction = await Connection.BeginTransactionAsync();
         }
 
+        private readonly System.Collections.Generic.List<Func<Task>> _afterCommit = new System.Collections.Generic.List<Func<Task>>();
+
+        /// <summary>Work to run once the open transaction is committed (dropped on a rollback).</summary>
+        public void AfterCommit(Func<Task> work) => _afterCommit.Add(work);
+
         public async Task EndAsync(bool commit)
         {
             if (Transaction == null) return;
@@ -33,6 +38,9 @@ namespace Unibase.Data
                 Transaction = null;
                 Connection = null;
             }
+            var work = _afterCommit.ToArray();
+            _afterCommit.Clear();
+            if (commit) foreach (var w in work) await w();
         }
     }
 }

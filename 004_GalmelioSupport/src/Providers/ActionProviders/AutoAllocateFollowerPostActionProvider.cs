@@ -20,7 +20,6 @@ using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Logger;
 using Unibase.Platform.Managers;
 using O = Unibase.Data.Expressions.Exp;
 

@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using Unibase.Data;
 
@@ -21,6 +22,13 @@ namespace Unibase.Platform.Data
         public Task CommitTransactionAsync(string method = null, string file = null, int line = 0) => Session.EndAsync(true);
 
         public Task RollbackTransactionAsync(string method = null, string file = null, int line = 0) => Session.EndAsync(false);
+
+        /// <summary>Runs the work after the request's transaction commits, or at once when none is open.</summary>
+        public void OnCommit(Func<Task> work)
+        {
+            if (Session.InTransaction) Session.AfterCommit(work);
+            else work().GetAwaiter().GetResult();
+        }
 
         /// <summary>The older, blocking forms of the transaction calls.</summary>
         public RequestTransaction BeginTransaction() => BeginTransactionAsync().GetAwaiter().GetResult();

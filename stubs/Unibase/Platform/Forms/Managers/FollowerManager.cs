@@ -13,6 +13,28 @@ namespace Unibase.Platform.Forms.Managers
     /// that does not follow the record yet.</summary>
     public class FollowerManager : BaseManager, IFollowerManager
     {
+        /// <summary>One unibase_followerparents row a user and parent (kept when it is there).</summary>
+        public async Task<ActionResponse> SaveFollowerParentAsync(ActionRequest request, FollowerParent parent)
+        {
+            try
+            {
+                await Db.ExecuteAsync(request.Connection,
+                    "INSERT INTO unibase_followerparents (userid, parentid, statusid, tenantid, createdby, createddate) " +
+                    "SELECT @userid, @parentid, @statusid, @tenantid, @createdby, now() WHERE NOT EXISTS " +
+                    "(SELECT 1 FROM unibase_followerparents WHERE userid = @userid AND parentid = @parentid)",
+                    new List<Parameter>
+                    {
+                        new Parameter("userid", parent.UserId), new Parameter("parentid", parent.ParentId), new Parameter("statusid", parent.statusid),
+                        new Parameter("tenantid", request.Identity?.TenantId ?? 0), new Parameter("createdby", request.Identity?.UserId ?? 0)
+                    });
+                return ActionResponse.CreateSuccessResponse("Follower parent saved");
+            }
+            catch (Exception ex)
+            {
+                return ActionResponse.CreateErrorResponse("1", ex.Message);
+            }
+        }
+
         public async Task<ActionResponse> SaveFollowerAsync(ActionRequest request, Follower follower)
         {
             try

@@ -8,6 +8,7 @@ namespace Unibase.Platform.Forms.Managers
     public interface IFollowerManager
     {
         Task<ActionResponse> SaveFollowerAsync(ActionRequest request, Follower follower);
+        Task<ActionResponse> SaveFollowerParentAsync(ActionRequest request, FollowerParent parent);
         Task<SelectResponse<System.Collections.Generic.List<Infos.Follower>>> GetFollowersAsync(SelectRequest request, string refGuid);
         Task<ActionResponse> AddFollowerAsync(ActionRequest request, Follower follower);
         Task<SelectResponse<Infos.Follower>> GetFollowerbyfollowidAsync(SelectRequest request, long userId, long followId);

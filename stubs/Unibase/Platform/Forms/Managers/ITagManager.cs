@@ -15,6 +15,7 @@ namespace Unibase.Platform.Forms.Managers
         Task<SelectResponse<System.Collections.Generic.List<Tag>>> GetTagsAsync(SelectRequest request);
         Task<SelectResponse<System.Collections.Generic.List<Requests.TagItem>>> GetTagItemsByRefIdAsync(SelectRequest request, long refId);
         Task<ActionResponse> SaveTagItemAsync(ActionRequest request, Requests.TagItem tagItem);
+        Task<SelectResponse<Requests.TagItem>> GetTagItemTagIdAsync(SelectRequest request, long tagId);
         Task<SelectResponse<System.Collections.Generic.List<TagGroup>>> GetTagGroupsByCurrentUserAsync(SelectRequest request, string term);
         Task<SelectResponse<System.Collections.Generic.List<TagCategory>>> GetTagCategoryByUniqueIdsAsync(SelectRequest request, string uniqueIds);
         Task<SelectResponse<System.Collections.Generic.List<Tag>>> GetTagsByTagCategoryIdAsync(SelectRequest request, long tagCategoryId);

@@ -55,6 +55,15 @@ namespace Unibase.Platform.Forms.Managers
         }
 
         /// <summary>The tags given to the record (refid), with the tags' names.</summary>
+        /// <summary>The first active item (by id) of the tag; null when the tag is on no record.</summary>
+        public async Task<SelectResponse<Requests.TagItem>> GetTagItemTagIdAsync(SelectRequest request, long tagId)
+        {
+            var dt = await Unibase.Data.Db.TableAsync(request.Connection,
+                "SELECT ti.tagitemid, ti.tagid, ti.refid, t.tagname AS tagnames FROM unibasecmn_tagitems ti INNER JOIN unibasecmn_tags t ON t.tagid = ti.tagid WHERE ti.tagid = @tagid AND ti.statusid = 1 ORDER BY ti.tagitemid LIMIT 1",
+                new System.Collections.Generic.List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("@tagid", tagId) });
+            return new SelectResponse<Requests.TagItem> { Result = dt.Rows.Count == 0 ? null : RowMapper.Map<Requests.TagItem>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
+        }
+
         public async Task<SelectResponse<System.Collections.Generic.List<Requests.TagItem>>> GetTagItemsByRefIdAsync(SelectRequest request, long refId)
         {
             var dt = await Unibase.Data.Db.TableAsync(request.Connection,
