@@ -1,7 +1,26 @@
 -- Platform tables and columns that Transact Wallets, Offers, Subscriptions, Taxes, Coupons, Automation
--- and Expenses read through the stand-in (forms, series of an installed app).
-CREATE TABLE IF NOT EXISTS unibase_forms (
-    formid bigserial PRIMARY KEY, uniquename varchar(200), tablename varchar(200), pkcolumn varchar(100), forminstalledappid bigint,
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- and Expenses read through the stand-in (series of an installed app, app keys).
 ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS installedappid bigint;
 ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
+ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS appkeyid bigint;
+ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS tablename varchar(200);
+ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS appkeyid bigint;
+ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS groupid bigint;
+-- Coupons (015) and Automation (028) tables the jobs read.
+CREATE TABLE IF NOT EXISTS galmeliotransact_coupons (
+    couponid bigserial PRIMARY KEY, couponname varchar(200), couponno varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_employeeleverages (
+    employeeleverageid bigserial PRIMARY KEY, employeeid bigint, employeename varchar(200), leveragepercent numeric(18,2), lobid bigint, lineofbusinessid bigint, lobname varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Contact defaults of the automation rules (028), which the Taxes AddContact action (012) checks and saves
+-- (their payment terms are in 010_transact_accounting.sql).
+CREATE TABLE IF NOT EXISTS galmeliotransact_contactdefault (
+    contactdefaultid bigserial PRIMARY KEY, contactid bigint, lobid bigint, paymenttermid bigint, pricecodeid bigint, skurecommendationid bigint, collectionid bigint,
+    orderapprovalid bigint, paymenttermportalid varchar(200), pricecodeportalid varchar(200), paymenttermruleid bigint, pricecoderuleid bigint, orderapprovalruleid bigint,
+    manualpaymentterm boolean DEFAULT false, manualpricecode boolean DEFAULT false, manualorderapproval boolean DEFAULT false,
+    isorderapprovalautomated bigint DEFAULT 0, isorderapprovalexcluded boolean DEFAULT false, ispaymenttermautomated bigint DEFAULT 0, ispaymenttermexcluded boolean DEFAULT false,
+    ispricecodeautomated bigint DEFAULT 0, ispricecodeexcluded boolean DEFAULT false, ispricecodemanualcontact boolean DEFAULT false, ispaymenttermmanualcontact boolean DEFAULT false,
+    isorderapprovalmanualcontact boolean DEFAULT false, branchids varchar(200), isdeleted boolean DEFAULT false, installedappid bigint,
+    latid varchar(50), lngid varchar(50), ownerid bigint, remoteid varchar(100), sourceid bigint, ipaddress varchar(50), deviceid varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

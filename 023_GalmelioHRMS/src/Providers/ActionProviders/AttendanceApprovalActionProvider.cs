@@ -12,6 +12,7 @@ using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Core.Helpers;
 using Galmelio.HRMS.Leaves.Requests;
+using Galmelio.HRMS.Enums;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Apps.Requests;
@@ -208,7 +209,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
 
                         // Every row saved by this action is tagged as a regularization entry, not
                         // a normal attendance entry.
-                        int _attendanceType = (int)AttendanceType.Regularization;
+                        int _attendanceType = (int)AttendanceTypes.Regularization;
 
                         var requestAttendence = new AttendanceRequest()
                         {

@@ -22,22 +22,6 @@ namespace Unibase.Platform.Forms.Managers
             return GetSingleAsync<Form>(srequest);
         }
 
-        /// <summary>The posted form saved as a row of the form's table (a new row when recordId is
-        /// 0); the result is the row's key.</summary>
-        public async Task<ActionResponse> SaveDynamicFormAsync(ActionRequest request, long formId, System.Dynamic.ExpandoObject obj, object parentObject, long recordId, bool skipPermissionCheck)
-        {
-            var data = new Dictionary<string, object>(obj, StringComparer.OrdinalIgnoreCase);
-            if (recordId > 0)
-            {
-                var srequest = SelectRequest.FromRequest(request);
-                srequest.Filter(Exp.Eq("formid", formId));
-                var form = (await GetSingleAsync<Form>(srequest)).Result;
-                if (form != null) data[form.PkColumn] = recordId;
-            }
-            var saved = await SaveDynFormAsync(request, formId, data);
-            return new ActionResponse { Status = saved.Status, Code = saved.Code, Message = saved.Message, Result = saved.Result, PkValue = saved.PkValue };
-        }
-
         public Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, long formId)
         {
             var srequest = SelectRequest.FromRequest(request);
@@ -90,5 +74,22 @@ namespace Unibase.Platform.Forms.Managers
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
         }
 
+    
+
+        /// <summary>The posted form saved as a row of the form's table (a new row when recordId is
+        /// 0); the result is the row's key.</summary>
+        public async Task<ActionResponse> SaveDynamicFormAsync(ActionRequest request, long formId, System.Dynamic.ExpandoObject obj, object parentObject, long recordId, bool skipPermissionCheck)
+        {
+            var data = new Dictionary<string, object>(obj, StringComparer.OrdinalIgnoreCase);
+            if (recordId > 0)
+            {
+                var srequest = SelectRequest.FromRequest(request);
+                srequest.Filter(Exp.Eq("formid", formId));
+                var form = (await GetSingleAsync<Form>(srequest)).Result;
+                if (form != null) data[form.PkColumn] = recordId;
+            }
+            var saved = await SaveDynFormAsync(request, formId, data);
+            return new ActionResponse { Status = saved.Status, Code = saved.Code, Message = saved.Message, Result = saved.Result, PkValue = saved.PkValue };
+        }
     }
 }

@@ -9,6 +9,14 @@ namespace Unibase.Platform.Forms.Managers
     /// <summary>Stand-in (Unibase platform): reads unibasecmn_tags.</summary>
     public class TagManager : BaseManager, ITagManager
     {
+        /// <summary>The tag category of the unique id.</summary>
+        public Task<SelectResponse<TagCategory>> GetTagCategoryAsync(SelectRequest request, string uniqueId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("uniqueid", uniqueId));
+            return GetSingleAsync<TagCategory>(srequest);
+        }
+
         public Task<SelectResponse<Tag>> GetTagAsync(SelectRequest request, long tagId)
         {
             var srequest = SelectRequest.FromRequest(request);
@@ -62,6 +70,16 @@ namespace Unibase.Platform.Forms.Managers
                 "SELECT ti.tagitemid, ti.tagid, ti.refid, t.tagname AS tagnames FROM unibasecmn_tagitems ti INNER JOIN unibasecmn_tags t ON t.tagid = ti.tagid WHERE ti.tagid = @tagid AND ti.statusid = 1 ORDER BY ti.tagitemid LIMIT 1",
                 new System.Collections.Generic.List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("@tagid", tagId) });
             return new SelectResponse<Requests.TagItem> { Result = dt.Rows.Count == 0 ? null : RowMapper.Map<Requests.TagItem>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
+        }
+
+        /// <summary>The records (refid) that carry one tag.</summary>
+        public async Task<SelectResponse<System.Collections.Generic.List<Requests.TagItem>>> GetTagItemsByTagIdAsync(SelectRequest request, long tagId)
+        {
+            var dt = await Unibase.Data.Db.TableAsync(request.Connection,
+                "SELECT ti.tagitemid, ti.tagid, ti.refid, t.tagname AS tagnames FROM unibasecmn_tagitems ti INNER JOIN unibasecmn_tags t ON t.tagid = ti.tagid WHERE ti.tagid = @tagid AND ti.statusid = 1",
+                new System.Collections.Generic.List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("@tagid", tagId) });
+            var items = RowMapper.MapAll<Requests.TagItem>(dt);
+            return new SelectResponse<System.Collections.Generic.List<Requests.TagItem>> { Result = items, TotalRecords = items.Count };
         }
 
         public async Task<SelectResponse<System.Collections.Generic.List<Requests.TagItem>>> GetTagItemsByRefIdAsync(SelectRequest request, long refId)

@@ -12,6 +12,7 @@ namespace Unibase.Platform.Forms.Providers
         Changed = 4,
         Custom = 5,
         DataControlButton = 6,
-        Service = 7
+        Service = 7,
+        Changing
     }
 }

@@ -1,0 +1,106 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Transact
+{
+    /// <summary>Coupons (015), Automation (028) and Wallets (003) through the host.</summary>
+    [Collection("host")]
+    public class TransactMiscTests
+    {
+        private readonly HostFixture _host;
+
+        public TransactMiscTests(HostFixture host) { _host = host; }
+
+        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
+
+        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+
+        [Fact]
+        public async Task CouponAutocompleteOffersEveryCouponByName()
+        {
+            var name = "Coupon " + Guid.NewGuid();
+            var id = await Id("insert into galmeliotransact_coupons (couponname, statusid, tenantid) values (@n, 1, 1) returning couponid", ("n", name));
+            var result = await _host.PostAsync("/select/galmelio/transact/coupons/getcouponsautcomplete?term=x&authtoken=t");
+            var option = result["Result"].Single(o => (string)o["Label"] == name);
+            Assert.Equal(id.ToString(), (string)option["Id"]);
+        }
+
+        [Fact]
+        public async Task EmployeeLeverageIsTheEmployeesRowForTheLineOfBusiness()
+        {
+            var employee = NewId();
+            await Sql("insert into galmeliotransact_employeeleverages (employeeid, lineofbusinessid, lobid, leveragepercent, tenantid) values (@e, 1, 1, 10, 1), (@e, 2, 2, 25, 1)", ("e", employee));
+            var result = await _host.PostAsync($"/select/galmelio/transact/employeeleverages/getemployeeleverage?employeeid={employee}&lobid=2");
+            Assert.Equal(25m, (decimal)result["Result"]["LeveragePercent"]);
+        }
+
+        [Fact]
+        public async Task EmployeeLeverageOfAnotherLineOfBusinessIsNone()
+        {
+            var employee = NewId();
+            await Sql("insert into galmeliotransact_employeeleverages (employeeid, lineofbusinessid, lobid, leveragepercent, tenantid) values (@e, 1, 1, 10, 1)", ("e", employee));
+            var result = await _host.PostAsync($"/select/galmelio/transact/employeeleverages/getemployeeleverage?employeeid={employee}&lobid=3");
+            Assert.Equal(JTokenType.Null, result["Result"].Type);
+        }
+
+        [Fact]
+        public async Task PayoutRequestStagesAreTheStagesOfThePayoutRequestApp()
+        {
+            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tenantid) values ('Galmelio_Extension_Transact_PayoutRequest_App_PayoutRequest', 'Payout requests', 1) returning installedappid");
+            await Sql("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, tenantid) values (@a, 'Submitted', 1, 1, 1), (@a, 'Paid', 2, 2, 1)", ("a", app));
+            var result = await _host.PostAsync("/select/galmelio/transact/wallets/getpayoutrequestsubmissionstages?stagename=x");
+            Assert.Equal(new[] { "Submitted", "Paid" }, result["Result"].Select(s => (string)s["StageName"]).ToArray());
+        }
+
+        /// <summary>A form save through a provider of a CustomAction key.</summary>
+        private Task<JToken> CustomForm(string action, object requestObject, bool ok = true) =>
+            _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_CustomAction_" + action, new { defaultPKValue = 0, requestObject }, ok: ok);
+
+        [Fact]
+        public async Task AddContactToAPriceCodeRuleSavesItThroughTheRulesForm()
+        {
+            await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Transact_PriceCodeRules_CreatePriceCodeRules', 'galmeliotransact_contactdefault', 'contactdefaultid', 1 " +
+                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Transact_PriceCodeRules_CreatePriceCodeRules')");
+            var contact = NewId();
+            var result = await CustomForm("AddContact", new { pricecoderuleid = 5, contactid = contact, lobid = 2 });
+            Assert.Equal("Customer Added Successfully", (string)result["Message"]);
+            Assert.Equal(5L, Convert.ToInt64(await Sql("select pricecoderuleid from galmeliotransact_contactdefault where contactid = @c and lobid = 2", ("c", contact))));
+        }
+
+        [Fact]
+        public async Task AddContactRefusesAContactAlreadyInTheLineOfBusiness()
+        {
+            var contact = NewId();
+            await Sql("insert into galmeliotransact_contactdefault (contactid, lobid, pricecoderuleid, ispricecodeexcluded, tenantid) values (@c, 2, 9, false, 1)", ("c", contact));
+            var result = await CustomForm("AddContact", new { pricecoderuleid = 5, contactid = contact, lobid = 2 }, ok: false);
+            Assert.Equal("Customer Already Exist In This Rule", (string)result["Message"]);
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_contactdefault where contactid = @c", ("c", contact))));
+        }
+
+        private static Task<long> NewContactDefaultAsync(long contact) =>
+            Id("insert into galmeliotransact_contactdefault (contactid, lobid, paymenttermid, paymenttermruleid, ispaymenttermautomated, tenantid) values (@c, 1, 3, 4, 1, 1) returning contactdefaultid", ("c", contact));
+
+        [Fact]
+        public async Task UpdatePaymentTermRuleContactPutsTheRulesTermOnTheContact()
+        {
+            var id = await NewContactDefaultAsync(NewId());
+            var result = await _host.PostAsync("/action/galmelio/transact/automationrules/updatepaymenttermrulecontact",
+                new { ContactDefaultId = id, IsPaymentTermAutomated = 1, PaymentTermId = 8, PaymentTermRuleId = 9, LobId = 2 });
+            Assert.Equal("Payment Term Rule Contact Updated Successfully", (string)result["Message"]);
+            Assert.Equal("8,9,2", await Sql("select concat_ws(',', paymenttermid, paymenttermruleid, lobid) from galmeliotransact_contactdefault where contactdefaultid = @id", ("id", id)));
+        }
+
+        [Fact]
+        public async Task UpdatePaymentTermRuleContactNotAutomatedRemovesTheContactDefault()
+        {
+            var id = await NewContactDefaultAsync(NewId());
+            await _host.PostAsync("/action/galmelio/transact/automationrules/updatepaymenttermrulecontact", new { ContactDefaultId = id, IsPaymentTermAutomated = 0 });
+            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_contactdefault where contactdefaultid = @id", ("id", id))));
+        }
+    }
+}
