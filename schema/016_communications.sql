@@ -20,3 +20,6 @@ CREATE TABLE IF NOT EXISTS galmeliocommuncations_sms (
     recipientstatus varchar(100), fromusername varchar(200), tousername varchar(200), seriesname varchar(200), providername varchar(200), senddate timestamp, templatename varchar(200),
     templateid bigint, description text, pk_id varchar(100), statusname varchar(100), sendername varchar(200), url text,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_seriesformats (
+    seriesformatid bigserial PRIMARY KEY, seriesid bigint, fromdate timestamp, todate timestamp, tenantid bigint);
+ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS primarykeycolumn varchar(100);

@@ -13,6 +13,10 @@ namespace Unibase.Platform.Apps.Infos
         public string AppTitle { get; set; }
         public long AppKeyId { get; set; }
         public string TableName { get; set; }
+        /// <summary>The key column of the app's table.</summary>
+        public string PrimaryKeyColumn { get; set; }
+        /// <summary>The table of the app's document type (its own table).</summary>
+        public string DocTypeTableName => TableName;
         public long GroupId { get; set; }
 
         public string __TableName => "unibase_installedapps";

@@ -17,6 +17,8 @@ namespace Unibase.Platform.Apps.Managers
             return GetSingleAsync<InstalledApp>(srequest);
         }
 
+        public SelectResponse<InstalledApp> GetInstalledApp(SelectRequest request, long installedAppId) => GetInstalledAppAsync(request, installedAppId).GetAwaiter().GetResult();
+
         public Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, long installedAppId)
         {
             var srequest = SelectRequest.FromRequest(request);

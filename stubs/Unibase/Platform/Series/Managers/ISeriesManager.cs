@@ -10,6 +10,10 @@ namespace Unibase.Platform.Series.Managers
     public interface ISeriesManager
     {
         Task<ActionResponse<GeneratedSeries>> GenerateSeriesCodeAsync(ActionRequest request, GenerateSeries series);
+        /// <summary>The older, blocking forms: a series, its next code taken, its latest period.</summary>
+        SelectResponse<Infos.Series> GetSeries(SelectRequest request, long seriesId);
+        ActionResponse<Infos.Series> GenerateSeriesCode(ActionRequest request, long seriesId, System.DateTime transactionDate);
+        SelectResponse<SeriesFormat> GetSeriesFormatBySeriesId(SelectRequest request, long seriesId);
         Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetSeriesAsync(SelectRequest request, long seriesId);
         Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetSeriesByInstallAppIdandAppKeyidAsync(SelectRequest request, long installedAppId, long appKeyId);
         Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetTempNextNumberAsync(SelectRequest request, long seriesId, System.DateTime transactionDate);

@@ -33,6 +33,18 @@ namespace Unibase.Platform.Series.Managers
             return srequest;
         }
 
+        public SelectResponse<Infos.Series> GetSeries(SelectRequest request, long seriesId) => GetSeriesAsync(request, seriesId).GetAwaiter().GetResult();
+
+        public ActionResponse<Infos.Series> GenerateSeriesCode(ActionRequest request, long seriesId, DateTime transactionDate)
+        {
+            var generated = GenerateSeriesCodeAsync(request, new GenerateSeries { SeriesId = seriesId, TransactionDate = transactionDate }).GetAwaiter().GetResult();
+            if (generated.Status == ResponseStatus.Error) return ActionResponse<Infos.Series>.CreateErrorResponse(generated.Code, generated.Message);
+            return ActionResponse<Infos.Series>.CreateSuccessResponse(generated.Message, new Infos.Series { SeriesId = seriesId, SeriesCode = generated.Result.SeriesCode });
+        }
+
+        public SelectResponse<SeriesFormat> GetSeriesFormatBySeriesId(SelectRequest request, long seriesId) =>
+            GetSingleAsync<SeriesFormat>(Where(request, Unibase.Data.Expressions.Exp.Eq("seriesid", seriesId))).GetAwaiter().GetResult();
+
         public Task<SelectResponse<Infos.Series>> GetSeriesAsync(SelectRequest request, long seriesId) =>
             GetSingleAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("seriesid", seriesId)));
 
