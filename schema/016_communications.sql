@@ -23,3 +23,7 @@ CREATE TABLE IF NOT EXISTS galmeliocommuncations_sms (
 CREATE TABLE IF NOT EXISTS unibase_seriesformats (
     seriesformatid bigserial PRIMARY KEY, seriesid bigint, fromdate timestamp, todate timestamp, tenantid bigint);
 ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS primarykeycolumn varchar(100);
+CREATE TABLE IF NOT EXISTS galmeliocommunications_templates (
+    templateid bigserial PRIMARY KEY, templatename varchar(200), templateproviderid bigint, branchid bigint, groupname varchar(200), systemname varchar(200),
+    viewname varchar(200), refguid varchar(50), templatetext text, installedappid bigint, seriesid bigint, code varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -61,6 +61,14 @@ namespace Galmelio.Tests.Suite
         }
 
         [Fact]
+        public async Task CommunicationsDeleteTemplateRemovesTheRow()
+        {
+            var id = await Id("insert into galmeliocommunications_templates (templatename, tenantid) values ('Welcome', 1) returning templateid");
+            await _host.PostAsync("/action/galmelio/communications/templates/deletetemplate?templateid=" + id);
+            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliocommunications_templates where templateid = @id", ("id", id))));
+        }
+
+        [Fact]
         public async Task CalbetraPreActionRenamesTheOrganization()
         {
             var org = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Old', 1) returning contactid");
