@@ -8,7 +8,7 @@ namespace Unibase.Platform.Apps.Infos
     {
         public long InstalledAppId { get; set; }
         public string UniqueName { get; set; }
-        /// <summary>The app's unique name, as the callers that name it UniqueId read it.</summary>
+        /// <summary>The app's unique name, as the callers that list the apps name it.</summary>
         public string UniqueId => UniqueName;
         public string AppTitle { get; set; }
         public long AppKeyId { get; set; }
