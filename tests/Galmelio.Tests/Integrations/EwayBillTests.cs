@@ -35,5 +35,16 @@ namespace Galmelio.Tests.Integrations
             var result = await _host.PostAsync($"/select/galmelio/transact/ewaybill/getewaybill?ewaybillid={bill}");
             Assert.Equal(JTokenType.Null, result["Result"].Type);
         }
+
+        [Fact]
+        public async Task EwayBillOfAnInvoiceIsItsActiveOne()
+        {
+            var invoice = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await HostFixture.SqlAsync("insert into galmeliotransact_ewaybill (invoiceid, transactiontypeid, ewaybillno, statusid, tenantid) values (@i, 1, '331000000001', 2, 1)", ("i", invoice));
+            var active = await Id("insert into galmeliotransact_ewaybill (invoiceid, transactiontypeid, ewaybillno, statusid, tenantid) values (@i, 1, '331000000002', 1, 1) returning ewaybillid", ("i", invoice));
+            var result = await _host.PostAsync($"/select/galmelio/transact/ewaybill/getewaybillbyinvoiceid?ewaybillinvoiceid={invoice}");
+            Assert.Equal(active, (long)result["Result"]["EwayBillId"]);
+            Assert.Equal("331000000002", (string)result["Result"]["ewaybillno"]);
+        }
     }
 }
