@@ -10,8 +10,11 @@ ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS groupid bigint;
 CREATE TABLE IF NOT EXISTS galmeliotransact_coupons (
     couponid bigserial PRIMARY KEY, couponname varchar(200), couponno varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_couponsredeemed (
+    couponredeemid bigserial PRIMARY KEY, couponid bigint, redeemdate timestamp, redeemvalue numeric(18,2),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_employeeleverages (
-    employeeleverageid bigserial PRIMARY KEY, employeeid bigint, employeename varchar(200), leveragepercent numeric(18,2), lobid bigint, lineofbusinessid bigint, lobname varchar(200),
+    employeeleverageid bigserial PRIMARY KEY, employeeid bigint, employeename varchar(200), leveragepercent numeric(18,2), lobid bigint, lobname varchar(200),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Contact defaults of the automation rules (028), which the Taxes AddContact action (012) checks and saves
 -- (their payment terms are in 010_transact_accounting.sql).
@@ -24,3 +27,11 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_contactdefault (
     isorderapprovalmanualcontact boolean DEFAULT false, branchids varchar(200), isdeleted boolean DEFAULT false, installedappid bigint,
     latid varchar(50), lngid varchar(50), ownerid bigint, remoteid varchar(100), sourceid bigint, ipaddress varchar(50), deviceid varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Wallets (003): payout requests and the platform's view of stages with their status names.
+CREATE TABLE IF NOT EXISTS galmeliotransact_payoutrequest (
+    payoutrequestid bigserial PRIMARY KEY, walletid bigint, contactid bigint, stageid bigint, seriesid bigint, code varchar(100), description text,
+    redeemvalue numeric(18,2), walletvalue numeric(18,2), requesttype int, payoutrequestdate timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE OR REPLACE VIEW vw_unibase_stageinfo AS
+    SELECT s.stageid, s.installedappid, s.stagename, s.refstatusid, s.stageindex, s.stagestatusid, ss.stagestatusname, s.tenantid
+    FROM unibase_stages s LEFT JOIN unibase_stagestatus ss ON ss.stagestatusid = s.stagestatusid;
