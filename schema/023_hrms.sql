@@ -1,4 +1,4 @@
--- HRMS (023): the tables the loan jobs read and write.
+-- HRMS (023): the tables the loan jobs read and write (employees: 032_crm.sql).
 CREATE TABLE IF NOT EXISTS galmeliohrms_loans (
     loanid bigserial PRIMARY KEY, employeeid bigint, loanamount numeric(18,2), loantypeid int, perquisiterate numeric(18,2), installedappid bigint, stageid bigint,
     code varchar(100), reason text, disbursementdate timestamp,
@@ -12,4 +12,9 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_loanrepaymentdetails (
 -- HRMS (023): holidays of a shift.
 CREATE TABLE IF NOT EXISTS galmeliohrms_holidays (
     holidayid bigserial PRIMARY KEY, holidayrequestid bigint, holidayname varchar(200), holidaydate timestamp, isweekend boolean DEFAULT false, shiftid bigint, isworkingday boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- HRMS (023): the statutory numbers and switches of an employee.
+CREATE TABLE IF NOT EXISTS galmeliohrms_statutorycomponents (
+    statutorycomponentid bigserial PRIMARY KEY, employeeid bigint, pfaccountnumber varchar(50), uannumber bigint, esinumber varchar(50),
+    pfenabled boolean DEFAULT false, ptenabled boolean DEFAULT false, esienabled boolean DEFAULT false, lwfenabled boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
