@@ -147,3 +147,29 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_leads (
 CREATE TABLE IF NOT EXISTS galmeliocrm_branchtypes (
     branchtypeid bigint PRIMARY KEY, branchtypename varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The branch and its company as sign-in reads them (Branch Info); 900 may add more columns to the same tables.
+CREATE TABLE IF NOT EXISTS galmeliocrm_companies (companyid bigserial PRIMARY KEY);
+ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS companyname varchar(200);
+ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS shortcode varchar(50);
+ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS imageurl varchar(500);
+ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
+ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS tenantid bigint;
+CREATE TABLE IF NOT EXISTS galmeliocrm_branches (branchid bigserial PRIMARY KEY);
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS companyid bigint;
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS shortcode varchar(50);
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS timezoneoffset int;
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS defaultlanguageid bigint;
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS defaultcurrencyid bigint;
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS defaultwarehouseid bigint;
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS branchtypeid int;
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS islocationcapture boolean DEFAULT false;
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS seriesid bigint;
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS tenantid bigint;
+CREATE TABLE IF NOT EXISTS unibase_currency (currencyid bigserial PRIMARY KEY);
+ALTER TABLE unibase_currency ADD COLUMN IF NOT EXISTS currencyname varchar(100);
+ALTER TABLE unibase_currency ADD COLUMN IF NOT EXISTS shortcode varchar(20);
+ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS currencyid bigint;
+ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS gstno varchar(20);
+ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS contactid bigint;
