@@ -210,5 +210,28 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("Success", (string)closed["Message"]);
             Assert.Equal("To Convert Lead : Please Click On Confirm Button", (string)skipped["Message"]);
         }
+    
+        [Fact]
+        public async Task GetBranchByBranchIdGivesTheBranchWithCompanyAndPlace()
+        {
+            var company = NewPerson();
+            var companyName = "Company " + Guid.NewGuid();
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, shortcode) values (@c, @n, 'CO')", ("c", company), ("n", companyName));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, @n, 1, 1)", ("c", company), ("n", companyName));
+            var country = await Id("insert into galmeliocrm_countries (countryname, tenantid) values ('India', 1) returning countryid");
+            var state = await Id("insert into galmeliocrm_states (statename, countryid, tenantid) values ('Kerala', @c, 1) returning stateid", ("c", country));
+            var district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid) values ('Ernakulam', @s, 1) returning districtid", ("s", state));
+            var city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid) values ('Kochi', @d, 1) returning cityid", ("d", district));
+            var branch = await Id("insert into galmeliocrm_contactaddress (contactid, aliasname, addressname, cityid, statusid, tenantid) values (@c, 'Kochi Branch', 'Kochi Branch', @city, 1, 1) returning contactaddressid",
+                ("c", company), ("city", city));
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, shortcode, branchtypeid, statusid, tenantid) values (@b, @c, 'KB', 2, 1, 1)", ("b", branch), ("c", company));
+
+            var result = await _host.PostAsync($"/select/galmelio/crm/companies/getbranchbybranchid?branchid={branch}");
+
+            Assert.Equal("Kochi Branch", (string)result["Result"]["BranchName"]);
+            Assert.Equal(companyName, (string)result["Result"]["CompanyName"]);
+            Assert.Equal("Kochi", (string)result["Result"]["CityName"]);
+            Assert.Equal("KB", (string)result["Result"]["ShortCode"]);
+        }
     }
 }
