@@ -60,5 +60,15 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal("Stage Change Successfully.", (string)result["Message"]);
             Assert.Equal(active, Convert.ToInt64(await Sql("select stageid from galmeliohrms_loans where loanid = @l", ("l", loan))));
         }
+    
+        [Fact]
+        public async Task RepaymentDetailsAreTheLoansOwnInOrder()
+        {
+            var loan = await NewLoanAsync(await NewEmployeeAsync());
+            var other = await NewLoanAsync(await NewEmployeeAsync());
+            await Sql("insert into galmeliohrms_loanrepaymentdetails (loanid, amount, statusid, tenantid) values (@l, 500, 1, 1), (@l, 700, 1, 1), (@o, 900, 1, 1)", ("l", loan), ("o", other));
+            var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/loans/GetRepaymentDetail?loanid={loan}"))["Result"];
+            Assert.Equal(new[] { 500m, 700m }, rows.Select(r => (decimal)r["amount"]).ToArray());
+        }
     }
 }

@@ -78,6 +78,12 @@ namespace Unibase.Data.Sql
             return b.Parameters;
         }
 
-        public override string ToString() => ToSql(new SqlBuilder());
+        public override string ToString()
+        {
+            var b = new SqlBuilder();
+            var sql = ToSql(b);
+            RenderedQueries.Remember(sql, b.Parameters);
+            return sql;
+        }
     }
 }

@@ -83,10 +83,12 @@ namespace Unibase.Platform.Managers
         public Task<int> ExecuteAsync(BaseRequest request, string sql, List<Parameter> parameters = null) =>
             Db.ExecuteAsync(request.Connection, sql, parameters ?? new List<Parameter>());
 
-        /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none).</summary>
+        /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none), in the
+        /// request's sort when the caller set one.</summary>
         public async Task<SelectResponse<Json>> GetJsonAsync(SelectRequest request, string name = null, SelectOptions options = null)
         {
-            var dt = await Db.TableAsync(request.Connection, options.Query, options.Parameters);
+            var sql = request.Sort != null && request.Sort.Count > 0 ? "SELECT * FROM (" + options.Query + ") AS json ORDER BY " + request.Sort : options.Query;
+            var dt = await Db.TableAsync(request.Connection, sql, options.Parameters ?? RenderedQueries.Find(options.Query));
             return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };
         }
     }
