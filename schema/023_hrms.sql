@@ -18,3 +18,14 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_statutorycomponents (
     statutorycomponentid bigserial PRIMARY KEY, employeeid bigint, pfaccountnumber varchar(50), uannumber bigint, esinumber varchar(50),
     pfenabled boolean DEFAULT false, ptenabled boolean DEFAULT false, esienabled boolean DEFAULT false, lwfenabled boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- HRMS (023): a shift's weekly offs (all of a weekday, or a weekday of given weeks of the month).
+CREATE TABLE IF NOT EXISTS galmeliohrms_holidayscalendar (
+    holidaycalendarid bigserial PRIMARY KEY, shiftid bigint, installedappid bigint,
+    allsundays boolean DEFAULT false, allmondays boolean DEFAULT false, alltuesdays boolean DEFAULT false, allwednesdays boolean DEFAULT false,
+    allthursdays boolean DEFAULT false, allfridays boolean DEFAULT false, allsaturdays boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_calendarweekitems (
+    weekitemid bigserial PRIMARY KEY, shiftid bigint, weekid int, installedappid bigint,
+    sunday boolean DEFAULT false, monday boolean DEFAULT false, tuesday boolean DEFAULT false, wednesday boolean DEFAULT false,
+    thursday boolean DEFAULT false, friday boolean DEFAULT false, saturday boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

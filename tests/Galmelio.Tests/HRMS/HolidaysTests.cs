@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -35,6 +36,25 @@ namespace Galmelio.Tests.HRMS
             await NewHolidayAsync(shift, "2026-01-26", "Republic Day");
             var response = await _host.GetAsync($"/select/galmelio/hrms/holidays/getholidaysbydateandShiftid?holidaydate=2026-01-27&shiftid={shift}");
             Assert.Equal(JTokenType.Null, response["Result"].Type);
+        }
+    
+        [Fact]
+        public async Task HolidayCalendarGivesTheShiftsWeeklyOffs()
+        {
+            var shift = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await HostFixture.SqlAsync("insert into galmeliohrms_holidayscalendar (shiftid, allsundays, statusid, tenantid) values (@s, true, 1, 1), (@o, false, 1, 1)", ("s", shift), ("o", shift + 1));
+            var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/holidays/getholidaycalendar?shiftid={shift}"))["Result"];
+            var row = Assert.Single(rows);
+            Assert.True((bool)row["allsundays"]);
+        }
+
+        [Fact]
+        public async Task CalendarWeekItemsGiveTheShiftsWeeksInOrder()
+        {
+            var shift = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await HostFixture.SqlAsync("insert into galmeliohrms_calendarweekitems (shiftid, weekid, saturday, statusid, tenantid) values (@s, 2, true, 1, 1), (@s, 4, true, 1, 1)", ("s", shift));
+            var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/holidays/getcalendarweekitems?shiftid={shift}"))["Result"];
+            Assert.Equal(new[] { 2, 4 }, rows.Select(r => (int)r["weekid"]).ToArray());
         }
     }
 }
