@@ -41,5 +41,7 @@ namespace Galmelio.Support
         public static UniqueKey TicketGroupIssueGroupPostAction = new UniqueKey(KeyParameters.Company, KeyParameters.ModuleType, KeyParameters.Module, KeyParameters.App, UniqueType.Provider, nameof(TicketGroupIssueGroupPostAction));
         public static UniqueKey TicketGroupLevelGroupPostAction = new UniqueKey(KeyParameters.Company, KeyParameters.ModuleType, KeyParameters.Module, KeyParameters.App, UniqueType.Provider, nameof(TicketGroupLevelGroupPostAction));
 		public static UniqueKey TicketGroupSLAPostAction = new UniqueKey(KeyParameters.Company, KeyParameters.ModuleType, KeyParameters.Module, KeyParameters.App, UniqueType.Provider, nameof(TicketGroupSLAPostAction));
+        public static UniqueKey SupportEmployeeStage = new UniqueKey(KeyParameters.Company, KeyParameters.ModuleType, KeyParameters.Module, KeyParameters.App, UniqueType.Provider, nameof(SupportEmployeeStage));
+        public static UniqueKey UpdateSupportUser = new UniqueKey(KeyParameters.Company, KeyParameters.ModuleType, KeyParameters.Module, KeyParameters.App, UniqueType.Provider, nameof(UpdateSupportUser));
 	}
 }

@@ -2,12 +2,9 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Core.Contexts;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Common.Responses;
 using System;
 using System.Collections.Generic;
-using Unibase.Platform.Common.Data;
 using System.Dynamic;
 using Unibase.Platform.Security;
 using System.Threading.Tasks;
@@ -15,15 +12,11 @@ using Unibase.Core.Helpers;
 using System.Text.Json;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.Support.Enums;
-using Galmelio.Support.Helpers;
 using Galmelio.Support.Infos;
 using Galmelio.Support.Managers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Dependency;
-using Unibase.Platform.Data.Caching;
-using Unibase.Core.Extentions;
 using Unibase.Platform.Membership.Managers;
-using Unibase.Platform.Membership.Enums;
 
 namespace Galmelio.Support.Providers.ActionProviders
 {
