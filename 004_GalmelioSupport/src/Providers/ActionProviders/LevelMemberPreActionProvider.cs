@@ -1,6 +1,4 @@
 using System.Dynamic;
-using Galmelio.CRM.Utility;
-using Galmelio.Support.Constants;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
@@ -8,7 +6,6 @@ using Unibase.Platform.Managers;
 using Unibase.Dependency;
 using Unibase.Platform.Membership.Managers;
 using Unibase.Platform.Membership.Infos;
-using Unibase.Helpers.JsonHelper;
 
 namespace Galmelio.Support.Providers.ActionProviders
 {

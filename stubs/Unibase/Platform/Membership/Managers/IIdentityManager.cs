@@ -8,6 +8,7 @@ namespace Unibase.Platform.Membership.Managers
     public interface IIdentityManager
     {
         Task<SelectResponse<List<UserRole>>> GetUserRolesAsync(SelectRequest request, long userId);
+        Task<SelectResponse<List<UserRole>>> GetUserRolesByRoleIdAsync(SelectRequest request, long roleId);
         Task<SelectResponse<Role>> GetRoleAsync(SelectRequest request, long roleId);
         Task<SelectResponse<List<UserLogin>>> UserLoginsAsync(SelectRequest request, long userId);
         Task<SelectResponse<Infos.User>> GetUserAsync(SelectRequest request, string unibaseId);

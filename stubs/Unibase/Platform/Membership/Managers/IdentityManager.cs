@@ -18,6 +18,14 @@ namespace Unibase.Platform.Membership.Managers
             return GetListAsync<UserRole>(srequest);
         }
 
+        /// <summary>The users that hold the role.</summary>
+        public Task<SelectResponse<List<UserRole>>> GetUserRolesByRoleIdAsync(SelectRequest request, long roleId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("roleid", roleId));
+            return GetListAsync<UserRole>(srequest);
+        }
+
         public Task<SelectResponse<Role>> GetRoleAsync(SelectRequest request, long roleId)
         {
             var srequest = SelectRequest.FromRequest(request);
