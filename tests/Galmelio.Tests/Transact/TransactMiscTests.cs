@@ -34,7 +34,7 @@ namespace Galmelio.Tests.Transact
         public async Task EmployeeLeverageIsTheEmployeesRowForTheLineOfBusiness()
         {
             var employee = NewId();
-            await Sql("insert into galmeliotransact_employeeleverages (employeeid, lineofbusinessid, lobid, leveragepercent, tenantid) values (@e, 1, 1, 10, 1), (@e, 2, 2, 25, 1)", ("e", employee));
+            await Sql("insert into galmeliotransact_employeeleverages (employeeid, lobid, leveragepercent, tenantid) values (@e, 1, 10, 1), (@e, 2, 25, 1)", ("e", employee));
             var result = await _host.PostAsync($"/select/galmelio/transact/employeeleverages/getemployeeleverage?employeeid={employee}&lobid=2");
             Assert.Equal(25m, (decimal)result["Result"]["LeveragePercent"]);
         }
@@ -43,7 +43,7 @@ namespace Galmelio.Tests.Transact
         public async Task EmployeeLeverageOfAnotherLineOfBusinessIsNone()
         {
             var employee = NewId();
-            await Sql("insert into galmeliotransact_employeeleverages (employeeid, lineofbusinessid, lobid, leveragepercent, tenantid) values (@e, 1, 1, 10, 1)", ("e", employee));
+            await Sql("insert into galmeliotransact_employeeleverages (employeeid, lobid, leveragepercent, tenantid) values (@e, 1, 10, 1)", ("e", employee));
             var result = await _host.PostAsync($"/select/galmelio/transact/employeeleverages/getemployeeleverage?employeeid={employee}&lobid=3");
             Assert.Equal(JTokenType.Null, result["Result"].Type);
         }
@@ -101,6 +101,48 @@ namespace Galmelio.Tests.Transact
             var id = await NewContactDefaultAsync(NewId());
             await _host.PostAsync("/action/galmelio/transact/automationrules/updatepaymenttermrulecontact", new { ContactDefaultId = id, IsPaymentTermAutomated = 0 });
             Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_contactdefault where contactdefaultid = @id", ("id", id))));
+        }
+
+        [Fact]
+        public async Task SavePaymentTermRuleDefaultContactSavesTheContactsDefaultForTheLineOfBusiness()
+        {
+            var contact = NewId();
+            await _host.PostAsync("/action/galmelio/transact/automationrules/savepaymenttermruledefaultcontact",
+                new { ContactId = contact, LobId = 4, PaymentTermId = 6, PaymentTermRuleId = 7, IsPaymentTermAutomated = 0 });
+            Assert.Equal("6,7", await Sql("select concat_ws(',', paymenttermid, paymenttermruleid) from galmeliotransact_contactdefault where contactid = @c and lobid = 4", ("c", contact)));
+        }
+
+        private static Task<long> NewCouponAsync() =>
+            Id("insert into galmeliotransact_coupons (couponname, statusid, tenantid) values (@n, 1, 1) returning couponid", ("n", "Coupon " + Guid.NewGuid()));
+
+        [Fact]
+        public async Task DeleteCouponRemovesACouponNotYetAdjusted()
+        {
+            var id = await NewCouponAsync();
+            await _host.PostAsync($"/action/unibase/transact/coupons/deletecoupon?couponid={id}");
+            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_coupons where couponid = @id", ("id", id))));
+        }
+
+        [Fact]
+        public async Task DeleteCouponKeepsAnAdjustedCoupon()
+        {
+            var id = await NewCouponAsync();
+            await Sql("insert into galmeliotransact_couponsredeemed (couponid, redeemvalue, tenantid) values (@id, 50, 1)", ("id", id));
+            var result = await _host.PostAsync($"/action/unibase/transact/coupons/deletecoupon?couponid={id}", ok: false);
+            Assert.Equal("This Coupon is already adjusted and cannot be deleted", (string)result["Message"]);
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_coupons where couponid = @id", ("id", id))));
+        }
+
+        [Fact]
+        public async Task PayoutRequestStageChangeMovesTheRequestToTheStageOfTheStatus()
+        {
+            var status = "Settled " + Guid.NewGuid();
+            var stage = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, @s) returning stagestatusid) " +
+                "insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) select 'Settled', 3, stagestatusid, 1 from ss returning stageid", ("s", status));
+            var request = await Id("insert into galmeliotransact_payoutrequest (contactid, stageid, redeemvalue, tenantid) values (@c, 0, 100, 1) returning payoutrequestid", ("c", NewId()));
+            var result = await _host.PostAsync("/action/galmelio/transact/wallets/payoutrequestsubmissonstagechanged", new[] { new { PayoutRequestId = request, StageStatusName = status } });
+            Assert.Equal("payoutrequest submission's stage changed successfully", (string)result["Message"]);
+            Assert.Equal(stage, Convert.ToInt64(await Sql("select stageid from galmeliotransact_payoutrequest where payoutrequestid = @id", ("id", request))));
         }
     }
 }
