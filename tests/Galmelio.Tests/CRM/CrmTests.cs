@@ -139,5 +139,76 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("Nagpur", (string)result["Result"]["CityName"]);
             Assert.Equal(1, (int)result["Result"]["StatusId"]);
         }
+    
+        [Fact]
+        public async Task GetLeadByLeadIdGivesTheLeadWithItsCities()
+        {
+            var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Indore', 1) returning cityid");
+            var designation = await Id("insert into galmeliocrm_designations (designationname, tenantid) values ('Buyer', 1) returning designationid");
+            var name = "Lead " + Guid.NewGuid();
+            var lead = await Id("insert into galmeliocrm_leads (organizationname, contactpersonname, email, designationid, cityid1, leadtype, statusid, tenantid) " +
+                "values (@n, 'Person', 'lead@example.com', @d, @c, 1, 1, 1) returning leadid", ("n", name), ("d", designation), ("c", city));
+
+            var result = await _host.PostAsync($"/select/galmelio/crm/leads/getleadbyleadid?leadid={lead}");
+
+            Assert.Equal(lead, (long)result["Result"]["LeadId"]);
+            Assert.Equal(name, (string)result["Result"]["OrganizationName"]);
+            Assert.Equal("Indore", (string)result["Result"]["Address_CityName1"]);
+            Assert.Equal("Buyer", (string)result["Result"]["DesignationName"]);
+        }
+    
+        [Fact]
+        public async Task RefreshBranchTypesWritesTheThreeTypesOnceAndOnlyForASignedInCaller()
+        {
+            using var anonymous = new System.Net.Http.HttpClient { BaseAddress = _host.Client.BaseAddress };
+            var refused = await anonymous.PostAsync("/apis/galmelio/crm/companies/refreshbranchtypes", null);
+
+            await _host.PostAsync("/apis/galmelio/crm/companies/refreshbranchtypes");
+            await _host.PostAsync("/apis/galmelio/crm/companies/refreshbranchtypes");
+
+            Assert.Equal(401, (int)refused.StatusCode);
+            var types = Convert.ToInt64(await HostFixture.SqlAsync(
+                "select count(*) from galmeliocrm_branchtypes where branchtypename in ('Warehouse', 'Branch', 'Warehouse/Branch')"));
+            Assert.Equal(3L, types);
+        }
+    
+        [Fact]
+        public async Task VisitorTemplateFillsTheVisitorsPass()
+        {
+            const string provider = "Galmelio_Extension_CRM_CRM_TemplateProvider_Visitors";
+            if (Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibase_templates where providername = @p and tenantid = 1", ("p", provider))) == 0)
+                await HostFixture.SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Pass', @p, @t, 1)",
+                    ("p", provider), ("t", "{{fullname}} meets {{HostName}} in {{cityname}} for {{purposeofvisit}}"));
+            var name = "Visitor " + Guid.NewGuid();
+            var code = await NewVisitorAsync(1, name);
+            var visitor = await Id("select visitorid from galmeliocrm_visitors where code = @c", ("c", code));
+
+            var html = await _host.PostAsync("/provider/VisitorTemplateProvider/GetHtmlAsync", new { TemplateId = 0, IsExcise = false, visitorid = visitor });
+
+            Assert.Equal(name + " meets Host in Pune for Official Meeting", (string)html);
+        }
+    
+        private static Task<long> NewStageAsync(int refStatus) =>
+            Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Lead') returning stagestatusid) " +
+                "insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) select 'Lead', @s, stagestatusid, 1 from ss returning stageid", ("s", refStatus));
+
+        [Fact]
+        public async Task AConvertedLeadMovesOnlyToClosedUnwon()
+        {
+            var converted = await NewStageAsync(3);
+            var open = await NewStageAsync(1);
+            var unwon = await NewStageAsync(4);
+            var guid = Guid.NewGuid().ToString();
+            await HostFixture.SqlAsync("insert into galmeliocrm_leads (organizationname, versionguid, statusid, tenantid) values ('Lead', @g, 1, 1)", ("g", guid));
+            const string field = "/field/Galmelio_ADMIN_CRM_CRM_ACTION_LeadPreviousStageChange";
+
+            var back = await _host.PostAsync(field, new { versionguid = guid, oldId = converted, newId = open }, ok: false);
+            var closed = await _host.PostAsync(field, new { versionguid = guid, oldId = converted, newId = unwon });
+            var skipped = await _host.PostAsync(field, new { versionguid = guid, oldId = open, newId = converted }, ok: false);
+
+            Assert.Equal("Confirmed Stage Cannot Be Moved To Previous Stages", (string)back["Message"]);
+            Assert.Equal("Success", (string)closed["Message"]);
+            Assert.Equal("To Convert Lead : Please Click On Confirm Button", (string)skipped["Message"]);
+        }
     }
 }
