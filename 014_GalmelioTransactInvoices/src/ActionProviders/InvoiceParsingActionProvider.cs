@@ -1,9 +1,7 @@
 using Galmelio.CRM.Companies.Managers;
 using Galmelio.CRM.Contacts.Managers;
-using Galmelio.CRM.Contacts.ReqResModels;
 using Galmelio.CRM.Places.Managers;
 using Galmelio.Transact.Accounting.Managers;
-using Galmelio.Transact.Contracts.Managers;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Invoices.Infos;

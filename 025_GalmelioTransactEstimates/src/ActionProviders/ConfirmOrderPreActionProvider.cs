@@ -79,7 +79,7 @@ namespace Galmelio.Transact.Estimates.ActionProviders
                 isLead = true;
                 var resLead = await _orgManager.GetOrganizationByLeadIdAsync(selectRequest, estimateResponse.Result.LeadId);
                 organizationId = resLead.Result != null ? resLead.Result.OrganizationId : organizationId;
-                var resOrderLead = await _orderManager.GetDetailsAsync(selectRequest, organizationId, 0, Galmelio.Transact.Orders.Enums.OrderType.Transfer, false);
+                var resOrderLead = await _orderManager.GetDetailsAsync(selectRequest, organizationId, 0, Galmelio.Transact.Orders.Enums.OrderType.OrderTransfer, false, 0, false);
                 if (resOrderLead.Result != null)
                 {
                     // A transfer-order lookup can return a record together with a message. Any

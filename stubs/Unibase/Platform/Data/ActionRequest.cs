@@ -6,6 +6,9 @@ namespace Unibase.Platform.Data
         /// <summary>Whether the action runs on the platform's common (cross-tenant) tables.</summary>
         public bool IsCommonRequest { get; set; }
 
+        /// <summary>Set by code whose saves should write no event log entries; the stand-in writes none.</summary>
+        public bool DisableEventLog { get; set; }
+
         /// <summary>Set by a caller that has already checked the user's rights for what follows.</summary>
         public bool DisablePermissionCheck { get; set; }
 

@@ -7,7 +7,7 @@ namespace Unibase.Platform.Helpers
     /// to the request's "roundoff" setting (2 when not set).</summary>
     public static class RoundHelper
     {
-        public static decimal AwayFromZero(decimal value, int decimals = 2) =>
+        public static decimal AwayFromZero(this decimal value, int decimals = 2) =>
             Math.Round(value, decimals, MidpointRounding.AwayFromZero);
 
         public static decimal AwayFromZero(BaseRequest request, decimal value)

@@ -77,7 +77,7 @@ namespace Unibase.Platform.Managers
             Db.TableAsync(request.Connection, sql, parameters);
 
         /// <summary>Runs a statement of the caller's own SQL, with its parameters; gives the rows it touched.</summary>
-        public Task<int> ExecuteAsync(BaseRequest request, string sql, List<Parameter> parameters) => Db.ExecuteAsync(request.Connection, sql, parameters);
+        public Task<int> ExecuteAsync(BaseRequest request, string sql, List<Parameter> parameters = null) => Db.ExecuteAsync(request.Connection, sql, parameters);
         public Task<DataTable> GetDataTableAsync(BaseRequest request, Select select, List<Parameter> parameters = null) =>
             Db.TableAsync(request.Connection, select.ToString(), select.GetParameters().Concat(parameters ?? new List<Parameter>()));
 

@@ -18,5 +18,7 @@ namespace Unibase.Platform.Series.Managers
         Task<SelectResponse<System.Collections.Generic.List<Unibase.Platform.Series.Infos.Series>>> GetSeriesByInstallAppIdAsync(SelectRequest request, long installedAppId);
         Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term = null);
         Task<SelectResponse<Infos.Series>> GetActiveSeriesAsync(SelectRequest request, long installedAppId);
+        /// <summary>The active series of an app key or installed app (a 0 leaves that filter out); Result is null when there is none.</summary>
+        Task<SelectResponse<List<Infos.Series>>> GetActiveSeriesListAsync(SelectRequest request, long appKeyId, long installedAppId);
     }
 }

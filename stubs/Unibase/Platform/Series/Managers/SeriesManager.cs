@@ -58,6 +58,16 @@ namespace Unibase.Platform.Series.Managers
         public Task<SelectResponse<Infos.Series>> GetSeriesAsync(SelectRequest request, long appKeyId, string seriesName) =>
             GetSingleAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("appkeyid", appKeyId) & Unibase.Data.Expressions.Exp.Eq("seriesname", seriesName)));
 
+        public async Task<SelectResponse<List<Infos.Series>>> GetActiveSeriesListAsync(SelectRequest request, long appKeyId, long installedAppId)
+        {
+            var exp = Unibase.Data.Expressions.Exp.Eq("statusid", 1);
+            if (appKeyId != 0) exp &= Unibase.Data.Expressions.Exp.Eq("appkeyid", appKeyId);
+            if (installedAppId != 0) exp &= Unibase.Data.Expressions.Exp.Eq("installedappid", installedAppId);
+            var list = await GetListAsync<Infos.Series>(Where(request, exp));
+            if (list.Result == null || list.Result.Count == 0) list.Result = null;
+            return list;
+        }
+
         public Task<SelectResponse<List<Infos.Series>>> GetSeriesbyAppkeyAsync(SelectRequest request, long appKeyId) =>
             GetListAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("appkeyid", appKeyId)));
 
