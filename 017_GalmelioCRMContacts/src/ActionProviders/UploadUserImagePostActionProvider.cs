@@ -6,31 +6,19 @@ using System.Data.Common;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Unibase.Configurations;
-using Unibase.Core.Data;
-using Unibase.Core.Services;
 using Unibase.Core.Helpers;
 using Unibase.Core.Helpers.Files;
 using Unibase.Core.Helpers.Files.Requests;
-using Unibase.Platform.Galmelio.Objects;
-using Unibase.Platform.Galmelio.Objects.Processors;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Objects;
-using Unibase.Platform.Objects.Processors;
-using Unibase.Platform.Objects.Requests;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Forms.Helpers;
-using Unibase.Data.Queries;
 using Unibase.Platform.Membership.Managers;
-using Unibase.Integrations.Google;
 using Unibase.Platform.GPS;
-using Unibase.Web.API;
-using Unibase.Platform.Keys.API;
 using System.Text.Json.Nodes;
 using Unibase.Platform.Membership.Infos;
 using Unibase.Platform.Integrations.Managers;
-using Unibase.Helpers.Queries;
 using Unibase.Dependency;
 namespace Galmelio.CRM.Contacts.ActionProviders
 {
@@ -58,7 +46,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
         public UniqueKey UniqueId
         {
-            get { return Keys.Actions.UploadUserImage; }
+            get { return Actions.UploadUserImage; }
         }
         public List<UniqueKey> AppliedApps
         {
@@ -66,7 +54,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             {
                 List<UniqueKey> appKeys = new List<UniqueKey>()
                 {
-                    Keys.Actions.UploadUserImage
+                    Actions.UploadUserImage
                 };
                 return appKeys;
             }
@@ -103,7 +91,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 // When no user is found, the photo is still sent, under the initial ellanoid
                 // value.
                 if(userdata.Result!=null)
-                ellanoid = userdata.Result.EllanoId;
+                ellanoid = userdata.Result.UnibaseId;
             }
             string  photourl ="";
             if (employeesinfo.Parameters.ContainsKey("photourl"))

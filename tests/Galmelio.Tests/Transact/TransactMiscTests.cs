@@ -34,7 +34,7 @@ namespace Galmelio.Tests.Transact
         public async Task EmployeeLeverageIsTheEmployeesRowForTheLineOfBusiness()
         {
             var employee = NewId();
-            await Sql("insert into galmeliotransact_employeeleverages (employeeid, lineofbusinessid, lobid, leveragepercent, tenantid) values (@e, 1, 1, 10, 1), (@e, 2, 2, 25, 1)", ("e", employee));
+            await Sql("insert into galmeliotransact_employeeleverages (employeeid, lobid, leveragepercent, tenantid) values (@e, 1, 10, 1), (@e, 2, 25, 1)", ("e", employee));
             var result = await _host.PostAsync($"/select/galmelio/transact/employeeleverages/getemployeeleverage?employeeid={employee}&lobid=2");
             Assert.Equal(25m, (decimal)result["Result"]["LeveragePercent"]);
         }
@@ -43,7 +43,7 @@ namespace Galmelio.Tests.Transact
         public async Task EmployeeLeverageOfAnotherLineOfBusinessIsNone()
         {
             var employee = NewId();
-            await Sql("insert into galmeliotransact_employeeleverages (employeeid, lineofbusinessid, lobid, leveragepercent, tenantid) values (@e, 1, 1, 10, 1)", ("e", employee));
+            await Sql("insert into galmeliotransact_employeeleverages (employeeid, lobid, leveragepercent, tenantid) values (@e, 1, 10, 1)", ("e", employee));
             var result = await _host.PostAsync($"/select/galmelio/transact/employeeleverages/getemployeeleverage?employeeid={employee}&lobid=3");
             Assert.Equal(JTokenType.Null, result["Result"].Type);
         }
@@ -55,6 +55,94 @@ namespace Galmelio.Tests.Transact
             await Sql("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, tenantid) values (@a, 'Submitted', 1, 1, 1), (@a, 'Paid', 2, 2, 1)", ("a", app));
             var result = await _host.PostAsync("/select/galmelio/transact/wallets/getpayoutrequestsubmissionstages?stagename=x");
             Assert.Equal(new[] { "Submitted", "Paid" }, result["Result"].Select(s => (string)s["StageName"]).ToArray());
+        }
+
+        /// <summary>A form save through a provider of a CustomAction key.</summary>
+        private Task<JToken> CustomForm(string action, object requestObject, bool ok = true) =>
+            _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_CustomAction_" + action, new { defaultPKValue = 0, requestObject }, ok: ok);
+
+        [Fact]
+        public async Task AddContactToAPriceCodeRuleSavesItThroughTheRulesForm()
+        {
+            await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Transact_PriceCodeRules_CreatePriceCodeRules', 'galmeliotransact_contactdefault', 'contactdefaultid', 1 " +
+                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Transact_PriceCodeRules_CreatePriceCodeRules')");
+            var contact = NewId();
+            var result = await CustomForm("AddContact", new { pricecoderuleid = 5, contactid = contact, lobid = 2 });
+            Assert.Equal("Customer Added Successfully", (string)result["Message"]);
+            Assert.Equal(5L, Convert.ToInt64(await Sql("select pricecoderuleid from galmeliotransact_contactdefault where contactid = @c and lobid = 2", ("c", contact))));
+        }
+
+        [Fact]
+        public async Task AddContactRefusesAContactAlreadyInTheLineOfBusiness()
+        {
+            var contact = NewId();
+            await Sql("insert into galmeliotransact_contactdefault (contactid, lobid, pricecoderuleid, ispricecodeexcluded, tenantid) values (@c, 2, 9, false, 1)", ("c", contact));
+            var result = await CustomForm("AddContact", new { pricecoderuleid = 5, contactid = contact, lobid = 2 }, ok: false);
+            Assert.Equal("Customer Already Exist In This Rule", (string)result["Message"]);
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_contactdefault where contactid = @c", ("c", contact))));
+        }
+
+        private static Task<long> NewContactDefaultAsync(long contact) =>
+            Id("insert into galmeliotransact_contactdefault (contactid, lobid, paymenttermid, paymenttermruleid, ispaymenttermautomated, tenantid) values (@c, 1, 3, 4, 1, 1) returning contactdefaultid", ("c", contact));
+
+        [Fact]
+        public async Task UpdatePaymentTermRuleContactPutsTheRulesTermOnTheContact()
+        {
+            var id = await NewContactDefaultAsync(NewId());
+            var result = await _host.PostAsync("/action/galmelio/transact/automationrules/updatepaymenttermrulecontact",
+                new { ContactDefaultId = id, IsPaymentTermAutomated = 1, PaymentTermId = 8, PaymentTermRuleId = 9, LobId = 2 });
+            Assert.Equal("Payment Term Rule Contact Updated Successfully", (string)result["Message"]);
+            Assert.Equal("8,9,2", await Sql("select concat_ws(',', paymenttermid, paymenttermruleid, lobid) from galmeliotransact_contactdefault where contactdefaultid = @id", ("id", id)));
+        }
+
+        [Fact]
+        public async Task UpdatePaymentTermRuleContactNotAutomatedRemovesTheContactDefault()
+        {
+            var id = await NewContactDefaultAsync(NewId());
+            await _host.PostAsync("/action/galmelio/transact/automationrules/updatepaymenttermrulecontact", new { ContactDefaultId = id, IsPaymentTermAutomated = 0 });
+            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_contactdefault where contactdefaultid = @id", ("id", id))));
+        }
+
+        [Fact]
+        public async Task SavePaymentTermRuleDefaultContactSavesTheContactsDefaultForTheLineOfBusiness()
+        {
+            var contact = NewId();
+            await _host.PostAsync("/action/galmelio/transact/automationrules/savepaymenttermruledefaultcontact",
+                new { ContactId = contact, LobId = 4, PaymentTermId = 6, PaymentTermRuleId = 7, IsPaymentTermAutomated = 0 });
+            Assert.Equal("6,7", await Sql("select concat_ws(',', paymenttermid, paymenttermruleid) from galmeliotransact_contactdefault where contactid = @c and lobid = 4", ("c", contact)));
+        }
+
+        private static Task<long> NewCouponAsync() =>
+            Id("insert into galmeliotransact_coupons (couponname, statusid, tenantid) values (@n, 1, 1) returning couponid", ("n", "Coupon " + Guid.NewGuid()));
+
+        [Fact]
+        public async Task DeleteCouponRemovesACouponNotYetAdjusted()
+        {
+            var id = await NewCouponAsync();
+            await _host.PostAsync($"/action/unibase/transact/coupons/deletecoupon?couponid={id}");
+            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_coupons where couponid = @id", ("id", id))));
+        }
+
+        [Fact]
+        public async Task DeleteCouponKeepsAnAdjustedCoupon()
+        {
+            var id = await NewCouponAsync();
+            await Sql("insert into galmeliotransact_couponsredeemed (couponid, redeemvalue, tenantid) values (@id, 50, 1)", ("id", id));
+            var result = await _host.PostAsync($"/action/unibase/transact/coupons/deletecoupon?couponid={id}", ok: false);
+            Assert.Equal("This Coupon is already adjusted and cannot be deleted", (string)result["Message"]);
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_coupons where couponid = @id", ("id", id))));
+        }
+
+        [Fact]
+        public async Task PayoutRequestStageChangeMovesTheRequestToTheStageOfTheStatus()
+        {
+            var status = "Settled " + Guid.NewGuid();
+            var stage = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, @s) returning stagestatusid) " +
+                "insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) select 'Settled', 3, stagestatusid, 1 from ss returning stageid", ("s", status));
+            var request = await Id("insert into galmeliotransact_payoutrequest (contactid, stageid, redeemvalue, tenantid) values (@c, 0, 100, 1) returning payoutrequestid", ("c", NewId()));
+            var result = await _host.PostAsync("/action/galmelio/transact/wallets/payoutrequestsubmissonstagechanged", new[] { new { PayoutRequestId = request, StageStatusName = status } });
+            Assert.Equal("payoutrequest submission's stage changed successfully", (string)result["Message"]);
+            Assert.Equal(stage, Convert.ToInt64(await Sql("select stageid from galmeliotransact_payoutrequest where payoutrequestid = @id", ("id", request))));
         }
     }
 }

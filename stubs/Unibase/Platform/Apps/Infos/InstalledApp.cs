@@ -8,14 +8,16 @@ namespace Unibase.Platform.Apps.Infos
     {
         public long InstalledAppId { get; set; }
         public string UniqueName { get; set; }
-        /// <summary>The app's unique name, as the callers that list apps name it.</summary>
+        /// <summary>The app's unique name, as the callers that list the apps name it.</summary>
         public string UniqueId => UniqueName;
         public string AppTitle { get; set; }
         public long AppKeyId { get; set; }
         public string TableName { get; set; }
+        /// <summary>The key column of the app's table.</summary>
+        public string PrimaryKeyColumn { get; set; }
+        /// <summary>The table of the app's document type (its own table).</summary>
+        public string DocTypeTableName => TableName;
         public long GroupId { get; set; }
-
-        /// <summary>The app's unique name, as the callers that list the apps name it.</summary>
 
         public string __TableName => "unibase_installedapps";
 
