@@ -4,7 +4,6 @@
 using Galmelio.CRM.Companies.Infos;
 using Galmelio.CRM.Companies.Managers;
 using Galmelio.CRM.Contacts.Managers;
-using Galmelio.Paybacks.Customers.Managers;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Orders.Infos;

@@ -100,6 +100,8 @@ namespace Galmelio.Transact.Orders.Infos
         public InvoiceMode OrderMode { get; set; }
 
         public long OrderStageId { get; set; }
+        /// <summary>The order's stage (column stageid, Property.StageId).</summary>
+        public long StageId { get; set; }
         public bool IsSeperateExcise { get; set; }
         public string Division { get; set; }
         public int RefStatusId { get; set; }

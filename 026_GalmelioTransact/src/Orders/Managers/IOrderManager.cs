@@ -30,7 +30,7 @@ namespace Galmelio.Transact.Orders.Managers
 		/// branch. The two flags change what is fetched, so callers must pass the values that match
 		/// the order being edited.
 		/// </summary>
-		Task<SelectResponse<Order>> GetDetailsAsync( SelectRequest  request, long OrganizationId, long LobId, OrderType OrderTypeId, bool IsPointsOrder, long BranchId, bool IsMobilOpp);
+		Task<SelectResponse<Order>> GetDetailsAsync( SelectRequest  request, long OrganizationId, long LobId, OrderType OrderTypeId, bool IsPointsOrder, long BranchId = 0, bool IsMobilOpp = false);
 		Task<bool> IsSkipMandatoryTagsValidationAsync( SelectRequest  srequest,long LobId);
 		Task<bool> IsValidatePhoneNumberAsync( SelectRequest  srequest,long LobId);
 		/// <summary>

@@ -7,5 +7,7 @@ namespace Unibase.Platform.Forms.Providers
         public string Versionguid { get; set; }
         public long OldId { get; set; }
         public long NewId { get; set; }
+        /// <summary>Whether the change comes from a task rather than the document's own screen.</summary>
+        public bool IsFromTask { get; set; }
     }
 }
