@@ -18,7 +18,8 @@ namespace Galmelio.CRM.Contacts.Managers
 {
     /// <summary>
     /// The contact service of IContactManager: contacts, employees, their e-mails, numbers and
-    /// managers, read through the Infos. Each read narrows the caller's filter on the request.
+    /// managers, read through the Infos. Each read adds its condition to the caller's filter, on a copy
+    /// of the request, so that one request can serve several reads (as at sign-in).
     /// Members that no part calls yet throw NotImplementedException.
     /// </summary>
     internal class ContactManager : BaseManager, IContactManager
@@ -29,32 +30,28 @@ namespace Galmelio.CRM.Contacts.Managers
             Exp exp = srequest.Filter();
             exp &= Exp.Eq(Manager.Property.LobId.ToString(), LobId);
             exp &= Exp.Eq(Manager.Property.ContactAddressId.ToString(), AddressId);
-            srequest.Filter(exp);
-            return await GetSingleAsync<Manager>(srequest);
+            return await GetSingleAsync<Manager>(Narrow(srequest, exp));
         }
 
         public async Task<SelectResponse<Manager>> GetManagerAsync(SelectRequest srequest, long LobId, long AddressId, long ContactId)
         {
             Exp exp = srequest.Filter();
             exp &= Exp.Eq(Manager.Property.ContactId.ToString(), ContactId);
-            srequest.Filter(exp);
-            return await GetManagerAsync(srequest, LobId, AddressId);
+            return await GetManagerAsync(Narrow(srequest, exp), LobId, AddressId);
         }
 
         public async Task<SelectResponse<Manager>> GetManagerDetailsAsync(SelectRequest srequest, long ManagerId)
         {
             Exp exp = srequest.Filter();
             exp &= Exp.Eq(Manager.Property.ManagerId.ToString(), ManagerId);
-            srequest.Filter(exp);
-            return await GetSingleAsync<Manager>(srequest);
+            return await GetSingleAsync<Manager>(Narrow(srequest, exp));
         }
 
         public async Task<SelectResponse<List<Manager>>> GetAddressManagersAsync(SelectRequest srequest, long AddressId)
         {
             Exp exp = srequest.Filter();
             exp &= Exp.Eq(Manager.Property.ContactAddressId.ToString(), AddressId);
-            srequest.Filter(exp);
-            return await GetListAsync<Manager>(srequest);
+            return await GetListAsync<Manager>(Narrow(srequest, exp));
         }
 
         public Task<SelectResponse<Contact>> GetContactByUserNameAsync(SelectRequest srequest, string UserName) =>
@@ -67,8 +64,7 @@ namespace Galmelio.CRM.Contacts.Managers
         {
             Exp exp = request.Filter();
             exp &= Exp.Eq(Organization.Property.VersionGuid.ToString(), VersionGuid);
-            request.Filter(exp);
-            return await GetSingleAsync<Organization>(request);
+            return await GetSingleAsync<Organization>(Narrow(request, exp));
         }
 
         public Task<SelectResponse<Contact>> GetContactByUseridAsync(SelectRequest srequest, long Userid) =>
@@ -107,24 +103,21 @@ namespace Galmelio.CRM.Contacts.Managers
         {
             Exp exp = request.Filter();
             exp &= Exp.Eq(Email.Property.ContactEmailId.ToString(), ContactEmailId);
-            request.Filter(exp);
-            return await GetSingleAsync<Email>(request);
+            return await GetSingleAsync<Email>(Narrow(request, exp));
         }
 
         public async Task<SelectResponse<Email>> GetEmailAsync(SelectRequest request, string EmailAddress)
         {
             Exp exp = request.Filter();
             exp &= Exp.EqCaseInSensitive(Email.Property.EmailAddress.ToString(), EmailAddress);
-            request.Filter(exp);
-            return await GetSingleAsync<Email>(request);
+            return await GetSingleAsync<Email>(Narrow(request, exp));
         }
 
         public async Task<SelectResponse<List<Email>>> GetEmailsAsync(SelectRequest request, long ContactId)
         {
             Exp exp = request.Filter();
             exp &= Exp.Eq(Email.Property.ContactId.ToString(), ContactId);
-            request.Filter(exp);
-            return await GetListAsync<Email>(request);
+            return await GetListAsync<Email>(Narrow(request, exp));
         }
 
         public Task<ActionResponse<ContactNumber>> GetVerifiedContactAsync(ActionRequest request, string phonenumber) =>
@@ -134,16 +127,14 @@ namespace Galmelio.CRM.Contacts.Managers
         {
             Exp exp = request.Filter();
             exp &= Exp.Eq(ContactNumber.Property.ContactNumberId.ToString(), ContactNumberId);
-            request.Filter(exp);
-            return await GetSingleAsync<ContactNumber>(request);
+            return await GetSingleAsync<ContactNumber>(Narrow(request, exp));
         }
 
         public async Task<SelectResponse<ContactNumber>> GetContactNumberAsync(SelectRequest request, string ContactNumber)
         {
             Exp exp = request.Filter();
             exp &= Exp.Eq(Infos.ContactNumber.Property.PhoneNumber.ToString(), ContactNumber);
-            request.Filter(exp);
-            return await GetSingleAsync<ContactNumber>(request);
+            return await GetSingleAsync<ContactNumber>(Narrow(request, exp));
         }
 
         /// <summary>The contact's default number (the one its defaultnumberid names).</summary>
@@ -371,6 +362,17 @@ namespace Galmelio.CRM.Contacts.Managers
         public Task<SelectResponse> GetBankByNameAsync(SelectRequest request, string Name) =>
             throw new NotImplementedException("ContactManager.GetBankByNameAsync");
 
+        /// <summary>A copy of the request (identity, session, sort) with the condition added to its
+        /// filter, so that the caller's request keeps its own filter.</summary>
+        private static SelectRequest Narrow(SelectRequest request, Exp exp)
+        {
+            var narrowed = SelectRequest.FromRequest(request);
+            narrowed.Filter(exp);
+            if (request.Sort != null) narrowed.SortBy(request.Sort);
+            narrowed.SetPaging(request.Page, request.Rows);
+            return narrowed;
+        }
+
         private async Task<SelectResponse> CountLoginsAsync(SelectRequest request, bool activeOnly)
         {
             var select = new Select("galmeliocrm_employees e").Columns("count(*)")
@@ -392,24 +394,21 @@ namespace Galmelio.CRM.Contacts.Managers
         {
             Exp exp = srequest.Filter();
             exp &= condition;
-            srequest.Filter(exp);
-            return await GetSingleAsync<Contact>(srequest);
+            return await GetSingleAsync<Contact>(Narrow(srequest, exp));
         }
 
         private async Task<SelectResponse<Employee>> GetEmployeeByAsync(SelectRequest srequest, Exp condition)
         {
             Exp exp = srequest.Filter();
             exp &= condition;
-            srequest.Filter(exp);
-            return await GetSingleAsync<Employee>(srequest);
+            return await GetSingleAsync<Employee>(Narrow(srequest, exp));
         }
 
         private async Task<SelectResponse<Organization>> GetOrganizationByAsync(SelectRequest srequest, Exp condition)
         {
             Exp exp = srequest.Filter();
             exp &= condition;
-            srequest.Filter(exp);
-            return await GetSingleAsync<Organization>(srequest);
+            return await GetSingleAsync<Organization>(Narrow(srequest, exp));
         }
     }
 }

@@ -6,7 +6,8 @@ using Xunit;
 
 namespace Galmelio.Tests.CRM
 {
-    /// <summary>Companies (011) and Visitors (019) through the host.</summary>
+    /// <summary>CRM (032 sign-in, 017 Contacts and Leads, 011 Companies, 019 Visitors) through the host. The visitor
+    /// reads run as a user who is no contact, so that sign-in adds no settings to the identity.</summary>
     [Collection("host")]
     public class CrmTests
     {
@@ -67,7 +68,7 @@ namespace Galmelio.Tests.CRM
             var name = "Visitor " + Guid.NewGuid();
             var code = await NewVisitorAsync(1, name);
 
-            var result = await _host.PostAsync($"/select/galmelio/crm/visitors/getprevisitorid?code={code}");
+            var result = await _host.PostAsync($"/select/galmelio/crm/visitors/getprevisitorid?code={code}", user: NewPerson());
 
             var rows = JArray.Parse((string)result["Result"]);
             Assert.Equal(name, (string)rows[0]["fullname"]);
@@ -80,12 +81,29 @@ namespace Galmelio.Tests.CRM
         {
             var code = await NewVisitorAsync(2, "Visitor " + Guid.NewGuid());
 
-            var result = await _host.PostAsync($"/select/galmelio/crm/visitors/getprevisitorid?code={code}");
+            var result = await _host.PostAsync($"/select/galmelio/crm/visitors/getprevisitorid?code={code}", user: NewPerson());
 
             Assert.Equal("417", (string)result["Code"]);
             Assert.Equal("you have been already checked out", (string)result["Message"]);
         }
     
+        /// <summary>A branch (Kochi) of a new company: the branch id, the company id and name.</summary>
+        private static async Task<(long Branch, long Company, string CompanyName)> NewBranchAsync()
+        {
+            var company = NewPerson();
+            var companyName = "Company " + Guid.NewGuid();
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, shortcode) values (@c, @n, 'CO')", ("c", company), ("n", companyName));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, @n, 1, 1)", ("c", company), ("n", companyName));
+            var country = await Id("insert into galmeliocrm_countries (countryname, tenantid) values ('India', 1) returning countryid");
+            var state = await Id("insert into galmeliocrm_states (statename, countryid, tenantid) values ('Kerala', @c, 1) returning stateid", ("c", country));
+            var district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid) values ('Ernakulam', @s, 1) returning districtid", ("s", state));
+            var city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid) values ('Kochi', @d, 1) returning cityid", ("d", district));
+            var branch = await Id("insert into galmeliocrm_contactaddress (contactid, aliasname, addressname, cityid, statusid, tenantid) values (@c, 'Kochi Branch', 'Kochi Branch', @city, 1, 1) returning contactaddressid",
+                ("c", company), ("city", city));
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, shortcode, branchtypeid, statusid, tenantid) values (@b, @c, 'KB', 2, 1, 1)", ("b", branch), ("c", company));
+            return (branch, company, companyName);
+        }
+
         [Fact]
         public async Task ChangeBranchSignsInAgainWithTheNewBranch()
         {
@@ -95,12 +113,15 @@ namespace Galmelio.Tests.CRM
             var stage = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid) " +
                 "insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) select 'Active', 1, stagestatusid, 1 from ss returning stageid");
             await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, installedappid, tenantid) values (@u, 'Employee', @s, 41, 1)", ("u", user), ("s", stage));
-            var branch = NewPerson();
+            var (branch, company, companyName) = await NewBranchAsync();
 
             var result = await _host.PostAsync($"/action/galmelio/crm/companies/changebranch?branchid={branch}&partitionid=3", user: user);
 
             Assert.Equal(branch, (long)result["Result"]["Settings"]["branchid"]);
             Assert.Equal(41, (long)result["Result"]["Settings"]["installedappid"]);
+            Assert.Equal(company, (long)result["Result"]["Settings"]["companyid"]);
+            Assert.Equal(companyName, (string)result["Result"]["Settings"]["companyname"]);
+            Assert.Equal("Kochi", (string)result["Result"]["Settings"]["cityname"]);
             Assert.Equal(branch, Convert.ToInt64(await HostFixture.SqlAsync("select defaultbranchid from galmeliocrm_contacts where contactid = @u", ("u", user))));
             Assert.Equal(3L, Convert.ToInt64(await HostFixture.SqlAsync("select defaultpartitionid from unibasecmn_users where userid = @u", ("u", user))));
         }
@@ -183,7 +204,7 @@ namespace Galmelio.Tests.CRM
             var code = await NewVisitorAsync(1, name);
             var visitor = await Id("select visitorid from galmeliocrm_visitors where code = @c", ("c", code));
 
-            var html = await _host.PostAsync("/provider/VisitorTemplateProvider/GetHtmlAsync", new { TemplateId = 0, IsExcise = false, visitorid = visitor });
+            var html = await _host.PostAsync("/provider/VisitorTemplateProvider/GetHtmlAsync", new { TemplateId = 0, IsExcise = false, visitorid = visitor }, user: NewPerson());
 
             Assert.Equal(name + " meets Host in Pune for Official Meeting", (string)html);
         }
@@ -214,17 +235,7 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task GetBranchByBranchIdGivesTheBranchWithCompanyAndPlace()
         {
-            var company = NewPerson();
-            var companyName = "Company " + Guid.NewGuid();
-            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, shortcode) values (@c, @n, 'CO')", ("c", company), ("n", companyName));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, @n, 1, 1)", ("c", company), ("n", companyName));
-            var country = await Id("insert into galmeliocrm_countries (countryname, tenantid) values ('India', 1) returning countryid");
-            var state = await Id("insert into galmeliocrm_states (statename, countryid, tenantid) values ('Kerala', @c, 1) returning stateid", ("c", country));
-            var district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid) values ('Ernakulam', @s, 1) returning districtid", ("s", state));
-            var city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid) values ('Kochi', @d, 1) returning cityid", ("d", district));
-            var branch = await Id("insert into galmeliocrm_contactaddress (contactid, aliasname, addressname, cityid, statusid, tenantid) values (@c, 'Kochi Branch', 'Kochi Branch', @city, 1, 1) returning contactaddressid",
-                ("c", company), ("city", city));
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, shortcode, branchtypeid, statusid, tenantid) values (@b, @c, 'KB', 2, 1, 1)", ("b", branch), ("c", company));
+            var (branch, company, companyName) = await NewBranchAsync();
 
             var result = await _host.PostAsync($"/select/galmelio/crm/companies/getbranchbybranchid?branchid={branch}");
 
