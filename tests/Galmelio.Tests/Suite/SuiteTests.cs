@@ -33,6 +33,26 @@ namespace Galmelio.Tests.Suite
         }
 
         [Fact]
+        public async Task PmGetDependentsGivesOnlyTheTasksDependents()
+        {
+            var task = NewId();
+            await Sql("insert into galmeliocommunications_taskdependents (taskid, dependenttaskid, tenantid) values (@t, 1, 1), (@t, 2, 1), (@o, 3, 1)", ("t", task), ("o", task + 1));
+            var res = await _host.GetAsync("/select/galmelio/pm/tasks/getdependents?taskid=" + task);
+            var rows = Newtonsoft.Json.Linq.JArray.Parse((string)res["Result"]["Data"]);
+            Assert.Equal(2, rows.Count);
+            Assert.All(rows, r => Assert.Equal(task, (long)r["taskid"]));
+        }
+
+        [Fact]
+        public async Task PmChangeProjectTeamStatusStoresTheStatus()
+        {
+            var team = await Id("insert into galmeliopm_projectteams (projectteamname, statusid, tenantid) values ('Team', 1, 1) returning projectteamid");
+            var res = await _host.PostAsync("/action/unibase/pm/tasks/changeprojectteamstatus?projectteamid=" + team + "&statusid=2");
+            Assert.Equal("ProjectTeam De-Activated successfully", (string)res["Message"]);
+            Assert.Equal(2, Convert.ToInt32(await Sql("select statusid from galmeliopm_projectteams where projectteamid = @t", ("t", team))));
+        }
+
+        [Fact]
         public async Task CommunicationsLikedPhotoSavesOneRowPerUserAndPhoto()
         {
             var photo = NewId();

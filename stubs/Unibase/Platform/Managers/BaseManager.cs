@@ -84,9 +84,25 @@ namespace Unibase.Platform.Managers
             Db.ExecuteAsync(request.Connection, sql, parameters ?? new List<Parameter>());
 
         /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none).</summary>
+        /// <summary>The request's filter, sort and paging apply to the options' query as to an Info's.</summary>
         public async Task<SelectResponse<Json>> GetJsonAsync(SelectRequest request, string name = null, SelectOptions options = null)
         {
-            var dt = await Db.TableAsync(request.Connection, options.Query, options.Parameters);
+            var sql = options.Query;
+            var parameters = new List<Parameter>(options.Parameters ?? new List<Parameter>());
+            var filter = request.Filter();
+            var sort = request.Sort;
+            if (filter != null || (sort != null && sort.Count > 0) || request.Rows > 0)
+            {
+                var b = new SqlBuilder();
+                foreach (var given in parameters) b.Add(given.PlainName, given.Value);
+                var seeded = b.Parameters.Count;
+                sql = "SELECT * FROM (" + sql + ") AS json";
+                if (filter != null) sql += " WHERE " + filter.ToSql(b);
+                if (sort != null && sort.Count > 0) sql += " ORDER BY " + sort;
+                if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + (request.Page * request.Rows);
+                parameters.AddRange(b.Parameters.Skip(seeded));
+            }
+            var dt = await Db.TableAsync(request.Connection, sql, parameters);
             return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };
         }
     }
