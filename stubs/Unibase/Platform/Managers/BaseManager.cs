@@ -83,12 +83,12 @@ namespace Unibase.Platform.Managers
         public Task<int> ExecuteAsync(BaseRequest request, string sql, List<Parameter> parameters = null) =>
             Db.ExecuteAsync(request.Connection, sql, parameters ?? new List<Parameter>());
 
-        /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none).</summary>
-        /// <summary>The request's filter, sort and paging apply to the options' query as to an Info's.</summary>
+        /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none); the
+        /// request's filter, sort and paging apply to it as to an Info's query.</summary>
         public async Task<SelectResponse<Json>> GetJsonAsync(SelectRequest request, string name = null, SelectOptions options = null)
         {
             var sql = options.Query;
-            var parameters = new List<Parameter>(options.Parameters ?? new List<Parameter>());
+            var parameters = new List<Parameter>(options.Parameters ?? RenderedQueries.Find(options.Query) ?? new List<Parameter>());
             var filter = request.Filter();
             var sort = request.Sort;
             if (filter != null || (sort != null && sort.Count > 0) || request.Rows > 0)
