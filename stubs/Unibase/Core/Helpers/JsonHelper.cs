@@ -15,6 +15,10 @@ namespace Unibase.Core.Helpers
 
         public static string SerializeJson(this object obj) => JsonConvert.SerializeObject(obj);
 
+        /// <summary>The JSON text read as T, as a finished task.</summary>
+        public static System.Threading.Tasks.Task<T> Deserialize<T>(string json) =>
+            System.Threading.Tasks.Task.FromResult(JsonConvert.DeserializeObject<T>(json));
+
         /// <summary>JSON text (or an object, through its JSON) read as the given type.</summary>
         /// <summary>As DeserializeJson(json, type), with the serializer's settings (null for the defaults).</summary>
         public static object DeserializeJson(object json, System.Type type, JsonSerializerSettings settings) =>

@@ -6,5 +6,7 @@ namespace Unibase.Platform.Files.Requests
         public long FileId { get; set; }
         public string FileName { get; set; }
         public string FilePath { get; set; }
+        public string FileType { get; set; }
+        public string FileData { get; set; }
     }
 }
