@@ -15,6 +15,7 @@ using Unibase.Platform.Helpers;
 using Unibase.Platform.Keys;
 
 
+using EstimateItem = Galmelio.Transact.Estimates.Requests.EstimateItem;
 namespace Galmelio.Transact.Estimates.ActionProviders
 {
 
