@@ -37,8 +37,8 @@ using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Transfer.Spreadsheet.Excel;
 
+using OpportunityEB = Galmelio.Transact.Opportunities.Requests.OpportunityEB;
 namespace Galmelio.Transact.Invoices.ActionProviders
 {
     internal class InvoiceItemActionProvider : BaseFormActionProvider, IFormActionProvider

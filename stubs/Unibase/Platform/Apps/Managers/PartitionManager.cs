@@ -18,6 +18,13 @@ namespace Unibase.Platform.Apps.Managers
 
         /// <summary>Adds the partition (a new id when PartitionId is 0) or rewrites its row; the
         /// answer carries it with its id.</summary>
+        public Task<SelectResponse<Unibase.Platform.Apps.Infos.Partition>> GetPartitionByPartitionDateAsync(SelectRequest request, System.DateTime date)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Unibase.Data.Expressions.Exp.Le("fromdate", date) & Unibase.Data.Expressions.Exp.Ge("todate", date));
+            return GetSingleAsync<Unibase.Platform.Apps.Infos.Partition>(srequest);
+        }
+
         public async Task<ActionResponse<Unibase.Platform.Apps.Requests.Partition>> SavePartitionAsync(ActionRequest request, Unibase.Platform.Apps.Requests.Partition obj)
         {
             var values = new Dictionary<string, object>
