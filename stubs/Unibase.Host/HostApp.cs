@@ -58,6 +58,7 @@ namespace Unibase.Host
                 c.RegisterType<Unibase.Platform.Automation.Managers.IRuleManager, Unibase.Platform.Automation.Managers.RuleManager>();
                 c.RegisterType<ISeriesManager, SeriesManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
+                c.RegisterType<Unibase.Platform.Comments.Managers.ICommentManager, Unibase.Platform.Comments.Managers.CommentManager>();
                 c.RegisterType<Unibase.Platform.AppKeys.Managers.IAppKeyManager, Unibase.Platform.AppKeys.Managers.AppKeyManager>();
                 c.RegisterType<Unibase.Platform.DataSources.Managers.IDataApiManager, Unibase.Platform.DataSources.Managers.DataApiManager>();
                 c.RegisterType<IFileHelper, FileHelper>();
