@@ -1,6 +1,4 @@
 using Galmelio.Transact.Payments.Managers;
-using Unibase.CMS.Dependendy;
-using Unibase.Databases.Managers.Databases;
 using Unibase.Dependency;
 
 namespace Galmelio.Transact.Payments

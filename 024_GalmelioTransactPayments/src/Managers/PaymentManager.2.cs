@@ -16,8 +16,6 @@ using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Masters.Infos;
-using Unibase.Platform.Masters.Managers;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Templates.Helpers;
@@ -26,8 +24,6 @@ using Unibase.Platform.Templates.Managers;
 using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
-using Galmelio.Transact.Contacts.Infos;
-using Galmelio.Transact.Contacts.Managers;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Invoices.Managers;
@@ -35,7 +31,6 @@ using Galmelio.Transact.Payments.Enums;
 using Galmelio.Transact.Payments.Infos;
 using Request = Galmelio.Transact.Payments.Requests.Payment;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Accesscontrol.Infos;
 using Galmelio.CRM.Leads.Managers;
 
 namespace Galmelio.Transact.Payments.Managers
@@ -153,7 +148,7 @@ namespace Galmelio.Transact.Payments.Managers
         {
             Exp filter = Exp.Eq("p.contactid", ContactId);
             filter &= Exp.Eq(Payment.Property.PaymentStatusId.ToString(), 4);
-            filter &= Exp.Eq(JournalAlloc.Property.JournalAllocTypeId.ToString(), 3);
+            filter &= Exp.Eq(JournalAlloc.Property.AllocTypeId.ToString(), 3);
             var select = new Select()
                .From("GalmelioTransact_Payments p")
                .InnerJoin("galmeliotransact_journals j", Exp.EqColumns("j.journalid", "p.paymentid"))

@@ -6,46 +6,26 @@ using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Accounting.Requests;
-using Galmelio.Transact.ControlNumbers.Managers;
 using Galmelio.Transact.Invoices.Managers;
 using Galmelio.Transact.Payments.Enums;
 using Galmelio.Transact.Payments.Infos;
 using Galmelio.Transact.Payments.Requests;
-using Galmelio.Transact.Receipts.Infos;
-using Galmelio.Transact.Receipts.Requests;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;
-using MongoDB.Bson;
-using MongoDB.Driver;
 using System.Dynamic;
 using System.Text.Json;
 using Unibase.Core;
-using Unibase.Core.Models;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Branches.Managers;
-using Unibase.Platform.Caching.Managers;
-using Unibase.Platform.Core.Enums;
 using Unibase.Platform.Data;
-using Unibase.Platform.Fiscals.Managers;
-using Unibase.Platform.Forms.Enums;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Managers;
-using Unibase.Platform.OperatorLogReporter.Managers;
-using Unibase.Platform.Orgs.Managers;
-using Unibase.Platform.ProcessAccesses.Managers;
-using Unibase.Platform.ProcessEvals.Managers;
 using Unibase.Platform.Series.Managers;
-using Unibase.Platform.Sessions.Managers;
-using Unibase.Platform.Stages.Managers;
-using Unibase.Platform.Workflows.Managers;
-using Unibase.Platform.Workflows.Requests;
-using Unibase.Shared.Cache.Managers;
 
 using Payment = Galmelio.Transact.Payments.Infos.Payment;
 namespace Galmelio.Transact.Payments.Managers
@@ -180,7 +160,7 @@ namespace Galmelio.Transact.Payments.Managers
                         , paymentReq.PaymentModeId);
                     // The default series comes back as JSON text. An empty result means no default
                     // is configured for this type and payment mode.
-                    if (string.IsNullOrEmpty(seriesres.Result))
+                    if (string.IsNullOrEmpty(seriesres.Result as string))
                     {
                         return ActionResponse<Payment>.CreateErrorResponse("error", "Default Series For " +paymentType?.ToString()+ " is not found.");
                     }
@@ -188,7 +168,7 @@ namespace Galmelio.Transact.Payments.Managers
                     // Matching is case-insensitive so the JSON's property casing does not have to
                     // match the Voucher members. Only SeriesId is read from it.
                     var obj = JsonSerializer.Deserialize<Galmelio.Transact.Accounting.Requests.Voucher>(
-                        seriesres.Result,
+                        (string)seriesres.Result,
                         new JsonSerializerOptions
                         {
                             PropertyNameCaseInsensitive = true
@@ -217,8 +197,8 @@ namespace Galmelio.Transact.Payments.Managers
                     // There is a single payment entry for the full allocation amount, posted to
                     // the configured ledger. The discount, penalty and TDS accounts are left unset
                     // at zero.
-                    List<JournalEntry> Journal = new();
-                    Journal.Add(new JournalEntry()
+                    List<Galmelio.Transact.Accounting.Infos.JournalEntry> Journal = new();
+                    Journal.Add(new Galmelio.Transact.Accounting.Infos.JournalEntry()
                     {
                         PaymentModeId = paymentReq.PaymentModeId,
                         RefNo = paymentReq.RefNo,
@@ -255,7 +235,7 @@ namespace Galmelio.Transact.Payments.Managers
                         JournalAllocId = 0,
                         Credit = PaymentAmount - AmountForLateFee,
                         RefAllocId = journalAlloc.JournalAllocId,
-                        AllocType = JournalAllocType.Reference,
+                        AllocType = JournalAllocType.Adjust,
                         AllocTypeId = 2,
                         Discount = AmountForLateFee,
                         TDSAmount = 0

@@ -1,36 +1,25 @@
 using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
-using Galmelio.Transact.Accounting.Models;
 using Galmelio.Transact.Accounting.Requests;
 using Galmelio.Transact.Invoices.Managers;
 using Galmelio.Transact.Payments.Enums;
 using Galmelio.Transact.Payments.Infos;
-using Unibase.Core.Models;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Filters;
-using Unibase.Platform.Formbase.Infos;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Managers;
-using Unibase.Platform.Forms.Models;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Mappings.Infos;
-using Unibase.Platform.Mappings.Managers;
 using Unibase.Platform.Series.Managers;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Text.Json;
-using Galmelio.Core.Helpers;
 using LedgerInfo = Galmelio.Transact.Accounting.Infos.Ledger;
-using Unibase.Platform.Definitions.Managers;
 using Galmelio.Transact.Invoices.Infos;
-using Unibase.Platform.Organizations.Managers;
 using System.Dynamic;
-using Galmelio.Transact.Invoices.Models;
 
 namespace Galmelio.Transact.Payments.Managers
 {
@@ -72,7 +61,7 @@ namespace Galmelio.Transact.Payments.Managers
                         return ActionResponse<global::Galmelio.Transact.Payments.Infos.Payment>.CreateErrorResponse("1", "Invoice not found.");
                     }
 
-                    var dueResponse = new SelectResponse<List<JournalAlloc>>();
+                    var dueResponse = new SelectResponse<List<Galmelio.Transact.Accounting.Requests.JournalAlloc>>();
 
                     long branchid = 0;
                     long contactid = 0;
@@ -86,14 +75,14 @@ namespace Galmelio.Transact.Payments.Managers
                     // An empty or null series result means no default series exists for this type
                     // and mode; it is checked before deserializing because the JSON parse would
                     // throw on it.
-                    if (string.IsNullOrEmpty(seriesResponse.Result))
+                    if (string.IsNullOrEmpty(seriesResponse.Result as string))
                     {
                         return ActionResponse<global::Galmelio.Transact.Payments.Infos.Payment>.CreateErrorResponse("error", $"Default Series For {paymenttypename} is not found.");
                     }
 
                     // Property matching is case-insensitive, so the stored JSON keys need not
                     // match Voucher's casing.
-                    var voucher = JsonSerializer.Deserialize<Voucher>(seriesResponse.Result, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+                    var voucher = JsonSerializer.Deserialize<Voucher>((string)seriesResponse.Result, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
 
                     // A zero SeriesId is treated the same as a missing series, producing the same
                     // message.
@@ -123,9 +112,9 @@ namespace Galmelio.Transact.Payments.Managers
 
                     // The entry list always holds exactly one line carrying the whole
                     // PaymentAmount, with discount, penalty and TDS accounts left at 0.
-                    List<JournalEntry> dynamicLists = new();
+                    List<Galmelio.Transact.Accounting.Infos.JournalEntry> dynamicLists = new();
 
-                    dynamicLists.Add(new JournalEntry
+                    dynamicLists.Add(new Galmelio.Transact.Accounting.Infos.JournalEntry
                     {
                         PaymentModeId = paymentReq.PaymentModeId,
                         RefNo = paymentReq.RefNo,

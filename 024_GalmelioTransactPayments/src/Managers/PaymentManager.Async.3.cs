@@ -1,21 +1,15 @@
-using Galmelio.Transact.Accounting.Contracts;
 using Galmelio.Transact.Accounting.Entities;
 using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
-using Galmelio.Transact.Invoices.Contracts;
 using Galmelio.Transact.Invoices.Entities;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Invoices.Managers;
-using Galmelio.Transact.Payments.Contracts;
 using Galmelio.Transact.Payments.Entities;
 using Galmelio.Transact.Payments.Enums;
 using Galmelio.Transact.Payments.Infos;
 using Galmelio.Transact.Payments.Managers;
-using Galmelio.Transact.Payments.Models;
-using Galmelio.Transact.Payments.Queries;
-using Galmelio.Transact.Payments.Reports;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -24,7 +18,6 @@ using System.Threading.Tasks;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Data.Sql.Enums;
 using Unibase.Data.Sorting;
 using Unibase.Dependency;
 using Unibase.Helpers;
@@ -137,7 +130,7 @@ namespace Galmelio.Transact.Payments.Managers
 
                 // Rows whose allocation is of Adjustment type are left out. Invoices with no
                 // allocation at all are kept, because the left join gives them a null AllocTypeId.
-                var inv_filter = Exp.Or(!Exp.Eq(Accounting.Infos.JournalAlloc.Property.AllocTypeId.ToString(), (int)AllocType.Adjustment),
+                var inv_filter = Exp.Or(!Exp.Eq(Accounting.Infos.JournalAlloc.Property.AllocTypeId.ToString(), (int)JournalAllocType.Adjust),
                      Exp.Null(Accounting.Infos.JournalAlloc.Property.AllocTypeId.ToString()));
                 var select = new Select().Columns(columns).From("galmeliotransact_invoices")
                         .InnerJoin("galmeliotransact_journals", Exp.EqColumns("galmeliotransact_invoices.invoiceid", "galmeliotransact_journals.journalid"))
@@ -169,9 +162,9 @@ namespace Galmelio.Transact.Payments.Managers
                         InvoiceStatusId = (int)InvoiceStatus.Unpaid;
                     if ((InvoiceStatusId == (int)InvoiceStatus.Unpaid
                         || InvoiceStatusId == (int)InvoiceStatus.Paid
-                        || InvoiceStatusId == (int)InvoiceStatus.PartiallyPaid
+                        || InvoiceStatusId == (int)InvoiceStatus.PartialPaid
                         ) && TotalAmount != totalPaidAmount && totalPaidAmount > 0)
-                        InvoiceStatusId = (int)InvoiceStatus.PartiallyPaid;
+                        InvoiceStatusId = (int)InvoiceStatus.PartialPaid;
                     if (TotalAmount == totalPaidAmount)
                         InvoiceStatusId = (int)InvoiceStatus.Paid;
                     if (totalPaidAmount == 0 && InvoiceStatusId != (int)InvoiceStatus.Unpaid)
@@ -188,7 +181,7 @@ namespace Galmelio.Transact.Payments.Managers
                     else
                     {
                         if (oldStatusId == (int)InvoiceStatus.Paid
-                            || oldStatusId == (int)InvoiceStatus.PartiallyPaid)
+                            || oldStatusId == (int)InvoiceStatus.PartialPaid)
                         {
                             var updateInvoice = new Update("galmeliotransact_invoices")
                                  .Value("paidamount", totalPaidAmount).Where(Exp.Eq("invoiceid", invoiceId));
@@ -227,8 +220,8 @@ namespace Galmelio.Transact.Payments.Managers
 
             SelectResponse<List<Payment>> infoList = new SelectResponse<List<Payment>>();
 
-            var exp = Exp.Eq("ja.alloctypeid", (int)AllocType.Advance);
-            exp &= !Exp.Eq("refstatusid", (int)Infos.PaymentStatus.Cancelled);
+            var exp = Exp.Eq("ja.alloctypeid", (int)JournalAllocType.Advance);
+            exp &= !Exp.Eq("refstatusid", (int)Enums.PaymentStatus.Cancelled);
             exp &= Exp.Eq("p.contactid", ContactId);
 
             // A refno of '0' or null is shown as 'NA'.

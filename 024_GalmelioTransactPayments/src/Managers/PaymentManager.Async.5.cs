@@ -4,7 +4,6 @@ using Galmelio.CRM.Contacts.Managers;
 using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Payments.Entities;
-using Galmelio.Transact.Payments.Events;
 using Galmelio.Transact.Payments.Requests;
 using System;
 using System.Linq;
@@ -14,45 +13,18 @@ using System.Threading.Tasks;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
 using Unibase.Data;
-using Unibase.Data.Models;
-using Unibase.Data.Entities;
 using Unibase.Data.Enums;
-using Unibase.Data.Queries;
-using Unibase.Data.DacTables.Builders;
-using Unibase.Data.Models.Work;
-using Unibase.Data.Models.Federation;
-using Unibase.Data.Utility;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
-using Unibase.Platform.Actions;
 using Unibase.Platform.Data;
-using Unibase.Platform.Logger;
-using Unibase.Platform.Applications;
-using Unibase.Platform.Databases;
-using Unibase.Platform.Applications.App.Requests;
-using Unibase.Platform.Applications.Actions;
-using Unibase.Platform.Applications.Collective;
-using Unibase.Platform.Apps.Entities;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Apps.Requests;
-using Unibase.Platform.Common.Entities;
-using Unibase.Platform.Core.Events;
-using Unibase.Platform.Core.Exceptions;
-using Unibase.Platform.Core.Messaging;
-using Unibase.Platform.Core.New;
-using Unibase.Platform.Core.Objects;
-using Unibase.Platform.Core.Providers;
-using Unibase.Platform.Core.Rules;
-using Unibase.Platform.Core.Storage;
-using Unibase.Platform.Core.Validations;
 using Unibase.Platform.Currencies.Infos;
 using Unibase.Platform.DataSources;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.DataSources.Infos;
 using Unibase.Platform.DataSources.Managers;
 using Unibase.Platform.DataSources.Requests;
-using Unibase.Platform.Entities;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Objects;
 using Unibase.Platform.Series.Infos;
@@ -107,7 +79,7 @@ namespace Galmelio.Transact.Payments.Managers
 
                             // Only supplier payments go to the payments app. Every other payment
                             // type, including receipts, goes to the receipts app.
-                            if (paymentType == (Int32)Galmelio.Transact.Accounting.Enums.PaymentType.SupplierPayment)
+                            if (paymentType == (Int32)Galmelio.Transact.Payments.Enums.PaymentType.Payment)
                             {
                                 installedAppId = paymentInstalledAppId;
                             }
@@ -215,7 +187,7 @@ namespace Galmelio.Transact.Payments.Managers
                         Galmelio.Transact.Payments.Entities.PaymentEntity pEntity = await _repository.GetAsync<Galmelio.Transact.Payments.Entities.PaymentEntity>(selectRequest, journalId);
                         ISeriesManager seriesManager = DependencyConfig.Resolve<ISeriesManager>();
 
-                        Int32 paymentStatusId = (Int32)PaymentStatus.Confirmed;
+                        Int32 paymentStatusId = (Int32)Enums.PaymentStatus.Confirmed;
 
                         // The new status is set on the entity here, but the only entity saved
                         // below is the journal. The payment row itself is changed only through the
@@ -284,7 +256,7 @@ namespace Galmelio.Transact.Payments.Managers
                         Galmelio.Transact.Payments.Entities.PaymentEntity pEntity = await _repository.GetAsync<Galmelio.Transact.Payments.Entities.PaymentEntity>(selectRequest, journalId);
                         ISeriesManager seriesManager = DependencyConfig.Resolve<ISeriesManager>();
 
-                        Int32 paymentStatusId = (Int32)PaymentStatus.Rejected;
+                        Int32 paymentStatusId = (Int32)Enums.PaymentStatus.Rejected;
                         pEntity.PaymentStatusId = paymentStatusId;
 
                         long stageId = 0;
@@ -359,7 +331,7 @@ namespace Galmelio.Transact.Payments.Managers
             List<Parameter> japaram = new List<Parameter>();
             japaram.Add(new Parameter("@je.journalid", paymentId));
 
-            Unibase.Data.IDbContext _dbContext = DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+            Unibase.Platform.Data.IDbContext _dbContext = DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
             DataTable dt = await _dbContext.GetTableAsync(GetConnectionAsync(arequest), select.ToString(), InstructionType.Select, japaram);
 
             // There is one row per journal entry. The first entry with reconcile number "1" locks
@@ -409,7 +381,7 @@ namespace Galmelio.Transact.Payments.Managers
 
             List<Parameter> param = select.GetParameters(SqlDialect.Default());
             DataTable dt = await GetDataTableAsync(srequest, select, param);
-            Unibase.Data.IDbContext _dbContext = DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+            Unibase.Platform.Data.IDbContext _dbContext = DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
 
             if (dt.Rows.Count > 0)
             {

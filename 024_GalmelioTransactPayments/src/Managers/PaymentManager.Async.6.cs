@@ -4,40 +4,27 @@ using System.Data;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
-using Retaildb;
 using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Accounting.Requests;
 using Galmelio.Transact.Invoices.Managers;
-using Unibase.Core.Application.Enums;
-using Unibase.Core.Application.Infos;
-using Unibase.Core.Application.Expressions;
-using Galmelio.Transact.Administration.Managers;
 using Unibase.Data;
-using Unibase.Data.Protocols;
 using Unibase.Data.Expressions;
 using Galmelio.Transact.Payments.Infos;
 using Galmelio.Transact.Payments.Managers;
 using Galmelio.Transact.Payments.Requests;
 using Unibase.Dependency;
-using Unibase.Core.Account.Enums;
-using Unibase.Core.Account.Infos;
 using Galmelio.CRM.Contacts.Enums;
-using Unibase.Core.Account.Managers;
-using Unibase.Core.Account.Requests;
-using Unibase.DataSource.Enums;
 using Unibase.Data.Enums;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.CRM.Contacts.Requests;
-using Unibase.Helpers.JsonHelper;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Invoices.Requests;
 using Payment = Galmelio.Transact.Payments.Requests.Payment;
 using JournalAlloc = Galmelio.Transact.Accounting.Requests.JournalAlloc;
-using Unibase.Core.Application.Managers;
 using Unibase.Platform.Analytics.Managers;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Data;
@@ -269,7 +256,7 @@ namespace Galmelio.Transact.Payments.Managers
 
                 var invoiceid = Convert.ToInt64(invdt.Rows[0]["invoiceid"].ToString());
 
-                var Paymentreq = new Payment
+                var Paymentreq = new Galmelio.Transact.Accounting.Requests.PaymentEntryRequest
                 {
                     PaymentTypeId = 1,
                     InvoiceIds = invoiceIds,
@@ -285,7 +272,7 @@ namespace Galmelio.Transact.Payments.Managers
                 };
 
                 var updateStage= new ActionResponse();
-                var PaymentInoicedata = await SavePaymentByListInvoicesDataAsync(arequest, Paymentreq);
+                var PaymentInoicedata = await SavePaymentAsync(arequest, Paymentreq);
 
                 if (PaymentInoicedata.Status == ResponseStatus.Error)
                 {
@@ -400,8 +387,8 @@ namespace Galmelio.Transact.Payments.Managers
                     JournalAllocId = 0,
                     Credit = invoiceAmt - discountamount,
                     RefAllocId = adjAlloc.JournalAllocId,
-                    AllocType = JournalAllocType.Against,
-                    AllocTypeId = (int)JournalAllocType.Against,
+                    AllocType = JournalAllocType.Adjust,
+                    AllocTypeId = (int)JournalAllocType.Adjust,
                     Discount = discountamount,
                     TDSAmount = 0
                 });

@@ -6,11 +6,9 @@ using System.Threading.Tasks;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Platform.Tenants.Infos;
 using Unibase.Platform;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Entities;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Core;
 using Unibase.Dependency;
@@ -27,7 +25,6 @@ using Setting = Unibase.Platform.Common.Infos.Setting;
 namespace Galmelio.Transact.Payments.Managers
 {
     using Galmelio.Transact.Payments.Enums;
-    using Galmelio.Transact.Payments.Filters;
     using Galmelio.Transact.Payments.Infos;
 
     internal partial class PaymentManager : BaseManager, IPaymentManager
@@ -73,28 +70,28 @@ namespace Galmelio.Transact.Payments.Managers
             // The first journal line tagged as the discount account with a non-zero ledger wins;
             // lines with LedgerId 0 are treated as unset, and when none match the payment's
             // discount fields stay as loaded.
-            JournalEntry discAccInfo = jEInfo.Result.Find(x => x.PaymentSettingTypeId == (int)PaymentSettingType.DiscountAccount && x.LedgerId != 0);
+            JournalEntry discAccInfo = jEInfo.Result.Find(x => x.PaymentSettingTypeId == (int)PaymentSettingType.Discount && x.LedgerId != 0);
             if (discAccInfo != null)
             {
                 info.Result.DiscountAccountId = discAccInfo.LedgerId;
                 info.Result.DiscountAccountName = discAccInfo.LedgerName;
             }
 
-            JournalEntry penalityAccInfo = jEInfo.Result.Find(x => x.PaymentSettingTypeId == (int)PaymentSettingType.PenalityAccount && x.LedgerId != 0);
+            JournalEntry penalityAccInfo = jEInfo.Result.Find(x => x.PaymentSettingTypeId == (int)PaymentSettingType.Penalty && x.LedgerId != 0);
             if (penalityAccInfo != null)
             {
                 info.Result.PenalityAccountId = penalityAccInfo.LedgerId;
                 info.Result.PenalityAccountName = penalityAccInfo.LedgerName;
             }
 
-            JournalEntry TdsAccInfo = jEInfo.Result.Find(x => x.PaymentSettingTypeId == (int)PaymentSettingType.TDSAccount && x.LedgerId != 0);
+            JournalEntry TdsAccInfo = jEInfo.Result.Find(x => x.PaymentSettingTypeId == (int)PaymentSettingType.TDS && x.LedgerId != 0);
             if (TdsAccInfo != null)
             {
                 info.Result.TDSAccountId = TdsAccInfo.LedgerId;
                 info.Result.TDSAccountName = TdsAccInfo.LedgerName;
             }
 
-            JournalEntry ForeignExchangeAccInfo = jEInfo.Result.Find(x => x.PaymentSettingTypeId == (int)PaymentSettingType.ForeignExchangeAccount && x.LedgerId != 0);
+            JournalEntry ForeignExchangeAccInfo = jEInfo.Result.Find(x => x.PaymentSettingTypeId == (int)PaymentSettingType.ForeignExchange && x.LedgerId != 0);
             if (ForeignExchangeAccInfo != null)
             {
                 info.Result.ForeignExchangeAccountId = ForeignExchangeAccInfo.LedgerId;
@@ -111,11 +108,11 @@ namespace Galmelio.Transact.Payments.Managers
                 // Only adjustment allocations against an opposite-side reference count: for a
                 // receipt, a credit line that settled a due with a debit reference; for a payment,
                 // the reverse. Other alloc types and lines where either side is zero add nothing.
-                if (info.Result.PaymentTypeId == (int)PaymentType.Receipt && jAlloc.AllocTypeId == (int)AllocType.Adjustment && jAlloc.Credit > 0 && jAlloc.RefDebit > 0)
+                if (info.Result.PaymentTypeId == (int)PaymentType.Receipt && jAlloc.AllocTypeId == (int)JournalAllocType.Adjust && jAlloc.Credit > 0 && jAlloc.RefDebit > 0)
                 {
                     totDueAdjustedAmount += jAlloc.Credit;
                 }
-                else if (info.Result.PaymentTypeId == (int)PaymentType.Payment && jAlloc.AllocTypeId == (int)AllocType.Adjustment && jAlloc.Debit > 0 && jAlloc.RefCredit > 0)
+                else if (info.Result.PaymentTypeId == (int)PaymentType.Payment && jAlloc.AllocTypeId == (int)JournalAllocType.Adjust && jAlloc.Debit > 0 && jAlloc.RefCredit > 0)
                 {
                     totDueAdjustedAmount += jAlloc.Debit;
                 }
@@ -136,7 +133,7 @@ namespace Galmelio.Transact.Payments.Managers
             try
             {
                 Exp exp = request.Filter();
-                exp &= Exp.Eq(nameof(JournalEntry.Property.PaymentId), paymentid);
+                exp &= Exp.Eq(nameof(JournalEntry.Property.JournalId), paymentid);
                 request.Filter(exp);
 
                 SelectResponse<List<JournalEntry>> info = await GetListAsync<JournalEntry>(request);

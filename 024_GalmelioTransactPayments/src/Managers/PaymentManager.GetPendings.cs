@@ -3,46 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Unibase.Platform.Dependency;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Querying;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Data;
-using Unibase.Platform.Responses;
-using Unibase.Platform.Utility;
-using Unibase.Platform.Exceptions;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
-using Unibase.Data.Expressions.Bindings;
 using Unibase.Dependency;
-using Unibase.Helpers.JsonHelper;
 
-using Galmelio.Transact.Receipts.Infos;
-using Galmelio.Transact.Receipts.Infos.Extended;
-using Galmelio.Transact.Receipts.Managers;
 using Galmelio.Transact.Payments.Infos;
-using Galmelio.Transact.Payments.ResultModels;
-using Galmelio.Transact.Payments.Helpers;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Managers;
-using Galmelio.Transact.Adjustments.Infos;
-using Galmelio.Transact.Adjustments.Managers;
-using Galmelio.Transact.CustomFields.Helpers;
-using Galmelio.ChartOfAccounts.Ledgers.Infos;
-using Galmelio.ChartOfAccounts.Ledgers.Managers;
-using Unibase.Core.Utilities;
-using Galmelio.ChartOfAccounts.TaxRates.Infos;
-using Galmelio.ChartOfAccounts.TaxRates.Managers;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.CRM.Contacts.Infos;
-using Galmelio.OCMS.Compliances.Managers;
-using Galmelio.ChartOfAccounts.JournalNumberings.Managers;
-using Galmelio.FMS.FinancialYears.Managers;
-using Unibase.Platform.Logging;
-using Unibase.Platform.Data.Infos;
-using Unibase.Platform.Objects.Enums;
-using Galmelio.ChartOfAccounts.MasterCatalogs.Infos;
-using Galmelio.ChartOfAccounts.MasterCatalogs.Managers;
 
 
 

@@ -28,5 +28,8 @@ namespace Galmelio.Transact.Accounting.Enums
         Reconciled = 4,
         Approved = Active,
         Available = Reconciled,
+        Cleared = Reconciled,
+        Posted = Active,
+        InProgress = 5,
     }
 }

@@ -12,7 +12,10 @@ namespace Galmelio.Transact.Invoices.Enums
         Confirmed = 3,
         PartialPaid = 4,
         Paid = 5,
-        Void = 6
+        Void = 6,
+        Returned = 7,
+        Unpaid = Confirmed,
+        Cancelled = Void
 
     }
 }

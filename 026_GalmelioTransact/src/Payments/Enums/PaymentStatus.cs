@@ -12,6 +12,10 @@ namespace Galmelio.Transact.Payments.Enums
         Confirmed,
         Rejected,
         Hold,
-        Void
+        Void,
+        Created = Draft,
+        Realized = Confirmed,
+        Cleared = Confirmed,
+        Cancelled = Void
     }
 }

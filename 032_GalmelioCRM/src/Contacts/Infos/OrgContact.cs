@@ -156,7 +156,9 @@ namespace Galmelio.CRM.Contacts.Infos
             OrgId,
             SAPCIN,
             IsVerified,
-            ContactNumberId
+            ContactNumberId,
+            ContactId,
+            ReferenceContactId
 
 
         }

@@ -11,6 +11,7 @@ namespace Unibase.Platform.Apps.Managers
     {
         Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long stageId);
         Task<SelectResponse<Stage>> GetFirstStageAsync(SelectRequest request, long installedAppId, int refStatusId);
+        Task<SelectResponse<Stage>> GetFirstStageAsync(SelectRequest request, long installedAppId, Enums.AppVersionTypes versionType);
         Task<SelectResponse<List<Stage>>> GetStagesAsync(SelectRequest request, long installedAppId, bool activeOnly = false);
         Task<SelectResponse<System.Collections.Generic.List<Stage>>> GetStagesByRefStatusIdAsync(SelectRequest request, long installedAppId, int refStatusId);
         Task<SelectResponse<Stage>> GetStageByStageStatusAsync(SelectRequest request, long installedAppId, string stageStatusName);

@@ -18,6 +18,14 @@ namespace Unibase.Platform.Apps.Managers
             return GetSingleAsync<Stage>(srequest);
         }
 
+        /// <summary>The app's first stage (by index) of its flow; the stand-in keeps one flow an app, whatever the version type.</summary>
+        public Task<SelectResponse<Stage>> GetFirstStageAsync(SelectRequest request, long installedAppId, Enums.AppVersionTypes versionType)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId));
+            return GetSingleAsync<Stage>(srequest);
+        }
+
         /// <summary>The app's first stage (by index) of the given kind.</summary>
         public Task<SelectResponse<Stage>> GetFirstStageAsync(SelectRequest request, long installedAppId, int refStatusId)
         {

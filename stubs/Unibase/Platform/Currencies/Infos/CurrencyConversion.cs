@@ -17,6 +17,7 @@ namespace Unibase.Platform.Currencies.Infos
         public DateTime EffectiveDate { get; set; }
         public decimal ConversionRate { get; set; }
         public string OperatorType { get; set; }
+        public string ToCurrencyName { get; set; }
 
         public new enum Property { CurrencyConversionId, FromCurrencyId, ToCurrencyId, FromCurrencyValue, ToCurrencyValue, ExchangeValue, EffectiveDate }
 

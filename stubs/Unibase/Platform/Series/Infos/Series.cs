@@ -15,7 +15,7 @@ namespace Unibase.Platform.Series.Infos
         /// <summary>The code the series would give next (filled by GetTempNextNumberAsync).</summary>
         public string SeriesCode { get; set; }
 
-        public new enum Property { SeriesId, SeriesName, AppKeyId, InstalledAppId, IsDefault, LastUpdatedDate, SeriesKeyId }
+        public new enum Property { SeriesId, SeriesName, AppKeyId, InstalledAppId, IsDefault, LastUpdatedDate, SeriesKeyId, IsActive }
 
         public string __TableName => "unibase_series";
 

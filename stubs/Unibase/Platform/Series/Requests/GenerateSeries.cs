@@ -6,7 +6,7 @@ namespace Unibase.Platform.Series.Requests
     public class GenerateSeries
     {
         public long SeriesId { get; set; }
-        public DateTime TransactionDate { get; set; }
+        public DateTime? TransactionDate { get; set; }
         public string TableName { get; set; }
         public string SeriesColumnName { get; set; }
     }
