@@ -173,3 +173,35 @@ ALTER TABLE unibase_currency ADD COLUMN IF NOT EXISTS shortcode varchar(20);
 ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS currencyid bigint;
 ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS gstno varchar(20);
 ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS contactid bigint;
+-- 017 ContactManager: self-declarations, customer types and sub types, GPS users, sign-in sessions, one-time codes, SAP codes, tenants, managers
+CREATE TABLE IF NOT EXISTS galmeliocrm_selfdeclaration (
+    selfdeclarationid bigserial PRIMARY KEY, pcideclared boolean DEFAULT false, userid bigint, monthofdeclaration varchar(20), declarationdate timestamp,
+    partitionid bigint, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_customertypes (
+    customertypeid bigserial PRIMARY KEY, customertypename varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_customersubtypes (
+    customersubtypeid bigserial PRIMARY KEY, customertypeid bigint, customersubtypename varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliogpstrack_gpsusers (
+    gpsuserid bigserial PRIMARY KEY, userid bigint, gpsstatusid int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE unibasecmn_userlogins ADD COLUMN IF NOT EXISTS sessionid varchar(100);
+ALTER TABLE galmeliocrm_contactnumbers ADD COLUMN IF NOT EXISTS otp varchar(10);
+ALTER TABLE galmeliocrm_contactnumbers ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
+ALTER TABLE galmeliocrm_contactnumbers ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
+ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS sapcin varchar(50);
+CREATE TABLE IF NOT EXISTS unibase_tenants (tenantid bigserial PRIMARY KEY, tenantname varchar(200), asseturl varchar(500), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_managers (
+    managerid bigserial PRIMARY KEY, lobid bigint, contactaddressid bigint, defaultcontactpointid bigint, employeeid bigint, installedappid bigint,
+    latid varchar(50), lngid varchar(50), ownerid bigint, remoteid varchar(100), sourceid bigint, ipaddress varchar(50), deviceid varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- 017 LeadManager: the lead's check list over the check list of its app's workflow
+CREATE TABLE IF NOT EXISTS unibase_workflows (
+    workflowid bigserial PRIMARY KEY, appinstalledappid bigint, workflowname varchar(200), tenantid bigint, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_workflowchecklists (
+    workflowchecklistid bigserial PRIMARY KEY, workflowid bigint, checklistname varchar(500), tenantid bigint, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_leadchecklists (
+    leadchecklistid bigserial PRIMARY KEY, leadid bigint, workflowchecklistid bigint, checkliststatus boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Leads.Managers;
+using Unibase.Data;
 using Unibase.Data.Expressions;
+using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 
@@ -10,7 +13,7 @@ namespace Galmelio.CRM.Contacts.Managers
 {
     /// <summary>
     /// The lead reads of ILeadManager: one lead by id, code, version guid, email, or email or phone,
-    /// each narrowing the caller's filter.
+    /// each narrowing the caller's filter; and the lead's check list (the items of its app's workflow).
     /// </summary>
     public partial class LeadManager
     {
@@ -54,13 +57,37 @@ namespace Galmelio.CRM.Contacts.Managers
             return await GetSingleAsync<Lead>(srequest);
         }
 
+        /// <summary>Sets the status of the lead's check list row.</summary>
         public Task<ActionResponse> UpdateLeadCheckListStatusAsync(ActionRequest request, long leadchecklistid, long leadid, bool checkliststatus) =>
-            throw new NotImplementedException("LeadManager.UpdateLeadCheckListStatusAsync");
+            _repository.ExecuteAsync(request, new Update("galmeliocrm_leadchecklists").Value("checkliststatus", checkliststatus)
+                .Value("lastupdatedby", request.Identity.UserId).Value("lastupdateddate", DateTime.Now)
+                .Where(Exp.Eq("leadchecklistid", leadchecklistid) & Exp.Eq("leadid", leadid)));
 
-        public Task<SelectResponse> GetLeadCheckListAsync(SelectRequest request, long leadid) =>
-            throw new NotImplementedException("LeadManager.GetLeadCheckListAsync");
+        /// <summary>The check list of the workflow of the lead's app, each item with the lead's row and status
+        /// (rows in Result; an item the lead has not touched has leadchecklistid 0 and status false).</summary>
+        public async Task<SelectResponse> GetLeadCheckListAsync(SelectRequest request, long leadid)
+        {
+            var select = new Select("unibase_workflowchecklists w")
+                .Columns("w.workflowchecklistid", "w.checklistname", "coalesce(l.leadchecklistid, 0) AS leadchecklistid",
+                    "coalesce(l.checkliststatus, false) AS checkliststatus", "ld.leadid")
+                .InnerJoin("unibase_workflows wf", Exp.EqColumns("wf.workflowid", "w.workflowid"))
+                .InnerJoin("galmeliocrm_leads ld", Exp.EqColumns("ld.installedappid", "wf.appinstalledappid"))
+                .LeftOuterJoin("galmeliocrm_leadchecklists l", Exp.EqColumns("l.workflowchecklistid", "w.workflowchecklistid") & Exp.EqColumns("l.leadid", "ld.leadid"))
+                .Where(Exp.Eq("ld.leadid", leadid) & Exp.Eq("w.statusid", 1))
+                .OrderBy("w.workflowchecklistid");
+            var rows = (await GetDataTableAsync(request, select)).ToJson();
+            return new SelectResponse { Result = rows, TotalRecords = rows.Count };
+        }
 
-        public Task<ActionResponse> UpdateCheckListAsync(ActionRequest request, long workflowchecklistid, long leadid, bool checkliststatus) =>
-            throw new NotImplementedException("LeadManager.UpdateCheckListAsync");
+        /// <summary>Sets the lead's status of the workflow check list item, adding the lead's row the first time.</summary>
+        public async Task<ActionResponse> UpdateCheckListAsync(ActionRequest request, long workflowchecklistid, long leadid, bool checkliststatus)
+        {
+            var existing = await GetDataTableAsync(request, new Select("galmeliocrm_leadchecklists").Columns("leadchecklistid")
+                .Where(Exp.Eq("workflowchecklistid", workflowchecklistid) & Exp.Eq("leadid", leadid)));
+            if (existing.Rows.Count > 0)
+                return await UpdateLeadCheckListStatusAsync(request, Convert.ToInt64(existing.Rows[0]["leadchecklistid"]), leadid, checkliststatus);
+            var values = new Dictionary<string, object> { ["workflowchecklistid"] = workflowchecklistid, ["leadid"] = leadid, ["checkliststatus"] = checkliststatus };
+            return await _repository.SaveAsync(request, new EntityOptions { TableName = "galmeliocrm_leadchecklists", PkColumn = "leadchecklistid", IsNewEntity = true, IsIdentity = true }, values);
+        }
     }
 }
