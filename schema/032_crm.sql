@@ -205,3 +205,14 @@ CREATE TABLE IF NOT EXISTS unibase_workflowchecklists (
 CREATE TABLE IF NOT EXISTS galmeliocrm_leadchecklists (
     leadchecklistid bigserial PRIMARY KEY, leadid bigint, workflowchecklistid bigint, checkliststatus boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- the columns the organization Info reads (017 ContactManager organization reads)
+ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS refguid varchar(50);
+ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS reforgid bigint;
+ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS accountmanagerid bigint;
+ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS latid varchar(50);
+ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS lngid varchar(50);
+ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS sourceid bigint;
+ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS ownerid bigint;
+ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS stageupdateddate timestamp;
+ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS reasonid bigint;
+ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS isbranch boolean DEFAULT false;
