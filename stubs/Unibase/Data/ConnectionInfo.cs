@@ -6,5 +6,10 @@ namespace Unibase.Data
     {
         public string ConnectionString { get; set; }
         public DbSession Session { get; set; }
+
+        /// <summary>Where a caller takes a DbConnection: the open connection of the request's transaction,
+        /// else a new (closed) one on the connection string.</summary>
+        public static implicit operator System.Data.Common.DbConnection(ConnectionInfo info) =>
+            (System.Data.Common.DbConnection)info?.Session?.Connection ?? new Npgsql.NpgsqlConnection(info?.ConnectionString ?? Db.ConnectionString);
     }
 }

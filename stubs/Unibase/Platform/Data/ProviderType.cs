@@ -1,10 +1,12 @@
 namespace Unibase.Platform.Data
 {
     /// <summary>Stand-in (Unibase platform): whether a form action provider runs before (Pre) or
-    /// after (Post) the save.</summary>
+    /// after (Post) the save, or as a step of a workflow.</summary>
     public enum ProviderType
     {
         Pre = 1,
-        Post = 2
+        Post = 2,
+        /// <summary>Run as a step of a workflow (a stage change).</summary>
+        Workflow = 3
     }
 }

@@ -9,28 +9,17 @@ using System.Web;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
-using Unibase.Platform.ActionForms.Managers;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Forms.Bindings;
+using Unibase.Platform.Keys;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Forms.Providers;
 using Galmelio.CRM.Visitors.Managers;
 using Galmelio.CRM.Visitors.Infos;
 using Unibase.Platform.Common.Infos;
-using Unibase.Platform.Common.Enums;
 using Unibase.Platform.Common.Managers;
-using Unibase.Platform.Customers.Managers;
-using Unibase.Platform.Customers.Infos;
 using Unibase.Core.Helpers;
-using Unibase.Platform.Roles.Managers;
-using Unibase.Platform.Roles.Infos;
-using Unibase.Platform.Functions.Managers;
-using Unibase.Platform.Functions.Infos;
-using Unibase.Platform.Apps.Helpers;
-using Unibase.Platform.Businessrules.Objects.InternalActions;
-using Unibase.Platform.Businessrules.Enums.InternalActions;
 using Unibase.Platform.Series.Managers;
 using Unibase.Data;
 
@@ -41,8 +30,22 @@ namespace Galmelio.CRM.Visitors.ActionProviders
     /// creates a user and a matching contact, and makes sure a check-out row exists for the
     /// visitor's code.
     /// </summary>
-    public class VisitorStageChangeAndUpDateContacts : BaseFormActionProvider, IFormActionProvider
+    public partial class VisitorStageChangeAndUpDateContacts : BaseFormActionProvider, IFormActionProvider
     {
+        // The provider's name, key and action type, as the older VisitorStageChangeAndUpDateContacts.cs gives
+        // them (that file stays out: its ExecuteAsync is another version, over a facade nothing defines).
+        public string ControllerClass { get { return typeof(VisitorStageChangeAndUpDateContacts).ToString(); } }
+
+        public string FormActionName { get { return "VisitorStageChangeAndUpDateContacts"; } }
+
+        public string Description { get { return "Visitor Stage Change And UpDate Contacts"; } }
+
+        public UniqueKey UniqueId { get { return Actions.VisitorStageChangeAndUpDateContacts; } }
+
+        public int ActionType { get { return (int)ProviderType.Workflow; } }
+
+        public List<UniqueKey> AppliedApps { get { return new List<UniqueKey>() { Actions.VisitorStageChangeAndUpDateContacts }; } }
+
 
 
 
@@ -51,15 +54,15 @@ namespace Galmelio.CRM.Visitors.ActionProviders
         /// when this call started it, so an outer caller's transaction is left for that caller to
         /// settle.
         /// </summary>
-        public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, dynamic providerObject, ActionRequest state)
+        public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {
             // Each error return below rolls back before returning. A success return lets the scope
             // end with whatever the platform does on dispose.
             using (RequestTransaction scope = await request.BeginTransactionAsync())
             {
-                string pkColumn = providerObject.IdValue;
+                string pkColumn = providerObject.IdValue?.ToString();
                 SelectRequest selectRequest = SelectRequest.FromRequest(request);
-                DocumentRequest docRequest = providerObject.RequestObject;
+                DocumentRequest docRequest = new DocumentRequest(providerObject);
                 long defaultPKValue = providerObject.DefaultPKValue;
                 IStageManager _IStageManager = DependencyConfig.Resolve<IStageManager>();
                 IVisitorManager _IVisitorManager = DependencyConfig.Resolve<IVisitorManager>();
