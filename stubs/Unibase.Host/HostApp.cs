@@ -235,7 +235,14 @@ namespace Unibase.Host
                 DocParametersList = Get("docParametersList") is JArray docs ? DocParameters(docs) : new List<DocParameter>()
             };
             var provider = (IFormActionProvider)Activator.CreateInstance(type, true);
-            await Write(ctx, await provider.ExecuteAsync(new ActionRequest { Identity = Identity(ctx) }, obj));
+            // The provider runs inside the form save's transaction: kept when it succeeds, else undone.
+            var request = new ActionRequest { Identity = Identity(ctx) };
+            using (var save = await request.BeginTransactionAsync())
+            {
+                var result = await provider.ExecuteAsync(request, obj);
+                if (result.Status == ResponseStatus.Success && request.Session.InTransaction) await request.CommitTransactionAsync();
+                await Write(ctx, result);
+            }
         }
 
         /// <summary>Any other provider (template, print, scan, integration, ...), by class name or UniqueKey:

@@ -285,5 +285,27 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(ResponseStatus.Success, changed.Status);
             Assert.Equal(own, Convert.ToInt64(await HostFixture.SqlAsync("select defaultemailid from galmeliocrm_contacts where contactid = @c", ("c", contact))));
         }
+        [Fact]
+        public async Task VisitorAgreementMakesTheVisitorAContactInThePreInviteStageWithACheckOutRow()
+        {
+            var name = "Guest " + Guid.NewGuid();
+            var code = await NewVisitorAsync(1, name);
+            var app = NewPerson();
+            var visitor = await Id("update galmeliocrm_visitors set installedappid = @a where code = @c returning visitorid", ("a", app), ("c", code));
+            var preInvite = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Pre-Invite') returning stagestatusid) " +
+                "insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, tenantid) select @a, 'Invited', 1, stagestatusid, 1 from ss returning stageid", ("a", app));
+
+            await _host.PostAsync("/form/" + Galmelio.CRM.Actions.VisitorStageChangeAndUpDateContacts, new
+            {
+                defaultPKValue = visitor,
+                requestObject = new { },
+                docParametersList = new[] { new { DocType = "galmeliocrm_visitors", Parameters = new { typeofvisitor = 0, code, visitorid = visitor, seriesid = 0, installedappid = app } } }
+            }, user: NewPerson());
+
+            var contact = await Id("select contactid from galmeliocrm_visitors where visitorid = @v and agreement and stageid = @s", ("v", visitor), ("s", preInvite));
+            Assert.Equal(name, await HostFixture.SqlAsync("select contactname from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            Assert.Equal(name, await HostFixture.SqlAsync("select username from unibasecmn_users where userid = @c", ("c", contact)));
+            Assert.Equal(visitor, await Id("select visitorid from galmeliocrm_visitorcheckout where uniqueid = @c", ("c", code)));
+        }
     }
 }
