@@ -216,12 +216,12 @@ ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS ownerid bigint;
 ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS stageupdateddate timestamp;
 ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS reasonid bigint;
 ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS isbranch boolean DEFAULT false;
--- 019 VisitorStageChangeAndUpDateContacts: the visitor's contact, its check-out row, and the user it makes (the key the database gives)
+-- 019 VisitorStageChangeAndUpDateContacts: the visitor's contact, its check-out row, and the user it makes
 ALTER TABLE galmeliocrm_visitors ADD COLUMN IF NOT EXISTS contactid bigint;
 CREATE TABLE IF NOT EXISTS galmeliocrm_visitorcheckout (
     visitorcheckoutid bigserial PRIMARY KEY, visitorid bigint, checkindate timestamp, checkoutdate timestamp, comments text, rating int, uniqueid varchar(50),
     installedappid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 ALTER TABLE unibasecmn_users ADD COLUMN IF NOT EXISTS installedappid bigint;
-CREATE SEQUENCE IF NOT EXISTS unibasecmn_users_userid_seq;
-ALTER TABLE unibasecmn_users ALTER COLUMN userid SET DEFAULT nextval('unibasecmn_users_userid_seq');
+-- a user's id is its contact's id: a new user draws it from the contacts' sequence
+ALTER TABLE unibasecmn_users ALTER COLUMN userid SET DEFAULT nextval('galmeliocrm_contacts_contactid_seq');
