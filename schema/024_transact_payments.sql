@@ -8,3 +8,18 @@ CREATE TABLE IF NOT EXISTS unibase_reports (
     query text,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1
 );
+-- payment modes as refreshpaymentmodes writes them
+ALTER TABLE galmeliotransact_paymentmodes ADD COLUMN IF NOT EXISTS uniquekey varchar(300);
+ALTER TABLE galmeliotransact_paymentmodes ADD COLUMN IF NOT EXISTS paymentjournaltypeid int;
+ALTER TABLE galmeliotransact_paymentmodes ADD COLUMN IF NOT EXISTS receiptjournaltypeid int;
+ALTER TABLE galmeliotransact_paymentmodes ADD COLUMN IF NOT EXISTS issystemgenerated boolean DEFAULT false;
+ALTER TABLE galmeliotransact_paymentmodes ADD COLUMN IF NOT EXISTS installedappid bigint;
+ALTER TABLE galmeliotransact_paymentmodes ADD COLUMN IF NOT EXISTS createdby bigint;
+ALTER TABLE galmeliotransact_paymentmodes ADD COLUMN IF NOT EXISTS createddate timestamp;
+ALTER TABLE galmeliotransact_paymentmodes ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
+ALTER TABLE galmeliotransact_paymentmodes ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
+ALTER TABLE galmeliotransact_paymentmodes ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+-- the series of a journal type (payment mode) in a branch (PaymentSeriesSetting)
+CREATE TABLE IF NOT EXISTS galmeliotransact_paymentseries (
+    paymentseriesid bigserial PRIMARY KEY, seriesid bigint, ledgerid bigint, journaltypeid int, paymentmodeid int, branchid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

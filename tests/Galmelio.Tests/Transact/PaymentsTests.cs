@@ -32,6 +32,17 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task RefreshPaymentModes_writes_the_ten_modes_with_their_journal_types()
+        {
+            await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
+
+            Assert.Equal(10L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_paymentmodes where paymentmodeid between 1 and 10 and issystemgenerated")));
+            long receipts = Convert.ToInt64(await HostFixture.SqlAsync("select receiptjournaltypeid from galmeliotransact_paymentmodes where paymentmodeid = 1"));
+            Assert.EndsWith("CashReceipt", (string)await HostFixture.SqlAsync("select systemname from galmeliotransact_journaltypes where journaltypeid = @j", ("j", receipts)));
+            Assert.Equal("Cheque", (string)await HostFixture.SqlAsync("select paymentmodename from galmeliotransact_paymentmodes where paymentmodeid = 2"));
+        }
+
+        [Fact]
         public async Task Checksum_gives_the_sha256_of_the_text_in_hex()
         {
             var read = await _host.PostAsync("/select/galmelio/transact/payments/checksum?checksum=abc");
