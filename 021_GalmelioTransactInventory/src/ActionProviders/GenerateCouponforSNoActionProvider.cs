@@ -24,8 +24,6 @@ using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
 using Unibase.Platform.Reminders.Managers;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Helpers.JsonHelper;
-using Unibase.Platform.Series.Enums;
 using System.Web;
 
 
@@ -257,7 +255,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                             // This filter is added to the shared select request, so it stays in
                             // force for the later lookups in this loop and for the following
                             // items.
-                            srequest.Filter(Exp.Eq(Stock.Property.Status.ToString(), 7));
+                            srequest.Filter(Exp.Eq(Stock.Property.StockStatusId.ToString(), 7));
                             var SerialNoList = await _dcManager.GetStockbyDCitemAsync(srequest, item.DcItemId);
                             // Only stock rows of type 1 get coupons.
                             var SerialNos = SerialNoList.Result.Where(x => x.StockTypeId == 1).ToList();
