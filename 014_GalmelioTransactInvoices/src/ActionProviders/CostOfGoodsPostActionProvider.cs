@@ -13,10 +13,9 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Reminders.Enums;
 using Unibase.Platform.Reminders.Managers;
-using Unibase.Platform.Reminders.Requests;
 
+using InvoiceItem = Galmelio.Transact.Invoices.Infos.InvoiceItem;
 namespace Galmelio.Transact.Invoices.ActionProviders
 {
     /// <summary>
