@@ -14,6 +14,7 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 
 namespace Galmelio.Support.Providers.ActionProviders

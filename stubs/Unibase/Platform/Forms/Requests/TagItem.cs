@@ -9,6 +9,8 @@ namespace Unibase.Platform.Forms.Requests
         public long TagItemId { get; set; }
         public long TagId { get; set; }
         public string TagNames { get; set; }
+        /// <summary>The tag's name, as the callers that read one item's tag name it.</summary>
+        public string TagName => TagNames;
         public long RefId { get; set; }
         public List<TagItem> TagItems { get; set; }
     }
