@@ -100,8 +100,13 @@ namespace Unibase.Host
 
         private static string Key(params string[] parts) => string.Join("/", parts).ToLowerInvariant();
 
-        private static string UniqueId(Type t) =>
-            t.GetProperty("UniqueId")?.GetValue(Activator.CreateInstance(t, true))?.ToString() ?? t.FullName;
+        /// <summary>The provider's UniqueKey; a provider whose construction needs what is not registered
+        /// yet is known by its class name.</summary>
+        private static string UniqueId(Type t)
+        {
+            try { return t.GetProperty("UniqueId")?.GetValue(Activator.CreateInstance(t, true))?.ToString() ?? t.FullName; }
+            catch (Exception) { return t.FullName; }
+        }
 
         public static WebApplication Build(string[] args)
         {
