@@ -43,6 +43,19 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task PaymentModeAutocomplete_offers_the_modes_matching_the_term_but_never_the_combined_mode()
+        {
+            await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
+
+            var cash = await _host.PostAsync("/select/galmelio/transact/payments/paymentmodeautcomplete?term=cas&authtoken=");
+            Assert.Contains("Cash", cash["Result"].ToString());
+            Assert.DoesNotContain("Cheque", cash["Result"].ToString());
+
+            var multiple = await _host.PostAsync("/select/galmelio/transact/payments/paymentmodeautcomplete?term=Multiple&authtoken=");
+            Assert.Empty((JArray)multiple["Result"]);
+        }
+
+        [Fact]
         public async Task Checksum_gives_the_sha256_of_the_text_in_hex()
         {
             var read = await _host.PostAsync("/select/galmelio/transact/payments/checksum?checksum=abc");
