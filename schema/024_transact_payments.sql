@@ -23,3 +23,13 @@ ALTER TABLE galmeliotransact_paymentmodes ADD COLUMN IF NOT EXISTS versionguid v
 CREATE TABLE IF NOT EXISTS galmeliotransact_paymentseries (
     paymentseriesid bigserial PRIMARY KEY, seriesid bigint, ledgerid bigint, journaltypeid int, paymentmodeid int, branchid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- a payment: the receipt/payment side of its journal (paymentid is the journal's id)
+CREATE TABLE IF NOT EXISTS galmeliotransact_payments (
+    paymentid bigint PRIMARY KEY, contactid bigint, orgcontactid bigint, organizationid bigint, paymenttypeid int, installedappid bigint,
+    paymentmodeid bigint, notes text, paymentstatusid bigint, advanceamount numeric(18,4), paymentamount numeric(18,4) DEFAULT 0, lobid bigint,
+    consumedamount numeric(18,4), decideddate timestamp, decidedby bigint, todepositdate timestamp, depositeddate timestamp,
+    discountaccountid bigint, discountamount numeric(18,4), savedcardid bigint, contactsavedcardid bigint, paymentaccountid bigint,
+    templateid bigint, seriesid bigint, bouncecharges numeric(18,4) DEFAULT 0, stageid bigint, stageupdateddate timestamp,
+    conversionratedifference numeric(18,6) DEFAULT 0, reasonid bigint, ownerid bigint, latid varchar(50), lngid varchar(50), sourceid bigint,
+    chequeno varchar(100), remoteid varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -56,6 +56,20 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetPaymentByRemoteId_gives_the_payment_rows_of_that_remote_id()
+        {
+            var remote = "pg-" + Guid.NewGuid();
+            long payment = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, remoteid, paymenttypeid, statusid, tenantid) values (@p, 250, @r, 1, 1, 1)", ("p", payment), ("r", remote));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymentbyremoteid?remoteid={remote}");
+
+            var rows = JArray.Parse((string)read["Result"]);
+            Assert.Single(rows);
+            Assert.Equal(payment, (long)rows[0]["paymentid"]);
+        }
+
+        [Fact]
         public async Task Checksum_gives_the_sha256_of_the_text_in_hex()
         {
             var read = await _host.PostAsync("/select/galmelio/transact/payments/checksum?checksum=abc");
