@@ -70,6 +70,29 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetLastFivePayments_gives_the_contacts_five_latest_payments_newest_first()
+        {
+            await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
+            long contact = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Payer', 1, 1) returning contactid"));
+            long spoc = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Spoc', 1, 1) returning contactid"));
+            for (int day = 1; day <= 6; day++)
+            {
+                long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, refdate, journalno, refno, totalamount, statusid, tenantid) values (@d, @d, @n, '0', @a, 1, 1) returning journalid",
+                    ("d", new DateTime(2026, 3, day)), ("n", "RCT-" + day), ("a", 100m * day)));
+                await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymentmodeid, paymentamount, statusid, tenantid) values (@j, @c, @s, 1, @a, 1, 1)",
+                    ("j", journal), ("c", contact), ("s", spoc), ("a", 100m * day));
+            }
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getlastfivepaymentsbycontactid?contactid={contact}");
+
+            var payments = (JArray)read["Result"];
+            Assert.Equal(5, payments.Count);
+            Assert.Equal("RCT-6", (string)payments[0]["PaymentNo"]);
+            Assert.Equal("NA", (string)payments[0]["RefNo"]);
+            Assert.DoesNotContain(payments, p => (string)p["PaymentNo"] == "RCT-1");
+        }
+
+        [Fact]
         public async Task Checksum_gives_the_sha256_of_the_text_in_hex()
         {
             var read = await _host.PostAsync("/select/galmelio/transact/payments/checksum?checksum=abc");
