@@ -33,3 +33,4 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_payments (
     conversionratedifference numeric(18,6) DEFAULT 0, reasonid bigint, ownerid bigint, latid varchar(50), lngid varchar(50), sourceid bigint,
     chequeno varchar(100), remoteid varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE galmeliotransact_payments ADD COLUMN IF NOT EXISTS issystemlock boolean DEFAULT false;

@@ -93,6 +93,18 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task ReconcileEntry_locks_the_payment_once_an_entry_of_its_journal_is_reconciled()
+        {
+            long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, statusid, tenantid) values (now(), 'RCT-R', 10, 1, 1) returning journalid"));
+            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, statusid, tenantid) values (@j, 10, 1, 1)", ("j", journal));
+            await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, reconcileno, statusid, tenantid) values (@j, null, 1, 1), (@j, '1', 1, 1)", ("j", journal));
+
+            await _host.PostAsync($"/action/galmelio/transact/payments/reconcileentry?paymentid={journal}");
+
+            Assert.True((bool)await HostFixture.SqlAsync("select issystemlock from galmeliotransact_payments where paymentid = @j", ("j", journal)));
+        }
+
+        [Fact]
         public async Task Checksum_gives_the_sha256_of_the_text_in_hex()
         {
             var read = await _host.PostAsync("/select/galmelio/transact/payments/checksum?checksum=abc");
