@@ -34,3 +34,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_payments (
     chequeno varchar(100), remoteid varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 ALTER TABLE galmeliotransact_payments ADD COLUMN IF NOT EXISTS issystemlock boolean DEFAULT false;
+-- a payment process awaiting approval (approvedpaymentprocess)
+CREATE TABLE IF NOT EXISTS galmeliotransact_paymentprocess (
+    paymentprocessid bigserial PRIMARY KEY, organizationid bigint, installedappid bigint, stageid bigint, amount numeric(18,4) DEFAULT 0, approvalid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -105,6 +105,22 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task ApprovedPaymentProcess_moves_the_process_to_its_apps_first_stage_and_marks_it_approved()
+        {
+            long app = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@u, 'galmeliotransact_paymentprocess', 1) returning installedappid", ("u", "PaymentProcess " + Guid.NewGuid())));
+            long first = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, tenantid) values (@a, 'Requested', 1, 1, 1) returning stageid", ("a", app)));
+            long second = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, tenantid) values (@a, 'Review', 3, 2, 1) returning stageid", ("a", app)));
+            var guid = Guid.NewGuid().ToString();
+            long process = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_paymentprocess (organizationid, installedappid, stageid, amount, versionguid, statusid, tenantid) values (77, @a, @s, 0, @g, 1, 1) returning paymentprocessid",
+                ("a", app), ("s", second), ("g", guid)));
+
+            await _host.PostAsync($"/action/galmelio/transact/payments/approvedpaymentprocess?id={process}");
+
+            Assert.Equal(first, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", process))));
+            Assert.Equal(77L, Convert.ToInt64(await HostFixture.SqlAsync("select approvalid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", process))));
+        }
+
+        [Fact]
         public async Task Checksum_gives_the_sha256_of_the_text_in_hex()
         {
             var read = await _host.PostAsync("/select/galmelio/transact/payments/checksum?checksum=abc");
