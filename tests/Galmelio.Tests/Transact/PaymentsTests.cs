@@ -121,6 +121,20 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task PaymentBanksAutocomplete_offers_the_active_banks_matching_the_term()
+        {
+            var token = "Bank" + Guid.NewGuid().ToString("N");
+            await HostFixture.SqlAsync("insert into galmeliotransact_banks (bankname, statusid, tenantid) values (@a, 1, 1), (@b, 2, 1)", ("a", token + "Active"), ("b", token + "Closed"));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/paymentbanksautcomplete?term={token}&authtoken=");
+            Assert.Contains(token + "Active", read["Result"].ToString());
+            Assert.DoesNotContain(token + "Closed", read["Result"].ToString());
+
+            var none = await _host.PostAsync($"/select/galmelio/transact/payments/paymentbanksautcomplete?term=No{token}&authtoken=");
+            Assert.Contains("No item found", none["Result"].ToString());
+        }
+
+        [Fact]
         public async Task Checksum_gives_the_sha256_of_the_text_in_hex()
         {
             var read = await _host.PostAsync("/select/galmelio/transact/payments/checksum?checksum=abc");
