@@ -135,6 +135,22 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task VoidPayment_zeroes_the_payment_its_journal_and_entries_and_marks_them_void()
+        {
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Cash', 1) returning ledgerid"));
+            long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Receipts', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
+            long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, journalstatusid, statusid, tenantid) values (now(), @t, 'RCT-V', 40, 2, 1, 1) returning journalid", ("t", type)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, paymentstatusid, statusid, tenantid) values (@j, 40, 4, 1, 1)", ("j", journal));
+            await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, statusid, tenantid) values (@j, @l, 40, 0, 1, 1), (@j, @l, 0, 40, 1, 1)", ("j", journal), ("l", ledger));
+
+            await _host.PostAsync($"/action/galmelio/transact/payments/voidpayment?paymentid={journal}");
+
+            Assert.Equal("7|0.0000", (string)await HostFixture.SqlAsync("select paymentstatusid || '|' || paymentamount from galmeliotransact_payments where paymentid = @j", ("j", journal)));
+            Assert.Equal("3|0.0000", (string)await HostFixture.SqlAsync("select journalstatusid || '|' || totalamount from galmeliotransact_journals where journalid = @j", ("j", journal)));
+            Assert.Equal(0m, Convert.ToDecimal(await HostFixture.SqlAsync("select sum(debit + credit) from galmeliotransact_journalentries where journalid = @j", ("j", journal))));
+        }
+
+        [Fact]
         public async Task Checksum_gives_the_sha256_of_the_text_in_hex()
         {
             var read = await _host.PostAsync("/select/galmelio/transact/payments/checksum?checksum=abc");
