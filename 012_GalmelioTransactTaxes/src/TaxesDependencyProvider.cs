@@ -1,13 +1,13 @@
 namespace Galmelio.Transact.Taxes;
 
-using Ellano.Dependency;
+using Unibase.Dependency;
 
 using Managers;    
 
 internal class TaxesDependencyProvider : IDependencyProvider
 {
 
-    public void BuildContainer(IEllanoContainer container)
+    public void BuildContainer(IUnibaseContainer container)
     {
         // Lets callers resolve ITaxManager and get a TaxManager instance.
         container.RegisterType<ITaxManager, TaxManager>();
