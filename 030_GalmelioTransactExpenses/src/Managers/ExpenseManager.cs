@@ -7,7 +7,7 @@ using Unibase.Platform.Managers;
 
 namespace Galmelio.Transact.Expenses.Managers
 {
-    class ExpenseManager:BaseManager, IExpenseManager
+    partial class ExpenseManager:BaseManager, IExpenseManager
     {
         /// <summary>
         /// Delegates to the contacts component, passing the paging and filter request unchanged.
@@ -17,7 +17,7 @@ namespace Galmelio.Transact.Expenses.Managers
             var response = new Employee();
             // Resolved from the container on every call rather than held as a field.
             var contactManager = DependencyConfig.Resolve<IContactManager>();
-            var result = contactManager.GetEmployee(request, employeeid);
+            var result = contactManager.GetEmployeeAsync(request, employeeid).GetAwaiter().GetResult();
 
             return result;
         }
