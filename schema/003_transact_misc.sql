@@ -35,3 +35,33 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_payoutrequest (
 CREATE OR REPLACE VIEW vw_unibase_stageinfo AS
     SELECT s.stageid, s.installedappid, s.stagename, s.refstatusid, s.stageindex, s.stagestatusid, ss.stagestatusname, s.tenantid
     FROM unibase_stages s LEFT JOIN unibase_stagestatus ss ON ss.stagestatusid = s.stagestatusid;
+-- Expenses (030): the designation limits the expense tier form saves and the manager reads.
+CREATE TABLE IF NOT EXISTS galmelioexpense_designationexplimit (
+    expdesignid bigserial PRIMARY KEY, tireid bigint, designationid bigint, expensecategoryid bigint, explimit numeric(18,4), prooflimit numeric(18,4),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmelioexpense_tires (
+    tireid bigserial PRIMARY KEY, tirename varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Taxes (012): the tax groups, codes and rates the TaxManager reads (its Infos' queries).
+CREATE TABLE IF NOT EXISTS galmeliotransact_taxgroups (
+    taxgroupid bigserial PRIMARY KEY, taxgroupname varchar(200), taxgroupcode varchar(100), notes text, taxtypeid int, displaytext varchar(200), displaypercent varchar(100),
+    reversetaxgroupid bigint, rate numeric(18,4), seriesid bigint, tcsapplicable boolean DEFAULT false, tdsapplicable boolean DEFAULT false, appliedon int,
+    latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_taxagencies (
+    taxagencyid bigserial PRIMARY KEY, taxagencyname varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_taxclassifications (
+    taxclassid bigserial PRIMARY KEY, taxclassname varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_taxcodes (
+    taxcodeid bigserial PRIMARY KEY, taxcodename varchar(200), agencyid bigint, taxclassid bigint, notes text, taxtypeid int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_taxes (
+    taxid bigserial PRIMARY KEY, taxgroupid bigint, taxcodeid bigint, taxstatusid int, validfrom timestamp, validto timestamp, taxratetypeid int, amountpercent numeric(18,4),
+    parentid bigint, rate numeric(18,4), ledgerid bigint, isbranchwiseledger boolean DEFAULT false, displayindex int, taxapplyon int, displaytext varchar(200), displaypercent varchar(100),
+    fromdate timestamp, todate timestamp, tcspannoavail boolean DEFAULT false, latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmelio_branchwiseledgers (
+    branchwiseledgerid bigserial PRIMARY KEY, taxid bigint, branchid bigint, ledgerid bigint, updateguid varchar(50),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

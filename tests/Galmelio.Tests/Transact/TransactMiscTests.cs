@@ -144,5 +144,49 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("payoutrequest submission's stage changed successfully", (string)result["Message"]);
             Assert.Equal(stage, Convert.ToInt64(await Sql("select stageid from galmeliotransact_payoutrequest where payoutrequestid = @id", ("id", request))));
         }
+
+        [Fact]
+        public async Task ExpenseTireSavesADesignationLimitOnceAndUpdatesItAfter()
+        {
+            var designation = NewId();
+            string Tires(int limit) => "[{\"TireId\":1,\"DesignationId\":" + designation + ",\"ExpenseCategoryId\":4,\"ExpLimit\":" + limit + ",\"ProofLimit\":50}]";
+            await _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_Action_ExpenseTire", new { defaultPKValue = 0, requestObject = new { RequestObj = new { Tires = Tires(500) } } });
+            await _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_Action_ExpenseTire", new { defaultPKValue = 0, requestObject = new { RequestObj = new { Tires = Tires(800) } } });
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmelioexpense_designationexplimit where designationid = @d", ("d", designation))));
+            Assert.Equal(800m, Convert.ToDecimal(await Sql("select explimit from galmelioexpense_designationexplimit where designationid = @d", ("d", designation))));
+        }
+
+        /// <summary>A tax group of two 9% taxes, as the container's ITaxManager reads it.</summary>
+        private static async Task<long> TaxGroup(int taxTypeId)
+        {
+            var agency = await Id("insert into galmeliotransact_taxagencies (taxagencyname) values ('GST') returning taxagencyid");
+            var cls = await Id("insert into galmeliotransact_taxclassifications (taxclassname) values ('Goods') returning taxclassid");
+            var group = await Id("insert into galmeliotransact_taxgroups (taxgroupname, taxtypeid, statusid) values ('GST 18', @t, 1) returning taxgroupid", ("t", taxTypeId));
+            foreach (var (code, index) in new[] { ("CGST", 1), ("SGST", 2) })
+            {
+                var codeId = await Id("insert into galmeliotransact_taxcodes (taxcodename, agencyid, taxclassid) values (@n, @a, @c) returning taxcodeid", ("n", code), ("a", agency), ("c", cls));
+                await Sql("insert into galmeliotransact_taxes (taxgroupid, taxcodeid, taxratetypeid, amountpercent, displayindex, ledgerid, statusid) values (@g, @c, 1, 9, @i, @i, 1)", ("g", group), ("c", codeId), ("i", index));
+            }
+            return group;
+        }
+
+        private static Task<Unibase.Platform.Data.SelectResponse<System.Collections.Generic.List<Galmelio.Transact.Taxes.Infos.AmountTax>>> TaxAmount(long group, decimal amount, bool inclusive) =>
+            Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Taxes.Managers.ITaxManager>().GetTaxAmountAsync(
+                new Unibase.Platform.Data.SelectRequest(new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 }), group, amount, 1, inclusive, false, DateTime.Today, 0);
+
+        [Fact]
+        public async Task TaxAmountSplitsAnInclusiveAmountIntoTheGroupsTaxes()
+        {
+            var taxes = (await TaxAmount(await TaxGroup(1), 118m, true)).Result;
+            Assert.Equal(new[] { "CGST", "SGST" }, taxes.Select(t => t.TaxCodeName).ToArray());
+            Assert.All(taxes, t => { Assert.Equal(100m, decimal.Round(t.AssessableAmount, 2)); Assert.Equal(9m, decimal.Round(t.TaxAmount, 2)); });
+        }
+
+        [Fact]
+        public async Task TaxAmountOfACompoundGroupTaxesThePreviousTax()
+        {
+            var taxes = (await TaxAmount(await TaxGroup(2), 100m, false)).Result;
+            Assert.Equal(new[] { 9m, 9.81m }, taxes.Select(t => decimal.Round(t.TaxAmount, 2)).ToArray());
+        }
     }
 }
