@@ -65,3 +65,14 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_taxes (
 CREATE TABLE IF NOT EXISTS galmelio_branchwiseledgers (
     branchwiseledgerid bigserial PRIMARY KEY, taxid bigint, branchid bigint, ledgerid bigint, updateguid varchar(50),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Expenses (030): claims and their items (the columns the providers and the ExpenseManager name).
+CREATE TABLE IF NOT EXISTS galmelioexpense_expenses (
+    expenseid bigserial PRIMARY KEY, code varchar(100), expensename varchar(200), customerid bigint, submitto bigint, fromdate timestamp, todate timestamp,
+    employeesid varchar(500), description text, lob bigint, installedappid bigint, stageid bigint, seriesid bigint, ispartial boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmelioexpense_expenseitems (
+    expenseitemid bigserial PRIMARY KEY, expenseid bigint, expensecategoryid bigint, fromdate timestamp, expensetypeid boolean, mileagerate numeric(18,4), mileagetypeid bigint,
+    vehicletypeid bigint, startreading int, endreading int, mileage numeric(18,4), expamount numeric(18,4), claimamount numeric(18,4), reconciliationamount numeric(18,4),
+    gstno varchar(50), documentid bigint, documenttypeid bigint, documentname varchar(500), files text, deviation text, reason text, description text,
+    checkexpenseitem boolean DEFAULT false, installedappid bigint, nodays bigint, expenselimit bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int);

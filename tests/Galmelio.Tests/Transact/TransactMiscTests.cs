@@ -188,5 +188,42 @@ namespace Galmelio.Tests.Transact
             var taxes = (await TaxAmount(await TaxGroup(2), 100m, false)).Result;
             Assert.Equal(new[] { 9m, 9.81m }, taxes.Select(t => decimal.Round(t.TaxAmount, 2)).ToArray());
         }
+
+        /// <summary>A claim of one item in an app with a Rejected stage; returns (expense, item, app, rejected stage).</summary>
+        private static async Task<(long, long, long, long)> Claim()
+        {
+            var app = NewId();
+            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (5, 'Rejected') returning stagestatusid");
+            var draft = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, tenantid) values (@a, 'Draft', 1, 1, 1) returning stageid", ("a", app));
+            var rejected = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, tenantid) values (@a, 'Rejected', 5, 2, @s, 1) returning stageid", ("a", app), ("s", status));
+            var expense = await Id("insert into galmelioexpense_expenses (code, installedappid, stageid, tenantid) values ('EXP-1', @a, @d, 1) returning expenseid", ("a", app), ("d", draft));
+            var item = await Id("insert into galmelioexpense_expenseitems (expenseid, expamount, statusid, tenantid) values (@e, 250, 1, 1) returning expenseitemid", ("e", expense));
+            return (expense, item, app, rejected);
+        }
+
+        private Task<JToken> RejectExpense(long expense, long item, string description) =>
+            _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_Action_RejectExpense", new
+            {
+                defaultPKValue = 0,
+                requestObject = new { RejectExpense = "[{\"ExpenseItemId\":" + item + ",\"ExpenseId\":" + expense + ",\"ExpAmount\":250,\"Description\":\"" + description + "\"}]" }
+            });
+
+        [Fact]
+        public async Task RejectingTheOnlyItemOfAClaimMovesTheClaimToItsRejectedStage()
+        {
+            var (expense, item, _, rejected) = await Claim();
+            await RejectExpense(expense, item, "No bill");
+            Assert.Equal(2, Convert.ToInt32(await Sql("select statusid from galmelioexpense_expenseitems where expenseitemid = @i", ("i", item))));
+            Assert.Equal(rejected, Convert.ToInt64(await Sql("select stageid from galmelioexpense_expenses where expenseid = @e", ("e", expense))));
+        }
+
+        [Fact]
+        public async Task ApprovingAnItemLeavesTheClaimInItsStage()
+        {
+            var (expense, item, _, rejected) = await Claim();
+            await RejectExpense(expense, item, "");
+            Assert.Equal(3, Convert.ToInt32(await Sql("select statusid from galmelioexpense_expenseitems where expenseitemid = @i", ("i", item))));
+            Assert.NotEqual(rejected, Convert.ToInt64(await Sql("select stageid from galmelioexpense_expenses where expenseid = @e", ("e", expense))));
+        }
     }
 }
