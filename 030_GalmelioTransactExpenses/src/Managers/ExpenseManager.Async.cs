@@ -55,10 +55,6 @@ namespace Galmelio.Transact.Expenses.Managers
             if (journalNo.Status == ResponseStatus.Failure)
                 return ActionResponse<ExpenseItem>.CreateErrorResponse("417", "Series Not Found");
 
-            var jtselect = new Select("galmeliotransact_journaltypes").Columns("journaltypeid").Where(Exp.Eq("systemname", "Journals"));
-            var jtdt = await GetDataTableAsync(srequest, jtselect);
-            int journalTypeId = jtdt.Rows.Count == 0 ? 0 : Convert.ToInt32(jtdt.Rows[0]["journaltypeid"]);
-
             var entries = new List<JournalEntryRequest>();
             foreach (var item in expenseItemObj)
             {
@@ -85,7 +81,6 @@ namespace Galmelio.Transact.Expenses.Managers
                 JournalNo = journalNo.Result.SeriesCode,
                 SeriesId = seriesInfo.Result.SeriesId,
                 IsSystemGenerated = true,
-                JournalTypeId = journalTypeId,
                 ConversionRate = 1,
                 BranchId = first.BranchId,
                 ReconcileDate = DateTime.MinValue,

@@ -225,5 +225,15 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(3, Convert.ToInt32(await Sql("select statusid from galmelioexpense_expenseitems where expenseitemid = @i", ("i", item))));
             Assert.NotEqual(rejected, Convert.ToInt64(await Sql("select stageid from galmelioexpense_expenses where expenseid = @e", ("e", expense))));
         }
+
+        [Fact]
+        public async Task ExpenseItemAmountWithoutAVoucherSeriesFails()
+        {
+            await Sql("delete from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers'");
+            var request = new Unibase.Platform.Data.ActionRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } };
+            var result = await Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Expenses.Managers.Interfaces.IExpenseManager>()
+                .ExpenseItemAmountAsync(request, new() { new Galmelio.Transact.Expenses.Requests.ExpenseItem { ExpenseId = NewId(), ClaimAmount = 10 } });
+            Assert.Equal(Unibase.Platform.Data.ResponseStatus.Failure, result.Status);
+        }
     }
 }
