@@ -11,6 +11,8 @@ namespace Galmelio.Transact.Subscriptions
             // DependencyConfig.Resolve<ISubscriptionManager>() in the mail template provider
             // returns this type.
             container.RegisterType<ISubscriptionManager, Managers.SubscriptionManager>();
+            container.RegisterType<ISubscriptionsUserManager, Managers.SubscriptionsUserManager>();
+            container.RegisterType<ISubscriptionInvoicesManager, Managers.SubscriptionInvoicesManager>();
 
         }
     }
