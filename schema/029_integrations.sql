@@ -28,3 +28,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_ewaybill (
     cancelleddate timestamp, cancelled_date varchar(30), fromplace varchar(100), fromstatecode int, toplace varchar(100), tostatecode int,
     reasoncode int, reasonrem varchar(200),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- error log of the platform (IRuleManager.SaveErrorLogAsync): e-invoice refresh failures and the like
+CREATE TABLE IF NOT EXISTS unibase_errorlogs (
+    errorlogid bigserial PRIMARY KEY, message text, source varchar(200), reference varchar(200), referenceid bigint, data text,
+    createdby bigint, createddate timestamp, tenantid bigint);

@@ -4,17 +4,13 @@ using Galmelio.Transact.Integrations.EInvoice;
 using Galmelio.Transact.Integrations.EInvoice.Entities;
 using Galmelio.Transact.Integrations.EInvoice.Enums;
 using Galmelio.Transact.Integrations.EInvoice.Requests;
-using Galmelio.Transact.Integrations.EInvoice.Responses;
-using Galmelio.Transact.Integrations.EInvoice.Results;
-using Galmelio.Transact.Integrations.EwayBill.Entities;
-using Galmelio.Transact.Integrations.EwayBill.Enums;
 using Galmelio.Transact.Integrations.EwayBill.Infos;
 using Galmelio.Transact.Integrations.EwayBill.Requests;
-using Galmelio.Transact.Integrations.EwayBill.Results;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Invoices.Managers;
-using Galmelio.Transact.Journals.Managers;
-using Galmelio.Transact.Journals.Results;
+using InvoiceInvoiceType = Galmelio.Transact.Invoices.Enums.InvoiceType;
+using InventoryType = Galmelio.Transact.Inventory.Enums.InventoryType;
+using ItemList = Galmelio.Transact.Integrations.EInvoice.Requests.ItemList;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -306,7 +302,7 @@ namespace Galmelio.Transact.Integrations.Managers
         {
             var manager = DependencyConfig.Resolve<IInvoiceManager>();
             // Draft invoices are filtered out, so a draft id comes back as "Invoice not found".
-            selectRequest.Filter(!Exp.Eq(Invoices.Infos.Invoice.Property.TransactionStatusId.ToString(), (int)TransactionStatus.Draft));
+            selectRequest.Filter(!Exp.Eq(Invoices.Infos.Invoice.Property.InvoiceStatusId.ToString(), (int)Galmelio.Transact.Invoices.Enums.InvoiceStatus.Draft));
             var invoice = await manager.GetInvoiceAsync(selectRequest, InvoiceId);
 
             if (invoice.Result == null)
@@ -372,7 +368,7 @@ namespace Galmelio.Transact.Integrations.Managers
             {
                 // Only goods and service lines become e-invoice items. Other inventory types are
                 // skipped, and they do not consume a serial number.
-                if (item.InventoryTypeId == (int)InventoryType.Goods || item.InventoryTypeId == (int)InventoryType.Service)
+                if (item.InventoryTypeId == (int)InventoryType.Item || item.InventoryTypeId == (int)InventoryType.Service)
                 {
                     // SlNo is numbered 1..n over the included lines only, so it stays contiguous
                     // when lines are skipped.

@@ -2,7 +2,6 @@ using Galmelio.CRM.Places.Infos;
 using Galmelio.CRM.Places.Managers;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
-using Galmelio.Transact.Company.Infos;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Integrations.Infos;
 using Journal = Galmelio.Transact.Integrations.Infos.Journal;
@@ -16,11 +15,9 @@ using Unibase.Dependency;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Enums;
-using Unibase.Platform.Common.Settings;
-using Galmelio.Transact.Integrations.Factories;
 using System.Linq;
 using Galmelio.Transact.Accounting.Enums;
+using Galmelio.Transact.Integrations.Enums;
 
 namespace Galmelio.Transact.Integrations.Managers
 {
@@ -114,11 +111,11 @@ namespace Galmelio.Transact.Integrations.Managers
 			exp &= !Exp.Eq(InventoryEntry.Property.Rate.ToString(), (object)0);
 			request.Filter(exp);
 			var inventoryInfo = await GetListAsync<InventoryEntry>(request);
-			var _ledgermanager = DependencyConfig.Resolve<ILedgerManager>();
+			var _ledgermanager = DependencyConfig.Resolve<Galmelio.Transact.Accounting.Managers.ILedgerManager>();
 			var settingName = string.Empty;
 			// Purchase-side types read the setting named DiscountSales and sales-side types read
 			// DiscountPurchase. Any other type leaves the name empty.
-			if (invoiceTypeId == (int)InvoiceType.Purchase || invoiceTypeId == (int)InvoiceType.ExpenseInvoice || invoiceTypeId == (int)InvoiceType.PurchaseRetunDebit)
+			if (invoiceTypeId == (int)InvoiceType.Purchase || invoiceTypeId == (int)InvoiceType.Expense || invoiceTypeId == (int)InvoiceType.PurchaseReturn)
 				settingName = "Galmelio_Extension_Transact_Ledger_LedgerSettingName_DiscountSales";
 			else if (invoiceTypeId == (int)InvoiceType.Sales || invoiceTypeId == (int)InvoiceType.ServiceInvoice || invoiceTypeId == (int)InvoiceType.DebitNote)
 				settingName = "Galmelio_Extension_Transact_Ledger_LedgerSettingName_DiscountPurchase";
@@ -242,7 +239,7 @@ namespace Galmelio.Transact.Integrations.Managers
             }
             // This must run after the block above. Debit notes and purchase return debits end with
             // IsInvoice "No", overriding the earlier "Yes".
-            if (invoiceTypeId == (int)Galmelio.Transact.Invoices.Enums.InvoiceType.DebitNote || invoiceTypeId == (int)Galmelio.Transact.Invoices.Enums.InvoiceType.PurchaseRetunDebit)
+            if (invoiceTypeId == (int)Galmelio.Transact.Invoices.Enums.InvoiceType.DebitNote || invoiceTypeId == (int)Galmelio.Transact.Invoices.Enums.InvoiceType.PurchaseReturn)
                 accountAllocationInfo.Result.ForEach(x => x.IsInvoice = "No");
             return accountAllocationInfo;
 		}
@@ -267,8 +264,8 @@ namespace Galmelio.Transact.Integrations.Managers
             // relabelled as a new bill reference.
             if(billAllocationInfo.Result.Count!=0)
             {
-                if (invoiceTypeId == (int)Galmelio.Transact.Invoices.Enums.InvoiceType.DebitNote || invoiceTypeId== (int)Galmelio.Transact.Invoices.Enums.InvoiceType.PurchaseRetunDebit)
-                    billAllocationInfo.Result.Where(x => x.JournalAllocTypeId == 3).FirstOrDefault().BillType = JournalAllocType.New.ToString();
+                if (invoiceTypeId == (int)Galmelio.Transact.Invoices.Enums.InvoiceType.DebitNote || invoiceTypeId== (int)Galmelio.Transact.Invoices.Enums.InvoiceType.PurchaseReturn)
+                    billAllocationInfo.Result.Where(x => x.JournalAllocTypeId == 3).FirstOrDefault().BillType = JournalAllocType.NewRef.ToString();
             }
             // With more than one allocation, the main allocation is reduced by the sum of type-2
             // allocations. The main one is type 3 for debit notes and purchase return debits and
@@ -277,7 +274,7 @@ namespace Galmelio.Transact.Integrations.Managers
             {
                 var refallocAmounts = billAllocationInfo.Result.Where(x => x.JournalAllocTypeId == 2).Select(x => x.Amount).ToList().Sum();
                 decimal amount;
-                if(invoiceTypeId== (int)Galmelio.Transact.Invoices.Enums.InvoiceType.DebitNote || invoiceTypeId == (int)Galmelio.Transact.Invoices.Enums.InvoiceType.PurchaseRetunDebit)
+                if(invoiceTypeId== (int)Galmelio.Transact.Invoices.Enums.InvoiceType.DebitNote || invoiceTypeId == (int)Galmelio.Transact.Invoices.Enums.InvoiceType.PurchaseReturn)
                 {
                     amount = billAllocationInfo.Result.Where(x => x.JournalAllocTypeId == 3).FirstOrDefault().Amount;
                     billAllocationInfo.Result.Where(x => x.JournalAllocTypeId == 3).FirstOrDefault().Amount = amount - refallocAmounts;
@@ -341,7 +338,7 @@ namespace Galmelio.Transact.Integrations.Managers
 			// UnPaid.
 			int[] RefStatusIds = new int[] { (int)RefStatusField.Paid, (int)RefStatusField.UnPaid };
 			expc &= Exp.Eq(Payment.Property.RefStatusId.ToString(), (int)RefStatusField.Paid);
-			expn &= Exp.Eq(Payment.Property.PaymentModeId.ToString(), (int)PaymentMode.NEFT);
+			expn &= Exp.Eq(Payment.Property.PaymentModeId.ToString(), (int)Galmelio.Transact.Payments.Enums.PaymentMode.Neft);
 			expn &= Exp.In(Payment.Property.RefStatusId.ToString(), RefStatusIds);
 			exp &= Exp.Or(expc, expn);
 
@@ -472,7 +469,7 @@ namespace Galmelio.Transact.Integrations.Managers
 				exp &= Exp.In(Dc.Property.VoucherTypeName.ToString(), includeVoucherType.Split((char)','));
 			if (!string.IsNullOrEmpty(excludeVoucherType))
 				exp &= !Exp.In(Dc.Property.VoucherTypeName.ToString(), excludeVoucherType.Split((char)','));
-			string dcStatus = ((int)DcStatusField.Open).ToString() + "," + ((int)DcStatusField.Closed).ToString();
+			string dcStatus = ((int)Galmelio.Transact.Inventory.Enums.DcStatus.Active).ToString() + "," + ((int)Galmelio.Transact.Inventory.Enums.DcStatus.Completed).ToString();
 
 			request.Filter(exp);
 

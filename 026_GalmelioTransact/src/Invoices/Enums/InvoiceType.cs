@@ -15,7 +15,13 @@ namespace Galmelio.Transact.Invoices.Enums
         Income=8,
         Expense=9,
         InwardTransfer=10,
-        OutwardTransfer=11
+        OutwardTransfer=11,
+        /// <summary>A bill-to-bill invoice, reported to the e-invoice portal as a credit note (CRN).</summary>
+        BillToBill=12,
+        /// <summary>A service purchase invoice, reported to the e-invoice portal as a debit note (DBN).</summary>
+        ServicePurchaseInvoice=13,
+        /// <summary>A sales invoice for services, posted on the sales side like Sales.</summary>
+        ServiceInvoice=14
 
     }
 }

@@ -8,5 +8,6 @@ namespace Unibase.Platform.Automation.Managers
     public interface IRuleManager
     {
         Task<ActionResponse> _SaveExecutedRuleActionAsync(ActionRequest request, ExecuteAction obj);
+        Task<ActionResponse> SaveErrorLogAsync(ActionRequest request, object data, string message, string source, string reference, long referenceId);
     }
 }

@@ -33,5 +33,32 @@ namespace Unibase.Platform.Automation.Managers
                 return ActionResponse.CreateErrorResponse("1", ex.Message);
             }
         }
+
+        /// <summary>Stand-in: writes one row of the error log (table unibase_errorlogs): the message,
+        /// where it came from (source), a reference and its id, and the data serialized as JSON.</summary>
+        public async Task<ActionResponse> SaveErrorLogAsync(ActionRequest request, object data, string message, string source, string reference, long referenceId)
+        {
+            try
+            {
+                var parameters = new List<Parameter>
+                {
+                    new Parameter("@message", message),
+                    new Parameter("@source", source),
+                    new Parameter("@reference", reference),
+                    new Parameter("@referenceid", referenceId),
+                    new Parameter("@data", data == null ? null : System.Text.Json.JsonSerializer.Serialize(data)),
+                    new Parameter("@createdby", request.Identity?.UserId ?? 0),
+                    new Parameter("@tenantid", request.Identity?.TenantId ?? 0)
+                };
+                var id = await Db.ScalarAsync(request.Connection,
+                    "INSERT INTO unibase_errorlogs (message, source, reference, referenceid, data, createdby, tenantid, createddate) " +
+                    "VALUES (@message, @source, @reference, @referenceid, @data, @createdby, @tenantid, now()) RETURNING errorlogid", parameters);
+                return ActionResponse.CreateSuccessResponse("Saved", id);
+            }
+            catch (System.Exception ex)
+            {
+                return ActionResponse.CreateErrorResponse("1", ex.Message);
+            }
+        }
     }
 }
