@@ -32,3 +32,18 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_ewaybill (
 CREATE TABLE IF NOT EXISTS unibase_errorlogs (
     errorlogid bigserial PRIMARY KEY, message text, source varchar(200), reference varchar(200), referenceid bigint, data text,
     createdby bigint, createddate timestamp, tenantid bigint);
+-- GST return filing (013): the filing jobs, a log row a section of a return and one an invoice of it
+CREATE TABLE IF NOT EXISTS galmeliotransact_gstintegrators (
+    gstintegratorid bigserial PRIMARY KEY, integratorname varchar(200), returnperiod varchar(20), description text, gststatusid int,
+    fromdate timestamp, todate timestamp, installedappid bigint, stageid bigint, stageupdateddate timestamp, latid varchar(50), lngid varchar(50),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_gstrshowlog (
+    gstrlogid bigserial PRIMARY KEY, taxclassificationid int, note text, synclogstatusid int DEFAULT 0, returnperiod varchar(20), gstr1type varchar(20),
+    gststatusid int, invoicetypeid int, gstintegratorid bigint, stageid bigint, stageupdateddate timestamp, pos varchar(10),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_gstrinvoicelog (
+    gstlogid bigserial PRIMARY KEY, invoiceid bigint, gststatusid int, note text, gstintegratorid bigint, synclogstatusid int DEFAULT 0,
+    invoiceno varchar(100), stageid bigint, returnperiod varchar(20), gstrlogid bigint, taxclassificationid int, fromgstno varchar(20), togstno varchar(20),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- the GSTIN's portal user name, sent as the username header of the return's calls
+ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstusername varchar(100);

@@ -16,5 +16,6 @@ namespace Unibase.Platform.Apps.Managers
         Task<SelectResponse<Stage>> GetStageByStageStatusAsync(SelectRequest request, long installedAppId, string stageStatusName);
         Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long installedAppId, string stageName);
         Task<ActionResponse> ChangeStageAsync(ActionRequest request, ChangeStage obj);
+        Task<ActionResponse> ChangeStageThroughApiAsync(ActionRequest request, long installedAppId, string stageName, string versionGuid, long oldStageId);
     }
 }

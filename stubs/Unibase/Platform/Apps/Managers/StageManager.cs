@@ -75,5 +75,14 @@ namespace Unibase.Platform.Apps.Managers
             if (result.Status == ResponseStatus.Error) return result;
             return ActionResponse.CreateSuccessResponse("Stage changed successfully.", obj.StageId);
         }
+        /// <summary>Moves the app's record of the VersionGuid from oldStageId to the app's stage of the
+        /// given name; an error when the app has no stage of that name.</summary>
+        public async Task<ActionResponse> ChangeStageThroughApiAsync(ActionRequest request, long installedAppId, string stageName, string versionGuid, long oldStageId)
+        {
+            var stage = await GetStageAsync(SelectRequest.FromRequest(request), installedAppId, stageName);
+            if (stage.Result == null)
+                return ActionResponse.CreateErrorResponse("STAGE404", "The app has no stage named " + stageName + ".");
+            return await ChangeStageAsync(request, new ChangeStage { InstalledAppId = installedAppId, StageId = stage.Result.StageId, VersionGuid = versionGuid, OldStageId = oldStageId });
+        }
     }
 }

@@ -21,6 +21,7 @@ namespace Galmelio.Integrations.GST.Infos
 
         public long GSTIntegratorId { get; set; }
         public long InstalledAppId { get; set; }
+        public long StageId { get; set; }
 
         public string __TableName { get { return ""; } }
 

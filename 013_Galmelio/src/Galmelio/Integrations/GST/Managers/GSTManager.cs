@@ -1,30 +1,16 @@
-using Galmelio.Data.Galmelio;
-using Galmelio.Entities.Entities.Common;
-using Galmelio.Entities.Entities.Company;
 using Galmelio.Extensions.Transact.Dtos;
 using Galmelio.Integrations.GST.Infos;
 using Galmelio.Integrations.GST.Providers;
 using Galmelio.Integrations.GST.Requests;
-using Galmelio.Messaging.Common;
-using Galmelio.Objects.Platform;
 using Unibase.Core.Helpers;
-using Unibase.Core.Objects;
 using Unibase.Data;
 using Unibase.Dependency;
-using Unibase.Messaging.Core;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Core.Data;
-using Unibase.Platform.Core.Objects.ActionRequests;
-using Unibase.Platform.Core.Objects.ActionResponses;
-using Unibase.Platform.Core.Objects.UpsertOperations;
 using Unibase.Platform.Data;
-using Unibase.Platform.Data.Filters;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Integrations.Managers;
 using Unibase.Platform.Integrations.Requests;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects.Attributes;
-using Unibase.Security.Cryptography;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -35,7 +21,6 @@ using System.Threading.Tasks;
 using System.Collections;
 using Integrations.GST.Requests;
 using Unibase.Configurations;
-using Galmelio.Integrations.GST.Resources;
 
 namespace Galmelio.Integrations.GST.Managers
 {
@@ -1356,7 +1341,7 @@ namespace Galmelio.Integrations.GST.Managers
                 return ActionResponse.CreateErrorResponse("", "error");
             }
             GSTR1Error Errorobj = Unibase.Core.Helpers.JsonHelper.DeserializeJson<GSTR1Error>(Retresult.Result.ToString());
-            ErrorReport Errordata = Errorobj.error_report;
+            Requests.ErrorReport Errordata = Errorobj.error_report;
             try
             {
                 if (!(Errordata is null))

@@ -8,6 +8,8 @@ namespace Galmelio.Integrations.GST.Providers
         public decimal rt { get; set; }
         public decimal txval { get; set; }
         public decimal iamt { get; set; }
+        public decimal camt { get; set; }
+        public decimal samt { get; set; }
         public decimal csamt { get; set; }
     }
 }

@@ -15,5 +15,7 @@ namespace Galmelio.Integrations.GST.Providers
         public string inv_typ { get; set; }
         public decimal val { get; set; }
         public IList<Items> itms { get; set; }
+        /// <summary>"D" marks a note to delete from the filed return.</summary>
+        public string flag { get; set; }
     }
 }
