@@ -47,3 +47,8 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_gstrinvoicelog (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- the GSTIN's portal user name, sent as the username header of the return's calls
 ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstusername varchar(100);
+-- e-invoices (029): the IRN of an invoice and its portal acknowledgement; einvoicestatusid 1 Generated, 2 Cancelled
+CREATE TABLE IF NOT EXISTS galmeliotransact_einvoice (
+    einvoiceid bigserial PRIMARY KEY, invoiceid bigint, einvoicestatusid int, irn varchar(100), ackno varchar(50), ackdt timestamp,
+    signedinvoice text, signedqrcode text, canceldate timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
