@@ -117,11 +117,13 @@ namespace Galmelio.Integrations.GST.Managers
         }
 
         /// <summary>
-        /// The filing job (its installed app, version and stage) that the request's filter names.
+        /// The filing job (its installed app, version and stage) that the request's filter names; null
+        /// when there is none.
         /// </summary>
         public async Task<SelectResponse<GetIntegrators>> GetGSTIntegratorStageByReturnPeriodAsync(SelectRequest request)
         {
-            return await GetSingleAsync<GetIntegrators>(request);
+            var info = await GetSingleAsync<GetIntegrators>(request);
+            return info.Result == null ? null : info;
         }
 
         /// <summary>
