@@ -9,7 +9,6 @@ using System.Security;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Xml;
-using Unibase.Core.Enums;
 using Unibase.Core.Helpers;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
@@ -19,18 +18,14 @@ using Unibase.Platform.Integrations.Enums;
 using Unibase.Platform.Integrations.Infos;
 using Unibase.Platform.Integrations.Providers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Core.Services;
 using System.Web;
-using Unibase.Platform.Core;
 using Unibase.Core;
 using System.Text.Json;
 using System.Collections.Generic;
 using Galmelio.Transact.Integrations.Managers;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
-using Unibase.Platform.Core;
 using Unibase.Core.Helpers;
-using Unibase.Integrations.Helpers;
 using Unibase.Core;
 
 namespace Galmelio.Integrations.Tally.Providers
@@ -75,7 +70,7 @@ namespace Galmelio.Integrations.Tally.Providers
                 // The export can carry the character reference &#x4;, which XML 1.0 does not allow
                 // as a character; it is removed before the node is deserialized, while LoadXml
                 // above ran on the untouched text.
-                var itemGroupInfo = (node.OuterXml.Replace("&#x4;", "")).Deserialize<ItemGroup>();
+                var itemGroupInfo = XmlHelper.ParseXML<ItemGroup>(node.OuterXml.Replace("&#x4;", ""));
 
                 // NAME, NARRATION and GUID are read without a null check, so a STOCKGROUP lacking
                 // any of them throws and the whole batch fails; only PARENT is optional.
@@ -89,10 +84,10 @@ namespace Galmelio.Integrations.Tally.Providers
                 itemGroupInfo.IsParent = !string.IsNullOrEmpty(itemGroupInfo.TarrifGroupName) ? true :false;
 
                 var GroupDesc = node.SelectSingleNode("NARRATION");
-                itemGroupInfo.Narration = GroupDesc.InnerText;
+                itemGroupInfo.Description = GroupDesc.InnerText;
 
                 var Guid = node.SelectSingleNode("GUID");
-                itemGroupInfo.Guid = Guid.InnerText;
+                itemGroupInfo.VersionId = Guid.InnerText;
 
                 itemGroupInfoList.Add(itemGroupInfo);
             }

@@ -11,23 +11,13 @@ using System.Threading.Tasks;
 using Unibase.Core.Helpers;
 using Unibase.Data;
 using Unibase.Data.Expressions;
-using Unibase.Data.Expressions.Functions;
 using Unibase.Dependency;
-using Unibase.Platform.Core.Data.Types;
 using Unibase.Platform.Data;
-using Unibase.Platform.Data.Types;
-using Unibase.Platform.Exceptions;
 using Unibase.Platform.Integrations;
-using Unibase.Platform.Integrations.Attributes;
 using Unibase.Platform.Integrations.Enums;
-using Unibase.Platform.Integrations.Helpers;
 using Unibase.Platform.Integrations.Infos;
 using Unibase.Platform.Integrations.Providers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Logger;
-using Unibase.Platform.Objects.Keys;
-using Unibase.Platform.Securities.SenderInfo;
-using Unibase.Platform.Scheduler.Service.Models;
 using Galmelio.Transact.Integrations;
 using Galmelio.Transact.Integrations.Managers;
 using System.Xml;
@@ -82,7 +72,7 @@ namespace Galmelio.Integrations.Tally.Providers
                 // not allow that control character, and the parse would throw on it.
                 var group = XmlHelper.ParseXML<LedgerGroup>(b.OuterXml.Replace("&#x4;", ""));
                 var LedgerGroupNode = b.SelectSingleNode("@NAME");
-                group.LedgerGroupName = LedgerGroupNode.InnerText;
+                group.GroupName = LedgerGroupNode.InnerText;
                 LedgerGroupNode = b.SelectSingleNode("PARENT");
                 group.ParentName = (LedgerGroupNode != null ? LedgerGroupNode.InnerText : "");
                 // A group counts as a child exactly when it has a non-empty PARENT element; a
@@ -93,7 +83,7 @@ namespace Galmelio.Integrations.Tally.Providers
                 // either throws NullReferenceException and ends the whole read.
                 group.Narration = LedgerGroupNode.InnerText;
                 LedgerGroupNode = b.SelectSingleNode("GUID");
-                group.Guid = LedgerGroupNode.InnerText;
+                group.VersionGuid = LedgerGroupNode.InnerText;
                 ssgList.Add(group);
                 group = null;
                 LedgerGroupNode = null;
@@ -117,7 +107,7 @@ namespace Galmelio.Integrations.Tally.Providers
             Exp exp = selectRequest.Filter();
             // The caller's filter is narrowed to groups whose AddDate falls between the last sync
             // and now, so repeated runs send only newly added groups.
-            exp &= Exp.Between(P.AddDate.ToString(), lastSyncDate, DateTime.Now);
+            exp &= Exp.Between(P.LastUpdatedDate.ToString(), lastSyncDate, DateTime.Now);
             selectRequest.Filter(exp);
 
             var isJson = Convert.ToBoolean(settings.Where(s => s.SettingName == "ISJSON").Select(s => s.SettingValue).FirstOrDefault());

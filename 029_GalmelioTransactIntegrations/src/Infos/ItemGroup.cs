@@ -15,6 +15,8 @@ namespace Galmelio.Transact.Integrations.Infos
         public bool IsParent { get; set; }
         public string VersionId { get; set; }
         public string Description { get; set; }
+        /// <summary>The name of the parent group as Tally gives it (filled when groups are read from Tally).</summary>
+        public string TarrifGroupName { get; set; }
 
         public enum Property
         {

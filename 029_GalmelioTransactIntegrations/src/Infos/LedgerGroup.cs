@@ -16,6 +16,8 @@ namespace Galmelio.Transact.Integrations.Infos
         public long ParentId { get; set; }
         public string ParentName { get; set; }
         public bool IsChild { get; set; }
+        /// <summary>The group's narration as Tally gives it (filled when groups are read from Tally).</summary>
+        public string Narration { get; set; }
 
         public enum Property
         {
