@@ -11,7 +11,6 @@ using Unibase.Dependency;
 using Unibase.Data.Expressions;
 using TransactInfos = Galmelio.Transact.Integrations.Infos;
 using Galmelio.Transact.Integrations.Managers;
-using Unibase.Platform.Core.Extensions;
 using Galmelio.Integration.Tally.Models;
 using Unibase.Platform.Objects;
 using TallyResources = Galmelio.Integrations.Tally.Resources;
@@ -153,7 +152,7 @@ namespace Galmelio.Integrations.Tally.Providers
 
             // This narrows the caller's filter to ledgers updated between the last sync and now,
             // so each run only sends what changed since the last run.
-            filterExp = filterExp & Exp.Between(TransactInfos.Ledger.Property.LastUpdatedOn.ToString(), lastSyncDate, DateTime.Now);
+            filterExp = filterExp & Exp.Between(TransactInfos.Ledger.Property.LastUpdatedDate.ToString(), lastSyncDate, DateTime.Now);
 
             selectRequest.Filter(filterExp);
             bool isJson = Convert.ToBoolean(settings.Where(s => s.SettingName == "ISJSON")

@@ -1,28 +1,20 @@
 using Galmelio.Integrations.Tally.Helpers;
 using Galmelio.Integrations.Tally.Resources;
-using Galmelio.Platform.Project.Helper;
-using Galmelio.Transact.Integration.Helpers;
 using Unibase.Core.Helpers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Integrations.Enums;
 using Unibase.Platform.Integrations.Infos;
 using Unibase.Platform.Integrations.Providers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Notifications.Resources;
-using Unibase.Platform.Objects.APIHelpers;
-using Unibase.Platform.Project.Notifications;
-using Unibase.Web;
-using Unibase.Web.ActionControllers;
-using Unibase.Web.Resources;
 
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Unibase.Web.Helpers;
 using System.Xml;
 using System.Text.Json;
+using Galmelio.Integration.Tally.Models;
 
 namespace Galmelio.Integrations.Tally.Providers
 {
@@ -60,7 +52,7 @@ namespace Galmelio.Integrations.Tally.Providers
                 // null is passed on.
                 var jsonExportData = (from s in pSettings where s.SettingTypeId == 32 select s.SettingValue).FirstOrDefault();
 
-                serializeData = await Galmelio.Integrations.Tally.Helpers.Helper.GetDataAsync(typeof(Galmelio.Integrations.Tally.Helpers.Helper), (dynamic)postData, jsonExportData);
+                serializeData = await Galmelio.Integrations.Tally.Helpers.Helper.GetDataAsync((dynamic)postData, jsonExportData);
             }
 
             var xmlData = new XmlDocument();
@@ -99,9 +91,9 @@ namespace Galmelio.Integrations.Tally.Providers
 
             }
 
-            var s = System.Text.Json.JsonSerializer.Serialize(retVal);
+            var serialized = System.Text.Json.JsonSerializer.Serialize(retVal);
 
-            return s;
+            return serialized;
 
         }
 

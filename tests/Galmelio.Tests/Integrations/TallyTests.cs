@@ -37,5 +37,28 @@ namespace Galmelio.Tests.Integrations
             var envelopes = JArray.Parse((string)result["Result"]["Xml"]);
             Assert.Contains(envelopes, e => ((string)e).Contains("<VOUCHERTYPE NAME=\"" + escaped + "\" RESERVEDNAME=\"" + escaped + "\">"));
         }
+
+        [Fact]
+        public async Task LedgersAreExportedAsTallyLedgerMastersUnderTheirGroup()
+        {
+            var name = "Ledger " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var group = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid"));
+            await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, obamount, obaction, versionguid, lastupdateddate, tenantid) values (@n, @g, 500, 'Dr', 'g-1', now() - interval '1 minute', 1)", ("n", name), ("g", group));
+            var body = new
+            {
+                settings = new object[] { new { SettingName = "ISXML", SettingValue = "true" }, new { SettingName = "REMOTEPK", SettingValue = "ledgerid", SettingTypeId = 26 } },
+                pSettings = new[] { new { SettingTypeId = 32, SettingValue = "http://127.0.0.1:9000" } },
+                lastSyncDate = DateTime.Now.AddHours(-1).ToString("s"),
+                toDate = "2100-01-01T00:00:00",
+                dataApiLogId = "log-2",
+                serviceIntegratorId = 1,
+                json = "",
+                isToDate = false
+            };
+            var result = await _host.PostAsync("/provider/LedgerTallyProvider/ExecuteRequestAsync", body);
+            Assert.Equal("ledgerid", (string)result["Result"]["RemotePkId"]);
+            var envelopes = JArray.Parse((string)result["Result"]["Xml"]);
+            Assert.Contains(envelopes, e => ((string)e).Contains("NAME=\"" + name + "\">") && ((string)e).Contains("<PARENT>Sundry Debtors </PARENT>"));
+        }
     }
 }
