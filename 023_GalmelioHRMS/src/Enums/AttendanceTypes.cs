@@ -10,6 +10,8 @@ namespace Galmelio.HRMS.Enums
         GeoFencing = 3,
         Regularization = 4,
         PresentbyDefault = 5,
-        Manual = 6
+        Manual = 6,
+        CheckIn = 7,
+        CheckOut = 8
     }
 }

@@ -250,7 +250,7 @@ namespace Galmelio.HRMS.Managers
         public async Task<ActionResponse> SaveBiometericAttendanceAsync(ActionRequest request, ExpandoObject obj)
         {
             // This throws if obj cannot be cast to BiometricAttendance.
-            return await SaveAsync<BiometricAttendance>(request.AddEntity<BiometricAttendance>((BiometricAttendance)obj));
+            return await SaveAsync<BiometricAttendance>(request.AddEntity<BiometricAttendance>(Newtonsoft.Json.JsonConvert.DeserializeObject<BiometricAttendance>(Newtonsoft.Json.JsonConvert.SerializeObject(obj))));
         }
 
         public async Task<short> getRegularizationCutoffDate(SelectRequest request, long EmployeeId)

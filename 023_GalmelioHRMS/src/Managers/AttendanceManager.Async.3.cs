@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Unibase.Core.Helpers;
 using Unibase.Core.Helpers.Files.Requests;
+using File = Unibase.Core.Helpers.Files.Requests.File;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;

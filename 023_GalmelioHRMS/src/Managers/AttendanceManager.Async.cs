@@ -15,6 +15,10 @@ using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.GPS;
+using Unibase.Data.Enums;
+using Unibase.Platform.Integrations.Managers;
+using Unibase.Platform.Integrations.Requests;
+using File = Unibase.Core.Helpers.Files.Requests.File;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Membership.Infos;
 

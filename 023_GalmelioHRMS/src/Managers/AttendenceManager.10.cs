@@ -53,7 +53,7 @@ namespace Galmelio.HRMS.Managers
                     new Unibase.Data.Sorting.Sort("attendgroupid", Unibase.Data.Enums.SortOrder.Ascending)
                 });
 
-                var result = await _repository.GetJsonAsync(attendancerequest, "", Selectoption);
+                var result = await this.GetJsonAsync(attendancerequest, "", Selectoption);
 
 
                 List<Dictionary<string, object>> Defaultsetting = new List<Dictionary<string, object>>();
@@ -76,7 +76,7 @@ namespace Galmelio.HRMS.Managers
                         List<Parameter> Parameter = new List<Parameter>();
                         Parameter.Add(new Parameter("attendgroupid", attendgroupId));
 
-                        var Attendeeresult = await _repository.GetDataTableAsync(attendancerequest, Attendee, Parameter);
+                        var Attendeeresult = await this.GetDataTableAsync(attendancerequest, Attendee, Parameter);
 
                         if (Attendeeresult.Rows.Count > 0)
                         {
@@ -94,7 +94,7 @@ namespace Galmelio.HRMS.Managers
                                 // with no message added.
                                 if (categoryResponse.Result.Count == 0)
                                 {
-                                    var categoryShift = await _repository.getUserApplicableShiftsAsync(attendancerequest, employeeid);
+                                    var categoryShift = await this.getUserApplicableShiftsAsync(attendancerequest, employeeid);
                                     if (categoryShift.Result.Count > 0)
                                     {
                                         // Only the first applicable shift is used when an employee
@@ -114,7 +114,7 @@ namespace Galmelio.HRMS.Managers
                                         // An existing record for the employee and day supplies its
                                         // id, so the save reuses that attendance; with none the id
                                         // stays 0.
-                                        var Attendanceresult = await _repository.GetAttendanceAsync(attendancerequest, employeeid, attendanceDay);
+                                        var Attendanceresult = await this.GetAttendanceAsync(attendancerequest, employeeid, attendanceDay);
                                         if (Attendanceresult.Result != null)
                                         {
                                             AttendanceID = Attendanceresult.Result.AttendanceId;
@@ -134,7 +134,7 @@ namespace Galmelio.HRMS.Managers
                                             AttendanceTypeId = AttendanceType,
                                             ShiftId = shiftid
                                         };
-                                        var attendanceResultresult = await _repository.SavePresentbyDefaultAttendenceAsync(ActionRequest.FromRequest(attendancerequest), request1);
+                                        var attendanceResultresult = await this.SavePresentbyDefaultAttendenceAsync(ActionRequest.FromRequest(attendancerequest), request1);
                                         if (attendanceResultresult.Status == ResponseStatus.Error)
                                         {
                                             messses.Add(attendanceResultresult.Message + " For this Employee " + employeeresponse.Result.EmployeeName);

@@ -240,7 +240,7 @@ namespace Galmelio.HRMS.Managers
                     srequest.Filter(exp);
                     var selectquery = select.Where(exp).ToString();
                    
-                    var dbcontext = DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+                    var dbcontext = DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
                     var dt = await dbcontext.GetTableAsync(GetConnectionAsync(srequest), selectquery, Unibase.Data.Enums.InstructionType.Select, select.GetParameters(SqlDialect.Default()));
                     IAttendenceManager AttendenceManager = DependencyConfig.Resolve<IAttendenceManager>();
                     for (int i = 0; i < dt.Rows.Count; i++)
@@ -359,7 +359,7 @@ namespace Galmelio.HRMS.Managers
                 "a.employeeid = es.employeeid left join galmeliocrm_employees emp on emp.employeeid =  a.employeeid group by es.employeeid, es.shiftid)q where employeeid = "+ Employeeid.ToString();
             // The query is passed as a whole, so DefaultSort and the sort below apply to this one
             // result.
-            var options = new Unibase.Platform.Managers.SelectOptions() { DefaultSort = "employeeid" ,__TableName = "",Query= select.ToString(),Parameters = null };
+            var options = new Unibase.Platform.Data.SelectOptions() { DefaultSort = "employeeid" ,__TableName = "",Query= select.ToString(),Parameters = null };
             request.SortBy(new Unibase.Data.Sorting.SortList() { new Unibase.Data.Sorting.Sort("employeeid", Unibase.Data.Enums.SortOrder.Ascending) });
             var data = await GetJsonAsync(request,"",options);
             List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();

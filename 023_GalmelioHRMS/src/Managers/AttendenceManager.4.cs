@@ -15,6 +15,7 @@ using System.Text.Json;
 using DateTime = System.DateTime;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Dependency;
+using Unibase.Platform.GPS.Managers;
 namespace Galmelio.HRMS.Managers
 {
       internal partial class AttendenceManager : BaseManager, IAttendenceManager

@@ -447,6 +447,8 @@ namespace Galmelio.HRMS.Managers
                /// The work is delegated to the template manager, which is looked up through this
                /// method's own MethodInfo. Renaming the method breaks that lookup.
                /// </summary>
+        private Unibase.Platform.Templates.Managers.ITemplateManager templateManager => DependencyConfig.Resolve<Unibase.Platform.Templates.Managers.ITemplateManager>();
+
                [ActionMethod(ApiName = "add Geofencing User", AppName = "hrms", Description = "getuserapplicableshifts", UniqueName = "galmelio_hrms_attendance_addgeofencinguser", MethodName = "addgeofencinguser", ModuleName = "attendence", PackageName = "galmelio")]
         public async Task<ActionResponse<FormActionResponse>> AddGeofencingUserAsync(ActionRequest request, ExpandoObject obj)
         {

@@ -5,6 +5,7 @@ using System.Data;
 using System.Threading.Tasks;
 using Unibase.Data;
 using Unibase.Data.Enums;
+using Galmelio.HRMS.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;

@@ -9,8 +9,11 @@ using Unibase.Core.Helpers;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
+using Unibase.Platform.GPS.Managers;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Data;
+using Unibase.Platform.DataSources.Managers;
+using Unibase.Platform.DataSources.Requests;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Managers;
@@ -205,7 +208,7 @@ namespace Galmelio.HRMS.Managers
         public async Task<SelectResponse<string>> GetAttendanceStatusAsync(SelectRequest sRequest, long AttendanceId, DateTime Date)
         {
             if (AttendanceId == 0)
-                return SelectResponse.CreateErrorResponse("0", "AttendanceId Id can't be zero");
+                return SelectResponse<string>.CreateErrorResponse("0", "AttendanceId Id can't be zero");
 
             var filterExp = Exp.Eq("al.createddate", Date);
             Select select = new Select("galmeliohrms_attendancelogs al")

@@ -22,7 +22,7 @@ namespace Galmelio.Paybacks.Managers
     /// Service contract for coupon generation and customer loyalty balances; every call carries a
     /// request object and returns a response wrapper instead of a bare value.
     /// </summary>
-    public interface ISchemeManager : IManager
+    public partial interface ISchemeManager : IManager
     {
         #region Coupon Generations
 

@@ -16,7 +16,6 @@ using Unibase.Platform.Managers;
 using Unibase.Data.Enums;
 using Newtonsoft.Json.Linq;
 using Unibase.Platform.Objects.Infos;
-using Galmelio.Paybacks.Apps.Customers.Managers;
 using Galmelio.CRM.Tasks;
  
 using Galmelio.Paybacks.Managers;
@@ -34,8 +33,6 @@ using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM;
 using Unibase.Platform.Objects.Managers;
 using System.Data;
-using Galmelio.Paybacks.Apps.Contacts.Managers;
-using Galmelio.Paybacks.Apps.Schemes.Managers;
 using Galmelio.CRM.Managers;
 using Galmelio.Transact.Wallets.Managers;
 using Galmelio.Transact.Wallets.Infos;
@@ -51,7 +48,7 @@ using Galmelio.Paybacks.Infos.Customers.Enums;
 
 namespace Galmelio.Paybacks.Managers
 {
-    public interface ISchemeManager 
+    public partial interface ISchemeManager
     {
         Task<ActionResponse> ScanCouponAsync(RequestTransaction request , List<string> tags, string couponno);
     }

@@ -21,6 +21,7 @@ namespace Galmelio.HRMS.Leaves.Requests
         public long AttendanceTypeId { get; set; }
         public long RegularizationapprovalId { get; set; }
         public long ShiftId { get; set; }
+        public int StatusId { get; set; }
 
     }
 }

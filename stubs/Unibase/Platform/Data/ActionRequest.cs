@@ -12,6 +12,16 @@ namespace Unibase.Platform.Data
         /// <summary>Set by a caller that has already checked the user's rights for what follows.</summary>
         public bool DisablePermissionCheck { get; set; }
 
+        /// <summary>The Info or entity handed to the save that follows (BaseManager.SaveAsync).</summary>
+        public object Entity { get; set; }
+
+        /// <summary>Attaches the record to save to this request.</summary>
+        public ActionRequest AddEntity<T>(T entity)
+        {
+            Entity = entity;
+            return this;
+        }
+
         public static ActionRequest FromRequest(BaseRequest request) =>
             new ActionRequest { Identity = request.Identity, Session = request.Session };
     }

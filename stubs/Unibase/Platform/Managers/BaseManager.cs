@@ -45,6 +45,25 @@ namespace Unibase.Platform.Managers
             return (sql, b.Parameters);
         }
 
+        /// <summary>Inserts the Info attached to the request (ActionRequest.AddEntity) as a new row of its
+        /// __TableName; a table without a key column gives back the row's versionguid.</summary>
+        public async Task<ActionResponse> SaveAsync<T>(ActionRequest request)
+        {
+            object info = request.Entity;
+            var values = RowMapper.Properties(typeof(T)).Values
+                .Where(p => !p.Name.StartsWith("__") && p.CanRead && p.GetIndexParameters().Length == 0
+                    && (p.PropertyType.IsValueType || p.PropertyType == typeof(string)) && p.DeclaringType != typeof(BaseInfo))
+                .ToDictionary(p => p.Name.ToLowerInvariant(), p => p.GetValue(info));
+            var options = new EntityOptions
+            {
+                TableName = EntityMeta.Text(info, "__TableName"),
+                PkColumn = EntityMeta.Text(info, "__PkColumn") ?? "versionguid",
+                IsNewEntity = true,
+                IsIdentity = true
+            };
+            return await _repository.SaveAsync(request, options, values);
+        }
+
         public async Task<SelectResponse<T>> GetSingleAsync<T>(SelectRequest request) where T : new()
         {
             var (sql, parameters) = InfoQuery<T>(request, true);

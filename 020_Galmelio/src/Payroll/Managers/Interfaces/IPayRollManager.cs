@@ -59,7 +59,7 @@ namespace Galmelio.Hrms.Payroll.Managers.Interfaces
         /// Changes the status of a single pay-run employee, identified by the pay-run employee id,
         /// not the employee id.
         /// </summary>
-        Task<ActionResponse> UpdatePayRunStatusAsync(ActionRequest request, long payrunemployeeid, int payrunstatusid);
+        Task<ActionResponse> UpdatePayRunStatusAsync(ActionRequest request, long payrunemployeeid, int payrunstatusid, long payrunid);
 
 
 
@@ -74,20 +74,20 @@ namespace Galmelio.Hrms.Payroll.Managers.Interfaces
         /// <summary>
         /// The investment is looked up by name, so the name must match a stored investment.
         /// </summary>
-        Task<SelectResponse<TDSInvestments>> getOtherInvestmentMaxLimit(SelectRequest srequest,string otherInvestmentName);
+        Task<SelectResponse<TDSInvestments>> getOtherInvestmentMaxLimitAsync(SelectRequest srequest,string otherInvestmentName);
 
 
 
-        Task<SelectResponse<TDSInvestments>> GetTdsInvestmentDetails(SelectRequest srequest, string tdsInvestmentName);
+        Task<SelectResponse<TDSInvestments>> GetTdsInvestmentDetailsAsync(SelectRequest srequest, string tdsInvestmentName);
 
         Task<SelectResponse> GetReimbursementDataAsync(SelectRequest srequest, long reimbursementtypeid);
 
-        Task<SelectResponse> GetTdsDetailsByEmployeeId(SelectRequest srequest, long employeeId);
+        Task<SelectResponse> GetTdsDetailsByEmployeeIdAsync(SelectRequest srequest, long employeeId);
 
 		Task<SelectResponse<InvestmentsJsonObject>> GetEmployeeOldRegimeDetailsAsync(SelectRequest srequest, long employeeId);
 
 		Task<SelectResponse<InvestmentsJsonObject>> GetEmployeeNewRegimeDetailsAsync(SelectRequest srequest, long employeeId);
-		Task<SelectResponse<List<SalaryComponents>>> GetEmployeetaxDetailsByEmployeeId(SelectRequest srequest, long EmployeeId);
+		Task<SelectResponse<List<SalaryComponents>>> GetEmployeetaxDetailsByEmployeeIdAsync(SelectRequest srequest, long EmployeeId, decimal AnnualCTC, decimal Basic);
 
 		Task<SelectResponse<PayRunEmployee>> GetPayrunEmployeeAsync(SelectRequest request, long payrunemployeeid);
 

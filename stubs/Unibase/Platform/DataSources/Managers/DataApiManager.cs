@@ -39,6 +39,7 @@ namespace Unibase.Platform.DataSources.Managers
                 ["refguid"] = log.RefGuid, ["refid"] = log.RefId,
                 ["refcolumnname1"] = log.RefColumnName1, ["refcolumnvalue1"] = log.RefColumnValue1,
                 ["refcolumnname2"] = log.RefColumnName2, ["refcolumnvalue2"] = log.RefColumnValue2,
+                ["errorcode"] = log.ErrorCode, ["requestobject"] = log.RequestObject,
                 ["responseobject"] = log.ResponseObject, ["exceptionmessage"] = log.ExceptionMessage,
                 ["innerexception"] = log.InnerException, ["stacktrace"] = log.StackTrace,
             };

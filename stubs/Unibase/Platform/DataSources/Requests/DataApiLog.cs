@@ -19,6 +19,8 @@ namespace Unibase.Platform.DataSources.Requests
         public string RefColumnValue1 { get; set; }
         public string RefColumnName2 { get; set; }
         public string RefColumnValue2 { get; set; }
+        public string ErrorCode { get; set; }
+        public string RequestObject { get; set; }
         public string ResponseObject { get; set; }
         public string ExceptionMessage { get; set; }
         public string InnerException { get; set; }

@@ -10,6 +10,8 @@ namespace Unibase.Platform.Templates.Managers
     {
         Task<SelectResponse<List<Template>>> GetTemplatesAsync(SelectRequest request, string providerName);
         Task<SelectResponse<Template>> GetTemplateAsync(SelectRequest request, long templateId);
+        /// <summary>Runs the form action behind an action method: saves the submitted form.</summary>
+        Task<ActionResponse<Unibase.Platform.Forms.Providers.FormActionResponse>> ExceuteActionAsync(ActionRequest request, System.Dynamic.ExpandoObject obj, System.Reflection.MethodInfo method);
         Task<SelectResponse<List<CopyItem>>> GetCopyItemsAsync(SelectRequest request, long templateId);
         Task<SelectResponse<TemplateSetting>> GetTemplateSettingAsync(SelectRequest request, long objectTypeId, long addtionalId, long installedAppId);
     }

@@ -38,5 +38,8 @@ namespace Unibase.Platform.Templates.Managers
                 & Exp.Eq("statusid", 1) & Exp.Eq("tenantid", request.Identity.TenantId));
             return GetSingleAsync<TemplateSetting>(srequest);
         }
+    
+        public Task<ActionResponse<Unibase.Platform.Forms.Providers.FormActionResponse>> ExceuteActionAsync(ActionRequest request, System.Dynamic.ExpandoObject obj, System.Reflection.MethodInfo method) =>
+            new Unibase.Platform.Forms.Providers.FormActionProvider().CreateAsync(request, obj);
     }
 }

@@ -15,7 +15,7 @@ using Galmelio.Transact.Accounting.Constants;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Accounting.Requests;
-using Galmelio.Transact.JournalTypes.Constants;
+using JournalEntry = Galmelio.Transact.Accounting.Requests.JournalEntry;
 using Galmelio.Transact.TaxTypes.Constants;
 using Unibase.Data;
 using Unibase.Data.Enums;

@@ -20,7 +20,7 @@ using Unibase.Platform.DataSources.Attributes;
 
 namespace Galmelio.Hrms.Payroll.Managers
 {
-    internal class PayRollManager : BaseManager, IPayRollManager
+    internal partial class PayRollManager : BaseManager, IPayRollManager
     {
         public async Task<ActionResponse<List<PayRunEmployeeSalaryComponents>>> CaluclateEmpSalaryComponentsAsync(ActionRequest aRequest,long PayrunEmployeeId)
         {

@@ -18,7 +18,6 @@ using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Objects;
 using Select = Unibase.Data.Sql.Select;
-using Where = Unibase.Data.Sql.Where;
 using Galmelio.HRMS.Payroll;
 using System;
 using Galmelio.Hrms.Payroll.Helpers;

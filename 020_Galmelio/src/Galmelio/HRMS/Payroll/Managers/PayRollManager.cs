@@ -16,7 +16,6 @@ using Galmelio.Hrms.Payroll.StaticTypes;
 using Galmelio.Hrms.Employee.Infos.Filters;
 using Galmelio.Transact.Core.Infos.Filters;
 using MongoDB.Driver;
-using static MongoDB.Driver.WriteConcern;
 using Unibase.Service.Infos.Filters;
 
 namespace Galmelio.Hrms.Payroll.Managers
