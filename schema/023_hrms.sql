@@ -29,3 +29,9 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_calendarweekitems (
     sunday boolean DEFAULT false, monday boolean DEFAULT false, tuesday boolean DEFAULT false, wednesday boolean DEFAULT false,
     thursday boolean DEFAULT false, friday boolean DEFAULT false, saturday boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_attendanceregularization (
+    regularizationid bigserial PRIMARY KEY, employeeid bigint, checkin timestamp, checkout timestamp, reason text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid text, statusid int);
+CREATE TABLE IF NOT EXISTS galmeliohrms_biometricattendance (
+    checkin timestamp, checkout timestamp, date timestamp, employeecode text, attendancedeviceid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid text, statusid int);
