@@ -144,5 +144,96 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("payoutrequest submission's stage changed successfully", (string)result["Message"]);
             Assert.Equal(stage, Convert.ToInt64(await Sql("select stageid from galmeliotransact_payoutrequest where payoutrequestid = @id", ("id", request))));
         }
+
+        [Fact]
+        public async Task ExpenseTireSavesADesignationLimitOnceAndUpdatesItAfter()
+        {
+            var designation = NewId();
+            string Tires(int limit) => "[{\"TireId\":1,\"DesignationId\":" + designation + ",\"ExpenseCategoryId\":4,\"ExpLimit\":" + limit + ",\"ProofLimit\":50}]";
+            await _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_Action_ExpenseTire", new { defaultPKValue = 0, requestObject = new { RequestObj = new { Tires = Tires(500) } } });
+            await _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_Action_ExpenseTire", new { defaultPKValue = 0, requestObject = new { RequestObj = new { Tires = Tires(800) } } });
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmelioexpense_designationexplimit where designationid = @d", ("d", designation))));
+            Assert.Equal(800m, Convert.ToDecimal(await Sql("select explimit from galmelioexpense_designationexplimit where designationid = @d", ("d", designation))));
+        }
+
+        /// <summary>A tax group of two 9% taxes, as the container's ITaxManager reads it.</summary>
+        private static async Task<long> TaxGroup(int taxTypeId)
+        {
+            var agency = await Id("insert into galmeliotransact_taxagencies (taxagencyname) values ('GST') returning taxagencyid");
+            var cls = await Id("insert into galmeliotransact_taxclassifications (taxclassname) values ('Goods') returning taxclassid");
+            var group = await Id("insert into galmeliotransact_taxgroups (taxgroupname, taxtypeid, statusid) values ('GST 18', @t, 1) returning taxgroupid", ("t", taxTypeId));
+            foreach (var (code, index) in new[] { ("CGST", 1), ("SGST", 2) })
+            {
+                var codeId = await Id("insert into galmeliotransact_taxcodes (taxcodename, agencyid, taxclassid) values (@n, @a, @c) returning taxcodeid", ("n", code), ("a", agency), ("c", cls));
+                await Sql("insert into galmeliotransact_taxes (taxgroupid, taxcodeid, taxratetypeid, amountpercent, displayindex, ledgerid, statusid) values (@g, @c, 1, 9, @i, @i, 1)", ("g", group), ("c", codeId), ("i", index));
+            }
+            return group;
+        }
+
+        private static Task<Unibase.Platform.Data.SelectResponse<System.Collections.Generic.List<Galmelio.Transact.Taxes.Infos.AmountTax>>> TaxAmount(long group, decimal amount, bool inclusive) =>
+            Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Taxes.Managers.ITaxManager>().GetTaxAmountAsync(
+                new Unibase.Platform.Data.SelectRequest(new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 }), group, amount, 1, inclusive, false, DateTime.Today, 0);
+
+        [Fact]
+        public async Task TaxAmountSplitsAnInclusiveAmountIntoTheGroupsTaxes()
+        {
+            var taxes = (await TaxAmount(await TaxGroup(1), 118m, true)).Result;
+            Assert.Equal(new[] { "CGST", "SGST" }, taxes.Select(t => t.TaxCodeName).ToArray());
+            Assert.All(taxes, t => { Assert.Equal(100m, decimal.Round(t.AssessableAmount, 2)); Assert.Equal(9m, decimal.Round(t.TaxAmount, 2)); });
+        }
+
+        [Fact]
+        public async Task TaxAmountOfACompoundGroupTaxesThePreviousTax()
+        {
+            var taxes = (await TaxAmount(await TaxGroup(2), 100m, false)).Result;
+            Assert.Equal(new[] { 9m, 9.81m }, taxes.Select(t => decimal.Round(t.TaxAmount, 2)).ToArray());
+        }
+
+        /// <summary>A claim of one item in an app with a Rejected stage; returns (expense, item, app, rejected stage).</summary>
+        private static async Task<(long, long, long, long)> Claim()
+        {
+            var app = NewId();
+            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (5, 'Rejected') returning stagestatusid");
+            var draft = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, tenantid) values (@a, 'Draft', 1, 1, 1) returning stageid", ("a", app));
+            var rejected = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, tenantid) values (@a, 'Rejected', 5, 2, @s, 1) returning stageid", ("a", app), ("s", status));
+            var expense = await Id("insert into galmelioexpense_expenses (code, installedappid, stageid, tenantid) values ('EXP-1', @a, @d, 1) returning expenseid", ("a", app), ("d", draft));
+            var item = await Id("insert into galmelioexpense_expenseitems (expenseid, expamount, statusid, tenantid) values (@e, 250, 1, 1) returning expenseitemid", ("e", expense));
+            return (expense, item, app, rejected);
+        }
+
+        private Task<JToken> RejectExpense(long expense, long item, string description) =>
+            _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_Action_RejectExpense", new
+            {
+                defaultPKValue = 0,
+                requestObject = new { RejectExpense = "[{\"ExpenseItemId\":" + item + ",\"ExpenseId\":" + expense + ",\"ExpAmount\":250,\"Description\":\"" + description + "\"}]" }
+            });
+
+        [Fact]
+        public async Task RejectingTheOnlyItemOfAClaimMovesTheClaimToItsRejectedStage()
+        {
+            var (expense, item, _, rejected) = await Claim();
+            await RejectExpense(expense, item, "No bill");
+            Assert.Equal(2, Convert.ToInt32(await Sql("select statusid from galmelioexpense_expenseitems where expenseitemid = @i", ("i", item))));
+            Assert.Equal(rejected, Convert.ToInt64(await Sql("select stageid from galmelioexpense_expenses where expenseid = @e", ("e", expense))));
+        }
+
+        [Fact]
+        public async Task ApprovingAnItemLeavesTheClaimInItsStage()
+        {
+            var (expense, item, _, rejected) = await Claim();
+            await RejectExpense(expense, item, "");
+            Assert.Equal(3, Convert.ToInt32(await Sql("select statusid from galmelioexpense_expenseitems where expenseitemid = @i", ("i", item))));
+            Assert.NotEqual(rejected, Convert.ToInt64(await Sql("select stageid from galmelioexpense_expenses where expenseid = @e", ("e", expense))));
+        }
+
+        [Fact]
+        public async Task ExpenseItemAmountWithoutAVoucherSeriesFails()
+        {
+            await Sql("delete from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers'");
+            var request = new Unibase.Platform.Data.ActionRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } };
+            var result = await Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Expenses.Managers.Interfaces.IExpenseManager>()
+                .ExpenseItemAmountAsync(request, new() { new Galmelio.Transact.Expenses.Requests.ExpenseItem { ExpenseId = NewId(), ClaimAmount = 10 } });
+            Assert.Equal(Unibase.Platform.Data.ResponseStatus.Failure, result.Status);
+        }
     }
 }
