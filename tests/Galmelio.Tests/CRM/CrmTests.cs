@@ -307,5 +307,26 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(name, await HostFixture.SqlAsync("select username from unibasecmn_users where userid = @c", ("c", contact)));
             Assert.Equal(visitor, await Id("select visitorid from galmeliocrm_visitorcheckout where uniqueid = @c", ("c", code)));
         }
+        [Fact]
+        public async Task VisitorCheckInWithAPhotoEntryWithoutImageIsRefusedAndUndoesTheEntriesBefore()
+        {
+            var name = "Walk-in " + Guid.NewGuid();
+            var code = await NewVisitorAsync(1, name);
+            var app = NewPerson();
+            var visitor = await Id("select visitorid from galmeliocrm_visitors where code = @c", ("c", code));
+            await HostFixture.SqlAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'CheckIn') returning stagestatusid) " +
+                "insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, tenantid) select @a, 'In', 1, stagestatusid, 1 from ss", ("a", app));
+
+            var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.VisitorStageChangeAndUpDateContacts, new
+            {
+                defaultPKValue = visitor,
+                requestObject = new { CapturePhoto1 = "[{\"image\":\"photo-1\"},{\"name\":\"no image\"}]" },
+                docParametersList = new[] { new { DocType = "galmeliocrm_visitors", Parameters = new { typeofvisitor = 1, code, visitorid = visitor, seriesid = 0, installedappid = app } } }
+            }, user: NewPerson(), ok: false);
+
+            Assert.Equal("Take A Photo", (string)result["Message"]);
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_contacts where contactname = @n", ("n", name))));
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_visitors where visitorid = @v and photourl = 'photo-1'", ("v", visitor))));
+        }
     }
 }
