@@ -254,7 +254,8 @@ namespace Galmelio.CRM.Contacts.Managers
             if (number.Result == null) return ActionResponse.CreateErrorResponse("404", "No contact has the number " + ObjReq.PhoneNumber);
             var code = System.Security.Cryptography.RandomNumberGenerator.GetInt32(100000, 1000000).ToString();
             await _repository.ExecuteAsync(request, new Update("galmeliocrm_contactnumbers").Value("otp", code).Where(Exp.Eq("contactnumberid", number.Result.ContactNumberId)));
-            var sms = await Resolve<ISmsManager>().SendSmsAsync(request, 0, number.Result.ContactId,
+            // To no user (0), so that the SMS goes to this number rather than the contact's default one.
+            var sms = await Resolve<ISmsManager>().SendSmsAsync(request, 0, 0,
                 new Sms { SmsBody = code + " is your one-time code", ToPhoneNumber = ObjReq.PhoneNumber, IsSystemGenerated = true });
             return sms.Status == ResponseStatus.Success ? ActionResponse.CreateSuccessResponse("OTP sent") : ActionResponse.CreateErrorResponse(sms.Code, sms.Message);
         }
