@@ -151,6 +151,27 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetPaymentItems_gives_the_allocations_of_the_payment_with_what_they_settle()
+        {
+            long org = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Buyer Org', 1, 1) returning contactid"));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Debtors', 1) returning ledgerid"));
+            long invoice = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, statusid, tenantid) values (now(), 'INV-9', 100, 1, 1) returning journalid"));
+            long due = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, tenantid) values (1, @i, @l, 100, 1) returning journalallocid", ("i", invoice), ("l", ledger)));
+            long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, contactid, statusid, tenantid) values (now(), 'RCT-I', 60, @o, 1, 1) returning journalid", ("o", org)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymentamount, statusid, tenantid) values (@j, @o, 60, 1, 1)", ("j", journal), ("o", org));
+            await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, refallocid, credit, tenantid) values (2, @j, @l, @d, 60, 1)", ("j", journal), ("l", ledger), ("d", due));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymentitemsbypaymentid?paymentid={journal}");
+
+            var items = (JArray)read["Result"];
+            Assert.Single(items);
+            Assert.Equal(60m, (decimal)items[0]["Credit"]);
+            Assert.Equal("INV-9", (string)items[0]["RefJournalNo"]);
+            Assert.Equal("Adjust", (string)items[0]["JournalAllocTypeName"]);
+        }
+
+        [Fact]
         public async Task Checksum_gives_the_sha256_of_the_text_in_hex()
         {
             var read = await _host.PostAsync("/select/galmelio/transact/payments/checksum?checksum=abc");
