@@ -38,3 +38,4 @@ ALTER TABLE galmeliotransact_payments ADD COLUMN IF NOT EXISTS issystemlock bool
 CREATE TABLE IF NOT EXISTS galmeliotransact_paymentprocess (
     paymentprocessid bigserial PRIMARY KEY, organizationid bigint, installedappid bigint, stageid bigint, amount numeric(18,4) DEFAULT 0, approvalid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE galmeliotransact_payments ADD COLUMN IF NOT EXISTS exchangeaccountid bigint DEFAULT 0;

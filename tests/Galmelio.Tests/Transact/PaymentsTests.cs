@@ -172,6 +172,21 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetPaymentDetails_names_the_foreign_exchange_account_of_the_payment()
+        {
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("with t as (insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Income', 1) returning ledgertypeid), " +
+                "g as (insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) select 'Indirect Income', ledgertypeid, 1 from t returning ledgergroupid) " +
+                "insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select 'Exchange Gain', ledgergroupid, 1, 1 from g returning ledgerid"));
+            long payment = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, exchangeaccountid, statusid, tenantid) values (@p, 10, @l, 1, 1)", ("p", payment), ("l", ledger));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymentdetailsbypaymentid?paymentid={payment}");
+
+            Assert.Equal(ledger, (long)read["Result"][0]["ForeignExchangeAccountId"]);
+            Assert.Equal("Exchange Gain", (string)read["Result"][0]["ForeignExchangeAccountName"]);
+        }
+
+        [Fact]
         public async Task Checksum_gives_the_sha256_of_the_text_in_hex()
         {
             var read = await _host.PostAsync("/select/galmelio/transact/payments/checksum?checksum=abc");
