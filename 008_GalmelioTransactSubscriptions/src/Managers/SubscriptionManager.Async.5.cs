@@ -220,7 +220,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
         public async Task<SelectResponse<SubscriptionCartItems>> GetItemsbyMailAsync(SelectRequest srequest, string mail)
         {
             Exp exp = srequest.Filter();
-            exp &= Exp.Eq(SubscriptionCartItems.Property.REGISTERMAIL.ToString(), mail);
+            exp &= Exp.Eq(SubscriptionCartItems.Property.RegisterMail.ToString(), mail);
             srequest.Filter(exp);
             var Iteminfo = await base.GetSingleAsync<SubscriptionCartItems>(srequest);
             return Iteminfo;
@@ -239,7 +239,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
         public async Task<SelectResponse<List<ItemBoM>>> GetItemBoMByParentItemIdAsync(SelectRequest request, long ParentItemId)
         {
             Exp exp = request.Filter();
-            exp &= Exp.Eq(ItemBoM.Property.PARENTITEMID.ToString(), ParentItemId);
+            exp &= Exp.Eq(ItemBoM.Property.ParentItemId.ToString(), ParentItemId);
             request.Filter(exp);
             return await base.GetListAsync<ItemBoM>(request);
         }
@@ -335,7 +335,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
         public async Task<SelectResponse<List<SubscriptionTenures>>> GetTenuresAsync(SelectRequest request, long ItemId)
         {
             Exp exp = request.Filter();
-            exp &= Exp.Eq(SubscriptionTenures.Property.ITEMID.ToString(), ItemId);
+            exp &= Exp.Eq(SubscriptionTenures.Property.ItemId.ToString(), ItemId);
             request.Filter(exp);
             return await base.GetListAsync<SubscriptionTenures>(request);
         }
@@ -353,8 +353,8 @@ namespace Galmelio.Transact.Subscriptions.Managers
         public async Task<SelectResponse<SubscriptionTenures>> GetTenureAsync(SelectRequest request, long ItemId, int Tenure)
         {
             Exp exp = request.Filter();
-            exp &= Exp.Eq(SubscriptionTenures.Property.ITEMID.ToString(), ItemId);
-            exp &= Exp.Eq(SubscriptionTenures.Property.TENURE.ToString(), Tenure);
+            exp &= Exp.Eq(SubscriptionTenures.Property.ItemId.ToString(), ItemId);
+            exp &= Exp.Eq(SubscriptionTenures.Property.Tenure.ToString(), Tenure);
             request.Filter(exp);
             return await base.GetSingleAsync<SubscriptionTenures>(request);
         }
@@ -497,7 +497,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
         public async Task<SelectResponse<List<SubscriptionPaymentDetails>>> GetSubscripuionPaymentListBysubscriptionsIdAsync(SelectRequest srequest, long SubscriptionOrderId)
         {
             Exp exp = srequest.Filter();
-            exp &= Exp.Eq(SubscriptionPaymentDetails.Property.SUBSCRIPTIONORDERID.ToString(), SubscriptionOrderId);
+            exp &= Exp.Eq(SubscriptionPaymentDetails.Property.SubscriptionOrderId.ToString(), SubscriptionOrderId);
             srequest.Filter(exp);
             var Iteminfo = await base.GetListAsync<SubscriptionPaymentDetails>(srequest);
             return Iteminfo;
@@ -505,7 +505,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
         public async Task<SelectResponse<SubscriptionPaymentDetails>> GetSubscripuionPaymentBysubscriptionsIdAsync(SelectRequest srequest, long SubscriptionOrderId)
         {
             Exp exp = srequest.Filter();
-            exp &= Exp.Eq(SubscriptionPaymentDetails.Property.SUBSCRIPTIONORDERID.ToString(), SubscriptionOrderId);
+            exp &= Exp.Eq(SubscriptionPaymentDetails.Property.SubscriptionOrderId.ToString(), SubscriptionOrderId);
             srequest.Filter(exp);
             var Iteminfo = await base.GetSingleAsync<SubscriptionPaymentDetails>(srequest);
             return Iteminfo;

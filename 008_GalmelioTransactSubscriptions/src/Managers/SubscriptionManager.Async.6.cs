@@ -242,7 +242,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
         public async Task<SelectResponse<SubscriptionOrderDetails>> GetSubscripuionOrderDataByBizOrderIdAsync(SelectRequest srequest, long BizOrderid)
         {
             Exp exp = srequest.Filter();
-            exp &= Exp.Eq(SubscriptionOrderDetails.Property.BizOrderID.ToString(), BizOrderid);
+            exp &= Exp.Eq(SubscriptionOrderDetails.Property.BizOrderId.ToString(), BizOrderid);
             srequest.Filter(exp);
             var Iteminfo = await GetSingleAsync<SubscriptionOrderDetails>(srequest);
             return Iteminfo;
