@@ -1,17 +1,9 @@
 using System.Dynamic;
 using System.Net.Http;
-using Unibase.Platform.Utils;
 using Unibase.Platform.Objects;
 using Unibase.Core;
-using Unibase.Core.Services;
-using Unibase.Core.Objects;
 using Unibase.Platform.Integrations.Providers;
-using Unibase.Platform.Services;
 using Unibase.Helpers;
-using Unibase.Platform.Core.Services;
-using Unibase.Platform.Core.Services.Store.Relational;
-using Galmelio.Transact.Integrations.Fulfillment.Orders;
-using Unibase.Payments;
 
 namespace Galmelio.Integrations.Tally.Providers
 {

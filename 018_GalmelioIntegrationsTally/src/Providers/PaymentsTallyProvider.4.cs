@@ -2,46 +2,14 @@
 
 using System.Dynamic;
 using System.Security;
-using Galmelio.Apps.Analytics;
-using Galmelio.Apps.CatalogueV3;
-using Galmelio.Apps.Collaboration;
-using Galmelio.Helpers.BchubHelper;
 using Galmelio.Integrations.Tally.Helpers;
-using Unibase.Core.Query;
-using Unibase.Data.StartUpSetup;
-using Unibase.Helpers.CurrencyHelper;
-using Unibase.Helpers.ReferencesHelpers;
-using Unibase.Helpers.ReportingHelper;
-using Unibase.Helpers.XmlHelper;
-using Unibase.Platform.Collaboration;
 using Unibase.Platform.Common;
-using Unibase.Platform.Core;
-using Unibase.Platform.Core.Serialization;
 using Unibase.Platform.Data;
-using Unibase.Platform.Identity;
 using Unibase.Platform.Integrations;
 using Unibase.Platform.Integrations.Providers;
-using Unibase.Platform.IO;
-using Unibase.Platform.Models;
 using Unibase.Platform.Objects;
-using Unibase.Platform.Objects.TypeSystem;
-using Unibase.Platform.UI.Commands;
-using Unibase.Platform.UI.Components;
-using Unibase.Platform.UI.Interactions;
-using Unibase.Platform.UI.Layout;
-using Unibase.Platform.UI.Layout.Model;
-using Unibase.Platform.UI.Layout.Model.Forms;
-using Unibase.Platform.UI.Layout.Model.Forms.Builders;
-using Unibase.Platform.UI.Layout.Renderers;
-using Unibase.Platform.UI.Layout.Renderers.Blocks;
-using Unibase.Platform.UI.Layout.Renderers.Blocks.Forms;
-using Unibase.Platform.Utils;
-using Unibase.Platform.Workflow;
-using Unibase.Platform.Workflows;
 using Galmelio.Transact;
-using Galmelio.Transact.Helpers;
 using Galmelio.Transact.Integrations;
-using Galmelio.Transact.Integrations.Settings.PurchaseInvoice;
 
 namespace Galmelio.Integrations.Tally.Providers
 {

@@ -1,18 +1,6 @@
-using Galmelio.CRM.Integrations.Tally.Providers;
-using Galmelio.Transact.Integrations.Objects;
 using Unibase.Platform.Integrations.Providers;
-using Unibase.Platform.Integrations.Service;
-using Unibase.Core.ExceptionHandling;
-using Unibase.Platform.Objects.Integration;
-using Unibase.Platform.Core.Integration;
-using Unibase.Platform.Core.DataManager;
-using Unibase.Platform.Core.Filters;
-using Unibase.Platform.Core.Expressions;
-using Unibase.Platform.Objects.Params;
 using Unibase.Platform.Objects;
-using Unibase.Platform.Objects.Filters;
 using Unibase.Core;
-using Unibase.Platform.Core.Numbering;
 
 namespace Galmelio.Integrations.Tally.Providers
 {

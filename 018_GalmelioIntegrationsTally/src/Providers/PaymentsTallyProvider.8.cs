@@ -7,18 +7,15 @@ using System.Collections.Generic;
 using System.Text.Json;
 using Unibase.Platform.Integrations.Providers;
 using System.Globalization;
-using Galmelio.Transact.Contracts.Payments;
 using System.Linq;
 using Galmelio.Transact.Payments.Managers;
 using Galmelio.Transact.Integrations.Enums;
 using Unibase.Platform.Integrations.Infos;
 using Galmelio.Transact.Payments.Infos;
-using Unibase.Common.Lib;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
 using Galmelio.Transact.Payments.Enums;
 using Galmelio.CRM.Contacts.Managers;
-using Unibase.Platform.Core.Exceptions;
 using Galmelio.CRM.Places.Infos;
 using Galmelio.CRM.Places.Enums;
 
@@ -43,7 +40,7 @@ namespace Galmelio.Integrations.Tally.Providers
             // LoadXml.
             if (!ISXML)
             {
-                var settingObj = (from s in pSettings where s.SettingTypeId == (int)Settings.URL select s.SettingValue).FirstOrDefault(); 
+                var settingObj = (from s in pSettings where s.SettingTypeId == (int)Unibase.Platform.Integrations.Enums.ProviderSettings.Url select s.SettingValue).FirstOrDefault(); 
 
                 data = await Helper.GetDataAsync(postData, settingObj);
             }
@@ -294,9 +291,9 @@ namespace Galmelio.Integrations.Tally.Providers
                                             // "e-Fund Transfer" and "Inter Bank Transfer" both map
                                             // to NetBanking and "Card" maps to Card. Any other
                                             // transaction type is passed through unchanged.
-                                            if (LINE.PaymentMode == "Card") LINE.PaymentMode = PaymentMode.Card.ToString();
-                                            else if (LINE.PaymentMode == "e-Fund Transfer") LINE.PaymentMode = PaymentMode.NetBanking.ToString();
-                                            else if (LINE.PaymentMode == "Inter Bank Transfer") LINE.PaymentMode = PaymentMode.NetBanking.ToString();
+                                            if (LINE.PaymentMode == "Card") LINE.PaymentMode = PaymentMode.Cards.ToString();
+                                            else if (LINE.PaymentMode == "e-Fund Transfer") LINE.PaymentMode = PaymentMode.FundTransfer.ToString();
+                                            else if (LINE.PaymentMode == "Inter Bank Transfer") LINE.PaymentMode = PaymentMode.FundTransfer.ToString();
                                             else LINE.PaymentMode = tNode.InnerText;
                                             tNode = bank.SelectSingleNode("INSTRUMENTNUMBER");
                                             LINE.InstrumentNumber = tNode.InnerText;

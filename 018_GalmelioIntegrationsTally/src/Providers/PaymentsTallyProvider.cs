@@ -13,7 +13,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Integrations.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Integrations.Enums;
-using Unibase.Platform.Integrations.WebLibrary;
 using Unibase.Platform.Integrations.Infos;
 
 
@@ -154,7 +153,7 @@ namespace Galmelio.Integrations.Tally.Providers
             xml += $"<TALLYMESSAGE>";
             // The cast to dynamic makes the ToXmlString overload be chosen at run time from the
             // concrete type of postdata, so callers can pass any voucher type as object.
-            xml += this.ToXmlString(Action.Save, (dynamic)postdata, objView, isBakReconcile,enableRefNo);
+            xml += this.ToXmlString(Action.Create, (dynamic)postdata, objView, isBakReconcile,enableRefNo);
             xml += $"</TALLYMESSAGE>";
             xml += $"</DATA></BODY></ENVELOPE>";            
             if (isSave)
