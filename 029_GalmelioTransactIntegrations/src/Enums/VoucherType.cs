@@ -11,6 +11,8 @@ namespace Galmelio.Transact.Integrations.Enums
         Items = 3,
         Journal = 4,
         Inventory = 5,
-        Receipt = 6
+        Receipt = 6,
+        /// <summary>Every voucher type: a sync that does not narrow by type.</summary>
+        All = 7
     }
 }
