@@ -47,7 +47,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
         public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {
             SelectRequest sRequest = SelectRequest.FromRequest(request);
-            var dictObj = providerObject.RequestObject;
+            IDictionary<string, object> dictObj = providerObject.RequestObject;
             var _repository = DependencyConfig.Resolve<IRepository>();
 
             //tags

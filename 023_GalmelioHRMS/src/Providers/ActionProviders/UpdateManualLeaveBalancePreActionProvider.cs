@@ -39,7 +39,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
         public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {
             var sRequest = SelectRequest.FromRequest(request);
-            var dictObj = providerObject.RequestObject;
+            IDictionary<string, object> dictObj = providerObject.RequestObject;
 
             // Both ids are read as text and then parsed, so any stored value type that prints as
             // digits is accepted; a value that does not parse throws rather than returning an

@@ -11,7 +11,7 @@ namespace Unibase.Platform.Data
 {
     /// <summary>Stand-in (Unibase platform): reads and writes Entities and runs query objects for a
     /// manager. Failures come back as error responses.</summary>
-    public class Repository
+    public class Repository : IRepository
     {
         private static readonly string[] Audit = { "createdby", "createddate", "tenantid", "versionguid" };
 
