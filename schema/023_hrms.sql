@@ -35,3 +35,7 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_attendanceregularization (
 CREATE TABLE IF NOT EXISTS galmeliohrms_biometricattendance (
     checkin timestamp, checkout timestamp, date timestamp, employeecode text, attendancedeviceid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid text, statusid int);
+CREATE TABLE IF NOT EXISTS galmeliohrms_userleaves (
+    userleaveid bigserial PRIMARY KEY, userid bigint, leavetypeid bigint, leavepolicyid bigint, applicableyear int,
+    availableleaves numeric, balanceleaves numeric, usedleaves numeric DEFAULT 0, currentlybooked numeric DEFAULT 0, reason text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid text, statusid int DEFAULT 1);

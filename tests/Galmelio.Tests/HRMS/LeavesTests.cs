@@ -1,0 +1,63 @@
+using System;
+using System.Threading.Tasks;
+using Galmelio.HRMS.Managers;
+using Unibase.Dependency;
+using Unibase.Platform.Data;
+using Xunit;
+
+namespace Galmelio.Tests.HRMS
+{
+    /// <summary>023_GalmelioHRMS leave balances: the manual balance form action through the host, and
+    /// LeaveManager as LeaveDependencyProvider registers it.</summary>
+    [Collection("host")]
+    public class LeavesTests
+    {
+        private const string ManualBalance = "/form/Galmelio_Objects_HRMS_HRMS_Action_UpdateManualLeaveBalance";
+        private readonly HostFixture _host;
+
+        public LeavesTests(HostFixture host) { _host = host; }
+
+        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
+
+        private static async Task<long> NewBalanceAsync(long user, long leaveType, decimal available, int year) =>
+            Convert.ToInt64(await Sql("insert into galmeliohrms_userleaves (userid, leavetypeid, leavepolicyid, applicableyear, availableleaves, balanceleaves, usedleaves, currentlybooked, tenantid) values (@u, @t, 1, @y, @a, @a, 0, 0, 1) returning userleaveid",
+                ("u", user), ("t", leaveType), ("y", year), ("a", available)));
+
+        private static long NewUser() => 900000 + new Random().Next(90000);
+
+        [Fact]
+        public async Task ManualBalanceTakesTheIdOfThisYearsBalance()
+        {
+            var user = NewUser();
+            await NewBalanceAsync(user, 3, 4, DateTime.Now.Year - 1);
+            var current = await NewBalanceAsync(user, 3, 6, DateTime.Now.Year);
+            var result = await _host.PostAsync(ManualBalance, new { requestObject = new { leavetypeid = 3, userid = user, userleaveid = 0 } });
+            Assert.Equal(current, (long)result["Result"]["Obj"]["userleaveid"]);
+        }
+
+        [Fact]
+        public async Task ManualBalanceIsRefusedForAnEmployeeUnderNoPolicyOrLeaveType()
+        {
+            var user = NewUser();
+            var none = await _host.PostAsync(ManualBalance, new { requestObject = new { leavetypeid = 3, userid = user } }, ok: false);
+            Assert.Equal("This Employee is not under any Policy.", (string)none["Message"]);
+            await NewBalanceAsync(user, 5, 2, DateTime.Now.Year);
+            var otherType = await _host.PostAsync(ManualBalance, new { requestObject = new { leavetypeid = 3, userid = user } }, ok: false);
+            Assert.Equal("This Leave Type is not applicable for This Employee.", (string)otherType["Message"]);
+        }
+
+        [Fact]
+        public async Task LeaveDeductedFromAttendanceMovesDaysFromTheBalanceToUsed()
+        {
+            var user = NewUser();
+            var balance = await NewBalanceAsync(user, 7, 5, DateTime.Now.Year);
+            var manager = DependencyConfig.Resolve<ILeaveManager>();
+            var result = await manager.LeaveDeductedFromAttendenceAsync(new ActionRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } }, user, 7, 1.5m);
+            Assert.NotEqual(ResponseStatus.Error, result.Status);
+            Assert.Equal(3.5m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where userleaveid = @i", ("i", balance))));
+            Assert.Equal(1.5m, Convert.ToDecimal(await Sql("select usedleaves from galmeliohrms_userleaves where userleaveid = @i", ("i", balance))));
+            var missing = await manager.LeaveDeductedFromAttendenceAsync(new ActionRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } }, user, 8, 1m);
+            Assert.Equal(ResponseStatus.Error, missing.Status);
+        }
+    }
+}
