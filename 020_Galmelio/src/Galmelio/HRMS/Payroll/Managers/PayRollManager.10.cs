@@ -10,6 +10,8 @@ namespace Galmelio.Hrms.Payroll.Managers
     using Galmelio.Transact.Accounting.Managers;
     using Galmelio.Transact.Accounting.Queries;
     using Galmelio.Transact.Accounting.Requests;
+    using Ledger = Galmelio.Transact.Accounting.Infos.Ledger;
+    using JournalEntry = Galmelio.Transact.Accounting.Requests.JournalEntry;
     using Galmelio.Transact.Extensions.Variables.Queries;
     using Galmelio.Transact.Helpers;
     using System;

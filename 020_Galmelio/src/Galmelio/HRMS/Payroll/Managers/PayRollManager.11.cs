@@ -16,6 +16,8 @@ using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Accounting.Requests;
 using JournalEntry = Galmelio.Transact.Accounting.Requests.JournalEntry;
+using Journal = Galmelio.Transact.Accounting.Requests.Journal;
+using Unibase.Platform.Series.Infos;
 using Galmelio.Transact.TaxTypes.Constants;
 using Unibase.Data;
 using Unibase.Data.Enums;
@@ -158,7 +160,7 @@ namespace Galmelio.Hrms.Payroll.Managers
 			};
 			// Entries are passed through as given; this method never checks that debits equal
 			// credits.
-			ActionResponse<Journal> voucharinfo =
+			ActionResponse<Galmelio.Transact.Accounting.Infos.Journal> voucharinfo =
 							   await voucherManager.SaveJournalAsync(aRequest, journalReq, jornalEntries, true);
 			if (voucharinfo.Status == ResponseStatus.Failure)
 			{

@@ -1,5 +1,6 @@
 using Galmelio.Hrms.Payroll.Enums;
 using Galmelio.Hrms.Payroll.Infos;
+using SalaryComponents = Galmelio.Hrms.Payroll.Infos.SalaryComponents;
 using Galmelio.Hrms.Payroll.Managers.Interfaces;
 using Galmelio.Hrms.Payroll.Requests;
 using Galmelio.Transact.Managers.Interfaces;

@@ -38,7 +38,7 @@ namespace Galmelio.Hrms.Payroll.Managers
         public async Task<SelectResponse> GetReimbursementDataAsync(SelectRequest srequest, long reimbursementtypeid)
         {
             var exp = srequest.Filter();
-            exp &= Exp.Eq(SalaryComponents.Property.ReimbursementTypeId.ToString(), reimbursementtypeid);
+            exp &= Exp.Eq("reimbursementtypeid", reimbursementtypeid);
             srequest.Filter(exp);
             return await GetComponentsOfTypeAsync(srequest, ComponentTypes.Reimbursements);
         }
@@ -64,7 +64,7 @@ namespace Galmelio.Hrms.Payroll.Managers
             if (long.TryParse(reimbursementtype, out long reimbursementTypeId) && reimbursementTypeId != 0)
             {
                 var exp = request.Filter();
-                exp &= Exp.Eq(SalaryComponents.Property.ReimbursementTypeId.ToString(), reimbursementTypeId);
+                exp &= Exp.Eq("reimbursementtypeid", reimbursementTypeId);
                 request.Filter(exp);
             }
             return await ComponentOptionsAsync(request, ComponentTypes.Reimbursements, previoustext, term);
