@@ -47,4 +47,10 @@ namespace Galmelio.Transact.Estimates
         public const string Galmelio_Extension_Transact_SalesContract_App_SalesContract = "Galmelio_Extension_Transact_SalesContract_App_SalesContract";
         public const string Galmelio_Extension_Transact_PurchaseContract_App_PurchaseContract = "Galmelio_Extension_Transact_PurchaseContract_App_PurchaseContract";
     }
+
+    /// <summary>Role settings (permissions) the estimate screens check.</summary>
+    public static class RoleSetting
+    {
+        public const string Galmelio_Extension_Transact_SalesEstimate_RoleSetting_ShowPriceSalesEstimate = "Galmelio_Extension_Transact_SalesEstimate_RoleSetting_ShowPriceSalesEstimate";
+    }
 }

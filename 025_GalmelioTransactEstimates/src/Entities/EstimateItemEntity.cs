@@ -23,6 +23,8 @@ namespace Galmelio.Transact.Estimates.Entities
         [Column("EstimateItemId")]
         public long EstimateId { get; set; }
         public long ItemId { get; set; }
+        public decimal RowTax { get; set; } // the line's tax, that RefreshTotalsAsync writes
+        public string remoteid { get; set; } // the id of the line on the device it came from
         public string Description { get; set; }
         public long EstimateItemStatusId { get; set; }
         public decimal ConversionQuantity { get; set; }

@@ -4,6 +4,7 @@ using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Invoices.Managers;
 using Galmelio.Transact.Orders.Entities;
 using Galmelio.Transact.Orders.Enums;
+using EstimateType = Galmelio.Transact.Orders.Enums.OrderType;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Managers;
 using Microsoft.VisualBasic;
@@ -44,7 +45,7 @@ namespace Galmelio.Transact.Estimates.Managers
         /// </summary>
         private async Task<bool> _IsOrderApprovedAsync(SelectRequest srequest, OrderType orderType, decimal orderTotalAmount, long OrgContactId, string Notes, long OrganizationId, long EstimateId)
         {
-            if (orderType == OrderType.Sales_Quotation || orderType == OrderType.Purchase_Request)
+            if (orderType == OrderType.SalesEstimate || orderType == OrderType.PurchaseEstimate)
                 return true;
             // Turns null notes into an empty string so the later concatenation and empty checks
             // give the same result.
@@ -54,7 +55,7 @@ namespace Galmelio.Transact.Estimates.Managers
             IDbContext _dbContext = DependencyConfig.Resolve<IDbContext>();
             IOrgContactManager spocmanager = DependencyConfig.Resolve<IOrgContactManager>();
 
-            if (orderType == OrderType.SalesOrder)
+            if (orderType == OrderType.Sales)
             {
                 decimal availLimit = await cmanager.GetAvailableLimitAsync(srequest, OrganizationId);
 
@@ -149,7 +150,7 @@ namespace Galmelio.Transact.Estimates.Managers
             var estimateInfo = await this.GetEstimateAsync(srequest, EstimateId);
             InvoiceApplyType invoiceApplyType = InvoiceApplyType.Sales;
             if (estimateInfo.Result.EstimateTypeId == (int)EstimateType.Purchase)
-                invoiceApplyType = InvoiceApplyType.Purchase;
+                invoiceApplyType = InvoiceApplyType.Purchases;
             // Only the non-free lines are sent to the offer lookup, so existing free lines do not
             // trigger further offers.
             var nonFocItems = Estimateitems.Result.Where(o => o.IsFoc == false).Select(o => new OrderItem { ItemId = o.ItemId, Quantity = o.Quantity, Packs = (decimal)o.Packs, Pieces = (decimal)o.Pieces }).ToList();
@@ -185,7 +186,7 @@ namespace Galmelio.Transact.Estimates.Managers
                         EstimateItem existingFocItem = focItems.Where(foc => foc.ItemId == itempayout.ItemId && (foc.DiscountValue == itempayout.Discount || foc.DiscountPercent == itempayout.Discount) && foc.RefItemIds == itempayout.RefItemIds).FirstOrDefault();
                         if (existingFocItem == null)
                         {
-                            Requests.EstimateItem estimateitemRequest = new Requests.EstimateItem { EstimateItemStatusId = (int)OrderItemStatus.Open, ItemId = itempayout.ItemId, EstimateId = EstimateId, Quantity = itempayout.Quantity, DiscountPercent = itempayout.Discount, IsFoc = true, RefItemIds = itempayout.RefItemIds, RefEstimateItemIds = itempayout.RefOrderItemIds };
+                            Requests.EstimateItem estimateitemRequest = new Requests.EstimateItem { EstimateItemStatusId = (int)OrderItemStatus.Active, ItemId = itempayout.ItemId, EstimateId = EstimateId, Quantity = itempayout.Quantity, DiscountPercent = itempayout.Discount, IsFoc = true, RefItemIds = itempayout.RefItemIds, RefEstimateItemIds = itempayout.RefOrderItemIds };
                             EstItems.Add(estimateitemRequest);
                         }
                         else
@@ -391,7 +392,7 @@ namespace Galmelio.Transact.Estimates.Managers
             var result = await this.SaveEstimateAsync(request, obj);
             if (result.Succeeded)
             {
-                var selectreq = SelectRequest.FromActionRequest(request);
+                var selectreq = SelectRequest.FromRequest(request);
                 // Reloads the estimate so the response carries the values as persisted.
                 result.Result = (await this.GetEstimateAsync(selectreq, result.Result.EstimateId)).Result;
             }

@@ -479,7 +479,7 @@ using Exp = Unibase.Data.Expressions.Exp;
                             }
 
                             // Multiple Copy Printing 
-                            var cpList = await templateManager.GetCopiesAsync(srequest, TemplateId);
+                            var cpList = await templateManager.GetCopyItemsAsync(srequest, TemplateId);
                             string multiTemplateText = "";
                             string tempTemplateText = "";
                         if (cpList.Result.Count > 0)

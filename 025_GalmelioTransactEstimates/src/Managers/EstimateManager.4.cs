@@ -179,7 +179,7 @@ namespace Galmelio.Transact.Estimates.Managers
                     // as sales.
                     InvoiceApplyType invoiceApplyType = InvoiceApplyType.Sales;
                     if (obj.OrderTypeId == 2)
-                        invoiceApplyType = InvoiceApplyType.Purchase;
+                        invoiceApplyType = InvoiceApplyType.Purchases;
                     SelectResponse<Taxes.Infos.TaxGroup> taxInfo;
                     // The tax group is resolved from item, branch and billing address only when
                     // none is set on the line and tax calculation is on. Otherwise the line's own
@@ -405,7 +405,7 @@ namespace Galmelio.Transact.Estimates.Managers
                         // This blocks on the task result inside an async method. The first stage
                         // at the Expired index of the installed estimate app becomes the target
                         // stage for every matched estimate.
-                        Task <SelectResponse<Stage>> stageInfo = _stagemanager.GetFirstStageAsync(srequest, InstalledAppInfo.Result.InstalledAppId, (int)StageIndexes.Expired);
+                        Task <SelectResponse<Stage>> stageInfo = _stagemanager.GetFirstStageAsync(srequest, InstalledAppInfo.Result.InstalledAppId, (int)Unibase.Data.StageStatuses.Expired);
                         long NewStageId = stageInfo.Result.Result.StageId;
 
                    

@@ -151,7 +151,7 @@ internal partial class EstimateManager
     public async Task<SelectResponse<Estimate>> GetEstimateAsync(SelectRequest request, long Id)
     {
         Exp exp = request.Filter();
-        exp &= Exp.Eq(Estimate.Property.Id.ToString(), Id);
+        exp &= Exp.Eq(Estimate.Property.EstimateId.ToString(), Id);
         request.Filter(exp);
         SelectResponse<Estimate> info = await GetSingleAsync<Estimate>(request);
         return info;
@@ -168,7 +168,7 @@ internal partial class EstimateManager
     public async Task<SelectResponse<EstimateItem>> GetEstimateItemAsync(SelectRequest request, long Id)
     {
         Exp exp = request.Filter();
-        exp &= Exp.Eq(EstimateItem.Property.Id.ToString(), Id);
+        exp &= Exp.Eq(EstimateItem.Property.EstimateItemId.ToString(), Id);
         request.Filter(exp);
         return await GetSingleAsync<EstimateItem>(request);
     }
@@ -284,7 +284,7 @@ internal partial class EstimateManager
     /// The row total is quantity times unit price before discount and tax; for example, 3 × 12.345
     /// = 37.035, then rounded away from zero with the rounding settings taken from the request.
     /// </summary>
-    private async Task<decimal> _GetTotalAsync(SelectRequest srequest, long EstimateItemId, decimal TotalDiscount, decimal TotalTax, decimal AfterDiscountAmount, decimal CalculatedUnitPrice)
+    private async Task<decimal> _GetTotalAsync(SelectRequest srequest, long EstimateItemId, decimal TotalDiscount = 0, decimal TotalTax = 0, decimal AfterDiscountAmount = 0, decimal CalculatedUnitPrice = 0)
     {
         TotalDiscount = 0;
         TotalTax = 0;

@@ -18,6 +18,8 @@ using Galmelio.Transact.Inventory.Entities;
 using Galmelio.Transact.Inventory.Managers;
 using Unibase.Platform.Apps.Managers;
 using Galmelio.Transact.Invoices.Managers;
+using EstimateType = Galmelio.Transact.Orders.Enums.OrderType;
+using StageStatus = Unibase.Data.StageStatuses;
 
 namespace Galmelio.Transact.Estimates.Managers
 {
@@ -29,7 +31,7 @@ namespace Galmelio.Transact.Estimates.Managers
             Dictionary<string, string> values = new Dictionary<string, string>();
             // The role setting is written onto the caller's request before the permission check
             // reads it.
-            srequest.RoleSetting = RoleSetting.Galmelio_Extension_Transact_SalesEstimate_RoleSetting_ShowPriceSalesEstimate;
+            srequest.RoleSetting = Galmelio.Transact.Estimates.RoleSetting.Galmelio_Extension_Transact_SalesEstimate_RoleSetting_ShowPriceSalesEstimate;
             PermissionLevel ShowPrice = await CheckPermissionAsync(srequest);
             // The permission level is returned as its enum name under the key "ShowPrice".
             values.Add("ShowPrice", ShowPrice.ToString());
@@ -161,7 +163,8 @@ namespace Galmelio.Transact.Estimates.Managers
 
                 // The target is the first stage whose result type is Saved in the document's
                 // installed app.
-                ActionResponse<Unibase.Platform.Apps.Entities.Stage> StageInfo = await _stageRepo.GetFirstStageAsync(request, info.Result.InstalledAppId, (int)ResultType.Saved);
+                IStageManager _stageManager = DependencyConfig.Resolve<IStageManager>();
+                SelectResponse<Unibase.Platform.Apps.Infos.Stage> StageInfo = await _stageManager.GetFirstStageAsync(srequest, info.Result.InstalledAppId, (int)Unibase.Platform.Apps.Enums.ResultType.Saved);
                 Unibase.Platform.Apps.Requests.ChangeStage StageReq = new Unibase.Platform.Apps.Requests.ChangeStage()
                 {
                     StageId = StageInfo.Result.StageId,
@@ -301,19 +304,19 @@ namespace Galmelio.Transact.Estimates.Managers
                 if (estimateItemsInfo.Result.Count == 0)
                 {
                     string AppTitle = string.Empty;
-                    if (estimateInfo.Result.EstimateTypeId == (int)Galmelio.Transact.Common.Entities.EstimateType.SalesEstimate)
+                    if (estimateInfo.Result.EstimateTypeId == (int)EstimateType.SalesEstimate)
                     {
                         AppTitle = "Estimate";
                     }
-                    else if (estimateInfo.Result.EstimateTypeId == (int)Galmelio.Transact.Common.Entities.EstimateType.PurchaseEstimate)
+                    else if (estimateInfo.Result.EstimateTypeId == (int)EstimateType.PurchaseEstimate)
                     {
                         AppTitle = "Biddings";
                     }
-                    else if (estimateInfo.Result.EstimateTypeId == (int)Galmelio.Transact.Common.Entities.EstimateType.SalesContract)
+                    else if (estimateInfo.Result.EstimateTypeId == (int)EstimateType.SalesContract)
                     {
                         AppTitle = "Sales Contract";
                     }
-                    else if (estimateInfo.Result.EstimateTypeId == (int)Galmelio.Transact.Common.Entities.EstimateType.PurchaseContract)
+                    else if (estimateInfo.Result.EstimateTypeId == (int)EstimateType.PurchaseContract)
                     {
                         AppTitle = "Purchase Contract";
                     }

@@ -13,6 +13,7 @@ using Unibase.Core;
 using Unibase.Core.Helpers;
 using Unibase.Data;
 using Unibase.Data.Sql;
+using Unibase.Data.Expressions;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
@@ -275,7 +276,7 @@ namespace Galmelio.Transact.Estimates.Managers
             // The lead's own payment term is used unless it is missing or inactive; in either case
             // the default term replaces it.
             var PaymentTermInfo = await _paymentTermManager.GetPaymentTermByOrgAsync(request, LeadId, LobId);
-            if (PaymentTermInfo.Result == null ||  PaymentTermInfo.Result.StatusId == ((int)StatusType.Inactive))
+            if (PaymentTermInfo.Result == null ||  PaymentTermInfo.Result.StatusId == ((int)Unibase.Platform.Data.Status.Inactive))
             {
                 PaymentTermInfo = await _paymentTermManager.GetDefaultPaymentTermAsync(request);
             }

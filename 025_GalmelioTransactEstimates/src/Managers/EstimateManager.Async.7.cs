@@ -20,6 +20,7 @@ using Galmelio.CRM.Companies.Managers;
 using Galmelio.CRM.Contacts.Infos;
 using System.Collections.Generic;
 using Galmelio.Transact.Estimates.Enums;
+using EstimratesStatus = Galmelio.Transact.Estimates.Enums.EstimateStatus;
 using Unibase.Data;
 
 namespace Galmelio.Transact.Estimates.Managers
@@ -101,9 +102,9 @@ namespace Galmelio.Transact.Estimates.Managers
                                 // id, index 1 is the quote flag and index 2 is the order type. The
                                 // defaults above (Sales, empty user, quote) apply when the list is
                                 // empty.
-                                orderType = Approvals[2];
-                                UserId = Approvals[0];
-                                isQuote = Approvals[1];
+                                orderType = (OrderType)Approvals[2];
+                                UserId = (string)Approvals[0];
+                                isQuote = (bool)Approvals[1];
                             }
                             var isApproved = await _IsOrderApprovedAsync(selectRequest, orderType, lineAmount, estimate.Result.OrgContactId, UserId,estimate.Result.OrganizationId, estimate.Result.EstimateId);
 
@@ -126,18 +127,18 @@ namespace Galmelio.Transact.Estimates.Managers
                         // type falls back to the sales estimate app.
                         switch (estimate.Result.EstimateTypeId)
                         {
-                            case (int)Modules.SalesEstimate:
+                            case (int)OrderType.SalesEstimate:
                                 appName = "Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate";
                                 break;
-                            case (int)Modules.PurchaseEstimate:
+                            case (int)OrderType.PurchaseEstimate:
                                 appName = "Galmelio_Extension_Transact_PurchaseEstimate_App_PurchaseEstimate";
 
                                 break;
-                            case (int)Modules.SalesOrder:
+                            case (int)OrderType.SalesContract:
                                 appName = "Galmelio_Extension_Transact_SalesContract_App_SalesContract";
 
                                 break;
-                            case (int)Modules.PurchaseOrder:
+                            case (int)OrderType.PurchaseContract:
                                 appName = "Galmelio_Extension_Transact_PurchaseContract_App_PurchaseContract";
 
                                 break;

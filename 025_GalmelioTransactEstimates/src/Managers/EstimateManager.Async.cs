@@ -106,7 +106,7 @@ namespace Galmelio.Transact.Estimates.Managers
                     // group. A nonzero unit price is never overwritten here.
                     if (item.UnitPrice == decimal.Zero || item.TaxGroupId == 0)
                     {
-                        if (estimateInfo.Result.EstimateModeId == (int)OrderMode.Excise) isExcise = true;
+                        if (estimateInfo.Result.EstimateModeId == (int)Galmelio.Transact.Invoices.Enums.InvoiceMode.Excise) isExcise = true;
 
                         if (item.UnitPrice == decimal.Zero)
                         {

@@ -9,6 +9,7 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Constants;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
+using Unibase.Platform.Apps.Requests;
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;

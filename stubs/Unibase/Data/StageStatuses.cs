@@ -7,6 +7,9 @@ namespace Unibase.Data
         Planning = 2,
         Started = 3,
         InProgress = 4,
-        Confirmed = 5
+        Confirmed = 5,
+        OnHold = 6, // a stage put on hold (contracts' void)
+        Void = 7, // a voided stage (estimates' void; 025 gives it 7)
+        Expired = 8 // an expired stage (estimates past their expiry date)
     }
 }

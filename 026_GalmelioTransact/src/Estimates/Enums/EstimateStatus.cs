@@ -15,6 +15,8 @@ namespace Galmelio.Transact.Estimates.Enums
         /// Void has no explicit value, so it takes 7, one more than Completed = 6; inserting a
         /// member before it would shift that number.
         /// </summary>
-        Void
+        Void,
+        Validate = 8, // an estimate waiting for its leverage validation (025's confirm)
+        Verified = 9 // an estimate whose validation passed (025's confirm)
     }
 }

@@ -64,7 +64,9 @@ namespace Galmelio.Transact.Estimates.Infos
             RowOptOut,
             StockJournalType,
             IndentItemId,
-            IsFoc
+            IsFoc,
+            IsExchangeItem, // columns 025's line lookups filter on
+            ItemSerialNoId
         }
 
         /// <summary>
@@ -287,6 +289,8 @@ namespace Galmelio.Transact.Estimates.Infos
 
         [IgnoreProperty]
         public string RefEstimateItemIds { get; set; }
+        public decimal RowTax { get; set; } // the line's tax, that 025's RefreshTotalsAsync sums
+        public string RefOrderNo { get; set; } // the reference 025 matches saved lines on
 
         [IgnoreProperty]
         public string ItemImageUrl { get; set; }

@@ -6,6 +6,7 @@ namespace Galmelio.Transact.Invoices.Enums
     public enum InvoiceApplyType
     {
         Sales = 1,
-        Purchases = 2
+        Purchases = 2,
+        Service = 3 // the service invoices that 025 names
     }
 }

@@ -8,6 +8,7 @@ namespace Galmelio.Transact.Orders.Enums
         None = 1,
         CompositePrice = 2,
         PiecePrice = 3,
-        Both = 4
+        Both = 4,
+        PostTax = 5 // the composite price taken after tax, that 025 names
     }
 }

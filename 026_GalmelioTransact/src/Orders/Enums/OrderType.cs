@@ -21,6 +21,8 @@ namespace Galmelio.Transact.Orders.Enums
         PurchaseContract = 13,
         PurchasePlanning = 14,
         WorkOrder = 15,
-        ProductionPlanning = 16
+        ProductionPlanning = 16,
+        Service = 17, // the service orders and estimates that 025 names (invoiced with InvoiceApplyType.Service)
+        Credit = 18 // the credit estimates that 025 names (ordered with the sales-order setting)
     }
 }

@@ -129,6 +129,7 @@ namespace Galmelio.Transact.Orders.Managers
 		Task<SelectResponse<CreditHealth>> GetCustomerCreditHealthAsync(SelectRequest request, long OrgContactId, long OrgId);
 		Task<SelectResponse<SalesFrequency>> GetSalesFrequencyAsync(SelectRequest srequest, long OrgContactId, long OrgId);
 		Task<int> GetAvgClearanceDaysAsync(SelectRequest request, long OrgContactId, long OrgId);
+		Task<SelectResponse<ItemTaxDetails>> GetTaxDetailsAsync(ActionRequest request, long ItemId, decimal Amount);
 		Task<SelectResponse< Galmelio.Transact.Inventory.Infos.Item >> GetItemTaxDetailsAsync( SelectRequest srequest, long ItemId, decimal AssessableAmount, OrderType OrderType, long OrderPortalId, long BillingAddressId, bool isCform,bool IsExcise);
         /// <summary>
         /// Decides approval from the order total, the contact, organization and order.

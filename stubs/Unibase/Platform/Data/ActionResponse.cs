@@ -38,6 +38,8 @@ namespace Unibase.Platform.Data
         public static ActionResponse<T> CreateSuccessResponse(string message, T result = default) =>
             new ActionResponse<T> { Message = message, Result = result };
 
+        /// <summary>Whether the action succeeded.</summary>
+        public bool Succeeded => Status == ResponseStatus.Success;
         public static ActionResponse<T> CreateErrorResponse(object code, string message) =>
             new ActionResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
 

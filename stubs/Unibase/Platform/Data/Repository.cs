@@ -15,7 +15,7 @@ namespace Unibase.Platform.Data
     {
         private static readonly string[] Audit = { "createdby", "createddate", "tenantid", "versionguid" };
 
-        public async Task<T> GetAsync<T>(SelectRequest request, object id) where T : new()
+        public async Task<T> GetAsync<T>(BaseRequest request, object id) where T : new()
         {
             object probe = new T();
             string table = EntityMeta.Text(probe, "__TableName"), pk = EntityMeta.Text(probe, "__PkColumn");

@@ -26,6 +26,24 @@ namespace Unibase.Platform.Managers
 
         protected T Resolve<T>() => Unibase.Dependency.DependencyConfig.Resolve<T>();
 
+        /// <summary>The user's level on the request's role setting: an administrator has Global; any other
+        /// user the level the identity's settings give under the role setting's name (a name or a number), else None.</summary>
+        public Task<Unibase.Platform.Data.Enums.PermissionLevel> CheckPermissionAsync(SelectRequest request)
+        {
+            var level = Unibase.Platform.Data.Enums.PermissionLevel.None;
+            if (request.Identity != null && request.Identity.IsAdmin) level = Unibase.Platform.Data.Enums.PermissionLevel.Global;
+            else if (request.Identity != null && !string.IsNullOrEmpty(request.RoleSetting))
+            {
+                var value = request.Identity.GetSetting(request.RoleSetting)?.SettingValue;
+                if (value != null && System.Enum.TryParse(value, true, out Unibase.Platform.Data.Enums.PermissionLevel parsed)) level = parsed;
+            }
+            return Task.FromResult(level);
+        }
+
+        /// <summary>Runs the workflow of the stage a document was saved at.</summary>
+        public Task WorkflowStatusOnDocumentSave(ActionRequest request, long stageId, long id) =>
+            throw new System.NotImplementedException("BaseManager.WorkflowStatusOnDocumentSave");
+
         public ConnectionInfo GetConnectionAsync(BaseRequest request) => request.Connection;
 
         public ConnectionInfo GetConnection(BaseRequest request) => request.Connection;
