@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Galmelio.CRM.Contacts.Managers;
+using Galmelio.CRM.Leads.Managers;
+using Unibase.Dependency;
+using Unibase.Platform.Data;
 using Xunit;
 
 namespace Galmelio.Tests.CRM
@@ -243,6 +248,85 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(companyName, (string)result["Result"]["CompanyName"]);
             Assert.Equal("Kochi", (string)result["Result"]["CityName"]);
             Assert.Equal("KB", (string)result["Result"]["ShortCode"]);
+        }
+        [Fact]
+        public async Task LeadCheckListAddsTheLeadsRowOnceAndKeepsItsStatus()
+        {
+            var app = NewPerson();
+            var workflow = await Id("insert into unibase_workflows (appinstalledappid, workflowname, tenantid) values (@a, 'Leads', 1) returning workflowid", ("a", app));
+            var item = await Id("insert into unibase_workflowchecklists (workflowid, checklistname, tenantid) values (@w, 'Call made', 1) returning workflowchecklistid", ("w", workflow));
+            var lead = await Id("insert into galmeliocrm_leads (code, installedappid, statusid, tenantid) values ('L1', @a, 1, 1) returning leadid", ("a", app));
+            var manager = DependencyConfig.Resolve<ILeadManager>();
+            var request = new ActionRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } };
+
+            Assert.Equal(ResponseStatus.Success, (await manager.UpdateCheckListAsync(request, item, lead, true)).Status);
+            Assert.Equal(ResponseStatus.Success, (await manager.UpdateCheckListAsync(request, item, lead, false)).Status);
+
+            var rows = (List<Dictionary<string, object>>)(await manager.GetLeadCheckListAsync(SelectRequest.FromRequest(request), lead)).Result;
+            var row = Assert.Single(rows);
+            Assert.Equal("Call made", row["checklistname"]);
+            Assert.False((bool)row["checkliststatus"]);
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_leadchecklists where leadid = @l", ("l", lead))));
+        }
+
+        [Fact]
+        public async Task ChangeDefaultEmailRefusesAnotherContactsEmail()
+        {
+            var contact = await Id("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Mail owner', 1, 1) returning contactid", ("c", NewPerson()));
+            var other = await Id("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Other', 1, 1) returning contactid", ("c", NewPerson()));
+            var own = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'own@example.com', 1) returning contactemailid", ("c", contact));
+            var others = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'other@example.com', 1) returning contactemailid", ("c", other));
+            var manager = DependencyConfig.Resolve<IContactManager>();
+            var request = new ActionRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } };
+
+            Assert.Equal(ResponseStatus.Error, (await manager.ChangeDefaultEmailAsync(request, contact, others)).Status);
+            var changed = await manager.ChangeDefaultEmailAsync(request, contact, own);
+
+            Assert.Equal(ResponseStatus.Success, changed.Status);
+            Assert.Equal(own, Convert.ToInt64(await HostFixture.SqlAsync("select defaultemailid from galmeliocrm_contacts where contactid = @c", ("c", contact))));
+        }
+        [Fact]
+        public async Task VisitorAgreementMakesTheVisitorAContactInThePreInviteStageWithACheckOutRow()
+        {
+            var name = "Guest " + Guid.NewGuid();
+            var code = await NewVisitorAsync(1, name);
+            var app = NewPerson();
+            var visitor = await Id("update galmeliocrm_visitors set installedappid = @a where code = @c returning visitorid", ("a", app), ("c", code));
+            var preInvite = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Pre-Invite') returning stagestatusid) " +
+                "insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, tenantid) select @a, 'Invited', 1, stagestatusid, 1 from ss returning stageid", ("a", app));
+
+            await _host.PostAsync("/form/" + Galmelio.CRM.Actions.VisitorStageChangeAndUpDateContacts, new
+            {
+                defaultPKValue = visitor,
+                requestObject = new { },
+                docParametersList = new[] { new { DocType = "galmeliocrm_visitors", Parameters = new { typeofvisitor = 0, code, visitorid = visitor, seriesid = 0, installedappid = app } } }
+            }, user: NewPerson());
+
+            var contact = await Id("select contactid from galmeliocrm_visitors where visitorid = @v and agreement and stageid = @s", ("v", visitor), ("s", preInvite));
+            Assert.Equal(name, await HostFixture.SqlAsync("select contactname from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            Assert.Equal(name, await HostFixture.SqlAsync("select username from unibasecmn_users where userid = @c", ("c", contact)));
+            Assert.Equal(visitor, await Id("select visitorid from galmeliocrm_visitorcheckout where uniqueid = @c", ("c", code)));
+        }
+        [Fact]
+        public async Task VisitorCheckInWithAPhotoEntryWithoutImageIsRefusedAndUndoesTheEntriesBefore()
+        {
+            var name = "Walk-in " + Guid.NewGuid();
+            var code = await NewVisitorAsync(1, name);
+            var app = NewPerson();
+            var visitor = await Id("select visitorid from galmeliocrm_visitors where code = @c", ("c", code));
+            await HostFixture.SqlAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'CheckIn') returning stagestatusid) " +
+                "insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, tenantid) select @a, 'In', 1, stagestatusid, 1 from ss", ("a", app));
+
+            var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.VisitorStageChangeAndUpDateContacts, new
+            {
+                defaultPKValue = visitor,
+                requestObject = new { CapturePhoto1 = "[{\"image\":\"photo-1\"},{\"name\":\"no image\"}]" },
+                docParametersList = new[] { new { DocType = "galmeliocrm_visitors", Parameters = new { typeofvisitor = 1, code, visitorid = visitor, seriesid = 0, installedappid = app } } }
+            }, user: NewPerson(), ok: false);
+
+            Assert.Equal("Take A Photo", (string)result["Message"]);
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_contacts where contactname = @n", ("n", name))));
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_visitors where visitorid = @v and photourl = 'photo-1'", ("v", visitor))));
         }
     }
 }
