@@ -39,3 +39,17 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_userleaves (
     userleaveid bigserial PRIMARY KEY, userid bigint, leavetypeid bigint, leavepolicyid bigint, applicableyear int,
     availableleaves numeric, balanceleaves numeric, usedleaves numeric DEFAULT 0, currentlybooked numeric DEFAULT 0, reason text,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid text, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_shifts (
+    shiftid bigserial PRIMARY KEY, shiftname varchar(200), stageid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_attendance (
+    attendanceid bigserial PRIMARY KEY, employeeid bigint, checkin timestamp, checkout timestamp, ispresent boolean DEFAULT false,
+    ishalfday boolean DEFAULT false, islatecheckin boolean DEFAULT false, islop boolean DEFAULT false, shiftid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_leaverequests (
+    leaverequestid bigserial PRIMARY KEY, employeeid bigint, leavetypeid bigint, fromdate timestamp, todate timestamp, noofdays numeric,
+    durationtype int, stageid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_leaves (
+    leaveid bigserial PRIMARY KEY, leaverequestid bigint, employeeid bigint, leavedate timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

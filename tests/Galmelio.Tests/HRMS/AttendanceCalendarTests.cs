@@ -1,0 +1,69 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Galmelio.HRMS.Managers;
+using Newtonsoft.Json.Linq;
+using Unibase.Dependency;
+using Unibase.Platform.Data;
+using Xunit;
+
+namespace Galmelio.Tests.HRMS
+{
+    /// <summary>023_GalmelioHRMS: the attendance calendar through the host, and the approved-leave
+    /// lookup of LeaveManager that the attendance rules rest on.</summary>
+    [Collection("host")]
+    public class AttendanceCalendarTests
+    {
+        private readonly HostFixture _host;
+
+        public AttendanceCalendarTests(HostFixture host) { _host = host; }
+
+        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
+
+        private static async Task<long> StageAsync(int refStatus)
+        {
+            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, 'S') returning stagestatusid", ("r", refStatus));
+            return await Id("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('S', @r, @s, 1) returning stageid", ("r", refStatus), ("s", status));
+        }
+
+        private static async Task<long> LeaveAsync(long employee, DateTime day, long stage)
+        {
+            var request = await Id("insert into galmeliohrms_leaverequests (employeeid, leavetypeid, fromdate, todate, noofdays, durationtype, stageid, tenantid) values (@e, 1, @d, @d, 1, 1, @s, 1) returning leaverequestid",
+                ("e", employee), ("d", day), ("s", stage));
+            await Sql("insert into galmeliohrms_leaves (leaverequestid, employeeid, leavedate, tenantid) values (@r, @e, @d, 1)", ("r", request), ("e", employee), ("d", day));
+            return request;
+        }
+
+        [Fact]
+        public async Task CalendarMarksThePresentDayAndTheApprovedLeave()
+        {
+            var employee = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Meera', 1) returning contactid");
+            var shift = await Id("insert into galmeliohrms_shifts (shiftname, stageid, tenantid) values ('General', @s, 1) returning shiftid", ("s", await StageAsync(3)));
+            DateTime day1 = new DateTime(2031, 4, 7), day2 = day1.AddDays(1);
+            await Sql("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, isweekend, tenantid) values (@a, @s, true, false, 1), (@b, @s, true, false, 1)", ("a", day1), ("b", day2), ("s", shift));
+            await Sql("insert into galmeliohrms_attendance (employeeid, checkin, ispresent, tenantid) values (@e, @c, true, 1)", ("e", employee), ("c", day1.AddHours(9)));
+            await LeaveAsync(employee, day2, await StageAsync(3));
+            var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/attendance/getattendancecalendar?employeeid={employee}&fromdate=2031-04-07&todate=2031-04-08"))["Result"];
+            var status = rows.ToDictionary(r => ((DateTime)r["attendancedate"]).Date, r => (string)r["status"]);
+            Assert.Equal("Present", status[day1]);
+            Assert.Equal("On Leave", status[day2]);
+        }
+
+        [Fact]
+        public async Task ApprovedLeaveLookupKeepsOnlyApprovedRequestsCoveringTheDay()
+        {
+            var employee = 800000 + new Random().Next(90000);
+            var day = new DateTime(2031, 5, 12);
+            var approved = await LeaveAsync(employee, day, await StageAsync(3));
+            await LeaveAsync(employee, day, await StageAsync(4));
+            var manager = DependencyConfig.Resolve<ILeaveManager>();
+            var request = new SelectRequest(null) { Identity = new AppIdentity { UserId = 7, TenantId = 1 } };
+            var onDay = await manager.GetApprovedLeaveByEmployeeidAndDateAsync(request, employee, day.AddHours(15));
+            Assert.Equal(new[] { approved }, onDay.Result.Select(r => Convert.ToInt64(r["leaverequestid"])).ToArray());
+            var nextDay = await manager.GetApprovedLeaveByEmployeeidAndDateAsync(new SelectRequest(null) { Identity = request.Identity }, employee, day.AddDays(1));
+            Assert.Empty(nextDay.Result);
+        }
+    }
+}
