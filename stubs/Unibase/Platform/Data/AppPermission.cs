@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using Unibase.Platform.Data.Enums;
+using Unibase.Platform.Keys;
+
 namespace Unibase.Platform.Data
 {
     /// <summary>Stand-in (Unibase platform): a permission of an app.</summary>
@@ -5,5 +9,10 @@ namespace Unibase.Platform.Data
     {
         public long PermissionId { get; set; }
         public string PermissionName { get; set; }
+        public string Description { get; set; }
+        public string SettingName { get; set; }
+        public UniqueKey SystemName { get; set; }
+        public List<PermissionLevel> ApplicableValues { get; set; }
+        public SettingType SettingType { get; set; }
     }
 }

@@ -1,18 +1,12 @@
 using System;
 using System.Collections.Generic;
-using Galmelio.Communications;
+using Resources = Galmelio.Communications.Resources;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Data;
 using Unibase.Platform.Apps.Providers;
-using Unibase.Platform.Business.Entities;
 using Unibase.Platform.Data.Enums;
-using Unibase.Platform.Business.Managers;
 using Unibase.Platform.Objects;
-using Unibase.Platform.Enums;
-using Unibase.Platform.Conditions;
 using Unibase.Platform.Apps.Enums;
-using Unibase.Platform.Themes.Enums;
-using Unibase.Platform.Layouts.Enums;
 
 namespace Galmelio.Communication.Providers.AppProviders
 {

@@ -1,4 +1,5 @@
 using Galmelio.Communications.Resources;
+using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Enums;
 using Unibase.Platform.DataSources.Providers;
 using Unibase.Platform.Keys;

@@ -1,7 +1,4 @@
 using Galmelio.Communications.Resources;
-using Unibase.Platform.Portals.Enums;
-using Unibase.Platform.Portals.Portals.Providers;
-using Unibase.Platform.Portals.Providers;
 using Unibase.Platform.Keys;
 using System.Collections.Generic;
 using Unibase.Platform.Forms.Providers;

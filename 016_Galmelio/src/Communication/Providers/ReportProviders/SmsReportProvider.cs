@@ -2,8 +2,6 @@ using Galmelio.Communications.Resources;
 using Unibase.Platform.Analytics.Enums;
 using Unibase.Platform.Analytics.Providers;
 using Unibase.Platform.Analytics.Requests;
-using Unibase.Platform.Enums;
-using Unibase.Platform.Exceptions;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Objects;
 using System.Collections.Generic;

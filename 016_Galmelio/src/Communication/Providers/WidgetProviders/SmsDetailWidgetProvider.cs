@@ -76,7 +76,7 @@ namespace Galmelio.Communication.Providers.WidgetProviders
                 // return. Only notification rules are linked.
                 return new List<UniqueKey>
                 {
-                    Apps.NotificationRule
+                    Unibase.Platform.Automation.Resources.Apps.NotificationRule
                 };
             }
         }

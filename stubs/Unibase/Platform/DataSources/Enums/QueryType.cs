@@ -1,0 +1,8 @@
+namespace Unibase.Platform.DataSources.Enums
+{
+    /// <summary>Stand-in (Unibase platform): how a data list's query is written.</summary>
+    public enum QueryType
+    {
+        Sql
+    }
+}
