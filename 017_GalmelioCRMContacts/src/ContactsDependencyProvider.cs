@@ -17,6 +17,7 @@ namespace Galmelio.CRM.Contacts
             container.RegisterType<IOrgContactManager, OrgContactManager>();
             container.RegisterType<IAddressManager, AddressManager>();
             container.RegisterType<ICityManager, CityManager>();
+            container.RegisterType<IContactProductManager, ContactProductManager>();
         }
     }
 }

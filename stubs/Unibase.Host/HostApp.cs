@@ -51,6 +51,7 @@ namespace Unibase.Host
                 c.RegisterType<IDbContext, DbContext>();
                 c.RegisterType<IAppManager, AppManager>();
                 c.RegisterType<IStageManager, StageManager>();
+                c.RegisterType<Unibase.Platform.Objects.Managers.IObjectManager, Unibase.Platform.Objects.Managers.ObjectManager>();
                 c.RegisterType<IDocTypeManager, DocTypeManager>();
                 c.RegisterType<IFollowerManager, FollowerManager>();
                 c.RegisterType<IFormManager, FormManager>();

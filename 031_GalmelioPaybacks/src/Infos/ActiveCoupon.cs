@@ -62,6 +62,8 @@ namespace Galmelio.Paybacks.Infos
 		public bool LoyaltyScanned { get; set; }
 
 		public bool IsLoyalty { get; set; }
+		public long StageId { get; set; }
+		public string StageName { get; set; }
 
 
 		/// <summary>

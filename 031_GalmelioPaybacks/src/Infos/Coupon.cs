@@ -48,6 +48,27 @@ namespace Galmelio.Paybacks.Infos
         public decimal LoyaltyPoints { get; set; }
         public bool LoyaltyScanned { get; set; }
         public bool IsLoyalty { get; set; }
+        public long StageId { get; set; }
+        public long CouponGenerationId { get; set; }
+        public long GenerationId { get; set; }
+        public long VoucherId { get; set; }
+        public long VoucherSerieId { get; set; }
+        public string SecurityCode { get; set; }
+        public decimal Mrp { get; set; }
+        public long CouponIndex { get; set; }
+        public decimal BizLoyaltyPoints { get; set; }
+        public decimal RetailerPoints { get; set; }
+        public decimal MechanicPoints { get; set; }
+        public decimal ConsumerPoints { get; set; }
+        public string Custom1 { get; set; }
+        public string Custom2 { get; set; }
+        public string Custom3 { get; set; }
+        public string Custom4 { get; set; }
+        public string Custom5 { get; set; }
+        public bool Multiql { get; set; }
+        public bool MultiFTC { get; set; }
+        public bool Multiscratch { get; set; }
+        public string StageName { get; set; }
         public string __TableName => "galmeliopaybacks_coupons";
 
         /// <summary>
@@ -137,7 +158,8 @@ namespace Galmelio.Paybacks.Infos
             SerialNo,
             CouponDate,
             IsRedeemed,
-            CouponPackageId
+            CouponPackageId,
+            CouponGenerationId
         }
     }
 }

@@ -15,6 +15,7 @@ namespace Galmelio.Paybacks.Infos
         public decimal Points { get; set; }
         public DateTime BillingDate { get; set; }
         public long Year { get; set; }
+        public string Name { get; set; }
         public string __TableName => "galmeliopaybacks_loyaltypoints";
 
         public SortList GetDefaultSort()

@@ -34,6 +34,11 @@ namespace Galmelio.Paybacks.Managers
         /// </summary>
         Task<ActionResponse> GenerateCouponsAsync(ActionRequest request, List<CouponOffer> offers, List<Stock> SerialNos, DateTime GenerationDate);
         Task<SelectResponse<Coupon>> GetCouponAsync(SelectRequest request, string CouponNo);
+        /// <summary>
+        /// The one generation batch the filter keeps, and every coupon (all columns) of a batch.
+        /// </summary>
+        Task<SelectResponse<CouponGeneration>> GetCouponGenSingleAsync(SelectRequest request, Unibase.Data.Expressions.Exp filter);
+        Task<SelectResponse<List<Coupon>>> GetCouponAllGenIdAsync(SelectRequest request, Unibase.Data.Expressions.Exp filter);
 
         #endregion
 

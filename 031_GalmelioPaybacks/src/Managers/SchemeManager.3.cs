@@ -8,6 +8,8 @@ using Galmelio.Paybacks.Infos;
 using Galmelio.Paybacks.Managers;
 using Unibase.Platform.DataSources.Attributes;
 using Galmelio.Paybacks.Requests;
+using Coupon = Galmelio.Paybacks.Infos.Coupon;
+using LoyaltyAudits = Galmelio.Paybacks.Requests.LoyaltyAudits;
 using System.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;

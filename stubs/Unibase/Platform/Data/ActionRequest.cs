@@ -12,6 +12,14 @@ namespace Unibase.Platform.Data
         /// <summary>Set by a caller that has already checked the user's rights for what follows.</summary>
         public bool DisablePermissionCheck { get; set; }
 
+        /// <summary>The values of the record an update writes (BaseManager.UpdateAsync), by column name;
+        /// "__tablename"/"__pkcolumn" name the table and its key, keys beginning "__" are no column.</summary>
+        public System.Collections.Generic.Dictionary<string, object> Data { get; set; } =
+            new System.Collections.Generic.Dictionary<string, object>(System.StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The key of the record the action is about (the row BaseManager.UpdateAsync updates).</summary>
+        public string Parameter { get; set; }
+
         /// <summary>The Info or entity handed to the save that follows (BaseManager.SaveAsync).</summary>
         public object Entity { get; set; }
 

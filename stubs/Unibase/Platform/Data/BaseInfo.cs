@@ -19,6 +19,12 @@ namespace Unibase.Platform.Data
         public enum Property { CreatedBy, CreatedDate, LastUpdatedBy, LastUpdatedDate, TenantId, VersionGuid, StatusId }
 
         public virtual string __PkColumn => null;
+
+        private InfoProperties _properties;
+
+        /// <summary>This Info's column values, as an object save takes them.</summary>
+        [Newtonsoft.Json.JsonIgnore, System.Text.Json.Serialization.JsonIgnore, IgnoreProperty]
+        public InfoProperties Properties => _properties ??= new InfoProperties(this);
         public virtual Select GetQuery() => new Select(((IInfo)this).__TableName).AllColumns();
 
         /// <summary>The query of a read for this request; the Info's own query unless it needs the request.</summary>

@@ -25,6 +25,9 @@ namespace Unibase.Platform.Data
         public T Result { get; set; }
         public long TotalRecords { get; set; }
 
+        /// <summary>The entity (table, key column) the result's rows come from.</summary>
+        public ResponseSchema Schema => ResponseSchema.Of(typeof(T));
+
         public static SelectResponse<T> CreateSuccessResponse(string message, T result = default) =>
             new SelectResponse<T> { Message = message, Result = result };
 

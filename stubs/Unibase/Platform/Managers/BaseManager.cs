@@ -19,6 +19,12 @@ namespace Unibase.Platform.Managers
         public static NsRepository _nsRepository = new NsRepository();
         public static NsDbContext _nsdbContext = new NsDbContext();
 
+        private Unibase.Platform.Objects.Managers.IObjectManager _objectManager;
+
+        /// <summary>The object manager the managers save Info values through.</summary>
+        protected Unibase.Platform.Objects.Managers.IObjectManager ObjectManager =>
+            _objectManager ??= new Unibase.Platform.Objects.Managers.ObjectManager();
+
         /// <summary>The error code of a failure in a manager's method: its class and method.</summary>
         public string GetErrorCodeAsync(string className, string methodName, string message) => className + "." + methodName;
         /// <summary>A finished task, for methods that must stay asynchronous with nothing to wait for.</summary>
@@ -79,6 +85,19 @@ namespace Unibase.Platform.Managers
                 IsNewEntity = true,
                 IsIdentity = true
             };
+            return await _repository.SaveAsync(request, options, values);
+        }
+
+        /// <summary>Updates the row request.Parameter of the table request.Data names ("__tablename", key
+        /// "__pkcolumn") with the other Data values; a request that names no table is answered with an error.</summary>
+        public async Task<ActionResponse> UpdateAsync(ActionRequest request)
+        {
+            var table = request.Data.TryGetValue("__tablename", out var t) ? t?.ToString() : null;
+            var pk = request.Data.TryGetValue("__pkcolumn", out var k) ? k?.ToString() : null;
+            if (string.IsNullOrEmpty(table) || string.IsNullOrEmpty(pk) || string.IsNullOrEmpty(request.Parameter))
+                return ActionResponse.CreateErrorResponse("417", "The update names no table, key column or record");
+            var values = request.Data.Where(v => !v.Key.StartsWith("__")).ToDictionary(v => v.Key, v => v.Value);
+            var options = new EntityOptions { TableName = table, PkColumn = pk, Id = long.Parse(request.Parameter), IsNewEntity = false };
             return await _repository.SaveAsync(request, options, values);
         }
 

@@ -16,6 +16,7 @@ namespace Unibase.Platform.Apps.Managers
         Task<SelectResponse<System.Collections.Generic.List<Stage>>> GetStagesByRefStatusIdAsync(SelectRequest request, long installedAppId, int refStatusId);
         Task<SelectResponse<Stage>> GetStageByStageStatusAsync(SelectRequest request, long installedAppId, string stageStatusName);
         Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long installedAppId, string stageName);
+        Task<Stage> GetStageByWorkFlowTypeAsync(SelectRequest request, int workFlowTypeId);
         Task<ActionResponse> ChangeStageAsync(ActionRequest request, ChangeStage obj);
         Task<ActionResponse> ChangeStageThroughApiAsync(ActionRequest request, long installedAppId, string stageName, string versionGuid, long oldStageId);
     }

@@ -18,6 +18,14 @@ namespace Unibase.Platform.Apps.Managers
             return GetSingleAsync<Stage>(srequest);
         }
 
+        /// <summary>The first stage (by index) of the tenant's stages of that workflow type (refstatusid), or null.</summary>
+        public async Task<Stage> GetStageByWorkFlowTypeAsync(SelectRequest request, int workFlowTypeId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("refstatusid", workFlowTypeId));
+            return (await GetSingleAsync<Stage>(srequest)).Result;
+        }
+
         /// <summary>The app's first stage (by index) of its flow; the stand-in keeps one flow an app, whatever the version type.</summary>
         public Task<SelectResponse<Stage>> GetFirstStageAsync(SelectRequest request, long installedAppId, Enums.AppVersionTypes versionType)
         {
