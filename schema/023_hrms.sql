@@ -53,3 +53,6 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_leaverequests (
 CREATE TABLE IF NOT EXISTS galmeliohrms_leaves (
     leaveid bigserial PRIMARY KEY, leaverequestid bigint, employeeid bigint, leavedate timestamp,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- reminders sent by IReminderManager.SendReminderAsync (payroll statement export)
+ALTER TABLE unibase_reminders ADD COLUMN IF NOT EXISTS message text, ADD COLUMN IF NOT EXISTS reminderurl varchar(1000), ADD COLUMN IF NOT EXISTS urltype varchar(50),
+    ADD COLUMN IF NOT EXISTS touserid bigint, ADD COLUMN IF NOT EXISTS fromuserid bigint, ADD COLUMN IF NOT EXISTS remindertypeid int, ADD COLUMN IF NOT EXISTS reminderdate timestamp;

@@ -8,6 +8,9 @@ namespace Payroll.Enums
         EPF = 1,
         ESI = 2,
         ProfessionalTax = 3,
-        LabourWelfareFund = 4
+        LabourWelfareFund = 4,
+        // ESIC and PT: the names the payroll managers give ESI and ProfessionalTax (same settingtypeid).
+        ESIC = ESI,
+        PT = ProfessionalTax
     }
 }

@@ -25,6 +25,11 @@ namespace Unibase.Core.Helpers
             return Task.FromResult(new Files.Infos.File { FileName = info.Name, FilePath = info });
         }
 
+        public Files.Infos.File GetFileInfo(string path) => GetFileInfoAsync(path).GetAwaiter().GetResult();
+
+        public Task<bool> IsFileExistsAsync(string path) =>
+            Task.FromResult(!string.IsNullOrEmpty(path) && System.IO.File.Exists(Path.IsPathRooted(path) ? path : Path.Combine(Root, path)));
+
         public string CreateTempPath(long tenantId)
         {
             var folder = Path.Combine(Root, tenantId.ToString(), "temp", Guid.NewGuid().ToString("N"));

@@ -10,5 +10,7 @@ namespace Unibase.Core.Helpers
         Task<Files.Infos.File> GetFileInfoAsync(string path);
         /// <summary>A new empty folder for the tenant's temporary files.</summary>
         string CreateTempPath(long tenantId);
+        Files.Infos.File GetFileInfo(string path);
+        Task<bool> IsFileExistsAsync(string path);
     }
 }

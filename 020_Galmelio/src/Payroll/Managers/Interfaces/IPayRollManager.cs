@@ -113,6 +113,7 @@ namespace Galmelio.Hrms.Payroll.Managers.Interfaces
         Task<SelectResponse<List<PayRunEmployeeSalaryComponents>>> GetPayRunEmployeeSalaryComponentsAsync(SelectRequest srequest, long PayRunEmployeeId);
         Task<SelectResponse<Unibase.Platform.Templates.Infos.PrintTemplate>> GetPaySlipHtmlAsync(SelectRequest srequest, long payrunEmployeeId);
         Task<SelectResponse<PayRunEmployee>> GetPayrunEmployeeByEmployeeIdAsync(SelectRequest srequest, long EmployeeId);
+        Task<SelectResponse<List<PayRunEmployees>>> GetWithHoldEmployeeByPayRunIdAsync(SelectRequest srequest, long payrunId);
         Task<SelectResponse<List<SalaryComponents>>> GetSalaryComponentsAsync(SelectRequest srequest);
         Task<SelectResponse<List<SalaryTemplate>>> GetSalaryTemplateByIdAsync(SelectRequest srequest, long TemplateId);
         Task<SelectResponse<List<SalaryTemplateItems>>> GetSalaryTemplateItemsByTemplateIdAsync(SelectRequest srequest, long TemplateId);

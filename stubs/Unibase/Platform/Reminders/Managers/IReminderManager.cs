@@ -8,6 +8,8 @@ namespace Unibase.Platform.Reminders.Managers
     public interface IReminderManager
     {
         /// <summary>How many reminders (or, with isTask, tasks) an executed automation step made.</summary>
+        /// <summary>Stores the reminder for its user.</summary>
+        Task<ActionResponse> SendReminderAsync(ActionRequest request, Unibase.Platform.Reminders.Requests.Reminder reminder);
         Task<long> GetReminderCountAsync(SelectRequest request, string executedActionId, bool isTask);
         Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify = false, long installedAppId = 0);
         Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify, long installedAppId, long refId);

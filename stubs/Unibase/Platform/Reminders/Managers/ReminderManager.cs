@@ -14,6 +14,18 @@ namespace Unibase.Platform.Reminders.Managers
         public Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<T> work, bool notify, long installedAppId, long refId) where T : Task =>
             RunUnibaseTaskAsync(request, name, work, notify, installedAppId);
 
+        public async Task<ActionResponse> SendReminderAsync(ActionRequest request, Unibase.Platform.Reminders.Requests.Reminder reminder)
+        {
+            var options = new EntityOptions { TableName = "unibase_reminders", PkColumn = "reminderid", IsNewEntity = true, IsIdentity = true };
+            var values = new System.Collections.Generic.Dictionary<string, object>
+            {
+                { "subject", reminder.Subject }, { "message", reminder.Message }, { "reminderurl", reminder.ReminderUrl },
+                { "urltype", reminder.UrlType }, { "touserid", reminder.ToUserId }, { "fromuserid", reminder.FromUserId },
+                { "remindertypeid", reminder.ReminderTypeId }, { "reminderdate", reminder.ReminderDate }
+            };
+            return await Unibase.Platform.Managers.BaseManager._repository.SaveAsync(request, options, values);
+        }
+
         public async Task<long> GetReminderCountAsync(SelectRequest request, string executedActionId, bool isTask)
         {
             var sql = "SELECT count(*) FROM " + (isTask ? "unibasecommunications_tasks" : "unibase_reminders") + " WHERE executedactionid = @executedactionid";

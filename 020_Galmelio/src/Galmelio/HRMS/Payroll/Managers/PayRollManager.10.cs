@@ -1,32 +1,25 @@
 namespace Galmelio.Hrms.Payroll.Managers
 {
     using Galmelio.Hrms.Payroll.Entities;
-    using Galmelio.Hrms.Payroll.Helpers;
     using Galmelio.Hrms.Payroll.Infos;
     using Galmelio.Hrms.Payroll.Managers.Interfaces;
     using Galmelio.Hrms.Payroll.Requests;
     using Galmelio.Transact.Accounting.Entities;
     using Galmelio.Transact.Accounting.Infos;
     using Galmelio.Transact.Accounting.Managers;
-    using Galmelio.Transact.Accounting.Queries;
     using Galmelio.Transact.Accounting.Requests;
     using Ledger = Galmelio.Transact.Accounting.Infos.Ledger;
     using JournalEntry = Galmelio.Transact.Accounting.Requests.JournalEntry;
-    using Galmelio.Transact.Extensions.Variables.Queries;
-    using Galmelio.Transact.Helpers;
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
     using Unibase.Dependency;
     using Unibase.Platform.Apps.Managers;
-    using Unibase.Platform.Contacts.Managers;
     using Unibase.Platform.Data;
     using Unibase.Platform.Managers;
     using Unibase.Platform.Objects;
     using Unibase.Platform.Series.Managers;
-    using Unibase.Platform.Utilities;
-    using Unibase.Platform.Utilities.Queries;
 
     /// <summary>
     /// Represents the payroll manager class.

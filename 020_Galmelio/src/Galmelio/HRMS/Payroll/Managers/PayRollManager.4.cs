@@ -1,20 +1,13 @@
-using Galmelio.Hrms.Payroll.Helpers;
+using Payroll.Enums;
 using Galmelio.Hrms.Payroll.Infos;
-using Galmelio.HRMS.Payroll.Infos.Excels;
-using Galmelio.HRMS.Payroll.Infos.Filters;
-using Galmelio.HRMS.Payroll.Managers.Delegates;
 using Galmelio.Hrms.Payroll.Managers.Interfaces;
-using MongoDB.Bson;
 using System.Linq;
 using System.Threading.Tasks;
 using Unibase.Data.Expressions;
-using Unibase.Platform.Core;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Unibase.Helpers;
 using System;
-using Unibase.Platform.Common.User;
-using Unibase.Platform.Schema;
 using System.Collections.Generic;
 using Unibase.Platform.DataSources.Attributes;
 

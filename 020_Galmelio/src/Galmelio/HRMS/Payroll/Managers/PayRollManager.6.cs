@@ -2,15 +2,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using Galmelio.Hrms.Common.Extensions;
 using Galmelio.Hrms.Payroll.Entities;
 using Galmelio.Hrms.Payroll.Infos;
-using Galmelio.Hrms.Payroll.Infos.PayrollProcess;
 using Galmelio.Hrms.Payroll.Requests;
-using Galmelio.Hrms.Payroll.Responses;
 using Galmelio.Hrms.Payroll.Managers.Interfaces;
-using Unibase.Core.Exceptions;
-using Unibase.Core.Extensions;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
@@ -20,7 +15,6 @@ using Unibase.Platform.Objects;
 using Select = Unibase.Data.Sql.Select;
 using Galmelio.HRMS.Payroll;
 using System;
-using Galmelio.Hrms.Payroll.Helpers;
 using Galmelio.Hrms.Payroll.Infos.TDS;
 
 namespace Galmelio.Hrms.Payroll.Managers

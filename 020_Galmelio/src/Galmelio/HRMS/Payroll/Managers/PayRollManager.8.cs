@@ -4,13 +4,12 @@ using System.Data;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
+using Unibase.Helpers.NumberHelper;
 
 namespace Galmelio.Hrms.Payroll.Managers
 {
     using global::Unibase.Core.Helpers.AutoComplete;
-    using global::Unibase.Data.Entity;
     using global::Unibase.Data.Sql;
-    using global::Unibase.Data.Sql.Expressions;
     using global::Unibase.Dependency;
     using global::Unibase.Platform.Data;
     using global::Unibase.Platform.DataSources.Attributes;

@@ -8,32 +8,16 @@ using System.ComponentModel;
 
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Data.Sql.Builder;
 using Unibase.Dependency;
-using Unibase.DeviceManage.Managers.Interfaces;
 using Unibase.Helpers;
 using Unibase.Platform;
-using Unibase.Platform.Api.Managers.Interfaces;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Managers;
-using Unibase.Platform.Forms.Managers.Interfaces;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Managers.Objects;
 using Unibase.Platform.Objects;
-using Unibase.Platform.Utilities;
-using Unibase.Platform.Utilities.NotificationTemplates;
-using Unibase.Platform.Configuration;
-using Unibase.Platform.Utilities.NotificationTemplates.Objects;
-using Galmelio.Hrms.Employee.Managers.Interfaces;
-using Galmelio.Hrms.Leave.Managers.Interfaces;
-using Galmelio.Hrms.Employee.Infos;
-using Galmelio.Hrms.Leave.Infos;
 using Galmelio.Hrms.Payroll.Infos;
 using Galmelio.Hrms.Payroll.Managers.Interfaces;
-using Unibase.Platform.Store;
-using Galmelio.Hrms.Objects;
-using Galmelio.Crm.Work.Managers.Interfaces;
 
 
 namespace Galmelio.Hrms.Payroll.Managers

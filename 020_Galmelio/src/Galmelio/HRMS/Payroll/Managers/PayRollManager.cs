@@ -5,18 +5,10 @@ using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Objects;
-using Unibase.Core.Helpers.Utils;
 using Unibase.Core.Helpers.AutoComplete;
 using Unibase.Data;
 using Galmelio.Hrms.Payroll.Infos;
-using Galmelio.Hrms.Payroll.Infos.Filters;
 using System.Data.Common;
-using Galmelio.CRM.Enum;
-using Galmelio.Hrms.Payroll.StaticTypes;
-using Galmelio.Hrms.Employee.Infos.Filters;
-using Galmelio.Transact.Core.Infos.Filters;
-using MongoDB.Driver;
-using Unibase.Service.Infos.Filters;
 
 namespace Galmelio.Hrms.Payroll.Managers
 {
