@@ -11,6 +11,14 @@ namespace Galmelio.Transact.Orders.Constants
     }
 
     /// <summary>Parameter names of the order item look-ups.</summary>
+    public static class OrderConstants
+    {
+        public static class Property
+        {
+            public const string OrderId = "orderid";
+        }
+    }
+
     public static class OrderItemConstants
     {
         public static class Property

@@ -7,7 +7,6 @@ using System.Dynamic;
 using System.Threading.Tasks;
 
 using Unibase.Dependency;
-using Unibase.Security.Cryptography;
 using Unibase.Data;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
@@ -15,16 +14,12 @@ using Unibase.Platform.Helpers;
 using Unibase.Platform.Integrations.Managers;
 using Unibase.Platform.Integrations.Infos;
 using Unibase.Platform.Integrations.Requests;
-using Unibase.Platform.Tenants.Managers;
-using Unibase.Platform.Tenants.Infos;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Invoices.Requests;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Taxes.Managers;
 using Galmelio.Transact.Taxes.Infos;
-using Galmelio.CRM.Managers;
-using Galmelio.CRM.Infos;
 
 
 

@@ -18,10 +18,10 @@ using Galmelio.Transact.Accounting.Entities;
 
 namespace Galmelio.Transact.Invoices.Managers
 {
-    internal class InvoiceManager : BaseManager, IInvoiceManager
+    internal partial class InvoiceManager : BaseManager, IInvoiceManager
     {
         
-    public async Task<ActionResponse<Invoice>> SaveCOG(ActionRequest request, Invoice Invobj, List<InvoiceItem> items)
+    public async Task<ActionResponse<Invoice>> SaveCOGAsync(ActionRequest request, Requests.Invoice Invobj, List<InvoiceItem> items)
     {
             var InvoiceStatusId = Invobj.InvoiceStatusId;
         

@@ -1,5 +1,4 @@
 using Galmelio.CRM.Contacts.Infos;
-using Galmelio.Transact.Invoices.Common;
 using Galmelio.Transact.Invoices.Infos;
 using System.Collections.Generic;
 using System.Data;
@@ -8,13 +7,11 @@ using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Platform.Apps.Common;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Apps.Requests;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Enums;
 using Unibase.Platform.Managers;
 using static Galmelio.Transact.Invoices.Infos.Invoice;
 

@@ -1,15 +1,11 @@
-using Galmelio.CRM.Contacts.Constants;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.CRM.Contacts.Requests;
 using Galmelio.Transact.Inventory.Constants;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Invoices.Constants;
-using Galmelio.Transact.Invoices.Data;
-using Galmelio.Transact.Invoices.DTO;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Orders.Constants;
-using Galmelio.Transact.Orders.DTO;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Managers;
 using Galmelio.Transact.Orders.Requests;
@@ -20,15 +16,10 @@ using Galmelio.Transact.Taxes.Managers;
 using Unibase.Core.Helpers.AutoComplete;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Helpers.StateModel.Requests;
-using Unibase.Platform.Actions.Enums;
-using Unibase.Platform.Actions.Managers;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Requests;
 using Unibase.Platform.Series.Constants;
-using Unibase.Platform.Series.DTO;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
 using System;
@@ -39,11 +30,7 @@ using System.Collections.Generic;
 using Unibase.Data.Enums;
 using Unibase.Dependency;
 using Unibase.Platform.Series.Infos;
-using Galmelio.Transact.GSTR1.Constants;
-using Galmelio.Transact.GSTR1.Infos;
 using Galmelio.Transact.Payments.Managers;
-using Unibase.Platform.Objects.Constants;
-using Galmelio.Transact.Opportunities.Constants;
 
 
 namespace Galmelio.Transact.Invoices.Managers

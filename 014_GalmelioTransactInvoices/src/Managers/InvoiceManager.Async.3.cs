@@ -11,20 +11,11 @@ using System.Data;
 
 using Unibase;
 using Unibase.Core;
-using Unibase.Core.Contracts;
-using Unibase.Core.Extensions;
 using Unibase.Platform;
 using Unibase.Platform.Objects;
 using Unibase.Data;
 using Unibase.Data.Sql;
-using Unibase.Data.Entity;
-using Unibase.Data.Entity.Attributes;
-using Unibase.Data.Entity.Exceptions;
 using Unibase.Data.Expressions;
-using Unibase.Integration;
-using Unibase.Messaging;
-using Unibase.Services;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Dependency;
 
 using System.Web;
@@ -35,46 +26,19 @@ using Galmelio.Transact.Orders.Entities;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Managers;
 using Galmelio.Transact.Orders.Requests;
-using Galmelio.Transact.Entitlements.Requests;
-using Galmelio.Transact.Entitlements.Responses;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Entities;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Inventory.Infos;
 using Unibase.Platform.Data;
-using Unibase.Platform.Contracts;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Apps.Helpers;
-using Unibase.Platform.Messaging;
-using Unibase.Platform.Resources;
-using Unibase.Platform.Resources.Infos;
-using Unibase.Platform.Hubs;
 using Unibase.Platform.DataSources;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Platform.Apps.Attributes;
-using Unibase.Platform.Apps.Contracts;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Attach.Managers;
-using Unibase.Helpers.PdfHelper;
-using Unibase.Helpers.QRCodeHelper;
-using Unibase.Data.Sql.SqlServer;
-using Unibase.Platform.Purge.Managers;
-using Unibase.Platform.Purge.Entities;
 using Unibase.Platform.Apps.Requests;
-using Unibase.Reports.Managers;
 
-using Unibase.Platform.Core;
-using Unibase.Core.Utils;
-using Unibase.Platform.Attach.Managers;
-using Unibase.Platform.Resources.Managers;
-using Unibase.Reports;
-using Galmelio.Attach.Managers;
-using Unibase.Platform.Reports.Managers;
-using Galmelio.Transact.Consumptions.Entities;
-using Galmelio.Transact.Consumptions.Managers;
-using Galmelio.Transact.Consumptions.Infos;
 
 namespace Galmelio.Transact.Invoices.Managers
 {

@@ -10,45 +10,28 @@ using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Helpers;
 using Unibase.Core.Helpers.AutoComplete;
-using Unibase.Platform.Services;
 using Galmelio.CRM.Contacts.Managers;
-using Unibase.Platform.Backgrounds;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.Transact.Inventory.Managers;
-using Galmelio.CRM.Tenants.Managers;
 using Galmelio.Transact.Orders.Managers;
 using Galmelio.Transact.Inventory.Infos;
-using Galmelio.CRM.LOBs.Managers;
-using Galmelio.CRM.Contacts.Types;
-using Galmelio.CRM.Tenants.Infos;
-using Galmelio.CRM.Contacts.Constants;
-using Galmelio.CRM.Tenants.Constants;
-using Galmelio.CRM.LOBs.Constants;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
 
 
 
-using Galmelio.CRM.UserActivities.Managers;
-using Galmelio.CRM.UserActivities.Types;
-using Galmelio.CRM.Tenants.Services;
 using Galmelio.Transact.Invoices.Entities;
 using Galmelio.Transact.Orders.Constants;
 using Galmelio.Transact.Payments.Entities;
 using Galmelio.Transact.Orders.Entities;
 
-using Galmelio.CRM.UserActivities.Constants;
 
 
-using Unibase.Platform.Types;
 using Unibase.Platform.Managers;
 
 using Galmelio.Transact.Inventory.Constants;
-using Unibase.Data.Mapper;
 using Galmelio.Transact.Invoices.Infos;
-using Galmelio.Transact.Invoices.Interfaces;
 using Galmelio.Transact.Invoices.Managers;
-using Galmelio.Transact.Invoices.Types;
 using Galmelio.Transact.Invoices.Requests;
 using Galmelio.Transact.Invoices.Constants;
 using Galmelio.Transact.Orders.Infos;

@@ -13,8 +13,6 @@ using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
 using Unibase.Dependency;
 using Galmelio.Transact.Invoices.Enums;
-using Galmelio.Transact.Journals.Managers;
-using Galmelio.Transact.Journals.Requests;
 
 namespace Galmelio.Transact.Invoices.Managers
 {
