@@ -147,7 +147,7 @@ public class EditROQPreActionProvider : BaseFormActionProvider, IFormActionProvi
             // The forecast is limited to this item and this estimate, with page and rows set to
             // zero and no query text. The estimate's billing address is passed as the branch and
             // its shipping address as the warehouse.
-            var inventoryApplyTypeResponse = await orderManager.GetInventoryApplyTypeAsync(sreq, estimate.LobId, Transact.Orders.Enums.OrderType.PurchasePlan, estimate.BillingAddressId).ConfigureAwait(false);
+            var inventoryApplyTypeResponse = await orderManager.GetInventoryApplyTypeAsync(sreq, estimate.LobId, Transact.Orders.Enums.OrderType.PurchasePlanning, estimate.BillingAddressId).ConfigureAwait(false);
             Galmelio.Transact.Orders.Requests.Order order = new Galmelio.Transact.Orders.Requests.Order
             {
                 BranchIds = estimate.BranchIds,

@@ -6,13 +6,13 @@ using Unibase.Data.Expressions;
 using Unibase.Dependency;
 using Galmelio.Transact.Accounting.Managers;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Core.Common.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Galmelio.Transact.Inventory.Managers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Reminders.Enums;
 using Unibase.Platform.Reminders.Managers;
+
+using StageStatus = Unibase.Data.StageStatuses;
 
 namespace Galmelio.Transact.Invoices.ActionProviders
 {

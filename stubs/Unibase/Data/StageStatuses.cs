@@ -10,6 +10,11 @@ namespace Unibase.Data
         Confirmed = 5,
         OnHold = 6, // a stage put on hold (contracts' void)
         Void = 7, // a voided stage (estimates' void; 025 gives it 7)
-        Expired = 8 // an expired stage (estimates past their expiry date)
+        Expired = 8, // an expired stage (estimates past their expiry date)
+        Draft = 9, // a document saved as draft (014's stage changes)
+        Converted = 10, // a document converted onward (014's stage changes)
+        Final = 11, // a document's final stage (014's stage changes)
+        Scheduled = 12, // a document scheduled (014's stage changes)
+        Won = 13 // a document won (014's stage changes)
     }
 }

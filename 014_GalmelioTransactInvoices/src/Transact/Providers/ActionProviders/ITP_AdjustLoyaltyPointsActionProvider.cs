@@ -15,6 +15,9 @@ using Unibase.Platform.Apps.Infos;
 using Galmelio.Transact.Invoices.Managers;
 using Galmelio.CRM.Contacts.Managers;
 
+using StageStatus = Unibase.Data.StageStatuses;
+using Invoice_Type = Galmelio.Transact.Invoices.Enums.InvoiceType;
+
 namespace Transact.Providers.ActionProviders
 {
     /// <summary>
