@@ -78,7 +78,7 @@ namespace Galmelio.Transact.Invoices.Managers
                     long invoiceId = 0;
                     long invoiceItemId = 0;
                     var invoiceType = InvoiceType.Sales;
-                    var invoiceApplyType = InvoiceApplyType.Customer;
+                    var invoiceApplyType = InvoiceApplyType.Sales;
                     var shipFromAddress = orderResponse.Result.ShipFromAddressId;
                     var shipToAddress = orderResponse.Result.ShippingAddressId;
                     // For a purchase, ship-from and ship-to are swapped. Tax group lookups and the
@@ -86,7 +86,7 @@ namespace Galmelio.Transact.Invoices.Managers
                     if (orderResponse.Result.OrderTypeId == 2)
                     {
                         invoiceType = InvoiceType.Purchase;
-                        invoiceApplyType = InvoiceApplyType.Supplier;
+                        invoiceApplyType = InvoiceApplyType.Purchases;
                         shipFromAddress = orderResponse.Result.ShippingAddressId;
                         shipToAddress = orderResponse.Result.ShipFromAddressId;
                     }
@@ -251,7 +251,7 @@ namespace Galmelio.Transact.Invoices.Managers
                     var appRes = await _appManager.GetInstalledAppAsync(selectRequest, appName);
                     if (appRes.Result is not null)
                     {
-                        int installedAppId = appRes.Result.InstalledAppId;
+                        long installedAppId = appRes.Result.InstalledAppId;
                         // Series settings from the rules take precedence, matched by line of
                         // business, branch and app. When none match, the app's active series is
                         // used.

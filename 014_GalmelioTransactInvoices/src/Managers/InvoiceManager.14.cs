@@ -43,8 +43,8 @@ namespace Galmelio.Transact.Invoices.Managers
 
             var cloneRequest = Unibase.Platform.Data.SelectRequest.FromRequest(request);
             List<Requests.InvoiceItem> invoiceItems = new List<Requests.InvoiceItem>();
-            List<InvoiceCharge> invoiceCharges = new List<InvoiceCharge>();
-            List<InvoiceTaxAlloc> invoiceTaxAllocs = new List<InvoiceTaxAlloc>();
+            List<Requests.InvoiceCharge> invoiceCharges = new List<Requests.InvoiceCharge>();
+            List<Requests.InvoiceTaxAlloc> invoiceTaxAllocs = new List<Requests.InvoiceTaxAlloc>();
             List<JournalAlloc> journalAllocs = new List<JournalAlloc>();
 
 
@@ -84,7 +84,7 @@ namespace Galmelio.Transact.Invoices.Managers
                         tempInvoiceId = invoiceData.Result[0].InvoiceId; 
 
 
-                    var invoiceTypeId = InvoiceType.Customer;
+                    var invoiceTypeId = InvoiceType.Sales;
                     var invoiceModeId = InvoiceApplyType.Sales;
                     var invoicelob = orderResponse.Result.ShipFromAddressId;
                     var invoicebranchid = orderResponse.Result.ShippingAddressId;
@@ -94,8 +94,8 @@ namespace Galmelio.Transact.Invoices.Managers
                     // matching the supplier side.
                     if (orderResponse.Result.OrderTypeId == 2)
                     {
-                        invoiceTypeId = InvoiceType.Vendor;
-                        invoiceModeId = InvoiceApplyType.Purchase;
+                        invoiceTypeId = InvoiceType.Purchase;
+                        invoiceModeId = InvoiceApplyType.Purchases;
                         invoicelob = orderResponse.Result.ShippingAddressId;
                         invoicebranchid = orderResponse.Result.ShipFromAddressId;
                     }
@@ -261,7 +261,7 @@ namespace Galmelio.Transact.Invoices.Managers
                     // The series is looked up under the installed sales or purchase app, matching
                     // the invoice type.
                     var accountschema = "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice";
-                    if (invoiceTypeId == InvoiceType.Vendor)
+                    if (invoiceTypeId == InvoiceType.Purchase)
                         accountschema = "Galmelio_Extension_Transact_PurchaseInvoice_App_PurchaseInvoice";
                     long schemaid = 0;
                     var installedApps = await appmanager.GetInstalledAppAsync(cloneRequest, accountschema);

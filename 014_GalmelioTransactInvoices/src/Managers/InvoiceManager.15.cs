@@ -37,7 +37,7 @@ namespace Galmelio.Transact.Invoices.Managers
         // Only invoice types 1 and 3 are handled here, and only outside draft, review and void.
         // Types 1 and 3 in draft or review, and every other type, fall through to the success
         // response with no change.
-        if((InvoiceStatusId!=(int)InvoiceStatuses.DRAFT && InvoiceStatusId!=(int)InvoiceStatuses.REVIEW && InvoiceStatusId!=(int)InvoiceStatuses.VOID) && (Invobj.InvoiceTypeId==1 || Invobj.InvoiceTypeId==3))
+        if((InvoiceStatusId!=(int)Enums.InvoiceStatus.Draft && InvoiceStatusId!=(int)Enums.InvoiceStatus.Active && InvoiceStatusId!=(int)Enums.InvoiceStatus.Void) && (Invobj.InvoiceTypeId==1 || Invobj.InvoiceTypeId==3))
         {
         // This RefId filter is put on the shared selectRequest. Every later read that passes
         // selectRequest carries it too, including the ledger setting, invoice, item, form and
@@ -72,12 +72,12 @@ namespace Galmelio.Transact.Invoices.Managers
         //Check if inventory ledger settings are available
 
         var dcManager = DependencyConfig.Resolve<Inventory.Managers.IDcManager>();
-        var ledgerSettingResult = await dcManager.GetCOGAsync(selectRequest, Invobj.LobId, Invobj.BillFromAddressId, (int)LedgerSettingTypes.COG);
+        var ledgerSettingResult = await dcManager.GetCOGAsync(selectRequest, Invobj.LobId, Invobj.BillFromAddressId, (int)Galmelio.Transact.Modules.Inventory.Enums.InventorySettingType.COG);
         // A setting for the bill-from address is tried first. If none exists, the lookup falls
         // back to address 0, and if that also fails the method returns an error.
         if (ledgerSettingResult.Result is null)
         {
-            ledgerSettingResult = await dcManager.GetCOGAsync(selectRequest, Invobj.LobId, 0, (int)LedgerSettingTypes.COG);
+            ledgerSettingResult = await dcManager.GetCOGAsync(selectRequest, Invobj.LobId, 0, (int)Galmelio.Transact.Modules.Inventory.Enums.InventorySettingType.COG);
         }
         
         if (ledgerSettingResult.Result is null)
@@ -153,7 +153,7 @@ namespace Galmelio.Transact.Invoices.Managers
         {
             
         //reverse charge for credit note
-        if(Invobj.InvoiceTypeId==(int)InvoiceTypes.CREDITNOTE)
+        if(Invobj.InvoiceTypeId==(int)Enums.InvoiceType.CreditNote)
         value=-value;
         
         //get formid
@@ -207,7 +207,7 @@ namespace Galmelio.Transact.Invoices.Managers
         
         
         }// end of if not draft/review/void
-        else if(InvoiceStatusId==(int)InvoiceStatuses.VOID && (Invobj.InvoiceTypeId==1 || Invobj.InvoiceTypeId==3))
+        else if(InvoiceStatusId==(int)Enums.InvoiceStatus.Void && (Invobj.InvoiceTypeId==1 || Invobj.InvoiceTypeId==3))
         {
         
         //void the cogs journal and remove the allocations of the invoice items

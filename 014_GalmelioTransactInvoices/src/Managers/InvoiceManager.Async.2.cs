@@ -1285,11 +1285,11 @@ partial class InvoiceManager
                     }
                 }
 
-                JournalAllocType allocType = JournalAllocType.Invoice;
+                JournalAllocType allocType = JournalAllocType.NewRef;
 
                 if (obj.InvoiceTypeId == 6 || obj.InvoiceTypeId == 7)
                 {
-                    allocType = JournalAllocType.CreditDebitNote;
+                    allocType = JournalAllocType.Adjust;
                 }
 
                 if (journalInfo.Result.JournalId != 0)
@@ -1400,8 +1400,8 @@ partial class InvoiceManager
                             dict.Add("AdjustedAmount", obj.TotalAmount);
                             dict.Add("ClearanceAmount", 0);
 
-                            Exp e = Exp.Eq(Accounting.Infos.Journal.Property.RefAllocId.ToString(), allocInfo.JournalAllocId);
-                            e &= Exp.Eq(Accounting.Infos.Journal.Property.AllocTypeId.ToString(), 1);
+                            Exp e = Exp.Eq(Accounting.Infos.JournalAlloc.Property.RefAllocId.ToString(), allocInfo.JournalAllocId);
+                            e &= Exp.Eq(Accounting.Infos.JournalAlloc.Property.AllocTypeId.ToString(), 1);
 
                             // This update is built but never executed.
                             Update p = new Update("Galmeliotransact_journal").Values(dict).Where(e);

@@ -148,7 +148,7 @@ namespace Galmelio.Transact.Invoices.Managers
 
                     // Returns in status 6 are excluded, so only returns that are still live block
                     // the void. This filter stays on sRequest for all later reads in this method.
-                    sRequest.Filter(!Exp.Eq(Invoice.Property.StatusId.ToString(), 6));
+                    sRequest.Filter(!Exp.Eq(Invoice.Property.InvoiceStatusId.ToString(), 6));
                     SelectResponse<List<Invoice>> returnlist = await GetInvoicesByRefInvoiceIdAsync(sRequest, Id);
                     if (returnlist.Result != null)
                     {

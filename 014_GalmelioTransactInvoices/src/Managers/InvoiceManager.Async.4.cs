@@ -325,7 +325,7 @@ namespace Galmelio.Transact.Invoices.Managers
             // The string "undefined" sent by a client counts as no search term. The match is exact
             // equality on SKU or name, unlike the order pick list, which uses Like.
             if (!string.IsNullOrEmpty(term) && term != "undefined")
-                filter &= Exp.Or(Exp.Eq(DcItem.Property.Sku.ToString(), term),
+                filter &= Exp.Or(Exp.Eq(DcItem.Property.SKU.ToString(), term),
                        Exp.Eq(DcItem.Property.ItemName.ToString(), term));
 
             srequest.Filter(filter);

@@ -209,7 +209,7 @@ namespace Galmelio.Transact.Invoices.Managers
             Exp filter = srequest.Filter();
             // Adds an invoice-id condition to any filter already on the request. The request
             // object is changed in place.
-            srequest.Filter(filter & Exp.Eq(Transact.Invoices.Infos.GSTSummary.Property.INVOICEID.ToString(), InvoiceId));
+            srequest.Filter(filter & Exp.Eq(Transact.Invoices.Infos.GSTSummary.Property.InvoiceId.ToString(), InvoiceId));
             return await GetSingleAsync<Transact.Invoices.Infos.GSTSummary>(srequest);
         }
 

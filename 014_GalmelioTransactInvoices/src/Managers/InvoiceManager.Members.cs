@@ -391,5 +391,28 @@ namespace Galmelio.Transact.Invoices.Managers
                 return text;
             return string.Join("<p class='appbreak'></p>", copies.Result.Select(cp => text.Replace("{{CopyTitle}}", cp.CopyItemName)));
         }
+            /// <summary>
+        /// The invoices that refer to the invoice (its returns and notes), within the filter the
+        /// request already carries.
+        /// </summary>
+        public async Task<SelectResponse<List<Invoice>>> GetInvoicesByRefInvoiceIdAsync(SelectRequest srequest, long RefInvoiceId)
+        {
+            Exp filter = srequest.Filter();
+            filter &= Exp.Eq(Invoice.Property.RefInvoiceId.ToString(), RefInvoiceId);
+            srequest.Filter(filter);
+            return await GetListAsync<Invoice>(srequest);
+        }
+
+        /// <summary>
+        /// Takes Quantity off the line's returned quantity (a return against it was voided).
+        /// </summary>
+        public async Task<ActionResponse> RefreshReturnQuantityAsync(SelectRequest srequest, long InvoiceItemId, decimal Quantity)
+        {
+            var item = await GetInvoiceItemAsync(srequest, InvoiceItemId);
+            if (item.Result == null)
+                return ActionResponse.CreateErrorResponse("404", "Invoice Item Not Found");
+            var update = new Unibase.Data.Sql.Update("galmeliotransact_invoiceitems").Value("returnedqty", item.Result.ReturnedQty - Quantity).Where(Exp.Eq("invoiceitemid", InvoiceItemId));
+            return await _repository.ExecuteAsync(ActionRequest.FromRequest(srequest), update);
+        }
     }
 }

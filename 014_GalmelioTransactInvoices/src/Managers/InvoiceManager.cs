@@ -21,7 +21,7 @@ namespace Galmelio.Transact.Invoices.Managers
         public async Task<SelectResponse<List<InvoiceTaxAlloc>>> GetInvoiceTaxAllocByInvoiceItemIdAsync(SelectRequest srequest, long InvoiceItemId)
         {
             // This replaces the request filter with the item id condition alone.
-            srequest.Filter(Exp.Eq(InvoiceTaxAlloc.Property.INVOICEITEMID.ToString(), InvoiceItemId));
+            srequest.Filter(Exp.Eq(InvoiceTaxAlloc.Property.InvoiceItemId.ToString(), InvoiceItemId));
             return await this.GetListAsync<InvoiceTaxAlloc>(srequest);
         }
 
@@ -124,7 +124,7 @@ namespace Galmelio.Transact.Invoices.Managers
         {
             SelectResponse<List<Invoice>> infoList = new();
             int[] InvoiceTypeIds = { (int)InvoiceType.CreditNote, (int)InvoiceType.SalesReturn };
-            int[] InvoiceStatusIds = { (int)Enums.InvoiceStatus.Approved, (int)Enums.InvoiceStatus.Posted, (int)Enums.InvoiceStatus.PartiallyPaid, (int)Enums.InvoiceStatus.Paid };
+            int[] InvoiceStatusIds = { (int)Enums.InvoiceStatus.Approved, (int)Enums.InvoiceStatus.Posted, (int)Enums.InvoiceStatus.PartialPaid, (int)Enums.InvoiceStatus.Paid };
             // Only rows whose total differs from the amount already paid are kept, so fully
             // settled invoices drop out whatever their status.
             var exp = !Exp.EqColumns("totalamount", "paidamount");
@@ -203,7 +203,7 @@ namespace Galmelio.Transact.Invoices.Managers
             exp &= Exp.In("invoicetypeid", InvoiceTypes);
             // This filter also applies to the left-joined allocation row, so a credit note with no
             // allocation row has a null alloctypeid and does not pass this comparison.
-            exp &= !Exp.Eq("ja.alloctypeid", (int)AllocType.Adjustment);
+            exp &= !Exp.Eq("ja.alloctypeid", (int)Galmelio.Transact.Accounting.Enums.JournalAllocType.Adjust);
 
             string[] Cols = { "invoiceid",
                             "j.journalno as invoiceno",
@@ -325,12 +325,12 @@ namespace Galmelio.Transact.Invoices.Managers
         {
             // The caller's existing filter is kept and further narrowed, not replaced.
             var exp = srequest.Filter();
-            exp &= Exp.Eq(Invoice.Property.ORGCONTACTID.ToString(), OrgContactId);
-            exp &= Exp.Eq(Invoice.Property.ORGID.ToString(), OrgId);
+            exp &= Exp.Eq(Invoice.Property.OrgContactId.ToString(), OrgContactId);
+            exp &= Exp.Eq(Invoice.Property.OrganizationId.ToString(), OrgId);
             // Fixed type id 1 and status id 5 select the invoices treated as cleared; the values
             // are passed as they stand.
-            exp &= Exp.Eq(Invoice.Property.INVOICETYPEID.ToString(), 1);
-            exp &= Exp.Eq(Invoice.Property.STATUSID.ToString(), 5);
+            exp &= Exp.Eq(Invoice.Property.InvoiceTypeId.ToString(), 1);
+            exp &= Exp.Eq(Invoice.Property.InvoiceStatusId.ToString(), 5);
             // Paging is forced to the first page of five rows, overriding any paging the caller
             // set.
             srequest.SetPaging(0, 5);
@@ -344,7 +344,7 @@ namespace Galmelio.Transact.Invoices.Managers
         {
             var exp = request.Filter();
             // The batch allocation filter is combined with any filter already on the request.
-            request.Filter(exp & Exp.Eq(InvoiceBatchAllocation.Property.DCITEMID.ToString(), DcItemId));
+            request.Filter(exp & Exp.Eq(InvoiceBatchAllocation.Property.DcItemId.ToString(), DcItemId));
             return await this.GetListAsync<InvoiceBatchAllocation>(request);
         }
     }

@@ -6,6 +6,8 @@ namespace Galmelio.Transact.Invoices.Enums
     public enum InvoiceMode
     {
         VAT = 1,
-        Excise = 2
+        Excise = 2,
+        Sale = 3, // the sales mode 014 asks the ledger of a tax group with
+        Production = 4 // the production mode 014 names for production invoices
     }
 }

@@ -15,7 +15,9 @@ namespace Galmelio.Transact.Invoices.Enums
         Void = 6,
         Returned = 7,
         Unpaid = Confirmed,
-        Cancelled = Void
+        Cancelled = Void,
+        Approved = Active, // an invoice approved and not yet confirmed (014's credit lists)
+        Posted = Confirmed // an invoice posted to the ledgers (014's credit lists)
 
     }
 }
