@@ -151,6 +151,42 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetPaymentItems_gives_the_allocations_of_the_payment_with_what_they_settle()
+        {
+            long org = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Buyer Org', 1, 1) returning contactid"));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Debtors', 1) returning ledgerid"));
+            long invoice = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, statusid, tenantid) values (now(), 'INV-9', 100, 1, 1) returning journalid"));
+            long due = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, tenantid) values (1, @i, @l, 100, 1) returning journalallocid", ("i", invoice), ("l", ledger)));
+            long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, contactid, statusid, tenantid) values (now(), 'RCT-I', 60, @o, 1, 1) returning journalid", ("o", org)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymentamount, statusid, tenantid) values (@j, @o, 60, 1, 1)", ("j", journal), ("o", org));
+            await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, refallocid, credit, tenantid) values (2, @j, @l, @d, 60, 1)", ("j", journal), ("l", ledger), ("d", due));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymentitemsbypaymentid?paymentid={journal}");
+
+            var items = (JArray)read["Result"];
+            Assert.Single(items);
+            Assert.Equal(60m, (decimal)items[0]["Credit"]);
+            Assert.Equal("INV-9", (string)items[0]["RefJournalNo"]);
+            Assert.Equal("Adjust", (string)items[0]["JournalAllocTypeName"]);
+        }
+
+        [Fact]
+        public async Task GetPaymentDetails_names_the_foreign_exchange_account_of_the_payment()
+        {
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("with t as (insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Income', 1) returning ledgertypeid), " +
+                "g as (insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) select 'Indirect Income', ledgertypeid, 1 from t returning ledgergroupid) " +
+                "insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select 'Exchange Gain', ledgergroupid, 1, 1 from g returning ledgerid"));
+            long payment = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, exchangeaccountid, statusid, tenantid) values (@p, 10, @l, 1, 1)", ("p", payment), ("l", ledger));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymentdetailsbypaymentid?paymentid={payment}");
+
+            Assert.Equal(ledger, (long)read["Result"][0]["ForeignExchangeAccountId"]);
+            Assert.Equal("Exchange Gain", (string)read["Result"][0]["ForeignExchangeAccountName"]);
+        }
+
+        [Fact]
         public async Task Checksum_gives_the_sha256_of_the_text_in_hex()
         {
             var read = await _host.PostAsync("/select/galmelio/transact/payments/checksum?checksum=abc");
