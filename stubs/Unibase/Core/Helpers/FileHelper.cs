@@ -31,5 +31,32 @@ namespace Unibase.Core.Helpers
             Directory.CreateDirectory(folder);
             return folder;
         }
+
+        /// <summary>A rooted path is taken as it is (the callers move files by the same path); any other under the files folder.</summary>
+        private static string Full(string path) => Path.IsPathRooted(path) ? path : Path.Combine(Root, path);
+
+        public Task<bool> IsFileExistsAsync(string path) => Task.FromResult(System.IO.File.Exists(Full(path)));
+
+        public Task<bool> IsDirectoryExistAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task CreateDirectoryAsync(string path)
+        {
+            Directory.CreateDirectory(Full(path));
+            return Task.CompletedTask;
+        }
+
+        public Task CopyFileAsync(string sourcePath, string targetPath)
+        {
+            var target = Full(targetPath);
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            System.IO.File.Copy(Full(sourcePath), target, true);
+            return Task.CompletedTask;
+        }
+
+        public Task DeleteFileAsync(string path)
+        {
+            System.IO.File.Delete(Full(path));
+            return Task.CompletedTask;
+        }
     }
 }

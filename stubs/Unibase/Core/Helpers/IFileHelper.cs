@@ -10,5 +10,10 @@ namespace Unibase.Core.Helpers
         Task<Files.Infos.File> GetFileInfoAsync(string path);
         /// <summary>A new empty folder for the tenant's temporary files.</summary>
         string CreateTempPath(long tenantId);
+        Task<bool> IsFileExistsAsync(string path);
+        Task<bool> IsDirectoryExistAsync(string path);
+        Task CreateDirectoryAsync(string path);
+        Task CopyFileAsync(string sourcePath, string targetPath);
+        Task DeleteFileAsync(string path);
     }
 }

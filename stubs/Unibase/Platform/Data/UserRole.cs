@@ -9,8 +9,9 @@ namespace Unibase.Platform.Data
         public long UserRoleId { get; set; }
         public long UserId { get; set; }
         public long RoleId { get; set; }
+        public bool IsSysGenerated { get; set; }
 
-        public new enum Property { UserRoleId, UserId, RoleId, LastUpdatedDate }
+        public new enum Property { UserRoleId, UserId, RoleId, IsSysGenerated, LastUpdatedDate }
 
         public string __TableName => "unibasecmn_userroles";
 

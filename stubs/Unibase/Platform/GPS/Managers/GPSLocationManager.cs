@@ -3,7 +3,10 @@ using System.Threading.Tasks;
 
 namespace Unibase.Platform.GPS.Managers
 {
-    /// <summary>Stand-in (Unibase platform): the GPS manager; distances by the haversine formula.</summary>
+    /// <summary>Stand-in (Unibase platform): the GPS manager; distances by the haversine formula. Geocoding
+    /// (GetLatLongByAddressAsync) calls no outside map service: it reads the coordinates an address already
+    /// carries ("lat,lng", e.g. "12.9716,77.5946"); any other address is a failed lookup (null), which the
+    /// callers handle by leaving the coordinates empty.</summary>
     public class GPSLocationManager : IGPSLocationManager
     {
         private const double EarthRadiusMetres = 6371000d;
@@ -21,5 +24,16 @@ namespace Unibase.Platform.GPS.Managers
         // Reverse geocoding is an outside map service the platform calls; none is reachable here.
         public Task<string> GetAddressAsync(double latitude, double longitude) =>
             throw new NotImplementedException("IGPSLocationManager.GetAddressAsync");
+    
+        public Task<Infos.LatLong> GetLatLongByAddressAsync(string address)
+        {
+            var parts = (address ?? "").Split(',');
+            if (parts.Length == 2
+                && double.TryParse(parts[0].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var lat)
+                && double.TryParse(parts[1].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var lng)
+                && lat >= -90 && lat <= 90 && lng >= -180 && lng <= 180)
+                return Task.FromResult(new Infos.LatLong { Latitude = parts[0].Trim(), Longitude = parts[1].Trim() });
+            return Task.FromResult<Infos.LatLong>(null);
+        }
     }
 }

@@ -10,6 +10,8 @@ namespace Unibase.Platform.Membership.Managers
         Task<SelectResponse<List<UserRole>>> GetUserRolesAsync(SelectRequest request, long userId);
         Task<SelectResponse<List<UserRole>>> GetUserRolesByRoleIdAsync(SelectRequest request, long roleId);
         Task<SelectResponse<Role>> GetRoleAsync(SelectRequest request, long roleId);
+        Task<SelectResponse<Role>> GetRoleAsync(SelectRequest request, string roleName);
+        Task<ActionResponse> AddRoleToUserAsync(ActionRequest request, UserRole userRole);
         Task<SelectResponse<List<UserLogin>>> UserLoginsAsync(SelectRequest request, long userId);
         Task<SelectResponse<Infos.User>> GetUserAsync(SelectRequest request, string unibaseId);
         Task<SelectResponse<Infos.User>> GetUserAsync(SelectRequest request, long userId);

@@ -33,6 +33,19 @@ namespace Unibase.Platform.Membership.Managers
             return GetSingleAsync<Role>(srequest);
         }
 
+        /// <summary>The tenant's role of that name.</summary>
+        public Task<SelectResponse<Role>> GetRoleAsync(SelectRequest request, string roleName)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("rolename", roleName));
+            return GetSingleAsync<Role>(srequest);
+        }
+
+        /// <summary>Gives the user the role (a new unibasecmn_userroles row).</summary>
+        public Task<ActionResponse> AddRoleToUserAsync(ActionRequest request, UserRole userRole) =>
+            _repository.SaveAsync(request, new EntityOptions { IsNewEntity = true, TableName = "unibasecmn_userroles", PkColumn = "userroleid" },
+                new Dictionary<string, object> { { "userid", userRole.UserId }, { "roleid", userRole.RoleId }, { "issysgenerated", userRole.IsSysGenerated }, { "__Id", 0 }, { "__IsNewEntity", true } });
+
         public Task<SelectResponse<Infos.User>> GetUserAsync(SelectRequest request, string unibaseId)
         {
             var srequest = SelectRequest.FromRequest(request);

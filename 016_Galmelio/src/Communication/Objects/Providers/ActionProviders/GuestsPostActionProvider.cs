@@ -15,7 +15,6 @@ using Unibase.Platform.Membership.Requests;
 using Galmelio.CRM.Companies.Infos;
 using Galmelio.Communication.Managers;
 using Galmelio.Communications;
-using Galmelio.Communications.Objects;
 using Galmelio.Communications.Resources;
 using Unibase.Dependency;
 using Unibase.Core.Helpers;

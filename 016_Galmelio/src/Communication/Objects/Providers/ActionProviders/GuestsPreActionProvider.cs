@@ -12,6 +12,7 @@ using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Galmelio.Communications.Resources;
 using Unibase.Platform.Files.Requests;
+using File = Unibase.Platform.Files.Requests.File;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
 namespace Galmelio.Communication.Objects.Providers.ActionProviders

@@ -1,6 +1,5 @@
 using Galmelio.Communication.Managers;
 using Galmelio.Communications.Resources;
-using Galmelio.Communications.Resources.Platform.Resources.Common.Objects;
 using Unibase.Core.Helpers;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
