@@ -3,3 +3,13 @@ CREATE TABLE IF NOT EXISTS unibasecmn_roles (
     roleid bigserial PRIMARY KEY, rolename varchar(200), themeid bigint, layoutid bigint, displaymodeid bigint, detailsviewid bigint, backgroundimageid bigint,
     tenantid bigint, statusid int DEFAULT 1);
 ALTER TABLE unibasecmn_userroles ADD COLUMN IF NOT EXISTS issysgenerated boolean DEFAULT false;
+-- Support (004): the connected tenant's child, lines of business, portals and support settings (HelpPreActionProvider).
+ALTER TABLE unibase_connectedtenants ADD COLUMN IF NOT EXISTS childtenantid bigint;
+ALTER TABLE unibase_connectedtenants ADD COLUMN IF NOT EXISTS lobs text;
+ALTER TABLE unibase_connectedtenants ADD COLUMN IF NOT EXISTS portals text;
+ALTER TABLE unibase_connectedtenants ADD COLUMN IF NOT EXISTS supportenabled boolean DEFAULT false;
+ALTER TABLE unibase_connectedtenants ADD COLUMN IF NOT EXISTS supportname varchar(200);
+ALTER TABLE unibasecmn_users ADD COLUMN IF NOT EXISTS isanonymoususer boolean DEFAULT false;
+CREATE TABLE IF NOT EXISTS unibasecmn_usertenants (
+    usertenantid bigserial PRIMARY KEY, unibaseid varchar(50), isdefault boolean DEFAULT false, totaltickets int, totalanswered int, pendingtickets int,
+    autologin boolean DEFAULT false, createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -6,6 +6,8 @@ using Unibase.Platform.Common.Managers;
 using Unibase.Platform.Common.Requests;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Forms.Requests;
+using UserTenant = Unibase.Platform.Common.Requests.UserTenant;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Membership.Managers;
 

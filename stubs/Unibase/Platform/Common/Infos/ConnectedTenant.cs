@@ -9,6 +9,11 @@ namespace Unibase.Platform.Common.Infos
     {
         public long ConnectedTenantId { get; set; }
         public long ParentTenantId { get; set; }
+        public long ChildTenantId { get; set; }
+        public string Lobs { get; set; }
+        public string Portals { get; set; }
+        public bool SupportEnabled { get; set; }
+        public string SupportName { get; set; }
 
         public string __TableName => "unibase_connectedtenants";
 

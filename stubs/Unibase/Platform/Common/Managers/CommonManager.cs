@@ -57,5 +57,26 @@ namespace Unibase.Platform.Common.Managers
             var options = new EntityOptions { TableName = "unibasecmn_usertenants", PkColumn = "usertenantid", Id = userTenant.UserTenantId, IsNewEntity = userTenant.UserTenantId == 0, IsIdentity = true };
             return _repository.SaveAsync(request, options, values);
         }
+
+        /// <summary>Adds (key 0) or updates a tenant's connection to its parent tenant.</summary>
+        public Task<ActionResponse> SaveConnectedTenantAsync(ActionRequest request, Requests.ConnectedTenant connectedTenant)
+        {
+            var values = new Dictionary<string, object>
+            {
+                ["parenttenantid"] = connectedTenant.ParentTenantId, ["childtenantid"] = connectedTenant.ChildTenantId, ["lobs"] = connectedTenant.Lobs,
+                ["portals"] = connectedTenant.Portals, ["statusid"] = connectedTenant.StatusId, ["supportenabled"] = connectedTenant.SupportEnabled,
+                ["supportname"] = connectedTenant.SupportName
+            };
+            var options = new EntityOptions { TableName = "unibase_connectedtenants", PkColumn = "connectedtenantid", Id = connectedTenant.ConnectedTenantId, IsNewEntity = connectedTenant.ConnectedTenantId == 0, IsIdentity = true };
+            return _repository.SaveAsync(request, options, values);
+        }
+
+        /// <summary>The user's (by unibase id) access to the tenant; Result is null when there is none.</summary>
+        public Task<SelectResponse<UserTenant>> GetUserTenantAsync(SelectRequest request, long tenantId, string unibaseId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("tenantid", tenantId) & Exp.Eq("unibaseid", unibaseId));
+            return GetSingleAsync<UserTenant>(srequest);
+        }
     }
 }

@@ -12,5 +12,6 @@ namespace Unibase.Platform.Common.Managers
         Task<ActionResponse> ChangeUserPhoneNumberLoginAsync(ActionRequest request, string unibaseId, string phoneNumber);
         Task<ActionResponse> DeleteUserAsync(ActionRequest request, string unibaseId);
         Task<ActionResponse> EnableUserLockAsync(ActionRequest request, string unibaseId);
+        Task<SelectResponse<Membership.Infos.User>> GetUserAsync(SelectRequest request, string unibaseId);
     }
 }

@@ -47,5 +47,13 @@ namespace Unibase.Platform.Common.Managers
             identity.IsAdmin = true;
             return Task.FromResult(identity);
         }
+
+        /// <summary>The user of that unibase id.</summary>
+        public Task<SelectResponse<Membership.Infos.User>> GetUserAsync(SelectRequest request, string unibaseId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Unibase.Data.Expressions.Exp.Eq("unibaseid", unibaseId));
+            return GetSingleAsync<Membership.Infos.User>(srequest);
+        }
     }
 }

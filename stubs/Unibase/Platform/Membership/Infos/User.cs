@@ -22,6 +22,7 @@ namespace Unibase.Platform.Membership.Infos
         public string EmailAddress { get; set; }
         public string PhoneNumber { get; set; }
         public bool LoginEnabled { get; set; }
+        public bool IsAnonymousUser { get; set; }
 
         public string __TableName => "unibasecmn_users";
 

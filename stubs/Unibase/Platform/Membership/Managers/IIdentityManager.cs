@@ -16,5 +16,6 @@ namespace Unibase.Platform.Membership.Managers
         Task<SelectResponse<Infos.User>> GetUserAsync(SelectRequest request, string unibaseId);
         Task<SelectResponse<Infos.User>> GetUserAsync(SelectRequest request, long userId);
         Task<ActionResponse> DisableLoginAsync(ActionRequest request, string unibaseId);
+        Task<ActionResponse> EnableLoginAsync(ActionRequest request, string unibaseId);
     }
 }

@@ -64,6 +64,10 @@ namespace Unibase.Platform.Membership.Managers
         public Task<ActionResponse> DisableLoginAsync(ActionRequest request, string unibaseId) =>
             _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value("loginenabled", false).Where("unibaseid", unibaseId));
 
+        /// <summary>The user can sign in again (loginenabled true).</summary>
+        public Task<ActionResponse> EnableLoginAsync(ActionRequest request, string unibaseId) =>
+            _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value("loginenabled", true).Where("unibaseid", unibaseId));
+
         public Task<SelectResponse<List<UserLogin>>> UserLoginsAsync(SelectRequest request, long userId)
         {
             var srequest = SelectRequest.FromRequest(request);
