@@ -11,11 +11,11 @@ namespace Unibase.Platform.Data
 {
     /// <summary>Stand-in (Unibase platform): reads and writes Entities and runs query objects for a
     /// manager. Failures come back as error responses.</summary>
-    public class Repository
+    public class Repository : IRepository
     {
         private static readonly string[] Audit = { "createdby", "createddate", "tenantid", "versionguid" };
 
-        public async Task<T> GetAsync<T>(SelectRequest request, object id) where T : new()
+        public async Task<T> GetAsync<T>(BaseRequest request, object id) where T : new()
         {
             object probe = new T();
             string table = EntityMeta.Text(probe, "__TableName"), pk = EntityMeta.Text(probe, "__PkColumn");
