@@ -64,14 +64,14 @@ namespace Galmelio.Support.Providers.ActionProviders
                     var userdata = await identitymanager.GetUserAsync(srequest, contactid);
                     if (userdata.Result != null)
                     {
-                        var generateidentity = await usermanager.GenerateSessionAsync(userdata.Result.EllanoId, newtenantid);
+                        var generateidentity = await usermanager.GenerateSessionAsync(userdata.Result.UnibaseId, newtenantid);
 
                         if (generateidentity != null)
                         {
                             var selemailreq = new SelectRequest { Identity = generateidentity };
                             var aemailreq = ActionRequest.FromRequest(selemailreq);
 
-                            var userinfo = await identitymanager.GetUserAsync(selemailreq, userdata.Result.EllanoId);
+                            var userinfo = await identitymanager.GetUserAsync(selemailreq, userdata.Result.UnibaseId);
                             if (userinfo.Result != null)
                             {
                                 string olduseremail = userinfo.Result.EmailAddress;
@@ -120,14 +120,14 @@ namespace Galmelio.Support.Providers.ActionProviders
                     var userdata = await identitymanager.GetUserAsync(srequest, contactid);
                     if (userdata.Result != null)
                     {
-                        var generate = await usermanager.GenerateSessionAsync(userdata.Result.EllanoId, newtenantid);
+                        var generate = await usermanager.GenerateSessionAsync(userdata.Result.UnibaseId, newtenantid);
 
                         if (generate != null)
                         {
                             var selre = new SelectRequest { Identity = generate };
                             var arequest = ActionRequest.FromRequest(selre);
 
-                            var userinfo = await identitymanager.GetUserAsync(selre, userdata.Result.EllanoId);
+                            var userinfo = await identitymanager.GetUserAsync(selre, userdata.Result.UnibaseId);
                             if (userinfo.Result != null)
                             {
                                 string oldusernumber = userinfo.Result.PhoneNumber;
@@ -176,14 +176,14 @@ namespace Galmelio.Support.Providers.ActionProviders
                     var userdata = await identitymanager.GetUserAsync(srequest, contactid);
                     if (userdata.Result != null)
                     {
-                        var generate = await usermanager.GenerateSessionAsync(userdata.Result.EllanoId, newtenantid);
+                        var generate = await usermanager.GenerateSessionAsync(userdata.Result.UnibaseId, newtenantid);
 
                         if (generate != null)
                         {
                             var selre = new SelectRequest { Identity = generate };
                             var arequest = ActionRequest.FromRequest(selre);
 
-                            var userinfo = await identitymanager.GetUserAsync(selre, userdata.Result.EllanoId);
+                            var userinfo = await identitymanager.GetUserAsync(selre, userdata.Result.UnibaseId);
                             if (userinfo.Result != null)
                             {
                                 string oldusername = userinfo.Result.UserName;

@@ -11,6 +11,15 @@ namespace Unibase.Platform.Data
     {
         public static event Action<AppIdentity> OnIdentityCreated;
 
+        public AppIdentity() { }
+
+        /// <summary>An identity of the user (by unibase id) in the tenant, not signed in (no session).</summary>
+        public AppIdentity(string unibaseId, long tenantId)
+        {
+            UnibaseId = unibaseId;
+            TenantId = tenantId;
+        }
+
         public long UserId { get; set; }
         public long TenantId { get; set; }
         public string Name { get; set; }

@@ -78,5 +78,12 @@ namespace Unibase.Platform.Common.Managers
             srequest.Filter(Exp.Eq("tenantid", tenantId) & Exp.Eq("unibaseid", unibaseId));
             return GetSingleAsync<UserTenant>(srequest);
         }
+
+        /// <summary>The tenant of that name (unibase_tenants); Result is null when there is none.</summary>
+        public async Task<SelectResponse<Tenant>> GetTenantByNameAsync(SelectRequest request, string tenantName)
+        {
+            var dt = await GetDataTableAsync(request, new Unibase.Data.Sql.Select("unibase_tenants").Where(Exp.Eq("tenantname", tenantName)));
+            return new SelectResponse<Tenant> { Result = dt.Rows.Count == 0 ? null : RowMapper.Map<Tenant>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
+        }
     }
 }

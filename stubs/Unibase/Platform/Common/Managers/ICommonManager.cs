@@ -12,6 +12,7 @@ namespace Unibase.Platform.Common.Managers
         /// <summary>Runs the work for each tenant connected to the request's tenant, as that tenant's admin.</summary>
         Task<ActionResponse> ExecuteForAllChildTenantsAsync<TInput, TResult>(System.Func<ActionRequest, TInput, Task<ActionResponse<TResult>>> work, ActionRequest request, TInput input, string name);
         Task<SelectResponse<List<UserTenant>>> GetUserTenantsAsync(SelectRequest request, string unibaseId);
+        Task<SelectResponse<Tenant>> GetTenantByNameAsync(SelectRequest request, string tenantName);
         Task<SelectResponse<UserTenant>> GetUserTenantAsync(SelectRequest request, long tenantId, string unibaseId);
         Task<ActionResponse> SaveUserTenantAsync(ActionRequest request, Requests.UserTenant userTenant);
         Task<ActionResponse> SaveConnectedTenantAsync(ActionRequest request, Requests.ConnectedTenant connectedTenant);

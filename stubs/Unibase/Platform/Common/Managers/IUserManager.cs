@@ -13,5 +13,7 @@ namespace Unibase.Platform.Common.Managers
         Task<ActionResponse> DeleteUserAsync(ActionRequest request, string unibaseId);
         Task<ActionResponse> EnableUserLockAsync(ActionRequest request, string unibaseId);
         Task<SelectResponse<Membership.Infos.User>> GetUserAsync(SelectRequest request, string unibaseId);
+        /// <summary>A session of the user (by unibase id) in the tenant; null for an unknown user.</summary>
+        Task<AppIdentity> GenerateSessionAsync(string unibaseId, long tenantId);
     }
 }

@@ -55,5 +55,16 @@ namespace Unibase.Platform.Common.Managers
             srequest.Filter(Unibase.Data.Expressions.Exp.Eq("unibaseid", unibaseId));
             return GetSingleAsync<Membership.Infos.User>(srequest);
         }
+
+        public async Task<AppIdentity> GenerateSessionAsync(string unibaseId, long tenantId)
+        {
+            var dt = await GetDataTableAsync(new SelectRequest(AppIdentity.Create(0, tenantId, "system")),
+                new Unibase.Data.Sql.Select("unibasecmn_users").Where(Unibase.Data.Expressions.Exp.Eq("unibaseid", unibaseId)));
+            if (dt.Rows.Count == 0) return null;
+            var user = RowMapper.Map<Membership.Infos.User>(dt.Rows[0]);
+            var identity = AppIdentity.Create(user.UserId, tenantId, user.UserName);
+            identity.UnibaseId = unibaseId;
+            return identity;
+        }
     }
 }
