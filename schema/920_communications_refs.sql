@@ -13,3 +13,8 @@ ALTER TABLE unibasecmn_users ADD COLUMN IF NOT EXISTS isanonymoususer boolean DE
 CREATE TABLE IF NOT EXISTS unibasecmn_usertenants (
     usertenantid bigserial PRIMARY KEY, unibaseid varchar(50), isdefault boolean DEFAULT false, totaltickets int, totalanswered int, pendingtickets int,
     autologin boolean DEFAULT false, createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Communications (016): tag links of a record carry its version guid (MeetingPostActionProvider).
+CREATE TABLE IF NOT EXISTS unibasecmn_tagitems (
+    tagitemid bigserial PRIMARY KEY, tagid bigint, refid bigint, refguid varchar(50),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE unibasecmn_tagitems ADD COLUMN IF NOT EXISTS refguid varchar(50);

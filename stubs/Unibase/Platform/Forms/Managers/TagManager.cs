@@ -94,7 +94,7 @@ namespace Unibase.Platform.Forms.Managers
         /// <summary>Gives the tag to the record (a new tag item when TagItemId is 0, else that item).</summary>
         public Task<ActionResponse> SaveTagItemAsync(ActionRequest request, Requests.TagItem tagItem)
         {
-            var values = new System.Collections.Generic.Dictionary<string, object> { ["tagid"] = tagItem.TagId, ["refid"] = tagItem.RefId };
+            var values = new System.Collections.Generic.Dictionary<string, object> { ["tagid"] = tagItem.TagId, ["refid"] = tagItem.RefId, ["refguid"] = tagItem.RefGuid };
             return _repository.SaveAsync(request, new EntityOptions { TableName = "unibasecmn_tagitems", PkColumn = "tagitemid", Id = tagItem.TagItemId, IsNewEntity = tagItem.TagItemId == 0, IsIdentity = true }, values);
         }
 

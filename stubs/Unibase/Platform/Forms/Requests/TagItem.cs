@@ -12,6 +12,7 @@ namespace Unibase.Platform.Forms.Requests
         /// <summary>The tag's name, as the callers that read one item's tag name it.</summary>
         public string TagName => TagNames;
         public long RefId { get; set; }
+        public string RefGuid { get; set; }
         public List<TagItem> TagItems { get; set; }
     }
 }
