@@ -47,5 +47,24 @@ namespace Unibase.Platform.Common.Managers
             identity.IsAdmin = true;
             return Task.FromResult(identity);
         }
+
+        /// <summary>The user of that unibase id.</summary>
+        public Task<SelectResponse<Membership.Infos.User>> GetUserAsync(SelectRequest request, string unibaseId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Unibase.Data.Expressions.Exp.Eq("unibaseid", unibaseId));
+            return GetSingleAsync<Membership.Infos.User>(srequest);
+        }
+
+        public async Task<AppIdentity> GenerateSessionAsync(string unibaseId, long tenantId)
+        {
+            var dt = await GetDataTableAsync(new SelectRequest(AppIdentity.Create(0, tenantId, "system")),
+                new Unibase.Data.Sql.Select("unibasecmn_users").Where(Unibase.Data.Expressions.Exp.Eq("unibaseid", unibaseId)));
+            if (dt.Rows.Count == 0) return null;
+            var user = RowMapper.Map<Membership.Infos.User>(dt.Rows[0]);
+            var identity = AppIdentity.Create(user.UserId, tenantId, user.UserName);
+            identity.UnibaseId = unibaseId;
+            return identity;
+        }
     }
 }
