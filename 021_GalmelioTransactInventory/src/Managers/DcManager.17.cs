@@ -1,18 +1,12 @@
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Requests;
 using Newtonsoft.Json;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Managers;
-using Unibase.Service;
-using Unibase.Data.SQL;
 using Newtonsoft.Json.Linq;
-using Galmelio.Transact.Inventory.Responses.DcResponse;
-using Unibase.Core.Infos;
-using Unibase.Core.Managers;
 using System.Dynamic;
 
 using Dc = Galmelio.Transact.Inventory.Infos.Dc;

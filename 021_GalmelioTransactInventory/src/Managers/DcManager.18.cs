@@ -1,35 +1,19 @@
-using Galmelio.Transact.Inventory.Data.Services;
 using Galmelio.Transact.Inventory.Infos;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Galmelio.Transact.Inventory.Data;
 using Unibase.Platform;
 using Unibase.Platform.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
-using Unibase.Data.Filters;
 using Unibase.Data.Attributes;
 using Unibase.Platform.Common.Managers;
-using Unibase.Platform.Workflow.Managers;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Infos;
-using Galmelio.Transact.Inventory.Validators;
 using System.ComponentModel.DataAnnotations;
-using Galmelio.Transact.Inventory.Common;
 using Newtonsoft.Json;
-using Galmelio.Transact.Tenancy.Data;
 using Unibase.Platform.Managers;
-using Galmelio.Transact.TransactPermission;
-using Unibase.Data.Security;
-using Galmelio.Transact.Account.Data;
-using Galmelio.Transact.Account.Infos;
-using Galmelio.Transact.SecuritySetting.Data;
-using Galmelio.Transact.PickListing.Data;
-using Unibase.Platform.Invitation.Infos;
-using Unibase.Common.Abstractions;
-using Unibase.Platform.Invitation;
 
 namespace Galmelio.Transact.Inventory.Managers
 {

@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
 using Galmelio.Transact.Inventory.Infos;
-using Unibase.CRM.Requests.Entities;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Managers;
-using Unibase.Helpers.JsonHelper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using Unibase.Helpers.ExcelHelper;
 
 namespace Galmelio.Transact.Inventory.Managers
 {

@@ -6,30 +6,15 @@ using Unibase.Platform;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Validation;
-using Galmelio.CRM.Account.Infos;
-using Galmelio.CRM.Account.Managers;
 using Galmelio.CRM.Companies.Infos;
 using Galmelio.CRM.Companies.Managers;
-using Galmelio.CRM.Configurations.Managers;
-using Galmelio.CRM.Companies.Repositories;
-using Galmelio.CRM.Dependencymgmts.Managers;
-using Galmelio.CRM.LineofBusinesses.Managers;
-using Galmelio.CRM.Organizations.Managers;
-using Galmelio.Transact.Taxations.Infos;
-using Galmelio.Transact.Taxations.Managers;
-using Galmelio.CRM.Parties.Infos;
-using Galmelio.CRM.Parties.Managers;
 using Galmelio.CRM.Places.Infos;
 using Galmelio.CRM.Places.Managers;
-using Galmelio.CRM.Products.Managers;
 using Galmelio.Transact.Inventory.Enums;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Managers;
-using Galmelio.Transact.Inventory.Modules.DeliveryChallans.Repositories;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Managers;
-using Galmelio.Transact.Orders.Repositories;
 
 namespace Galmelio.Transact.Inventory.Managers
 {

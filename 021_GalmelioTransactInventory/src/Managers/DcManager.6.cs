@@ -12,7 +12,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Objects;
-using Unibase.Platform.Utilities;
 
 namespace Galmelio.Transact.Inventory.Managers
 {

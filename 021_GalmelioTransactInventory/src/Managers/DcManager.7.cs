@@ -1,11 +1,6 @@
-using Galmelio.Transact.Infos;
 using Galmelio.Transact.Inventory.Infos;
-using Galmelio.Transact.Inventory.Models;
-using Galmelio.Transact.JournalTypes;
-using Galmelio.Transact.JournalTypes.Managers;
 using Galmelio.Transact.Orders.Infos;
 using Microsoft.AspNetCore.Http;
-using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -15,8 +10,7 @@ using System.Threading.Tasks;
 using Unibase.Dependency;
 using Unibase.Platform;
 using Unibase.Platform.Data;
-using Unibase.Platform.Exceptions;
-using Unibase.Platform.Transact;
+using Unibase.Platform.Managers;
 
 namespace Galmelio.Transact.Inventory.Managers
 {

@@ -4,21 +4,16 @@ using System.Linq;
 using Unibase.Platform.Managers;
 using System.Threading.Tasks;
 using Unibase.Platform.Data;
-using Unibase.Platform.Core.Extensions;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Series.Managers;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Requests;
 using Unibase.Platform.Forms.Managers;
-using Unibase.Platform.Data.Requests;
-using Unibase.Platform.Activity;
 using Galmelio.Transact.Orders.Managers;
 using Unibase.Dependency;
 using Galmelio.Transact.Automation.Managers;
 using Unibase.Platform.Templates.Managers;
 using Unibase.Platform.Series.Requests;
-using Unibase.Platform.Data.Configurations;
-using Unibase.Platform.Core.Helpers;
 using Dc = Galmelio.Transact.Inventory.Infos.Dc;
 namespace Galmelio.Transact.Inventory.Managers
 {

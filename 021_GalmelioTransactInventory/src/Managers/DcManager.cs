@@ -9,13 +9,10 @@ using System.Threading.Tasks;
 using System;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Helpers.IdHelper;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Utilities;
-using Unibase.Data.Entity;
 namespace Galmelio.Transact.Inventory.Managers
 {
     internal partial class DcManager : Unibase.Platform.Managers.BaseManager_Ext, IDcManager

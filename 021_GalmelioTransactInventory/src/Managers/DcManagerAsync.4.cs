@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Unibase.Transact.DataSources;
 using System.Threading.Tasks;
 using System.Text.Json;
 using Galmelio.Transact.Inventory.Infos;
@@ -11,56 +10,19 @@ using Unibase.Platform.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Managers;
-using Galmelio.Transact.Inventory.Exceptions;
-using Galmelio.Transact.Inventory.Helpers;
-using Unibase.Platform.Attributes;
 using Unibase.Platform.DataSources.Attributes;
-using Galmelio.Transact.Inventory.DataSources;
-using Unibase.Platform.Core.Helpers;
-using Galmelio.Transact.Inventory.Mappings;
-using Unibase.Platform.Requests;
 using Unibase.Platform.Apps.Requests;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Infos;
-using Galmelio.Live;
-using Galmelio.Platform.Data.DataSources;
-using Unibase.Platform.Managers.DataSources;
-using Galmelio.Platform.Data.Requests;
-using Galmelio.Platform.Data.Infos;
-using Unibase.Data.Models;
-using static Unibase.Transact.Core.Models.CustomObject;
-using Galmelio.Transact.Inventory.DataAccess;
-using Unibase.Transact.ExpressionResolver;
-using Unibase.Transact.Business.Requests;
-using Unibase.Transact.Objects;
-using Unibase.Platform.Managers.InternalInterfaces;
-using Unibase.Transact.Business.InternalInterfaces;
-using Unibase.Platform.Filters;
-using Galmelio.Platform.Data.Messages;
-using Unibase.Platform.Requests.Builders;
-using Galmelio.Transact.Inventory.InternalInterfaces;
-using Unibase.Helpers.ExcelHelper;
 using Unibase.Helpers;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Helpers.JsonHelper;
-using Galmelio.Transact.Inventory.Managers.Interfaces;
 using System.Web;
-using Unibase.Platform.Notification;
 using Galmelio.Transact.Orders.Requests;
-using Galmelio.Transact.Inventory.DataSources.DataSources;
-using Galmelio.CRM.Living;
-using Unibase.Platform.Objects.DataSources;
 using Galmelio.Transact.Orders.Infos;
-using Galmelio.Transact.Tasks.Infos;
-using Galmelio.Transact.Tasks.Managers;
-using Unibase.Transact.Mappings;
-using Unibase.Transact.Models;
 using Galmelio.Transact.Orders.Managers;
 
 using Dc = Galmelio.Transact.Inventory.Infos.Dc;
 namespace Galmelio.Transact.Inventory.Managers
 {
-    using Column = Unibase.Data.Sql.Column;
 
     internal partial class DcManager : Unibase.Platform.Managers.BaseManager_Ext, IDcManager
     {

@@ -3,40 +3,25 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using Galmelio.Transact.Inventory.Data;
 using Unibase.Platform.Managers;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Requests;
-using Unibase.Platform.Objects.Collections;
-using Unibase.Platform.Objects.Data;
-using Unibase.Helpers.ExcelHelper;
-using Galmelio.Warehouse.Managers;
-using Galmelio.Warehouse.Infos;
 using Unibase.Dependency;
 using Unibase.Data.Enums;
 using Unibase.Data;
-using Unibase.Platform.Object.Infos.Sequences;
 using Unibase.Core;
-using Unibase.Helpers.DataConverter;
-using Galmelio.CRM.Managers;
 using Galmelio.CRM.Requests;
 using Unibase.Platform.Data;
-using Unibase.Platform.MQ.Requests;
-using Galmelio.Transact.Data.Infos;
-using Unibase.Platform.Infos;
 using Microsoft.VisualBasic;
 using Unibase.Platform.DataSources;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.DataSources.Managers;
 using Unibase.Platform.DataSources.Requests;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Core.Managers;
-using Unibase.Platform.Desktop.Managers;
 using Unibase.Data.Sorting;
 
 namespace Galmelio.Transact.Inventory.Managers
 {
-    using Galmelio.Transact.Inventory.Converters;
 
     internal partial class DcManager
 	{

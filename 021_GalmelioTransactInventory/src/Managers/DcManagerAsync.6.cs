@@ -4,16 +4,11 @@ using System.Dynamic;
 using System.Threading.Tasks;
 using Galmelio.Transact.Inventory.Requests;
 using Galmelio.Transact.Inventory.Infos;
-using Galmelio.Transact.Inventory.Filters;
-using Unibase.Platform.Entities;
 using Galmelio.CRM.Companies.Managers;
 using Unibase.Platform.Managers;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
-using Unibase.Platform.Exceptions;
-using Unibase.Platform.Objects.Extentions;
 using Unibase.Platform.Security;
-using Unibase.Platform.Utilities;
 
 namespace Galmelio.Transact.Inventory.Managers
 {

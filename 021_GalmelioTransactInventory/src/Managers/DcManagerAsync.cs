@@ -9,6 +9,7 @@ using Unibase.Data.Sql;
 
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Entities;
+using Galmelio.Transact.Inventory.Entities;
 
 using Unibase.Data.Expressions;
 using Unibase.Data.Enums;
@@ -21,19 +22,10 @@ using Unibase.Platform.Helpers;
 using System.Net.Http.Headers;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Invoices.Managers;
-using ImpromptuInterface;
-using Galmelio.Transact.CFG.Managers;
 
-using Calculator = Unibase.Helpers.CalulationHelper.Calculator;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Managers;
 using Galmelio.Transact.PriceLists.Managers;
-using Unibase.Data.Models.Sql;
-using Unibase.Data.Models;
-using Unibase.Platform.Web.Models;
-using Galmelio.CRM.CFG.Managers;
-using Galmelio.Platform;
-using Galmelio.Platform.Notifications.Managers;
 
 
 
