@@ -5,6 +5,7 @@ using Unibase.Platform.Managers;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Requests;
 using Stock = Galmelio.Transact.Inventory.Infos.Stock;
+using DcStock = Galmelio.Transact.Inventory.Infos.DcStock;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms;

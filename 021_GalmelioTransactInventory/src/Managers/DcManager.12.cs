@@ -15,6 +15,7 @@ using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Requests;
+using DcItem = Galmelio.Transact.Inventory.Infos.DcItem;
 
 namespace Galmelio.Transact.Inventory.Managers
 {

@@ -20,6 +20,7 @@ using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Forms.Constants;
 using Unibase.Platform.Forms.Infos;
+using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Reminders.Managers;
 using Unibase.Platform.Series.Constants;

@@ -1,6 +1,8 @@
 using Galmelio.CRM.Requests;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Requests;
+using Dc = Galmelio.Transact.Inventory.Infos.Dc;
+using DcItem = Galmelio.Transact.Inventory.Infos.DcItem;
 using System;
 using System.Collections.Generic;
 using System.Data;

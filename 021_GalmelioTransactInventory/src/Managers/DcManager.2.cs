@@ -17,6 +17,7 @@ using Galmelio.Transact.Accounting.Managers;
 using Newtonsoft.Json;
 using Galmelio.Transact.Orders.Managers;
 using Galmelio.Transact.Orders.Enums;
+using Galmelio.Transact.Orders.Infos;
 using Unibase.Platform.Apps.Managers;
 
 namespace Galmelio.Transact.Inventory.Managers

@@ -11,7 +11,6 @@ using Unibase.Platform.Data;
 using Newtonsoft.Json;
 using Galmelio.Transact.Inventory.Entities;
 using Galmelio.Transact.Inventory.Infos;
-using Galmelio.Transact.Inventory.Entities;
 using Galmelio.Transact.Inventory.Enums;
 using Unibase.Platform.Common;
 using Unibase.Security.Principal;

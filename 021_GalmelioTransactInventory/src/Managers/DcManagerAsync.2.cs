@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Dynamic;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Entities;
-using Galmelio.Transact.Inventory.Entities;
 using Unibase.Platform.Data;
 using Unibase.Platform.Data.Enums;
 using Unibase.Platform.Managers;
@@ -24,6 +23,7 @@ using ItemAvailability = Galmelio.Transact.Inventory.Infos.ItemAvailability;
 
 using Dc = Galmelio.Transact.Inventory.Infos.Dc;
 using DcItem = Galmelio.Transact.Inventory.Infos.DcItem;
+using Item = Galmelio.Transact.Inventory.Infos.Item;
 namespace Galmelio.Transact.Inventory.Managers
 {
     internal partial class DcManager : BaseManager_Ext, IDcManager

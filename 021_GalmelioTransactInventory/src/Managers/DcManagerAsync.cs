@@ -9,7 +9,6 @@ using Unibase.Data.Sql;
 
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Entities;
-using Galmelio.Transact.Inventory.Entities;
 
 using Unibase.Data.Expressions;
 using Unibase.Data.Enums;
