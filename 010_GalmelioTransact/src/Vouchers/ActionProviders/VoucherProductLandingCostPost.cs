@@ -4,7 +4,6 @@ using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
 using Unibase.Data;
-using Unibase.Data.Entity.Info.Attributes;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
@@ -12,14 +11,12 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Helpers;
-using Unibase.Utility.Helpers;
 using System.Data;
 using Unibase.Dependency;
 using Galmelio.Transact.Invoices.Managers;
-using Unibase.Platform.Contexts;
 using Unibase.Data.Expressions;
 using Galmelio.Transact.Accounting.Requests;
-using Unibase.Platform.Accounting.Managers;
+using Galmelio.Transact.Inventory.Enums;
 
 namespace Galmelio.Transact.Vouchers.ActionProviders
 {
@@ -288,8 +285,8 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
                 }
                 decimal SumRowTotal = 0;
 
-                var InventoryTypeIds = new int[] { (int)ItemTypes.FixedAsset,
-                    (int)ItemTypes.Expense, (int)ItemTypes.Inventory
+                var InventoryTypeIds = new int[] { (int)InventoryType.FixedAssets,
+                    (int)InventoryType.Expense, (int)InventoryType.Item
             };
 
                 // sr1 is the same instance as srequest, not a copy. The item-type filter added
@@ -299,7 +296,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
 
                 // Excludes fixed asset, expense and inventory item types, so the cost is spread
                 // only over the remaining invoice items.
-                exp &= !Exp.In( Galmelio.Transact.Invoices.Infos.InvoiceItem.Property.ItemTypeId.ToString() , InventoryTypeIds);
+                exp &= !Exp.In( Galmelio.Transact.Invoices.Infos.InvoiceItem.Property.InventoryTypeId.ToString() , InventoryTypeIds);
                 sr1.Filter(exp);
 
                 var Items = await InvoiceManager.GetInvoiceItemsAsync(sr1, PurchaseInvoiceId);

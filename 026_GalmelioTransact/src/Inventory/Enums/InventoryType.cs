@@ -12,6 +12,7 @@ namespace Galmelio.Transact.Inventory.Enums
         Coupons = 5,
         Discount = 6,
         Expense = 7,
-        Subscription =8
+        Subscription =8,
+        FixedAssets = 9
     }
 }
