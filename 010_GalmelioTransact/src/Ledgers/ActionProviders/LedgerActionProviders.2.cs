@@ -1,6 +1,7 @@
 namespace Galmelio.Transact.Ledgers.ActionProviders
 {
     using Unibase.Platform.Forms.Providers;
+    using Unibase.Platform.Keys;
     using Unibase.Platform.Data;
     using System.Threading.Tasks;
     using Unibase.Platform.Forms.Requests;
@@ -10,25 +11,31 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
     using Unibase.Platform.Series.Managers;
     using Unibase.Platform.Apps.Managers;
     using Unibase.Data.Expressions;
-    using Galmelio.Transact.Ledgers.Models;
     using System;
     using Unibase.Data.Sql;
     using Unibase.Data;
     using Unibase.Data.Enums;
     using System.Dynamic;
-    using Unibase.Data.Entity.UnitOfWork;
-    using Unibase.Data.Infos;
     using System.Linq;
     using Unibase.Platform.Managers;
     using System.Data.Common;
     using System.Data;
     using Galmelio.Transact.Accounting.Infos;
-    using Galmelio.Transact.Ledgers.Infos;
     using Journal = Galmelio.Transact.Accounting.Requests.Journal;
     using JournalEntry = Galmelio.Transact.Accounting.Requests.JournalEntry;
 
     public partial class LedgerActionProviders : BaseFormActionProvider, IFormActionProvider
     {
+        public string ControllerClass { get => "Galmelio.Transact.Providers.ActionProviders.Ledgers.LedgerActionProviders"; }
+        public string FormActionName { get => "Ledger"; }
+        public string Description { get => "Ledger ActionProvider"; }
+        public UniqueKey UniqueId { get => Actions.Ledgers; }
+        public int ActionType { get => 2; }
+
+        /// <summary>
+        /// Applied on Apps
+        /// </summary>
+        public List<UniqueKey> AppliedApps { get => new List<UniqueKey>() { Actions.Journal }; }
         /// <summary>
         /// Saves a ledger's opening balance in one request transaction, in this order: post or
         /// delete the opening journal, update the ledger row and any linked charge, upsert the
@@ -36,9 +43,9 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
         /// back only when this call started the transaction, so a caller's outer transaction stays
         /// under the caller's control.
         /// </summary>
-        public new async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, ProviderObject providerObject)
+        public new async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {
-            var formObj = providerObject.RequestObject;
+            IDictionary<string, dynamic> formObj = providerObject.RequestObject;
             var defaultPKValue = providerObject.DefaultPKValue;
 
             using (RequestTransaction transaction = await request.BeginTransactionAsync())

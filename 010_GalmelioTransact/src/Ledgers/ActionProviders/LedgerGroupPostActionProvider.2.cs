@@ -15,6 +15,7 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
+using Unibase.Platform.Keys;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
 
@@ -22,12 +23,25 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
 {
     public partial class LedgerGroupPostActionProvider : BaseFormActionProvider, IFormActionProvider
     {
+
+        public string ControllerClass { get { return "Galmelio.Transact.Providers.ActionProviders.Ledgers.LedgerGroupPostActionProvider"; } }
+        public string FormActionName { get { return "Ledger Group Post Action Provider"; } }
+        public string Description { get { return "Ledger Group Post Action Provider"; } }
+
+        public UniqueKey UniqueId { get { return Actions.LedgerGroupPostActionProvider; } }
+
+        /// <summary>
+        /// The provider runs as a post-operation, so the lookups below by name and by id expect the
+        /// saved group to be readable already.
+        /// </summary>
+        public int ActionType { get { return (int)FormActionType.PostOperation; } }
+
         /// <summary>
         /// Runs after a ledger group is saved. It may fill in the ledger type from the parent
         /// group, refresh the group's report entries, assign a series code, and rebuild ledger
         /// parent links when the group changes parent.
         /// </summary>
-        public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProvider providerObject)
+        public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {
             var idValue = providerObject.IdValue;
             var requestObj = providerObject.RequestObject;
@@ -37,7 +51,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
             // caller is left for that caller to end.
             using var trans = await request.BeginTransactionAsync();
 
-            var requestData = requestObj;
+            IDictionary<string, dynamic> requestData = requestObj;
             var reqQuery = SelectRequest.FromRequest(request);
             // The group id taken here from RequestObj is the key for the report-entry deletes. The
             // id in the doc parameters is what gets saved.
@@ -231,13 +245,13 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                     var ledgerlist = await ledgerManager.GetLedgersAsync(reqQuery);
                     // This filter keeps only the saved group itself. The rebuild therefore covers
                     // ledgers placed directly in it, not ledgers in its subgroups.
-                    var groupledger = ((Response<List<Galmelio.Transact.Accounting.Infos.LedgerGroup>>)ledgergrouplist).Result.Where(a => a.LedgerGroupId == ledgerGroupid);
+                    var groupledger = ((SelectResponse<List<Galmelio.Transact.Accounting.Infos.LedgerGroup>>)ledgergrouplist).Result.Where(a => a.LedgerGroupId == ledgerGroupid);
                     if (groupledger.Count() > 0)
                     {
                         foreach (var item in groupledger)
                         {
                             var currentGroupId = item.LedgerGroupId;
-                            var ledgerdetails = ((Response<List<Galmelio.Transact.Accounting.Infos.Ledger>>)ledgerlist).Result.Where(x => x.LedgerGroupId == currentGroupId);
+                            var ledgerdetails = ((SelectResponse<List<Galmelio.Transact.Accounting.Infos.Ledger>>)ledgerlist).Result.Where(x => x.LedgerGroupId == currentGroupId);
                             foreach (var ledgerData in ledgerdetails)
                             {
                                 // delete already data save
@@ -291,6 +305,28 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
             requestdata.PkValue = pkValue;
 
             return ActionResponse<FormActionResponse>.CreateSuccessResponse("Sucess", requestdata);
+        }
+
+
+        public List<UniqueKey> AppliedApps
+        {
+            get
+            {
+                // The provider applies only under its own key.
+                return new List<UniqueKey> { Actions.LedgerGroupPostActionProvider }; // Specfic to App
+            }
+        }
+        private static Random random = new Random();
+        /// <summary>
+        /// Returns length characters drawn from the 36 upper-case letters and digits, for example
+        /// "Q7ZB" for length 4. Zero gives an empty string, and a negative length makes
+        /// Enumerable.Repeat throw.
+        /// </summary>
+        public static string RandomString(int length)
+        {
+            const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
+            return new string(Enumerable.Repeat(chars, length)
+              .Select(s => s[random.Next(s.Length)]).ToArray());
         }
     }
 }

@@ -1,40 +1,44 @@
 using Galmelio.Transact.Accounting.Entities;
 using Galmelio.Transact.Accounting.Managers;
-using Galmelio.Transact.Entities;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
-using Unibase.Core.Forms.Actions;
 using Unibase.Core.Helpers;
 using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Platform.Core.Forms.Actions;
-using Unibase.Platform.Core.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 
 namespace Galmelio.Transact.Ledgers.ActionProviders
 {
   public partial class LedgermergerPostActionprovider : BaseFormActionProvider, IFormActionProvider
   {
+
+    public string ControllerClass { get => "Galmelio.Transact.Providers.ActionProviders.Ledgers.LedgerMergerPostActionProvider"; }
+    public string FormActionName { get => "LedgerMerger"; }
+    public override string Description { get => "LedgerMerger Post ActionProvider"; }
+    public override UniqueKey UniqueId { get => Actions.LedgerMergerPostAction; }
+    public override int ActionType { get => 2; }
+    public List<UniqueKey> AppliedApps { get => new List<UniqueKey> { Actions.LedgerMergerPostAction }; }
     /// <summary>
     /// Merges each requested pair by pointing every journal, allocation, entry and expense setting
     /// at the ledger that stays, then recording old ids and names in the merge table.
     /// </summary>
-    public async Task<ActionResponse<FormActionResponse>> Execute(ActionRequest request, FormActionProviderObject providerObject)
+    public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
     {
 
       var pkValue = providerObject.IdValue;
       var formObj = providerObject.RequestObject;
       var paramList = providerObject.DocParametersList;
       var defaultPKValue = providerObject.DefaultPKValue;
-      var headerObj = formObj;
+      IDictionary<string, dynamic> headerObj = formObj;
       var selectRequest = SelectRequest.FromRequest(request);
       //Childs
       IDictionary<string, dynamic> dicItem0 = headerObj["RequestObj"] as IDictionary<string, dynamic>;
