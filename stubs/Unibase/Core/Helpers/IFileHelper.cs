@@ -12,5 +12,9 @@ namespace Unibase.Core.Helpers
         string CreateTempPath(long tenantId);
         Files.Infos.File GetFileInfo(string path);
         Task<bool> IsFileExistsAsync(string path);
+        Task<bool> IsDirectoryExistAsync(string path);
+        Task CreateDirectoryAsync(string path);
+        Task CopyFileAsync(string sourcePath, string targetPath);
+        Task DeleteFileAsync(string path);
     }
 }
