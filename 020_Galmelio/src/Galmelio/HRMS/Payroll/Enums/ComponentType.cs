@@ -40,14 +40,14 @@ namespace Galmelio.Hrms.Payroll.Infos
     }
 
     /// <summary>
-    /// How a template component's amount is worked out (calculationtypeid): a percentage of the CTC,
-    /// a percentage of Basic, or a flat amount.
+    /// How a template component's amount is worked out (calculationtypeid, as the SalaryComponents
+    /// query names them): 1 a fixed amount, 2 a percentage of Basic, 3 a percentage of the CTC.
     /// </summary>
     public enum SalaryComponentCalcType
     {
-        Percentage = 1,
+        Flat = 1,
         OfBasic = 2,
-        Flat = 3
+        Percentage = 3
     }
 
     /// <summary>

@@ -1,0 +1,34 @@
+using System;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.HRMS
+{
+    /// <summary>020_Galmelio payroll statutory deductions of a salary template through the host.</summary>
+    [Collection("host")]
+    public class PayrollStatutoryTests
+    {
+        private readonly HostFixture _host;
+
+        public PayrollStatutoryTests(HostFixture host) { _host = host; }
+
+        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
+
+        [Fact]
+        public async Task TemplatePreTaxDeductionsGivePfOnTheRestrictedWage()
+        {
+            await Sql("delete from galmeliopayroll_statutorycomponents");
+            await Sql("delete from galmeliopayroll_salarycomponents");
+            var type = Convert.ToInt64(await Sql("insert into galmeliopayroll_statutorytypes (statutorytype, statutorytypeid, statusid, tenantid) values ('EPF', 1, 1, 1) returning statutoryid"));
+            // Rate type 2: PF on at most 15,000 a month, 12% each side.
+            await Sql("insert into galmeliopayroll_statutorycomponents (settingid, employeecontributionratetypeid, employeescontribution, employerscontribution, statusid, tenantid) values (@t, 2, 12, 12, 1, 1)", ("t", type));
+            var pf = Convert.ToInt64(await Sql("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, isactive, statusid, tenantid) values (2, 1, 'Provident Fund', true, 1, 1) returning salarycomponentid"));
+            var rows = (JArray)(await _host.GetAsync("/select/galmelio/hrms/payroll/calculatesalarytemplatepretaxdeductions?ctc=1200000&basic=40000"))["Result"];
+            Assert.Single(rows);
+            Assert.Equal("EPF", (string)rows[0]["PaySlipName"]);
+            Assert.Equal(pf, (long)rows[0]["SalaryComponentId"]);
+            Assert.Equal(3600m, (decimal)rows[0]["Amount"]);
+        }
+    }
+}
