@@ -70,7 +70,7 @@ namespace Payroll.ActionProviders
             var srequest = SelectRequest.FromRequest(request);
             long payrunid = 0;
 
-            var payRollManager = Unibase.Dependency.DependencyConfig.Resolve<Galmelio.HRMS.Payroll.Managers.Interfaces.IPayRollManager>();
+            var payRollManager = Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Hrms.Payroll.Managers.Interfaces.IPayRollManager>();
 
             // Each required key must be present and parse as a number; a missing key or
             // non-numeric text throws before anything is looked up.

@@ -114,6 +114,10 @@ namespace Galmelio.Hrms.Payroll.Managers.Interfaces
         Task<SelectResponse<Unibase.Platform.Templates.Infos.PrintTemplate>> GetPaySlipHtmlAsync(SelectRequest srequest, long payrunEmployeeId);
         Task<SelectResponse<PayRunEmployee>> GetPayrunEmployeeByEmployeeIdAsync(SelectRequest srequest, long EmployeeId);
         Task<SelectResponse<List<PayRunEmployees>>> GetWithHoldEmployeeByPayRunIdAsync(SelectRequest srequest, long payrunId);
+        Task<SelectResponse<SalaryComponents>> GetEPFDetailsAsync(SelectRequest srequest, long EmployeeId, decimal basic);
+        Task<SelectResponse<SalaryComponents>> GetProfessionalTaxDetailsAsync(SelectRequest srequest, long EmployeeId, decimal AnnualCTC);
+        Task<SelectResponse<StatutoryComponents>> GetEPFCalculationAsync(SelectRequest srequest, decimal basic);
+        Task<SelectResponse<decimal>> GetPTCalculationAsync(SelectRequest srequest, decimal CTC);
         Task<SelectResponse<List<SalaryComponents>>> GetSalaryComponentsAsync(SelectRequest srequest);
         Task<SelectResponse<List<SalaryTemplate>>> GetSalaryTemplateByIdAsync(SelectRequest srequest, long TemplateId);
         Task<SelectResponse<List<SalaryTemplateItems>>> GetSalaryTemplateItemsByTemplateIdAsync(SelectRequest srequest, long TemplateId);

@@ -10,6 +10,7 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Managers;
+using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms;
 using Unibase.Platform.Forms.Infos;
