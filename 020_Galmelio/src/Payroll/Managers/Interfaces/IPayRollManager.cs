@@ -118,6 +118,7 @@ namespace Galmelio.Hrms.Payroll.Managers.Interfaces
         Task<SelectResponse<SalaryComponents>> GetProfessionalTaxDetailsAsync(SelectRequest srequest, long EmployeeId, decimal AnnualCTC);
         Task<SelectResponse<StatutoryComponents>> GetEPFCalculationAsync(SelectRequest srequest, decimal basic);
         Task<SelectResponse<decimal>> GetPTCalculationAsync(SelectRequest srequest, decimal CTC);
+        Task<ActionResponse> UpdatePayrunEmployeeSalaryComponentsAsync(ActionRequest aRequest, long PayrunEmployeeId);
         Task<SelectResponse<List<SalaryComponents>>> GetSalaryComponentsAsync(SelectRequest srequest);
         Task<SelectResponse<List<SalaryTemplate>>> GetSalaryTemplateByIdAsync(SelectRequest srequest, long TemplateId);
         Task<SelectResponse<List<SalaryTemplateItems>>> GetSalaryTemplateItemsByTemplateIdAsync(SelectRequest srequest, long TemplateId);

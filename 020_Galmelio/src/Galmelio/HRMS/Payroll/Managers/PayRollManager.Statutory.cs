@@ -236,5 +236,26 @@ namespace Galmelio.Hrms.Payroll.Managers
                 where isrevision = true and statusid = 1 and revisesalaryeffectivefrom <= @todate", new List<Parameter> { new Parameter("todate", toDate) });
             return ActionResponse.CreateSuccessResponse("Salary revisions updated");
         }
+
+        /// <summary>
+        /// Works the pay-run employee's components out again from the payable days stored now (LOP
+        /// and PF/PT after it: CaluclateEmpSalaryComponentsAsync) and writes each amount back.
+        /// </summary>
+        public async Task<ActionResponse> UpdatePayrunEmployeeSalaryComponentsAsync(ActionRequest aRequest, long PayrunEmployeeId)
+        {
+            ActionResponse<List<PayRunEmployeeSalaryComponents>> calc = await CaluclateEmpSalaryComponentsAsync(aRequest, PayrunEmployeeId);
+            if (calc.Status == ResponseStatus.Error)
+            {
+                return ActionResponse.CreateErrorResponse(calc.Code, calc.Message);
+            }
+            foreach (PayRunEmployeeSalaryComponents component in calc.Result ?? new List<PayRunEmployeeSalaryComponents>())
+            {
+                Update update = new Update("galmeliopayroll_payrunemployeesalarycomponents")
+                    .Value("amount", component.Amount)
+                    .Where(Exp.Eq("payrunempsalarycomponentid", component.PayRunEmpSalaryComponentId));
+                await _repository.ExecuteAsync(aRequest, update);
+            }
+            return ActionResponse.CreateSuccessResponse("Payrun employee salary components updated");
+        }
     }
 }
