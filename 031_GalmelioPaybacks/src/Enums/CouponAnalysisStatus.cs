@@ -42,6 +42,19 @@ namespace Galmelio.Paybacks.Enums
 
         authenticsubmitted = 17,
 
-        authenticclaimcertificategenerated = 18
+        authenticclaimcertificategenerated = 18,
+        // 19 to 30: the job and order statuses CouponPreActionProvider maps to a coupon stage.
+        created = 19,
+        approved = 20,
+        configured = 21,
+        distributed = 22,
+        pickedup = 23,
+        submitted = 24,
+        jobOrderCreated = 25,
+        completed = 26,
+        rejected = 27,
+        closed = 28,
+        salesOrderCreated = 29,
+        printed = 30
     }
 }

@@ -7,6 +7,8 @@ namespace Galmelio.Transact.Inventory.Enums
     {
         Item = 1,
         Package = 2,
-        Asset = 3
+        Asset = 3,
+        // Serial numbers generated into stock without a DC (coupon generation without GRN).
+        inward = 4
     }
 }
