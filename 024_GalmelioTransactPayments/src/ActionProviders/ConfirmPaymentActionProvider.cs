@@ -5,9 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
-using Unibase.Platform.Entities;
-using Unibase.Platform.Infos;
-using Unibase.Platform.Apps.Entities;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Keys;
@@ -18,13 +15,13 @@ using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
 using Unibase.Platform.Series.Infos;
 using Galmelio.Transact.Payments.Enums;
+using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Accounting.Entities;
 using Galmelio.Transact.Payments.Entities;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Forms.Requests;
 using System.Data.Common;
 using Unibase.Core.Helpers;
-using Galmelio.Transact.Payments.Providers.ActionRequests;
 using Galmelio.Transact.Payments.Requests;
 using Galmelio.Transact.Payments.Managers;
 using Galmelio.Transact.Accounting.Infos;
@@ -129,7 +126,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
                     // Customer payments put the party on the debit side; every other payment type
                     // puts it on the credit side.
-                    if (((PartyType)pEntity.PaymentTypeId) == PartyType.Customer)
+                    if (((PaymentType)pEntity.PaymentTypeId) == PaymentType.Receipt)
                         isPartyDebit = true;
                     else
                         isPartyDebit = false;

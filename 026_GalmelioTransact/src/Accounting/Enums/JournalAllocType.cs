@@ -20,5 +20,9 @@ namespace Galmelio.Transact.Accounting.Enums
         /// </summary>
         Advance = 3,
         Ledger = 4,
+        New = NewRef,
+        Received = Adjust,
+        AdjustmentAlloc = Adjust,
+        Nonadjustable = Ledger,
     }
 }

@@ -31,5 +31,7 @@ namespace Galmelio.Transact.Accounting.Enums
         Cleared = Reconciled,
         Posted = Active,
         InProgress = 5,
+        Drafted = Draft,
+        Confirmed = Active,
     }
 }

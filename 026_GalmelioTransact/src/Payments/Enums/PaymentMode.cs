@@ -15,5 +15,7 @@ namespace Galmelio.Transact.Payments.Enums
 		Upi,
 		Cards,
 		MultiplePayments,
+		Multimode = MultiplePayments,
+		CreditCard = Cards,
 	}
 }

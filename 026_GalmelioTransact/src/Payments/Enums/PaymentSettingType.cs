@@ -11,6 +11,7 @@ namespace Galmelio.Transact.Payments.Enums
         MultiplePaymentMode = 4,
 		CompanyWisePayments = 5,
         SettingType = 6,
-		ForeignExchange
+		ForeignExchange,
+        Penality = Penalty
     }
 }

@@ -16,6 +16,7 @@ namespace Galmelio.Transact.Payments.Enums
         Created = Draft,
         Realized = Confirmed,
         Cleared = Confirmed,
-        Cancelled = Void
+        Cancelled = Void,
+        Paid = Confirmed
     }
 }

@@ -6,6 +6,7 @@ namespace Galmelio.Transact.Payments.Enums
     public enum PaymentType
     {
         Receipt = 1,
-        Payment
+        Payment,
+        Outflow = Payment
     }
 }
