@@ -784,7 +784,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
                     var defaultVoucherSeries = await voucherManager.GetDefaultVoucherSeriesAsync(srequest);
 
-                    if (string.IsNullOrEmpty(defaultVoucherSeries.Result))
+                    if (string.IsNullOrEmpty(defaultVoucherSeries.Result?.ToString()))
                     {
                         return ActionResponse<FormActionResponse>.CreateErrorResponse("error", "Default Series For Voucher is not found.");
                     }

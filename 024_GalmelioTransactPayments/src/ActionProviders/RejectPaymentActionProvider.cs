@@ -5,7 +5,6 @@ namespace Galmelio.Transact.Payments.ActionProviders
     using Galmelio.Transact.Accounting.Enums;
     using Galmelio.Transact.Accounting.Managers;
     using Galmelio.Transact.Accounting.Requests;
-    using Galmelio.Transact.Common;
     using Galmelio.Transact.Providers;
     using Galmelio.Transact.Payments.Entities;
     using Galmelio.Transact.Payments.Enums;
@@ -19,15 +18,12 @@ namespace Galmelio.Transact.Payments.ActionProviders
     using Unibase.Platform.Apps;
     using Unibase.Platform.Apps.Managers;
     using Unibase.Platform.Data;
-    using Unibase.Platform.Entities;
     using Unibase.Platform.Forms;
     using Unibase.Platform.Forms.Providers;
     using Unibase.Platform.Keys;
     using Unibase.Platform.Managers;
-    using Unibase.Platform.Providers;
     using Unibase.Platform.Series;
     using Unibase.Platform.Series.Managers;
-    using Unibase.Data.Sql.Parameters;
     using Unibase.Data.Sql;
     using Unibase.Data.Expressions;
     using Unibase.Platform.Series.Requests;
@@ -531,7 +527,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         long jSeriesId = 0;
                         string jSeriesNo = "";
                         var defaultVoucherSeries = await voucherManager.GetDefaultVoucherSeriesAsync(srequest);
-                        if (string.IsNullOrEmpty(defaultVoucherSeries.Result))
+                        if (string.IsNullOrEmpty(defaultVoucherSeries.Result?.ToString()))
                         {
                             return ActionResponse<FormActionResponse>.CreateErrorResponse("error", "Default Series For Voucher is not found.");
                         }

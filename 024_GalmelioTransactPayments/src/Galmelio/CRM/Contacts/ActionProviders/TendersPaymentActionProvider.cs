@@ -1,24 +1,17 @@
 using Galmelio.Transact.Accounting.Infos;
 using Unibase.Dependency;
-using Unibase.Platform.Actions;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Attachments.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Documents.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Metadata.Managers;
-using Unibase.Platform.Providers;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
 using Unibase.Platform.Templates.Infos;
 using Unibase.Platform.Templates.Managers;
-using Unibase.Providers;
-using Unibase.Providers.Sql;
 using Unibase.Helpers;
 using System;
 using System.Collections.Generic;
@@ -33,11 +26,12 @@ using System.Data;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.Transact.Accounting.Requests;
 using Galmelio.Transact.Accounting.Entities;
-using Galmelio.Transact.Inventory.Providers;
 using Galmelio.Transact;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.CRM.Contacts.Managers;
 using Journal = Galmelio.Transact.Accounting.Infos.Journal;
+using Ledger = Galmelio.Transact.Accounting.Infos.Ledger;
+using JournalEntry = Galmelio.Transact.Accounting.Requests.JournalEntry;
 
 namespace Galmelio.CRM.Contacts.ActionProviders
 {

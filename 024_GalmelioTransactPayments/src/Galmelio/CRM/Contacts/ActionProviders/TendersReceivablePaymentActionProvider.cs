@@ -12,19 +12,13 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Auth.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Forms.Converters;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Parts.Managers;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
 using Unibase.Platform.Templates.Managers;
-using Unibase.Platform.Transactions.Managers;
-using Unibase.Platform.Workflow;
-using Unibase.Platform.Workflow.Managers;
 
 namespace Galmelio.CRM.Contacts.ActionProviders
 {
@@ -125,10 +119,10 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             // supply the amount, ids, date, description and refno used for the whole journal.
             var TenderPaymentinfo = docParameters.Find(x => x.DocType == "galmeliotransact_tenderpayments");
             var TdictObj = TenderPaymentinfo.Parameters;
-            decimal amount = TdictObj["emdpaidamount"];
-            TenderPaymentId = TdictObj["tenderpaymentid"];
-            OrganizationId = TdictObj["organizationid"];
-            PaymentDate = TdictObj["paymentdate"];
+            decimal amount = Convert.ToDecimal(TdictObj["emdpaidamount"]);
+            TenderPaymentId = Convert.ToInt64(TdictObj["tenderpaymentid"]);
+            OrganizationId = Convert.ToInt64(TdictObj["organizationid"]);
+            PaymentDate = Convert.ToDateTime(TdictObj["paymentdate"]);
             // BranchId is always 0 here, so it always comes from the caller's "branchid" setting.
             // It falls back to 0 when the identity has no settings.
             if (BranchId == 0) BranchId = request.Identity.Settings == null ? 0 : Convert.ToInt64(request.Identity.GetSetting("branchid").SettingValue);
