@@ -10,12 +10,8 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Data.Expressions;
-using Unibase.Platform.Object.Managers;
 using Unibase.Platform.Data;
-using Unibase.Platform.Onboards.Managers;
-using Unibase.Platform.Logger;
 using Unibase.Platform.Managers;
-using Galmelio.Transact.Base;
 using Galmelio.Transact.Payments.Managers;
 using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Payments.Enums;
@@ -25,8 +21,6 @@ using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
 using Galmelio.Transact.Wallets.Managers;
 using Unibase.Platform.Helpers;
-using Unibase.Costing.Products.Managers;
-using Unibase.Platform.Objects.Managers;
 using Galmelio.Transact.Accounting.Entities;
 
 
@@ -200,7 +194,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
 
 
-                var accountSettings = await paymentManager.GetAccountSettingsByPaymentTypeAsync(srequest, (int)paymentType);
+                var accountSettings = await paymentManager.GetAccountSettingsByPaymentTypeAsync(srequest, (int)paymentType, branchid);
                 if (accountSettings.Result != null)
                 {
                     if (discountAccountId == 0)
@@ -875,7 +869,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         __Id = conversionRateJournalId,
                         RefId = Convert.ToString(journalId + ""),
                         JournalDate = journalReq.JournalDate,
-                        JournalTypeId = (int)JournalType.Journal,
+                        JournalTypeId = (int)JournalApplyType.Journal,
                         JournalNo = conversionRateJournalNo,
                         SeriesId = conversionRateSeriesId,
                         RefNo = journalReq.RefNo,

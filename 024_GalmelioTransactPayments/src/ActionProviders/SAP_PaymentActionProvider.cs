@@ -1,7 +1,5 @@
-using Galmelio.CRM.Contacts.DataViews;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.CRM.Contacts.Requests;
-using Galmelio.CRM.Enums;
 using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
@@ -494,7 +492,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                                 RefId = versionGuid,
                                 PaymentModeId = 0,
                                 DecimalPoints = 0,
-                                JournalTypeId = (int)VoucherType.CreditNote,
+                                JournalTypeId = (int)JournalApplyType.CreditNote,
                                 RefDate = submissionDate
                             };
                             totalAmt += creditTotal;
@@ -682,7 +680,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                 eObj["advanceamount"] = 0;
                 eObj["paymentstatusid"] = (int)Payments.Enums.PaymentStatus.ReceiptAdvancePartiallyAdjusted;
                 eObj["journalstatusid"] = (int)JournalStatus.Confirmed;
-                eObj["journaltypeid"] = (int)VoucherType.CrDrVoucher;
+                eObj["journaltypeid"] = (int)JournalApplyType.Voucher;
                 eObj["seriesid"] = seriesId;
                 eObj["contactid"] = creditNoteJournal.Result.ContactId;
                 eObj["payment_orgcontactid"] = creditNoteJournal.Result.ContactId;

@@ -1,7 +1,6 @@
 using Galmelio.Transact.Payments;
 using Galmelio.Transact.Payments.Infos;
 using System.Threading.Tasks;
-using Galmelio.Transact.Providers.ActionProviders;
 using Unibase.Core.Helpers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;

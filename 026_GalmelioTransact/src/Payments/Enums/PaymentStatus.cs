@@ -17,6 +17,7 @@ namespace Galmelio.Transact.Payments.Enums
         Realized = Confirmed,
         Cleared = Confirmed,
         Cancelled = Void,
-        Paid = Confirmed
+        Paid = Confirmed,
+        ReceiptAdvancePartiallyAdjusted = 8
     }
 }

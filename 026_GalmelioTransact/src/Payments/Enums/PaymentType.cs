@@ -7,6 +7,7 @@ namespace Galmelio.Transact.Payments.Enums
     {
         Receipt = 1,
         Payment,
-        Outflow = Payment
+        Outflow = Payment,
+        PaymentAdjusment = 3
     }
 }
