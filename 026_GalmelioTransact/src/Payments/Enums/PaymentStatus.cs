@@ -16,6 +16,8 @@ namespace Galmelio.Transact.Payments.Enums
         Created = Draft,
         Realized = Confirmed,
         Cleared = Confirmed,
-        Cancelled = Void
+        Cancelled = Void,
+        Paid = Confirmed,
+        ReceiptAdvancePartiallyAdjusted = 8
     }
 }
