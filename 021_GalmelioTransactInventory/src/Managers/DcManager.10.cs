@@ -245,7 +245,7 @@ internal partial class DcManager : BaseManager_Ext, IDcManager
             ChangeStage ChangeStage = new ChangeStage
             {
                 VersionGuid = dcinfo.Result.VersionGuid,
-                OldStageId = dcinfo.Result.StageId,
+                OldStageId = dcinfo.Result.DcStageId,
                 StageId = stageinfo.Result.StageId,
                 InstalledAppId = dcinfo.Result.DcInstallAppId
             };
@@ -260,7 +260,7 @@ internal partial class DcManager : BaseManager_Ext, IDcManager
         {
             Versionguid = dcinfo.Result.VersionGuid,
             OldId = 0,
-            NewId = dcinfo.Result.StageId
+            NewId = dcinfo.Result.DcStageId
         };
 
         var result = await Couponobj.OnChangedAsync(request, providerObj);

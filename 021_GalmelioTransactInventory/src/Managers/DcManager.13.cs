@@ -272,7 +272,7 @@ namespace Galmelio.Transact.Inventory.Managers
                         {
                             StageId = stageInfo.Result.StageId,
                             InstalledAppId = InstalledAppId,
-                            OldStageId = DCResponse.Result.StageId,
+                            OldStageId = DCResponse.Result.DcStageId,
                             VersionGuid = DCResponse.Result.VersionGuid
                         };
                         ActionResponse stageresult = await stageManager.ChangeStageAsync(request, StageReq);

@@ -85,7 +85,7 @@ namespace Galmelio.Transact.Inventory.Managers
                 if (stageInfo.Result != null)
                 {
                     // Change the stage of the Dc
-                    ChangeStage stageReq = new ChangeStage { StageId = stageInfo.Result.StageId, InstalledAppId = installedAppId, OldStageId = dcInfo.Result.StageId, VersionGuid = dcInfo.Result.VersionGuid };
+                    ChangeStage stageReq = new ChangeStage { StageId = stageInfo.Result.StageId, InstalledAppId = installedAppId, OldStageId = dcInfo.Result.DcStageId, VersionGuid = dcInfo.Result.VersionGuid };
                     // The old stage id and version guid come from the DC read at the start of this
                     // call. They describe the DC as it was before this reservation.
                     ActionResponse stageResult = await stageManager.ChangeStageAsync(request, stageReq);
@@ -103,7 +103,7 @@ namespace Galmelio.Transact.Inventory.Managers
                 if (stageInfo.Result != null)
                 {
                     // Change the stage of the Dc
-                    ChangeStage stageReq = new ChangeStage { StageId = stageInfo.Result.StageId, InstalledAppId = installedAppId, OldStageId = dcInfo.Result.StageId, VersionGuid = dcInfo.Result.VersionGuid };
+                    ChangeStage stageReq = new ChangeStage { StageId = stageInfo.Result.StageId, InstalledAppId = installedAppId, OldStageId = dcInfo.Result.DcStageId, VersionGuid = dcInfo.Result.VersionGuid };
                     ActionResponse stageResult = await stageManager.ChangeStageAsync(request, stageReq);
                     if (stageResult.Status == ResponseStatus.Error)
                     {
@@ -123,9 +123,9 @@ namespace Galmelio.Transact.Inventory.Managers
             // Any filter already on the request is kept and ANDed with the branch, LOB and setting
             // type conditions.
             Exp filterExp = srequest.Filter();
-            filterExp &= Exp.Eq(InventoryLedgerSetting.Property.GALMELIOTRANSACTINV_BRANCHID.ToString(), BranchId);
-            filterExp &= Exp.Eq(InventoryLedgerSetting.Property.GALMELIOTRANSACTINV_LOBID.ToString(), LobId);
-            filterExp &= Exp.Eq(InventoryLedgerSetting.Property.GALMELIOTRANSACTINV_INVENTORYSETTINGTYPEID.ToString(), InventorySettingTypeId);
+            filterExp &= Exp.Eq(InventoryLedgerSetting.Property.BranchId.ToString(), BranchId);
+            filterExp &= Exp.Eq(InventoryLedgerSetting.Property.LobId.ToString(), LobId);
+            filterExp &= Exp.Eq(InventoryLedgerSetting.Property.InventoryLedgerSettingTypeId.ToString(), InventorySettingTypeId);
 
             srequest.Filter(filterExp);
             // The result holds a single setting, taken from whatever matches all of these

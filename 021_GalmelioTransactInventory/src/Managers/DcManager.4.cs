@@ -193,7 +193,7 @@ namespace Galmelio.Transact.Inventory.Managers
 			IOrderManager _ordermanager = DependencyConfig.Resolve<IOrderManager>();
 			IInvoiceManager _invoicemanager = DependencyConfig.Resolve<IInvoiceManager>();
 			ICompanyManager _companyManager = DependencyConfig.Resolve<ICompanyManager>();
-			OrderType OrderTypeId = OrderType.Sale;
+			OrderType OrderTypeId = OrderType.Sales;
 			var InvoiceInfo = await _invoicemanager.GetInvoiceAsync(srequest, InvoiceId);
 			if (InvoiceInfo.Result != null)
 			{
@@ -228,7 +228,7 @@ namespace Galmelio.Transact.Inventory.Managers
 					Dreq.ShipToAddressName = InvoiceInfo.Result.ShipFromAddressName;
 					Dreq.BillToAddressId = InvoiceInfo.Result.BillFromAddressId;
 					Dreq.BillToAddressName = InvoiceInfo.Result.BillFromAddressName;
-					OrderTypeId = OrderType.PO;
+					OrderTypeId = OrderType.Purchase;
 				}
 				Dreq.SalesPersonId = InvoiceInfo.Result.SalesPersonId;
 				Dreq.SalesPersonName = InvoiceInfo.Result.SalesPersonName;

@@ -33,11 +33,11 @@ namespace Galmelio.Transact.Inventory.Managers
             Galmelio.Transact.Accounting.Managers.IVoucherManager jmanager = DependencyConfig.Resolve<Galmelio.Transact.Accounting.Managers.IVoucherManager>();
             Galmelio.Transact.PriceLists.Managers.IPriceListManager plmanager = DependencyConfig.Resolve<Galmelio.Transact.PriceLists.Managers.IPriceListManager>();
             SelectResponse<Dc> dc = await  GetDcAsync(request, DcId);
-            Invoices.Enums.InvoiceApplyType invoiceapplytype = Invoices.Enums.InvoiceApplyType.CustomerInvoice;
+            Invoices.Enums.InvoiceApplyType invoiceapplytype = Invoices.Enums.InvoiceApplyType.Sales;
             // Delivery types 1 and 3 are treated as inbound and take vendor invoice tax rules and
             // the purchase journal. Every other type takes the customer side.
             if (dc.Result.DcTypeId == 1 || dc.Result.DcTypeId == 3)
-                invoiceapplytype = Invoices.Enums.InvoiceApplyType.VendorInvoice;
+                invoiceapplytype = Invoices.Enums.InvoiceApplyType.Purchases;
 
             // This list is used only when the delivery has no order. In the order branch it is
             // replaced per order item before it is read.

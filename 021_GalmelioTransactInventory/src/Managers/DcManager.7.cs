@@ -32,13 +32,13 @@ namespace Galmelio.Transact.Inventory.Managers
                 IItemManager itemManager = Unibase.Dependency.DependencyConfig.Resolve<IItemManager>();
                 Galmelio.Transact.Accounting.Managers.IVoucherManager jmanager = Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Accounting.Managers.IVoucherManager>();
                 var InvoiceAllocations = new SelectResponse<List<Galmelio.Transact.Invoices.Infos.InvoiceBatchAllocation>>();
-                var invoiceApplyType = Invoices.Enums.InvoiceApplyType.Sale;
+                var invoiceApplyType = Invoices.Enums.InvoiceApplyType.Sales;
                 decimal availPacks = 0;
                 // Returns read the In_ quantities and look up taxes as a purchase. Every other
                 // note type reads the Out_ quantities and is treated as a sale.
                 if (dc.Result.DcTypeId == (int)Dctype.SaleReturn || dc.Result.DcTypeId == (int)Dctype.PurchaseReturn)
                 {
-                    invoiceApplyType = Invoices.Enums.InvoiceApplyType.Purchase;
+                    invoiceApplyType = Invoices.Enums.InvoiceApplyType.Purchases;
                     // Example: In_Quantity 120, PackCount 2 and PackSize 10 give 120 / (2 * 10) =
                     // 6 packs. The zero checks stop decimal division from throwing
                     // DivideByZeroException, and availPacks stays 0 in that case.
@@ -131,12 +131,12 @@ namespace Galmelio.Transact.Inventory.Managers
                             // Sales. journalTypeId stays 0 when the lookup finds nothing.
                             if (dc.Result.DcTypeId == (int)Dctype.SaleReturn || dc.Result.DcTypeId == (int)Dctype.PurchaseReturn)
                             {
-                                var journInfo = await jmanager.GetJournalTypeBySystemNameAsync(srequest, JournalType.Galmelio_Transact_Invoices_JournalType_Purchases.ToString());
+                                var journInfo = await jmanager.GetJournalTypeBySystemNameAsync(srequest, Galmelio.Transact.JournalTypes.Purchases.ToString());
                                 if (journInfo != null) journalTypeId = journInfo.Result.JournalTypeId;
                             }
                             else
                             {
-                                var journInfo = await jmanager.GetJournalTypeBySystemNameAsync(srequest, JournalType.Galmelio_Transact_Invoices_JournalType_Sales.ToString());
+                                var journInfo = await jmanager.GetJournalTypeBySystemNameAsync(srequest, Galmelio.Transact.JournalTypes.Sales.ToString());
                                 if (journInfo != null) journalTypeId = journInfo.Result.JournalTypeId;
                             }
 
@@ -265,12 +265,12 @@ namespace Galmelio.Transact.Inventory.Managers
                         int journalTypeId = 0;
                         if (dc.Result.DcTypeId == (int)Dctype.SaleReturn || dc.Result.DcTypeId == (int)Dctype.PurchaseReturn)
                         {
-                            var journInfo = await jmanager.GetJournalTypeBySystemNameAsync(srequest, Galmelio.Transact.JournalTypes.JournalType.Galmelio_Transact_Invoices_JournalType_Purchases.ToString());
+                            var journInfo = await jmanager.GetJournalTypeBySystemNameAsync(srequest, Galmelio.Transact.JournalTypes.Purchases.ToString());
                             if (journInfo.Result != null) journalTypeId = journInfo.Result.JournalTypeId;
                         }
                         else
                         {
-                            var journInfo = await jmanager.GetJournalTypeBySystemNameAsync(srequest, Galmelio.Transact.JournalTypes.JournalType.Galmelio_Transact_Invoices_JournalType_Sales.ToString());
+                            var journInfo = await jmanager.GetJournalTypeBySystemNameAsync(srequest, Galmelio.Transact.JournalTypes.Sales.ToString());
                             if (journInfo.Result != null) journalTypeId = journInfo.Result.JournalTypeId;
                         }
 

@@ -274,7 +274,7 @@ namespace Galmelio.Transact.Inventory.Managers
 
         public async Task<SelectResponse<ItemAvailability>> GetItemAvailabilityAsync(SelectRequest request, long ItemAvailabilityId)
         {
-            request.Filter(Exp.Eq(ItemAvailability.Property.ItemAvailabilityId.ToString(), ItemAvailabilityId));
+            request.Filter(Exp.Eq(ItemAvailability.Property.itemavailabilityid.ToString(), ItemAvailabilityId));
             return await GetSingleAsync<ItemAvailability>(request);
         }
 
@@ -319,7 +319,7 @@ namespace Galmelio.Transact.Inventory.Managers
 
         public async Task<SelectResponse<Dc>> GetDcByGuidAsync(SelectRequest srequest, string VersionGuid)
         {
-            srequest.Filter(Exp.Eq(Dc.Property.DcGuid.ToString(), VersionGuid));
+            srequest.Filter(Exp.Eq(Dc.Property.VersionGuid.ToString(), VersionGuid));
             return await GetSingleAsync<Dc>(srequest);
         }
 

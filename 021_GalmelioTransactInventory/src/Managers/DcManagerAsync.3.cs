@@ -72,7 +72,7 @@ namespace Galmelio.Transact.Inventory.Managers
 
                     // The apply type is read once per line and decides whether packs are kept or
                     // turned into pieces.
-                    var InventoryInfo = await OrderManager.GetInventoryApplyTypeAsync(srequest, item.LobId, OrderType.Sale, item.BranchId);
+                    var InventoryInfo = await OrderManager.GetInventoryApplyTypeAsync(srequest, item.LobId, OrderType.Sales, item.BranchId);
 
                     List<Galmelio.Transact.PriceLists.Infos.MRP> mrps = mrpinfo.Result;
                     if (mrps.Count > 0)

@@ -20,6 +20,7 @@ namespace Galmelio.Transact.Inventory.Infos
         public bool AutoGenerateMasterCode { get; set; }
         public int SeriesTypeId { get; set; }
         public bool EnableSerialNo { get; set; }
+        public long StageId { get; set; }
         public string __TableName
         {
             get { return "galmeliotransact_serialnumbersettings"; }

@@ -18,6 +18,8 @@ namespace Unibase.Platform.Data
             new ActionResponse { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
         public static ActionResponse CreateErrorResponse(object code, System.Collections.Generic.List<string> messages) =>
             CreateErrorResponse(code, string.Join("; ", messages));
+        public static ActionResponse CreateErrorResponse(object code, string message, object result) =>
+            new ActionResponse { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message, Result = result };
     }
 
     /// <summary>Stand-in (Unibase platform): the answer of an action, typed.</summary>
