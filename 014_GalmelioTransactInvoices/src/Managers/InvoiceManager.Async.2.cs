@@ -5,44 +5,30 @@ using Galmelio.Transact.Accounting.Enums;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Accounting.Requests;
-using Galmelio.Transact.Accounting.Services;
 using Galmelio.Transact.Automation.Infos;
 using Galmelio.Transact.Automation.Managers;
-using Galmelio.Transact.Automation.Services;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Invoices.Requests;
-using Galmelio.Transact.Invoices.Services;
 using Galmelio.Transact.Orders.Managers;
 using Galmelio.Transact.Payments.Managers;
 using Galmelio.Transact.Taxes.Infos;
 using Galmelio.Transact.Taxes.Managers;
 using Unibase.Data.Expressions;
-using Unibase.Data.Reflection;
-using Unibase.Data.SqlClient;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Exceptions;
 using Unibase.Helpers;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Common;
-using Unibase.Platform.Common.Services;
-using Unibase.Platform.Core.Infos;
 using Unibase.Platform.Data;
-using Unibase.Platform.Entities;
-using Unibase.Platform.Generators;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects.Services;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Managers;
-using Unibase.Platform.States.Managers;
-using Unibase.Platform.Workflows.Managers;
 using Unibase.Data.Sorting;
 using Galmelio.Transact.Automation.Requests;
 using System.Dynamic;
 using Galmelio.CRM.Contacts;
-using Galmelio.Transact.Common;
 using Unibase.Platform.Apps.Infos;
 using Galmelio.Transact.Inventory.Infos;
 using System.Web;
@@ -1299,11 +1285,11 @@ partial class InvoiceManager
                     }
                 }
 
-                JournalAllocType allocType = JournalAllocType.Invoice;
+                JournalAllocType allocType = JournalAllocType.NewRef;
 
                 if (obj.InvoiceTypeId == 6 || obj.InvoiceTypeId == 7)
                 {
-                    allocType = JournalAllocType.CreditDebitNote;
+                    allocType = JournalAllocType.Adjust;
                 }
 
                 if (journalInfo.Result.JournalId != 0)
@@ -1414,8 +1400,8 @@ partial class InvoiceManager
                             dict.Add("AdjustedAmount", obj.TotalAmount);
                             dict.Add("ClearanceAmount", 0);
 
-                            Exp e = Exp.Eq(Accounting.Infos.Journal.Property.RefAllocId.ToString(), allocInfo.JournalAllocId);
-                            e &= Exp.Eq(Accounting.Infos.Journal.Property.AllocTypeId.ToString(), 1);
+                            Exp e = Exp.Eq(Accounting.Infos.JournalAlloc.Property.RefAllocId.ToString(), allocInfo.JournalAllocId);
+                            e &= Exp.Eq(Accounting.Infos.JournalAlloc.Property.AllocTypeId.ToString(), 1);
 
                             // This update is built but never executed.
                             Update p = new Update("Galmeliotransact_journal").Values(dict).Where(e);
