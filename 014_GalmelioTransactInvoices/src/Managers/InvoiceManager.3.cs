@@ -86,12 +86,12 @@ internal partial class InvoiceManager : BaseManager, IInvoiceManager
         srequest.Filter(null);
         var dcinfo = await dcManager.GetDcAsync(srequest, DcId);
         List<int> li = new List<int>();
-        li.Add((int)Inventory.Infos.Item.ItemTypes.Service);
+        li.Add((int)Inventory.Enums.InventoryType.Service);
         // Service items get the same search term, limited to the service item type and, when the
         // challan is found, to its LobId. If the challan is missing, services of every business
         // line are returned.
         var serexp = srequestdcItem;
-        serexp &= Exp.In(Inventory.Infos.Item.Property.ItemTypeId.ToString(), li);
+        serexp &= Exp.In(Inventory.Infos.Item.Property.InventoryTypeId.ToString(), li);
         if (dcinfo.Result != null)
             serexp &= Exp.Eq(Inventory.Infos.Item.Property.LobId.ToString(), dcinfo.Result.LobId);
 

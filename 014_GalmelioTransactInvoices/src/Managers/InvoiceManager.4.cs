@@ -105,7 +105,7 @@ namespace Galmelio.Transact.Invoices.Managers
 
             // Only vouchers with an amount still left to allocate are listed. A voucher whose
             // adjusted amount has reached its adjustable amount is dropped here.
-            mexp &= Exp.GtColumns(nameof(Accounting.Infos.JournalAlloc.AdjustableAmount), nameof(Accounting.Infos.JournalAlloc.AdjustedAmount));
+            mexp &= Exp.GtColumns(nameof(Accounting.Infos.JournalAlloc.TotalAmount), nameof(Accounting.Infos.JournalAlloc.AdjustedAmount));
 
             //Show Only Les/Equal to Current parging dates
             var dateFormat = "yyyy-MM-dd";
@@ -116,7 +116,7 @@ namespace Galmelio.Transact.Invoices.Managers
             
             
 
-            mexp &= Exp.Eq(Accounting.Infos.JournalAlloc.Property.AccountingContactId.ToString(), ContactId);
+            mexp &= Exp.Eq(Accounting.Infos.JournalAlloc.Property.ContactId.ToString(), ContactId);
             // Customer / Vendor wise
             int[] types = { 3, 1};
             // Only categories 3 and 1 are read here as the contact's voucher rows. Category 2 is

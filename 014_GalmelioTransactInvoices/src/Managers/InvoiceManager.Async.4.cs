@@ -359,7 +359,7 @@ namespace Galmelio.Transact.Invoices.Managers
             li.Add(2);
 
             var exp = srequest.Filter();
-            exp &= Exp.In(Item.Property.ItemTypeId.ToString(), li);
+            exp &= Exp.In(Item.Property.InventoryTypeId.ToString(), li);
             // Service items are limited to the dc's LOB only when the dc is found; otherwise every
             // type 2 item is returned.
             if (dcinfo.Result != null)

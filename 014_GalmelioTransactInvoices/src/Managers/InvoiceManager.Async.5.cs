@@ -62,21 +62,21 @@ namespace Galmelio.Transact.Invoices.Managers
             };
             if (Invoicedate < model.DeclarationDate)
                 model.Enable = false;
-            Exp filter = Exp.Eq(Galmelio.Transact.Taxes.Infos.TaxGroup.Property.TdsOnPayments.ToString(), true);
+            Exp filter = Exp.Eq(Galmelio.Transact.Taxes.Infos.TaxGroup.Property.TCSApplicable.ToString(), true);
             if (Convert.ToInt32(applytype) == 3 || Convert.ToInt32(applytype) == 6)
                 applytype = "1";
             if (Convert.ToInt32(applytype) == 4 || Convert.ToInt32(applytype) == 7)
                 applytype = "2";
-            filter &= Exp.Eq(Galmelio.Transact.Taxes.Infos.TaxGroup.Property.TaxApplyType.ToString(), Convert.ToInt32(applytype));
+            filter &= Exp.Eq(Galmelio.Transact.Taxes.Infos.TaxGroup.Property.ApplyTypeId.ToString(), Convert.ToInt32(applytype));
             srequest.Filter(filter);
             var Taxgrouplist = await tmanager.GetTaxGroupAsync(srequest);
             var TCSTaxinfo = new SelectResponse<List<Galmelio.Transact.Taxes.Infos.Tax>>();
             if (Taxgrouplist.Result != null && Taxgrouplist.Result.Count > 0)
             {
-                Exp tcstaxcodeexp = Exp.Eq(Galmelio.Transact.Taxes.Infos.Tax.Property.PanAvailable.ToString(), PanAvailable);
+                Exp tcstaxcodeexp = Exp.Eq(Galmelio.Transact.Taxes.Infos.Tax.Property.TCSPANNoAvail.ToString(), PanAvailable);
                 DateTime invdate = DateTime.ParseExact(Invoicedate.ToString(dateFormat), dateFormat, CultureInfo.InvariantCulture);
-                tcstaxcodeexp &= Exp.Le(Galmelio.Transact.Taxes.Infos.Tax.Property.DateFrom.ToString(), invdate);
-                tcstaxcodeexp &= Exp.Ge(Galmelio.Transact.Taxes.Infos.Tax.Property.DateTo.ToString(), invdate);
+                tcstaxcodeexp &= Exp.Le(Galmelio.Transact.Taxes.Infos.Tax.Property.FromDate.ToString(), invdate);
+                tcstaxcodeexp &= Exp.Ge(Galmelio.Transact.Taxes.Infos.Tax.Property.ToDate.ToString(), invdate);
                 srequest.Filter(tcstaxcodeexp);
                 TCSTaxinfo = await tmanager.GetTaxesAsync(srequest, Taxgrouplist.Result[0].TaxGroupId);
                 if (TCSTaxinfo.Result != null && TCSTaxinfo.Result.Count > 0)

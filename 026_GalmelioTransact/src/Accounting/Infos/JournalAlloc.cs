@@ -53,7 +53,8 @@ namespace Galmelio.Transact.Accounting.Infos
             CurrencyId,
             ConversionRate,
             ExchangeRateDifference,
-            OperatorType
+            OperatorType,
+            CategoryId // the contact's category (customer, vendor...) 014 filters vouchers on
         }
 
         public long JournalAllocId { get; set; }

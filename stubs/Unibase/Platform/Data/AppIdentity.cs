@@ -45,6 +45,11 @@ namespace Unibase.Platform.Data
         public T GetSetting<T>(string name) =>
             Settings != null && Settings.TryGetValue(name, out var value) && value != null ? (T)Unibase.Data.Db.ConvertTo(value, typeof(T)) : default;
 
+        /// <summary>The partition (fiscal period) the user works in, and its dates, as the identity's settings hold them.</summary>
+        public long PartitionId => GetSetting<long>("partitionid");
+        public DateTime PartitionFromDate => GetSetting<DateTime>("partitionfromdate");
+        public DateTime PartitionToDate => GetSetting<DateTime>("partitiontodate");
+
         /// <summary>Runs the OnIdentityCreated handlers for an identity built again (same session).</summary>
         public static void Raise(AppIdentity identity) => OnIdentityCreated?.Invoke(identity);
 
