@@ -12,6 +12,7 @@ using Unibase.Platform.Managers;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Invoices.Managers;
+using RefStatuses = Unibase.Data.StageStatuses;
 
 namespace Galmelio.Transact.Invoices.ActionProviders
 {

@@ -15,6 +15,7 @@ namespace Unibase.Data
         Converted = 10, // a document converted onward (014's stage changes)
         Final = 11, // a document's final stage (014's stage changes)
         Scheduled = 12, // a document scheduled (014's stage changes)
-        Won = 13 // a document won (014's stage changes)
+        Won = 13, // a document won (014's stage changes)
+        Active = 14 // a document active again (014's landing-cost stage change)
     }
 }
