@@ -240,7 +240,7 @@ namespace Galmelio.Transact.Invoices.Managers
 			var dt = await GetDataTableAsync(srequest, s, parameters);
 			// Both lookups below run only for service orders; other invoice types always get
 			// false.
-			if (dt.Rows.Count != 0 && InvoiceType == Enums.InvoiceType.ServiceOrder)
+			if (dt.Rows.Count != 0 && InvoiceType == Enums.InvoiceType.ServiceInvoice)
 			{
 				var lobinfo = await lobManager.GetLobAsync(srequest, LobId);
 				var  isILContact = await orgManager.IsCustomerisIndustrialAsync(srequest, OrganizationId);

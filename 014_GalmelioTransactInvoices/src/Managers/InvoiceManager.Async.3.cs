@@ -209,7 +209,7 @@ namespace Galmelio.Transact.Invoices.Managers
                             Obj.VersionGuid = DcInfo.Result.VersionGuid;
                             Obj.StageId = VoidStageId[0];
                             Obj.InstalledAppId = DcInfo.Result.DcInstallAppId;
-                            Obj.OldStageId = DcInfo.Result.StageId;
+                            Obj.OldStageId = DcInfo.Result.DcStageId;
 
                             // The delivery is voided through its manager first; its stage is then
                             // forced to the Void stage by a direct update, and the result of that

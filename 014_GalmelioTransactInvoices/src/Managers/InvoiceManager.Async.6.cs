@@ -14,6 +14,7 @@ using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
 
+using Unibase.Platform.Data.Enums;
 namespace Galmelio.Transact.Invoices.Managers
 {
     internal partial class InvoiceManager : BaseManager, IInvoiceManager

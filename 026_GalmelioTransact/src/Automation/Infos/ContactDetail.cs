@@ -35,7 +35,8 @@ namespace Galmelio.Transact.Automation.Infos
             IsOverrideCreditLimit,
             IsAutomated,
             sapcin,
-            PanNo, CreditRuleId, IsDeleted
+            PanNo, CreditRuleId, IsDeleted,
+            LastUpdatedDate // the column 014 sorts contact details on
         }
 
         /// <summary>

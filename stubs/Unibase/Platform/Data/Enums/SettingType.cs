@@ -6,6 +6,7 @@ namespace Unibase.Platform.Data.Enums
         RoleSetting,
         VisibilitySetting,
         ActionSetting,
-        AccessSetting
+        AccessSetting,
+        ApplicationSettings
     }
 }
