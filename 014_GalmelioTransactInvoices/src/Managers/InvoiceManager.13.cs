@@ -7,21 +7,12 @@ using System.Threading.Tasks;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Accounting.Requests;
 using Galmelio.Transact.Automation.Managers;
-using Galmelio.Transact.Campaigns.Enums;
-using Galmelio.Transact.Campaigns.Infos;
-using Galmelio.Transact.Items.Managers;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Invoices.Infos;
-using Galmelio.Transact.Invoices.Reports;
 using Galmelio.Transact.Invoices.Requests;
 using Galmelio.Transact.Orders.Enums;
 using Galmelio.Transact.Orders.Managers;
-using Galmelio.Transact.Organization.Managers;
 using Galmelio.Transact.PriceLists.Managers;
-using Galmelio.Transact.Stock.Enums;
-using Galmelio.Transact.Stock.Managers;
-using Galmelio.Transact.Stock.Models;
-using Galmelio.Transact.Stock.Requests;
 using Galmelio.Transact.Taxes.Managers;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
@@ -31,7 +22,6 @@ using Unibase.Platform.Forms;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Organization.Managers;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
 
@@ -88,7 +78,7 @@ namespace Galmelio.Transact.Invoices.Managers
                     long invoiceId = 0;
                     long invoiceItemId = 0;
                     var invoiceType = InvoiceType.Sales;
-                    var invoiceApplyType = InvoiceApplyType.Customer;
+                    var invoiceApplyType = InvoiceApplyType.Sales;
                     var shipFromAddress = orderResponse.Result.ShipFromAddressId;
                     var shipToAddress = orderResponse.Result.ShippingAddressId;
                     // For a purchase, ship-from and ship-to are swapped. Tax group lookups and the
@@ -96,7 +86,7 @@ namespace Galmelio.Transact.Invoices.Managers
                     if (orderResponse.Result.OrderTypeId == 2)
                     {
                         invoiceType = InvoiceType.Purchase;
-                        invoiceApplyType = InvoiceApplyType.Supplier;
+                        invoiceApplyType = InvoiceApplyType.Purchases;
                         shipFromAddress = orderResponse.Result.ShippingAddressId;
                         shipToAddress = orderResponse.Result.ShipFromAddressId;
                     }
@@ -261,7 +251,7 @@ namespace Galmelio.Transact.Invoices.Managers
                     var appRes = await _appManager.GetInstalledAppAsync(selectRequest, appName);
                     if (appRes.Result is not null)
                     {
-                        int installedAppId = appRes.Result.InstalledAppId;
+                        long installedAppId = appRes.Result.InstalledAppId;
                         // Series settings from the rules take precedence, matched by line of
                         // business, branch and app. When none match, the app's active series is
                         // used.
