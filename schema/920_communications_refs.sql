@@ -18,3 +18,5 @@ CREATE TABLE IF NOT EXISTS unibasecmn_tagitems (
     tagitemid bigserial PRIMARY KEY, tagid bigint, refid bigint, refguid varchar(50),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 ALTER TABLE unibasecmn_tagitems ADD COLUMN IF NOT EXISTS refguid varchar(50);
+-- Support (004): stage statuses are of an app key (IStageManager.GeStageStatusByAppkeyAsync, UpdateContactPostActionProvider).
+ALTER TABLE unibase_stagestatus ADD COLUMN IF NOT EXISTS appkeyid bigint;

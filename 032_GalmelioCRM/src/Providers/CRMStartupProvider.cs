@@ -13,6 +13,7 @@ using Unibase.Platform.Common.Managers;
 using Unibase.Platform.Common.Requests;
 using Unibase.Platform.Data;
 using Unibase.Platform.Membership.Infos;
+using User = Unibase.Platform.Membership.Infos.User;
 using Unibase.Platform.Membership.Managers;
 using Unibase.Platform.Themes.Managers;
 using Unibase.Security;

@@ -20,9 +20,7 @@ using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Membership.Managers;
 using Unibase.Platform.Membership.Requests;
-using Unibase.Platform.RequestExtensions;
 using Galmelio.CRM.Places.Managers;
-using Unibase.Platform.Extensions;
 using Unibase.Platform.Forms.Managers;
 
 namespace Galmelio.Support.Providers.ActionProviders
@@ -32,7 +30,7 @@ namespace Galmelio.Support.Providers.ActionProviders
         public string ControllerClass => "Galmelio.Support.Providers.ActionProviders.UpdateContactPostActionProvider";
         public string FormActionName => "Update Contact Email And Phone Number";
         public string Description => "This is used to update contact email and phone number";
-        public UniqueKey UniqueId => Galmelio.CRM.Providers.Actions.UpdateContactMailAndPhoneNo;
+        public UniqueKey UniqueId => Actions.UpdateContactMailAndPhoneNo;
         public int ActionType => 2;
 
         public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
@@ -416,7 +414,7 @@ namespace Galmelio.Support.Providers.ActionProviders
         {
             get
             {
-                return new List<UniqueKey> { Galmelio.CRM.Providers.Actions.UpdateContactMailAndPhoneNo };
+                return new List<UniqueKey> { Actions.UpdateContactMailAndPhoneNo };
             }
         }
     }

@@ -11,6 +11,8 @@ namespace Unibase.Platform.Data
         public SelectRequest() { }
 
         public SelectRequest(AppIdentity identity) { Identity = identity; }
+        /// <summary>The read is of the platform's common data (not of one tenant), as the callers set it around such reads.</summary>
+        public bool IsCommonRequest { get; set; }
         public bool CountEnabled { get; private set; }
         public SelectRequest EnableCount() { CountEnabled = true; return this; }
         public SelectRequest EnableCount(bool enable) { CountEnabled = enable; return this; }

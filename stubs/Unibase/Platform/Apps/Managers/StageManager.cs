@@ -100,5 +100,11 @@ namespace Unibase.Platform.Apps.Managers
                 return ActionResponse.CreateErrorResponse("STAGE404", "The app has no stage named " + stageName + ".");
             return await ChangeStageAsync(request, new ChangeStage { InstalledAppId = installedAppId, StageId = stage.Result.StageId, VersionGuid = versionGuid, OldStageId = oldStageId });
         }
+
+        public async Task<SelectResponse<Infos.StageStatus>> GeStageStatusByAppkeyAsync(SelectRequest request, long appKeyId, int refStatusId)
+        {
+            var dt = await GetDataTableAsync(request, new Unibase.Data.Sql.Select("unibase_stagestatus").Where(Exp.Eq("appkeyid", appKeyId) & Exp.Eq("refstatusid", refStatusId)));
+            return new SelectResponse<Infos.StageStatus> { Result = dt.Rows.Count == 0 ? null : RowMapper.Map<Infos.StageStatus>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
+        }
     }
 }

@@ -85,5 +85,13 @@ namespace Unibase.Platform.Common.Managers
             var dt = await GetDataTableAsync(request, new Unibase.Data.Sql.Select("unibase_tenants").Where(Exp.Eq("tenantname", tenantName)));
             return new SelectResponse<Tenant> { Result = dt.Rows.Count == 0 ? null : RowMapper.Map<Tenant>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
         }
+
+        public async Task<bool> IsSkipMobileNumberValidationEnabled(SelectRequest request, long tenantId)
+        {
+            var dt = await GetDataTableAsync(request, new Unibase.Data.Sql.Select("unibase_settings").Where(Exp.Eq("tenantid", tenantId) & Exp.Eq("settingkey", "SkipMobileNumberValidation")));
+            if (dt.Rows.Count == 0) return false;
+            var value = System.Convert.ToString(dt.Rows[0]["settingvalue"]);
+            return value == "1" || string.Equals(value, "true", System.StringComparison.OrdinalIgnoreCase);
+        }
     }
 }

@@ -13,6 +13,8 @@ namespace Unibase.Platform.Common.Managers
         Task<ActionResponse> ExecuteForAllChildTenantsAsync<TInput, TResult>(System.Func<ActionRequest, TInput, Task<ActionResponse<TResult>>> work, ActionRequest request, TInput input, string name);
         Task<SelectResponse<List<UserTenant>>> GetUserTenantsAsync(SelectRequest request, string unibaseId);
         Task<SelectResponse<Tenant>> GetTenantByNameAsync(SelectRequest request, string tenantName);
+        /// <summary>Whether the tenant's setting SkipMobileNumberValidation is on.</summary>
+        Task<bool> IsSkipMobileNumberValidationEnabled(SelectRequest request, long tenantId);
         Task<SelectResponse<UserTenant>> GetUserTenantAsync(SelectRequest request, long tenantId, string unibaseId);
         Task<ActionResponse> SaveUserTenantAsync(ActionRequest request, Requests.UserTenant userTenant);
         Task<ActionResponse> SaveConnectedTenantAsync(ActionRequest request, Requests.ConnectedTenant connectedTenant);

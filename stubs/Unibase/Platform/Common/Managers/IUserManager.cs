@@ -15,5 +15,6 @@ namespace Unibase.Platform.Common.Managers
         Task<SelectResponse<Membership.Infos.User>> GetUserAsync(SelectRequest request, string unibaseId);
         /// <summary>A session of the user (by unibase id) in the tenant; null for an unknown user.</summary>
         Task<AppIdentity> GenerateSessionAsync(string unibaseId, long tenantId);
+        Task<ActionResponse> SaveUserAsync(ActionRequest request, Requests.User user);
     }
 }

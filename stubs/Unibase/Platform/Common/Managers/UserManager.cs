@@ -66,5 +66,16 @@ namespace Unibase.Platform.Common.Managers
             identity.UnibaseId = unibaseId;
             return identity;
         }
+
+        /// <summary>Registers the user (a new unibasecmn_users row).</summary>
+        public Task<ActionResponse> SaveUserAsync(ActionRequest request, Requests.User user)
+        {
+            var values = new System.Collections.Generic.Dictionary<string, object>
+            {
+                ["username"] = user.UserName, ["phonenumber"] = user.ContactNumber ?? user.PhoneNumber, ["emailaddress"] = user.Email,
+                ["unibaseid"] = user.UnibaseId, ["defaulttenantid"] = user.DefaultTenantId
+            };
+            return _repository.SaveAsync(request, new EntityOptions { TableName = "unibasecmn_users", PkColumn = "userid", IsNewEntity = true, IsIdentity = true }, values);
+        }
     }
 }
