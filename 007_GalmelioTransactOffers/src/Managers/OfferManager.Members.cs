@@ -229,14 +229,17 @@ internal partial class OfferManager
         return ActionResponse<WalletPayout>.CreateSuccessResponse("Discounts", payout);
     }
 
+    /// <summary>
+    /// True when contacts have already been enrolled in the offer from its tags (rows that are not
+    /// manual contacts): the callers then refuse to change the tags or the stage. On a stage change
+    /// only the active enrolments count.
+    /// </summary>
     public async Task<bool> GetOfferIncludedTagsAsync(SelectRequest request, long OfferId, bool isstagechange = false)
     {
-        // True when the offer names no included tag: the callers then stop with an error. On a
-        // stage change the tags of the offer's contacts' groups count too.
-        var offer = (await GetOffersAsync(request, OfferId)).Result;
-        if (offer == null) return true;
-        if (!string.IsNullOrWhiteSpace(offer.IncludedTags)) return false;
-        return !(isstagechange && !string.IsNullOrWhiteSpace(offer.AplliedContactGroupIds));
+        var sql = "SELECT COUNT(*) FROM galmeliotransact_offercontacts WHERE offerid = @offerid AND NOT COALESCE(ismanualcontact, false)"
+            + (isstagechange ? " AND statusid = @statusid" : "");
+        var dt = await GetDataTableAsync(request, sql, new List<Parameter> { new Parameter("offerid", OfferId), new Parameter("statusid", (int)RowStatus.Active) });
+        return Convert.ToInt64(dt.Rows[0][0]) > 0;
     }
 
     public async Task<SelectResponse> GetDMSVolumeAsync(SelectRequest request, long contactid)
@@ -309,8 +312,9 @@ internal partial class OfferManager
     }
 
     /// <summary>
-    /// Enrols in the offer every organization carrying one of the included tags and none of the
-    /// excluded ones (tags as comma-separated ids), for the offer's dates; organizations already
+    /// Enrols in the offer, for the offer's dates, every contact of the tenant that carries a tag
+    /// (or a child tag) of each '&amp;'-separated group of IncludedTags and none of ExcludedTags
+    /// (ids separated by '|' or ','), as the campaign rule providers select them; contacts already
     /// enrolled keep their row.
     /// </summary>
     public async Task<ActionResponse> RefreshContactsAsync(ActionRequest request, long OfferId, string IncludedTags, string ExcludedTags)
@@ -318,18 +322,27 @@ internal partial class OfferManager
         var selectRequest = SelectRequest.FromRequest(request);
         var offer = (await GetOffersAsync(selectRequest, OfferId)).Result;
         if (offer == null) return ActionResponse.CreateErrorResponse("417", "Offer not found");
-        var included = ParseIds(IncludedTags).ToArray();
-        if (included.Length == 0) return ActionResponse.CreateSuccessResponse("No included tags", null);
-        var sql = "INSERT INTO galmeliotransact_offercontacts (organizationid, offerid, fromdate, todate, ismanualcontact, statusid, tenantid, createddate)"
-            + " SELECT DISTINCT t.contactid, @offerid, @fromdate, @todate, false, @statusid, @tenantid, now() FROM galmeliocrm_contacttags t"
-            + " WHERE t.tagid = ANY(@included) AND NOT EXISTS (SELECT 1 FROM galmeliocrm_contacttags x WHERE x.contactid = t.contactid AND x.tagid = ANY(@excluded))"
-            + " AND NOT EXISTS (SELECT 1 FROM galmeliotransact_offercontacts oc WHERE oc.offerid = @offerid AND oc.organizationid = t.contactid)";
-        var count = await ExecuteAsync(request, sql, new List<Parameter> {
+        var groups = (IncludedTags ?? "").Split('&').Select(TagIds).Where(g => g.Length > 0).ToList();
+        if (groups.Count == 0) return ActionResponse.CreateSuccessResponse("No included tags", null);
+        const string tagged = "SELECT COALESCE(refid, 0) FROM unibasecmn_tagitems WHERE tagid = ANY(@{0}) OR tagid IN (SELECT tagid FROM unibasecmn_tagparents WHERE parentid = ANY(@{0}))";
+        var parameters = new List<Parameter> {
             new Parameter("offerid", OfferId), new Parameter("fromdate", offer.FromDate), new Parameter("todate", (object)offer.ToDate ?? DBNull.Value),
-            new Parameter("statusid", (int)RowStatus.Active), new Parameter("tenantid", request.Identity?.TenantId ?? 0),
-            new Parameter("included", included), new Parameter("excluded", ParseIds(ExcludedTags).ToArray()) });
+            new Parameter("statusid", (int)RowStatus.Active), new Parameter("tenantid", request.Identity?.TenantId ?? 0), new Parameter("excluded", TagIds(ExcludedTags)) };
+        var sql = "INSERT INTO galmeliotransact_offercontacts (organizationid, offerid, fromdate, todate, ismanualcontact, statusid, tenantid, createddate)"
+            + " SELECT c.contactid, @offerid, @fromdate, @todate, false, @statusid, @tenantid, now() FROM galmeliocrm_contacts c WHERE c.tenantid = @tenantid";
+        for (int i = 0; i < groups.Count; i++)
+        {
+            sql += " AND c.contactid IN (" + string.Format(tagged, "included" + i) + ")";
+            parameters.Add(new Parameter("included" + i, groups[i]));
+        }
+        sql += " AND c.contactid NOT IN (" + string.Format(tagged, "excluded") + ")"
+            + " AND NOT EXISTS (SELECT 1 FROM galmeliotransact_offercontacts oc WHERE oc.offerid = @offerid AND oc.organizationid = c.contactid)";
+        var count = await ExecuteAsync(request, sql, parameters);
         return ActionResponse.CreateSuccessResponse(count + " contacts added", null);
     }
+
+    private static long[] TagIds(string tags) =>
+        (tags ?? "").Split(new[] { '|', ',', '&' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Where(v => long.TryParse(v, out _)).Select(long.Parse).ToArray();
 
     public async Task<ActionResponse<OfferContact>> RefreshAllOfferContactsAsync(ActionRequest request, long OfferId)
     {
@@ -656,14 +669,14 @@ internal partial class OfferManager
     // tag info
     public async Task<SelectResponse> GetTagInfoAsync(SelectRequest request, long organizationid)
     {
-        var dt = await GetDataTableAsync(request, "SELECT t.tagid, t.contactid FROM galmeliocrm_contacttags t WHERE t.contactid = @contactid", new List<Parameter> { new Parameter("contactid", organizationid) });
+        var dt = await GetDataTableAsync(request, "SELECT t.tagid, t.refid FROM unibasecmn_tagitems t WHERE t.refid = @contactid", new List<Parameter> { new Parameter("contactid", organizationid) });
         return new SelectResponse { Result = dt };
     }
 
     public async Task<ActionResponse> SaveAutoassaigntagtocustomerAsync(ActionRequest request, long autoassaignetag, long contactid, object SystemTextJson)
     {
-        var count = await ExecuteAsync(request, "INSERT INTO galmeliocrm_contacttags (contactid, tagid, tenantid, createddate) SELECT @contactid, @tagid, @tenantid, now()"
-            + " WHERE NOT EXISTS (SELECT 1 FROM galmeliocrm_contacttags WHERE contactid = @contactid AND tagid = @tagid)",
+        var count = await ExecuteAsync(request, "INSERT INTO unibasecmn_tagitems (refid, tagid, tenantid, createddate) SELECT @contactid, @tagid, @tenantid, now()"
+            + " WHERE NOT EXISTS (SELECT 1 FROM unibasecmn_tagitems WHERE refid = @contactid AND tagid = @tagid)",
             new List<Parameter> { new Parameter("contactid", contactid), new Parameter("tagid", autoassaignetag), new Parameter("tenantid", request.Identity?.TenantId ?? 0) });
         return ActionResponse.CreateSuccessResponse(count + " tag assigned", null);
     }
