@@ -76,3 +76,11 @@ CREATE TABLE IF NOT EXISTS galmelioexpense_expenseitems (
     gstno varchar(50), documentid bigint, documenttypeid bigint, documentname varchar(500), files text, deviation text, reason text, description text,
     checkexpenseitem boolean DEFAULT false, installedappid bigint, nodays bigint, expenselimit bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int);
+-- 007 Offers: the contacts enrolled in an offer (OffersContactEntity, OfferContact, OfferManager)
+CREATE TABLE IF NOT EXISTS galmeliotransact_offercontacts (
+    offercontactid bigserial PRIMARY KEY, organizationid bigint, offerid bigint, fromdate timestamp, todate timestamp,
+    additionalnotes text, additionalamount numeric(18,4) DEFAULT 0, ismanualcontact boolean DEFAULT false,
+    agreementstartdate timestamp, agreementenddate timestamp, installedappid bigint, previoustag bigint, currenttag bigint,
+    actualtarget numeric(18,4) DEFAULT 0, salespersontarget numeric(18,4) DEFAULT 0, customertarget numeric(18,4) DEFAULT 0, targetupdatecount int DEFAULT 0,
+    reducedactualtarget numeric(18,4) DEFAULT 0, reducedsalespersontarget numeric(18,4) DEFAULT 0, reducedcustomertarget numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -235,5 +235,27 @@ namespace Galmelio.Tests.Transact
                 .ExpenseItemAmountAsync(request, new() { new Galmelio.Transact.Expenses.Requests.ExpenseItem { ExpenseId = NewId(), ClaimAmount = 10 } });
             Assert.Equal(Unibase.Platform.Data.ResponseStatus.Failure, result.Status);
         }
+
+        /// <summary>The offer tag check (007) before the offer's tags are changed.</summary>
+        private Task<JToken> OfferIncludedTags(long offer, bool ok = true) =>
+            _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_Action_OfferIncludedTagsActionProvider", new { defaultPKValue = 0, requestObject = new { RequestObj = new { offerid = offer } } }, ok: ok);
+
+        [Fact]
+        public async Task OfferTagsCannotChangeOnceContactsWereEnrolledFromThem()
+        {
+            var offer = NewId();
+            await Sql("insert into galmeliotransact_offercontacts (offerid, organizationid, ismanualcontact, statusid, tenantid) values (@o, 7, false, 1, 1)", ("o", offer));
+            var result = await OfferIncludedTags(offer, ok: false);
+            Assert.Equal("Offer Contact tags Already Added", (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task OfferTagsMayChangeWhenOnlyManualContactsAreEnrolled()
+        {
+            var offer = NewId();
+            await Sql("insert into galmeliotransact_offercontacts (offerid, organizationid, ismanualcontact, statusid, tenantid) values (@o, 7, true, 1, 1)", ("o", offer));
+            var result = await OfferIncludedTags(offer);
+            Assert.Equal("success", (string)result["Message"]);
+        }
     }
 }
