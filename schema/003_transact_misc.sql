@@ -84,3 +84,39 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_offercontacts (
     actualtarget numeric(18,4) DEFAULT 0, salespersontarget numeric(18,4) DEFAULT 0, customertarget numeric(18,4) DEFAULT 0, targetupdatecount int DEFAULT 0,
     reducedactualtarget numeric(18,4) DEFAULT 0, reducedsalespersontarget numeric(18,4) DEFAULT 0, reducedcustomertarget numeric(18,4) DEFAULT 0,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- 007 Offers: offers, offer groups and plans with the lookups their Infos join (Offer, OfferGroup, Plan)
+CREATE TABLE IF NOT EXISTS galmeliotransact_offers (
+    offerid bigserial PRIMARY KEY, code text, coupongroupid bigint, creditnoteseriesid bigint, defaultitemid bigint, defaulttaxgroupid bigint,
+    description text, desctemplate text, eligiblequantity numeric(18,4) DEFAULT 0, enableoptout boolean DEFAULT false, excludedtags text,
+    finalizedby bigint, finalizeddate timestamp, finalizeditemid bigint, fromdate timestamp, fromtime timestamp, generateinvoiceon bigint,
+    groupstatusid bigint, grouptypeid bigint, includedtags text, installedappid bigint, internalscheme boolean DEFAULT false, invoicedate timestamp,
+    invoiceitemid bigint, invoiceseriesid bigint, iscumulative boolean DEFAULT false, isdaybasedoffer boolean DEFAULT false,
+    isenddateundefined boolean DEFAULT false, isexcludeoffer boolean DEFAULT false, isfinalizedtaxinclusive boolean DEFAULT false,
+    isinvoicetaxinclusive boolean DEFAULT false, issystemgenerated boolean DEFAULT false, istimebasedoffer boolean DEFAULT false,
+    itemwisepoints boolean DEFAULT false, ledgerid bigint, lockdate timestamp, offergroupid bigint, offername text,
+    optoutpercent numeric(18,4) DEFAULT 0, optoutvalue numeric(18,4) DEFAULT 0, orderseriesid bigint, paymenttermid bigint, photourl text,
+    pointvalue numeric(18,4) DEFAULT 0, portals text, prevofferid bigint, provideraccountid bigint, refreshcontacts boolean DEFAULT false,
+    selecteddays text, seriesid bigint, shortcode text, stageid bigint, stageupdateddate timestamp, targetpercent numeric(18,4) DEFAULT 0,
+    todate timestamp, totime timestamp, walletdate timestamp, walletseriesid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_offergroups (
+    offergroupid bigserial PRIMARY KEY, accountid bigint, aplliedcontactgroupids text, code text, description text, hastargets boolean DEFAULT false,
+    incentivetypeid bigint, internalscheme boolean DEFAULT false, invoiceapplytypeid bigint, latid bigint, lngid bigint, lobid bigint,
+    offergroupname text, offerinstalledappid bigint, ownerid bigint, providerid bigint, recurring boolean DEFAULT false, recurringtenureid bigint,
+    remoteid bigint, schemetypeid bigint, seriesid bigint, sourceid bigint, targetdefinitionid bigint, wallettypeid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_plans (
+    planid bigserial PRIMARY KEY, allowlinearity boolean DEFAULT false, description text, eligiblequantity numeric(18,4) DEFAULT 0,
+    isdefault boolean DEFAULT false, isplandates boolean DEFAULT false, isprimary boolean DEFAULT false, isretantion boolean DEFAULT false,
+    itemexcludedtags text, itemincludedtags text, latid bigint, lngid bigint, offerid bigint, ownerid bigint, planname text, planpriority int,
+    planstatusid bigint, remoteid bigint, salesgearno numeric(18,4) DEFAULT 0, sourceid bigint, validfrom timestamp, validto timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_schemetype (
+    schemetypeid bigserial PRIMARY KEY, schemename text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_incentivetypes (
+    incentivetypeid bigserial PRIMARY KEY, incentivetypename text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_offerproviders (
+    offerproviderid bigserial PRIMARY KEY, offerprovidername text, uniqueid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

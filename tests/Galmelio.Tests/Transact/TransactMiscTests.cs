@@ -257,5 +257,18 @@ namespace Galmelio.Tests.Transact
             var result = await OfferIncludedTags(offer);
             Assert.Equal("success", (string)result["Message"]);
         }
+
+        [Fact]
+        public async Task DeactivatingAPlanSetsItsStatusToInactive()
+        {
+            var lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid) values ('Offers', 1) returning lobid");
+            var scheme = await Id("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
+            var group = await Id("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, tenantid) values ('Campaign', @l, @s, 1) returning offergroupid", ("l", lob), ("s", scheme));
+            var offer = await Id("insert into galmeliotransact_offers (offername, offergroupid, fromdate, tenantid) values ('Offer', @g, now(), 1) returning offerid", ("g", group));
+            var plan = await Id("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('Plan', @o, 1, 1) returning planid", ("o", offer));
+            await _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_Action_PlanDeactivate", new { defaultPKValue = 0, requestObject = new { RequestObj = new { },
+                DocParameters = new[] { new { DocType = "galmeliotransact_plans", Parameters = new { planid = plan } } } } });
+            Assert.Equal(2, Convert.ToInt32(await Sql("select statusid from galmeliotransact_plans where planid = @p", ("p", plan))));
+        }
     }
 }
