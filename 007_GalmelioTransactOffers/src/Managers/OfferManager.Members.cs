@@ -29,12 +29,13 @@ namespace Galmelio.Transact.Offers.Managers;
 /// </summary>
 internal partial class OfferManager
 {
+    /// <summary>A request of the same identity and session with the caller's filter and these
+    /// equalities; the caller's request is left as it was, as the providers reuse it.</summary>
     private static SelectRequest Filtered(SelectRequest request, params (string Column, object Value)[] filters)
     {
         var exp = request.Filter();
         foreach (var f in filters) exp = exp & Exp.Eq(f.Column, f.Value);
-        request.Filter(exp);
-        return request;
+        return SelectRequest.FromRequest(request).Filter(exp);
     }
 
     public async Task<SelectResponse<List<Offer>>> GetOffersAsync(SelectRequest request)
@@ -77,8 +78,7 @@ internal partial class OfferManager
     {
         var exp = selectRequest.Filter() & Exp.Eq("InvoiceTypeId", (long)invoiceType) & Exp.Eq("ContactId", ContactId)
             & Exp.InQuery("PlanId", new Select("galmeliotransact_plans").Columns("planid").Where(Exp.Eq("offerid", OfferId)));
-        selectRequest.Filter(exp);
-        return await base.GetListAsync<InvoiceItem>(selectRequest);
+        return await base.GetListAsync<InvoiceItem>(SelectRequest.FromRequest(selectRequest).Filter(exp));
     }
 
     /// <summary>Comma-separated ids of the running offers the organization is a contact of.</summary>
@@ -435,8 +435,7 @@ internal partial class OfferManager
         if (ids.Count == 0) return new SelectResponse<List<PlanItem>> { Result = new List<PlanItem>() };
         var exp = request.Filter() & Exp.In(PlanItem.Property.OfferId.ToString(), ids.Cast<object>().ToArray());
         if (!string.IsNullOrEmpty(term)) exp = exp & Exp.Like(PlanItem.Property.ItemName.ToString(), "%" + term + "%");
-        request.Filter(exp);
-        return await base.GetListAsync<PlanItem>(request);
+        return await base.GetListAsync<PlanItem>(SelectRequest.FromRequest(request).Filter(exp));
     }
 
     public async Task<SelectResponse<PlanItem>> GetPlanItemAsync(SelectRequest request, long PlanId, long ItemId)

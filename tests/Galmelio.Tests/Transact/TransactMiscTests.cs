@@ -270,5 +270,27 @@ namespace Galmelio.Tests.Transact
                 DocParameters = new[] { new { DocType = "galmeliotransact_plans", Parameters = new { planid = plan } } } } });
             Assert.Equal(2, Convert.ToInt32(await Sql("select statusid from galmeliotransact_plans where planid = @p", ("p", plan))));
         }
+
+        [Fact]
+        public async Task RefreshingOfferContactsEnrolsTheTaggedContactsButNotTheExcluded()
+        {
+            long tag = NewId(), child = NewId(), excluded = NewId();
+            var lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid) values ('Offers', 1) returning lobid");
+            var scheme = await Id("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
+            var group = await Id("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, statusid, tenantid) values ('Campaign', @l, @s, 1, 1) returning offergroupid", ("l", lob), ("s", scheme));
+            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid");
+            var stage = await Id("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Live', 1, @s, 1) returning stageid", ("s", status));
+            var offer = await Id("insert into galmeliotransact_offers (offername, offergroupid, stageid, fromdate, todate, tenantid) values ('Offer', @g, @st, '2026-01-01', '2026-12-31', 1) returning offerid", ("g", group), ("st", stage));
+            var tagged = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Tagged', 1) returning contactid");
+            var byChild = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Child tag', 1) returning contactid");
+            var barred = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Excluded', 1) returning contactid");
+            await Sql("insert into unibasecmn_tagparents (tagid, parentid) values (@c, @t)", ("c", child), ("t", tag));
+            await Sql("insert into unibasecmn_tagitems (refid, tagid, tenantid) values (@a, @t, 1), (@b, @c, 1), (@x, @t, 1), (@x, @e, 1)", ("a", tagged), ("b", byChild), ("x", barred), ("t", tag), ("c", child), ("e", excluded));
+            var result = await _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_Action_RefreshOfferContacts", new { defaultPKValue = 0, requestObject = new { RequestObj = new { offerid = offer, includedtags = tag.ToString(), excludedtags = excluded.ToString() },
+                DocParameters = new object[0] } });
+            Assert.Equal("2 contacts added", (string)result["Message"]);
+            var enrolled = await Sql("select string_agg(organizationid::text, ',' order by organizationid) from galmeliotransact_offercontacts where offerid = @o", ("o", offer));
+            Assert.Equal(tagged + "," + byChild, (string)enrolled);
+        }
     }
 }
