@@ -103,13 +103,13 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_offergroups (
     offergroupid bigserial PRIMARY KEY, accountid bigint, aplliedcontactgroupids text, code text, description text, hastargets boolean DEFAULT false,
     incentivetypeid bigint, internalscheme boolean DEFAULT false, invoiceapplytypeid bigint, latid bigint, lngid bigint, lobid bigint,
     offergroupname text, offerinstalledappid bigint, ownerid bigint, providerid bigint, recurring boolean DEFAULT false, recurringtenureid bigint,
-    remoteid bigint, schemetypeid bigint, seriesid bigint, sourceid bigint, targetdefinitionid bigint, wallettypeid bigint,
+    remoteid text, schemetypeid bigint, seriesid bigint, sourceid bigint, targetdefinitionid bigint, wallettypeid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_plans (
     planid bigserial PRIMARY KEY, allowlinearity boolean DEFAULT false, description text, eligiblequantity numeric(18,4) DEFAULT 0,
     isdefault boolean DEFAULT false, isplandates boolean DEFAULT false, isprimary boolean DEFAULT false, isretantion boolean DEFAULT false,
     itemexcludedtags text, itemincludedtags text, latid bigint, lngid bigint, offerid bigint, ownerid bigint, planname text, planpriority int,
-    planstatusid bigint, remoteid bigint, salesgearno numeric(18,4) DEFAULT 0, sourceid bigint, validfrom timestamp, validto timestamp,
+    planstatusid bigint, remoteid text, salesgearno numeric(18,4) DEFAULT 0, sourceid bigint, validfrom timestamp, validto timestamp,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_schemetype (
     schemetypeid bigserial PRIMARY KEY, schemename text,
@@ -119,4 +119,24 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_incentivetypes (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_offerproviders (
     offerproviderid bigserial PRIMARY KEY, offerprovidername text, uniqueid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- 007 Offers: plan items, volume slabs, item payouts and tab-scheme targets (PlanItem, PlanVolume, ItemVolumePayout, TabSchemeContact)
+CREATE TABLE IF NOT EXISTS galmeliotransact_planitems (
+    planitemid bigserial PRIMARY KEY, itemid bigint, planid bigint, points numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_planvolumes (
+    planvolumeid bigserial PRIMARY KEY, discounttype bigint, incentivename text, includedquantity numeric(18,4) DEFAULT 0,
+    iscalculate boolean DEFAULT false, latid bigint, linearitypercent numeric(18,4) DEFAULT 0, linearityvalue numeric(18,4) DEFAULT 0, lngid bigint,
+    maxpayout numeric(18,4) DEFAULT 0, minpayout numeric(18,4) DEFAULT 0, opayoutpercent numeric(18,4) DEFAULT 0, opayoutvalue numeric(18,4) DEFAULT 0,
+    ownerid bigint, payoutpercent numeric(18,4) DEFAULT 0, payoutvalue numeric(18,4) DEFAULT 0, planid bigint, remoteid text, sourceid bigint,
+    volume numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_itemvolumepayouts (
+    itemvolumepayoutid bigserial PRIMARY KEY, description text, discount numeric(18,4) DEFAULT 0, inclusivequantity numeric(18,4) DEFAULT 0,
+    isfoc boolean DEFAULT false, itemid bigint, planvolumeid bigint, quantity numeric(18,4) DEFAULT 0, recur numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_tabschemecontactdetails (
+    tabschemecontactid bigserial PRIMARY KEY, actualtarget numeric(18,4) DEFAULT 0, contactid bigint, description text,
+    displaytarget numeric(18,4) DEFAULT 0, latid bigint, lngid bigint, offerid bigint, ownerid bigint, planid bigint, planvolumeid bigint,
+    remoteid text, sourceid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

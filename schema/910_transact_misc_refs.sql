@@ -18,3 +18,8 @@ ALTER TABLE unibasecmn_tagitems ADD COLUMN IF NOT EXISTS createddate timestamp;
 CREATE TABLE IF NOT EXISTS unibasecmn_tagparents (tagparentid bigserial PRIMARY KEY);
 ALTER TABLE unibasecmn_tagparents ADD COLUMN IF NOT EXISTS tagid bigint;
 ALTER TABLE unibasecmn_tagparents ADD COLUMN IF NOT EXISTS parentid bigint;
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS sku varchar(100);
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS salesprice numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS imageurl text;
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS packsize numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS packcount numeric(18,4) DEFAULT 0;

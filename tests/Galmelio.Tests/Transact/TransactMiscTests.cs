@@ -292,5 +292,29 @@ namespace Galmelio.Tests.Transact
             var enrolled = await Sql("select string_agg(organizationid::text, ',' order by organizationid) from galmeliotransact_offercontacts where offerid = @o", ("o", offer));
             Assert.Equal(tagged + "," + byChild, (string)enrolled);
         }
+
+        [Fact]
+        public async Task OfferDiscountPaysTheReachedSlabPerUnitOnTheOffersDiscountItem()
+        {
+            var contact = NewId();
+            var lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid) values ('Offers', 1) returning lobid");
+            var scheme = await Id("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
+            var group = await Id("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, invoiceapplytypeid, tenantid) values ('Campaign', @l, @s, 1, 1) returning offergroupid", ("l", lob), ("s", scheme));
+            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid");
+            var stage = await Id("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Live', 1, @s, 1) returning stageid", ("s", status));
+            var sold = await Id("insert into galmeliotransact_items (itemname) values ('Sold') returning itemid");
+            var discount = await Id("insert into galmeliotransact_items (itemname) values ('Discount') returning itemid");
+            var offer = await Id("insert into galmeliotransact_offers (offername, offergroupid, stageid, defaultitemid, fromdate, todate, tenantid) values ('Offer', @g, @st, @d, now() - interval '1 day', now() + interval '30 days', 1) returning offerid",
+                ("g", group), ("st", stage), ("d", discount));
+            var plan = await Id("insert into galmeliotransact_plans (planname, offerid, tenantid) values ('Plan', @o, 1) returning planid", ("o", offer));
+            await Sql("insert into galmeliotransact_planitems (planid, itemid, tenantid) values (@p, @i, 1)", ("p", plan), ("i", sold));
+            await Sql("insert into galmeliotransact_planvolumes (planid, volume, discounttype, payoutvalue, tenantid) values (@p, 10, 1, 2, 1), (@p, 20, 1, 3, 1)", ("p", plan));
+            await Sql("insert into galmeliotransact_offercontacts (offerid, organizationid, tenantid) values (@o, @c, 1)", ("o", offer), ("c", contact));
+            var request = new Unibase.Platform.Data.ActionRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } };
+            var result = await Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Offers.Managers.IOfferManager>().GetDiscountsAsync(request,
+                new() { new Galmelio.Transact.Wallets.Infos.WalletPayout { ItemId = sold, Quantity = 12, ContactId = contact, InvoiceDate = DateTime.Today } });
+            Assert.Equal(24m, result.Result.PayoutValue);
+            Assert.Equal(discount, result.Result.ItemId);
+        }
     }
 }
