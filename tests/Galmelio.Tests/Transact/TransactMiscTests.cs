@@ -316,5 +316,22 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(24m, result.Result.PayoutValue);
             Assert.Equal(discount, result.Result.ItemId);
         }
+
+        [Fact]
+        public async Task AnOfferContactSavedForAnOrganizationIsFoundByContactAndOffer()
+        {
+            var org = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Enrolled', 1) returning contactid");
+            await Sql("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            var lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid) values ('Offers', 1) returning lobid");
+            var group = await Id("insert into galmeliotransact_offergroups (offergroupname, lobid, tenantid) values ('Campaign', @l, 1) returning offergroupid", ("l", lob));
+            var offer = await Id("insert into galmeliotransact_offers (offername, offergroupid, fromdate, tenantid) values ('Offer', @g, now(), 1) returning offerid", ("g", group));
+            var request = new Unibase.Platform.Data.ActionRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } };
+            var manager = Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Offers.Managers.IOfferManager>();
+            var saved = await manager.SaveOfferContactAsync(request, new Galmelio.Transact.Offers.Requests.OfferContact { OrganizationId = org, OfferId = offer, FromDate = DateTime.Today, AdditionalAmount = 50, StatusId = 1 });
+            Assert.Equal("Offer", saved.Result.OfferName);
+            var found = await manager.GetOfferContactAsync(Unibase.Platform.Data.SelectRequest.FromRequest(request), org, offer);
+            Assert.Equal(saved.Result.OfferContactId, found.Result.OfferContactId);
+            Assert.Equal(50m, found.Result.AdditionalAmount);
+        }
     }
 }

@@ -221,6 +221,8 @@ namespace Galmelio.Transact.Offers.Infos
                     "GalmelioTransact_Offers.InstalledAppId",
                     "GalmelioTransact_Offers.IsExcludeOffer",
                     "GalmelioTransact_Offers.IsSystemGenerated",
+                    "Unibase_Stages.RefStatusId",
+                    "GalmelioTransact_Offers.IsAuto",
                     "galmeliotransact_offers.paymenttermid"
             };
             Select select = new Select("GalmelioTransact_Offers")
