@@ -25,6 +25,8 @@ namespace Unibase.Core.Helpers
             return Task.FromResult(new Files.Infos.File { FileName = info.Name, FilePath = info });
         }
 
+        public Files.Infos.File GetFileInfo(string path) => GetFileInfoAsync(path).GetAwaiter().GetResult();
+
         public string CreateTempPath(long tenantId)
         {
             var folder = Path.Combine(Root, tenantId.ToString(), "temp", Guid.NewGuid().ToString("N"));
