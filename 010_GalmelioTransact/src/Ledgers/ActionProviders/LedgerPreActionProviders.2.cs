@@ -1,15 +1,14 @@
 namespace Galmelio.Transact.Ledgers.ActionProviders
 {
-    using Galmelio.CRM.Logs.Managers;
     using Galmelio.Transact.Accounting.Infos;
-    using Galmelio.Transact.Accounting.Infos.Ledgers;
     using Galmelio.Transact.Accounting.Managers;
     using Unibase.Data.Expressions;
     using Unibase.Dependency;
     using Unibase.Platform.Apps.Managers;
     using Unibase.Platform.Data;
     using Unibase.Platform.Forms.Providers;
-    using Unibase.Platform.Requests;
+    using Unibase.Platform.Keys;
+    using static Unibase.Platform.Constants.ActionTypes;
     using Unibase.Platform.Series.Managers;
     using Unibase.Platform.Series.Requests;
     using System;
@@ -19,15 +18,30 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
 
     public class LedgerPreActionProviders : BaseFormActionProvider, IFormActionProvider
     {
-        public async Task<ActionResponse<FormActionResponse>> PerformActionAsync(FormActionRequest providerObject, Request request)
+        public string ControllerClass => "Galmelio.Transact.Providers.ActionProviders.Ledgers.LedgerPreActionProviders";
+
+        public string FormActionName => "Ledger Pre Action Provider";
+
+        public string Description => "Ledger Pre Action Provider";
+
+        public UniqueKey UniqueId => Actions.LedgerPreAction;
+
+        /// <summary>
+        /// Runs before insert, so the number and lock are set before the record is first saved.
+        /// </summary>
+        public int ActionType => (int)OnPreActions.OnPreInsert;
+
+        public List<UniqueKey> AppliedApps => new List<UniqueKey> { Actions.LedgerPreAction };
+
+        public new async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {
             var id = providerObject.IdValue;
             var requestObject = providerObject.RequestObject;
             var docParametersList = providerObject.DocParametersList;
             var defaultPKValue = providerObject.DefaultPKValue;
 
-            var obj = requestObject;
-            var selectRequest = request.FromRequest();
+            IDictionary<string, dynamic> obj = requestObject;
+            var selectRequest = SelectRequest.FromRequest(request);
 
             if (obj != null)
             {

@@ -12,6 +12,7 @@ using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
+using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
@@ -23,18 +24,28 @@ using Unibase.Data.Sql;
 using Unibase.Data.Enums;
 using System.Data;
 using Unibase.Data.Expressions;
-using Unibase.Core.Data;
 
 namespace Galmelio.Transact.Vouchers.ActionProviders
 {
 
     public partial class JournalEntriesActionProvider : BaseFormActionProvider, IFormActionProvider
     {
-        public override async Task<ActionResponse<FormActionResponse>> ActionAsync(IProviderObject providerObject, ActionRequest request)
+        public string ControllerClass => "Galmelio.Transact.Providers.ActionProviders.Vouchers.JournalEntriesActionProvider";
+        public string FormActionName => "JournalEntries";
+
+        public string Description => "JournalEntries ActionProvider";
+
+        public UniqueKey UniqueId => Actions.JournalEntry;
+
+        public int ActionType => 2;
+
+        public List<UniqueKey> AppliedApps => new List<UniqueKey> {Actions.JournalEntry};
+
+        public new async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {
 
             var objectId = providerObject.IdValue;
-            var requestObj = providerObject.RequestObject;
+            IDictionary<string, dynamic> requestObj = providerObject.RequestObject;
             var parametersList = providerObject.DocParametersList;
             var defaultPKValue = providerObject.DefaultPKValue;
 
@@ -82,7 +93,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
 
             var seriesResponse = DependencyConfig.Resolve<IVoucherManager>();
             var baseParameterSO = docParameters.Find(x => x.DocType == "galmeliotransact_journals");
-            var targetParameter = baseParameterSO.Parameters;
+            IDictionary<string, dynamic> targetParameter = baseParameterSO.Parameters;
             Journal journal = new Journal
             {
                 JournalId = targetParameter["journalid"],
