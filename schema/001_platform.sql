@@ -30,3 +30,6 @@ CREATE TABLE IF NOT EXISTS unibase_forms (
 CREATE TABLE IF NOT EXISTS unibase_connectedtenants (
     connectedtenantid bigserial PRIMARY KEY, parenttenantid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_importcolumns (
+    importcolumnid bigserial PRIMARY KEY, portabilityid bigint, columnname varchar(200), docpropertyname varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

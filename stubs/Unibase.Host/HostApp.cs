@@ -58,6 +58,7 @@ namespace Unibase.Host
                 c.RegisterType<Unibase.Security.ITokenHelper, Unibase.Security.TokenHelper>();
                 c.RegisterType<Unibase.Platform.Automation.Managers.IRuleManager, Unibase.Platform.Automation.Managers.RuleManager>();
                 c.RegisterType<ISeriesManager, SeriesManager>();
+                c.RegisterType<Unibase.Platform.Portability.Managers.IPortabilityManager, Unibase.Platform.Portability.Managers.PortabilityManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();
                 c.RegisterType<Unibase.Platform.Comments.Managers.ICommentManager, Unibase.Platform.Comments.Managers.CommentManager>();
                 c.RegisterType<Unibase.Platform.AppKeys.Managers.IAppKeyManager, Unibase.Platform.AppKeys.Managers.AppKeyManager>();

@@ -13,6 +13,7 @@ using Unibase.Dependency;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Keys;
 using Unibase.Platform.Portability.Infos;
 using Unibase.Platform.Portability.Managers;
 
@@ -20,7 +21,16 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
 {
     public partial class BankReconciliationPreActionProviders : BaseFormActionProvider, IFormActionProvider
     {
-        public async Task<ActionResponse<FormActionResponse>> Execute(dynamic providerObject, int actionType, FormRequest request)
+        public string ControllerClass => "Galmelio.Transact.Providers.ActionProviders.Ledgers.BankReconciliationPreActionProviders";
+        public string FormActionName { get { return "Bank Reconciliation Pre Action Providers"; } }
+        public string Description { get { return "Ban kReconciliation PreActionProviders"; } }
+        public UniqueKey UniqueId => Actions.BankReconcilitionPreAction;
+
+        public int ActionType => 1;
+
+        public List<UniqueKey> AppliedApps => new() { Actions.BankReconcilitionPreAction };
+
+        public new async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {
 
             string typestatus = "";
@@ -77,7 +87,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                 var voidstage = await stagemanager.GetStageByStageStatusAsync(objRequest, installedapp.Result.InstalledAppId, "Void");
                 if (voidstage.Result != null)
                     statusid = voidstage.Result.RefStatusId;
-                var firststage = await stagemanager.GetFirstStageAsync(objRequest, installedapp.Result.InstalledAppId, statusid);
+                var firststage = await stagemanager.GetFirstStageAsync(objRequest, installedapp.Result.InstalledAppId, Convert.ToInt32(statusid));
                 if (firststage.Result != null)
                     firwtstatusid = firststage.Result.StageId;
 

@@ -53,6 +53,17 @@ namespace Unibase.Core.Helpers
             return Task.CompletedTask;
         }
 
+        public async Task<Files.Requests.File> GetBase64Async(string path)
+        {
+            var full = Full(path);
+            return new Files.Requests.File
+            {
+                FileName = Path.GetFileName(full),
+                FilePath = full,
+                Content = Convert.ToBase64String(await System.IO.File.ReadAllBytesAsync(full))
+            };
+        }
+
         public Task DeleteFileAsync(string path)
         {
             System.IO.File.Delete(Full(path));

@@ -15,5 +15,7 @@ namespace Unibase.Core.Helpers
         Task CreateDirectoryAsync(string path);
         Task CopyFileAsync(string sourcePath, string targetPath);
         Task DeleteFileAsync(string path);
+        /// <summary>The stored file at the path: its full path and its content as base64.</summary>
+        Task<Files.Requests.File> GetBase64Async(string path);
     }
 }
