@@ -141,7 +141,9 @@ namespace Unibase.Host
         public static AppIdentity Identity(HttpContext ctx)
         {
             string Read(string header, string query) => ctx.Request.Headers[header].FirstOrDefault() ?? ctx.Request.Query[query].FirstOrDefault();
-            return AppIdentity.Create(long.Parse(Read("X-User-Id", "user") ?? "1"), long.Parse(Read("X-Tenant-Id", "tenant") ?? "1"), Read("X-User-Name", "username") ?? "user");
+            var identity = AppIdentity.Create(long.Parse(Read("X-User-Id", "user") ?? "1"), long.Parse(Read("X-Tenant-Id", "tenant") ?? "1"), Read("X-User-Name", "username") ?? "user");
+            identity.IpAddress = ctx.Connection.RemoteIpAddress?.ToString();
+            return identity;
         }
 
         private static async Task<string> Body(HttpContext ctx)

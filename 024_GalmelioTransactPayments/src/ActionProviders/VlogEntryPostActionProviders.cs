@@ -6,7 +6,6 @@ using System.Dynamic;
 using System.Reflection.Metadata;
 using System.Threading.Tasks;
 using Galmelio.Transact.Accounting.Managers;
-using Galmelio.Transact.Accounting.Mappings;
 using CoreFM = Unibase.Platform.Forms;
 using Unibase.Data.Sql;
 using Unibase.Data.Enums;

@@ -21,6 +21,10 @@ namespace Unibase.Platform.Data
         public string UnibaseId { get; set; }
         /// <summary>The device the user signed in from (written with the rows the user saves).</summary>
         public string DeviceId { get; set; }
+        /// <summary>The source (app/channel) the user signed in through; 0 for the web.</summary>
+        public long SourceId { get; set; }
+        /// <summary>The address the request came from, as the host saw it.</summary>
+        public string IpAddress { get; set; }
         public bool IsAdmin { get; set; }
         public bool SecDataEnabled { get; set; }
         public bool IsRestrictedUser { get; set; }
