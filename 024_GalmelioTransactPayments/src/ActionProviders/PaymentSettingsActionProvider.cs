@@ -1,6 +1,6 @@
+using Galmelio.Transact.Payments.Enums;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.Transact.Accounting.Infos;
-using Galmelio.Transact.Base.Infos;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -8,7 +8,6 @@ using System.Dynamic;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Unibase.Core.Helpers;
-using Unibase.Platform.Core.Enums;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
@@ -28,7 +27,7 @@ public class PaymentSettingsActionProvider : BaseFormActionProvider, IFormAction
     public string Description { get { return "  ActionProvider"; } }
     public UniqueKey UniqueId => Actions.PaymentSettings;
 
-    public int ActionType => (int)EnumActionTypes.PreAction;
+    public int ActionType => (int)ActionTypes.PreAction;
 
     public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
     {
@@ -86,15 +85,15 @@ public class PaymentSettingsActionProvider : BaseFormActionProvider, IFormAction
                 // including a case or spelling variant, falls through to Bank.
                 if (journalTypeName == "Adjustment Receipt" || journalTypeName == "Adjustment Payment")
                 {
-                    accountTypeId = (int)AccountType.AdjustmentEntry;
+                    accountTypeId = (int)PaymentModeMethod.Adjustment;
                 }
                 else if (journalTypeName == "Cash Payment" || journalTypeName == "Cash Receipt")
                 {
-                    accountTypeId = (int)AccountType.Cash;
+                    accountTypeId = (int)PaymentModeMethod.Cash;
                 }
                 else
                 {
-                    accountTypeId = (int)AccountType.Bank;
+                    accountTypeId = (int)PaymentModeMethod.Bank;
                 }
             }
 

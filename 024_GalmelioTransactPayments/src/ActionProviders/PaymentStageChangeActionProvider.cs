@@ -28,7 +28,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
         public string Description => "To generate permanent number when stage changed.";
 
-        public int ActionType => (int)PropertyActionTypes.OnChanged;
+        public int ActionType => (int)ActionTypes.Changed;
 
         public UniqueKey UniqueId => Actions.PaymentStageChange;
 
@@ -40,7 +40,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
         }
         /// <summary>
         /// Runs before the stage change is applied. Only a target stage whose RefStatusId is
-        /// DocStatus.Void does any work; every other known stage returns success without touching
+        /// StageStatuses.Void does any work; every other known stage returns success without touching
         /// data.
         /// </summary>
         public async Task<ActionResponse> OnChangingAsync(
@@ -67,7 +67,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
             if (SelectResponse.Result != null)
             {
                 int RefStatusId=SelectResponse.Result.RefStatusId;
-                if(RefStatusId==(int)DocStatus.Void)
+                if(RefStatusId==(int)StageStatuses.Void)
                 {
                     // A void stage with no payment row for this versionguid also falls through to
                     // that same error.
@@ -103,7 +103,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                                         // journal id, so this assumes a voucher shares its
                                         // journal's id.
                                         Update UpdateStage = new Update("galmeliotransact_vouchers").Value("stageid", (object)NewStageId).Where(Exp.Eq("voucherid", (object)JournalId));
-                                        await BaseManager._repository.ExecuteAsync(request, (IDmlQuery)UpdateStage);
+                                        await BaseManager._repository.ExecuteAsync(request, (ISqlInstruction)UpdateStage);
                                     }
                                 }
                             }
