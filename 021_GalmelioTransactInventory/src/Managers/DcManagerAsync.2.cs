@@ -11,35 +11,19 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.DataSources.Attributes;
 using Galmelio.Transact.Inventory.Requests;
 using Unibase.Platform.Helpers;
-using Galmelio.CRM.Managers;
-using Transact.Inventory.Managers;
 using Newtonsoft.Json;
-using Galmelio.Transact.CustomFields.Managers;
-using Unibase.Platform.Transactions;
-using Galmelio.Transact.Inventory.Helpers;
-using Galmelio.Transact.Inventory.Listeners;
 using Galmelio.Transact.Invoices.Managers;
-using Galmelio.Transact.OrgSettings.Infos.EInvoice;
-using Galmelio.Transact.OrgSettings.Managers;
-using Galmelio.Transact.Security.Managers;
 using Unibase.Data.Sorting;
 using Newtonsoft.Json.Linq;
-using Unibase.Configuration.Managers;
-using static Unibase.Platform.Helpers.Timing.Clock;
-using static Unibase.Platform.Helpers.Clock;
-using Unibase.Platform.Logging;
 using Microsoft.Extensions.Logging;
-using Galmelio.Transact.Inventory.Helpers.OrderHelpers;
-using static Unibase.Platform.Helpers.EncryptionDecrytionHelper;
-using Unibase.Platform.Helpers.Email;
 using Unibase.Data.Enums;
-using Unibase.Platform.Infos;
 using Unibase.Dependency;
 using Galmelio.Transact.Invoices.Infos;
 using ItemAvailability = Galmelio.Transact.Inventory.Infos.ItemAvailability;
 
 using Dc = Galmelio.Transact.Inventory.Infos.Dc;
 using DcItem = Galmelio.Transact.Inventory.Infos.DcItem;
+using Item = Galmelio.Transact.Inventory.Infos.Item;
 namespace Galmelio.Transact.Inventory.Managers
 {
     internal partial class DcManager : BaseManager_Ext, IDcManager
