@@ -192,5 +192,33 @@ namespace Galmelio.Tests.Transact
             var read = await _host.PostAsync("/select/galmelio/transact/payments/checksum?checksum=abc");
             Assert.Contains("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", read.ToString());
         }
+
+        [Fact]
+        public async Task PaymentSettings_marks_the_ledger_as_cash_for_a_cash_journal_type_and_keys_the_save_by_series()
+        {
+            long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Cash Payment', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, accounttypeid, statusid, tenantid) values ('Petty Cash', 0, 1, 1) returning ledgerid"));
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.PaymentSettings, new
+            {
+                defaultPKValue = 1,
+                requestObject = new { RequestObj = new { journaltypeid = type, ledgerid = ledger, paymentsettings = "[{\"paymentseriesid\": 77}]" } }
+            });
+
+            Assert.Equal(77L, (long)result["Result"]["PkValue"]);
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select accounttypeid from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger))));
+        }
+
+        [Fact]
+        public async Task PaymentSettings_marks_the_ledger_as_bank_for_any_other_journal_type()
+        {
+            long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Neft Payment', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, accounttypeid, statusid, tenantid) values ('Current Account', 0, 1, 1) returning ledgerid"));
+
+            await _host.PostAsync("/form/" + Galmelio.Transact.Actions.PaymentSettings, new { requestObject = new { RequestObj = new { journaltypeid = type, ledgerid = ledger } } });
+
+            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select accounttypeid from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger))));
+        }
+
     }
 }
