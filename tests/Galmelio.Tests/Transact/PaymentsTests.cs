@@ -220,5 +220,21 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select accounttypeid from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger))));
         }
 
+
+        [Fact]
+        public async Task PaymentStageChange_to_a_void_stage_voids_the_payment_of_that_versionguid()
+        {
+            long status = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (7, 'Void') returning stagestatusid"));
+            long stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Void', 7, @s, 1) returning stageid", ("s", status)));
+            long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Receipts', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
+            long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, journalstatusid, statusid, tenantid) values (now(), @t, 'RCT-S', 25, 2, 1, 1) returning journalid", ("t", type)));
+            string guid = Guid.NewGuid().ToString();
+            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, paymentstatusid, versionguid, statusid, tenantid) values (@j, 25, 4, @g, 1, 1)", ("j", journal), ("g", guid));
+
+            var result = await _host.PostAsync("/field/" + Galmelio.Transact.Actions.PaymentStageChange, new { versionguid = guid, oldId = 0, newId = stage });
+
+            Assert.Equal("Stage Changed Successfully", (string)result["Message"]);
+            Assert.Equal(7L, Convert.ToInt64(await HostFixture.SqlAsync("select paymentstatusid from galmeliotransact_payments where paymentid = @j", ("j", journal))));
+        }
     }
 }
