@@ -21,7 +21,12 @@ namespace Galmelio.Support.Infos
 			ServiceCallId,
 			VersionGuid,
 			TicketId,
-			ServiceAgentId
+			ServiceAgentId,
+			CallDate,
+			ClosedDate,
+			ArrivedDate,
+			StartDate,
+			ServiceCallStatusId
 		}
 		#endregion
 

@@ -24,6 +24,10 @@ namespace Galmelio.Support.Infos
 			CreatedBy,
 			AcceptedBy,
 			RefStatusId,
+			AcceptedDate,
+			ClosedBy,
+			ClosedDate,
+			StageId,
 		}
 		#endregion
 
@@ -54,6 +58,7 @@ namespace Galmelio.Support.Infos
 		/// </summary>
 		public long DocumnetId { get; set; }
 		public long RefStatusId { get; set; }
+		public long StageId { get; set; }
 		public string StageStatusName { get; set; }
 		public long AppKeyId { get; set; }
 		public string Latitude { get; set; }

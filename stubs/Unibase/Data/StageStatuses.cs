@@ -15,6 +15,10 @@ namespace Unibase.Data
         Converted = 10, // a document converted onward (014's stage changes)
         Final = 11, // a document's final stage (014's stage changes)
         Scheduled = 12, // a document scheduled (014's stage changes)
-        Won = 13 // a document won (014's stage changes)
+        Won = 13, // a document won (014's stage changes)
+        Assigned = 14, // a service call given to an agent (004's service calls)
+        Arrived = 15, // the agent is at the call's place (004's service calls)
+        Completed = 16, // a finished service call or ticket (004)
+        Cancelled = 17 // a cancelled service call (004)
     }
 }

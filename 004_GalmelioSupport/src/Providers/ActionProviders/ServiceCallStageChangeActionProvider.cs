@@ -5,6 +5,7 @@ using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
+using StageStatus = Unibase.Data.StageStatuses;
 
 namespace Galmelio.Support.Providers.ActionProviders;
 
@@ -70,7 +71,7 @@ public class ServiceCallStageChangeActionProvider : BaseDocPropertyActionProvide
                     { Galmelio.Support.Infos.ServiceCall.Property.ClosedDate.DbColumnName(),DateTime.MinValue },
                     { Galmelio.Support.Infos.ServiceCall.Property.StartDate.DbColumnName(),DateTime.MinValue },
                     { Galmelio.Support.Infos.ServiceCall.Property.ServiceCallStatusId.DbColumnName(),(int)StageStatus.NotStarted},
-                    { Galmelio.Support.Infos.ServiceCall.Property.ServiceagentId.DbColumnName(),sRequest.Identity.UserId}
+                    { Galmelio.Support.Infos.ServiceCall.Property.ServiceAgentId.DbColumnName(),sRequest.Identity.UserId}
                 };
             update.Values(Parameter).Where(Exp.Eq(Galmelio.Support.Infos.ServiceCall.Property.ServiceCallId.DbColumnName(), info.ServiceCallId));
 
@@ -108,7 +109,7 @@ public class ServiceCallStageChangeActionProvider : BaseDocPropertyActionProvide
                 {
                     { Galmelio.Support.Infos.ServiceCall.Property.CallDate.DbColumnName(),DateTime.UtcNow },
                     { Galmelio.Support.Infos.ServiceCall.Property.ServiceCallStatusId.DbColumnName(),(int)StageStatus.Assigned},
-                    { Galmelio.Support.Infos.ServiceCall.Property.ServiceagentId.DbColumnName(),sRequest.Identity.UserId}
+                    { Galmelio.Support.Infos.ServiceCall.Property.ServiceAgentId.DbColumnName(),sRequest.Identity.UserId}
                 };
             update.Values(Parameter).Where(Exp.Eq(Galmelio.Support.Infos.ServiceCall.Property.ServiceCallId.DbColumnName(), info.ServiceCallId));
             var response = await _repository.ExecuteAsync(request, update);
@@ -122,7 +123,7 @@ public class ServiceCallStageChangeActionProvider : BaseDocPropertyActionProvide
                 {
                     { Galmelio.Support.Infos.ServiceCall.Property.StartDate.DbColumnName(),DateTime.UtcNow },
                     { Galmelio.Support.Infos.ServiceCall.Property.ServiceCallStatusId.DbColumnName(),(int)StageStatus.Started},
-                    { Galmelio.Support.Infos.ServiceCall.Property.ServiceagentId.DbColumnName(),sRequest.Identity.UserId}
+                    { Galmelio.Support.Infos.ServiceCall.Property.ServiceAgentId.DbColumnName(),sRequest.Identity.UserId}
                 };
             update.Values(Parameter).Where(Exp.Eq(Galmelio.Support.Infos.ServiceCall.Property.ServiceCallId.DbColumnName(), info.ServiceCallId));
             var response = await _repository.ExecuteAsync(request, update);
@@ -134,9 +135,9 @@ public class ServiceCallStageChangeActionProvider : BaseDocPropertyActionProvide
             var update = new Unibase.Data.Sql.Update("galmeliosupport_servicecalls");
             var Parameter = new Dictionary<string, object>
                 {
-                    { Galmelio.Support.Infos.ServiceCall.Property.ArriveDDate.DbColumnName(),DateTime.UtcNow },
+                    { Galmelio.Support.Infos.ServiceCall.Property.ArrivedDate.DbColumnName(),DateTime.UtcNow },
                     { Galmelio.Support.Infos.ServiceCall.Property.ServiceCallStatusId.DbColumnName(),(int)StageStatus.Arrived},
-                    { Galmelio.Support.Infos.ServiceCall.Property.ServiceagentId.DbColumnName(),sRequest.Identity.UserId}
+                    { Galmelio.Support.Infos.ServiceCall.Property.ServiceAgentId.DbColumnName(),sRequest.Identity.UserId}
                 };
             update.Values(Parameter).Where(Exp.Eq(Galmelio.Support.Infos.ServiceCall.Property.ServiceCallId.DbColumnName(), info.ServiceCallId));
             var response = await _repository.ExecuteAsync(request, update);
@@ -150,7 +151,7 @@ public class ServiceCallStageChangeActionProvider : BaseDocPropertyActionProvide
                 {
                     { Galmelio.Support.Infos.ServiceCall.Property.CallDate.DbColumnName(),DateTime.UtcNow },
                     { Galmelio.Support.Infos.ServiceCall.Property.ServiceCallStatusId.DbColumnName(),(int)StageStatus.Cancelled},
-                    { Galmelio.Support.Infos.ServiceCall.Property.ServiceagentId.DbColumnName(),sRequest.Identity.UserId}
+                    { Galmelio.Support.Infos.ServiceCall.Property.ServiceAgentId.DbColumnName(),sRequest.Identity.UserId}
                 };
             update.Values(Parameter).Where(Exp.Eq(Galmelio.Support.Infos.ServiceCall.Property.ServiceCallId.DbColumnName(), info.ServiceCallId));
             var restic = await supportmanager.UpdateTicketGroupAsync(request, info, ticketinfo);
@@ -165,7 +166,7 @@ public class ServiceCallStageChangeActionProvider : BaseDocPropertyActionProvide
                     { Galmelio.Support.Infos.ServiceCall.Property.ClosedDate.DbColumnName(),DateTime.UtcNow },
                     { Galmelio.Support.Infos.ServiceCall.Property.StartDate.DbColumnName(),DateTime.MinValue },
                     { Galmelio.Support.Infos.ServiceCall.Property.ServiceCallStatusId.DbColumnName(),(int)StageStatus.Completed},
-                    { Galmelio.Support.Infos.ServiceCall.Property.ServiceagentId.DbColumnName(),sRequest.Identity.UserId}
+                    { Galmelio.Support.Infos.ServiceCall.Property.ServiceAgentId.DbColumnName(),sRequest.Identity.UserId}
                 };
             update.Values(Parameter).Where(Exp.Eq(Galmelio.Support.Infos.ServiceCall.Property.ServiceCallId.DbColumnName(), info.ServiceCallId));
             var response = await _repository.ExecuteAsync(request, update);
@@ -201,7 +202,7 @@ public class ServiceCallStageChangeActionProvider : BaseDocPropertyActionProvide
                 {
                     { Galmelio.Support.Infos.ServiceCall.Property.CallDate.DbColumnName(),DateTime.UtcNow },
                     { Galmelio.Support.Infos.ServiceCall.Property.ServiceCallStatusId.DbColumnName(),(int)StageStatus.OnHold},
-                    { Galmelio.Support.Infos.ServiceCall.Property.ServiceagentId.DbColumnName(),sRequest.Identity.UserId}
+                    { Galmelio.Support.Infos.ServiceCall.Property.ServiceAgentId.DbColumnName(),sRequest.Identity.UserId}
                 };
             update.Values(Parameter).Where(Exp.Eq(Galmelio.Support.Infos.ServiceCall.Property.ServiceCallId.DbColumnName(), info.ServiceCallId));
 

@@ -17,6 +17,7 @@ namespace Unibase.Platform.Apps.Managers
         Task<SelectResponse<Stage>> GetStageByStageStatusAsync(SelectRequest request, long installedAppId, string stageStatusName);
         /// <summary>The app key's stage status of that kind (RefStatusId); Result is null when there is none.</summary>
         Task<SelectResponse<Infos.StageStatus>> GeStageStatusByAppkeyAsync(SelectRequest request, long appKeyId, int refStatusId);
+        Task<SelectResponse<Infos.StageStatus>> GeStageStatusByAppkeyAsync(SelectRequest request, long appKeyId, Unibase.Data.StageStatuses stageStatus);
         Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long installedAppId, string stageName);
         Task<Stage> GetStageByWorkFlowTypeAsync(SelectRequest request, int workFlowTypeId);
         Task<ActionResponse> ChangeStageAsync(ActionRequest request, ChangeStage obj);

@@ -106,5 +106,8 @@ namespace Unibase.Platform.Apps.Managers
             var dt = await GetDataTableAsync(request, new Unibase.Data.Sql.Select("unibase_stagestatus").Where(Exp.Eq("appkeyid", appKeyId) & Exp.Eq("refstatusid", refStatusId)));
             return new SelectResponse<Infos.StageStatus> { Result = dt.Rows.Count == 0 ? null : RowMapper.Map<Infos.StageStatus>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
         }
+
+        public Task<SelectResponse<Infos.StageStatus>> GeStageStatusByAppkeyAsync(SelectRequest request, long appKeyId, Unibase.Data.StageStatuses stageStatus) =>
+            GeStageStatusByAppkeyAsync(request, appKeyId, (int)stageStatus);
     }
 }
