@@ -200,6 +200,24 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(parent + "_" + partition, (string)await Sql("select partitiontablename from unibase_partitionlogs where partitionid = @p", ("p", partition)));
             Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from pg_tables where tablename = @t", ("t", parent + "_" + partition))));
         }
+        [Fact]
+        public async Task LedgerPreAction_TakesTheStoredCodeOfAnExistingLedger_AndMarksDebitAndBlanksAsZero()
+        {
+            var ledger = await NewLedgerAsync("Pre " + Guid.NewGuid());
+            var group = Convert.ToInt64(await Sql("select ledgergroupid from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger)));
+            await Sql("update galmeliotransact_ledgers set code = 'L-7', objournalid = 0 where ledgerid = @l", ("l", ledger));
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.LedgerPreAction, new
+            {
+                requestObject = new { ledgerid = ledger, ledgergroupid = group, obaction = "Dr", applytypeid = "", code = "" }
+            });
+
+            var obj = result["Result"]["Obj"];
+            Assert.Equal("L-7", (string)obj["code"]);
+            Assert.Equal(2, (int)obj["obactionid"]);
+            Assert.Equal(0, (int)obj["applytypeid"]);
+            Assert.Equal(group, (long)obj["oldledgergroupid"]);
+        }
             [Fact]
         public async Task GetLobLedgerSetting_GivesTheSettingOfTheLobAndBranchWithItsLedger()
         {
