@@ -26,7 +26,7 @@ namespace Galmelio.Transact.Payments.PrintProviders
             {
                 // The manager is resolved on every call rather than held in a field.
                 IPaymentManager paymentManager = DependencyConfig.Resolve<IPaymentManager>();
-                var response = paymentManager.GetPaymentHtml(srequest, obj.PkId);
+                var response = paymentManager.GetPaymentHtmlAsync(srequest, obj.PkId, 0).Result;
                 if (response.Status == ResponseStatus.Success)
                 {
                     return response;
@@ -49,7 +49,7 @@ namespace Galmelio.Transact.Payments.PrintProviders
         public async Task<SelectResponse<PrintTemplate>> GetHtmlAsync(SelectRequest sRequest, Unibase.Platform.Templates.Requests.PrintTemplate obj)
         {
             IPaymentManager paymentManager = DependencyConfig.Resolve<IPaymentManager>();
-            var response = await paymentManager.GetPaymentHtmlAsync(sRequest, obj.PkId);
+            var response = await paymentManager.GetPaymentHtmlAsync(sRequest, obj.PkId, 0);
             if (response.Status == ResponseStatus.Success)
             {
                 return response;
