@@ -1,56 +1,39 @@
-using Unibase.Helpers.ExcelHelper;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Data.BulkProcessor;
 using Unibase.Platform.Managers;
-using Galmelio.Transact.Inventory.DataProviders;
-using Galmelio.Transact.Data;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Requests;
+using Stock = Galmelio.Transact.Inventory.Infos.Stock;
+using DcStock = Galmelio.Transact.Inventory.Infos.DcStock;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms;
 using System.Net.Http;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Platform.Groups.Infos;
 using System.Collections.Generic;
-using Unibase.Platform.Groups.Requests;
 using System;
 using Unibase.Data;
 using System.Linq;
-using Unibase.Helpers.JsonHelper.Builder;
 using Unibase.Platform.Apps.Managers;
-using Galmelio.CRM.DataProviders;
 using Unibase.Platform.Common;
 using Unibase.Platform.Apps;
 using Unibase.Data.Attributes;
-using Unibase.Platform.Users.Managers;
-using Unibase.Data.Exceptions;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Requests;
-using Galmelio.CRM.Managers;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Galmelio.Transact.Inventory.ActionProviders;
 using Unibase.Dependency;
 using System.Web;
 using System.Data;
-using Unibase.Platform.DataSources.Actions;
-using Unibase.Platform.Apps.Actions;
 using Unibase.Platform.Apps.Requests;
 using Unibase.Data.Sql;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Platform.Helpers;
-using Galmelio.Transact.Resources;
-using Unibase.Platform.Users;
 using System.Text.Json;
-using Unibase.Platform.Common.DataSources.Attributes.Actions;
-using Unibase.Platform.BizFlow.Managers;
-using Unibase.Platform.BizFlow.Infos;
 using System.Text.Json.Nodes;
 using Galmelio.CRM;
 
@@ -262,7 +245,7 @@ internal partial class DcManager : BaseManager_Ext, IDcManager
             ChangeStage ChangeStage = new ChangeStage
             {
                 VersionGuid = dcinfo.Result.VersionGuid,
-                OldStageId = dcinfo.Result.StageId,
+                OldStageId = dcinfo.Result.DcStageId,
                 StageId = stageinfo.Result.StageId,
                 InstalledAppId = dcinfo.Result.DcInstallAppId
             };
@@ -277,7 +260,7 @@ internal partial class DcManager : BaseManager_Ext, IDcManager
         {
             Versionguid = dcinfo.Result.VersionGuid,
             OldId = 0,
-            NewId = dcinfo.Result.StageId
+            NewId = dcinfo.Result.DcStageId
         };
 
         var result = await Couponobj.OnChangedAsync(request, providerObj);

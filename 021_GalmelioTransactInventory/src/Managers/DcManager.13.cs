@@ -1,7 +1,4 @@
-using Galmelio.CRM.Extension.AppManagement.Managers;
-using Galmelio.Platform.CRM.Extension.AppManagement.Managers;
 using Galmelio.Transact.Automation.Managers;
-using Galmelio.Transact.Inventory.MasterDatas;
 using Galmelio.Transact.Inventory.Requests;
 using Microsoft.AspNetCore.Http.Extensions;
 using System;
@@ -19,16 +16,11 @@ using Unibase.Platform.Apps.Enums;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Apps.Requests;
-using Unibase.Platform.Core.Extension.Reminders.Managers;
-using Unibase.Platform.Core.Forms.Managers;
-using Unibase.Platform.Core.Series.Constants;
-using Unibase.Platform.Core.Series.Infos;
-using Unibase.Platform.Core.Series.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Extension.Series.Managers;
 using Unibase.Platform.Forms.Constants;
 using Unibase.Platform.Forms.Infos;
+using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Reminders.Managers;
 using Unibase.Platform.Series.Constants;
@@ -38,41 +30,11 @@ using Unibase.Platform.Series.Requests;
 using Galmelio.Transact.Inventory.Constants;
 using Galmelio.Transact.Inventory.Enums;
 using Galmelio.Transact.Inventory.Infos;
-using Galmelio.Transact.Inventory.StoredProcedures;
-using Unibase.Helpers.ExcelHelper;
 using System.Data;
-using Unibase.Platform.Extension.Masters.Managers;
-using Galmelio.Retail.Masters.Managers;
-using Galmelio.Retail.Infos.Transact;
-using Galmelio.POS.Inventory.StoredProcedures;
-using Galmelio.POS.Inventory.Infos;
-using Galmelio.Platform.CRM.Extension.Masters.Managers;
-using Galmelio.Retail.InfrastructureManagement.Managers;
 using Unibase.Platform.Managers;
-using Galmelio.POS.Inventory.Constants;
-using Galmelio.Transact.Inventory.Contexts;
-using Unibase.Platform.Bizrules.Managers;
-using Unibase.Platform.Bizrules.Constants;
-using Galmelio.Transact.Inventory.Template;
-using Unibase.Core.Platform;
-using Unibase.Platform.Core.ListViews.Managers;
-using Unibase.Platform.Core.ListViews.Infos;
-using Unibase.Platform.Core.ListViews.Requests;
-using Galmelio.Retail.Infos.Fleet;
-using Galmelio.Retail.Infos.Forms;
-using Galmelio.Retail.Infos.RetailManagement;
-using Galmelio.Retail.Masters.Managers.RetailManagement;
-using Galmelio.Retail.WebAPIs.Transact;
-using Galmelio.Transact.Automation.Constants;
 using Galmelio.Transact.Automation.Infos;
-using Galmelio.Retail.Extension.Masters.Infos;
-using Unibase.Helpers.JsonHelper;
-using Galmelio.Transact.Customer.Services;
-using Galmelio.Transact.Inventory.Constants.DCTypes;
 using Newtonsoft.Json;
-using Galmelio.POS.Inventory.Services;
 using Galmelio.Transact.Automation.Managers;
-using Galmelio.Transact.Inventory.WebAPIs;
 using System.Linq.Expressions;
 using Dc = Galmelio.Transact.Inventory.Infos.Dc;
 
@@ -310,7 +272,7 @@ namespace Galmelio.Transact.Inventory.Managers
                         {
                             StageId = stageInfo.Result.StageId,
                             InstalledAppId = InstalledAppId,
-                            OldStageId = DCResponse.Result.StageId,
+                            OldStageId = DCResponse.Result.DcStageId,
                             VersionGuid = DCResponse.Result.VersionGuid
                         };
                         ActionResponse stageresult = await stageManager.ChangeStageAsync(request, StageReq);

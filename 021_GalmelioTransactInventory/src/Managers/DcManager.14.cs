@@ -1,20 +1,8 @@
-using Galmelio.CRM.Managers;
 using Galmelio.CRM.Requests;
-using Galmelio.Transact.Helpers;
-using Galmelio.Transact.Inventory.Accessors;
-using Galmelio.Transact.Inventory.Caches;
-using Galmelio.Transact.Inventory.Data.IO;
-using Galmelio.Transact.Inventory.Helpers;
 using Galmelio.Transact.Inventory.Infos;
-using Galmelio.Transact.Inventory.Infos.Base;
-using Galmelio.Transact.Inventory.Infos.Custom;
-using Galmelio.Transact.Inventory.Infos.Custom.Ext;
-using Galmelio.Transact.Inventory.Infos.Ext;
-using Galmelio.Transact.Inventory.Managers.Base;
 using Galmelio.Transact.Inventory.Requests;
-using Galmelio.Transact.Inventory.Requests.Ext;
-using ClosedXML.Excel;
-using MathNet.Numerics.LinearAlgebra.Factorization;
+using Dc = Galmelio.Transact.Inventory.Infos.Dc;
+using DcItem = Galmelio.Transact.Inventory.Infos.DcItem;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -24,38 +12,22 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
-using Unibase.Core.Managers;
-using Unibase.Core.Requests;
 using Unibase.Data;
-using Unibase.Data.Entities;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Helpers.ExcelHelper;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform;
-using Unibase.Platform.Accessors;
-using Unibase.Platform.Apps.Data;
-using Unibase.Platform.Apps.Helpers;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Apps.Requests;
-using Unibase.Platform.Caches;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.DataSources.Managers;
 using Unibase.Platform.DataSources.Requests;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Helpers;
-using Unibase.Platform.Info;
-using Unibase.Platform.Infos;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Managers.Composite;
-using Unibase.Platform.Managers.Helpers;
-using Unibase.Platform.Requests;
-using Unibase.Platform.Wms.Infos.Ext;
 using Newtonsoft.Json;
-using Unibase.Data.Sql.Ext;
 
 namespace Galmelio.Transact.Inventory.Managers
 {
@@ -113,7 +85,7 @@ namespace Galmelio.Transact.Inventory.Managers
                 if (stageInfo.Result != null)
                 {
                     // Change the stage of the Dc
-                    ChangeStage stageReq = new ChangeStage { StageId = stageInfo.Result.StageId, InstalledAppId = installedAppId, OldStageId = dcInfo.Result.StageId, VersionGuid = dcInfo.Result.VersionGuid };
+                    ChangeStage stageReq = new ChangeStage { StageId = stageInfo.Result.StageId, InstalledAppId = installedAppId, OldStageId = dcInfo.Result.DcStageId, VersionGuid = dcInfo.Result.VersionGuid };
                     // The old stage id and version guid come from the DC read at the start of this
                     // call. They describe the DC as it was before this reservation.
                     ActionResponse stageResult = await stageManager.ChangeStageAsync(request, stageReq);
@@ -131,7 +103,7 @@ namespace Galmelio.Transact.Inventory.Managers
                 if (stageInfo.Result != null)
                 {
                     // Change the stage of the Dc
-                    ChangeStage stageReq = new ChangeStage { StageId = stageInfo.Result.StageId, InstalledAppId = installedAppId, OldStageId = dcInfo.Result.StageId, VersionGuid = dcInfo.Result.VersionGuid };
+                    ChangeStage stageReq = new ChangeStage { StageId = stageInfo.Result.StageId, InstalledAppId = installedAppId, OldStageId = dcInfo.Result.DcStageId, VersionGuid = dcInfo.Result.VersionGuid };
                     ActionResponse stageResult = await stageManager.ChangeStageAsync(request, stageReq);
                     if (stageResult.Status == ResponseStatus.Error)
                     {
@@ -151,9 +123,9 @@ namespace Galmelio.Transact.Inventory.Managers
             // Any filter already on the request is kept and ANDed with the branch, LOB and setting
             // type conditions.
             Exp filterExp = srequest.Filter();
-            filterExp &= Exp.Eq(InventoryLedgerSetting.Property.GALMELIOTRANSACTINV_BRANCHID.ToString(), BranchId);
-            filterExp &= Exp.Eq(InventoryLedgerSetting.Property.GALMELIOTRANSACTINV_LOBID.ToString(), LobId);
-            filterExp &= Exp.Eq(InventoryLedgerSetting.Property.GALMELIOTRANSACTINV_INVENTORYSETTINGTYPEID.ToString(), InventorySettingTypeId);
+            filterExp &= Exp.Eq(InventoryLedgerSetting.Property.BranchId.ToString(), BranchId);
+            filterExp &= Exp.Eq(InventoryLedgerSetting.Property.LobId.ToString(), LobId);
+            filterExp &= Exp.Eq(InventoryLedgerSetting.Property.InventoryLedgerSettingTypeId.ToString(), InventorySettingTypeId);
 
             srequest.Filter(filterExp);
             // The result holds a single setting, taken from whatever matches all of these

@@ -7,25 +7,17 @@ using Unibase.Platform.Data;
 using Unibase.Platform.DataSources;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Dependency;
-using Galmelio.Transact.Inventory.DataAccess;
 using Unibase.Core;
-using Unibase.Platform.Extensions;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Enums;
 using Galmelio.Transact.Inventory.Managers;
 using System.Data.Common;
 using Unibase.Platform.Objects;
-using Galmelio.Transact.CoreWFManager;
-using Unibase.DataFields.Enums;
-using Galmelio.Transact.Helpers;
 using Galmelio.Transact.Accounting.Managers;
-using Galmelio.Transact.CRM.Managers;
-using Unibase.Data.Core;
-using Unibase.Platform.Objects.Constants;
 using Newtonsoft.Json;
 using Galmelio.Transact.Orders.Managers;
-using Galmelio.Transact.Inventory.Infos.ViewModels;
 using Galmelio.Transact.Orders.Enums;
+using Galmelio.Transact.Orders.Infos;
 using Unibase.Platform.Apps.Managers;
 
 namespace Galmelio.Transact.Inventory.Managers

@@ -8,24 +8,11 @@ using Galmelio.Transact.PriceLists.Infos;
 using Galmelio.Transact.PriceLists.Managers;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Platform.Auth;
-using Unibase.Platform.Auth.Enums;
-using Unibase.Platform.Auth.Infos;
-using Unibase.Platform.Auth.Managers;
-using Unibase.Platform.Auth.Tokens;
-using Unibase.Platform.Configurations;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.DataSources.Enums;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Messaging.Requests;
-using Unibase.Platform.Messenger.Service;
-using Unibase.Platform.Notify;
-using Unibase.Platform.Notify.Infos;
-using Unibase.Platform.Notify.Requests;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
 using System;
@@ -35,11 +22,9 @@ using System.Threading.Tasks;
 using System.Web;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Context;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.CRM.Companies.Infos;
 using Galmelio.Transact.PriceLists.Enums;
-using Unibase.Platform.Data.Formatter.Xlsx;
 using Newtonsoft.Json;
 using Unibase.Platform.Apps.Requests;
 using Galmelio.Transact.Inventory.Managers;
@@ -87,7 +72,7 @@ namespace Galmelio.Transact.Inventory.Managers
 
                     // The apply type is read once per line and decides whether packs are kept or
                     // turned into pieces.
-                    var InventoryInfo = await OrderManager.GetInventoryApplyTypeAsync(srequest, item.LobId, OrderType.Sale, item.BranchId);
+                    var InventoryInfo = await OrderManager.GetInventoryApplyTypeAsync(srequest, item.LobId, OrderType.Sales, item.BranchId);
 
                     List<Galmelio.Transact.PriceLists.Infos.MRP> mrps = mrpinfo.Result;
                     if (mrps.Count > 0)

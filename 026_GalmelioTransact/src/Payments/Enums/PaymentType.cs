@@ -6,6 +6,8 @@ namespace Galmelio.Transact.Payments.Enums
     public enum PaymentType
     {
         Receipt = 1,
-        Payment
+        Payment,
+        Outflow = Payment,
+        PaymentAdjusment = 3
     }
 }
