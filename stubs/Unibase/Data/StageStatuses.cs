@@ -16,9 +16,10 @@ namespace Unibase.Data
         Final = 11, // a document's final stage (014's stage changes)
         Scheduled = 12, // a document scheduled (014's stage changes)
         Won = 13, // a document won (014's stage changes)
-        Assigned = 14, // a service call given to an agent (004's service calls)
-        Arrived = 15, // the agent is at the call's place (004's service calls)
-        Completed = 16, // a finished service call or ticket (004)
-        Cancelled = 17 // a cancelled service call (004)
+        Active = 14, // a document active again (014's landing-cost stage change)
+        Assigned = 15, // a service call given to an agent (004's service calls)
+        Arrived = 16, // the agent is at the call's place (004's service calls)
+        Completed = 17, // a finished service call or ticket (004)
+        Cancelled = 18 // a cancelled service call (004)
     }
 }

@@ -25,6 +25,8 @@ namespace Unibase.Core.Helpers
             return Task.FromResult(new Files.Infos.File { FileName = info.Name, FilePath = info });
         }
 
+        public Files.Infos.File GetFileInfo(string path) => GetFileInfoAsync(path).GetAwaiter().GetResult();
+
         public string CreateTempPath(long tenantId)
         {
             var folder = Path.Combine(Root, tenantId.ToString(), "temp", Guid.NewGuid().ToString("N"));
@@ -51,6 +53,17 @@ namespace Unibase.Core.Helpers
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             System.IO.File.Copy(Full(sourcePath), target, true);
             return Task.CompletedTask;
+        }
+
+        public async Task<Files.Requests.File> GetBase64Async(string path)
+        {
+            var full = Full(path);
+            return new Files.Requests.File
+            {
+                FileName = Path.GetFileName(full),
+                FilePath = full,
+                Content = Convert.ToBase64String(await System.IO.File.ReadAllBytesAsync(full))
+            };
         }
 
         public Task DeleteFileAsync(string path)
