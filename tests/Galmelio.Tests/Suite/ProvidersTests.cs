@@ -77,5 +77,33 @@ namespace Galmelio.Tests.Suite
             var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.Help, new { requestObject = new { commontenantid = 987654321012, supportname = "Desk" } }, ok: false);
             Assert.Equal("Please Configure Connected Tenants to this Tenant", (string)res["Message"]);
         }
+
+        private async Task<string> NewUser(bool anonymous)
+        {
+            var id = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var unibaseId = "u-" + id;
+            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, loginenabled, isanonymoususer, tenantid) values (@id, 'Guest', @u, false, @a, 1)",
+                ("id", id), ("u", unibaseId), ("a", anonymous));
+            return unibaseId;
+        }
+
+        [Fact]
+        public async Task SupportUserLoginPostGivesTheUserTheTenantAndEnablesLogin()
+        {
+            var unibaseId = await NewUser(false);
+            var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.SupportUserLoginPost, new { requestObject = new { RequestObj = new { reftenantid = 1, unibaseid = unibaseId } } });
+            Assert.Equal(ResponseStatus.Success, Enum.Parse<ResponseStatus>((string)res["Status"]));
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibasecmn_usertenants where unibaseid = @u and tenantid = 1 and autologin", ("u", unibaseId))));
+            Assert.Equal(true, await HostFixture.SqlAsync("select loginenabled from unibasecmn_users where unibaseid = @u", ("u", unibaseId)));
+        }
+
+        [Fact]
+        public async Task SupportUserLoginPostRefusesAnAnonymousUser()
+        {
+            var unibaseId = await NewUser(true);
+            var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.SupportUserLoginPost, new { requestObject = new { RequestObj = new { reftenantid = 1, unibaseid = unibaseId } } }, ok: false);
+            Assert.Equal("Anonymous User Login!", (string)res["Message"]);
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibasecmn_usertenants where unibaseid = @u", ("u", unibaseId))));
+        }
     }
 }
