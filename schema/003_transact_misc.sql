@@ -76,3 +76,67 @@ CREATE TABLE IF NOT EXISTS galmelioexpense_expenseitems (
     gstno varchar(50), documentid bigint, documenttypeid bigint, documentname varchar(500), files text, deviation text, reason text, description text,
     checkexpenseitem boolean DEFAULT false, installedappid bigint, nodays bigint, expenselimit bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int);
+-- 007 Offers: the contacts enrolled in an offer (OffersContactEntity, OfferContact, OfferManager)
+CREATE TABLE IF NOT EXISTS galmeliotransact_offercontacts (
+    offercontactid bigserial PRIMARY KEY, organizationid bigint, offerid bigint, fromdate timestamp, todate timestamp,
+    additionalnotes text, additionalamount numeric(18,4) DEFAULT 0, ismanualcontact boolean DEFAULT false,
+    agreementstartdate timestamp, agreementenddate timestamp, installedappid bigint, previoustag bigint, currenttag bigint,
+    actualtarget numeric(18,4) DEFAULT 0, salespersontarget numeric(18,4) DEFAULT 0, customertarget numeric(18,4) DEFAULT 0, targetupdatecount int DEFAULT 0,
+    reducedactualtarget numeric(18,4) DEFAULT 0, reducedsalespersontarget numeric(18,4) DEFAULT 0, reducedcustomertarget numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- 007 Offers: offers, offer groups and plans with the lookups their Infos join (Offer, OfferGroup, Plan)
+CREATE TABLE IF NOT EXISTS galmeliotransact_offers (
+    offerid bigserial PRIMARY KEY, code text, coupongroupid bigint, creditnoteseriesid bigint, defaultitemid bigint, defaulttaxgroupid bigint,
+    description text, desctemplate text, eligiblequantity numeric(18,4) DEFAULT 0, enableoptout boolean DEFAULT false, excludedtags text,
+    finalizedby bigint, finalizeddate timestamp, finalizeditemid bigint, fromdate timestamp, fromtime timestamp, generateinvoiceon bigint,
+    groupstatusid bigint, grouptypeid bigint, includedtags text, installedappid bigint, internalscheme boolean DEFAULT false, invoicedate timestamp,
+    invoiceitemid bigint, invoiceseriesid bigint, iscumulative boolean DEFAULT false, isdaybasedoffer boolean DEFAULT false,
+    isenddateundefined boolean DEFAULT false, isexcludeoffer boolean DEFAULT false, isfinalizedtaxinclusive boolean DEFAULT false,
+    isinvoicetaxinclusive boolean DEFAULT false, issystemgenerated boolean DEFAULT false, istimebasedoffer boolean DEFAULT false,
+    itemwisepoints boolean DEFAULT false, ledgerid bigint, lockdate timestamp, offergroupid bigint, offername text,
+    optoutpercent numeric(18,4) DEFAULT 0, optoutvalue numeric(18,4) DEFAULT 0, orderseriesid bigint, paymenttermid bigint, photourl text,
+    pointvalue numeric(18,4) DEFAULT 0, portals text, prevofferid bigint, provideraccountid bigint, refreshcontacts boolean DEFAULT false,
+    selecteddays text, seriesid bigint, shortcode text, stageid bigint, stageupdateddate timestamp, targetpercent numeric(18,4) DEFAULT 0,
+    todate timestamp, totime timestamp, walletdate timestamp, walletseriesid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_offergroups (
+    offergroupid bigserial PRIMARY KEY, accountid bigint, aplliedcontactgroupids text, code text, description text, hastargets boolean DEFAULT false,
+    incentivetypeid bigint, internalscheme boolean DEFAULT false, invoiceapplytypeid bigint, latid bigint, lngid bigint, lobid bigint,
+    offergroupname text, offerinstalledappid bigint, ownerid bigint, providerid bigint, recurring boolean DEFAULT false, recurringtenureid bigint,
+    remoteid text, schemetypeid bigint, seriesid bigint, sourceid bigint, targetdefinitionid bigint, wallettypeid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_plans (
+    planid bigserial PRIMARY KEY, allowlinearity boolean DEFAULT false, description text, eligiblequantity numeric(18,4) DEFAULT 0,
+    isdefault boolean DEFAULT false, isplandates boolean DEFAULT false, isprimary boolean DEFAULT false, isretantion boolean DEFAULT false,
+    itemexcludedtags text, itemincludedtags text, latid bigint, lngid bigint, offerid bigint, ownerid bigint, planname text, planpriority int,
+    planstatusid bigint, remoteid text, salesgearno numeric(18,4) DEFAULT 0, sourceid bigint, validfrom timestamp, validto timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_schemetype (
+    schemetypeid bigserial PRIMARY KEY, schemename text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_incentivetypes (
+    incentivetypeid bigserial PRIMARY KEY, incentivetypename text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_offerproviders (
+    offerproviderid bigserial PRIMARY KEY, offerprovidername text, uniqueid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- 007 Offers: plan items, volume slabs, item payouts and tab-scheme targets (PlanItem, PlanVolume, ItemVolumePayout, TabSchemeContact)
+CREATE TABLE IF NOT EXISTS galmeliotransact_planitems (
+    planitemid bigserial PRIMARY KEY, itemid bigint, planid bigint, points numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_planvolumes (
+    planvolumeid bigserial PRIMARY KEY, discounttype bigint, incentivename text, includedquantity numeric(18,4) DEFAULT 0,
+    iscalculate boolean DEFAULT false, latid bigint, linearitypercent numeric(18,4) DEFAULT 0, linearityvalue numeric(18,4) DEFAULT 0, lngid bigint,
+    maxpayout numeric(18,4) DEFAULT 0, minpayout numeric(18,4) DEFAULT 0, opayoutpercent numeric(18,4) DEFAULT 0, opayoutvalue numeric(18,4) DEFAULT 0,
+    ownerid bigint, payoutpercent numeric(18,4) DEFAULT 0, payoutvalue numeric(18,4) DEFAULT 0, planid bigint, remoteid text, sourceid bigint,
+    volume numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_itemvolumepayouts (
+    itemvolumepayoutid bigserial PRIMARY KEY, description text, discount numeric(18,4) DEFAULT 0, inclusivequantity numeric(18,4) DEFAULT 0,
+    isfoc boolean DEFAULT false, itemid bigint, planvolumeid bigint, quantity numeric(18,4) DEFAULT 0, recur numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_tabschemecontactdetails (
+    tabschemecontactid bigserial PRIMARY KEY, actualtarget numeric(18,4) DEFAULT 0, contactid bigint, description text,
+    displaytarget numeric(18,4) DEFAULT 0, latid bigint, lngid bigint, offerid bigint, ownerid bigint, planid bigint, planvolumeid bigint,
+    remoteid text, sourceid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

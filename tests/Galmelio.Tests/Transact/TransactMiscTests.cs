@@ -235,5 +235,103 @@ namespace Galmelio.Tests.Transact
                 .ExpenseItemAmountAsync(request, new() { new Galmelio.Transact.Expenses.Requests.ExpenseItem { ExpenseId = NewId(), ClaimAmount = 10 } });
             Assert.Equal(Unibase.Platform.Data.ResponseStatus.Failure, result.Status);
         }
+
+        /// <summary>The offer tag check (007) before the offer's tags are changed.</summary>
+        private Task<JToken> OfferIncludedTags(long offer, bool ok = true) =>
+            _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_Action_OfferIncludedTagsActionProvider", new { defaultPKValue = 0, requestObject = new { RequestObj = new { offerid = offer } } }, ok: ok);
+
+        [Fact]
+        public async Task OfferTagsCannotChangeOnceContactsWereEnrolledFromThem()
+        {
+            var offer = NewId();
+            await Sql("insert into galmeliotransact_offercontacts (offerid, organizationid, ismanualcontact, statusid, tenantid) values (@o, 7, false, 1, 1)", ("o", offer));
+            var result = await OfferIncludedTags(offer, ok: false);
+            Assert.Equal("Offer Contact tags Already Added", (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task OfferTagsMayChangeWhenOnlyManualContactsAreEnrolled()
+        {
+            var offer = NewId();
+            await Sql("insert into galmeliotransact_offercontacts (offerid, organizationid, ismanualcontact, statusid, tenantid) values (@o, 7, true, 1, 1)", ("o", offer));
+            var result = await OfferIncludedTags(offer);
+            Assert.Equal("success", (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task DeactivatingAPlanSetsItsStatusToInactive()
+        {
+            var lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid) values ('Offers', 1) returning lobid");
+            var scheme = await Id("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
+            var group = await Id("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, tenantid) values ('Campaign', @l, @s, 1) returning offergroupid", ("l", lob), ("s", scheme));
+            var offer = await Id("insert into galmeliotransact_offers (offername, offergroupid, fromdate, tenantid) values ('Offer', @g, now(), 1) returning offerid", ("g", group));
+            var plan = await Id("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('Plan', @o, 1, 1) returning planid", ("o", offer));
+            await _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_Action_PlanDeactivate", new { defaultPKValue = 0, requestObject = new { RequestObj = new { },
+                DocParameters = new[] { new { DocType = "galmeliotransact_plans", Parameters = new { planid = plan } } } } });
+            Assert.Equal(2, Convert.ToInt32(await Sql("select statusid from galmeliotransact_plans where planid = @p", ("p", plan))));
+        }
+
+        [Fact]
+        public async Task RefreshingOfferContactsEnrolsTheTaggedContactsButNotTheExcluded()
+        {
+            long tag = NewId(), child = NewId(), excluded = NewId();
+            var lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid) values ('Offers', 1) returning lobid");
+            var scheme = await Id("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
+            var group = await Id("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, statusid, tenantid) values ('Campaign', @l, @s, 1, 1) returning offergroupid", ("l", lob), ("s", scheme));
+            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid");
+            var stage = await Id("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Live', 1, @s, 1) returning stageid", ("s", status));
+            var offer = await Id("insert into galmeliotransact_offers (offername, offergroupid, stageid, fromdate, todate, tenantid) values ('Offer', @g, @st, '2026-01-01', '2026-12-31', 1) returning offerid", ("g", group), ("st", stage));
+            var tagged = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Tagged', 1) returning contactid");
+            var byChild = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Child tag', 1) returning contactid");
+            var barred = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Excluded', 1) returning contactid");
+            await Sql("insert into unibasecmn_tagparents (tagid, parentid) values (@c, @t)", ("c", child), ("t", tag));
+            await Sql("insert into unibasecmn_tagitems (refid, tagid, tenantid) values (@a, @t, 1), (@b, @c, 1), (@x, @t, 1), (@x, @e, 1)", ("a", tagged), ("b", byChild), ("x", barred), ("t", tag), ("c", child), ("e", excluded));
+            var result = await _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_Action_RefreshOfferContacts", new { defaultPKValue = 0, requestObject = new { RequestObj = new { offerid = offer, includedtags = tag.ToString(), excludedtags = excluded.ToString() },
+                DocParameters = new object[0] } });
+            Assert.Equal("2 contacts added", (string)result["Message"]);
+            var enrolled = await Sql("select string_agg(organizationid::text, ',' order by organizationid) from galmeliotransact_offercontacts where offerid = @o", ("o", offer));
+            Assert.Equal(tagged + "," + byChild, (string)enrolled);
+        }
+
+        [Fact]
+        public async Task OfferDiscountPaysTheReachedSlabPerUnitOnTheOffersDiscountItem()
+        {
+            var contact = NewId();
+            var lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid) values ('Offers', 1) returning lobid");
+            var scheme = await Id("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
+            var group = await Id("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, invoiceapplytypeid, tenantid) values ('Campaign', @l, @s, 1, 1) returning offergroupid", ("l", lob), ("s", scheme));
+            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid");
+            var stage = await Id("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Live', 1, @s, 1) returning stageid", ("s", status));
+            var sold = await Id("insert into galmeliotransact_items (itemname) values ('Sold') returning itemid");
+            var discount = await Id("insert into galmeliotransact_items (itemname) values ('Discount') returning itemid");
+            var offer = await Id("insert into galmeliotransact_offers (offername, offergroupid, stageid, defaultitemid, fromdate, todate, tenantid) values ('Offer', @g, @st, @d, now() - interval '1 day', now() + interval '30 days', 1) returning offerid",
+                ("g", group), ("st", stage), ("d", discount));
+            var plan = await Id("insert into galmeliotransact_plans (planname, offerid, tenantid) values ('Plan', @o, 1) returning planid", ("o", offer));
+            await Sql("insert into galmeliotransact_planitems (planid, itemid, tenantid) values (@p, @i, 1)", ("p", plan), ("i", sold));
+            await Sql("insert into galmeliotransact_planvolumes (planid, volume, discounttype, payoutvalue, tenantid) values (@p, 10, 1, 2, 1), (@p, 20, 1, 3, 1)", ("p", plan));
+            await Sql("insert into galmeliotransact_offercontacts (offerid, organizationid, tenantid) values (@o, @c, 1)", ("o", offer), ("c", contact));
+            var request = new Unibase.Platform.Data.ActionRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } };
+            var result = await Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Offers.Managers.IOfferManager>().GetDiscountsAsync(request,
+                new() { new Galmelio.Transact.Wallets.Infos.WalletPayout { ItemId = sold, Quantity = 12, ContactId = contact, InvoiceDate = DateTime.Today } });
+            Assert.Equal(24m, result.Result.PayoutValue);
+            Assert.Equal(discount, result.Result.ItemId);
+        }
+
+        [Fact]
+        public async Task AnOfferContactSavedForAnOrganizationIsFoundByContactAndOffer()
+        {
+            var org = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Enrolled', 1) returning contactid");
+            await Sql("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            var lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid) values ('Offers', 1) returning lobid");
+            var group = await Id("insert into galmeliotransact_offergroups (offergroupname, lobid, tenantid) values ('Campaign', @l, 1) returning offergroupid", ("l", lob));
+            var offer = await Id("insert into galmeliotransact_offers (offername, offergroupid, fromdate, tenantid) values ('Offer', @g, now(), 1) returning offerid", ("g", group));
+            var request = new Unibase.Platform.Data.ActionRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } };
+            var manager = Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Offers.Managers.IOfferManager>();
+            var saved = await manager.SaveOfferContactAsync(request, new Galmelio.Transact.Offers.Requests.OfferContact { OrganizationId = org, OfferId = offer, FromDate = DateTime.Today, AdditionalAmount = 50, StatusId = 1 });
+            Assert.Equal("Offer", saved.Result.OfferName);
+            var found = await manager.GetOfferContactAsync(Unibase.Platform.Data.SelectRequest.FromRequest(request), org, offer);
+            Assert.Equal(saved.Result.OfferContactId, found.Result.OfferContactId);
+            Assert.Equal(50m, found.Result.AdditionalAmount);
+        }
     }
 }
