@@ -121,6 +121,15 @@ namespace Galmelio.CRM.Contacts.Managers
                 .Where(Exp.Eq("organizationid", contact.Result.ContactId)));
         }
 
+        /// <summary>The id of the organization (its contact) that has the SAP code, 0 when none has it.</summary>
+        public async Task<long> GetOrganizationBySAPCinAsync(SelectRequest request, string SapCin)
+        {
+            var select = new Select("galmeliocrm_organizations").Columns("organizationid")
+                .Where(Exp.Eq("sapcin", SapCin) & Exp.Eq("tenantid", request.Identity.TenantId));
+            var dt = await GetDataTableAsync(request, select);
+            return dt.Rows.Count == 0 ? 0 : Convert.ToInt64(dt.Rows[0][0]);
+        }
+
         /// <summary>Makes the contact's e-mail the one its user signs in with (and the user name).</summary>
         public async Task<ActionResponse<Email>> ChangeDefaultLoginEmailAsync(ActionRequest request, long ContactId, long ContactEmailId, string UserName)
         {

@@ -20,6 +20,7 @@ using Galmelio.Transact.Requests;
 using Newtonsoft.Json;
 using System.Linq;
 using Galmelio.CRM.Providers;
+using Galmelio.CRM.Contacts.Managers;
 
 
 namespace Galmelio.Paybacks.Providers.ActionProviders
@@ -146,19 +147,19 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
 
             if ((!string.IsNullOrEmpty(serialno)))
             {
-                SelectResponse<Stock> stockResponse = _dcManager.GetStockbySerialNo(sqregn, serialno, 0, 0);
+                SelectResponse<Stock> stockResponse = _dcManager.GetStockbySerialNoAsync(sqregn, serialno, 0, 0).GetAwaiter().GetResult();
                 if (stockResponse.Result == null)
                 {
                     return ActionResponse<ExpandoObject>.CreateErrorResponse("1", serialno + " Serial Number not found");
                 }
 
                 // As in ExecuteAsync, 0 means the customer code matched no organization.
-                long contactId = _currentContactManager.GetOrganizationBySAPCin(sqregn, sapcin);
+                long contactId = _currentContactManager.GetOrganizationBySAPCinAsync(sqregn, sapcin).GetAwaiter().GetResult();
                 if (contactId != 0)
                 {
                     // Requires the audit to belong to both this contact and this stock item before
                     // anything is written.
-                    SelectResponse<LoyaltyAudits> LoyaltyAuditStockResponse = _schemeManager.GetLoyaltyAuditByContactIdAndStockId(sqregn, contactId, stockResponse.Result.StockId);
+                    SelectResponse<LoyaltyAudits> LoyaltyAuditStockResponse = _schemeManager.GetLoyaltyAuditByContactIdAndStockIdAsync(sqregn, contactId, stockResponse.Result.StockId).GetAwaiter().GetResult();
                     if (LoyaltyAuditStockResponse.Result == null)
                     {
                         return ActionResponse<ExpandoObject>.CreateErrorResponse("1", serialno + " Serial Number is  not belongs to this " + sapcin + " Contact");

@@ -55,6 +55,8 @@ namespace Galmelio.CRM.Contacts.Managers
 
         Task<ActionResponse> DeleteDefaultBranchAsync(ActionRequest request, long DefaultBranchId);
         Task<ActionResponse> ChangeSapCinAsync(ActionRequest request, string GalmelioCin, string SapCin);
+        /// <summary>The id of the organization (its contact) that has the SAP code, 0 when none has it.</summary>
+        Task<long> GetOrganizationBySAPCinAsync(SelectRequest request, string SapCin);
         /// <summary>
         /// The login variants also take a user name, because they change what the user signs in
         /// with, not only the displayed default.
