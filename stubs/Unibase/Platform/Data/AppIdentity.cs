@@ -30,6 +30,10 @@ namespace Unibase.Platform.Data
         public string UnibaseId { get; set; }
         /// <summary>The device the user signed in from (written with the rows the user saves).</summary>
         public string DeviceId { get; set; }
+        /// <summary>The source (app/channel) the user signed in through; 0 for the web.</summary>
+        public long SourceId { get; set; }
+        /// <summary>The address the request came from, as the host saw it.</summary>
+        public string IpAddress { get; set; }
         public bool IsAdmin { get; set; }
         public bool SecDataEnabled { get; set; }
         public bool IsRestrictedUser { get; set; }
@@ -53,6 +57,11 @@ namespace Unibase.Platform.Data
         /// <summary>The setting as T; a setting not added reads as T's default.</summary>
         public T GetSetting<T>(string name) =>
             Settings != null && Settings.TryGetValue(name, out var value) && value != null ? (T)Unibase.Data.Db.ConvertTo(value, typeof(T)) : default;
+
+        /// <summary>The partition (fiscal period) the user works in, and its dates, as the identity's settings hold them.</summary>
+        public long PartitionId => GetSetting<long>("partitionid");
+        public DateTime PartitionFromDate => GetSetting<DateTime>("partitionfromdate");
+        public DateTime PartitionToDate => GetSetting<DateTime>("partitiontodate");
 
         /// <summary>Runs the OnIdentityCreated handlers for an identity built again (same session).</summary>
         public static void Raise(AppIdentity identity) => OnIdentityCreated?.Invoke(identity);
