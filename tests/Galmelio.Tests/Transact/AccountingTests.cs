@@ -236,6 +236,31 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("417", (string)result["Code"]);
             Assert.Contains("Statement already imported", (string)result["Message"]);
         }
+        [Fact]
+        public async Task JournalEntriesPostAction_SavesTheVoucherEntriesOfTheJournal()
+        {
+            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'JV-9', 2, 1) returning journalid", ("t", type));
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var sales = await NewLedgerAsync("Sales " + Guid.NewGuid());
+            await Sql("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+                ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
+            var entries = Newtonsoft.Json.JsonConvert.SerializeObject(new object[] { new { LedgerId = cash, Debit = 40m }, new { LedgerId = sales, Credit = 40m } });
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.JournalEntry, new
+            {
+                defaultPKValue = journal,
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "galmeliotransact_journals", Parameters = new { journalid = journal, journalno = "JV-9", journaldate = "2024-03-05T00:00:00", notes = "cash sale", installedappid = 0L } } },
+                    RequestObj = new { isNew = false, VoucherEntries = entries }
+                }
+            });
+
+            Assert.Equal("Ok", (string)result["Status"]);
+            Assert.Equal(40m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", cash))));
+            Assert.Equal(40m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", sales))));
+        }
             [Fact]
         public async Task GetLobLedgerSetting_GivesTheSettingOfTheLobAndBranchWithItsLedger()
         {
