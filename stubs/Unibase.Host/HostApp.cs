@@ -50,6 +50,7 @@ namespace Unibase.Host
                 var c = DependencyConfig.Container;
                 c.RegisterType<IDbContext, DbContext>();
                 c.RegisterType<IAppManager, AppManager>();
+                c.RegisterType<Unibase.Platform.Managers.ITenancyManager, Unibase.Platform.Managers.TenancyManager>();
                 c.RegisterType<IStageManager, StageManager>();
                 c.RegisterType<Unibase.Platform.Objects.Managers.IObjectManager, Unibase.Platform.Objects.Managers.ObjectManager>();
                 c.RegisterType<IDocTypeManager, DocTypeManager>();

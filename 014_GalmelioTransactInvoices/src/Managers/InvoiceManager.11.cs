@@ -79,7 +79,7 @@ namespace Galmelio.Transact.Invoices.Managers
             Invoiceobj.totalInvoiceOtherLocalAmount = RoundHelper.AwayFromZero(invoiceinfo.RedemptionPoints,2);
             Invoiceobj.totalInvoiceAmount = 0;
             Invoiceobj.totalInvoiceLocalAmount = RoundHelper.AwayFromZero(invoiceinfo.TotalAmount,2);
-            Invoiceobj.lastInvoiceModifiedDate = invoiceinfo.LastUpdatedDate.ToString("yyyy-MM-ddTHH:mm:ssZ");
+            Invoiceobj.lastInvoiceModifiedDate = invoiceinfo.LastUpdatedDate?.ToString("yyyy-MM-ddTHH:mm:ssZ");
             Invoiceobj.paymentDueDate = invoiceinfo.DueDate.ToString("yyyy-MM-ddTHH:mm:ssZ");
             Invoiceobj.distExchangeRate = 0;
             Invoiceobj.distRelatedInvoiceNumber = invoiceinfo.InvoiceNo;
@@ -221,7 +221,7 @@ namespace Galmelio.Transact.Invoices.Managers
                         invoiceitem.rejectReason = "";
                         invoiceitem.internalCost = 0;
                         invoiceitem.internalLocalCost = 0;
-                        invoiceitem.lastModifiedDate = invoiceinfo.LastUpdatedDate.ToString("yyyy-MM-ddTHH:mm:ssZ");
+                        invoiceitem.lastModifiedDate = invoiceinfo.LastUpdatedDate?.ToString("yyyy-MM-ddTHH:mm:ssZ");
 
                         var deliveriesAndOrders = new List<Delivery>();
                         var deliveriesAndOrder = new Delivery();
@@ -297,7 +297,7 @@ namespace Galmelio.Transact.Invoices.Managers
                         invoiceitem.rejectReason = "";
                         invoiceitem.internalCost = 0;
                         invoiceitem.internalLocalCost = 0;
-                        invoiceitem.lastModifiedDate = invoiceinfo.LastUpdatedDate.ToString("yyyy-MM-ddTHH:mm:ssZ");
+                        invoiceitem.lastModifiedDate = invoiceinfo.LastUpdatedDate?.ToString("yyyy-MM-ddTHH:mm:ssZ");
 
                         var deliveriesAndOrders = new List<Delivery>();
                         var deliveriesAndOrder = new Delivery();

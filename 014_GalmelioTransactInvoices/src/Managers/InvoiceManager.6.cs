@@ -42,10 +42,10 @@ namespace Galmelio.Transact.Invoices.Managers
             // Only status ids 3, 4 and 5 count as outstanding here; other statuses never add to
             // the overdue total.
             int[] RefStatusIds = { 3, 4, 5 };
-            Exp filter = Exp.NotEq(Invoice.Property.RefInvoiceTypeId, InvoiceType.Misc.DebitNote);
+            Exp filter = Exp.NotEq(Invoice.Property.InvoiceTypeId, (int)Enums.InvoiceType.DebitNote);
             filter &= Exp.NotLike(Invoice.Property.StageStatusDescription, "#");
             filter &= Exp.In(Invoice.Property.RefStatusId, RefStatusIds);
-            filter &= Exp.Eq(Invoice.Property.RefContactId, ContactId);
+            filter &= Exp.Eq(Invoice.Property.ContactId, ContactId);
             // DateTime.MinValue means no cutoff, so every matching invoice counts whatever its due
             // date.
             if (DueDate != DateTime.MinValue)
@@ -69,11 +69,11 @@ namespace Galmelio.Transact.Invoices.Managers
         public async Task<decimal> GetCreditAmountAsync(SelectRequest request, long ContactId)
         {
             // Debit notes count toward credit here even though the overdue total leaves them out.
-            int[] InvoiceTypeIds = { InvoiceType.Misc.CreditNote, InvoiceType.Misc.DebitNote };
-            Exp filter = Exp.In(Invoice.Property.RefInvoiceTypeId, InvoiceTypeIds);
-            filter &= Exp.Eq(Invoice.Property.RefContactId, ContactId);
+            int[] InvoiceTypeIds = { (int)Enums.InvoiceType.CreditNote, (int)Enums.InvoiceType.DebitNote };
+            Exp filter = Exp.In(Invoice.Property.InvoiceTypeId, InvoiceTypeIds);
+            filter &= Exp.Eq(Invoice.Property.ContactId, ContactId);
             // Failed imports are left out so they do not inflate the credit.
-            filter &= Exp.NotEq(Invoice.Property.ImportStatus, Importstatus.Misc.Failed);
+            filter &= Exp.NotEq(Invoice.Property.ImportStatus, (int)Unibase.Platform.Portability.Enums.ImportStatus.Error);
 
             Select select = new Select()
              .From("GalmelioTransact_Invoices i")
@@ -127,14 +127,14 @@ namespace Galmelio.Transact.Invoices.Managers
         {
 
             Exp filter = srequest.Filter();
-            filter &= Exp.Eq(InvoicePrint.Property.RefInvoiceTypeId, InvoiceTypeId);
+            filter &= Exp.Eq(InvoicePrint.Property.InvoiceTypeId, InvoiceTypeId);
             // Invoiceids and Rates must not be null; an empty Invoiceids list leaves every invoice
             // in the date range eligible.
             if (Invoiceids.Count > 0) filter &= Exp.In(InvoicePrint.Property.InvoiceId, Invoiceids);
             // GSTNo filters only when Rates is non-empty, so an empty Rates list returns approved
             // invoices of every GSTIN in the range.
-            if (Rates.Count > 0) filter &= Exp.Eq(InvoicePrint.Property.Gstin, GSTNo);
-            filter &= Exp.Eq(InvoicePrint.Property.RefStatusId, InvoiceStatus.Misc.Approved);
+            if (Rates.Count > 0) filter &= Exp.Eq(InvoicePrint.Property.Contact_Gstno, GSTNo);
+            filter &= Exp.Eq(InvoicePrint.Property.InvoiceStatusId, (int)Enums.InvoiceStatus.Approved);
             // Between includes both ends, so a ToDate carrying a time of day cuts off invoices
             // later on that day.
             filter &= Exp.Between(InvoicePrint.Property.InvoiceDate, FromDate, ToDate);
@@ -257,7 +257,7 @@ namespace Galmelio.Transact.Invoices.Managers
             // picked are still offered.
             if (!string.IsNullOrEmpty(term) && term != "undefined")
                 filter &= (Exp.Eq(Inventory.Infos.DcItem.Property.ItemName, term) |
-                      Exp.Eq(Inventory.Infos.DcItem.Property.Sku, term));
+                      Exp.Eq(Inventory.Infos.DcItem.Property.SKU, term));
 
             srequest.Filter(filter);
 
@@ -287,7 +287,7 @@ namespace Galmelio.Transact.Invoices.Managers
             Exp filter = request.Filter();
 
             // The request's own filter is kept and narrowed to the one invoice.
-            filter &= Exp.Eq(OpportunityEB.Property.RefInvoiceId, InvoiceId);
+            filter &= Exp.Eq(OpportunityEB.Property.InvoiceId, InvoiceId);
 
             request.Filter(filter);
             return await GetListAsync<OpportunityEB>(request);

@@ -80,7 +80,7 @@ internal partial class InvoiceManager : BaseManager, IInvoiceManager
         // With an IRN, only invoices carrying that IRN are returned.
         Unibase.Data.Expressions.Exp exp = srequest.Filter();
         if (!string.IsNullOrEmpty(Irn))
-            exp &= Unibase.Data.Expressions.Exp.Eq(InvoicePrint.Property.InvoiceChallanIrnNo.ToString(), Irn);
+            exp &= Unibase.Data.Expressions.Exp.Eq(InvoicePrint.Property.IRN.ToString(), Irn);
         else
         {
             // Without an IRN, the result is invoices that have an IRN and an e-invoice status but
@@ -96,7 +96,7 @@ internal partial class InvoiceManager : BaseManager, IInvoiceManager
             filter2 |= Unibase.Data.Expressions.Exp.Eq(InvoicePrint.Property.Qrcodeirn.ToString(), "");
             filter2 |= Unibase.Data.Expressions.Exp.Null(InvoicePrint.Property.Qrcodeirn.ToString());
 
-            exp &= !Unibase.Data.Expressions.Exp.Eq(InvoicePrint.Property.InvoiceChallanIrnNo.ToString(), "");
+            exp &= !Unibase.Data.Expressions.Exp.Eq(InvoicePrint.Property.IRN.ToString(), "");
             exp &= !Unibase.Data.Expressions.Exp.Eq(InvoicePrint.Property.EinvoiceStatus.ToString(), "");
             exp &= filter1;
             exp &= filter2;
@@ -199,7 +199,7 @@ internal partial class InvoiceManager : BaseManager, IInvoiceManager
                 Unibase.Core.Helpers.Files.Infos.File fileinfo = await _fileHelper.GetFileInfoAsync(strUrl);
                 // The reminder URL uses the path reported by the file helper, not the locally
                 // built one.
-                filePath = fileinfo.FilePath;
+                filePath = fileinfo.FullName;
                 if (await _fileHelper.IsFileExistsAsync(filePath))
                     remobj = new Unibase.Platform.Reminders.Requests.Reminder()
                     {
@@ -210,7 +210,7 @@ internal partial class InvoiceManager : BaseManager, IInvoiceManager
                         FromUserId = srequest.Identity.UserId,
                         ReminderTypeId = 6,
                         ReminderDate = DateTime.UtcNow,
-                        UrlType = Unibase.Platform.Automation.Enums.NotificationType.CloudFile.ToString()
+                        UrlType = Unibase.Platform.Reminders.Managers.NotificationType.Blob.ToString()
                     };
                 else
                 {

@@ -370,7 +370,7 @@ namespace Galmelio.Transact.Invoices.Managers
         /// The template filled with the invoice's values (its columns as tokens), once per copy of
         /// the template; null when the template or the invoice is not found.
         /// </summary>
-        public async Task<string> GetVatInvoiceHtmlAsync(SelectRequest srequest, long InvoiceId, long TemplateId, bool isPrintPreview)
+        public async Task<string> GetVatInvoiceHtmlAsync(SelectRequest srequest, long InvoiceId, long TemplateId, bool isPrintPreview = false)
         {
             ITemplateManager templateManager = DependencyConfig.Resolve<ITemplateManager>();
             Template template = TemplateId != 0 ? (await templateManager.GetTemplateAsync(SelectRequest.FromRequest(srequest), TemplateId)).Result

@@ -908,6 +908,8 @@ public class Invoice : BaseInfo, IInfo
         AllocTypeId = 74,
         IsOfferChargeApplied = 75,
         IssystemLock = 76,
-        EInvoiceStatusId = 77
+        EInvoiceStatusId = 77,
+        StageStatusDescription = 78, // the stage status description 014's overdue total filters on
+        ImportStatus = 79 // the import state 014's credit total filters on
     }
 }

@@ -196,7 +196,8 @@ namespace Galmelio.Transact.Invoices.Infos
 			SignedQRCode,
 			SignedInvoice,
 			EwaybillStatusId,
-			EwaybillId
+			EwaybillId,
+			StageStatusDescription, Qrcodeage, Qrcodeirn, EinvoiceStatus // columns 014's invoice lists filter on
 		}
 		/// <summary>
 		/// This is the name of the view backing this info.

@@ -12,6 +12,12 @@ namespace Unibase.Core.Helpers
     /// Helvetica font, 50 lines a page.</summary>
     public static class PdfHelper
     {
+        public static System.Threading.Tasks.Task CreateFromFileAsync(string filePath, string html)
+        {
+            CreateFromFile(filePath, html);
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
+
         public static void CreateFromFile(string filePath, string html)
         {
             var text = Regex.Replace(html ?? "", @"<\s*(br|/p|/div|/tr|/h\d|/li)\b[^>]*>", "\n", RegexOptions.IgnoreCase);

@@ -12,6 +12,9 @@ namespace Unibase.Platform.Data
 
         public DbSession Session { get; set; } = new DbSession();
 
+        /// <summary>The id the caller gives the request's transaction, handed on to the requests it makes.</summary>
+        public string TransactionId { get; set; }
+
         public async Task<RequestTransaction> BeginTransactionAsync(string method = null, string file = null, int line = 0)
         {
             if (Session.InTransaction) return new RequestTransaction(this, false);

@@ -185,11 +185,11 @@ namespace Unibase.Platform.Data
         }
 
         /// <summary>Calls a stored procedure with named arguments.</summary>
-        public async Task<ActionResponse> ExecuteProcedureAsync(BaseRequest request, string name, List<Parameter> parameters)
+        public async Task<ActionResponse> ExecuteProcedureAsync(BaseRequest request, string name, List<Parameter> parameters = null)
         {
             try
             {
-                var count = await new DbContext().ExecuteAsync(request.Connection, name, Unibase.Data.Enums.InstructionType.Procedure, parameters);
+                var count = await new DbContext().ExecuteAsync(request.Connection, name, Unibase.Data.Enums.InstructionType.Procedure, parameters ?? new List<Parameter>());
                 return ActionResponse.CreateSuccessResponse("Executed", count);
             }
             catch (Exception ex)

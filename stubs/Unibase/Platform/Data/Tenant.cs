@@ -6,5 +6,7 @@ namespace Unibase.Platform.Data
         public long TenantId { get; set; }
         public string TenantName { get; set; }
         public string AssetUrl { get; set; }
+        /// <summary>The distributor id the tenant trades under.</summary>
+        public string DIN { get; set; }
     }
 }

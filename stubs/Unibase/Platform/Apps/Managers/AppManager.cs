@@ -10,6 +10,15 @@ namespace Unibase.Platform.Apps.Managers
     /// <summary>Stand-in (Unibase platform): reads unibase_installedapps.</summary>
     public class AppManager : BaseManager, IAppManager
     {
+        public async Task<SelectResponse<List<AppPermission>>> GetAppPermissionsAsync(SelectRequest request, long installedAppId)
+        {
+            var table = await Unibase.Data.Db.TableAsync(request.Connection,
+                "SELECT permissionid, permissionname, description, settingname FROM unibase_apppermissions WHERE installedappid = @installedappid ORDER BY permissionid",
+                new List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("installedappid", installedAppId) });
+            var list = RowMapper.MapAll<AppPermission>(table);
+            return new SelectResponse<List<AppPermission>> { Result = list, TotalRecords = list.Count };
+        }
+
         public Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, string uniqueName)
         {
             var srequest = SelectRequest.FromRequest(request);

@@ -9,6 +9,8 @@ namespace Unibase.Platform.Apps.Managers
     public interface IAppManager
     {
         Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, string uniqueName);
+        /// <summary>The permissions of an installed app (table unibase_apppermissions).</summary>
+        Task<SelectResponse<System.Collections.Generic.List<AppPermission>>> GetAppPermissionsAsync(SelectRequest request, long installedAppId);
         Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, long installedAppId);
         SelectResponse<InstalledApp> GetInstalledApp(SelectRequest request, long installedAppId);
         Task<SelectResponse<System.Collections.Generic.List<InstalledApp>>> GetInstalledAppsAsync(SelectRequest request);

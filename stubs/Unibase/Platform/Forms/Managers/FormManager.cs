@@ -29,6 +29,13 @@ namespace Unibase.Platform.Forms.Managers
             return GetSingleAsync<Form>(srequest);
         }
 
+        public Task<SelectResponse<FormAction>> GetActionProviderByUnqueIdAsync(SelectRequest request, string uniqueId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(request.Filter() & Exp.Eq("uniqueid", uniqueId));
+            return GetSingleAsync<FormAction>(srequest);
+        }
+
         /// <summary>An instance of each concrete form action provider class in the loaded assemblies.</summary>
         public List<Unibase.Platform.Forms.Providers.IFormActionProvider> GetActionProvidersAsync() =>
             AppDomain.CurrentDomain.GetAssemblies()

@@ -9,6 +9,8 @@ namespace Unibase.Platform.Forms.Managers
     public interface IFormManager
     {
         Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, string uniqueName);
+        /// <summary>The form action of the unique id, within the request's filter.</summary>
+        Task<SelectResponse<FormAction>> GetActionProviderByUnqueIdAsync(SelectRequest request, string uniqueId);
         Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, long formId);
         /// <summary>Every form action provider of the program (the callers use the list at once).</summary>
         System.Collections.Generic.List<Unibase.Platform.Forms.Providers.IFormActionProvider> GetActionProvidersAsync();

@@ -14,6 +14,8 @@ namespace Unibase.Platform.Series.Managers
         SelectResponse<Infos.Series> GetSeries(SelectRequest request, long seriesId);
         ActionResponse<Infos.Series> GenerateSeriesCode(ActionRequest request, long seriesId, System.DateTime transactionDate);
         SelectResponse<SeriesFormat> GetSeriesFormatBySeriesId(SelectRequest request, long seriesId);
+        /// <summary>The format of the series (the transaction date is the one the number is for).</summary>
+        Task<SelectResponse<SeriesFormat>> GetSeriesFormatAsync(SelectRequest request, long seriesId, System.DateTime transactionDate);
         Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetSeriesAsync(SelectRequest request, long seriesId);
         Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetSeriesByInstallAppIdandAppKeyidAsync(SelectRequest request, long installedAppId, long appKeyId);
         Task<SelectResponse<Unibase.Platform.Series.Infos.Series>> GetTempNextNumberAsync(SelectRequest request, long seriesId, System.DateTime transactionDate);

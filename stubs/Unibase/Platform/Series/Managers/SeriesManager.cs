@@ -45,6 +45,9 @@ namespace Unibase.Platform.Series.Managers
         public SelectResponse<SeriesFormat> GetSeriesFormatBySeriesId(SelectRequest request, long seriesId) =>
             GetSingleAsync<SeriesFormat>(Where(request, Unibase.Data.Expressions.Exp.Eq("seriesid", seriesId))).GetAwaiter().GetResult();
 
+        public Task<SelectResponse<SeriesFormat>> GetSeriesFormatAsync(SelectRequest request, long seriesId, DateTime transactionDate) =>
+            GetSingleAsync<SeriesFormat>(Where(request, Unibase.Data.Expressions.Exp.Eq("seriesid", seriesId)));
+
         public Task<SelectResponse<Infos.Series>> GetSeriesAsync(SelectRequest request, long seriesId) =>
             GetSingleAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("seriesid", seriesId)));
 

@@ -1,0 +1,16 @@
+using Unibase.Data.Sorting;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Integrations.Infos
+{
+    /// <summary>Stand-in (Unibase platform): a sync setting of an integration source (table unibase_syncsettings).</summary>
+    public class SyncSetting : BaseInfo, IInfo
+    {
+        public long SyncSettingId { get; set; }
+        public string SourceName { get; set; }
+
+        public string __TableName => "unibase_syncsettings";
+
+        public SortList GetDefaultSort() => new SortList { new Sort("syncsettingid") };
+    }
+}
