@@ -1,3 +1,7 @@
+using DCType = Galmelio.Transact.Inventory.Enums.DcType;
+using StageStatusType = Unibase.Data.StageStatuses;
+using StockType = Galmelio.Transact.Inventory.Enums.StockType;
+using StockStatus = Galmelio.Transact.Inventory.Enums.StockStatus;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources;
 using Unibase.Platform.DataSources.Attributes;

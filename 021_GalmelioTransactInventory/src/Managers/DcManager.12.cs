@@ -47,12 +47,12 @@ namespace Galmelio.Transact.Inventory.Managers
                 // Shelved otherwise; DcTypeId 2 sends it back to OutForDelivery.
                 if (dcinfo.Result.DcTypeId == 1)
                 {
-                    if (dcinfo.Result.IsTransfer) { StockStatusId = (int)Unibase.Platform.Data.Enums.StockStatus.InTransitForTransferIn; }
-                    else { StockStatusId = (int)Unibase.Platform.Data.Enums.StockStatus.Shelved; }
+                    if (dcinfo.Result.IsTransfer) { StockStatusId = (int)Galmelio.Transact.Inventory.Enums.StockStatus.InTransitForTransferIn; }
+                    else { StockStatusId = (int)Galmelio.Transact.Inventory.Enums.StockStatus.Shelved; }
                 }
                 if (dcinfo.Result.DcTypeId == 2)
                 {
-                    StockStatusId = (int)Unibase.Platform.Data.Enums.StockStatus.OutForDelivery;
+                    StockStatusId = (int)Galmelio.Transact.Inventory.Enums.StockStatus.OutForDelivery;
                 }
             }
             // The warehouse is the user's branch setting, except for a type 1 transfer, where the
@@ -76,7 +76,7 @@ namespace Galmelio.Transact.Inventory.Managers
 
                     Exp qryboundaryexp = Exp.Eq("galmeliotransact_dcstocks.DcItemId", obj.DCItemId);
                     qryboundaryexp = qryboundaryexp & Exp.Eq("galmeliotransact_stocks.stockid", obj.StockId);
-                    qryboundaryexp = qryboundaryexp & Exp.Eq("galmeliotransact_stocks.stockstatusid", (int)Unibase.Platform.Data.Enums.StockStatus.OutForDelivery);
+                    qryboundaryexp = qryboundaryexp & Exp.Eq("galmeliotransact_stocks.stockstatusid", (int)Galmelio.Transact.Inventory.Enums.StockStatus.OutForDelivery);
 
                     var selectqry = new Select()
                     .Columns("count(galmeliotransact_stocks.stockid) as stockcount")
@@ -87,7 +87,7 @@ namespace Galmelio.Transact.Inventory.Managers
                     List<Parameter> Sparameters = new List<Parameter>();
                     Sparameters.Add(new Parameter("@galmeliotransact_dcstocks.DcItemId", obj.DCItemId));
                     Sparameters.Add(new Parameter("@galmeliotransact_stocks.stockid", obj.StockId));
-                    Sparameters.Add(new Parameter("@galmeliotransact_stocks.stockstatusid", (int)Unibase.Platform.Data.Enums.StockStatus.OutForDelivery));
+                    Sparameters.Add(new Parameter("@galmeliotransact_stocks.stockstatusid", (int)Galmelio.Transact.Inventory.Enums.StockStatus.OutForDelivery));
                     long _Count = 0;
                     DataTable SNodt = await GetDataTableAsync(srequest, selectqry, Sparameters);
                     // The count is read as text and parsed, so an empty result set leaves _Count
@@ -260,12 +260,12 @@ namespace Galmelio.Transact.Inventory.Managers
             {
                 if (dcinfo.Result.DcTypeId == 1)
                 {
-                    if (dcinfo.Result.IsTransfer) { StockStatusId = (int)Unibase.Platform.Data.Enums.StockStatus.InTransitForTransferIn; }
-                    else { StockStatusId = (int)Unibase.Platform.Data.Enums.StockStatus.Shelved; }
+                    if (dcinfo.Result.IsTransfer) { StockStatusId = (int)Galmelio.Transact.Inventory.Enums.StockStatus.InTransitForTransferIn; }
+                    else { StockStatusId = (int)Galmelio.Transact.Inventory.Enums.StockStatus.Shelved; }
                 }
                 if (dcinfo.Result.DcTypeId == 2)
                 {
-                    StockStatusId = (int)Unibase.Platform.Data.Enums.StockStatus.OutForDelivery;
+                    StockStatusId = (int)Galmelio.Transact.Inventory.Enums.StockStatus.OutForDelivery;
                 }
             }
             // As in DeleteSerialNoAsync, this throws when the serial-number app is not installed.
@@ -276,7 +276,7 @@ namespace Galmelio.Transact.Inventory.Managers
             {
                 // Any OutForDelivery stock on a type 2 transfer line blocks the whole operation,
                 // not just the given StockId.
-                List<Infos.Stock> stockslist = stocksinfo.Result.Where(x => x.StockStatusId == (int)Unibase.Platform.Data.Enums.StockStatus.OutForDelivery).ToList();
+                List<Infos.Stock> stockslist = stocksinfo.Result.Where(x => x.StockStatusId == (int)Galmelio.Transact.Inventory.Enums.StockStatus.OutForDelivery).ToList();
                 if (dcinfo.Result.DcTypeId == 2 && dcinfo.Result.IsTransfer && stockslist.Count > 0)
                 {
                     return ActionResponse<Infos.Stock>.CreateErrorResponse("417", "Serial No is Allocated. You can't Change Delete");

@@ -1,3 +1,4 @@
+using Dctype = Galmelio.Transact.Inventory.Enums.DcType;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Orders.Infos;
 using Microsoft.AspNetCore.Http;

@@ -1,3 +1,4 @@
+using DcTypes = Galmelio.Transact.Inventory.Enums.DcType;
 using System;
 using System.Threading.Tasks;
 using Unibase.Data.Expressions;

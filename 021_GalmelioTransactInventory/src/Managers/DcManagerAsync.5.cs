@@ -1,3 +1,4 @@
+using DcTypes = Galmelio.Transact.Inventory.Enums.DcType;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -20,6 +20,7 @@ namespace Unibase.Data
         Assigned = 15, // a service call given to an agent (004's service calls)
         Arrived = 16, // the agent is at the call's place (004's service calls)
         Completed = 17, // a finished service call or ticket (004)
-        Cancelled = 18 // a cancelled service call (004)
+        Cancelled = 18, // a cancelled service call (004)
+        Current = InProgress // the stage a document stands in (021's DcManager, as StageStatusType)
     }
 }

@@ -9,6 +9,7 @@ namespace Galmelio.Transact.Inventory.Enums
         Active = 1,
         Partial = 2,
         Delivered = 3,
-        Void = 4
+        Void = 4,
+        InProgress = Partial // a line partly delivered (021's DcManager)
     }
 }

@@ -9,6 +9,21 @@ namespace Galmelio.Transact.Inventory.Enums
         Inward = 1,
         Outward = 2,
         ClaimInward = 3,
-        ClaimOutward = 4
+        ClaimOutward = 4,
+        GRNRECEIPT = Inward, // a goods receipt note (021's DcManager)
+        OUTWARD = Outward, // 021's DcManager
+        GRNRETURN = ClaimOutward, // goods returned to the supplier (021's DcManager)
+        DCRETURN = ClaimInward, // goods returned by the customer (021's DcManager)
+        InDc = Inward, // 021's DcManager
+        ReturnDc = ClaimInward, // 021's DcManager
+        SaleReturn = ClaimInward, // 021's DcManager (as Dctype)
+        PurchaseReturn = ClaimOutward, // 021's DcManager (as Dctype)
+        InwardCopy = Inward, // the inward copy of a DC (021's DcManager, as DCType)
+        OutwardCopy = Outward, // the outward copy of a DC (021's DcManager, as DCType)
+        InventoryClaim = ClaimInward, // 021's DcManager (as DcTypes)
+        DeliveryClaim = ClaimOutward, // 021's DcManager (as DcTypes)
+        ONLINESALES = 5, // an outward DC of online sales (021's DcManager)
+        CustomerDc = 6, // a DC against a customer's purchase order (021's DcManager)
+        ConsignedDc = 7 // a consigned DC against a worksheet (021's DcManager)
     }
 }

@@ -10,6 +10,7 @@ namespace Galmelio.Transact.Inventory.Enums
         Quantity = 2,//quantity field in stock info
         Numbers = 3,//Quantity field in dc item info
         Pieces = 4,//No. of pieces field in stock info
-        PacksAndPieces = 5
+        PacksAndPieces = 5,
+        PacksonlyOnly = Packs // 021's DcManager
     }
 }

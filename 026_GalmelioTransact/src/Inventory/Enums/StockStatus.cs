@@ -15,5 +15,8 @@ namespace Galmelio.Transact.Inventory.Enums
         InActive = 7,
         Void = 8,
         Transfer = 9,
+        InTransit = Transfer, // stock on its way between branches (021's DcManager)
+        OutForDelivery = 10, // stock dispatched to the customer, not yet delivered (021's DcManager)
+        Shelved = 11, // stock put on the shelf after receipt (021's DcManager)
     }
 }

@@ -9,6 +9,8 @@ namespace Galmelio.Transact.Inventory.Enums
         Package = 2,
         Asset = 3,
         // Serial numbers generated into stock without a DC (coupon generation without GRN).
-        inward = 4
+        inward = 4,
+        Generated = inward, // serial numbers generated into stock (021's DcManager)
+        Serial_No = 5 // serial-number stock linked to DC lines (021's DcManager)
     }
 }

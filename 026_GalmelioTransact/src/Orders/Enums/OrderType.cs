@@ -23,6 +23,12 @@ namespace Galmelio.Transact.Orders.Enums
         WorkOrder = 15,
         ProductionPlanning = 16,
         Service = 17, // the service orders and estimates that 025 names (invoiced with InvoiceApplyType.Service)
-        Credit = 18 // the credit estimates that 025 names (ordered with the sales-order setting)
+        Credit = 18, // the credit estimates that 025 names (ordered with the sales-order setting)
+        PurchaseOrder = Purchase, // 009's and 021's name for a purchase order
+        Invoice = 19, // the settings kept for invoices (021's DcManager)
+        DeliveryChallan = 20, // the settings kept for delivery challans (021's DcManager)
+        SalesProformaInvoice = 21, // a sales proforma invoice (021's DcManager)
+        CustomerDC = 22, // a customer's DC order (021's DcManager)
+        WorkSheet = 23 // a worksheet order (021's DcManager)
     }
 }
