@@ -143,7 +143,7 @@ namespace Galmelio.Transact.Inventory.Managers
         public async Task<SelectResponse<List<Infos.Stock>>> GetStocksbyDcItemIdAsync(SelectRequest request, long DcItemId)
         {
             Exp exp = request.Filter();
-            exp &= Exp.Eq(Infos.Stock.Property.DCItemId.ToString(), DcItemId);
+            exp &= Exp.Eq(Infos.Stock.Property.DcItemId.ToString(), DcItemId);
             request.Filter(exp);
             return await base.GetListAsync<Infos.Stock>(request);
         }

@@ -16,6 +16,7 @@ namespace Galmelio.Transact.Inventory.Enums
         Void = 8,
         Transfer = 9,
         InTransit = Transfer, // stock on its way between branches (021's DcManager)
+        InTransitForTransferIn = Transfer, // stock on its way to the receiving branch (021's DcManager)
         OutForDelivery = 10, // stock dispatched to the customer, not yet delivered (021's DcManager)
         Shelved = 11, // stock put on the shelf after receipt (021's DcManager)
     }

@@ -72,9 +72,11 @@ namespace Galmelio.Transact.Inventory.Infos
             SubscriptionItemType,
             Template,
             AddonImage,
-            TemplateId
+            TemplateId,
+            IsOffer // an item given as an offer (021's DcManager filters by it)
 		}
 		public  Int64 ItemId { get ; set;}
+		public Boolean IsOffer { get; set; }
         public  Int64 TemplateId { get; set; }
 		public  Int64 InstalledAppId { get ; set;}
 		public  Int64 InstalledAppIdItem { get ; set;}

@@ -29,7 +29,8 @@ namespace Galmelio.Transact.Inventory.Infos
 			RefId,
 			SKU,
 			VersionGuid,
-			OutwardDcItemId, AliasSerialNo
+			OutwardDcItemId, AliasSerialNo,
+			DcItemId, IsActive, CurrentPortalId // the line, active flag and branch portal 021's DcManager filters stock by
 
 		}
 		public long StockId { get; set; }
@@ -38,6 +39,8 @@ namespace Galmelio.Transact.Inventory.Infos
 		public long InwardDcItemId { get; set; }
 		public long OutwardDcItemId { get; set; }
 		public long DcItemId { get; set; }
+		public bool IsActive { get; set; }
+		public long CurrentPortalId { get; set; }
 		public long CurrentParentId { get; set; }
 		public long CurrentInchargeId { get; set; }
 		public int StockTypeId { get; set; }

@@ -11,6 +11,6 @@ namespace Unibase.Platform.Data
         public bool IsIdentity { get; set; }
         public bool IsExcludeFromAudit { get; set; }
         /// <summary>The columns that hold a user's or an employee's id.</summary>
-        public System.Collections.Generic.List<UserColumn> UserColumns { get; set; }
+        public UserColumnList UserColumns { get; set; }
     }
 }
