@@ -30,6 +30,26 @@ namespace Unibase.Platform.Data
             return this;
         }
 
+        public ActionRequest() { }
+
+        /// <summary>A new action request with the identity of the given request, on a session of its own.</summary>
+        public ActionRequest(Request request)
+        {
+            Identity = request.Identity;
+        }
+
+        /// <summary>The request's values (Data) as a dynamic object, for a response to carry back.</summary>
+        public System.Dynamic.ExpandoObject Get
+        {
+            get
+            {
+                var obj = new System.Dynamic.ExpandoObject();
+                var dict = (System.Collections.Generic.IDictionary<string, object>)obj;
+                foreach (var kv in Data) dict[kv.Key] = kv.Value;
+                return obj;
+            }
+        }
+
         public static ActionRequest FromRequest(BaseRequest request) =>
             new ActionRequest { Identity = request.Identity, Session = request.Session };
     }
