@@ -25,6 +25,9 @@ using ItemAvailability = Galmelio.Transact.Inventory.Infos.ItemAvailability;
 using Dc = Galmelio.Transact.Inventory.Infos.Dc;
 using DcItem = Galmelio.Transact.Inventory.Infos.DcItem;
 using Item = Galmelio.Transact.Inventory.Infos.Item;
+using BatchModel = Galmelio.Transact.Invoices.Infos.Batch;
+using MRP = Galmelio.Transact.PriceLists.Infos.MRP;
+using Branch = Galmelio.CRM.Companies.Infos.Branch;
 namespace Galmelio.Transact.Inventory.Managers
 {
     internal partial class DcManager : BaseManager_Ext, IDcManager
