@@ -27,3 +27,4 @@ CREATE TABLE IF NOT EXISTS galmeliocommunications_templates (
     templateid bigserial PRIMARY KEY, templatename varchar(200), templateproviderid bigint, branchid bigint, groupname varchar(200), systemname varchar(200),
     viewname varchar(200), refguid varchar(50), templatetext text, installedappid bigint, seriesid bigint, code varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE unibase_seriesformats ADD COLUMN IF NOT EXISTS seriesformat varchar(200);

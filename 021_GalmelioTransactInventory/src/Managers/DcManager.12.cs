@@ -228,13 +228,13 @@ namespace Galmelio.Transact.Inventory.Managers
             string SettingName = "Show Delete SerialNo";
             if (AppInfo.Result != null)
             {
-                Unibase.Platform.Data.SelectResponse<Unibase.Platform.Apps.Infos.AppPermission> AppPermissionInfo = await _appManager.GetAppPermissionAsync(srequest, InstalledAppId, SettingName);
+                Unibase.Platform.Data.SelectResponse<Unibase.Platform.Data.AppPermission> AppPermissionInfo = await _appManager.GetAppPermissionAsync(srequest, InstalledAppId, SettingName);
                 if (AppPermissionInfo.Result != null)
                 {
                     // Setting AppPermissionId on the shared request is what tells
                     // CheckPermissionAsync which permission to evaluate, and the change stays on
                     // srequest after this call.
-                    srequest.AppPermissionId = AppPermissionInfo.Result.AppPermissionId;
+                    srequest.AppPermissionId = AppPermissionInfo.Result.PermissionId;
                     Unibase.Platform.Data.Enums.PermissionLevel permission = await CheckPermissionAsync(srequest);
                     values.Add(SystemName, permission.ToString());
                 }

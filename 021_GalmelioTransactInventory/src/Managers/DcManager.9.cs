@@ -95,7 +95,7 @@ namespace Galmelio.Transact.Inventory.Managers
                         };
 
                         //Get Series format based on Series Id
-                        var SerialNoFormat = await _seriesManager.GetCurrentFormatAsync(sRequest, Serialnosettinginfo.Result.SNoSeriesId, DateTime.Today);
+                        var SerialNoFormat = await _seriesManager.GetSeriesFormatAsync(sRequest, Serialnosettinginfo.Result.SNoSeriesId, DateTime.Today);
                         // Generate Series Code from series format
                         string SerialNo = SerialNoFormat.Result.seriesformat;
 

@@ -32,6 +32,13 @@ namespace Unibase.Platform.Data
         /// <summary>The role setting (permission) the read runs under.</summary>
         public string RoleSetting { get; set; }
 
+        /// <summary>The app permission the read runs under; setting it makes it the role setting (by number).</summary>
+        public long AppPermissionId
+        {
+            get => long.TryParse(RoleSetting, out var id) ? id : 0;
+            set => RoleSetting = value.ToString();
+        }
+
         public SortList Sort { get; private set; }
         public int Page { get; private set; }
         public int Rows { get; private set; }

@@ -19,6 +19,15 @@ namespace Unibase.Platform.Apps.Managers
             return new SelectResponse<List<AppPermission>> { Result = list, TotalRecords = list.Count };
         }
 
+        public async Task<SelectResponse<AppPermission>> GetAppPermissionAsync(SelectRequest request, long installedAppId, string settingName)
+        {
+            var table = await Unibase.Data.Db.TableAsync(request.Connection,
+                "SELECT permissionid, permissionname, description, settingname FROM unibase_apppermissions WHERE installedappid = @installedappid AND settingname = @settingname ORDER BY permissionid LIMIT 1",
+                new List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("installedappid", installedAppId), new Unibase.Data.Parameter("settingname", settingName) });
+            var list = RowMapper.MapAll<AppPermission>(table);
+            return new SelectResponse<AppPermission> { Result = list.Count > 0 ? list[0] : null, TotalRecords = list.Count };
+        }
+
         public Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, string uniqueName)
         {
             var srequest = SelectRequest.FromRequest(request);

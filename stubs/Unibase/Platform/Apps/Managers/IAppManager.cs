@@ -11,6 +11,8 @@ namespace Unibase.Platform.Apps.Managers
         Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, string uniqueName);
         /// <summary>The permissions of an installed app (table unibase_apppermissions).</summary>
         Task<SelectResponse<System.Collections.Generic.List<AppPermission>>> GetAppPermissionsAsync(SelectRequest request, long installedAppId);
+        /// <summary>The app's permission of the given setting name; Result is null when there is none.</summary>
+        Task<SelectResponse<AppPermission>> GetAppPermissionAsync(SelectRequest request, long installedAppId, string settingName);
         Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, long installedAppId);
         SelectResponse<InstalledApp> GetInstalledApp(SelectRequest request, long installedAppId);
         Task<SelectResponse<System.Collections.Generic.List<InstalledApp>>> GetInstalledAppsAsync(SelectRequest request);

@@ -9,6 +9,8 @@ namespace Unibase.Platform.Series.Infos
     {
         public long SeriesFormatId { get; set; }
         public long SeriesId { get; set; }
+        /// <summary>The pattern the period's codes are made from.</summary>
+        public string seriesformat { get; set; }
         public DateTime FromDate { get; set; }
         public DateTime ToDate { get; set; }
 
