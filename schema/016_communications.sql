@@ -27,3 +27,25 @@ CREATE TABLE IF NOT EXISTS galmeliocommunications_templates (
     templateid bigserial PRIMARY KEY, templatename varchar(200), templateproviderid bigint, branchid bigint, groupname varchar(200), systemname varchar(200),
     viewname varchar(200), refguid varchar(50), templatetext text, installedappid bigint, seriesid bigint, code varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+
+-- 016 automation providers: the rule engine's platform tables they read
+ALTER TABLE unibase_doctypes ADD COLUMN IF NOT EXISTS primarykeycolumn varchar(100);
+ALTER TABLE unibase_templates ADD COLUMN IF NOT EXISTS templateheader text;
+CREATE TABLE IF NOT EXISTS unibase_ruleproviders (
+    ruleproviderid bigserial PRIMARY KEY, doctypeid bigint, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_rules (
+    ruleid bigserial PRIMARY KEY, rulename varchar(200), ruleproviderid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_externalreports (
+    externalreportid bigserial PRIMARY KEY, reportname varchar(200), query text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_printproviders (
+    printproviderid bigserial PRIMARY KEY, printprovidername varchar(200), printprovidertypeid int, templatetext text, tablename varchar(200), pkcolumn varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_documents (
+    documentid bigserial PRIMARY KEY, documentname varchar(200), refid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_documentfiles (
+    documentfileid bigserial PRIMARY KEY, documentid bigint, documentfilename varchar(200), documentfilepath varchar(500), filetype varchar(50),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

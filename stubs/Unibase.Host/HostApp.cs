@@ -58,6 +58,7 @@ namespace Unibase.Host
                 c.RegisterType<IFormManager, FormManager>();
                 c.RegisterType<Unibase.Security.ITokenHelper, Unibase.Security.TokenHelper>();
                 c.RegisterType<Unibase.Platform.Automation.Managers.IRuleManager, Unibase.Platform.Automation.Managers.RuleManager>();
+                c.RegisterType<Unibase.Platform.Files.Managers.IFileManager, Unibase.Platform.Files.Managers.FileManager>();
                 c.RegisterType<ISeriesManager, SeriesManager>();
                 c.RegisterType<Unibase.Platform.Portability.Managers.IPortabilityManager, Unibase.Platform.Portability.Managers.PortabilityManager>();
                 c.RegisterType<IReminderManager, ReminderManager>();

@@ -31,6 +31,7 @@ namespace Galmelio.Communications.Enums
         Group = 3,
         Normal = 4,
         UnPlanned = 5,
-        Recurring = 6
+        Recurring = 6,
+        Task = 7
     }
 }

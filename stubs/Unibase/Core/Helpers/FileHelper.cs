@@ -15,7 +15,7 @@ namespace Unibase.Core.Helpers
             var relative = file.FilePath ?? Path.Combine(tenantId.ToString(), file.FileName);
             var full = Path.Combine(Root, relative);
             Directory.CreateDirectory(Path.GetDirectoryName(full));
-            await System.IO.File.WriteAllBytesAsync(full, Convert.FromBase64String(file.Content ?? ""));
+            await System.IO.File.WriteAllBytesAsync(full, file.ByteData ?? Convert.FromBase64String(file.Content ?? ""));
             return relative;
         }
 

@@ -1,5 +1,4 @@
 using Galmelio.Communication.Managers;
-using Galmelio.Communication.Providers.AutomationProviders.Mails.Requests;
 using Galmelio.Communications.Resources;
 using System;
 using System.Collections.Generic;
@@ -21,12 +20,12 @@ using Unibase.Platform.Templates.Helpers;
 using Unibase.Platform.Templates.Managers;
 using System.Web;
 using Unibase.Platform.Forms.Infos;
-using Unibase.Platform.Columns.Infos;
 using Unibase.Platform.Templates.Infos;
 using Unibase.Platform.Files.Infos;
 using Unibase.Platform.Files.Managers;
-using Unibase.Platform.Automation.ResultActions.Requests;
 using Unibase.Platform.Communications.Requests;
+using File = Unibase.Core.Helpers.Files.Requests.File;
+using ITemplateManager = Unibase.Platform.Templates.Managers.ITemplateManager;
 
 namespace Galmelio.Communication.Providers.AutomationProviders
 {

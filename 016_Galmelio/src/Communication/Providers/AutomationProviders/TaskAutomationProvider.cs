@@ -15,6 +15,8 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Keys;
+using Unibase.Platform.Templates.Helpers;
+using Task = Galmelio.Communications.Requests.Task;
 
 namespace Galmelio.Communication.Providers.AutomationProviders
 {

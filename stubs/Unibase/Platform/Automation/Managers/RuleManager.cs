@@ -34,6 +34,34 @@ namespace Unibase.Platform.Automation.Managers
             }
         }
 
+        public Task<SelectResponse<Infos.Rule>> GetRuleAsync(SelectRequest request, long ruleId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Unibase.Data.Expressions.Exp.Eq("ruleid", ruleId));
+            return GetSingleAsync<Infos.Rule>(srequest);
+        }
+
+        public SelectResponse<Infos.Rule> GetRule(SelectRequest request, long ruleId) => GetRuleAsync(request, ruleId).GetAwaiter().GetResult();
+
+        public Task<SelectResponse<Infos.RuleProvider>> GetRuleProviderAsync(SelectRequest request, long ruleProviderId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Unibase.Data.Expressions.Exp.Eq("ruleproviderid", ruleProviderId));
+            return GetSingleAsync<Infos.RuleProvider>(srequest);
+        }
+
+        public SelectResponse<Infos.RuleProvider> GetRuleProvider(SelectRequest request, long ruleProviderId) => GetRuleProviderAsync(request, ruleProviderId).GetAwaiter().GetResult();
+
+        /// <summary>Stand-in: runs the external report's stored query (table unibase_externalreports),
+        /// which names the record's version guid as @refguid; an unknown report gives an empty table.</summary>
+        public async Task<System.Data.DataTable> GetExternalReportAsync(SelectRequest request, string refGuid, long externalReportId)
+        {
+            var query = await Db.ScalarAsync(request.Connection, "SELECT query FROM unibase_externalreports WHERE externalreportid = @externalreportid",
+                new List<Parameter> { new Parameter("@externalreportid", externalReportId) });
+            if (query == null || query is System.DBNull) return new System.Data.DataTable();
+            return await Db.TableAsync(request.Connection, query.ToString(), new List<Parameter> { new Parameter("@refguid", refGuid) });
+        }
+
         /// <summary>Stand-in: writes one row of the error log (table unibase_errorlogs): the message,
         /// where it came from (source), a reference and its id, and the data serialized as JSON.</summary>
         public async Task<ActionResponse> SaveErrorLogAsync(ActionRequest request, object data, string message, string source, string reference, long referenceId)

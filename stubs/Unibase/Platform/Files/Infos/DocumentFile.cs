@@ -9,6 +9,8 @@ namespace Unibase.Platform.Files.Infos
         public long DocumentFileId { get; set; }
         public string DocumentFileName { get; set; }
         public string DocumentFilePath { get; set; }
+        public long DocumentId { get; set; }
+        public string FileType { get; set; }
 
         public string __TableName => "unibase_documentfiles";
 

@@ -10,6 +10,7 @@ namespace Unibase.Platform.Forms.Infos
         public string DocTypeName { get; set; }
         public string TableName { get; set; }
         public bool EnablePartition { get; set; }
+        public string PrimaryKeyColumn { get; set; }
 
         public string __TableName => "unibase_doctypes";
 

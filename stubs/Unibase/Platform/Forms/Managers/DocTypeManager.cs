@@ -16,6 +16,16 @@ namespace Unibase.Platform.Forms.Managers
             return GetSingleAsync<DocType>(srequest);
         }
 
+        /// <summary>Stand-in: the doc type of that id.</summary>
+        public Task<SelectResponse<DocType>> GetDocTypeAsync(SelectRequest request, long docTypeId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("doctypeid", docTypeId));
+            return GetSingleAsync<DocType>(srequest);
+        }
+
+        public SelectResponse<DocType> GetDocType(SelectRequest request, long docTypeId) => GetDocTypeAsync(request, docTypeId).GetAwaiter().GetResult();
+
         /// <summary>The properties (columns) of the doc type.</summary>
         public Task<SelectResponse<System.Collections.Generic.List<DocProperty>>> GetDocPropertyByDocTypeIdAsync(SelectRequest request, long docTypeId)
         {

@@ -8,6 +8,8 @@ namespace Unibase.Platform.Forms.Managers
     public interface IDocTypeManager
     {
         Task<SelectResponse<DocType>> GetDocTypeAsync(SelectRequest request, string docTypeName);
+        Task<SelectResponse<DocType>> GetDocTypeAsync(SelectRequest request, long docTypeId);
+        SelectResponse<DocType> GetDocType(SelectRequest request, long docTypeId);
         Task<SelectResponse<DocType>> GetDocTypeByTableAsync(SelectRequest request, string tableName);
         Task<SelectResponse<System.Collections.Generic.List<DocProperty>>> GetDocPropertyByDocTypeIdAsync(SelectRequest request, long docTypeId);
         Task<SelectResponse<System.Collections.Generic.List<DocType>>> GetDocTypesAsync(SelectRequest request);

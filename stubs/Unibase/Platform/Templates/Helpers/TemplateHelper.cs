@@ -13,6 +13,7 @@ namespace Unibase.Platform.Templates.Helpers
         private readonly IDbContext _dbContext;
 
         public TemplateHelper(IDbContext dbContext) { _dbContext = dbContext; }
+        public TemplateHelper() { }
 
         /// <summary>Replaces each {{token}} of the text by the default token of that name, else by the
         /// row's column of that name (case-insensitive); a token with neither stays as it is.</summary>

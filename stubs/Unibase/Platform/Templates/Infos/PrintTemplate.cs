@@ -5,6 +5,7 @@ namespace Unibase.Platform.Templates.Infos
     {
         public string PrintHTML { get; set; }
         public string FileName { get; set; }
+        public string FilePath { get; set; }
         public long PkId { get; set; }
     }
 }

@@ -11,6 +11,7 @@ namespace Unibase.Platform.Templates.Infos
         public string ProviderName { get; set; }
         public string TemplateText { get; set; }
         public string TemplateImageUrl { get; set; }
+        public string templateheader { get; set; }
 
         public string __TableName => "unibase_templates";
 

@@ -18,5 +18,9 @@ namespace Unibase.Core.Helpers.Files.Requests
         public string FileName { get; set; }
         public string FilePath { get; set; }
         public string FileType { get; set; }
+        public long FileId { get; set; }
+        /// <summary>The content as bytes; saved in place of Content when set.</summary>
+        public byte[] ByteData { get; set; }
+        public string Data { get; set; }
     }
 }
