@@ -277,10 +277,23 @@ namespace Unibase.Host
                 var query = ctx.Request.Query[p.Name].FirstOrDefault();
                 if (query != null) return Db.ConvertTo(query, p.ParameterType);
                 var token = body.GetValue(p.Name, StringComparison.OrdinalIgnoreCase);
+                if (token is JObject row && p.ParameterType == typeof(System.Data.DataRow)) return DataRowOf(row);
                 if (token != null) return p.ParameterType == typeof(object) || p.ParameterType == typeof(ExpandoObject) ? Plain(token) : token.ToObject(p.ParameterType);
                 return p.HasDefaultValue ? p.DefaultValue : (p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null);
             }).ToArray();
             await Write(ctx, await Await(method.Invoke(Activator.CreateInstance(type, true), args)));
+        }
+
+        /// <summary>A record's tokens given as a JSON object: one row of a table with a column a property.</summary>
+        private static System.Data.DataRow DataRowOf(JObject obj)
+        {
+            var table = new System.Data.DataTable();
+            foreach (var p in obj.Properties())
+                table.Columns.Add(p.Name, p.Value.Type == JTokenType.Integer ? typeof(long) : p.Value.Type == JTokenType.Boolean ? typeof(bool) : typeof(string));
+            var row = table.NewRow();
+            foreach (var p in obj.Properties()) row[p.Name] = p.Value.Type == JTokenType.Null ? DBNull.Value : ((JValue)p.Value).Value;
+            table.Rows.Add(row);
+            return row;
         }
 
         /// <summary>A field change: body {"versionguid", "oldId", "newId"}; ?event=changed runs the after-change side.</summary>

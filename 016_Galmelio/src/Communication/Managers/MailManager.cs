@@ -1,6 +1,7 @@
 using Galmelio.Communication.Entities;
 using Galmelio.Communication.Enums;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Mail;
 using System.Threading.Tasks;
@@ -83,7 +84,7 @@ namespace Galmelio.Communication.Managers
             var account = mailReq.MailAccountId > 0 ? await GetMailAccountAsync(srequest, mailReq.MailAccountId) : await GetDefaultMailAccountAsync(srequest);
             if (account.Result == null) account = await GetGlobalMailAccountAsync(srequest);
             if (account.Result == null) return ActionResponse<Infos.Mail>.CreateErrorResponse("1", "No mail account to send from");
-            var to = Split(mailReq.ToEmails);
+            var to = Split(mailReq.ToEmails).Concat((mailReq.Recipients ?? new List<Requests.Recipient>()).Select(r => r.ToUserMailAddress).Where(a => !string.IsNullOrEmpty(a))).Distinct().ToArray();
             if (to.Length == 0) return ActionResponse<Infos.Mail>.CreateErrorResponse("1", "The mail has no recipient");
 
             var entity = new MailEntity
