@@ -49,3 +49,15 @@ CREATE TABLE IF NOT EXISTS unibase_documents (
 CREATE TABLE IF NOT EXISTS unibase_documentfiles (
     documentfileid bigserial PRIMARY KEY, documentid bigint, documentfilename varchar(200), documentfilepath varchar(500), filetype varchar(50),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+
+-- 016 mails (MailManager.SendMailAsync saves one row a mail) and the accounts it sends from
+CREATE TABLE IF NOT EXISTS galmeliocommuncations_mails (
+    mailid varchar(50) PRIMARY KEY, ccemailaddresses text, bccemailaddresses text, mailbody text, mailsubject text, fromemailaddress text, toemailaddress text, accesstypeid bigint, ruleid bigint, mailurl text, settingid bigint, fromuserid bigint, touserid bigint, refguid uuid, refid text, ruleactionid bigint, issystemgenerated boolean, emailsenddate timestamp, assignedroles text, assignedportals text, executedactionid text, executestatusid int, mailstatusid int, code text, mailhtmlbody text, deliveryreport text, createdbyname text, tocontactids text, cccontactids text, bcccontactids text, mailstatus text, templateid bigint, replytomailid bigint, seriesid bigint, seriesname text, datalistname text, datalistid bigint, mailboxid bigint, boxname text, applyto text, settingname text, statusname text, replytomail text, filtershortcode text, attachmentscount int, mailnumber int, displayname text, messageid text, conversationid text, ismultiple boolean, isconversation boolean, conversationcount int, lastsyncdate timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocommunications_mailaccounts (
+    mailaccountid bigserial PRIMARY KEY, username varchar(200), password varchar(200), isdefault boolean DEFAULT false, mailserverid bigint, servername varchar(200), userid bigint DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocommunications_mailservers (
+    mailserverid bigserial PRIMARY KEY, servername varchar(200), outservername varchar(200), inservername varchar(200), outauthtypeid int, inauthtypeid int,
+    inportno int, outportno int, insslportno int, outsslportno int, requiresssl boolean DEFAULT false, servertypeid int, isdefaultcredentials boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -1,0 +1,41 @@
+using System;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Galmelio.Tests.Communications
+{
+    /// <summary>016's automation providers through the host (/provider/{Class}/{method}).</summary>
+    [Collection("host")]
+    public class AutomationProvidersTests
+    {
+        private readonly HostFixture _host;
+
+        public AutomationProvidersTests(HostFixture host) { _host = host; }
+
+        [Fact]
+        public async Task SendEmailMailsTheRuleTemplatedToTheListenersOneMailEach()
+        {
+            var n = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var provider = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_ruleproviders (doctypeid, installedappid, tenantid) values (0, 0, 1) returning ruleproviderid"));
+            var rule = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_rules (rulename, ruleproviderid, tenantid) values ('Order placed', @p, 1) returning ruleid", ("p", provider)));
+            var server = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocommunications_mailservers (servername, outservername, outportno, tenantid) values ('Local', '127.0.0.1', 1, 1) returning mailserverid"));
+            var account = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocommunications_mailaccounts (username, isdefault, mailserverid, userid, tenantid) values ('rules@example.com', false, @s, 0, 1) returning mailaccountid", ("s", server)));
+            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, emailaddress) values (@u, 'Asha', @m)", ("u", n), ("m", "asha" + n + "@example.com"));
+            var contact = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Ravi', 1) returning contactid"));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid, statusid) values (@c, @m, 1, 1)", ("c", contact), ("m", "ravi" + n + "@example.com"));
+            var action = "act-" + n;
+
+            await _host.PostAsync("/provider/EmailAutomationProvider/ExecuteAsync", new
+            {
+                Tokens = new { orderid = n, code = "SO-" + n, customerid = contact },
+                ruleActionInfo = new { RuleId = rule, RuleActionId = 7, ExecuteActionId = action, String3 = account.ToString(), String7 = false, BString4 = "<p>Order {{code}}</p>", BString2 = "Now%20{{newvalue}}" },
+                Listeners = new object[] { new { ListenerTypeId = 1, Value = n.ToString() }, new { ListenerTypeId = 3, Value = "customerid" } },
+                activeRuleInfo = new { OldValue = "Draft", NewValue = "Placed" }
+            }, ok: false);
+
+            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocommuncations_mails where executedactionid = @a", ("a", action))));
+            Assert.Equal(" Order SO-" + n + " ", await HostFixture.SqlAsync("select mailsubject from galmeliocommuncations_mails where executedactionid = @a and toemailaddress = @m", ("a", action), ("m", "asha" + n + "@example.com")));
+            Assert.Equal("Now Placed", await HostFixture.SqlAsync("select mailbody from galmeliocommuncations_mails where executedactionid = @a and toemailaddress = @m", ("a", action), ("m", "ravi" + n + "@example.com")));
+        }
+    }
+}
