@@ -147,7 +147,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
                 var journalManager = DependencyConfig.Resolve<IVoucherManager>();
                 var exp = rrequest.Filter();
                 exp &= Exp.Eq(Accounting.Infos.JournalAlloc.Property.LinkedInvoiceId.ToString(), InvoiceId);
-                exp &= Exp.Eq(Accounting.Infos.JournalAlloc.Property.AllocType.ToString(), 1);
+                exp &= Exp.Eq(Accounting.Infos.JournalAlloc.Property.AllocTypeId.ToString(), 1);
                 rrequest.Filter(exp);
                 var invoiceallocinfo = await journalManager.GetJournalAllocsAsync(rrequest);
                 if (invoiceallocinfo.Result.Count > 0)

@@ -201,8 +201,8 @@ namespace Galmelio.Transact.Subscriptions.Managers
         public async Task<SelectResponse<List<Item>>> GetPlanItemsListAsync(SelectRequest request, string token, string mail)
         {
             var exp = request.Filter();
-            exp &= Exp.Eq(SubscriptionCartItems.Property.UserAgentKey.ToString(), token);
-            exp &= Exp.Eq(SubscriptionCartItems.Property.EmailAddress.ToString(), mail);
+            exp &= Exp.Eq(SubscriptionCartItems.Property.RegisterToken.ToString(), token);
+            exp &= Exp.Eq(SubscriptionCartItems.Property.RegisterMail.ToString(), mail);
 
             request.Filter(exp);
 

@@ -377,7 +377,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
 
             #region Services
             var orderManager = DependencyConfig.Resolve<IOrderManager>();
-            var stageManager = DependencyConfig.Resolve<IStageManager>();
+            var stageManager = DependencyConfig.Resolve<Unibase.Platform.Apps.Managers.IStageManager>();
             #endregion
 
             var OrderInfo = await orderManager.GetOrderAsync(srequest, orderid);

@@ -49,7 +49,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
         public async Task<SelectResponse<SubscriptionsUser>> GetSubscripuionUserByOrgNameAsync(SelectRequest srequest, string orgName)
         {
             Exp exp = srequest.Filter();
-            exp &= Exp.Eq(SubscriptionsUser.Property.OrgName.ToString(), orgName);
+            exp &= Exp.Eq(SubscriptionsUser.Property.Organigationname.ToString(), orgName);
             srequest.Filter(exp);
             var Iteminfo = await GetSingleAsync<SubscriptionsUser>(srequest);
             return Iteminfo;

@@ -181,9 +181,9 @@ namespace Galmelio.Transact.Subscriptions.Managers
 
                         Galmelio.Transact.Payments.Requests.Payment Paymentreq = new Galmelio.Transact.Payments.Requests.Payment
                         {
-                            PaymentTypeId = (int)PaymentTypes.CustomerPayment,
+                            PaymentTypeId = (int)Payments.Enums.PaymentType.Receipt,
                             InvoiceId = InvoiceInfo.Result.InvoiceId,
-                            PaymentModeId = (int)PaymentModes.EasyPayment,
+                            PaymentModeId = (int)Payments.Enums.PaymentMode.Online,
                             RefNo = payemntInfo.Result.cfpaymentid,
                             RefDate = InvoiceInfo.Result.RefDate,
                             BankRefNo = "",

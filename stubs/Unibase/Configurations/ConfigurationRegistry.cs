@@ -16,5 +16,9 @@ namespace Unibase.Configurations
 
         /// <summary>The name of the environment the host runs in (setting "Environment").</summary>
         public static string GetEnvironment() => Configuration["Environment"];
+
+        /// <summary>Whether the host runs in production (setting "Environment" is "Production").</summary>
+        public static bool IsProductionEnvironment() =>
+            string.Equals(GetEnvironment(), "Production", System.StringComparison.OrdinalIgnoreCase);
     }
 }

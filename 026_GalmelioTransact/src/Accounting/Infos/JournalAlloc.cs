@@ -54,7 +54,8 @@ namespace Galmelio.Transact.Accounting.Infos
             ConversionRate,
             ExchangeRateDifference,
             OperatorType,
-            CategoryId // the contact's category (customer, vendor...) 014 filters vouchers on
+            CategoryId, // the contact's category (customer, vendor...) 014 filters vouchers on
+            BizDocId, BizDocTypeId, LinkedInvoiceId, JournalRefId // the allocation's business document (invoice) the subscription files filter on
         }
 
         public long JournalAllocId { get; set; }

@@ -72,7 +72,7 @@ namespace Galmelio.Transact.Inventory.Infos
             SubscriptionItemType,
             Template,
             AddonImage,
-            TemplateId
+            TemplateId, IsActive, KEY50, KEY20 // the subscription files filter items on these
 		}
 		public  Int64 ItemId { get ; set;}
         public  Int64 TemplateId { get; set; }

@@ -5,6 +5,7 @@ namespace Galmelio.Transact.Invoices.Enums
     /// </summary>
     public enum InvoiceApplyType
     {
+        None = 0, // no offer or free-of-cost type applies (the subscription files)
         Sales = 1,
         Purchases = 2,
         Service = 3 // the service invoices that 025 names

@@ -13,6 +13,8 @@ namespace Galmelio.Transact.Orders.Enums
         Completed = 6,
         Void = 7,
         ReturnRequest = 8,
-        FreeOfCostIssued = 9
+        FreeOfCostIssued = 9,
+        Approved = Active, // alias: the subscription files name an approved order so
+        Invoiced = 10 // an order its invoice was raised for (the subscription files)
     }
 }

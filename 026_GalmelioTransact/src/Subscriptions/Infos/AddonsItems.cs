@@ -51,7 +51,7 @@ namespace Galmelio.Transact.Subscriptions.Infos
             AddonItemId,
             Sku,
             AddonImage,
-            Template
+            Template, ParentItemId // the item an add-on belongs to (the subscription files)
         }
         public string __TableName
         {

@@ -104,7 +104,7 @@ namespace Galmelio.Transact.Subscriptions.Infos
             cfpaymentid = 7,
             SubscriptionPaymentId = 8,
             DueDate = 9,
-            TotalAmount = 10
+            TotalAmount = 10, SubscriptionsUserId = 11 // the subscribed user (the subscription files)
         }
 
         #endregion

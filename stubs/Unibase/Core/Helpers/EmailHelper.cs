@@ -11,7 +11,7 @@ namespace Unibase.Core.Helpers
     public static class EmailHelper
     {
         public static async Task<ActionResponse> SendAsync(SmtpClient smtp, string to, string subject, string body, IEnumerable<Attachment> attachments,
-            string from, string cc, string bcc, string replyTo, bool isBodyHtml, MailPriority priority, IDictionary<string, string> headers)
+            string from, string cc = null, string bcc = null, string replyTo = null, bool isBodyHtml = true, MailPriority priority = MailPriority.Normal, IDictionary<string, string> headers = null)
         {
             try
             {

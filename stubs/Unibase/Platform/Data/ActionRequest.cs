@@ -9,6 +9,9 @@ namespace Unibase.Platform.Data
         /// <summary>Set by code whose saves should write no event log entries; the stand-in writes none.</summary>
         public bool DisableEventLog { get; set; }
 
+        /// <summary>Set by code whose saves should fire no rule actions; the stand-in runs none.</summary>
+        public bool DisableRuleAction { get; set; }
+
         /// <summary>Set by a caller that has already checked the user's rights for what follows.</summary>
         public bool DisablePermissionCheck { get; set; }
 
