@@ -132,7 +132,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
             {
                 return SelectResponse<SubscriptionsUser>.CreateErrorResponse("404", "Common User Data Doesn't Exist ");
             }
-            string infoemail = commoninfo.Result.Email;
+            string infoemail = commoninfo.Result.EmailAddress;
             srequest.IsCommonRequest = false;
             int tenant = 501;
             var _userManager = DependencyConfig.Resolve<IUserManager>();
@@ -190,7 +190,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
             {
                 return ActionResponse.CreateErrorResponse("404", "common user doesn't exist");
             }
-            string infoemail = commoninfo.Result.Email;
+            string infoemail = commoninfo.Result.EmailAddress;
             srequest.IsCommonRequest = false;
             int tenant = 501;
             var _userManager = DependencyConfig.Resolve<IUserManager>();

@@ -86,6 +86,13 @@ namespace Unibase.Platform.Common.Managers
             return new SelectResponse<Tenant> { Result = dt.Rows.Count == 0 ? null : RowMapper.Map<Tenant>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
         }
 
+        /// <summary>The setting of the request's tenant under the key (unibase_settings); null when none is stored.</summary>
+        public async Task<SelectResponse<Infos.Setting>> GetSettingByKeyAsync(SelectRequest request, string settingKey)
+        {
+            var dt = await GetDataTableAsync(request, new Unibase.Data.Sql.Select("unibase_settings").Where(Exp.Eq("tenantid", request.Identity.TenantId) & Exp.Eq("settingkey", settingKey)));
+            return new SelectResponse<Infos.Setting> { Result = dt.Rows.Count == 0 ? null : RowMapper.Map<Infos.Setting>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
+        }
+
         public async Task<bool> IsSkipMobileNumberValidationEnabled(SelectRequest request, long tenantId)
         {
             var dt = await GetDataTableAsync(request, new Unibase.Data.Sql.Select("unibase_settings").Where(Exp.Eq("tenantid", tenantId) & Exp.Eq("settingkey", "SkipMobileNumberValidation")));

@@ -11,6 +11,8 @@ namespace Unibase.Platform.Templates.Infos
         public string ProviderName { get; set; }
         public string TemplateText { get; set; }
         public string TemplateImageUrl { get; set; }
+        public long TemplateProviderId { get; set; }
+        public long InstalledAppId { get; set; }
 
         public string __TableName => "unibase_templates";
 

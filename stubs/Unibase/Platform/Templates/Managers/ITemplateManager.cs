@@ -9,6 +9,7 @@ namespace Unibase.Platform.Templates.Managers
     public interface ITemplateManager
     {
         Task<SelectResponse<List<Template>>> GetTemplatesAsync(SelectRequest request, string providerName);
+        Task<SelectResponse<List<Template>>> GetTemplatesByAppAsync(SelectRequest request, long installedAppId);
         Task<SelectResponse<Template>> GetTemplateAsync(SelectRequest request, long templateId);
         /// <summary>Runs the form action behind an action method: saves the submitted form.</summary>
         Task<ActionResponse<Unibase.Platform.Forms.Providers.FormActionResponse>> ExceuteActionAsync(ActionRequest request, System.Dynamic.ExpandoObject obj, System.Reflection.MethodInfo method);

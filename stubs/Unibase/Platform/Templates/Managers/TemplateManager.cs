@@ -17,6 +17,14 @@ namespace Unibase.Platform.Templates.Managers
             return GetListAsync<Template>(srequest);
         }
 
+        /// <summary>The tenant's templates of an installed app.</summary>
+        public Task<SelectResponse<List<Template>>> GetTemplatesByAppAsync(SelectRequest request, long installedAppId)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq("installedappid", installedAppId) & Exp.Eq("tenantid", request.Identity.TenantId));
+            return GetListAsync<Template>(srequest);
+        }
+
         public Task<SelectResponse<Template>> GetTemplateAsync(SelectRequest request, long templateId)
         {
             var srequest = SelectRequest.FromRequest(request);
