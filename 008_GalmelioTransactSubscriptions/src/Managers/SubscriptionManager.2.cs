@@ -5,7 +5,6 @@ using Galmelio.Transact.Modules.Subscriptions.Managers.Interfaces;
 using Galmelio.Transact.Orders.Enums;
 using Galmelio.Transact.Payments.Managers;
 using Galmelio.Transact.Payments.Requests;
-using Galmelio.Transact.Subscriptions.Mappers;
 using Galmelio.Transact.Subscriptions.Requests;
 using System;
 using System.Collections.Generic;
@@ -18,32 +17,24 @@ using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Platform.Apps.Interfaces;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Common.Managers;
 using Unibase.Platform.Common.Requests;
-using Unibase.Platform.Common.ViewModels.Common;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Managers;
 using Unibase.Platform.DataSources.Requests;
-using Unibase.Platform.Entities.Interfaces;
-using Unibase.Platform.External.Helpers;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Utilities;
 using Unibase.Security.Principal;
 using System.Reflection;
 using Unibase.Platform.Apps.Infos;
 using Galmelio.Transact.Subscriptions.Infos;
 using Galmelio.Transact.Invoices.Infos;
-using Unibase.Helpers.EmailHelper;
 using Galmelio.Transact.Orders.Requests;
 using Galmelio.Transact.Orders.Managers;
-using Galmelio.CRM.Leads.Infos;
 using Galmelio.Transact.Payments.Infos;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
 using JsonSerializer = System.Text.Json.JsonSerializer;
-using Unibase.Platform.Enums;
 using Galmelio.Transact.Orders.Infos;
 using Unibase.Platform.Security;
 
@@ -276,7 +267,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
                                 SubscriptionPaymentId = payemntInfo.Result.SubscriptionPaymentId,
                                 DueDate = dueDate1
                             };
-                            ActionResponse<SubscriptionPaymentDetails> UpdatePaymentInfo = await UpadeteSubscriptionPaymentgetwayDeatilsAsync(request, payementGetwaydeatils);
+                            ActionResponse<Galmelio.Transact.Subscriptions.Infos.SubscriptionPaymentDetails> UpdatePaymentInfo = await UpadeteSubscriptionPaymentgetwayDeatilsAsync(request, payementGetwaydeatils);
                         }
                     }
                     else

@@ -13,7 +13,6 @@ using Unibase.Platform.Managers;
 using Galmelio.Transact.Subscriptions.Infos;
 using Galmelio.Transact.Subscriptions.Requests;
 using Galmelio.Transact.Modules.Subscriptions.Managers.Interfaces;
-using Galmelio.Transact.Subscriptions.Repositories.Interfaces;
 using Unibase.Platform.Common.Managers;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Invoices.Infos;
@@ -100,7 +99,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
             long tenantid = info.Result.TenantId;
             // The identity has an empty name and a zero id. Only TenantId matters here, because it
             // routes the procedure to the allocated tenant's database.
-            Unibase.Security.Principal.AppIdentity identity = new Unibase.Security.Principal.AppIdentity("", 0);
+            AppIdentity identity = new AppIdentity("", 0);
             identity.TenantId = tenantid;
             ActionRequest commonreq = new ActionRequest { Identity = identity };
             // false sends proc_updateuserdata to the tenant database, not the common one.

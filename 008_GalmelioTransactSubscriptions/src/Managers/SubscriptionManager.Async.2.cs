@@ -1,16 +1,12 @@
 using System;
 using System.Threading.Tasks;
 using Galmelio.Transact.Modules.Subscriptions.Managers.Interfaces;
-using Galmelio.Transact.Modules.Subscriptions.Managers.Validators;
 using Galmelio.Transact.Subscriptions.Entities;
 using Galmelio.Transact.Subscriptions.Infos;
 using Galmelio.Transact.Subscriptions.Requests;
 using Galmelio.CRM.Contacts.Managers;
 using Unibase.Dependency;
 using System.Text.Json;
-using Galmelio.CRM.Contacts.Managers.Validators;
-using Galmelio.Transact.Coupons.Requests;
-using Galmelio.Transact.Coupons.Managers.Validators;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Data.Expressions;

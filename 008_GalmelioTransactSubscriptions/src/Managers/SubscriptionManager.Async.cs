@@ -2,27 +2,16 @@ using System;
 using System.Threading.Tasks;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Common.Infos;
-using Unibase.Platform.Sessions.Managers;
 using Unibase.Platform.DataSources.Managers;
 using Unibase.Platform.Common.Managers;
 using Unibase.Platform.Common.Requests;
 using Unibase.Platform.Data;
-using Unibase.Platform.Sessions.Infos;
-using Unibase.Platform.Roles.Infos;
 using Unibase.Platform.Apps.Infos;
 using System.Collections.Generic;
-using Unibase.Platform.Users.Infos;
-using Unibase.Platform.Organizations.Infos;
-using Unibase.Platform.Integrations.IntegrationDetails;
-using Unibase.Platform.Locations.Infos;
-using Unibase.Platform.Data.Exceptions;
 using Unibase.Data.Expressions;
-using Unibase.Platform.Common.Enums;
 using Unibase.Helpers;
-using Microsoft.AspNetCore.JsonPatch;
 using Galmelio.Transact.Modules.Subscriptions.Managers.Interfaces;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Areas.Managers;
 using Galmelio.Transact.Subscriptions.Infos;
 using Galmelio.Transact.Subscriptions.Requests;
 using Unibase.Platform.DataSources.Attributes;
@@ -35,7 +24,6 @@ using Unibase.Platform.Integrations.Requests;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.CRM.Leads.Managers;
 using System.Text.Json;
-using Unibase.Core.Extensions;
 using SubscriptionPaymentDetails = Galmelio.Transact.Subscriptions.Infos.SubscriptionPaymentDetails;
 
 
@@ -62,7 +50,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
             var dataApiLogReq = new DataApiLog();
             // Tenant allocation runs under a fresh identity with an empty name and zero id, not
             // the caller's identity; the caller's request is still used for the log writes below.
-            var identity = new Unibase.Security.Principal.AppIdentity("", 0);
+            var identity = new AppIdentity("", 0);
             var commonreq = new ActionRequest { Identity = identity };
             // The tenant is allocated before the email is sent, so a mail failure leaves the
             // tenant in place with no rollback here.

@@ -2,47 +2,31 @@ using System;
 using System.Threading.Tasks;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
-using Unibase.Platform.Wkf;
 using Unibase.Platform.Common.Managers;
 using Unibase.Platform.Common.Requests;
 using Unibase.Platform.Managers;
 using Galmelio.Transact.Subscriptions.Infos;
 using Galmelio.Transact.Subscriptions.Requests;
 
-using Galmelio.Transact.Services.Managers;
-using Galmelio.Transact.Services.Requests;
 
 using Galmelio.Transact.Orders.Managers;
 using Galmelio.Transact.Orders.Infos;
-using Galmelio.Transact.Orders.Extensions;
 using Galmelio.Transact.Orders.Requests;
-using Galmelio.Transact.Parties.Managers;
-using Galmelio.Transact.Parties.Infos;
-using Galmelio.Transact.Parties.Extensions;
-using Galmelio.Transact.Parties.Requests;
 using Galmelio.Transact.Accounting.Infos;
-using Galmelio.Transact.Helpers.JsonHelper;
 using Galmelio.Transact.Invoices.Managers;
-using Galmelio.Transact.Onboarding.Managers;
-using Galmelio.Transact.Onboarding.Requests;
 using Galmelio.Transact.Payments.Infos;
 using Galmelio.Transact.Payments.Managers;
 using Galmelio.Transact.Invoices.Infos;
-using Galmelio.Transact.Invoices.Extensions;
-using Galmelio.Transact.Organizations.Enums;
 using Galmelio.Transact.Invoices.Requests;
 using Galmelio.Transact.Orders.Enums;
 
 using Invoice = Galmelio.Transact.Invoices.Requests.Invoice;
-using Galmelio.CRM.Managers;
 using Galmelio.CRM.Requests;
-using Galmelio.CRM.Infos;
 using Unibase.Platform.Reminders.Managers;
 using Unibase.Security.Principal;
 using Unibase.Platform.DataSources.Managers;
 using Unibase.Platform.DataSources.Requests;
 using Galmelio.Transact.Accounting.Managers;
-using Unibase.Platform.Widgets;
 using Galmelio.Transact.Modules.Subscriptions.Managers.Interfaces;
 
 namespace Galmelio.Transact.Subscriptions.Managers
@@ -226,7 +210,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
 
                         Exp exp = rrequest.Filter();
                         exp &= Exp.Eq(JournalAlloc.Property.JournalRefId.ToString(), InvoiceId);
-                        exp &= Exp.Eq(JournalAlloc.Property.JournalTypeId.ToString(), (int)JournalTypes.Invoice);
+                        exp &= Exp.Eq(JournalAlloc.Property.JournalTypeId.ToString(), (int)Accounting.Enums.JournalApplyType.SalesInvoice);
                         rrequest.Filter(exp);
                         var invoiceallocinfo = await journalManager.GetJournalAllocsAsync(rrequest);
 

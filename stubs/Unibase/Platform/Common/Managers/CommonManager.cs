@@ -86,6 +86,34 @@ namespace Unibase.Platform.Common.Managers
             return new SelectResponse<Tenant> { Result = dt.Rows.Count == 0 ? null : RowMapper.Map<Tenant>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
         }
 
+        /// <summary>The first prepared tenant whose allocation flag is the one given (false: one free to hand out); null when none.</summary>
+        public async Task<SelectResponse<Tenant>> GetAllocateTenantAsync(SelectRequest request, bool isAllocated)
+        {
+            var dt = await GetDataTableAsync(request, new Unibase.Data.Sql.Select("unibase_tenants").Where(Exp.Eq("isallocated", isAllocated) & Exp.Eq("statusid", 1)).OrderBy("tenantid"));
+            return new SelectResponse<Tenant> { Result = dt.Rows.Count == 0 ? null : RowMapper.Map<Tenant>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
+        }
+
+        /// <summary>Hands the first free tenant to the user: registers the user (unibasecmn_users) with that tenant as
+        /// its default, names the tenant after the organisation and marks it allocated; an error when no tenant is free.</summary>
+        public async Task<ActionResponse> AllocateEmptyTenantAsync(ActionRequest request, Requests.RegisterTenantUser user)
+        {
+            var free = await GetAllocateTenantAsync(SelectRequest.FromRequest(request), false);
+            if (free.Result == null) return ActionResponse.CreateErrorResponse("404", "No tenant is free to allocate");
+            long tenantId = free.Result.TenantId;
+            string unibaseId = System.Guid.NewGuid().ToString();
+            var values = new System.Collections.Generic.Dictionary<string, object>
+            {
+                ["username"] = user.UserName, ["emailaddress"] = user.Email, ["phonenumber"] = user.ContactNumber,
+                ["unibaseid"] = unibaseId, ["defaulttenantid"] = tenantId
+            };
+            var saved = await _repository.SaveAsync(request, new EntityOptions { TableName = "unibasecmn_users", PkColumn = "userid", IsNewEntity = true, IsIdentity = true }, values);
+            if (saved.Status != ResponseStatus.Success) return saved;
+            await ExecuteAsync(request, "UPDATE unibase_tenants SET tenantname = @tenantname, unibaseid = @unibaseid, isallocated = true WHERE tenantid = @tenantid",
+                new System.Collections.Generic.List<Unibase.Data.Parameter> { new("tenantname", user.TenantName), new("unibaseid", unibaseId), new("tenantid", tenantId) });
+            user.TenantId = tenantId;
+            return ActionResponse.CreateSuccessResponse("Tenant allocated", tenantId);
+        }
+
         /// <summary>The setting of the request's tenant under the key (unibase_settings); null when none is stored.</summary>
         public async Task<SelectResponse<Infos.Setting>> GetSettingByKeyAsync(SelectRequest request, string settingKey)
         {

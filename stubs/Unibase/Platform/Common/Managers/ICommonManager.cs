@@ -14,6 +14,8 @@ namespace Unibase.Platform.Common.Managers
         Task<SelectResponse<List<UserTenant>>> GetUserTenantsAsync(SelectRequest request, string unibaseId);
         Task<SelectResponse<Tenant>> GetTenantByNameAsync(SelectRequest request, string tenantName);
         /// <summary>Whether the tenant's setting SkipMobileNumberValidation is on.</summary>
+        Task<SelectResponse<Tenant>> GetAllocateTenantAsync(SelectRequest request, bool isAllocated);
+        Task<ActionResponse> AllocateEmptyTenantAsync(ActionRequest request, Requests.RegisterTenantUser user);
         Task<SelectResponse<Infos.Setting>> GetSettingByKeyAsync(SelectRequest request, string settingKey);
         Task<bool> IsSkipMobileNumberValidationEnabled(SelectRequest request, long tenantId);
         Task<SelectResponse<UserTenant>> GetUserTenantAsync(SelectRequest request, long tenantId, string unibaseId);

@@ -6,6 +6,10 @@ namespace Unibase.Platform.Common.Managers
     /// <summary>Stand-in (Unibase platform): the platform's users and their sessions.</summary>
     public interface IUserManager
     {
+        Task<SelectResponse<Infos.UserDetails>> GetUserByPhoneorMailAsync(SelectRequest request, string phoneNumber, string emailAddress);
+        Task<SelectResponse<Infos.UserDetails>> GetUserByEmailAsync(SelectRequest request, string emailAddress);
+        Task<ActionResponse<Requests.Otp>> SaveUserOtpAsync(ActionRequest request, Requests.Otp otp);
+        Task<SelectResponse<Requests.Otp>> GetOtpAsync(SelectRequest request, long otpId);
         Task<AppIdentity> ReGenerateIdentityAsync(string sessionId);
         Task<AppIdentity> GenerateAdminAuthenticationAsync(long tenantId);
         Task<ActionResponse> ChangeUserEmailLoginAsync(ActionRequest request, string unibaseId, string emailAddress);

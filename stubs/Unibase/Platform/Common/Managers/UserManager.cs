@@ -8,6 +8,54 @@ namespace Unibase.Platform.Common.Managers
     /// <summary>Stand-in (Unibase platform): users and sessions.</summary>
     public class UserManager : BaseManager, IUserManager
     {
+        /// <summary>The user of the phone number or of the e-mail address (either matching); null when none.</summary>
+        public Task<SelectResponse<Infos.UserDetails>> GetUserByPhoneorMailAsync(SelectRequest request, string phoneNumber, string emailAddress) =>
+            GetUserDetailsAsync(request, Unibase.Data.Expressions.Exp.Eq("phonenumber", phoneNumber ?? "") | Unibase.Data.Expressions.Exp.EqCaseInSensitive("emailaddress", emailAddress ?? ""));
+
+        /// <summary>The user of the e-mail address; null when none.</summary>
+        public Task<SelectResponse<Infos.UserDetails>> GetUserByEmailAsync(SelectRequest request, string emailAddress) =>
+            GetUserDetailsAsync(request, Unibase.Data.Expressions.Exp.EqCaseInSensitive("emailaddress", emailAddress ?? ""));
+
+        private async Task<SelectResponse<Infos.UserDetails>> GetUserDetailsAsync(SelectRequest request, Unibase.Data.Expressions.Exp where)
+        {
+            var dt = await GetDataTableAsync(request, new Unibase.Data.Sql.Select("unibasecmn_users").Where(where));
+            if (dt.Rows.Count == 0) return new SelectResponse<Infos.UserDetails> { Result = null };
+            var row = dt.Rows[0];
+            string Text(string c) => dt.Columns.Contains(c) && row[c] != System.DBNull.Value ? System.Convert.ToString(row[c]) : null;
+            long Long(string c) => dt.Columns.Contains(c) && row[c] != System.DBNull.Value ? System.Convert.ToInt64(row[c]) : 0;
+            return new SelectResponse<Infos.UserDetails>
+            {
+                Result = new Infos.UserDetails
+                {
+                    UserId = Long("userid"), UnibaseId = Text("unibaseid"), UserName = Text("username"), EmailAddress = Text("emailaddress"),
+                    PhoneNumber = Text("phonenumber"), PrimaryTenantId = Long("defaulttenantid")
+                },
+                TotalRecords = dt.Rows.Count
+            };
+        }
+
+        /// <summary>Stores the encrypted one-time password, issued now; the new row's id comes back as PkValue.</summary>
+        public async Task<ActionResponse<Requests.Otp>> SaveUserOtpAsync(ActionRequest request, Requests.Otp otp)
+        {
+            var saved = await _repository.SaveAsync(request, new EntityOptions { TableName = "unibasecmn_userotps", PkColumn = "otpid", Id = otp.OtpId, IsNewEntity = otp.OtpId == 0, IsIdentity = true },
+                new System.Collections.Generic.Dictionary<string, object> { { "encrytedotp", otp.EncrytedOtp }, { "otpvalidatedate", System.DateTime.UtcNow } });
+            if (saved.Status != ResponseStatus.Success) return ActionResponse<Requests.Otp>.CreateErrorResponse(saved.Code, saved.Message);
+            if (otp.OtpId == 0) otp.OtpId = System.Convert.ToInt64(saved.PkValue);
+            return ActionResponse<Requests.Otp>.CreateSuccessResponse("Saved", otp);
+        }
+
+        /// <summary>The one-time password row; null when none.</summary>
+        public async Task<SelectResponse<Requests.Otp>> GetOtpAsync(SelectRequest request, long otpId)
+        {
+            var dt = await GetDataTableAsync(request, new Unibase.Data.Sql.Select("unibasecmn_userotps").Where(Unibase.Data.Expressions.Exp.Eq("otpid", otpId)));
+            if (dt.Rows.Count == 0) return new SelectResponse<Requests.Otp> { Result = null };
+            var row = dt.Rows[0];
+            return new SelectResponse<Requests.Otp>
+            {
+                Result = new Requests.Otp { OtpId = otpId, EncrytedOtp = System.Convert.ToString(row["encrytedotp"]), OtpValidateDate = System.Convert.ToDateTime(row["otpvalidatedate"]) },
+                TotalRecords = 1
+            };
+        }
         /// <summary>Builds the session's identity again (as at sign-in, so OnIdentityCreated runs and
         /// the settings are read anew), under the same session id; null for an unknown session.</summary>
         public Task<AppIdentity> ReGenerateIdentityAsync(string sessionId)

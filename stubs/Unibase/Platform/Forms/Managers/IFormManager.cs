@@ -16,6 +16,6 @@ namespace Unibase.Platform.Forms.Managers
         System.Collections.Generic.List<Unibase.Platform.Forms.Providers.IFormActionProvider> GetActionProvidersAsync();
         Task<SelectResponse<FormAction>> GetruleFormActionAsync(SelectRequest request, string formActionName);
         Task<ActionResponse<long>> SaveDynFormAsync(ActionRequest request, long formId, object data);
-        Task<ActionResponse> SaveDynamicFormAsync(ActionRequest request, long formId, ExpandoObject obj, object parentObject, long recordId, bool skipPermissionCheck);
+        Task<ActionResponse> SaveDynamicFormAsync(ActionRequest request, long formId, ExpandoObject obj, object parentObject = null, long recordId = 0, bool skipPermissionCheck = false);
     }
 }

@@ -24,6 +24,8 @@ namespace Unibase.Platform.Membership.Infos
         public bool LoginEnabled { get; set; }
         public bool IsAnonymousUser { get; set; }
 
+        public new enum Property { CreatedBy, CreatedDate, LastUpdatedBy, LastUpdatedDate, TenantId, VersionGuid, StatusId, UserId, UserName, UnibaseId, EmailAddress, PhoneNumber }
+
         public string __TableName => "unibasecmn_users";
 
         public SortList GetDefaultSort() => new SortList { new Sort("userid") };

@@ -8,6 +8,7 @@ namespace Unibase.Platform.Membership.Managers
     public interface IMembershipManager
     {
         Task<SelectResponse<User>> GetUserAsync(SelectRequest request, long userId);
+        Task<SelectResponse<User>> GetUserAsync(SelectRequest request, string userName);
         Task<SelectResponse<User>> GetUserByPhoneorMailAsync(SelectRequest request, string phoneOrMail);
         Task<ActionResponse<User>> SaveUserAsync(ActionRequest request, Requests.User user);
     }

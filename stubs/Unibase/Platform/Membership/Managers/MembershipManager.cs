@@ -16,6 +16,14 @@ namespace Unibase.Platform.Membership.Managers
             return GetSingleAsync<User>(srequest);
         }
 
+        /// <summary>The user signing in under the name (its user name or e-mail address).</summary>
+        public Task<SelectResponse<User>> GetUserAsync(SelectRequest request, string userName)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.EqCaseInSensitive("username", userName) | Exp.EqCaseInSensitive("emailaddress", userName));
+            return GetSingleAsync<User>(srequest);
+        }
+
         /// <summary>The user whose e-mail address or phone number is the given text.</summary>
         public Task<SelectResponse<User>> GetUserByPhoneorMailAsync(SelectRequest request, string phoneOrMail)
         {

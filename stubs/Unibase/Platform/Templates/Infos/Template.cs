@@ -12,6 +12,7 @@ namespace Unibase.Platform.Templates.Infos
         public string TemplateText { get; set; }
         public string TemplateImageUrl { get; set; }
         public long TemplateProviderId { get; set; }
+        public string TemplateProviderName { get; set; }
         public long InstalledAppId { get; set; }
 
         public string __TableName => "unibase_templates";

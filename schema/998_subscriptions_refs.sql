@@ -1,0 +1,5 @@
+-- 008 Subscriptions: platform columns its managers read, after the tables of 032
+ALTER TABLE unibasecmn_users ADD COLUMN IF NOT EXISTS defaulttenantid bigint;
+ALTER TABLE unibase_tenants ADD COLUMN IF NOT EXISTS id bigint GENERATED ALWAYS AS (tenantid) STORED;
+ALTER TABLE unibase_tenants ADD COLUMN IF NOT EXISTS unibaseid varchar(100);
+ALTER TABLE unibase_tenants ADD COLUMN IF NOT EXISTS isallocated boolean DEFAULT false;
