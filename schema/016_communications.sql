@@ -27,3 +27,37 @@ CREATE TABLE IF NOT EXISTS galmeliocommunications_templates (
     templateid bigserial PRIMARY KEY, templatename varchar(200), templateproviderid bigint, branchid bigint, groupname varchar(200), systemname varchar(200),
     viewname varchar(200), refguid varchar(50), templatetext text, installedappid bigint, seriesid bigint, code varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+
+-- 016 automation providers: the rule engine's platform tables they read
+ALTER TABLE unibase_doctypes ADD COLUMN IF NOT EXISTS primarykeycolumn varchar(100);
+ALTER TABLE unibase_templates ADD COLUMN IF NOT EXISTS templateheader text;
+CREATE TABLE IF NOT EXISTS unibase_ruleproviders (
+    ruleproviderid bigserial PRIMARY KEY, doctypeid bigint, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_rules (
+    ruleid bigserial PRIMARY KEY, rulename varchar(200), ruleproviderid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_externalreports (
+    externalreportid bigserial PRIMARY KEY, reportname varchar(200), query text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_printproviders (
+    printproviderid bigserial PRIMARY KEY, printprovidername varchar(200), printprovidertypeid int, templatetext text, tablename varchar(200), pkcolumn varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_documents (
+    documentid bigserial PRIMARY KEY, documentname varchar(200), refid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_documentfiles (
+    documentfileid bigserial PRIMARY KEY, documentid bigint, documentfilename varchar(200), documentfilepath varchar(500), filetype varchar(50),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+
+-- 016 mails (MailManager.SendMailAsync saves one row a mail) and the accounts it sends from
+CREATE TABLE IF NOT EXISTS galmeliocommuncations_mails (
+    mailid varchar(50) PRIMARY KEY, ccemailaddresses text, bccemailaddresses text, mailbody text, mailsubject text, fromemailaddress text, toemailaddress text, accesstypeid bigint, ruleid bigint, mailurl text, settingid bigint, fromuserid bigint, touserid bigint, refguid uuid, refid text, ruleactionid bigint, issystemgenerated boolean, emailsenddate timestamp, assignedroles text, assignedportals text, executedactionid text, executestatusid int, mailstatusid int, code text, mailhtmlbody text, deliveryreport text, createdbyname text, tocontactids text, cccontactids text, bcccontactids text, mailstatus text, templateid bigint, replytomailid bigint, seriesid bigint, seriesname text, datalistname text, datalistid bigint, mailboxid bigint, boxname text, applyto text, settingname text, statusname text, replytomail text, filtershortcode text, attachmentscount int, mailnumber int, displayname text, messageid text, conversationid text, ismultiple boolean, isconversation boolean, conversationcount int, lastsyncdate timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocommunications_mailaccounts (
+    mailaccountid bigserial PRIMARY KEY, username varchar(200), password varchar(200), isdefault boolean DEFAULT false, mailserverid bigint, servername varchar(200), userid bigint DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocommunications_mailservers (
+    mailserverid bigserial PRIMARY KEY, servername varchar(200), outservername varchar(200), inservername varchar(200), outauthtypeid int, inauthtypeid int,
+    inportno int, outportno int, insslportno int, outsslportno int, requiresssl boolean DEFAULT false, servertypeid int, isdefaultcredentials boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -14,6 +14,7 @@ namespace Unibase.Platform.Templates.Infos
         public long TemplateProviderId { get; set; }
         public string TemplateProviderName { get; set; }
         public long InstalledAppId { get; set; }
+        public string templateheader { get; set; }
 
         public string __TableName => "unibase_templates";
 
