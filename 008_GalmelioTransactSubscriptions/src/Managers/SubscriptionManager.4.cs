@@ -9,7 +9,6 @@ using Galmelio.Transact.Subscriptions;
 using Galmelio.Transact.Subscriptions.Infos;
 using Unibase.Configurations;
 using Unibase.Core.Helpers;
-using Unibase.Core.Requests;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
@@ -25,9 +24,6 @@ using System.Data;
 using System.Net;
 using System.Net.Mail;
 using System.Text.Json;
-using Unibase.Platform.Communication.Emails.Managers;
-using Unibase.Platform.Communication.Notifications.Managers;
-using Unibase.Platform.Communication.Notifications.Requests;
 using Unibase.Platform.DataSources.Managers;
 using Unibase.Platform.DataSources.Requests;
 using Galmelio.Transact.Invoices.Managers;
@@ -147,7 +143,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
                 var journalManager = DependencyConfig.Resolve<IVoucherManager>();
                 var exp = rrequest.Filter();
                 exp &= Exp.Eq(Accounting.Infos.JournalAlloc.Property.LinkedInvoiceId.ToString(), InvoiceId);
-                exp &= Exp.Eq(Accounting.Infos.JournalAlloc.Property.AllocType.ToString(), 1);
+                exp &= Exp.Eq(Accounting.Infos.JournalAlloc.Property.AllocTypeId.ToString(), 1);
                 rrequest.Filter(exp);
                 var invoiceallocinfo = await journalManager.GetJournalAllocsAsync(rrequest);
                 if (invoiceallocinfo.Result.Count > 0)

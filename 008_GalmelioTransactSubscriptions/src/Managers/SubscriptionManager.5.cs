@@ -20,18 +20,12 @@ using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Common.Applications;
 using Unibase.Platform.Common.Infos;
 using Unibase.Platform.Common.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Data.Helpers;
-using Unibase.Platform.Data.Infos;
-using Unibase.Platform.Data.Security;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Messaging.Interfaces;
-using Unibase.Platform.Services;
-using Unibase.Platform.Templates.Actions;
 using Unibase.Platform.Templates.Helpers;
 using Unibase.Platform.Templates.Infos;
 using Unibase.Platform.Templates.Managers;
@@ -132,7 +126,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
             {
                 return SelectResponse<SubscriptionsUser>.CreateErrorResponse("404", "Common User Data Doesn't Exist ");
             }
-            string infoemail = commoninfo.Result.Email;
+            string infoemail = commoninfo.Result.EmailAddress;
             srequest.IsCommonRequest = false;
             int tenant = 501;
             var _userManager = DependencyConfig.Resolve<IUserManager>();
@@ -190,7 +184,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
             {
                 return ActionResponse.CreateErrorResponse("404", "common user doesn't exist");
             }
-            string infoemail = commoninfo.Result.Email;
+            string infoemail = commoninfo.Result.EmailAddress;
             srequest.IsCommonRequest = false;
             int tenant = 501;
             var _userManager = DependencyConfig.Resolve<IUserManager>();

@@ -1,14 +1,11 @@
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.Transact.Inventory.Infos;
-using Galmelio.Transact.Inventory.Managers.Interfaces;
 using Galmelio.Transact.Invoices.Enums;
-using Galmelio.Transact.Invoices.Managers.Interfaces;
 using Galmelio.Transact.Modules.Subscriptions.Managers.Interfaces;
 using Galmelio.Transact.Offers.Infos;
 using Galmelio.Transact.Offers.Managers;
 using Galmelio.Transact.Orders.Infos;
-using Galmelio.Transact.Orders.Managers.Interfaces;
 using Galmelio.Transact.Subscriptions.Infos;
 using System;
 using System.Collections.Generic;
@@ -17,8 +14,6 @@ using System.Threading.Tasks;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
-using Unibase.Helpers.JsonHelper;
-using Unibase.Helpers.EmailHelper;
 using Unibase.Platform.Common.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
@@ -26,7 +21,6 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.Membership.Infos;
 using Unibase.Platform.Membership.Managers;
 using Unibase.Platform.Membership.Requests;
-using Unibase.Platform.Membership.Responses;
 using AddonsItems = Galmelio.Transact.Subscriptions.Infos.AddonsItems;
 using User = Unibase.Platform.Membership.Infos.User;
 
@@ -201,8 +195,8 @@ namespace Galmelio.Transact.Subscriptions.Managers
         public async Task<SelectResponse<List<Item>>> GetPlanItemsListAsync(SelectRequest request, string token, string mail)
         {
             var exp = request.Filter();
-            exp &= Exp.Eq(SubscriptionCartItems.Property.UserAgentKey.ToString(), token);
-            exp &= Exp.Eq(SubscriptionCartItems.Property.EmailAddress.ToString(), mail);
+            exp &= Exp.Eq(SubscriptionCartItems.Property.RegisterToken.ToString(), token);
+            exp &= Exp.Eq(SubscriptionCartItems.Property.RegisterMail.ToString(), mail);
 
             request.Filter(exp);
 

@@ -6,41 +6,24 @@ using System.Net;
 using System.Net.Mail;
 using System.Threading.Tasks;
 using Unibase.Data.Sql;
-using Unibase.Data.Entity;
-using Unibase.Data.ObjectMapping.Extensions;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
 using Unibase.Security;
-using Unibase.Security.Cryptography.Managers;
 using Unibase.Security.Principal;
-using Unibase.Helpers.StringHelper;
-using Unibase.Security.Encoding;
 using Unibase.Platform;
 using Unibase.Platform.Data;
 using Unibase.Platform.Common.Requests;
-using Unibase.Platform.Common.Validators;
 using Unibase.Platform.Common.Managers;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Sms.Requests;
-using Unibase.Platform.User.Infos;
-using Unibase.Platform.User.Entities;
-using Unibase.Platform.User.Managers;
-using Unibase.Platform.User.Validators;
 
-using Galmelio.Domain.Application;
 using Galmelio.Transact.Modules.Subscriptions.Managers.Interfaces;
 
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Entities;
 using Galmelio.Transact.Inventory.Managers;
-using Galmelio.Transact.Contacts.Infos;
-using Galmelio.Transact.Contacts.Entities;
-using Galmelio.Transact.Contacts.Managers;
-using Galmelio.Transact.Catalog.Infos;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
-using Galmelio.Transact.Userdetails.Managers;
-using Galmelio.Transact.Sales.Managers;
 using Galmelio.Transact.Subscriptions.Infos;
 using Galmelio.Transact.Subscriptions.Entities;
 using Galmelio.Transact.Subscriptions.Requests;
@@ -338,7 +321,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
                                 Description = "Registration OTP",
                                 Url = smsurl,
                             };
-                            Unibase.Platform.Sms.Requests.Sms.On_SmsSent(request, smsreq, responseCode);
+                            Unibase.Platform.Sms.Requests.Sms.Sent(request, smsreq, responseCode);
                             if (response.Status == ResponseStatus.Error)
                             {
                                 return ActionResponse.CreateErrorResponse(response.Code, response.Message);

@@ -6,7 +6,6 @@ using Galmelio.Transact.Invoices.Managers;
 using Galmelio.Transact.Modules.Subscriptions.Managers.Interfaces;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Managers;
-using Galmelio.Transact.Subscriptions.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -16,7 +15,6 @@ using System.Threading.Tasks;
 using Unibase.Configurations;
 using Unibase.Core.Helpers;
 using Unibase.Data;
-using Unibase.Data.Configuration;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
@@ -33,12 +31,7 @@ using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Common.Managers;
 using Unibase.Platform.Common.Requests;
-using Unibase.Core.Helpers.Extensions;
 using Unibase.Platform.DataSources.Attributes;
-using Galmelio.Transact.Subscriptions.Enums;
-using Galmelio.Transact.Inventory.Modules.Interfaces;
-using Unibase.Dependency.Extensions;
-using Unibase.Platform.Data.Exceptions;
 using System.Linq;
 using Galmelio.Transact.Inventory.Managers;
 using System.Text.Json;
@@ -377,7 +370,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
 
             #region Services
             var orderManager = DependencyConfig.Resolve<IOrderManager>();
-            var stageManager = DependencyConfig.Resolve<IStageManager>();
+            var stageManager = DependencyConfig.Resolve<Unibase.Platform.Apps.Managers.IStageManager>();
             #endregion
 
             var OrderInfo = await orderManager.GetOrderAsync(srequest, orderid);

@@ -73,7 +73,8 @@ namespace Galmelio.Transact.Inventory.Infos
             Template,
             AddonImage,
             TemplateId,
-            IsOffer // an item given as an offer (021's DcManager filters by it)
+            IsOffer, // an item given as an offer (021's DcManager filters by it)
+            IsActive, KEY50, KEY20 // the subscription files filter items on these
 		}
 		public  Int64 ItemId { get ; set;}
 		public Boolean IsOffer { get; set; }

@@ -1,0 +1,6 @@
+-- 008 Subscriptions: the template columns its managers read
+ALTER TABLE unibase_templates ADD COLUMN IF NOT EXISTS templateproviderid bigint DEFAULT 0;
+ALTER TABLE unibase_templates ADD COLUMN IF NOT EXISTS installedappid bigint DEFAULT 0;
+ALTER TABLE unibase_templates ADD COLUMN IF NOT EXISTS templateprovidername varchar(200);
+CREATE TABLE IF NOT EXISTS unibasecmn_userotps (otpid bigserial PRIMARY KEY, encrytedotp text, otpvalidatedate timestamp, createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid uuid, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_subscriptionsuser (subscriptionsuserid bigserial PRIMARY KEY, username varchar(200), email varchar(200), contactnumber varchar(50), organigationname varchar(200), planid bigint, tenureid int, orderobject text, orderid varchar(100), ordertoken text, totalamount numeric(18,2), addressline1 varchar(500), city varchar(200), gstno varchar(50), tenureperiod int, subscriptionusercount int, activeusers int, paymentstatus boolean DEFAULT false, createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid uuid, statusid int DEFAULT 1);
