@@ -186,7 +186,7 @@ namespace Unibase.Host
                 ctx.Response.StatusCode = 404;
                 return;
             }
-            var attr = (object)method.GetCustomAttribute<ActionMethodAttribute>() ?? method.GetCustomAttribute<SelectMethodAttribute>();
+            var attr = method.GetCustomAttribute<DataSourceMethodAttribute>();
             var body = await Body(ctx);
             var identity = Identity(ctx);
             var ps = method.GetParameters();
@@ -196,7 +196,7 @@ namespace Unibase.Host
                 var p = ps[i];
                 if (p.ParameterType == typeof(ActionRequest)) { args[i] = new ActionRequest { Identity = identity }; continue; }
                 if (p.ParameterType == typeof(SelectRequest)) { args[i] = new SelectRequest(identity); continue; }
-                var name = (string)attr.GetType().GetProperty("ParamName" + i)?.GetValue(attr) ?? p.Name;
+                var name = (string)typeof(DataSourceMethodAttribute).GetProperty("ParamName" + i)?.GetValue(attr) ?? p.Name;
                 var value = ctx.Request.Query.FirstOrDefault(q => string.Equals(q.Key, name, StringComparison.OrdinalIgnoreCase) || string.Equals(q.Key, p.Name, StringComparison.OrdinalIgnoreCase)).Value.FirstOrDefault();
                 if (value != null) args[i] = Db.ConvertTo(value, p.ParameterType);
                 else if (!string.IsNullOrWhiteSpace(body) && p.ParameterType.IsClass && p.ParameterType != typeof(string)) args[i] = JsonConvert.DeserializeObject(body, p.ParameterType);
