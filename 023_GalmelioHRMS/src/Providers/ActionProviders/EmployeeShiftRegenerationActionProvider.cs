@@ -1,4 +1,3 @@
-using Unibase.Platform.Enumerations;
 using Unibase.Platform.Keys;
 
 using Unibase.Platform.Forms.Enumerations;
