@@ -11,7 +11,7 @@ using Unibase.Platform.Managers;
 
 namespace Galmelio.PM.Providers.ActionProviders
 {
-    public class TaskActionProvider : BaseFormActionProvider, IFormActionProvider
+    public class AssignTaskPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
         public string ControllerClass => "Galmelio.Support.Providers.ActionProviders.AssignTaskPreActionProvider";
 
