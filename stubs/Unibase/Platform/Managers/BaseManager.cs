@@ -139,6 +139,14 @@ namespace Unibase.Platform.Managers
         public Task<int> ExecuteAsync(BaseRequest request, string sql, List<Parameter> parameters = null) =>
             Db.ExecuteAsync(request.Connection, sql, parameters ?? new List<Parameter>());
 
+        /// <summary>The older, blocking form: runs the given SQL and gives the rows it returns as a JSON
+        /// array ("" when there is none, as for a delete or an update).</summary>
+        public SelectResponse<Json> ExecuteJson(SelectRequest request, string sql)
+        {
+            var dt = Db.TableAsync(request.Connection, sql, new List<Parameter>()).GetAwaiter().GetResult();
+            return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };
+        }
+
         /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none); the
         /// request's filter, sort and paging apply to it as to an Info's query.</summary>
         public async Task<SelectResponse<Json>> GetJsonAsync(SelectRequest request, string name = null, SelectOptions options = null)
