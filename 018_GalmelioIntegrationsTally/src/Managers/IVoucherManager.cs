@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Galmelio.Integrations.Tally.Infos;
 using Dc = Galmelio.Transact.Integrations.Infos.Dc;
+using DcInventoryEntry = Galmelio.Transact.Integrations.Infos.DcInventoryEntry;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 

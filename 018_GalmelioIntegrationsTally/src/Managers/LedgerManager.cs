@@ -1,15 +1,12 @@
 using Unibase.Platform.Managers;
 using System.Collections.Generic;
 using Unibase.Platform.Data;
-using Unibase.Platform.Common.XmlHelper;
 using Unibase.Platform.Integrations.Infos;
 using Unibase.Platform;
 using Unibase.Platform.Integrations;
 using Galmelio.Integrations.Tally.Infos;
 using System.Linq;
-using Unibase.Platform.Entities;
 using System;
-using Unibase.Platform.DLMaster;
 using Unibase.Platform.Common;
 
 namespace Galmelio.Integrations.Tally.Managers

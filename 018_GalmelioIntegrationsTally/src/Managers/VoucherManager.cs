@@ -1,7 +1,11 @@
 using Galmelio.CRM.Contacts.Managers;
+using Galmelio.CRM.Places.Managers;
+using Galmelio.Transact.Payments.Enums;
+using Galmelio.Transact.Inventory.Enums;
 using Galmelio.Integrations.Tally.Enums;
 using Galmelio.Integrations.Tally.Infos;
 using Dc = Galmelio.Transact.Integrations.Infos.Dc;
+using DcInventoryEntry = Galmelio.Transact.Integrations.Infos.DcInventoryEntry;
 using Galmelio.Transact.Accounting.Managers;
 using System;
 using System.Collections.Generic;
@@ -9,7 +13,6 @@ using System.Linq;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
-using Unibase.Platform.Extensions;
 using Unibase.Platform.Integrations.Infos;
 using Unibase.Platform.Managers;
 
@@ -63,8 +66,8 @@ namespace Galmelio.Integrations.Tally.Managers
             // number of queries grows with invoices times items.
             response.Result.ForEach(x =>
             {
-                x.BillingAddress = _addressmanager.GetAddress(request, x.BillFromAddressId).Result;
-                x.ShipAddress = _addressmanager.GetAddress(request, x.BillToAddressId).Result;
+                x.BillingAddress = _addressmanager.GetAddressAsync(request, x.BillFromAddressId).Result.Result;
+                x.ShipAddress = _addressmanager.GetAddressAsync(request, x.BillToAddressId).Result.Result;
                 // VoucherId is passed as the invoice key for the child lookups.
                 x.InventoryEntries = this.GetInventoryEntries(request, x.VoucherId, x.InvoiceTypeId).Result;
                 x.LedgerEntries = this.GetLedgerEntries(request, x.VoucherId, x.InvoiceTypeId).Result;
@@ -345,7 +348,7 @@ namespace Galmelio.Integrations.Tally.Managers
             string excludeVoucherTypes = serviceSettings.Where(s => s.SettingName == ServiceSettings.EXCLUDEVOUCHERTYPE.ToString()).Select(s => s.SettingValue).FirstOrDefault();
 
             var _voucheManager = DependencyConfig.Resolve<Transact.Accounting.Managers.IVoucherManager>();
-            var journalType = _voucheManager.GetJournalTypesBySystemName(request, Transact.JournalTypes.Journals.ToString());
+            var journalType = _voucheManager.GetJournalTypesBySystemNameAsync(request, Transact.JournalTypes.Journals.ToString()).Result;
 
             Exp exp = Exp.Empty;
 
@@ -432,7 +435,7 @@ namespace Galmelio.Integrations.Tally.Managers
             {
                 // A single synthesized allocation per row carries the quantity for the note's
                 // direction and the row amount; no stored batch rows are read.
-                c.BatchAllocations = new BatchAllocation();
+                c.BatchAllocations = new Galmelio.Transact.Integrations.Infos.BatchAllocation();
                 c.BatchAllocations.Quantity = dcTypeId == (int)DcType.INWARD ? c.In_Quantity : c.Out_Quantity;
                 c.BatchAllocations.Amount = c.Amount;
             });

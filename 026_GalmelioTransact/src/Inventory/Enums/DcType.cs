@@ -12,6 +12,7 @@ namespace Galmelio.Transact.Inventory.Enums
         ClaimOutward = 4,
         GRNRECEIPT = Inward, // a goods receipt note (021's DcManager)
         OUTWARD = Outward, // 021's DcManager
+        INWARD = Inward, // 018's Tally VoucherManager
         GRNRETURN = ClaimOutward, // goods returned to the supplier (021's DcManager)
         DCRETURN = ClaimInward, // goods returned by the customer (021's DcManager)
         InDc = Inward, // 021's DcManager

@@ -16,6 +16,9 @@ using System.Data;
 using System.Dynamic;
 using System.Linq;
 using System.Text.Json;
+using Payroll.Enums;
+using SalaryComponents = Galmelio.Hrms.Payroll.Infos.SalaryComponents;
+using EarningType = Galmelio.Hrms.Payroll.Enums.EarningType;
 
 namespace Galmelio.Hrms.Payroll.ActionProviders
 {
