@@ -1,9 +1,7 @@
 using Galmelio.Integrations.Tally.Helpers;
 using System;
 using System.Collections.Generic;
-using Unibase.Platform.Common.Core;
 using Unibase.Platform.Data;
-using Unibase.Platform.Encryption;
 using Unibase.Platform.Integrations.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Integrations.Enums;
@@ -152,7 +150,7 @@ namespace Galmelio.Integrations.Tally.Providers
                     ItemName = itemDTO.ProductName,
                     ItemGroupName = parentElement.InnerText,
                     Sku = SKU,
-                    Guid=itemDTO.Guid,
+                    VersionId=itemDTO.Guid,
                 };
                 itemDTO.Items.Add(tallyItem);
                 //Finally Add the Data Object to the list
