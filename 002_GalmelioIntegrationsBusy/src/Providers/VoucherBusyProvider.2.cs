@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Galmelio.Integrations.Busy.Helpers;
 using Galmelio.Transact.Integrations.Enums;
-using Unibase.Platform.Core;
 using Unibase.Platform.Data;
 using Unibase.Platform.Integrations.Providers;
 

@@ -1,24 +1,12 @@
 using System;
 using System.Linq;
-using Unibase.Platform.Integrations.Builder;
-using Unibase.Platform.Integrations.Entities;
 using Unibase.Platform.Integrations.Providers;
-using Unibase.Platform.Integrations.DB;
 using static System.Net.WebRequestMethods;
 using System.Net.Http;
-using Unibase.Platform.Integrations.Models;
-using Galmelio.Transact.Integrations.Busy.Models.Request;
 using System.Xml.Serialization;
-using Unibase.Platform.Integrations.Controllers;
-using Unibase.Platform.Web.Models;
-using Unibase.Platform.Utils;
 using Galmelio.Transact.Integrations;
 using Unibase.Core;
-using Galmelio.Integrations.Busy.WebModels.Voucher;
-using Unibase.Platform.UQL;
 using Unibase.Platform.Objects;
-using Unibase.Platform.Objects.CoreExtended;
-using Galmelio.Integrations.Busy.Models.Requests;
 
 namespace Galmelio.Integrations.Busy.Providers
 {

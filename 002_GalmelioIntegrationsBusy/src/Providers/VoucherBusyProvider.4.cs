@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.Common;
 
-using Unibase.Core.Objects;
-using Unibase.Platform.Integrations.Models;
 using Unibase.Platform.Integrations.Providers;
 using Unibase.Platform.Objects;
 
@@ -12,10 +10,7 @@ using Unibase.Core.Helpers;
 
 using System.Xml.Serialization;
 
-using Galmelio.Integrations.Base;
 using System.Collections;
-using Galmelio.CRM.Objects;
-using Unibase.Platform.Objects.Connection;
 using Unibase.Helpers.LogHelper;
 using System.Net.Http;
 using System.Text.Json;

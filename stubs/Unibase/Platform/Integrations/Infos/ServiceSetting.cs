@@ -7,5 +7,12 @@ namespace Unibase.Platform.Integrations.Infos
         public long SettingTypeId { get; set; }
         public string SettingName { get; set; }
         public string SettingValue { get; set; }
+
+        /// <summary>The setting types by name, as the providers read them by number: 26 the remote
+        /// primary key column.</summary>
+        public static class Property
+        {
+            public const long PrimaryKey = 26;
+        }
     }
 }
