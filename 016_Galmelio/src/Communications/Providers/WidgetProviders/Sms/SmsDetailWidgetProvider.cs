@@ -1,7 +1,7 @@
 using Galmelio.Communications.Resources;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Themes.Enums;
-using Unibase.Platform.Themes.Providers;
+using Unibase.Platform.Navigation.Enums;
+using Unibase.Platform.Navigation.Providers;
 using System.Collections.Generic;
 using Unibase.Platform.Apps.Providers;
 using Unibase.Platform.Apps.Enums;
@@ -68,14 +68,14 @@ namespace Galmelio.Communications.Providers.WidgetProviders.Sms
         /// Twelve columns, so the panel takes the full width.
         /// </summary>
         public ColumnWidth Width => ColumnWidth.Twelve;
-        public string WidgetLayoutUniqueName => Unibase.Platform.Themes.Resources.WidgetLayouts.Details;
-        public string WidgetDesignName => Unibase.Platform.Themes.Resources.WidgetKeys.Details_DoubleColumn;
+        public string WidgetLayoutUniqueName => Unibase.Platform.Navigation.Resources.WidgetLayouts.Details;
+        public string WidgetDesignName => Unibase.Platform.Navigation.Resources.WidgetKeys.Details_DoubleColumn;
         public string Js => "";
         #endregion
         #region IAppWidget Members
         public UniqueKey AppUniqueId => Widgets.SmsDefaultWidget;
         public WidgetFormat WidgetFormat => WidgetFormat.Table;
-        public WidgetType WidgetType => Unibase.Platform.Themes.Enums.WidgetType.Detail;
+        public WidgetType WidgetType => Unibase.Platform.Navigation.Enums.WidgetType.Detail;
         /// <summary>
         /// Returns a new empty list on each call, so this panel has no app configuration.
         /// </summary>
