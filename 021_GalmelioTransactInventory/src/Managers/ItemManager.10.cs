@@ -1,4 +1,5 @@
 using Galmelio.Transact.Inventory.Infos;
+using Item = Galmelio.Transact.Inventory.Infos.Item;
 using Unibase.Platform.DataSources.Attributes;
 using System;
 using System.Collections.Generic;
@@ -9,7 +10,6 @@ using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Galmelio.Transact.PriceLists.Requests;
 using Galmelio.Transact.PriceLists.Managers;
-using Unibase.Platform.EventLogs.Enums;
 using Unibase.Data;
 using Galmelio.Transact.Inventory.Requests;
 using System.Data;
@@ -24,21 +24,12 @@ using Galmelio.Transact.Inventory.Items.Managers;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Managers;
-using Unibase.Platform.WorkFlow.Managers;
-using Unibase.Platform.WorkFlow.Enums;
 using Unibase.Core.Helpers.AutoComplete;
 using Unibase.Core;
-using Unibase.Platform.Core.Helpers;
 using Unibase.Data.Enums;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Platform.Fields.Managers;
-using Unibase.Platform.Translations.Managers;
-using Unibase.Platform.Fields.Infos;
-using Galmelio.Organizations.Managers;
 using Unibase.Platform.Integrations.Managers;
 using Unibase.Platform.Integrations.Requests;
-using Unibase.Platform.Fields.Enums;
-using Unibase.Platform.Users.Decorators;
 
 namespace Galmelio.Transact.Inventory.Managers
 {

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Platform;
-using Unibase.Platform.Businessphases.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Helpers;

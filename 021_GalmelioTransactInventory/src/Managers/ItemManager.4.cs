@@ -1,8 +1,6 @@
 using Galmelio.Transact.Inventory.Enums;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Requests;
-using Galmelio.Transact.Inventory.Responses;
-using Galmelio.Transact.Orders.Responses;
 using Galmelio.Transact.PriceLists.Enums;
 using Galmelio.Transact.PriceLists.Infos;
 using Galmelio.Transact.PriceLists.Managers;
@@ -21,26 +19,20 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.Objects;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Orders.Requests;
-using Galmelio.Transact.Compositions.Infos;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Offers.Infos;
 using Galmelio.Transact.Offers.Managers;
 using Galmelio.Transact.Taxes.Infos;
 using Galmelio.Transact.Taxes.Managers;
-using Galmelio.Transact.Inventory.Logics;
 using Galmelio.Transact.Orders.Enums;
-using Galmelio.Transact.WorkFlows.Enums;
-using Galmelio.Transact.WorkFlows.Responses;
-using Unibase.Data.Parser;
 using System.Data;
 using Galmelio.Transact.Inventory.Infos;
-using Galmelio.Transact.PriceLists.Responses;
 using Galmelio.Transact.PriceLists.Infos;
-using Unibase.Data.Parser;
 using System.Data;
 using System.Web;
 
 using Item = Galmelio.Transact.Inventory.Infos.Item;
+using InventoryType = Galmelio.Transact.Inventory.Enums.InventoryType;
 namespace Galmelio.Transact.Inventory.Managers;
 
 internal partial class ItemManager : BaseManager, IItemManager

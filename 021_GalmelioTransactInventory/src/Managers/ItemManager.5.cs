@@ -1,7 +1,6 @@
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Orders.Requests;
-using Galmelio.Transact.Shipments.Managers;
 using Galmelio.Transact.Taxes.Infos;
 using System;
 using System.Collections.Generic;
@@ -11,19 +10,16 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
 using Unibase.Core.Helpers;
-using Unibase.Core.Managers;
-using Unibase.Core.Models;
-using Unibase.CRM.Leads.Managers;
 using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Helpers;
-using Unibase.Helpers.ExcelHelper;
 using Unibase.Platform.Data;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Objects;
+using Unibase.Platform.DataSources.Attributes;
 
 namespace Galmelio.Transact.Inventory.Managers
 {
@@ -152,10 +148,10 @@ namespace Galmelio.Transact.Inventory.Managers
                 }
                 // Only these four inventory types can be ordered.
                 List<int> InventoryTypes = new List<int>();
-                InventoryTypes.Add((int)Transact.Enums.InventoryType.PhysicalRegularItem);
-                InventoryTypes.Add((int)Transact.Enums.InventoryType.ServiceItem);
-                InventoryTypes.Add((int)Transact.Enums.InventoryType.SubscriptionItem);
-                InventoryTypes.Add((int)Transact.Enums.InventoryType.VirtualItem);
+                InventoryTypes.Add((int)Inventory.Enums.InventoryType.PhysicalRegularItem);
+                InventoryTypes.Add((int)Inventory.Enums.InventoryType.ServiceItem);
+                InventoryTypes.Add((int)Inventory.Enums.InventoryType.SubscriptionItem);
+                InventoryTypes.Add((int)Inventory.Enums.InventoryType.VirtualItem);
                 filter &= Exp.In(Item.Property.InventoryTypeId.ToString(), InventoryTypes);
 
                 request.Filter(filter);
@@ -289,7 +285,7 @@ namespace Galmelio.Transact.Inventory.Managers
                     __TableName = ""
                 };
                 srequest.SortBy(new Unibase.Data.Sorting.SortList { new Unibase.Data.Sorting.Sort("rowid", SortOrder.Ascending) });
-                SelectResponse<Unibase.Data.Json> ItemsList_Json = await GetJsonAsync(srequest, "", options);
+                SelectResponse<Json> ItemsList_Json = await GetJsonAsync(srequest, "", options);
                 // An empty Data string means no rows, and deserialising it is skipped.
                 if (ItemsList_Json.Result.Data != "")
                 {
@@ -385,7 +381,7 @@ namespace Galmelio.Transact.Inventory.Managers
                         if ((obj.IsCompositePrice || obj.IsCompositePiecePrice) || (obj.ItemId != "0" && !string.IsNullOrEmpty(obj.ItemId) && obj.ItemId != "undefined"))
                         {
                             request.Filter(null);
-                            SelectResponse<Transact.Taxes.Infos.TaxGroup> taxgroupinfo = await taxManager.GetTaxGroupAsync(request, invoiceApplyType, detail.ItemId, From, To);
+                            SelectResponse<Transact.Taxes.Infos.TaxGroup> taxgroupinfo = await taxManager.GetTaxGroupAsync(request, invoiceApplyType, detail.ItemId, From, To, false);
                             if (taxgroupinfo != null)
                             {
                                 if (taxgroupinfo.Result != null)

@@ -5,7 +5,6 @@ using Galmelio.Transact.PriceLists.Managers;
 using Galmelio.Transact.PriceLists.Requests;
 using Unibase.Core.Helpers;
 using Unibase.Core.Helpers.AutoComplete;
-using Unibase.Core.Interfaces;
 using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
@@ -143,7 +142,7 @@ namespace Galmelio.Transact.Inventory.Managers
                 {"isreconcil", true }
             };
             var result = new Update("galmeliotransact_itemsrecsdetails").Values(_values).Where(Exp.Eq("itemrecdetailid", (object)ItemRecDetailId));
-            ActionResponse result1 = await this._repository.ExecuteAsync(request, (IDmlQuery)result);
+            ActionResponse result1 = await _repository.ExecuteAsync(request, (IDmlQuery)result);
             return ActionResponse<ItemReconcilationDetails>.CreateSuccessResponse("Reconciled", (ItemReconcilationDetails)null);
         }
 

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Galmelio.Transact.Documents.Managers;
-using Galmelio.Transact.Helpers;
 using Galmelio.Transact.Inventory.Documents.Enums;
-using Galmelio.Transact.Inventory.Documents.Infos;
-using Galmelio.Transact.Inventory.Documents.Requests;
 using Galmelio.Transact.Inventory.Entities;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Items.Infos;
@@ -24,16 +21,12 @@ using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Managers;
 using Galmelio.Dcms.Documents.Entities;
-using Unibase.Mappings;
-using Galmelio.CRM.Accounts.Managers;
 using Unibase.Core;
 using Unibase.Dependency;
-using static Unibase.Platform.Data.IntegrationModel;
-using Galmelio.Transact.Transactions.Entities;
 using Galmelio.CRM.Services.Managers;
-using Unibase.Helpers.ExcelHelper;
 using Item = Galmelio.Transact.Inventory.Infos.Item;
 using Warranty = Galmelio.Transact.Inventory.Infos.Warranty;
+using Stock = Galmelio.Transact.Inventory.Infos.Stock;
 
 using ItemAvailability = Galmelio.Transact.Inventory.Infos.ItemAvailability;
 using ItemWarranty = Galmelio.Transact.Inventory.Infos.ItemWarranty;
@@ -148,7 +141,7 @@ namespace Galmelio.Transact.Inventory.Managers
                 if (resp.Status == ResponseStatus.Success && resp.Result.Count > 0)
                 {
                     var entry = resp.Result[0].Details;
-                    var query = entry.Select(ke => new Pos.Pack()
+                    var query = entry.Select(ke => new Pack()
                     {
                         ItemId = ke.GS2Id,
                         ItemName = ke.GS2Name,
@@ -640,7 +633,7 @@ namespace Galmelio.Transact.Inventory.Managers
 
 
                     // Only stock that has already been delivered can have its warranty activated.
-                    if (StockInfo.Result.StockStatusId == (int)StockStatusEnum.Delivered)
+                    if (StockInfo.Result.StockStatusId == (int)Enums.StockStatus.Delivered)
                     {
                         var WarrantyInfo = await GetWarrantyAsync(srequest, StockInfo.Result.StockId, ItemInfo.Result.ItemId);
 

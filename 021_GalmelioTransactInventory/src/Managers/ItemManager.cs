@@ -1,4 +1,3 @@
-using Galmelio.CRM.Contacts.Constants;
 using Unibase.Dependency;
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;

@@ -18,7 +18,7 @@ namespace Galmelio.Transact.Inventory.Managers
         /// Creates one default service tax-classification record and returns an Item whose HSNId
         /// holds the saved record's id; fails with code 417 when the target form is absent.
         /// </summary>
-        async Task<ActionResponse<Item>> RefreshHSNsAsync(ActionRequest request)
+        async Task<ActionResponse<Item>> IItemManager.RefreshHSNsAsync(ActionRequest request)
         {
             SelectRequest selectRequest = SelectRequest.FromRequest(request);
             Item item = new Item();

@@ -6,7 +6,6 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Infos;
-using Unibase.Platform.Tax.Infos;
 
 namespace Galmelio.Transact.Inventory.Managers
 {
@@ -16,7 +15,7 @@ namespace Galmelio.Transact.Inventory.Managers
         /// Returns an item carrying the "ServiceItemGroups" group id, reusing the existing group or
         /// creating it; the item holds nothing else.
         /// </summary>
-        public async Task<ActionResponse<Item>> RefreshServiceItemsAsync(ActionRequest request)
+        async Task<ActionResponse<Item>> IItemManager.RefreshServiceItemsAsync(ActionRequest request)
         {
             var sr = SelectRequest.FromRequest(request);
             var i = new Item();

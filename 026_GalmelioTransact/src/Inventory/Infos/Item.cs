@@ -74,9 +74,15 @@ namespace Galmelio.Transact.Inventory.Infos
             AddonImage,
             TemplateId,
             IsOffer, // an item given as an offer (021's DcManager filters by it)
-            IsActive, KEY50, KEY20 // the subscription files filter items on these
+            IsActive, KEY50, KEY20, // the subscription files filter items on these
+            ItemTypeId, CanSellable, CanBuyable, OriginId, IsSellItem, IsDigitalShelf, ITEMID, ITEMGROUPID, SkuTypeId, Gstrate, HsnId, VersionGUID // columns 021's ItemManager filters items by
 		}
 		public  Int64 ItemId { get ; set;}
+		public Int64 __Id => ItemId; // 021's ItemManager reads the key so
+		public String Hsn => HSN; // 021's ItemManager reads the HSN code so
+		public String UOMName { get; set; } // the unit's name (021's ItemManager)
+		public Boolean IsRoomType { get; set; } // a room-type service item (021's ItemManager)
+		public Int64 RoomTypeId { get; set; }
 		public Boolean IsOffer { get; set; }
         public  Int64 TemplateId { get; set; }
 		public  Int64 InstalledAppId { get ; set;}

@@ -26,7 +26,8 @@ namespace Galmelio.Transact.Inventory.Infos
 			IsFlexibleQty,
 			ChildSKU,
 			ParentSKU,
-            DefinitionId
+            DefinitionId,
+            IsDeleted // 021's ItemManager leaves out deleted BoM rows
 		}
 		public  Int64 ItemBoMId { get ; set;}
 		public  Int64 ParentItemId { get ; set;}

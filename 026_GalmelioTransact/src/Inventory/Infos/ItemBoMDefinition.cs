@@ -19,7 +19,8 @@ namespace Galmelio.Transact.Inventory.Infos
         {
             DefinitionId,
             ItemId,
-            ParentItemId
+            ParentItemId,
+            ITEMID // 021's ItemManager names the column in capitals
         }
         public Int64 DefinitionId { get; set; }
         public String DefinitionName { get; set; }

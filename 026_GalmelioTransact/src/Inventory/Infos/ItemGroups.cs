@@ -10,6 +10,7 @@ namespace Galmelio.Transact.Inventory.Infos
     public class ItemGroups : BaseInfo, IInfo
     {
         public long ItemGroupId    { get; set; }
+        public long __Id => ItemGroupId; // 021's ItemManager reads the key so
         public string ItemGroupName { get; set; }
         public long TariffGroupid { get; set; }
         public string __TableName
@@ -29,6 +30,7 @@ namespace Galmelio.Transact.Inventory.Infos
             ItemGroupId,
             ItemGroupName,
             TariffGroupid,
+            TariffGroupId // 021's ItemManager names the column so
         }
     }
 }

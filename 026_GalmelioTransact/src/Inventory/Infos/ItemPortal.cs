@@ -76,7 +76,8 @@ namespace Galmelio.Transact.Inventory.Infos
             RoQ,
             LocationIds,
             ContactId,
-            ItemAliasId
+            ItemAliasId,
+            ITEMID, BRANCHID // 021's ItemManager names the columns in capitals
         }
     }
 }

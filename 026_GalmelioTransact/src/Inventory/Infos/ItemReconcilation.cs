@@ -15,6 +15,7 @@ namespace Galmelio.Transact.Inventory.Infos
     {
 
         public long ItemRecId { get; set; }
+        public long StageId { get; set; } // the stage 021's ItemManager moves a reconciliation from
         public string RefNo { get; set; }
         public long BranchId { get; set; }
         public long LobId { get; set; }
@@ -54,7 +55,8 @@ namespace Galmelio.Transact.Inventory.Infos
         {
             ItemRecId,
             VersionGuid,
-            RefNo
+            RefNo,
+            ReconcileId // 021's ItemManager reads a reconciliation by it
         }
     }
 

@@ -10,6 +10,8 @@ namespace Galmelio.Transact.Inventory.Infos
     public class Uom : BaseInfo, IInfo
     {
         public long UnitId { get; set; }
+        public long __Id => UnitId; // 021's ItemManager reads the key so
+        public string UOMName => UnitName; // and the name so
         public string UnitName { get; set; }
 
         public string __TableName

@@ -47,7 +47,8 @@ namespace Galmelio.Transact.Inventory.Infos
         {
             SchemaDetailId,
             DefaultUnitId,
-            AlternateUnitId
+            AlternateUnitId,
+            DEFAULTUNITID, ALTERNATEUNITID, SCHEMADETAILID // 021's ItemManager names the columns in capitals
 
         }
     }

@@ -17,6 +17,58 @@ namespace Galmelio.Transact.Inventory.Requests
         public string authToken { get; set; }
 
         public string term { get; set; }
+
+        // The item's own columns, as 021's ItemManager.SaveItemAsync writes them (0 __Id: a new item)
+        public long __Id { get; set; }
+        public string SKU { get; set; }
+        public string UPC { get; set; }
+        public string EANx { get; set; }
+        public string ItemName { get; set; }
+        public string ItemDescription { get; set; }
+        public int ItemGroupId { get; set; }
+        public long UOMId { get; set; }
+        public string UOMName { get; set; }
+        public decimal PackSize { get; set; }
+        public decimal PackCount { get; set; }
+        public int Category { get; set; }
+        public long ReferenceId { get; set; }
+        public string Reference { get; set; }
+        public bool IsActive { get; set; }
+        public long WarehouseId { get; set; }
+        public long StockId { get; set; }
+        public long ProductId { get; set; }
+        public long BrandId { get; set; }
+        public bool HasSerial { get; set; }
+        public bool ExpDateExists { get; set; }
+        public string PartNumber { get; set; }
+        public string Tags { get; set; }
+        public string Manufacturer { get; set; }
+        public DateTime DateOfManufacture { get; set; }
+        public string PurchasesUOM { get; set; }
+        public string ExtraField1 { get; set; }
+        public string ExtraField2 { get; set; }
+        public string ExtraField3 { get; set; }
+        public string ExtraField4 { get; set; }
+        public string ExtraField5 { get; set; }
+        public string ExtraField6 { get; set; }
+        public long RoomTypeId { get; set; }
+        public bool IsRoomType { get; set; }
+        public int ServiceId { get; set; }
+        public long ServiceModeId { get; set; }
+        public string ServiceModeCode { get; set; }
+        public string ServiceModeName { get; set; }
+        public long ServiceId1 { get; set; }
+        public string ServiceName { get; set; }
+        public string ServiceType { get; set; }
+        public string RoomTypeCode { get; set; }
+        public string RoomTypeName { get; set; }
+        public long PricingTypeId { get; set; }
+        public decimal PricePerUnit { get; set; }
+        public string RefreshId { get; set; }
+        public DateTime RefreshDate { get; set; }
+        public string HSN { get; set; }
+        public long HsnId { get; set; }
+        public decimal GSTRate { get; set; }
     }
 
     /// <summary>

@@ -8,6 +8,7 @@ namespace Galmelio.Transact.Invoices.Enums
         None = 0, // no offer or free-of-cost type applies (the subscription files)
         Sales = 1,
         Purchases = 2,
-        Service = 3 // the service invoices that 025 names
+        Service = 3, // the service invoices that 025 names
+        Purchase = Purchases, SalesInvoice = Sales // 021's ItemManager names of the purchase and sale types
     }
 }

@@ -22,7 +22,8 @@ namespace Galmelio.Transact.Operations.Infos
             ResourceId,
             OperationName,
             BomItemName,
-            BomTemplateId
+            BomTemplateId,
+            BoMItemId, ProductionTemplateId // 021's ItemManager filters operations by these
         }
 
         public long OperationId { get; set; }

@@ -29,6 +29,7 @@ namespace Galmelio.Transact.Orders.Enums
         DeliveryChallan = 20, // the settings kept for delivery challans (021's DcManager)
         SalesProformaInvoice = 21, // a sales proforma invoice (021's DcManager)
         CustomerDC = 22, // a customer's DC order (021's DcManager)
-        WorkSheet = 23 // a worksheet order (021's DcManager)
+        WorkSheet = 23, // a worksheet order (021's DcManager)
+        PurchaseInvoice = 24, PurchaseReturn = 25, QualityCheck = 26, GoodsReceivedNote = 27, Issue = 28, Move = 29, Receipt = 30, SalesInvoice = 31, SalesOrder = Sales, StockInward = InwardOrder, StockOutward = OutwardOrder // the kinds 021's ItemManager names (the sales order and stock transfers under their other names)
     }
 }

@@ -30,6 +30,7 @@ namespace Unibase.Data.Sql
         public Select Columns(params string[] columns) { _columns.AddRange(columns); return this; }
         public Select AllColumns() { _columns.Add("*"); return this; }
         public Select SelectCount() { _columns.Add("count(*)"); return this; }
+        public Select SelectCount(string expression) { _columns.Add("count(" + expression + ")"); return this; }
         public Select SelectCount(string expression, string alias) { _columns.Add("count(" + expression + ") AS " + alias); return this; }
         public Select SelectSum(string expression, string alias = null) { _columns.Add("sum(" + expression + ")" + (alias == null ? "" : " AS " + alias)); return this; }
         public Select SelectMin(string expression, string alias = null) { _columns.Add("min(" + expression + ")" + (alias == null ? "" : " AS " + alias)); return this; }

@@ -5,7 +5,7 @@ using Unibase.Data.Expressions;
 namespace Unibase.Data.Sql
 {
     /// <summary>Stand-in (Unibase platform): an UPDATE built in steps; values go in as parameters.</summary>
-    public class Update : ISqlInstruction
+    public class Update : ISqlInstruction, IDmlQuery
     {
         private string _table;
         private readonly List<KeyValuePair<string, object>> _values = new List<KeyValuePair<string, object>>();

@@ -15,6 +15,9 @@ namespace Unibase.Platform.Data
         /// <summary>Set by a caller that has already checked the user's rights for what follows.</summary>
         public bool DisablePermissionCheck { get; set; }
 
+        /// <summary>How the automations run for what this action saves (null until a caller sets it).</summary>
+        public AutomationSettings AutomationSettings { get; set; }
+
         /// <summary>The values of the record an update writes (BaseManager.UpdateAsync), by column name;
         /// "__tablename"/"__pkcolumn" name the table and its key, keys beginning "__" are no column.</summary>
         public System.Collections.Generic.Dictionary<string, object> Data { get; set; } =

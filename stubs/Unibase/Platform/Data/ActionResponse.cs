@@ -30,6 +30,15 @@ namespace Unibase.Platform.Data
         public string Message { get; set; }
         public T Result { get; set; }
         public object PkValue { get; set; }
+        /// <summary>How many records the whole answer holds (for paging), as the action counts them.</summary>
+        public long TotalRecords { get; set; }
+
+        /// <summary>Sets the answer's status and message (the report is the message's detail, kept beside it).</summary>
+        public void SetResponse(ResponseStatus status, string message, string report)
+        {
+            Status = status;
+            Message = string.IsNullOrEmpty(report) ? message : message + " " + report;
+        }
         /// <summary>The errors of a failed action (null when there are none).</summary>
         public System.Collections.Generic.List<string> Errors { get; set; }
 

@@ -10,6 +10,12 @@ namespace Unibase.Platform.Data
     {
         public AppIdentity Identity { get; set; }
 
+        /// <summary>The HTTP headers the request came with (empty when made in code).</summary>
+        public System.Collections.Generic.IDictionary<string, string> Headers { get; set; } = new System.Collections.Generic.Dictionary<string, string>();
+
+        /// <summary>Who the request runs for, as the callers hand it to a new request (the identity).</summary>
+        public AppIdentity AccessInfo => Identity;
+
         public DbSession Session { get; set; } = new DbSession();
 
         /// <summary>The id the caller gives the request's transaction, handed on to the requests it makes.</summary>

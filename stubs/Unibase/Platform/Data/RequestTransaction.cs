@@ -16,6 +16,9 @@ namespace Unibase.Platform.Data
 
         public bool StartedLocal { get; }
 
+        /// <summary>The request whose session the transaction runs on.</summary>
+        public BaseRequest Request => _request;
+
         public void Dispose()
         {
             if (StartedLocal && _request.Session.InTransaction) _request.Session.EndAsync(false).GetAwaiter().GetResult();

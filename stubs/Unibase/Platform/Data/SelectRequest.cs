@@ -58,5 +58,25 @@ namespace Unibase.Platform.Data
 
 
         public SelectRequest SetPaging(int page, int rows) { Page = page; Rows = rows; return this; }
+
+        /// <summary>A request whose filter is given (the sort, when given, too).</summary>
+        public SelectRequest(Exp filter, SortList sort = null) { _filter = filter; Sort = sort; }
+
+        /// <summary>A request of the given headers and identity (AccessInfo) that reads rows of the given state.</summary>
+        public SelectRequest(System.Collections.Generic.IDictionary<string, string> headers, EntityState state, AppIdentity accessInfo)
+        {
+            Headers = headers;
+            State = state;
+            Identity = accessInfo;
+        }
+
+        /// <summary>Which rows the read takes by their state (the stand-in keeps no deleted rows apart).</summary>
+        public EntityState State { get; set; } = EntityState.Active;
+
+        /// <summary>The sort of the read as a list the caller adds to or clears (never null).</summary>
+        public SortList Sortings => Sort ??= new SortList();
+
+        /// <summary>Adds the column to the read's sort (ascending).</summary>
+        public SelectRequest OrderBy(string column) { Sortings.Add(new Sort(column)); return this; }
     }
 }

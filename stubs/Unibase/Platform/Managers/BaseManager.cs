@@ -32,6 +32,21 @@ namespace Unibase.Platform.Managers
 
         protected T Resolve<T>() => Unibase.Dependency.DependencyConfig.Resolve<T>();
 
+        /// <summary>Begins the request's transaction (or joins the one it is in); commit or roll back what it hands back.</summary>
+        public Task<RequestTransaction> BeginTransactionAsync(BaseRequest request) => request.BeginTransactionAsync();
+
+        /// <summary>Commits the transaction when this call began it (a joined one is the beginner's to end).</summary>
+        public async Task CommitTransactionAsync(RequestTransaction transaction)
+        {
+            if (transaction.StartedLocal) await transaction.Request.CommitTransactionAsync();
+        }
+
+        /// <summary>Rolls the request's transaction back.</summary>
+        public Task RollbackTransactionAsync(RequestTransaction transaction) => transaction.Request.RollbackTransactionAsync();
+
+        /// <summary>Who the request runs for (its identity), as the managers read their context.</summary>
+        protected AppIdentity Context(BaseRequest request) => request.Identity;
+
         /// <summary>The user's level on the request's role setting: an administrator has Global; any other
         /// user the level the identity's settings give under the role setting's name (a name or a number), else None.</summary>
         public Task<Unibase.Platform.Data.Enums.PermissionLevel> CheckPermissionAsync(SelectRequest request)
@@ -106,6 +121,20 @@ namespace Unibase.Platform.Managers
             var (sql, parameters) = InfoQuery<T>(request, true);
             var dt = await Db.TableAsync(request.Connection, sql, parameters);
             return new SelectResponse<T> { Result = dt.Rows.Count == 0 ? default : RowMapper.Map<T>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
+        }
+
+        /// <summary>The first row that both the request's filter and the given one keep.</summary>
+        public Task<SelectResponse<T>> GetSingleAsync<T>(SelectRequest request, Unibase.Data.Expressions.Exp filter) where T : new()
+        {
+            request.Filter(request.Filter() == null ? filter : request.Filter() & filter);
+            return GetSingleAsync<T>(request);
+        }
+
+        /// <summary>The rows that both the request's filter and the given one keep.</summary>
+        public Task<SelectResponse<List<T>>> GetListAsync<T>(SelectRequest request, Unibase.Data.Expressions.Exp filter) where T : new()
+        {
+            request.Filter(request.Filter() == null ? filter : request.Filter() & filter);
+            return GetListAsync<T>(request);
         }
 
         public SelectResponse<T> GetSingle<T>(SelectRequest request) where T : new() =>

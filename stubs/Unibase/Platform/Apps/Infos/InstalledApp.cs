@@ -12,6 +12,8 @@ namespace Unibase.Platform.Apps.Infos
         public string UniqueId => UniqueName;
         public string AppTitle { get; set; }
         public long AppKeyId { get; set; }
+        /// <summary>The id of the app (the same in every tenant) that was installed.</summary>
+        public long AppId { get; set; }
         public string TableName { get; set; }
         /// <summary>The key column of the app's table.</summary>
         public string PrimaryKeyColumn { get; set; }

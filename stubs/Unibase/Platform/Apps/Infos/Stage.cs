@@ -11,6 +11,10 @@ namespace Unibase.Platform.Apps.Infos
     {
         public long StageId { get; set; }
         public long InstalledAppId { get; set; }
+        /// <summary>The app (not the installation) the stage belongs to.</summary>
+        public long AppId { get; set; }
+        /// <summary>The name code looks the stage up by (e.g. POS_SALE).</summary>
+        public string UniqueName { get; set; }
         public string StageName { get; set; }
         public int RefStatusId { get; set; }
         public int StageIndex { get; set; }

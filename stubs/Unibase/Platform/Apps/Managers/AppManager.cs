@@ -58,6 +58,12 @@ namespace Unibase.Platform.Apps.Managers
             srequest.Filter(Exp.Eq("tenantid", request.Identity.TenantId) & Exp.Eq("uniquename", uniqueName));
             return GetListAsync<InstalledApp>(srequest);
         }
+        public Task<SelectResponse<InstalledApp>> GetInstalledAppByFieldAsync(SelectRequest request, string field, object value)
+        {
+            var srequest = SelectRequest.FromRequest(request);
+            srequest.Filter(Exp.Eq(field, value));
+            return GetSingleAsync<InstalledApp>(srequest);
+        }
         public Task<SelectResponse<InstalledApp>> GetInstalledAppByAppTitleAsync(SelectRequest request, string appTitle)
         {
             var srequest = SelectRequest.FromRequest(request);

@@ -18,5 +18,7 @@ namespace Unibase.Platform.Apps.Managers
         Task<SelectResponse<System.Collections.Generic.List<InstalledApp>>> GetInstalledAppsAsync(SelectRequest request);
         Task<SelectResponse<System.Collections.Generic.List<InstalledApp>>> GetInstalledAppsAsync(SelectRequest request, string uniqueName);
         Task<SelectResponse<InstalledApp>> GetInstalledAppByAppTitleAsync(SelectRequest request, string appTitle);
+        /// <summary>The installed app whose column (field) holds the value; Result is null when there is none.</summary>
+        Task<SelectResponse<InstalledApp>> GetInstalledAppByFieldAsync(SelectRequest request, string field, object value);
     }
 }

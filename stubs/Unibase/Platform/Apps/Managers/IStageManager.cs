@@ -19,6 +19,8 @@ namespace Unibase.Platform.Apps.Managers
         Task<SelectResponse<Infos.StageStatus>> GeStageStatusByAppkeyAsync(SelectRequest request, long appKeyId, int refStatusId);
         Task<SelectResponse<Infos.StageStatus>> GeStageStatusByAppkeyAsync(SelectRequest request, long appKeyId, Unibase.Data.StageStatuses stageStatus);
         Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long installedAppId, string stageName);
+        /// <summary>The first stage that meets the condition (SQL over the stage columns, its values as parameters); Result is null when none does.</summary>
+        Task<SelectResponse<Stage>> GetStageByFieldAsync(SelectRequest request, string condition, List<Unibase.Data.Parameter> parameters);
         Task<Stage> GetStageByWorkFlowTypeAsync(SelectRequest request, int workFlowTypeId);
         Task<ActionResponse> ChangeStageAsync(ActionRequest request, ChangeStage obj);
         Task<ActionResponse> ChangeStageThroughApiAsync(ActionRequest request, long installedAppId, string stageName, string versionGuid, long oldStageId);

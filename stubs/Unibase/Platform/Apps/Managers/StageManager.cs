@@ -70,6 +70,13 @@ namespace Unibase.Platform.Apps.Managers
         }
 
         /// <summary>The app's stage of the given name.</summary>
+        public async Task<SelectResponse<Stage>> GetStageByFieldAsync(SelectRequest request, string condition, List<Unibase.Data.Parameter> parameters)
+        {
+            var b = new Unibase.Data.Sql.SqlBuilder();
+            var sql = "SELECT * FROM (" + new Stage().GetQuery().ToSql(b) + ") AS info WHERE " + condition + " ORDER BY stageindex, stageid LIMIT 1";
+            var dt = await Unibase.Data.Db.TableAsync(request.Connection, sql, System.Linq.Enumerable.Concat(b.Parameters, parameters ?? new List<Unibase.Data.Parameter>()));
+            return new SelectResponse<Stage> { Result = dt.Rows.Count == 0 ? null : RowMapper.Map<Stage>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
+        }
         public Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long installedAppId, string stageName)
         {
             var srequest = SelectRequest.FromRequest(request);

@@ -9,5 +9,7 @@ namespace Unibase.Platform.Integrations.Managers
     public interface IIntegratorManager
     {
         Task<ActionResponse> ExecuteRequestByServiceCodeAsync(BaseRequest request, string serviceCode, ExecuteService service);
+        /// <summary>Moves the service's records (RecordIds) of its app (AppId) to its stage (MoveToStageId).</summary>
+        Task<Responses.ProcessResponse> ProcessAsync(BaseRequest request, ExecuteService service);
     }
 }

@@ -16,6 +16,25 @@ namespace Unibase.Platform.Integrations.Managers
 
         public static string BaseUrl => (Environment.GetEnvironmentVariable("GALMELIO_INTEGRATIONS") ?? "http://127.0.0.1:5090").TrimEnd('/');
 
+        /// <summary>Finds the installed app of the service's AppId and sets the stage of its records
+        /// (key column of its table in RecordIds) to MoveToStageId.</summary>
+        public async Task<Responses.ProcessResponse> ProcessAsync(BaseRequest request, ExecuteService service)
+        {
+            var table = await Unibase.Data.Db.TableAsync(request.Connection,
+                "SELECT tablename, primarykeycolumn FROM unibase_installedapps WHERE appid = @appid ORDER BY installedappid LIMIT 1",
+                new System.Collections.Generic.List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("appid", service.AppId) });
+            if (table.Rows.Count == 0 || table.Rows[0]["tablename"] is not string tableName || string.IsNullOrEmpty(tableName))
+                return new Responses.ProcessResponse { Status = Unibase.Core.Enums.Status.Error, ErrorCode = "404", Message = "The app has no table to move the records in." };
+            var pk = table.Rows[0]["primarykeycolumn"] as string;
+            if (string.IsNullOrEmpty(pk)) pk = "id";
+            var update = new Unibase.Data.Sql.Update(tableName).Value("stageid", service.MoveToStageId)
+                .Where(Unibase.Data.Expressions.Exp.In(pk, service.RecordIds ?? new System.Collections.Generic.List<long>()));
+            var result = await Unibase.Platform.Managers.BaseManager._repository.ExecuteAsync(request, update);
+            if (result.Status == ResponseStatus.Error)
+                return new Responses.ProcessResponse { Status = Unibase.Core.Enums.Status.Error, ErrorCode = result.Code, Message = result.Message };
+            return new Responses.ProcessResponse { Status = Unibase.Core.Enums.Status.Success, Message = "Success" };
+        }
+
         public async Task<ActionResponse> ExecuteRequestByServiceCodeAsync(BaseRequest request, string serviceCode, ExecuteService service)
         {
             var message = new HttpRequestMessage(HttpMethod.Post, BaseUrl + "/" + Uri.EscapeDataString(serviceCode))

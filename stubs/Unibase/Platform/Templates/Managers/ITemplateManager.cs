@@ -14,6 +14,8 @@ namespace Unibase.Platform.Templates.Managers
         /// <summary>Runs the form action behind an action method: saves the submitted form.</summary>
         Task<ActionResponse<Unibase.Platform.Forms.Providers.FormActionResponse>> ExceuteActionAsync(ActionRequest request, System.Dynamic.ExpandoObject obj, System.Reflection.MethodInfo method);
         Task<SelectResponse<List<CopyItem>>> GetCopyItemsAsync(SelectRequest request, long templateId);
+        /// <summary>The copies (titles of the printed copies) of the template, as GetCopyItemsAsync.</summary>
+        Task<SelectResponse<List<CopyItem>>> GetCopiesAsync(SelectRequest request, long templateId);
         Task<SelectResponse<PrintProvider>> GetPrintProviderAsync(SelectRequest request, long printProviderId);
         Task<ActionResponse<PrintTemplate>> GenerateTemplatePDFAsync(ActionRequest request, long printProviderId, long pkId);
         Task<ActionResponse<PrintTemplate>> GenerateTemplateCsvAsync(ActionRequest request, long printProviderId, long pkId);

@@ -32,6 +32,8 @@ namespace Unibase.Platform.Templates.Managers
             return GetSingleAsync<Template>(srequest);
         }
 
+        public Task<SelectResponse<List<CopyItem>>> GetCopiesAsync(SelectRequest request, long templateId) => GetCopyItemsAsync(request, templateId);
+
         public Task<SelectResponse<List<CopyItem>>> GetCopyItemsAsync(SelectRequest request, long templateId)
         {
             var srequest = SelectRequest.FromRequest(request);
