@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -26,6 +27,36 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal("0 Auto Invoice Completed", (string)resp["Message"]);
             Assert.Empty((JArray)resp["Result"]);
+        }
+
+        [Fact]
+        public async Task GetItemGroup_gives_the_group_of_the_id()
+        {
+            long first = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_itemgroups (itemgroupname, tenantid) values ('Spares', 1) returning itemgroupid"));
+            long second = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_itemgroups (itemgroupname, tenantid) values ('Tyres', 1) returning itemgroupid"));
+
+            var resp = await _host.GetAsync($"/select/galmelio/transact/items/getitemgroup?itemgroupid={second}");
+
+            Assert.Equal(second, (long)resp["Result"]["ItemGroupId"]);
+            Assert.Equal("Tyres", (string)resp["Result"]["ItemGroupName"]);
+        }
+
+        [Fact]
+        public async Task UpdateIsReconcil_marks_only_that_detail_line_as_reconciled_by_the_user()
+        {
+            long item = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname) values ('Reconciled item') returning itemid"));
+            long rec = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_itemsrecs (tenantid) values (1) returning itemrecid"));
+            long line = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_itemsrecsdetails (itemrecid, itemid, avalqty, phylqty, createdby) values (@r, @i, 5, 4, 7) returning itemrecdetailid", ("r", rec), ("i", item)));
+            long other = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_itemsrecsdetails (itemrecid, itemid, avalqty, phylqty, createdby) values (@r, @i, 3, 3, 7) returning itemrecdetailid", ("r", rec), ("i", item)));
+
+            var resp = await _host.PostAsync($"/action/galmelio/transact/itemrecon/updateisreconcil?ItemRecDetailId={line}");
+            Assert.Equal("Reconciled", (string)resp["Message"]);
+
+            var details = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/GetItemRecDetails?itemrecid={rec}&itemid=0"))["Result"];
+            Assert.Equal(2, details.Count);
+            Assert.True((bool)details.Single(d => (long)d["ItemRecDetailId"] == line)["IsReconcil"]);
+            Assert.False((bool)details.Single(d => (long)d["ItemRecDetailId"] == other)["IsReconcil"]);
+            Assert.Equal(7L, Convert.ToInt64(await HostFixture.SqlAsync("select lastupdatedby from galmeliotransact_itemsrecsdetails where itemrecdetailid = @l", ("l", line))));
         }
     }
 }
