@@ -77,6 +77,7 @@ namespace Unibase.Host
                 c.RegisterType<Unibase.Platform.Apps.Managers.IPartitionManager, Unibase.Platform.Apps.Managers.PartitionManager>();
                 c.RegisterType<Unibase.Platform.Analytics.Managers.IReportManager, Unibase.Platform.Analytics.Managers.ReportManager>();
                 c.RegisterType<Unibase.Platform.GPS.Managers.IGPSLocationManager, Unibase.Platform.GPS.Managers.GPSLocationManager>();
+                c.RegisterType<Unibase.Platform.Communications.Managers.ITaskManager, Unibase.Platform.Communications.Managers.TaskManager>();
                 c.RegisterType<IRepository, Repository>();
                 var types = Program.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
                 foreach (var t in types.Where(t => typeof(IDependencyProvider).IsAssignableFrom(t)))
@@ -94,6 +95,9 @@ namespace Unibase.Host
                     }
                     if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders[UniqueId(t)] = t;
                     if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders[UniqueId(t)] = t;
+                    // Also by class name, as a form action row names its provider: two providers may share one key.
+                    if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders.TryAdd(t.FullName, t);
+                    if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders.TryAdd(t.FullName, t);
                     // Template, print, scan, integration, tenant, report, widget, list, app and automation providers.
                     if (t.Name.EndsWith("Provider") && t.GetInterfaces().Any(i => i.Namespace != null && i.Namespace.StartsWith("Unibase")))
                     {

@@ -13,7 +13,6 @@ using Unibase.Platform.Managers;
 using Unibase.Data.Sql;
 using System.Web;
 using Unibase.Data.Expressions;
-using Unibase.Platform.Security.Managers;
 
 namespace Galmelio.Transact.Orders.ActionProviders
 {

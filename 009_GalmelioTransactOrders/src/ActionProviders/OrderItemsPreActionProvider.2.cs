@@ -10,7 +10,6 @@ using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Managers;
 using Galmelio.Transact.Orders.Requests;
 using Unibase.Data.Expressions;
-using Unibase.Data.QueryBuilders.Expressions;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;

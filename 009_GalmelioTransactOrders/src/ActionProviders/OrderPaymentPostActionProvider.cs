@@ -17,18 +17,15 @@ using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Integrations.Managers;
 using Unibase.Platform.Integrations.Requests;
 using Unibase.Platform.Keys;
-using BizInvoice = Galmelio.CRM.Invoices;
 using BizContact = Galmelio.CRM.Contacts;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.Transact.Orders.Managers;
 using IRM = Unibase.Platform.Forms.Managers;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Taxes.Managers;
-using Galmelio.Transact.Taxes.Providers;
 using XMod = Galmelio.Transact.Orders;
 using System.ComponentModel.DataAnnotations;
 using Galmelio.Transact.Orders.Requests;
-using static Unibase.Platform.Common.Requests.DocHandle;
 
 namespace Galmelio.Transact.Orders.ActionProviders
 {
@@ -42,7 +39,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
         public string ControllerClass => "Galmelio.Transact.Providers.ActionProviders.OrderPaymentPostActionProvider";
         public string FormActionName => "OrderPaymentPostActionProvider";
         public string Description => "OrderPaymentPostActionProvider";
-        public UniqueKey UniqueId => Keys.Actions.OrderPaymentPost;
+        public UniqueKey UniqueId => Actions.OrderPaymentPost;
         public int ActionType { get => 2; }
         public List<UniqueKey> AppliedApps => new List<UniqueKey>();
         public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)

@@ -4,15 +4,11 @@ using System.Dynamic;
 using System.Threading.Tasks;
 using Galmelio.CRM.Companies;
 using Galmelio.CRM.Companies.Managers;
-using Galmelio.PayBacks.Point.Managers;
 using Galmelio.Transact.Orders.Managers;
-using Galmelio.Transact.Orders.Management.Managers;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Table;
 using Unibase.Security;
-using Unibase.Server.Providers;
 
 namespace Galmelio.Transact.Orders.ActionProviders
 {

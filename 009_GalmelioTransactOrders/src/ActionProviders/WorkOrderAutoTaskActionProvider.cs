@@ -7,7 +7,6 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using System;
 using System.Threading.Tasks;
-using Unibase.Platform.Utilities;
 using Unibase.Platform.Series;
 using Unibase.Platform.Forms.Managers;
 using System.Text.Json;
@@ -16,9 +15,7 @@ using Unibase.Platform.Forms.Infos;
 using System.Collections.Generic;
 using Galmelio.CRM.Contacts.Managers;
 using System.Dynamic;
-using static Unibase.Platform.Keys.Actions;
-using Unibase.Data.Entity;
-using Unibase.Platform.Data.Managers;
+using static Galmelio.Transact.Actions;
 
 namespace Galmelio.Transact.Orders.ActionProviders
 {

@@ -10,15 +10,12 @@ using Unibase.Core;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Requests;
-using Unibase.Platform.Apps.Services;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Enums;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Forms.Services;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Services;
 
 namespace Galmelio.Transact.Orders.ActionProviders
 {

@@ -17,6 +17,8 @@ using Unibase.Platform.Forms.Enums;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
+using DcTypes = Galmelio.Transact.Inventory.Enums.DcType;
+using RefStatuses = Unibase.Data.StageStatuses;
 
 namespace Galmelio.Transact.Orders.ActionProviders
 {

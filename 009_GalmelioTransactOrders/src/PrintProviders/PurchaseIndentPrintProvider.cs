@@ -3,14 +3,10 @@ using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Orgs.Managers;
 using Unibase.Platform.Templates.Enums;
 using Unibase.Platform.Templates.Infos;
 using Unibase.Platform.Templates.Providers;
 using Unibase.Platform.Templates.Requests;
-using Unibase.Platform.Users;
-using Unibase.Platform.Users.Managers;
-using Unibase.Platform.Users.Resolver;
 
 namespace Galmelio.Transact.Orders.PrintProviders;
 

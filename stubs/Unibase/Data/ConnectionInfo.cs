@@ -11,5 +11,9 @@ namespace Unibase.Data
         /// else a new (closed) one on the connection string.</summary>
         public static implicit operator System.Data.Common.DbConnection(ConnectionInfo info) =>
             (System.Data.Common.DbConnection)info?.Session?.Connection ?? new Npgsql.NpgsqlConnection(info?.ConnectionString ?? Db.ConnectionString);
+
+        /// <summary>Callers of the older, awaited GetConnectionAsync form await it: it is at hand at once.</summary>
+        public System.Runtime.CompilerServices.TaskAwaiter<ConnectionInfo> GetAwaiter() =>
+            System.Threading.Tasks.Task.FromResult(this).GetAwaiter();
     }
 }

@@ -21,6 +21,7 @@ namespace Unibase.Data
         Arrived = 16, // the agent is at the call's place (004's service calls)
         Completed = 17, // a finished service call or ticket (004)
         Cancelled = 18, // a cancelled service call (004)
+        Default = 19, // a stage no workflow status was given (009's work order stage change, as RefStatuses)
         Current = InProgress // the stage a document stands in (021's DcManager, as StageStatusType)
     }
 }

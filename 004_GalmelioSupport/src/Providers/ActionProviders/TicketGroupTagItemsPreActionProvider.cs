@@ -16,6 +16,7 @@ using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
+using Tag = Unibase.Platform.Forms.Infos.Tag;
 
 namespace Galmelio.Support.Providers.ActionProviders
 {

@@ -24,6 +24,7 @@ namespace Galmelio.Transact.Inventory.Enums
         DeliveryClaim = ClaimOutward, // 021's DcManager (as DcTypes)
         ONLINESALES = 5, // an outward DC of online sales (021's DcManager)
         CustomerDc = 6, // a DC against a customer's purchase order (021's DcManager)
-        ConsignedDc = 7 // a consigned DC against a worksheet (021's DcManager)
+        ConsignedDc = 7, // a consigned DC against a worksheet (021's DcManager)
+        ProductionReceipts = 8 // the goods a work order produced (009's WorkOrderStageChangeActionProvider, as DcTypes)
     }
 }

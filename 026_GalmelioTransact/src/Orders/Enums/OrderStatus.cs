@@ -14,7 +14,12 @@ namespace Galmelio.Transact.Orders.Enums
         Void = 7,
         ReturnRequest = 8,
         FreeOfCostIssued = 9,
+        Created = Draft, // an order just created (009's OrderStageChangeActionProvider, as OrderStage)
         Approved = Active, // alias: the subscription files name an approved order so
-        Invoiced = 10 // an order its invoice was raised for (the subscription files)
+        Invoiced = 10, // an order its invoice was raised for (the subscription files)
+        Todo = 11, // a work order not yet started (009's WorkOrderStageChangeActionProvider)
+        Progress = 12, // a work order in production (009's WorkOrderStageChangeActionProvider)
+        Ready = 13, // a work order produced, ready to complete (009's WorkOrderStageChangeActionProvider)
+        Cancelled = 14 // a cancelled work order (009's WorkOrderStageChangeActionProvider)
     }
 }

@@ -29,6 +29,14 @@ namespace Galmelio.Transact.Orders.Enums
         DeliveryChallan = 20, // the settings kept for delivery challans (021's DcManager)
         SalesProformaInvoice = 21, // a sales proforma invoice (021's DcManager)
         CustomerDC = 22, // a customer's DC order (021's DcManager)
-        WorkSheet = 23 // a worksheet order (021's DcManager)
+        WorkSheet = 23, // a worksheet order (021's DcManager)
+        CreditNote = 24, // the order types 025's EstimateItemsActionProvider seeds by name
+        DebitNote = 25,
+        Reversal = 26,
+        CreditNoteOutgoing = 27,
+        DebitNoteIncoming = 28,
+        Transfer = 29,
+        Consolidation = 30,
+        Calibration = 31
     }
 }

@@ -7,6 +7,8 @@ namespace Unibase.Platform.Data
         Pre = 1,
         Post = 2,
         /// <summary>Run as a step of a workflow (a stage change).</summary>
-        Workflow = 3
+        Workflow = 3,
+        /// <summary>Run as a rule on a field change (a stage change's checks).</summary>
+        RulesBased = 4
     }
 }

@@ -11,6 +11,9 @@ namespace Unibase.Platform.Forms.Infos
         public string TagName { get; set; }
         public string ShortCode { get; set; }
         public long TagItemId { get; set; }
+        public long TagCategoryId { get; set; }
+        public long ParentId { get; set; }
+        public long ParentRootId { get; set; }
 
         public string __TableName => "unibasecmn_tags";
 

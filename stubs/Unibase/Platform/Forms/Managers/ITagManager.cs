@@ -14,6 +14,8 @@ namespace Unibase.Platform.Forms.Managers
         Task<ActionResponse> SaveGroupWiseTagAsync(ActionRequest request, long tagGroupId, long refId);
         Task<SelectResponse<System.Collections.Generic.List<GroupWiseTag>>> GetGroupWiseTagAsync(SelectRequest request, long refId);
         Task<SelectResponse<System.Collections.Generic.List<Tag>>> GetTagsAsync(SelectRequest request);
+        /// <summary>Saves a tag (a new one when its TagId is 0); the result holds its TagId.</summary>
+        Task<ActionResponse<Tag>> SaveTagAsync(ActionRequest request, Requests.Tag tag);
         Task<SelectResponse<System.Collections.Generic.List<Requests.TagItem>>> GetTagItemsByRefIdAsync(SelectRequest request, long refId);
         Task<SelectResponse<System.Collections.Generic.List<Requests.TagItem>>> GetTagItemsByTagIdAsync(SelectRequest request, long tagId);
         Task<ActionResponse> SaveTagItemAsync(ActionRequest request, Requests.TagItem tagItem);

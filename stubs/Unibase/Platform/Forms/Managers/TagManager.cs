@@ -54,6 +54,21 @@ namespace Unibase.Platform.Forms.Managers
             return GetListAsync<GroupWiseTag>(srequest);
         }
 
+        /// <summary>Writes the tag's row of unibasecmn_tags (a new one when its TagId is 0).</summary>
+        public async Task<ActionResponse<Tag>> SaveTagAsync(ActionRequest request, Requests.Tag tag)
+        {
+            var values = new System.Collections.Generic.Dictionary<string, object>
+            {
+                ["tagname"] = tag.TagName, ["displaytext"] = tag.DisplayText, ["tagcategoryid"] = tag.TagCategoryId,
+                ["parenttagcategoryid"] = tag.ParentTagCategoryId, ["tagshowtypeid"] = (int)tag.TagShowTypeId, ["tagtypeid"] = (int)tag.TagTypeId,
+                ["taggroupid"] = tag.TagGroupId, ["isrequired"] = tag.IsRequired, ["ismultiple"] = tag.IsMultiple, ["parentid"] = tag.ParentId,
+                ["parentrootid"] = tag.ParentRootId, ["remoteid"] = tag.RemoteId
+            };
+            var saved = await _repository.SaveAsync(request, new EntityOptions { TableName = "unibasecmn_tags", PkColumn = "tagid", Id = tag.TagId, IsNewEntity = tag.TagId == 0, IsIdentity = true }, values);
+            if (saved.Status == ResponseStatus.Error) return ActionResponse<Tag>.CreateErrorResponse(saved.Code, saved.Message);
+            return ActionResponse<Tag>.CreateSuccessResponse(saved.Message, new Tag { TagId = System.Convert.ToInt64(saved.PkValue), TagName = tag.TagName, TagCategoryId = tag.TagCategoryId, ParentId = tag.ParentId, ParentRootId = tag.ParentRootId });
+        }
+
         /// <summary>The tenant's active tags.</summary>
         public Task<SelectResponse<System.Collections.Generic.List<Tag>>> GetTagsAsync(SelectRequest request)
         {

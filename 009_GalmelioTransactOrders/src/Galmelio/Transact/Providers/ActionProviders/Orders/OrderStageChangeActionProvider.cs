@@ -1,43 +1,28 @@
 using System;
    using System.Threading.Tasks;
    using Unibase.Dependency;
-   using Unibase.Helpers.JsonHelper;
    using Unibase.Platform.Apps.Managers;
    using Unibase.Platform.Apps.Infos;
    using Unibase.Platform.Data;
    using Unibase.Platform.Forms.Managers;
    using Unibase.Platform.Forms.Providers;
    using Unibase.Platform.Keys;
-   using Unibase.Platform.Links.Managers;
-   using Unibase.Platform.Objects.Infos;
    using Unibase.Platform.Templates.Managers;
    using Galmelio.Transact.Orders.Managers;
-   using Unibase.Platform.Users.Managers;
    using Unibase.Platform.Forms.Infos;
-   using Unibase.Platform.Nodes.Managers;
    using Unibase.Platform.Objects.Managers;
-   using Unibase.Helpers.HttpHelper;
    using Unibase.Helpers.NumberHelper;
    using Galmelio.CRM.Companies.Managers;
    using Galmelio.CRM.Companies.Infos;
    using Galmelio.Transact.Orders.Infos;
-   using Unibase.Platform.Logging;
    using Unibase.Platform.Templates.Infos;
-   using Unibase.Platform.Common.Constants;
-   using Unibase.Platform.Users.Infos;
-   using Unibase.Platform.Nodes.Infos;
    using Unibase.Platform.Forms.Constants;
    using Newtonsoft.Json;
-   using Unibase.Platform.Common.Helpers;
    using Galmelio.Paybacks.Infos;
-   using Galmelio.Transact.Infos;
    using Unibase.Platform.Common.Managers;
    using System.Text.Json;
    using Newtonsoft.Json.Linq;
-   using Unibase.Platform.Common.Bots;
-   using Unibase.Platform.Forms.Managers.Services;
-   using Galmelio.CRM.Companies.Managers.Services;
-   using Unibase.Platform.Core.Managers;
+   using OrderStage = Galmelio.Transact.Orders.Enums.OrderStatus;
 namespace Galmelio.Transact.Providers.ActionProviders.Orders
 {
     /// <summary>
