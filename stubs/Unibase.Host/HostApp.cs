@@ -93,11 +93,12 @@ namespace Unibase.Host
                         var s = m.GetCustomAttribute<SelectMethodAttribute>();
                         if (s != null) Selects[Key(s.PackageName, s.AppName, s.ModuleName, s.MethodName)] = m;
                     }
-                    if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders[UniqueId(t)] = t;
-                    if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders[UniqueId(t)] = t;
                     // Also by class name, as a form action row names its provider: two providers may share one key.
                     if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders.TryAdd(t.FullName, t);
                     if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders.TryAdd(t.FullName, t);
+
+                    if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders[UniqueId(t)] = t;
+                    if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders[UniqueId(t)] = t;
                     // Template, print, scan, integration, tenant, report, widget, list, app and automation providers.
                     if (t.Name.EndsWith("Provider") && t.GetInterfaces().Any(i => i.Namespace != null && i.Namespace.StartsWith("Unibase")))
                     {
@@ -256,10 +257,24 @@ namespace Unibase.Host
             var request = new ActionRequest { Identity = Identity(ctx) };
             using (var save = await request.BeginTransactionAsync())
             {
-                var result = await provider.ExecuteAsync(request, obj);
+                var result = await (OlderFormCall(type, provider, request, obj) ?? provider.ExecuteAsync(request, obj));
                 if (result.Status == ResponseStatus.Success && request.Session.InTransaction) await request.CommitTransactionAsync();
                 await Write(ctx, result);
             }
+        }
+
+        /// <summary>A provider of an older form gives, in place of ExecuteAsync(request, FormActionProviderObject),
+        /// ExecuteAsync(request, dynamic providerObject) or ActionExecute(ProviderObject, Request): the platform calls that one.</summary>
+        private static Task<ActionResponse<FormActionResponse>> OlderFormCall(Type type, IFormActionProvider provider, ActionRequest request, FormActionProviderObject obj)
+        {
+            var method = type.GetMethod("ExecuteAsync", new[] { typeof(ActionRequest), typeof(object) });
+            if (method != null) return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { request, new DynamicProviderObject(obj) });
+            method = type.GetMethod("ActionExecute", new[] { typeof(ProviderObject), typeof(Request) });
+            if (method == null) return null;
+            var older = new ProviderObject { RequestObject = obj.RequestObject, DefaultPKValue = obj.DefaultPKValue, FormId = obj.FormId, InstalledAppId = obj.InstalledAppId };
+            ((FormActionProviderObject)older).IdValue = obj.IdValue;
+            ((FormActionProviderObject)older).DocParametersList = obj.DocParametersList;
+            return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { older, request });
         }
 
         /// <summary>Any other provider (template, print, scan, integration, ...), by class name or UniqueKey:
