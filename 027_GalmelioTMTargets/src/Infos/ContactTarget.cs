@@ -48,6 +48,18 @@ namespace Galmelio.TM.Targets.Infos
         public bool loaded { get; set; }
         public decimal AchievedTarget { get; set; }
         public decimal Percentage { get; set; }
+        /// <summary>
+        /// The position (from 1) of the target's breakup tenure among the definition's breakup
+        /// tenure dates, in BreakupTenureDateId order; 0 when the definition has no such date.
+        /// </summary>
+        public int TargetNo { get; set; }
+
+        public override Unibase.Data.Sql.Select GetQuery()
+        {
+            return new Unibase.Data.Sql.Select("galmeliotm_contacttargets")
+                .Columns("galmeliotm_contacttargets.*",
+                    "(SELECT count(*) FROM galmeliotm_breakuptenuredates b2 WHERE b2.targetdefinitionid = galmeliotm_contacttargets.targetdefinitionid AND b2.breakuptenuredateid <= (SELECT min(b1.breakuptenuredateid) FROM galmeliotm_breakuptenuredates b1 WHERE b1.targetdefinitionid = galmeliotm_contacttargets.targetdefinitionid AND b1.breakuptenureid = galmeliotm_contacttargets.breakuptenureid))::int AS targetno");
+        }
 
         public enum Property
         {

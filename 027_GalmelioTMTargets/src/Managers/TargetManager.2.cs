@@ -1,7 +1,6 @@
 using Unibase.Platform.Data;
 using Galmelio.TM.Targets.Managers;
 using Unibase.Platform.Managers;
-using Galmelio.TM.Targets.Data;
 using Galmelio.TM.Targets.Infos;
 using Galmelio.TM.Objects.Targets.Infos;
 using System;
@@ -10,16 +9,9 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Unibase.Platform.Services.Http;
 using Unibase.Data.Expressions;
-using Galmelio.Sales.Objects.LOBs.Infos;
-using Galmelio.TM.Objects.Targets.Data;
-using Galmelio.CRM.Objects.Contacts.Data;
 using Galmelio.CRM.Contacts.Managers;
 using Unibase.Dependency;
-using Galmelio.Sales.LOBs;
-using Unibase.Objects.TagCategories.Data;
-using Galmelio.CRM.Objects.Contacts.Infos;
 using Unibase.Platform.DataSources.Attributes;
 
 namespace Galmelio.TM.Targets.Managers
@@ -50,7 +42,7 @@ namespace Galmelio.TM.Targets.Managers
             var currentBreakupDates = await GetBreakupTenureDatesAsync(srequest, TargetDefinitionId);
             // Only the first period containing today is taken; currentBreakupDates is a second
             // fetch of the same periods with that one appended.
-            var currentBreakupDate = breakupDatesInfo.Result.Where(d => d.FromDate <= date && d.ToDate >= date).FirstOrDefault();
+            var currentBreakupDate = breakupDatesInfo.Result.Where(d => d.FromDate <= date && d.Todate >= date).FirstOrDefault();
             if (currentBreakupDate != null)
             {
                 currentBreakupDates.Result.Add(currentBreakupDate);

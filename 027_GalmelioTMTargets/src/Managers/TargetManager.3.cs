@@ -1,23 +1,15 @@
 using Unibase.Platform.Data;
 using Galmelio.TM.Targets.Managers;
 using Unibase.Platform.Managers;
-using Galmelio.TM.Targets.Data;
 using Galmelio.TM.Targets.Infos;
 using Galmelio.TM.Objects.Targets.Infos;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Unibase.Platform.Services.Http;
 using Unibase.Data.Expressions;
-using Galmelio.Sales.Objects.LOBs.Infos;
-using Galmelio.TM.Objects.Targets.Data;
-using Galmelio.CRM.Objects.Contacts.Data;
 using Galmelio.CRM.Contacts.Managers;
 using Unibase.Dependency;
-using Galmelio.Sales.LOBs;
-using Unibase.Objects.TagCategories.Data;
-using Galmelio.CRM.Objects.Contacts.Infos;
 using AliasManager = Galmelio.TM.Objects.Targets.Infos.AliasManager;
 using Unibase.Platform.DataSources.Attributes;
 

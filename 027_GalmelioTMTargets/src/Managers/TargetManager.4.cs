@@ -2,19 +2,13 @@ using System.Threading.Tasks;
 using Unibase.Platform.Objects;
 using Galmelio.TM.Targets.Infos;
 using Unibase.Platform.Membership.Managers;
-using Unibase.Services.Messaging;
-using Unibase.Utility;
-using Galmelio.TM.MLSchema;
 using Unibase.Platform.Data;
 using System.Data.Common;
 using System.Data;
 using System.Collections.Generic;
-using Unibase.Platform.DataSources.Paging;
 using Unibase.Data.Expressions;
-using Unibase.Platform.DataSources.Enums.DatasourceMethods;
 using Unibase.Platform.Managers;
 using Galmelio.TM;
-using Unibase.Utility.Web;
 using Unibase.Platform.DataSources.Attributes;
 using System.Linq;
 using Galmelio.CRM.Contacts.Infos;
@@ -23,7 +17,6 @@ using Unibase.Data.Enums;
 using System;
 using Unibase.Dependency;
 using Unibase.Platform.Membership.Infos;
-using Galmelio.TM.Data.Models;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
@@ -34,9 +27,8 @@ using Galmelio.CRM.Contacts.Managers;
 using Newtonsoft.Json;
 using Unibase.Helpers;
 
-using Unibase.Platform.Questions;
-using Unibase.Utility.WorkingDays;
 using Galmelio.TM.Objects.Targets.Infos;
+using TenureType = Galmelio.TM.Objects.Targets.Infos.TenureType;
 
 namespace Galmelio.TM.Targets.Managers
 {

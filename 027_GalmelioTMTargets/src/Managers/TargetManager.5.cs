@@ -11,16 +11,13 @@ using DAL = Unibase.Data;
 using Newtonsoft.Json;
 using Galmelio.TM.Objects.Targets.Entities;
 using Newtonsoft.Json.Linq;
-using Galmelio.CRM.Objects.Leads.Entities;
 using Unibase.Platform.Forms.Infos;
-using Unibase.Platform.Objects.Entities;
 using Unibase.Platform.DataSources.Attributes;
 using System.Dynamic;
 using Unibase.Core.Helpers.AutoComplete;
 using Unibase.Platform.Membership.Managers;
 using Unibase.Platform.Membership.Infos;
 using Unibase.Dependency;
-using Galmelio.TM.TargetDefinitions.Infos;
 using Galmelio.TM.Objects.Targets.Requests;
 using Galmelio.CRM.Contacts.Infos;
 using System.Text.Json;
@@ -86,7 +83,7 @@ namespace Galmelio.TM.Targets.Managers
 
         }
 
-        public async Task<DataTable> GetEmployeesAsync(SelectRequest srequest, long ManagerId, long LoBId, string Term)
+        public async Task<DataTable> GetEmployeesAsync(SelectRequest srequest, long ManagerId, long LoBId, string Term = null)
         {
 
             string sql = @"select employeeid,employeename,managerid,managername,code from (select * from (WITH RECURSIVE subordinates AS(
@@ -262,7 +259,7 @@ join unibase_stagestatus stus on stus.stagestatusid = stgs.stagestatusid where s
             };
             return response;
         }
-        public async Task<decimal> GetEmployeeTargetAsync(SelectRequest srequest, long ContactId, long TargetDefinitionId, bool Individual)
+        public async Task<decimal> GetEmployeeTargetAsync(SelectRequest srequest, long ContactId, long TargetDefinitionId, bool Individual = true)
         {
             string sql = "select sum(TargetValue) as TargetValue from galmeliotm_contacttargets where TargetDefinitionId=@TargetDefinitionId and ";
             if (Individual)
@@ -305,7 +302,7 @@ join unibase_stagestatus stus on stus.stagestatusid = stgs.stagestatusid where s
             return targetValue;
         }
 
-        public async Task<SelectResponse<List<Contact>>> GetContactsbyTagParentIdAsync(SelectRequest srequest, long ContactTagParentId, long contactid, long TargetDefintionId)
+        public async Task<SelectResponse<List<Contact>>> GetContactsbyTagParentIdAsync(SelectRequest srequest, long ContactTagParentId, long contactid, long TargetDefintionId = 0)
         {
             var isSuperAdmin = srequest.Identity.IsAdmin;
 
@@ -330,7 +327,7 @@ join unibase_stagestatus stus on stus.stagestatusid = stgs.stagestatusid where s
                 PropertyNameCaseInsensitive = true
             };
 
-            var allContctInfo = JsonHelper.DeserializeJson(contatInfo.Data, typeof(List<Contact>), jsonOptions);
+            var allContctInfo = JsonHelper.DeserializeJson(contatInfo.Data, typeof(List<Contact>));
             var response = new SelectResponse<List<Contact>>
             {
                 Result = allContctInfo as List<Contact>
@@ -364,7 +361,7 @@ join unibase_stagestatus stus on stus.stagestatusid = stgs.stagestatusid where s
                 PropertyNameCaseInsensitive = true
             };
 
-            var allContctInfo = JsonHelper.DeserializeJson(contatInfo.Data, typeof(List<Contact>), jsonOptions);
+            var allContctInfo = JsonHelper.DeserializeJson(contatInfo.Data, typeof(List<Contact>));
             var response = new SelectResponse<List<Contact>>
             {
                 Result = allContctInfo as List<Contact>

@@ -1,25 +1,15 @@
 using System.Data;
-using Galmelio.CRM.Contacts.Repositories;
-using Galmelio.TM.Activities.Infos;
-using Galmelio.TM.Activities.Infos.DataHelpers;
-using Galmelio.TM.Activities.Managers;
-using Galmelio.TM.Activities.Repositories;
-using Galmelio.TM.Activities.Requests;
 using Galmelio.TM.Targets.Infos;
 using Galmelio.TM.Targets.Managers;
 using Galmelio.TM.Targets.Requests;
-using Unibase.Core.Utils;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Apps.Requests;
-using Unibase.Platform.Caching;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Utils;
-using App = Unibase.Platform.Apps.Infos.App;
 
 namespace Galmelio.TM.Targets.Managers;
 using System.Threading.Tasks;

@@ -8,14 +8,10 @@ namespace Galmelio.TM.Targets.Managers
 	using System.Dynamic;
 	using Newtonsoft.Json;
 
-	using Unibase.Helpers.JsonHelper;
-	using Unibase.Helpers.ExcelHelper;
 
 	using Unibase.Platform.Data;
 	using Unibase.Platform.Objects;
 	using Unibase.Platform.DataSources.Attributes;
-	using Unibase.Platform.Entities;
-	using Unibase.Platform.Services;
 	using Unibase.Platform.Managers;
 	using Galmelio.TM.Targets.Entities;
 	using Galmelio.TM.Targets.Infos;

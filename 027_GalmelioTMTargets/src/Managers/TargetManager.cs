@@ -11,6 +11,7 @@ using Unibase.Platform.DataSources.Attributes;
 using Unibase.Data.Expressions;
 using Unibase.Core.Helpers.AutoComplete;
 using Galmelio.TM.Targets.Infos;
+using Galmelio.TM.Targets.Enums;
 using Unibase.Platform.Managers;
 
 namespace Galmelio.TM.Targets.Managers

@@ -9,7 +9,8 @@ using Unibase.Platform.Data;
 namespace Unibase.Core.Helpers
 {
     /// <summary>Stand-in (Unibase platform): reads a CSV file into a table (first line the column names)
-    /// and writes a table to a CSV file; fields with commas, quotes or line breaks are quoted.</summary>
+    /// and writes a table to a CSV file; fields with commas, quotes or line breaks are quoted. Reads a
+    /// workbook's sheet (ExcelDataReader) and an XML file into a table too.</summary>
     public static class ExcelHelper
     {
         public static async Task<DataTable> ConvertCSVtoDataTableAsync(string path)
@@ -26,6 +27,43 @@ namespace Unibase.Core.Helpers
                 dt.Rows.Add(dr);
             }
             return dt;
+        }
+
+        /// <summary>The workbook's (.xls or .xlsx) sheet of that name (the first sheet when the name is empty)
+        /// as a table, its first row the column names.</summary>
+        public static Task<DataTable> ToDataTableAsync(string path, string sheetName)
+        {
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+            using var stream = File.OpenRead(path);
+            using var reader = ExcelDataReader.ExcelReaderFactory.CreateReader(stream);
+            var dt = new DataTable();
+            do
+            {
+                if (!string.IsNullOrEmpty(sheetName) && reader.Name != sheetName) continue;
+                bool header = true;
+                while (reader.Read())
+                {
+                    if (header)
+                    {
+                        for (int i = 0; i < reader.FieldCount; i++) dt.Columns.Add(reader.GetValue(i)?.ToString()?.Trim() ?? "Column" + (i + 1));
+                        header = false;
+                        continue;
+                    }
+                    var dr = dt.NewRow();
+                    for (int i = 0; i < reader.FieldCount && i < dt.Columns.Count; i++) dr[i] = reader.GetValue(i) ?? System.DBNull.Value;
+                    dt.Rows.Add(dr);
+                }
+                break;
+            } while (reader.NextResult());
+            return Task.FromResult(dt);
+        }
+
+        /// <summary>The rows of an XML file (a root element holding one element a row) as a table.</summary>
+        public static Task<DataTable> XmlToDataTableAsync(string path)
+        {
+            var set = new DataSet();
+            set.ReadXml(path);
+            return Task.FromResult(set.Tables.Count > 0 ? set.Tables[0] : new DataTable());
         }
 
         /// <summary>Writes the table to folder/name.csv; Result is the file's path.</summary>

@@ -50,6 +50,9 @@ namespace Unibase.Platform.Managers
         public Task WorkflowStatusOnDocumentSave(ActionRequest request, long stageId, long id) =>
             throw new System.NotImplementedException("BaseManager.WorkflowStatusOnDocumentSave");
 
+        /// <summary>The calling member's name, which a manager hands to the request's transaction calls.</summary>
+        protected string GetCodeInfo([System.Runtime.CompilerServices.CallerMemberName] string method = null) => method;
+
         public ConnectionInfo GetConnectionAsync(BaseRequest request) => request.Connection;
 
         public ConnectionInfo GetConnection(BaseRequest request) => request.Connection;

@@ -11,6 +11,9 @@ namespace Unibase.Platform.Forms.Infos
         public string TagName { get; set; }
         public string ShortCode { get; set; }
         public long TagItemId { get; set; }
+        public long ParentId { get; set; }
+
+        public new enum Property { TagId, TagName, ShortCode, ParentId }
 
         public string __TableName => "unibasecmn_tags";
 
