@@ -4,15 +4,14 @@ using System.Threading.Tasks;
 using Unibase.Platform.Objects;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Forms.Requests;
 using System.Dynamic;
-using Unibase.Platform.Objects.Lobs;
 using Unibase.Dependency;
-using Unibase.Platform.Common.DataUtils.QueryBuilding;
 using System;
 using System.Collections.Generic;
-using Galmelio.CRM.Contacts.Actions;
 using Unibase.Data;
 using Galmelio.TM.Targets.Managers;
+using Unibase.Platform.Keys;
 
 /// <summary>
 /// Form action run on saving a target definition. It derives whether other contacts may join from
@@ -22,22 +21,35 @@ using Galmelio.TM.Targets.Managers;
 public class DeleteContactTargetActionProvider : BaseFormActionProvider, IFormActionProvider
 {
     #region Constructor and Member Variables
+    // The provider's name, key and action type, as the older DeleteContactTargetActionProvider.cs gives
+    // them (that file stays out: its ExecuteAsync is another version, over a storage library nothing defines).
+    public string ControllerClass { get { return "Galmelio.Transact.Providers.ActionProviders.DeleteContactTargetActionProvider"; } }
+
+    public string FormActionName { get { return "DeleteContactTarget"; } }
+
+    public string Description { get { return "Targets"; } }
+
+    public UniqueKey UniqueId { get { return Resources.Actions.DeleteContactTarget; } }
+
+    public int ActionType { get { return 1; } }
+
+    public List<UniqueKey> AppliedApps { get { return new List<UniqueKey>() { Resources.Actions.DeleteContactTarget }; } }
     #endregion Constructor and Member Variables
 
     #region IFormActionProvider Implementation
 
-    public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionSettings providerObject, Request request)
+    public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
     {
         var targetManager = DependencyConfig.Resolve<ITargetManager>();
         #region get the Proceed value
         var targetDefinitionId = providerObject.IdValue;
         dynamic requestObject = providerObject.RequestObject;
-        List<DocumentParameter> docParametersList = providerObject.DocParametersList;
-        object defaultPKValue = providerObject.DefaultPKValue;
+        List<DocParameter> docParametersList = providerObject.DocParametersList;
+        long defaultPKValue = providerObject.DefaultPKValue;
         #endregion get the Proceed value
 
         #region Update the Target Data 
-        var projRequestObject = requestObject;
+        IDictionary<string, object> projRequestObject = requestObject;
 
         var docObj = SelectRequest.FromRequest(request);
 

@@ -10,5 +10,7 @@ namespace Galmelio.TM.Targets.Managers
     public interface ITargetManager : IManager
     {
         Task<SelectResponse<List<BreakupTenuresDates>>> GetBreakupDatesAsync(SelectRequest srequest, string FromDate, string ToDate, long TargetDefinitionId, string BreakupTenureId);
+        Task<SelectResponse<TargetDefinition>> GetTargetDefinitionAsync(SelectRequest srequest, long TargetDefinitionId);
+        Task<SelectResponse<TargetProvider>> GetTargetProviderAsync(SelectRequest srequest, long TargetlProviderId);
     }
 }
