@@ -15,6 +15,8 @@ namespace Unibase.Platform.Forms.Infos
         public long ParentId { get; set; }
         public long ParentRootId { get; set; }
 
+        public new enum Property { TagId, TagName, ShortCode, ParentId }
+
         public string __TableName => "unibasecmn_tags";
 
         public SortList GetDefaultSort() => new SortList { new Sort("tagid") };
