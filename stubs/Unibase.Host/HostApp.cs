@@ -74,6 +74,7 @@ namespace Unibase.Host
                 c.RegisterType<Unibase.Platform.Common.Managers.IUserManager, Unibase.Platform.Common.Managers.UserManager>();
                 c.RegisterType<Unibase.Platform.Templates.Managers.ITemplateManager, Unibase.Platform.Templates.Managers.TemplateManager>();
                 c.RegisterType<Unibase.Platform.Integrations.Managers.IIntegratorManager, Unibase.Platform.Integrations.Managers.IntegratorManager>();
+                c.RegisterType<Unibase.Platform.Integrations.Managers.ISourceManager, Unibase.Platform.Integrations.Managers.SourceManager>();
                 c.RegisterType<Unibase.Platform.Apps.Managers.IPartitionManager, Unibase.Platform.Apps.Managers.PartitionManager>();
                 c.RegisterType<Unibase.Platform.Analytics.Managers.IReportManager, Unibase.Platform.Analytics.Managers.ReportManager>();
                 c.RegisterType<Unibase.Platform.GPS.Managers.IGPSLocationManager, Unibase.Platform.GPS.Managers.GPSLocationManager>();

@@ -8,30 +8,21 @@ using System.Text.Json;
 using Unibase.Core.Helpers;
 using Galmelio.Transact.Invoices.Managers;
 
-using Unibase.Core.Dynamic;
 using Unibase.Dependency;
 using Galmelio.Transact.Invoices.Enums;
 using Unibase.Data.Expressions;
-using Unibase.Platform.Scripts;
 using Galmelio.Transact.Invoices.Requests;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Orders.Managers;
 using Galmelio.Transact.Invoices;
 
-using Galmelio.CRM.Enums;
 using Galmelio.CRM.Contacts.Enums;
 using Galmelio.CRM.Places.Managers;
-using Galmelio.Transact.Inventory.Managers.Constants;
-using Galmelio.Transact.Inventory.Infos.Constants;
 using Galmelio.Transact.Accounting.Managers;
-using Galmelio.CRM.Setups.Enums;
-using static Unibase.Platform.Forms.Exceptions.MultiReferenceStatusException;
 using System.Dynamic;
-using Galmelio.Transact.Providers.ActionProviders.Dcs;
-using Galmelio.CRM.Contacts.Manager.Constants;
+using Unibase.Platform.Data;
 using Galmelio.CRM.Contacts.Managers;
-using Galmelio.Platform;
 using Galmelio.CRM.Contacts.Infos;
 using System;
 using Unibase.Platform;
@@ -43,8 +34,9 @@ using Galmelio.Transact.Taxes.Managers;
 using Galmelio.Transact.Taxes.Infos;
 using Galmelio.Transact.Orders;
 using System.Linq;
-using Unibase.Platform.Info.Setups;
 using Galmelio.Transact.Opportunities.Requests;
+using InvoiceItem = Galmelio.Transact.Invoices.Requests.InvoiceItem;
+using InvoiceCharge = Galmelio.Transact.Invoices.Requests.InvoiceCharge;
 
 namespace Galmelio.Transact.Invoices.ActionProviders
 {
@@ -293,7 +285,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                         {
                             return ActionResponse<FormActionResponse>.CreateErrorResponse("200", "Item With SKU " + item.MaterialCode + " Does Not Exist ", null);
                         }
-                        var OrderItem = await orderManager.GetOrderItemAsync(srequest, orderinfo.Result.OrderId, iteminfo.Result.ItemId);
+                        var OrderItem = await orderManager.GetOrderItemAsync(srequest, orderinfo.Result.OrderId, iteminfo.Result.ItemId, false);
                         if (OrderItem.Result != null)
                         {
                             // An invoiced quantity equal to the ordered quantity is allowed. Only
@@ -338,7 +330,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
 
                         itemreq.RowNo = item.LineitemNo;
                         var invoiceapplytype = InvoiceApplyType.LobDefault;
-                        var taxgroupnfo = await taxManager.GetTaxGroupAsync(srequest, invoiceapplytype, iteminfo.Result.ItemId, req.BranchId, req.BillToAddressId);
+                        var taxgroupnfo = await taxManager.GetTaxGroupAsync(srequest, invoiceapplytype, iteminfo.Result.ItemId, req.BranchId, req.BillToAddressId, false);
                         if (taxgroupnfo.Result != null)
                         {
                             itemreq.TaxGroupId = taxgroupnfo.Result.TaxGroupId;

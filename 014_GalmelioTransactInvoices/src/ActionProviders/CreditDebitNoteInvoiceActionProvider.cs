@@ -52,7 +52,7 @@ using Galmelio.Transact.Invoices.Models;
 
 using Galmelio.Transact.Taxes.Infos;
 using Galmelio.Transact.Accounting.Requests.Model;
-using IoC = Unibase.Platform.Core.IoC;
+using IoC = Unibase.Dependency.DependencyConfig;
 using Invoice = Galmelio.Transact.Invoices.Requests.Invoice;
 using Unibase.Platform.Inventory.OrderForecast.Requests;
 using Unibase.Platform.Export.Providers;

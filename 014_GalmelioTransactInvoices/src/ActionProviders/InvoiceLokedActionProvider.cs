@@ -1,10 +1,6 @@
-using Galmelio.CRM.Customers.Constants;
-using Galmelio.CRM.Customers.Managers;
-using Galmelio.CRM.Customers.Requests;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Invoices.Managers;
-using Galmelio.Transact.Invoices.Models;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Core.Costants;

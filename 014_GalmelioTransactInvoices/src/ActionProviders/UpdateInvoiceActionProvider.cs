@@ -26,6 +26,7 @@ using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Integrations.Managers;
 using Unibase.Platform.Keys;
 using Galmelio.Transact.Accounting.Infos;
+using AllocType = Galmelio.Transact.Accounting.Enums.JournalAllocType;
 
 namespace Galmelio.Transact.Invoices.ActionProviders
 {
@@ -213,7 +214,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                 SelectResponse<Taxes.Infos.TaxGroup> taxRes = new SelectResponse<Taxes.Infos.TaxGroup>();
                 // A tax group is required for the offer item. Without one, the whole update is
                 // refused rather than saved without the discount.
-                taxRes = await taxManager.GetTaxGroupAsync(selectRequest, applyType: invoiceTypeid, itemId: itemRes.Result.ItemId, branchId: invoice.BranchId, locationContactId: invoice.BillToAddressId);
+                taxRes = await taxManager.GetTaxGroupAsync(selectRequest, invoiceTypeid, itemRes.Result.ItemId, invoice.BranchId, invoice.BillToAddressId, false);
 
                 if (taxRes == null || taxRes.Result == null)
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("200", "tax group required for after tax discount items");
@@ -330,7 +331,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
             invoice.InvoiceItems = requestIvtreqItem;
             // The journal date is passed as a "yyyy-MM-dd" string. A credit note id of 0 limits
             // the lookup to this invoice's own wallets.
-            var walletsRes = await invoiceManager.GetJournalWalletsAsync(selectRequest, journalDate: invoice.InvoiceDate.ToString("yyyy-MM-dd"), journalId: invoice.InvoiceId, orgContactId: invoice.OrganizationId, jedgerTypeId: invoice.InvoiceTypeId, lobId: invoice.LobId, creditNoteId: 0);
+            var walletsRes = await invoiceManager.GetJournalWalletsAsync(selectRequest, invoice.InvoiceDate.ToString("yyyy-MM-dd"), invoice.InvoiceId, invoice.OrganizationId, invoice.InvoiceTypeId, invoice.LobId, 0);
             var walltsRsource = walletsRes.Result;
             List<Accounting.Requests.JournalAlloc> walletLst = new List<Accounting.Requests.JournalAlloc>();
             if (walltsRsource != null && walltsRsource.Count > 0)

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using AppActions = Unibase.Platform.Keys.AppsKeys.Actions;
+using AppActions = Galmelio.Transact.Actions;
 
 namespace Galmelio.Transact.Payments.ActionProviders
 {

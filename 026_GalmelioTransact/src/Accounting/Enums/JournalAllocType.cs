@@ -24,5 +24,9 @@ namespace Galmelio.Transact.Accounting.Enums
         Received = Adjust,
         AdjustmentAlloc = Adjust,
         Nonadjustable = Ledger,
+        /// <summary>
+        /// CurrentInvoice : the allocation on the invoice itself (NewRef), as 014's invoice update names it
+        /// </summary>
+        CurrentInvoice = NewRef,
     }
 }

@@ -8,6 +8,8 @@ namespace Galmelio.Transact.Invoices.Enums
         None = 0, // no offer or free-of-cost type applies (the subscription files)
         Sales = 1,
         Purchases = 2,
-        Service = 3 // the service invoices that 025 names
+        Service = 3, // the service invoices that 025 names
+        LobDefault = 4, // the line of business's default tax group (014's integration)
+        Percentage = 5 // an offer applied as a percentage (014's invoice update)
     }
 }

@@ -8,6 +8,8 @@ namespace Galmelio.Transact.Invoices.Enums
         VAT = 1,
         Excise = 2,
         Sale = 3, // the sales mode 014 asks the ledger of a tax group with
-        Production = 4 // the production mode 014 names for production invoices
+        Production = 4, // the production mode 014 names for production invoices
+        Issue = Sale, // the sales (issue) mode 014's integration asks the ledger of a tax group with
+        Indirect = 5 // the indirect mode 014's credit/debit notes ask the ledger of a tax group with
     }
 }

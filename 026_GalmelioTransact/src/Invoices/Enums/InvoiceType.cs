@@ -21,7 +21,9 @@ namespace Galmelio.Transact.Invoices.Enums
         /// <summary>A service purchase invoice, reported to the e-invoice portal as a debit note (DBN).</summary>
         ServicePurchaseInvoice=13,
         /// <summary>A sales invoice for services, posted on the sales side like Sales.</summary>
-        ServiceInvoice=14
+        ServiceInvoice=14,
+        /// <summary>A tax invoice: the sales invoice by the name 014's integration gives it.</summary>
+        TaxInvoice=Sales
 
     }
 }

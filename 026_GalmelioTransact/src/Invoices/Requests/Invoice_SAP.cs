@@ -1,6 +1,7 @@
 using Galmelio.Transact.Opportunities.Requests;
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Unibase.Data;
 using Unibase.Platform.Data;
 
@@ -48,6 +49,20 @@ namespace Galmelio.Transact.Invoices.Requests
         public decimal OUTPUTSGST { get; set; }
         public decimal RoundOff { get; set; }
         public decimal TaxAmount { get; set; }
+
+        /// <summary>
+        /// Checks what an integrated invoice cannot be saved without: its number, its reference
+        /// number and at least one line, each line naming its material.
+        /// </summary>
+        public Task<ActionResponse> ValidateAsync(ActionRequest request)
+        {
+            List<string> errorMessage = new List<string>();
+            if (string.IsNullOrEmpty(InvoiceNo)) errorMessage.Add("InvoiceNo is required");
+            if (string.IsNullOrEmpty(RefNo)) errorMessage.Add("RefNo is required");
+            if (InvoiceItems == null || InvoiceItems.Count == 0) errorMessage.Add("InvoiceItems are required");
+            else if (InvoiceItems.Exists(x => string.IsNullOrEmpty(x.MaterialCode))) errorMessage.Add("MaterialCode is required for every item");
+            return Task.FromResult(errorMessage.Count > 0 ? ActionResponse.CreateErrorResponse("1", errorMessage) : ActionResponse.CreateSuccessResponse("Success"));
+        }
     }
 
     /// <summary>

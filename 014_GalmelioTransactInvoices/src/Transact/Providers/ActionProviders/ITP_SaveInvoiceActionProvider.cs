@@ -17,6 +17,8 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
+using StageStatus = Unibase.Data.StageStatuses;
+using Invoice_Type = Galmelio.Transact.Invoices.Enums.InvoiceType;
 
 namespace Transact.Providers.ActionProviders
 {

@@ -22,5 +22,11 @@ namespace Unibase.Platform.Forms.Providers
         public virtual Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject) =>
             Task.FromResult(ActionResponse<FormActionResponse>.CreateSuccessResponse("success",
                 new FormActionResponse { Obj = providerObject.RequestObject, PkValue = providerObject.DefaultPKValue }));
+
+        /// <summary>The older form's load step (the form's values before it is saved); one that adds
+        /// nothing hands the values on unchanged.</summary>
+        public virtual Task<ActionResponse<FormActionResponse>> LoadAsync(FormActionProvider providerObject, Request request) =>
+            Task.FromResult(ActionResponse<FormActionResponse>.CreateSuccessResponse("success",
+                new FormActionResponse { Obj = providerObject.RequestObject as System.Dynamic.ExpandoObject, PkValue = providerObject.DefaultPKValue }));
     }
 }

@@ -12,6 +12,22 @@ namespace Unibase.Platform.Forms.Providers
     /// form route does, and hands back the saved record.</summary>
     public class FormActionProvider
     {
+        /// <summary>The record's id, the posted form (by name) and its documents, as a provider's LoadAsync reads them.</summary>
+        public object IdValue { get; set; }
+        public IDictionary<string, dynamic> RequestObject { get; set; }
+        public List<Unibase.Platform.Forms.Requests.DocParameter> DocParametersList { get; set; }
+        public long DefaultPKValue { get; set; }
+
+        public FormActionProvider() { }
+
+        public FormActionProvider(FormActionProviderObject providerObject)
+        {
+            IdValue = providerObject.IdValue;
+            RequestObject = providerObject.RequestObject;
+            DocParametersList = providerObject.DocParametersList;
+            DefaultPKValue = providerObject.DefaultPKValue;
+        }
+
         public async Task<ActionResponse<FormActionResponse>> CreateAsync(ActionRequest request, ExpandoObject obj)
         {
             IDictionary<string, object> data = obj;

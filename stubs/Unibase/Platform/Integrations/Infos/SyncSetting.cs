@@ -8,6 +8,10 @@ namespace Unibase.Platform.Integrations.Infos
     {
         public long SyncSettingId { get; set; }
         public string SourceName { get; set; }
+        /// <summary>The source this mapping belongs to, the source's code and the local record it maps to (0: none).</summary>
+        public long SourceId { get; set; }
+        public string SourceCode { get; set; }
+        public long RefId { get; set; }
 
         public string __TableName => "unibase_syncsettings";
 
