@@ -30,6 +30,14 @@ namespace Galmelio.Transact.Orders.Enums
         SalesProformaInvoice = 21, // a sales proforma invoice (021's DcManager)
         CustomerDC = 22, // a customer's DC order (021's DcManager)
         WorkSheet = 23, // a worksheet order (021's DcManager)
-        PurchaseInvoice = 24, PurchaseReturn = 25, QualityCheck = 26, GoodsReceivedNote = 27, Issue = 28, Move = 29, Receipt = 30, SalesInvoice = 31, SalesOrder = Sales, StockInward = InwardOrder, StockOutward = OutwardOrder // the kinds 021's ItemManager names (the sales order and stock transfers under their other names)
+        CreditNote = 24, // the order types 025's EstimateItemsActionProvider seeds by name
+        DebitNote = 25,
+        Reversal = 26,
+        CreditNoteOutgoing = 27,
+        DebitNoteIncoming = 28,
+        Transfer = 29,
+        Consolidation = 30,
+        Calibration = 31,
+        PurchaseInvoice = 32, PurchaseReturn = 33, QualityCheck = 34, GoodsReceivedNote = 35, Issue = 36, Move = 37, Receipt = 38, SalesInvoice = 39, SalesOrder = Sales, StockInward = InwardOrder, StockOutward = OutwardOrder // the kinds 021's ItemManager names (the sales order and stock transfers under their other names)
     }
 }

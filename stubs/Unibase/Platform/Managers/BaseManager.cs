@@ -65,6 +65,9 @@ namespace Unibase.Platform.Managers
         public Task WorkflowStatusOnDocumentSave(ActionRequest request, long stageId, long id) =>
             throw new System.NotImplementedException("BaseManager.WorkflowStatusOnDocumentSave");
 
+        /// <summary>The calling member's name, which a manager hands to the request's transaction calls.</summary>
+        protected string GetCodeInfo([System.Runtime.CompilerServices.CallerMemberName] string method = null) => method;
+
         public ConnectionInfo GetConnectionAsync(BaseRequest request) => request.Connection;
 
         public ConnectionInfo GetConnection(BaseRequest request) => request.Connection;
@@ -167,6 +170,14 @@ namespace Unibase.Platform.Managers
         /// <summary>Runs the given SQL with its parameters; the number of rows it touched.</summary>
         public Task<int> ExecuteAsync(BaseRequest request, string sql, List<Parameter> parameters = null) =>
             Db.ExecuteAsync(request.Connection, sql, parameters ?? new List<Parameter>());
+
+        /// <summary>The older, blocking form: runs the given SQL and gives the rows it returns as a JSON
+        /// array ("" when there is none, as for a delete or an update).</summary>
+        public SelectResponse<Json> ExecuteJson(SelectRequest request, string sql)
+        {
+            var dt = Db.TableAsync(request.Connection, sql, new List<Parameter>()).GetAwaiter().GetResult();
+            return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };
+        }
 
         /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none); the
         /// request's filter, sort and paging apply to it as to an Info's query.</summary>

@@ -11,6 +11,11 @@ namespace Unibase.Platform.Forms.Infos
         public string TagName { get; set; }
         public string ShortCode { get; set; }
         public long TagItemId { get; set; }
+        public long TagCategoryId { get; set; }
+        public long ParentId { get; set; }
+        public long ParentRootId { get; set; }
+
+        public new enum Property { TagId, TagName, ShortCode, ParentId }
 
         public string __TableName => "unibasecmn_tags";
 
