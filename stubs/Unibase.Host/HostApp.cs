@@ -35,6 +35,9 @@ namespace Unibase.Host
         public static readonly Assembly Program = Assembly.Load("Galmelio");
         private static readonly Dictionary<string, MethodInfo> Actions = new Dictionary<string, MethodInfo>();
         private static readonly Dictionary<string, MethodInfo> Selects = new Dictionary<string, MethodInfo>();
+        /// <summary>Entry points that share a route with another (same package/app/module/method, other
+        /// parameters): the call takes the one whose parameter names the query gives most of.</summary>
+        private static readonly Dictionary<MethodInfo, List<MethodInfo>> SameRoute = new Dictionary<MethodInfo, List<MethodInfo>>();
         private static readonly Dictionary<string, Type> FormProviders = new Dictionary<string, Type>();
         private static readonly Dictionary<string, Type> FieldProviders = new Dictionary<string, Type>();
         private static readonly Dictionary<string, Type> Providers = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
@@ -90,9 +93,9 @@ namespace Unibase.Host
                     foreach (var m in t.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
                     {
                         var a = m.GetCustomAttribute<ActionMethodAttribute>();
-                        if (a != null) Actions[Key(a.PackageName, a.AppName, a.ModuleName, a.MethodName)] = m;
+                        if (a != null) Index(Actions, Key(a.PackageName, a.AppName, a.ModuleName, a.MethodName), m);
                         var s = m.GetCustomAttribute<SelectMethodAttribute>();
-                        if (s != null) Selects[Key(s.PackageName, s.AppName, s.ModuleName, s.MethodName)] = m;
+                        if (s != null) Index(Selects, Key(s.PackageName, s.AppName, s.ModuleName, s.MethodName), m);
                     }
                     // Also by class name, as a form action row names its provider: two providers may share one key.
                     if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders.TryAdd(t.FullName, t);
@@ -111,6 +114,31 @@ namespace Unibase.Host
         }
 
         private static string Key(params string[] parts) => string.Join("/", parts).ToLowerInvariant();
+
+        /// <summary>Adds the entry point under its route; a second one of the same class on that route is
+        /// kept beside the first (SameRoute).</summary>
+        private static void Index(Dictionary<string, MethodInfo> index, string key, MethodInfo m)
+        {
+            if (index.TryGetValue(key, out var first) && first.DeclaringType == m.DeclaringType)
+            {
+                if (!SameRoute.TryGetValue(first, out var others)) SameRoute[first] = others = new List<MethodInfo>();
+                others.Add(m);
+                return;
+            }
+            index[key] = m;
+        }
+
+        /// <summary>The parameter names (ParamName1.. of the attribute, else the parameters') of the entry point.</summary>
+        private static IEnumerable<string> ParamNames(MethodInfo method)
+        {
+            var attr = method.GetCustomAttribute<DataSourceMethodAttribute>();
+            var ps = method.GetParameters();
+            for (int i = 0; i < ps.Length; i++)
+            {
+                if (ps[i].ParameterType == typeof(ActionRequest) || ps[i].ParameterType == typeof(SelectRequest)) continue;
+                yield return (string)typeof(DataSourceMethodAttribute).GetProperty("ParamName" + i)?.GetValue(attr) ?? ps[i].Name;
+            }
+        }
 
         /// <summary>The provider's UniqueKey; a provider whose construction needs what is not registered
         /// yet is known by its class name.</summary>
@@ -192,6 +220,10 @@ namespace Unibase.Host
                 ctx.Response.StatusCode = 404;
                 return;
             }
+            if (SameRoute.TryGetValue(method, out var others))
+                method = new[] { method }.Concat(others)
+                    .OrderByDescending(m => ParamNames(m).Count(n => ctx.Request.Query.Keys.Any(q => string.Equals(q, n, StringComparison.OrdinalIgnoreCase))))
+                    .First();
             var attr = method.GetCustomAttribute<DataSourceMethodAttribute>();
             var body = await Body(ctx);
             var identity = Identity(ctx);
