@@ -58,5 +58,19 @@ namespace Galmelio.Tests.Transact
             Assert.False((bool)details.Single(d => (long)d["ItemRecDetailId"] == other)["IsReconcil"]);
             Assert.Equal(7L, Convert.ToInt64(await HostFixture.SqlAsync("select lastupdatedby from galmeliotransact_itemsrecsdetails where itemrecdetailid = @l", ("l", line))));
         }
+        [Fact]
+        public async Task ChangeItemsStage_moves_the_sales_order_record_to_the_POS_SALE_stage_of_its_app()
+        {
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, appid, tablename, primarykeycolumn, statusid, tenantid) select 'salesorder', 9100, 'galmeliotransact_orders', 'orderid', 1, 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'salesorder')");
+            long appId = Convert.ToInt64(await HostFixture.SqlAsync("select appid from unibase_installedapps where uniquename = 'salesorder' limit 1"));
+            long stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (appid, uniquename, stagename, tenantid) values (@a, 'POS_SALE', 'POS Sale', 1) returning stageid", ("a", appId)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_orders (orderid, stageid) values (822, null) on conflict (orderid) do update set stageid = null");
+
+            var resp = await _host.PostAsync("/action/galmelio/transact/items/itemsstage");
+
+            Assert.NotEqual("Error", (string)resp["Status"]);
+            Assert.Equal(stage, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_orders where orderid = 822")));
+        }
     }
 }
