@@ -10,7 +10,6 @@ ALTER TABLE galmeliotransact_journals ADD COLUMN IF NOT EXISTS sourceid bigint;
 -- Offers (007): the item names the Offer Info joins, and the tag items and tag parents the offer contact refresh reads.
 CREATE TABLE IF NOT EXISTS galmeliotransact_items (itemid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS itemname varchar(300);
-CREATE TABLE IF NOT EXISTS unibasecmn_tagitems (tagitemid bigserial PRIMARY KEY);
 ALTER TABLE unibasecmn_tagitems ADD COLUMN IF NOT EXISTS refid bigint;
 ALTER TABLE unibasecmn_tagitems ADD COLUMN IF NOT EXISTS tagid bigint;
 ALTER TABLE unibasecmn_tagitems ADD COLUMN IF NOT EXISTS tenantid bigint;
