@@ -10,10 +10,9 @@ ALTER TABLE galmeliotransact_journals ADD COLUMN IF NOT EXISTS sourceid bigint;
 -- Offers (007): the item names the Offer Info joins, and the tag items and tag parents the offer contact refresh reads.
 CREATE TABLE IF NOT EXISTS galmeliotransact_items (itemid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS itemname varchar(300);
-ALTER TABLE unibasecmn_tagitems ADD COLUMN IF NOT EXISTS refid bigint;
-ALTER TABLE unibasecmn_tagitems ADD COLUMN IF NOT EXISTS tagid bigint;
-ALTER TABLE unibasecmn_tagitems ADD COLUMN IF NOT EXISTS tenantid bigint;
-ALTER TABLE unibasecmn_tagitems ADD COLUMN IF NOT EXISTS createddate timestamp;
+CREATE TABLE IF NOT EXISTS unibasecmn_tagitems (
+    tagitemid bigserial PRIMARY KEY, tagid bigint, refid bigint, refguid varchar(50),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS unibasecmn_tagparents (tagparentid bigserial PRIMARY KEY);
 ALTER TABLE unibasecmn_tagparents ADD COLUMN IF NOT EXISTS tagid bigint;
 ALTER TABLE unibasecmn_tagparents ADD COLUMN IF NOT EXISTS parentid bigint;

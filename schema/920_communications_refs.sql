@@ -14,9 +14,5 @@ CREATE TABLE IF NOT EXISTS unibasecmn_usertenants (
     usertenantid bigserial PRIMARY KEY, unibaseid varchar(50), isdefault boolean DEFAULT false, totaltickets int, totalanswered int, pendingtickets int,
     autologin boolean DEFAULT false, createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Communications (016): tag links of a record carry its version guid (MeetingPostActionProvider).
-CREATE TABLE IF NOT EXISTS unibasecmn_tagitems (
-    tagitemid bigserial PRIMARY KEY, tagid bigint, refid bigint, refguid varchar(50),
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
-ALTER TABLE unibasecmn_tagitems ADD COLUMN IF NOT EXISTS refguid varchar(50);
 -- Support (004): stage statuses are of an app key (IStageManager.GeStageStatusByAppkeyAsync, UpdateContactPostActionProvider).
 ALTER TABLE unibase_stagestatus ADD COLUMN IF NOT EXISTS appkeyid bigint;
