@@ -61,9 +61,9 @@ namespace Unibase.Platform.Managers
             return Task.FromResult(level);
         }
 
-        /// <summary>Runs the workflow of the stage a document was saved at.</summary>
-        public Task WorkflowStatusOnDocumentSave(ActionRequest request, long stageId, long id) =>
-            throw new System.NotImplementedException("BaseManager.WorkflowStatusOnDocumentSave");
+        /// <summary>Runs the workflow of the stage a document was saved at. The stand-in holds no workflow
+        /// designer, so no stage carries workflow steps and there is nothing to run.</summary>
+        public Task WorkflowStatusOnDocumentSave(ActionRequest request, long stageId, long id) => Task.CompletedTask;
 
         /// <summary>The calling member's name, which a manager hands to the request's transaction calls.</summary>
         protected string GetCodeInfo([System.Runtime.CompilerServices.CallerMemberName] string method = null) => method;
