@@ -32,3 +32,14 @@ CREATE TABLE IF NOT EXISTS galmeliotm_aliasmanagers (
 CREATE TABLE IF NOT EXISTS unibasecmn_tags (
     tagid bigserial PRIMARY KEY, tagname varchar(200), shortcode varchar(50), parentid bigint, parentrootid bigint, tagcategoryid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The platform's tag groups (the employees of a line of business) and its permission roles (the admin
+-- users the target trees start from), as the target manager's own SQL joins them.
+CREATE TABLE IF NOT EXISTS unibasecmn_groupwisetags (
+    groupwisetagid bigserial PRIMARY KEY, taggroupid bigint, tagid bigint, refid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibasepermissions_roles (
+    roleid bigserial PRIMARY KEY, rolename varchar(200), isadminrole boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibasepermissions_userroles (
+    userroleid bigserial PRIMARY KEY, userid bigint, roleid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
