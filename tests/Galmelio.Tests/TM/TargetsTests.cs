@@ -71,5 +71,28 @@ namespace Galmelio.Tests.TM
             Assert.Equal(new DateTime(2025, 1, 1), (DateTime)dates[0]["FromDate"]);
             Assert.Equal(new DateTime(2024, 6, 30), (DateTime)dates[3]["Todate"]);
         }
+        [Fact]
+        public async Task EmployeeTargetGridHasEveryTagAndTenureWithTheStoredTargetsAndZeroElsewhere()
+        {
+            long Id(object v) => Convert.ToInt64(v);
+            var contact = Id(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, cin, tenantid) values ('Asha', 'CIN-T', 1) returning contactid"));
+            var category = 700000 + new Random().Next(99999);
+            var parent = Id(await HostFixture.SqlAsync("insert into unibasecmn_tags (tagname, tagcategoryid, tenantid) values ('Products', @c, 1) returning tagid", ("c", category)));
+            var first = Id(await HostFixture.SqlAsync("insert into unibasecmn_tags (tagname, parentid, tagcategoryid, tenantid) values ('Pumps', @p, @c, 1) returning tagid", ("p", parent), ("c", category)));
+            var second = Id(await HostFixture.SqlAsync("insert into unibasecmn_tags (tagname, parentid, tagcategoryid, tenantid) values ('Valves', @p, @c, 1) returning tagid", ("p", parent), ("c", category)));
+            var provider = Id(await HostFixture.SqlAsync("insert into galmeliotm_targetproviders (providername, uniqueid, tagcategoryid, tenantid) values ('Grid', 'Grid', @c, 1) returning targetproviderid", ("c", category)));
+            var definition = await DefinitionAsync("Grid " + Guid.NewGuid().ToString("N"), provider);
+            await HostFixture.SqlAsync("update galmeliotm_targetdefinitions set tagparentid = @p where targetdefinitionid = @d", ("p", parent), ("d", definition));
+            await HostFixture.SqlAsync("insert into galmeliotm_breakuptenuredates (breakuptenureid, breakuptenurename, fromdate, todate, targetdefinitionid) values (7, 'Jan', '2025-01-01', '2025-01-31', @d), (8, 'Feb', '2025-02-01', '2025-02-28', @d)", ("d", definition));
+            await HostFixture.SqlAsync("insert into galmeliotm_contacttargets (tagid, breakuptenureid, targetdefinitionid, targetvalue, contactid) values (@a, 7, @d, 100, @c), (@b, 8, @d, 40, @c)", ("a", first), ("b", second), ("d", definition), ("c", contact));
+
+            var grid = (JObject)(await _host.GetAsync($"/select/galmelio/tm/targets/getemptargetdetails?targetdefinitionid={definition}&Contactid={contact}"))["Result"];
+            Assert.Equal("Asha", (string)grid["ContactName"]);
+            Assert.Equal(new[] { "Jan", "Feb" }, grid["BreakupTenureName"].Select(n => (string)n).ToArray());
+            var rows = grid["ContactList"].OrderBy(r => (long)r["TagId"]).ToList();
+            Assert.Equal(new[] { first, second }, rows.Select(r => (long)r["TagId"]).ToArray());
+            Assert.Equal(new[] { 100m, 0m }, rows[0]["TargetValues"].Select(v => (decimal)v["TargetValue"]).ToArray());
+            Assert.Equal(new[] { 0m, 40m }, rows[1]["TargetValues"].Select(v => (decimal)v["TargetValue"]).ToArray());
+        }
     }
 }

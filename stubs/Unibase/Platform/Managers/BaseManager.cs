@@ -107,6 +107,9 @@ namespace Unibase.Platform.Managers
         public async Task<SelectResponse<T>> GetSingleAsync<T>(SelectRequest request) where T : new()
         {
             var (sql, parameters) = InfoQuery<T>(request, true);
+            // A read takes the request's filter: callers set it before each read and go on with the same
+            // request (TargetManager's grids read cell after cell through one request).
+            request.Filter(null);
             var dt = await Db.TableAsync(request.Connection, sql, parameters);
             return new SelectResponse<T> { Result = dt.Rows.Count == 0 ? default : RowMapper.Map<T>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
         }
@@ -117,6 +120,7 @@ namespace Unibase.Platform.Managers
         public async Task<SelectResponse<List<T>>> GetListAsync<T>(SelectRequest request) where T : new()
         {
             var (sql, parameters) = InfoQuery<T>(request, false);
+            request.Filter(null); // as in GetSingleAsync
             var list = RowMapper.MapAll<T>(await Db.TableAsync(request.Connection, sql, parameters));
             return new SelectResponse<List<T>> { Result = list, TotalRecords = list.Count };
         }
