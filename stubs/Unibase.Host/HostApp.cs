@@ -35,6 +35,9 @@ namespace Unibase.Host
         public static readonly Assembly Program = Assembly.Load("Galmelio");
         private static readonly Dictionary<string, MethodInfo> Actions = new Dictionary<string, MethodInfo>();
         private static readonly Dictionary<string, MethodInfo> Selects = new Dictionary<string, MethodInfo>();
+        /// <summary>Entry points that share a route with another (same package/app/module/method, other
+        /// parameters): the call takes the one whose parameter names the query gives most of.</summary>
+        private static readonly Dictionary<MethodInfo, List<MethodInfo>> SameRoute = new Dictionary<MethodInfo, List<MethodInfo>>();
         private static readonly Dictionary<string, Type> FormProviders = new Dictionary<string, Type>();
         private static readonly Dictionary<string, Type> FieldProviders = new Dictionary<string, Type>();
         private static readonly Dictionary<string, Type> Providers = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
@@ -74,10 +77,12 @@ namespace Unibase.Host
                 c.RegisterType<Unibase.Platform.Common.Managers.IUserManager, Unibase.Platform.Common.Managers.UserManager>();
                 c.RegisterType<Unibase.Platform.Templates.Managers.ITemplateManager, Unibase.Platform.Templates.Managers.TemplateManager>();
                 c.RegisterType<Unibase.Platform.Integrations.Managers.IIntegratorManager, Unibase.Platform.Integrations.Managers.IntegratorManager>();
+                c.RegisterType<Unibase.Platform.Integrations.Managers.ISourceManager, Unibase.Platform.Integrations.Managers.SourceManager>();
                 c.RegisterType<Unibase.Platform.Apps.Managers.IPartitionManager, Unibase.Platform.Apps.Managers.PartitionManager>();
                 c.RegisterType<Unibase.Platform.Analytics.Managers.IReportManager, Unibase.Platform.Analytics.Managers.ReportManager>();
                 c.RegisterType<Unibase.Platform.GPS.Managers.IGPSLocationManager, Unibase.Platform.GPS.Managers.GPSLocationManager>();
                 c.RegisterType<UniMail.Providers.IMailProvider, UniMail.Providers.ImapMailProvider>();
+                c.RegisterType<Unibase.Platform.Communications.Managers.ITaskManager, Unibase.Platform.Communications.Managers.TaskManager>();
                 c.RegisterType<IRepository, Repository>();
                 var types = Program.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
                 foreach (var t in types.Where(t => typeof(IDependencyProvider).IsAssignableFrom(t)))
@@ -89,10 +94,14 @@ namespace Unibase.Host
                     foreach (var m in t.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
                     {
                         var a = m.GetCustomAttribute<ActionMethodAttribute>();
-                        if (a != null) Actions[Key(a.PackageName, a.AppName, a.ModuleName, a.MethodName)] = m;
+                        if (a != null) Index(Actions, Key(a.PackageName, a.AppName, a.ModuleName, a.MethodName), m);
                         var s = m.GetCustomAttribute<SelectMethodAttribute>();
-                        if (s != null) Selects[Key(s.PackageName, s.AppName, s.ModuleName, s.MethodName)] = m;
+                        if (s != null) Index(Selects, Key(s.PackageName, s.AppName, s.ModuleName, s.MethodName), m);
                     }
+                    // Also by class name, as a form action row names its provider: two providers may share one key.
+                    if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders.TryAdd(t.FullName, t);
+                    if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders.TryAdd(t.FullName, t);
+
                     if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders[UniqueId(t)] = t;
                     if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders[UniqueId(t)] = t;
                     // Template, print, scan, integration, tenant, report, widget, list, app and automation providers.
@@ -106,6 +115,31 @@ namespace Unibase.Host
         }
 
         private static string Key(params string[] parts) => string.Join("/", parts).ToLowerInvariant();
+
+        /// <summary>Adds the entry point under its route; a second one of the same class on that route is
+        /// kept beside the first (SameRoute).</summary>
+        private static void Index(Dictionary<string, MethodInfo> index, string key, MethodInfo m)
+        {
+            if (index.TryGetValue(key, out var first) && first.DeclaringType == m.DeclaringType)
+            {
+                if (!SameRoute.TryGetValue(first, out var others)) SameRoute[first] = others = new List<MethodInfo>();
+                others.Add(m);
+                return;
+            }
+            index[key] = m;
+        }
+
+        /// <summary>The parameter names (ParamName1.. of the attribute, else the parameters') of the entry point.</summary>
+        private static IEnumerable<string> ParamNames(MethodInfo method)
+        {
+            var attr = method.GetCustomAttribute<DataSourceMethodAttribute>();
+            var ps = method.GetParameters();
+            for (int i = 0; i < ps.Length; i++)
+            {
+                if (ps[i].ParameterType == typeof(ActionRequest) || ps[i].ParameterType == typeof(SelectRequest)) continue;
+                yield return (string)typeof(DataSourceMethodAttribute).GetProperty("ParamName" + i)?.GetValue(attr) ?? ps[i].Name;
+            }
+        }
 
         /// <summary>The provider's UniqueKey; a provider whose construction needs what is not registered
         /// yet is known by its class name.</summary>
@@ -187,6 +221,10 @@ namespace Unibase.Host
                 ctx.Response.StatusCode = 404;
                 return;
             }
+            if (SameRoute.TryGetValue(method, out var others))
+                method = new[] { method }.Concat(others)
+                    .OrderByDescending(m => ParamNames(m).Count(n => ctx.Request.Query.Keys.Any(q => string.Equals(q, n, StringComparison.OrdinalIgnoreCase))))
+                    .First();
             var attr = method.GetCustomAttribute<DataSourceMethodAttribute>();
             var body = await Body(ctx);
             var identity = Identity(ctx);
@@ -253,10 +291,24 @@ namespace Unibase.Host
             var request = new ActionRequest { Identity = Identity(ctx) };
             using (var save = await request.BeginTransactionAsync())
             {
-                var result = await provider.ExecuteAsync(request, obj);
+                var result = await (OlderFormCall(type, provider, request, obj) ?? provider.ExecuteAsync(request, obj));
                 if (result.Status == ResponseStatus.Success && request.Session.InTransaction) await request.CommitTransactionAsync();
                 await Write(ctx, result);
             }
+        }
+
+        /// <summary>A provider of an older form gives, in place of ExecuteAsync(request, FormActionProviderObject),
+        /// ExecuteAsync(request, dynamic providerObject) or ActionExecute(ProviderObject, Request): the platform calls that one.</summary>
+        private static Task<ActionResponse<FormActionResponse>> OlderFormCall(Type type, IFormActionProvider provider, ActionRequest request, FormActionProviderObject obj)
+        {
+            var method = type.GetMethod("ExecuteAsync", new[] { typeof(ActionRequest), typeof(object) });
+            if (method != null) return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { request, new DynamicProviderObject(obj) });
+            method = type.GetMethod("ActionExecute", new[] { typeof(ProviderObject), typeof(Request) });
+            if (method == null) return null;
+            var older = new ProviderObject { RequestObject = obj.RequestObject, DefaultPKValue = obj.DefaultPKValue, FormId = obj.FormId, InstalledAppId = obj.InstalledAppId };
+            ((FormActionProviderObject)older).IdValue = obj.IdValue;
+            ((FormActionProviderObject)older).DocParametersList = obj.DocParametersList;
+            return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { older, request });
         }
 
         /// <summary>Any other provider (template, print, scan, integration, ...), by class name or UniqueKey:

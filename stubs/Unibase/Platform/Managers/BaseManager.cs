@@ -32,6 +32,21 @@ namespace Unibase.Platform.Managers
 
         protected T Resolve<T>() => Unibase.Dependency.DependencyConfig.Resolve<T>();
 
+        /// <summary>Begins the request's transaction (or joins the one it is in); commit or roll back what it hands back.</summary>
+        public Task<RequestTransaction> BeginTransactionAsync(BaseRequest request) => request.BeginTransactionAsync();
+
+        /// <summary>Commits the transaction when this call began it (a joined one is the beginner's to end).</summary>
+        public async Task CommitTransactionAsync(RequestTransaction transaction)
+        {
+            if (transaction.StartedLocal) await transaction.Request.CommitTransactionAsync();
+        }
+
+        /// <summary>Rolls the request's transaction back.</summary>
+        public Task RollbackTransactionAsync(RequestTransaction transaction) => transaction.Request.RollbackTransactionAsync();
+
+        /// <summary>Who the request runs for (its identity), as the managers read their context.</summary>
+        protected AppIdentity Context(BaseRequest request) => request.Identity;
+
         /// <summary>The user's level on the request's role setting: an administrator has Global; any other
         /// user the level the identity's settings give under the role setting's name (a name or a number), else None.</summary>
         public Task<Unibase.Platform.Data.Enums.PermissionLevel> CheckPermissionAsync(SelectRequest request)
@@ -46,9 +61,12 @@ namespace Unibase.Platform.Managers
             return Task.FromResult(level);
         }
 
-        /// <summary>Runs the workflow of the stage a document was saved at.</summary>
-        public Task WorkflowStatusOnDocumentSave(ActionRequest request, long stageId, long id) =>
-            throw new System.NotImplementedException("BaseManager.WorkflowStatusOnDocumentSave");
+        /// <summary>Runs the workflow of the stage a document was saved at. The stand-in holds no workflow
+        /// designer, so no stage carries workflow steps and there is nothing to run.</summary>
+        public Task WorkflowStatusOnDocumentSave(ActionRequest request, long stageId, long id) => Task.CompletedTask;
+
+        /// <summary>The calling member's name, which a manager hands to the request's transaction calls.</summary>
+        protected string GetCodeInfo([System.Runtime.CompilerServices.CallerMemberName] string method = null) => method;
 
         public ConnectionInfo GetConnectionAsync(BaseRequest request) => request.Connection;
 
@@ -104,8 +122,25 @@ namespace Unibase.Platform.Managers
         public async Task<SelectResponse<T>> GetSingleAsync<T>(SelectRequest request) where T : new()
         {
             var (sql, parameters) = InfoQuery<T>(request, true);
+            // A read takes the request's filter: callers set it before each read and go on with the same
+            // request (TargetManager's grids read cell after cell through one request).
+            request.Filter(null);
             var dt = await Db.TableAsync(request.Connection, sql, parameters);
             return new SelectResponse<T> { Result = dt.Rows.Count == 0 ? default : RowMapper.Map<T>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
+        }
+
+        /// <summary>The first row that both the request's filter and the given one keep.</summary>
+        public Task<SelectResponse<T>> GetSingleAsync<T>(SelectRequest request, Unibase.Data.Expressions.Exp filter) where T : new()
+        {
+            request.Filter(request.Filter() == null ? filter : request.Filter() & filter);
+            return GetSingleAsync<T>(request);
+        }
+
+        /// <summary>The rows that both the request's filter and the given one keep.</summary>
+        public Task<SelectResponse<List<T>>> GetListAsync<T>(SelectRequest request, Unibase.Data.Expressions.Exp filter) where T : new()
+        {
+            request.Filter(request.Filter() == null ? filter : request.Filter() & filter);
+            return GetListAsync<T>(request);
         }
 
         public SelectResponse<T> GetSingle<T>(SelectRequest request) where T : new() =>
@@ -114,6 +149,7 @@ namespace Unibase.Platform.Managers
         public async Task<SelectResponse<List<T>>> GetListAsync<T>(SelectRequest request) where T : new()
         {
             var (sql, parameters) = InfoQuery<T>(request, false);
+            request.Filter(null); // as in GetSingleAsync
             var list = RowMapper.MapAll<T>(await Db.TableAsync(request.Connection, sql, parameters));
             return new SelectResponse<List<T>> { Result = list, TotalRecords = list.Count };
         }
