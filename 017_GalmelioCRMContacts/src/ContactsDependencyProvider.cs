@@ -15,7 +15,7 @@ namespace Galmelio.CRM.Contacts
             container.RegisterType<IContactManager, ContactManager>();
             container.RegisterType<IOrganizationManager, OrganizationManager>();
             container.RegisterType<IOrgContactManager, OrgContactManager>();
-            container.RegisterType<IAddressManager, AddressManager>();
+            container.RegisterType<IAddressManager, Galmelio.CRM.Places.Managers.AddressManager>();
             container.RegisterType<ICityManager, CityManager>();
             container.RegisterType<IContactProductManager, ContactProductManager>();
         }

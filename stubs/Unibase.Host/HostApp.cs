@@ -126,6 +126,10 @@ namespace Unibase.Host
                 others.Add(m);
                 return;
             }
+            // A member the code marks as retired (named ..._delete or ..._Old) leaves the route to a live
+            // member of another class (another copy of the manager) on it.
+            static bool Retired(MethodInfo x) => x.Name.EndsWith("_delete", StringComparison.OrdinalIgnoreCase) || x.Name.EndsWith("_Old", StringComparison.OrdinalIgnoreCase);
+            if (first != null && Retired(m) && !Retired(first)) return;
             index[key] = m;
         }
 
@@ -200,7 +204,10 @@ namespace Unibase.Host
         private static object Instance(Type type)
         {
             var iface = type.GetInterfaces().FirstOrDefault(i => DependencyConfig.Container.IsRegistered(i) && i.IsAssignableFrom(type));
-            return iface != null ? DependencyConfig.Container.Resolve(iface) : Activator.CreateInstance(type, true);
+            // The registered manager serves the call when it is of the method's own class; another class of
+            // that interface (another copy of a manager) is made for the call.
+            var resolved = iface != null ? DependencyConfig.Container.Resolve(iface) : null;
+            return type.IsInstanceOfType(resolved) ? resolved : Activator.CreateInstance(type, true);
         }
 
         private static async Task<object> Await(object task)

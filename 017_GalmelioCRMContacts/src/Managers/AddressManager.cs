@@ -1,4 +1,6 @@
 using Galmelio.CRM.Contacts.Infos;
+using Galmelio.CRM.Places.Infos;
+using Galmelio.CRM.Places.Managers;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -13,23 +15,12 @@ using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
-using Unibase.Data.SqlClient;
-using Unibase.Core.Configurations;
-using Unibase.Platform.Core.SchemaInfo;
-using Unibase.Core.Extensions;
 using Unibase.Dependency;
-using Unibase.Security.Objects;
-using Unibase.Security.Managers;
-using Unibase.Notifier;
-using Unibase.Platform.Core.Emailer.Token;
 using Unibase.Platform.Core;
-using Unibase.Net.Http;
 using System.Net;
 using System.Net.Http;
 using Unibase.Helpers;
 using System.Threading.Tasks;
-using Unibase.Net.Mime;
-using Unibase.Core.FileUpload;
 
 
 namespace Galmelio.CRM.Contacts.Managers
@@ -53,7 +44,7 @@ namespace Galmelio.CRM.Contacts.Managers
             e &= Exp.Eq(Address.Property.ContactId.ToString(), ContactId);
             srequest.Filter(e);
             // Addresses come back in DisplaySequence order, lowest first.
-            srequest.SortBy(new SortList { new Sort(Address.Property.DisplaySequence.ToString(), SortOrder.Ascending) });
+            srequest.SortBy(new SortList { new Sort("DisplaySequence", SortOrder.Ascending) });
             SelectResponse<List<Address>> infoList = await GetListAsync<Address>(srequest);
             return infoList;
         }
@@ -63,7 +54,7 @@ namespace Galmelio.CRM.Contacts.Managers
             Exp e = srequest.Filter();
             e &= Exp.Eq(Address.Property.ContactId.ToString(), ContactId);
             srequest.Filter(e);
-            srequest.SortBy(new SortList { new Sort(Address.Property.DisplaySequence.ToString(), SortOrder.Ascending) });
+            srequest.SortBy(new SortList { new Sort("DisplaySequence", SortOrder.Ascending) });
             var res = base.GetList<Address>(srequest);
 
             SelectResponse<List<Address>> m = res;
@@ -140,7 +131,7 @@ namespace Galmelio.CRM.Contacts.Managers
 
         #region Change Default Address
         [ActionMethod(ApiName = "changedefaultaddress", AppName = "crm", Description = "changedefaultaddress", UniqueName = "galmelio_crm_address_changedefaultaddress", MethodName = "changedefaultaddress", ModuleName = "address", PackageName = "galmelio")]
-        public async Task<ActionResponse<Address>> ChangeDefaultAddressAsync(ActionRequest request, Requests.Address obj)
+        public async Task<ActionResponse<Address>> ChangeDefaultAddressAsync(ActionRequest request, Galmelio.CRM.Places.Requests.Address obj)
         {
             // Both updates run in one transaction. If either throws, the commit below is not
             // reached.
@@ -160,7 +151,7 @@ namespace Galmelio.CRM.Contacts.Managers
             }
         }
 
-        public ActionResponse<Address> ChangeDefaultAddress_Old(ActionRequest request, Requests.Address obj)
+        public ActionResponse<Address> ChangeDefaultAddress_Old(ActionRequest request, Galmelio.CRM.Places.Requests.Address obj)
         {
             using (RequestTransaction requestTrans = request.BeginTransaction())
             {
@@ -176,7 +167,7 @@ namespace Galmelio.CRM.Contacts.Managers
             }
         }
 
-        public ActionResponse<Address> ChangeDefaultAddress(ActionRequest request, Requests.Address obj)
+        public ActionResponse<Address> ChangeDefaultAddress(ActionRequest request, Galmelio.CRM.Places.Requests.Address obj)
         {
             return ChangeDefaultAddressAsync(request, obj).GetAwaiter().GetResult();
         }
@@ -184,7 +175,7 @@ namespace Galmelio.CRM.Contacts.Managers
 
         #region Change Address Status
         [ActionMethod(ApiName = "changeaddressstatus", AppName = "crm", Description = "changeaddressstatus", UniqueName = "galmelio_crm_address_changeaddressstatus", MethodName = "changeaddressstatus", ModuleName = "address", PackageName = "galmelio")]
-        public async Task<ActionResponse<Address>> ChangeAddressStatusAsync(ActionRequest request, Requests.Address obj)
+        public async Task<ActionResponse<Address>> ChangeAddressStatusAsync(ActionRequest request, Galmelio.CRM.Places.Requests.Address obj)
         {
             // An id of 0 is rejected before any transaction is opened.
             if (obj.ContactAddressId == 0) return ActionResponse<Address>.CreateErrorResponse("1", "Address is invalid");            
@@ -296,7 +287,7 @@ namespace Galmelio.CRM.Contacts.Managers
             }
         }
 
-        public ActionResponse<Address> ChangeAddressStatus_Old(ActionRequest request, Requests.Address obj)
+        public ActionResponse<Address> ChangeAddressStatus_Old(ActionRequest request, Galmelio.CRM.Places.Requests.Address obj)
         {
             if (obj.ContactAddressId == 0) return ActionResponse<Address>.CreateErrorResponse("1", "Address is invalid");
             using (RequestTransaction requestTrans = request.BeginTransaction())
@@ -379,7 +370,7 @@ namespace Galmelio.CRM.Contacts.Managers
             }
         }
 
-        public ActionResponse<Address> ChangeAddressStatus(ActionRequest request, Requests.Address obj)
+        public ActionResponse<Address> ChangeAddressStatus(ActionRequest request, Galmelio.CRM.Places.Requests.Address obj)
         {
             return ChangeAddressStatusAsync(request, obj).GetAwaiter().GetResult();
         }
@@ -469,7 +460,7 @@ namespace Galmelio.CRM.Contacts.Managers
         #endregion 
         #region save address coordinates
         [ActionMethod(ApiName = "saveaddresscoordinates", AppName = "crm", Description = "saveaddresscoordinates", UniqueName = "galmelio_crm_address_saveaddresscoordinates", MethodName = "saveaddresscoordinates", ModuleName = "address", PackageName = "galmelio")]
-        public async Task<ActionResponse<Address>> SaveAddressCoordinatesAsync(ActionRequest request, Requests.Address obj)
+        public async Task<ActionResponse<Address>> SaveAddressCoordinatesAsync(ActionRequest request, Galmelio.CRM.Places.Requests.Address obj)
         {
             if (obj.ContactAddressId == 0) return ActionResponse<Address>.CreateErrorResponse("1", "Address is invalid");
             using (RequestTransaction requestTrans = await request.BeginTransactionAsync())
@@ -507,7 +498,7 @@ namespace Galmelio.CRM.Contacts.Managers
             }
         }
 
-        public ActionResponse<Address> SaveAddressCoordinates_Old(ActionRequest request, Requests.Address obj)
+        public ActionResponse<Address> SaveAddressCoordinates_Old(ActionRequest request, Galmelio.CRM.Places.Requests.Address obj)
         {
             if (obj.ContactAddressId == 0) return ActionResponse<Address>.CreateErrorResponse("1", "Address is invalid");
             using (RequestTransaction requestTrans = request.BeginTransaction())
@@ -524,7 +515,7 @@ namespace Galmelio.CRM.Contacts.Managers
             }
         }
 
-        public ActionResponse<Address> SaveAddressCoordinates(ActionRequest request, Requests.Address obj)
+        public ActionResponse<Address> SaveAddressCoordinates(ActionRequest request, Galmelio.CRM.Places.Requests.Address obj)
         {
             return SaveAddressCoordinatesAsync(request, obj).GetAwaiter().GetResult();
         }
@@ -534,18 +525,11 @@ namespace Galmelio.CRM.Contacts.Managers
         public async Task<string> GetLatLongByAddressAsync(string address)
         {
             string responseText = "";
-            string url = $"https://maps.googleapis.com/maps/api/geocode/json?address={address}&sensor=true&key=YOUR_GOOGLE_MAPS_API_KEY";
-            HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
-            // An HTTP error status surfaces here as a WebException thrown by GetResponseAsync, not
-            // as returned text.
-            HttpWebResponse webResponse = (HttpWebResponse)await webRequest.GetResponseAsync();
-            using (StreamReader stream = new StreamReader(webResponse.GetResponseStream()))
-            {
-                responseText = await stream.ReadToEndAsync();
-                if (!string.IsNullOrWhiteSpace(responseText))
-                {
-                }
-            }
+            // The map service is the platform's geocoder (IGPSLocationManager); its answer, the
+            // address's latitude and longitude, comes back as JSON text ("" when it cannot be placed).
+            var latLong = await DependencyConfig.Resolve<Unibase.Platform.GPS.Managers.IGPSLocationManager>().GetLatLongByAddressAsync(address);
+            if (latLong != null)
+                responseText = Newtonsoft.Json.JsonConvert.SerializeObject(latLong);
             // The geocoding JSON body is returned as received; nothing is parsed or checked here.
             return responseText;
         }
@@ -671,7 +655,7 @@ namespace Galmelio.CRM.Contacts.Managers
         }
         #endregion
         #region save address
-        public async Task<ActionResponse> SaveAddressAsync(ActionRequest request, Requests.Address obj)
+        public async Task<ActionResponse> SaveAddressAsync(ActionRequest request, Galmelio.CRM.Places.Requests.Address obj)
         {
             using (RequestTransaction requestTrans = await request.BeginTransactionAsync())
             {
