@@ -3,20 +3,15 @@ using System.Collections.Generic;
 using System.Data;
 using System.Dynamic;
 using System.Threading.Tasks;
-using Galmelio.CRM.Contacts.Models;
-using Galmelio.Transact.Entities;
 using Unibase;
-using Unibase.Common.Models;
 using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Helpers;
-using Unibase.Platform.Apps.Helper;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Common.Helpers;
 using Unibase.Platform.Common.Infos;
 using Unibase.Platform.Common.Managers;
 using Unibase.Platform.Data;
@@ -40,7 +35,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
         public async override Task<ActionResponse<FormActionResponse>> Execute(ActionRequest request, ExpandoObject obj,
             string defaultPKValue)
         {
-            int tenantId = request.Identity.TenantId;
+            long tenantId = request.Identity.TenantId;
             IDictionary<string, object> data = obj;
 
             // selectRequest keeps the caller's identity and is used for every local-tenant read.
@@ -512,7 +507,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             res.Obj = data as ExpandoObject;
             // The primary key is passed through unchanged. This provider never decides the city's
             // own id.
-            res.PkValue = defaultPKValue;
+            res.PkValue = Convert.ToInt64(defaultPKValue);
             return ActionResponse<FormActionResponse>.CreateSuccessResponse("Success", res);
         }
     }

@@ -7,9 +7,7 @@ namespace Galmelio.PM.Providers.ActionProviders
     using System.Threading.Tasks;
     using Unibase.Platform;
     using Unibase.Platform.Data;
-    using Unibase.Platform.Core.Data;
     using Unibase.Platform.Series.Requests;
-    using Unibase.Platform.Series.Helpers;
     using System.ComponentModel.DataAnnotations;
     using Unibase.Data;
     using Unibase.Data.Sql;
@@ -20,10 +18,7 @@ namespace Galmelio.PM.Providers.ActionProviders
     using Unibase.Platform.Managers;
     using Unibase.Platform.Objects;
     using Unibase.Platform.Series.Infos;
-    using Unibase.Platform.Series.Enums;
     using Unibase.Platform.Series.Managers;
-    using Unibase.Platform.Core.UI;
-    using Unibase.Platform.Data.Extensions;
     using System.Text.Json;
     using Galmelio.PM.Managers;
     using Unibase.Platform.Apps.Managers;

@@ -1,14 +1,10 @@
 using Galmelio.PM.Managers;
-using Galmelio.PM.Providers.ListProviders;
 using Microsoft.AspNetCore.Http;
 using System.Dynamic;
 using Unibase.Data;
-using Unibase.Data.Models;
 using Unibase.Helpers;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Common;
-using Unibase.Platform.Common.Helpers;
-using Unibase.Platform.Common.Mapper;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;

@@ -18,10 +18,18 @@ namespace Unibase.Platform.Forms.Providers
         /// <summary>Whether a failure of the provider may be passed over (the save goes on).</summary>
         public virtual bool isOptional => false;
 
-        /// <summary>The action of a provider that adds none: the form's values go on unchanged.</summary>
+        /// <summary>The action of a provider that gives no ExecuteAsync: its action of an older form
+        /// (RunAction, PostSaveFormActionProviderAsync, or Execute over the form's values), else none: the
+        /// form's values go on unchanged.</summary>
         public virtual Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject) =>
+            OlderFormActions.RunAsync(this, request, providerObject)
+            ?? Execute(request, providerObject.RequestObject, providerObject.DefaultPKValue.ToString());
+
+        /// <summary>The older form of the action, over the form's values and the record's key (as text); by
+        /// default the values go on unchanged.</summary>
+        public virtual Task<ActionResponse<FormActionResponse>> Execute(ActionRequest request, System.Dynamic.ExpandoObject obj, string defaultPKValue) =>
             Task.FromResult(ActionResponse<FormActionResponse>.CreateSuccessResponse("success",
-                new FormActionResponse { Obj = providerObject.RequestObject, PkValue = providerObject.DefaultPKValue }));
+                new FormActionResponse { Obj = obj, PkValue = long.TryParse(defaultPKValue, out var pk) ? pk : 0 }));
 
         /// <summary>The older form's load step (the form's values before it is saved); one that adds
         /// nothing hands the values on unchanged.</summary>

@@ -19,6 +19,8 @@ namespace Unibase.Platform.Forms.Providers
 
         Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {
+            var older = OlderFormActions.RunAsync(this, request, providerObject);
+            if (older != null) return older;
             long defaultPKValue = providerObject.DefaultPKValue;
             var result = Execute(request, providerObject.IdValue, providerObject.RequestObject, providerObject.DocParametersList, ref defaultPKValue);
             providerObject.DefaultPKValue = defaultPKValue;

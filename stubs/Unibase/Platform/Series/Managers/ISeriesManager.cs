@@ -10,6 +10,9 @@ namespace Unibase.Platform.Series.Managers
     public interface ISeriesManager
     {
         Task<ActionResponse<GeneratedSeries>> GenerateSeriesCodeAsync(ActionRequest request, GenerateSeries series);
+        /// <summary>The same, given the request a select carries (its user and connection).</summary>
+        Task<ActionResponse<GeneratedSeries>> GenerateSeriesCodeAsync(SelectRequest request, GenerateSeries series) =>
+            GenerateSeriesCodeAsync(ActionRequest.FromRequest(request), series);
         /// <summary>The older, blocking forms: a series, its next code taken, its latest period.</summary>
         SelectResponse<Infos.Series> GetSeries(SelectRequest request, long seriesId);
         ActionResponse<Infos.Series> GenerateSeriesCode(ActionRequest request, long seriesId, System.DateTime transactionDate);

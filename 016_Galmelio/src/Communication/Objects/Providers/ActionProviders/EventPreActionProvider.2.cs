@@ -3,28 +3,23 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
-using Galmelio.CRM.Managers;
 using Unibase.Core;
 using Unibase.Core.Helpers;
-using Unibase.Core.Managers;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
-using Unibase.Platform.DataProvider;
 using Unibase.Platform.Forms;
-using Unibase.Platform.Forms.Models;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Objects;
 using Galmelio.Communication.Infos;
-using Unibase.Platform.Objects.Communications;
 using Galmelio.Communication.Managers;
 using Unibase.Dependency;
 
 namespace Galmelio.Communication.Objects.Providers.ActionProviders
 {
-    public partial class EventPreActionProvider : BaseManager, IFormActionProvider
+    public partial class EventPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
         #region Public Methods
         public async Task<ActionResponse<FormActionResponse>> RunAction(FormProviderObject providerObject, SelectRequest request)
@@ -132,7 +127,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                 {
                     foreach (var guest in _Deleteguests)
                     {
-                        await _meetingManager.DeleteEventguestIdsAsync(request, guest.Eventguestid, guest.Eventid);
+                        await _meetingManager.DeleteEventguestIdsAsync(ActionRequest.FromRequest(request), guest.Eventguestid, guest.Eventid);
                     }
                 }
             }

@@ -1,0 +1,36 @@
+using System.Reflection;
+using System.Threading.Tasks;
+using Unibase.Platform.Data;
+
+namespace Unibase.Platform.Forms.Providers
+{
+    /// <summary>Stand-in (Unibase platform): the actions of form action providers of the older forms, which
+    /// give no ExecuteAsync of their own: RunAction(FormProviderObject, SelectRequest) and
+    /// PostSaveFormActionProviderAsync(SelectRequest, ProviderObject). The platform runs the one the
+    /// provider gives with the save's record, form and documents; null when it gives neither.</summary>
+    public static class OlderFormActions
+    {
+        public static Task<ActionResponse<FormActionResponse>> RunAsync(object provider, ActionRequest request, FormActionProviderObject providerObject)
+        {
+            var type = provider.GetType();
+            var flags = BindingFlags.Public | BindingFlags.Instance;
+            var run = type.GetMethod("RunAction", flags, null, new[] { typeof(FormProviderObject), typeof(SelectRequest) }, null);
+            if (run != null)
+                return (Task<ActionResponse<FormActionResponse>>)run.Invoke(provider, new object[] { Copy<FormProviderObject>(providerObject), SelectRequest.FromRequest(request) });
+            var postSave = type.GetMethod("PostSaveFormActionProviderAsync", flags, null, new[] { typeof(SelectRequest), typeof(ProviderObject) }, null);
+            if (postSave != null)
+                return (Task<ActionResponse<FormActionResponse>>)postSave.Invoke(provider, new object[] { SelectRequest.FromRequest(request), Copy<ProviderObject>(providerObject) });
+            return null;
+        }
+
+        private static T Copy<T>(FormActionProviderObject source) where T : FormActionProviderObject, new()
+        {
+            var copy = new T();
+            ((FormActionProviderObject)copy).IdValue = source.IdValue;
+            copy.RequestObject = source.RequestObject;
+            ((FormActionProviderObject)copy).DocParametersList = source.DocParametersList;
+            copy.DefaultPKValue = source.DefaultPKValue;
+            return copy;
+        }
+    }
+}
