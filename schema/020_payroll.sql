@@ -25,3 +25,7 @@ CREATE TABLE IF NOT EXISTS galmeliopayroll_salarycomponents (
     employerscontribution boolean, reimbursementtypeid int, epfcontribution boolean, taxablecomponent boolean, esicontribution boolean,
     installedappid bigint, ismaximumamount boolean, earningname varchar(200), issystemgenerated boolean,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Pay run: an employee's salary components of a pay run (UpdatePayRunPostActionProvider rewrites them).
+CREATE TABLE IF NOT EXISTS galmeliopayroll_payrunemployeesalarycomponents (
+    payrunempsalarycomponentid bigserial PRIMARY KEY, payrunemployeeid bigint, salarycomponentid bigint, earningtypeid int, earningamount numeric(18,2), deviceid varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
