@@ -37,6 +37,7 @@ namespace Galmelio.Transact.Orders.Enums
         DebitNoteIncoming = 28,
         Transfer = 29,
         Consolidation = 30,
-        Calibration = 31
+        Calibration = 31,
+        PurchaseInvoice = 32, PurchaseReturn = 33, QualityCheck = 34, GoodsReceivedNote = 35, Issue = 36, Move = 37, Receipt = 38, SalesInvoice = 39, SalesOrder = Sales, StockInward = InwardOrder, StockOutward = OutwardOrder // the kinds 021's ItemManager names (the sales order and stock transfers under their other names)
     }
 }
