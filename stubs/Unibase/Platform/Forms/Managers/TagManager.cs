@@ -69,11 +69,11 @@ namespace Unibase.Platform.Forms.Managers
             return ActionResponse<Tag>.CreateSuccessResponse(saved.Message, new Tag { TagId = System.Convert.ToInt64(saved.PkValue), TagName = tag.TagName, TagCategoryId = tag.TagCategoryId, ParentId = tag.ParentId, ParentRootId = tag.ParentRootId });
         }
 
-        /// <summary>The tenant's active tags.</summary>
+        /// <summary>The tenant's active tags that the request's filter (if any) keeps.</summary>
         public Task<SelectResponse<System.Collections.Generic.List<Tag>>> GetTagsAsync(SelectRequest request)
         {
             var srequest = SelectRequest.FromRequest(request);
-            srequest.Filter(Exp.Eq("tenantid", request.Identity.TenantId) & Exp.Eq("statusid", 1));
+            srequest.Filter(request.Filter() & Exp.Eq("tenantid", request.Identity.TenantId) & Exp.Eq("statusid", 1));
             return GetListAsync<Tag>(srequest);
         }
 
