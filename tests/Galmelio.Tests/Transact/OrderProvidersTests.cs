@@ -21,6 +21,23 @@ namespace Galmelio.Tests.Transact
                 requestObject = new { RequestObj = new { currencyname = name } }
             });
 
+        /// <summary>The older form of the order line import (ExecuteAsync(request, dynamic)): the order number, material
+        /// code and quantity are required before any lookup.</summary>
+        [Theory]
+        [InlineData("", "SKU-1", "5", "OrderNo can't be empty")]
+        [InlineData("SO-1", "", "5", "MaterialCode can't be empty")]
+        [InlineData("SO-1", "SKU-1", "", "Qty can't be empty")]
+        public async Task OrderItemsPre_requires_order_number_material_code_and_quantity(string orderNo, string sku, string quantity, string message)
+        {
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderItemsPreActionProvider", new
+            {
+                requestObject = new { orderid_orderno = orderNo, itemid_sku = sku, quantity, portabilityrefid = "P-1" }
+            });
+
+            Assert.Equal("ERROR", (string)result["Status"]);
+            Assert.Equal(message, (string)result["Message"]);
+        }
+
         [Fact]
         public async Task CurrencyPost_files_the_currency_as_a_tag_under_the_Currency_tag_once()
         {
