@@ -265,9 +265,12 @@ namespace Unibase.Host
         }
 
         /// <summary>A provider of an older form gives, in place of ExecuteAsync(request, FormActionProviderObject),
-        /// ExecuteAsync(request, dynamic providerObject) or ActionExecute(ProviderObject, Request): the platform calls that one.</summary>
+        /// ExecuteAsync(request, dynamic providerObject) or ActionExecute(ProviderObject, Request): the platform calls that one
+        /// (a provider that gives its own ExecuteAsync is called through it).</summary>
         private static Task<ActionResponse<FormActionResponse>> OlderFormCall(Type type, IFormActionProvider provider, ActionRequest request, FormActionProviderObject obj)
         {
+            var own = type.GetMethod("ExecuteAsync", new[] { typeof(ActionRequest), typeof(FormActionProviderObject) });
+            if (own != null && own.DeclaringType != typeof(BaseFormActionProvider)) return null;
             var method = type.GetMethod("ExecuteAsync", new[] { typeof(ActionRequest), typeof(object) });
             if (method != null) return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { request, new DynamicProviderObject(obj) });
             method = type.GetMethod("ActionExecute", new[] { typeof(ProviderObject), typeof(Request) });
