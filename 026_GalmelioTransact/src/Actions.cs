@@ -56,6 +56,8 @@ namespace Galmelio.Transact
         public static UniqueKey GenerateSerialNo = ActionKey("GenerateSerialNo"), WelviviaGenerateSerialNo = ActionKey("GenerateSerialNo"), GenerateMasterCode = ActionKey("GenerateMasterCode"), StockTransferSerialNo = ActionKey("StockTransferSerialNo");
 
         public static UniqueKey GenerateCouponforSNo = ActionKey("GenerateCouponforSNo");
+
+        public static UniqueKey UpdateSnoBranchControl = ActionKey("UpdateSnoBranchControl");
         public static UniqueKey OrderSettings = ActionKey("OrderSettings"), OrderItems = ActionKey("OrderItems"), OrderDescription = ActionKey("OrderDescription"), EstimateItems = ActionKey("EstimateItems"), OrderItemsPre = ActionKey("OrderItemsPre"), EditROQPreAction = ActionKey("EditROQPreAction");
         public static UniqueKey ChangeOrganizatonPre = ActionKey("ChangeOrganizationPre"), OrderSettingsPre = ActionKey("OrderSettingsPre");
 

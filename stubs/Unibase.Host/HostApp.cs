@@ -37,6 +37,7 @@ namespace Unibase.Host
         private static readonly Dictionary<string, MethodInfo> Selects = new Dictionary<string, MethodInfo>();
         private static readonly Dictionary<string, Type> FormProviders = new Dictionary<string, Type>();
         private static readonly Dictionary<string, Type> FieldProviders = new Dictionary<string, Type>();
+        private static readonly Dictionary<string, Type> ScanProviders = new Dictionary<string, Type>();
         private static readonly Dictionary<string, Type> Providers = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
         private static bool _started;
 
@@ -94,6 +95,7 @@ namespace Unibase.Host
                     }
                     if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders[UniqueId(t)] = t;
                     if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders[UniqueId(t)] = t;
+                    if (typeof(IScanActionProvider).IsAssignableFrom(t)) ScanProviders[UniqueId(t)] = t;
                     // Template, print, scan, integration, tenant, report, widget, list, app and automation providers.
                     if (t.Name.EndsWith("Provider") && t.GetInterfaces().Any(i => i.Namespace != null && i.Namespace.StartsWith("Unibase")))
                     {
@@ -137,6 +139,7 @@ namespace Unibase.Host
             app.MapMethods("/select/{package}/{app}/{module}/{method}", new[] { "GET", "POST" }, ctx => Call(ctx, Selects));
             app.MapPost("/form/{uniqueKey}", FormAction);
             app.MapPost("/field/{uniqueKey}", FieldChange);
+            app.MapPost("/scan/{uniqueKey}", ScanAction);
             app.MapPost("/provider/{name}/{method}", ProviderCall);
             return app;
         }
@@ -305,6 +308,17 @@ namespace Unibase.Host
             var request = new ActionRequest { Identity = Identity(ctx) };
             var result = ctx.Request.Query["event"] == "changed" ? provider.OnChangedAsync(request, obj) : provider.OnChangingAsync(request, obj);
             await Write(ctx, result == null ? null : await result);
+        }
+
+        /// <summary>A scan into a form's scan control: body {"serialno": ..., other fields of the form}, each value as text.</summary>
+        private static async Task ScanAction(HttpContext ctx)
+        {
+            if (!ScanProviders.TryGetValue((string)ctx.Request.RouteValues["uniqueKey"], out var type)) { ctx.Response.StatusCode = 404; return; }
+            var text = await Body(ctx);
+            var body = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
+            var obj = new ScanActionObject(body.Properties().ToDictionary(p => p.Name, p => p.Value.Type == JTokenType.Null ? null : p.Value.ToString()));
+            var provider = (IScanActionProvider)Activator.CreateInstance(type, true);
+            await Write(ctx, await provider.ExecuteAsync(new SelectRequest(Identity(ctx)), obj));
         }
     }
 }

@@ -39,7 +39,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
             var _orderManager = DependencyConfig.Resolve<IOrderManager>();
             var _companyManager = DependencyConfig.Resolve<ICompanyManager>();
 
-            var x = reqobj;
+            IDictionary<string, dynamic> x = reqobj;
 
             List<DocParameter> docParametersObj = x["DocParameters"];
             ExpandoObject reqObj = x["RequestObj"];

@@ -6,7 +6,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Templates.Options;
 using Unibase.Platform.Templates.Managers;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Templates.Infos;
@@ -35,7 +34,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
         /// to.
         /// </summary>
         public UniqueKey UniqueId => Actions.DcItemControl;
-        public int ActionType => (int)Unibase.Platform.ActionTypes.Service;
+        public int ActionType => (int)Unibase.Platform.Forms.Providers.ActionTypes.Service;
         /// <summary>
         /// Builds a new list on every access; callers changing it do not alter the registration.
         /// </summary>

@@ -15,19 +15,16 @@ using Unibase.Dependency;
 using Unibase.Platform.Series.Managers;
 using Unibase.Data;
 using Unibase.Data.Sql;
-using Galmelio.Transact.Inventory.Data;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Forms;
 
 using Galmelio.Transact.Inventory.Requests;
 using Unibase.Core.Helpers;
-using Galmelio.CRM.Contracts.Infos;
-using Galmelio.CRM.Contracts.Managers;
-using Galmelio.CRM.Contracts.Requests;
 using System.Linq;
-using Galmelio.Transact.Data;
 using Stock = Galmelio.Transact.Inventory.Infos.Stock;
+using StockTypeEnum = Galmelio.Transact.Inventory.Enums.StockType;
+using StockStatusEnum = Galmelio.Transact.Inventory.Enums.StockStatus;
 
 namespace Galmelio.Transact.Inventory.ActionProviders
 {
@@ -111,14 +108,14 @@ namespace Galmelio.Transact.Inventory.ActionProviders
 
             Requests.Stock req = new Requests.Stock()
             {
-                StockTypeId = (long)StockTypeEnum.Serialized,
+                StockTypeId = (int)StockTypeEnum.Serialized,
                 PackingTypeId = 0,
                 PackageName = "",
                 Barcode = "",
                 SerialNo = SerialNo,
                 ItemId = stockinfo.Result.ItemId,
                 InwardDCItemId = 0,
-                StockStatusId = (long)StockStatusEnum.Available,
+                StockStatusId = (int)StockStatusEnum.Available,
                 Packs = stockinfo.Result.Packs,
                 PurchasePrice = 0,
                 SalesPrice = 0,

@@ -1,14 +1,10 @@
-using Galmelio.Transact.BusinessProviders;
-using Galmelio.Transact.Common;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Managers;
 using Unibase.Dependency;
-using Unibase.Platform.Connections;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Objects;
-using Unibase.Platform.Secure;
 
 using System;
 using System.Collections.Generic;
@@ -18,14 +14,10 @@ using System.Threading.Tasks;
 
 using Unibase.Security;
 using Newtonsoft.Json;
-using Unibase.Platform.Masters.Objects;
-using Unibase.Platform.Masters.Managers;
 using System.Text.Json;
-using Galmelio.Transact.Inventory.Autonumbers.Managers;
 using Unibase.Data;
 using Unibase.Platform.Forms.Managers;
-using Galmelio.Transact.DC.Infos;
-using Galmelio.Transact.DC.Managers;
+using Galmelio.Transact.Inventory.Enums;
 
 namespace Galmelio.Transact.Inventory.ActionProviders
 {

@@ -23,6 +23,8 @@ using Unibase.Platform.Apps.Infos;
 using Stock = Galmelio.Transact.Inventory.Infos.Stock;
 
 using DcItem = Galmelio.Transact.Inventory.Infos.DcItem;
+using Galmelio.Transact.Inventory.Enums;
+using StockTypes = Galmelio.Transact.Inventory.Enums.StockType;
 namespace Galmelio.Transact.Inventory.ActionProviders
 {
     public class GenerateSerialNoActionProvider : BaseFormActionProvider, IFormActionProvider

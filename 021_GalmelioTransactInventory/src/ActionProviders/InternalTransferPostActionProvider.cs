@@ -1,10 +1,7 @@
 using Galmelio.Transact.Automation.Managers;
-using Galmelio.Transact.Automation.Models;
-using Galmelio.Transact.DataManagers;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Inventory.Requests;
-using Galmelio.Transact.Utility;
 using System.Dynamic;
 using Unibase.Data;
 using Unibase.Dependency;
@@ -17,6 +14,8 @@ using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Reminders.Managers;
 using Unibase.Platform.Series.Managers;
+using DcTypeEnum = Galmelio.Transact.Inventory.Enums.DcType;
+using DcItem = Galmelio.Transact.Inventory.Requests.DcItem;
 
 
 
@@ -107,7 +106,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                             long branchId = dcinfo.Result.ShipToAddressId;
                             // Series rules are matched on the delivery's ship-to address as the
                             // branch, since that is the receiving side of the transfer.
-                            var SeriesInfo = await _ruleManager.GetSeriesSettingsAsync(sRequest, lob_id, branchId: branchId, InstalledAppId: forminfo.Result.FormInstalledAppId);
+                            var SeriesInfo = await _ruleManager.GetSeriesSettingsAsync(sRequest, lob_id, BranchId: branchId, InstalledAppId: forminfo.Result.FormInstalledAppId);
                             if (SeriesInfo.Result.Count > 0)
                             {
                                 // When several rules match, the first one returned wins.

@@ -1,7 +1,5 @@
 using Galmelio.Transact.Automation.Infos;
 using Galmelio.Transact.Automation.Managers;
-using Galmelio.Transact.DC.Infos;
-using Galmelio.Transact.DC.Managers;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Managers;
 using System;
@@ -10,18 +8,15 @@ using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Cache;
 using Unibase.Platform.Data;
-using Unibase.Platform.Data.Infos;
-using Unibase.Platform.Entity;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Managers;
-using Unibase.Platform.Tenant;
 using Unibase.Data;
 using Unibase.Dependency;
-using Unibase.Helpers.JsonHelper;
+using Galmelio.Transact.Orders.Enums;
+using DispatchChallanType = Galmelio.Transact.Inventory.Enums.DcType;
 
 namespace Galmelio.Transact.Inventory.ActionProviders
 {
@@ -39,7 +34,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
 
         public UniqueKey UniqueId => Actions.InternalTransfer;
 
-        public int ActionType => (int)Unibase.Platform.Forms.Enums.FormActionType.Pre;
+        public int ActionType => (int)Unibase.Platform.Forms.Providers.FormActionType.Pre;
 
         public List<UniqueKey> AppliedApps => new List<UniqueKey>() { Actions.InternalTransfer };
         public async System.Threading.Tasks.Task<Unibase.Platform.Data.ActionResponse<Unibase.Platform.Forms.Providers.FormActionResponse>> ExecuteAsync(Unibase.Platform.Data.ActionRequest request,

@@ -6,7 +6,6 @@ using Unibase.Dependency;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Forms.Resources;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 using Galmelio.Transact.Inventory.Managers;
@@ -15,13 +14,10 @@ using DcInfo = Galmelio.Transact.Inventory.Infos.Dc;
 using DcItemInfo = Galmelio.Transact.Inventory.Infos.DcItem;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
-using static Unibase.Platform.Keys.Base;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Inventory.Requests;
 using System.Transactions;
 using System.Data;
-using Error = Unibase.Platform.Resources.Error;
-using ResErrorCode = Unibase.Platform.Resources.Resources.ErrorCode;
 using Galmelio.Transact.Inventory.Infos;
 
 namespace Galmelio.Transact.Inventory.ActionProviders

@@ -27,6 +27,8 @@ using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Managers;
 
 using DcItem = Galmelio.Transact.Inventory.Requests.DcItem;
+using DCTypes = Galmelio.Transact.Inventory.Enums.DcType;
+using Dc = Galmelio.Transact.Inventory.Infos.Dc;
 namespace Galmelio.Transact.Inventory.ActionProviders
 {
     class ItemRecStageChangeActionProvider : BaseDocPropertyActionProvider, IDocPropertyActionProvider

@@ -16,6 +16,7 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 using Unibase.Data.Expressions;
+using StageStatus = Unibase.Data.StageStatuses;
 
 namespace Galmelio.Transact.Inventory.ActionProviders
 {

@@ -46,23 +46,23 @@ namespace Galmelio.Transact.Inventory.ActionProviders
             if (dictObj.ContainsKey("stockid_serialno"))
             {
                 string SerialNo = dictObj["stockid_serialno"].ToString();
-                var SerialNoInfo = await _dcManager.GetStockbySerialNoAsync(srequest, SerialNo);
+                var SerialNoInfo = await _dcManager.GetStockbySerialNoAsync(srequest, SerialNo, 0, 0);
                 // When no stock matches the serial number, every check and update is skipped and
                 // the method still returns success.
                 if (SerialNoInfo.Result != null)
                 {
                     // The already-scrapped check runs before the type and stage rules, so a
                     // scrapped unit always gets this message.
-                    if (SerialNoInfo.Result.StockStatusId == (int)Galmelio.Transact.Inventory.Infos.StockStatus.Scrapped)
+                    if (SerialNoInfo.Result.StockStatusId == (int)Galmelio.Transact.Inventory.Enums.StockStatus.Scrapped)
                         return Unibase.Platform.Data.ActionResponse<Unibase.Platform.Forms.Providers.FormActionResponse>.CreateErrorResponse("1", SerialNo + " Already Scrapped");
-                    if (SerialNoInfo.Result.StockTypeId == (int)Galmelio.Transact.Inventory.Infos.StockType.Transfer)
+                    if (SerialNoInfo.Result.StockTypeId == (int)Galmelio.Transact.Inventory.Enums.StockType.Transfer)
                         return Unibase.Platform.Data.ActionResponse<Unibase.Platform.Forms.Providers.FormActionResponse>.CreateErrorResponse("1", "Invalid Serial No -" + SerialNo);
                     // The first selected column is itemvalidationsteps. Rows[0][0] below depends
                     // on this column order.
                     var selectsql = @"select itemvalidationsteps ,itemid from galmeliotransact_items where itemid= @itemid";
                     var sql = new Unibase.Data.Sql.Select().FromQuery(selectsql).AllColumns();
                     List<Unibase.Data.Parameter> parameters = new List<Unibase.Data.Parameter>();
-                    Unibase.Data.IDbContext _dbContext = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+                    Unibase.Platform.Data.IDbContext _dbContext = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
                     parameters.Add(new Unibase.Data.Parameter("@itemid", SerialNoInfo.Result.ItemId));
                     // This stays 0 when the item row is missing. In that case the whole scrap
                     // block below is skipped and success is returned without changes.
@@ -111,7 +111,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                             // The stock is marked scrapped, assigned to the current user and moved
                             // to the Scrapped stage in one statement.
                             var updateParameters = new List<Unibase.Data.Parameter>();
-                            updateParameters.Add(new Unibase.Data.Parameter("@stockstatusid", (int)Galmelio.Transact.Inventory.Infos.StockStatus.Scrapped));
+                            updateParameters.Add(new Unibase.Data.Parameter("@stockstatusid", (int)Galmelio.Transact.Inventory.Enums.StockStatus.Scrapped));
                             updateParameters.Add(new Unibase.Data.Parameter("@currentinchargeid", request.Identity.UserId));
                             updateParameters.Add(new Unibase.Data.Parameter("@stageid", StageId));
                             updateParameters.Add(new Unibase.Data.Parameter("@stockid", SerialNoInfo.Result.StockId));

@@ -12,7 +12,6 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Users.Providers;
 
 namespace Galmelio.Transact.Inventory.ActionProviders
 {
@@ -51,7 +50,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
             string serialnunber = parameters["serialno_serialno"].ToString();
             string currentwarehouseid = parameters["currentwarehouseid_branchshortcode"].ToString();
 
-            var stockr = DcManager.GetStockbySerialNo(sreq, serialnunber, 0, 0);
+            var stockr = DcManager.GetStockbySerialNoAsync(sreq, serialnunber, 0, 0).GetAwaiter().GetResult();
             
 
             // The checks run in order, so only the first failing condition is reported.
@@ -72,7 +71,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
             // Allocated/Transfer error before the branch is looked up.
             if (stockr.Result.StockStatusId == 5 || stockr.Result.StockStatusId == 9)
             {
-                var branchr = CompanyManager.GetBranchbyCode(sreq, currentwarehouseid);
+                var branchr = CompanyManager.GetBranchbyCodeAsync(sreq, currentwarehouseid).GetAwaiter().GetResult();
                 if (branchr.Result == null)
                 {
                     return ActionResponse<ExpandoObject>.CreateErrorResponse("417", "Branch not found");

@@ -45,7 +45,7 @@ namespace Galmelio.Transact.Inventory.ActionProviderss
             SelectResponse<Stage> stage2 = _stagemanager.GetStage(s, NewId);
 
             IItemManager _manager = DependencyConfig.Resolve<IItemManager>();
-            SelectResponse<Item> itm2 = _manager.GetItemsByGuid(s, Versionguid);
+            SelectResponse<Item> itm2 = _manager.GetItemsByGuidAsync(s, Versionguid).GetAwaiter().GetResult();
             if (itm2.Result != null)
             {
                 if (stage2.Result != null)

@@ -11,13 +11,6 @@ using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
 using Galmelio.CRM.Companies.Infos;
 using Galmelio.CRM.Companies.Managers;
-using Galmelio.CRM.Inventory.SalesInvoices.Infos;
-using Galmelio.CRM.Inventory.Items.Managers;
-using Galmelio.CRM.Inventory.Items.Objects;
-using Galmelio.CRM.Inventory.Inventories.Managers;
-using Galmelio.CRM.Inventory.Common;
-using Galmelio.CRM.Common.Infos;
-using Galmelio.CRM.Inventory.Items.Infos;
 using System;
 
 namespace Galmelio.Transact.Inventory.ItemReconciliation

@@ -4,7 +4,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using System.Collections.Generic;
-using Galmelio.Transact.Keys;
 using Galmelio.Transact.PriceLists.Managers;
 using Unibase.Dependency;
 using Unibase.Data.Expressions;

@@ -1,7 +1,5 @@
 using System.Threading.Tasks;
-using Unibase.Core.Xml;
 using Unibase.Dependency;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform.Data;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;

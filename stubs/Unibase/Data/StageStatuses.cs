@@ -21,6 +21,7 @@ namespace Unibase.Data
         Arrived = 16, // the agent is at the call's place (004's service calls)
         Completed = 17, // a finished service call or ticket (004)
         Cancelled = 18, // a cancelled service call (004)
+        Scrapped = 19, // a scrapped serial number (021's SerialNoStageChangeActionProvider)
         Current = InProgress // the stage a document stands in (021's DcManager, as StageStatusType)
     }
 }

@@ -24,6 +24,12 @@ namespace Galmelio.Transact.Inventory.Enums
         DeliveryClaim = ClaimOutward, // 021's DcManager (as DcTypes)
         ONLINESALES = 5, // an outward DC of online sales (021's DcManager)
         CustomerDc = 6, // a DC against a customer's purchase order (021's DcManager)
-        ConsignedDc = 7 // a consigned DC against a worksheet (021's DcManager)
+        ConsignedDc = 7, // a consigned DC against a worksheet (021's DcManager)
+        GRN = Inward, // a goods receipt (021's ItemRecStageChangeActionProvider, as DCTypes)
+        DC = Outward, // a delivery challan (021's ItemRecStageChange/InternalTransferPost providers, as DCTypes/DcTypeEnum)
+        Issue = 8, // a transfer's issue (021's GenerateSerialNoActionProvider)
+        Request = 9, // a transfer's request (021's GenerateSerialNoActionProvider)
+        PDC = 10, // a transfer challan between branches, received by a GRN (021's InternalTransferPostActionProvider, as DcTypeEnum)
+        Transfer = PDC // the same, as the transfer pre action names it (021's InternalTransferPreActionProvider, as DispatchChallanType)
     }
 }

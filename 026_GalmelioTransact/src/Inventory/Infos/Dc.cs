@@ -144,6 +144,7 @@ namespace Galmelio.Transact.Inventory.Infos
 		public DateTime DcDate { get; set; }
 
 		public long DcStageId { get; set; }
+		public long StageId { get; set; } // the challan's stage (column stageid; 021's ItemRecStageChangeActionProvider)
 
 		public long LobId { get; set; }
 

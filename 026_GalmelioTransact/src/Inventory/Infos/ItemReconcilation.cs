@@ -20,6 +20,7 @@ namespace Galmelio.Transact.Inventory.Infos
         public long LobId { get; set; }
         public string OrderId { get; set; }
         public DateTime RecDate { get; set; }
+        public long StageId { get; set; }
         public string __TableName => "GalmelioTransact_ItemsRecs";
 
 
@@ -53,6 +54,7 @@ namespace Galmelio.Transact.Inventory.Infos
         public enum Property
         {
             ItemRecId,
+            ItemRecDetailId,
             VersionGuid,
             RefNo
         }

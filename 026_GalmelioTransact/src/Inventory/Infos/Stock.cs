@@ -62,6 +62,7 @@ namespace Galmelio.Transact.Inventory.Infos
 		public string ItemName { get; set; }
 		public string SKU { get; set; }
 		public string AliasSerialNo { get; set; }
+		public string StageName { get; set; } // the stock's stage name (unibase_stages.stagename of the query)
 		public long RefId { get; set; }
 		public Dictionary<string, string> Permissions { get; set; }
 		public string __TableName => "vw_galmeliotransact_Stocksinfo";

@@ -166,6 +166,10 @@ namespace Galmelio.Transact.Inventory.Managers
 		/// </summary>
 		Task<ActionResponse<Stock>> GenerateSerialNosAsync(ActionRequest request, long BranchId, long DcId, SelectResponse<List<DcItem>> dciteminfo);
 
+		/// <summary>Generates the serial numbers of every line of one challan into the branch (GenerateSerialNosAsync over the challan's lines).</summary>
+		Task<ActionResponse<Stock>> BravetoGenerateSerialNosAsync(ActionRequest request, long BranchId, long DcId);
+		ActionResponse<Stock> BravetoGenerateSerialNos(ActionRequest request, long BranchId, long DcId);
+
 		/// <summary>
 		/// Generates Count serial numbers for one item with no challan. The serials are tied to
 		/// RefId and StockType instead.

@@ -29,6 +29,7 @@ namespace Galmelio.Transact.Orders.Enums
         DeliveryChallan = 20, // the settings kept for delivery challans (021's DcManager)
         SalesProformaInvoice = 21, // a sales proforma invoice (021's DcManager)
         CustomerDC = 22, // a customer's DC order (021's DcManager)
-        WorkSheet = 23 // a worksheet order (021's DcManager)
+        WorkSheet = 23, // a worksheet order (021's DcManager)
+        SalesDC = DeliveryChallan // the sales dispatch challan's stages (021's InternalTransferPreActionProvider)
     }
 }

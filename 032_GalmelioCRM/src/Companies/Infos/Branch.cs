@@ -126,7 +126,8 @@ namespace Galmelio.CRM.Companies.Infos
             GstNo,
             ImageUrl,
             StatusId,
-            LastUpdatedDate
+            LastUpdatedDate,
+            IsActive
         }
 
         [DebuggerNonUserCode]

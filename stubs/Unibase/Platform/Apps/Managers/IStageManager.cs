@@ -10,6 +10,8 @@ namespace Unibase.Platform.Apps.Managers
     public interface IStageManager
     {
         Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long stageId);
+        /// <summary>The older, synchronous form of GetStageAsync.</summary>
+        SelectResponse<Stage> GetStage(SelectRequest request, long stageId) => GetStageAsync(request, stageId).GetAwaiter().GetResult();
         Task<SelectResponse<Stage>> GetFirstStageAsync(SelectRequest request, long installedAppId, int refStatusId);
         Task<SelectResponse<Stage>> GetFirstStageAsync(SelectRequest request, long installedAppId, Enums.AppVersionTypes versionType);
         Task<SelectResponse<List<Stage>>> GetStagesAsync(SelectRequest request, long installedAppId, bool activeOnly = false);

@@ -11,6 +11,8 @@ namespace Unibase.Platform.Forms.Infos
         public string TagName { get; set; }
         public string ShortCode { get; set; }
         public long TagItemId { get; set; }
+        /// <summary>The tag group the tag belongs to.</summary>
+        public long TagGroupId { get; set; }
 
         public string __TableName => "unibasecmn_tags";
 

@@ -10,6 +10,8 @@ namespace Unibase.Platform.Forms.Providers
     /// access; a provider may give its name, key and action type by overriding.</summary>
     public class BaseFormActionProvider : BaseManager
     {
+        /// <summary>The provider's class name, by which a form action row names it.</summary>
+        public virtual string ControllerClass => GetType().FullName;
         public virtual string FormActionName => null;
         public virtual string Description => null;
         public virtual UniqueKey UniqueId => null;
@@ -18,8 +20,23 @@ namespace Unibase.Platform.Forms.Providers
         /// <summary>Whether a failure of the provider may be passed over (the save goes on).</summary>
         public virtual bool isOptional => false;
 
+        /// <summary>The platform's call: a provider written against the older FormProviderObject form gets it
+        /// in that form (the id kept back from it).</summary>
+        public virtual async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
+        {
+            if (providerObject is FormProviderObject older) return await ExecuteAsync(request, older);
+            var copy = new FormProviderObject
+            {
+                IdValue = providerObject.IdValue, RequestObject = providerObject.RequestObject, DocParametersList = providerObject.DocParametersList,
+                DefaultPKValue = providerObject.DefaultPKValue, FormId = providerObject.FormId, InstalledAppId = providerObject.InstalledAppId
+            };
+            var result = await ExecuteAsync(request, copy);
+            providerObject.DefaultPKValue = copy.DefaultPKValue;
+            return result;
+        }
+
         /// <summary>The action of a provider that adds none: the form's values go on unchanged.</summary>
-        public virtual Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject) =>
+        public virtual Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormProviderObject providerObject) =>
             Task.FromResult(ActionResponse<FormActionResponse>.CreateSuccessResponse("success",
                 new FormActionResponse { Obj = providerObject.RequestObject, PkValue = providerObject.DefaultPKValue }));
     }

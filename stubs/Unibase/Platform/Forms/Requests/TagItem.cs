@@ -12,6 +12,8 @@ namespace Unibase.Platform.Forms.Requests
         /// <summary>The tag's name, as the callers that read one item's tag name it.</summary>
         public string TagName => TagNames;
         public long RefId { get; set; }
+        /// <summary>The name of the tag's top-level (root) tag, the dimension the tag belongs to.</summary>
+        public string ParentRootName { get; set; }
         public string RefGuid { get; set; }
         public List<TagItem> TagItems { get; set; }
     }

@@ -16,5 +16,7 @@ namespace Unibase.Platform.Reminders.Managers
         /// <summary>A task whose work is any task (one that gives a result too); the result is not kept.</summary>
         Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<T> work, bool notify = false, long installedAppId = 0) where T : Task;
         Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<T> work, bool notify, long installedAppId, long refId) where T : Task;
+        /// <summary>The older, synchronous form: work that gives its result at once.</summary>
+        ActionResponse RunUnibaseTask<T>(ActionRequest request, string name, Func<T> work, bool notify = false, long installedAppId = 0);
     }
 }

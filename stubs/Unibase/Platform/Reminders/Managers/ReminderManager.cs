@@ -36,6 +36,19 @@ namespace Unibase.Platform.Reminders.Managers
         public Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<T> work, bool notify = false, long installedAppId = 0) where T : Task =>
             RunUnibaseTaskAsync(request, name, (Func<Task>)(() => work()), notify, installedAppId);
 
+        public ActionResponse RunUnibaseTask<T>(ActionRequest request, string name, Func<T> work, bool notify = false, long installedAppId = 0)
+        {
+            try
+            {
+                work();
+                return ActionResponse.CreateSuccessResponse(name + " completed");
+            }
+            catch (Exception ex)
+            {
+                return ActionResponse.CreateErrorResponse("1", name + " failed: " + ex.Message);
+            }
+        }
+
         public async Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify = false, long installedAppId = 0)
         {
             try

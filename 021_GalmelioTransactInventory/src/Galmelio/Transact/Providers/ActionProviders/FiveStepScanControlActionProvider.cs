@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 
 using Unibase.Core;
 using Unibase.Core.Helpers;
-using Unibase.Core.Infos;
 using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
@@ -17,13 +16,9 @@ using Unibase.Data.Sorting;
 using Unibase.Data.Sql;
 
 using Unibase.Platform;
-using Unibase.Platform.Caching.Providers;
-using Unibase.Platform.Messaging.Providers;
-using Unibase.Platform.Core.Infos;
 using Unibase.Platform.Data;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Transactions.Managers;
 
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Infos;
@@ -33,13 +28,9 @@ using Galmelio.CRM;
 using Galmelio.Transact.Inventory.Infos;
 
 using Galmelio.Transact.Inventory.Managers;
-using Unibase.Platform.Audits.Managers;
 
-using Unibase.Platform.Scripts.Infos;
-using Unibase.Platform.Scripts.Managers;
 using Unibase.Platform.Series.Managers;
-using Unibase.Data.Dynamic;
-using Galmelio.Transact.Entities;
+using Galmelio.Transact.Inventory.Enums;
 #endregion
 
 namespace Galmelio.Transact.Providers.ActionProviders

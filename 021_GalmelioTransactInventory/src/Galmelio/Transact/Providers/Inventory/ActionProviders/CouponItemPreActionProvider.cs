@@ -6,38 +6,23 @@ using System.Threading.Tasks;
 using Galmelio.Transact.Inventory.Managers;
 using Unibase.Platform.Analytics.Infos;
 using Unibase.Platform.Analytics.Managers;
-using Unibase.Platform.Catalogue.Managers;
-using Unibase.Platform.Catalogue.Options;
-using Unibase.Platform.Catalogue.Requests;
-using Unibase.Platform.Users.Managers;
 
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Files.Managers;
 using Unibase.Platform.Forms.Managers;
-using Unibase.Platform.Forms.Options;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Core.Requests;
-using Unibase.Platform.Users.Options;
-using Unibase.Platform.Users.Requests;
-using Unibase.Platform.Exceptions;
-using Unibase.Platform.Core.Managers;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Core.Email;
 using Unibase.Platform.Core;
 
-using Unibase.Platform.Users.Infos;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Managers;
 using Unibase.Data;
 using Galmelio.Transact.Inventory.Infos;
 using Unibase.Dependency;
-using Unibase.Logging;
-using Unibase.Core.Messages;
-using Unibase.Extensions;
 using Galmelio.CRM.Companies.Managers;
 using Action = System.Action;
 
@@ -49,7 +34,7 @@ namespace Galmelio.Transact.providers.Inventory.ActionProviders
         public string FormActionName => "CouponItemPreAction";
         public string Description => "Coupon Item Pre Action";
         public UniqueKey UniqueId => Actions.CouponItemPreAction;
-        public int ActionType => (int)Unibase.Platform.Forms.Enums.FormActionTypes.PreAction;
+        public int ActionType => (int)Unibase.Platform.Forms.Providers.FormActionTypes.PreAction;
         public List<UniqueKey> AppliedApps => new List<UniqueKey>() { Actions.Items };
         /// <summary>
         /// Runs before an Items form is saved: points the item at the per-line-of-business coupon,
@@ -64,7 +49,7 @@ namespace Galmelio.Transact.providers.Inventory.ActionProviders
             var DocParametersList = providerObject.DocParametersList;
             long DefaultPKValue = providerObject.DefaultPKValue;
             dynamic dataObject = form;
-            var _db = DependencyConfig.Resolve<Unibase.Data.IDbContext>();
+            var _db = DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
             var sRequest = SelectRequest.FromRequest(request);
             var _formS = DependencyConfig.Resolve<IFormManager>();
             var _seriesS = DependencyConfig.Resolve<Unibase.Platform.Series.Managers.ISeriesManager>();

@@ -1,4 +1,3 @@
-using Galmelio.Transact.Apps;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Managers;
 using Unibase.Data;

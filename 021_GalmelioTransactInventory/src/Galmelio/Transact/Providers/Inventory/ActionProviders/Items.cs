@@ -1,4 +1,3 @@
-using Galmelio.Transact.Apps;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Invoices.Infos;
@@ -27,6 +26,7 @@ using System.Dynamic;
 using System.Threading.Tasks;
 using Unibase.Core.Helpers;
 using Unibase.Dependency;
+using File = Unibase.Platform.Files.Requests.File;
 namespace Galmelio.Transact.Providers.Inventory.ActionProviders
 {
     /// <summary>
