@@ -75,9 +75,11 @@ namespace Unibase.Host
                 c.RegisterType<Unibase.Platform.Common.Managers.IUserManager, Unibase.Platform.Common.Managers.UserManager>();
                 c.RegisterType<Unibase.Platform.Templates.Managers.ITemplateManager, Unibase.Platform.Templates.Managers.TemplateManager>();
                 c.RegisterType<Unibase.Platform.Integrations.Managers.IIntegratorManager, Unibase.Platform.Integrations.Managers.IntegratorManager>();
+                c.RegisterType<Unibase.Platform.Integrations.Managers.ISourceManager, Unibase.Platform.Integrations.Managers.SourceManager>();
                 c.RegisterType<Unibase.Platform.Apps.Managers.IPartitionManager, Unibase.Platform.Apps.Managers.PartitionManager>();
                 c.RegisterType<Unibase.Platform.Analytics.Managers.IReportManager, Unibase.Platform.Analytics.Managers.ReportManager>();
                 c.RegisterType<Unibase.Platform.GPS.Managers.IGPSLocationManager, Unibase.Platform.GPS.Managers.GPSLocationManager>();
+                c.RegisterType<Unibase.Platform.Communications.Managers.ITaskManager, Unibase.Platform.Communications.Managers.TaskManager>();
                 c.RegisterType<IRepository, Repository>();
                 var types = Program.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
                 foreach (var t in types.Where(t => typeof(IDependencyProvider).IsAssignableFrom(t)))
@@ -93,6 +95,10 @@ namespace Unibase.Host
                         var s = m.GetCustomAttribute<SelectMethodAttribute>();
                         if (s != null) Selects[Key(s.PackageName, s.AppName, s.ModuleName, s.MethodName)] = m;
                     }
+                    // Also by class name, as a form action row names its provider: two providers may share one key.
+                    if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders.TryAdd(t.FullName, t);
+                    if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders.TryAdd(t.FullName, t);
+
                     if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders[UniqueId(t)] = t;
                     if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders[UniqueId(t)] = t;
                     if (typeof(IScanActionProvider).IsAssignableFrom(t)) ScanProviders[UniqueId(t)] = t;
@@ -255,10 +261,24 @@ namespace Unibase.Host
             var request = new ActionRequest { Identity = Identity(ctx) };
             using (var save = await request.BeginTransactionAsync())
             {
-                var result = await provider.ExecuteAsync(request, obj);
+                var result = await (OlderFormCall(type, provider, request, obj) ?? provider.ExecuteAsync(request, obj));
                 if (result.Status == ResponseStatus.Success && request.Session.InTransaction) await request.CommitTransactionAsync();
                 await Write(ctx, result);
             }
+        }
+
+        /// <summary>A provider of an older form gives, in place of ExecuteAsync(request, FormActionProviderObject),
+        /// ExecuteAsync(request, dynamic providerObject) or ActionExecute(ProviderObject, Request): the platform calls that one.</summary>
+        private static Task<ActionResponse<FormActionResponse>> OlderFormCall(Type type, IFormActionProvider provider, ActionRequest request, FormActionProviderObject obj)
+        {
+            var method = type.GetMethod("ExecuteAsync", new[] { typeof(ActionRequest), typeof(object) });
+            if (method != null) return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { request, new DynamicProviderObject(obj) });
+            method = type.GetMethod("ActionExecute", new[] { typeof(ProviderObject), typeof(Request) });
+            if (method == null) return null;
+            var older = new ProviderObject { RequestObject = obj.RequestObject, DefaultPKValue = obj.DefaultPKValue, FormId = obj.FormId, InstalledAppId = obj.InstalledAppId };
+            ((FormActionProviderObject)older).IdValue = obj.IdValue;
+            ((FormActionProviderObject)older).DocParametersList = obj.DocParametersList;
+            return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { older, request });
         }
 
         /// <summary>Any other provider (template, print, scan, integration, ...), by class name or UniqueKey:

@@ -12,6 +12,7 @@ namespace Galmelio.Transact.Inventory.Enums
         ClaimOutward = 4,
         GRNRECEIPT = Inward, // a goods receipt note (021's DcManager)
         OUTWARD = Outward, // 021's DcManager
+        INWARD = Inward, // 018's Tally VoucherManager
         GRNRETURN = ClaimOutward, // goods returned to the supplier (021's DcManager)
         DCRETURN = ClaimInward, // goods returned by the customer (021's DcManager)
         InDc = Inward, // 021's DcManager
@@ -25,11 +26,12 @@ namespace Galmelio.Transact.Inventory.Enums
         ONLINESALES = 5, // an outward DC of online sales (021's DcManager)
         CustomerDc = 6, // a DC against a customer's purchase order (021's DcManager)
         ConsignedDc = 7, // a consigned DC against a worksheet (021's DcManager)
+        ProductionReceipts = 8, // the goods a work order produced (009's WorkOrderStageChangeActionProvider, as DcTypes)
         GRN = Inward, // a goods receipt (021's ItemRecStageChangeActionProvider, as DCTypes)
         DC = Outward, // a delivery challan (021's ItemRecStageChange/InternalTransferPost providers, as DCTypes/DcTypeEnum)
-        Issue = 8, // a transfer's issue (021's GenerateSerialNoActionProvider)
-        Request = 9, // a transfer's request (021's GenerateSerialNoActionProvider)
-        PDC = 10, // a transfer challan between branches, received by a GRN (021's InternalTransferPostActionProvider, as DcTypeEnum)
+        Issue = 9, // a transfer's issue (021's GenerateSerialNoActionProvider)
+        Request = 10, // a transfer's request (021's GenerateSerialNoActionProvider)
+        PDC = 11, // a transfer challan between branches, received by a GRN (021's InternalTransferPostActionProvider, as DcTypeEnum)
         Transfer = PDC // the same, as the transfer pre action names it (021's InternalTransferPreActionProvider, as DispatchChallanType)
     }
 }

@@ -15,12 +15,12 @@ namespace Galmelio.Transact.Inventory.Infos
     {
 
         public long ItemRecId { get; set; }
+        public long StageId { get; set; } // the stage 021's ItemManager moves a reconciliation from
         public string RefNo { get; set; }
         public long BranchId { get; set; }
         public long LobId { get; set; }
         public string OrderId { get; set; }
         public DateTime RecDate { get; set; }
-        public long StageId { get; set; }
         public string __TableName => "GalmelioTransact_ItemsRecs";
 
 
@@ -56,7 +56,8 @@ namespace Galmelio.Transact.Inventory.Infos
             ItemRecId,
             ItemRecDetailId,
             VersionGuid,
-            RefNo
+            RefNo,
+            ReconcileId // 021's ItemManager reads a reconciliation by it
         }
     }
 

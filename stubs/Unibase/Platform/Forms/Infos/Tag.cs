@@ -13,6 +13,11 @@ namespace Unibase.Platform.Forms.Infos
         public long TagItemId { get; set; }
         /// <summary>The tag group the tag belongs to.</summary>
         public long TagGroupId { get; set; }
+        public long TagCategoryId { get; set; }
+        public long ParentId { get; set; }
+        public long ParentRootId { get; set; }
+
+        public new enum Property { TagId, TagName, ShortCode, ParentId }
 
         public string __TableName => "unibasecmn_tags";
 
