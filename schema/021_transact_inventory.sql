@@ -7,3 +7,22 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_dctypeflows (
     actiontype int DEFAULT 0,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1
 );
+-- Inventory (021): stock units (serial numbers, packs, loose quantity) that the scan and serial-number providers read and write.
+CREATE TABLE IF NOT EXISTS galmeliotransact_stocks (
+    stockid bigserial PRIMARY KEY,
+    itemid bigint, stocktypeid int, packingtypeid int, packagename varchar(200), barcode varchar(100), serialno varchar(100), aliasserialno varchar(100),
+    inwarddcitemid bigint DEFAULT 0, outwarddcitemid bigint DEFAULT 0, stockstatusid int, packs numeric(18,4) DEFAULT 0, quantity numeric(18,4) DEFAULT 0,
+    purchaseprice numeric(18,4) DEFAULT 0, salesprice numeric(18,4) DEFAULT 0, currentwarehouseid bigint DEFAULT 0, currentparentid bigint DEFAULT 0,
+    currentparentname varchar(200), currentinchargeid bigint DEFAULT 0, stageid bigint DEFAULT 0, itemname varchar(300), sku varchar(100), refid bigint DEFAULT 0,
+    partitionid bigint DEFAULT 0, plantregisterdate timestamp, validationdate timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1
+);
+-- The lines of a challan (the stock query reads an outward line's dcid).
+CREATE TABLE IF NOT EXISTS galmeliotransact_dcitems (
+    dcitemid bigserial PRIMARY KEY,
+    dcid bigint, itemid bigint, orderitemid bigint DEFAULT 0, parentid bigint DEFAULT 0, mrpid bigint DEFAULT 0, batchid bigint DEFAULT 0, alternateunitid bigint DEFAULT 0,
+    defaultsize numeric(18,4) DEFAULT 0, weight numeric(18,4) DEFAULT 0, dcitemstatusid int, uprice numeric(18,4) DEFAULT 0, packs numeric(18,4) DEFAULT 0, pieces numeric(18,4) DEFAULT 0,
+    in_quantity numeric(18,4) DEFAULT 0, out_quantity numeric(18,4) DEFAULT 0, in_deliveredqty numeric(18,4) DEFAULT 0, out_deliveredqty numeric(18,4) DEFAULT 0,
+    in_damagedqty numeric(18,4) DEFAULT 0, out_damagedqty numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1
+);

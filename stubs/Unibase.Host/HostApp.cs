@@ -98,12 +98,13 @@ namespace Unibase.Host
                     // Also by class name, as a form action row names its provider: two providers may share one key.
                     if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders.TryAdd(t.FullName, t);
                     if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders.TryAdd(t.FullName, t);
+                    if (typeof(IScanActionProvider).IsAssignableFrom(t)) ScanProviders.TryAdd(t.FullName, t);
 
                     if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders[UniqueId(t)] = t;
                     if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders[UniqueId(t)] = t;
                     if (typeof(IScanActionProvider).IsAssignableFrom(t)) ScanProviders[UniqueId(t)] = t;
                     // Template, print, scan, integration, tenant, report, widget, list, app and automation providers.
-                    if (t.Name.EndsWith("Provider") && t.GetInterfaces().Any(i => i.Namespace != null && i.Namespace.StartsWith("Unibase")))
+                    if (t.Name.EndsWith("Provider", StringComparison.OrdinalIgnoreCase) && t.GetInterfaces().Any(i => i.Namespace != null && i.Namespace.StartsWith("Unibase")))
                     {
                         Providers[t.Name] = t;
                         if (t.GetProperty("UniqueId") != null) Providers[UniqueId(t)] = t;
