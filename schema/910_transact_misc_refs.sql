@@ -22,4 +22,5 @@ ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS imageurl text;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS packsize numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS packcount numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS size varchar(50); -- 021: the stock query names the item by itemname and size
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS itemvalidationsteps int DEFAULT 0; -- 021: at which stages the item's serials may be scrapped (SerialNumberScrappedActionProvider)
 ALTER TABLE galmeliotransact_offers ADD COLUMN IF NOT EXISTS isauto boolean DEFAULT false;
