@@ -17,12 +17,3 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_stocks (
     partitionid bigint DEFAULT 0, plantregisterdate timestamp, validationdate timestamp,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1
 );
--- The lines of a challan (the stock query reads an outward line's dcid).
-CREATE TABLE IF NOT EXISTS galmeliotransact_dcitems (
-    dcitemid bigserial PRIMARY KEY,
-    dcid bigint, itemid bigint, orderitemid bigint DEFAULT 0, parentid bigint DEFAULT 0, mrpid bigint DEFAULT 0, batchid bigint DEFAULT 0, alternateunitid bigint DEFAULT 0,
-    defaultsize numeric(18,4) DEFAULT 0, weight numeric(18,4) DEFAULT 0, dcitemstatusid int, uprice numeric(18,4) DEFAULT 0, packs numeric(18,4) DEFAULT 0, pieces numeric(18,4) DEFAULT 0,
-    in_quantity numeric(18,4) DEFAULT 0, out_quantity numeric(18,4) DEFAULT 0, in_deliveredqty numeric(18,4) DEFAULT 0, out_deliveredqty numeric(18,4) DEFAULT 0,
-    in_damagedqty numeric(18,4) DEFAULT 0, out_damagedqty numeric(18,4) DEFAULT 0,
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1
-);
