@@ -93,6 +93,17 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task FiveStepScan_refuses_a_serial_already_active()
+        {
+            var (item, serial) = await NewSerialAsync(1, 13);
+
+            var result = await _host.PostAsync("/scan/" + Galmelio.Transact.Actions.FiveStepScanControl, new { serialno = serial, itemid = item.ToString(), currentwarehouseid = "13" });
+
+            Assert.Equal("417", (string)result["Code"]);
+            Assert.Equal(serial + "-Serial Number is  Active ", (string)result["Message"]);
+        }
+
+        [Fact]
         public async Task GenerateMasterCodeScan_names_an_unknown_serial()
         {
             var result = await _host.PostAsync(MasterCodeScan, new { serialno = "NOSUCHSERIAL", itemid = "0" });
