@@ -52,6 +52,7 @@ namespace Unibase.Host
                 c.RegisterType<IAppManager, AppManager>();
                 c.RegisterType<Unibase.Platform.Managers.ITenancyManager, Unibase.Platform.Managers.TenancyManager>();
                 c.RegisterType<IStageManager, StageManager>();
+                c.RegisterType<Unibase.Platform.Managers.IAuditManager, Unibase.Platform.Managers.AuditManager>();
                 c.RegisterType<Unibase.Platform.Objects.Managers.IObjectManager, Unibase.Platform.Objects.Managers.ObjectManager>();
                 c.RegisterType<IDocTypeManager, DocTypeManager>();
                 c.RegisterType<IFollowerManager, FollowerManager>();

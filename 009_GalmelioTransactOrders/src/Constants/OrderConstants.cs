@@ -11,6 +11,14 @@ namespace Galmelio.Transact.Orders.Constants
     }
 
     /// <summary>Parameter names of the order item look-ups.</summary>
+    /// <summary>The kind of DC an order's items are listed for: a sales DC (composite child lines) or a
+    /// stock DC (simple and assembled items).</summary>
+    public enum Dctype
+    {
+        SalesDc = 1,
+        StockDc = 2
+    }
+
     public static class OrderConstants
     {
         public static class Property

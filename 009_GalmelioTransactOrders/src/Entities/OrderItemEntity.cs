@@ -22,6 +22,21 @@ namespace Galmelio.Transact.Orders.Entities
         [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public long __Id { get; set; }       
 
+        /// <summary>The table and its column names, for queries built by hand.</summary>
+        public const string Table = "GalmelioTransact_OrderItems";
+        public static class Fields
+        {
+            public const string OrderItemId = "orderitemid";
+            public const string OrderId = "orderid";
+            public const string OrderItemIndex = "orderitemindex";
+            public const string OrderItemStatusId = "orderitemstatusid";
+            public const string _Status = "statusid";
+        }
+
+        /// <summary>The owner and the outside system's id of the line (audit columns the insert writes).</summary>
+        public long ownerid { get; set; }
+        public string remoteid { get; set; }
+
         public long OrderId { get; set; }
 
         public long ItemId { get; set; }

@@ -1,24 +1,15 @@
-using Galmelio.CRM.Contacts.Jsons;
-using Galmelio.Inventory.Items.Managers;
 using Galmelio.Transact.Orders.Infos;
-using Galmelio.Transact.Orders.Jsons;
-using Galmelio.Transact.StageFlows.Managers;
 using Unibase.Core.Helpers;
-using Unibase.Core.Jsons;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Data.Sorting;
 using Unibase.Dependency;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Managers;
-using Unibase.Platform.ProcessQueues.Managers;
-using Galmelio.Inventory.Products.Managers;
 using Galmelio.Transact.Estimates.Managers;
-using Galmelio.Transact.Commerce.Managers;
 using Galmelio.Transact.Estimates.Infos;
 
 namespace Galmelio.Transact.Orders.Managers
@@ -190,7 +181,7 @@ namespace Galmelio.Transact.Orders.Managers
                 var _values = new Dictionary<string, object>()
             {{ "closedate", DateTime.UtcNow}};
 
-                Update update_result = new Update("galmeliotransact_estimates").Values(_values).Where<Unibase.Data.Expressions.ComparisonExpression>(Exp.Eq("estimateid", EstimateId));
+                Update update_result = new Update("galmeliotransact_estimates").Values(_values).Where(Exp.Eq("estimateid", EstimateId));
                 ActionResponse res = await _repository.ExecuteAsync(arequest, update_result);
             }
 

@@ -8,7 +8,6 @@ using Galmelio.Transact.Orders.Infos;
 
 using Unibase.Data;
 using Unibase.Data.Sql;
-using Unibase.Data.Exceptions;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
 using Unibase.Platform.Apps;
@@ -231,7 +230,7 @@ namespace Galmelio.Transact.Orders.Managers
 
                         // The service level becomes a z-factor through the inverse normal; a NaN
                         // result, for example when the level is 0 or 1, is stored as 0.
-                        double sinv = Unibase.Core.Helpers.NumberHelper.Inverse((double)ServiceLevel);
+                        double sinv = Inverse((double)ServiceLevel);
 
                         if (Double.IsNaN(sinv))
                             sinv = 0;

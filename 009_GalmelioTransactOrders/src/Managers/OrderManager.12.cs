@@ -9,7 +9,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using Unibase.Data.Expressions;
-using Unibase.Data.ObjectMapping;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
@@ -19,19 +18,11 @@ using System.Text.Json;
 using System.Linq.Expressions;
 using Galmelio.Paybacks.Managers;
 using Galmelio.Paybacks.Infos;
-using Galmelio.CRM.Managers;
-using Galmelio.CRM.Infos;
 using Unibase.Data.Sorting;
 using Unibase.Core.Helpers;
-using Galmelio.Transact.Companies.Managers;
-using Galmelio.Transact.Items.Managers;
-using Galmelio.Transact.Batches.Managers;
 using Galmelio.Transact.Orders.Infos;
 using Unibase.Helpers.NumberHelper;
-using Polly;
-using Polly.Registry;
 using Microsoft.Extensions.DependencyInjection;
-using Unibase.Core.Helpers.Repository;
 
 namespace Galmelio.Transact.Orders.Managers
 {
@@ -101,7 +92,7 @@ namespace Galmelio.Transact.Orders.Managers
                 __TableName = ""
             };
 
-            SelectResponse<Unibase.Data.Json> ItemsList_Json = await base.GetJsonAsync(srequest, "", options);
+            SelectResponse<Unibase.Platform.Data.Json> ItemsList_Json = await base.GetJsonAsync(srequest, "", options);
 
             // An empty JSON string means no rows, and the result stays an empty list rather than
             // null.
@@ -332,9 +323,9 @@ namespace Galmelio.Transact.Orders.Managers
             // of the range are included.
             filter &= Exp.Between(DateColumn.ToString(), fromDate, toDate);
             // Draft orders are always excluded from the export.
-            filter &= !Exp.Eq(Order.Property.ORDERSTATUSID.ToString(), (int)Order.OrderStatus.DRAFT);
+            filter &= !Exp.Eq(Order.Property.ORDERSTATUSID.ToString(), (int)Galmelio.Transact.Orders.Enums.OrderStatus.Draft);
             filter &= Exp.Eq(Order.Property.ORDERTYPEID.ToString(), OrderTypeId);
-            srequest.SortBy(new Sort(Order.Property.ORDERDATE.ToString(), Unibase.Data.Enums.SortOrder.Descending));
+            srequest.SortBy(new SortList { new Sort(Order.Property.ORDERDATE.ToString(), Unibase.Data.Enums.SortOrder.Descending) });
             // The LobName check comes after the filter and sort are set on the request, so those
             // changes remain on srequest even when this returns early. An empty name returns a
             // NotFound code with no result list.

@@ -11,8 +11,6 @@ using Galmelio.Transact.Orders.Enums;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Requests;
 using Newtonsoft.Json;
-using Unibase.CommandHelper;
-using Unibase.Core.Commands.General;
 using Unibase.Core.Helpers;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
@@ -24,30 +22,15 @@ using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Integrations.Managers;
 using Unibase.Platform.Integrations.Requests;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Parsers;
-using Unibase.Platform.Transforms;
-using Unibase.Util;
 using Galmelio.CRM.Contacts.Enums;
-using Galmelio.CRM.Favorites.Enums;
 using Galmelio.CRM.Places.Infos;
-using Unibase.Logging;
 using Unibase.Platform.Data;
-using Galmelio.CRM.InstalledApps;
 using Unibase.Platform.Common.Managers;
-using Unibase.Platform.Apps.Infos.DTOs;
-using Galmelio.CRM.InstalledApps.Managers;
 using System.Text.Json;
-using Galmelio.CRM.InstalledApps.Infos;
-using Galmelio.DTO.Requests;
 using System.Linq;
-using Unibase.Platform.Extensions;
-using Unibase.Platform.Managers.Interfaces;
-using Galmelio.CRM.People.Infos;
-using Galmelio.Transact.Infos;
-using Unibase.Platform.Core.Requests;
-using Unibase.Whatsapp.Infos;
 
 using Order = Galmelio.Transact.Orders.Infos.Order;
+using Parameter = Unibase.Data.Parameter;
 namespace Galmelio.Transact.Orders.Managers
 {
     internal partial class OrderManager : BaseManager_Ext, IOrderManager
@@ -68,7 +51,7 @@ namespace Galmelio.Transact.Orders.Managers
 
 
 
-                var SalesPersonCIN = await _dbContext.ExecuteScalarAsync<string>(GetConnectionAsync(sreq), @select.ToString(), InstructionType.SqlText, select.GetParameters(SqlDialect.Default()));
+                var SalesPersonCIN = await _dbContext.ExecuteScalarAsync<string>(GetConnectionAsync(sreq), @select.ToString(), Unibase.Data.Enums.InstructionType.SqlText, select.GetParameters(SqlDialect.Default()));
 
 
                 var model = new OrderInfo()
@@ -487,7 +470,7 @@ namespace Galmelio.Transact.Orders.Managers
 
                 // The estimate process is used for estimates and the sales order process for every
                 // other order type. A missing stage makes Result null and the StageId read throws.
-                var stageRes = await _stageManager.GetFirstStageAsync(request, request.ContextAppId, OrderType == OrderType.Estimate ? (long)ProcessType.Estimate : (long)ProcessType.SalesOrder);
+                var stageRes = await _stageManager.GetFirstStageAsync(request, request.ContextAppId, OrderType == OrderType.Estimate ? (int)ProcessType.Estimate : (int)ProcessType.SalesOrder);
 
                 // The procedure response is cast to ActionResponse; if it is some other type, res
                 // is null and reading Result throws.

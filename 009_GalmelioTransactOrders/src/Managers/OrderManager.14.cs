@@ -1,5 +1,4 @@
 using Galmelio.Paybacks.Managers;
-using Galmelio.Paybacks.Operations;
 using Galmelio.Transact.Inventory.Constants;
 using Galmelio.Transact.Inventory.Enums;
 using Galmelio.Transact.Inventory.Infos;
@@ -28,20 +27,11 @@ using Unibase.Dependency;
 using Unibase.Platform.Constants;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Enums;
 using Unibase.Platform.Helpers;
-using Unibase.Platform.Helpers.Translate;
-using Unibase.Platform.Log;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Stages;
-using Unibase.Platform.Stages.Constants;
-using Unibase.Platform.Templates.Constants;
 using Unibase.Platform.Templates.Helpers;
 using Unibase.Platform.Templates.Infos;
 using Unibase.Platform.Templates.Managers;
-using Unibase.Platform.ValidationRules;
-using Unibase.Platform.WorkFlows.Executables;
-using Unibase.Platform.WorkFlows.Managers;
 
 namespace Galmelio.Transact.Orders.Managers
 {
@@ -157,7 +147,7 @@ namespace Galmelio.Transact.Orders.Managers
                         ItemId = orditem.ItemId,
                         SKU = orditem.SKU,
                         ItemName = orditem.ItemName,
-                        LastUpdatedDate = orditem.LastUpdatedDate,
+                        LastUpdatedDate = orditem.LastUpdatedDate.GetValueOrDefault(),
                         Packs = orditem.Packs,
                         Pieces = 0,
                         Quantity = Qty,
@@ -187,7 +177,7 @@ namespace Galmelio.Transact.Orders.Managers
                         ItemId = orditem.ItemId,
                         SKU = orditem.SKU + ".1",
                         ItemName = orditem.ItemName,
-                        LastUpdatedDate = orditem.LastUpdatedDate,
+                        LastUpdatedDate = orditem.LastUpdatedDate.GetValueOrDefault(),
                         Packs = 0,
                         Pieces = orditem.Pieces,
                         Quantity = Qty,
@@ -418,7 +408,7 @@ namespace Galmelio.Transact.Orders.Managers
                 #endregion
 
                 #region COPIES
-                var cpList = await TemplateManager.GetCopiesAsync(srequest, TemplateId);
+                var cpList = await TemplateManager.GetCopyItemsAsync(srequest, TemplateId);
                 string multiTemplateText = "";
                 string tempTemplateText = "";
                 // Each copy repeats the whole rendered template with its own title. A page break

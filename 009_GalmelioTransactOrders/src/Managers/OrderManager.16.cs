@@ -2,10 +2,6 @@ using Galmelio.CRM.Companies.Infos;
 using Galmelio.CRM.Companies.Managers;
 using Galmelio.CRM.Companies.Requests;
 using Galmelio.Paybacks;
-using Galmelio.Transact.Catalog.Infos;
-using Galmelio.Transact.Catalog.Managers;
-using Galmelio.Transact.CustomerGroups.Infos;
-using Galmelio.Transact.CustomerGroups.Managers;
 using Galmelio.Transact.Estimates.Infos;
 using Galmelio.Transact.Estimates.Managers;
 using Galmelio.Transact.Inventory.Infos;
@@ -15,30 +11,20 @@ using Galmelio.Transact.Invoices.Managers;
 using Galmelio.Transact.Offers.Infos;
 using Galmelio.Transact.Offers.Managers;
 using Galmelio.Transact.Operations.Infos;
-using Galmelio.Transact.Operations.Managers;
 using Galmelio.Transact.Orders.Entities;
 using Galmelio.Transact.Orders.Infos;
-using Galmelio.Transact.Presets.Infos;
-using Galmelio.Transact.Presets.Managers;
-using Galmelio.Transact.Prices.Infos;
-using Galmelio.Transact.Prices.Managers;
-using Galmelio.Transact.Tax.Infos;
-using Galmelio.Transact.Tax.Managers;
 using Unibase.Core.Helpers.AutoComplete;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Helpers.NumberHelper;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Communications.Managers;
+using Galmelio.Communications.Managers;
 using Unibase.Platform.Communications.Requests;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Entities;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Objects.ExpressionsEx;
-using Task = Unibase.Platform.Communications.Infos.Task;
+using Task = Galmelio.Communications.Infos.Task;
 
 namespace Galmelio.Transact.Orders.Managers;
 
@@ -253,7 +239,7 @@ internal partial class OrderManager : BaseManager_Ext, IOrderManager
 			// If no first stage is found, StageId stays 0 and the task is still saved.
 			SelectResponse<Unibase.Platform.Apps.Infos.Stage> stageInfo = await _stageManager.GetFirstStageAsync(srequest, InstalledAppInfo.Result.InstalledAppId, 1);
 			if (stageInfo.Result != null) StageId = stageInfo.Result!.StageId;
-			Unibase.Platform.Communications.Requests.Task task_req = new()
+			Galmelio.Communications.Requests.Task task_req = new()
 			{
 				TaskId = TaskId,
 				FromUserId = srequest.Identity.UserId,

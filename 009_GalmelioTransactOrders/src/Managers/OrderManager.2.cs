@@ -1,5 +1,6 @@
 #region $Namespaces
 
+using Galmelio.Transact.Inventory.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,41 +11,27 @@ using Unibase.Data.Sql;
 using Unibase.Data.Sorting;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.Enums;
 using Unibase.Platform.Managers;
 using Unibase.Dependency;
 using Unibase.Platform.Helpers;
 
 using Galmelio.Transact.Orders.Enums;
 using Galmelio.Transact.Orders.Infos;
-using Galmelio.Transact.Orders.Services;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Inventory.Infos;
-using Galmelio.Transact.Customers.Managers;
-using Galmelio.Transact.Customers.Infos;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Taxes.Managers;
 using Galmelio.Transact.Taxes.Infos;
-using Galmelio.Transact.Paybacks.Managers;
 using Galmelio.Paybacks.Infos;
 using Galmelio.Transact.PriceLists.Managers;
 using Galmelio.Transact.PriceLists.Infos;
-using Galmelio.Transact.HR.Managers;
-using Galmelio.Transact.HR.Infos;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Invoices.Managers;
 using Galmelio.Transact.Payments.Managers;
 using Galmelio.Transact.Invoices.Requests;
 using Galmelio.Transact.Invoices.Enums;
-using Galmelio.Transact.Common.Enums;
-using Galmelio.Transact.Warehouse.Managers;
-using Galmelio.Transact.Tasks.Managers;
 using Galmelio.Transact.Automation.Managers;
-using Galmelio.Transact.CRM.Managers;
-using Galmelio.Transact.Settings.Managers;
-using Galmelio.CRM.Infos;
-using Galmelio.Transact.Orders.Events;
 
 
 
@@ -123,7 +110,7 @@ namespace Galmelio.Transact.Orders.Managers
             Exp exp = request.Filter();
 
             // Subquery of the order item ids that appear on the given DC.
-            Select sql = new Select(DcItem.Metadata.Table.TableName)
+            Select sql = new Select(new DcItem().__TableName)
                                     .Columns(DcItem.Property.OrderItemId)
                                     .Where(DcItem.Property.DcId, DcId);
 
@@ -256,7 +243,7 @@ namespace Galmelio.Transact.Orders.Managers
                 //Tax detail fetch
                 IInvoiceManager invManager = DependencyConfig.Resolve<IInvoiceManager>();
 
-                Invoice invReq = new Invoice();
+                Invoices.Requests.Invoice invReq = new Invoices.Requests.Invoice();
 
                 // The invoice type chosen here only drives the journal type lookup below. Any
                 // other order type leaves InvoiceTypeId at its default.
@@ -373,7 +360,7 @@ namespace Galmelio.Transact.Orders.Managers
 
                     // Batches are read for the order's branch, using the DC direction worked out
                     // above.
-                    SelectResponse<List<Batch>> batchlist = await pricelistmanager.GetBatchQtyAsync(sRequest, obj.ItemId, dctype, BranchId);
+                    SelectResponse<List<Invoices.Infos.Batch>> batchlist = await pricelistmanager.GetBatchQtyAsync(sRequest, obj.ItemId, dctype, BranchId);
 
                     if (batchlist.Result.Count > 0)
                     {
@@ -382,7 +369,7 @@ namespace Galmelio.Transact.Orders.Managers
                         // batch returned.
                         if (orderinfo.Result.OrderTypeId == (int)OrderType.Incoming)
                         {
-                            foreach (Batch batch in batchlist.Result)
+                            foreach (Invoices.Infos.Batch batch in batchlist.Result)
                             {
                                 if (batch.Quantity > 0)
                                 {
@@ -536,7 +523,7 @@ namespace Galmelio.Transact.Orders.Managers
             // greater than InvoicedQty, compared column to column in SQL.
             if (ordInfo.Result.OrderTypeId == (int)OrderType.PaidMounts || ordInfo.Result.OrderTypeId == (int)OrderType.ConsignmentSales)
             {
-                Select sql = new Select(OrderItem.Metadata.Table.TableName)
+                Select sql = new Select(new OrderItem().__TableName)
                                        .Columns(OrderItem.Property.OrderItemId)
                                        .Where(Exp.GtColumns("Quantity", "InvoicedQty"));
                 exp &= OrderItem.Property.OrderItemId.In(sql);
@@ -545,7 +532,7 @@ namespace Galmelio.Transact.Orders.Managers
             }
 
             // Sorting by item keeps lines for the same item together in the result.
-            srequest.SortBy(new SortList() { new Sort(OrderItem.Property.ItemId) });
+            srequest.SortBy(new SortList() { new Sort(OrderItem.Property.ItemId.ToString()) });
 
             exp &= OrderItem.Property.StatusId.Neq((int)OrderDetailStatus.Cancelled);
 

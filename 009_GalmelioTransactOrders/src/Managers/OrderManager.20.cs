@@ -1,36 +1,13 @@
 #nullable enable
-using Galmelio.Base;
-using Galmelio.Base.Constants;
-using Galmelio.Base.Helpers;
-using Galmelio.CRM.Accounts.Infos;
-using Galmelio.CRM.Events.Infos;
-using Galmelio.CRM.Events.Interfaces;
-using Galmelio.CRM.Interactions.Constants;
-using Galmelio.CRM.Interactions.Extensions;
-using Galmelio.CRM.Interactions.Helpers;
-using Galmelio.CRM.Interactions.Infos;
-using Galmelio.CRM.Interactions.Managers;
-using Galmelio.HC.Orgs.Interfaces;
-using Galmelio.PM.ProjectManagers.Interfaces;
-using Galmelio.Transact.AccountServiceCards.Managers;
-using Galmelio.Transact.Orders.Converters;
 using Galmelio.Transact.Orders.Infos;
-using Galmelio.Transact.Orders.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Threading.Tasks;
-using Unibase.Base;
-using Unibase.Base.Extensions;
-using Unibase.Base.Wql;
-using Unibase.Helpers.DynamicExtensions;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Helpers.NumberHelper;
-using Unibase.Platform.Built_In_Reports.Orders;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Objects;
-using CRMConstants = Galmelio.CRM.Interactions.Constants;
 
 namespace Galmelio.Transact.Orders.Managers
 {
@@ -42,7 +19,7 @@ namespace Galmelio.Transact.Orders.Managers
         /// Writes each operation row in list order and then, if asked, creates the follow-up tasks.
         /// The success response carries no data.
         /// </summary>
-        private async Task<ActionResponse<List<WorkOrderOperation>>> AddWorkOrderOperationsTaskAsync(ActionRequest request, long OrderId, string OrderVersionGuid, List<WorkOrderOperation> obj)
+        private async Task<ActionResponse<List<WorkOrderOperation>>> AddWorkOrderOperationsTaskAsync(ActionRequest request, long OrderId, string OrderVersionGuid, List<Requests.WorkOrderOperation> obj)
         {
             for (int i = 0; i < obj.Count; i++)
             {

@@ -3,27 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Galmelio.CRM.Contacts.Infos;
-using Galmelio.CRM.Activities.Managers;
 using Unibase.Dependency;
 using Unibase.Core.Helpers.AutoComplete;
-using Unibase.Core.Math;
 using Unibase.Data.Expressions;
-using Unibase.Data.Models;
-using Unibase.Data.Utilities;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Managers;
-using Galmelio.Paybacks.Schemes.Managers;
 using Galmelio.Transact.Inventory.Enums;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Orders.Enums;
 using Galmelio.Transact.Orders.Infos;
-using Galmelio.Transact.Orders.Infos.Prints;
-using Galmelio.Transact.Shared.Enums;
-using Unibase.Core.Controllers;
-using static Galmelio.Transact.Settings.Constants;
 
 namespace Galmelio.Transact.Orders.Managers
 {

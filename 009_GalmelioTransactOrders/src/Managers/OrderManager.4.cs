@@ -1,5 +1,5 @@
+using Galmelio.Transact.Orders.Enums;
 using System;
-using Galmelio.CRM.Infos;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -8,28 +8,18 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Galmelio.Transact.Orders.Infos;
-using Galmelio.Transact.Orders.Data;
 using Unibase.Data.Sql;
 using Unibase.Data.Expressions;
 using Unibase.Dependency;
-using Galmelio.Transact.Intelligence.Managers;
 using Galmelio.Paybacks.Managers;
 using Unibase.Platform.Helpers;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using Unibase.Encryption;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Inventory.Infos;
-using Galmelio.CRM.Data;
 using Unibase.Core;
 using Unibase.Core.Helpers;
-using Galmelio.Transact.Orders.Contracts;
-using Galmelio.Transact.Orders.Interface;
-using Unibase.Platform.HelperTypes;
-using Galmelio.Paybacks.Contracts;
-using Galmelio.Transact.Intelligence.Data;
-using Galmelio.Transact.Intelligence.Infos;
 
 namespace Galmelio.Transact.Orders.Managers
 {

@@ -7,33 +7,9 @@ using System.Linq.Expressions;
 
 using Unibase.Platform;
 using Unibase.Platform.Data;
-using Unibase.Platform.Core;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Publication;
-using Unibase.Platform.Messaging.Subscriptions;
 using Unibase.Platform.Objects;
-using Unibase.Platform.Extensions;
-using Unibase.Platform.Messaging.Communications;
-using Unibase.Platform.Messaging.Communications.Enums;
-using Unibase.Platform.Users;
-using Unibase.Platform.Users.Entities;
-using Unibase.Platform.Notifications;
-using Unibase.Platform.Notifications.Enums;
 using Unibase.Dependency;
-using Unibase.Data.Entity;
-using Unibase.Data.Entity.Core;
-using Unibase.Data.Entity.Core.Metadata.Edm;
-using Unibase.Platform.Core.Sequences.Entities;
-using Unibase.Platform.Objects.Entities;
-using Unibase.Platform.DataSources.Entities;
-using Unibase.Platform.Entities;
-using Unibase.Platform.Files.Entities;
-using Unibase.Platform.Mappings.Entities;
-using Unibase.Platform.Processes.Entities;
-using Unibase.Platform.Requests.Entities;
-using Unibase.Platform.Users.Enums;
-using Unibase.Platform.Users.Groups.Entities;
-using Unibase.Platform.Users.Roles.Entities;
 
 
 using Newtonsoft.Json;

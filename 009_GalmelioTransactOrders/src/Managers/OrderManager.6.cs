@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Galmelio.CRM.Companies.Managers;
-using Galmelio.Paybacks.Paybacks.Infos;
-using Galmelio.Transact.Deliveries;
 using Galmelio.Transact.Inventory.Enums;
 using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Orders.Enums;
@@ -12,14 +10,8 @@ using Unibase.Data.Sql;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Helpers;
-using Unibase.CDN;
-using Unibase.Core.Ecommerce.Carts.Managers;
-using Unibase.Core.Ecommerce.Carts.Requests;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Managers.Events;
-using Unibase.Platform.Managers.Exceptions;
-using Galmelio.CRM.Employees.Managers;
 using Galmelio.Transact.Orders.Requests;
 
 namespace Galmelio.Transact.Orders.Managers

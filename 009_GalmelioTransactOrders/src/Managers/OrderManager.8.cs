@@ -9,7 +9,6 @@ using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Offers.Managers;
 using Galmelio.Transact.Orders.Enums;
 using Galmelio.Transact.Orders.Infos;
-using Galmelio.Transact.Payments.Divisions;
 using Galmelio.Transact.PriceLists.Managers;
 using Galmelio.Transact.Taxes.Managers;
 using Unibase.Platform.DataSources.Attributes;
@@ -23,7 +22,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Apps.Managers;
 using System.Web;
-using Galmelio.Transact.Documents;
 
 namespace Galmelio.Transact.Orders.Managers
 {

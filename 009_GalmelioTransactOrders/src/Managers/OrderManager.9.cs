@@ -1,3 +1,4 @@
+using Galmelio.Transact.Orders.Enums;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -128,18 +129,18 @@ namespace Galmelio.Transact.Orders.Managers
                     // InventoryApplyType 1 or 5 converts quantities to packs by dividing by
                     // PackCount * PackSize. For example, 250 units with a pack count of 2 and a
                     // pack size of 50 gives 2.5, which rounds away from zero to 3.
-                    decimal Total_InwardOrderPacks = Helpers.RoundHelper.AwayFromZero(srequest,Total_InwardOrder);
-                    decimal Total_OutwardOrderPacks = Helpers.RoundHelper.AwayFromZero(srequest, Total_OutwardOrder);
-                    decimal Total_InwardDeliveredPacks = Helpers.RoundHelper.AwayFromZero(srequest, Total_InwardDelivered);
-                    decimal Total_OutwardDeliveredPacks = Helpers.RoundHelper.AwayFromZero(srequest, Total_OutwardDelivered);
+                    decimal Total_InwardOrderPacks = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest,Total_InwardOrder);
+                    decimal Total_OutwardOrderPacks = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest, Total_OutwardOrder);
+                    decimal Total_InwardDeliveredPacks = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest, Total_InwardDelivered);
+                    decimal Total_OutwardDeliveredPacks = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest, Total_OutwardDelivered);
 
                     if (obj.InventoryApplyType == 1 || obj.InventoryApplyType == 5)
                     {
-                        Total_InwardOrderPacks = Helpers.RoundHelper.AwayFromZero(srequest, Total_InwardOrder / (PackCount * PackSize));
-                        Total_OutwardOrderPacks = Helpers.RoundHelper.AwayFromZero(srequest, Total_OutwardOrder / (PackCount * PackSize));
-                        Total_InwardDeliveredPacks = Helpers.RoundHelper.AwayFromZero(srequest, Total_InwardDelivered / (PackCount * PackSize));
-                        Total_OutwardDeliveredPacks = Helpers.RoundHelper.AwayFromZero(srequest, Total_OutwardDelivered / (PackCount * PackSize));
-                        Avail = Helpers.RoundHelper.AwayFromZero(srequest, Avail / (PackCount * PackSize));
+                        Total_InwardOrderPacks = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest, Total_InwardOrder / (PackCount * PackSize));
+                        Total_OutwardOrderPacks = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest, Total_OutwardOrder / (PackCount * PackSize));
+                        Total_InwardDeliveredPacks = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest, Total_InwardDelivered / (PackCount * PackSize));
+                        Total_OutwardDeliveredPacks = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest, Total_OutwardDelivered / (PackCount * PackSize));
+                        Avail = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest, Avail / (PackCount * PackSize));
                     }
 
                     // The open quantities are kept in base units for the lines. The open pack
@@ -176,9 +177,9 @@ namespace Galmelio.Transact.Orders.Managers
                         // conversions above round using the request's setting.
                         if ((obj.InventoryApplyType == 1 || obj.InventoryApplyType == 5) && !ItemBranchInfo.IsManualEntry)
                         {
-                            MinPacks = Helpers.RoundHelper.AwayFromZero(MinPacks / (PackCount * PackSize), 0);
-                            ReOrderPacks = Helpers.RoundHelper.AwayFromZero(ReOrderPacks / (PackCount * PackSize), 0);
-                            AvgPacks = Helpers.RoundHelper.AwayFromZero(AvgPacks / (PackCount * PackSize), 0);
+                            MinPacks = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(MinPacks / (PackCount * PackSize), 0);
+                            ReOrderPacks = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(ReOrderPacks / (PackCount * PackSize), 0);
+                            AvgPacks = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(AvgPacks / (PackCount * PackSize), 0);
                         }
                     }
 

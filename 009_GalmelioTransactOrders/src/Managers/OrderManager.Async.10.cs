@@ -4,19 +4,14 @@ using Galmelio.Transact.Estimates.Enums;
 using Galmelio.Transact.Estimates.Infos;
 using Galmelio.Transact.Estimates.Managers;
 using Galmelio.Transact.Orders.Enums;
-using Galmelio.Transact.Orders.Events;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Requests;
-using Galmelio.Transact.Orders.Responses;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using Unibase.Core.Extensions;
 using Unibase.Core.Helpers;
-using Unibase.Data.AppSetting;
-using Unibase.Data.ChangeLog;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Helpers;
@@ -112,7 +107,7 @@ namespace Galmelio.Transact.Orders.Managers
 
                     // A NaN result from the service-level conversion becomes zero, which makes
                     // safety stock zero for this item.
-                    double DSStdDev = Unibase.Core.Helpers.NumberHelper.Inverse((double)ServiceLevelInMonth);
+                    double DSStdDev = Inverse((double)ServiceLevelInMonth);
                     if (double.IsNaN(DSStdDev)) DSStdDev = 0;
 
                     int MonthCount = 6;
@@ -138,7 +133,7 @@ namespace Galmelio.Transact.Orders.Managers
 
                     // Consumption counts only outbound delivery challans on completed or closed
                     // orders from the last six months up to now.
-                    var consumptionExp = Exp.Eq("DcTypeId", (int)Galmelio.Transact.Delivery.Enums.DcType.OB) & Exp.In("RefStatusId", statusIds) & Exp.Between("DcDate", sixMonthsEarlier, today);
+                    var consumptionExp = Exp.Eq("DcTypeId", (int)Galmelio.Transact.Inventory.Enums.DcType.Outward) & Exp.In("RefStatusId", statusIds) & Exp.Between("DcDate", sixMonthsEarlier, today);
 
                     // Branch lists may use pipes or commas, and empty entries are dropped before
                     // parsing.
@@ -247,7 +242,7 @@ namespace Galmelio.Transact.Orders.Managers
 
                 //update in plan stage as moqs updated  completed.
 
-                ActionResponse aresponsenactStage = await ChangePurchasePlanStageAsync(arequest, (long)Galmelio.Transact.Estimates.Enums.StageStatus.InProgress, EstimateId);
+                ActionResponse aresponsenactStage = await ChangePurchasePlanStageAsync(arequest, (int)Galmelio.Transact.Estimates.Enums.StageStatus.InProgress, EstimateId);
 
                 // The stage changes only after every item's quantities are saved, so a failure
                 // here undoes all of them.
@@ -283,7 +278,7 @@ namespace Galmelio.Transact.Orders.Managers
                         ItemId = 0
                     };
 
-                    ActionResponse<List<OrderItem>> aresponsepl = await PurchasePlanPredictAsync(arequest, srequestpl);
+                    ActionResponse<List<Infos.OrderItem>> aresponsepl = await PurchasePlanPredictAsync(arequest, srequestpl);
 
                     if (aresponsepl.Status == ResponseStatus.Error)
                     {

@@ -1,9 +1,7 @@
 using Galmelio.Transact.Automation.Managers;
 using Galmelio.Transact.Orders.Infos;
 using Unibase.Core;
-using Unibase.Core.Extensions;
 using Unibase.Dependency;
-using Unibase.Encryptor;
 using Unibase.Platform;
 using Unibase.Platform.Objects;
 using Unibase.Platform.Data;
@@ -11,7 +9,6 @@ using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Common.Managers;
 using Unibase.Platform.Forms.Managers;
-using Unibase.Platform.Logging;
 using Unibase.Platform.Managers;
 using Unibase.Data;
 using Unibase.Data.Enums;
@@ -26,7 +23,6 @@ using System.Net.Http.Headers;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Unibase.Core.Helpers;
-using Unibase.Data.Sql.Builders;
 using Galmelio.Transact.Orders;
 using Galmelio.Transact.Estimates.Managers;
 
@@ -112,7 +108,7 @@ namespace Galmelio.Transact.Orders.Managers
             for (int i = 0; i < infoList.Result.Count; i++)
             {
                 Order1 info = infoList.Result[i];
-                var identity = await _userManager.GenerateSessionAsync(info.UnibaseId);
+                var identity = await _userManager.GenerateSessionAsync(info.UnibaseId, info.TenantId);
                 if (identity == null)
                     return ActionResponse.CreateErrorResponse("1", "Generate Identity failed for Tenant - " + info.TenantId);
 

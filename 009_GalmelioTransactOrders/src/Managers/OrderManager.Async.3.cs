@@ -16,27 +16,12 @@ using Unibase.Platform.Managers;
 
 using Entity = Galmelio.Transact.Orders.Entities;
 using Info = Galmelio.Transact.Orders.Infos;
-using Galmelio.Transact.Common.Utilities;
-using Unibase.Helpers.UtilHelper;
-using Unibase.Helpers.DateTimeHelper;
 using Unibase.Platform.DataSources.Attributes;
-using Unibase.Platform.DataSources.Container;
-using SKCommon = Galmelio.Transact.Common.Utilities.Common;
 
-using static Unibase.Platform.Security.UniBaseAppSecurity;
 using Galmelio.Transact.Orders.Entities;
 using Unibase.Dependency;
-using Galmelio.Transact.Markets.Managers;
 using Galmelio.Transact.Inventory.Managers;
-using Galmelio.Transact.Finance.Managers;
-using Galmelio.Transact.MasterData.Managers;
-using Galmelio.Transact.HR.Managers;
-using Galmelio.Transact.Paybacks.Managers;
 using Galmelio.Transact.Invoices.Managers;
-using Galmelio.Transact.Purchases.Managers;
-using Galmelio.Transact.Transfers.Managers;
-using Galmelio.Transact.Common.Utilities.Engine.Utilities;
-using Unibase.Platform.Core.WF;
 
 namespace Galmelio.Transact.Orders.Managers
 {

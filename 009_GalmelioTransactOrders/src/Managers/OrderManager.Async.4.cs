@@ -5,16 +5,10 @@ using Galmelio.Transact.Inventory.Infos;
 using Galmelio.Transact.Inventory.Requests;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Invoices.Infos;
-using Galmelio.Transact.Items.Enums;
-using Galmelio.Transact.Items.Helpers;
-using Galmelio.Transact.Items.Infos;
 using Galmelio.Transact.Orders.Enums;
 using Galmelio.Transact.Orders.Entities;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Requests;
-using Galmelio.CRM.Enums;
-using Galmelio.CRM.Helpers;
-using Unibase.Platform.Utilities;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Helpers;
@@ -22,37 +16,13 @@ using Unibase.Platform.Apps.Requests;
 using Unibase.Data.Sql;
 using Unibase.Platform.Objects;
 using Microsoft.AspNetCore.Http;
-using Unibase.Data.Filters;
-using Unibase.Identity.Requests;
-using Unibase.Identity.App.Requests;
-using Unibase.Identity.Infos;
-using Unibase.Platform.Object.Enums;
-using Unibase.Platform.Object.Infos;
-using Unibase.Platform.Object.Requests;
-using Unibase.Platform.Infos;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Logging;
-using Unibase.Platform.Apps.Interfaces;
-using Galmelio.Transact.Orders.Interfaces;
-using Unibase.Platform.DataSources.Interfaces;
-using Unibase.Platform.DataSources.Exceptions;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
 using Unibase.Data;
-using Unibase.Platform.Activities;
-using Unibase.Platform.Activities.Managers;
-using Unibase.Business;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
-using Unibase.Data.Report.Expressions;
-using Unibase.Platform.Assets.Managers;
-using Unibase.Platform.Assets.Requests;
-using Unibase.Platform.Docs.Managers;
-using Unibase.Platform.Docs.Requests;
-using Unibase.Platform.Object.Helpers;
-using Galmelio.Transact.Orders.Helpers;
-using Galmelio.Transact.Items.Managers;
 
 using OrderItem = Galmelio.Transact.Orders.Infos.OrderItem;
 namespace Galmelio.Transact.Orders.Managers;
@@ -108,12 +78,12 @@ partial class OrderManager : BaseManager_Ext, IOrderManager
                 var orderinfo = await GetOrderAsync(srequest, OrderId);
                 // Both status fields are set. RefStatusId is the standard status that the stage
                 // lookup below is keyed on.
-                orderinfo.Result.OrderStatusId = (short)Unibase.Platform.Apps.Enums.OrderStatus.Completed;
+                orderinfo.Result.OrderStatusId = (short)Galmelio.Transact.Orders.Enums.OrderStatus.Completed;
                 orderinfo.Result.RefStatusId = (short)ObjectStandardStatus.Completed;
 
                 var appUniqueName = "";
 
-                switch (orderinfo.Result.OrderTypeId)
+                switch ((long)orderinfo.Result.OrderTypeId)
                 {
                     case (long)OrderType.SalesOrder:
                         appUniqueName = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder";
@@ -188,7 +158,7 @@ partial class OrderManager : BaseManager_Ext, IOrderManager
         }
 
         long OrderId = 0;
-        var orderInfo = new SelectResponse<Order>();
+        var orderInfo = new SelectResponse<Infos.Order>();
         var OrderItemsSummaryInfo = await GetItemsSummaryByOrderItemIdAsync(srequest, OrderItemId);
         var OrderItemsSummaryData = OrderItemsSummaryInfo.Result;
         if (OrderItemsSummaryData != null && OrderItemsSummaryData.Count > 0)
@@ -374,7 +344,7 @@ partial class OrderManager : BaseManager_Ext, IOrderManager
     {
         decimal OrderQuantity = default(decimal);
         int AutoDc = 0;
-        var OrderItemsSummaryInfo = await GetItemsSummaryAsync(srequest, OrderId);
+        var OrderItemsSummaryInfo = await GetItemsSummaryByOrderIdAsync(srequest, OrderId);
         Dictionary<string, decimal> values = new Dictionary<string, decimal>();
         var OrderItemsSummaryData = OrderItemsSummaryInfo.Result;
         var OrderItemInfo = await GetOrderItemsAsync(srequest, OrderId);

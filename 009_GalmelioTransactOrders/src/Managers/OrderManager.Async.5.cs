@@ -10,82 +10,37 @@ using Unibase.Platform.Data;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
-using Unibase.Data.ORM;
-using Unibase.Data.ORM.Attributes;
-using Unibase.Platform.Data.ORM;
-using Unibase.Data.Providers;
 using Unibase.Data.Enums;
 using Unibase.Data.Sorting;
-using Unibase.Helpers.JsonHelper;
 using Unibase.Helpers.NumberHelper;
-using Unibase.Helpers.ListHelper;
-using Unibase.Helpers.Security;
-using Unibase.Platform.License;
 using Unibase.Platform.Helpers;
 using Unibase.Platform.Managers;
-using Unibase.Platform.Data.Extensions;
-using Unibase.Platform.Helpers.ExportImport;
-using Unibase.Platform.Tenant;
-using Unibase.Platform.Exceptions;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Platform.Apps.Entities;
 using Unibase.Platform.Apps.Requests;
 using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Apps.QueryCollections;
 
-using Galmelio.CRM.Organizations.Infos;
-using Galmelio.CRM.Organizations.Entities;
-using Galmelio.CRM.Organizations.Managers;
-using Galmelio.CRM.Leads.Infos;
-using Galmelio.CRM.Leads.Entities;
 using Galmelio.CRM.Leads.Managers;
 
 using Galmelio.Paybacks.Managers;
-using Galmelio.Paybacks.Entities;
 using Galmelio.Paybacks.Infos; 
 using Galmelio.Paybacks.Requests;
 
-using Galmelio.Transact.Codification.Managers;
-using Galmelio.Transact.ItemMasters.Entities;
-using Galmelio.Transact.ItemMasters.Infos;
-using Galmelio.Transact.ItemMasters.Managers;
 using Galmelio.Transact.Invoices.Managers;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Orders.Entities;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Orders.Requests;
-using Galmelio.Transact.Users.Infos;
-using Galmelio.Transact.Users.Managers;
 using Galmelio.Transact.Payments.Enums;
 using Galmelio.Transact.Payments.Entities;
 using Galmelio.Transact.Payments.Infos;
 using Galmelio.Transact.Payments.Managers;
-using Galmelio.Transact.Warehouses.Entities;
-using Galmelio.Transact.Warehouses.Infos;
-using Galmelio.Transact.Warehouses.Managers;
-using Galmelio.Transact.UnitOfMeasurements.Entities;
-using Galmelio.Transact.UnitOfMeasurements.Infos;
-using Galmelio.Transact.UnitOfMeasurements.Managers;
 
 using Galmelio.Transact.Orders.Enums;
-using Galmelio.Transact.Orders.Extensions;
-using Galmelio.Transact.Orders.Responses;
-using Galmelio.Transact.Orders.Error;
-using Galmelio.Transact.Taxes.Extensions;
-using Galmelio.Transact.Regions.Managers;
-using Galmelio.Transact.Items.Enums;
-using Galmelio.Transact.CreditNotes.Enums;
-using Galmelio.Transact.Configurations.Managers;
 using Galmelio.Transact.Offers.Managers;
 using Galmelio.Transact.Offers.Infos;
 using Galmelio.Transact.Automation.Managers;
 using Galmelio.Transact.Automation.Infos;
-using Unibase.Data.QueryCollection.Requests;
-using Galmelio.Transact.Orders.QueryCollections;
-using Galmelio.Transact.Coupons.QueryCollections;
-using Unibase.Data.QueryCollection.Results;
-using Galmelio.Transact.Coupons.Requests;
 using Galmelio.Transact.Coupons.Managers;
 using Galmelio.Transact.Coupons.Infos;
 
@@ -338,7 +293,7 @@ namespace Galmelio.Transact.Orders.Managers
         /// Otherwise the status is derived from draft state, discount leverage and approval rules,
         /// and the stage change and status update are committed together.
         /// </summary>
-        public async Task<ActionResponse> _UpdateOrderStatusOnAddedItemAsync(ActionRequest request, Order orderInfo, List<OrderItem> orderItemInfo, bool UpdateDraftStage)
+        public async Task<ActionResponse> _UpdateOrderStatusOnAddedItemAsync(ActionRequest request, Order orderInfo, List<OrderItem> orderItemInfo, bool UpdateDraftStage = false)
         {
 
             // The transaction is committed or rolled back here only when this call started it.

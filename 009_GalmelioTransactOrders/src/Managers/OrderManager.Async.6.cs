@@ -1,7 +1,6 @@
-using Galmelio.Transact.Forms.Managers;
+using Galmelio.Transact.Orders.Core.Types;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
-using Galmelio.Transact.Invoices.FormPostings;
 using Galmelio.Transact.Invoices.Managers;
 using Galmelio.Transact.Orders.Managers;
 using Galmelio.Transact.Payments.Managers;
@@ -9,22 +8,14 @@ using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sorting;
 using Unibase.Dependency;
-using Unibase.Platform.Core.Caching;
-using Unibase.Platform.Core.Helpers;
-using Unibase.Platform.Base;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Common.Managers;
-using UnibasePlatformIndexManagers = Unibase.Platform.Indexing.Managers;
-using UnibasePlatformIndexInfos = Unibase.Platform.Indexing.Infos;
 using UnibasePlatformObjectManagers = Unibase.Platform.Objects.Managers;
+using OrderSettings = Galmelio.Transact.Orders.Infos.OrderSettings;
+using PurPlanLoB = Galmelio.Transact.Orders.Infos.PurPlanLoB;
 using Unibase.Data.Sql;
-using Unibase.Platform.Utilities.Helpers;
-using Unibase.Platform.Utilities.Files;
-using Unibase.Platform.Exceptions;
-using Unibase.Platform.Utilities.Data;
-using Unibase.Platform.Transactions.Managers;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -33,11 +24,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Text.Json;
 using Galmelio.Transact.Orders.Requests;
-using Unibase.Platform.Objects.Enums;
-using Galmelio.Transact.Orders.Decisions;
-using Galmelio.Transact.Orders.Extensions;
 using Galmelio.Paybacks.Managers;
-using Unibase.Platform.Apps.Constant;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Apps.Requests;
 using Unibase.Platform.Apps.Infos;
@@ -378,7 +365,7 @@ namespace Galmelio.Transact.Orders.Managers
         /// <param name="LobId"></param>
         /// <returns></returns>
         [SelectMethod(ApiName = "getordersettingsbylob", UniqueName = "galmelio_transact_orders_getordersettingsbylob", PackageName = "galmelio", AppName = "transact", ModuleName = "orders", MethodName = "getordersettingsbylob", Description = "getordersettingsbylob", ParamName1 = "settingname", ParamName2 = "lobid", ParamName3 = "branchid")]
-        public async Task<SelectResponse<OrderSettings>> GetSettingByLobIdAsync(SelectRequest srequest, string SettingName, long LobId, long BranchId)
+        public async Task<SelectResponse<OrderSettings>> GetSettingByLobIdAsync(SelectRequest srequest, string SettingName, long LobId, long BranchId = 0)
         {
             // Branch 0 is always a candidate. The descending sort makes a row for the given branch
             // win over the branch-0 row. For example, with rows for branches 0 and 7 and BranchId

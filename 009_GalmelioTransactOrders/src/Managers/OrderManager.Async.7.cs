@@ -1,3 +1,5 @@
+using Galmelio.Transact.Inventory.Enums;
+using Galmelio.Transact.Orders.Enums;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -6,7 +8,6 @@ using System.Threading.Tasks;
 
 using Unibase.Data;
 using Unibase.Data.Sql;
-using Unibase.Platform.Attributes;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
@@ -22,6 +23,7 @@ using static Galmelio.Transact.Estimates.Schema;
 namespace Galmelio.Transact.Orders.Managers
 {
 	using Constants = Galmelio.Transact.Estimates.Schema.Constants;
+	using Schema = Galmelio.Transact.Estimates.Schema;
 	internal partial class OrderManager : BaseManager_Ext, IOrderManager
 	{
 		#region public methods

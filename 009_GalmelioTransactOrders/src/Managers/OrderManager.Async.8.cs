@@ -10,9 +10,6 @@ using Unibase.Platform;
 using Unibase.Platform.Data;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Objects;
-using Unibase.Platform.Utils.EntitySchema;
-using Unibase.Platform.Branding.Managers;
-using Unibase.Platform.Branding.Infos;
 using Unibase.Platform.Helpers;
 
 using Unibase.Helpers.NumberHelper;
@@ -35,14 +32,14 @@ using OrderItem = Galmelio.Transact.Orders.Infos.OrderItem;
 
 namespace Galmelio.Transact.Orders.Managers
 {
-    public partial class OrderManager 
+    internal partial class OrderManager 
     {
         /// <summary>
         /// Writes new totals to the order and, for loyalty-points orders, adjusts the customer's
         /// points. With IsRefresh set, totals are recomputed through GetTotalsAsync only when tax
         /// calculation applies. Otherwise they are summed from the items' stored figures.
         /// </summary>
-        public async Task<ActionResponse<Order>> RefreshTotalsAsync(ActionRequest request, Order orderInfo, List<OrderItem> orderItemsInfo, bool IsRefresh)
+        public async Task<ActionResponse<Order>> RefreshTotalsAsync(ActionRequest request, Order orderInfo, List<OrderItem> orderItemsInfo, bool IsRefresh = true)
         {
             // Commit and rollback happen only when this call started the transaction. If the
             // caller already holds one, that caller decides whether the work is kept.

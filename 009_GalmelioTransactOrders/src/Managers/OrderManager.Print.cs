@@ -481,7 +481,7 @@ namespace Galmelio.Transact.Orders.Managers
                     template = template.Replace("{{ordermode}}", "AdvanceOrder");
                 }
 
-                var cpList = await TemplateManager.GetCopiesAsync(srequest, TemplateId);
+                var cpList = await TemplateManager.GetCopyItemsAsync(srequest, TemplateId);
                 var multiTemplateText = "";
                 var tempTemplateText = "";
 

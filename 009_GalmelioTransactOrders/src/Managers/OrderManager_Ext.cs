@@ -32,8 +32,6 @@ using Unibase.Platform.Apps.Infos;
 using System.Web;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Inventory.Enums;
-using Unibase.Platform.Currencies.Managers;
-using Galmelio.Transact.Orders.Business.Helpers;
 
 namespace Galmelio.Transact.Orders.Managers
 {

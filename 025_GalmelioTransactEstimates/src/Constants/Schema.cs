@@ -1,7 +1,7 @@
 namespace Galmelio.Transact.Estimates
 {
     /// <summary>Names of the purchase plan methods (app, parameters, methods).</summary>
-    public static class Schema
+    public static partial class Schema
     {
         public static class Constants
         {

@@ -66,7 +66,8 @@ namespace Galmelio.Transact.Estimates.Infos
             IndentItemId,
             IsFoc,
             IsExchangeItem, // columns 025's line lookups filter on
-            ItemSerialNoId
+            ItemSerialNoId,
+            PurchaseIndentItemId // 009's OrderManager
         }
 
         /// <summary>

@@ -10,6 +10,11 @@ namespace Galmelio.Transact.Inventory.Enums
         Active = 2,
         Partial = 3,
         Completed = 4,
-        Void = 5
+        Void = 5,
+        Approved = Active, // 009's OrderManager
+        Closed = Completed, // 009's OrderManager
+        Delivered = Completed, // 009's OrderManager
+        PartiallyDelivered = Partial, // 009's OrderManager
+        Invoiced = 6 // 009's OrderManager
     }
 }

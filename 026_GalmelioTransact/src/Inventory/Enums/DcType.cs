@@ -24,6 +24,13 @@ namespace Galmelio.Transact.Inventory.Enums
         DeliveryClaim = ClaimOutward, // 021's DcManager (as DcTypes)
         ONLINESALES = 5, // an outward DC of online sales (021's DcManager)
         CustomerDc = 6, // a DC against a customer's purchase order (021's DcManager)
-        ConsignedDc = 7 // a consigned DC against a worksheet (021's DcManager)
+        ConsignedDc = 7, // a consigned DC against a worksheet (021's DcManager)
+        Goods_Receipt_Note = Inward, // 009's OrderManager
+        DeliveryNotes = Outward, // 009's OrderManager
+        Store = 8, // 009's OrderManager
+        DirectOutwards = 9, // 009's OrderManager
+        DirectDelivery = 10, // 009's OrderManager
+        Incoming = Inward, // 009's OrderManager
+        Outgoing = Outward // 009's OrderManager
     }
 }

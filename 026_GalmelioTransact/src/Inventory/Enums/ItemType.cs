@@ -8,6 +8,11 @@ namespace Galmelio.Transact.Inventory.Enums
     {
         BOM,
         BiProduct,
-        RawMaterial
+        RawMaterial,
+        Simple, // 009's OrderManager
+        Composite, // 009's OrderManager
+        Assembled, // 009's OrderManager
+        Purchase, // 009's OrderManager (the item settings of purchases)
+        Sales // 009's OrderManager (the item settings of sales)
     }
 }

@@ -55,7 +55,9 @@ namespace Galmelio.Transact.Inventory.Infos
 			BatchId,
 			DcDate,
 			ShipToAddressId,
-			UPrice
+			UPrice,
+			OrderTypeId, // 009's OrderManager
+			DocumentId // 009's OrderManager
 		}
 		/// <summary>
 		/// Several properties, such as TotalQty and MissingQty, are not selected by GetQuery. They

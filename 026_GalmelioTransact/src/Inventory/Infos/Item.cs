@@ -74,7 +74,8 @@ namespace Galmelio.Transact.Inventory.Infos
             AddonImage,
             TemplateId,
             IsOffer, // an item given as an offer (021's DcManager filters by it)
-            IsActive, KEY50, KEY20 // the subscription files filter items on these
+            IsActive, KEY50, KEY20, // the subscription files filter items on these
+            IsIFB // 009's OrderManager
 		}
 		public  Int64 ItemId { get ; set;}
 		public Boolean IsOffer { get; set; }

@@ -68,7 +68,8 @@ namespace Galmelio.Transact.Inventory.Infos
             DcType,
             OrderTypeId,
             BranchSettingId,
-            CompositePriceType
+            CompositePriceType,
+            VersionGuid // 009's OrderManager
         }
     }
 }

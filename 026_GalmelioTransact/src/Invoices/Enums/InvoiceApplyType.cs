@@ -8,6 +8,9 @@ namespace Galmelio.Transact.Invoices.Enums
         None = 0, // no offer or free-of-cost type applies (the subscription files)
         Sales = 1,
         Purchases = 2,
-        Service = 3 // the service invoices that 025 names
+        Service = 3, // the service invoices that 025 names
+        SalesReturn = 4, // 009's OrderManager
+        Issue = 5, // 009's OrderManager
+        IssueReturn = 6 // 009's OrderManager
     }
 }

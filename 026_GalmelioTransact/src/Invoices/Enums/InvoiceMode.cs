@@ -8,6 +8,7 @@ namespace Galmelio.Transact.Invoices.Enums
         VAT = 1,
         Excise = 2,
         Sale = 3, // the sales mode 014 asks the ledger of a tax group with
-        Production = 4 // the production mode 014 names for production invoices
+        Production = 4, // the production mode 014 names for production invoices
+        System = 5 // 009's OrderManager
     }
 }

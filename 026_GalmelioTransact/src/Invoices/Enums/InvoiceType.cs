@@ -21,7 +21,11 @@ namespace Galmelio.Transact.Invoices.Enums
         /// <summary>A service purchase invoice, reported to the e-invoice portal as a debit note (DBN).</summary>
         ServicePurchaseInvoice=13,
         /// <summary>A sales invoice for services, posted on the sales side like Sales.</summary>
-        ServiceInvoice=14
+        ServiceInvoice=14,
+        SalesInvoice = Sales, // 009's OrderManager
+        PurchaseInvoice = Purchase, // 009's OrderManager
+        InvoiceReturn = SalesReturn, // 009's OrderManager
+        INVReturn = PurchaseReturn // 009's OrderManager
 
     }
 }

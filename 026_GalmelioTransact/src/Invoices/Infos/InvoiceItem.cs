@@ -403,7 +403,8 @@ namespace Galmelio.Transact.Invoices.Infos
             ItemAssessableAmount,
             DcItemId,
             InventoryTypeId,
-            InvoiceTypeId
+            InvoiceTypeId,
+            StatusId // 009's OrderManager
         }
         #endregion
 

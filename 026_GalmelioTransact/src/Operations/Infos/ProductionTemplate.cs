@@ -13,7 +13,8 @@ namespace Galmelio.Transact.Operations.Infos
         {
             BomTemplateId = 0,
             BomItemId,
-            Template
+            Template,
+            ParentBomItemId // 009's OrderManager
 
         }
 

@@ -7,6 +7,7 @@ namespace Galmelio.Transact.Orders.Enums
     {
         CreditLimit = 1,
         Leverage = 2,
-        OrderApproval = 3
+        OrderApproval = 3,
+        InternalApproval = 4 // 009's OrderManager
     }
 }

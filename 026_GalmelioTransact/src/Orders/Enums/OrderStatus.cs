@@ -15,6 +15,11 @@ namespace Galmelio.Transact.Orders.Enums
         ReturnRequest = 8,
         FreeOfCostIssued = 9,
         Approved = Active, // alias: the subscription files name an approved order so
-        Invoiced = 10 // an order its invoice was raised for (the subscription files)
+        Invoiced = 10, // an order its invoice was raised for (the subscription files)
+        Confirmed = Active, // 009's OrderManager
+        Closed = Completed, // 009's OrderManager
+        Pending = Approval, // 009's OrderManager
+        Feedback = 11, // 009's OrderManager
+        Delivered = 12 // 009's OrderManager
     }
 }

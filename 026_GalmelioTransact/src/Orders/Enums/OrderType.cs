@@ -29,6 +29,29 @@ namespace Galmelio.Transact.Orders.Enums
         DeliveryChallan = 20, // the settings kept for delivery challans (021's DcManager)
         SalesProformaInvoice = 21, // a sales proforma invoice (021's DcManager)
         CustomerDC = 22, // a customer's DC order (021's DcManager)
-        WorkSheet = 23 // a worksheet order (021's DcManager)
+        WorkSheet = 23, // a worksheet order (021's DcManager)
+        Estimate = SalesEstimate, // 009's OrderManager
+        SalesOrder = Sales, // 009's OrderManager
+        PO = Purchase, // 009's OrderManager
+        Incoming = Purchase, // 009's OrderManager (orders received against: purchases)
+        Outgoing = Sales, // 009's OrderManager (orders sent out: sales)
+        Inward = InwardOrder, // 009's OrderManager
+        Outward = OutwardOrder, // 009's OrderManager
+        DC = DeliveryChallan, // 009's OrderManager
+        Ordering = 24, // 009's OrderManager
+        PaidMounts = 25, // 009's OrderManager
+        ConsignmentSales = 26, // 009's OrderManager
+        AMCService = 27, // 009's OrderManager
+        WarrantyOrder = 28, // 009's OrderManager
+        PurchaseClaimReturn = 29, // 009's OrderManager
+        PurchaseReturn = 30, // 009's OrderManager
+        SalesReturn = 31, // 009's OrderManager
+        PurchaseIndent = 32, // 009's OrderManager
+        PaybackSale = 33, // 009's OrderManager
+        PaybackPurchase = 34, // 009's OrderManager
+        ConsignmentAdjustment = 35, // 009's OrderManager
+        JobOutward = 36, // 009's OrderManager
+        SaleOrder = Sales, // 009's OrderManager
+        SaleClaim = SalesClaim // 009's OrderManager
     }
 }

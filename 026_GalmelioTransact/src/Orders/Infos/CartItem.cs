@@ -17,7 +17,10 @@ namespace Galmelio.Transact.Orders.Infos
             CartItemId,
             ContactId,
             ItemId,
-            LobId
+            LobId,
+            CONTACTID, // 009's OrderManager
+            LOBID, // 009's OrderManager
+            ITEMID // 009's OrderManager
         }
 
         [DataMember]

@@ -376,7 +376,14 @@ namespace Galmelio.Transact.Orders.Infos
             RefDate, Volume, RefOrderId, Description, BranchId, TenantId, InvoicedBy, InvoicedDate, OrderStatusId, SalesPersonId, SystemNotes, ShippingAddressId, ShippingAddressName, OrderModeId, RefId,
             PriceCodeId, DecidedBy, PriorityOrder, AdvanceOrder, FutureOrder, DiscountAmount, TaxAmount, StageName, StageColorCode, StageShortCode, TemplateId,
             ProposedDeliveryDate, ExpectedDeliveryDate, PaymentTermId, PaymentTermName, IsTaxInclusive, RefGuid, FutureOrderDate, AdvanceOrderDate, PaymentMethodId, ProposedDelivery, ProposedDeliveryType,
-            ScrapDiscountAmount, PriceListId, Terms, RecurringOpportunity, RefEstimateId, RefOpportunityId, SeriesId, IsPointsOrder,VersionGuid,OrderName
+            ScrapDiscountAmount, PriceListId, Terms, RecurringOpportunity, RefEstimateId, RefOpportunityId, SeriesId, IsPointsOrder,VersionGuid,OrderName,
+            SalesAgentVersionGuid, // 009's OrderManager
+            SalesPersonVersionGuid, // 009's OrderManager
+            Id, // 009's OrderManager
+            ORDERSTATUSID, // 009's OrderManager
+            ORDERTYPEID, // 009's OrderManager
+            ORDERDATE, // 009's OrderManager
+            LOBNAME // 009's OrderManager
         }
     }
 }

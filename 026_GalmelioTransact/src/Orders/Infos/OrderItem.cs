@@ -29,6 +29,10 @@ namespace Galmelio.Transact.Orders.Infos
         public decimal Quantity { get; set; }
         public decimal ConfirmedQty { get; set; }
         public decimal UnitPrice { get; set; }
+        /// <summary>The price before an offer changed it (0 when none; 009's RefreshTotalsAsync) and the
+        /// order line this line was made from (009's SaveOrderItemsAsync).</summary>
+        public decimal OriginalPrice { get; set; }
+        public long ParentItemId { get; set; }
         public decimal UnitPrice_PackWise { get; set; }
         public decimal UnitPrice_PieceWise { get; set; }
         public bool HideOnInvoice { get; set; }
@@ -461,6 +465,12 @@ namespace Galmelio.Transact.Orders.Infos
             RefOrderItemId,
             ItemTypeId,
             ItemTypeId1,
+            StatusId, // 009's OrderManager
+            IsDeleted, // 009's OrderManager
+            Sku, // 009's OrderManager
+            LCStatus, // 009's OrderManager
+            RefStatusId, // 009's OrderManager
+            PurchaseIndentItemId // 009's OrderManager
         }
     }
 

@@ -101,7 +101,9 @@ namespace Galmelio.Transact.Orders.Infos
             PurPlanLobSettingId,
             BranchIds,
             VendorId,
-            BranchId
+            BranchId,
+            ContactId, // 009's OrderManager
+            PurPlanLoBId // 009's OrderManager
         }
     }
 }

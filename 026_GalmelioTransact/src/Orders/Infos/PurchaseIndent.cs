@@ -185,7 +185,8 @@ namespace Galmelio.Transact.Orders.Infos
             CompanyId,
             StageId,
             TenantId,
-            VersionGuid
+            VersionGuid,
+            VersionNoGuid // 009's OrderManager
         }
     }
 }

@@ -8,6 +8,7 @@ namespace Galmelio.Transact.Payments.Enums
         Receipt = 1,
         Payment,
         Outflow = Payment,
-        PaymentAdjusment = 3
+        PaymentAdjusment = 3,
+        Cash = 4 // 009's OrderManager
     }
 }

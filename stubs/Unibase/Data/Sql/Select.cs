@@ -28,6 +28,8 @@ namespace Unibase.Data.Sql
         public Select FromQuery(Select query) { _fromQuery = query; return this; }
         public Select FromQuery(string query) { _fromQuery = query; return this; }
         public Select Columns(params string[] columns) { _columns.AddRange(columns); return this; }
+        /// <summary>Columns named by an Info's Property members.</summary>
+        public Select Columns(params System.Enum[] columns) { foreach (var c in columns) _columns.Add(c.ToString()); return this; }
         public Select AllColumns() { _columns.Add("*"); return this; }
         public Select SelectCount() { _columns.Add("count(*)"); return this; }
         public Select SelectCount(string expression, string alias) { _columns.Add("count(" + expression + ") AS " + alias); return this; }
@@ -44,6 +46,7 @@ namespace Unibase.Data.Sql
         /// <summary>The select's condition so far.</summary>
         public Exp Where() => _where;
         public Select Where(string column, object value) { _where &= Exp.Eq(column, value); return this; }
+        public Select Where(System.Enum column, object value) { _where &= Exp.Eq(column.ToString(), value); return this; }
         public Select GroupBy(params string[] columns) { _groupBy.AddRange(columns); return this; }
         public Select Having(Exp exp) { _having &= exp; return this; }
         public Select OrderBy(string column, bool ascending = true) { _orderBy.Add(column + (ascending ? " ASC" : " DESC")); return this; }

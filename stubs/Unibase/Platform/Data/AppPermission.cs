@@ -8,6 +8,8 @@ namespace Unibase.Platform.Data
     public class AppPermission
     {
         public long PermissionId { get; set; }
+        /// <summary>The permission's id as the request's AppPermissionId takes it.</summary>
+        public long AppPermissionId => PermissionId;
         public string PermissionName { get; set; }
         public string Description { get; set; }
         public string SettingName { get; set; }

@@ -15,6 +15,9 @@ namespace Unibase.Platform.Data
         /// <summary>The id the caller gives the request's transaction, handed on to the requests it makes.</summary>
         public string TransactionId { get; set; }
 
+        /// <summary>The installed app the request is made in (the identity's "contextappid" setting; 0 when none).</summary>
+        public long ContextAppId => Identity?.GetSetting<long>("contextappid") ?? 0;
+
         public async Task<RequestTransaction> BeginTransactionAsync(string method = null, string file = null, int line = 0)
         {
             if (Session.InTransaction) return new RequestTransaction(this, false);

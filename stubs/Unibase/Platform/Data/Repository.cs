@@ -184,6 +184,10 @@ namespace Unibase.Platform.Data
             return await Db.ScalarAsync(request.Connection, query.ToSql(b), b.Parameters);
         }
 
+        /// <summary>Calls a stored procedure with named arguments given one by one.</summary>
+        public Task<ActionResponse> ExecuteProcedureAsync(BaseRequest request, string name, params Parameter[] parameters) =>
+            ExecuteProcedureAsync(request, name, new List<Parameter>(parameters));
+
         /// <summary>Calls a stored procedure with named arguments.</summary>
         public async Task<ActionResponse> ExecuteProcedureAsync(BaseRequest request, string name, List<Parameter> parameters = null)
         {

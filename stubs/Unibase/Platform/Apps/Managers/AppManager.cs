@@ -28,6 +28,15 @@ namespace Unibase.Platform.Apps.Managers
             return new SelectResponse<AppPermission> { Result = list.Count > 0 ? list[0] : null, TotalRecords = list.Count };
         }
 
+        public async Task<SelectResponse<AppPermission>> GetAppPermissionBySystemNameAsync(SelectRequest request, long installedAppId, string systemName)
+        {
+            var table = await Unibase.Data.Db.TableAsync(request.Connection,
+                "SELECT permissionid, permissionname, description, settingname FROM unibase_apppermissions WHERE systemname = @systemname AND (@installedappid = 0 OR installedappid = @installedappid) ORDER BY permissionid LIMIT 1",
+                new List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("installedappid", installedAppId), new Unibase.Data.Parameter("systemname", systemName) });
+            var list = RowMapper.MapAll<AppPermission>(table);
+            return new SelectResponse<AppPermission> { Result = list.Count > 0 ? list[0] : null, TotalRecords = list.Count };
+        }
+
         public Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, string uniqueName)
         {
             var srequest = SelectRequest.FromRequest(request);

@@ -13,6 +13,8 @@ namespace Unibase.Platform.Apps.Managers
         Task<SelectResponse<System.Collections.Generic.List<AppPermission>>> GetAppPermissionsAsync(SelectRequest request, long installedAppId);
         /// <summary>The app's permission of the given setting name; Result is null when there is none.</summary>
         Task<SelectResponse<AppPermission>> GetAppPermissionAsync(SelectRequest request, long installedAppId, string settingName);
+        /// <summary>The permission of the given system name (of any installed app when installedAppId is 0).</summary>
+        Task<SelectResponse<AppPermission>> GetAppPermissionBySystemNameAsync(SelectRequest request, long installedAppId, string systemName);
         Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, long installedAppId);
         SelectResponse<InstalledApp> GetInstalledApp(SelectRequest request, long installedAppId);
         Task<SelectResponse<System.Collections.Generic.List<InstalledApp>>> GetInstalledAppsAsync(SelectRequest request);

@@ -18,6 +18,7 @@ namespace Unibase.Platform.Currencies.Infos
         public decimal ConversionRate { get; set; }
         public string OperatorType { get; set; }
         public string ToCurrencyName { get; set; }
+        public string FromCurrencyName { get; set; }
 
         public new enum Property { CurrencyConversionId, FromCurrencyId, ToCurrencyId, FromCurrencyValue, ToCurrencyValue, ExchangeValue, EffectiveDate }
 

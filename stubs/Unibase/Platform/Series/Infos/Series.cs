@@ -12,6 +12,8 @@ namespace Unibase.Platform.Series.Infos
         public long AppKeyId { get; set; }
         public long InstalledAppId { get; set; }
         public bool IsDefault { get; set; }
+        /// <summary>Whether documents of the series are numbered by hand.</summary>
+        public bool ManualNumbering { get; set; }
         /// <summary>The code the series would give next (filled by GetTempNextNumberAsync).</summary>
         public string SeriesCode { get; set; }
 

@@ -15,6 +15,7 @@ namespace Unibase.Platform.Templates.Infos
         public string TemplateProviderName { get; set; }
         public long InstalledAppId { get; set; }
         public string templateheader { get; set; }
+        public string templatefooter { get; set; }
 
         public string __TableName => "unibase_templates";
 

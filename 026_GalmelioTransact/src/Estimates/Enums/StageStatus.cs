@@ -1,0 +1,9 @@
+namespace Galmelio.Transact.Estimates.Enums
+{
+    /// <summary>Reference statuses of a purchase plan estimate's stage (009's OrderManager moves the plan
+    /// to InProgress once its minimum order quantities are reset).</summary>
+    public enum StageStatus
+    {
+        InProgress = 3
+    }
+}
