@@ -12,6 +12,7 @@ namespace Galmelio.Transact.Inventory.Enums
         ClaimOutward = 4,
         GRNRECEIPT = Inward, // a goods receipt note (021's DcManager)
         OUTWARD = Outward, // 021's DcManager
+        INWARD = Inward, // 018's Tally VoucherManager
         GRNRETURN = ClaimOutward, // goods returned to the supplier (021's DcManager)
         DCRETURN = ClaimInward, // goods returned by the customer (021's DcManager)
         InDc = Inward, // 021's DcManager
@@ -25,12 +26,13 @@ namespace Galmelio.Transact.Inventory.Enums
         ONLINESALES = 5, // an outward DC of online sales (021's DcManager)
         CustomerDc = 6, // a DC against a customer's purchase order (021's DcManager)
         ConsignedDc = 7, // a consigned DC against a worksheet (021's DcManager)
+        ProductionReceipts = 8, // the goods a work order produced (009's WorkOrderStageChangeActionProvider, as DcTypes)
         Goods_Receipt_Note = Inward, // 009's OrderManager
         DeliveryNotes = Outward, // 009's OrderManager
-        Store = 8, // 009's OrderManager
-        DirectOutwards = 9, // 009's OrderManager
-        DirectDelivery = 10, // 009's OrderManager
         Incoming = Inward, // 009's OrderManager
-        Outgoing = Outward // 009's OrderManager
+        Outgoing = Outward, // 009's OrderManager
+        Store = 9, // 009's OrderManager
+        DirectOutwards = 10, // 009's OrderManager
+        DirectDelivery = 11 // 009's OrderManager
     }
 }

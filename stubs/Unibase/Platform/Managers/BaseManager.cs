@@ -32,6 +32,21 @@ namespace Unibase.Platform.Managers
 
         protected T Resolve<T>() => Unibase.Dependency.DependencyConfig.Resolve<T>();
 
+        /// <summary>Begins the request's transaction (or joins the one it is in); commit or roll back what it hands back.</summary>
+        public Task<RequestTransaction> BeginTransactionAsync(BaseRequest request) => request.BeginTransactionAsync();
+
+        /// <summary>Commits the transaction when this call began it (a joined one is the beginner's to end).</summary>
+        public async Task CommitTransactionAsync(RequestTransaction transaction)
+        {
+            if (transaction.StartedLocal) await transaction.Request.CommitTransactionAsync();
+        }
+
+        /// <summary>Rolls the request's transaction back.</summary>
+        public Task RollbackTransactionAsync(RequestTransaction transaction) => transaction.Request.RollbackTransactionAsync();
+
+        /// <summary>Who the request runs for (its identity), as the managers read their context.</summary>
+        protected AppIdentity Context(BaseRequest request) => request.Identity;
+
         /// <summary>The user's level on the request's role setting: an administrator has Global; any other
         /// user the level the identity's settings give under the role setting's name (a name or a number), else None.</summary>
         public Task<Unibase.Platform.Data.Enums.PermissionLevel> CheckPermissionAsync(SelectRequest request)
@@ -49,6 +64,9 @@ namespace Unibase.Platform.Managers
         /// <summary>Runs the workflow of the stage a document was saved at.</summary>
         public Task WorkflowStatusOnDocumentSave(ActionRequest request, long stageId, long id) =>
             throw new System.NotImplementedException("BaseManager.WorkflowStatusOnDocumentSave");
+
+        /// <summary>The calling member's name, which a manager hands to the request's transaction calls.</summary>
+        protected string GetCodeInfo([System.Runtime.CompilerServices.CallerMemberName] string method = null) => method;
 
         public ConnectionInfo GetConnectionAsync(BaseRequest request) => request.Connection;
 
@@ -108,6 +126,20 @@ namespace Unibase.Platform.Managers
             return new SelectResponse<T> { Result = dt.Rows.Count == 0 ? default : RowMapper.Map<T>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
         }
 
+        /// <summary>The first row that both the request's filter and the given one keep.</summary>
+        public Task<SelectResponse<T>> GetSingleAsync<T>(SelectRequest request, Unibase.Data.Expressions.Exp filter) where T : new()
+        {
+            request.Filter(request.Filter() == null ? filter : request.Filter() & filter);
+            return GetSingleAsync<T>(request);
+        }
+
+        /// <summary>The rows that both the request's filter and the given one keep.</summary>
+        public Task<SelectResponse<List<T>>> GetListAsync<T>(SelectRequest request, Unibase.Data.Expressions.Exp filter) where T : new()
+        {
+            request.Filter(request.Filter() == null ? filter : request.Filter() & filter);
+            return GetListAsync<T>(request);
+        }
+
         public SelectResponse<T> GetSingle<T>(SelectRequest request) where T : new() =>
             GetSingleAsync<T>(request).GetAwaiter().GetResult();
 
@@ -138,6 +170,14 @@ namespace Unibase.Platform.Managers
         /// <summary>Runs the given SQL with its parameters; the number of rows it touched.</summary>
         public Task<int> ExecuteAsync(BaseRequest request, string sql, List<Parameter> parameters = null) =>
             Db.ExecuteAsync(request.Connection, sql, parameters ?? new List<Parameter>());
+
+        /// <summary>The older, blocking form: runs the given SQL and gives the rows it returns as a JSON
+        /// array ("" when there is none, as for a delete or an update).</summary>
+        public SelectResponse<Json> ExecuteJson(SelectRequest request, string sql)
+        {
+            var dt = Db.TableAsync(request.Connection, sql, new List<Parameter>()).GetAwaiter().GetResult();
+            return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };
+        }
 
         /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none); the
         /// request's filter, sort and paging apply to it as to an Info's query.</summary>
