@@ -19,12 +19,12 @@ using Unibase.Dependency;
 using Unibase.Helpers.NumberHelper;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
-using Galmelio.Communications.Managers;
+using Unibase.Platform.Communications.Managers;
 using Unibase.Platform.Communications.Requests;
 using Unibase.Platform.Data;
 using Unibase.Platform.DataSources.Attributes;
 using Unibase.Platform.Managers;
-using Task = Galmelio.Communications.Infos.Task;
+using Task = Unibase.Platform.Communications.Infos.Task;
 
 namespace Galmelio.Transact.Orders.Managers;
 
@@ -239,7 +239,7 @@ internal partial class OrderManager : BaseManager_Ext, IOrderManager
 			// If no first stage is found, StageId stays 0 and the task is still saved.
 			SelectResponse<Unibase.Platform.Apps.Infos.Stage> stageInfo = await _stageManager.GetFirstStageAsync(srequest, InstalledAppInfo.Result.InstalledAppId, 1);
 			if (stageInfo.Result != null) StageId = stageInfo.Result!.StageId;
-			Galmelio.Communications.Requests.Task task_req = new()
+			Unibase.Platform.Communications.Requests.Task task_req = new()
 			{
 				TaskId = TaskId,
 				FromUserId = srequest.Identity.UserId,

@@ -29,10 +29,5 @@ namespace Galmelio.Communications.Managers
         /// RefId is a string, matching the RefId property and column.
         /// </summary>
         SelectResponse<List<Task>>GetTasks(SelectRequest request, string RefId);
-        /// <summary>
-        /// The tasks made for a document, by its version guid (009's work order operation tasks).
-        /// </summary>
-        System.Threading.Tasks.Task<SelectResponse<List<Task>>> GetTasksByRefGuidAsync(SelectRequest request, string RefGuid);
-        System.Threading.Tasks.Task<ActionResponse<Task>> SaveTaskAsync(ActionRequest request, Requests.Task obj);
     }
 }

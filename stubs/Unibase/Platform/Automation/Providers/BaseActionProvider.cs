@@ -6,6 +6,7 @@ using Unibase.Data;
 using Unibase.Platform.Automation.Infos;
 using Unibase.Platform.Communications.Requests;
 using Unibase.Platform.Data;
+using Task = System.Threading.Tasks.Task;
 
 namespace Unibase.Platform.Automation.Providers
 {
