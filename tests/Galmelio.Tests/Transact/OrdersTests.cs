@@ -37,5 +37,42 @@ namespace Galmelio.Tests.Transact
             await DescribeAsync(guid, "Deliver after noon");
             Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibase_comments where refguid = @g", ("g", guid))));
         }
+
+        [Fact]
+        public async Task GetPaymentGatewayTransactionByRefTransactionId_gives_the_transaction_of_that_reference()
+        {
+            var reference = Guid.NewGuid().ToString();
+            await HostFixture.SqlAsync("insert into galmeliotransact_paymentgatewaytransaction (refid, ref_transactionid, totalorderamount, orderstatus, tenantid) values (42, @r, 1250.50, 'PENDING', 1)", ("r", reference));
+
+            var found = await _host.GetAsync("/select/galmelio/transact/orders/getpaymentgatewaytransactionbyreftransactionid?reftransactionid=" + reference);
+            Assert.Equal(42L, (long)found["Result"]["RefId"]);
+            Assert.Equal(1250.50m, (decimal)found["Result"]["TotalOrderAmount"]);
+        }
+
+        [Fact]
+        public async Task UpdatePaymentTransactionStatus_reports_an_unknown_reference()
+        {
+            var reference = Guid.NewGuid().ToString();
+            var result = await _host.PostAsync("/action/galmelio/transact/orders/updatepaymenttransactionstatus?refid=" + reference, ok: false);
+            Assert.Equal("PaymentGateWayTransaction Not Found For " + reference, (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task GetPermissions_reports_the_app_settings_it_has_and_the_create_permissions_found_by_system_name()
+        {
+            var name = Guid.NewGuid().ToString("N");
+            long app = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "orders_" + name)));
+            long other = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "dc_" + name)));
+            await HostFixture.SqlAsync("insert into unibase_apppermissions (installedappid, permissionname, settingname, tenantid) values (@a, 'Edit Price', 'Edit Price', 1)", ("a", app));
+            await HostFixture.SqlAsync("delete from unibase_apppermissions where systemname = 'Galmelio_Extension_Transact_DC_RoleSetting_CreateDC'");
+            await HostFixture.SqlAsync("insert into unibase_apppermissions (installedappid, permissionname, settingname, systemname, tenantid) values (@a, 'Create DC', 'Create DC', 'Galmelio_Extension_Transact_DC_RoleSetting_CreateDC', 1)", ("a", other));
+
+            var found = await _host.GetAsync("/select/galmelio/transact/orders/getpermissions?installedappid=" + app);
+            // The create-DC permission is found by its system name in another app; the app's own
+            // settings by name; settings the app lacks are left out. User 7 is no administrator.
+            Assert.Equal("None", (string)found["Result"]["CreateDC"]);
+            Assert.Equal("None", (string)found["Result"]["EditPrice"]);
+            Assert.Null(found["Result"]["ShowExchangeDC"]);
+        }
     }
 }
