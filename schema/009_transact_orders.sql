@@ -10,3 +10,6 @@ CREATE TABLE IF NOT EXISTS unibase_auditprocess (
     auditprocessid bigserial PRIMARY KEY, oldentity text, newentity text, tablename varchar(200), transactionid varchar(100), authtoken text, refguid varchar(50),
     refid bigint, syncstatusid int,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_purchaseplancalculations (
+    purchaseplancalculationid bigserial PRIMARY KEY, estimateid bigint, itemid bigint, tenant_id bigint, branch_id bigint, itemname varchar(500), sku varchar(200), calculations text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

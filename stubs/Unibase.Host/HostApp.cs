@@ -95,6 +95,13 @@ namespace Unibase.Host
                         var s = m.GetCustomAttribute<SelectMethodAttribute>();
                         if (s != null) Selects[Key(s.PackageName, s.AppName, s.ModuleName, s.MethodName)] = m;
                     }
+                    foreach (var m in t.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                    {
+                        var a = m.GetCustomAttribute<ActionMethodAttribute>();
+                        if (a != null) foreach (var k in OtherKeys(a, m)) Actions.TryAdd(k, m);
+                        var s = m.GetCustomAttribute<SelectMethodAttribute>();
+                        if (s != null) foreach (var k in OtherKeys(s, m)) Selects.TryAdd(k, m);
+                    }
                     // Also by class name, as a form action row names its provider: two providers may share one key.
                     if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders.TryAdd(t.FullName, t);
                     if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders.TryAdd(t.FullName, t);
@@ -112,6 +119,19 @@ namespace Unibase.Host
         }
 
         private static string Key(params string[] parts) => string.Join("/", parts).ToLowerInvariant();
+
+        /// <summary>Where an attribute leaves out a part of its address or gives its parts in another order, the
+        /// method is served also at the address its unique name spells (package_app_module_method) and, for a part
+        /// left out, at the package and module of the manager's namespace (its first and its next-to-last segment).</summary>
+        private static IEnumerable<string> OtherKeys(DataSourceMethodAttribute a, MethodInfo m)
+        {
+            var u = (a.UniqueName ?? "").Split('_');
+            if (u.Length >= 4) yield return Key(u[0], u[1], u[2], string.Join("_", u.Skip(3)));
+            var ns = (m.DeclaringType?.Namespace ?? "").Split('.');
+            if (ns.Length >= 2 && (string.IsNullOrEmpty(a.PackageName) || string.IsNullOrEmpty(a.ModuleName) || string.IsNullOrEmpty(a.MethodName)))
+                yield return Key(string.IsNullOrEmpty(a.PackageName) ? ns[0] : a.PackageName, a.AppName,
+                    string.IsNullOrEmpty(a.ModuleName) ? ns[^2] : a.ModuleName, string.IsNullOrEmpty(a.MethodName) ? a.ApiName : a.MethodName);
+        }
 
         /// <summary>The provider's UniqueKey; a provider whose construction needs what is not registered
         /// yet is known by its class name.</summary>

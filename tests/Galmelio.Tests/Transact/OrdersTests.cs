@@ -74,5 +74,18 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("None", (string)found["Result"]["EditPrice"]);
             Assert.Null(found["Result"]["ShowExchangeDC"]);
         }
+
+        [Fact]
+        public async Task GetPurchasePlanCalculations_gives_the_rows_of_the_item_tenant_and_branch()
+        {
+            long estimate = new Random().Next(100000, 900000);
+            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseplancalculations (estimateid, itemid, tenant_id, branch_id, itemname) values (@e, 11, 1, 2, 'Bolt'), (@e, 11, 1, 3, 'Bolt at 3'), (@e, 12, 1, 2, 'Nut')", ("e", estimate));
+
+            // The attribute names no package or module: the method is served at its manager's (galmelio, orders).
+            var found = await _host.GetAsync($"/select/galmelio/transact/orders/getpurchaseplancalculations?estimateid={estimate}&itemid=11&tenant_id=1&branch_id=2");
+            var rows = (Newtonsoft.Json.Linq.JArray)found["Result"];
+            Assert.Single(rows);
+            Assert.Equal("Bolt", (string)rows[0]["ItemName"]);
+        }
     }
 }
