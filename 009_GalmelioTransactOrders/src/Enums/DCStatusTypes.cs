@@ -5,7 +5,7 @@ namespace Galmelio.Transact.Orders.Enums
     {
         ClaimInwardDC = 3,
         ClaimOutwardDC = 4,
-        ClaimDCtoMerchant = 5,
-        ClaimDCfromCustomer = 6
+        ClaimDCtoMerchant = 12,
+        ClaimDCfromCustomer = 13
     }
 }

@@ -7,7 +7,7 @@ namespace Galmelio.Transact.Orders.Core.Types
         PurchaseOrder = 2,
         SalesCreditMemo = 3,
         PurchaseCreditMemo = 4,
-        CashSales = 37,
-        PosSales = 38
+        CashSales = 52,
+        PosSales = 53
     }
 }

@@ -12,7 +12,7 @@ namespace Galmelio.Transact.Inventory.Enums
         Simple, // 009's OrderManager
         Composite, // 009's OrderManager
         Assembled, // 009's OrderManager
-        Purchase, // 009's OrderManager (the item settings of purchases)
-        Sales // 009's OrderManager (the item settings of sales)
+        Purchase = 1, // 009's OrderManager: the item settings type of purchases (GetItemSettingAsync reads 1 as purchase, as the DC type Inward)
+        Sales = 2 // 009's OrderManager: the item settings type of sales (the DC type Outward)
     }
 }
