@@ -32,6 +32,13 @@ namespace Galmelio.Transact.Inventory.Enums
         Issue = 9, // a transfer's issue (021's GenerateSerialNoActionProvider)
         Request = 10, // a transfer's request (021's GenerateSerialNoActionProvider)
         PDC = 11, // a transfer challan between branches, received by a GRN (021's InternalTransferPostActionProvider, as DcTypeEnum)
-        Transfer = PDC // the same, as the transfer pre action names it (021's InternalTransferPreActionProvider, as DispatchChallanType)
+        Transfer = PDC, // the same, as the transfer pre action names it (021's InternalTransferPreActionProvider, as DispatchChallanType)
+        Goods_Receipt_Note = Inward, // 009's OrderManager
+        DeliveryNotes = Outward, // 009's OrderManager
+        Incoming = Inward, // 009's OrderManager
+        Outgoing = Outward, // 009's OrderManager
+        Store = 12, // 009's OrderManager
+        DirectOutwards = 13, // 009's OrderManager
+        DirectDelivery = 14 // 009's OrderManager
     }
 }

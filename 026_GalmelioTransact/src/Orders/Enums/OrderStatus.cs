@@ -20,6 +20,11 @@ namespace Galmelio.Transact.Orders.Enums
         Todo = 11, // a work order not yet started (009's WorkOrderStageChangeActionProvider)
         Progress = 12, // a work order in production (009's WorkOrderStageChangeActionProvider)
         Ready = 13, // a work order produced, ready to complete (009's WorkOrderStageChangeActionProvider)
-        Cancelled = 14 // a cancelled work order (009's WorkOrderStageChangeActionProvider)
+        Cancelled = 14, // a cancelled work order (009's WorkOrderStageChangeActionProvider)
+        Confirmed = Active, // 009's OrderManager
+        Closed = Completed, // 009's OrderManager
+        Pending = Approval, // 009's OrderManager
+        Feedback = 15, // 009's OrderManager
+        Delivered = 16 // 009's OrderManager
     }
 }
