@@ -1,5 +1,8 @@
--- Orders providers (009): the platform tables the currency post action reads and writes, with the columns
--- the code names (after 027, which creates unibasecmn_tags, and 032, which creates unibase_currency).
+-- Orders (009): columns its manager and providers name on tables other parts create (run after them).
+ALTER TABLE unibase_apppermissions ADD COLUMN IF NOT EXISTS systemname varchar(200);
+ALTER TABLE unibasecommunications_tasks ADD COLUMN IF NOT EXISTS installedappid bigint;
+ALTER TABLE unibasecommunications_tasks ADD COLUMN IF NOT EXISTS parentrefguid varchar(50);
+-- The currency post action: the tag columns it writes (027 creates unibasecmn_tags, 032 unibase_currency).
 ALTER TABLE unibasecmn_tags ADD COLUMN IF NOT EXISTS displaytext varchar(200);
 ALTER TABLE unibasecmn_tags ADD COLUMN IF NOT EXISTS description text;
 ALTER TABLE unibasecmn_tags ADD COLUMN IF NOT EXISTS parenttagcategoryid bigint;

@@ -35,8 +35,12 @@ namespace Unibase.Host
         public static readonly Assembly Program = Assembly.Load("Galmelio");
         private static readonly Dictionary<string, MethodInfo> Actions = new Dictionary<string, MethodInfo>();
         private static readonly Dictionary<string, MethodInfo> Selects = new Dictionary<string, MethodInfo>();
+        /// <summary>Entry points that share a route with another (same package/app/module/method, other
+        /// parameters): the call takes the one whose parameter names the query gives most of.</summary>
+        private static readonly Dictionary<MethodInfo, List<MethodInfo>> SameRoute = new Dictionary<MethodInfo, List<MethodInfo>>();
         private static readonly Dictionary<string, Type> FormProviders = new Dictionary<string, Type>();
         private static readonly Dictionary<string, Type> FieldProviders = new Dictionary<string, Type>();
+        private static readonly Dictionary<string, Type> ScanProviders = new Dictionary<string, Type>();
         private static readonly Dictionary<string, Type> Providers = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
         private static bool _started;
 
@@ -52,6 +56,7 @@ namespace Unibase.Host
                 c.RegisterType<IAppManager, AppManager>();
                 c.RegisterType<Unibase.Platform.Managers.ITenancyManager, Unibase.Platform.Managers.TenancyManager>();
                 c.RegisterType<IStageManager, StageManager>();
+                c.RegisterType<Unibase.Platform.Managers.IAuditManager, Unibase.Platform.Managers.AuditManager>();
                 c.RegisterType<Unibase.Platform.Objects.Managers.IObjectManager, Unibase.Platform.Objects.Managers.ObjectManager>();
                 c.RegisterType<IDocTypeManager, DocTypeManager>();
                 c.RegisterType<IFollowerManager, FollowerManager>();
@@ -90,18 +95,27 @@ namespace Unibase.Host
                     foreach (var m in t.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
                     {
                         var a = m.GetCustomAttribute<ActionMethodAttribute>();
-                        if (a != null) Actions[Key(a.PackageName, a.AppName, a.ModuleName, a.MethodName)] = m;
+                        if (a != null) Index(Actions, Key(a.PackageName, a.AppName, a.ModuleName, a.MethodName), m);
                         var s = m.GetCustomAttribute<SelectMethodAttribute>();
-                        if (s != null) Selects[Key(s.PackageName, s.AppName, s.ModuleName, s.MethodName)] = m;
+                        if (s != null) Index(Selects, Key(s.PackageName, s.AppName, s.ModuleName, s.MethodName), m);
+                    }
+                    foreach (var m in t.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                    {
+                        var a = m.GetCustomAttribute<ActionMethodAttribute>();
+                        if (a != null) foreach (var k in OtherKeys(a, m)) Actions.TryAdd(k, m);
+                        var s = m.GetCustomAttribute<SelectMethodAttribute>();
+                        if (s != null) foreach (var k in OtherKeys(s, m)) Selects.TryAdd(k, m);
                     }
                     // Also by class name, as a form action row names its provider: two providers may share one key.
                     if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders.TryAdd(t.FullName, t);
                     if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders.TryAdd(t.FullName, t);
+                    if (typeof(IScanActionProvider).IsAssignableFrom(t)) ScanProviders.TryAdd(t.FullName, t);
 
                     if (typeof(IFormActionProvider).IsAssignableFrom(t)) FormProviders[UniqueId(t)] = t;
                     if (typeof(IDocPropertyActionProvider).IsAssignableFrom(t)) FieldProviders[UniqueId(t)] = t;
+                    if (typeof(IScanActionProvider).IsAssignableFrom(t)) ScanProviders[UniqueId(t)] = t;
                     // Template, print, scan, integration, tenant, report, widget, list, app and automation providers.
-                    if (t.Name.EndsWith("Provider") && t.GetInterfaces().Any(i => i.Namespace != null && i.Namespace.StartsWith("Unibase")))
+                    if (t.Name.EndsWith("Provider", StringComparison.OrdinalIgnoreCase) && t.GetInterfaces().Any(i => i.Namespace != null && i.Namespace.StartsWith("Unibase")))
                     {
                         Providers[t.Name] = t;
                         if (t.GetProperty("UniqueId") != null) Providers[UniqueId(t)] = t;
@@ -111,6 +125,44 @@ namespace Unibase.Host
         }
 
         private static string Key(params string[] parts) => string.Join("/", parts).ToLowerInvariant();
+
+        /// <summary>Where an attribute leaves out a part of its address or gives its parts in another order, the
+        /// method is served also at the address its unique name spells (package_app_module_method) and, for a part
+        /// left out, at the package and module of the manager's namespace (its first and its next-to-last segment).</summary>
+        private static IEnumerable<string> OtherKeys(DataSourceMethodAttribute a, MethodInfo m)
+        {
+            var u = (a.UniqueName ?? "").Split('_');
+            if (u.Length >= 4) yield return Key(u[0], u[1], u[2], string.Join("_", u.Skip(3)));
+            var ns = (m.DeclaringType?.Namespace ?? "").Split('.');
+            if (ns.Length >= 2 && (string.IsNullOrEmpty(a.PackageName) || string.IsNullOrEmpty(a.ModuleName) || string.IsNullOrEmpty(a.MethodName)))
+                yield return Key(string.IsNullOrEmpty(a.PackageName) ? ns[0] : a.PackageName, a.AppName,
+                    string.IsNullOrEmpty(a.ModuleName) ? ns[^2] : a.ModuleName, string.IsNullOrEmpty(a.MethodName) ? a.ApiName : a.MethodName);
+        }
+
+        /// <summary>Adds the entry point under its route; a second one of the same class on that route is
+        /// kept beside the first (SameRoute).</summary>
+        private static void Index(Dictionary<string, MethodInfo> index, string key, MethodInfo m)
+        {
+            if (index.TryGetValue(key, out var first) && first.DeclaringType == m.DeclaringType)
+            {
+                if (!SameRoute.TryGetValue(first, out var others)) SameRoute[first] = others = new List<MethodInfo>();
+                others.Add(m);
+                return;
+            }
+            index[key] = m;
+        }
+
+        /// <summary>The parameter names (ParamName1.. of the attribute, else the parameters') of the entry point.</summary>
+        private static IEnumerable<string> ParamNames(MethodInfo method)
+        {
+            var attr = method.GetCustomAttribute<DataSourceMethodAttribute>();
+            var ps = method.GetParameters();
+            for (int i = 0; i < ps.Length; i++)
+            {
+                if (ps[i].ParameterType == typeof(ActionRequest) || ps[i].ParameterType == typeof(SelectRequest)) continue;
+                yield return (string)typeof(DataSourceMethodAttribute).GetProperty("ParamName" + i)?.GetValue(attr) ?? ps[i].Name;
+            }
+        }
 
         /// <summary>The provider's UniqueKey; a provider whose construction needs what is not registered
         /// yet is known by its class name.</summary>
@@ -143,6 +195,7 @@ namespace Unibase.Host
             app.MapMethods("/select/{package}/{app}/{module}/{method}", new[] { "GET", "POST" }, ctx => Call(ctx, Selects));
             app.MapPost("/form/{uniqueKey}", FormAction);
             app.MapPost("/field/{uniqueKey}", FieldChange);
+            app.MapPost("/scan/{uniqueKey}", ScanAction);
             app.MapPost("/provider/{name}/{method}", ProviderCall);
             return app;
         }
@@ -192,6 +245,10 @@ namespace Unibase.Host
                 ctx.Response.StatusCode = 404;
                 return;
             }
+            if (SameRoute.TryGetValue(method, out var others))
+                method = new[] { method }.Concat(others)
+                    .OrderByDescending(m => ParamNames(m).Count(n => ctx.Request.Query.Keys.Any(q => string.Equals(q, n, StringComparison.OrdinalIgnoreCase))))
+                    .First();
             var attr = method.GetCustomAttribute<DataSourceMethodAttribute>();
             var body = await Body(ctx);
             var identity = Identity(ctx);
@@ -328,6 +385,17 @@ namespace Unibase.Host
             var request = new ActionRequest { Identity = Identity(ctx) };
             var result = ctx.Request.Query["event"] == "changed" ? provider.OnChangedAsync(request, obj) : provider.OnChangingAsync(request, obj);
             await Write(ctx, result == null ? null : await result);
+        }
+
+        /// <summary>A scan into a form's scan control: body {"serialno": ..., other fields of the form}, each value as text.</summary>
+        private static async Task ScanAction(HttpContext ctx)
+        {
+            if (!ScanProviders.TryGetValue((string)ctx.Request.RouteValues["uniqueKey"], out var type)) { ctx.Response.StatusCode = 404; return; }
+            var text = await Body(ctx);
+            var body = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
+            var obj = new ScanActionObject(body.Properties().ToDictionary(p => p.Name, p => p.Value.Type == JTokenType.Null ? null : p.Value.ToString()));
+            var provider = (IScanActionProvider)Activator.CreateInstance(type, true);
+            await Write(ctx, await provider.ExecuteAsync(new SelectRequest(Identity(ctx)), obj));
         }
     }
 }

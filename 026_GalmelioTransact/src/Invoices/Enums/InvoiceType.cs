@@ -23,7 +23,11 @@ namespace Galmelio.Transact.Invoices.Enums
         /// <summary>A sales invoice for services, posted on the sales side like Sales.</summary>
         ServiceInvoice=14,
         /// <summary>A tax invoice: the sales invoice by the name 014's integration gives it.</summary>
-        TaxInvoice=Sales
+        TaxInvoice=Sales,
+        SalesInvoice = Sales, // 009's OrderManager
+        PurchaseInvoice = Purchase, // 009's OrderManager
+        InvoiceReturn = SalesReturn, // 009's OrderManager
+        INVReturn = PurchaseReturn // 009's OrderManager
 
     }
 }

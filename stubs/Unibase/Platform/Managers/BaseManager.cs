@@ -61,9 +61,9 @@ namespace Unibase.Platform.Managers
             return Task.FromResult(level);
         }
 
-        /// <summary>Runs the workflow of the stage a document was saved at.</summary>
-        public Task WorkflowStatusOnDocumentSave(ActionRequest request, long stageId, long id) =>
-            throw new System.NotImplementedException("BaseManager.WorkflowStatusOnDocumentSave");
+        /// <summary>Runs the workflow of the stage a document was saved at. The stand-in holds no workflow
+        /// designer, so no stage carries workflow steps and there is nothing to run.</summary>
+        public Task WorkflowStatusOnDocumentSave(ActionRequest request, long stageId, long id) => Task.CompletedTask;
 
         /// <summary>The calling member's name, which a manager hands to the request's transaction calls.</summary>
         protected string GetCodeInfo([System.Runtime.CompilerServices.CallerMemberName] string method = null) => method;
@@ -122,6 +122,9 @@ namespace Unibase.Platform.Managers
         public async Task<SelectResponse<T>> GetSingleAsync<T>(SelectRequest request) where T : new()
         {
             var (sql, parameters) = InfoQuery<T>(request, true);
+            // A read takes the request's filter: callers set it before each read and go on with the same
+            // request (TargetManager's grids read cell after cell through one request).
+            request.Filter(null);
             var dt = await Db.TableAsync(request.Connection, sql, parameters);
             return new SelectResponse<T> { Result = dt.Rows.Count == 0 ? default : RowMapper.Map<T>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
         }
@@ -146,6 +149,7 @@ namespace Unibase.Platform.Managers
         public async Task<SelectResponse<List<T>>> GetListAsync<T>(SelectRequest request) where T : new()
         {
             var (sql, parameters) = InfoQuery<T>(request, false);
+            request.Filter(null); // as in GetSingleAsync
             var list = RowMapper.MapAll<T>(await Db.TableAsync(request.Connection, sql, parameters));
             return new SelectResponse<List<T>> { Result = list, TotalRecords = list.Count };
         }
