@@ -38,6 +38,47 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(message, (string)result["Message"]);
         }
 
+        /// <summary>The older form of the order settings check (ActionExecute(ProviderObject, Request)): a line of business
+        /// ledger setting needs one of its five ledgers.</summary>
+        [Fact]
+        public async Task OrderSettingsPre_refuses_a_lob_ledger_setting_with_no_ledger_chosen()
+        {
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderSettingsPreActionProvider", new
+            {
+                requestObject = new { lobid = 1, branchids = "0", lobledgerid = 0, discountsales_id = 0, discountpurchase_id = 0, expensesales_id = 0, expensepurchase_id = 0, adjustment_id = 0 }
+            });
+
+            Assert.Equal("ERROR", (string)result["Status"]);
+            Assert.Equal("Please Select any one option", (string)result["Message"]);
+        }
+
+        private Task<Newtonsoft.Json.Linq.JToken> SaveWorkOrderItemsAsync(object rawMaterials, object operations) =>
+            _host.PostAsync("/form/" + Galmelio.Transact.Actions.WorkOrderItems, new
+            {
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "galmeliotransact_orders", Parameters = new { orderid = 1, installedappid = 1, versionguid = Guid.NewGuid().ToString() } } },
+                    RequestObj = new
+                    {
+                        WorkOrderItems = Newtonsoft.Json.JsonConvert.SerializeObject(new[]
+                        {
+                            new { RawMaterials = Newtonsoft.Json.JsonConvert.SerializeObject(rawMaterials), Operations = Newtonsoft.Json.JsonConvert.SerializeObject(operations) }
+                        })
+                    }
+                }
+            });
+
+        /// <summary>A work order's lines need a raw material (item type 2) and at least one operation.</summary>
+        [Fact]
+        public async Task WorkOrderItems_needs_a_raw_material_and_an_operation()
+        {
+            var noRaw = await SaveWorkOrderItemsAsync(new[] { new { ItemId = 5, ItemTypeId = 0, Quantity = 1 } }, new[] { new { OperationId = 1 } });
+            Assert.Equal("RawMaterial is mandatory", (string)noRaw["Message"]);
+
+            var noOperation = await SaveWorkOrderItemsAsync(new[] { new { ItemId = 5, ItemTypeId = 2, Quantity = 1 } }, new object[0]);
+            Assert.Equal("Operation is mandatory", (string)noOperation["Message"]);
+        }
+
         [Fact]
         public async Task CurrencyPost_files_the_currency_as_a_tag_under_the_Currency_tag_once()
         {
