@@ -79,6 +79,21 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Operation is mandatory", (string)noOperation["Message"]);
         }
 
+        /// <summary>Without the payment flag the order payment action makes no gateway order: the form goes on as posted.</summary>
+        [Fact]
+        public async Task OrderPaymentPost_without_the_payment_flag_hands_the_form_back()
+        {
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.OrderPaymentPost, new
+            {
+                defaultPKValue = 42,
+                requestObject = new { RequestObj = new { orderid = 42, notes = "cash on delivery" } }
+            });
+
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(42L, (long)result["Result"]["PkValue"]);
+            Assert.Equal("cash on delivery", (string)result["Result"]["Obj"]["RequestObj"]["notes"]);
+        }
+
         [Fact]
         public async Task CurrencyPost_files_the_currency_as_a_tag_under_the_Currency_tag_once()
         {
