@@ -250,7 +250,7 @@ namespace Unibase.Host
             };
             var provider = (IFormActionProvider)Activator.CreateInstance(type, true);
             // The provider runs inside the form save's transaction: kept when it succeeds, else undone.
-            var request = new ActionRequest { Identity = Identity(ctx) };
+            var request = new ActionRequest { Identity = Identity(ctx), Parameters = Get("parameters") is JObject parameters ? Plain(parameters) : obj.RequestObject };
             using (var save = await request.BeginTransactionAsync())
             {
                 var result = await provider.ExecuteAsync(request, obj);

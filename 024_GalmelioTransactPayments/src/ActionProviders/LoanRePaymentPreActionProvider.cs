@@ -99,7 +99,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
             string ledgername = contact.ContactName;
             long contactId = contact.ContactId;
 
-            var ledresponse = ledgerManager.GetorCreateLedger(req, ledgername, "Current assets", "EB", contactId);
+            var ledresponse = await ledgerManager.GetorCreateLedgerAsync(req, ledgername, "Current assets", "EB", contactId);
 
             var appname = "Galmelio_Extension_Transact_Vouchers_App_Vouchers";
             var appresponse = appManager.GetInstalledAppAsync(req, appname).Result;

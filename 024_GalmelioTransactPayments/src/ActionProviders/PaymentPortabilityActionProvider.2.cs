@@ -70,13 +70,13 @@ namespace Galmelio.Transact.Payments.ActionProviders
             // below still runs with those values.
             if (!string.IsNullOrEmpty(cin))
             {
-                var contact = contactManager.GetContactByCIN(srequest, cin);
+                var contact = contactManager.GetContactByCINAsync(srequest, cin).Result;
                 contactId = Convert.ToInt64(contact.Result.ContactId);
-                var contactResponse = contactManager.GetContactByUserid(srequest, contactId);
+                var contactResponse = contactManager.GetContactByUseridAsync(srequest, contactId).Result;
                 name = Convert.ToString(contactResponse.Result.ContactName);
             }
 
-            var branch = companyManager.GetBranch(srequest, branchName);
+            var branch = companyManager.GetBranchAsync(srequest, branchName).Result;
             if (branch.Result != null)
             {
                 branchId = branch.Result.BranchId;
@@ -93,7 +93,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
             // GetorCreateLedger may create a ledger for the contact, so this call can write data
             // even when a later check rejects the request.
-            var ledgerResponse = ledgerManager.GetorCreateLedger(srequest, name, ledgerType, "SAL", contactId);
+            var ledgerResponse = ledgerManager.GetorCreateLedgerAsync(srequest, name, ledgerType, "SAL", contactId).Result;
             ledgerId = ledgerResponse.Result.LedgerId;
 
             // The entries arrive as a JSON string. Deserialize returns null for the literal null,
@@ -137,8 +137,8 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         if (!string.IsNullOrEmpty(x.BankName) && x.BankId == 0)
                         {
                             var jsonopt = new System.Text.Json.JsonSerializerOptions() { PropertyNameCaseInsensitive = true };
-                            var jsonResp = contactManager.GetBankByName(srequest, x.BankName);
-                            var list = System.Text.Json.JsonSerializer.Deserialize<List<JournalEntry>>(jsonResp.Result, jsonopt);
+                            var jsonResp = contactManager.GetBankByNameAsync(srequest, x.BankName).Result;
+                            var list = System.Text.Json.JsonSerializer.Deserialize<List<JournalEntry>>(System.Text.Json.JsonSerializer.Serialize(jsonResp.Result == null ? new object[0] : new[] { jsonResp.Result }), jsonopt);
                             if (list.Count > 0)
                             {
                                 x.BankId = list.FirstOrDefault().BankId;
@@ -183,7 +183,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
             // Otherwise it stays 0 in the entries and the result.
             if (!string.IsNullOrEmpty(journalno))
             {
-                var journal = vManager.GetJournal(srequest, journalno);
+                var journal = vManager.GetJournalAsync(srequest, journalno).Result;
                 if (journal.Result != null)
                 {
                     paymentId = journal.Result.JournalId;
@@ -195,7 +195,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
             // The payment account must resolve to a ledger. Otherwise the request fails before any
             // allocations are built.
-            var paymentLedger = ledgerManager.GetLedger(srequest, paymentaccountid);
+            var paymentLedger = ledgerManager.GetLedgerAsync(srequest, paymentaccountid).Result;
             if (paymentLedger.Result != null)
             {
                 paymentLedgerId = paymentLedger.Result.LedgerId;
@@ -211,14 +211,14 @@ namespace Galmelio.Transact.Payments.ActionProviders
             // journal's allocations are returned.
             filters = filters & Exp.Eq(Galmelio.Transact.Accounting.Infos.JournalAlloc.Property.JournalId.ToString(), Convert.ToInt64(journalid));
             var refJournalNo = PaEntries[0].RefNo;
-            var journalallocs = vManager.GetJournalAllocs(srequest, filters);
+            var journalallocs = vManager.GetJournalAllocsAsync(srequest, filters).Result;
             // The first entry's RefNo is used as a journal number. The first allocation of that
             // journal becomes RefAllocId below, so the referenced journal must exist and have at
             // least one allocation.
-            var refJournal = vManager.GetJournal(srequest, refJournalNo);
+            var refJournal = vManager.GetJournalAsync(srequest, refJournalNo).Result;
             var refJournalId = refJournal.Result.JournalId;
-            var refJournalAllocs = vManager.GetJournalAllocs(srequest, refJournalId);
-            SelectResponse<List<Galmelio.Transact.Accounting.Infos.JournalEntry>> existingEntries = vManager.GetJournalEntries(srequest, Convert.ToInt64(journalid));
+            var refJournalAllocs = vManager.GetJournalAllocsAsync(srequest, refJournalId).Result;
+            SelectResponse<List<Galmelio.Transact.Accounting.Infos.JournalEntry>> existingEntries = vManager.GetJournalEntriesAsync(srequest, Convert.ToInt64(journalid)).Result;
 
             List<JournalAlloc> journalAllocs = new List<JournalAlloc>();
             o["IsIntegrationData"] = true;

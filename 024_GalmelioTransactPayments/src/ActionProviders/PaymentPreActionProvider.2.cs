@@ -385,7 +385,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     var seriesId = Convert.ChangeType(exObj["seriesid"].ToString(), typeof(long));
                     var paymentResponse = await _paymentManager.GetDefaultPaymentSeriesAsync(selectRequest, paymentTypeValue, paymentModeId);
                     var seriesformatresult = await _paymentManager.GetJournalTypeAsync(selectRequest, paymentModeId, paymentTypeValue);
-                    if (String.IsNullOrEmpty(paymentResponse.Result))
+                    if (String.IsNullOrEmpty(paymentResponse.Result as string))
                     {
                         return ActionResponse<FormActionResponse>.CreateErrorResponse("error", "Default Series For " + seriesformatresult.Result.JournalTypeName + " is not found.");
                     }

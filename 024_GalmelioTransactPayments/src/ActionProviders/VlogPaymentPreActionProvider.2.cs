@@ -378,7 +378,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                             var defSeriesResp = await paymentManager.GetDefaultPaymentSeriesAsync(voucher_request, paymentTypeId, paymentModeId);
                             var defSeries = defSeriesResp.Result;
 
-                            if (string.IsNullOrEmpty(defSeries))
+                            if (string.IsNullOrEmpty(defSeries as string))
                             {
                                 return ActionResponse<FormActionResponse>.CreateErrorResponse("error", "Default Series For " + type.ToString() + " is not found.");
                             }
@@ -436,7 +436,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     if (JournalId == 0 && appId != 0)
                     {
                         int[] appPermissionIds = { 2, 5 };
-                        voucher_request.Filter(Exp.In(AppPermission.Property.PermissionTypeId.ToString(), appPermissionIds));
+                        voucher_request.Filter(Exp.In(AppPermission.Property.PermissionLevelId.ToString(), appPermissionIds));
                         var appPermissionResponse = await appManager.GetAppPermissionsAsync(voucher_request, appId);
                         bool add = true;
                         foreach (var permission in appPermissionResponse.Result)

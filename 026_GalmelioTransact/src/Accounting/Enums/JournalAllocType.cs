@@ -28,5 +28,13 @@ namespace Galmelio.Transact.Accounting.Enums
         /// CurrentInvoice : the allocation on the invoice itself (NewRef), as 014's invoice update names it
         /// </summary>
         CurrentInvoice = NewRef,
+        /// <summary>
+        /// Full : a payment allocated in full against a journal (Adjust), as 024's portability names it
+        /// </summary>
+        Full = Adjust,
+        /// <summary>
+        /// Wallet : an amount beyond the dues, kept as an advance (024's payment pre-actions)
+        /// </summary>
+        Wallet = Advance,
     }
 }

@@ -8,6 +8,7 @@ namespace Galmelio.Transact.Payments.Enums
         Receipt = 1,
         Payment,
         Outflow = Payment,
+        Outward = Payment,
         PaymentAdjusment = 3
     }
 }

@@ -12,13 +12,15 @@ namespace Unibase.Platform.Data
         /// <summary>Set by code whose saves should fire no rule actions; the stand-in runs none.</summary>
         public bool DisableRuleAction { get; set; }
 
-        /// <summary>Set by a caller that has already checked the user's rights for what follows.</summary>
-        public bool DisablePermissionCheck { get; set; }
 
         /// <summary>The values of the record an update writes (BaseManager.UpdateAsync), by column name;
         /// "__tablename"/"__pkcolumn" name the table and its key, keys beginning "__" are no column.</summary>
         public System.Collections.Generic.Dictionary<string, object> Data { get; set; } =
             new System.Collections.Generic.Dictionary<string, object>(System.StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The parameters the caller gives the action, read by name (the form route gives the
+        /// posted parameters, else the posted form's values).</summary>
+        public dynamic Parameters { get; set; }
 
         /// <summary>The key of the record the action is about (the row BaseManager.UpdateAsync updates).</summary>
         public string Parameter { get; set; }

@@ -25,6 +25,11 @@ namespace Unibase.Platform.Data
     /// <summary>Stand-in (Unibase platform): the answer of an action, typed.</summary>
     public class ActionResponse<T>
     {
+        public ActionResponse() { }
+
+        /// <summary>A success carrying the result.</summary>
+        public ActionResponse(T result) { Result = result; }
+
         public ResponseStatus Status { get; set; } = ResponseStatus.Success;
         public string Code { get; set; }
         public string Message { get; set; }

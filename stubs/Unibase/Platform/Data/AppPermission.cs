@@ -8,6 +8,11 @@ namespace Unibase.Platform.Data
     public class AppPermission
     {
         public long PermissionId { get; set; }
+        /// <summary>The permission's id by its other name.</summary>
+        public long AppPermissionId { get => PermissionId; set => PermissionId = value; }
+        /// <summary>The level of the permission (a PermissionLevel's number).</summary>
+        public int PermissionLevelId { get; set; }
+        public enum Property { PermissionId, PermissionName, Description, SettingName, PermissionLevelId, InstalledAppId }
         public string PermissionName { get; set; }
         public string Description { get; set; }
         public string SettingName { get; set; }

@@ -12,9 +12,10 @@ namespace Unibase.Platform.Apps.Managers
     {
         public async Task<SelectResponse<List<AppPermission>>> GetAppPermissionsAsync(SelectRequest request, long installedAppId)
         {
-            var table = await Unibase.Data.Db.TableAsync(request.Connection,
-                "SELECT permissionid, permissionname, description, settingname FROM unibase_apppermissions WHERE installedappid = @installedappid ORDER BY permissionid",
-                new List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("installedappid", installedAppId) });
+            // The request's filter (for instance by permission level) narrows the app's permissions.
+            var select = new Unibase.Data.Sql.Select("unibase_apppermissions").Columns("permissionid", "permissionname", "description", "settingname", "permissionlevelid")
+                .Where(Exp.Eq("installedappid", installedAppId) & request.Filter()).OrderBy("permissionid");
+            var table = await GetDataTableAsync(request, select);
             var list = RowMapper.MapAll<AppPermission>(table);
             return new SelectResponse<List<AppPermission>> { Result = list, TotalRecords = list.Count };
         }
