@@ -29,6 +29,15 @@ namespace Galmelio.Transact.Orders.Enums
         DeliveryChallan = 20, // the settings kept for delivery challans (021's DcManager)
         SalesProformaInvoice = 21, // a sales proforma invoice (021's DcManager)
         CustomerDC = 22, // a customer's DC order (021's DcManager)
-        WorkSheet = 23 // a worksheet order (021's DcManager)
+        WorkSheet = 23, // a worksheet order (021's DcManager)
+        CreditNote = 24, // the order types 025's EstimateItemsActionProvider seeds by name
+        DebitNote = 25,
+        Reversal = 26,
+        CreditNoteOutgoing = 27,
+        DebitNoteIncoming = 28,
+        Transfer = 29,
+        Consolidation = 30,
+        Calibration = 31,
+        PurchaseInvoice = 32, PurchaseReturn = 33, QualityCheck = 34, GoodsReceivedNote = 35, Issue = 36, Move = 37, Receipt = 38, SalesInvoice = 39, SalesOrder = Sales, StockInward = InwardOrder, StockOutward = OutwardOrder // the kinds 021's ItemManager names (the sales order and stock transfers under their other names)
     }
 }

@@ -13,6 +13,9 @@ namespace Unibase.Platform.Data
         public bool DisableRuleAction { get; set; }
 
 
+        /// <summary>How the automations run for what this action saves (null until a caller sets it).</summary>
+        public AutomationSettings AutomationSettings { get; set; }
+
         /// <summary>The values of the record an update writes (BaseManager.UpdateAsync), by column name;
         /// "__tablename"/"__pkcolumn" name the table and its key, keys beginning "__" are no column.</summary>
         public System.Collections.Generic.Dictionary<string, object> Data { get; set; } =
