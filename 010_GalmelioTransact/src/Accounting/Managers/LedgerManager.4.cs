@@ -1,4 +1,3 @@
-using Galmelio.Transact.Accounting.DataExtensions;
 using Galmelio.Transact.Accounting.Infos;
 using System;
 using System.Collections.Generic;
@@ -9,7 +8,6 @@ using Unibase.Data.Expressions;
 using Unibase.Dependency;
 using Unibase.Platform.Managers;
 using System.Threading.Tasks;
-using Unibase.Core.Extensions;
 using System.Dynamic;
 
 namespace Galmelio.Transact.Accounting.Managers
@@ -22,7 +20,7 @@ namespace Galmelio.Transact.Accounting.Managers
         /// system-generated ledger under LedgerGroupName. BranchCode and ParentLedgerGroupName are
         /// not read here.
         /// </summary>
-        public async Task<SelectResponse<Ledger>> GetorCreateLedgerAsync(Request request, string LedgerName, long? ContactId = null, string BranchCode = null, string ShortCode = null, string LedgerGroupName = "Accounts", string ParentLedgerGroupName = "Assets")
+        public async Task<SelectResponse<Ledger>> GetorCreateLedgerAsync(SelectRequest request, string LedgerName, long? ContactId = null, string BranchCode = null, string ShortCode = null, string LedgerGroupName = "Accounts", string ParentLedgerGroupName = "Assets")
         {
             var res = await GetLedgerAsync(request, LedgerName);
             var _appmanager = DependencyConfig.Resolve<Unibase.Platform.Apps.Managers.IAppManager>();
@@ -55,7 +53,7 @@ namespace Galmelio.Transact.Accounting.Managers
                     PortalGroupIds = "",
                     PortalIds = branchId.ToString(),
                     ShortCode = ShortCode,
-                    ContactId = ContactId,
+                    ContactId = ContactId ?? 0,
                     Code = ""
                 };
                 // A missing group is created under the "Assets" ledger type, whatever value
@@ -175,7 +173,7 @@ namespace Galmelio.Transact.Accounting.Managers
                         n.LedgerId = rdata.Result.LedgerId;
                         n.__Id = 0;
                         n.LedgerName = LedgerName;
-                        var h = await RecursiveLedgerParentsAsync(this, actionRequest, n, rdata.Result.LedgerId);
+                        var h = await RecursiveLedgerParentsAsync(actionRequest, n, rdata.Result.LedgerId);
                         // When parent creation fails, the ledger has already been saved, yet only
                         // an error is returned.
                         if (h.Status == ResponseStatus.Error)

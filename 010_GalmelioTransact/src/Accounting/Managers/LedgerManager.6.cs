@@ -6,11 +6,9 @@ using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Data;
-using Unibase.Data.Models;
 using Unibase.Data.Sql;
 using Unibase.Core;
 using System.Data.Common;
-using Galmelio.Transact.Data;
 using Unibase.Core.Helpers;
 
 namespace Galmelio.Transact.Accounting.Managers
