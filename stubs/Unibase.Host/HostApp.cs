@@ -256,6 +256,7 @@ namespace Unibase.Host
             var provider = (IFormActionProvider)Activator.CreateInstance(type, true);
             // The provider runs inside the form save's transaction: kept when it succeeds, else undone.
             var request = new ActionRequest { Identity = Identity(ctx), Parameters = Get("parameters") is JObject parameters ? Plain(parameters) : obj.RequestObject };
+            if (provider is BaseFormActionProvider withFields) { withFields.request = request; withFields.providerObject = obj; }
             using (var save = await request.BeginTransactionAsync())
             {
                 var result = await (OlderFormCall(type, provider, request, obj) ?? provider.ExecuteAsync(request, obj));

@@ -5,7 +5,6 @@ using Galmelio.CRM.Places.Managers;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Invoices.Enums;
 using Galmelio.Transact.Invoices.Managers;
-using Galmelio.Transact.Invoices.Operations.Updates.Response;
 using Galmelio.Transact.Invoices.Requests;
 using Galmelio.Transact.Inventory.Managers;
 using Galmelio.Transact.Orders.Managers;

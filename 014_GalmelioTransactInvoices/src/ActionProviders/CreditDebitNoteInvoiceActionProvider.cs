@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
 using Galmelio.CRM.Companies.Managers;
-using Galmelio.CRM.Companies.Constants;
-using Galmelio.CRM.Contacts.Constants;
 using Galmelio.CRM.Contacts.Managers;
-using Galmelio.Transact.Accounting.Constants;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Inventory.Constants;
 using Galmelio.Transact.Invoices.Constants;
@@ -19,12 +16,9 @@ using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Series.Managers;
-using Unibase.Platform.Series.Models;
 using Galmelio.CRM.Places.Managers;
 using System.Data.Common;
-using Galmelio.Transact.Accounting.Models;
 using Galmelio.Transact.Invoices.Requests;
-using Unibase.Platform.Data.Models;
 using Galmelio.Transact.Invoices.Infos;
 using Galmelio.Transact.Orders.Infos;
 using Galmelio.Transact.Inventory.Infos;
@@ -40,23 +34,16 @@ using Galmelio.Transact.Orders.Requests;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.CRM.Places.Infos;
 using Galmelio.Transact.Inventory.Managers;
-using Galmelio.Transact.Orders.Tasks;
-using Unibase.Platform.Core.Exceptions;
-using Unibase.Platform.Objects.Constants;
 using Galmelio.Transact.Inventory.Requests;
-using Galmelio.Transact.Journals.Tasks;
 using Galmelio.Transact.Taxes;
-using Unibase.Platform.Core.Managers;
 using Galmelio.Transact.Accounting.Requests;
-using Galmelio.Transact.Invoices.Models;
 
 using Galmelio.Transact.Taxes.Infos;
-using Galmelio.Transact.Accounting.Requests.Model;
 using IoC = Unibase.Dependency.DependencyConfig;
 using Invoice = Galmelio.Transact.Invoices.Requests.Invoice;
-using Unibase.Platform.Inventory.OrderForecast.Requests;
-using Unibase.Platform.Export.Providers;
-using Unibase.Platform.Export.Objects;
+using InvoiceItem = Galmelio.Transact.Invoices.Requests.InvoiceItem;
+using InvoiceCharge = Galmelio.Transact.Invoices.Requests.InvoiceCharge;
+using InvoiceTaxAlloc = Galmelio.Transact.Invoices.Requests.InvoiceTaxAlloc;
 
 namespace Galmelio.Transact.Invoices.ActionProviders
 {
@@ -115,7 +102,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
             var Invoice1Res = new Invoice();
             var ExecuteDraftOrderToInvoiceRes = ActionResponse<FormActionResponse>.Return(Invoice1Res);
           
-            var Orderres = await iOrderManager.GetAsync(50052, "X50052");
+            var Orderres = (await iOrderManager.GetOrderAsync(SelectRequest.FromRequest(request), 50052)).Result;
           var iVoucherManager = IoC.Resolve<IVoucherManager>();
 
             var pInvoices = new SelectResponse<Galmelio.Transact.Invoices.Infos.Invoice>();
@@ -138,7 +125,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                     // order, not from the request.
                     if (Invoice.KeyVal("OrganizationKey") != null && Invoice.KeyVal("OrganizationKey") != "")
                     {
-                        invoice.OrganizationKey = Orderres.OrganizationKey;
+                        invoice.OrganizationKey = Orderres.OrganizationId;
                     }
 
                     if (Invoice.KeyVal("FormLobKey") != null && Invoice.KeyVal("FormLobKey") != "")
@@ -273,15 +260,15 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                         // The contact link and ContactKey are set together so both carry the same
                         // order contact key.
                         invoice.Contact = new Unibase.Platform.Objects.Model.ObjLink();
-                        invoice.Contact.Key = Orderres.ContactKey;
-                        invoice.ContactKey = Orderres.ContactKey;
+                        invoice.Contact.Key = Orderres.OrgContactId;
+                        invoice.ContactKey = Orderres.OrgContactId;
                     }
                     if (Invoice.KeyVal("LOBKey") != null && Invoice.KeyVal("LOBKey") != "")
                     {
                         // The line-of-business link and LOBKey are kept in step in the same way.
                         invoice.LOB = new Unibase.Platform.Objects.Model.ObjLink();
-                        invoice.LOB.Key = Orderres.LOBKey;
-                        invoice.LOBKey = Orderres.LOBKey;
+                        invoice.LOB.Key = Orderres.LobId;
+                        invoice.LOBKey = Orderres.LobId;
                     }
 
 

@@ -163,6 +163,39 @@ namespace Galmelio.Transact.Invoices.Requests
         public string Organizationglobalcin { get; set; }
 
         /// <summary>
+        /// The invoice by the keys and currency totals of 014's credit/debit note integration: the
+        /// order, organization, contact, line of business, currencies and payment term by key, the
+        /// document's state and formatted number, its tags, and each total also in the transaction
+        /// currency.
+        /// </summary>
+        public List<Unibase.Platform.Objects.Tags> Tags { get; set; }
+        public long OrderKey { get; set; }
+        public string ItemKeysInOrder { get; set; }
+        public long OrganizationKey { get; set; }
+        public Unibase.Platform.Keys.UniqueKey FormLobKey { get; set; }
+        public decimal TotalChargeTaxExemptAmount { get; set; }
+        public decimal TotalTaxExemptAmount { get; set; }
+        public int State { get; set; }
+        public long TransactionCurrencyKey { get; set; }
+        public long OrganizationCurrencyKey { get; set; }
+        public string DocumentFormNumber { get; set; }
+        public long PaymentTermKey { get; set; }
+        public decimal TotalItemAmount { get; set; }
+        public decimal TotalItemAmountCurrency { get; set; }
+        public decimal TotalChargeAmount { get; set; }
+        public decimal TotalChargeAmountCurrency { get; set; }
+        public decimal TotalItemTaxAmount { get; set; }
+        public decimal TotalItemTaxAmountCurrency { get; set; }
+        public decimal TotalChargeTaxAmount { get; set; }
+        public decimal TotalChargeTaxAmountCurrency { get; set; }
+        public decimal DiscountAmountCurrency { get; set; }
+        public decimal TotalAmountCurrency { get; set; }
+        public Unibase.Platform.Objects.Model.ObjLink Contact { get; set; }
+        public long ContactKey { get; set; }
+        public Unibase.Platform.Objects.Model.ObjLink LOB { get; set; }
+        public long LOBKey { get; set; }
+
+        /// <summary>
         /// Always returns an empty response with no errors, so every request passes; errorMessage
         /// and sreq are built but never read.
         /// </summary>

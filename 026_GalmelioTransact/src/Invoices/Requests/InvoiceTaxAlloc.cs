@@ -27,5 +27,14 @@ namespace Galmelio.Transact.Invoices.Requests
         public string TaxCodeName { get; set; }
         public string TaxCodes { get; set; }
         public List<InvoiceTaxAlloc> InvItemTaxAllocs { get; set; }
+        /// <summary>
+        /// A whole-document tax allocation by key (014's credit/debit notes): the tax, its amount,
+        /// and the document type, document header and order it belongs to.
+        /// </summary>
+        public long TaxKey { get; set; }
+        public decimal Amount { get; set; }
+        public long TransactDctKey { get; set; }
+        public long TransactDocHeaderKey { get; set; }
+        public long DctOrderKey { get; set; }
     }
 }

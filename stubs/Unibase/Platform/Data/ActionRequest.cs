@@ -25,6 +25,9 @@ namespace Unibase.Platform.Data
         /// posted parameters, else the posted form's values).</summary>
         public dynamic Parameters { get; set; }
 
+        /// <summary>The key of who acts (UniqueKeys.Unknown until it is known).</summary>
+        public Unibase.Platform.Keys.UniqueKey ActorKey { get; set; } = Unibase.Platform.Core.Constants.UniqueKeys.Unknown;
+
         /// <summary>The key of the record the action is about (the row BaseManager.UpdateAsync updates).</summary>
         public string Parameter { get; set; }
 

@@ -30,6 +30,9 @@ namespace Unibase.Platform.Data
         /// <summary>A success carrying the result.</summary>
         public ActionResponse(T result) { Result = result; }
 
+        /// <summary>A success carrying the value as its result when it is one (else no result).</summary>
+        public static ActionResponse<T> Return(object value) => new ActionResponse<T> { Result = value is T result ? result : default };
+
         public ResponseStatus Status { get; set; } = ResponseStatus.Success;
         public string Code { get; set; }
         public string Message { get; set; }

@@ -18,6 +18,11 @@ namespace Unibase.Platform.Forms.Providers
         /// <summary>Whether a failure of the provider may be passed over (the save goes on).</summary>
         public virtual bool isOptional => false;
 
+        /// <summary>The form save's request and posted form, as a provider of the older form reads them
+        /// (the platform sets them before it runs the provider).</summary>
+        public ActionRequest request { get; set; }
+        public FormActionProviderObject providerObject { get; set; }
+
         /// <summary>The action of a provider that adds none: the form's values go on unchanged.</summary>
         public virtual Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject) =>
             Task.FromResult(ActionResponse<FormActionResponse>.CreateSuccessResponse("success",

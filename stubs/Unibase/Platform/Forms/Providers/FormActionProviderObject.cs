@@ -14,5 +14,7 @@ namespace Unibase.Platform.Forms.Providers
         public long DefaultPKValue { get; set; }
         public long FormId { get; set; }
         public long InstalledAppId { get; set; }
+        /// <summary>The company the form is saved for (the signed-in user's, when none is given).</summary>
+        public long? CompanyKey { get; set; }
     }
 }
