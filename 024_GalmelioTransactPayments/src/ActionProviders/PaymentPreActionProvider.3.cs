@@ -1,12 +1,10 @@
 using Galmelio.CRM.Contacts.Infos;
 using Galmelio.Transact.Accounting.Infos;
-using Galmelio.Transact.Base.Infos;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Dynamic;
 using System.Runtime.CompilerServices;
 using Unibase.Core.Helpers;
-using Unibase.Platform.Core.Enums;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;

@@ -1,0 +1,45 @@
+using System;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Galmelio.Tests.Transact
+{
+    /// <summary>024_GalmelioTransactPayments: the form actions of loans and payments through the host.</summary>
+    [Collection("host")]
+    public class PaymentEntryPointsTests
+    {
+        private readonly HostFixture _host;
+
+        public PaymentEntryPointsTests(HostFixture host) { _host = host; }
+
+        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
+
+        [Fact]
+        public async Task LoanRePaymentPreAction_PostsANewRepaymentFromTheDepositAccountToTheUsersLedger()
+        {
+            var name = "Borrower " + Guid.NewGuid();
+            var user = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values (@n, 1, 1) returning contactid", ("n", name));
+            var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Current assets', @t, 1) returning ledgergroupid", ("t", type));
+            var own = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values (@n, @g, @c, 1, 1) returning ledgerid", ("n", name), ("g", group), ("c", user));
+            var deposit = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", "Bank " + Guid.NewGuid()), ("g", group));
+            await Sql("insert into unibase_installedapps (uniquename, tenantid) select 'Galmelio_Extension_Transact_Vouchers_App_Vouchers', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers')");
+            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1)", ("s", Guid.NewGuid().ToString()));
+            var code = "LR-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.LoanRePayment, new
+            {
+                requestObject = new { code, repaymentamount = 1500, repaymentdate = "2024-05-02", paymentmode = 2, depositaccountid = deposit, referencenumber = "CHQ-11" }
+            }, user);
+
+            Assert.Equal(code, (string)result["Result"]["Obj"]["code"]);
+            var journal = await Id("select journalid from galmeliotransact_journals where journalno = @c", ("c", code));
+            Assert.Equal(1500m, Convert.ToDecimal(await Sql("select totalamount from galmeliotransact_journals where journalid = @j", ("j", journal))));
+            Assert.Equal("CHQ-11", (string)await Sql("select refno from galmeliotransact_journals where journalid = @j", ("j", journal)));
+            Assert.Equal(1500m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", deposit))));
+            Assert.Equal(1500m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", own))));
+        }
+    }
+}
