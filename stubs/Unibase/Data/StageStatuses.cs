@@ -22,6 +22,7 @@ namespace Unibase.Data
         Completed = 17, // a finished service call or ticket (004)
         Cancelled = 18, // a cancelled service call (004)
         Default = 19, // a stage no workflow status was given (009's work order stage change, as RefStatuses)
+        Scrapped = 20, // a scrapped serial number (021's SerialNoStageChangeActionProvider)
         Current = InProgress // the stage a document stands in (021's DcManager, as StageStatusType)
     }
 }

@@ -26,6 +26,19 @@ namespace Galmelio.Transact.Inventory.Enums
         ONLINESALES = 5, // an outward DC of online sales (021's DcManager)
         CustomerDc = 6, // a DC against a customer's purchase order (021's DcManager)
         ConsignedDc = 7, // a consigned DC against a worksheet (021's DcManager)
-        ProductionReceipts = 8 // the goods a work order produced (009's WorkOrderStageChangeActionProvider, as DcTypes)
+        ProductionReceipts = 8, // the goods a work order produced (009's WorkOrderStageChangeActionProvider, as DcTypes)
+        GRN = Inward, // a goods receipt (021's ItemRecStageChangeActionProvider, as DCTypes)
+        DC = Outward, // a delivery challan (021's ItemRecStageChange/InternalTransferPost providers, as DCTypes/DcTypeEnum)
+        Issue = 9, // a transfer's issue (021's GenerateSerialNoActionProvider)
+        Request = 10, // a transfer's request (021's GenerateSerialNoActionProvider)
+        PDC = 11, // a transfer challan between branches, received by a GRN (021's InternalTransferPostActionProvider, as DcTypeEnum)
+        Transfer = PDC, // the same, as the transfer pre action names it (021's InternalTransferPreActionProvider, as DispatchChallanType)
+        Goods_Receipt_Note = Inward, // 009's OrderManager
+        DeliveryNotes = Outward, // 009's OrderManager
+        Incoming = Inward, // 009's OrderManager
+        Outgoing = Outward, // 009's OrderManager
+        Store = 12, // 009's OrderManager
+        DirectOutwards = 13, // 009's OrderManager
+        DirectDelivery = 14 // 009's OrderManager
     }
 }

@@ -75,7 +75,8 @@ namespace Galmelio.Transact.Inventory.Infos
             TemplateId,
             IsOffer, // an item given as an offer (021's DcManager filters by it)
             IsActive, KEY50, KEY20, // the subscription files filter items on these
-            ItemTypeId, CanSellable, CanBuyable, OriginId, IsSellItem, IsDigitalShelf, ITEMID, ITEMGROUPID, SkuTypeId, Gstrate, HsnId, VersionGUID // columns 021's ItemManager filters items by
+            ItemTypeId, CanSellable, CanBuyable, OriginId, IsSellItem, IsDigitalShelf, ITEMID, ITEMGROUPID, SkuTypeId, Gstrate, HsnId, VersionGUID, // columns 021's ItemManager filters items by
+            IsIFB // 009's OrderManager
 		}
 		public  Int64 ItemId { get ; set;}
 		public Int64 __Id => ItemId; // 021's ItemManager reads the key so

@@ -9,6 +9,7 @@ namespace Galmelio.Transact.Payments.Enums
         Payment,
         Outflow = Payment,
         Outward = Payment,
-        PaymentAdjusment = 3
+        PaymentAdjusment = 3,
+        Cash = 4 // 009's OrderManager
     }
 }
