@@ -41,5 +41,31 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(1500m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", deposit))));
             Assert.Equal(1500m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", own))));
         }
+
+        [Fact]
+        public async Task PaymentPortability_FindsAChequesBankByName_AndRefusesOneNoBankHolds()
+        {
+            var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", type));
+            await Sql("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select '', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = '')", ("g", group));
+            var bank = "Bank " + Guid.NewGuid();
+            await Sql("insert into galmeliotransact_banks (bankname, statusid, tenantid) values (@b, 1, 1)", ("b", bank));
+
+            object Body(string bankName) => new
+            {
+                requestObject = new
+                {
+                    journalid = 0, journalno = "", adjustedamount = 100, contactid_cin = "", journaldate = "2024-05-02",
+                    PaymentEntries = "[{\"PortabilityPaymentModeName\":\"Cheque\",\"PortabilityRefDate\":\"2024-05-02\",\"PortabilityChequeDate\":\"2024-05-02\",\"ChequeNo\":\"000123\",\"BankBranch\":\"Main\",\"BankName\":\"" + bankName + "\"}]",
+                    paymentaccountid = -1, journaltypeid = 5, totalamount = 100, branchid_branchname = "", journalstatusid = 1, paymenttypeid = 1
+                }
+            };
+
+            var unknown = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.PaymentPortabilityPreAction, Body("No such bank " + Guid.NewGuid()));
+            var known = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.PaymentPortabilityPreAction, Body(bank));
+
+            Assert.Equal("Bank Doesn't Exists", (string)unknown["Message"]);
+            Assert.Equal("Ledger  is not configured.", (string)known["Message"]);
+        }
     }
 }
