@@ -323,11 +323,16 @@ namespace Unibase.Host
         }
 
         /// <summary>A provider of an older form gives, in place of ExecuteAsync(request, FormActionProviderObject),
-        /// ExecuteAsync(request, dynamic providerObject) or ActionExecute(ProviderObject, Request): the platform calls that one.</summary>
+        /// ExecuteAsync(request, dynamic providerObject), Execute(FormActionRequest, Request) or ActionExecute(ProviderObject, Request):
+        /// the platform calls that one.</summary>
         private static Task<ActionResponse<FormActionResponse>> OlderFormCall(Type type, IFormActionProvider provider, ActionRequest request, FormActionProviderObject obj)
         {
             var method = type.GetMethod("ExecuteAsync", new[] { typeof(ActionRequest), typeof(object) });
             if (method != null) return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { request, new DynamicProviderObject(obj) });
+            // Execute(FormActionRequest, Request): a provider whose own ExecuteAsync is not given.
+            method = type.GetMethod("Execute", new[] { typeof(FormActionRequest), typeof(Request) });
+            if (method != null && type.GetMethod("ExecuteAsync", new[] { typeof(ActionRequest), typeof(FormActionProviderObject) })?.DeclaringType == typeof(BaseFormActionProvider))
+                return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { new FormActionRequest(obj), request });
             method = type.GetMethod("ActionExecute", new[] { typeof(ProviderObject), typeof(Request) });
             if (method == null) return null;
             var older = new ProviderObject { RequestObject = obj.RequestObject, DefaultPKValue = obj.DefaultPKValue, FormId = obj.FormId, InstalledAppId = obj.InstalledAppId };

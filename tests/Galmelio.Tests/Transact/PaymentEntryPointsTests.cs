@@ -67,5 +67,21 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Bank Doesn't Exists", (string)unknown["Message"]);
             Assert.Equal("Ledger  is not configured.", (string)known["Message"]);
         }
+
+        [Fact]
+        public async Task PaymentPreAction_RefusesAChequeWithAnotherPaymentLine()
+        {
+            var result = await _host.PostAsync("/form/" + typeof(Galmelio.Transact.Payments.ActionProviders.PaymentPreActionProvider).FullName, new
+            {
+                requestObject = new
+                {
+                    stageid = 0, journalid = 0, journalno = "", paymenttypeid = 1,
+                    PaymentEntries = "[{\"PaymentModeId\":2,\"PaymentAmount\":100,\"ChequeNo\":\"0009\"},{\"PaymentModeId\":1,\"PaymentAmount\":50}]"
+                }
+            });
+
+            Assert.Equal("417", (string)result["Code"]);
+            Assert.Equal("Multiple Payments are not allowed with Cheque", (string)result["Message"]);
+        }
     }
 }
