@@ -12,8 +12,6 @@ namespace Unibase.Platform.Data
         /// <summary>Set by code whose saves should fire no rule actions; the stand-in runs none.</summary>
         public bool DisableRuleAction { get; set; }
 
-        /// <summary>Set by a caller that has already checked the user's rights for what follows.</summary>
-        public bool DisablePermissionCheck { get; set; }
 
         /// <summary>How the automations run for what this action saves (null until a caller sets it).</summary>
         public AutomationSettings AutomationSettings { get; set; }
@@ -22,6 +20,13 @@ namespace Unibase.Platform.Data
         /// "__tablename"/"__pkcolumn" name the table and its key, keys beginning "__" are no column.</summary>
         public System.Collections.Generic.Dictionary<string, object> Data { get; set; } =
             new System.Collections.Generic.Dictionary<string, object>(System.StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The parameters the caller gives the action, read by name (the form route gives the
+        /// posted parameters, else the posted form's values).</summary>
+        public dynamic Parameters { get; set; }
+
+        /// <summary>The key of who acts (UniqueKeys.Unknown until it is known).</summary>
+        public Unibase.Platform.Keys.UniqueKey ActorKey { get; set; } = Unibase.Platform.Core.Constants.UniqueKeys.Unknown;
 
         /// <summary>The key of the record the action is about (the row BaseManager.UpdateAsync updates).</summary>
         public string Parameter { get; set; }

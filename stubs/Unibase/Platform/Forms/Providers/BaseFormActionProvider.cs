@@ -20,6 +20,11 @@ namespace Unibase.Platform.Forms.Providers
         /// <summary>Whether a failure of the provider may be passed over (the save goes on).</summary>
         public virtual bool isOptional => false;
 
+        /// <summary>The form save's request and posted form, as a provider of the older form reads them
+        /// (the platform sets them before it runs the provider).</summary>
+        public ActionRequest request { get; set; }
+        public FormActionProviderObject providerObject { get; set; }
+
         /// <summary>The platform's call: a provider written against the older FormProviderObject form gets it
         /// in that form (the id kept back from it).</summary>
         public virtual async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
