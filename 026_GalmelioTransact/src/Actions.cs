@@ -56,6 +56,8 @@ namespace Galmelio.Transact
         public static UniqueKey GenerateSerialNo = ActionKey("GenerateSerialNo"), WelviviaGenerateSerialNo = ActionKey("GenerateSerialNo"), GenerateMasterCode = ActionKey("GenerateMasterCode"), StockTransferSerialNo = ActionKey("StockTransferSerialNo");
 
         public static UniqueKey GenerateCouponforSNo = ActionKey("GenerateCouponforSNo");
+
+        public static UniqueKey UpdateSnoBranchControl = ActionKey("UpdateSnoBranchControl");
         public static UniqueKey OrderSettings = ActionKey("OrderSettings"), OrderItems = ActionKey("OrderItems"), OrderDescription = ActionKey("OrderDescription"), EstimateItems = ActionKey("EstimateItems"), OrderItemsPre = ActionKey("OrderItemsPre"), EditROQPreAction = ActionKey("EditROQPreAction");
         public static UniqueKey ChangeOrganizatonPre = ActionKey("ChangeOrganizationPre"), OrderSettingsPre = ActionKey("OrderSettingsPre");
 
@@ -136,7 +138,7 @@ namespace Galmelio.Transact
         /// Action keys. CancelEwayBill and UpdateVehicleNo also carry "...ActionProvider" names
         /// that differ from the field names.
         /// </summary>
-        public static UniqueKey CancelEwayBill = ActionKey("EwayBillCancelActionProvider"), UpdateVehicleNo = ActionKey("UpdateVehicleNoActionProvider"), EstimatePrint = CustomActionKey("EstimatePrint"), DcandGRNPrint = CustomActionKey("DcandGRNPrint"), InvoicePrint = CustomActionKey("InvoicePrint"), PurchaseIndentPrint = CustomActionKey("PurchaseIndentPrint"), CampaignContactTagsPostActionProvider = CustomActionKey("CampaignContactTagsPostActionProvider"), PaymentPortabilityPreAction = ActionKey("PaymentPortabilityPreAction"), PaymentPortability = ActionKey("PaymentPortability"), EstimateItemPortableControl = ActionKey("EstimateItemPortableControl");
+        public static UniqueKey CancelEwayBill = ActionKey("EwayBillCancelActionProvider"), UpdateVehicleNo = ActionKey("UpdateVehicleNoActionProvider"), EstimatePrint = CustomActionKey("EstimatePrint"), DcandGRNPrint = CustomActionKey("DcandGRNPrint"), InvoicePrint = CustomActionKey("InvoicePrint"), PurchaseIndentPrint = CustomActionKey("PurchaseIndentPrint"), CampaignContactTagsPostActionProvider = CustomActionKey("CampaignContactTagsPostActionProvider"), PaymentPortabilityPreAction = ActionKey("PaymentPortabilityPreAction"), PaymentPortability = ActionKey("PaymentPortability"), LoanRePayment = ActionKey("LoanRePayment"), EstimateItemPortableControl = ActionKey("EstimateItemPortableControl");
 
         public static UniqueKey OpportunityItemPortability = ActionKey("OpportunityItemPortability"), DuplicateOffer = ActionKey("DuplicateOffer"), InvoiceDate = ActionKey("InvoiceDate"), DuplicateJournalEntries = ActionKey("DuplicateJournalEntries"), VoucherProductionLandingCost = ActionKey("VoucherProductionLandingCost"); 
         

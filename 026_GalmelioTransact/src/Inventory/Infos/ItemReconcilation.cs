@@ -54,6 +54,7 @@ namespace Galmelio.Transact.Inventory.Infos
         public enum Property
         {
             ItemRecId,
+            ItemRecDetailId,
             VersionGuid,
             RefNo,
             ReconcileId // 021's ItemManager reads a reconciliation by it

@@ -11,6 +11,9 @@ namespace Galmelio.Transact.Invoices.Enums
         Service = 3, // the service invoices that 025 names
         Purchase = Purchases, SalesInvoice = Sales, // 021's ItemManager names of the purchase and sale types
         LobDefault = 4, // the line of business's default tax group (014's integration)
-        Percentage = 5 // an offer applied as a percentage (014's invoice update)
+        Percentage = 5, // an offer applied as a percentage (014's invoice update)
+        SalesReturn = 6, // 009's OrderManager
+        Issue = 7, // 009's OrderManager
+        IssueReturn = 8 // 009's OrderManager
     }
 }

@@ -38,6 +38,28 @@ namespace Galmelio.Transact.Orders.Enums
         Transfer = 29,
         Consolidation = 30,
         Calibration = 31,
-        PurchaseInvoice = 32, PurchaseReturn = 33, QualityCheck = 34, GoodsReceivedNote = 35, Issue = 36, Move = 37, Receipt = 38, SalesInvoice = 39, SalesOrder = Sales, StockInward = InwardOrder, StockOutward = OutwardOrder // the kinds 021's ItemManager names (the sales order and stock transfers under their other names)
+        PurchaseInvoice = 32, PurchaseReturn = 33, QualityCheck = 34, GoodsReceivedNote = 35, Issue = 36, Move = 37, Receipt = 38, SalesInvoice = 39, SalesOrder = Sales, StockInward = InwardOrder, StockOutward = OutwardOrder, // the kinds 021's ItemManager names (the sales order and stock transfers under their other names)
+        SalesDC = DeliveryChallan, // the sales dispatch challan's stages (021's InternalTransferPreActionProvider)
+        Estimate = SalesEstimate, // 009's OrderManager
+        PO = Purchase, // 009's OrderManager
+        Incoming = Purchase, // 009's OrderManager (orders received against: purchases)
+        Outgoing = Sales, // 009's OrderManager (orders sent out: sales)
+        Inward = InwardOrder, // 009's OrderManager
+        Outward = OutwardOrder, // 009's OrderManager
+        DC = DeliveryChallan, // 009's OrderManager
+        SaleOrder = Sales, // 009's OrderManager
+        SaleClaim = SalesClaim, // 009's OrderManager
+        Ordering = 40, // 009's OrderManager
+        PaidMounts = 41, // 009's OrderManager
+        ConsignmentSales = 42, // 009's OrderManager
+        AMCService = 43, // 009's OrderManager
+        WarrantyOrder = 44, // 009's OrderManager
+        PurchaseClaimReturn = 45, // 009's OrderManager
+        SalesReturn = 46, // 009's OrderManager
+        PurchaseIndent = 47, // 009's OrderManager
+        PaybackSale = 48, // 009's OrderManager
+        PaybackPurchase = 49, // 009's OrderManager
+        ConsignmentAdjustment = 50, // 009's OrderManager
+        JobOutward = 51 // 009's OrderManager
     }
 }

@@ -12,9 +12,10 @@ namespace Unibase.Platform.Apps.Managers
     {
         public async Task<SelectResponse<List<AppPermission>>> GetAppPermissionsAsync(SelectRequest request, long installedAppId)
         {
-            var table = await Unibase.Data.Db.TableAsync(request.Connection,
-                "SELECT permissionid, permissionname, description, settingname FROM unibase_apppermissions WHERE installedappid = @installedappid ORDER BY permissionid",
-                new List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("installedappid", installedAppId) });
+            // The request's filter (for instance by permission level) narrows the app's permissions.
+            var select = new Unibase.Data.Sql.Select("unibase_apppermissions").Columns("permissionid", "permissionname", "description", "settingname", "permissionlevelid")
+                .Where(Exp.Eq("installedappid", installedAppId) & request.Filter()).OrderBy("permissionid");
+            var table = await GetDataTableAsync(request, select);
             var list = RowMapper.MapAll<AppPermission>(table);
             return new SelectResponse<List<AppPermission>> { Result = list, TotalRecords = list.Count };
         }
@@ -24,6 +25,15 @@ namespace Unibase.Platform.Apps.Managers
             var table = await Unibase.Data.Db.TableAsync(request.Connection,
                 "SELECT permissionid, permissionname, description, settingname FROM unibase_apppermissions WHERE installedappid = @installedappid AND settingname = @settingname ORDER BY permissionid LIMIT 1",
                 new List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("installedappid", installedAppId), new Unibase.Data.Parameter("settingname", settingName) });
+            var list = RowMapper.MapAll<AppPermission>(table);
+            return new SelectResponse<AppPermission> { Result = list.Count > 0 ? list[0] : null, TotalRecords = list.Count };
+        }
+
+        public async Task<SelectResponse<AppPermission>> GetAppPermissionBySystemNameAsync(SelectRequest request, long installedAppId, string systemName)
+        {
+            var table = await Unibase.Data.Db.TableAsync(request.Connection,
+                "SELECT permissionid, permissionname, description, settingname FROM unibase_apppermissions WHERE systemname = @systemname AND (@installedappid = 0 OR installedappid = @installedappid) ORDER BY permissionid LIMIT 1",
+                new List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("installedappid", installedAppId), new Unibase.Data.Parameter("systemname", systemName) });
             var list = RowMapper.MapAll<AppPermission>(table);
             return new SelectResponse<AppPermission> { Result = list.Count > 0 ? list[0] : null, TotalRecords = list.Count };
         }

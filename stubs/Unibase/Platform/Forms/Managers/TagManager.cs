@@ -69,11 +69,11 @@ namespace Unibase.Platform.Forms.Managers
             return ActionResponse<Tag>.CreateSuccessResponse(saved.Message, new Tag { TagId = System.Convert.ToInt64(saved.PkValue), TagName = tag.TagName, TagCategoryId = tag.TagCategoryId, ParentId = tag.ParentId, ParentRootId = tag.ParentRootId });
         }
 
-        /// <summary>The tenant's active tags.</summary>
+        /// <summary>The tenant's active tags that the request's filter (if any) keeps.</summary>
         public Task<SelectResponse<System.Collections.Generic.List<Tag>>> GetTagsAsync(SelectRequest request)
         {
             var srequest = SelectRequest.FromRequest(request);
-            srequest.Filter(Exp.Eq("tenantid", request.Identity.TenantId) & Exp.Eq("statusid", 1));
+            srequest.Filter(request.Filter() & Exp.Eq("tenantid", request.Identity.TenantId) & Exp.Eq("statusid", 1));
             return GetListAsync<Tag>(srequest);
         }
 
@@ -100,7 +100,7 @@ namespace Unibase.Platform.Forms.Managers
         public async Task<SelectResponse<System.Collections.Generic.List<Requests.TagItem>>> GetTagItemsByRefIdAsync(SelectRequest request, long refId)
         {
             var dt = await Unibase.Data.Db.TableAsync(request.Connection,
-                "SELECT ti.tagitemid, ti.tagid, ti.refid, t.tagname AS tagnames FROM unibasecmn_tagitems ti INNER JOIN unibasecmn_tags t ON t.tagid = ti.tagid WHERE ti.refid = @refid AND ti.statusid = 1",
+                "SELECT ti.tagitemid, ti.tagid, ti.refid, t.tagname AS tagnames, COALESCE(r.tagname, t.tagname) AS parentrootname FROM unibasecmn_tagitems ti INNER JOIN unibasecmn_tags t ON t.tagid = ti.tagid LEFT JOIN unibasecmn_tags r ON r.tagid = t.parentrootid WHERE ti.refid = @refid AND ti.statusid = 1",
                 new System.Collections.Generic.List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("@refid", refId) });
             var items = RowMapper.MapAll<Requests.TagItem>(dt);
             return new SelectResponse<System.Collections.Generic.List<Requests.TagItem>> { Result = items, TotalRecords = items.Count };

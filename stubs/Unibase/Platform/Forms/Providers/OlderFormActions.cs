@@ -30,6 +30,8 @@ namespace Unibase.Platform.Forms.Providers
             copy.RequestObject = source.RequestObject;
             ((FormActionProviderObject)copy).DocParametersList = source.DocParametersList;
             copy.DefaultPKValue = source.DefaultPKValue;
+            copy.FormId = source.FormId;
+            copy.InstalledAppId = source.InstalledAppId;
             return copy;
         }
     }

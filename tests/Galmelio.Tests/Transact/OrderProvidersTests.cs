@@ -1,0 +1,129 @@
+using System;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Galmelio.Tests.Transact
+{
+    /// <summary>009_GalmelioTransactOrders form and field providers through the host.</summary>
+    [Collection("host")]
+    public class OrderProvidersTests
+    {
+        private readonly HostFixture _host;
+
+        public OrderProvidersTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        private Task<Newtonsoft.Json.Linq.JToken> SaveCurrencyAsync(long currencyId, string name) =>
+            _host.PostAsync("/form/" + Galmelio.Transact.Actions.CurrencyPostActionProvider, new
+            {
+                defaultPKValue = currencyId,
+                requestObject = new { RequestObj = new { currencyname = name } }
+            });
+
+        /// <summary>The older form of the order line import (ExecuteAsync(request, dynamic)): the order number, material
+        /// code and quantity are required before any lookup.</summary>
+        [Theory]
+        [InlineData("", "SKU-1", "5", "OrderNo can't be empty")]
+        [InlineData("SO-1", "", "5", "MaterialCode can't be empty")]
+        [InlineData("SO-1", "SKU-1", "", "Qty can't be empty")]
+        public async Task OrderItemsPre_requires_order_number_material_code_and_quantity(string orderNo, string sku, string quantity, string message)
+        {
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderItemsPreActionProvider", new
+            {
+                requestObject = new { orderid_orderno = orderNo, itemid_sku = sku, quantity, portabilityrefid = "P-1" }
+            });
+
+            Assert.Equal("ERROR", (string)result["Status"]);
+            Assert.Equal(message, (string)result["Message"]);
+        }
+
+        /// <summary>The older form of the order settings check (ActionExecute(ProviderObject, Request)): a line of business
+        /// ledger setting needs one of its five ledgers.</summary>
+        [Fact]
+        public async Task OrderSettingsPre_refuses_a_lob_ledger_setting_with_no_ledger_chosen()
+        {
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderSettingsPreActionProvider", new
+            {
+                requestObject = new { lobid = 1, branchids = "0", lobledgerid = 0, discountsales_id = 0, discountpurchase_id = 0, expensesales_id = 0, expensepurchase_id = 0, adjustment_id = 0 }
+            });
+
+            Assert.Equal("ERROR", (string)result["Status"]);
+            Assert.Equal("Please Select any one option", (string)result["Message"]);
+        }
+
+        private Task<Newtonsoft.Json.Linq.JToken> SaveWorkOrderItemsAsync(object rawMaterials, object operations) =>
+            _host.PostAsync("/form/" + Galmelio.Transact.Actions.WorkOrderItems, new
+            {
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "galmeliotransact_orders", Parameters = new { orderid = 1, installedappid = 1, versionguid = Guid.NewGuid().ToString() } } },
+                    RequestObj = new
+                    {
+                        WorkOrderItems = Newtonsoft.Json.JsonConvert.SerializeObject(new[]
+                        {
+                            new { RawMaterials = Newtonsoft.Json.JsonConvert.SerializeObject(rawMaterials), Operations = Newtonsoft.Json.JsonConvert.SerializeObject(operations) }
+                        })
+                    }
+                }
+            });
+
+        /// <summary>A work order's lines need a raw material (item type 2) and at least one operation.</summary>
+        [Fact]
+        public async Task WorkOrderItems_needs_a_raw_material_and_an_operation()
+        {
+            var noRaw = await SaveWorkOrderItemsAsync(new[] { new { ItemId = 5, ItemTypeId = 0, Quantity = 1 } }, new[] { new { OperationId = 1 } });
+            Assert.Equal("RawMaterial is mandatory", (string)noRaw["Message"]);
+
+            var noOperation = await SaveWorkOrderItemsAsync(new[] { new { ItemId = 5, ItemTypeId = 2, Quantity = 1 } }, new object[0]);
+            Assert.Equal("Operation is mandatory", (string)noOperation["Message"]);
+        }
+
+        /// <summary>Without the payment flag the order payment action makes no gateway order: the form goes on as posted.</summary>
+        [Fact]
+        public async Task OrderPaymentPost_without_the_payment_flag_hands_the_form_back()
+        {
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.OrderPaymentPost, new
+            {
+                defaultPKValue = 42,
+                requestObject = new { RequestObj = new { orderid = 42, notes = "cash on delivery" } }
+            });
+
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(42L, (long)result["Result"]["PkValue"]);
+            Assert.Equal("cash on delivery", (string)result["Result"]["Obj"]["RequestObj"]["notes"]);
+        }
+
+        [Fact]
+        public async Task CurrencyPost_files_the_currency_as_a_tag_under_the_Currency_tag_once()
+        {
+            await HostFixture.SqlAsync("insert into unibasecmn_tagcategories (categoryname, uniqueid, tenantid) select 'Organizations', 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations', 1 " +
+                "where not exists (select 1 from unibasecmn_tagcategories where uniqueid = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations')");
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Unibase_Platform_Cmn_Tags_App_CreateTagForm', 'unibasecmn_tags', 'tagid', 1 " +
+                "where not exists (select 1 from unibase_forms where uniquename = 'Unibase_Platform_Cmn_Tags_App_CreateTagForm')");
+            var category = await Id("select min(tagcategoryid) from unibasecmn_tagcategories where uniqueid = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations'");
+            // The "Currency" parent tag an earlier currency made.
+            await HostFixture.SqlAsync("insert into unibasecmn_tags (tagname, tagcategoryid, parentid, parentrootid, remoteid, statusid, tenantid) select 'Currency', @c, 0, 0, 'an earlier currency', 1, 1 " +
+                "where not exists (select 1 from unibasecmn_tags where tagname = 'Currency' and tenantid = 1)", ("c", category));
+            var guid = Guid.NewGuid().ToString();
+            var name = "Dinar " + guid.Substring(0, 8);
+            var currency = await Id("insert into unibase_currency (currencyname, currencysymbol, versionguid, tenantid) values (@n, '0', @g, 1) returning currencyid", ("n", name), ("g", guid));
+
+            var parent = await Id("select tagid from unibasecmn_tags where tagname = 'Currency' and tenantid = 1");
+
+            var result = await SaveCurrencyAsync(currency, name);
+
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(name, (string)await HostFixture.SqlAsync("select tagname from unibasecmn_tags where remoteid = @g", ("g", guid)));
+            Assert.Equal(parent, await Id("select parentid from unibasecmn_tags where remoteid = @g", ("g", guid)));
+            Assert.Equal(category, await Id("select tagcategoryid from unibasecmn_tags where remoteid = @g", ("g", guid)));
+            // A "0" symbol is blanked.
+            Assert.Equal(DBNull.Value, await HostFixture.SqlAsync("select currencysymbol from unibase_currency where currencyid = @c", ("c", currency)));
+
+            // Saving the currency again updates its tag, under the same parent: no second tag, no second parent.
+            await SaveCurrencyAsync(currency, name);
+            Assert.Equal(1L, await Id("select count(*) from unibasecmn_tags where remoteid = @g", ("g", guid)));
+            Assert.Equal(1L, await Id("select count(*) from unibasecmn_tags where tagname = 'Currency' and tenantid = 1"));
+        }
+    }
+}
