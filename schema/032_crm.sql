@@ -225,3 +225,5 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_visitorcheckout (
 ALTER TABLE unibasecmn_users ADD COLUMN IF NOT EXISTS installedappid bigint;
 -- a user's id is its contact's id: a new user draws it from the contacts' sequence
 ALTER TABLE unibasecmn_users ALTER COLUMN userid SET DEFAULT nextval('galmeliocrm_contacts_contactid_seq');
+-- Visitors: the kind of a visit (VisitType; UpdateVisitorBeenHerePreAction reads and writes it).
+ALTER TABLE galmeliocrm_visitors ADD COLUMN IF NOT EXISTS visittype int;

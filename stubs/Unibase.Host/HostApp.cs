@@ -84,6 +84,7 @@ namespace Unibase.Host
                 c.RegisterType<Unibase.Platform.Analytics.Managers.IReportManager, Unibase.Platform.Analytics.Managers.ReportManager>();
                 c.RegisterType<Unibase.Platform.GPS.Managers.IGPSLocationManager, Unibase.Platform.GPS.Managers.GPSLocationManager>();
                 c.RegisterType<UniMail.Providers.IMailProvider, UniMail.Providers.ImapMailProvider>();
+                c.RegisterType<Unibase.Platform.Apps.Managers.IServicesManager, Unibase.Platform.Apps.Managers.ServicesManager>();
                 c.RegisterType<Unibase.Platform.Communications.Managers.ITaskManager, Unibase.Platform.Communications.Managers.TaskManager>();
                 c.RegisterType<IRepository, Repository>();
                 var types = Program.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
@@ -316,7 +317,8 @@ namespace Unibase.Host
                 IdValue = Plain(Get("idValue")),
                 DefaultPKValue = Get("defaultPKValue")?.Value<long>() ?? 0,
                 RequestObject = (ExpandoObject)Plain(Get("requestObject") ?? new JObject()),
-                DocParametersList = Get("docParametersList") is JArray docs ? DocParameters(docs) : new List<DocParameter>()
+                DocParametersList = Get("docParametersList") is JArray docs ? DocParameters(docs) : new List<DocParameter>(),
+                Form = new FormActionForm { Industry = (string)(Get("form") as JObject)?.GetValue("industry", StringComparison.OrdinalIgnoreCase) }
             };
             var provider = (IFormActionProvider)Activator.CreateInstance(type, true);
             // The provider runs inside the form save's transaction: kept when it succeeds, else undone.

@@ -37,6 +37,8 @@ namespace Unibase.Platform.Data
         public string Code { get; set; }
         public string Message { get; set; }
         public T Result { get; set; }
+        /// <summary>The older name of the result, for an entity read.</summary>
+        public T Entity { get => Result; set => Result = value; }
         public object PkValue { get; set; }
         /// <summary>How many records the whole answer holds (for paging), as the action counts them.</summary>
         public long TotalRecords { get; set; }

@@ -54,6 +54,9 @@ namespace Unibase.Platform.Data
 
         public SelectRequest Filter(Exp exp) { _filter = exp; return this; }
 
+        /// <summary>The entity (Info class) the request reads, by name, for the services that read by model.</summary>
+        public string Model { get; set; }
+
         public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }
 
 

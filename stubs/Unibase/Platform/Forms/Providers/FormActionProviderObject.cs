@@ -16,5 +16,9 @@ namespace Unibase.Platform.Forms.Providers
         public long InstalledAppId { get; set; }
         /// <summary>The company the form is saved for (the signed-in user's, when none is given).</summary>
         public long? CompanyKey { get; set; }
+        /// <summary>The older name of the posted form's values, as attributes by name.</summary>
+        public IDictionary<string, object> Filter => RequestObject;
+        /// <summary>The form being saved (its industry: the entity its records are kept under).</summary>
+        public FormActionForm Form { get; set; } = new FormActionForm();
     }
 }

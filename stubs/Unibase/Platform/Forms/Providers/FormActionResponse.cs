@@ -8,5 +8,15 @@ namespace Unibase.Platform.Forms.Providers
     {
         public ExpandoObject Obj { get; set; }
         public long PkValue { get; set; }
+        /// <summary>Whether the form goes on to be saved after the action.</summary>
+        public bool CanContinue { get; set; } = true;
+
+        /// <summary>The older form of the answer: a success carrying this response, whether the form goes
+        /// on to be saved given.</summary>
+        public Unibase.Platform.Data.ActionResponse<FormActionResponse> GetActionResponse(bool canContinue)
+        {
+            CanContinue = canContinue;
+            return Unibase.Platform.Data.ActionResponse<FormActionResponse>.CreateSuccessResponse("success", this);
+        }
     }
 }

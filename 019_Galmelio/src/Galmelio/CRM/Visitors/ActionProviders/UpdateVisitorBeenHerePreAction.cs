@@ -14,7 +14,6 @@ using Unibase.Platform.Data;
 using Unibase.Platform.Exceptions;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Messages;
 
 namespace Galmelio.CRM.Visitors.ActionProviders
 {
@@ -103,7 +102,7 @@ namespace Galmelio.CRM.Visitors.ActionProviders
 
             visitorSelectRequest.Model = "Visitor";
 
-            visitorSelectRequest.Filter = filter;
+            visitorSelectRequest.Filter(filter);
 
             // If the visitor has no return visit, Entity is null and the stage check is skipped.
             ActionResponse<ExpandoObject> responseO = await visitorsManager.SelectLast(visitorSelectRequest,false);
@@ -136,7 +135,7 @@ namespace Galmelio.CRM.Visitors.ActionProviders
 
             request1.Model = "VisitTemplate";
 
-            request1.Filter = ifilter;
+            request1.Filter(ifilter);
 
             var response = await servicesManager.GetEntity(request1);
 

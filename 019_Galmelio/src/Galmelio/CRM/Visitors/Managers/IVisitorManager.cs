@@ -71,5 +71,12 @@ namespace Galmelio.CRM.Visitors.Managers
         /// Looks up visitors by mobile number, matching on the string as given.
         /// </summary>
         Task<SelectResponse<Visitor>> VisitorsbyMobileNumberAsync(SelectRequest srequest, string MobileNumber);
+
+        /// <summary>The visitor's last visit (the latest created) matching the request's filter; Entity is
+        /// null when there is none. Removed visits (statusid other than 1) count only when includeInactive.</summary>
+        Task<ActionResponse<ExpandoObject>> SelectLast(SelectRequest request, bool includeInactive);
+
+        /// <summary>Records that the visitor has been here again: a return visit, checked in now.</summary>
+        void UpdateVisitorBeenHere(string entityName, object visitorId, Unibase.Platform.Keys.UniqueKey templateId);
     }
 }

@@ -328,5 +328,32 @@ namespace Galmelio.CRM.Visitors.Managers
                 return ActionResponse.CreateSuccessResponse("Your Image Saved Successfully", ds.Result);
             }
         }
-    }
+    
+        public async Task<ActionResponse<ExpandoObject>> SelectLast(SelectRequest request, bool includeInactive)
+        {
+            var select = new Select("galmeliocrm_visitors").AllColumns();
+            if (request.Filter() != null) select.Where(request.Filter());
+            if (!includeInactive) select.Where("statusid", 1);
+            var rows = await GetDataTableAsync(request, select.ToString() + " ORDER BY createddate DESC NULLS LAST, visitorid DESC LIMIT 1", select.GetParameters());
+            ExpandoObject entity = null;
+            if (rows.Rows.Count > 0)
+            {
+                IDictionary<string, object> e = new ExpandoObject();
+                foreach (System.Data.DataColumn c in rows.Columns) e[c.ColumnName] = rows.Rows[0][c] is DBNull ? null : rows.Rows[0][c];
+                entity = (ExpandoObject)e;
+            }
+            return new ActionResponse<ExpandoObject> { Status = ResponseStatus.Success, Result = entity };
+        }
+
+        public void UpdateVisitorBeenHere(string entityName, object visitorId, Unibase.Platform.Keys.UniqueKey templateId)
+        {
+            var sql = "UPDATE galmeliocrm_visitors SET visittype = @visittype, checkindate = @now, lastupdateddate = @now WHERE visitorid = @visitorid";
+            Db.ExecuteAsync(null, sql, new List<Parameter>
+            {
+                new Parameter("visittype", (int)Galmelio.CRM.Visitors.ViewMap.VisitType.ReturnVisitor),
+                new Parameter("now", DateTime.Now),
+                new Parameter("visitorid", Convert.ToInt64(visitorId))
+            }).GetAwaiter().GetResult();
+        }
+}
     }

@@ -1,0 +1,9 @@
+namespace Unibase.Platform.Forms.Providers
+{
+    /// <summary>Stand-in (Unibase platform): the form a form action runs for, as the save names it.</summary>
+    public class FormActionForm
+    {
+        /// <summary>The industry (the entity) the form's records are kept under.</summary>
+        public string Industry { get; set; }
+    }
+}
