@@ -62,3 +62,10 @@ CREATE TABLE IF NOT EXISTS galmeliocommunications_mailservers (
     mailserverid bigserial PRIMARY KEY, servername varchar(200), outservername varchar(200), inservername varchar(200), outauthtypeid int, inauthtypeid int,
     inportno int, outportno int, insslportno int, outsslportno int, requiresssl boolean DEFAULT false, servertypeid int, isdefaultcredentials boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Events: the guests and the guests of an event (EventPreActionProvider, MeetingManager, EventManager).
+CREATE TABLE IF NOT EXISTS galmeliocommunications_guests (
+    guestid bigserial PRIMARY KEY, guestname varchar(200), photourl varchar(500),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocommunications_eventguests (
+    eventguestid bigserial PRIMARY KEY, guestid bigint, eventid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

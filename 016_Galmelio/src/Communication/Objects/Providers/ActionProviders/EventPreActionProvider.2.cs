@@ -24,7 +24,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
         #region Public Methods
         public async Task<ActionResponse<FormActionResponse>> RunAction(FormProviderObject providerObject, SelectRequest request)
         {
-            dynamic obj = providerObject.RequestObject;
+            IDictionary<string, object> obj = providerObject.RequestObject;
             var pkValue = providerObject.DefaultPKValue;
             var selectRequest = SelectRequest.FromRequest(request);
             IMeetingManager _meetingManager = DependencyConfig.Resolve<IMeetingManager>();
@@ -105,7 +105,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                     var _Qrcodepath = await GetDataTableAsync(selectRequest, select, dbParameters);
                     if (_Qrcodepath.Rows.Count > 0)
                     {
-                        _Urlvalue = _Qrcodepath.Rows[0][0];
+                        _Urlvalue = Convert.ToString(_Qrcodepath.Rows[0][0]);
                         if (!string.IsNullOrEmpty(_Urlvalue))
                         {
                             _Urlvalue = _Urlvalue.Replace("~", "/wwwroot");

@@ -1,0 +1,36 @@
+using System;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Galmelio.Tests.Suite
+{
+    /// <summary>016 EventPreActionProvider through the host (its RunAction, which the platform runs as the
+    /// provider's action): the guests stored for the event but no longer on the form are removed.</summary>
+    [Collection("host")]
+    public class EventPreTests
+    {
+        private readonly HostFixture _host;
+
+        public EventPreTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        [Fact]
+        public async Task GuestsDroppedFromTheFormLeaveTheEvent()
+        {
+            var evt = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var kept = await Id("insert into galmeliocommunications_guests (guestname, photourl, statusid, tenantid) values ('Kept', '', 1, 1) returning guestid");
+            var dropped = await Id("insert into galmeliocommunications_guests (guestname, photourl, statusid, tenantid) values ('Dropped', '', 1, 1) returning guestid");
+            var keptRow = await Id("insert into galmeliocommunications_eventguests (guestid, eventid, statusid, tenantid) values (@g, @e, 1, 1) returning eventguestid", ("g", kept), ("e", evt));
+            var droppedRow = await Id("insert into galmeliocommunications_eventguests (guestid, eventid, statusid, tenantid) values (@g, @e, 1, 1) returning eventguestid", ("g", dropped), ("e", evt));
+
+            await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.EventPreActionProvider", new
+            {
+                requestObject = new { eventid = evt, scansetting = 1, guests = kept + "|0" }
+            });
+
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocommunications_eventguests where eventguestid = @k", ("k", keptRow))));
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocommunications_eventguests where eventguestid = @d", ("d", droppedRow))));
+        }
+    }
+}
