@@ -12,3 +12,7 @@ CREATE TABLE IF NOT EXISTS galmeliopm_milestones (
     milestoneid bigserial PRIMARY KEY, projectid bigint, milestonename varchar(200), startdate timestamp, enddate timestamp, stageid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS serieskeyid int;
+-- User stories: a story's documentation entries, and the tasks of a story (UserStoryTemplateActionProvider copies a template story's).
+CREATE TABLE IF NOT EXISTS galmeliopm_documentation (
+    documentationid bigserial PRIMARY KEY, userstoryid bigint, heading varchar(500), summary text, documentationindex int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -35,12 +35,12 @@ namespace Galmelio.PM.Providers.ActionProviders
             var requestObject = providerObject.RequestObject;
             var lstrecord = providerObject.DocParametersList;
             var pk = providerObject.DefaultPKValue;
-            dynamic request_obj = requestObject;
+            IDictionary<string, dynamic> request_obj = requestObject;
             SelectRequest selectRequest = SelectRequest.FromRequest(request);
             List<DocParameter> DocParameters=request_obj["DocParameters"];
             IDictionary<string, object> RequestObj=request_obj["RequestObj"] as IDictionary<string, object>;
             var doc=DocParameters.Find(x=>x.DocType.ToLower()=="galmeliopm_userstories");
-            dynamic formsubmittedvalues=(IDictionary<string,object>)doc.Parameters;
+            IDictionary<string, dynamic> formsubmittedvalues=doc.Parameters;
             // The story id, template id and code all come from the galmeliopm_userstories document
             // in the request. The ids are converted from their string form to Int64, and a missing
             // key or a value that is not a number throws here.
