@@ -1,3 +1,4 @@
+using Galmelio.Transact.Opportunities.Managers;
 using Galmelio.Transact.Orders.Managers;
 using Unibase.Dependency;
 
@@ -10,5 +11,6 @@ internal class OrdersDependencyProvider : IDependencyProvider
     public void BuildContainer(IUnibaseContainer container)
     {
         container.RegisterType<IOrderManager, OrderManager>();
+        container.RegisterType<IOpportunityManager, OpportunityManager>();
     }
 }

@@ -18,6 +18,8 @@ namespace Galmelio.Communications
             container.RegisterType<ISmsManager, SmsManager>();
             container.RegisterType<IMeetingManager, MeetingManager>();
             container.RegisterType<IEventManager, EventManager>();
+            container.RegisterType<ITemplateManager, TemplateManager>();
+            container.RegisterType<Managers.ITaskManager, Managers.TaskManager>();
         }
     }
 }

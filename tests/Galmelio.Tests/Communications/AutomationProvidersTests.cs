@@ -37,5 +37,30 @@ namespace Galmelio.Tests.Communications
             Assert.Equal(" Order SO-" + n + " ", await HostFixture.SqlAsync("select mailsubject from galmeliocommuncations_mails where executedactionid = @a and toemailaddress = @m", ("a", action), ("m", "asha" + n + "@example.com")));
             Assert.Equal("Now Placed", await HostFixture.SqlAsync("select mailbody from galmeliocommuncations_mails where executedactionid = @a and toemailaddress = @m", ("a", action), ("m", "ravi" + n + "@example.com")));
         }
+
+        [Fact]
+        public async Task SendTaskSavesOneTaskOfTheRuleForEachListenerUser()
+        {
+            var n = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var doctype = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_doctypes (doctypename, tablename, primarykeycolumn, tenantid) values ('Orders', 'galmeliotransact_orders', 'orderid', 1) returning doctypeid"));
+            var provider = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_ruleproviders (doctypeid, installedappid, tenantid) values (@d, 12, 1) returning ruleproviderid", ("d", doctype)));
+            var rule = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_rules (rulename, ruleproviderid, tenantid) values ('Order to approve', @p, 1) returning ruleid", ("p", provider)));
+            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, emailaddress) values (@u, 'Asha', 'asha@example.com'), (@v, 'Ravi', 'ravi@example.com')", ("u", n), ("v", n + 1));
+            var action = "task-" + n;
+
+            await _host.PostAsync("/provider/TaskAutomationProvider/Execute", new
+            {
+                Tokens = new { orderid = n, code = "SO-" + n },
+                ruleActionInfo = new { RuleId = rule, RuleActionId = 9, ExecuteActionId = action, BString1 = "Approve {{code}}", BString2 = "Now {{newvalue}}", String4 = "5" },
+                Listeners = new object[] { new { ListenerTypeId = 1, Value = n.ToString() }, new { ListenerTypeId = 1, Value = (n + 1).ToString() } },
+                activeRuleInfo = new { OldValue = "Draft", NewValue = "Placed" }
+            });
+
+            // One request object is saved for each user: two tasks, not one task updated twice.
+            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibasecommunications_tasks where executedactionid = @a", ("a", action))));
+            Assert.Equal("Approve SO-" + n, await HostFixture.SqlAsync("select subject from unibasecommunications_tasks where executedactionid = @a and assignedto = @u", ("a", action), ("u", n + 1)));
+            Assert.Equal(n.ToString(), await HostFixture.SqlAsync("select refid from unibasecommunications_tasks where executedactionid = @a and assignedto = @u", ("a", action), ("u", n)));
+            Assert.Equal(12L, Convert.ToInt64(await HostFixture.SqlAsync("select installedappid from unibasecommunications_tasks where executedactionid = @a and assignedto = @u", ("a", action), ("u", n))));
+        }
     }
 }
