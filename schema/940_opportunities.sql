@@ -1,4 +1,5 @@
--- 026 Opportunities (OpportunityManager; the Opportunity, OpportunityItem and OpportunityEB Infos).
+-- 026 Opportunities (OpportunityManager; the Opportunity, OpportunityItem and OpportunityEB Infos). A line has no packsize or
+-- packcount: the line query reads them unqualified, from galmeliotransact_items.
 CREATE TABLE IF NOT EXISTS galmeliotransact_opportunities (
     opportunityid bigserial PRIMARY KEY, opportunityno varchar(100), opportunityname varchar(300), opportunitydate timestamp, closedate timestamp,
     expirydate timestamp, refno varchar(100), seriesid bigint, companyid bigint, organizationid bigint, leadid bigint, lobid bigint, stageid bigint,
@@ -13,7 +14,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_opportunityitems (
     opportunityitemid bigserial PRIMARY KEY, opportunityid bigint, itemid bigint, description text, quantity numeric(18,4) DEFAULT 0,
     unitprice numeric(18,4) DEFAULT 0, discountpercent numeric(18,4) DEFAULT 0, discountvalue numeric(18,4) DEFAULT 0, rowdiscount numeric(18,4) DEFAULT 0,
     rowtotal numeric(18,4) DEFAULT 0, taxtotal numeric(18,4) DEFAULT 0, taxgroupid bigint, packs numeric(18,4) DEFAULT 0, pieces int DEFAULT 0,
-    packcount numeric(18,4) DEFAULT 0, packsize numeric(18,4) DEFAULT 0, isfoc boolean DEFAULT false, parentid bigint DEFAULT 0, pricetypeid int DEFAULT 0,
+    isfoc boolean DEFAULT false, parentid bigint DEFAULT 0, pricetypeid int DEFAULT 0,
     refitemids varchar(500),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_opportunitytypes (

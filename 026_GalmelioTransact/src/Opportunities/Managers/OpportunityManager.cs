@@ -160,7 +160,8 @@ namespace Galmelio.Transact.Opportunities.Managers
         /// <summary>
         /// Saves the lines of one opportunity and gives them back as stored, in input order. A line
         /// from an integration (IsIntegration) may name its item by SKU alone; a direct save
-        /// (IsDirectSave) brings the opportunity's totals up to date once the lines are in.
+        /// (IsDirectSave) brings the opportunity's totals up to date once the lines are in. Pack size
+        /// and count are the item's (the line query reads them from galmeliotransact_items).
         /// </summary>
         public async Task<ActionResponse<List<OpportunityItem>>> _SaveOpportunityItemsAsync(ActionRequest request, List<Requests.OpportunityItem> obj, bool IsDirectSave, long OpportunityId, bool IsIntegration)
         {
@@ -197,8 +198,6 @@ namespace Galmelio.Transact.Opportunities.Managers
                         { "taxgroupid", item.TaxGroupId },
                         { "packs", item.Packs },
                         { "pieces", item.Pieces },
-                        { "packcount", item.PackCount },
-                        { "packsize", item.PackSize },
                         { "isfoc", item.IsFoc },
                         { "parentid", item.ParentId },
                         { "pricetypeid", item.PriceTypeId },
