@@ -278,7 +278,7 @@ namespace Galmelio.Transact.Orders.Managers
         public async Task<SelectResponse<Order>> GetOrderAsync(SelectRequest request, long Id)
         {
             var exp = request.Filter();
-            exp &= Exp.Eq(Order.Property.Id, Id);
+            exp &= Exp.Eq(Order.Property.OrderId, Id);
             request.Filter(exp);
             return await GetSingleAsync<Order>(request);
         }

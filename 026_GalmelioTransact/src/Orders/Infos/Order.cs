@@ -216,8 +216,7 @@ namespace Galmelio.Transact.Orders.Infos
             // to round() as it is.
             var orderCurRounding = srequest.Identity.GetSetting<int>("roundoff");
             orderCurRounding = (orderCurRounding == 0) ? 2 : orderCurRounding;
-            // "id" is the column Property.Id names (OrderManager.GetOrderAsync by id).
-            var cols = new string[] { "o.orderid", "o.orderid AS id", "o.orderno", "o.ispointsorder", "o.refno", "l.lobname", "ot.ordertypename", "o.orderdate", "ot.ordertypeid",
+            var cols = new string[] { "o.orderid", "o.orderno", "o.ispointsorder", "o.refno", "l.lobname", "ot.ordertypename", "o.orderdate", "ot.ordertypeid",
                 "o.orderstatusid", "o.notes", "o.duedate", "o.billingaddressid", "o.totalamount", "o.lobid", "o.closedate", "o.refdate", "o.volume", "o.reforderid",
                 "o.description", "o.branchid", "o.shippingaddressid", "o.salespersonid", "COALESCE(sp.contactname, sp.aliasname) AS salespersonname" , "o.discountamount"
                 , "o.taxamount", "o.orgcontactid", "orgc.contactname as orgcontactname", "o.priorityorder", "o.advanceorder", "o.futureorder", "o.proposeddeliverydate",
@@ -380,7 +379,6 @@ namespace Galmelio.Transact.Orders.Infos
             ScrapDiscountAmount, PriceListId, Terms, RecurringOpportunity, RefEstimateId, RefOpportunityId, SeriesId, IsPointsOrder,VersionGuid,OrderName,
             SalesAgentVersionGuid, // 009's OrderManager
             SalesPersonVersionGuid, // 009's OrderManager
-            Id, // 009's OrderManager
             ORDERSTATUSID, // 009's OrderManager
             ORDERTYPEID, // 009's OrderManager
             ORDERDATE, // 009's OrderManager
