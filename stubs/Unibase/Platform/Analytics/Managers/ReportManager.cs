@@ -39,7 +39,7 @@ namespace Unibase.Platform.Analytics.Managers
             foreach (var p in viewer.InputParameters ?? new List<HiddenParameters>())
             {
                 if (p.ExpOp != (int)Unibase.Data.Enums.ExpressionOperator.Eq)
-                    throw new NotImplementedException("ReportManager.GetReportAsync: operator " + p.ExpOp);
+                    return SelectResponse<string>.CreateErrorResponse("400", "Report parameter " + p.Key + ": only equality is offered.");
                 if (!p.Key.All(c => char.IsLetterOrDigit(c) || c == '_'))
                     return SelectResponse<string>.CreateErrorResponse("400", "Invalid report parameter " + p.Key);
                 where.Add($"r.{p.Key}::text = @p{i}");

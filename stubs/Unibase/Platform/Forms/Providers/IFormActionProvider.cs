@@ -34,8 +34,9 @@ namespace Unibase.Platform.Forms.Providers
             });
         }
 
-        /// <summary>The older, synchronous form (a provider gives it publicly or as IFormActionProvider.Execute).</summary>
+        /// <summary>The older, synchronous form (a provider gives it publicly or as IFormActionProvider.Execute);
+        /// a provider that gives neither form has no action to run.</summary>
         ActionResponse<ExpandoObject> Execute(ActionRequest request, object IdValue, ExpandoObject obj, List<DocParameter> docParametersList, ref long defaultPKValue) =>
-            throw new NotImplementedException(GetType().FullName + ".ExecuteAsync");
+            ActionResponse<ExpandoObject>.CreateErrorResponse("501", GetType().FullName + " gives no action to run.");
     }
 }
