@@ -12,6 +12,7 @@ using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
 using Unibase.Platform.Data;
 using Unibase.Platform.Data.Helpers;
+using Unibase.Platform.Common.Managers;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;

@@ -53,6 +53,17 @@ namespace Galmelio.CRM.Contacts.Infos
 		public string GlobalCIN { get; set;}
 		public long UserId { get; set;}
 		public string OrganizationName { get; set;}
+		// The person's name parts, location, address and first numbers and e-mails, as a customer form
+		// carries them (Alremex_SpocPreActionProvider reads the form as a Contact).
+		public string Title { get; set; }
+		public string Initial { get; set; }
+		public string FirstName { get; set; }
+		public string MiddleName { get; set; }
+		public string LastName { get; set; }
+		public long? LocationId { get; set; }
+		public string Address { get; set; }
+		public System.Collections.Generic.List<ContactNumber> ContactNumbers { get; set; }
+		public System.Collections.Generic.List<Email> ContactEmails { get; set; }
 		public string OrgContactName { get; set;}
 		public long DefaultBranchId { get; set;}
 		public long InstalledAppId { get; set;}

@@ -15,6 +15,19 @@ namespace Galmelio.CRM.Contacts.Infos
         #region Properties
 
             
+        public OrgContact() { }
+
+        /// <summary>The org contact of a row of its table (each column into the property of its name).</summary>
+        public OrgContact(System.Data.DataRow row)
+        {
+            foreach (System.Data.DataColumn column in row.Table.Columns)
+            {
+                var property = GetType().GetProperty(column.ColumnName, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
+                if (property != null && property.CanWrite && !(row[column] is DBNull))
+                    property.SetValue(this, Unibase.Data.Db.ConvertTo(row[column], property.PropertyType));
+            }
+        }
+
         public long OrgContactId{get;set;}
         public long OrgId { get; set; }
         

@@ -14,6 +14,9 @@ namespace Unibase.Data.Expressions
 
         private Exp(Func<SqlBuilder, string> render) { _render = render; }
 
+        /// <summary>The same condition as another (for the older expression classes, e.g. Eq).</summary>
+        protected Exp(Exp other) { _render = other._render; }
+
         public string ToSql(SqlBuilder builder) => _render(builder);
 
         public override string ToString() => ToSql(new SqlBuilder());

@@ -22,6 +22,15 @@ namespace Unibase.Data.Sql
         public Select() { }
         public Select(string tableName) { _from = tableName; }
         public Select(params string[] columns) { _columns.AddRange(columns); }
+        /// <summary>The older form: the table and columns a select request names.</summary>
+        public Select(Unibase.Platform.Data.SelectRequest request)
+        {
+            _from = request.Table;
+            if (request.Select != null) _columns.AddRange(request.Select);
+        }
+
+        /// <summary>The older form of a query ready to run: its text and the values the text names.</summary>
+        public ParsedQuery Parse() => new ParsedQuery(ToString(), GetParameters());
 
         public Select From(string table) { _from = table; return this; }
         public Select From(string[] tables) { _from = string.Join(", ", tables); return this; }

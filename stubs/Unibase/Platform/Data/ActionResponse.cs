@@ -61,6 +61,24 @@ namespace Unibase.Platform.Data
 
         /// <summary>Whether the action succeeded.</summary>
         public bool Succeeded => Status == ResponseStatus.Success;
+        /// <summary>The older name of Succeeded.</summary>
+        public bool Success => Status == ResponseStatus.Success;
+
+        /// <summary>The older form: this answer made a success carrying the result.</summary>
+        public ActionResponse<T> Ok(T result)
+        {
+            Status = ResponseStatus.Success;
+            Result = result;
+            return this;
+        }
+
+        /// <summary>The older form: this answer made a failure with the message.</summary>
+        public ActionResponse<T> Fail(string message)
+        {
+            Status = ResponseStatus.Failure;
+            Message = message;
+            return this;
+        }
         public static ActionResponse<T> CreateErrorResponse(object code, string message) =>
             new ActionResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
 

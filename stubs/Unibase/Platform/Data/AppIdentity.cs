@@ -76,9 +76,15 @@ namespace Unibase.Platform.Data
         }
 
         /// <summary>Creates the identity and runs the handlers that the parts hooked at start.</summary>
+        private static readonly System.Threading.AsyncLocal<AppIdentity> CurrentIdentity = new System.Threading.AsyncLocal<AppIdentity>();
+
+        /// <summary>The identity the request being served signed in with (the last one created on its flow).</summary>
+        public static AppIdentity Current => CurrentIdentity.Value;
+
         public static AppIdentity Create(long userId, long tenantId, string name)
         {
             var identity = new AppIdentity { UserId = userId, TenantId = tenantId, Name = name, SessionId = Guid.NewGuid().ToString("N") };
+            CurrentIdentity.Value = identity;
             OnIdentityCreated?.Invoke(identity);
             Unibase.Security.Principal.IdentityRegistry.Register(identity);
             return identity;

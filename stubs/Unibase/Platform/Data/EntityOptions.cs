@@ -5,6 +5,8 @@ namespace Unibase.Platform.Data
     public class EntityOptions
     {
         public string TableName { get; set; }
+        /// <summary>The older form's read condition, as text (e.g. *.docTypeId=="5").</summary>
+        public string Filter { get; set; }
         public string PkColumn { get; set; }
         public object Id { get; set; }
         public bool IsNewEntity { get; set; }

@@ -18,5 +18,7 @@ namespace Unibase.Platform.Data
         Task<DataTable> GetTableAsync(ConnectionInfo connection, string sql);
         DataTable GetTable(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
         Task<Json> GetJsonAsync(ConnectionInfo connection, string sql, InstructionType type, List<Parameter> parameters = null);
+        /// <summary>The older form: the rows of a parsed query, on the platform's connection.</summary>
+        Task<DataTable> ExecuteQueryAsync(Unibase.Data.Sql.ParsedQuery query) => GetTableAsync(null, query.Sql, InstructionType.Select, query.Parameters);
     }
 }

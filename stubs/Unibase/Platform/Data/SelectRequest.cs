@@ -57,6 +57,14 @@ namespace Unibase.Platform.Data
         /// <summary>The entity (Info class) the request reads, by name, for the services that read by model.</summary>
         public string Model { get; set; }
 
+        /// <summary>The older form of a query's table and columns (Select(request) reads them).</summary>
+        public string Table { get; set; }
+        public System.Collections.Generic.List<string> Select { get; set; }
+        /// <summary>Whether the read passes over the user's access rights (the platform's own reads).</summary>
+        public bool AccessControlDisabled { get; set; }
+        /// <summary>The older form's read options (Filter: a condition in that form's query text).</summary>
+        public EntityOptions Options { get; set; }
+
         public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }
 
 

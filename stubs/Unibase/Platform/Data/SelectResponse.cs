@@ -23,6 +23,8 @@ namespace Unibase.Platform.Data
         public string Code { get; set; }
         public string Message { get; set; }
         public T Result { get; set; }
+        /// <summary>The older name of the result.</summary>
+        public T Data { get => Result; set => Result = value; }
         public long TotalRecords { get; set; }
 
         /// <summary>The entity (table, key column) the result's rows come from.</summary>

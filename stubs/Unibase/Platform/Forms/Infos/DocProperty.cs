@@ -10,6 +10,8 @@ namespace Unibase.Platform.Forms.Infos
         public long DocPropertyId { get; set; }
         public long DocTypeId { get; set; }
         public string DocPropertyName { get; set; }
+        /// <summary>The key the property's value has in the form object.</summary>
+        public string Alias { get; set; }
         public bool IsContact { get; set; }
 
         public string __TableName => "unibase_docproperties";

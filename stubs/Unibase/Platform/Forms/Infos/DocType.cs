@@ -7,6 +7,8 @@ namespace Unibase.Platform.Forms.Infos
     public class DocType : BaseInfo, IInfo
     {
         public long DocTypeId { get; set; }
+        /// <summary>The older name of the doc type's id.</summary>
+        public long Id => DocTypeId;
         public string DocTypeName { get; set; }
         public string TableName { get; set; }
         public bool EnablePartition { get; set; }

@@ -17,6 +17,24 @@ namespace Unibase.Platform.Forms.Providers
         public virtual UniqueKey UniqueId => null;
         public virtual int ActionType => 0;
         public virtual List<UniqueKey> AppliedApps => null;
+        /// <summary>The older form's builders of the form object: the named values as an object, and a JSON
+        /// object's values merged into the form object (each value replacing the one of its name).</summary>
+        public System.Dynamic.ExpandoObject CreateExpando(List<Unibase.Platform.Data.Helpers.Obj> values)
+        {
+            IDictionary<string, object> e = new System.Dynamic.ExpandoObject();
+            foreach (var v in values) e[v.Name] = v.Value;
+            return (System.Dynamic.ExpandoObject)e;
+        }
+
+        public System.Dynamic.ExpandoObject ToExpando(string json, System.Dynamic.ExpandoObject obj)
+        {
+            IDictionary<string, object> target = obj ?? new System.Dynamic.ExpandoObject();
+            var values = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Dynamic.ExpandoObject>(json) as IDictionary<string, object>;
+            if (values != null)
+                foreach (var v in values) target[v.Key] = v.Value;
+            return (System.Dynamic.ExpandoObject)target;
+        }
+
         /// <summary>Whether a failure of the provider may be passed over (the save goes on).</summary>
         public virtual bool isOptional => false;
 

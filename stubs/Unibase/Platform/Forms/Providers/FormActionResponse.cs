@@ -6,6 +6,11 @@ namespace Unibase.Platform.Forms.Providers
     /// now stands and the record's key.</summary>
     public class FormActionResponse
     {
+        public FormActionResponse() { }
+
+        /// <summary>The older form: the answer of the form as it now stands.</summary>
+        public FormActionResponse(ExpandoObject obj) { Obj = obj; }
+
         public ExpandoObject Obj { get; set; }
         public long PkValue { get; set; }
         /// <summary>Whether the form goes on to be saved after the action.</summary>

@@ -10,6 +10,13 @@ namespace Unibase.Platform.Series.Managers
     public interface ISeriesManager
     {
         Task<ActionResponse<GeneratedSeries>> GenerateSeriesCodeAsync(ActionRequest request, GenerateSeries series);
+        /// <summary>The older form: sets the series' current number; a success once the series is written.</summary>
+        async Task<ActionResponse<UpdateSeries>> UpdateSeriesAsync(UpdateSeries series)
+        {
+            await Unibase.Data.Db.ExecuteAsync(null, "UPDATE unibase_series SET currentdocno = @currentdocno WHERE seriesid = @seriesid",
+                new List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("currentdocno", series.CurrentSeriesNo), new Unibase.Data.Parameter("seriesid", series.SeriesId) });
+            return ActionResponse<UpdateSeries>.CreateSuccessResponse("Series updated", series);
+        }
         /// <summary>The same, given the request a select carries (its user and connection).</summary>
         Task<ActionResponse<GeneratedSeries>> GenerateSeriesCodeAsync(SelectRequest request, GenerateSeries series) =>
             GenerateSeriesCodeAsync(ActionRequest.FromRequest(request), series);

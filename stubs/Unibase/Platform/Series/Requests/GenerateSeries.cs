@@ -9,5 +9,16 @@ namespace Unibase.Platform.Series.Requests
         public DateTime? TransactionDate { get; set; }
         public string TableName { get; set; }
         public string SeriesColumnName { get; set; }
+        /// <summary>The series' name (the older form names the series so, with its table and column).</summary>
+        public string Name { get; set; }
+
+        public GenerateSeries() { }
+
+        public GenerateSeries(string tableName, string seriesColumnName, string name)
+        {
+            TableName = tableName;
+            SeriesColumnName = seriesColumnName;
+            Name = name;
+        }
     }
 }
