@@ -29,3 +29,8 @@ CREATE TABLE IF NOT EXISTS galmeliopayroll_salarycomponents (
 CREATE TABLE IF NOT EXISTS galmeliopayroll_payrunemployeesalarycomponents (
     payrunempsalarycomponentid bigserial PRIMARY KEY, payrunemployeeid bigint, salarycomponentid bigint, earningtypeid int, earningamount numeric(18,2), deviceid varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Salary templates: a template's items (SalaryTemplateItemsActionProvider writes them from the template form).
+CREATE TABLE IF NOT EXISTS galmeliopayroll_salarytemplateitems (
+    templateitemid bigserial PRIMARY KEY, templateid bigint, salarycomponentid bigint, calculationtypeid int, amount numeric(18,2), amountmonthly numeric(18,2),
+    amountannually numeric(18,2), rowid numeric,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
