@@ -10,3 +10,5 @@ ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS currentdocno varchar(100);
 CREATE TABLE IF NOT EXISTS unibase_docproperties (
     docpropertyid bigserial PRIMARY KEY, doctypeid bigint, docpropertyname varchar(200), alias varchar(200), iscontact boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The ticket a task is assigned for (004 AssignTaskPreActionProvider writes it).
+ALTER TABLE unibasecommunications_tasks ADD COLUMN IF NOT EXISTS ticketid bigint;
