@@ -530,7 +530,6 @@ namespace Galmelio.CRM.Contacts.Managers
             var latLong = await DependencyConfig.Resolve<Unibase.Platform.GPS.Managers.IGPSLocationManager>().GetLatLongByAddressAsync(address);
             if (latLong != null)
                 responseText = Newtonsoft.Json.JsonConvert.SerializeObject(latLong);
-            // The geocoding JSON body is returned as received; nothing is parsed or checked here.
             return responseText;
         }
 
