@@ -11,7 +11,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
         /// last problem found: 4 for a zero amount; for a cheque, 1 without its number, else 2
         /// without its bank, else 3 without its branch. A cheque without a date takes today's.
         /// </summary>
-        private Accounting.Requests.JournalEntry ValidatePaymentEntry(Accounting.Requests.JournalEntry entry, ref decimal additionalAmount, ref int flag)
+        internal static Accounting.Requests.JournalEntry ValidatePaymentEntry(Accounting.Requests.JournalEntry entry, ref decimal additionalAmount, ref int flag)
         {
             if (entry.PaymentAmount == decimal.Zero)
                 flag = 4;
