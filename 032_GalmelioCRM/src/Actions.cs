@@ -926,4 +926,20 @@ $"EnableStageUserLock");
        KeyParameters.App,
        UniqueType.ACTION,
         $"CustomerTags_primary");
+
+    //Actions Domain
+    public static UniqueKey UpdateOrganization = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"UpdateOrganization");
+
+    //Actions Domain
+    public static UniqueKey Masters = new UniqueKey(KeyParameters.Company,
+        KeyParameters.ModuleType,
+        KeyParameters.Module,
+       KeyParameters.App,
+       UniqueType.ACTION,
+        $"Masters");
 }

@@ -8,27 +8,21 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Unibase.Data;
-using Unibase.Platform.Apps.Entities;
-using Unibase.Platform.Apps.Filters;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Apps.Requests;
 using Unibase.Platform.Data;
-using Unibase.Platform.Forms.API;
-using Unibase.Platform.Forms.Filters;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Forms.Managers;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Forms.Requests;
 using Unibase.Platform.GPS;
-using Unibase.Platform.GPS.Entities;
 using Unibase.Platform.Keys;
 using Unibase.Platform.Membership.Entities;
 using Unibase.Platform.Membership.Infos;
 using Unibase.Platform.Membership.Managers;
 using Unibase.Platform.Membership.Requests;
 using Unibase.Platform.Objects;
-using Unibase.Platform.Series.Entities;
 using Unibase.Platform.Series.Infos;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Requests;
@@ -175,7 +169,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     if (group.GroupName == "Kind Of Organization" & groupNames.Contains(orgtypeValue.ToString()))
                     {
                         var groupId1 = group.GroupId;
-                        var tag = (await tagManager.SelectTagAsync(new SelectRequest() { Take = 20, Skip = 0, TakeAll = false, Filter = new { ParentRootId = group.GroupId.ToString() }, AppId = Actions.Masters })).Data.FindAll(x => x.TagId == group.ParentRootId);
+                        var tag = (await tagManager.SelectTagAsync(new SelectRequest() { Take = 20, Skip = 0, TakeAll = false, AppId = Actions.Masters }.Filter(new { ParentRootId = group.GroupId.ToString() }))).Data.FindAll(x => x.TagId == group.ParentRootId);
                         foreach (Tag tag1 in tag)
                         {
                             if (tag1.TagTitle == orgtypeValue.ToString())
@@ -184,8 +178,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                 {
                                     TakeAll = true,
                                     AppId = Actions.Customers,
-                                    Filter = new { ParentRootId = Convert.ToInt64(IdValue) }
-                                };
+                                }.Filter(new { ParentRootId = Convert.ToInt64(IdValue) });
                                 // This organisation's existing items in the group are deleted
                                 // first, so the group ends up holding only the newly chosen tag.
                                 var tagitems = (await tagManager.SelectTagItemAsync(req31)).Data.Where(x => x.ParentRootId == groupId1).ToList();
@@ -195,8 +188,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                     {
                                         TakeAll = true,
                                         AppId = Actions.Customers,
-                                        Filter = new { TagId = tagitem.TagId }
-                                    };
+                                    }.Filter(new { TagId = tagitem.TagId });
                                     var tagType = (await tagManager.DeleteTagItemAsync(req31));
                                 }
                                 TagItem item = new TagItem()
@@ -211,8 +203,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                 {
                                     TakeAll = true,
                                     AppId = Actions.Masters,
-                                    Filter = new { ParentRootId = Convert.ToInt64(IdValue) }
-                                };
+                                }.Filter(new { ParentRootId = Convert.ToInt64(IdValue) });
                                 var tags = (await tagManager.SelectAsync(req32)).Data.Where(x => x.ParentRootId == groupId1).ToList();
                                 var requestTags = new Unibase.Platform.Forms.Requests.Tag()
                                 {
@@ -245,7 +236,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         var groupId = group.GroupId;
                         // This branch follows the same delete-then-add sequence as the kind
                         // branch, applied to the nature group.
-                        var tag = (await tagManager.SelectTagAsync(new SelectRequest() { Take = 20, Skip = 0, TakeAll = false, Filter = new { ParentRootId = group.GroupId.ToString() }, AppId = Actions.Masters })).Data.FindAll(x => x.ParentRootId == group.ParentRootId);
+                        var tag = (await tagManager.SelectTagAsync(new SelectRequest() { Take = 20, Skip = 0, TakeAll = false, AppId = Actions.Masters }.Filter(new { ParentRootId = group.GroupId.ToString() }))).Data.FindAll(x => x.ParentRootId == group.ParentRootId);
                         foreach (Tag tag1 in tag)
                         {
                             if (tag1.TagTitle == orgtypeValue.ToString())
@@ -254,8 +245,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                 {
                                     TakeAll = true,
                                     AppId = Actions.Customers,
-                                    Filter = new { ParentRootId = Convert.ToInt64(IdValue) }
-                                };
+                                }.Filter(new { ParentRootId = Convert.ToInt64(IdValue) });
                                 var tagitems = (await tagManager.SelectTagItemAsync(req31)).Data.Where(x => x.ParentRootId == groupId).ToList();
                                 foreach (var tagitem in tagitems)
                                 {
@@ -263,8 +253,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                     {
                                         TakeAll = true,
                                         AppId = Actions.Customers,
-                                        Filter = new { TagId = tagitem.TagId }
-                                    };
+                                    }.Filter(new { TagId = tagitem.TagId });
                                     var response1 = await tagManager.DeleteTagItemAsync(req31);
                                 }
                                 TagItem item = new TagItem()
@@ -279,8 +268,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                 {
                                     TakeAll = true,
                                     AppId = Actions.Masters,
-                                    Filter = new { ParentRootId = Convert.ToInt64(IdValue) }
-                                };
+                                }.Filter(new { ParentRootId = Convert.ToInt64(IdValue) });
                                 var tags = (await tagManager.SelectAsync(req32)).Data.Where(x => x.ParentRootId == groupId).ToList();
                                 var mtag = new Unibase.Platform.Forms.Requests.Tag()
                                 {
@@ -312,24 +300,22 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             // contactid must hold a number, because Convert.ToInt64 throws on any other text.
             var contactId = Convert.ToInt64(dictObj["contactid"].ToString());
             var organizationId = Convert.ToInt64(IdValue);
-            var contact = await contactManager.SelectAsync(new SelectRequest() { Filter = new { ContactId = contactId } });
+            var contact = await contactManager.SelectAsync(new SelectRequest().Filter(new { ContactId = contactId }));
             string orgType = "";
             var docTypes = await doctypeManager.SelectAsync(new SelectRequest()
-            {
-                Filter = new
+            .Filter(new
                 {
                     ClassId = 20,
                     Columns = "DocTypeId, Title, PrimaryFormId, PrimaryFormIdr, SecondaryFormId, SecondaryFormIdr, ClassId, IsPopular, StatusId, StatusIdr, EntityURN, Remarks, TenantId, CreatedById, CreatedById$DIR, CreatedDateTime, ModifiedById, ModifiedById$DIR, ModifiedDateTime, PrimaryFormIdrr"
                 }
-            });
+            ));
             string seriesValue = "";
             //Getting Generated Value
             #region Generate Series Value
             var getOrg = await contactManager.SelectAsync(new SelectRequest()
             {
                 AppId = Actions.Customers,
-                Filter = new { OrganizationId = organizationId }
-            });
+            }.Filter(new { OrganizationId = organizationId }));
             // A reference number is issued only when no organisation is found or the stored one
             // has no business email. Otherwise the submitted reference is kept.
             if (getOrg.Data.Count() == 0 || string.IsNullOrEmpty(getOrg.Data[0].BusinessEmail))
@@ -355,18 +341,18 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             // filter. A missing or null stageid is sent as 0.
             var selectContactsStage = (await stageManager.SelectAsync(new SelectRequest()
             {
-                Filter = new
+                AppId = Actions.Customers
+            }.Filter(new
                 {
                     StageId = dictObj.ContainsKey("stageid") ? (dictObj["stageid"] == null ? 0 : Convert.ToInt64(dictObj["stageid"])) : 0
-                },
-                AppId = Actions.Customers
-            })).Data.Where(x => x.StageName.ToString().ToLower() == "account").Single();
+                }
+            ))).Data.Where(x => x.StageName.ToString().ToLower() == "account").Single();
 
             // The account branch runs only when orgtype was sent and the submitted stage is the
             // account stage.
             if (dictObj["stageid"] != null && dictObj.ContainsKey("orgtype") && selectContactsStage.StageId.ToString() == dictObj["stageid"].ToString())
             {
-                var response = await tagManager.SelectTagItemAsync(new SelectRequest() { TakeAll = true, AppId = Actions.Masters, Filter = new { ParentRootId = Actions.Customers, TagItemURN = organizationId } });
+                var response = await tagManager.SelectTagItemAsync(new SelectRequest() { TakeAll = true, AppId = Actions.Masters }.Filter(new { ParentRootId = Actions.Customers, TagItemURN = organizationId }));
                 var selectResult = response.Data.Find(x => x.ParentRootId == Actions.Customers && x.TagItemURN == organizationId);
                 if (getOrg.Data != null)
                 {
@@ -399,7 +385,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         TagItemURN = organizationId,
                         TagTiemId = selectResult.TagTiemId
                     };
-                    var removeTagItem = await tagManager.DeleteTagItemAsync(new SelectRequest() { Filter = new { TagTiemId = selectResult.TagTiemId } }, tagItem1, ClassCounter.Counter);
+                    var removeTagItem = await tagManager.DeleteTagItemAsync(new SelectRequest().Filter(new { TagTiemId = selectResult.TagTiemId }), tagItem1, ClassCounter.Counter);
                 }
                 TagItem tagItem = new TagItem();
                 tagItem.EntityURN = 2070;
@@ -445,21 +431,20 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 }
                 selectContactsStage = (await stageManager.SelectAsync(new SelectRequest()
                 {
-                    Filter = new
+                    AppId = Actions.Customers
+                }.Filter(new
                     {
                         StageId = dictObj.ContainsKey("stageid") ? (dictObj["stageid"] == null ? 0 : Convert.ToInt64(dictObj["stageid"])) : 0
-                    },
-                    AppId = Actions.Customers
-                })).Data.Where(x => x.StageName.ToString().ToLower() == "account").Single();
+                    }
+                ))).Data.Where(x => x.StageName.ToString().ToLower() == "account").Single();
             }
             #endregion
             #endregion
             #region Update Stage By Status
             var uReq1 = new SelectRequest()
             {
-                Filter = new { OrganizationId = organizationId },
                 AppId = Actions.Customers
-            };
+            }.Filter(new { OrganizationId = organizationId });
             var uOrg = await contactManager.SelectAsync(uReq1);
             // The status is reset only when a non-empty stageid differs from the stored stage of
             // the organisation.
@@ -468,10 +453,10 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 // Data[0] assumes the organisation exists. An empty result throws.
                 if (uOrg.Data[0].StageId != Convert.ToInt64(dictObj["stageid"]))
                 {
-                    var uStage = await contactManager.SelectStageAsync(new SelectRequest() { Filter = new { StageId = Convert.ToInt64(dictObj["stageid"].ToString()) } });
+                    var uStage = await contactManager.SelectStageAsync(new SelectRequest().Filter(new { StageId = Convert.ToInt64(dictObj["stageid"].ToString()) }));
                     // The target stage must have a default status, because Data[0] is read without
                     // a check.
-                    var status = await contactManager.SelectStageStatusAsync(new SelectRequest() { Filter = new { StageId = Convert.ToInt64(dictObj["stageid"].ToString()), IsDefault = true } });
+                    var status = await contactManager.SelectStageStatusAsync(new SelectRequest().Filter(new { StageId = Convert.ToInt64(dictObj["stageid"].ToString()), IsDefault = true }));
 
                     dictObj["statusid"] = status.Data[0].StatusId;
                     // For example, a default status "Open" and a stage "Prospect" give

@@ -28,6 +28,36 @@ namespace Galmelio.CRM.Contacts.Managers
     /// </summary>
     internal class ContactManager : BaseManager, IContactManager
     {
+        public ContactManager() { }
+        /// <summary>Made with the request it works for (the older providers make it so).</summary>
+        public ContactManager(BaseRequest request) { MadeWith = request; }
+
+        /// <summary>The organizations the request's filter keeps, of the request's app when it names one.</summary>
+        public Task<SelectResponse<List<Organization>>> SelectAsync(SelectRequest request)
+        {
+            InContext(request);
+            if (request.AppId != null) request.Filter(request.Filter() & Exp.Eq("installedappid", request.AppId.Id));
+            return GetListAsync<Organization>(request);
+        }
+
+        /// <summary>The stages the request's filter keeps.</summary>
+        public Task<SelectResponse<List<Unibase.Platform.Apps.Infos.Stage>>> SelectStageAsync(SelectRequest request) =>
+            GetListAsync<Unibase.Platform.Apps.Infos.Stage>(InContext(request));
+
+        /// <summary>The statuses of the stages the request's filter keeps (stageid, isdefault): a stage has its
+        /// one status (unibase_stages.stagestatusid), which is its default.</summary>
+        public async Task<SelectResponse<List<Unibase.Platform.Apps.Infos.StageStatus>>> SelectStageStatusAsync(SelectRequest request)
+        {
+            InContext(request);
+            var b = new SqlBuilder();
+            var where = request.Filter()?.ToSql(b);
+            var sql = "SELECT * FROM (SELECT s.stageid, ss.stagestatusid, ss.refstatusid, ss.stagestatusname, true AS isdefault FROM unibase_stages s " +
+                "INNER JOIN unibase_stagestatus ss ON ss.stagestatusid = s.stagestatusid) AS info" + (string.IsNullOrEmpty(where) ? "" : " WHERE " + where) + " ORDER BY stagestatusid";
+            var dt = await Db.TableAsync(request.Connection, sql, b.Parameters);
+            var statuses = RowMapper.MapAll<Unibase.Platform.Apps.Infos.StageStatus>(dt);
+            return new SelectResponse<List<Unibase.Platform.Apps.Infos.StageStatus>> { Result = statuses, TotalRecords = statuses.Count };
+        }
+
         #region Manager
         public async Task<SelectResponse<Manager>> GetManagerAsync(SelectRequest srequest, long LobId, long AddressId)
         {

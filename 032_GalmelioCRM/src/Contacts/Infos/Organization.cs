@@ -58,6 +58,7 @@ namespace Galmelio.CRM.Contacts.Infos
         public string EmailAddress { get; set; }
 
         public long InstalledAppId { get; set; }
+        public string BusinessEmail { get; set; }
         public long AssaignedTenantId { get; set; }
 
 
@@ -152,6 +153,7 @@ namespace Galmelio.CRM.Contacts.Infos
 				@"unibase_stages.stagename",
 				@"unibase_stagestatus.refstatusid",
 				@"galmeliocrm_organizations.installedappid",
+				@"galmeliocrm_organizations.businessemail",
                   @"galmeliocrm_organizations.assaignedtenantid",
 
                 "galmeliocrm_organizations.isbranch",

@@ -54,6 +54,21 @@ namespace Unibase.Platform.Data
 
         public SelectRequest Filter(Exp exp) { _filter = exp; return this; }
 
+        private int _take, _skip;
+        private bool _takeAll;
+        /// <summary>The older form's paging: Take rows after Skip of them, unless TakeAll (the paging of the read).</summary>
+        public bool TakeAll { get => _takeAll; set { _takeAll = value; ApplyTake(); } }
+        public int Take { get => _take; set { _take = value; ApplyTake(); } }
+        public int Skip { get => _skip; set { _skip = value; ApplyTake(); } }
+        private void ApplyTake()
+        {
+            if (_takeAll || _take <= 0) { Rows = 0; Page = 0; }
+            else { Rows = _take; Page = _skip / _take; }
+        }
+
+        /// <summary>The older form: the app (by its key) whose records the read is of.</summary>
+        public Unibase.Platform.Keys.UniqueKey AppId { get; set; }
+
         /// <summary>The entity (Info class) the request reads, by name, for the services that read by model.</summary>
         public string Model { get; set; }
 

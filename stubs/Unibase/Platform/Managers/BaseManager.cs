@@ -31,6 +31,17 @@ namespace Unibase.Platform.Managers
         public System.Threading.Tasks.Task DoNothingAsync() => System.Threading.Tasks.Task.CompletedTask;
 
         protected T Resolve<T>() => Unibase.Dependency.DependencyConfig.Resolve<T>();
+        /// <summary>The older form: the request a manager was made with (new XManager(request)); its reads
+        /// of requests made without an identity run in that request's context (identity and session).</summary>
+        protected BaseRequest MadeWith { get; set; }
+
+        /// <summary>The read's request, given the made-with request's identity and session when it has none.</summary>
+        protected SelectRequest InContext(SelectRequest request)
+        {
+            if (request.Identity == null && MadeWith != null) request.Transaction = MadeWith;
+            return request;
+        }
+
 
         /// <summary>Begins the request's transaction (or joins the one it is in); commit or roll back what it hands back.</summary>
         public Task<RequestTransaction> BeginTransactionAsync(BaseRequest request) => request.BeginTransactionAsync();

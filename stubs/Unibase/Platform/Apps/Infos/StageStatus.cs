@@ -7,5 +7,8 @@ namespace Unibase.Platform.Apps.Infos
         public int RefStatusId { get; set; }
         public string StageStatusName { get; set; }
         public long AppKeyId { get; set; }
+        /// <summary>The older form's names of the status's id and name.</summary>
+        public long StatusId { get => StageStatusId; set => StageStatusId = value; }
+        public string Title { get => StageStatusName; set => StageStatusName = value; }
     }
 }

@@ -10,6 +10,10 @@ namespace Unibase.Platform.Apps.Managers
     /// <summary>Stand-in (Unibase platform): reads unibase_installedapps.</summary>
     public class AppManager : BaseManager, IAppManager
     {
+        public AppManager() { }
+        /// <summary>The older form: a manager made with the request it works for.</summary>
+        public AppManager(BaseRequest request) { MadeWith = request; }
+
         public async Task<SelectResponse<List<AppPermission>>> GetAppPermissionsAsync(SelectRequest request, long installedAppId)
         {
             // The request's filter (for instance by permission level) narrows the app's permissions.

@@ -11,6 +11,19 @@ namespace Unibase.Platform.Apps.Managers
     /// <summary>Stand-in (Unibase platform): reads unibase_stages.</summary>
     public class StageManager : BaseManager, IStageManager
     {
+        public StageManager() { }
+        /// <summary>The older form: a manager made with the request it works for.</summary>
+        public StageManager(BaseRequest request) { MadeWith = request; }
+
+        /// <summary>The older form: the stages the request's filter keeps, of the request's app when it names
+        /// one (its installed app, UniqueKey.Id).</summary>
+        public Task<SelectResponse<List<Stage>>> SelectAsync(SelectRequest request)
+        {
+            InContext(request);
+            if (request.AppId != null) request.Filter(request.Filter() & Exp.Eq("installedappid", request.AppId.Id));
+            return GetListAsync<Stage>(request);
+        }
+
         public Task<SelectResponse<Stage>> GetStageAsync(SelectRequest request, long stageId)
         {
             var srequest = SelectRequest.FromRequest(request);

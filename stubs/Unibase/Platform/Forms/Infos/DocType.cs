@@ -11,6 +11,10 @@ namespace Unibase.Platform.Forms.Infos
         public long Id => DocTypeId;
         public string DocTypeName { get; set; }
         public string TableName { get; set; }
+        /// <summary>The older form's name of the doc type's name.</summary>
+        public string Title { get => DocTypeName; set => DocTypeName = value; }
+        /// <summary>The class (kind) of record the doc type is of.</summary>
+        public long ClassId { get; set; }
         public bool EnablePartition { get; set; }
         public string PrimaryKeyColumn { get; set; }
 

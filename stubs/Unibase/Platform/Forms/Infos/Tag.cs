@@ -10,6 +10,8 @@ namespace Unibase.Platform.Forms.Infos
         public long TagId { get; set; }
         public string TagName { get; set; }
         public string ShortCode { get; set; }
+        /// <summary>The older form's name of the tag's name.</summary>
+        public string TagTitle { get => TagName; set => TagName = value; }
         public long TagItemId { get; set; }
         /// <summary>The tag group the tag belongs to.</summary>
         public long TagGroupId { get; set; }

@@ -8,6 +8,9 @@ namespace Unibase.Platform.Forms.Infos
     {
         public long TagGroupId { get; set; }
         public string GroupName { get; set; }
+        /// <summary>The older form's name of the group's id, and the root tag the group's tags are under.</summary>
+        public long GroupId { get => TagGroupId; set => TagGroupId = value; }
+        public long ParentRootId { get; set; }
 
         public string __TableName => "unibasecmn_taggroups";
 

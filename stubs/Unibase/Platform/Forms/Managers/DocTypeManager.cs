@@ -9,6 +9,10 @@ namespace Unibase.Platform.Forms.Managers
     /// <summary>Stand-in (Unibase platform): reads unibase_doctypes.</summary>
     public class DocTypeManager : BaseManager, IDocTypeManager
     {
+        public DocTypeManager() { }
+        /// <summary>The older form: a manager made with the request it works for.</summary>
+        public DocTypeManager(BaseRequest request) { MadeWith = request; }
+
         public Task<SelectResponse<DocType>> GetDocTypeAsync(SelectRequest request, string docTypeName)
         {
             var srequest = SelectRequest.FromRequest(request);
@@ -40,6 +44,10 @@ namespace Unibase.Platform.Forms.Managers
             srequest.Filter(Exp.EqCaseInSensitive("tablename", tableName));
             return GetSingleAsync<DocType>(srequest);
         }
+
+        /// <summary>The older form: the doc types the request's filter keeps.</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<DocType>>> SelectAsync(SelectRequest request) =>
+            GetListAsync<DocType>(InContext(request));
 
         public Task<SelectResponse<System.Collections.Generic.List<DocType>>> GetDocTypesAsync(SelectRequest request) =>
             GetListAsync<DocType>(SelectRequest.FromRequest(request));

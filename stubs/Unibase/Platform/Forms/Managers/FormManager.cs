@@ -15,6 +15,10 @@ namespace Unibase.Platform.Forms.Managers
     /// table, as a new row when its key is 0 or missing, else onto the row of that key.</summary>
     public class FormManager : BaseManager, IFormManager
     {
+        public FormManager() { }
+        /// <summary>The older form: a manager made with the request it works for.</summary>
+        public FormManager(BaseRequest request) { MadeWith = request; }
+
         public Task<SelectResponse<Form>> GetFormAsync(SelectRequest request, string uniqueName)
         {
             var srequest = SelectRequest.FromRequest(request);

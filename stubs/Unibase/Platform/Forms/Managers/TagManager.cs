@@ -9,6 +9,10 @@ namespace Unibase.Platform.Forms.Managers
     /// <summary>Stand-in (Unibase platform): reads unibasecmn_tags.</summary>
     public class TagManager : BaseManager, ITagManager
     {
+        public TagManager() { }
+        /// <summary>The older form: a manager made with the request it works for.</summary>
+        public TagManager(BaseRequest request) { MadeWith = request; }
+
         /// <summary>The tag category of the unique id.</summary>
         public Task<SelectResponse<TagCategory>> GetTagCategoryAsync(SelectRequest request, string uniqueId)
         {
@@ -137,6 +141,65 @@ namespace Unibase.Platform.Forms.Managers
             var srequest = SelectRequest.FromRequest(request);
             srequest.Filter(Exp.Eq("tagcategoryid", tagCategoryId) & Exp.Eq("statusid", 1));
             return GetListAsync<Tag>(srequest);
+        }
+
+        /// <summary>The older form: the tag groups (the request's paging and filter).</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<TagGroup>>> SelectTagGroupAsync(SelectRequest request) =>
+            GetListAsync<TagGroup>(InContext(request));
+
+        /// <summary>The older form: the tags the request's filter keeps (its paging too).</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<Tag>>> SelectTagAsync(SelectRequest request) =>
+            GetListAsync<Tag>(InContext(request));
+
+        /// <summary>The older form: the same read of the tags.</summary>
+        public Task<SelectResponse<System.Collections.Generic.List<Tag>>> SelectAsync(SelectRequest request) => SelectTagAsync(request);
+
+        /// <summary>The older form's tag items, under its names (tagtiemid, tagitemurn) for the filter.</summary>
+        private const string OlderTagItems = "SELECT tagitemid, tagitemid AS tagtiemid, tagid, refid, refid AS tagitemurn, refguid, entityurn, parentrootid, tenantid FROM unibasecmn_tagitems WHERE statusid = 1";
+
+        /// <summary>The older form: the active tag items the request's filter keeps.</summary>
+        public async Task<SelectResponse<System.Collections.Generic.List<Requests.TagItem>>> SelectTagItemAsync(SelectRequest request)
+        {
+            InContext(request);
+            var b = new Unibase.Data.Sql.SqlBuilder();
+            var where = request.Filter()?.ToSql(b);
+            var sql = "SELECT * FROM (" + OlderTagItems + ") AS info" + (string.IsNullOrEmpty(where) ? "" : " WHERE " + where) + " ORDER BY tagitemid";
+            if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + (request.Page * request.Rows);
+            var dt = await Unibase.Data.Db.TableAsync(request.Connection, sql, b.Parameters);
+            var items = RowMapper.MapAll<Requests.TagItem>(dt);
+            return new SelectResponse<System.Collections.Generic.List<Requests.TagItem>> { Result = items, TotalRecords = items.Count };
+        }
+
+        /// <summary>The older form: deletes the tag items the request's filter keeps (of the item given, when its id is set).</summary>
+        public async Task<ActionResponse> DeleteTagItemAsync(SelectRequest request, Requests.TagItem tagItem = null, long counter = 0)
+        {
+            InContext(request);
+            var b = new Unibase.Data.Sql.SqlBuilder();
+            var exp = request.Filter() & (tagItem != null && tagItem.TagTiemId > 0 ? Exp.Eq("tagtiemid", tagItem.TagTiemId) : null);
+            var where = exp?.ToSql(b);
+            var sql = "DELETE FROM unibasecmn_tagitems WHERE tagitemid IN (SELECT tagitemid FROM (" + OlderTagItems + ") AS info" + (string.IsNullOrEmpty(where) ? "" : " WHERE " + where) + ")";
+            var deleted = await Unibase.Data.Db.ExecuteAsync(request.Connection, sql, b.Parameters);
+            return ActionResponse.CreateSuccessResponse(deleted + " tag items deleted", deleted);
+        }
+
+        /// <summary>The older form: writes a new tag (row of unibasecmn_tags) under its root.</summary>
+        public async Task<ActionResponse> InsertAsync(Requests.Tag tag, long counter)
+        {
+            var values = new System.Collections.Generic.Dictionary<string, object>
+            {
+                ["tagname"] = tag.TagTitle, ["shortcode"] = tag.ShortCode, ["ispopular"] = tag.IsPopular, ["parentid"] = tag.ParentId, ["parentrootid"] = tag.ParentRootId
+            };
+            return await _repository.SaveAsync(MadeWith != null ? ActionRequest.FromRequest(MadeWith) : new ActionRequest(), new EntityOptions { TableName = "unibasecmn_tags", PkColumn = "tagid", IsNewEntity = true, IsIdentity = true }, values);
+        }
+
+        /// <summary>The older form: gives the tag to the record (a new row of unibasecmn_tagitems).</summary>
+        public async Task<ActionResponse> AddTagItemAsync(Requests.TagItem tagItem, long counter)
+        {
+            var values = new System.Collections.Generic.Dictionary<string, object>
+            {
+                ["tagid"] = tagItem.TagId, ["refid"] = tagItem.TagItemURN, ["entityurn"] = tagItem.EntityURN, ["parentrootid"] = tagItem.ParentRootId
+            };
+            return await _repository.SaveAsync(MadeWith != null ? ActionRequest.FromRequest(MadeWith) : new ActionRequest(), new EntityOptions { TableName = "unibasecmn_tagitems", PkColumn = "tagitemid", IsNewEntity = true, IsIdentity = true }, values);
         }
     }
 }

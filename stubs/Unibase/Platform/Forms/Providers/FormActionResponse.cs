@@ -13,6 +13,9 @@ namespace Unibase.Platform.Forms.Providers
 
         public ExpandoObject Obj { get; set; }
         public long PkValue { get; set; }
+        /// <summary>The older form's names of the form as it now stands (Obj) and of its documents.</summary>
+        public ExpandoObject DynamicForm { get => Obj; set => Obj = value; }
+        public System.Collections.Generic.List<Unibase.Platform.Forms.Requests.DocParameter> DocParameterList { get; set; }
         /// <summary>Whether the form goes on to be saved after the action.</summary>
         public bool CanContinue { get; set; } = true;
 

@@ -6,6 +6,8 @@ namespace Unibase.Platform.Forms.Requests
     public class DocParameter
     {
         public string DocType { get; set; }
+        /// <summary>The doc type the document is saved as.</summary>
+        public long DocTypeId { get; set; }
         /// <summary>The saved row's values by column (an ExpandoObject the host fills).</summary>
         public System.Collections.Generic.IDictionary<string, object> Parameters { get; set; }
         /// <summary>The key column of the document's table, and the .NET type name of its key.</summary>

@@ -7,6 +7,10 @@ namespace Unibase.Platform.Forms.Requests
     {
         public long TagId { get; set; }
         public string TagName { get; set; }
+        /// <summary>The older form's name of the tag's name, its short code and whether it is offered first.</summary>
+        public string TagTitle { get => TagName; set => TagName = value; }
+        public string ShortCode { get; set; }
+        public bool IsPopular { get; set; }
         public string DisplayText { get; set; }
         public long TagCategoryId { get; set; }
         public long ParentTagCategoryId { get; set; }

@@ -15,6 +15,12 @@ namespace Unibase.Platform.Forms.Requests
         /// <summary>The name of the tag's top-level (root) tag, the dimension the tag belongs to.</summary>
         public string ParentRootName { get; set; }
         public string RefGuid { get; set; }
+        /// <summary>The older form's names: the item's id (TagTiemId, so written there) and the record's
+        /// (TagItemURN); the record's entity and the root (group) the tag is given under.</summary>
+        public long TagTiemId { get => TagItemId; set => TagItemId = value; }
+        public long TagItemURN { get => RefId; set => RefId = value; }
+        public long EntityURN { get; set; }
+        public long ParentRootId { get; set; }
         public List<TagItem> TagItems { get; set; }
     }
 }

@@ -9,6 +9,10 @@ namespace Unibase.Platform.Membership.Managers
     /// <summary>Stand-in (Unibase platform): reads unibasecmn_users.</summary>
     public class MembershipManager : BaseManager, IMembershipManager
     {
+        public MembershipManager() { }
+        /// <summary>The older form: a manager made with the request it works for.</summary>
+        public MembershipManager(BaseRequest request) { MadeWith = request; }
+
         public Task<SelectResponse<User>> GetUserAsync(SelectRequest request, long userId)
         {
             var srequest = SelectRequest.FromRequest(request);

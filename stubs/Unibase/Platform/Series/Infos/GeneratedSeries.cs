@@ -5,5 +5,7 @@ namespace Unibase.Platform.Series.Infos
     {
         public long SeriesId { get; set; }
         public string SeriesCode { get; set; }
+        /// <summary>The older form's name of the code given.</summary>
+        public string GeneratedNumber { get => SeriesCode; set => SeriesCode = value; }
     }
 }

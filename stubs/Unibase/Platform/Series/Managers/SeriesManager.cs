@@ -14,6 +14,10 @@ namespace Unibase.Platform.Series.Managers
     /// it as prefix + number padded to the series' width.</summary>
     public class SeriesManager : BaseManager, ISeriesManager
     {
+        public SeriesManager() { }
+        /// <summary>The older form: a manager made with the request it works for.</summary>
+        public SeriesManager(BaseRequest request) { MadeWith = request; }
+
         public async Task<ActionResponse<GeneratedSeries>> GenerateSeriesCodeAsync(ActionRequest request, GenerateSeries series)
         {
             var table = await Db.TableAsync(request.Connection,
@@ -23,6 +27,17 @@ namespace Unibase.Platform.Series.Managers
             var row = table.Rows[0];
             var code = row["prefix"] + Convert.ToInt64(row["number"]).ToString().PadLeft(Convert.ToInt32(row["padding"]), '0');
             return ActionResponse<GeneratedSeries>.CreateSuccessResponse("Series generated", new GeneratedSeries { SeriesId = series.SeriesId, SeriesCode = code });
+        }
+
+        /// <summary>The older form: takes the next code of the series of the table and column (unibase_series
+        /// by tableurn and columnurn, the first by id); an error when there is none.</summary>
+        public async Task<ActionResponse<GeneratedSeries>> GenerateAsync(GenerateSeries series)
+        {
+            var id = await Db.ScalarAsync(MadeWith?.Connection, "SELECT seriesid FROM unibase_series WHERE tableurn = @tableurn AND columnurn = @columnurn ORDER BY seriesid LIMIT 1",
+                new List<Parameter> { new Parameter("tableurn", series.TableURN), new Parameter("columnurn", series.ColumnURN) });
+            if (id == null || id is DBNull) return ActionResponse<GeneratedSeries>.CreateErrorResponse("404", "Series not found");
+            series.SeriesId = Convert.ToInt64(id);
+            return await GenerateSeriesCodeAsync(MadeWith != null ? ActionRequest.FromRequest(MadeWith) : new ActionRequest(), series);
         }
 
         /// <summary>The series of the request's filter (if any) that also match the condition given.</summary>
