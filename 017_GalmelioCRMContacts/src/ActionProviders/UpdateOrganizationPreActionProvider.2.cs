@@ -17,7 +17,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
     /// Pre-save form action: when an organization is chosen, overwrites the contact's location and
     /// address fields before the record is stored.
     /// </summary>
-    public class UpdateOrganizationPreActionProvider : BaseFormActionProvider, IFormActionProvider
+    public partial class UpdateOrganizationPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
         public async Task<dynamic> Execute(ActorApplication actorApplication, RecordActionEx recordActionEx, CancellationToken cancellationToken)
         {

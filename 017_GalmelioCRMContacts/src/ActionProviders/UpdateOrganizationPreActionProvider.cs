@@ -36,7 +36,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
     /// account fields onto the organisation, merges rating tags, re-tags kind and nature, issues a
     /// reference number and resets the status when the stage changes.
     /// </summary>
-    public class UpdateOrganizationPreActionProvider : BaseFormActionProvider, IFormActionProvider
+    public partial class UpdateOrganizationPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
         public string ControllerClass { get { return this.GetType().AssemblyQualifiedName; } }
         public string FormActionName { get { return "UpdateOrganizationPre"; } }

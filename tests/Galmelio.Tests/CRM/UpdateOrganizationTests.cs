@@ -1,0 +1,65 @@
+using System;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Galmelio.Tests.CRM
+{
+    /// <summary>017 UpdateOrganizationPreActionProvider through the host: an organization moved to the account
+    /// stage gets its reference number, merged tags, account name, account doc type, the customers tag item
+    /// and the account stage's status.</summary>
+    [Collection("host")]
+    public class UpdateOrganizationTests
+    {
+        private const string Path = "/form/Galmelio_ADMIN_CRM_CRM_ACTION_UpdateOrganization";
+        private readonly HostFixture _host;
+
+        public UpdateOrganizationTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        [Fact]
+        public async Task AnOrganizationMovedToTheAccountStageIsMadeAnAccount()
+        {
+            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname) values (1, 'Tenant') on conflict do nothing");
+            const string customers = "Galmelio_ADMIN_CRM_CRM_ACTION_Customers";
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select @u, 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)", ("u", customers));
+            var app = await Id("select installedappid from unibase_installedapps where uniquename = @u order by installedappid limit 1", ("u", customers));
+            var active = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid");
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'Account', @s, 1 where not exists (select 1 from unibase_stages where installedappid = @a and lower(stagename) = 'account')", ("a", app), ("s", active));
+            var account = await Id("select stageid from unibase_stages where installedappid = @a and lower(stagename) = 'account'", ("a", app));
+            var accountStatus = await Id("select stagestatusid from unibase_stages where stageid = @s", ("s", account));
+            var prospect = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Prospect', @s, 1) returning stageid", ("a", app), ("s", active));
+            var org = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Kiran Traders', 1, 1) returning contactid");
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid, tenantid) values (@o, @a, @s, 1, 1)", ("o", org), ("a", app), ("s", prospect));
+            var partner = await Id("insert into unibase_doctypes (doctypename, classid, tenantid) values ('Channel Partner', 20, 1) returning doctypeid");
+            await HostFixture.SqlAsync("insert into unibase_doctypes (doctypename, tablename, tenantid) select 'Organizations', 'galmeliocrm_organizations', 1 where not exists (select 1 from unibase_doctypes where tablename = 'galmeliocrm_organizations')");
+            var orgTable = await Id("select doctypeid from unibase_doctypes where tablename = 'galmeliocrm_organizations' order by doctypeid limit 1");
+            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tableurn, columnurn, tenantid) select 'Organization Reference', 'ORG', 7, 4, @t, 3137, 1 where not exists (select 1 from unibase_series where tableurn = @t and columnurn = 3137)", ("t", orgTable));
+            var next = await Id("select nextnumber from unibase_series where tableurn = @t and columnurn = 3137 order by seriesid limit 1", ("t", orgTable));
+
+            var result = await _host.PostAsync(Path, new
+            {
+                idValue = org,
+                defaultPKValue = org,
+                docParametersList = new[] { new { docType = "galmeliocrm_organizations" } },
+                requestObject = new
+                {
+                    stageid = account.ToString(), contactid = org.ToString(), orgtype = "Channel Partner", accountname = "Kiran Traders Pvt Ltd",
+                    organizationfullname = "", PAN = "ABCDE1234F", OrganizationRelationshipScore = "5", OrganizationKamGrade = "A"
+                }
+            });
+
+            var obj = result["Result"]["Obj"];
+            Assert.Equal("ORG" + next.ToString().PadLeft(4, '0'), (string)obj["organizationreference"]);
+            Assert.Equal("5,A", (string)obj["OrganizationTags"]);
+            Assert.Null(obj["OrganizationKamGrade"]);
+            Assert.Null(obj["accountname"]);
+            Assert.Null(obj["PAN"]);
+            Assert.Equal("Kiran Traders Pvt Ltd", (string)obj["organizationfullname"]);
+            Assert.Equal(accountStatus, (long)obj["statusid"]);
+            Assert.Equal("Automatically Updated To Active While Moving To Account", (string)obj["orgstatusremarks"]);
+            Assert.Equal(partner, (long)result["Result"]["DocParameterList"][0]["DocTypeId"]);
+            Assert.Equal(1L, await Id("select count(*) from unibasecmn_tagitems where refid = @o and tagid = 1 and entityurn = 2070", ("o", org)));
+        }
+    }
+}
