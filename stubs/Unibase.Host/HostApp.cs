@@ -326,30 +326,10 @@ namespace Unibase.Host
             if (provider is BaseFormActionProvider withFields) { withFields.request = request; withFields.providerObject = obj; }
             using (var save = await request.BeginTransactionAsync())
             {
-                var result = await (OlderFormCall(type, provider, request, obj) ?? provider.ExecuteAsync(request, obj));
+                var result = await provider.ExecuteAsync(request, obj);
                 if (result.Status == ResponseStatus.Success && request.Session.InTransaction) await request.CommitTransactionAsync();
                 await Write(ctx, result);
             }
-        }
-
-        /// <summary>A provider of an older form gives, in place of ExecuteAsync(request, FormActionProviderObject),
-        /// ExecuteAsync(request, dynamic providerObject), Execute(FormActionRequest, Request) or ActionExecute(ProviderObject, Request):
-        /// the platform calls that one (a provider that gives its own ExecuteAsync is called through it).</summary>
-        private static Task<ActionResponse<FormActionResponse>> OlderFormCall(Type type, IFormActionProvider provider, ActionRequest request, FormActionProviderObject obj)
-        {
-            var own = type.GetMethod("ExecuteAsync", new[] { typeof(ActionRequest), typeof(FormActionProviderObject) });
-            if (own != null && own.DeclaringType != typeof(BaseFormActionProvider)) return null;
-            var method = type.GetMethod("ExecuteAsync", new[] { typeof(ActionRequest), typeof(object) });
-            if (method != null) return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { request, new DynamicProviderObject(obj) });
-            method = type.GetMethod("Execute", new[] { typeof(FormActionRequest), typeof(Request) });
-            if (method != null)
-                return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { new FormActionRequest(obj), request });
-            method = type.GetMethod("ActionExecute", new[] { typeof(ProviderObject), typeof(Request) });
-            if (method == null) return null;
-            var older = new ProviderObject { RequestObject = obj.RequestObject, DefaultPKValue = obj.DefaultPKValue, FormId = obj.FormId, InstalledAppId = obj.InstalledAppId };
-            ((FormActionProviderObject)older).IdValue = obj.IdValue;
-            ((FormActionProviderObject)older).DocParametersList = obj.DocParametersList;
-            return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { older, request });
         }
 
         /// <summary>Any other provider (template, print, scan, integration, ...), by class name or UniqueKey:

@@ -5,15 +5,26 @@ using Unibase.Platform.Data;
 namespace Unibase.Platform.Forms.Providers
 {
     /// <summary>Stand-in (Unibase platform): the actions of form action providers of the older forms, which
-    /// give no ExecuteAsync of their own: RunAction(FormProviderObject, SelectRequest) and
-    /// PostSaveFormActionProviderAsync(SelectRequest, ProviderObject). The platform runs the one the
-    /// provider gives with the save's record, form and documents; null when it gives neither.</summary>
+    /// give no ExecuteAsync(request, FormActionProviderObject) of their own: ExecuteAsync(request, dynamic
+    /// providerObject), Execute(FormActionRequest, Request), ActionExecute(ProviderObject, Request),
+    /// RunAction(FormProviderObject, SelectRequest) and PostSaveFormActionProviderAsync(SelectRequest,
+    /// ProviderObject). The platform runs the one the provider gives with the save's record, form and
+    /// documents; null when it gives none.</summary>
     public static class OlderFormActions
     {
         public static Task<ActionResponse<FormActionResponse>> RunAsync(object provider, ActionRequest request, FormActionProviderObject providerObject)
         {
             var type = provider.GetType();
             var flags = BindingFlags.Public | BindingFlags.Instance;
+            var method = type.GetMethod("ExecuteAsync", flags, null, new[] { typeof(ActionRequest), typeof(object) }, null);
+            if (method != null)
+                return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { request, new DynamicProviderObject(providerObject) });
+            method = type.GetMethod("Execute", flags, null, new[] { typeof(FormActionRequest), typeof(Request) }, null);
+            if (method != null)
+                return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { new FormActionRequest(providerObject), request });
+            method = type.GetMethod("ActionExecute", flags, null, new[] { typeof(ProviderObject), typeof(Request) }, null);
+            if (method != null)
+                return (Task<ActionResponse<FormActionResponse>>)method.Invoke(provider, new object[] { Copy<ProviderObject>(providerObject), request });
             var run = type.GetMethod("RunAction", flags, null, new[] { typeof(FormProviderObject), typeof(SelectRequest) }, null);
             if (run != null)
                 return (Task<ActionResponse<FormActionResponse>>)run.Invoke(provider, new object[] { Copy<FormProviderObject>(providerObject), SelectRequest.FromRequest(request) });
