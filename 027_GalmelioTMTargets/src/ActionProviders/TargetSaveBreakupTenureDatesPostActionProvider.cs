@@ -315,8 +315,10 @@ namespace Galmelio.TM.Targets.ActionProviders
         {
             // Each quote becomes four so that the later Replace("''", "'") on the whole expression
             // leaves two, an escaped quote inside the SQL literal. Example: O'Neil becomes
-            // O''''Neil here and O''Neil once stored.
-            return (Convert.ToString(value) ?? string.Empty).Replace("'", "''''");
+            // O''''Neil here and O''Neil once stored. A computed range end (a DateTime) is written
+            // as YYYY/MM/DD, the text the expression's to_char compares it with.
+            var text = value is DateTime date ? date.ToString("yyyy'/'MM'/'dd") : Convert.ToString(value);
+            return (text ?? string.Empty).Replace("'", "''''");
         }
 
         private static string AliasName(object value)

@@ -3,7 +3,8 @@ namespace Galmelio.TM.Targets.Enums
     /// <summary>
     /// The breakup tenures, by the fixed ids RefreshTenureTypesAsync seeds into
     /// galmeliotm_breakuptenures: half-years 1-2, quarters 3-6, months Jan-Dec 7-18, weeks 1-4
-    /// 19-22, days 1-31 23-53, weekdays Sunday-Saturday 54-60.
+    /// 19-22, days 1-31 23-53, weekdays Sunday-Saturday 54-60; the fifth and sixth calendar weeks
+    /// a month can span (Week5, Week6) follow at 61-62.
     /// </summary>
     public enum BreakupTenureType
     {
@@ -67,5 +68,7 @@ namespace Galmelio.TM.Targets.Enums
         Thursday = 58,
         Friday = 59,
         Saturday = 60,
+        Week5 = 61,
+        Week6 = 62,
     }
 }

@@ -64,13 +64,58 @@ namespace Galmelio.Tests.TM
         }
 
         [Fact]
-        public async Task BreakupDatesOfAYearByTenureId13AreFourQuartersLatestFirst()
+        public async Task BreakupDatesSplitAYearIntoQuartersAndAFiveWeekMonthIntoFiveWeeksLatestFirst()
         {
             var dates = (JArray)(await _host.GetAsync("/select/galmelio/tm/targets/getbreakupdates?fromdate=2024-04-01&todate=2025-03-31&targetdefinitionid=0&breakuptenureid=13"))["Result"];
             Assert.Equal(new[] { "Quarter4", "Quarter3", "Quarter2", "Quarter1" }, dates.Select(d => (string)d["BreakupTenureName"]).ToArray());
             Assert.Equal(new DateTime(2025, 1, 1), (DateTime)dates[0]["FromDate"]);
             Assert.Equal(new DateTime(2024, 6, 30), (DateTime)dates[3]["Todate"]);
+
+            var weeks = (JArray)(await _host.GetAsync("/select/galmelio/tm/targets/getbreakupdates?fromdate=2025-06-01&todate=2025-06-30&targetdefinitionid=0&breakuptenureid=15"))["Result"];
+            Assert.Equal(new[] { "Week5", "Week4", "Week3", "Week2", "Week1" }, weeks.Select(d => (string)d["BreakupTenureName"]).ToArray());
+            Assert.Equal(new DateTime(2025, 6, 30), (DateTime)weeks[0]["Todate"]);
+            Assert.Equal(new DateTime(2025, 6, 1), (DateTime)weeks[4]["FromDate"]);
+
+            var response = await _host.Client.GetAsync("/select/galmelio/tm/targets/getbreakupdates?fromdate=2025-13-45&todate=2026-03-31&targetdefinitionid=0&breakuptenureid=13");
+            Assert.Contains("String '2025-13-45' was not recognized as a valid DateTime.", await response.Content.ReadAsStringAsync());
         }
+
+        /// <summary>A sales-by-value provider whose achievement query sums three made-up sales (employee, tag, date, amount).</summary>
+        private static async Task<long> SalesProviderAsync(string uniqueId = "Galmelio_TM_SalesTargetByValue", long? targetType = null) =>
+            Convert.ToInt64(await HostFixture.SqlAsync(
+                "insert into galmeliotm_targetproviders (providername, uniqueid, calculatedtype, calculatedcolumn, breakupdatecolumn, targettype, updatetargetquery, tenantid) values ('Sales', @u, 1, 's.amount', 's.invoicedate', @t, " +
+                "'insert into galmeliotm_targetsvsachieve (targetdefinitionid, salespersonid, tagid, {{breakupAchievedcolumns}}) select {{TargetDefinitionId}}, s.emp, s.tag, {{breakupcolumns}} " +
+                "from (values (8, 101, date ''2025-04-10'', 500, 1), (8, 101, date ''2025-05-03'', 700, 1), (9, 102, date ''2025-04-20'', 300, 1)) as s(emp, tag, invoicedate, amount, invoicetypeid) " +
+                "where s.invoicetypeid = {{InvoiceTypeId}} group by s.emp, s.tag', 1) returning targetproviderid", ("u", uniqueId), ("t", (object)targetType)));
+
+        private async Task SaveBreakupDatesAsync(long definition, string breakupTenure, long provider) =>
+            Assert.Equal("Ok", (string)(await _host.PostAsync("/form/Galmelio.TM.Targets.ActionProviders.TargetSaveBreakupTenureDatesPostActionProvider", new
+            {
+                defaultPKValue = definition,
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "targetdefinitions", Parameters = new { targetdefinitionid = definition, fromdate = "2025-04-01", todate = "2026-03-31", breakuptenureid = "13" } } },
+                    RequestObj = new { providerid = provider.ToString(), breakuptenure = breakupTenure }
+                }
+            }))["Status"]);
+
+        [Fact]
+        public async Task ComputedQuarterlyBreakupDatesGiveAchievementColumnsThatSumTheSalesOfEachQuarter()
+        {
+            var provider = await SalesProviderAsync();
+            var definition = await DefinitionAsync("Quarters " + Guid.NewGuid().ToString("N"), provider);
+            await SaveBreakupDatesAsync(definition, "[{\"IsPortabilityData\":true}]", provider);
+
+            Assert.Equal("Quarter1=Achieved1,Quarter2=Achieved2,Quarter3=Achieved3,Quarter4=Achieved4", (string)await HostFixture.SqlAsync(
+                "select string_agg(breakuptenurename || '=' || refachievecolumn, ',' order by breakuptenureid) from galmeliotm_breakuptenuredates where targetdefinitionid = @d", ("d", definition)));
+            var saved = await _host.PostAsync("/action/galmelio/tm/targets/savecontacttargets",
+                new[] { new { ContactId = 8, TagId = 101, BreakupTenureId = 3, TargetDefinitionId = definition, TargetValue = 1000m } });
+            Assert.Equal("Ok", (string)saved["Status"]);
+            Assert.Equal(1200m, Convert.ToDecimal(await HostFixture.SqlAsync("select achieved1 from galmeliotm_targetsvsachieve where targetdefinitionid = @d and salespersonid = 8", ("d", definition))));
+            Assert.Equal(0m, Convert.ToDecimal(await HostFixture.SqlAsync("select achieved2 from galmeliotm_targetsvsachieve where targetdefinitionid = @d and salespersonid = 8", ("d", definition))));
+            Assert.Equal(300m, Convert.ToDecimal(await HostFixture.SqlAsync("select achieved1 from galmeliotm_targetsvsachieve where targetdefinitionid = @d and salespersonid = 9", ("d", definition))));
+        }
+
         [Fact]
         public async Task EmployeeTargetGridHasEveryTagAndTenureWithTheStoredTargetsAndZeroElsewhere()
         {
