@@ -7,7 +7,7 @@ CREATE TABLE IF NOT EXISTS galmeliotm_breakuptenures (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotm_targetproviders (
     targetproviderid bigserial PRIMARY KEY, providername varchar(200), uniqueid varchar(200), tagcategoryid bigint, query text, updatetargetquery text,
-    calculatedtype int, calculatedcolumn varchar(200), breakupdatecolumn varchar(200),
+    calculatedtype int, calculatedcolumn varchar(200), breakupdatecolumn varchar(200), targettype bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotm_targetdefinitions (
     targetdefinitionid bigserial PRIMARY KEY, targetdefinitionname varchar(200), providerid bigint, lobid bigint, tagparentid bigint, contacttagparentid bigint,

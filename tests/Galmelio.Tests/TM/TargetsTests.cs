@@ -117,6 +117,58 @@ namespace Galmelio.Tests.TM
         }
 
         [Fact]
+        public async Task RefreshingTheUtilityProvidersRecountsTheCountTargetsRunningToday()
+        {
+            var provider = Convert.ToInt64(await HostFixture.SqlAsync(
+                "insert into galmeliotm_targetproviders (providername, uniqueid, calculatedtype, tenantid, updatetargetquery) values ('Visits', @u, 2, 1, " +
+                "'insert into galmeliotm_targetsvsachieve (targetdefinitionid, salespersonid, {{breakupAchievedcolumns}}) select {{TargetDefinitionId}}, s.emp, {{breakupcolumns}} " +
+                "from (values (8, current_date), (8, current_date), (9, current_date - 400)) as s(emp, visitdate) group by s.emp') returning targetproviderid", ("u", "Visits" + Guid.NewGuid().ToString("N"))));
+            var definition = Convert.ToInt64(await HostFixture.SqlAsync(
+                "insert into galmeliotm_targetdefinitions (targetdefinitionname, providerid, breakuptenureid, fromdate, todate, breakupachievedcolumns, tenantid, breakupcolumns) " +
+                "values ('Visits today', @p, 23, current_date - 1, current_date + 1, 'Achieved1', 1, 'Count(CASE WHEN s.visitdate BETWEEN current_date - 1 AND current_date + 1 THEN 0 END) as Day1A,') returning targetdefinitionid", ("p", provider)));
+            await HostFixture.SqlAsync("insert into galmeliotm_targetsvsachieve (targetdefinitionid, salespersonid, achieved1) values (@d, 77, 5)", ("d", definition));
+
+            var refreshed = await _host.PostAsync("/action/galmelio/tm/targets/updateapputilityprocedure");
+            Assert.Equal("Refershed Sucessfully", (string)refreshed["Message"]);
+            Assert.Equal("8:2,9:0", (string)await HostFixture.SqlAsync(
+                "select string_agg(salespersonid || ':' || achieved1::int, ',' order by salespersonid) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition)));
+        }
+
+        /// <summary>An invoice of a fresh installed app, and a definition (computed quarters) of a sales provider whose target type is that app.</summary>
+        private async Task<(long App, string VersionGuid, long Definition)> InvoiceTargetAsync()
+        {
+            var app = 900000 + new Random().Next(99999);
+            var versionGuid = Guid.NewGuid().ToString();
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, versionguid, installedappid, invoicetypeid) values (@i, @g, @a, 1)", ("i", (long)app), ("g", versionGuid), ("a", (long)app));
+            var provider = await SalesProviderAsync("InvoiceSales", app);
+            var definition = await DefinitionAsync("Invoiced " + versionGuid, provider);
+            await SaveBreakupDatesAsync(definition, "[{\"IsPortabilityData\":true}]", provider);
+            return (app, versionGuid, definition);
+        }
+
+        private static async Task<string> AchievedAsync(long definition) =>
+            (string)await HostFixture.SqlAsync("select string_agg(salespersonid || ':' || achieved1::int, ',' order by salespersonid) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition));
+
+        [Fact]
+        public async Task AnInvoiceStageChangeRebuildsTheTargetsOfTheProvidersOfItsApp()
+        {
+            var (_, versionGuid, definition) = await InvoiceTargetAsync();
+            var changed = await _host.PostAsync("/field/Galmelio.TM.Targets.ActionProviders.UpdateInvoiceTargetActionProvider?event=changed", new { versionguid = versionGuid, oldId = 1, newId = 2 });
+            Assert.Equal("Success", (string)changed["Message"]);
+            Assert.Equal("8:1200,9:300", await AchievedAsync(definition));
+        }
+
+        [Fact]
+        public async Task AnInvoiceSaveRebuildsTheTargetsOfTheProvidersOfItsApp()
+        {
+            var (app, _, definition) = await InvoiceTargetAsync();
+            var saved = await _host.PostAsync("/form/Galmelio.TM.Targets.ActionProviders.ToUpdateTargetAchievements",
+                new { defaultPKValue = app, requestObject = new { DocParameters = new[] { new { DocType = "invoices", Parameters = new { installedappid = app, invoiceid = app } } } } });
+            Assert.Equal("Sucess", (string)saved["Message"]);
+            Assert.Equal("8:1200,9:300", await AchievedAsync(definition));
+        }
+
+        [Fact]
         public async Task EmployeeTargetGridHasEveryTagAndTenureWithTheStoredTargetsAndZeroElsewhere()
         {
             long Id(object v) => Convert.ToInt64(v);
