@@ -52,8 +52,9 @@ namespace Galmelio.Tests.TM
             var draftStatus = StageOf(await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Draft') returning stagestatusid"));
             var active = StageOf(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid) values ('Active', @s) returning stageid", ("s", activeStatus)));
             var draft = StageOf(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid) values ('Draft', @s) returning stageid", ("s", draftStatus)));
-            var offered = await DefinitionAsync("Active " + stamp, 0, active);
-            await DefinitionAsync("Draft " + stamp, 0, draft);
+            var provider = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotm_targetproviders (providername, uniqueid, updatetargetquery, tenantid) values ('Offered', 'Offered', 'select 1', 1) returning targetproviderid"));
+            var offered = await DefinitionAsync("Active " + stamp, provider, active);
+            await DefinitionAsync("Draft " + stamp, provider, draft);
 
             var options = (JArray)(await _host.GetAsync($"/select/galmelio/tm/targets/gettargetdefinitionsautocomplete?term={stamp}"))["Result"];
             Assert.Single(options);
@@ -177,7 +178,7 @@ namespace Galmelio.Tests.TM
             var parent = Id(await HostFixture.SqlAsync("insert into unibasecmn_tags (tagname, tagcategoryid, tenantid) values ('Products', @c, 1) returning tagid", ("c", category)));
             var first = Id(await HostFixture.SqlAsync("insert into unibasecmn_tags (tagname, parentid, tagcategoryid, tenantid) values ('Pumps', @p, @c, 1) returning tagid", ("p", parent), ("c", category)));
             var second = Id(await HostFixture.SqlAsync("insert into unibasecmn_tags (tagname, parentid, tagcategoryid, tenantid) values ('Valves', @p, @c, 1) returning tagid", ("p", parent), ("c", category)));
-            var provider = Id(await HostFixture.SqlAsync("insert into galmeliotm_targetproviders (providername, uniqueid, tagcategoryid, tenantid) values ('Grid', 'Grid', @c, 1) returning targetproviderid", ("c", category)));
+            var provider = Id(await HostFixture.SqlAsync("insert into galmeliotm_targetproviders (providername, uniqueid, tagcategoryid, tenantid, updatetargetquery) values ('Grid', 'Grid', @c, 1, 'select 1') returning targetproviderid", ("c", category)));
             var definition = await DefinitionAsync("Grid " + Guid.NewGuid().ToString("N"), provider);
             await HostFixture.SqlAsync("update galmeliotm_targetdefinitions set tagparentid = @p where targetdefinitionid = @d", ("p", parent), ("d", definition));
             await HostFixture.SqlAsync("insert into galmeliotm_breakuptenuredates (breakuptenureid, breakuptenurename, fromdate, todate, targetdefinitionid) values (7, 'Jan', '2025-01-01', '2025-01-31', @d), (8, 'Feb', '2025-02-01', '2025-02-28', @d)", ("d", definition));
@@ -190,6 +191,268 @@ namespace Galmelio.Tests.TM
             Assert.Equal(new[] { first, second }, rows.Select(r => (long)r["TagId"]).ToArray());
             Assert.Equal(new[] { 100m, 0m }, rows[0]["TargetValues"].Select(v => (decimal)v["TargetValue"]).ToArray());
             Assert.Equal(new[] { 0m, 40m }, rows[1]["TargetValues"].Select(v => (decimal)v["TargetValue"]).ToArray());
+        }
+
+        private static long Id(object value) => Convert.ToInt64(value);
+
+        /// <summary>A sales team with its targets: manager M (the signed-in user) over A over B, all on board in one line of
+        /// business; products Pumps and Motors under Products; customers C1 and C2 (approved, tagged under Customers, their
+        /// address managed by M); a yearly, quarterly definition "Active" in a fresh targets app, its quarters saved through
+        /// the form provider; targets A/Pumps Q1 1000 and Q2 1500, B/Motors Q1 400, C1/Pumps Q1 5000, C2/Motors Q2 800; sold
+        /// A to C1 Pumps 500 (10 Apr) and 700 (3 May), B to C2 Motors 300 (20 Apr).</summary>
+        private async Task<World> WorldAsync()
+        {
+            var w = new World { Name = "FY25 " + Guid.NewGuid().ToString("N") };
+            w.App = Id(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn) values (@u, 'galmeliotm_targetdefinitions', 'targetdefinitionid') returning installedappid", ("u", w.Name)));
+            w.Active = await StageAsync(w.App, "Active", 2);
+            w.Completed = await StageAsync(w.App, "Completed", 3);
+            var onBoard = await StageAsync(null, "OnBoard", 2);
+            var approved = await StageAsync(null, "Approved", 3);
+            var category = 600000 + new Random().Next(99999);
+            async Task<long> Tag(string name, object parent, object root) => Id(await HostFixture.SqlAsync(
+                "insert into unibasecmn_tags (tagname, parentid, parentrootid, tagcategoryid, tenantid) values (@n, @p, @r, @c, 1) returning tagid", ("n", name), ("p", parent), ("r", root), ("c", category)));
+            w.Products = await Tag("Products", null, null);
+            w.Pumps = await Tag("Pumps", w.Products, w.Products);
+            w.Motors = await Tag("Motors", w.Products, w.Products);
+            w.Customers = await Tag("Customers", null, null);
+            var dealers = await Tag("Dealers", w.Customers, w.Customers);
+            var group = category;
+            w.Lob = Id(await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, taggroupid, tenantid) values ('Sales', @g, 1) returning lobid", ("g", (long)group)));
+            async Task<long> Contact(string name) => Id(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, cin, tenantid) values (@n, @n, 1) returning contactid", ("n", name)));
+            async Task<long> Employee(string first, string last, object manager)
+            {
+                var id = await Contact(first + " " + last);
+                await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, lastname, code, managerid, stageid, tenantid) values (@i, @f, @l, @f, @m, @s, 1)", ("i", id), ("f", first), ("l", last), ("m", manager), ("s", onBoard));
+                await HostFixture.SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, refid, tenantid) values (@g, @i, 1)", ("g", (long)group), ("i", id));
+                return id;
+            }
+            w.M = await Employee("Asha", "Rao", null);
+            w.A = await Employee("Ravi", "Kumar", w.M);
+            w.B = await Employee("Meena", "Iyer", w.A);
+            async Task<long> Customer(string name)
+            {
+                var id = await Contact(name);
+                await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, stageid, tenantid) values (@i, @s, 1)", ("i", id), ("s", approved));
+                await HostFixture.SqlAsync("insert into unibasecmn_tagitems (tagid, refid, tenantid) values (@t, @i, 1)", ("t", dealers), ("i", id));
+                var address = Id(await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactid, tenantid) values (@i, 1) returning contactaddressid", ("i", id)));
+                await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultaddressid = @a where contactid = @i", ("a", address), ("i", id));
+                await HostFixture.SqlAsync("insert into galmeliocrm_managers (contactaddressid, employeeid, tenantid) values (@a, @m, 1)", ("a", address), ("m", w.M));
+                return id;
+            }
+            w.C1 = await Customer("Sunrise Traders");
+            w.C2 = await Customer("Blue Hill Stores");
+            w.Provider = Id(await HostFixture.SqlAsync(
+                "insert into galmeliotm_targetproviders (providername, uniqueid, tagcategoryid, calculatedtype, calculatedcolumn, breakupdatecolumn, tenantid, query, updatetargetquery) values ('Sales', 'Galmelio_TM_SalesTargetByValue', @c, 1, 's.amount', 's.invoicedate', 1, " +
+                "'select {{breakupcolumns}} from galmeliotm_targetsvsachieve where targetdefinitionid = @TargetDefinitionId', " +
+                "'insert into galmeliotm_targetsvsachieve (targetdefinitionid, salespersonid, contactid, tagid, {{breakupAchievedcolumns}}) select {{TargetDefinitionId}}, s.emp, s.customer, s.tag, {{breakupcolumns}} " +
+                $"from (values ({w.A}, {w.C1}, {w.Pumps}, date ''2025-04-10'', 500), ({w.A}, {w.C1}, {w.Pumps}, date ''2025-05-03'', 700), ({w.B}, {w.C2}, {w.Motors}, date ''2025-04-20'', 300)) as s(emp, customer, tag, invoicedate, amount) group by s.emp, s.customer, s.tag') returning targetproviderid",
+                ("c", (long)category)));
+            Assert.Equal("Ok", (string)(await _host.PostAsync("/action/galmelio/tm/targetgroups/refreshtenuretypes"))["Status"]);
+            w.Definition = Id(await HostFixture.SqlAsync(
+                "insert into galmeliotm_targetdefinitions (targetdefinitionname, providerid, lobid, tagparentid, contacttagparentid, allowothercontacts, fromdate, todate, tenuretypeid, breakuptenureid, stageid, installedappid, versionguid, tenantid) " +
+                "values (@n, @p, @l, @t, @c, 1, '2025-04-01', '2026-03-31', 11, 13, @s, @a, @g, 1) returning targetdefinitionid",
+                ("n", w.Name), ("p", w.Provider), ("l", w.Lob), ("t", w.Products), ("c", w.Customers), ("s", w.Active), ("a", w.App), ("g", Guid.NewGuid().ToString())));
+            await SaveBreakupDatesAsync(w.Definition, "[{\"IsPortabilityData\":true}]", w.Provider);
+            foreach (var targets in new[] { new[] { (w.A, w.Pumps, 3, 1000m), (w.A, w.Pumps, 4, 1500m), (w.B, w.Motors, 3, 400m) }, new[] { (w.C1, w.Pumps, 3, 5000m), (w.C2, w.Motors, 4, 800m) } })
+                Assert.Equal("Ok", (string)(await _host.PostAsync("/action/galmelio/tm/targets/savecontacttargets",
+                    targets.Select(t => new { ContactId = t.Item1, TagId = t.Item2, BreakupTenureId = t.Item3, TargetDefinitionId = w.Definition, TargetValue = t.Item4 })))["Status"]);
+            return w;
+        }
+
+        private async Task<long> StageAsync(object app, string name, int refStatus)
+        {
+            var status = Id(await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name)));
+            return Id(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid) values (@a, @n, @s) returning stageid", ("a", app), ("n", name), ("s", status)));
+        }
+
+        private class World
+        {
+            public string Name;
+            public long App, Active, Completed, Products, Pumps, Motors, Customers, Lob, M, A, B, C1, C2, Provider, Definition;
+        }
+
+        /// <summary>A select as another signed-in user.</summary>
+        private async Task<JToken> GetAsAsync(long user, string path)
+        {
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, path);
+            request.Headers.Add("X-User-Id", user.ToString());
+            var response = await _host.Client.SendAsync(request);
+            var text = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, path + ": " + text);
+            return JToken.Parse(text)["Result"];
+        }
+
+        [Fact]
+        public async Task TagWiseTargetsOfAnEmployeeListEachProductWithItsQuarterTargetsAndAchievements()
+        {
+            var w = await WorldAsync();
+            var tags = (JArray)(await _host.GetAsync($"/select/galmelio/tm/targets/gettagwisetargetdetails?targetdefinitionid={w.Definition}&Contactid={w.A}"))["Result"];
+            var pumps = tags.Single(t => (long)t["TagId"] == w.Pumps);
+            Assert.Equal("Ravi Kumar", (string)pumps["ContactName"]);
+            Assert.Equal(new[] { 1000m, 1500m, 0m, 0m }, pumps["Breakupdatalist"].Select(v => (decimal)v).ToArray());
+            Assert.Equal(new[] { 1200m, 0m, 0m, 0m }, pumps["AchivedList"].Select(v => (decimal)v).ToArray());
+            Assert.Equal(2500m, (decimal)pumps["TotalT"]);
+            Assert.Equal("Quarter1,Quarter1A,Quarter2,Quarter2A,Quarter3,Quarter3A,Quarter4,Quarter4A", (string)pumps["breakuplist"]);
+            var motors = tags.Single(t => (long)t["TagId"] == w.Motors);
+            Assert.Equal(0m, (decimal)motors["TotalT"]);
+            Assert.Equal(0m, (decimal)motors["TotalA"]);
+        }
+
+        [Fact]
+        public async Task ContactWiseTargetsSumAnEmployeesTargetsAndAchievementsOfEachActiveDefinition()
+        {
+            var w = await WorldAsync();
+            var item = ((JArray)(await _host.GetAsync($"/select/galmelio/tm/targets/getcontactwisetargetdetails?Contactid={w.A}"))["Result"]).Single(d => (string)d["TargetDefinitionname"] == w.Name);
+            Assert.Equal("Products", (string)item["TagName"]);
+            Assert.Equal(2500m, (decimal)item["TotalT"]);
+            Assert.Equal(1200m, (decimal)item["TotalA"]);
+            Assert.Equal(1300m, (decimal)item["PendingTarget"]);
+            Assert.Equal(new[] { 1000m, 1500m, 0m, 0m }, item["Breakupdatalist"].Select(v => (decimal)v).ToArray());
+            Assert.Equal(120m, (decimal)item["AchieveStatus"][0]);
+        }
+
+        [Fact]
+        public async Task TheManagersTeamTreeCarriesEachMembersOwnAndTeamTargets()
+        {
+            var w = await WorldAsync();
+            var tree = ((JArray)await GetAsAsync(w.M, $"/select/galmelio/tm/targets/createempwisetarget?authToken=x&TargetDefinitionId={w.Definition}"))
+                .ToDictionary(n => (string)n["EmployeeId"], n => ((decimal)n["TargetValue"], (long?)n["ParentId"]));
+            Assert.Equal((2900m, (long?)null), tree[w.M + "p"]);
+            Assert.Equal((0m, (long?)w.M), tree[w.M.ToString()]);
+            Assert.Equal((2900m, (long?)w.M), tree[w.A + "p"]);
+            Assert.Equal((2500m, (long?)w.A), tree[w.A.ToString()]);
+            Assert.Equal((400m, (long?)w.A), tree[w.B.ToString()]);
+            Assert.Equal(5, tree.Count);
+        }
+
+        [Fact]
+        public async Task TheManagersTeamTargetVsAchievementGivesEachNodesPercentage()
+        {
+            var w = await WorldAsync();
+            var tree = ((JArray)await GetAsAsync(w.M, $"/select/galmelio/tm/targets/getemployeetargetvsachive?authToken=x&targetdefinitionid={w.Definition}"))
+                .ToDictionary(n => (string)n["EmployeeId"], n => ((decimal)n["TargetValue"], (decimal)n["AchievedTarget"], (decimal)n["Percentage"]));
+            Assert.Equal((2900m, 1500m, 51.72m), tree[w.M + "p"]);
+            Assert.Equal((2500m, 1200m, 48m), tree[w.A.ToString()]);
+            Assert.Equal((400m, 300m, 75m), tree[w.B.ToString()]);
+        }
+
+        [Fact]
+        public async Task EmployeesUnderAManagerAreOfferedByName()
+        {
+            var w = await WorldAsync();
+            var all = (JArray)await GetAsAsync(w.M, $"/select/galmelio/tm/targets/getemployeesbymanageridautocomplete?managerid={w.M}&term=&authtoken=x");
+            Assert.Equal(new[] { w.A.ToString(), w.B.ToString() }, all.Select(o => (string)o["Value"]).OrderBy(v => long.Parse(v)).ToArray());
+            var meena = (JArray)await GetAsAsync(w.M, $"/select/galmelio/tm/targets/getemployeesbymanageridautocomplete?managerid={w.M}&term=mee&authtoken=x");
+            Assert.Equal("Meena Iyer", (string)meena.Single()["Label"]);
+        }
+
+        [Fact]
+        public async Task TheManagersCustomersCarryTheirTargets()
+        {
+            var w = await WorldAsync();
+            var customers = ((JArray)await GetAsAsync(w.M, $"/select/galmelio/tm/targets/createcustomerwisetarget?authToken=x&TargetDefinitionId={w.Definition}"))
+                .ToDictionary(n => (string)n["EmployeeId"], n => (decimal)n["TargetValue"]);
+            Assert.Equal(2, customers.Count);
+            Assert.Equal(5000m, customers[w.C1.ToString()]);
+            Assert.Equal(800m, customers[w.C2.ToString()]);
+        }
+
+        [Fact]
+        public async Task TheManagersCustomersTargetVsAchievementGivesEachCustomersPercentage()
+        {
+            var w = await WorldAsync();
+            var customers = ((JArray)await GetAsAsync(w.M, $"/select/galmelio/tm/targets/getcustomertargetvsachive?authToken=x&targetdefinitionid={w.Definition}"))
+                .ToDictionary(n => (string)n["EmployeeId"], n => ((decimal)n["TargetValue"], (decimal)n["AchievedTarget"], (decimal)n["Percentage"]));
+            Assert.Equal((5000m, 1200m, 24m), customers[w.C1.ToString()]);
+            Assert.Equal((800m, 300m, 37.5m), customers[w.C2.ToString()]);
+        }
+
+        [Fact]
+        public async Task ADefinitionReadsByIdAndByNameWithItsTenuresAndTagParent()
+        {
+            var w = await WorldAsync();
+            var byId = (JObject)(await _host.GetAsync($"/select/galmelio/tm/targets/gettargetdefinitiondetails?targetdefinitionid={w.Definition}"))["Result"];
+            Assert.Equal(w.Name, (string)byId["TargetDefinitionName"]);
+            Assert.Contains("Quarter4A", (string)byId["BreakupColumns"]);
+            var byName = (JObject)(await _host.GetAsync($"/select/galmelio/tm/targets/gettargetdefinitiondetailsbytargetname?targetdefinitionname={w.Name}"))["Result"];
+            Assert.Equal(w.Definition, (long)byName["TargetDefinitionId"]);
+            Assert.Equal("Yearly", (string)byName["TenureTypeName"]);
+            Assert.Equal("Quarterly", (string)byName["BreakupTenureType"]);
+            Assert.Equal("Products", (string)byName["TagName"]);
+        }
+
+        [Fact]
+        public async Task ClosingADefinitionMovesItToItsAppsCompletedStage()
+        {
+            var w = await WorldAsync();
+            var closed = await _host.PostAsync($"/action/galmelio/mobil/targets/changedbptargetdefinitionstatus?targetdefinitionid={w.Definition}");
+            Assert.Equal("Stage Change Successfully", (string)closed["Message"]);
+            Assert.Equal(w.Completed, Id(await HostFixture.SqlAsync("select stageid from galmeliotm_targetdefinitions where targetdefinitionid = @d", ("d", w.Definition))));
+
+            var missing = await _host.PostAsync("/action/galmelio/mobil/targets/changedbptargetdefinitionstatus?targetdefinitionid=0", ok: false);
+            Assert.Equal("417", (string)missing["Code"]);
+            Assert.Equal("Target definition not found", (string)missing["Message"]);
+        }
+
+        [Fact]
+        public async Task RecomputingEveryDefinitionRebuildsItsAchievements()
+        {
+            var w = await WorldAsync();
+            await HostFixture.SqlAsync("update galmeliotm_targetsvsachieve set achieved1 = 0 where targetdefinitionid = @d", ("d", w.Definition));
+            var all = await _host.PostAsync("/action/galmelio/tm/targets/updatealltargetvsachievee");
+            Assert.Equal("Targets vs achievements updated successfully", (string)all["Message"]);
+            Assert.Equal(1500m, Convert.ToDecimal(await HostFixture.SqlAsync("select sum(achieved1) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", w.Definition))));
+        }
+
+        [Fact]
+        public async Task RefreshingTenureTypesSeedsTheFixedTenuresOnceOnly()
+        {
+            for (var i = 0; i < 2; i++)
+                Assert.Equal("Tenure Types are Inserted Successfully", (string)(await _host.PostAsync("/action/galmelio/tm/targetgroups/refreshtenuretypes"))["Message"]);
+            Assert.Equal(16L, Id(await HostFixture.SqlAsync("select count(*) from galmeliotm_tenuretypes")));
+            Assert.Equal(60L, Id(await HostFixture.SqlAsync("select count(*) from galmeliotm_breakuptenures")));
+            Assert.Equal("Quarterly", (string)await HostFixture.SqlAsync("select tenuretypename from galmeliotm_tenuretypes where tenuretypeid = 13"));
+        }
+
+        [Fact]
+        public async Task ChangingADefinitionsKeyFieldsClearsItsTargets()
+        {
+            var w = await WorldAsync();
+            object Form(string todate) => new
+            {
+                defaultPKValue = w.Definition,
+                requestObject = new { targetdefinitionid = w.Definition.ToString(), targetdefinitionname = w.Name, lobid = w.Lob.ToString(), providerid = w.Provider.ToString(), tagparentid = w.Products.ToString(), allowothercontacts = "1", contacttagparentid = w.Customers.ToString(), tenuretypeid = "11", breakuptenureid = "13", fromdate = "2025-04-01", todate }
+            };
+            var same = await _host.PostAsync("/form/Galmelio.TM.Targets.ActionProviders.DeleteContactTargetActionProvider", Form("2026-03-31"));
+            Assert.Equal("Sucess", (string)same["Message"]);
+            Assert.Equal(5L, Id(await HostFixture.SqlAsync("select count(*) from galmeliotm_contacttargets where targetdefinitionid = @d", ("d", w.Definition))));
+
+            await _host.PostAsync("/form/Galmelio.TM.Targets.ActionProviders.DeleteContactTargetActionProvider", Form("2026-06-30"));
+            Assert.Equal(0L, Id(await HostFixture.SqlAsync("select count(*) from galmeliotm_contacttargets where targetdefinitionid = @d", ("d", w.Definition))));
+            Assert.Equal(0L, Id(await HostFixture.SqlAsync("select count(*) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", w.Definition))));
+        }
+
+        [Fact]
+        public async Task ALeadSaveOrStageChangeRecountsTheLeadAndConfirmedCountTargets()
+        {
+            var definitions = new System.Collections.Generic.List<long>();
+            foreach (var (unique, leads) in new[] { ("Galmelio_TM_LeadsCountTargetforEmployee", "(8), (8), (9)"), ("Galmelio_TM_ConfirmedCountTargetforEmployee", "(8), (9), (9)") })
+            {
+                var provider = Id(await HostFixture.SqlAsync(
+                    "insert into galmeliotm_targetproviders (providername, uniqueid, calculatedtype, tenantid, updatetargetquery) values ('Leads', @u, 2, 1, " +
+                    $"'insert into galmeliotm_targetsvsachieve (targetdefinitionid, salespersonid, {{{{breakupAchievedcolumns}}}}) select {{{{TargetDefinitionId}}}}, s.emp, {{{{breakupcolumns}}}} from (values {leads}) as s(emp) group by s.emp') returning targetproviderid", ("u", unique)));
+                definitions.Add(Id(await HostFixture.SqlAsync(
+                    "insert into galmeliotm_targetdefinitions (targetdefinitionname, providerid, breakuptenureid, breakupcolumns, breakupachievedcolumns, fromdate, todate, tenantid) values ('Leads', @p, 14, 'Count(s.emp) as AprA,', 'Achieved1', '2025-04-01', '2025-04-30', 1) returning targetdefinitionid", ("p", provider))));
+            }
+
+            Assert.Equal("Sucess", (string)(await _host.PostAsync("/form/Galmelio.TM.Targets.ActionProviders.LeadsCountTargetActionProvider", new { defaultPKValue = 55, requestObject = new { leadid = 55, leadname = "New lead" } }))["Message"]);
+            Assert.Equal("8:2,9:1", await AchievedAsync(definitions[0]));
+            Assert.Equal("8:1,9:2", await AchievedAsync(definitions[1]));
+
+            await HostFixture.SqlAsync("delete from galmeliotm_targetsvsachieve where targetdefinitionid = any(@d)", ("d", definitions.ToArray()));
+            Assert.Equal("Success", (string)(await _host.PostAsync("/field/Galmelio.TM.Targets.ActionProviders.ConfirmedCountStageChangeActionProvider?event=changed", new { versionguid = "lead", oldId = 1, newId = 2 }))["Message"]);
+            Assert.Equal("8:2,9:1", await AchievedAsync(definitions[0]));
+            Assert.Equal("8:1,9:2", await AchievedAsync(definitions[1]));
         }
     }
 }
