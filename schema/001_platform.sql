@@ -33,3 +33,15 @@ CREATE TABLE IF NOT EXISTS unibase_connectedtenants (
 CREATE TABLE IF NOT EXISTS unibase_importcolumns (
     importcolumnid bigserial PRIMARY KEY, portabilityid bigint, columnname varchar(200), docpropertyname varchar(200),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_dataapilogs (
+    dataapilogid bigserial PRIMARY KEY, apiname varchar(200), apitypeid int, statuscode int, totalcount int, errorcount int,
+    refcolumnname1 varchar(200), refcolumnvalue1 text, refcolumnname2 varchar(200), refcolumnvalue2 text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_dataapilogitems (
+    dataapilogitemid bigserial PRIMARY KEY, dataapilogid bigint, apiname varchar(200), apitypeid int, statuscode int, errorcount int, tenantname varchar(200),
+    refguid varchar(50), refid bigint, refcolumnname1 varchar(200), refcolumnvalue1 text, refcolumnname2 varchar(200), refcolumnvalue2 text,
+    errorcode varchar(100), requestobject text, responseobject text, exceptionmessage text, innerexception text, stacktrace text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS unibase_formactions (
+    formactionid bigserial PRIMARY KEY, formactionname varchar(200), controllerclass varchar(500),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

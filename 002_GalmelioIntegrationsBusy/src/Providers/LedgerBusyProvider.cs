@@ -78,11 +78,6 @@ namespace Galmelio.Integrations.Busy.Providers
             return null;
         }
 
-        public async Task<object> BuildRequestAsync(SelectRequest selectRequest, object postData, List<ServiceSetting> settings, List<ProviderSetting> pSettings, DateTime lastSyncDate, string dataApiLogId, long serviceIntegratorId)
-        {
-            return null;
-        }
-
         /// <summary>
         /// Execute request as an asynchronous operation.
         /// </summary>

@@ -321,7 +321,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
                                 Description = "Registration OTP",
                                 Url = smsurl,
                             };
-                            Unibase.Platform.Sms.Requests.Sms.Sent(request, smsreq, responseCode);
+                            Unibase.Platform.Sms.Requests.Sms.On_SmsSent(request, smsreq, responseCode);
                             if (response.Status == ResponseStatus.Error)
                             {
                                 return ActionResponse.CreateErrorResponse(response.Code, response.Message);

@@ -12,6 +12,7 @@ using Galmelio.Transact.Invoices.Managers;
 using Unibase.Data;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Data;
+using Unibase.Platform.Configuration;
 using Unibase.Platform.Helpers;
 using Unibase.Dependency;
 using Unibase.Helpers;
@@ -53,9 +54,9 @@ namespace Galmelio.Transact.Payments.Managers
             // WithoutClearanceAmount is set, amounts held in clearance also count as adjusted, so
             // items waiting to clear drop out.
             if (WithoutClearanceAmount)
-                exp &= Exp.GtColumns(JournalAlloc.Property.TotalAmount.ToString(), "galmeliotransact_journalallocs.AdjustedAmount");
+                exp &= Exp.GtColumns(JournalAlloc.Property.BalanceAmount.ToString(), "galmeliotransact_journalallocs.AdjustedAmount");
             else
-                exp &= Exp.GtColumns(JournalAlloc.Property.TotalAmount.ToString(), "galmeliotransact_journalallocs.AdjustedAmount + galmeliotransact_journalallocs.ClearanceAmount");
+                exp &= Exp.GtColumns(JournalAlloc.Property.BalanceAmount.ToString(), "galmeliotransact_journalallocs.AdjustedAmount + galmeliotransact_journalallocs.ClearanceAmount");
             Select sql = new Select();
             string dateFormat = "yyyy-MM-dd";
             // ParseExact throws a FormatException for anything other than yyyy-MM-dd, so callers
@@ -65,8 +66,8 @@ namespace Galmelio.Transact.Payments.Managers
             // day. That keeps journals dated on the payment day itself, even when the stored value
             // carries a time of day.
             DateTime compDate = paydate.AddDays(1);
-            int[] allocTypes = new int[] { (int)Accounting.Enums.JournalAllocType.Adjust, (int)Accounting.Enums.JournalAllocType.Adjust };
-            int[] jStatus = new int[] { (int)Accounting.Enums.JournalStatus.Approved, (int)Accounting.Enums.JournalStatus.Cleared };
+            int[] allocTypes = new int[] { (int)JournalAlloc.AllocTypes.Against, (int)JournalAlloc.AllocTypes.Adjustment };
+            int[] jStatus = new int[] { (int)JournalAlloc.JournalStatuses.Approved, (int)JournalAlloc.JournalStatuses.Cleared };
             // Only Against and Adjustment allocations on the contact's journal entries are
             // candidates. On-account lines are picked up here only through the union below.
             Exp jAllocExp = exp & Exp.And(Exp.Eq("galmeliotransact_journalentries.contactid", ContactId), Exp.In(JournalAlloc.Property.AllocTypeId.ToString(), allocTypes));
@@ -87,19 +88,19 @@ namespace Galmelio.Transact.Payments.Managers
                         string settingname = settingtype.SettingName;
                         if (settingname == "Setting Type")
                         {
-                            if (settingtype.SettingMode && PaymentId != 0 && allocTypeId == (int)Accounting.Enums.JournalAllocType.Adjust)
+                            if (settingtype.SettingMode && PaymentId != 0 && allocTypeId == (int)JournalAlloc.AllocTypes.Against)
                             {
                                 jAllocExp2 = Exp.And(Exp.Lt(JournalAlloc.Property.JournalDate.ToString(), compDate), Exp.In(JournalAlloc.Property.JournalStatusId.ToString(), jStatus));
                                 break;
                             }
-                            else if (!settingtype.SettingMode && PaymentId != 0 && allocTypeId == (int)Accounting.Enums.JournalAllocType.Adjust)
+                            else if (!settingtype.SettingMode && PaymentId != 0 && allocTypeId == (int)JournalAlloc.AllocTypes.Against)
                                 jAllocExp2 = Exp.And(jAllocExp2 & Exp.Lt("galmeliotransact_journals.journaldate", compDate), Exp.In(JournalAlloc.Property.JournalStatusId.ToString(), jStatus));
                         }
                     }
                 }
                 // Non-Against allocations on the payment being edited also limit candidates to
                 // approved or cleared journals dated on or before the payment date.
-                if (PaymentId != 0 && journalInfo.Result.Count >= 1 && allocTypeId != (int)Accounting.Enums.JournalAllocType.Adjust)
+                if (PaymentId != 0 && journalInfo.Result.Count >= 1 && allocTypeId != (int)JournalAlloc.AllocTypes.Against)
                     jAllocExp2 = Exp.And(jAllocExp2 & Exp.Lt("galmeliotransact_journals.journaldate", compDate), Exp.In(JournalAlloc.Property.JournalStatusId.ToString(), jStatus));
             }
             SelectResponse<List<PaymentSetting>> accountsettingTypeInfo = await GetAccountSettingsByPaymentTypeAsync(srequest, PaymentType, 0);
@@ -194,7 +195,7 @@ namespace Galmelio.Transact.Payments.Managers
                     };
             // Allocations of the OnAccount type are excluded from the invoice lookups. The null
             // test keeps invoices that have no allocation row from the left join.
-            Exp inv_filter = Exp.Or(!Exp.Eq(JournalAlloc.Property.AllocTypeId.ToString(), (int)Accounting.Enums.JournalAllocType.Advance), Exp.Null(JournalAlloc.Property.AllocTypeId.ToString()));
+            Exp inv_filter = Exp.Or(!Exp.Eq(JournalAlloc.Property.AllocTypeId.ToString(), (int)JournalAlloc.AllocTypes.OnAccount), Exp.Null(JournalAlloc.Property.AllocTypeId.ToString()));
             jAllocExp2 = Exp.In(JournalAlloc.Property.JournalStatusId.ToString(), jStatus);
             if (PaymentId != 0)
             {
@@ -273,25 +274,25 @@ namespace Galmelio.Transact.Payments.Managers
                 SelectResponse<List<PaymentSetting>> accountSettings = await GetAccountSettingsByPaymentTypeAsync(srequest, PaymentType, branchId);
                 if (accountSettings.Result != null)
                 {
-                    PaymentSetting? discountInfo = accountSettings.Result.Find(x => x.SettingTypeId == Enums.PaymentSettingType.Discount);
+                    PaymentSetting? discountInfo = accountSettings.Result.Find(x => x.SettingTypeId == Enums.PaymentSettingType.DISCOUNTRECEIVED);
                     if (discountInfo != null)
                     {
                         discountAccountId = discountInfo.SettingLedgerId;
                         discountAccountName = discountInfo.SettingLedgerName;
                     }
-                    PaymentSetting? penalityInfo = accountSettings.Result.Find(x => x.SettingTypeId == Enums.PaymentSettingType.Penalty);
+                    PaymentSetting? penalityInfo = accountSettings.Result.Find(x => x.SettingTypeId == Enums.PaymentSettingType.FINE);
                     if (penalityInfo != null)
                     {
                         penalityAccountId = penalityInfo.SettingLedgerId;
                         penalityAccountName = penalityInfo.SettingLedgerName;
                     }
-                    PaymentSetting? tdsInfo = accountSettings.Result.Find(x => x.SettingTypeId == Enums.PaymentSettingType.TDS);
+                    PaymentSetting? tdsInfo = accountSettings.Result.Find(x => x.SettingTypeId == Enums.PaymentSettingType.TDSPAYABLE);
                     if (tdsInfo != null)
                     {
                         tdsAccountId = tdsInfo.SettingLedgerId;
                         tdsAccountName = tdsInfo.SettingLedgerName;
                     }
-                PaymentSetting? ForeignExchangeInfo = accountSettings.Result.Find(x => x.SettingTypeId == Enums.PaymentSettingType.ForeignExchange);
+                PaymentSetting? ForeignExchangeInfo = accountSettings.Result.Find(x => x.SettingTypeId == Enums.PaymentSettingType.FOREIGNEXCHANGE);
                     if (ForeignExchangeInfo != null)
                     {
                         foreignExchangeAccountId = ForeignExchangeInfo.SettingLedgerId;
@@ -377,7 +378,7 @@ namespace Galmelio.Transact.Payments.Managers
                             if (invoiceInfo.Result.InvoiceTypeId == 7 || invoiceInfo.Result.InvoiceTypeId == 6)
                                 payitem.JournalAlloc.TotalAmount = invoiceInfo.Result.TotalAmount;
                             int invoiceStatusId = invoiceInfo.Result.InvoiceStatusId;
-                            List<int> iStatus = new List<int> { (int)Invoices.Enums.InvoiceStatus.Unpaid, (int)Invoices.Enums.InvoiceStatus.Unpaid, (int)Invoices.Enums.InvoiceStatus.PartialPaid };
+                            List<int> iStatus = new List<int> { (int)GLOBALIDS.OVERDUEINVOICE, (int)GLOBALIDS.NEWINVOICE, (int)GLOBALIDS.PART_PAID_INVOICE };
                             int validInvoice = iStatus.FindIndex(x => x == invoiceStatusId);
                             // An advance whose journal is an invoice that is still new, part paid
                             // or overdue is left out of the wallet list.
@@ -533,7 +534,7 @@ namespace Galmelio.Transact.Payments.Managers
                             DateTime invdate = Convert.ToDateTime(invoiceInfo.Rows[0]["invoicedate"].ToString());
                             int days = paydate.Subtract(invdate).Days;
                             int invoiceStatusId = Convert.ToInt32(invoiceInfo.Rows[0]["invoicestatusid"]);
-                            List<int> iStatus = new List<int> { (int)Invoices.Enums.InvoiceStatus.Unpaid, (int)Invoices.Enums.InvoiceStatus.Unpaid, (int)Invoices.Enums.InvoiceStatus.PartialPaid };
+                            List<int> iStatus = new List<int> { (int)GLOBALIDS.OVERDUEINVOICE, (int)GLOBALIDS.NEWINVOICE, (int)GLOBALIDS.PART_PAID_INVOICE };
                             int validInvoice = iStatus.FindIndex(x => x == invoiceStatusId);
                             int dueDays = days;
                             payitem.JournalAlloc.DueDays = dueDays;
@@ -629,7 +630,7 @@ namespace Galmelio.Transact.Payments.Managers
                 SelectResponse<List<JournalAlloc>> list1 = await voucherManager.GetJournalAllocsAsync(SRequest); // with allocations
                 foreach (JournalAlloc alloc in list1.Result)
                 {
-                    if (alloc.AllocTypeId == (int)Accounting.Enums.JournalAllocType.Adjust)
+                    if (alloc.AllocTypeId == (int)JournalAlloc.AllocTypes.Against)
                         continue;
                     // Total taken off the referenced item by all payments, including this one.
                     decimal adjustedAmount = alloc.RefAdjustmentAmount + alloc.RefClearanceAmount + alloc.RefDiscountAmount;

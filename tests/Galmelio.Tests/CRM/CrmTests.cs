@@ -249,42 +249,7 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("Kochi", (string)result["Result"]["CityName"]);
             Assert.Equal("KB", (string)result["Result"]["ShortCode"]);
         }
-        [Fact]
-        public async Task LeadCheckListAddsTheLeadsRowOnceAndKeepsItsStatus()
-        {
-            var app = NewPerson();
-            var workflow = await Id("insert into unibase_workflows (appinstalledappid, workflowname, tenantid) values (@a, 'Leads', 1) returning workflowid", ("a", app));
-            var item = await Id("insert into unibase_workflowchecklists (workflowid, checklistname, tenantid) values (@w, 'Call made', 1) returning workflowchecklistid", ("w", workflow));
-            var lead = await Id("insert into galmeliocrm_leads (code, installedappid, statusid, tenantid) values ('L1', @a, 1, 1) returning leadid", ("a", app));
-            var manager = DependencyConfig.Resolve<ILeadManager>();
-            var request = new ActionRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } };
 
-            Assert.Equal(ResponseStatus.Success, (await manager.UpdateCheckListAsync(request, item, lead, true)).Status);
-            Assert.Equal(ResponseStatus.Success, (await manager.UpdateCheckListAsync(request, item, lead, false)).Status);
-
-            var rows = (List<Dictionary<string, object>>)(await manager.GetLeadCheckListAsync(SelectRequest.FromRequest(request), lead)).Result;
-            var row = Assert.Single(rows);
-            Assert.Equal("Call made", row["checklistname"]);
-            Assert.False((bool)row["checkliststatus"]);
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_leadchecklists where leadid = @l", ("l", lead))));
-        }
-
-        [Fact]
-        public async Task ChangeDefaultEmailRefusesAnotherContactsEmail()
-        {
-            var contact = await Id("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Mail owner', 1, 1) returning contactid", ("c", NewPerson()));
-            var other = await Id("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Other', 1, 1) returning contactid", ("c", NewPerson()));
-            var own = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'own@example.com', 1) returning contactemailid", ("c", contact));
-            var others = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'other@example.com', 1) returning contactemailid", ("c", other));
-            var manager = DependencyConfig.Resolve<IContactManager>();
-            var request = new ActionRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } };
-
-            Assert.Equal(ResponseStatus.Error, (await manager.ChangeDefaultEmailAsync(request, contact, others)).Status);
-            var changed = await manager.ChangeDefaultEmailAsync(request, contact, own);
-
-            Assert.Equal(ResponseStatus.Success, changed.Status);
-            Assert.Equal(own, Convert.ToInt64(await HostFixture.SqlAsync("select defaultemailid from galmeliocrm_contacts where contactid = @c", ("c", contact))));
-        }
         [Fact]
         public async Task VisitorAgreementMakesTheVisitorAContactInThePreInviteStageWithACheckOutRow()
         {

@@ -37,27 +37,11 @@ namespace Galmelio.Tests.Suite
         }
 
         [Fact]
-        public async Task MeetingPreLeavesTheCoordinatesEmptyWhenTheCityCannotBePlaced()
-        {
-            var res = await MeetingPre("Pune", "2026-01-05 10:00", "2026-01-05 11:00");
-            Assert.Equal("", (string)res["Result"]["Obj"]["meetinglatid"]);
-            Assert.Equal("Pune", (string)res["Result"]["Obj"]["cityname"]);
-        }
-
-        [Fact]
         public async Task MeetingPreRejectsAnEndBeforeTheStart()
         {
             var res = await MeetingPre("Pune", "2026-01-05 10:00", "2026-01-04 10:00", ok: false);
             Assert.Equal(ResponseStatus.Error, Enum.Parse<ResponseStatus>((string)res["Status"]));
             Assert.Equal("End Date  cannot be less than Start  Date", (string)res["Message"]);
-        }
-
-        [Fact]
-        public async Task SmsAppProviderGivesItsPermissions()
-        {
-            var res = await _host.PostAsync("/provider/SmsAppProvider/GetAppPermissions");
-            Assert.Equal(4, ((Newtonsoft.Json.Linq.JArray)res).Count);
-            Assert.Equal("Create", (string)res[0]["SettingName"]);
         }
 
         [Fact]

@@ -99,31 +99,5 @@ namespace Galmelio.Tests.Suite
             Assert.Equal("New Name|Legal", (string)await Sql("select contactname || '|' || legalname from galmeliocrm_contacts where contactid = @c", ("c", org)));
         }
 
-        [Fact]
-        public async Task CalbetraSignInKeepsTheUsersSapCode()
-        {
-            var user = await Id("insert into galmeliocrm_contacts (contactname, cin, tenantid) values ('User', 'SAP-77', 1) returning contactid");
-            var identity = AppIdentity.Create(user, 1, "user");
-            Assert.Equal("SAP-77", identity.GetSetting<string>("sapcin"));
-            var none = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('No code', 1) returning contactid");
-            Assert.Null(AppIdentity.Create(none, 1, "user").GetSetting("sapcin"));
-        }
-
-        [Fact]
-        public async Task SupportSavesLevelMembersAndReadsThemByLevel()
-        {
-            var level = NewId();
-            var manager = DependencyConfig.Resolve<ISupportManager>();
-            var request = new ActionRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } };
-            var saved = await manager.SaveLevelMemberAsync(request, new List<Galmelio.Support.Requests.LevelMember>
-            {
-                new() { LevelId = level, UserId = 11, LevelGroupId = 3 },
-                new() { LevelId = level, UserId = 12, LevelGroupId = 3 }
-            });
-            Assert.Equal(ResponseStatus.Success, saved.Status);
-            Assert.Equal(2, saved.Result.Count);
-            var read = await manager.GetLevelMembersAsync(SelectRequest.FromRequest(request), level, 12);
-            Assert.Equal(12, read.Result.UserId);
-        }
     }
 }

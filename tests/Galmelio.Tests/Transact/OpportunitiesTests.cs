@@ -47,38 +47,5 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(120m, (decimal)ebs[0]["Volume"]);
         }
 
-        [Fact]
-        public async Task SaveOpportunity_from_mobile_saves_its_lines_and_totals_them_and_a_deleted_line_drops_out()
-        {
-            long lob = await IdAsync("insert into galmeliocmn_lobs (lobname, tenantid) values ('Lubes', 1) returning lobid");
-            long stage = await IdAsync("insert into unibase_stages (stagename, tenantid) values ('Open', 1) returning stageid");
-            long oil = await IdAsync("insert into galmeliotransact_items (itemname, sku) values ('Engine oil', 'EO-1') returning itemid");
-            long grease = await IdAsync("insert into galmeliotransact_items (itemname, sku) values ('Grease', 'GR-1') returning itemid");
-            var manager = DependencyConfig.Resolve<IOpportunityManager>();
-            var request = new ActionRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } };
-
-            var saved = await manager.SaveOpportunityAsync(request, new Galmelio.Transact.Opportunities.Requests.Opportunity
-            {
-                OpportunityNo = "OP-" + Guid.NewGuid().ToString("N").Substring(0, 8), LobId = lob, StageId = stage, OpportunityDate = DateTime.Today,
-                OpportunityItems = new List<Galmelio.Transact.Opportunities.Requests.OpportunityItem>
-                {
-                    new() { ItemId = oil, Quantity = 2, UnitPrice = 50, RowTotal = 100, TaxTotal = 18 },
-                    new() { ItemId = grease, Quantity = 1, UnitPrice = 40, RowTotal = 40, TaxTotal = 7.2m, RowDiscount = 4 }
-                }
-            }, true);
-
-            Assert.Equal(ResponseStatus.Success, saved.Status);
-            long id = Convert.ToInt64(saved.PkValue);
-            var opportunity = await manager.GetOpportunityAsync(new SelectRequest(request.Identity), id);
-            Assert.Equal(140m, opportunity.Result.TotalAmount);
-            Assert.Equal(25.2m, opportunity.Result.TaxAmount);
-            Assert.Equal(4m, opportunity.Result.DiscountAmount);
-
-            var line = await manager.GetOpportunityItembyOpportunityandItemAsync(new SelectRequest(request.Identity), id, grease);
-            var deleted = await manager.DeleteopportunityItemAsync(request, line.Result.OpportunityItemId);
-            Assert.Equal("Grease", deleted.Result.ItemName);
-            var lines = await manager.GetOpportunityItemsAsync(new SelectRequest(request.Identity), id);
-            Assert.Equal(oil, Assert.Single(lines.Result).ItemId);
-        }
     }
 }

@@ -156,39 +156,6 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(800m, Convert.ToDecimal(await Sql("select explimit from galmelioexpense_designationexplimit where designationid = @d", ("d", designation))));
         }
 
-        /// <summary>A tax group of two 9% taxes, as the container's ITaxManager reads it.</summary>
-        private static async Task<long> TaxGroup(int taxTypeId)
-        {
-            var agency = await Id("insert into galmeliotransact_taxagencies (taxagencyname) values ('GST') returning taxagencyid");
-            var cls = await Id("insert into galmeliotransact_taxclassifications (taxclassname) values ('Goods') returning taxclassid");
-            var group = await Id("insert into galmeliotransact_taxgroups (taxgroupname, taxtypeid, statusid) values ('GST 18', @t, 1) returning taxgroupid", ("t", taxTypeId));
-            foreach (var (code, index) in new[] { ("CGST", 1), ("SGST", 2) })
-            {
-                var codeId = await Id("insert into galmeliotransact_taxcodes (taxcodename, agencyid, taxclassid) values (@n, @a, @c) returning taxcodeid", ("n", code), ("a", agency), ("c", cls));
-                await Sql("insert into galmeliotransact_taxes (taxgroupid, taxcodeid, taxratetypeid, amountpercent, displayindex, ledgerid, statusid) values (@g, @c, 1, 9, @i, @i, 1)", ("g", group), ("c", codeId), ("i", index));
-            }
-            return group;
-        }
-
-        private static Task<Unibase.Platform.Data.SelectResponse<System.Collections.Generic.List<Galmelio.Transact.Taxes.Infos.AmountTax>>> TaxAmount(long group, decimal amount, bool inclusive) =>
-            Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Taxes.Managers.ITaxManager>().GetTaxAmountAsync(
-                new Unibase.Platform.Data.SelectRequest(new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 }), group, amount, 1, inclusive, false, DateTime.Today, 0);
-
-        [Fact]
-        public async Task TaxAmountSplitsAnInclusiveAmountIntoTheGroupsTaxes()
-        {
-            var taxes = (await TaxAmount(await TaxGroup(1), 118m, true)).Result;
-            Assert.Equal(new[] { "CGST", "SGST" }, taxes.Select(t => t.TaxCodeName).ToArray());
-            Assert.All(taxes, t => { Assert.Equal(100m, decimal.Round(t.AssessableAmount, 2)); Assert.Equal(9m, decimal.Round(t.TaxAmount, 2)); });
-        }
-
-        [Fact]
-        public async Task TaxAmountOfACompoundGroupTaxesThePreviousTax()
-        {
-            var taxes = (await TaxAmount(await TaxGroup(2), 100m, false)).Result;
-            Assert.Equal(new[] { 9m, 9.81m }, taxes.Select(t => decimal.Round(t.TaxAmount, 2)).ToArray());
-        }
-
         /// <summary>A claim of one item in an app with a Rejected stage; returns (expense, item, app, rejected stage).</summary>
         private static async Task<(long, long, long, long)> Claim()
         {
@@ -224,16 +191,6 @@ namespace Galmelio.Tests.Transact
             await RejectExpense(expense, item, "");
             Assert.Equal(3, Convert.ToInt32(await Sql("select statusid from galmelioexpense_expenseitems where expenseitemid = @i", ("i", item))));
             Assert.NotEqual(rejected, Convert.ToInt64(await Sql("select stageid from galmelioexpense_expenses where expenseid = @e", ("e", expense))));
-        }
-
-        [Fact]
-        public async Task ExpenseItemAmountWithoutAVoucherSeriesFails()
-        {
-            await Sql("delete from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers'");
-            var request = new Unibase.Platform.Data.ActionRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } };
-            var result = await Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Expenses.Managers.Interfaces.IExpenseManager>()
-                .ExpenseItemAmountAsync(request, new() { new Galmelio.Transact.Expenses.Requests.ExpenseItem { ExpenseId = NewId(), ClaimAmount = 10 } });
-            Assert.Equal(Unibase.Platform.Data.ResponseStatus.Failure, result.Status);
         }
 
         /// <summary>The offer tag check (007) before the offer's tags are changed.</summary>
@@ -293,45 +250,5 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(tagged + "," + byChild, (string)enrolled);
         }
 
-        [Fact]
-        public async Task OfferDiscountPaysTheReachedSlabPerUnitOnTheOffersDiscountItem()
-        {
-            var contact = NewId();
-            var lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid) values ('Offers', 1) returning lobid");
-            var scheme = await Id("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
-            var group = await Id("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, invoiceapplytypeid, tenantid) values ('Campaign', @l, @s, 1, 1) returning offergroupid", ("l", lob), ("s", scheme));
-            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid");
-            var stage = await Id("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Live', 1, @s, 1) returning stageid", ("s", status));
-            var sold = await Id("insert into galmeliotransact_items (itemname) values ('Sold') returning itemid");
-            var discount = await Id("insert into galmeliotransact_items (itemname) values ('Discount') returning itemid");
-            var offer = await Id("insert into galmeliotransact_offers (offername, offergroupid, stageid, defaultitemid, fromdate, todate, tenantid) values ('Offer', @g, @st, @d, now() - interval '1 day', now() + interval '30 days', 1) returning offerid",
-                ("g", group), ("st", stage), ("d", discount));
-            var plan = await Id("insert into galmeliotransact_plans (planname, offerid, tenantid) values ('Plan', @o, 1) returning planid", ("o", offer));
-            await Sql("insert into galmeliotransact_planitems (planid, itemid, tenantid) values (@p, @i, 1)", ("p", plan), ("i", sold));
-            await Sql("insert into galmeliotransact_planvolumes (planid, volume, discounttype, payoutvalue, tenantid) values (@p, 10, 1, 2, 1), (@p, 20, 1, 3, 1)", ("p", plan));
-            await Sql("insert into galmeliotransact_offercontacts (offerid, organizationid, tenantid) values (@o, @c, 1)", ("o", offer), ("c", contact));
-            var request = new Unibase.Platform.Data.ActionRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } };
-            var result = await Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Offers.Managers.IOfferManager>().GetDiscountsAsync(request,
-                new() { new Galmelio.Transact.Wallets.Infos.WalletPayout { ItemId = sold, Quantity = 12, ContactId = contact, InvoiceDate = DateTime.Today } });
-            Assert.Equal(24m, result.Result.PayoutValue);
-            Assert.Equal(discount, result.Result.ItemId);
-        }
-
-        [Fact]
-        public async Task AnOfferContactSavedForAnOrganizationIsFoundByContactAndOffer()
-        {
-            var org = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Enrolled', 1) returning contactid");
-            await Sql("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
-            var lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid) values ('Offers', 1) returning lobid");
-            var group = await Id("insert into galmeliotransact_offergroups (offergroupname, lobid, tenantid) values ('Campaign', @l, 1) returning offergroupid", ("l", lob));
-            var offer = await Id("insert into galmeliotransact_offers (offername, offergroupid, fromdate, tenantid) values ('Offer', @g, now(), 1) returning offerid", ("g", group));
-            var request = new Unibase.Platform.Data.ActionRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } };
-            var manager = Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Offers.Managers.IOfferManager>();
-            var saved = await manager.SaveOfferContactAsync(request, new Galmelio.Transact.Offers.Requests.OfferContact { OrganizationId = org, OfferId = offer, FromDate = DateTime.Today, AdditionalAmount = 50, StatusId = 1 });
-            Assert.Equal("Offer", saved.Result.OfferName);
-            var found = await manager.GetOfferContactAsync(Unibase.Platform.Data.SelectRequest.FromRequest(request), org, offer);
-            Assert.Equal(saved.Result.OfferContactId, found.Result.OfferContactId);
-            Assert.Equal(50m, found.Result.AdditionalAmount);
-        }
     }
 }

@@ -55,7 +55,23 @@ namespace Galmelio.Transact.Accounting.Infos
             ExchangeRateDifference,
             OperatorType,
             CategoryId, // the contact's category (customer, vendor...) 014 filters vouchers on
-            BizDocId, BizDocTypeId, LinkedInvoiceId, JournalRefId // the allocation's business document (invoice) the subscription files filter on
+            BizDocId, BizDocTypeId, LinkedInvoiceId, JournalRefId, // the allocation's business document (invoice) the subscription files filter on
+            BalanceAmount // the allocation's amount (debit + credit) that 024's open items compare with what is adjusted
+        }
+
+        /// <summary>Allocation types as 024's open items name them: the item's own line, a line adjusted against it, an advance on account.</summary>
+        public enum AllocTypes
+        {
+            Against = (int)Enums.JournalAllocType.NewRef,
+            Adjustment = (int)Enums.JournalAllocType.Adjust,
+            OnAccount = (int)Enums.JournalAllocType.Advance
+        }
+
+        /// <summary>Journal statuses whose allocations 024's open items offer.</summary>
+        public enum JournalStatuses
+        {
+            Approved = (int)Enums.JournalStatus.Approved,
+            Cleared = (int)Enums.JournalStatus.Cleared
         }
 
         public long JournalAllocId { get; set; }

@@ -26,6 +26,7 @@ namespace Galmelio.Transact.Automation.Infos
             TenantId,
             StatusId,
             ErrorMessage
+
         }
 
         /// <summary>

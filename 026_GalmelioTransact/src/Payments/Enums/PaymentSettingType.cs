@@ -12,6 +12,10 @@ namespace Galmelio.Transact.Payments.Enums
 		CompanyWisePayments = 5,
         SettingType = 6,
 		ForeignExchange,
-        Penality = Penalty
+        Penality = Penalty,
+        DISCOUNTRECEIVED = Discount,
+        FINE = Penalty,
+        TDSPAYABLE = TDS,
+        FOREIGNEXCHANGE = ForeignExchange
     }
 }

@@ -5,8 +5,5 @@ namespace Unibase.Platform.Data
     {
         /// <summary>Set by a caller that has already checked the user's rights for what follows.</summary>
         public bool DisablePermissionCheck { get; set; }
-
-        public static Request FromRequest(BaseRequest request) =>
-            new Request { Identity = request.Identity, Session = request.Session };
     }
 }

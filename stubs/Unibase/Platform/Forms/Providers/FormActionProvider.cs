@@ -18,15 +18,6 @@ namespace Unibase.Platform.Forms.Providers
         public List<Unibase.Platform.Forms.Requests.DocParameter> DocParametersList { get; set; }
         public long DefaultPKValue { get; set; }
 
-        public FormActionProvider() { }
-
-        public FormActionProvider(FormActionProviderObject providerObject)
-        {
-            IdValue = providerObject.IdValue;
-            RequestObject = providerObject.RequestObject;
-            DocParametersList = providerObject.DocParametersList;
-            DefaultPKValue = providerObject.DefaultPKValue;
-        }
 
         public async Task<ActionResponse<FormActionResponse>> CreateAsync(ActionRequest request, ExpandoObject obj)
         {

@@ -12,9 +12,6 @@ namespace Unibase.Platform.Membership.Infos
         /// <summary>Raised when the platform asks for the count of signed-in users (licence of users).</summary>
         public static event UserLoginCountHandler OnUserLoginCount;
 
-        /// <summary>Asks the hooked handler for the count; null when no part hooked one.</summary>
-        public static SelectResponse GetUserLoginCount(SelectRequest request, ref string error) =>
-            OnUserLoginCount?.Invoke(request, ref error);
 
         public long UserId { get; set; }
         public string UserName { get; set; }

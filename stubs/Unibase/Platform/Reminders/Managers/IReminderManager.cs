@@ -12,7 +12,6 @@ namespace Unibase.Platform.Reminders.Managers
         Task<ActionResponse> SendReminderAsync(ActionRequest request, Unibase.Platform.Reminders.Requests.Reminder reminder);
         Task<long> GetReminderCountAsync(SelectRequest request, string executedActionId, bool isTask);
         Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify = false, long installedAppId = 0);
-        Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify, long installedAppId, long refId);
         /// <summary>A task whose work is any task (one that gives a result too); the result is not kept.</summary>
         Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<T> work, bool notify = false, long installedAppId = 0) where T : Task;
         Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<T> work, bool notify, long installedAppId, long refId) where T : Task;

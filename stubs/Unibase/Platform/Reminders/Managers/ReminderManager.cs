@@ -7,10 +7,6 @@ namespace Unibase.Platform.Reminders.Managers
     /// <summary>Stand-in (Unibase platform): runs the task at once and reports how it ended.</summary>
     public class ReminderManager : IReminderManager
     {
-        /// <summary>The task for one record (refId) of the installed app; run like any other.</summary>
-        public Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify, long installedAppId, long refId) =>
-            RunUnibaseTaskAsync(request, name, work, notify, installedAppId);
-
         public Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<T> work, bool notify, long installedAppId, long refId) where T : Task =>
             RunUnibaseTaskAsync(request, name, work, notify, installedAppId);
 

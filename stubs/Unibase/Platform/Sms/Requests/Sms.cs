@@ -35,6 +35,6 @@ namespace Unibase.Platform.Sms.Requests
         public string Url { get; set; }
 
         /// <summary>Runs the handlers the parts hooked, as the platform does after a send.</summary>
-        public static void Sent(ActionRequest request, Sms sms, string response) => OnSmsSent?.Invoke(request, sms, response);
+        public static void On_SmsSent(ActionRequest request, Sms sms, string response) => OnSmsSent?.Invoke(request, sms, response);
     }
 }
