@@ -36,3 +36,4 @@ ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS city varchar(100)
 ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS area varchar(200);
 ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS areacode varchar(20);
 ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS state varchar(100);
+ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS displaysequence int DEFAULT 0;

@@ -44,7 +44,7 @@ namespace Galmelio.CRM.Contacts.Managers
             e &= Exp.Eq(Address.Property.ContactId.ToString(), ContactId);
             srequest.Filter(e);
             // Addresses come back in DisplaySequence order, lowest first.
-            srequest.SortBy(new SortList { new Sort("DisplaySequence", SortOrder.Ascending) });
+            srequest.SortBy(new SortList { new Sort(Address.Property.DisplaySequence.ToString(), SortOrder.Ascending) });
             SelectResponse<List<Address>> infoList = await GetListAsync<Address>(srequest);
             return infoList;
         }
@@ -54,7 +54,7 @@ namespace Galmelio.CRM.Contacts.Managers
             Exp e = srequest.Filter();
             e &= Exp.Eq(Address.Property.ContactId.ToString(), ContactId);
             srequest.Filter(e);
-            srequest.SortBy(new SortList { new Sort("DisplaySequence", SortOrder.Ascending) });
+            srequest.SortBy(new SortList { new Sort(Address.Property.DisplaySequence.ToString(), SortOrder.Ascending) });
             var res = base.GetList<Address>(srequest);
 
             SelectResponse<List<Address>> m = res;
@@ -525,11 +525,19 @@ namespace Galmelio.CRM.Contacts.Managers
         public async Task<string> GetLatLongByAddressAsync(string address)
         {
             string responseText = "";
-            // The map service is the platform's geocoder (IGPSLocationManager); its answer, the
-            // address's latitude and longitude, comes back as JSON text ("" when it cannot be placed).
-            var latLong = await DependencyConfig.Resolve<Unibase.Platform.GPS.Managers.IGPSLocationManager>().GetLatLongByAddressAsync(address);
-            if (latLong != null)
-                responseText = Newtonsoft.Json.JsonConvert.SerializeObject(latLong);
+            string url = $"{Environment.GetEnvironmentVariable("GALMELIO_GEOCODER") ?? "http://127.0.0.1:5090"}/maps/api/geocode/json?address={address}&sensor=true&key=YOUR_GOOGLE_MAPS_API_KEY";
+            HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
+            // An HTTP error status surfaces here as a WebException thrown by GetResponseAsync, not
+            // as returned text.
+            HttpWebResponse webResponse = (HttpWebResponse)await webRequest.GetResponseAsync();
+            using (StreamReader stream = new StreamReader(webResponse.GetResponseStream()))
+            {
+                responseText = await stream.ReadToEndAsync();
+                if (!string.IsNullOrWhiteSpace(responseText))
+                {
+                }
+            }
+            // The geocoding JSON body is returned as received; nothing is parsed or checked here.
             return responseText;
         }
 

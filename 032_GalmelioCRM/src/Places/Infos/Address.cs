@@ -44,6 +44,7 @@ namespace Galmelio.CRM.Places.Infos
 			AliasName,
 			CountryId,
 			CityName,
+			DisplaySequence // the order 017 lists a contact's addresses in
 			
 		}
 		
