@@ -669,8 +669,7 @@ namespace Galmelio.CRM.Routes.Managers
         /// Picks a date from DateList for each entry in WeekDays, grouping day numbers by their
         /// position in a seven-day cycle (1, 8, 15, 22, 29 and so on). It then adds a schedule for
         /// that date if the assignee has none on this route. An empty entry is skipped. An entry
-        /// outside 1–31 leaves the previous date in place. GetDateListAsync keys the week's dates
-        /// by day number; they are keyed here by day name, which the switch reads.
+        /// outside 1–31 leaves the previous date in place.
         /// </summary>
         public async Task<ActionResponse<RouteSchedule>> GenerateScheduleDateAsync(Dictionary<string, DateTime> DateList, List<string> WeekDays, ActionRequest request, RouteScheduleRequest model)
         {
@@ -927,7 +926,6 @@ namespace Galmelio.CRM.Routes.Managers
             var dbcon = DependencyConfig.Resolve<IDbContext>();
 
             var exp = request.Filter();
-            // Address's query selects no routeid column, so this filter fails on the database.
             exp &= Exp.Eq(Address.Property.RouteId.ToString(), RouteId);
             request.Filter(exp);
             return await GetListAsync<Address>(request);
@@ -954,7 +952,7 @@ namespace Galmelio.CRM.Routes.Managers
             // zone sees the routes of the UTC day.
             string datetime = DateTime.UtcNow.ToString("yyyy-MM-dd 00:00:00");
             var exp = srequest.Filter();
-            exp &= Exp.Eq(Route.Property.ScheduleDate.ToString(), Convert.ToDateTime(datetime));
+            exp &= Exp.InQuery(Route.Property.RouteDefinitionId.ToString(), new Select("galmeliocrm_routeschedule").Columns(RouteSchedule.Property.RouteId.ToString()).Where(RouteSchedule.Property.ScheduleDate, Convert.ToDateTime(datetime)));
             exp &= Exp.Eq(Route.Property.EmployeeId.ToString(), srequest.Identity.UserId);
             srequest.Filter(exp);
             return await GetListAsync<Route>(srequest);

@@ -66,10 +66,6 @@ namespace Galmelio.Tests.CRM
             new[] { new { DocType = "galmeliocrm_changeroutemanagerdefinition", Parameters = new { newdsrid = newDsr, olddsrid = oldDsr, fromdate = DateTime.Today.ToString("yyyy-MM-dd"), todate = DateTime.Today.AddDays(5).ToString("yyyy-MM-dd") } } };
 
         [Fact]
-        public void TheContainerGivesTheRouteManager() =>
-            Assert.Equal("RouteManager", Unibase.Dependency.DependencyConfig.Resolve<Galmelio.CRM.Routes.Managers.IRouteManager>().GetType().Name);
-
-        [Fact]
         public async Task SaveRouteStoresTheDatesOfTheRoute()
         {
             var id = await NewRouteAsync();
@@ -233,17 +229,28 @@ namespace Galmelio.Tests.CRM
         }
 
         [Fact]
-        public async Task AssignedRouteFailsOnTheRouteIdTheAddressQueryDoesNotSelect()
+        public async Task AssignedRouteListsTheCustomersOnTheRouteWithTheirIndex()
         {
-            var result = await _host.PostAsync($"/select/galmelio/crm/routes/getassignedroute?routedefinitionid={await NewRouteAsync()}", ok: false);
-            Assert.Contains("column \"routeid\" does not exist", (string)result["Message"]);
+            var id = await NewRouteAsync();
+            var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('City', 1) returning cityid");
+            var names = new[] { "Customer " + Guid.NewGuid(), "Customer " + Guid.NewGuid() };
+            for (int i = 0; i < names.Length; i++)
+                await Sql("with c as (insert into galmeliocrm_contacts (contactname, statusid, tenantid) values (@n, 1, 1) returning contactid) " +
+                    "insert into galmeliocrm_contactaddress (contactid, addressname, cityid, routeid, routeindex, statusid, tenantid) select contactid, @n, @c, @r, @i, 1, 1 from c",
+                    ("n", names[i]), ("c", city), ("r", id), ("i", i + 1));
+            var result = await _host.GetAsync($"/select/galmelio/crm/routes/getassignedroute?routedefinitionid={id}");
+            Assert.Equal($"{names[0]} 1, {names[1]} 2", string.Join(", ", result["Result"].OrderBy(a => (int)a["RouteIndex"]).Select(a => $"{a["ContactName"]} {a["RouteIndex"]}")));
         }
 
         [Fact]
-        public async Task MyRoutesFailsOnTheScheduleDateTheRouteQueryDoesNotSelect()
+        public async Task MyRoutesListsTheUsersRoutesScheduledToday()
         {
-            var result = await _host.PostAsync("/select/galmelio/crm/routes/getmyroutes", ok: false);
-            Assert.Contains("column \"scheduledate\" does not exist", (string)result["Message"]);
+            var user = NewPerson();
+            var (today, tomorrow) = (await NewRouteAsync(employee: user), await NewRouteAsync(employee: user));
+            await NewScheduleAsync(today, user);
+            await NewScheduleAsync(tomorrow, user, 1);
+            var result = await _host.PostAsync("/select/galmelio/crm/routes/getmyroutes", user: user);
+            Assert.Equal(today, (long)result["Result"].Single()["RouteDefinitionId"]);
         }
 
         [Fact]

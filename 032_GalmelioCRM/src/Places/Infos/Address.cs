@@ -140,6 +140,8 @@ namespace Galmelio.CRM.Places.Infos
 "coalesce(ca.cityid, 0) as cityid",
 "ca.zipcode",
 "ca.contactid",
+"ca.routeid",
+"ca.routeindex",
 "ca.bizcontactid",
 "COALESCE(galmeliocrm_gstindetails.gstinno::character varying,'N/A') AS gstno",
 "ca.landmark",
