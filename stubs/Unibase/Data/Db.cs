@@ -89,6 +89,20 @@ namespace Unibase.Data
         public static Task<object> ScalarAsync(ConnectionInfo connection, string sql, IEnumerable<Parameter> parameters) =>
             RunAsync(connection, sql, parameters, cmd => cmd.ExecuteScalarAsync());
 
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, Dictionary<string, HashSet<string>>> Catalogs =
+            new System.Collections.Concurrent.ConcurrentDictionary<string, Dictionary<string, HashSet<string>>>();
+
+        /// <summary>The columns of each table and view of the database (read once a database).</summary>
+        public static async Task<Dictionary<string, HashSet<string>>> ColumnsAsync(ConnectionInfo connection)
+        {
+            var key = connection?.ConnectionString ?? ConnectionString;
+            if (Catalogs.TryGetValue(key, out var known)) return known;
+            var table = await TableAsync(connection, "SELECT table_name, column_name FROM information_schema.columns WHERE table_schema = current_schema()", null);
+            var columns = table.Rows.Cast<DataRow>().GroupBy(r => r[0].ToString(), StringComparer.OrdinalIgnoreCase)
+                .ToDictionary(g => g.Key, g => new HashSet<string>(g.Select(r => r[1].ToString()), StringComparer.OrdinalIgnoreCase), StringComparer.OrdinalIgnoreCase);
+            return Catalogs.GetOrAdd(key, columns);
+        }
+
         /// <summary>Converts a database value to the type a caller asks for.</summary>
         public static object ConvertTo(object value, Type type)
         {

@@ -21,12 +21,14 @@ namespace Unibase.Data.Expressions
 
         public override string ToString() => ToSql(new SqlBuilder());
 
-        private static string Col(object column) => column?.ToString();
+        /// <summary>A column as the builder writes it (a read of an Info writes a name its query selects
+        /// under another name as what it selects).</summary>
+        private static string Col(SqlBuilder b, object column) => b.Column(column?.ToString());
 
         private static Exp Compare(object column, string op, object value, string paramName = null) =>
             new Exp(b => value == null || value is DBNull
-                ? Col(column) + (op == "<>" ? " IS NOT NULL" : " IS NULL")
-                : Col(column) + " " + op + " " + b.Add(paramName ?? Col(column), value));
+                ? Col(b, column) + (op == "<>" ? " IS NOT NULL" : " IS NULL")
+                : Col(b, column) + " " + op + " " + b.Add(paramName ?? column?.ToString(), value));
 
         public static Exp Empty => null;
         public static Exp True => new Exp(b => "1 = 1");
@@ -35,37 +37,37 @@ namespace Unibase.Data.Expressions
         public static Exp NotEq(object column, object value, string paramName = null) => Compare(column, "<>", value, paramName);
         public static Exp EqString(object column, string value) => Compare(column, "=", value);
         public static Exp EqCaseInSensitive(object column, string value) =>
-            new Exp(b => "lower(" + Col(column) + "::text) = lower(" + b.Add(Col(column), value) + ")");
+            new Exp(b => "lower(" + Col(b, column) + "::text) = lower(" + b.Add(column?.ToString(), value) + ")");
         public static Exp Gt(object column, object value, string paramName = null) => Compare(column, ">", value, paramName);
         public static Exp Ge(object column, object value, string paramName = null) => Compare(column, ">=", value, paramName);
         public static Exp Lt(object column, object value, string paramName = null) => Compare(column, "<", value, paramName);
         public static Exp Le(object column, object value, string paramName = null) => Compare(column, "<=", value, paramName);
-        public static Exp Null(object column) => new Exp(b => Col(column) + " IS NULL");
+        public static Exp Null(object column) => new Exp(b => Col(b, column) + " IS NULL");
         public static Exp Between(object column, object from, object to) =>
-            new Exp(b => Col(column) + " BETWEEN " + b.Add(Col(column), from) + " AND " + b.Add(Col(column), to));
+            new Exp(b => Col(b, column) + " BETWEEN " + b.Add(column?.ToString(), from) + " AND " + b.Add(column?.ToString(), to));
 
         /// <summary>Contains match, case-insensitive; a value that carries its own % is used as it is.</summary>
         public static Exp Like(object column, object value) =>
-            new Exp(b => Col(column) + "::text ILIKE " + b.Add(Col(column), LikeValue(value)));
+            new Exp(b => Col(b, column) + "::text ILIKE " + b.Add(column?.ToString(), LikeValue(value)));
         public static Exp NotLike(object column, object value) =>
-            new Exp(b => Col(column) + "::text NOT ILIKE " + b.Add(Col(column), LikeValue(value)));
+            new Exp(b => Col(b, column) + "::text NOT ILIKE " + b.Add(column?.ToString(), LikeValue(value)));
         private static string LikeValue(object value) { var s = value?.ToString() ?? ""; return s.Contains('%') ? s : "%" + s + "%"; }
 
-        public static Exp EqColumns(string left, string right) => new Exp(b => left + " = " + right);
-        public static Exp GtColumns(string left, string right) => new Exp(b => left + " > " + right);
-        public static Exp LeC(string left, string right) => new Exp(b => left + " <= " + right);
+        public static Exp EqColumns(string left, string right) => new Exp(b => b.Column(left) + " = " + b.Column(right));
+        public static Exp GtColumns(string left, string right) => new Exp(b => b.Column(left) + " > " + b.Column(right));
+        public static Exp LeC(string left, string right) => new Exp(b => b.Column(left) + " <= " + b.Column(right));
 
-        public static Exp In(object column, object values) => new Exp(b => InSql(b, Col(column), values, false));
-        public static Exp In(object column, params object[] values) => new Exp(b => InSql(b, Col(column), values, false));
-        public static Exp NotIn(object column, object values) => new Exp(b => InSql(b, Col(column), values, true));
-        public static Exp InQuery(object column, Select query) => new Exp(b => Col(column) + " IN (" + query.ToSql(b) + ")");
+        public static Exp In(object column, object values) => new Exp(b => InSql(b, column?.ToString(), values, false));
+        public static Exp In(object column, params object[] values) => new Exp(b => InSql(b, column?.ToString(), values, false));
+        public static Exp NotIn(object column, object values) => new Exp(b => InSql(b, column?.ToString(), values, true));
+        public static Exp InQuery(object column, Select query) => new Exp(b => Col(b, column) + " IN (" + query.ToSql(b) + ")");
 
         private static string InSql(SqlBuilder b, string column, object values, bool not)
         {
-            if (values is Select sub) return column + (not ? " NOT IN (" : " IN (") + sub.ToSql(b) + ")";
+            if (values is Select sub) return b.Column(column) + (not ? " NOT IN (" : " IN (") + sub.ToSql(b) + ")";
             var list = values is IEnumerable e && !(values is string) ? e.Cast<object>().ToList() : new List<object> { values };
             if (list.Count == 0) return not ? "1 = 1" : "1 = 0";
-            return column + (not ? " NOT IN (" : " IN (") + string.Join(", ", list.Select(v => b.Add(column, v))) + ")";
+            return b.Column(column) + (not ? " NOT IN (" : " IN (") + string.Join(", ", list.Select(v => b.Add(column, v))) + ")";
         }
 
         public static Exp And(params Exp[] exps) => exps.Aggregate((Exp)null, (a, e) => a & e);

@@ -68,6 +68,55 @@ namespace Unibase.Data.Sql
 
         public string ToSql(SqlBuilder b)
         {
+            // A query inside a read's filter (Exp.InQuery) names its own columns.
+            var names = b.ColumnNames;
+            b.ColumnNames = null;
+            try { return Render(b, null, null, _orderBy, _limit); }
+            finally { b.ColumnNames = names; }
+        }
+
+        /// <summary>A read of the query as the platform reads an Info: the request's filter joins the query's
+        /// own condition, so it may name the query's table aliases and columns of its tables it does not
+        /// select; a name the query selects is read as what it selects (its alias stands for its expression).
+        /// A name of more than one of its tables is read as the one whose columns it selects (x.*), else the first.
+        /// The request's sort and paging replace the query's own. A union is read as a whole.</summary>
+        public string ToSql(SqlBuilder b, Exp filter, Unibase.Data.Sorting.SortList sort, int rows, int offset, Dictionary<string, HashSet<string>> tableColumns)
+        {
+            string paging = rows > 0 ? " LIMIT " + rows + " OFFSET " + offset : "";
+            string order = sort != null && sort.Count > 0 ? " ORDER BY " + sort : "";
+            if (_unions.Count > 0)
+                return "SELECT * FROM (" + ToSql(b) + ") AS info" + (filter == null ? "" : " WHERE " + filter.ToSql(b)) + order + paging;
+            var selected = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase);
+            foreach (var column in _columns)
+            {
+                var c = column.Trim();
+                var alias = System.Text.RegularExpressions.Regex.Match(c, @"^(.*\S)\s+as\s+""?(\w+)""?$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+                if (alias.Success)
+                {
+                    var expression = alias.Groups[1].Value.Trim();
+                    selected.TryAdd(alias.Groups[2].Value, System.Text.RegularExpressions.Regex.IsMatch(expression, @"^[\w.]+$") ? expression : "(" + expression + ")");
+                }
+                else if (System.Text.RegularExpressions.Regex.IsMatch(c, @"^\w+\.\w+$")) selected.TryAdd(c.Substring(c.IndexOf('.') + 1), c);
+            }
+            var tables = new[] { _from }.Concat(_joins.Select(j => j.Table as string)).Where(t => t != null)
+                .SelectMany(t => t.Split(',')).Select(t => t.Trim().Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries))
+                .Where(t => t.Length > 0).Select(t => (Table: t[0], Alias: t[^1])).ToList();
+            string Named(string n)
+            {
+                n = n.Trim();
+                if (selected.TryGetValue(n, out var e)) return e;
+                if (!System.Text.RegularExpressions.Regex.IsMatch(n, @"^\w+$")) return n;
+                var having = tables.Where(t => tableColumns.TryGetValue(t.Table, out var cs) && cs.Contains(n)).ToList();
+                if (having.Count < 2) return n;
+                var star = having.FirstOrDefault(t => _columns.Any(c => c.Trim().Equals(t.Alias + ".*", System.StringComparison.OrdinalIgnoreCase)));
+                return (star.Alias ?? having[0].Alias) + "." + n;
+            }
+            System.Func<string, string> names = Named;
+            return Render(b, filter, names, order.Length > 0 ? new List<string> { sort.ToString() } : _orderBy, rows > 0 ? null : _limit) + paging;
+        }
+
+        private string Render(SqlBuilder b, Exp filter, System.Func<string, string> names, List<string> orderBy, int? limit)
+        {
             var sql = "SELECT " + (_distinct ? "DISTINCT " : "") + (_columns.Count == 0 ? "*" : string.Join(", ", _columns));
             if (_fromQuery != null)
                 sql += " FROM (" + (_fromQuery is Select s ? s.ToSql(b) : _fromQuery.ToString()) + ") AS subquery";
@@ -75,12 +124,20 @@ namespace Unibase.Data.Sql
                 sql += " FROM " + _from;
             foreach (var j in _joins)
                 sql += " " + j.Kind + " " + (j.Table is System.ValueTuple<Select, string> q ? "(" + q.Item1.ToSql(b) + ") AS " + q.Item2 : j.Table) + " ON " + j.On.ToSql(b);
-            if (_where != null) sql += " WHERE " + _where.ToSql(b);
+            var where = _where?.ToSql(b);
+            if (filter != null)
+            {
+                b.ColumnNames = names;
+                var condition = filter.ToSql(b);
+                b.ColumnNames = null;
+                where = where == null ? condition : "(" + where + ") AND (" + condition + ")";
+            }
+            if (where != null) sql += " WHERE " + where;
             if (_groupBy.Count > 0) sql += " GROUP BY " + string.Join(", ", _groupBy);
             if (_having != null) sql += " HAVING " + _having.ToSql(b);
             foreach (var u in _unions) sql += " UNION " + u.ToSql(b);
-            if (_orderBy.Count > 0) sql += " ORDER BY " + string.Join(", ", _orderBy);
-            if (_limit.HasValue) sql += " LIMIT " + _limit.Value;
+            if (orderBy.Count > 0) sql += " ORDER BY " + string.Join(", ", orderBy);
+            if (limit.HasValue) sql += " LIMIT " + limit.Value;
             return sql;
         }
 

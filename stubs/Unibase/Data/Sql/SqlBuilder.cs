@@ -10,6 +10,12 @@ namespace Unibase.Data.Sql
         public List<Parameter> Parameters { get; } = new List<Parameter>();
         private readonly HashSet<string> _names = new HashSet<string>();
 
+        /// <summary>How a condition's column names are written while a read's filter is rendered into its
+        /// query (Select.ToSql with a filter); as given otherwise.</summary>
+        public System.Func<string, string> ColumnNames { get; set; }
+
+        public string Column(string name) => ColumnNames == null || name == null ? name : ColumnNames(name);
+
         /// <summary>Adds a value and returns its placeholder; the name comes from the column unless given.</summary>
         public string Add(string nameHint, object value)
         {

@@ -10,8 +10,8 @@ using Unibase.Platform.Data;
 
 namespace Unibase.Platform.Managers
 {
-    /// <summary>Stand-in (Unibase platform): base of the managers. Reads an Info as its query wrapped
-    /// in a sub-select, so that the request's filter and sort name the Info's columns.</summary>
+    /// <summary>Stand-in (Unibase platform): base of the managers. Reads an Info through its query, with the
+    /// request's filter, sort and paging applied inside it (Select.ToSql with a filter).</summary>
     public class BaseManager
     {
         public static IDbContext _dbContext = new DbContext();
@@ -83,18 +83,14 @@ namespace Unibase.Platform.Managers
 
         public ConnectionInfo GetConnection(BaseRequest request) => request.Connection;
 
-        private static (string Sql, List<Parameter> Parameters) InfoQuery<T>(SelectRequest request, bool single) where T : new()
+        private static async Task<(string Sql, List<Parameter> Parameters)> InfoQuery<T>(SelectRequest request, bool single) where T : new()
         {
+            var columns = await Db.ColumnsAsync(request.Connection);
             var info = new T();
             var b = new SqlBuilder();
             var query = info is BaseInfo bi ? bi.GetQuery(request) : new Select(((IInfo)info).__TableName).AllColumns();
-            var sql = "SELECT * FROM (" + query.ToSql(b) + ") AS info";
-            var filter = request.Filter();
-            if (filter != null) sql += " WHERE " + filter.ToSql(b);
             var sort = request.Sort != null && request.Sort.Count > 0 ? request.Sort : (info as IInfo)?.GetDefaultSort();
-            if (sort != null && sort.Count > 0) sql += " ORDER BY " + sort;
-            if (single) sql += " LIMIT 1";
-            else if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + (request.Page * request.Rows);
+            var sql = single ? query.ToSql(b, request.Filter(), sort, 1, 0, columns) : query.ToSql(b, request.Filter(), sort, request.Rows, request.Page * request.Rows, columns);
             return (sql, b.Parameters);
         }
 
@@ -132,7 +128,7 @@ namespace Unibase.Platform.Managers
 
         public async Task<SelectResponse<T>> GetSingleAsync<T>(SelectRequest request) where T : new()
         {
-            var (sql, parameters) = InfoQuery<T>(request, true);
+            var (sql, parameters) = await InfoQuery<T>(request, true);
             // A read takes the request's filter: callers set it before each read and go on with the same
             // request (TargetManager's grids read cell after cell through one request).
             request.Filter(null);
@@ -159,7 +155,7 @@ namespace Unibase.Platform.Managers
 
         public async Task<SelectResponse<List<T>>> GetListAsync<T>(SelectRequest request) where T : new()
         {
-            var (sql, parameters) = InfoQuery<T>(request, false);
+            var (sql, parameters) = await InfoQuery<T>(request, false);
             request.Filter(null); // as in GetSingleAsync
             var list = RowMapper.MapAll<T>(await Db.TableAsync(request.Connection, sql, parameters));
             return new SelectResponse<List<T>> { Result = list, TotalRecords = list.Count };
