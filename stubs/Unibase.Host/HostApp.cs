@@ -278,7 +278,7 @@ namespace Unibase.Host
         }
 
         /// <summary>Turns posted JSON into what the providers read: Expando objects, with the
-        /// DocParameters lists as DocParameter lists.</summary>
+        /// DocParameters lists as DocParameter lists (their Parameters as DocumentValues).</summary>
         private static object Plain(JToken token)
         {
             switch (token)
@@ -297,11 +297,28 @@ namespace Unibase.Host
             }
         }
 
+        /// <summary>A document's values as the form save gives them: a posted number typed as its column of the
+        /// document's table (an integer column an int, a numeric one a decimal); text stays as posted.</summary>
+        private static DocumentValues Values(string table, IDictionary<string, object> values)
+        {
+            var document = new DocumentValues();
+            var columns = Db.ColumnsAsync(null).GetAwaiter().GetResult();
+            columns.TryGetValue(table ?? "", out var types);
+            foreach (var v in values)
+            {
+                string type = null;
+                types?.TryGetValue(v.Key, out type);
+                var clr = type switch { "integer" => typeof(int), "smallint" => typeof(short), "bigint" => typeof(long), "numeric" => typeof(decimal), "double precision" => typeof(double), "real" => typeof(float), "boolean" => typeof(bool), _ => null };
+                document[v.Key] = clr != null && (v.Value is long || v.Value is double || v.Value is bool) ? Db.ConvertTo(v.Value, clr) : v.Value;
+            }
+            return document;
+        }
+
         private static List<DocParameter> DocParameters(JArray docs) =>
             docs.OfType<JObject>().Select(d => new DocParameter
             {
                 DocType = (string)d.GetValue("DocType", StringComparison.OrdinalIgnoreCase),
-                Parameters = (ExpandoObject)Plain(d.GetValue("Parameters", StringComparison.OrdinalIgnoreCase) ?? new JObject()),
+                Parameters = Values((string)d.GetValue("DocType", StringComparison.OrdinalIgnoreCase), (IDictionary<string, object>)Plain(d.GetValue("Parameters", StringComparison.OrdinalIgnoreCase) ?? new JObject())),
                 PrimaryKeyColumn = (string)d.GetValue("PrimaryKeyColumn", StringComparison.OrdinalIgnoreCase),
                 Pk_DatatypeUniqueKey = (string)d.GetValue("Pk_DatatypeUniqueKey", StringComparison.OrdinalIgnoreCase) ?? typeof(long).FullName
             }).ToList();

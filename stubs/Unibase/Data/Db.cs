@@ -89,17 +89,17 @@ namespace Unibase.Data
         public static Task<object> ScalarAsync(ConnectionInfo connection, string sql, IEnumerable<Parameter> parameters) =>
             RunAsync(connection, sql, parameters, cmd => cmd.ExecuteScalarAsync());
 
-        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, Dictionary<string, HashSet<string>>> Catalogs =
-            new System.Collections.Concurrent.ConcurrentDictionary<string, Dictionary<string, HashSet<string>>>();
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, Dictionary<string, Dictionary<string, string>>> Catalogs =
+            new System.Collections.Concurrent.ConcurrentDictionary<string, Dictionary<string, Dictionary<string, string>>>();
 
-        /// <summary>The columns of each table and view of the database (read once a database).</summary>
-        public static async Task<Dictionary<string, HashSet<string>>> ColumnsAsync(ConnectionInfo connection)
+        /// <summary>The columns of each table and view of the database with their types (read once a database).</summary>
+        public static async Task<Dictionary<string, Dictionary<string, string>>> ColumnsAsync(ConnectionInfo connection)
         {
             var key = connection?.ConnectionString ?? ConnectionString;
             if (Catalogs.TryGetValue(key, out var known)) return known;
-            var table = await TableAsync(connection, "SELECT table_name, column_name FROM information_schema.columns WHERE table_schema = current_schema()", null);
+            var table = await TableAsync(connection, "SELECT table_name, column_name, data_type FROM information_schema.columns WHERE table_schema = current_schema()", null);
             var columns = table.Rows.Cast<DataRow>().GroupBy(r => r[0].ToString(), StringComparer.OrdinalIgnoreCase)
-                .ToDictionary(g => g.Key, g => new HashSet<string>(g.Select(r => r[1].ToString()), StringComparer.OrdinalIgnoreCase), StringComparer.OrdinalIgnoreCase);
+                .ToDictionary(g => g.Key, g => g.GroupBy(r => r[1].ToString(), StringComparer.OrdinalIgnoreCase).ToDictionary(c => c.Key, c => c.First()[2].ToString(), StringComparer.OrdinalIgnoreCase), StringComparer.OrdinalIgnoreCase);
             return Catalogs.GetOrAdd(key, columns);
         }
 

@@ -29,5 +29,21 @@ namespace Galmelio.Tests.Suite
                 new { defaultPKValue = 0, requestObject = new { ContactId = contact, PaymentTermRuleId = 3, LobId = 2 } }, ok: false);
             Assert.Equal("Customer Already Exist In This Rule", (string)result["Message"]);
         }
+    
+        [Fact]
+        public async Task ADocumentsValuesAreReadByIndexThroughDynamic()
+        {
+            // 006 TaskFollowers reads the task's document values by index through dynamic (p["followers"]).
+            await Sql("insert into unibase_installedapps (uniquename, apptitle, tenantid) select 'Galmelio_Extension_Communication_Tasks_App_Tasks', 'Tasks', 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Communication_Tasks_App_Tasks' and tenantid = 1)");
+            var guid = Guid.NewGuid().ToString();
+            var task = NewId();
+            var document = new { DocType = "unibasecommunications_tasks", PrimaryKeyColumn = "taskid", Pk_DatatypeUniqueKey = "System.Int64",
+                Parameters = new { __Id = 0, taskid = task.ToString(), followers = "4|9", versionguid = guid } };
+            var result = await _host.PostAsync("/form/Galmelio.PM.Providers.ActionProviders.TaskFollowersActionProvider",
+                new { defaultPKValue = 0, requestObject = new { RequestObj = new { followers = "4|9" }, DocParameters = new[] { document } } });
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal("4,9", await Sql("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where refguid = @g and followid = @t", ("g", guid), ("t", task)));
+        }
     }
 }

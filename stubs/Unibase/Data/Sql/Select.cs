@@ -80,7 +80,7 @@ namespace Unibase.Data.Sql
         /// select; a name the query selects is read as what it selects (its alias stands for its expression).
         /// A name of more than one of its tables is read as the one whose columns it selects (x.*), else the first.
         /// The request's sort and paging replace the query's own. A union is read as a whole.</summary>
-        public string ToSql(SqlBuilder b, Exp filter, Unibase.Data.Sorting.SortList sort, int rows, int offset, Dictionary<string, HashSet<string>> tableColumns)
+        public string ToSql(SqlBuilder b, Exp filter, Unibase.Data.Sorting.SortList sort, int rows, int offset, Dictionary<string, Dictionary<string, string>> tableColumns)
         {
             string paging = rows > 0 ? " LIMIT " + rows + " OFFSET " + offset : "";
             string order = sort != null && sort.Count > 0 ? " ORDER BY " + sort : "";
@@ -106,7 +106,7 @@ namespace Unibase.Data.Sql
                 n = n.Trim();
                 if (selected.TryGetValue(n, out var e)) return e;
                 if (!System.Text.RegularExpressions.Regex.IsMatch(n, @"^\w+$")) return n;
-                var having = tables.Where(t => tableColumns.TryGetValue(t.Table, out var cs) && cs.Contains(n)).ToList();
+                var having = tables.Where(t => tableColumns.TryGetValue(t.Table, out var cs) && cs.ContainsKey(n)).ToList();
                 if (having.Count < 2) return n;
                 var star = having.FirstOrDefault(t => _columns.Any(c => c.Trim().Equals(t.Alias + ".*", System.StringComparison.OrdinalIgnoreCase)));
                 return (star.Alias ?? having[0].Alias) + "." + n;

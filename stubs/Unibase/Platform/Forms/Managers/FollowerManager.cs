@@ -49,7 +49,7 @@ namespace Unibase.Platform.Forms.Managers
                         "(SELECT 1 FROM unibase_followers WHERE refguid = @refguid::varchar AND contactid = @contactid)",
                         new List<Parameter>
                         {
-                            new Parameter("followid", follower.FollowId), new Parameter("refguid", follower.RefGuid),
+                            new Parameter("followid", follower.FollowId), new Parameter("refguid", follower.RefGuid ?? follower.FollowGuid),
                             new Parameter("contactid", contactId), new Parameter("issystemgenerated", follower.IsSystemGenerated),
                             new Parameter("createdby", follower.UserId), new Parameter("tenantid", request.Identity?.TenantId ?? 0)
                         });

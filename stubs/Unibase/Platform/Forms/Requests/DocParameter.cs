@@ -8,7 +8,7 @@ namespace Unibase.Platform.Forms.Requests
         public string DocType { get; set; }
         /// <summary>The doc type the document is saved as.</summary>
         public long DocTypeId { get; set; }
-        /// <summary>The saved row's values by column (an ExpandoObject the host fills).</summary>
+        /// <summary>The saved row's values by column (the host fills them, read through dynamic by member and by index).</summary>
         public System.Collections.Generic.IDictionary<string, object> Parameters { get; set; }
         /// <summary>The key column of the document's table, and the .NET type name of its key.</summary>
         public string PrimaryKeyColumn { get; set; }
