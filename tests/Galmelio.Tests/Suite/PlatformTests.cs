@@ -45,5 +45,29 @@ namespace Galmelio.Tests.Suite
             Assert.Equal("Success", (string)result["Message"]);
             Assert.Equal("4,9", await Sql("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where refguid = @g and followid = @t", ("g", guid), ("t", task)));
         }
+    
+        /// <summary>004 UpdateContactPost over a ticket of the given tenant, with a short phone number.</summary>
+        private Task<JToken> UpdateTicketContactAsync(long tenant) =>
+            _host.PostAsync("/form/Galmelio.Support.Providers.ActionProviders.UpdateContactPostActionProvider", new
+            {
+                defaultPKValue = 0,
+                docParametersList = new object[]
+                {
+                    new { DocType = "galmeliocrm_contacts", Parameters = new { contactid = NewId() } },
+                    new { DocType = "galmeliocrm_contactemails", Parameters = new { contactemailid = NewId(), emailaddress = "a@example.com" } },
+                    new { DocType = "galmeliocrm_contactnumbers", Parameters = new { contactnumberid = NewId(), phonenumber = "12345" } },
+                    new { DocType = "galmeliosupport_tickets", Parameters = new { ticketid = NewId(), reftenantid = tenant, installedappid = 1 } }
+                },
+                requestObject = new { RequestObj = new { contactname = "Asha", contact_type = 2, con_installedappid = 1, unibaseid = "", supportmap = "[{\"Latitude\":\"1\",\"Longitude\":\"2\"}]", navigationtag = "[{\"TagId\":0,\"TicketGroupId\":0}]" } }
+            }, ok: false);
+
+        [Fact]
+        public async Task TheTenantsSettingIsReadByItsName()
+        {
+            var skipping = NewId();
+            await Sql("insert into unibase_settings (settingname, settingvalue, tenantid) values ('SkipMobileNumberValidation', '1', @t)", ("t", skipping));
+            Assert.Equal("Phone Number should contain 10 digits ", (string)(await UpdateTicketContactAsync(NewId()))["Message"]);
+            Assert.NotEqual("Phone Number should contain 10 digits ", (string)(await UpdateTicketContactAsync(skipping))["Message"]);
+        }
     }
 }

@@ -117,13 +117,15 @@ namespace Unibase.Platform.Common.Managers
         /// <summary>The setting of the request's tenant under the key (unibase_settings); null when none is stored.</summary>
         public async Task<SelectResponse<Infos.Setting>> GetSettingByKeyAsync(SelectRequest request, string settingKey)
         {
-            var dt = await GetDataTableAsync(request, new Unibase.Data.Sql.Select("unibase_settings").Where(Exp.Eq("tenantid", request.Identity.TenantId) & Exp.Eq("settingkey", settingKey)));
-            return new SelectResponse<Infos.Setting> { Result = dt.Rows.Count == 0 ? null : RowMapper.Map<Infos.Setting>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
+            var dt = await GetDataTableAsync(request, new Unibase.Data.Sql.Select("unibase_settings").Where(Exp.Eq("tenantid", request.Identity.TenantId) & Exp.Eq("settingname", settingKey)));
+            var setting = dt.Rows.Count == 0 ? null : RowMapper.Map<Infos.Setting>(dt.Rows[0]);
+            if (setting != null) setting.SettingKey = settingKey;
+            return new SelectResponse<Infos.Setting> { Result = setting, TotalRecords = dt.Rows.Count };
         }
 
         public async Task<bool> IsSkipMobileNumberValidationEnabled(SelectRequest request, long tenantId)
         {
-            var dt = await GetDataTableAsync(request, new Unibase.Data.Sql.Select("unibase_settings").Where(Exp.Eq("tenantid", tenantId) & Exp.Eq("settingkey", "SkipMobileNumberValidation")));
+            var dt = await GetDataTableAsync(request, new Unibase.Data.Sql.Select("unibase_settings").Where(Exp.Eq("tenantid", tenantId) & Exp.Eq("settingname", "SkipMobileNumberValidation")));
             if (dt.Rows.Count == 0) return false;
             var value = System.Convert.ToString(dt.Rows[0]["settingvalue"]);
             return value == "1" || string.Equals(value, "true", System.StringComparison.OrdinalIgnoreCase);
