@@ -33,3 +33,7 @@ CREATE TABLE IF NOT EXISTS unibase_connectedtenants (
 CREATE TABLE IF NOT EXISTS unibase_importcolumns (
     importcolumnid bigserial PRIMARY KEY, portabilityid bigint, columnname varchar(200), docpropertyname varchar(200),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The level each permission role gives on an app permission (read into the signed-in user's settings).
+CREATE TABLE IF NOT EXISTS unibasepermissions_rolepermissions (
+    rolepermissionid bigserial PRIMARY KEY, roleid bigint, permissionid bigint, permissionlevelid int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

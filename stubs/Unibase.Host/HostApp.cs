@@ -29,7 +29,7 @@ namespace Unibase.Host
     /// <summary>Stand-in for the Unibase platform's web host: builds the container, runs every part's
     /// dependency and startup providers, and serves the program's entry points on 127.0.0.1.
     /// Sign-in is a stand-in: the request names its user and tenant (X-User-Id, X-Tenant-Id,
-    /// X-User-Name headers, or user/tenant in the query).</summary>
+    /// X-User-Name headers, or user/tenant in the query) and the app it is made in (X-App-Id or appid).</summary>
     public static class HostApp
     {
         public static readonly Assembly Program = Assembly.Load("Galmelio");
@@ -183,6 +183,8 @@ namespace Unibase.Host
             Start();
             var builder = WebApplication.CreateBuilder(args);
             builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
+            // The host's own address, which the code reads as "currenturl".
+            builder.Configuration["currenturl"] ??= (builder.Configuration["urls"] ?? "http://127.0.0.1:5080").Split(';')[0];
             Unibase.Configurations.ConfigurationRegistry.Configuration = builder.Configuration;
             builder.Services.AddControllers().AddApplicationPart(Program);
             var app = builder.Build();
@@ -212,6 +214,9 @@ namespace Unibase.Host
             string Read(string header, string query) => ctx.Request.Headers[header].FirstOrDefault() ?? ctx.Request.Query[query].FirstOrDefault();
             var identity = AppIdentity.Create(long.Parse(Read("X-User-Id", "user") ?? "1"), long.Parse(Read("X-Tenant-Id", "tenant") ?? "1"), Read("X-User-Name", "username") ?? "user");
             identity.IpAddress = ctx.Connection.RemoteIpAddress?.ToString();
+            // The installed app the call is made in (X-App-Id, or appid in the query).
+            var app = Read("X-App-Id", "appid");
+            if (long.TryParse(app, out var appId)) identity.AddSetting("contextappid", appId);
             return identity;
         }
 

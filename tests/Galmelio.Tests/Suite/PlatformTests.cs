@@ -69,5 +69,60 @@ namespace Galmelio.Tests.Suite
             Assert.Equal("Phone Number should contain 10 digits ", (string)(await UpdateTicketContactAsync(NewId()))["Message"]);
             Assert.NotEqual("Phone Number should contain 10 digits ", (string)(await UpdateTicketContactAsync(skipping))["Message"]);
         }
+    
+        [Fact]
+        public async Task TheSignedInUserCarriesTheBranchOfItsContact()
+        {
+            // 024 getdiscountseriessetting reads the identity's branchid; the user's contact gives it even
+            // where the CRM sign-in hook stops before it (no phone book app in the tenant).
+            var user = NewId();
+            var tenant = NewId();
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, tenantid) values (@u, 'Meera', @b, @t)", ("u", user), ("b", NewId()), ("t", tenant));
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "/select/galmelio/transact/payments/getdiscountseriessetting");
+            request.Headers.Add("X-User-Id", user.ToString());
+            request.Headers.Add("X-Tenant-Id", tenant.ToString());
+            var response = await _host.Client.SendAsync(request);
+            var text = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, text);
+            Assert.Empty(JToken.Parse(text)["Result"]);
+        }
+
+        [Fact]
+        public async Task TheSignedInUserCarriesTheLevelsItsRolesGiveOnTheAppsPermissions()
+        {
+            // 009 getpermissions: a non-admin's level on the app's "Edit Price" is the one its role gives.
+            var user = NewId();
+            var app = Convert.ToInt64(await Sql("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "orders_" + Guid.NewGuid())));
+            var permission = Convert.ToInt64(await Sql("insert into unibase_apppermissions (installedappid, permissionname, settingname, tenantid) values (@a, 'Edit Price', 'Edit Price', 1) returning permissionid", ("a", app)));
+            var role = Convert.ToInt64(await Sql("insert into unibasepermissions_roles (rolename, tenantid) values ('Pricing', 1) returning roleid"));
+            await Sql("insert into unibasepermissions_userroles (userid, roleid, tenantid) values (@u, @r, 1)", ("u", user), ("r", role));
+            await Sql("insert into unibasepermissions_rolepermissions (roleid, permissionid, permissionlevelid, tenantid) values (@r, @p, 7, 1)", ("r", role), ("p", permission));
+            var result = await _host.PostAsync("/select/galmelio/transact/orders/getpermissions?installedappid=" + app, user: user);
+            Assert.Equal("Branch", (string)result["Result"]["EditPrice"]);
+            var other = await _host.PostAsync("/select/galmelio/transact/orders/getpermissions?installedappid=" + app, user: NewId());
+            Assert.Equal("None", (string)other["Result"]["EditPrice"]);
+        }
+
+        [Fact]
+        public async Task TheHostGivesItsOwnAddressAsTheCurrentUrl()
+        {
+            // 016 MailsPre picks the mail server's port by the scheme of currenturl, then refuses without default mail settings.
+            var server = Convert.ToInt64(await Sql("insert into galmeliocommunications_mailservers (outservername, outportno, tenantid) values ('127.0.0.1', 25, 1) returning mailserverid"));
+            var result = await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.MailsPreActionProvider",
+                new { defaultPKValue = 0, requestObject = new { mailserverid = server, username = "a@example.com", password = "x" } }, ok: false);
+            Assert.Equal("DefaultEmailSettings Not Found", (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task TheCallIsMadeInTheAppItNames()
+        {
+            // 009 convert_estimate_or_opportunity_to_order takes the first stage of the app the call is made in.
+            var app = Convert.ToInt64(await Sql("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "orders_" + Guid.NewGuid())));
+            await Sql("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, tenantid) values (@a, 'Draft', 1, 1, 1)", ("a", app));
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "/select/galmelio/transact/orders/convert_estimate_or_opportunity_to_order?pkid=1&ordertype=2");
+            request.Headers.Add("X-App-Id", app.ToString());
+            var response = await _host.Client.SendAsync(request);
+            Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+        }
     }
 }

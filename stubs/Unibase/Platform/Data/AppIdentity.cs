@@ -63,6 +63,26 @@ namespace Unibase.Platform.Data
         public DateTime PartitionFromDate => GetSetting<DateTime>("partitionfromdate");
         public DateTime PartitionToDate => GetSetting<DateTime>("partitiontodate");
 
+        /// <summary>The settings the platform keeps for the user, added at sign-in before the handlers run: the
+        /// user's branch (its contact's default branch) and the level each of the user's roles gives on an app
+        /// permission, under the permission's id, system name and setting name (the best level of the roles).</summary>
+        private static void AddUserSettings(AppIdentity identity)
+        {
+            var parameters = new List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("userid", identity.UserId), new Unibase.Data.Parameter("tenantid", identity.TenantId) };
+            var branch = Unibase.Data.Db.ScalarAsync(null, "SELECT defaultbranchid FROM galmeliocrm_contacts WHERE contactid = @userid AND defaultbranchid IS NOT NULL", parameters).GetAwaiter().GetResult();
+            if (branch != null && !(branch is DBNull)) identity.AddSetting("branchid", Convert.ToInt64(branch));
+            var levels = Unibase.Data.Db.TableAsync(null,
+                "SELECT p.permissionid, p.systemname, p.settingname, max(rp.permissionlevelid) AS permissionlevelid FROM unibasepermissions_userroles ur " +
+                "INNER JOIN unibasepermissions_rolepermissions rp ON rp.roleid = ur.roleid INNER JOIN unibase_apppermissions p ON p.permissionid = rp.permissionid " +
+                "WHERE ur.userid = @userid AND ur.tenantid = @tenantid AND coalesce(ur.statusid, 1) = 1 GROUP BY p.permissionid, p.systemname, p.settingname", parameters).GetAwaiter().GetResult();
+            foreach (System.Data.DataRow row in levels.Rows)
+            {
+                var level = ((Unibase.Platform.Data.Enums.PermissionLevel)Convert.ToInt32(row["permissionlevelid"])).ToString();
+                foreach (var key in new[] { row["permissionid"], row["systemname"], row["settingname"] })
+                    if (key != null && !(key is DBNull) && key.ToString() != "") identity.AddSetting(key.ToString(), level);
+            }
+        }
+
         /// <summary>Runs the OnIdentityCreated handlers for an identity built again (same session).</summary>
         public static void Raise(AppIdentity identity) => OnIdentityCreated?.Invoke(identity);
 
@@ -85,6 +105,7 @@ namespace Unibase.Platform.Data
         {
             var identity = new AppIdentity { UserId = userId, TenantId = tenantId, Name = name, SessionId = Guid.NewGuid().ToString("N") };
             CurrentIdentity.Value = identity;
+            if (userId != 0) AddUserSettings(identity);
             OnIdentityCreated?.Invoke(identity);
             Unibase.Security.Principal.IdentityRegistry.Register(identity);
             return identity;
