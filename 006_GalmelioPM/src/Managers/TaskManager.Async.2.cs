@@ -40,7 +40,7 @@ namespace Galmelio.PM.Managers
                 
                 DateTime DueDate = Convert.ToDateTime(SystemTextJson[0]["duedate"].ToString());
 
-                string ActualDateStart = SystemTextJson[0]["actualstartdate"].ToString();
+                string ActualDateStart = Convert.ToString(SystemTextJson[0]["actualstartdate"]);
 
                 if (!string.IsNullOrEmpty(ActualStartDate))
                 {
@@ -70,7 +70,7 @@ namespace Galmelio.PM.Managers
 
                     dict.Add("TimerStoppedDate", Convert.ToDateTime(ActualEndDate));
 
-                    dict.Add("Timer", Timer);
+                    dict["Timer"] = Timer;
 
                     dict.Add("Percentage", 100);
 
@@ -85,7 +85,7 @@ namespace Galmelio.PM.Managers
                         DateTime ActualEndDateformat = Convert.ToDateTime(ActualEndDate);
                         dict.Add("ActualStartDate", ActualEndDateformat.AddMinutes(-Convert.ToInt16((Convert.ToDecimal(SystemTextJson[0]["duration"].ToString())))));
                         dict.Add("ActualDuration", Convert.ToDecimal(SystemTextJson[0]["duration"].ToString()));
-                        dict.Add("ActualEndDate", ActualEndDateformat);
+                        dict["ActualEndDate"] = ActualEndDateformat;
                         dict.Add("DueDate", ActualEndDateformat);
 
                     }
@@ -101,7 +101,7 @@ namespace Galmelio.PM.Managers
                 {
                     var totalDuration = dbdt.Rows[0]["actualduration"];
 
-                    dict.Add("ActualDuration", Convert.ToDecimal(totalDuration));
+                    dict["ActualDuration"] = Convert.ToDecimal(totalDuration);
                 }
 
                 var options = new EntityOptions();

@@ -73,11 +73,11 @@ namespace Galmelio.PM.Managers
 				// The result is a prefix, an underscore and a number. "NotStarted_" means no
 				// actual start date, "True_" means stopped or paused, and "False_" means running.
 				// Callers split on the underscore, so the prefixes must stay as they are.
-				if (tabledata[0]["actualstartdate"].ToString() == "")
+				if (Convert.ToString(tabledata[0]["actualstartdate"]) == "")
 				{
 					// A task that was never started reports its stored timer value unchanged, and
 					// no session rows are read.
-					totalseconds = "NotStarted_" + tabledata[0]["timer"].ToString();
+					totalseconds = "NotStarted_" + Convert.ToString(tabledata[0]["timer"]);
 				}
 				else
 				{
@@ -105,7 +105,7 @@ namespace Galmelio.PM.Managers
 					List<Dictionary<string, object>> tabledata2 = Unibase.Core.Helpers.JsonHelper.ToJson(dbdt1);
 					// This branch runs when completed sessions exist, or when the timer was
 					// stopped even with no sessions. In that case the total stays 0.
-					if (dbdt.Rows.Count > 0 || tabledata[0]["timerstoppeddate"].ToString() != "")
+					if (dbdt.Rows.Count > 0 || Convert.ToString(tabledata[0]["timerstoppeddate"]) != "")
 					{
 						double total = 0;
 						for (int i = 0; i < dbdt.Rows.Count; i++)
@@ -125,12 +125,12 @@ namespace Galmelio.PM.Managers
 						// minutes to seconds. For example, 90 minutes gives "True_5400".
 						if (Convert.ToBoolean(tabledata[0]["istaskpause"]))
 							totalseconds = "True_" + (total * 60).ToString();
-						else if (tabledata[0]["actualenddate"].ToString() != "" || tabledata[0]["timerstoppeddate"].ToString() != "")
+						else if (Convert.ToString(tabledata[0]["actualenddate"]) != "" || Convert.ToString(tabledata[0]["timerstoppeddate"]) != "")
 						{
 							// Adding the total to the start date and then subtracting the start
 							// date again gives back the total minutes as a TimeSpan. For example,
 							// 2.5 minutes becomes 150 seconds.
-							DateTime startdate = Convert.ToDateTime(tabledata[0]["actualstartdate"].ToString());
+							DateTime startdate = Convert.ToDateTime(Convert.ToString(tabledata[0]["actualstartdate"]));
 							DateTime enddate = startdate.AddMinutes(total);
 							TimeSpan span = enddate.Subtract(startdate);
 
@@ -157,16 +157,16 @@ namespace Galmelio.PM.Managers
 					{
 						// With no completed sessions and no stop date, the time is measured from
 						// the task's actual start date instead of from the session rows.
-						DateTime startdate = Convert.ToDateTime(tabledata[0]["actualstartdate"].ToString());
+						DateTime startdate = Convert.ToDateTime(Convert.ToString(tabledata[0]["actualstartdate"]));
 						TimeSpan span1= new TimeSpan();
-						if(tabledata[0]["pausedate"].ToString() != "")
+						if(Convert.ToString(tabledata[0]["pausedate"]) != "")
 						{
-							DateTime pausedate = Convert.ToDateTime(tabledata[0]["pausedate"].ToString());
+							DateTime pausedate = Convert.ToDateTime(Convert.ToString(tabledata[0]["pausedate"]));
 							 span1 = pausedate.Subtract(startdate);
 						}
 						// If a pause date is less than one minute after the start, the task is
 						// treated as never really started and reports zero.
-						if (tabledata[0]["pausedate"].ToString() != "" && span1.TotalMinutes < 1)
+						if (Convert.ToString(tabledata[0]["pausedate"]) != "" && span1.TotalMinutes < 1)
 						{
 							totalseconds = "NotStarted_0";
 						}
@@ -223,10 +223,8 @@ namespace Galmelio.PM.Managers
 			var dt = await GetDataTableAsync(request, select, parameters);
 			List<Dictionary<string, object>> tabledata = Unibase.Core.Helpers.JsonHelper.ToJson(dt);
 
-			
-			// List<T>.ToString() returns the type name, not the rows. The other lookups serialize
-			// with JsonSerializer instead.
-			return new SelectResponse() { Result = tabledata.ToString() };
+			string json = System.Text.Json.JsonSerializer.Serialize(tabledata);
+			return new SelectResponse() { Result = json };
 		}
 		[SelectMethod(ApiName = "get session log by sessionid", AppName = "pm", Description = "get session log by sessionid", ModuleName = "tasks", UniqueName = "unibase_platform_pm_getsessionlogbysessionid", MethodName = "getsessionlogbysessionid", PackageName = "unibase", ParamName1 = "sessionid")]
 		public async Task<SelectResponse> GetSessionLogBySessionIdAsync(SelectRequest request, Int64 SessionId)
@@ -255,16 +253,16 @@ namespace Galmelio.PM.Managers
                 List<Dictionary<string, object>> SystemTextJson = Unibase.Core.Helpers.JsonHelper.DeserializeJson<List<Dictionary<string, object>>>(entity.Result.ToString());
                 bool _IsTaskPause = Convert.ToBoolean(SystemTextJson[0]["istaskpause"].ToString());
                 DateTime StartDate = Convert.ToDateTime(SystemTextJson[0]["startdate"].ToString());
-				DateTime _TimerStoppedDate = Convert.ToDateTime((SystemTextJson[0]["timerstoppeddate"].ToString()));
-				DateTime _ActualEndDate = Convert.ToDateTime((SystemTextJson[0]["actualenddate"].ToString()));
-				// This check decides whether the save is skipped. The method reports success even
+				DateTime _TimerStoppedDate = Convert.ToDateTime(SystemTextJson[0]["timerstoppeddate"]);
+				DateTime _ActualEndDate = Convert.ToDateTime(SystemTextJson[0]["actualenddate"]);
+				// A paused, ended or stopped task keeps its timer. The method reports success even
 				// when nothing was saved.
-				if (_IsTaskPause == true || !string.IsNullOrEmpty(_ActualEndDate.ToString()) || !string.IsNullOrEmpty(_TimerStoppedDate.ToString()))
+				if (_IsTaskPause == true || _ActualEndDate != DateTime.MinValue || _TimerStoppedDate != DateTime.MinValue)
 					return ActionResponse.CreateSuccessResponse("session log end date updated successfully.");
 				
 				EntityOptions options = new EntityOptions();
 				options.IsNewEntity = false;
-				options.PkColumn = obj.TaskId.ToString();
+				options.PkColumn = "TaskId";
 				options.Id = obj.TaskId;
 				options.TableName = "unibasecommunications_tasks";
 				
@@ -312,11 +310,12 @@ namespace Galmelio.PM.Managers
 				// recompute the task's dates from that task's sessions.
 				var entity = await GetSessionAsync(selrequest, SessionId);
                 List<Dictionary<string, object>> SystemTextJson = Unibase.Core.Helpers.JsonHelper.DeserializeJson<List<Dictionary<string, object>>>(entity.Result.ToString());
-                string AlertTime = SystemTextJson[0]["alerttime"].ToString();
+                string AlertTime = Convert.ToString(SystemTextJson[0]["alerttime"]);
 				if (entity.Result != null)
 					TaskId = Convert.ToInt64(SystemTextJson[0]["taskid"].ToString());
 				else
 					return ActionResponse.CreateSuccessResponse("Session Deleted Successfully.");
+				await _repository.DeleteAsync(request, new EntityOptions { TableName = "GalmelioPM_TaskSessionLog", PkColumn = "SessionId", Id = SessionId });
 
 				// The filter built here is stored on selrequest, and the query reuses it. It is
 				// reset before the next query, so conditions do not pile up from one query to the
@@ -385,7 +384,7 @@ namespace Galmelio.PM.Managers
                 if (taskinfo.Result != null)
                 {
                     //stagestatus and refstatus are same for PM module
-                    StageStatusId = Convert.ToInt32(SystemTextJson[0]["refstatusid"].ToString());
+                    StageStatusId = Convert.ToInt32(TaskTextJson[0]["refstatusid"].ToString());
                 }
                 // Stages 6 and 10 update both the start and end dates, and any other stage updates
                 // only the start date. Both strings start out empty rather than null, so one of
@@ -394,6 +393,7 @@ namespace Galmelio.PM.Managers
                     await UpdateTaskDateAsync(request, TaskId, _ActualStartDate.ToString(), _ActualEndDate.ToString(), null, false, true);
 				else if (_ActualStartDate != null && _ActualEndDate != null)
 					await UpdateTaskDateAsync(request, TaskId, _ActualStartDate.ToString(), null, null, false, true);
+				if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
 				return ActionResponse.CreateSuccessResponse("Session Deleted Successfully.");
 			}
 		}

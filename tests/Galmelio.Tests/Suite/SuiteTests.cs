@@ -46,7 +46,7 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task PmChangeProjectTeamStatusStoresTheStatus()
         {
-            var team = await Id("insert into galmeliopm_projectteams (projectteamname, statusid, tenantid) values ('Team', 1, 1) returning projectteamid");
+            var team = await Id("insert into galmeliopm_projectteams (teamname, statusid, tenantid) values ('Team', 1, 1) returning projectteamid");
             var res = await _host.PostAsync("/action/unibase/pm/tasks/changeprojectteamstatus?projectteamid=" + team + "&statusid=2");
             Assert.Equal("ProjectTeam De-Activated successfully", (string)res["Message"]);
             Assert.Equal(2, Convert.ToInt32(await Sql("select statusid from galmeliopm_projectteams where projectteamid = @t", ("t", team))));

@@ -38,5 +38,14 @@ namespace Unibase.Platform.Data
         };
 
         public virtual List<UserColumn> GetUserColumns() => GetDefautUserColumns();
+
+        /// <summary>The row this Info was read from, column by column (null when it was not read).</summary>
+        [Newtonsoft.Json.JsonIgnore, System.Text.Json.Serialization.JsonIgnore, IgnoreProperty]
+        internal Dictionary<string, object> ReadRow { get; set; }
+
+        /// <summary>The row it was read from as a JSON array of one column/value map, as the callers read a
+        /// read's result back (JsonHelper.DeserializeJson of List of maps).</summary>
+        public override string ToString() =>
+            ReadRow == null ? base.ToString() : Newtonsoft.Json.JsonConvert.SerializeObject(new[] { ReadRow });
     }
 }

@@ -28,6 +28,8 @@ namespace Unibase.Platform.Data
         public static object Map(Type type, DataRow row)
         {
             var obj = Activator.CreateInstance(type);
+            if (obj is BaseInfo info) info.ReadRow = row.Table.Columns.Cast<DataColumn>()
+                .ToDictionary(c => c.ColumnName, c => row[c] == DBNull.Value ? null : row[c], StringComparer.OrdinalIgnoreCase);
             var props = Properties(type);
             foreach (DataColumn col in row.Table.Columns)
             {

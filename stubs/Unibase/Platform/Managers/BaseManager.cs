@@ -197,6 +197,7 @@ namespace Unibase.Platform.Managers
             var sql = options.Query;
             var parameters = new List<Parameter>(options.Parameters ?? RenderedQueries.Find(options.Query) ?? new List<Parameter>());
             var filter = request.Filter();
+            request.Filter(null); // as in GetSingleAsync
             var sort = request.Sort;
             if (filter != null || (sort != null && sort.Count > 0) || request.Rows > 0)
             {
@@ -209,6 +210,8 @@ namespace Unibase.Platform.Managers
                 if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + (request.Page * request.Rows);
                 parameters.AddRange(b.Parameters.Skip(seeded));
             }
+            // The sort is the query's own (it names the query's columns): the request's next read sorts by its own.
+            request.SortBy(null);
             var dt = await Db.TableAsync(request.Connection, sql, parameters);
             return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };
         }

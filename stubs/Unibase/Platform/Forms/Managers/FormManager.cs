@@ -67,15 +67,17 @@ namespace Unibase.Platform.Forms.Managers
             var fields = data as IDictionary<string, object>
                 ?? data.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(data));
             var columns = await Db.TableAsync(request.Connection,
-                "SELECT column_name FROM information_schema.columns WHERE table_name = @t",
+                "SELECT column_name, data_type FROM information_schema.columns WHERE table_name = @t",
                 new List<Parameter> { new Parameter("@t", form.TableName.ToLowerInvariant()) });
-            var names = new HashSet<string>(columns.Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]), StringComparer.OrdinalIgnoreCase);
+            var names = columns.Rows.Cast<System.Data.DataRow>().ToDictionary(r => (string)r[0], r => (string)r[1], StringComparer.OrdinalIgnoreCase);
             var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             object id = null;
             foreach (var f in fields)
             {
                 if (string.Equals(f.Key, form.PkColumn, StringComparison.OrdinalIgnoreCase)) { id = f.Value; continue; }
-                if (names.Contains(f.Key)) values[f.Key.ToLowerInvariant()] = f.Value;
+                // A field left empty ("") is no value for a column that holds no text (a number, a date).
+                if (names.TryGetValue(f.Key, out var type))
+                    values[f.Key.ToLowerInvariant()] = f.Value is string text && text.Length == 0 && type != "text" && !type.StartsWith("char") ? null : f.Value;
             }
             bool isNew = id == null || Convert.ToInt64(id) == 0;
             var options = new EntityOptions { TableName = form.TableName, PkColumn = form.PkColumn, Id = id, IsNewEntity = isNew, IsIdentity = true };
