@@ -379,6 +379,8 @@ namespace Galmelio.PM.Managers
 				// StageStatusId stays 0 when no task info is returned. With 0, the actual end date
 				// is not written.
 				int StageStatusId = 0;
+				// The task is read by its id alone, not under the sessions' conditions.
+				selrequest.Filter(null);
                 var taskinfo = await GetTaskAsync(selrequest, TaskId);
                 List<Dictionary<string, object>> TaskTextJson = Unibase.Core.Helpers.JsonHelper.DeserializeJson<List<Dictionary<string, object>>>(taskinfo.Result.ToString());
                 if (taskinfo.Result != null)
