@@ -158,17 +158,14 @@ namespace Unibase.Host
             index[key] = m;
         }
 
-        /// <summary>The parameter names (ParamName1.. of the attribute, else the parameters') of the entry point.</summary>
-        private static IEnumerable<string> ParamNames(MethodInfo method)
-        {
-            var attr = method.GetCustomAttribute<DataSourceMethodAttribute>();
-            var ps = method.GetParameters();
-            for (int i = 0; i < ps.Length; i++)
-            {
-                if (ps[i].ParameterType == typeof(ActionRequest) || ps[i].ParameterType == typeof(SelectRequest)) continue;
-                yield return (string)typeof(DataSourceMethodAttribute).GetProperty("ParamName" + i)?.GetValue(attr) ?? ps[i].Name;
-            }
-        }
+        /// <summary>The parameter names of the entry point: ParamName1.. of the attribute name its parameters after
+        /// the request in their order, else a parameter goes by its own name.</summary>
+        private static IEnumerable<string> ParamNames(MethodInfo method) =>
+            method.GetParameters().Where(p => p.ParameterType != typeof(ActionRequest) && p.ParameterType != typeof(SelectRequest))
+                .Select((p, i) => ParamName(method, p, i + 1));
+
+        private static string ParamName(MethodInfo method, ParameterInfo p, int position) =>
+            (string)typeof(DataSourceMethodAttribute).GetProperty("ParamName" + position)?.GetValue(method.GetCustomAttribute<DataSourceMethodAttribute>()) ?? p.Name;
 
         /// <summary>The provider's UniqueKey; a provider whose construction needs what is not registered
         /// yet is known by its class name.</summary>
@@ -263,17 +260,16 @@ namespace Unibase.Host
                 method = new[] { method }.Concat(others)
                     .OrderByDescending(m => ParamNames(m).Count(n => ctx.Request.Query.Keys.Any(q => string.Equals(q, n, StringComparison.OrdinalIgnoreCase))))
                     .First();
-            var attr = method.GetCustomAttribute<DataSourceMethodAttribute>();
             var body = await Body(ctx);
             var identity = Identity(ctx);
             var ps = method.GetParameters();
             var args = new object[ps.Length];
-            for (int i = 0; i < ps.Length; i++)
+            for (int i = 0, position = 0; i < ps.Length; i++)
             {
                 var p = ps[i];
                 if (p.ParameterType == typeof(ActionRequest)) { args[i] = new ActionRequest { Identity = identity }; continue; }
                 if (p.ParameterType == typeof(SelectRequest)) { args[i] = new SelectRequest(identity); continue; }
-                var name = (string)typeof(DataSourceMethodAttribute).GetProperty("ParamName" + i)?.GetValue(attr) ?? p.Name;
+                var name = ParamName(method, p, ++position);
                 var value = ctx.Request.Query.FirstOrDefault(q => string.Equals(q.Key, name, StringComparison.OrdinalIgnoreCase) || string.Equals(q.Key, p.Name, StringComparison.OrdinalIgnoreCase)).Value.FirstOrDefault();
                 if (value != null) args[i] = Db.ConvertTo(value, p.ParameterType);
                 else if (!string.IsNullOrWhiteSpace(body) && p.ParameterType.IsClass && p.ParameterType != typeof(string)) args[i] = JsonConvert.DeserializeObject(body, p.ParameterType);

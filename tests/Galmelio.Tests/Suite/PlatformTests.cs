@@ -124,5 +124,33 @@ namespace Galmelio.Tests.Suite
             var response = await _host.Client.SendAsync(request);
             Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
         }
+    
+        [Fact]
+        public async Task ASelectFormsParametersAreNamedInTheirOrderAfterTheRequest()
+        {
+            // 024 aesencrypt (select form) has no request parameter: ParamName1 names its first parameter.
+            var cipher = await _host.GetAsync("/select/galmelio/transact/payments/aesencrypt?plainText=hello&Key=0123456789abcdef");
+            Assert.Equal("Z0x+8454yr2c7JwSWCOmOQ==", (string)cipher);
+        }
+
+        [Fact]
+        public async Task PagesAreNumberedFromOne()
+        {
+            // 010 getledgerjournalentrylist passes the page asked for to SetPaging.
+            var type = Convert.ToInt64(await Sql("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid"));
+            var group = Convert.ToInt64(await Sql("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Cash-in-Hand', @t, 1) returning ledgergroupid", ("t", type)));
+            var cash = Convert.ToInt64(await Sql("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Cash', @g, 1) returning ledgerid", ("g", group)));
+            var user = NewId();
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, tenantid) values (@u, 'Anil', 0, 1)", ("u", user));
+            foreach (var (no, date) in new[] { ("J-1", "2024-05-01"), ("J-2", "2024-06-01") })
+            {
+                var journal = Convert.ToInt64(await Sql("insert into galmeliotransact_journals (journaldate, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, tenantid) values (@d::date, @n, 100, @c, @c, 2, 1) returning journalid",
+                    ("d", date), ("n", no), ("c", cash)));
+                await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @l, 100, 0, 1, 1)", ("j", journal), ("l", cash));
+            }
+            async Task<string> Page(int page) => (string)(await _host.PostAsync($"/select/galmelio/transact/ledgers/getledgerjournalentrylist?ledgerid={cash}&fromdate=2024-04-01&todate=2025-03-31&portalgroupwise=false&page={page}&rows=1&term=", user: user))["Result"]["_rows"].Single()["Cells"][1];
+            Assert.Equal("J-1", await Page(1));
+            Assert.Equal("J-2", await Page(2));
+        }
     }
 }

@@ -63,7 +63,7 @@ namespace Unibase.Platform.Data
         private void ApplyTake()
         {
             if (_takeAll || _take <= 0) { Rows = 0; Page = 0; }
-            else { Rows = _take; Page = _skip / _take; }
+            else { Rows = _take; Page = _skip / _take + 1; }
         }
 
         /// <summary>The older form: the app (by its key) whose records the read is of.</summary>
@@ -83,7 +83,11 @@ namespace Unibase.Platform.Data
         public SelectRequest SortBy(SortList sort) { Sort = sort; return this; }
 
 
+        /// <summary>Pages numbered from 1, as the callers pass the page asked for; 0 (SetPaging(0, 10)) is the first page too.</summary>
         public SelectRequest SetPaging(int page, int rows) { Page = page; Rows = rows; return this; }
+
+        /// <summary>The rows the read passes over before its page.</summary>
+        internal int Offset => System.Math.Max(Page - 1, 0) * Rows;
 
         /// <summary>A request whose filter is given (the sort, when given, too).</summary>
         public SelectRequest(Exp filter, SortList sort = null) { _filter = filter; Sort = sort; }

@@ -90,7 +90,7 @@ namespace Unibase.Platform.Managers
             var b = new SqlBuilder();
             var query = info is BaseInfo bi ? bi.GetQuery(request) : new Select(((IInfo)info).__TableName).AllColumns();
             var sort = request.Sort != null && request.Sort.Count > 0 ? request.Sort : (info as IInfo)?.GetDefaultSort();
-            var sql = single ? query.ToSql(b, request.Filter(), sort, 1, 0, columns) : query.ToSql(b, request.Filter(), sort, request.Rows, request.Page * request.Rows, columns);
+            var sql = single ? query.ToSql(b, request.Filter(), sort, 1, 0, columns) : query.ToSql(b, request.Filter(), sort, request.Rows, request.Offset, columns);
             return (sql, b.Parameters);
         }
 
@@ -206,7 +206,7 @@ namespace Unibase.Platform.Managers
                 sql = "SELECT * FROM (" + sql + ") AS json";
                 if (filter != null) sql += " WHERE " + filter.ToSql(b);
                 if (sort != null && sort.Count > 0) sql += " ORDER BY " + sort;
-                if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + (request.Page * request.Rows);
+                if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + request.Offset;
                 parameters.AddRange(b.Parameters.Skip(seeded));
             }
             var dt = await Db.TableAsync(request.Connection, sql, parameters);

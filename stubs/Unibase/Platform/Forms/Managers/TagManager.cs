@@ -164,7 +164,7 @@ namespace Unibase.Platform.Forms.Managers
             var b = new Unibase.Data.Sql.SqlBuilder();
             var where = request.Filter()?.ToSql(b);
             var sql = "SELECT * FROM (" + OlderTagItems + ") AS info" + (string.IsNullOrEmpty(where) ? "" : " WHERE " + where) + " ORDER BY tagitemid";
-            if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + (request.Page * request.Rows);
+            if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + request.Offset;
             var dt = await Unibase.Data.Db.TableAsync(request.Connection, sql, b.Parameters);
             var items = RowMapper.MapAll<Requests.TagItem>(dt);
             return new SelectResponse<System.Collections.Generic.List<Requests.TagItem>> { Result = items, TotalRecords = items.Count };
