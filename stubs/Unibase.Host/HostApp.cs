@@ -29,7 +29,7 @@ namespace Unibase.Host
     /// <summary>Stand-in for the Unibase platform's web host: builds the container, runs every part's
     /// dependency and startup providers, and serves the program's entry points on 127.0.0.1.
     /// Sign-in is a stand-in: the request names its user and tenant (X-User-Id, X-Tenant-Id,
-    /// X-User-Name headers, or user/tenant in the query).</summary>
+    /// X-User-Name headers, or user/tenant in the query) and the app it is made in (X-App-Id or appid).</summary>
     public static class HostApp
     {
         public static readonly Assembly Program = Assembly.Load("Galmelio");
@@ -158,17 +158,14 @@ namespace Unibase.Host
             index[key] = m;
         }
 
-        /// <summary>The parameter names (ParamName1.. of the attribute, else the parameters') of the entry point.</summary>
-        private static IEnumerable<string> ParamNames(MethodInfo method)
-        {
-            var attr = method.GetCustomAttribute<DataSourceMethodAttribute>();
-            var ps = method.GetParameters();
-            for (int i = 0; i < ps.Length; i++)
-            {
-                if (ps[i].ParameterType == typeof(ActionRequest) || ps[i].ParameterType == typeof(SelectRequest)) continue;
-                yield return (string)typeof(DataSourceMethodAttribute).GetProperty("ParamName" + i)?.GetValue(attr) ?? ps[i].Name;
-            }
-        }
+        /// <summary>The parameter names of the entry point: ParamName1.. of the attribute name its parameters after
+        /// the request in their order, else a parameter goes by its own name.</summary>
+        private static IEnumerable<string> ParamNames(MethodInfo method) =>
+            method.GetParameters().Where(p => p.ParameterType != typeof(ActionRequest) && p.ParameterType != typeof(SelectRequest))
+                .Select((p, i) => ParamName(method, p, i + 1));
+
+        private static string ParamName(MethodInfo method, ParameterInfo p, int position) =>
+            (string)typeof(DataSourceMethodAttribute).GetProperty("ParamName" + position)?.GetValue(method.GetCustomAttribute<DataSourceMethodAttribute>()) ?? p.Name;
 
         /// <summary>The provider's UniqueKey; a provider whose construction needs what is not registered
         /// yet is known by its class name.</summary>
@@ -183,6 +180,8 @@ namespace Unibase.Host
             Start();
             var builder = WebApplication.CreateBuilder(args);
             builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
+            // The host's own address, which the code reads as "currenturl".
+            builder.Configuration["currenturl"] ??= (builder.Configuration["urls"] ?? "http://127.0.0.1:5080").Split(';')[0];
             Unibase.Configurations.ConfigurationRegistry.Configuration = builder.Configuration;
             builder.Services.AddControllers().AddApplicationPart(Program);
             var app = builder.Build();
@@ -212,6 +211,9 @@ namespace Unibase.Host
             string Read(string header, string query) => ctx.Request.Headers[header].FirstOrDefault() ?? ctx.Request.Query[query].FirstOrDefault();
             var identity = AppIdentity.Create(long.Parse(Read("X-User-Id", "user") ?? "1"), long.Parse(Read("X-Tenant-Id", "tenant") ?? "1"), Read("X-User-Name", "username") ?? "user");
             identity.IpAddress = ctx.Connection.RemoteIpAddress?.ToString();
+            // The installed app the call is made in (X-App-Id, or appid in the query).
+            var app = Read("X-App-Id", "appid");
+            if (long.TryParse(app, out var appId)) identity.AddSetting("contextappid", appId);
             return identity;
         }
 
@@ -258,17 +260,16 @@ namespace Unibase.Host
                 method = new[] { method }.Concat(others)
                     .OrderByDescending(m => ParamNames(m).Count(n => ctx.Request.Query.Keys.Any(q => string.Equals(q, n, StringComparison.OrdinalIgnoreCase))))
                     .First();
-            var attr = method.GetCustomAttribute<DataSourceMethodAttribute>();
             var body = await Body(ctx);
             var identity = Identity(ctx);
             var ps = method.GetParameters();
             var args = new object[ps.Length];
-            for (int i = 0; i < ps.Length; i++)
+            for (int i = 0, position = 0; i < ps.Length; i++)
             {
                 var p = ps[i];
                 if (p.ParameterType == typeof(ActionRequest)) { args[i] = new ActionRequest { Identity = identity }; continue; }
                 if (p.ParameterType == typeof(SelectRequest)) { args[i] = new SelectRequest(identity); continue; }
-                var name = (string)typeof(DataSourceMethodAttribute).GetProperty("ParamName" + i)?.GetValue(attr) ?? p.Name;
+                var name = ParamName(method, p, ++position);
                 var value = ctx.Request.Query.FirstOrDefault(q => string.Equals(q.Key, name, StringComparison.OrdinalIgnoreCase) || string.Equals(q.Key, p.Name, StringComparison.OrdinalIgnoreCase)).Value.FirstOrDefault();
                 if (value != null) args[i] = Db.ConvertTo(value, p.ParameterType);
                 else if (!string.IsNullOrWhiteSpace(body) && p.ParameterType.IsClass && p.ParameterType != typeof(string)) args[i] = JsonConvert.DeserializeObject(body, p.ParameterType);
@@ -278,7 +279,7 @@ namespace Unibase.Host
         }
 
         /// <summary>Turns posted JSON into what the providers read: Expando objects, with the
-        /// DocParameters lists as DocParameter lists.</summary>
+        /// DocParameters lists as DocParameter lists (their Parameters as DocumentValues).</summary>
         private static object Plain(JToken token)
         {
             switch (token)
@@ -297,11 +298,28 @@ namespace Unibase.Host
             }
         }
 
+        /// <summary>A document's values as the form save gives them: a posted number typed as its column of the
+        /// document's table (an integer column an int, a numeric one a decimal); text stays as posted.</summary>
+        private static DocumentValues Values(string table, IDictionary<string, object> values)
+        {
+            var document = new DocumentValues();
+            var columns = Db.ColumnsAsync(null).GetAwaiter().GetResult();
+            columns.TryGetValue(table ?? "", out var types);
+            foreach (var v in values)
+            {
+                string type = null;
+                types?.TryGetValue(v.Key, out type);
+                var clr = type switch { "integer" => typeof(int), "smallint" => typeof(short), "bigint" => typeof(long), "numeric" => typeof(decimal), "double precision" => typeof(double), "real" => typeof(float), "boolean" => typeof(bool), _ => null };
+                document[v.Key] = clr != null && (v.Value is long || v.Value is double || v.Value is bool) ? Db.ConvertTo(v.Value, clr) : v.Value;
+            }
+            return document;
+        }
+
         private static List<DocParameter> DocParameters(JArray docs) =>
             docs.OfType<JObject>().Select(d => new DocParameter
             {
                 DocType = (string)d.GetValue("DocType", StringComparison.OrdinalIgnoreCase),
-                Parameters = (ExpandoObject)Plain(d.GetValue("Parameters", StringComparison.OrdinalIgnoreCase) ?? new JObject()),
+                Parameters = Values((string)d.GetValue("DocType", StringComparison.OrdinalIgnoreCase), (IDictionary<string, object>)Plain(d.GetValue("Parameters", StringComparison.OrdinalIgnoreCase) ?? new JObject())),
                 PrimaryKeyColumn = (string)d.GetValue("PrimaryKeyColumn", StringComparison.OrdinalIgnoreCase),
                 Pk_DatatypeUniqueKey = (string)d.GetValue("Pk_DatatypeUniqueKey", StringComparison.OrdinalIgnoreCase) ?? typeof(long).FullName
             }).ToList();
