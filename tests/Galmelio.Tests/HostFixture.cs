@@ -15,15 +15,26 @@ using Xunit;
 
 namespace Galmelio.Tests
 {
-    /// <summary>The platform host started once for all tests, on a free port of 127.0.0.1, and the database.</summary>
+    /// <summary>The platform host started once for all tests, on a free port of 127.0.0.1, and the database;
+    /// before it the outside services' replacements (stubs/OutsideServices), on another free port that
+    /// the settings point the code at.</summary>
     public class HostFixture : IAsyncLifetime
     {
         public static string ConnectionString => Unibase.Data.Db.ConnectionString;
         private WebApplication _app;
+        private WebApplication _services;
         public HttpClient Client { get; private set; }
+        /// <summary>The outside services' replacements, for a test's own calls (marking a payment paid, reading a booking).</summary>
+        public HttpClient Services { get; private set; }
 
         public async Task InitializeAsync()
         {
+            _services = OutsideServices.ServicesApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            await _services.StartAsync();
+            var services = _services.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
+            Services = new HttpClient { BaseAddress = new Uri(services) };
+            Environment.SetEnvironmentVariable("GALMELIO_INTEGRATIONS", services);
+            Environment.SetEnvironmentVariable("GALMELIO_CONFERENCE", services + "/conference");
             _app = Unibase.Host.HostApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
             await _app.StartAsync();
             var address = _app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
@@ -32,7 +43,11 @@ namespace Galmelio.Tests
             Client.DefaultRequestHeaders.Add("X-Tenant-Id", "1");
         }
 
-        public async Task DisposeAsync() => await _app.DisposeAsync();
+        public async Task DisposeAsync()
+        {
+            await _app.DisposeAsync();
+            await _services.DisposeAsync();
+        }
 
         /// <summary>Posts as the given user (default 7); ok: false takes an error status too.</summary>
         public async Task<JToken> PostAsync(string path, object body = null, long? user = null, bool ok = true)

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json.Linq;
+
+namespace OutsideServices
+{
+    /// <summary>Stand-in: the outside services' replacements on one address of this machine (default
+    /// http://127.0.0.1:5090): POST /{service code} for the integrator's services (the JSON payload as
+    /// the body, the service's headers as headers), /conference for conference booking, /tally and
+    /// /busy for the accounting programs, and POST /payments/{order_id}/paid, a test's own call that
+    /// marks a payment order paid.</summary>
+    public static class ServicesApp
+    {
+        private static readonly Dictionary<string, Func<JObject, HttpContext, JToken>> Services = new Dictionary<string, Func<JObject, HttpContext, JToken>>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["e-invoice_generateeinvoice"] = (p, c) => TaxPortal.GenerateEInvoice(p),
+            ["e-invoice_geteinvoice"] = (p, c) => TaxPortal.GetEInvoice(p),
+            ["e-invoice_e-invoice_canceleinvoice"] = (p, c) => TaxPortal.CancelEInvoice(p),
+            ["e-waybill_generateewaybill"] = (p, c) => TaxPortal.GenerateEwayBill(p),
+            ["e-waybill_ewaybillvehiclenoupdate"] = (p, c) => TaxPortal.UpdateVehicle(p),
+            ["e-waybill_e-waybill_cancelewaybill"] = (p, c) => TaxPortal.CancelEwayBill(p),
+            ["gst_retsave"] = (p, c) => TaxPortal.SaveReturn(p, c.Request.Headers),
+            ["gst_retstatus"] = (p, c) => TaxPortal.ReturnStatus(p),
+            ["supportuser_getsupportuser"] = (p, c) => HelpDesk.GetUsers(p),
+            ["supportuser_updatesupportuser"] = (p, c) => HelpDesk.UpdateUser(p),
+            ["itp_retrieveloyaltypoints"] = (p, c) => Loyalty.Retrieve(p),
+            ["itp_adjustloyaltypoints"] = (p, c) => Loyalty.Adjust(p),
+            ["itp_saveinvoice"] = (p, c) => Loyalty.SaveInvoice(p),
+            ["pickrr_createorder"] = (p, c) => Shipping.CreateOrder(p, Address(c)),
+            ["city_get"] = (p, c) => Places.Get(p),
+            ["items_stagechange"] = (p, c) => Items.StageChange(p),
+            ["welviviapaymentgateway_createorder"] = (p, c) => PaymentGateway.CreateOrder(p, Address(c)),
+            ["welviviapaymentgateway_getwelviviapaymentdetails"] = (p, c) => PaymentGateway.Details(p),
+            ["subscription_createorder"] = (p, c) => PaymentGateway.CreateSubscriptionOrder(p, Address(c)),
+            ["facerecognization_register"] = (p, c) => FaceRecognition.Register(p),
+            ["facerecognization_detect"] = (p, c) => FaceRecognition.Detect(p)
+        };
+
+        public static WebApplication Build(string[] args)
+        {
+            var builder = WebApplication.CreateBuilder(args);
+            builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5090");
+            var app = builder.Build();
+            app.MapPost("/conference", async ctx =>
+            {
+                var (status, body) = Conferences.Book(await ReadJsonAsync(ctx), Address(ctx));
+                await WriteAsync(ctx, status, body);
+            });
+            app.MapGet("/conference/{id}", ctx =>
+            {
+                var conference = Conferences.Read((string)ctx.Request.RouteValues["id"]);
+                return WriteAsync(ctx, conference == null ? 404 : 200, conference ?? new JObject { ["message"] = "No such conference" });
+            });
+            app.MapPost("/tally", async ctx =>
+            {
+                using var reader = new StreamReader(ctx.Request.Body);
+                ctx.Response.ContentType = "text/xml";
+                await ctx.Response.WriteAsync(Tally.Answer(await reader.ReadToEndAsync()));
+            });
+            app.MapMethods("/busy", new[] { "GET", "POST" }, ctx =>
+            {
+                Busy.Answer(ctx.Request, ctx.Response);
+                return Task.CompletedTask;
+            });
+            app.MapPost("/payments/{orderId}/paid", ctx =>
+            {
+                var order = PaymentGateway.MarkPaid((string)ctx.Request.RouteValues["orderId"]);
+                return WriteAsync(ctx, order == null ? 404 : 200, order ?? new JObject { ["message"] = "No such order" });
+            });
+            app.MapPost("/{serviceCode}", async ctx =>
+            {
+                if (!Services.TryGetValue((string)ctx.Request.RouteValues["serviceCode"], out var service))
+                {
+                    await WriteAsync(ctx, 404, new JObject { ["message"] = "No service " + ctx.Request.RouteValues["serviceCode"] });
+                    return;
+                }
+                await WriteAsync(ctx, 200, service(await ReadJsonAsync(ctx), ctx));
+            });
+            return app;
+        }
+
+        private static string Address(HttpContext ctx)
+        {
+            return ctx.Request.Scheme + "://" + ctx.Request.Host;
+        }
+
+        private static async Task<JObject> ReadJsonAsync(HttpContext ctx)
+        {
+            using var reader = new StreamReader(ctx.Request.Body);
+            var text = await reader.ReadToEndAsync();
+            return string.IsNullOrWhiteSpace(text) || text.Trim() == "null" ? new JObject() : JObject.Parse(text);
+        }
+
+        private static Task WriteAsync(HttpContext ctx, int status, JToken body)
+        {
+            ctx.Response.StatusCode = status;
+            ctx.Response.ContentType = "application/json";
+            return ctx.Response.WriteAsync(body.ToString(Newtonsoft.Json.Formatting.None));
+        }
+    }
+}
