@@ -8,11 +8,11 @@ using UniMail.Security;
 namespace UniMail.Providers
 {
     /// <summary>Stand-in (UniMail library): the IMAP mail provider. It signs in to the IMAP server the
-    /// setting GALMELIO_IMAP names ("host" or "host:port", default 127.0.0.1:143; TLS when the server
-    /// offers it) and lists the account's folders.</summary>
+    /// setting GALMELIO_IMAP names ("host" or "host:port", default 127.0.0.1:10143, the server that
+    /// stubs/servers.sh starts; TLS when the server offers it) and lists the account's folders.</summary>
     public class ImapMailProvider : IMailProvider
     {
-        public static string Server => Environment.GetEnvironmentVariable("GALMELIO_IMAP") ?? "127.0.0.1:143";
+        public static string Server => Environment.GetEnvironmentVariable("GALMELIO_IMAP") ?? "127.0.0.1:10143";
 
         public List<string> ListOfMailBoxes(User user)
         {

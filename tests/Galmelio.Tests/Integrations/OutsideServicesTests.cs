@@ -1,0 +1,82 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Integrations
+{
+    /// <summary>Jobs that call outside services, answered by their replacements (stubs/OutsideServices,
+    /// the mail servers stubs/servers.sh starts).</summary>
+    [Collection("host")]
+    public class OutsideServicesTests
+    {
+        private readonly HostFixture _host;
+
+        public OutsideServicesTests(HostFixture host) { _host = host; }
+
+        private async Task<JToken> ServiceAsync(string path, string body)
+        {
+            var reply = await _host.Services.PostAsync(path, new StringContent(body, Encoding.UTF8, "application/json"));
+            var text = await reply.Content.ReadAsStringAsync();
+            Assert.True(reply.IsSuccessStatusCode, path + ": " + text);
+            return text.StartsWith("<") ? new JValue(text) : JToken.Parse(text);
+        }
+
+        [Fact]
+        public async Task MailboxList_shows_the_local_mailbox_folders()
+        {
+            var result = await _host.PostAsync("/provider/MailServerDataListProvider/GetData", new { parameters = new { username = "galmelio", password = "galmelio" } });
+            var folders = ((JArray)result).Select(f => (string)f).ToList();
+            Assert.Contains("INBOX", folders);
+            Assert.Contains("Sent", folders);
+        }
+
+        [Fact]
+        public async Task LedgerExport_is_answered_by_the_Tally_stand_in_which_keeps_the_ledger()
+        {
+            var name = "Ledger " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var body = new
+            {
+                settings = new object[] { new { SettingName = "ISXML", SettingValue = "false" } },
+                pSettings = new[] { new { SettingTypeId = 32, SettingValue = _host.Services.BaseAddress + "tally" } },
+                lastSyncDate = "2000-01-01T00:00:00",
+                toDate = "2100-01-01T00:00:00",
+                dataApiLogId = "1",
+                serviceIntegratorId = 1,
+                json = JArray.FromObject(new[] { new { LedgerId = 1, LedgerName = name, GroupName = "Sundry Debtors", VersionGuid = Guid.NewGuid().ToString() } }).ToString(),
+                isToDate = false
+            };
+            var result = await _host.PostAsync("/provider/LedgerTallyProvider/ExecuteRequestAsync", body);
+            Assert.Equal("Ledger " + name + " Saved", (string)result["Result"]);
+
+            var export = (string)await ServiceAsync("/tally", "<ENVELOPE><HEADER><TALLYREQUEST>Export</TALLYREQUEST><ID>LEDGER</ID></HEADER></ENVELOPE>");
+            Assert.Contains("NAME=\"" + name + "\"", export);
+        }
+
+        [Fact]
+        public async Task GstReturnSave_gives_a_reference_whose_status_call_answers()
+        {
+            var gstin = "29" + Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant() + "1Z5";
+            await HostFixture.SqlAsync("insert into galmeliocrm_gstindetails (gstinno, gstusername, tenantid) values (@g, 'acme_gst', 1)", ("g", gstin));
+            var app = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_gstintegrators', 1) returning installedappid", ("n", "gst_" + gstin)));
+            var draft = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) values (@a, 'Draft', 1, 1) returning stageid", ("a", app)));
+            var saved = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) values (@a, 'Saved', 2, 1) returning stageid", ("a", app)));
+            var filing = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_gstintegrators (integratorname, installedappid, stageid, versionguid, tenantid) values ('GSTR-1', @a, @s, @v, 1) returning gstintegratorid",
+                ("a", app), ("s", draft), ("v", Guid.NewGuid().ToString())));
+
+            var result = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
+            {
+                GstNo = gstin, RtPeriod = "042024", Otp = "123456", GSTIntegratorId = filing, FromDate = "2024-04-01", ToDate = "2024-04-30", InvoiceTypeId = 1, TaxClassificationData = new object[0]
+            });
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(saved, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing))));
+
+            var status = await ServiceAsync("/gst_retstatus", new JObject { ["gstno"] = gstin, ["returnperiod"] = "042024" }.ToString());
+            Assert.Equal("P", (string)status["status_cd"]);
+            Assert.False(string.IsNullOrEmpty((string)status["reference_id"]));
+        }
+    }
+}
