@@ -78,5 +78,41 @@ namespace Galmelio.Tests.Integrations
             Assert.Equal("P", (string)status["status_cd"]);
             Assert.False(string.IsNullOrEmpty((string)status["reference_id"]));
         }
+    
+        [Fact]
+        public async Task MeetingSave_books_a_conference_that_reads_back()
+        {
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Platform_Communication_Meetings_App_Meetings', 'galmeliocommunications_meetings', 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_Communication_Meetings_App_Meetings')");
+            var meeting = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.MeetingPostActionProvider", new
+            {
+                defaultPKValue = 0,
+                requestObject = new
+                {
+                    DocParameters = new[]
+                    {
+                        new
+                        {
+                            DocType = "galmeliocommunications_meetings", PrimaryKeyColumn = "meetingid", Pk_DatatypeUniqueKey = "System.Int64",
+                            Parameters = new { __Id = 0, meetingid = meeting, versionguid = Guid.NewGuid().ToString(), meetingsubject = "Quarterly review", description = "Figures", startdate = "2026-03-01T10:00:00", enddate = "2026-03-01T11:00:00" }
+                        }
+                    },
+                    RequestObj = new { isconference = "true", iscontrolallowed = "true", ismultiplesharingallowed = "false", isrecordingrequired = "false", isscreensharerequired = "true", isopened = "false" }
+                }
+            });
+
+            // The provider books the conference without awaiting it: the booking is read back once made.
+            HttpResponseMessage booking = null;
+            for (int i = 0; i < 50 && (booking == null || !booking.IsSuccessStatusCode); i++)
+            {
+                if (i > 0) await Task.Delay(100);
+                booking = await _host.Services.GetAsync("/conference/" + meeting);
+            }
+            var conference = JObject.Parse(await booking.Content.ReadAsStringAsync());
+            Assert.Equal("Quarterly review", (string)conference["ConferenceName"]);
+            Assert.Equal(7L, (long)conference["Participants"][0]["ParticipantId"]);
+            Assert.EndsWith("/conference/" + meeting + "/join", (string)conference["JoinUrl"]);
+        }
     }
 }
