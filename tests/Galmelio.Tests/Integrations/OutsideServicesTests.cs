@@ -114,5 +114,42 @@ namespace Galmelio.Tests.Integrations
             Assert.Equal(7L, (long)conference["Participants"][0]["ParticipantId"]);
             Assert.EndsWith("/conference/" + meeting + "/join", (string)conference["JoinUrl"]);
         }
+    
+        private static async Task<long> IdAsync(string sql, params (string, object)[] parameters) => Convert.ToInt64(await HostFixture.SqlAsync(sql, parameters));
+
+        [Fact]
+        public async Task PaymentLink_of_an_order_is_created_and_reads_back_unpaid()
+        {
+            var name = Guid.NewGuid().ToString("N");
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_orders', 1) returning installedappid", ("n", "orders_" + name));
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var draft = await IdAsync("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, tenantid) values (@a, 'Draft', 1, @s, 1) returning stageid", ("a", app), ("s", status));
+            var confirmed = await IdAsync("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, stageindex, tenantid) values (@a, 'Confirmed', 2, @s, 1, 1) returning stageid", ("a", app), ("s", status));
+            var type = await IdAsync("insert into galmeliotransact_ordertypes (ordertypename) values ('Sales Order') returning ordertypeid");
+            var series = await IdAsync("insert into unibase_series (seriesname, tenantid) values ('SO', 1) returning seriesid");
+            var lob = await IdAsync("insert into galmeliocmn_lobs (lobname) values ('Retail') returning lobid");
+            var person = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Sam', 1) returning contactid");
+            var org = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Acme', 1) returning contactid");
+            var address = await IdAsync("insert into galmeliocrm_contactaddress (contactid, addressname) values (@o, 'Acme HQ') returning contactaddressid", ("o", org));
+            var order = await IdAsync("insert into galmeliotransact_orders (orderno, ordertypeid, seriesid, lobid, salespersonid, stageid, organizationid, shippingaddressid, shipfromaddressid, billingaddressid, billfromaddressid, " +
+                "totalamount, taxamount, discountamount, scrapdiscountamount, installedappid, versionguid, tenantid) values ('SO-1', @t, @s, @l, @p, @st, @o, @a, @a, @a, @a, 1000, 180, 0, 0, @app, @g, 1) returning orderid",
+                ("t", type), ("s", series), ("l", lob), ("p", person), ("st", confirmed), ("o", org), ("a", address), ("app", app), ("g", Guid.NewGuid().ToString()));
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction', 'galmeliotransact_paymentgatewaytransaction', 'paymentgatewaytransactionid', 1 " +
+                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction')");
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderPaymentPostActionProvider", new { defaultPKValue = order, requestObject = new { RequestObj = new { ispaymentintegration = true } } });
+            Assert.Equal("Payment link generated", (string)result["Message"]);
+            Assert.Equal(draft, await IdAsync("select stageid from galmeliotransact_orders where orderid = @o", ("o", order)));
+
+            var transaction = await _host.GetAsync("/select/galmelio/transact/orders/getpaymentgatewaytransaction?refid=" + order);
+            Assert.Equal(1180m, (decimal)transaction["Result"]["TotalOrderAmount"]);
+            Assert.Equal("ACTIVE", (string)transaction["Result"]["OrderStatus"]);
+            var reference = (string)transaction["Result"]["Ref_TransactionId"];
+            Assert.EndsWith("/pay/" + reference, (string)transaction["Result"]["PaymentLink"]);
+
+            // The gateway answers the order unpaid: no payment comes of it.
+            var details = await ServiceAsync("/welviviapaymentgateway_getwelviviapaymentdetails", new JObject { ["orderid"] = reference }.ToString());
+            Assert.Equal("NOT_ATTEMPTED", (string)details[0]["payment_status"]);
+        }
     }
 }
