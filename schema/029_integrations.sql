@@ -47,6 +47,11 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_gstrinvoicelog (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- the GSTIN's portal user name, sent as the username header of the return's calls
 ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstusername varchar(100);
+-- the GSTIN's e-way bill (GSP) and e-invoice credentials, sent as the headers of those calls
+ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS ewbillgspusername varchar(100);
+ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS ewbillgsppassword varchar(100);
+ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS einvgstusername varchar(100);
+ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS einvgstpassword varchar(100);
 -- e-invoices (029): the IRN of an invoice and its portal acknowledgement; einvoicestatusid 1 Generated, 2 Cancelled
 CREATE TABLE IF NOT EXISTS galmeliotransact_einvoice (
     einvoiceid bigserial PRIMARY KEY, invoiceid bigint, einvoicestatusid int, irn varchar(100), ackno varchar(50), ackdt timestamp,

@@ -151,5 +151,29 @@ namespace Galmelio.Tests.Integrations
             var details = await ServiceAsync("/welviviapaymentgateway_getwelviviapaymentdetails", new JObject { ["orderid"] = reference }.ToString());
             Assert.Equal("NOT_ATTEMPTED", (string)details[0]["payment_status"]);
         }
+    
+        [Fact]
+        public async Task EwayBillCancel_finds_the_bill_the_tax_portal_issued()
+        {
+            // The bill is issued by the tax portal's replacement (generating it through 029's provider
+            // reads the invoice's print query, whose invoice columns are 014's schema).
+            var gstin = "29" + Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant() + "1Z5";
+            var issued = await ServiceAsync("/e-waybill_generateewaybill", new JObject { ["fromGstin"] = gstin, ["docType"] = "INV", ["docNo"] = "INV-1", ["transDistance"] = "120" }.ToString());
+            var number = (string)issued["result"]["ewayBillNo"];
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname, tenantid) values ('Bengaluru', 1) returning cityid");
+            var gst = await IdAsync("insert into galmeliocrm_gstindetails (gstinno, ewbillgspusername, ewbillgsppassword, tenantid) values (@g, 'gsp_user', 'gsp_password', 1) returning gstindetailid", ("g", gstin));
+            var branch = await IdAsync("insert into galmeliocrm_contactaddress (addressname, cityid, gstindetailid) values ('Branch', @c, @g) returning contactaddressid", ("c", city), ("g", gst));
+            var bill = await IdAsync("insert into galmeliotransact_ewaybill (transactiontypeid, branchid, ewaybillno, cancelrsncode, cancelrmrk, statusid, tenantid) values (1, @b, @n, 2, 'Order cancelled', 1, 1) returning ewaybillid",
+                ("b", branch), ("n", number));
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Integrations.ActionProviders.AdaequareCancelEwayBillActionProvider", new { defaultPKValue = bill, requestObject = new { } });
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(2, Convert.ToInt32(await HostFixture.SqlAsync("select statusid from galmeliotransact_ewaybill where ewaybillid = @b", ("b", bill))));
+            Assert.False(string.IsNullOrEmpty((string)await HostFixture.SqlAsync("select cancelled_date from galmeliotransact_ewaybill where ewaybillid = @b", ("b", bill))));
+
+            // The portal keeps it cancelled: a second cancel is refused.
+            var again = await ServiceAsync("/e-waybill_e-waybill_cancelewaybill", new JObject { ["ewbNo"] = number, ["cancelRsnCode"] = 2 }.ToString());
+            Assert.False((bool)again["success"]);
+        }
     }
 }
