@@ -28,11 +28,12 @@ namespace OutsideServices
             return Create(amount, "INR", address, payload);
         }
 
+        /// <summary>The payments of an order (none yet: one not attempted); an unknown order is no answer (404).</summary>
         public static JToken Details(JObject payload)
         {
             var order = Store.Find("payment", Json.Text(payload, "orderid") ?? "");
             if (order == null)
-                return new JArray();
+                return null;
             bool paid = (string)order["order_status"] == "PAID";
             return new JArray(new JObject
             {

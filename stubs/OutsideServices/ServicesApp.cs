@@ -79,7 +79,8 @@ namespace OutsideServices
                     await WriteAsync(ctx, 404, new JObject { ["message"] = "No service " + ctx.Request.RouteValues["serviceCode"] });
                     return;
                 }
-                await WriteAsync(ctx, 200, service(await ReadJsonAsync(ctx), ctx));
+                var answer = service(await ReadJsonAsync(ctx), ctx);
+                await WriteAsync(ctx, answer == null ? 404 : 200, answer ?? new JObject { ["message"] = "Not found" });
             });
             return app;
         }
