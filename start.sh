@@ -14,6 +14,7 @@ if [ -z "$("${PSQL[@]}" -d postgres -tA -v name="$DBNAME" <<< "select 1 from pg_
 fi
 export GALMELIO_INTEGRATIONS="${GALMELIO_INTEGRATIONS:-http://127.0.0.1:5090}"
 export GALMELIO_CONFERENCE="${GALMELIO_CONFERENCE:-$GALMELIO_INTEGRATIONS/conference}"
+export GALMELIO_MAPS="${GALMELIO_MAPS:-$GALMELIO_INTEGRATIONS}"
 export GALMELIO_SERVICES_STORE="${GALMELIO_SERVICES_STORE:-/tmp/galmelio-services-$DBNAME.json}"
 dotnet build stubs/OutsideServices -v q -nologo
 dotnet build stubs/Unibase.Host -v q -nologo

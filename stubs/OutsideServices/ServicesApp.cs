@@ -12,7 +12,7 @@ namespace OutsideServices
     /// <summary>Stand-in: the outside services' replacements on one address of this machine (default
     /// http://127.0.0.1:5090): POST /{service code} for the integrator's services (the JSON payload as
     /// the body, the service's headers as headers), /conference for conference booking, /tally and
-    /// /busy for the accounting programs, and POST /payments/{order_id}/paid, a test's own call that
+    /// /busy for the accounting programs, GET /maps/api/geocode/json for the map service, and POST /payments/{order_id}/paid, a test's own call that
     /// marks a payment order paid.</summary>
     public static class ServicesApp
     {
@@ -56,6 +56,7 @@ namespace OutsideServices
                 var conference = Conferences.Read((string)ctx.Request.RouteValues["id"]);
                 return WriteAsync(ctx, conference == null ? 404 : 200, conference ?? new JObject { ["message"] = "No such conference" });
             });
+            app.MapGet("/maps/api/geocode/json", async ctx => await WriteAsync(ctx, 200, await Maps.GeocodeAsync(ctx.Request.Query["address"])));
             app.MapPost("/tally", async ctx =>
             {
                 using var reader = new StreamReader(ctx.Request.Body);

@@ -35,6 +35,7 @@ namespace Galmelio.Tests
             Services = new HttpClient { BaseAddress = new Uri(services) };
             Environment.SetEnvironmentVariable("GALMELIO_INTEGRATIONS", services);
             Environment.SetEnvironmentVariable("GALMELIO_CONFERENCE", services + "/conference");
+            Environment.SetEnvironmentVariable("GALMELIO_MAPS", services);
             _app = Unibase.Host.HostApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
             await _app.StartAsync();
             var address = _app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();

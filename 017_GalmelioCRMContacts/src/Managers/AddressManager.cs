@@ -525,7 +525,7 @@ namespace Galmelio.CRM.Contacts.Managers
         public async Task<string> GetLatLongByAddressAsync(string address)
         {
             string responseText = "";
-            string url = $"{Environment.GetEnvironmentVariable("GALMELIO_GEOCODER") ?? "http://127.0.0.1:5090"}/maps/api/geocode/json?address={address}&sensor=true&key=YOUR_GOOGLE_MAPS_API_KEY";
+            string url = $"{Environment.GetEnvironmentVariable("GALMELIO_MAPS") ?? "http://127.0.0.1:5090"}/maps/api/geocode/json?address={address}&sensor=true&key=YOUR_GOOGLE_MAPS_API_KEY";
             HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
             // An HTTP error status surfaces here as a WebException thrown by GetResponseAsync, not
             // as returned text.
