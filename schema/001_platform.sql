@@ -13,7 +13,7 @@ CREATE TABLE IF NOT EXISTS unibase_doctypes (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS unibase_followers (
     followerid bigserial PRIMARY KEY, followid bigint, refguid varchar(50), contactid bigint, issystemgenerated boolean,
-    createdby bigint, createddate timestamp, tenantid bigint);
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS unibase_series (
     seriesid bigserial PRIMARY KEY, seriesname varchar(100), prefix varchar(50) DEFAULT '', nextnumber bigint DEFAULT 1, padding int DEFAULT 4,
     tenantid bigint);

@@ -18,10 +18,12 @@ namespace Unibase.Data
         public static string ConnectionString =>
             Environment.GetEnvironmentVariable("GALMELIO_DB") ?? "Host=127.0.0.1;Port=5432;Username=postgres;Database=galmelio";
 
-        /// <summary>Runs work on the session's connection when a transaction is open, else on a new one.</summary>
+        /// <summary>Runs work on the session's connection when a transaction is open (else the current one's), else on a new one.</summary>
         public static async Task<T> RunAsync<T>(ConnectionInfo connection, string sql, IEnumerable<Parameter> parameters, Func<NpgsqlCommand, Task<T>> work)
         {
             var session = connection?.Session;
+            // A request made in code without a transaction of its own runs in the one of the request being served.
+            if (connection != null && (session == null || !session.InTransaction) && DbSession.Current?.InTransaction == true) session = DbSession.Current;
             NpgsqlConnection conn = session != null && session.InTransaction ? session.Connection : null;
             bool own = conn == null;
             if (own)

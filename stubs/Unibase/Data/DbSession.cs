@@ -12,6 +12,12 @@ namespace Unibase.Data
         public NpgsqlTransaction Transaction { get; private set; }
         public bool InTransaction => Transaction != null;
 
+        private static readonly System.Threading.AsyncLocal<DbSession> CurrentSession = new System.Threading.AsyncLocal<DbSession>();
+
+        /// <summary>The session whose transaction the request being served began last: a request made in code
+        /// without a transaction of its own runs in it (Db.RunAsync), as the platform's one session a request.</summary>
+        public static DbSession Current { get => CurrentSession.Value; set => CurrentSession.Value = value; }
+
         public async Task BeginAsync()
         {
             Connection = new NpgsqlConnection(Db.ConnectionString);

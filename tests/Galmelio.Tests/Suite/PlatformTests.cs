@@ -152,5 +152,25 @@ namespace Galmelio.Tests.Suite
             Assert.Equal("J-1", await Page(1));
             Assert.Equal("J-2", await Page(2));
         }
+    
+        [Fact]
+        public async Task AStandInWriteOfARequestMadeInCodeRunsInTheFormsTransaction()
+        {
+            // 017 ContactDefaults writes the user's e-mail in the form's transaction, then changes its login
+            // e-mail through the user manager on a request of its own.
+            var contact = NewId();
+            var unibaseId = Guid.NewGuid().ToString();
+            var email = Convert.ToInt64(await Sql("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'new@example.com', 1) returning contactemailid", ("c", contact)));
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, defaultemailid, defaultloginemail, tenantid) values (@c, 'Kavya', @e, @e, 1)", ("c", contact), ("e", email));
+            await Sql("insert into unibasecmn_users (userid, username, unibaseid, emailaddress, tenantid) values (@c, @n, @u, 'old@example.com', 1)", ("c", contact), ("n", "kavya" + contact), ("u", unibaseId));
+            var started = DateTime.UtcNow;
+            var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.ContactDefaultsPostActionProvider", new
+            {
+                defaultPKValue = contact,
+                requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliocrm_contactemails", PrimaryKeyColumn = "contactemailid", Parameters = new { contactemailid = email } } } }
+            });
+            Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(10));
+            Assert.Equal("new@example.com", await Sql("select emailaddress from unibasecmn_users where unibaseid = @u", ("u", unibaseId)));
+        }
     }
 }

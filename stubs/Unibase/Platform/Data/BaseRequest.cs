@@ -24,7 +24,15 @@ namespace Unibase.Platform.Data
         /// <summary>The installed app the request is made in (the identity's "contextappid" setting; 0 when none).</summary>
         public long ContextAppId => Identity?.GetSetting<long>("contextappid") ?? 0;
 
-        public async Task<RequestTransaction> BeginTransactionAsync(string method = null, string file = null, int line = 0)
+        /// <summary>Begins the session's transaction (or joins the open one); it becomes the current session of the
+        /// request being served (set here, outside the awaited part, so that it holds for the caller's flow).</summary>
+        public Task<RequestTransaction> BeginTransactionAsync(string method = null, string file = null, int line = 0)
+        {
+            DbSession.Current = Session;
+            return BeginAsync();
+        }
+
+        private async Task<RequestTransaction> BeginAsync()
         {
             if (Session.InTransaction) return new RequestTransaction(this, false);
             await Session.BeginAsync();
