@@ -172,5 +172,31 @@ namespace Galmelio.Tests.Suite
             Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(10));
             Assert.Equal("new@example.com", await Sql("select emailaddress from unibasecmn_users where unibaseid = @u", ("u", unibaseId)));
         }
+    
+        [Fact]
+        public async Task AFormsTagGroupsCarryTheirTagNames()
+        {
+            // 017 CustomerTagsPre gathers the TagNames of every posted tag group into the first.
+            var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.CustomerTagsPreActionProvider", new
+            {
+                defaultPKValue = 0,
+                requestObject = new { globalcin = "", cin = "", contactid = "5", TagControl = "[{\"TagGroupId\":1,\"TagNames\":\"Key Account-KA|\"},{\"TagGroupId\":2,\"TagNames\":\"Gold-G|\"}]" }
+            });
+            var groups = JArray.Parse((string)result["Result"]["Obj"]["TagControl"]);
+            Assert.Equal("Key Account-KA|Gold-G|", (string)groups.Single()["TagNames"]);
+        }
+
+        [Fact]
+        public async Task ARowsEmptyDateIsReadAsNoDate()
+        {
+            // 024 getlastfivepaymentsbycontactid reads its rows into payments with a non-nullable RefDate.
+            var contact = NewId();
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Acme', 1)", ("c", contact));
+            var mode = Convert.ToInt64(await Sql("insert into galmeliotransact_paymentmodes (paymentmodename, tenantid) values ('Cash', 1) returning paymentmodeid"));
+            var journal = Convert.ToInt64(await Sql("insert into galmeliotransact_journals (journaldate, journalno, totalamount, refno, tenantid) values ('2024-05-01', 'RCPT-1', 500, '0', 1) returning journalid"));
+            await Sql("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymentmodeid, tenantid) values (@j, @c, @c, @m, 1)", ("j", journal), ("c", contact), ("m", mode));
+            var result = await _host.GetAsync("/select/galmelio/transact/payments/getlastfivepaymentsbycontactid?contactid=" + contact);
+            Assert.Equal("RCPT-1", (string)result["Result"].Single()["PaymentNo"]);
+        }
     }
 }

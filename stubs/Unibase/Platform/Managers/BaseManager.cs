@@ -190,7 +190,7 @@ namespace Unibase.Platform.Managers
             return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };
         }
 
-        /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none); the
+        /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none, RowsJson); the
         /// request's filter, sort and paging apply to it as to an Info's query.</summary>
         public async Task<SelectResponse<Json>> GetJsonAsync(SelectRequest request, string name = null, SelectOptions options = null)
         {
@@ -210,7 +210,14 @@ namespace Unibase.Platform.Managers
                 parameters.AddRange(b.Parameters.Skip(seeded));
             }
             var dt = await Db.TableAsync(request.Connection, sql, parameters);
-            return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };
+            return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : RowsJson(dt) }, TotalRecords = dt.Rows.Count };
         }
+
+        /// <summary>The rows as a JSON array of objects, a column a member; a date left empty is left out of its row,
+        /// so that a reader into a date keeps its default.</summary>
+        private static string RowsJson(DataTable dt) =>
+            JsonConvert.SerializeObject(dt.Rows.Cast<DataRow>().Select(r => dt.Columns.Cast<DataColumn>()
+                .Where(c => !(r[c] is System.DBNull && (c.DataType == typeof(System.DateTime) || c.DataType == typeof(System.DateTimeOffset) || c.DataType == typeof(System.DateOnly))))
+                .ToDictionary(c => c.ColumnName, c => r[c] is System.DBNull ? null : r[c])));
     }
 }

@@ -9,6 +9,8 @@ namespace Unibase.Platform.Forms.Infos
         public long GroupWiseTagId { get; set; }
         public long RefId { get; set; }
         public long TagGroupId { get; set; }
+        /// <summary>The names of the group's tags a form posts with it ("Name-ShortCode|" each).</summary>
+        public string TagNames { get; set; }
 
         public string __TableName => "unibasecmn_groupwisetags";
 
