@@ -324,7 +324,8 @@ namespace Unibase.Host
                 Pk_DatatypeUniqueKey = (string)d.GetValue("Pk_DatatypeUniqueKey", StringComparison.OrdinalIgnoreCase) ?? typeof(long).FullName
             }).ToList();
 
-        /// <summary>A form save's action: body {"idValue", "defaultPKValue", "requestObject", "docParametersList"}.</summary>
+        /// <summary>A form save's action: body {"idValue", "defaultPKValue", "requestObject", "docParametersList",
+        /// "formKey", "parameters"}.</summary>
         private static async Task FormAction(HttpContext ctx)
         {
             if (!FormProviders.TryGetValue((string)ctx.Request.RouteValues["uniqueKey"], out var type)) { ctx.Response.StatusCode = 404; return; }
@@ -336,11 +337,19 @@ namespace Unibase.Host
                 DefaultPKValue = Get("defaultPKValue")?.Value<long>() ?? 0,
                 RequestObject = (ExpandoObject)Plain(Get("requestObject") ?? new JObject()),
                 DocParametersList = Get("docParametersList") is JArray docs ? DocParameters(docs) : new List<DocParameter>(),
-                Form = new FormActionForm { Industry = (string)(Get("form") as JObject)?.GetValue("industry", StringComparison.OrdinalIgnoreCase) }
+                Form = new FormActionForm
+                {
+                    Industry = (string)(Get("form") as JObject)?.GetValue("industry", StringComparison.OrdinalIgnoreCase),
+                    FormKey = (Get("formKey") ?? (Get("form") as JObject)?.GetValue("formKey", StringComparison.OrdinalIgnoreCase))?.Value<long>() ?? 0
+                }
             };
             var provider = (IFormActionProvider)Activator.CreateInstance(type, true);
+            // The save's parameters (posted, else the form's values) with the key of the form saved.
+            IDictionary<string, object> saved = Get("parameters") is JObject parameters ? (ExpandoObject)Plain(parameters) : new ExpandoObject();
+            if (!(Get("parameters") is JObject)) foreach (var v in (IDictionary<string, object>)obj.RequestObject) saved[v.Key] = v.Value;
+            if (!saved.ContainsKey("FormKey")) saved["FormKey"] = obj.Form.FormKey;
             // The provider runs inside the form save's transaction: kept when it succeeds, else undone.
-            var request = new ActionRequest { Identity = Identity(ctx), Parameters = Get("parameters") is JObject parameters ? Plain(parameters) : obj.RequestObject };
+            var request = new ActionRequest { Identity = Identity(ctx), Parameters = saved };
             if (provider is BaseFormActionProvider withFields) { withFields.request = request; withFields.providerObject = obj; }
             using (var save = await request.BeginTransactionAsync())
             {

@@ -198,5 +198,55 @@ namespace Galmelio.Tests.Suite
             var result = await _host.GetAsync("/select/galmelio/transact/payments/getlastfivepaymentsbycontactid?contactid=" + contact);
             Assert.Equal("RCPT-1", (string)result["Result"].Single()["PaymentNo"]);
         }
+    
+        [Fact]
+        public async Task AFormSavesParametersCarryTheFormsKey()
+        {
+            // 014 CreditDebitNoteInvoice reads the save's FormKey from its parameters.
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider",
+                new { defaultPKValue = 0, formKey = 12, requestObject = new { DocParameters = new object[0], InvoiceParams = new { }, DocumentDate = "2024-05-01", PostingDate = "2024-05-01", TransactDctKey = 1, TransactDocHeaderKey = 1, DctOrderKey = 1 } });
+            Assert.Equal("Ok", (string)result["Status"]);
+        }
+    
+        [Fact]
+        public async Task AnInListOfRowsTakesTheirMemberOfTheColumnsName()
+        {
+            // 012 TaxControl keeps a tax line's branch-wise ledgers other than the listed branches out (NOT IN BranchList).
+            var group = Convert.ToInt64(await Sql("insert into galmeliotransact_taxgroups (taxgroupname, tenantid) values ('GST 18', 1) returning taxgroupid"));
+            var line = "[{\"TaxId\":0,\"TaxCodeId\":1,\"LedgerId\":11,\"Rate\":9,\"AmountPercent\":9,\"TaxRateTypeId\":1,\"TaxStatusId\":1,\"_FromDate\":\"2024-04-01\",\"_ToDate\":\"2025-03-31\"," +
+                "\"IsBranchWiseLedger\":true,\"BranchList\":[{\"BranchId\":3,\"LedgerId\":31},{\"BranchId\":4,\"LedgerId\":41}]}]";
+            var document = new { DocType = "galmeliotransact_taxgroups", PrimaryKeyColumn = "taxgroupid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { taxgroupid = group, installedappid = 5, versionguid = Guid.NewGuid().ToString() } };
+            await _host.PostAsync("/form/Galmelio.Transact.Taxes.ActionProviders.TaxControlActionProvider",
+                new { defaultPKValue = group, requestObject = new { DocParameters = new[] { document }, RequestObj = new { TaxControl = line } } });
+            Assert.Equal("3:31,4:41", await Sql("select string_agg(b.branchid || ':' || b.ledgerid, ',' order by b.branchid) from galmelio_branchwiseledgers b join galmeliotransact_taxes t on t.taxid = b.taxid where t.taxgroupid = @g", ("g", group)));
+        }
+    
+        [Fact]
+        public async Task TheWebRootsFilesAreKeptInTheFilesFolder()
+        {
+            // 016 EventPre copies a guest's photo ("~/...") into the event's folder of the web root ("/wwwroot/_files/...").
+            var evt = NewId();
+            var photo = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", "guests", evt + ".jpg");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(photo));
+            await System.IO.File.WriteAllBytesAsync(photo, new byte[] { 1, 2, 3 });
+            var guest = Convert.ToInt64(await Sql("insert into galmeliocommunications_guests (guestname, photourl, statusid, tenantid) values ('Meera', @p, 1, 1) returning guestid", ("p", "~/_files/1/guests/" + evt + ".jpg")));
+            var copy = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", "guestimage", "0", guest + ".jpg");
+            if (System.IO.File.Exists(copy)) System.IO.File.Delete(copy);
+            await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.EventPreActionProvider",
+                new { requestObject = new { eventid = 0, scansetting = 1, guests = guest.ToString() } });
+            Assert.Equal(new byte[] { 1, 2, 3 }, await System.IO.File.ReadAllBytesAsync(copy));
+        }
+    
+        [Fact]
+        public async Task AStoredFileIsCarriedByItsPath()
+        {
+            // 022 importpricelistdata is handed the file (its path) in the request's body and reads it as CSV.
+            var path = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "1", "imports", NewId() + ".csv");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            await System.IO.File.WriteAllTextAsync(path, "pricelistname,itemname,itemsku,mrp,listprice,purchaseprice\n");
+            var result = await _host.PostAsync("/action/galmelio/transact/pricelist/importpricelistdata?isalltenants=false",
+                new { FileName = System.IO.Path.GetFileName(path), FilePath = path }, ok: false);
+            Assert.Equal("No Records Found", (string)result["Message"]);
+        }
     }
 }

@@ -21,8 +21,7 @@ namespace Unibase.Core.Helpers
 
         public Task<Files.Infos.File> GetFileInfoAsync(string path)
         {
-            var info = new FileInfo(Path.IsPathRooted(path) ? path : Path.Combine(Root, path));
-            return Task.FromResult(new Files.Infos.File { FileName = info.Name, FilePath = info });
+            return Task.FromResult(new Files.Infos.File { FileName = Path.GetFileName(path), FilePath = Full(path) });
         }
 
         public Files.Infos.File GetFileInfo(string path) => GetFileInfoAsync(path).GetAwaiter().GetResult();
@@ -34,8 +33,13 @@ namespace Unibase.Core.Helpers
             return folder;
         }
 
-        /// <summary>A rooted path is taken as it is (the callers move files by the same path); any other under the files folder.</summary>
-        private static string Full(string path) => Path.IsPathRooted(path) ? path : Path.Combine(Root, path);
+        /// <summary>The platform's web root ("/wwwroot/...", as the callers write "~/...") is the files folder; any other
+        /// rooted path is taken as it is (the callers move files by the same path); any other under the files folder.</summary>
+        internal static string Full(string path)
+        {
+            if (path.StartsWith("/wwwroot/", StringComparison.OrdinalIgnoreCase)) return Path.Combine(Root, path.Substring("/wwwroot/".Length).TrimStart('/'));
+            return Path.IsPathRooted(path) ? path : Path.Combine(Root, path);
+        }
 
         public Task<bool> IsFileExistsAsync(string path) => Task.FromResult(System.IO.File.Exists(Full(path)));
 

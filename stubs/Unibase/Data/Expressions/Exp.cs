@@ -65,9 +65,18 @@ namespace Unibase.Data.Expressions
         private static string InSql(SqlBuilder b, string column, object values, bool not)
         {
             if (values is Select sub) return b.Column(column) + (not ? " NOT IN (" : " IN (") + sub.ToSql(b) + ")";
-            var list = values is IEnumerable e && !(values is string) ? e.Cast<object>().ToList() : new List<object> { values };
+            var list = values is IEnumerable e && !(values is string) ? e.Cast<object>().Select(v => Member(column, v)).ToList() : new List<object> { values };
             if (list.Count == 0) return not ? "1 = 1" : "1 = 0";
             return b.Column(column) + (not ? " NOT IN (" : " IN (") + string.Join(", ", list.Select(v => b.Add(column, v))) + ")";
+        }
+
+        /// <summary>A value of an In list: an object (a request's row) gives its member of the column's name.</summary>
+        private static object Member(string column, object value)
+        {
+            if (value == null || value is string || value is System.ValueType || value is System.Guid) return value;
+            var name = column?.Substring(column.LastIndexOf('.') + 1);
+            var member = value.GetType().GetProperty(name ?? "", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
+            return member != null ? member.GetValue(value) : value;
         }
 
         public static Exp And(params Exp[] exps) => exps.Aggregate((Exp)null, (a, e) => a & e);

@@ -5,5 +5,7 @@ namespace Unibase.Platform.Forms.Providers
     {
         /// <summary>The industry (the entity) the form's records are kept under.</summary>
         public string Industry { get; set; }
+        /// <summary>The key (id) of the form being saved.</summary>
+        public long FormKey { get; set; }
     }
 }
