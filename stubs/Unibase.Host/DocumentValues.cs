@@ -5,9 +5,10 @@ using System.Dynamic;
 namespace Unibase.Host
 {
     /// <summary>Stand-in (Unibase platform host): the values of one document of a posted form, as the host
-    /// hands them in DocParameter.Parameters: read by column through dynamic both as members (p.name) and
-    /// by index (p["name"]), and as a dictionary.</summary>
-    public class DocumentValues : DynamicObject, IDictionary<string, object>
+    /// hands them in DocParameter.Parameters (and an object posted inside the form's values): read by column
+    /// through dynamic both as members (p.name) and by index (p["name"]), and as a dictionary; converted
+    /// (Convert.ChangeType) into a type of the program by its members; its text is its JSON.</summary>
+    public class DocumentValues : DynamicObject, IDictionary<string, object>, System.IConvertible
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
@@ -34,6 +35,27 @@ namespace Unibase.Host
         }
 
         public override IEnumerable<string> GetDynamicMemberNames() => _values.Keys;
+
+        public override string ToString() => Newtonsoft.Json.JsonConvert.SerializeObject(_values);
+        public object ToType(System.Type conversionType, System.IFormatProvider provider) =>
+            Newtonsoft.Json.JsonConvert.DeserializeObject(ToString(), conversionType);
+        public System.TypeCode GetTypeCode() => System.TypeCode.Object;
+        public string ToString(System.IFormatProvider provider) => ToString();
+        private static System.InvalidCastException NoValue() => new System.InvalidCastException("An object is no single value");
+        public bool ToBoolean(System.IFormatProvider provider) => throw NoValue();
+        public byte ToByte(System.IFormatProvider provider) => throw NoValue();
+        public char ToChar(System.IFormatProvider provider) => throw NoValue();
+        public System.DateTime ToDateTime(System.IFormatProvider provider) => throw NoValue();
+        public decimal ToDecimal(System.IFormatProvider provider) => throw NoValue();
+        public double ToDouble(System.IFormatProvider provider) => throw NoValue();
+        public short ToInt16(System.IFormatProvider provider) => throw NoValue();
+        public int ToInt32(System.IFormatProvider provider) => throw NoValue();
+        public long ToInt64(System.IFormatProvider provider) => throw NoValue();
+        public sbyte ToSByte(System.IFormatProvider provider) => throw NoValue();
+        public float ToSingle(System.IFormatProvider provider) => throw NoValue();
+        public ushort ToUInt16(System.IFormatProvider provider) => throw NoValue();
+        public uint ToUInt32(System.IFormatProvider provider) => throw NoValue();
+        public ulong ToUInt64(System.IFormatProvider provider) => throw NoValue();
 
         public ICollection<string> Keys => _values.Keys;
         public ICollection<object> Values => _values.Values;

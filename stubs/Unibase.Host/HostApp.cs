@@ -87,6 +87,8 @@ namespace Unibase.Host
                 c.RegisterType<Unibase.Platform.Apps.Managers.IServicesManager, Unibase.Platform.Apps.Managers.ServicesManager>();
                 c.RegisterType<Unibase.Platform.Communications.Managers.ITaskManager, Unibase.Platform.Communications.Managers.TaskManager>();
                 c.RegisterType<IRepository, Repository>();
+                // The code's own JsonConvert calls write a posted JsonElement as the JSON it holds.
+                JsonConvert.DefaultSettings = () => new JsonSerializerSettings { Converters = { new JsonElementConverter() } };
                 var types = Program.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
                 foreach (var t in types.Where(t => typeof(IDependencyProvider).IsAssignableFrom(t)))
                     ((IDependencyProvider)Activator.CreateInstance(t, true)).BuildContainer(c);
@@ -226,7 +228,7 @@ namespace Unibase.Host
         private static async Task Write(HttpContext ctx, object result)
         {
             ctx.Response.ContentType = "application/json";
-            await ctx.Response.WriteAsync(JsonConvert.SerializeObject(result, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, ContractResolver = new AllPropertiesResolver(), Converters = { new StringEnumConverter() } }));
+            await ctx.Response.WriteAsync(JsonConvert.SerializeObject(result, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, ContractResolver = new AllPropertiesResolver(), Converters = { new StringEnumConverter(), new JsonElementConverter() } }));
         }
 
         private static object Instance(Type type)
@@ -272,14 +274,34 @@ namespace Unibase.Host
                 var name = ParamName(method, p, ++position);
                 var value = ctx.Request.Query.FirstOrDefault(q => string.Equals(q.Key, name, StringComparison.OrdinalIgnoreCase) || string.Equals(q.Key, p.Name, StringComparison.OrdinalIgnoreCase)).Value.FirstOrDefault();
                 if (value != null) args[i] = Db.ConvertTo(value, p.ParameterType);
-                else if (!string.IsNullOrWhiteSpace(body) && p.ParameterType.IsClass && p.ParameterType != typeof(string)) args[i] = JsonConvert.DeserializeObject(body, p.ParameterType);
+                else if (!string.IsNullOrWhiteSpace(body) && p.ParameterType.IsClass && p.ParameterType != typeof(string)) args[i] = Model(body, p.ParameterType);
                 else args[i] = p.HasDefaultValue ? p.DefaultValue : (p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null);
             }
             await Write(ctx, await Await(method.Invoke(Instance(method.DeclaringType), args)));
         }
 
-        /// <summary>Turns posted JSON into what the providers read: Expando objects, with the
-        /// DocParameters lists as DocParameter lists (their Parameters as DocumentValues).</summary>
+        /// <summary>A posted model, by its members; an untyped one (ExpandoObject, a list of them) with its lists and
+        /// objects as JsonElements (Elements).</summary>
+        private static object Model(string body, Type type)
+        {
+            var model = JsonConvert.DeserializeObject(body, type);
+            var token = JToken.Parse(body);
+            if (model is ExpandoObject one && token is JObject o) Elements(one, o);
+            if (model is List<ExpandoObject> many && token is JArray a) for (int i = 0; i < many.Count; i++) Elements(many[i], (JObject)a[i]);
+            return model;
+        }
+
+        /// <summary>A list or object inside a posted model is handed as System.Text.Json reads it (a JsonElement: its
+        /// text is its JSON); plain values stay values.</summary>
+        private static void Elements(IDictionary<string, object> model, JObject posted)
+        {
+            foreach (var p in posted.Properties().Where(p => p.Value is JArray || p.Value is JObject))
+                model[p.Name] = System.Text.Json.JsonDocument.Parse(p.Value.ToString(Formatting.None)).RootElement.Clone();
+        }
+
+        /// <summary>Turns posted JSON into what the providers read: Expando objects (the form's values and their
+        /// RequestObj), an object inside them as DocumentValues, the DocParameters lists as DocParameter lists
+        /// (their Parameters as DocumentValues).</summary>
         private static object Plain(JToken token)
         {
             switch (token)
@@ -287,7 +309,9 @@ namespace Unibase.Host
                 case JObject o:
                     IDictionary<string, object> e = new ExpandoObject();
                     foreach (var prop in o.Properties())
-                        e[prop.Name] = prop.Name.Equals("DocParameters", StringComparison.OrdinalIgnoreCase) && prop.Value is JArray docs ? DocParameters(docs) : Plain(prop.Value);
+                        e[prop.Name] = prop.Name.Equals("DocParameters", StringComparison.OrdinalIgnoreCase) && prop.Value is JArray docs ? DocParameters(docs)
+                            : prop.Value is JObject inner && !prop.Name.Equals("RequestObj", StringComparison.OrdinalIgnoreCase) ? Values(null, (IDictionary<string, object>)Plain(inner))
+                            : Plain(prop.Value);
                     return e;
                 case JArray a:
                     return a.Select(Plain).ToList();

@@ -248,5 +248,22 @@ namespace Galmelio.Tests.Suite
                 new { FileName = System.IO.Path.GetFileName(path), FilePath = path }, ok: false);
             Assert.Equal("No Records Found", (string)result["Message"]);
         }
+    
+        [Fact]
+        public async Task APostedListIsReadAsItsJson()
+        {
+            // 014 UpdateCOG reads its posted InvoiceList as a System.Text.Json element (an empty list: nothing to update).
+            var result = await _host.PostAsync("/action/galmelio/transact/invoice/UpdateCOG", new { InvoiceList = new string[0] });
+            Assert.Equal("COG Updated Successfully", (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task APostedObjectConvertsIntoTheProgramsType()
+        {
+            // 014 CostOfGoodsPost turns the posted invoiceitem into its Invoice request (Convert.ChangeType).
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CostOfGoodsPostActionProvider",
+                new { defaultPKValue = 0, requestObject = new { DocParameters = new object[0], RequestObj = new { invoiceitem = new { InvoiceId = 0, InvoiceNo = "X" } } } });
+            Assert.Equal("Ok", (string)result["Status"]);
+        }
     }
 }
