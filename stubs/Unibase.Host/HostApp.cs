@@ -377,7 +377,8 @@ namespace Unibase.Host
             if (provider is BaseFormActionProvider withFields) { withFields.request = request; withFields.providerObject = obj; }
             using (var save = await request.BeginTransactionAsync())
             {
-                var result = await provider.ExecuteAsync(request, obj);
+                // A provider that answers nothing (null) refuses nothing: the save goes on with the form's values.
+                var result = await provider.ExecuteAsync(request, obj) ?? ActionResponse<FormActionResponse>.CreateSuccessResponse(null, new FormActionResponse { Obj = obj.RequestObject, PkValue = obj.DefaultPKValue });
                 if (result.Status == ResponseStatus.Success && request.Session.InTransaction) await request.CommitTransactionAsync();
                 await Write(ctx, result);
             }

@@ -265,5 +265,15 @@ namespace Galmelio.Tests.Suite
                 new { defaultPKValue = 0, requestObject = new { DocParameters = new object[0], RequestObj = new { invoiceitem = new { InvoiceId = 0, InvoiceNo = "X" } } } });
             Assert.Equal("Ok", (string)result["Status"]);
         }
+    
+        [Fact]
+        public async Task AFormProviderThatAnswersNothingLetsTheSaveGoOn()
+        {
+            // 004 KnowledgePre answers null: the form's values go on as posted.
+            var result = await _host.PostAsync("/form/Galmelio.Support.Providers.ActionProviders.KnowledgePreActionProvider",
+                new { defaultPKValue = 0, requestObject = new { title = "How to reset" } });
+            Assert.Equal("Ok", (string)result["Status"]);
+            Assert.Equal("How to reset", (string)result["Result"]["Obj"]["title"]);
+        }
     }
 }
