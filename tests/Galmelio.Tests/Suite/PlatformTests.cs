@@ -275,5 +275,19 @@ namespace Galmelio.Tests.Suite
             Assert.Equal("Ok", (string)result["Status"]);
             Assert.Equal("How to reset", (string)result["Result"]["Obj"]["title"]);
         }
+    
+        [Fact]
+        public async Task AStagesKindIsTheOneItsQueryReads()
+        {
+            // 024 getadvancepaymentsbyorgid leaves out cancelled payments by the refstatusid it selects (its stage status's).
+            var contact = NewId();
+            var status = Convert.ToInt64(await Sql("insert into unibase_stagestatus (refstatusid, stagestatusname) values (4, 'Confirmed') returning stagestatusid"));
+            var stage = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Confirmed', 4, @s, 1) returning stageid", ("s", status)));
+            var journal = Convert.ToInt64(await Sql("insert into galmeliotransact_journals (journaldate, journalno, totalamount, refno, tenantid) values ('2024-05-01', 'ADV-1', 700, '0', 1) returning journalid"));
+            await Sql("insert into galmeliotransact_journalallocs (alloctypeid, journalid, adjustedamount, tenantid) values (3, @j, 0, 1)", ("j", journal));
+            await Sql("insert into galmeliotransact_payments (paymentid, contactid, stageid, tenantid) values (@j, @c, @s, 1)", ("j", journal), ("c", contact), ("s", stage));
+            var result = await _host.GetAsync("/select/galmelio/transact/payments/getadvancepaymentsbyorgid?contactid=" + contact);
+            Assert.Equal("ADV-1", (string)result["Result"].Single()["PaymentNo"]);
+        }
     }
 }

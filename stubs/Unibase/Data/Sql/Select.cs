@@ -71,21 +71,32 @@ namespace Unibase.Data.Sql
             // A query inside a read's filter (Exp.InQuery) names its own columns.
             var names = b.ColumnNames;
             b.ColumnNames = null;
-            try { return Render(b, null, null, _orderBy, _limit); }
+            // Its own condition names a column of two of its tables as the one it selects.
+            var own = _where != null && _joins.Count > 0 ? Names(Db.ColumnsAsync(null).GetAwaiter().GetResult(), true) : null;
+            try { return Render(b, null, null, _orderBy, _limit, own); }
             finally { b.ColumnNames = names; }
         }
 
         /// <summary>A read of the query as the platform reads an Info: the request's filter joins the query's
         /// own condition, so it may name the query's table aliases and columns of its tables it does not
         /// select; a name the query selects is read as what it selects (its alias stands for its expression).
-        /// A name of more than one of its tables is read as the one whose columns it selects (x.*), else the first.
-        /// The request's sort and paging replace the query's own. A union is read as a whole.</summary>
+        /// A name of more than one of its tables is read as the one whose columns it selects (x.*), else the first;
+        /// in the query's own condition as the one it selects (Names). The request's sort and paging replace the
+        /// query's own. A union is read as a whole.</summary>
         public string ToSql(SqlBuilder b, Exp filter, Unibase.Data.Sorting.SortList sort, int rows, int offset, Dictionary<string, Dictionary<string, string>> tableColumns)
         {
             string paging = rows > 0 ? " LIMIT " + rows + " OFFSET " + offset : "";
             string order = sort != null && sort.Count > 0 ? " ORDER BY " + sort : "";
             if (_unions.Count > 0)
                 return "SELECT * FROM (" + ToSql(b) + ") AS info" + (filter == null ? "" : " WHERE " + filter.ToSql(b)) + order + paging;
+            return Render(b, filter, Names(tableColumns, false), order.Length > 0 ? new List<string> { sort.ToString() } : _orderBy, rows > 0 ? null : _limit, Names(tableColumns, true)) + paging;
+        }
+
+        /// <summary>How a condition's names are read in this query: a name it selects as what it selects, a name of
+        /// more than one of its tables as the one whose columns it selects (x.*), else the first; for the query's own
+        /// condition (ambiguousOnly) only a name of more than one of its tables, as the one it selects where it does.</summary>
+        private System.Func<string, string> Names(Dictionary<string, Dictionary<string, string>> tableColumns, bool ambiguousOnly)
+        {
             var selected = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase);
             foreach (var column in _columns)
             {
@@ -104,18 +115,19 @@ namespace Unibase.Data.Sql
             string Named(string n)
             {
                 n = n.Trim();
-                if (selected.TryGetValue(n, out var e)) return e;
+                if (!ambiguousOnly && selected.TryGetValue(n, out var e)) return e;
                 if (!System.Text.RegularExpressions.Regex.IsMatch(n, @"^\w+$")) return n;
                 var having = tables.Where(t => tableColumns.TryGetValue(t.Table, out var cs) && cs.ContainsKey(n)).ToList();
                 if (having.Count < 2) return n;
+                if (selected.TryGetValue(n, out e)) return e;
                 var star = having.FirstOrDefault(t => _columns.Any(c => c.Trim().Equals(t.Alias + ".*", System.StringComparison.OrdinalIgnoreCase)));
-                return (star.Alias ?? having[0].Alias) + "." + n;
+                return star.Alias != null ? star.Alias + "." + n : ambiguousOnly ? n : having[0].Alias + "." + n;
             }
-            System.Func<string, string> names = Named;
-            return Render(b, filter, names, order.Length > 0 ? new List<string> { sort.ToString() } : _orderBy, rows > 0 ? null : _limit) + paging;
+            return Named;
         }
 
-        private string Render(SqlBuilder b, Exp filter, System.Func<string, string> names, List<string> orderBy, int? limit)
+
+        private string Render(SqlBuilder b, Exp filter, System.Func<string, string> names, List<string> orderBy, int? limit, System.Func<string, string> ownNames)
         {
             var sql = "SELECT " + (_distinct ? "DISTINCT " : "") + (_columns.Count == 0 ? "*" : string.Join(", ", _columns));
             if (_fromQuery != null)
@@ -124,7 +136,9 @@ namespace Unibase.Data.Sql
                 sql += " FROM " + _from;
             foreach (var j in _joins)
                 sql += " " + j.Kind + " " + (j.Table is System.ValueTuple<Select, string> q ? "(" + q.Item1.ToSql(b) + ") AS " + q.Item2 : j.Table) + " ON " + j.On.ToSql(b);
+            b.ColumnNames = ownNames;
             var where = _where?.ToSql(b);
+            b.ColumnNames = null;
             if (filter != null)
             {
                 b.ColumnNames = names;
