@@ -152,5 +152,142 @@ namespace Galmelio.Tests.Suite
             Assert.Equal("J-1", await Page(1));
             Assert.Equal("J-2", await Page(2));
         }
+    
+        [Fact]
+        public async Task AStandInWriteOfARequestMadeInCodeRunsInTheFormsTransaction()
+        {
+            // 017 ContactDefaults writes the user's e-mail in the form's transaction, then changes its login
+            // e-mail through the user manager on a request of its own.
+            var contact = NewId();
+            var unibaseId = Guid.NewGuid().ToString();
+            var email = Convert.ToInt64(await Sql("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'new@example.com', 1) returning contactemailid", ("c", contact)));
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, defaultemailid, defaultloginemail, tenantid) values (@c, 'Kavya', @e, @e, 1)", ("c", contact), ("e", email));
+            await Sql("insert into unibasecmn_users (userid, username, unibaseid, emailaddress, tenantid) values (@c, @n, @u, 'old@example.com', 1)", ("c", contact), ("n", "kavya" + contact), ("u", unibaseId));
+            var started = DateTime.UtcNow;
+            var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.ContactDefaultsPostActionProvider", new
+            {
+                defaultPKValue = contact,
+                requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliocrm_contactemails", PrimaryKeyColumn = "contactemailid", Parameters = new { contactemailid = email } } } }
+            });
+            Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(10));
+            Assert.Equal("new@example.com", await Sql("select emailaddress from unibasecmn_users where unibaseid = @u", ("u", unibaseId)));
+        }
+    
+        [Fact]
+        public async Task AFormsTagGroupsCarryTheirTagNames()
+        {
+            // 017 CustomerTagsPre gathers the TagNames of every posted tag group into the first.
+            var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.CustomerTagsPreActionProvider", new
+            {
+                defaultPKValue = 0,
+                requestObject = new { globalcin = "", cin = "", contactid = "5", TagControl = "[{\"TagGroupId\":1,\"TagNames\":\"Key Account-KA|\"},{\"TagGroupId\":2,\"TagNames\":\"Gold-G|\"}]" }
+            });
+            var groups = JArray.Parse((string)result["Result"]["Obj"]["TagControl"]);
+            Assert.Equal("Key Account-KA|Gold-G|", (string)groups.Single()["TagNames"]);
+        }
+
+        [Fact]
+        public async Task ARowsEmptyDateIsReadAsNoDate()
+        {
+            // 024 getlastfivepaymentsbycontactid reads its rows into payments with a non-nullable RefDate.
+            var contact = NewId();
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Acme', 1)", ("c", contact));
+            var mode = Convert.ToInt64(await Sql("insert into galmeliotransact_paymentmodes (paymentmodename, tenantid) values ('Cash', 1) returning paymentmodeid"));
+            var journal = Convert.ToInt64(await Sql("insert into galmeliotransact_journals (journaldate, journalno, totalamount, refno, tenantid) values ('2024-05-01', 'RCPT-1', 500, '0', 1) returning journalid"));
+            await Sql("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymentmodeid, tenantid) values (@j, @c, @c, @m, 1)", ("j", journal), ("c", contact), ("m", mode));
+            var result = await _host.GetAsync("/select/galmelio/transact/payments/getlastfivepaymentsbycontactid?contactid=" + contact);
+            Assert.Equal("RCPT-1", (string)result["Result"].Single()["PaymentNo"]);
+        }
+    
+        [Fact]
+        public async Task AFormSavesParametersCarryTheFormsKey()
+        {
+            // 014 CreditDebitNoteInvoice reads the save's FormKey from its parameters.
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider",
+                new { defaultPKValue = 0, formKey = 12, requestObject = new { DocParameters = new object[0], InvoiceParams = new { }, DocumentDate = "2024-05-01", PostingDate = "2024-05-01", TransactDctKey = 1, TransactDocHeaderKey = 1, DctOrderKey = 1 } });
+            Assert.Equal("Ok", (string)result["Status"]);
+        }
+    
+        [Fact]
+        public async Task AnInListOfRowsTakesTheirMemberOfTheColumnsName()
+        {
+            // 012 TaxControl keeps a tax line's branch-wise ledgers other than the listed branches out (NOT IN BranchList).
+            var group = Convert.ToInt64(await Sql("insert into galmeliotransact_taxgroups (taxgroupname, tenantid) values ('GST 18', 1) returning taxgroupid"));
+            var line = "[{\"TaxId\":0,\"TaxCodeId\":1,\"LedgerId\":11,\"Rate\":9,\"AmountPercent\":9,\"TaxRateTypeId\":1,\"TaxStatusId\":1,\"_FromDate\":\"2024-04-01\",\"_ToDate\":\"2025-03-31\"," +
+                "\"IsBranchWiseLedger\":true,\"BranchList\":[{\"BranchId\":3,\"LedgerId\":31},{\"BranchId\":4,\"LedgerId\":41}]}]";
+            var document = new { DocType = "galmeliotransact_taxgroups", PrimaryKeyColumn = "taxgroupid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { taxgroupid = group, installedappid = 5, versionguid = Guid.NewGuid().ToString() } };
+            await _host.PostAsync("/form/Galmelio.Transact.Taxes.ActionProviders.TaxControlActionProvider",
+                new { defaultPKValue = group, requestObject = new { DocParameters = new[] { document }, RequestObj = new { TaxControl = line } } });
+            Assert.Equal("3:31,4:41", await Sql("select string_agg(b.branchid || ':' || b.ledgerid, ',' order by b.branchid) from galmelio_branchwiseledgers b join galmeliotransact_taxes t on t.taxid = b.taxid where t.taxgroupid = @g", ("g", group)));
+        }
+    
+        [Fact]
+        public async Task TheWebRootsFilesAreKeptInTheFilesFolder()
+        {
+            // 016 EventPre copies a guest's photo ("~/...") into the event's folder of the web root ("/wwwroot/_files/...").
+            var evt = NewId();
+            var photo = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", "guests", evt + ".jpg");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(photo));
+            await System.IO.File.WriteAllBytesAsync(photo, new byte[] { 1, 2, 3 });
+            var guest = Convert.ToInt64(await Sql("insert into galmeliocommunications_guests (guestname, photourl, statusid, tenantid) values ('Meera', @p, 1, 1) returning guestid", ("p", "~/_files/1/guests/" + evt + ".jpg")));
+            var copy = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", "guestimage", "0", guest + ".jpg");
+            if (System.IO.File.Exists(copy)) System.IO.File.Delete(copy);
+            await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.EventPreActionProvider",
+                new { requestObject = new { eventid = 0, scansetting = 1, guests = guest.ToString() } });
+            Assert.Equal(new byte[] { 1, 2, 3 }, await System.IO.File.ReadAllBytesAsync(copy));
+        }
+    
+        [Fact]
+        public async Task AStoredFileIsCarriedByItsPath()
+        {
+            // 022 importpricelistdata is handed the file (its path) in the request's body and reads it as CSV.
+            var path = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "1", "imports", NewId() + ".csv");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            await System.IO.File.WriteAllTextAsync(path, "pricelistname,itemname,itemsku,mrp,listprice,purchaseprice\n");
+            var result = await _host.PostAsync("/action/galmelio/transact/pricelist/importpricelistdata?isalltenants=false",
+                new { FileName = System.IO.Path.GetFileName(path), FilePath = path }, ok: false);
+            Assert.Equal("No Records Found", (string)result["Message"]);
+        }
+    
+        [Fact]
+        public async Task APostedListIsReadAsItsJson()
+        {
+            // 014 UpdateCOG reads its posted InvoiceList as a System.Text.Json element (an empty list: nothing to update).
+            var result = await _host.PostAsync("/action/galmelio/transact/invoice/UpdateCOG", new { InvoiceList = new string[0] });
+            Assert.Equal("COG Updated Successfully", (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task APostedObjectConvertsIntoTheProgramsType()
+        {
+            // 014 CostOfGoodsPost turns the posted invoiceitem into its Invoice request (Convert.ChangeType).
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CostOfGoodsPostActionProvider",
+                new { defaultPKValue = 0, requestObject = new { DocParameters = new object[0], RequestObj = new { invoiceitem = new { InvoiceId = 0, InvoiceNo = "X" } } } });
+            Assert.Equal("Ok", (string)result["Status"]);
+        }
+    
+        [Fact]
+        public async Task AFormProviderThatAnswersNothingLetsTheSaveGoOn()
+        {
+            // 004 KnowledgePre answers null: the form's values go on as posted.
+            var result = await _host.PostAsync("/form/Galmelio.Support.Providers.ActionProviders.KnowledgePreActionProvider",
+                new { defaultPKValue = 0, requestObject = new { title = "How to reset" } });
+            Assert.Equal("Ok", (string)result["Status"]);
+            Assert.Equal("How to reset", (string)result["Result"]["Obj"]["title"]);
+        }
+    
+        [Fact]
+        public async Task AStagesKindIsTheOneItsQueryReads()
+        {
+            // 024 getadvancepaymentsbyorgid leaves out cancelled payments by the refstatusid it selects (its stage status's).
+            var contact = NewId();
+            var status = Convert.ToInt64(await Sql("insert into unibase_stagestatus (refstatusid, stagestatusname) values (4, 'Confirmed') returning stagestatusid"));
+            var stage = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Confirmed', 4, @s, 1) returning stageid", ("s", status)));
+            var journal = Convert.ToInt64(await Sql("insert into galmeliotransact_journals (journaldate, journalno, totalamount, refno, tenantid) values ('2024-05-01', 'ADV-1', 700, '0', 1) returning journalid"));
+            await Sql("insert into galmeliotransact_journalallocs (alloctypeid, journalid, adjustedamount, tenantid) values (3, @j, 0, 1)", ("j", journal));
+            await Sql("insert into galmeliotransact_payments (paymentid, contactid, stageid, tenantid) values (@j, @c, @s, 1)", ("j", journal), ("c", contact), ("s", stage));
+            var result = await _host.GetAsync("/select/galmelio/transact/payments/getadvancepaymentsbyorgid?contactid=" + contact);
+            Assert.Equal("ADV-1", (string)result["Result"].Single()["PaymentNo"]);
+        }
     }
 }
