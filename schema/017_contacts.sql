@@ -1,0 +1,9 @@
+-- 017 (CRM contacts): the part's own tables.
+-- A customer's change of sales person (ChangeSalesPersonActionProvider writes one row a change).
+CREATE TABLE IF NOT EXISTS galmeliocrm_salespersonlogdetails (
+    salespersonlogid bigserial PRIMARY KEY, oldemployeeid bigint, newemployeeid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- An employee's bank account (EmployeeBankDetailsActionProvider; 020's payslip reads accountno, ifsccode).
+CREATE TABLE IF NOT EXISTS galmeliocrm_employeebankdetails (
+    employeebankdetailid bigserial PRIMARY KEY, employeeid bigint, accountno varchar(50), ifsccode varchar(20),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

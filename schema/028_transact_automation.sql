@@ -1,0 +1,6 @@
+-- 028 (Transact automation): a contact's credit and tax details (ContactDetailEntity; 017's credit limit reads them).
+CREATE TABLE IF NOT EXISTS galmeliotransact_contactdetails (
+    contactdetailid bigserial PRIMARY KEY, contactid bigint, creditlimit numeric(18,2), panno varchar(20), paymenttermid bigint, taxtypeid bigint,
+    ledgerid bigint, tinno varchar(50), tindate timestamp, itdate timestamp, itno varchar(50), cstno varchar(50), cstdate timestamp, creditruleid bigint,
+    gstno varchar(20), isautomated int DEFAULT 0, isexcluded boolean DEFAULT false, isoverridecreditlimit bigint DEFAULT 0, iscreditlimitmanualcontact boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

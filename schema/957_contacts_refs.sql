@@ -1,0 +1,24 @@
+-- Columns 017 (CRM contacts) names on tables created by earlier files.
+-- An address's name, route, place on the route and zone (ContactAddressEntity; save address coordinates saves it whole).
+ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS addressnameid int;
+ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS routeid bigint;
+ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS routeindex int;
+ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS zoneid bigint;
+-- Places: codes (the City info's query, the city auto-complete) and the copy from the parent tenant (CityPreActionProvider:
+-- remoteid, installedappid, the audit columns of the save).
+ALTER TABLE galmeliocrm_cities ADD COLUMN IF NOT EXISTS citycode varchar(20);
+ALTER TABLE galmeliocrm_cities ADD COLUMN IF NOT EXISTS description varchar(500);
+ALTER TABLE galmeliocrm_districts ADD COLUMN IF NOT EXISTS districtcode varchar(20);
+ALTER TABLE galmeliocrm_countries ADD COLUMN IF NOT EXISTS countrycode varchar(20);
+ALTER TABLE galmeliocrm_countries ADD COLUMN IF NOT EXISTS nationality varchar(100);
+ALTER TABLE galmeliocrm_cities ADD COLUMN IF NOT EXISTS remoteid varchar(100), ADD COLUMN IF NOT EXISTS installedappid bigint, ADD COLUMN IF NOT EXISTS createdby bigint,
+    ADD COLUMN IF NOT EXISTS createddate timestamp, ADD COLUMN IF NOT EXISTS lastupdatedby bigint, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp, ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+ALTER TABLE galmeliocrm_districts ADD COLUMN IF NOT EXISTS remoteid varchar(100), ADD COLUMN IF NOT EXISTS installedappid bigint, ADD COLUMN IF NOT EXISTS createdby bigint,
+    ADD COLUMN IF NOT EXISTS createddate timestamp, ADD COLUMN IF NOT EXISTS lastupdatedby bigint, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp, ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+ALTER TABLE galmeliocrm_states ADD COLUMN IF NOT EXISTS remoteid varchar(100), ADD COLUMN IF NOT EXISTS installedappid bigint, ADD COLUMN IF NOT EXISTS createdby bigint,
+    ADD COLUMN IF NOT EXISTS createddate timestamp, ADD COLUMN IF NOT EXISTS lastupdatedby bigint, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp, ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+ALTER TABLE galmeliocrm_countries ADD COLUMN IF NOT EXISTS remoteid varchar(100), ADD COLUMN IF NOT EXISTS installedappid bigint, ADD COLUMN IF NOT EXISTS createdby bigint,
+    ADD COLUMN IF NOT EXISTS createddate timestamp, ADD COLUMN IF NOT EXISTS lastupdatedby bigint, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp, ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+-- A GSTIN's validity (GstInDetailEntity; GstUpdateActioProvider closes the old one).
+ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstvalidfromdate timestamp;
+ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstvalidtodate timestamp;

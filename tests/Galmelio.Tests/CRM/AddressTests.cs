@@ -1,0 +1,94 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Galmelio.Tests.CRM
+{
+    /// <summary>017 addresses (Places AddressManager) through the host: reading a contact's addresses, their status,
+    /// coordinates and route order.</summary>
+    [Collection("host")]
+    public class AddressTests
+    {
+        private readonly HostFixture _host;
+
+        public AddressTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        /// <summary>A contact (fresh id) with addresses in the given cities, the first its default.</summary>
+        private static async Task<(long Contact, long[] Addresses)> NewContactAsync(params string[] cities)
+        {
+            var contact = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var addresses = new long[cities.Length];
+            for (var i = 0; i < cities.Length; i++)
+            {
+                var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values (@n, 1) returning cityid", ("n", cities[i]));
+                addresses[i] = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, addressline1, cityid, statusid, activestatus, tenantid) values (@c, @a, '1 Main Rd', @city, 1, 1, 1) returning contactaddressid",
+                    ("c", contact), ("a", "Branch " + i), ("city", city));
+            }
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultaddressid, statusid, tenantid) values (@c, 'Customer', @d, 1, 1)", ("c", contact), ("d", addresses[0]));
+            return (contact, addresses);
+        }
+
+        [Fact]
+        public async Task AContactsAddressesComeByCityNameAndOneByItsId()
+        {
+            var (contact, addresses) = await NewContactAsync("Pune", "Agra");
+
+            var list = await _host.PostAsync($"/select/galmelio/crm/address/getaddressbycontactid?contactid={contact}");
+            var one = await _host.PostAsync($"/select/galmelio/crm/address/getaddressbycontactaddressid?contactaddressid={addresses[0]}");
+
+            Assert.Equal(new[] { addresses[1], addresses[0] }, list["Result"].Select(a => (long)a["ContactAddressId"]));
+            Assert.Equal("Pune", (string)one["Result"]["CityName"]);
+        }
+
+        [Fact]
+        public async Task DeactivatingTheDefaultAddressMovesTheDefaultAndTheLastOneIsKept()
+        {
+            var (contact, addresses) = await NewContactAsync("Pune", "Agra");
+            const string path = "/action/galmelio/crm/address/changeaddressstatus";
+
+            var moved = await _host.PostAsync(path, new { ContactAddressId = addresses[0], ContactId = contact, Status = 2 });
+            var last = await _host.PostAsync(path, new { ContactAddressId = addresses[1], ContactId = contact, Status = 2 });
+            var invalid = await _host.PostAsync(path, new { ContactAddressId = 0, ContactId = contact, Status = 2 });
+
+            Assert.Equal("Address De-Activated successfully", (string)moved["Message"]);
+            Assert.Equal(addresses[1], await Id("select defaultaddressid from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            Assert.Equal(2, await Id("select statusid from galmeliocrm_contactaddress where contactaddressid = @a", ("a", addresses[0])));
+            Assert.Equal("Last Address", (string)last["Message"]);
+            Assert.Equal(1, await Id("select statusid from galmeliocrm_contactaddress where contactaddressid = @a", ("a", addresses[1])));
+            Assert.Equal("Address is invalid", (string)invalid["Message"]);
+        }
+
+        [Fact]
+        public async Task SaveAddressCoordinatesStoresTheGeotag()
+        {
+            var (_, addresses) = await NewContactAsync("Pune");
+
+            var result = await _host.PostAsync("/action/galmelio/crm/address/saveaddresscoordinates", new { ContactAddressId = addresses[0], Latd = 12.9716, Lgtd = 77.5946 });
+
+            Assert.Equal("Address Updated Successfully", (string)result["Message"]);
+            Assert.Equal("12.9716|77.5946|true|Branch 0", await HostFixture.SqlAsync(
+                "select addrlatd || '|' || addrlgtd || '|' || (geotaggeddate is not null) || '|' || addressname from galmeliocrm_contactaddress where contactaddressid = @a", ("a", addresses[0])));
+        }
+
+        [Fact]
+        public async Task RefreshRouteIndexesOrdersTheRouteAndAWrongIdChangesNothing()
+        {
+            var route = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var ids = new long[3];
+            for (var i = 0; i < 3; i++)
+                ids[i] = await Id("insert into galmeliocrm_routeaddresses (routeid, contactaddressid, routeindex, statusid, tenantid) values (@r, 1, @i, 1, 1) returning routeaddressid", ("r", route), ("i", 5 + i));
+            Task<object> Indexes() => HostFixture.SqlAsync("select string_agg(routeindex::text, ',' order by routeaddressid) from galmeliocrm_routeaddresses where routeid = @r", ("r", route));
+
+            var ordered = await _host.PostAsync($"/action/galmelio/crm/address/refreshrouteindexes?routeaddressids={ids[2]},{ids[0]},{ids[1]}");
+            Assert.Equal("Address indexes changed successfully", (string)ordered["Message"]);
+            Assert.Equal("1,2,0", await Indexes());
+
+            var wrong = await _host.PostAsync($"/action/galmelio/crm/address/refreshrouteindexes?routeaddressids={ids[1]},{ids[0]},x");
+            Assert.Equal("ERROR", (string)wrong["Status"]);
+            Assert.Equal("1,2,0", await Indexes());
+        }
+    }
+}
