@@ -7,3 +7,7 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_salespersonlogdetails (
 CREATE TABLE IF NOT EXISTS galmeliocrm_employeebankdetails (
     employeebankdetailid bigserial PRIMARY KEY, employeeid bigint, accountno varchar(50), ifsccode varchar(20),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A place's postal codes (ZipCodeAutoPreActionProvider saves them through the zip code form).
+CREATE TABLE IF NOT EXISTS galmeliocrm_zipcodes (
+    zipcodeid bigserial PRIMARY KEY, zipcode varchar(20), cityid bigint, cityremoteid varchar(100), poname varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
