@@ -1,0 +1,33 @@
+using System;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Galmelio.Tests.CRM
+{
+    /// <summary>017 org contacts (OrgContactManager) through the host.</summary>
+    [Collection("host")]
+    public class OrgContactTests
+    {
+        private readonly HostFixture _host;
+
+        public OrgContactTests(HostFixture host) { _host = host; }
+
+        [Fact]
+        public async Task AnOrgContactIsReadByIdAndByItsNames()
+        {
+            var (org, person) = (Random.Shared.NextInt64(1_000_000, 1_000_000_000), Random.Shared.NextInt64(1_000_000, 1_000_000_000));
+            var (orgName, personName) = ("Acme " + Guid.NewGuid().ToString("N"), "Bravo " + Guid.NewGuid().ToString("N"));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, @on, 1, 1), (@p, @pn, 1, 1)", ("o", org), ("on", orgName), ("p", person), ("pn", personName));
+            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, statusid, tenantid) values (@p, @pn, @u, 1, 1)", ("p", person), ("pn", personName), ("u", "U" + person));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, statusid, tenantid) values (@o, 1, 1, 1)", ("o", org));
+            await HostFixture.SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, contactid, statusid, tenantid) values (@p, @o, @p, 1, 1)", ("p", person), ("o", org));
+
+            var byId = await _host.GetAsync($"/select/galmelio/crm/orgcontacts/getorgcontact?orgcontactid={person}");
+            var byNames = await _host.GetAsync($"/select/galmelio/crm/orgcontacts/getorgcontactbyorgcontactname?orgcontactname={personName}&organizationame={orgName}");
+
+            Assert.Equal(orgName + " - " + personName, (string)byId["Result"]["OrgContactName"]);
+            Assert.Equal(orgName, (string)byId["Result"]["OrganizationName"]);
+            Assert.Equal(person, (long)byNames["Result"]["OrgContactId"]);
+        }
+    }
+}
