@@ -11,3 +11,7 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_employeebankdetails (
 CREATE TABLE IF NOT EXISTS galmeliocrm_zipcodes (
     zipcodeid bigserial PRIMARY KEY, zipcode varchar(20), cityid bigint, cityremoteid varchar(100), poname varchar(200),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The contact series of a contacts app (ContactPointActionProvider, UpdateOrganizationGroupActionProvider, save billing info).
+CREATE TABLE IF NOT EXISTS galmeliocrm_contactseriessettings (
+    contactseriessettingid bigserial PRIMARY KEY, contactseriesid bigint, appinstalledappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

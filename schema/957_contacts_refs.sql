@@ -22,3 +22,7 @@ ALTER TABLE galmeliocrm_countries ADD COLUMN IF NOT EXISTS remoteid varchar(100)
 -- A GSTIN's validity (GstInDetailEntity; GstUpdateActioProvider closes the old one).
 ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstvalidfromdate timestamp;
 ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstvalidtodate timestamp;
+-- The kind and name of a contact's number and e-mail (ContactNumber and Email infos; ContactPointActionProvider sets them).
+ALTER TABLE galmeliocrm_contactnumbers ADD COLUMN IF NOT EXISTS phonenameid int, ADD COLUMN IF NOT EXISTS phonetype int;
+ALTER TABLE galmeliocrm_contactemails ADD COLUMN IF NOT EXISTS emailnameid int,
+    ADD COLUMN IF NOT EXISTS lastupdatedby bigint, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;

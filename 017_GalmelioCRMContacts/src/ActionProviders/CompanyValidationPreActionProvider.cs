@@ -66,7 +66,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     if (companyidandcontactid.Result.Count > 0)
                     {
                         var company = await _serv.GetCompanyAsync(selectRequest, parentCompanyRefid);
-                        return ActionResponse<ExpandoObject>.CreateErrorResponse("error",
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("error",
                             company.Result.CompanyName +
                             " Already Exists");
                     }
