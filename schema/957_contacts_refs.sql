@@ -26,3 +26,5 @@ ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstvalidtodate tim
 ALTER TABLE galmeliocrm_contactnumbers ADD COLUMN IF NOT EXISTS phonenameid int, ADD COLUMN IF NOT EXISTS phonetype int;
 ALTER TABLE galmeliocrm_contactemails ADD COLUMN IF NOT EXISTS emailnameid int,
     ADD COLUMN IF NOT EXISTS lastupdatedby bigint, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
+-- A lead's stage and whether it became a customer (LeadConversionActionProvider; 008's subscription writes them too).
+ALTER TABLE galmeliocrm_leads ADD COLUMN IF NOT EXISTS stageid bigint, ADD COLUMN IF NOT EXISTS isconvertedtocustomer boolean DEFAULT false;
