@@ -15,3 +15,7 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_zipcodes (
 CREATE TABLE IF NOT EXISTS galmeliocrm_contactseriessettings (
     contactseriessettingid bigserial PRIMARY KEY, contactseriesid bigint, appinstalledappid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A user's (an organization's) currency (UserCurrencyEntity; save billing info writes it).
+CREATE TABLE IF NOT EXISTS unibase_usercurrency (
+    usercurrencyid bigserial PRIMARY KEY, userid bigint, currencyid bigint, ownerid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

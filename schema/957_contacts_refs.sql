@@ -28,3 +28,5 @@ ALTER TABLE galmeliocrm_contactemails ADD COLUMN IF NOT EXISTS emailnameid int,
     ADD COLUMN IF NOT EXISTS lastupdatedby bigint, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
 -- A lead's stage and whether it became a customer (LeadConversionActionProvider; 008's subscription writes them too).
 ALTER TABLE galmeliocrm_leads ADD COLUMN IF NOT EXISTS stageid bigint, ADD COLUMN IF NOT EXISTS isconvertedtocustomer boolean DEFAULT false;
+-- Whether a currency is active (save billing info takes only an active one).
+ALTER TABLE unibase_currency ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
