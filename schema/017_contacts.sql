@@ -19,3 +19,15 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_contactseriessettings (
 CREATE TABLE IF NOT EXISTS unibase_usercurrency (
     usercurrencyid bigserial PRIMARY KEY, userid bigint, currencyid bigint, ownerid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The tags taken off a contact (TagLogPreActionProvider writes one row a tag).
+CREATE TABLE IF NOT EXISTS galmeliocrm_taglogs (
+    taglogid bigserial PRIMARY KEY, tagid bigint, userid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- An organization's change of group or CIN (UpdateCinLogPreActionProvider; UpdateOrganizationGroupActionProvider reads its doc type).
+CREATE TABLE IF NOT EXISTS galmeliocrm_groupchangelogs (
+    logid bigserial PRIMARY KEY, organizationid bigint, oldcin varchar(100), newcin varchar(100), oldid bigint, newid bigint, installedappid bigint, trackingtime timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A session hall and the case it is hearing (SessionCasesPreActionProvider).
+CREATE TABLE IF NOT EXISTS galmeliosm_hall (
+    hallid bigserial PRIMARY KEY, activecaseid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

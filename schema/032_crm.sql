@@ -231,3 +231,8 @@ ALTER TABLE galmeliocrm_visitors ADD COLUMN IF NOT EXISTS visittype int;
 CREATE TABLE IF NOT EXISTS galmeliocrm_userbranches (
     userbranchid bigserial PRIMARY KEY, userid bigint, branchid bigint, latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A change of a line's manager (the ChangeManager info's table; 017's ChangeManagerForOpportunityPostAction reads it).
+CREATE TABLE IF NOT EXISTS galmeliocrm_changemanagers (
+    changemanagerid bigserial PRIMARY KEY, stageid bigint, oldmanagerid bigint, newmanagerid bigint, lobid bigint, fromdate timestamp, todate timestamp,
+    ismanager boolean DEFAULT false, isnewmanagersameforall boolean DEFAULT false, isapplyforopportunity boolean DEFAULT false, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

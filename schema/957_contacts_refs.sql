@@ -30,3 +30,8 @@ ALTER TABLE galmeliocrm_contactemails ADD COLUMN IF NOT EXISTS emailnameid int,
 ALTER TABLE galmeliocrm_leads ADD COLUMN IF NOT EXISTS stageid bigint, ADD COLUMN IF NOT EXISTS isconvertedtocustomer boolean DEFAULT false;
 -- Whether a currency is active (save billing info takes only an active one).
 ALTER TABLE unibase_currency ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
+-- The audit columns a GSTIN row gets when saved (SaveGstinDetailsActionProvider, save billing info).
+ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS createdby bigint, ADD COLUMN IF NOT EXISTS createddate timestamp, ADD COLUMN IF NOT EXISTS lastupdatedby bigint,
+    ADD COLUMN IF NOT EXISTS lastupdateddate timestamp, ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+-- The manager change an opportunity's sales person came from (ChangeManagerForOpportunityPostAction writes its version guid).
+ALTER TABLE galmeliotransact_opportunities ADD COLUMN IF NOT EXISTS remoteid varchar(100);

@@ -1,0 +1,165 @@
+using System;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.CRM
+{
+    /// <summary>017 form actions of contacts, their tags, e-mails, GSTINs, followers and managers through the host
+    /// (by provider class name).</summary>
+    [Collection("host")]
+    public class ContactFormTests
+    {
+        private readonly HostFixture _host;
+
+        public ContactFormTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+
+        private Task<JToken> FormAsync(string provider, object body) =>
+            _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders." + provider, body, ok: false);
+
+        /// <summary>An organization of the name (its contact row too), type 1.</summary>
+        private static async Task<long> OrganizationAsync(string name, string cin = null)
+        {
+            var org = NewId();
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, cin, versionguid, statusid, tenantid) values (@o, @n, @c, @g, 1, 1)", ("o", org), ("n", name), ("c", cin), ("g", "g-" + org));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, statusid, tenantid) values (@o, 1, 1, 1)", ("o", org));
+            return org;
+        }
+
+        [Fact]
+        public async Task TagsTakenOffAContactAreLogged()
+        {
+            var contact = NewId();
+            var (kept, dropped) = (await Id("insert into unibasecmn_tags (tagname, statusid, tenantid) values ('Gold', 1, 1) returning tagid"), await Id("insert into unibasecmn_tags (tagname, statusid, tenantid) values ('Silver', 1, 1) returning tagid"));
+            await HostFixture.SqlAsync("insert into unibasecmn_tagitems (tagid, refid, statusid, tenantid) values (@k, @c, 1, 1), (@d, @c, 1, 1)", ("k", kept), ("d", dropped), ("c", contact));
+
+            var result = await FormAsync("TagLogPreActionProvider", new { requestObject = new { contactid = contact, TagControl = "[{\"TagItems\":[{\"TagId\":" + kept + "}]}]" } });
+
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(dropped.ToString(), (await HostFixture.SqlAsync("select string_agg(tagid::text, ',') from galmeliocrm_taglogs where userid = @c", ("c", contact))).ToString());
+        }
+
+        [Fact]
+        public async Task AnOrganizationsCinAndGroupChangesAreLoggedAndItsLinesOffered()
+        {
+            var org = await OrganizationAsync("Acme", "C-OLD");
+            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tablename, statusid, tenantid) values (@u, 'Customers', 'galmeliocrm_organizations', 1, 1) returning installedappid", ("u", "Customers" + NewId()));
+            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Lead') returning stagestatusid");
+            var (from, to) = (await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, statusid, tenantid) values (@a, 'Lead', 1, @s, 1, 1) returning stageid", ("a", app), ("s", status)),
+                await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, statusid, tenantid) values (@a, 'Customer', 2, @s, 1, 1) returning stageid", ("a", app), ("s", status)));
+            await HostFixture.SqlAsync("update galmeliocrm_organizations set installedappid = @a, stageid = @s, versionguid = @g where organizationid = @o", ("a", app), ("s", from), ("g", "g-" + org), ("o", org));
+            var group = NewId();
+            await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, taggroupid, isactive, statusid, tenantid) values ('Retail', @g, 1, 1, 1)", ("g", group));
+
+            var logged = await FormAsync("UpdateCinLogPreActionProvider", new { requestObject = new { organizationid = org, organizationgroupid = 3, cin = "C-NEW", stageid = to } });
+            var lines = await FormAsync("LobsAssigntoPreActionProvider", new { requestObject = new { } });
+
+            Assert.Equal("Success", (string)logged["Message"]);
+            Assert.Equal("C-OLD|C-NEW|3", await HostFixture.SqlAsync("select oldcin || '|' || newcin || '|' || newid from galmeliocrm_groupchangelogs where organizationid = @o", ("o", org)));
+            Assert.Equal(to, await Id("select stageid from galmeliocrm_organizations where organizationid = @o", ("o", org)));
+            Assert.Contains("\"key\":" + group, (string)lines["Result"]["Obj"]["TagControl"]);
+        }
+
+        [Fact]
+        public async Task AHallHearsTheSessionsCase()
+        {
+            var hall = await Id("insert into galmeliosm_hall (activecaseid, statusid, tenantid) values (5, 1, 1) returning hallid");
+
+            var result = await FormAsync("SessionCasesPreActionProvider", new { requestObject = new { caseid = 9, hallid = hall } });
+
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(9, await Id("select activecaseid from galmeliosm_hall where hallid = @h", ("h", hall)));
+        }
+
+        [Fact]
+        public async Task ANewContactIsAPersonUnlessNamedWithAnOrganizationAndAnOrganizationNameIsTakenOnce()
+        {
+            var name = "Acme " + Guid.NewGuid().ToString("N");
+            await OrganizationAsync(name);
+
+            var person = await FormAsync("ContactPreActionProvider", new { requestObject = new { organizationid = "", contactname = "Person " + Guid.NewGuid().ToString("N"), phonenumber = "98" } });
+            var taken = await FormAsync("ContactPreActionProvider", new { requestObject = new { organizationid = name, contactname = "Owner", phonenumber = "98" } });
+
+            Assert.Equal(2, (int)person["Result"]["Obj"]["organizationtypeid"]);
+            Assert.Equal("Organization Name Exists", (string)taken["Message"]);
+        }
+
+        [Fact]
+        public async Task AContactsFirstEmailBecomesItsDefaultAndAValidGstinIsSaved()
+        {
+            var contact = NewId();
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultemailid, statusid, tenantid) values (@c, 'Bravo', 0, 1, 1)", ("c", contact));
+            var email = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, statusid, tenantid) values (@c, 'b@x.in', 1, 1) returning contactemailid", ("c", contact));
+
+            var defaults = await FormAsync("ContactValidateDefaultPostActionProvider", new { requestObject = new { RequestObj = new { },
+                DocParameters = new[] { new { DocType = "galmeliocrm_contactemails", PrimaryKeyColumn = "contactemailid", Parameters = new { contactemailid = email } } } } });
+            var gstin = await FormAsync("SaveGstinDetailsActionProvider", new { requestObject = new { gstindetailid = "29ABCDE1234F1Z5", contactid = contact } });
+            var invalid = await FormAsync("SaveGstinDetailsActionProvider", new { requestObject = new { gstindetailid = "29-bad", contactid = contact } });
+
+            Assert.Equal("Success", (string)defaults["Message"]);
+            Assert.Equal($"{email}|{email}", await HostFixture.SqlAsync("select defaultemailid || '|' || defaultloginemail from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            Assert.Equal("29ABCDE1234F1Z5", await HostFixture.SqlAsync("select gstinno from galmeliocrm_gstindetails where gstindetailid = @g", ("g", (long)gstin["Result"]["Obj"]["gstindetailid"])));
+            Assert.Equal("Please Enter Valid GST No.", (string)invalid["Message"]);
+        }
+
+        [Fact]
+        public async Task AFollowerIsAddedOnceWithTheFollowedContactsGuid()
+        {
+            var cin = "C" + NewId();
+            var org = await OrganizationAsync("Acme", cin);
+            var (follower, other) = (NewId(), NewId());
+            await HostFixture.SqlAsync("insert into unibase_followers (followid, contactid, tenantid) values (@o, @u, 1)", ("o", org), ("u", follower));
+
+            var again = await FormAsync("FollowerPreActionProvider", new { requestObject = new { followid_cin = cin, userid = follower, followid = org, followguid = "" } });
+            var added = await FormAsync("FollowerPreActionProvider", new { requestObject = new { followid_cin = cin, userid = other, followid = org, followguid = "" } });
+
+            Assert.Equal("Follower Already Exists", (string)again["Message"]);
+            Assert.Equal("g-" + org, (string)added["Result"]["Obj"]["followguid"]);
+        }
+
+        [Fact]
+        public async Task AnOrgContactsNameIsTakenOncePerOrganization()
+        {
+            var orgName = "Acme " + Guid.NewGuid().ToString("N");
+            var org = await OrganizationAsync(orgName);
+            var (first, second) = (NewId(), NewId());
+            foreach (var (person, name) in new[] { (first, "Ravi"), (second, "Anil") })
+            {
+                await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@p, @n, 1, 1)", ("p", person), ("n", name));
+                await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, statusid, tenantid) values (@p, @n, @u, 1, 1)", ("p", person), ("n", name), ("u", "U" + person));
+                await HostFixture.SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, contactid, statusid, tenantid) values (@p, @o, @p, 1, 1)", ("p", person), ("o", org));
+            }
+
+            var taken = await FormAsync("SpocValidationPreActionProvider", new { requestObject = new { contactname = "ravi", contactid = second } });
+            var own = await FormAsync("SpocValidationPreActionProvider", new { requestObject = new { contactname = "Ravi", contactid = first } });
+
+            Assert.Equal("Ravi Already Exists for Organization : " + orgName, (string)taken["Message"]);
+            Assert.Equal("Success", (string)own["Message"]);
+        }
+
+        [Fact]
+        public async Task AManagerChangeMovesTheLinesOpportunitiesInItsPeriod()
+        {
+            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tablename, statusid, tenantid) values (@u, 'Change Managers', 'galmeliocrm_changemanagers', 1, 1) returning installedappid", ("u", "ChangeManagers" + NewId()));
+            var draft = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, statusid, tenantid) values (@a, 'Draft', 1, 0, 1, 1) returning stageid", ("a", app));
+            var applied = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, statusid, tenantid) values (@a, 'Applied', 2, 1, 1, 1) returning stageid", ("a", app));
+            var change = await Id("insert into galmeliocrm_changemanagers (stageid, installedappid, versionguid, statusid, tenantid) values (@s, @a, @g, 1, 1) returning changemanagerid", ("s", draft), ("a", app), ("g", "cm-" + app));
+            var (lob, oldManager, newManager) = (NewId(), NewId(), NewId());
+            var inside = await Id("insert into galmeliotransact_opportunities (lobid, salespersonid, opportunitydate, statusid, tenantid) values (@l, @m, '2026-06-01', 1, 1) returning opportunityid", ("l", lob), ("m", oldManager));
+            var before = await Id("insert into galmeliotransact_opportunities (lobid, salespersonid, opportunitydate, statusid, tenantid) values (@l, @m, '2025-06-01', 1, 1) returning opportunityid", ("l", lob), ("m", oldManager));
+
+            var result = await FormAsync("ChangeManagerForOpportunityPostAction", new { defaultPKValue = change, requestObject = new { RequestObj = new { lobid = lob, oldmanagerid = oldManager, newmanagerid = newManager,
+                fromdate = "2026-01-01", todate = "2026-12-31", isnewmanagersameforall = true, ismanager = false, isapplyforopportunity = true }, DocParameters = new object[0] } });
+
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal($"{newManager}|cm-{app}", await HostFixture.SqlAsync("select salespersonid || '|' || remoteid from galmeliotransact_opportunities where opportunityid = @o", ("o", inside)));
+            Assert.Equal(oldManager, await Id("select salespersonid from galmeliotransact_opportunities where opportunityid = @o", ("o", before)));
+            Assert.Equal(applied, await Id("select stageid from galmeliocrm_changemanagers where changemanagerid = @c", ("c", change)));
+        }
+    }
+}
