@@ -90,7 +90,7 @@ namespace Unibase.Platform.Managers
             var b = new SqlBuilder();
             var query = info is BaseInfo bi ? bi.GetQuery(request) : new Select(((IInfo)info).__TableName).AllColumns();
             var sort = request.Sort != null && request.Sort.Count > 0 ? request.Sort : (info as IInfo)?.GetDefaultSort();
-            var sql = single ? query.ToSql(b, request.Filter(), sort, 1, 0, columns) : query.ToSql(b, request.Filter(), sort, request.Rows, request.Page * request.Rows, columns);
+            var sql = single ? query.ToSql(b, request.Filter(), sort, 1, 0, columns) : query.ToSql(b, request.Filter(), sort, request.Rows, request.Offset, columns);
             return (sql, b.Parameters);
         }
 
@@ -190,7 +190,7 @@ namespace Unibase.Platform.Managers
             return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };
         }
 
-        /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none); the
+        /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none, RowsJson); the
         /// request's filter, sort and paging apply to it as to an Info's query.</summary>
         public async Task<SelectResponse<Json>> GetJsonAsync(SelectRequest request, string name = null, SelectOptions options = null)
         {
@@ -206,11 +206,18 @@ namespace Unibase.Platform.Managers
                 sql = "SELECT * FROM (" + sql + ") AS json";
                 if (filter != null) sql += " WHERE " + filter.ToSql(b);
                 if (sort != null && sort.Count > 0) sql += " ORDER BY " + sort;
-                if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + (request.Page * request.Rows);
+                if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + request.Offset;
                 parameters.AddRange(b.Parameters.Skip(seeded));
             }
             var dt = await Db.TableAsync(request.Connection, sql, parameters);
-            return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };
+            return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : RowsJson(dt) }, TotalRecords = dt.Rows.Count };
         }
+
+        /// <summary>The rows as a JSON array of objects, a column a member; a date left empty is left out of its row,
+        /// so that a reader into a date keeps its default.</summary>
+        private static string RowsJson(DataTable dt) =>
+            JsonConvert.SerializeObject(dt.Rows.Cast<DataRow>().Select(r => dt.Columns.Cast<DataColumn>()
+                .Where(c => !(r[c] is System.DBNull && (c.DataType == typeof(System.DateTime) || c.DataType == typeof(System.DateTimeOffset) || c.DataType == typeof(System.DateOnly))))
+                .ToDictionary(c => c.ColumnName, c => r[c] is System.DBNull ? null : r[c])));
     }
 }
