@@ -4,3 +4,8 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_contactdetails (
     ledgerid bigint, tinno varchar(50), tindate timestamp, itdate timestamp, itno varchar(50), cstno varchar(50), cstdate timestamp, creditruleid bigint,
     gstno varchar(20), isautomated int DEFAULT 0, isexcluded boolean DEFAULT false, isoverridecreditlimit bigint DEFAULT 0, iscreditlimitmanualcontact boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Price code rules (the PriceCodeRule info's table; 017's customer post-action refreshes a contact's rules).
+CREATE TABLE IF NOT EXISTS galmeliotransact_pricecoderules (
+    pricecoderuleid bigserial PRIMARY KEY, pricecoderulename varchar(200), pricecodeid bigint, includedtags text, excludedtags text, lobid bigint, branches text,
+    priorityid bigint, advancepricecodeid bigint, code varchar(100), seriesid bigint, companies text, description text, currencyid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -161,5 +161,33 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(oldManager, await Id("select salespersonid from galmeliotransact_opportunities where opportunityid = @o", ("o", before)));
             Assert.Equal(applied, await Id("select stageid from galmeliocrm_changemanagers where changemanagerid = @c", ("c", change)));
         }
+
+        [Fact]
+        public async Task AContactPointBecomesTheUsersLoginAndFollowsItsOrganization()
+        {
+            var person = NewId();
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@p, 'Bravo', 1, 1)", ("p", person));
+            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, statusid, tenantid) values (@p, 'Bravo', 1, 1)", ("p", person));
+            await HostFixture.SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, contactid, statusid, tenantid) values (@p, 0, @p, 1, 1)", ("p", person));
+            var number = await Id("insert into galmeliocrm_contactnumbers (contactid, phonenumber, statusid, tenantid) values (@p, '9811111111', 1, 1) returning contactnumberid", ("p", person));
+            var email = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, statusid, tenantid) values (@p, 'b@x.in', 1, 1) returning contactemailid", ("p", person));
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) select 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook', 'PhoneBook', 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook')");
+            var app = await Id("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook'");
+            var form = await Id("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, statusid, tenantid) values (@u, 'galmeliocrm_contacts', 'contactid', @a, 1, 1) returning formid", ("u", "PhoneBook" + NewId()), ("a", app));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contactseriessettings (contactseriesid, appinstalledappid, createddate) values (0, @a, now())", ("a", app));
+
+            var result = await FormAsync("ContactPointActionProvider", new { idValue = form, requestObject = new { DocParameters = new object[] {
+                new { DocType = "galmeliocrm_contactnumbers", Parameters = new { contactnumberid = number, phonenumber = "9811111111" } },
+                new { DocType = "galmeliocrm_contactemails", Parameters = new { contactemailid = email, emailaddress = "b@x.in" } },
+                new { DocType = "galmeliocrm_orgcontacts", PrimaryKeyColumn = "orgcontactid", Parameters = new { orgcontactid = person, orgid = 0 } },
+                new { DocType = "galmeliocrm_contacts", Parameters = new { contactname = "Bravo Stores" } } } } });
+
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal("Bravo Stores|b@x.in|9811111111", await HostFixture.SqlAsync("select username || '|' || emailaddress || '|' || phonenumber from unibasecmn_users where userid = @p", ("p", person)));
+            Assert.Equal($"{email}|{number}", await HostFixture.SqlAsync("select defaultemailid || '|' || defaultnumberid from galmeliocrm_contacts where contactid = @p", ("p", person)));
+            Assert.Equal("1|1", await HostFixture.SqlAsync("select phonenameid || '|' || phonetype from galmeliocrm_contactnumbers where contactnumberid = @n", ("n", number)));
+            Assert.Equal(1, await Id("select count(*) from unibase_followers where contactid = @p and followid = 0", ("p", person)));
+            Assert.Equal(app, await Id("select installedappid from galmeliocrm_orgcontacts where orgcontactid = @p", ("p", person)));
+        }
     }
 }

@@ -163,21 +163,29 @@ namespace Galmelio.Tests.CRM
         }
 
         [Fact]
-        public async Task ACustomerMovesToTheQualifyStageOrToConfirmedWithItsLineOfBusiness()
+        public async Task ARetailerMovesToTheQualifyStageOfTheContactsApp()
         {
             var contactsApp = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Contacts', 1, 1) returning installedappid", ("u", "Contacts" + NewId()));
             var qualify = await StageAsync(contactsApp, "Qualified", 2, "Qualify");
-            var customersApp = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, 1) returning installedappid", ("u", "Customers" + NewId()));
-            var confirmed = await StageAsync(customersApp, "Confirmed", 3);
-            var (retailer, partner) = (await OrganizationAsync("Retailer"), await OrganizationAsync("Partner"));
-            var group = NewId();
+            var retailer = await OrganizationAsync("Retailer");
 
             var qualified = await FormAsync("UpdateRetailerActionProvider", new { defaultPKValue = retailer, requestObject = new { } });
-            var subscribed = await FormAsync("SubScriptionUserActionProvider", new { requestObject = new { RequestObj = new { organizationid = partner, orgcontactid = partner, taggroupid = group } },
-                docParametersList = new[] { new { DocType = "galmeliocrm_organizations", Parameters = new { stageid = 0, installedappid = customersApp } } } });
 
             Assert.Equal("Success", (string)qualified["Message"]);
             Assert.Equal(qualify, await Id("select stageid from galmeliocrm_organizations where organizationid = @o", ("o", retailer)));
+        }
+
+        [Fact]
+        public async Task ASubscriptionConfirmsThePartnerWithItsLineOfBusiness()
+        {
+            var customersApp = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, 1) returning installedappid", ("u", "Customers" + NewId()));
+            var confirmed = await StageAsync(customersApp, "Confirmed", 3);
+            var partner = await OrganizationAsync("Partner");
+            var group = NewId();
+
+            var subscribed = await FormAsync("SubScriptionUserActionProvider", new { requestObject = new { RequestObj = new { organizationid = partner, orgcontactid = partner, taggroupid = group } },
+                docParametersList = new[] { new { DocType = "galmeliocrm_organizations", Parameters = new { stageid = 0, installedappid = customersApp } } } });
+
             Assert.Equal("admin", (string)subscribed["Result"]["Obj"]["RequestObj"]["salesperson"]);
             Assert.Equal(confirmed, await Id("select stageid from galmeliocrm_organizations where organizationid = @o", ("o", partner)));
             Assert.Equal(1, await Id("select count(*) from unibasecmn_groupwisetags where refid = @o and taggroupid = @g", ("o", partner), ("g", group)));
@@ -262,6 +270,40 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("Success", (string)copied["Message"]);
             Assert.Equal(globalCin + "|C7", await HostFixture.SqlAsync("select globalcin || '|' || cin from galmeliocrm_contacts where contactid = @c", ("c", contact)));
             Assert.Equal("DIN Not Found", (string)unknown["Message"]);
+        }
+
+        [Fact]
+        public async Task CustomerTagsOfAKnownCinGatherTheOrganizationsTagNames()
+        {
+            var cin = "C" + NewId();
+            var org = await OrganizationAsync("Acme " + Guid.NewGuid().ToString("N"), cin: cin);
+            var tag = await Id("insert into unibasecmn_tags (tagname, shortcode, statusid, tenantid) values ('Gold', 'G', 1, 1) returning tagid");
+            await HostFixture.SqlAsync("insert into unibasecmn_tagitems (tagid, refid, statusid, tenantid) values (@t, @o, 1, 1)", ("t", tag), ("o", org));
+
+            var result = await FormAsync("CustomerTagsPreActionProvider", new { requestObject = new { globalcin = "", cin, contactid = 0, TagControl = "[{\"TagGroupId\":1,\"TagNames\":\"Retail|\"}]" } });
+
+            Assert.Equal(org, (long)result["Result"]["Obj"]["contactid"]);
+            Assert.Equal("Gold-G|Retail|", (string)JArray.Parse((string)result["Result"]["Obj"]["TagControl"])[0]["TagNames"]);
+        }
+
+        [Fact]
+        public async Task ANewCustomerFollowsItselfAndGetsTheFirstBranch()
+        {
+            var customer = NewId();
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Customer', 1, 1)", ("c", customer));
+            var branch = await Id("select coalesce(min(contactaddressid), 0) from galmeliocrm_contactaddress ca join galmeliocrm_branches b on b.branchid = ca.contactaddressid");
+            if (branch == 0)
+            {
+                branch = await AddressAsync(NewId(), "Head Office");
+                await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, statusid, tenantid) values (@b, 1, 1)", ("b", branch));
+            }
+
+            var result = await FormAsync("AlremexSystemsCustomerPostActionProvider", new { defaultPKValue = customer, requestObject = new { } });
+
+            Assert.Equal("200", (string)result["Message"]);
+            Assert.Equal(1, await Id("select count(*) from unibase_followers where followid = @c and contactid = @c", ("c", customer)));
+            Assert.Equal(branch, await Id("select branchid from galmeliocrm_userbranches where userid = @c", ("c", customer)));
+            Assert.Equal(branch, await Id("select defaultbranchid from galmeliocrm_contacts where contactid = @c", ("c", customer)));
         }
     }
 }
