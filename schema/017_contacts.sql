@@ -13,7 +13,7 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_zipcodes (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- The contact series of a contacts app (ContactPointActionProvider, UpdateOrganizationGroupActionProvider, save billing info).
 CREATE TABLE IF NOT EXISTS galmeliocrm_contactseriessettings (
-    contactseriessettingid bigserial PRIMARY KEY, contactseriesid bigint, appinstalledappid bigint,
+    contactseriessettingid bigserial PRIMARY KEY, contactseriesid bigint, contactglobalseriesid bigint, appinstalledappid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- A user's (an organization's) currency (UserCurrencyEntity; save billing info writes it).
 CREATE TABLE IF NOT EXISTS unibase_usercurrency (

@@ -35,3 +35,5 @@ ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS createdby bigint, 
     ADD COLUMN IF NOT EXISTS lastupdateddate timestamp, ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 -- The manager change an opportunity's sales person came from (ChangeManagerForOpportunityPostAction writes its version guid).
 ALTER TABLE galmeliotransact_opportunities ADD COLUMN IF NOT EXISTS remoteid varchar(100);
+-- An address's state (OrganizationManager.GetOrganizationAsync's SQL joins the states on it; 031's schemes too).
+ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS stateid bigint;

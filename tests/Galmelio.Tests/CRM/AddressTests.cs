@@ -90,5 +90,31 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("ERROR", (string)wrong["Status"]);
             Assert.Equal("1,2,0", await Indexes());
         }
+
+        [Fact(Skip = "Waits on issue 7: the Organization read filters on OrgContactId, which its query lacks, and the request's filter and sort (CityName) carry into the employee read")]
+        public async Task SaveBillingInfoRenamesTheContactMakesTheOrganizationACustomerWithAPrimaryAddressAndAManager()
+        {
+            var (org, contact) = (Random.Shared.NextInt64(1_000_000, 1_000_000_000), Random.Shared.NextInt64(1_000_000, 1_000_000_000));
+            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values ('Galmelio_Platform_Crm_Customers_App_Customers', 'Customers', 1, 1) returning installedappid");
+            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Customer') returning stagestatusid");
+            var customer = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, statusid, tenantid) values (@a, 'Customer', 2, @s, 1, 1) returning stageid", ("a", app), ("s", status));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, 'Acme', 1, 1), (@c, 'Bravo', 1, 1)", ("o", org), ("c", contact));
+            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, statusid, tenantid) values (@c, 'Bravo', 1, 1)", ("c", contact));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, installedappid, stageid, statusid, tenantid) values (@o, 1, @a, @s, 1, 1)", ("o", org), ("a", app), ("s", customer));
+            var employee = await Id("insert into galmeliocrm_employees (firstname, stageid, statusid, tenantid) values ('AS Default Employee', @s, 1, 1) returning employeeid", ("s", customer));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@e, 'AS Default Employee', 1, 1)", ("e", employee));
+            var currency = await Id("insert into unibase_currency (currencyname, statusid) values ('INR', 1) returning currencyid");
+            var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Pune', 1) returning cityid");
+
+            var result = await _host.PostAsync("/action/Galmelio/crm/address/savebillinginfo", new { OrganizationId = org, OrganizationType = 1, ContactId = contact, ContactName = "Bravo Owner",
+                TaxNo = "29ABCDE1234F1Z5", CurrencyId = currency, CityId = city, ZipCode = "560002", AddressLine1 = "7 Brigade Rd", LobId = 1, OrganizationName = "Acme Traders", PhoneNumber = "9876543210" });
+
+            Assert.Equal("Billing info saved succesfully", (string)result["Result"]);
+            Assert.Equal("Bravo Owner", await HostFixture.SqlAsync("select contactname from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            var address = await Id("select defaultaddressid from galmeliocrm_contacts where contactid = @o", ("o", org));
+            Assert.Equal("Primary", await HostFixture.SqlAsync("select addressname from galmeliocrm_contactaddress where contactaddressid = @a and contactid = @o", ("a", address), ("o", org)));
+            Assert.Equal(employee, await Id("select employeeid from galmeliocrm_managers where contactaddressid = @a and lobid = 1", ("a", address)));
+        }
     }
 }
