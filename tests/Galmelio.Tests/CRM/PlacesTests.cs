@@ -144,5 +144,26 @@ namespace Galmelio.Tests.CRM
             await _host.PostAsync("/form/Galmelio_ADMIN_CRM_CRM_ACTION_CityUpdatePostActionProvider", new { defaultPKValue = address, requestObject = new { RequestObj = new { cityname = other.CityName } } });
             Assert.Equal(other.City, await Id("select cityid from galmeliocrm_contactaddress where contactaddressid = @a", ("a", address)));
         }
+
+        [Fact]
+        public async Task CityPortabilityMakesACityTheIntegratorKnows()
+        {
+            foreach (var form in new[] { ("Countries", "countries", "countryid"), ("States", "states", "stateid"), ("Districts", "districts", "districtid"), ("Cities", "cities", "cityid") })
+                await AddFormAsync($"Galmelio_Platform_Crm_{form.Item1}_App_{form.Item1}_CreateForm", "galmeliocrm_" + form.Item2, form.Item3);
+            var city = Unique("Hosur");
+            // The tax portal's replacement learns the places of the parties on the e-invoices it registers.
+            var invoice = new { DocDtls = new { Typ = "INV", No = city, Dt = "01/06/2026" }, SellerDtls = new { Gstin = "29ABCDE1234F1Z5", Loc = city, Stcd = "33", Pin = "635109" },
+                BuyerDtls = new { Gstin = "33ABCDE1234F1Z5", Loc = "Madurai", Stcd = "33", Pin = "625001" }, ItemList = new object[0], ValDtls = new { TotInvVal = 100 } };
+            var registered = await _host.Services.PostAsync("/e-invoice_generateeinvoice", new StringContent(JsonConvert.SerializeObject(invoice), System.Text.Encoding.UTF8, "application/json"));
+            Assert.True(registered.IsSuccessStatusCode);
+
+            var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.CityAutoPortabilityPreActionProvider", new { requestObject = new { City = city } });
+            var unknown = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.CityAutoPortabilityPreActionProvider", new { requestObject = new { City = Unique("Nowhere") } }, ok: false);
+
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(city + "|635109|Tamil Nadu", await HostFixture.SqlAsync(
+                "select c.cityname || '|' || c.citycode || '|' || s.statename from galmeliocrm_cities c join galmeliocrm_districts d on d.districtid = c.districtid join galmeliocrm_states s on s.stateid = d.stateid where c.cityname = @c", ("c", city)));
+            Assert.Equal("City Name Not Found", (string)unknown["Message"]);
+        }
     }
 }
