@@ -56,3 +56,77 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_leaves (
 -- reminders sent by IReminderManager.SendReminderAsync (payroll statement export)
 ALTER TABLE unibase_reminders ADD COLUMN IF NOT EXISTS message text, ADD COLUMN IF NOT EXISTS reminderurl varchar(1000), ADD COLUMN IF NOT EXISTS urltype varchar(50),
     ADD COLUMN IF NOT EXISTS touserid bigint, ADD COLUMN IF NOT EXISTS fromuserid bigint, ADD COLUMN IF NOT EXISTS remindertypeid int, ADD COLUMN IF NOT EXISTS reminderdate timestamp;
+-- HRMS (023): columns the attendance jobs write and the Attendance Info reads.
+ALTER TABLE galmeliohrms_attendance ADD COLUMN IF NOT EXISTS geofencingid bigint, ADD COLUMN IF NOT EXISTS totalminutes int, ADD COLUMN IF NOT EXISTS description text,
+    ADD COLUMN IF NOT EXISTS refid bigint, ADD COLUMN IF NOT EXISTS empcode varchar(100), ADD COLUMN IF NOT EXISTS installedappid bigint,
+    ADD COLUMN IF NOT EXISTS isontimecheckin boolean DEFAULT false, ADD COLUMN IF NOT EXISTS isontimecheckout boolean DEFAULT false,
+    ADD COLUMN IF NOT EXISTS earlycheckin int, ADD COLUMN IF NOT EXISTS latecheckin int, ADD COLUMN IF NOT EXISTS isearlycheckin boolean DEFAULT false,
+    ADD COLUMN IF NOT EXISTS earlycheckout int, ADD COLUMN IF NOT EXISTS latecheckout int, ADD COLUMN IF NOT EXISTS isearlycheckout boolean DEFAULT false,
+    ADD COLUMN IF NOT EXISTS islatecheckout boolean DEFAULT false;
+ALTER TABLE galmeliohrms_holidays ADD COLUMN IF NOT EXISTS issytemgenerated boolean DEFAULT false;
+ALTER TABLE galmeliohrms_shifts ADD COLUMN IF NOT EXISTS branches text, ADD COLUMN IF NOT EXISTS branches_text text, ADD COLUMN IF NOT EXISTS departments text,
+    ADD COLUMN IF NOT EXISTS departments_text text, ADD COLUMN IF NOT EXISTS applicablefor int, ADD COLUMN IF NOT EXISTS installedappid bigint;
+ALTER TABLE galmeliohrms_loanrepaymentdetails ADD COLUMN IF NOT EXISTS remainingamount numeric(18,2), ADD COLUMN IF NOT EXISTS totalamount numeric(18,2);
+-- The check-ins and check-outs of an attendance day.
+CREATE TABLE IF NOT EXISTS galmeliohrms_attendancelogs (
+    attendancelogid bigserial PRIMARY KEY, attendanceid bigint, checkin timestamp, checkout timestamp, totalminutes int, attendancetypeid bigint, installedappid bigint,
+    location text, latid double precision, lngid double precision, photourl text, checkinfiledata text, loctaionlatid double precision, locationlngid double precision,
+    checkoutphotourl text, checkoutfiledata text, checkoutlocation text, checkoutlocationlatid double precision, checkoutlocationlngid double precision,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_employeeshifts (
+    employeeshiftid bigserial PRIMARY KEY, employeeid bigint, shiftid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_regularizationapproval (
+    regularizationapprovalid bigserial PRIMARY KEY, attendanceid bigint, employeeid bigint, regularizationid bigint, checkin timestamp, checkout timestamp,
+    totalminutes int, description text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Hiring: job offers, their phases and the candidates.
+CREATE TABLE IF NOT EXISTS galmeliohrms_joboffers (
+    jobofferid bigserial PRIMARY KEY, designationid bigint, branchid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_hiringphases (
+    hiringphaseid bigserial PRIMARY KEY, jobofferid bigint, phaseid bigint, indexno int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_candidateinformation (
+    candidateid bigserial PRIMARY KEY, jobofferid bigint, phaseid bigint, genderid int, firstname varchar(200), lastname varchar(200), email varchar(200),
+    contactnumber varchar(50), pincode varchar(20), addressline1 text, landmark text, workstatus int, familymembername varchar(200), roleid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_candidateeducationdetails (
+    educationdetailsid bigserial PRIMARY KEY, candidateid bigint, grade varchar(50), institution varchar(200), fieldofstudy varchar(200), degree varchar(200), yearofpassout varchar(20),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_candidateworkexperience (
+    workexperienceid bigserial PRIMARY KEY, candidateid bigint, fromdate varchar(50), todate varchar(50), employmenttypeid varchar(50), companyname varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Leave policies: the policy, its settings and leave types.
+CREATE TABLE IF NOT EXISTS galmeliohrms_leavetypes (
+    leavetypeid bigserial PRIMARY KEY, leavetypename varchar(200), leaveapplytypeid int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_leavepolicies (
+    leavepolicyid bigserial PRIMARY KEY, policyname varchar(200), leavetypeid bigint, allemployees boolean DEFAULT false, fromdate timestamp, todate timestamp, istodateeffective boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_policysettings (
+    policysettingid bigserial PRIMARY KEY, leavepolicyid bigint, isholidaycountasleave int, isweekendcountasleave int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_policyleavetypes (
+    policytypeid bigserial PRIMARY KEY, leavepolicyid bigint, leavetypeid bigint, days numeric, isleavetypelocked boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_compensatoryofflogs (
+    compensatoryofflogid bigserial PRIMARY KEY, userid bigint, leavetypeid bigint, expirydate timestamp, isexpired boolean DEFAULT false, isutilized boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_userleavebalancelog (
+    userleavebalancelogid bigserial PRIMARY KEY,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Holiday requests (a named holiday over a range of dates) and exceptional working days.
+CREATE TABLE IF NOT EXISTS galmeliohrms_holidayrequests (
+    holidayrequestid bigserial PRIMARY KEY, holidayname varchar(200), fromdate timestamp, todate timestamp, stageid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_exceptionworkingdays (
+    exceptionworkingdayid bigserial PRIMARY KEY, date timestamp, applicable smallint, shifts text, branches text, stageid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Geofences and the users they hold.
+CREATE TABLE IF NOT EXISTS galmeliohrms_geofencing (
+    geofencingid bigserial PRIMARY KEY, branchid bigint, radius double precision, latitude double precision, longitude double precision, employeeids text, employeeids_text text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_geofencingusers (
+    geofencinguserid bigserial PRIMARY KEY, geofencingid bigint, userid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

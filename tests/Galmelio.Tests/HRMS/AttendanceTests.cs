@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -36,6 +37,48 @@ namespace Galmelio.Tests.HRMS
             Assert.NotEqual("Error", (string)result["Status"]);
             Assert.Equal(4L, Convert.ToInt64(await Sql("select attendancedeviceid from galmeliohrms_biometricattendance where employeecode = @c", ("c", code))));
             Assert.Equal(new DateTime(2026, 3, 3, 18, 10, 0), Convert.ToDateTime(await Sql("select checkout from galmeliohrms_biometricattendance where employeecode = @c", ("c", code))));
+        }
+
+        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+
+        [Fact]
+        public async Task TodaysLogsGiveTheClosedLogTheLastLogAndTheOpenLogin()
+        {
+            var employee = NewId();
+            var today = DateTime.UtcNow.Date;
+            var attendance = Convert.ToInt64(await Sql("insert into galmeliohrms_attendance (employeeid, checkin, checkout, ispresent, tenantid) values (@e, @c, '-infinity', true, 1) returning attendanceid", ("e", employee), ("c", today.AddHours(9))));
+            var closed = Convert.ToInt64(await Sql("insert into galmeliohrms_attendancelogs (attendanceid, checkin, checkout, totalminutes, tenantid, createddate) values (@a, @i, @o, 120, 1, now() - interval '1 hour') returning attendancelogid", ("a", attendance), ("i", today.AddHours(9)), ("o", today.AddHours(11))));
+            var open = Convert.ToInt64(await Sql("insert into galmeliohrms_attendancelogs (attendanceid, checkin, checkout, totalminutes, tenantid, createddate) values (@a, @i, '-infinity', 0, 1, now()) returning attendancelogid", ("a", attendance), ("i", today.AddHours(12))));
+            var log = await _host.GetAsync($"/select/galmelio/Hrms/attendence/GetAttendanceLog?employeeid={employee}");
+            Assert.Equal(closed, (long)log["Result"]["AttendancelogId"]);
+            var last = await _host.GetAsync($"/select/galmelio/Hrms/attendence/GetAttendanceLogLastRecord?employeeid={employee}");
+            Assert.Equal(open, (long)last["Result"]["AttendancelogId"]);
+            var login = (JArray)(await _host.GetAsync($"/select/galmelio/Hrms/attendence/getLogindata?employeeid={employee}"))["Result"];
+            Assert.Equal(new[] { open }, login.Select(r => (long)r["AttendancelogId"]).ToArray());
+        }
+
+        [Fact]
+        public async Task AttendanceByUserCountsPayableAndLopDaysOfTheShift()
+        {
+            var employee = NewId();
+            var shift = NewId();
+            await Sql("insert into galmeliohrms_employeeshifts (employeeid, shiftid, tenantid) values (@e, @s, 1)", ("e", employee), ("s", shift));
+            await Sql("insert into galmeliohrms_holidays (holidaydate, shiftid, issytemgenerated, isworkingday, tenantid) values ('2026-05-04', @s, true, true, 1), ('2026-05-05', @s, true, true, 1), ('2026-05-10', @s, false, false, 1)", ("s", shift));
+            var row = Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/Hrms/attendence/getAttendanceByUser?employeeid={employee}"))["Result"]);
+            Assert.Equal(2, (int)row["payabledays"]);
+            Assert.Equal(0, (int)row["lopdays"]);
+            Assert.Equal(2, (int)row["actualdays"]);
+        }
+
+        [Fact]
+        public async Task RegularizationCheckinCheckoutDetailsAreTheEmployeesWithinTheDates()
+        {
+            var employee = NewId();
+            await Sql("insert into galmeliohrms_regularizationapproval (employeeid, checkin, checkout, totalminutes, tenantid) values (@e, '2026-04-02 09:00', '2026-04-02 18:00', 540, 1), (@e, '2026-06-02 09:00', '2026-06-02 18:00', 540, 1), (@o, '2026-04-03 09:00', '2026-04-03 18:00', 540, 1)",
+                ("e", employee), ("o", employee + 1));
+            var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/regularization/getregularizationcheckincheckoutdetails?employeeid={employee}&checkin=2026-04-01&checkout=2026-04-30"))["Result"];
+            var row = Assert.Single(rows);
+            Assert.Equal(540, (int)row["totalminutes"]);
         }
     }
 }

@@ -26,5 +26,20 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal(100200300, (long)row["UANNumber"]);
             Assert.True((bool)row["PFEnabled"]);
         }
+
+        [Fact]
+        public async Task CandidateByIdGivesTheOfferAndTheNextPhaseFollowsTheIndex()
+        {
+            var offer = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_joboffers (designationid, tenantid) values (null, 1) returning jobofferid"));
+            var candidate = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_candidateinformation (jobofferid, phaseid, genderid, firstname, tenantid) values (@o, 11, 2, 'Kiran', 1) returning candidateid", ("o", offer)));
+            await HostFixture.SqlAsync("insert into galmeliohrms_hiringphases (jobofferid, phaseid, indexno, tenantid) values (@o, 11, 1, 1), (@o, 12, 2, 1), (@o + 1, 13, 2, 1)", ("o", offer));
+            var row = Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/hrms/candidates/getcandidatebyid?candidateid={candidate}"))["Result"]);
+            Assert.Equal("Kiran", (string)row["firstname"]);
+            Assert.Equal("Female", (string)row["gender"]);
+            var next = await _host.GetAsync($"/select/galmelio/hrms/candidates/getnextphasebyjobofferidandphaseid?jobofferid={offer}&phaseid=11");
+            Assert.Equal(12, (long)Assert.Single(JArray.Parse((string)next["Result"]))["phaseid"]);
+            var none = await _host.GetAsync($"/select/galmelio/hrms/candidates/getnextphasebyjobofferidandphaseid?jobofferid={offer}&phaseid=99");
+            Assert.Equal(JTokenType.Null, none["Result"].Type);
+        }
     }
 }

@@ -56,5 +56,19 @@ namespace Galmelio.Tests.HRMS
             var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/holidays/getcalendarweekitems?shiftid={shift}"))["Result"];
             Assert.Equal(new[] { 2, 4 }, rows.Select(r => (int)r["weekid"]).ToArray());
         }
+
+        [Fact]
+        public async Task HolidayDatesOfALeaveLeaveOutTheNamedHolidaysAndWeekendsOfTheEmployeesShift()
+        {
+            var employee = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var policy = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var shift = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_shifts (shiftname, statusid, tenantid) values ('General', 1, 1) returning shiftid"));
+            await HostFixture.SqlAsync("insert into galmeliohrms_employeeshifts (employeeid, shiftid, tenantid) values (@e, @s, 1)", ("e", employee), ("s", shift));
+            await HostFixture.SqlAsync("insert into galmeliohrms_policysettings (leavepolicyid, isholidaycountasleave, isweekendcountasleave, tenantid) values (@p, 2, 2, 1)", ("p", policy));
+            await NewHolidayAsync(shift, "2026-01-26", "Republic Day");
+            await HostFixture.SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isweekend, tenantid) values ('2026-01-25', @s, true, 1), ('2026-01-27', @s, false, 1)", ("s", shift));
+            var result = await _host.GetAsync($"/select/galmelio/hrms/holidays/getholidaydates?fromdate=2026-01-23&todate=2026-01-27&leavepolicyid={policy}&employeeid={employee}");
+            Assert.Equal("3", (string)result["Result"]);
+        }
     }
 }
