@@ -130,3 +130,18 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_geofencing (
 CREATE TABLE IF NOT EXISTS galmeliohrms_geofencingusers (
     geofencinguserid bigserial PRIMARY KEY, geofencingid bigint, userid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Attendance rules: deviations from a shift's times that deduct leave or mark the day absent.
+ALTER TABLE galmeliohrms_shifts ADD COLUMN IF NOT EXISTS fromtime timestamp, ADD COLUMN IF NOT EXISTS totime timestamp;
+CREATE TABLE IF NOT EXISTS galmeliohrms_attendancerules (
+    attendanceruleid bigserial PRIMARY KEY, shifts text, deviationtype smallint, numberofdeviations smallint, absent boolean DEFAULT false, deductleaves numeric,
+    enablefcilateby boolean DEFAULT false, fcilatebytime int, enablelcoearlyby boolean DEFAULT false, lcoearlybytime int, enablewhlessby boolean DEFAULT false, whlessby timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_attendanceruletypes (
+    attendanceruletypeid bigserial PRIMARY KEY, attendanceruleid bigint, leavetypeid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_attendancerulelogs (
+    attendancerulelogid bigserial PRIMARY KEY, employeeid bigint, attendancedate timestamp, isabsent boolean DEFAULT false, leavetypeid bigint, leavededuct numeric, numberofdeviations bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A check-in without its check-out holds the empty date (the code reads DateTime.MinValue as "not checked out").
+ALTER TABLE galmeliohrms_attendance ALTER COLUMN checkout SET DEFAULT '-infinity';
+ALTER TABLE galmeliohrms_attendancelogs ALTER COLUMN checkout SET DEFAULT '-infinity';

@@ -86,7 +86,7 @@ namespace Galmelio.HRMS.Managers
                   dynamic candidateEducationInfo = Convert.ChangeType(dictObj["educationList"].ToString(), typeof(object));
                   List<Dictionary<string, object>> CandidateEducationReq = JsonHelper.DeserializeJson(candidateEducationInfo.ToString(), typeof(List<Dictionary<string, object>>)) as List<Dictionary<string, object>>;
                   dynamic candidateEduresponse = new ActionResponse();
-                  dynamic candidateid = CandidateInfoReq[""].ToString();
+                  dynamic candidateid = candidateresponse.PkValue.ToString();
                   EntityOptions Eduoptions = new EntityOptions
                   {
                         IsIdentity = true,

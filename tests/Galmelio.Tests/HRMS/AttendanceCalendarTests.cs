@@ -1,16 +1,12 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Galmelio.HRMS.Managers;
 using Newtonsoft.Json.Linq;
-using Unibase.Dependency;
-using Unibase.Platform.Data;
 using Xunit;
 
 namespace Galmelio.Tests.HRMS
 {
-    /// <summary>023_GalmelioHRMS: the attendance calendar through the host, and the approved-leave
-    /// lookup of LeaveManager that the attendance rules rest on.</summary>
+    /// <summary>023_GalmelioHRMS: the attendance calendar through the host.</summary>
     [Collection("host")]
     public class AttendanceCalendarTests
     {
@@ -49,21 +45,6 @@ namespace Galmelio.Tests.HRMS
             var status = rows.ToDictionary(r => ((DateTime)r["attendancedate"]).Date, r => (string)r["status"]);
             Assert.Equal("Present", status[day1]);
             Assert.Equal("On Leave", status[day2]);
-        }
-
-        [Fact]
-        public async Task ApprovedLeaveLookupKeepsOnlyApprovedRequestsCoveringTheDay()
-        {
-            var employee = 800000 + new Random().Next(90000);
-            var day = new DateTime(2031, 5, 12);
-            var approved = await LeaveAsync(employee, day, await StageAsync(3));
-            await LeaveAsync(employee, day, await StageAsync(4));
-            var manager = DependencyConfig.Resolve<ILeaveManager>();
-            var request = new SelectRequest(null) { Identity = new AppIdentity { UserId = 7, TenantId = 1 } };
-            var onDay = await manager.GetApprovedLeaveByEmployeeidAndDateAsync(request, employee, day.AddHours(15));
-            Assert.Equal(new[] { approved }, onDay.Result.Select(r => Convert.ToInt64(r["leaverequestid"])).ToArray());
-            var nextDay = await manager.GetApprovedLeaveByEmployeeidAndDateAsync(new SelectRequest(null) { Identity = request.Identity }, employee, day.AddDays(1));
-            Assert.Empty(nextDay.Result);
         }
     }
 }

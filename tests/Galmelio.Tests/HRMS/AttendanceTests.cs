@@ -80,5 +80,58 @@ namespace Galmelio.Tests.HRMS
             var row = Assert.Single(rows);
             Assert.Equal(540, (int)row["totalminutes"]);
         }
+
+        private static async Task<long> NewEmployeeAsync(long branch = 0)
+        {
+            var status = Convert.ToInt64(await Sql("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid"));
+            var stage = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status)));
+            var contact = NewId();
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, isemployee, tenantid) values (@c, 'Ravi', @b, true, 1)", ("c", contact), ("b", branch));
+            await Sql("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, statusid, tenantid) values (@c, 'Ravi', @code, @s, 1, 1)", ("c", contact), ("code", "E" + contact), ("s", stage));
+            return contact;
+        }
+
+        [Fact]
+        public async Task AttendanceRulesDeductLeaveFromAnEmployeeLateTooOften()
+        {
+            var employee = await NewEmployeeAsync();
+            var leaveType = NewId();
+            var shift = Convert.ToInt64(await Sql("insert into galmeliohrms_shifts (shiftname, fromtime, totime, tenantid) values ('Day', '2000-01-01 09:00', '2000-01-01 18:00', 1) returning shiftid"));
+            var rule = Convert.ToInt64(await Sql("insert into galmeliohrms_attendancerules (shifts, deviationtype, numberofdeviations, absent, deductleaves, enablefcilateby, fcilatebytime, tenantid) values (@s, 1, 3, false, 1, true, 15, 1) returning attendanceruleid", ("s", shift.ToString())));
+            await Sql("insert into galmeliohrms_attendanceruletypes (attendanceruleid, leavetypeid, tenantid) values (@r, @t, 1)", ("r", rule), ("t", leaveType));
+            var balance = Convert.ToInt64(await Sql("insert into galmeliohrms_userleaves (userid, leavetypeid, applicableyear, availableleaves, balanceleaves, tenantid) values (@e, @t, @y, 5, 5, 1) returning userleaveid", ("e", employee), ("t", leaveType), ("y", DateTime.Now.Year)));
+            for (int day = 1; day <= 3; day++)
+                await Sql("insert into galmeliohrms_attendance (employeeid, checkin, checkout, ispresent, tenantid) values (@e, @c, @o, true, 1)", ("e", employee), ("c", DateTime.Today.AddDays(-day).AddHours(10)), ("o", DateTime.Today.AddDays(-day).AddHours(18)));
+            var result = await _host.PostAsync("/action/galmelio/hrms/attendance/attendancerules");
+            Assert.Equal("Successfully", (string)result["Message"]);
+            Assert.Equal(4m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
+            Assert.Equal(1m, Convert.ToDecimal(await Sql("select usedleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
+            Assert.Equal(3L, Convert.ToInt64(await Sql("select numberofdeviations from galmeliohrms_attendancerulelogs where employeeid = @e and leavetypeid = @t", ("e", employee), ("t", leaveType))));
+        }
+
+        [Fact]
+        public async Task GeofenceUserChecksInInsideTheFenceAndOutAwayFromIt()
+        {
+            var employee = await NewEmployeeAsync();
+            await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Extension_HRMs_Regularization_App_Attendance_CreateForm', 'galmeliohrms_attendance', 'attendanceid', 1 where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_HRMs_Regularization_App_Attendance_CreateForm')");
+            var form = Convert.ToInt64(await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) values ('GeoFencingUsers', 'galmeliohrms_geofencingusers', 'geofencinguserid', 1) returning formid"));
+            var fence = Convert.ToInt64(await Sql("insert into galmeliohrms_geofencing (radius, latitude, longitude, tenantid) values (200, 17.385, 78.4867, 1) returning geofencingid"));
+            var added = await _host.PostAsync("/action/galmelio/hrms/attendence/addgeofencinguser", new { formid = form, geofencingid = fence, userid = employee });
+            Assert.True((bool)added["Success"]);
+            await _host.PostAsync("/action/galmelio/hrms/attendence/saveattendancebygeofencing", new { UserId = employee, Locations = "[{\"Latitude\":17.3851,\"Longitude\":78.4868,\"TrackingTime\":\"2026-02-03T09:00:00\"}]" });
+            var attendance = Convert.ToInt64(await Sql("select attendanceid from galmeliohrms_attendance where employeeid = @e and geofencingid = @f", ("e", employee), ("f", fence)));
+            Assert.Equal(DateTime.MinValue, Convert.ToDateTime(await Sql("select checkout from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))));
+            var result = await _host.PostAsync("/action/galmelio/hrms/attendence/saveattendancebygeofencing", new { UserId = employee, Locations = "[{\"Latitude\":17.3951,\"Longitude\":78.4867,\"TrackingTime\":\"2026-02-03T18:00:00\"}]" });
+            Assert.Equal("Attendance saved for user location", (string)result["Message"]);
+            Assert.True(Convert.ToDateTime(await Sql("select checkout from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))) > DateTime.MinValue);
+            Assert.True(Convert.ToDateTime(await Sql("select checkout from galmeliohrms_attendance where attendanceid = @a", ("a", attendance))) > DateTime.MinValue);
+        }
+
+        [Fact]
+        public async Task SaveDefaultAttendanceAnswersUpdated()
+        {
+            var result = await _host.PostAsync("/action/galmelio/hrms/attendence/savedefaultattendance?attendancedate=2026-02-03");
+            Assert.Equal(" Updated successfully", (string)result["Message"]);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -40,6 +41,20 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal(12, (long)Assert.Single(JArray.Parse((string)next["Result"]))["phaseid"]);
             var none = await _host.GetAsync($"/select/galmelio/hrms/candidates/getnextphasebyjobofferidandphaseid?jobofferid={offer}&phaseid=99");
             Assert.Equal(JTokenType.Null, none["Result"].Type);
+        }
+
+        [Fact]
+        public async Task SaveCandidateKeepsTheCandidateWithEducationAndExperience()
+        {
+            var name = "C" + Guid.NewGuid().ToString("N")[..8];
+            var candidate = JsonConvert.SerializeObject(new { jobofferid = "1", workstatus = "1", relationtypeid = "1", firstname = name, lastname = "R", pincode = "500001", addressline1 = "MG Road", landmark = "", email = "k@x.in", contactnumber = "99", familymembername = "R" });
+            var education = JsonConvert.SerializeObject(new[] { new { grade = "A", institute = "JNTU", qualification = "CS", degree = "BTech", year = "2020" } });
+            var work = JsonConvert.SerializeObject(new[] { new { todate = "2024-01-01", fromdate = "2022-01-01", designation = "2", company = "Acme" } });
+            var result = await _host.PostAsync("/action/galmelio/hrms/candidate/savecandidate", new { candidate, educationList = education, workExperienceList = work });
+            Assert.Equal("Candidate Saved Sucessfully", (string)result["Message"]);
+            var id = Convert.ToInt64(await HostFixture.SqlAsync("select candidateid from galmeliohrms_candidateinformation where firstname = @n", ("n", name)));
+            Assert.Equal("BTech", (string)await HostFixture.SqlAsync("select degree from galmeliohrms_candidateeducationdetails where candidateid = @c", ("c", id)));
+            Assert.Equal("Acme", (string)await HostFixture.SqlAsync("select companyname from galmeliohrms_candidateworkexperience where candidateid = @c", ("c", id)));
         }
     }
 }

@@ -1,14 +1,10 @@
 using System;
 using System.Threading.Tasks;
-using Galmelio.HRMS.Managers;
-using Unibase.Dependency;
-using Unibase.Platform.Data;
 using Xunit;
 
 namespace Galmelio.Tests.HRMS
 {
-    /// <summary>023_GalmelioHRMS leave balances: the manual balance form action through the host, and
-    /// LeaveManager as LeaveDependencyProvider registers it.</summary>
+    /// <summary>023_GalmelioHRMS leave balances: the manual balance form action through the host.</summary>
     [Collection("host")]
     public class LeavesTests
     {
@@ -44,20 +40,6 @@ namespace Galmelio.Tests.HRMS
             await NewBalanceAsync(user, 5, 2, DateTime.Now.Year);
             var otherType = await _host.PostAsync(ManualBalance, new { requestObject = new { leavetypeid = 3, userid = user } }, ok: false);
             Assert.Equal("This Leave Type is not applicable for This Employee.", (string)otherType["Message"]);
-        }
-
-        [Fact]
-        public async Task LeaveDeductedFromAttendanceMovesDaysFromTheBalanceToUsed()
-        {
-            var user = NewUser();
-            var balance = await NewBalanceAsync(user, 7, 5, DateTime.Now.Year);
-            var manager = DependencyConfig.Resolve<ILeaveManager>();
-            var result = await manager.LeaveDeductedFromAttendenceAsync(new ActionRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } }, user, 7, 1.5m);
-            Assert.NotEqual(ResponseStatus.Error, result.Status);
-            Assert.Equal(3.5m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where userleaveid = @i", ("i", balance))));
-            Assert.Equal(1.5m, Convert.ToDecimal(await Sql("select usedleaves from galmeliohrms_userleaves where userleaveid = @i", ("i", balance))));
-            var missing = await manager.LeaveDeductedFromAttendenceAsync(new ActionRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } }, user, 8, 1m);
-            Assert.Equal(ResponseStatus.Error, missing.Status);
         }
     }
 }

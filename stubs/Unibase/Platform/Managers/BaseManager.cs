@@ -213,7 +213,8 @@ namespace Unibase.Platform.Managers
                 if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + (request.Page * request.Rows);
                 parameters.AddRange(b.Parameters.Skip(seeded));
             }
-            // The sort is the query's own (it names the query's columns): the request's next read sorts by its own.
+            // As the Info reads do, the read takes the request's filter and sort (they name this query's columns).
+            request.Filter(null);
             request.SortBy(null);
             var dt = await Db.TableAsync(request.Connection, sql, parameters);
             return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };
