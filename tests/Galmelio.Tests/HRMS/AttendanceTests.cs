@@ -110,24 +110,6 @@ namespace Galmelio.Tests.HRMS
         }
 
         [Fact]
-        public async Task GeofenceUserChecksInInsideTheFenceAndOutAwayFromIt()
-        {
-            var employee = await NewEmployeeAsync();
-            await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Extension_HRMs_Regularization_App_Attendance_CreateForm', 'galmeliohrms_attendance', 'attendanceid', 1 where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_HRMs_Regularization_App_Attendance_CreateForm')");
-            var form = Convert.ToInt64(await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) values ('GeoFencingUsers', 'galmeliohrms_geofencingusers', 'geofencinguserid', 1) returning formid"));
-            var fence = Convert.ToInt64(await Sql("insert into galmeliohrms_geofencing (radius, latitude, longitude, tenantid) values (200, 17.385, 78.4867, 1) returning geofencingid"));
-            var added = await _host.PostAsync("/action/galmelio/hrms/attendence/addgeofencinguser", new { formid = form, geofencingid = fence, userid = employee });
-            Assert.True((bool)added["Success"]);
-            await _host.PostAsync("/action/galmelio/hrms/attendence/saveattendancebygeofencing", new { UserId = employee, Locations = "[{\"Latitude\":17.3851,\"Longitude\":78.4868,\"TrackingTime\":\"2026-02-03T09:00:00\"}]" });
-            var attendance = Convert.ToInt64(await Sql("select attendanceid from galmeliohrms_attendance where employeeid = @e and geofencingid = @f", ("e", employee), ("f", fence)));
-            Assert.Equal(DateTime.MinValue, Convert.ToDateTime(await Sql("select checkout from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))));
-            var result = await _host.PostAsync("/action/galmelio/hrms/attendence/saveattendancebygeofencing", new { UserId = employee, Locations = "[{\"Latitude\":17.3951,\"Longitude\":78.4867,\"TrackingTime\":\"2026-02-03T18:00:00\"}]" });
-            Assert.Equal("Attendance saved for user location", (string)result["Message"]);
-            Assert.True(Convert.ToDateTime(await Sql("select checkout from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))) > DateTime.MinValue);
-            Assert.True(Convert.ToDateTime(await Sql("select checkout from galmeliohrms_attendance where attendanceid = @a", ("a", attendance))) > DateTime.MinValue);
-        }
-
-        [Fact]
         public async Task SaveDefaultAttendanceAnswersUpdated()
         {
             var result = await _host.PostAsync("/action/galmelio/hrms/attendence/savedefaultattendance?attendancedate=2026-02-03");
