@@ -114,7 +114,7 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_compensatoryofflogs (
     compensatoryofflogid bigserial PRIMARY KEY, userid bigint, leavetypeid bigint, expirydate timestamp, isexpired boolean DEFAULT false, isutilized boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliohrms_userleavebalancelog (
-    userleavebalancelogid bigserial PRIMARY KEY,
+    leavebalancelogid bigserial PRIMARY KEY,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Holiday requests (a named holiday over a range of dates) and exceptional working days.
 CREATE TABLE IF NOT EXISTS galmeliohrms_holidayrequests (
@@ -145,3 +145,19 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_attendancerulelogs (
 -- A check-in without its check-out holds the empty date (the code reads DateTime.MinValue as "not checked out").
 ALTER TABLE galmeliohrms_attendance ALTER COLUMN checkout SET DEFAULT '-infinity';
 ALTER TABLE galmeliohrms_attendancelogs ALTER COLUMN checkout SET DEFAULT '-infinity';
+ALTER TABLE galmeliohrms_loandisbursals ADD COLUMN IF NOT EXISTS installmentamount numeric(18,2), ADD COLUMN IF NOT EXISTS repaymentamount numeric(18,2), ADD COLUMN IF NOT EXISTS remainingamount numeric(18,2);
+ALTER TABLE galmeliohrms_attendanceregularization ADD COLUMN IF NOT EXISTS stageid bigint, ADD COLUMN IF NOT EXISTS installedappid bigint;
+CREATE TABLE IF NOT EXISTS galmeliohrms_attendancesettings (
+    settingid bigserial PRIMARY KEY, shiftid bigint, minhoursperday timestamp, minhoursperhalfday timestamp, maxhoursperday timestamp, maxhoursperhalfday timestamp,
+    maxhoursrequried boolean DEFAULT false, inputhours int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE galmeliohrms_regularizationapproval ADD COLUMN IF NOT EXISTS isapproved boolean DEFAULT false;
+-- HRMS settings of a branch (the days after which attendance can no longer be regularized).
+CREATE TABLE IF NOT EXISTS galmeliohrms_settings (
+    settingid bigserial PRIMARY KEY, branchid bigint, regularizationcutoffdate smallint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_candidatelogs (
+    candidatelogid bigserial PRIMARY KEY, candidateid bigint, phaseid bigint, interviewerid text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE galmeliohrms_userleavebalancelog ADD COLUMN IF NOT EXISTS userid bigint, ADD COLUMN IF NOT EXISTS leavetypeid bigint,
+    ADD COLUMN IF NOT EXISTS existingbalance numeric, ADD COLUMN IF NOT EXISTS newbalance numeric, ADD COLUMN IF NOT EXISTS reason text;

@@ -227,3 +227,7 @@ ALTER TABLE unibasecmn_users ADD COLUMN IF NOT EXISTS installedappid bigint;
 ALTER TABLE unibasecmn_users ALTER COLUMN userid SET DEFAULT nextval('galmeliocrm_contacts_contactid_seq');
 -- Visitors: the kind of a visit (VisitType; UpdateVisitorBeenHerePreAction reads and writes it).
 ALTER TABLE galmeliocrm_visitors ADD COLUMN IF NOT EXISTS visittype int;
+-- The branches a user works in (UpdateContactPost, BranchSettingPre; 023 shift and leave assignment by branch).
+CREATE TABLE IF NOT EXISTS galmeliocrm_userbranches (
+    userbranchid bigserial PRIMARY KEY, userid bigint, branchid bigint, ownerid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -115,5 +115,44 @@ namespace Galmelio.Tests.HRMS
             var result = await _host.PostAsync("/action/galmelio/hrms/attendence/savedefaultattendance?attendancedate=2026-02-03");
             Assert.Equal(" Updated successfully", (string)result["Message"]);
         }
+
+        private const string Forms = "/form/Galmelio.HRMS.Providers.ActionProviders.";
+
+        [Fact]
+        public async Task AbsenteeIsLossOfPayUnlessAnApprovedLeaveCoversTheDay()
+        {
+            var employee = NewId();
+            var status = Convert.ToInt64(await Sql("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid"));
+            var approved = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status)));
+            await Sql("insert into galmeliohrms_leaverequests (employeeid, leavetypeid, fromdate, todate, noofdays, durationtype, stageid, tenantid) values (@e, 1, '2026-02-10', '2026-02-10', 1, 1, @s, 1)", ("e", employee), ("s", approved));
+            var onLeave = await _host.PostAsync(Forms + "AttendanceAbsenteesActionProvider", new { requestObject = new { employeeid = employee, empcode = "E1", checkin = "2026-02-10T00:00:00" } });
+            Assert.Null(onLeave["Result"]["Obj"]["islop"]);
+            var absent = await _host.PostAsync(Forms + "AttendanceAbsenteesActionProvider", new { requestObject = new { employeeid = employee, empcode = "E1", checkin = "2026-02-11T00:00:00" } });
+            Assert.True((bool)absent["Result"]["Obj"]["islop"]);
+        }
+
+        [Fact]
+        public async Task RegularizationRequestAndAttendanceLogOfTheDay()
+        {
+            var employee = await NewEmployeeAsync();
+            var attendance = Convert.ToInt64(await Sql("insert into galmeliohrms_attendance (employeeid, checkin, checkout, ispresent, tenantid) values (@e, '2026-02-02 09:00', '2026-02-02 18:00', true, 1) returning attendanceid", ("e", employee)));
+            await _host.PostAsync(Forms + "AttendancePostActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_attendance", Parameters = new { attendanceid = attendance, checkin = "2026-02-02T09:00:00", checkout = "2026-02-02T18:00:00", totalminutes = 540 } } }, RequestObj = new { employeeid = employee } } });
+            Assert.Equal(540, Convert.ToInt32(await Sql("select totalminutes from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))));
+            var regularization = Convert.ToInt64(await Sql("insert into galmeliohrms_attendanceregularization (employeeid, reason, statusid, tenantid) values (@e, 'Late bus', 1, 1) returning regularizationid", ("e", employee)));
+            var attendanceJson = "[{\"AttendanceId\":" + attendance + ",\"Date\":\"2026-02-02T00:00:00\",\"CheckIn\":\"2026-02-02T09:30:00\",\"CheckOut\":\"2026-02-02T18:00:00\",\"Description\":\"late\"}]";
+            await _host.PostAsync(Forms + "AttendanceRequestActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_attendanceregularization", Parameters = new { regularizationid = regularization } } }, RequestObj = new { employeeid = employee, regularizationid = regularization, attendance = attendanceJson } } });
+            Assert.Equal(510, Convert.ToInt32(await Sql("select totalminutes from galmeliohrms_regularizationapproval where regularizationid = @r and attendanceid = @a", ("r", regularization), ("a", attendance))));
+        }
+
+        [Fact]
+        public async Task AttendanceRuleAndShiftTimingsForms()
+        {
+            var rule = await _host.PostAsync(Forms + "AttendanceRuleActionProvider", new { requestObject = new { attendanceruleid = 0, absent = false, enablefcilateby = true, fcilatebytime = 15, enablelcoearlyby = false, lcoearlybytime = 20, enablewhlessby = false, whlessby = "2000-01-01T08:00:00" } });
+            Assert.Equal(15, (int)rule["Result"]["Obj"]["fcilatebytime"]);
+            Assert.Equal(0, (int)rule["Result"]["Obj"]["lcoearlybytime"]);
+            var timings = await _host.PostAsync(Forms + "ShiftTimingsActionProvider", new { requestObject = new { fromtime = "09:00", totime = "18:00" } });
+            Assert.Equal(9, ((DateTime)timings["Result"]["Obj"]["fromtime"]).Hour);
+            Assert.Equal(18, ((DateTime)timings["Result"]["Obj"]["totime"]).Hour);
+        }
     }
 }

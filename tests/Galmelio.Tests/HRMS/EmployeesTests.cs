@@ -56,5 +56,53 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal("BTech", (string)await HostFixture.SqlAsync("select degree from galmeliohrms_candidateeducationdetails where candidateid = @c", ("c", id)));
             Assert.Equal("Acme", (string)await HostFixture.SqlAsync("select companyname from galmeliohrms_candidateworkexperience where candidateid = @c", ("c", id)));
         }
+
+        private const string Forms = "/form/Galmelio.HRMS.Providers.ActionProviders.";
+
+        [Fact]
+        public async Task EpfAndEsiNumbersAreCheckedBeforeTheyAreKept()
+        {
+            var employee = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var uan = Random.Shared.NextInt64(1_000_000_000, 9_999_999_999);
+            var existing = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_statutorycomponents (employeeid, pfaccountnumber, uannumber, pfenabled, statusid, tenantid) values (@e, 'PF-OLD', @u, true, 1, 1) returning statutorycomponentid", ("e", employee), ("u", uan - 1)));
+            var wrong = await _host.PostAsync(Forms + "StatutoryComponentEPFActionProvider", new { requestObject = new { employeeid = employee, pfaccountnumber = "PF/8/002", uannumber = uan, pfenabled = true } }, ok: false);
+            Assert.Equal("101", (string)wrong["Code"]);
+            Assert.Equal("Please Enter Valid EPF Number", (string)wrong["Message"]);
+            var number = "TN/MAS/" + Random.Shared.Next(1_000_000, 9_999_999) + "/000/" + Random.Shared.Next(10_000_000, 99_999_999);
+            var kept = await _host.PostAsync(Forms + "StatutoryComponentEPFActionProvider", new { requestObject = new { employeeid = employee, pfaccountnumber = number, uannumber = uan, pfenabled = true } });
+            Assert.Equal(existing, (long)kept["Result"]["Obj"]["statutorycomponentid"]);
+            var esi = await _host.PostAsync(Forms + "StatutoryComponentESIActionProvider", new { requestObject = new { esinumber = "ESI88", esienabled = true } }, ok: false);
+            Assert.Equal("Please Enter Valid ESI Number", (string)esi["Message"]);
+            await _host.PostAsync(Forms + "StatutoryComponentESIActionProvider", new { requestObject = new { esinumber = "310012345600010010001", esienabled = true } });
+        }
+
+        [Fact]
+        public async Task CandidateMovesPhaseAndIsQualifiedOnlyAtTheLastPhase()
+        {
+            var offer = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_joboffers (tenantid) values (1) returning jobofferid"));
+            var candidate = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_candidateinformation (jobofferid, phaseid, firstname, tenantid) values (@o, 11, 'Kiran', 1) returning candidateid", ("o", offer)));
+            await HostFixture.SqlAsync("insert into galmeliohrms_hiringphases (jobofferid, phaseid, indexno, tenantid) values (@o, 11, 1, 1), (@o, 12, 2, 1)", ("o", offer));
+            await _host.PostAsync(Forms + "CandidatePostActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_candidateinformation", Parameters = new { candidateid = candidate, phaseid = 12 } } }, RequestObj = new { } } });
+            Assert.Equal(12L, Convert.ToInt64(await HostFixture.SqlAsync("select phaseid from galmeliohrms_candidatelogs where candidateid = @c", ("c", candidate))));
+            var early = await _host.PostAsync(Forms + "CandidateQualifiedActionProvider", new { requestObject = new { jobofferid = offer, candidateid = candidate, phaseid = 11, isqualified = true } }, ok: false);
+            Assert.Equal("404", (string)early["Code"]);
+            await HostFixture.SqlAsync("update galmeliohrms_candidateinformation set phaseid = 12 where candidateid = @c", ("c", candidate));
+            await _host.PostAsync(Forms + "CandidateQualifiedActionProvider", new { requestObject = new { jobofferid = offer, candidateid = candidate, phaseid = 12, isqualified = true } });
+        }
+
+        [Fact]
+        public async Task ShiftGoesToTheApprovedEmployeesOfItsBranch()
+        {
+            var branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var employee = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var status = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid"));
+            var stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status)));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, tenantid) values (@e, 'Ravi', @b, 1)", ("e", employee), ("b", branch));
+            await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, tenantid) values (@e, 'Ravi', @s, 1)", ("e", employee), ("s", stage));
+            await HostFixture.SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@e, @b, 1)", ("e", employee), ("b", branch));
+            var shift = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_shifts (shiftname, tenantid) values ('Night', 1) returning shiftid"));
+            await _host.PostAsync(Forms + "EmployeeShiftActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_shifts", Parameters = new { shiftid = shift, departments = "0", branches = branch.ToString(), applicablefor = 2 } } }, RequestObj = new { } } });
+            Assert.Equal(employee, Convert.ToInt64(await HostFixture.SqlAsync("select employeeid from galmeliohrms_employeeshifts where shiftid = @s", ("s", shift))));
+        }
     }
 }

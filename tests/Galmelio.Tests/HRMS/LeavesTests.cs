@@ -41,5 +41,26 @@ namespace Galmelio.Tests.HRMS
             var otherType = await _host.PostAsync(ManualBalance, new { requestObject = new { leavetypeid = 3, userid = user } }, ok: false);
             Assert.Equal("This Leave Type is not applicable for This Employee.", (string)otherType["Message"]);
         }
+
+        [Fact]
+        public async Task ManualBalancesAreKeptWithTheirLog()
+        {
+            var user = NewUser();
+            var balance = await NewBalanceAsync(user, 3, 5, DateTime.Now.Year);
+            var batch = "[{\"EmployeeId\":" + user + ",\"LeaveTypeId\":3,\"ExistingBalance\":5,\"NewBalance\":14,\"Reason\":\"carry forward\"}]";
+            await _host.PostAsync("/form/Galmelio.HRMS.Providers.ActionProviders.EmployeeManualBalanceActionProvider", new { requestObject = new { DocParameters = new object[0], RequestObj = new { ManualBalance = batch } } });
+            Assert.Equal(14m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
+            Assert.Equal(5m, Convert.ToDecimal(await Sql("select existingbalance from galmeliohrms_userleavebalancelog where userid = @u and newbalance = 14", ("u", user))));
+        }
+
+        [Fact]
+        public async Task LeavePolicyDatesMustRunForward()
+        {
+            const string Path = "/form/Galmelio.HRMS.Providers.ActionProviders.LeavePolicyPreActionProvider";
+            var backwards = await _host.PostAsync(Path, new { requestObject = new { fromdate = "2026-04-01", todate = "2026-03-31", istodateeffective = false } }, ok: false);
+            Assert.Equal("To Date cannot be lesser than From Date", (string)backwards["Message"]);
+            var open = await _host.PostAsync(Path, new { requestObject = new { fromdate = "2026-04-01", todate = "2027-03-31", istodateeffective = true } });
+            Assert.Equal(DateTime.MinValue, (DateTime)open["Result"]["Obj"]["todate"]);
+        }
     }
 }

@@ -70,5 +70,22 @@ namespace Galmelio.Tests.HRMS
             var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/loans/GetRepaymentDetail?loanid={loan}"))["Result"];
             Assert.Equal(new[] { 500m, 700m }, rows.Select(r => (decimal)r["amount"]).ToArray());
         }
+
+        [Fact]
+        public async Task RepaymentCarriesTheRemainingAndTotalAmountsOfTheLoan()
+        {
+            var loan = Convert.ToInt64(await Sql("insert into galmeliohrms_loans (employeeid, loanamount, code, statusid, tenantid) values (@e, 30000, 'LN-2', 1, 1) returning loanid", ("e", await NewEmployeeAsync())));
+            await Sql("insert into galmeliohrms_loandisbursals (loanid, installmentamount, statusid, tenantid) values (@l, 5000, 1, 1)", ("l", loan));
+            var first = (await _host.PostAsync("/form/Galmelio.HRMS.Providers.ActionProviders.LoanRepaymentActionProvider", new { requestObject = new { loanid = loan, repaymentamount = 5000 } }))["Result"]["Obj"];
+            Assert.Equal(25000m, (decimal)first["remainingamount"]);
+            Assert.Equal(5000m, (decimal)first["totalamount"]);
+            Assert.Equal(25000m, Convert.ToDecimal(await Sql("select remainingamount from galmeliohrms_loandisbursals where loanid = @l", ("l", loan))));
+            await Sql("insert into galmeliohrms_loanrepaymentdetails (loanid, amount, remainingamount, totalamount, statusid, tenantid) values (@l, 5000, 25000.00, 5000.00, 1, 1)", ("l", loan));
+            var second = (await _host.PostAsync("/form/Galmelio.HRMS.Providers.ActionProviders.LoanRepaymentActionProvider", new { requestObject = new { loanid = loan, repaymentamount = 5000 } }))["Result"]["Obj"];
+            Assert.Equal(20000m, (decimal)second["remainingamount"]);
+            Assert.Equal(10000m, (decimal)second["totalamount"]);
+            var wrong = await _host.PostAsync("/form/Galmelio.HRMS.Providers.ActionProviders.LoanRepaymentActionProvider", new { requestObject = new { loanid = loan, repaymentamount = 4000 } }, ok: false);
+            Assert.Equal("Pay InstallmentAmount", (string)wrong["Message"]);
+        }
     }
 }

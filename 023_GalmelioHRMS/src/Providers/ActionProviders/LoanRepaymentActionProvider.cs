@@ -50,10 +50,10 @@ namespace Galmelio.HRMS.Providers.ActionProviders
             // and 35000.
             if (installmentAmountResponse.Result.Count > 0)
             {
-                var remaining = Convert.ToInt64(installmentAmountResponse.Result[0]["remainingamount"].ToString());
+                var remaining = Convert.ToInt64(Convert.ToDecimal(installmentAmountResponse.Result[0]["remainingamount"].ToString()));
                 remaining = remaining - repaymentAmount;
                 data["remainingamount"] = remaining;
-                var total = Convert.ToInt64(installmentAmountResponse.Result[0]["totalamount"].ToString());
+                var total = Convert.ToInt64(Convert.ToDecimal(installmentAmountResponse.Result[0]["totalamount"].ToString()));
                 total = total + repaymentAmount;
                 data["totalamount"] = total;
             }
@@ -65,8 +65,8 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                 data["remainingamount"] = remaining;
                 data["totalamount"] = repaymentAmount;
             }
-            var remainingAmount = Convert.ToInt64(data["remainingamount"].ToString());
-            var totalAmount = Convert.ToInt64(data["totalamount"].ToString());
+            var remainingAmount = Convert.ToInt64(Convert.ToDecimal(data["remainingamount"].ToString()));
+            var totalAmount = Convert.ToInt64(Convert.ToDecimal(data["totalamount"].ToString()));
 
             var query = new Select().AllColumns().From("galmeliohrms_loandisbursals").Where("loanid", loanId);
             List<Parameter> loanParameters = new List<Parameter>();
@@ -77,7 +77,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
             if (result.Rows.Count > 0)
                 data["installmentamount"] = result.Rows[0]["installmentamount"];
 
-            var installmentAmount = Convert.ToInt64(data["installmentamount"].ToString());
+            var installmentAmount = Convert.ToInt64(Convert.ToDecimal(data["installmentamount"].ToString()));
             // Only an exact match passes. With an installment of 5000, both 4999 and 5001 are
             // rejected.
             if (installmentAmount < repaymentAmount || installmentAmount > repaymentAmount)
