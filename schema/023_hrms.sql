@@ -21,8 +21,8 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_statutorycomponents (
 -- HRMS (023): a shift's weekly offs (all of a weekday, or a weekday of given weeks of the month).
 CREATE TABLE IF NOT EXISTS galmeliohrms_holidayscalendar (
     holidaycalendarid bigserial PRIMARY KEY, shiftid bigint, installedappid bigint,
-    allsundays boolean DEFAULT false, allmondays boolean DEFAULT false, alltuesdays boolean DEFAULT false, allwednesdays boolean DEFAULT false,
-    allthursdays boolean DEFAULT false, allfridays boolean DEFAULT false, allsaturdays boolean DEFAULT false,
+    everysunday boolean DEFAULT false, everymonday boolean DEFAULT false, everytuesday boolean DEFAULT false, everywednesday boolean DEFAULT false,
+    everythursday boolean DEFAULT false, everyfriday boolean DEFAULT false, everysaturday boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliohrms_calendarweekitems (
     weekitemid bigserial PRIMARY KEY, shiftid bigint, weekid int, installedappid bigint,
@@ -161,3 +161,14 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_candidatelogs (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 ALTER TABLE galmeliohrms_userleavebalancelog ADD COLUMN IF NOT EXISTS userid bigint, ADD COLUMN IF NOT EXISTS leavetypeid bigint,
     ADD COLUMN IF NOT EXISTS existingbalance numeric, ADD COLUMN IF NOT EXISTS newbalance numeric, ADD COLUMN IF NOT EXISTS reason text;
+-- The holiday calendar's saves write the device's location and source with the row (empty from the form).
+ALTER TABLE galmeliohrms_holidayscalendar ADD COLUMN IF NOT EXISTS latid varchar(50), ADD COLUMN IF NOT EXISTS lngid varchar(50), ADD COLUMN IF NOT EXISTS sourceid varchar(50), ADD COLUMN IF NOT EXISTS deviceid varchar(100);
+ALTER TABLE galmeliohrms_calendarweekitems ADD COLUMN IF NOT EXISTS latid varchar(50), ADD COLUMN IF NOT EXISTS lngid varchar(50), ADD COLUMN IF NOT EXISTS sourceid varchar(50), ADD COLUMN IF NOT EXISTS deviceid varchar(100);
+-- Attendance groups marked present by default, and their employees.
+CREATE TABLE IF NOT EXISTS galmeliohrms_defaultattendgroups (
+    attendgroupid bigserial PRIMARY KEY, groupname varchar(200), applytypeid bigint, designations text, customers text, customusers text, effectivefrom timestamp, effectiveto timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_defaultattendees (
+    attendeeid bigserial PRIMARY KEY, attendgroupid bigint, employeeid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE galmeliohrms_userleaves ADD COLUMN IF NOT EXISTS totalleaves numeric;

@@ -154,5 +154,21 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal(9, ((DateTime)timings["Result"]["Obj"]["fromtime"]).Hour);
             Assert.Equal(18, ((DateTime)timings["Result"]["Obj"]["totime"]).Hour);
         }
+
+        [Fact]
+        public async Task GeofenceAndDefaultAttendanceGroupsTakeTheirEmployees()
+        {
+            var fence = Convert.ToInt64(await Sql("insert into galmeliohrms_geofencing (radius, tenantid) values (100, 1) returning geofencingid"));
+            long a = NewId(), b = NewId();
+            await Sql("insert into galmeliohrms_geofencingusers (geofencingid, userid, tenantid) values (@f, @a, 1)", ("f", fence), ("a", a));
+            await _host.PostAsync(Forms + "GeoFencingUserPreActionProvider", new { requestObject = new { tagids = "0", departmentids = "0", employeeids = b.ToString(), geofencingid = fence, applicablefor = 2 } });
+            Assert.Equal(b, Convert.ToInt64(await Sql("select string_agg(userid::text, ',') from galmeliohrms_geofencingusers where geofencingid = @f", ("f", fence))));
+            var designation = NewId();
+            var employee = await NewEmployeeAsync();
+            await Sql("update galmeliocrm_employees set designationid = @d where employeeid = @e", ("d", designation), ("e", employee));
+            var group = Convert.ToInt64(await Sql("insert into galmeliohrms_defaultattendgroups (groupname, designations, tenantid) values ('Field', @d, 1) returning attendgroupid", ("d", designation.ToString())));
+            await _host.PostAsync(Forms + "IncludedEmployeesActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_defaultattendgroups", Parameters = new { attendgroupid = group, designations = designation.ToString() } } }, RequestObj = new { designations = designation.ToString() } } });
+            Assert.Equal(employee, Convert.ToInt64(await Sql("select employeeid from galmeliohrms_defaultattendees where attendgroupid = @g", ("g", group))));
+        }
     }
 }

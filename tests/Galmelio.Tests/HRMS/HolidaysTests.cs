@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -42,10 +43,10 @@ namespace Galmelio.Tests.HRMS
         public async Task HolidayCalendarGivesTheShiftsWeeklyOffs()
         {
             var shift = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliohrms_holidayscalendar (shiftid, allsundays, statusid, tenantid) values (@s, true, 1, 1), (@o, false, 1, 1)", ("s", shift), ("o", shift + 1));
+            await HostFixture.SqlAsync("insert into galmeliohrms_holidayscalendar (shiftid, everysunday, statusid, tenantid) values (@s, true, 1, 1), (@o, false, 1, 1)", ("s", shift), ("o", shift + 1));
             var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/holidays/getholidaycalendar?shiftid={shift}"))["Result"];
             var row = Assert.Single(rows);
-            Assert.True((bool)row["allsundays"]);
+            Assert.True((bool)row["everysunday"]);
         }
 
         [Fact]
@@ -69,6 +70,48 @@ namespace Galmelio.Tests.HRMS
             await HostFixture.SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isweekend, tenantid) values ('2026-01-25', @s, true, 1), ('2026-01-27', @s, false, 1)", ("s", shift));
             var result = await _host.GetAsync($"/select/galmelio/hrms/holidays/getholidaydates?fromdate=2026-01-23&todate=2026-01-27&leavepolicyid={policy}&employeeid={employee}");
             Assert.Equal("3", (string)result["Result"]);
+        }
+
+        private const string Forms = "/form/Galmelio.HRMS.Providers.ActionProviders.";
+
+        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+
+        [Fact]
+        public async Task ShiftCalendarKeepsItsWeeklyOffsAndWeekItems()
+        {
+            var shift = NewId();
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_HRMs_ShiftSchedule_App_ShiftSchedule', 'galmeliohrms_shifts', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_ShiftSchedule_App_ShiftSchedule')");
+            var calendar = "[{\"AllWeeks\":\"[{\\\"AllSundays\\\":true}]\",\"FirstWeek\":\"[]\",\"SecondWeek\":\"[{\\\"Saturday\\\":true}]\",\"ThirdWeek\":\"[]\",\"FourthWeek\":\"[{\\\"Saturday\\\":true}]\",\"FifthWeek\":\"[]\"}]";
+            await _host.PostAsync(Forms + "HolidayCalendarActionProvider", new { defaultPKValue = shift, requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_shifts", Parameters = new Dictionary<string, object> { ["shiftid"] = shift, ["__Id"] = 0 } } }, RequestObj = new { Calendar = calendar } } });
+            Assert.True((bool)await HostFixture.SqlAsync("select everysunday from galmeliohrms_holidayscalendar where shiftid = @s", ("s", shift)));
+            var weeks = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/holidays/getcalendarweekitems?shiftid={shift}"))["Result"];
+            Assert.Equal(new[] { 2, 4 }, weeks.Select(r => (int)r["weekid"]).ToArray());
+        }
+
+        [Fact]
+        public async Task HolidayRequestNamesTheDaysOfItsDates()
+        {
+            var shift = NewId();
+            var day = new DateTime(2100 + Random.Shared.Next(0, 800), 3, 14);
+            await HostFixture.SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, issytemgenerated, tenantid) values (@d, @s, true, true, 1)", ("d", day), ("s", shift));
+            var request = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_holidayrequests (holidayname, fromdate, todate, tenantid) values ('Holi', @d, @d, 1) returning holidayrequestid", ("d", day)));
+            await _host.PostAsync(Forms + "HolidayDatesActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_holidayrequests", Parameters = new { holidayrequestid = request, holidayname = "Holi", fromdate = day.ToString("yyyy-MM-dd"), todate = day.ToString("yyyy-MM-dd"), branches = "0", applicablefor = 1, shifts = shift } } }, RequestObj = new { } } });
+            Assert.Equal("Holi", (string)await HostFixture.SqlAsync("select holidayname from galmeliohrms_holidays where shiftid = @s", ("s", shift)));
+            Assert.False((bool)await HostFixture.SqlAsync("select isworkingday from galmeliohrms_holidays where shiftid = @s", ("s", shift)));
+        }
+
+        [Fact]
+        public async Task ExceptionalWorkingDayIsRefusedOnADateAlreadyTaken()
+        {
+            var day = new DateTime(2100 + Random.Shared.Next(0, 800), 1, 5);
+            await HostFixture.SqlAsync("insert into galmeliohrms_exceptionworkingdays (date, applicable, tenantid) values (@d, 1, 1)", ("d", day));
+            var taken = await _host.PostAsync(Forms + "ExceptionalWorkingDayActionProvider", new { requestObject = new { date = day.ToString("yyyy-MM-dd"), exceptionworkingdayid = 0, applicable = 2, shifts = "0" } }, ok: false);
+            Assert.Equal("A Working Day record for the selected date has already been created with the same date.", (string)taken["Message"]);
+            var branch = NewId().ToString();
+            var shift = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_shifts (shiftname, branches, tenantid) values ('Day', @b, 1) returning shiftid", ("b", branch)));
+            await HostFixture.SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isweekend, tenantid) values (@d, @s, true, 1)", ("d", day.AddDays(1)), ("s", shift));
+            var free = await _host.PostAsync(Forms + "ExceptionalWorkingDayActionProvider", new { requestObject = new { date = day.AddDays(1).ToString("yyyy-MM-dd"), exceptionworkingdayid = 0, applicable = 1, branches = branch } });
+            Assert.Equal("success", (string)free["Message"]);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -61,6 +62,17 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal("To Date cannot be lesser than From Date", (string)backwards["Message"]);
             var open = await _host.PostAsync(Path, new { requestObject = new { fromdate = "2026-04-01", todate = "2027-03-31", istodateeffective = true } });
             Assert.Equal(DateTime.MinValue, (DateTime)open["Result"]["Obj"]["todate"]);
+        }
+
+        [Fact]
+        public async Task PolicyLeaveTypeDaysResetTheBalancesHeldUnderIt()
+        {
+            var user = NewUser();
+            var policy = NewUser();
+            var balance = Convert.ToInt64(await Sql("insert into galmeliohrms_userleaves (userid, leavetypeid, leavepolicyid, applicableyear, totalleaves, availableleaves, balanceleaves, usedleaves, tenantid) values (@u, 4, @p, @y, 10, 8, 8, 2, 1) returning userleaveid", ("u", user), ("p", policy), ("y", DateTime.Now.Year)));
+            await _host.PostAsync("/form/Galmelio.HRMS.Providers.ActionProviders.LeavePolicyActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_policyleavetypes", Parameters = new Dictionary<string, object> { ["days"] = 12, ["leavetypeid"] = 4, ["leavepolicyid"] = policy, ["__Id"] = 1 } } }, RequestObj = new { oldleavetypeid = 4 } } });
+            Assert.Equal(12m, Convert.ToDecimal(await Sql("select totalleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
+            Assert.Equal(10m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
         }
     }
 }

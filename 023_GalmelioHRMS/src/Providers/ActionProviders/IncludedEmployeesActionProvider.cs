@@ -106,8 +106,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                             // filter left by the one before.
                             exp = srequest.Filter();
 
-                            exp &= Exp.Eq("ss.refstatusid", 3);
-                            exp &= Exp.Eq("ss.refstatusid", 4);
+                            exp &= Exp.In("ss.refstatusid", new int[] { 3, 4 });
 
                             srequest.Filter(exp);
 

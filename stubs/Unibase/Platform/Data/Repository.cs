@@ -95,6 +95,9 @@ namespace Unibase.Platform.Data
         private static async Task<object> SaveRowAsync(BaseRequest request, string table, string pk, object id, Dictionary<string, object> values)
         {
             var identity = request.Identity;
+            // An audit value given empty ("") is the platform's to write.
+            foreach (var empty in values.Where(v => v.Value is string text && text.Length == 0 && (Audit.Contains(v.Key.ToLowerInvariant()) || v.Key.StartsWith("lastupdated", StringComparison.OrdinalIgnoreCase))).Select(v => v.Key).ToList())
+                values.Remove(empty);
             if (id == null)
             {
                 if (!values.ContainsKey("createdby") || Convert.ToInt64(values["createdby"] ?? 0) == 0) values["createdby"] = identity?.UserId ?? 0;
