@@ -172,3 +172,14 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_defaultattendees (
     attendeeid bigserial PRIMARY KEY, attendgroupid bigint, employeeid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 ALTER TABLE galmeliohrms_userleaves ADD COLUMN IF NOT EXISTS totalleaves numeric;
+-- Leave types given by designation, the days a policy accrues, and the leaves each employee is granted.
+CREATE TABLE IF NOT EXISTS galmeliohrms_leavetypedesignations (
+    leavetypedesignationid bigserial PRIMARY KEY, designationid bigint, leavetypeid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_policyaccurals (
+    policyaccuralid bigserial PRIMARY KEY, leavepolicyid bigint, noofdays int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliohrms_employeeapplicableleaves (
+    applicableleaveid bigserial PRIMARY KEY, employeeid bigint, leavetypeid bigint, leavecount int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE galmeliohrms_leaverequests ADD COLUMN IF NOT EXISTS approvedby bigint, ADD COLUMN IF NOT EXISTS approveddate timestamp;
