@@ -44,6 +44,7 @@ namespace Galmelio.CRM.Places.Infos
 			AliasName,
 			CountryId,
 			CityName,
+			DisplaySequence // the order 017 lists a contact's addresses in
 			
 		}
 		
@@ -140,6 +141,8 @@ namespace Galmelio.CRM.Places.Infos
 "coalesce(ca.cityid, 0) as cityid",
 "ca.zipcode",
 "ca.contactid",
+"ca.routeid",
+"ca.routeindex",
 "ca.bizcontactid",
 "COALESCE(galmeliocrm_gstindetails.gstinno::character varying,'N/A') AS gstno",
 "ca.landmark",
