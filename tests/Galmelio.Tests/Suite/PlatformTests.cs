@@ -152,5 +152,51 @@ namespace Galmelio.Tests.Suite
             Assert.Equal("J-1", await Page(1));
             Assert.Equal("J-2", await Page(2));
         }
+    
+        [Fact]
+        public async Task AStandInWriteOfARequestMadeInCodeRunsInTheFormsTransaction()
+        {
+            // 017 ContactDefaults writes the user's e-mail in the form's transaction, then changes its login
+            // e-mail through the user manager on a request of its own.
+            var contact = NewId();
+            var unibaseId = Guid.NewGuid().ToString();
+            var email = Convert.ToInt64(await Sql("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'new@example.com', 1) returning contactemailid", ("c", contact)));
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, defaultemailid, defaultloginemail, tenantid) values (@c, 'Kavya', @e, @e, 1)", ("c", contact), ("e", email));
+            await Sql("insert into unibasecmn_users (userid, username, unibaseid, emailaddress, tenantid) values (@c, @n, @u, 'old@example.com', 1)", ("c", contact), ("n", "kavya" + contact), ("u", unibaseId));
+            var started = DateTime.UtcNow;
+            var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.ContactDefaultsPostActionProvider", new
+            {
+                defaultPKValue = contact,
+                requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliocrm_contactemails", PrimaryKeyColumn = "contactemailid", Parameters = new { contactemailid = email } } } }
+            });
+            Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(10));
+            Assert.Equal("new@example.com", await Sql("select emailaddress from unibasecmn_users where unibaseid = @u", ("u", unibaseId)));
+        }
+    
+        [Fact]
+        public async Task AFormsTagGroupsCarryTheirTagNames()
+        {
+            // 017 CustomerTagsPre gathers the TagNames of every posted tag group into the first.
+            var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.CustomerTagsPreActionProvider", new
+            {
+                defaultPKValue = 0,
+                requestObject = new { globalcin = "", cin = "", contactid = "5", TagControl = "[{\"TagGroupId\":1,\"TagNames\":\"Key Account-KA|\"},{\"TagGroupId\":2,\"TagNames\":\"Gold-G|\"}]" }
+            });
+            var groups = JArray.Parse((string)result["Result"]["Obj"]["TagControl"]);
+            Assert.Equal("Key Account-KA|Gold-G|", (string)groups.Single()["TagNames"]);
+        }
+
+        [Fact]
+        public async Task ARowsEmptyDateIsReadAsNoDate()
+        {
+            // 024 getlastfivepaymentsbycontactid reads its rows into payments with a non-nullable RefDate.
+            var contact = NewId();
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Acme', 1)", ("c", contact));
+            var mode = Convert.ToInt64(await Sql("insert into galmeliotransact_paymentmodes (paymentmodename, tenantid) values ('Cash', 1) returning paymentmodeid"));
+            var journal = Convert.ToInt64(await Sql("insert into galmeliotransact_journals (journaldate, journalno, totalamount, refno, tenantid) values ('2024-05-01', 'RCPT-1', 500, '0', 1) returning journalid"));
+            await Sql("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymentmodeid, tenantid) values (@j, @c, @c, @m, 1)", ("j", journal), ("c", contact), ("m", mode));
+            var result = await _host.GetAsync("/select/galmelio/transact/payments/getlastfivepaymentsbycontactid?contactid=" + contact);
+            Assert.Equal("RCPT-1", (string)result["Result"].Single()["PaymentNo"]);
+        }
     }
 }
