@@ -48,11 +48,11 @@ namespace Unibase.Platform.Data
             Settings[name] = value;
         }
 
-        /// <summary>The setting under the name (its value as text), or null when it was not added.</summary>
+        /// <summary>The setting under the name (its value as text); once the identity has settings, one not added
+        /// reads as empty (no value), as GetSetting&lt;T&gt; reads it as T's default; null while it has none.</summary>
         public Setting GetSetting(string name) =>
-            Settings != null && Settings.TryGetValue(name, out var value)
-                ? new Setting { SettingName = name, SettingValue = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) }
-                : null;
+            Settings == null ? null
+                : new Setting { SettingName = name, SettingValue = Settings.TryGetValue(name, out var value) ? Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) : null };
 
         /// <summary>The setting as T; a setting not added reads as T's default.</summary>
         public T GetSetting<T>(string name) =>
