@@ -87,5 +87,25 @@ namespace Galmelio.Tests.HRMS
             var wrong = await _host.PostAsync("/form/Galmelio.HRMS.Providers.ActionProviders.LoanRepaymentActionProvider", new { requestObject = new { loanid = loan, repaymentamount = 4000 } }, ok: false);
             Assert.Equal("Pay InstallmentAmount", (string)wrong["Message"]);
         }
+
+        [Fact]
+        public async Task RepaymentVoucherMovesTheInstallmentFromTheDepositAccountToTheEmployeesLedger()
+        {
+            var name = "Borrower " + Guid.NewGuid();
+            var employee = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values (@n, 1, 1) returning contactid", ("n", name));
+            var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Current assets', @t, 1) returning ledgergroupid", ("t", type));
+            var own = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values (@n, @g, @c, 1, 1) returning ledgerid", ("n", name), ("g", group), ("c", employee));
+            var deposit = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", "Bank " + Guid.NewGuid()), ("g", group));
+            await Sql("insert into unibase_installedapps (uniquename, tenantid) select 'Galmelio_Extension_Transact_Vouchers_App_Vouchers', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers')");
+            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1)", ("s", Guid.NewGuid().ToString()));
+            var code = "LN-" + Guid.NewGuid().ToString("N")[..8];
+            var loan = await Id("insert into galmeliohrms_loans (employeeid, loanamount, code, statusid, tenantid) values (@e, 30000, @c, 1, 1) returning loanid", ("e", employee), ("c", code));
+            await _host.PostAsync("/form/Galmelio.HRMS.Providers.ActionProviders.LoanRePaymentPreActionProvider", new { requestObject = new { loanid = loan, repaymentamount = 5000, repaymentdate = "2026-03-01", depositaccountid = deposit, referencenumber = "CHQ-1" } });
+            var journal = await Id("select journalid from galmeliotransact_journals where journalno = @c", ("c", code));
+            Assert.Equal(loan.ToString(), (string)await Sql("select refid from galmeliotransact_journals where journalid = @j", ("j", journal)));
+            Assert.Equal(5000m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", deposit))));
+            Assert.Equal(5000m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", own))));
+        }
     }
 }
