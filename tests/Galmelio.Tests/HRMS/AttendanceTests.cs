@@ -159,8 +159,11 @@ namespace Galmelio.Tests.HRMS
         public async Task GeofenceAndDefaultAttendanceGroupsTakeTheirEmployees()
         {
             var fence = Convert.ToInt64(await Sql("insert into galmeliohrms_geofencing (radius, tenantid) values (100, 1) returning geofencingid"));
+            var form = Convert.ToInt64(await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) values ('GeoFencingUsers', 'galmeliohrms_geofencingusers', 'geofencinguserid', 1) returning formid"));
             long a = NewId(), b = NewId();
-            await Sql("insert into galmeliohrms_geofencingusers (geofencingid, userid, tenantid) values (@f, @a, 1)", ("f", fence), ("a", a));
+            var added = await _host.PostAsync("/action/galmelio/hrms/attendence/addgeofencinguser", new { formid = form, geofencingid = fence, userid = a });
+            Assert.True((bool)added["Success"]);
+            Assert.Equal(a, Convert.ToInt64(await Sql("select userid from galmeliohrms_geofencingusers where geofencingid = @f", ("f", fence))));
             await _host.PostAsync(Forms + "GeoFencingUserPreActionProvider", new { requestObject = new { tagids = "0", departmentids = "0", employeeids = b.ToString(), geofencingid = fence, applicablefor = 2 } });
             Assert.Equal(b, Convert.ToInt64(await Sql("select string_agg(userid::text, ',') from galmeliohrms_geofencingusers where geofencingid = @f", ("f", fence))));
             var designation = NewId();
