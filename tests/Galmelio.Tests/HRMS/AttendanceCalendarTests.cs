@@ -37,14 +37,22 @@ namespace Galmelio.Tests.HRMS
         {
             var employee = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Meera', 1) returning contactid");
             var shift = await Id("insert into galmeliohrms_shifts (shiftname, stageid, tenantid) values ('General', @s, 1) returning shiftid", ("s", await StageAsync(3)));
-            DateTime day1 = new DateTime(2031, 4, 7), day2 = day1.AddDays(1);
-            await Sql("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, isweekend, tenantid) values (@a, @s, true, false, 1), (@b, @s, true, false, 1)", ("a", day1), ("b", day2), ("s", shift));
+            DateTime day1 = new DateTime(2031, 4, 7), day2 = day1.AddDays(1), day3 = day1.AddDays(2), day4 = day1.AddDays(3);
+            await Sql("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, isweekend, tenantid) values (@a, @s, true, false, 1), (@b, @s, true, false, 1), (@d, @s, true, false, 1)", ("a", day1), ("b", day2), ("d", day4), ("s", shift));
+            await Sql("insert into galmeliohrms_holidays (holidaydate, holidayname, shiftid, isworkingday, isweekend, tenantid) values (@c, 'Founders Day', @s, false, false, 1)", ("c", day3), ("s", shift));
             await Sql("insert into galmeliohrms_attendance (employeeid, checkin, ispresent, tenantid) values (@e, @c, true, 1)", ("e", employee), ("c", day1.AddHours(9)));
+            await Sql("insert into galmeliohrms_attendance (employeeid, checkin, ispresent, ishalfday, tenantid) values (@e, @c, true, true, 1)", ("e", employee), ("c", day4.AddHours(9)));
             await LeaveAsync(employee, day2, await StageAsync(3));
-            var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/attendance/getattendancecalendar?employeeid={employee}&fromdate=2031-04-07&todate=2031-04-08"))["Result"];
+            var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/attendance/getattendancecalendar?employeeid={employee}&fromdate=2031-04-07&todate=2031-04-10"))["Result"];
             var status = rows.ToDictionary(r => ((DateTime)r["attendancedate"]).Date, r => (string)r["status"]);
             Assert.Equal("Present", status[day1]);
             Assert.Equal("On Leave", status[day2]);
+            Assert.Equal("holiday", status[day3]);
+            Assert.Equal("Half Day", status[day4]);
+            var count = (await _host.GetAsync($"/select/galmelio/hrms/attendance/getattendancecalendarcount?employeeid={employee}&fromdate=2031-04-07&todate=2031-04-10"))["Result"][0];
+            Assert.Equal(1, (int)count["presentcount"]);
+            Assert.Equal(1, (int)count["leavecount"]);
+            Assert.Equal(1, (int)count["halfdaycount"]);
         }
     }
 }
