@@ -92,7 +92,9 @@ namespace Galmelio.Tests.HRMS
         public async Task RepaymentVoucherMovesTheInstallmentFromTheDepositAccountToTheEmployeesLedger()
         {
             var name = "Borrower " + Guid.NewGuid();
-            var employee = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values (@n, 1, 1) returning contactid", ("n", name));
+            var employee = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@e, @n, 1, 1)", ("e", employee), ("n", name));
+            await Sql("insert into galmeliocrm_employees (employeeid, firstname, code, statusid, tenantid) values (@e, 'Borrower', 'EB', 1, 1)", ("e", employee));
             var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
             var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Current assets', @t, 1) returning ledgergroupid", ("t", type));
             var own = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values (@n, @g, @c, 1, 1) returning ledgerid", ("n", name), ("g", group), ("c", employee));
