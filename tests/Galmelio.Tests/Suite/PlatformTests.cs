@@ -289,5 +289,21 @@ namespace Galmelio.Tests.Suite
             var result = await _host.GetAsync("/select/galmelio/transact/payments/getadvancepaymentsbyorgid?contactid=" + contact);
             Assert.Equal("ADV-1", (string)result["Result"].Single()["PaymentNo"]);
         }
+    
+        [Fact]
+        public async Task AFollowerAddedInAFormIsKept()
+        {
+            // 017 ContactPoint makes the contact point a follower of its organization inside the form's save.
+            var (org, contact) = (NewId(), NewId());
+            await Sql("insert into unibase_installedapps (uniquename, apptitle, tenantid) select 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook', 'Phone book', 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook' and tenantid = 1)");
+            var form = Convert.ToInt64(await Sql("insert into unibase_forms (uniquename, forminstalledappid, tenantid) values (@n, 0, 1) returning formid", ("n", "contactpoint_" + Guid.NewGuid())));
+            await Sql("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, tenantid) values (@c, @o, 1)", ("c", contact), ("o", org));
+            var document = new { DocType = "galmeliocrm_orgcontacts", PrimaryKeyColumn = "orgcontactid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { orgcontactid = contact, orgid = 0 } };
+            var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.ContactPointActionProvider",
+                new { idValue = form, defaultPKValue = contact, requestObject = new { DocParameters = new[] { document } } });
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from unibase_followers where contactid = @c", ("c", contact))));
+        }
     }
 }
