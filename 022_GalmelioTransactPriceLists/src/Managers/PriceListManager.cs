@@ -335,8 +335,9 @@ namespace Galmelio.Transact.PriceLists.Managers
         {
             var SelectRequest = new SelectRequest(request.Transaction) { Identity = request.Identity };
             var pricelistdata = await GetPriceListAsync(SelectRequest, model.PriceListId);
-            // The stored date is kept, so a date sent by the client is ignored on save.
-            model.PriceListDate = pricelistdata.Result.PriceListDate;
+            // The stored date is kept, so a date sent by the client is ignored on save; a new list
+            // (none stored yet) takes the date sent.
+            model.PriceListDate = pricelistdata.Result?.PriceListDate ?? model.PriceListDate;
             Requests.PriceList Info = new Requests.PriceList() { PriceListId = model.PriceListId, PriceListName = model.PriceListName, IsDefault = model.IsDefault, PriceListDate = model.PriceListDate, LobId = model.LobId, AveragePrice = model.AveragePrice };
 
 

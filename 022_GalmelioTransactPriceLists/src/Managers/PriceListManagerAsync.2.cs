@@ -253,7 +253,7 @@ namespace Galmelio.Transact.PriceLists.Managers
             Unibase.Platform.Reminders.Managers.IReminderManager _reminderManager = DependencyConfig.Resolve<Unibase.Platform.Reminders.Managers.IReminderManager>();
             // The rule is rerun through the reminder manager as a named task rather than run
             // inline. The returned message is the same whether or not it finds a provider.
-            await _reminderManager.RunUnibaseTaskAsync(arequest, rulename + "Rule Reconfigure", async () => { return await ConfigureAsync(request, VersionGuid, rulename, pkid); });
+            await _reminderManager.RunUnibaseTaskAsync(arequest, rulename + "Rule Reconfigure", async () => { return await ConfigureAsync(request, VersionGuid, rulename, pkid, LobId); });
 
             return sel;
         }

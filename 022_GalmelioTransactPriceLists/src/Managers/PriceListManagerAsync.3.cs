@@ -242,9 +242,9 @@ namespace Galmelio.Transact.PriceLists.Managers
         [SelectMethod(AppName = "transact", PackageName = "galmelio", ModuleName = "pricelist", MethodName = "getlatestpricevalue", UniqueName = "galmelio_transact_Pricelist_getLatestPricevalue", ApiName = "get Latest Prices", ParamName1 = "itemid", ParamName2 = "mrpid",ParamName3="lobid", Description = "get Latest Prices")]
         public async Task<SelectResponse<PriceValue>> GetLatestPriceValueAsync(SelectRequest srequest, long ItemId, long MrpId,long LobId)
         {
-            // Keeps rows whose IsPoints is not 0, which is the opposite of the list lookups above
+            // Keeps rows whose IsPoints is not false, which is the opposite of the list lookups above
             // that exclude points lists. LobId is accepted but not used in the filter.
-            Exp exp = !Exp.Eq(PriceValue.Property.IsPoints.ToString(), 0);
+            Exp exp = !Exp.Eq(PriceValue.Property.IsPoints.ToString(), false);
             exp &= Exp.Eq(PriceValue.Property.ItemId.ToString(), ItemId);
             if (MrpId != 0)
                 exp &= Exp.Eq(PriceValue.Property.MrpId.ToString(), MrpId);

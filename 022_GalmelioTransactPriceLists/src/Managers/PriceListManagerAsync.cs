@@ -260,9 +260,9 @@ namespace Galmelio.Transact.PriceLists.Managers
 			// line are returned; the subquery selects those item ids.
 			exp &= Exp.In("ItemId",select);
 			pricevalRequest.Filter(exp);
-			// The caller's page is one-based and the store expects a zero-based page index, so
-			// page 3 becomes index 2 with ten rows per page.
-			pricevalRequest.SetPaging(page - 1, 10);
+			// The caller's page is one-based, as the store numbers its pages, with ten rows per
+			// page.
+			pricevalRequest.SetPaging(page, 10);
 			pricevalRequest.EnableCount();
 			SelectResponse<List<Infos.PriceValue>> objlist = await GetListAsync<Infos.PriceValue>(pricevalRequest);
 			var returnlist = new List<Infos.PriceValue>();
