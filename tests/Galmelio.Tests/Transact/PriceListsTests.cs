@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Unibase.Platform.Data;
 using Xunit;
 
 namespace Galmelio.Tests.Transact
@@ -243,6 +244,23 @@ namespace Galmelio.Tests.Transact
             await _host.PostAsync(ns + "CustomPricePreActionProvider", new { defaultPKValue = 0, requestObject = new { pricelistid = list.ToString(), itemid = i1.ToString(), pricevalueid = pv.ToString(), pricevalue = "90" } });
             await _host.PostAsync(ns + "CustomPricePreActionProvider", new { defaultPKValue = 0, requestObject = new { pricelistid = list.ToString(), itemid = i1.ToString(), pricevalueid = pv.ToString(), pricevalue = "92" } });
             Assert.Equal(92m, Convert.ToDecimal(await HostFixture.SqlAsync("select string_agg(pricevalue::text, ',') from galmeliotransact_customprices where pricevalueid = @v and pricecodeid = @c", ("v", pv), ("c", purPrice))));
+        }
+
+        [Fact]
+        public async Task Rule_reconfigure_runs_the_provider_its_form_action_names()
+        {
+            // the credit limit rule's provider, named by its form action row, is run: it wants the rule's contact
+            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass) select 'CreditLimit Rule', @c where not exists (select 1 from unibase_formactions where formactionname = 'CreditLimit Rule')",
+                ("c", "Galmelio.Transact.Objects.Providers.ActionProviders.AddCreditLimitRuleContactActionProvider"));
+            var manager = Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.PriceLists.Managers.IPriceListManager>();
+            var request = new SelectRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } };
+            var error = await Assert.ThrowsAsync<System.Collections.Generic.KeyNotFoundException>(() => manager.ConfigureAsync(request, "0", "CreditLimit Rule", 0));
+            Assert.Contains("creditruleid", error.Message);
+            var answer = await _host.GetAsync("/select/galmelio/transact/pricelists/creditlimitrule");
+            Assert.Equal("rule Reconfigured Successfully", (string)answer["Result"]);
+
+            answer = await _host.GetAsync("/select/galmelio/transact/pricelists/configureruleactionprovider?versionguid=0&rulename=CreditLimit%20Rule&pkid=0&lobid=1");
+            Assert.Equal("rule Reconfigured Successfully", (string)answer["Result"]);
         }
     }
 }
