@@ -1,4 +1,5 @@
 using Galmelio.CRM.Contacts.Infos;
+using Galmelio.Transact.Invoices.Common;
 using Galmelio.Transact.Invoices.Infos;
 using System.Collections.Generic;
 using System.Data;
@@ -7,6 +8,7 @@ using Unibase.Data;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
+using Unibase.Platform.Apps.Common;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Apps.Requests;
@@ -42,7 +44,7 @@ namespace Galmelio.Transact.Invoices.Managers
             {
                 //Status - Approve
 
-                SelectResponse<Stage> stageInfo = await _stagemanager.GetFirstStageAsync(srequest, InstalledAppId, (int)RefStatus.Confirmed);
+                SelectResponse<Stage> stageInfo = await _stagemanager.GetFirstStageAsync(srequest, InstalledAppId, (int)RefStatusIdEnum.Approved);
                 if (stageInfo.Result != null)
                 {
                     ChangeStage StageReq = new ChangeStage()
@@ -59,7 +61,7 @@ namespace Galmelio.Transact.Invoices.Managers
                 }
 
                 //scenario  when IsNewManagerSameForAll = true
-                if (stageInfo.Result.RefStatusId == (int)RefStatus.Confirmed && info.Result.IsNewManagerSameForAll && !info.Result.IsManager)
+                if (stageInfo.Result.RefStatusId == (int)RefStatusIdEnum.Approved && info.Result.IsNewManagerSameForAll && !info.Result.IsManager)
                 {
                     string sql = "";
 
@@ -83,7 +85,7 @@ namespace Galmelio.Transact.Invoices.Managers
                 }
 
                 //scenario  when IsNewManagerSameForAll = false
-                else if (stageInfo.Result.RefStatusId == (int)RefStatus.Confirmed && !info.Result.IsManager && !info.Result.IsNewManagerSameForAll && !info.Result.IsApplyForOpportunity)
+                else if (stageInfo.Result.RefStatusId == (int)RefStatusIdEnum.Approved && !info.Result.IsManager && !info.Result.IsNewManagerSameForAll && !info.Result.IsApplyForOpportunity)
                 {
                     Select select = new Select();
                     select = new Select()
@@ -121,7 +123,7 @@ namespace Galmelio.Transact.Invoices.Managers
 
                 //scenario  when IsNewManagerSameForAll = true  Apply to Opportunity true.
                 //  invoices - followers , invoice salespersonid , invoice adhocfollowers and Opportunity salespersonid. should be changed.
-                if (stageInfo.Result.RefStatusId == (int)RefStatus.Confirmed && info.Result.IsManager && info.Result.IsNewManagerSameForAll && info.Result.IsApplyForOpportunity)
+                if (stageInfo.Result.RefStatusId == (int)RefStatusIdEnum.Approved && info.Result.IsManager && info.Result.IsNewManagerSameForAll && info.Result.IsApplyForOpportunity)
                 {
 
                     string sql = "";
@@ -148,7 +150,7 @@ namespace Galmelio.Transact.Invoices.Managers
                           " and  followid in(select invoiceid from galmeliotransact_invoices inner join " +
                           "galmeliotransact_journals on galmeliotransact_invoices.invoiceid=galmeliotransact_journals.journalid" +
                           " where lobid=" + info.Result.LobId.ToString() + " and salespersonid =" + info.Result.OldManagerId.ToString() +
-                          " and journaldate >='" + info.Result.FromDate.ToString() + "' and galmeliotransact_invoices.invoicetypeid =" + (int)Galmelio.Transact.Invoices.Enums.InvoiceType.Sales +
+                          " and journaldate >='" + info.Result.FromDate.ToString() + "' and galmeliotransact_invoices.invoicetypeid =" + (int)InvoiceTypeIdEnum.TaxInvoice +
                           " and galmeliotransact_invoices.issystemlock = " + false.ToString() + " and journaldate<='" + info.Result.ToDate.ToString() + "')";
 
                     await _dbContext.ExecuteAsync(connection, sql, InstructionType.Text, null);
@@ -158,7 +160,7 @@ namespace Galmelio.Transact.Invoices.Managers
                           " where invoiceid in(select invoiceid from galmeliotransact_invoices inner join " +
                           "galmeliotransact_journals on galmeliotransact_invoices.invoiceid=galmeliotransact_journals.journalid" +
                           " where lobid=" + info.Result.LobId.ToString() + " and salespersonid =" + info.Result.OldManagerId.ToString() +
-                          " and journaldate>='" + info.Result.FromDate.ToString() + "' and galmeliotransact_invoices.invoicetypeid=" + (int)Galmelio.Transact.Invoices.Enums.InvoiceType.Sales +
+                          " and journaldate>='" + info.Result.FromDate.ToString() + "' and galmeliotransact_invoices.invoicetypeid=" + (int)InvoiceTypeIdEnum.TaxInvoice +
                           " and galmeliotransact_invoices.issystemlock = " + false.ToString() + " and journaldate<='" + info.Result.ToDate.ToString() + "')";
 
                     await _dbContext.ExecuteAsync(connection, sql, InstructionType.Text, null);
@@ -174,7 +176,7 @@ namespace Galmelio.Transact.Invoices.Managers
 
                 //scenario  when IsNewManagerSameForAll = true  Apply to Opportunity false.
                 //  invoices - followers , invoice salespersonid , invoice adhocfollowers. should be changed.
-                else if (stageInfo.Result.RefStatusId == (int)RefStatus.Confirmed && info.Result.IsManager && info.Result.IsNewManagerSameForAll && !info.Result.IsApplyForOpportunity)
+                else if (stageInfo.Result.RefStatusId == (int)RefStatusIdEnum.Approved && info.Result.IsManager && info.Result.IsNewManagerSameForAll && !info.Result.IsApplyForOpportunity)
                 {
                     string sql = "";
 
@@ -200,7 +202,7 @@ namespace Galmelio.Transact.Invoices.Managers
                           " and  followid in(select invoiceid from galmeliotransact_invoices inner join " +
                           "galmeliotransact_journals on galmeliotransact_invoices.invoiceid=galmeliotransact_journals.journalid" +
                           " where lobid=" + info.Result.LobId.ToString() + " and salespersonid=" + info.Result.OldManagerId.ToString() +
-                          " and journaldate>='" + info.Result.FromDate.ToString() + "' and galmeliotransact_invoices.invoicetypeid=" + (int)Galmelio.Transact.Invoices.Enums.InvoiceType.Sales +
+                          " and journaldate>='" + info.Result.FromDate.ToString() + "' and galmeliotransact_invoices.invoicetypeid=" + (int)InvoiceTypeIdEnum.TaxInvoice +
                           " and galmeliotransact_invoices.issystemlock= " + false.ToString() + " and journaldate<='" + info.Result.ToDate.ToString() + "')";
                     await _dbContext.ExecuteAsync(connection, sql, InstructionType.Text, null);
 
@@ -209,7 +211,7 @@ namespace Galmelio.Transact.Invoices.Managers
                          " where invoiceid in(select invoiceid from galmeliotransact_invoices inner join " +
                          "galmeliotransact_journals on galmeliotransact_invoices.invoiceid=galmeliotransact_journals.journalid" +
                          " where lobid=" + info.Result.LobId.ToString() + " and salespersonid=" + info.Result.OldManagerId.ToString() +
-                         " and journaldate>='" + info.Result.FromDate.ToString() + "' and galmeliotransact_invoices.invoicetypeid=" + (int)Galmelio.Transact.Invoices.Enums.InvoiceType.Sales +
+                         " and journaldate>='" + info.Result.FromDate.ToString() + "' and galmeliotransact_invoices.invoicetypeid=" + (int)InvoiceTypeIdEnum.TaxInvoice +
                          " and galmeliotransact_invoices.issystemlock = " + false.ToString() + " and journaldate <='" + info.Result.ToDate.ToString() + "')";
                     await _dbContext.ExecuteAsync(connection, sql, InstructionType.Text, null);
                 }
@@ -236,7 +238,7 @@ namespace Galmelio.Transact.Invoices.Managers
                                      "galmeliotransact_journals on galmeliotransact_invoices.invoiceid=galmeliotransact_journals.journalid" +
                                      " where lobid=" + info.Result.LobId.ToString() + " and salespersonid=" + changemanager.Rows[i]["oldmanagerid"]?.ToString() +
                                      " and organizationid=" + changemanager.Rows[i]["organizationid"]?.ToString() +
-                                     " and journaldate>='" + info.Result.FromDate.ToString() + "' and galmeliotransact_invoices.invoicetypeid= " + (int)Galmelio.Transact.Invoices.Enums.InvoiceType.Sales +
+                                     " and journaldate>='" + info.Result.FromDate.ToString() + "' and galmeliotransact_invoices.invoicetypeid= " + (int)InvoiceTypeIdEnum.TaxInvoice +
                                      " and galmeliotransact_invoices.issystemlock= " + false.ToString() + " and journaldate<='" + info.Result.ToDate.ToString() + "')";
                                 var connection = base.GetConnectionAsync(srequest);
                                 await _dbContext.ExecuteAsync(connection, sql, InstructionType.Text, null);
@@ -249,7 +251,7 @@ namespace Galmelio.Transact.Invoices.Managers
             {
                 //when Status = Draft
 
-                SelectResponse<Stage> stageInfo = await _stagemanager.GetFirstStageAsync(srequest, InstalledAppId, (int)RefStatus.Draft);
+                SelectResponse<Stage> stageInfo = await _stagemanager.GetFirstStageAsync(srequest, InstalledAppId, (int)RefStatusIdEnum.Draft);
 
                 ChangeStage StageReq = new ChangeStage()
                 {
@@ -271,8 +273,8 @@ namespace Galmelio.Transact.Invoices.Managers
             int[] InvoiceTypeIds = { 3, 7 };
 
             Exp filter = !Exp.In(Invoice.Property.InvoiceTypeId.ToString(), InvoiceTypeIds);
-            filter &= !Exp.Like(Invoice.Property.InvoiceNo.ToString(), "#");
-            filter &= Exp.In(Invoice.Property.RefStatusId.ToString(), RefStatusIds);
+            filter &= !Exp.Like(Invoice.Property.InvoiceNumber.ToString(), "#");
+            filter &= Exp.In(Invoice.Property.InvoiceStageId.ToString(), RefStatusIds);
             filter &= Exp.Eq(Invoice.Property.ContactId.ToString(), ContactId);
 
             Select select = new Select()

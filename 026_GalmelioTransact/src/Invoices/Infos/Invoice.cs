@@ -910,6 +910,8 @@ public class Invoice : BaseInfo, IInfo
         IssystemLock = 76,
         EInvoiceStatusId = 77,
         StageStatusDescription = 78, // the stage status description 014's overdue total filters on
-        ImportStatus = 79 // the import state 014's credit total filters on
+        ImportStatus = 79, // the import state 014's credit total filters on
+        InvoiceNumber = 80, // the invoice number 014's due total filters on
+        InvoiceStageId = 81 // the stage status 014's due total filters on
     }
 }

@@ -1,0 +1,10 @@
+namespace Galmelio.Transact.Invoices.Common
+{
+    /// <summary>
+    /// The invoice types by the names 014's manager changes give them; the values of InvoiceType.
+    /// </summary>
+    public enum InvoiceTypeIdEnum
+    {
+        TaxInvoice = 1
+    }
+}
