@@ -39,7 +39,7 @@ namespace Galmelio.Transact.Inventory.Managers
             exp &= Exp.In("DcTypeId", DcTypeIds);
             // Rows whose RefStatusId is 1 or 5 are excluded. DcTypeId and InventoryTypeId must be
             // in their lists.
-            exp &= !Exp.In("RefStatusId", RefStatusIds);
+            exp &= !Exp.In("ss.RefStatusId", RefStatusIds);
             exp &= Exp.In("inventorytypeid", InventoryTypeIds);
 
             var select = new Select("galmeliotransact_dcitems dci")

@@ -80,7 +80,7 @@ namespace Galmelio.Transact.Inventory.Infos
 		}
 		public  Int64 ItemId { get ; set;}
 		public Int64 __Id => ItemId; // 021's ItemManager reads the key so
-		public String Hsn => HSN; // 021's ItemManager reads the HSN code so
+		[System.Text.Json.Serialization.JsonIgnore] public String Hsn => HSN; // 021's ItemManager reads the HSN code so (not a second JSON name of HSN)
 		public String UOMName { get; set; } // the unit's name (021's ItemManager)
 		public Boolean IsRoomType { get; set; } // a room-type service item (021's ItemManager)
 		public Int64 RoomTypeId { get; set; }
