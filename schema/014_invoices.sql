@@ -44,3 +44,17 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_invoiceterms (
     addldiscountvalue numeric(18,4) DEFAULT 0, discountamount numeric(18,4) DEFAULT 0, taxamount numeric(18,4) DEFAULT 0,
     totalamount numeric(18,4) DEFAULT 0, ledgerid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The outstanding of each line of business, by age past the due date, as sp_update_lobbreakup() leaves it.
+CREATE TABLE IF NOT EXISTS galmeliotransact_lobbreakup (
+    lobbreakupid bigserial PRIMARY KEY, lobid bigint, lobname varchar(200), invoicecount int DEFAULT 0, totalamount numeric(18,4) DEFAULT 0,
+    paidamount numeric(18,4) DEFAULT 0, outstandingamount numeric(18,4) DEFAULT 0, notdueamount numeric(18,4) DEFAULT 0,
+    overdue_0_30 numeric(18,4) DEFAULT 0, overdue_31_60 numeric(18,4) DEFAULT 0, overdue_61_90 numeric(18,4) DEFAULT 0,
+    overdue_above_90 numeric(18,4) DEFAULT 0, updateddate timestamp);
+-- The TCS (tax collected at source) settings of a customer in a partition (financial year), and the companies it applies to.
+CREATE TABLE IF NOT EXISTS galmeliotransact_tcscontacts (
+    tcscontactid bigserial PRIMARY KEY, contactid bigint, issystemgenerated boolean DEFAULT false, declarationdate timestamp, partitionid bigint,
+    enable boolean DEFAULT false, appliedonsales boolean DEFAULT false, appliedonpurchase boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_tcscontactcompanies (
+    tcscontactcompanyid bigserial PRIMARY KEY, tcscontactid bigint, companyid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -161,7 +161,7 @@ ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS statusid int DE
 -- Contact details (028 ContactDetailEntity): the PAN and GST numbers the turnover and print queries read.
 CREATE TABLE IF NOT EXISTS galmeliotransact_contactdetails (contactdetailid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS contactid bigint;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS creditlimit varchar(200);
+ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS creditlimit numeric(18,4);
 ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS panno varchar(200);
 ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS paymenttermid bigint;
 ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS taxtypeid bigint;
@@ -309,3 +309,11 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_pricevalues (pricevalueid bigserial 
 -- Tax classifications (012): the id and name the invoice types' refresh writes and the GST summary reads.
 ALTER TABLE galmeliotransact_taxclassifications ADD COLUMN IF NOT EXISTS taxclassificationid bigint;
 ALTER TABLE galmeliotransact_taxclassifications ADD COLUMN IF NOT EXISTS name varchar(200);
+-- Form actions (platform stand-in FormAction, FormManager.GetActionProviderByUnqueIdAsync): the provider rows the ITP
+-- loyalty point look-up finds by unique id.
+CREATE TABLE IF NOT EXISTS unibase_formactions (
+    formactionid bigserial PRIMARY KEY, formactionname varchar(200), controllerclass varchar(500), uniqueid varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Tax groups (012): the apply type the TCS look-up of the customer turnover filters on.
+ALTER TABLE galmeliotransact_taxgroups ADD COLUMN IF NOT EXISTS applytypeid int;
+ALTER TABLE galmeliotransact_creditrules ADD COLUMN IF NOT EXISTS rulename varchar(200);

@@ -1,0 +1,247 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Transact
+{
+    /// <summary>014_GalmelioTransactInvoices jobs through the host, over invoices the tests insert (the invoice form is the platform's).</summary>
+    [Collection("host")]
+    public class InvoicesTests
+    {
+        private readonly HostFixture _host;
+
+        public InvoicesTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> IdAsync(string sql, params (string, object)[] parameters) =>
+            Convert.ToInt64(await HostFixture.SqlAsync(sql, parameters));
+
+        /// <summary>The installed app of the unique name (made once).</summary>
+        private static Task<long> AppAsync(string uniqueName, string table) =>
+            IdAsync("insert into unibase_installedapps (uniquename, apptitle, tablename) select @u, @u, @t where not exists (select 1 from unibase_installedapps where uniquename = @u); " +
+                    "select installedappid from unibase_installedapps where uniquename = @u order by installedappid limit 1", ("u", uniqueName), ("t", table));
+
+        private static async Task<long> StageAsync(long app, string name, int refStatus, int index = 1)
+        {
+            long status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
+            return await IdAsync("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, statusid) values (@a, @n, @r, @i, @s, 1) returning stageid",
+                ("a", app), ("n", name), ("r", refStatus), ("i", index), ("s", status));
+        }
+
+        private record Invoice(long Id, long Org, long Lob, long Stage, long Item, long ItemLine, string Guid, string No, long SalesPerson);
+
+        /// <summary>A sales invoice of a new organization: its journal (same key), one line of 10 x 100 under an 18% tax group.</summary>
+        private static async Task<Invoice> InvoiceAsync(int type = 1, int refStatus = 3, decimal paid = 0, string stageName = "Approved")
+        {
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            long stage = await StageAsync(app, stageName, refStatus);
+            long lob = await IdAsync("insert into galmeliocmn_lobs (lobname, shortcode) values ('L' || md5(random()::text), 'LB') returning lobid");
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, contacttypeid) values ('Acme ' || md5(random()::text), 2) returning contactid");
+            long spoc = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Spoc') returning contactid");
+            long salesPerson = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Sam Sales') returning contactid");
+            long city = await IdAsync("insert into galmeliocrm_cities (cityname) values ('Chennai') returning cityid");
+            long address = await IdAsync("insert into galmeliocrm_contactaddress (contactid, addressname, cityid) values (@o, 'HQ', @c) returning contactaddressid", ("o", org), ("c", city));
+            long journaltype = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename) values ('Sales') returning journaltypeid");
+            string no = "INV-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            long id = await IdAsync("insert into galmeliotransact_journals (journaldate, refdate, journalno, refno, totalamount, journaltypeid, contactid, tenantid) " +
+                                    "values ('2024-05-01', '2024-05-01', @n, 'R1', 1180, @t, @o, 1) returning journalid", ("n", no), ("t", journaltype), ("o", org));
+            string guid = Guid.NewGuid().ToString();
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, installedappid, stageid, invoicetypeid, lobid, organizationid, orgcontactid, salespersonid, duedate, " +
+                                       "billfromaddressid, billtoaddressid, shipfromaddressid, shiptoaddressid, assessableamount, taxamount, paidamount, versionguid, tenantid, createddate) " +
+                                       "values (@i, @a, @s, @ty, @l, @o, @sp, @sa, '2024-05-31', @ad, @ad, @ad, @ad, 1000, 180, @p, @g, 1, now())",
+                ("sa", salesPerson), ("i", id), ("a", app), ("s", stage), ("ty", type), ("l", lob), ("o", org), ("sp", spoc), ("ad", address), ("p", paid), ("g", guid));
+            long tax = await IdAsync("insert into galmeliotransact_taxgroups (taxgroupname, rate) values ('GST 18', 18) returning taxgroupid");
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername) values ('Sales') returning ledgerid");
+            long hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode) values ('8471') returning hsnid");
+            long unit = await IdAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid");
+            long product = await IdAsync("insert into galmeliotransact_products (hsnid, unitid, inventorytypeid, lobid) values (@h, @u, 1, @l) returning productid", ("h", hsn), ("u", unit), ("l", lob));
+            long item = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount) values ('Widget', @s, @p, 1, 1) returning itemid", ("s", "W-" + id), ("p", product));
+            long entry = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, taxgroupid) values (@j, @l, @t) returning journalentryid", ("j", id), ("l", ledger), ("t", tax));
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoiceterms (invoicetermid, invoiceid, description, totalamount, ledgerid) values (@e, @i, 'Sales', 1000, @l)", ("e", entry), ("i", id), ("l", ledger));
+            long line = await IdAsync("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice, rowtotal, description) values (@e, @i, 10, 100, 1000, 'Widgets') returning journalitemid", ("e", entry), ("i", item));
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoiceitems (invoiceitemid, rowno) values (@l, '1')", ("l", line));
+            return new Invoice(id, org, lob, stage, item, line, guid, no, salesPerson);
+        }
+
+        [Fact]
+        public async Task GetInvoiceItems_gives_the_lines_saved_for_the_invoice()
+        {
+            var invoice = await InvoiceAsync();
+            var items = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getinvoiceitemsbyinvoiceid?invoiceid={invoice.Id}&isreturn=false&itemid=0"))["Result"];
+            var line = Assert.Single(items);
+            Assert.Equal(invoice.ItemLine, (long)line["InvoiceItemId"]);
+            Assert.Equal(invoice.Item, (long)line["ItemId"]);
+            Assert.Equal(10m, (decimal)line["Quantity"]);
+            Assert.Equal(180m, (decimal)line["TaxAmount"]); // 1000 at the tax group's 18%
+            Assert.Equal(10m, (decimal)line["Packs"]);
+
+            // The returnable lines of the invoice are offered for a return, but not an item already picked.
+            var options = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingreturnitemforinvoice?invoiceid={invoice.Id}&itemids=&term=undefined"))["Result"];
+            Assert.Equal($"{invoice.ItemLine}:{invoice.Item}", (string)Assert.Single(options)["Id"]);
+            var none = await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingreturnitemforinvoice?invoiceid={invoice.Id}&itemids={invoice.Item}&term=undefined");
+            Assert.True(none == null || none.Type == JTokenType.Null, none?.ToString());
+        }
+
+        [Fact]
+        public async Task UpdateConnectedDc_links_the_dc_and_the_invoice_is_found_by_it()
+        {
+            var invoice = await InvoiceAsync();
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno) values ('DC-1') returning dcid");
+            var result = await _host.PostAsync($"/action/galmelio/transact/invoices/Updateconnecteddc?dcid={dc}&invoiceid={invoice.Id}");
+            Assert.Equal("Invoice Updated Successfully.", (string)result["Message"]);
+            Assert.Equal(dc, Convert.ToInt64(await HostFixture.SqlAsync("select dcid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id))));
+
+            var found = await _host.GetAsync($"/select/galmelio/transact/invoices/getinvoicebydc?dcid={dc}");
+            Assert.Equal(invoice.Id, (long)found["Result"]["InvoiceId"]);
+            Assert.Equal("DC-1", (string)found["Result"]["DcNo"]);
+        }
+
+        [Fact]
+        public async Task GetStageIdByInvoiceTypeAndRefStatus_gives_the_first_stage_of_that_kind()
+        {
+            long app = await AppAsync("Galmelio_Extension_Transact_PurchaseReturn_App_PurchaseReturn", "galmeliotransact_invoices");
+            long first = await StageAsync(app, "Approved", 3, -20);
+            await StageAsync(app, "Approved-2", 3, -19);
+            var stage = await _host.GetAsync("/select/galmelio/transact/invoice/getstageidbyinvoicetypeandrefstatus?invoicetypeid=4&refstatusid=3");
+            Assert.Equal(first, (long)stage["Result"]);
+            Assert.Equal(0L, (long)(await _host.GetAsync("/select/galmelio/transact/invoice/getstageidbyinvoicetypeandrefstatus?invoicetypeid=4&refstatusid=77"))["Result"]);
+        }
+
+        [Fact]
+        public async Task Loyalty_points_need_a_line_of_business_and_the_ITP_action()
+        {
+            var refused = await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPointsActionProvider", new { requestObject = new { organizationid = 201 } }, ok: false);
+            Assert.Equal("417", (string)refused["Code"]);
+            Assert.Equal("LoB is Null", (string)refused["Message"]);
+
+            // No form action row names the ITP provider: the look-up answers that ITP is not enabled.
+            var response = await _host.Client.GetAsync("/select/galmelio/transact/invoice/getitp_loyaltipoints?organizationid=201&lobid=1");
+            Assert.Equal("ITP Not Enabled", (string)JToken.Parse(await response.Content.ReadAsStringAsync())["Message"]);
+        }
+
+        [Fact]
+        public async Task Invoice_lists_of_a_customer_keep_the_open_ones()
+        {
+            var open = await InvoiceAsync();
+            var pending = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getpendingsalesinvoicesbycontactid?contactid={open.Org}&isoverdue=false"))["Result"];
+            Assert.Equal(open.No, (string)Assert.Single(pending)["InvoiceNo"]);
+            // Due on 31 May 2024, it is overdue today.
+            Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getpendingsalesinvoicesbycontactid?contactid={open.Org}&isoverdue=true"))["Result"]);
+
+            var recent = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getrecentfiveinvoicesbyspocid?orgcontactid={open.Org}"))["Result"];
+            Assert.Equal(1180m, (decimal)Assert.Single(recent)["TotalAmount"]);
+
+            // A paid invoice is no longer pending; an open credit note is listed among the credit notes.
+            var paid = await InvoiceAsync(paid: 1180);
+            Assert.Equal(JTokenType.Null, (await _host.GetAsync($"/select/galmelio/transact/invoices/getpendingsalesinvoicesbycontactid?contactid={paid.Org}&isoverdue=false"))["Result"].Type);
+            var note = await InvoiceAsync(type: 7);
+            await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (journalid, alloctypeid, credit) values (@i, 1, 1180)", ("i", note.Id));
+            var notes = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getcreditnotesbycontactid?contactid={note.Org}"))["Result"];
+            Assert.Equal(note.Id, (long)Assert.Single(notes)["InvoiceId"]);
+
+            // The first pending invoice of the sales person is an invoice of theirs.
+            var first = await _host.GetAsync($"/select/galmelio/transact/invoices/getfirstpendinginvoices?salespersionid={open.SalesPerson}");
+            Assert.Equal(open.Id, (long)first["Result"]["InvoiceId"]);
+        }
+
+        [Fact]
+        public async Task VoidInvoice_removes_the_lines_and_moves_the_invoice_to_void()
+        {
+            var invoice = await InvoiceAsync();
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, statusid) select @a, 'Void', 6, 99, 1 where not exists (select 1 from unibase_stages where installedappid = @a and refstatusid = 6)", ("a", app));
+            var result = await _host.PostAsync($"/action/galmelio/transact/invoices/voidinvoice?invoiceid={invoice.Id}");
+            Assert.Equal("Invoice voided successfully.", (string)result["Message"]);
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_invoiceitems where invoiceitemid = @l", ("l", invoice.ItemLine))));
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_journalitems where journalitemid = @l", ("l", invoice.ItemLine))));
+            Assert.Equal("Void", (string)await HostFixture.SqlAsync("select s.stagename from galmeliotransact_invoices i join unibase_stages s on s.stageid = i.stageid where i.invoiceid = @i", ("i", invoice.Id)));
+            Assert.Equal(0m, (decimal)await HostFixture.SqlAsync("select totalamount from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
+        }
+
+        [Fact]
+        public async Task UpdateInvoiceSalesPerson_writes_the_new_sales_person()
+        {
+            var invoice = await InvoiceAsync();
+            long other = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Nina New') returning contactid");
+            await _host.PostAsync($"/action/galmelio/transact/invoices/updateinvoicesalesperson?invoiceid={invoice.Id}&salespersonid={other}");
+            Assert.Equal(other, Convert.ToInt64(await HostFixture.SqlAsync("select salespersonid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id))));
+            var missing = await _host.PostAsync($"/action/galmelio/transact/invoices/updateinvoicesalesperson?invoiceid={invoice.Id}&salespersonid=0", ok: false);
+            Assert.Equal("Sales Person mandatory ", (string)missing["Message"]);
+        }
+
+        [Fact]
+        public async Task UpdateInvoiceItemTaxAllocs_writes_the_adjustments_and_refuses_an_unsaved_allocation()
+        {
+            var invoice = await InvoiceAsync();
+            long first = await IdAsync("insert into galmeliotransact_invoicetaxallocs (invoiceitemid, taxcodeid, taxamount) values (@l, 1, 90) returning invoicetaxallocid", ("l", invoice.ItemLine));
+            long second = await IdAsync("insert into galmeliotransact_invoicetaxallocs (invoiceitemid, taxcodeid, taxamount) values (@l, 2, 90) returning invoicetaxallocid", ("l", invoice.ItemLine));
+            await _host.PostAsync("/action/galmelio/transact/invoices/updateinvoiceitemtaxallocs", new
+            {
+                InvItemTaxAllocs = new object[] { new { InvoiceTaxAllocId = first, InvoiceItemId = invoice.ItemLine, Adjustment = 1.5m, AssesableAdjustment = 2m }, new { InvoiceTaxAllocId = second, InvoiceItemId = invoice.ItemLine, Adjustment = -0.5m } }
+            });
+            Assert.Equal(1.5m, (decimal)await HostFixture.SqlAsync("select adjustment from galmeliotransact_invoicetaxallocs where invoicetaxallocid = @i", ("i", first)));
+            Assert.Equal(2m, (decimal)await HostFixture.SqlAsync("select assesableadjustment from galmeliotransact_invoicetaxallocs where invoicetaxallocid = @i", ("i", first)));
+            Assert.Equal(-0.5m, (decimal)await HostFixture.SqlAsync("select adjustment from galmeliotransact_invoicetaxallocs where invoicetaxallocid = @i", ("i", second)));
+
+            var refused = await _host.PostAsync("/action/galmelio/transact/invoices/updateinvoiceitemtaxallocs", new { InvItemTaxAllocs = new[] { new { InvoiceTaxAllocId = 0, Adjustment = 3m } } }, ok: false);
+            Assert.Equal("TaxAllocs updation failed.", (string)refused["Message"]);
+        }
+
+        [Fact]
+        public async Task RefreshInvoiceTypes_writes_the_invoice_types_and_tax_classifications()
+        {
+            await HostFixture.SqlAsync("update galmeliotransact_invoicetypes set invoicetypename = 'old' where invoicetypeid = 7");
+            await _host.PostAsync("/action/galmelio/transact/invoices/refreshinvoicetypes");
+            Assert.Equal("Credit Note", (string)await HostFixture.SqlAsync("select invoicetypename from galmeliotransact_invoicetypes where invoicetypeid = 7"));
+            Assert.Equal(6L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_invoicetypes")));
+            Assert.Equal("Exports Invoices", (string)await HostFixture.SqlAsync("select name from galmeliotransact_taxclassifications where taxclassificationid = 6"));
+        }
+
+        [Fact]
+        public async Task SaveTCSDeclaration_is_read_back_by_its_partition()
+        {
+            long partition = await IdAsync("select coalesce(max(partitionid), 0) + 1000 from galmeliotransact_tcsdeclaration");
+            await _host.PostAsync("/action/galmelio/transact/invoices/savetcsdeclaration", new { Declared = true, UserId = 7, DeclarationDate = "2024-05-01", PartitionId = partition });
+            var saved = await _host.GetAsync($"/select/galmelio/transact/invoices/gettcsdeclarationbypartitionid?partitionid={partition}");
+            Assert.True((bool)saved["Result"]["Declared"]);
+            Assert.Equal(7L, (long)saved["Result"]["UserId"]);
+        }
+
+        [Fact]
+        public async Task UpdateManagerDetails_approves_the_change_and_moves_the_invoices_to_the_new_manager()
+        {
+            var invoice = await InvoiceAsync();
+            long app = await AppAsync("Galmelio_Platform_Crm_ChangeManagers_App_ChangeManagers", "galmeliocrm_changemanagers");
+            long draft = await StageAsync(app, "Draft", 1, -10);
+            long approved = await StageAsync(app, "Approved", 2, -10);
+            long newManager = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Nina New') returning contactid");
+            string guid = Guid.NewGuid().ToString();
+            long change = await IdAsync("insert into galmeliocrm_changemanagers (stageid, oldmanagerid, newmanagerid, lobid, fromdate, todate, ismanager, isnewmanagersameforall, isapplyforopportunity, installedappid, versionguid) " +
+                                        "values (@s, @o, @n, @l, '2024-01-01', '2024-12-31', true, true, false, @a, @g) returning changemanagerid", ("o", invoice.SalesPerson), ("s", draft), ("n", newManager), ("l", invoice.Lob), ("a", app), ("g", guid));
+            long manager = await IdAsync("insert into galmeliocrm_managers (lobid, employeeid) values (@l, @o) returning managerid", ("l", invoice.Lob), ("o", invoice.SalesPerson));
+
+            var result = await _host.PostAsync($"/action/galmelio/transact/invoices/updatemanagerdetails?changemanagerid={change}&isconfirm=false");
+            Assert.Equal("Manager Updated Successfully", (string)result["Message"]);
+            Assert.Equal(approved, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliocrm_changemanagers where changemanagerid = @c", ("c", change))));
+            Assert.Equal(newManager, Convert.ToInt64(await HostFixture.SqlAsync("select salespersonid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id))));
+            Assert.Equal(newManager, Convert.ToInt64(await HostFixture.SqlAsync("select employeeid from galmeliocrm_managers where managerid = @m", ("m", manager))));
+
+            // Confirmed again, the change goes back to its draft stage.
+            await _host.PostAsync($"/action/galmelio/transact/invoices/updatemanagerdetails?changemanagerid={change}&isconfirm=true");
+            Assert.Equal(draft, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliocrm_changemanagers where changemanagerid = @c", ("c", change))));
+        }
+
+        [Fact]
+        public async Task LobOutstandingSummary_breaks_the_outstanding_up_by_line_of_business()
+        {
+            var invoice = await InvoiceAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set paidamount = 180 where invoiceid = @i", ("i", invoice.Id));
+            var summary = await _host.GetAsync("/select/galmelio/transact/invoices/loboutstandingsummary");
+            Assert.Equal("Success", (string)summary["Message"]);
+            Assert.Equal(1000m, (decimal)await HostFixture.SqlAsync("select outstandingamount from galmeliotransact_lobbreakup where lobid = @l", ("l", invoice.Lob)));
+            // Due on 31 May 2024, it is more than 90 days past due.
+            Assert.Equal(1000m, (decimal)await HostFixture.SqlAsync("select overdue_above_90 from galmeliotransact_lobbreakup where lobid = @l", ("l", invoice.Lob)));
+        }
+    }
+}
