@@ -243,5 +243,23 @@ namespace Galmelio.Tests.Transact
             // Due on 31 May 2024, it is more than 90 days past due.
             Assert.Equal(1000m, (decimal)await HostFixture.SqlAsync("select overdue_above_90 from galmeliotransact_lobbreakup where lobid = @l", ("l", invoice.Lob)));
         }
+
+        [Fact]
+        public async Task Invoice_setup_look_ups_give_the_next_number_the_tenant_and_the_permissions()
+        {
+            long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('INV', 'INV/', 12, 4, 1) returning seriesid");
+            var next = await _host.GetAsync($"/select/galmelio/transact/invoices/getinvoicenextnumber?seriesid={series}&invoicedate=2024-05-01");
+            Assert.Equal("INV/0012", (string)next["Result"]["SeriesName"]);
+            // Only a preview: the series keeps its number.
+            Assert.Equal(12L, Convert.ToInt64(await HostFixture.SqlAsync("select nextnumber from unibase_series where seriesid = @s", ("s", series))));
+
+            long tenant = await IdAsync("insert into unibase_tenants (tenantname) values ('Second Co') returning tenantid");
+            Assert.Equal("Second Co", (string)(await _host.GetAsync($"/select/galmelio/transact/invoices/gettenant?tenantid={tenant}"))["Result"]["TenantName"]);
+
+            long app = await AppAsync("Galmelio_Extension_Transact_DebitNotes_App_DebitNotes", "galmeliotransact_invoices");
+            await HostFixture.SqlAsync("insert into unibase_apppermissions (installedappid, permissionname) values (@a, 'AllowEditPrice'), (@a, 'AllowBackDate')", ("a", app));
+            var permissions = (JArray)(await _host.GetAsync("/select/galmelio/transact/invoices/getinvoicepermissions?invoicetypeid=6"))["Result"];
+            Assert.Equal(new[] { "AllowBackDate", "AllowEditPrice" }, permissions.Select(x => (string)x["PermissionName"]).OrderBy(x => x).ToArray());
+        }
     }
 }
