@@ -309,11 +309,9 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_pricevalues (pricevalueid bigserial 
 -- Tax classifications (012): the id and name the invoice types' refresh writes and the GST summary reads.
 ALTER TABLE galmeliotransact_taxclassifications ADD COLUMN IF NOT EXISTS taxclassificationid bigint;
 ALTER TABLE galmeliotransact_taxclassifications ADD COLUMN IF NOT EXISTS name varchar(200);
--- Form actions (platform stand-in FormAction, FormManager.GetActionProviderByUnqueIdAsync): the provider rows the ITP
--- loyalty point look-up finds by unique id.
-CREATE TABLE IF NOT EXISTS unibase_formactions (
-    formactionid bigserial PRIMARY KEY, formactionname varchar(200), controllerclass varchar(500), uniqueid varchar(200),
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Form actions (platform stand-in FormAction, FormManager.GetActionProviderByUnqueIdAsync): the unique id the ITP
+-- loyalty point look-up finds a provider's row by.
+ALTER TABLE unibase_formactions ADD COLUMN IF NOT EXISTS uniqueid varchar(200);
 -- Tax groups (012): the apply type the TCS look-up of the customer turnover filters on.
 ALTER TABLE galmeliotransact_taxgroups ADD COLUMN IF NOT EXISTS applytypeid int;
 ALTER TABLE galmeliotransact_creditrules ADD COLUMN IF NOT EXISTS rulename varchar(200);

@@ -253,7 +253,7 @@ namespace Galmelio.Tests.Transact
             // Only a preview: the series keeps its number.
             Assert.Equal(12L, Convert.ToInt64(await HostFixture.SqlAsync("select nextnumber from unibase_series where seriesid = @s", ("s", series))));
 
-            long tenant = await IdAsync("insert into unibase_tenants (tenantname) values ('Second Co') returning tenantid");
+            long tenant = await IdAsync("insert into unibase_tenants (tenantid, tenantname) select coalesce(max(tenantid), 0) + 1, 'Second Co' from unibase_tenants returning tenantid");
             Assert.Equal("Second Co", (string)(await _host.GetAsync($"/select/galmelio/transact/invoices/gettenant?tenantid={tenant}"))["Result"]["TenantName"]);
 
             long app = await AppAsync("Galmelio_Extension_Transact_DebitNotes_App_DebitNotes", "galmeliotransact_invoices");
