@@ -315,3 +315,8 @@ ALTER TABLE unibase_formactions ADD COLUMN IF NOT EXISTS uniqueid varchar(200);
 -- Tax groups (012): the apply type the TCS look-up of the customer turnover filters on.
 ALTER TABLE galmeliotransact_taxgroups ADD COLUMN IF NOT EXISTS applytypeid int;
 ALTER TABLE galmeliotransact_creditrules ADD COLUMN IF NOT EXISTS rulename varchar(200);
+ALTER TABLE galmeliotransact_pricevalues ADD COLUMN IF NOT EXISTS itemid bigint;
+ALTER TABLE galmeliotransact_pricevalues ADD COLUMN IF NOT EXISTS listprice numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS dcstatusid bigint;
+-- Product landing cost (010): the journal of the invoice a landing cost was booked against (VoidProductLandingCost deletes by it).
+ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS refjournalid bigint;

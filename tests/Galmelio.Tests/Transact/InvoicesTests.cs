@@ -261,5 +261,82 @@ namespace Galmelio.Tests.Transact
             var permissions = (JArray)(await _host.GetAsync("/select/galmelio/transact/invoices/getinvoicepermissions?invoicetypeid=6"))["Result"];
             Assert.Equal(new[] { "AllowBackDate", "AllowEditPrice" }, permissions.Select(x => (string)x["PermissionName"]).OrderBy(x => x).ToArray());
         }
+
+        [Fact]
+        public async Task RefreshTaxClassifications_classes_an_invoice_between_registered_parties_as_B2B()
+        {
+            var invoice = await InvoiceAsync();
+            long gst = await IdAsync("insert into galmeliocrm_gstindetails (gstinno, gstvalidfromdate, gstvalidtodate) values ('33AAACA1234A1Z5', '2020-01-01', '2030-01-01') returning gstindetailid");
+            await HostFixture.SqlAsync("update galmeliocrm_contactaddress set gstindetailid = @g where contactid = @o", ("g", gst), ("o", invoice.Org));
+            await _host.PostAsync("/action/galmelio/transact/invoices/refreshinvoicetypes");
+            var result = await _host.PostAsync("/action/galmelio/transact/invoices/refreshtaxclassificaions?fromdate=2024-01-01&todate=2024-12-31");
+            Assert.Equal("Invoice TaxClassifications refreshed successfully.", (string)result["Message"]);
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select taxclassificationid from galmeliotransact_journals where journalid = @i", ("i", invoice.Id))));
+        }
+
+        [Fact]
+        public async Task InvoicePrint_fills_the_invoice_template()
+        {
+            var invoice = await InvoiceAsync();
+            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext) values ('Invoice', 'Invoice', '<h1>{{invoiceno}}</h1><p>{{totalamount}}</p>') returning templateid");
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set templateid = @t where invoiceid = @i", ("t", template), ("i", invoice.Id));
+            var print = await _host.PostAsync("/provider/InvoicePrintProvider/GetHtmlAsync", new { obj = new { PkId = invoice.Id } });
+            Assert.Equal($"<h1>{invoice.No}</h1><p>1180.00</p>", (string)print["Result"]["PrintHTML"]);
+        }
+
+        [Fact]
+        public async Task Stage_changes_void_the_invoice_lock_it_and_drop_its_landing_costs()
+        {
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            var invoice = await InvoiceAsync();
+            long won = await StageAsync(app, "Locked", 13);
+            await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.InvoiceLokedActionProvider?event=changed", new { versionguid = invoice.Guid, oldId = invoice.Stage, newId = won });
+            Assert.True((bool)await HostFixture.SqlAsync("select issystemlock from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
+
+            long voidLanding = await StageAsync(app, "Void", 7);
+            await HostFixture.SqlAsync("insert into galmeliotransact_productlandingcost (invoiceid, amount, refjournalid) values (@i, 50, @i)", ("i", invoice.Id));
+            await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.VoidProductLandingCostActionProvider?event=changed", new { versionguid = invoice.Guid, oldId = invoice.Stage, newId = voidLanding });
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_productlandingcost where refjournalid = @i", ("i", invoice.Id))));
+
+            long voidStage = await StageAsync(app, "Void", 6);
+            await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.InvoiceStageChangeActionProvider?event=changed", new { versionguid = invoice.Guid, oldId = invoice.Stage, newId = voidStage });
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_invoiceitems where invoiceitemid = @l", ("l", invoice.ItemLine))));
+            Assert.Equal(0m, (decimal)await HostFixture.SqlAsync("select totalamount from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
+        }
+
+        [Fact]
+        public async Task UpdateInvoiceTarget_recomputes_the_achievements_of_the_invoice_apps_targets()
+        {
+            var invoice = await InvoiceAsync();
+            long provider = await IdAsync("insert into galmeliotm_targetproviders (providername, targettype, updatetargetquery) values ('Sales', @a, @q) returning targetproviderid",
+                ("a", await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices")),
+                ("q", "insert into galmeliotm_targetsvsachieve (targetdefinitionid, achieved1) select {{TargetDefinitionId}}, sum(j.totalamount) from galmeliotransact_journals j join galmeliotransact_invoices i on i.invoiceid = j.journalid where i.invoicetypeid = {{InvoiceTypeId}} and i.invoiceid = " + invoice.Id));
+            long definition = await IdAsync("insert into galmeliotm_targetdefinitions (providerid, breakuptenureid, tagparentid, breakupcolumns, breakupachievedcolumns) values (@p, 1, 0, 'a,', 'b') returning targetdefinitionid", ("p", provider));
+            await HostFixture.SqlAsync("insert into galmeliotm_targetsvsachieve (targetdefinitionid, achieved1) values (@d, 5)", ("d", definition));
+
+            await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceTargetActionProvider?event=changed", new { versionguid = invoice.Guid, oldId = invoice.Stage, newId = invoice.Stage });
+            Assert.Equal(1180m, (decimal)await HostFixture.SqlAsync("select achieved1 from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition)));
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition))));
+            await HostFixture.SqlAsync("delete from galmeliotm_targetproviders where targetproviderid = @p", ("p", provider));
+        }
+
+        [Fact]
+        public async Task Invoice_form_actions_touch_the_invoice_and_refresh_its_dc()
+        {
+            var invoice = await InvoiceAsync();
+            await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceDatePreActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { journalno = invoice.Id.ToString() } });
+            Assert.NotNull(await HostFixture.SqlAsync("select lastupdateddate from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
+            Assert.NotNull(await HostFixture.SqlAsync("select lastupdateddate from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
+
+            // A confirmed invoice's DC gets its delivery status anew (no lines delivered: 1).
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, dcstatusid) values ('DC-2', 2, 9) returning dcid");
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set dcid = @d where invoiceid = @i", ("d", dc), ("i", invoice.Id));
+            await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.InvoiceToDCStageChangeActionProvider", new
+            {
+                defaultPKValue = invoice.Id,
+                requestObject = new { DocParameters = new[] { new { DocType = "galmeliotransact_invoices", Parameters = new { versionguid = invoice.Guid } } }, RequestObj = new { invoiceid = invoice.Id } }
+            });
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select dcstatusid from galmeliotransact_dcs where dcid = @d", ("d", dc))));
+        }
     }
 }
