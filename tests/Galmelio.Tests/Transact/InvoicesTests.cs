@@ -338,5 +338,18 @@ namespace Galmelio.Tests.Transact
             });
             Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select dcstatusid from galmeliotransact_dcs where dcid = @d", ("d", dc))));
         }
+
+        [Fact]
+        public async Task CustomerTurnover_tells_whether_the_customer_has_a_PAN_and_the_tenant_declared_TCS()
+        {
+            var invoice = await InvoiceAsync();
+            string path = $"/select/galmelio/transact/invoices/getcustomerturnover?organizationid={invoice.Org}&excludeinvoiceid=0&invoicedate=2024-05-01&applytype=1";
+            Assert.False((bool)(await _host.GetAsync(path))["Result"]["PanAvailable"]);
+            await HostFixture.SqlAsync("insert into galmeliotransact_contactdetails (contactid, panno) values (@o, 'ABCDE1234F')", ("o", invoice.Org));
+            await HostFixture.SqlAsync("insert into galmeliotransact_tcsdeclaration (declared, userid, partitionid) select true, 7, 0 where not exists (select 1 from galmeliotransact_tcsdeclaration where partitionid = 0)");
+            var turnover = (await _host.GetAsync(path))["Result"];
+            Assert.True((bool)turnover["PanAvailable"]);
+            Assert.True((bool)turnover["EnableTenantTcs"]);
+        }
     }
 }
