@@ -320,3 +320,4 @@ ALTER TABLE galmeliotransact_pricevalues ADD COLUMN IF NOT EXISTS listprice nume
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS dcstatusid bigint;
 -- Product landing cost (010): the journal of the invoice a landing cost was booked against (VoidProductLandingCost deletes by it).
 ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS refjournalid bigint;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS isdeleted int DEFAULT 0;

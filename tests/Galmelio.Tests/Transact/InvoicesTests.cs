@@ -351,5 +351,29 @@ namespace Galmelio.Tests.Transact
             Assert.True((bool)turnover["PanAvailable"]);
             Assert.True((bool)turnover["EnableTenantTcs"]);
         }
+
+        [Fact]
+        public async Task Pick_lists_offer_the_lines_still_to_be_invoiced_of_an_order_and_a_dc()
+        {
+            var invoice = await InvoiceAsync();
+            long order = await IdAsync("insert into galmeliotransact_orders (stageid) values (@s) returning orderid", ("s", invoice.Stage));
+            long orderItem = await IdAsync("insert into galmeliotransact_orderitems (orderid, itemid, quantity, invoicedqty, unitprice) values (@o, @i, 10, 4, 100) returning orderitemid", ("o", order), ("i", invoice.Item));
+            var options = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingorderitemforinvoice?orderid={order}&itemids=&term=undefined"))["Result"];
+            Assert.Equal($"{orderItem}:{invoice.Item}", (string)Assert.Single(options)["Id"]);
+            Assert.Equal(invoice.Item.ToString(), (string)Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingebitemsforinvoice?orderid={order}&itemids=&term=undefined"))["Result"])["Id"]);
+            Assert.Equal(invoice.Item.ToString(), (string)Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingebitemsforinvoicebyinvoiceid?invoiceid={invoice.Id}&itemids=&term=undefined"))["Result"])["Id"]);
+
+            long series = await IdAsync("insert into unibase_series (seriesname) values ('DC') returning seriesid");
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, lobid, orderid, seriesid) values ('DC-3', 2, @s, @l, @o, @se) returning dcid", ("s", invoice.Stage), ("l", invoice.Lob), ("o", order), ("se", series));
+            long dcItem = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, orderitemid) values (@d, @i, 6, @oi) returning dcitemid", ("d", dc), ("i", invoice.Item), ("oi", orderItem));
+            foreach (var method in new[] { "autodcitemforinvoice", "autodcitemforinvoicewithoutorder" })
+            {
+                var dcOptions = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/{method}?dcid={dc}&itemids=&term=undefined"))["Result"];
+                Assert.Equal($"{dcItem}:{invoice.Item}", (string)Assert.Single(dcOptions)["Id"]);
+            }
+            // A line already picked is not offered again.
+            Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autodcitemforinvoice?dcid={dc}&itemids={dcItem}&term=undefined"))["Result"]);
+            Assert.Equal(invoice.Item.ToString(), (string)Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingebdcitemsforinvoice?dcid={dc}&itemids=&term=undefined"))["Result"])["Id"]);
+        }
     }
 }
