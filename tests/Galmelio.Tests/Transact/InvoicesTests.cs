@@ -375,5 +375,35 @@ namespace Galmelio.Tests.Transact
             Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autodcitemforinvoice?dcid={dc}&itemids={dcItem}&term=undefined"))["Result"]);
             Assert.Equal(invoice.Item.ToString(), (string)Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingebdcitemsforinvoice?dcid={dc}&itemids=&term=undefined"))["Result"])["Id"]);
         }
+
+        [Fact]
+        public async Task EB_look_ups_list_the_open_end_buyers_their_share_of_an_invoice_and_the_pipeline_flag()
+        {
+            long app = await AppAsync("Galmelio_Platform_Crm_EBs_App_EBs", "galmeliocrm_organizations");
+            long open = await StageAsync(app, "Open", 1);
+            long closed = await StageAsync(app, "Closed", 4);
+            string name = "EB" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            long buyer = await IdAsync("insert into galmeliocrm_contacts (contactname) values (@n || ' Traders') returning contactid", ("n", name));
+            long gone = await IdAsync("insert into galmeliocrm_contacts (contactname) values (@n || ' Closed') returning contactid", ("n", name));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid) values (@b, @a, @o, 1), (@g, @a, @c, 1)", ("b", buyer), ("g", gone), ("a", app), ("o", open), ("c", closed));
+            var ebs = (JArray)(await _host.GetAsync($"/select/galmelio/crm/contacts/getcontactebs?term={name}"))["Result"];
+            Assert.Equal(new[] { buyer.ToString(), "-1" }, ebs.Select(x => (string)x["Id"]).ToArray());
+
+            var invoice = await InvoiceAsync();
+            await HostFixture.SqlAsync("insert into galmeliotransact_eb (orderid, ebcontactid, volume, invoiceid) values (10, @b, 5, @i)", ("b", buyer), ("i", invoice.Id));
+            var shares = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getopportunityebsbyinvoiceid?InvoiceId={invoice.Id}"))["Result"];
+            Assert.Equal(5m, (decimal)Assert.Single(shares)["Volume"]);
+
+            // A service invoice of the MOBIL line for an industrial customer runs through the sales pipeline.
+            await HostFixture.SqlAsync("insert into unibase_syncsettings (sourcename) select 'Mobil_L360' where not exists (select 1 from unibase_syncsettings where sourcename = 'Mobil_L360')");
+            long mobil = await IdAsync("insert into galmeliocmn_lobs (lobname) values ('MOBIL') returning lobid");
+            long industrial = await IdAsync("insert into unibasecmn_tags (tagname, tenantid) select 'Industrial', 1 where not exists (select 1 from unibasecmn_tags where tagname = 'Industrial' and tenantid = 1); select tagid from unibasecmn_tags where tagname = 'Industrial' and tenantid = 1 order by tagid limit 1");
+            long kind = await IdAsync("insert into unibasecmn_tags (tagname, parentid) values ('Cement', @p) returning tagid", ("p", industrial));
+            await HostFixture.SqlAsync("insert into unibasecmn_tagparents (tagid, parentid) values (@k, @p)", ("k", kind), ("p", industrial));
+            await HostFixture.SqlAsync("insert into unibasecmn_tagitems (tagid, refid) values (@k, @b)", ("k", kind), ("b", buyer));
+            Assert.True((bool)(await _host.GetAsync($"/select/galmelio/transact/invoice/CheckIsEnableSalesPipeline?invoicetype=14&lobid={mobil}&organizationid={buyer}"))["Result"]);
+            Assert.False((bool)(await _host.GetAsync($"/select/galmelio/transact/invoice/CheckIsEnableSalesPipeline?invoicetype=14&lobid={mobil}&organizationid={gone}"))["Result"]);
+            Assert.False((bool)(await _host.GetAsync($"/select/galmelio/transact/invoice/CheckIsEnableSalesPipeline?invoicetype=1&lobid={mobil}&organizationid={buyer}"))["Result"]);
+        }
     }
 }
