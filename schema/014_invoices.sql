@@ -58,3 +58,12 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_tcscontacts (
 CREATE TABLE IF NOT EXISTS galmeliotransact_tcscontactcompanies (
     tcscontactcompanyid bigserial PRIMARY KEY, tcscontactid bigint, companyid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The cost of goods of a sales invoice line: the purchased quantity it takes from each purchase line and at what unit cost
+-- (sp_CostOfGoodsAllocation writes them), and the item allocations of a sales line the invoice's void clears.
+CREATE TABLE IF NOT EXISTS galmeliotransact_cogsallocation (
+    cogsallocationid bigserial PRIMARY KEY, salesinvoiceitemid bigint, purchaseinvoiceitemid bigint, itemid bigint,
+    allocatedquantity numeric(18,4) DEFAULT 0, unitcost numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_invoiceitemallocations (
+    invoiceitemallocationid bigserial PRIMARY KEY, salesinvoiceitemid bigint, purchaseinvoiceitemid bigint, allocatedquantity numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -321,3 +321,7 @@ ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS dcstatusid bigint;
 -- Product landing cost (010): the journal of the invoice a landing cost was booked against (VoidProductLandingCost deletes by it).
 ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS refjournalid bigint;
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS isdeleted int DEFAULT 0;
+-- Inventory ledger settings (021 InventoryLedgerSetting): the accounts the cost of goods voucher of an invoice posts to.
+CREATE TABLE IF NOT EXISTS galmeliotransact_inventoryledgersettings (
+    inventoryledgersettingid bigserial PRIMARY KEY, inventoryledgersettingtypeid int, creditaccount bigint, debitaccount bigint, lobid bigint, branchid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -26,3 +26,49 @@ BEGIN
                WHERE i.invoicetypeid = 1 AND ss.refstatusid IN (2, 3, 4) AND j.totalamount <> coalesce(i.paidamount, 0)) o ON o.lobid = l.lobid
     GROUP BY l.lobid, l.lobname;
 END $$;
+-- sp_CostOfGoodsAllocation(invoice, type): the cost of goods of a sales invoice's lines, first in first out: each line takes its
+-- quantity from the purchase invoice lines (type 2, not draft or void) of its item in date order, as far as each has quantity
+-- not yet taken by other lines, at the purchase line's unit price. A sales return line (type 3) takes back its quantity at the
+-- unit cost its original sales line was given. The invoice's earlier allocations are replaced.
+CREATE OR REPLACE PROCEDURE sp_CostOfGoodsAllocation(p_invoiceid bigint, p_invoicetypeid integer)
+LANGUAGE plpgsql AS $$
+DECLARE
+    line record;
+    lot record;
+    remaining numeric;
+    taken numeric;
+BEGIN
+    DELETE FROM galmeliotransact_cogsallocation WHERE salesinvoiceitemid IN (
+        SELECT ji.journalitemid FROM galmeliotransact_journalitems ji
+        JOIN galmeliotransact_journalentries je ON je.journalentryid = ji.journalentryid WHERE je.journalid = p_invoiceid);
+    FOR line IN SELECT ji.journalitemid, ji.itemid, ji.quantity, ji.refjournalitemid FROM galmeliotransact_journalitems ji
+                JOIN galmeliotransact_journalentries je ON je.journalentryid = ji.journalentryid
+                WHERE je.journalid = p_invoiceid AND coalesce(ji.quantity, 0) > 0 ORDER BY ji.journalitemid LOOP
+        IF p_invoicetypeid = 3 THEN
+            INSERT INTO galmeliotransact_cogsallocation (salesinvoiceitemid, itemid, allocatedquantity, unitcost, createddate)
+            SELECT line.journalitemid, line.itemid, line.quantity,
+                   coalesce(sum(c.allocatedquantity * c.unitcost) / nullif(sum(c.allocatedquantity), 0), 0), now()
+            FROM galmeliotransact_cogsallocation c WHERE c.salesinvoiceitemid = line.refjournalitemid;
+            CONTINUE;
+        END IF;
+        remaining := line.quantity;
+        FOR lot IN SELECT pji.journalitemid, pji.unitprice,
+                          pji.quantity - coalesce((SELECT sum(c.allocatedquantity) FROM galmeliotransact_cogsallocation c
+                                                   WHERE c.purchaseinvoiceitemid = pji.journalitemid), 0) AS available
+                   FROM galmeliotransact_journalitems pji
+                   JOIN galmeliotransact_journalentries pje ON pje.journalentryid = pji.journalentryid
+                   JOIN galmeliotransact_journals pj ON pj.journalid = pje.journalid
+                   JOIN galmeliotransact_invoices pi ON pi.invoiceid = pj.journalid
+                   JOIN unibase_stages s ON s.stageid = pi.stageid
+                   JOIN unibase_stagestatus ss ON ss.stagestatusid = s.stagestatusid
+                   WHERE pi.invoicetypeid = 2 AND pji.itemid = line.itemid AND ss.refstatusid NOT IN (1, 6)
+                   ORDER BY pj.journaldate, pji.journalitemid LOOP
+            EXIT WHEN remaining <= 0;
+            CONTINUE WHEN lot.available <= 0;
+            taken := least(remaining, lot.available);
+            INSERT INTO galmeliotransact_cogsallocation (salesinvoiceitemid, purchaseinvoiceitemid, itemid, allocatedquantity, unitcost, createddate)
+            VALUES (line.journalitemid, lot.journalitemid, line.itemid, taken, lot.unitprice, now());
+            remaining := remaining - taken;
+        END LOOP;
+    END LOOP;
+END $$;

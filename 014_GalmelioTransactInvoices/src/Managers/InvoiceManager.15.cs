@@ -39,10 +39,10 @@ namespace Galmelio.Transact.Invoices.Managers
         // response with no change.
         if((InvoiceStatusId!=(int)Enums.InvoiceStatus.Draft && InvoiceStatusId!=(int)Enums.InvoiceStatus.Active && InvoiceStatusId!=(int)Enums.InvoiceStatus.Void) && (Invobj.InvoiceTypeId==1 || Invobj.InvoiceTypeId==3))
         {
-        // This RefId filter is put on the shared selectRequest. Every later read that passes
+        // This IsSystemGenerated filter is put on the shared selectRequest. Every later read that passes
         // selectRequest carries it too, including the ledger setting, invoice, item, form and
         // data-table reads.
-        selectRequest.Filter(Exp.Eq(nameof(Galmelio.Transact.Accounting.Infos.Journal.Property.RefId),true));
+        selectRequest.Filter(Exp.Eq(nameof(Galmelio.Transact.Accounting.Infos.Journal.Property.IsSystemGenerated),true));
         
         var journalresponse = await voucherManager.GetJournalByRefIdAsync(selectRequest,Invobj.InvoiceId.ToString());
         if(journalresponse.Result is not null)

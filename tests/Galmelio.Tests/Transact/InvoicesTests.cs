@@ -405,5 +405,55 @@ namespace Galmelio.Tests.Transact
             Assert.False((bool)(await _host.GetAsync($"/select/galmelio/transact/invoice/CheckIsEnableSalesPipeline?invoicetype=14&lobid={mobil}&organizationid={gone}"))["Result"]);
             Assert.False((bool)(await _host.GetAsync($"/select/galmelio/transact/invoice/CheckIsEnableSalesPipeline?invoicetype=1&lobid={mobil}&organizationid={buyer}"))["Result"]);
         }
+
+        /// <summary>A sale of 10 widgets dated on its own day, a purchase of 20 of them at 60 before it, the COG ledger setting of the
+        /// sale's line of business and the voucher form the cost of goods is posted through.</summary>
+        private static async Task<(Invoice Sale, long Debit, long Credit)> CostOfGoodsAsync(DateTime day)
+        {
+            var sale = await InvoiceAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_journals set journaldate = @d where journalid = @i", ("d", day), ("i", sale.Id));
+            long purchase = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount) values (@d, 'PI', 1200) returning journalid", ("d", day.AddDays(-1)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, stageid, invoicetypeid, lobid, organizationid) values (@p, @s, 2, @l, @o)", ("p", purchase), ("s", sale.Stage), ("l", sale.Lob), ("o", sale.Org));
+            long entry = await IdAsync("insert into galmeliotransact_journalentries (journalid) values (@p) returning journalentryid", ("p", purchase));
+            await HostFixture.SqlAsync("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice) values (@e, @i, 20, 60)", ("e", entry), ("i", sale.Item));
+            long debit = await IdAsync("insert into galmeliotransact_ledgers (ledgername) values ('Cost of goods') returning ledgerid");
+            long credit = await IdAsync("insert into galmeliotransact_ledgers (ledgername) values ('Stock') returning ledgerid");
+            await HostFixture.SqlAsync("insert into galmeliotransact_inventoryledgersettings (inventoryledgersettingtypeid, creditaccount, debitaccount, lobid, branchid) values (2, @c, @d, @l, 0)", ("c", credit), ("d", debit), ("l", sale.Lob));
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select 'GalmelioTransact_itemreconciliation_vouchergenerate', 'galmeliotransact_journals', 'journalid' " +
+                                       "where not exists (select 1 from unibase_forms where uniquename = 'GalmelioTransact_itemreconciliation_vouchergenerate')");
+            return (sale, debit, credit);
+        }
+
+        private static async Task<object> VoucherAsync(long invoice, string column)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                var value = await HostFixture.SqlAsync($"select {column} from galmeliotransact_journals where refid = @r and issystemgenerated", ("r", invoice.ToString()));
+                if (value != null) return value;
+                await Task.Delay(100);
+            }
+            return null;
+        }
+
+        [Fact]
+        public async Task Cost_of_goods_is_allocated_first_in_first_out_and_posted_as_a_voucher()
+        {
+            var (sale, debit, credit) = await CostOfGoodsAsync(new DateTime(2023, 2, 3));
+            var result = await _host.PostAsync("/action/galmelio/transact/invoice/ResaveCOG?FromDate=2023-02-03&ToDate=2023-02-03&InvoiceTypeId=1");
+            Assert.Equal("COG Saved Successfully", (string)result["Message"]);
+            Assert.Equal(600m, (decimal)await VoucherAsync(sale.Id, "totalamount")); // 10 taken from the purchase at 60
+            Assert.Equal(debit, Convert.ToInt64(await VoucherAsync(sale.Id, "firstledgerid")));
+            Assert.Equal(credit, Convert.ToInt64(await VoucherAsync(sale.Id, "secondledgerid")));
+            Assert.Equal(10m, (decimal)await HostFixture.SqlAsync("select allocatedquantity from galmeliotransact_cogsallocation where salesinvoiceitemid = @l", ("l", sale.ItemLine)));
+
+            // A sale moved from draft to final gets its cost of goods when the stage change is saved.
+            var (final, _, _) = await CostOfGoodsAsync(new DateTime(2023, 3, 4));
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            long draft = await StageAsync(app, "Draft", 9);
+            long done = await StageAsync(app, "Final", 11);
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set stageid = @s where invoiceid = @i", ("s", done), ("i", final.Id));
+            await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.CostOfGoodsStageChangeActionProvider?event=changed", new { versionguid = final.Guid, oldId = draft, newId = done });
+            Assert.Equal(600m, (decimal)await VoucherAsync(final.Id, "totalamount"));
+        }
     }
 }
