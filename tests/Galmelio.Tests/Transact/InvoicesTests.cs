@@ -455,5 +455,26 @@ namespace Galmelio.Tests.Transact
             await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.CostOfGoodsStageChangeActionProvider?event=changed", new { versionguid = final.Guid, oldId = draft, newId = done });
             Assert.Equal(600m, (decimal)await VoucherAsync(final.Id, "totalamount"));
         }
+
+        [Fact]
+        public async Task Integration_pre_actions_find_the_invoice_to_void_and_refuse_what_they_cannot_place()
+        {
+            var invoice = await InvoiceAsync();
+            const string biz = "/form/Galmelio.Transact.Invoices.ActionProviders.Biz_InvoiceActionProvider";
+            var cancel = await _host.PostAsync(biz, new { defaultPKValue = 0, requestObject = new { isintegration = true, InvoiceNo = invoice.No, Cancelled = true } });
+            Assert.Equal(invoice.Id, (long)cancel["Result"]["Obj"]["journalid"]);
+            Assert.True((bool)cancel["Result"]["Obj"]["iscancelled"]);
+            var unknown = await _host.PostAsync(biz, new { defaultPKValue = 0, requestObject = new { isintegration = true, InvoiceNo = "NO-" + Guid.NewGuid(), Cancelled = true } }, ok: false);
+            Assert.StartsWith("Invoice is not generated yet with InvoiceNo", (string)unknown["Message"]);
+
+            // A parsed invoice names its buyer; without one it is refused.
+            var parsed = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.InvoiceParsingActionProvider", new { defaultPKValue = 0, requestObject = new { isintegration = true, InvoiceNo = invoice.No } }, ok: false);
+            Assert.Equal("Buyer Name not found", (string)parsed["Message"]);
+
+            // Outside an integration the form's values go on unchanged.
+            var plain = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.InvoiceItemPortabilityPreactionProvider", new { defaultPKValue = 0, requestObject = new { invoiceid = invoice.Id } });
+            Assert.True((bool)plain["Result"]["CanContinue"]);
+            Assert.Equal(invoice.Id, (long)plain["Result"]["Obj"]["invoiceid"]);
+        }
     }
 }
