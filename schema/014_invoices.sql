@@ -67,3 +67,10 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_cogsallocation (
 CREATE TABLE IF NOT EXISTS galmeliotransact_invoiceitemallocations (
     invoiceitemallocationid bigserial PRIMARY KEY, salesinvoiceitemid bigint, purchaseinvoiceitemid bigint, allocatedquantity numeric(18,4) DEFAULT 0,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- An expense split over invoices: its total and the share (item) each invoice takes of it.
+CREATE TABLE IF NOT EXISTS galmeliotransact_splitexpenses (
+    splitexpenseid bigserial PRIMARY KEY, splittotal numeric(18,4) DEFAULT 0, voucherid bigint, description text, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_splitexpenseitems (
+    splititemid bigserial PRIMARY KEY, splitexpenseid bigint, invoiceid bigint, splititemamount numeric(18,4) DEFAULT 0, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

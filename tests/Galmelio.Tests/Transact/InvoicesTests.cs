@@ -476,5 +476,24 @@ namespace Galmelio.Tests.Transact
             Assert.True((bool)plain["Result"]["CanContinue"]);
             Assert.Equal(invoice.Id, (long)plain["Result"]["Obj"]["invoiceid"]);
         }
+
+        [Fact]
+        public async Task SplitExpenses_refuses_shares_beyond_the_split_total()
+        {
+            long split = await IdAsync("insert into galmeliotransact_splitexpenses (splittotal) values (1000) returning splitexpenseid");
+            await HostFixture.SqlAsync("insert into galmeliotransact_splitexpenseitems (splitexpenseid, splititemamount) values (@s, 400)", ("s", split));
+            long second = await IdAsync("insert into galmeliotransact_splitexpenseitems (splitexpenseid, splititemamount) values (@s, 300) returning splititemid", ("s", split));
+            const string path = "/form/Galmelio.Transact.Invoices.ActionProviders.SplitExpensesPreActionProvider";
+
+            // The share being edited replaces its saved amount: 400 + 600 fits 1000, 400 + 700 does not.
+            await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { splitexpenseid = split, splititemid = second, splititemamount = 600 } });
+            var over = await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { splitexpenseid = split, splititemid = second, splititemamount = 700 } }, ok: false);
+            Assert.Equal("Sum of Split Item's Total should not be Greater Than Split Total", (string)over["Message"]);
+
+            // New shares add to the saved ones: 400 + 300 + 200 fits, + 400 does not.
+            await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { SplitItems = $"[{{\"splitexpenseid\":{split},\"splititemamount\":200}}]" } });
+            var beyond = await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { SplitItems = $"[{{\"splitexpenseid\":{split},\"splititemamount\":400}}]" } }, ok: false);
+            Assert.Equal("1", (string)beyond["Code"]);
+        }
     }
 }
