@@ -21,7 +21,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_invoices (
     tcstaxcodeid bigint DEFAULT 0, tdsapplied boolean DEFAULT false, tdsamount numeric(18,4) DEFAULT 0, tdstaxrate numeric(18,4) DEFAULT 0,
     tdstaxcodeid bigint DEFAULT 0, gstno varchar(50), billfrom_gstno varchar(50), waybillno varchar(100), signedpath text, ackdt timestamp,
     canceldate timestamp, pointsbalance numeric(18,4) DEFAULT 0, redemptionpoints numeric(18,4) DEFAULT 0, redemptionpercentage numeric(18,4) DEFAULT 0,
-    segmentid bigint, subsegmentid bigint, invoicenumber varchar(100), invoicestageid int,
+    segmentid bigint, subsegmentid bigint, invoicenumber varchar(100), invoicestageid int, isitppushed boolean DEFAULT false,
     latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_invoiceitems (
