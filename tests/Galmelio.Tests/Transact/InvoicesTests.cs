@@ -454,6 +454,22 @@ namespace Galmelio.Tests.Transact
             await HostFixture.SqlAsync("update galmeliotransact_invoices set stageid = @s where invoiceid = @i", ("s", done), ("i", final.Id));
             await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.CostOfGoodsStageChangeActionProvider?event=changed", new { versionguid = final.Guid, oldId = draft, newId = done });
             Assert.Equal(600m, (decimal)await VoucherAsync(final.Id, "totalamount"));
+
+            // The same by invoice number (UpdateCOG), and from the invoice form's posted values (CostOfGoodsPost).
+            var (listed, _, _) = await CostOfGoodsAsync(new DateTime(2023, 4, 5));
+            Assert.Equal("COG Updated Successfully", (string)(await _host.PostAsync("/action/galmelio/transact/invoice/UpdateCOG", new { InvoiceList = new[] { listed.No } }))["Message"]);
+            Assert.Equal(600m, (decimal)await VoucherAsync(listed.Id, "totalamount"));
+            var (posted, _, _) = await CostOfGoodsAsync(new DateTime(2023, 5, 6));
+            await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CostOfGoodsPostActionProvider", new
+            {
+                defaultPKValue = posted.Id,
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "galmeliotransact_invoices", Parameters = new { versionguid = posted.Guid } } },
+                    RequestObj = new { invoiceitem = new { InvoiceId = posted.Id, InvoiceTypeId = 1, InvoiceStatusId = 3, LobId = posted.Lob, InvoiceDate = "2023-05-06" } }
+                }
+            });
+            Assert.Equal(600m, (decimal)await VoucherAsync(posted.Id, "totalamount"));
         }
 
         [Fact]
@@ -494,6 +510,21 @@ namespace Galmelio.Tests.Transact
             await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { SplitItems = $"[{{\"splitexpenseid\":{split},\"splititemamount\":200}}]" } });
             var beyond = await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { SplitItems = $"[{{\"splitexpenseid\":{split},\"splititemamount\":400}}]" } }, ok: false);
             Assert.Equal("1", (string)beyond["Code"]);
+        }
+
+        [Fact]
+        public async Task ChangeManagers_hands_the_customers_of_a_line_of_business_to_the_new_manager()
+        {
+            var invoice = await InvoiceAsync();
+            await AppAsync("Galmelio_Platform_Crm_Customers_App_Customers", "galmeliocrm_contacts");
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set versionguid = @g where contactid = @o", ("g", Guid.NewGuid().ToString()), ("o", invoice.Org));
+            long address = await IdAsync("select contactaddressid from galmeliocrm_contactaddress where contactid = @o", ("o", invoice.Org));
+            long manager = await IdAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid) values (@l, @a, @e) returning managerid", ("l", invoice.Lob), ("a", address), ("e", invoice.SalesPerson));
+            long newManager = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Nina New') returning contactid");
+
+            var result = await _host.PostAsync("/action/galmelio/transact/invoices/changemanagers", new { LobId = invoice.Lob, OldEmployeeId = invoice.SalesPerson, EmployeeId = newManager, InvoiceDate = "2024-01-01", InvoiceToDate = "2024-12-31" });
+            Assert.Equal("Manager Updated Successfully", (string)result["Message"]);
+            Assert.Equal(newManager, Convert.ToInt64(await HostFixture.SqlAsync("select employeeid from galmeliocrm_managers where managerid = @m", ("m", manager))));
         }
     }
 }
