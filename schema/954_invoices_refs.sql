@@ -325,3 +325,20 @@ ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS isdeleted int D
 CREATE TABLE IF NOT EXISTS galmeliotransact_inventoryledgersettings (
     inventoryledgersettingid bigserial PRIMARY KEY, inventoryledgersettingtypeid int, creditaccount bigint, debitaccount bigint, lobid bigint, branchid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS itemassessableamount numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS calculatedprice numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS totaldiscountvalue numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS taxamount numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tax1name varchar(200);
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tax2name varchar(200);
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tax3name varchar(200);
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tax4name varchar(200);
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tax5name varchar(200);
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tax1amount numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tax2amount numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tax3amount numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tax4amount numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tax5amount numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS netpurprice numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS netprice numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS additionaldiscountvalue numeric(18,4) DEFAULT 0;

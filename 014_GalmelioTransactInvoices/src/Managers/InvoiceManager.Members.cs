@@ -208,12 +208,20 @@ namespace Galmelio.Transact.Invoices.Managers
 
         /// <summary>
         /// Saves the line (a new one when InvoiceItemId is 0), with the values of dictObj over those
-        /// of the request, and returns it as read back.
+        /// of the request: its journal item under the line's term (journal entry), then the invoice
+        /// item of the same key; returns it as read back.
         /// </summary>
         public async Task<ActionResponse<InvoiceItem>> SaveInvoiceItemAsync(ActionRequest request, Requests.InvoiceItem invItemRequest, ExpandoObject dictObj)
         {
+            var line = _CopyTo<Galmelio.Transact.Accounting.Entities.JournalItemEntity>(invItemRequest, dictObj);
+            line.__Id = invItemRequest.InvoiceItemId;
+            line.JournalEntryId = invItemRequest.InvoiceTermId;
+            var savedLine = await _repository.SaveAsync(request, line);
+            if (savedLine.Status != ResponseStatus.Success)
+                return ActionResponse<InvoiceItem>.CreateErrorResponse(savedLine.Code, savedLine.Message);
             InvoiceItemEntity entity = _CopyTo<InvoiceItemEntity>(invItemRequest, dictObj);
-            entity.__Id = invItemRequest.InvoiceItemId;
+            entity.__Id = line.__Id;
+            entity.__IsNewEntity = await _repository.GetAsync<InvoiceItemEntity>(SelectRequest.FromRequest(request), entity.__Id) == null;
             var saved = await _repository.SaveAsync(request, entity);
             if (saved.Status != ResponseStatus.Success)
                 return ActionResponse<InvoiceItem>.CreateErrorResponse(saved.Code, saved.Message);
@@ -226,6 +234,7 @@ namespace Galmelio.Transact.Invoices.Managers
         {
             InvoiceTermEntity entity = _CopyTo<InvoiceTermEntity>(obj);
             entity.__Id = obj.InvoiceTermId;
+            entity.__IsNewEntity = await _repository.GetAsync<InvoiceTermEntity>(SelectRequest.FromRequest(request), entity.__Id) == null;
             if (obj.AccountId != 0) entity.LedgerId = obj.AccountId;
             var saved = await _repository.SaveAsync(request, entity);
             if (saved.Status != ResponseStatus.Success)

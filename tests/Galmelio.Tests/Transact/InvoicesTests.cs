@@ -526,5 +526,40 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Manager Updated Successfully", (string)result["Message"]);
             Assert.Equal(newManager, Convert.ToInt64(await HostFixture.SqlAsync("select employeeid from galmeliocrm_managers where managerid = @m", ("m", manager))));
         }
+
+        [Fact]
+        public async Task InvoiceItem_post_action_saves_the_posted_lines_under_their_terms()
+        {
+            var invoice = await InvoiceAsync();
+            long account = await IdAsync("select ledgerid from galmeliotransact_journalentries where journalid = @i", ("i", invoice.Id));
+            long taxGroup = await IdAsync("select taxgroupid from galmeliotransact_journalentries where journalid = @i", ("i", invoice.Id));
+            const string path = "/form/Galmelio.Transact.Invoices.ActionProviders.InvoiceItemActionProvider";
+            var docs = new[] { new { DocType = "galmeliotransact_invoices", Parameters = new { versionguid = invoice.Guid, invoiceid = invoice.Id } } };
+            await _host.PostAsync(path, new
+            {
+                defaultPKValue = invoice.Id,
+                requestObject = new
+                {
+                    DocParameters = docs,
+                    RequestObj = new
+                    {
+                        invoiceitem = new
+                        {
+                            InvoiceId = invoice.Id, InvoiceTypeId = 2, LobId = invoice.Lob, OrganizationId = invoice.Org, InvoiceDate = "2024-05-01",
+                            InvoiceTerms = new[] { new { AccountId = account, TaxGroupId = taxGroup, TotalAmount = 1500m, TaxAmount = 270m } },
+                            InvoiceItems = new[] { new { ItemId = invoice.Item, Quantity = 5m, UnitPrice = 100m, TaxGroupId = taxGroup, AccountId = account } }
+                        }
+                    }
+                }
+            });
+            Assert.Equal(1500m, (decimal)await HostFixture.SqlAsync("select totalamount from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id)));
+            var lines = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getinvoiceitemsbyinvoiceid?invoiceid={invoice.Id}&isreturn=true&itemid=0"))["Result"];
+            Assert.Equal(new[] { 10m, 5m }, lines.Select(x => (decimal)x["Quantity"]).ToArray());
+            Assert.Equal(500m, (decimal)lines[1]["RowTotal"]);
+
+            // A cancelled invoice is voided instead.
+            await _host.PostAsync(path, new { defaultPKValue = invoice.Id, requestObject = new { DocParameters = docs, RequestObj = new { iscancelled = true, invoiceid = invoice.Id } } });
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id))));
+        }
     }
 }
