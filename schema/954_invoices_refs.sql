@@ -229,6 +229,8 @@ ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS purchaseaccountid bi
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS purchasereturnaccountid bigint;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS creditnoteid bigint;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS debitnoteid bigint;
+-- The item read of 021 (its Info query): the item's accounts and settings, the charges of its ledger; the order item read of 009: its
+-- pricing columns, the item's discounts and the order's price code.
 CREATE TABLE IF NOT EXISTS galmeliotransact_charges (chargeid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS purchasedescription varchar(200);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS packingtypeid bigint;
@@ -277,6 +279,7 @@ ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS minqty numeric(18,4)
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS maxqty numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_charges ADD COLUMN IF NOT EXISTS defaultpercent numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_charges ADD COLUMN IF NOT EXISTS defaultvalue numeric(18,4) DEFAULT 0;
+-- Contact details' credit rule (028, turnover), the unit schemes of an order item (009), batches and price values of a DC line (021).
 CREATE TABLE IF NOT EXISTS galmeliotransact_creditrules (creditruleid bigserial PRIMARY KEY);
 CREATE TABLE IF NOT EXISTS galmeliotransact_uomschemadetails (uomschemadetailid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS schemadetailid bigint;
