@@ -459,6 +459,9 @@ namespace Galmelio.Tests.Transact
             var (listed, _, _) = await CostOfGoodsAsync(new DateTime(2023, 4, 5));
             Assert.Equal("COG Updated Successfully", (string)(await _host.PostAsync("/action/galmelio/transact/invoice/UpdateCOG", new { InvoiceList = new[] { listed.No } }))["Message"]);
             Assert.Equal(600m, (decimal)await VoucherAsync(listed.Id, "totalamount"));
+            // Saved again, the invoice keeps its one voucher.
+            await _host.PostAsync("/action/galmelio/transact/invoice/UpdateCOG", new { InvoiceList = new[] { listed.No } });
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_journals where refid = @r and issystemgenerated", ("r", listed.Id.ToString()))));
             var (posted, _, _) = await CostOfGoodsAsync(new DateTime(2023, 5, 6));
             await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CostOfGoodsPostActionProvider", new
             {
