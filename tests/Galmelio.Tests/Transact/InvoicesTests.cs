@@ -564,5 +564,43 @@ namespace Galmelio.Tests.Transact
             await _host.PostAsync(path, new { defaultPKValue = invoice.Id, requestObject = new { DocParameters = docs, RequestObj = new { iscancelled = true, invoiceid = invoice.Id } } });
             Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id))));
         }
+
+        [Fact]
+        public async Task ITP_pushes_a_confirmed_MOBIL_invoice_and_reads_the_customers_loyalty_points()
+        {
+            var invoice = await InvoiceAsync();
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            long won = await StageAsync(app, "Won", 13);
+            long mobil = await IdAsync("insert into galmeliocmn_lobs (lobname) values ('MOBIL') returning lobid");
+            long customers = await AppAsync("Galmelio_Platform_Crm_Customers_App_Customers", "galmeliocrm_contacts");
+            string gcin = "GC" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname) select 1, 'Tenant' where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set globalcin = @g, tenantid = 1 where contactid = @o", ("g", gcin), ("o", invoice.Org));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid) values (@o, @a, @s, 1)", ("o", invoice.Org), ("a", customers), ("s", invoice.Stage));
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set lobid = @l, stageid = @s where invoiceid = @i", ("l", mobil), ("s", won), ("i", invoice.Id));
+            await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, sku, productid) select 'Loyalty points', 'ITPLoyaltyPoints', productid from galmeliotransact_items where itemid = @i " +
+                                       "and not exists (select 1 from galmeliotransact_items where sku = 'ITPLoyaltyPoints')", ("i", invoice.Item));
+
+            await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_SaveInvoiceActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { isconfirmed = true } });
+            Assert.True((bool)await HostFixture.SqlAsync("select isitppushed and issystemlock from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
+
+            // The invoice pushed, the customer has points in the programme, offered as a discount line.
+            var points = await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPointsActionProvider", new { requestObject = new { organizationid = invoice.Org, lobid = mobil } });
+            Assert.True((decimal)points["Result"]["Obj"]["AddlDisountValue"] > 0, points.ToString());
+            Assert.Equal(10m, (decimal)points["Result"]["Obj"]["AddlDiscountPercent"]);
+
+            // Redeeming one point of the balance read adjusts the customer's balance.
+            decimal balance = (decimal)points["Result"]["Obj"]["AddlDisountValue"];
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set issystemlock = false, pointsbalance = @b, redemptionpoints = 1, redemptionpercentage = 10 where invoiceid = @i", ("b", balance), ("i", invoice.Id));
+            await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_AdjustLoyaltyPointsActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { isconfirmed = true } });
+            points = await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPointsActionProvider", new { requestObject = new { organizationid = invoice.Org, lobid = mobil } });
+            Assert.Equal(balance - 1, (decimal)points["Result"]["Obj"]["AddlDisountValue"]);
+
+            // Through the select method once the ITP action is enabled.
+            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, uniqueid, statusid) values ('ITP', 'Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPoints', @u, 1)", ("u", Galmelio.Transact.Actions.ITP_RetrieveLoyaltyPoints.ToString()));
+            var selected = await _host.GetAsync($"/select/galmelio/transact/invoice/getitp_loyaltipoints?organizationid={invoice.Org}&lobid={mobil}");
+            Assert.Equal((decimal)points["Result"]["Obj"]["AddlDisountValue"], (decimal)selected["Result"]["AddlDisountValue"]);
+            await HostFixture.SqlAsync("delete from unibase_formactions where controllerclass = 'Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPoints'");
+        }
     }
 }
