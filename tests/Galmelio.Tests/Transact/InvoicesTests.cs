@@ -602,5 +602,16 @@ namespace Galmelio.Tests.Transact
             Assert.Equal((decimal)points["Result"]["Obj"]["AddlDisountValue"], (decimal)selected["Result"]["AddlDisountValue"]);
             await HostFixture.SqlAsync("delete from unibase_formactions where controllerclass = 'Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPoints'");
         }
+
+        [Fact]
+        public async Task UpdateInvoice_refuses_an_unknown_invoice_number_and_lets_a_cancellation_through()
+        {
+            var invoice = await InvoiceAsync();
+            const string path = "/form/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceActionProvider";
+            var unknown = await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { InvoiceNo = "NO-" + invoice.Id } }, ok: false);
+            Assert.Equal($"this invoice :NO-{invoice.Id}' not found", (string)unknown["Message"]);
+            var cancelled = await _host.PostAsync(path, new { defaultPKValue = invoice.Id, requestObject = new { InvoiceNo = invoice.No, Cancelled = true } });
+            Assert.Equal(invoice.Id, (long)cancelled["Result"]["PkValue"]);
+        }
     }
 }
