@@ -100,12 +100,12 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task GetStageIdByInvoiceTypeAndRefStatus_gives_the_first_stage_of_that_kind()
         {
-            long app = await AppAsync("Galmelio_Extension_Transact_PurchaseReturn_App_PurchaseReturn", "galmeliotransact_invoices");
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
             long first = await StageAsync(app, "Approved", 3, -20);
             await StageAsync(app, "Approved-2", 3, -19);
-            var stage = await _host.GetAsync("/select/galmelio/transact/invoice/getstageidbyinvoicetypeandrefstatus?invoicetypeid=4&refstatusid=3");
+            var stage = await _host.GetAsync("/select/galmelio/transact/invoice/getstageidbyinvoicetypeandrefstatus?invoicetypeid=1&refstatusid=3");
             Assert.Equal(first, (long)stage["Result"]);
-            Assert.Equal(0L, (long)(await _host.GetAsync("/select/galmelio/transact/invoice/getstageidbyinvoicetypeandrefstatus?invoicetypeid=4&refstatusid=77"))["Result"]);
+            Assert.Equal(0L, (long)(await _host.GetAsync("/select/galmelio/transact/invoice/getstageidbyinvoicetypeandrefstatus?invoicetypeid=1&refstatusid=77"))["Result"]);
         }
 
         [Fact]
