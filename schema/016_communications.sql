@@ -69,3 +69,52 @@ CREATE TABLE IF NOT EXISTS galmeliocommunications_guests (
 CREATE TABLE IF NOT EXISTS galmeliocommunications_eventguests (
     eventguestid bigserial PRIMARY KEY, guestid bigint, eventid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- SMS: providers (their URL formats) and the senders of a provider (SmsManager, the SmsSender and SmsProvider Infos).
+CREATE TABLE IF NOT EXISTS galmeliocommunications_smsproviders (
+    smsproviderid bigserial PRIMARY KEY, smsprovidername varchar(200), outgoingurl text, incomingurl text, outurlformat text, inurlformat text,
+    seriesid bigint, code varchar(100), uniqueid varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocommunications_smssenders (
+    smssenderid bigserial PRIMARY KEY, smssendername varchar(200), name varchar(200), smstypeid int, smsproviderid bigint, username varchar(200), password varchar(500),
+    apikey varchar(500), isdefault boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Events: photos shared with users, an event's preferences, the gallery, predicted images; the events themselves.
+CREATE TABLE IF NOT EXISTS galmeliocommunications_sharedimages (
+    sharedimageid bigserial PRIMARY KEY, imageid bigint, galleryid bigint, sharedby bigint, sharedto bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocommunications_eventpreferences (
+    preferenceid bigserial PRIMARY KEY, preferencename varchar(200), eventid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocommunications_gallery (
+    galleryid bigserial PRIMARY KEY, refid bigint, mediaid bigint, mediafile text, remoteid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocommunications_predictedimages (
+    predictedimageid bigserial PRIMARY KEY, path varchar(500), imagename varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocommunications_events (
+    eventid bigserial PRIMARY KEY, eventname varchar(200), eventdescription text, eventguests text, guests text, pincode varchar(50), scansetting int, qrcodepath varchar(500),
+    installedappid bigint, stageid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Meetings (the Meeting Info, MeetingManager's updates, the meetings form's values).
+CREATE TABLE IF NOT EXISTS galmeliocommunications_meetings (
+    meetingid bigserial PRIMARY KEY, meetingsubject varchar(500), description text, startdate timestamp, enddate timestamp, cityname varchar(200), notes text,
+    messagetypeid int, taskid bigint, meetingurl text, imageurl text, remarks text, meetinglatid varchar(50), meetinglngid varchar(50), meetinglocation text,
+    assignedcontacts text, assignedcolleagues text, assignedcolleagues_text text, meetingfollowers text, meetingfollowers_text text, cohosts text, cohosts_text text,
+    plannedexpense numeric(18,4), actualexpense numeric(18,4), refstatusid int, installedappid bigint, stageid bigint, refguid varchar(50), isalert boolean,
+    alerttime varchar(50), duedate timestamp, subject varchar(500), volume numeric(18,4), fromuserid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Templates: their providers and print copies (TemplateManager, the Template Info's query).
+CREATE TABLE IF NOT EXISTS galmeliocommunications_templateproviders (
+    templateproviderid bigserial PRIMARY KEY, templateprovidername varchar(200), providerclass varchar(500), notes text, code varchar(100), systemname varchar(200),
+    groupname varchar(200), viewname varchar(200), seriesid bigint, appproviderid varchar(200), uniqueid varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocommunications_copyitems (
+    copyitemid bigserial PRIMARY KEY, templateid bigint, copyitemname varchar(200), itemindex int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+ALTER TABLE galmeliocommunications_templates ADD COLUMN IF NOT EXISTS templateimageurl text;
+ALTER TABLE galmeliocommunications_templates ADD COLUMN IF NOT EXISTS templateapplytype int;
+ALTER TABLE galmeliocommunications_templates ADD COLUMN IF NOT EXISTS templatefilename varchar(500);
+ALTER TABLE galmeliocommunications_templates ADD COLUMN IF NOT EXISTS issystemdefined boolean DEFAULT false;
+ALTER TABLE galmeliocommunications_templates ADD COLUMN IF NOT EXISTS datalistid bigint;
+ALTER TABLE galmeliocommunications_templates ADD COLUMN IF NOT EXISTS ownerid bigint;
+ALTER TABLE galmeliocommunications_templates ADD COLUMN IF NOT EXISTS remoteid varchar(100);

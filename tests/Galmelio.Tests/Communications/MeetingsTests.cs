@@ -1,0 +1,50 @@
+using System;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Galmelio.Tests.Communications
+{
+    /// <summary>016 meetings through the host: reading one, removing a co-host and an invitee, and the targets a
+    /// meeting's change recalculates.</summary>
+    [Collection("host")]
+    public class MeetingsTests
+    {
+        private readonly HostFixture _host;
+
+        public MeetingsTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        [Fact]
+        public async Task ReadAMeetingThenRemoveACohostAndAnInvitee()
+        {
+            var meeting = await Id("insert into galmeliocommunications_meetings (meetingsubject, startdate, enddate, cohosts, cohosts_text, meetingfollowers, meetingfollowers_text, assignedcolleagues, assignedcolleagues_text, tenantid, versionguid) " +
+                "values ('Review', '2026-03-01 10:00', '2026-03-01 11:00', '3|8|9', 'Asha|Ravi|Meera', '5|7', 'Kiran|Asha', '7|9', 'Asha|Meera', 1, @g) returning meetingid", ("g", Guid.NewGuid().ToString()));
+
+            var read = (await _host.GetAsync($"/select/galmelio/communications/meetings/getmeeting?meetingid={meeting}"))["Result"];
+            Assert.Equal("Review", (string)read["MeetingSubject"]);
+            Assert.Equal("3|8|9", (string)read["Cohosts"]);
+
+            await _host.PostAsync($"/action/galmelio/communications/meetings/deletecohost?meetingid={meeting}&cohostid=8&cohost_text=Ravi");
+            await _host.PostAsync($"/action/galmelio/communications/meetings/removeinvitepeople?meetingid={meeting}&contactid=7&contactname=Asha");
+
+            Assert.Equal("3|9 Asha|Meera 5 Kiran 9 Meera", await HostFixture.SqlAsync("select concat_ws(' ', cohosts, cohosts_text, meetingfollowers, meetingfollowers_text, assignedcolleagues, assignedcolleagues_text) from galmeliocommunications_meetings where meetingid = @m", ("m", meeting)));
+        }
+
+        [Fact]
+        public async Task AChangedMeetingRecalculatesTheTargetsOfItsApp()
+        {
+            var app = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var guid = Guid.NewGuid().ToString();
+            await HostFixture.SqlAsync("insert into galmeliocommunications_meetings (meetingsubject, installedappid, createdby, tenantid, versionguid) values ('A', @a, 7, 1, @g), ('B', @a, 7, 1, @h)", ("a", app), ("g", guid), ("h", Guid.NewGuid().ToString()));
+            var provider = await Id("insert into galmeliotm_targetproviders (providername, targettype, updatetargetquery, tenantid) values ('Meetings held', @a, " +
+                "'insert into galmeliotm_targetsvsachieve (targetdefinitionid, salespersonid, {{breakupAchievedcolumns}}, tenantid) select {{TargetDefinitionId}}, createdby, count(*), 1 from galmeliocommunications_meetings where installedappid = ' || @a || ' group by createdby', 1) returning targetproviderid", ("a", app));
+            var definition = await Id("insert into galmeliotm_targetdefinitions (targetdefinitionname, providerid, breakupcolumns, breakupachievedcolumns, breakuptenureid, tagparentid, tenantid) values ('Q1', @p, 'achieved1,', 'achieved1', 1, 0, 1) returning targetdefinitionid", ("p", provider));
+            await HostFixture.SqlAsync("insert into galmeliotm_targetsvsachieve (targetdefinitionid, salespersonid, achieved1, tenantid) values (@d, 99, 42, 1)", ("d", definition));
+
+            await _host.PostAsync("/field/Galmelio_Service_Communication_Communication_Action_MeetingsUpdateTarget?event=changed", new { versionguid = guid, oldId = 1, newId = 2 });
+
+            Assert.Equal("7:2.00", await HostFixture.SqlAsync("select string_agg(salespersonid || ':' || achieved1, ',') from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition)));
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Communications
+{
+    /// <summary>016 SMS through the host: sending to several contacts, the senders and providers, the SMS of a rule
+    /// action and the SMS data list.</summary>
+    [Collection("host")]
+    public class SmsTests
+    {
+        private readonly HostFixture _host;
+
+        public SmsTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        private static async Task<(long Provider, long Sender, string Name)> SenderAsync(bool isDefault)
+        {
+            var name = "S" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var password = await new Unibase.Security.TokenHelper().EncryptAsync("secret");
+            var provider = await Id("insert into galmeliocommunications_smsproviders (smsprovidername, outgoingurl, tenantid) values (@n, 'http://127.0.0.1:9/sms?to={{mobileno}}&text={{message}}', 1) returning smsproviderid", ("n", "P" + name));
+            var sender = await Id("insert into galmeliocommunications_smssenders (smssendername, name, smsproviderid, username, password, apikey, isdefault, tenantid) values (@n, @n, @p, 'acme', @w, 'k1', @d, 1) returning smssenderid",
+                ("n", name), ("p", provider), ("w", password), ("d", isDefault));
+            return (provider, sender, name);
+        }
+
+        [Fact]
+        public async Task SaveSmsSavesOneSmsForEachContactToItsDefaultNumber()
+        {
+            var (provider, sender, name) = await SenderAsync(false);
+            var asha = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', 1) returning contactid");
+            var ravi = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Ravi', 1) returning contactid");
+            foreach (var (contact, phone) in new[] { (asha, "9000000007"), (ravi, "9000000008") })
+            {
+                var number = await Id("insert into galmeliocrm_contactnumbers (contactid, phonenumber, tenantid) values (@c, @p, 1) returning contactnumberid", ("c", contact), ("p", phone));
+                await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultnumberid = @n where contactid = @c", ("n", number), ("c", contact));
+            }
+            var body = "Ticket " + Guid.NewGuid().ToString("N");
+
+            var result = await _host.PostAsync("/action/galmelio/sms/communications/savesms", new { SmsSenderId = sender, ToUserId = new[] { asha, ravi }, SmsBody = body });
+
+            Assert.Equal("Sent", (string)result["Message"]);
+            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocommuncations_sms where smsbody = @b and smssenderid = @s and smsproviderid = @p", ("b", body), ("s", sender), ("p", provider))));
+            Assert.Equal("9000000008", await HostFixture.SqlAsync("select tophonenumber from galmeliocommuncations_sms where smsbody = @b and touserid = @u", ("b", body), ("u", ravi)));
+            Assert.Equal(name, await HostFixture.SqlAsync("select sendername from galmeliocommuncations_sms where smsbody = @b and touserid = @u", ("b", body), ("u", asha)));
+
+            // The SMS data list reads the same rows (its query names the table galmeliocommunication_sms).
+            var list = (JArray)await _host.PostAsync("/provider/SmsDataListProvider/GetData", new { });
+            Assert.Equal(2, list.Count(r => (string)r["smsbody"] == body));
+        }
+
+        [Fact]
+        public async Task SendersAndProvidersReadOneTheDefaultAndByName()
+        {
+            var (provider, sender, name) = await SenderAsync(true);
+
+            var one = await _host.GetAsync($"/select/galmelio/communications/sms/getsmssender?smssenderid={sender}");
+            Assert.Equal(name, (string)one["Result"]["SmsSenderName"]);
+            Assert.Equal("P" + name, (string)one["Result"]["SmsProviderName"]);
+            Assert.True((bool)(await _host.GetAsync("/select/galmelio/communications/sms/defaultsmssender"))["Result"]["IsDefault"]);
+            var senders = await _host.GetAsync($"/select/galmelio/communications/sms/SmsSenderAutocomplete?smsproviderid={provider}&term={name}");
+            Assert.Equal(sender.ToString(), (string)senders["Result"].Single()["Value"]);
+            var providers = await _host.GetAsync($"/select/galmelio/communications/sms/SmsProvidersAutocomplete?term=P{name}");
+            Assert.Equal(provider.ToString(), (string)providers["Result"].Single()["Value"]);
+        }
+
+        [Fact]
+        public async Task SmsOfARuleActionAreReadByItsExecutedActionId()
+        {
+            var action = "EA-" + Guid.NewGuid().ToString("N");
+            await HostFixture.SqlAsync("insert into galmeliocommuncations_sms (smsid, smsbody, executedactionid, tenantid, statusid) values (@a, 'Hello A', @e, 1, 1), (@b, 'Hello B', @e, 1, 1), (@c, 'Other', 'EA-other', 1, 1)",
+                ("a", Guid.NewGuid().ToString()), ("b", Guid.NewGuid().ToString()), ("c", Guid.NewGuid().ToString()), ("e", action));
+
+            var result = await _host.GetAsync($"/select/galmelio/communications/sms/getsmsbyexecutedactionid?executedactionid={action}");
+
+            Assert.Equal(new[] { "Hello A", "Hello B" }, result["Result"].Select(r => (string)r["SmsBody"]).OrderBy(s => s));
+        }
+    }
+}
