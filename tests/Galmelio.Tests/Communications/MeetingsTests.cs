@@ -4,8 +4,8 @@ using Xunit;
 
 namespace Galmelio.Tests.Communications
 {
-    /// <summary>016 meetings through the host: reading one, removing a co-host and an invitee, and the targets a
-    /// meeting's change recalculates.</summary>
+    /// <summary>016 meetings through the host: reading one, removing a co-host and an invitee, the followers and tag of a saved
+    /// meeting, and the targets a meeting's change recalculates.</summary>
     [Collection("host")]
     public class MeetingsTests
     {
@@ -45,6 +45,31 @@ namespace Galmelio.Tests.Communications
             await _host.PostAsync("/field/Galmelio_Service_Communication_Communication_Action_MeetingsUpdateTarget?event=changed", new { versionguid = guid, oldId = 1, newId = 2 });
 
             Assert.Equal("7:2.00", await HostFixture.SqlAsync("select string_agg(salespersonid || ':' || achieved1, ',') from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition)));
+        }
+
+        [Fact]
+        public async Task MeetingPostReplacesTheFollowersAndLinksTheTag()
+        {
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Platform_Communication_Meetings_App_Meetings', 'galmeliocommunications_meetings', 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_Communication_Meetings_App_Meetings')");
+            var guid = Guid.NewGuid().ToString();
+            var meeting = await Id("insert into galmeliocommunications_meetings (meetingsubject, tenantid, versionguid) values ('Review', 1, @g) returning meetingid", ("g", guid));
+            await HostFixture.SqlAsync("insert into unibase_followers (followid, refguid, contactid, tenantid) values (@m, @g, 99, 1)", ("m", meeting), ("g", guid));
+            var tag = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+
+            await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.MeetingPostActionProvider", new
+            {
+                defaultPKValue = meeting,
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "galmeliocommunications_meetings", PrimaryKeyColumn = "meetingid", Pk_DatatypeUniqueKey = "System.Int64",
+                        Parameters = new { __Id = meeting, meetingid = meeting, versionguid = guid, meetingfollowers = "5", assignedcolleagues = "3" } } },
+                    RequestObj = new { assignedcolleagues = "3", meetingfollowers = "5", TagControl = "[{\"TagItems\":\"[{\\\"TagId\\\":" + tag + "}]\"}]" }
+                }
+            });
+
+            Assert.Equal("3,5", await HostFixture.SqlAsync("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where refguid = @g", ("g", guid)));
+            Assert.Equal(meeting, Convert.ToInt64(await HostFixture.SqlAsync("select refid from unibasecmn_tagitems where tagid = @t and refguid = @g", ("t", tag), ("g", guid))));
         }
     }
 }
