@@ -227,3 +227,7 @@ ALTER TABLE unibasecmn_users ADD COLUMN IF NOT EXISTS installedappid bigint;
 ALTER TABLE unibasecmn_users ALTER COLUMN userid SET DEFAULT nextval('galmeliocrm_contacts_contactid_seq');
 -- Visitors: the kind of a visit (VisitType; UpdateVisitorBeenHerePreAction reads and writes it).
 ALTER TABLE galmeliocrm_visitors ADD COLUMN IF NOT EXISTS visittype int;
+-- The users' branches (032's UserBranch Info; 016 GuestsPostActionProvider gives a guest's user one).
+CREATE TABLE IF NOT EXISTS galmeliocrm_userbranches (
+    userbranchid bigserial PRIMARY KEY, userid bigint, branchid bigint, latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -3,6 +3,10 @@ CREATE TABLE IF NOT EXISTS unibasecmn_roles (
     roleid bigserial PRIMARY KEY, rolename varchar(200), themeid bigint, layoutid bigint, displaymodeid bigint, detailsviewid bigint, backgroundimageid bigint,
     tenantid bigint, statusid int DEFAULT 1);
 ALTER TABLE unibasecmn_userroles ADD COLUMN IF NOT EXISTS issysgenerated boolean DEFAULT false;
+-- Communications (016): the audit columns the stand-in's save writes on a role given to a user (GuestsPostActionProvider).
+ALTER TABLE unibasecmn_userroles ADD COLUMN IF NOT EXISTS createdby bigint;
+ALTER TABLE unibasecmn_userroles ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
+ALTER TABLE unibasecmn_userroles ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 -- Support (004): the connected tenant's child, lines of business, portals and support settings (HelpPreActionProvider).
 ALTER TABLE unibase_connectedtenants ADD COLUMN IF NOT EXISTS childtenantid bigint;
 ALTER TABLE unibase_connectedtenants ADD COLUMN IF NOT EXISTS lobs text;

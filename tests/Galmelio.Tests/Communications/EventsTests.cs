@@ -6,7 +6,8 @@ using Xunit;
 
 namespace Galmelio.Tests.Communications
 {
-    /// <summary>016 events through the host: liking and sharing a photo, and the guests list.</summary>
+    /// <summary>016 events through the host: liking and sharing a photo, the guests list, an event's guests and stage on
+    /// save, and a guest's user on save.</summary>
     [Collection("host")]
     public class EventsTests
     {
@@ -41,6 +42,71 @@ namespace Galmelio.Tests.Communications
             var guests = JArray.Parse((string)(await _host.GetAsync("/select/galmelio/communications/events/getguestusers"))["Result"]);
 
             Assert.Equal(new[] { second, first }, guests.Take(2).Select(g => (string)g["guestname"]));
+        }
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        [Fact]
+        public async Task EventGuestsPostAddsTheGuestsSetsTheCodeAndMovesTheEventToItsStage()
+        {
+            var app = await Id("insert into unibase_installedapps (uniquename, tablename, tenantid) values ('Galmelio_Platform_Communication_Events_App_Events', 'galmeliocommunications_meetings', 1) returning installedappid");
+            var created = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) values (@a, 'Created', 1, 1) returning stageid", ("a", app));
+            var completed = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) values (@a, 'Completed', 3, 1) returning stageid", ("a", app));
+            var guid = Guid.NewGuid().ToString();
+            var evt = await Id("insert into galmeliocommunications_meetings (meetingsubject, installedappid, stageid, versionguid, tenantid) values ('Launch', @a, @s, @g, 1) returning meetingid", ("a", app), ("s", created), ("g", guid));
+            await HostFixture.SqlAsync("insert into galmeliocommunications_events (eventid, eventname, versionguid, tenantid) values (@e, 'Launch', @g, 1)", ("e", evt), ("g", guid));
+            var a = await Id("insert into galmeliocommunications_guests (guestname, tenantid) values ('A', 1) returning guestid");
+            var b = await Id("insert into galmeliocommunications_guests (guestname, tenantid) values ('B', 1) returning guestid");
+
+            await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.EventGuestsPostActionProvider", new
+            {
+                defaultPKValue = evt,
+                requestObject = new
+                {
+                    RequestObj = new { TagControl = "[]" },
+                    DocParameters = new object[]
+                    {
+                        new { DocType = "galmeliocommunications_events", PrimaryKeyColumn = "eventid", Pk_DatatypeUniqueKey = "System.Int64",
+                            Parameters = new { __Id = evt, eventid = evt, eventname = "Launch", eventdescription = "Spring launch", scansetting = 2, guests = a + "|" + b, versionguid = guid } },
+                        new { DocType = "galmeliocommunications_meetings", Parameters = new { startdate = "2020-01-01T10:00:00", enddate = "2020-01-01T12:00:00" } }
+                    }
+                }
+            });
+
+            Assert.Equal(a + "," + b, await HostFixture.SqlAsync("select string_agg(guestid::text, ',' order by guestid) from galmeliocommunications_eventguests where eventid = @e and installedappid = @a", ("e", evt), ("a", app)));
+            Assert.Equal(6, ((string)await HostFixture.SqlAsync("select qrcodepath from galmeliocommunications_events where eventid = @e", ("e", evt))).Length);
+            // An event that ended is moved to the app's Completed stage.
+            Assert.Equal(completed, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliocommunications_meetings where meetingid = @e", ("e", evt))));
+        }
+
+        [Fact]
+        public async Task GuestsPostGivesTheGuestsUserABranchTheGuestsRoleItsDetailsAndAQrCode()
+        {
+            await HostFixture.SqlAsync("insert into unibasecmn_roles (rolename, tenantid) select 'Guests', 1 where not exists (select 1 from unibasecmn_roles where rolename = 'Guests')");
+            var country = await Id("insert into galmeliocrm_countries (tenantid) values (1) returning countryid");
+            var state = await Id("insert into galmeliocrm_states (countryid) values (@c) returning stateid", ("c", country));
+            var district = await Id("insert into galmeliocrm_districts (stateid) values (@s) returning districtid", ("s", state));
+            var city = await Id("insert into galmeliocrm_cities (districtid) values (@d) returning cityid", ("d", district));
+            var company = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Acme', 1) returning contactid");
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, tenantid) values (@c, 1)", ("c", company));
+            var branch = await Id("insert into galmeliocrm_branches (companyid, tenantid) values (@c, 1) returning branchid", ("c", company));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactaddressid, cityid, tenantid) values (@b, @c, 1)", ("b", branch), ("c", city));
+            var guest = await Id("insert into galmeliocommunications_guests (guestname, tenantid) values ('Kiran', 1) returning guestid");
+            var contact = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Kiran', 1) returning contactid");
+            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username) values (@u, 'Kiran')", ("u", contact));
+
+            var result = await _host.PostAsync("/form/Galmelio_Service_Communication_Communication_Action_Guests", new
+            {
+                defaultPKValue = guest,
+                DocParametersList = new[] { new { DocType = "galmeliocommunications_guests", Parameters = new { guestid = guest, guestname = "Kiran", photourl = "", code = "", guestcode = "G-" + guest } } },
+                requestObject = new { RequestObj = new { contactid = contact.ToString(), emailaddress = "kiran@example.com", phonenumber = "9000000041", userid = "0", TagControl = "[]", isupdateimage = "false" } }
+            });
+
+            Assert.Equal("Image Saved Successfully.", (string)result["Message"]);
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_userbranches where userid = @g", ("g", guest))));
+            Assert.Equal("Guests", await HostFixture.SqlAsync("select r.rolename from unibasecmn_userroles u join unibasecmn_roles r on r.roleid = u.roleid where u.userid = @g", ("g", guest)));
+            Assert.Equal("kiran@example.com 9000000041 G-" + guest, await HostFixture.SqlAsync("select concat_ws(' ', emailaddress, phonenumber, cin) from unibasecmn_users where userid = @u", ("u", contact)));
+            Assert.EndsWith("Guests_" + guest + "_qrcode.png", (string)await HostFixture.SqlAsync("select qrcodepath from galmeliocommunications_guests where guestid = @g", ("g", guest)));
         }
     }
 }

@@ -5,7 +5,8 @@ using Xunit;
 namespace Galmelio.Tests.Suite
 {
     /// <summary>016 EventPreActionProvider through the host (its RunAction, which the platform runs as the
-    /// provider's action): the guests stored for the event but no longer on the form are removed.</summary>
+    /// provider's action): the guests stored for the event but no longer on the form are removed; the guests' photos are
+    /// copied into the event's folder.</summary>
     [Collection("host")]
     public class EventPreTests
     {
@@ -31,6 +32,25 @@ namespace Galmelio.Tests.Suite
 
             Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocommunications_eventguests where eventguestid = @k", ("k", keptRow))));
             Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocommunications_eventguests where eventguestid = @d", ("d", droppedRow))));
+        }
+
+        [Fact]
+        public async Task GuestsPhotosAreCopiedIntoTheEventsFolder()
+        {
+            var evt = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var name = Guid.NewGuid().ToString("N");
+            var photo = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", "guests", name + ".jpg");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(photo));
+            await System.IO.File.WriteAllTextAsync(photo, "photo");
+            var guest = await Id("insert into galmeliocommunications_guests (guestname, photourl, statusid, tenantid) values ('Meera', @u, 1, 1) returning guestid", ("u", "~/_files/1/guests/" + name + ".jpg"));
+
+            await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.EventPreActionProvider", new
+            {
+                requestObject = new { eventid = evt, scansetting = 1, guests = guest.ToString() }
+            });
+
+            var copy = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", "guestimage", evt.ToString(), guest + ".jpg");
+            Assert.Equal("photo", await System.IO.File.ReadAllTextAsync(copy));
         }
     }
 }

@@ -70,7 +70,9 @@ namespace Unibase.Platform.Data
             try
             {
                 var row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-                foreach (var v in values ?? new Dictionary<string, object>()) if (!v.Key.StartsWith("__")) row[v.Key] = v.Value;
+                // An audit column given as a blank placeholder ("") is left to the save to fill in.
+                foreach (var v in values ?? new Dictionary<string, object>())
+                    if (!v.Key.StartsWith("__") && !(v.Value is string blank && blank.Length == 0 && (Audit.Contains(v.Key) || v.Key == "lastupdatedby" || v.Key == "lastupdateddate"))) row[v.Key] = v.Value;
                 // A new row's key is the database's to give, unless the options say the key is not an
                 // identity: then the caller's key (in the values, else the options' Id) is written.
                 if (options.IsNewEntity)
