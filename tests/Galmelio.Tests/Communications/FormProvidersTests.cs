@@ -7,7 +7,8 @@ using Xunit;
 namespace Galmelio.Tests.Communications
 {
     /// <summary>016 form providers through the host (/form/{key}): the meeting's dates and place, event preferences,
-    /// the gallery, predicted images, the guest's photo on save, the guest's one-time code and a mail account.</summary>
+    /// the gallery, predicted images, the guest's photo on save, the guest's one-time code, a mail account and a banner's
+    /// upload.</summary>
     [Collection("host")]
     public class FormProvidersTests
     {
@@ -110,6 +111,19 @@ namespace Galmelio.Tests.Communications
             var obj = result["Result"]["Obj"];
             Assert.True((bool)obj["isdefault"]);
             Assert.Equal("galmelio", await new Unibase.Security.TokenHelper().DecryptAsync((string)obj["password"]));
+        }
+
+        [Fact]
+        public async Task BannerPreTakesAnImageOrAVideoButNotBothNorNeither()
+        {
+            const string key = "/form/Galmelio_Service_Communication_Communication_Action_BannerPre";
+            var image = "{\"FileName\":\"a.jpg\",\"FileData\":\"cGhvdG8=\"}";
+            var video = new object[] { new { FileName = "cover" }, new { FileName = "v.mp4", FileType = "mp4" } };
+
+            Assert.Equal("Ok", (string)(await _host.PostAsync(key, new { DocParametersList = new object[0], requestObject = new { BannerName = "Spring", UploadImage = image, VideoUpload = new object[0] } }))["Status"]);
+            Assert.Equal("Ok", (string)(await _host.PostAsync(key, new { DocParametersList = new object[0], requestObject = new { BannerName = "Spring", UploadImage = "{\"FileName\":\"a.jpg\"}", VideoUpload = video } }))["Status"]);
+            Assert.Equal("ImageFile And VideoFile Both Shouldn't Upload At A Time.", (string)(await _host.PostAsync(key, new { DocParametersList = new object[0], requestObject = new { BannerName = "Spring", UploadImage = image, VideoUpload = video } }, ok: false))["Message"]);
+            Assert.Equal("Please Upload Correct File Formate", (string)(await _host.PostAsync(key, new { DocParametersList = new object[0], requestObject = new { BannerName = "Spring", UploadImage = "{\"FileName\":\"a.jpg\"}", VideoUpload = new object[0] } }, ok: false))["Message"]);
         }
     }
 }
