@@ -248,5 +248,62 @@ namespace Galmelio.Tests.Suite
                 new { FileName = System.IO.Path.GetFileName(path), FilePath = path }, ok: false);
             Assert.Equal("No Records Found", (string)result["Message"]);
         }
+    
+        [Fact]
+        public async Task APostedListIsReadAsItsJson()
+        {
+            // 014 UpdateCOG reads its posted InvoiceList as a System.Text.Json element (an empty list: nothing to update).
+            var result = await _host.PostAsync("/action/galmelio/transact/invoice/UpdateCOG", new { InvoiceList = new string[0] });
+            Assert.Equal("COG Updated Successfully", (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task APostedObjectConvertsIntoTheProgramsType()
+        {
+            // 014 CostOfGoodsPost turns the posted invoiceitem into its Invoice request (Convert.ChangeType).
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CostOfGoodsPostActionProvider",
+                new { defaultPKValue = 0, requestObject = new { DocParameters = new object[0], RequestObj = new { invoiceitem = new { InvoiceId = 0, InvoiceNo = "X" } } } });
+            Assert.Equal("Ok", (string)result["Status"]);
+        }
+    
+        [Fact]
+        public async Task AFormProviderThatAnswersNothingLetsTheSaveGoOn()
+        {
+            // 004 KnowledgePre answers null: the form's values go on as posted.
+            var result = await _host.PostAsync("/form/Galmelio.Support.Providers.ActionProviders.KnowledgePreActionProvider",
+                new { defaultPKValue = 0, requestObject = new { title = "How to reset" } });
+            Assert.Equal("Ok", (string)result["Status"]);
+            Assert.Equal("How to reset", (string)result["Result"]["Obj"]["title"]);
+        }
+    
+        [Fact]
+        public async Task AStagesKindIsTheOneItsQueryReads()
+        {
+            // 024 getadvancepaymentsbyorgid leaves out cancelled payments by the refstatusid it selects (its stage status's).
+            var contact = NewId();
+            var status = Convert.ToInt64(await Sql("insert into unibase_stagestatus (refstatusid, stagestatusname) values (4, 'Confirmed') returning stagestatusid"));
+            var stage = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Confirmed', 4, @s, 1) returning stageid", ("s", status)));
+            var journal = Convert.ToInt64(await Sql("insert into galmeliotransact_journals (journaldate, journalno, totalamount, refno, tenantid) values ('2024-05-01', 'ADV-1', 700, '0', 1) returning journalid"));
+            await Sql("insert into galmeliotransact_journalallocs (alloctypeid, journalid, adjustedamount, tenantid) values (3, @j, 0, 1)", ("j", journal));
+            await Sql("insert into galmeliotransact_payments (paymentid, contactid, stageid, tenantid) values (@j, @c, @s, 1)", ("j", journal), ("c", contact), ("s", stage));
+            var result = await _host.GetAsync("/select/galmelio/transact/payments/getadvancepaymentsbyorgid?contactid=" + contact);
+            Assert.Equal("ADV-1", (string)result["Result"].Single()["PaymentNo"]);
+        }
+    
+        [Fact]
+        public async Task AFollowerAddedInAFormIsKept()
+        {
+            // 017 ContactPoint makes the contact point a follower of its organization inside the form's save.
+            var (org, contact) = (NewId(), NewId());
+            await Sql("insert into unibase_installedapps (uniquename, apptitle, tenantid) select 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook', 'Phone book', 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook' and tenantid = 1)");
+            var form = Convert.ToInt64(await Sql("insert into unibase_forms (uniquename, forminstalledappid, tenantid) values (@n, 0, 1) returning formid", ("n", "contactpoint_" + Guid.NewGuid())));
+            await Sql("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, tenantid) values (@c, @o, 1)", ("c", contact), ("o", org));
+            var document = new { DocType = "galmeliocrm_orgcontacts", PrimaryKeyColumn = "orgcontactid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { orgcontactid = contact, orgid = 0 } };
+            var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.ContactPointActionProvider",
+                new { idValue = form, defaultPKValue = contact, requestObject = new { DocParameters = new[] { document } } });
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from unibase_followers where contactid = @c", ("c", contact))));
+        }
     }
 }
