@@ -53,7 +53,9 @@ namespace Galmelio.Tests.Communications
             var created = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) values (@a, 'Created', 1, 1) returning stageid", ("a", app));
             var completed = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) values (@a, 'Completed', 3, 1) returning stageid", ("a", app));
             var guid = Guid.NewGuid().ToString();
-            var evt = await Id("insert into galmeliocommunications_meetings (meetingsubject, installedappid, stageid, versionguid, tenantid) values ('Launch', @a, @s, @g, 1) returning meetingid", ("a", app), ("s", created), ("g", guid));
+            // An event is the meeting of its id.
+            var evt = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);
+            await HostFixture.SqlAsync("insert into galmeliocommunications_meetings (meetingid, meetingsubject, installedappid, stageid, versionguid, tenantid) values (@e, 'Launch', @a, @s, @g, 1)", ("e", evt), ("a", app), ("s", created), ("g", guid));
             await HostFixture.SqlAsync("insert into galmeliocommunications_events (eventid, eventname, versionguid, tenantid) values (@e, 'Launch', @g, 1)", ("e", evt), ("g", guid));
             var a = await Id("insert into galmeliocommunications_guests (guestname, tenantid) values ('A', 1) returning guestid");
             var b = await Id("insert into galmeliocommunications_guests (guestname, tenantid) values ('B', 1) returning guestid");
@@ -87,12 +89,17 @@ namespace Galmelio.Tests.Communications
             var state = await Id("insert into galmeliocrm_states (countryid) values (@c) returning stateid", ("c", country));
             var district = await Id("insert into galmeliocrm_districts (stateid) values (@s) returning districtid", ("s", state));
             var city = await Id("insert into galmeliocrm_cities (districtid) values (@d) returning cityid", ("d", district));
-            var company = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Acme', 1) returning contactid");
+            // A company is the contact of its id, a branch the address of its id: ids of this test's own, past what the
+            // tables' sequences give.
+            var company = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Acme', 1)", ("c", company));
             await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, tenantid) values (@c, 1)", ("c", company));
-            var branch = await Id("insert into galmeliocrm_branches (companyid, tenantid) values (@c, 1) returning branchid", ("c", company));
+            var branch = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid) values (@b, @c, 1)", ("b", branch), ("c", company));
             await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactaddressid, cityid, tenantid) values (@b, @c, 1)", ("b", branch), ("c", city));
             var guest = await Id("insert into galmeliocommunications_guests (guestname, tenantid) values ('Kiran', 1) returning guestid");
-            var contact = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Kiran', 1) returning contactid");
+            var contact = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Kiran', 1)", ("c", contact));
             await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username) values (@u, 'Kiran')", ("u", contact));
 
             var result = await _host.PostAsync("/form/Galmelio_Service_Communication_Communication_Action_Guests", new

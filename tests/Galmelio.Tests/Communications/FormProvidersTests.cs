@@ -99,7 +99,10 @@ namespace Galmelio.Tests.Communications
         [Fact]
         public async Task MailsPreSendsATestMailThroughTheAccountsServerAndEncryptsThePassword()
         {
+            // The platform's default mail settings (the sender), set for this call only.
             Unibase.Configurations.ConfigurationRegistry.Configuration["DefaultEmailSettings:setting"] = Convert.ToBase64String(Encoding.UTF8.GetBytes("noreply@galmelio.local:x"));
+            try
+            {
             var server = await Id("insert into galmeliocommunications_mailservers (servername, outservername, outportno, requiresssl, tenantid) values ('Local', '127.0.0.1:10025', 10025, false, 1) returning mailserverid");
             var user = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
 
@@ -111,6 +114,11 @@ namespace Galmelio.Tests.Communications
             var obj = result["Result"]["Obj"];
             Assert.True((bool)obj["isdefault"]);
             Assert.Equal("galmelio", await new Unibase.Security.TokenHelper().DecryptAsync((string)obj["password"]));
+            }
+            finally
+            {
+                Unibase.Configurations.ConfigurationRegistry.Configuration["DefaultEmailSettings:setting"] = null;
+            }
         }
 
         [Fact]
