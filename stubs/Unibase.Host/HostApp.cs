@@ -181,6 +181,8 @@ namespace Unibase.Host
         {
             Start();
             var builder = WebApplication.CreateBuilder(args);
+            // The host works in its own folder, where the code finds again what it writes under a relative path (016 generatepdf).
+            System.IO.Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
             // The host's own address, which the code reads as "currenturl".
             builder.Configuration["currenturl"] ??= (builder.Configuration["urls"] ?? "http://127.0.0.1:5080").Split(';')[0];
