@@ -105,6 +105,10 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_contactnumbers (
     contactnumberid bigserial PRIMARY KEY, contactid bigint, phonenumber varchar(20), phonetypeid int, isverified boolean DEFAULT false, tenantid bigint, statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_designations (
     designationid bigserial PRIMARY KEY, designationname varchar(100), appliedtypeid int, tenantid bigint, statusid int DEFAULT 1);
+-- A user's branches (UserBranch Info; 020's payslip reads a branch's details through it).
+CREATE TABLE IF NOT EXISTS galmeliocrm_userbranches (
+    userbranchid bigserial PRIMARY KEY, userid bigint, branchid bigint, latid numeric, lngid numeric,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS unibasecmn_users (
     userid bigint PRIMARY KEY, username varchar(200), unibaseid varchar(50), emailaddress varchar(200), phonenumber varchar(20), cin varchar(50),
     defaulttenantid bigint, defaultpartitionid bigint, isrestricteduser boolean DEFAULT false, loginenabled boolean DEFAULT true, islocked boolean DEFAULT false,

@@ -96,7 +96,7 @@ namespace Unibase.Data.Sql
                     var expression = alias.Groups[1].Value.Trim();
                     selected.TryAdd(alias.Groups[2].Value, System.Text.RegularExpressions.Regex.IsMatch(expression, @"^[\w.]+$") ? expression : "(" + expression + ")");
                 }
-                else if (System.Text.RegularExpressions.Regex.IsMatch(c, @"^\w+\.\w+$")) selected.TryAdd(c.Substring(c.IndexOf('.') + 1), c);
+                else if (System.Text.RegularExpressions.Regex.IsMatch(c, @"^[\w.]+\.\w+$")) selected.TryAdd(c.Substring(c.LastIndexOf('.') + 1), c);
             }
             var tables = new[] { _from }.Concat(_joins.Select(j => j.Table as string)).Where(t => t != null)
                 .SelectMany(t => t.Split(',')).Select(t => t.Trim().Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries))

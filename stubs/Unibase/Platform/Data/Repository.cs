@@ -72,8 +72,9 @@ namespace Unibase.Platform.Data
                 var row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                 foreach (var v in values ?? new Dictionary<string, object>()) if (!v.Key.StartsWith("__")) row[v.Key] = v.Value;
                 // A new row's key is the database's to give, unless the options say the key is not an
-                // identity: then the caller's key (in the values, else the options' Id) is written.
-                if (options.IsNewEntity)
+                // identity: then the caller's key (in the values, else the options' Id) is written. Options
+                // that name no key to update are a new row as well.
+                if (options.IsNewEntity || options.Id == null)
                 {
                     var given = row.TryGetValue(options.PkColumn, out var g) ? g : options.Id;
                     row.Remove(options.PkColumn);
