@@ -1,0 +1,175 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.HRMS
+{
+    /// <summary>020 pay-run jobs through the host, over a pay run of two employees the test sets up
+    /// (its app and stages, the employees' salary, attendance and the run's rows).</summary>
+    [Collection("host")]
+    public class PayRunTests
+    {
+        private const string Select = "/select/galmelio/hrms/payroll/";
+        private const string Action = "/action/galmelio/hrms/payroll/";
+        private readonly HostFixture _host;
+
+        public PayRunTests(HostFixture host) { _host = host; }
+
+        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
+
+        private class Run
+        {
+            public long App, Draft, Approval, Rejected, PayRun, First, Second, FirstEmployee, SecondEmployee, Basic, Hra;
+            public string Guid;
+        }
+
+        /// <summary>A pay run for January 2025 (app, stages, two approved employees with salary, shift,
+        /// working days and attendance); with rows: each employee's pay-run row and components.</summary>
+        private static async Task<Run> SetUpAsync(bool rows = true)
+        {
+            var r = new Run { Guid = System.Guid.NewGuid().ToString() };
+            // A refresh takes every approved employee's current salary, and one Basic component.
+            await Sql("update galmeliopayroll_employeesalarydetails set statusid = 2");
+            await Sql("delete from galmeliopayroll_salarycomponents");
+            r.Basic = await Id("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, earningname, calculationtypeid, amount, isactive, statusid, tenantid) values (1, 1, 'Basic Salary', 'Basic', 2, 50, true, 1, 1) returning salarycomponentid");
+            r.Hra = await Id("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, earningname, calculationtypeid, amount, isactive, statusid, tenantid) values (1, 2, 'HRA', 'HRA', 2, 40, true, 1, 1) returning salarycomponentid");
+            r.App = await Id("insert into unibase_installedapps (uniquename, apptitle, tablename, tenantid) values ('Galmelio_Extension_HRMs_PayRun_App_PayRun', 'Pay Run', 'galmeliopayroll_payrun', 1) returning installedappid");
+            long Status(int refStatus, string name) => Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name)).Result;
+            long Stage(long app, int refStatus, long status, int index) => Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, stageindex, tenantid) values (@a, 'S', @r, @s, @i, 1) returning stageid", ("a", app), ("r", refStatus), ("s", status), ("i", index)).Result;
+            r.Draft = Stage(r.App, 1, Status(1, "Draft"), 1);
+            r.Approval = Stage(r.App, 3, Status(3, "Approval"), 2);
+            r.Rejected = Stage(r.App, 4, Status(4, "Rejected"), 3);
+            var approved = Stage(0, 3, Status(3, "Approved"), 1);
+            var template = await Id("insert into galmeliopayroll_salarytemplate (templatename, annualctc, tenantid) values ('Standard', 600000, 1) returning templateid");
+            await Sql("insert into galmeliopayroll_salarytemplateitems (templateid, salarycomponentid, calculationtypeid, amount, amountmonthly, amountannually, rowid) values (@t, @b, 2, 50, 25000, 300000, 1), (@t, @h, 2, 40, 10000, 120000, 2)", ("t", template), ("b", r.Basic), ("h", r.Hra));
+            var shift = await Id("insert into galmeliohrms_shifts (shiftname, stageid, tenantid) values ('General', @s, 1) returning shiftid", ("s", approved));
+            await Sql("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, tenantid) select d, @s, true, 1 from generate_series('2025-01-01'::date, '2025-01-31', '1 day') d where extract(dow from d) between 1 and 5", ("s", shift));
+            async Task<long> Employee(string first, decimal ctc, decimal basic)
+            {
+                var id = await Id("insert into galmeliocrm_contacts (contactname, joindate, isemployee, tenantid) values (@n, '2024-01-01', true, 1) returning contactid", ("n", first + " Rao"));
+                await Sql("insert into galmeliocrm_employees (employeeid, firstname, lastname, stageid, tenantid) values (@e, @n, 'Rao', @s, 1)", ("e", id), ("n", first), ("s", approved));
+                var detail = await Id("insert into galmeliopayroll_employeesalarydetails (employeeid, salarytemplateid, annualctc, revisesalaryeffectivefrom, statusid, tenantid) values (@e, @t, @c, '2024-01-01', 1, 1) returning employeesalarydetailid", ("e", id), ("t", template), ("c", ctc));
+                await Sql("insert into galmeliopayroll_employeesalarycomponents (employeesalaryid, salarycomponentid, amount, amountmonthly, amountannually) values (@d, @b, 50, @m, @m * 12)", ("d", detail), ("b", r.Basic), ("m", basic));
+                await Sql("insert into galmeliohrms_employeeshifts (employeeid, shiftid, tenantid) values (@e, @s, 1)", ("e", id), ("s", shift));
+                await Sql("insert into galmeliohrms_attendance (employeeid, checkin, ispresent, ishalfday, islop, tenantid) select @e, d + time '09:00', true, false, false, 1 from generate_series('2025-01-01'::date, '2025-01-20', '1 day') d where extract(dow from d) between 1 and 5", ("e", id));
+                return id;
+            }
+            r.FirstEmployee = await Employee("Asha", 600000, 25000);
+            r.SecondEmployee = await Employee("Ravi", 480000, 20000);
+            r.PayRun = await Id("insert into galmeliopayroll_payrun (payrunname, payruntypeid, fromdate, todate, paymentdate, installedappid, stageid, versionguid, tenantid, createddate) values ('Jan', 1, '2025-01-01', '2025-01-31', '2025-02-01', @a, @s, @g, 1, now()) returning payrunid", ("a", r.App), ("s", r.Draft), ("g", r.Guid));
+            if (!rows) return r;
+            long PayRunEmployee(long employee, decimal net) => Id("insert into galmeliopayroll_payrunemployees (payrunid, employeeid, payrunstatusid, fromdate, todate, netpay, grosspay, payable_days, actualpayable_days, lop_days, tenantid) values (@p, @e, 1, '2025-01-01', '2025-01-31', @n, @n, 14, 23, 0, 1) returning payrunemployeeid", ("p", r.PayRun), ("e", employee), ("n", net)).Result;
+            r.First = PayRunEmployee(r.FirstEmployee, 35000);
+            r.Second = PayRunEmployee(r.SecondEmployee, 20000);
+            await Sql("insert into galmeliopayroll_payrunemployeesalarycomponents (payrunemployeeid, salarycomponentid, amount, baseamount, installedappid) values (@f, @b, 25000, 25000, @a), (@f, @h, 10000, 10000, @a), (@s, @b, 20000, 20000, @a)", ("f", r.First), ("s", r.Second), ("b", r.Basic), ("h", r.Hra), ("a", r.App));
+            return r;
+        }
+
+        [Fact]
+        public async Task APayRunsEmployeesAndTheirComponentsAreRead()
+        {
+            var r = await SetUpAsync();
+
+            Assert.Equal(new[] { "2", r.Guid }, (await _host.GetAsync(Select + "getallemployeecount?payrunid=" + r.PayRun))["Result"].Select(x => (string)x));
+            Assert.Equal("2", (string)(await _host.GetAsync(Select + "getemployeecount?payrunid=" + r.PayRun))["Result"][0]);
+            var components = (JArray)(await _host.GetAsync(Select + "getpayrunemployeesalarycomponentsbypayrunemployeeid?payrunemployeeid=" + r.First))["Result"];
+            Assert.Equal(new[] { 25000m, 10000m }, components.Select(c => (decimal)c["Amount"]).OrderByDescending(a => a));
+            var update = (JArray)(await _host.GetAsync(Select + "getpayrunupdateemployeedetails?payrunemployeeid=" + r.First + "&isactive=true"))["Result"];
+            Assert.Equal(2, update.Count);
+            await Sql("update galmeliopayroll_payrunemployeesalarycomponents set isterminate = true where payrunemployeeid = @p and salarycomponentid = @h", ("p", r.First), ("h", r.Hra));
+            var terminate = (JArray)(await _host.GetAsync(Select + "getemployeeterminatesalarycomponents?payrunemployeeid=" + r.First))["Result"];
+            Assert.Equal("HRA", (string)Assert.Single(terminate)["PaySlipName"]);
+            var employee = (await _host.GetAsync(Select + "getpayrunemployee?payrunemployeeid=" + r.Second))["Result"];
+            Assert.Equal("Ravi", (string)employee["FirstName"]);
+            Assert.Equal(480000m, (decimal)employee["AnnualCTC"]);
+        }
+
+        [Fact]
+        public async Task WithheldEmployeesAreReleasedByTheSalaryCalculationAndTheStatusUpdate()
+        {
+            var r = await SetUpAsync();
+            await Sql("update galmeliopayroll_payrunemployees set payrunstatusid = 2 where payrunid = @p", ("p", r.PayRun));
+
+            await _host.GetAsync(Select + "calculateempsal");
+            Assert.Equal(1, Convert.ToInt32(await Sql("select payrunstatusid from galmeliopayroll_payrunemployees where payrunemployeeid = @p", ("p", r.First))));
+
+            await Sql("update galmeliopayroll_payrunemployees set payrunstatusid = 2, reason = 'held' where payrunemployeeid = @p", ("p", r.Second));
+            var answer = await _host.PostAsync(Action + "updatepayrunstatus?payrunemployeeid=" + r.Second + "&payrunstatusid=2&payrunid=" + r.PayRun);
+            Assert.Equal("Salary Hold Revert Sucessfully", (string)answer["Message"]);
+            Assert.Equal("1:", (string)await Sql("select payrunstatusid || ':' || reason from galmeliopayroll_payrunemployees where payrunemployeeid = @p", ("p", r.Second)));
+        }
+
+        [Fact]
+        public async Task ThePayRunStatementIsExportedAndItsReminderSent()
+        {
+            var r = await SetUpAsync();
+            var before = Convert.ToInt64(await Sql("select coalesce(max(reminderid), 0) from unibase_reminders"));
+
+            var answer = await _host.GetAsync(Select + "ExportEmployeePayrunExcel?payrunid=" + r.PayRun + "&payrunname=Jan");
+            Assert.Equal("You will receive a notification once your report is ready to download!", (string)answer["Message"]);
+
+            string file = null;
+            for (var i = 0; i < 50 && file == null; i++)
+            {
+                await Task.Delay(100);
+                file = (string)await Sql("select reminderurl from unibase_reminders where reminderid > @b and subject = 'PayrollStatement'", ("b", before));
+            }
+            Assert.NotNull(file);
+            var lines = File.ReadAllLines(file);
+            Assert.Equal(3, lines.Length);
+            Assert.Contains(lines, l => l.Contains("Asha Rao") && l.EndsWith(",35000.00"));
+        }
+
+        [Fact]
+        public async Task APayRunMovesToTheApprovalStageAndBackToTheRejectedOne()
+        {
+            var r = await SetUpAsync(rows: false);
+
+            await _host.PostAsync(Action + "stagechange?installedappid=" + r.App + "&versionguid=" + r.Guid + "&stageid=" + r.Draft);
+            Assert.Equal(r.Approval, Convert.ToInt64(await Sql("select stageid from galmeliopayroll_payrun where payrunid = @p", ("p", r.PayRun))));
+
+            await _host.PostAsync(Action + "rejectedstagechange?installedappid=" + r.App + "&versionguid=" + r.Guid + "&stageid=" + r.Approval);
+            Assert.Equal(r.Rejected, Convert.ToInt64(await Sql("select stageid from galmeliopayroll_payrun where payrunid = @p", ("p", r.PayRun))));
+        }
+
+        [Fact]
+        public async Task ARefreshAddsTheEmployeesWithTheirProratedPayAndAResetRebuildsThem()
+        {
+            var r = await SetUpAsync(rows: false);
+
+            Assert.Equal("success", (string)(await _host.PostAsync(Action + "refreshpayrunbyid?payrunid=" + r.PayRun))["Message"]);
+            // 14 days present of 23 working days: 25,000 of basic gives 15,217.39.
+            var rows = (string)await Sql("select string_agg(pe.employeeid || ':' || pe.payable_days || '/' || pe.actualpayable_days || ':' || c.amount, ',' order by pe.employeeid) from galmeliopayroll_payrunemployees pe join galmeliopayroll_payrunemployeesalarycomponents c on c.payrunemployeeid = pe.payrunemployeeid and c.salarycomponentid = @b where pe.payrunid = @p", ("p", r.PayRun), ("b", r.Basic));
+            Assert.Equal(r.FirstEmployee + ":14.00/23.00:15217.39," + r.SecondEmployee + ":14.00/23.00:12173.91", rows);
+
+            await Sql("update galmeliopayroll_payrunemployeesalarycomponents set amount = 1 where payrunemployeeid in (select payrunemployeeid from galmeliopayroll_payrunemployees where payrunid = @p)", ("p", r.PayRun));
+            Assert.Equal("success", (string)(await _host.PostAsync(Action + "resetpayrunbyid?payrunid=" + r.PayRun))["Message"]);
+            Assert.Equal(15217.39m, Convert.ToDecimal(await Sql("select c.amount from galmeliopayroll_payrunemployees pe join galmeliopayroll_payrunemployeesalarycomponents c on c.payrunemployeeid = pe.payrunemployeeid and c.salarycomponentid = @b where pe.payrunid = @p and pe.employeeid = @e", ("p", r.PayRun), ("b", r.Basic), ("e", r.FirstEmployee))));
+        }
+
+        [Fact]
+        public async Task ThePayslipListsTheEmployeesEarnings()
+        {
+            var r = await SetUpAsync();
+            var company = await Id("insert into galmeliocrm_companies (companyname, imageurl, tenantid) values ('Acme', '~/logo.png', 1) returning companyid");
+            var branch = await Id("insert into galmeliocrm_branches (companyid, email, phone, tenantid) values (@c, 'hr@acme.test', '0401234567', 1) returning branchid", ("c", company));
+            var designation = await Id("insert into galmeliocrm_designations (designationname, tenantid) values ('Engineer', 1) returning designationid");
+            await Sql("update galmeliocrm_employees set designationid = @d where employeeid = @e", ("d", designation), ("e", r.FirstEmployee));
+            await Sql("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@e, @b, 1)", ("e", r.FirstEmployee), ("b", branch));
+            var template = await Id("insert into unibase_templates (templatename, templatetext, tenantid) values ('Payslip', @t, 1) returning templateid",
+                ("t", "<p>{{netpay}} {{paiddays}}/{{workingdays}}</p><table><tr id=\"item-row\"><td>{{componentname}}</td><td>{{earningamount}}</td></tr><tr id=\"earning-grandtotal\"><td>{{earninggrandtotal}}</td></tr><tr id=\"deduction-item-row\"><td>{{deductionname}}</td></tr><tr id=\"deduction-grandtotal\"><td>{{deductiongrandtotal}}</td></tr></table>"));
+            await Sql("update galmeliopayroll_payrunemployees set templateid = @t where payrunemployeeid = @p", ("t", template), ("p", r.First));
+
+            var html = (string)(await _host.GetAsync(Select + "getpaysliphtml?payrunemployeeid=" + r.First))["Result"]["PrintHTML"];
+
+            Assert.StartsWith("<p>35000.00 14.00/23.00</p>", html);
+            Assert.Contains("<td>Basic Salary</td><td>25000.00</td>", html);
+            Assert.Contains("<td>HRA</td><td>10000.00</td>", html);
+            Assert.Contains("<tr id=\"earning-grandtotal\"><td>35000.00</td></tr>", html);
+        }
+    }
+}
