@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.HRMS
+{
+    /// <summary>020 salary jobs through the host: salary components and their autocompletes, an
+    /// employee's salary details, salary templates and their duplicate.</summary>
+    [Collection("host")]
+    public class PayrollSalaryTests
+    {
+        private const string Select = "/select/galmelio/hrms/payroll/";
+        private readonly HostFixture _host;
+
+        public PayrollSalaryTests(HostFixture host) { _host = host; }
+
+        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
+
+        private static Task<long> Component(int componentType, int earningType, string payslipName, string earningName) =>
+            Id("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, earningname, calculationtypeid, amount, isactive, statusid, tenantid) values (@c, @e, @p, @n, 2, 50, true, 1, 1) returning salarycomponentid",
+                ("c", componentType), ("e", earningType), ("p", payslipName), ("n", earningName));
+
+        [Fact]
+        public async Task SalaryComponentsAreFoundByIdEarningTypeAndTerm()
+        {
+            await Sql("delete from galmeliopayroll_salarycomponents");
+            var basic = await Component(1, 1, "Basic Salary", "Basic");
+            var bank = await Component(1, 1, "Bank Allw", "Bank Allowance");
+            var gratuity = await Component(1, 5, "Gratuity", "Gratuity");
+
+            var byTerm = (JArray)(await _host.GetAsync(Select + "getsalarycomponentautocomplete?componenttypeid=1&salarycomponentids=0&earningtypeid=1&term=ba"))["Result"];
+            Assert.Equal(new[] { "Bank Allowance", "Basic" }, byTerm.Select(o => (string)o["Label"]).OrderBy(l => l));
+            var byType = (JArray)(await _host.GetAsync(Select + "salarycomponentsbyearningtypeidautocomplete?earningtypeid=1&term=ba"))["Result"];
+            Assert.Equal(new[] { basic.ToString(), bank.ToString() }, byType.Select(o => (string)o["Value"]).OrderBy(v => v));
+            var component = (await _host.GetAsync(Select + "getsalarycomponentbyid?salarycomponentid=" + basic))["Result"];
+            Assert.Equal("Basic Salary", (string)component["PaySlipName"]);
+            Assert.Equal(50m, (decimal)component["Amount"]);
+            Assert.Equal(gratuity, (long)(await _host.GetAsync(Select + "getsalarycomponentsbyearningtypeid?earningtypeid=5"))["Result"]["SalaryComponentId"]);
+
+            // Termination earnings are the earning types 5, 6, 29 and 35 only.
+            var termination = (JArray)(await _host.GetAsync(Select + "getterminationearnings"))["Result"];
+            Assert.Equal(gratuity, (long)Assert.Single(termination)["SalaryComponentId"]);
+            var terminationTerm = (JArray)(await _host.GetAsync(Select + "getearningforterminationautocomplete?componenttypeid=1&salarycomponentids=0&earningtypeid=5&term=gr"))["Result"];
+            Assert.Equal(gratuity.ToString(), (string)Assert.Single(terminationTerm)["Id"]);
+            var none = (JArray)(await _host.GetAsync(Select + "getearningforterminationautocomplete?componenttypeid=1&salarycomponentids=0&earningtypeid=3&term=g"))["Result"];
+            Assert.Equal("No item found", (string)Assert.Single(none)["Label"]);
+        }
+
+        [Fact]
+        public async Task AnEmployeesSalaryDetailsAndTemplateAreReadAndTheTemplateDuplicated()
+        {
+            await Sql("delete from galmeliopayroll_salarycomponents");
+            var basic = await Component(1, 1, "Basic Salary", "Basic");
+            var hra = await Component(1, 2, "HRA", "HRA");
+            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
+            var stage = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, tenantid) values (0, 'Approved', 3, @s, 1) returning stageid", ("s", status));
+            var employee = await Id("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Meera Iyer', true, 1) returning contactid");
+            await Sql("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, tenantid) values (@e, 'Meera', 'E-M', @s, 1)", ("e", employee), ("s", stage));
+            var name = "Standard " + Guid.NewGuid().ToString("N");
+            var template = await Id("insert into galmeliopayroll_salarytemplate (templatename, annualctc, installedappid, tenantid, createddate) values (@n, 600000, 81, 1, now()) returning templateid", ("n", name));
+            await Sql("insert into galmeliopayroll_salarytemplateitems (templateid, salarycomponentid, calculationtypeid, amount, amountmonthly, amountannually, rowid) values (@t, @b, 2, 50, 25000, 300000, 1), (@t, @h, 2, 40, 10000, 120000, 2)", ("t", template), ("b", basic), ("h", hra));
+            var detail = await Id("insert into galmeliopayroll_employeesalarydetails (employeeid, salarytemplateid, annualctc, netpay, revisesalaryeffectivefrom, statusid, tenantid) values (@e, @t, 600000, 50000, '2024-01-01', 1, 1) returning employeesalarydetailid", ("e", employee), ("t", template));
+            await Sql("insert into galmeliopayroll_employeesalarycomponents (employeesalaryid, salarycomponentid, amount, amountmonthly, amountannually, createddate) values (@d, @b, 50, 25000, 300000, now()), (@d, @h, 40, 10000, 120000, now())", ("d", detail), ("b", basic), ("h", hra));
+
+            var components = (JArray)(await _host.GetAsync(Select + "getsalarydetailsbyemployeeid?employeeid=" + employee))["Result"];
+            Assert.Equal(new[] { "% of Basic:Basic Salary:25000.00", "% of Basic:HRA:10000.00" },
+                components.Select(c => (string)c["CalculationTypeName"] + ":" + (string)c["PaySlipName"] + ":" + ((decimal)c["AmountMonthly"]).ToString("0.00")).OrderBy(x => x));
+            Assert.All(components, c => Assert.Equal(name, (string)c["TemplateName"]));
+            // The pay-run employee details are read by the employee's id.
+            var details = (await _host.GetAsync(Select + "getpayrunemployeedetails?payrunemployeeid=" + employee))["Result"];
+            Assert.Equal(detail, (long)details["EmployeeSalaryDetailId"]);
+            Assert.Equal("E-M", (string)details["Code"]);
+
+            var items = (JArray)(await _host.GetAsync(Select + "getsalarytemplatebyid?templateid=" + template))["Result"];
+            Assert.Equal(new[] { "Basic Salary:300000.00", "HRA:120000.00" }, items.Select(i => (string)i["PaySlipName"] + ":" + ((decimal)i["AmountAnnually"]).ToString("0.00")));
+
+            await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) values ('Galmelio_Extension_HRMs_SalaryTemplate_App_SalaryTemplate_DuplicateSalaryTemplate', 'galmeliopayroll_salarytemplate', 'templateid', 1)");
+            var answer = await _host.PostAsync("/action/galmelio/hrms/payroll/duplicatesalarytemplate?templateid=" + template);
+            Assert.Equal("Duplicate Salary Template Created Successfully", (string)answer["Message"]);
+            var copy = await Id("select max(templateid) from galmeliopayroll_salarytemplate where templatename = @n and templateid <> @t", ("n", name), ("t", template));
+            Assert.Equal("600000.00:81", (string)await Sql("select annualctc || ':' || installedappid from galmeliopayroll_salarytemplate where templateid = @c", ("c", copy)));
+            Assert.Equal(basic + ":25000.00," + hra + ":10000.00", (string)await Sql("select string_agg(salarycomponentid || ':' || amountmonthly, ',' order by amountmonthly desc) from galmeliopayroll_salarytemplateitems where templateid = @c", ("c", copy)));
+        }
+    }
+}
