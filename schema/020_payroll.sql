@@ -33,7 +33,8 @@ CREATE TABLE IF NOT EXISTS galmeliopayroll_payrunemployeesalarycomponents (
 -- Salary templates: a template's items (SalaryTemplateItemsActionProvider writes them from the template form).
 CREATE TABLE IF NOT EXISTS galmeliopayroll_salarytemplateitems (
     templateitemid bigserial PRIMARY KEY, templateid bigint, salarycomponentid bigint, calculationtypeid int, amount numeric(18,2), amountmonthly numeric(18,2),
-    amountannually numeric(18,2), rowid numeric, salarycomponenttypeid int, installedappid bigint,
+    amountannually numeric(18,2), rowid numeric, salarycomponenttypeid int, installedappid bigint, earningtypeid int, calculationtype int, calculationamount numeric(18,2),
+    reimbursementtypeid int,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Pay runs: a run over a period, its employees' pay, and the payments made against it.
 CREATE TABLE IF NOT EXISTS galmeliopayroll_payrun (
