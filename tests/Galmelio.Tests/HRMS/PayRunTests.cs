@@ -171,5 +171,140 @@ namespace Galmelio.Tests.HRMS
             Assert.Contains("<td>HRA</td><td>10000.00</td>", html);
             Assert.Contains("<tr id=\"earning-grandtotal\"><td>35000.00</td></tr>", html);
         }
+
+        private static string Json(params object[] rows) => Newtonsoft.Json.JsonConvert.SerializeObject(rows);
+        private const string Forms = "/form/Galmelio.Hrms.Payroll.ActionProviders.";
+        private const string HrmsForms = "/form/Galmelio.HRMS.Payroll.ActionProviders.";
+        private const string OtherForms = "/form/Payroll.ActionProviders.";
+
+        [Fact]
+        public async Task ThePayRunFormAddsTheApprovedEmployees()
+        {
+            var r = await SetUpAsync(rows: false);
+
+            await _host.PostAsync(Forms + "PayRunEmployeeActionProvider", new
+            {
+                defaultPKValue = r.PayRun,
+                requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliopayroll_payrun", Parameters = new { payrunid = r.PayRun, fromdate = "2025-01-01", todate = "2025-01-31" } } } }
+            });
+
+            // Every approved employee with a salary set up is added, in the pay run's period.
+            Assert.Equal(r.FirstEmployee + ":1:2025-01-31," + r.SecondEmployee + ":1:2025-01-31", (string)await Sql("select string_agg(employeeid || ':' || payrunstatusid || ':' || todate::date, ',' order by employeeid) from galmeliopayroll_payrunemployees where payrunid = @p and employeeid in (@f, @s)", ("p", r.PayRun), ("f", r.FirstEmployee), ("s", r.SecondEmployee)));
+        }
+
+        [Fact]
+        public async Task APayRunEmployeesDaysEarningsAndStatusAreEditedThroughTheirForms()
+        {
+            var r = await SetUpAsync();
+            var pf = await Id("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, isactive, statusid, tenantid) values (2, 1, 'EPF', true, 1, 1) returning salarycomponentid");
+            var pt = await Id("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, isactive, statusid, tenantid) values (2, 3, 'PT', true, 1, 1) returning salarycomponentid");
+            var gratuity = await Id("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, isactive, statusid, tenantid) values (1, 5, 'Gratuity', true, 1, 1) returning salarycomponentid");
+            await Sql("insert into galmeliopayroll_payrunemployeesalarycomponents (payrunemployeeid, salarycomponentid, amount, baseamount) values (@f, @pf, 0, 0), (@f, @pt, 0, 0)", ("f", r.First), ("pf", pf), ("pt", pt));
+            Task<object> Amount(long component) => Sql("select amount from galmeliopayroll_payrunemployeesalarycomponents where payrunemployeeid = @f and salarycomponentid = @c", ("f", r.First), ("c", component));
+
+            // 2 LOP days of 23: 25,000 of basic less 2 x 1,086.96.
+            await Sql("update galmeliopayroll_payrunemployees set lop_days = 2 where payrunemployeeid = @f", ("f", r.First));
+            await _host.PostAsync(Forms + "PayRunEmployeePostActionProvider", new { defaultPKValue = r.First, requestObject = new { RequestObj = new { payrunemployeeid = r.First, lop_days = 2, actualpayable_days = 23, payable_days = 21 } } });
+            Assert.Equal(22826m, Convert.ToDecimal(await Amount(r.Basic)));
+            Assert.Equal("21.00:2.00:31957.00", (string)await Sql("select payable_days || ':' || lop_days || ':' || netpay from galmeliopayroll_payrunemployees where payrunemployeeid = @f", ("f", r.First)));
+
+            await _host.PostAsync(HrmsForms + "PayrunEmployeeLopdaysPostActionProvider", new { defaultPKValue = r.First, requestObject = new { RequestObj = new { payrunemployeeid = r.First, lop_days = 1 } } });
+            Assert.Equal(20m, Convert.ToDecimal(await Sql("select payable_days from galmeliopayroll_payrunemployees where payrunemployeeid = @f", ("f", r.First))));
+
+            // An income-tax amount of 2,000 in place of the HRA's 9,130.44 (after the LOP days) on the pay run.
+            await Sql("update galmeliopayroll_payrunemployees set netpay = 35000 where payrunemployeeid = @f", ("f", r.First));
+            var answer = await _host.PostAsync(HrmsForms + "InComeTaxPortabilityActionProvider", new { requestObject = new { employeeid = r.FirstEmployee, salarycomponentid = r.Hra, payrunid = r.PayRun, amount = 2000 } });
+            Assert.Equal(r.First, (long)answer["Result"]["Obj"]["payrunemployeeid"]);
+            Assert.Equal(42130.44m, Convert.ToDecimal(await Sql("select netpay from galmeliopayroll_payrunemployees where payrunemployeeid = @f", ("f", r.First))));
+            await _host.PostAsync(HrmsForms + "PayRunComponentPortabilityActionProvider", new { requestObject = new { employeeid = r.FirstEmployee, salarycomponentid = r.Hra, payrunid = r.PayRun, amount = 2000 } });
+
+            answer = await _host.PostAsync(OtherForms + "OneTimeEarningsAndDeductionsActionProvider", new { requestObject = new { employeeid = r.FirstEmployee, salarycomponentid = r.Basic, earningamount = 500, payrunid = r.PayRun } });
+            Assert.Equal(await Id("select payrunempsalarycomponentid from galmeliopayroll_payrunemployeesalarycomponents where payrunemployeeid = @f and salarycomponentid = @b", ("f", r.First), ("b", r.Basic)), (long)answer["Result"]["Obj"]["payrunempsalarycomponentid"]);
+            answer = await _host.PostAsync(OtherForms + "EmployeeLopDetailsActionProvider", new { requestObject = new { employeeid = r.FirstEmployee, lop_days = 2, payrunid = r.PayRun } });
+            Assert.Equal(r.First, (long)answer["Result"]["Obj"]["payrunemployeeid"]);
+            answer = await _host.PostAsync(OtherForms + "PayRunEmployeeStatusActionProvider", new { requestObject = new { employeeid = r.FirstEmployee, payrunstatusid = 2, payrunid = r.PayRun } });
+            Assert.Equal(r.First, (long)answer["Result"]["Obj"]["payrunemployeeid"]);
+
+            // The pay run's earnings replaced by the edited ones.
+            await _host.PostAsync(Forms + "UpdatePayRunPreActionProvider", new { requestObject = new { employeeid = r.FirstEmployee, payrunemployeeid = r.First, updatepayrunearnings = Json(new { Amount = 24000, PayRunId = r.PayRun, SalaryComponentId = r.Basic, IsAdded = false }, new { Amount = 3000, PayRunId = r.PayRun, SalaryComponentId = gratuity, IsAdded = true }) } });
+            Assert.Equal(r.Basic + ":24000.00:25000.00:false," + gratuity + ":3000.00:3000.00:true", (string)await Sql("select string_agg(salarycomponentid || ':' || amount || ':' || baseamount || ':' || isadded, ',' order by amount desc) from galmeliopayroll_payrunemployeesalarycomponents where payrunemployeeid = @f", ("f", r.First)));
+
+            // A termination earning of 5,000 in place of the 3,000 gratuity, and the notice pay received, added to the net pay.
+            await _host.PostAsync(Forms + "TerminateEmployeeActionProvider", new
+            {
+                requestObject = new { RequestObj = new { payrunid = r.PayRun, payrunemployeeid = r.First, netpay = 30000, receivableamount = 1000, noticepaytypeid = 1, isholdnoticepay = true,
+                    terminateemployee = Newtonsoft.Json.JsonConvert.SerializeObject(new { EarningComponents = new[] { new { PayRunId = r.PayRun, PayRunEmployeeId = r.First, ComponentTypeId = 1, EarningName = "Gratuity", SalaryComponentId = gratuity, Amount = 5000, IsActive = true } }, DeleteComponents = new object[0] }) } }
+            });
+            Assert.Equal(33000m, Convert.ToDecimal(await Sql("select netpay from galmeliopayroll_payrunemployees where payrunemployeeid = @f", ("f", r.First))));
+            Assert.Equal(5000m, Convert.ToDecimal(await Amount(gratuity)));
+        }
+
+        [Fact]
+        public async Task PayGroupsStatutoryNumbersSkippedRunsAndTdsAreChecked()
+        {
+            var r = await SetUpAsync(rows: false);
+            var designation = await Id("insert into galmeliocrm_designations (designationname, tenantid) values (@n, 1) returning designationid", ("n", "Designer " + r.Guid));
+            await Sql("insert into galmeliopayroll_paygroup (paygroupname, designations, tenantid) values ('Design', @d, 1)", ("d", "|" + designation + "|"));
+            var refused = await _host.PostAsync(HrmsForms + "PayGroupValidationPreActionProvider", new { requestObject = new { designations = "|" + designation + "|", paygroupid = 0 } }, ok: false);
+            Assert.Equal("Designer " + r.Guid + " already exists in Design", (string)refused["Message"]);
+
+            await Sql("delete from galmeliopayroll_statutorycomponents");
+            var type = await Id("insert into galmeliopayroll_statutorytypes (statutorytype, statutorytypeid, statusid, tenantid) values ('EPF', 1, 1, 1) returning statutoryid");
+            await Sql("insert into galmeliopayroll_statutorycomponents (settingid, statusid, tenantid) values (@t, 1, 1)", ("t", type));
+            var number = await _host.PostAsync(OtherForms + "StatutoryComponentsPreActionProvider", new { requestObject = new { settingid = type, componentno = "TNMAS1234" } }, ok: false);
+            Assert.Equal("Please Enter Valid EPF Number", (string)number["Message"]);
+            // A pay run in a draft stage blocks the EPF settings.
+            var draft = await _host.PostAsync(OtherForms + "StatutoryComponentsPreActionProvider", new { requestObject = new { settingid = type, componentno = "TNMAS123456789012A" } }, ok: false);
+            Assert.Equal("You cannot update the details while payrun is in draft status", (string)draft["Message"]);
+
+            await Sql("update galmeliopayroll_payrun set paygroupid = 0 where payrunid = @p", ("p", r.PayRun));
+            var skip = await _host.PostAsync(OtherForms + "SkipPayRunEmployeePreActionProvider", new { requestObject = new { payrunid = r.PayRun, paygroupid = 0, payruntypeid = 1, stageid = 0, fromdate = "2025-03-01", todate = "2025-03-31" } });
+            Assert.Equal(r.PayRun, (long)skip["Result"]["Obj"]["oldpayrunid"]);
+            Assert.Equal(r.Draft, (long)skip["Result"]["Obj"]["stageid"]);
+
+            var tds = await _host.PostAsync(Forms + "EmployeeTDSPostActionProvider", new { requestObject = new { RequestObj = new { employeeid = r.FirstEmployee, annualctc = 1200000 } } });
+            Assert.Equal("Sucess", (string)tds["Message"]);
+            var below = await _host.PostAsync(Forms + "EmployeeTDSPostActionProvider", new { requestObject = new { RequestObj = new { employeeid = r.FirstEmployee, annualctc = 600000 } } }, ok: false);
+            Assert.Equal("Failed to caluclate TDS", (string)below["Message"]);
+        }
+
+        [Fact]
+        public async Task APayRunsLedgerEntriesArePostedAndVoidedWithItsStage()
+        {
+            var r = await SetUpAsync();
+            await Sql("insert into galmeliotransact_ledgertypes (ledgertypeid, ledgertypename) values (1, 'Assets') on conflict do nothing");
+            await Sql("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) select 'Sundry Debtors', 1, 1 where not exists (select 1 from galmeliotransact_ledgergroups where groupname = 'Sundry Debtors')");
+            var group = await Id("select min(ledgergroupid) from galmeliotransact_ledgergroups where groupname = 'Sundry Debtors'");
+            var salaries = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Salaries', @g, 1) returning ledgerid", ("g", group));
+            await Sql("update galmeliopayroll_salarycomponents set ledgerid = @l", ("l", salaries));
+            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname) select 'Journal', 'Galmelio_Sales_Transact_Transact_Sample_Journals' where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Galmelio_Sales_Transact_Transact_Sample_Journals')");
+
+            await _host.PostAsync(HrmsForms + "PayrunLedgerSettingActionProvider", new { defaultPKValue = r.PayRun, requestObject = new { payrunid = r.PayRun } });
+
+            var journal = await Id("select journalid from galmeliotransact_journals where refid = @p", ("p", r.PayRun.ToString()));
+            Assert.Equal("true", (string)await Sql("select (sum(debit) = sum(credit) and sum(debit) > 0)::text from galmeliotransact_journalentries where journalid = @j", ("j", journal)));
+
+            // The run's stage moving to a cancelled one voids its journal.
+            await _host.PostAsync("/field/Galmelio.Hrms.Payroll.ActionProviders.PayrunStageChangeActionProvider?event=changed", new { versionguid = r.Guid, oldId = r.Approval, newId = r.Rejected });
+            Assert.Equal(3, Convert.ToInt32(await Sql("select journalstatusid from galmeliotransact_journals where journalid = @j", ("j", journal))));
+        }
+
+        [Fact]
+        public async Task ThePayslipIsPrintedThroughItsProviders()
+        {
+            var r = await SetUpAsync();
+            var template = await Id("insert into unibase_templates (templatename, templatetext, tenantid) values ('Payslip', '<p>{{netpay}}</p><table><tr id=\"item-row\"><td>{{componentname}}</td></tr><tr id=\"earning-grandtotal\"><td>{{earninggrandtotal}}</td></tr><tr id=\"deduction-item-row\"><td>{{deductionname}}</td></tr><tr id=\"deduction-grandtotal\"><td></td></tr></table>', 1) returning templateid");
+            var company = await Id("insert into galmeliocrm_companies (companyname, tenantid) values ('Acme', 1) returning companyid");
+            var branch = await Id("insert into galmeliocrm_branches (companyid, tenantid) values (@c, 1) returning branchid", ("c", company));
+            var designation = await Id("insert into galmeliocrm_designations (designationname, tenantid) values ('Engineer', 1) returning designationid");
+            await Sql("update galmeliocrm_employees set designationid = @d where employeeid = @e", ("d", designation), ("e", r.SecondEmployee));
+            await Sql("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@e, @b, 1)", ("e", r.SecondEmployee), ("b", branch));
+            await Sql("update galmeliopayroll_payrunemployees set templateid = @t where payrunemployeeid = @p", ("t", template), ("p", r.Second));
+
+            var print = await _host.PostAsync("/provider/PaySlipPrintProvider/GetHtmlAsync", new { obj = new { TemplateId = template, PkId = r.Second } });
+            Assert.StartsWith("<p>20000.00</p>", (string)print["Result"]["PrintHTML"]);
+            var html = await _host.PostAsync("/provider/PaySlipTemplateProvider/GetHtmlAsync", new { TemplateId = template, IsExcise = false, Id = r.Second });
+            Assert.Contains("<td>Basic Salary</td>", (string)html);
+        }
     }
 }
