@@ -149,6 +149,11 @@ namespace Galmelio.Tests.HRMS
             await Sql("update galmeliopayroll_payrunemployeesalarycomponents set amount = 1 where payrunemployeeid in (select payrunemployeeid from galmeliopayroll_payrunemployees where payrunid = @p)", ("p", r.PayRun));
             Assert.Equal("success", (string)(await _host.PostAsync(Action + "resetpayrunbyid?payrunid=" + r.PayRun))["Message"]);
             Assert.Equal(15217.39m, Convert.ToDecimal(await Sql("select c.amount from galmeliopayroll_payrunemployees pe join galmeliopayroll_payrunemployeesalarycomponents c on c.payrunemployeeid = pe.payrunemployeeid and c.salarycomponentid = @b where pe.payrunid = @p and pe.employeeid = @e", ("p", r.PayRun), ("b", r.Basic), ("e", r.FirstEmployee))));
+
+            // The pay run's form (post-action) resets it the same way.
+            await Sql("update galmeliopayroll_payrunemployeesalarycomponents set amount = 1 where payrunemployeeid in (select payrunemployeeid from galmeliopayroll_payrunemployees where payrunid = @p)", ("p", r.PayRun));
+            await _host.PostAsync("/form/Galmelio.HRMS.Payroll.ActionProviders.PayrunPostActionProvider", new { defaultPKValue = r.PayRun, requestObject = new { RequestObj = new { payrunid = r.PayRun } } });
+            Assert.Equal(15217.39m, Convert.ToDecimal(await Sql("select c.amount from galmeliopayroll_payrunemployees pe join galmeliopayroll_payrunemployeesalarycomponents c on c.payrunemployeeid = pe.payrunemployeeid and c.salarycomponentid = @b where pe.payrunid = @p and pe.employeeid = @e", ("p", r.PayRun), ("b", r.Basic), ("e", r.FirstEmployee))));
         }
 
         [Fact]

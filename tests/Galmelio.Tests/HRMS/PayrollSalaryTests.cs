@@ -84,5 +84,47 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal("600000.00:81", (string)await Sql("select annualctc || ':' || installedappid from galmeliopayroll_salarytemplate where templateid = @c", ("c", copy)));
             Assert.Equal(basic + ":25000.00," + hra + ":10000.00", (string)await Sql("select string_agg(salarycomponentid || ':' || amountmonthly, ',' order by amountmonthly desc) from galmeliopayroll_salarytemplateitems where templateid = @c", ("c", copy)));
         }
+
+        [Fact]
+        public async Task AnEmployeesSalaryIsSetUpRevisedAndItsTemplateEarningsSaved()
+        {
+            const string Forms = "/form/Galmelio.Hrms.Payroll.ActionProviders.";
+            await Sql("delete from galmeliopayroll_salarycomponents");
+            var basic = await Component(1, 1, "Basic Salary", "Basic");
+            var hra = await Component(1, 2, "HRA", "HRA");
+            var employee = await Id("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Tara Nair', true, 1) returning contactid");
+            await Sql("insert into galmeliocrm_employees (employeeid, firstname, tenantid) values (@e, 'Tara', 1)", ("e", employee));
+            var template = await Id("insert into galmeliopayroll_salarytemplate (templatename, annualctc, tenantid) values ('Standard', 600000, 1) returning templateid");
+            await Sql("insert into galmeliopayroll_salarytemplateitems (templateid, salarycomponentid, calculationtypeid, amount, amountmonthly, amountannually, rowid) values (@t, @b, 2, 50, 25000, 300000, 1), (@t, @h, 2, 40, 10000, 120000, 2)", ("t", template), ("b", basic), ("h", hra));
+            var detail = await Id("insert into galmeliopayroll_employeesalarydetails (employeeid, salarytemplateid, tenantid) values (@e, @t, 1) returning employeesalarydetailid", ("e", employee), ("t", template));
+            object Doc(object parameters) => new[] { new { DocType = "galmeliopayroll_employeesalarydetails", Parameters = parameters } };
+
+            // The template's components and CTC become the employee's.
+            await _host.PostAsync(Forms + "EmployeeSalaryPortabilityPostActionProvider", new { defaultPKValue = detail, requestObject = new { RequestObj = new { salarytemplateid = template, employeeid = employee }, DocParameters = Doc(new { installedappid = 0 }) } });
+            Assert.Equal("600000.00", (string)await Sql("select annualctc::text from galmeliopayroll_employeesalarydetails where employeesalarydetailid = @d", ("d", detail)));
+            Assert.Equal(basic + ":25000.00," + hra + ":10000.00", (string)await Sql("select string_agg(salarycomponentid || ':' || amountmonthly, ',' order by amountmonthly desc) from galmeliopayroll_employeesalarycomponents where employeesalaryid = @d", ("d", detail)));
+
+            // A revision rewrites the components in place and makes this detail the current one.
+            var rows = Newtonsoft.Json.JsonConvert.SerializeObject(new[]
+            {
+                new { earningtypeid = 1, calculationtypeid = 2, amount = 50, monthlyamount = 27500, annualamount = 330000, salarycomponentid = basic, salarycomponenttypeid = 1 },
+                new { earningtypeid = 2, calculationtypeid = 2, amount = 40, monthlyamount = 11000, annualamount = 132000, salarycomponentid = hra, salarycomponenttypeid = 1 }
+            });
+            await _host.PostAsync(Forms + "EmployeeSalaryDetailsActionProvider", new { defaultPKValue = detail, requestObject = new { RequestObj = new { employeesalarydetailid = detail, annualctc = 660000, employeeid = employee, isrevision = true, reviseemployeesalarydetails = rows }, DocParameters = Doc(new { stageid = 0, installedappid = 0, employeesalarydetailid = detail }) } });
+            Assert.Equal(basic + ":27500.00," + hra + ":11000.00", (string)await Sql("select string_agg(salarycomponentid || ':' || amountmonthly, ',' order by amountmonthly desc) from galmeliopayroll_employeesalarycomponents where employeesalaryid = @d", ("d", detail)));
+            Assert.Equal(1, Convert.ToInt32(await Sql("select statusid from galmeliopayroll_employeesalarydetails where employeesalarydetailid = @d", ("d", detail))));
+
+            var revised = await _host.PostAsync(Forms + "ReviseEmployeeSalaryActionProvider", new { defaultPKValue = detail, requestObject = new { employeesalarydetailid = detail } });
+            Assert.Equal("0", (string)revised["Result"]["Obj"]["employeesalarydetailid"]);
+            var sub = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { EarningTypeId = 1, CalculationType = 2, CalculationAmount = 50, AmountMonthly = 30000, AmountAnnually = 360000, ReimbursementTypeId = 0, SalaryComponentId = basic } });
+            await _host.PostAsync(Forms + "EmployeeSalaryRevisePostActionProvider", new { defaultPKValue = detail, requestObject = new { RequestObj = new { EmployeeSalarySubComponents = sub }, DocParameters = Doc(new { employeesalarydetailid = detail }) } });
+            Assert.Equal("30000.00", (string)await Sql("select netpay::text from galmeliopayroll_employeesalarydetails where employeesalarydetailid = @d", ("d", detail)));
+            Assert.Equal(basic + ":30000.00:360000.00", (string)await Sql("select salarycomponentid || ':' || employeeamountmonthly || ':' || employeeamountannually from galmeliopayroll_employeesalarydetailsubcomponents where employeesalarydetailid = @d", ("d", detail)));
+
+            // The template form's earnings grid.
+            var earnings = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { TemplateItemId = 0, EarningTypeId = 1, SalaryComponentid = basic, CalculationType = 2, CalculationAmount = 50, AmountMonthly = 26000, AmountAnnually = 312000 } });
+            await _host.PostAsync(Forms + "SalaryEarningsActionProvider", new { defaultPKValue = template, requestObject = new { RequestObj = new { Earnings = earnings }, DocParameters = new[] { new { DocType = "galmeliopayroll_salarytemplate", Parameters = new { templateid = template } } } } });
+            Assert.Equal("2:50.00:312000.00", (string)await Sql("select calculationtype || ':' || calculationamount || ':' || amountannually from galmeliopayroll_salarytemplateitems where templateid = @t and amountmonthly = 26000", ("t", template)));
+        }
     }
 }
