@@ -22,10 +22,13 @@ namespace Unibase.Data
         public static async Task<T> RunAsync<T>(ConnectionInfo connection, string sql, IEnumerable<Parameter> parameters, Func<NpgsqlCommand, Task<T>> work)
         {
             var session = connection?.Session;
+            bool gated = session != null && session.InTransaction;
+            if (gated) await session.Gate.WaitAsync();
             NpgsqlConnection conn = session != null && session.InTransaction ? session.Connection : null;
             bool own = conn == null;
             if (own)
             {
+                if (gated) session.Gate.Release();
                 conn = new NpgsqlConnection(connection?.ConnectionString ?? ConnectionString);
                 await conn.OpenAsync();
             }
@@ -37,7 +40,7 @@ namespace Unibase.Data
             }
             finally
             {
-                if (own) await conn.DisposeAsync();
+                if (own) await conn.DisposeAsync(); else session.Gate.Release();
             }
         }
 

@@ -12,6 +12,10 @@ namespace Unibase.Data
         public NpgsqlTransaction Transaction { get; private set; }
         public bool InTransaction => Transaction != null;
 
+        /// <summary>One command at a time on the session's connection: work a request started and did not
+        /// await (a task still running when the request commits) takes its turn with the commit.</summary>
+        public System.Threading.SemaphoreSlim Gate { get; } = new System.Threading.SemaphoreSlim(1, 1);
+
         public async Task BeginAsync()
         {
             Connection = new NpgsqlConnection(Db.ConnectionString);
@@ -27,6 +31,7 @@ namespace Unibase.Data
         public async Task EndAsync(bool commit)
         {
             if (Transaction == null) return;
+            await Gate.WaitAsync();
             try
             {
                 if (commit) await Transaction.CommitAsync(); else await Transaction.RollbackAsync();
@@ -37,6 +42,7 @@ namespace Unibase.Data
                 await Connection.DisposeAsync();
                 Transaction = null;
                 Connection = null;
+                Gate.Release();
             }
             var work = _afterCommit.ToArray();
             _afterCommit.Clear();

@@ -277,7 +277,9 @@ namespace Galmelio.Tests.HRMS
         public async Task APayRunsLedgerEntriesArePostedAndVoidedWithItsStage()
         {
             var r = await SetUpAsync();
+            // A ledger group the code creates is of ledger type 1; the type's key sequence stays past it.
             await Sql("insert into galmeliotransact_ledgertypes (ledgertypeid, ledgertypename) values (1, 'Assets') on conflict do nothing");
+            await Sql("select setval(pg_get_serial_sequence('galmeliotransact_ledgertypes', 'ledgertypeid'), (select max(ledgertypeid) from galmeliotransact_ledgertypes))");
             await Sql("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) select 'Sundry Debtors', 1, 1 where not exists (select 1 from galmeliotransact_ledgergroups where groupname = 'Sundry Debtors')");
             var group = await Id("select min(ledgergroupid) from galmeliotransact_ledgergroups where groupname = 'Sundry Debtors'");
             var salaries = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Salaries', @g, 1) returning ledgerid", ("g", group));
@@ -310,6 +312,23 @@ namespace Galmelio.Tests.HRMS
             Assert.StartsWith("<p>20000.00</p>", (string)print["Result"]["PrintHTML"]);
             var html = await _host.PostAsync("/provider/PaySlipTemplateProvider/GetHtmlAsync", new { TemplateId = template, IsExcise = false, Id = r.Second });
             Assert.Contains("<td>Basic Salary</td>", (string)html);
+        }
+
+        [Fact]
+        public async Task ATerminatedEmployeeGetsAPayRunOfTheirOwn()
+        {
+            var r = await SetUpAsync(rows: false);
+            var terminate = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Terminate') returning stagestatusid");
+            var stage = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, stageindex, tenantid) values (@a, 'Terminate', 2, @s, 4, 1) returning stageid", ("a", r.App), ("s", terminate));
+            await Sql("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('PR', 'TR', 1, 3, 1, @a, 1, 1)", ("a", r.App));
+            // Only the first installed pay-run app is looked up: this test's.
+            await Sql("update unibase_installedapps set uniquename = 'Galmelio_Extension_HRMs_PayRun_App_PayRun_Old' where uniquename = 'Galmelio_Extension_HRMs_PayRun_App_PayRun' and installedappid <> @a", ("a", r.App));
+
+            await _host.PostAsync(HrmsForms + "PayrunEmployeeTerminatePostActionProvider", new { requestObject = new { RequestObj = new { contactid = r.FirstEmployee, finalsettlementdate = "2025-02-05", lastworkingdate = "2025-01-15" } } });
+
+            var run = await Id("select payrunid from galmeliopayroll_payrun where payrunname = 'Terminate For Asha' and installedappid = @a", ("a", r.App));
+            Assert.Equal("2:TR001:" + stage + ":2025-01-01:2025-01-15", (string)await Sql("select payruntypeid || ':' || code || ':' || stageid || ':' || fromdate::date || ':' || todate::date from galmeliopayroll_payrun where payrunid = @p", ("p", run)));
+            Assert.Equal(r.FirstEmployee + ":11.00:23.00", (string)await Sql("select employeeid || ':' || payable_days || ':' || actualpayable_days from galmeliopayroll_payrunemployees where payrunid = @p", ("p", run)));
         }
     }
 }

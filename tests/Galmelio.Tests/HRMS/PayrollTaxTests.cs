@@ -81,7 +81,9 @@ namespace Galmelio.Tests.HRMS
         {
             var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tablename, tenantid) values ('Galmelio_Extension_Transact_LedgerGroups_App_LedgerGroups', 'Ledger Groups', 'galmeliotransact_ledgergroups', 1) returning installedappid");
             await Sql("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid) values ('LG', 'LG', 1, 3, 1, @a, 1)", ("a", app));
+            // A ledger group the code creates is of ledger type 1; the type's key sequence stays past it.
             await Sql("insert into galmeliotransact_ledgertypes (ledgertypeid, ledgertypename) values (1, 'Assets') on conflict do nothing");
+            await Sql("select setval(pg_get_serial_sequence('galmeliotransact_ledgertypes', 'ledgertypeid'), (select max(ledgertypeid) from galmeliotransact_ledgertypes))");
             var name = "Salary Payable " + Guid.NewGuid().ToString("N");
 
             var created = (await _host.GetAsync(Select + "getorcreatepayrunledger?ledgername=" + Uri.EscapeDataString(name)))["Result"];
