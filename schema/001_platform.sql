@@ -13,7 +13,7 @@ CREATE TABLE IF NOT EXISTS unibase_doctypes (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS unibase_followers (
     followerid bigserial PRIMARY KEY, followid bigint, refguid varchar(50), contactid bigint, issystemgenerated boolean,
-    createdby bigint, createddate timestamp, tenantid bigint);
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS unibase_series (
     seriesid bigserial PRIMARY KEY, seriesname varchar(100), prefix varchar(50) DEFAULT '', nextnumber bigint DEFAULT 1, padding int DEFAULT 4,
     tenantid bigint);
@@ -44,4 +44,8 @@ CREATE TABLE IF NOT EXISTS unibase_dataapilogitems (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS unibase_formactions (
     formactionid bigserial PRIMARY KEY, formactionname varchar(200), controllerclass varchar(500),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The level each permission role gives on an app permission (read into the signed-in user's settings).
+CREATE TABLE IF NOT EXISTS unibasepermissions_rolepermissions (
+    rolepermissionid bigserial PRIMARY KEY, roleid bigint, permissionid bigint, permissionlevelid int,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

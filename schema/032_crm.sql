@@ -105,10 +105,6 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_contactnumbers (
     contactnumberid bigserial PRIMARY KEY, contactid bigint, phonenumber varchar(20), phonetypeid int, isverified boolean DEFAULT false, tenantid bigint, statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_designations (
     designationid bigserial PRIMARY KEY, designationname varchar(100), appliedtypeid int, tenantid bigint, statusid int DEFAULT 1);
--- A user's branches (UserBranch Info; 020's payslip reads a branch's details through it).
-CREATE TABLE IF NOT EXISTS galmeliocrm_userbranches (
-    userbranchid bigserial PRIMARY KEY, userid bigint, branchid bigint, latid numeric, lngid numeric,
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS unibasecmn_users (
     userid bigint PRIMARY KEY, username varchar(200), unibaseid varchar(50), emailaddress varchar(200), phonenumber varchar(20), cin varchar(50),
     defaulttenantid bigint, defaultpartitionid bigint, isrestricteduser boolean DEFAULT false, loginenabled boolean DEFAULT true, islocked boolean DEFAULT false,
@@ -231,3 +227,12 @@ ALTER TABLE unibasecmn_users ADD COLUMN IF NOT EXISTS installedappid bigint;
 ALTER TABLE unibasecmn_users ALTER COLUMN userid SET DEFAULT nextval('galmeliocrm_contacts_contactid_seq');
 -- Visitors: the kind of a visit (VisitType; UpdateVisitorBeenHerePreAction reads and writes it).
 ALTER TABLE galmeliocrm_visitors ADD COLUMN IF NOT EXISTS visittype int;
+-- The branches a user works in (the UserBranch info's table; 017's customer post-action and branch pre-action, 011's branch settings).
+CREATE TABLE IF NOT EXISTS galmeliocrm_userbranches (
+    userbranchid bigserial PRIMARY KEY, userid bigint, branchid bigint, latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A change of a line's manager (the ChangeManager info's table; 017's ChangeManagerForOpportunityPostAction reads it).
+CREATE TABLE IF NOT EXISTS galmeliocrm_changemanagers (
+    changemanagerid bigserial PRIMARY KEY, stageid bigint, oldmanagerid bigint, newmanagerid bigint, lobid bigint, fromdate timestamp, todate timestamp,
+    ismanager boolean DEFAULT false, isnewmanagersameforall boolean DEFAULT false, isapplyforopportunity boolean DEFAULT false, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

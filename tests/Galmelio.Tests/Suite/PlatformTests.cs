@@ -69,5 +69,241 @@ namespace Galmelio.Tests.Suite
             Assert.Equal("Phone Number should contain 10 digits ", (string)(await UpdateTicketContactAsync(NewId()))["Message"]);
             Assert.NotEqual("Phone Number should contain 10 digits ", (string)(await UpdateTicketContactAsync(skipping))["Message"]);
         }
+    
+        [Fact]
+        public async Task TheSignedInUserCarriesTheBranchOfItsContact()
+        {
+            // 024 getdiscountseriessetting reads the identity's branchid; the user's contact gives it even
+            // where the CRM sign-in hook stops before it (no phone book app in the tenant).
+            var user = NewId();
+            var tenant = NewId();
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, tenantid) values (@u, 'Meera', @b, @t)", ("u", user), ("b", NewId()), ("t", tenant));
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "/select/galmelio/transact/payments/getdiscountseriessetting");
+            request.Headers.Add("X-User-Id", user.ToString());
+            request.Headers.Add("X-Tenant-Id", tenant.ToString());
+            var response = await _host.Client.SendAsync(request);
+            var text = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, text);
+            Assert.Empty(JToken.Parse(text)["Result"]);
+        }
+
+        [Fact]
+        public async Task TheSignedInUserCarriesTheLevelsItsRolesGiveOnTheAppsPermissions()
+        {
+            // 009 getpermissions: a non-admin's level on the app's "Edit Price" is the one its role gives.
+            var user = NewId();
+            var app = Convert.ToInt64(await Sql("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "orders_" + Guid.NewGuid())));
+            var permission = Convert.ToInt64(await Sql("insert into unibase_apppermissions (installedappid, permissionname, settingname, tenantid) values (@a, 'Edit Price', 'Edit Price', 1) returning permissionid", ("a", app)));
+            var role = Convert.ToInt64(await Sql("insert into unibasepermissions_roles (rolename, tenantid) values ('Pricing', 1) returning roleid"));
+            await Sql("insert into unibasepermissions_userroles (userid, roleid, tenantid) values (@u, @r, 1)", ("u", user), ("r", role));
+            await Sql("insert into unibasepermissions_rolepermissions (roleid, permissionid, permissionlevelid, tenantid) values (@r, @p, 7, 1)", ("r", role), ("p", permission));
+            var result = await _host.PostAsync("/select/galmelio/transact/orders/getpermissions?installedappid=" + app, user: user);
+            Assert.Equal("Branch", (string)result["Result"]["EditPrice"]);
+            var other = await _host.PostAsync("/select/galmelio/transact/orders/getpermissions?installedappid=" + app, user: NewId());
+            Assert.Equal("None", (string)other["Result"]["EditPrice"]);
+        }
+
+        [Fact]
+        public async Task TheHostGivesItsOwnAddressAsTheCurrentUrl()
+        {
+            // 016 MailsPre picks the mail server's port by the scheme of currenturl, then refuses without default mail settings.
+            var server = Convert.ToInt64(await Sql("insert into galmeliocommunications_mailservers (outservername, outportno, tenantid) values ('127.0.0.1', 25, 1) returning mailserverid"));
+            var result = await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.MailsPreActionProvider",
+                new { defaultPKValue = 0, requestObject = new { mailserverid = server, username = "a@example.com", password = "x" } }, ok: false);
+            Assert.Equal("DefaultEmailSettings Not Found", (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task TheCallIsMadeInTheAppItNames()
+        {
+            // 009 convert_estimate_or_opportunity_to_order takes the first stage of the app the call is made in.
+            var app = Convert.ToInt64(await Sql("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "orders_" + Guid.NewGuid())));
+            await Sql("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, tenantid) values (@a, 'Draft', 1, 1, 1)", ("a", app));
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "/select/galmelio/transact/orders/convert_estimate_or_opportunity_to_order?pkid=1&ordertype=2");
+            request.Headers.Add("X-App-Id", app.ToString());
+            var response = await _host.Client.SendAsync(request);
+            Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+        }
+    
+        [Fact]
+        public async Task ASelectFormsParametersAreNamedInTheirOrderAfterTheRequest()
+        {
+            // 024 aesencrypt (select form) has no request parameter: ParamName1 names its first parameter.
+            var cipher = await _host.GetAsync("/select/galmelio/transact/payments/aesencrypt?plainText=hello&Key=0123456789abcdef");
+            Assert.Equal("Z0x+8454yr2c7JwSWCOmOQ==", (string)cipher);
+        }
+
+        [Fact]
+        public async Task PagesAreNumberedFromOne()
+        {
+            // 010 getledgerjournalentrylist passes the page asked for to SetPaging.
+            var type = Convert.ToInt64(await Sql("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid"));
+            var group = Convert.ToInt64(await Sql("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Cash-in-Hand', @t, 1) returning ledgergroupid", ("t", type)));
+            var cash = Convert.ToInt64(await Sql("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Cash', @g, 1) returning ledgerid", ("g", group)));
+            var user = NewId();
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, tenantid) values (@u, 'Anil', 0, 1)", ("u", user));
+            foreach (var (no, date) in new[] { ("J-1", "2024-05-01"), ("J-2", "2024-06-01") })
+            {
+                var journal = Convert.ToInt64(await Sql("insert into galmeliotransact_journals (journaldate, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, tenantid) values (@d::date, @n, 100, @c, @c, 2, 1) returning journalid",
+                    ("d", date), ("n", no), ("c", cash)));
+                await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @l, 100, 0, 1, 1)", ("j", journal), ("l", cash));
+            }
+            async Task<string> Page(int page) => (string)(await _host.PostAsync($"/select/galmelio/transact/ledgers/getledgerjournalentrylist?ledgerid={cash}&fromdate=2024-04-01&todate=2025-03-31&portalgroupwise=false&page={page}&rows=1&term=", user: user))["Result"]["_rows"].Single()["Cells"][1];
+            Assert.Equal("J-1", await Page(1));
+            Assert.Equal("J-2", await Page(2));
+        }
+    
+        [Fact]
+        public async Task AStandInWriteOfARequestMadeInCodeRunsInTheFormsTransaction()
+        {
+            // 017 ContactDefaults writes the user's e-mail in the form's transaction, then changes its login
+            // e-mail through the user manager on a request of its own.
+            var contact = NewId();
+            var unibaseId = Guid.NewGuid().ToString();
+            var email = Convert.ToInt64(await Sql("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'new@example.com', 1) returning contactemailid", ("c", contact)));
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, defaultemailid, defaultloginemail, tenantid) values (@c, 'Kavya', @e, @e, 1)", ("c", contact), ("e", email));
+            await Sql("insert into unibasecmn_users (userid, username, unibaseid, emailaddress, tenantid) values (@c, @n, @u, 'old@example.com', 1)", ("c", contact), ("n", "kavya" + contact), ("u", unibaseId));
+            var started = DateTime.UtcNow;
+            var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.ContactDefaultsPostActionProvider", new
+            {
+                defaultPKValue = contact,
+                requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliocrm_contactemails", PrimaryKeyColumn = "contactemailid", Parameters = new { contactemailid = email } } } }
+            });
+            Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(10));
+            Assert.Equal("new@example.com", await Sql("select emailaddress from unibasecmn_users where unibaseid = @u", ("u", unibaseId)));
+        }
+    
+        [Fact]
+        public async Task AFormsTagGroupsCarryTheirTagNames()
+        {
+            // 017 CustomerTagsPre gathers the TagNames of every posted tag group into the first.
+            var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.CustomerTagsPreActionProvider", new
+            {
+                defaultPKValue = 0,
+                requestObject = new { globalcin = "", cin = "", contactid = "5", TagControl = "[{\"TagGroupId\":1,\"TagNames\":\"Key Account-KA|\"},{\"TagGroupId\":2,\"TagNames\":\"Gold-G|\"}]" }
+            });
+            var groups = JArray.Parse((string)result["Result"]["Obj"]["TagControl"]);
+            Assert.Equal("Key Account-KA|Gold-G|", (string)groups.Single()["TagNames"]);
+        }
+
+        [Fact]
+        public async Task ARowsEmptyDateIsReadAsNoDate()
+        {
+            // 024 getlastfivepaymentsbycontactid reads its rows into payments with a non-nullable RefDate.
+            var contact = NewId();
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Acme', 1)", ("c", contact));
+            var mode = Convert.ToInt64(await Sql("insert into galmeliotransact_paymentmodes (paymentmodename, tenantid) values ('Cash', 1) returning paymentmodeid"));
+            var journal = Convert.ToInt64(await Sql("insert into galmeliotransact_journals (journaldate, journalno, totalamount, refno, tenantid) values ('2024-05-01', 'RCPT-1', 500, '0', 1) returning journalid"));
+            await Sql("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymentmodeid, tenantid) values (@j, @c, @c, @m, 1)", ("j", journal), ("c", contact), ("m", mode));
+            var result = await _host.GetAsync("/select/galmelio/transact/payments/getlastfivepaymentsbycontactid?contactid=" + contact);
+            Assert.Equal("RCPT-1", (string)result["Result"].Single()["PaymentNo"]);
+        }
+    
+        [Fact]
+        public async Task AFormSavesParametersCarryTheFormsKey()
+        {
+            // 014 CreditDebitNoteInvoice reads the save's FormKey from its parameters.
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider",
+                new { defaultPKValue = 0, formKey = 12, requestObject = new { DocParameters = new object[0], InvoiceParams = new { }, DocumentDate = "2024-05-01", PostingDate = "2024-05-01", TransactDctKey = 1, TransactDocHeaderKey = 1, DctOrderKey = 1 } });
+            Assert.Equal("Ok", (string)result["Status"]);
+        }
+    
+        [Fact]
+        public async Task AnInListOfRowsTakesTheirMemberOfTheColumnsName()
+        {
+            // 012 TaxControl keeps a tax line's branch-wise ledgers other than the listed branches out (NOT IN BranchList).
+            var group = Convert.ToInt64(await Sql("insert into galmeliotransact_taxgroups (taxgroupname, tenantid) values ('GST 18', 1) returning taxgroupid"));
+            var line = "[{\"TaxId\":0,\"TaxCodeId\":1,\"LedgerId\":11,\"Rate\":9,\"AmountPercent\":9,\"TaxRateTypeId\":1,\"TaxStatusId\":1,\"_FromDate\":\"2024-04-01\",\"_ToDate\":\"2025-03-31\"," +
+                "\"IsBranchWiseLedger\":true,\"BranchList\":[{\"BranchId\":3,\"LedgerId\":31},{\"BranchId\":4,\"LedgerId\":41}]}]";
+            var document = new { DocType = "galmeliotransact_taxgroups", PrimaryKeyColumn = "taxgroupid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { taxgroupid = group, installedappid = 5, versionguid = Guid.NewGuid().ToString() } };
+            await _host.PostAsync("/form/Galmelio.Transact.Taxes.ActionProviders.TaxControlActionProvider",
+                new { defaultPKValue = group, requestObject = new { DocParameters = new[] { document }, RequestObj = new { TaxControl = line } } });
+            Assert.Equal("3:31,4:41", await Sql("select string_agg(b.branchid || ':' || b.ledgerid, ',' order by b.branchid) from galmelio_branchwiseledgers b join galmeliotransact_taxes t on t.taxid = b.taxid where t.taxgroupid = @g", ("g", group)));
+        }
+    
+        [Fact]
+        public async Task TheWebRootsFilesAreKeptInTheFilesFolder()
+        {
+            // 016 EventPre copies a guest's photo ("~/...") into the event's folder of the web root ("/wwwroot/_files/...").
+            var evt = NewId();
+            var photo = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", "guests", evt + ".jpg");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(photo));
+            await System.IO.File.WriteAllBytesAsync(photo, new byte[] { 1, 2, 3 });
+            var guest = Convert.ToInt64(await Sql("insert into galmeliocommunications_guests (guestname, photourl, statusid, tenantid) values ('Meera', @p, 1, 1) returning guestid", ("p", "~/_files/1/guests/" + evt + ".jpg")));
+            var copy = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", "guestimage", "0", guest + ".jpg");
+            if (System.IO.File.Exists(copy)) System.IO.File.Delete(copy);
+            await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.EventPreActionProvider",
+                new { requestObject = new { eventid = 0, scansetting = 1, guests = guest.ToString() } });
+            Assert.Equal(new byte[] { 1, 2, 3 }, await System.IO.File.ReadAllBytesAsync(copy));
+        }
+    
+        [Fact]
+        public async Task AStoredFileIsCarriedByItsPath()
+        {
+            // 022 importpricelistdata is handed the file (its path) in the request's body and reads it as CSV.
+            var path = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "1", "imports", NewId() + ".csv");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            await System.IO.File.WriteAllTextAsync(path, "pricelistname,itemname,itemsku,mrp,listprice,purchaseprice\n");
+            var result = await _host.PostAsync("/action/galmelio/transact/pricelist/importpricelistdata?isalltenants=false",
+                new { FileName = System.IO.Path.GetFileName(path), FilePath = path }, ok: false);
+            Assert.Equal("No Records Found", (string)result["Message"]);
+        }
+    
+        [Fact]
+        public async Task APostedListIsReadAsItsJson()
+        {
+            // 014 UpdateCOG reads its posted InvoiceList as a System.Text.Json element (an empty list: nothing to update).
+            var result = await _host.PostAsync("/action/galmelio/transact/invoice/UpdateCOG", new { InvoiceList = new string[0] });
+            Assert.Equal("COG Updated Successfully", (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task APostedObjectConvertsIntoTheProgramsType()
+        {
+            // 014 CostOfGoodsPost turns the posted invoiceitem into its Invoice request (Convert.ChangeType).
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CostOfGoodsPostActionProvider",
+                new { defaultPKValue = 0, requestObject = new { DocParameters = new object[0], RequestObj = new { invoiceitem = new { InvoiceId = 0, InvoiceNo = "X" } } } });
+            Assert.Equal("Ok", (string)result["Status"]);
+        }
+    
+        [Fact]
+        public async Task AFormProviderThatAnswersNothingLetsTheSaveGoOn()
+        {
+            // 004 KnowledgePre answers null: the form's values go on as posted.
+            var result = await _host.PostAsync("/form/Galmelio.Support.Providers.ActionProviders.KnowledgePreActionProvider",
+                new { defaultPKValue = 0, requestObject = new { title = "How to reset" } });
+            Assert.Equal("Ok", (string)result["Status"]);
+            Assert.Equal("How to reset", (string)result["Result"]["Obj"]["title"]);
+        }
+    
+        [Fact]
+        public async Task AStagesKindIsTheOneItsQueryReads()
+        {
+            // 024 getadvancepaymentsbyorgid leaves out cancelled payments by the refstatusid it selects (its stage status's).
+            var contact = NewId();
+            var status = Convert.ToInt64(await Sql("insert into unibase_stagestatus (refstatusid, stagestatusname) values (4, 'Confirmed') returning stagestatusid"));
+            var stage = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Confirmed', 4, @s, 1) returning stageid", ("s", status)));
+            var journal = Convert.ToInt64(await Sql("insert into galmeliotransact_journals (journaldate, journalno, totalamount, refno, tenantid) values ('2024-05-01', 'ADV-1', 700, '0', 1) returning journalid"));
+            await Sql("insert into galmeliotransact_journalallocs (alloctypeid, journalid, adjustedamount, tenantid) values (3, @j, 0, 1)", ("j", journal));
+            await Sql("insert into galmeliotransact_payments (paymentid, contactid, stageid, tenantid) values (@j, @c, @s, 1)", ("j", journal), ("c", contact), ("s", stage));
+            var result = await _host.GetAsync("/select/galmelio/transact/payments/getadvancepaymentsbyorgid?contactid=" + contact);
+            Assert.Equal("ADV-1", (string)result["Result"].Single()["PaymentNo"]);
+        }
+    
+        [Fact]
+        public async Task AFollowerAddedInAFormIsKept()
+        {
+            // 017 ContactPoint makes the contact point a follower of its organization inside the form's save.
+            var (org, contact) = (NewId(), NewId());
+            await Sql("insert into unibase_installedapps (uniquename, apptitle, tenantid) select 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook', 'Phone book', 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook' and tenantid = 1)");
+            var form = Convert.ToInt64(await Sql("insert into unibase_forms (uniquename, forminstalledappid, tenantid) values (@n, 0, 1) returning formid", ("n", "contactpoint_" + Guid.NewGuid())));
+            await Sql("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, tenantid) values (@c, @o, 1)", ("c", contact), ("o", org));
+            var document = new { DocType = "galmeliocrm_orgcontacts", PrimaryKeyColumn = "orgcontactid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { orgcontactid = contact, orgid = 0 } };
+            var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.ContactPointActionProvider",
+                new { idValue = form, defaultPKValue = contact, requestObject = new { DocParameters = new[] { document } } });
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from unibase_followers where contactid = @c", ("c", contact))));
+        }
     }
 }

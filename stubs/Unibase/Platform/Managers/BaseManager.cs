@@ -90,7 +90,7 @@ namespace Unibase.Platform.Managers
             var b = new SqlBuilder();
             var query = info is BaseInfo bi ? bi.GetQuery(request) : new Select(((IInfo)info).__TableName).AllColumns();
             var sort = request.Sort != null && request.Sort.Count > 0 ? request.Sort : (info as IInfo)?.GetDefaultSort();
-            var sql = single ? query.ToSql(b, request.Filter(), sort, 1, 0, columns) : query.ToSql(b, request.Filter(), sort, request.Rows, request.Page * request.Rows, columns);
+            var sql = single ? query.ToSql(b, request.Filter(), sort, 1, 0, columns) : query.ToSql(b, request.Filter(), sort, request.Rows, request.Offset, columns);
             return (sql, b.Parameters);
         }
 
@@ -129,9 +129,11 @@ namespace Unibase.Platform.Managers
         public async Task<SelectResponse<T>> GetSingleAsync<T>(SelectRequest request) where T : new()
         {
             var (sql, parameters) = await InfoQuery<T>(request, true);
-            // A read takes the request's filter: callers set it before each read and go on with the same
-            // request (TargetManager's grids read cell after cell through one request).
+            // A read takes the request's filter and sort: callers set them before each read and go on with the
+            // same request (TargetManager's grids read cell after cell through one request; 017 savebillinginfo
+            // reads an organization sorted by city, then an employee).
             request.Filter(null);
+            request.SortBy(null);
             var dt = await Db.TableAsync(request.Connection, sql, parameters);
             return new SelectResponse<T> { Result = dt.Rows.Count == 0 ? default : RowMapper.Map<T>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
         }
@@ -157,6 +159,7 @@ namespace Unibase.Platform.Managers
         {
             var (sql, parameters) = await InfoQuery<T>(request, false);
             request.Filter(null); // as in GetSingleAsync
+            request.SortBy(null);
             var list = RowMapper.MapAll<T>(await Db.TableAsync(request.Connection, sql, parameters));
             return new SelectResponse<List<T>> { Result = list, TotalRecords = list.Count };
         }
@@ -190,13 +193,14 @@ namespace Unibase.Platform.Managers
             return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };
         }
 
-        /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none); the
+        /// <summary>Runs the options' query and gives its rows as a JSON array ("" when there is none, RowsJson); the
         /// request's filter, sort and paging apply to it as to an Info's query.</summary>
         public async Task<SelectResponse<Json>> GetJsonAsync(SelectRequest request, string name = null, SelectOptions options = null)
         {
             var sql = options.Query;
             var parameters = new List<Parameter>(options.Parameters ?? RenderedQueries.Find(options.Query) ?? new List<Parameter>());
             var filter = request.Filter();
+            request.Filter(null); // as in GetSingleAsync
             var sort = request.Sort;
             if (filter != null || (sort != null && sort.Count > 0) || request.Rows > 0)
             {
@@ -206,11 +210,20 @@ namespace Unibase.Platform.Managers
                 sql = "SELECT * FROM (" + sql + ") AS json";
                 if (filter != null) sql += " WHERE " + filter.ToSql(b);
                 if (sort != null && sort.Count > 0) sql += " ORDER BY " + sort;
-                if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + (request.Page * request.Rows);
+                if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + request.Offset;
                 parameters.AddRange(b.Parameters.Skip(seeded));
             }
+            // The sort is the query's own (it names the query's columns): the request's next read sorts by its own.
+            request.SortBy(null);
             var dt = await Db.TableAsync(request.Connection, sql, parameters);
-            return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : JsonConvert.SerializeObject(dt) }, TotalRecords = dt.Rows.Count };
+            return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : RowsJson(dt) }, TotalRecords = dt.Rows.Count };
         }
+
+        /// <summary>The rows as a JSON array of objects, a column a member; a date left empty is left out of its row,
+        /// so that a reader into a date keeps its default.</summary>
+        private static string RowsJson(DataTable dt) =>
+            JsonConvert.SerializeObject(dt.Rows.Cast<DataRow>().Select(r => dt.Columns.Cast<DataColumn>()
+                .Where(c => !(r[c] is System.DBNull && (c.DataType == typeof(System.DateTime) || c.DataType == typeof(System.DateTimeOffset) || c.DataType == typeof(System.DateOnly))))
+                .ToDictionary(c => c.ColumnName, c => r[c] is System.DBNull ? null : r[c])));
     }
 }
