@@ -65,7 +65,7 @@ namespace Galmelio.Tests.HRMS
             await Sql("delete from galmeliopayroll_statutorycomponents");
             await Sql("delete from galmeliopayroll_salarycomponents");
             var employee = await Id("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Nila Sen', true, 1) returning contactid");
-            await Sql("insert into galmeliohrms_statutorycomponents (employeeid, pfenabled, tenantid) values (@e, true, 1)", ("e", employee));
+            await Sql("insert into galmeliohrms_statutorycomponents (employeeid, uannumber, pfenabled, tenantid) values (@e, @u, true, 1)", ("e", employee), ("u", Random.Shared.NextInt64(100_000_000_000, 999_999_999_999)));
             var type = await Id("insert into galmeliopayroll_statutorytypes (statutorytype, statutorytypeid, statusid, tenantid) values ('EPF', 1, 1, 1) returning statutoryid");
             await Sql("insert into galmeliopayroll_statutorycomponents (settingid, employeecontributionratetypeid, employeescontribution, employerscontribution, statusid, tenantid) values (@t, 1, 12, 12, 1, 1)", ("t", type));
             var epf = await Id("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, isactive, statusid, tenantid) values (2, 1, 'EPF', true, 1, 1) returning salarycomponentid");
