@@ -24,10 +24,13 @@ namespace Unibase.Data
             var session = connection?.Session;
             // A request made in code without a transaction of its own runs in the one of the request being served.
             if (connection != null && (session == null || !session.InTransaction) && DbSession.Current?.InTransaction == true) session = DbSession.Current;
+            bool gated = session != null && session.InTransaction;
+            if (gated) await session.Gate.WaitAsync();
             NpgsqlConnection conn = session != null && session.InTransaction ? session.Connection : null;
             bool own = conn == null;
             if (own)
             {
+                if (gated) session.Gate.Release();
                 conn = new NpgsqlConnection(connection?.ConnectionString ?? ConnectionString);
                 await conn.OpenAsync();
             }
@@ -39,7 +42,7 @@ namespace Unibase.Data
             }
             finally
             {
-                if (own) await conn.DisposeAsync();
+                if (own) await conn.DisposeAsync(); else session.Gate.Release();
             }
         }
 
