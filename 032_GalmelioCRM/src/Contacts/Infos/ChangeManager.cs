@@ -53,8 +53,7 @@ namespace Galmelio.CRM.Contacts.Infos
         }
 
         /// <summary>
-        /// Selects all table columns, so members with no matching column, such as the date range
-        /// and flags, bind nothing on read.
+        /// Selects all table columns.
         /// </summary>
         public override Select GetQuery()
         {
