@@ -613,5 +613,17 @@ namespace Galmelio.Tests.Transact
             var cancelled = await _host.PostAsync(path, new { defaultPKValue = invoice.Id, requestObject = new { InvoiceNo = invoice.No, Cancelled = true } });
             Assert.Equal(invoice.Id, (long)cancelled["Result"]["PkValue"]);
         }
+
+        [Fact]
+        public async Task LastFiveClearedInvoices_lists_the_paid_invoices_of_a_contact()
+        {
+            var paid = await InvoiceAsync(refStatus: 5, stageName: "Paid");
+            long spoc = await IdAsync("select orgcontactid from galmeliotransact_invoices where invoiceid = @i", ("i", paid.Id));
+            var cleared = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getlastfiveclearedinvoices?orgcontactid={spoc}&orgid={paid.Org}"))["Result"];
+            Assert.Equal(paid.No, (string)Assert.Single(cleared)["InvoiceNo"]);
+            var open = await InvoiceAsync();
+            long openSpoc = await IdAsync("select orgcontactid from galmeliotransact_invoices where invoiceid = @i", ("i", open.Id));
+            Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getlastfiveclearedinvoices?orgcontactid={openSpoc}&orgid={open.Org}"))["Result"]);
+        }
     }
 }
