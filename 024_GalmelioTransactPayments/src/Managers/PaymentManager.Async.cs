@@ -350,6 +350,7 @@ namespace Galmelio.Transact.Payments.Managers
 
                     entity.SeriesId = obj.SeriesId;
                     entity.LedgerId = obj.LedgerId;
+                    await _repository.SaveAsync(request, entity);
 
                     if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
 

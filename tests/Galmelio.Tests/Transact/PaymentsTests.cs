@@ -144,6 +144,9 @@ namespace Galmelio.Tests.Transact
             await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, statusid, tenantid) values (@j, @l, 40, 0, 1, 1), (@j, @l, 0, 40, 1, 1)", ("j", journal), ("l", ledger));
 
             await _host.PostAsync($"/action/galmelio/transact/payments/voidpayment?paymentid={journal}");
+            var missing = await _host.PostAsync("/action/galmelio/transact/payments/voidpayment?paymentid=-999", ok: false);
+
+            Assert.Equal("Payment Not Found.", (string)missing["Message"]);
 
             Assert.Equal("7|0.0000", (string)await HostFixture.SqlAsync("select paymentstatusid || '|' || paymentamount from galmeliotransact_payments where paymentid = @j", ("j", journal)));
             Assert.Equal("3|0.0000", (string)await HostFixture.SqlAsync("select journalstatusid || '|' || totalamount from galmeliotransact_journals where journalid = @j", ("j", journal)));
@@ -235,6 +238,56 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal("Stage Changed Successfully", (string)result["Message"]);
             Assert.Equal(7L, Convert.ToInt64(await HostFixture.SqlAsync("select paymentstatusid from galmeliotransact_payments where paymentid = @j", ("j", journal))));
+        }
+
+        [Fact]
+        public async Task SaveSeriesSetting_writes_the_series_of_the_mode_in_the_branch_and_GetSeriesSetting_reads_it_for_the_users_branch()
+        {
+            await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
+            long journalType = Convert.ToInt64(await HostFixture.SqlAsync("select receiptjournaltypeid from galmeliotransact_paymentmodes where paymentmodeid = 1"));
+            long branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            long user = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, statusid, tenantid) values ('Cashier', @b, 1, 1) returning contactid", ("b", branch)));
+
+            var saved = await _host.PostAsync("/action/galmelio/transact/payments/saveseriessetting", new { PaymentModeId = 1, JournalTypeId = journalType, BranchId = branch, SeriesId = 1, LedgerId = 12 });
+            var read = await _host.PostAsync("/select/galmelio/transact/payments/getseriessetting?paymentmodeid=1&paymenttypeid=1", null, user);
+
+            Assert.Equal("Series Settings saved successfully", (string)saved["Message"]);
+            Assert.Equal(1L, (long)read["Result"]["SeriesId"]);
+            Assert.Equal(12L, Convert.ToInt64(await HostFixture.SqlAsync("select ledgerid from galmeliotransact_paymentseries where branchid = @b and paymentmodeid = 1", ("b", branch))));
+        }
+
+        [Fact]
+        public async Task GetPayment_gives_the_payment_with_its_journal_number_and_entries_and_refuses_an_unknown_one()
+        {
+            long contact = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid"));
+            long status = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (11, 'Received') returning stagestatusid"));
+            long stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Received', @s, 1) returning stageid", ("s", status)));
+            long bank = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('HDFC Bank', 1, 1) returning ledgerid"));
+            long debtor = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, contactid, statusid, tenantid) values ('Acme Traders', @c, 1, 1) returning ledgerid", ("c", contact)));
+            long series = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_series (seriesname, tenantid) values ('Receipts', 1) returning seriesid"));
+            long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Cash Receipt', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
+            long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, refdate, journaltypeid, journalno, totalamount, contactid, seriesid, journalstatusid, statusid, tenantid) values (now(), now(), @t, 'RCPT-0001', 1000, @c, @s, 2, 1, 1) returning journalid", ("t", type), ("c", contact), ("s", series)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, stageid, paymentaccountid, paymentamount, paymenttypeid, statusid, tenantid) values (@j, @c, @c, @s, @b, 1000, 1, 1, 1)",
+                ("j", journal), ("c", contact), ("s", stage), ("b", bank));
+            await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, statusid, tenantid) values (@j, @b, 1000, 0, 1, 1, 1), (@j, @d, 0, 1000, 2, 1, 1)", ("j", journal), ("b", bank), ("d", debtor));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpayment?paymentid={journal}");
+            var missing = await _host.PostAsync("/select/galmelio/transact/payments/getpayment?paymentid=-999", ok: false);
+
+            Assert.Equal("RCPT-0001", (string)read["Result"]["PaymentNo"]);
+            Assert.Equal(1000m, (decimal)read["Result"]["PaymentAmount"]);
+            Assert.Equal(2, ((JArray)read["Result"]["Payments"]).Count);
+            Assert.Equal("Payment Does Not Exist.", (string)missing["Message"]);
+        }
+
+        [Fact]
+        public async Task AesEncrypt_as_a_select_gives_the_same_cipher_as_the_action()
+        {
+            var select = await _host.PostAsync("/select/galmelio/transact/payments/aesencrypt?plainText=hello&Key=0123456789abcdef");
+            var action = await _host.PostAsync("/action/galmelio/transact/payments/aesencrypt", new { PlainText = "hello", Key = "0123456789abcdef" });
+
+            Assert.Equal("Z0x+8454yr2c7JwSWCOmOQ==", (string)action);
+            Assert.Equal((string)action, (string)select);
         }
     }
 }
