@@ -39,3 +39,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_paymentprocess (
     paymentprocessid bigserial PRIMARY KEY, organizationid bigint, installedappid bigint, stageid bigint, amount numeric(18,4) DEFAULT 0, approvalid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 ALTER TABLE galmeliotransact_payments ADD COLUMN IF NOT EXISTS exchangeaccountid bigint DEFAULT 0;
+-- a payment setting's switch (Setting Type, Company Wise Payments) that the open items of a payment read
+ALTER TABLE galmeliotransact_paymentsettings ADD COLUMN IF NOT EXISTS settingmode boolean DEFAULT false;
+-- an allocation's amount (debit + credit), that the open items of a payment compare with what is adjusted
+ALTER TABLE galmeliotransact_journalallocs ADD COLUMN IF NOT EXISTS balanceamount numeric(18,4) GENERATED ALWAYS AS (coalesce(debit, 0) + coalesce(credit, 0)) STORED;

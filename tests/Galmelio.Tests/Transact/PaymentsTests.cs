@@ -289,5 +289,26 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Z0x+8454yr2c7JwSWCOmOQ==", (string)action);
             Assert.Equal((string)action, (string)select);
         }
+
+        [Fact]
+        public async Task GetPendings_offers_the_open_invoice_of_the_contacts_organization_with_its_balance()
+        {
+            long org = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid"));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            long group = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid"));
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Acme Traders', @g, @o, 1, 1) returning ledgerid", ("g", group), ("o", org)));
+            long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Sales', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
+            long invoice = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, branchid, journalstatusid, statusid, tenantid) values ('2026-12-01', @t, 'INV-0007', 500, @o, 1, 2, 1, 1) returning journalid", ("t", type), ("o", org)));
+            long entry = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, contactid, statusid, tenantid) values (@j, @l, 500, 0, @o, 1, 1) returning journalentryid", ("j", invoice), ("l", ledger), ("o", org)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, journalentryid, ledgerid, debit, adjustedamount, tenantid) values (1, @j, @e, @l, 500, 200, 1)", ("j", invoice), ("e", entry), ("l", ledger));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpendings?contactid={org}&paymentid=0&query=&journaltypeid=4&lobid=0&paymentdate=2026-12-13&controltype=Dues");
+
+            var items = (JArray)read["Result"];
+            Assert.Single(items);
+            Assert.Equal("INV-0007", (string)items[0]["JournalAlloc"]["JournalNo"]);
+            Assert.Equal(500m, (decimal)items[0]["JournalAlloc"]["TotalAmount"]);
+            Assert.Equal(200m, (decimal)items[0]["JournalAlloc"]["AdjustedAmount"]);
+        }
     }
 }

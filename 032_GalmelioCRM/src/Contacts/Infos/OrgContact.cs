@@ -99,7 +99,8 @@ namespace Galmelio.CRM.Contacts.Infos
                 "galmeliocrm_orgcontacts.stageid", "galmeliocrm_orgcontacts.orgid",
                 "''::text AS sapcin",
                 "galmeliocrm_orgcontacts.designationid as designationid",
-                "galmeliocrm_contacts_1.statusid as OrgContactStatusId"};
+                "galmeliocrm_contacts_1.statusid as OrgContactStatusId",
+                "galmeliocrm_contacts_1.contactid AS referencecontactid"};
 
             // Only contacts that are users and have an organization-contact row are included,
             // because both of these joins are inner joins.
@@ -120,7 +121,7 @@ namespace Galmelio.CRM.Contacts.Infos
                                             ",cn.phonenumber, COALESCE(cn.isverified, false) AS isverified ,cn.contactnumberid" +
                                             ",org.versionguid AS orgversionguid,c.cin,c.decideddate,org.organizationid AS contactid" +
                                             ",org.stageid,org.organizationid AS orgid,''::text AS sapcin","0 as designationid" ,
-                                            "c.statusid as OrgContactStatusId" })
+                                            "c.statusid as OrgContactStatusId", "org.organizationid AS referencecontactid" })
                 )
 
 
