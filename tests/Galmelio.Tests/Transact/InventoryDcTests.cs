@@ -1,0 +1,75 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Transact
+{
+    /// <summary>021_GalmelioTransactInventory's challans (DCs), their lines and the items they carry, through the host.</summary>
+    [Collection("host")]
+    public class InventoryDcTests
+    {
+        private readonly HostFixture _host;
+
+        public InventoryDcTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> IdAsync(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        /// <summary>A line of business, a stage (open), a series, a product of a new HSN and unit, and two items of it.</summary>
+        private static async Task<(long Lob, long Stage, long Series, long Unit, long First, long Second)> NewItemsAsync()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            long lob = await IdAsync("insert into galmeliocmn_lobs (lobname) values (@n) returning lobid", ("n", "Lob " + tag));
+            long status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Open') returning stagestatusid");
+            long stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Draft', @s, 1) returning stageid", ("s", status));
+            long series = await IdAsync("insert into unibase_series (seriesname, tenantid) values (@n, 1) returning seriesid", ("n", "DC " + tag));
+            long hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode) values ('7306') returning hsnid");
+            long unit = await IdAsync("insert into galmeliotransact_unitofmeasurement (unitname) values (@n) returning unitid", ("n", "Nos " + tag));
+            long product = await IdAsync("insert into galmeliotransact_products (productname, lobid, hsnid, unitid) values ('Pipes', @l, @h, @u) returning productid", ("l", lob), ("h", hsn), ("u", unit));
+            long item1 = await IdAsync("insert into galmeliotransact_items (itemname, sku, salesprice, productid, statusid, tenantid) values ('Steel Pipe 1in', @s, 120, @p, 1, 1) returning itemid", ("s", "SP1-" + tag), ("p", product));
+            long item2 = await IdAsync("insert into galmeliotransact_items (itemname, sku, salesprice, productid, statusid, tenantid) values ('Steel Pipe 2in', @s, 200, @p, 1, 1) returning itemid", ("s", "SP2-" + tag), ("p", product));
+            return (lob, stage, series, unit, item1, item2);
+        }
+
+        [Fact]
+        public async Task GetDc_and_its_lines_read_back_the_saved_challan()
+        {
+            var s = await NewItemsAsync();
+            var dcno = "DC-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, shiptoaddressid, orderid, tenantid) values (@n, 1, @st, @se, @l, 31, 0, 1) returning dcid",
+                ("n", dcno), ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
+            long line = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, orderitemid, mrpid) values (@d, @i, 4, 0, 0) returning dcitemid", ("d", dc), ("i", s.First));
+            await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, orderitemid, mrpid) values (@d, @i, 1, 0, 0)", ("d", dc), ("i", s.Second));
+
+            var byId = (await _host.GetAsync($"/select/galmelio/transact/dcs/getdc?dcid={dc}"))["Result"];
+            Assert.Equal(dcno, (string)byId["DcNo"]);
+            Assert.Equal(1, (int)byId["DcTypeId"]);
+            Assert.Equal(s.Stage, (long)byId["StageId"]);
+            Assert.Equal(31L, (long)byId["BranchId"]);
+            Assert.Equal(dc, (long)(await _host.GetAsync($"/select/galmelio/transact/dc/getdcbydcno?dcno={dcno}"))["Result"]["DcId"]);
+
+            var lines = (JArray)(await _host.GetAsync($"/select/galmelio/transact/dc/getdcitem?dcid={dc}"))["Result"];
+            Assert.Equal(new[] { s.First, s.Second }, lines.Select(l => (long)l["ItemId"]).OrderBy(i => i));
+            var first = (await _host.GetAsync($"/select/galmelio/transact/dc/getdcitembydcitemid?dcitemid={line}"))["Result"];
+            Assert.Equal("Steel Pipe 1in", (string)first["ItemName"]);
+            Assert.Equal(4m, (decimal)first["In_Quantity"]);
+            var byItem = (await _host.GetAsync($"/select/galmelio/transact/Dc/getdcitemsbyitemidanddcid?itemid={s.Second}&dcid={dc}"))["Result"];
+            Assert.Equal(s.Second, (long)byItem["ItemId"]);
+        }
+
+        [Fact]
+        public async Task GetItem_gives_the_item_with_its_SKU_and_price_and_the_units_list_holds_its_unit()
+        {
+            var s = await NewItemsAsync();
+
+            var item = (await _host.GetAsync($"/select/unibase/transact/items/getitem?itemid={s.First}"))["Result"];
+            Assert.Equal("Steel Pipe 1in", (string)item["ItemName"]);
+            Assert.StartsWith("SP1-", (string)item["SKU"]);
+            Assert.Equal(120m, (decimal)item["SalesPrice"]);
+
+            var units = (JArray)(await _host.GetAsync("/select/galmelio/transact/items/getuomslist"))["Result"];
+            Assert.Contains(units, u => (long)u["UnitId"] == s.Unit);
+        }
+    }
+}
