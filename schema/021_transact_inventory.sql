@@ -17,3 +17,9 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_stocks (
     partitionid bigint DEFAULT 0, plantregisterdate timestamp, validationdate timestamp,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1
 );
+-- Inventory (021): the stock value report of a period, per item and branch (sp_refreshstockvalue writes it).
+CREATE TABLE IF NOT EXISTS galmeliotransact_stockvaluereport (
+    stockvaluereportid bigserial PRIMARY KEY, itemid bigint, branchid bigint, fromdate timestamp, todate timestamp,
+    openingqty numeric(18,4) DEFAULT 0, inwardqty numeric(18,4) DEFAULT 0, outwardqty numeric(18,4) DEFAULT 0, closingqty numeric(18,4) DEFAULT 0,
+    avgvalue numeric(18,4) DEFAULT 0, closingvalue numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

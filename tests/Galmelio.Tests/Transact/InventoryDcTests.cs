@@ -71,5 +71,27 @@ namespace Galmelio.Tests.Transact
             var units = (JArray)(await _host.GetAsync("/select/galmelio/transact/items/getuomslist"))["Result"];
             Assert.Contains(units, u => (long)u["UnitId"] == s.Unit);
         }
+
+        [Fact]
+        public async Task GetStockValue_averages_the_inward_prices_up_to_the_date_and_RefreshStockValue_writes_the_period()
+        {
+            var s = await NewItemsAsync();
+            long branch = await IdAsync("select coalesce(max(shipbranchid), 0) + 1000 from galmeliotransact_dcs");
+            foreach (var (date, qty, price) in new[] { ("2024-04-10", 10m, 100m), ("2024-04-20", 30m, 120m) })
+            {
+                long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, shipbranchid, dcdate, tenantid) values ('GRN', 1, @st, @se, @l, @b, @d::timestamp, 1) returning dcid",
+                    ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("b", branch), ("d", date));
+                await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, in_deliveredqty, uprice) values (@d, @i, @q, @q, @p)", ("d", dc), ("i", s.First), ("q", qty), ("p", price));
+            }
+
+            Assert.Equal(100m, (decimal)(await _host.GetAsync($"/select/galmelio/transact/dc/getstockvalue?branchid={branch}&itemid={s.First}&date=2024-04-15"))["Result"]);
+            Assert.Equal(115m, (decimal)(await _host.GetAsync($"/select/galmelio/transact/dc/getstockvalue?branchid={branch}&itemid={s.First}&date=2024-04-30"))["Result"]);
+
+            var refreshed = await _host.PostAsync("/action/galmelio/transact/dc/refreshstockvalue?fromdate=2024-04-15&todate=2024-04-30");
+            Assert.Equal("StokValue Report Refreshed Successfully", (string)refreshed["Message"]);
+            Assert.Equal("10.0000|30.0000|40.0000|4600.0000", (string)await HostFixture.SqlAsync(
+                "select openingqty || '|' || inwardqty || '|' || closingqty || '|' || closingvalue from galmeliotransact_stockvaluereport where itemid = @i and branchid = @b and fromdate = '2024-04-15'",
+                ("i", s.First), ("b", branch)));
+        }
     }
 }

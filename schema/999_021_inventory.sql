@@ -1,0 +1,43 @@
+-- Inventory (021): the stock value of an item at a branch as of a date (DcManager.GetStockValue, the DC line's
+-- AvgStockVal): the average unit price of the lines of the given challan type (1: inward) of the branch's challans
+-- (ShipBranchId, as the item availability reads it) dated up to that date, weighed by their delivered quantity;
+-- challans in a draft or void stage (refstatusid 1, 5) count as the availability counts them: not at all. 0 when none.
+CREATE OR REPLACE FUNCTION fn_getavgstockvalue(p_itemid bigint, p_dctypeid integer, p_branchid bigint, p_todate timestamp)
+RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT COALESCE(SUM(dci.in_deliveredqty * dci.uprice) / NULLIF(SUM(dci.in_deliveredqty), 0), 0)::numeric(18,4)
+    FROM galmeliotransact_dcitems dci
+    INNER JOIN galmeliotransact_dcs dcs ON dcs.dcid = dci.dcid
+    INNER JOIN unibase_stages st ON st.stageid = dcs.stageid
+    INNER JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
+    WHERE dci.itemid = p_itemid AND dcs.dctypeid = p_dctypeid AND dcs.shipbranchid = p_branchid
+      AND dcs.dcdate <= p_todate AND ss.refstatusid NOT IN (1, 5);
+$$;
+
+-- The stock value report of a period (DcManager.RefreshStockValue): for each item and branch with challan lines,
+-- the quantity at the period's start, what came in and went out in it, the quantity at its end, the average
+-- inward price as of its end (fn_getavgstockvalue) and the end quantity's value, into galmeliotransact_stockvaluereport.
+-- A refresh replaces the period's rows.
+CREATE OR REPLACE PROCEDURE sp_refreshstockvalue(p_fromdate timestamp, p_todate timestamp)
+LANGUAGE plpgsql AS $$
+BEGIN
+    DELETE FROM galmeliotransact_stockvaluereport WHERE fromdate = p_fromdate AND todate = p_todate;
+    INSERT INTO galmeliotransact_stockvaluereport (itemid, branchid, fromdate, todate, openingqty, inwardqty, outwardqty, closingqty, avgvalue, closingvalue, createddate)
+    SELECT m.itemid, m.branchid, p_fromdate, p_todate, m.openingqty, m.inwardqty, m.outwardqty,
+           m.openingqty + m.inwardqty - m.outwardqty,
+           fn_getavgstockvalue(m.itemid, 1, m.branchid, p_todate + interval '1 day' - interval '1 second'),
+           (m.openingqty + m.inwardqty - m.outwardqty) * fn_getavgstockvalue(m.itemid, 1, m.branchid, p_todate + interval '1 day' - interval '1 second'),
+           now()
+    FROM (
+        SELECT dci.itemid, dcs.shipbranchid AS branchid,
+               COALESCE(SUM(CASE WHEN dcs.dcdate < p_fromdate THEN COALESCE(dci.in_deliveredqty, 0) - COALESCE(dci.out_deliveredqty, 0) END), 0) AS openingqty,
+               COALESCE(SUM(CASE WHEN dcs.dcdate >= p_fromdate THEN COALESCE(dci.in_deliveredqty, 0) END), 0) AS inwardqty,
+               COALESCE(SUM(CASE WHEN dcs.dcdate >= p_fromdate THEN COALESCE(dci.out_deliveredqty, 0) END), 0) AS outwardqty
+        FROM galmeliotransact_dcitems dci
+        INNER JOIN galmeliotransact_dcs dcs ON dcs.dcid = dci.dcid
+        INNER JOIN unibase_stages st ON st.stageid = dcs.stageid
+        INNER JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
+        WHERE dcs.dctypeid IN (1, 2) AND ss.refstatusid NOT IN (1, 5) AND dcs.dcdate < p_todate + interval '1 day'
+        GROUP BY dci.itemid, dcs.shipbranchid
+    ) m;
+END;
+$$;
