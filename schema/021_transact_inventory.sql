@@ -23,3 +23,8 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_stockvaluereport (
     openingqty numeric(18,4) DEFAULT 0, inwardqty numeric(18,4) DEFAULT 0, outwardqty numeric(18,4) DEFAULT 0, closingqty numeric(18,4) DEFAULT 0,
     avgvalue numeric(18,4) DEFAULT 0, closingvalue numeric(18,4) DEFAULT 0,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Inventory (021): the stock units (serial numbers, packs) a challan line moves (DcStockEntity, the DcStock Info).
+CREATE TABLE IF NOT EXISTS galmeliotransact_dcstocks (
+    dcstockid bigserial PRIMARY KEY, dcitemid bigint, stockid bigint, parentid bigint DEFAULT 0, packs numeric(18,4) DEFAULT 0, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1,
+    latid varchar(50), lngid varchar(50), ownerid bigint, remoteid varchar(100), sourceid bigint, ipaddress varchar(100), deviceid varchar(500));

@@ -93,5 +93,26 @@ namespace Galmelio.Tests.Transact
                 "select openingqty || '|' || inwardqty || '|' || closingqty || '|' || closingvalue from galmeliotransact_stockvaluereport where itemid = @i and branchid = @b and fromdate = '2024-04-15'",
                 ("i", s.First), ("b", branch)));
         }
+
+        [Fact]
+        public async Task RegisterStock_saves_the_serials_on_the_inward_line_and_the_stock_reads_find_them()
+        {
+            var s = await NewItemsAsync();
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, tenantid) values ('GRN', 1, @st, @se, @l, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
+            long inward = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, orderitemid, mrpid) values (@d, @i, 2, 0, 0) returning dcitemid", ("d", dc), ("i", s.First));
+            long outward = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, orderitemid, mrpid) values (@d, @i, 1, 0, 0) returning dcitemid", ("d", dc), ("i", s.First));
+            var serials = new[] { "SN" + Guid.NewGuid().ToString("N").Substring(0, 10), "SN" + Guid.NewGuid().ToString("N").Substring(0, 10) };
+
+            var saved = await _host.PostAsync("/action/galmelio/transact/dc/registerstock", serials.Select(n => new { ItemId = s.First, SerialNo = n, CurrentWarehouseId = 31, InwardDCItemId = inward, StockStatusId = 1, StockTypeId = 1 }).ToArray());
+            Assert.Equal("stock  saved", (string)saved["Message"]);
+
+            var scanned = (JArray)(await _host.GetAsync($"/select/galmelio/transact/dcs/getscannedserialnosbydcitemid?dcitemid={inward}"))["Result"];
+            Assert.Equal(serials.OrderBy(n => n), scanned.Select(x => (string)x["SerialNo"]).OrderBy(n => n));
+            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_stocks where inwarddcitemid = @d and itemid = @i and currentinchargeid = 7", ("d", inward), ("i", s.First))));
+
+            await HostFixture.SqlAsync("update galmeliotransact_stocks set outwarddcitemid = @o where serialno = @n", ("o", outward), ("n", serials[0]));
+            var active = (JArray)(await _host.GetAsync($"/select/galmelio/transact/dcs/getactivestocks?dcitemid={outward}&stockstatusid=1"))["Result"];
+            Assert.Equal(serials[0], (string)Assert.Single(active)["SerialNo"]);
+        }
     }
 }
