@@ -28,3 +28,22 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_dcstocks (
     dcstockid bigserial PRIMARY KEY, dcitemid bigint, stockid bigint, parentid bigint DEFAULT 0, packs numeric(18,4) DEFAULT 0, installedappid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1,
     latid varchar(50), lngid varchar(50), ownerid bigint, remoteid varchar(100), sourceid bigint, ipaddress varchar(100), deviceid varchar(500));
+-- Inventory (021): tables of its own Infos and Entities that its jobs read and write.
+-- The specifications (Specifications Info).
+CREATE TABLE IF NOT EXISTS galmeliotransact_specifications (
+    specificationid bigserial PRIMARY KEY, specificationname varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The specification values of the items of a product group.
+CREATE TABLE IF NOT EXISTS galmeliotransact_specificationitems (
+    specificationitemid bigserial PRIMARY KEY, specificationid bigint, productgroupid bigint, itemid bigint, description text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The suppliers of an item (ItemSupplier Info).
+CREATE TABLE IF NOT EXISTS galmeliotransact_itemsuppliers (
+    itemsupplierid bigserial PRIMARY KEY, itemid bigint, organizationid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The available quantity of an item at a branch, per MRP (ItemAvailabilityEntity).
+CREATE TABLE IF NOT EXISTS galmeliotransact_itemavailability (
+    itemavailabilityid bigserial PRIMARY KEY, mrpid bigint, itemid bigint, quantity numeric(18,4) DEFAULT 0, branchid bigint,
+    oldlastupdateddate timestamp, ismanualsecdata boolean DEFAULT false, latid varchar(50), lngid varchar(50), ownerid bigint,
+    remoteid varchar(100), sourceid bigint, ipaddress varchar(100), deviceid varchar(500), installedappid bigint, isclaim boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -195,6 +195,14 @@ ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS setupfee numeric(18,
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS minqty numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS maxqty numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS taxgroupid bigint DEFAULT 0;
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS itemtypeid int DEFAULT 0;
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS originid bigint DEFAULT 0;
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS cansellable boolean DEFAULT false;
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS canbuyable boolean DEFAULT false;
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS issellitem boolean DEFAULT false;
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS isdigitalshelf int DEFAULT 0;
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS skutypeid int DEFAULT 0;
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS templateid bigint;
 -- The order line of a challan line (009's table).
 CREATE TABLE IF NOT EXISTS galmeliotransact_orderitems (orderitemid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS createdby bigint;
@@ -211,6 +219,27 @@ ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS unitprice numer
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS description text;
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS discountvalue numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS isitemlock boolean DEFAULT false;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS orderid bigint;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS itemid bigint;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS taxgroupid bigint;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS discountpercent numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS taxtotal numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS rowtotal numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS exciseamount numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS alternateunitid bigint;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS orderitemstatusid bigint;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS defaultsize numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS exchangedc boolean DEFAULT false;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS invoicedqty numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS hideoninvoice boolean DEFAULT false;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS rowdiscount numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS isfoc boolean DEFAULT false;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS expectedprice numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS parentid bigint;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS itemtypeid bigint;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS dcqty numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS in_dcqty numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS out_dcqty numeric(18,4) DEFAULT 0;
 -- The HSN code of a product.
 CREATE TABLE IF NOT EXISTS galmeliotransact_hsns (hsnid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_hsns ADD COLUMN IF NOT EXISTS createdby bigint;
@@ -391,3 +420,18 @@ ALTER TABLE galmeliotransact_itembom ADD COLUMN IF NOT EXISTS installedappid big
 ALTER TABLE galmeliotransact_itembom ADD COLUMN IF NOT EXISTS itemtype bigint DEFAULT 0;
 ALTER TABLE galmeliotransact_itembom ADD COLUMN IF NOT EXISTS definitionid bigint DEFAULT 0;
 ALTER TABLE galmeliotransact_itembom ADD COLUMN IF NOT EXISTS isdeleted int DEFAULT 0;
+-- The unit schemes' alternate units (UOMSchemaDetails Info).
+CREATE TABLE IF NOT EXISTS galmeliotransact_uomschemadetails (schemadetailid bigserial PRIMARY KEY);
+ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS createdby bigint;
+ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS createddate timestamp;
+ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
+ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
+ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS tenantid bigint;
+ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
+ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS uomschemadetailid bigint;
+ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS alternateunitid bigint;
+ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS uomschemaid bigint;
+ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS defaultunitid bigint;
+ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS defaultsize numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS alternatesize numeric(18,4) DEFAULT 0;

@@ -1,7 +1,7 @@
 -- Inventory (021): the stock value of an item at a branch as of a date (DcManager.GetStockValue, the DC line's
 -- AvgStockVal): the average unit price of the lines of the given challan type (1: inward) of the branch's challans
--- (ShipBranchId, as the item availability reads it) dated up to that date, weighed by their delivered quantity;
--- challans in a draft or void stage (refstatusid 1, 5) count as the availability counts them: not at all. 0 when none.
+-- (the Dc Info's branchid: the ship-to address of an inward challan, the ship-from of an outward one) dated up to that date, weighed by their delivered quantity;
+-- challans in a draft or void stage (refstatusid 1, 5) count as the available quantity counts them: not at all. 0 when none.
 CREATE OR REPLACE FUNCTION fn_getavgstockvalue(p_itemid bigint, p_dctypeid integer, p_branchid bigint, p_todate timestamp)
 RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT COALESCE(SUM(dci.in_deliveredqty * dci.uprice) / NULLIF(SUM(dci.in_deliveredqty), 0), 0)::numeric(18,4)
@@ -9,7 +9,7 @@ RETURNS numeric LANGUAGE sql STABLE AS $$
     INNER JOIN galmeliotransact_dcs dcs ON dcs.dcid = dci.dcid
     INNER JOIN unibase_stages st ON st.stageid = dcs.stageid
     INNER JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
-    WHERE dci.itemid = p_itemid AND dcs.dctypeid = p_dctypeid AND dcs.shipbranchid = p_branchid
+    WHERE dci.itemid = p_itemid AND dcs.dctypeid = p_dctypeid AND CASE WHEN dcs.dctypeid = 1 THEN dcs.shiptoaddressid ELSE dcs.shipfromaddressid END = p_branchid
       AND dcs.dcdate <= p_todate AND ss.refstatusid NOT IN (1, 5);
 $$;
 
@@ -28,7 +28,7 @@ BEGIN
            (m.openingqty + m.inwardqty - m.outwardqty) * fn_getavgstockvalue(m.itemid, 1, m.branchid, p_todate + interval '1 day' - interval '1 second'),
            now()
     FROM (
-        SELECT dci.itemid, dcs.shipbranchid AS branchid,
+        SELECT dci.itemid, CASE WHEN dcs.dctypeid = 1 THEN dcs.shiptoaddressid ELSE dcs.shipfromaddressid END AS branchid,
                COALESCE(SUM(CASE WHEN dcs.dcdate < p_fromdate THEN COALESCE(dci.in_deliveredqty, 0) - COALESCE(dci.out_deliveredqty, 0) END), 0) AS openingqty,
                COALESCE(SUM(CASE WHEN dcs.dcdate >= p_fromdate THEN COALESCE(dci.in_deliveredqty, 0) END), 0) AS inwardqty,
                COALESCE(SUM(CASE WHEN dcs.dcdate >= p_fromdate THEN COALESCE(dci.out_deliveredqty, 0) END), 0) AS outwardqty
@@ -37,7 +37,7 @@ BEGIN
         INNER JOIN unibase_stages st ON st.stageid = dcs.stageid
         INNER JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
         WHERE dcs.dctypeid IN (1, 2) AND ss.refstatusid NOT IN (1, 5) AND dcs.dcdate < p_todate + interval '1 day'
-        GROUP BY dci.itemid, dcs.shipbranchid
+        GROUP BY 1, 2
     ) m;
 END;
 $$;

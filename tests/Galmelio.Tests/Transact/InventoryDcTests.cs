@@ -76,10 +76,10 @@ namespace Galmelio.Tests.Transact
         public async Task GetStockValue_averages_the_inward_prices_up_to_the_date_and_RefreshStockValue_writes_the_period()
         {
             var s = await NewItemsAsync();
-            long branch = await IdAsync("select coalesce(max(shipbranchid), 0) + 1000 from galmeliotransact_dcs");
+            long branch = await IdAsync("select coalesce(max(shiptoaddressid), 0) + 1000 from galmeliotransact_dcs");
             foreach (var (date, qty, price) in new[] { ("2024-04-10", 10m, 100m), ("2024-04-20", 30m, 120m) })
             {
-                long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, shipbranchid, dcdate, tenantid) values ('GRN', 1, @st, @se, @l, @b, @d::timestamp, 1) returning dcid",
+                long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, shiptoaddressid, dcdate, tenantid) values ('GRN', 1, @st, @se, @l, @b, @d::timestamp, 1) returning dcid",
                     ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("b", branch), ("d", date));
                 await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, in_deliveredqty, uprice) values (@d, @i, @q, @q, @p)", ("d", dc), ("i", s.First), ("q", qty), ("p", price));
             }
@@ -113,6 +113,33 @@ namespace Galmelio.Tests.Transact
             await HostFixture.SqlAsync("update galmeliotransact_stocks set outwarddcitemid = @o where serialno = @n", ("o", outward), ("n", serials[0]));
             var active = (JArray)(await _host.GetAsync($"/select/galmelio/transact/dcs/getactivestocks?dcitemid={outward}&stockstatusid=1"))["Result"];
             Assert.Equal(serials[0], (string)Assert.Single(active)["SerialNo"]);
+        }
+
+        [Fact]
+        public async Task Item_reads_and_autocompletes_give_the_items_of_the_product_its_unit_HSN_and_specifications()
+        {
+            var s = await NewItemsAsync();
+            long product = await IdAsync("select productid from galmeliotransact_items where itemid = @i", ("i", s.First));
+            var name = "Valve " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            await HostFixture.SqlAsync("update galmeliotransact_items set itemname = @n where itemid = @i", ("n", name), ("i", s.First));
+            long spec = await IdAsync("insert into galmeliotransact_specifications (specificationname) values ('Diameter') returning specificationid");
+            long group = await IdAsync("select coalesce(max(productgroupid), 0) + 1 from galmeliotransact_specificationitems");
+            await HostFixture.SqlAsync("insert into galmeliotransact_specificationitems (specificationid, productgroupid, itemid, description) values (@s, @g, @i, '1 inch')", ("s", spec), ("g", group), ("i", s.First));
+
+            var found = (JArray)(await _host.GetAsync($"/select/unibase/transact/items/autocomplete?term={name}"))["Result"];
+            Assert.Equal(s.First.ToString(), (string)Assert.Single(found)["Id"]);
+            var withUnit = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/itemsautocompletewithuom?term={name}"))["Result"];
+            Assert.StartsWith(name + " (Nos ", (string)Assert.Single(withUnit)["Label"]);
+
+            Assert.Equal("Pipes", (string)(await _host.GetAsync($"/select/galmelio/transact/items/getproduct?productid={product}"))["Result"]["ProductName"]);
+            Assert.Contains((JArray)(await _host.GetAsync($"/select/galmelio/transact/items/getproductsbylobid?lobid={s.Lob}"))["Result"], p => (long)p["ProductId"] == product);
+            var items = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/getitemsbyproductId?productid={product}"))["Result"];
+            Assert.Equal(new[] { s.First, s.Second }, items.Select(i => (long)i["ItemId"]).OrderBy(i => i));
+            long hsn = await IdAsync("select hsnid from galmeliotransact_products where productid = @p", ("p", product));
+            Assert.Equal("7306", (string)(await _host.GetAsync($"/select/galmelio/transact/items/gethsncode?hsnid={hsn}"))["Result"]["HSNCode"]);
+
+            var specs = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/getspecificationsbyitemgroup?productgroupid={group}"))["Result"];
+            Assert.Equal("Diameter", (string)Assert.Single(specs)["SpecificationName"]);
         }
     }
 }
