@@ -141,5 +141,15 @@ namespace Galmelio.Tests.Transact
             var specs = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/getspecificationsbyitemgroup?productgroupid={group}"))["Result"];
             Assert.Equal("Diameter", (string)Assert.Single(specs)["SpecificationName"]);
         }
+
+        [Fact]
+        public async Task Master_code_and_scrap_forms_refuse_an_empty_scan_list_and_a_missing_serial()
+        {
+            var master = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.GenerateMasterCode, new { defaultPKValue = 0, requestObject = new { MasterScanSerialNumber = "[]" } }, ok: false);
+            Assert.Equal("Please Scan Serial Number", (string)master["Message"]);
+
+            var scrap = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.SerialNoScrapped, new { defaultPKValue = 0, requestObject = new { dcid = 1, itemid = 1 } }, ok: false);
+            Assert.Equal("SerialNo is Mandatory", (string)scrap["Message"]);
+        }
     }
 }
