@@ -271,6 +271,8 @@ ALTER TABLE galmeliotransact_pricevalues ADD COLUMN IF NOT EXISTS versionguid va
 ALTER TABLE galmeliotransact_pricevalues ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 ALTER TABLE galmeliotransact_pricevalues ADD COLUMN IF NOT EXISTS listprice numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_pricevalues ADD COLUMN IF NOT EXISTS itemid bigint;
+ALTER TABLE galmeliotransact_pricevalues ADD COLUMN IF NOT EXISTS pricelistid bigint;
+ALTER TABLE galmeliotransact_pricevalues ADD COLUMN IF NOT EXISTS purchaseprice numeric(18,4) DEFAULT 0;
 -- The invoice of a challan (014's table): the columns the Invoice Info query reads.
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS salespersonid bigint;
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS stageid bigint;
@@ -435,3 +437,25 @@ ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS uomschema
 ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS defaultunitid bigint;
 ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS defaultsize numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS alternatesize numeric(18,4) DEFAULT 0;
+-- The reconciliation's number, line of business and branch (ItemReconcilation Info).
+ALTER TABLE galmeliotransact_itemsrecs ADD COLUMN IF NOT EXISTS refno varchar(100);
+ALTER TABLE galmeliotransact_itemsrecs ADD COLUMN IF NOT EXISTS lobid bigint;
+ALTER TABLE galmeliotransact_itemsrecs ADD COLUMN IF NOT EXISTS branchid bigint;
+-- The price lists whose latest prices a reconciliation line takes (022's table).
+CREATE TABLE IF NOT EXISTS galmeliotransact_pricelists (pricelistid bigserial PRIMARY KEY);
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS createdby bigint;
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS createddate timestamp;
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS tenantid bigint;
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS pricelistname varchar(200);
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS pricelistdate timestamp;
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS isdefault boolean DEFAULT false;
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS lobid bigint;
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS code varchar(100);
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS seriesid bigint;
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS description text;
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS ispoints boolean DEFAULT false;
+ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS remoteid varchar(100);

@@ -48,7 +48,7 @@ namespace Galmelio.Transact.Inventory.ItemReconciliation
             var _itemManager = DependencyConfig.Resolve<IItemManager>();
             // This filter stays on fieldRequest, so the detail and price lookups below run with it
             // too.
-            fieldRequest.Filter(Exp.Eq(ItemReconcilation.Property.ItemRecDetailId.ToString(), itemRecDetailId));
+            fieldRequest.Filter(Exp.Eq(ItemReconcilation.Property.ItemRecId.ToString(), itemRecDetailId));
 
             var itemReconcilationDetails =await _itemManager.GetItemReconcilationAsync(fieldRequest, "");
 

@@ -151,5 +151,23 @@ namespace Galmelio.Tests.Transact
             var scrap = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.SerialNoScrapped, new { defaultPKValue = 0, requestObject = new { dcid = 1, itemid = 1 } }, ok: false);
             Assert.Equal("SerialNo is Mandatory", (string)scrap["Message"]);
         }
+
+        [Fact]
+        public async Task ItemReconciliationPre_prices_a_new_line_from_the_latest_purchase_price_and_finds_an_existing_one()
+        {
+            var s = await NewItemsAsync();
+            long rec = await IdAsync("insert into galmeliotransact_itemsrecs (stageid, lobid, branchid, refno, tenantid) values (@st, @l, 31, 'REC', 1) returning itemrecid", ("st", s.Stage), ("l", s.Lob));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactaddressid, aliasname, addressname) values (31, 'Main WH', 'Main WH') on conflict do nothing");
+            long line = await IdAsync("insert into galmeliotransact_itemsrecsdetails (itemrecid, itemid, avalqty, phylqty) values (@r, @i, 5, 4) returning itemrecdetailid", ("r", rec), ("i", s.First));
+            long list = await IdAsync("insert into galmeliotransact_pricelists (pricelistname, lobid, statusid, pricelistdate) values ('April', @l, 1, '2024-04-01') returning pricelistid", ("l", s.Lob));
+            await HostFixture.SqlAsync("insert into galmeliotransact_pricevalues (pricelistid, itemid, listprice, purchaseprice) values (@p, @i, 250, 180)", ("p", list), ("i", s.Second));
+            const string form = "/form/Galmelio.Transact.Inventory.ItemReconciliation.ItemReconciliationPreActionProvider";
+
+            var priced = await _host.PostAsync(form, new { defaultPKValue = 0, requestObject = new { itemid = s.Second, price = 0, itemrecid = rec } });
+            Assert.Equal(180m, (decimal)priced["Result"]["Obj"]["price"]);
+
+            var existing = await _host.PostAsync(form, new { defaultPKValue = 0, requestObject = new { itemid = s.First, price = 0, itemrecid = rec } });
+            Assert.Equal(line, (long)existing["Result"]["Obj"]["itemrecdetailid"]);
+        }
     }
 }
