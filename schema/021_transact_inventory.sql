@@ -28,6 +28,10 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_dcstocks (
     dcstockid bigserial PRIMARY KEY, dcitemid bigint, stockid bigint, parentid bigint DEFAULT 0, packs numeric(18,4) DEFAULT 0, installedappid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1,
     latid varchar(50), lngid varchar(50), ownerid bigint, remoteid varchar(100), sourceid bigint, ipaddress varchar(100), deviceid varchar(500));
+-- Inventory (021): the inventory types (InventoryTypeEntity: its own fixed keys 1 to 4, which refreshinventorytype writes).
+CREATE TABLE IF NOT EXISTS galmeliotransact_inventorytypes (
+    inventorytypeid bigint PRIMARY KEY, inventorytypename varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Inventory (021): tables of its own Infos and Entities that its jobs read and write.
 -- The specifications (Specifications Info).
 CREATE TABLE IF NOT EXISTS galmeliotransact_specifications (

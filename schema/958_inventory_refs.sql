@@ -459,3 +459,69 @@ ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS seriesid bigint
 ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS description text;
 ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS ispoints boolean DEFAULT false;
 ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS remoteid varchar(100);
+-- The operations of a bill of materials (026's Operation Info).
+CREATE TABLE IF NOT EXISTS galmeliotransact_operations (operationid bigserial PRIMARY KEY);
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS createdby bigint;
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS createddate timestamp;
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS tenantid bigint;
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS operationmasterid bigint;
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS bomtemplateid bigint;
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS parentoperationids varchar(500);
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS operationindex int DEFAULT 0;
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS workstation varchar(300);
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS resourceid bigint;
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS time varchar(50);
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS timeunit varchar(50);
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS cost numeric(18,4) DEFAULT 0;
+-- The operation masters.
+CREATE TABLE IF NOT EXISTS galmeliotransact_operationmasters (operationmasterid bigserial PRIMARY KEY);
+ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS createdby bigint;
+ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS createddate timestamp;
+ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
+ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
+ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS tenantid bigint;
+ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
+ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS operationname varchar(300);
+-- The production templates of a bill of materials.
+CREATE TABLE IF NOT EXISTS galmeliotransact_productiontemplate (bomtemplateid bigserial PRIMARY KEY);
+ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS createdby bigint;
+ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS createddate timestamp;
+ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
+ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
+ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS tenantid bigint;
+ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
+ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS bomitemid bigint;
+ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS parentbomitemid bigint;
+ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS template varchar(300);
+CREATE TABLE IF NOT EXISTS galmeliotransact_itemdefinitions (itemdefinitionid bigserial PRIMARY KEY);
+ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS createdby bigint;
+ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS createddate timestamp;
+ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
+ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
+ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS tenantid bigint;
+ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
+-- The layout's logo a challan print reads (009 creates it too).
+CREATE TABLE IF NOT EXISTS unibasethemes_layoutsettings (layoutsettingid bigserial PRIMARY KEY);
+ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS createdby bigint;
+ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS createddate timestamp;
+ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
+ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
+ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS tenantid bigint;
+ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS versionguid varchar(50);
+ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
+ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS layoutid bigint;
+ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS settingvalue text;
+ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS logoimageurl varchar(500);
+ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS isoverridelogo boolean DEFAULT false;
+-- The template image a challan print reads.
+ALTER TABLE galmeliocommunications_templates ADD COLUMN IF NOT EXISTS templateimageurl varchar(500);
+-- The branch's jurisdiction and name a challan print reads.
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS jurisdiction varchar(200);
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS branchname varchar(200);

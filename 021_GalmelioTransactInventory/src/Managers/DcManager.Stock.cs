@@ -35,7 +35,7 @@ namespace Galmelio.Transact.Inventory.Managers
             {
                 TemplateId = dcinfo.Result.TemplateId;
             }
-            var sql = new Dc().PrintQuery().Where("galmeliotransact_dcs.dcid", DcId);
+            var sql = new Dc().PrintQuery().Where("dc.dcid", DcId);
             var dt = await GetDataTableAsync(srequest, sql);
             var templateinfo = await TemplateManager.GetTemplateAsync(srequest, TemplateId);
             if (templateinfo.Result == null)

@@ -169,5 +169,36 @@ namespace Galmelio.Tests.Transact
             var existing = await _host.PostAsync(form, new { defaultPKValue = 0, requestObject = new { itemid = s.First, price = 0, itemrecid = rec } });
             Assert.Equal(line, (long)existing["Result"]["Obj"]["itemrecdetailid"]);
         }
+
+        [Fact]
+        public async Task RefreshInventoryType_writes_the_four_inventory_types_once()
+        {
+            for (int run = 0; run < 2; run++)
+                Assert.Equal("Inventory Types Refreshed Successfully", (string)(await _host.PostAsync("/action/galmelio/transact/items/refreshinventorytype"))["Message"]);
+
+            Assert.Equal("1 Transaction|2 Service|3 Lease|4 Fixed", (string)await HostFixture.SqlAsync(
+                "select string_agg(inventorytypeid || ' ' || inventorytypename, '|' order by inventorytypeid) from galmeliotransact_inventorytypes"));
+        }
+
+        [Fact]
+        public async Task DC_print_fills_the_challan_template_with_its_number_addresses_and_company()
+        {
+            var s = await NewItemsAsync();
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            long state = await IdAsync("insert into galmeliocrm_states (statename, statecode) values ('Kerala', '32') returning stateid");
+            long district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state));
+            long city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid) values (@n, @d) returning cityid", ("n", "Kochi " + tag), ("d", district));
+            long from = await IdAsync("insert into galmeliocrm_contactaddress (aliasname, addressname, addressline1, cityid, zipcode) values ('Main WH', 'Main WH', 'Dock Rd', @c, '682001') returning contactaddressid", ("c", city));
+            long to = await IdAsync("insert into galmeliocrm_contactaddress (aliasname, addressname, addressline1, cityid, zipcode) values ('Buyer', 'Buyer', 'MG Rd', @c, '682011') returning contactaddressid", ("c", city));
+            long company = await IdAsync("insert into galmeliocrm_companies (companyname) values (@n) returning companyid", ("n", "Acme " + tag));
+            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('DC', 'DC', '<h1>{{dcno}}</h1><p>{{shipto_cityname}} {{shiptozipcode}} {{companyname}}</p>', 1) returning templateid");
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, companyid, shipfromaddressid, shiptoaddressid, billtoaddressid, templateid, dcdate, tenantid) " +
+                "values (@n, 2, @st, @se, @l, @c, @f, @t, @t, @tp, '2024-04-10', 1) returning dcid",
+                ("n", "DC-" + tag), ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("c", company), ("f", from), ("t", to), ("tp", template));
+
+            var print = await _host.PostAsync("/provider/DCandGrnPrintprovider/GetHtmlAsync", new { obj = new { TemplateId = 0, PkId = dc } });
+
+            Assert.Equal($"<h1>DC-{tag}</h1><p>Kochi {tag} 682011 Acme {tag}</p>", (string)print["Result"]["PrintHTML"]);
+        }
     }
 }
