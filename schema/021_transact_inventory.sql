@@ -32,6 +32,11 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_dcstocks (
 CREATE TABLE IF NOT EXISTS galmeliotransact_inventorytypes (
     inventorytypeid bigint PRIMARY KEY, inventorytypename varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Inventory (021): the serial-number settings of an item (SNoSeriesSetting Info): its series, series type, stage and master codes.
+CREATE TABLE IF NOT EXISTS galmeliotransact_serialnumbersettings (
+    snoseriessettingid bigserial PRIMARY KEY, itemid bigint, productid bigint, lobid bigint, snoseriesid bigint, seriestypeid int DEFAULT 0,
+    enableserialno boolean DEFAULT false, autogeneratemastercode boolean DEFAULT false, stageid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Inventory (021): tables of its own Infos and Entities that its jobs read and write.
 -- The specifications (Specifications Info).
 CREATE TABLE IF NOT EXISTS galmeliotransact_specifications (

@@ -1,7 +1,7 @@
 -- Inventory (021), ItemManager: the challan columns the reconciliation detail lines join (after the parts' own tables).
 CREATE TABLE IF NOT EXISTS galmeliotransact_dcs (dcid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS dcno varchar(100);
-ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS dctypeid bigint;
+ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS dctypeid int;
 CREATE TABLE IF NOT EXISTS galmeliotransact_dcitems (dcitemid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS dcid bigint;
 ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS in_deliveredqty numeric(18,4);

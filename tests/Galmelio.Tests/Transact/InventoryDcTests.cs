@@ -200,5 +200,32 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal($"<h1>DC-{tag}</h1><p>Kochi {tag} 682011 Acme {tag}</p>", (string)print["Result"]["PrintHTML"]);
         }
+
+        [Fact]
+        public async Task GenerateSerialNo_numbers_each_received_unit_of_an_inward_challan_from_the_items_series()
+        {
+            var s = await NewItemsAsync();
+            var prefix = "P" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();
+            long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Serials', @p, 1, 3, 1) returning seriesid", ("p", prefix));
+            foreach (var item in new[] { s.First, s.Second })
+                await HostFixture.SqlAsync("insert into galmeliotransact_serialnumbersettings (itemid, snoseriesid, seriestypeid, enableserialno, stageid) values (@i, @s, 3, true, @st)", ("i", item), ("s", series), ("st", s.Stage));
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, shiptoaddressid, tenantid) values ('GRN', 1, @st, @se, @l, 31, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
+            long first = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, in_deliveredqty, orderitemid, mrpid) values (@d, @i, 2, 2, 0, 0) returning dcitemid", ("d", dc), ("i", s.First));
+            long second = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, in_deliveredqty, orderitemid, mrpid) values (@d, @i, 1, 1, 0, 0) returning dcitemid", ("d", dc), ("i", s.Second));
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.GenerateSerialNoActionProvider", new
+            {
+                defaultPKValue = dc,
+                requestObject = new { DocParameters = new[] { new { DocType = "galmeliotransact_dcs", Parameters = new { dcid = dc, dctypeid = 1, istransfer = false, shiptoaddressid = 31 } } }, RequestObj = new { } }
+            });
+
+            Assert.Equal("You will get notification once serial numbers generated", (string)result["Message"]);
+            var serials = ((string)await HostFixture.SqlAsync(
+                "select string_agg(ds.dcitemid || ':' || st.serialno, ',') from galmeliotransact_dcstocks ds join galmeliotransact_stocks st on st.stockid = ds.stockid where ds.dcitemid in (@a, @b) and st.currentwarehouseid = 31",
+                ("a", first), ("b", second))).Split(',');
+            Assert.Equal(2, serials.Count(x => x.StartsWith(first + ":")));
+            Assert.Equal(1, serials.Count(x => x.StartsWith(second + ":")));
+            Assert.Equal(new[] { prefix + "001", prefix + "002", prefix + "003" }, serials.Select(x => x.Split(':')[1]).OrderBy(x => x));
+        }
     }
 }
