@@ -87,6 +87,8 @@ namespace Unibase.Host
                 c.RegisterType<Unibase.Platform.Apps.Managers.IServicesManager, Unibase.Platform.Apps.Managers.ServicesManager>();
                 c.RegisterType<Unibase.Platform.Communications.Managers.ITaskManager, Unibase.Platform.Communications.Managers.TaskManager>();
                 c.RegisterType<IRepository, Repository>();
+                // The code's own JsonConvert calls write a posted JsonElement as the JSON it holds.
+                JsonConvert.DefaultSettings = () => new JsonSerializerSettings { Converters = { new JsonElementConverter() } };
                 var types = Program.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
                 foreach (var t in types.Where(t => typeof(IDependencyProvider).IsAssignableFrom(t)))
                     ((IDependencyProvider)Activator.CreateInstance(t, true)).BuildContainer(c);
@@ -179,6 +181,8 @@ namespace Unibase.Host
         {
             Start();
             var builder = WebApplication.CreateBuilder(args);
+            // The host works in its own folder, where the code finds again what it writes under a relative path (016 generatepdf).
+            System.IO.Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
             // The host's own address, which the code reads as "currenturl".
             builder.Configuration["currenturl"] ??= (builder.Configuration["urls"] ?? "http://127.0.0.1:5080").Split(';')[0];
@@ -226,7 +230,7 @@ namespace Unibase.Host
         private static async Task Write(HttpContext ctx, object result)
         {
             ctx.Response.ContentType = "application/json";
-            await ctx.Response.WriteAsync(JsonConvert.SerializeObject(result, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, ContractResolver = new AllPropertiesResolver(), Converters = { new StringEnumConverter() } }));
+            await ctx.Response.WriteAsync(JsonConvert.SerializeObject(result, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, ContractResolver = new AllPropertiesResolver(), Converters = { new StringEnumConverter(), new JsonElementConverter() } }));
         }
 
         private static object Instance(Type type)
@@ -272,14 +276,34 @@ namespace Unibase.Host
                 var name = ParamName(method, p, ++position);
                 var value = ctx.Request.Query.FirstOrDefault(q => string.Equals(q.Key, name, StringComparison.OrdinalIgnoreCase) || string.Equals(q.Key, p.Name, StringComparison.OrdinalIgnoreCase)).Value.FirstOrDefault();
                 if (value != null) args[i] = Db.ConvertTo(value, p.ParameterType);
-                else if (!string.IsNullOrWhiteSpace(body) && p.ParameterType.IsClass && p.ParameterType != typeof(string)) args[i] = JsonConvert.DeserializeObject(body, p.ParameterType);
+                else if (!string.IsNullOrWhiteSpace(body) && p.ParameterType.IsClass && p.ParameterType != typeof(string)) args[i] = Model(body, p.ParameterType);
                 else args[i] = p.HasDefaultValue ? p.DefaultValue : (p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null);
             }
             await Write(ctx, await Await(method.Invoke(Instance(method.DeclaringType), args)));
         }
 
-        /// <summary>Turns posted JSON into what the providers read: Expando objects, with the
-        /// DocParameters lists as DocParameter lists (their Parameters as DocumentValues).</summary>
+        /// <summary>A posted model, by its members; an untyped one (ExpandoObject, a list of them) with its lists and
+        /// objects as JsonElements (Elements).</summary>
+        private static object Model(string body, Type type)
+        {
+            var model = JsonConvert.DeserializeObject(body, type);
+            var token = JToken.Parse(body);
+            if (model is ExpandoObject one && token is JObject o) Elements(one, o);
+            if (model is List<ExpandoObject> many && token is JArray a) for (int i = 0; i < many.Count; i++) Elements(many[i], (JObject)a[i]);
+            return model;
+        }
+
+        /// <summary>A list or object inside a posted model is handed as System.Text.Json reads it (a JsonElement: its
+        /// text is its JSON); plain values stay values.</summary>
+        private static void Elements(IDictionary<string, object> model, JObject posted)
+        {
+            foreach (var p in posted.Properties().Where(p => p.Value is JArray || p.Value is JObject))
+                model[p.Name] = System.Text.Json.JsonDocument.Parse(p.Value.ToString(Formatting.None)).RootElement.Clone();
+        }
+
+        /// <summary>Turns posted JSON into what the providers read: Expando objects (the form's values and their
+        /// RequestObj), an object inside them as DocumentValues, the DocParameters lists as DocParameter lists
+        /// (their Parameters as DocumentValues).</summary>
         private static object Plain(JToken token)
         {
             switch (token)
@@ -287,7 +311,9 @@ namespace Unibase.Host
                 case JObject o:
                     IDictionary<string, object> e = new ExpandoObject();
                     foreach (var prop in o.Properties())
-                        e[prop.Name] = prop.Name.Equals("DocParameters", StringComparison.OrdinalIgnoreCase) && prop.Value is JArray docs ? DocParameters(docs) : Plain(prop.Value);
+                        e[prop.Name] = prop.Name.Equals("DocParameters", StringComparison.OrdinalIgnoreCase) && prop.Value is JArray docs ? DocParameters(docs)
+                            : prop.Value is JObject inner && !prop.Name.Equals("RequestObj", StringComparison.OrdinalIgnoreCase) ? Values(null, (IDictionary<string, object>)Plain(inner))
+                            : Plain(prop.Value);
                     return e;
                 case JArray a:
                     return a.Select(Plain).ToList();
@@ -324,7 +350,8 @@ namespace Unibase.Host
                 Pk_DatatypeUniqueKey = (string)d.GetValue("Pk_DatatypeUniqueKey", StringComparison.OrdinalIgnoreCase) ?? typeof(long).FullName
             }).ToList();
 
-        /// <summary>A form save's action: body {"idValue", "defaultPKValue", "requestObject", "docParametersList"}.</summary>
+        /// <summary>A form save's action: body {"idValue", "defaultPKValue", "requestObject", "docParametersList",
+        /// "formKey", "parameters"}.</summary>
         private static async Task FormAction(HttpContext ctx)
         {
             if (!FormProviders.TryGetValue((string)ctx.Request.RouteValues["uniqueKey"], out var type)) { ctx.Response.StatusCode = 404; return; }
@@ -336,15 +363,24 @@ namespace Unibase.Host
                 DefaultPKValue = Get("defaultPKValue")?.Value<long>() ?? 0,
                 RequestObject = (ExpandoObject)Plain(Get("requestObject") ?? new JObject()),
                 DocParametersList = Get("docParametersList") is JArray docs ? DocParameters(docs) : new List<DocParameter>(),
-                Form = new FormActionForm { Industry = (string)(Get("form") as JObject)?.GetValue("industry", StringComparison.OrdinalIgnoreCase) }
+                Form = new FormActionForm
+                {
+                    Industry = (string)(Get("form") as JObject)?.GetValue("industry", StringComparison.OrdinalIgnoreCase),
+                    FormKey = (Get("formKey") ?? (Get("form") as JObject)?.GetValue("formKey", StringComparison.OrdinalIgnoreCase))?.Value<long>() ?? 0
+                }
             };
             var provider = (IFormActionProvider)Activator.CreateInstance(type, true);
+            // The save's parameters (posted, else the form's values) with the key of the form saved.
+            IDictionary<string, object> saved = Get("parameters") is JObject parameters ? (ExpandoObject)Plain(parameters) : new ExpandoObject();
+            if (!(Get("parameters") is JObject)) foreach (var v in (IDictionary<string, object>)obj.RequestObject) saved[v.Key] = v.Value;
+            if (!saved.ContainsKey("FormKey")) saved["FormKey"] = obj.Form.FormKey;
             // The provider runs inside the form save's transaction: kept when it succeeds, else undone.
-            var request = new ActionRequest { Identity = Identity(ctx), Parameters = Get("parameters") is JObject parameters ? Plain(parameters) : obj.RequestObject };
+            var request = new ActionRequest { Identity = Identity(ctx), Parameters = saved };
             if (provider is BaseFormActionProvider withFields) { withFields.request = request; withFields.providerObject = obj; }
             using (var save = await request.BeginTransactionAsync())
             {
-                var result = await provider.ExecuteAsync(request, obj);
+                // A provider that answers nothing (null) refuses nothing: the save goes on with the form's values.
+                var result = await provider.ExecuteAsync(request, obj) ?? ActionResponse<FormActionResponse>.CreateSuccessResponse(null, new FormActionResponse { Obj = obj.RequestObject, PkValue = obj.DefaultPKValue });
                 if (result.Status == ResponseStatus.Success && request.Session.InTransaction) await request.CommitTransactionAsync();
                 await Write(ctx, result);
             }
