@@ -37,6 +37,19 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_serialnumbersettings (
     snoseriessettingid bigserial PRIMARY KEY, itemid bigint, productid bigint, lobid bigint, snoseriesid bigint, seriestypeid int DEFAULT 0,
     enableserialno boolean DEFAULT false, autogeneratemastercode boolean DEFAULT false, stageid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Inventory (021): the demand forecast's item lines, which the forecast form clears (ForeCastPreActionProvider).
+CREATE TABLE IF NOT EXISTS ft_demandforecastitems (
+    demandforecastitemid bigserial PRIMARY KEY,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Inventory (021): an item's warranty term (ItemWarranty Info: tenure type 1 days, 2 months, else years) and the
+-- warranties registered on stock units (WarrantyEntity, the Warranty Info).
+CREATE TABLE IF NOT EXISTS galmeliotransact_itemwarranties (
+    itemwarrantyid bigserial PRIMARY KEY, itemid bigint, tenuretypeid bigint DEFAULT 0, tenuretype int DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_warranty (
+    warrantyid bigserial PRIMARY KEY, stockid bigint, itemid bigint, contactname varchar(200), contactid bigint, phonenumber bigint,
+    enablewarranty boolean DEFAULT false, warrantyfromdate timestamp, warrantytodate timestamp, expiryfromdate timestamp, expirytodate timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Inventory (021): tables of its own Infos and Entities that its jobs read and write.
 -- The specifications (Specifications Info).
 CREATE TABLE IF NOT EXISTS galmeliotransact_specifications (

@@ -525,3 +525,5 @@ ALTER TABLE galmeliocommunications_templates ADD COLUMN IF NOT EXISTS templateim
 -- The branch's jurisdiction and name a challan print reads.
 ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS jurisdiction varchar(200);
 ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS branchname varchar(200);
+-- The serial number a stock unit carries from outside (a warranty is found by either).
+ALTER TABLE galmeliotransact_stocks ADD COLUMN IF NOT EXISTS externalserialno varchar(200);

@@ -227,5 +227,33 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(1, serials.Count(x => x.StartsWith(second + ":")));
             Assert.Equal(new[] { prefix + "001", prefix + "002", prefix + "003" }, serials.Select(x => x.Split(':')[1]).OrderBy(x => x));
         }
+
+        [Fact]
+        public async Task ForeCast_form_clears_the_demand_forecast_lines_and_counts_them()
+        {
+            await HostFixture.SqlAsync("insert into ft_demandforecastitems (tenantid) values (1), (1)");
+            long lines = await IdAsync("select count(*) from ft_demandforecastitems");
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.ForeCast, new { defaultPKValue = 0, requestObject = new { } });
+
+            Assert.Equal("Data deleted successfully. Record count : " + lines, (string)result["Message"]);
+            Assert.Equal(0L, await IdAsync("select count(*) from ft_demandforecastitems"));
+        }
+
+        [Fact]
+        public async Task SaveWarranty_registers_a_delivered_serial_for_the_items_term_once()
+        {
+            var s = await NewItemsAsync();
+            var serial = "SN" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            long stock = await IdAsync("insert into galmeliotransact_stocks (itemid, stocktypeid, serialno, stockstatusid, tenantid) values (@i, 1, @n, 2, 1) returning stockid", ("i", s.First), ("n", serial));
+            await HostFixture.SqlAsync("insert into galmeliotransact_itemwarranties (itemid, tenuretypeid, tenuretype) values (@i, 2, 12)", ("i", s.First));
+
+            var saved = await _host.PostAsync("/action/galmelio/transact/items/savewarrantyasync", new { SerialNo = serial, WarrantyFromDate = "2024-04-01", ContactName = "Ravi", PhoneNumber = 9876543210 });
+            Assert.Equal("Warranty Saved Successfully", (string)saved["Message"]);
+            Assert.Equal("Ravi 2025-04-01", (string)await HostFixture.SqlAsync("select contactname || ' ' || to_char(warrantytodate, 'YYYY-MM-DD') from galmeliotransact_warranty where stockid = @s and itemid = @i", ("s", stock), ("i", s.First)));
+
+            var again = await _host.PostAsync("/action/galmelio/transact/items/savewarrantyasync", new { SerialNo = serial, WarrantyFromDate = "2024-05-01", SKU = "SP1" }, ok: false);
+            Assert.Equal(serial + " - Warranty already Activated - SP1", (string)again["Message"]);
+        }
     }
 }
