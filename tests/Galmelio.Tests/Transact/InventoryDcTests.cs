@@ -255,5 +255,36 @@ namespace Galmelio.Tests.Transact
             var again = await _host.PostAsync("/action/galmelio/transact/items/savewarrantyasync", new { SerialNo = serial, WarrantyFromDate = "2024-05-01", SKU = "SP1" }, ok: false);
             Assert.Equal(serial + " - Warranty already Activated - SP1", (string)again["Message"]);
         }
+
+        [Fact]
+        public async Task GenerateMasterSerialNo_takes_the_items_next_serial_ending_in_O()
+        {
+            var s = await NewItemsAsync();
+            var prefix = "M" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();
+            long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Masters', @p, 7, 3, 1) returning seriesid", ("p", prefix));
+            await HostFixture.SqlAsync("insert into galmeliotransact_serialnumbersettings (itemid, snoseriesid, seriestypeid, enableserialno) values (@i, @s, 3, true)", ("i", s.First), ("s", series));
+
+            var master = await _host.PostAsync("/action/galmelio/transact/dc/generatemasterserialno", new { ItemId = s.First });
+
+            Assert.Equal(prefix + "00O", (string)master["Result"]["SerialNo"]);
+        }
+
+        [Fact]
+        public async Task ScrappedSNo_moves_the_stock_to_the_serial_number_apps_Scrapped_stage()
+        {
+            var s = await NewItemsAsync();
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, statusid, tenantid) select 'Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers', 'galmeliotransact_stocks', 'stockid', 1, 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers')");
+            long app = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers' limit 1");
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, tenantid) select @a, 'Scrapped', 1 where not exists (select 1 from unibase_stages where installedappid = @a and stagename = 'Scrapped')", ("a", app));
+            long scrapped = await IdAsync("select stageid from unibase_stages where installedappid = @a and stagename = 'Scrapped' order by stageid limit 1", ("a", app));
+            long stock = await IdAsync("insert into galmeliotransact_stocks (itemid, stocktypeid, serialno, stockstatusid, stageid, versionguid, tenantid) values (@i, 1, @n, 1, @st, @g, 1) returning stockid",
+                ("i", s.First), ("n", "SN" + Guid.NewGuid().ToString("N").Substring(0, 10)), ("st", s.Stage), ("g", Guid.NewGuid().ToString()));
+
+            var result = await _host.PostAsync("/action/galmelio/transact/generatemastercode/scrappedsno", new { StockId = stock });
+
+            Assert.Equal("Serial No Scrapped Successfully.", (string)result["Message"]);
+            Assert.Equal(scrapped, await IdAsync("select stageid from galmeliotransact_stocks where stockid = @s", ("s", stock)));
+        }
     }
 }
