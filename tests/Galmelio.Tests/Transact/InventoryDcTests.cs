@@ -286,5 +286,34 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Serial No Scrapped Successfully.", (string)result["Message"]);
             Assert.Equal(scrapped, await IdAsync("select stageid from galmeliotransact_stocks where stockid = @s", ("s", stock)));
         }
+
+        [Fact]
+        public async Task GetLobSettings_gives_the_batch_availability_and_MRP_settings_of_the_line_of_business_at_the_branch()
+        {
+            var s = await NewItemsAsync();
+            await HostFixture.SqlAsync("insert into galmeliotransact_branchsettings (settingname, settingvalue, lobid, branchids) values " +
+                "('Galmelio_Extension_Transact_Orders_Setting_PurchaseBatch', 'All', @l, '0'), ('Galmelio_Extension_Transact_Orders_Setting_PurchaseBatch', 'MRP', @l, '31'), " +
+                "('Galmelio_Extension_Transact_Orders_Setting_Sales_CheckAvailability', 'Yes', @l, '31'), ('Galmelio_Extension_Transact_Orders_Setting_Sales_AutoMrp', 'No', @l, '0')", ("l", s.Lob));
+
+            var settings = (await _host.GetAsync($"/select/galmelio/transact/dc/getlobsettings?lobid={s.Lob}&branchid=31&dctypeid=1"))["Result"];
+
+            Assert.Equal("MRP", (string)settings["ItemType"]);
+            Assert.Equal("Yes", (string)settings["CheckAvailability"]);
+            Assert.Equal("No", (string)settings["AutoMrp"]);
+        }
+
+        [Fact]
+        public async Task ItemPre_takes_the_id_of_the_item_of_that_SKU_and_leaves_a_new_SKU_without_one()
+        {
+            var s = await NewItemsAsync();
+            var sku = (string)await HostFixture.SqlAsync("select sku from galmeliotransact_items where itemid = @i", ("i", s.Second));
+            const string form = "/form/Galmelio.Transact.Providers.Inventory.ActionProviders.ItemPreActionProvider";
+
+            var known = await _host.PostAsync(form, new { defaultPKValue = 0, requestObject = new { sku } });
+            Assert.Equal(s.Second, (long)known["Result"]["Obj"]["itemid"]);
+
+            var fresh = await _host.PostAsync(form, new { defaultPKValue = 0, requestObject = new { sku = "NEW-" + Guid.NewGuid().ToString("N") } });
+            Assert.Null(fresh["Result"]["Obj"]["itemid"]);
+        }
     }
 }
