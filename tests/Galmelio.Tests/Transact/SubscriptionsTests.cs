@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -25,6 +26,68 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(5, (int)found["SubscriptionUserCount"]);
             var other = await _host.GetAsync($"/select/galmelio/transact/subscriptions/GetSubscriptionInfodata?phonenumber={phone}&emailaddress=other{mail}");
             Assert.Equal(JTokenType.Null, other["Result"].Type);
+        }
+
+        private const string Route = "galmelio/transact/subscriptions/";
+
+        /// <summary>The subscription settings of type 1 and the registration app, which no job creates.</summary>
+        private static async Task SeedSettingsAsync()
+        {
+            await HostFixture.SqlAsync("insert into galmeliotransact_subscriptionsetting (branchid, name, settingtype, tenantid) select 1, 'Default', 1, 1 where not exists (select 1 from galmeliotransact_subscriptionsetting where settingtype = 1)");
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, tablename) select @u, 'Subscription Registration', 'galmeliotransact_subscriptionsuser' where not exists (select 1 from unibase_installedapps where uniquename = @u)",
+                ("u", "Galmelio_Extension_Transact_SubscriptionRegistration_App_SubscriptionRegistration"));
+        }
+
+        /// <summary>An organization (its contact, stage and tenant) named as given.</summary>
+        private static async Task<long> SeedOrganizationAsync(string name)
+        {
+            var id = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname) values (1, 'Tenant 1') on conflict do nothing");
+            var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var stage = await HostFixture.SqlAsync("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Active', 1, @s, 1) returning stageid", ("s", status));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, stageid, tenantid) values (@i, @s, 1)", ("i", id), ("s", stage));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@i, @n, 1)", ("i", id), ("n", name));
+            return id;
+        }
+
+        [Fact]
+        public async Task SignUpIsValidatedSavedAndReadBack()
+        {
+            await SeedSettingsAsync();
+            var phone = Random.Shared.NextInt64(6_000_000_000, 9_999_999_999).ToString();
+            var company = "Greenleaf " + Guid.NewGuid().ToString("N");
+            var taken = "Sunrise " + Guid.NewGuid().ToString("N");
+            var orgId = await SeedOrganizationAsync(taken);
+            var user = new { UserName = "Nisha Pai", Email = $"nisha{phone}@greenleaf.example", ContactNumber = phone, Organigationname = company, PlanId = 11, TenureId = 2, TotalAmount = 11800, AddressLine1 = "5 Park Rd", City = "Mysuru", GSTNO = "29AAAAA0000A1Z5", TenurePeriod = 12, SubscriptionUserCount = 5 };
+            var valid = await _host.PostAsync("/action/" + Route + "validationuserinfo", user);
+            Assert.Equal("Successfully Verify User Contact and Email", (string)valid["Message"]);
+            Assert.True((bool)valid["Result"]);
+            var refused = await _host.PostAsync("/action/" + Route + "validationuserinfo", new { user.UserName, user.Email, user.ContactNumber, Organigationname = taken });
+            Assert.Equal("417", (string)refused["Code"]);
+            Assert.Equal("Company Name Already Exist!", (string)refused["Message"]);
+            Assert.Equal(orgId.ToString(), (string)(await _host.GetAsync("/select/" + Route + "getorganizationidbyname?orgnizationname=" + taken))["Result"]);
+
+            var saved = await _host.PostAsync("/action/" + Route + "savesubcriptionuserinfo", user);
+            Assert.Equal("Subscription User Save Successfully", (string)saved["Message"]);
+            var read = (JObject)(await _host.GetAsync("/select/" + Route + "getsubscripuionuserdata?orgname=" + company))["Result"];
+            Assert.Equal("Nisha Pai", (string)read["UserName"]);
+            Assert.Equal(11800m, (decimal)read["TotalAmount"]);
+            var settings = (JObject)(await _host.GetAsync("/select/" + Route + "getsubscribtionsettingsinfo?settingtype=1"))["Result"];
+            Assert.Equal(1, (int)settings["SettingType"]);
+        }
+
+        [Fact]
+        public async Task TenuresOfAPlanItemAndTheirPrice()
+        {
+            var item = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            await HostFixture.SqlAsync("insert into galmeliotransact_subscriptiontenure (itemid, tenure, price, tenureperiod, minimumuser, maximumuser, tenantid) values (@i, 1, 1000, 1, 1, 5, 1), (@i, 2, 11800, 12, 1, 10, 1)", ("i", item));
+            var tenures = (JArray)(await _host.GetAsync($"/select/{Route}gettenuresbyitemid?itemid={item}"))["Result"];
+            Assert.Equal(new[] { 1, 12 }, tenures.Select(t => (int)t["TenurePeriod"]));
+            var yearly = (await _host.GetAsync($"/select/{Route}gettenurefromitemidtenureid?itemid={item}&tenure=2"))["Result"];
+            Assert.Equal(11800m, (decimal)yearly["Price"]);
+            Assert.Single((JArray)(await _host.GetAsync($"/select/{Route}gettenurelist?itemid={item}&tenure=2"))["Result"]);
+            Assert.Equal(11800m, (decimal)(await _host.GetAsync($"/select/{Route}gettenureperiodandprice?itemid={item}&tenure=2&tenureperiod=12"))["Result"]["Price"]);
+            Assert.Equal(118000m, (decimal)(await _host.GetAsync($"/select/{Route}gettenureperiodandpriceanduser?itemid={item}&tenure=2&tenureperiod=12&maxuser=10"))["Result"]["Price"]);
         }
     }
 }
