@@ -198,6 +198,11 @@ namespace Galmelio.Transact.Subscriptions.Managers
                entity.DueDate = Convert.ToDateTime(obj.DueDate);
 
                 var intPaymentInfo = await _repository.SaveAsync<Entities.SubscriptionPaymentDetails>(request, entity);
+                if (intPaymentInfo.Status == ResponseStatus.Failure)
+                {
+                    return ActionResponse<Infos.SubscriptionPaymentDetails>.
+                        CreateErrorResponse("404", intPaymentInfo.Message);
+                }
 
                 if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
 

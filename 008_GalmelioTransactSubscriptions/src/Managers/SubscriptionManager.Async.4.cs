@@ -144,7 +144,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
             }
             else
             {
-                entity = await _repository.GetAsync<Galmelio.Transact.Subscriptions.Entities.SubscriptionPaymentDetails>(srequest, OrderInfo.Result.SubscriptionOrderId);
+                entity = await _repository.GetAsync<Galmelio.Transact.Subscriptions.Entities.SubscriptionPaymentDetails>(srequest, OrderInfo.Result.SubscriptionPaymentId);
                 entity.__IsNewEntity = false;
             }
             entity.OrderId = obj.PaymentDetails.OrderId;

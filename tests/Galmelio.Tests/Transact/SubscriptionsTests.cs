@@ -89,5 +89,51 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(11800m, (decimal)(await _host.GetAsync($"/select/{Route}gettenureperiodandprice?itemid={item}&tenure=2&tenureperiod=12"))["Result"]["Price"]);
             Assert.Equal(118000m, (decimal)(await _host.GetAsync($"/select/{Route}gettenureperiodandpriceanduser?itemid={item}&tenure=2&tenureperiod=12&maxuser=10"))["Result"]["Price"]);
         }
+
+        [Fact]
+        public async Task CartItemsAreSavedAndReadByMail()
+        {
+            var mail = $"cart{Guid.NewGuid():N}@greenleaf.example";
+            var saved = await _host.PostAsync("/action/" + Route + "savecartitemsdatadata", new[] { new { ItemId = 11, RegisterMail = mail, RegisterToken = "t1", IsMail = true }, new { ItemId = 21, RegisterMail = mail, RegisterToken = "t1", IsMail = true } });
+            Assert.Equal("Cart Item Saved Successfully", (string)saved["Message"]);
+            Assert.Equal(2L, await HostFixture.SqlAsync("select count(*) from galmeliotransact_subscriptioncartitems where registermail = @m", ("m", mail)));
+            var first = (await _host.GetAsync("/select/" + Route + "getitemsbymail?mail=" + mail))["Result"];
+            Assert.Equal(11, (int)first["ItemId"]);
+        }
+
+        [Fact]
+        public async Task OrderAndItsPaymentAreSavedAndReadBack()
+        {
+            var org = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var order = "ORD-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            var biz = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var saved = await _host.PostAsync("/action/" + Route + "savesubscripuionorderdata", new { OrganizationId = org, BranchId = 1, PlanItemId = 11, TenureId = 2, TenurePeriod = 12, SubscriptionsUserId = 1, PaymentDetails = new { OrderId = order, OrderToken = "tok1", BizOrderId = biz, TenureId = 2, TotalAmount = 11800 } });
+            Assert.Equal("Subscription Order Successfully", (string)saved["Message"]);
+            var byOrg = (await _host.GetAsync($"/select/{Route}getsubscripuionorderdata?organizationid={org}"))["Result"];
+            Assert.Equal(11, (long)byOrg["PlanItemId"]);
+            Assert.Equal((long)byOrg["SubscriptionOrderId"], (long)(await _host.GetAsync($"/select/{Route}getsubscripuionorderbybizorderid?bizorderid={biz}"))["Result"]["SubscriptionOrderId"]);
+            Assert.Equal(2, (int)(await _host.GetAsync($"/select/{Route}gettenuredata?OrganizationId={org}"))["Result"]);
+            var payment = (await _host.GetAsync($"/select/{Route}getsubscripuionpaymentdata?orderid={order}"))["Result"];
+            Assert.Equal(11800m, (decimal)payment["TotalAmount"]);
+            Assert.Equal(org, (long)payment["OrganizationId"]);
+
+            var again = await _host.PostAsync("/action/" + Route + "savesubscripuionpaymentdata", new { OrganizationId = org, OrderId = order, PaymentDetails = new { OrderId = order, OrderToken = "tok2", BizOrderId = biz, TenureId = 2, TotalAmount = 12000 } });
+            Assert.Equal("Subscription Payment Saved Successfully", (string)again["Message"]);
+            Assert.Equal(12000m, (decimal)(await _host.GetAsync($"/select/{Route}getsubscripuionpaymentdata?orderid={order}"))["Result"]["TotalAmount"]);
+        }
+
+        [Fact]
+        public async Task GatewayPaymentDetailsAreSavedAndReadBackAndAFailedSaveIsAnError()
+        {
+            var order = "ORD-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            var saved = await _host.PostAsync("/action/" + Route + "savesubscriptionPaymentgetwaydeatils", new { OrderId = order, OrderToken = "tok", CFPaymentId = "pay_1", TotalAmount = 11800, PaymentStatus = "captured", PaymentMethod = "upi", DueDate = "2026-12-31" });
+            Assert.Equal("Subscription Payment Saved Successfully", (string)saved["Message"]);
+            var read = (await _host.GetAsync($"/select/{Route}getsubscripuionpaymentinfo?orderid={order}"))["Result"];
+            Assert.Equal("pay_1", (string)read["cfpaymentid"]);
+            Assert.Equal("captured", (string)read["paymentstatus"]);
+
+            var failed = await _host.PostAsync("/action/" + Route + "savesubscriptionPaymentgetwaydeatils", new { OrderId = new string('X', 150), CFPaymentId = "pay_2", TotalAmount = 1, DueDate = "2026-12-31" });
+            Assert.Equal("ERROR", (string)failed["Status"]);
+        }
     }
 }
