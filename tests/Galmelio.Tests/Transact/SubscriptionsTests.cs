@@ -135,5 +135,58 @@ namespace Galmelio.Tests.Transact
             var failed = await _host.PostAsync("/action/" + Route + "savesubscriptionPaymentgetwaydeatils", new { OrderId = new string('X', 150), CFPaymentId = "pay_2", TotalAmount = 1, DueDate = "2026-12-31" });
             Assert.Equal("ERROR", (string)failed["Status"]);
         }
+
+        /// <summary>A plan item with one add-on item (its BOM line, add-on row and tenures) under a product, unit and line of business.</summary>
+        private static async Task<(long Plan, long AddOn)> SeedPlanAsync()
+        {
+            var plan = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var addOn = plan + 1;
+            var lob = await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, taggroupid) values ('Software', 0) returning lobid");
+            var unit = await HostFixture.SqlAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid");
+            var product = await HostFixture.SqlAsync("insert into galmeliotransact_products (productname, unitid, lobid, tenantid) values ('Cloud ERP', @u, @l, 1) returning productid", ("u", unit), ("l", lob));
+            await HostFixture.SqlAsync("insert into galmeliotransact_items (itemid, itemname, sku, productid, subscriptionitemtype, salesprice, tenantid) values (@p, 'ERP Plan', 'ERP-P', @r, 1, 1000, 1), (@a, 'Extra Storage', 'ERP-S', @r, 2, 200, 1)", ("p", plan), ("a", addOn), ("r", product));
+            await HostFixture.SqlAsync("insert into galmeliotransact_itembom (parentitemid, childitemid, quantity, tenantid) values (@p, @a, 2, 1)", ("p", plan), ("a", addOn));
+            await HostFixture.SqlAsync("insert into galmeliotransact_subscriptionaddonsitems (parentitemid, itemid, subscriptionaddonitem, subscriptionaddonsitemname, subscriptionaddonsquantity, setupfee, price, recurring, tenantid) values (@p, @p, @a, 'Extra Storage', 1, 50, 200, 1, 1)", ("p", plan), ("a", addOn));
+            await HostFixture.SqlAsync("insert into galmeliotransact_subscriptiontenure (itemid, tenure, price, tenureperiod, minimumuser, maximumuser, tenantid) values (@p, 2, 11800, 12, 1, 10, 1), (@a, 2, 250, 12, 1, 10, 1)", ("p", plan), ("a", addOn));
+            return (plan, addOn);
+        }
+
+        [Fact]
+        public async Task PlanItemsTheirAddOnsBomAndOffers()
+        {
+            var (plan, addOn) = await SeedPlanAsync();
+            var item = (await _host.GetAsync($"/select/{Route}getplanitemdata?itemid={plan}&tenureid=2"))["Result"];
+            Assert.Equal("ERP Plan", (string)item["ItemName"]);
+            Assert.Equal(11800m, (decimal)item["SalesPrice"]);
+            Assert.Equal("Cloud ERP", (string)((JArray)(await _host.GetAsync($"/select/{Route}getplanitemsbyid?itemid={plan}"))["Result"]).Single()["ProductName"]);
+            Assert.Equal((long)item["LobId"], (long)(await _host.GetAsync($"/select/{Route}getlobbyitem?itemid={plan}"))["Result"]["LobId"]);
+            var bom = ((JArray)(await _host.GetAsync($"/select/{Route}getbomitemsinfo?parentitemid={plan}"))["Result"]).Single();
+            Assert.Equal("Extra Storage", (string)bom["ChildItemName"]);
+            Assert.Equal(2m, (decimal)bom["Quantity"]);
+            var addOns = ((JArray)(await _host.GetAsync($"/select/{Route}getaddonsitemsdata?itemid={plan}&tenureid=2"))["Result"]).Single();
+            Assert.Equal(addOn, (long)addOns["ItemId"]);
+            Assert.Equal(250m, (decimal)addOns["SalesPrice"]);
+
+            var offer = await HostFixture.SqlAsync("insert into galmeliotransact_offers (offername, tenantid) values ('Launch', 1) returning offerid");
+            var offerPlan = await HostFixture.SqlAsync("insert into galmeliotransact_plans (offerid, planname, tenantid) values (@o, 'Launch plan', 1) returning planid", ("o", offer));
+            await HostFixture.SqlAsync("insert into galmeliotransact_planitems (planid, itemid, tenantid) values (@p, @i, 1)", ("p", offerPlan), ("i", plan));
+            Assert.Empty((JArray)(await _host.GetAsync($"/select/{Route}getofferitems?itemid={plan}"))["Result"]);
+        }
+
+        [Fact]
+        public async Task PlanOfACartAndOfASubscribersOrder()
+        {
+            var (plan, _) = await SeedPlanAsync();
+            await SeedSettingsAsync();
+            var mail = $"plan{Guid.NewGuid():N}@greenleaf.example";
+            await _host.PostAsync("/action/" + Route + "savecartitemsdatadata", new[] { new { ItemId = plan, RegisterMail = mail, RegisterToken = "t9", IsMail = true } });
+            Assert.Equal("ERP Plan", (string)((JArray)(await _host.GetAsync($"/select/{Route}getplanitemslist?token=t9&mail={mail}"))["Result"]).Single()["ItemName"]);
+
+            var order = "ORD-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            await _host.PostAsync("/action/" + Route + "savesubcriptionuserinfo", new { UserName = "Ravi", Email = mail, ContactNumber = "9000000001", Organigationname = "Plan " + order, PlanId = plan, TenureId = 2, TenurePeriod = 12, OrderId = order });
+            var ordered = (await _host.GetAsync($"/select/{Route}getsubscribtionuserplaninfobyorderid?orderid={order}"))["Result"];
+            Assert.Equal(plan, (long)ordered["ItemId"]);
+            Assert.Equal(11800m, (decimal)ordered["SalesPrice"]);
+        }
     }
 }
