@@ -188,5 +188,31 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(plan, (long)ordered["ItemId"]);
             Assert.Equal(11800m, (decimal)ordered["SalesPrice"]);
         }
+
+        [Fact]
+        public async Task OrderMovesToItsStatusesFirstStageAndAPaymentStageIsMarked()
+        {
+            var n = Guid.NewGuid().ToString("N").Substring(0, 10);
+            var app = await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, tablename) values (@u, 'Sales Order', 'galmeliotransact_orders') returning installedappid", ("u", "SubscriptionOrders_" + n));
+            var lob = await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, tenantid) values ('Lubes', 1) returning lobid");
+            var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var open = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, installedappid, refstatusid, stageindex, tenantid) values ('Open', @s, @a, 1, 0, 1) returning stageid", ("s", status), ("a", app));
+            var confirmed = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, installedappid, refstatusid, stageindex, tenantid) values ('Confirmed', @s, @a, 2, 0, 1) returning stageid", ("s", status), ("a", app));
+            var series = await HostFixture.SqlAsync("insert into unibase_series (seriesname, tenantid) values ('SO', 1) returning seriesid");
+            var type = await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypename) values ('Sales') returning ordertypeid");
+            var org = await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Kiran Motors', 1) returning contactid");
+            var address = await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactid, addressname, tenantid) values (@c, 'Main road', 1) returning contactaddressid", ("c", org));
+            var order = await HostFixture.SqlAsync("insert into galmeliotransact_orders (orderno, ordertypeid, seriesid, lobid, salespersonid, stageid, organizationid, shippingaddressid, shipfromaddressid, billingaddressid, billfromaddressid, installedappid, totalamount, taxamount, discountamount, scrapdiscountamount, tenantid) "
+                + "values (@no, @t, @se, @l, @o, @s, @o, @a, @a, @a, @a, @app, 100, 18, 0, 0, 1) returning orderid",
+                ("no", "SO-" + n), ("t", type), ("se", series), ("l", lob), ("o", org), ("s", open), ("a", address), ("app", app));
+
+            var moved = await _host.PostAsync($"/action/{Route}updateorderstage?orderid={order}&orderstatusid=2");
+            Assert.Equal("Stage Updated Successfully", (string)moved["Message"]);
+            Assert.Equal(confirmed, await HostFixture.SqlAsync("select stageid from galmeliotransact_orders where orderid = @o", ("o", order)));
+            Assert.Equal("Order does not exist", (string)(await _host.PostAsync($"/action/{Route}updateorderstage?orderid=-{order}&orderstatusid=2"))["Message"]);
+
+            var marked = await _host.PostAsync($"/action/{Route}updatepaymentstage?invoiceid=-{order}&paymentstatus=true");
+            Assert.Equal("Stage Changed Successfully", (string)marked["Result"]["Message"]);
+        }
     }
 }
