@@ -214,5 +214,89 @@ namespace Galmelio.Tests.Transact
             var marked = await _host.PostAsync($"/action/{Route}updatepaymentstage?invoiceid=-{order}&paymentstatus=true");
             Assert.Equal("Stage Changed Successfully", (string)marked["Result"]["Message"]);
         }
+
+        [Fact]
+        public async Task SubscriberIsFoundByContactNumberOrderCompanyAndLead()
+        {
+            var phone = Random.Shared.NextInt64(6_000_000_000, 9_999_999_999).ToString();
+            var order = "ORD-" + phone;
+            var company = "Blue Hill " + phone;
+            await HostFixture.SqlAsync("insert into galmeliotransact_subscriptionsuser (username, email, contactnumber, organigationname, orderid, totalamount, paymentstatus, tenantid) values ('Lata Menon', @m, @p, @c, @o, 23600, true, 1)",
+                ("m", $"lata{phone}@bluehill.example"), ("p", phone), ("c", company), ("o", order));
+            Assert.Equal("Lata Menon", (string)(await _host.GetAsync($"/select/{Route}getsubscribtionuserinfobycontactno?contactnumber={phone}"))["Result"]["UserName"]);
+            Assert.Equal(23600m, (decimal)(await _host.GetAsync($"/select/{Route}getuserinfobyorderid?orderid={order}"))["Result"]["TotalAmount"]);
+            Assert.Equal(order, (string)(await _host.GetAsync($"/select/{Route}getsubscripuionuserdata?orgname={company}"))["Result"]["OrderId"]);
+            var empty = await _host.GetAsync($"/select/{Route}getsubscribtionuserinfobycontactno?contactnumber=");
+            Assert.Equal("404", (string)empty["Code"]);
+            Assert.Equal("Phonenumber Empty", (string)empty["Message"]);
+
+            var lead = await HostFixture.SqlAsync("insert into galmeliocrm_leads (organizationname, contactpersonname, email, statusid, tenantid) values (@c, 'Lata', @m, 1, 1) returning leadid", ("c", company), ("m", $"lata{phone}@bluehill.example"));
+            Assert.Equal(company, (string)(await _host.GetAsync($"/select/{Route}gettryuserinfo?leadid={lead}"))["Result"]["OrganizationName"]);
+        }
+
+        /// <summary>The mail that reached the local mailbox (GALMELIO_MAIL) for the recipient; null when none came within ten seconds.</summary>
+        private static async Task<string> MailToAsync(string recipient)
+        {
+            var folder = System.IO.Path.Combine(Environment.GetEnvironmentVariable("GALMELIO_MAIL") ?? "/tmp/galmelio-mail", "galmelio", "Maildir", "new");
+            for (var i = 0; i < 50; i++)
+            {
+                if (System.IO.Directory.Exists(folder))
+                    foreach (var file in System.IO.Directory.GetFiles(folder))
+                    {
+                        var text = System.IO.File.ReadAllText(file).Replace("=\r\n", "").Replace("=\n", "");
+                        if (text.Contains("To: " + recipient)) return text;
+                    }
+                await Task.Delay(200);
+            }
+            return null;
+        }
+
+        [Fact]
+        public async Task RegistrationMailsCarryTheOtpThePasswordAndTheTemplate()
+        {
+            var configuration = Unibase.Configurations.ConfigurationRegistry.Configuration;
+            configuration["DefaultEmailSettings:setting"] = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("galmelio@localhost:galmelio"));
+            configuration["DefaultEmailSettings:smtpclient"] = "127.0.0.1";
+            configuration["DefaultEmailSettings:port"] = "10025";
+            configuration["DefaultEmailSettings:defaultcredentials"] = "false";
+            configuration["DefaultEmailSettings:enablessl"] = "false";
+            try
+            {
+                var n = Guid.NewGuid().ToString("N").Substring(0, 12);
+                var otpMail = $"otp{n}@greenleaf.example";
+                Assert.Equal("Mail sent", (string)(await _host.PostAsync($"/action/{Route}sendemailtoregisteruser?toemail={otpMail}&ismail=true"))["Message"]);
+                Assert.Contains("Your OTP for registration is 123456", await MailToAsync(otpMail));
+                var otp = await HostFixture.SqlAsync("select max(otpid) from unibasecmn_userotps");
+                var verified = await _host.PostAsync($"/action/{Route}validateotpuser?otpid={otp}&userotp=123456");
+                Assert.Equal("Otp Verified", (string)verified["Message"]);
+                Assert.Equal("Please enter valid otp", (string)(await _host.PostAsync($"/action/{Route}validateotpuser?otpid={otp}&userotp=654321"))["Message"]);
+                Assert.Equal("Otp Info doesn't exists", (string)(await _host.PostAsync($"/action/{Route}validateotpuser?otpid=-{otp}&userotp=123456"))["Message"]);
+
+                var passwordMail = $"pwd{n}@greenleaf.example";
+                Assert.Equal("Mail sent", (string)(await _host.PostAsync($"/action/{Route}sendemailandpasswordtoregisteruser?toemail={passwordMail}&password=Xy{n}&loginurl=https://app.example/login&username=Nisha"))["Message"]);
+                Assert.Contains("Password: Xy" + n, await MailToAsync(passwordMail));
+
+                var formatMail = $"fmt{n}@greenleaf.example";
+                await HostFixture.SqlAsync("insert into galmeliocrm_leads (organizationname, contactpersonname, email, contactnumbers, statusid, tenantid) values ('Greenleaf Agro', 'Nisha', @m, '9988776655', 1, 1)", ("m", formatMail));
+                var app = await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle) select @u, 'Subscription settings' where not exists (select 1 from unibase_installedapps where uniquename = @u); select installedappid from unibase_installedapps where uniquename = @u",
+                    ("u", "Galmelio_Extension_Transact_Subscriptionsettings_App_Subscriptionsettings"));
+                await HostFixture.SqlAsync("insert into unibase_templates (templatename, templatetext, templateproviderid, templateprovidername, installedappid, tenantid) select 'Try now', @t, 1, 'Subscription TryNow Email', @a, 1 where not exists (select 1 from unibase_templates where installedappid = @a)",
+                    ("t", Uri.EscapeDataString("Welcome {{userName}}, sign in as {{userId}}")), ("a", app));
+                Assert.Equal("Mail sent", (string)(await _host.PostAsync($"/action/{Route}sendemailandpasswordtoregisterformat?toemail={formatMail}&password=x&loginurl=https://app.example/login&username=Nisha"))["Message"]);
+                Assert.Contains("Welcome Nisha, sign in as " + formatMail, await MailToAsync(formatMail));
+            }
+            finally
+            {
+                foreach (var key in new[] { "setting", "smtpclient", "port", "defaultcredentials", "enablessl" }) configuration["DefaultEmailSettings:" + key] = null;
+            }
+        }
+
+        [Fact]
+        public async Task GeneratedPasswordAndToken()
+        {
+            var password = (string)(await _host.PostAsync($"/action/{Route}getgeneratedpassword"))["Message"];
+            Assert.Equal(10, password.Length);
+            Assert.Contains("123456", (await _host.GetAsync($"/select/{Route}generatedtoken")).ToString());
+        }
     }
 }
