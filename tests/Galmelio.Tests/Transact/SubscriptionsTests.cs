@@ -298,5 +298,27 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(10, password.Length);
             Assert.Contains("123456", (await _host.GetAsync($"/select/{Route}generatedtoken")).ToString());
         }
+
+        [Fact]
+        public async Task RepaymentProcessRunsInTheBackgroundFromTheOrdersPayment()
+        {
+            var org = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var subscriber = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var order = "ORD-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            await _host.PostAsync("/action/" + Route + "savesubscripuionorderdata", new { OrganizationId = org, BranchId = 1, PlanItemId = 11, TenureId = 2, SubscriptionsUserId = subscriber, PaymentDetails = new { OrderId = order, BizOrderId = -org, TenureId = 2, TotalAmount = 11800 } });
+            var answer = await _host.PostAsync($"/action/{Route}subscribeuserrepayementprocess?orderid={order}");
+            Assert.Equal("You will get notification after Process Is done", (string)answer["Message"]);
+            object logged = null;
+            for (var i = 0; i < 50 && logged == null; i++, await Task.Delay(100))
+                logged = await HostFixture.SqlAsync("select apiname from unibase_dataapilogitems where refid = @s and apiname = 'Sales Order'", ("s", subscriber));
+            Assert.Equal("Sales Order", logged);
+        }
+
+        [Fact]
+        public async Task MailTemplateProviderAnswersItsEmptyBody()
+        {
+            var html = await _host.PostAsync("/provider/SendingMailTemplateProvider/GetHtmlAsync", new { TemplateId = 1, IsExcise = false, Id = 1 });
+            Assert.True(html == null || html.Type == JTokenType.Null);
+        }
     }
 }
