@@ -123,11 +123,16 @@ internal partial class OfferManager
         return ids.Distinct().ToDictionary(id => id.ToString(), id => plans.Any(p => p.OfferId == id));
     }
 
+    /// <summary>Whether an active plan of the offers holds the item ("Offer Available") and whether one of
+    /// those offers pays an item free of cost ("FoC Available"), the two flags the subscription reads take.</summary>
     public async Task<Dictionary<string, bool>> GetIsOffersAvailable_SubscriptionAsync(SelectRequest srequest, long ItemId, string OfferIds, InvoiceApplyType applyType, DateTime? ApplyDate)
     {
         var ids = ParseIds(OfferIds);
         var plans = await ActivePlansOfItemAsync(srequest, ItemId, ids, applyType, ApplyDate);
-        return ids.Distinct().ToDictionary(id => id.ToString(), id => plans.Any(p => p.OfferId == id));
+        var foc = false;
+        foreach (var offerId in plans.Select(p => p.OfferId).Distinct())
+            foc |= ((await GetItemVolumePayoutByOfferAsync(srequest, offerId)).Result ?? new List<ItemVolumePayout>()).Any(p => p.IsFoC);
+        return new Dictionary<string, bool> { { "Offer Available", plans.Count > 0 }, { "FoC Available", foc } };
     }
 
     public async Task<SelectResponse<List<Plan>>> GetPlansByItemAsync(SelectRequest request, long ItemId, long ContactId, InvoiceApplyType applyType, DateTime ApplyDate)

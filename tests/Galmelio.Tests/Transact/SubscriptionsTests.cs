@@ -155,8 +155,18 @@ namespace Galmelio.Tests.Transact
         public async Task PlanItemsTheirAddOnsBomAndOffers()
         {
             var (plan, addOn) = await SeedPlanAsync();
+            var lob = await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, taggroupid) values ('Offers', 0) returning lobid");
+            var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var stage = await HostFixture.SqlAsync("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Running', 1, @s, 1) returning stageid", ("s", status));
+            var scheme = await HostFixture.SqlAsync("insert into galmeliotransact_schemetype (schemename) values ('Launch') returning schemetypeid");
+            var group = await HostFixture.SqlAsync("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, invoiceapplytypeid, tenantid) values ('Launch', @l, @s, 0, 1) returning offergroupid", ("l", lob), ("s", scheme));
+            var offer = await HostFixture.SqlAsync("insert into galmeliotransact_offers (offername, offergroupid, stageid, statusid, tenantid) values ('Launch', @g, @s, 1, 1) returning offerid", ("g", group), ("s", stage));
+            var offerPlan = await HostFixture.SqlAsync("insert into galmeliotransact_plans (offerid, planname, statusid, tenantid) values (@o, 'Launch plan', 1, 1) returning planid", ("o", offer));
+            await HostFixture.SqlAsync("insert into galmeliotransact_planitems (planid, itemid, tenantid) values (@p, @i, 1)", ("p", offerPlan), ("i", plan));
+
             var item = (await _host.GetAsync($"/select/{Route}getplanitemdata?itemid={plan}&tenureid=2"))["Result"];
             Assert.Equal("ERP Plan", (string)item["ItemName"]);
+            Assert.True((bool)item["IsOfferAvailable"]);
             Assert.Equal(11800m, (decimal)item["SalesPrice"]);
             Assert.Equal("Cloud ERP", (string)((JArray)(await _host.GetAsync($"/select/{Route}getplanitemsbyid?itemid={plan}"))["Result"]).Single()["ProductName"]);
             Assert.Equal((long)item["LobId"], (long)(await _host.GetAsync($"/select/{Route}getlobbyitem?itemid={plan}"))["Result"]["LobId"]);
@@ -167,9 +177,6 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(addOn, (long)addOns["ItemId"]);
             Assert.Equal(250m, (decimal)addOns["SalesPrice"]);
 
-            var offer = await HostFixture.SqlAsync("insert into galmeliotransact_offers (offername, tenantid) values ('Launch', 1) returning offerid");
-            var offerPlan = await HostFixture.SqlAsync("insert into galmeliotransact_plans (offerid, planname, tenantid) values (@o, 'Launch plan', 1) returning planid", ("o", offer));
-            await HostFixture.SqlAsync("insert into galmeliotransact_planitems (planid, itemid, tenantid) values (@p, @i, 1)", ("p", offerPlan), ("i", plan));
             Assert.Empty((JArray)(await _host.GetAsync($"/select/{Route}getofferitems?itemid={plan}"))["Result"]);
         }
 
