@@ -327,5 +327,30 @@ namespace Galmelio.Tests.Transact
             var html = await _host.PostAsync("/provider/SendingMailTemplateProvider/GetHtmlAsync", new { TemplateId = 1, IsExcise = false, Id = 1 });
             Assert.True(html == null || html.Type == JTokenType.Null);
         }
+
+        [Fact]
+        public async Task InvoiceMovesToItsConfirmedStage()
+        {
+            var app = await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, tablename) values (@u, 'Sales Invoice', 'galmeliotransact_invoices') returning installedappid", ("u", "SubscriptionInvoices_" + Guid.NewGuid().ToString("N")));
+            async Task<object> Stage(string name, int refStatus)
+            {
+                var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
+                return await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, statusid) values (@a, @n, @r, 1, @s, 1) returning stageid", ("a", app), ("n", name), ("r", refStatus), ("s", status));
+            }
+            var draft = await Stage("Draft", 1);
+            var confirmed = await Stage("Confirmed", 5);
+            var lob = await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, shortcode) values ('Subscriptions', 'SB') returning lobid");
+            var org = await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, contacttypeid) values ('Greenleaf Agro', 2) returning contactid");
+            var address = await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactid, addressname) values (@o, 'HQ') returning contactaddressid", ("o", org));
+            var type = await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename) values ('Sales') returning journaltypeid");
+            var invoice = await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, refdate, journalno, totalamount, journaltypeid, contactid, tenantid) values (now(), now(), 'INV-SUB', 11800, @t, @o, 1) returning journalid", ("t", type), ("o", org));
+            var guid = Guid.NewGuid().ToString();
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, installedappid, stageid, invoicetypeid, lobid, organizationid, salespersonid, billfromaddressid, billtoaddressid, shipfromaddressid, shiptoaddressid, versionguid, tenantid, createddate) " +
+                                       "values (@i, @a, @s, 1, @l, @o, @o, @ad, @ad, @ad, @ad, @g, 1, now())", ("i", invoice), ("a", app), ("s", draft), ("l", lob), ("o", org), ("ad", address), ("g", guid));
+
+            var answer = await _host.PostAsync($"/action/{Route}updateinvoicestage?versionguid={guid}&orderid=0");
+            Assert.Equal("Invoice confirmed successfully.", (string)answer["Result"]);
+            Assert.Equal(confirmed, await HostFixture.SqlAsync("select stageid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice)));
+        }
     }
 }
