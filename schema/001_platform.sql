@@ -6,7 +6,7 @@ CREATE TABLE IF NOT EXISTS unibase_installedapps (
 CREATE TABLE IF NOT EXISTS unibase_stagestatus (
     stagestatusid bigserial PRIMARY KEY, refstatusid int NOT NULL, stagestatusname varchar(100));
 CREATE TABLE IF NOT EXISTS unibase_stages (
-    stageid bigserial PRIMARY KEY, installedappid bigint, stagename varchar(100), refstatusid int, stageindex int DEFAULT 0, stagestatusid bigint,
+    stageid bigserial PRIMARY KEY, installedappid bigint, stagename varchar(100), stageindex int DEFAULT 0, stagestatusid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS unibase_doctypes (
     doctypeid bigserial PRIMARY KEY, doctypename varchar(200), tablename varchar(200),

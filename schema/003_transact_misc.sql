@@ -33,7 +33,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_payoutrequest (
     redeemvalue numeric(18,2), walletvalue numeric(18,2), requesttype int, payoutrequestdate timestamp,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE OR REPLACE VIEW vw_unibase_stageinfo AS
-    SELECT s.stageid, s.installedappid, s.stagename, s.refstatusid, s.stageindex, s.stagestatusid, ss.stagestatusname, s.tenantid
+    SELECT s.stageid, s.installedappid, s.stagename, ss.refstatusid, s.stageindex, s.stagestatusid, ss.stagestatusname, s.tenantid
     FROM unibase_stages s LEFT JOIN unibase_stagestatus ss ON ss.stagestatusid = s.stagestatusid;
 -- Expenses (030): the designation limits the expense tier form saves and the manager reads.
 CREATE TABLE IF NOT EXISTS galmelioexpense_designationexplimit (

@@ -69,6 +69,12 @@ namespace Galmelio.Tests
             return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
         }
 
+        /// <summary>A new stage status of that kind (its refstatusid), for a test's stage (unibase_stages.stagestatusid).</summary>
+        public static async Task<long> StageStatusAsync(int refStatusId)
+        {
+            return Convert.ToInt64(await SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, 'Stage') returning stagestatusid", ("r", refStatusId)));
+        }
+
         /// <summary>Runs SQL with parameters; gives back the first column of the first row.</summary>
         public static async Task<object> SqlAsync(string sql, params (string Name, object Value)[] parameters)
         {

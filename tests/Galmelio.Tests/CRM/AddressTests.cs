@@ -98,7 +98,7 @@ namespace Galmelio.Tests.CRM
             await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
             var app = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values ('Galmelio_Platform_Crm_Customers_App_Customers', 'Customers', 1, 1) returning installedappid");
             var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Customer') returning stagestatusid");
-            var customer = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, statusid, tenantid) values (@a, 'Customer', 2, @s, 1, 1) returning stageid", ("a", app), ("s", status));
+            var customer = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Customer', @s, 1, 1) returning stageid", ("a", app), ("s", status));
             await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, 'Acme', 1, 1), (@c, 'Bravo', 1, 1)", ("o", org), ("c", contact));
             await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, statusid, tenantid) values (@c, 'Bravo', 1, 1)", ("c", contact));
             await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, installedappid, stageid, statusid, tenantid) values (@o, 1, @a, @s, 1, 1)", ("o", org), ("a", app), ("s", customer));

@@ -50,8 +50,8 @@ namespace Galmelio.Tests.CRM
             var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tablename, statusid, tenantid) values (@u, 'Customers', 'galmeliocrm_organizations', 1, 1) returning installedappid", ("u", "Customers" + NewId()));
             await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
             var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Lead') returning stagestatusid");
-            var (from, to) = (await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, statusid, tenantid) values (@a, 'Lead', 1, @s, 1, 1) returning stageid", ("a", app), ("s", status)),
-                await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, statusid, tenantid) values (@a, 'Customer', 2, @s, 1, 1) returning stageid", ("a", app), ("s", status)));
+            var (from, to) = (await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Lead', @s, 1, 1) returning stageid", ("a", app), ("s", status)),
+                await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Customer', @s, 1, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(2))));
             await HostFixture.SqlAsync("update galmeliocrm_organizations set installedappid = @a, stageid = @s, versionguid = @g where organizationid = @o", ("a", app), ("s", from), ("g", "g-" + org), ("o", org));
             var group = NewId();
             await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, taggroupid, isactive, statusid, tenantid) values ('Retail', @g, 1, 1, 1)", ("g", group));
@@ -146,8 +146,8 @@ namespace Galmelio.Tests.CRM
         public async Task AManagerChangeMovesTheLinesOpportunitiesInItsPeriod()
         {
             var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tablename, statusid, tenantid) values (@u, 'Change Managers', 'galmeliocrm_changemanagers', 1, 1) returning installedappid", ("u", "ChangeManagers" + NewId()));
-            var draft = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, statusid, tenantid) values (@a, 'Draft', 1, 0, 1, 1) returning stageid", ("a", app));
-            var applied = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, statusid, tenantid) values (@a, 'Applied', 2, 1, 1, 1) returning stageid", ("a", app));
+            var draft = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, statusid, tenantid) values (@a, 'Draft', @ss, 0, 1, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("a", app));
+            var applied = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, statusid, tenantid) values (@a, 'Applied', @ss, 1, 1, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(2)), ("a", app));
             var change = await Id("insert into galmeliocrm_changemanagers (stageid, installedappid, versionguid, statusid, tenantid) values (@s, @a, @g, 1, 1) returning changemanagerid", ("s", draft), ("a", app), ("g", "cm-" + app));
             var (lob, oldManager, newManager) = (NewId(), NewId(), NewId());
             var inside = await Id("insert into galmeliotransact_opportunities (lobid, salespersonid, opportunitydate, statusid, tenantid) values (@l, @m, '2026-06-01', 1, 1) returning opportunityid", ("l", lob), ("m", oldManager));

@@ -59,7 +59,7 @@ namespace Galmelio.Tests.CRM
             await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, lastname, tenantid) values (@e, 'Host', 'One', 1)", ("e", host));
             var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Pune', 1) returning cityid");
             var stage = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Visit') returning stagestatusid) " +
-                "insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) select 'Visit', @s, stagestatusid, 1 from ss returning stageid", ("s", refStatus));
+                "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Visit', stagestatusid, 1 from ss returning stageid", ("s", refStatus));
             var visitor = await Id("insert into galmeliocrm_visitors (code, fullname, purposeofvisit, employeeid, cityid, stageid, checkindate, createddate, statusid, tenantid) " +
                 "values (@c, @n, 2, @e, @city, @s, now(), now(), 1, 1) returning visitorid", ("c", code), ("n", name), ("e", host), ("city", city), ("s", stage));
             await HostFixture.SqlAsync("insert into galmeliocrm_visitornumbers (visitorid, mobilenumber, tenantid) values (@v, '9000000000', 1)", ("v", visitor));
@@ -116,7 +116,7 @@ namespace Galmelio.Tests.CRM
             await HostFixture.SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1)", ("u", user), ("g", "u" + user));
             await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, userid, statusid, tenantid) values (@u, 'Employee', 0, @u, 1, 1)", ("u", user));
             var stage = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid) " +
-                "insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) select 'Active', 1, stagestatusid, 1 from ss returning stageid");
+                "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Active', stagestatusid, 1 from ss returning stageid");
             await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, installedappid, tenantid) values (@u, 'Employee', @s, 41, 1)", ("u", user), ("s", stage));
             var (branch, company, companyName) = await NewBranchAsync();
 
@@ -216,7 +216,7 @@ namespace Galmelio.Tests.CRM
     
         private static Task<long> NewStageAsync(int refStatus) =>
             Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Lead') returning stagestatusid) " +
-                "insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) select 'Lead', @s, stagestatusid, 1 from ss returning stageid", ("s", refStatus));
+                "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Lead', stagestatusid, 1 from ss returning stageid", ("s", refStatus));
 
         [Fact]
         public async Task AConvertedLeadMovesOnlyToClosedUnwon()
@@ -258,7 +258,7 @@ namespace Galmelio.Tests.CRM
             var app = NewPerson();
             var visitor = await Id("update galmeliocrm_visitors set installedappid = @a where code = @c returning visitorid", ("a", app), ("c", code));
             var preInvite = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Pre-Invite') returning stagestatusid) " +
-                "insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, tenantid) select @a, 'Invited', 1, stagestatusid, 1 from ss returning stageid", ("a", app));
+                "insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'Invited', stagestatusid, 1 from ss returning stageid", ("a", app));
 
             await _host.PostAsync("/form/" + Galmelio.CRM.Actions.VisitorStageChangeAndUpDateContacts, new
             {
@@ -280,7 +280,7 @@ namespace Galmelio.Tests.CRM
             var app = NewPerson();
             var visitor = await Id("select visitorid from galmeliocrm_visitors where code = @c", ("c", code));
             await HostFixture.SqlAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'CheckIn') returning stagestatusid) " +
-                "insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, tenantid) select @a, 'In', 1, stagestatusid, 1 from ss", ("a", app));
+                "insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'In', stagestatusid, 1 from ss", ("a", app));
 
             var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.VisitorStageChangeAndUpDateContacts, new
             {

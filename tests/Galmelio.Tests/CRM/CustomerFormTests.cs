@@ -25,8 +25,8 @@ namespace Galmelio.Tests.CRM
         private static async Task<long> StageAsync(long app, string name, int refStatus, string statusName = null)
         {
             var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", statusName ?? name));
-            return await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, statusid, tenantid) values (@a, @n, @r, @s, 1, 1) returning stageid",
-                ("a", app), ("n", name), ("r", refStatus), ("s", status));
+            return await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, @n, @s, 1, 1) returning stageid",
+                ("a", app), ("n", name), ("s", status));
         }
 
         /// <summary>An organization (its contact row too) of the name and type at a new stage; gives its id.</summary>

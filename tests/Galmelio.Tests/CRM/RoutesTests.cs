@@ -47,7 +47,7 @@ namespace Galmelio.Tests.CRM
 
         private static Task<long> NewStageAsync(int refStatus) =>
             Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Stage') returning stagestatusid) " +
-                "insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) select 'Stage', @s, stagestatusid, 1 from ss returning stageid", ("s", refStatus));
+                "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Stage', stagestatusid, 1 from ss returning stageid", ("s", refStatus));
 
         /// <summary>A manager change of the route to a new DSR, from today on for the given days.</summary>
         private static async Task<(long Id, string Guid)> NewManagerChangeAsync(long route, long newDsr, int fromDays = 0, int days = 3, long stage = 0)
@@ -209,7 +209,7 @@ namespace Galmelio.Tests.CRM
         {
             const string app = "Galmelio_Extension_Tracks_Trips_App_Trips";
             await Sql("insert into unibase_installedapps (uniquename, tenantid) select @u, 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)", ("u", app));
-            await Sql("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) select installedappid, 'Started', 1, 1 from unibase_installedapps where uniquename = @u", ("u", app));
+            await Sql("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select installedappid, 'Started', @ss, 1 from unibase_installedapps where uniquename = @u", ("ss", await HostFixture.StageStatusAsync(1)), ("u", app));
             var id = await NewRouteAsync();
             var stop = await NewStopAsync(id);
             var trip = new { RouteId = id, ContactId = stop.Contact, ContactAddressId = stop.Address, TripStatusId = 1, RefstatusId = 1, ImageURL = "data:image/png;base64,AAAA" };

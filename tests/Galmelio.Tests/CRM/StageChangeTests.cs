@@ -24,7 +24,7 @@ namespace Galmelio.Tests.CRM
         private static async Task<long> StageAsync(string name, int refStatus)
         {
             var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
-            return await Id("insert into unibase_stages (stagename, refstatusid, stagestatusid, statusid, tenantid) values (@n, @r, @s, 1, 1) returning stageid", ("n", name), ("r", refStatus), ("s", status));
+            return await Id("insert into unibase_stages (stagename, stagestatusid, statusid, tenantid) values (@n, @s, 1, 1) returning stageid", ("n", name), ("s", status));
         }
 
         /// <summary>An organization at a customer stage, with the given version guid.</summary>

@@ -50,8 +50,8 @@ namespace Galmelio.Tests.Communications
         public async Task EventGuestsPostAddsTheGuestsSetsTheCodeAndMovesTheEventToItsStage()
         {
             var app = await Id("insert into unibase_installedapps (uniquename, tablename, tenantid) values ('Galmelio_Platform_Communication_Events_App_Events', 'galmeliocommunications_meetings', 1) returning installedappid");
-            var created = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) values (@a, 'Created', 1, 1) returning stageid", ("a", app));
-            var completed = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) values (@a, 'Completed', 3, 1) returning stageid", ("a", app));
+            var created = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Created', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("a", app));
+            var completed = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Completed', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(3)), ("a", app));
             var guid = Guid.NewGuid().ToString();
             // An event is the meeting of its id.
             var evt = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);

@@ -21,7 +21,7 @@ namespace Galmelio.Tests.HRMS
         private static async Task<long> StageAsync(int refStatus)
         {
             var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, 'S') returning stagestatusid", ("r", refStatus));
-            return await Id("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('S', @r, @s, 1) returning stageid", ("r", refStatus), ("s", status));
+            return await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('S', @s, 1) returning stageid", ("s", status));
         }
 
         private static async Task<long> LeaveAsync(long employee, DateTime day, long stage)

@@ -122,7 +122,7 @@ namespace Galmelio.Tests.HRMS
             await HostFixture.SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isweekend, tenantid) values (@d, @s, true, 1)", ("d", day), ("s", shift));
             var guid = Guid.NewGuid().ToString();
             await HostFixture.SqlAsync("insert into galmeliohrms_exceptionworkingdays (date, applicable, shifts, versionguid, tenantid) values (@d, 2, @s, @g, 1)", ("d", day), ("s", shift.ToString()), ("g", guid));
-            var confirmed = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, refstatusid, tenantid) values ('Confirmed', 2, 1) returning stageid"));
+            var confirmed = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Confirmed', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(2))));
             await _host.PostAsync("/field/Galmelio.HRMS.Providers.ActionProviders.ExceptionalWorkingDayStageChangeActionProvider?event=changed", new { versionguid = guid, oldId = 0, newId = confirmed });
             Assert.True((bool)await HostFixture.SqlAsync("select isworkingday from galmeliohrms_holidays where shiftid = @s", ("s", shift)));
             Assert.False((bool)await HostFixture.SqlAsync("select isweekend from galmeliohrms_holidays where shiftid = @s", ("s", shift)));

@@ -96,7 +96,7 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal(2m, Convert.ToDecimal(await Sql("select noofdays from galmeliohrms_leaverequests where leaverequestid = @r", ("r", request))));
             Assert.Equal(3L, Convert.ToInt64(await Sql("select count(*) from galmeliohrms_leaves where leaverequestid = @r", ("r", request))));
             var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (4, 'Rejected') returning stagestatusid");
-            var rejected = await Id("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Rejected', 4, @s, 1) returning stageid", ("s", status));
+            var rejected = await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Rejected', @s, 1) returning stageid", ("s", status));
             await _host.PostAsync("/field/Galmelio.HRMS.Providers.ActionProviders.LeaveRequestStageChangeActionProvider?event=changed", new { versionguid = guid, oldId = 0, newId = rejected });
             Assert.Equal(10m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
         }

@@ -53,8 +53,8 @@ namespace Galmelio.Tests.HRMS
         public async Task UpdateLoanStageMovesTheLoanToTheActiveStage()
         {
             var app = await Id("insert into unibase_installedapps (uniquename, tablename, tenantid) values ('Galmelio_Extension_HRMs_Loans_App_Loans', 'galmeliohrms_loans', 1) returning installedappid");
-            var draft = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) values (@a, 'Draft', 1, 1) returning stageid", ("a", app));
-            var active = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) values (@a, 'Active', 2, 1) returning stageid", ("a", app));
+            var draft = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Draft', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("a", app));
+            var active = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Active', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(2)), ("a", app));
             var loan = await NewLoanAsync(await NewEmployeeAsync(), app, draft);
             var result = await _host.PostAsync($"/action/galmelio/hrms/loans/updateloanstage?loanid={loan}");
             Assert.Equal("Stage Change Successfully.", (string)result["Message"]);

@@ -39,7 +39,7 @@ namespace Galmelio.Tests.HRMS
             r.Hra = await Id("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, earningname, calculationtypeid, amount, isactive, statusid, tenantid) values (1, 2, 'HRA', 'HRA', 2, 40, true, 1, 1) returning salarycomponentid");
             r.App = await Id("insert into unibase_installedapps (uniquename, apptitle, tablename, tenantid) values ('Galmelio_Extension_HRMs_PayRun_App_PayRun', 'Pay Run', 'galmeliopayroll_payrun', 1) returning installedappid");
             long Status(int refStatus, string name) => Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name)).Result;
-            long Stage(long app, int refStatus, long status, int index) => Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, stageindex, tenantid) values (@a, 'S', @r, @s, @i, 1) returning stageid", ("a", app), ("r", refStatus), ("s", status), ("i", index)).Result;
+            long Stage(long app, int refStatus, long status, int index) => Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'S', @s, @i, 1) returning stageid", ("a", app), ("s", status), ("i", index)).Result;
             r.Draft = Stage(r.App, 1, Status(1, "Draft"), 1);
             r.Approval = Stage(r.App, 3, Status(3, "Approval"), 2);
             r.Rejected = Stage(r.App, 4, Status(4, "Rejected"), 3);
@@ -319,7 +319,7 @@ namespace Galmelio.Tests.HRMS
         {
             var r = await SetUpAsync(rows: false);
             var terminate = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Terminate') returning stagestatusid");
-            var stage = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, stageindex, tenantid) values (@a, 'Terminate', 2, @s, 4, 1) returning stageid", ("a", r.App), ("s", terminate));
+            var stage = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Terminate', @s, 4, 1) returning stageid", ("a", r.App), ("s", terminate));
             await Sql("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('PR', 'TR', 1, 3, 1, @a, 1, 1)", ("a", r.App));
             // Only the first installed pay-run app is looked up: this test's.
             await Sql("update unibase_installedapps set uniquename = 'Galmelio_Extension_HRMs_PayRun_App_PayRun_Old' where uniquename = 'Galmelio_Extension_HRMs_PayRun_App_PayRun' and installedappid <> @a", ("a", r.App));

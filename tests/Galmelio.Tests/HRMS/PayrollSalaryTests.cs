@@ -56,7 +56,7 @@ namespace Galmelio.Tests.HRMS
             var basic = await Component(1, 1, "Basic Salary", "Basic");
             var hra = await Component(1, 2, "HRA", "HRA");
             var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
-            var stage = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, tenantid) values (0, 'Approved', 3, @s, 1) returning stageid", ("s", status));
+            var stage = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (0, 'Approved', @s, 1) returning stageid", ("s", status));
             var employee = await Id("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Meera Iyer', true, 1) returning contactid");
             await Sql("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, tenantid) values (@e, 'Meera', 'E-M', @s, 1)", ("e", employee), ("s", stage));
             var name = "Standard " + Guid.NewGuid().ToString("N");

@@ -26,7 +26,7 @@ namespace Galmelio.Tests.HRMS
             await Sql("delete from galmeliopayroll_salarycomponents");
             var basic = await Id("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, calculationtypeid, isactive, statusid, tenantid) values (1, 1, 'Basic Salary', 2, true, 1, 1) returning salarycomponentid");
             var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
-            var stage = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, tenantid) values (0, 'Approved', 3, @s, 1) returning stageid", ("s", status));
+            var stage = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (0, 'Approved', @s, 1) returning stageid", ("s", status));
             var employee = await Id("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Kiran Das', true, 1) returning contactid");
             await Sql("insert into galmeliocrm_employees (employeeid, firstname, stageid, tenantid) values (@e, 'Kiran', @s, 1)", ("e", employee), ("s", stage));
             var template = await Id("insert into galmeliopayroll_salarytemplate (templatename, annualctc, tenantid) values ('Standard', 1200000, 1) returning templateid");

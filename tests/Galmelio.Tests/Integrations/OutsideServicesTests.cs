@@ -62,8 +62,8 @@ namespace Galmelio.Tests.Integrations
             var gstin = "29" + Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant() + "1Z5";
             await HostFixture.SqlAsync("insert into galmeliocrm_gstindetails (gstinno, gstusername, tenantid) values (@g, 'acme_gst', 1)", ("g", gstin));
             var app = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_gstintegrators', 1) returning installedappid", ("n", "gst_" + gstin)));
-            var draft = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) values (@a, 'Draft', 1, 1) returning stageid", ("a", app)));
-            var saved = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, refstatusid, tenantid) values (@a, 'Saved', 2, 1) returning stageid", ("a", app)));
+            var draft = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Draft', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("a", app)));
+            var saved = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Saved', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(2)), ("a", app)));
             var filing = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_gstintegrators (integratorname, installedappid, stageid, versionguid, tenantid) values ('GSTR-1', @a, @s, @v, 1) returning gstintegratorid",
                 ("a", app), ("s", draft), ("v", Guid.NewGuid().ToString())));
 
@@ -123,8 +123,8 @@ namespace Galmelio.Tests.Integrations
             var name = Guid.NewGuid().ToString("N");
             var app = await IdAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_orders', 1) returning installedappid", ("n", "orders_" + name));
             var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
-            var draft = await IdAsync("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, tenantid) values (@a, 'Draft', 1, @s, 1) returning stageid", ("a", app), ("s", status));
-            var confirmed = await IdAsync("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, stageindex, tenantid) values (@a, 'Confirmed', 2, @s, 1, 1) returning stageid", ("a", app), ("s", status));
+            var draft = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Draft', @s, 1) returning stageid", ("a", app), ("s", status));
+            var confirmed = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Confirmed', @s, 1, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(2)));
             var type = await IdAsync("insert into galmeliotransact_ordertypes (ordertypename) values ('Sales Order') returning ordertypeid");
             var series = await IdAsync("insert into unibase_series (seriesname, tenantid) values ('SO', 1) returning seriesid");
             var lob = await IdAsync("insert into galmeliocmn_lobs (lobname) values ('Retail') returning lobid");

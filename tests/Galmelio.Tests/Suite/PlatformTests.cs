@@ -118,7 +118,7 @@ namespace Galmelio.Tests.Suite
         {
             // 009 convert_estimate_or_opportunity_to_order takes the first stage of the app the call is made in.
             var app = Convert.ToInt64(await Sql("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "orders_" + Guid.NewGuid())));
-            await Sql("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, tenantid) values (@a, 'Draft', 1, 1, 1)", ("a", app));
+            await Sql("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Draft', @ss, 1, 1)", ("ss", await HostFixture.StageStatusAsync(1)), ("a", app));
             var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "/select/galmelio/transact/orders/convert_estimate_or_opportunity_to_order?pkid=1&ordertype=2");
             request.Headers.Add("X-App-Id", app.ToString());
             var response = await _host.Client.SendAsync(request);
@@ -282,7 +282,7 @@ namespace Galmelio.Tests.Suite
             // 024 getadvancepaymentsbyorgid leaves out cancelled payments by the refstatusid it selects (its stage status's).
             var contact = NewId();
             var status = Convert.ToInt64(await Sql("insert into unibase_stagestatus (refstatusid, stagestatusname) values (4, 'Confirmed') returning stagestatusid"));
-            var stage = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Confirmed', 4, @s, 1) returning stageid", ("s", status)));
+            var stage = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Confirmed', @s, 1) returning stageid", ("s", status)));
             var journal = Convert.ToInt64(await Sql("insert into galmeliotransact_journals (journaldate, journalno, totalamount, refno, tenantid) values ('2024-05-01', 'ADV-1', 700, '0', 1) returning journalid"));
             await Sql("insert into galmeliotransact_journalallocs (alloctypeid, journalid, adjustedamount, tenantid) values (3, @j, 0, 1)", ("j", journal));
             await Sql("insert into galmeliotransact_payments (paymentid, contactid, stageid, tenantid) values (@j, @c, @s, 1)", ("j", journal), ("c", contact), ("s", stage));

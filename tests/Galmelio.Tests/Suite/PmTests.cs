@@ -34,8 +34,8 @@ namespace Galmelio.Tests.Suite
             var id = await Sql("select stageid from unibase_stages where installedappid = @a and stagename = @n", ("a", app), ("n", name));
             if (id != null) return Convert.ToInt64(id);
             var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
-            return await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, tenantid) values (@a, @n, @r, @s, 1) returning stageid",
-                ("a", app), ("n", name), ("r", refStatus), ("s", status));
+            return await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, @n, @s, 1) returning stageid",
+                ("a", app), ("n", name), ("s", status));
         }
 
         private static Task<long> TasksApp() => App("Galmelio_Extension_Communication_Tasks_App_Tasks", "unibasecommunications_tasks");

@@ -224,7 +224,7 @@ namespace Galmelio.Tests.Transact
             await Sql("insert into unibase_installedapps (uniquename, tenantid) select 'Galmelio_Extension_Transact_BankReconcile_App_BankReconcile', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_BankReconcile_App_BankReconcile')");
             var app = await Id("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_BankReconcile_App_BankReconcile' order by installedappid limit 1");
             var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Reconciled') returning stagestatusid");
-            var stage = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, tenantid) values (@a, 'Reconciled', 2, @s, 1) returning stageid", ("a", app), ("s", status));
+            var stage = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Reconciled', @s, 1) returning stageid", ("a", app), ("s", status));
             var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
             await Sql("insert into galmeliotransact_reconciliation (ledgerid, fromdate, todate, filepathname, stageid, tenantid) values (@l, '2024-03-10', '2024-03-20', 'march.csv', @s, 1)", ("l", bank), ("s", stage));
 

@@ -31,7 +31,7 @@ namespace Galmelio.Tests.Transact
         private static async Task<string> NewStagedSerialAsync(int stockStatus, int stockType, int validationSteps, string stageName)
         {
             var item = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, size, itemvalidationsteps) values (@n, 'L', @v) returning itemid", ("n", "Item " + Guid.NewGuid()), ("v", validationSteps)));
-            var stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, refstatusid, tenantid) values (@n, 1, 1) returning stageid", ("n", stageName)));
+            var stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values (@n, @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("n", stageName)));
             var serial = "SN" + Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant();
             await HostFixture.SqlAsync("insert into galmeliotransact_stocks (itemid, stocktypeid, serialno, stockstatusid, stageid, statusid, tenantid) values (@i, @t, @s, @st, @g, 1, 1)",
                 ("i", item), ("t", stockType), ("s", serial), ("st", stockStatus), ("g", stage));

@@ -25,8 +25,8 @@ namespace Galmelio.Tests.Transact
         private static async Task<long> StageAsync(long app, string name, int refStatus, int index = 1)
         {
             long status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
-            return await IdAsync("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, statusid) values (@a, @n, @r, @i, @s, 1) returning stageid",
-                ("a", app), ("n", name), ("r", refStatus), ("i", index), ("s", status));
+            return await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, statusid) values (@a, @n, @i, @s, 1) returning stageid",
+                ("a", app), ("n", name), ("i", index), ("s", status));
         }
 
         private record Invoice(long Id, long Org, long Lob, long Stage, long Item, long ItemLine, string Guid, string No, long SalesPerson);
@@ -98,6 +98,21 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetCustomerMonthlyAverage_is_the_last_months_sales_less_returns_a_month()
+        {
+            // A sale of 10 and a return of 4 last month, at approved stages (kind 3); a draft sale (kind 1) is left out.
+            var sale = await InvoiceAsync();
+            var returned = await InvoiceAsync(type: 3);
+            var draft = await InvoiceAsync(refStatus: 1, stageName: "Draft");
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set organizationid = @o, istransferinvoice = false, isobinvoice = false where invoiceid in (@a, @b, @c)",
+                ("o", sale.Org), ("a", sale.Id), ("b", returned.Id), ("c", draft.Id));
+            await HostFixture.SqlAsync("update galmeliotransact_journals set journaldate = date_trunc('month', current_date) - interval '1 month' where journalid in (@a, @b, @c)", ("a", sale.Id), ("b", returned.Id), ("c", draft.Id));
+            await HostFixture.SqlAsync("update galmeliotransact_journalitems set quantity = 4 where journalitemid = @l", ("l", returned.ItemLine));
+            var average = await _host.GetAsync($"/select/galmelio/transact/invoices/getcustomermonthlyaverage?organizationid={sale.Org}&tenuretype=3");
+            Assert.Equal(2.000m, (decimal)average["Result"]); // (10 - 4) / 3
+        }
+
+        [Fact]
         public async Task GetStageIdByInvoiceTypeAndRefStatus_gives_the_first_stage_of_that_kind()
         {
             long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
@@ -150,7 +165,7 @@ namespace Galmelio.Tests.Transact
         {
             var invoice = await InvoiceAsync();
             long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
-            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, statusid) select @a, 'Void', 6, 99, 1 where not exists (select 1 from unibase_stages where installedappid = @a and refstatusid = 6)", ("a", app));
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, statusid) select @a, 'Void', @ss, 99, 1 where not exists (select 1 from unibase_stages s join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where s.installedappid = @a and ss.refstatusid = 6)", ("ss", await HostFixture.StageStatusAsync(6)), ("a", app));
             var result = await _host.PostAsync($"/action/galmelio/transact/invoices/voidinvoice?invoiceid={invoice.Id}");
             Assert.Equal("Invoice voided successfully.", (string)result["Message"]);
             Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_invoiceitems where invoiceitemid = @l", ("l", invoice.ItemLine))));

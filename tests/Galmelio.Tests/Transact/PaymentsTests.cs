@@ -108,8 +108,8 @@ namespace Galmelio.Tests.Transact
         public async Task ApprovedPaymentProcess_moves_the_process_to_its_apps_first_stage_and_marks_it_approved()
         {
             long app = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@u, 'galmeliotransact_paymentprocess', 1) returning installedappid", ("u", "PaymentProcess " + Guid.NewGuid())));
-            long first = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, tenantid) values (@a, 'Requested', 1, 1, 1) returning stageid", ("a", app)));
-            long second = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, tenantid) values (@a, 'Review', 3, 2, 1) returning stageid", ("a", app)));
+            long first = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Requested', @ss, 1, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("a", app)));
+            long second = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Review', @ss, 2, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(3)), ("a", app)));
             var guid = Guid.NewGuid().ToString();
             long process = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_paymentprocess (organizationid, installedappid, stageid, amount, versionguid, statusid, tenantid) values (77, @a, @s, 0, @g, 1, 1) returning paymentprocessid",
                 ("a", app), ("s", second), ("g", guid)));
@@ -225,7 +225,7 @@ namespace Galmelio.Tests.Transact
         public async Task PaymentStageChange_to_a_void_stage_voids_the_payment_of_that_versionguid()
         {
             long status = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (7, 'Void') returning stagestatusid"));
-            long stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Void', 7, @s, 1) returning stageid", ("s", status)));
+            long stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Void', @s, 1) returning stageid", ("s", status)));
             long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Receipts', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
             long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, journalstatusid, statusid, tenantid) values (now(), @t, 'RCT-S', 25, 2, 1, 1) returning journalid", ("t", type)));
             string guid = Guid.NewGuid().ToString();

@@ -52,7 +52,7 @@ namespace Galmelio.Tests.Transact
         public async Task PayoutRequestStagesAreTheStagesOfThePayoutRequestApp()
         {
             var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tenantid) values ('Galmelio_Extension_Transact_PayoutRequest_App_PayoutRequest', 'Payout requests', 1) returning installedappid");
-            await Sql("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, tenantid) values (@a, 'Submitted', 1, 1, 1), (@a, 'Paid', 2, 2, 1)", ("a", app));
+            await Sql("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Submitted', @ss1, 1, 1), (@a, 'Paid', @ss2, 2, 1)", ("ss1", await HostFixture.StageStatusAsync(1)), ("ss2", await HostFixture.StageStatusAsync(2)), ("a", app));
             var result = await _host.PostAsync("/select/galmelio/transact/wallets/getpayoutrequestsubmissionstages?stagename=x");
             Assert.Equal(new[] { "Submitted", "Paid" }, result["Result"].Select(s => (string)s["StageName"]).ToArray());
         }
@@ -138,7 +138,7 @@ namespace Galmelio.Tests.Transact
         {
             var status = "Settled " + Guid.NewGuid();
             var stage = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, @s) returning stagestatusid) " +
-                "insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) select 'Settled', 3, stagestatusid, 1 from ss returning stageid", ("s", status));
+                "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Settled', stagestatusid, 1 from ss returning stageid", ("s", status));
             var request = await Id("insert into galmeliotransact_payoutrequest (contactid, stageid, redeemvalue, tenantid) values (@c, 0, 100, 1) returning payoutrequestid", ("c", NewId()));
             var result = await _host.PostAsync("/action/galmelio/transact/wallets/payoutrequestsubmissonstagechanged", new[] { new { PayoutRequestId = request, StageStatusName = status } });
             Assert.Equal("payoutrequest submission's stage changed successfully", (string)result["Message"]);
@@ -161,8 +161,8 @@ namespace Galmelio.Tests.Transact
         {
             var app = NewId();
             var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (5, 'Rejected') returning stagestatusid");
-            var draft = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, tenantid) values (@a, 'Draft', 1, 1, 1) returning stageid", ("a", app));
-            var rejected = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, tenantid) values (@a, 'Rejected', 5, 2, @s, 1) returning stageid", ("a", app), ("s", status));
+            var draft = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Draft', @ss, 1, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("a", app));
+            var rejected = await Id("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid) values (@a, 'Rejected', 2, @s, 1) returning stageid", ("a", app), ("s", status));
             var expense = await Id("insert into galmelioexpense_expenses (code, installedappid, stageid, tenantid) values ('EXP-1', @a, @d, 1) returning expenseid", ("a", app), ("d", draft));
             var item = await Id("insert into galmelioexpense_expenseitems (expenseid, expamount, statusid, tenantid) values (@e, 250, 1, 1) returning expenseitemid", ("e", expense));
             return (expense, item, app, rejected);
@@ -236,7 +236,7 @@ namespace Galmelio.Tests.Transact
             var scheme = await Id("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
             var group = await Id("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, statusid, tenantid) values ('Campaign', @l, @s, 1, 1) returning offergroupid", ("l", lob), ("s", scheme));
             var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid");
-            var stage = await Id("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Live', 1, @s, 1) returning stageid", ("s", status));
+            var stage = await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Live', @s, 1) returning stageid", ("s", status));
             var offer = await Id("insert into galmeliotransact_offers (offername, offergroupid, stageid, fromdate, todate, tenantid) values ('Offer', @g, @st, '2026-01-01', '2026-12-31', 1) returning offerid", ("g", group), ("st", stage));
             var tagged = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Tagged', 1) returning contactid");
             var byChild = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Child tag', 1) returning contactid");

@@ -221,7 +221,7 @@ namespace Galmelio.Transact.Offers.Infos
                     "GalmelioTransact_Offers.InstalledAppId",
                     "GalmelioTransact_Offers.IsExcludeOffer",
                     "GalmelioTransact_Offers.IsSystemGenerated",
-                    "Unibase_Stages.RefStatusId",
+                    "Unibase_StageStatus.RefStatusId",
                     "GalmelioTransact_Offers.IsAuto",
                     "galmeliotransact_offers.paymenttermid"
             };

@@ -6,7 +6,7 @@ using Unibase.Platform.Data;
 namespace Unibase.Platform.Apps.Infos
 {
     /// <summary>Stand-in (Unibase platform): a workflow stage of an installed app (table
-    /// unibase_stages); RefStatusId is the kind of stage, the same in every app.</summary>
+    /// unibase_stages); RefStatusId is the kind of stage, the same in every app, as its stage status holds it.</summary>
     public class Stage : BaseInfo, IInfo
     {
         public long StageId { get; set; }
@@ -23,9 +23,9 @@ namespace Unibase.Platform.Apps.Infos
 
         public string __TableName => "unibase_stages";
 
-        /// <summary>The stages with the name of their stage status (unibase_stagestatus).</summary>
+        /// <summary>The stages with the name and kind of their stage status (unibase_stagestatus).</summary>
         public override Select GetQuery() => new Select("unibase_stages")
-            .Columns("unibase_stages.*", "unibase_stagestatus.stagestatusname")
+            .Columns("unibase_stages.*", "unibase_stagestatus.stagestatusname", "unibase_stagestatus.refstatusid")
             .LeftOuterJoin("unibase_stagestatus", Exp.EqColumns("unibase_stages.stagestatusid", "unibase_stagestatus.stagestatusid"));
 
         public SortList GetDefaultSort() => new SortList { new Sort("stageindex"), new Sort("stageid") };
