@@ -69,6 +69,9 @@ namespace Galmelio.Tests.Communications
             });
 
             Assert.Equal("3,5", await HostFixture.SqlAsync("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where refguid = @g", ("g", guid)));
+            // The followers are of the meetings app.
+            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibase_followers where refguid = @g and installedappid in " +
+                "(select installedappid from unibase_installedapps where uniquename = 'Galmelio_Platform_Communication_Meetings_App_Meetings')", ("g", guid))));
             Assert.Equal(meeting, Convert.ToInt64(await HostFixture.SqlAsync("select refid from unibasecmn_tagitems where tagid = @t and refguid = @g", ("t", tag), ("g", guid))));
         }
     }

@@ -44,14 +44,14 @@ namespace Unibase.Platform.Forms.Managers
                 foreach (var contactId in ids)
                 {
                     await Db.ExecuteAsync(request.Connection,
-                        "INSERT INTO unibase_followers (followid, refguid, contactid, issystemgenerated, createdby, createddate, tenantid) " +
-                        "SELECT @followid, @refguid::varchar, @contactid, @issystemgenerated, @createdby, now(), @tenantid WHERE NOT EXISTS " +
+                        "INSERT INTO unibase_followers (followid, refguid, contactid, issystemgenerated, installedappid, createdby, createddate, tenantid) " +
+                        "SELECT @followid, @refguid::varchar, @contactid, @issystemgenerated, @installedappid, @createdby, now(), @tenantid WHERE NOT EXISTS " +
                         "(SELECT 1 FROM unibase_followers WHERE refguid = @refguid::varchar AND contactid = @contactid)",
                         new List<Parameter>
                         {
                             new Parameter("followid", follower.FollowId), new Parameter("refguid", follower.RefGuid ?? follower.FollowGuid),
                             new Parameter("contactid", contactId), new Parameter("issystemgenerated", follower.IsSystemGenerated),
-                            new Parameter("createdby", follower.UserId), new Parameter("tenantid", request.Identity?.TenantId ?? 0)
+                            new Parameter("installedappid", follower.InstalledAppId), new Parameter("createdby", follower.UserId), new Parameter("tenantid", request.Identity?.TenantId ?? 0)
                         });
                 }
                 return ActionResponse.CreateSuccessResponse("Followers saved");
