@@ -65,13 +65,15 @@ namespace Galmelio.Tests.CRM
             var lead = await Id("insert into galmeliocrm_leads (organizationname, managerid, installedappid, versionguid, statusid, tenantid) values ('Zen Foods', @m, @a, 'l-1', 1, 1) returning leadid", ("m", manager), ("a", app));
             var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Salem', 1) returning cityid");
             var address = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, cityid, statusid, tenantid) values (@o, 'Head Office', @c, 1, 1) returning contactaddressid", ("o", org), ("c", city));
-            await HostFixture.SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, statusid, tenantid) values (1, @a, 7, 1, 1)", ("a", address));
+            var branch = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, cityid, statusid, tenantid) values (@o, 'Branch', @c, 1, 1) returning contactaddressid", ("o", org), ("c", city));
+            await HostFixture.SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, statusid, tenantid) values (1, @a, 7, 1, 1), (1, @b, 7, 1, 1)", ("a", address), ("b", branch));
 
             var result = await FormAsync("LeadConversionActionProvider", new { requestObject = new { RequestObj = new { contacts_refid = lead, organizationid = org } } });
 
             Assert.Equal("Success", (string)result["Message"]);
             Assert.Equal($"{converted}|true", await HostFixture.SqlAsync("select stageid || '|' || isconvertedtocustomer from galmeliocrm_leads where leadid = @l", ("l", lead)));
-            Assert.Equal(manager, await Id("select employeeid from galmeliocrm_managers where contactaddressid = @a", ("a", address)));
+            // Each of the organization's addresses gets the lead's manager.
+            Assert.Equal($"{manager},{manager}", await HostFixture.SqlAsync("select string_agg(employeeid::text, ',') from galmeliocrm_managers where contactaddressid in (@a, @b)", ("a", address), ("b", branch)));
         }
 
         [Fact]

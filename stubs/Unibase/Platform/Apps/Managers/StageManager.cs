@@ -105,8 +105,9 @@ namespace Unibase.Platform.Apps.Managers
             var app = await GetSingleAsync<InstalledApp>(srequest);
             if (app.Result == null || string.IsNullOrEmpty(app.Result.TableName))
                 return ActionResponse.CreateErrorResponse("STAGE404", "The app has no table to change the stage in.");
-            var update = new Unibase.Data.Sql.Update(app.Result.TableName).Value("stageid", obj.StageId).Where(Exp.Eq("versionguid", obj.VersionGuid));
-            if (obj.OldStageId > 0) update.Where(Exp.Eq("stageid", obj.OldStageId));
+            var where = Exp.Eq("versionguid", obj.VersionGuid);
+            if (obj.OldStageId > 0) where &= Exp.Eq("stageid", obj.OldStageId);
+            var update = new Unibase.Data.Sql.Update(app.Result.TableName).Value("stageid", obj.StageId).Where(where);
             var result = await _repository.ExecuteAsync(request, update);
             if (result.Status == ResponseStatus.Error) return result;
             return ActionResponse.CreateSuccessResponse("Stage changed successfully.", obj.StageId);
