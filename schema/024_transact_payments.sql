@@ -43,3 +43,13 @@ ALTER TABLE galmeliotransact_payments ADD COLUMN IF NOT EXISTS exchangeaccountid
 ALTER TABLE galmeliotransact_paymentsettings ADD COLUMN IF NOT EXISTS settingmode boolean DEFAULT false;
 -- an allocation's amount (debit + credit), that the open items of a payment compare with what is adjusted
 ALTER TABLE galmeliotransact_journalallocs ADD COLUMN IF NOT EXISTS balanceamount numeric(18,4) GENERATED ALWAYS AS (coalesce(debit, 0) + coalesce(credit, 0)) STORED;
+-- a tender of an organization and its earnest money (EMD) amount, as the tender look-up and the tender providers read it
+CREATE TABLE IF NOT EXISTS galmeliocrm_tenders (
+    tenderid bigserial PRIMARY KEY, tendername varchar(300), tenderrefnumber varchar(100), organizationid bigint, refid1 bigint, refid2 bigint,
+    emdamount numeric(18,4) DEFAULT 0, stageid bigint, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- the EMD payments of a tender (emdtypeid 0/1 paid, 2 received back)
+CREATE TABLE IF NOT EXISTS galmeliotransact_tenderpayments (
+    tenderpaymentid bigserial PRIMARY KEY, tenderid bigint, emdtypeid int DEFAULT 0, emdpaidamount numeric(18,4) DEFAULT 0, organizationid bigint,
+    paymentdate timestamp, description text, refno varchar(100), stageid bigint, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -310,5 +310,62 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(500m, (decimal)items[0]["JournalAlloc"]["TotalAmount"]);
             Assert.Equal(200m, (decimal)items[0]["JournalAlloc"]["AdjustedAmount"]);
         }
+
+        [Fact]
+        public async Task AdvanceAndPendingPayments_of_a_contact_leave_out_the_void_ones()
+        {
+            await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
+            long contact = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Advance Payer', 1, 1) returning contactid"));
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Advance Payer', 1, 1) returning ledgerid"));
+            long received = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Received', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(1))));
+            long voided = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Void', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(7))));
+            foreach (var (no, stage) in new[] { ("ADV-1", received), ("ADV-2", voided) })
+            {
+                long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, statusid, tenantid) values (now(), @n, 300, 1, 1) returning journalid", ("n", no)));
+                await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymentmodeid, stageid, paymentamount, statusid, tenantid) values (@j, @c, 1, @s, 300, 1, 1)", ("j", journal), ("c", contact), ("s", stage));
+                await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, credit, adjustedamount, tenantid) values (3, @j, @l, 300, 100, 1)", ("j", journal), ("l", ledger));
+            }
+
+            var advances = (JArray)(await _host.PostAsync($"/select/galmelio/transact/payments/getadvancepaymentsbyorgid?contactid={contact}"))["Result"];
+            var pending = (JArray)(await _host.PostAsync($"/select/galmelio/transact/payments/getallpendingpayments?contactid={contact}"))["Result"];
+
+            Assert.Equal("ADV-1", (string)Assert.Single(advances)["PaymentNo"]);
+            Assert.Equal("ADV-1", (string)Assert.Single(pending)["PaymentNo"]);
+            Assert.Equal("Cash", (string)pending[0]["PaymentModeName"]);
+        }
+
+        [Fact]
+        public async Task AccountSettings_by_payment_type_give_the_settings_of_that_type_and_branch()
+        {
+            int type = (int)Random.Shared.NextInt64(1000, 1_000_000);
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Discount Allowed', 1, 1) returning ledgerid"));
+            await HostFixture.SqlAsync("insert into galmeliotransact_paymentsettings (settingname, paymenttypeid, branchid, settingtypeid, settingledgerid, settingmode, tenantid) values " +
+                "('Discount', @t, 1, 1, @l, true, 1), ('Setting Type', @t, 2, 2, 0, false, 1)", ("t", type), ("l", ledger));
+
+            var branch = (JArray)(await _host.PostAsync($"/select/galmelio/transact/payments/getaccountsettingsbypaymenttype?paymenttypeid={type}&branchid=1"))["Result"];
+            var all = (JArray)(await _host.PostAsync($"/select/galmelio/transact/payments/getaccountsettingsbypaymenttype?paymenttypeid={type}&branchid=0"))["Result"];
+            var one = await _host.PostAsync($"/select/galmelio/transact/payments/getaccountsettingbypaymenttype?paymenttypeid={type}&settingtypeid=1");
+
+            Assert.Equal("Discount", (string)Assert.Single(branch)["SettingName"]);
+            Assert.Equal(2, all.Count);
+            Assert.Equal("Discount Allowed", (string)one["Result"]["SettingLedgerName"]);
+            Assert.True((bool)one["Result"]["SettingMode"]);
+        }
+
+        [Fact]
+        public async Task GetTenderDetails_sums_the_emd_paid_and_received_back_of_the_tender()
+        {
+            long org = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid"));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            long tender = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_tenders (tendername, tenderrefnumber, organizationid, emdamount, tenantid) values ('Road works', 'T-77', @o, 500, 1) returning tenderid", ("o", org)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_tenderpayments (tenderid, emdtypeid, emdpaidamount, tenantid) values (@t, 1, 500, 1), (@t, 2, 200, 1)", ("t", tender));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/gettenderdetailsbytid?tenderid={tender}");
+
+            var row = Assert.Single(JArray.Parse((string)read["Result"]));
+            Assert.Equal("Tender Org", (string)row["organizationname"]);
+            Assert.Equal(500m, (decimal)row["emdpaidamt"]);
+            Assert.Equal(200m, (decimal)row["emdpaymentamount"]);
+        }
     }
 }
