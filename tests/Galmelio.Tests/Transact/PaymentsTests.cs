@@ -367,5 +367,29 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(500m, (decimal)row["emdpaidamt"]);
             Assert.Equal(200m, (decimal)row["emdpaymentamount"]);
         }
+
+        [Fact]
+        public async Task DiscountSeriesSetting_lists_the_ledgers_the_users_branch_settings_name()
+        {
+            var guid = Guid.NewGuid().ToString();
+            long country = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_countries (countryname) values ('India') returning countryid"));
+            long state = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country)));
+            long district = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state)));
+            long city = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_cities (cityname, districtid) values ('Kochi', @d) returning cityid", ("d", district)));
+            long branch = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (addressname, cityid, versionguid) values ('Kochi branch', @c, @g) returning contactaddressid", ("c", city), ("g", guid)));
+            long company = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Co', 1, 1) returning contactid"));
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid) values (@c, 'Acme Co', 1)", ("c", company));
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, branchname, tenantid) values (@b, @c, 'Kochi', 1)", ("b", branch), ("c", company));
+            long user = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, statusid, tenantid) values ('Cashier', @b, 1, 1) returning contactid", ("b", branch)));
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Discount Allowed', 1, 1) returning ledgerid"));
+            await HostFixture.SqlAsync("insert into unibase_settings (refguid, settingname, settingvalue, tenantid) values (@g, 'DiscountAccount', @l, 1), (@g, 'RoundOffAccount', '0', 1)", ("g", guid), ("l", ledger.ToString()));
+
+            var read = await _host.PostAsync("/select/galmelio/transact/payments/getdiscountseriessetting", null, user);
+
+            var setting = Assert.Single((JArray)read["Result"]);
+            Assert.Equal("DiscountAccount", (string)setting["SettingName"]);
+            Assert.Equal(ledger, (long)setting["LedgerId"]);
+            Assert.Equal("Discount Allowed", (string)setting["LedgerName"]);
+        }
     }
 }
