@@ -53,3 +53,23 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_tenderpayments (
     tenderpaymentid bigserial PRIMARY KEY, tenderid bigint, emdtypeid int DEFAULT 0, emdpaidamount numeric(18,4) DEFAULT 0, organizationid bigint,
     paymentdate timestamp, description text, refno varchar(100), stageid bigint, installedappid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- an order adjustment of an organization (what a receipt for it comes to before its items) and its items, as the vlog providers read them
+CREATE TABLE IF NOT EXISTS galmeliotransact_orderadjustment (
+    orderadjustmentid bigserial PRIMARY KEY, organizationid bigint, refdate timestamp, paymentmodeid int, paymentaccountid bigint, totalamount numeric(18,4) DEFAULT 0,
+    stageid bigint, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_orderadjustmentitems (
+    orderadjustmentitemid bigserial PRIMARY KEY, orderadjustmentid bigint, adjustmentamount numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- a vlog (the voucher an order adjustment posts), its entries, and the ledger each branch's vlogs are debited to
+CREATE TABLE IF NOT EXISTS galmeliotransact_vlog (
+    vlogid bigserial PRIMARY KEY, seriesid bigint, code varchar(100), vlogdate timestamp, contactid bigint, firstledgerid bigint, secondledgerid bigint, refid bigint,
+    totalamount numeric(18,4) DEFAULT 0, installedappid bigint, latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, ipaddress varchar(100), deviceid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_vlogentry (
+    vlogentryid bigserial PRIMARY KEY, vlogid bigint, refid bigint, contactid bigint, ledgerid bigint, debit numeric(18,4) DEFAULT 0, credit numeric(18,4) DEFAULT 0,
+    entryindex int, installedappid bigint, latid varchar(50), lngid varchar(50), ownerid bigint, remoteid varchar(100), sourceid bigint, ipaddress varchar(100), deviceid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_vlogsettings (
+    vlogsettingid bigserial PRIMARY KEY, branchid bigint, ledgerid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

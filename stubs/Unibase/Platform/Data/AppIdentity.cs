@@ -28,8 +28,8 @@ namespace Unibase.Platform.Data
 
         public string SessionId { get; set; }
         public string UnibaseId { get; set; }
-        /// <summary>The device the user signed in from (written with the rows the user saves).</summary>
-        public string DeviceId { get; set; }
+        /// <summary>The device the user signed in from (written with the rows the user saves); "0" for the web.</summary>
+        public string DeviceId { get; set; } = "0";
         /// <summary>The source (app/channel) the user signed in through; 0 for the web.</summary>
         public long SourceId { get; set; }
         /// <summary>The address the request came from, as the host saw it.</summary>
