@@ -112,5 +112,27 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(55m, Convert.ToDecimal(await Sql("select sum(credit) from galmeliotransact_vlogentry where vlogid = @v and ledgerid = @l", ("v", vlog), ("l", own))));
             Assert.Equal(55m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_vlogentry where vlogid = @v and ledgerid = @l", ("v", vlog), ("l", vlogLedger))));
         }
+
+        [Fact]
+        public async Task VlogReceiptPre_FillsTheReceiptOfAnOrderAdjustmentWithItsTotalLessItsItems()
+        {
+            var org = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Receipt Org', 1, 1) returning contactid");
+            var guid = Guid.NewGuid().ToString();
+            var adjustment = await Id("insert into galmeliotransact_orderadjustment (organizationid, refdate, paymentmodeid, paymentaccountid, totalamount, installedappid, versionguid, tenantid) values (@o, '2024-05-02', 2, 12, 1000, 5, @g, 1) returning orderadjustmentid", ("o", org), ("g", guid));
+            await Sql("insert into galmeliotransact_orderadjustmentitems (orderadjustmentid, adjustmentamount, tenantid) values (@a, 150, 1), (@a, -50, 1)", ("a", adjustment));
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.VlogReceiptPreActionProvider, new
+            {
+                requestObject = new { orderadjustmentid = adjustment, contactid = 0, refid = "", paymentmodeid = 0 }
+            });
+
+            var form = result["Result"]["Obj"];
+            Assert.Equal(800m, (decimal)form["PaymentEntries"][0]["PaymentAmount"]);
+            Assert.Equal(12L, (long)form["PaymentEntries"][0]["LedgerId"]);
+            Assert.Equal(org, (long)form["contactid"]);
+            Assert.Equal(guid, (string)form["refid"]);
+            Assert.Equal(2L, (long)form["paymentmodeid"]);
+            Assert.Equal(5L, (long)form["adj_installedappid"]);
+        }
     }
 }
