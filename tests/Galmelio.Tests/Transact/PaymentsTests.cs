@@ -391,5 +391,35 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(ledger, (long)setting["LedgerId"]);
             Assert.Equal("Discount Allowed", (string)setting["LedgerName"]);
         }
+
+        [Fact]
+        public async Task ReturnedCheques_of_a_contact_are_its_rejected_cheque_payments_of_the_last_six_months()
+        {
+            await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
+            long contact = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Cheque Payer', 1, 1) returning contactid"));
+            long rejected = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Bounced', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(5))));
+            foreach (var (no, mode, days) in new[] { ("CHQ-1", 2, 10), ("CSH-1", 1, 10), ("CHQ-OLD", 2, 400) })
+            {
+                long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, refdate, journalno, refno, totalamount, statusid, tenantid) values (current_date - @d, current_date, @n, '0', 75, 1, 1) returning journalid", ("d", days), ("n", no)));
+                await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymentmodeid, stageid, paymentamount, statusid, tenantid) values (@j, @c, @c, @m, @s, 75, 1, 1)", ("j", journal), ("c", contact), ("m", mode), ("s", rejected));
+            }
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getreturnedchequesbyspocid?spocid={contact}");
+
+            var cheque = Assert.Single((JArray)read["Result"]);
+            Assert.Equal("CHQ-1", (string)cheque["PaymentNo"]);
+            Assert.Equal("Cheque", (string)cheque["PaymentModeName"]);
+        }
+
+        [Fact]
+        public async Task SettingByNameAndRefGuid_gives_that_setting_of_that_record()
+        {
+            var guid = Guid.NewGuid().ToString();
+            await HostFixture.SqlAsync("insert into unibase_settings (refguid, settingname, settingvalue, tenantid) values (@g, 'TDSAccount', '41', 1), (@g, 'DiscountAccount', '42', 1)", ("g", guid));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getsettingbynameandrefguid?name=TDSAccount&guid={guid}");
+
+            Assert.Equal("41", (string)read["Result"]["SettingValue"]);
+        }
     }
 }
