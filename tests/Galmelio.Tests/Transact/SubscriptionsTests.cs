@@ -44,7 +44,7 @@ namespace Galmelio.Tests.Transact
             var id = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
             await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname) values (1, 'Tenant 1') on conflict do nothing");
             var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
-            var stage = await HostFixture.SqlAsync("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Active', 1, @s, 1) returning stageid", ("s", status));
+            var stage = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Active', @s, 1) returning stageid", ("s", status));
             await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, stageid, tenantid) values (@i, @s, 1)", ("i", id), ("s", stage));
             await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@i, @n, 1)", ("i", id), ("n", name));
             return id;
@@ -157,7 +157,7 @@ namespace Galmelio.Tests.Transact
             var (plan, addOn) = await SeedPlanAsync();
             var lob = await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, taggroupid) values ('Offers', 0) returning lobid");
             var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
-            var stage = await HostFixture.SqlAsync("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Running', 1, @s, 1) returning stageid", ("s", status));
+            var stage = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Running', @s, 1) returning stageid", ("s", status));
             var scheme = await HostFixture.SqlAsync("insert into galmeliotransact_schemetype (schemename) values ('Launch') returning schemetypeid");
             var group = await HostFixture.SqlAsync("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, invoiceapplytypeid, tenantid) values ('Launch', @l, @s, 0, 1) returning offergroupid", ("l", lob), ("s", scheme));
             var offer = await HostFixture.SqlAsync("insert into galmeliotransact_offers (offername, offergroupid, stageid, statusid, tenantid) values ('Launch', @g, @s, 1, 1) returning offerid", ("g", group), ("s", stage));
@@ -203,8 +203,8 @@ namespace Galmelio.Tests.Transact
             var app = await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, tablename) values (@u, 'Sales Order', 'galmeliotransact_orders') returning installedappid", ("u", "SubscriptionOrders_" + n));
             var lob = await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, tenantid) values ('Lubes', 1) returning lobid");
             var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
-            var open = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, installedappid, refstatusid, stageindex, tenantid) values ('Open', @s, @a, 1, 0, 1) returning stageid", ("s", status), ("a", app));
-            var confirmed = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, installedappid, refstatusid, stageindex, tenantid) values ('Confirmed', @s, @a, 2, 0, 1) returning stageid", ("s", status), ("a", app));
+            var open = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, installedappid, stageindex, tenantid) values ('Open', @s, @a, 0, 1) returning stageid", ("s", status), ("a", app));
+            var confirmed = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, installedappid, stageindex, tenantid) values ('Confirmed', @s, @a, 0, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(2)), ("a", app));
             var series = await HostFixture.SqlAsync("insert into unibase_series (seriesname, tenantid) values ('SO', 1) returning seriesid");
             var type = await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypename) values ('Sales') returning ordertypeid");
             var org = await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Kiran Motors', 1) returning contactid");
@@ -335,7 +335,7 @@ namespace Galmelio.Tests.Transact
             async Task<object> Stage(string name, int refStatus)
             {
                 var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
-                return await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, statusid) values (@a, @n, @r, 1, @s, 1) returning stageid", ("a", app), ("n", name), ("r", refStatus), ("s", status));
+                return await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, statusid) values (@a, @n, 1, @s, 1) returning stageid", ("a", app), ("n", name), ("r", refStatus), ("s", status));
             }
             var draft = await Stage("Draft", 1);
             var confirmed = await Stage("Confirmed", 5);
