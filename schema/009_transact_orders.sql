@@ -13,3 +13,25 @@ CREATE TABLE IF NOT EXISTS unibase_auditprocess (
 CREATE TABLE IF NOT EXISTS galmeliotransact_purchaseplancalculations (
     purchaseplancalculationid bigserial PRIMARY KEY, estimateid bigint, itemid bigint, tenant_id bigint, branch_id bigint, itemname varchar(500), sku varchar(200), calculations text,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The order lines (OrderItemEntity; the OrderItem Info's queries).
+CREATE TABLE IF NOT EXISTS galmeliotransact_orderitems (
+    orderitemid bigserial PRIMARY KEY, orderid bigint, itemid bigint, description text, orderitemstatusid bigint DEFAULT 0, quantity numeric(18,4) DEFAULT 0,
+    returnedqty numeric(18,4) DEFAULT 0, unitprice numeric(18,4) DEFAULT 0, hideoninvoice boolean DEFAULT false, exchangedc boolean DEFAULT false,
+    expectedprice numeric(18,4) DEFAULT 0, discountpercent numeric(18,4) DEFAULT 0, discountvalue numeric(18,4) DEFAULT 0, refno varchar(200),
+    taxgroupid bigint DEFAULT 0, parentid bigint DEFAULT 0, taxtotal numeric(18,4) DEFAULT 0, rowtotal numeric(18,4) DEFAULT 0, exciseamount numeric(18,4) DEFAULT 0,
+    isestconfirmed boolean DEFAULT false, deliverydays int DEFAULT 0, pricelistid bigint DEFAULT 0, invoicedqty numeric(18,4) DEFAULT 0, dcqty numeric(18,4) DEFAULT 0,
+    discountgroupid bigint DEFAULT 0, rowdiscount numeric(18,4) DEFAULT 0, packs numeric(18,4) DEFAULT 0, pieces numeric(18,4) DEFAULT 0, isaftertax boolean DEFAULT false,
+    in_dcqty numeric(18,4) DEFAULT 0, out_dcqty numeric(18,4) DEFAULT 0, optoutamount numeric(18,4) DEFAULT 0, rowoptout numeric(18,4) DEFAULT 0, isfoc boolean DEFAULT false,
+    stockjournaltype int DEFAULT 0, stockjournalmrpid bigint DEFAULT 0, isflexibleqty boolean DEFAULT false, orderitemindex int DEFAULT 0,
+    confirmedqty numeric(18,4) DEFAULT 0, actualqty numeric(18,4) DEFAULT 0, pricetypeid int DEFAULT 0, reforderitemid bigint DEFAULT 0, refitemids varchar(500),
+    reforderitemids varchar(500), alternateunitid bigint DEFAULT 0, defaultsize numeric(18,4) DEFAULT 0, installedappid bigint, conversionquantity numeric(18,4) DEFAULT 0,
+    categoryname varchar(200), itemtypeid int DEFAULT 0, isitemlock boolean DEFAULT false, isdeleted int DEFAULT 0, lcstatus int DEFAULT 0,
+    latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100), ipaddress varchar(100), deviceid varchar(500),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Order settings of a line of business for its branches (BranchSetting; the OrderSettings and LobInventorySettings Infos unnest branchids,
+-- so the table has no branchid of its own).
+CREATE TABLE IF NOT EXISTS galmeliotransact_branchsettings (
+    branchsettingid bigserial PRIMARY KEY, ordertypeid int DEFAULT 0, dctype int DEFAULT 0, settingname varchar(200), settingvalue text, lobid bigint, branchids varchar(500),
+    deviationquantity numeric(18,4) DEFAULT 0, updateguid varchar(100), autocreate boolean DEFAULT false, calculatetax boolean DEFAULT false, compositepricetype varchar(200),
+    installedappid bigint, latid varchar(50), lngid varchar(50), ownerid bigint, remoteid varchar(100), sourceid bigint, ipaddress varchar(100), deviceid varchar(500),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -128,3 +128,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_reporttypes (
     reporttypeid bigint PRIMARY KEY, reporttype varchar(100));
 INSERT INTO galmeliotransact_reporttypes (reporttypeid, reporttype) VALUES (1, 'Balance Sheet'), (2, 'Trial Balance'), (3, 'Profit And Loss'),
     (4, 'Operating Income'), (5, 'Operating Expense'), (6, 'Non Operating Income'), (7, 'Non Operating Expense') ON CONFLICT DO NOTHING;
+-- A ledger's charge defaults (the Item Info's query joins them by ledger; the ledger form saves a charge row beside its ledger).
+CREATE TABLE IF NOT EXISTS galmeliotransact_charges (
+    chargeid bigserial PRIMARY KEY, ledgerid bigint, defaultpercent numeric(18,4) DEFAULT 0, defaultvalue numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -10,3 +10,23 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_itemsrecsdetails (
     avalqty numeric(18,4), avaldmgqty numeric(18,4), phylqty numeric(18,4), phydmgqty numeric(18,4),
     missingqty numeric(18,4), missingdmgqty numeric(18,4), price numeric(18,4), isreconcil boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Inventory (021): products, units, HSN codes and unit schemes (the Product, UOM, Hsn and UOMSchemaDetails Infos) that item lines join.
+CREATE TABLE IF NOT EXISTS galmeliotransact_products (
+    productid bigserial PRIMARY KEY, productname varchar(300), lobid bigint, itemgroupid bigint, snoseriesid bigint, hsnid bigint, unitid bigint, seriestypeid int,
+    enableserialno boolean DEFAULT false, enablebatchno boolean DEFAULT false, ismultipleuoms boolean DEFAULT false, ismanualuom boolean DEFAULT false, uomschemaid bigint,
+    inventorytypeid int DEFAULT 0, uploadimage varchar(500),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_unitofmeasurement (
+    unitid bigserial PRIMARY KEY, unitname varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_hsns (
+    hsnid bigserial PRIMARY KEY, hsncode varchar(50), effectivedate timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_uomschemadetails (
+    schemadetailid bigserial PRIMARY KEY, uomschemaid bigint, defaultunitid bigint, alternateunitid bigint, defaultsize numeric(18,4) DEFAULT 0, alternatesize numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The bill of materials of an item (ItemBoM): its child items and their quantities.
+CREATE TABLE IF NOT EXISTS galmeliotransact_itembom (
+    itembomid bigserial PRIMARY KEY, parentitemid bigint, childitemid bigint, quantity numeric(18,4) DEFAULT 0, isflexibleqty boolean DEFAULT false, installedappid bigint,
+    itemtype bigint DEFAULT 0, definitionid bigint DEFAULT 0, isdeleted int DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

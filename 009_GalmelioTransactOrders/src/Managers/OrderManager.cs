@@ -77,7 +77,8 @@ namespace Galmelio.Transact.Orders.Managers
                 var subSelect1 = new Select()
                 .From("UnibaseCmn_TagItems ti")
                 .InnerJoin("unibasecmn_tags t", Exp.EqColumns("ti.tagid", "t.tagid"))
-                .Where("refid", OrganizationId);
+                .Where("refid", OrganizationId)
+                .Columns("ti.tagitemid", "t.parentrootid");
 
                 // Required, active, top-level tags from the organization tag category that belong
                 // to the tag group of the given business line. The left join leaves tagitemid

@@ -97,11 +97,11 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task CurrencyPost_files_the_currency_as_a_tag_under_the_Currency_tag_once()
         {
-            await HostFixture.SqlAsync("insert into unibasecmn_tagcategories (categoryname, uniqueid, tenantid) select 'Organizations', 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations', 1 " +
-                "where not exists (select 1 from unibasecmn_tagcategories where uniqueid = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations')");
+            await HostFixture.SqlAsync("insert into unibasecmn_tagcategories (categoryname, uniquekey, tenantid) select 'Organizations', 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations', 1 " +
+                "where not exists (select 1 from unibasecmn_tagcategories where uniquekey = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations')");
             await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Unibase_Platform_Cmn_Tags_App_CreateTagForm', 'unibasecmn_tags', 'tagid', 1 " +
                 "where not exists (select 1 from unibase_forms where uniquename = 'Unibase_Platform_Cmn_Tags_App_CreateTagForm')");
-            var category = await Id("select min(tagcategoryid) from unibasecmn_tagcategories where uniqueid = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations'");
+            var category = await Id("select min(tagcategoryid) from unibasecmn_tagcategories where uniquekey = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations'");
             // The "Currency" parent tag an earlier currency made.
             await HostFixture.SqlAsync("insert into unibasecmn_tags (tagname, tagcategoryid, parentid, parentrootid, remoteid, statusid, tenantid) select 'Currency', @c, 0, 0, 'an earlier currency', 1, 1 " +
                 "where not exists (select 1 from unibasecmn_tags where tagname = 'Currency' and tenantid = 1)", ("c", category));

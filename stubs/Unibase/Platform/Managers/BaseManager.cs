@@ -129,9 +129,11 @@ namespace Unibase.Platform.Managers
         public async Task<SelectResponse<T>> GetSingleAsync<T>(SelectRequest request) where T : new()
         {
             var (sql, parameters) = await InfoQuery<T>(request, true);
-            // A read takes the request's filter: callers set it before each read and go on with the same
-            // request (TargetManager's grids read cell after cell through one request).
+            // A read takes the request's filter and sort: callers set them before each read and go on with the
+            // same request (TargetManager's grids read cell after cell through one request; OrderManager's
+            // setting read sorts by branch, then the order save reads the lob through the same request).
             request.Filter(null);
+            request.SortBy(null);
             var dt = await Db.TableAsync(request.Connection, sql, parameters);
             return new SelectResponse<T> { Result = dt.Rows.Count == 0 ? default : RowMapper.Map<T>(dt.Rows[0]), TotalRecords = dt.Rows.Count };
         }
@@ -157,6 +159,7 @@ namespace Unibase.Platform.Managers
         {
             var (sql, parameters) = await InfoQuery<T>(request, false);
             request.Filter(null); // as in GetSingleAsync
+            request.SortBy(null);
             var list = RowMapper.MapAll<T>(await Db.TableAsync(request.Connection, sql, parameters));
             return new SelectResponse<List<T>> { Result = list, TotalRecords = list.Count };
         }

@@ -1,0 +1,149 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Transact
+{
+    /// <summary>009_GalmelioTransactOrders: the order jobs through the host, each over a sales order of its own
+    /// (the rows no job of the program creates: customer, addresses, line of business, app, series, stages,
+    /// items, template rule, and the order row the platform's form saves).</summary>
+    [Collection("host")]
+    public class OrderJobsTests
+    {
+        private readonly HostFixture _host;
+
+        public OrderJobsTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        private sealed class Sale
+        {
+            public long Org, OrgContact, Lob, App, Series, Draft, Confirmed, Order, Widget, Gadget, Address, Branch, SalesPerson, Term;
+            public string No;
+        }
+
+        private static async Task<Sale> NewSaleAsync()
+        {
+            var s = new Sale { No = "SO-" + Guid.NewGuid().ToString("N").Substring(0, 8) };
+            // Order type 1 is the sales order; its name is the OrderType the code parses.
+            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (1, 'Sales') on conflict do nothing");
+            await HostFixture.SqlAsync("select setval(pg_get_serial_sequence('galmeliotransact_ordertypes', 'ordertypeid'), greatest((select max(ordertypeid) from galmeliotransact_ordertypes), 1))");
+            s.Org = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Acme Traders', 2, 1, 1) returning contactid");
+            s.OrgContact = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Ravi Kumar', 1, 1, 1) returning contactid");
+            s.SalesPerson = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, isemployee, tenantid, statusid) values ('Sales Person Sam', 1, true, 1, 1) returning contactid");
+            s.Address = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, tenantid, statusid) values (@c, 'Acme HQ', 1, 1) returning contactaddressid", ("c", s.Org));
+            s.Branch = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, aliasname, tenantid, statusid) values (@c, 'Our Branch', 'Our Branch', 1, 1) returning contactaddressid", ("c", s.SalesPerson));
+            s.Term = await Id("insert into galmeliotransact_paymentterms (paymenttermname, tenantid, statusid) values ('Net 30', 1, 1) returning paymenttermid");
+            s.Lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid, statusid) values ('Retail', 1, 1) returning lobid");
+            s.App = await Id("insert into unibase_installedapps (uniquename, tenantid, statusid) values (@n, 1, 1) returning installedappid", ("n", "orders_" + s.No));
+            s.Series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) values ('SO Series', 'SO-', 1, 4, @a, 1, 1, 1, 1) returning seriesid", ("a", s.App));
+            long draft = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Draft') returning stagestatusid");
+            long confirmed = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Confirmed') returning stagestatusid");
+            s.Draft = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Draft', 1, 1, @s, 1, 1) returning stageid", ("a", s.App), ("s", draft));
+            s.Confirmed = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Confirmed', 3, 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", confirmed));
+            long unit = await Id("insert into galmeliotransact_unitofmeasurement (unitname, tenantid) values ('Nos', 1) returning unitid");
+            long product = await Id("insert into galmeliotransact_products (productname, unitid, lobid, tenantid) values ('Gadgets', @u, @l, 1) returning productid", ("u", unit), ("l", s.Lob));
+            s.Widget = await Id("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount, tenantid, statusid) values ('Widget', @k, @p, 1, 1, 1, 1) returning itemid", ("k", "W-" + s.No), ("p", product));
+            s.Gadget = await Id("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount, tenantid, statusid) values ('Gadget', @k, @p, 1, 1, 1, 1) returning itemid", ("k", "G-" + s.No), ("p", product));
+            // The template rule of the line of business, the branch (the bill-from address) and the app.
+            await HostFixture.SqlAsync("insert into unibase_templatesettings (objecttypeid, additionalid, installedappid, templateid, tenantid, statusid) values (@l, @b, @a, 1, 1, 1)", ("l", s.Lob), ("b", s.Branch), ("a", s.App));
+            s.Order = await Id("insert into galmeliotransact_orders (orderno, ordertypeid, organizationid, orgcontactid, stageid, seriesid, lobid, salespersonid, shippingaddressid, billingaddressid, " +
+                "shipfromaddressid, billfromaddressid, installedappid, paymenttermid, orderstatusid, orderdate, versionguid, createdby, tenantid, statusid) " +
+                "values (@no, 1, @o, @oc, @st, @se, @l, @sp, @a, @a, @b, @b, @app, @t, 1, now(), @g, 7, 1, 1) returning orderid",
+                ("no", s.No), ("o", s.Org), ("oc", s.OrgContact), ("st", s.Draft), ("se", s.Series), ("l", s.Lob), ("sp", s.SalesPerson), ("a", s.Address), ("b", s.Branch),
+                ("app", s.App), ("t", s.Term), ("g", Guid.NewGuid().ToString()));
+            return s;
+        }
+
+        /// <summary>The order form's action (OrderItemsActionProvider) for a new order with a Widget 2 x 100 and a Gadget 1 x 250.</summary>
+        private Task<JToken> SaveOrderFormAsync(Sale s, bool withCompanyAndSalesPerson = true)
+        {
+            var items = new[]
+            {
+                new { ItemId = s.Widget, SKU = "W-" + s.No, Quantity = 2m, UnitPrice = 100m },
+                new { ItemId = s.Gadget, SKU = "G-" + s.No, Quantity = 1m, UnitPrice = 250m }
+            };
+            var parameters = new JObject
+            {
+                ["orderid"] = s.Order, ["organizationid"] = s.Org, ["orgcontactid"] = s.OrgContact, ["ordertypeid"] = 1, ["lobid"] = s.Lob, ["paymenttermid"] = s.Term,
+                ["stageid"] = s.Draft, ["billingaddressid"] = s.Address, ["shippingaddressid"] = s.Address, ["shipfromaddressid"] = s.Branch, ["billfromaddressid"] = s.Branch,
+                ["branchid"] = s.Branch, ["installedappid"] = s.App, ["seriesid"] = s.Series, ["scrapdiscountamount"] = "0", ["__IsNewEntity"] = true
+            };
+            if (withCompanyAndSalesPerson)
+            {
+                parameters["companyid"] = 1;
+                parameters["salespersonid"] = s.SalesPerson;
+            }
+            return _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider", new
+            {
+                defaultPKValue = s.Order,
+                requestObject = new
+                {
+                    RequestObj = new { lobid = s.Lob.ToString(), ordertypeid = "1", ispointsorder = "false", OrderItems = JsonConvert.SerializeObject(items) },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_orders", Parameters = parameters } }
+                }
+            }, ok: false);
+        }
+
+        [Fact]
+        public async Task OrderItems_form_saves_the_lines_of_the_order_and_refuses_an_order_without_company_and_sales_person()
+        {
+            var s = await NewSaleAsync();
+
+            var refused = await SaveOrderFormAsync(s, withCompanyAndSalesPerson: false);
+            Assert.Equal("Company,SalesPerson are mandatory", (string)refused["Message"]);
+            Assert.Equal(0L, await Id("select count(*) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order)));
+
+            var saved = await SaveOrderFormAsync(s);
+            Assert.Equal("Ok", (string)saved["Status"]);
+            Assert.Equal(2L, await Id("select count(*) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order)));
+            Assert.Equal(200m, Convert.ToDecimal(await HostFixture.SqlAsync("select rowtotal from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget))));
+            // The order's header takes the branch (its bill-from address) and the template of the rule.
+            Assert.Equal(s.Branch, await Id("select branchid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
+            Assert.Equal(450m, Convert.ToDecimal(await HostFixture.SqlAsync("select totalamount from galmeliotransact_orders where orderid = @o", ("o", s.Order))));
+        }
+
+        [Fact]
+        public async Task GetOrderItems_lists_the_lines_of_the_order_with_item_and_unit()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+
+            var found = await _host.GetAsync("/select/galmelio/transact/orders/getorderitems?orderid=" + s.Order);
+            var lines = ((JArray)found["Result"]).OrderBy(l => (string)l["ItemName"]).ToList();
+            Assert.Equal(new[] { "Gadget", "Widget" }, lines.Select(l => (string)l["ItemName"]));
+            Assert.Equal(new[] { 1m, 2m }, lines.Select(l => (decimal)l["Quantity"]));
+            Assert.Equal("Nos", (string)lines[0]["UnitName"]);
+
+            long line = (long)lines[1]["OrderItemId"];
+            var one = await _host.GetAsync("/select/galmelio/transact/orders/getorderitem?orderitemid=" + line);
+            Assert.Equal(s.Widget, (long)one["Result"]["ItemId"]);
+        }
+
+        [Fact]
+        public async Task GetOrder_reads_an_order_by_id_by_organization_and_by_the_order_it_refers_to()
+        {
+            var s = await NewSaleAsync();
+            long copy = await Id("insert into galmeliotransact_orders (orderno, ordertypeid, organizationid, orgcontactid, stageid, seriesid, lobid, salespersonid, shippingaddressid, billingaddressid, " +
+                "shipfromaddressid, billfromaddressid, installedappid, reforderid, totalamount, tenantid, statusid) " +
+                "select orderno || '-R', ordertypeid, organizationid, orgcontactid, stageid, seriesid, lobid, salespersonid, shippingaddressid, billingaddressid, shipfromaddressid, billfromaddressid, installedappid, orderid, 500, 1, 1 " +
+                "from galmeliotransact_orders where orderid = @o returning orderid", ("o", s.Order));
+            await HostFixture.SqlAsync("update galmeliotransact_orders set totalamount = 1180, taxamount = 180 where orderid = @o", ("o", s.Order));
+
+            var order = (await _host.GetAsync("/select/galmelio/transact/orders/getorderbyorderid?id=" + s.Order))["Result"];
+            Assert.Equal(s.No, (string)order["OrderNo"]);
+            Assert.Equal("Acme Traders", (string)order["OrganizationName"]);
+            Assert.Equal(1180m, (decimal)order["TotalAmount"]);
+            Assert.Equal("Draft", (string)order["StageName"]);
+
+            var ofOrg = (JArray)(await _host.GetAsync("/select/galmelio/transact/orders/getorderbyorganizationid?organizationid=" + s.Org))["Result"];
+            Assert.Equal(new[] { s.Order, copy }, ofOrg.Select(o => (long)o["OrderId"]).OrderBy(o => o));
+
+            var referring = (await _host.GetAsync("/select/galmelio/transact/orders/getorderbyreforderid?reforderid=" + s.Order))["Result"];
+            Assert.Equal(copy, (long)referring["OrderId"]);
+        }
+    }
+}
