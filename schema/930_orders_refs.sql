@@ -87,3 +87,12 @@ ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS issystemlock boolea
 ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS code varchar(100);
 -- The item's tax group (012 TaxManager reads it for an order line sent without one).
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS taxgroupid bigint DEFAULT 0;
+-- The invoice columns the orders' invoice view reads (999_009_orders.sql) and the order confirmation's credit check reads through
+-- 014 InvoiceManager.GetDueAmountAsync (014 creates the invoice table with them).
+ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS stageid bigint;
+ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS invoicetypeid int;
+ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS invoiceno varchar(100);
+ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS organizationid bigint;
+ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS orgcontactid bigint DEFAULT 0;
+ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS duedate timestamp;
+ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;

@@ -272,7 +272,7 @@ namespace Galmelio.Transact.Invoices.Managers
 
             Exp filter = !Exp.In(Invoice.Property.InvoiceTypeId.ToString(), InvoiceTypeIds);
             filter &= !Exp.Like(Invoice.Property.InvoiceNo.ToString(), "#");
-            filter &= Exp.In(Invoice.Property.RefStatusId.ToString(), RefStatusIds);
+            filter &= Exp.In("ss." + Invoice.Property.RefStatusId.ToString(), RefStatusIds);
             filter &= Exp.Eq(Invoice.Property.ContactId.ToString(), ContactId);
 
             Select select = new Select()

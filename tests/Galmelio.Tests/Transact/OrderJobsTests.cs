@@ -38,12 +38,12 @@ namespace Galmelio.Tests.Transact
             s.Branch = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, aliasname, tenantid, statusid) values (@c, 'Our Branch', 'Our Branch', 1, 1) returning contactaddressid", ("c", s.SalesPerson));
             s.Term = await Id("insert into galmeliotransact_paymentterms (paymenttermname, tenantid, statusid) values ('Net 30', 1, 1) returning paymenttermid");
             s.Lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid, statusid) values ('Retail', 1, 1) returning lobid");
-            s.App = await Id("insert into unibase_installedapps (uniquename, tenantid, statusid) values (@n, 1, 1) returning installedappid", ("n", "orders_" + s.No));
+            s.App = await Id("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) values (@n, 'galmeliotransact_orders', 'orderid', 1, 1) returning installedappid", ("n", "orders_" + s.No));
             s.Series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) values ('SO Series', 'SO-', 1, 4, @a, 1, 1, 1, 1) returning seriesid", ("a", s.App));
             long draft = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Draft') returning stagestatusid");
-            long confirmed = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Confirmed') returning stagestatusid");
+            long confirmed = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Confirmed') returning stagestatusid");
             s.Draft = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Draft', 1, 1, @s, 1, 1) returning stageid", ("a", s.App), ("s", draft));
-            s.Confirmed = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Confirmed', 3, 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", confirmed));
+            s.Confirmed = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Confirmed', 2, 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", confirmed));
             long unit = await Id("insert into galmeliotransact_unitofmeasurement (unitname, tenantid) values ('Nos', 1) returning unitid");
             long product = await Id("insert into galmeliotransact_products (productname, unitid, lobid, tenantid) values ('Gadgets', @u, @l, 1) returning productid", ("u", unit), ("l", s.Lob));
             s.Widget = await Id("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount, tenantid, statusid) values ('Widget', @k, @p, 1, 1, 1, 1) returning itemid", ("k", "W-" + s.No), ("p", product));
@@ -144,6 +144,21 @@ namespace Galmelio.Tests.Transact
 
             var referring = (await _host.GetAsync("/select/galmelio/transact/orders/getorderbyreforderid?reforderid=" + s.Order))["Result"];
             Assert.Equal(copy, (long)referring["OrderId"]);
+        }
+    
+        [Fact]
+        public async Task ConfirmOrder_moves_a_draft_order_with_lines_to_the_confirmed_stage_and_refuses_one_without_lines()
+        {
+            var s = await NewSaleAsync();
+            var empty = await _host.PostAsync("/action/galmelio/transact/orders/confirmorder?orderid=" + s.Order, ok: false);
+            Assert.Equal("Without Items Order Cannot be Confirmed", (string)empty["Message"]);
+
+            await SaveOrderFormAsync(s);
+            var confirmed = await _host.PostAsync("/action/galmelio/transact/orders/confirmorder?orderid=" + s.Order);
+            Assert.Equal("Order Confirmed", (string)confirmed["Message"]);
+            var order = (await _host.GetAsync("/select/galmelio/transact/orders/getorderbyorderid?id=" + s.Order))["Result"];
+            Assert.Equal("Confirmed", (string)order["StageName"]);
+            Assert.Equal(s.Confirmed, (long)order["StageId"]);
         }
     }
 }
