@@ -35,3 +35,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_branchsettings (
     deviationquantity numeric(18,4) DEFAULT 0, updateguid varchar(100), autocreate boolean DEFAULT false, calculatetax boolean DEFAULT false, compositepricetype varchar(200),
     installedappid bigint, latid varchar(50), lngid varchar(50), ownerid bigint, remoteid varchar(100), sourceid bigint, ipaddress varchar(100), deviceid varchar(500),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The tokens ({{name}}) of each template and the text each is to be replaced with (OrderManager's token maintenance).
+CREATE TABLE IF NOT EXISTS templatetext_tokens (
+    tokenid bigserial PRIMARY KEY, templateid bigint, token varchar(500), newtoken varchar(500), updateddate timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

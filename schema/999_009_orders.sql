@@ -6,3 +6,55 @@ CREATE OR REPLACE VIEW vw_galmeliotransact_invoiceinfo AS
            i.lastupdateddate, j.tenantid
     FROM galmeliotransact_invoices i
     JOIN galmeliotransact_journals j ON j.journalid = i.invoiceid;
+-- The template token maintenance (OrderManager refreshtokens, replacetokens, updatetokenstolowercase) over the communication templates'
+-- text; v_templateids is a comma-separated list of template ids, empty for every template.
+CREATE OR REPLACE FUNCTION fn_template_ids_match(v_templateid bigint, v_templateids text) RETURNS boolean
+LANGUAGE sql IMMUTABLE AS $$
+    SELECT coalesce(v_templateids, '') = '' OR v_templateid::text = ANY (string_to_array(replace(v_templateids, ' ', ''), ','));
+$$;
+-- sp_refresh_tokens: lists anew the tokens each template's text holds (a token no longer in the text is dropped, a new one added).
+CREATE OR REPLACE PROCEDURE sp_refresh_tokens(v_templateids text DEFAULT '')
+LANGUAGE plpgsql AS $$
+BEGIN
+    DELETE FROM templatetext_tokens k USING galmeliocommunications_templates t
+    WHERE k.templateid = t.templateid AND fn_template_ids_match(t.templateid, v_templateids)
+      AND position(k.token IN coalesce(t.templatetext, '')) = 0;
+    INSERT INTO templatetext_tokens (templateid, token, updateddate, createddate, tenantid, statusid)
+    SELECT DISTINCT t.templateid, m[1], now(), now(), t.tenantid, 1
+    FROM galmeliocommunications_templates t, regexp_matches(coalesce(t.templatetext, ''), '(\{\{[^{}]+\}\})', 'g') AS m
+    WHERE fn_template_ids_match(t.templateid, v_templateids)
+      AND NOT EXISTS (SELECT 1 FROM templatetext_tokens k WHERE k.templateid = t.templateid AND k.token = m[1]);
+END $$;
+-- sp_replacetokens: replaces v_fromvalue by v_tovalue in the named template columns (v_columns, comma-separated; the template text
+-- when none); with no values given, replaces each token by the new token stored for it and keeps the stored token in step.
+CREATE OR REPLACE PROCEDURE sp_replacetokens(v_fromvalue text DEFAULT '', v_tovalue text DEFAULT '', v_templateids text DEFAULT '', v_columns text DEFAULT 'templatetext')
+LANGUAGE plpgsql AS $$
+DECLARE
+    col text;
+    k record;
+BEGIN
+    IF coalesce(v_fromvalue, '') <> '' THEN
+        FOREACH col IN ARRAY string_to_array(replace(coalesce(nullif(v_columns, ''), 'templatetext'), ' ', ''), ',') LOOP
+            EXECUTE format('UPDATE galmeliocommunications_templates SET %I = replace(%I, $1, $2), lastupdateddate = now() WHERE fn_template_ids_match(templateid, $3)', col, col)
+                USING v_fromvalue, coalesce(v_tovalue, ''), v_templateids;
+        END LOOP;
+    ELSE
+        FOR k IN SELECT * FROM templatetext_tokens WHERE coalesce(newtoken, '') <> '' AND newtoken <> token AND fn_template_ids_match(templateid, v_templateids) LOOP
+            UPDATE galmeliocommunications_templates SET templatetext = replace(templatetext, k.token, k.newtoken), lastupdateddate = now() WHERE templateid = k.templateid;
+            UPDATE templatetext_tokens SET token = k.newtoken, updateddate = now() WHERE tokenid = k.tokenid;
+        END LOOP;
+    END IF;
+END $$;
+-- sp_updatetokenstolowercase: writes every token of the templates' text in lower case.
+CREATE OR REPLACE PROCEDURE sp_updatetokenstolowercase(v_templateids text DEFAULT '')
+LANGUAGE plpgsql AS $$
+DECLARE
+    k record;
+BEGIN
+    FOR k IN SELECT DISTINCT t.templateid, m[1] AS token
+             FROM galmeliocommunications_templates t, regexp_matches(coalesce(t.templatetext, ''), '(\{\{[^{}]+\}\})', 'g') AS m
+             WHERE fn_template_ids_match(t.templateid, v_templateids) AND m[1] <> lower(m[1]) LOOP
+        UPDATE galmeliocommunications_templates SET templatetext = replace(templatetext, k.token, lower(k.token)), lastupdateddate = now() WHERE templateid = k.templateid;
+    END LOOP;
+    UPDATE templatetext_tokens SET token = lower(token), updateddate = now() WHERE token <> lower(token) AND fn_template_ids_match(templateid, v_templateids);
+END $$;

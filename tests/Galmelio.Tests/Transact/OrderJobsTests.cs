@@ -160,5 +160,19 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Confirmed", (string)order["StageName"]);
             Assert.Equal(s.Confirmed, (long)order["StageId"]);
         }
+    
+        [Fact]
+        public async Task Template_tokens_are_listed_written_in_lower_case_and_replaced()
+        {
+            long template = await Id("insert into galmeliocommunications_templates (templatename, templatetext, tenantid) values ('Order', '<p>{{OrderNo}} for {{CustomerName}}</p>', 1) returning templateid");
+
+            var refreshed = await _host.PostAsync("/action/galmelio/transact/orders/refreshtokens?templateids=" + template);
+            Assert.Equal("Tokens Refreshed Successfully", (string)refreshed["Message"]);
+            Assert.Equal("{{CustomerName}},{{OrderNo}}", (string)await HostFixture.SqlAsync("select string_agg(token, ',' order by token) from templatetext_tokens where templateid = @t", ("t", template)));
+
+            await _host.PostAsync($"/action/galmelio/transact/orders/updatetokenstolowercase?templateids={template}&columns=templatetext");
+            await _host.PostAsync("/action/galmelio/transact/orders/replacetokens", new { FromValue = "{{customername}}", ToValue = "{{organizationname}}", TemplateIds = template.ToString() });
+            Assert.Equal("<p>{{orderno}} for {{organizationname}}</p>", (string)await HostFixture.SqlAsync("select templatetext from galmeliocommunications_templates where templateid = @t", ("t", template)));
+        }
     }
 }

@@ -188,7 +188,8 @@ namespace Unibase.Platform.Data
         public Task<ActionResponse> ExecuteProcedureAsync(BaseRequest request, string name, params Parameter[] parameters) =>
             ExecuteProcedureAsync(request, name, new List<Parameter>(parameters));
 
-        /// <summary>Calls a stored procedure with named arguments.</summary>
+        /// <summary>Calls a stored procedure with named arguments. A failed call answers the message "Error" (as
+        /// OrderManager's token maintenance tests it) with the database's error in Errors.</summary>
         public async Task<ActionResponse> ExecuteProcedureAsync(BaseRequest request, string name, List<Parameter> parameters = null)
         {
             try
@@ -198,7 +199,9 @@ namespace Unibase.Platform.Data
             }
             catch (Exception ex)
             {
-                return ActionResponse.CreateErrorResponse("1", ex.Message);
+                var failed = ActionResponse.CreateErrorResponse("1", "Error");
+                failed.Errors = new List<string> { ex.Message };
+                return failed;
             }
         }
     }
