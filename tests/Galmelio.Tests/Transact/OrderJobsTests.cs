@@ -37,7 +37,7 @@ namespace Galmelio.Tests.Transact
             s.Address = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, tenantid, statusid) values (@c, 'Acme HQ', 1, 1) returning contactaddressid", ("c", s.Org));
             s.Branch = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, aliasname, tenantid, statusid) values (@c, 'Our Branch', 'Our Branch', 1, 1) returning contactaddressid", ("c", s.SalesPerson));
             s.Term = await Id("insert into galmeliotransact_paymentterms (paymenttermname, tenantid, statusid) values ('Net 30', 1, 1) returning paymenttermid");
-            s.Lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid, statusid) values ('Retail', 1, 1) returning lobid");
+            s.Lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid, statusid) values (@n, 1, 1) returning lobid", ("n", "Retail " + s.No));
             s.App = await Id("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) values (@n, 'galmeliotransact_orders', 'orderid', 1, 1) returning installedappid", ("n", "orders_" + s.No));
             s.Series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) values ('SO Series', 'SO-', 1, 4, @a, 1, 1, 1, 1) returning seriesid", ("a", s.App));
             long draft = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Draft') returning stagestatusid");
@@ -173,6 +173,26 @@ namespace Galmelio.Tests.Transact
             await _host.PostAsync($"/action/galmelio/transact/orders/updatetokenstolowercase?templateids={template}&columns=templatetext");
             await _host.PostAsync("/action/galmelio/transact/orders/replacetokens", new { FromValue = "{{customername}}", ToValue = "{{organizationname}}", TemplateIds = template.ToString() });
             Assert.Equal("<p>{{orderno}} for {{organizationname}}</p>", (string)await HostFixture.SqlAsync("select templatetext from galmeliocommunications_templates where templateid = @t", ("t", template)));
+        }
+    
+        [Fact]
+        public async Task GetOrdersFromBiz_exports_the_confirmed_orders_of_the_line_of_business_with_their_lines()
+        {
+            var s = await NewSaleAsync();
+            var draft = await NewSaleAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_orders set lobid = @l where orderid = @o", ("l", s.Lob), ("o", draft.Order));
+            await SaveOrderFormAsync(s);
+            await _host.PostAsync("/action/galmelio/transact/orders/confirmorder?orderid=" + s.Order);
+            var period = $"fromdate={DateTime.UtcNow.AddDays(-1):yyyyMMddHHmmss}&todate={DateTime.UtcNow.AddDays(1):yyyyMMddHHmmss}&ordertypeid=1";
+
+            var found = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getordersfrombiz?lobname={Uri.EscapeDataString("Retail " + s.No)}&{period}"))["Result"];
+            var order = Assert.Single(found);
+            Assert.Equal(s.No, (string)order["OrderNumber"]);
+            Assert.Equal("Sales Person Sam", (string)order["SalesPersonName"]);
+            Assert.Equal(new[] { "Gadget", "Widget" }, order["OrderItems"].Select(i => (string)i["ItemName"]).OrderBy(n => n));
+
+            var noLob = await _host.GetAsync("/select/galmelio/transact/orders/getordersfrombiz?lobname=&" + period);
+            Assert.Equal("LobName is Mandatory", (string)noLob["Message"]);
         }
     }
 }
