@@ -39,3 +39,9 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_branchsettings (
 CREATE TABLE IF NOT EXISTS templatetext_tokens (
     tokenid bigserial PRIMARY KEY, templateid bigint, token varchar(500), newtoken varchar(500), updateddate timestamp,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The order settings written out per branch from a branch settings row (OrderSettingsActionProvider).
+CREATE TABLE IF NOT EXISTS galmeliotransact_orderssettings (
+    ordersettingid bigserial PRIMARY KEY, lobid bigint, branchid bigint, ordertypeid int DEFAULT 0, settingname varchar(200), settingvalue text, dctype int DEFAULT 0,
+    updateguid varchar(100), deviationquantity numeric(18,4) DEFAULT 0, autocreate boolean DEFAULT false, calculatetax boolean DEFAULT false, compositepricetype varchar(200),
+    latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100), ipaddress varchar(100), deviceid varchar(500),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

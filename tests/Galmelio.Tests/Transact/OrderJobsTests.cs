@@ -194,5 +194,31 @@ namespace Galmelio.Tests.Transact
             var noLob = await _host.GetAsync("/select/galmelio/transact/orders/getordersfrombiz?lobname=&" + period);
             Assert.Equal("LobName is Mandatory", (string)noLob["Message"]);
         }
+    
+        [Fact]
+        public async Task OrderSettings_form_writes_the_setting_for_each_branch_and_the_lob_setting_reads_back()
+        {
+            long lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid, statusid) values ('Retail', 1, 1) returning lobid");
+            // The branch settings row the platform's form saved; the action writes it out per branch.
+            long setting = await Id("insert into galmeliotransact_branchsettings (lobid, branchids, ordertypeid, settingname, settingvalue, tenantid) values (@l, '0|2', 1, 'InventoryApplyType', 'Direct', 1) returning branchsettingid", ("l", lob));
+
+            var saved = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderSettingsActionProvider", new
+            {
+                defaultPKValue = setting,
+                requestObject = new
+                {
+                    RequestObj = new { branchsettingid = "0", branchids = "|0|2|", lobid = lob.ToString(), ordertypeid = "1", settingname = "InventoryApplyType", settingvalue = "Direct", dctype = "0", deviationquantity = "0", autocreate = "false" },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_branchsettings", PrimaryKeyColumn = "branchsettingid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { branchsettingid = setting, updateguid = "" } } }
+                }
+            });
+            Assert.Equal("OrdersSettings Saved Successfully", (string)saved["Message"]);
+            Assert.Equal("0,2", (string)await HostFixture.SqlAsync("select string_agg(branchid::text, ',' order by branchid) from galmeliotransact_orderssettings where lobid = @l", ("l", lob)));
+            Assert.Equal((string)await HostFixture.SqlAsync("select updateguid from galmeliotransact_branchsettings where branchsettingid = @s", ("s", setting)),
+                (string)await HostFixture.SqlAsync("select min(updateguid) from galmeliotransact_orderssettings where lobid = @l", ("l", lob)));
+
+            var read = await _host.GetAsync($"/select/galmelio/transact/orders/getordersettingsbylob?settingname=InventoryApplyType&lobid={lob}&branchid=2");
+            Assert.Equal("Direct", (string)read["Result"]["SettingValue"]);
+            Assert.Equal(2L, (long)read["Result"]["BranchId"]);
+        }
     }
 }
