@@ -45,3 +45,6 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_orderssettings (
     updateguid varchar(100), deviationquantity numeric(18,4) DEFAULT 0, autocreate boolean DEFAULT false, calculatetax boolean DEFAULT false, compositepricetype varchar(200),
     latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100), ipaddress varchar(100), deviceid varchar(500),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Order form requests kept to be saved again (Order1; OrderManager.ReSaveOrderAsync replays each through its form).
+CREATE TABLE IF NOT EXISTS temp_galmeliotransact_orders (
+    temporderid bigserial PRIMARY KEY, orderid bigint, formid bigint, requestobject text, unibaseid varchar(100), tenantid bigint, createddate timestamp DEFAULT now());

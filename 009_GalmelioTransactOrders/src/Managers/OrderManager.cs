@@ -250,9 +250,8 @@ namespace Galmelio.Transact.Orders.Managers
         public async Task<SelectResponse<Order>> GetOrderAsync(SelectRequest srequest, string VersionGuid)
         {
             var exp = srequest.Filter();
-            // This overload matches on the sales person version guid, while the list overload
-            // above matches the same kind of value against the sales agent version guid.
-            exp &= Exp.Eq(Order.Property.SalesPersonVersionGuid, VersionGuid);
+            // The order whose record guid a stage change names.
+            exp &= Exp.Eq(Order.Property.VersionGuid.ToString(), VersionGuid);
             srequest.Filter(exp);
             return await GetSingleAsync<Order>(srequest);
 

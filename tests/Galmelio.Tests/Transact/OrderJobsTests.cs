@@ -220,5 +220,21 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Direct", (string)read["Result"]["SettingValue"]);
             Assert.Equal(2L, (long)read["Result"]["BranchId"]);
         }
+    
+        [Fact]
+        public async Task Order_stage_change_checks_find_the_order_by_its_guid_and_refuse_confirming_one_without_lines()
+        {
+            var s = await NewSaleAsync();
+            var guid = (string)await HostFixture.SqlAsync("select versionguid from galmeliotransact_orders where orderid = @o", ("o", s.Order));
+            Task<JToken> Change(string provider, string versionguid) =>
+                _host.PostAsync("/field/" + provider, new { versionguid, oldId = s.Draft, newId = s.Confirmed }, ok: false);
+            const string order = "Galmelio.Transact.Providers.ActionProviders.Orders.OrderStageChangeActionProvider";
+
+            Assert.Equal("Order Not Found.", (string)(await Change(order, Guid.NewGuid().ToString()))["Message"]);
+            Assert.Equal("Without Items Order Cannot be Confirmed", (string)(await Change(order, guid))["Message"]);
+            await SaveOrderFormAsync(s);
+            Assert.Equal("Order Stage Changed Successfully", (string)(await Change(order, guid))["Message"]);
+            Assert.Equal("Order Stage Changed Successfully", (string)(await Change("Galmelio.Transact.Orders.ActionProviders.OrderApproveStageChangeActionProvider", guid))["Message"]);
+        }
     }
 }
