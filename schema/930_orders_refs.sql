@@ -96,3 +96,5 @@ ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS organizationid bi
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS orgcontactid bigint DEFAULT 0;
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS duedate timestamp;
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
+-- The order import's portability reference (OrderItemsPreActionProvider).
+ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS portabilityrefid varchar(100);

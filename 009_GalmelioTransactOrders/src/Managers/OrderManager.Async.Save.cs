@@ -94,7 +94,7 @@ namespace Galmelio.Transact.Orders.Managers
                     {
                         itm.ItemId = ItemsInfo_SKUs.Result.Find(c => c.SKU == itm.SKU).ItemId;
                     }
-                    else if (itm.SKU == "")
+                    else if (string.IsNullOrEmpty(itm.SKU))
                     {
                         itm.SKU = ItemsInfo_ItemIds.Result.Find(c => c.ItemId == itm.ItemId).SKU;
                     }

@@ -236,5 +236,20 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Order Stage Changed Successfully", (string)(await Change(order, guid))["Message"]);
             Assert.Equal("Order Stage Changed Successfully", (string)(await Change("Galmelio.Transact.Orders.ActionProviders.OrderApproveStageChangeActionProvider", guid))["Message"]);
         }
+    
+        [Fact]
+        public async Task OrderItemsPre_imports_a_line_by_order_number_and_material_code()
+        {
+            var s = await NewSaleAsync();
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder', 1, 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder')");
+            Task<JToken> Import(string sku) => _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderItemsPreActionProvider",
+                new { requestObject = new { orderid_orderno = s.No, itemid_sku = sku, quantity = "3", portabilityrefid = "P-" + s.No } }, ok: false);
+
+            Assert.Equal("X-" + s.No + " MaterialCode not found", (string)(await Import("X-" + s.No))["Message"]);
+            Assert.Equal("success", (string)(await Import("W-" + s.No))["Message"]);
+            Assert.Equal(3m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget))));
+            Assert.Equal("P-" + s.No, (string)await HostFixture.SqlAsync("select portabilityrefid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
+        }
     }
 }

@@ -201,6 +201,8 @@ namespace Unibase.Platform.Managers
             var parameters = new List<Parameter>(options.Parameters ?? RenderedQueries.Find(options.Query) ?? new List<Parameter>());
             var filter = request.Filter();
             var sort = request.Sort;
+            request.Filter(null); // as in GetSingleAsync
+            request.SortBy(null);
             if (filter != null || (sort != null && sort.Count > 0) || request.Rows > 0)
             {
                 var b = new SqlBuilder();
