@@ -25,7 +25,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_orderitems (
     stockjournaltype int DEFAULT 0, stockjournalmrpid bigint DEFAULT 0, isflexibleqty boolean DEFAULT false, orderitemindex int DEFAULT 0,
     confirmedqty numeric(18,4) DEFAULT 0, actualqty numeric(18,4) DEFAULT 0, pricetypeid int DEFAULT 0, reforderitemid bigint DEFAULT 0, refitemids varchar(500),
     reforderitemids varchar(500), alternateunitid bigint DEFAULT 0, defaultsize numeric(18,4) DEFAULT 0, installedappid bigint, conversionquantity numeric(18,4) DEFAULT 0,
-    categoryname varchar(200), itemtypeid int DEFAULT 0, isitemlock boolean DEFAULT false, isdeleted int DEFAULT 0, lcstatus int DEFAULT 0,
+    categoryname varchar(200), itemtypeid int DEFAULT 0, isitemlock boolean DEFAULT false, isdeleted int DEFAULT 0, lcstatus int DEFAULT 0, purchaseindentitemid bigint DEFAULT 0,
     latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100), ipaddress varchar(100), deviceid varchar(500),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Order settings of a line of business for its branches (BranchSetting; the OrderSettings and LobInventorySettings Infos unnest branchids,
@@ -48,3 +48,18 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_orderssettings (
 -- Order form requests kept to be saved again (Order1; OrderManager.ReSaveOrderAsync replays each through its form).
 CREATE TABLE IF NOT EXISTS temp_galmeliotransact_orders (
     temporderid bigserial PRIMARY KEY, orderid bigint, formid bigint, requestobject text, unibaseid varchar(100), tenantid bigint, createddate timestamp DEFAULT now());
+-- Purchase indents (requisitions), their items and the suppliers each item's quotation is asked from (PurchaseIndent, PurchaseIndentItem, Rfq).
+CREATE TABLE IF NOT EXISTS galmeliotransact_purchaseindent (
+    purchaseindentid bigserial PRIMARY KEY, indentno varchar(100), purchaseindentdate timestamp, deliverydate timestamp, priority varchar(100), refno varchar(200),
+    companyid bigint, branchid bigint, stageid bigint, templateid bigint, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_purchaseindentitems (
+    purchaseindentitemid bigserial PRIMARY KEY, purchaseindentid bigint, itemid bigint, qty numeric(18,4) DEFAULT 0, reforderitemid bigint DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_purchaseindentrfq (
+    purchaseindentrfqid bigserial PRIMARY KEY, purchaseindentitemid bigint, purchaseindentid bigint, itemid bigint, contactid bigint, qty numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The platform's layout settings (LayoutSetting), whose logo the order and purchase indent prints read.
+CREATE TABLE IF NOT EXISTS unibasethemes_layoutsettings (
+    layoutsettingid bigserial PRIMARY KEY, layoutid bigint, settingvalue text, logoimageurl varchar(500), isoverridelogo boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -98,3 +98,7 @@ ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS duedate timestamp
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
 -- The order import's portability reference (OrderItemsPreActionProvider).
 ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS portabilityrefid varchar(100);
+-- The order's company (the order form gives it; the order print reads it).
+ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS companyid bigint;
+-- The template's image (the order print reads it).
+ALTER TABLE galmeliocommunications_templates ADD COLUMN IF NOT EXISTS templateimageurl varchar(500);

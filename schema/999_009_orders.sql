@@ -58,3 +58,65 @@ BEGIN
     END LOOP;
     UPDATE templatetext_tokens SET token = lower(token), updateddate = now() WHERE token <> lower(token) AND fn_template_ids_match(templateid, v_templateids);
 END $$;
+-- cash_words(numeric): an amount in words in the Indian grouping (crore, lakh, thousand, hundred), in rupees and paise, as the order
+-- print's itemamountinwords_ind reads it.
+CREATE OR REPLACE FUNCTION fn_number_words_below_thousand(n int) RETURNS text
+LANGUAGE plpgsql IMMUTABLE AS $$
+DECLARE
+    ones text[] := ARRAY['one','two','three','four','five','six','seven','eight','nine','ten','eleven','twelve','thirteen','fourteen','fifteen',
+                         'sixteen','seventeen','eighteen','nineteen'];
+    tens text[] := ARRAY['', 'twenty','thirty','forty','fifty','sixty','seventy','eighty','ninety'];
+    words text := '';
+BEGIN
+    IF n >= 100 THEN
+        words := ones[n / 100] || ' hundred';
+        n := n % 100;
+    END IF;
+    IF n >= 20 THEN
+        words := trim(words || ' ' || tens[n / 10]);
+        n := n % 10;
+    END IF;
+    IF n > 0 THEN
+        words := trim(words || ' ' || ones[n]);
+    END IF;
+    RETURN words;
+END $$;
+CREATE OR REPLACE FUNCTION cash_words(amount numeric) RETURNS text
+LANGUAGE plpgsql IMMUTABLE AS $$
+DECLARE
+    whole bigint := trunc(abs(coalesce(amount, 0)));
+    paise int := round((abs(coalesce(amount, 0)) - trunc(abs(coalesce(amount, 0)))) * 100);
+    words text := '';
+BEGIN
+    IF whole >= 10000000 THEN
+        words := cash_words_group(whole / 10000000) || ' crore';
+        whole := whole % 10000000;
+    END IF;
+    IF whole >= 100000 THEN
+        words := trim(words || ' ' || fn_number_words_below_thousand((whole / 100000)::int) || ' lakh');
+        whole := whole % 100000;
+    END IF;
+    IF whole >= 1000 THEN
+        words := trim(words || ' ' || fn_number_words_below_thousand((whole / 1000)::int) || ' thousand');
+        whole := whole % 1000;
+    END IF;
+    IF whole > 0 THEN
+        words := trim(words || ' ' || fn_number_words_below_thousand(whole::int));
+    END IF;
+    IF words = '' THEN
+        words := 'zero';
+    END IF;
+    words := words || ' rupees and ' || CASE WHEN paise = 0 THEN 'zero' ELSE fn_number_words_below_thousand(paise) END || ' paise';
+    RETURN upper(left(words, 1)) || substr(words, 2);
+END $$;
+-- The crores themselves in words (a crore of crores is written as crores of the lower groups).
+CREATE OR REPLACE FUNCTION cash_words_group(n bigint) RETURNS text
+LANGUAGE sql IMMUTABLE AS $$
+    SELECT lower(regexp_replace(cash_words(n::numeric), ' rupees and .*$', ''));
+$$;
+-- cash_words(numeric, currency): the amount in words in the currency's name (the platform's words of a money amount, its dollars and
+-- cents named after the currency), as the order print's itemamountinwords_currency reads it.
+CREATE OR REPLACE FUNCTION cash_words(amount numeric, v_currencyid bigint) RETURNS text
+LANGUAGE sql STABLE AS $$
+    SELECT replace(cash_words(coalesce(amount, 0)::money), 'dollars', coalesce((SELECT lower(currencyname) FROM unibase_currency WHERE currencyid = v_currencyid), 'dollars'));
+$$;

@@ -45,7 +45,8 @@ namespace Galmelio.Tests.Transact
             s.Draft = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Draft', 1, 1, @s, 1, 1) returning stageid", ("a", s.App), ("s", draft));
             s.Confirmed = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Confirmed', 2, 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", confirmed));
             long unit = await Id("insert into galmeliotransact_unitofmeasurement (unitname, tenantid) values ('Nos', 1) returning unitid");
-            long product = await Id("insert into galmeliotransact_products (productname, unitid, lobid, tenantid) values ('Gadgets', @u, @l, 1) returning productid", ("u", unit), ("l", s.Lob));
+            long hsn = await Id("insert into galmeliotransact_hsns (hsncode, tenantid) values ('8471', 1) returning hsnid");
+            long product = await Id("insert into galmeliotransact_products (productname, unitid, hsnid, lobid, tenantid) values ('Gadgets', @u, @h, @l, 1) returning productid", ("u", unit), ("h", hsn), ("l", s.Lob));
             s.Widget = await Id("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount, tenantid, statusid) values ('Widget', @k, @p, 1, 1, 1, 1) returning itemid", ("k", "W-" + s.No), ("p", product));
             s.Gadget = await Id("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount, tenantid, statusid) values ('Gadget', @k, @p, 1, 1, 1, 1) returning itemid", ("k", "G-" + s.No), ("p", product));
             // The template rule of the line of business, the branch (the bill-from address) and the app.
@@ -250,6 +251,50 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("success", (string)(await Import("W-" + s.No))["Message"]);
             Assert.Equal(3m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget))));
             Assert.Equal("P-" + s.No, (string)await HostFixture.SqlAsync("select portabilityrefid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
+        }
+    
+        [Fact]
+        public async Task Order_and_purchase_indent_prints_fill_the_template_from_the_document()
+        {
+            var s = await NewSaleAsync();
+            // The print names who created the order and the billing address's city.
+            long state = await Id("insert into galmeliocrm_states (statename, statecode, tenantid, statusid) values ('Karnataka', '29', 1, 1) returning stateid");
+            long district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid, statusid) values ('Bengaluru Urban', @s, 1, 1) returning districtid", ("s", state));
+            long city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid, statusid) values ('Bengaluru', @d, 1, 1) returning cityid", ("d", district));
+            await HostFixture.SqlAsync("update galmeliocrm_contactaddress set cityid = @c where contactaddressid in (@a, @b)", ("c", city), ("a", s.Address), ("b", s.Branch));
+            await HostFixture.SqlAsync("update galmeliotransact_orders set createdby = @sp, branchid = @b where orderid = @o", ("sp", s.SalesPerson), ("b", s.Branch), ("o", s.Order));
+            // The branch is keyed by its address and belongs to a company keyed by the company's contact.
+            long company = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Galmelio Co', 3, 1, 1) returning contactid");
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid, statusid) values (@c, 'Galmelio Co', 1, 1)", ("c", company));
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid, statusid) values (@b, @c, 1, 1)", ("b", s.Branch), ("c", company));
+            await HostFixture.SqlAsync("select setval(pg_get_serial_sequence('galmeliocrm_companies', 'companyid'), (select max(companyid) from galmeliocrm_companies)), " +
+                "setval(pg_get_serial_sequence('galmeliocrm_branches', 'branchid'), (select max(branchid) from galmeliocrm_branches))");
+            long template = await Id("insert into unibase_templates (templatename, templatetext, templateheader, tenantid) values ('Print', @t, '', 1) returning templateid",
+                ("t", Uri.EscapeDataString("<p>{{orderno}} for {{organizationname}}</p>")));
+            var order = await _host.GetAsync($"/select/galmelio/transact/orders/getorderhtml?orderid={s.Order}&templateid={template}");
+            Assert.Equal($"<p>{s.No} for Acme Traders</p>", (string)order["Result"]["PrintHTML"]);
+
+            long indent = await Id("insert into galmeliotransact_purchaseindent (indentno, purchaseindentdate, companyid, branchid, stageid, installedappid, templateid, tenantid, versionguid) " +
+                "values (@no, now(), @c, @b, @st, @a, @t, 1, @g) returning purchaseindentid", ("no", "PI-" + s.No), ("c", company), ("b", s.Branch), ("st", s.Draft), ("a", s.App), ("t", template), ("g", Guid.NewGuid().ToString()));
+            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @w, 5, 1), (@p, @g, 4, 1)", ("p", indent), ("w", s.Widget), ("g", s.Gadget));
+            var printed = await _host.PostAsync("/provider/PurchaseIndentPrintProvider/GetHtmlAsync", new { obj = new { TemplateId = 0, PkId = indent } });
+            Assert.Equal("PI-" + s.No, (string)printed["Result"]["FileName"]);
+        }
+
+        [Fact]
+        public async Task Purchase_indent_items_are_listed_and_found_by_name()
+        {
+            var s = await NewSaleAsync();
+            long indent = await Id("insert into galmeliotransact_purchaseindent (indentno, purchaseindentdate, branchid, stageid, installedappid, tenantid) values (@no, now(), @b, @st, @a, 1) returning purchaseindentid",
+                ("no", "PI-" + s.No), ("b", s.Branch), ("st", s.Draft), ("a", s.App));
+            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @w, 5, 1), (@p, @g, 4, 1)", ("p", indent), ("w", s.Widget), ("g", s.Gadget));
+
+            var items = (JArray)(await _host.GetAsync("/select/galmelio/transact/orders/getpurchaseindentitems?purchaseindentid=" + indent))["Result"];
+            Assert.Equal(new[] { 4m, 5m }, items.Select(i => (decimal)i["Quantity"]).OrderBy(q => q));
+            Assert.Equal("8471", (string)items[0]["HsnCode"]);
+
+            var found = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/purchaseindentitemsautocomplete?purchaseindentid={indent}&term=Wid&authtoken="))["Result"];
+            Assert.Equal($"Widget (W-{s.No})", (string)Assert.Single(found)["Label"]);
         }
     }
 }
