@@ -29,7 +29,7 @@ namespace Galmelio.Tests.Transact
         {
             var s = new Sale { No = "SO-" + Guid.NewGuid().ToString("N").Substring(0, 8) };
             // Order type 1 is the sales order; its name is the OrderType the code parses.
-            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (1, 'Sales') on conflict do nothing");
+            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (1, 'Sales') on conflict (ordertypeid) do update set ordertypename = excluded.ordertypename");
             await HostFixture.SqlAsync("select setval(pg_get_serial_sequence('galmeliotransact_ordertypes', 'ordertypeid'), greatest((select max(ordertypeid) from galmeliotransact_ordertypes), 1))");
             s.Org = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Acme Traders', 2, 1, 1) returning contactid");
             s.OrgContact = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Ravi Kumar', 1, 1, 1) returning contactid");
