@@ -63,3 +63,28 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_purchaseindentrfq (
 CREATE TABLE IF NOT EXISTS unibasethemes_layoutsettings (
     layoutsettingid bigserial PRIMARY KEY, layoutid bigint, settingvalue text, logoimageurl varchar(500), isoverridelogo boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A customer's cart and wish list (CartItemEntity).
+CREATE TABLE IF NOT EXISTS galmeliotransact_cartitems (
+    cartitemid bigserial PRIMARY KEY, itemid bigint, contactid bigint, quantity numeric(18,4) DEFAULT 0, unitprice numeric(18,4) DEFAULT 0, lobid bigint, productid bigint,
+    packs numeric(18,4) DEFAULT 0, pieces numeric(18,4) DEFAULT 0, iswishlist boolean DEFAULT false, discountvalue numeric(18,4) DEFAULT 0, discountpercent numeric(18,4) DEFAULT 0,
+    latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100), ipaddress varchar(100), deviceid varchar(500),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Production: the templates of a bill of materials, their operations (each of an operation master) and a work order's operations
+-- (ProductionTemplate, WorkOrderOperation; OrderManager's work order jobs).
+CREATE TABLE IF NOT EXISTS galmeliotransact_productiontemplate (
+    bomtemplateid bigserial PRIMARY KEY, bomitemid bigint, parentbomitemid bigint, template varchar(300),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_operationmasters (
+    operationmasterid bigserial PRIMARY KEY, operationname varchar(300),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_operations (
+    operationid bigserial PRIMARY KEY, operationmasterid bigint, bomtemplateid bigint, parentoperationids varchar(500), operationindex int DEFAULT 0,
+    workstation varchar(300), resourceid bigint, time varchar(50), timeunit varchar(50), cost numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_workorderoperations (
+    workorderoperationid bigserial PRIMARY KEY, operationid bigint, orderid bigint, workstation varchar(300), resourceid bigint, time varchar(50), timeunit varchar(50),
+    cost numeric(18,4) DEFAULT 0, installedappid bigint, parentoperationids varchar(500), operationindex int DEFAULT 0, startdate timestamp, enddate timestamp,
+    actualstartdate timestamp, actualenddate timestamp, actualtime varchar(50), actualtimeunit varchar(50), actualcost numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The lines of a purchase plan, as OrderManager's plan writer (OrderManager.10.cs) creates them.
+CREATE TABLE IF NOT EXISTS galmeliotransact_purchaseplanitems (PurchasePlanItemId bigserial primary key, EstimateId bigint, LoadTypeId integer, OrderItemId bigint, ItemId bigint, ItemName character varying(500), SKU character varying(500), PackSize decimal(18, 2), PackCount decimal(18, 2), ProductId bigint, InwardOrderPacks decimal(18, 2), OutwardOrderPacks decimal(18, 2), Packs decimal(18, 2), MinPacks decimal(18, 2), ReorderPacks decimal(18, 2), SuggestedPacks decimal(18, 2), UnitPrice decimal(18,2), PurchasePrice decimal(18,2), AvgPacks decimal(18, 2), LeadTime decimal(18, 2), SDLeadTime decimal(18, 2), ServiceLevel decimal(18, 2), Total_OutwardQuantity decimal(18, 2), Total_InwardQuantity decimal(18, 2), IsManualEntry bool, MinQty decimal(18, 2), ReorderQty decimal(18, 2), AvgQty decimal(18, 2), UnitName character varying(500), SuggestedQuantity decimal(18, 2), ConfirmedQty decimal(18, 2), ConfirmedPacks decimal(18, 2), ConfirmedPieces decimal(18, 2), ConfirmedUnitPrice decimal(18, 2), ConfirmedDiscountAmount decimal(18, 2), ConfirmedDiscountValue decimal(18, 2), ConfirmedDiscountPercent decimal(18, 2), TaxGroupId bigint, TaxTotal decimal(18, 2), DiscountAmount decimal(18, 2), RowGrossAmount decimal(18, 2), RowDiscount decimal(18, 2), RowAccessableAmount decimal(18, 2), IsSelectAll boolean, IsConfirmed boolean, AvailablePacks decimal(18, 2), AvailablePieces decimal(18, 2), AvailableQuantity decimal(18, 2), BranchId bigint);

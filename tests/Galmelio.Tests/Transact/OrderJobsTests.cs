@@ -296,5 +296,41 @@ namespace Galmelio.Tests.Transact
             var found = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/purchaseindentitemsautocomplete?purchaseindentid={indent}&term=Wid&authtoken="))["Result"];
             Assert.Equal($"Widget (W-{s.No})", (string)Assert.Single(found)["Label"]);
         }
+    
+        [Fact]
+        public async Task Work_order_operations_are_listed_and_each_gets_one_job_card_task_for_its_resource()
+        {
+            var s = await NewSaleAsync();
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'JobCard_App_6e6bb823-4047-44c3-b87c-c91f6a7396bb', 1, 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'JobCard_App_6e6bb823-4047-44c3-b87c-c91f6a7396bb')");
+            long template = await Id("insert into galmeliotransact_productiontemplate (bomitemid, parentbomitemid, template, tenantid) values (@i, @i, 'Widget assembly', 1) returning bomtemplateid", ("i", s.Widget));
+            long master = await Id("insert into galmeliotransact_operationmasters (operationname, tenantid) values ('Cutting', 1) returning operationmasterid");
+            long operation = await Id("insert into galmeliotransact_operations (operationmasterid, bomtemplateid, tenantid) values (@m, @t, 1) returning operationid", ("m", master), ("t", template));
+            await HostFixture.SqlAsync("insert into galmeliotransact_workorderoperations (operationid, orderid, resourceid, time, timeunit, actualstartdate, actualenddate, tenantid) " +
+                "values (@op, @o, @r, '2', 'days', now(), now() + interval '2 days', 1)", ("op", operation), ("o", s.Order), ("r", s.SalesPerson));
+
+            var listed = (JArray)(await _host.GetAsync("/select/galmelio/transact/orders/getworkorderoperations?orderid=" + s.Order))["Result"];
+            Assert.Equal("Cutting", (string)Assert.Single(listed)["OperationName"]);
+            var templates = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getproductiontemplatesautocomplete?bomitemid={s.Widget}&term=assembly&authtoken="))["Result"];
+            Assert.Equal("Widget assembly", (string)Assert.Single(templates)["Label"]);
+
+            var body = new { defaultPKValue = s.Order, requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliotransact_workorderoperations", Parameters = new { orderid = s.Order } } } } };
+            await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.WorkOrderOperationsActionProvider", body);
+            await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.WorkOrderAutoTaskActionProvider", body);
+            var guid = (string)await HostFixture.SqlAsync("select versionguid from galmeliotransact_orders where orderid = @o", ("o", s.Order));
+            Assert.Equal(1L, await Id("select count(*) from unibasecommunications_tasks where refguid = @g", ("g", guid)));
+            Assert.Equal(s.SalesPerson, await Id("select assignedto from unibasecommunications_tasks where refguid = @g", ("g", guid)));
+            Assert.Equal(s.No + " - Cutting", (string)await HostFixture.SqlAsync("select subject from unibasecommunications_tasks where refguid = @g", ("g", guid)));
+        }
+
+        [Fact]
+        public async Task GetCartItems_gives_the_cart_of_the_customer_in_the_line_of_business()
+        {
+            var s = await NewSaleAsync();
+            await HostFixture.SqlAsync("insert into galmeliotransact_cartitems (itemid, contactid, lobid, quantity, unitprice, tenantid) values (@w, @c, @l, 2, 100, 1), (@g, @c, @l + 1, 1, 250, 1)",
+                ("w", s.Widget), ("g", s.Gadget), ("c", s.Org), ("l", s.Lob));
+            var cart = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getcartitems?contactid={s.Org}&lobid={s.Lob}"))["Result"];
+            Assert.Equal(s.Widget, (long)Assert.Single(cart)["ItemId"]);
+        }
     }
 }
