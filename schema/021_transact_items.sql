@@ -14,7 +14,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_itemsrecsdetails (
 CREATE TABLE IF NOT EXISTS galmeliotransact_products (
     productid bigserial PRIMARY KEY, productname varchar(300), lobid bigint, itemgroupid bigint, snoseriesid bigint, hsnid bigint, unitid bigint, seriestypeid int,
     enableserialno boolean DEFAULT false, enablebatchno boolean DEFAULT false, ismultipleuoms boolean DEFAULT false, ismanualuom boolean DEFAULT false, uomschemaid bigint,
-    inventorytypeid int DEFAULT 0, uploadimage varchar(500),
+    inventorytypeid int DEFAULT 0, producttype int DEFAULT 0, uploadimage varchar(500),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_unitofmeasurement (
     unitid bigserial PRIMARY KEY, unitname varchar(100),

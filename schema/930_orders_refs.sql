@@ -102,3 +102,10 @@ ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS portabilityrefid va
 ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS companyid bigint;
 -- The template's image (the order print reads it).
 ALTER TABLE galmeliocommunications_templates ADD COLUMN IF NOT EXISTS templateimageurl varchar(500);
+-- The delivery challan line columns the order lines' delivered quantities read (the order item inward/outward views, 999_009_orders.sql).
+ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS orderitemid bigint;
+ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS dcitemstatusid bigint;
+ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS in_quantity numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS out_quantity numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS in_damagedqty numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS out_damagedqty numeric(18,4) DEFAULT 0;

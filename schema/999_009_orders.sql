@@ -120,3 +120,25 @@ CREATE OR REPLACE FUNCTION cash_words(amount numeric, v_currencyid bigint) RETUR
 LANGUAGE sql STABLE AS $$
     SELECT replace(cash_words(coalesce(amount, 0)::money), 'dollars', coalesce((SELECT lower(currencyname) FROM unibase_currency WHERE currencyid = v_currencyid), 'dollars'));
 $$;
+-- The quantities of each order line on its delivery challans, one view a challan type (inward 1, outward 2, claim inward 3,
+-- claim outward 4; rejected challan lines left out), as the order item quantity summary (OrderItemQuantitySummary) reads them:
+-- what the challans carry, what was delivered, damaged, and missing (carried, neither delivered nor damaged).
+CREATE OR REPLACE VIEW vw_galmeliotransact_orderiteminward AS
+    SELECT di.orderitemid, sum(coalesce(di.in_deliveredqty, 0)) AS inward_deliveredqty, sum(coalesce(di.in_quantity, 0)) AS inward_quantity,
+           sum(coalesce(di.in_quantity, 0) - coalesce(di.in_deliveredqty, 0) - coalesce(di.in_damagedqty, 0)) AS inward_missing
+    FROM galmeliotransact_dcitems di JOIN galmeliotransact_dcs d ON d.dcid = di.dcid
+    WHERE d.dctypeid = 1 AND coalesce(di.dcitemstatusid, 0) <> 2 GROUP BY di.orderitemid;
+CREATE OR REPLACE VIEW vw_galmeliotransact_orderitemoutward AS
+    SELECT di.orderitemid, sum(coalesce(di.out_deliveredqty, 0)) AS outward_deliveredqty, sum(coalesce(di.out_quantity, 0)) AS outward_quantity,
+           sum(coalesce(di.out_damagedqty, 0)) AS outward_damaged,
+           sum(coalesce(di.out_quantity, 0) - coalesce(di.out_deliveredqty, 0) - coalesce(di.out_damagedqty, 0)) AS outward_missing
+    FROM galmeliotransact_dcitems di JOIN galmeliotransact_dcs d ON d.dcid = di.dcid
+    WHERE d.dctypeid = 2 AND coalesce(di.dcitemstatusid, 0) <> 2 GROUP BY di.orderitemid;
+CREATE OR REPLACE VIEW vw_galmeliotransact_orderitemclaiminward AS
+    SELECT di.orderitemid, sum(coalesce(di.in_deliveredqty, 0)) AS claiminward_deliveredqty, sum(coalesce(di.in_quantity, 0)) AS claiminward_quantity
+    FROM galmeliotransact_dcitems di JOIN galmeliotransact_dcs d ON d.dcid = di.dcid
+    WHERE d.dctypeid = 3 AND coalesce(di.dcitemstatusid, 0) <> 2 GROUP BY di.orderitemid;
+CREATE OR REPLACE VIEW vw_galmeliotransact_orderitemclaimoutward AS
+    SELECT di.orderitemid, sum(coalesce(di.out_deliveredqty, 0)) AS claimoutward_deliveredqty, sum(coalesce(di.out_quantity, 0)) AS claimoutward_quantity
+    FROM galmeliotransact_dcitems di JOIN galmeliotransact_dcs d ON d.dcid = di.dcid
+    WHERE d.dctypeid = 4 AND coalesce(di.dcitemstatusid, 0) <> 2 GROUP BY di.orderitemid;

@@ -332,5 +332,15 @@ namespace Galmelio.Tests.Transact
             var cart = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getcartitems?contactid={s.Org}&lobid={s.Lob}"))["Result"];
             Assert.Equal(s.Widget, (long)Assert.Single(cart)["ItemId"]);
         }
+    
+        [Fact]
+        public async Task GetOrderItemQuantity_gives_each_line_ordered_and_nothing_delivered_before_any_challan()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+            var lines = ((JArray)(await _host.GetAsync("/select/galmelio/transact/orders/getorderitemquantity?orderid=" + s.Order))["Result"]).OrderBy(l => (string)l["ItemName"]).ToList();
+            Assert.Equal(new[] { 1m, 2m }, lines.Select(l => (decimal)l["OrderedQty"]));
+            Assert.All(lines, l => Assert.Equal(0m, (decimal)l["Out_DcQty"]));
+        }
     }
 }
