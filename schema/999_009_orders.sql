@@ -142,3 +142,10 @@ CREATE OR REPLACE VIEW vw_galmeliotransact_orderitemclaimoutward AS
     SELECT di.orderitemid, sum(coalesce(di.out_deliveredqty, 0)) AS claimoutward_deliveredqty, sum(coalesce(di.out_quantity, 0)) AS claimoutward_quantity
     FROM galmeliotransact_dcitems di JOIN galmeliotransact_dcs d ON d.dcid = di.dcid
     WHERE d.dctypeid = 4 AND coalesce(di.dcitemstatusid, 0) <> 2 GROUP BY di.orderitemid;
+-- galmeliotransact_tenantwisepurchaseplancalculations: the purchase plan calculations of an estimate's item over all branches of a
+-- tenant (the branches' calculations as one list), as GetTenantWisePurchasePlanCalculationsAsync reads them.
+CREATE OR REPLACE VIEW galmeliotransact_tenantwisepurchaseplancalculations AS
+    SELECT estimateid, itemid, tenant_id, max(itemname) AS itemname, max(sku) AS sku,
+           '[' || string_agg(coalesce(calculations, 'null'), ',' ORDER BY branch_id) || ']' AS calculations
+    FROM galmeliotransact_purchaseplancalculations
+    GROUP BY estimateid, itemid, tenant_id;

@@ -342,5 +342,18 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(new[] { 1m, 2m }, lines.Select(l => (decimal)l["OrderedQty"]));
             Assert.All(lines, l => Assert.Equal(0m, (decimal)l["Out_DcQty"]));
         }
+    
+        [Fact]
+        public async Task GetTenantWisePurchasePlanCalculations_gives_the_item_calculations_of_all_branches_of_the_tenant()
+        {
+            long estimate = await Id("select coalesce(max(estimateid), 0) + 1000 from galmeliotransact_purchaseplancalculations");
+            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseplancalculations (estimateid, itemid, tenant_id, branch_id, itemname, calculations) " +
+                "values (@e, 11, 1, 2, 'Bolt', '{\"moq\":5}'), (@e, 11, 1, 3, 'Bolt', '{\"moq\":7}'), (@e, 12, 1, 2, 'Nut', '{\"moq\":1}')", ("e", estimate));
+
+            var found = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/gettenantwisepurchaseplancalculations?estimateid={estimate}&itemid=11&tenantid=1"))["Result"];
+            var bolt = Assert.Single(found);
+            Assert.Equal("Bolt", (string)bolt["ItemName"]);
+            Assert.Equal(new[] { 5, 7 }, JArray.Parse((string)bolt["Calculations"]).Select(c => (int)c["moq"]));
+        }
     }
 }

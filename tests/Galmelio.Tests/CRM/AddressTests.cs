@@ -1,0 +1,120 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Galmelio.Tests.CRM
+{
+    /// <summary>017 addresses (Places AddressManager) through the host: reading a contact's addresses, their status,
+    /// coordinates and route order.</summary>
+    [Collection("host")]
+    public class AddressTests
+    {
+        private readonly HostFixture _host;
+
+        public AddressTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        /// <summary>A contact (fresh id) with addresses in the given cities, the first its default.</summary>
+        private static async Task<(long Contact, long[] Addresses)> NewContactAsync(params string[] cities)
+        {
+            var contact = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var addresses = new long[cities.Length];
+            for (var i = 0; i < cities.Length; i++)
+            {
+                var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values (@n, 1) returning cityid", ("n", cities[i]));
+                addresses[i] = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, addressline1, cityid, statusid, activestatus, tenantid) values (@c, @a, '1 Main Rd', @city, 1, 1, 1) returning contactaddressid",
+                    ("c", contact), ("a", "Branch " + i), ("city", city));
+            }
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultaddressid, statusid, tenantid) values (@c, 'Customer', @d, 1, 1)", ("c", contact), ("d", addresses[0]));
+            return (contact, addresses);
+        }
+
+        [Fact]
+        public async Task AContactsAddressesComeByCityNameAndOneByItsId()
+        {
+            var (contact, addresses) = await NewContactAsync("Pune", "Agra");
+
+            var list = await _host.PostAsync($"/select/galmelio/crm/address/getaddressbycontactid?contactid={contact}");
+            var one = await _host.PostAsync($"/select/galmelio/crm/address/getaddressbycontactaddressid?contactaddressid={addresses[0]}");
+
+            Assert.Equal(new[] { addresses[1], addresses[0] }, list["Result"].Select(a => (long)a["ContactAddressId"]));
+            Assert.Equal("Pune", (string)one["Result"]["CityName"]);
+        }
+
+        [Fact]
+        public async Task DeactivatingTheDefaultAddressMovesTheDefaultAndTheLastOneIsKept()
+        {
+            var (contact, addresses) = await NewContactAsync("Pune", "Agra");
+            const string path = "/action/galmelio/crm/address/changeaddressstatus";
+
+            var moved = await _host.PostAsync(path, new { ContactAddressId = addresses[0], ContactId = contact, Status = 2 });
+            var last = await _host.PostAsync(path, new { ContactAddressId = addresses[1], ContactId = contact, Status = 2 });
+            var invalid = await _host.PostAsync(path, new { ContactAddressId = 0, ContactId = contact, Status = 2 });
+
+            Assert.Equal("Address De-Activated successfully", (string)moved["Message"]);
+            Assert.Equal(addresses[1], await Id("select defaultaddressid from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            Assert.Equal(2, await Id("select statusid from galmeliocrm_contactaddress where contactaddressid = @a", ("a", addresses[0])));
+            Assert.Equal("Last Address", (string)last["Message"]);
+            Assert.Equal(1, await Id("select statusid from galmeliocrm_contactaddress where contactaddressid = @a", ("a", addresses[1])));
+            Assert.Equal("Address is invalid", (string)invalid["Message"]);
+        }
+
+        [Fact]
+        public async Task SaveAddressCoordinatesStoresTheGeotag()
+        {
+            var (_, addresses) = await NewContactAsync("Pune");
+
+            var result = await _host.PostAsync("/action/galmelio/crm/address/saveaddresscoordinates", new { ContactAddressId = addresses[0], Latd = 12.9716, Lgtd = 77.5946 });
+
+            Assert.Equal("Address Updated Successfully", (string)result["Message"]);
+            Assert.Equal("12.9716|77.5946|true|Branch 0", await HostFixture.SqlAsync(
+                "select addrlatd || '|' || addrlgtd || '|' || (geotaggeddate is not null) || '|' || addressname from galmeliocrm_contactaddress where contactaddressid = @a", ("a", addresses[0])));
+        }
+
+        [Fact]
+        public async Task RefreshRouteIndexesOrdersTheRouteAndAWrongIdChangesNothing()
+        {
+            var route = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var ids = new long[3];
+            for (var i = 0; i < 3; i++)
+                ids[i] = await Id("insert into galmeliocrm_routeaddresses (routeid, contactaddressid, routeindex, statusid, tenantid) values (@r, 1, @i, 1, 1) returning routeaddressid", ("r", route), ("i", 5 + i));
+            Task<object> Indexes() => HostFixture.SqlAsync("select string_agg(routeindex::text, ',' order by routeaddressid) from galmeliocrm_routeaddresses where routeid = @r", ("r", route));
+
+            var ordered = await _host.PostAsync($"/action/galmelio/crm/address/refreshrouteindexes?routeaddressids={ids[2]},{ids[0]},{ids[1]}");
+            Assert.Equal("Address indexes changed successfully", (string)ordered["Message"]);
+            Assert.Equal("1,2,0", await Indexes());
+
+            var wrong = await _host.PostAsync($"/action/galmelio/crm/address/refreshrouteindexes?routeaddressids={ids[1]},{ids[0]},x");
+            Assert.Equal("ERROR", (string)wrong["Status"]);
+            Assert.Equal("1,2,0", await Indexes());
+        }
+
+        [Fact(Skip = "Waits on issue 7: the Organization read filters on OrgContactId, which its query lacks, and the request's filter and sort (CityName) carry into the employee read")]
+        public async Task SaveBillingInfoRenamesTheContactMakesTheOrganizationACustomerWithAPrimaryAddressAndAManager()
+        {
+            var (org, contact) = (Random.Shared.NextInt64(1_000_000, 1_000_000_000), Random.Shared.NextInt64(1_000_000, 1_000_000_000));
+            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values ('Galmelio_Platform_Crm_Customers_App_Customers', 'Customers', 1, 1) returning installedappid");
+            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Customer') returning stagestatusid");
+            var customer = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, statusid, tenantid) values (@a, 'Customer', 2, @s, 1, 1) returning stageid", ("a", app), ("s", status));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, 'Acme', 1, 1), (@c, 'Bravo', 1, 1)", ("o", org), ("c", contact));
+            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, statusid, tenantid) values (@c, 'Bravo', 1, 1)", ("c", contact));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, installedappid, stageid, statusid, tenantid) values (@o, 1, @a, @s, 1, 1)", ("o", org), ("a", app), ("s", customer));
+            var employee = await Id("insert into galmeliocrm_employees (firstname, stageid, statusid, tenantid) values ('AS Default Employee', @s, 1, 1) returning employeeid", ("s", customer));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@e, 'AS Default Employee', 1, 1)", ("e", employee));
+            var currency = await Id("insert into unibase_currency (currencyname, statusid) values ('INR', 1) returning currencyid");
+            var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Pune', 1) returning cityid");
+
+            var result = await _host.PostAsync("/action/Galmelio/crm/address/savebillinginfo", new { OrganizationId = org, OrganizationType = 1, ContactId = contact, ContactName = "Bravo Owner",
+                TaxNo = "29ABCDE1234F1Z5", CurrencyId = currency, CityId = city, ZipCode = "560002", AddressLine1 = "7 Brigade Rd", LobId = 1, OrganizationName = "Acme Traders", PhoneNumber = "9876543210" });
+
+            Assert.Equal("Billing info saved succesfully", (string)result["Result"]);
+            Assert.Equal("Bravo Owner", await HostFixture.SqlAsync("select contactname from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            var address = await Id("select defaultaddressid from galmeliocrm_contacts where contactid = @o", ("o", org));
+            Assert.Equal("Primary", await HostFixture.SqlAsync("select addressname from galmeliocrm_contactaddress where contactaddressid = @a and contactid = @o", ("a", address), ("o", org)));
+            Assert.Equal(employee, await Id("select employeeid from galmeliocrm_managers where contactaddressid = @a and lobid = 1", ("a", address)));
+        }
+    }
+}
