@@ -149,3 +149,48 @@ CREATE OR REPLACE VIEW galmeliotransact_tenantwisepurchaseplancalculations AS
            '[' || string_agg(coalesce(calculations, 'null'), ',' ORDER BY branch_id) || ']' AS calculations
     FROM galmeliotransact_purchaseplancalculations
     GROUP BY estimateid, itemid, tenant_id;
+-- sp_convert_estimate_or_opportunity_to_order: makes a sales order of an estimate (v_ordertype 7, a sales estimate) or of an opportunity
+-- (any other type) with its lines, in the stage v_stageid (its app and status), referring back to the document it came from.
+CREATE OR REPLACE PROCEDURE sp_convert_estimate_or_opportunity_to_order(v_pkid bigint, v_ordertype bigint, v_stageid bigint)
+LANGUAGE plpgsql AS $$
+DECLARE
+    v_orderid bigint;
+    v_appid bigint;
+    v_refstatusid int;
+BEGIN
+    SELECT s.installedappid, coalesce(ss.refstatusid, s.refstatusid) INTO v_appid, v_refstatusid
+    FROM unibase_stages s LEFT JOIN unibase_stagestatus ss ON ss.stagestatusid = s.stagestatusid WHERE s.stageid = v_stageid;
+    IF v_ordertype = 7 THEN
+        INSERT INTO galmeliotransact_orders (orderno, ordertypeid, orderdate, organizationid, orgcontactid, lobid, branchid, companyid, seriesid, salespersonid,
+            billingaddressid, shippingaddressid, shipfromaddressid, billfromaddressid, paymenttermid, pricelistid, currencyid, conversionrate, istaxinclusive,
+            totalamount, taxamount, discountamount, terms, description, refestimateid, refopportunityid, stageid, orderstatusid, installedappid,
+            createddate, lastupdateddate, tenantid, versionguid, statusid)
+        SELECT e.estimateno, 1, now(), e.organizationid, e.orgcontactid, e.lobid, e.branchid, e.companyid, e.seriesid, e.salespersonid,
+            e.billingaddressid, e.shippingaddressid, e.shipfromaddressid, e.billingaddressid, e.paymenttermid, e.pricelistid, e.currencyid, e.conversionrate, e.istaxinclusive,
+            e.totalamount, e.taxamount, e.discountamount, e.terms, e.description, e.estimateid, e.opportunityid, v_stageid, v_refstatusid, v_appid,
+            now(), now(), e.tenantid, gen_random_uuid()::text, 1
+        FROM galmeliotransact_estimates e WHERE e.estimateid = v_pkid
+        RETURNING orderid INTO v_orderid;
+        INSERT INTO galmeliotransact_orderitems (orderid, itemid, description, quantity, unitprice, discountpercent, discountvalue, rowdiscount, rowtotal, taxtotal,
+            taxgroupid, packs, pieces, isfoc, parentid, pricetypeid, pricelistid, refitemids, createddate, lastupdateddate, tenantid, versionguid, statusid)
+        SELECT v_orderid, ei.itemid, ei.description, ei.quantity, ei.unitprice, ei.discountpercent, ei.discountvalue, ei.rowdiscount, ei.rowtotal, ei.taxtotal,
+            ei.taxgroupid, ei.packs, ei.pieces, coalesce(ei.isfoc, false), coalesce(ei.parentid, 0), coalesce(ei.pricetypeid, 0), coalesce(ei.pricelistid, 0), ei.refitemids,
+            now(), now(), ei.tenantid, gen_random_uuid()::text, 1
+        FROM galmeliotransact_estimateitems ei WHERE ei.estimateid = v_pkid AND coalesce(ei.statusid, 1) = 1 ORDER BY ei.estimateitemid;
+    ELSE
+        INSERT INTO galmeliotransact_orders (orderno, ordertypeid, orderdate, organizationid, lobid, branchid, companyid, seriesid, salespersonid,
+            billingaddressid, shippingaddressid, shipfromaddressid, currencyid, conversionrate, istaxinclusive, totalamount, taxamount, discountamount,
+            refopportunityid, stageid, orderstatusid, installedappid, createddate, lastupdateddate, tenantid, versionguid, statusid)
+        SELECT o.opportunityno, 1, now(), o.organizationid, o.lobid, o.branchid, o.companyid, o.seriesid, o.salespersonid,
+            o.billingaddressid, o.shippingaddressid, o.shipfromaddressid, o.currencyid, o.conversionrate, o.istaxinclusive, o.totalamount, o.taxamount, o.discountamount,
+            o.opportunityid, v_stageid, v_refstatusid, v_appid, now(), now(), o.tenantid, gen_random_uuid()::text, 1
+        FROM galmeliotransact_opportunities o WHERE o.opportunityid = v_pkid
+        RETURNING orderid INTO v_orderid;
+        INSERT INTO galmeliotransact_orderitems (orderid, itemid, description, quantity, unitprice, discountpercent, discountvalue, rowdiscount, rowtotal, taxtotal,
+            taxgroupid, packs, pieces, isfoc, parentid, pricetypeid, refitemids, createddate, lastupdateddate, tenantid, versionguid, statusid)
+        SELECT v_orderid, oi.itemid, oi.description, oi.quantity, oi.unitprice, oi.discountpercent, oi.discountvalue, oi.rowdiscount, oi.rowtotal, oi.taxtotal,
+            oi.taxgroupid, oi.packs, oi.pieces, coalesce(oi.isfoc, false), coalesce(oi.parentid, 0), coalesce(oi.pricetypeid, 0), oi.refitemids,
+            now(), now(), oi.tenantid, gen_random_uuid()::text, 1
+        FROM galmeliotransact_opportunityitems oi WHERE oi.opportunityid = v_pkid AND coalesce(oi.statusid, 1) = 1 ORDER BY oi.opportunityitemid;
+    END IF;
+END $$;

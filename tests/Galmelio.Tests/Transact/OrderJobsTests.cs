@@ -355,5 +355,26 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Bolt", (string)bolt["ItemName"]);
             Assert.Equal(new[] { 5, 7 }, JArray.Parse((string)bolt["Calculations"]).Select(c => (int)c["moq"]));
         }
+    
+        [Fact]
+        public async Task ConvertEstimateToOrder_makes_a_sales_order_with_the_estimate_lines_in_the_app_first_confirmed_stage()
+        {
+            var s = await NewSaleAsync();
+            long estimate = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, salespersonid, billingaddressid, shippingaddressid, shipfromaddressid, totalamount, tenantid) " +
+                "values (@no, @o, @l, @sp, @a, @a, @b, 450, 1) returning estimateid", ("no", "EST-" + s.No), ("o", s.Org), ("l", s.Lob), ("sp", s.SalesPerson), ("a", s.Address), ("b", s.Branch));
+            await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, tenantid) values (@e, @w, 2, 100, 200, 1), (@e, @g, 1, 250, 250, 1)",
+                ("e", estimate), ("w", s.Widget), ("g", s.Gadget));
+
+            // The call is made in the sales order app (X-App-Id); 7 is a sales estimate.
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, $"/select/galmelio/transact/orders/convert_estimate_or_opportunity_to_order?pkid={estimate}&ordertype=7");
+            request.Headers.Add("X-App-Id", s.App.ToString());
+            var response = await _host.Client.SendAsync(request);
+            Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+
+            long order = await Id("select orderid from galmeliotransact_orders where refestimateid = @e", ("e", estimate));
+            Assert.Equal(s.Confirmed, await Id("select stageid from galmeliotransact_orders where orderid = @o", ("o", order)));
+            Assert.Equal(2m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @w", ("o", order), ("w", s.Widget))));
+            Assert.Equal(1m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @g", ("o", order), ("g", s.Gadget))));
+        }
     }
 }
