@@ -57,7 +57,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_purchaseindentitems (
     purchaseindentitemid bigserial PRIMARY KEY, purchaseindentid bigint, itemid bigint, qty numeric(18,4) DEFAULT 0, reforderitemid bigint DEFAULT 0,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_purchaseindentrfq (
-    purchaseindentrfqid bigserial PRIMARY KEY, purchaseindentitemid bigint, purchaseindentid bigint, itemid bigint, contactid bigint, qty numeric(18,4) DEFAULT 0,
+    purchaseindentrfqid bigserial PRIMARY KEY, purchaseindentitemid bigint, purchaseindentid bigint, itemid bigint, contactid varchar(100), qty numeric(18,4) DEFAULT 0,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- The platform's layout settings (LayoutSetting), whose logo the order and purchase indent prints read.
 CREATE TABLE IF NOT EXISTS unibasethemes_layoutsettings (

@@ -13,3 +13,10 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_pricecoderules (
 CREATE TABLE IF NOT EXISTS galmeliotransact_creditrules (
     creditruleid bigserial PRIMARY KEY, rulename varchar(200),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Series rules: the series a line of business and branch use in an app (SeriesSetting; RuleManager.GetSeriesSettingsAsync, which the order form and
+-- the new-order defaults read).
+CREATE TABLE IF NOT EXISTS galmeliotransact_seriessettings (
+    seriessettingid bigserial PRIMARY KEY, name varchar(200), code varchar(100), description text, lobid bigint, branchid bigint, seriesid bigint, appinstalledappid bigint,
+    installedappid bigint, paymentmodeid int DEFAULT 0, appisactive int DEFAULT 1,
+    latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100), ipaddress varchar(100), deviceid varchar(500),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

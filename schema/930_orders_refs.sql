@@ -109,3 +109,7 @@ ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS in_quantity numeri
 ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS out_quantity numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS in_damagedqty numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS out_damagedqty numeric(18,4) DEFAULT 0;
+-- Whether a contact's default is a prospect's (022 PriceListManager leaves them out; the claim defaults read them).
+ALTER TABLE galmeliotransact_contactdefault ADD COLUMN IF NOT EXISTS isprospect boolean DEFAULT false;
+-- Whether a series is numbered by hand (the series rules' read gives it).
+ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS manualnumbering boolean DEFAULT false;

@@ -54,7 +54,7 @@ namespace Galmelio.Transact.Orders.Managers
             Exp exp = request.Filter();
             // The version guid is added to the request's own filter, and a single record is
             // returned for it.
-            exp &= Exp.Eq(PurchaseIndent.Property.VersionNoGuid.ToString(), VersionGuid);
+            exp &= Exp.Eq(PurchaseIndent.Property.VersionGuid.ToString(), VersionGuid);
 
             request.Filter(exp);
             return await base.GetSingleAsync<PurchaseIndent>(request);

@@ -108,6 +108,7 @@ namespace Galmelio.CRM.Contacts.Infos
                 "galmeliocrm_organizations.refguid",
 				@"galmeliocrm_organizations.organizationgroupid",
 				@"galmeliocrm_organizations.defaultorgcontactid",
+				@"galmeliocrm_organizations.defaultorgcontactid AS orgcontactid", // the org contact OrganizationManager finds an organization by
 				@"galmeliocrm_organizations.reforgid",
 				@"galmeliocrm_organizations.createddate",
 				@"galmeliocrm_contacts.defaulturlid",

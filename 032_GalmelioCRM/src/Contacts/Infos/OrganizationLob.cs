@@ -65,7 +65,10 @@ namespace Galmelio.CRM.Contacts.Infos
 				@"galmeliocmn_lobs.versionguid",
 				@"galmeliocmn_lobs.taggroupid",
                 "'1'::bigint AS contactpointstatusid",
-                "galmeliocrm_managers.contactaddressid"
+                "galmeliocrm_managers.contactaddressid",
+                // The record a lob is looked up by (OrganizationManager's RefId/RefTableId): the manager's address, table 1.
+                "galmeliocrm_managers.contactaddressid AS refid",
+                "1 AS reftableid"
                 };
 
             // The inner join repeats a business line once for each manager row and leaves out
