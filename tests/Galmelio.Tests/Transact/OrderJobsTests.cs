@@ -376,5 +376,30 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(2m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @w", ("o", order), ("w", s.Widget))));
             Assert.Equal(1m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @g", ("o", order), ("g", s.Gadget))));
         }
+    
+        [Fact]
+        public async Task GetDetails_gives_a_new_order_the_customer_addresses_and_the_sales_person_of_its_line_of_business()
+        {
+            var s = await NewSaleAsync();
+            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'T1', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder', 1, 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder')");
+            // The customer is an organization with a default address; the line of business's sales person is its manager there.
+            long country = await Id("insert into galmeliocrm_countries (countryname, tenantid, statusid) values ('India', 1, 1) returning countryid");
+            long state = await Id("insert into galmeliocrm_states (statename, statecode, countryid, tenantid, statusid) values ('Karnataka', '29', @c, 1, 1) returning stateid", ("c", country));
+            long district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid, statusid) values ('Bengaluru Urban', @s, 1, 1) returning districtid", ("s", state));
+            long city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid, statusid) values ('Bengaluru', @d, 1, 1) returning cityid", ("d", district));
+            await HostFixture.SqlAsync("update galmeliocrm_contactaddress set cityid = @c where contactaddressid = @a", ("c", city), ("a", s.Address));
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultaddressid = @a where contactid = @o", ("a", s.Address), ("o", s.Org));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, defaultorgcontactid, stageid, tenantid, statusid) values (@o, @oc, @st, 1, 1)",
+                ("o", s.Org), ("oc", s.OrgContact), ("st", s.Draft));
+            await HostFixture.SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, tenantid, statusid) values (@l, @a, @sp, 1, 1)", ("l", s.Lob), ("a", s.Address), ("sp", s.SalesPerson));
+
+            var details = await _host.GetAsync($"/select/galmelio/transact/orders/getdetails?organizationid={s.Org}&lobid={s.Lob}&ordertypeid=1&ispointsorder=false&branchid={s.Branch}&islead=false");
+            Assert.Equal(s.SalesPerson, (long)details["Result"]["SalesPersonId"]);
+            Assert.Equal(s.Address, (long)details["Result"]["BillingAddressId"]);
+            Assert.Equal(s.Address, (long)details["Result"]["ShippingAddressId"]);
+            Assert.Equal(s.Branch, (long)details["Result"]["BranchId"]);
+        }
     }
 }
