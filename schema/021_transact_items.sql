@@ -30,3 +30,13 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_itembom (
     itembomid bigserial PRIMARY KEY, parentitemid bigint, childitemid bigint, quantity numeric(18,4) DEFAULT 0, isflexibleqty boolean DEFAULT false, installedappid bigint,
     itemtype bigint DEFAULT 0, definitionid bigint DEFAULT 0, isdeleted int DEFAULT 0,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A supplier's name, code, price and lead times for an item (ItemAlias), and an item's stock levels at a branch (the purchase plan's
+-- edit of a reorder quantity writes both).
+CREATE TABLE IF NOT EXISTS galmeliotransact_itemalias (
+    itemaliasid bigserial PRIMARY KEY, itemid bigint, contactid bigint, aliasitemname varchar(300), aliassku varchar(200), price numeric(18,4) DEFAULT 0,
+    leadtime numeric(18,4) DEFAULT 0, sdleadtime numeric(18,4) DEFAULT 0, servicelevel numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_itembranches (
+    itembranchid bigserial PRIMARY KEY, itemid bigint, branchid bigint, itemaliasid bigint DEFAULT 0, avg numeric(18,4) DEFAULT 0, minqty numeric(18,4) DEFAULT 0, roq numeric(18,4) DEFAULT 0,
+    locationids varchar(500), ismanualentry boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -401,5 +401,25 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(s.Address, (long)details["Result"]["ShippingAddressId"]);
             Assert.Equal(s.Branch, (long)details["Result"]["BranchId"]);
         }
+    
+        [Fact]
+        public async Task EditROQ_writes_the_plan_line_the_supplier_lead_times_and_the_branch_stock_levels()
+        {
+            var s = await NewSaleAsync();
+            long plan = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, branchid, estimatetypeid, tenantid) values (@no, @o, @l, @b, 14, 1) returning estimateid",
+                ("no", "PP-" + s.No), ("o", s.Org), ("l", s.Lob), ("b", s.Branch));
+            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseplanitems (estimateid, itemid, itemname, sku, branchid, minqty, reorderqty) values (@p, @i, 'Widget', @k, @b, 1, 2)",
+                ("p", plan), ("i", s.Widget), ("k", "W-" + s.No), ("b", s.Branch));
+
+            var edited = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.EditROQPreAction, new
+            {
+                defaultPKValue = plan,
+                requestObject = new { estimateid = plan.ToString(), itemid = s.Widget.ToString(), minqty = "3", roq = "6", avg = "2", leadtime = "4", ismanualentry = "true" }
+            });
+            Assert.Equal("Edit ROQ Successful", (string)edited["Message"]);
+            Assert.Equal(6m, Convert.ToDecimal(await HostFixture.SqlAsync("select reorderqty from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan))));
+            Assert.Equal(4m, Convert.ToDecimal(await HostFixture.SqlAsync("select leadtime from galmeliotransact_itemalias where itemid = @i", ("i", s.Widget))));
+            Assert.Equal(6m, Convert.ToDecimal(await HostFixture.SqlAsync("select roq from galmeliotransact_itembranches where itemid = @i", ("i", s.Widget))));
+        }
     }
 }
