@@ -87,28 +87,12 @@ ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS issystemlock boolea
 ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS code varchar(100);
 -- The item's tax group (012 TaxManager reads it for an order line sent without one).
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS taxgroupid bigint DEFAULT 0;
--- The invoice columns the orders' invoice view reads (999_009_orders.sql) and the order confirmation's credit check reads through
--- 014 InvoiceManager.GetDueAmountAsync (014 creates the invoice table with them).
-ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS stageid bigint;
-ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS invoicetypeid int;
-ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS invoiceno varchar(100);
-ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS organizationid bigint;
-ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS orgcontactid bigint DEFAULT 0;
-ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS duedate timestamp;
-ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
 -- The order import's portability reference (OrderItemsPreActionProvider).
 ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS portabilityrefid varchar(100);
 -- The order's company (the order form gives it; the order print reads it).
 ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS companyid bigint;
 -- The template's image (the order print reads it).
 ALTER TABLE galmeliocommunications_templates ADD COLUMN IF NOT EXISTS templateimageurl varchar(500);
--- The delivery challan line columns the order lines' delivered quantities read (the order item inward/outward views, 999_009_orders.sql).
-ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS orderitemid bigint;
-ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS dcitemstatusid bigint;
-ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS in_quantity numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS out_quantity numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS in_damagedqty numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS out_damagedqty numeric(18,4) DEFAULT 0;
 -- Whether a contact's default is a prospect's (022 PriceListManager leaves them out; the claim defaults read them).
 ALTER TABLE galmeliotransact_contactdefault ADD COLUMN IF NOT EXISTS isprospect boolean DEFAULT false;
 -- Whether a series is numbered by hand (the series rules' read gives it).

@@ -130,8 +130,8 @@ namespace Unibase.Platform.Managers
         {
             var (sql, parameters) = await InfoQuery<T>(request, true);
             // A read takes the request's filter and sort: callers set them before each read and go on with the
-            // same request (TargetManager's grids read cell after cell through one request; OrderManager's
-            // setting read sorts by branch, then the order save reads the lob through the same request).
+            // same request (TargetManager's grids read cell after cell through one request; 017 savebillinginfo
+            // reads an organization sorted by city, then an employee).
             request.Filter(null);
             request.SortBy(null);
             var dt = await Db.TableAsync(request.Connection, sql, parameters);
@@ -202,8 +202,6 @@ namespace Unibase.Platform.Managers
             var filter = request.Filter();
             request.Filter(null); // as in GetSingleAsync
             var sort = request.Sort;
-            request.Filter(null); // as in GetSingleAsync
-            request.SortBy(null);
             if (filter != null || (sort != null && sort.Count > 0) || request.Rows > 0)
             {
                 var b = new SqlBuilder();
