@@ -198,9 +198,9 @@ namespace Galmelio.Transact.Orders.Managers
         }
         public async Task<SelectResponse<List<OrderItem>>> GetClaimOutwardItemsAsync(SelectRequest request, long ClaimId)
         {
-            // Delivery lines are taken for this claim document, leaving out order type 4.
+            // Delivery lines are taken for this claim (the challans made for it), leaving out order type 4.
             Exp exp = !Exp.Eq(DcItem.Property.OrderTypeId.ToString(), 4);
-            exp &= Exp.Eq(DcItem.Property.DocumentId.ToString(), ClaimId);
+            exp &= Exp.Eq(DcItem.Property.OrderId.ToString(), ClaimId);
             request.Filter(exp);
             SelectResponse<List<DcItem>> dcList = await GetListAsync<DcItem>(request);
             exp = Exp.Eq(OrderItem.Property.OrderId.ToString(), ClaimId);

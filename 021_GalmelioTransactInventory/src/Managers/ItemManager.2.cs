@@ -134,7 +134,7 @@ namespace Galmelio.Transact.Inventory.Managers
                 DcTypeIds = new[]{ 3L, 4L };
             }
             exp &= Exp.In("DcTypeId", DcTypeIds);
-            exp &= !Exp.In("RefStatusId", RefStatusIds);
+            exp &= !Exp.In("ss.RefStatusId", RefStatusIds);
             exp &= Exp.In("inventorytypeid",InventoryTypeIds);
 
             var select = new Select("galmeliotransact_dcitems dci")
@@ -239,7 +239,7 @@ namespace Galmelio.Transact.Inventory.Managers
                 DcTypeIds = new[] { 3L, 4L };
             }
             exp &= Exp.In("DcTypeId", DcTypeIds);
-            exp &= !Exp.In("RefStatusId", RefStatusIds);
+            exp &= !Exp.In("ss.RefStatusId", RefStatusIds);
             // This variant counts inventory type 1 only. The other availability queries accept
             // types 1 and 4.
             exp &= Exp.Eq("inventorytypeid", 1);
