@@ -297,7 +297,8 @@ namespace Galmelio.Transact.Orders.Infos
                   $"oi.isitemlock",
                   $"o.installedappid",
                   $"oi.orderitemindex",
-                  $"oi.lastupdateddate"
+                  $"oi.lastupdateddate",
+                  $"o.orderstatusid as refstatusid" // the order's status (009's claim lines filter on it)
                     })
                     .InnerJoin("galmeliotransact_orders o", Exp.EqColumns("oi.orderid", "o.orderid"))
                     .InnerJoin("galmeliotransact_items i", Exp.EqColumns($"oi.{OrderItem.Property.ItemId.ToString().ToLower()}", "i.itemid"))
