@@ -17,3 +17,55 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_stocks (
     partitionid bigint DEFAULT 0, plantregisterdate timestamp, validationdate timestamp,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1
 );
+-- Inventory (021): the stock value report of a period, per item and branch (sp_refreshstockvalue writes it).
+CREATE TABLE IF NOT EXISTS galmeliotransact_stockvaluereport (
+    stockvaluereportid bigserial PRIMARY KEY, itemid bigint, branchid bigint, fromdate timestamp, todate timestamp,
+    openingqty numeric(18,4) DEFAULT 0, inwardqty numeric(18,4) DEFAULT 0, outwardqty numeric(18,4) DEFAULT 0, closingqty numeric(18,4) DEFAULT 0,
+    avgvalue numeric(18,4) DEFAULT 0, closingvalue numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Inventory (021): the stock units (serial numbers, packs) a challan line moves (DcStockEntity, the DcStock Info).
+CREATE TABLE IF NOT EXISTS galmeliotransact_dcstocks (
+    dcstockid bigserial PRIMARY KEY, dcitemid bigint, stockid bigint, parentid bigint DEFAULT 0, packs numeric(18,4) DEFAULT 0, installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1,
+    latid varchar(50), lngid varchar(50), ownerid bigint, remoteid varchar(100), sourceid bigint, ipaddress varchar(100), deviceid varchar(500));
+-- Inventory (021): the inventory types (InventoryTypeEntity: its own fixed keys 1 to 4, which refreshinventorytype writes).
+CREATE TABLE IF NOT EXISTS galmeliotransact_inventorytypes (
+    inventorytypeid bigint PRIMARY KEY, inventorytypename varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Inventory (021): the serial-number settings of an item (SNoSeriesSetting Info): its series, series type, stage and master codes.
+CREATE TABLE IF NOT EXISTS galmeliotransact_serialnumbersettings (
+    snoseriessettingid bigserial PRIMARY KEY, itemid bigint, productid bigint, lobid bigint, snoseriesid bigint, seriestypeid int DEFAULT 0,
+    enableserialno boolean DEFAULT false, autogeneratemastercode boolean DEFAULT false, stageid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Inventory (021): the demand forecast's item lines, which the forecast form clears (ForeCastPreActionProvider).
+CREATE TABLE IF NOT EXISTS ft_demandforecastitems (
+    demandforecastitemid bigserial PRIMARY KEY,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Inventory (021): an item's warranty term (ItemWarranty Info: tenure type 1 days, 2 months, else years) and the
+-- warranties registered on stock units (WarrantyEntity, the Warranty Info).
+CREATE TABLE IF NOT EXISTS galmeliotransact_itemwarranties (
+    itemwarrantyid bigserial PRIMARY KEY, itemid bigint, tenuretypeid bigint DEFAULT 0, tenuretype int DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_warranty (
+    warrantyid bigserial PRIMARY KEY, stockid bigint, itemid bigint, contactname varchar(200), contactid bigint, phonenumber bigint,
+    enablewarranty boolean DEFAULT false, warrantyfromdate timestamp, warrantytodate timestamp, expiryfromdate timestamp, expirytodate timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Inventory (021): tables of its own Infos and Entities that its jobs read and write.
+-- The specifications (Specifications Info).
+CREATE TABLE IF NOT EXISTS galmeliotransact_specifications (
+    specificationid bigserial PRIMARY KEY, specificationname varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The specification values of the items of a product group.
+CREATE TABLE IF NOT EXISTS galmeliotransact_specificationitems (
+    specificationitemid bigserial PRIMARY KEY, specificationid bigint, productgroupid bigint, itemid bigint, description text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The suppliers of an item (ItemSupplier Info).
+CREATE TABLE IF NOT EXISTS galmeliotransact_itemsuppliers (
+    itemsupplierid bigserial PRIMARY KEY, itemid bigint, organizationid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The available quantity of an item at a branch, per MRP (ItemAvailabilityEntity).
+CREATE TABLE IF NOT EXISTS galmeliotransact_itemavailability (
+    itemavailabilityid bigserial PRIMARY KEY, mrpid bigint, itemid bigint, quantity numeric(18,4) DEFAULT 0, branchid bigint,
+    oldlastupdateddate timestamp, ismanualsecdata boolean DEFAULT false, latid varchar(50), lngid varchar(50), ownerid bigint,
+    remoteid varchar(100), sourceid bigint, ipaddress varchar(100), deviceid varchar(500), installedappid bigint, isclaim boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
