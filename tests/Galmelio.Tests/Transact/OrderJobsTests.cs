@@ -377,10 +377,10 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(1m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @g", ("o", order), ("g", s.Gadget))));
         }
     
-        [Fact]
-        public async Task GetDetails_gives_a_new_order_the_customer_addresses_and_the_sales_person_of_its_line_of_business()
+        /// <summary>The order's customer as an organization with a default address in a city, and its line of business's sales person
+        /// managing it there (what a new order and an integration order read).</summary>
+        private static async Task CustomerAsync(Sale s)
         {
-            var s = await NewSaleAsync();
             await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'T1', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
             await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder', 1, 1 " +
                 "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder')");
@@ -389,11 +389,18 @@ namespace Galmelio.Tests.Transact
             long state = await Id("insert into galmeliocrm_states (statename, statecode, countryid, tenantid, statusid) values ('Karnataka', '29', @c, 1, 1) returning stateid", ("c", country));
             long district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid, statusid) values ('Bengaluru Urban', @s, 1, 1) returning districtid", ("s", state));
             long city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid, statusid) values ('Bengaluru', @d, 1, 1) returning cityid", ("d", district));
-            await HostFixture.SqlAsync("update galmeliocrm_contactaddress set cityid = @c where contactaddressid = @a", ("c", city), ("a", s.Address));
+            await HostFixture.SqlAsync("update galmeliocrm_contactaddress set cityid = @c where contactaddressid in (@a, @b)", ("c", city), ("a", s.Address), ("b", s.Branch));
             await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultaddressid = @a where contactid = @o", ("a", s.Address), ("o", s.Org));
             await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, defaultorgcontactid, stageid, tenantid, statusid) values (@o, @oc, @st, 1, 1)",
                 ("o", s.Org), ("oc", s.OrgContact), ("st", s.Draft));
             await HostFixture.SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, tenantid, statusid) values (@l, @a, @sp, 1, 1)", ("l", s.Lob), ("a", s.Address), ("sp", s.SalesPerson));
+        }
+
+        [Fact]
+        public async Task GetDetails_gives_a_new_order_the_customer_addresses_and_the_sales_person_of_its_line_of_business()
+        {
+            var s = await NewSaleAsync();
+            await CustomerAsync(s);
 
             var details = await _host.GetAsync($"/select/galmelio/transact/orders/getdetails?organizationid={s.Org}&lobid={s.Lob}&ordertypeid=1&ispointsorder=false&branchid={s.Branch}&islead=false");
             Assert.Equal(s.SalesPerson, (long)details["Result"]["SalesPersonId"]);
@@ -420,6 +427,38 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(6m, Convert.ToDecimal(await HostFixture.SqlAsync("select reorderqty from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan))));
             Assert.Equal(4m, Convert.ToDecimal(await HostFixture.SqlAsync("select leadtime from galmeliotransact_itemalias where itemid = @i", ("i", s.Widget))));
             Assert.Equal(6m, Convert.ToDecimal(await HostFixture.SqlAsync("select roq from galmeliotransact_itembranches where itemid = @i", ("i", s.Widget))));
+        }
+    
+        [Fact]
+        public async Task OrderPre_fills_an_integration_order_from_the_customer_and_the_items_by_code()
+        {
+            var s = await NewSaleAsync();
+            await CustomerAsync(s);
+            // The branch is keyed by its address and belongs to a company keyed by the company's contact.
+            long company = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Galmelio Co', 3, 1, 1) returning contactid");
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid, statusid) values (@c, 'Galmelio Co', 1, 1)", ("c", company));
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid, statusid) values (@b, @c, 1, 1)", ("b", s.Branch), ("c", company));
+            // The sales order app's active series numbers the order.
+            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) " +
+                "select 'SO Series', 'SO-', 1, 4, min(installedappid), 1, 1, 1, 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
+            var items = JsonConvert.SerializeObject(new[] { new { sku = "W-" + s.No, quantity = 2 }, new { sku = "G-" + s.No, quantity = 1 } });
+
+            var filled = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderPreActionProvider", new
+            {
+                defaultPKValue = 0,
+                requestObject = new { isintegration = true, organizationid = s.Org, branchid = s.Branch, lobid = s.Lob, orderitems = items }
+            });
+            Assert.Equal("Success", (string)filled["Message"]);
+            Assert.Equal(s.OrgContact, (long)filled["Result"]["Obj"]["orgcontactid"]);
+            var lines = JArray.Parse((string)filled["Result"]["Obj"]["OrderItems"]);
+            Assert.Equal(new[] { s.Widget, s.Gadget }, lines.Select(l => (long)l["ItemId"]));
+
+            var refused = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderPreActionProvider", new
+            {
+                defaultPKValue = 0,
+                requestObject = new { isintegration = true, branchid = s.Branch }
+            }, ok: false);
+            Assert.Equal("OrganizationId is Mandatory", (string)refused["Message"]);
         }
     }
 }
