@@ -158,7 +158,7 @@ DECLARE
     v_appid bigint;
     v_refstatusid int;
 BEGIN
-    SELECT s.installedappid, coalesce(ss.refstatusid, s.refstatusid) INTO v_appid, v_refstatusid
+    SELECT s.installedappid, ss.refstatusid INTO v_appid, v_refstatusid
     FROM unibase_stages s LEFT JOIN unibase_stagestatus ss ON ss.stagestatusid = s.stagestatusid WHERE s.stageid = v_stageid;
     IF v_ordertype = 7 THEN
         INSERT INTO galmeliotransact_orders (orderno, ordertypeid, orderdate, organizationid, orgcontactid, lobid, branchid, companyid, seriesid, salespersonid,

@@ -42,8 +42,8 @@ namespace Galmelio.Tests.Transact
             s.Series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) values ('SO Series', 'SO-', 1, 4, @a, 1, 1, 1, 1) returning seriesid", ("a", s.App));
             long draft = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Draft') returning stagestatusid");
             long confirmed = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Confirmed') returning stagestatusid");
-            s.Draft = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Draft', 1, 1, @s, 1, 1) returning stageid", ("a", s.App), ("s", draft));
-            s.Confirmed = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Confirmed', 2, 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", confirmed));
+            s.Draft = await Id("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Draft', 1, @s, 1, 1) returning stageid", ("a", s.App), ("s", draft));
+            s.Confirmed = await Id("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Confirmed', 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", confirmed));
             long unit = await Id("insert into galmeliotransact_unitofmeasurement (unitname, tenantid) values ('Nos', 1) returning unitid");
             long hsn = await Id("insert into galmeliotransact_hsns (hsncode, tenantid) values ('8471', 1) returning hsnid");
             long product = await Id("insert into galmeliotransact_products (productname, unitid, hsnid, lobid, tenantid) values ('Gadgets', @u, @h, @l, 1) returning productid", ("u", unit), ("h", hsn), ("l", s.Lob));
