@@ -173,5 +173,91 @@ namespace Galmelio.Tests.HRMS
             await _host.PostAsync(Forms + "IncludedEmployeesActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_defaultattendgroups", Parameters = new { attendgroupid = group, designations = designation.ToString() } } }, RequestObj = new { designations = designation.ToString() } } });
             Assert.Equal(employee, Convert.ToInt64(await Sql("select employeeid from galmeliohrms_defaultattendees where attendgroupid = @g", ("g", group))));
         }
+
+        private static async Task<(long Employee, long Shift)> EmployeeOnShiftAsync()
+        {
+            var branch = NewId();
+            var employee = await NewEmployeeAsync(branch);
+            var shift = Convert.ToInt64(await Sql("insert into galmeliohrms_shifts (shiftname, stageid, branches, fromtime, totime, tenantid) values ('Day', (select stageid from galmeliocrm_employees where employeeid = @e), @b, '2000-01-01 09:00', '2000-01-01 18:00', 1) returning shiftid", ("e", employee), ("b", branch.ToString())));
+            return (employee, shift);
+        }
+
+        [Fact]
+        public async Task AbsenteesOfAWorkingDayAreLossOfPayUnlessOnApprovedLeave()
+        {
+            var (absent, shift) = await EmployeeOnShiftAsync();
+            var (onLeave, _) = await EmployeeOnShiftAsync();
+            var day = new DateTime(2100 + Random.Shared.Next(0, 800), 2, 3);
+            await Sql("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, issytemgenerated, tenantid) values (@d, @s, true, true, 1)", ("d", day), ("s", shift));
+            await Sql("insert into galmeliohrms_leaverequests (employeeid, leavetypeid, fromdate, todate, noofdays, durationtype, stageid, tenantid) values (@e, 1, @d, @d, 1, 1, (select stageid from galmeliocrm_employees where employeeid = @e), 1)", ("e", onLeave), ("d", day));
+            await _host.PostAsync($"/action/galmelio/hrms/Attendance/saveAbsentees?Date={day:yyyy-MM-dd}");
+            Assert.True((bool)await Sql("select islop from galmeliohrms_attendance where employeeid = @e and checkin = @d and not ispresent", ("e", absent), ("d", day)));
+            Assert.False((bool)await Sql("select islop from galmeliohrms_attendance where employeeid = @e and checkin = @d and not ispresent", ("e", onLeave), ("d", day)));
+            var lop = await _host.PostAsync(Forms + "LopPreActionProvider", new { requestObject = new { employeeid = absent, description = "No show", checkin = day.AddDays(0).ToString("yyyy-MM-dd") } });
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliohrms_attendance where employeeid = @e and checkin = @d", ("e", absent), ("d", day))));
+        }
+
+        [Fact]
+        public async Task ManualAttendanceTakesItsMinutesAndLateCheckInFromTheShift()
+        {
+            var (employee, _) = await EmployeeOnShiftAsync();
+            var result = await _host.PostAsync(Forms + "AttendanceActionProvider", new { requestObject = new { employeeid = employee, empcode = "E1", checkin = "2026-02-05T09:10:00", checkout = "2026-02-05T18:00:00", attendanceid = 0 } });
+            var obj = result["Result"]["Obj"];
+            Assert.Equal(530, (int)obj["totalminutes"]);
+            Assert.True((bool)obj["islatecheckin"]);
+            Assert.Equal(10, (int)obj["latecheckin"]);
+        }
+
+        [Fact]
+        public async Task ApprovedRegularizationMovesToTheApprovedStageAndWritesTheDay()
+        {
+            var (employee, _) = await EmployeeOnShiftAsync();
+            await Sql("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_HRMs_Attendance_App_Attendance', 'galmeliohrms_attendance', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_Attendance_App_Attendance')");
+            await Sql("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_HRMs_Regularization_App_Regularization', 'galmeliohrms_attendanceregularization', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_Regularization_App_Regularization')");
+            var app = Convert.ToInt64(await Sql("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_Regularization_App_Regularization'"));
+            var draft = Convert.ToInt64(await Sql("insert into unibase_stages (installedappid, stagename, tenantid) values (@a, 'Draft', 1) returning stageid", ("a", app)));
+            var approved = Convert.ToInt64(await Sql("insert into unibase_stages (installedappid, stagename, tenantid) values (@a, 'Approved', 1) returning stageid", ("a", app)));
+            var guid = Guid.NewGuid().ToString();
+            var regularization = Convert.ToInt64(await Sql("insert into galmeliohrms_attendanceregularization (employeeid, reason, installedappid, stageid, versionguid, statusid, tenantid) values (@e, 'Forgot', @a, @s, @g, 1, 1) returning regularizationid", ("e", employee), ("a", app), ("s", draft), ("g", guid)));
+            var attendanceJson = "[{\"AttendanceId\":0,\"Date\":\"2026-01-02T00:00:00\",\"CheckIn\":\"2026-01-02T09:00:00\",\"CheckOut\":\"2026-01-02T18:00:00\",\"IsApproved\":true,\"Description\":\"ok\"}]";
+            await _host.PostAsync(Forms + "AttendanceApprovalActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_attendanceregularization", Parameters = new { regularizationid = regularization } } }, RequestObj = new { employeeid = employee, regularizationid = regularization, attendance = attendanceJson } } });
+            Assert.Equal(approved, Convert.ToInt64(await Sql("select stageid from galmeliohrms_attendanceregularization where regularizationid = @r", ("r", regularization))));
+            Assert.Equal(540, Convert.ToInt32(await Sql("select totalminutes from galmeliohrms_attendance where employeeid = @e and refid = @r", ("e", employee), ("r", regularization))));
+        }
+        [Fact]
+        public async Task GeofenceUserChecksInInsideTheFenceAndOutAwayFromIt()
+        {
+            var employee = await NewEmployeeAsync();
+            await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Extension_HRMs_Regularization_App_Attendance_CreateForm', 'galmeliohrms_attendance', 'attendanceid', 1 where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_HRMs_Regularization_App_Attendance_CreateForm')");
+            var form = Convert.ToInt64(await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) values ('GeoFencingUsers', 'galmeliohrms_geofencingusers', 'geofencinguserid', 1) returning formid"));
+            var fence = Convert.ToInt64(await Sql("insert into galmeliohrms_geofencing (radius, latitude, longitude, tenantid) values (200, 17.385, 78.4867, 1) returning geofencingid"));
+            var added = await _host.PostAsync("/action/galmelio/hrms/attendence/addgeofencinguser", new { formid = form, geofencingid = fence, userid = employee });
+            Assert.True((bool)added["Success"]);
+            await _host.PostAsync("/action/galmelio/hrms/attendence/saveattendancebygeofencing", new { UserId = employee, Locations = "[{\"Latitude\":17.3851,\"Longitude\":78.4868,\"TrackingTime\":\"2026-02-03T09:00:00\"}]" });
+            var attendance = Convert.ToInt64(await Sql("select attendanceid from galmeliohrms_attendance where employeeid = @e and geofencingid = @f", ("e", employee), ("f", fence)));
+            Assert.Equal(DateTime.MinValue, Convert.ToDateTime(await Sql("select checkout from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))));
+            var result = await _host.PostAsync("/action/galmelio/hrms/attendence/saveattendancebygeofencing", new { UserId = employee, Locations = "[{\"Latitude\":17.3951,\"Longitude\":78.4867,\"TrackingTime\":\"2026-02-03T18:00:00\"}]" });
+            Assert.Equal("Attendance saved for user location", (string)result["Message"]);
+            Assert.True(Convert.ToDateTime(await Sql("select checkout from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))) > DateTime.MinValue);
+            Assert.True(Convert.ToDateTime(await Sql("select checkout from galmeliohrms_attendance where attendanceid = @a", ("a", attendance))) > DateTime.MinValue);
+        }
+
+        [Fact]
+        public async Task OnboardedEmployeeGetsThePolicyLeavesAndTheShiftOfItsBranch()
+        {
+            var (employee, shift) = await EmployeeOnShiftAsync();
+            var guid = Guid.NewGuid().ToString();
+            await Sql("update galmeliocrm_employees set versionguid = @g where employeeid = @e", ("g", guid), ("e", employee));
+            var leaveType = NewId();
+            var policy = Convert.ToInt64(await Sql("insert into galmeliohrms_leavepolicies (policyname, allemployees, tenantid) values ('All', true, 1) returning leavepolicyid"));
+            await Sql("insert into galmeliohrms_policyleavetypes (leavepolicyid, leavetypeid, days, tenantid) values (@p, @t, 12, 1)", ("p", policy), ("t", leaveType));
+            var onboard = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Onboard', 3, (select stagestatusid from unibase_stagestatus where refstatusid = 3 limit 1), 1) returning stageid"));
+            await _host.PostAsync("/field/Galmelio.HRMS.Providers.ActionProviders.EmployeeShiftAndLeavePolicyAssignActionProvider?event=changed", new { versionguid = guid, oldId = 0, newId = onboard });
+            Assert.Equal(12m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where userid = @e and leavetypeid = @t", ("e", employee), ("t", leaveType))));
+            Assert.Equal(shift, Convert.ToInt64(await Sql("select shiftid from galmeliohrms_employeeshifts where employeeid = @e", ("e", employee))));
+            var (other, otherShift) = await EmployeeOnShiftAsync();
+            await _host.PostAsync("/form/Galmelio.HRMS.Providers.EmployeeShiftAssignActionProvider", new { requestObject = new { DocParameters = new object[0], RequestObj = new { employeeid = other, designationid = 0, branchid = 0 } } });
+            Assert.Equal(otherShift, Convert.ToInt64(await Sql("select shiftid from galmeliohrms_employeeshifts where employeeid = @e", ("e", other))));
+        }
     }
 }
