@@ -315,5 +315,22 @@ namespace Galmelio.Tests.Transact
             var fresh = await _host.PostAsync(form, new { defaultPKValue = 0, requestObject = new { sku = "NEW-" + Guid.NewGuid().ToString("N") } });
             Assert.Null(fresh["Result"]["Obj"]["itemid"]);
         }
+
+        [Fact]
+        public async Task SaveDcItemList_saves_two_lines_for_the_challan_with_their_items_and_quantities()
+        {
+            var s = await NewItemsAsync();
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, tenantid) values ('DC', 2, @st, @se, @l, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
+
+            var saved = await _host.PostAsync("/action/galmelio/transact/dc/savedcitemlist", new[]
+            {
+                new { DcId = dc, ItemId = s.First, Quantity = 2m, LobId = s.Lob, BranchId = 31L, DcTypeId = 2 },
+                new { DcId = dc, ItemId = s.Second, Quantity = 1m, LobId = s.Lob, BranchId = 31L, DcTypeId = 2 }
+            });
+
+            Assert.Equal("DcItems saved successfully", (string)saved["Message"]);
+            Assert.Equal($"{s.First}:2.0000,{s.Second}:1.0000", (string)await HostFixture.SqlAsync(
+                "select string_agg(itemid || ':' || out_quantity, ',' order by itemid) from galmeliotransact_dcitems where dcid = @d and createdby = 7", ("d", dc)));
+        }
     }
 }
