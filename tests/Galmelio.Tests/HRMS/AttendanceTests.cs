@@ -251,7 +251,7 @@ namespace Galmelio.Tests.HRMS
             var leaveType = NewId();
             var policy = Convert.ToInt64(await Sql("insert into galmeliohrms_leavepolicies (policyname, allemployees, tenantid) values ('All', true, 1) returning leavepolicyid"));
             await Sql("insert into galmeliohrms_policyleavetypes (leavepolicyid, leavetypeid, days, tenantid) values (@p, @t, 12, 1)", ("p", policy), ("t", leaveType));
-            var onboard = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, refstatusid, stagestatusid, tenantid) values ('Onboard', 3, (select stagestatusid from unibase_stagestatus where refstatusid = 3 limit 1), 1) returning stageid"));
+            var onboard = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Onboard', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(3))));
             await _host.PostAsync("/field/Galmelio.HRMS.Providers.ActionProviders.EmployeeShiftAndLeavePolicyAssignActionProvider?event=changed", new { versionguid = guid, oldId = 0, newId = onboard });
             Assert.Equal(12m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where userid = @e and leavetypeid = @t", ("e", employee), ("t", leaveType))));
             Assert.Equal(shift, Convert.ToInt64(await Sql("select shiftid from galmeliohrms_employeeshifts where employeeid = @e", ("e", employee))));
