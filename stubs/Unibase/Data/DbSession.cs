@@ -5,15 +5,19 @@ using Npgsql;
 namespace Unibase.Data
 {
     /// <summary>Stand-in (Unibase platform): the open connection and transaction that the copies of
-    /// one request share between BeginTransaction and Commit or Rollback.</summary>
+    /// one request share between BeginTransaction and Commit or Rollback.
+    /// A session handed on as a value (a request's members copied one by one, 014 UpdateInvoice) serializes without its connection.</summary>
     public class DbSession
     {
+        [System.Text.Json.Serialization.JsonIgnore, Newtonsoft.Json.JsonIgnore]
         public NpgsqlConnection Connection { get; private set; }
+        [System.Text.Json.Serialization.JsonIgnore, Newtonsoft.Json.JsonIgnore]
         public NpgsqlTransaction Transaction { get; private set; }
         public bool InTransaction => Transaction != null;
 
         /// <summary>One command at a time on the session's connection: work a request started and did not
         /// await (a task still running when the request commits) takes its turn with the commit.</summary>
+        [System.Text.Json.Serialization.JsonIgnore, Newtonsoft.Json.JsonIgnore]
         public System.Threading.SemaphoreSlim Gate { get; } = new System.Threading.SemaphoreSlim(1, 1);
 
         private static readonly System.Threading.AsyncLocal<DbSession> CurrentSession = new System.Threading.AsyncLocal<DbSession>();

@@ -630,6 +630,16 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task UpdateInvoice_saves_the_invoice_again_through_the_sales_invoice_form()
+        {
+            var invoice = await InvoiceAsync();
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select @u, 'galmeliotransact_invoices', 'invoiceid' where not exists (select 1 from unibase_forms where uniquename = @u)",
+                ("u", "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm"));
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { InvoiceNo = invoice.No } });
+            Assert.Equal("Sucess", (string)result["Message"]);
+        }
+
+        [Fact]
         public async Task LastFiveClearedInvoices_lists_the_paid_invoices_of_a_contact()
         {
             var paid = await InvoiceAsync(refStatus: 5, stageName: "Paid");

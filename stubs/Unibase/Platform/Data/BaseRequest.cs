@@ -16,6 +16,8 @@ namespace Unibase.Platform.Data
         /// <summary>Who the request runs for, as the callers hand it to a new request (the identity).</summary>
         public AppIdentity AccessInfo => Identity;
 
+        /// <summary>The database session; a request serializes without it (nor its context and connection, which hold it).</summary>
+        [System.Text.Json.Serialization.JsonIgnore, Newtonsoft.Json.JsonIgnore]
         public DbSession Session { get; set; } = new DbSession();
 
         /// <summary>The id the caller gives the request's transaction, handed on to the requests it makes.</summary>
@@ -57,12 +59,14 @@ namespace Unibase.Platform.Data
 
         /// <summary>The request's context (identity and database session) to hand to a new request;
         /// setting it takes over the given request's identity and session.</summary>
+        [System.Text.Json.Serialization.JsonIgnore, Newtonsoft.Json.JsonIgnore]
         public BaseRequest Transaction
         {
             get => this;
             set { if (value != null) { Identity = value.Identity; Session = value.Session; } }
         }
 
+        [System.Text.Json.Serialization.JsonIgnore, Newtonsoft.Json.JsonIgnore]
         public ConnectionInfo Connection => new ConnectionInfo { ConnectionString = Db.ConnectionString, Session = Session };
     }
 }
