@@ -98,6 +98,23 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task BulkInvoicePrint_makes_one_pdf_of_the_invoices_and_sends_its_link()
+        {
+            var invoice = await InvoiceAsync();
+            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext) values ('Invoice', 'Invoice', '<h1>{{invoiceno}}</h1>') returning templateid");
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set templateid = @t where invoiceid = @i", ("t", template), ("i", invoice.Id));
+            long last = await IdAsync("select coalesce(max(reminderid), 0) from unibase_reminders");
+            var answer = await _host.GetAsync($"/select/galmelio/transact/invoices/getbulkinvoiceprint?organizationid={invoice.Org}&salespersonid=0&fromdate=2024-05-01&todate=2024-05-31&invoicetype=1");
+            Assert.Equal("You will receive a notification once your report is ready to download!", (string)answer["Message"]);
+            // The print is made in the background: its reminder carries the PDF's path.
+            string url = null;
+            for (var i = 0; i < 50 && url == null; i++, await Task.Delay(100))
+                url = (string)await HostFixture.SqlAsync("select reminderurl from unibase_reminders where reminderid > @r and subject = 'Bulk Invoice Print'", ("r", last));
+            Assert.Matches("/temp/[0-9a-f]{32}/invoice_builkprint.pdf$", url); // in a temporary folder of its own
+            Assert.True(System.IO.File.Exists(url));
+        }
+
+        [Fact]
         public async Task GetCustomerMonthlyAverage_is_the_last_months_sales_less_returns_a_month()
         {
             // A sale of 10 and a return of 4 last month, at approved stages (kind 3); a draft sale (kind 1) is left out.

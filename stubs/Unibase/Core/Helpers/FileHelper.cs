@@ -26,11 +26,13 @@ namespace Unibase.Core.Helpers
 
         public Files.Infos.File GetFileInfo(string path) => GetFileInfoAsync(path).GetAwaiter().GetResult();
 
+        /// <summary>A new folder for the tenant's temporary files, with its trailing separator: the callers add
+        /// a file's name to it (014 getbulkinvoiceprint) or combine it with one (020, 022 CSV exports).</summary>
         public string CreateTempPath(long tenantId)
         {
             var folder = Path.Combine(Root, tenantId.ToString(), "temp", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            return folder;
+            return folder + Path.DirectorySeparatorChar;
         }
 
         /// <summary>The platform's web root ("/wwwroot/...", as the callers write "~/...") is the files folder; any other
@@ -45,9 +47,11 @@ namespace Unibase.Core.Helpers
 
         public Task<bool> IsDirectoryExistAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
 
+        /// <summary>Creates the folder the path is in (up to its last separator): the callers name a folder with its
+        /// trailing separator ("/wwwroot/_files/People/"), or the file they will write in it (014 getbulkinvoiceprint).</summary>
         public Task CreateDirectoryAsync(string path)
         {
-            Directory.CreateDirectory(Full(path));
+            Directory.CreateDirectory(Path.GetDirectoryName(Full(path)));
             return Task.CompletedTask;
         }
 
