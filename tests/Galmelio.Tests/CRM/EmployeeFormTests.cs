@@ -106,5 +106,21 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("Success", (string)notDefault["Message"]);
             Assert.Equal("9855555555|new@shop.in", await HostFixture.SqlAsync("select phonenumber || '|' || emailaddress from unibasecmn_users where userid = @c", ("c", contact)));
         }
+
+        [Fact]
+        public async Task AnEmployeesPhotoIsRegisteredWithTheFaceService()
+        {
+            // The photo as the form stores it, under the web root ("~/...").
+            var name = Guid.NewGuid().ToString("N");
+            var photo = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", "employees", name + ".jpg");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(photo));
+            await System.IO.File.WriteAllBytesAsync(photo, System.Text.Encoding.UTF8.GetBytes(name));
+            var saved = await FormAsync("UploadUserImagePostActionProvider", new { defaultPKValue = 0, requestObject = new { RequestObj = new { } },
+                DocParametersList = new[] { new { DocType = "galmeliocrm_employees", Parameters = new { employeeid = 0, photourl = "~/_files/1/employees/" + name + ".jpg" } } } });
+            Assert.Equal("success", (string)saved["Message"]);
+            var detect = await _host.Services.PostAsync("/facerecognization_detect", new System.Net.Http.StringContent(
+                new JObject { ["FileData"] = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(name)) }.ToString(), System.Text.Encoding.UTF8, "application/json"));
+            Assert.True((bool)JObject.Parse(await detect.Content.ReadAsStringAsync())["matched"]);
+        }
     }
 }

@@ -35,10 +35,11 @@ namespace Unibase.Core.Helpers
             return folder + Path.DirectorySeparatorChar;
         }
 
-        /// <summary>The platform's web root ("/wwwroot/...", as the callers write "~/...") is the files folder; any other
+        /// <summary>The platform's web root ("/wwwroot/..." or "~/...", as the stored paths write it) is the files folder; any other
         /// rooted path is taken as it is (the callers move files by the same path); any other under the files folder.</summary>
         internal static string Full(string path)
         {
+            if (path.StartsWith("~/")) path = "/wwwroot" + path.Substring(1);
             if (path.StartsWith("/wwwroot/", StringComparison.OrdinalIgnoreCase)) return Path.Combine(Root, path.Substring("/wwwroot/".Length).TrimStart('/'));
             return Path.IsPathRooted(path) ? path : Path.Combine(Root, path);
         }
