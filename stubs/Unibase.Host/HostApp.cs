@@ -183,6 +183,12 @@ namespace Unibase.Host
             var builder = WebApplication.CreateBuilder(args);
             // The host works in its own folder, where the code finds again what it writes under a relative path (016 generatepdf).
             System.IO.Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            // The platform's web root is /wwwroot, where the code also moves files with plain file calls (016 UploadImagePost):
+            // there it is the files folder (GALMELIO_FILES), where the file helper keeps it.
+            System.IO.Directory.CreateDirectory(Unibase.Core.Helpers.FileHelper.Root);
+            try { if (!System.IO.Directory.Exists("/wwwroot")) System.IO.Directory.CreateSymbolicLink("/wwwroot", Unibase.Core.Helpers.FileHelper.Root); }
+            catch (System.IO.IOException) { }
+            catch (UnauthorizedAccessException) { }
             builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
             // The host's own address, which the code reads as "currenturl".
             builder.Configuration["currenturl"] ??= (builder.Configuration["urls"] ?? "http://127.0.0.1:5080").Split(';')[0];

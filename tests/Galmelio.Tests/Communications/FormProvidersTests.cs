@@ -78,6 +78,30 @@ namespace Galmelio.Tests.Communications
         }
 
         [Fact]
+        public async Task UploadImagePostRenamesTheGuestsPhotoAndCopiesItToThePeopleFolder()
+        {
+            // The platform's web root (/wwwroot, the files folder), in a folder of this test's own.
+            var name = Guid.NewGuid().ToString("N");
+            var folder = Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", name);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "meera.jpg"), name);
+            var url = "~/_files/1/" + name + "/meera.jpg";
+            var guest = await Id("insert into galmeliocommunications_guests (guestname, photourl, tenantid) values ('Meera', @u, 1) returning guestid", ("u", url));
+
+            var result = await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.UploadImagePostActionProvider", new
+            {
+                defaultPKValue = guest,
+                DocParametersList = new[] { new { DocType = "galmeliocommunications_guests", Parameters = new { guestid = guest, photourl = url } } },
+                requestObject = new { RequestObj = new { } }
+            });
+
+            Assert.Equal("Image Saved Successfully.", (string)result["Message"]);
+            Assert.Equal("~/_files/1/" + name + "/" + guest + ".jpg", await HostFixture.SqlAsync("select photourl from galmeliocommunications_guests where guestid = @g", ("g", guest)));
+            Assert.Equal(name, File.ReadAllText(Path.Combine(folder, guest + ".jpg")));
+            Assert.Equal(name, File.ReadAllText(Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "People", guest + ".jpg")));
+        }
+
+        [Fact]
         public async Task GuestsPreReplacesANewPhotoAndRefusesAnUnverifiedCode()
         {
             const string key = "/form/Galmelio_Service_Communication_Communication_Action_GuestPre";
