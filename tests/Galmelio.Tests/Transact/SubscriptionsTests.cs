@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -25,6 +26,331 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(5, (int)found["SubscriptionUserCount"]);
             var other = await _host.GetAsync($"/select/galmelio/transact/subscriptions/GetSubscriptionInfodata?phonenumber={phone}&emailaddress=other{mail}");
             Assert.Equal(JTokenType.Null, other["Result"].Type);
+        }
+
+        private const string Route = "galmelio/transact/subscriptions/";
+
+        /// <summary>The subscription settings of type 1 and the registration app, which no job creates.</summary>
+        private static async Task SeedSettingsAsync()
+        {
+            await HostFixture.SqlAsync("insert into galmeliotransact_subscriptionsetting (branchid, name, settingtype, tenantid) select 1, 'Default', 1, 1 where not exists (select 1 from galmeliotransact_subscriptionsetting where settingtype = 1)");
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, tablename) select @u, 'Subscription Registration', 'galmeliotransact_subscriptionsuser' where not exists (select 1 from unibase_installedapps where uniquename = @u)",
+                ("u", "Galmelio_Extension_Transact_SubscriptionRegistration_App_SubscriptionRegistration"));
+        }
+
+        /// <summary>An organization (its contact, stage and tenant) named as given.</summary>
+        private static async Task<long> SeedOrganizationAsync(string name)
+        {
+            var id = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname) values (1, 'Tenant 1') on conflict do nothing");
+            var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var stage = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Active', @s, 1) returning stageid", ("s", status));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, stageid, tenantid) values (@i, @s, 1)", ("i", id), ("s", stage));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@i, @n, 1)", ("i", id), ("n", name));
+            return id;
+        }
+
+        [Fact]
+        public async Task SignUpIsValidatedSavedAndReadBack()
+        {
+            await SeedSettingsAsync();
+            var phone = Random.Shared.NextInt64(6_000_000_000, 9_999_999_999).ToString();
+            var company = "Greenleaf " + Guid.NewGuid().ToString("N");
+            var taken = "Sunrise " + Guid.NewGuid().ToString("N");
+            var orgId = await SeedOrganizationAsync(taken);
+            var user = new { UserName = "Nisha Pai", Email = $"nisha{phone}@greenleaf.example", ContactNumber = phone, Organigationname = company, PlanId = 11, TenureId = 2, TotalAmount = 11800, AddressLine1 = "5 Park Rd", City = "Mysuru", GSTNO = "29AAAAA0000A1Z5", TenurePeriod = 12, SubscriptionUserCount = 5 };
+            var valid = await _host.PostAsync("/action/" + Route + "validationuserinfo", user);
+            Assert.Equal("Successfully Verify User Contact and Email", (string)valid["Message"]);
+            Assert.True((bool)valid["Result"]);
+            var refused = await _host.PostAsync("/action/" + Route + "validationuserinfo", new { user.UserName, user.Email, user.ContactNumber, Organigationname = taken });
+            Assert.Equal("417", (string)refused["Code"]);
+            Assert.Equal("Company Name Already Exist!", (string)refused["Message"]);
+            Assert.Equal(orgId.ToString(), (string)(await _host.GetAsync("/select/" + Route + "getorganizationidbyname?orgnizationname=" + taken))["Result"]);
+
+            var saved = await _host.PostAsync("/action/" + Route + "savesubcriptionuserinfo", user);
+            Assert.Equal("Subscription User Save Successfully", (string)saved["Message"]);
+            var read = (JObject)(await _host.GetAsync("/select/" + Route + "getsubscripuionuserdata?orgname=" + company))["Result"];
+            Assert.Equal("Nisha Pai", (string)read["UserName"]);
+            Assert.Equal(11800m, (decimal)read["TotalAmount"]);
+            var settings = (JObject)(await _host.GetAsync("/select/" + Route + "getsubscribtionsettingsinfo?settingtype=1"))["Result"];
+            Assert.Equal(1, (int)settings["SettingType"]);
+        }
+
+        [Fact]
+        public async Task TenuresOfAPlanItemAndTheirPrice()
+        {
+            var item = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            await HostFixture.SqlAsync("insert into galmeliotransact_subscriptiontenure (itemid, tenure, price, tenureperiod, minimumuser, maximumuser, tenantid) values (@i, 1, 1000, 1, 1, 5, 1), (@i, 2, 11800, 12, 1, 10, 1)", ("i", item));
+            var tenures = (JArray)(await _host.GetAsync($"/select/{Route}gettenuresbyitemid?itemid={item}"))["Result"];
+            Assert.Equal(new[] { 1, 12 }, tenures.Select(t => (int)t["TenurePeriod"]));
+            var yearly = (await _host.GetAsync($"/select/{Route}gettenurefromitemidtenureid?itemid={item}&tenure=2"))["Result"];
+            Assert.Equal(11800m, (decimal)yearly["Price"]);
+            Assert.Single((JArray)(await _host.GetAsync($"/select/{Route}gettenurelist?itemid={item}&tenure=2"))["Result"]);
+            Assert.Equal(11800m, (decimal)(await _host.GetAsync($"/select/{Route}gettenureperiodandprice?itemid={item}&tenure=2&tenureperiod=12"))["Result"]["Price"]);
+            Assert.Equal(118000m, (decimal)(await _host.GetAsync($"/select/{Route}gettenureperiodandpriceanduser?itemid={item}&tenure=2&tenureperiod=12&maxuser=10"))["Result"]["Price"]);
+        }
+
+        [Fact]
+        public async Task CartItemsAreSavedAndReadByMail()
+        {
+            var mail = $"cart{Guid.NewGuid():N}@greenleaf.example";
+            var saved = await _host.PostAsync("/action/" + Route + "savecartitemsdatadata", new[] { new { ItemId = 11, RegisterMail = mail, RegisterToken = "t1", IsMail = true }, new { ItemId = 21, RegisterMail = mail, RegisterToken = "t1", IsMail = true } });
+            Assert.Equal("Cart Item Saved Successfully", (string)saved["Message"]);
+            Assert.Equal(2L, await HostFixture.SqlAsync("select count(*) from galmeliotransact_subscriptioncartitems where registermail = @m", ("m", mail)));
+            var first = (await _host.GetAsync("/select/" + Route + "getitemsbymail?mail=" + mail))["Result"];
+            Assert.Equal(11, (int)first["ItemId"]);
+        }
+
+        [Fact]
+        public async Task OrderAndItsPaymentAreSavedAndReadBack()
+        {
+            var org = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var order = "ORD-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            var biz = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var saved = await _host.PostAsync("/action/" + Route + "savesubscripuionorderdata", new { OrganizationId = org, BranchId = 1, PlanItemId = 11, TenureId = 2, TenurePeriod = 12, SubscriptionsUserId = 1, PaymentDetails = new { OrderId = order, OrderToken = "tok1", BizOrderId = biz, TenureId = 2, TotalAmount = 11800 } });
+            Assert.Equal("Subscription Order Successfully", (string)saved["Message"]);
+            var byOrg = (await _host.GetAsync($"/select/{Route}getsubscripuionorderdata?organizationid={org}"))["Result"];
+            Assert.Equal(11, (long)byOrg["PlanItemId"]);
+            Assert.Equal((long)byOrg["SubscriptionOrderId"], (long)(await _host.GetAsync($"/select/{Route}getsubscripuionorderbybizorderid?bizorderid={biz}"))["Result"]["SubscriptionOrderId"]);
+            Assert.Equal(2, (int)(await _host.GetAsync($"/select/{Route}gettenuredata?OrganizationId={org}"))["Result"]);
+            var payment = (await _host.GetAsync($"/select/{Route}getsubscripuionpaymentdata?orderid={order}"))["Result"];
+            Assert.Equal(11800m, (decimal)payment["TotalAmount"]);
+            Assert.Equal(org, (long)payment["OrganizationId"]);
+
+            var again = await _host.PostAsync("/action/" + Route + "savesubscripuionpaymentdata", new { OrganizationId = org, OrderId = order, PaymentDetails = new { OrderId = order, OrderToken = "tok2", BizOrderId = biz, TenureId = 2, TotalAmount = 12000 } });
+            Assert.Equal("Subscription Payment Saved Successfully", (string)again["Message"]);
+            Assert.Equal(12000m, (decimal)(await _host.GetAsync($"/select/{Route}getsubscripuionpaymentdata?orderid={order}"))["Result"]["TotalAmount"]);
+        }
+
+        [Fact]
+        public async Task GatewayPaymentDetailsAreSavedAndReadBackAndAFailedSaveIsAnError()
+        {
+            var order = "ORD-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            var saved = await _host.PostAsync("/action/" + Route + "savesubscriptionPaymentgetwaydeatils", new { OrderId = order, OrderToken = "tok", CFPaymentId = "pay_1", TotalAmount = 11800, PaymentStatus = "captured", PaymentMethod = "upi", DueDate = "2026-12-31" });
+            Assert.Equal("Subscription Payment Saved Successfully", (string)saved["Message"]);
+            var read = (await _host.GetAsync($"/select/{Route}getsubscripuionpaymentinfo?orderid={order}"))["Result"];
+            Assert.Equal("pay_1", (string)read["cfpaymentid"]);
+            Assert.Equal("captured", (string)read["paymentstatus"]);
+
+            var failed = await _host.PostAsync("/action/" + Route + "savesubscriptionPaymentgetwaydeatils", new { OrderId = new string('X', 150), CFPaymentId = "pay_2", TotalAmount = 1, DueDate = "2026-12-31" });
+            Assert.Equal("ERROR", (string)failed["Status"]);
+        }
+
+        /// <summary>A plan item with one add-on item (its BOM line, add-on row and tenures) under a product, unit and line of business.</summary>
+        private static async Task<(long Plan, long AddOn)> SeedPlanAsync()
+        {
+            var plan = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var addOn = plan + 1;
+            var lob = await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, taggroupid) values ('Software', 0) returning lobid");
+            var unit = await HostFixture.SqlAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid");
+            var product = await HostFixture.SqlAsync("insert into galmeliotransact_products (productname, unitid, lobid, tenantid) values ('Cloud ERP', @u, @l, 1) returning productid", ("u", unit), ("l", lob));
+            await HostFixture.SqlAsync("insert into galmeliotransact_items (itemid, itemname, sku, productid, subscriptionitemtype, salesprice, tenantid) values (@p, 'ERP Plan', 'ERP-P', @r, 1, 1000, 1), (@a, 'Extra Storage', 'ERP-S', @r, 2, 200, 1)", ("p", plan), ("a", addOn), ("r", product));
+            await HostFixture.SqlAsync("insert into galmeliotransact_itembom (parentitemid, childitemid, quantity, tenantid) values (@p, @a, 2, 1)", ("p", plan), ("a", addOn));
+            await HostFixture.SqlAsync("insert into galmeliotransact_subscriptionaddonsitems (parentitemid, itemid, subscriptionaddonitem, subscriptionaddonsitemname, subscriptionaddonsquantity, setupfee, price, recurring, tenantid) values (@p, @p, @a, 'Extra Storage', 1, 50, 200, 1, 1)", ("p", plan), ("a", addOn));
+            await HostFixture.SqlAsync("insert into galmeliotransact_subscriptiontenure (itemid, tenure, price, tenureperiod, minimumuser, maximumuser, tenantid) values (@p, 2, 11800, 12, 1, 10, 1), (@a, 2, 250, 12, 1, 10, 1)", ("p", plan), ("a", addOn));
+            return (plan, addOn);
+        }
+
+        [Fact]
+        public async Task PlanItemsTheirAddOnsBomAndOffers()
+        {
+            var (plan, addOn) = await SeedPlanAsync();
+            var lob = await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, taggroupid) values ('Offers', 0) returning lobid");
+            var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var stage = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Running', @s, 1) returning stageid", ("s", status));
+            var scheme = await HostFixture.SqlAsync("insert into galmeliotransact_schemetype (schemename) values ('Launch') returning schemetypeid");
+            var group = await HostFixture.SqlAsync("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, invoiceapplytypeid, tenantid) values ('Launch', @l, @s, 0, 1) returning offergroupid", ("l", lob), ("s", scheme));
+            var offer = await HostFixture.SqlAsync("insert into galmeliotransact_offers (offername, offergroupid, stageid, statusid, tenantid) values ('Launch', @g, @s, 1, 1) returning offerid", ("g", group), ("s", stage));
+            var offerPlan = await HostFixture.SqlAsync("insert into galmeliotransact_plans (offerid, planname, statusid, tenantid) values (@o, 'Launch plan', 1, 1) returning planid", ("o", offer));
+            await HostFixture.SqlAsync("insert into galmeliotransact_planitems (planid, itemid, tenantid) values (@p, @i, 1)", ("p", offerPlan), ("i", plan));
+
+            var item = (await _host.GetAsync($"/select/{Route}getplanitemdata?itemid={plan}&tenureid=2"))["Result"];
+            Assert.Equal("ERP Plan", (string)item["ItemName"]);
+            Assert.True((bool)item["IsOfferAvailable"]);
+            Assert.Equal(11800m, (decimal)item["SalesPrice"]);
+            Assert.Equal("Cloud ERP", (string)((JArray)(await _host.GetAsync($"/select/{Route}getplanitemsbyid?itemid={plan}"))["Result"]).Single()["ProductName"]);
+            Assert.Equal((long)item["LobId"], (long)(await _host.GetAsync($"/select/{Route}getlobbyitem?itemid={plan}"))["Result"]["LobId"]);
+            var bom = ((JArray)(await _host.GetAsync($"/select/{Route}getbomitemsinfo?parentitemid={plan}"))["Result"]).Single();
+            Assert.Equal("Extra Storage", (string)bom["ChildItemName"]);
+            Assert.Equal(2m, (decimal)bom["Quantity"]);
+            var addOns = ((JArray)(await _host.GetAsync($"/select/{Route}getaddonsitemsdata?itemid={plan}&tenureid=2"))["Result"]).Single();
+            Assert.Equal(addOn, (long)addOns["ItemId"]);
+            Assert.Equal(250m, (decimal)addOns["SalesPrice"]);
+
+            Assert.Empty((JArray)(await _host.GetAsync($"/select/{Route}getofferitems?itemid={plan}"))["Result"]);
+        }
+
+        [Fact]
+        public async Task PlanOfACartAndOfASubscribersOrder()
+        {
+            var (plan, _) = await SeedPlanAsync();
+            await SeedSettingsAsync();
+            var mail = $"plan{Guid.NewGuid():N}@greenleaf.example";
+            await _host.PostAsync("/action/" + Route + "savecartitemsdatadata", new[] { new { ItemId = plan, RegisterMail = mail, RegisterToken = "t9", IsMail = true } });
+            Assert.Equal("ERP Plan", (string)((JArray)(await _host.GetAsync($"/select/{Route}getplanitemslist?token=t9&mail={mail}"))["Result"]).Single()["ItemName"]);
+
+            var order = "ORD-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            await _host.PostAsync("/action/" + Route + "savesubcriptionuserinfo", new { UserName = "Ravi", Email = mail, ContactNumber = "9000000001", Organigationname = "Plan " + order, PlanId = plan, TenureId = 2, TenurePeriod = 12, OrderId = order });
+            var ordered = (await _host.GetAsync($"/select/{Route}getsubscribtionuserplaninfobyorderid?orderid={order}"))["Result"];
+            Assert.Equal(plan, (long)ordered["ItemId"]);
+            Assert.Equal(11800m, (decimal)ordered["SalesPrice"]);
+        }
+
+        [Fact]
+        public async Task OrderMovesToItsStatusesFirstStageAndAPaymentStageIsMarked()
+        {
+            var n = Guid.NewGuid().ToString("N").Substring(0, 10);
+            var app = await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, tablename) values (@u, 'Sales Order', 'galmeliotransact_orders') returning installedappid", ("u", "SubscriptionOrders_" + n));
+            var lob = await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, tenantid) values ('Lubes', 1) returning lobid");
+            var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var open = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, installedappid, stageindex, tenantid) values ('Open', @s, @a, 0, 1) returning stageid", ("s", status), ("a", app));
+            var confirmed = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, installedappid, stageindex, tenantid) values ('Confirmed', @s, @a, 0, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(2)), ("a", app));
+            var series = await HostFixture.SqlAsync("insert into unibase_series (seriesname, tenantid) values ('SO', 1) returning seriesid");
+            var type = await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypename) values ('Sales') returning ordertypeid");
+            var org = await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Kiran Motors', 1) returning contactid");
+            var address = await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactid, addressname, tenantid) values (@c, 'Main road', 1) returning contactaddressid", ("c", org));
+            var order = await HostFixture.SqlAsync("insert into galmeliotransact_orders (orderno, ordertypeid, seriesid, lobid, salespersonid, stageid, organizationid, shippingaddressid, shipfromaddressid, billingaddressid, billfromaddressid, installedappid, totalamount, taxamount, discountamount, scrapdiscountamount, tenantid) "
+                + "values (@no, @t, @se, @l, @o, @s, @o, @a, @a, @a, @a, @app, 100, 18, 0, 0, 1) returning orderid",
+                ("no", "SO-" + n), ("t", type), ("se", series), ("l", lob), ("o", org), ("s", open), ("a", address), ("app", app));
+
+            var moved = await _host.PostAsync($"/action/{Route}updateorderstage?orderid={order}&orderstatusid=2");
+            Assert.Equal("Stage Updated Successfully", (string)moved["Message"]);
+            Assert.Equal(confirmed, await HostFixture.SqlAsync("select stageid from galmeliotransact_orders where orderid = @o", ("o", order)));
+            Assert.Equal("Order does not exist", (string)(await _host.PostAsync($"/action/{Route}updateorderstage?orderid=-{order}&orderstatusid=2"))["Message"]);
+
+            var marked = await _host.PostAsync($"/action/{Route}updatepaymentstage?invoiceid=-{order}&paymentstatus=true");
+            Assert.Equal("Stage Changed Successfully", (string)marked["Result"]["Message"]);
+        }
+
+        [Fact]
+        public async Task SubscriberIsFoundByContactNumberOrderCompanyAndLead()
+        {
+            var phone = Random.Shared.NextInt64(6_000_000_000, 9_999_999_999).ToString();
+            var order = "ORD-" + phone;
+            var company = "Blue Hill " + phone;
+            await HostFixture.SqlAsync("insert into galmeliotransact_subscriptionsuser (username, email, contactnumber, organigationname, orderid, totalamount, paymentstatus, tenantid) values ('Lata Menon', @m, @p, @c, @o, 23600, true, 1)",
+                ("m", $"lata{phone}@bluehill.example"), ("p", phone), ("c", company), ("o", order));
+            Assert.Equal("Lata Menon", (string)(await _host.GetAsync($"/select/{Route}getsubscribtionuserinfobycontactno?contactnumber={phone}"))["Result"]["UserName"]);
+            Assert.Equal(23600m, (decimal)(await _host.GetAsync($"/select/{Route}getuserinfobyorderid?orderid={order}"))["Result"]["TotalAmount"]);
+            Assert.Equal(order, (string)(await _host.GetAsync($"/select/{Route}getsubscripuionuserdata?orgname={company}"))["Result"]["OrderId"]);
+            var empty = await _host.GetAsync($"/select/{Route}getsubscribtionuserinfobycontactno?contactnumber=");
+            Assert.Equal("404", (string)empty["Code"]);
+            Assert.Equal("Phonenumber Empty", (string)empty["Message"]);
+
+            var lead = await HostFixture.SqlAsync("insert into galmeliocrm_leads (organizationname, contactpersonname, email, statusid, tenantid) values (@c, 'Lata', @m, 1, 1) returning leadid", ("c", company), ("m", $"lata{phone}@bluehill.example"));
+            Assert.Equal(company, (string)(await _host.GetAsync($"/select/{Route}gettryuserinfo?leadid={lead}"))["Result"]["OrganizationName"]);
+        }
+
+        /// <summary>The mail that reached the local mailbox (GALMELIO_MAIL) for the recipient; null when none came within ten seconds.</summary>
+        private static async Task<string> MailToAsync(string recipient)
+        {
+            var folder = System.IO.Path.Combine(Environment.GetEnvironmentVariable("GALMELIO_MAIL") ?? "/tmp/galmelio-mail", "galmelio", "Maildir", "new");
+            for (var i = 0; i < 50; i++)
+            {
+                if (System.IO.Directory.Exists(folder))
+                    foreach (var file in System.IO.Directory.GetFiles(folder))
+                    {
+                        var text = System.IO.File.ReadAllText(file).Replace("=\r\n", "").Replace("=\n", "");
+                        if (text.Contains("To: " + recipient)) return text;
+                    }
+                await Task.Delay(200);
+            }
+            return null;
+        }
+
+        [Fact]
+        public async Task RegistrationMailsCarryTheOtpThePasswordAndTheTemplate()
+        {
+            var configuration = Unibase.Configurations.ConfigurationRegistry.Configuration;
+            configuration["DefaultEmailSettings:setting"] = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("galmelio@localhost:galmelio"));
+            configuration["DefaultEmailSettings:smtpclient"] = "127.0.0.1";
+            configuration["DefaultEmailSettings:port"] = "10025";
+            configuration["DefaultEmailSettings:defaultcredentials"] = "false";
+            configuration["DefaultEmailSettings:enablessl"] = "false";
+            try
+            {
+                var n = Guid.NewGuid().ToString("N").Substring(0, 12);
+                var otpMail = $"otp{n}@greenleaf.example";
+                Assert.Equal("Mail sent", (string)(await _host.PostAsync($"/action/{Route}sendemailtoregisteruser?toemail={otpMail}&ismail=true"))["Message"]);
+                Assert.Contains("Your OTP for registration is 123456", await MailToAsync(otpMail));
+                var otp = await HostFixture.SqlAsync("select max(otpid) from unibasecmn_userotps");
+                var verified = await _host.PostAsync($"/action/{Route}validateotpuser?otpid={otp}&userotp=123456");
+                Assert.Equal("Otp Verified", (string)verified["Message"]);
+                Assert.Equal("Please enter valid otp", (string)(await _host.PostAsync($"/action/{Route}validateotpuser?otpid={otp}&userotp=654321"))["Message"]);
+                Assert.Equal("Otp Info doesn't exists", (string)(await _host.PostAsync($"/action/{Route}validateotpuser?otpid=-{otp}&userotp=123456"))["Message"]);
+
+                var passwordMail = $"pwd{n}@greenleaf.example";
+                Assert.Equal("Mail sent", (string)(await _host.PostAsync($"/action/{Route}sendemailandpasswordtoregisteruser?toemail={passwordMail}&password=Xy{n}&loginurl=https://app.example/login&username=Nisha"))["Message"]);
+                Assert.Contains("Password: Xy" + n, await MailToAsync(passwordMail));
+
+                var formatMail = $"fmt{n}@greenleaf.example";
+                await HostFixture.SqlAsync("insert into galmeliocrm_leads (organizationname, contactpersonname, email, contactnumbers, statusid, tenantid) values ('Greenleaf Agro', 'Nisha', @m, '9988776655', 1, 1)", ("m", formatMail));
+                var app = await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle) select @u, 'Subscription settings' where not exists (select 1 from unibase_installedapps where uniquename = @u); select installedappid from unibase_installedapps where uniquename = @u",
+                    ("u", "Galmelio_Extension_Transact_Subscriptionsettings_App_Subscriptionsettings"));
+                await HostFixture.SqlAsync("insert into unibase_templates (templatename, templatetext, templateproviderid, templateprovidername, installedappid, tenantid) select 'Try now', @t, 1, 'Subscription TryNow Email', @a, 1 where not exists (select 1 from unibase_templates where installedappid = @a)",
+                    ("t", Uri.EscapeDataString("Welcome {{userName}}, sign in as {{userId}}")), ("a", app));
+                Assert.Equal("Mail sent", (string)(await _host.PostAsync($"/action/{Route}sendemailandpasswordtoregisterformat?toemail={formatMail}&password=x&loginurl=https://app.example/login&username=Nisha"))["Message"]);
+                Assert.Contains("Welcome Nisha, sign in as " + formatMail, await MailToAsync(formatMail));
+            }
+            finally
+            {
+                foreach (var key in new[] { "setting", "smtpclient", "port", "defaultcredentials", "enablessl" }) configuration["DefaultEmailSettings:" + key] = null;
+            }
+        }
+
+        [Fact]
+        public async Task GeneratedPasswordAndToken()
+        {
+            var password = (string)(await _host.PostAsync($"/action/{Route}getgeneratedpassword"))["Message"];
+            Assert.Equal(10, password.Length);
+            Assert.Contains("123456", (await _host.GetAsync($"/select/{Route}generatedtoken")).ToString());
+        }
+
+        [Fact]
+        public async Task RepaymentProcessRunsInTheBackgroundFromTheOrdersPayment()
+        {
+            var org = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var subscriber = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var order = "ORD-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            await _host.PostAsync("/action/" + Route + "savesubscripuionorderdata", new { OrganizationId = org, BranchId = 1, PlanItemId = 11, TenureId = 2, SubscriptionsUserId = subscriber, PaymentDetails = new { OrderId = order, BizOrderId = -org, TenureId = 2, TotalAmount = 11800 } });
+            var answer = await _host.PostAsync($"/action/{Route}subscribeuserrepayementprocess?orderid={order}");
+            Assert.Equal("You will get notification after Process Is done", (string)answer["Message"]);
+            object logged = null;
+            for (var i = 0; i < 50 && logged == null; i++, await Task.Delay(100))
+                logged = await HostFixture.SqlAsync("select apiname from unibase_dataapilogitems where refid = @s and apiname = 'Sales Order'", ("s", subscriber));
+            Assert.Equal("Sales Order", logged);
+        }
+
+        [Fact]
+        public async Task MailTemplateProviderAnswersItsEmptyBody()
+        {
+            var html = await _host.PostAsync("/provider/SendingMailTemplateProvider/GetHtmlAsync", new { TemplateId = 1, IsExcise = false, Id = 1 });
+            Assert.True(html == null || html.Type == JTokenType.Null);
+        }
+
+        [Fact]
+        public async Task InvoiceMovesToItsConfirmedStage()
+        {
+            var app = await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, tablename) values (@u, 'Sales Invoice', 'galmeliotransact_invoices') returning installedappid", ("u", "SubscriptionInvoices_" + Guid.NewGuid().ToString("N")));
+            async Task<object> Stage(string name, int refStatus)
+            {
+                var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
+                return await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, statusid) values (@a, @n, 1, @s, 1) returning stageid", ("a", app), ("n", name), ("r", refStatus), ("s", status));
+            }
+            var draft = await Stage("Draft", 1);
+            var confirmed = await Stage("Confirmed", 5);
+            var lob = await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, shortcode) values ('Subscriptions', 'SB') returning lobid");
+            var org = await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, contacttypeid) values ('Greenleaf Agro', 2) returning contactid");
+            var address = await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactid, addressname) values (@o, 'HQ') returning contactaddressid", ("o", org));
+            var type = await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename) values ('Sales') returning journaltypeid");
+            var invoice = await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, refdate, journalno, totalamount, journaltypeid, contactid, tenantid) values (now(), now(), 'INV-SUB', 11800, @t, @o, 1) returning journalid", ("t", type), ("o", org));
+            var guid = Guid.NewGuid().ToString();
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, installedappid, stageid, invoicetypeid, lobid, organizationid, salespersonid, billfromaddressid, billtoaddressid, shipfromaddressid, shiptoaddressid, versionguid, tenantid, createddate) " +
+                                       "values (@i, @a, @s, 1, @l, @o, @o, @ad, @ad, @ad, @ad, @g, 1, now())", ("i", invoice), ("a", app), ("s", draft), ("l", lob), ("o", org), ("ad", address), ("g", guid));
+
+            var answer = await _host.PostAsync($"/action/{Route}updateinvoicestage?versionguid={guid}&orderid=0");
+            Assert.Equal("Invoice confirmed successfully.", (string)answer["Result"]);
+            Assert.Equal(confirmed, await HostFixture.SqlAsync("select stageid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice)));
         }
     }
 }

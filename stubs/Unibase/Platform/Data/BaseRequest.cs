@@ -58,7 +58,8 @@ namespace Unibase.Platform.Data
         public void RollbackTransaction() => RollbackTransactionAsync().GetAwaiter().GetResult();
 
         /// <summary>The request's context (identity and database session) to hand to a new request;
-        /// setting it takes over the given request's identity and session.</summary>
+        /// setting it takes over the given request's identity and session. Not part of a request written as JSON
+        /// (SendRFQStageChangeActionProvider writes its estimate lines so).</summary>
         [System.Text.Json.Serialization.JsonIgnore, Newtonsoft.Json.JsonIgnore]
         public BaseRequest Transaction
         {
