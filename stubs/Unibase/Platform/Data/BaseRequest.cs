@@ -16,6 +16,7 @@ namespace Unibase.Platform.Data
         /// <summary>Who the request runs for, as the callers hand it to a new request (the identity).</summary>
         public AppIdentity AccessInfo => Identity;
 
+        /// <summary>The database session; a request serializes without it (nor its context and connection, which hold it).</summary>
         [System.Text.Json.Serialization.JsonIgnore, Newtonsoft.Json.JsonIgnore]
         public DbSession Session { get; set; } = new DbSession();
 
