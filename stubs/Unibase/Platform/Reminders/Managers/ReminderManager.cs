@@ -54,6 +54,7 @@ namespace Unibase.Platform.Reminders.Managers
             }
             catch (Exception ex)
             {
+                System.Console.Error.WriteLine("TASKERR " + ex);
                 return ActionResponse.CreateErrorResponse("1", name + " failed: " + ex.Message);
             }
         }
