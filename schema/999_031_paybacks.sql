@@ -34,3 +34,21 @@ BEGIN
     FROM galmeliopaybacks_coupons c
     WHERE c.couponid = a.couponid AND (a.refid2 IS DISTINCT FROM c.refid2 OR a.stageid IS DISTINCT FROM c.stageid);
 END $$;
+
+-- Sp_Coupon_GenerateSerialNos: the serial numbers a coupon generation without GRN makes for its item
+-- (021's GenerateSerialNosWithoutDcAsync, series type 3): v_count inward stock rows of the item under the
+-- generation (v_refid), each serial number the series format followed by the next running number of that
+-- format, in the branch's warehouse, at the given stage, stock type and status.
+CREATE OR REPLACE PROCEDURE sp_coupon_generateserialnos(v_userid bigint, v_itemid bigint, v_count integer, v_seriesformat text, v_branchid text,
+    v_stageid bigint, v_stocktypeid integer, v_stockstatusid integer, v_itemname text, v_sku text, v_refid bigint, v_installedappid bigint, v_partitionid bigint)
+LANGUAGE plpgsql AS $$
+DECLARE
+    v_next bigint;
+BEGIN
+    SELECT COUNT(*) INTO v_next FROM galmeliotransact_stocks WHERE serialno LIKE COALESCE(v_seriesformat, '') || '%';
+    INSERT INTO galmeliotransact_stocks (serialno, itemid, itemname, sku, stocktypeid, stockstatusid, stageid, quantity, packs, currentwarehouseid,
+        currentinchargeid, refid, partitionid, plantregisterdate, createdby, createddate, statusid)
+    SELECT COALESCE(v_seriesformat, '') || lpad((v_next + n)::text, 6, '0'), v_itemid, v_itemname, v_sku, v_stocktypeid, v_stockstatusid, v_stageid, 1, 1,
+        COALESCE(NULLIF(v_branchid, '')::bigint, 0), v_userid, v_refid, v_partitionid, now(), v_userid, now(), 1
+    FROM generate_series(1, v_count) AS n;
+END $$;

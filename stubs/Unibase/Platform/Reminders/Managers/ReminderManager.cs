@@ -4,7 +4,7 @@ using Unibase.Platform.Data;
 
 namespace Unibase.Platform.Reminders.Managers
 {
-    /// <summary>Stand-in (Unibase platform): runs the task at once and reports how it ended.</summary>
+    /// <summary>Stand-in (Unibase platform): runs the task (after the starting request's transaction commits) and reports how it ended.</summary>
     public class ReminderManager : IReminderManager
     {
         public Task<ActionResponse> RunUnibaseTaskAsync<T>(ActionRequest request, string name, Func<T> work, bool notify, long installedAppId, long refId) where T : Task =>
@@ -45,7 +45,19 @@ namespace Unibase.Platform.Reminders.Managers
             }
         }
 
+        /// <summary>A task runs on its own, as the platform's tasks do: after the transaction of the request that starts
+        /// it commits (so it waits on none of that transaction's rows, and a rollback drops it), at once when none is open.</summary>
         public async Task<ActionResponse> RunUnibaseTaskAsync(ActionRequest request, string name, Func<Task> work, bool notify = false, long installedAppId = 0)
+        {
+            if (request?.Session != null && request.Session.InTransaction)
+            {
+                request.Session.AfterCommit(() => RunAsync(name, work));
+                return ActionResponse.CreateSuccessResponse(name + " started");
+            }
+            return await RunAsync(name, work);
+        }
+
+        private static async Task<ActionResponse> RunAsync(string name, Func<Task> work)
         {
             try
             {
@@ -54,7 +66,6 @@ namespace Unibase.Platform.Reminders.Managers
             }
             catch (Exception ex)
             {
-                System.Console.Error.WriteLine("TASKERR " + ex);
                 return ActionResponse.CreateErrorResponse("1", name + " failed: " + ex.Message);
             }
         }
