@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -10,6 +11,31 @@ namespace Galmelio.Tests.Paybacks
         private readonly HostFixture _host;
 
         public LoyaltyScanTests(HostFixture host) { _host = host; }
+
+        [Fact]
+        public async Task ScanningASerialNumberCreditsTheOrganizationsWalletWithItsCouponsPoints()
+        {
+            var organization = Random.Shared.NextInt64(1_000_000_000, 9_000_000_000);
+            var serial = "SN-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var stage = await CouponsTests.StageAsync("Galmelio_CRM_Organizations_Loyalty", "Approved");
+            var unredeemed = await CouponsTests.StageAsync("Galmelio_Paybacks_Coupons_Coupons_App_Coupons", "UnRedeemed");
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid, statusid) values (@o, 'Org', 1, 1)", ("o", organization));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, stageid, statusid, tenantid) values (@o, @s, 1, 1)", ("o", organization), ("s", stage));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid, statusid) select 7, 'User', 1, 1 where not exists (select 1 from galmeliocrm_contacts where contactid = 7)");
+            var tag = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibasecmn_tags (tagname, tenantid) values (@n, 1) returning tagid", ("n", "Retailer" + organization)));
+            var item = await CouponsTests.ItemAsync();
+            await HostFixture.SqlAsync("insert into unibasecmn_tagitems (tagid, refid, statusid) values (@t, @o, 1), (@t, @i, 1)", ("t", tag), ("o", organization), ("i", item));
+            var coupon = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliopaybacks_coupons (couponno, itemid, ref1, refid1, ref3, stageid, validitydate, loyaltypoints) values (@n, @i, @s, 77, @t, @u, now() + interval '30 days', 15) returning couponid",
+                ("n", "CP" + serial), ("i", item), ("s", serial), ("t", "Retailer" + organization), ("u", unredeemed)));
+
+            var result = await _host.PostAsync("/action/galmelio/paybacks/coupons/loyaltypoints?serialno=" + serial, new[] { new { Value = organization.ToString(), IsScannedCoupon = "true" } });
+
+            Assert.Equal("Ok", (string)result["Status"]);
+            Assert.Equal(15m, Convert.ToDecimal(await HostFixture.SqlAsync("select points from galmeliopaybacks_loyaltypoints where contactid = @o and year = 0", ("o", organization))));
+            Assert.True((bool)await HostFixture.SqlAsync("select loyaltyscanned from galmeliopaybacks_coupons where couponid = @c", ("c", coupon)));
+            Assert.Equal(15m, Convert.ToDecimal(await HostFixture.SqlAsync("select points from galmeliopaybacks_loyaltywallettransactions where contactid = @o and couponid = @c", ("o", organization), ("c", coupon))));
+            Assert.Equal("BP01", await HostFixture.SqlAsync("select sku from galmeliopaybacks_loyaltyaudits where contactid = @o and serialno = @s", ("o", organization), ("s", serial)));
+        }
 
         [Fact]
         public async Task ScanWithNoContactSelectedIsRefused()
