@@ -110,7 +110,7 @@ namespace Galmelio.Tests.Paybacks
         }
 
         [Fact]
-        public async Task Coupon_forms_activate_renumber_and_submit_coupons_and_a_scrapped_unredeemed_coupon_passes()
+        public async Task Coupon_forms_activate_renumber_and_submit_coupons_and_only_an_unredeemed_coupon_is_scrapped()
         {
             var item = await ItemAsync();
             var coupon = await Id("insert into galmeliopaybacks_coupons (couponno, itemid, couponvalue) values ('OLD', @i, 25) returning couponid", ("i", item));
@@ -139,6 +139,10 @@ namespace Galmelio.Tests.Paybacks
             Assert.Equal("success", (string)submitted["Message"]);
             Assert.Equal(40m, Convert.ToDecimal(await HostFixture.SqlAsync("select submissiontotal from galmeliopaybacks_submissions where submissionid = @s and stageid = @g", ("s", submission), ("g", generated))));
             Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliopaybacks_coupons where submissionid = @s and isredeemed and appliedcontactid = @c and stageid = @r", ("s", submission), ("c", contact), ("r", redeemed))));
+
+            // Redeemed now, the coupon is not scrapped.
+            var refused = await _host.PostAsync(NS + "CouponScrappedPostActionProvider", new { defaultPKValue = coupon, requestObject = new { DocParameters = new[] { Doc("galmeliopaybacks_coupons", "couponid", new { couponid = coupon, __Id = coupon, stageid = 0 }) }, RequestObj = new { couponid = coupon.ToString() } } }, ok: false);
+            Assert.Equal(" This Coupon Number : " + couponNo + " : already Redeemd Stage So not move to scrapped stage", (string)refused["Message"]);
         }
 
         [Fact]

@@ -87,5 +87,9 @@ namespace Unibase.Platform.Data
         /// <summary>A typed answer read as an untyped one (same status, message and result).</summary>
         public static implicit operator ActionResponse(ActionResponse<T> response) =>
             response == null ? null : new ActionResponse { Status = response.Status, Code = response.Code, Message = response.Message, Result = response.Result, PkValue = response.PkValue };
+        /// <summary>An answer made as an ExpandoObject's read as this type's (a form provider's refusal returned from
+        /// dynamic code): same status, code and message.</summary>
+        public static implicit operator ActionResponse<T>(ActionResponse<System.Dynamic.ExpandoObject> response) =>
+            response == null ? null : new ActionResponse<T> { Status = response.Status, Code = response.Code, Message = response.Message, PkValue = response.PkValue };
     }
 }
