@@ -146,6 +146,26 @@ namespace Galmelio.Tests.Paybacks
         }
 
         [Fact]
+        public async Task Coupon_analysis_maps_its_status_to_the_coupon_stage_and_a_coupon_request_needs_offers_and_serial_number_settings()
+        {
+            var redeemed = await StageAsync("Galmelio_Paybacks_Coupons_Coupons_App_Coupons", "Redeemed", 3, "Redeemed");
+            var analysed = await _host.PostAsync(NS + "CouponPreActionProvider", new { defaultPKValue = 1, requestObject = new { couponno = "CP-1", analysisstatus = "Submitted", analysisstatusid = "0", stageid = "0" } });
+            Assert.Equal("submitted", (string)analysed["Result"]["Obj"]["analysisstatus"]);
+            Assert.Equal(24, (int)analysed["Result"]["Obj"]["analysisstatusid"]);
+            Assert.Equal(redeemed, (long)analysed["Result"]["Obj"]["stageid"]);
+
+            var item = await ItemAsync();
+            object Request() => new { defaultPKValue = 0, requestObject = new { itemid = item.ToString() } };
+            var noOffers = await _host.PostAsync(NS + "CouponRequestPreActionProvider", Request(), ok: false);
+            Assert.Equal("Offers not found.", (string)noOffers["Message"]);
+            var offer = await Id("insert into galmeliotransact_offers (offername, fromdate, todate, tenantid, statusid) values ('Coupons', now() - interval '10 days', now() + interval '10 days', 1, 1) returning offerid");
+            var plan = await Id("insert into galmeliotransact_plans (offerid, planname, tenantid, statusid) values (@o, 'Plan', 1, 1) returning planid", ("o", offer));
+            await HostFixture.SqlAsync("insert into galmeliotransact_planitems (planid, itemid, tenantid, statusid) values (@p, @i, 1, 1)", ("p", plan), ("i", item));
+            var noSettings = await _host.PostAsync(NS + "CouponRequestPreActionProvider", Request(), ok: false);
+            Assert.Equal("Please Configure Serial Number for this Item", (string)noSettings["Message"]);
+        }
+
+        [Fact]
         public async Task Coupon_incentive_and_submission_forms_with_no_work_of_their_own_pass_the_form_as_it_is()
         {
             foreach (var provider in new[] { "CouponIncentiveActionProvider", "CouponSubmissionPreActionProvider", "CouponSubmissionPostActionProvider", "CouponPackageActionProvider" })

@@ -38,6 +38,26 @@ namespace Galmelio.Tests.Paybacks
         }
 
         [Fact]
+        public async Task AnAuditImportLineMarksTheContactsAuditOfTheSerialNumberGiftedAndRefusesAnUnknownSerial()
+        {
+            var organization = Random.Shared.NextInt64(1_000_000_000, 9_000_000_000);
+            var sapCin = "C" + organization;
+            var serial = "SN-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var item = await CouponsTests.ItemAsync();
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, sapcin, statusid, tenantid) values (@o, @s, 1, 1)", ("o", organization), ("s", sapCin));
+            var stock = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_stocks (serialno, itemid) values (@s, @i) returning stockid", ("s", serial), ("i", item)));
+            var audit = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliopaybacks_loyaltyaudits (contactid, stockid, serialno) values (@o, @k, @s) returning loyaltyauditid", ("o", organization), ("k", stock), ("s", serial)));
+            const string Portability = "/form/Galmelio.Paybacks.Providers.ActionProviders.LoyalityAuditsPortabilityActionProvider";
+
+            var result = await _host.PostAsync(Portability, new { defaultPKValue = 0, requestObject = new { serialno = serial, sapcin = sapCin, gifteddate = "2026-06-01", gifttedstatus = "true" } });
+
+            Assert.Equal("Ok", (string)result["Status"]);
+            Assert.True((bool)await HostFixture.SqlAsync("select gifttedstatus from galmeliopaybacks_loyaltyaudits where loyaltyauditid = @a and gifteddate = '2026-06-01'", ("a", audit)));
+            var unknown = await _host.PostAsync(Portability, new { defaultPKValue = 0, requestObject = new { serialno = serial + "X", sapcin = sapCin, gifteddate = "2026-06-01", gifttedstatus = "true" } }, ok: false);
+            Assert.Equal(serial + "X Serial Number not found", (string)unknown["Message"]);
+        }
+
+        [Fact]
         public async Task ScanWithNoContactSelectedIsRefused()
         {
             var result = await _host.PostAsync("/action/galmelio/paybacks/coupons/loyaltypoints?serialno=SN0001", new object[0], ok: false);
