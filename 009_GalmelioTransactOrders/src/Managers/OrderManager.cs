@@ -77,7 +77,8 @@ namespace Galmelio.Transact.Orders.Managers
                 var subSelect1 = new Select()
                 .From("UnibaseCmn_TagItems ti")
                 .InnerJoin("unibasecmn_tags t", Exp.EqColumns("ti.tagid", "t.tagid"))
-                .Where("refid", OrganizationId);
+                .Where("refid", OrganizationId)
+                .Columns("ti.tagitemid", "t.parentrootid");
 
                 // Required, active, top-level tags from the organization tag category that belong
                 // to the tag group of the given business line. The left join leaves tagitemid
@@ -249,9 +250,8 @@ namespace Galmelio.Transact.Orders.Managers
         public async Task<SelectResponse<Order>> GetOrderAsync(SelectRequest srequest, string VersionGuid)
         {
             var exp = srequest.Filter();
-            // This overload matches on the sales person version guid, while the list overload
-            // above matches the same kind of value against the sales agent version guid.
-            exp &= Exp.Eq(Order.Property.SalesPersonVersionGuid, VersionGuid);
+            // The order whose record guid a stage change names.
+            exp &= Exp.Eq(Order.Property.VersionGuid.ToString(), VersionGuid);
             srequest.Filter(exp);
             return await GetSingleAsync<Order>(srequest);
 

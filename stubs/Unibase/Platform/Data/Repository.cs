@@ -74,8 +74,9 @@ namespace Unibase.Platform.Data
                 foreach (var v in values ?? new Dictionary<string, object>())
                     if (!v.Key.StartsWith("__") && !(v.Value is string blank && blank.Length == 0 && (Audit.Contains(v.Key) || v.Key == "lastupdatedby" || v.Key == "lastupdateddate"))) row[v.Key] = v.Value;
                 // A new row's key is the database's to give, unless the options say the key is not an
-                // identity: then the caller's key (in the values, else the options' Id) is written.
-                if (options.IsNewEntity)
+                // identity: then the caller's key (in the values, else the options' Id) is written. Options
+                // that name no key to update are a new row as well.
+                if (options.IsNewEntity || options.Id == null)
                 {
                     var given = row.TryGetValue(options.PkColumn, out var g) ? g : options.Id;
                     row.Remove(options.PkColumn);
@@ -196,7 +197,8 @@ namespace Unibase.Platform.Data
         public Task<ActionResponse> ExecuteProcedureAsync(BaseRequest request, string name, params Parameter[] parameters) =>
             ExecuteProcedureAsync(request, name, new List<Parameter>(parameters));
 
-        /// <summary>Calls a stored procedure with named arguments.</summary>
+        /// <summary>Calls a stored procedure with named arguments. A failed call answers the message "Error" (as
+        /// OrderManager's token maintenance tests it) with the database's error in Errors.</summary>
         public async Task<ActionResponse> ExecuteProcedureAsync(BaseRequest request, string name, List<Parameter> parameters = null)
         {
             try
@@ -206,7 +208,9 @@ namespace Unibase.Platform.Data
             }
             catch (Exception ex)
             {
-                return ActionResponse.CreateErrorResponse("1", ex.Message);
+                var failed = ActionResponse.CreateErrorResponse("1", "Error");
+                failed.Errors = new List<string> { ex.Message };
+                return failed;
             }
         }
     }

@@ -1,0 +1,644 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Transact
+{
+    /// <summary>014_GalmelioTransactInvoices jobs through the host, over invoices the tests insert (the invoice form is the platform's).</summary>
+    [Collection("host")]
+    public class InvoicesTests
+    {
+        private readonly HostFixture _host;
+
+        public InvoicesTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> IdAsync(string sql, params (string, object)[] parameters) =>
+            Convert.ToInt64(await HostFixture.SqlAsync(sql, parameters));
+
+        /// <summary>The installed app of the unique name (made once).</summary>
+        private static Task<long> AppAsync(string uniqueName, string table) =>
+            IdAsync("insert into unibase_installedapps (uniquename, apptitle, tablename) select @u, @u, @t where not exists (select 1 from unibase_installedapps where uniquename = @u); " +
+                    "select installedappid from unibase_installedapps where uniquename = @u order by installedappid limit 1", ("u", uniqueName), ("t", table));
+
+        private static async Task<long> StageAsync(long app, string name, int refStatus, int index = 1)
+        {
+            long status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
+            return await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, statusid) values (@a, @n, @i, @s, 1) returning stageid",
+                ("a", app), ("n", name), ("i", index), ("s", status));
+        }
+
+        private record Invoice(long Id, long Org, long Lob, long Stage, long Item, long ItemLine, string Guid, string No, long SalesPerson);
+
+        /// <summary>A sales invoice of a new organization: its journal (same key), one line of 10 x 100 under an 18% tax group.</summary>
+        private static async Task<Invoice> InvoiceAsync(int type = 1, int refStatus = 3, decimal paid = 0, string stageName = "Approved")
+        {
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            long stage = await StageAsync(app, stageName, refStatus);
+            long lob = await IdAsync("insert into galmeliocmn_lobs (lobname, shortcode) values ('L' || md5(random()::text), 'LB') returning lobid");
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, contacttypeid) values ('Acme ' || md5(random()::text), 2) returning contactid");
+            long spoc = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Spoc') returning contactid");
+            long salesPerson = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Sam Sales') returning contactid");
+            long city = await IdAsync("insert into galmeliocrm_cities (cityname) values ('Chennai') returning cityid");
+            long address = await IdAsync("insert into galmeliocrm_contactaddress (contactid, addressname, cityid) values (@o, 'HQ', @c) returning contactaddressid", ("o", org), ("c", city));
+            long journaltype = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename) values ('Sales') returning journaltypeid");
+            string no = "INV-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            long id = await IdAsync("insert into galmeliotransact_journals (journaldate, refdate, journalno, refno, totalamount, journaltypeid, contactid, tenantid) " +
+                                    "values ('2024-05-01', '2024-05-01', @n, 'R1', 1180, @t, @o, 1) returning journalid", ("n", no), ("t", journaltype), ("o", org));
+            string guid = Guid.NewGuid().ToString();
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, installedappid, stageid, invoicetypeid, lobid, organizationid, orgcontactid, salespersonid, duedate, " +
+                                       "billfromaddressid, billtoaddressid, shipfromaddressid, shiptoaddressid, assessableamount, taxamount, paidamount, versionguid, tenantid, createddate) " +
+                                       "values (@i, @a, @s, @ty, @l, @o, @sp, @sa, '2024-05-31', @ad, @ad, @ad, @ad, 1000, 180, @p, @g, 1, now())",
+                ("sa", salesPerson), ("i", id), ("a", app), ("s", stage), ("ty", type), ("l", lob), ("o", org), ("sp", spoc), ("ad", address), ("p", paid), ("g", guid));
+            long tax = await IdAsync("insert into galmeliotransact_taxgroups (taxgroupname, rate) values ('GST 18', 18) returning taxgroupid");
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername) values ('Sales') returning ledgerid");
+            long hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode) values ('8471') returning hsnid");
+            long unit = await IdAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid");
+            long product = await IdAsync("insert into galmeliotransact_products (hsnid, unitid, inventorytypeid, lobid) values (@h, @u, 1, @l) returning productid", ("h", hsn), ("u", unit), ("l", lob));
+            long item = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount) values ('Widget', @s, @p, 1, 1) returning itemid", ("s", "W-" + id), ("p", product));
+            long entry = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, taxgroupid) values (@j, @l, @t) returning journalentryid", ("j", id), ("l", ledger), ("t", tax));
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoiceterms (invoicetermid, invoiceid, description, totalamount, ledgerid) values (@e, @i, 'Sales', 1000, @l)", ("e", entry), ("i", id), ("l", ledger));
+            long line = await IdAsync("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice, rowtotal, description) values (@e, @i, 10, 100, 1000, 'Widgets') returning journalitemid", ("e", entry), ("i", item));
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoiceitems (invoiceitemid, rowno) values (@l, '1')", ("l", line));
+            return new Invoice(id, org, lob, stage, item, line, guid, no, salesPerson);
+        }
+
+        [Fact]
+        public async Task GetInvoiceItems_gives_the_lines_saved_for_the_invoice()
+        {
+            var invoice = await InvoiceAsync();
+            var items = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getinvoiceitemsbyinvoiceid?invoiceid={invoice.Id}&isreturn=false&itemid=0"))["Result"];
+            var line = Assert.Single(items);
+            Assert.Equal(invoice.ItemLine, (long)line["InvoiceItemId"]);
+            Assert.Equal(invoice.Item, (long)line["ItemId"]);
+            Assert.Equal(10m, (decimal)line["Quantity"]);
+            Assert.Equal(180m, (decimal)line["TaxAmount"]); // 1000 at the tax group's 18%
+            Assert.Equal(10m, (decimal)line["Packs"]);
+
+            // The returnable lines of the invoice are offered for a return, but not an item already picked.
+            var options = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingreturnitemforinvoice?invoiceid={invoice.Id}&itemids=&term=undefined"))["Result"];
+            Assert.Equal($"{invoice.ItemLine}:{invoice.Item}", (string)Assert.Single(options)["Id"]);
+            var none = await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingreturnitemforinvoice?invoiceid={invoice.Id}&itemids={invoice.Item}&term=undefined");
+            Assert.True(none == null || none.Type == JTokenType.Null, none?.ToString());
+        }
+
+        [Fact]
+        public async Task UpdateConnectedDc_links_the_dc_and_the_invoice_is_found_by_it()
+        {
+            var invoice = await InvoiceAsync();
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno) values ('DC-1') returning dcid");
+            var result = await _host.PostAsync($"/action/galmelio/transact/invoices/Updateconnecteddc?dcid={dc}&invoiceid={invoice.Id}");
+            Assert.Equal("Invoice Updated Successfully.", (string)result["Message"]);
+            Assert.Equal(dc, Convert.ToInt64(await HostFixture.SqlAsync("select dcid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id))));
+
+            var found = await _host.GetAsync($"/select/galmelio/transact/invoices/getinvoicebydc?dcid={dc}");
+            Assert.Equal(invoice.Id, (long)found["Result"]["InvoiceId"]);
+            Assert.Equal("DC-1", (string)found["Result"]["DcNo"]);
+        }
+
+        [Fact]
+        public async Task GetCustomerMonthlyAverage_is_the_last_months_sales_less_returns_a_month()
+        {
+            // A sale of 10 and a return of 4 last month, at approved stages (kind 3); a draft sale (kind 1) is left out.
+            var sale = await InvoiceAsync();
+            var returned = await InvoiceAsync(type: 3);
+            var draft = await InvoiceAsync(refStatus: 1, stageName: "Draft");
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set organizationid = @o, istransferinvoice = false, isobinvoice = false where invoiceid in (@a, @b, @c)",
+                ("o", sale.Org), ("a", sale.Id), ("b", returned.Id), ("c", draft.Id));
+            await HostFixture.SqlAsync("update galmeliotransact_journals set journaldate = date_trunc('month', current_date) - interval '1 month' where journalid in (@a, @b, @c)", ("a", sale.Id), ("b", returned.Id), ("c", draft.Id));
+            await HostFixture.SqlAsync("update galmeliotransact_journalitems set quantity = 4 where journalitemid = @l", ("l", returned.ItemLine));
+            var average = await _host.GetAsync($"/select/galmelio/transact/invoices/getcustomermonthlyaverage?organizationid={sale.Org}&tenuretype=3");
+            Assert.Equal(2.000m, (decimal)average["Result"]); // (10 - 4) / 3
+        }
+
+        [Fact]
+        public async Task GetStageIdByInvoiceTypeAndRefStatus_gives_the_first_stage_of_that_kind()
+        {
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            long first = await StageAsync(app, "Approved", 3, -20);
+            await StageAsync(app, "Approved-2", 3, -19);
+            var stage = await _host.GetAsync("/select/galmelio/transact/invoice/getstageidbyinvoicetypeandrefstatus?invoicetypeid=1&refstatusid=3");
+            Assert.Equal(first, (long)stage["Result"]);
+            Assert.Equal(0L, (long)(await _host.GetAsync("/select/galmelio/transact/invoice/getstageidbyinvoicetypeandrefstatus?invoicetypeid=1&refstatusid=77"))["Result"]);
+        }
+
+        [Fact]
+        public async Task Loyalty_points_need_a_line_of_business_and_the_ITP_action()
+        {
+            var refused = await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPointsActionProvider", new { requestObject = new { organizationid = 201 } }, ok: false);
+            Assert.Equal("417", (string)refused["Code"]);
+            Assert.Equal("LoB is Null", (string)refused["Message"]);
+
+            // No form action row names the ITP provider: the look-up answers that ITP is not enabled.
+            var response = await _host.Client.GetAsync("/select/galmelio/transact/invoice/getitp_loyaltipoints?organizationid=201&lobid=1");
+            Assert.Equal("ITP Not Enabled", (string)JToken.Parse(await response.Content.ReadAsStringAsync())["Message"]);
+        }
+
+        [Fact]
+        public async Task Invoice_lists_of_a_customer_keep_the_open_ones()
+        {
+            var open = await InvoiceAsync();
+            var pending = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getpendingsalesinvoicesbycontactid?contactid={open.Org}&isoverdue=false"))["Result"];
+            Assert.Equal(open.No, (string)Assert.Single(pending)["InvoiceNo"]);
+            // Due on 31 May 2024, it is overdue today.
+            Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getpendingsalesinvoicesbycontactid?contactid={open.Org}&isoverdue=true"))["Result"]);
+
+            var recent = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getrecentfiveinvoicesbyspocid?orgcontactid={open.Org}"))["Result"];
+            Assert.Equal(1180m, (decimal)Assert.Single(recent)["TotalAmount"]);
+
+            // A paid invoice is no longer pending; an open credit note is listed among the credit notes.
+            var paid = await InvoiceAsync(paid: 1180);
+            Assert.Equal(JTokenType.Null, (await _host.GetAsync($"/select/galmelio/transact/invoices/getpendingsalesinvoicesbycontactid?contactid={paid.Org}&isoverdue=false"))["Result"].Type);
+            var note = await InvoiceAsync(type: 7);
+            await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (journalid, alloctypeid, credit) values (@i, 1, 1180)", ("i", note.Id));
+            var notes = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getcreditnotesbycontactid?contactid={note.Org}"))["Result"];
+            Assert.Equal(note.Id, (long)Assert.Single(notes)["InvoiceId"]);
+
+            // The first pending invoice of the sales person is an invoice of theirs.
+            var first = await _host.GetAsync($"/select/galmelio/transact/invoices/getfirstpendinginvoices?salespersionid={open.SalesPerson}");
+            Assert.Equal(open.Id, (long)first["Result"]["InvoiceId"]);
+        }
+
+        [Fact]
+        public async Task VoidInvoice_removes_the_lines_and_moves_the_invoice_to_void()
+        {
+            var invoice = await InvoiceAsync();
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, statusid) select @a, 'Void', @ss, 99, 1 where not exists (select 1 from unibase_stages s join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where s.installedappid = @a and ss.refstatusid = 6)", ("ss", await HostFixture.StageStatusAsync(6)), ("a", app));
+            var result = await _host.PostAsync($"/action/galmelio/transact/invoices/voidinvoice?invoiceid={invoice.Id}");
+            Assert.Equal("Invoice voided successfully.", (string)result["Message"]);
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_invoiceitems where invoiceitemid = @l", ("l", invoice.ItemLine))));
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_journalitems where journalitemid = @l", ("l", invoice.ItemLine))));
+            Assert.Equal("Void", (string)await HostFixture.SqlAsync("select s.stagename from galmeliotransact_invoices i join unibase_stages s on s.stageid = i.stageid where i.invoiceid = @i", ("i", invoice.Id)));
+            Assert.Equal(0m, (decimal)await HostFixture.SqlAsync("select totalamount from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
+        }
+
+        [Fact]
+        public async Task UpdateInvoiceSalesPerson_writes_the_new_sales_person()
+        {
+            var invoice = await InvoiceAsync();
+            long other = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Nina New') returning contactid");
+            await _host.PostAsync($"/action/galmelio/transact/invoices/updateinvoicesalesperson?invoiceid={invoice.Id}&salespersonid={other}");
+            Assert.Equal(other, Convert.ToInt64(await HostFixture.SqlAsync("select salespersonid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id))));
+            var missing = await _host.PostAsync($"/action/galmelio/transact/invoices/updateinvoicesalesperson?invoiceid={invoice.Id}&salespersonid=0", ok: false);
+            Assert.Equal("Sales Person mandatory ", (string)missing["Message"]);
+        }
+
+        [Fact]
+        public async Task UpdateInvoiceItemTaxAllocs_writes_the_adjustments_and_refuses_an_unsaved_allocation()
+        {
+            var invoice = await InvoiceAsync();
+            long first = await IdAsync("insert into galmeliotransact_invoicetaxallocs (invoiceitemid, taxcodeid, taxamount) values (@l, 1, 90) returning invoicetaxallocid", ("l", invoice.ItemLine));
+            long second = await IdAsync("insert into galmeliotransact_invoicetaxallocs (invoiceitemid, taxcodeid, taxamount) values (@l, 2, 90) returning invoicetaxallocid", ("l", invoice.ItemLine));
+            await _host.PostAsync("/action/galmelio/transact/invoices/updateinvoiceitemtaxallocs", new
+            {
+                InvItemTaxAllocs = new object[] { new { InvoiceTaxAllocId = first, InvoiceItemId = invoice.ItemLine, Adjustment = 1.5m, AssesableAdjustment = 2m }, new { InvoiceTaxAllocId = second, InvoiceItemId = invoice.ItemLine, Adjustment = -0.5m } }
+            });
+            Assert.Equal(1.5m, (decimal)await HostFixture.SqlAsync("select adjustment from galmeliotransact_invoicetaxallocs where invoicetaxallocid = @i", ("i", first)));
+            Assert.Equal(2m, (decimal)await HostFixture.SqlAsync("select assesableadjustment from galmeliotransact_invoicetaxallocs where invoicetaxallocid = @i", ("i", first)));
+            Assert.Equal(-0.5m, (decimal)await HostFixture.SqlAsync("select adjustment from galmeliotransact_invoicetaxallocs where invoicetaxallocid = @i", ("i", second)));
+
+            var refused = await _host.PostAsync("/action/galmelio/transact/invoices/updateinvoiceitemtaxallocs", new { InvItemTaxAllocs = new[] { new { InvoiceTaxAllocId = 0, Adjustment = 3m } } }, ok: false);
+            Assert.Equal("TaxAllocs updation failed.", (string)refused["Message"]);
+        }
+
+        [Fact]
+        public async Task RefreshInvoiceTypes_writes_the_invoice_types_and_tax_classifications()
+        {
+            await HostFixture.SqlAsync("update galmeliotransact_invoicetypes set invoicetypename = 'old' where invoicetypeid = 7");
+            await _host.PostAsync("/action/galmelio/transact/invoices/refreshinvoicetypes");
+            Assert.Equal("Credit Note", (string)await HostFixture.SqlAsync("select invoicetypename from galmeliotransact_invoicetypes where invoicetypeid = 7"));
+            Assert.Equal(6L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_invoicetypes")));
+            Assert.Equal("Exports Invoices", (string)await HostFixture.SqlAsync("select name from galmeliotransact_taxclassifications where taxclassificationid = 6"));
+        }
+
+        [Fact]
+        public async Task SaveTCSDeclaration_is_read_back_by_its_partition()
+        {
+            long partition = await IdAsync("select coalesce(max(partitionid), 0) + 1000 from galmeliotransact_tcsdeclaration");
+            await _host.PostAsync("/action/galmelio/transact/invoices/savetcsdeclaration", new { Declared = true, UserId = 7, DeclarationDate = "2024-05-01", PartitionId = partition });
+            var saved = await _host.GetAsync($"/select/galmelio/transact/invoices/gettcsdeclarationbypartitionid?partitionid={partition}");
+            Assert.True((bool)saved["Result"]["Declared"]);
+            Assert.Equal(7L, (long)saved["Result"]["UserId"]);
+        }
+
+        [Fact]
+        public async Task UpdateManagerDetails_approves_the_change_and_moves_the_invoices_to_the_new_manager()
+        {
+            var invoice = await InvoiceAsync();
+            long app = await AppAsync("Galmelio_Platform_Crm_ChangeManagers_App_ChangeManagers", "galmeliocrm_changemanagers");
+            long draft = await StageAsync(app, "Draft", 1, -10);
+            long approved = await StageAsync(app, "Approved", 2, -10);
+            long newManager = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Nina New') returning contactid");
+            string guid = Guid.NewGuid().ToString();
+            long change = await IdAsync("insert into galmeliocrm_changemanagers (stageid, oldmanagerid, newmanagerid, lobid, fromdate, todate, ismanager, isnewmanagersameforall, isapplyforopportunity, installedappid, versionguid) " +
+                                        "values (@s, @o, @n, @l, '2024-01-01', '2024-12-31', true, true, false, @a, @g) returning changemanagerid", ("o", invoice.SalesPerson), ("s", draft), ("n", newManager), ("l", invoice.Lob), ("a", app), ("g", guid));
+            long manager = await IdAsync("insert into galmeliocrm_managers (lobid, employeeid) values (@l, @o) returning managerid", ("l", invoice.Lob), ("o", invoice.SalesPerson));
+
+            var result = await _host.PostAsync($"/action/galmelio/transact/invoices/updatemanagerdetails?changemanagerid={change}&isconfirm=false");
+            Assert.Equal("Manager Updated Successfully", (string)result["Message"]);
+            Assert.Equal(approved, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliocrm_changemanagers where changemanagerid = @c", ("c", change))));
+            Assert.Equal(newManager, Convert.ToInt64(await HostFixture.SqlAsync("select salespersonid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id))));
+            Assert.Equal(newManager, Convert.ToInt64(await HostFixture.SqlAsync("select employeeid from galmeliocrm_managers where managerid = @m", ("m", manager))));
+
+            // Confirmed again, the change goes back to its draft stage.
+            await _host.PostAsync($"/action/galmelio/transact/invoices/updatemanagerdetails?changemanagerid={change}&isconfirm=true");
+            Assert.Equal(draft, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliocrm_changemanagers where changemanagerid = @c", ("c", change))));
+        }
+
+        [Fact]
+        public async Task LobOutstandingSummary_breaks_the_outstanding_up_by_line_of_business()
+        {
+            var invoice = await InvoiceAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set paidamount = 180 where invoiceid = @i", ("i", invoice.Id));
+            var summary = await _host.GetAsync("/select/galmelio/transact/invoices/loboutstandingsummary");
+            Assert.Equal("Success", (string)summary["Message"]);
+            Assert.Equal(1000m, (decimal)await HostFixture.SqlAsync("select outstandingamount from galmeliotransact_lobbreakup where lobid = @l", ("l", invoice.Lob)));
+            // Due on 31 May 2024, it is more than 90 days past due.
+            Assert.Equal(1000m, (decimal)await HostFixture.SqlAsync("select overdue_above_90 from galmeliotransact_lobbreakup where lobid = @l", ("l", invoice.Lob)));
+        }
+
+        [Fact]
+        public async Task Invoice_setup_look_ups_give_the_next_number_the_tenant_and_the_permissions()
+        {
+            long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('INV', 'INV/', 12, 4, 1) returning seriesid");
+            var next = await _host.GetAsync($"/select/galmelio/transact/invoices/getinvoicenextnumber?seriesid={series}&invoicedate=2024-05-01");
+            Assert.Equal("INV/0012", (string)next["Result"]["SeriesName"]);
+            // Only a preview: the series keeps its number.
+            Assert.Equal(12L, Convert.ToInt64(await HostFixture.SqlAsync("select nextnumber from unibase_series where seriesid = @s", ("s", series))));
+
+            long tenant = await IdAsync("insert into unibase_tenants (tenantid, tenantname) select coalesce(max(tenantid), 0) + 1, 'Second Co' from unibase_tenants returning tenantid");
+            Assert.Equal("Second Co", (string)(await _host.GetAsync($"/select/galmelio/transact/invoices/gettenant?tenantid={tenant}"))["Result"]["TenantName"]);
+
+            long app = await AppAsync("Galmelio_Extension_Transact_DebitNotes_App_DebitNotes", "galmeliotransact_invoices");
+            await HostFixture.SqlAsync("insert into unibase_apppermissions (installedappid, permissionname) values (@a, 'AllowEditPrice'), (@a, 'AllowBackDate')", ("a", app));
+            var permissions = (JArray)(await _host.GetAsync("/select/galmelio/transact/invoices/getinvoicepermissions?invoicetypeid=6"))["Result"];
+            Assert.Equal(new[] { "AllowBackDate", "AllowEditPrice" }, permissions.Select(x => (string)x["PermissionName"]).OrderBy(x => x).ToArray());
+        }
+
+        [Fact]
+        public async Task RefreshTaxClassifications_classes_an_invoice_between_registered_parties_as_B2B()
+        {
+            var invoice = await InvoiceAsync();
+            long gst = await IdAsync("insert into galmeliocrm_gstindetails (gstinno, gstvalidfromdate, gstvalidtodate) values ('33AAACA1234A1Z5', '2020-01-01', '2030-01-01') returning gstindetailid");
+            await HostFixture.SqlAsync("update galmeliocrm_contactaddress set gstindetailid = @g where contactid = @o", ("g", gst), ("o", invoice.Org));
+            await _host.PostAsync("/action/galmelio/transact/invoices/refreshinvoicetypes");
+            var result = await _host.PostAsync("/action/galmelio/transact/invoices/refreshtaxclassificaions?fromdate=2024-01-01&todate=2024-12-31");
+            Assert.Equal("Invoice TaxClassifications refreshed successfully.", (string)result["Message"]);
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select taxclassificationid from galmeliotransact_journals where journalid = @i", ("i", invoice.Id))));
+        }
+
+        [Fact]
+        public async Task InvoicePrint_fills_the_invoice_template()
+        {
+            var invoice = await InvoiceAsync();
+            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext) values ('Invoice', 'Invoice', '<h1>{{invoiceno}}</h1><p>{{totalamount}}</p>') returning templateid");
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set templateid = @t where invoiceid = @i", ("t", template), ("i", invoice.Id));
+            var print = await _host.PostAsync("/provider/InvoicePrintProvider/GetHtmlAsync", new { obj = new { PkId = invoice.Id } });
+            Assert.Equal($"<h1>{invoice.No}</h1><p>1180.00</p>", (string)print["Result"]["PrintHTML"]);
+        }
+
+        [Fact]
+        public async Task Stage_changes_void_the_invoice_lock_it_and_drop_its_landing_costs()
+        {
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            var invoice = await InvoiceAsync();
+            long won = await StageAsync(app, "Locked", 13);
+            await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.InvoiceLokedActionProvider?event=changed", new { versionguid = invoice.Guid, oldId = invoice.Stage, newId = won });
+            Assert.True((bool)await HostFixture.SqlAsync("select issystemlock from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
+
+            long voidLanding = await StageAsync(app, "Void", 7);
+            await HostFixture.SqlAsync("insert into galmeliotransact_productlandingcost (invoiceid, amount, refjournalid) values (@i, 50, @i)", ("i", invoice.Id));
+            await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.VoidProductLandingCostActionProvider?event=changed", new { versionguid = invoice.Guid, oldId = invoice.Stage, newId = voidLanding });
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_productlandingcost where refjournalid = @i", ("i", invoice.Id))));
+
+            long voidStage = await StageAsync(app, "Void", 6);
+            await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.InvoiceStageChangeActionProvider?event=changed", new { versionguid = invoice.Guid, oldId = invoice.Stage, newId = voidStage });
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_invoiceitems where invoiceitemid = @l", ("l", invoice.ItemLine))));
+            Assert.Equal(0m, (decimal)await HostFixture.SqlAsync("select totalamount from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
+        }
+
+        [Fact]
+        public async Task UpdateInvoiceTarget_recomputes_the_achievements_of_the_invoice_apps_targets()
+        {
+            var invoice = await InvoiceAsync();
+            long provider = await IdAsync("insert into galmeliotm_targetproviders (providername, targettype, updatetargetquery) values ('Sales', @a, @q) returning targetproviderid",
+                ("a", await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices")),
+                ("q", "insert into galmeliotm_targetsvsachieve (targetdefinitionid, achieved1) select {{TargetDefinitionId}}, sum(j.totalamount) from galmeliotransact_journals j join galmeliotransact_invoices i on i.invoiceid = j.journalid where i.invoicetypeid = {{InvoiceTypeId}} and i.invoiceid = " + invoice.Id));
+            long definition = await IdAsync("insert into galmeliotm_targetdefinitions (providerid, breakuptenureid, tagparentid, breakupcolumns, breakupachievedcolumns) values (@p, 1, 0, 'a,', 'b') returning targetdefinitionid", ("p", provider));
+            await HostFixture.SqlAsync("insert into galmeliotm_targetsvsachieve (targetdefinitionid, achieved1) values (@d, 5)", ("d", definition));
+
+            await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceTargetActionProvider?event=changed", new { versionguid = invoice.Guid, oldId = invoice.Stage, newId = invoice.Stage });
+            Assert.Equal(1180m, (decimal)await HostFixture.SqlAsync("select achieved1 from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition)));
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition))));
+            await HostFixture.SqlAsync("delete from galmeliotm_targetproviders where targetproviderid = @p", ("p", provider));
+        }
+
+        [Fact]
+        public async Task Invoice_form_actions_touch_the_invoice_and_refresh_its_dc()
+        {
+            var invoice = await InvoiceAsync();
+            await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceDatePreActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { journalno = invoice.Id.ToString() } });
+            Assert.NotNull(await HostFixture.SqlAsync("select lastupdateddate from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
+            Assert.NotNull(await HostFixture.SqlAsync("select lastupdateddate from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
+
+            // A confirmed invoice's DC gets its delivery status anew (no lines delivered: 1).
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, dcstatusid) values ('DC-2', 2, 9) returning dcid");
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set dcid = @d where invoiceid = @i", ("d", dc), ("i", invoice.Id));
+            await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.InvoiceToDCStageChangeActionProvider", new
+            {
+                defaultPKValue = invoice.Id,
+                requestObject = new { DocParameters = new[] { new { DocType = "galmeliotransact_invoices", Parameters = new { versionguid = invoice.Guid } } }, RequestObj = new { invoiceid = invoice.Id } }
+            });
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select dcstatusid from galmeliotransact_dcs where dcid = @d", ("d", dc))));
+        }
+
+        [Fact]
+        public async Task CustomerTurnover_tells_whether_the_customer_has_a_PAN_and_the_tenant_declared_TCS()
+        {
+            var invoice = await InvoiceAsync();
+            string path = $"/select/galmelio/transact/invoices/getcustomerturnover?organizationid={invoice.Org}&excludeinvoiceid=0&invoicedate=2024-05-01&applytype=1";
+            Assert.False((bool)(await _host.GetAsync(path))["Result"]["PanAvailable"]);
+            await HostFixture.SqlAsync("insert into galmeliotransact_contactdetails (contactid, panno) values (@o, 'ABCDE1234F')", ("o", invoice.Org));
+            await HostFixture.SqlAsync("insert into galmeliotransact_tcsdeclaration (declared, userid, partitionid) select true, 7, 0 where not exists (select 1 from galmeliotransact_tcsdeclaration where partitionid = 0)");
+            var turnover = (await _host.GetAsync(path))["Result"];
+            Assert.True((bool)turnover["PanAvailable"]);
+            Assert.True((bool)turnover["EnableTenantTcs"]);
+        }
+
+        [Fact]
+        public async Task Pick_lists_offer_the_lines_still_to_be_invoiced_of_an_order_and_a_dc()
+        {
+            var invoice = await InvoiceAsync();
+            long order = await IdAsync("insert into galmeliotransact_orders (stageid) values (@s) returning orderid", ("s", invoice.Stage));
+            long orderItem = await IdAsync("insert into galmeliotransact_orderitems (orderid, itemid, quantity, invoicedqty, unitprice) values (@o, @i, 10, 4, 100) returning orderitemid", ("o", order), ("i", invoice.Item));
+            var options = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingorderitemforinvoice?orderid={order}&itemids=&term=undefined"))["Result"];
+            Assert.Equal($"{orderItem}:{invoice.Item}", (string)Assert.Single(options)["Id"]);
+            Assert.Equal(invoice.Item.ToString(), (string)Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingebitemsforinvoice?orderid={order}&itemids=&term=undefined"))["Result"])["Id"]);
+            Assert.Equal(invoice.Item.ToString(), (string)Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingebitemsforinvoicebyinvoiceid?invoiceid={invoice.Id}&itemids=&term=undefined"))["Result"])["Id"]);
+
+            long series = await IdAsync("insert into unibase_series (seriesname) values ('DC') returning seriesid");
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, lobid, orderid, seriesid) values ('DC-3', 2, @s, @l, @o, @se) returning dcid", ("s", invoice.Stage), ("l", invoice.Lob), ("o", order), ("se", series));
+            long dcItem = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, orderitemid) values (@d, @i, 6, @oi) returning dcitemid", ("d", dc), ("i", invoice.Item), ("oi", orderItem));
+            foreach (var method in new[] { "autodcitemforinvoice", "autodcitemforinvoicewithoutorder" })
+            {
+                var dcOptions = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/{method}?dcid={dc}&itemids=&term=undefined"))["Result"];
+                Assert.Equal($"{dcItem}:{invoice.Item}", (string)Assert.Single(dcOptions)["Id"]);
+            }
+            // A line already picked is not offered again.
+            Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autodcitemforinvoice?dcid={dc}&itemids={dcItem}&term=undefined"))["Result"]);
+            Assert.Equal(invoice.Item.ToString(), (string)Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingebdcitemsforinvoice?dcid={dc}&itemids=&term=undefined"))["Result"])["Id"]);
+        }
+
+        [Fact]
+        public async Task EB_look_ups_list_the_open_end_buyers_their_share_of_an_invoice_and_the_pipeline_flag()
+        {
+            long app = await AppAsync("Galmelio_Platform_Crm_EBs_App_EBs", "galmeliocrm_organizations");
+            long open = await StageAsync(app, "Open", 1);
+            long closed = await StageAsync(app, "Closed", 4);
+            string name = "EB" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            long buyer = await IdAsync("insert into galmeliocrm_contacts (contactname) values (@n || ' Traders') returning contactid", ("n", name));
+            long gone = await IdAsync("insert into galmeliocrm_contacts (contactname) values (@n || ' Closed') returning contactid", ("n", name));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid) values (@b, @a, @o, 1), (@g, @a, @c, 1)", ("b", buyer), ("g", gone), ("a", app), ("o", open), ("c", closed));
+            var ebs = (JArray)(await _host.GetAsync($"/select/galmelio/crm/contacts/getcontactebs?term={name}"))["Result"];
+            Assert.Equal(new[] { buyer.ToString(), "-1" }, ebs.Select(x => (string)x["Id"]).ToArray());
+
+            var invoice = await InvoiceAsync();
+            await HostFixture.SqlAsync("insert into galmeliotransact_eb (orderid, ebcontactid, volume, invoiceid) values (10, @b, 5, @i)", ("b", buyer), ("i", invoice.Id));
+            var shares = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getopportunityebsbyinvoiceid?InvoiceId={invoice.Id}"))["Result"];
+            Assert.Equal(5m, (decimal)Assert.Single(shares)["Volume"]);
+
+            // A service invoice of the MOBIL line for an industrial customer runs through the sales pipeline.
+            await HostFixture.SqlAsync("insert into unibase_syncsettings (sourcename) select 'Mobil_L360' where not exists (select 1 from unibase_syncsettings where sourcename = 'Mobil_L360')");
+            long mobil = await IdAsync("insert into galmeliocmn_lobs (lobname) values ('MOBIL') returning lobid");
+            long industrial = await IdAsync("insert into unibasecmn_tags (tagname, tenantid) select 'Industrial', 1 where not exists (select 1 from unibasecmn_tags where tagname = 'Industrial' and tenantid = 1); select tagid from unibasecmn_tags where tagname = 'Industrial' and tenantid = 1 order by tagid limit 1");
+            long kind = await IdAsync("insert into unibasecmn_tags (tagname, parentid) values ('Cement', @p) returning tagid", ("p", industrial));
+            await HostFixture.SqlAsync("insert into unibasecmn_tagparents (tagid, parentid) values (@k, @p)", ("k", kind), ("p", industrial));
+            await HostFixture.SqlAsync("insert into unibasecmn_tagitems (tagid, refid) values (@k, @b)", ("k", kind), ("b", buyer));
+            Assert.True((bool)(await _host.GetAsync($"/select/galmelio/transact/invoice/CheckIsEnableSalesPipeline?invoicetype=14&lobid={mobil}&organizationid={buyer}"))["Result"]);
+            Assert.False((bool)(await _host.GetAsync($"/select/galmelio/transact/invoice/CheckIsEnableSalesPipeline?invoicetype=14&lobid={mobil}&organizationid={gone}"))["Result"]);
+            Assert.False((bool)(await _host.GetAsync($"/select/galmelio/transact/invoice/CheckIsEnableSalesPipeline?invoicetype=1&lobid={mobil}&organizationid={buyer}"))["Result"]);
+        }
+
+        /// <summary>A sale of 10 widgets dated on its own day, a purchase of 20 of them at 60 before it, the COG ledger setting of the
+        /// sale's line of business and the voucher form the cost of goods is posted through.</summary>
+        private static async Task<(Invoice Sale, long Debit, long Credit)> CostOfGoodsAsync(DateTime day)
+        {
+            var sale = await InvoiceAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_journals set journaldate = @d where journalid = @i", ("d", day), ("i", sale.Id));
+            long purchase = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount) values (@d, 'PI', 1200) returning journalid", ("d", day.AddDays(-1)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, stageid, invoicetypeid, lobid, organizationid) values (@p, @s, 2, @l, @o)", ("p", purchase), ("s", sale.Stage), ("l", sale.Lob), ("o", sale.Org));
+            long entry = await IdAsync("insert into galmeliotransact_journalentries (journalid) values (@p) returning journalentryid", ("p", purchase));
+            await HostFixture.SqlAsync("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice) values (@e, @i, 20, 60)", ("e", entry), ("i", sale.Item));
+            long debit = await IdAsync("insert into galmeliotransact_ledgers (ledgername) values ('Cost of goods') returning ledgerid");
+            long credit = await IdAsync("insert into galmeliotransact_ledgers (ledgername) values ('Stock') returning ledgerid");
+            await HostFixture.SqlAsync("insert into galmeliotransact_inventoryledgersettings (inventoryledgersettingtypeid, creditaccount, debitaccount, lobid, branchid) values (2, @c, @d, @l, 0)", ("c", credit), ("d", debit), ("l", sale.Lob));
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select 'GalmelioTransact_itemreconciliation_vouchergenerate', 'galmeliotransact_journals', 'journalid' " +
+                                       "where not exists (select 1 from unibase_forms where uniquename = 'GalmelioTransact_itemreconciliation_vouchergenerate')");
+            return (sale, debit, credit);
+        }
+
+        private static async Task<object> VoucherAsync(long invoice, string column)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                var value = await HostFixture.SqlAsync($"select {column} from galmeliotransact_journals where refid = @r and issystemgenerated", ("r", invoice.ToString()));
+                if (value != null) return value;
+                await Task.Delay(100);
+            }
+            return null;
+        }
+
+        [Fact]
+        public async Task Cost_of_goods_is_allocated_first_in_first_out_and_posted_as_a_voucher()
+        {
+            var (sale, debit, credit) = await CostOfGoodsAsync(new DateTime(2023, 2, 3));
+            var result = await _host.PostAsync("/action/galmelio/transact/invoice/ResaveCOG?FromDate=2023-02-03&ToDate=2023-02-03&InvoiceTypeId=1");
+            Assert.Equal("COG Saved Successfully", (string)result["Message"]);
+            Assert.Equal(600m, (decimal)await VoucherAsync(sale.Id, "totalamount")); // 10 taken from the purchase at 60
+            Assert.Equal(debit, Convert.ToInt64(await VoucherAsync(sale.Id, "firstledgerid")));
+            Assert.Equal(credit, Convert.ToInt64(await VoucherAsync(sale.Id, "secondledgerid")));
+            Assert.Equal(10m, (decimal)await HostFixture.SqlAsync("select allocatedquantity from galmeliotransact_cogsallocation where salesinvoiceitemid = @l", ("l", sale.ItemLine)));
+
+            // A sale moved from draft to final gets its cost of goods when the stage change is saved.
+            var (final, _, _) = await CostOfGoodsAsync(new DateTime(2023, 3, 4));
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            long draft = await StageAsync(app, "Draft", 9);
+            long done = await StageAsync(app, "Final", 11);
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set stageid = @s where invoiceid = @i", ("s", done), ("i", final.Id));
+            await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.CostOfGoodsStageChangeActionProvider?event=changed", new { versionguid = final.Guid, oldId = draft, newId = done });
+            Assert.Equal(600m, (decimal)await VoucherAsync(final.Id, "totalamount"));
+
+            // The same by invoice number (UpdateCOG), and from the invoice form's posted values (CostOfGoodsPost).
+            var (listed, _, _) = await CostOfGoodsAsync(new DateTime(2023, 4, 5));
+            Assert.Equal("COG Updated Successfully", (string)(await _host.PostAsync("/action/galmelio/transact/invoice/UpdateCOG", new { InvoiceList = new[] { listed.No } }))["Message"]);
+            Assert.Equal(600m, (decimal)await VoucherAsync(listed.Id, "totalamount"));
+            // Saved again, the invoice keeps its one voucher.
+            await _host.PostAsync("/action/galmelio/transact/invoice/UpdateCOG", new { InvoiceList = new[] { listed.No } });
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_journals where refid = @r and issystemgenerated", ("r", listed.Id.ToString()))));
+            var (posted, _, _) = await CostOfGoodsAsync(new DateTime(2023, 5, 6));
+            await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CostOfGoodsPostActionProvider", new
+            {
+                defaultPKValue = posted.Id,
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "galmeliotransact_invoices", Parameters = new { versionguid = posted.Guid } } },
+                    RequestObj = new { invoiceitem = new { InvoiceId = posted.Id, InvoiceTypeId = 1, InvoiceStatusId = 3, LobId = posted.Lob, InvoiceDate = "2023-05-06" } }
+                }
+            });
+            Assert.Equal(600m, (decimal)await VoucherAsync(posted.Id, "totalamount"));
+        }
+
+        [Fact]
+        public async Task Integration_pre_actions_find_the_invoice_to_void_and_refuse_what_they_cannot_place()
+        {
+            var invoice = await InvoiceAsync();
+            const string biz = "/form/Galmelio.Transact.Invoices.ActionProviders.Biz_InvoiceActionProvider";
+            var cancel = await _host.PostAsync(biz, new { defaultPKValue = 0, requestObject = new { isintegration = true, InvoiceNo = invoice.No, Cancelled = true } });
+            Assert.Equal(invoice.Id, (long)cancel["Result"]["Obj"]["journalid"]);
+            Assert.True((bool)cancel["Result"]["Obj"]["iscancelled"]);
+            var unknown = await _host.PostAsync(biz, new { defaultPKValue = 0, requestObject = new { isintegration = true, InvoiceNo = "NO-" + Guid.NewGuid(), Cancelled = true } }, ok: false);
+            Assert.StartsWith("Invoice is not generated yet with InvoiceNo", (string)unknown["Message"]);
+
+            // A parsed invoice names its buyer; without one it is refused.
+            var parsed = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.InvoiceParsingActionProvider", new { defaultPKValue = 0, requestObject = new { isintegration = true, InvoiceNo = invoice.No } }, ok: false);
+            Assert.Equal("Buyer Name not found", (string)parsed["Message"]);
+
+            // Outside an integration the form's values go on unchanged.
+            var plain = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.InvoiceItemPortabilityPreactionProvider", new { defaultPKValue = 0, requestObject = new { invoiceid = invoice.Id } });
+            Assert.True((bool)plain["Result"]["CanContinue"]);
+            Assert.Equal(invoice.Id, (long)plain["Result"]["Obj"]["invoiceid"]);
+        }
+
+        [Fact]
+        public async Task SplitExpenses_refuses_shares_beyond_the_split_total()
+        {
+            long split = await IdAsync("insert into galmeliotransact_splitexpenses (splittotal) values (1000) returning splitexpenseid");
+            await HostFixture.SqlAsync("insert into galmeliotransact_splitexpenseitems (splitexpenseid, splititemamount) values (@s, 400)", ("s", split));
+            long second = await IdAsync("insert into galmeliotransact_splitexpenseitems (splitexpenseid, splititemamount) values (@s, 300) returning splititemid", ("s", split));
+            const string path = "/form/Galmelio.Transact.Invoices.ActionProviders.SplitExpensesPreActionProvider";
+
+            // The share being edited replaces its saved amount: 400 + 600 fits 1000, 400 + 700 does not.
+            await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { splitexpenseid = split, splititemid = second, splititemamount = 600 } });
+            var over = await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { splitexpenseid = split, splititemid = second, splititemamount = 700 } }, ok: false);
+            Assert.Equal("Sum of Split Item's Total should not be Greater Than Split Total", (string)over["Message"]);
+
+            // New shares add to the saved ones: 400 + 300 + 200 fits, + 400 does not.
+            await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { SplitItems = $"[{{\"splitexpenseid\":{split},\"splititemamount\":200}}]" } });
+            var beyond = await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { SplitItems = $"[{{\"splitexpenseid\":{split},\"splititemamount\":400}}]" } }, ok: false);
+            Assert.Equal("1", (string)beyond["Code"]);
+        }
+
+        [Fact]
+        public async Task ChangeManagers_hands_the_customers_of_a_line_of_business_to_the_new_manager()
+        {
+            var invoice = await InvoiceAsync();
+            await AppAsync("Galmelio_Platform_Crm_Customers_App_Customers", "galmeliocrm_contacts");
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set versionguid = @g where contactid = @o", ("g", Guid.NewGuid().ToString()), ("o", invoice.Org));
+            long address = await IdAsync("select contactaddressid from galmeliocrm_contactaddress where contactid = @o", ("o", invoice.Org));
+            long manager = await IdAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid) values (@l, @a, @e) returning managerid", ("l", invoice.Lob), ("a", address), ("e", invoice.SalesPerson));
+            long newManager = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Nina New') returning contactid");
+
+            var result = await _host.PostAsync("/action/galmelio/transact/invoices/changemanagers", new { LobId = invoice.Lob, OldEmployeeId = invoice.SalesPerson, EmployeeId = newManager, InvoiceDate = "2024-01-01", InvoiceToDate = "2024-12-31" });
+            Assert.Equal("Manager Updated Successfully", (string)result["Message"]);
+            Assert.Equal(newManager, Convert.ToInt64(await HostFixture.SqlAsync("select employeeid from galmeliocrm_managers where managerid = @m", ("m", manager))));
+        }
+
+        [Fact]
+        public async Task InvoiceItem_post_action_saves_the_posted_lines_under_their_terms()
+        {
+            var invoice = await InvoiceAsync();
+            long account = await IdAsync("select ledgerid from galmeliotransact_journalentries where journalid = @i", ("i", invoice.Id));
+            long taxGroup = await IdAsync("select taxgroupid from galmeliotransact_journalentries where journalid = @i", ("i", invoice.Id));
+            const string path = "/form/Galmelio.Transact.Invoices.ActionProviders.InvoiceItemActionProvider";
+            var docs = new[] { new { DocType = "galmeliotransact_invoices", Parameters = new { versionguid = invoice.Guid, invoiceid = invoice.Id } } };
+            await _host.PostAsync(path, new
+            {
+                defaultPKValue = invoice.Id,
+                requestObject = new
+                {
+                    DocParameters = docs,
+                    RequestObj = new
+                    {
+                        invoiceitem = new
+                        {
+                            InvoiceId = invoice.Id, InvoiceTypeId = 2, LobId = invoice.Lob, OrganizationId = invoice.Org, InvoiceDate = "2024-05-01",
+                            InvoiceTerms = new[] { new { AccountId = account, TaxGroupId = taxGroup, TotalAmount = 1500m, TaxAmount = 270m } },
+                            InvoiceItems = new[] { new { ItemId = invoice.Item, Quantity = 5m, UnitPrice = 100m, TaxGroupId = taxGroup, AccountId = account } }
+                        }
+                    }
+                }
+            });
+            Assert.Equal(1500m, (decimal)await HostFixture.SqlAsync("select totalamount from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id)));
+            var lines = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getinvoiceitemsbyinvoiceid?invoiceid={invoice.Id}&isreturn=true&itemid=0"))["Result"];
+            Assert.Equal(new[] { 10m, 5m }, lines.Select(x => (decimal)x["Quantity"]).ToArray());
+            Assert.Equal(500m, (decimal)lines[1]["RowTotal"]);
+
+            // A cancelled invoice is voided instead.
+            await _host.PostAsync(path, new { defaultPKValue = invoice.Id, requestObject = new { DocParameters = docs, RequestObj = new { iscancelled = true, invoiceid = invoice.Id } } });
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id))));
+        }
+
+        [Fact]
+        public async Task ITP_pushes_a_confirmed_MOBIL_invoice_and_reads_the_customers_loyalty_points()
+        {
+            var invoice = await InvoiceAsync();
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            long won = await StageAsync(app, "Won", 13);
+            long mobil = await IdAsync("insert into galmeliocmn_lobs (lobname) values ('MOBIL') returning lobid");
+            long customers = await AppAsync("Galmelio_Platform_Crm_Customers_App_Customers", "galmeliocrm_contacts");
+            string gcin = "GC" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname) select 1, 'Tenant' where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set globalcin = @g, tenantid = 1 where contactid = @o", ("g", gcin), ("o", invoice.Org));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid) values (@o, @a, @s, 1)", ("o", invoice.Org), ("a", customers), ("s", invoice.Stage));
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set lobid = @l, stageid = @s where invoiceid = @i", ("l", mobil), ("s", won), ("i", invoice.Id));
+            await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, sku, productid) select 'Loyalty points', 'ITPLoyaltyPoints', productid from galmeliotransact_items where itemid = @i " +
+                                       "and not exists (select 1 from galmeliotransact_items where sku = 'ITPLoyaltyPoints')", ("i", invoice.Item));
+
+            await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_SaveInvoiceActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { isconfirmed = true } });
+            Assert.True((bool)await HostFixture.SqlAsync("select isitppushed and issystemlock from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
+
+            // The invoice pushed, the customer has points in the programme, offered as a discount line.
+            var points = await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPointsActionProvider", new { requestObject = new { organizationid = invoice.Org, lobid = mobil } });
+            Assert.True((decimal)points["Result"]["Obj"]["AddlDisountValue"] > 0, points.ToString());
+            Assert.Equal(10m, (decimal)points["Result"]["Obj"]["AddlDiscountPercent"]);
+
+            // Redeeming one point of the balance read adjusts the customer's balance.
+            decimal balance = (decimal)points["Result"]["Obj"]["AddlDisountValue"];
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set issystemlock = false, pointsbalance = @b, redemptionpoints = 1, redemptionpercentage = 10 where invoiceid = @i", ("b", balance), ("i", invoice.Id));
+            await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_AdjustLoyaltyPointsActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { isconfirmed = true } });
+            points = await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPointsActionProvider", new { requestObject = new { organizationid = invoice.Org, lobid = mobil } });
+            Assert.Equal(balance - 1, (decimal)points["Result"]["Obj"]["AddlDisountValue"]);
+
+            // Through the select method once the ITP action is enabled.
+            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, uniqueid, statusid) values ('ITP', 'Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPoints', @u, 1)", ("u", Galmelio.Transact.Actions.ITP_RetrieveLoyaltyPoints.ToString()));
+            var selected = await _host.GetAsync($"/select/galmelio/transact/invoice/getitp_loyaltipoints?organizationid={invoice.Org}&lobid={mobil}");
+            Assert.Equal((decimal)points["Result"]["Obj"]["AddlDisountValue"], (decimal)selected["Result"]["AddlDisountValue"]);
+            await HostFixture.SqlAsync("delete from unibase_formactions where controllerclass = 'Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPoints'");
+        }
+
+        [Fact]
+        public async Task UpdateInvoice_refuses_an_unknown_invoice_number_and_lets_a_cancellation_through()
+        {
+            var invoice = await InvoiceAsync();
+            const string path = "/form/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceActionProvider";
+            var unknown = await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { InvoiceNo = "NO-" + invoice.Id } }, ok: false);
+            Assert.Equal($"this invoice :NO-{invoice.Id}' not found", (string)unknown["Message"]);
+            var cancelled = await _host.PostAsync(path, new { defaultPKValue = invoice.Id, requestObject = new { InvoiceNo = invoice.No, Cancelled = true } });
+            Assert.Equal(invoice.Id, (long)cancelled["Result"]["PkValue"]);
+        }
+
+        [Fact]
+        public async Task LastFiveClearedInvoices_lists_the_paid_invoices_of_a_contact()
+        {
+            var paid = await InvoiceAsync(refStatus: 5, stageName: "Paid");
+            long spoc = await IdAsync("select orgcontactid from galmeliotransact_invoices where invoiceid = @i", ("i", paid.Id));
+            var cleared = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getlastfiveclearedinvoices?orgcontactid={spoc}&orgid={paid.Org}"))["Result"];
+            Assert.Equal(paid.No, (string)Assert.Single(cleared)["InvoiceNo"]);
+            var open = await InvoiceAsync();
+            long openSpoc = await IdAsync("select orgcontactid from galmeliotransact_invoices where invoiceid = @i", ("i", open.Id));
+            Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getlastfiveclearedinvoices?orgcontactid={openSpoc}&orgid={open.Org}"))["Result"]);
+        }
+    }
+}

@@ -1,0 +1,464 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Transact
+{
+    /// <summary>009_GalmelioTransactOrders: the order jobs through the host, each over a sales order of its own
+    /// (the rows no job of the program creates: customer, addresses, line of business, app, series, stages,
+    /// items, template rule, and the order row the platform's form saves).</summary>
+    [Collection("host")]
+    public class OrderJobsTests
+    {
+        private readonly HostFixture _host;
+
+        public OrderJobsTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        private sealed class Sale
+        {
+            public long Org, OrgContact, Lob, App, Series, Draft, Confirmed, Order, Widget, Gadget, Address, Branch, SalesPerson, Term;
+            public string No;
+        }
+
+        private static async Task<Sale> NewSaleAsync()
+        {
+            var s = new Sale { No = "SO-" + Guid.NewGuid().ToString("N").Substring(0, 8) };
+            // Order type 1 is the sales order; its name is the OrderType the code parses.
+            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (1, 'Sales') on conflict (ordertypeid) do update set ordertypename = excluded.ordertypename");
+            await HostFixture.SqlAsync("select setval(pg_get_serial_sequence('galmeliotransact_ordertypes', 'ordertypeid'), greatest((select max(ordertypeid) from galmeliotransact_ordertypes), 1))");
+            s.Org = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Acme Traders', 2, 1, 1) returning contactid");
+            s.OrgContact = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Ravi Kumar', 1, 1, 1) returning contactid");
+            s.SalesPerson = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, isemployee, tenantid, statusid) values ('Sales Person Sam', 1, true, 1, 1) returning contactid");
+            s.Address = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, tenantid, statusid) values (@c, 'Acme HQ', 1, 1) returning contactaddressid", ("c", s.Org));
+            s.Branch = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, aliasname, tenantid, statusid) values (@c, 'Our Branch', 'Our Branch', 1, 1) returning contactaddressid", ("c", s.SalesPerson));
+            s.Term = await Id("insert into galmeliotransact_paymentterms (paymenttermname, tenantid, statusid) values ('Net 30', 1, 1) returning paymenttermid");
+            s.Lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid, statusid) values (@n, 1, 1) returning lobid", ("n", "Retail " + s.No));
+            s.App = await Id("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) values (@n, 'galmeliotransact_orders', 'orderid', 1, 1) returning installedappid", ("n", "orders_" + s.No));
+            s.Series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) values ('SO Series', 'SO-', 1, 4, @a, 1, 1, 1, 1) returning seriesid", ("a", s.App));
+            long draft = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Draft') returning stagestatusid");
+            long confirmed = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Confirmed') returning stagestatusid");
+            s.Draft = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Draft', 1, 1, @s, 1, 1) returning stageid", ("a", s.App), ("s", draft));
+            s.Confirmed = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Confirmed', 2, 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", confirmed));
+            long unit = await Id("insert into galmeliotransact_unitofmeasurement (unitname, tenantid) values ('Nos', 1) returning unitid");
+            long hsn = await Id("insert into galmeliotransact_hsns (hsncode, tenantid) values ('8471', 1) returning hsnid");
+            long product = await Id("insert into galmeliotransact_products (productname, unitid, hsnid, lobid, tenantid) values ('Gadgets', @u, @h, @l, 1) returning productid", ("u", unit), ("h", hsn), ("l", s.Lob));
+            s.Widget = await Id("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount, tenantid, statusid) values ('Widget', @k, @p, 1, 1, 1, 1) returning itemid", ("k", "W-" + s.No), ("p", product));
+            s.Gadget = await Id("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount, tenantid, statusid) values ('Gadget', @k, @p, 1, 1, 1, 1) returning itemid", ("k", "G-" + s.No), ("p", product));
+            // The template rule of the line of business, the branch (the bill-from address) and the app.
+            await HostFixture.SqlAsync("insert into unibase_templatesettings (objecttypeid, additionalid, installedappid, templateid, tenantid, statusid) values (@l, @b, @a, 1, 1, 1)", ("l", s.Lob), ("b", s.Branch), ("a", s.App));
+            s.Order = await Id("insert into galmeliotransact_orders (orderno, ordertypeid, organizationid, orgcontactid, stageid, seriesid, lobid, salespersonid, shippingaddressid, billingaddressid, " +
+                "shipfromaddressid, billfromaddressid, installedappid, paymenttermid, orderstatusid, orderdate, versionguid, createdby, tenantid, statusid) " +
+                "values (@no, 1, @o, @oc, @st, @se, @l, @sp, @a, @a, @b, @b, @app, @t, 1, now(), @g, 7, 1, 1) returning orderid",
+                ("no", s.No), ("o", s.Org), ("oc", s.OrgContact), ("st", s.Draft), ("se", s.Series), ("l", s.Lob), ("sp", s.SalesPerson), ("a", s.Address), ("b", s.Branch),
+                ("app", s.App), ("t", s.Term), ("g", Guid.NewGuid().ToString()));
+            return s;
+        }
+
+        /// <summary>The order form's action (OrderItemsActionProvider) for a new order with a Widget 2 x 100 and a Gadget 1 x 250.</summary>
+        private Task<JToken> SaveOrderFormAsync(Sale s, bool withCompanyAndSalesPerson = true)
+        {
+            var items = new[]
+            {
+                new { ItemId = s.Widget, SKU = "W-" + s.No, Quantity = 2m, UnitPrice = 100m },
+                new { ItemId = s.Gadget, SKU = "G-" + s.No, Quantity = 1m, UnitPrice = 250m }
+            };
+            var parameters = new JObject
+            {
+                ["orderid"] = s.Order, ["organizationid"] = s.Org, ["orgcontactid"] = s.OrgContact, ["ordertypeid"] = 1, ["lobid"] = s.Lob, ["paymenttermid"] = s.Term,
+                ["stageid"] = s.Draft, ["billingaddressid"] = s.Address, ["shippingaddressid"] = s.Address, ["shipfromaddressid"] = s.Branch, ["billfromaddressid"] = s.Branch,
+                ["branchid"] = s.Branch, ["installedappid"] = s.App, ["seriesid"] = s.Series, ["scrapdiscountamount"] = "0", ["__IsNewEntity"] = true
+            };
+            if (withCompanyAndSalesPerson)
+            {
+                parameters["companyid"] = 1;
+                parameters["salespersonid"] = s.SalesPerson;
+            }
+            return _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider", new
+            {
+                defaultPKValue = s.Order,
+                requestObject = new
+                {
+                    RequestObj = new { lobid = s.Lob.ToString(), ordertypeid = "1", ispointsorder = "false", OrderItems = JsonConvert.SerializeObject(items) },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_orders", Parameters = parameters } }
+                }
+            }, ok: false);
+        }
+
+        [Fact]
+        public async Task OrderItems_form_saves_the_lines_of_the_order_and_refuses_an_order_without_company_and_sales_person()
+        {
+            var s = await NewSaleAsync();
+
+            var refused = await SaveOrderFormAsync(s, withCompanyAndSalesPerson: false);
+            Assert.Equal("Company,SalesPerson are mandatory", (string)refused["Message"]);
+            Assert.Equal(0L, await Id("select count(*) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order)));
+
+            var saved = await SaveOrderFormAsync(s);
+            Assert.Equal("Ok", (string)saved["Status"]);
+            Assert.Equal(2L, await Id("select count(*) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order)));
+            Assert.Equal(200m, Convert.ToDecimal(await HostFixture.SqlAsync("select rowtotal from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget))));
+            // The order's header takes the branch (its bill-from address) and the template of the rule.
+            Assert.Equal(s.Branch, await Id("select branchid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
+            Assert.Equal(450m, Convert.ToDecimal(await HostFixture.SqlAsync("select totalamount from galmeliotransact_orders where orderid = @o", ("o", s.Order))));
+        }
+
+        [Fact]
+        public async Task GetOrderItems_lists_the_lines_of_the_order_with_item_and_unit()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+
+            var found = await _host.GetAsync("/select/galmelio/transact/orders/getorderitems?orderid=" + s.Order);
+            var lines = ((JArray)found["Result"]).OrderBy(l => (string)l["ItemName"]).ToList();
+            Assert.Equal(new[] { "Gadget", "Widget" }, lines.Select(l => (string)l["ItemName"]));
+            Assert.Equal(new[] { 1m, 2m }, lines.Select(l => (decimal)l["Quantity"]));
+            Assert.Equal("Nos", (string)lines[0]["UnitName"]);
+
+            long line = (long)lines[1]["OrderItemId"];
+            var one = await _host.GetAsync("/select/galmelio/transact/orders/getorderitem?orderitemid=" + line);
+            Assert.Equal(s.Widget, (long)one["Result"]["ItemId"]);
+        }
+
+        [Fact]
+        public async Task GetOrder_reads_an_order_by_id_by_organization_and_by_the_order_it_refers_to()
+        {
+            var s = await NewSaleAsync();
+            long copy = await Id("insert into galmeliotransact_orders (orderno, ordertypeid, organizationid, orgcontactid, stageid, seriesid, lobid, salespersonid, shippingaddressid, billingaddressid, " +
+                "shipfromaddressid, billfromaddressid, installedappid, reforderid, totalamount, tenantid, statusid) " +
+                "select orderno || '-R', ordertypeid, organizationid, orgcontactid, stageid, seriesid, lobid, salespersonid, shippingaddressid, billingaddressid, shipfromaddressid, billfromaddressid, installedappid, orderid, 500, 1, 1 " +
+                "from galmeliotransact_orders where orderid = @o returning orderid", ("o", s.Order));
+            await HostFixture.SqlAsync("update galmeliotransact_orders set totalamount = 1180, taxamount = 180 where orderid = @o", ("o", s.Order));
+
+            var order = (await _host.GetAsync("/select/galmelio/transact/orders/getorderbyorderid?id=" + s.Order))["Result"];
+            Assert.Equal(s.No, (string)order["OrderNo"]);
+            Assert.Equal("Acme Traders", (string)order["OrganizationName"]);
+            Assert.Equal(1180m, (decimal)order["TotalAmount"]);
+            Assert.Equal("Draft", (string)order["StageName"]);
+
+            var ofOrg = (JArray)(await _host.GetAsync("/select/galmelio/transact/orders/getorderbyorganizationid?organizationid=" + s.Org))["Result"];
+            Assert.Equal(new[] { s.Order, copy }, ofOrg.Select(o => (long)o["OrderId"]).OrderBy(o => o));
+
+            var referring = (await _host.GetAsync("/select/galmelio/transact/orders/getorderbyreforderid?reforderid=" + s.Order))["Result"];
+            Assert.Equal(copy, (long)referring["OrderId"]);
+        }
+    
+        [Fact]
+        public async Task ConfirmOrder_moves_a_draft_order_with_lines_to_the_confirmed_stage_and_refuses_one_without_lines()
+        {
+            var s = await NewSaleAsync();
+            var empty = await _host.PostAsync("/action/galmelio/transact/orders/confirmorder?orderid=" + s.Order, ok: false);
+            Assert.Equal("Without Items Order Cannot be Confirmed", (string)empty["Message"]);
+
+            await SaveOrderFormAsync(s);
+            var confirmed = await _host.PostAsync("/action/galmelio/transact/orders/confirmorder?orderid=" + s.Order);
+            Assert.Equal("Order Confirmed", (string)confirmed["Message"]);
+            var order = (await _host.GetAsync("/select/galmelio/transact/orders/getorderbyorderid?id=" + s.Order))["Result"];
+            Assert.Equal("Confirmed", (string)order["StageName"]);
+            Assert.Equal(s.Confirmed, (long)order["StageId"]);
+        }
+    
+        [Fact]
+        public async Task Template_tokens_are_listed_written_in_lower_case_and_replaced()
+        {
+            long template = await Id("insert into galmeliocommunications_templates (templatename, templatetext, tenantid) values ('Order', '<p>{{OrderNo}} for {{CustomerName}}</p>', 1) returning templateid");
+
+            var refreshed = await _host.PostAsync("/action/galmelio/transact/orders/refreshtokens?templateids=" + template);
+            Assert.Equal("Tokens Refreshed Successfully", (string)refreshed["Message"]);
+            Assert.Equal("{{CustomerName}},{{OrderNo}}", (string)await HostFixture.SqlAsync("select string_agg(token, ',' order by token) from templatetext_tokens where templateid = @t", ("t", template)));
+
+            await _host.PostAsync($"/action/galmelio/transact/orders/updatetokenstolowercase?templateids={template}&columns=templatetext");
+            await _host.PostAsync("/action/galmelio/transact/orders/replacetokens", new { FromValue = "{{customername}}", ToValue = "{{organizationname}}", TemplateIds = template.ToString() });
+            Assert.Equal("<p>{{orderno}} for {{organizationname}}</p>", (string)await HostFixture.SqlAsync("select templatetext from galmeliocommunications_templates where templateid = @t", ("t", template)));
+        }
+    
+        [Fact]
+        public async Task GetOrdersFromBiz_exports_the_confirmed_orders_of_the_line_of_business_with_their_lines()
+        {
+            var s = await NewSaleAsync();
+            var draft = await NewSaleAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_orders set lobid = @l where orderid = @o", ("l", s.Lob), ("o", draft.Order));
+            await SaveOrderFormAsync(s);
+            await _host.PostAsync("/action/galmelio/transact/orders/confirmorder?orderid=" + s.Order);
+            var period = $"fromdate={DateTime.UtcNow.AddDays(-1):yyyyMMddHHmmss}&todate={DateTime.UtcNow.AddDays(1):yyyyMMddHHmmss}&ordertypeid=1";
+
+            var found = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getordersfrombiz?lobname={Uri.EscapeDataString("Retail " + s.No)}&{period}"))["Result"];
+            var order = Assert.Single(found);
+            Assert.Equal(s.No, (string)order["OrderNumber"]);
+            Assert.Equal("Sales Person Sam", (string)order["SalesPersonName"]);
+            Assert.Equal(new[] { "Gadget", "Widget" }, order["OrderItems"].Select(i => (string)i["ItemName"]).OrderBy(n => n));
+
+            var noLob = await _host.GetAsync("/select/galmelio/transact/orders/getordersfrombiz?lobname=&" + period);
+            Assert.Equal("LobName is Mandatory", (string)noLob["Message"]);
+        }
+    
+        [Fact]
+        public async Task OrderSettings_form_writes_the_setting_for_each_branch_and_the_lob_setting_reads_back()
+        {
+            long lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid, statusid) values ('Retail', 1, 1) returning lobid");
+            // The branch settings row the platform's form saved; the action writes it out per branch.
+            long setting = await Id("insert into galmeliotransact_branchsettings (lobid, branchids, ordertypeid, settingname, settingvalue, tenantid) values (@l, '0|2', 1, 'InventoryApplyType', 'Direct', 1) returning branchsettingid", ("l", lob));
+
+            var saved = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderSettingsActionProvider", new
+            {
+                defaultPKValue = setting,
+                requestObject = new
+                {
+                    RequestObj = new { branchsettingid = "0", branchids = "|0|2|", lobid = lob.ToString(), ordertypeid = "1", settingname = "InventoryApplyType", settingvalue = "Direct", dctype = "0", deviationquantity = "0", autocreate = "false" },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_branchsettings", PrimaryKeyColumn = "branchsettingid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { branchsettingid = setting, updateguid = "" } } }
+                }
+            });
+            Assert.Equal("OrdersSettings Saved Successfully", (string)saved["Message"]);
+            Assert.Equal("0,2", (string)await HostFixture.SqlAsync("select string_agg(branchid::text, ',' order by branchid) from galmeliotransact_orderssettings where lobid = @l", ("l", lob)));
+            Assert.Equal((string)await HostFixture.SqlAsync("select updateguid from galmeliotransact_branchsettings where branchsettingid = @s", ("s", setting)),
+                (string)await HostFixture.SqlAsync("select min(updateguid) from galmeliotransact_orderssettings where lobid = @l", ("l", lob)));
+
+            var read = await _host.GetAsync($"/select/galmelio/transact/orders/getordersettingsbylob?settingname=InventoryApplyType&lobid={lob}&branchid=2");
+            Assert.Equal("Direct", (string)read["Result"]["SettingValue"]);
+            Assert.Equal(2L, (long)read["Result"]["BranchId"]);
+        }
+    
+        [Fact]
+        public async Task Order_stage_change_checks_find_the_order_by_its_guid_and_refuse_confirming_one_without_lines()
+        {
+            var s = await NewSaleAsync();
+            var guid = (string)await HostFixture.SqlAsync("select versionguid from galmeliotransact_orders where orderid = @o", ("o", s.Order));
+            Task<JToken> Change(string provider, string versionguid) =>
+                _host.PostAsync("/field/" + provider, new { versionguid, oldId = s.Draft, newId = s.Confirmed }, ok: false);
+            const string order = "Galmelio.Transact.Providers.ActionProviders.Orders.OrderStageChangeActionProvider";
+
+            Assert.Equal("Order Not Found.", (string)(await Change(order, Guid.NewGuid().ToString()))["Message"]);
+            Assert.Equal("Without Items Order Cannot be Confirmed", (string)(await Change(order, guid))["Message"]);
+            await SaveOrderFormAsync(s);
+            Assert.Equal("Order Stage Changed Successfully", (string)(await Change(order, guid))["Message"]);
+            Assert.Equal("Order Stage Changed Successfully", (string)(await Change("Galmelio.Transact.Orders.ActionProviders.OrderApproveStageChangeActionProvider", guid))["Message"]);
+        }
+    
+        [Fact]
+        public async Task OrderItemsPre_imports_a_line_by_order_number_and_material_code()
+        {
+            var s = await NewSaleAsync();
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder', 1, 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder')");
+            Task<JToken> Import(string sku) => _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderItemsPreActionProvider",
+                new { requestObject = new { orderid_orderno = s.No, itemid_sku = sku, quantity = "3", portabilityrefid = "P-" + s.No } }, ok: false);
+
+            Assert.Equal("X-" + s.No + " MaterialCode not found", (string)(await Import("X-" + s.No))["Message"]);
+            Assert.Equal("success", (string)(await Import("W-" + s.No))["Message"]);
+            Assert.Equal(3m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget))));
+            Assert.Equal("P-" + s.No, (string)await HostFixture.SqlAsync("select portabilityrefid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
+        }
+    
+        [Fact]
+        public async Task Order_and_purchase_indent_prints_fill_the_template_from_the_document()
+        {
+            var s = await NewSaleAsync();
+            // The print names who created the order and the billing address's city.
+            long state = await Id("insert into galmeliocrm_states (statename, statecode, tenantid, statusid) values ('Karnataka', '29', 1, 1) returning stateid");
+            long district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid, statusid) values ('Bengaluru Urban', @s, 1, 1) returning districtid", ("s", state));
+            long city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid, statusid) values ('Bengaluru', @d, 1, 1) returning cityid", ("d", district));
+            await HostFixture.SqlAsync("update galmeliocrm_contactaddress set cityid = @c where contactaddressid in (@a, @b)", ("c", city), ("a", s.Address), ("b", s.Branch));
+            await HostFixture.SqlAsync("update galmeliotransact_orders set createdby = @sp, branchid = @b where orderid = @o", ("sp", s.SalesPerson), ("b", s.Branch), ("o", s.Order));
+            // The branch is keyed by its address and belongs to a company keyed by the company's contact.
+            long company = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Galmelio Co', 3, 1, 1) returning contactid");
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid, statusid) values (@c, 'Galmelio Co', 1, 1)", ("c", company));
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid, statusid) values (@b, @c, 1, 1)", ("b", s.Branch), ("c", company));
+            await HostFixture.SqlAsync("select setval(pg_get_serial_sequence('galmeliocrm_companies', 'companyid'), (select max(companyid) from galmeliocrm_companies)), " +
+                "setval(pg_get_serial_sequence('galmeliocrm_branches', 'branchid'), (select max(branchid) from galmeliocrm_branches))");
+            long template = await Id("insert into unibase_templates (templatename, templatetext, templateheader, tenantid) values ('Print', @t, '', 1) returning templateid",
+                ("t", Uri.EscapeDataString("<p>{{orderno}} for {{organizationname}}</p>")));
+            var order = await _host.GetAsync($"/select/galmelio/transact/orders/getorderhtml?orderid={s.Order}&templateid={template}");
+            Assert.Equal($"<p>{s.No} for Acme Traders</p>", (string)order["Result"]["PrintHTML"]);
+
+            long indent = await Id("insert into galmeliotransact_purchaseindent (indentno, purchaseindentdate, companyid, branchid, stageid, installedappid, templateid, tenantid, versionguid) " +
+                "values (@no, now(), @c, @b, @st, @a, @t, 1, @g) returning purchaseindentid", ("no", "PI-" + s.No), ("c", company), ("b", s.Branch), ("st", s.Draft), ("a", s.App), ("t", template), ("g", Guid.NewGuid().ToString()));
+            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @w, 5, 1), (@p, @g, 4, 1)", ("p", indent), ("w", s.Widget), ("g", s.Gadget));
+            var printed = await _host.PostAsync("/provider/PurchaseIndentPrintProvider/GetHtmlAsync", new { obj = new { TemplateId = 0, PkId = indent } });
+            Assert.Equal("PI-" + s.No, (string)printed["Result"]["FileName"]);
+        }
+
+        [Fact]
+        public async Task Purchase_indent_items_are_listed_and_found_by_name()
+        {
+            var s = await NewSaleAsync();
+            long indent = await Id("insert into galmeliotransact_purchaseindent (indentno, purchaseindentdate, branchid, stageid, installedappid, tenantid) values (@no, now(), @b, @st, @a, 1) returning purchaseindentid",
+                ("no", "PI-" + s.No), ("b", s.Branch), ("st", s.Draft), ("a", s.App));
+            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @w, 5, 1), (@p, @g, 4, 1)", ("p", indent), ("w", s.Widget), ("g", s.Gadget));
+
+            var items = (JArray)(await _host.GetAsync("/select/galmelio/transact/orders/getpurchaseindentitems?purchaseindentid=" + indent))["Result"];
+            Assert.Equal(new[] { 4m, 5m }, items.Select(i => (decimal)i["Quantity"]).OrderBy(q => q));
+            Assert.Equal("8471", (string)items[0]["HsnCode"]);
+
+            var found = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/purchaseindentitemsautocomplete?purchaseindentid={indent}&term=Wid&authtoken="))["Result"];
+            Assert.Equal($"Widget (W-{s.No})", (string)Assert.Single(found)["Label"]);
+        }
+    
+        [Fact]
+        public async Task Work_order_operations_are_listed_and_each_gets_one_job_card_task_for_its_resource()
+        {
+            var s = await NewSaleAsync();
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'JobCard_App_6e6bb823-4047-44c3-b87c-c91f6a7396bb', 1, 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'JobCard_App_6e6bb823-4047-44c3-b87c-c91f6a7396bb')");
+            long template = await Id("insert into galmeliotransact_productiontemplate (bomitemid, parentbomitemid, template, tenantid) values (@i, @i, 'Widget assembly', 1) returning bomtemplateid", ("i", s.Widget));
+            long master = await Id("insert into galmeliotransact_operationmasters (operationname, tenantid) values ('Cutting', 1) returning operationmasterid");
+            long operation = await Id("insert into galmeliotransact_operations (operationmasterid, bomtemplateid, tenantid) values (@m, @t, 1) returning operationid", ("m", master), ("t", template));
+            await HostFixture.SqlAsync("insert into galmeliotransact_workorderoperations (operationid, orderid, resourceid, time, timeunit, actualstartdate, actualenddate, tenantid) " +
+                "values (@op, @o, @r, '2', 'days', now(), now() + interval '2 days', 1)", ("op", operation), ("o", s.Order), ("r", s.SalesPerson));
+
+            var listed = (JArray)(await _host.GetAsync("/select/galmelio/transact/orders/getworkorderoperations?orderid=" + s.Order))["Result"];
+            Assert.Equal("Cutting", (string)Assert.Single(listed)["OperationName"]);
+            var templates = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getproductiontemplatesautocomplete?bomitemid={s.Widget}&term=assembly&authtoken="))["Result"];
+            Assert.Equal("Widget assembly", (string)Assert.Single(templates)["Label"]);
+
+            var body = new { defaultPKValue = s.Order, requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliotransact_workorderoperations", Parameters = new { orderid = s.Order } } } } };
+            await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.WorkOrderOperationsActionProvider", body);
+            await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.WorkOrderAutoTaskActionProvider", body);
+            var guid = (string)await HostFixture.SqlAsync("select versionguid from galmeliotransact_orders where orderid = @o", ("o", s.Order));
+            Assert.Equal(1L, await Id("select count(*) from unibasecommunications_tasks where refguid = @g", ("g", guid)));
+            Assert.Equal(s.SalesPerson, await Id("select assignedto from unibasecommunications_tasks where refguid = @g", ("g", guid)));
+            Assert.Equal(s.No + " - Cutting", (string)await HostFixture.SqlAsync("select subject from unibasecommunications_tasks where refguid = @g", ("g", guid)));
+        }
+
+        [Fact]
+        public async Task GetCartItems_gives_the_cart_of_the_customer_in_the_line_of_business()
+        {
+            var s = await NewSaleAsync();
+            await HostFixture.SqlAsync("insert into galmeliotransact_cartitems (itemid, contactid, lobid, quantity, unitprice, tenantid) values (@w, @c, @l, 2, 100, 1), (@g, @c, @l + 1, 1, 250, 1)",
+                ("w", s.Widget), ("g", s.Gadget), ("c", s.Org), ("l", s.Lob));
+            var cart = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getcartitems?contactid={s.Org}&lobid={s.Lob}"))["Result"];
+            Assert.Equal(s.Widget, (long)Assert.Single(cart)["ItemId"]);
+        }
+    
+        [Fact]
+        public async Task GetOrderItemQuantity_gives_each_line_ordered_and_nothing_delivered_before_any_challan()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+            var lines = ((JArray)(await _host.GetAsync("/select/galmelio/transact/orders/getorderitemquantity?orderid=" + s.Order))["Result"]).OrderBy(l => (string)l["ItemName"]).ToList();
+            Assert.Equal(new[] { 1m, 2m }, lines.Select(l => (decimal)l["OrderedQty"]));
+            Assert.All(lines, l => Assert.Equal(0m, (decimal)l["Out_DcQty"]));
+        }
+    
+        [Fact]
+        public async Task GetTenantWisePurchasePlanCalculations_gives_the_item_calculations_of_all_branches_of_the_tenant()
+        {
+            long estimate = await Id("select coalesce(max(estimateid), 0) + 1000 from galmeliotransact_purchaseplancalculations");
+            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseplancalculations (estimateid, itemid, tenant_id, branch_id, itemname, calculations) " +
+                "values (@e, 11, 1, 2, 'Bolt', '{\"moq\":5}'), (@e, 11, 1, 3, 'Bolt', '{\"moq\":7}'), (@e, 12, 1, 2, 'Nut', '{\"moq\":1}')", ("e", estimate));
+
+            var found = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/gettenantwisepurchaseplancalculations?estimateid={estimate}&itemid=11&tenantid=1"))["Result"];
+            var bolt = Assert.Single(found);
+            Assert.Equal("Bolt", (string)bolt["ItemName"]);
+            Assert.Equal(new[] { 5, 7 }, JArray.Parse((string)bolt["Calculations"]).Select(c => (int)c["moq"]));
+        }
+    
+        [Fact]
+        public async Task ConvertEstimateToOrder_makes_a_sales_order_with_the_estimate_lines_in_the_app_first_confirmed_stage()
+        {
+            var s = await NewSaleAsync();
+            long estimate = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, salespersonid, billingaddressid, shippingaddressid, shipfromaddressid, totalamount, tenantid) " +
+                "values (@no, @o, @l, @sp, @a, @a, @b, 450, 1) returning estimateid", ("no", "EST-" + s.No), ("o", s.Org), ("l", s.Lob), ("sp", s.SalesPerson), ("a", s.Address), ("b", s.Branch));
+            await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, tenantid) values (@e, @w, 2, 100, 200, 1), (@e, @g, 1, 250, 250, 1)",
+                ("e", estimate), ("w", s.Widget), ("g", s.Gadget));
+
+            // The call is made in the sales order app (X-App-Id); 7 is a sales estimate.
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, $"/select/galmelio/transact/orders/convert_estimate_or_opportunity_to_order?pkid={estimate}&ordertype=7");
+            request.Headers.Add("X-App-Id", s.App.ToString());
+            var response = await _host.Client.SendAsync(request);
+            Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+
+            long order = await Id("select orderid from galmeliotransact_orders where refestimateid = @e", ("e", estimate));
+            Assert.Equal(s.Confirmed, await Id("select stageid from galmeliotransact_orders where orderid = @o", ("o", order)));
+            Assert.Equal(2m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @w", ("o", order), ("w", s.Widget))));
+            Assert.Equal(1m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @g", ("o", order), ("g", s.Gadget))));
+        }
+    
+        /// <summary>The order's customer as an organization with a default address in a city, and its line of business's sales person
+        /// managing it there (what a new order and an integration order read).</summary>
+        private static async Task CustomerAsync(Sale s)
+        {
+            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'T1', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder', 1, 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder')");
+            // The customer is an organization with a default address; the line of business's sales person is its manager there.
+            long country = await Id("insert into galmeliocrm_countries (countryname, tenantid, statusid) values ('India', 1, 1) returning countryid");
+            long state = await Id("insert into galmeliocrm_states (statename, statecode, countryid, tenantid, statusid) values ('Karnataka', '29', @c, 1, 1) returning stateid", ("c", country));
+            long district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid, statusid) values ('Bengaluru Urban', @s, 1, 1) returning districtid", ("s", state));
+            long city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid, statusid) values ('Bengaluru', @d, 1, 1) returning cityid", ("d", district));
+            await HostFixture.SqlAsync("update galmeliocrm_contactaddress set cityid = @c where contactaddressid in (@a, @b)", ("c", city), ("a", s.Address), ("b", s.Branch));
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultaddressid = @a where contactid = @o", ("a", s.Address), ("o", s.Org));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, defaultorgcontactid, stageid, tenantid, statusid) values (@o, @oc, @st, 1, 1)",
+                ("o", s.Org), ("oc", s.OrgContact), ("st", s.Draft));
+            await HostFixture.SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, tenantid, statusid) values (@l, @a, @sp, 1, 1)", ("l", s.Lob), ("a", s.Address), ("sp", s.SalesPerson));
+        }
+
+        [Fact]
+        public async Task GetDetails_gives_a_new_order_the_customer_addresses_and_the_sales_person_of_its_line_of_business()
+        {
+            var s = await NewSaleAsync();
+            await CustomerAsync(s);
+
+            var details = await _host.GetAsync($"/select/galmelio/transact/orders/getdetails?organizationid={s.Org}&lobid={s.Lob}&ordertypeid=1&ispointsorder=false&branchid={s.Branch}&islead=false");
+            Assert.Equal(s.SalesPerson, (long)details["Result"]["SalesPersonId"]);
+            Assert.Equal(s.Address, (long)details["Result"]["BillingAddressId"]);
+            Assert.Equal(s.Address, (long)details["Result"]["ShippingAddressId"]);
+            Assert.Equal(s.Branch, (long)details["Result"]["BranchId"]);
+        }
+    
+        [Fact]
+        public async Task EditROQ_writes_the_plan_line_the_supplier_lead_times_and_the_branch_stock_levels()
+        {
+            var s = await NewSaleAsync();
+            long plan = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, branchid, estimatetypeid, tenantid) values (@no, @o, @l, @b, 14, 1) returning estimateid",
+                ("no", "PP-" + s.No), ("o", s.Org), ("l", s.Lob), ("b", s.Branch));
+            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseplanitems (estimateid, itemid, itemname, sku, branchid, minqty, reorderqty) values (@p, @i, 'Widget', @k, @b, 1, 2)",
+                ("p", plan), ("i", s.Widget), ("k", "W-" + s.No), ("b", s.Branch));
+
+            var edited = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.EditROQPreAction, new
+            {
+                defaultPKValue = plan,
+                requestObject = new { estimateid = plan.ToString(), itemid = s.Widget.ToString(), minqty = "3", roq = "6", avg = "2", leadtime = "4", ismanualentry = "true" }
+            });
+            Assert.Equal("Edit ROQ Successful", (string)edited["Message"]);
+            Assert.Equal(6m, Convert.ToDecimal(await HostFixture.SqlAsync("select reorderqty from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan))));
+            Assert.Equal(4m, Convert.ToDecimal(await HostFixture.SqlAsync("select leadtime from galmeliotransact_itemalias where itemid = @i", ("i", s.Widget))));
+            Assert.Equal(6m, Convert.ToDecimal(await HostFixture.SqlAsync("select roq from galmeliotransact_itembranches where itemid = @i", ("i", s.Widget))));
+        }
+    
+        [Fact]
+        public async Task OrderPre_fills_an_integration_order_from_the_customer_and_the_items_by_code()
+        {
+            var s = await NewSaleAsync();
+            await CustomerAsync(s);
+            // The branch is keyed by its address and belongs to a company keyed by the company's contact.
+            long company = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Galmelio Co', 3, 1, 1) returning contactid");
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid, statusid) values (@c, 'Galmelio Co', 1, 1)", ("c", company));
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid, statusid) values (@b, @c, 1, 1)", ("b", s.Branch), ("c", company));
+            // The sales order app's active series numbers the order.
+            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) " +
+                "select 'SO Series', 'SO-', 1, 4, min(installedappid), 1, 1, 1, 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
+            var items = JsonConvert.SerializeObject(new[] { new { sku = "W-" + s.No, quantity = 2 }, new { sku = "G-" + s.No, quantity = 1 } });
+
+            var filled = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderPreActionProvider", new
+            {
+                defaultPKValue = 0,
+                requestObject = new { isintegration = true, organizationid = s.Org, branchid = s.Branch, lobid = s.Lob, orderitems = items }
+            });
+            Assert.Equal("Success", (string)filled["Message"]);
+            Assert.Equal(s.OrgContact, (long)filled["Result"]["Obj"]["orgcontactid"]);
+            var lines = JArray.Parse((string)filled["Result"]["Obj"]["OrderItems"]);
+            Assert.Equal(new[] { s.Widget, s.Gadget }, lines.Select(l => (long)l["ItemId"]));
+
+            var refused = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderPreActionProvider", new
+            {
+                defaultPKValue = 0,
+                requestObject = new { isintegration = true, branchid = s.Branch }
+            }, ok: false);
+            Assert.Equal("OrganizationId is Mandatory", (string)refused["Message"]);
+        }
+    }
+}
