@@ -15,7 +15,7 @@ namespace Galmelio.Tests.Paybacks
 
         private static async Task<long> Id(string sql, params (string, object)[] parameters) => Convert.ToInt64(await HostFixture.SqlAsync(sql, parameters));
 
-        [Fact(Skip = "Waits on part 021 (branch p021): the item read (021 GetItemAsync) joins galmeliotransact_products, _unitofmeasurement and galmeliocmn_lobs, which 021's schema creates")]
+        [Fact]
         public async Task Generating_ten_coupons_makes_ten_serial_numbers_and_their_coupons_and_completes_the_generation()
         {
             var open = await CouponsTests.StageAsync("Galmelio_Paybacks_Coupons_CouponGenerations_App_CouponGenerations", "Open", 1);

@@ -21,7 +21,7 @@ namespace Galmelio.Tests.Paybacks
         private static async Task<long> Id(string sql, params (string, object)[] parameters) => Convert.ToInt64(await HostFixture.SqlAsync(sql, parameters));
 
         /// <summary>The installed app of the unique name (the providers find it by it), made once, and its stage of the
-        /// name given (made when missing) with the stage status and ref status given.</summary>
+        /// name given (made when missing) with the stage status given, of the kind (ref status) given.</summary>
         internal static async Task<long> StageAsync(string app, string stage, int refStatus = 1, string status = "Active")
         {
             await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
@@ -30,8 +30,8 @@ namespace Galmelio.Tests.Paybacks
             var found = await HostFixture.SqlAsync("select stageid from unibase_stages where installedappid = @a and stagename = @s", ("a", appId), ("s", stage));
             if (found != null) return Convert.ToInt64(found);
             var statusId = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", status));
-            return await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, tenantid, statusid) values (@a, @s, @r, @t, 1, 1) returning stageid",
-                ("a", appId), ("s", stage), ("r", refStatus), ("t", statusId));
+            return await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, @s, @t, 1, 1) returning stageid",
+                ("a", appId), ("s", stage), ("t", statusId));
         }
 
         internal static async Task<long> ItemAsync()
