@@ -22,6 +22,8 @@ namespace Galmelio.Tests.Paybacks
             await CouponsTests.StageAsync("Galmelio_Paybacks_Coupons_CouponGenerations_App_CouponGenerations", "In Progress", 2);
             var completed = await CouponsTests.StageAsync("Galmelio_Paybacks_Coupons_CouponGenerations_App_CouponGenerations", "Completed", 3);
             var generated = await CouponsTests.StageAsync("Galmelio_Paybacks_Coupons_Coupons_App_Coupons", "Generated", 2);
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, statusid, tenantid) select 'Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers', 'galmeliotransact_stocks', 'stockid', 1, 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers')");
             await CouponsTests.StageAsync("Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers", "Available", 1);
             var couponsApp = await Id("select installedappid from unibase_stages where stageid = @s", ("s", generated));
             await HostFixture.SqlAsync("insert into unibase_forms (uniquename, forminstalledappid, tenantid) select 'Galmelio_Paybacks_Apps_Coupons_CreateCoupon', @a, 1 where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Paybacks_Apps_Coupons_CreateCoupon')", ("a", couponsApp));
