@@ -257,7 +257,7 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task GetPayment_gives_the_payment_with_its_journal_number_and_entries_and_refuses_an_unknown_one()
+        public async Task GetPayment_and_its_print_give_the_payment_with_its_number_entries_and_amount_in_words_and_refuse_an_unknown_one()
         {
             long contact = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid"));
             long status = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (11, 'Received') returning stagestatusid"));
@@ -267,17 +267,20 @@ namespace Galmelio.Tests.Transact
             long series = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_series (seriesname, tenantid) values ('Receipts', 1) returning seriesid"));
             long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Cash Receipt', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
             long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, refdate, journaltypeid, journalno, totalamount, contactid, seriesid, journalstatusid, statusid, tenantid) values (now(), now(), @t, 'RCPT-0001', 1000, @c, @s, 2, 1, 1) returning journalid", ("t", type), ("c", contact), ("s", series)));
-            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, stageid, paymentaccountid, paymentamount, paymenttypeid, statusid, tenantid) values (@j, @c, @c, @s, @b, 1000, 1, 1, 1)",
+            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, stageid, paymentaccountid, paymentmodeid, paymentamount, paymenttypeid, statusid, tenantid) values (@j, @c, @c, @s, @b, 1, 1000, 1, 1, 1)",
                 ("j", journal), ("c", contact), ("s", stage), ("b", bank));
             await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, statusid, tenantid) values (@j, @b, 1000, 0, 1, 1, 1), (@j, @d, 0, 1000, 2, 1, 1)", ("j", journal), ("b", bank), ("d", debtor));
 
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpayment?paymentid={journal}");
             var missing = await _host.PostAsync("/select/galmelio/transact/payments/getpayment?paymentid=-999", ok: false);
+            long template = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Receipt', 'Payment', '<p>{{paymentno}}: {{itemamountinwords}}</p>', 1) returning templateid"));
+            var print = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymenthtml?paymentid={journal}&templateid={template}");
 
             Assert.Equal("RCPT-0001", (string)read["Result"]["PaymentNo"]);
             Assert.Equal(1000m, (decimal)read["Result"]["PaymentAmount"]);
             Assert.Equal(2, ((JArray)read["Result"]["Payments"]).Count);
             Assert.Equal("Payment Does Not Exist.", (string)missing["Message"]);
+            Assert.Equal("<p>RCPT-0001: One thousand rupees and zero paise</p>", (string)print["Result"]["PrintHTML"]);
         }
 
         [Fact]
