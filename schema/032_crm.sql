@@ -104,7 +104,7 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_contactemails (
 CREATE TABLE IF NOT EXISTS galmeliocrm_contactnumbers (
     contactnumberid bigserial PRIMARY KEY, contactid bigint, phonenumber varchar(20), phonetypeid int, isverified boolean DEFAULT false, tenantid bigint, statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_designations (
-    designationid bigserial PRIMARY KEY, designationname varchar(100), appliedtypeid int, tenantid bigint, statusid int DEFAULT 1);
+    designationid bigserial PRIMARY KEY, designationname varchar(100), departmentid bigint, appliedtypeid int, tenantid bigint, statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS unibasecmn_users (
     userid bigint PRIMARY KEY, username varchar(200), unibaseid varchar(50), emailaddress varchar(200), phonenumber varchar(20), cin varchar(50),
     defaulttenantid bigint, defaultpartitionid bigint, isrestricteduser boolean DEFAULT false, loginenabled boolean DEFAULT true, islocked boolean DEFAULT false,

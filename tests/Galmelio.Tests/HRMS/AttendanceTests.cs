@@ -190,6 +190,8 @@ namespace Galmelio.Tests.HRMS
             var day = new DateTime(2100 + Random.Shared.Next(0, 800), 2, 3);
             await Sql("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, issytemgenerated, tenantid) values (@d, @s, true, true, 1)", ("d", day), ("s", shift));
             await Sql("insert into galmeliohrms_leaverequests (employeeid, leavetypeid, fromdate, todate, noofdays, durationtype, stageid, tenantid) values (@e, 1, @d, @d, 1, 1, (select stageid from galmeliocrm_employees where employeeid = @e), 1)", ("e", onLeave), ("d", day));
+            // The job goes over every approved employee of the database: other tests' employees are parked outside an approved stage.
+            await Sql("update galmeliocrm_employees set stageid = null where employeeid not in (@a, @l)", ("a", absent), ("l", onLeave));
             await _host.PostAsync($"/action/galmelio/hrms/Attendance/saveAbsentees?Date={day:yyyy-MM-dd}");
             Assert.True((bool)await Sql("select islop from galmeliohrms_attendance where employeeid = @e and checkin = @d and not ispresent", ("e", absent), ("d", day)));
             Assert.False((bool)await Sql("select islop from galmeliohrms_attendance where employeeid = @e and checkin = @d and not ispresent", ("e", onLeave), ("d", day)));
