@@ -24,7 +24,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_journalallocs (
     tdsamount numeric(18,4) DEFAULT 0, installedappid bigint, duedays int,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_vouchers (
-    voucherid bigint PRIMARY KEY, stageid bigint, installedappid bigint, templateid bigint,
+    voucherid bigint PRIMARY KEY, stageid bigint, installedappid bigint, templateid bigint, issystemlock boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_recurjournals (
     recurjournalid bigint PRIMARY KEY, recurtypeid int, startdate timestamp, enddate timestamp,
@@ -128,3 +128,5 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_reporttypes (
     reporttypeid bigint PRIMARY KEY, reporttype varchar(100));
 INSERT INTO galmeliotransact_reporttypes (reporttypeid, reporttype) VALUES (1, 'Balance Sheet'), (2, 'Trial Balance'), (3, 'Profit And Loss'),
     (4, 'Operating Income'), (5, 'Operating Expense'), (6, 'Non Operating Income'), (7, 'Non Operating Expense') ON CONFLICT DO NOTHING;
+-- Ledgers and ledger groups are one tree (galmeliotransact_ledgerparents links both; the reports join groups and ledgers by id): a ledger draws its id from the groups' sequence.
+ALTER TABLE galmeliotransact_ledgers ALTER COLUMN ledgerid SET DEFAULT nextval('galmeliotransact_ledgergroups_ledgergroupid_seq');

@@ -21,3 +21,4 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_invoices (invoiceid bigint PRIMARY K
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS lobid bigint;
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS paidamount numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS systemnotes text;
+ALTER TABLE galmeliotransact_contactdefault ADD COLUMN IF NOT EXISTS lock boolean DEFAULT false;

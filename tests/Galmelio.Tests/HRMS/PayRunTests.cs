@@ -291,9 +291,14 @@ namespace Galmelio.Tests.HRMS
             var journal = await Id("select journalid from galmeliotransact_journals where refid = @p", ("p", r.PayRun.ToString()));
             Assert.Equal("true", (string)await Sql("select (sum(debit) = sum(credit) and sum(debit) > 0)::text from galmeliotransact_journalentries where journalid = @j", ("j", journal)));
 
+            // The journal's voucher is voided through its app's one void stage (ref status 3).
+            var vouchers = await Id("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Vouchers', 1) returning installedappid", ("n", "Vouchers " + r.Guid));
+            var voided = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stageindex, tenantid) values (@a, 'Void', 3, 1, 1) returning stageid", ("a", vouchers));
+            await Sql("update galmeliotransact_vouchers set installedappid = @a where voucherid = @j", ("a", vouchers), ("j", journal));
             // The run's stage moving to a cancelled one voids its journal.
             await _host.PostAsync("/field/Galmelio.Hrms.Payroll.ActionProviders.PayrunStageChangeActionProvider?event=changed", new { versionguid = r.Guid, oldId = r.Approval, newId = r.Rejected });
             Assert.Equal(3, Convert.ToInt32(await Sql("select journalstatusid from galmeliotransact_journals where journalid = @j", ("j", journal))));
+            Assert.Equal(voided, Convert.ToInt64(await Sql("select stageid from galmeliotransact_vouchers where voucherid = @j", ("j", journal))));
         }
 
         [Fact]
@@ -329,6 +334,26 @@ namespace Galmelio.Tests.HRMS
             var run = await Id("select payrunid from galmeliopayroll_payrun where payrunname = 'Terminate For Asha' and installedappid = @a", ("a", r.App));
             Assert.Equal("2:TR001:" + stage + ":2025-01-01:2025-01-15", (string)await Sql("select payruntypeid || ':' || code || ':' || stageid || ':' || fromdate::date || ':' || todate::date from galmeliopayroll_payrun where payrunid = @p", ("p", run)));
             Assert.Equal(r.FirstEmployee + ":11.00:23.00", (string)await Sql("select employeeid || ':' || payable_days || ':' || actualpayable_days from galmeliopayroll_payrunemployees where payrunid = @p", ("p", run)));
+        }
+            [Fact]
+        public async Task PayrunPayable_SavesTheVoucherOfThePayment_LocksItAndRecordsEachEmployeesPayment()
+        {
+            var payRun = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journals', 'Journals', 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Journals')");
+            await Sql("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+                ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
+            var bank = await Id("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Bank', 1) returning ledgerid");
+            var payable = await Id("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Salary Payable', 1) returning ledgerid");
+
+            var result = await _host.PostAsync(Action + "payrunpayable", new[]
+            {
+                new { FirstLedgerId = bank, SecondLedgerId = payable, PayrunId = payRun, EmployeeId = 7, EmployeeName = "Asha", PayingAmount = 1200m, ActualAmount = 1500m, paymentdate = "2025-02-01", installedappid = 0 }
+            });
+
+            Assert.Equal("Employee payment successfully", (string)result["Message"]);
+            var journal = await Id("select refid from galmeliopayroll_payrunpayments where payrunid = @p and payingamount = 1200", ("p", payRun));
+            Assert.Equal("true:1200.0000", (string)await Sql("select v.issystemlock || ':' || j.totalamount from galmeliotransact_vouchers v join galmeliotransact_journals j on j.journalid = v.voucherid where v.voucherid = @j and v.templateid is not null", ("j", journal)));
+            Assert.Equal(1200m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", bank))));
         }
     }
 }

@@ -278,5 +278,108 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Discount " + guid, (string)result["Result"]["LedgerName"]);
             Assert.Equal("All", (string)result["Result"]["BranchName"]);
         }
+            [Fact]
+        public async Task PaymentTermByOrg_GivesTheContactDefaultsTerm_AndTheDefaultByOrgAndLobFallsBackToTheLockedTerm()
+        {
+            var contact = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var lob = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var term = await Id("insert into galmeliotransact_paymentterms (paymenttermname, duedays, lock, statusid, tenantid) values (@n, 45, false, 1, 1) returning paymenttermid", ("n", "Net 45 " + Guid.NewGuid()));
+            await Sql("insert into galmeliotransact_contactdefault (contactid, lobid, paymenttermid, lock, statusid, tenantid) values (@c, @l, @t, false, 1, 1)", ("c", contact), ("l", lob), ("t", term));
+
+            var byOrg = await _host.GetAsync($"/select/galmelio/transact/paymentterms/getpaymenttermbyorg?organizationid={contact}&lobid={lob}");
+            var byOrgAndLob = await _host.GetAsync($"/select/galmelio/transact/paymentterms/getdefaultpaymenttermbyorgandlob?organizationid={contact}&lobid={lob}");
+
+            Assert.Equal(term, (long)byOrg["Result"]["PaymentTermId"]);
+            Assert.Equal(45, (int)byOrg["Result"]["DueDays"]);
+            Assert.Equal(term, (long)byOrgAndLob["Result"]["PaymentTermId"]);
+        }
+
+        [Fact]
+        public async Task CompanysAutoComplete_ListsTheCompaniesOfTheUsersBranches()
+        {
+            var company = await Id("insert into galmeliocrm_companies (companyname, tenantid) values (@n, 1) returning companyid", ("n", "Acme " + Guid.NewGuid()));
+            await Sql("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (7, @c, 1)", ("c", company));
+
+            var options = (JArray)(await _host.GetAsync("/select/galmelio/transact/accounting/getcompanysautocomplete?term=ac"))["Result"];
+
+            Assert.Contains(options, o => (string)o["Id"] == company.ToString() && ((string)o["Label"]).StartsWith("Acme "));
+        }
+
+        [Fact]
+        public async Task BalanceSheetAndTrialBalance_BalanceTheLedgersOfTheCompany_WithTheProfitOrLossOnOneSide()
+        {
+            await Sql("insert into galmeliotransact_ledgertypes (ledgertypeid, ledgertypename, tenantid) values (1, 'Assets', 1), (2, 'Liabilities', 1), (3, 'Income', 1), (4, 'Expenses', 1) on conflict do nothing");
+            var company = await Id("insert into galmeliocrm_companies (companyname, tenantid) values ('Books Co', 1) returning companyid");
+            var branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await Sql("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
+            async Task<long> Ledger(int type, string name)
+            {
+                var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", name + " group"), ("t", type));
+                var ledger = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name), ("g", group));
+                await Sql("insert into galmeliotransact_ledgerparents (ledgerid, parentid, ledgername, tenantid) values (@l, @l, @n, 1), (@l, @g, @n, 1)", ("l", ledger), ("g", group), ("n", name));
+                return ledger;
+            }
+            var cash = await Ledger(1, "Cash " + Guid.NewGuid());
+            var capital = await Ledger(2, "Capital " + Guid.NewGuid());
+            var sales = await Ledger(3, "Sales " + Guid.NewGuid());
+            var rent = await Ledger(4, "Rent " + Guid.NewGuid());
+            async Task Journal(string date, long debit, long credit, decimal amount)
+            {
+                var journal = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, branchid, operatortype, conversionrate, tenantid) values (@d::date, 'J', 2, @b, '*', 1, 1) returning journalid", ("d", date), ("b", branch));
+                await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @d, @a, 0, 1), (@j, @c, 0, @a, 1)", ("j", journal), ("d", debit), ("c", credit), ("a", amount));
+            }
+            await Journal("1991-05-01", cash, capital, 1000);
+            await Journal("1991-06-01", cash, sales, 500);
+            await Journal("1991-07-01", rent, cash, 200);
+
+            var sheet = (JArray)(await _host.GetAsync($"/select/galmelio/transact/accounting/getbalancesheetreport?fromdate=1991-04-01&todate=1992-03-31&companyid={company}&period=1&range=1"))["Result"];
+            var trial = (JArray)(await _host.GetAsync($"/select/galmelio/transact/accounting/gettrialbalancereport?fromdate=1991-04-01&todate=1992-03-31&companyid={company}&period=1&range=1"))["Result"];
+
+            decimal Line(JArray rows, string name, string field = "Balance1") => (decimal)rows.First(r => ((string)r["Particulers"]).Trim() == name)[field];
+            Assert.Equal(1300m, (decimal)sheet.First(r => (long)r["ChildId"] == cash)["Balance1"]);
+            Assert.Equal(Line(sheet, "Total Assets"), Line(sheet, "Total Liabilities & Equities"));
+            Assert.Contains(sheet, r => ((string)r["Particulers"]).Trim() == "Profit or Loss A/c");
+            Assert.Equal(200m, (decimal)trial.First(r => (long)r["ChildId"] == rent)["NetDebit1"]);
+            Assert.Equal(500m, (decimal)trial.First(r => (long)r["ChildId"] == sales)["NetCredit1"]);
+        }
+
+        [Fact]
+        public async Task SaveLedgerReconcile_MovesTheJournalDates_AndStampsTheLedgersEntries()
+        {
+            var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var first = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, tenantid) values ('2024-07-01', 'J-3', 2, 1) returning journalid");
+            var second = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, tenantid) values ('2024-07-05', 'J-4', 2, 1) returning journalid");
+            var byLedger = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, tenantid) values (@j, @l, 90, 1) returning journalentryid", ("j", first), ("l", bank));
+            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, tenantid) values (@j, @l, 90, 1)", ("j", first), ("l", cash));
+            var byId = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, tenantid) values (@j, @l, 40, 1) returning journalentryid", ("j", second), ("l", bank));
+
+            var result = await _host.PostAsync("/action/galmelio/transact/ledgers/saveledgerreconcile", new[]
+            {
+                new { JournalId = first.ToString(), JournalDate = "2024-07-02", LedgerId = bank.ToString(), JournalEntryId = "0", ReconcileNo = "BR-100", ReconcileDate = "2024-07-03" },
+                new { JournalId = second.ToString(), JournalDate = "2024-07-06", LedgerId = bank.ToString(), JournalEntryId = byId.ToString(), ReconcileNo = "BR-101", ReconcileDate = "2024-07-07" }
+            });
+
+            Assert.Equal("Reconcile saved successfully.", (string)result["Message"]);
+            Assert.Equal("BR-100 2024-07-03", (string)await Sql("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byLedger)));
+            Assert.Equal("BR-101 2024-07-07", (string)await Sql("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byId)));
+            Assert.Equal("2024-07-02", (string)await Sql("select to_char(journaldate, 'YYYY-MM-DD') from galmeliotransact_journals where journalid = @j", ("j", first)));
+        }
+
+        [Fact]
+        public async Task BalanceSheetPreAction_RefusesAGroupAlreadyInTheReport()
+        {
+            var report = Random.Shared.Next(1000, 1_000_000);
+            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Cash-in-Hand', 1, 1) returning ledgergroupid");
+            var other = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Bank Accounts', 1, 1) returning ledgergroupid");
+            await Sql("insert into galmeliotransact_balancesheetgroups (ledgertypeid, ledgergroupid, reporttypeid, index, tenantid) values (1, @g, @r, 1, 1)", ("g", group), ("r", report));
+            const string Pre = "/form/Galmelio.Transact.Ledgers.ActionProviders.BalanceSheetPreActionProviders";
+
+            var taken = await _host.PostAsync(Pre, new { requestObject = new { LedgerTypeId = "1", LedgerGroupId = group.ToString(), reporttypeid = report.ToString(), index = "2" } }, ok: false);
+            var free = await _host.PostAsync(Pre, new { requestObject = new { LedgerTypeId = "1", LedgerGroupId = other.ToString(), reporttypeid = report.ToString(), index = "2" } });
+
+            Assert.Equal("Already Exists", (string)taken["Message"]);
+            Assert.Equal("Sucess", (string)free["Message"]);
+        }
     }
 }

@@ -263,8 +263,8 @@ namespace Galmelio.Transact.Accounting.Managers
                         ClosingBal3 = Convert.ToDecimal(AssetTable.Rows[i]["totalbalance3"]).ToString("C", new System.Globalization.CultureInfo("EN-in")),
                         ClosingBal4 = Convert.ToDecimal(AssetTable.Rows[i]["totalbalance4"]).ToString("C", new System.Globalization.CultureInfo("EN-in")),
                         CompanyName = AssetTable.Rows[i]["companyname"].ToString(), 
-                        FromDate = Convert.ToDateTime(AssetTable.Rows[i]["fromdate"]),
-                        ToDate = Convert.ToDateTime(AssetTable.Rows[i]["todate"])
+                        FromDate = DateTime.ParseExact(AssetTable.Rows[i]["fromdate"].ToString(), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture),
+                        ToDate = DateTime.ParseExact(AssetTable.Rows[i]["todate"].ToString(), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture)
                     });
                 }
                 if (_assetpandlshow) {
@@ -370,8 +370,8 @@ namespace Galmelio.Transact.Accounting.Managers
                         ClosingBal3 = Convert.ToDecimal(LiablitiesTable.Rows[i]["totalbalance3"]).ToString("C", new System.Globalization.CultureInfo("EN-in")),
                         ClosingBal4 = Convert.ToDecimal(LiablitiesTable.Rows[i]["totalbalance4"]).ToString("C", new System.Globalization.CultureInfo("EN-in")),
                         CompanyName =  LiablitiesTable.Rows[i]["companyname"].ToString(),
-                        FromDate = Convert.ToDateTime(LiablitiesTable.Rows[i]["fromdate"]),
-                        ToDate = Convert.ToDateTime(LiablitiesTable.Rows[i]["todate"])
+                        FromDate = DateTime.ParseExact(LiablitiesTable.Rows[i]["fromdate"].ToString(), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture),
+                        ToDate = DateTime.ParseExact(LiablitiesTable.Rows[i]["todate"].ToString(), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture)
                     });
                 }
 

@@ -102,7 +102,7 @@ namespace Galmelio.Transact.Accounting.Managers
         }
 
         /// <summary>
-        /// Writes the entry lines of the journal obj.JournalId, each with its allocations. A line with
+        /// Writes the voucher row of the journal obj.JournalId when it has none, then its entry lines, each with its allocations. A line with
         /// a JournalEntryId is updated, one without is added. For a voucher entry the lines given are
         /// the whole voucher, so the journal's other lines are removed.
         /// </summary>
@@ -118,6 +118,16 @@ namespace Galmelio.Transact.Accounting.Managers
                     {
                         if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
                         return ActionResponse<Journal>.CreateErrorResponse("417", "Journal Not Found.");
+                    }
+                    // The voucher shares its key with the journal: its callers read and stage it by the journal's id.
+                    if (await _repository.GetAsync<VoucherEntity>(selectRequest, obj.JournalId) == null)
+                    {
+                        var voucher = await _repository.SaveAsync<VoucherEntity>(request, new VoucherEntity { __IsNewEntity = true, __Id = obj.JournalId, InstalledAppId = journal.InstalledAppId });
+                        if (voucher.Status == ResponseStatus.Error)
+                        {
+                            if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                            return ActionResponse<Journal>.CreateErrorResponse("417", voucher.Message);
+                        }
                     }
                     var savedIds = new List<long>();
                     int index = 0;
