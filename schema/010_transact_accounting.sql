@@ -130,3 +130,8 @@ INSERT INTO galmeliotransact_reporttypes (reporttypeid, reporttype) VALUES (1, '
     (4, 'Operating Income'), (5, 'Operating Expense'), (6, 'Non Operating Income'), (7, 'Non Operating Expense') ON CONFLICT DO NOTHING;
 -- Ledgers and ledger groups are one tree (galmeliotransact_ledgerparents links both; the reports join groups and ledgers by id): a ledger draws its id from the groups' sequence.
 ALTER TABLE galmeliotransact_ledgers ALTER COLUMN ledgerid SET DEFAULT nextval('galmeliotransact_ledgergroups_ledgergroupid_seq');
+-- A landing cost links the voucher (invoiceid) to the purchase invoice it loads (refjournalid) and its items (VoucherProductLandingCostPost, DeleteProductLandingCostAsync).
+ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS refjournalid bigint;
+ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS journalitemid bigint;
+ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS rounddifference numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS perunitcost numeric(18,4) DEFAULT 0;

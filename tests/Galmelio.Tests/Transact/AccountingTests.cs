@@ -381,5 +381,27 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Already Exists", (string)taken["Message"]);
             Assert.Equal("Sucess", (string)free["Message"]);
         }
+            [Fact]
+        public async Task DeleteJournal_RemovesTheJournalItsEntriesVoucherAndLandingCosts_AndDeleteProductLandingCostTheInvoicesRows()
+        {
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var freight = await NewLedgerAsync("Freight " + Guid.NewGuid());
+            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, tenantid) values ('2024-08-01', @t, 'JV-7', 2, 60, 1) returning journalid", ("t", type));
+            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @f, 60, 0, 1), (@j, @c, 0, 60, 1)", ("j", journal), ("f", freight), ("c", cash));
+            await Sql("insert into galmeliotransact_vouchers (voucherid, installedappid, tenantid) values (@j, 0, 1)", ("j", journal));
+            var invoice = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await Sql("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, tenantid) values (@j, @i, 60, 1)", ("j", journal), ("i", invoice));
+            var other = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, tenantid) values ('2024-08-02', 'JV-8', 2, 1) returning journalid");
+            await Sql("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, tenantid) values (@j, @i, 25, 1), (@j, @o, 5, 1)", ("j", other), ("i", invoice), ("o", invoice + 1));
+
+            var deleted = await _host.PostAsync($"/action/galmelio/transact/vouchers/deletejournaldata?journalid={journal}");
+            var landing = await _host.PostAsync($"/action/galmelio/transact/vouchers/deleteproductlandingcost?voucherid={other}&purchaseinvoiceid={invoice}");
+
+            Assert.Equal("Voucher Deleted successfully", (string)deleted["Message"]);
+            Assert.Equal(0L, Convert.ToInt64(await Sql("select (select count(*) from galmeliotransact_journals where journalid = @j) + (select count(*) from galmeliotransact_journalentries where journalid = @j) + (select count(*) from galmeliotransact_vouchers where voucherid = @j) + (select count(*) from galmeliotransact_productlandingcost where invoiceid = @j)", ("j", journal))));
+            Assert.Equal("Product Landing cost Deleted Successfully", (string)landing["Message"]);
+            Assert.Equal(5m, Convert.ToDecimal(await Sql("select sum(amount) from galmeliotransact_productlandingcost where invoiceid = @j", ("j", other))));
+        }
     }
 }
