@@ -403,5 +403,45 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Product Landing cost Deleted Successfully", (string)landing["Message"]);
             Assert.Equal(5m, Convert.ToDecimal(await Sql("select sum(amount) from galmeliotransact_productlandingcost where invoiceid = @j", ("j", other))));
         }
+            [Fact]
+        public async Task ProfitAndLoss_ListsEachCategorysLedgersByTheirOwnNames()
+        {
+            await Sql("insert into galmeliotransact_ledgertypes (ledgertypeid, ledgertypename, tenantid) values (1, 'Assets', 1), (3, 'Income', 1), (4, 'Expenses', 1) on conflict do nothing");
+            var company = await Id("insert into galmeliocrm_companies (companyname, tenantid) values ('P and L Co', 1) returning companyid");
+            var branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await Sql("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            async Task<long> Ledger(int type, int report, string name)
+            {
+                var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", name + " group " + tag), ("t", type));
+                var ledger = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name + " " + tag), ("g", group));
+                await Sql("insert into galmeliotransact_ledgerparents (ledgerid, parentid, ledgername, tenantid) values (@l, @l, @n, 1), (@l, @g, @n, 1)", ("l", ledger), ("g", group), ("n", name + " " + tag));
+                await Sql("insert into galmeliotransact_balancesheetgroups (ledgertypeid, ledgergroupid, reporttypeid, index, tenantid) values (@t, @g, @r, 1, 1)", ("t", type), ("g", group), ("r", report));
+                return ledger;
+            }
+            var cash = await Ledger(1, 1, "Cash");
+            var sales = await Ledger(3, 4, "Sales");
+            var purchases = await Ledger(4, 5, "Purchases");
+            var interest = await Ledger(3, 6, "Interest");
+            var rent = await Ledger(4, 7, "Rent");
+            async Task Journal(long debit, long credit, decimal amount)
+            {
+                var journal = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, branchid, operatortype, conversionrate, tenantid) values ('1993-05-01', 'J', 2, @b, '*', 1, 1) returning journalid", ("b", branch));
+                await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @d, @a, 0, 1), (@j, @c, 0, @a, 1)", ("j", journal), ("d", debit), ("c", credit), ("a", amount));
+            }
+            await Journal(cash, sales, 1500);
+            await Journal(purchases, cash, 600);
+            await Journal(cash, interest, 50);
+            await Journal(rent, cash, 700);
+
+            var rows = (JArray)(await _host.GetAsync($"/select/galmelio/transact/accounting/getprofitandlossreport?fromdate=1993-04-01&todate=1994-03-31&companyid={company}"))["Result"];
+
+            JToken Row(long ledger) => rows.First(r => (long)r["ChildId"] == ledger);
+            Assert.Equal("Sales " + tag, (string)Row(sales)["Particulers"]);
+            Assert.Equal(1500m, (decimal)Row(sales)["Balance"]);
+            Assert.Equal("Rent " + tag, (string)Row(rent)["Particulers"]);
+            Assert.Equal(700m, (decimal)Row(rent)["Balance"]);
+            Assert.Equal(600m, (decimal)Row(purchases)["Balance"]);
+        }
     }
 }
