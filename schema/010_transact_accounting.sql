@@ -135,3 +135,10 @@ ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS refjour
 ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS journalitemid bigint;
 ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS rounddifference numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS perunitcost numeric(18,4) DEFAULT 0;
+-- A ledger's opening balance per branch group (LedgerActionProviders, LedgerOpeningBalanceActionProviders and its pre-check).
+CREATE TABLE IF NOT EXISTS galmeliotransact_portalgroupledgersopbaldetails (
+    portalgroupopballedgerid bigserial PRIMARY KEY, ledgerid bigint, objournalid bigint, obamount numeric(18,4) DEFAULT 0, obdate timestamp, obactionid int,
+    portalids varchar(500), portalgroupid bigint, branchid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The ledger save writes the ledger's type beside its group (LedgerActionProviders).
+ALTER TABLE galmeliotransact_ledgers ADD COLUMN IF NOT EXISTS ledgertypeid bigint;

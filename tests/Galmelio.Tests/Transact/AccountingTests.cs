@@ -278,7 +278,14 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Discount " + guid, (string)result["Result"]["LedgerName"]);
             Assert.Equal("All", (string)result["Result"]["BranchName"]);
         }
-            [Fact]
+            /// <summary>The reports read ledger types by their ids 1-4 (assets, liabilities, income, expenses); the types' key sequence stays past them.</summary>
+        private static async Task LedgerTypesAsync()
+        {
+            await Sql("insert into galmeliotransact_ledgertypes (ledgertypeid, ledgertypename, tenantid) values (1, 'Assets', 1), (2, 'Liabilities', 1), (3, 'Income', 1), (4, 'Expenses', 1) on conflict do nothing");
+            await Sql("select setval(pg_get_serial_sequence('galmeliotransact_ledgertypes', 'ledgertypeid'), (select max(ledgertypeid) from galmeliotransact_ledgertypes))");
+        }
+
+        [Fact]
         public async Task PaymentTermByOrg_GivesTheContactDefaultsTerm_AndTheDefaultByOrgAndLobFallsBackToTheLockedTerm()
         {
             var contact = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
@@ -308,7 +315,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task BalanceSheetAndTrialBalance_BalanceTheLedgersOfTheCompany_WithTheProfitOrLossOnOneSide()
         {
-            await Sql("insert into galmeliotransact_ledgertypes (ledgertypeid, ledgertypename, tenantid) values (1, 'Assets', 1), (2, 'Liabilities', 1), (3, 'Income', 1), (4, 'Expenses', 1) on conflict do nothing");
+            await LedgerTypesAsync();
             var company = await Id("insert into galmeliocrm_companies (companyname, tenantid) values ('Books Co', 1) returning companyid");
             var branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
             await Sql("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
@@ -406,7 +413,7 @@ namespace Galmelio.Tests.Transact
             [Fact]
         public async Task ProfitAndLoss_ListsEachCategorysLedgersByTheirOwnNames()
         {
-            await Sql("insert into galmeliotransact_ledgertypes (ledgertypeid, ledgertypename, tenantid) values (1, 'Assets', 1), (3, 'Income', 1), (4, 'Expenses', 1) on conflict do nothing");
+            await LedgerTypesAsync();
             var company = await Id("insert into galmeliocrm_companies (companyname, tenantid) values ('P and L Co', 1) returning companyid");
             var branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
             await Sql("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
@@ -442,6 +449,31 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Rent " + tag, (string)Row(rent)["Particulers"]);
             Assert.Equal(700m, (decimal)Row(rent)["Balance"]);
             Assert.Equal(600m, (decimal)Row(purchases)["Balance"]);
+        }
+            [Fact]
+        public async Task LedgerSave_PostsTheOpeningBalanceJournalOfTheLedger()
+        {
+            var systemName = Galmelio.Transact.JournalTypes.Journals.ToString();
+            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
+            await LedgerTypesAsync();
+            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, 1, 0, 1) returning ledgergroupid", ("n", "Cash-in-Hand " + Guid.NewGuid()));
+            var name = "Petty Cash " + Guid.NewGuid();
+            var ledger = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name), ("g", group));
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerActionProviders", new
+            {
+                defaultPKValue = ledger,
+                requestObject = new
+                {
+                    RequestObj = new { },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_ledgers", PrimaryKeyColumn = "ledgerid", Parameters = new { ledgerid = ledger, obamount = "500", obactionid = 1, ledgertypeid = 1, ledgergroupid = group, contactid = 0, objournalid = 0, isreconciliation = false, portabilityid = 0, __Id = 0, ledgername = name, portalids = "0", obdate = "2024-04-01" } } }
+                }
+            });
+
+            Assert.Equal("Sucess", (string)result["Message"]);
+            var journal = await Id("select objournalid from galmeliotransact_ledgers where ledgerid = @l and ob = 500 and obaction = 'Cr'", ("l", ledger));
+            Assert.Equal(500m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", ledger))));
+            Assert.Equal(journal, Convert.ToInt64(await Sql("select objournalid from galmeliotransact_portalgroupledgersopbaldetails where ledgerid = @l and obamount = 500", ("l", ledger))));
         }
     }
 }
