@@ -142,3 +142,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_portalgroupledgersopbaldetails (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- The ledger save writes the ledger's type beside its group (LedgerActionProviders).
 ALTER TABLE galmeliotransact_ledgers ADD COLUMN IF NOT EXISTS ledgertypeid bigint;
+-- A ledger's charge defaults (the Item Info's query joins them by ledger; the ledger form saves a charge row beside its ledger).
+CREATE TABLE IF NOT EXISTS galmeliotransact_charges (
+    chargeid bigserial PRIMARY KEY, ledgerid bigint, defaultpercent numeric(18,4) DEFAULT 0, defaultvalue numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
