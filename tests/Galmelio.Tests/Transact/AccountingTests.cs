@@ -475,5 +475,30 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(500m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", ledger))));
             Assert.Equal(journal, Convert.ToInt64(await Sql("select objournalid from galmeliotransact_portalgroupledgersopbaldetails where ledgerid = @l and obamount = 500", ("l", ledger))));
         }
+            [Fact]
+        public async Task JournalStageChange_ToACancelledStageVoidsTheVouchersJournal_AndToADraftOneChangesNothing()
+        {
+            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Vouchers', 1) returning installedappid", ("n", "Vouchers " + Guid.NewGuid()));
+            long Stage(int kind, string name) => Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, @n, @s, @k, 1) returning stageid",
+                ("a", app), ("n", name), ("k", kind), ("s", Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@k, @n) returning stagestatusid", ("k", kind), ("n", name)).Result)).Result;
+            var draft = Stage(1, "Draft");
+            var cancelled = Stage(3, "Cancelled");
+            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, installedappid, tenantid) values ('2024-09-01', @t, 'JV-5', 2, 80, @a, 1) returning journalid", ("t", type), ("a", app));
+            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @c, 80, 0, 1), (@j, @b, 0, 80, 1)", ("j", journal), ("c", cash), ("b", bank));
+            var guid = Guid.NewGuid().ToString();
+            await Sql("insert into galmeliotransact_vouchers (voucherid, stageid, installedappid, versionguid, tenantid) values (@j, @s, @a, @g, 1)", ("j", journal), ("s", draft), ("a", app), ("g", guid));
+            var change = "/field/" + Galmelio.Transact.Actions.JournalStageChange;
+
+            var toDraft = await _host.PostAsync(change, new { versionguid = guid, oldId = draft, newId = draft });
+            var voided = await _host.PostAsync(change, new { versionguid = guid, oldId = draft, newId = cancelled });
+
+            Assert.Equal("Stage Changed Successfully", (string)toDraft["Message"]);
+            Assert.Equal("Stage Changed Successfully", (string)voided["Message"]);
+            Assert.Equal("3:0.0000:" + cancelled, (string)await Sql("select j.journalstatusid || ':' || j.totalamount || ':' || v.stageid from galmeliotransact_journals j join galmeliotransact_vouchers v on v.voucherid = j.journalid where j.journalid = @j", ("j", journal)));
+            Assert.Equal(0m, Convert.ToDecimal(await Sql("select sum(debit + credit) from galmeliotransact_journalentries where journalid = @j", ("j", journal))));
+        }
     }
 }
