@@ -500,5 +500,31 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("3:0.0000:" + cancelled, (string)await Sql("select j.journalstatusid || ':' || j.totalamount || ':' || v.stageid from galmeliotransact_journals j join galmeliotransact_vouchers v on v.voucherid = j.journalid where j.journalid = @j", ("j", journal)));
             Assert.Equal(0m, Convert.ToDecimal(await Sql("select sum(debit + credit) from galmeliotransact_journalentries where journalid = @j", ("j", journal))));
         }
+            [Fact]
+        public async Task LedgerGroupForm_PreNotesAMovedGroupsOldParent_AndPostCodesTheGroupFromTheAppsSeriesIntoItsReports()
+        {
+            await LedgerTypesAsync();
+            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Ledger Groups', 1) returning installedappid", ("n", "Ledger Groups " + Guid.NewGuid()));
+            await Sql("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('LG', 'LG', 1, 3, 1, @a, 1, 1)", ("a", app));
+            var assets = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values ('Current Assets', 1, 0, 1) returning ledgergroupid");
+            var cash = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values ('Cash-in-Hand', 1, 0, 1) returning ledgergroupid");
+            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, installedappid, tenantid) values ('Bank Accounts', 0, @p, @a, 1) returning ledgergroupid", ("p", cash), ("a", app));
+
+            var pre = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerGroupPreActionProvider", new { defaultPKValue = group, requestObject = new { ledgergroupid = group.ToString(), parentid = assets.ToString() } });
+            var post = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerGroupPostActionProvider", new
+            {
+                defaultPKValue = group,
+                requestObject = new
+                {
+                    RequestObj = new { ledgergroupid = group.ToString() },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_ledgergroups", PrimaryKeyColumn = "ledgergroupid", Parameters = new { ledgergroupid = group, groupname = "Bank Accounts", seriesid = 0, __Id = 0, installedappid = app, ledgertypeid = 0, parentid = cash, isbalancesheet = true, istrialbalance = true, isprofitandloss = false } } }
+                }
+            });
+
+            Assert.Equal(cash, (long)pre["Result"]["Obj"]["oldledgergroupid"]);
+            Assert.Equal("Sucess", (string)post["Message"]);
+            Assert.Equal("LG001:1", (string)await Sql("select code || ':' || ledgertypeid from galmeliotransact_ledgergroups where ledgergroupid = @g", ("g", group)));
+            Assert.Equal("1,2", (string)await Sql("select string_agg(reporttypeid::text, ',' order by reporttypeid) from galmeliotransact_balancesheetgroups where ledgergroupid = @g", ("g", group)));
+        }
     }
 }
