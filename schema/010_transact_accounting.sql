@@ -146,3 +146,5 @@ ALTER TABLE galmeliotransact_ledgers ADD COLUMN IF NOT EXISTS ledgertypeid bigin
 CREATE TABLE IF NOT EXISTS galmeliotransact_charges (
     chargeid bigserial PRIMARY KEY, ledgerid bigint, defaultpercent numeric(18,4) DEFAULT 0, defaultvalue numeric(18,4) DEFAULT 0,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A ledger type's serial code (GenerateLedgerTypeSerialNumber).
+ALTER TABLE galmeliotransact_ledgertypes ADD COLUMN IF NOT EXISTS code varchar(100);

@@ -526,5 +526,22 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("LG001:1", (string)await Sql("select code || ':' || ledgertypeid from galmeliotransact_ledgergroups where ledgergroupid = @g", ("g", group)));
             Assert.Equal("1,2", (string)await Sql("select string_agg(reporttypeid::text, ',' order by reporttypeid) from galmeliotransact_balancesheetgroups where ledgergroupid = @g", ("g", group)));
         }
+            [Fact]
+        public async Task GenerateLedgerTypeSerialNumber_CodesTheTypeFromItsSeries()
+        {
+            await LedgerTypesAsync();
+            var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Provisions', 1) returning ledgertypeid");
+            var prefix = "T" + Random.Shared.Next(1000, 10000);
+            var series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('Types', @p, 1, 3, 1, 0, 1, 1) returning seriesid", ("p", prefix));
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.GenerateLedgerTypeSerialNumber", new
+            {
+                defaultPKValue = type,
+                requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliotransact_ledgertypes", PrimaryKeyColumn = "ledgertypeid", Parameters = new { ledgertypeid = type, ledgertypename = "Provisions", seriesid = series } } } }
+            });
+
+            Assert.Equal("Sucess", (string)result["Message"]);
+            Assert.Equal(type + "_" + prefix + "001", (string)await Sql("select code from galmeliotransact_ledgertypes where ledgertypeid = @t", ("t", type)));
+        }
     }
 }
