@@ -543,5 +543,28 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Sucess", (string)result["Message"]);
             Assert.Equal(type + "_" + prefix + "001", (string)await Sql("select code from galmeliotransact_ledgertypes where ledgertypeid = @t", ("t", type)));
         }
+            [Fact]
+        public async Task DuplicateJournalPreAction_GivesANewJournalFromTheGivenOne_WithItsTypeLedgersAndBranch()
+        {
+            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, firstledgerid, secondledgerid, branchid, tenantid) values ('2024-10-01', @t, 'JV-11', 2, 90, @c, @b, 3, 1) returning journalid",
+                ("t", type), ("c", cash), ("b", bank));
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.DuplicatePreActionProvider, new
+            {
+                defaultPKValue = journal,
+                requestObject = new { journalid = journal.ToString(), journaldate = "2024-11-01", refdate = "2024-11-01", notes = "again", VoucherEntries = "[]", recurtypeid = "0", refno = "R-9", seriesid = "0", isautorecurring = false, journalentryid = "0", issingleaccount = false, isdefaultnarration = false, totalamount = "90" }
+            });
+
+            var obj = result["Result"]["Obj"];
+            Assert.Equal(0, (long)obj["journalid"]);
+            Assert.Equal(journal.ToString(), (string)obj["duplicatejournalid"]);
+            Assert.Equal(type, (long)obj["journaltypeid"]);
+            Assert.Equal(cash, (long)obj["firstledgerid"]);
+            Assert.Equal(3, (long)obj["branchid"]);
+            Assert.Equal("2024-11-01", (string)obj["journaldate"]);
+        }
     }
 }
