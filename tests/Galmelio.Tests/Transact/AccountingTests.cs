@@ -566,5 +566,21 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(3, (long)obj["branchid"]);
             Assert.Equal("2024-11-01", (string)obj["journaldate"]);
         }
+            [Fact]
+        public async Task ProductLandingCostPreAction_KeepsTheStoredAmountAndPassesTheNewOneOn()
+        {
+            var voucher = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var invoice = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var cost = await Id("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, perunitcost, tenantid) values (@v, @i, 120, 12, 1) returning productlandingcostid", ("v", voucher), ("i", invoice));
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Vouchers.ActionProviders.VoucherProductLandingCostPreActionProvider", new
+            {
+                defaultPKValue = cost,
+                requestObject = new { invoiceid = voucher.ToString(), refjournalid = invoice.ToString(), productlandingcostid = cost.ToString(), amount = "150" }
+            });
+
+            Assert.Equal("150", (string)result["Result"]["Obj"]["newamount"]);
+            Assert.Equal(120m, (decimal)result["Result"]["Obj"]["amount"]);
+        }
     }
 }
