@@ -582,5 +582,18 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("150", (string)result["Result"]["Obj"]["newamount"]);
             Assert.Equal(120m, (decimal)result["Result"]["Obj"]["amount"]);
         }
+            [Fact]
+        public async Task CompanyLedger_RenamesTheLedgerOfTheCompany()
+        {
+            var company = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var ledger = await NewLedgerAsync("Old name " + Guid.NewGuid());
+            await Sql("update galmeliotransact_ledgers set portalgroupids = @p where ledgerid = @l", ("p", "5|" + company), ("l", ledger));
+            object Company(long id, string companyName) => new { defaultPKValue = id, requestObject = new { }, docParametersList = new[] { new { DocType = "galmeliocrm_companies", Parameters = new { companyid = id, companyname = companyName } } } };
+            const string Provider = "/form/Galmelio.Transact.Ledgers.ActionProvider.CompanyLedgerActionProvider";
+
+            await _host.PostAsync(Provider, Company(company, "Renamed Co"));
+
+            Assert.Equal("Renamed Co:" + company, (string)await Sql("select ledgername || ':' || portalgroupids from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger)));
+        }
     }
 }
