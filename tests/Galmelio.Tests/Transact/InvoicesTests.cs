@@ -98,6 +98,23 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task BulkInvoicePrint_makes_one_pdf_of_the_invoices_and_sends_its_link()
+        {
+            var invoice = await InvoiceAsync();
+            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext) values ('Invoice', 'Invoice', '<h1>{{invoiceno}}</h1>') returning templateid");
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set templateid = @t where invoiceid = @i", ("t", template), ("i", invoice.Id));
+            long last = await IdAsync("select coalesce(max(reminderid), 0) from unibase_reminders");
+            var answer = await _host.GetAsync($"/select/galmelio/transact/invoices/getbulkinvoiceprint?organizationid={invoice.Org}&salespersonid=0&fromdate=2024-05-01&todate=2024-05-31&invoicetype=1");
+            Assert.Equal("You will receive a notification once your report is ready to download!", (string)answer["Message"]);
+            // The print is made in the background: its reminder carries the PDF's path.
+            string url = null;
+            for (var i = 0; i < 50 && url == null; i++, await Task.Delay(100))
+                url = (string)await HostFixture.SqlAsync("select reminderurl from unibase_reminders where reminderid > @r and subject = 'Bulk Invoice Print'", ("r", last));
+            Assert.Matches("/temp/[0-9a-f]{32}/invoice_builkprint.pdf$", url); // in a temporary folder of its own
+            Assert.True(System.IO.File.Exists(url));
+        }
+
+        [Fact]
         public async Task GetCustomerMonthlyAverage_is_the_last_months_sales_less_returns_a_month()
         {
             // A sale of 10 and a return of 4 last month, at approved stages (kind 3); a draft sale (kind 1) is left out.
@@ -627,6 +644,16 @@ namespace Galmelio.Tests.Transact
             Assert.Equal($"this invoice :NO-{invoice.Id}' not found", (string)unknown["Message"]);
             var cancelled = await _host.PostAsync(path, new { defaultPKValue = invoice.Id, requestObject = new { InvoiceNo = invoice.No, Cancelled = true } });
             Assert.Equal(invoice.Id, (long)cancelled["Result"]["PkValue"]);
+        }
+
+        [Fact]
+        public async Task UpdateInvoice_saves_the_invoice_again_through_the_sales_invoice_form()
+        {
+            var invoice = await InvoiceAsync();
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select @u, 'galmeliotransact_invoices', 'invoiceid' where not exists (select 1 from unibase_forms where uniquename = @u)",
+                ("u", "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm"));
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { InvoiceNo = invoice.No } });
+            Assert.Equal("Sucess", (string)result["Message"]);
         }
 
         [Fact]
