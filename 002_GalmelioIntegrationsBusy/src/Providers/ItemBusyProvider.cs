@@ -142,7 +142,7 @@ namespace Galmelio.Integrations.Busy.Providers
                                    + "<Alias>" + EscapeXml(data.Sku) + "</Alias>"
                                    + "<ParentGroup>" + EscapeXml(data.ItemGroupName) + "</ParentGroup>"
                                    + "<MainUnit>" + EscapeXml(data.UnitName) + "</MainUnit>"
-                                   + "<OPStockInMainUnit>0</OPStockInMainUnit><OPAmount>0</OPAmount>";
+                                   + "<OPStockInMainUnit>0</OPStockInMainUnit><OPAmount>0</OPAmount></Item>";
             BusyHeaderCollection HeaderCollection = new BusyHeaderCollection();
             var resultDict = new Dictionary<string, object>();
             string sql = "";

@@ -17,10 +17,10 @@ namespace Galmelio.Integrations.Tally.Helpers
     {
         /// <summary>
         /// Posts a request XML to the accounting endpoint and returns the response body, with
-        /// characters removed that XML does not allow. The method is synchronous despite its name,
-        /// and network errors propagate to the caller.
+        /// characters removed that XML does not allow. The work is done synchronously and handed back
+        /// as a completed task, which the callers await; network errors propagate to the caller.
         /// </summary>
-        public static object GetDataAsync(string requestXml, string tallyUrl)
+        public static Task<object> GetDataAsync(string requestXml, string tallyUrl)
         {
             WebRequest httpWReq = null;
             Stream stream = null;
@@ -60,7 +60,7 @@ namespace Galmelio.Integrations.Tally.Helpers
             // The response is cleaned before it is returned so that callers can parse it as XML
             // even if the source emits control characters.
             var NewResponse = CleanInvalidXmlCharsAsync(readresponse);
-            return NewResponse;
+            return Task.FromResult<object>(NewResponse);
         }
 
         /// <summary>

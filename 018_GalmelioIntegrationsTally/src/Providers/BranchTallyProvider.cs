@@ -41,7 +41,7 @@ namespace Galmelio.Integrations.Tally.Providers
             ICompanyManager _companyManager = DependencyConfig.Resolve<ICompanyManager>();
 
             var exp = selectRequest.Filter();
-            exp &= Exp.Between(Branch.Property.BranchId.ToString(), lastSyncDate, DateTime.Now);
+            exp &= Exp.Between(Branch.Property.LastUpdatedDate.ToString(), lastSyncDate, DateTime.Now);
             selectRequest.Filter(exp);
 
             // A missing setting yields null, which Convert.ToBoolean treats as false.
