@@ -8,7 +8,7 @@ namespace OutsideServices
     /// <summary>Stand-in: Tally (a desktop accounting program) as it answers XML over HTTP. An Import
     /// envelope's masters and vouchers (each TALLYMESSAGE's elements, by type and NAME, a voucher by its
     /// number) are kept: created when new, altered when known, and the answer counts them in
-    /// IMPORTRESULT; an Export envelope answers the kept masters of its TYPE or ID. XML it cannot read
+    /// IMPORTRESULT; an Export envelope answers the kept masters of its TYPE or ID, each in a TALLYMESSAGE. XML it cannot read
     /// is answered with a LINEERROR.</summary>
     public static class Tally
     {
@@ -27,10 +27,10 @@ namespace OutsideServices
             if (kind.Trim().Equals("Export", StringComparison.OrdinalIgnoreCase))
             {
                 var asked = ((string)request.Root.Element("HEADER")?.Element("ID") ?? (string)request.Root.Element("HEADER")?.Element("TYPE") ?? "").Trim().ToUpperInvariant();
-                var collection = new XElement("COLLECTION", Store.All("tally")
+                var messages = Store.All("tally")
                     .Where(m => asked == "" || asked.Contains((string)m["type"]))
-                    .Select(m => XElement.Parse((string)m["xml"])));
-                return Envelope(collection, 1);
+                    .Select(m => new XElement("TALLYMESSAGE", XElement.Parse((string)m["xml"])));
+                return Envelope(messages, 1);
             }
             int created = 0, altered = 0, errors = 0;
             var lines = new System.Collections.Generic.List<XElement>();

@@ -1,0 +1,125 @@
+using System;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Integrations
+{
+    /// <summary>018 Tally exports and the customer/supplier import through the host, Tally being the outside services' stand-in.</summary>
+    [Collection("host")]
+    public class TallyExportTests
+    {
+        private readonly HostFixture _host;
+
+        public TallyExportTests(HostFixture host) { _host = host; }
+
+        internal static object Body(string url, DateTime lastSyncDate, bool isXml = true, string json = "") => new
+        {
+            settings = new object[] { new { SettingName = "ISXML", SettingValue = isXml ? "true" : "false", SettingTypeId = 0 } },
+            pSettings = new object[] { new { SettingTypeId = 32, SettingValue = url }, new { SettingTypeId = 3, SettingValue = "busyuser|secret" } },
+            lastSyncDate = lastSyncDate.ToString("s"),
+            toDate = "2100-01-01T00:00:00",
+            dataApiLogId = "1",
+            serviceIntegratorId = 1,
+            json,
+            postData = "",
+            isToDate = false
+        };
+
+        private static async Task<long> Id(string sql, params (string, object)[] parameters) => Convert.ToInt64(await HostFixture.SqlAsync(sql, parameters));
+
+        private string Url => _host.Services.BaseAddress + "tally";
+
+        /// <summary>A cash receipt of 1000 from a new party, approved (its stage's kind Paid), with the party's and the cash ledger's entries.</summary>
+        internal static async Task<string> ReceiptAsync()
+        {
+            var number = "RC-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var party = await Id("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values (@n, 1, 1) returning contactid", ("n", "Party " + number));
+            var stage = await Id("insert into unibase_stages (stagestatusid, stagename, tenantid) values (@s, 'Approved', 1) returning stageid", ("s", await HostFixture.StageStatusAsync(2)));
+            var journal = await Id("insert into galmeliotransact_journals (journalno, journaldate, journaltypeid, contactid, totalamount, paymentmodeid, lastupdateddate, tenantid, statusid) values (@n, now(), 3, @c, 1000, 1, now(), 1, 1) returning journalid", ("n", number), ("c", party));
+            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymentamount, paymentmodeid, paymenttypeid, stageid, versionguid, tenantid, statusid) values (@j, @c, 1000, 1, 1, @s, @n, 1, 1)", ("j", journal), ("c", party), ("s", stage), ("n", number));
+            var partyLedger = await Id("insert into galmeliotransact_ledgers (ledgername, contactid, tenantid) values (@n, @c, 1) returning ledgerid", ("n", "Party " + number), ("c", party));
+            var cash = await Id("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Cash', 1) returning ledgerid");
+            await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, debit, entryindex, tenantid) values (@j, @p, 1000, 0, 1, 1), (@j, @k, 0, 1000, 2, 1)", ("j", journal), ("p", partyLedger), ("k", cash));
+            return number;
+        }
+
+        [Fact]
+        public async Task BranchChangedSinceTheLastSyncIsExportedAsAGodown()
+        {
+            var name = "Depot " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var country = await Id("insert into galmeliocrm_countries (countryname, tenantid, statusid) values ('India', 1, 1) returning countryid");
+            var state = await Id("insert into galmeliocrm_states (statename, countryid, tenantid, statusid) values ('Karnataka', @c, 1, 1) returning stateid", ("c", country));
+            var district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid, statusid) values ('Bengaluru Urban', @s, 1, 1) returning districtid", ("s", state));
+            var city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid, statusid) values ('Bengaluru', @d, 1, 1) returning cityid", ("d", district));
+            var company = await Id("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Galmelio Co', 1, 1) returning contactid");
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid, statusid) values (@c, 'Galmelio Co', 1, 1)", ("c", company));
+            var branch = await Id("insert into galmeliocrm_contactaddress (contactid, aliasname, cityid, lastupdateddate, tenantid, statusid) values (@c, @n, @city, now(), 1, 1) returning contactaddressid", ("c", company), ("n", name), ("city", city));
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, branchtypeid, tenantid, statusid) values (@b, @c, 1, 1, 1)", ("b", branch), ("c", company));
+
+            var result = await _host.PostAsync("/provider/BranchTallyProvider/ExecuteRequestAsync", Body(Url, DateTime.Now.AddMinutes(-5)));
+
+            var envelopes = JArray.Parse((string)result["Result"]["Xml"]);
+            Assert.Single(envelopes, e => ((string)e).Contains(name));
+        }
+
+        [Fact]
+        public async Task CustomersAndSuppliersAreImportedFromTallysLedgers()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            string Ledger(string name, string group) => "<LEDGER NAME=\"" + name + " " + tag + "\"><GUID>" + name + tag + "</GUID><PARENT>" + group + "</PARENT></LEDGER>";
+            var import = "<ENVELOPE><HEADER><TALLYREQUEST>Import</TALLYREQUEST></HEADER><BODY><DATA><TALLYMESSAGE>" + Ledger("Acme Traders", "Sundry Debtors")
+                + Ledger("HDFC Bank", "Bank Accounts") + Ledger("Steel Supplier", "Sundry Creditors") + "</TALLYMESSAGE></DATA></BODY></ENVELOPE>";
+            (await _host.Services.PostAsync("/tally", new System.Net.Http.StringContent(import))).EnsureSuccessStatusCode();
+            var body = JObject.FromObject(Body(Url, DateTime.Now, isXml: false));
+            body["postData"] = "<ENVELOPE><HEADER><TALLYREQUEST>Export</TALLYREQUEST><TYPE>Collection</TYPE><ID>Ledger</ID></HEADER></ENVELOPE>";
+
+            var result = await _host.PostAsync("/provider/OrganizationTallyProvider/BuildRequestAsync", body);
+
+            var ledgers = JArray.Parse((string)result);
+            Assert.Contains(ledgers, l => (string)l["LedgerName"] == "Acme Traders " + tag && (string)l["LedgerGroupName"] == "Sundry Debtors");
+            Assert.Contains(ledgers, l => (string)l["LedgerName"] == "Steel Supplier " + tag);
+            Assert.DoesNotContain(ledgers, l => (string)l["LedgerName"] == "HDFC Bank " + tag);
+        }
+
+        [Fact]
+        public async Task ItemGroupsUnitsAndItemsChangedSinceTheLastSyncAreExportedAsStockMasters()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var group = await Id("insert into galmeliotransact_itemgroups (itemgroupname, lastupdateddate, tenantid) values (@n, now(), 1) returning itemgroupid", ("n", "Lubricants " + tag));
+            var unit = await Id("insert into galmeliotransact_unitofmeasurement (unitname, lastupdateddate, tenantid) values (@n, now(), 1) returning unitid", ("n", "Nos" + tag));
+            var product = await Id("insert into galmeliotransact_products (productname, itemgroupid, unitid, tenantid) values (@n, @g, @u, 1) returning productid", ("n", "Engine Oil " + tag), ("g", group), ("u", unit));
+            await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, sku, productid, versionguid, lastupdateddate, tenantid, statusid) values (@n, @s, @p, @n, now(), 1, 1)", ("n", "Engine Oil " + tag), ("s", "EO-" + tag), ("p", product));
+            var since = DateTime.Now.AddMinutes(-5);
+
+            var groups = JArray.Parse((string)(await _host.PostAsync("/provider/ItemGroupTallyProvider/ExecuteRequestAsync", Body(Url, since)))["Result"]["Xml"]);
+            var units = JArray.Parse((string)(await _host.PostAsync("/provider/UnitTallyProvider/ExecuteRequestAsync", Body(Url, since)))["Result"]["Xml"]);
+            var items = JArray.Parse((string)(await _host.PostAsync("/provider/ItemTallyProvider/ExecuteRequestAsync", Body(Url, since)))["Result"]["Xml"]);
+
+            Assert.Single(groups, e => ((string)e).Contains("<STOCKGROUP REMOTEID=\"\" NAME=\"Lubricants " + tag + "\">"));
+            Assert.Single(units, e => ((string)e).Contains("<UNIT NAME=\"Nos" + tag + "\""));
+            Assert.Single(items, e => ((string)e).Contains("Engine Oil " + tag) && ((string)e).Contains("Lubricants " + tag));
+        }
+
+        [Fact]
+        public async Task CashReceiptIsExportedAsAVoucherOfItsAmount()
+        {
+            var number = await ReceiptAsync();
+
+            var result = await _host.PostAsync("/provider/PaymentsTallyProvider/ExecuteRequestAsync", Body(Url, DateTime.Now.AddMinutes(-5)));
+
+            var envelopes = JArray.Parse((string)result["Result"]["Xml"]);
+            var voucher = Assert.Single(envelopes, e => ((string)e).Contains("<VOUCHERNUMBER>" + number + "</VOUCHERNUMBER>"));
+            Assert.Contains("<AMOUNT>1000.0000</AMOUNT>", (string)voucher);
+        }
+
+        [Fact]
+        public async Task NoLineOfBusinessChangedSinceTheLastSyncIsRefused()
+        {
+            var result = await _host.PostAsync("/provider/LoBTallyProvider/ExecuteRequestAsync", Body(Url, DateTime.Now.AddDays(1)));
+
+            Assert.Equal("ERROR", (string)result["Status"]);
+            Assert.Equal("No Data : CostCenter Not Found in Galmelio.", (string)result["Message"]);
+        }
+    }
+}
