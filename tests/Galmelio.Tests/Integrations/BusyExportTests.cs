@@ -61,9 +61,37 @@ namespace Galmelio.Tests.Integrations
         }
 
         [Fact]
-        public async Task ItemPushedToBusyIsAWholeItemMaster()
+        public async Task ApprovedSalesInvoiceIsABusySale()
         {
-            var name = "Engine Oil " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var number = "INV-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoicetypes (invoicetypeid, invoicetypename) values (1, 'Sales') on conflict do nothing");
+            var buyer = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Acme Buyer', 1, 1) returning contactid"));
+            var branch = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactid, aliasname, tenantid, statusid) values (@c, 'Head Office', 1, 1) returning contactaddressid", ("c", buyer)));
+            var stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagestatusid, tenantid) values (@s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(3))));
+            var journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journalno, journaldate, journaltypeid, contactid, branchid, totalamount, lastupdateddate, tenantid, statusid) values (@n, now(), 1, @c, @b, 1180, now(), 1, 1) returning journalid", ("n", number), ("c", buyer), ("b", branch)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, invoicetypeid, organizationid, branchid, stageid, versionguid, lastupdateddate, tenantid, statusid) values (@j, 1, @c, @b, @s, @n, now(), 1, 1)", ("j", journal), ("c", buyer), ("b", branch), ("s", stage), ("n", number));
+
+            var result = await _host.PostAsync("/provider/VoucherBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, DateTime.Now.AddMinutes(-5)));
+
+            var voucher = Entry(result["Result"]["Xml"], number)["HeaderCollection"];
+            Assert.Equal("9", (string)voucher["Vchtype"]);
+            Assert.Contains("<VchType>9</VchType><VchNo>" + number + "</VchNo>", (string)voucher["VchXML"]);
+            Assert.Contains("<MasterName2>Head Office</MasterName2>", (string)voucher["VchXML"]);
+        }
+
+        [Fact]
+        public async Task ItemReadFromGalmelioOrPushedIsAWholeBusyItemMaster()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var name = "Engine Oil " + tag;
+            var group = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_itemgroups (itemgroupname, tenantid) values ('Lubricants', 1) returning itemgroupid"));
+            var unit = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_unitofmeasurement (unitname, tenantid) values ('Nos', 1) returning unitid"));
+            var product = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_products (productname, itemgroupid, unitid, tenantid) values (@n, @g, @u, 1) returning productid", ("n", name), ("g", group), ("u", unit)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, sku, productid, versionguid, lastupdateddate, tenantid, statusid) values (@n, @s, @p, @n, now(), 1, 1)", ("n", name), ("s", "EO-" + tag), ("p", product));
+            var read = await _host.PostAsync("/provider/ItemBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, DateTime.Now.AddMinutes(-5)));
+            Assert.Equal("<Item><Name>" + name + "</Name><Alias>EO-" + tag + "</Alias><ParentGroup>Lubricants</ParentGroup><MainUnit>Nos</MainUnit><OPStockInMainUnit>0</OPStockInMainUnit><OPAmount>0</OPAmount></Item>",
+                (string)Entry(read["Result"]["Xml"], "EO-" + tag)["HeaderCollection"]["MasterXML"]);
+
             var json = new JArray(new JObject { ["ItemId"] = 5, ["ItemName"] = name, ["SKU"] = "EO1", ["UnitName"] = "Nos", ["ItemGroupName"] = "Lubricants" }).ToString();
 
             var result = await _host.PostAsync("/provider/ItemBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, DateTime.Now, isXml: false, json: json));

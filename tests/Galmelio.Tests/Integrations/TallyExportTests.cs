@@ -102,6 +102,19 @@ namespace Galmelio.Tests.Integrations
         }
 
         [Fact]
+        public async Task DeliveryChallanChangedSinceTheLastSyncIsExportedAsAnInventoryVoucher()
+        {
+            var number = "DC-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var maker = await Id("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Maker', 1, 1) returning contactid");
+            await HostFixture.SqlAsync("insert into galmeliotransact_dcs (dcno, dcdate, dctypeid, createdby, versionguid, lastupdateddate, tenantid, statusid) values (@n, now(), 2, @c, @n, now(), 1, 1)", ("n", number), ("c", maker));
+
+            var result = await _host.PostAsync("/provider/DcTallyProvider/ExecuteRequestAsync", Body(Url, DateTime.Now.AddMinutes(-5)));
+
+            var envelopes = JArray.Parse((string)result["Result"]["Xml"]);
+            Assert.Single(envelopes, e => ((string)e).Contains("<VOUCHER REMOTEID=\"" + number + "\"") && ((string)e).Contains("<VOUCHERNUMBER>" + number + "</VOUCHERNUMBER>"));
+        }
+
+        [Fact]
         public async Task CashReceiptIsExportedAsAVoucherOfItsAmount()
         {
             var number = await ReceiptAsync();
