@@ -1,7 +1,7 @@
 -- Invoices (014): views and procedures, after every table.
 -- unibasecmn_followers: the older name of the platform's followers, as the manager changes' SQL names it (its user is the follower's contact).
 CREATE OR REPLACE VIEW unibasecmn_followers AS
-    SELECT followerid, followid, refguid, contactid AS userid, issystemgenerated, createdby, createddate, tenantid FROM unibase_followers;
+    SELECT followerid, followid, refguid, contactid AS userid, issystemgenerated, createdby, createddate, tenantid, statusid, versionguid FROM unibase_followers;
 -- sp_update_lobbreakup(): the outstanding of the sales invoices (confirmed, not void) of each line of business, split by how
 -- long past its due date each invoice is, written anew into galmeliotransact_lobbreakup.
 CREATE OR REPLACE PROCEDURE sp_update_lobbreakup()

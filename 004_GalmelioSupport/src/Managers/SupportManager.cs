@@ -23,35 +23,61 @@ namespace Galmelio.Support.Managers
     /// </summary>
     internal class SupportManager : BaseManager, ISupportManager
     {
-        private static SelectRequest With(SelectRequest request, Exp exp)
+        public async Task<SelectResponse<Ticket>> GetTicketByGuidAsync(SelectRequest request, string VersionGuid)
         {
-            var filter = request.Filter();
-            filter &= exp;
-            request.Filter(filter);
-            return request;
+            var exp = request.Filter();
+            exp &= Exp.Eq(Ticket.Property.Versionguid.ToString(), VersionGuid);
+            request.Filter(exp);
+            return await GetSingleAsync<Ticket>(request);
         }
 
-        public async Task<SelectResponse<Ticket>> GetTicketByGuidAsync(SelectRequest request, string VersionGuid) =>
-            await GetSingleAsync<Ticket>(With(request, Exp.Eq(Ticket.Property.Versionguid.ToString(), VersionGuid)));
+        public async Task<SelectResponse<Ticket>> GetTicketAsync(SelectRequest request, long TicketId)
+        {
+            var exp = request.Filter();
+            exp &= Exp.Eq(Ticket.Property.TicketId.ToString(), TicketId);
+            request.Filter(exp);
+            return await GetSingleAsync<Ticket>(request);
+        }
 
-        public async Task<SelectResponse<Ticket>> GetTicketAsync(SelectRequest request, long TicketId) =>
-            await GetSingleAsync<Ticket>(With(request, Exp.Eq(Ticket.Property.TicketId.ToString(), TicketId)));
+        public async Task<SelectResponse<List<Ticket>>> GetTicketByTicketGroupAsync(SelectRequest request, long TicketGroupId)
+        {
+            var exp = request.Filter();
+            exp &= Exp.Eq(Ticket.Property.TicketGroupId.ToString(), TicketGroupId);
+            request.Filter(exp);
+            return await GetListAsync<Ticket>(request);
+        }
 
-        public async Task<SelectResponse<List<Ticket>>> GetTicketByTicketGroupAsync(SelectRequest request, long TicketGroupId) =>
-            await GetListAsync<Ticket>(With(request, Exp.Eq(Ticket.Property.TicketGroupId.ToString(), TicketGroupId)));
+        public async Task<SelectResponse<List<TicketIssue>>> GetTicketIssuesbyTicketIdAsync(SelectRequest srequest, long TicketId)
+        {
+            var exp = srequest.Filter();
+            exp &= Exp.Eq(TicketIssue.Property.TicketId.ToString(), TicketId);
+            srequest.Filter(exp);
+            return await GetListAsync<TicketIssue>(srequest);
+        }
 
-        public async Task<SelectResponse<List<TicketIssue>>> GetTicketIssuesbyTicketIdAsync(SelectRequest srequest, long TicketId) =>
-            await GetListAsync<TicketIssue>(With(srequest, Exp.Eq(TicketIssue.Property.TicketId.ToString(), TicketId)));
+        public async Task<SelectResponse<List<TicketIssue>>> GetTicketIssuesAsync(SelectRequest srequest, long TicketId, long IssueId)
+        {
+            var exp = srequest.Filter();
+            exp &= Exp.Eq(TicketIssue.Property.TicketId.ToString(), TicketId) & Exp.Eq(TicketIssue.Property.IssueId.ToString(), IssueId);
+            srequest.Filter(exp);
+            return await GetListAsync<TicketIssue>(srequest);
+        }
 
-        public async Task<SelectResponse<List<TicketIssue>>> GetTicketIssuesAsync(SelectRequest srequest, long TicketId, long IssueId) =>
-            await GetListAsync<TicketIssue>(With(srequest, Exp.Eq(TicketIssue.Property.TicketId.ToString(), TicketId) & Exp.Eq(TicketIssue.Property.IssueId.ToString(), IssueId)));
+        public async Task<SelectResponse<List<Ticket>>> GetTicketsAsync(SelectRequest srequest, long CreatedBy, int Refstatusid)
+        {
+            var exp = srequest.Filter();
+            exp &= Exp.Eq(Ticket.Property.CreatedBy.ToString(), CreatedBy) & Exp.Eq(Ticket.Property.RefStatusId.ToString(), Refstatusid);
+            srequest.Filter(exp);
+            return await GetListAsync<Ticket>(srequest);
+        }
 
-        public async Task<SelectResponse<List<Ticket>>> GetTicketsAsync(SelectRequest srequest, long CreatedBy, int Refstatusid) =>
-            await GetListAsync<Ticket>(With(srequest, Exp.Eq(Ticket.Property.CreatedBy.ToString(), CreatedBy) & Exp.Eq(Ticket.Property.RefStatusId.ToString(), Refstatusid)));
-
-        public async Task<SelectResponse<List<Ticket>>> GetTicketsAsync(SelectRequest srequest, long CreatedBy, long AcceptedBy, int Refstatusid) =>
-            await GetListAsync<Ticket>(With(srequest, Exp.Eq(Ticket.Property.CreatedBy.ToString(), CreatedBy) & Exp.Eq(Ticket.Property.AcceptedBy.ToString(), AcceptedBy)
-                & Exp.Eq(Ticket.Property.RefStatusId.ToString(), Refstatusid)));
+        public async Task<SelectResponse<List<Ticket>>> GetTicketsAsync(SelectRequest srequest, long CreatedBy, long AcceptedBy, int Refstatusid)
+        {
+            var exp = srequest.Filter();
+            exp &= Exp.Eq(Ticket.Property.CreatedBy.ToString(), CreatedBy) & Exp.Eq(Ticket.Property.AcceptedBy.ToString(), AcceptedBy) & Exp.Eq(Ticket.Property.RefStatusId.ToString(), Refstatusid);
+            srequest.Filter(exp);
+            return await GetListAsync<Ticket>(srequest);
+        }
 
         public async Task<ActionResponse<TicketIssue>> SaveTicketIssueAsync(ActionRequest request, Requests.TicketIssue req)
         {
@@ -79,8 +105,13 @@ namespace Galmelio.Support.Managers
             return await _repository.ExecuteAsync(request, update);
         }
 
-        public async Task<SelectResponse<TicketGroup>> GetTicketGroupAsync(SelectRequest request, long TicketGroupId) =>
-            await GetSingleAsync<TicketGroup>(With(request, Exp.Eq(TicketGroup.Property.TicketGroupId.ToString(), TicketGroupId)));
+        public async Task<SelectResponse<TicketGroup>> GetTicketGroupAsync(SelectRequest request, long TicketGroupId)
+        {
+            var exp = request.Filter();
+            exp &= Exp.Eq(TicketGroup.Property.TicketGroupId.ToString(), TicketGroupId);
+            request.Filter(exp);
+            return await GetSingleAsync<TicketGroup>(request);
+        }
 
         /// <summary>
         /// The contacts that are members of the levels of the ticket group's issue groups.
@@ -97,8 +128,10 @@ namespace Galmelio.Support.Managers
             return (await GetListAsync<ComInfo>(crequest)).Result;
         }
 
-        public async Task<SelectResponse<List<TicketMember>>> GetTicketMembersAsync(SelectRequest srequest) =>
-            await GetListAsync<TicketMember>(srequest);
+        public async Task<SelectResponse<List<TicketMember>>> GetTicketMembersAsync(SelectRequest srequest)
+        {
+            return await GetListAsync<TicketMember>(srequest);
+        }
 
         /// <summary>
         /// issuegroupids is a comma or '|' separated list of issue group ids.
@@ -107,38 +140,77 @@ namespace Galmelio.Support.Managers
         {
             var ids = (issuegroupids ?? "").Split(new[] { ',', '|' }, StringSplitOptions.RemoveEmptyEntries).Select(s => (object)Convert.ToInt64(s.Trim())).ToArray();
             if (ids.Length == 0) return new SelectResponse<List<LevelMemberUsers>> { Result = new List<LevelMemberUsers>() };
-            return await GetListAsync<LevelMemberUsers>(With(request, Exp.In(LevelMemberUsers.Property.IssueGroupId.ToString(), ids)));
+            var exp = request.Filter();
+            exp &= Exp.In(LevelMemberUsers.Property.IssueGroupId.ToString(), ids);
+            request.Filter(exp);
+            return await GetListAsync<LevelMemberUsers>(request);
         }
 
-        public async Task<SelectResponse<List<Setting>>> GetSettingAsync(SelectRequest request) =>
-            await GetListAsync<Setting>(request);
+        public async Task<SelectResponse<List<Setting>>> GetSettingAsync(SelectRequest request)
+        {
+            return await GetListAsync<Setting>(request);
+        }
 
-        public async Task<SelectResponse<Setting>> GetSupportSettingAsync(SelectRequest request, long SettingId) =>
-            await GetSingleAsync<Setting>(With(request, Exp.Eq(Setting.Property.SettingId.ToString(), SettingId)));
+        public async Task<SelectResponse<Setting>> GetSupportSettingAsync(SelectRequest request, long SettingId)
+        {
+            var exp = request.Filter();
+            exp &= Exp.Eq(Setting.Property.SettingId.ToString(), SettingId);
+            request.Filter(exp);
+            return await GetSingleAsync<Setting>(request);
+        }
 
-        public async Task<SelectResponse<Setting>> GetSupportSettingAsync(SelectRequest request) =>
-            await GetSingleAsync<Setting>(request);
+        public async Task<SelectResponse<Setting>> GetSupportSettingAsync(SelectRequest request)
+        {
+            return await GetSingleAsync<Setting>(request);
+        }
 
-        public async Task<SelectResponse<Issue>> GetIssueAsync(SelectRequest request, string IssueName) =>
-            await GetSingleAsync<Issue>(With(request, Exp.Eq(Issue.Property.Issuename.ToString(), IssueName)));
+        public async Task<SelectResponse<Issue>> GetIssueAsync(SelectRequest request, string IssueName)
+        {
+            var exp = request.Filter();
+            exp &= Exp.Eq(Issue.Property.Issuename.ToString(), IssueName);
+            request.Filter(exp);
+            return await GetSingleAsync<Issue>(request);
+        }
 
         /// <summary>
         /// roleid is matched as a LIKE pattern against the level's role ids (callers pass "%id%").
         /// </summary>
-        public async Task<SelectResponse<List<Level>>> GetLevelsByRoleIdAsync(SelectRequest srequest, string roleid) =>
-            await GetListAsync<Level>(With(srequest, Exp.Like(Level.Property.RoleIds.ToString(), roleid)));
+        public async Task<SelectResponse<List<Level>>> GetLevelsByRoleIdAsync(SelectRequest srequest, string roleid)
+        {
+            var exp = srequest.Filter();
+            exp &= Exp.Like(Level.Property.RoleIds.ToString(), roleid);
+            srequest.Filter(exp);
+            return await GetListAsync<Level>(srequest);
+        }
 
-        public async Task<SelectResponse<LevelMember>> GetLevelMembersAsync(SelectRequest srequest, long levelid, long userid) =>
-            await GetSingleAsync<LevelMember>(With(srequest, Exp.Eq(LevelMember.Property.LevelId.ToString(), levelid) & Exp.Eq(LevelMember.Property.UserId.ToString(), userid)));
+        public async Task<SelectResponse<LevelMember>> GetLevelMembersAsync(SelectRequest srequest, long levelid, long userid)
+        {
+            var exp = srequest.Filter();
+            exp &= Exp.Eq(LevelMember.Property.LevelId.ToString(), levelid) & Exp.Eq(LevelMember.Property.UserId.ToString(), userid);
+            srequest.Filter(exp);
+            return await GetSingleAsync<LevelMember>(srequest);
+        }
 
-        public async Task<SelectResponse<List<LevelMember>>> GetLevelMembersAsync(SelectRequest srequest) =>
-            await GetListAsync<LevelMember>(srequest);
+        public async Task<SelectResponse<List<LevelMember>>> GetLevelMembersAsync(SelectRequest srequest)
+        {
+            return await GetListAsync<LevelMember>(srequest);
+        }
 
-        public async Task<SelectResponse<List<LevelMember>>> GetLevelMembersByLevelIdAsync(SelectRequest srequest, long levelid) =>
-            await GetListAsync<LevelMember>(With(srequest, Exp.Eq(LevelMember.Property.LevelId.ToString(), levelid)));
+        public async Task<SelectResponse<List<LevelMember>>> GetLevelMembersByLevelIdAsync(SelectRequest srequest, long levelid)
+        {
+            var exp = srequest.Filter();
+            exp &= Exp.Eq(LevelMember.Property.LevelId.ToString(), levelid);
+            srequest.Filter(exp);
+            return await GetListAsync<LevelMember>(srequest);
+        }
 
-        public async Task<SelectResponse<List<LevelMember>>> GetLevelMembersByLevelGroupIdAsync(SelectRequest srequest, long levelgroupid) =>
-            await GetListAsync<LevelMember>(With(srequest, Exp.Eq(LevelMember.Property.LevelGroupId.ToString(), levelgroupid)));
+        public async Task<SelectResponse<List<LevelMember>>> GetLevelMembersByLevelGroupIdAsync(SelectRequest srequest, long levelgroupid)
+        {
+            var exp = srequest.Filter();
+            exp &= Exp.Eq(LevelMember.Property.LevelGroupId.ToString(), levelgroupid);
+            srequest.Filter(exp);
+            return await GetListAsync<LevelMember>(srequest);
+        }
 
         public async Task<ActionResponse<List<LevelMember>>> SaveLevelMemberAsync(ActionRequest request, List<Requests.LevelMember> obj)
         {
@@ -182,17 +254,37 @@ namespace Galmelio.Support.Managers
             }
         }
 
-        public async Task<SelectResponse<ServiceCall>> GetServiceCallAsync(SelectRequest request, long ServiceCallId) =>
-            await GetSingleAsync<ServiceCall>(With(request, Exp.Eq(ServiceCall.Property.ServiceCallId.ToString(), ServiceCallId)));
+        public async Task<SelectResponse<ServiceCall>> GetServiceCallAsync(SelectRequest request, long ServiceCallId)
+        {
+            var exp = request.Filter();
+            exp &= Exp.Eq(ServiceCall.Property.ServiceCallId.ToString(), ServiceCallId);
+            request.Filter(exp);
+            return await GetSingleAsync<ServiceCall>(request);
+        }
 
-        public async Task<SelectResponse<List<ServiceCall>>> GetServiceCallTicketIdAsync(SelectRequest request, long TicketId) =>
-            await GetListAsync<ServiceCall>(With(request, Exp.Eq(ServiceCall.Property.TicketId.ToString(), TicketId)));
+        public async Task<SelectResponse<List<ServiceCall>>> GetServiceCallTicketIdAsync(SelectRequest request, long TicketId)
+        {
+            var exp = request.Filter();
+            exp &= Exp.Eq(ServiceCall.Property.TicketId.ToString(), TicketId);
+            request.Filter(exp);
+            return await GetListAsync<ServiceCall>(request);
+        }
 
-        public async Task<SelectResponse<List<ServiceCall>>> GetServiceCallAsync(SelectRequest request, long TicketId, long ServiceAgentId) =>
-            await GetListAsync<ServiceCall>(With(request, Exp.Eq(ServiceCall.Property.TicketId.ToString(), TicketId) & Exp.Eq(ServiceCall.Property.ServiceAgentId.ToString(), ServiceAgentId)));
+        public async Task<SelectResponse<List<ServiceCall>>> GetServiceCallAsync(SelectRequest request, long TicketId, long ServiceAgentId)
+        {
+            var exp = request.Filter();
+            exp &= Exp.Eq(ServiceCall.Property.TicketId.ToString(), TicketId) & Exp.Eq(ServiceCall.Property.ServiceAgentId.ToString(), ServiceAgentId);
+            request.Filter(exp);
+            return await GetListAsync<ServiceCall>(request);
+        }
 
-        public async Task<SelectResponse<ServiceCall>> GetServiceCallByGuidAsync(SelectRequest request, string VersionGuid) =>
-            await GetSingleAsync<ServiceCall>(With(request, Exp.Eq(ServiceCall.Property.VersionGuid.ToString(), VersionGuid)));
+        public async Task<SelectResponse<ServiceCall>> GetServiceCallByGuidAsync(SelectRequest request, string VersionGuid)
+        {
+            var exp = request.Filter();
+            exp &= Exp.Eq(ServiceCall.Property.VersionGuid.ToString(), VersionGuid);
+            request.Filter(exp);
+            return await GetSingleAsync<ServiceCall>(request);
+        }
 
         /// <summary>
         /// The users stop following the ticket.
@@ -229,7 +321,9 @@ namespace Galmelio.Support.Managers
             return ActionResponse.CreateSuccessResponse("Followers saved successfully");
         }
 
-        public async Task<SelectResponse<HelpSetting>> GetHelpSettingAsync(SelectRequest request) =>
-            await GetSingleAsync<HelpSetting>(request);
+        public async Task<SelectResponse<HelpSetting>> GetHelpSettingAsync(SelectRequest request)
+        {
+            return await GetSingleAsync<HelpSetting>(request);
+        }
     }
 }

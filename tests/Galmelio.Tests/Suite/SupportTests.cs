@@ -1,0 +1,131 @@
+using System;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Suite
+{
+    /// <summary>Support (004): tickets, levels, followers and contacts through the host.</summary>
+    [Collection("host")]
+    public class SupportTests
+    {
+        private readonly HostFixture _host;
+
+        public SupportTests(HostFixture host) { _host = host; }
+
+        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
+
+        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+
+        /// <summary>A stage of that kind: its stage status carries the refstatusid.</summary>
+        private static async Task<long> StageAsync(int refStatusId, long installedAppId = 0)
+        {
+            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, 'Stage') returning stagestatusid", ("r", refStatusId));
+            var stage = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, @n, @s, 1) returning stageid",
+                ("a", installedAppId), ("n", "Stage " + status), ("s", status));
+            // While the stand-in's stages still keep their own refstatusid column, it carries the kind too.
+            if ((bool)await Sql("select exists (select 1 from information_schema.columns where table_name = 'unibase_stages' and column_name = 'refstatusid')"))
+                await Sql("update unibase_stages set refstatusid = @r where stageid = @s", ("r", refStatusId), ("s", stage));
+            return stage;
+        }
+
+        private static async Task<long> InstalledAppAsync(string uniqueName)
+        {
+            var id = await Sql("select installedappid from unibase_installedapps where uniquename = @u order by installedappid limit 1", ("u", uniqueName));
+            return id == null ? await Id("insert into unibase_installedapps (uniquename, tenantid) values (@u, 1) returning installedappid", ("u", uniqueName)) : Convert.ToInt64(id);
+        }
+
+        private static Task<long> TicketAsync(long ticketGroupId, string guid, long stageId = 0) =>
+            Id("insert into galmeliosupport_tickets (ticketno, ticketgroupid, stageid, versionguid, tenantid, statusid) values ('T1', @g, @s, @v, 1, 1) returning ticketid",
+                ("g", ticketGroupId), ("s", stageId), ("v", guid));
+
+        [Fact]
+        public async Task TicketStageChangeStampsTheClosingAndClearsItOnReopening()
+        {
+            var guid = Guid.NewGuid().ToString();
+            var ticket = await TicketAsync(0, guid);
+            var closed = await StageAsync(6);
+            var active = await StageAsync(3);
+            var path = "/field/Galmelio.Support.Providers.ActionProviders.TicketStageChangeActionProvider?event=changed";
+
+            var res = await _host.PostAsync(path, new { versionguid = guid, oldId = active, newId = closed }, user: 7);
+            Assert.Equal("Success", (string)res["Message"]);
+            Assert.Equal(7L, Convert.ToInt64(await Sql("select closedby from galmeliosupport_tickets where ticketid = @t", ("t", ticket))));
+            var closedDate = (DateTime)await Sql("select closeddate from galmeliosupport_tickets where ticketid = @t", ("t", ticket));
+            Assert.True((DateTime.UtcNow - closedDate).Duration() < TimeSpan.FromMinutes(5));
+
+            await _host.PostAsync(path, new { versionguid = guid, oldId = closed, newId = active }, user: 7);
+            Assert.Equal(0L, Convert.ToInt64(await Sql("select closedby from galmeliosupport_tickets where ticketid = @t", ("t", ticket))));
+            Assert.Equal(DateTime.MinValue, (DateTime)await Sql("select closeddate from galmeliosupport_tickets where ticketid = @t", ("t", ticket)));
+        }
+
+        [Fact]
+        public async Task LevelMemberMakesEveryHolderOfTheRoleAFollowerOfTheGroup()
+        {
+            var role = NewId();
+            var group = NewId();
+            foreach (var user in new[] { NewId(), NewId() })
+                await Sql("insert into unibasecmn_userroles (userid, roleid, tenantid) values (@u, @r, 1)", ("u", user), ("r", role));
+            var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.LevelMember, new { defaultPKValue = 0, requestObject = new { roleid = role.ToString(), ticketgroupid = group.ToString() } });
+            Assert.Equal("Success", (string)res["Message"]);
+            Assert.Equal(2L, Convert.ToInt64(await Sql("select count(*) from unibasecmn_followers f join unibasecmn_userroles r on r.userid = f.userid and r.roleid = @r where f.followid = @g and f.statusid = 1",
+                ("r", role), ("g", group))));
+        }
+
+        [Fact]
+        public async Task LevelMemberPostKeepsTheGivenMembersAndMakesThemFollowTheGroupsTickets()
+        {
+            await InstalledAppAsync("Galmelio_Platform_Crm_Customers_App_Customers");
+            var phonebook = await InstalledAppAsync("Galmelio_Platform_CRM_PhoneBook_App_PhoneBook");
+            var issueGroup = await Id("insert into galmeliosupport_issuegroups (issuegroupname, tenantid) values ('Billing', 1) returning issuegroupid");
+            var levelGroup = await Id("insert into galmeliosupport_levelgroups (levelgroupname, issuegroupid, tenantid) values ('First line', @i, 1) returning levelgroupid", ("i", issueGroup));
+            var level = await Id("insert into galmeliosupport_levels (levelname, levelgroupid, levelmembertypeid, tenantid) values ('L1', @g, 1, 1) returning levelid", ("g", levelGroup));
+            var ticketGroup = await Id("insert into galmeliosupport_ticketgroups (ticketgroupname, issuegroupid, tenantid) values ('Desk', @i, 1) returning ticketgroupid", ("i", "|" + issueGroup + "|"));
+            var guid = Guid.NewGuid().ToString();
+            await TicketAsync(ticketGroup, guid);
+            var gone = await Id("insert into galmeliosupport_levelmembers (levelid, levelgroupid, userid, levelmembertypeid, tenantid) values (@l, @g, @u, 1, 1) returning levelmemberid",
+                ("l", level), ("g", levelGroup), ("u", NewId()));
+            var (first, second) = (NewId(), NewId());
+            var members = JsonConvert.SerializeObject(new[] { new { LevelMemberId = 0, UserId = first, UserInstalledAppId = phonebook }, new { LevelMemberId = 0, UserId = second, UserInstalledAppId = phonebook } });
+
+            var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.LevelMemberPost, new
+            {
+                defaultPKValue = 0,
+                requestObject = new { RequestObj = new { levelgroupid = levelGroup.ToString(), levelmembers = members } },
+                docParametersList = new[] { new { DocType = "galmeliosupport_levels", Parameters = new { levelid = level, levelmembertypeid = 1, installedappid = 1 } } }
+            });
+
+            Assert.Equal("Success", (string)res["Message"]);
+            Assert.Equal($"{Math.Min(first, second)},{Math.Max(first, second)}",
+                await Sql("select string_agg(userid::text, ',' order by userid) from galmeliosupport_levelmembers where levelid = @l", ("l", level)));
+            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliosupport_levelmembers where levelmemberid = @m", ("m", gone))));
+            Assert.Equal($"{Math.Min(first, second)},{Math.Max(first, second)}",
+                await Sql("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where refguid = @g", ("g", guid)));
+        }
+
+        [Fact]
+        public async Task UpdateEmailPhonePostCarriesTheContactsNewEmailToTheLoginUser()
+        {
+            var tenant = await Sql("select tenantid from unibase_tenants where tenantname = 'Galmelio App' order by tenantid limit 1")
+                ?? await Sql("insert into unibase_tenants (tenantname) values ('Galmelio App') returning tenantid");
+            var contact = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', @t) returning contactid", ("t", tenant));
+            var email = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'old@x.in', @t) returning contactemailid", ("c", contact), ("t", tenant));
+            await Sql("update galmeliocrm_contacts set defaultemailid = @e where contactid = @c", ("e", email), ("c", contact));
+            await Sql("insert into unibasecmn_users (userid, username, unibaseid, emailaddress, tenantid) values (@c, 'Asha', @u, 'old@x.in', @t)", ("c", contact), ("u", "u-" + contact), ("t", tenant));
+
+            var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.UpdateEmailPhonePost, new
+            {
+                defaultPKValue = 0,
+                requestObject = new { RequestObj = new { } },
+                docParametersList = new[] { new { DocType = "galmeliocrm_contactemails", Parameters = new { contactemailid = email, contactid = contact, emailaddress = "new@x.in" } } }
+            });
+
+            Assert.Equal("Success", (string)res["Message"]);
+            Assert.Equal("new@x.in", await Sql("select emailaddress from galmeliocrm_contactemails where contactemailid = @e", ("e", email)));
+            Assert.Equal("new@x.in", await Sql("select emailaddress from unibasecmn_users where userid = @c", ("c", contact)));
+        }
+    }
+}
