@@ -127,5 +127,67 @@ namespace Galmelio.Tests.Suite
             Assert.Equal("new@x.in", await Sql("select emailaddress from galmeliocrm_contactemails where contactemailid = @e", ("e", email)));
             Assert.Equal("new@x.in", await Sql("select emailaddress from unibasecmn_users where userid = @c", ("c", contact)));
         }
+        [Fact]
+        public async Task SupportSettingTagPreRefusesATagAnotherSettingUses()
+        {
+            var tag = NewId();
+            var setting = await Id("insert into galmeliosupport_settings (settingname, tagids, tagids_text, tenantid) values ('Retail', @t, 'Gold', 1) returning settingid", ("t", "|" + tag + "|"));
+            var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.SupportSettingTagPre, new { defaultPKValue = 0, requestObject = new { tagids = tag.ToString(), settingid = (setting + 1).ToString() } }, ok: false);
+            Assert.Equal("Gold Tag has been assigned to Retail", (string)res["Message"]);
+            res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.SupportSettingTagPre, new { defaultPKValue = 0, requestObject = new { tagids = tag.ToString(), settingid = setting.ToString() } });
+            Assert.Equal("Success", (string)res["Message"]);
+        }
+
+        [Fact]
+        public async Task TicketGroupTagItemPreRefusesATagOfAnotherGroupAndAMissingSetting()
+        {
+            var setting = await Id("insert into galmeliosupport_settings (settingname, tenantid) values ('Retail', 1) returning settingid");
+            var name = "Desk " + NewId();
+            var other = await Id("insert into galmeliosupport_ticketgroups (ticketgroupname, supportsettingid, tenantid) values (@n, @s, 1) returning ticketgroupid", ("n", name), ("s", setting));
+            var tag = await Id("insert into unibasecmn_tags (tagname, tenantid) values ('Gold', 1) returning tagid");
+            await Sql("insert into unibasecmn_tagitems (tagid, refid, tenantid) values (@t, @r, 1)", ("t", tag), ("r", other));
+            var control = JsonConvert.SerializeObject(new[] { new { TagGroupId = 1, TagItems = JsonConvert.SerializeObject(new[] { new { TagId = tag } }) } });
+            object Form(string settingId) => new { defaultPKValue = 0, requestObject = new { TagControl = control, ticketgroupid = "0", supportsettingid = settingId, issuegroupid = "" } };
+
+            var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.TicketGroupTagItemPre, Form(setting.ToString()), ok: false);
+            Assert.Equal("Gold Tag has been assigned to " + name, (string)res["Message"]);
+            res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.TicketGroupTagItemPre, Form(""), ok: false);
+            Assert.Equal("ERROR", ((string)res["Status"]).ToUpperInvariant());
+            Assert.Equal("Support Setting is Required", (string)res["Message"]);
+        }
+
+        /// <summary>A ticket of a group whose issue group has a level of the given member; answers the ticket's version guid.</summary>
+        private static async Task<string> TicketWithMemberAsync(long user, long role, long settingId = 0)
+        {
+            var issueGroup = await Id("insert into galmeliosupport_issuegroups (issuegroupname, tenantid) values ('Billing', 1) returning issuegroupid");
+            var levelGroup = await Id("insert into galmeliosupport_levelgroups (levelgroupname, issuegroupid, tenantid) values ('First line', @i, 1) returning levelgroupid", ("i", issueGroup));
+            var level = await Id("insert into galmeliosupport_levels (levelname, levelgroupid, levelmembertypeid, tenantid) values ('L1', @g, 1, 1) returning levelid", ("g", levelGroup));
+            var ticketGroup = await Id("insert into galmeliosupport_ticketgroups (ticketgroupname, issuegroupid, supportsettingid, tenantid) values ('Desk', @i, @s, 1) returning ticketgroupid",
+                ("i", "|" + issueGroup + "|"), ("s", settingId));
+            await Sql("insert into galmeliosupport_levelmembers (levelid, levelgroupid, userid, roleid, levelmembertypeid, tenantid) values (@l, @g, @u, @r, 1, 1)",
+                ("l", level), ("g", levelGroup), ("u", user), ("r", role));
+            var guid = Guid.NewGuid().ToString();
+            await TicketAsync(ticketGroup, guid);
+            return guid;
+        }
+
+        [Fact]
+        public async Task TagLevelMemberPostMakesTheContactFollowTheTicketsOfItsTagGroups()
+        {
+            await InstalledAppAsync("Galmelio_Extension_Support_Tickets_App_Tickets");
+            var (contact, role, tagGroup) = (NewId(), NewId(), NewId());
+            await Sql("insert into unibasecmn_userroles (userid, roleid, tenantid) values (@u, @r, 1)", ("u", contact), ("r", role));
+            var setting = await Id("insert into galmeliosupport_settings (settingname, taggroupid, tenantid) values ('Retail', @g, 1) returning settingid", ("g", tagGroup));
+            var guid = await TicketWithMemberAsync(contact, role, setting);
+
+            var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.TagLevelMemberPost, new
+            {
+                defaultPKValue = 0,
+                requestObject = new { RequestObj = new { contactid = contact.ToString(), TagControl = JsonConvert.SerializeObject(new[] { new { TagGroupId = tagGroup } }) } }
+            });
+
+            Assert.Equal("Success", (string)res["Message"]);
+            Assert.Equal(contact.ToString(), await Sql("select string_agg(contactid::text, ',') from unibase_followers where refguid = @g", ("g", guid)));
+        }
     }
 }
