@@ -189,5 +189,38 @@ namespace Galmelio.Tests.Suite
             Assert.Equal("Success", (string)res["Message"]);
             Assert.Equal(contact.ToString(), await Sql("select string_agg(contactid::text, ',') from unibase_followers where refguid = @g", ("g", guid)));
         }
+        /// <summary>A new ticket's followers, given by AutoAllocateFollowerPost or TicketFollowerPost: the group's member who holds
+        /// a tag of the setting's tag group and the signed-in user's branch, and the ticket's contact.</summary>
+        [Theory]
+        [InlineData("AutoAllocateFollowerPost")]
+        [InlineData("TicketFollowerPost")]
+        public async Task ANewTicketIsFollowedByItsQualifiedMembersAndItsContact(string action)
+        {
+            var (branch, tagGroup, contact) = (NewId(), NewId(), NewId());
+            var signedIn = await Id("insert into galmeliocrm_contacts (contactname, defaultbranchid, tenantid) values ('Desk lead', @b, 1) returning contactid", ("b", branch));
+            var member = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Ravi', 1) returning contactid");
+            var outsider = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Mina', 1) returning contactid");
+            await Sql("insert into galmeliocrm_branches (branchid) values (@b)", ("b", branch));
+            await Sql("insert into galmeliocrm_contactaddress (contactaddressid, contactid, aliasname) values (@b, @s, 'Main')", ("b", branch), ("s", signedIn));
+            await Sql("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@m, @b, 1), (@o, @b, 1)", ("m", member), ("o", outsider), ("b", branch));
+            await Sql("insert into unibasecmn_groupwisetags (taggroupid, tagid, refid, tenantid) values (@g, 1, @m, 1)", ("g", tagGroup), ("m", member));
+            var setting = await Id("insert into galmeliosupport_settings (settingname, taggroupid, tenantid) values ('Retail', @g, 1) returning settingid", ("g", tagGroup));
+            var guid = await TicketWithMemberAsync(member, 0, setting);
+            var ticket = await Id("select ticketid from galmeliosupport_tickets where versionguid = @g", ("g", guid));
+            var group = await Id("select ticketgroupid from galmeliosupport_tickets where ticketid = @t", ("t", ticket));
+            await Sql("insert into galmeliosupport_levelmembers (levelid, levelgroupid, userid, levelmembertypeid, tenantid) select levelid, levelgroupid, @o, 1, 1 from galmeliosupport_levelmembers where userid = @m",
+                ("o", outsider), ("m", member));
+
+            var res = await _host.PostAsync("/form/" + typeof(Galmelio.Support.Actions).GetField(action).GetValue(null), new
+            {
+                defaultPKValue = ticket,
+                requestObject = new { RequestObj = new { navigationtag = JsonConvert.SerializeObject(new[] { new { TicketGroupId = group } }), contactid = contact.ToString(), contact_type = "0" } },
+                docParametersList = new[] { new { DocType = "galmeliosupport_tickets", Parameters = new { ticketid = ticket } } }
+            }, user: signedIn);
+
+            Assert.Equal("Success", (string)res["Message"]);
+            Assert.Equal($"{Math.Min(member, contact)},{Math.Max(member, contact)}",
+                await Sql("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where followid = @t", ("t", ticket)));
+        }
     }
 }

@@ -38,5 +38,8 @@ namespace Unibase.Platform.Data
 
         public static SelectResponse<T> CreateErrorResponse(object code, string message) =>
             new SelectResponse<T> { Status = ResponseStatus.Error, Code = code?.ToString(), Message = message };
+
+        /// <summary>Awaiting a read's answer gives its result (004 AutoAllocateFollowerPost awaits the tag and branch reads' answers).</summary>
+        public System.Runtime.CompilerServices.TaskAwaiter<T> GetAwaiter() => System.Threading.Tasks.Task.FromResult(Result).GetAwaiter();
     }
 }
