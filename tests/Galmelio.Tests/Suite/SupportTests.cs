@@ -222,5 +222,92 @@ namespace Galmelio.Tests.Suite
             Assert.Equal($"{Math.Min(member, contact)},{Math.Max(member, contact)}",
                 await Sql("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where followid = @t", ("t", ticket)));
         }
+        [Fact]
+        public async Task ServiceCallStageChangeStartsTheCallAndAllocatesItsTicket()
+        {
+            var (guid, agent) = (Guid.NewGuid().ToString(), NewId());
+            var ticket = await TicketAsync(0, Guid.NewGuid().ToString());
+            var call = await Id("insert into galmeliosupport_servicecalls (servicecallno, ticketid, serviceagentid, versionguid, tenantid) values ('SC1', @t, @a, @g, 1) returning servicecallid",
+                ("t", ticket), ("a", agent), ("g", guid));
+            var started = await StageAsync(3);
+
+            var res = await _host.PostAsync("/field/Galmelio.Support.Providers.ActionProviders.ServiceCallStageChangeActionProvider?event=changed", new { versionguid = guid, oldId = 0, newId = started }, user: 7);
+
+            Assert.Equal("Success", (string)res["Message"]);
+            Assert.Equal("3|7|true", await Sql("select servicecallstatusid || '|' || serviceagentid || '|' || (startdate > now() - interval '5 minutes') from galmeliosupport_servicecalls where servicecallid = @c", ("c", call)));
+            Assert.Equal(agent, Convert.ToInt64(await Sql("select allocatedto from galmeliosupport_tickets where ticketid = @t", ("t", ticket))));
+        }
+
+        /// <summary>An employee of the support app's stages, holding the role; answers the employee's id.</summary>
+        private static async Task<long> EmployeeAsync(string guid, long role, int refStatusId)
+        {
+            var employee = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', 1) returning contactid");
+            await Sql("insert into galmeliocrm_employees (employeeid, firstname, stageid, versionguid, statusid, tenantid) values (@e, 'Asha', @s, @g, 1, 1)",
+                ("e", employee), ("s", await StageAsync(refStatusId)), ("g", guid));
+            await Sql("insert into unibasecmn_userroles (userid, roleid, tenantid) values (@u, @r, 1)", ("u", employee), ("r", role));
+            await Sql("insert into unibasecmn_users (userid, username, unibaseid, tenantid) values (@u, 'Asha', @n, 1)", ("u", employee), ("n", "u-" + employee));
+            return employee;
+        }
+
+        [Fact]
+        public async Task ContactStageChangeAddsTheEmployeeToTheLevelsOfItsRoleAndRemovesItWhenInactive()
+        {
+            foreach (var app in new[] { "Galmelio_Extension_Support_Tickets_App_Tickets", "Galmelio_Platform_Crm_Customers_App_Customers", "Galmelio_Platform_CRM_PhoneBook_App_PhoneBook" })
+                await InstalledAppAsync(app);
+            var (guid, role) = (Guid.NewGuid().ToString(), NewId());
+            var employee = await EmployeeAsync(guid, role, 3);
+            var level = await Id("insert into galmeliosupport_levels (levelname, levelgroupid, roleids, levelmembertypeid, tenantid) values ('L1', @g, @r, 1, 1) returning levelid", ("g", NewId()), ("r", "|" + role + "|"));
+            var path = "/field/Galmelio.Support.Providers.ActionProviders.ContactStageChangeActionProvider?event=changed";
+
+            var res = await _host.PostAsync(path, new { versionguid = guid, oldId = 0, newId = await StageAsync(3) });
+            Assert.Equal("Success", (string)res["Message"]);
+            Assert.Equal(role, Convert.ToInt64(await Sql("select roleid from galmeliosupport_levelmembers where levelid = @l and userid = @u", ("l", level), ("u", employee))));
+
+            await _host.PostAsync(path, new { versionguid = guid, oldId = 0, newId = await StageAsync(5) });
+            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliosupport_levelmembers where levelid = @l and userid = @u", ("l", level), ("u", employee))));
+        }
+
+        /// <summary>The help desk's user of the contact, as the help desk keeps it, with no phone number.</summary>
+        private static string HelpDeskUser(long contact)
+        {
+            var unibaseId = "u-" + contact;
+            OutsideServices.Store.Keep("supportuser", unibaseId, new JObject { ["unibaseid"] = unibaseId, ["contactid"] = contact.ToString(), ["contactname"] = "Asha", ["phonenumber"] = null });
+            return unibaseId;
+        }
+
+        [Fact]
+        public async Task SupportEmployeeStageSyncsTheHelpDeskUserOnlyOnAnInactiveStage()
+        {
+            var guid = Guid.NewGuid().ToString();
+            var employee = await EmployeeAsync(guid, NewId(), 3);
+            var unibaseId = HelpDeskUser(employee);
+            var path = "/field/Galmelio.Support.Providers.ActionProviders.SupportEmployeeStageActionProvider?event=changed";
+
+            await _host.PostAsync(path, new { versionguid = guid, oldId = 0, newId = await StageAsync(3) });
+            Assert.Equal(JTokenType.Null, OutsideServices.Store.Find("supportuser", unibaseId)["phonenumber"].Type);
+
+            var res = await _host.PostAsync(path, new { versionguid = guid, oldId = 0, newId = await StageAsync(5) });
+            Assert.Equal("Success", (string)res["Message"]);
+            Assert.Equal("Asha", (string)OutsideServices.Store.Find("supportuser", unibaseId)["contactname"]);
+            Assert.Equal("", (string)OutsideServices.Store.Find("supportuser", unibaseId)["phonenumber"]);
+        }
+
+        [Fact]
+        public async Task UpdateSupportUserPushesTheContactsHelpDeskUserBack()
+        {
+            var contact = NewId();
+            var unibaseId = HelpDeskUser(contact);
+            var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.UpdateSupportUser, new
+            {
+                defaultPKValue = contact,
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "galmeliocrm_contacts", PrimaryKeyColumn = "contactid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { contactid = contact } } },
+                    RequestObj = new { contactname = "Asha" }
+                }
+            });
+            Assert.Equal("Success", (string)res["Message"]);
+            Assert.Equal("", (string)OutsideServices.Store.Find("supportuser", unibaseId)["phonenumber"]);
+        }
     }
 }
