@@ -309,5 +309,25 @@ namespace Galmelio.Tests.Suite
             Assert.Equal("Success", (string)res["Message"]);
             Assert.Equal("", (string)OutsideServices.Store.Find("supportuser", unibaseId)["phonenumber"]);
         }
+        [Fact]
+        public async Task UpdateContactPreFillsTheTicketsContactOrTheSettingsOrganizationType()
+        {
+            var setting = await Id("insert into galmeliosupport_settings (settingname, orgtypeid, tenantid) values ('Retail', 4, 1) returning settingid");
+            var contact = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', 1) returning contactid");
+            var number = await Id("insert into galmeliocrm_contactnumbers (contactid, phonenumber, tenantid) values (@c, '9000000001', 1) returning contactnumberid", ("c", contact));
+            var email = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'asha@x.in', 1) returning contactemailid", ("c", contact));
+            await Sql("update galmeliocrm_contacts set defaultnumberid = @n, defaultemailid = @e where contactid = @c", ("n", number), ("e", email), ("c", contact));
+            object Form(long user, string mail) => new
+            {
+                defaultPKValue = 0,
+                requestObject = new { navigationtag = JsonConvert.SerializeObject(new[] { new { SupportSettingId = setting, TicketGroupId = 1 } }), userid = user.ToString(), emailaddress = mail, phonenumber = "", roleid = "0" }
+            };
+
+            var obj = (await _host.PostAsync("/form/Galmelio.Support.Providers.ActionProviders.UpdateContactPreActionProvider", Form(contact, "asha@x.in")))["Result"]["Obj"];
+            Assert.Equal(("Asha", "9000000001", email, 0), ((string)obj["contactname"], (string)obj["phonenumber"], (long)obj["contactemailid"], (int)obj["contact_type"]));
+
+            obj = (await _host.PostAsync("/form/Galmelio.Support.Providers.ActionProviders.UpdateContactPreActionProvider", Form(0, Guid.NewGuid() + "@x.in")))["Result"]["Obj"];
+            Assert.Equal((0, 4), ((int)obj["contact_type"], (int)obj["organizationtypeid"]));
+        }
     }
 }
