@@ -329,5 +329,42 @@ namespace Galmelio.Tests.Suite
             obj = (await _host.PostAsync("/form/Galmelio.Support.Providers.ActionProviders.UpdateContactPreActionProvider", Form(0, Guid.NewGuid() + "@x.in")))["Result"]["Obj"];
             Assert.Equal((0, 4), ((int)obj["contact_type"], (int)obj["organizationtypeid"]));
         }
+        [Fact]
+        public async Task UpdateContactPostGivesTheTicketItsContactIssuesAndTheLoginItsNumber()
+        {
+            var contact = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', 1) returning contactid");
+            await Sql("insert into unibasecmn_users (userid, username, unibaseid, tenantid) values (@c, 'Asha', @u, 1)", ("c", contact), ("u", "u-" + contact));
+            var email = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'asha@x.in', 1) returning contactemailid", ("c", contact));
+            var number = await Id("insert into galmeliocrm_contactnumbers (contactid, phonenumber, tenantid) values (@c, '9000000001', 1) returning contactnumberid", ("c", contact));
+            var group = await Id("insert into galmeliosupport_ticketgroups (ticketgroupname, appid, tenantid) values ('Desk', 101, 1) returning ticketgroupid");
+            var issue = await Id("insert into galmeliosupport_issues (issuename, tenantid) values ('Login', 1) returning issueid");
+            var ticket = await TicketAsync(0, Guid.NewGuid().ToString());
+
+            var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.UpdateContactMailAndPhoneNo, new
+            {
+                defaultPKValue = ticket,
+                docParametersList = new object[]
+                {
+                    new { DocType = "galmeliocrm_contacts", Parameters = new { contactid = contact } },
+                    new { DocType = "galmeliocrm_contactemails", Parameters = new { contactemailid = email, emailaddress = "asha@x.in" } },
+                    new { DocType = "galmeliocrm_contactnumbers", Parameters = new { contactnumberid = number, phonenumber = "9000000001" } },
+                    new { DocType = "galmeliosupport_tickets", Parameters = new { ticketid = ticket, reftenantid = 1, installedappid = 101 } }
+                },
+                requestObject = new
+                {
+                    RequestObj = new
+                    {
+                        contactname = "Asha", contact_type = 2, con_installedappid = 102, unibaseid = "u-" + contact, issueids = issue + "|",
+                        supportmap = "[{\"Latitude\":\"12.97\",\"Longitude\":\"77.59\"}]", navigationtag = JsonConvert.SerializeObject(new[] { new { TagId = 0, TicketGroupId = group } })
+                    }
+                }
+            });
+
+            Assert.Equal("Success", (string)res["Message"]);
+            Assert.Equal($"{contact}|{group}|12.97", await Sql("select contactid || '|' || ticketgroupid || '|' || latitude from galmeliosupport_tickets where ticketid = @t", ("t", ticket)));
+            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliosupport_ticketissues where ticketid = @t and issueid = @i", ("t", ticket), ("i", issue))));
+            Assert.Equal($"{email}|{number}|102", await Sql("select defaultemailid || '|' || defaultnumberid || '|' || installedappid from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            Assert.Equal("9000000001|asha@x.in", await Sql("select phonenumber || '|' || emailaddress from unibasecmn_users where userid = @c", ("c", contact)));
+        }
     }
 }
