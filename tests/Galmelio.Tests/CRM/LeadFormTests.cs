@@ -60,18 +60,20 @@ namespace Galmelio.Tests.CRM
             await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) select 'Galmelio_Platform_Crm_Leads_App_Leads', 'Leads', 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_Crm_Leads_App_Leads')");
             var app = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Leads', 1, 1) returning installedappid", ("u", "Leads" + NewId()));
             var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Converted') returning stagestatusid");
-            var converted = await Id("insert into unibase_stages (installedappid, stagename, refstatusid, stagestatusid, statusid, tenantid) values (@a, 'Converted', 3, @s, 1, 1) returning stageid", ("a", app), ("s", status));
+            var converted = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Converted', @s, 1, 1) returning stageid", ("a", app), ("s", status));
             var (manager, org) = (NewId(), NewId());
             var lead = await Id("insert into galmeliocrm_leads (organizationname, managerid, installedappid, versionguid, statusid, tenantid) values ('Zen Foods', @m, @a, 'l-1', 1, 1) returning leadid", ("m", manager), ("a", app));
             var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Salem', 1) returning cityid");
             var address = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, cityid, statusid, tenantid) values (@o, 'Head Office', @c, 1, 1) returning contactaddressid", ("o", org), ("c", city));
-            await HostFixture.SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, statusid, tenantid) values (1, @a, 7, 1, 1)", ("a", address));
+            var branch = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, cityid, statusid, tenantid) values (@o, 'Branch', @c, 1, 1) returning contactaddressid", ("o", org), ("c", city));
+            await HostFixture.SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, statusid, tenantid) values (1, @a, 7, 1, 1), (1, @b, 7, 1, 1)", ("a", address), ("b", branch));
 
             var result = await FormAsync("LeadConversionActionProvider", new { requestObject = new { RequestObj = new { contacts_refid = lead, organizationid = org } } });
 
             Assert.Equal("Success", (string)result["Message"]);
             Assert.Equal($"{converted}|true", await HostFixture.SqlAsync("select stageid || '|' || isconvertedtocustomer from galmeliocrm_leads where leadid = @l", ("l", lead)));
-            Assert.Equal(manager, await Id("select employeeid from galmeliocrm_managers where contactaddressid = @a", ("a", address)));
+            // Each of the organization's addresses gets the lead's manager.
+            Assert.Equal($"{manager},{manager}", await HostFixture.SqlAsync("select string_agg(employeeid::text, ',') from galmeliocrm_managers where contactaddressid in (@a, @b)", ("a", address), ("b", branch)));
         }
 
         [Fact]
