@@ -21,16 +21,8 @@ namespace Galmelio.Tests.Suite
         private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
 
         /// <summary>A stage of that kind: its stage status carries the refstatusid.</summary>
-        private static async Task<long> StageAsync(int refStatusId, long installedAppId = 0)
-        {
-            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, 'Stage') returning stagestatusid", ("r", refStatusId));
-            var stage = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, @n, @s, 1) returning stageid",
-                ("a", installedAppId), ("n", "Stage " + status), ("s", status));
-            // While the stand-in's stages still keep their own refstatusid column, it carries the kind too.
-            if ((bool)await Sql("select exists (select 1 from information_schema.columns where table_name = 'unibase_stages' and column_name = 'refstatusid')"))
-                await Sql("update unibase_stages set refstatusid = @r where stageid = @s", ("r", refStatusId), ("s", stage));
-            return stage;
-        }
+        private static async Task<long> StageAsync(int refStatusId) =>
+            await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Stage', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(refStatusId)));
 
         private static async Task<long> InstalledAppAsync(string uniqueName)
         {
@@ -39,8 +31,8 @@ namespace Galmelio.Tests.Suite
         }
 
         private static Task<long> TicketAsync(long ticketGroupId, string guid, long stageId = 0) =>
-            Id("insert into galmeliosupport_tickets (ticketno, ticketgroupid, stageid, versionguid, tenantid, statusid) values ('T1', @g, @s, @v, 1, 1) returning ticketid",
-                ("g", ticketGroupId), ("s", stageId), ("v", guid));
+            Id("insert into galmeliosupport_tickets (ticketid, ticketno, ticketgroupid, stageid, versionguid, tenantid, statusid) values (@t, 'T1', @g, @s, @v, 1, 1) returning ticketid",
+                ("t", NewId()), ("g", ticketGroupId), ("s", stageId), ("v", guid));
 
         [Fact]
         public async Task TicketStageChangeStampsTheClosingAndClearsItOnReopening()
@@ -110,7 +102,7 @@ namespace Galmelio.Tests.Suite
         public async Task UpdateEmailPhonePostCarriesTheContactsNewEmailToTheLoginUser()
         {
             var tenant = await Sql("select tenantid from unibase_tenants where tenantname = 'Galmelio App' order by tenantid limit 1")
-                ?? await Sql("insert into unibase_tenants (tenantname) values ('Galmelio App') returning tenantid");
+                ?? await Sql("insert into unibase_tenants (tenantid, tenantname) values (@t, 'Galmelio App') returning tenantid", ("t", NewId()));
             var contact = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', @t) returning contactid", ("t", tenant));
             var email = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'old@x.in', @t) returning contactemailid", ("c", contact), ("t", tenant));
             await Sql("update galmeliocrm_contacts set defaultemailid = @e where contactid = @c", ("e", email), ("c", contact));
