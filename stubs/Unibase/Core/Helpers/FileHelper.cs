@@ -26,17 +26,20 @@ namespace Unibase.Core.Helpers
 
         public Files.Infos.File GetFileInfo(string path) => GetFileInfoAsync(path).GetAwaiter().GetResult();
 
+        /// <summary>A new folder for the tenant's temporary files, with its trailing separator: the callers add
+        /// a file's name to it (014 getbulkinvoiceprint) or combine it with one (020, 022 CSV exports).</summary>
         public string CreateTempPath(long tenantId)
         {
             var folder = Path.Combine(Root, tenantId.ToString(), "temp", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            return folder;
+            return folder + Path.DirectorySeparatorChar;
         }
 
-        /// <summary>The platform's web root ("/wwwroot/...", as the callers write "~/...") is the files folder; any other
+        /// <summary>The platform's web root ("/wwwroot/..." or "~/...", as the stored paths write it) is the files folder; any other
         /// rooted path is taken as it is (the callers move files by the same path); any other under the files folder.</summary>
         internal static string Full(string path)
         {
+            if (path.StartsWith("~/")) path = "/wwwroot" + path.Substring(1);
             if (path.StartsWith("/wwwroot/", StringComparison.OrdinalIgnoreCase)) return Path.Combine(Root, path.Substring("/wwwroot/".Length).TrimStart('/'));
             return Path.IsPathRooted(path) ? path : Path.Combine(Root, path);
         }
@@ -45,9 +48,11 @@ namespace Unibase.Core.Helpers
 
         public Task<bool> IsDirectoryExistAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
 
+        /// <summary>Creates the folder the path is in (up to its last separator): the callers name a folder with its
+        /// trailing separator ("/wwwroot/_files/People/"), or the file they will write in it (014 getbulkinvoiceprint).</summary>
         public Task CreateDirectoryAsync(string path)
         {
-            Directory.CreateDirectory(Full(path));
+            Directory.CreateDirectory(Path.GetDirectoryName(Full(path)));
             return Task.CompletedTask;
         }
 
