@@ -24,7 +24,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_journalallocs (
     tdsamount numeric(18,4) DEFAULT 0, installedappid bigint, duedays int,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_vouchers (
-    voucherid bigint PRIMARY KEY, stageid bigint, installedappid bigint, templateid bigint,
+    voucherid bigint PRIMARY KEY, stageid bigint, installedappid bigint, templateid bigint, issystemlock boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_recurjournals (
     recurjournalid bigint PRIMARY KEY, recurtypeid int, startdate timestamp, enddate timestamp,
@@ -128,7 +128,23 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_reporttypes (
     reporttypeid bigint PRIMARY KEY, reporttype varchar(100));
 INSERT INTO galmeliotransact_reporttypes (reporttypeid, reporttype) VALUES (1, 'Balance Sheet'), (2, 'Trial Balance'), (3, 'Profit And Loss'),
     (4, 'Operating Income'), (5, 'Operating Expense'), (6, 'Non Operating Income'), (7, 'Non Operating Expense') ON CONFLICT DO NOTHING;
+-- Ledgers and ledger groups are one tree (galmeliotransact_ledgerparents links both; the reports join groups and ledgers by id): a ledger draws its id from the groups' sequence.
+ALTER TABLE galmeliotransact_ledgers ALTER COLUMN ledgerid SET DEFAULT nextval('galmeliotransact_ledgergroups_ledgergroupid_seq');
+-- A landing cost links the voucher (invoiceid) to the purchase invoice it loads (refjournalid) and its items (VoucherProductLandingCostPost, DeleteProductLandingCostAsync).
+ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS refjournalid bigint;
+ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS journalitemid bigint;
+ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS rounddifference numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS perunitcost numeric(18,4) DEFAULT 0;
+-- A ledger's opening balance per branch group (LedgerActionProviders, LedgerOpeningBalanceActionProviders and its pre-check).
+CREATE TABLE IF NOT EXISTS galmeliotransact_portalgroupledgersopbaldetails (
+    portalgroupopballedgerid bigserial PRIMARY KEY, ledgerid bigint, objournalid bigint, obamount numeric(18,4) DEFAULT 0, obdate timestamp, obactionid int,
+    portalids varchar(500), portalgroupid bigint, branchid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The ledger save writes the ledger's type beside its group (LedgerActionProviders).
+ALTER TABLE galmeliotransact_ledgers ADD COLUMN IF NOT EXISTS ledgertypeid bigint;
 -- A ledger's charge defaults (the Item Info's query joins them by ledger; the ledger form saves a charge row beside its ledger).
 CREATE TABLE IF NOT EXISTS galmeliotransact_charges (
     chargeid bigserial PRIMARY KEY, ledgerid bigint, defaultpercent numeric(18,4) DEFAULT 0, defaultvalue numeric(18,4) DEFAULT 0,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A ledger type's serial code (GenerateLedgerTypeSerialNumber).
+ALTER TABLE galmeliotransact_ledgertypes ADD COLUMN IF NOT EXISTS code varchar(100);

@@ -278,5 +278,322 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Discount " + guid, (string)result["Result"]["LedgerName"]);
             Assert.Equal("All", (string)result["Result"]["BranchName"]);
         }
+            /// <summary>The reports read ledger types by their ids 1-4 (assets, liabilities, income, expenses); the types' key sequence stays past them.</summary>
+        private static async Task LedgerTypesAsync()
+        {
+            await Sql("insert into galmeliotransact_ledgertypes (ledgertypeid, ledgertypename, tenantid) values (1, 'Assets', 1), (2, 'Liabilities', 1), (3, 'Income', 1), (4, 'Expenses', 1) on conflict do nothing");
+            await Sql("select setval(pg_get_serial_sequence('galmeliotransact_ledgertypes', 'ledgertypeid'), (select max(ledgertypeid) from galmeliotransact_ledgertypes))");
+        }
+
+        [Fact]
+        public async Task PaymentTermByOrg_GivesTheContactDefaultsTerm_AndTheDefaultByOrgAndLobFallsBackToTheLockedTerm()
+        {
+            var contact = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var lob = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var term = await Id("insert into galmeliotransact_paymentterms (paymenttermname, duedays, lock, statusid, tenantid) values (@n, 45, false, 1, 1) returning paymenttermid", ("n", "Net 45 " + Guid.NewGuid()));
+            await Sql("insert into galmeliotransact_contactdefault (contactid, lobid, paymenttermid, lock, statusid, tenantid) values (@c, @l, @t, false, 1, 1)", ("c", contact), ("l", lob), ("t", term));
+
+            var byOrg = await _host.GetAsync($"/select/galmelio/transact/paymentterms/getpaymenttermbyorg?organizationid={contact}&lobid={lob}");
+            var byOrgAndLob = await _host.GetAsync($"/select/galmelio/transact/paymentterms/getdefaultpaymenttermbyorgandlob?organizationid={contact}&lobid={lob}");
+
+            Assert.Equal(term, (long)byOrg["Result"]["PaymentTermId"]);
+            Assert.Equal(45, (int)byOrg["Result"]["DueDays"]);
+            Assert.Equal(term, (long)byOrgAndLob["Result"]["PaymentTermId"]);
+        }
+
+        [Fact]
+        public async Task CompanysAutoComplete_ListsTheCompaniesOfTheUsersBranches()
+        {
+            var company = await Id("insert into galmeliocrm_companies (companyname, tenantid) values (@n, 1) returning companyid", ("n", "Acme " + Guid.NewGuid()));
+            await Sql("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (7, @c, 1)", ("c", company));
+
+            var options = (JArray)(await _host.GetAsync("/select/galmelio/transact/accounting/getcompanysautocomplete?term=ac"))["Result"];
+
+            Assert.Contains(options, o => (string)o["Id"] == company.ToString() && ((string)o["Label"]).StartsWith("Acme "));
+        }
+
+        [Fact]
+        public async Task BalanceSheetAndTrialBalance_BalanceTheLedgersOfTheCompany_WithTheProfitOrLossOnOneSide()
+        {
+            await LedgerTypesAsync();
+            var company = await Id("insert into galmeliocrm_companies (companyname, tenantid) values ('Books Co', 1) returning companyid");
+            var branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await Sql("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
+            async Task<long> Ledger(int type, string name)
+            {
+                var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", name + " group"), ("t", type));
+                var ledger = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name), ("g", group));
+                await Sql("insert into galmeliotransact_ledgerparents (ledgerid, parentid, ledgername, tenantid) values (@l, @l, @n, 1), (@l, @g, @n, 1)", ("l", ledger), ("g", group), ("n", name));
+                return ledger;
+            }
+            var cash = await Ledger(1, "Cash " + Guid.NewGuid());
+            var capital = await Ledger(2, "Capital " + Guid.NewGuid());
+            var sales = await Ledger(3, "Sales " + Guid.NewGuid());
+            var rent = await Ledger(4, "Rent " + Guid.NewGuid());
+            async Task Journal(string date, long debit, long credit, decimal amount)
+            {
+                var journal = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, branchid, operatortype, conversionrate, tenantid) values (@d::date, 'J', 2, @b, '*', 1, 1) returning journalid", ("d", date), ("b", branch));
+                await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @d, @a, 0, 1), (@j, @c, 0, @a, 1)", ("j", journal), ("d", debit), ("c", credit), ("a", amount));
+            }
+            await Journal("1991-05-01", cash, capital, 1000);
+            await Journal("1991-06-01", cash, sales, 500);
+            await Journal("1991-07-01", rent, cash, 200);
+
+            var sheet = (JArray)(await _host.GetAsync($"/select/galmelio/transact/accounting/getbalancesheetreport?fromdate=1991-04-01&todate=1992-03-31&companyid={company}&period=1&range=1"))["Result"];
+            var trial = (JArray)(await _host.GetAsync($"/select/galmelio/transact/accounting/gettrialbalancereport?fromdate=1991-04-01&todate=1992-03-31&companyid={company}&period=1&range=1"))["Result"];
+
+            decimal Line(JArray rows, string name, string field = "Balance1") => (decimal)rows.First(r => ((string)r["Particulers"]).Trim() == name)[field];
+            Assert.Equal(1300m, (decimal)sheet.First(r => (long)r["ChildId"] == cash)["Balance1"]);
+            Assert.Equal(Line(sheet, "Total Assets"), Line(sheet, "Total Liabilities & Equities"));
+            Assert.Contains(sheet, r => ((string)r["Particulers"]).Trim() == "Profit or Loss A/c");
+            Assert.Equal(200m, (decimal)trial.First(r => (long)r["ChildId"] == rent)["NetDebit1"]);
+            Assert.Equal(500m, (decimal)trial.First(r => (long)r["ChildId"] == sales)["NetCredit1"]);
+        }
+
+        [Fact]
+        public async Task SaveLedgerReconcile_MovesTheJournalDates_AndStampsTheLedgersEntries()
+        {
+            var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var first = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, tenantid) values ('2024-07-01', 'J-3', 2, 1) returning journalid");
+            var second = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, tenantid) values ('2024-07-05', 'J-4', 2, 1) returning journalid");
+            var byLedger = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, tenantid) values (@j, @l, 90, 1) returning journalentryid", ("j", first), ("l", bank));
+            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, tenantid) values (@j, @l, 90, 1)", ("j", first), ("l", cash));
+            var byId = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, tenantid) values (@j, @l, 40, 1) returning journalentryid", ("j", second), ("l", bank));
+
+            var result = await _host.PostAsync("/action/galmelio/transact/ledgers/saveledgerreconcile", new[]
+            {
+                new { JournalId = first.ToString(), JournalDate = "2024-07-02", LedgerId = bank.ToString(), JournalEntryId = "0", ReconcileNo = "BR-100", ReconcileDate = "2024-07-03" },
+                new { JournalId = second.ToString(), JournalDate = "2024-07-06", LedgerId = bank.ToString(), JournalEntryId = byId.ToString(), ReconcileNo = "BR-101", ReconcileDate = "2024-07-07" }
+            });
+
+            Assert.Equal("Reconcile saved successfully.", (string)result["Message"]);
+            Assert.Equal("BR-100 2024-07-03", (string)await Sql("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byLedger)));
+            Assert.Equal("BR-101 2024-07-07", (string)await Sql("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byId)));
+            Assert.Equal("2024-07-02", (string)await Sql("select to_char(journaldate, 'YYYY-MM-DD') from galmeliotransact_journals where journalid = @j", ("j", first)));
+        }
+
+        [Fact]
+        public async Task BalanceSheetPreAction_RefusesAGroupAlreadyInTheReport()
+        {
+            var report = Random.Shared.Next(1000, 1_000_000);
+            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Cash-in-Hand', 1, 1) returning ledgergroupid");
+            var other = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Bank Accounts', 1, 1) returning ledgergroupid");
+            await Sql("insert into galmeliotransact_balancesheetgroups (ledgertypeid, ledgergroupid, reporttypeid, index, tenantid) values (1, @g, @r, 1, 1)", ("g", group), ("r", report));
+            const string Pre = "/form/Galmelio.Transact.Ledgers.ActionProviders.BalanceSheetPreActionProviders";
+
+            var taken = await _host.PostAsync(Pre, new { requestObject = new { LedgerTypeId = "1", LedgerGroupId = group.ToString(), reporttypeid = report.ToString(), index = "2" } }, ok: false);
+            var free = await _host.PostAsync(Pre, new { requestObject = new { LedgerTypeId = "1", LedgerGroupId = other.ToString(), reporttypeid = report.ToString(), index = "2" } });
+
+            Assert.Equal("Already Exists", (string)taken["Message"]);
+            Assert.Equal("Sucess", (string)free["Message"]);
+        }
+            [Fact]
+        public async Task DeleteJournal_RemovesTheJournalItsEntriesVoucherAndLandingCosts_AndDeleteProductLandingCostTheInvoicesRows()
+        {
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var freight = await NewLedgerAsync("Freight " + Guid.NewGuid());
+            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, tenantid) values ('2024-08-01', @t, 'JV-7', 2, 60, 1) returning journalid", ("t", type));
+            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @f, 60, 0, 1), (@j, @c, 0, 60, 1)", ("j", journal), ("f", freight), ("c", cash));
+            await Sql("insert into galmeliotransact_vouchers (voucherid, installedappid, tenantid) values (@j, 0, 1)", ("j", journal));
+            var invoice = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await Sql("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, tenantid) values (@j, @i, 60, 1)", ("j", journal), ("i", invoice));
+            var other = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, tenantid) values ('2024-08-02', 'JV-8', 2, 1) returning journalid");
+            await Sql("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, tenantid) values (@j, @i, 25, 1), (@j, @o, 5, 1)", ("j", other), ("i", invoice), ("o", invoice + 1));
+
+            var deleted = await _host.PostAsync($"/action/galmelio/transact/vouchers/deletejournaldata?journalid={journal}");
+            var landing = await _host.PostAsync($"/action/galmelio/transact/vouchers/deleteproductlandingcost?voucherid={other}&purchaseinvoiceid={invoice}");
+
+            Assert.Equal("Voucher Deleted successfully", (string)deleted["Message"]);
+            Assert.Equal(0L, Convert.ToInt64(await Sql("select (select count(*) from galmeliotransact_journals where journalid = @j) + (select count(*) from galmeliotransact_journalentries where journalid = @j) + (select count(*) from galmeliotransact_vouchers where voucherid = @j) + (select count(*) from galmeliotransact_productlandingcost where invoiceid = @j)", ("j", journal))));
+            Assert.Equal("Product Landing cost Deleted Successfully", (string)landing["Message"]);
+            Assert.Equal(5m, Convert.ToDecimal(await Sql("select sum(amount) from galmeliotransact_productlandingcost where invoiceid = @j", ("j", other))));
+        }
+            [Fact]
+        public async Task ProfitAndLoss_ListsEachCategorysLedgersByTheirOwnNames()
+        {
+            await LedgerTypesAsync();
+            var company = await Id("insert into galmeliocrm_companies (companyname, tenantid) values ('P and L Co', 1) returning companyid");
+            var branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await Sql("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            async Task<long> Ledger(int type, int report, string name)
+            {
+                var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", name + " group " + tag), ("t", type));
+                var ledger = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name + " " + tag), ("g", group));
+                await Sql("insert into galmeliotransact_ledgerparents (ledgerid, parentid, ledgername, tenantid) values (@l, @l, @n, 1), (@l, @g, @n, 1)", ("l", ledger), ("g", group), ("n", name + " " + tag));
+                await Sql("insert into galmeliotransact_balancesheetgroups (ledgertypeid, ledgergroupid, reporttypeid, index, tenantid) values (@t, @g, @r, 1, 1)", ("t", type), ("g", group), ("r", report));
+                return ledger;
+            }
+            var cash = await Ledger(1, 1, "Cash");
+            var sales = await Ledger(3, 4, "Sales");
+            var purchases = await Ledger(4, 5, "Purchases");
+            var interest = await Ledger(3, 6, "Interest");
+            var rent = await Ledger(4, 7, "Rent");
+            async Task Journal(long debit, long credit, decimal amount)
+            {
+                var journal = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, branchid, operatortype, conversionrate, tenantid) values ('1993-05-01', 'J', 2, @b, '*', 1, 1) returning journalid", ("b", branch));
+                await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @d, @a, 0, 1), (@j, @c, 0, @a, 1)", ("j", journal), ("d", debit), ("c", credit), ("a", amount));
+            }
+            await Journal(cash, sales, 1500);
+            await Journal(purchases, cash, 600);
+            await Journal(cash, interest, 50);
+            await Journal(rent, cash, 700);
+
+            var rows = (JArray)(await _host.GetAsync($"/select/galmelio/transact/accounting/getprofitandlossreport?fromdate=1993-04-01&todate=1994-03-31&companyid={company}"))["Result"];
+
+            JToken Row(long ledger) => rows.First(r => (long)r["ChildId"] == ledger);
+            Assert.Equal("Sales " + tag, (string)Row(sales)["Particulers"]);
+            Assert.Equal(1500m, (decimal)Row(sales)["Balance"]);
+            Assert.Equal("Rent " + tag, (string)Row(rent)["Particulers"]);
+            Assert.Equal(700m, (decimal)Row(rent)["Balance"]);
+            Assert.Equal(600m, (decimal)Row(purchases)["Balance"]);
+        }
+            [Fact]
+        public async Task LedgerSave_PostsTheOpeningBalanceJournalOfTheLedger()
+        {
+            var systemName = Galmelio.Transact.JournalTypes.Journals.ToString();
+            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
+            await LedgerTypesAsync();
+            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, 1, 0, 1) returning ledgergroupid", ("n", "Cash-in-Hand " + Guid.NewGuid()));
+            var name = "Petty Cash " + Guid.NewGuid();
+            var ledger = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name), ("g", group));
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerActionProviders", new
+            {
+                defaultPKValue = ledger,
+                requestObject = new
+                {
+                    RequestObj = new { },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_ledgers", PrimaryKeyColumn = "ledgerid", Parameters = new { ledgerid = ledger, obamount = "500", obactionid = 1, ledgertypeid = 1, ledgergroupid = group, contactid = 0, objournalid = 0, isreconciliation = false, portabilityid = 0, __Id = 0, ledgername = name, portalids = "0", obdate = "2024-04-01" } } }
+                }
+            });
+
+            Assert.Equal("Sucess", (string)result["Message"]);
+            var journal = await Id("select objournalid from galmeliotransact_ledgers where ledgerid = @l and ob = 500 and obaction = 'Cr'", ("l", ledger));
+            Assert.Equal(500m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", ledger))));
+            Assert.Equal(journal, Convert.ToInt64(await Sql("select objournalid from galmeliotransact_portalgroupledgersopbaldetails where ledgerid = @l and obamount = 500", ("l", ledger))));
+        }
+            [Fact]
+        public async Task JournalStageChange_ToACancelledStageVoidsTheVouchersJournal_AndToADraftOneChangesNothing()
+        {
+            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Vouchers', 1) returning installedappid", ("n", "Vouchers " + Guid.NewGuid()));
+            long Stage(int kind, string name) => Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, @n, @s, @k, 1) returning stageid",
+                ("a", app), ("n", name), ("k", kind), ("s", Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@k, @n) returning stagestatusid", ("k", kind), ("n", name)).Result)).Result;
+            var draft = Stage(1, "Draft");
+            var cancelled = Stage(3, "Cancelled");
+            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, installedappid, tenantid) values ('2024-09-01', @t, 'JV-5', 2, 80, @a, 1) returning journalid", ("t", type), ("a", app));
+            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @c, 80, 0, 1), (@j, @b, 0, 80, 1)", ("j", journal), ("c", cash), ("b", bank));
+            var guid = Guid.NewGuid().ToString();
+            await Sql("insert into galmeliotransact_vouchers (voucherid, stageid, installedappid, versionguid, tenantid) values (@j, @s, @a, @g, 1)", ("j", journal), ("s", draft), ("a", app), ("g", guid));
+            var change = "/field/" + Galmelio.Transact.Actions.JournalStageChange;
+
+            var toDraft = await _host.PostAsync(change, new { versionguid = guid, oldId = draft, newId = draft });
+            var voided = await _host.PostAsync(change, new { versionguid = guid, oldId = draft, newId = cancelled });
+
+            Assert.Equal("Stage Changed Successfully", (string)toDraft["Message"]);
+            Assert.Equal("Stage Changed Successfully", (string)voided["Message"]);
+            Assert.Equal("3:0.0000:" + cancelled, (string)await Sql("select j.journalstatusid || ':' || j.totalamount || ':' || v.stageid from galmeliotransact_journals j join galmeliotransact_vouchers v on v.voucherid = j.journalid where j.journalid = @j", ("j", journal)));
+            Assert.Equal(0m, Convert.ToDecimal(await Sql("select sum(debit + credit) from galmeliotransact_journalentries where journalid = @j", ("j", journal))));
+        }
+            [Fact]
+        public async Task LedgerGroupForm_PreNotesAMovedGroupsOldParent_AndPostCodesTheGroupFromTheAppsSeriesIntoItsReports()
+        {
+            await LedgerTypesAsync();
+            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Ledger Groups', 1) returning installedappid", ("n", "Ledger Groups " + Guid.NewGuid()));
+            await Sql("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('LG', 'LG', 1, 3, 1, @a, 1, 1)", ("a", app));
+            var assets = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values ('Current Assets', 1, 0, 1) returning ledgergroupid");
+            var cash = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values ('Cash-in-Hand', 1, 0, 1) returning ledgergroupid");
+            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, installedappid, tenantid) values ('Bank Accounts', 0, @p, @a, 1) returning ledgergroupid", ("p", cash), ("a", app));
+
+            var pre = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerGroupPreActionProvider", new { defaultPKValue = group, requestObject = new { ledgergroupid = group.ToString(), parentid = assets.ToString() } });
+            var post = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerGroupPostActionProvider", new
+            {
+                defaultPKValue = group,
+                requestObject = new
+                {
+                    RequestObj = new { ledgergroupid = group.ToString() },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_ledgergroups", PrimaryKeyColumn = "ledgergroupid", Parameters = new { ledgergroupid = group, groupname = "Bank Accounts", seriesid = 0, __Id = 0, installedappid = app, ledgertypeid = 0, parentid = cash, isbalancesheet = true, istrialbalance = true, isprofitandloss = false } } }
+                }
+            });
+
+            Assert.Equal(cash, (long)pre["Result"]["Obj"]["oldledgergroupid"]);
+            Assert.Equal("Sucess", (string)post["Message"]);
+            Assert.Equal("LG001:1", (string)await Sql("select code || ':' || ledgertypeid from galmeliotransact_ledgergroups where ledgergroupid = @g", ("g", group)));
+            Assert.Equal("1,2", (string)await Sql("select string_agg(reporttypeid::text, ',' order by reporttypeid) from galmeliotransact_balancesheetgroups where ledgergroupid = @g", ("g", group)));
+        }
+            [Fact]
+        public async Task GenerateLedgerTypeSerialNumber_CodesTheTypeFromItsSeries()
+        {
+            await LedgerTypesAsync();
+            var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Provisions', 1) returning ledgertypeid");
+            var prefix = "T" + Random.Shared.Next(1000, 10000);
+            var series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('Types', @p, 1, 3, 1, 0, 1, 1) returning seriesid", ("p", prefix));
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.GenerateLedgerTypeSerialNumber", new
+            {
+                defaultPKValue = type,
+                requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliotransact_ledgertypes", PrimaryKeyColumn = "ledgertypeid", Parameters = new { ledgertypeid = type, ledgertypename = "Provisions", seriesid = series } } } }
+            });
+
+            Assert.Equal("Sucess", (string)result["Message"]);
+            Assert.Equal(type + "_" + prefix + "001", (string)await Sql("select code from galmeliotransact_ledgertypes where ledgertypeid = @t", ("t", type)));
+        }
+            [Fact]
+        public async Task DuplicateJournalPreAction_GivesANewJournalFromTheGivenOne_WithItsTypeLedgersAndBranch()
+        {
+            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, firstledgerid, secondledgerid, branchid, tenantid) values ('2024-10-01', @t, 'JV-11', 2, 90, @c, @b, 3, 1) returning journalid",
+                ("t", type), ("c", cash), ("b", bank));
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.DuplicatePreActionProvider, new
+            {
+                defaultPKValue = journal,
+                requestObject = new { journalid = journal.ToString(), journaldate = "2024-11-01", refdate = "2024-11-01", notes = "again", VoucherEntries = "[]", recurtypeid = "0", refno = "R-9", seriesid = "0", isautorecurring = false, journalentryid = "0", issingleaccount = false, isdefaultnarration = false, totalamount = "90" }
+            });
+
+            var obj = result["Result"]["Obj"];
+            Assert.Equal(0, (long)obj["journalid"]);
+            Assert.Equal(journal.ToString(), (string)obj["duplicatejournalid"]);
+            Assert.Equal(type, (long)obj["journaltypeid"]);
+            Assert.Equal(cash, (long)obj["firstledgerid"]);
+            Assert.Equal(3, (long)obj["branchid"]);
+            Assert.Equal("2024-11-01", (string)obj["journaldate"]);
+        }
+            [Fact]
+        public async Task ProductLandingCostPreAction_KeepsTheStoredAmountAndPassesTheNewOneOn()
+        {
+            var voucher = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var invoice = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var cost = await Id("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, perunitcost, tenantid) values (@v, @i, 120, 12, 1) returning productlandingcostid", ("v", voucher), ("i", invoice));
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Vouchers.ActionProviders.VoucherProductLandingCostPreActionProvider", new
+            {
+                defaultPKValue = cost,
+                requestObject = new { invoiceid = voucher.ToString(), refjournalid = invoice.ToString(), productlandingcostid = cost.ToString(), amount = "150" }
+            });
+
+            Assert.Equal("150", (string)result["Result"]["Obj"]["newamount"]);
+            Assert.Equal(120m, (decimal)result["Result"]["Obj"]["amount"]);
+        }
+            [Fact]
+        public async Task CompanyLedger_RenamesTheLedgerOfTheCompany()
+        {
+            var company = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var ledger = await NewLedgerAsync("Old name " + Guid.NewGuid());
+            await Sql("update galmeliotransact_ledgers set portalgroupids = @p where ledgerid = @l", ("p", "5|" + company), ("l", ledger));
+            object Company(long id, string companyName) => new { defaultPKValue = id, requestObject = new { }, docParametersList = new[] { new { DocType = "galmeliocrm_companies", Parameters = new { companyid = id, companyname = companyName } } } };
+            const string Provider = "/form/Galmelio.Transact.Ledgers.ActionProvider.CompanyLedgerActionProvider";
+
+            await _host.PostAsync(Provider, Company(company, "Renamed Co"));
+
+            Assert.Equal("Renamed Co:" + company, (string)await Sql("select ledgername || ':' || portalgroupids from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger)));
+        }
     }
 }
