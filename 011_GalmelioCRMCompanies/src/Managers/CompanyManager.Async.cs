@@ -128,8 +128,9 @@ namespace Galmelio.CRM.Companies.Managers
         {
             var filter = request.Filter();
             if(!request.Identity.IsAdmin){
-                var query = new Select("galmeliocrm_userbranches").Columns("branchid");
-                query.Where("userid", request.Identity.UserId);
+                var query = new Select("galmeliocrm_userbranches").Columns("galmeliocrm_branches.companyid")
+                    .InnerJoin("galmeliocrm_branches", Exp.EqColumns("galmeliocrm_userbranches.branchid", "galmeliocrm_branches.branchid"));
+                query.Where("galmeliocrm_userbranches.userid", request.Identity.UserId);
                 filter = Exp.InQuery("companyid",query);
                 
             }
@@ -237,8 +238,8 @@ namespace Galmelio.CRM.Companies.Managers
         {
              var filter = request.Filter();
              if(!request.Identity.IsAdmin){
-                var query = new Select("Galmeliocrm_UserBranches");
-                query.Where("contactid",request.Identity.UserId);
+                var query = new Select("Galmeliocrm_UserBranches").Columns("branchid");
+                query.Where("userid",request.Identity.UserId);
                 filter &= Exp.InQuery("BranchId",query);
                 
             }

@@ -1,0 +1,126 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.CRM
+{
+    /// <summary>011 Companies through the host: companies, user branches, branch details, lines of business and the form providers.</summary>
+    [Collection("host")]
+    public class CompaniesTests
+    {
+        private readonly HostFixture _host;
+
+        public CompaniesTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+
+        /// <summary>A company with its contact row and one branch (an address of the company, aliased), for a user with a contact; gives (company, branch).</summary>
+        private static async Task<(long Company, long Branch, string Name)> NewCompanyBranchAsync(long user)
+        {
+            var company = NewId();
+            var name = "Company " + Guid.NewGuid();
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, shortcode, tenantid) values (@c, @n, 'CO', 1)", ("c", company), ("n", name));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, @n, 1, 1)", ("c", company), ("n", name));
+            var country = await Id("insert into galmeliocrm_countries (countryname, tenantid) values ('India', 1) returning countryid");
+            var state = await Id("insert into galmeliocrm_states (statename, countryid, tenantid) values ('Karnataka', @c, 1) returning stateid", ("c", country));
+            var district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid) values ('Bangalore Urban', @s, 1) returning districtid", ("s", state));
+            var city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid) values ('Bangalore', @d, 1) returning cityid", ("d", district));
+            var branch = await Id("insert into galmeliocrm_contactaddress (contactid, aliasname, addressname, addressline1, cityid, statusid, tenantid) values (@c, 'Bangalore HO', 'Head Office', '12 MG Road', @city, 1, 1) returning contactaddressid",
+                ("c", company), ("city", city));
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, shortcode, branchtypeid, statusid, tenantid) values (@b, @c, 'HO', 2, 1, 1)", ("b", branch), ("c", company));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, userid, statusid, tenantid) values (@u, 'User', @u, 1, 1) on conflict do nothing", ("u", user));
+            return (company, branch, name);
+        }
+
+        [Fact]
+        public async Task UserBranchesGiveTheAssignedBranchAndItsCompany()
+        {
+            var user = NewId();
+            var (company, branch, name) = await NewCompanyBranchAsync(user);
+            await HostFixture.SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, statusid, tenantid) values (@u, @b, 1, 1)", ("u", user), ("b", branch));
+
+            var userBranches = await _host.PostAsync($"/select/galmelio/crm/companies/getuserbranches?contactid={user}", user: user);
+            var companies = await _host.PostAsync("/select/galmelio/crm/companies/getcompanies", user: user);
+            var byIds = await _host.PostAsync($"/select/galmelio/crm/companies/getbranchesbyids?selectedbranchids={branch}&userid={user}", user: user);
+            var auto = await _host.PostAsync("/select/galmelio/crm/companies/getbranchesAutoComplete?term=Bangalore", user: user);
+            var userAuto = await _host.PostAsync($"/select/galmelio/crm/companies/getuserbranchesautoComplete?userid={user}&term=Bangalore", user: user);
+
+            Assert.Equal(branch, (long)userBranches["Result"].Single()["BranchId"]);
+            Assert.Equal(name, (string)companies["Result"].Single()["CompanyName"]);
+            Assert.Equal(branch, (long)byIds["Result"].Single()["BranchId"]);
+            Assert.Equal(branch.ToString(), (string)auto["Result"].Single()["Id"]);
+            Assert.Equal("HO", (string)userAuto["Result"].Single()["Id"]);
+        }
+
+        [Fact]
+        public async Task UpdateBranchDetailsSavesTheShortCode()
+        {
+            var user = NewId();
+            var (company, branch, _) = await NewCompanyBranchAsync(user);
+            var place = Guid.NewGuid().ToString("N");
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Platform_Crm_Cities_App_Cities_CreateForm', 'galmeliocrm_cities', 'cityid', 1 " +
+                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Platform_Crm_Cities_App_Cities_CreateForm')");
+            var country = await Id("insert into galmeliocrm_countries (countryname, tenantid) values (@n, 1) returning countryid", ("n", "Country " + place));
+            var state = await Id("insert into galmeliocrm_states (statename, countryid, tenantid) values (@n, @c, 1) returning stateid", ("n", "State " + place), ("c", country));
+            await HostFixture.SqlAsync("insert into galmeliocrm_districts (districtname, stateid, tenantid) values (@n, @s, 1)", ("n", "District " + place), ("s", state));
+
+            await _host.PostAsync("/action/galmelio/crm/Branches/updateBranchdetails",
+                new { BranchId = branch, ShortCode = "HOB", CompanyId = company, CityName = "City " + place, CityCode = "BLR", DistrictName = "District " + place, StateName = "State " + place, CountryName = "Country " + place,
+                    AliasName = "Bangalore HO", Addressline1 = "1 MG Road", PinCode = "560001" });
+
+            Assert.Equal("HOB", (string)await HostFixture.SqlAsync("select shortcode from galmeliocrm_branches where branchid = @b", ("b", branch)));
+            Assert.Equal("1 MG Road", (string)await HostFixture.SqlAsync("select addressline1 from galmeliocrm_contactaddress where contactaddressid = @b", ("b", branch)));
+        }
+
+        [Fact]
+        public async Task GetAssignedCompaniesTakesBarSeparatedIds()
+        {
+            var user = NewId();
+            var (first, _, _) = await NewCompanyBranchAsync(user);
+            var (second, _, _) = await NewCompanyBranchAsync(user);
+
+            var both = await _host.PostAsync($"/select/galmelio/crm/companies/GetAssignedCompanies?CompanyIds={first}|{second}");
+            var comma = await _host.PostAsync($"/select/galmelio/crm/companies/GetAssignedCompanies?CompanyIds={first},{second}", ok: false);
+
+            Assert.Equal(new[] { first, second }.OrderBy(i => i), both.Select(c => (long)c["CompanyId"]).OrderBy(i => i));
+            Assert.Equal($"The input string '{first},{second}' was not in a correct format.", (string)comma["Message"]);
+        }
+
+        [Fact]
+        public async Task GetBankBranchGivesTheBranchWithBankAndCity()
+        {
+            var bank = await Id("insert into galmeliotransact_banks (bankname, tenantid) values ('State Bank', 1) returning bankid");
+            var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Mysore', 1) returning cityid");
+            var bankBranch = await Id("insert into galmeliotransact_bankbranches (bankid, branchaddress, ifsccode, cityid, statusid, tenantid) values (@b, 'Main Road', 'SBIN0001', @c, 1, 1) returning bankbranchid",
+                ("b", bank), ("c", city));
+
+            var result = await _host.PostAsync($"/select/galmelio/crm/companies/getbankbranches?bankbranchid={bankBranch}");
+
+            Assert.Equal("SBIN0001", (string)result["Result"]["IFSCCode"]);
+            Assert.Equal("State Bank", (string)result["Result"]["BankName"]);
+            Assert.Equal("Mysore", (string)result["Result"]["CityName"]);
+        }
+
+        [Fact]
+        public async Task LobsByAddressAndTagLobsGiveTheUsersLines()
+        {
+            var user = NewId();
+            var (company, address, _) = await NewCompanyBranchAsync(user);
+            var group = await Id("insert into unibasecmn_taggroups (groupname, tenantid) values ('Retail', 1) returning taggroupid");
+            var name = "Retail " + Guid.NewGuid();
+            var lob = await Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, taggroupid, statusid, tenantid) values (@n, 'R', 1, @g, 1, 1) returning lobid", ("n", name), ("g", group));
+            await HostFixture.SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, statusid, tenantid) values (@l, @a, @u, 1, 1)", ("l", lob), ("a", address), ("u", user));
+            await HostFixture.SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, refid, tenantid) values (@g, @u, 1), (@g, @c, 1)", ("g", group), ("u", user), ("c", company));
+
+            var byAddress = await _host.PostAsync($"/select/galmelio/crm/lobs/getlobsbyaddressid?addressid={address}", user: user);
+            var tagged = await _host.PostAsync("/select/galmelio/crm/lobs/gettaglobs", user: user);
+
+            Assert.Equal(name, (string)byAddress["Result"].Single()["LobName"]);
+            Assert.Equal(lob, (long)tagged["Result"].Single()["LobId"]);
+        }
+    }
+}
