@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -121,6 +122,64 @@ namespace Galmelio.Tests.CRM
 
             Assert.Equal(name, (string)byAddress["Result"].Single()["LobName"]);
             Assert.Equal(lob, (long)tagged["Result"].Single()["LobId"]);
+        }
+            [Fact]
+        public async Task BranchSettingsReplaceTheUsersBranchesAndSetTheDefault()
+        {
+            var user = NewId();
+            var (_, first, _) = await NewCompanyBranchAsync(user);
+            var (_, second, _) = await NewCompanyBranchAsync(user);
+            var (_, dropped, _) = await NewCompanyBranchAsync(user);
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultbranchid = 0 where contactid = @u", ("u", user));
+            await HostFixture.SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, statusid, tenantid) values (@u, @b, 1, 1), (@u, @d, 1, 1)", ("u", user), ("b", first), ("d", dropped));
+
+            var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.BranchSettings, new { requestObject = new { branchid = $"|{first}|{second}|", userid = user } });
+
+            Assert.Equal("Success", (string)result["Message"]);
+            var branches = ((string)await HostFixture.SqlAsync("select string_agg(branchid::text, ',' order by branchid) from galmeliocrm_userbranches where userid = @u", ("u", user)));
+            Assert.Equal(string.Join(",", new[] { first, second }.OrderBy(b => b)), branches);
+            Assert.Equal(first, Convert.ToInt64(await HostFixture.SqlAsync("select defaultbranchid from galmeliocrm_contacts where contactid = @u", ("u", user))));
+        }
+
+        [Fact]
+        public async Task LobBranchSettingsWriteTheSevenLedgerSettingsForEachBranch()
+        {
+            var lob = await Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values ('Retail', 'R', 1, 1, 1) returning lobid");
+            var ledger = await Id("insert into galmeliotransact_lobledgers (lobid, tenantid) values (@l, 1) returning lobledgerid", ("l", lob));
+            var (_, first, _) = await NewCompanyBranchAsync(NewId());
+            var (_, second, _) = await NewCompanyBranchAsync(NewId());
+
+            var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.LobBranchSettings, new
+            {
+                defaultPKValue = ledger,
+                requestObject = new
+                {
+                    RequestObj = new { lobledgerid = 0, branchids = $"|{first}|{second}|", lobid = lob, discountsales_setting = true, discountpurchase_setting = false, discountsales_id = 11,
+                        discountpurchase_id = 12, expensesales_id = 13, expensepurchase_id = 14, adjustment_id = 15, itemreconcilcreditaccountid = 16, itemreconcildebitaccountid = 17 },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_lobledgers", PrimaryKeyColumn = "lobledgerid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { lobledgerid = ledger, updateguid = "" } } }
+                }
+            });
+
+            Assert.Equal("LobBranchSettings Saved Successfully", (string)result["Message"]);
+            var guid = (string)await HostFixture.SqlAsync("select updateguid from galmeliotransact_lobledgers where lobledgerid = @l", ("l", ledger));
+            Assert.Equal(14L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_lobledgersettings where lobid = @l and updateguid = @g", ("l", lob), ("g", guid))));
+            Assert.Equal("true", (string)await HostFixture.SqlAsync("select settingvalue2 from galmeliotransact_lobledgersettings where lobid = @l and branchid = @b and settingvalue1 = '11'", ("l", lob), ("b", first)));
+        }
+
+        [Fact]
+        public async Task UserBranchSaveOfAnotherBranchByAUserGivesNoAccessRow()
+        {
+            var user = NewId();
+            var (_, branch, _) = await NewCompanyBranchAsync(user);
+
+            var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.UserBranch, new
+            {
+                defaultPKValue = branch,
+                requestObject = new { DocParameters = new[] { new { DocType = "galmeliocrm_branches", PrimaryKeyColumn = "branchid", Parameters = new Dictionary<string, object> { ["branchid"] = branch, ["__IsNewEntity"] = true } } } }
+            }, user: user);
+
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_userbranches where branchid = @b", ("b", branch))));
         }
     }
 }
