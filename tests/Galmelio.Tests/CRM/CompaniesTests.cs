@@ -181,5 +181,108 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("Success", (string)result["Message"]);
             Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_userbranches where branchid = @b", ("b", branch))));
         }
+            [Fact]
+        public async Task RefreshBranchTypesKeepsOneRowOfEachType()
+        {
+            var action = await _host.PostAsync("/action/galmelio/crm/companies/refreshbranchtypes");
+            await _host.PostAsync("/apis/galmelio/crm/companies/refreshbranchtypes");
+
+            Assert.Equal("Branch Types Refreshed Successfully", (string)action["Message"]);
+            Assert.Equal("Branch,Warehouse,Warehouse/Branch", (string)await HostFixture.SqlAsync("select string_agg(branchtypename, ',' order by branchtypename) from galmeliocrm_branchtypes"));
+        }
+
+        [Fact]
+        public async Task UpdateCompanyDetailsSavesNameAndCodeAndTheAutoCompleteFindsIt()
+        {
+            var (company, _, _) = await NewCompanyBranchAsync(NewId());
+            var name = "Renamed " + Guid.NewGuid();
+
+            var result = await _host.PostAsync("/action/galmelio/crm/Companies/updatecompanydetails", new { CompanyId = company, CompanyName = name, ShortCode = "GIP" });
+            var auto = await _host.PostAsync($"/select/galmelio/crm/companies/getcompaniesAutoComplete?term={name}");
+
+            Assert.Equal("Company Updated Successfully", (string)result["Message"]);
+            Assert.Equal("GIP", (string)await HostFixture.SqlAsync("select shortcode from galmeliocrm_companies where companyid = @c and companyname = @n", ("c", company), ("n", name)));
+            Assert.Equal(company.ToString(), (string)auto["Result"].Single()["Id"]);
+        }
+
+        [Fact]
+        public async Task CompanyBranchesAndTheirAutoCompletesGiveTheBranch()
+        {
+            var (company, branch, _) = await NewCompanyBranchAsync(NewId());
+
+            var byCompany = await _host.PostAsync($"/select/galmelio/crm/companies/getallbranchesbycompanyid?companyid={company}");
+            var all = await _host.PostAsync("/select/galmelio/crm/companies/getbranches");
+            var auto = await _host.PostAsync("/select/galmelio/crm/companies/getallbranchesautoComplete?term=Bangalore HO");
+            var byCompanies = await _host.PostAsync($"/select/galmelio/crm/companies/getbranchesbycompaniesAutoComplete?companyids={company}&term=Bang");
+
+            Assert.Equal(branch, (long)byCompany["Result"].Single()["BranchId"]);
+            Assert.Contains(branch, all["Result"].Select(b => (long)b["BranchId"]));
+            Assert.Contains("HO", auto["Result"].Select(o => (string)o["Id"]));
+            Assert.Equal(branch.ToString(), (string)byCompanies["Result"].Single()["Id"]);
+        }
+
+        [Fact]
+        public async Task LobTagGroupAndAutoAssignTagTheUserToTheLine()
+        {
+            var user = NewId();
+            var group = await Id("insert into unibasecmn_taggroups (groupname, tenantid) values ('Wholesale', 1) returning taggroupid");
+            var lob = await Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, taggroupid, statusid, tenantid) values ('Wholesale', 'W', 1, @g, 1, 1) returning lobid", ("g", group));
+
+            var byGroup = await _host.PostAsync($"/select/galmelio/crm/lobs/getlobtaggroups?taggroupid={group}");
+            var assigned = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.AutoAssignLobTag, new { defaultPKValue = lob, requestObject = new { lobid = lob } }, user: user);
+            var again = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.AutoAssignLobTag, new { defaultPKValue = lob, requestObject = new { lobid = lob } }, user: user);
+            var missing = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.AutoAssignLobTag, new { defaultPKValue = -1, requestObject = new { lobid = -1 } }, user: user, ok: false);
+
+            Assert.Equal(lob, (long)byGroup["Result"]["LobId"]);
+            Assert.Equal("success", (string)assigned["Message"]);
+            Assert.Equal("success", (string)again["Message"]);
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibasecmn_groupwisetags where taggroupid = @g and refid = @u", ("g", group), ("u", user))));
+            Assert.Equal("Lob Not fount", (string)missing["Message"]);
+        }
+
+        [Fact]
+        public async Task NewLobSavesTheSalesAndPurchaseOrderSettings()
+        {
+            var lob = await Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values ('Retail', 'R', 1, 1, 1) returning lobid");
+            foreach (var form in new[] { "Galmelio_Transact_Lob_BranchSettings_Form_SalesOrder_CreateForm", "Galmelio_Transact_Lob_BranchSettings_Form_PurchaseOrder_CreateForm" })
+                await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_branchsettings', 'branchsettingid', 1 " +
+                    "where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+
+            var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.Lob, new
+            {
+                defaultPKValue = lob,
+                requestObject = new { RequestObj = new { lobid = 0 }, DocParameters = new[] { new { DocType = "galmeliocmn_lobs", PrimaryKeyColumn = "lobid", Parameters = new { lobid = lob, versionguid = Guid.NewGuid().ToString() } } } }
+            });
+
+            Assert.Equal("Lob Saved Successfully", (string)result["Message"]);
+            Assert.Equal("DC First,GRN First", (string)await HostFixture.SqlAsync("select string_agg(settingvalue, ',' order by settingvalue) from galmeliotransact_branchsettings where lobid = @l", ("l", lob)));
+        }
+
+        [Fact]
+        public async Task BranchPreActionTakesTheCompanyAsTheContactByIdOrName()
+        {
+            var (company, _, name) = await NewCompanyBranchAsync(NewId());
+
+            var byId = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.Branch, new { requestObject = new { companyid = company } });
+            var byName = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.Branch, new { requestObject = new { companyid = 0, companyid_companyname = name } });
+
+            Assert.Equal(company.ToString(), (string)byId["Result"]["Obj"]["contactid"]);
+            Assert.Equal(company.ToString(), (string)byName["Result"]["Obj"]["contactid"]);
+        }
+
+        [Fact]
+        public async Task RoleSettingsReplaceTheUsersRoles()
+        {
+            var user = NewId();
+            var kept = await Id("insert into unibasepermissions_roles (rolename, tenantid) values ('Kept', 1) returning roleid");
+            var added = await Id("insert into unibasepermissions_roles (rolename, tenantid) values ('Added', 1) returning roleid");
+            var dropped = await Id("insert into unibasepermissions_roles (rolename, tenantid) values ('Dropped', 1) returning roleid");
+            await HostFixture.SqlAsync("insert into unibasepermissions_userroles (userid, roleid, tenantid) values (@u, @k, 1), (@u, @d, 1)", ("u", user), ("k", kept), ("d", dropped));
+
+            await _host.PostAsync("/form/" + Galmelio.CRM.Actions.RoleSettings, new { requestObject = new { roleid = $"|{kept}|{added}|", userid = user } });
+
+            var roles = (string)await HostFixture.SqlAsync("select string_agg(roleid::text, ',' order by roleid) from unibasepermissions_userroles where userid = @u", ("u", user));
+            Assert.Equal($"{kept},{added}", roles);
+        }
     }
 }
