@@ -111,7 +111,7 @@ namespace Galmelio.Tests.CRM
         {
             var user = NewId();
             var (company, address, _) = await NewCompanyBranchAsync(user);
-            var group = await Id("insert into unibasecmn_taggroups (groupname, tenantid) values ('Retail', 1) returning taggroupid");
+            var group = await Id("insert into unibasecmn_taggroups (taggroupid, groupname, tenantid) values (@g, 'Retail', 1) returning taggroupid", ("g", NewId()));
             var name = "Retail " + Guid.NewGuid();
             var lob = await Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, taggroupid, statusid, tenantid) values (@n, 'R', 1, @g, 1, 1) returning lobid", ("n", name), ("g", group));
             await HostFixture.SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, statusid, tenantid) values (@l, @a, @u, 1, 1)", ("l", lob), ("a", address), ("u", user));
@@ -225,7 +225,7 @@ namespace Galmelio.Tests.CRM
         public async Task LobTagGroupAndAutoAssignTagTheUserToTheLine()
         {
             var user = NewId();
-            var group = await Id("insert into unibasecmn_taggroups (groupname, tenantid) values ('Wholesale', 1) returning taggroupid");
+            var group = await Id("insert into unibasecmn_taggroups (taggroupid, groupname, tenantid) values (@g, 'Wholesale', 1) returning taggroupid", ("g", NewId()));
             var lob = await Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, taggroupid, statusid, tenantid) values ('Wholesale', 'W', 1, @g, 1, 1) returning lobid", ("g", group));
 
             var byGroup = await _host.PostAsync($"/select/galmelio/crm/lobs/getlobtaggroups?taggroupid={group}");
