@@ -293,5 +293,51 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_contacts where contactname = @n", ("n", name))));
             Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_visitors where visitorid = @v and photourl = 'photo-1'", ("v", visitor))));
         }
+
+        [Fact]
+        public async Task CheckMobileNumberRefusesAKnownNumberOrEmailOnly()
+        {
+            var code = await NewVisitorAsync(1, "Visitor " + Guid.NewGuid());
+            var number = NewPerson().ToString();
+            await HostFixture.SqlAsync("update galmeliocrm_visitornumbers set mobilenumber = @m where visitorid = (select visitorid from galmeliocrm_visitors where code = @c)", ("m", number), ("c", code));
+
+            var known = await _host.PostAsync($"/action/galmelio/crm/visitors/checkmobilenumber?mobilenumber={number}&emailid=new-{code}@example.com", user: NewPerson(), ok: false);
+            var unknown = await _host.PostAsync($"/action/galmelio/crm/visitors/checkmobilenumber?mobilenumber={NewPerson()}&emailid=new-{code}@example.com", user: NewPerson());
+
+            Assert.Equal("Mobile Number And Email Id Alredy Exit", (string)known["Message"]);
+            Assert.Equal("success", (string)unknown["Message"]);
+        }
+
+        [Fact]
+        public async Task VisitorsByMobileNumberGivesTheNumbersVisitor()
+        {
+            var name = "Visitor " + Guid.NewGuid();
+            var code = await NewVisitorAsync(1, name);
+            var number = NewPerson().ToString();
+            await HostFixture.SqlAsync("update galmeliocrm_visitornumbers set mobilenumber = @m, lastupdateddate = now() where visitorid = (select visitorid from galmeliocrm_visitors where code = @c)", ("m", number), ("c", code));
+
+            var result = await _host.PostAsync($"/select/galmelio/crm/visitors/visitorsbymobilenumber?mobilenumber={number}", user: NewPerson());
+
+            Assert.Equal(name, (string)result["Result"]["FullName"]);
+        }
+
+        [Fact]
+        public async Task CheckoutSavesTheFeedbackAndMovesTheVisitorToCheckOut()
+        {
+            var code = await NewVisitorAsync(1, "Guest " + Guid.NewGuid());
+            var app = NewPerson();
+            var visitor = await Id("update galmeliocrm_visitors set installedappid = @a, typeofvisitor = 1 where code = @c returning visitorid", ("a", app), ("c", code));
+            await HostFixture.SqlAsync("insert into galmeliocrm_visitorcheckout (visitorid, uniqueid, versionguid, tenantid) values (@v, @c, 'v-1', 1)", ("v", visitor), ("c", code));
+            var checkOut = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'CheckOut') returning stagestatusid) " +
+                "insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'Out', stagestatusid, 1 from ss returning stageid", ("a", app));
+
+            await _host.PostAsync("/form/CRM.Visitors.ActionProviders.UpdateCheckoutPreAction", new
+            {
+                requestObject = new { uniqueid = code, visitorid = visitor, feedbackrating = "{\"Comments\":\"Good\",\"Rating\":\"4\"}" }
+            }, user: NewPerson());
+
+            Assert.Equal(4, Convert.ToInt32(await HostFixture.SqlAsync("select rating from galmeliocrm_visitorcheckout where visitorid = @v and checkoutdate is not null and comments = 'Good'", ("v", visitor))));
+            Assert.Equal(checkOut, await Id("select stageid from galmeliocrm_visitors where visitorid = @v", ("v", visitor)));
+        }
     }
 }

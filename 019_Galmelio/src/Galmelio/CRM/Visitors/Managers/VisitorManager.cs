@@ -263,7 +263,14 @@ namespace Galmelio.CRM.Visitors.Managers
             var connection = GetConnection(srequest);
 
             var sql = new Select("galmeliocrm_visitors").AllColumns();
+            sql.Where(Exp.InQuery("visitorid", new Select("galmeliocrm_visitornumbers").Columns("visitorid").Where("mobilenumber", mobileNumber))
+                | Exp.InQuery("visitorid", new Select("galmeliocrm_visitoremails").Columns("visitorid").Where("emailid", emailId)));
             var viparam = new List<Parameter>();
+            var visitors = await GetDataTableAsync(srequest, sql, viparam);
+            if (visitors.Rows.Count == 0)
+            {
+                return ActionResponse<Visitor>.CreateSuccessResponse("success");
+            }
 
             return ActionResponse<Visitor>.CreateErrorResponse("", "Mobile Number And Email Id Alredy Exit");
         }
