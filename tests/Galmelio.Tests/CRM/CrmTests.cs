@@ -339,5 +339,29 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(4, Convert.ToInt32(await HostFixture.SqlAsync("select rating from galmeliocrm_visitorcheckout where visitorid = @v and checkoutdate is not null and comments = 'Good'", ("v", visitor))));
             Assert.Equal(checkOut, await Id("select stageid from galmeliocrm_visitors where visitorid = @v", ("v", visitor)));
         }
+
+        [Fact]
+        public async Task CheckInOfAnInvitedVisitorSavesTheItemAndMovesToCheckIn()
+        {
+            var code = await NewVisitorAsync(3, "Invitee " + Guid.NewGuid());
+            var app = NewPerson();
+            var number = NewPerson().ToString();
+            var visitor = await Id("update galmeliocrm_visitors set installedappid = @a where code = @c returning visitorid", ("a", app), ("c", code));
+            await HostFixture.SqlAsync("update galmeliocrm_visitornumbers set mobilenumber = @m where visitorid = @v", ("m", number), ("v", visitor));
+            var checkIn = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'CheckIn') returning stagestatusid) " +
+                "insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'In', stagestatusid, 1 from ss returning stageid", ("a", app));
+
+            await _host.PostAsync("/form/Galmelio.CRM.Visitors.ActionProviders.UpdateVisitorPreInvitePreAction", new
+            {
+                requestObject = new
+                {
+                    Captureimage = "[{\"image\":\"/files/in.png\"}]", mobilenumber = number, employeeid = 7, cityid = 1, visitornumberid = 0, purposeofvisit = 2,
+                    VisitorItems = "[{\"visitoritemname\":\"Laptop\",\"serialnumber\":\"SN1\",\"quantity\":\"1\",\"brand\":\"Acme\"}]"
+                }
+            }, user: NewPerson());
+
+            Assert.Equal("Laptop", await HostFixture.SqlAsync("select visitoritemname from galmeliocrm_visitoritems where visitorid = @v", ("v", visitor)));
+            Assert.Equal(checkIn, await Id("select stageid from galmeliocrm_visitors where visitorid = @v and typeofvisitor = 1 and photourl = '/files/in.png'", ("v", visitor)));
+        }
     }
 }
