@@ -363,5 +363,19 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("Laptop", await HostFixture.SqlAsync("select visitoritemname from galmeliocrm_visitoritems where visitorid = @v", ("v", visitor)));
             Assert.Equal(checkIn, await Id("select stageid from galmeliocrm_visitors where visitorid = @v and typeofvisitor = 1 and photourl = '/files/in.png'", ("v", visitor)));
         }
+
+        [Fact]
+        public async Task FeedbackStampsTheVisitorsLastUpdate()
+        {
+            var code = await NewVisitorAsync(1, "Guest " + Guid.NewGuid());
+            var visitor = await Id("update galmeliocrm_visitors set lastupdateddate = null where code = @c returning visitorid", ("c", code));
+
+            await _host.PostAsync("/form/CRM.Visitors.ActionProviders.FeedBackPostActionProvider", new
+            {
+                requestObject = new { DocParameters = new[] { new { DocType = "galmeliocrm_visitors", Parameters = new { visitorid = visitor } } } }
+            }, user: NewPerson());
+
+            Assert.NotNull(await HostFixture.SqlAsync("select lastupdateddate from galmeliocrm_visitors where visitorid = @v", ("v", visitor)) as DateTime?);
+        }
     }
 }
