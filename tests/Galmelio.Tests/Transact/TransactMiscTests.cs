@@ -250,5 +250,46 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(tagged + "," + byChild, (string)enrolled);
         }
 
+        private const string OfferForms = "/form/Galmelio.Transact.Offers.ActionProviders.";
+
+        [Fact]
+        public async Task PlanStatusChangeSwitchesEachPlanOnOrOff()
+        {
+            var lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid) values ('Retail', 1) returning lobid");
+            var scheme = await Id("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
+            var group = await Id("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, tenantid) values ('Campaign', @l, @s, 1) returning offergroupid", ("l", lob), ("s", scheme));
+            var offer = await Id("insert into galmeliotransact_offers (offername, offergroupid, fromdate, tenantid) values ('Offer', @g, now(), 1) returning offerid", ("g", group));
+            var active = await Id("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('On', @o, 1, 1) returning planid", ("o", offer));
+            var inactive = await Id("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('Off', @o, 2, 1) returning planid", ("o", offer));
+
+            await _host.PostAsync(OfferForms + "PlanStatusChangePreActionProvider", new { defaultPKValue = 0, requestObject = new { planid = $"{active}|{inactive}|" } });
+
+            Assert.Equal(2, Convert.ToInt32(await Sql("select statusid from galmeliotransact_plans where planid = @p", ("p", active))));
+            Assert.Equal(1, Convert.ToInt32(await Sql("select statusid from galmeliotransact_plans where planid = @p", ("p", inactive))));
+        }
+
+        [Fact]
+        public async Task WalletPayoutBelowTheNewestMaximumIsRefused()
+        {
+            await Sql("insert into galmeliotransact_walletpayoutsettings (maxpayout, createddate, tenantid) values (1000000, now() + interval '1 day', 1)");
+
+            var result = await _host.PostAsync(OfferForms + "WalletPayoutSettingsPreActionProvider", new { defaultPKValue = 0, requestObject = new { redeemvalue = 500, walletvalue = 800 } }, ok: false);
+
+            Assert.Equal("Maximium Amount to Redeem from Wallet 1000000.00", (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task ChangedOfferContactTargetsAddTheDropToTheReducedTargets()
+        {
+            var org = await Id("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Dealer', 1) returning contactid", ("c", NewId()));
+            await Sql("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            var offer = await Id("insert into galmeliotransact_offers (offername, fromdate, tenantid) values ('Offer', now(), 1) returning offerid");
+            var contact = await Id("insert into galmeliotransact_offercontacts (offerid, organizationid, actualtarget, salespersontarget, customertarget, tenantid) values (@o, @org, 100, 50, 40, 1) returning offercontactid", ("o", offer), ("org", org));
+
+            var result = await _host.PostAsync(OfferForms + "SchemeOfferContactsActionProvider", new { defaultPKValue = contact, requestObject = new { offerid = offer, offercontactid = contact, actualtarget = 80, salespersontarget = 50, customertarget = 40 } });
+
+            Assert.Equal(20m, (decimal)result["Result"]["Obj"]["reducedactualtarget"]);
+            Assert.Equal(1, (int)result["Result"]["Obj"]["targetupdatecount"]);
+        }
     }
 }
