@@ -291,5 +291,23 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(20m, (decimal)result["Result"]["Obj"]["reducedactualtarget"]);
             Assert.Equal(1, (int)result["Result"]["Obj"]["targetupdatecount"]);
         }
+
+        [Fact]
+        public async Task RejectingADealerDisablesItsDefaultUser()
+        {
+            var guid = Guid.NewGuid().ToString();
+            var user = NewId();
+            var unibaseId = "u-" + guid;
+            await Sql("insert into unibasecmn_users (userid, username, unibaseid, statusid) values (@u, @n, @n, 1)", ("u", user), ("n", unibaseId));
+            var rejected = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Rejected') returning stagestatusid) " +
+                "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Rejected', stagestatusid, 1 from ss returning stageid");
+            await Sql("insert into unibase_tenants (tenantid) values (1) on conflict do nothing");
+            var org = await Id("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Dealer', 1) returning contactid", ("c", NewId()));
+            await Sql("insert into galmeliocrm_organizations (organizationid, defaultorgcontactid, stageid, versionguid, tenantid) values (@o, @u, @s, @g, 1)", ("o", org), ("u", user), ("s", rejected), ("g", guid));
+
+            await _host.PostAsync("/field/Galmelio_Sales_Transact_Transact_Action_WalletCreation?event=changed", new { versionguid = guid, oldId = 0, newId = rejected });
+
+            Assert.Equal(2, Convert.ToInt32(await Sql("select statusid from unibasecmn_users where userid = @u", ("u", user))));
+        }
     }
 }
