@@ -304,10 +304,13 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task CompanysAutoComplete_ListsTheCompaniesOfTheUsersBranches()
         {
-            var company = await Id("insert into galmeliocrm_companies (companyname, tenantid) values (@n, 1) returning companyid", ("n", "Acme " + Guid.NewGuid()));
-            await Sql("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (7, @c, 1)", ("c", company));
+            var name = "Acme " + Guid.NewGuid().ToString("N");
+            var company = await Id("insert into galmeliocrm_companies (companyname, tenantid) values (@n, 1) returning companyid", ("n", name));
+            var branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await Sql("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
+            await Sql("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (7, @b, 1)", ("b", branch));
 
-            var options = (JArray)(await _host.GetAsync("/select/galmelio/transact/accounting/getcompanysautocomplete?term=ac"))["Result"];
+            var options = (JArray)(await _host.GetAsync("/select/galmelio/transact/accounting/getcompanysautocomplete?term=" + name.Substring(0, 14)))["Result"];
 
             Assert.Contains(options, o => (string)o["Id"] == company.ToString() && ((string)o["Label"]).StartsWith("Acme "));
         }
