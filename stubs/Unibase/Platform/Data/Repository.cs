@@ -48,7 +48,8 @@ namespace Unibase.Platform.Data
                     .Where(p => !p.Name.StartsWith("__") && p.CanRead && !string.Equals(p.Name, pk, StringComparison.OrdinalIgnoreCase)
                         && (p.PropertyType.IsValueType || p.PropertyType == typeof(string) || p.PropertyType == typeof(byte[])))
                     .ToDictionary(p => p.Name.ToLowerInvariant(), p => p.GetValue(entity));
-                var key = EntityMeta.Get(e, "__Id");
+                // An entity that has no __Id is keyed by its key column's property (as GetAsync read it).
+                var key = EntityMeta.Get(e, "__Id") ?? RowMapper.Properties(entity.GetType()).GetValueOrDefault(pk)?.GetValue(entity);
                 bool isNew = entity is BaseEntity be ? be.__IsNewEntity || Convert.ToInt64(key) == 0 : Convert.ToInt64(key) == 0;
                 if (isNew && entity is BaseEntity && !Convert.ToBoolean(EntityMeta.Get(e, "__IsIdentity"))) values[pk.ToLowerInvariant()] = key;
                 var id = await SaveRowAsync(request, table, pk, isNew ? null : key, values);

@@ -1,0 +1,104 @@
+using System;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Transact
+{
+    /// <summary>025_GalmelioTransactEstimates jobs through the host.</summary>
+    [Collection("host")]
+    public class EstimatesTests
+    {
+        private readonly HostFixture _host;
+
+        public EstimatesTests(HostFixture host) { _host = host; }
+
+        /// <summary>An estimate (type 7, org 100) of a new sales estimate app at its draft stage, with two items
+        /// of new SKUs: x 2 @ 100 and x 1 @ 250. Gives the estimate, its app, stage of kind 5 and the SKUs.</summary>
+        private static async Task<(long Estimate, long App, long Negotiation, string Sku1, string Sku2)> EstimateAsync()
+        {
+            string name = Guid.NewGuid().ToString("N").Substring(0, 8);
+            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) select 7, 'Sales Estimate' where not exists (select 1 from galmeliotransact_ordertypes where ordertypeid = 7)");
+            long hsn = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_hsns (hsncode) values ('8471') returning hsnid"));
+            long unit = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid"));
+            long lob = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname) values ('Retail') returning lobid"));
+            long product = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_products (productname, hsnid, unitid, lobid) values ('Widget', @h, @u, @l) returning productid", ("h", hsn), ("u", unit), ("l", lob)));
+            long item1 = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, sku, productid, tenantid, statusid) values ('Widget', @s, @p, 1, 1) returning itemid", ("s", "W-" + name), ("p", product)));
+            long item2 = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, sku, productid, tenantid, statusid) values ('Gadget', @s, @p, 1, 1) returning itemid", ("s", "G-" + name), ("p", product)));
+            long app = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values ('Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate', 'galmeliotransact_estimates', 1) returning installedappid"));
+            long draft = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Draft', @s, 1, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(1))));
+            long negotiation = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Negotiation', @s, 5, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(5))));
+            long estimate = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_estimates (estimateno, estimatetypeid, organizationid, installedappid, stageid, versionguid, tenantid) values (@n, 7, 100, @a, @s, @g, 1) returning estimateid",
+                ("n", "QT-" + name), ("a", app), ("s", draft), ("g", Guid.NewGuid().ToString())));
+            await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, estimateitemindex, tenantid) values (@e, @i1, 2, 100, 200, 1, 1), (@e, @i2, 1, 250, 250, 2, 1)",
+                ("e", estimate), ("i1", item1), ("i2", item2));
+            return (estimate, app, negotiation, "W-" + name, "G-" + name);
+        }
+
+        [Fact]
+        public async Task GetEstimate_and_GetEstimateItembyId_give_the_estimate_and_its_items()
+        {
+            var e = await EstimateAsync();
+            var estimate = await _host.GetAsync("/select/galmelio/transact/estimates/getestimate?id=" + e.Estimate);
+            Assert.Equal(e.Estimate, (long)estimate["Result"]["EstimateId"]);
+            Assert.Equal(7, (int)estimate["Result"]["EstimateTypeId"]);
+
+            var items = (JArray)(await _host.GetAsync("/select/galmelio/transact/estimates/getestimateitembyid?estimateid=" + e.Estimate))["Result"];
+            Assert.Equal(2, items.Count);
+            Assert.Contains(items, i => (string)i["SKU"] == e.Sku1 && (decimal)i["Quantity"] == 2 && (decimal)i["UnitPrice"] == 100);
+            Assert.Contains(items, i => (string)i["SKU"] == e.Sku2 && (decimal)i["Quantity"] == 1 && (decimal)i["UnitPrice"] == 250);
+
+            var one = await _host.GetAsync("/select/galmelio/transact/estimates/getestimateitem?estimateitemid=" + (long)items[0]["EstimateItemId"]);
+            Assert.Equal(e.Estimate, (long)one["Result"]["EstimateId"]);
+        }
+
+        [Fact]
+        public async Task SaveEstimateItem_saves_the_expected_prices_and_moves_the_estimate_to_negotiation()
+        {
+            var e = await EstimateAsync();
+            long estimates = Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimates"));
+            var saved = await _host.PostAsync("/action/galmelio/transact/estimates/saveestimateitem", new
+            {
+                EstimateId = e.Estimate,
+                EstimateItems = new object[] { new { SKU = e.Sku1, UnitPrice = 100, ExpectedPrice = 90 }, new { SKU = e.Sku2, UnitPrice = 250, ExpectedPrice = 240 } }
+            });
+            Assert.Equal("Item saved successfully", (string)saved["Message"]);
+            Assert.Equal(90m, Convert.ToDecimal(await HostFixture.SqlAsync("select expectedprice from galmeliotransact_estimateitems where estimateid = @e and quantity = 2", ("e", e.Estimate))));
+            Assert.Equal(240m, Convert.ToDecimal(await HostFixture.SqlAsync("select expectedprice from galmeliotransact_estimateitems where estimateid = @e and quantity = 1", ("e", e.Estimate))));
+            Assert.Equal(e.Negotiation, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_estimates where estimateid = @e", ("e", e.Estimate))));
+            Assert.Equal("true", (string)await HostFixture.SqlAsync("select negotiation from galmeliotransact_estimates where estimateid = @e", ("e", e.Estimate)));
+            // The totals refresh updates the estimate itself; no other estimate is written.
+            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimateitems where estimateid = @e", ("e", e.Estimate))));
+            Assert.Equal(estimates, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimates")));
+
+            // A price the estimate has no line at is no line of it: nothing is saved.
+            var other = await _host.PostAsync("/action/galmelio/transact/estimates/saveestimateitem", new { EstimateId = e.Estimate, EstimateItems = new object[] { new { SKU = e.Sku1, UnitPrice = 95, ExpectedPrice = 80 } } }, ok: false);
+            Assert.Equal("Quotation Items Not Found", (string)other["Message"]);
+            Assert.Equal(90m, Convert.ToDecimal(await HostFixture.SqlAsync("select expectedprice from galmeliotransact_estimateitems where estimateid = @e and quantity = 2", ("e", e.Estimate))));
+
+            var missing = await _host.PostAsync("/action/galmelio/transact/estimates/saveestimateitem", new { EstimateId = 999999999, EstimateItems = new object[0] }, ok: false);
+            Assert.Equal("Record Not Found", (string)missing["Message"]);
+            Assert.Equal("InternalServerError", (string)missing["Code"]);
+        }
+
+        [Fact]
+        public async Task AdjustEstimateItem_refuses_no_item()
+        {
+            var result = await _host.PostAsync("/action/galmelio/transact/estimates/adjustestimateitem?estimateitemid=0", ok: false);
+            Assert.Equal("Invalid Item.", (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task DuplicateEstimate_creates_a_new_estimate_through_the_estimate_form()
+        {
+            var e = await EstimateAsync();
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select @u, 'galmeliotransact_estimates', 'estimateid' where not exists (select 1 from unibase_forms where uniquename = @u)",
+                ("u", "Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate_CreateForm"));
+            var result = await _host.PostAsync("/action/galmelio/transact/estimate/duplicateestimate?estimateid=" + e.Estimate);
+            Assert.Equal("Duplicate Estimate Created Successfully", (string)result["Message"]);
+            long copy = (long)result["Result"]["EstimateId"];
+            Assert.NotEqual(e.Estimate, copy);
+            Assert.Equal(100L, Convert.ToInt64(await HostFixture.SqlAsync("select organizationid from galmeliotransact_estimates where estimateid = @e and estimatetypeid = 7", ("e", copy))));
+        }
+    }
+}
