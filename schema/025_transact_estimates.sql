@@ -8,3 +8,6 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_estimateitems (
 -- The line lookups of 025 filter on the exchange flag and serial number the EstimateItem Property enum names.
 ALTER TABLE galmeliotransact_estimateitems ADD COLUMN IF NOT EXISTS isexchangeitem boolean DEFAULT false;
 ALTER TABLE galmeliotransact_estimateitems ADD COLUMN IF NOT EXISTS itemserialnoid bigint DEFAULT 0;
+-- The estimate print (Estimate.PrintQuery) reads these of the estimate.
+ALTER TABLE galmeliotransact_estimates ADD COLUMN IF NOT EXISTS scrapdiscountamount numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_estimates ADD COLUMN IF NOT EXISTS isnegotiate boolean DEFAULT false;

@@ -106,7 +106,7 @@ namespace Galmelio.Transact.Estimates.Managers
                 // refresh rather than the delete message.
                 result = await _RefreshFocItemsAsync(request, olditeminfo.Result.EstimateId);
 
-                // Sub-items are found through ParentEstimateItemId, which points at the deleted
+                // Sub-items are found through their ParentId, which points at the deleted
                 // line. They are removed only after the parent is gone.
                 await DeleteBoMItemsAsync(request, olditeminfo.Result.EstimateItemId);
 
@@ -144,7 +144,7 @@ namespace Galmelio.Transact.Estimates.Managers
         {
             // The filter is added to the request object passed in, so that caller's request now
             // carries this condition.
-            Exp exp = Exp.Eq("ParentEstimateItemId", ParentId);
+            Exp exp = Exp.Eq(EstimateItem.Property.ParentId.ToString(), ParentId);
             request.Filter(exp);
             SelectResponse<List<EstimateItem>> result = await GetListAsync<EstimateItem>(request);
             return result;

@@ -28,9 +28,9 @@ namespace Galmelio.Tests.Transact
             long app = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values ('Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate', 'galmeliotransact_estimates', 1) returning installedappid"));
             long draft = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Draft', @s, 1, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(1))));
             long negotiation = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Negotiation', @s, 5, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(5))));
-            long estimate = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_estimates (estimateno, estimatetypeid, organizationid, installedappid, stageid, versionguid, tenantid) values (@n, 7, 100, @a, @s, @g, 1) returning estimateid",
+            long estimate = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_estimates (estimateno, estimatetypeid, organizationid, installedappid, stageid, versionguid, tenantid, estimatedate, estimatevaliddate, duedate) values (@n, 7, 100, @a, @s, @g, 1, now(), now() + interval '30 days', now() + interval '30 days') returning estimateid",
                 ("n", "QT-" + name), ("a", app), ("s", draft), ("g", Guid.NewGuid().ToString())));
-            await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, estimateitemindex, tenantid) values (@e, @i1, 2, 100, 200, 1, 1), (@e, @i2, 1, 250, 250, 2, 1)",
+            await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, estimateitemindex, packs, discountgroupid, tenantid) values (@e, @i1, 2, 100, 200, 1, 0, 0, 1), (@e, @i2, 1, 250, 250, 2, 0, 0, 1)",
                 ("e", estimate), ("i1", item1), ("i2", item2));
             return (estimate, app, negotiation, "W-" + name, "G-" + name);
         }
@@ -82,10 +82,29 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task AdjustEstimateItem_refuses_no_item()
+        public async Task AdjustEstimateItem_removes_a_line_and_refuses_no_item()
         {
+            var e = await EstimateAsync();
+            long line = Convert.ToInt64(await HostFixture.SqlAsync("select estimateitemid from galmeliotransact_estimateitems where estimateid = @e and quantity = 1", ("e", e.Estimate)));
+            await _host.PostAsync("/action/galmelio/transact/estimates/adjustestimateitem?estimateitemid=" + line);
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimateitems where estimateid = @e", ("e", e.Estimate))));
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimateitems where estimateitemid = @l", ("l", line))));
+
             var result = await _host.PostAsync("/action/galmelio/transact/estimates/adjustestimateitem?estimateitemid=0", ok: false);
             Assert.Equal("Invalid Item.", (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task GetEstimateHtml_fills_the_template_with_the_estimate()
+        {
+            var e = await EstimateAsync();
+            long template = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_templates (templatename, templatetext, tenantid) values ('Quote', @t, 1) returning templateid",
+                ("t", "<p>Quote {{estimateno}}</p><table><tr id=\"item-row\"><td>{{itemname}}</td></tr></table>")));
+            var print = await _host.GetAsync($"/select/galmelio/transact/estimate/getestimatehtml?estimateid={e.Estimate}&templateid={template}");
+            Assert.Equal("Html generated Successfully", (string)print["Message"]);
+            Assert.StartsWith("<p>Quote QT-", (string)print["Result"]["PrintHTML"]);
+            Assert.Contains("<td>Widget</td>", (string)print["Result"]["PrintHTML"]);
+            Assert.Contains("<td>Gadget</td>", (string)print["Result"]["PrintHTML"]);
         }
 
         [Fact]
