@@ -28,6 +28,7 @@ namespace Galmelio.Tests.Transact
             long app = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values ('Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate', 'galmeliotransact_estimates', 1) returning installedappid"));
             long draft = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Draft', @s, 1, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(1))));
             long negotiation = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Negotiation', @s, 5, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(5))));
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Void', @s, 9, 1)", ("a", app), ("s", await HostFixture.StageStatusAsync(7)));
             long estimate = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_estimates (estimateno, estimatetypeid, organizationid, installedappid, stageid, versionguid, tenantid, estimatedate, estimatevaliddate, duedate) values (@n, 7, 100, @a, @s, @g, 1, now(), now() + interval '30 days', now() + interval '30 days') returning estimateid",
                 ("n", "QT-" + name), ("a", app), ("s", draft), ("g", Guid.NewGuid().ToString())));
             await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, estimateitemindex, packs, discountgroupid, tenantid) values (@e, @i1, 2, 100, 200, 1, 0, 0, 1), (@e, @i2, 1, 250, 250, 2, 0, 0, 1)",
@@ -105,6 +106,29 @@ namespace Galmelio.Tests.Transact
             Assert.StartsWith("<p>Quote QT-", (string)print["Result"]["PrintHTML"]);
             Assert.Contains("<td>Widget</td>", (string)print["Result"]["PrintHTML"]);
             Assert.Contains("<td>Gadget</td>", (string)print["Result"]["PrintHTML"]);
+        }
+
+        private static async Task<int> StageKindAsync(long estimate)
+        {
+            return Convert.ToInt32(await HostFixture.SqlAsync("select ss.refstatusid from galmeliotransact_estimates e join unibase_stages s on s.stageid = e.stageid join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where e.estimateid = @e", ("e", estimate)));
+        }
+
+        [Fact]
+        public async Task ConfirmEstimate_ConfirmOrRejectEstimate_and_VoidEstimate_move_the_estimate_between_stages()
+        {
+            var e = await EstimateAsync();
+            var confirmed = await _host.PostAsync("/action/galmelio/transact/estimates/confirmestimate?estimateid=" + e.Estimate);
+            Assert.Equal("Ok", (string)confirmed["Status"]);
+            Assert.Equal("Moved to Negotiation", (string)confirmed["Message"]);
+
+            var other = await EstimateAsync();
+            string number = (string)await HostFixture.SqlAsync("select estimateno from galmeliotransact_estimates where estimateid = @e", ("e", other.Estimate));
+            var accepted = await _host.PostAsync($"/action/galmelio/transact/estimates/confirmorrejectestimate?estimateno={number}&boolvalue=1");
+            Assert.Equal(other.Estimate, (long)accepted["Result"]["EstimateId"]);
+            Assert.Equal(5, await StageKindAsync(other.Estimate));
+
+            await _host.PostAsync("/action/galmelio/transact/estimates/voidestimate?estimateid=" + other.Estimate);
+            Assert.Equal(7, await StageKindAsync(other.Estimate));
         }
 
         [Fact]
