@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -15,7 +16,7 @@ namespace Galmelio.Tests.Transact
 
         /// <summary>An estimate (type 7, org 100) of a new sales estimate app at its draft stage, with two items
         /// of new SKUs: x 2 @ 100 and x 1 @ 250. Gives the estimate, its app, stage of kind 5 and the SKUs.</summary>
-        private static async Task<(long Estimate, long App, long Negotiation, string Sku1, string Sku2)> EstimateAsync()
+        private static async Task<(long Estimate, long App, long Negotiation, string Sku1, string Sku2, long Widget, long Gadget)> EstimateAsync(bool lines = true)
         {
             string name = Guid.NewGuid().ToString("N").Substring(0, 8);
             await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) select 7, 'Sales Estimate' where not exists (select 1 from galmeliotransact_ordertypes where ordertypeid = 7)");
@@ -31,9 +32,9 @@ namespace Galmelio.Tests.Transact
             await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Void', @s, 9, 1)", ("a", app), ("s", await HostFixture.StageStatusAsync(7)));
             long estimate = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_estimates (estimateno, estimatetypeid, organizationid, installedappid, stageid, versionguid, tenantid, estimatedate, estimatevaliddate, duedate) values (@n, 7, 100, @a, @s, @g, 1, now(), now() + interval '30 days', now() + interval '30 days') returning estimateid",
                 ("n", "QT-" + name), ("a", app), ("s", draft), ("g", Guid.NewGuid().ToString())));
-            await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, estimateitemindex, packs, discountgroupid, tenantid) values (@e, @i1, 2, 100, 200, 1, 0, 0, 1), (@e, @i2, 1, 250, 250, 2, 0, 0, 1)",
+            if (lines) await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, estimateitemindex, packs, discountgroupid, tenantid) values (@e, @i1, 2, 100, 200, 1, 0, 0, 1), (@e, @i2, 1, 250, 250, 2, 0, 0, 1)",
                 ("e", estimate), ("i1", item1), ("i2", item2));
-            return (estimate, app, negotiation, "W-" + name, "G-" + name);
+            return (estimate, app, negotiation, "W-" + name, "G-" + name, item1, item2);
         }
 
         [Fact]
@@ -106,6 +107,26 @@ namespace Galmelio.Tests.Transact
             Assert.StartsWith("<p>Quote QT-", (string)print["Result"]["PrintHTML"]);
             Assert.Contains("<td>Widget</td>", (string)print["Result"]["PrintHTML"]);
             Assert.Contains("<td>Gadget</td>", (string)print["Result"]["PrintHTML"]);
+        }
+
+        [Fact]
+        public async Task EstimateItemsActionProvider_saves_the_form_lines_of_a_new_estimate()
+        {
+            var e = await EstimateAsync(lines: false);
+            string items = "[{\"ItemId\":" + e.Widget + ",\"Quantity\":3,\"UnitPrice\":100},{\"ItemId\":" + e.Gadget + ",\"Quantity\":1,\"UnitPrice\":250}]";
+            var parameters = new Dictionary<string, object>
+            {
+                ["__IsNewEntity"] = true, ["estimateid"] = e.Estimate, ["installedappid"] = e.App, ["estimatetypeid"] = 7, ["shipfromaddressid"] = 0, ["shippingaddressid"] = 0,
+                ["billingaddressid"] = 0, ["organizationid"] = 100, ["orgcontactid"] = 0, ["branchid"] = 0, ["lobid"] = 0, ["istaxinclusive"] = false, ["stageid"] = 0
+            };
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Estimates.ActionProviders.EstimateItemsActionProvider", new
+            {
+                defaultPKValue = e.Estimate,
+                requestObject = new { RequestObj = new { EstimateItems = items }, DocParameters = new[] { new { DocType = "galmeliotransact_estimates", Parameters = parameters } } }
+            }, user: 103);
+            Assert.Equal("success", (string)result["Message"]);
+            Assert.Equal(3m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Widget))));
+            Assert.Equal(250m, Convert.ToDecimal(await HostFixture.SqlAsync("select unitprice from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Gadget))));
         }
 
         private static async Task<int> StageKindAsync(long estimate)
