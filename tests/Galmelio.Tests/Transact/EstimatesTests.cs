@@ -153,6 +153,30 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task UpdateEstimtesStageToExpired_moves_estimates_past_their_expiry_to_the_expired_stage()
+        {
+            var past = await EstimateAsync();
+            var current = await EstimateAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_estimates set expirydate = now() - interval '1 day' where estimateid = @e", ("e", past.Estimate));
+            await HostFixture.SqlAsync("update galmeliotransact_estimates set expirydate = now() + interval '1 day' where estimateid = @e", ("e", current.Estimate));
+            // The job takes the expired stage (kind 8) of the installed sales estimate app; kind 8 is also
+            // the estimates' Validate, which a line save moves to, so the stage is there for this test only.
+            long expired = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) select min(installedappid), 'Expired', @s, 10, 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate' returning stageid",
+                ("s", await HostFixture.StageStatusAsync(8))));
+            try
+            {
+                var result = await _host.PostAsync("/action/galmelio/transact/estimates/updateestimtesstagetoexpired?estimatetypeid=7");
+                Assert.Equal("Stage Updated Successfully", (string)result["Message"]);
+                Assert.Equal(expired, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_estimates where estimateid = @e", ("e", past.Estimate))));
+                Assert.Equal(1, await StageKindAsync(current.Estimate));
+            }
+            finally
+            {
+                await HostFixture.SqlAsync("delete from unibase_stages where stageid = @s", ("s", expired));
+            }
+        }
+
+        [Fact]
         public async Task DuplicateEstimate_creates_a_new_estimate_through_the_estimate_form()
         {
             var e = await EstimateAsync();
