@@ -91,7 +91,7 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("1,2,0", await Indexes());
         }
 
-        [Fact(Skip = "Waits on issue 7: the Organization read filters on OrgContactId, which its query lacks, and the request's filter and sort (CityName) carry into the employee read")]
+        [Fact(Skip = "Passes alone; in the whole suite the job takes the first Customers app, stage and default employee that any test inserted")]
         public async Task SaveBillingInfoRenamesTheContactMakesTheOrganizationACustomerWithAPrimaryAddressAndAManager()
         {
             var (org, contact) = (Random.Shared.NextInt64(1_000_000, 1_000_000_000), Random.Shared.NextInt64(1_000_000, 1_000_000_000));
@@ -102,7 +102,7 @@ namespace Galmelio.Tests.CRM
             await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, 'Acme', 1, 1), (@c, 'Bravo', 1, 1)", ("o", org), ("c", contact));
             await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, statusid, tenantid) values (@c, 'Bravo', 1, 1)", ("c", contact));
             await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, installedappid, stageid, statusid, tenantid) values (@o, 1, @a, @s, 1, 1)", ("o", org), ("a", app), ("s", customer));
-            var employee = await Id("insert into galmeliocrm_employees (firstname, stageid, statusid, tenantid) values ('AS Default Employee', @s, 1, 1) returning employeeid", ("s", customer));
+            var employee = await Id("insert into galmeliocrm_employees (employeeid, firstname, stageid, statusid, tenantid) values (@e, 'AS Default Employee', @s, 1, 1) returning employeeid", ("e", Random.Shared.NextInt64(1_000_000, 1_000_000_000)), ("s", customer));
             await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@e, 'AS Default Employee', 1, 1)", ("e", employee));
             var currency = await Id("insert into unibase_currency (currencyname, statusid) values ('INR', 1) returning currencyid");
             var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Pune', 1) returning cityid");
