@@ -55,7 +55,7 @@ namespace Unibase.Platform.Data
                 EntityMeta.Set(e, "__Id", id);
                 var pkProp = RowMapper.Properties(entity.GetType()).GetValueOrDefault(pk);
                 if (pkProp != null && pkProp.CanWrite) pkProp.SetValue(entity, Db.ConvertTo(id, pkProp.PropertyType));
-                if (entity is BaseEntity b) { if (values.TryGetValue("versionguid", out var guid)) b.versionguid = (string)guid; b.__IsNewEntity = false; }
+                if (entity is BaseEntity b) { if (values.TryGetValue("versionguid", out var guid)) b.versionguid = (string)guid; }
                 return new ActionResponse<T> { Result = entity, PkValue = id, Message = "Saved" };
             }
             catch (Exception ex)
