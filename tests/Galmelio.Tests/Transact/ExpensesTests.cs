@@ -35,5 +35,20 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmelioexpense_expenseitems where expenseid = @e and expamount = 150", ("e", expense))));
             Assert.Equal("Approval", (string)await Sql("select ss.stagestatusname from galmelioexpense_reconciliation r join unibase_stages s on s.stageid = r.stageid join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where r.reconciliationid = @r and s.installedappid = @a", ("r", rec), ("a", app)));
         }
+            [Fact]
+        public async Task ClaimPostOfACategoryWithoutLedgerSettingsAsksForThem()
+        {
+            var category = "Category " + Guid.NewGuid();
+            var categoryId = await Id("insert into galmelioexpense_expensecategories (categoryname, tenantid) values (@n, 1) returning expensecategoryid", ("n", category));
+            var expense = await Id("insert into galmelioexpense_expenses (expensename, code, tenantid) values ('Claim', 'EXP-1', 1) returning expenseid");
+            await Sql("insert into galmelioexpense_expenseitems (expenseid, expensecategoryid, expamount, fromdate, tenantid, statusid) values (@e, @c, 500, now(), 1, 1)", ("e", expense), ("c", categoryId));
+            var docs = new object[]
+            {
+                new { DocType = "galmelioexpense_expenses", Parameters = new { expenseid = expense, expensetypeid = 1, installedappid = 70, versionguid = "v" } },
+                new { DocType = "galmelioexpense_expenseitems", Parameters = new { expensecategoryid = categoryId, expenselimit = 5000, nodays = 1 } }
+            };
+            var result = await _host.PostAsync(F + "ExpenseItemClaimPostActionProvider", new { defaultPKValue = expense, requestObject = new { DocParameters = docs, RequestObj = new { } } }, ok: false);
+            Assert.Contains("Please configure the Ledger settings for " + category, (string)result["Message"]);
+        }
     }
 }
