@@ -31,6 +31,28 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task NewCouponIsNumberedAsTheCouponSettingSays()
+        {
+            const string setting = "Galmelio_Extension_Transact_Coupons_Setting_CouponNoSeries";
+            var form = "/form/Galmelio.Transact.Coupons.ActionProviders.CouponActionProvider";
+            var body = new { defaultPKValue = 0, requestObject = new { CouponId = 0, CouponNo = "0", CouponName = "New" } };
+            var user = await Id("insert into galmeliocrm_contacts (contactname, defaultbranchid, tenantid) values ('Coupon clerk', 1, 1) returning contactid");
+            await Sql("delete from galmeliotransact_couponsettings where settingname = @s", ("s", setting));
+            var refused = await _host.PostAsync(form, body, user, ok: false);
+            Assert.Equal("Please Configure Coupon number format in Coupon settings.", (string)refused["Message"]);
+            await Sql("insert into galmeliotransact_couponsettings (settingname, settingvalue, lobid, coupontypeid, tenantid) values (@s, '2', 0, 0, 1)", ("s", setting));
+            try
+            {
+                var numbered = await _host.PostAsync(form, body, user);
+                Assert.Matches("^[0-9]+$", (string)numbered["Result"]["Obj"]["CouponNo"]);
+            }
+            finally
+            {
+                await Sql("delete from galmeliotransact_couponsettings where settingname = @s", ("s", setting));
+            }
+        }
+
+        [Fact]
         public async Task EmployeeLeverageIsTheEmployeesRowForTheLineOfBusiness()
         {
             var employee = NewId();

@@ -24,8 +24,9 @@ namespace Unibase.Core.Helpers
         public static object DeserializeJson(object json, System.Type type, JsonSerializerSettings settings) =>
             JsonConvert.DeserializeObject(json as string ?? JsonConvert.SerializeObject(json), type, settings);
 
+        /// <summary>The JSON text read as the type; an empty text (a query's answer with no rows) as an empty array.</summary>
         public static object DeserializeJson(object json, System.Type type) =>
-            JsonConvert.DeserializeObject(json as string ?? JsonConvert.SerializeObject(json), type);
+            json as string == "" && type.IsArray ? System.Array.CreateInstance(type.GetElementType(), 0) : JsonConvert.DeserializeObject(json as string ?? JsonConvert.SerializeObject(json), type);
 
         /// <summary>A table's rows as column/value maps, ready to be serialized as a JSON array.</summary>
         public static System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>> ToJson(System.Data.DataTable table) =>
