@@ -1,0 +1,102 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Integrations
+{
+    /// <summary>002 Busy exports through the host, Busy being the outside services' stand-in.</summary>
+    [Collection("host")]
+    public class BusyExportTests
+    {
+        private readonly HostFixture _host;
+
+        public BusyExportTests(HostFixture host) { _host = host; }
+
+        private string Url => _host.Services.BaseAddress + "busy";
+
+        private static JObject Entry(JToken xml, string name) => xml.Select(x => JObject.Parse((string)x)).Single(x => ((string)x["Sql"]).Contains(name));
+
+        [Fact]
+        public async Task UnitsChangedSinceTheLastSyncAreBusyUnitMasters_AndNoneAskedIsRefused()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            await HostFixture.SqlAsync("insert into galmeliotransact_unitofmeasurement (unitname, lastupdateddate, tenantid) values (@a, now(), 1), (@b, now(), 1)", ("a", "Nos" + tag), ("b", "Kg" + tag));
+            var since = DateTime.Now.AddMinutes(-5);
+
+            var result = await _host.PostAsync("/provider/UnitBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, since));
+            var unit = Entry(result["Result"]["Xml"], "Nos" + tag);
+            Assert.Equal("8", (string)unit["HeaderCollection"]["MasterType"]);
+            Assert.Equal("<Unit><Name>Nos" + tag + "</Name></Unit>", (string)unit["HeaderCollection"]["MasterXML"]);
+            Assert.Equal("select * from Master1 where Mastertype=8 and name='Kg" + tag + "'", (string)Entry(result["Result"]["Xml"], "Kg" + tag)["Sql"]);
+
+            var refused = await _host.PostAsync("/provider/UnitBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, new DateTime(2020, 1, 1), isXml: false));
+            Assert.StartsWith("No Data : Units Not Found in Galmelio. From 01 January 2020 To ", (string)refused["Result"]);
+        }
+
+        [Fact]
+        public async Task LedgersChangedSinceTheLastSyncAreBusyAccounts_DebitNegative()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var group = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid"));
+            await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, obamount, obaction, lastupdateddate, tenantid) values (@a, @g, 500, 'Dr', now(), 1), (@b, @g, 100, 'Cr', '2010-01-01', 1)", ("a", "Acme " + tag), ("b", "Old " + tag), ("g", group));
+
+            var result = await _host.PostAsync("/provider/LedgerBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, DateTime.Now.AddMinutes(-5)));
+
+            Assert.StartsWith("<Account><Name>Acme " + tag + "</Name><ParentGroup>Sundry Debtors</ParentGroup><OPBal>-500", (string)Entry(result["Result"]["Xml"], "Acme " + tag)["HeaderCollection"]["MasterXML"]);
+            Assert.DoesNotContain(result["Result"]["Xml"], x => ((string)x).Contains("Old " + tag));
+        }
+
+        [Fact]
+        public async Task CashReceiptIsABusyReceiptOfItsAmount()
+        {
+            var number = await TallyExportTests.ReceiptAsync();
+
+            var result = await _host.PostAsync("/provider/PaymentsBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, DateTime.Now.AddMinutes(-5)));
+
+            var voucher = (string)Entry(result["Result"]["Xml"], number)["HeaderCollection"]["VchXML"];
+            Assert.StartsWith("<Receipt>", voucher);
+            Assert.Contains("<AccountName>Party " + number + "</AccountName><AmountType>2</AmountType><AmtMainCur>1000.0000</AmtMainCur>", voucher);
+        }
+
+        [Fact]
+        public async Task ApprovedSalesInvoiceIsABusySale()
+        {
+            var number = "INV-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoicetypes (invoicetypeid, invoicetypename) values (1, 'Sales') on conflict do nothing");
+            var buyer = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Acme Buyer', 1, 1) returning contactid"));
+            var branch = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactid, aliasname, tenantid, statusid) values (@c, 'Head Office', 1, 1) returning contactaddressid", ("c", buyer)));
+            var stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagestatusid, tenantid) values (@s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(3))));
+            var journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journalno, journaldate, journaltypeid, contactid, branchid, totalamount, lastupdateddate, tenantid, statusid) values (@n, now(), 1, @c, @b, 1180, now(), 1, 1) returning journalid", ("n", number), ("c", buyer), ("b", branch)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, invoicetypeid, organizationid, branchid, stageid, versionguid, lastupdateddate, tenantid, statusid) values (@j, 1, @c, @b, @s, @n, now(), 1, 1)", ("j", journal), ("c", buyer), ("b", branch), ("s", stage), ("n", number));
+
+            var result = await _host.PostAsync("/provider/VoucherBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, DateTime.Now.AddMinutes(-5)));
+
+            var voucher = Entry(result["Result"]["Xml"], number)["HeaderCollection"];
+            Assert.Equal("9", (string)voucher["Vchtype"]);
+            Assert.Contains("<VchType>9</VchType><VchNo>" + number + "</VchNo>", (string)voucher["VchXML"]);
+            Assert.Contains("<MasterName2>Head Office</MasterName2>", (string)voucher["VchXML"]);
+        }
+
+        [Fact]
+        public async Task ItemReadFromGalmelioOrPushedIsAWholeBusyItemMaster()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var name = "Engine Oil " + tag;
+            var group = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_itemgroups (itemgroupname, tenantid) values ('Lubricants', 1) returning itemgroupid"));
+            var unit = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_unitofmeasurement (unitname, tenantid) values ('Nos', 1) returning unitid"));
+            var product = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_products (productname, itemgroupid, unitid, tenantid) values (@n, @g, @u, 1) returning productid", ("n", name), ("g", group), ("u", unit)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, sku, productid, versionguid, lastupdateddate, tenantid, statusid) values (@n, @s, @p, @n, now(), 1, 1)", ("n", name), ("s", "EO-" + tag), ("p", product));
+            var read = await _host.PostAsync("/provider/ItemBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, DateTime.Now.AddMinutes(-5)));
+            Assert.Equal("<Item><Name>" + name + "</Name><Alias>EO-" + tag + "</Alias><ParentGroup>Lubricants</ParentGroup><MainUnit>Nos</MainUnit><OPStockInMainUnit>0</OPStockInMainUnit><OPAmount>0</OPAmount></Item>",
+                (string)Entry(read["Result"]["Xml"], "EO-" + tag)["HeaderCollection"]["MasterXML"]);
+
+            var json = new JArray(new JObject { ["ItemId"] = 5, ["ItemName"] = name, ["SKU"] = "EO1", ["UnitName"] = "Nos", ["ItemGroupName"] = "Lubricants" }).ToString();
+
+            var result = await _host.PostAsync("/provider/ItemBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, DateTime.Now, isXml: false, json: json));
+
+            Assert.Equal("Item " + name + " Saved", ((string)result["Result"]).Trim());
+        }
+    }
+}
