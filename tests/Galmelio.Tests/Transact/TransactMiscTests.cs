@@ -331,5 +331,18 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal(2, Convert.ToInt32(await Sql("select statusid from unibasecmn_users where userid = @u", ("u", user))));
         }
+
+        [Fact]
+        public async Task OfferSaveIsRefusedOnceTaggedContactsWereEnrolled()
+        {
+            var offer = NewId();
+            await Sql("insert into galmeliotransact_offercontacts (offerid, organizationid, ismanualcontact, statusid, tenantid) values (@o, 7, false, 1, 1)", ("o", offer));
+
+            var refused = await _host.PostAsync(OfferForms + "OfferPreActionProvider", new { defaultPKValue = offer, requestObject = new { offerid = offer } }, ok: false);
+            var fresh = await _host.PostAsync(OfferForms + "OfferPreActionProvider", new { defaultPKValue = 0, requestObject = new { offerid = 0 } });
+
+            Assert.Equal("Tags Already exist", (string)refused["Message"]);
+            Assert.Equal("success", (string)fresh["Message"]);
+        }
     }
 }
