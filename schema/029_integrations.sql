@@ -57,3 +57,19 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_einvoice (
     einvoiceid bigserial PRIMARY KEY, invoiceid bigint, einvoicestatusid int, irn varchar(100), ackno varchar(50), ackdt timestamp,
     signedinvoice text, signedqrcode text, canceldate timestamp,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- the item amounts of an e-invoice, read by savingeinvoiceitems into the e-invoice's item rows
+ALTER TABLE galmeliotransact_einvoice ADD COLUMN IF NOT EXISTS assamt numeric(18,2);
+ALTER TABLE galmeliotransact_einvoice ADD COLUMN IF NOT EXISTS barcde varchar(50);
+ALTER TABLE galmeliotransact_einvoice ADD COLUMN IF NOT EXISTS cesamt numeric(18,2);
+ALTER TABLE galmeliotransact_einvoice ADD COLUMN IF NOT EXISTS cesnonadvlamt numeric(18,2);
+ALTER TABLE galmeliotransact_einvoice ADD COLUMN IF NOT EXISTS cesrt int;
+ALTER TABLE galmeliotransact_einvoice ADD COLUMN IF NOT EXISTS cgstamt numeric(18,2);
+ALTER TABLE galmeliotransact_einvoice ADD COLUMN IF NOT EXISTS discount numeric(18,2);
+ALTER TABLE galmeliotransact_einvoice ADD COLUMN IF NOT EXISTS freeqty int;
+CREATE TABLE IF NOT EXISTS galmeliotransact_einvoiceitems (
+    einvoiceitemid bigserial PRIMARY KEY, assamt numeric(18,2), barcode varchar(50), cesamt numeric(18,2), cesnonadvlamt numeric(18,2), cesrt int,
+    cgstamt numeric(18,2), discount numeric(18,2), freeqty int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- the buyer's and seller's first address lines the IRN with e-way bill job copies onto the bill
+ALTER TABLE galmeliotransact_ewaybill ADD COLUMN IF NOT EXISTS toaddr1 varchar(200);
+ALTER TABLE galmeliotransact_ewaybill ADD COLUMN IF NOT EXISTS fromaddr1 varchar(200);
