@@ -30,7 +30,7 @@ namespace Galmelio.Tests.Integrations
             var district = await Id("insert into galmeliocrm_districts (districtname, stateid) values ('Bangalore', @s) returning districtid", ("s", state));
             var city = await Id("insert into galmeliocrm_cities (cityname, districtid) values ('Bangalore', @d) returning cityid", ("d", district));
             var sellerGstin = "29" + Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant() + "1Z5";
-            var fromGst = await Id("insert into galmeliocrm_gstindetails (gstinno, einvgstusername, einvgstpassword, tenantid) values (@g, 'seller_api', 'secret', 1) returning gstindetailid", ("g", sellerGstin));
+            var fromGst = await Id("insert into galmeliocrm_gstindetails (gstinno, einvgstusername, einvgstpassword, ewbillgspusername, ewbillgsppassword, tenantid) values (@g, 'seller_api', 'secret', 'seller_ewb', 'secret', 1) returning gstindetailid", ("g", sellerGstin));
             var toGst = await Id("insert into galmeliocrm_gstindetails (gstinno, tenantid) values ('29BBBBB0000B1Z5', 1) returning gstindetailid");
             var org = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid) values ('Acme Buyer', 2) returning contactid");
             var salesPerson = await Id("insert into galmeliocrm_contacts (contactname) values ('Sam Sales') returning contactid");
@@ -56,10 +56,10 @@ namespace Galmelio.Tests.Integrations
             var product = await Id("insert into galmeliotransact_products (hsnid, unitid, inventorytypeid, lobid) values (@h, @u, 1, @l) returning productid", ("h", hsn), ("u", unit), ("l", lob));
             var item = await Id("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount) values ('Widget', @s, @p, 1, 1) returning itemid", ("s", "W-" + id), ("p", product));
             var entry = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, taxgroupid) values (@j, @l, @t) returning journalentryid", ("j", id), ("l", ledger), ("t", tax));
-            var line = await Id("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice, rowtotal, description) values (@e, @i, 10, 100, 1000, 'Widgets') returning journalitemid", ("e", entry), ("i", item));
+            var line = await Id("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice, rowtotal, description, taxid) values (@e, @i, 10, 100, 1000, 'Widgets', 1) returning journalitemid", ("e", entry), ("i", item));
             await HostFixture.SqlAsync("insert into galmeliotransact_invoiceitems (invoiceitemid, rowno) values (@l, '1')", ("l", line));
             await HostFixture.SqlAsync("insert into galmeliotransact_einvoice (invoiceid, einvoicestatusid, tenantid) values (@i, 1, 1)", ("i", id));
-            await HostFixture.SqlAsync("insert into galmeliotransact_ewaybill (invoiceid, transactiontypeid, vehicleno, approxdistance, transmode, cancelrsncode, cancelrmrk, statusid, tenantid) values (@i, 1, 'KA01AB1234', 150, 1, 2, 'Order cancelled', 1, 1)", ("i", id));
+            await HostFixture.SqlAsync("insert into galmeliotransact_ewaybill (invoiceid, branchid, transactiontypeid, vehicleno, approxdistance, transmode, cancelrsncode, cancelrmrk, statusid, tenantid) values (@i, @b, 1, 'KA01AB1234', 150, 1, 2, 'Order cancelled', 1, 1)", ("i", id), ("b", branch));
             return new Invoice(id, no, sellerGstin, branch);
         }
 
@@ -114,6 +114,21 @@ namespace Galmelio.Tests.Integrations
                 new { defaultPKValue = invoice.Id, requestObject = new { invoiceid = invoice.Id, einvoicecancelreason = "Wrong entry" } });
             Assert.Equal("Success", (string)cancelIrn["Message"]);
             Assert.Equal(2L, await Id("select einvoicestatusid from galmeliotransact_einvoice where invoiceid = @i", ("i", invoice.Id)));
+        }
+
+        [Fact]
+        public async Task GenerateEInvoice_keeps_the_portal_IRN_and_refresh_of_all_writes_its_status_to_the_invoice()
+        {
+            var invoice = await InvoiceAsync();
+            var generated = await _host.PostAsync("/form/Galmelio.Transact.Integrations.Actionproviders.AdaequareEInvoiceActionProvider",
+                new { defaultPKValue = invoice.Id, requestObject = new { journalid = invoice.Id, gstinvoicetypeid = 1 } });
+            Assert.Equal("E-Invoice Saved Successully", (string)generated["Message"]);
+            Assert.Matches("^[0-9a-f]{64}$", (string)await HostFixture.SqlAsync("select irn from galmeliotransact_einvoice where invoiceid = @i", ("i", invoice.Id)));
+
+            var refreshed = await _host.PostAsync("/action/galmelio/transactintegrations/einvoice/refreshalleinvoices");
+            Assert.Equal("Success", (string)refreshed["Message"]);
+            Assert.Equal("ACT", (string)await HostFixture.SqlAsync("select einvoicetatus from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
+            Assert.False(string.IsNullOrEmpty((string)await HostFixture.SqlAsync("select signedqrcode from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id))));
         }
 
         [Fact]

@@ -46,5 +46,26 @@ namespace Galmelio.Tests.Integrations
             Assert.Equal(active, (long)result["Result"]["EwayBillId"]);
             Assert.Equal("331000000002", (string)result["Result"]["ewaybillno"]);
         }
+
+        [Fact]
+        public async Task EwayBill_of_an_invoice_is_generated_with_its_items_and_its_vehicle_updated()
+        {
+            var invoice = await EInvoiceTests.InvoiceAsync();
+            var bill = await Id("select ewaybillid from galmeliotransact_ewaybill where invoiceid = @i", ("i", invoice.Id));
+            var payload = (await _host.GetAsync($"/select/galmelio/transact/ewaybill/getewaybillpayload?ewaybillid={bill}"))["Result"];
+            Assert.Equal(invoice.SellerGstin, (string)payload["fromGstin"]);
+            Assert.Equal("8471", (string)Assert.Single((JArray)payload["itemList"])["hsnCode"]);
+            Assert.Equal(1180m, (decimal)payload["totInvValue"]);
+
+            var generated = await _host.PostAsync("/form/Galmelio.Transact.Integrations.ActionProviders.AdaequareEwayBillActionProvider", new { defaultPKValue = bill, requestObject = new { RequestObj = new { transportermode = 1 } } });
+            Assert.Equal("Success", (string)generated["Message"]);
+            Assert.Matches("^[0-9]{12}$", (string)await HostFixture.SqlAsync("select ewaybillno from galmeliotransact_ewaybill where ewaybillid = @b", ("b", bill)));
+            var again = await _host.GetAsync($"/select/galmelio/transact/ewaybill/getewaybillpayload?ewaybillid={bill}");
+            Assert.Equal("E-Way Bill Already generated", (string)again["Message"]);
+
+            await HostFixture.SqlAsync("update galmeliotransact_ewaybill set vehicleno = 'KA05XY9999', reasoncode = 1, reasonrem = 'Breakdown', fromplace = 'Bangalore', fromstatecode = 29 where ewaybillid = @b", ("b", bill));
+            var updated = await _host.PostAsync("/form/Galmelio.Transact.Integrations.EwayBill.Providers.ActionProviders.AdaequareUpdateVehicleNoActionProvider", new { defaultPKValue = bill, requestObject = new { } });
+            Assert.Equal("Success", (string)updated["Message"]);
+        }
     }
 }
