@@ -67,5 +67,27 @@ namespace Galmelio.Tests.Integrations
             var updated = await _host.PostAsync("/form/Galmelio.Transact.Integrations.EwayBill.Providers.ActionProviders.AdaequareUpdateVehicleNoActionProvider", new { defaultPKValue = bill, requestObject = new { } });
             Assert.Equal("Success", (string)updated["Message"]);
         }
+
+        [Fact]
+        public async Task PrintEwayBill_fills_the_template_of_its_app_with_the_bill_and_the_invoice_lines()
+        {
+            var invoice = await EInvoiceTests.InvoiceAsync();
+            var bill = await Id("select ewaybillid from galmeliotransact_ewaybill where invoiceid = @i", ("i", invoice.Id));
+            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tablename) values (@u, 'E-Way Bill', 'galmeliotransact_ewaybill') returning installedappid", ("u", "ewb_" + Guid.NewGuid().ToString("N")));
+            var supply = await Id("insert into galmeliotransact_supplytypes (supplytype, supplytypename, tenantid) values ('O', 'Outward', 1) returning supplytypeid");
+            var subSupply = Random.Shared.Next(1_000_000, 1_000_000_000);
+            await HostFixture.SqlAsync("insert into galmeliotransact_subsupplytypes (subsupplytypeid, supplytypeid, subsupplytype, tenantid) values (@ss, @s, 'Supply', 1)", ("ss", subSupply), ("s", supply));
+            await HostFixture.SqlAsync("update galmeliotransact_ewaybill set installedappid = @a, supplytypeid = @s, subsupplytypeid = @ss, transporterdocno = 'LR-1', transporterdocdate = '2024-05-02' where ewaybillid = @b",
+                ("a", app), ("s", supply), ("ss", subSupply), ("b", bill));
+            var template = await Id("insert into unibase_templates (templatename, providername, templatetext, templateimageurl) values ('E-Way Bill', 'EWayBill', @t, 'logo.png') returning templateid",
+                ("t", "<h1>{{ewaybillno}}</h1><table><tr id=\"item-row\"><td>{{Item_ItemName}}</td><td>{{hsncode}}</td></tr></table>"));
+            await HostFixture.SqlAsync("insert into unibase_templatesettings (objecttypeid, additionalid, installedappid, templateid, statusid, tenantid) values (0, 0, @a, @t, 1, 1)", ("a", app), ("t", template));
+            await _host.PostAsync("/form/Galmelio.Transact.Integrations.ActionProviders.AdaequareEwayBillActionProvider", new { defaultPKValue = bill, requestObject = new { RequestObj = new { transportermode = 1 } } });
+            var number = (string)await HostFixture.SqlAsync("select ewaybillno from galmeliotransact_ewaybill where ewaybillid = @b", ("b", bill));
+
+            var print = await _host.GetAsync($"/select/galmelio/transact/ewaybill/getprintewaybill?ewaybillid={bill}");
+            Assert.Equal(number, (string)print["Result"]["FileName"]);
+            Assert.Equal($"<h1>{number}</h1><table><tr id=\"item-row\"><td>Widget</td><td>8471</td></tr></table>", (string)print["Result"]["PrintHTML"]);
+        }
     }
 }
