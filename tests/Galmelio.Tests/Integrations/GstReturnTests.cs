@@ -1,0 +1,44 @@
+using System;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Galmelio.Tests.Integrations
+{
+    /// <summary>GST return filing (013) through the host, its sections read from invoices, the return saved on the tax portal's replacement.</summary>
+    [Collection("host")]
+    public class GstReturnTests
+    {
+        private readonly HostFixture _host;
+
+        public GstReturnTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        /// <summary>A filing job of the GSTIN in its app's Draft stage; gives the job and the app's Saved stage.</summary>
+        private static async Task<(long Filing, long Saved)> FilingAsync(string gstin)
+        {
+            await HostFixture.SqlAsync("update galmeliocrm_gstindetails set gstusername = 'acme_gst' where gstinno = @g", ("g", gstin));
+            var app = await Id("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_gstintegrators', 1) returning installedappid", ("n", "gst_" + gstin));
+            var draft = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Draft', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("a", app));
+            var saved = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Saved', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(2)), ("a", app));
+            var filing = await Id("insert into galmeliotransact_gstintegrators (integratorname, installedappid, stageid, versionguid, tenantid) values ('GSTR-1', @a, @s, @v, 1) returning gstintegratorid",
+                ("a", app), ("s", draft), ("v", Guid.NewGuid().ToString()));
+            return (filing, saved);
+        }
+
+        [Fact]
+        public async Task B2BSection_files_the_invoice_of_the_GSTIN_and_logs_it()
+        {
+            var invoice = await EInvoiceTests.InvoiceAsync();
+            var (filing, saved) = await FilingAsync(invoice.SellerGstin);
+            var result = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
+            {
+                GstNo = invoice.SellerGstin, RtPeriod = "052024", Otp = "123456", GSTIntegratorId = filing, FromDate = "2024-05-01", ToDate = "2024-05-31", InvoiceTypeId = 1,
+                TaxClassificationData = new[] { new { TaxclassificationId = 1, InvoiceTypeId = 1, InvoiceId = new[] { invoice.Id }, isSelectedInvoicesChecked = true, Rates = new[] { "18" } } }
+            });
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            Assert.Equal(invoice.No, (string)await HostFixture.SqlAsync("select invoiceno from galmeliotransact_gstrinvoicelog where invoiceid = @i and gstintegratorid = @f", ("i", invoice.Id), ("f", filing)));
+        }
+    }
+}
