@@ -40,5 +40,37 @@ namespace Galmelio.Tests.Integrations
             Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
             Assert.Equal(invoice.No, (string)await HostFixture.SqlAsync("select invoiceno from galmeliotransact_gstrinvoicelog where invoiceid = @i and gstintegratorid = @f", ("i", invoice.Id), ("f", filing)));
         }
+
+        /// <summary>Files one section (a tax classification) of an invoice of that classification; gives the invoice and the filing job.</summary>
+        private async Task<(EInvoiceTests.Invoice Invoice, long Filing, long Saved)> FileSectionAsync(int classification)
+        {
+            var invoice = await EInvoiceTests.InvoiceAsync();
+            await HostFixture.SqlAsync("insert into galmeliotransact_taxclassifications (taxclassificationid, name) select @c, 'B2C' where not exists (select 1 from galmeliotransact_taxclassifications where taxclassificationid = @c)", ("c", classification));
+            await HostFixture.SqlAsync("update galmeliotransact_journals set taxclassificationid = @c where journalid = @i", ("c", classification), ("i", invoice.Id));
+            var (filing, saved) = await FilingAsync(invoice.SellerGstin);
+            var result = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
+            {
+                GstNo = invoice.SellerGstin, RtPeriod = "052024", Otp = "123456", GSTIntegratorId = filing, FromDate = "2024-05-01", ToDate = "2024-05-31", InvoiceTypeId = 1,
+                TaxClassificationData = new[] { new { TaxclassificationId = classification, InvoiceTypeId = 1, InvoiceId = new[] { invoice.Id }, isSelectedInvoicesChecked = true, Rates = new[] { "18" }, SupplyType = new[] { "INTRA" }, Pos = new[] { "29-Karnataka" } } }
+            });
+            Assert.Equal("Success", (string)result["Message"]);
+            return (invoice, filing, saved);
+        }
+
+        [Fact]
+        public async Task B2CSSection_files_the_small_consumer_invoices_of_the_GSTIN()
+        {
+            var (invoice, filing, saved) = await FileSectionAsync(3);
+            Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            Assert.Equal(1L, await Id("select count(*) from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 3", ("f", filing)));
+        }
+
+        [Fact]
+        public async Task B2CLSection_files_the_large_consumer_invoices_of_the_GSTIN()
+        {
+            var (invoice, filing, saved) = await FileSectionAsync(2);
+            Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            Assert.Equal(invoice.No, (string)await HostFixture.SqlAsync("select invoiceno from galmeliotransact_gstrinvoicelog where invoiceid = @i and gstintegratorid = @f", ("i", invoice.Id), ("f", filing)));
+        }
     }
 }

@@ -1,0 +1,29 @@
+-- GST return sections (013): B2C small and large invoices, one row an invoice and tax rate, from the invoice's
+-- journal lines under that rate, its GSTINs and the states of its bill-from and bill-to addresses.
+CREATE OR REPLACE VIEW vw_bizgzetransact_b2cs AS
+SELECT i.invoiceid, i.invoicetypeid, j.journalno AS invoiceno, j.journaldate AS invoicedate, j.taxclassificationid::int AS taxclassificationid,
+    tg.rate, fromgst.gstinno AS fromgstno, togst.gstinno AS togstno, tostate.statecode || '-' || tostate.statename AS pos,
+    CASE WHEN fromstate.stateid = tostate.stateid THEN 'INTRA' ELSE 'INTER' END AS supplytype, 'OE'::varchar AS modeofsupply, 'OE'::varchar AS type,
+    sum(ji.rowtotal) AS taxablevalue, round(sum(ji.rowtotal) * tg.rate / 100, 2) AS taxamount,
+    CASE WHEN fromstate.stateid = tostate.stateid THEN round(sum(ji.rowtotal) * tg.rate / 200, 2) ELSE 0 END AS cgst,
+    CASE WHEN fromstate.stateid = tostate.stateid THEN round(sum(ji.rowtotal) * tg.rate / 200, 2) ELSE 0 END AS sgst,
+    CASE WHEN fromstate.stateid = tostate.stateid THEN 0 ELSE round(sum(ji.rowtotal) * tg.rate / 100, 2) END AS igst,
+    i.assessableamount + i.taxamount AS totalamount, ''::varchar AS cessamount, ''::varchar AS applicableoftaxrate, ''::varchar AS gstr1type, ''::varchar AS flag
+FROM galmeliotransact_invoices i
+JOIN galmeliotransact_journals j ON j.journalid = i.invoiceid
+JOIN galmeliotransact_journalentries je ON je.journalid = i.invoiceid
+JOIN galmeliotransact_taxgroups tg ON tg.taxgroupid = je.taxgroupid
+JOIN galmeliotransact_journalitems ji ON ji.journalentryid = je.journalentryid
+LEFT JOIN galmeliocrm_contactaddress billfrom ON billfrom.contactaddressid = i.billfromaddressid
+LEFT JOIN galmeliocrm_gstindetails fromgst ON fromgst.gstindetailid = billfrom.gstindetailid
+LEFT JOIN galmeliocrm_cities fromcity ON fromcity.cityid = billfrom.cityid
+LEFT JOIN galmeliocrm_districts fromdistrict ON fromdistrict.districtid = fromcity.districtid
+LEFT JOIN galmeliocrm_states fromstate ON fromstate.stateid = fromdistrict.stateid
+LEFT JOIN galmeliocrm_contactaddress billto ON billto.contactaddressid = i.billtoaddressid
+LEFT JOIN galmeliocrm_gstindetails togst ON togst.gstindetailid = billto.gstindetailid
+LEFT JOIN galmeliocrm_cities tocity ON tocity.cityid = billto.cityid
+LEFT JOIN galmeliocrm_districts todistrict ON todistrict.districtid = tocity.districtid
+LEFT JOIN galmeliocrm_states tostate ON tostate.stateid = todistrict.stateid
+GROUP BY i.invoiceid, i.invoicetypeid, j.journalno, j.journaldate, j.taxclassificationid, tg.rate, fromgst.gstinno, togst.gstinno,
+    tostate.statecode, tostate.statename, fromstate.stateid, tostate.stateid, i.assessableamount, i.taxamount;
+CREATE OR REPLACE VIEW vw_galmeliotransact_b2cl AS SELECT * FROM vw_bizgzetransact_b2cs;
