@@ -27,3 +27,35 @@ LEFT JOIN galmeliocrm_states tostate ON tostate.stateid = todistrict.stateid
 GROUP BY i.invoiceid, i.invoicetypeid, j.journalno, j.journaldate, j.taxclassificationid, tg.rate, fromgst.gstinno, togst.gstinno,
     tostate.statecode, tostate.statename, fromstate.stateid, tostate.stateid, i.assessableamount, i.taxamount;
 CREATE OR REPLACE VIEW vw_galmeliotransact_b2cl AS SELECT * FROM vw_bizgzetransact_b2cs;
+-- The HSN summary section: one row an invoice line with its HSN, unit, quantity, value and tax split by the states of
+-- the invoice's bill-from and bill-to addresses.
+CREATE OR REPLACE VIEW vw_galmeliotransact_hsn AS
+SELECT i.invoiceid, i.invoicetypeid, j.journalno AS invoiceno, j.journaldate AS invoicedate, j.taxclassificationid::int AS taxclassificationid, ''::varchar AS gstr1type,
+    fromgst.gstinno AS fromgstno, togst.gstinno AS togstno, uom.unitname AS uom, hsn.hsncode AS hsn,
+    CASE WHEN fromdistrict.stateid = todistrict.stateid THEN 'INTRA' ELSE 'INTER' END AS supplytype, item.itemname AS displaytext,
+    ji.quantity, ji.rowtotal, coalesce(ji.rowdiscount, 0) AS rowdiscount, ji.rowtotal - coalesce(ji.rowdiscount, 0) AS assessableamt, tg.rate,
+    round((ji.rowtotal - coalesce(ji.rowdiscount, 0)) * tg.rate / 100, 2) AS taxamount, round((ji.rowtotal - coalesce(ji.rowdiscount, 0)) * tg.rate / 100, 2) AS taxamt,
+    round((ji.rowtotal - coalesce(ji.rowdiscount, 0)) * (1 + tg.rate / 100), 2) AS totalamount,
+    CASE WHEN fromdistrict.stateid = todistrict.stateid THEN round((ji.rowtotal - coalesce(ji.rowdiscount, 0)) * tg.rate / 200, 2) ELSE 0 END AS centraltaxamount,
+    CASE WHEN fromdistrict.stateid = todistrict.stateid THEN round((ji.rowtotal - coalesce(ji.rowdiscount, 0)) * tg.rate / 200, 2) ELSE 0 END AS statetaxamount,
+    CASE WHEN fromdistrict.stateid = todistrict.stateid THEN 0 ELSE round((ji.rowtotal - coalesce(ji.rowdiscount, 0)) * tg.rate / 100, 2) END AS integratedtaxamount,
+    ss.refstatusid, product.inventorytypeid, coalesce(i.isobinvoice, false) AS isobinvoice, i.tenantid
+FROM galmeliotransact_invoices i
+JOIN galmeliotransact_journals j ON j.journalid = i.invoiceid
+JOIN galmeliotransact_journalentries je ON je.journalid = i.invoiceid
+JOIN galmeliotransact_taxgroups tg ON tg.taxgroupid = je.taxgroupid
+JOIN galmeliotransact_journalitems ji ON ji.journalentryid = je.journalentryid
+JOIN galmeliotransact_items item ON item.itemid = ji.itemid
+JOIN galmeliotransact_products product ON product.productid = item.productid
+LEFT JOIN galmeliotransact_hsns hsn ON hsn.hsnid = product.hsnid
+LEFT JOIN galmeliotransact_unitofmeasurement uom ON uom.unitid = product.unitid
+LEFT JOIN unibase_stages stage ON stage.stageid = i.stageid
+LEFT JOIN unibase_stagestatus ss ON ss.stagestatusid = stage.stagestatusid
+LEFT JOIN galmeliocrm_contactaddress billfrom ON billfrom.contactaddressid = i.billfromaddressid
+LEFT JOIN galmeliocrm_gstindetails fromgst ON fromgst.gstindetailid = billfrom.gstindetailid
+LEFT JOIN galmeliocrm_cities fromcity ON fromcity.cityid = billfrom.cityid
+LEFT JOIN galmeliocrm_districts fromdistrict ON fromdistrict.districtid = fromcity.districtid
+LEFT JOIN galmeliocrm_contactaddress billto ON billto.contactaddressid = i.billtoaddressid
+LEFT JOIN galmeliocrm_gstindetails togst ON togst.gstindetailid = billto.gstindetailid
+LEFT JOIN galmeliocrm_cities tocity ON tocity.cityid = billto.cityid
+LEFT JOIN galmeliocrm_districts todistrict ON todistrict.districtid = tocity.districtid;

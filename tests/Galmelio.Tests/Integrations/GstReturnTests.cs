@@ -51,7 +51,7 @@ namespace Galmelio.Tests.Integrations
             var result = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
             {
                 GstNo = invoice.SellerGstin, RtPeriod = "052024", Otp = "123456", GSTIntegratorId = filing, FromDate = "2024-05-01", ToDate = "2024-05-31", InvoiceTypeId = 1,
-                TaxClassificationData = new[] { new { TaxclassificationId = classification, InvoiceTypeId = 1, InvoiceId = new[] { invoice.Id }, isSelectedInvoicesChecked = true, Rates = new[] { "18" }, SupplyType = new[] { "INTRA" }, Pos = new[] { "29-Karnataka" } } }
+                TaxClassificationData = new[] { new { TaxclassificationId = classification, InvoiceTypeId = 1, InvoiceId = new[] { invoice.Id }, isSelectedInvoicesChecked = true, Rates = new[] { "18" }, SupplyType = new[] { "INTRA" }, Pos = new[] { "29-Karnataka" }, HSNCodes = new[] { "8471" } } }
             });
             Assert.Equal("Success", (string)result["Message"]);
             return (invoice, filing, saved);
@@ -71,6 +71,14 @@ namespace Galmelio.Tests.Integrations
             var (invoice, filing, saved) = await FileSectionAsync(2);
             Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
             Assert.Equal(invoice.No, (string)await HostFixture.SqlAsync("select invoiceno from galmeliotransact_gstrinvoicelog where invoiceid = @i and gstintegratorid = @f", ("i", invoice.Id), ("f", filing)));
+        }
+
+        [Fact]
+        public async Task HsnSection_files_the_HSN_summary_of_the_GSTIN()
+        {
+            var (invoice, filing, saved) = await FileSectionAsync(10);
+            Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            Assert.Equal("Saved Successfully", (string)await HostFixture.SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 10", ("f", filing)));
         }
     }
 }
