@@ -59,3 +59,14 @@ LEFT JOIN galmeliocrm_contactaddress billto ON billto.contactaddressid = i.billt
 LEFT JOIN galmeliocrm_gstindetails togst ON togst.gstindetailid = billto.gstindetailid
 LEFT JOIN galmeliocrm_cities tocity ON tocity.cityid = billto.cityid
 LEFT JOIN galmeliocrm_districts todistrict ON todistrict.districtid = tocity.districtid;
+-- The nil-rated section: one row an invoice and tax rate, its value as nil-rated supplies when the rate is 0, under its
+-- supply type (intra- or inter-state, to a registered buyer or a consumer).
+CREATE OR REPLACE VIEW vw_galmeliotransact_nil AS
+SELECT b.invoiceid, b.invoicetypeid, b.invoiceno, b.invoicedate, b.taxclassificationid, b.gstr1type, b.fromgstno, b.togstno, b.rate,
+    CASE WHEN b.supplytype = 'INTRA' THEN 'INTRA' ELSE 'INTR' END || CASE WHEN coalesce(b.togstno, '') = '' THEN 'B2C' ELSE 'B2B' END AS supplytype,
+    CASE WHEN b.rate = 0 THEN b.taxablevalue ELSE 0 END AS nilratedsupplies, 0 AS exemptedamount, 0 AS nongstsuppies,
+    CASE WHEN b.rate = 0 AND b.supplytype = 'INTRA' AND coalesce(b.togstno, '') <> '' THEN b.taxablevalue ELSE 0 END AS intrab2b,
+    CASE WHEN b.rate = 0 AND b.supplytype = 'INTRA' AND coalesce(b.togstno, '') = '' THEN b.taxablevalue ELSE 0 END AS intrab2c,
+    CASE WHEN b.rate = 0 AND b.supplytype = 'INTER' AND coalesce(b.togstno, '') <> '' THEN b.taxablevalue ELSE 0 END AS intrb2b,
+    CASE WHEN b.rate = 0 AND b.supplytype = 'INTER' AND coalesce(b.togstno, '') = '' THEN b.taxablevalue ELSE 0 END AS intrb2c
+FROM vw_bizgzetransact_b2cs b;

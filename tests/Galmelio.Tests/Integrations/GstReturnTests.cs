@@ -42,16 +42,17 @@ namespace Galmelio.Tests.Integrations
         }
 
         /// <summary>Files one section (a tax classification) of an invoice of that classification; gives the invoice and the filing job.</summary>
-        private async Task<(EInvoiceTests.Invoice Invoice, long Filing, long Saved)> FileSectionAsync(int classification)
+        private async Task<(EInvoiceTests.Invoice Invoice, long Filing, long Saved)> FileSectionAsync(int classification, int rate = 18)
         {
             var invoice = await EInvoiceTests.InvoiceAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_taxgroups set rate = @r where taxgroupid in (select taxgroupid from galmeliotransact_journalentries where journalid = @i)", ("r", rate), ("i", invoice.Id));
             await HostFixture.SqlAsync("insert into galmeliotransact_taxclassifications (taxclassificationid, name) select @c, 'B2C' where not exists (select 1 from galmeliotransact_taxclassifications where taxclassificationid = @c)", ("c", classification));
             await HostFixture.SqlAsync("update galmeliotransact_journals set taxclassificationid = @c where journalid = @i", ("c", classification), ("i", invoice.Id));
             var (filing, saved) = await FilingAsync(invoice.SellerGstin);
             var result = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
             {
                 GstNo = invoice.SellerGstin, RtPeriod = "052024", Otp = "123456", GSTIntegratorId = filing, FromDate = "2024-05-01", ToDate = "2024-05-31", InvoiceTypeId = 1,
-                TaxClassificationData = new[] { new { TaxclassificationId = classification, InvoiceTypeId = 1, InvoiceId = new[] { invoice.Id }, isSelectedInvoicesChecked = true, Rates = new[] { "18" }, SupplyType = new[] { "INTRA" }, Pos = new[] { "29-Karnataka" }, HSNCodes = new[] { "8471" } } }
+                TaxClassificationData = new[] { new { TaxclassificationId = classification, InvoiceTypeId = 1, InvoiceId = new[] { invoice.Id }, isSelectedInvoicesChecked = true, Rates = new[] { rate.ToString() }, SupplyType = new[] { classification == 5 ? "INTRAB2B" : "INTRA" }, Pos = new[] { "29-Karnataka" }, HSNCodes = new[] { "8471" } } }
             });
             Assert.Equal("Success", (string)result["Message"]);
             return (invoice, filing, saved);
@@ -79,6 +80,15 @@ namespace Galmelio.Tests.Integrations
             var (invoice, filing, saved) = await FileSectionAsync(10);
             Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
             Assert.Equal("Saved Successfully", (string)await HostFixture.SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 10", ("f", filing)));
+        }
+
+        [Fact]
+        public async Task NilSection_files_the_nil_rated_supplies_of_the_GSTIN()
+        {
+            var (invoice, filing, saved) = await FileSectionAsync(5, rate: 0);
+            Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            Assert.Equal(1000m, (decimal)await HostFixture.SqlAsync("select nilratedsupplies from vw_galmeliotransact_nil where invoiceid = @i", ("i", invoice.Id)));
+            Assert.Equal("Saved Successfully", (string)await HostFixture.SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 5", ("f", filing)));
         }
     }
 }
