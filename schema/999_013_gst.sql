@@ -70,3 +70,21 @@ SELECT b.invoiceid, b.invoicetypeid, b.invoiceno, b.invoicedate, b.taxclassifica
     CASE WHEN b.rate = 0 AND b.supplytype = 'INTER' AND coalesce(b.togstno, '') <> '' THEN b.taxablevalue ELSE 0 END AS intrb2b,
     CASE WHEN b.rate = 0 AND b.supplytype = 'INTER' AND coalesce(b.togstno, '') = '' THEN b.taxablevalue ELSE 0 END AS intrb2c
 FROM vw_bizgzetransact_b2cs b;
+-- The credit/debit note section: one row a note (a return invoice) with the invoice it refers to, its GSTINs, place
+-- of supply and value.
+CREATE OR REPLACE VIEW vw_galmeliotransact_gstcrdrnotedetails AS
+SELECT cn.invoiceid, cn.invoicetypeid, it.invoicetypename, cnj.journalno AS salesreturnnumber, cnj.journaldate AS returndate,
+    coalesce(orig.journalno, cnj.journalno) AS invoiceno, coalesce(orig.journaldate, cnj.journaldate) AS invoicedate, cnj.taxclassificationid::int AS taxclassificationid,
+    fromgst.gstinno AS fromgstno, togst.gstinno AS togstno, tostate.statecode || '-' || tostate.statename AS placeofsupply,
+    'N'::varchar AS reversecharge, cn.assessableamount + cn.taxamount AS totalamount
+FROM galmeliotransact_invoices cn
+JOIN galmeliotransact_journals cnj ON cnj.journalid = cn.invoiceid
+LEFT JOIN galmeliotransact_journals orig ON orig.journalid = cn.refinvoiceid
+LEFT JOIN galmeliotransact_invoicetypes it ON it.invoicetypeid = cn.invoicetypeid
+LEFT JOIN galmeliocrm_contactaddress billfrom ON billfrom.contactaddressid = cn.billfromaddressid
+LEFT JOIN galmeliocrm_gstindetails fromgst ON fromgst.gstindetailid = billfrom.gstindetailid
+LEFT JOIN galmeliocrm_contactaddress billto ON billto.contactaddressid = cn.billtoaddressid
+LEFT JOIN galmeliocrm_gstindetails togst ON togst.gstindetailid = billto.gstindetailid
+LEFT JOIN galmeliocrm_cities tocity ON tocity.cityid = billto.cityid
+LEFT JOIN galmeliocrm_districts todistrict ON todistrict.districtid = tocity.districtid
+LEFT JOIN galmeliocrm_states tostate ON tostate.stateid = todistrict.stateid;

@@ -90,5 +90,25 @@ namespace Galmelio.Tests.Integrations
             Assert.Equal(1000m, (decimal)await HostFixture.SqlAsync("select nilratedsupplies from vw_galmeliotransact_nil where invoiceid = @i", ("i", invoice.Id)));
             Assert.Equal("Saved Successfully", (string)await HostFixture.SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 5", ("f", filing)));
         }
+
+        [Fact]
+        public async Task CreditNoteSection_files_the_return_of_an_invoice_of_the_GSTIN()
+        {
+            var sale = await EInvoiceTests.InvoiceAsync();
+            var note = await EInvoiceTests.InvoiceAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set invoicetypeid = 3, refinvoiceid = @s, billfromaddressid = (select billfromaddressid from galmeliotransact_invoices where invoiceid = @s) where invoiceid = @n", ("s", sale.Id), ("n", note.Id));
+            await HostFixture.SqlAsync("insert into galmeliotransact_taxclassifications (taxclassificationid, name) select 4, 'CDNR' where not exists (select 1 from galmeliotransact_taxclassifications where taxclassificationid = 4)");
+            await HostFixture.SqlAsync("update galmeliotransact_journals set taxclassificationid = 4 where journalid = @n", ("n", note.Id));
+            var (filing, saved) = await FilingAsync(sale.SellerGstin);
+            var result = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
+            {
+                GstNo = sale.SellerGstin, RtPeriod = "052024", Otp = "123456", GSTIntegratorId = filing, FromDate = "2024-05-01", ToDate = "2024-05-31", InvoiceTypeId = 1,
+                TaxClassificationData = new[] { new { TaxclassificationId = 4, InvoiceTypeId = 1, InvoiceId = new[] { note.Id }, isSelectedInvoicesChecked = true, Rates = new[] { "18" } } }
+            });
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            Assert.Equal(sale.No, (string)await HostFixture.SqlAsync("select invoiceno from vw_galmeliotransact_gstcrdrnotedetails where invoiceid = @n", ("n", note.Id)));
+            Assert.Equal("Saved Successfully", (string)await HostFixture.SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 4", ("f", filing)));
+        }
     }
 }
