@@ -1,0 +1,48 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Galmelio.Tests.Transact
+{
+    /// <summary>Wallets (003): a contact's wallet balance and a stage's payout requests through the host.</summary>
+    [Collection("host")]
+    public class WalletsTests
+    {
+        private readonly HostFixture _host;
+
+        public WalletsTests(HostFixture host) { _host = host; }
+
+        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
+
+        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+
+        [Fact]
+        public async Task WalletAmountIsTheContactsUnconsumedValue()
+        {
+            var contact = NewId();
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, tenantid, statusid) values (@c, 'Acme Traders', 1, 1)", ("c", contact));
+            await Sql("insert into galmeliocrm_organizations (organizationid, tenantid, versionguid, statusid) values (@c, 1, @g, 1)", ("c", contact), ("g", Guid.NewGuid().ToString()));
+            var wallet = await Id("insert into galmeliotransact_wallets (contactid, refguid, walletvalue, consumedvalue, tenantid) values (@c, '0', 1000, 250, 1) returning walletid", ("c", contact));
+            var result = await _host.PostAsync($"/select/galmelio/transact/wallets/getwalletamount?contactid={contact}");
+            Assert.Equal(750m, (decimal)result["Result"]["WalletValue"]);
+            Assert.Equal(wallet, (long)result["Result"]["WalletId"]);
+        }
+
+        [Fact]
+        public async Task StageWiseDataListsTheStagesPayoutRequests()
+        {
+            var stage = await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(2)));
+            var contact = await Id("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Ravi Kumar', 1, 1) returning contactid");
+            var request = await Id("insert into galmeliotransact_payoutrequest (contactid, stageid, code, redeemvalue, walletvalue, payoutrequestdate, createddate, tenantid, statusid) " +
+                "values (@c, @s, 'PR-1', 250, 1000, '2026-12-13 13:51:16', now(), 1, 1) returning payoutrequestid", ("c", contact), ("s", stage));
+            var result = await _host.PostAsync($"/select/galmelio/transact/wallets/getpayoutrequestsubmissionstagewisedata?stageid={stage}&page=0&rows=10");
+            Assert.Equal(1, (int)result["Result"]["_totalRecords"]);
+            var row = result["Result"]["_rows"].Single();
+            Assert.Equal(request, (long)row["Id"]);
+            Assert.Equal(new[] { request.ToString(), "PR-1", "Ravi Kumar", "Approved", stage.ToString(), "250.00" }, row["Cells"].Select(c => (string)c).Take(6).ToArray());
+        }
+    }
+}
