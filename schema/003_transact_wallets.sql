@@ -26,3 +26,6 @@ ALTER TABLE galmeliotransact_payoutrequest ADD COLUMN IF NOT EXISTS modeofpaymen
 ALTER TABLE galmeliotransact_payoutrequest ADD COLUMN IF NOT EXISTS creditnotedate timestamp;
 ALTER TABLE galmeliotransact_payoutrequest ADD COLUMN IF NOT EXISTS creditnotenumber varchar(100);
 ALTER TABLE galmeliotransact_payoutrequest ADD COLUMN IF NOT EXISTS voucherid bigint;
+CREATE TABLE IF NOT EXISTS galmeliotransact_wallettypes (
+    wallettypeid serial PRIMARY KEY, wallettypename varchar(200), systemname varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
