@@ -144,6 +144,9 @@ namespace Galmelio.Tests.Transact
             await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, statusid, tenantid) values (@j, @l, 40, 0, 1, 1), (@j, @l, 0, 40, 1, 1)", ("j", journal), ("l", ledger));
 
             await _host.PostAsync($"/action/galmelio/transact/payments/voidpayment?paymentid={journal}");
+            var missing = await _host.PostAsync("/action/galmelio/transact/payments/voidpayment?paymentid=-999", ok: false);
+
+            Assert.Equal("Payment Not Found.", (string)missing["Message"]);
 
             Assert.Equal("7|0.0000", (string)await HostFixture.SqlAsync("select paymentstatusid || '|' || paymentamount from galmeliotransact_payments where paymentid = @j", ("j", journal)));
             Assert.Equal("3|0.0000", (string)await HostFixture.SqlAsync("select journalstatusid || '|' || totalamount from galmeliotransact_journals where journalid = @j", ("j", journal)));
@@ -235,6 +238,191 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal("Stage Changed Successfully", (string)result["Message"]);
             Assert.Equal(7L, Convert.ToInt64(await HostFixture.SqlAsync("select paymentstatusid from galmeliotransact_payments where paymentid = @j", ("j", journal))));
+        }
+
+        [Fact]
+        public async Task SaveSeriesSetting_writes_the_series_of_the_mode_in_the_branch_and_GetSeriesSetting_reads_it_for_the_users_branch()
+        {
+            await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
+            long journalType = Convert.ToInt64(await HostFixture.SqlAsync("select receiptjournaltypeid from galmeliotransact_paymentmodes where paymentmodeid = 1"));
+            long branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            long user = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, statusid, tenantid) values ('Cashier', @b, 1, 1) returning contactid", ("b", branch)));
+
+            var saved = await _host.PostAsync("/action/galmelio/transact/payments/saveseriessetting", new { PaymentModeId = 1, JournalTypeId = journalType, BranchId = branch, SeriesId = 1, LedgerId = 12 });
+            var read = await _host.PostAsync("/select/galmelio/transact/payments/getseriessetting?paymentmodeid=1&paymenttypeid=1", null, user);
+
+            Assert.Equal("Series Settings saved successfully", (string)saved["Message"]);
+            Assert.Equal(1L, (long)read["Result"]["SeriesId"]);
+            Assert.Equal(12L, Convert.ToInt64(await HostFixture.SqlAsync("select ledgerid from galmeliotransact_paymentseries where branchid = @b and paymentmodeid = 1", ("b", branch))));
+        }
+
+        [Fact]
+        public async Task GetPayment_and_its_print_give_the_payment_with_its_number_entries_and_amount_in_words_and_refuse_an_unknown_one()
+        {
+            long contact = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid"));
+            long status = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (11, 'Received') returning stagestatusid"));
+            long stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Received', @s, 1) returning stageid", ("s", status)));
+            long bank = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('HDFC Bank', 1, 1) returning ledgerid"));
+            long debtor = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, contactid, statusid, tenantid) values ('Acme Traders', @c, 1, 1) returning ledgerid", ("c", contact)));
+            long series = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_series (seriesname, tenantid) values ('Receipts', 1) returning seriesid"));
+            long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Cash Receipt', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
+            long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, refdate, journaltypeid, journalno, totalamount, contactid, seriesid, journalstatusid, statusid, tenantid) values (now(), now(), @t, 'RCPT-0001', 1000, @c, @s, 2, 1, 1) returning journalid", ("t", type), ("c", contact), ("s", series)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, stageid, paymentaccountid, paymentmodeid, paymentamount, paymenttypeid, statusid, tenantid) values (@j, @c, @c, @s, @b, 1, 1000, 1, 1, 1)",
+                ("j", journal), ("c", contact), ("s", stage), ("b", bank));
+            await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, statusid, tenantid) values (@j, @b, 1000, 0, 1, 1, 1), (@j, @d, 0, 1000, 2, 1, 1)", ("j", journal), ("b", bank), ("d", debtor));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpayment?paymentid={journal}");
+            var missing = await _host.PostAsync("/select/galmelio/transact/payments/getpayment?paymentid=-999", ok: false);
+            long template = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Receipt', 'Payment', '<p>{{paymentno}}: {{itemamountinwords}}</p>', 1) returning templateid"));
+            var print = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymenthtml?paymentid={journal}&templateid={template}");
+
+            Assert.Equal("RCPT-0001", (string)read["Result"]["PaymentNo"]);
+            Assert.Equal(1000m, (decimal)read["Result"]["PaymentAmount"]);
+            Assert.Equal(2, ((JArray)read["Result"]["Payments"]).Count);
+            Assert.Equal("Payment Does Not Exist.", (string)missing["Message"]);
+            Assert.Equal("<p>RCPT-0001: One thousand rupees and zero paise</p>", (string)print["Result"]["PrintHTML"]);
+        }
+
+        [Fact]
+        public async Task AesEncrypt_as_a_select_gives_the_same_cipher_as_the_action()
+        {
+            var select = await _host.PostAsync("/select/galmelio/transact/payments/aesencrypt?plainText=hello&Key=0123456789abcdef");
+            var action = await _host.PostAsync("/action/galmelio/transact/payments/aesencrypt", new { PlainText = "hello", Key = "0123456789abcdef" });
+
+            Assert.Equal("Z0x+8454yr2c7JwSWCOmOQ==", (string)action);
+            Assert.Equal((string)action, (string)select);
+        }
+
+        [Fact]
+        public async Task GetPendings_offers_the_open_invoice_of_the_contacts_organization_with_its_balance()
+        {
+            long org = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid"));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            long group = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid"));
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Acme Traders', @g, @o, 1, 1) returning ledgerid", ("g", group), ("o", org)));
+            long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Sales', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
+            long invoice = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, branchid, journalstatusid, statusid, tenantid) values ('2026-12-01', @t, 'INV-0007', 500, @o, 1, 2, 1, 1) returning journalid", ("t", type), ("o", org)));
+            long entry = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, contactid, statusid, tenantid) values (@j, @l, 500, 0, @o, 1, 1) returning journalentryid", ("j", invoice), ("l", ledger), ("o", org)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, journalentryid, ledgerid, debit, adjustedamount, tenantid) values (1, @j, @e, @l, 500, 200, 1)", ("j", invoice), ("e", entry), ("l", ledger));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpendings?contactid={org}&paymentid=0&query=&journaltypeid=4&lobid=0&paymentdate=2026-12-13&controltype=Dues");
+
+            var items = (JArray)read["Result"];
+            Assert.Single(items);
+            Assert.Equal("INV-0007", (string)items[0]["JournalAlloc"]["JournalNo"]);
+            Assert.Equal(500m, (decimal)items[0]["JournalAlloc"]["TotalAmount"]);
+            Assert.Equal(200m, (decimal)items[0]["JournalAlloc"]["AdjustedAmount"]);
+        }
+
+        [Fact]
+        public async Task AdvanceAndPendingPayments_of_a_contact_leave_out_the_void_ones()
+        {
+            await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
+            long contact = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Advance Payer', 1, 1) returning contactid"));
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Advance Payer', 1, 1) returning ledgerid"));
+            long received = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Received', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(1))));
+            long voided = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Void', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(7))));
+            foreach (var (no, stage) in new[] { ("ADV-1", received), ("ADV-2", voided) })
+            {
+                long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, statusid, tenantid) values (now(), @n, 300, 1, 1) returning journalid", ("n", no)));
+                await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymentmodeid, stageid, paymentamount, statusid, tenantid) values (@j, @c, 1, @s, 300, 1, 1)", ("j", journal), ("c", contact), ("s", stage));
+                await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, credit, adjustedamount, tenantid) values (3, @j, @l, 300, 100, 1)", ("j", journal), ("l", ledger));
+            }
+
+            var advances = (JArray)(await _host.PostAsync($"/select/galmelio/transact/payments/getadvancepaymentsbyorgid?contactid={contact}"))["Result"];
+            var pending = (JArray)(await _host.PostAsync($"/select/galmelio/transact/payments/getallpendingpayments?contactid={contact}"))["Result"];
+
+            Assert.Equal("ADV-1", (string)Assert.Single(advances)["PaymentNo"]);
+            Assert.Equal("ADV-1", (string)Assert.Single(pending)["PaymentNo"]);
+            Assert.Equal("Cash", (string)pending[0]["PaymentModeName"]);
+        }
+
+        [Fact]
+        public async Task AccountSettings_by_payment_type_give_the_settings_of_that_type_and_branch()
+        {
+            int type = (int)Random.Shared.NextInt64(1000, 1_000_000);
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Discount Allowed', 1, 1) returning ledgerid"));
+            await HostFixture.SqlAsync("insert into galmeliotransact_paymentsettings (settingname, paymenttypeid, branchid, settingtypeid, settingledgerid, settingmode, tenantid) values " +
+                "('Discount', @t, 1, 1, @l, true, 1), ('Setting Type', @t, 2, 2, 0, false, 1)", ("t", type), ("l", ledger));
+
+            var branch = (JArray)(await _host.PostAsync($"/select/galmelio/transact/payments/getaccountsettingsbypaymenttype?paymenttypeid={type}&branchid=1"))["Result"];
+            var all = (JArray)(await _host.PostAsync($"/select/galmelio/transact/payments/getaccountsettingsbypaymenttype?paymenttypeid={type}&branchid=0"))["Result"];
+            var one = await _host.PostAsync($"/select/galmelio/transact/payments/getaccountsettingbypaymenttype?paymenttypeid={type}&settingtypeid=1");
+
+            Assert.Equal("Discount", (string)Assert.Single(branch)["SettingName"]);
+            Assert.Equal(2, all.Count);
+            Assert.Equal("Discount Allowed", (string)one["Result"]["SettingLedgerName"]);
+            Assert.True((bool)one["Result"]["SettingMode"]);
+        }
+
+        [Fact]
+        public async Task GetTenderDetails_sums_the_emd_paid_and_received_back_of_the_tender()
+        {
+            long org = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid"));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            long tender = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_tenders (tendername, tenderrefnumber, organizationid, emdamount, tenantid) values ('Road works', 'T-77', @o, 500, 1) returning tenderid", ("o", org)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_tenderpayments (tenderid, emdtypeid, emdpaidamount, tenantid) values (@t, 1, 500, 1), (@t, 2, 200, 1)", ("t", tender));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/gettenderdetailsbytid?tenderid={tender}");
+
+            var row = Assert.Single(JArray.Parse((string)read["Result"]));
+            Assert.Equal("Tender Org", (string)row["organizationname"]);
+            Assert.Equal(500m, (decimal)row["emdpaidamt"]);
+            Assert.Equal(200m, (decimal)row["emdpaymentamount"]);
+        }
+
+        [Fact]
+        public async Task DiscountSeriesSetting_lists_the_ledgers_the_users_branch_settings_name()
+        {
+            var guid = Guid.NewGuid().ToString();
+            long country = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_countries (countryname) values ('India') returning countryid"));
+            long state = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country)));
+            long district = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state)));
+            long city = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_cities (cityname, districtid) values ('Kochi', @d) returning cityid", ("d", district)));
+            long branch = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (addressname, cityid, versionguid) values ('Kochi branch', @c, @g) returning contactaddressid", ("c", city), ("g", guid)));
+            long company = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Co', 1, 1) returning contactid"));
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid) values (@c, 'Acme Co', 1)", ("c", company));
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, branchname, tenantid) values (@b, @c, 'Kochi', 1)", ("b", branch), ("c", company));
+            long user = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, statusid, tenantid) values ('Cashier', @b, 1, 1) returning contactid", ("b", branch)));
+            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Discount Allowed', 1, 1) returning ledgerid"));
+            await HostFixture.SqlAsync("insert into unibase_settings (refguid, settingname, settingvalue, tenantid) values (@g, 'DiscountAccount', @l, 1), (@g, 'RoundOffAccount', '0', 1)", ("g", guid), ("l", ledger.ToString()));
+
+            var read = await _host.PostAsync("/select/galmelio/transact/payments/getdiscountseriessetting", null, user);
+
+            var setting = Assert.Single((JArray)read["Result"]);
+            Assert.Equal("DiscountAccount", (string)setting["SettingName"]);
+            Assert.Equal(ledger, (long)setting["LedgerId"]);
+            Assert.Equal("Discount Allowed", (string)setting["LedgerName"]);
+        }
+
+        [Fact]
+        public async Task ReturnedCheques_of_a_contact_are_its_rejected_cheque_payments_of_the_last_six_months()
+        {
+            await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
+            long contact = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Cheque Payer', 1, 1) returning contactid"));
+            long rejected = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Bounced', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(5))));
+            foreach (var (no, mode, days) in new[] { ("CHQ-1", 2, 10), ("CSH-1", 1, 10), ("CHQ-OLD", 2, 400) })
+            {
+                long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, refdate, journalno, refno, totalamount, statusid, tenantid) values (current_date - @d, current_date, @n, '0', 75, 1, 1) returning journalid", ("d", days), ("n", no)));
+                await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymentmodeid, stageid, paymentamount, statusid, tenantid) values (@j, @c, @c, @m, @s, 75, 1, 1)", ("j", journal), ("c", contact), ("m", mode), ("s", rejected));
+            }
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getreturnedchequesbyspocid?spocid={contact}");
+
+            var cheque = Assert.Single((JArray)read["Result"]);
+            Assert.Equal("CHQ-1", (string)cheque["PaymentNo"]);
+            Assert.Equal("Cheque", (string)cheque["PaymentModeName"]);
+        }
+
+        [Fact]
+        public async Task SettingByNameAndRefGuid_gives_that_setting_of_that_record()
+        {
+            var guid = Guid.NewGuid().ToString();
+            await HostFixture.SqlAsync("insert into unibase_settings (refguid, settingname, settingvalue, tenantid) values (@g, 'TDSAccount', '41', 1), (@g, 'DiscountAccount', '42', 1)", ("g", guid));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getsettingbynameandrefguid?name=TDSAccount&guid={guid}");
+
+            Assert.Equal("41", (string)read["Result"]["SettingValue"]);
         }
     }
 }
