@@ -273,12 +273,16 @@ namespace Galmelio.Tests.Transact
                 ("t", Uri.EscapeDataString("<p>{{orderno}} for {{organizationname}}</p>")));
             var order = await _host.GetAsync($"/select/galmelio/transact/orders/getorderhtml?orderid={s.Order}&templateid={template}");
             Assert.Equal($"<p>{s.No} for Acme Traders</p>", (string)order["Result"]["PrintHTML"]);
+            // 026: the order and claim template providers print it through the same manager.
+            foreach (var provider in new[] { "SalesOrderTemplateProvider", "PurchaseOrderTemplateProvider", "SalesClaimTemplateProvider", "PurchaseClaimTemplateProvider" })
+                Assert.Equal($"<p>{s.No} for Acme Traders</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={s.Order}"));
 
             long indent = await Id("insert into galmeliotransact_purchaseindent (indentno, purchaseindentdate, companyid, branchid, stageid, installedappid, templateid, tenantid, versionguid) " +
                 "values (@no, now(), @c, @b, @st, @a, @t, 1, @g) returning purchaseindentid", ("no", "PI-" + s.No), ("c", company), ("b", s.Branch), ("st", s.Draft), ("a", s.App), ("t", template), ("g", Guid.NewGuid().ToString()));
             await HostFixture.SqlAsync("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @w, 5, 1), (@p, @g, 4, 1)", ("p", indent), ("w", s.Widget), ("g", s.Gadget));
             var printed = await _host.PostAsync("/provider/PurchaseIndentPrintProvider/GetHtmlAsync", new { obj = new { TemplateId = 0, PkId = indent } });
             Assert.Equal("PI-" + s.No, (string)printed["Result"]["FileName"]);
+            Assert.Equal((string)printed["Result"]["PrintHTML"], (string)await _host.PostAsync($"/provider/PurchaseIndentTemplateProvider/GetHtmlAsync?TemplateId=0&IsExcise=false&Id={indent}"));
         }
 
         [Fact]

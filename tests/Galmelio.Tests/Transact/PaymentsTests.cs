@@ -281,6 +281,9 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(2, ((JArray)read["Result"]["Payments"]).Count);
             Assert.Equal("Payment Does Not Exist.", (string)missing["Message"]);
             Assert.Equal("<p>RCPT-0001: One thousand rupees and zero paise</p>", (string)print["Result"]["PrintHTML"]);
+            // 026: the payment and receipt template providers print it through the same manager.
+            foreach (var provider in new[] { "PaymentTemplateProvider", "ReceiptTemplateProvider" })
+                Assert.Equal("<p>RCPT-0001: One thousand rupees and zero paise</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={journal}"));
         }
 
         [Fact]
