@@ -199,6 +199,9 @@ namespace Galmelio.Tests.Transact
             var print = await _host.PostAsync("/provider/DCandGrnPrintprovider/GetHtmlAsync", new { obj = new { TemplateId = 0, PkId = dc } });
 
             Assert.Equal($"<h1>DC-{tag}</h1><p>Kochi {tag} 682011 Acme {tag}</p>", (string)print["Result"]["PrintHTML"]);
+            // 026: the DC and GRN template providers print it through the same manager.
+            foreach (var provider in new[] { "DcTemplateProvider", "GrnTemplateProvider" })
+                Assert.Equal($"<h1>DC-{tag}</h1><p>Kochi {tag} 682011 Acme {tag}</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={dc}"));
         }
 
         [Fact]

@@ -314,6 +314,9 @@ namespace Galmelio.Tests.Transact
             await HostFixture.SqlAsync("update galmeliotransact_invoices set templateid = @t where invoiceid = @i", ("t", template), ("i", invoice.Id));
             var print = await _host.PostAsync("/provider/InvoicePrintProvider/GetHtmlAsync", new { obj = new { PkId = invoice.Id } });
             Assert.Equal($"<h1>{invoice.No}</h1><p>1180.00</p>", (string)print["Result"]["PrintHTML"]);
+            // 026: the invoice, note and return template providers print it through the same manager.
+            foreach (var provider in new[] { "SalesInvoiceTemplateProvider", "PurchaseInvoiceTemplateProvider", "CreditNotesTemplateProvider", "DebitNotesTemplateProvider", "SalesReturnTemplateProvider", "PurchaseReturnTemplateProvider" })
+                Assert.Equal($"<h1>{invoice.No}</h1><p>1180.00</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={invoice.Id}"));
         }
 
         [Fact]
