@@ -286,6 +286,20 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task Estimate_and_contract_template_providers_fill_the_template_from_the_estimate()
+        {
+            var s = await NewSaleAsync();
+            long template = await Id("insert into unibase_templates (templatename, templatetext, templateheader, tenantid) values ('Quote', @t, '', 1) returning templateid",
+                ("t", Uri.EscapeDataString("<p>{{estimateno}}</p>")));
+            long estimate = await Id("insert into galmeliotransact_estimates (estimateno, estimatedate, organizationid, lobid, salespersonid, billingaddressid, shippingaddressid, shipfromaddressid, totalamount, templateid, tenantid) " +
+                "values (@no, now(), @o, @l, @sp, @a, @a, @b, 450, @t, 1) returning estimateid", ("no", "EST-" + s.No), ("o", s.Org), ("l", s.Lob), ("sp", s.SalesPerson), ("a", s.Address), ("b", s.Branch), ("t", template));
+            await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, tenantid) values (@e, @w, 2, 100, 200, 1), (@e, @g, 1, 250, 250, 1)",
+                ("e", estimate), ("w", s.Widget), ("g", s.Gadget));
+            foreach (var provider in new[] { "SalesEstimateTemplateProvider", "PurchaseEstimateTemplateProvider", "SalesContractTemplateProvider", "PurchaseContractTemplateProvider" })
+                Assert.Equal($"<p>EST-{s.No}</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={estimate}"));
+        }
+
+        [Fact]
         public async Task Purchase_indent_items_are_listed_and_found_by_name()
         {
             var s = await NewSaleAsync();
