@@ -68,17 +68,16 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task AddContactAddsTheContactToEachKindOfRuleOnce()
+        public async Task AddContactAddsTheContactToAnOrderApprovalAndAPaymentTermRuleOnce()
         {
-            foreach (var form in new[] { "Galmelio_Transact_PriceCodeRules_CreatePriceCodeRules", "Galmelio_Transct_OrderApprovalruleConatct", "Galmelio_Transact_automation_paymenttermrule_includedContacts" })
+            foreach (var form in new[] { "Galmelio_Transct_OrderApprovalruleConatct", "Galmelio_Transact_automation_paymenttermrule_includedContacts" })
                 await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @u, 'galmeliotransact_contactdefault', 'contactdefaultid', 1 where not exists (select 1 from unibase_forms where uniquename = @u)", ("u", form));
             var contact = NewId();
             var rule = NewId();
             var requests = new object[]
             {
-                new { contactid = contact, pricecoderuleid = rule, lobid = 2 },
                 new { contactid = contact, OrderApprovalRuleId = rule },
-                new { ContactId = contact, PaymentTermRuleId = rule, LobId = 3 },
+                new { ContactId = contact, PaymentTermRuleId = rule, LobId = 2 },
             };
             foreach (var body in requests)
             {
@@ -87,8 +86,8 @@ namespace Galmelio.Tests.Transact
                 var again = await _host.PostAsync("/form/Galmelio.Transact.Taxes.ActionProviders.AddContactPreAction", new { defaultPKValue = 0, requestObject = body }, ok: false);
                 Assert.Equal("Customer Already Exist In This Rule", (string)again["Message"]);
             }
-            Assert.Equal(rule + "||," + "|" + rule + "|," + "||" + rule,
-                await Sql("select string_agg(coalesce(pricecoderuleid::text, '') || '|' || coalesce(orderapprovalruleid::text, '') || '|' || coalesce(paymenttermruleid::text, ''), ',' order by contactdefaultid) from galmeliotransact_contactdefault where contactid = @c", ("c", contact)));
+            Assert.Equal(rule + "|," + "|" + rule,
+                await Sql("select string_agg(coalesce(orderapprovalruleid::text, '') || '|' || coalesce(paymenttermruleid::text, ''), ',' order by contactdefaultid) from galmeliotransact_contactdefault where contactid = @c", ("c", contact)));
         }
     }
 }

@@ -143,6 +143,10 @@ namespace Galmelio.Tests.Transact
             var result = await _host.PostAsync("/action/galmelio/transact/wallets/payoutrequestsubmissonstagechanged", new[] { new { PayoutRequestId = request, StageStatusName = status } });
             Assert.Equal("payoutrequest submission's stage changed successfully", (string)result["Message"]);
             Assert.Equal(stage, Convert.ToInt64(await Sql("select stageid from galmeliotransact_payoutrequest where payoutrequestid = @id", ("id", request))));
+            // A status name no stage carries is skipped: the same answer, the request stays where it is.
+            var unknown = await _host.PostAsync("/action/galmelio/transact/wallets/payoutrequestsubmissonstagechanged", new[] { new { PayoutRequestId = request, StageStatusName = "No such " + Guid.NewGuid() } });
+            Assert.Equal("payoutrequest submission's stage changed successfully", (string)unknown["Message"]);
+            Assert.Equal(stage, Convert.ToInt64(await Sql("select stageid from galmeliotransact_payoutrequest where payoutrequestid = @id", ("id", request))));
         }
 
         [Fact]
