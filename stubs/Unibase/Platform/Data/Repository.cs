@@ -48,14 +48,15 @@ namespace Unibase.Platform.Data
                     .Where(p => !p.Name.StartsWith("__") && p.CanRead && !string.Equals(p.Name, pk, StringComparison.OrdinalIgnoreCase)
                         && (p.PropertyType.IsValueType || p.PropertyType == typeof(string) || p.PropertyType == typeof(byte[])))
                     .ToDictionary(p => p.Name.ToLowerInvariant(), p => p.GetValue(entity));
-                var key = EntityMeta.Get(e, "__Id");
+                // An entity that has no __Id is keyed by its key column's property (as GetAsync read it).
+                var key = EntityMeta.Get(e, "__Id") ?? RowMapper.Properties(entity.GetType()).GetValueOrDefault(pk)?.GetValue(entity);
                 bool isNew = entity is BaseEntity be ? be.__IsNewEntity || Convert.ToInt64(key) == 0 : Convert.ToInt64(key) == 0;
                 if (isNew && entity is BaseEntity && !Convert.ToBoolean(EntityMeta.Get(e, "__IsIdentity"))) values[pk.ToLowerInvariant()] = key;
                 var id = await SaveRowAsync(request, table, pk, isNew ? null : key, values);
                 EntityMeta.Set(e, "__Id", id);
                 var pkProp = RowMapper.Properties(entity.GetType()).GetValueOrDefault(pk);
                 if (pkProp != null && pkProp.CanWrite) pkProp.SetValue(entity, Db.ConvertTo(id, pkProp.PropertyType));
-                if (entity is BaseEntity b) { if (values.TryGetValue("versionguid", out var guid)) b.versionguid = (string)guid; b.__IsNewEntity = false; }
+                if (entity is BaseEntity b) { if (values.TryGetValue("versionguid", out var guid)) b.versionguid = (string)guid; }
                 return new ActionResponse<T> { Result = entity, PkValue = id, Message = "Saved" };
             }
             catch (Exception ex)

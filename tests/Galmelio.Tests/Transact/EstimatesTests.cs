@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Transact
+{
+    /// <summary>025_GalmelioTransactEstimates jobs through the host.</summary>
+    [Collection("host")]
+    public class EstimatesTests
+    {
+        private readonly HostFixture _host;
+
+        public EstimatesTests(HostFixture host) { _host = host; }
+
+        /// <summary>An estimate (type 7, org 100) of a new sales estimate app at its draft stage, with two items
+        /// of new SKUs: x 2 @ 100 and x 1 @ 250. Gives the estimate, its app, stage of kind 5 and the SKUs.</summary>
+        private static async Task<(long Estimate, long App, long Negotiation, string Sku1, string Sku2, long Widget, long Gadget)> EstimateAsync(bool lines = true)
+        {
+            string name = Guid.NewGuid().ToString("N").Substring(0, 8);
+            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) select 7, 'Sales Estimate' where not exists (select 1 from galmeliotransact_ordertypes where ordertypeid = 7)");
+            long hsn = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_hsns (hsncode) values ('8471') returning hsnid"));
+            long unit = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid"));
+            long lob = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname) values ('Retail') returning lobid"));
+            long product = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_products (productname, hsnid, unitid, lobid) values ('Widget', @h, @u, @l) returning productid", ("h", hsn), ("u", unit), ("l", lob)));
+            long item1 = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, sku, productid, tenantid, statusid) values ('Widget', @s, @p, 1, 1) returning itemid", ("s", "W-" + name), ("p", product)));
+            long item2 = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, sku, productid, tenantid, statusid) values ('Gadget', @s, @p, 1, 1) returning itemid", ("s", "G-" + name), ("p", product)));
+            long app = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values ('Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate', 'galmeliotransact_estimates', 1) returning installedappid"));
+            long draft = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Draft', @s, 1, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(1))));
+            long negotiation = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Negotiation', @s, 5, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(5))));
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Void', @s, 9, 1)", ("a", app), ("s", await HostFixture.StageStatusAsync(7)));
+            long estimate = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_estimates (estimateno, estimatetypeid, organizationid, installedappid, stageid, versionguid, tenantid, estimatedate, estimatevaliddate, duedate) values (@n, 7, 100, @a, @s, @g, 1, now(), now() + interval '30 days', now() + interval '30 days') returning estimateid",
+                ("n", "QT-" + name), ("a", app), ("s", draft), ("g", Guid.NewGuid().ToString())));
+            if (lines) await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, estimateitemindex, packs, discountgroupid, tenantid) values (@e, @i1, 2, 100, 200, 1, 0, 0, 1), (@e, @i2, 1, 250, 250, 2, 0, 0, 1)",
+                ("e", estimate), ("i1", item1), ("i2", item2));
+            return (estimate, app, negotiation, "W-" + name, "G-" + name, item1, item2);
+        }
+
+        [Fact]
+        public async Task GetEstimate_and_GetEstimateItembyId_give_the_estimate_and_its_items()
+        {
+            var e = await EstimateAsync();
+            var estimate = await _host.GetAsync("/select/galmelio/transact/estimates/getestimate?id=" + e.Estimate);
+            Assert.Equal(e.Estimate, (long)estimate["Result"]["EstimateId"]);
+            Assert.Equal(7, (int)estimate["Result"]["EstimateTypeId"]);
+
+            var items = (JArray)(await _host.GetAsync("/select/galmelio/transact/estimates/getestimateitembyid?estimateid=" + e.Estimate))["Result"];
+            Assert.Equal(2, items.Count);
+            Assert.Contains(items, i => (string)i["SKU"] == e.Sku1 && (decimal)i["Quantity"] == 2 && (decimal)i["UnitPrice"] == 100);
+            Assert.Contains(items, i => (string)i["SKU"] == e.Sku2 && (decimal)i["Quantity"] == 1 && (decimal)i["UnitPrice"] == 250);
+
+            var one = await _host.GetAsync("/select/galmelio/transact/estimates/getestimateitem?estimateitemid=" + (long)items[0]["EstimateItemId"]);
+            Assert.Equal(e.Estimate, (long)one["Result"]["EstimateId"]);
+        }
+
+        [Fact]
+        public async Task SaveEstimateItem_saves_the_expected_prices_and_moves_the_estimate_to_negotiation()
+        {
+            var e = await EstimateAsync();
+            long estimates = Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimates"));
+            var saved = await _host.PostAsync("/action/galmelio/transact/estimates/saveestimateitem", new
+            {
+                EstimateId = e.Estimate,
+                EstimateItems = new object[] { new { SKU = e.Sku1, UnitPrice = 100, ExpectedPrice = 90 }, new { SKU = e.Sku2, UnitPrice = 250, ExpectedPrice = 240 } }
+            });
+            Assert.Equal("Item saved successfully", (string)saved["Message"]);
+            Assert.Equal(90m, Convert.ToDecimal(await HostFixture.SqlAsync("select expectedprice from galmeliotransact_estimateitems where estimateid = @e and quantity = 2", ("e", e.Estimate))));
+            Assert.Equal(240m, Convert.ToDecimal(await HostFixture.SqlAsync("select expectedprice from galmeliotransact_estimateitems where estimateid = @e and quantity = 1", ("e", e.Estimate))));
+            Assert.Equal(e.Negotiation, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_estimates where estimateid = @e", ("e", e.Estimate))));
+            Assert.Equal("true", (string)await HostFixture.SqlAsync("select negotiation from galmeliotransact_estimates where estimateid = @e", ("e", e.Estimate)));
+            // The totals refresh updates the estimate itself; no other estimate is written.
+            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimateitems where estimateid = @e", ("e", e.Estimate))));
+            Assert.Equal(estimates, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimates")));
+
+            // A price the estimate has no line at is no line of it: nothing is saved.
+            var other = await _host.PostAsync("/action/galmelio/transact/estimates/saveestimateitem", new { EstimateId = e.Estimate, EstimateItems = new object[] { new { SKU = e.Sku1, UnitPrice = 95, ExpectedPrice = 80 } } }, ok: false);
+            Assert.Equal("Quotation Items Not Found", (string)other["Message"]);
+            Assert.Equal(90m, Convert.ToDecimal(await HostFixture.SqlAsync("select expectedprice from galmeliotransact_estimateitems where estimateid = @e and quantity = 2", ("e", e.Estimate))));
+
+            var missing = await _host.PostAsync("/action/galmelio/transact/estimates/saveestimateitem", new { EstimateId = 999999999, EstimateItems = new object[0] }, ok: false);
+            Assert.Equal("Record Not Found", (string)missing["Message"]);
+            Assert.Equal("InternalServerError", (string)missing["Code"]);
+        }
+
+        [Fact]
+        public async Task AdjustEstimateItem_removes_a_line_and_refuses_no_item()
+        {
+            var e = await EstimateAsync();
+            long line = Convert.ToInt64(await HostFixture.SqlAsync("select estimateitemid from galmeliotransact_estimateitems where estimateid = @e and quantity = 1", ("e", e.Estimate)));
+            await _host.PostAsync("/action/galmelio/transact/estimates/adjustestimateitem?estimateitemid=" + line);
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimateitems where estimateid = @e", ("e", e.Estimate))));
+            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimateitems where estimateitemid = @l", ("l", line))));
+
+            var result = await _host.PostAsync("/action/galmelio/transact/estimates/adjustestimateitem?estimateitemid=0", ok: false);
+            Assert.Equal("Invalid Item.", (string)result["Message"]);
+        }
+
+        [Fact]
+        public async Task GetEstimateHtml_fills_the_template_with_the_estimate()
+        {
+            var e = await EstimateAsync();
+            long template = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_templates (templatename, templatetext, tenantid) values ('Quote', @t, 1) returning templateid",
+                ("t", "<p>Quote {{estimateno}}</p><table><tr id=\"item-row\"><td>{{itemname}}</td></tr></table>")));
+            var print = await _host.GetAsync($"/select/galmelio/transact/estimate/getestimatehtml?estimateid={e.Estimate}&templateid={template}");
+            Assert.Equal("Html generated Successfully", (string)print["Message"]);
+            Assert.StartsWith("<p>Quote QT-", (string)print["Result"]["PrintHTML"]);
+            Assert.Contains("<td>Widget</td>", (string)print["Result"]["PrintHTML"]);
+            Assert.Contains("<td>Gadget</td>", (string)print["Result"]["PrintHTML"]);
+        }
+
+        [Fact]
+        public async Task EstimateItemsActionProvider_saves_the_form_lines_of_a_new_estimate()
+        {
+            var e = await EstimateAsync(lines: false);
+            string items = "[{\"ItemId\":" + e.Widget + ",\"Quantity\":3,\"UnitPrice\":100},{\"ItemId\":" + e.Gadget + ",\"Quantity\":1,\"UnitPrice\":250}]";
+            var parameters = new Dictionary<string, object>
+            {
+                ["__IsNewEntity"] = true, ["estimateid"] = e.Estimate, ["installedappid"] = e.App, ["estimatetypeid"] = 7, ["shipfromaddressid"] = 0, ["shippingaddressid"] = 0,
+                ["billingaddressid"] = 0, ["organizationid"] = 100, ["orgcontactid"] = 0, ["branchid"] = 0, ["lobid"] = 0, ["istaxinclusive"] = false, ["stageid"] = 0
+            };
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Estimates.ActionProviders.EstimateItemsActionProvider", new
+            {
+                defaultPKValue = e.Estimate,
+                requestObject = new { RequestObj = new { EstimateItems = items }, DocParameters = new[] { new { DocType = "galmeliotransact_estimates", Parameters = parameters } } }
+            }, user: 103);
+            Assert.Equal("success", (string)result["Message"]);
+            Assert.Equal(3m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Widget))));
+            Assert.Equal(250m, Convert.ToDecimal(await HostFixture.SqlAsync("select unitprice from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Gadget))));
+        }
+
+        private static async Task<int> StageKindAsync(long estimate)
+        {
+            return Convert.ToInt32(await HostFixture.SqlAsync("select ss.refstatusid from galmeliotransact_estimates e join unibase_stages s on s.stageid = e.stageid join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where e.estimateid = @e", ("e", estimate)));
+        }
+
+        [Fact]
+        public async Task ConfirmEstimate_ConfirmOrRejectEstimate_and_VoidEstimate_move_the_estimate_between_stages()
+        {
+            var e = await EstimateAsync();
+            var confirmed = await _host.PostAsync("/action/galmelio/transact/estimates/confirmestimate?estimateid=" + e.Estimate);
+            Assert.Equal("Ok", (string)confirmed["Status"]);
+            Assert.Equal("Moved to Negotiation", (string)confirmed["Message"]);
+
+            var other = await EstimateAsync();
+            string number = (string)await HostFixture.SqlAsync("select estimateno from galmeliotransact_estimates where estimateid = @e", ("e", other.Estimate));
+            var accepted = await _host.PostAsync($"/action/galmelio/transact/estimates/confirmorrejectestimate?estimateno={number}&boolvalue=1");
+            Assert.Equal(other.Estimate, (long)accepted["Result"]["EstimateId"]);
+            Assert.Equal(5, await StageKindAsync(other.Estimate));
+
+            await _host.PostAsync("/action/galmelio/transact/estimates/voidestimate?estimateid=" + other.Estimate);
+            Assert.Equal(7, await StageKindAsync(other.Estimate));
+        }
+
+        [Fact]
+        public async Task UpdateEstimtesStageToExpired_moves_estimates_past_their_expiry_to_the_expired_stage()
+        {
+            var past = await EstimateAsync();
+            var current = await EstimateAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_estimates set expirydate = now() - interval '1 day' where estimateid = @e", ("e", past.Estimate));
+            await HostFixture.SqlAsync("update galmeliotransact_estimates set expirydate = now() + interval '1 day' where estimateid = @e", ("e", current.Estimate));
+            // The job takes the expired stage (kind 8) of the installed sales estimate app; kind 8 is also
+            // the estimates' Validate, which a line save moves to, so the stage is there for this test only.
+            long expired = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) select min(installedappid), 'Expired', @s, 10, 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate' returning stageid",
+                ("s", await HostFixture.StageStatusAsync(8))));
+            try
+            {
+                var result = await _host.PostAsync("/action/galmelio/transact/estimates/updateestimtesstagetoexpired?estimatetypeid=7");
+                Assert.Equal("Stage Updated Successfully", (string)result["Message"]);
+                Assert.Equal(expired, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_estimates where estimateid = @e", ("e", past.Estimate))));
+                Assert.Equal(1, await StageKindAsync(current.Estimate));
+            }
+            finally
+            {
+                await HostFixture.SqlAsync("delete from unibase_stages where stageid = @s", ("s", expired));
+            }
+        }
+
+        [Fact]
+        public async Task DuplicateEstimate_creates_a_new_estimate_through_the_estimate_form()
+        {
+            var e = await EstimateAsync();
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select @u, 'galmeliotransact_estimates', 'estimateid' where not exists (select 1 from unibase_forms where uniquename = @u)",
+                ("u", "Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate_CreateForm"));
+            var result = await _host.PostAsync("/action/galmelio/transact/estimate/duplicateestimate?estimateid=" + e.Estimate);
+            Assert.Equal("Duplicate Estimate Created Successfully", (string)result["Message"]);
+            long copy = (long)result["Result"]["EstimateId"];
+            Assert.NotEqual(e.Estimate, copy);
+            Assert.Equal(100L, Convert.ToInt64(await HostFixture.SqlAsync("select organizationid from galmeliotransact_estimates where estimateid = @e and estimatetypeid = 7", ("e", copy))));
+        }
+    }
+}
