@@ -273,12 +273,30 @@ namespace Galmelio.Tests.Transact
                 ("t", Uri.EscapeDataString("<p>{{orderno}} for {{organizationname}}</p>")));
             var order = await _host.GetAsync($"/select/galmelio/transact/orders/getorderhtml?orderid={s.Order}&templateid={template}");
             Assert.Equal($"<p>{s.No} for Acme Traders</p>", (string)order["Result"]["PrintHTML"]);
+            // 026: the order and claim template providers print it through the same manager.
+            foreach (var provider in new[] { "SalesOrderTemplateProvider", "PurchaseOrderTemplateProvider", "SalesClaimTemplateProvider", "PurchaseClaimTemplateProvider" })
+                Assert.Equal($"<p>{s.No} for Acme Traders</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={s.Order}"));
 
             long indent = await Id("insert into galmeliotransact_purchaseindent (indentno, purchaseindentdate, companyid, branchid, stageid, installedappid, templateid, tenantid, versionguid) " +
                 "values (@no, now(), @c, @b, @st, @a, @t, 1, @g) returning purchaseindentid", ("no", "PI-" + s.No), ("c", company), ("b", s.Branch), ("st", s.Draft), ("a", s.App), ("t", template), ("g", Guid.NewGuid().ToString()));
             await HostFixture.SqlAsync("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @w, 5, 1), (@p, @g, 4, 1)", ("p", indent), ("w", s.Widget), ("g", s.Gadget));
             var printed = await _host.PostAsync("/provider/PurchaseIndentPrintProvider/GetHtmlAsync", new { obj = new { TemplateId = 0, PkId = indent } });
             Assert.Equal("PI-" + s.No, (string)printed["Result"]["FileName"]);
+            Assert.Equal((string)printed["Result"]["PrintHTML"], (string)await _host.PostAsync($"/provider/PurchaseIndentTemplateProvider/GetHtmlAsync?TemplateId=0&IsExcise=false&Id={indent}"));
+        }
+
+        [Fact]
+        public async Task Estimate_and_contract_template_providers_fill_the_template_from_the_estimate()
+        {
+            var s = await NewSaleAsync();
+            long template = await Id("insert into unibase_templates (templatename, templatetext, templateheader, tenantid) values ('Quote', @t, '', 1) returning templateid",
+                ("t", Uri.EscapeDataString("<p>{{estimateno}}</p>")));
+            long estimate = await Id("insert into galmeliotransact_estimates (estimateno, estimatedate, organizationid, lobid, salespersonid, billingaddressid, shippingaddressid, shipfromaddressid, totalamount, templateid, tenantid) " +
+                "values (@no, now(), @o, @l, @sp, @a, @a, @b, 450, @t, 1) returning estimateid", ("no", "EST-" + s.No), ("o", s.Org), ("l", s.Lob), ("sp", s.SalesPerson), ("a", s.Address), ("b", s.Branch), ("t", template));
+            await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, tenantid) values (@e, @w, 2, 100, 200, 1), (@e, @g, 1, 250, 250, 1)",
+                ("e", estimate), ("w", s.Widget), ("g", s.Gadget));
+            foreach (var provider in new[] { "SalesEstimateTemplateProvider", "PurchaseEstimateTemplateProvider", "SalesContractTemplateProvider", "PurchaseContractTemplateProvider" })
+                Assert.Equal($"<p>EST-{s.No}</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={estimate}"));
         }
 
         [Fact]
