@@ -348,5 +348,20 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Tags Already exist", (string)refused["Message"]);
             Assert.Equal("success", (string)fresh["Message"]);
         }
+
+        [Fact]
+        public async Task PayoutRequestSavesThePayoutOnTheWallet()
+        {
+            var wallet = NewId();
+            var request = NewId();
+
+            await _host.PostAsync(OfferForms + "PayoutRequestPostActionProvider", new { defaultPKValue = request, requestObject = new
+            {
+                RequestObj = new { contactid = wallet, walletvalue = 900, redeemvalue = 300, payoutrequestdate = "2026-12-01" },
+                DocParameters = new[] { new { DocType = "galmeliotransact_payoutrequest", PrimaryKeyColumn = "payoutrequestid", Parameters = new { payoutrequestid = request } } }
+            } });
+
+            Assert.Equal(300m, Convert.ToDecimal(await Sql("select walletvalue from galmeliotransact_walletpayouts where walletid = @w and payoutrequestid = @r", ("w", wallet), ("r", request))));
+        }
     }
 }
