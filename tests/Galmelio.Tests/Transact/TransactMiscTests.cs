@@ -363,5 +363,20 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal(300m, Convert.ToDecimal(await Sql("select walletvalue from galmeliotransact_walletpayouts where walletid = @w and payoutrequestid = @r", ("w", wallet), ("r", request))));
         }
+
+        [Fact]
+        public async Task AddingAContactAlreadyOnTheOfferIsRefused()
+        {
+            await Sql("insert into unibase_tenants (tenantid) values (1) on conflict do nothing");
+            var org = await Id("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Dealer', 1) returning contactid", ("c", NewId()));
+            await Sql("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            var offer = await Id("insert into galmeliotransact_offers (offername, fromdate, tenantid) values ('Offer', now(), 1) returning offerid");
+            await Sql("insert into galmeliotransact_offercontacts (offerid, organizationid, tenantid) values (@o, @org, 1)", ("o", offer), ("org", org));
+
+            var refused = await _host.PostAsync(OfferForms + "OfferContactsPreActionProvider", new { defaultPKValue = 0, requestObject = new { includedcontacts = $"[{{\"organizationid\":{org},\"offerid\":{offer}}}]" } }, ok: false);
+            await _host.PostAsync(OfferForms + "OfferContactsPreActionProvider", new { defaultPKValue = 0, requestObject = new { includedcontacts = $"[{{\"organizationid\":{org},\"offerid\":{NewId()}}}]" } });
+
+            Assert.Equal("Offer Contact Already Added", (string)refused["Message"]);
+        }
     }
 }
