@@ -3,7 +3,6 @@
 ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS installedappid bigint;
 ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS appkeyid bigint;
-ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS tablename varchar(200);
 ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS appkeyid bigint;
 ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS groupid bigint;
 -- Coupons (015) and Automation (028) tables the jobs read.

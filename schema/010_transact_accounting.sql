@@ -87,11 +87,7 @@ CREATE TABLE IF NOT EXISTS unibase_partitionlogs (
 CREATE TABLE IF NOT EXISTS unibase_templatecopyitems (
     copyitemid bigserial PRIMARY KEY, templateid bigint, copyitemname varchar(100), displayindex int DEFAULT 0,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
-ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS appkeyid bigint;
-ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS installedappid bigint;
 ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS isdefault int DEFAULT 0;
-ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
-ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS appkeyid bigint;
 ALTER TABLE unibase_doctypes ADD COLUMN IF NOT EXISTS enablepartition boolean DEFAULT false;
 ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS ischild boolean DEFAULT false;
 ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS parentgroup varchar(200);

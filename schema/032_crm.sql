@@ -71,7 +71,6 @@ ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS isemployee boolean DEF
 ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS joindate timestamp;
 ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS languageid bigint;
 ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS latid varchar(50);
-ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS legalname varchar(200);
 ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS lngid varchar(50);
 ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS multinames varchar(500);
 ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS notes text;

@@ -1,15 +1,10 @@
 -- Columns of other parts' tables that the accounting code (010/026) reads: the voucher print's branch,
 -- company and currency. Kept last so that a part's own CREATE TABLE runs first.
-ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS companyname varchar(200);
-ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS imageurl varchar(500);
-ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS companyid bigint;
 ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS email varchar(200);
 ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS phone varchar(50);
 ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS addressline1 varchar(300);
 ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS addressline2 varchar(300);
 ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS aliasname varchar(200);
-ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS currencyid bigint;
-ALTER TABLE unibase_currency ADD COLUMN IF NOT EXISTS shortcode varchar(20);
 ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS email varchar(200);
 ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS phoneno varchar(50);
 CREATE TABLE IF NOT EXISTS unibase_status (statusid int PRIMARY KEY);

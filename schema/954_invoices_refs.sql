@@ -70,13 +70,9 @@ ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS tenantid bigint;
 ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 -- Items (021): the product an item is of, and the item columns the invoice line and print queries read.
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS productid bigint;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS salesdescription varchar(200);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS description text;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS internalname varchar(200);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS tariffno varchar(200);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS enablemrp boolean DEFAULT false;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS itemweight numeric(18,4) DEFAULT 0;
 CREATE TABLE IF NOT EXISTS galmeliotransact_products (productid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS hsnid bigint;
 ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS unitid bigint;
@@ -222,41 +218,13 @@ ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS stateid bigint;
 ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstvalidfromdate timestamp;
 ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstvalidtodate timestamp;
 ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS lobid bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS accountid bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS salesaccountid bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS salesreturnaccountid bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS purchaseaccountid bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS purchasereturnaccountid bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS creditnoteid bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS debitnoteid bigint;
 -- The item read of 021 (its Info query): the item's accounts and settings, the charges of its ledger; the order item read of 009: its
 -- pricing columns, the item's discounts and the order's price code.
 CREATE TABLE IF NOT EXISTS galmeliotransact_charges (chargeid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS purchasedescription varchar(200);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS packingtypeid bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS obqty numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS appliedon bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS obdate timestamp;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS purchaseprice numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS photourl varchar(200);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS tenantid bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS versionguid varchar(50);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS createddate timestamp;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS createdby bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS latid varchar(50);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS lngid varchar(50);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS ownerid bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS remoteid varchar(100);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS sourceid bigint;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS ipaddress varchar(50);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS deviceid varchar(100);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS sellable boolean DEFAULT false;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS purchasable boolean DEFAULT false;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS sellablecountries varchar(500);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS purchasablecountries varchar(500);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS subscriptionitemtype int;
 ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS productname varchar(200);
@@ -264,19 +232,9 @@ ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS enablebatchno boo
 ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS itemgroupid bigint;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS partno varchar(200);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS division int;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS discountable boolean DEFAULT false;
 ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS uomschemaid bigint;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS addonimage varchar(200);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS template varchar(200);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS pricecontrol int;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS salessetting boolean DEFAULT false;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS purchasesetting boolean DEFAULT false;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS itemheight numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS itemwidth numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS itemlength numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS setupfee numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS minqty numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS maxqty numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_charges ADD COLUMN IF NOT EXISTS defaultpercent numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_charges ADD COLUMN IF NOT EXISTS defaultvalue numeric(18,4) DEFAULT 0;
 -- Contact details' credit rule (028, turnover), the unit schemes of an order item (009), batches and price values of a DC line (021).
@@ -298,7 +256,6 @@ ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS discountgroupid
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS stockjournaltype int DEFAULT 0;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS salesdiscountid bigint;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS purchasediscountid bigint;
-ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS pricecodeid bigint;
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS refitemids varchar(200);
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS reforderitemids varchar(200);
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS reforderitemid bigint;
@@ -322,7 +279,6 @@ ALTER TABLE galmeliotransact_pricevalues ADD COLUMN IF NOT EXISTS itemid bigint;
 ALTER TABLE galmeliotransact_pricevalues ADD COLUMN IF NOT EXISTS listprice numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS dcstatusid bigint;
 -- Product landing cost (010): the journal of the invoice a landing cost was booked against (VoidProductLandingCost deletes by it).
-ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS refjournalid bigint;
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS isdeleted int DEFAULT 0;
 -- Inventory ledger settings (021 InventoryLedgerSetting): the accounts the cost of goods voucher of an invoice posts to.
 CREATE TABLE IF NOT EXISTS galmeliotransact_inventoryledgersettings (
@@ -346,5 +302,4 @@ ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS netpurprice n
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS netprice numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS additionaldiscountvalue numeric(18,4) DEFAULT 0;
 -- Organizations (032 Organization.Property): the org contact the organization read (017 GetOrganizationAsync) also finds it by.
-ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS orgcontactid bigint;
 ALTER TABLE unibasecmn_tagcategories ADD COLUMN IF NOT EXISTS uniquekey varchar(200);

@@ -3,7 +3,6 @@
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS qrcodeage varchar(50);
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS qrcodeirn varchar(100);
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS einvoicetatus varchar(20);
-ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS signedqrcode text;
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS signedinvoice text;
 -- the tax of a journal line: the e-way bill payload leaves out the lines of taxes 5, 6 and 7
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS taxid bigint;

@@ -1,8 +1,6 @@
 -- Columns 017 (CRM contacts) names on tables created by earlier files.
 -- An address's name, route, place on the route and zone (ContactAddressEntity; save address coordinates saves it whole).
 ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS addressnameid int;
-ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS routeid bigint;
-ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS routeindex int;
 ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS zoneid bigint;
 -- Places: codes (the City info's query, the city auto-complete) and the copy from the parent tenant (CityPreActionProvider:
 -- remoteid, installedappid, the audit columns of the save).
@@ -20,8 +18,6 @@ ALTER TABLE galmeliocrm_states ADD COLUMN IF NOT EXISTS remoteid varchar(100), A
 ALTER TABLE galmeliocrm_countries ADD COLUMN IF NOT EXISTS remoteid varchar(100), ADD COLUMN IF NOT EXISTS installedappid bigint, ADD COLUMN IF NOT EXISTS createdby bigint,
     ADD COLUMN IF NOT EXISTS createddate timestamp, ADD COLUMN IF NOT EXISTS lastupdatedby bigint, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp, ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 -- A GSTIN's validity (GstInDetailEntity; GstUpdateActioProvider closes the old one).
-ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstvalidfromdate timestamp;
-ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstvalidtodate timestamp;
 -- The kind and name of a contact's number and e-mail (ContactNumber and Email infos; ContactPointActionProvider sets them).
 ALTER TABLE galmeliocrm_contactnumbers ADD COLUMN IF NOT EXISTS phonenameid int, ADD COLUMN IF NOT EXISTS phonetype int;
 ALTER TABLE galmeliocrm_contactemails ADD COLUMN IF NOT EXISTS emailnameid int,
@@ -36,4 +32,3 @@ ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS createdby bigint, 
 -- The manager change an opportunity's sales person came from (ChangeManagerForOpportunityPostAction writes its version guid).
 ALTER TABLE galmeliotransact_opportunities ADD COLUMN IF NOT EXISTS remoteid varchar(100);
 -- An address's state (OrganizationManager.GetOrganizationAsync's SQL joins the states on it; 031's schemes too).
-ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS stateid bigint;
