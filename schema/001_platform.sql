@@ -45,6 +45,8 @@ CREATE TABLE IF NOT EXISTS unibase_dataapilogitems (
 CREATE TABLE IF NOT EXISTS unibase_formactions (
     formactionid bigserial PRIMARY KEY, formactionname varchar(200), controllerclass varchar(500),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The form a form action belongs to: its actions run after the form is saved (FormManager.SaveDynFormAsync).
+ALTER TABLE unibase_formactions ADD COLUMN IF NOT EXISTS formid bigint;
 -- The level each permission role gives on an app permission (read into the signed-in user's settings).
 CREATE TABLE IF NOT EXISTS unibasepermissions_rolepermissions (
     rolepermissionid bigserial PRIMARY KEY, roleid bigint, permissionid bigint, permissionlevelid int,

@@ -80,10 +80,36 @@ namespace Unibase.Platform.Forms.Managers
                     values[f.Key.ToLowerInvariant()] = f.Value is string text && text.Length == 0 && type != "text" && !type.StartsWith("char") ? null : f.Value;
             }
             bool isNew = id == null || Convert.ToInt64(id) == 0;
+            // A new document left without number takes its series' next code (the number column is the key's
+            // name with "no" for "id": orderid, orderno), and one left without stage the first stage of the form's app, in which it is saved.
+            var numberColumn = form.PkColumn.ToLowerInvariant().EndsWith("id") ? form.PkColumn.ToLowerInvariant()[..^2] + "no" : null;
+            if (isNew && numberColumn != null && names.ContainsKey(numberColumn) && string.IsNullOrEmpty(values.GetValueOrDefault(numberColumn)?.ToString())
+                && values.GetValueOrDefault("seriesid") is object series && Convert.ToInt64(series) > 0)
+                values[numberColumn] = (await new Unibase.Platform.Series.Managers.SeriesManager().GenerateSeriesCodeAsync(request, new Unibase.Platform.Series.Requests.GenerateSeries { SeriesId = Convert.ToInt64(series) })).Result?.SeriesCode;
+            if (isNew && names.ContainsKey("stageid") && Convert.ToInt64(values.GetValueOrDefault("stageid") ?? 0L) == 0)
+                values["stageid"] = (await new Unibase.Platform.Apps.Managers.StageManager().GetStagesAsync(srequest, form.FormInstalledAppId)).Result?.FirstOrDefault()?.StageId;
+            if (isNew && names.ContainsKey("installedappid") && !values.ContainsKey("installedappid")) values["installedappid"] = form.FormInstalledAppId;
             var options = new EntityOptions { TableName = form.TableName, PkColumn = form.PkColumn, Id = id, IsNewEntity = isNew, IsIdentity = true };
             var saved = await _repository.SaveAsync(request, options, values);
             if (saved.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(saved.Code, saved.Message);
             var newId = Convert.ToInt64(saved.PkValue);
+            // The form's actions (unibase_formactions of the form, by provider class) run after the save, each given the
+            // posted values and the saved document as the host's form route gives them.
+            var actions = await Db.TableAsync(request.Connection, "SELECT controllerclass FROM unibase_formactions WHERE formid = @f ORDER BY formactionid",
+                new List<Parameter> { new Parameter("@f", formId) });
+            foreach (System.Data.DataRow action in actions.Rows)
+            {
+                var provider = GetActionProvidersAsync().FirstOrDefault(p => string.Equals(p.ControllerClass, (string)action[0], StringComparison.OrdinalIgnoreCase) || string.Equals(p.GetType().FullName, (string)action[0], StringComparison.OrdinalIgnoreCase));
+                if (provider == null) continue;
+                var document = new Dictionary<string, object>(values, StringComparer.OrdinalIgnoreCase) { [form.PkColumn] = newId, ["__IsNewEntity"] = isNew };
+                IDictionary<string, object> posted = new ExpandoObject();
+                posted["RequestObj"] = fields is ExpandoObject e ? e : (ExpandoObject)fields.Aggregate((IDictionary<string, object>)new ExpandoObject(), (o, f) => { o[f.Key] = f.Value; return o; });
+                posted["DocParameters"] = new List<Unibase.Platform.Forms.Requests.DocParameter> { new Unibase.Platform.Forms.Requests.DocParameter { DocType = form.TableName, Parameters = document, PrimaryKeyColumn = form.PkColumn } };
+                var providerObject = new Unibase.Platform.Forms.Providers.FormActionProviderObject { IdValue = newId, DefaultPKValue = newId, FormId = formId, RequestObject = (ExpandoObject)posted, DocParametersList = (List<Unibase.Platform.Forms.Requests.DocParameter>)posted["DocParameters"] };
+                if (provider is Unibase.Platform.Forms.Providers.BaseFormActionProvider withFields) { withFields.request = request; withFields.providerObject = providerObject; }
+                var ran = await provider.ExecuteAsync(request, providerObject);
+                if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
+            }
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
         }
 
