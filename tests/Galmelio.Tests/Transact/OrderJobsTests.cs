@@ -163,6 +163,32 @@ namespace Galmelio.Tests.Transact
         }
     
         [Fact]
+        public async Task DuplicateOrder_saves_a_numbered_copy_with_the_lines_through_the_sales_order_form_in_its_first_stage()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+            // The company is the one of the order's branch (its bill-from address).
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
+            // The sales order form of the app, with the order form's action (the lines) as its action.
+            const string form = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder_CreateForm";
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_orders', 'orderid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", s.App), ("f", form));
+            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
+                "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
+            await HostFixture.SqlAsync("update galmeliotransact_orders set stageid = @c where orderid = @o", ("c", s.Confirmed), ("o", s.Order));
+
+            var dup = await _host.PostAsync("/action/galmelio/transact/orders/duplicateorder?orderid=" + s.Order);
+            Assert.Equal("Duplicate Order Created Successfully", (string)dup["Message"]);
+            var copy = dup["Result"];
+            long copyId = (long)copy["OrderId"];
+            Assert.NotEqual(s.Order, copyId);
+            Assert.Equal("SO-0001", (string)copy["OrderNo"]);
+            Assert.Equal("Draft", (string)copy["StageName"]);
+            Assert.Equal(new[] { 1m, 2m }, (await HostFixture.SqlAsync("select string_agg(quantity::int::text, ',' order by quantity) from galmeliotransact_orderitems where orderid = @o", ("o", copyId)) as string).Split(',').Select(decimal.Parse));
+            Assert.Equal("Order not Found", (string)(await _host.PostAsync("/action/galmelio/transact/orders/duplicateorder?orderid=0", ok: false))["Message"]);
+        }
+
+        [Fact]
         public async Task Template_tokens_are_listed_written_in_lower_case_and_replaced()
         {
             long template = await Id("insert into galmeliocommunications_templates (templatename, templatetext, tenantid) values ('Order', '<p>{{OrderNo}} for {{CustomerName}}</p>', 1) returning templateid");
