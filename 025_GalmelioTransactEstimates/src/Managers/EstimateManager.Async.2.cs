@@ -56,6 +56,9 @@ internal partial class EstimateManager
             return ActionResponse<Estimate>.CreateErrorResponse("1", "Estimate Form not Found");
         }
         var EstimateItemsInfo = await _GetEstimateItemAsync(srequest, EstimateId);
+        // Zeroing the line ids makes the form save the copied lines as new rows under the new
+        // estimate instead of rewriting the source estimate's lines.
+        EstimateItemsInfo.Result.ForEach(x => x.EstimateItemId = 0);
         string EstimateNo = "";
 
         IDictionary<string, object> expando = new System.Dynamic.ExpandoObject();

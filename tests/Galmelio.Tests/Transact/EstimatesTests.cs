@@ -177,16 +177,123 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task DuplicateEstimate_creates_a_new_estimate_through_the_estimate_form()
+        public async Task DuplicateEstimate_creates_a_numbered_copy_with_the_same_lines_through_the_estimate_form()
         {
             var e = await EstimateAsync();
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select @u, 'galmeliotransact_estimates', 'estimateid' where not exists (select 1 from unibase_forms where uniquename = @u)",
-                ("u", "Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate_CreateForm"));
+            string prefix = "QD-" + Guid.NewGuid().ToString("N").Substring(0, 6) + "-";
+            long series = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, tenantid) values ('Quote copies', @p, 1) returning seriesid", ("p", prefix)));
+            await HostFixture.SqlAsync("update galmeliotransact_estimates set seriesid = @s where estimateid = @e", ("s", series), ("e", e.Estimate));
+            // The sales estimate form of the test's app, with the estimate form's lines action as its action.
+            const string form = "Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate_CreateForm";
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select @u, 'galmeliotransact_estimates', 'estimateid' where not exists (select 1 from unibase_forms where uniquename = @u)", ("u", form));
+            await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @u", ("a", e.App), ("u", form));
+            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'EstimateItems', 'Galmelio.Transact.Providers.ActionProviders.Estimates.EstimateItemsActionProvider', formid from unibase_forms f " +
+                "where uniquename = @u and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("u", form));
+
             var result = await _host.PostAsync("/action/galmelio/transact/estimate/duplicateestimate?estimateid=" + e.Estimate);
             Assert.Equal("Duplicate Estimate Created Successfully", (string)result["Message"]);
             long copy = (long)result["Result"]["EstimateId"];
             Assert.NotEqual(e.Estimate, copy);
+            Assert.Equal(prefix + "0001", (string)result["Result"]["EstimateNo"]);
             Assert.Equal(100L, Convert.ToInt64(await HostFixture.SqlAsync("select organizationid from galmeliotransact_estimates where estimateid = @e and estimatetypeid = 7", ("e", copy))));
+            string Lines(long estimate) => "select string_agg(itemid || 'x' || quantity::int || '@' || unitprice::int, ',' order by itemid) from galmeliotransact_estimateitems where estimateid = " + estimate;
+            string expected = $"{e.Widget}x2@100,{e.Gadget}x1@250";
+            Assert.Equal(expected, (string)await HostFixture.SqlAsync(Lines(copy)));
+            Assert.Equal(expected, (string)await HostFixture.SqlAsync(Lines(e.Estimate)));
+
+            var missing = await _host.PostAsync("/action/galmelio/transact/estimate/duplicateestimate?estimateid=0", ok: false);
+            Assert.Equal("Estimate not Found", (string)missing["Message"]);
+        }
+
+        [Fact]
+        public async Task GetLeadDetails_gives_a_new_estimate_the_app_line_of_business_series_and_lead_address()
+        {
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select @u, 'galmeliotransact_estimates', 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)",
+                ("u", "Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate"));
+            long app = Convert.ToInt64(await HostFixture.SqlAsync("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate'"));
+            long lob = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname) values ('Projects') returning lobid"));
+            long branch = 900000 + lob;
+            long series = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, installedappid, tenantid) values ('Project Quotes', 'PQ-', @a, 1) returning seriesid", ("a", app)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_seriessettings (lobid, branchid, seriesid, installedappid, appisactive, tenantid) values (@l, @b, @s, @a, 1, 1)", ("l", lob), ("b", branch), ("s", series), ("a", app));
+            long lead = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_leads (organizationname, addressname1, branchid, contactid, statusid, tenantid) values ('Lead Co', 'Lead Office', @b, 0, 1, 1) returning leadid", ("b", branch)));
+
+            var details = await _host.GetAsync($"/select/galmelio/transact/estimates/getleaddetails?leadid={lead}&lobid={lob}&ordertypeid=7&branchid={branch}");
+            Assert.Equal("", (string)details["Message"]);
+            var estimate = details["Result"];
+            Assert.Equal(app, (long)estimate["InstalledAppId"]);
+            Assert.Equal(branch, (long)estimate["BranchId"]);
+            Assert.Equal("Projects", (string)estimate["LobName"]);
+            Assert.Equal(series, (long)estimate["SeriesId"]);
+            Assert.Equal("Project Quotes", (string)estimate["SeriesName"]);
+            Assert.Equal("Lead Office", (string)estimate["AddressName1"]);
+        }
+
+        [Fact]
+        public async Task ManagePrice_saves_the_new_line_prices_and_totals_and_gives_back_the_estimate()
+        {
+            var e = await EstimateAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_estimateitems set packs = quantity where estimateid = @e", ("e", e.Estimate));
+            long widget = Convert.ToInt64(await HostFixture.SqlAsync("select estimateitemid from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Widget)));
+            long gadget = Convert.ToInt64(await HostFixture.SqlAsync("select estimateitemid from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Gadget)));
+            var result = await _host.PostAsync("/action/galmelio/transact/estimates/manageprice", new
+            {
+                EstimateId = e.Estimate, TotalAmount = 460, TaxAmount = 0,
+                EstimateItems = new object[] { new { EstimateItemId = widget, Quantity = 2, UnitPrice = 110 }, new { EstimateItemId = gadget, Quantity = 1, UnitPrice = 240 } }
+            });
+            Assert.Equal("Quotation Updated successfully", (string)result["Message"]);
+            Assert.Equal(e.Estimate, (long)result["Result"]["EstimateId"]);
+            Assert.Equal(460m, (decimal)result["Result"]["TotalAmount"]);
+            Assert.Equal("110.0000 220.0000", (string)await HostFixture.SqlAsync("select unitprice || ' ' || rowtotal from galmeliotransact_estimateitems where estimateitemid = @i", ("i", widget)));
+            Assert.Equal("240.0000 240.0000", (string)await HostFixture.SqlAsync("select unitprice || ' ' || rowtotal from galmeliotransact_estimateitems where estimateitemid = @i", ("i", gadget)));
+        }
+
+        [Fact]
+        public async Task EstimateItemsPortabilityActionProvider_imports_a_line_by_estimate_number_and_sku()
+        {
+            var e = await EstimateAsync(lines: false);
+            await HostFixture.SqlAsync("update galmeliotransact_items set packcount = 1, packsize = 1 where itemid = @i", ("i", e.Widget));
+            await HostFixture.SqlAsync("update galmeliotransact_estimates set lobid = (select p.lobid from galmeliotransact_items i join galmeliotransact_products p on p.productid = i.productid where i.itemid = @i) where estimateid = @e", ("i", e.Widget), ("e", e.Estimate));
+            string number = (string)await HostFixture.SqlAsync("select estimateno from galmeliotransact_estimates where estimateid = @e", ("e", e.Estimate));
+            const string provider = "/form/Galmelio.Transact.Estimates.ActionProviders.EstimateItemsPortabilityActionProvider";
+
+            var result = await _host.PostAsync(provider, new { defaultPKValue = 0, requestObject = new { RequestObj = new { estimateid_estimateno = number, itemid_sku = e.Sku1, quantity = "3", unitprice = "120" }, DocParameters = new object[0] } }, user: 103);
+            Assert.Equal("success", (string)result["Message"]);
+            Assert.Equal(e.Estimate, (long)result["Result"]["PkValue"]);
+            Assert.Equal("3.0000 120.0000 360.0000", (string)await HostFixture.SqlAsync("select quantity || ' ' || unitprice || ' ' || rowtotal from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Widget)));
+
+            var unknown = await _host.PostAsync(provider, new { defaultPKValue = 0, requestObject = new { RequestObj = new { estimateid_estimateno = "NO-" + Guid.NewGuid().ToString("N"), itemid_sku = e.Sku1, quantity = "1" }, DocParameters = new object[0] } }, user: 103, ok: false);
+            Assert.StartsWith("Estimate with EstimateNo", (string)unknown["Message"]);
+        }
+
+        [Fact]
+        public async Task ConfirmOrderPreActionProvider_saves_a_numbered_sales_order_from_the_estimate_and_hands_its_lines_to_the_form()
+        {
+            var e = await EstimateAsync();
+            long lob = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname) values ('Orders') returning lobid"));
+            long branch = 800000 + lob;
+            await HostFixture.SqlAsync("update galmeliotransact_estimates set lobid = @l, branchid = @b where estimateid = @e", ("l", lob), ("b", branch), ("e", e.Estimate));
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select @u, 'galmeliotransact_orders', 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)",
+                ("u", "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder"));
+            long app = Convert.ToInt64(await HostFixture.SqlAsync("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'"));
+            // The order series of the estimate's line of business and branch in the sales order app.
+            string prefix = "SE-" + lob + "-";
+            long series = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, installedappid, tenantid) values ('Orders from quotes', @p, @a, 1) returning seriesid", ("p", prefix), ("a", app)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_seriessettings (lobid, branchid, seriesid, installedappid, appisactive, tenantid) values (@l, @b, @s, @a, 1, 1)", ("l", lob), ("b", branch), ("s", series), ("a", app));
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Estimates.ActionProviders.ConfirmOrderPreActionProvider", new
+            {
+                defaultPKValue = 0, requestObject = new { refestimateid = e.Estimate.ToString(), expecteddeliverydate = "2026-12-20" }
+            }, user: 103);
+            Assert.Equal("Sucess", (string)result["Message"]);
+            var form = result["Result"]["Obj"];
+            Assert.Equal(prefix + "0001", (string)form["orderno"]);
+            long order = (long)form["orderid"];
+            Assert.Equal($"{prefix}0001 {series} {e.Estimate} 1 {lob}", (string)await HostFixture.SqlAsync("select orderno || ' ' || seriesid || ' ' || refestimateid || ' ' || ordertypeid || ' ' || lobid from galmeliotransact_orders where orderid = @o", ("o", order)));
+            var lines = JArray.Parse((string)form["OrderItems"]);
+            Assert.Equal(2, lines.Count);
+            Assert.All(lines, l => Assert.Equal(order, (long)l["OrderId"]));
+            Assert.Contains(lines, l => (string)l["SKU"] == e.Sku1 && (decimal)l["Quantity"] == 2 && (decimal)l["UnitPrice"] == 100);
+            Assert.Contains(lines, l => (string)l["SKU"] == e.Sku2 && (decimal)l["Quantity"] == 1 && (decimal)l["UnitPrice"] == 250);
         }
     }
 }
