@@ -12,7 +12,7 @@ namespace OutsideServices
     /// <summary>Stand-in: the outside services' replacements on one address of this machine (default
     /// http://127.0.0.1:5090): POST /{service code} for the integrator's services (the JSON payload as
     /// the body, the service's headers as headers), /conference for conference booking, /tally and
-    /// /busy for the accounting programs, GET /maps/api/geocode/json for the map service, and POST /payments/{order_id}/paid, a test's own call that
+    /// /busy for the accounting programs, GET /maps/api/geocode/json for the map service, GET /sms for the SMS gateway, and POST /payments/{order_id}/paid, a test's own call that
     /// marks a payment order paid.</summary>
     public static class ServicesApp
     {
@@ -67,6 +67,16 @@ namespace OutsideServices
             {
                 Busy.Answer(ctx.Request, ctx.Response);
                 return Task.CompletedTask;
+            });
+            app.MapGet("/sms", ctx =>
+            {
+                ctx.Response.ContentType = "text/plain";
+                return ctx.Response.WriteAsync(SmsGateway.Send(ctx.Request.Query["to"], ctx.Request.Query["text"]));
+            });
+            app.MapGet("/sms/{id}", ctx =>
+            {
+                var message = SmsGateway.Read((string)ctx.Request.RouteValues["id"]);
+                return WriteAsync(ctx, message == null ? 404 : 200, message ?? new JObject { ["message"] = "No such message" });
             });
             app.MapPost("/payments/{orderId}/paid", ctx =>
             {

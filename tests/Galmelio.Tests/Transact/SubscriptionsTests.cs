@@ -197,6 +197,86 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task PlanItemsOfATypeAndTheOrganizationsPlans()
+        {
+            var (plan, _) = await SeedPlanAsync();
+            var type = Random.Shared.Next(1_000, 1_000_000);
+            // The list filters on the item columns by the names the code gives them at run time.
+            var typeColumn = Galmelio.Transact.Inventory.Infos.Item.Property.KEY50.ToString().ToLowerInvariant();
+            var flagColumn = Galmelio.Transact.Inventory.Infos.Item.Property.KEY20.ToString().ToLowerInvariant();
+            await HostFixture.SqlAsync($"update galmeliotransact_items set {typeColumn} = @t, {flagColumn} = 1 where itemid = @p", ("t", type), ("p", plan));
+            var listed = ((JArray)(await _host.GetAsync($"/select/{Route}getplanitemsdata?subscriptionitemtype={type}"))["Result"]).Single();
+            Assert.Equal(plan, (long)listed["ItemId"]);
+            Assert.Equal("Cloud ERP", (string)listed["ProductName"]);
+            await HostFixture.SqlAsync($"update galmeliotransact_items set {flagColumn} = 0 where itemid = @p", ("p", plan));
+            Assert.Empty((JArray)(await _host.GetAsync($"/select/{Route}getplanitemsdata?subscriptionitemtype={type}"))["Result"]);
+
+            await HostFixture.SqlAsync($"update galmeliotransact_items set {typeColumn} = 1, {flagColumn} = 1 where itemid = @p", ("p", plan));
+            var plans = (JArray)(await _host.GetAsync($"/select/{Route}getorganizationinfo?orgname=Greenleaf%20Agro"))["Result"];
+            Assert.Contains(plans, p => (long)p["ItemId"] == plan);
+        }
+
+        [Fact]
+        public async Task ItemsOfAnOrganizationsPaidOrderAndTheAddOnsNotBought()
+        {
+            var (plan, addOn) = await SeedPlanAsync();
+            var other = addOn + 1;
+            await HostFixture.SqlAsync("insert into galmeliotransact_items (itemid, itemname, sku, productid, subscriptionitemtype, tenantid) select @o, 'Backup', 'ERP-B', productid, 2, 1 from galmeliotransact_items where itemid = @p", ("o", other), ("p", plan));
+            await HostFixture.SqlAsync("insert into galmeliotransact_subscriptionaddonsitems (parentitemid, itemid, subscriptionaddonitem, subscriptionaddonsitemname, subscriptionaddonsquantity, price, tenantid) values (@p, @p, @o, 'Backup', 1, 100, 1)", ("p", plan), ("o", other));
+            // The sales order of the subscription (the platform's form saves it): the plan and one add-on.
+            var order = await HostFixture.SqlAsync("insert into galmeliotransact_orders (orderno, tenantid) values (@n, 1) returning orderid", ("n", "SO-" + plan));
+            await HostFixture.SqlAsync("insert into galmeliotransact_orderitems (orderid, itemid, quantity, unitprice, tenantid) values (@o, @p, 1, 11800, 1), (@o, @a, 1, 250, 1)", ("o", order), ("p", plan), ("a", addOn));
+            var org = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            await _host.PostAsync("/action/" + Route + "savesubscripuionorderdata", new { OrganizationId = org, BranchId = 1, PlanItemId = plan, TenureId = 2, TenurePeriod = 12, SubscriptionsUserId = 1, PaymentDetails = new { OrderId = "ORD-" + org, BizOrderId = order, TenureId = 2, TotalAmount = 12050 } });
+
+            var items = (JArray)(await _host.GetAsync($"/select/{Route}paymentorderitemdata?organizationid={org}"))["Result"];
+            Assert.Equal(new[] { plan, addOn }, items.Select(i => (long)i["ItemId"]).OrderBy(i => i));
+            Assert.Equal(2, (int)items.Single(i => (long)i["ItemId"] == addOn)["SubscriptionItemType"]);
+            var notBought = ((JArray)(await _host.GetAsync($"/select/{Route}withoutpurchaseaddonitem?organizationid={org}&itemid={plan}&tenureid=2"))["Result"]).Single();
+            Assert.Equal(other, (long)notBought["ItemId"]);
+        }
+
+        /// <summary>An organization of an app with a Confirmed stage, its contact's e-mail address, and the platform user of that address.</summary>
+        private static async Task<(long Org, long App, long User, string Mail)> SeedSubscribedOrganizationAsync()
+        {
+            var org = await SeedOrganizationAsync("Greenleaf " + Guid.NewGuid().ToString("N"));
+            var mail = $"owner{org}@greenleaf.example";
+            var app = await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, tablename) values (@u, 'Organizations', 'galmeliocrm_organizations') returning installedappid", ("u", "SubscribedOrganizations_" + org));
+            await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, installedappid, tenantid) values ('Confirmed', @s, @a, 1)", ("s", await HostFixture.StageStatusAsync(2)), ("a", app));
+            await HostFixture.SqlAsync("update galmeliocrm_organizations set installedappid = @a where organizationid = @o", ("a", app), ("o", org));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@o, @m, 1)", ("o", org), ("m", mail));
+            var user = await HostFixture.SqlAsync("insert into unibasecmn_users (username, emailaddress, unibaseid, tenantid) values ('Owner', @m, @u, 0) returning userid", ("m", mail), ("u", Guid.NewGuid().ToString()));
+            return (org, Convert.ToInt64(app), Convert.ToInt64(user), mail);
+        }
+
+        [Fact]
+        public async Task SubscribedUserJoinsTheTenantAndTakesTheSubscriptionRole()
+        {
+            var (org, _, user, _) = await SeedSubscribedOrganizationAsync();
+            var unibaseId = (string)await HostFixture.SqlAsync("select unibaseid from unibasecmn_users where userid = @u", ("u", user));
+            Assert.Equal("User UnibaseID Updated Successfully", (string)(await _host.PostAsync($"/action/{Route}savesubscribeduser?organizationid={org}"))["Message"]);
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select tenantid from unibasecmn_usertenants where unibaseid = @u", ("u", unibaseId))));
+
+            await HostFixture.SqlAsync("insert into unibasecmn_roles (rolename, tenantid) select 'Subscription User', 1 where not exists (select 1 from unibasecmn_roles where rolename = 'Subscription User')");
+            Assert.Equal("User Assign Role Successfully", (string)(await _host.PostAsync($"/action/{Route}assignroletosubcribeduser?organizationid={org}"))["Message"]);
+            Assert.Equal("Subscription User", await HostFixture.SqlAsync("select r.rolename from unibasecmn_userroles ur join unibasecmn_roles r on r.roleid = ur.roleid where ur.userid = @u", ("u", user)));
+        }
+
+        [Fact]
+        public async Task PaymentDetailsAreUpdatedAndTheOrganizationConfirmed()
+        {
+            var (org, app, _, _) = await SeedSubscribedOrganizationAsync();
+            var order = "ORD-" + org;
+            await _host.PostAsync("/action/" + Route + "savesubscripuionorderdata", new { OrganizationId = org, BranchId = 1, PlanItemId = 11, TenureId = 2, SubscriptionsUserId = 1, PaymentDetails = new { OrderId = order, BizOrderId = -org, TenureId = 2, TotalAmount = 11800 } });
+            var updated = await _host.PostAsync($"/action/{Route}updatepaymentdeatils", new { OrderId = order, CFPaymentId = "cf_" + org, PaymentStatus = "SUCCESS", PaymentMethod = "upi", BankReference = "BR" + org, IsCaptured = true });
+            Assert.Equal(" Updated Successfully", (string)updated["Message"]);
+            Assert.Equal("cf_" + org, await HostFixture.SqlAsync("select cfpaymentid from galmeliotransact_subscriptionpaymentdetails where orderid = @o", ("o", order)));
+            Assert.Equal("SUCCESS", await HostFixture.SqlAsync("select paymentstatus from galmeliotransact_subscriptionpaymentdetails where orderid = @o", ("o", order)));
+            Assert.Equal("Confirmed", await HostFixture.SqlAsync("select s.stagename from galmeliocrm_organizations o join unibase_stages s on s.stageid = o.stageid where o.organizationid = @o and s.installedappid = @a", ("o", org), ("a", app)));
+            Assert.Equal("OrderId does not exist", (string)(await _host.PostAsync($"/action/{Route}updatepaymentdeatils", new { OrderId = "-" + order }, ok: false))["Message"]);
+        }
+
+        [Fact]
         public async Task OrderMovesToItsStatusesFirstStageAndAPaymentStageIsMarked()
         {
             var n = Guid.NewGuid().ToString("N").Substring(0, 10);
@@ -295,6 +375,33 @@ namespace Galmelio.Tests.Transact
             finally
             {
                 foreach (var key in new[] { "setting", "smtpclient", "port", "defaultcredentials", "enablessl" }) configuration["DefaultEmailSettings:" + key] = null;
+            }
+        }
+
+        [Fact]
+        public async Task RegistrationOtpGoesBySmsThroughTheDefaultSmsSetting()
+        {
+            var configuration = Unibase.Configurations.ConfigurationRegistry.Configuration;
+            var key = "SMS Web 24x7";
+            configuration["AppSettings:DefaultSmsSetting"] = key;
+            try
+            {
+                await HostFixture.SqlAsync("insert into unibase_settings (settingname, settingvalue, tenantid) select @k, @v, 0 where not exists (select 1 from unibase_settings where settingname = @k and tenantid = 0)",
+                    ("k", key), ("v", _host.Services.BaseAddress.ToString().TrimEnd('/') + "/sms?to={{mobileno}}&text={{message}}"));
+                var phone = Random.Shared.NextInt64(6_000_000_000, 9_999_999_999).ToString();
+                var sent = await _host.PostAsync($"/action/{Route}sendemailtoregisteruser?toemail={phone}&ismail=false");
+                Assert.Equal("Ok", (string)sent["Status"]);
+                Assert.Equal(Convert.ToInt64(await HostFixture.SqlAsync("select max(otpid) from unibasecmn_userotps")), Convert.ToInt64((string)sent["Result"]));
+                object report = null;
+                for (var i = 0; i < 50 && report == null; i++, await Task.Delay(100))
+                    report = await HostFixture.SqlAsync("select deliveryreport from galmeliocommuncations_sms where tophonenumber = @p and description = 'Registration OTP'", ("p", phone));
+                var message = JObject.Parse(await _host.Services.GetStringAsync("/sms/" + ((string)report).Substring("MsgID:".Length)));
+                Assert.Equal(phone, (string)message["to"]);
+                Assert.Contains("Your OTP for registration is 123456", (string)message["text"]);
+            }
+            finally
+            {
+                configuration["AppSettings:DefaultSmsSetting"] = null;
             }
         }
 
