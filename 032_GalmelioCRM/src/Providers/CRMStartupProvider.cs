@@ -143,12 +143,13 @@ namespace Galmelio.CRM.Providers
                     {
                         Exp exp = sreq.Filter();
                         // Role id 0 is excluded, and the newest role comes first, so index 0 is
-                        // the most recently updated role. This filter and sort stay on sreq and
-                        // also apply to every later call that reuses it.
+                        // the most recently updated role. This filter and sort are the roles read's
+                        // own: the later reads (the company contact) keep sreq's.
                         exp &= !Exp.Eq(UserRole.Property.RoleId.ToString(), 0);
-                        sreq.Filter(exp);
-                        sreq.SortBy(new SortList() { new Sort("lastupdateddate", SortOrder.Desc) });
-                        var roles = _identityManager.GetUserRolesAsync(sreq, identity.UserId).GetAwaiter().GetResult();
+                        var rolesreq = SelectRequest.FromRequest(sreq);
+                        rolesreq.Filter(exp);
+                        rolesreq.SortBy(new SortList() { new Sort("lastupdateddate", SortOrder.Desc) });
+                        var roles = _identityManager.GetUserRolesAsync(rolesreq, identity.UserId).GetAwaiter().GetResult();
                         if (roles.Result != null && roles.Result.Count > 0)
                         {
                             var role = _identityManager.GetRoleAsync(sreq, roles.Result[0].RoleId).GetAwaiter().GetResult();

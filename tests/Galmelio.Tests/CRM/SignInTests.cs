@@ -53,6 +53,8 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("HO", (string)settings["branchcode"]);
             Assert.Equal("560001", (string)settings["branchpincode"]);
             Assert.Equal("SAP-0007", (string)settings["sapcin"]);
+            // A user with no theme of its own (nor of a role) takes its company's: the roles read's filter stays its own.
+            Assert.True((bool)settings["themeobj"]["IsUserRole"]);
 
             // A user with no SAP code signs in all the same, without the setting.
             Assert.Null((await SignInAsync(null))["sapcin"]);
