@@ -90,7 +90,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_offers (
     finalizedby bigint, finalizeddate timestamp, finalizeditemid bigint, fromdate timestamp, fromtime timestamp, generateinvoiceon bigint,
     groupstatusid bigint, grouptypeid bigint, includedtags text, installedappid bigint, internalscheme boolean DEFAULT false, invoicedate timestamp,
     invoiceitemid bigint, invoiceseriesid bigint, iscumulative boolean DEFAULT false, isdaybasedoffer boolean DEFAULT false,
-    isenddateundefined boolean DEFAULT false, isexcludeoffer boolean DEFAULT false, isfinalizedtaxinclusive boolean DEFAULT false,
+    isenddateundefined boolean DEFAULT false, isexcludeoffer text, isfinalizedtaxinclusive boolean DEFAULT false,
     isinvoicetaxinclusive boolean DEFAULT false, issystemgenerated boolean DEFAULT false, istimebasedoffer boolean DEFAULT false,
     itemwisepoints boolean DEFAULT false, ledgerid bigint, lockdate timestamp, offergroupid bigint, offername text,
     optoutpercent numeric(18,4) DEFAULT 0, optoutvalue numeric(18,4) DEFAULT 0, orderseriesid bigint, paymenttermid bigint, photourl text,

@@ -614,8 +614,11 @@ internal partial class OfferManager
     {
         if (InvoiceTypeId == 0)
             return ActionResponse<Invoice>.CreateErrorResponse("417", "Invalid InvoiceType");
-        var sql = "INSERT INTO galmeliotransact_invoices (invoicetypeid, organizationid, invoicedate, invoiceamount, refinvoiceid, seriesid, lobid, description, systemnotes, tenantid, statusid, createddate)"
-            + " VALUES (@invoicetypeid, @organizationid, @invoicedate, @invoiceamount, @refinvoiceid, @seriesid, @lobid, @description, @systemnotes, @tenantid, @statusid, now()) RETURNING invoiceid";
+        // An invoice is a journal (its date, series, amount and notes) with the invoice row of the same id.
+        var sql = "WITH j AS (INSERT INTO galmeliotransact_journals (journaldate, seriesid, totalamount, contactid, notes, issystemgenerated, tenantid, statusid, createddate)"
+            + " VALUES (@invoicedate, @seriesid, @invoiceamount, @organizationid, @description, true, @tenantid, @statusid, now()) RETURNING journalid)"
+            + " INSERT INTO galmeliotransact_invoices (invoiceid, invoicetypeid, organizationid, issuedate, assessableamount, refinvoiceid, lobid, systemnotes, tenantid, statusid, createddate)"
+            + " SELECT journalid, @invoicetypeid, @organizationid, @invoicedate, @invoiceamount, @refinvoiceid, @lobid, @systemnotes, @tenantid, @statusid, now() FROM j RETURNING invoiceid";
         var dt = await GetDataTableAsync(request, sql, new List<Parameter> {
             new Parameter("invoicetypeid", InvoiceTypeId), new Parameter("organizationid", wallet.ContactId), new Parameter("invoicedate", DateTime.Today),
             new Parameter("invoiceamount", wallet.WalletValue), new Parameter("refinvoiceid", InvoiceId), new Parameter("seriesid", offer.CreditNoteSeriesId),
@@ -670,11 +673,11 @@ internal partial class OfferManager
         return await DependencyConfig.Resolve<IOrderManager>().SaveOrderAsync(request, order);
     }
 
-    // tag info
+    // tag info: the contact's tag rows as JSON text, as the offer contacts post-action reads them back
     public async Task<SelectResponse> GetTagInfoAsync(SelectRequest request, long organizationid)
     {
         var dt = await GetDataTableAsync(request, "SELECT t.tagid, t.refid FROM unibasecmn_tagitems t WHERE t.refid = @contactid", new List<Parameter> { new Parameter("contactid", organizationid) });
-        return new SelectResponse { Result = dt };
+        return new SelectResponse { Result = Unibase.Core.Helpers.JsonHelper.SerializeJson(Unibase.Core.Helpers.JsonHelper.ToJson(dt)) };
     }
 
     public async Task<ActionResponse> SaveAutoassaigntagtocustomerAsync(ActionRequest request, long autoassaignetag, long contactid, object SystemTextJson)
