@@ -211,7 +211,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
                         OrganizationId = order.OrganizationId,
                         CompanyId = order.CompanyId,
                         OrderTypeId = order.OrderTypeId,
-                        StageId = order.OrderStageId
+                        StageId = order.StageId
                     };
                     // The save result is not checked; a failed save does not stop later orders or
                     // change the success response.

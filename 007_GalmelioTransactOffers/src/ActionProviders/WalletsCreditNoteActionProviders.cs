@@ -217,7 +217,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
                         OrganizationId = order.OrganizationId,
                         CompanyId = order.CompanyId,
                         OrderTypeId = order.OrderTypeId,
-                        StageId = order.OrderStageId,
+                        StageId = order.StageId,
                     };
                     ActionResponse<Orders.Infos.Order> result2 = await _orderManager.SaveOrderAsync(request, odr);
                 }

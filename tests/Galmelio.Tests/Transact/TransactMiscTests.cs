@@ -288,7 +288,10 @@ namespace Galmelio.Tests.Transact
             var active = await Id("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('On', @o, 1, 1) returning planid", ("o", offer));
             var inactive = await Id("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('Off', @o, 2, 1) returning planid", ("o", offer));
 
-            await _host.PostAsync(OfferForms + "PlanStatusChangePreActionProvider", new { defaultPKValue = 0, requestObject = new { planid = $"{active}|{inactive}|" } });
+            // A plan id no plan has is skipped: the answer is the same success (the code reports nothing of it).
+            var result = await _host.PostAsync(OfferForms + "PlanStatusChangePreActionProvider", new { defaultPKValue = 0, requestObject = new { planid = $"{active}|{NewId()}|{inactive}|" } });
+
+            Assert.Equal("Plan Status Changed Successfully", (string)result["Message"]);
 
             Assert.Equal(2, Convert.ToInt32(await Sql("select statusid from galmeliotransact_plans where planid = @p", ("p", active))));
             Assert.Equal(1, Convert.ToInt32(await Sql("select statusid from galmeliotransact_plans where planid = @p", ("p", inactive))));
