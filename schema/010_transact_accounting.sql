@@ -126,6 +126,8 @@ INSERT INTO galmeliotransact_reporttypes (reporttypeid, reporttype) VALUES (1, '
     (4, 'Operating Income'), (5, 'Operating Expense'), (6, 'Non Operating Income'), (7, 'Non Operating Expense') ON CONFLICT DO NOTHING;
 -- Ledgers and ledger groups are one tree (galmeliotransact_ledgerparents links both; the reports join groups and ledgers by id): a ledger draws its id from the groups' sequence.
 ALTER TABLE galmeliotransact_ledgers ALTER COLUMN ledgerid SET DEFAULT nextval('galmeliotransact_ledgergroups_ledgergroupid_seq');
+-- Ledger types are that tree's roots (a top-level group's parent is its type; the ledger-parent links end there): they draw their ids from it too.
+ALTER TABLE galmeliotransact_ledgertypes ALTER COLUMN ledgertypeid SET DEFAULT nextval('galmeliotransact_ledgergroups_ledgergroupid_seq');
 -- A landing cost links the voucher (invoiceid) to the purchase invoice it loads (refjournalid) and its items (VoucherProductLandingCostPost, DeleteProductLandingCostAsync).
 ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS refjournalid bigint;
 ALTER TABLE galmeliotransact_productlandingcost ADD COLUMN IF NOT EXISTS journalitemid bigint;
@@ -144,3 +146,8 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_charges (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- A ledger type's serial code (GenerateLedgerTypeSerialNumber).
 ALTER TABLE galmeliotransact_ledgertypes ADD COLUMN IF NOT EXISTS code varchar(100);
+-- A ledger merger: the duplicate ledger whose journals, entries, allocations and expense settings move to the actual one, and their former ids and names (LedgermergerPostActionprovider).
+CREATE TABLE IF NOT EXISTS galmeliotransact_ledgermerger (
+    ledgermergerid bigserial PRIMARY KEY, actualledgerid bigint, duplicateledgerid bigint, isduplicateledger boolean DEFAULT false,
+    oldactualledgerid bigint, oldactualledgername varchar(300), oldduplicateledgerid bigint, oldduplicateledgername varchar(300),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -282,7 +282,7 @@ namespace Galmelio.Tests.Transact
         private static async Task LedgerTypesAsync()
         {
             await Sql("insert into galmeliotransact_ledgertypes (ledgertypeid, ledgertypename, tenantid) values (1, 'Assets', 1), (2, 'Liabilities', 1), (3, 'Income', 1), (4, 'Expenses', 1) on conflict do nothing");
-            await Sql("select setval(pg_get_serial_sequence('galmeliotransact_ledgertypes', 'ledgertypeid'), (select max(ledgertypeid) from galmeliotransact_ledgertypes))");
+            await Sql("select setval('galmeliotransact_ledgergroups_ledgergroupid_seq', greatest((select max(ledgertypeid) from galmeliotransact_ledgertypes), (select last_value from galmeliotransact_ledgergroups_ledgergroupid_seq)))");
         }
 
         [Fact]
@@ -459,7 +459,8 @@ namespace Galmelio.Tests.Transact
             var systemName = Galmelio.Transact.JournalTypes.Journals.ToString();
             await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
             await LedgerTypesAsync();
-            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, 1, 0, 1) returning ledgergroupid", ("n", "Cash-in-Hand " + Guid.NewGuid()));
+            var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", "Cash-in-Hand " + Guid.NewGuid()), ("t", type));
             var name = "Petty Cash " + Guid.NewGuid();
             var ledger = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name), ("g", group));
 
@@ -469,7 +470,7 @@ namespace Galmelio.Tests.Transact
                 requestObject = new
                 {
                     RequestObj = new { },
-                    DocParameters = new[] { new { DocType = "galmeliotransact_ledgers", PrimaryKeyColumn = "ledgerid", Parameters = new { ledgerid = ledger, obamount = "500", obactionid = 1, ledgertypeid = 1, ledgergroupid = group, contactid = 0, objournalid = 0, isreconciliation = false, portabilityid = 0, __Id = 0, ledgername = name, portalids = "0", obdate = "2024-04-01" } } }
+                    DocParameters = new[] { new { DocType = "galmeliotransact_ledgers", PrimaryKeyColumn = "ledgerid", Parameters = new { ledgerid = ledger, obamount = "500", obactionid = 1, ledgertypeid = type, ledgergroupid = group, contactid = 0, objournalid = 0, isreconciliation = false, portabilityid = 0, __Id = 0, ledgername = name, portalids = "0", obdate = "2024-04-01" } } }
                 }
             });
 
@@ -477,6 +478,7 @@ namespace Galmelio.Tests.Transact
             var journal = await Id("select objournalid from galmeliotransact_ledgers where ledgerid = @l and ob = 500 and obaction = 'Cr'", ("l", ledger));
             Assert.Equal(500m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", ledger))));
             Assert.Equal(journal, Convert.ToInt64(await Sql("select objournalid from galmeliotransact_portalgroupledgersopbaldetails where ledgerid = @l and obamount = 500", ("l", ledger))));
+            Assert.Equal($"{ledger}:Petty,{group}:Cash-in-Hand,{type}:Assets", (string)await Sql("select string_agg(parentid || ':' || split_part(ledgername, ' ', 1), ',' order by ledgerparentid) from galmeliotransact_ledgerparents where ledgerid = @l", ("l", ledger)));
         }
             [Fact]
         public async Task JournalStageChange_ToACancelledStageVoidsTheVouchersJournal_AndToADraftOneChangesNothing()
@@ -586,7 +588,179 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(120m, (decimal)result["Result"]["Obj"]["amount"]);
         }
             [Fact]
-        public async Task CompanyLedger_RenamesTheLedgerOfTheCompany()
+        public async Task GenerateVouchers_PostsTheReconciliationsSoldLessReturnedValueFromTheFirstLedgerToTheSecond()
+        {
+            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', 'Journals', 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Journals')");
+            await Sql("insert into unibase_templates (templatename, providername, templatetext, statusid, tenantid) select 'Voucher', @p, 'voucher', 1, 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+                ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
+            var stock = await NewLedgerAsync("Stock " + Guid.NewGuid());
+            var shrink = await NewLedgerAsync("Shrinkage " + Guid.NewGuid());
+            var rec = await Id("insert into galmeliotransact_itemsrecs (tenantid) values (1) returning itemrecid");
+            var item = await Id("insert into galmeliotransact_items (itemname, tenantid) values ('Widget', 1) returning itemid");
+            async Task Line(int dcType, decimal qty, decimal price)
+            {
+                var dc = await Id("insert into galmeliotransact_dcs (dctypeid, tenantid) values (@t, 1) returning dcid", ("t", dcType));
+                var dcItem = await Id("insert into galmeliotransact_dcitems (dcid, itemid, in_deliveredqty, out_deliveredqty, tenantid) values (@d, @i, @q, @q, 1) returning dcitemid", ("d", dc), ("i", item), ("q", qty));
+                await Sql("insert into galmeliotransact_itemsrecsdetails (itemrecid, itemid, dcitemid, price, tenantid) values (@r, @i, @d, @p, 1)", ("r", rec), ("i", item), ("d", dcItem), ("p", price));
+            }
+            await Line(2, 10, 5);
+            await Line(3, 4, 5);
+            var number = "RV-" + Guid.NewGuid();
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Vouchers.ActionProviders.GenerateVouchersActionProvider", new
+            {
+                defaultPKValue = 0,
+                requestObject = new
+                {
+                    RequestObj = new { },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_journals", PrimaryKeyColumn = "journalid", Parameters = new { journalid = 0, journalno = number, journaldate = "2024-06-01", notes = "reconciliation", installedappid = 0, refno = "REC-1", refid = rec.ToString(), refdate = "2024-06-01", totalamount = 99.5m, firstledgerid = shrink, secondledgerid = stock, branchid = 0 } } }
+                }
+            });
+
+            Assert.Equal("Sucess", (string)result["Message"]);
+            Assert.Equal($"{shrink}:30.0000:0.0000,{stock}:0.0000:30.0000", (string)await Sql("select string_agg(e.ledgerid || ':' || e.debit || ':' || e.credit, ',' order by e.debit desc) from galmeliotransact_journals j join galmeliotransact_journalentries e on e.journalid = j.journalid where j.journalno = @n and j.totalamount = 30", ("n", number)));
+        }
+            [Fact]
+        public async Task DuplicateJournal_SavesTheGivenEntriesUnderTheNewJournal_NumbersItFromTheSeries_AndMakesItsVoucher()
+        {
+            await Sql("insert into unibase_templates (templatename, providername, templatetext, statusid, tenantid) select 'Voucher', @p, 'voucher', 1, 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+                ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
+            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
+            var prefix = "D" + Random.Shared.Next(1000, 10000);
+            var series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('Journals', @p, 1, 3, 1, 0, 1, 1) returning seriesid", ("p", prefix));
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, firstledgerid, secondledgerid, branchid, seriesid, tenantid) values ('2024-11-01', @t, '', 2, 0, @c, @b, 3, @s, 1) returning journalid",
+                ("t", type), ("c", cash), ("b", bank), ("s", series));
+            var entries = Newtonsoft.Json.JsonConvert.SerializeObject(new object[] { new { LedgerId = cash, Debit = 75m, Credit = 0m, CurrencyId = 0, ConversionRate = 1 }, new { LedgerId = bank, Debit = 0m, Credit = 75m, CurrencyId = 0, ConversionRate = 1 } });
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Vouchers.ActionProviders.DuplicateJournalActionProvider", new
+            {
+                defaultPKValue = journal,
+                requestObject = new
+                {
+                    RequestObj = new { duplicatejournalentries = entries, duplicatenarration = "again", duplicaterefno = "R-9", duplicateseriesid = series.ToString() },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_journals", PrimaryKeyColumn = "journalid", Parameters = new { journalid = journal, installedappid = 0, journaldate = "2024-11-01", totalamount = "75" } } }
+                }
+            });
+
+            Assert.Equal("Sucess", (string)result["Message"]);
+            Assert.Equal($"{prefix}001:75.0000:{cash}:{bank}:R-9:again", (string)await Sql("select journalno || ':' || totalamount || ':' || firstledgerid || ':' || secondledgerid || ':' || refno || ':' || notes from galmeliotransact_journals where journalid = @j", ("j", journal)));
+            Assert.Equal($"{cash}:75.0000,{bank}:-75.0000", (string)await Sql("select string_agg(ledgerid || ':' || (debit - credit), ',' order by entryindex) from galmeliotransact_journalentries where journalid = @j", ("j", journal)));
+            Assert.NotNull(await Sql("select templateid from galmeliotransact_vouchers where voucherid = @j", ("j", journal)));
+        }
+            [Fact]
+        public async Task JournalIntegration_TurnsTheTallyVoucherIntoEntriesByLedgerName_WithThePartyAllocated()
+        {
+            var party = "Ravi Stores " + Guid.NewGuid();
+            var cash = "Cash " + Guid.NewGuid();
+            var partyLedger = await NewLedgerAsync(party);
+            var cashLedger = await NewLedgerAsync(cash);
+            var remote = "TALLY-" + Guid.NewGuid();
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, firstledgerid, secondledgerid, remoteid, tenantid) values ('2024-10-01', 0, 'RC-1', 2, @c, @p, @r, 1) returning journalid", ("c", cashLedger), ("p", partyLedger), ("r", remote));
+            var entries = Newtonsoft.Json.JsonConvert.SerializeObject(new object[] { new { LedgerName = cash, PaymentAmount = -500m }, new { LedgerName = party, PaymentAmount = 500m } });
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.JournalIntegration, new
+            {
+                defaultPKValue = 0,
+                requestObject = new { istallyintegration = true, remoteid = remote, partyledgername = party, journaltypename = "Receipt", VoucherEntries = entries }
+            });
+
+            var obj = result["Result"]["Obj"];
+            Assert.Equal(journal, (long)obj["journalid"]);
+            Assert.Equal(partyLedger, (long)obj["secondledgerid"]);
+            Assert.Equal(500m, (decimal)obj["totalamount"]);
+            Assert.False((bool)obj["isvoucherentry"]);
+            var lines = JArray.Parse((string)obj["VoucherEntries"]);
+            Assert.Equal($"{cashLedger}:500:0,{partyLedger}:0:500", string.Join(",", lines.Select(l => $"{l["LedgerId"]}:{l["Debit"]}:{l["Credit"]}")));
+            Assert.Equal(500m, (decimal)lines[1]["JournalAllocations"][0]["Credit"]);
+        }
+            [Fact]
+        public async Task LedgerOpeningBalance_PostsADebitJournalForTheBranch_AndThePreActionFindsItAgain()
+        {
+            var systemName = Galmelio.Transact.JournalTypes.Journals.ToString();
+            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
+            var ledger = await NewLedgerAsync("Debtor " + Guid.NewGuid());
+            var balance = await Id("insert into galmeliotransact_portalgroupledgersopbaldetails (ledgerid, obamount, obdate, obactionid, portalids, portalgroupid, tenantid) values (@l, 300, '2024-04-01', 2, '5', 0, 1) returning portalgroupopballedgerid", ("l", ledger));
+
+            var post = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerOpeningBalanceActionProviders", new
+            {
+                defaultPKValue = balance,
+                requestObject = new
+                {
+                    RequestObj = new { },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_portalgroupledgersopbaldetails", PrimaryKeyColumn = "portalgroupopballedgerid", Parameters = new { __Id = 0, portalgroupopballedgerid = balance, obamount = "300", obdate = "2024-04-01", ledgerid = ledger, portalgroupid = 0, portalids = "5", obactionid = 2 } } }
+                }
+            });
+            var pre = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerOpeningBalancePreActionProviders", new { defaultPKValue = balance, requestObject = new { portalgroupopballedgerid = balance.ToString() } });
+
+            Assert.Equal("Sucess", (string)post["Message"]);
+            var journal = await Id("select objournalid from galmeliotransact_portalgroupledgersopbaldetails where portalgroupopballedgerid = @b", ("b", balance));
+            Assert.Equal("300.0000:5:300.0000:0.0000", (string)await Sql("select j.totalamount || ':' || j.branchid || ':' || e.debit || ':' || e.credit from galmeliotransact_journals j join galmeliotransact_journalentries e on e.journalid = j.journalid where j.journalid = @j and e.ledgerid = @l", ("j", journal), ("l", ledger)));
+            Assert.Equal(journal, (long)pre["Result"]["Obj"]["objournalid"]);
+        }
+            [Fact]
+        public async Task LedgerMerger_MovesTheDuplicatesJournalsToTheActualLedger_KeepsTheirOldNames_AndDropsTheDuplicate()
+        {
+            var actual = await NewLedgerAsync("Ravi " + Guid.NewGuid());
+            var duplicate = await NewLedgerAsync("Ravi copy " + Guid.NewGuid());
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, firstledgerid, secondledgerid, tenantid) values ('2024-10-01', 0, 'M-1', 2, @d, @c, 1) returning journalid", ("d", duplicate), ("c", cash));
+            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @d, 10, 0, 1), (@j, @c, 0, 10, 1)", ("j", journal), ("d", duplicate), ("c", cash));
+            var merger = await Id("insert into galmeliotransact_ledgermerger (actualledgerid, duplicateledgerid, isduplicateledger, tenantid) values (@a, @d, true, 1) returning ledgermergerid", ("a", actual), ("d", duplicate));
+            var rows = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { actualledgerid = actual, duplicateledgerid = duplicate, isduplicateledger = "true" } });
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgermergerPostActionprovider", new { defaultPKValue = merger, requestObject = new { RequestObj = new { ledgermerger = rows } } });
+
+            Assert.Equal("Sucess", (string)result["Message"]);
+            Assert.Equal(actual, Convert.ToInt64(await Sql("select firstledgerid from galmeliotransact_journals where journalid = @j", ("j", journal))));
+            Assert.Equal(actual, Convert.ToInt64(await Sql("select ledgerid from galmeliotransact_journalentries where journalid = @j and debit = 10", ("j", journal))));
+            Assert.StartsWith($"{duplicate}:Ravi copy", (string)await Sql("select oldduplicateledgerid || ':' || oldduplicateledgername from galmeliotransact_ledgermerger where ledgermergerid = @m", ("m", merger)));
+            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_ledgers where ledgerid = @d", ("d", duplicate))));
+        }
+            [Fact]
+        public async Task ProductLandingCostPost_SpreadsTheVouchersCostOverThePurchaseLinesByTheirTotals()
+        {
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var freight = await NewLedgerAsync("Freight " + Guid.NewGuid());
+            var voucher = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, firstledgerid, secondledgerid, tenantid) values ('2024-08-01', 0, 'FR-1', 2, 100, @f, @c, 1) returning journalid", ("f", freight), ("c", cash));
+            var purchase = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, tenantid) values ('2024-08-01', 0, 'PI-1', 2, 400, 1) returning journalid");
+            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var stage = await Id("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, statusid) values (0, 'Open', 1, @s, 1) returning stageid", ("s", status));
+            var city = await Id("insert into galmeliocrm_cities (cityname) values ('Chennai') returning cityid");
+            var address = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, cityid) values (0, 'HQ', @c) returning contactaddressid", ("c", city));
+            await Sql("insert into galmeliotransact_invoices (invoiceid, stageid, billfromaddressid, billtoaddressid, tenantid) values (@i, @s, @a, @a, 1)", ("i", purchase), ("s", stage), ("a", address));
+            var tax = await Id("insert into galmeliotransact_taxgroups (taxgroupname, rate) values ('GST 0', 0) returning taxgroupid");
+            var hsn = await Id("insert into galmeliotransact_hsns (hsncode) values ('9965') returning hsnid");
+            var unit = await Id("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid");
+            var product = await Id("insert into galmeliotransact_products (hsnid, unitid, inventorytypeid) values (@h, @u, 2) returning productid", ("h", hsn), ("u", unit));
+            var item = await Id("insert into galmeliotransact_items (itemname, productid) values ('Crate', @p) returning itemid", ("p", product));
+            var entry = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, taxgroupid, tenantid) values (@j, @l, @t, 1) returning journalentryid", ("j", purchase), ("l", freight), ("t", tax));
+            async Task<long> Line(decimal quantity, decimal total)
+            {
+                var line = await Id("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice, rowtotal) values (@e, @i, @q, @t / @q, @t) returning journalitemid", ("e", entry), ("i", item), ("q", quantity), ("t", total));
+                await Sql("insert into galmeliotransact_invoiceitems (invoiceitemid, rowno) values (@l, '1')", ("l", line));
+                return line;
+            }
+            var big = await Line(3, 300);
+            var small = await Line(1, 100);
+            var cost = await Id("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, tenantid) values (@v, @p, 100, 1) returning productlandingcostid", ("v", voucher), ("p", purchase));
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Vouchers.ActionProviders.VoucherProductLandingCostPost", new
+            {
+                defaultPKValue = cost,
+                requestObject = new
+                {
+                    RequestObj = new { },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_productlandingcost", PrimaryKeyColumn = "productlandingcostid", Parameters = new { __Id = 0, productlandingcostid = cost, invoiceid = voucher, refjournalid = purchase, amount = "100" } } }
+                }
+            });
+
+            Assert.Equal("Sucess", (string)result["Message"]);
+            Assert.Equal($"{big}:75.0000:25.0000,{small}:25.0000:25.0000", (string)await Sql("select string_agg(journalitemid || ':' || amount || ':' || perunitcost, ',' order by amount desc) from galmeliotransact_productlandingcost where invoiceid = @v", ("v", voucher)));
+        }
+            [Fact]
+        public async Task CompanyLedger_RenamesTheLedgerOfTheCompany_AndMakesOneUnderSundryCreditorsForANewCompany()
         {
             var company = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
             var ledger = await NewLedgerAsync("Old name " + Guid.NewGuid());
@@ -597,6 +771,14 @@ namespace Galmelio.Tests.Transact
             await _host.PostAsync(Provider, Company(company, "Renamed Co"));
 
             Assert.Equal("Renamed Co:" + company, (string)await Sql("select ledgername || ':' || portalgroupids from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger)));
+
+            var fresh = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var freshName = "Fresh Co " + Guid.NewGuid();
+            await Sql("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) select 'Sundry Creditors', 2, 0, 1 where not exists (select 1 from galmeliotransact_ledgergroups where groupname = 'Sundry Creditors')");
+
+            await _host.PostAsync(Provider, Company(fresh, freshName));
+
+            Assert.Equal("Sundry Creditors:" + fresh, (string)await Sql("select g.groupname || ':' || l.portalgroupids from galmeliotransact_ledgers l join galmeliotransact_ledgergroups g on g.ledgergroupid = l.ledgergroupid where l.ledgername = @n", ("n", freshName)));
         }
     }
 }

@@ -291,6 +291,7 @@ namespace Galmelio.Transact.Accounting.Managers
         public async Task<ActionResponse<LedgerParent>> RecursiveLedgerParentsAsync(ActionRequest request, ExpandoObject obj, long ParentId)
         {
             IDictionary<string, object> _dicfield = obj;
+            await RecursiveLedgerParentsAsync(request, _dicfield, ParentId);
 
             DataTable innerData;
             try

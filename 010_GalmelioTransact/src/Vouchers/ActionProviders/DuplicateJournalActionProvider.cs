@@ -204,7 +204,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
                             LedgerId = Jdata.LedgerId,
                             ContactId = Jdata.ContactId,
                             RefNo = Jdata.RefNo,
-                            TaxGroupId = Jdata.TaxGroupId,
+                            TaxGroupId = (long)Jdata.TaxGroupId,
                             EntryIndex = index,
                             PaymentModeId = Jdata.PaymentModeId,
                             ChequeNo = Jdata.ChequeNo,
