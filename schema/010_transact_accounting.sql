@@ -31,7 +31,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_recurjournals (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_productlandingcost (
     productlandingcostid bigserial PRIMARY KEY, invoiceid bigint, voucherid bigint, amount numeric(18,4),
-    createdby bigint, createddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_ledgertypes (
     ledgertypeid serial PRIMARY KEY, ledgertypename varchar(200), seriesid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -590,7 +590,8 @@ namespace Galmelio.Tests.Transact
             [Fact]
         public async Task GenerateVouchers_PostsTheReconciliationsSoldLessReturnedValueFromTheFirstLedgerToTheSecond()
         {
-            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', 'Journals', 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Journals')");
+            var systemName = Galmelio.Transact.JournalTypes.Journals.ToString();
+            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
             await Sql("insert into unibase_templates (templatename, providername, templatetext, statusid, tenantid) select 'Voucher', @p, 'voucher', 1, 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
                 ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
             var stock = await NewLedgerAsync("Stock " + Guid.NewGuid());
