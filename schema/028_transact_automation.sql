@@ -53,3 +53,41 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_creditruleexcludedcontact (
 CREATE TABLE IF NOT EXISTS galmeliotransact_templatesettings (
     templatesettingid bigserial PRIMARY KEY, templateruleid bigint, templateid bigint, lobid bigint, branchid bigint, companyid bigint, appinstalledappid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The template setting read filters on its group and on the app being active (TemplateSetting's GroupId, AppIsActive); its rule's status is read as parentstatusid.
+ALTER TABLE galmeliotransact_templatesettings ADD COLUMN IF NOT EXISTS groupid bigint;
+ALTER TABLE galmeliotransact_templatesettings ADD COLUMN IF NOT EXISTS appisactive int DEFAULT 1;
+CREATE TABLE IF NOT EXISTS galmeliotransact_templaterules (
+    templateruleid bigserial PRIMARY KEY,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Order approval rules (OrderApprovalRule info; refreshed onto contact defaults by tags or tag groups, filtered by lob).
+CREATE TABLE IF NOT EXISTS galmeliotransact_orderapprovalrules (
+    orderapprovalruleid bigserial PRIMARY KEY, rulename varchar(200), pricecodeid bigint, lobid bigint, outstandbills int DEFAULT 0, overduebills int DEFAULT 0,
+    bouncecheques int DEFAULT 0, bouncetenure int DEFAULT 0, outstanderrormessage text, overdueerrormessage text, bounceerrormessage text,
+    includedtags text, excludedtags text, taglobids text, code varchar(100), seriesid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- SKU recommendation rules: a collection recommended to the contacts of the included tags (SkuRecommendation info).
+CREATE TABLE IF NOT EXISTS galmeliotransact_skurecommendation (
+    skurecommendationid bigserial PRIMARY KEY, rulename varchar(200), collectionid bigint, includedtags text, excludedtags text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The tag groups that carry a collection (the SKU recommendation refresh joins them).
+CREATE TABLE IF NOT EXISTS unibasecmn_tagcollection (
+    tagcollectionid bigserial PRIMARY KEY, taggroupid bigint, collectionid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Ledger posting rules (LedgerPostingRuleActionProvider reads them; lists are '|'-separated) and the tax account settings they write
+-- (TaxAccountSetting info; RuleManager.GetTaxAccountAsync reads the active ones).
+CREATE TABLE IF NOT EXISTS galmeliotransact_ledgerpostingrules (
+    ledgerpostingruleid bigserial PRIMARY KEY, companies text, lobids text, branches text, journaltypeid int, ledgerid bigint, taxgroupids text, taxgroupid text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_taxaccountsettings (
+    taxaccountsettingid bigserial PRIMARY KEY, lobid bigint, taxgroupid bigint, journaltypeid int, branchid bigint, ledgerid bigint, ledgerpostingruleid bigint,
+    ishidden boolean DEFAULT false, installedappid bigint, appisactive int DEFAULT 1, latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Zones (a state's zone) and zone rules: the staff tag whose members take a zone's leads in turn (ZoneRuleConfigureActionProvider).
+CREATE TABLE IF NOT EXISTS galmeliocrm_zones (
+    zoneid bigserial PRIMARY KEY, zonename varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_zonerules (
+    zoneruleid bigserial PRIMARY KEY, zoneid bigint, tagid bigint, ruletype int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A contact's details row may be soft-deleted (ContactDetail's IsDeleted; the credit-limit default contact save skips deleted rows).
+ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS isdeleted boolean DEFAULT false;
