@@ -106,9 +106,9 @@ namespace Galmelio.Transact.Automation.ActionProviders
                         if (leaddata.Rows.Count > 0)
                         {
                             // This takes the staff entry right after the last assigned manager,
-                            // whose value is read from column 61 of that lead. With refids 4, 7, 9
+                            // whose value is read from that lead's managerid. With refids 4, 7, 9
                             // and a last manager of 7, the pick is 9.
-                            persons = serilizetagitems.SkipWhile(p => p.RefId != Convert.ToInt64(leaddata.Rows[0][61])).ElementAtOrDefault(1);
+                            persons = serilizetagitems.SkipWhile(p => p.RefId != Convert.ToInt64(leaddata.Rows[0]["managerid"])).ElementAtOrDefault(1);
                             // If the last manager was the final entry, or is no longer in the
                             // group, the pick goes back to the first. With refids 4, 7, 9 and a
                             // last manager of 9, the pick is 4.

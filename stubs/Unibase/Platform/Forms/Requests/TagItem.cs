@@ -16,10 +16,13 @@ namespace Unibase.Platform.Forms.Requests
         public string ParentRootName { get; set; }
         public string RefGuid { get; set; }
         /// <summary>The older form's names: the item's id (TagTiemId, so written there) and the record's
-        /// (TagItemURN); the record's entity and the root (group) the tag is given under.</summary>
+        /// (TagItemURN); the record's entity and the root (group) the tag is given under, 0 when a tag item row
+        /// read as JSON leaves them empty.</summary>
         public long TagTiemId { get => TagItemId; set => TagItemId = value; }
         public long TagItemURN { get => RefId; set => RefId = value; }
+        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
         public long EntityURN { get; set; }
+        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
         public long ParentRootId { get; set; }
         public List<TagItem> TagItems { get; set; }
     }
