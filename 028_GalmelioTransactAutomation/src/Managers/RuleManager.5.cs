@@ -216,9 +216,10 @@ namespace Galmelio.Transact.Automation.Managers
                     }
 
 
-                    // Only the contact, rule and collection are written; a new entity gets no
-                    // business line set here.
+                    // The contact, its business line, the rule and the collection are written, so
+                    // the next refresh finds this default again by contact and business line.
                     conEntity.ContactId = Contact_Id;
+                    conEntity.LobId = lobid;
                     conEntity.SkuRecommendationId = skInfo.SkuRecommendationId;
                     conEntity.CollectionId = skInfo.CollectionId;
                     // Each save is separate and its result is not checked, so one failure does not
