@@ -257,10 +257,12 @@ namespace Galmelio.Tests.Transact
                 PrimaryKeyColumn = "zoneruleid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { zoneruleid = rule, ruletype = 1, tagid = staff, zoneid = zone } } } } });
             Assert.Equal($"{first},{first + 1},{first}", await Sql("select string_agg(managerid::text, ',' order by leadid) from galmeliocrm_leads where leadid = any(@l)", ("l", leads)));
 
+            // The turn follows the newest lead that has a manager (in the whole database): after this zone's staff member, the next one; else the first.
+            var last = Convert.ToInt64(await Sql("select managerid from galmeliocrm_leads where managerid != 0 order by createddate desc limit 1"));
             var next = await Id(lead, ("c", city), ("m", 4));
             await _host.PostAsync("/form/Galmelio.Transact.Automation.ActionProviders.ZoneRuleConfigureActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliocrm_leads",
                 PrimaryKeyColumn = "leadid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { leadid = next, cityid1 = city } } } } });
-            Assert.Equal(first + 1, Convert.ToInt64(await Sql("select managerid from galmeliocrm_leads where leadid = @l", ("l", next))));
+            Assert.Equal(last == first ? first + 1 : first, Convert.ToInt64(await Sql("select managerid from galmeliocrm_leads where leadid = @l", ("l", next))));
             Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from unibase_followers where followid = @l", ("l", next))));
         }
 
