@@ -49,3 +49,9 @@ CREATE TABLE IF NOT EXISTS unibase_formactions (
 CREATE TABLE IF NOT EXISTS unibasepermissions_rolepermissions (
     rolepermissionid bigserial PRIMARY KEY, roleid bigint, permissionid bigint, permissionlevelid int,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Conversion rates between two currencies from a date (CurrencyConversion Info; the latest one from the
+-- user's base currency is an organization's rate).
+CREATE TABLE IF NOT EXISTS unibase_currencyconversion (
+    currencyconversionid bigserial PRIMARY KEY, fromcurrencyid bigint, tocurrencyid bigint, fromcurrencyvalue numeric(18,4) DEFAULT 0,
+    tocurrencyvalue numeric(18,4) DEFAULT 0, exchangevalue numeric(18,4) DEFAULT 0, effectivedate timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

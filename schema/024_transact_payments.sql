@@ -73,3 +73,5 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_vlogentry (
 CREATE TABLE IF NOT EXISTS galmeliotransact_vlogsettings (
     vlogsettingid bigserial PRIMARY KEY, branchid bigint, ledgerid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- the time of a payment process's latest approval stage change (FinanceApprovalStageChange)
+ALTER TABLE galmeliotransact_paymentprocess ADD COLUMN IF NOT EXISTS laststagechangedate timestamp;

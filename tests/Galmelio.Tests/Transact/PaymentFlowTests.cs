@@ -1,0 +1,87 @@
+using System;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Transact
+{
+    /// <summary>024_GalmelioTransactPayments through the host: conversion rates, payment confirmation and rejection, stage changes.</summary>
+    [Collection("host")]
+    public class PaymentFlowTests
+    {
+        private readonly HostFixture _host;
+
+        public PaymentFlowTests(HostFixture host) { _host = host; }
+
+        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
+
+        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
+
+        /// <summary>A user whose branch belongs to a company keeping the given currency (the user's base currency).</summary>
+        private static async Task<long> UserOfCompanyCurrencyAsync(long currency)
+        {
+            long country = await Id("insert into galmeliocrm_countries (countryname) values ('India') returning countryid");
+            long state = await Id("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country));
+            long district = await Id("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state));
+            long city = await Id("insert into galmeliocrm_cities (cityname, districtid) values ('Kochi', @d) returning cityid", ("d", district));
+            long branch = await Id("insert into galmeliocrm_contactaddress (addressname, cityid, versionguid) values ('Kochi branch', @c, @g) returning contactaddressid", ("c", city), ("g", Guid.NewGuid().ToString()));
+            long company = await Id("insert into galmeliocrm_contacts (contactname, currencyid, statusid, tenantid) values ('Acme Co', @u, 1, 1) returning contactid", ("u", currency));
+            await Sql("insert into galmeliocrm_companies (companyid, companyname, tenantid) values (@c, 'Acme Co', 1)", ("c", company));
+            await Sql("insert into galmeliocrm_branches (branchid, companyid, branchname, tenantid) values (@b, @c, 'Kochi', 1)", ("b", branch), ("c", company));
+            return await Id("insert into galmeliocrm_contacts (contactname, defaultbranchid, installedappid, statusid, tenantid) values ('Cashier', @b, 1, 1, 1) returning contactid", ("b", branch));
+        }
+
+        [Fact]
+        public async Task CheckConversionRate_of_an_organization_is_the_latest_rate_from_the_users_base_currency_to_its_currency()
+        {
+            long rupee = await Id("insert into unibase_currency (currencyname, shortcode) values ('Rupee', 'INR') returning currencyid");
+            long dollar = await Id("insert into unibase_currency (currencyname, shortcode) values ('Dollar', 'USD') returning currencyid");
+            long user = await UserOfCompanyCurrencyAsync(rupee);
+            await Sql("insert into unibase_tenants (tenantid, tenantname) values (1, 'Tenant 1') on conflict do nothing");
+            long stage = await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Active', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(1)));
+            long org = await Id("insert into galmeliocrm_contacts (contactname, currencyid, statusid, tenantid) values ('Acme Intl', @u, 1, 1) returning contactid", ("u", dollar));
+            await Sql("insert into galmeliocrm_organizations (organizationid, stageid, statusid, tenantid) values (@o, @s, 1, 1)", ("o", org), ("s", stage));
+            await Sql("insert into unibase_currencyconversion (fromcurrencyid, tocurrencyid, fromcurrencyvalue, tocurrencyvalue, exchangevalue, effectivedate, tenantid) " +
+                "values (@f, @t, 1, 83, 83, '2024-01-01', 1), (@f, @t, 1, 84, 84, '2024-03-01', 1)", ("f", rupee), ("t", dollar));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/checkconversionratebyorganization?organizationid={org}", null, user);
+
+            Assert.Equal(dollar, (long)read["Result"]["ToCurrencyId"]);
+            Assert.Equal(84m, (decimal)read["Result"]["ToCurrencyValue"]);
+            Assert.Equal("/", (string)read["Result"]["OperatorType"]);
+        }
+
+        [Fact]
+        public async Task FinanceApprovalStageChange_stamps_the_payment_process_of_that_versionguid()
+        {
+            var guid = Guid.NewGuid().ToString();
+            long process = await Id("insert into galmeliotransact_paymentprocess (amount, versionguid, tenantid) values (500, @g, 1) returning paymentprocessid", ("g", guid));
+
+            var result = await _host.PostAsync("/field/" + Galmelio.Transact.Actions.FinanceApprovalStageChange + "?event=changed", new { versionguid = guid, oldId = 1, newId = 2 });
+
+            Assert.Equal("Last stage change date updated successfully", (string)result["Message"]);
+            Assert.NotNull(await Sql("select laststagechangedate from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", process)));
+        }
+
+        [Fact]
+        public async Task VlogLedgerPre_takes_the_first_credit_and_debit_ledgers_and_refuses_an_entry_that_does_not_balance()
+        {
+            object Body(int debit) => new
+            {
+                requestObject = new
+                {
+                    firstledgerid = "0", secondledgerid = "0",
+                    Adjustment = "[{\"credit\":\"60\",\"debit\":\"0\",\"ledgerid\":\"31\"},{\"credit\":\"40\",\"debit\":\"0\",\"ledgerid\":\"32\"},{\"credit\":\"0\",\"debit\":\"" + debit + "\",\"ledgerid\":\"33\"},{}]"
+                }
+            };
+
+            var balanced = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.VlogLedgerPreActionProvider, Body(100));
+            var unbalanced = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.VlogLedgerPreActionProvider, Body(90));
+
+            Assert.Equal("31", (string)balanced["Result"]["Obj"]["secondledgerid"]);
+            Assert.Equal("33", (string)balanced["Result"]["Obj"]["firstledgerid"]);
+            Assert.Equal("417", (string)unbalanced["Code"]);
+            Assert.Equal("Re-check the Transaction", (string)unbalanced["Message"]);
+        }
+    }
+}
