@@ -83,5 +83,31 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("417", (string)unbalanced["Code"]);
             Assert.Equal("Re-check the Transaction", (string)unbalanced["Message"]);
         }
+
+        [Fact]
+        public async Task PaymentStageChangeByStatus_moves_payments_and_receipts_to_their_apps_first_stage_of_that_status()
+        {
+            foreach (var name in new[] { "Galmelio_Extension_Transact_Payments_App_Payments", "Galmelio_Extension_Transact_Receipts_App_Receipts" })
+                await Sql("insert into unibase_installedapps (uniquename, tenantid) select @n, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", name));
+            long paymentsApp = await Id("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Payments_App_Payments'");
+            long receiptsApp = await Id("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Receipts_App_Receipts'");
+            long status = await HostFixture.StageStatusAsync(4);
+            long paid = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, stageindex, tenantid) values ('Paid', @a, @s, -1000, 1) returning stageid", ("a", paymentsApp), ("s", status));
+            long received = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, stageindex, tenantid) values ('Received', @a, @s, -1000, 1) returning stageid", ("a", receiptsApp), ("s", status));
+            long payment = await Id("insert into galmeliotransact_journals (journalno, totalamount, statusid, tenantid) values ('PAY', 10, 1, 1) returning journalid");
+            await Sql("insert into galmeliotransact_payments (paymentid, paymenttypeid, stageid, paymentamount, statusid, tenantid) values (@p, 2, 0, 10, 1, 1)", ("p", payment));
+            long receipt = await Id("insert into galmeliotransact_journals (journalno, totalamount, statusid, tenantid) values ('PAY', 20, 1, 1) returning journalid");
+            await Sql("insert into galmeliotransact_payments (paymentid, paymenttypeid, stageid, paymentamount, statusid, tenantid) values (@p, 1, 0, 20, 1, 1)", ("p", receipt));
+
+            var result = await _host.PostAsync("/action/galmelio/transact/payments/paymentstagechangebystatus", new[]
+            {
+                new { PaymentId = payment, PaymentTypeId = 2, PaymentStatusId = 4 },
+                new { PaymentId = receipt, PaymentTypeId = 1, PaymentStatusId = 4 }
+            });
+
+            Assert.Equal("Stage Changed Successfully", (string)result["Message"]);
+            Assert.Equal(paid, await Id("select stageid from galmeliotransact_payments where paymentid = @p", ("p", payment)));
+            Assert.Equal(received, await Id("select stageid from galmeliotransact_payments where paymentid = @p", ("p", receipt)));
+        }
     }
 }
