@@ -109,5 +109,30 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(paid, await Id("select stageid from galmeliotransact_payments where paymentid = @p", ("p", payment)));
             Assert.Equal(received, await Id("select stageid from galmeliotransact_payments where paymentid = @p", ("p", receipt)));
         }
+
+        [Fact]
+        public async Task ConfirmPayment_moves_the_payment_to_its_apps_confirmed_stage_and_books_the_chosen_account()
+        {
+            long app = await Id("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "Receipts " + Guid.NewGuid()));
+            long confirmed = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Confirmed', @a, @s, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(4)));
+            long bank = await Id("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('HDFC Bank', 1, 1) returning ledgerid");
+            long suspense = await Id("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Suspense', 1, 1) returning ledgerid");
+            long debtor = await Id("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Acme Traders', 1, 1) returning ledgerid");
+            long journal = await Id("insert into galmeliotransact_journals (journaldate, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, statusid, tenantid) values ('2024-05-02', 'RCT-C1', 100, @s, @d, 1, 1, 1) returning journalid", ("s", suspense), ("d", debtor));
+            await Sql("insert into galmeliotransact_payments (paymentid, paymenttypeid, paymentmodeid, installedappid, stageid, paymentamount, paymentstatusid, statusid, tenantid) values (@j, 1, 1, @a, 0, 100, 2, 1, 1)", ("j", journal), ("a", app));
+            long entry = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, statusid, tenantid) values (@j, @s, 100, 0, 1, 1) returning journalentryid", ("j", journal), ("s", suspense));
+            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, statusid, tenantid) values (@j, @d, 0, 100, 1, 1)", ("j", journal), ("d", debtor));
+            var decision = "{\"RefNo\":\"UTR-77\",\"RefDate\":\"2024-05-03\",\"Payments\":[{\"JournalEntryId\":" + entry + ",\"LedgerId\":" + bank + ",\"Debit\":100,\"Credit\":0},{\"JournalEntryId\":0,\"LedgerId\":" + debtor + ",\"Debit\":0,\"Credit\":100}]}";
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.ConfirmPayment, new
+            {
+                requestObject = new { RequestObj = new { paymentid = journal, decideddate = "2024-05-04", notes = "Cleared", ConfirmPayment = decision } }
+            });
+
+            Assert.Equal("Success.", (string)result["Message"]);
+            Assert.Equal($"4|{confirmed}|{debtor}|Cleared|2024-05-04", (string)await Sql("select paymentstatusid || '|' || stageid || '|' || paymentaccountid || '|' || notes || '|' || to_char(decideddate, 'YYYY-MM-DD') from galmeliotransact_payments where paymentid = @j", ("j", journal)));
+            Assert.Equal($"2|{debtor}|{debtor}|UTR-77", (string)await Sql("select journalstatusid || '|' || firstledgerid || '|' || secondledgerid || '|' || refno from galmeliotransact_journals where journalid = @j", ("j", journal)));
+            Assert.Equal($"{bank}|UTR-77", (string)await Sql("select ledgerid || '|' || refno from galmeliotransact_journalentries where journalentryid = @e", ("e", entry)));
+        }
     }
 }
