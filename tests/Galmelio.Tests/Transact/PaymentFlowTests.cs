@@ -134,5 +134,54 @@ namespace Galmelio.Tests.Transact
             Assert.Equal($"2|{debtor}|{debtor}|UTR-77", (string)await Sql("select journalstatusid || '|' || firstledgerid || '|' || secondledgerid || '|' || refno from galmeliotransact_journals where journalid = @j", ("j", journal)));
             Assert.Equal($"{bank}|UTR-77", (string)await Sql("select ledgerid || '|' || refno from galmeliotransact_journalentries where journalentryid = @e", ("e", entry)));
         }
+
+        [Fact]
+        public async Task RejectPayment_moves_a_cash_receipt_to_its_apps_rejected_stage_and_drops_its_allocations()
+        {
+            await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
+            await Sql("insert into unibase_installedapps (uniquename, tenantid) select 'Galmelio_Extension_Transact_Payments_App_Payments', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Payments_App_Payments')");
+            long user = await UserOfCompanyCurrencyAsync(0);
+            long app = await Id("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "Receipts " + Guid.NewGuid()));
+            long rejected = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Rejected', @a, @s, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(5)));
+            long contact = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid");
+            long cash = await Id("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Cash', 1, 1) returning ledgerid");
+            long group = await Id("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid");
+            long debtor = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Acme Traders', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", contact));
+            long type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Receipts', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            long journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, firstledgerid, secondledgerid, journalstatusid, statusid, tenantid) values ('2024-05-02', @t, 'RCT-R1', 100, @c, @f, @d, 2, 1, 1) returning journalid", ("t", type), ("c", contact), ("f", cash), ("d", debtor));
+            await Sql("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymenttypeid, paymentmodeid, installedappid, stageid, paymentamount, advanceamount, paymentstatusid, statusid, tenantid) values (@j, @c, @c, 1, 1, @a, 0, 100, 100, 4, 1, 1)", ("j", journal), ("c", contact), ("a", app));
+            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, statusid, tenantid) values (@j, @f, 100, 0, 1, 1, 1), (@j, @d, 0, 100, 2, 1, 1)", ("j", journal), ("f", cash), ("d", debtor));
+            await Sql("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, refallocid, credit, tenantid) values (3, @j, @d, 0, 100, 1)", ("j", journal), ("d", debtor));
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.RejectPayment, new
+            {
+                requestObject = new { paymentid = journal, paymentmodeid = 1, decideddate = "2024-05-04", debit = "", secondledgerid = 0, issystemgenerated = "false", notes = "Returned" }
+            }, user);
+
+            Assert.Equal("Success.", (string)result["Message"]);
+            Assert.Equal(journal, (long)result["Result"]["PkValue"]);
+            Assert.Equal($"5|{rejected}|0.0000|Returned|2024-05-04", (string)await Sql("select paymentstatusid || '|' || stageid || '|' || advanceamount || '|' || notes || '|' || to_char(todepositdate, 'YYYY-MM-DD') from galmeliotransact_payments where paymentid = @j", ("j", journal)));
+            Assert.Equal(0L, await Id("select count(*) from galmeliotransact_journalallocs where journalid = @j", ("j", journal)));
+        }
+
+        [Fact]
+        public async Task TendersFlowStageChange_to_a_reopening_stage_moves_the_tenders_emd_payment_back_to_its_apps_first_active_stage()
+        {
+            long app = await Id("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_tenderpayments', 1) returning installedappid", ("n", "Tender payments " + Guid.NewGuid()));
+            long paid = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Paid', @a, @s, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(4)));
+            long active = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Active', @a, @s, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(2)));
+            long reopened = await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Reopened', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(8)));
+            var tenderGuid = Guid.NewGuid().ToString();
+            var paymentGuid = Guid.NewGuid().ToString();
+            long org = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid");
+            long tender = await Id("insert into galmeliocrm_tenders (tendername, organizationid, emdamount, versionguid, tenantid) values ('Bridge works', @o, 5000, @g, 1) returning tenderid", ("o", org), ("g", tenderGuid));
+            long payment = await Id("insert into galmeliotransact_tenderpayments (tenderid, emdpaidamount, organizationid, paymentdate, description, refno, stageid, installedappid, versionguid, tenantid) values (@t, 5000, @o, '2024-05-02', 'EMD', 'DD-1', @s, @a, @g, 1) returning tenderpaymentid",
+                ("t", tender), ("o", org), ("s", paid), ("a", app), ("g", paymentGuid));
+
+            var result = await _host.PostAsync("/field/" + Galmelio.Transact.Actions.TendersFlowStageChange + "?event=changed", new { versionguid = tenderGuid, oldId = 0, newId = reopened });
+
+            Assert.Equal("Stage Change Successfully", (string)result["Message"]);
+            Assert.Equal(active, await Id("select stageid from galmeliotransact_tenderpayments where tenderpaymentid = @p", ("p", payment)));
+        }
     }
 }
