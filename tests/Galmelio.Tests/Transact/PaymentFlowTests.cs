@@ -183,5 +183,77 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Stage Change Successfully", (string)result["Message"]);
             Assert.Equal(active, await Id("select stageid from galmeliotransact_tenderpayments where tenderpaymentid = @p", ("p", payment)));
         }
+
+        [Fact]
+        public async Task TenderPayments_post_the_emd_paid_and_received_back_between_the_organizations_ledger_and_refundable()
+        {
+            long type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            long group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Deposits', @t, 1) returning ledgergroupid", ("t", type));
+            await Sql("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select 'Refundable', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = 'Refundable')", ("g", group));
+            long refundable = await Id("select min(ledgerid) from galmeliotransact_ledgers where ledgername = 'Refundable'");
+            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', 'Galmelio_Sales_Transact_Transact_Sample_Journals', 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Galmelio_Sales_Transact_Transact_Sample_Journals')");
+            await Sql("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+                ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
+            long org = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid");
+            long own = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Tender Org', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", org));
+            long tender = await Id("insert into galmeliocrm_tenders (tendername, organizationid, emdamount, tenantid) values ('Bridge works', @o, 5000, 1) returning tenderid", ("o", org));
+
+            async Task<long> PostAsync(Type provider, decimal amount)
+            {
+                long payment = await Id("insert into galmeliotransact_tenderpayments (tenderid, emdpaidamount, organizationid, paymentdate, description, refno, tenantid) values (@t, @m, @o, '2024-05-02', 'EMD', 'DD-1', 1) returning tenderpaymentid", ("t", tender), ("m", amount), ("o", org));
+                var result = await _host.PostAsync("/form/" + provider.FullName, new
+                {
+                    requestObject = new
+                    {
+                        RequestObj = new { tenderpaymentid = 0 },
+                        DocParameters = new[] { new { DocType = "galmeliotransact_tenderpayments", Parameters = new { tenderpaymentid = payment, emdpaidamount = amount, organizationid = org, paymentdate = "2024-05-02T00:00:00", description = "EMD", refno = "DD-1" } } }
+                    }
+                });
+                Assert.Equal("Sucess", (string)result["Message"]);
+                Assert.Equal(payment, (long)result["Result"]["PkValue"]);
+                return await Id("select journalid from galmeliotransact_journals where refid = @r", ("r", payment.ToString()));
+            }
+
+            long paid = await PostAsync(typeof(Galmelio.CRM.Contacts.ActionProviders.TendersPaymentActionProvider), 5000);
+            long received = await PostAsync(typeof(Galmelio.CRM.Contacts.ActionProviders.TendersReceivablePaymentActionProvider), -5000);
+
+            Assert.Equal(5000m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", paid), ("l", refundable))));
+            Assert.Equal(5000m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", paid), ("l", own))));
+            Assert.Equal(5000m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", received), ("l", refundable))));
+            Assert.Equal(5000m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", received), ("l", own))));
+        }
+
+        [Fact]
+        public async Task SapPayment_of_an_issued_credit_note_builds_the_upi_payment_that_settles_it()
+        {
+            await Sql("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) select 'Assets', 1 where not exists (select 1 from galmeliotransact_ledgertypes where ledgertypename = 'Assets')");
+            long assets = await Id("select min(ledgertypeid) from galmeliotransact_ledgertypes where ledgertypename = 'Assets'");
+            await Sql("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) select 'Bank Accounts', @t, 1 where not exists (select 1 from galmeliotransact_ledgergroups where groupname = 'Bank Accounts')", ("t", assets));
+            await Sql("insert into unibase_series (seriesname, prefix, tenantid) select 'Payment', 'PAY-', 1 where not exists (select 1 from unibase_series where seriesname = 'Payment')");
+            long group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", assets));
+            long dealer = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Dealer', 1, 1) returning contactid");
+            long ledger = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Dealer', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", dealer));
+            long type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Credit Note', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var creditNote = "CN-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            long journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, firstledgerid, secondledgerid, statusid, tenantid) values ('2024-05-01', @t, @n, 250, @c, @l, @l, 1, 1) returning journalid", ("t", type), ("n", creditNote), ("c", dealer), ("l", ledger));
+            long due = await Id("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, refno, tenantid) values (1, @j, @l, 250, @n, 1) returning journalallocid", ("j", journal), ("l", ledger), ("n", creditNote));
+            var body = new Newtonsoft.Json.Linq.JObject
+            {
+                ["isintegration"] = true, ["SAP_Payment_Txn_No"] = "TXN-1", ["SAP_Payment_Date "] = "03-05-2024", ["SAP_Payment Document_Number"] = "SAPDOC-" + Guid.NewGuid(),
+                ["SAP_Payment_Document_Date"] = "02-05-2024", ["Status"] = "Paid",
+                ["Credit_Note"] = "[{\"Credit_Note_No\":\"" + creditNote + "\",\"Credit_Note_Issue_Date\":\"01-05-2024\",\"CSreferenceNumber\":\"CS-1\",\"Adjusted_Amount\":250}]"
+            };
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.SAP_Payment, new { requestObject = body });
+
+            var payment = result["Result"]["Obj"];
+            Assert.Equal("Sucess", (string)result["Message"]);
+            Assert.Equal(dealer, (long)payment["contactid"]);
+            Assert.Equal(ledger, (long)payment["secondledgerid"]);
+            Assert.StartsWith("PAY-", (string)payment["journalno"]);
+            Assert.Equal(250m, (decimal)payment["PaymentEntries"][0]["PaymentAmount"]);
+            Assert.Equal(due, (long)payment["Dues"][0]["RefAllocId"]);
+            Assert.Equal(250m, (decimal)payment["Dues"][0]["Debit"]);
+        }
     }
 }
