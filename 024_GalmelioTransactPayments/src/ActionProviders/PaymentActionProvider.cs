@@ -86,7 +86,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                 long contactId = journalReq.ContactId;
 
                 long paymentId = (long)((IDictionary<string, object>)paymentInfo.Parameters)["paymentid"];
-                int paymentModeId = (int)((IDictionary<string, object>)paymentInfo.Parameters)["paymentmodeid"];
+                int paymentModeId = Convert.ToInt32(((IDictionary<string, object>)paymentInfo.Parameters)["paymentmodeid"]);
                 int paymentTypeId = (int)((IDictionary<string, object>)paymentInfo.Parameters)["paymenttypeid"];
 
 

@@ -59,7 +59,7 @@ namespace Galmelio.Transact.Payments.ActionProviders {
                     long secondLedgerId = journalReq.SecondLedgerId;
                     long contactId = journalReq.ContactId;
                     long paymentId = (long)paymentInfo.Parameters["paymentid"];
-                    int paymentModeId = (int)paymentInfo.Parameters["paymentmodeid"];
+                    int paymentModeId = Convert.ToInt32(paymentInfo.Parameters["paymentmodeid"]);
                     int paymentTypeId = 1;
                     PaymentType paymentType = (PaymentType)Enum.ToObject(typeof(PaymentType), paymentInfo.Parameters["paymenttypeid"]);
                     int journaltypeid = journalReq.JournalTypeId;

@@ -255,5 +255,103 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(due, (long)payment["Dues"][0]["RefAllocId"]);
             Assert.Equal(250m, (decimal)payment["Dues"][0]["Debit"]);
         }
+
+        /// <summary>A receipt as the payment form saves it (its journal and payment rows), from the organization's ledger to a bank.</summary>
+        private static async Task<(long Org, long Party, long Bank, long Type, long Journal)> SavedReceiptAsync(decimal amount)
+        {
+            long org = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Receipt Org', 1, 1) returning contactid");
+            await Sql("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            long group = await Id("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid");
+            long party = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Receipt Org', @g, @o, 1, 1) returning ledgerid", ("g", group), ("o", org));
+            long bank = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values ('Bank', @g, 1, 1) returning ledgerid", ("g", group));
+            long type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Receipts', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            long journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, firstledgerid, secondledgerid, statusid, tenantid) values ('2024-05-02', @t, 'RCT-S1', @m, @o, @p, @b, 1, 1) returning journalid",
+                ("t", type), ("m", amount), ("o", org), ("p", party), ("b", bank));
+            await Sql("insert into galmeliotransact_payments (paymentid, contactid, paymenttypeid, paymentmodeid, paymentamount, statusid, tenantid) values (@j, @o, 1, 1, @m, 1, 1)", ("j", journal), ("o", org), ("m", amount));
+            return (org, party, bank, type, journal);
+        }
+
+        private static object[] SavedDocuments((long Org, long Party, long Bank, long Type, long Journal) r, decimal amount) => new object[]
+        {
+            new { DocType = "galmeliotransact_journals", Parameters = new { journalid = r.Journal, journalno = "RCT-S1", journaldate = "2024-05-02T00:00:00", journaltypeid = r.Type, totalamount = amount, contactid = r.Org, firstledgerid = r.Party, secondledgerid = r.Bank, installedappid = 0 } },
+            new { DocType = "galmeliotransact_payments", Parameters = new { __Id = r.Journal, paymentid = r.Journal, paymentmodeid = 1, paymenttypeid = 1, notes = "Received" } }
+        };
+
+        [Fact]
+        public async Task PaymentAction_posts_the_receipt_from_the_bank_to_the_party_with_its_allocation_to_the_invoice()
+        {
+            var r = await SavedReceiptAsync(100);
+            long invoice = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, statusid, tenantid) values ('2024-04-01', @t, 'INV-S1', 100, @o, 1, 1) returning journalid", ("t", r.Type), ("o", r.Org));
+            long due = await Id("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, refno, tenantid) values (1, @i, @p, 100, 'INV-S1', 1) returning journalallocid", ("i", invoice), ("p", r.Party));
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.Payments, new
+            {
+                requestObject = new
+                {
+                    RequestObj = new
+                    {
+                        isNew = "true", Wallets = "",
+                        PaymentEntries = "[{\"JournalEntryId\":0,\"LedgerId\":" + r.Bank + ",\"PaymentAmount\":100,\"PaymentModeId\":1,\"RefNo\":\"R-1\"}]",
+                        Dues = "[{\"JournalAllocId\":0,\"RefAllocId\":" + due + ",\"Credit\":100,\"AllocType\":2,\"AllocTypeId\":2}]"
+                    },
+                    DocParameters = SavedDocuments(r, 100)
+                }
+            });
+
+            Assert.Equal("Success.", (string)result["Message"]);
+            Assert.Equal(100m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", r.Journal), ("l", r.Bank))));
+            Assert.Equal(100m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", r.Journal), ("l", r.Party))));
+            Assert.Equal($"2|{due}|100.0000", (string)await Sql("select alloctypeid || '|' || refallocid || '|' || credit from galmeliotransact_journalallocs where journalid = @j", ("j", r.Journal)));
+        }
+
+        [Fact]
+        public async Task VlogPayment_posts_the_receipt_of_an_order_adjustment_and_moves_the_adjustment_to_its_apps_rejected_stage()
+        {
+            var r = await SavedReceiptAsync(300);
+            long app = await Id("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "Adjustments " + Guid.NewGuid()));
+            long stage = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Settled', @a, @s, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(5)));
+            long adjustment = await Id("insert into galmeliotransact_orderadjustment (organizationid, totalamount, tenantid) values (@o, 300, 1) returning orderadjustmentid", ("o", r.Org));
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.VlogPayment, new
+            {
+                requestObject = new
+                {
+                    RequestObj = new
+                    {
+                        isNew = "true", orderadjustmentid = adjustment, adj_installedappid = app, Wallets = "", Dues = "",
+                        PaymentEntries = "[{\"JournalEntryId\":0,\"LedgerId\":" + r.Bank + ",\"PaymentAmount\":300,\"PaymentModeId\":1}]"
+                    },
+                    DocParameters = SavedDocuments(r, 300)
+                }
+            });
+
+            Assert.Equal("Success.", (string)result["Message"]);
+            Assert.Equal(300m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", r.Journal), ("l", r.Bank))));
+            Assert.Equal(300m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", r.Journal), ("l", r.Party))));
+            Assert.Equal($"{stage}|{app}", (string)await Sql("select stageid || '|' || installedappid from galmeliotransact_orderadjustment where orderadjustmentid = @a", ("a", adjustment)));
+        }
+
+        [Fact]
+        public async Task UpdatePaymentStatus_writes_the_gateways_callback_onto_the_gateway_payment_of_that_reference()
+        {
+            long branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            long payer = await Id("insert into galmeliocrm_contacts (contactname, defaultbranchid, installedappid, statusid, tenantid) values ('Paying Org', @b, 1, 1, 1) returning contactid", ("b", branch));
+            await Sql("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", payer));
+            long type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            long group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", type));
+            await Sql("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Paying Org', @g, @o, 1, 1)", ("g", group), ("o", payer));
+            var reference = "RID-" + Guid.NewGuid();
+            long gateway = await Id("insert into galmeliotransact_sprlpayments (referenceid, paymentamount, installedappid, versionguid, tenantid) values (@r, 500, 0, @g, 1) returning sprlpaymentid", ("r", reference), ("g", Guid.NewGuid().ToString()));
+            await Sql("insert into galmeliotransact_paymentseries (seriesid, ledgerid, journaltypeid, branchid, tenantid) values (0, 0, 6, @b, 1)", ("b", branch));
+            await Sql("insert into galmeliotransact_sprlpaymentitems (sprlpaymentid, invoiceid, tenantid) values (@s, 0, 1)", ("s", gateway));
+
+            var result = await _host.PostAsync("/action/galmelio/transact/payments/updatepaymentstatus", new
+            {
+                RID = reference, RMK = "success", PMD = "UPI", CNY = "INR", TRN = "T-77", TYP = "PG", BRN = "123456", CID = "42", STC = "200", VER = "1.5", TET = "2024-05-03 10:00:00"
+            }, payer);
+
+            Assert.Equal("Ok", (string)result["Status"]);
+            Assert.Equal("1|UPI|123456|42|INR|200|2024-05-03 10:00|T-77|1.5000|PG", (string)await Sql("select paymentstatusid || '|' || paymentmode || '|' || referencenumber || '|' || corporateid || '|' || currencytype || '|' || paymentstatuscode || '|' || to_char(transactiondatetime, 'YYYY-MM-DD HH24:MI') || '|' || transactionid || '|' || gatewayversion || '|' || gatewaytype from galmeliotransact_sprlpayments where sprlpaymentid = @s", ("s", gateway)));
+        }
     }
 }
