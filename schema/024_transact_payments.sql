@@ -75,3 +75,13 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_vlogsettings (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- the time of a payment process's latest approval stage change (FinanceApprovalStageChange)
 ALTER TABLE galmeliotransact_paymentprocess ADD COLUMN IF NOT EXISTS laststagechangedate timestamp;
+-- a payment made through the payment gateway (its reference, the status the gateway's callback gives,
+-- updatepaymentstatus) and the invoices it pays
+CREATE TABLE IF NOT EXISTS galmeliotransact_sprlpayments (
+    sprlpaymentid bigserial PRIMARY KEY, referenceid varchar(100), paymentamount numeric(18,4) DEFAULT 0, paymentstatusid int DEFAULT 0,
+    paymentmode varchar(100), referencenumber bigint, corporateid int, currencytype varchar(20), paymentstatuscode int,
+    transactiondatetime timestamp, transactionid varchar(100), gatewayversion numeric(18,4), gatewaytype varchar(100), installedappid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliotransact_sprlpaymentitems (
+    sprlpaymentitemid bigserial PRIMARY KEY, sprlpaymentid bigint, invoiceid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
