@@ -165,7 +165,7 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task TendersFlowStageChange_to_a_reopening_stage_moves_the_tenders_emd_payment_back_to_its_apps_first_active_stage()
+        public async Task TendersFlowStageChange_reopening_moves_the_emd_payment_back_to_its_first_active_stage_and_refunding_posts_it_back()
         {
             long app = await Id("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_tenderpayments', 1) returning installedappid", ("n", "Tender payments " + Guid.NewGuid()));
             long paid = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Paid', @a, @s, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(4)));
@@ -182,6 +182,25 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal("Stage Change Successfully", (string)result["Message"]);
             Assert.Equal(active, await Id("select stageid from galmeliotransact_tenderpayments where tenderpaymentid = @p", ("p", payment)));
+
+            // A refunding stage (ref status 9) posts the EMD back: Refundable debited, the organization's ledger credited.
+            long type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            long group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Deposits', @t, 1) returning ledgergroupid", ("t", type));
+            await Sql("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select 'Refundable', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = 'Refundable')", ("g", group));
+            long refundable = await Id("select min(ledgerid) from galmeliotransact_ledgers where ledgername = 'Refundable'");
+            long own = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Tender Org', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", org));
+            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', 'Galmelio_Sales_Transact_Transact_Sample_Journals', 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Galmelio_Sales_Transact_Transact_Sample_Journals')");
+            await Sql("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+                ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
+            long refunded = await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Refunded', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(9)));
+
+            var refund = await _host.PostAsync("/field/" + Galmelio.Transact.Actions.TendersFlowStageChange + "?event=changed", new { versionguid = tenderGuid, oldId = reopened, newId = refunded });
+
+            Assert.Equal("Last stage change date updated successfully", (string)refund["Message"]);
+            long journal = await Id("select journalid from galmeliotransact_journals where refid = @r", ("r", payment.ToString()));
+            Assert.Equal("Reverse Entry : EMD", (string)await Sql("select notes from galmeliotransact_journals where journalid = @j", ("j", journal)));
+            Assert.Equal(5000m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", refundable))));
+            Assert.Equal(5000m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", own))));
         }
 
         [Fact]
