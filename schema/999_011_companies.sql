@@ -10,3 +10,6 @@ CREATE OR REPLACE VIEW vw_galmeliocrm_contacttags AS
 SELECT g.groupwisetagid, g.refid AS contactid, l.lobid, g.taggroupid, g.tenantid
 FROM unibasecmn_groupwisetags g
 JOIN galmeliocmn_lobs l ON l.taggroupid = g.taggroupid;
+-- The contact series settings under the name RoleSettingActionProvider spells them (galmeliocrm_contactseriessetting).
+CREATE OR REPLACE VIEW galmeliocrm_contactseriessetting AS
+SELECT * FROM galmeliocrm_contactseriessettings;

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -268,6 +271,59 @@ namespace Galmelio.Tests.CRM
 
             Assert.Equal(company.ToString(), (string)byId["Result"]["Obj"]["contactid"]);
             Assert.Equal(company.ToString(), (string)byName["Result"]["Obj"]["contactid"]);
+        }
+
+        /// <summary>Posts to the host as the user in the tenant given.</summary>
+        private async Task<JToken> PostAsTenantAsync(string path, object body, long user, long tenant)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json") };
+            request.Headers.Add("X-User-Id", user.ToString());
+            request.Headers.Add("X-Tenant-Id", tenant.ToString());
+            var response = await _host.Client.SendAsync(request);
+            var text = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, text);
+            return JToken.Parse(text);
+        }
+
+        [Fact]
+        public async Task RoleSettingLinksTheRoleAndMakesTheOrganizationTheContactWithItsCode()
+        {
+            var tenant = NewId();
+            var user = NewId();
+            var contact = NewId();
+            var organization = NewId();
+            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, @t) returning installedappid", ("u", "Customers" + tenant), ("t", tenant));
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, statusid, tenantid) values (@a, 'Lead', 0, 1, @t)", ("a", app), ("t", tenant));
+            var won = await Id("insert into unibase_stages (installedappid, stagename, stageindex, statusid, tenantid) values (@a, 'Won', 1, 1, @t) returning stageid", ("a", app), ("t", tenant));
+            var series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Customers', 'CU-', 7, 3, @t) returning seriesid", ("t", tenant));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contactseriessettings (contactseriesid, organizationseriesid, appinstalledappid, createddate, tenantid) values (0, @s, @a, now(), @t)", ("s", series), ("a", app), ("t", tenant));
+            // The job reads the first settings row of the whole table (no filter): every row names this series.
+            await HostFixture.SqlAsync("update galmeliocrm_contactseriessettings set organizationseriesid = @s", ("s", series));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, userid, statusid, tenantid) values (@c, 'Delta Traders', @u, 1, @t)", ("c", contact), ("u", user), ("t", tenant));
+            var role = await Id("insert into unibasepermissions_roles (rolename, tenantid) values ('Customer', @t) returning roleid", ("t", tenant));
+            var userRole = await Id("insert into unibasepermissions_userroles (userid, roleid, tenantid) values (@u, @r, @t) returning userroleid", ("u", user), ("r", role), ("t", tenant));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, @t)", ("o", organization), ("t", tenant));
+            var tag = await Id("insert into unibasecmn_tagitems (tagid, refid, tenantid) values (1, @o, @t) returning tagitemid", ("o", organization), ("t", tenant));
+
+            var result = await PostAsTenantAsync("/form/" + Galmelio.CRM.Actions.RoleSetting, new
+            {
+                requestObject = new
+                {
+                    stageid = "Won",
+                    DocParameters = new object[]
+                    {
+                        new { DocType = "unibasepermissions_userroles", PrimaryKeyColumn = "userroleid", Parameters = new { userroleid = userRole } },
+                        new { DocType = "galmeliocrm_contacts", PrimaryKeyColumn = "contactid", Parameters = new { contactid = contact, userid = user } },
+                        new { DocType = "galmeliocrm_organizations", PrimaryKeyColumn = "organizationid", Parameters = new { organizationid = organization } }
+                    }
+                }
+            }, user, tenant);
+
+            Assert.Equal("Success", (string)result["Message"]);
+            Assert.Equal(user, await Id("select contactid from unibasepermissions_userroles where userroleid = @r", ("r", userRole)));
+            Assert.Equal(won, await Id("select stageid from galmeliocrm_organizations where organizationid = @c", ("c", contact)));
+            Assert.Equal("CU-007", (string)await HostFixture.SqlAsync("select cin from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            Assert.Equal(contact, await Id("select refid from unibasecmn_tagitems where tagitemid = @i", ("i", tag)));
         }
 
         [Fact]
