@@ -185,6 +185,37 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_userbranches where branchid = @b", ("b", branch))));
         }
             [Fact]
+        public async Task AnAdminSeesEveryCompanyBranchAndLineAndGetsAccessToTheBranchesItSaves()
+        {
+            var admin = NewId();
+            var role = await Id("insert into unibasepermissions_roles (rolename, isadminrole, tenantid) values ('Admin', true, 1) returning roleid");
+            await HostFixture.SqlAsync("insert into unibasepermissions_userroles (userid, roleid, statusid, tenantid) values (@u, @r, 1, 1)", ("u", admin), ("r", role));
+            var (company, branch, _) = await NewCompanyBranchAsync(admin);
+            var alias = "Branch " + Guid.NewGuid().ToString("N");
+            await HostFixture.SqlAsync("update galmeliocrm_contactaddress set aliasname = @n where contactaddressid = @b", ("n", alias), ("b", branch));
+            var lob = await Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values ('Projects', 'P', 1, 1, 1) returning lobid");
+
+            var companies = await _host.PostAsync("/select/galmelio/crm/companies/getcompanies", user: admin);
+            var byIds = await _host.PostAsync($"/select/galmelio/crm/companies/getbranchesbyids?selectedbranchids={branch}&userid={admin}", user: admin);
+            var auto = await _host.PostAsync($"/select/galmelio/crm/companies/getbranchesAutoComplete?term={alias}", user: admin);
+            var all = await _host.PostAsync($"/select/galmelio/crm/companies/getallbranchesautoComplete?term={alias}", user: admin);
+            var lobs = await _host.PostAsync("/select/galmelio/crm/lobs/gettaglobs", user: admin);
+            var saved = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.UserBranch, new
+            {
+                defaultPKValue = branch,
+                requestObject = new { DocParameters = new[] { new { DocType = "galmeliocrm_branches", PrimaryKeyColumn = "branchid", Parameters = new Dictionary<string, object> { ["branchid"] = branch, ["__IsNewEntity"] = true } } } }
+            }, user: admin);
+
+            Assert.Contains(company, companies["Result"].Select(c => (long)c["CompanyId"]));
+            Assert.Equal(branch, (long)byIds["Result"].Single()["BranchId"]);
+            Assert.Equal(branch.ToString(), (string)auto["Result"].Single()["Id"]);
+            Assert.Equal(new[] { "isadmin", "HO" }, all["Result"].Select(o => (string)o["Id"]));
+            Assert.Contains(lob, lobs["Result"].Select(l => (long)l["LobId"]));
+            Assert.Equal("Success", (string)saved["Message"]);
+            Assert.Equal(admin, await Id("select userid from galmeliocrm_userbranches where branchid = @b", ("b", branch)));
+        }
+
+        [Fact]
         public async Task RefreshBranchTypesKeepsOneRowOfEachType()
         {
             var action = await _host.PostAsync("/action/galmelio/crm/companies/refreshbranchtypes");

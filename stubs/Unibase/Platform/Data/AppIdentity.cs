@@ -65,7 +65,8 @@ namespace Unibase.Platform.Data
 
         /// <summary>The settings the platform keeps for the user, added at sign-in before the handlers run: the
         /// user's branch (its contact's default branch) and the level each of the user's roles gives on an app
-        /// permission, under the permission's id, system name and setting name (the best level of the roles).</summary>
+        /// permission, under the permission's id, system name and setting name (the best level of the roles);
+        /// the user signs in as an admin when one of the user's roles is an admin role (isadminrole).</summary>
         private static void AddUserSettings(AppIdentity identity)
         {
             var parameters = new List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("userid", identity.UserId), new Unibase.Data.Parameter("tenantid", identity.TenantId) };
@@ -81,6 +82,10 @@ namespace Unibase.Platform.Data
                 foreach (var key in new[] { row["permissionid"], row["systemname"], row["settingname"] })
                     if (key != null && !(key is DBNull) && key.ToString() != "") identity.AddSetting(key.ToString(), level);
             }
+            var admin = Unibase.Data.Db.ScalarAsync(null,
+                "SELECT 1 FROM unibasepermissions_userroles ur INNER JOIN unibasepermissions_roles r ON r.roleid = ur.roleid " +
+                "WHERE ur.userid = @userid AND ur.tenantid = @tenantid AND coalesce(ur.statusid, 1) = 1 AND r.isadminrole LIMIT 1", parameters).GetAwaiter().GetResult();
+            identity.IsAdmin = admin != null && !(admin is DBNull);
         }
 
         /// <summary>Runs the OnIdentityCreated handlers for an identity built again (same session).</summary>
