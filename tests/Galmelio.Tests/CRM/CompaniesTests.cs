@@ -89,9 +89,13 @@ namespace Galmelio.Tests.CRM
 
             var both = await _host.PostAsync($"/select/galmelio/crm/companies/GetAssignedCompanies?CompanyIds={first}|{second}");
             var comma = await _host.PostAsync($"/select/galmelio/crm/companies/GetAssignedCompanies?CompanyIds={first},{second}", ok: false);
+            var selected = await _host.PostAsync($"/select/galmelio/crm/companies/assignedcompanies?selectedcompanyids={second}");
+            var none = await _host.PostAsync("/select/galmelio/crm/companies/assignedcompanies?selectedcompanyids=null");
 
             Assert.Equal(new[] { first, second }.OrderBy(i => i), both.Select(c => (long)c["CompanyId"]).OrderBy(i => i));
             Assert.Equal($"The input string '{first},{second}' was not in a correct format.", (string)comma["Message"]);
+            Assert.Equal(second, (long)selected["Result"].Single()["CompanyId"]);
+            Assert.Empty(none["Result"]);
         }
 
         [Fact]
@@ -262,11 +266,13 @@ namespace Galmelio.Tests.CRM
             var group = await Id("insert into unibasecmn_taggroups (taggroupid, groupname, tenantid) values (@g, 'Wholesale', 1) returning taggroupid", ("g", NewId()));
             var lob = await Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, taggroupid, statusid, tenantid) values ('Wholesale', 'W', 1, @g, 1, 1) returning lobid", ("g", group));
 
+            var lobs = await _host.PostAsync("/select/galmelio/crm/lobs/getlobs");
             var byGroup = await _host.PostAsync($"/select/galmelio/crm/lobs/getlobtaggroups?taggroupid={group}");
             var assigned = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.AutoAssignLobTag, new { defaultPKValue = lob, requestObject = new { lobid = lob } }, user: user);
             var again = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.AutoAssignLobTag, new { defaultPKValue = lob, requestObject = new { lobid = lob } }, user: user);
             var missing = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.AutoAssignLobTag, new { defaultPKValue = -1, requestObject = new { lobid = -1 } }, user: user, ok: false);
 
+            Assert.Contains(lob, lobs["Result"].Select(l => (long)l["LobId"]));
             Assert.Equal(lob, (long)byGroup["Result"]["LobId"]);
             Assert.Equal("success", (string)assigned["Message"]);
             Assert.Equal("success", (string)again["Message"]);
