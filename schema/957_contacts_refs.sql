@@ -32,3 +32,5 @@ ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS createdby bigint, 
 -- The manager change an opportunity's sales person came from (ChangeManagerForOpportunityPostAction writes its version guid).
 ALTER TABLE galmeliotransact_opportunities ADD COLUMN IF NOT EXISTS remoteid varchar(100);
 -- An address's state (OrganizationManager.GetOrganizationAsync's SQL joins the states on it; 031's schemes too).
+-- Whether an organization is locked by the system (OrganizationManager.UnLockOrganization clears it).
+ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS issystemlock boolean DEFAULT false;

@@ -91,30 +91,41 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("1,2,0", await Indexes());
         }
 
-        [Fact(Skip = "Passes alone; in the whole suite the job takes the first Customers app, stage and default employee that any test inserted")]
+        [Fact]
         public async Task SaveBillingInfoRenamesTheContactMakesTheOrganizationACustomerWithAPrimaryAddressAndAManager()
         {
             var (org, contact) = (Random.Shared.NextInt64(1_000_000, 1_000_000_000), Random.Shared.NextInt64(1_000_000, 1_000_000_000));
             await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
-            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values ('Galmelio_Platform_Crm_Customers_App_Customers', 'Customers', 1, 1) returning installedappid");
+            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, 1) returning installedappid", ("u", "Customers" + org));
+            var lead = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Lead', @s, 1, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(1)));
             var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Customer') returning stagestatusid");
-            var customer = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Customer', @s, 1, 1) returning stageid", ("a", app), ("s", status));
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Customer', @s, 1, 1)", ("a", app), ("s", status));
             await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, 'Acme', 1, 1), (@c, 'Bravo', 1, 1)", ("o", org), ("c", contact));
             await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, statusid, tenantid) values (@c, 'Bravo', 1, 1)", ("c", contact));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, installedappid, stageid, statusid, tenantid) values (@o, 1, @a, @s, 1, 1)", ("o", org), ("a", app), ("s", customer));
-            var employee = await Id("insert into galmeliocrm_employees (employeeid, firstname, stageid, statusid, tenantid) values (@e, 'AS Default Employee', @s, 1, 1) returning employeeid", ("e", Random.Shared.NextInt64(1_000_000, 1_000_000_000)), ("s", customer));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, installedappid, stageid, statusid, tenantid) values (@o, 1, @a, @s, 1, 1)", ("o", org), ("a", app), ("s", lead));
+            var employee = await Id("insert into galmeliocrm_employees (employeeid, firstname, stageid, statusid, tenantid) values (@e, 'AS Default Employee', @s, 1, 1) returning employeeid", ("e", Random.Shared.NextInt64(1_000_000, 1_000_000_000)), ("s", lead));
             await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@e, 'AS Default Employee', 1, 1)", ("e", employee));
             var currency = await Id("insert into unibase_currency (currencyname, statusid) values ('INR', 1) returning currencyid");
             var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Pune', 1) returning cityid");
+
+            // The job gives the organization the Customer stage of the app of the first organizations row of the whole table
+            // (no filter, no order), which may be another test's: that row is given an app (this one) when it has none, and
+            // its app a Customer stage when it has none. The manager is the first employee named "AS Default Employee".
+            object top;
+            while ((top = await HostFixture.SqlAsync("select installedappid from galmeliocrm_organizations limit 1")) is DBNull)
+                await HostFixture.SqlAsync("update galmeliocrm_organizations set installedappid = @a where ctid = (select ctid from galmeliocrm_organizations limit 1)", ("a", app));
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) select @a, 'Customer', @s, 1, 1 where not exists " +
+                "(select 1 from unibase_stages s join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where s.installedappid = @a and lower(ss.stagestatusname) = 'customer')", ("a", top), ("s", status));
 
             var result = await _host.PostAsync("/action/Galmelio/crm/address/savebillinginfo", new { OrganizationId = org, OrganizationType = 1, ContactId = contact, ContactName = "Bravo Owner",
                 TaxNo = "29ABCDE1234F1Z5", CurrencyId = currency, CityId = city, ZipCode = "560002", AddressLine1 = "7 Brigade Rd", LobId = 1, OrganizationName = "Acme Traders", PhoneNumber = "9876543210" });
 
             Assert.Equal("Billing info saved succesfully", (string)result["Result"]);
-            Assert.Equal("Bravo Owner", await HostFixture.SqlAsync("select contactname from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            Assert.Equal("Bravo Owner|Acme Traders", await HostFixture.SqlAsync("select (select contactname from galmeliocrm_contacts where contactid = @c) || '|' || (select contactname from galmeliocrm_contacts where contactid = @o)", ("c", contact), ("o", org)));
+            Assert.Equal($"{top}|customer", await HostFixture.SqlAsync("select s.installedappid || '|' || lower(ss.stagestatusname) from galmeliocrm_organizations o join unibase_stages s on s.stageid = o.stageid join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where o.organizationid = @o", ("o", org)));
             var address = await Id("select defaultaddressid from galmeliocrm_contacts where contactid = @o", ("o", org));
-            Assert.Equal("Primary", await HostFixture.SqlAsync("select addressname from galmeliocrm_contactaddress where contactaddressid = @a and contactid = @o", ("a", address), ("o", org)));
-            Assert.Equal(employee, await Id("select employeeid from galmeliocrm_managers where contactaddressid = @a and lobid = 1", ("a", address)));
+            Assert.Equal("Primary|7 Brigade Rd|560002", await HostFixture.SqlAsync("select addressname || '|' || addressline1 || '|' || zipcode from galmeliocrm_contactaddress where contactaddressid = @a and contactid = @o", ("a", address), ("o", org)));
+            Assert.Equal("AS Default Employee", await HostFixture.SqlAsync("select e.firstname from galmeliocrm_managers m join galmeliocrm_employees e on e.employeeid = m.employeeid where m.contactaddressid = @a and m.lobid = 1", ("a", address)));
         }
     }
 }

@@ -162,13 +162,25 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(applied, await Id("select stageid from galmeliocrm_changemanagers where changemanagerid = @c", ("c", change)));
         }
 
+        /// <summary>An organization of a fresh Customers app at its Lead stage (the Organization info's joins: tenant, stage status).</summary>
+        private static async Task<(long Org, long App)> StagedOrganizationAsync(string name)
+        {
+            var org = await OrganizationAsync(name);
+            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tablename, statusid, tenantid) values (@u, 'Customers', 'galmeliocrm_organizations', 1, 1) returning installedappid", ("u", "Customers" + org));
+            var lead = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Lead', @s, 1, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(1)));
+            await HostFixture.SqlAsync("update galmeliocrm_organizations set installedappid = @a, stageid = @s where organizationid = @o", ("a", app), ("s", lead), ("o", org));
+            return (org, app);
+        }
+
         [Fact]
         public async Task AContactPointBecomesTheUsersLoginAndFollowsItsOrganization()
         {
+            var (org, _) = await StagedOrganizationAsync("Acme");
             var person = NewId();
             await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@p, 'Bravo', 1, 1)", ("p", person));
             await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, statusid, tenantid) values (@p, 'Bravo', 1, 1)", ("p", person));
-            await HostFixture.SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, contactid, statusid, tenantid) values (@p, 0, @p, 1, 1)", ("p", person));
+            await HostFixture.SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, contactid, statusid, tenantid) values (@p, @o, @p, 1, 1)", ("p", person), ("o", org));
             var number = await Id("insert into galmeliocrm_contactnumbers (contactid, phonenumber, statusid, tenantid) values (@p, '9811111111', 1, 1) returning contactnumberid", ("p", person));
             var email = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, statusid, tenantid) values (@p, 'b@x.in', 1, 1) returning contactemailid", ("p", person));
             await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) select 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook', 'PhoneBook', 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook')");
@@ -179,15 +191,45 @@ namespace Galmelio.Tests.CRM
             var result = await FormAsync("ContactPointActionProvider", new { idValue = form, requestObject = new { DocParameters = new object[] {
                 new { DocType = "galmeliocrm_contactnumbers", Parameters = new { contactnumberid = number, phonenumber = "9811111111" } },
                 new { DocType = "galmeliocrm_contactemails", Parameters = new { contactemailid = email, emailaddress = "b@x.in" } },
-                new { DocType = "galmeliocrm_orgcontacts", PrimaryKeyColumn = "orgcontactid", Parameters = new { orgcontactid = person, orgid = 0 } },
+                new { DocType = "galmeliocrm_orgcontacts", PrimaryKeyColumn = "orgcontactid", Parameters = new { orgcontactid = person, orgid = org } },
                 new { DocType = "galmeliocrm_contacts", Parameters = new { contactname = "Bravo Stores" } } } } });
 
             Assert.Equal("Success", (string)result["Message"]);
             Assert.Equal("Bravo Stores|b@x.in|9811111111", await HostFixture.SqlAsync("select username || '|' || emailaddress || '|' || phonenumber from unibasecmn_users where userid = @p", ("p", person)));
             Assert.Equal($"{email}|{number}", await HostFixture.SqlAsync("select defaultemailid || '|' || defaultnumberid from galmeliocrm_contacts where contactid = @p", ("p", person)));
             Assert.Equal("1|1", await HostFixture.SqlAsync("select phonenameid || '|' || phonetype from galmeliocrm_contactnumbers where contactnumberid = @n", ("n", number)));
-            Assert.Equal(1, await Id("select count(*) from unibase_followers where contactid = @p and followid = 0", ("p", person)));
+            Assert.Equal(1, await Id("select count(*) from unibase_followers where contactid = @p and followid = @o", ("p", person), ("o", org)));
             Assert.Equal(app, await Id("select installedappid from galmeliocrm_orgcontacts where orgcontactid = @p", ("p", person)));
+            Assert.Equal(person, await Id("select defaultorgcontactid from galmeliocrm_organizations where organizationid = @o", ("o", org)));
+        }
+
+        [Fact]
+        public async Task AnOrganizationMovedToAGroupGetsItsGlobalCinOnceAndCanBeUnlockedToTheLeadStage()
+        {
+            var (org, _) = await StagedOrganizationAsync("Acme");
+            var group = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, 1) returning installedappid", ("u", "Group" + org));
+            var stage = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Customer', @s, 1, 1) returning stageid", ("a", group), ("s", await HostFixture.StageStatusAsync(2)));
+            var prefix = "G" + org + "-";
+            var series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Global', @p, 5, 3, 1) returning seriesid", ("p", prefix));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contactseriessettings (contactseriesid, contactglobalseriesid, appinstalledappid, createddate) values (0, @s, @a, now())", ("s", series), ("a", group));
+
+            var moved = await FormAsync("UpdateOrganizationGroupActionProvider", new { requestObject = new { organizationgroupid = group, organizationid = org, stageid = stage, cin = "C-1" } });
+            var again = await FormAsync("UpdateOrganizationGroupActionProvider", new { requestObject = new { organizationgroupid = group, organizationid = org, stageid = stage, cin = "C-2" } });
+
+            Assert.Equal("Success", (string)moved["Message"]);
+            Assert.Equal("Success", (string)again["Message"]);
+            Assert.Equal($"{group}|{group}|{stage}", await HostFixture.SqlAsync("select installedappid || '|' || organizationgroupid || '|' || stageid from galmeliocrm_organizations where organizationid = @o", ("o", org)));
+            Assert.Equal($"{prefix}005|C-2|{group}", await HostFixture.SqlAsync("select globalcin || '|' || cin || '|' || installedappid from galmeliocrm_contacts where contactid = @o", ("o", org)));
+
+            // Unlocking by the global CIN moves the organization to the Lead stage of a Customers app (the first the whole
+            // database holds) and clears its system lock.
+            await HostFixture.SqlAsync("update galmeliocrm_organizations set issystemlock = true, assaignedtenantid = 1 where organizationid = @o", ("o", org));
+            var unlocked = await FormAsync("UnlockOrganizationPrimaryPreActionProvider", new { requestObject = new { globalcin = prefix + "005", userid = org } });
+            var unknown = await FormAsync("UnlockOrganizationPrimaryPreActionProvider", new { requestObject = new { globalcin = prefix + "999", userid = org } });
+
+            Assert.Equal("success", (string)unlocked["Message"]);
+            Assert.Equal("false|lead|customers", await HostFixture.SqlAsync("select o.issystemlock || '|' || lower(s.stagename) || '|' || lower(i.apptitle) from galmeliocrm_organizations o join unibase_stages s on s.stageid = o.stageid join unibase_installedapps i on i.installedappid = s.installedappid where o.organizationid = @o", ("o", org)));
+            Assert.Equal("Global Cin Not found -" + prefix + "999", (string)unknown["Message"]);
         }
     }
 }
