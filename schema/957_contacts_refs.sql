@@ -17,7 +17,6 @@ ALTER TABLE galmeliocrm_states ADD COLUMN IF NOT EXISTS remoteid varchar(100), A
     ADD COLUMN IF NOT EXISTS createddate timestamp, ADD COLUMN IF NOT EXISTS lastupdatedby bigint, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp, ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 ALTER TABLE galmeliocrm_countries ADD COLUMN IF NOT EXISTS remoteid varchar(100), ADD COLUMN IF NOT EXISTS installedappid bigint, ADD COLUMN IF NOT EXISTS createdby bigint,
     ADD COLUMN IF NOT EXISTS createddate timestamp, ADD COLUMN IF NOT EXISTS lastupdatedby bigint, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp, ADD COLUMN IF NOT EXISTS versionguid varchar(50);
--- A GSTIN's validity (GstInDetailEntity; GstUpdateActioProvider closes the old one).
 -- The kind and name of a contact's number and e-mail (ContactNumber and Email infos; ContactPointActionProvider sets them).
 ALTER TABLE galmeliocrm_contactnumbers ADD COLUMN IF NOT EXISTS phonenameid int, ADD COLUMN IF NOT EXISTS phonetype int;
 ALTER TABLE galmeliocrm_contactemails ADD COLUMN IF NOT EXISTS emailnameid int,
@@ -31,6 +30,5 @@ ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS createdby bigint, 
     ADD COLUMN IF NOT EXISTS lastupdateddate timestamp, ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 -- The manager change an opportunity's sales person came from (ChangeManagerForOpportunityPostAction writes its version guid).
 ALTER TABLE galmeliotransact_opportunities ADD COLUMN IF NOT EXISTS remoteid varchar(100);
--- An address's state (OrganizationManager.GetOrganizationAsync's SQL joins the states on it; 031's schemes too).
 -- Whether an organization is locked by the system (OrganizationManager.UnLockOrganization clears it).
 ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS issystemlock boolean DEFAULT false;
