@@ -49,7 +49,7 @@ namespace Galmelio.Tests.Integrations
         }
 
         [Fact]
-        public async Task CashReceiptIsABusyReceiptOfItsAmount()
+        public async Task CashReceiptIsABusyReceiptOfItsAmount_ReadAsJsonAndPushedBack()
         {
             var number = await TallyExportTests.ReceiptAsync();
 
@@ -58,6 +58,14 @@ namespace Galmelio.Tests.Integrations
             var voucher = (string)Entry(result["Result"]["Xml"], number)["HeaderCollection"]["VchXML"];
             Assert.StartsWith("<Receipt>", voucher);
             Assert.Contains("<AccountName>Party " + number + "</AccountName><AmountType>2</AmountType><AmtMainCur>1000.0000</AmtMainCur>", voucher);
+
+            var read = JObject.FromObject(TallyExportTests.Body(Url, DateTime.Now.AddMinutes(-5), isXml: false));
+            read["settings"] = new JArray(new JObject { ["SettingName"] = "ISJSON", ["SettingValue"] = "true" });
+            var receipt = JArray.Parse((string)(await _host.PostAsync("/provider/PaymentsBusyProvider/ExecuteRequestAsync", read))["Result"]).Where(p => (string)p["VoucherNumber"] == number);
+            var pushed = await _host.PostAsync("/provider/PaymentsBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, DateTime.Now, isXml: false, json: new JArray(receipt).ToString()));
+            Assert.Equal("Voucher " + number + " Saved", ((string)pushed["Result"]).Trim());
+            var query = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "/busy") { Headers = { { "SC", "1" }, { "Qry", "Select VchCode from Tran1 where VchType=14 and VchNo='" + number + "'" } } };
+            Assert.Contains("z:row", await (await _host.Services.SendAsync(query)).Content.ReadAsStringAsync());
         }
 
         [Fact]
