@@ -88,6 +88,9 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal("404", (string)early["Code"]);
             await HostFixture.SqlAsync("update galmeliohrms_candidateinformation set phaseid = 12 where candidateid = @c", ("c", candidate));
             await _host.PostAsync(Forms + "CandidateQualifiedActionProvider", new { requestObject = new { jobofferid = offer, candidateid = candidate, phaseid = 12, isqualified = true } });
+            var interviewer = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await _host.PostAsync(Forms + "CandidateFollowers", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_candidatelogs", Parameters = new { candidateid = candidate, interviewerid = interviewer } } }, RequestObj = new { } } });
+            Assert.Equal(candidate, Convert.ToInt64(await HostFixture.SqlAsync("select followid from unibase_followers where contactid = @i", ("i", interviewer))));
         }
 
         [Fact]

@@ -42,7 +42,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
             IAppManager appmanager = DependencyConfig.Resolve<IAppManager>();
             var _attendenceManager = DependencyConfig.Resolve<IAttendenceManager>();
             var dictObj = obj as IDictionary<string, object>;
-            List<DocParameter> docParameters = obj["DocParameters"];
+            List<DocParameter> docParameters = (List<DocParameter>)dictObj["DocParameters"];
             var requestObj = dictObj["RequestObj"] as IDictionary<string, object>;
             // Matches the doc type case-insensitively by lowering it first. If no parameter block
             // has this doc type, Find returns null and the next line throws.
