@@ -71,6 +71,9 @@ namespace Galmelio.Tests.HRMS
             var number = "TN/MAS/" + Random.Shared.Next(1_000_000, 9_999_999) + "/000/" + Random.Shared.Next(10_000_000, 99_999_999);
             var kept = await _host.PostAsync(Forms + "StatutoryComponentEPFActionProvider", new { requestObject = new { employeeid = employee, pfaccountnumber = number, uannumber = uan, pfenabled = true } });
             Assert.Equal(existing, (long)kept["Result"]["Obj"]["statutorycomponentid"]);
+            var longUan = await _host.PostAsync(Forms + "statutorycomponentEPFActionProvider", new { requestObject = new { pfaccountnumber = number, uannumber = 100200300402, pfenabled = true } }, ok: false);
+            Assert.Equal("UAN Number should contain 10 digits", (string)longUan["Message"]);
+            await _host.PostAsync(Forms + "statutorycomponentEPFActionProvider", new { requestObject = new { pfaccountnumber = number, uannumber = 1002003004, pfenabled = true } });
             var esi = await _host.PostAsync(Forms + "StatutoryComponentESIActionProvider", new { requestObject = new { esinumber = "ESI88", esienabled = true } }, ok: false);
             Assert.Equal("Please Enter Valid ESI Number", (string)esi["Message"]);
             await _host.PostAsync(Forms + "StatutoryComponentESIActionProvider", new { requestObject = new { esinumber = "310012345600010010001", esienabled = true } });
