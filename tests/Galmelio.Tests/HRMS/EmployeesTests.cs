@@ -71,6 +71,9 @@ namespace Galmelio.Tests.HRMS
             var number = "TN/MAS/" + Random.Shared.Next(1_000_000, 9_999_999) + "/000/" + Random.Shared.Next(10_000_000, 99_999_999);
             var kept = await _host.PostAsync(Forms + "StatutoryComponentEPFActionProvider", new { requestObject = new { employeeid = employee, pfaccountnumber = number, uannumber = uan, pfenabled = true } });
             Assert.Equal(existing, (long)kept["Result"]["Obj"]["statutorycomponentid"]);
+            var longUan = await _host.PostAsync(Forms + "statutorycomponentEPFActionProvider", new { requestObject = new { pfaccountnumber = number, uannumber = 100200300402, pfenabled = true } }, ok: false);
+            Assert.Equal("UAN Number should contain 10 digits", (string)longUan["Message"]);
+            await _host.PostAsync(Forms + "statutorycomponentEPFActionProvider", new { requestObject = new { pfaccountnumber = number, uannumber = 1002003004, pfenabled = true } });
             var esi = await _host.PostAsync(Forms + "StatutoryComponentESIActionProvider", new { requestObject = new { esinumber = "ESI88", esienabled = true } }, ok: false);
             Assert.Equal("Please Enter Valid ESI Number", (string)esi["Message"]);
             await _host.PostAsync(Forms + "StatutoryComponentESIActionProvider", new { requestObject = new { esinumber = "310012345600010010001", esienabled = true } });
@@ -88,6 +91,9 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal("404", (string)early["Code"]);
             await HostFixture.SqlAsync("update galmeliohrms_candidateinformation set phaseid = 12 where candidateid = @c", ("c", candidate));
             await _host.PostAsync(Forms + "CandidateQualifiedActionProvider", new { requestObject = new { jobofferid = offer, candidateid = candidate, phaseid = 12, isqualified = true } });
+            var interviewer = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await _host.PostAsync(Forms + "CandidateFollowers", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_candidatelogs", Parameters = new { candidateid = candidate, interviewerid = interviewer } } }, RequestObj = new { } } });
+            Assert.Equal(candidate, Convert.ToInt64(await HostFixture.SqlAsync("select followid from unibase_followers where contactid = @i", ("i", interviewer))));
         }
 
         [Fact]
