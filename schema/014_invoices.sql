@@ -24,6 +24,8 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_invoices (
     segmentid bigint, subsegmentid bigint, invoicenumber varchar(100), invoicestageid int, isitppushed boolean DEFAULT false,
     latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A new invoice takes the next journal key, the key its journal would have.
+ALTER TABLE galmeliotransact_invoices ALTER COLUMN invoiceid SET DEFAULT nextval('galmeliotransact_journals_journalid_seq');
 CREATE TABLE IF NOT EXISTS galmeliotransact_invoiceitems (
     invoiceitemid bigint PRIMARY KEY, invoiceitemstatusid int DEFAULT 0, orderitemid bigint DEFAULT 0, listprice numeric(18,4) DEFAULT 0,
     rowno varchar(50), isfoc boolean DEFAULT false, offeritemid bigint DEFAULT 0, returnedqty numeric(18,4) DEFAULT 0,

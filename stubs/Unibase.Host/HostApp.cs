@@ -386,7 +386,7 @@ namespace Unibase.Host
             using (var save = await request.BeginTransactionAsync())
             {
                 // A provider that answers nothing (null) refuses nothing: the save goes on with the form's values.
-                var result = await provider.ExecuteAsync(request, obj) ?? ActionResponse<FormActionResponse>.CreateSuccessResponse(null, new FormActionResponse { Obj = obj.RequestObject, PkValue = obj.DefaultPKValue });
+                var result = await (OlderFormActions.PerformAsync(provider) ?? provider.ExecuteAsync(request, obj)) ?? ActionResponse<FormActionResponse>.CreateSuccessResponse(null, new FormActionResponse { Obj = obj.RequestObject, PkValue = obj.DefaultPKValue });
                 if (result.Status == ResponseStatus.Success && request.Session.InTransaction) await request.CommitTransactionAsync();
                 await Write(ctx, result);
             }

@@ -670,5 +670,37 @@ namespace Galmelio.Tests.Transact
             long openSpoc = await IdAsync("select orgcontactid from galmeliotransact_invoices where invoiceid = @i", ("i", open.Id));
             Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getlastfiveclearedinvoices?orgcontactid={openSpoc}&orgid={open.Org}"))["Result"]);
         }
+
+        [Fact]
+        public async Task CreditDebitNote_saves_a_one_line_credit_note_through_the_credit_note_form()
+        {
+            var invoice = await InvoiceAsync();
+            long app = await AppAsync("Galmelio_Extension_Transact_CreditNote_App_CreditNote", "galmeliotransact_invoices");
+            long stage = await StageAsync(app, "Draft", 1, -30);
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select @u, 'galmeliotransact_invoices', 'invoiceid', @a where not exists (select 1 from unibase_forms where uniquename = @u)",
+                ("u", "Galmelio_Extension_Transact_CreditNote_App_CreditNote_CreateCreditNote"), ("a", app));
+            long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('CN', 'CN/', 7, 3, 1) returning seriesid");
+            long salesPerson = await IdAsync("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Ravi', true, 1) returning contactid");
+            await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, statusid, tenantid) values (@e, 'Ravi', @c, @s, 1, 1)", ("e", salesPerson), ("c", "E" + salesPerson), ("s", invoice.Stage));
+            long ledger = await IdAsync("select ledgerid from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id));
+            long customers = await AppAsync("Galmelio_Platform_Crm_Customers_App_Customers", "galmeliocrm_contacts");
+            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname) select 1, 'Tenant' where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set tenantid = 1 where contactid = @o", ("o", invoice.Org));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid) values (@o, @a, @s, 1)", ("o", invoice.Org), ("a", customers), ("s", invoice.Stage));
+            var note = new
+            {
+                journalno = "", refno = "CN-REF", journaldate = "2024-05-10", totalamount = "1500.00", seriesid = series, lobid = invoice.Lob, invoicetypeid = 7,
+                contactid = invoice.Org, salespersonid = salesPerson, itemid = invoice.Item, branchid = 0, taxgroupid = 0, ledgerid = ledger, systemnotes = "Rate difference"
+            };
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider", new { defaultPKValue = 0, requestObject = note });
+            long id = long.Parse((string)result["Result"]["Obj"]["journalid"]);
+            Assert.Equal(invoice.Org, (long)result["Result"]["Obj"]["organizationid"]); // filled in from the contact
+            var saved = await HostFixture.SqlAsync("select invoicetypeid || '|' || organizationid || '|' || salespersonid || '|' || assessableamount::numeric(18,2) || '|' || stageid || '|' || systemnotes from galmeliotransact_invoices where invoiceid = @i", ("i", id));
+            Assert.Equal($"7|{invoice.Org}|{salesPerson}|1500.00|{stage}|Rate difference", saved);
+
+            // An unknown series saves nothing.
+            var refused = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider", new { defaultPKValue = 0, requestObject = new { seriesid = -1, contactid = invoice.Org } }, ok: false);
+            Assert.Equal("Series Name Does Not Exist", (string)refused["Message"]);
+        }
     }
 }

@@ -75,9 +75,10 @@ namespace Unibase.Platform.Forms.Managers
             foreach (var f in fields)
             {
                 if (string.Equals(f.Key, form.PkColumn, StringComparison.OrdinalIgnoreCase)) { id = f.Value; continue; }
-                // A field left empty ("") is no value for a column that holds no text (a number, a date).
+                // A field left empty ("") is no value for a column that holds no text (a number, a date), nor a 0 for a date.
                 if (names.TryGetValue(f.Key, out var type))
-                    values[f.Key.ToLowerInvariant()] = f.Value is string text && text.Length == 0 && type != "text" && !type.StartsWith("char") ? null : f.Value;
+                    values[f.Key.ToLowerInvariant()] = (f.Value is string text && text.Length == 0 && type != "text" && !type.StartsWith("char"))
+                        || ((type == "date" || type.StartsWith("timestamp")) && (f.Value is int || f.Value is long) && Convert.ToInt64(f.Value) == 0) ? null : f.Value;
             }
             bool isNew = id == null || Convert.ToInt64(id) == 0;
             // A new document left without number takes its series' next code (the number column is the key's
@@ -107,7 +108,7 @@ namespace Unibase.Platform.Forms.Managers
                 posted["DocParameters"] = new List<Unibase.Platform.Forms.Requests.DocParameter> { new Unibase.Platform.Forms.Requests.DocParameter { DocType = form.TableName, Parameters = document, PrimaryKeyColumn = form.PkColumn } };
                 var providerObject = new Unibase.Platform.Forms.Providers.FormActionProviderObject { IdValue = newId, DefaultPKValue = newId, FormId = formId, RequestObject = (ExpandoObject)posted, DocParametersList = (List<Unibase.Platform.Forms.Requests.DocParameter>)posted["DocParameters"] };
                 if (provider is Unibase.Platform.Forms.Providers.BaseFormActionProvider withFields) { withFields.request = request; withFields.providerObject = providerObject; }
-                var ran = await provider.ExecuteAsync(request, providerObject);
+                var ran = await (Unibase.Platform.Forms.Providers.OlderFormActions.PerformAsync(provider) ?? provider.ExecuteAsync(request, providerObject));
                 if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
             }
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };

@@ -34,6 +34,11 @@ namespace Unibase.Platform.Forms.Providers
             return null;
         }
 
+        /// <summary>The action of a provider of the form that reads its request and posted form from itself
+        /// (the platform sets them first): PerformAction(), run in place of ExecuteAsync; null when it gives none.</summary>
+        public static Task<ActionResponse<FormActionResponse>> PerformAsync(object provider) =>
+            provider.GetType().GetMethod("PerformAction", BindingFlags.Public | BindingFlags.Instance, null, System.Type.EmptyTypes, null)?.Invoke(provider, null) as Task<ActionResponse<FormActionResponse>>;
+
         private static T Copy<T>(FormActionProviderObject source) where T : FormActionProviderObject, new()
         {
             var copy = new T();
