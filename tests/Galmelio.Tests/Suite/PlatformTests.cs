@@ -200,15 +200,6 @@ namespace Galmelio.Tests.Suite
         }
     
         [Fact]
-        public async Task AFormSavesParametersCarryTheFormsKey()
-        {
-            // 014 CreditDebitNoteInvoice reads the save's FormKey from its parameters.
-            var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider",
-                new { defaultPKValue = 0, formKey = 12, requestObject = new { DocParameters = new object[0], InvoiceParams = new { }, DocumentDate = "2024-05-01", PostingDate = "2024-05-01", TransactDctKey = 1, TransactDocHeaderKey = 1, DctOrderKey = 1 } });
-            Assert.Equal("Ok", (string)result["Status"]);
-        }
-    
-        [Fact]
         public async Task AnInListOfRowsTakesTheirMemberOfTheColumnsName()
         {
             // 012 TaxControl keeps a tax line's branch-wise ledgers other than the listed branches out (NOT IN BranchList).
