@@ -152,13 +152,14 @@ namespace Galmelio.Tests.Transact
             var approvedStatus = await HostFixture.StageStatusAsync(6);
             var approved = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Approved', @s, 2, 1) returning stageid", ("a", app), ("s", approvedStatus));
             var guid = Guid.NewGuid().ToString();
-            var expense = await Id("insert into galmelioexpense_expenses (code, installedappid, stageid, seriesid, ispartial, createdby, versionguid, tenantid) values ('EXP-10', @a, @s, 0, false, @e, @g, 1) returning expenseid", ("a", app), ("s", stages[0]), ("e", employee), ("g", guid));
+            var code = "EXP-" + Guid.NewGuid();
+            var expense = await Id("insert into galmelioexpense_expenses (code, installedappid, stageid, seriesid, ispartial, createdby, versionguid, tenantid) values (@c, @a, @s, 0, false, @e, @g, 1) returning expenseid", ("c", code), ("a", app), ("s", stages[0]), ("e", employee), ("g", guid));
             await Sql("insert into galmelioexpense_expenseitems (expenseid, expensecategoryid, expamount, claimamount, fromdate, statusid, tenantid) values (@e, @c, 500, 500, '2024-06-02', 3, 1), (@e, @c, 250, 250, '2024-06-03', 3, 1)", ("e", expense), ("c", category));
 
             var result = await _host.PostAsync("/field/Galmelio.Transact.Expenses.ActionProviders.ExpenseItemStageChangeActionProvider", new { versionguid = guid, oldId = stages[0], newId = approved }, user);
 
             Assert.Equal("Stage Save Successfully", (string)result["Result"]);
-            var journal = await Id("select journalid from galmeliotransact_journals where refid = @r", ("r", expense.ToString()));
+            var journal = await Id("select journalid from galmeliotransact_journals where refid = @r and refno = @c", ("r", expense.ToString()), ("c", code));
             Assert.Equal(750m, Convert.ToDecimal(await Sql("select totalamount from galmeliotransact_journals where journalid = @j", ("j", journal))));
             Assert.Equal(750m, Convert.ToDecimal(await Sql("select sum(debit) from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", travel))));
             Assert.Equal(750m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", employeeLedger))));
