@@ -53,7 +53,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_warranty (
 -- Inventory (021): tables of its own Infos and Entities that its jobs read and write.
 -- The specifications (Specifications Info).
 CREATE TABLE IF NOT EXISTS galmeliotransact_specifications (
-    specificationid bigserial PRIMARY KEY, specificationname varchar(200),
+    specificationid bigserial PRIMARY KEY, specificationname varchar(200), criteria int DEFAULT 0, name varchar(200),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- The specification values of the items of a product group.
 CREATE TABLE IF NOT EXISTS galmeliotransact_specificationitems (
@@ -68,4 +68,8 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_itemavailability (
     itemavailabilityid bigserial PRIMARY KEY, mrpid bigint, itemid bigint, quantity numeric(18,4) DEFAULT 0, branchid bigint,
     oldlastupdateddate timestamp, ismanualsecdata boolean DEFAULT false, latid varchar(50), lngid varchar(50), ownerid bigint,
     remoteid varchar(100), sourceid bigint, ipaddress varchar(100), deviceid varchar(500), installedappid bigint, isclaim boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A branch's transfer account (TransaferAccounts Info): the organization that stands for the branch on a transfer's GRN.
+CREATE TABLE IF NOT EXISTS galmeliotransact_transferaccounts (
+    transferaccountid bigserial PRIMARY KEY, branchid bigint, organizationid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

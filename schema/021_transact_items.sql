@@ -40,3 +40,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_itembranches (
     itembranchid bigserial PRIMARY KEY, itemid bigint, branchid bigint, itemaliasid bigint DEFAULT 0, avg numeric(18,4) DEFAULT 0, minqty numeric(18,4) DEFAULT 0, roq numeric(18,4) DEFAULT 0,
     locationids varchar(500), ismanualentry boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- An item's pack offers at the POS (PosPack): the pack item sold with it from MinQty pieces, one row a tier.
+CREATE TABLE IF NOT EXISTS galmeliotransact_pospacks (
+    pospackid bigserial PRIMARY KEY, itemid bigint, packitemid bigint, minqty numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

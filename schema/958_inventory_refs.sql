@@ -274,7 +274,8 @@ ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS statusi
 ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS bomitemid bigint;
 ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS parentbomitemid bigint;
 ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS template varchar(300);
-CREATE TABLE IF NOT EXISTS galmeliotransact_itemdefinitions (itemdefinitionid bigserial PRIMARY KEY);
+-- A bill-of-materials option group (ItemBoMDefinition Info: its limits and required flag, for the parent item).
+CREATE TABLE IF NOT EXISTS galmeliotransact_itemdefinitions (definitionid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS createdby bigint;
 ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS createddate timestamp;
 ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
@@ -282,6 +283,13 @@ ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS lastupdate
 ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS tenantid bigint;
 ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
+ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS definitionname varchar(300);
+ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS type int DEFAULT 0;
+ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS maxlimit int DEFAULT 0;
+ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS minlimit int DEFAULT 0;
+ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS isrequired boolean DEFAULT false;
+ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS itemid bigint;
+ALTER TABLE galmeliotransact_itembom ADD COLUMN IF NOT EXISTS qty varchar(50);
 -- The layout's logo a challan print reads (009 creates it too).
 CREATE TABLE IF NOT EXISTS unibasethemes_layoutsettings (layoutsettingid bigserial PRIMARY KEY);
 ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS createdby bigint;
@@ -301,3 +309,8 @@ ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS jurisdiction varchar(2
 ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS branchname varchar(200);
 -- The serial number a stock unit carries from outside (a warranty is found by either).
 ALTER TABLE galmeliotransact_stocks ADD COLUMN IF NOT EXISTS externalserialno varchar(200);
+-- The challan columns DcManager.SaveDcAsync writes that no other file adds.
+ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS transporterid bigint DEFAULT 0;
+ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS iscustomerpaid boolean DEFAULT false;
+ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS shipaddressid bigint DEFAULT 0;
+ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS shipmentduedate timestamp;

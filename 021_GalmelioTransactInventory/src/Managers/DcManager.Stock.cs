@@ -89,11 +89,15 @@ namespace Galmelio.Transact.Inventory.Managers
                     if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
                     return dcresult;
                 }
+                var refparameters = new List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("refdcid", Dcinfo.DcId), new Unibase.Data.Parameter("dcid", dcresult.Result.DcId) };
+                await ExecuteAsync(request, "UPDATE galmeliotransact_dcs SET refdcid = @refdcid WHERE dcid = @dcid", refparameters);
                 foreach (var item in DcItemReq)
                 {
                     item.DcItemId = 0;
                     item.DcId = dcresult.Result.DcId;
                     item.DcTypeId = 1;
+                    item.LobId = Dcinfo.LobId;
+                    item.BranchId = Dcinfo.ShipToAddressId;
                 }
                 var itemresult = await SaveDcItemAsync(request, DcItemReq);
                 if (itemresult.Status != ResponseStatus.Success)

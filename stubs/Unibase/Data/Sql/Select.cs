@@ -98,7 +98,8 @@ namespace Unibase.Data.Sql
         private System.Func<string, string> Names(Dictionary<string, Dictionary<string, string>> tableColumns, bool ambiguousOnly)
         {
             var selected = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase);
-            foreach (var column in _columns)
+            // A column entry may hold several columns, comma-separated (outside brackets).
+            foreach (var column in _columns.SelectMany(c => System.Text.RegularExpressions.Regex.Split(c, @",(?![^()]*\))")))
             {
                 var c = column.Trim();
                 var alias = System.Text.RegularExpressions.Regex.Match(c, @"^(.*\S)\s+as\s+""?(\w+)""?$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);

@@ -25,7 +25,11 @@ namespace Unibase.Platform.Data
     /// <summary>Stand-in (Unibase platform): the answer of an action, typed.</summary>
     public class ActionResponse<T>
     {
-        public ActionResponse() { }
+        /// <summary>A new answer; a list result starts empty, for the caller to add to (021's GetRelatedOfferWithPriceAsync).</summary>
+        public ActionResponse()
+        {
+            if (typeof(T).IsGenericType && typeof(T).GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) Result = System.Activator.CreateInstance<T>();
+        }
 
         /// <summary>A success carrying the result.</summary>
         public ActionResponse(T result) { Result = result; }
