@@ -1,0 +1,220 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galmelio.Tests.Transact
+{
+    /// <summary>021_GalmelioTransactInventory through the host: item reads (autocompletes, BOM definitions, item print,
+    /// POS pack offers) and the serial-number, GRN and coupon jobs of a challan.</summary>
+    [Collection("host")]
+    public class InventoryJobsTests
+    {
+        private readonly HostFixture _host;
+
+        public InventoryJobsTests(HostFixture host) { _host = host; }
+
+        private static async Task<long> IdAsync(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
+
+        /// <summary>A line of business, an open stage, a series, a product (unit, HSN) and two sellable items of it (part numbers tag + 1 / 2).</summary>
+        private static async Task<(string Tag, long Lob, long Stage, long Series, long First, long Second)> NewItemsAsync()
+        {
+            var tag = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            long lob = await IdAsync("insert into galmeliocmn_lobs (lobname) values (@n) returning lobid", ("n", "Lob " + tag));
+            long stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Draft', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(2)));
+            long series = await IdAsync("insert into unibase_series (seriesname, tenantid) values (@n, 1) returning seriesid", ("n", "DC " + tag));
+            long unit = await IdAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid");
+            long hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode) values ('7306') returning hsnid");
+            long product = await IdAsync("insert into galmeliotransact_products (productname, lobid, hsnid, unitid) values ('Pipes', @l, @h, @u) returning productid", ("l", lob), ("h", hsn), ("u", unit));
+            const string item = "insert into galmeliotransact_items (itemname, sku, partno, salesprice, productid, itemtypeid, originid, cansellable, statusid, tenantid) values (@n, @s, @pn, @p, @pr, 1, 1, true, 1, 1) returning itemid";
+            long first = await IdAsync(item, ("n", "Steel Pipe 1in"), ("s", "SP1-" + tag), ("pn", tag + "1"), ("p", 120m), ("pr", product));
+            long second = await IdAsync(item, ("n", "Steel Pipe 2in"), ("s", "SP2-" + tag), ("pn", tag + "2"), ("p", 200m), ("pr", product));
+            return (tag, lob, stage, series, first, second);
+        }
+
+        /// <summary>The installed app of that unique name (one for the whole suite), on the table given.</summary>
+        private static async Task<long> AppAsync(string uniqueName, string table, string pk)
+        {
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, statusid, tenantid) select @u, @t, @k, 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)", ("u", uniqueName), ("t", table), ("k", pk));
+            await HostFixture.SqlAsync("update unibase_installedapps set tablename = @t, primarykeycolumn = @k where uniquename = @u and tablename is null", ("u", uniqueName), ("t", table), ("k", pk));
+            return await IdAsync("select installedappid from unibase_installedapps where uniquename = @u order by installedappid limit 1", ("u", uniqueName));
+        }
+
+        /// <summary>A stage of that kind (refstatusid) in the app, added when it has none.</summary>
+        private static async Task EnsureStageAsync(long app, int kind)
+        {
+            if (await HostFixture.SqlAsync("select 1 from unibase_stages s join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where s.installedappid = @a and ss.refstatusid = @k", ("a", app), ("k", kind)) != null) return;
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Stage', @s, 1)", ("a", app), ("s", await HostFixture.StageStatusAsync(kind)));
+        }
+
+        private static Task<object> KindOfStockStageAsync(long stock) => HostFixture.SqlAsync(
+            "select ss.refstatusid from galmeliotransact_stocks st join unibase_stages s on s.stageid = st.stageid join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where st.stockid = @s", ("s", stock));
+
+        private static Task<long> NewStockAsync(long item, int type, int status) => IdAsync(
+            "insert into galmeliotransact_stocks (itemid, stocktypeid, serialno, stockstatusid, currentwarehouseid, statusid, tenantid) values (@i, @t, @n, @st, 31, 1, 1) returning stockid",
+            ("i", item), ("t", type), ("n", "SN" + Guid.NewGuid().ToString("N").Substring(0, 10)), ("st", status));
+
+        [Fact]
+        public async Task Item_autocompletes_offer_the_sellable_items_of_the_part_number_less_the_ones_given()
+        {
+            var s = await NewItemsAsync();
+
+            var items = (JArray)(await _host.GetAsync($"/select/unibase/transact/items/getitems?itemids={s.Second}&lobid={s.Lob}&term={s.Tag}"))["Result"];
+            Assert.Equal(s.First.ToString(), (string)Assert.Single(items)["Id"]);
+            Assert.Equal($"Steel Pipe 1in (SP1-{s.Tag})  - {s.Tag}1", (string)items[0]["Label"]);
+
+            var byType = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/itemautocompletebyinventorytype?inventorytypeid=1&lobid={s.Lob}&invoicetypeid=1&term={s.Tag}"))["Result"];
+            Assert.Equal(new[] { s.First.ToString(), s.Second.ToString(), "-1" }, byType.Select(o => (string)o["Id"]));
+        }
+
+        [Fact]
+        public async Task GetItemDefinitionByItemId_gives_the_option_group_lines_with_their_child_items_and_units()
+        {
+            var s = await NewItemsAsync();
+            long kit = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, statusid, tenantid) select 'Pipe Kit', @k, productid, 1, 1 from galmeliotransact_items where itemid = @i returning itemid", ("k", "KIT-" + s.Tag), ("i", s.First));
+            long definition = await IdAsync("insert into galmeliotransact_itemdefinitions (definitionname, type, maxlimit, minlimit, isrequired, itemid) values ('Pipes', 1, 2, 1, true, @k) returning definitionid", ("k", kit));
+            await HostFixture.SqlAsync("insert into galmeliotransact_itembom (parentitemid, childitemid, definitionid, qty) values (@k, @a, @d, '2'), (@k, @b, @d, '1')", ("k", kit), ("a", s.First), ("b", s.Second), ("d", definition));
+
+            var lines = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/getitemdefinitionbyitemidasync?itemid={kit}&pricecodeid=0&contactid=0&ordertype=1&isexcise=false&warehouseid=0"))["Result"];
+
+            Assert.Equal(new[] { s.First, s.Second }, lines.Select(l => (long)l["ChildItemId"]));
+            Assert.All(lines, l => { Assert.Equal("Pipes", (string)l["DefinitionName"]); Assert.Equal(2, (int)l["Maxlimit"]); Assert.Equal("Nos", (string)l["UnitName"]); });
+            Assert.Equal("2", (string)lines[0]["Qty"]);
+        }
+
+        [Fact]
+        public async Task GetItemsHtml_fills_the_template_with_the_item()
+        {
+            var s = await NewItemsAsync();
+            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Item', 'Item', '<h1>{{itemname}}</h1><table><tr id=\"item-row\"><td>{{sku}}</td></tr></table>', 1) returning templateid");
+
+            var print = (await _host.GetAsync($"/select/galmelio/transact/items/getitemshtml?itemid={s.First}&templateid={template}"))["Result"];
+
+            Assert.Equal($"<h1>Steel Pipe 1in</h1><table><tr id=\"item-row\"><td>SP1-{s.Tag}</td></tr></table>", (string)print["PrintHTML"]);
+            Assert.Equal("SP1-" + s.Tag, (string)print["FileName"]);
+        }
+
+        [Fact]
+        public async Task GetRelatedOfferWithPrice_gives_a_row_for_each_pack_tier_with_the_pack_items_price()
+        {
+            var s = await NewItemsAsync();
+            long list = await IdAsync("insert into galmeliotransact_pricelists (pricelistname) values ('Retail') returning pricelistid");
+            await HostFixture.SqlAsync("insert into galmeliotransact_pricevalues (pricelistid, itemid, listprice) values (@l, @i, 180)", ("l", list), ("i", s.Second));
+            await HostFixture.SqlAsync("insert into galmeliotransact_pospacks (itemid, packitemid, minqty) values (@i, @p, 5), (@i, @p, 10)", ("i", s.First), ("p", s.Second));
+
+            var offers = (JArray)(await _host.PostAsync("/action/galmelio/transact/items/getrelatedofferwithprice", new { ProductIds = new[] { s.First } }))["Result"];
+
+            Assert.Equal(new[] { 5, 10 }, offers.Select(o => (int)o["Pack"]["PackCount"]));
+            Assert.All(offers, o =>
+            {
+                Assert.Equal(s.First, (long)o["ItemId"]);
+                Assert.Equal("Steel Pipe 2in", (string)o["Pack"]["PackName"]);
+                Assert.Equal("SP2-" + s.Tag, (string)o["Pack"]["Sku"]);
+                Assert.Equal(180m, (decimal)o["Pack"]["AmountPerPack"]);
+            });
+        }
+
+        [Fact]
+        public async Task Serial_number_deletes_put_a_lines_stock_back_and_drop_its_links()
+        {
+            var s = await NewItemsAsync();
+            long app = await AppAsync("Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers", "galmeliotransact_stocks", "stockid");
+            foreach (var kind in new[] { 10, 11 }) await EnsureStageAsync(app, kind);
+            long inward = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, tenantid) values ('GRN', 1, @st, @se, @l, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
+            long inLine = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, orderitemid, mrpid) values (@d, @i, 2, 0, 0) returning dcitemid", ("d", inward), ("i", s.First));
+            long a = await NewStockAsync(s.First, 1, 1), b = await NewStockAsync(s.First, 1, 1);
+            await HostFixture.SqlAsync("update galmeliotransact_stocks set inwarddcitemid = @l where stockid in (@a, @b); insert into galmeliotransact_dcstocks (dcitemid, stockid) values (@l, @a), (@l, @b)", ("l", inLine), ("a", a), ("b", b));
+
+            // The user works at branch 41 (its contact's default branch).
+            long user = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid) values ('Storekeeper', 41) returning contactid");
+
+            var deleted = await _host.PostAsync($"/action/galmelio/transact/dc/deleteitemserialnoasync?dcitemid={inLine}&stockid={a}", new { }, user);
+
+            Assert.Equal("SerialNo Deleted Successfully", (string)deleted["Message"]);
+            Assert.Equal($"11|0|{user}|41", (string)await HostFixture.SqlAsync("select stockstatusid || '|' || inwarddcitemid || '|' || currentinchargeid || '|' || currentwarehouseid from galmeliotransact_stocks where stockid = @b", ("b", b)));
+            Assert.Equal(11, Convert.ToInt32(await KindOfStockStageAsync(b)));
+            Assert.Equal(b.ToString(), Convert.ToString(await HostFixture.SqlAsync("select string_agg(stockid::text, ',') from galmeliotransact_dcstocks where dcitemid = @l", ("l", inLine))));
+
+            // A box on an outward transfer line: the box and its serials go back, out for delivery, to the user's branch.
+            long outward = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, istransfer, stageid, seriesid, lobid, shipfromaddressid, tenantid) values ('DC', 2, true, @st, @se, @l, 33, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
+            long outLine = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, scannedqty, orderitemid, mrpid) values (@d, @i, 2, 2, 0, 0) returning dcitemid", ("d", outward), ("i", s.First));
+            long box = await NewStockAsync(s.First, 2, 5), inBox = await NewStockAsync(s.First, 1, 5), loose = await NewStockAsync(s.First, 1, 5);
+            await HostFixture.SqlAsync("update galmeliotransact_stocks set outwarddcitemid = @l where stockid in (@x, @y, @z); update galmeliotransact_stocks set currentparentid = @x where stockid = @y; " +
+                "insert into galmeliotransact_dcstocks (dcitemid, stockid) values (@l, @x), (@l, @y), (@l, @z)", ("l", outLine), ("x", box), ("y", inBox), ("z", loose));
+
+            var boxDeleted = await _host.PostAsync("/action/galmelio/transact/dc/deleteserialno", new { DCItemId = outLine, StockId = box }, user);
+
+            Assert.Equal("Serial Numbers Deleted Successfully", (string)boxDeleted["Message"]);
+            foreach (var stock in new[] { box, inBox })
+            {
+                Assert.Equal("10|0|41", (string)await HostFixture.SqlAsync("select stockstatusid || '|' || outwarddcitemid || '|' || currentwarehouseid from galmeliotransact_stocks where stockid = @s", ("s", stock)));
+                Assert.Equal(10, Convert.ToInt32(await KindOfStockStageAsync(stock)));
+            }
+            Assert.Equal(loose.ToString(), Convert.ToString(await HostFixture.SqlAsync("select string_agg(stockid::text, ',') from galmeliotransact_dcstocks where dcitemid = @l", ("l", outLine))));
+            Assert.Equal(1m, (decimal)await HostFixture.SqlAsync("select scannedqty from galmeliotransact_dcitems where dcitemid = @l", ("l", outLine)));
+        }
+
+        [Fact]
+        public async Task ChangeSerialNoStage_clears_a_transfer_lines_serials_back_to_the_ship_from_branch_as_allocated()
+        {
+            var s = await NewItemsAsync();
+            long app = await AppAsync("Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers", "galmeliotransact_stocks", "stockid");
+            await EnsureStageAsync(app, 5);
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, istransfer, stageid, seriesid, lobid, shipfromaddressid, tenantid) values ('DC', 2, true, @st, @se, @l, 33, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
+            long line = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, scannedqty, orderitemid, mrpid) values (@d, @i, 1, 1, 0, 0) returning dcitemid", ("d", dc), ("i", s.First));
+            long stock = await NewStockAsync(s.First, 1, 10);
+            await HostFixture.SqlAsync("update galmeliotransact_stocks set outwarddcitemid = @l where stockid = @s; insert into galmeliotransact_dcstocks (dcitemid, stockid) values (@l, @s)", ("l", line), ("s", stock));
+
+            var changed = await _host.PostAsync($"/action/galmelio/transact/dc/ChangeSerialNoStage?dcitemid={line}&dcid={dc}&dctypeid=2&istransfer=true", new { });
+
+            Assert.Equal("SerialNo Deleted Successfully", (string)changed["Message"]);
+            Assert.Equal("5|0|33", (string)await HostFixture.SqlAsync("select stockstatusid || '|' || outwarddcitemid || '|' || currentwarehouseid from galmeliotransact_stocks where stockid = @s", ("s", stock)));
+            Assert.Equal(5, Convert.ToInt32(await KindOfStockStageAsync(stock)));
+            Assert.Null(await HostFixture.SqlAsync("select 1 from galmeliotransact_dcstocks where dcitemid = @l", ("l", line)));
+            Assert.Equal(0m, (decimal)await HostFixture.SqlAsync("select scannedqty from galmeliotransact_dcitems where dcitemid = @l", ("l", line)));
+        }
+
+        [Fact]
+        public async Task SaveGRN_completes_an_outward_transfer_and_receives_its_lines_on_a_GRN_once()
+        {
+            var s = await NewItemsAsync();
+            long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
+            long grnApp = await AppAsync("Galmelio_Extension_Transact_GRN_App_GRN", "galmeliotransact_dcs", "dcid");
+            await EnsureStageAsync(dcApp, 4);
+            await EnsureStageAsync(grnApp, 0);
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm', 'galmeliotransact_dcs', 'dcid', @a " +
+                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm')", ("a", grnApp));
+            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'GRN', 'GRN-', 1, 4, @a, 1, 1 " +
+                "where not exists (select 1 from unibase_series where installedappid = @a)", ("a", grnApp));
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, istransfer, stageid, seriesid, lobid, shipfromaddressid, shiptoaddressid, companyid, orderid, versionguid, tenantid) " +
+                "values ('DC', 2, true, @st, @se, @l, 32, 31, 5, 0, @g, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("g", Guid.NewGuid().ToString()));
+            await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, out_deliveredqty, uprice, orderitemid, mrpid) values (@d, @i, 2, 2, 120, 0, 0)", ("d", dc), ("i", s.First));
+
+            for (int i = 0; i < 2; i++)
+                Assert.Equal("GRN Saved Successfully", (string)(await _host.PostAsync("/action/galmelio/transact/dc/savegrn", new { DcId = dc }))["Message"]);
+
+            Assert.Equal(4, Convert.ToInt32(await HostFixture.SqlAsync("select ss.refstatusid from galmeliotransact_dcs d join unibase_stages st on st.stageid = d.stageid join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where d.dcid = @d", ("d", dc))));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliotransact_dcs where refdcid = @d", ("d", dc)));
+            Assert.Equal($"1|31|32|5|{s.First}|2.0000|120.0000", (string)await HostFixture.SqlAsync(
+                "select g.dctypeid || '|' || g.shiptoaddressid || '|' || g.shipfromaddressid || '|' || g.organizationid || '|' || i.itemid || '|' || i.in_quantity || '|' || i.uprice " +
+                "from galmeliotransact_dcs g join galmeliotransact_dcitems i on i.dcid = g.dcid where g.refdcid = @d", ("d", dc)));
+        }
+
+        [Fact]
+        public async Task GenerateCouponForSNo_answers_the_notice_with_the_challan_when_no_line_is_serial_numbered()
+        {
+            var s = await NewItemsAsync();
+            long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
+            await EnsureStageAsync(dcApp, 4);
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, installedappid, versionguid, tenantid) values ('DC', 1, @st, @se, @l, @a, @g, 1) returning dcid",
+                ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("a", dcApp), ("g", Guid.NewGuid().ToString()));
+            await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, orderitemid, mrpid) values (@d, @i, 1, 0, 0)", ("d", dc), ("i", s.First));
+
+            var result = await _host.PostAsync("/action/galmelio/transact/dc/generatecouponforsno", new { DcId = dc });
+
+            Assert.Equal("You will get notification once coupons generated.", (string)result["Message"]);
+            Assert.Equal(dc, (long)result["Result"]["DcId"]);
+        }
+    }
+}
