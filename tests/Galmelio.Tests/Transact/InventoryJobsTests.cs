@@ -216,5 +216,123 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("You will get notification once coupons generated.", (string)result["Message"]);
             Assert.Equal(dc, (long)result["Result"]["DcId"]);
         }
-    }
+    
+        /// <summary>A challan of that type of the branch (ship-to for inward, ship-from for outward) dated then, with one line of the item.</summary>
+        private static async Task<(long Dc, long Line)> NewChallanAsync((string Tag, long Lob, long Stage, long Series, long First, long Second) s, int type, long branch, string date, long item, decimal qty, long mrp = 0, long app = 0)
+        {
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, shiptoaddressid, shipfromaddressid, shipbranchid, dcdate, installedappid, orderid, versionguid, tenantid) " +
+                "values ('DC', @t, @st, @se, @l, @to, @fr, @b, @d::timestamp, @a, 0, @g, 1) returning dcid",
+                ("t", type), ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("to", type == 1 ? branch : 0L), ("fr", type == 2 ? branch : 0L), ("b", branch), ("d", date), ("a", app), ("g", Guid.NewGuid().ToString()));
+            string column = type == 1 ? "in" : "out";
+            long line = await IdAsync($"insert into galmeliotransact_dcitems (dcid, itemid, {column}_quantity, {column}_deliveredqty, mrpid, orderitemid) values (@d, @i, @q, @q, @m, 0) returning dcitemid",
+                ("d", dc), ("i", item), ("q", qty), ("m", mrp));
+            return (dc, line);
+        }
+
+        private static Task<long> NewBranchIdAsync() => IdAsync("select 900000000 + (random() * 99999999)::bigint");
+
+        [Fact]
+        public async Task Item_availability_reads_count_the_delivered_inward_less_outward_quantity_at_the_branch()
+        {
+            var s = await NewItemsAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
+            long mrp = await IdAsync("insert into galmeliotransact_mrps (itemid, mrp, fromdate) values (@i, 150, '2024-01-01') returning mrpid", ("i", s.First));
+            long branch = await NewBranchIdAsync();
+            await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 10, mrp);
+            await NewChallanAsync(s, 2, branch, "2024-04-02", s.First, 3, mrp);
+
+            Assert.Equal(7m, (decimal)(await _host.GetAsync($"/select/galmelio/transact/items/getavailableqty?itemid={s.First}&branchid={branch}&isclaim=false&isdcqty=false"))["Result"]);
+            Assert.Equal(7m, (decimal)(await _host.GetAsync($"/select/galmelio/transact/items/getavailablemrpqty?itemid={s.First}&branchid={branch}&mrpid={mrp}&isdcqty=false"))["Result"]);
+            Assert.Equal(3m, (decimal)(await _host.GetAsync($"/select/galmelio/transact/items/getavailablemrpqty?itemid={s.First}&branchid={branch}&mrpid={mrp}&isdcqty=true"))["Result"]);
+            Assert.Equal(7m, (decimal)(await _host.GetAsync($"/select/galmelio/transact/items/getitemavailability?ItemId={s.First}&BranchId={branch}&IsClaim=false"))["Result"]["Quantity"]);
+            Assert.Equal(7m, (decimal)(await _host.GetAsync($"/select/galmelio/transact/items/getitemmrpavailability?itemid={s.First}&branchid={branch}&mrpid={mrp}"))["Result"]["Quantity"]);
+            var many = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/getitemsavailability?itemids={s.First},{s.Second}&branchids={branch}&isclaim=false"))["Result"];
+            Assert.Equal(7m, (decimal)many.Single(a => (long)a["ItemId"] == s.First)["Quantity"]);
+        }
+
+        [Fact]
+        public async Task SaveItemAvailability_records_the_stock_of_an_item_by_name_at_the_branch_of_the_code()
+        {
+            var s = await NewItemsAsync();
+            long item = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, statusid, tenantid) select @n, @n, productid, 1, 1 from galmeliotransact_items where itemid = @i returning itemid", ("n", "Pipe " + s.Tag), ("i", s.First));
+            long branch = await NewBranchIdAsync();
+            long company = await NewBranchIdAsync();
+            long country = await IdAsync("insert into galmeliocrm_countries (countryname) values ('India') returning countryid");
+            long state = await IdAsync("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country));
+            long district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state));
+            long city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid) values ('Kochi', @d) returning cityid", ("d", district));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname) values (@c, 'Acme'); insert into galmeliocrm_companies (companyid, companyname) values (@c, 'Acme'); " +
+                "insert into galmeliocrm_contactaddress (contactaddressid, addressname, cityid) values (@b, 'Warehouse', @ci); insert into galmeliocrm_branches (branchid, shortcode, companyid) values (@b, @code, @c)",
+                ("c", company), ("b", branch), ("ci", city), ("code", "W" + s.Tag));
+
+            var saved = await _host.PostAsync("/action/galmelio/transact/dc/SaveItemAvailability", new[] { new { Material = "Pipe " + s.Tag, BatchNumber = "No batch", Location = "W" + s.Tag, UnrestrictedUseStock = "12.5", LastUpdatedDate = "2024-04-01" } });
+
+            Assert.Equal("Item Availabilities Saved Successfully", (string)saved["Message"]);
+            var availability = (await _host.GetAsync($"/select/galmelio/transact/dc/getitemavailability?itemid={item}&mrpid=0&branchid={branch}&isclaim=false"))["Result"];
+            Assert.Equal(12.5m, (decimal)availability["Quantity"]);
+            Assert.Equal(new DateTime(2024, 4, 1), (DateTime)availability["OldLastUpdatedDate"]);
+        }
+
+        [Fact]
+        public async Task VoidDC_voids_an_outward_challan_and_refuses_an_inward_one_whose_stock_went_out()
+        {
+            var s = await NewItemsAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
+            long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
+            await EnsureStageAsync(dcApp, 5);
+            long branch = await NewBranchIdAsync();
+            var inward = await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 4, 0, dcApp);
+            var outward = await NewChallanAsync(s, 2, branch, "2024-04-02", s.First, 3, 0, dcApp);
+
+            var refused = await _host.PostAsync($"/action/galmelio/transact/dcs/voiddc?dcid={inward.Dc}&isinvoice=true", new { });
+            Assert.Equal("Stock Delivered For this  Steel Pipe 1in. You Can't Change Stage to Void", (string)refused["Message"]);
+
+            var voided = await _host.PostAsync($"/action/galmelio/transact/dcs/voiddc?dcid={outward.Dc}&isinvoice=false", new { });
+
+            Assert.Equal("Success", (string)voided["Message"]);
+            Assert.Equal(5, Convert.ToInt32(await HostFixture.SqlAsync("select ss.refstatusid from galmeliotransact_dcs d join unibase_stages st on st.stageid = d.stageid join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where d.dcid = @d", ("d", outward.Dc))));
+            Assert.Equal(4, Convert.ToInt32(await HostFixture.SqlAsync("select dcitemstatusid from galmeliotransact_dcitems where dcitemid = @l", ("l", outward.Line))));
+            Assert.Equal(4m, (decimal)(await _host.GetAsync($"/select/galmelio/transact/items/getavailableqty?itemid={s.First}&branchid={branch}&isclaim=false&isdcqty=false"))["Result"]);
+        }
+
+        [Fact]
+        public async Task StockReservationStatus_releases_a_line_and_voids_the_challan_once_every_line_is_released()
+        {
+            var s = await NewItemsAsync();
+            long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
+            await EnsureStageAsync(dcApp, 5);
+            await EnsureStageAsync(dcApp, 2);
+            long branch = await NewBranchIdAsync();
+            var first = await NewChallanAsync(s, 2, branch, "2024-04-02", s.First, 1, 0, dcApp);
+            long second = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, mrpid, orderitemid) values (@d, @i, 1, 0, 0) returning dcitemid", ("d", first.Dc), ("i", s.Second));
+            const string kind = "select ss.refstatusid from galmeliotransact_dcs d join unibase_stages st on st.stageid = d.stageid join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where d.dcid = @d";
+
+            var one = await _host.PostAsync($"/action/galmelio/transact/dc/stockreservationstatus?dcid={first.Dc}&dcitemid={first.Line}", new { });
+            Assert.Equal("StockReserved status changed successfully", (string)one["Message"]);
+            Assert.Equal(4, Convert.ToInt32(await HostFixture.SqlAsync("select dcitemstatusid from galmeliotransact_dcitems where dcitemid = @l", ("l", first.Line))));
+            Assert.Equal(2, Convert.ToInt32(await HostFixture.SqlAsync(kind, ("d", first.Dc))));
+
+            await _host.PostAsync($"/action/galmelio/transact/dc/stockreservationstatus?dcid={first.Dc}&dcitemid={second}", new { });
+            Assert.Equal(5, Convert.ToInt32(await HostFixture.SqlAsync(kind, ("d", first.Dc))));
+        }
+
+        [Fact]
+        public async Task DC_form_item_reads_give_the_lines_and_the_item_with_the_quantity_available_at_the_branch()
+        {
+            var s = await NewItemsAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
+            long branch = await NewBranchIdAsync();
+            await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 6);
+            var outward = await NewChallanAsync(s, 2, branch, "2024-04-02", s.First, 2);
+
+            var line = Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/dc/getdcitemdetails?dcid={outward.Dc}&branchid={branch}&dctypeid=2"))["Result"]);
+            Assert.Equal(outward.Line, (long)line["DcItemId"]);
+            Assert.Equal(2m, (decimal)line["Out_Quantity"]);
+            Assert.Equal(4m, (decimal)line["AvailableQty"]);
+
+            var item = (await _host.GetAsync($"/select/galmelio/transact/dc/getitemdetails?itemid={s.First}&orderitemid=0&orderid=0&branchid={branch}&isclaim=false&dctypeid=2"))["Result"];
+            Assert.Equal("SP1-" + s.Tag, (string)item["Sku"]);
+            Assert.Equal(1, (int)item["InventoryTypeId"]);
+        }
+}
 }
