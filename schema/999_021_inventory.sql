@@ -41,3 +41,39 @@ BEGIN
     ) m;
 END;
 $$;
+
+-- The lines of an item reconciliation (ItemReconciliationPostActionProvider, after the reconciliation is saved): each stock
+-- item of the line of business (products of the LOB, inventory type 1) that has no line in it yet gets one with the quantity
+-- available at the branch as the items' availability counts it (delivered inward less outward on the branch's challans of
+-- types 1/2, damaged of the claim types 3/4, challans in a draft or void stage not counted), its latest purchase price in
+-- the LOB's price lists (as ItemReconciliationPre prices a line), nothing counted yet and not reconciled.
+CREATE OR REPLACE PROCEDURE sp_insertitemsrecsdetails(p_branchid bigint, p_itemrecid bigint, p_lobid bigint)
+LANGUAGE plpgsql AS $$
+BEGIN
+    INSERT INTO galmeliotransact_itemsrecsdetails (itemrecid, itemid, avalqty, avaldmgqty, phylqty, phydmgqty, missingqty, missingdmgqty, price, isreconcil, tenantid, createddate, statusid)
+    SELECT p_itemrecid, it.itemid,
+           COALESCE((SELECT SUM(COALESCE(dci.in_deliveredqty, 0) - COALESCE(dci.out_deliveredqty, 0))
+                     FROM galmeliotransact_dcitems dci
+                     INNER JOIN galmeliotransact_dcs dcs ON dcs.dcid = dci.dcid
+                     INNER JOIN unibase_stages st ON st.stageid = dcs.stageid
+                     INNER JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
+                     WHERE dci.itemid = it.itemid AND dcs.shipbranchid = p_branchid AND dcs.dctypeid IN (1, 2) AND ss.refstatusid NOT IN (1, 5)), 0),
+           COALESCE((SELECT SUM(COALESCE(dci.in_deliveredqty, 0) - COALESCE(dci.out_deliveredqty, 0))
+                     FROM galmeliotransact_dcitems dci
+                     INNER JOIN galmeliotransact_dcs dcs ON dcs.dcid = dci.dcid
+                     INNER JOIN unibase_stages st ON st.stageid = dcs.stageid
+                     INNER JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
+                     WHERE dci.itemid = it.itemid AND dcs.shipbranchid = p_branchid AND dcs.dctypeid IN (3, 4) AND ss.refstatusid NOT IN (1, 5)), 0),
+           0, 0, 0, 0,
+           COALESCE((SELECT pv.purchaseprice FROM galmeliotransact_pricevalues pv
+                     INNER JOIN galmeliotransact_pricelists pl ON pl.pricelistid = pv.pricelistid
+                     WHERE pv.itemid = it.itemid AND pl.lobid = p_lobid
+                     ORDER BY pl.pricelistdate DESC NULLS LAST, pv.pricevalueid DESC LIMIT 1), 0),
+           false, rec.tenantid, now(), 1
+    FROM galmeliotransact_items it
+    INNER JOIN galmeliotransact_products pd ON pd.productid = it.productid
+    INNER JOIN galmeliotransact_itemsrecs rec ON rec.itemrecid = p_itemrecid
+    WHERE pd.lobid = p_lobid AND pd.inventorytypeid = 1 AND COALESCE(it.statusid, 1) = 1
+      AND NOT EXISTS (SELECT 1 FROM galmeliotransact_itemsrecsdetails d WHERE d.itemrecid = p_itemrecid AND d.itemid = it.itemid);
+END;
+$$;

@@ -334,5 +334,35 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("SP1-" + s.Tag, (string)item["Sku"]);
             Assert.Equal(1, (int)item["InventoryTypeId"]);
         }
+
+        [Fact]
+        public async Task Reconciliation_forms_list_the_LOBs_stock_items_with_their_available_quantity_and_purchase_price()
+        {
+            var s = await NewItemsAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i); " +
+                "update galmeliotransact_items set packsize = 1, packcount = 1 where itemid in (@i, @j)", ("i", s.First), ("j", s.Second));
+            long branch = await NewBranchIdAsync();
+            await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 5);
+            await HostFixture.SqlAsync("update galmeliotransact_dcs set shiptoaddressid = @b where shipbranchid = @b", ("b", branch));
+            long list = await IdAsync("insert into galmeliotransact_pricelists (pricelistname, lobid, statusid, pricelistdate) values ('Buy', @l, 1, '2024-03-01') returning pricelistid", ("l", s.Lob));
+            await HostFixture.SqlAsync("insert into galmeliotransact_pricevalues (pricelistid, itemid, listprice, purchaseprice) values (@p, @i, 130, 95)", ("p", list), ("i", s.First));
+            long rec = await IdAsync("insert into galmeliotransact_itemsrecs (stageid, lobid, branchid, tenantid) values (@st, @l, @b, 1) returning itemrecid", ("st", s.Stage), ("l", s.Lob), ("b", branch));
+
+            var posted = await _host.PostAsync("/form/Galmelio.Transact.Inventory.ItemReconciliation.ItemReconciliationPostActionProvider",
+                new { defaultPKValue = rec, requestObject = new { RequestObj = new { branchid = branch, lobid = s.Lob, recdate = "2024-04-30" } } });
+
+            Assert.Equal(rec, (long)posted["Result"]["PkValue"]);
+            Assert.Equal($"{s.First}:5.0000:95.0000:false,{s.Second}:0.0000:0.0000:false", (string)await HostFixture.SqlAsync(
+                "select string_agg(itemid || ':' || avalqty || ':' || price || ':' || isreconcil, ',' order by itemid) from galmeliotransact_itemsrecsdetails where itemrecid = @r", ("r", rec)));
+
+            // The portability form makes the reconciliation of a new reference and fills the line's stock and price.
+            var refno = "REC-" + s.Tag;
+            var line = (await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.ItemReconcilationPortabilityFormActionProvider",
+                new { defaultPKValue = 0, requestObject = new { refno, branchid = branch, itemid = s.First, lobid = s.Lob, price = 0, recdate = "2024-04-30" } }))["Result"]["Obj"];
+
+            Assert.Equal(5m, (decimal)line["avalqty"]);
+            Assert.Equal(95m, (decimal)line["price"]);
+            Assert.Equal((long)line["itemrecid"], await IdAsync("select itemrecid from galmeliotransact_itemsrecs where refno = @n and lobid = @l and branchid = @b", ("n", refno), ("l", s.Lob), ("b", branch)));
+        }
 }
 }
