@@ -107,6 +107,8 @@ namespace Galmelio.Transact.Inventory.Managers
                 }
                 if (StageId != 0)
                 {
+                    var stageparameters = new List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("stageid", StageId), new Unibase.Data.Parameter("dcid", dcresult.Result.DcId) };
+                    await ExecuteAsync(request, "UPDATE galmeliotransact_dcs SET stageid = @stageid WHERE dcid = @dcid", stageparameters);
                     await WorkflowStatusOnDocumentSave(request, StageId, dcresult.Result.DcId);
                 }
                 if (requestTrans.StartedLocal) await request.CommitTransactionAsync();

@@ -364,5 +364,77 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(95m, (decimal)line["price"]);
             Assert.Equal((long)line["itemrecid"], await IdAsync("select itemrecid from galmeliotransact_itemsrecs where refno = @n and lobid = @l and branchid = @b", ("n", refno), ("l", s.Lob), ("b", branch)));
         }
+
+        [Fact]
+        public async Task BoMItem_form_prices_the_parent_at_the_sum_of_its_childrens_list_prices_in_the_latest_list()
+        {
+            var s = await NewItemsAsync();
+            long kit = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, statusid, tenantid) select 'Pipe Kit', @k, productid, 1, 1 from galmeliotransact_items where itemid = @i returning itemid", ("k", "KIT-" + s.Tag), ("i", s.First));
+            await HostFixture.SqlAsync("insert into galmeliotransact_itembom (parentitemid, childitemid, quantity) values (@k, @a, 2), (@k, @b, 1)", ("k", kit), ("a", s.First), ("b", s.Second));
+            // The latest list is looked up on line of business 1 (PriceListManager.GetLatestPriceListAsync).
+            long list = await IdAsync("insert into galmeliotransact_pricelists (pricelistname, lobid, statusid, pricelistdate) values ('May', 1, 1, '2099-05-01') returning pricelistid");
+            await HostFixture.SqlAsync("insert into galmeliotransact_pricevalues (pricelistid, itemid, listprice) values (@p, @a, 100), (@p, @b, 50), (@p, @k, 0)", ("p", list), ("a", s.First), ("b", s.Second), ("k", kit));
+
+            var saved = await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.BoMItemActionProvider",
+                new { defaultPKValue = 1, requestObject = new { DocParameters = new object[0], RequestObj = new { parentitemid = kit, childitemid = s.First } } });
+
+            Assert.Equal("BOM Item Saved Successfully", (string)saved["Message"]);
+            Assert.Equal(250m, (decimal)await HostFixture.SqlAsync("select listprice from galmeliotransact_pricevalues where pricelistid = @p and itemid = @k", ("p", list), ("k", kit)));
+        }
+
+        [Fact]
+        public async Task WelviviaGenerateSerialNo_numbers_each_received_unit_of_an_inward_challan()
+        {
+            var s = await NewItemsAsync();
+            var prefix = "W" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();
+            long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Serials', @p, 1, 3, 1) returning seriesid", ("p", prefix));
+            await HostFixture.SqlAsync("insert into galmeliotransact_serialnumbersettings (itemid, snoseriesid, seriestypeid, enableserialno, stageid) values (@i, @s, 3, true, @st)", ("i", s.First), ("s", series), ("st", s.Stage));
+            long branch = await NewBranchIdAsync();
+            var inward = await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 2);
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.WelviviaGenerateSerialNoActionProvider", new
+            {
+                defaultPKValue = inward.Dc,
+                requestObject = new { DocParameters = new[] { new { DocType = "galmeliotransact_dcs", Parameters = new { dcid = inward.Dc, dctypeid = 1, istransfer = false, shiptoaddressid = branch } } }, RequestObj = new { } }
+            });
+
+            Assert.Equal("You will get notification once serial numbers generated", (string)result["Message"]);
+            Assert.Equal($"{prefix}001,{prefix}002", (string)await HostFixture.SqlAsync(
+                "select string_agg(st.serialno, ',' order by st.serialno) from galmeliotransact_dcstocks ds join galmeliotransact_stocks st on st.stockid = ds.stockid where ds.dcitemid = @l and st.currentwarehouseid = @b",
+                ("l", inward.Line), ("b", branch)));
+        }
+
+        [Fact]
+        public async Task Internal_transfer_forms_take_the_DC_apps_stage_and_series_and_receive_the_transfer_on_a_draft_GRN()
+        {
+            var s = await NewItemsAsync();
+            long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
+            long grnApp = await AppAsync("Galmelio_Extension_Transact_GRN_App_GRN", "galmeliotransact_dcs", "dcid");
+            await EnsureStageAsync(dcApp, 20);
+            await EnsureStageAsync(grnApp, 0);
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'Draft', @s, 1 where not exists (select 1 from unibase_stages where installedappid = @a and stagename = 'Draft')",
+                ("a", grnApp), ("s", await HostFixture.StageStatusAsync(1)));
+            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'DC', 'DC-', 1, 4, @a, 1, 1 where not exists (select 1 from unibase_series where installedappid = @a)", ("a", dcApp));
+            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'GRN', 'GRN-', 1, 4, @a, 1, 1 where not exists (select 1 from unibase_series where installedappid = @a)", ("a", grnApp));
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm', 'galmeliotransact_dcs', 'dcid', @a " +
+                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm')", ("a", grnApp));
+            long from = await NewBranchIdAsync(), to = await NewBranchIdAsync();
+
+            var pre = (await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.InternalTransferPreActionProvider",
+                new { defaultPKValue = 0, requestObject = new { dctypeid = 11, istransfer = true, lobid = s.Lob, shipfromaddressid = from, seriesid = "" } }))["Result"]["Obj"];
+            Assert.Equal(20, Convert.ToInt32(await HostFixture.SqlAsync("select ss.refstatusid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.stageid = @s", ("s", (long)pre["stageid"]))));
+            Assert.Equal(dcApp, await IdAsync("select installedappid from unibase_series where seriesid = @s", ("s", (long)pre["seriesid"])));
+
+            long transfer = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, istransfer, stageid, seriesid, lobid, shipfromaddressid, shiptoaddressid, companyid, orderid, installedappid, versionguid, tenantid) " +
+                "values ('PDC', 11, true, @st, @se, @l, @f, @t, 5, 0, @a, @g, 1) returning dcid", ("st", (long)pre["stageid"]), ("se", (long)pre["seriesid"]), ("l", s.Lob), ("f", from), ("t", to), ("a", dcApp), ("g", Guid.NewGuid().ToString()));
+            await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, out_deliveredqty, mrpid, orderitemid) values (@d, @i, 3, 3, 0, 0)", ("d", transfer), ("i", s.First));
+
+            var post = await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.InternalTransferPostActionProvider", new { defaultPKValue = transfer, requestObject = new { } });
+
+            Assert.Equal("Success", (string)post["Message"]);
+            Assert.Equal($"1|{to}|{from}|Draft|{s.First}", (string)await HostFixture.SqlAsync(
+                "select g.dctypeid || '|' || g.shiptoaddressid || '|' || g.shipfromaddressid || '|' || st.stagename || '|' || i.itemid from galmeliotransact_dcs g " +
+                "join unibase_stages st on st.stageid = g.stageid join galmeliotransact_dcitems i on i.dcid = g.dcid where g.refdcid = @d", ("d", transfer)));
+        }
 }
 }
