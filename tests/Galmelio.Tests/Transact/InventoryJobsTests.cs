@@ -231,6 +231,21 @@ namespace Galmelio.Tests.Transact
 
         private static Task<long> NewBranchIdAsync() => IdAsync("select 900000000 + (random() * 99999999)::bigint");
 
+        /// <summary>A branch of that short code with its address (city, district, state, country) and its company; the branch and company ids.</summary>
+        private static async Task<(long Branch, long Company)> NewWarehouseAsync(string code)
+        {
+            long branch = await NewBranchIdAsync();
+            long company = await NewBranchIdAsync();
+            long country = await IdAsync("insert into galmeliocrm_countries (countryname) values ('India') returning countryid");
+            long state = await IdAsync("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country));
+            long district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state));
+            long city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid) values ('Kochi', @d) returning cityid", ("d", district));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname) values (@c, 'Acme'); insert into galmeliocrm_companies (companyid, companyname) values (@c, 'Acme'); " +
+                "insert into galmeliocrm_contactaddress (contactaddressid, addressname, cityid) values (@b, 'Warehouse', @ci); insert into galmeliocrm_branches (branchid, shortcode, companyid) values (@b, @code, @c)",
+                ("c", company), ("b", branch), ("ci", city), ("code", code));
+            return (branch, company);
+        }
+
         [Fact]
         public async Task Item_availability_reads_count_the_delivered_inward_less_outward_quantity_at_the_branch()
         {
@@ -255,15 +270,7 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewItemsAsync();
             long item = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, statusid, tenantid) select @n, @n, productid, 1, 1 from galmeliotransact_items where itemid = @i returning itemid", ("n", "Pipe " + s.Tag), ("i", s.First));
-            long branch = await NewBranchIdAsync();
-            long company = await NewBranchIdAsync();
-            long country = await IdAsync("insert into galmeliocrm_countries (countryname) values ('India') returning countryid");
-            long state = await IdAsync("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country));
-            long district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state));
-            long city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid) values ('Kochi', @d) returning cityid", ("d", district));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname) values (@c, 'Acme'); insert into galmeliocrm_companies (companyid, companyname) values (@c, 'Acme'); " +
-                "insert into galmeliocrm_contactaddress (contactaddressid, addressname, cityid) values (@b, 'Warehouse', @ci); insert into galmeliocrm_branches (branchid, shortcode, companyid) values (@b, @code, @c)",
-                ("c", company), ("b", branch), ("ci", city), ("code", "W" + s.Tag));
+            var (branch, _) = await NewWarehouseAsync("W" + s.Tag);
 
             var saved = await _host.PostAsync("/action/galmelio/transact/dc/SaveItemAvailability", new[] { new { Material = "Pipe " + s.Tag, BatchNumber = "No batch", Location = "W" + s.Tag, UnrestrictedUseStock = "12.5", LastUpdatedDate = "2024-04-01" } });
 
@@ -435,6 +442,41 @@ namespace Galmelio.Tests.Transact
             Assert.Equal($"1|{to}|{from}|Draft|{s.First}", (string)await HostFixture.SqlAsync(
                 "select g.dctypeid || '|' || g.shiptoaddressid || '|' || g.shipfromaddressid || '|' || st.stagename || '|' || i.itemid from galmeliotransact_dcs g " +
                 "join unibase_stages st on st.stageid = g.stageid join galmeliotransact_dcitems i on i.dcid = g.dcid where g.refdcid = @d", ("d", transfer)));
+        }
+
+        [Fact]
+        public async Task Invoice_reads_of_the_DC_form_give_the_invoices_parties_and_its_lines()
+        {
+            var s = await NewItemsAsync();
+            var (branch, company) = await NewWarehouseAsync("I" + s.Tag);
+            await HostFixture.SqlAsync("update galmeliotransact_items set packsize = 1, packcount = 1 where itemid = @i", ("i", s.First));
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices", "invoiceid");
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, contacttypeid) values ('Buyer', 2) returning contactid");
+            long buyer = await IdAsync("insert into galmeliocrm_contactaddress (contactid, addressname) values (@o, 'Buyer HQ') returning contactaddressid", ("o", org));
+            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename) values ('Sales') returning journaltypeid");
+            long invoice = await IdAsync("insert into galmeliotransact_journals (journaldate, refdate, journalno, refno, totalamount, journaltypeid, contactid, branchid, tenantid) values ('2024-05-01', '2024-05-01', 'INV', @r, 1000, @t, @o, @b, 1) returning journalid",
+                ("r", "R-" + s.Tag), ("t", type), ("o", org), ("b", branch));
+            long salesPerson = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Sam Sales') returning contactid");
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, installedappid, stageid, invoicetypeid, lobid, organizationid, salespersonid, billfromaddressid, billtoaddressid, shipfromaddressid, shiptoaddressid, versionguid, tenantid, createddate) " +
+                "values (@i, @a, @st, 1, @l, @o, @sp, @b, @c, @b, @c, @g, 1, now())", ("i", invoice), ("a", app), ("st", s.Stage), ("l", s.Lob), ("o", org), ("sp", salesPerson), ("b", branch), ("c", buyer), ("g", Guid.NewGuid().ToString()));
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername) values ('Sales') returning ledgerid");
+            long tax = await IdAsync("insert into galmeliotransact_taxgroups (taxgroupname, rate) values ('GST 18', 18) returning taxgroupid");
+            long entry = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, taxgroupid) values (@j, @l, @t) returning journalentryid", ("j", invoice), ("l", ledger), ("t", tax));
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoiceterms (invoicetermid, invoiceid, description, totalamount, ledgerid) values (@e, @i, 'Sales', 1000, @l)", ("e", entry), ("i", invoice), ("l", ledger));
+            long line = await IdAsync("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice, rowtotal) values (@e, @i, 10, 100, 1000) returning journalitemid", ("e", entry), ("i", s.First));
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoiceitems (invoiceitemid, rowno) values (@l, '1')", ("l", line));
+
+            var details = (await _host.GetAsync($"/select/galmelio/transact/dc/getinvoicedetails?invoiceid={invoice}&dctypeid=2"))["Result"];
+            Assert.Equal(company, (long)details["CompanyId"]);
+            Assert.Equal(branch, (long)details["ShipFromAddressId"]);
+            Assert.Equal(buyer, (long)details["ShipToAddressId"]);
+            Assert.Equal(org, (long)details["OrganizationId"]);
+            Assert.Equal("R-" + s.Tag, (string)details["RefNo"]);
+            Assert.Equal("Sam Sales", (string)details["SalesPersonName"]);
+
+            var item = Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/dc/getinvoiceitems?invoiceid={invoice}&branchid={branch}&dctypeid=2"))["Result"]);
+            Assert.Equal(s.First, (long)item["ItemId"]);
+            Assert.Equal(100m, (decimal)item["UnitPrice"]);
         }
 }
 }
