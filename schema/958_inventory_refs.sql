@@ -252,6 +252,8 @@ ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS resourceid bigi
 ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS time varchar(50);
 ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS timeunit varchar(50);
 ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS cost numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS costperhour numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS workstation_text varchar(500);
 -- The operation masters.
 CREATE TABLE IF NOT EXISTS galmeliotransact_operationmasters (operationmasterid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS createdby bigint;

@@ -226,7 +226,7 @@ namespace Galmelio.Transact.Inventory.Managers
             long ProductionTemplateId)
         {
             Exp exp = Exp.Eq(Operation.Property.BoMItemId.ToString(), (object)BomItemId);
-            exp &= Exp.Eq(Operation.Property.ProductionTemplateId.ToString(), (object)ProductionTemplateId);
+            exp &= Exp.Eq(Operation.Property.BomTemplateId.ToString(), (object)ProductionTemplateId);
             request.Filter(exp);
             return await this.GetListAsync<Operation>(request);
         }

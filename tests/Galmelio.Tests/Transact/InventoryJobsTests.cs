@@ -229,13 +229,14 @@ namespace Galmelio.Tests.Transact
             return (dc, line);
         }
 
-        private static Task<long> NewBranchIdAsync() => IdAsync("select 900000000 + (random() * 99999999)::bigint");
+        /// <summary>A key far above what the tables' sequences give, for rows the test keys itself (branches, companies, employees).</summary>
+        private static Task<long> NewOutOfSequenceIdAsync() => IdAsync("select 900000000 + (random() * 99999999)::bigint");
 
         /// <summary>A branch of that short code with its address (city, district, state, country) and its company; the branch and company ids.</summary>
         private static async Task<(long Branch, long Company)> NewWarehouseAsync(string code)
         {
-            long branch = await NewBranchIdAsync();
-            long company = await NewBranchIdAsync();
+            long branch = await NewOutOfSequenceIdAsync();
+            long company = await NewOutOfSequenceIdAsync();
             long country = await IdAsync("insert into galmeliocrm_countries (countryname) values ('India') returning countryid");
             long state = await IdAsync("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country));
             long district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state));
@@ -252,7 +253,7 @@ namespace Galmelio.Tests.Transact
             var s = await NewItemsAsync();
             await HostFixture.SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
             long mrp = await IdAsync("insert into galmeliotransact_mrps (itemid, mrp, fromdate) values (@i, 150, '2024-01-01') returning mrpid", ("i", s.First));
-            long branch = await NewBranchIdAsync();
+            long branch = await NewOutOfSequenceIdAsync();
             await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 10, mrp);
             await NewChallanAsync(s, 2, branch, "2024-04-02", s.First, 3, mrp);
 
@@ -287,7 +288,7 @@ namespace Galmelio.Tests.Transact
             await HostFixture.SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
             long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
             await EnsureStageAsync(dcApp, 5);
-            long branch = await NewBranchIdAsync();
+            long branch = await NewOutOfSequenceIdAsync();
             var inward = await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 4, 0, dcApp);
             var outward = await NewChallanAsync(s, 2, branch, "2024-04-02", s.First, 3, 0, dcApp);
 
@@ -309,7 +310,7 @@ namespace Galmelio.Tests.Transact
             long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
             await EnsureStageAsync(dcApp, 5);
             await EnsureStageAsync(dcApp, 2);
-            long branch = await NewBranchIdAsync();
+            long branch = await NewOutOfSequenceIdAsync();
             var first = await NewChallanAsync(s, 2, branch, "2024-04-02", s.First, 1, 0, dcApp);
             long second = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, mrpid, orderitemid) values (@d, @i, 1, 0, 0) returning dcitemid", ("d", first.Dc), ("i", s.Second));
             const string kind = "select ss.refstatusid from galmeliotransact_dcs d join unibase_stages st on st.stageid = d.stageid join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where d.dcid = @d";
@@ -328,7 +329,7 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewItemsAsync();
             await HostFixture.SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
-            long branch = await NewBranchIdAsync();
+            long branch = await NewOutOfSequenceIdAsync();
             await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 6);
             var outward = await NewChallanAsync(s, 2, branch, "2024-04-02", s.First, 2);
 
@@ -348,7 +349,7 @@ namespace Galmelio.Tests.Transact
             var s = await NewItemsAsync();
             await HostFixture.SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i); " +
                 "update galmeliotransact_items set packsize = 1, packcount = 1 where itemid in (@i, @j)", ("i", s.First), ("j", s.Second));
-            long branch = await NewBranchIdAsync();
+            long branch = await NewOutOfSequenceIdAsync();
             await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 5);
             await HostFixture.SqlAsync("update galmeliotransact_dcs set shiptoaddressid = @b where shipbranchid = @b", ("b", branch));
             long list = await IdAsync("insert into galmeliotransact_pricelists (pricelistname, lobid, statusid, pricelistdate) values ('Buy', @l, 1, '2024-03-01') returning pricelistid", ("l", s.Lob));
@@ -396,7 +397,7 @@ namespace Galmelio.Tests.Transact
             var prefix = "W" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();
             long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Serials', @p, 1, 3, 1) returning seriesid", ("p", prefix));
             await HostFixture.SqlAsync("insert into galmeliotransact_serialnumbersettings (itemid, snoseriesid, seriestypeid, enableserialno, stageid) values (@i, @s, 3, true, @st)", ("i", s.First), ("s", series), ("st", s.Stage));
-            long branch = await NewBranchIdAsync();
+            long branch = await NewOutOfSequenceIdAsync();
             var inward = await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 2);
 
             var result = await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.WelviviaGenerateSerialNoActionProvider", new
@@ -425,7 +426,7 @@ namespace Galmelio.Tests.Transact
             await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'GRN', 'GRN-', 1, 4, @a, 1, 1 where not exists (select 1 from unibase_series where installedappid = @a)", ("a", grnApp));
             await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm', 'galmeliotransact_dcs', 'dcid', @a " +
                 "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm')", ("a", grnApp));
-            long from = await NewBranchIdAsync(), to = await NewBranchIdAsync();
+            long from = await NewOutOfSequenceIdAsync(), to = await NewOutOfSequenceIdAsync();
 
             var pre = (await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.InternalTransferPreActionProvider",
                 new { defaultPKValue = 0, requestObject = new { dctypeid = 11, istransfer = true, lobid = s.Lob, shipfromaddressid = from, seriesid = "" } }))["Result"]["Obj"];
@@ -477,6 +478,28 @@ namespace Galmelio.Tests.Transact
             var item = Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/dc/getinvoiceitems?invoiceid={invoice}&branchid={branch}&dctypeid=2"))["Result"]);
             Assert.Equal(s.First, (long)item["ItemId"]);
             Assert.Equal(100m, (decimal)item["UnitPrice"]);
+        }
+
+        [Fact]
+        public async Task BOM_operation_reads_give_the_operations_of_the_items_production_templates_with_their_resource_and_cost()
+        {
+            var s = await NewItemsAsync();
+            long employee = await IdAsync("insert into galmeliocrm_employees (employeeid, firstname) values (@e, 'Ravi') returning employeeid", ("e", await NewOutOfSequenceIdAsync()));
+            long cutting = await IdAsync("insert into galmeliotransact_operationmasters (operationname) values ('Cutting') returning operationmasterid");
+            long welding = await IdAsync("insert into galmeliotransact_operationmasters (operationname) values ('Welding') returning operationmasterid");
+            long first = await IdAsync("insert into galmeliotransact_productiontemplate (bomitemid, template) values (@i, 'A') returning bomtemplateid", ("i", s.First));
+            long second = await IdAsync("insert into galmeliotransact_productiontemplate (bomitemid, template) values (@i, 'B') returning bomtemplateid", ("i", s.First));
+            const string operation = "insert into galmeliotransact_operations (operationmasterid, bomtemplateid, operationindex, workstation_text, resourceid, time, cost, costperhour) values (@m, @t, @x, 'Saw', @e, '2', 40, @c)";
+            await HostFixture.SqlAsync(operation, ("m", cutting), ("t", first), ("x", 1), ("e", employee), ("c", 20m));
+            await HostFixture.SqlAsync(operation, ("m", welding), ("t", first), ("x", 2), ("e", employee), ("c", 30m));
+            await HostFixture.SqlAsync(operation, ("m", welding), ("t", second), ("x", 1), ("e", employee), ("c", 35m));
+
+            var all = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/getoperationsbybom?bomitemid={s.First}"))["Result"];
+            Assert.Equal(3, all.Count);
+            Assert.All(all, o => { Assert.Equal("Ravi", (string)o["ResourceName"]); Assert.Equal("Saw", (string)o["WorkStationNames"]); });
+
+            var ofFirst = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/getoperationsbybomandproductiontemplate?bomitemid={s.First}&productiontemplateid={first}"))["Result"];
+            Assert.Equal(new[] { "Cutting:20", "Welding:30" }, ofFirst.Select(o => (string)o["OperationName"] + ":" + (int)(decimal)o["CostPerHour"]));
         }
 }
 }
