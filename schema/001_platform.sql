@@ -45,7 +45,15 @@ CREATE TABLE IF NOT EXISTS unibase_dataapilogitems (
 CREATE TABLE IF NOT EXISTS unibase_formactions (
     formactionid bigserial PRIMARY KEY, formactionname varchar(200), controllerclass varchar(500),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The form a form action belongs to: its actions run after the form is saved (FormManager.SaveDynFormAsync).
+ALTER TABLE unibase_formactions ADD COLUMN IF NOT EXISTS formid bigint;
 -- The level each permission role gives on an app permission (read into the signed-in user's settings).
 CREATE TABLE IF NOT EXISTS unibasepermissions_rolepermissions (
     rolepermissionid bigserial PRIMARY KEY, roleid bigint, permissionid bigint, permissionlevelid int,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Conversion rates between two currencies from a date (CurrencyConversion Info; the latest one from the
+-- user's base currency is an organization's rate).
+CREATE TABLE IF NOT EXISTS unibase_currencyconversion (
+    currencyconversionid bigserial PRIMARY KEY, fromcurrencyid bigint, tocurrencyid bigint, fromcurrencyvalue numeric(18,4) DEFAULT 0,
+    tocurrencyvalue numeric(18,4) DEFAULT 0, exchangevalue numeric(18,4) DEFAULT 0, effectivedate timestamp,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
