@@ -44,3 +44,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_itembranches (
 CREATE TABLE IF NOT EXISTS galmeliotransact_pospacks (
     pospackid bigserial PRIMARY KEY, itemid bigint, packitemid bigint, minqty numeric(18,4) DEFAULT 0,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The taxonomies of a content type (Tax, ItemManager.GetRelatedOfferWithPriceAsync): the packs it offers, kept as JSON details.
+CREATE TABLE IF NOT EXISTS galmeliodcms_taxonomies (
+    taxid bigserial PRIMARY KEY, contenttypeid bigint, detailsjson text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -316,3 +316,5 @@ ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS transporterid bigint D
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS iscustomerpaid boolean DEFAULT false;
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS shipaddressid bigint DEFAULT 0;
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS shipmentduedate timestamp;
+-- The app an item was created in (the order item reads of ItemManager select it).
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS installedappid bigint;

@@ -226,6 +226,7 @@ namespace Galmelio.Transact.Inventory.Managers
                     , "p.inventorytypeid"
                     , "i.productid"
                     , "i.installedappid"
+                    , "i.isdigitalshelf"
                     , "p.hsnid"
                     , "p.statusid as productstatusid"
                 };
@@ -310,6 +311,7 @@ namespace Galmelio.Transact.Inventory.Managers
                     , "coalesce(i.purchasablecountries, '') as purchasablecountries_2"
                     , "p.inventorytypeid"
                     , "i.productid"
+                    , "i.isdigitalshelf"
                     , "p.hsnid"
                     , "p.statusid as productstatusid"
                 };

@@ -501,5 +501,21 @@ namespace Galmelio.Tests.Transact
             var ofFirst = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/getoperationsbybomandproductiontemplate?bomitemid={s.First}&productiontemplateid={first}"))["Result"];
             Assert.Equal(new[] { "Cutting:20", "Welding:30" }, ofFirst.Select(o => (string)o["OperationName"] + ":" + (int)(decimal)o["CostPerHour"]));
         }
+
+        [Fact]
+        public async Task Order_item_reads_offer_the_digital_shelf_items_of_the_search_term_with_their_units()
+        {
+            var s = await NewItemsAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_items set isdigitalshelf = 1, sellable = true, installedappid = 0 where itemid in (@a, @b); " +
+                "update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @a)", ("a", s.First), ("b", s.Second));
+            var order = new { LobId = s.Lob, SearchTerm = s.Tag, OrderType = 1, Page = 1, Rows = 10 };
+
+            var items = (JArray)(await _host.PostAsync("/action/galmelio/transact/items/getitemsfororder", order))["Result"];
+            Assert.Equal(new[] { s.First, s.Second }, items.Select(i => (long)i["ItemId"]).OrderBy(i => i));
+            Assert.All(items, i => Assert.Equal("Nos", (string)i["UnitName"]));
+
+            var options = (JArray)(await _host.PostAsync("/action/galmelio/transact/items/itemsautocompletefororder", order))["Result"];
+            Assert.Contains(options, o => (string)o["Id"] == s.First.ToString() && (string)o["Label"] == $"Steel Pipe 1in (SP1-{s.Tag})  - {s.Tag}1");
+        }
 }
 }
