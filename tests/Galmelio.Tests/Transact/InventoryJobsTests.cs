@@ -503,7 +503,7 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task Order_item_reads_offer_the_digital_shelf_items_of_the_search_term_with_their_units()
+        public async Task Order_item_reads_offer_the_items_of_the_search_term_of_their_inventory_types_with_their_units()
         {
             var s = await NewItemsAsync();
             await HostFixture.SqlAsync("update galmeliotransact_items set isdigitalshelf = 1, sellable = true, installedappid = 0 where itemid in (@a, @b); " +
@@ -516,6 +516,12 @@ namespace Galmelio.Tests.Transact
 
             var options = (JArray)(await _host.PostAsync("/action/galmelio/transact/items/itemsautocompletefororder", order))["Result"];
             Assert.Contains(options, o => (string)o["Id"] == s.First.ToString() && (string)o["Label"] == $"Steel Pipe 1in (SP1-{s.Tag})  - {s.Tag}1");
+
+            // The variants read offers the service, receivable/payable and fixed-asset items only.
+            Assert.Empty((JArray)(await _host.PostAsync("/action/galmelio/transact/items/getvariantsfororder", order))["Result"]);
+            await HostFixture.SqlAsync("update galmeliotransact_products set inventorytypeid = 2 where productid = (select productid from galmeliotransact_items where itemid = @a)", ("a", s.First));
+            var variants = (JArray)(await _host.PostAsync("/action/galmelio/transact/items/getvariantsfororder", order))["Result"];
+            Assert.Equal(new[] { s.First, s.Second }, variants.Select(i => (long)i["ItemId"]).OrderBy(i => i));
         }
 }
 }
