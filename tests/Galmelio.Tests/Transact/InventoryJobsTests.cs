@@ -66,6 +66,14 @@ namespace Galmelio.Tests.Transact
 
             var byType = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/itemautocompletebyinventorytype?inventorytypeid=1&lobid={s.Lob}&invoicetypeid=1&term={s.Tag}"))["Result"];
             Assert.Equal(new[] { s.First.ToString(), s.Second.ToString(), "-1" }, byType.Select(o => (string)o["Id"]));
+
+            // The invoice autocompletes offer sell items of inventory types 1 and 2 whose internal name holds the term.
+            await HostFixture.SqlAsync("update galmeliotransact_items set issellitem = true, internalname = partno where itemid in (@a, @b); " +
+                "update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @a)", ("a", s.First), ("b", s.Second));
+            var other = (JArray)(await _host.PostAsync("/action/galmelio/transact/items/getitemsdcitemsandinvoiceitems", new { term = s.Tag, LobId = s.Lob, ItemIds = new[] { s.Second } }))["Result"];
+            Assert.Equal(s.First.ToString(), (string)Assert.Single(other)["Id"]);
+            var chosen = (JArray)(await _host.PostAsync("/action/galmelio/transact/items/getebitemsforinvoice", new { term = s.Tag, LobId = s.Lob, ItemIds = new[] { s.Second } }))["Result"];
+            Assert.Equal(s.Second.ToString(), (string)Assert.Single(chosen)["Id"]);
         }
 
         [Fact]
