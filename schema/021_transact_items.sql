@@ -48,3 +48,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_pospacks (
 CREATE TABLE IF NOT EXISTS galmeliodcms_taxonomies (
     taxid bigserial PRIMARY KEY, contenttypeid bigint, detailsjson text,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- An item's settings (ItemSettingEntity / ItemSettings Info): warranty, mileage and the like, a row a setting name.
+CREATE TABLE IF NOT EXISTS galmeliotransact_itemsettings (
+    itemsettingid bigserial PRIMARY KEY, itemid bigint, settingname varchar(200), settingvalue varchar(500),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

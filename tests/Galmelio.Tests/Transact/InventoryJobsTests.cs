@@ -531,5 +531,26 @@ namespace Galmelio.Tests.Transact
             var variants = (JArray)(await _host.PostAsync("/action/galmelio/transact/items/getvariantsfororder", order))["Result"];
             Assert.Equal(new[] { s.First, s.Second }, variants.Select(i => (long)i["ItemId"]).OrderBy(i => i));
         }
+
+        [Fact]
+        public async Task Item_warranty_and_specification_saves_keep_one_setting_a_name_and_the_specifications_description()
+        {
+            var s = await NewItemsAsync();
+            var warranty = new { ItemId = s.First, ItemSettingId = 0, Warranty_HasWarranty = true, Warranty_Duration_Number = 12, Warranty_Duration_Tenure = "Months", Warranty_AppliedFrom = "Invoice", WarrantyProvider = "Maker" };
+
+            for (int i = 0; i < 2; i++)
+                Assert.Equal("Warranty Setting Saved Successfully", (string)(await _host.PostAsync("/action/galmelio/transact/items/saveitemwarranty", warranty))["Message"]);
+
+            Assert.Equal("GalmelioTransact_Items_Warranty_Duration_Number=12,GalmelioTransact_Items_Warranty_Duration_Tenure=Months,GalmelioTransact_Items_Warranty_HasWarranty=True,GalmelioTransact_Items_Warranty_Provider=Maker,Warranty_AppliedFrom=Invoice",
+                (string)await HostFixture.SqlAsync("select string_agg(settingname || '=' || settingvalue, ',' order by settingname) from galmeliotransact_itemsettings where itemid = @i and createdby = 7", ("i", s.First)));
+
+            long specification = await IdAsync("insert into galmeliotransact_specifications (specificationname) values ('Diameter') returning specificationid");
+            await HostFixture.SqlAsync("insert into galmeliotransact_specificationitems (specificationid, itemid, description) values (@s, @i, '')", ("s", specification), ("i", s.First));
+
+            var described = await _host.PostAsync("/action/galmelio/transact/items/saveitemspecificationdescription", new { Items = new[] { new { SpecificationId = specification, Description = "1 inch" } } });
+
+            Assert.Equal("Description Added Successfully", (string)described["Message"]);
+            Assert.Equal("1 inch", (string)await HostFixture.SqlAsync("select description from galmeliotransact_specificationitems where specificationid = @s", ("s", specification)));
+        }
 }
 }
