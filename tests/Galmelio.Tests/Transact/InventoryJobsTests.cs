@@ -121,6 +121,14 @@ namespace Galmelio.Tests.Transact
                 Assert.Equal("SP2-" + s.Tag, (string)o["Pack"]["Sku"]);
                 Assert.Equal(180m, (decimal)o["Pack"]["AmountPerPack"]);
             });
+
+            // An item without packs takes its packs from the taxonomy of the content type given.
+            long contentType = await NewOutOfSequenceIdAsync();
+            await HostFixture.SqlAsync("insert into galmeliodcms_taxonomies (contenttypeid, detailsjson) values (@c, @d)", ("c", contentType), ("d", $"[{{\"GS2Id\":{s.First},\"GS2Name\":\"Steel Pipe 1in\",\"FetchID\":4}}]"));
+            var taxonomy = Assert.Single((JArray)(await _host.PostAsync("/action/galmelio/transact/items/getrelatedofferwithprice", new { ProductIds = new[] { s.Second }, BacklogTid = contentType }))["Result"]);
+            Assert.Equal(s.Second, (long)taxonomy["ItemId"]);
+            Assert.Equal(4, (int)taxonomy["Pack"]["PackCount"]);
+            Assert.Equal("SP1-" + s.Tag, (string)taxonomy["Pack"]["Sku"]);
         }
 
         [Fact]
