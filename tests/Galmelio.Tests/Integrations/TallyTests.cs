@@ -17,7 +17,7 @@ namespace Galmelio.Tests.Integrations
         public async Task VoucherTypesAreExportedAsTallyVoucherTypeMasters()
         {
             var name = "Sales " + Guid.NewGuid().ToString("N").Substring(0, 8) + " & Co";
-            await HostFixture.SqlAsync("insert into unibase_series (seriesname, tenantid) values (@n, 1)", ("n", name));
+            await HostFixture.SqlAsync("insert into unibase_series (seriesname, lastupdateddate, tenantid) values (@n, now() - interval '1 minute', 1)", ("n", name));
             var body = new
             {
                 settings = new object[] { new { SettingName = "ISXML", SettingValue = "true" }, new { SettingName = "REMOTEPK", SettingValue = "seriesid", SettingTypeId = 26 } },

@@ -45,6 +45,15 @@ namespace Galmelio.Tests.Transact
             {
                 var numbered = await _host.PostAsync(form, body, user);
                 Assert.Matches("^[0-9]+$", (string)numbered["Result"]["Obj"]["CouponNo"]);
+                // "1": the first series of the app the form is saved in.
+                await Sql("update galmeliotransact_couponsettings set settingvalue = '1' where settingname = @s", ("s", setting));
+                var app = NewId();
+                var unnumbered = await _host.PostAsync(form + "?appid=" + app, body, user, ok: false);
+                Assert.Equal("please create coupon series.", (string)unnumbered["Message"]);
+                var series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid) values ('Coupons', 'CP-', 7, 4, @a, 1) returning seriesid", ("a", app));
+                var fromSeries = await _host.PostAsync(form + "?appid=" + app, body, user);
+                Assert.Equal("CP-0007", (string)fromSeries["Result"]["Obj"]["CouponNo"]);
+                Assert.Equal(8L, Convert.ToInt64(await Sql("select nextnumber from unibase_series where seriesid = @id", ("id", series))));
             }
             finally
             {

@@ -104,11 +104,13 @@ namespace Unibase.Platform.Series.Managers
         public Task<SelectResponse<List<Infos.Series>>> GetSeriesByInstallAppIdAsync(SelectRequest request, long installedAppId) =>
             GetListAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("installedappid", installedAppId)));
 
-        /// <summary>The series whose name holds the term (all of them for an empty term), in the request's order.</summary>
+        /// <summary>The series the request's filter keeps, of the installed app the request is made in (of every app
+        /// when none), whose name holds the term (all of them for an empty term), in the request's order.</summary>
         public Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term = null)
         {
-            var srequest = SelectRequest.FromRequest(request).SortBy(request.Sort);
-            if (!string.IsNullOrEmpty(term)) srequest.Filter(Exp.Like("seriesname", term));
+            var srequest = SelectRequest.FromRequest(request).SortBy(request.Sort).Filter(request.Filter());
+            if (request.ContextAppId != 0) srequest.Filter(srequest.Filter() & Exp.Eq("installedappid", request.ContextAppId));
+            if (!string.IsNullOrEmpty(term)) srequest.Filter(srequest.Filter() & Exp.Like("seriesname", term));
             return GetListAsync<Infos.Series>(srequest);
         }
 
