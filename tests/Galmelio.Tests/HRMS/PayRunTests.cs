@@ -142,6 +142,8 @@ namespace Galmelio.Tests.HRMS
             var r = await SetUpAsync(rows: false);
 
             Assert.Equal("success", (string)(await _host.PostAsync(Action + "refreshpayrunbyid?payrunid=" + r.PayRun))["Message"]);
+            // The master-data refresh has an empty body in the first commit: it answers Ok and changes nothing.
+            Assert.Equal("Ok", (string)(await _host.PostAsync(Action + "refreshmasterdata"))["Status"]);
             // 14 days present of 23 working days: 25,000 of basic gives 15,217.39.
             var rows = (string)await Sql("select string_agg(pe.employeeid || ':' || pe.payable_days || '/' || pe.actualpayable_days || ':' || c.amount, ',' order by pe.employeeid) from galmeliopayroll_payrunemployees pe join galmeliopayroll_payrunemployeesalarycomponents c on c.payrunemployeeid = pe.payrunemployeeid and c.salarycomponentid = @b where pe.payrunid = @p", ("p", r.PayRun), ("b", r.Basic));
             Assert.Equal(r.FirstEmployee + ":14.00/23.00:15217.39," + r.SecondEmployee + ":14.00/23.00:12173.91", rows);
@@ -154,6 +156,17 @@ namespace Galmelio.Tests.HRMS
             await Sql("update galmeliopayroll_payrunemployeesalarycomponents set amount = 1 where payrunemployeeid in (select payrunemployeeid from galmeliopayroll_payrunemployees where payrunid = @p)", ("p", r.PayRun));
             await _host.PostAsync("/form/Galmelio.HRMS.Payroll.ActionProviders.PayrunPostActionProvider", new { defaultPKValue = r.PayRun, requestObject = new { RequestObj = new { payrunid = r.PayRun } } });
             Assert.Equal(15217.39m, Convert.ToDecimal(await Sql("select c.amount from galmeliopayroll_payrunemployees pe join galmeliopayroll_payrunemployeesalarycomponents c on c.payrunemployeeid = pe.payrunemployeeid and c.salarycomponentid = @b where pe.payrunid = @p and pe.employeeid = @e", ("p", r.PayRun), ("b", r.Basic), ("e", r.FirstEmployee))));
+        }
+
+        [Fact]
+        public async Task AnEmployeesAttendanceIsReadForThePeriod()
+        {
+            var r = await SetUpAsync(rows: false);
+
+            // The id given is read as the employee's (the attendance manager's EmployeeId).
+            var rows = JArray.Parse((string)(await _host.GetAsync(Select + "getpayrundetails?payrunemployeeid=" + r.FirstEmployee + "&fromdate=2025-01-01&todate=2025-01-31"))["Result"]);
+            var row = Assert.Single(rows);
+            Assert.Equal("14:0:23", (decimal)row["presentdays"] + ":" + (decimal)row["lopdays"] + ":" + (decimal)row["totalworkingdays"]);
         }
 
         [Fact]
@@ -335,7 +348,32 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal("2:TR001:" + stage + ":2025-01-01:2025-01-15", (string)await Sql("select payruntypeid || ':' || code || ':' || stageid || ':' || fromdate::date || ':' || todate::date from galmeliopayroll_payrun where payrunid = @p", ("p", run)));
             Assert.Equal(r.FirstEmployee + ":11.00:23.00", (string)await Sql("select employeeid || ':' || payable_days || ':' || actualpayable_days from galmeliopayroll_payrunemployees where payrunid = @p", ("p", run)));
         }
-            [Fact]
+        [Fact]
+        public async Task AFinishedPayRunIsCompletedWithItsSalaryJournalAndItsEmployeesMarkedPaid()
+        {
+            var r = await SetUpAsync();
+            var completed = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Completed', @s, 4, 1) returning stageid",
+                ("a", r.App), ("s", await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'completed') returning stagestatusid")));
+            // Only the first installed pay-run app is looked up: this test's.
+            await Sql("update unibase_installedapps set uniquename = 'Galmelio_Extension_HRMs_PayRun_App_PayRun_Old' where uniquename = 'Galmelio_Extension_HRMs_PayRun_App_PayRun' and installedappid <> @a", ("a", r.App));
+            var salaries = await Id("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Salaries', 1) returning ledgerid");
+            var payable = await Id("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Salary Payable', 1) returning ledgerid");
+            await Sql("update galmeliopayroll_salarycomponents set ledgerid = @l", ("l", payable));
+            await Sql("update galmeliopayroll_payrun set ledgerid = @l where payrunid = @p", ("l", salaries), ("p", r.PayRun));
+            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname) select 'Journal', 'Galmelio_Sales_Transact_Transact_Sample_Journals' where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Galmelio_Sales_Transact_Transact_Sample_Journals')");
+            await Sql("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+                ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
+
+            await _host.PostAsync(Forms + "UpdatePayrunStageChangeActionProvider", new { defaultPKValue = r.PayRun, requestObject = new { RequestObj = new { payrunid = r.PayRun, stageid = r.Draft } } });
+
+            Assert.Equal(completed, await Id("select stageid from galmeliopayroll_payrun where payrunid = @p", ("p", r.PayRun)));
+            var journal = await Id("select journalid from galmeliotransact_journals where refid = @p", ("p", r.PayRun.ToString()));
+            // The net pay of both employees (35,000 and 20,000): owed on the components' ledger, spent on the run's.
+            Assert.Equal(payable + ":0:55000," + salaries + ":55000:0", (string)await Sql("select string_agg(ledgerid || ':' || debit::int || ':' || credit::int, ',' order by credit desc) from galmeliotransact_journalentries where journalid = @j", ("j", journal)));
+            Assert.Equal(2, Convert.ToInt32(await Sql("select count(*) from galmeliopayroll_payrunemployees where payrunid = @p and ispayment", ("p", r.PayRun))));
+        }
+
+        [Fact]
         public async Task PayrunPayable_SavesTheVoucherOfThePayment_LocksItAndRecordsEachEmployeesPayment()
         {
             var payRun = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
