@@ -60,7 +60,9 @@ namespace Galmelio.Tests.HRMS
             }
             r.FirstEmployee = await Employee("Asha", 600000, 25000);
             r.SecondEmployee = await Employee("Ravi", 480000, 20000);
-            r.PayRun = await Id("insert into galmeliopayroll_payrun (payrunname, payruntypeid, fromdate, todate, paymentdate, installedappid, stageid, versionguid, tenantid, createddate) values ('Jan', 1, '2025-01-01', '2025-01-31', '2025-02-01', @a, @s, @g, 1, now()) returning payrunid", ("a", r.App), ("s", r.Draft), ("g", r.Guid));
+            // A journal's refid names the pay run: an id of its own, apart from the small ids other documents' journals name.
+            r.PayRun = await Id("insert into galmeliopayroll_payrun (payrunid, payrunname, payruntypeid, fromdate, todate, paymentdate, installedappid, stageid, versionguid, tenantid, createddate) values (@id, 'Jan', 1, '2025-01-01', '2025-01-31', '2025-02-01', @a, @s, @g, 1, now()) returning payrunid",
+                ("id", Random.Shared.NextInt64(1_000_000, 1_000_000_000)), ("a", r.App), ("s", r.Draft), ("g", r.Guid));
             if (!rows) return r;
             long PayRunEmployee(long employee, decimal net) => Id("insert into galmeliopayroll_payrunemployees (payrunid, employeeid, payrunstatusid, fromdate, todate, netpay, grosspay, payable_days, actualpayable_days, lop_days, tenantid) values (@p, @e, 1, '2025-01-01', '2025-01-31', @n, @n, 14, 23, 0, 1) returning payrunemployeeid", ("p", r.PayRun), ("e", employee), ("n", net)).Result;
             r.First = PayRunEmployee(r.FirstEmployee, 35000);
