@@ -230,7 +230,8 @@ namespace Galmelio.Tests.Transact
                 });
                 Assert.Equal("Sucess", (string)result["Message"]);
                 Assert.Equal(payment, (long)result["Result"]["PkValue"]);
-                return await Id("select journalid from galmeliotransact_journals where refid = @r", ("r", payment.ToString()));
+                // Another document's journal may name the same refid (a loan's id): the one just posted is the latest.
+                return await Id("select max(journalid) from galmeliotransact_journals where refid = @r", ("r", payment.ToString()));
             }
 
             long paid = await PostAsync(typeof(Galmelio.CRM.Contacts.ActionProviders.TendersPaymentActionProvider), 5000);
