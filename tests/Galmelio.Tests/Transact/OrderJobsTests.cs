@@ -189,6 +189,47 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task Pending_quantities_and_delivery_checks_give_the_whole_order_pending_before_any_challan()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+            const string O = "/select/galmelio/transact/orders/";
+            long widgetLine = await Id("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
+
+            var summary = ((JArray)(await _host.GetAsync($"{O}getorderitemsummary?orderid={s.Order}&ispendingqty=true"))["Result"]).OrderBy(l => (string)l["ItemName"]).ToList();
+            Assert.Equal(new[] { 1m, 2m }, summary.Select(l => (decimal)l["PendingQty"]));
+            Assert.Equal(2m, (decimal)(await _host.GetAsync($"{O}getpendingorderitemqty?orderitemid={widgetLine}"))["Result"]["PendingQty"]);
+            Assert.Equal(2m, (decimal)(await _host.GetAsync($"{O}getitempendingqty?orderid={s.Order}&itemid={s.Widget}&dctype=2&orderitemid={widgetLine}"))["Result"]["PendingQty"]);
+            // A sales order is no payback claim: its claim summary is empty.
+            Assert.Equal(0L, (long)(await _host.GetAsync($"{O}getclaimpendingquantity?claimid={s.Order}"))["Result"]["OrderItemId"]);
+
+            foreach (var check in new[] { "checkorderdccompleted", "checkorderdccompleted_new", "checkorderstockreservationcompleted" })
+            {
+                var done = (await _host.GetAsync($"{O}{check}?orderid={s.Order}&dctypeid=2"))["Result"];
+                Assert.Equal(3m, (decimal)done["OrderQuantity"]);
+                Assert.Equal(0m, (decimal)done["DcQty"]);
+            }
+        }
+
+        [Fact]
+        public async Task Quantities_refresh_and_a_line_with_nothing_delivered_is_not_adjusted_to_zero()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+            const string A = "/action/galmelio/transact/orders/";
+            long widgetLine = await Id("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
+
+            Assert.Equal("Order DC, Invoice Quantities are Refreshed.", (string)(await _host.PostAsync($"{A}refreshdcandinvoiceqty?orderid={s.Order}"))["Message"]);
+            Assert.Equal("Order Items are Refreshed", (string)(await _host.PostAsync($"{A}refreshinvoicedqty?orderid={s.Order}"))["Message"]);
+            Assert.Equal(0m, Convert.ToDecimal(await HostFixture.SqlAsync("select sum(dcqty + invoicedqty) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order))));
+
+            var refused = await _host.PostAsync($"{A}adjustorderitemquantitybyitem?orderitemid={widgetLine}", ok: false);
+            Assert.Equal("Quantity can't be zero for item with SKU 'W-" + s.No + "'", (string)refused["Message"]);
+            Assert.Equal("Adjusted Order Quantity Successfully.", (string)(await _host.PostAsync($"{A}adjustorderitemquantitybyorder?orderid={s.Order}"))["Message"]);
+            Assert.Equal(3m, Convert.ToDecimal(await HostFixture.SqlAsync("select sum(quantity) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order))));
+        }
+
+        [Fact]
         public async Task Template_tokens_are_listed_written_in_lower_case_and_replaced()
         {
             long template = await Id("insert into galmeliocommunications_templates (templatename, templatetext, tenantid) values ('Order', '<p>{{OrderNo}} for {{CustomerName}}</p>', 1) returning templateid");
