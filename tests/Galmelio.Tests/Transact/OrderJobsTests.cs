@@ -230,6 +230,24 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task VoidOrder_moves_an_order_without_challans_or_invoices_to_the_void_stage_of_the_sales_order_app()
+        {
+            var s = await NewSaleAsync();
+            const string app = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder";
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select @n, 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", app));
+            long salesApp = await Id("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", app));
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Void', 9, @s, 1, 1 " +
+                "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 7)",
+                ("a", salesApp), ("s", await HostFixture.StageStatusAsync(7)));
+            long voidStage = await Id("select min(stageid) from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 7", ("a", salesApp));
+
+            var voided = await _host.PostAsync("/action/galmelio/transact/orders/voidorder?orderid=" + s.Order);
+            Assert.Equal("Order moved to Void", (string)voided["Message"]);
+            Assert.Equal(voidStage, await Id("select stageid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
+            Assert.Equal(7L, await Id("select orderstatusid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
+        }
+
+        [Fact]
         public async Task Template_tokens_are_listed_written_in_lower_case_and_replaced()
         {
             long template = await Id("insert into galmeliocommunications_templates (templatename, templatetext, tenantid) values ('Order', '<p>{{OrderNo}} for {{CustomerName}}</p>', 1) returning templateid");
