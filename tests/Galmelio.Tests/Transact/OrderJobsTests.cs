@@ -162,6 +162,17 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(s.Confirmed, (long)order["StageId"]);
         }
     
+        /// <summary>The sales order form (in the sale's app), with the order form's action (the lines) as its action; its id.</summary>
+        private static async Task<long> SalesOrderFormAsync(Sale s)
+        {
+            const string form = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder_CreateForm";
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_orders', 'orderid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", s.App), ("f", form));
+            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
+                "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
+            return await Id("select min(formid) from unibase_forms where uniquename = @f", ("f", form));
+        }
+
         [Fact]
         public async Task DuplicateOrder_saves_a_numbered_copy_with_the_lines_through_the_sales_order_form_in_its_first_stage()
         {
@@ -169,12 +180,7 @@ namespace Galmelio.Tests.Transact
             await SaveOrderFormAsync(s);
             // The company is the one of the order's branch (its bill-from address).
             await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
-            // The sales order form of the app, with the order form's action (the lines) as its action.
-            const string form = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder_CreateForm";
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_orders', 'orderid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
-            await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", s.App), ("f", form));
-            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
-                "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
+            await SalesOrderFormAsync(s);
             await HostFixture.SqlAsync("update galmeliotransact_orders set stageid = @c where orderid = @o", ("c", s.Confirmed), ("o", s.Order));
 
             var dup = await _host.PostAsync("/action/galmelio/transact/orders/duplicateorder?orderid=" + s.Order);
@@ -245,6 +251,32 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Order moved to Void", (string)voided["Message"]);
             Assert.Equal(voidStage, await Id("select stageid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
             Assert.Equal(7L, await Id("select orderstatusid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
+        }
+
+        [Fact]
+        public async Task ReSaveOrder_replays_the_kept_form_request_onto_the_order_and_drops_the_lines_it_no_longer_holds()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
+            long form = await SalesOrderFormAsync(s);
+            long widgetLine = await Id("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
+            // The order's form request as kept for re-saving (a user's edit: no stage sent): the Widget line alone, now 5.
+            var kept = new JObject
+            {
+                ["organizationid"] = s.Org, ["orgcontactid"] = s.OrgContact, ["companyid"] = 1, ["seriesid"] = s.Series, ["lobid"] = s.Lob, ["salespersonid"] = s.SalesPerson,
+                ["billingaddressid"] = s.Address, ["shippingaddressid"] = s.Address, ["billfromaddressid"] = s.Branch, ["shipfromaddressid"] = s.Branch, ["branchid"] = s.Branch,
+                ["paymenttermid"] = s.Term, ["ordertypeid"] = 1, ["installedappid"] = s.App, ["ispointsorder"] = "false", ["scrapdiscountamount"] = "0",
+                ["OrderItems"] = JsonConvert.SerializeObject(new[] { new { OrderItemId = widgetLine, ItemId = s.Widget, SKU = "W-" + s.No, Quantity = 5m, UnitPrice = 100m } })
+            };
+            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1) on conflict do nothing", ("u", s.SalesPerson), ("g", "u-" + s.No));
+            await HostFixture.SqlAsync("insert into temp_galmeliotransact_orders (orderid, formid, requestobject, unibaseid, tenantid) values (@o, @f, @r, @g, 1)",
+                ("o", s.Order), ("f", form), ("r", kept.ToString()), ("g", "u-" + s.No));
+
+            var resaved = await _host.PostAsync($"/action/galmelio/transact/orders/resaveorder?orderid={s.Order}&tenantid=1&formid={form}");
+            Assert.Equal("Sales Order Saved successfully", (string)resaved["Message"]);
+            Assert.Equal("5.0000", (string)await HostFixture.SqlAsync("select string_agg(quantity::text, ',') from galmeliotransact_orderitems where orderid = @o", ("o", s.Order)));
+            Assert.Equal(500m, Convert.ToDecimal(await HostFixture.SqlAsync("select totalamount from galmeliotransact_orders where orderid = @o", ("o", s.Order))));
         }
 
         [Fact]
