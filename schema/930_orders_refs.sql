@@ -97,3 +97,5 @@ ALTER TABLE galmeliocommunications_templates ADD COLUMN IF NOT EXISTS templateim
 ALTER TABLE galmeliotransact_contactdefault ADD COLUMN IF NOT EXISTS isprospect boolean DEFAULT false;
 -- Whether a series is numbered by hand (the series rules' read gives it).
 ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS manualnumbering boolean DEFAULT false;
+-- Items the purchase plan's MOQ reset recalculates (Item IsIFB, the filter ResetMOQs reads).
+ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS isifb boolean DEFAULT false;

@@ -565,6 +565,39 @@ namespace Galmelio.Tests.Transact
         }
     
         [Fact]
+        public async Task PurchasePlan_procedures_predict_the_lines_keep_the_branch_figures_and_reset_the_MOQ_from_six_months_of_challans()
+        {
+            var s = await NewSaleAsync();
+            const string O = "/action/galmelio/transact/orders/";
+            long plan = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, billingaddressid, branchids, estimatetypeid, tenantid) values (@no, @o, @l, @b, @bs, 14, 1) returning estimateid",
+                ("no", "PP-" + s.No), ("o", s.Org), ("l", s.Lob), ("b", s.Branch), ("bs", s.Branch.ToString()));
+            await HostFixture.SqlAsync("update galmeliotransact_items set purchasable = true where itemid in (@w, @g)", ("w", s.Widget), ("g", s.Gadget));
+            await HostFixture.SqlAsync("insert into galmeliotransact_itembranches (itemid, branchid, minqty, roq, avg, ismanualentry, tenantid) values (@i, @b, 5, 10, 3, false, 1)", ("i", s.Widget), ("b", s.Branch));
+
+            // No stock and no open orders: the Widget is below its minimum of 5 and its reorder quantity 10 is suggested; the Gadget has no levels.
+            await _host.PostAsync($"{O}predictpurchaseplan_proc?estimateid={plan}");
+            Assert.Equal("Gadget:0:2,Widget:10:1", (string)await HostFixture.SqlAsync("select string_agg(itemname || ':' || suggestedpacks::int || ':' || loadtypeid, ',' order by itemname) from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan)));
+
+            await _host.PostAsync($"{O}refreshpurchaseplancalculations_proc?estimateid={plan}&itemid={s.Widget}");
+            var figures = JObject.Parse((string)await HostFixture.SqlAsync("select calculations from galmeliotransact_purchaseplancalculations where estimateid = @p and itemid = @i and branch_id = @b", ("p", plan), ("i", s.Widget), ("b", s.Branch)));
+            Assert.Equal(5m, (decimal)figures["MinQty"]);
+            Assert.Equal(10m, (decimal)figures["ReorderQty"]);
+
+            // 60 Widgets out this month on a completed challan, none the five months before; lead time 60 days, service level 95%:
+            // average 10, deviation sqrt(600), safety stock round(sqrt(2 x 600) x 1.6449) = 57, reorder 2 x 10 + 57 = 77.
+            await HostFixture.SqlAsync("update galmeliotransact_items set isifb = true where itemid = @w", ("w", s.Widget));
+            await HostFixture.SqlAsync("insert into galmeliotransact_itemalias (itemid, contactid, leadtime, sdleadtime, servicelevel, tenantid) values (@i, @o, 60, 0, 95, 1)", ("i", s.Widget), ("o", s.Org));
+            long done = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Completed', @s, 1, 1) returning stageid", ("a", s.App), ("s", await HostFixture.StageStatusAsync(6)));
+            long dc = await Id("insert into galmeliotransact_dcs (dctypeid, orderid, stageid, dcdate, tenantid) values (2, @o, @s, now(), 1) returning dcid", ("o", s.Order), ("s", done));
+            await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_deliveredqty, tenantid) values (@d, @i, 60, 1)", ("d", dc), ("i", s.Widget));
+            await HostFixture.SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
+
+            await _host.PostAsync($"{O}resetmoq_proc?estimateid={plan}");
+            Assert.Equal("57,77,10", (string)await HostFixture.SqlAsync("select minqty::int || ',' || roq::int || ',' || avg::int from galmeliotransact_itembranches where itemid = @i and branchid = @b", ("i", s.Widget), ("b", s.Branch)));
+            Assert.Equal(77m, Convert.ToDecimal(await HostFixture.SqlAsync("select suggestedpacks from galmeliotransact_purchaseplanitems where estimateid = @p and itemid = @i", ("p", plan), ("i", s.Widget))));
+        }
+
+        [Fact]
         public async Task OrderPre_fills_an_integration_order_from_the_customer_and_the_items_by_code()
         {
             var s = await NewSaleAsync();
