@@ -150,6 +150,11 @@ namespace Galmelio.Tests.Integrations
             // The gateway answers the order unpaid: no payment comes of it.
             var details = await ServiceAsync("/welviviapaymentgateway_getwelviviapaymentdetails", new JObject { ["orderid"] = reference }.ToString());
             Assert.Equal("NOT_ATTEMPTED", (string)details[0]["payment_status"]);
+            // 009 updatepaymenttransactionstatus asks the gateway: unpaid, the order is answered as it is, with no invoice raised.
+            var unpaid = await _host.PostAsync("/action/galmelio/transact/orders/updatepaymenttransactionstatus?refid=" + reference);
+            Assert.Equal("Payment Status Updated Successfully", (string)unpaid["Message"]);
+            Assert.Equal(order, (long)unpaid["Result"]["OrderId"]);
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_invoices where orderid = @o", ("o", order)));
         }
     
         [Fact]
