@@ -545,6 +545,46 @@ namespace Galmelio.Tests.Transact
         }
     
         [Fact]
+        public async Task SendRFQ_saves_a_numbered_quotation_for_each_supplier_of_the_indent_when_it_moves_to_RFQ_sent()
+        {
+            var s = await NewSaleAsync();
+            await CustomerAsync(s);
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b where contactid = @u", ("b", s.Branch), ("u", s.SalesPerson));
+            // The purchase quotation app (its first stage and its series) and its form, with the quotation lines' action.
+            const string quotes = "Galmelio_Extension_Transact_PurchaseEstimate_App_PurchaseEstimate";
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) select @n, 'galmeliotransact_estimates', 'estimateid', 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", quotes));
+            long app = await Id("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", quotes));
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Draft', 1, @s, 1, 1 " +
+                "where not exists (select 1 from unibase_stages where installedappid = @a)", ("a", app), ("s", await HostFixture.StageStatusAsync(1)));
+            long draft = await Id("select stageid from unibase_stages where installedappid = @a order by stageindex, stageid limit 1", ("a", app));
+            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) select 'PQ', 'PQ-', 1, 3, @a, 1, 1, 1, 1 " +
+                "where not exists (select 1 from unibase_series where installedappid = @a)", ("a", app));
+            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (8, 'Purchase Estimate') on conflict (ordertypeid) do nothing");
+            const string form = "Galmelio_Extension_Transact_PurchaseEstimate_App_PurchaseEstimate_CreatePurchaseEstimate";
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_estimates', 'estimateid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", app), ("f", form));
+            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'EstimateItems', 'Galmelio.Transact.Estimates.ActionProviders.EstimateItemsActionProvider', formid from unibase_forms f " +
+                "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
+            // The indent: 5 Widgets, whose quotation is asked from the customer (here a supplier).
+            long rfqSent = await Id("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'RFQ Sent', 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", await HostFixture.StageStatusAsync(4)));
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname) values (1, 'Galmelio Co') on conflict (companyid) do nothing");
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
+            var guid = Guid.NewGuid().ToString();
+            long indent = await Id("insert into galmeliotransact_purchaseindent (indentno, companyid, branchid, stageid, versionguid, tenantid) values (@n, 1, @b, @st, @g, 1) returning purchaseindentid",
+                ("n", "PI-" + s.No), ("b", s.Branch), ("st", s.Draft), ("g", guid));
+            long line = await Id("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @i, 5, 1) returning purchaseindentitemid", ("p", indent), ("i", s.Widget));
+            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseindentrfq (purchaseindentitemid, purchaseindentid, itemid, contactid, qty, tenantid) values (@l, @p, @i, @c, 5, 1)",
+                ("l", line), ("p", indent), ("i", s.Widget), ("c", s.Org.ToString()));
+
+            var moved = await _host.PostAsync("/field/Galmelio.Transact.Orders.ActionProviders.SendRFQStageChangeActionProvider", new { versionguid = guid, oldId = s.Draft, newId = rfqSent }, user: s.SalesPerson, ok: false);
+            Assert.Equal("Indent Stage Changed Successfully", (string)moved["Message"]);
+            long quote = await Id("select estimateid from galmeliotransact_estimates where indentid = @p and organizationid = @o", ("p", indent), ("o", s.Org));
+            Assert.Matches("^PQ-[0-9]{3}$", (string)await HostFixture.SqlAsync("select estimateno from galmeliotransact_estimates where estimateid = @e", ("e", quote)));
+            Assert.Equal(draft, await Id("select stageid from galmeliotransact_estimates where estimateid = @e", ("e", quote)));
+            Assert.Equal(5m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", quote), ("i", s.Widget))));
+        }
+
+        [Fact]
         public async Task EditROQ_writes_the_plan_line_the_supplier_lead_times_and_the_branch_stock_levels()
         {
             var s = await NewSaleAsync();
