@@ -61,9 +61,12 @@ namespace Galmelio.Tests
             return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
         }
 
-        public async Task<JToken> GetAsync(string path)
+        /// <summary>Reads as the given user (default 7).</summary>
+        public async Task<JToken> GetAsync(string path, long? user = null)
         {
-            var response = await Client.GetAsync(path);
+            var request = new HttpRequestMessage(HttpMethod.Get, path);
+            if (user != null) request.Headers.Add("X-User-Id", user.ToString());
+            var response = await Client.SendAsync(request);
             var text = await response.Content.ReadAsStringAsync();
             Assert.True(response.IsSuccessStatusCode, path + ": " + (int)response.StatusCode + " " + text);
             return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);

@@ -108,7 +108,7 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task GetOrderItems_lists_the_lines_of_the_order_with_item_and_unit()
+        public async Task GetOrderItems_lists_the_lines_of_the_order_with_item_and_unit_and_what_is_left_to_invoice()
         {
             var s = await NewSaleAsync();
             await SaveOrderFormAsync(s);
@@ -122,6 +122,13 @@ namespace Galmelio.Tests.Transact
             long line = (long)lines[1]["OrderItemId"];
             var one = await _host.GetAsync("/select/galmelio/transact/orders/getorderitem?orderitemid=" + line);
             Assert.Equal(s.Widget, (long)one["Result"]["ItemId"]);
+
+            // What is left to invoice, for a user of a branch (the tax account of a line is the branch's): all of both lines, nothing in stock.
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b where contactid = @u", ("b", s.Branch), ("u", s.SalesPerson));
+            var pending = ((JArray)(await _host.GetAsync($"/select/galmelio/transact/Orders/getpendingitemsforinvoice?orderid={s.Order}&ismergeorder=false", user: s.SalesPerson))["Result"])
+                .OrderBy(l => (string)l["ItemName"]).ToList();
+            Assert.Equal(new[] { 1m, 2m }, pending.Select(l => (decimal)l["Quantity"]));
+            Assert.Equal(0m, (decimal)pending[1]["AvailableQty"]);
         }
 
         [Fact]
