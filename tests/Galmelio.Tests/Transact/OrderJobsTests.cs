@@ -592,6 +592,25 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetLastOrder_gives_the_newest_order_of_the_customer_default_contact_and_the_stage_of_a_kind_is_the_sales_order_app_first()
+        {
+            var s = await NewSaleAsync();
+            await CustomerAsync(s);
+            // The customer's default contact (a user of its organization).
+            await HostFixture.SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, tenantid, statusid) values (@oc, @o, 1, 1)", ("oc", s.OrgContact), ("o", s.Org));
+            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1) on conflict do nothing", ("u", s.OrgContact), ("g", "oc-" + s.No));
+            var last = await _host.GetAsync("/select/galmelio/transact/orders/getlastorder?contactid=" + s.Org);
+            Assert.Equal(s.No, (string)last["Result"]["OrderNo"]);
+
+            long salesApp = await Id("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Confirmed', 2, @s, 1, 1 " +
+                "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 2)",
+                ("a", salesApp), ("s", await HostFixture.StageStatusAsync(2)));
+            long confirmed = await Id("select st.stageid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 2 order by st.stageindex, st.stageid limit 1", ("a", salesApp));
+            Assert.Equal(confirmed, (long)(await _host.GetAsync("/select/galmelio/transact/orders/getstageidbyordertypeandrefstatus?ordertypeid=1&refstatusid=2"))["Result"]);
+        }
+
+        [Fact]
         public async Task EditROQ_writes_the_plan_line_the_supplier_lead_times_and_the_branch_stock_levels()
         {
             var s = await NewSaleAsync();
