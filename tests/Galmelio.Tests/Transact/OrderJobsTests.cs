@@ -611,6 +611,17 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetItemDetails_gives_the_items_with_no_stock_and_no_purchase_price_before_any_challan_or_purchase_invoice()
+        {
+            var s = await NewSaleAsync();
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b where contactid = @u", ("b", s.Branch), ("u", s.SalesPerson));
+            var items = ((JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getitemdetails?itemids={s.Widget},{s.Gadget}", user: s.SalesPerson))["Result"]).OrderBy(i => (string)i["ItemName"]).ToList();
+            Assert.Equal(new[] { "Gadget", "Widget" }, items.Select(i => (string)i["ItemName"]));
+            Assert.All(items, i => { Assert.Equal(0m, (decimal)i["AvailableQuantity"]); Assert.Equal(0m, (decimal)i["PurchasePrice"]); });
+            Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getlatestpurchaseprice?itemids={s.Widget},{s.Gadget}"))["Result"]);
+        }
+
+        [Fact]
         public async Task EditROQ_writes_the_plan_line_the_supplier_lead_times_and_the_branch_stock_levels()
         {
             var s = await NewSaleAsync();
