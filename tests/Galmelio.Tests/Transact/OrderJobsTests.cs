@@ -622,6 +622,27 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetClaimDetails_gives_a_purchase_claim_the_claim_order_customer_and_line_of_business_at_the_user_branch()
+        {
+            var s = await NewSaleAsync();
+            await CustomerAsync(s);
+            const string app = "Galmelio_Extension_Transact_PurchaseClaim_App_PurchaseClaim";
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select @n, 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", app));
+            // The user's branch, of company 1 (the sign-in's company), is the claim order's branch.
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b, installedappid = @a where contactid = @u", ("b", s.Branch), ("a", s.App), ("u", s.SalesPerson));
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname) values (1, 'Galmelio Co') on conflict (companyid) do nothing");
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
+            await HostFixture.SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
+
+            var claim = (await _host.GetAsync("/select/galmelio/transact/orders/getclaimdetails?claimid=" + s.Order, user: s.SalesPerson))["Result"];
+            Assert.Equal(s.Branch, (long)claim["BranchId"]);
+            Assert.Equal(s.Lob, (long)claim["LobId"]);
+            Assert.Equal("Acme Traders", (string)claim["OrganizationName"]);
+            Assert.Equal("Sales Person Sam", (string)claim["SalesPersonName"]);
+            Assert.Equal(s.Address, (long)claim["ShipFromAddressId"]);
+        }
+
+        [Fact]
         public async Task EditROQ_writes_the_plan_line_the_supplier_lead_times_and_the_branch_stock_levels()
         {
             var s = await NewSaleAsync();
