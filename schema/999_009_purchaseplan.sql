@@ -44,10 +44,13 @@ BEGIN
     DELETE FROM galmeliotransact_purchaseplanitems WHERE estimateid = p_estimateid;
     INSERT INTO galmeliotransact_purchaseplanitems (estimateid, loadtypeid, orderitemid, itemid, itemname, sku, packsize, packcount, productid, unitname,
         inwardorderpacks, outwardorderpacks, packs, suggestedpacks, suggestedquantity, minpacks, reorderpacks, avgpacks, minqty, reorderqty, avgqty,
-        leadtime, sdleadtime, servicelevel, total_inwardquantity, total_outwardquantity, ismanualentry, availablequantity, availablepacks, unitprice, branchid)
+        leadtime, sdleadtime, servicelevel, total_inwardquantity, total_outwardquantity, ismanualentry, availablequantity, availablepacks, unitprice, branchid,
+        purchaseprice, confirmedqty, confirmedpacks, confirmedpieces, confirmedunitprice, confirmeddiscountamount, confirmeddiscountvalue, confirmeddiscountpercent,
+        taxgroupid, taxtotal, discountamount, rowgrossamount, rowdiscount, rowaccessableamount, isselectall, isconfirmed, availablepieces)
     SELECT p_estimateid, CASE WHEN o.qty > 0 OR o.inward > 0 THEN 1 ELSE 2 END, 0, o.itemid, o.itemname, o.sku, o.packsize, o.packcount, o.productid, o.unitname,
         o.inward, o.outward, o.qty, o.qty, o.qty, o.minqty, o.roq, o.avg, o.minqty, o.roq, o.avg,
-        o.leadtime, o.sdleadtime, o.servicelevel, o.inward, o.outward, o.ismanualentry, o.avail, o.avail, 0, e.billingaddressid
+        o.leadtime, o.sdleadtime, o.servicelevel, o.inward, o.outward, o.ismanualentry, o.avail, o.avail, 0, e.billingaddressid,
+        0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, false, false, 0
     FROM (
         SELECT s.*, CASE
                    WHEN s.cur_order <= s.outward AND s.avail + s.inward < s.outward THEN s.outward - (s.avail + s.inward) + s.roq
