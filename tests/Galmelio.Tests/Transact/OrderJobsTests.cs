@@ -677,6 +677,9 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Gadget:0:2,Widget:10:1", (string)await HostFixture.SqlAsync("select string_agg(itemname || ':' || suggestedpacks::int || ':' || loadtypeid, ',' order by itemname) from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan)));
             var toOrder = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getpurchaseplanitems?estimateid={plan}&loadtypeid=1&searchterm=&itemid=0"))["Result"];
             Assert.Equal(s.Widget, (long)Assert.Single(toOrder)["ItemId"]);
+            // Nothing of the plan is confirmed yet: no purchase order is made of it.
+            var notSelected = await _host.PostAsync($"{O}savepurchaseplanorder?estimateid={plan}", ok: false);
+            Assert.Equal("Purchase Plan Items not selected", (string)notSelected["Message"]);
 
             await _host.PostAsync($"{O}refreshpurchaseplancalculations_proc?estimateid={plan}&itemid={s.Widget}");
             var figures = JObject.Parse((string)await HostFixture.SqlAsync("select calculations from galmeliotransact_purchaseplancalculations where estimateid = @p and itemid = @i and branch_id = @b", ("p", plan), ("i", s.Widget), ("b", s.Branch)));
