@@ -99,3 +99,8 @@ ALTER TABLE galmeliotransact_contactdefault ADD COLUMN IF NOT EXISTS isprospect 
 ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS manualnumbering boolean DEFAULT false;
 -- Items the purchase plan's MOQ reset recalculates (Item IsIFB, the filter ResetMOQs reads).
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS isifb boolean DEFAULT false;
+-- Plan lines: the audit columns the plan items writer (SavePurchasePlanItemsAsync) inserts beside the lines' own.
+ALTER TABLE galmeliotransact_purchaseplanitems ADD COLUMN IF NOT EXISTS createdby bigint, ADD COLUMN IF NOT EXISTS tenantid bigint, ADD COLUMN IF NOT EXISTS versionguid varchar(50),
+    ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1, ADD COLUMN IF NOT EXISTS createddate timestamp, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp, ADD COLUMN IF NOT EXISTS lastupdatedby bigint,
+    ADD COLUMN IF NOT EXISTS latid varchar(50), ADD COLUMN IF NOT EXISTS lngid varchar(50), ADD COLUMN IF NOT EXISTS ownerid bigint, ADD COLUMN IF NOT EXISTS remoteid varchar(100),
+    ADD COLUMN IF NOT EXISTS sourceid bigint, ADD COLUMN IF NOT EXISTS ipaddress varchar(100), ADD COLUMN IF NOT EXISTS deviceid varchar(500), ADD COLUMN IF NOT EXISTS installedappid bigint;

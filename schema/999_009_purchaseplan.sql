@@ -46,11 +46,13 @@ BEGIN
         inwardorderpacks, outwardorderpacks, packs, suggestedpacks, suggestedquantity, minpacks, reorderpacks, avgpacks, minqty, reorderqty, avgqty,
         leadtime, sdleadtime, servicelevel, total_inwardquantity, total_outwardquantity, ismanualentry, availablequantity, availablepacks, unitprice, branchid,
         purchaseprice, confirmedqty, confirmedpacks, confirmedpieces, confirmedunitprice, confirmeddiscountamount, confirmeddiscountvalue, confirmeddiscountpercent,
-        taxgroupid, taxtotal, discountamount, rowgrossamount, rowdiscount, rowaccessableamount, isselectall, isconfirmed, availablepieces)
+        taxgroupid, taxtotal, discountamount, rowgrossamount, rowdiscount, rowaccessableamount, isselectall, isconfirmed, availablepieces,
+        createdby, createddate, lastupdatedby, lastupdateddate, tenantid, versionguid, statusid, ownerid, sourceid, installedappid)
     SELECT p_estimateid, CASE WHEN o.qty > 0 OR o.inward > 0 THEN 1 ELSE 2 END, 0, o.itemid, o.itemname, o.sku, o.packsize, o.packcount, o.productid, o.unitname,
         o.inward, o.outward, o.qty, o.qty, o.qty, o.minqty, o.roq, o.avg, o.minqty, o.roq, o.avg,
         o.leadtime, o.sdleadtime, o.servicelevel, o.inward, o.outward, o.ismanualentry, o.avail, o.avail, 0, e.billingaddressid,
-        0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, false, false, 0
+        0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, false, false, 0,
+        p_userid, now(), p_userid, now(), e.tenantid, gen_random_uuid()::text, 1, 0, 0, 0
     FROM (
         SELECT s.*, CASE
                    WHEN s.cur_order <= s.outward AND s.avail + s.inward < s.outward THEN s.outward - (s.avail + s.inward) + s.roq
