@@ -108,7 +108,7 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task GetOrderItems_lists_the_lines_of_the_order_with_item_and_unit()
+        public async Task GetOrderItems_lists_the_lines_of_the_order_with_item_and_unit_and_what_is_left_to_invoice()
         {
             var s = await NewSaleAsync();
             await SaveOrderFormAsync(s);
@@ -122,6 +122,13 @@ namespace Galmelio.Tests.Transact
             long line = (long)lines[1]["OrderItemId"];
             var one = await _host.GetAsync("/select/galmelio/transact/orders/getorderitem?orderitemid=" + line);
             Assert.Equal(s.Widget, (long)one["Result"]["ItemId"]);
+
+            // What is left to invoice, for a user of a branch (the tax account of a line is the branch's): all of both lines, nothing in stock.
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b where contactid = @u", ("b", s.Branch), ("u", s.SalesPerson));
+            var pending = ((JArray)(await _host.GetAsync($"/select/galmelio/transact/Orders/getpendingitemsforinvoice?orderid={s.Order}&ismergeorder=false", user: s.SalesPerson))["Result"])
+                .OrderBy(l => (string)l["ItemName"]).ToList();
+            Assert.Equal(new[] { 1m, 2m }, pending.Select(l => (decimal)l["Quantity"]));
+            Assert.Equal(0m, (decimal)pending[1]["AvailableQty"]);
         }
 
         [Fact]
@@ -162,6 +169,17 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(s.Confirmed, (long)order["StageId"]);
         }
     
+        /// <summary>The sales order form (in the sale's app), with the order form's action (the lines) as its action; its id.</summary>
+        private static async Task<long> SalesOrderFormAsync(Sale s)
+        {
+            const string form = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder_CreateForm";
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_orders', 'orderid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", s.App), ("f", form));
+            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
+                "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
+            return await Id("select min(formid) from unibase_forms where uniquename = @f", ("f", form));
+        }
+
         [Fact]
         public async Task DuplicateOrder_saves_a_numbered_copy_with_the_lines_through_the_sales_order_form_in_its_first_stage()
         {
@@ -169,12 +187,7 @@ namespace Galmelio.Tests.Transact
             await SaveOrderFormAsync(s);
             // The company is the one of the order's branch (its bill-from address).
             await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
-            // The sales order form of the app, with the order form's action (the lines) as its action.
-            const string form = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder_CreateForm";
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_orders', 'orderid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
-            await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", s.App), ("f", form));
-            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
-                "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
+            await SalesOrderFormAsync(s);
             await HostFixture.SqlAsync("update galmeliotransact_orders set stageid = @c where orderid = @o", ("c", s.Confirmed), ("o", s.Order));
 
             var dup = await _host.PostAsync("/action/galmelio/transact/orders/duplicateorder?orderid=" + s.Order);
@@ -186,6 +199,91 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Draft", (string)copy["StageName"]);
             Assert.Equal(new[] { 1m, 2m }, (await HostFixture.SqlAsync("select string_agg(quantity::int::text, ',' order by quantity) from galmeliotransact_orderitems where orderid = @o", ("o", copyId)) as string).Split(',').Select(decimal.Parse));
             Assert.Equal("Order not Found", (string)(await _host.PostAsync("/action/galmelio/transact/orders/duplicateorder?orderid=0", ok: false))["Message"]);
+        }
+
+        [Fact]
+        public async Task Pending_quantities_and_delivery_checks_give_the_whole_order_pending_before_any_challan()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+            const string O = "/select/galmelio/transact/orders/";
+            long widgetLine = await Id("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
+
+            var summary = ((JArray)(await _host.GetAsync($"{O}getorderitemsummary?orderid={s.Order}&ispendingqty=true"))["Result"]).OrderBy(l => (string)l["ItemName"]).ToList();
+            Assert.Equal(new[] { 1m, 2m }, summary.Select(l => (decimal)l["PendingQty"]));
+            Assert.Equal(2m, (decimal)(await _host.GetAsync($"{O}getpendingorderitemqty?orderitemid={widgetLine}"))["Result"]["PendingQty"]);
+            Assert.Equal(2m, (decimal)(await _host.GetAsync($"{O}getitempendingqty?orderid={s.Order}&itemid={s.Widget}&dctype=2&orderitemid={widgetLine}"))["Result"]["PendingQty"]);
+            // A sales order is no payback claim: its claim summary is empty.
+            Assert.Equal(0L, (long)(await _host.GetAsync($"{O}getclaimpendingquantity?claimid={s.Order}"))["Result"]["OrderItemId"]);
+
+            foreach (var check in new[] { "checkorderdccompleted", "checkorderdccompleted_new", "checkorderstockreservationcompleted" })
+            {
+                var done = (await _host.GetAsync($"{O}{check}?orderid={s.Order}&dctypeid=2"))["Result"];
+                Assert.Equal(3m, (decimal)done["OrderQuantity"]);
+                Assert.Equal(0m, (decimal)done["DcQty"]);
+            }
+        }
+
+        [Fact]
+        public async Task Quantities_refresh_and_a_line_with_nothing_delivered_is_not_adjusted_to_zero()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+            const string A = "/action/galmelio/transact/orders/";
+            long widgetLine = await Id("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
+
+            Assert.Equal("Order DC, Invoice Quantities are Refreshed.", (string)(await _host.PostAsync($"{A}refreshdcandinvoiceqty?orderid={s.Order}"))["Message"]);
+            Assert.Equal("Order Items are Refreshed", (string)(await _host.PostAsync($"{A}refreshinvoicedqty?orderid={s.Order}"))["Message"]);
+            Assert.Equal(0m, Convert.ToDecimal(await HostFixture.SqlAsync("select sum(dcqty + invoicedqty) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order))));
+
+            var refused = await _host.PostAsync($"{A}adjustorderitemquantitybyitem?orderitemid={widgetLine}", ok: false);
+            Assert.Equal("Quantity can't be zero for item with SKU 'W-" + s.No + "'", (string)refused["Message"]);
+            Assert.Equal("Adjusted Order Quantity Successfully.", (string)(await _host.PostAsync($"{A}adjustorderitemquantitybyorder?orderid={s.Order}"))["Message"]);
+            Assert.Equal(3m, Convert.ToDecimal(await HostFixture.SqlAsync("select sum(quantity) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order))));
+        }
+
+        [Fact]
+        public async Task VoidOrder_moves_an_order_without_challans_or_invoices_to_the_void_stage_of_the_sales_order_app()
+        {
+            var s = await NewSaleAsync();
+            const string app = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder";
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select @n, 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", app));
+            long salesApp = await Id("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", app));
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Void', 9, @s, 1, 1 " +
+                "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 7)",
+                ("a", salesApp), ("s", await HostFixture.StageStatusAsync(7)));
+            long voidStage = await Id("select min(stageid) from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 7", ("a", salesApp));
+
+            var voided = await _host.PostAsync("/action/galmelio/transact/orders/voidorder?orderid=" + s.Order);
+            Assert.Equal("Order moved to Void", (string)voided["Message"]);
+            Assert.Equal(voidStage, await Id("select stageid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
+            Assert.Equal(7L, await Id("select orderstatusid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
+        }
+
+        [Fact]
+        public async Task ReSaveOrder_replays_the_kept_form_request_onto_the_order_and_drops_the_lines_it_no_longer_holds()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
+            long form = await SalesOrderFormAsync(s);
+            long widgetLine = await Id("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
+            // The order's form request as kept for re-saving (a user's edit: no stage sent): the Widget line alone, now 5.
+            var kept = new JObject
+            {
+                ["organizationid"] = s.Org, ["orgcontactid"] = s.OrgContact, ["companyid"] = 1, ["seriesid"] = s.Series, ["lobid"] = s.Lob, ["salespersonid"] = s.SalesPerson,
+                ["billingaddressid"] = s.Address, ["shippingaddressid"] = s.Address, ["billfromaddressid"] = s.Branch, ["shipfromaddressid"] = s.Branch, ["branchid"] = s.Branch,
+                ["paymenttermid"] = s.Term, ["ordertypeid"] = 1, ["installedappid"] = s.App, ["ispointsorder"] = "false", ["scrapdiscountamount"] = "0",
+                ["OrderItems"] = JsonConvert.SerializeObject(new[] { new { OrderItemId = widgetLine, ItemId = s.Widget, SKU = "W-" + s.No, Quantity = 5m, UnitPrice = 100m } })
+            };
+            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1) on conflict do nothing", ("u", s.SalesPerson), ("g", "u-" + s.No));
+            await HostFixture.SqlAsync("insert into temp_galmeliotransact_orders (orderid, formid, requestobject, unibaseid, tenantid) values (@o, @f, @r, @g, 1)",
+                ("o", s.Order), ("f", form), ("r", kept.ToString()), ("g", "u-" + s.No));
+
+            var resaved = await _host.PostAsync($"/action/galmelio/transact/orders/resaveorder?orderid={s.Order}&tenantid=1&formid={form}");
+            Assert.Equal("Sales Order Saved successfully", (string)resaved["Message"]);
+            Assert.Equal("5.0000", (string)await HostFixture.SqlAsync("select string_agg(quantity::text, ',') from galmeliotransact_orderitems where orderid = @o", ("o", s.Order)));
+            Assert.Equal(500m, Convert.ToDecimal(await HostFixture.SqlAsync("select totalamount from galmeliotransact_orders where orderid = @o", ("o", s.Order))));
         }
 
         [Fact]
@@ -454,6 +552,97 @@ namespace Galmelio.Tests.Transact
         }
     
         [Fact]
+        public async Task SendRFQ_saves_a_numbered_quotation_for_each_supplier_of_the_indent_when_it_moves_to_RFQ_sent()
+        {
+            var s = await NewSaleAsync();
+            await CustomerAsync(s);
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b where contactid = @u", ("b", s.Branch), ("u", s.SalesPerson));
+            // The purchase quotation app (its first stage and its series) and its form, with the quotation lines' action.
+            const string quotes = "Galmelio_Extension_Transact_PurchaseEstimate_App_PurchaseEstimate";
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) select @n, 'galmeliotransact_estimates', 'estimateid', 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", quotes));
+            long app = await Id("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", quotes));
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Draft', 1, @s, 1, 1 " +
+                "where not exists (select 1 from unibase_stages where installedappid = @a)", ("a", app), ("s", await HostFixture.StageStatusAsync(1)));
+            long draft = await Id("select stageid from unibase_stages where installedappid = @a order by stageindex, stageid limit 1", ("a", app));
+            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) select 'PQ', 'PQ-', 1, 3, @a, 1, 1, 1, 1 " +
+                "where not exists (select 1 from unibase_series where installedappid = @a)", ("a", app));
+            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (8, 'Purchase Estimate') on conflict (ordertypeid) do nothing");
+            const string form = "Galmelio_Extension_Transact_PurchaseEstimate_App_PurchaseEstimate_CreatePurchaseEstimate";
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_estimates', 'estimateid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", app), ("f", form));
+            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'EstimateItems', 'Galmelio.Transact.Estimates.ActionProviders.EstimateItemsActionProvider', formid from unibase_forms f " +
+                "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
+            // The indent: 5 Widgets, whose quotation is asked from the customer (here a supplier).
+            long rfqSent = await Id("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'RFQ Sent', 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", await HostFixture.StageStatusAsync(4)));
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname) values (1, 'Galmelio Co') on conflict (companyid) do nothing");
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
+            var guid = Guid.NewGuid().ToString();
+            long indent = await Id("insert into galmeliotransact_purchaseindent (indentno, companyid, branchid, stageid, versionguid, tenantid) values (@n, 1, @b, @st, @g, 1) returning purchaseindentid",
+                ("n", "PI-" + s.No), ("b", s.Branch), ("st", s.Draft), ("g", guid));
+            long line = await Id("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @i, 5, 1) returning purchaseindentitemid", ("p", indent), ("i", s.Widget));
+            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseindentrfq (purchaseindentitemid, purchaseindentid, itemid, contactid, qty, tenantid) values (@l, @p, @i, @c, 5, 1)",
+                ("l", line), ("p", indent), ("i", s.Widget), ("c", s.Org.ToString()));
+
+            var moved = await _host.PostAsync("/field/Galmelio.Transact.Orders.ActionProviders.SendRFQStageChangeActionProvider", new { versionguid = guid, oldId = s.Draft, newId = rfqSent }, user: s.SalesPerson, ok: false);
+            Assert.Equal("Indent Stage Changed Successfully", (string)moved["Message"]);
+            long quote = await Id("select estimateid from galmeliotransact_estimates where indentid = @p and organizationid = @o", ("p", indent), ("o", s.Org));
+            Assert.Matches("^PQ-[0-9]{3}$", (string)await HostFixture.SqlAsync("select estimateno from galmeliotransact_estimates where estimateid = @e", ("e", quote)));
+            Assert.Equal(draft, await Id("select stageid from galmeliotransact_estimates where estimateid = @e", ("e", quote)));
+            Assert.Equal(5m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", quote), ("i", s.Widget))));
+        }
+
+        [Fact]
+        public async Task GetLastOrder_gives_the_newest_order_of_the_customer_default_contact_and_the_stage_of_a_kind_is_the_sales_order_app_first()
+        {
+            var s = await NewSaleAsync();
+            await CustomerAsync(s);
+            // The customer's default contact (a user of its organization).
+            await HostFixture.SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, tenantid, statusid) values (@oc, @o, 1, 1)", ("oc", s.OrgContact), ("o", s.Org));
+            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1) on conflict do nothing", ("u", s.OrgContact), ("g", "oc-" + s.No));
+            var last = await _host.GetAsync("/select/galmelio/transact/orders/getlastorder?contactid=" + s.Org);
+            Assert.Equal(s.No, (string)last["Result"]["OrderNo"]);
+
+            long salesApp = await Id("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Confirmed', 2, @s, 1, 1 " +
+                "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 2)",
+                ("a", salesApp), ("s", await HostFixture.StageStatusAsync(2)));
+            long confirmed = await Id("select st.stageid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 2 order by st.stageindex, st.stageid limit 1", ("a", salesApp));
+            Assert.Equal(confirmed, (long)(await _host.GetAsync("/select/galmelio/transact/orders/getstageidbyordertypeandrefstatus?ordertypeid=1&refstatusid=2"))["Result"]);
+        }
+
+        [Fact]
+        public async Task GetItemDetails_gives_the_items_with_no_stock_and_no_purchase_price_before_any_challan_or_purchase_invoice()
+        {
+            var s = await NewSaleAsync();
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b where contactid = @u", ("b", s.Branch), ("u", s.SalesPerson));
+            var items = ((JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getitemdetails?itemids={s.Widget},{s.Gadget}", user: s.SalesPerson))["Result"]).OrderBy(i => (string)i["ItemName"]).ToList();
+            Assert.Equal(new[] { "Gadget", "Widget" }, items.Select(i => (string)i["ItemName"]));
+            Assert.All(items, i => { Assert.Equal(0m, (decimal)i["AvailableQuantity"]); Assert.Equal(0m, (decimal)i["PurchasePrice"]); });
+            Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getlatestpurchaseprice?itemids={s.Widget},{s.Gadget}"))["Result"]);
+        }
+
+        [Fact]
+        public async Task GetClaimDetails_gives_a_purchase_claim_the_claim_order_customer_and_line_of_business_at_the_user_branch()
+        {
+            var s = await NewSaleAsync();
+            await CustomerAsync(s);
+            const string app = "Galmelio_Extension_Transact_PurchaseClaim_App_PurchaseClaim";
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select @n, 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", app));
+            // The user's branch, of company 1 (the sign-in's company), is the claim order's branch.
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b, installedappid = @a where contactid = @u", ("b", s.Branch), ("a", s.App), ("u", s.SalesPerson));
+            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname) values (1, 'Galmelio Co') on conflict (companyid) do nothing");
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
+            await HostFixture.SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
+
+            var claim = (await _host.GetAsync("/select/galmelio/transact/orders/getclaimdetails?claimid=" + s.Order, user: s.SalesPerson))["Result"];
+            Assert.Equal(s.Branch, (long)claim["BranchId"]);
+            Assert.Equal(s.Lob, (long)claim["LobId"]);
+            Assert.Equal("Acme Traders", (string)claim["OrganizationName"]);
+            Assert.Equal("Sales Person Sam", (string)claim["SalesPersonName"]);
+            Assert.Equal(s.Address, (long)claim["ShipFromAddressId"]);
+        }
+
+        [Fact]
         public async Task EditROQ_writes_the_plan_line_the_supplier_lead_times_and_the_branch_stock_levels()
         {
             var s = await NewSaleAsync();
@@ -473,6 +662,44 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(6m, Convert.ToDecimal(await HostFixture.SqlAsync("select roq from galmeliotransact_itembranches where itemid = @i", ("i", s.Widget))));
         }
     
+        [Fact]
+        public async Task PurchasePlan_procedures_predict_the_lines_keep_the_branch_figures_and_reset_the_MOQ_from_six_months_of_challans()
+        {
+            var s = await NewSaleAsync();
+            const string O = "/action/galmelio/transact/orders/";
+            long plan = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, billingaddressid, branchids, estimatetypeid, tenantid) values (@no, @o, @l, @b, @bs, 14, 1) returning estimateid",
+                ("no", "PP-" + s.No), ("o", s.Org), ("l", s.Lob), ("b", s.Branch), ("bs", s.Branch.ToString()));
+            await HostFixture.SqlAsync("update galmeliotransact_items set purchasable = true where itemid in (@w, @g)", ("w", s.Widget), ("g", s.Gadget));
+            await HostFixture.SqlAsync("insert into galmeliotransact_itembranches (itemid, branchid, minqty, roq, avg, ismanualentry, tenantid) values (@i, @b, 5, 10, 3, false, 1)", ("i", s.Widget), ("b", s.Branch));
+
+            // No stock and no open orders: the Widget is below its minimum of 5 and its reorder quantity 10 is suggested; the Gadget has no levels.
+            await _host.PostAsync($"{O}predictpurchaseplan_proc?estimateid={plan}");
+            Assert.Equal("Gadget:0:2,Widget:10:1", (string)await HostFixture.SqlAsync("select string_agg(itemname || ':' || suggestedpacks::int || ':' || loadtypeid, ',' order by itemname) from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan)));
+            var toOrder = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getpurchaseplanitems?estimateid={plan}&loadtypeid=1&searchterm=&itemid=0"))["Result"];
+            Assert.Equal(s.Widget, (long)Assert.Single(toOrder)["ItemId"]);
+            // Nothing of the plan is confirmed yet: no purchase order is made of it.
+            var notSelected = await _host.PostAsync($"{O}savepurchaseplanorder?estimateid={plan}", ok: false);
+            Assert.Equal("Purchase Plan Items not selected", (string)notSelected["Message"]);
+
+            await _host.PostAsync($"{O}refreshpurchaseplancalculations_proc?estimateid={plan}&itemid={s.Widget}");
+            var figures = JObject.Parse((string)await HostFixture.SqlAsync("select calculations from galmeliotransact_purchaseplancalculations where estimateid = @p and itemid = @i and branch_id = @b", ("p", plan), ("i", s.Widget), ("b", s.Branch)));
+            Assert.Equal(5m, (decimal)figures["MinQty"]);
+            Assert.Equal(10m, (decimal)figures["ReorderQty"]);
+
+            // 60 Widgets out this month on a completed challan, none the five months before; lead time 60 days, service level 95%:
+            // average 10, deviation sqrt(600), safety stock round(sqrt(2 x 600) x 1.6449) = 57, reorder 2 x 10 + 57 = 77.
+            await HostFixture.SqlAsync("update galmeliotransact_items set isifb = true where itemid = @w", ("w", s.Widget));
+            await HostFixture.SqlAsync("insert into galmeliotransact_itemalias (itemid, contactid, leadtime, sdleadtime, servicelevel, tenantid) values (@i, @o, 60, 0, 95, 1)", ("i", s.Widget), ("o", s.Org));
+            long done = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Completed', @s, 1, 1) returning stageid", ("a", s.App), ("s", await HostFixture.StageStatusAsync(6)));
+            long dc = await Id("insert into galmeliotransact_dcs (dctypeid, orderid, stageid, dcdate, tenantid) values (2, @o, @s, now(), 1) returning dcid", ("o", s.Order), ("s", done));
+            await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_deliveredqty, tenantid) values (@d, @i, 60, 1)", ("d", dc), ("i", s.Widget));
+            await HostFixture.SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
+
+            await _host.PostAsync($"{O}resetmoq_proc?estimateid={plan}");
+            Assert.Equal("57,77,10", (string)await HostFixture.SqlAsync("select minqty::int || ',' || roq::int || ',' || avg::int from galmeliotransact_itembranches where itemid = @i and branchid = @b", ("i", s.Widget), ("b", s.Branch)));
+            Assert.Equal(77m, Convert.ToDecimal(await HostFixture.SqlAsync("select suggestedpacks from galmeliotransact_purchaseplanitems where estimateid = @p and itemid = @i", ("p", plan), ("i", s.Widget))));
+        }
+
         [Fact]
         public async Task OrderPre_fills_an_integration_order_from_the_customer_and_the_items_by_code()
         {
