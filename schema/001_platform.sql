@@ -57,3 +57,7 @@ CREATE TABLE IF NOT EXISTS unibase_currencyconversion (
     currencyconversionid bigserial PRIMARY KEY, fromcurrencyid bigint, tocurrencyid bigint, fromcurrencyvalue numeric(18,4) DEFAULT 0,
     tocurrencyvalue numeric(18,4) DEFAULT 0, exchangevalue numeric(18,4) DEFAULT 0, effectivedate timestamp,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The database's own code and each table's identity number, which the setval of given SQL (009's purchase plan details and
+-- calculations) reads to start a table's ids in a range of its own: the database's code x 10^10 + the table's identity x 10^7.
+CREATE TABLE IF NOT EXISTS _db (dbcode bigint PRIMARY KEY);
+CREATE TABLE IF NOT EXISTS _tableidentity (tableidentityid bigserial PRIMARY KEY, tablename varchar(200));

@@ -206,7 +206,7 @@ namespace Galmelio.Transact.Orders.Managers
             // outside the caller's transaction and request state. This call is not awaited: the
             // method returns the notification message without waiting for the task to be
             // scheduled, and errors raised while scheduling are not observed here.
-            _reminderManager.RunUnibaseTaskAsync(arequest, $"'{EstimateNo}' - Reset MOQ", () => ResetMOQsAsync(_workerRequest, LobId, BranchId, ContactId, EstimateId), true, InstalledAppId, EstimateId);
+            _reminderManager.RunUnibaseTaskAsync(arequest, $"'{EstimateNo}' - Reset MOQ", () => ResetMOQsAsync(_workerRequest, EstimateId, LobId, ContactId, BranchId), true, InstalledAppId, EstimateId);
 
             return ActionResponse.CreateSuccessResponse("You will receive a notification once Reset MOQ is Completed.");
         }

@@ -318,6 +318,12 @@ namespace Galmelio.Tests.Transact
 
             var noLob = await _host.GetAsync("/select/galmelio/transact/orders/getordersfrombiz?lobname=&" + period);
             Assert.Equal("LobName is Mandatory", (string)noLob["Message"]);
+
+            // By the date it was last changed (the confirmation), the same order; none changed before yesterday.
+            var changed = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getordersfrombizbylastupdateddate?lobname={Uri.EscapeDataString("Retail " + s.No)}&{period}"))["Result"];
+            Assert.Equal(s.No, (string)Assert.Single(changed)["OrderNumber"]);
+            var before = $"fromdate={DateTime.UtcNow.AddDays(-9):yyyyMMddHHmmss}&todate={DateTime.UtcNow.AddDays(-1):yyyyMMddHHmmss}&ordertypeid=1";
+            Assert.Equal("Order data not found", (string)(await _host.GetAsync($"/select/galmelio/transact/orders/getordersfrombizbylastupdateddate?lobname={Uri.EscapeDataString("Retail " + s.No)}&{before}"))["Message"]);
         }
     
         [Fact]
@@ -455,6 +461,15 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Cutting", (string)Assert.Single(listed)["OperationName"]);
             var templates = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getproductiontemplatesautocomplete?bomitemid={s.Widget}&term=assembly&authtoken="))["Result"];
             Assert.Equal("Widget assembly", (string)Assert.Single(templates)["Label"]);
+            Assert.Equal(template, (long)Assert.Single((JArray)(await _host.GetAsync("/select/galmelio/transact/orders/getproductiontemplates?bomitemid=" + s.Widget))["Result"])["BomTemplateId"]);
+            var operations = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getoperationsautocomplete?bomtemplateid={template}&term=&authtoken="))["Result"];
+            Assert.Equal("Cutting - Widget", (string)Assert.Single(operations)["Label"]);
+            // The Widget is made of 3 Gadgets: its bill of materials, with no Gadget in stock at the branch.
+            await HostFixture.SqlAsync("insert into galmeliotransact_itembom (parentitemid, childitemid, quantity, createdby, lastupdatedby, tenantid) values (@p, @c, 3, 7, 7, 1)", ("p", s.Widget), ("c", s.Gadget));
+            var bom = Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getitembomsdetails?parentitemid={s.Widget}&branchid={s.Branch}"))["Result"]);
+            Assert.Equal("Gadget", (string)bom["ChildItemName"]);
+            Assert.Equal(3m, (decimal)bom["Quantity"]);
+            Assert.Equal(0m, (decimal)bom["AvailableQuantity"]);
 
             var body = new { defaultPKValue = s.Order, requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliotransact_workorderoperations", Parameters = new { orderid = s.Order } } } } };
             await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.WorkOrderOperationsActionProvider", body);
@@ -640,6 +655,137 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Acme Traders", (string)claim["OrganizationName"]);
             Assert.Equal("Sales Person Sam", (string)claim["SalesPersonName"]);
             Assert.Equal(s.Address, (long)claim["ShipFromAddressId"]);
+        }
+
+        [Fact]
+        public async Task DeleteOrderItem_marks_the_line_deleted_and_refuses_an_unknown_line()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+            long gadget = await Id("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Gadget));
+
+            var deleted = await _host.PostAsync("/action/galmelio/transact/orders/deleteorderitem?orderitemid=" + gadget);
+            Assert.Equal("Item Deleted Successfully", (string)deleted["Message"]);
+            Assert.Equal("3:3", (string)await HostFixture.SqlAsync("select orderitemstatusid || ':' || statusid from galmeliotransact_orderitems where orderitemid = @l", ("l", gadget)));
+            Assert.Equal("OrderItem not found.", (string)(await _host.PostAsync("/action/galmelio/transact/orders/deleteorderitem?orderitemid=-1", ok: false))["Message"]);
+        }
+
+        /// <summary>The purchase planning app (once) with its stages of ref status 3 (loaded), 4 (in progress) and 6 (ordered); its id.</summary>
+        private static async Task<long> PurchasePlanningAppAsync()
+        {
+            const string app = "Galmelio_Extension_Transact_PurchasePlanning_App_PurchasePlanning";
+            // A purchase plan is an estimate of type 14.
+            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (14, 'Purchase Plan') on conflict (ordertypeid) do nothing");
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) select @n, 'galmeliotransact_estimates', 'estimateid', 1, 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", app));
+            long id = await Id("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", app));
+            foreach (var (name, refStatus) in new[] { ("Loaded", 3), ("In Progress", 4), ("Ordered", 6) })
+                await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, @n, @r, @s, 1, 1 " +
+                    "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = @r)",
+                    ("a", id), ("n", name), ("r", refStatus), ("s", await HostFixture.StageStatusAsync(refStatus)));
+            return id;
+        }
+
+        private static Task<long> PlanStageAsync(long app, int refStatus) =>
+            Id("select st.stageid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = @r order by st.stageindex, st.stageid limit 1", ("a", app), ("r", refStatus));
+
+        [Fact]
+        public async Task GetReorderItems_for_one_item_saves_its_plan_line_and_the_open_sales_lines_of_the_plan_branches()
+        {
+            var s = await NewSaleAsync();
+            long app = await PurchasePlanningAppAsync();
+            long plan = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, branchid, billingaddressid, estimatetypeid, installedappid, versionguid, tenantid) " +
+                "values (@no, @o, @l, @b, @b, 14, @a, @g, 1) returning estimateid", ("no", "PP-" + s.No), ("o", s.Org), ("l", s.Lob), ("b", s.Branch), ("a", app), ("g", Guid.NewGuid().ToString()));
+            // The plan's branches are chosen on the plan (updatepurchaseplandetails).
+            var updated = await _host.PostAsync("/action/galmelio/transact/orders/updatepurchaseplandetails", new { EstimateId = plan, BranchIds = s.Branch.ToString(), BranchNames = "Our Branch", CompanyIds = "1", CompanyNames = "Galmelio Co", IsGenerateForAllBranches = false });
+            Assert.Equal("Updated Successfully", (string)updated["Message"]);
+            Assert.Equal("Our Branch", (string)await HostFixture.SqlAsync("select branchids_text from galmeliotransact_estimates where estimateid = @p and branchids = @b", ("p", plan), ("b", s.Branch.ToString())));
+            Assert.Equal("Purchase Plan Not Found", (string)(await _host.PostAsync("/action/galmelio/transact/orders/updatepurchaseplandetails", new { EstimateId = 0 }, ok: false))["Message"]);
+
+            // A sales order of the branch in a stage of ref status 3 (confirmed) holds 2 Widgets; the Widget's levels there: minimum 5, reorder 10.
+            await SaveOrderFormAsync(s);
+            long confirmed = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Approved', @s, 1, 1) returning stageid", ("a", s.App), ("s", await HostFixture.StageStatusAsync(3)));
+            await HostFixture.SqlAsync("update galmeliotransact_orders set stageid = @st, orderdate = now() - interval '1 hour' where orderid = @o", ("st", confirmed), ("o", s.Order));
+            await HostFixture.SqlAsync("update galmeliotransact_orderitems set orderitemstatusid = 1 where orderid = @o", ("o", s.Order));
+            await HostFixture.SqlAsync("insert into galmeliotransact_itembranches (itemid, branchid, minqty, roq, avg, ismanualentry, tenantid) values (@i, @b, 5, 10, 3, false, 1)", ("i", s.Widget), ("b", s.Branch));
+            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do nothing", ("b", s.Branch));
+
+            var refreshed = await _host.PostAsync("/action/galmelio/transact/orders/getreorderitems", new { EstimateId = plan, LobId = s.Lob, BranchId = s.Branch, ItemId = s.Widget });
+            Assert.Equal("You will receive a notification once Purchase Plan is Refreshed.", (string)refreshed["Message"]);
+            // Nothing in stock and 2 going out: below the minimum, one reorder lot of 10.
+            Assert.Equal("Widget:10:2", (string)await HostFixture.SqlAsync("select string_agg(itemname || ':' || suggestedpacks::int || ':' || outwardorderpacks::int, ',') from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan)));
+            Assert.Equal(s.No + ":2:Our Branch", (string)await HostFixture.SqlAsync("select string_agg(orderno || ':' || pendingpacks::int || ':' || branchname, ',' order by orderno) from galmeliotransact_purchaseplandetails where estimateid = @p and itemid = @i", ("p", plan), ("i", s.Widget)));
+            Assert.Equal(await PlanStageAsync(app, 3), await Id("select stageid from galmeliotransact_estimates where estimateid = @p", ("p", plan)));
+        }
+
+        [Fact]
+        public async Task SavePurchasePlanOrder_makes_a_numbered_purchase_order_of_the_confirmed_plan_lines_and_only_one()
+        {
+            var s = await NewSaleAsync();
+            long app = await PurchasePlanningAppAsync();
+            const string O = "/action/galmelio/transact/orders/";
+            long plan = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, orgcontactid, companyid, salespersonid, lobid, branchid, billingaddressid, shippingaddressid, shipfromaddressid, " +
+                "paymenttermid, branchids, estimatetypeid, installedappid, versionguid, tenantid) values (@no, @o, @oc, 1, @sp, @l, @b, @b, @b, @a, @t, @bs, 14, @app, @g, 1) returning estimateid",
+                ("no", "PP-" + s.No), ("o", s.Org), ("oc", s.OrgContact), ("sp", s.SalesPerson), ("l", s.Lob), ("b", s.Branch), ("a", s.Address), ("t", s.Term), ("bs", s.Branch.ToString()),
+                ("app", app), ("g", Guid.NewGuid().ToString()));
+            await HostFixture.SqlAsync("update galmeliotransact_items set purchasable = true where itemid in (@w, @g)", ("w", s.Widget), ("g", s.Gadget));
+            await HostFixture.SqlAsync("insert into galmeliotransact_itembranches (itemid, branchid, minqty, roq, avg, ismanualentry, tenantid) values (@i, @b, 5, 10, 3, false, 1)", ("i", s.Widget), ("b", s.Branch));
+            await _host.PostAsync($"{O}predictpurchaseplan_proc?estimateid={plan}");
+            // The buyer confirms 8 Widgets at 40 on the plan (the plan grid's own save).
+            await HostFixture.SqlAsync("update galmeliotransact_purchaseplanitems set isconfirmed = true, confirmedqty = 8, confirmedpacks = 8, confirmedunitprice = 40 where estimateid = @p and itemid = @i", ("p", plan), ("i", s.Widget));
+
+            // The purchase order app, its first stage of ref status 2 and series, and its form, whose action saves the lines.
+            long po = await Id("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) select 'Galmelio_Extension_Transact_PurchaseOrder_App_PurchaseOrder', 'galmeliotransact_orders', 'orderid', 1, 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_PurchaseOrder_App_PurchaseOrder'); " +
+                "select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_PurchaseOrder_App_PurchaseOrder'");
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Open', 1, @s, 1, 1 " +
+                "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 2)", ("a", po), ("s", await HostFixture.StageStatusAsync(2)));
+            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) select 'PO Series', 'PO-', 1, 4, @a, 1, 1, 1, 1 " +
+                "where not exists (select 1 from unibase_series where installedappid = @a)", ("a", po));
+            await HostFixture.SqlAsync("insert into unibase_templatesettings (objecttypeid, additionalid, installedappid, templateid, tenantid, statusid) values (@l, @b, @a, 1, 1, 1)", ("l", s.Lob), ("b", s.Branch), ("a", po));
+            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (2, 'Purchase') on conflict (ordertypeid) do update set ordertypename = excluded.ordertypename");
+            const string form = "Galmelio_Extension_Transact_PurchaseOrder_App_PurchaseOrder_CreatePurchaseOrder";
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, tenantid) select @f, 'galmeliotransact_orders', 'orderid', @a, 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form), ("a", po));
+            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
+                "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
+
+            var saved = await _host.PostAsync($"{O}savepurchaseplanorder?estimateid={plan}");
+            Assert.Equal("Purchase Plan Order Saved Successfully", (string)saved["Message"]);
+            // The order is saved by a task of its own.
+            object found = null;
+            for (int i = 0; i < 50 && found == null; i++, await Task.Delay(200))
+                found = await HostFixture.SqlAsync("select orderid from galmeliotransact_orders where refestimateid = @p", ("p", plan));
+            long order = Convert.ToInt64(found);
+            Assert.Matches("^PO-[0-9]{4}$", (string)await HostFixture.SqlAsync("select orderno from galmeliotransact_orders where orderid = @o and ordertypeid = 2", ("o", order)));
+            Assert.Equal("8:40", (string)await HostFixture.SqlAsync("select string_agg(quantity::int || ':' || unitprice::int, ',') from galmeliotransact_orderitems where orderid = @o", ("o", order)));
+            Assert.Equal(await PlanStageAsync(app, 6), await Id("select stageid from galmeliotransact_estimates where estimateid = @p", ("p", plan)));
+
+            var again = await _host.PostAsync($"{O}savepurchaseplanorder?estimateid={plan}", ok: false);
+            Assert.StartsWith("Already Order (PO-", (string)again["Message"]);
+        }
+
+        [Fact]
+        public async Task ResetMOQ_recomputes_the_branch_levels_of_the_line_of_business_items_from_six_months_of_challans()
+        {
+            var s = await NewSaleAsync();
+            long plan = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, billingaddressid, branchids, estimatetypeid, tenantid) values (@no, @o, @l, @b, @bs, 14, 1) returning estimateid",
+                ("no", "PP-" + s.No), ("o", s.Org), ("l", s.Lob), ("b", s.Branch), ("bs", s.Branch.ToString()));
+            // 60 Widgets out this month on a completed challan; lead time 60 days, service level 95%: minimum 57, reorder 77, average 10 (as resetmoq_proc).
+            await HostFixture.SqlAsync("update galmeliotransact_items set isifb = true where itemid = @w", ("w", s.Widget));
+            await HostFixture.SqlAsync("insert into galmeliotransact_itemalias (itemid, contactid, leadtime, sdleadtime, servicelevel, tenantid) values (@i, @o, 60, 0, 95, 1)", ("i", s.Widget), ("o", s.Org));
+            long done = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Completed', @s, 1, 1) returning stageid", ("a", s.App), ("s", await HostFixture.StageStatusAsync(6)));
+            long dc = await Id("insert into galmeliotransact_dcs (dctypeid, orderid, stageid, dcdate, tenantid) values (2, @o, @s, now(), 1) returning dcid", ("o", s.Order), ("s", done));
+            await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_deliveredqty, tenantid) values (@d, @i, 60, 1)", ("d", dc), ("i", s.Widget));
+            await HostFixture.SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
+
+            await PurchasePlanningAppAsync();
+            var reset = await _host.PostAsync($"/action/galmelio/transact/orders/resetmoq?lobid={s.Lob}&branchid={s.Branch}&contactid={s.Org}&estimateid={plan}");
+            Assert.Equal("You will receive a notification once Reset MOQ is Completed.", (string)reset["Message"]);
+            // The reset runs as a task of its own.
+            string levels = null;
+            for (int i = 0; i < 50 && levels == null; i++, await Task.Delay(200))
+                levels = await HostFixture.SqlAsync("select minqty::int || ',' || roq::int || ',' || avg::int from galmeliotransact_itembranches where itemid = @i and branchid = @b", ("i", s.Widget), ("b", s.Branch)) as string;
+            Assert.Equal("57,77,10", levels);
         }
 
         [Fact]

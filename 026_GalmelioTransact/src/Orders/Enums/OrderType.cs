@@ -44,8 +44,8 @@ namespace Galmelio.Transact.Orders.Enums
         PO = Purchase, // 009's OrderManager
         Incoming = Purchase, // 009's OrderManager (orders received against: purchases)
         Outgoing = Sales, // 009's OrderManager (orders sent out: sales)
-        Inward = InwardOrder, // 009's OrderManager
-        Outward = OutwardOrder, // 009's OrderManager
+        Inward = Purchase, // 009's OrderManager (the re-order query: open purchase orders, as its twin GetPurchasePlanDataAsync counts type 2)
+        Outward = Sales, // 009's OrderManager (the re-order query: open sales orders, type 1 in GetPurchasePlanDataAsync)
         DC = DeliveryChallan, // 009's OrderManager
         SaleOrder = Sales, // 009's OrderManager
         SaleClaim = SalesClaim, // 009's OrderManager
