@@ -431,9 +431,9 @@ namespace Galmelio.Transact.Orders.Managers
                 exp &= Exp.In(PurPlanLoB.Property.BranchId.ToString(), Branch_Ids);
             }
             srequest.Filter(exp);
-            // Sorting by PurPlanLoBId descending makes the most recently created matching row win.
+            // Sorting by the setting id (PurPlanLobSettingId) descending makes the most recently created matching row win.
             // Branch does not affect the order, so a branch-0 row can beat a branch-specific one.
-            srequest.SortBy(new SortList { new Sort(PurPlanLoB.Property.PurPlanLoBId.ToString(), SortOrder.Descending) });
+            srequest.SortBy(new SortList { new Sort(PurPlanLoB.Property.PurPlanLobSettingId.ToString(), SortOrder.Descending) });
             SelectResponse<PurPlanLoB> setingInfo = await GetSingleAsync<PurPlanLoB>(srequest);
             return setingInfo;
         }

@@ -87,9 +87,27 @@ namespace Unibase.Data.Sql
         {
             string paging = rows > 0 ? " LIMIT " + rows + " OFFSET " + offset : "";
             string order = sort != null && sort.Count > 0 ? " ORDER BY " + sort : "";
-            if (_unions.Count > 0)
+            if (_unions.Count > 0 || FiltersSetReturning(filter))
                 return "SELECT * FROM (" + ToSql(b) + ") AS info" + (filter == null ? "" : " WHERE " + filter.ToSql(b)) + order + paging;
             return Render(b, filter, Names(tableColumns, false), order.Length > 0 ? new List<string> { sort.ToString() } : _orderBy, rows > 0 ? null : _limit, Names(tableColumns, true)) + paging;
+        }
+
+        /// <summary>Whether the filter names a column this query selects from a set-returning call (unnest(...) AS branchid):
+        /// such a column cannot stand in the query's WHERE, so the filter goes on the query's rows.</summary>
+        private bool FiltersSetReturning(Exp filter)
+        {
+            if (filter == null) return false;
+            var setReturning = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
+            foreach (var column in _columns.SelectMany(c => System.Text.RegularExpressions.Regex.Split(c, @",(?![^()]*\))")))
+            {
+                var alias = System.Text.RegularExpressions.Regex.Match(column.Trim(), @"^(.*\S)\s+as\s+""?(\w+)""?$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+                if (alias.Success && System.Text.RegularExpressions.Regex.IsMatch(alias.Groups[1].Value, @"\b(unnest|generate_series)\s*\(", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+                    setReturning.Add(alias.Groups[2].Value);
+            }
+            if (setReturning.Count == 0) return false;
+            bool named = false;
+            filter.ToSql(new SqlBuilder { ColumnNames = n => { named |= setReturning.Contains(n.Trim()); return n; } });
+            return named;
         }
 
         /// <summary>How a condition's names are read in this query: a name it selects as what it selects, a name of
