@@ -61,3 +61,6 @@ CREATE TABLE IF NOT EXISTS unibase_currencyconversion (
 -- calculations) reads to start a table's ids in a range of its own: the database's code x 10^10 + the table's identity x 10^7.
 CREATE TABLE IF NOT EXISTS _db (dbcode bigint PRIMARY KEY);
 CREATE TABLE IF NOT EXISTS _tableidentity (tableidentityid bigserial PRIMARY KEY, tablename varchar(200));
+-- A form whose document is kept in two tables sharing its key (an invoice is a journal): the parent table the form save writes first.
+ALTER TABLE unibase_forms ADD COLUMN IF NOT EXISTS parenttablename varchar(200);
+ALTER TABLE unibase_forms ADD COLUMN IF NOT EXISTS parentpkcolumn varchar(100);

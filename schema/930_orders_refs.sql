@@ -104,3 +104,9 @@ ALTER TABLE galmeliotransact_purchaseplanitems ADD COLUMN IF NOT EXISTS createdb
     ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1, ADD COLUMN IF NOT EXISTS createddate timestamp, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp, ADD COLUMN IF NOT EXISTS lastupdatedby bigint,
     ADD COLUMN IF NOT EXISTS latid varchar(50), ADD COLUMN IF NOT EXISTS lngid varchar(50), ADD COLUMN IF NOT EXISTS ownerid bigint, ADD COLUMN IF NOT EXISTS remoteid varchar(100),
     ADD COLUMN IF NOT EXISTS sourceid bigint, ADD COLUMN IF NOT EXISTS ipaddress varchar(100), ADD COLUMN IF NOT EXISTS deviceid varchar(500), ADD COLUMN IF NOT EXISTS installedappid bigint;
+-- The paid branch of the payment-status update raises the order's invoice, which reads the payment term's items (PaymentTermItem Info).
+ALTER TABLE galmeliotransact_paymenttermitems ADD COLUMN IF NOT EXISTS latid varchar(50);
+ALTER TABLE galmeliotransact_paymenttermitems ADD COLUMN IF NOT EXISTS lngid varchar(50);
+ALTER TABLE galmeliotransact_paymenttermitems ADD COLUMN IF NOT EXISTS ownerid bigint;
+ALTER TABLE galmeliotransact_paymenttermitems ADD COLUMN IF NOT EXISTS remoteid varchar(100);
+ALTER TABLE galmeliotransact_paymenttermitems ADD COLUMN IF NOT EXISTS sourceid bigint;

@@ -789,6 +789,43 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task UpdatePaymentTransactionStatus_of_a_paid_order_raises_its_sales_invoice_in_the_first_stage_of_its_process()
+        {
+            var s = await NewSaleAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_orders set stageid = @c, totalamount = 1000, taxamount = 180, discountamount = 0, scrapdiscountamount = 0 where orderid = @o", ("c", s.Confirmed), ("o", s.Order));
+            // The order's payment link (its payment form action) gives the gateway transaction; the gateway is told it is paid (the test's own call).
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction', 'galmeliotransact_paymentgatewaytransaction', 'paymentgatewaytransactionid', 1 " +
+                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction')");
+            await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderPaymentPostActionProvider", new { defaultPKValue = s.Order, requestObject = new { RequestObj = new { ispaymentintegration = true } } });
+            var reference = (string)(await _host.GetAsync("/select/galmelio/transact/orders/getpaymentgatewaytransaction?refid=" + s.Order))["Result"]["Ref_TransactionId"];
+            (await _host.Services.PostAsync($"/payments/{reference}/paid", null)).EnsureSuccessStatusCode();
+
+            // The sales invoice app with its active series, its form and the first stage of its process (ref status 3); the order's payment term item.
+            const string app = "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice";
+            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) select @n, 'galmeliotransact_invoices', 'invoiceid', 1, 1 " +
+                "where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", app));
+            long invoiceApp = await Id("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", app));
+            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) select 'SI Series', 'SI-', 1, 4, @a, 1, 1, 1, 1 " +
+                "where not exists (select 1 from unibase_series where installedappid = @a)", ("a", invoiceApp));
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Draft', 1, @s, 1, 1 " +
+                "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 1)", ("a", invoiceApp), ("s", await HostFixture.StageStatusAsync(1)));
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Paid', 3, @s, 1, 1 " +
+                "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 3)", ("a", invoiceApp), ("s", await HostFixture.StageStatusAsync(3)));
+            const string form = "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm";
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_invoices', 'invoiceid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            // The invoice is a journal: the form saves the journal (numbered) and the invoice under its key.
+            await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a, parenttablename = 'galmeliotransact_journals', parentpkcolumn = 'journalid' where uniquename = @f", ("a", invoiceApp), ("f", form));
+            await HostFixture.SqlAsync("insert into galmeliotransact_paymenttermitems (paymenttermid, description, duetypeid, duerate, tenantid) values (@t, 'Full', 1, 100, 1)", ("t", s.Term));
+
+            var paid = await _host.PostAsync("/action/galmelio/transact/orders/updatepaymenttransactionstatus?refid=" + reference);
+            Assert.Equal("Payment Status Updated Successfully", (string)paid["Message"]);
+            long invoice = await Id("select invoiceid from galmeliotransact_invoices where orderid = @o", ("o", s.Order));
+            Assert.Matches("^SI-[0-9]{4}$", (string)await HostFixture.SqlAsync("select journalno from galmeliotransact_journals where journalid = @i", ("i", invoice)));
+            Assert.Equal(await Id("select st.stageid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 3 order by st.stageindex, st.stageid limit 1", ("a", invoiceApp)),
+                await Id("select stageid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice)));
+        }
+
+        [Fact]
         public async Task EditROQ_writes_the_plan_line_the_supplier_lead_times_and_the_branch_stock_levels()
         {
             var s = await NewSaleAsync();

@@ -13,6 +13,10 @@ namespace Unibase.Platform.Forms.Infos
         public string UniqueId { get => UniqueName; set => UniqueName = value; }
         public string PkColumnName { get => PkColumn; set => PkColumn = value; }
         public long FormInstalledAppId { get; set; }
+        /// <summary>A document kept in two tables that share its key (an invoice is a journal: the Invoice Info joins
+        /// galmeliotransact_invoices.invoiceid to galmeliotransact_journals.journalid): the parent table, saved first.</summary>
+        public string ParentTableName { get; set; }
+        public string ParentPkColumn { get; set; }
 
         public string __TableName => "unibase_forms";
 

@@ -90,7 +90,25 @@ namespace Unibase.Platform.Forms.Managers
             if (isNew && names.ContainsKey("stageid") && Convert.ToInt64(values.GetValueOrDefault("stageid") ?? 0L) == 0)
                 values["stageid"] = (await new Unibase.Platform.Apps.Managers.StageManager().GetStagesAsync(srequest, form.FormInstalledAppId)).Result?.FirstOrDefault()?.StageId;
             if (isNew && names.ContainsKey("installedappid") && !values.ContainsKey("installedappid")) values["installedappid"] = form.FormInstalledAppId;
-            var options = new EntityOptions { TableName = form.TableName, PkColumn = form.PkColumn, Id = id, IsNewEntity = isNew, IsIdentity = true };
+            bool identity = true;
+            if (!string.IsNullOrEmpty(form.ParentTableName))
+            {
+                // The parent row (the journal of an invoice) takes the fields that are its columns and its own number; its key is the document's.
+                var parentColumns = (await Db.TableAsync(request.Connection, "SELECT column_name FROM information_schema.columns WHERE table_name = @t",
+                    new List<Parameter> { new Parameter("@t", form.ParentTableName.ToLowerInvariant()) })).Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]).ToHashSet(StringComparer.OrdinalIgnoreCase);
+                var parentValues = fields.Where(f => parentColumns.Contains(f.Key) && !string.Equals(f.Key, form.ParentPkColumn, StringComparison.OrdinalIgnoreCase))
+                    .ToDictionary(f => f.Key.ToLowerInvariant(), f => values.TryGetValue(f.Key, out var v) ? v : f.Value is string text && text.Length == 0 ? null : f.Value);
+                var parentNumber = form.ParentPkColumn.ToLowerInvariant()[..^2] + "no";
+                // A number posted as 0 is one left for the save to give (the invoice raised from an order posts journalno 0).
+                if (isNew && parentColumns.Contains(parentNumber) && (parentValues.GetValueOrDefault(parentNumber)?.ToString() ?? "0") is "" or "0"
+                    && parentValues.GetValueOrDefault("seriesid") is object parentSeries && Convert.ToInt64(parentSeries) > 0)
+                    parentValues[parentNumber] = (await new Unibase.Platform.Series.Managers.SeriesManager().GenerateSeriesCodeAsync(request, new Unibase.Platform.Series.Requests.GenerateSeries { SeriesId = Convert.ToInt64(parentSeries) })).Result?.SeriesCode;
+                var parent = await _repository.SaveAsync(request, new EntityOptions { TableName = form.ParentTableName, PkColumn = form.ParentPkColumn, Id = id, IsNewEntity = isNew, IsIdentity = true }, parentValues);
+                if (parent.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(parent.Code, parent.Message);
+                id = parent.PkValue;
+                identity = false;
+            }
+            var options = new EntityOptions { TableName = form.TableName, PkColumn = form.PkColumn, Id = id, IsNewEntity = isNew, IsIdentity = identity };
             var saved = await _repository.SaveAsync(request, options, values);
             if (saved.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(saved.Code, saved.Message);
             var newId = Convert.ToInt64(saved.PkValue);
