@@ -352,18 +352,33 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task UpdatePaymentStatus_writes_the_gateways_callback_onto_the_gateway_payment_of_that_reference()
+        public async Task UpdatePaymentStatus_writes_the_gateways_callback_onto_its_payment_and_saves_the_receipt_of_its_invoices_through_the_receipt_form()
         {
-            long branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
+            await _host.PostAsync("/action/galmelio/transact/invoices/refreshinvoicetypes");
+            long branch = await Id("insert into galmeliocrm_contactaddress (addressname, versionguid) values ('Gateway branch', @g) returning contactaddressid", ("g", Guid.NewGuid().ToString()));
             long payer = await Id("insert into galmeliocrm_contacts (contactname, defaultbranchid, installedappid, statusid, tenantid) values ('Paying Org', @b, 1, 1, 1) returning contactid", ("b", branch));
             await Sql("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", payer));
             long type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
             long group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", type));
             await Sql("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Paying Org', @g, @o, 1, 1)", ("g", group), ("o", payer));
+            long bank = await Id("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Gateway Bank', 1, 1) returning ledgerid");
+            // The receipts app, its series and the receipt form; the default series of an online receipt in the payer's branch.
+            await Sql("insert into unibase_installedapps (uniquename, tenantid) select @n, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", "Galmelio_Extension_Transact_Receipts_App_Receipts"));
+            long receipts = await Id("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Receipts_App_Receipts'");
+            await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, tenantid) select @u, 'galmeliotransact_journals', 'journalid', @a, 1 where not exists (select 1 from unibase_forms where uniquename = @u)",
+                ("u", "Galmelio_Extension_Transact_Receipt_App_Receipt_CreateForm"), ("a", receipts));
+            long series = await Id("insert into unibase_series (seriesname, prefix, appkeyid, isactive, tenantid) select @n, 'RCT/', coalesce(appkeyid, 0), 1, 1 from unibase_installedapps where installedappid = @a returning seriesid", ("n", "Online " + Guid.NewGuid()), ("a", receipts));
+            long online = await Id("select receiptjournaltypeid from galmeliotransact_paymentmodes where paymentmodeid = 3");
+            await Sql("insert into galmeliotransact_paymentseries (seriesid, ledgerid, journaltypeid, paymentmodeid, branchid, tenantid) values (@s, @l, @t, 3, @b, 1), (@s, @l, 6, 3, @b, 1)", ("s", series), ("l", bank), ("t", online), ("b", branch));
+            // The invoice the gateway's payment pays: its journal in the branch and its due.
+            long invoice = await Id("insert into galmeliotransact_journals (journaldate, journalno, totalamount, contactid, branchid, statusid, tenantid) values ('2024-05-01', 'INV-G1', 500, @o, @b, 1, 1) returning journalid", ("o", payer), ("b", branch));
+            await Sql("insert into galmeliotransact_invoices (invoiceid, invoicetypeid, organizationid, assessableamount, paidamount, tenantid) values (@i, 1, @o, 500, 0, 1)", ("i", invoice), ("o", payer));
+            long due = await Id("insert into galmeliotransact_journalallocs (alloctypeid, journalid, debit, refno, tenantid) values (1, @i, 500, 'INV-G1', 1) returning journalallocid", ("i", invoice));
             var reference = "RID-" + Guid.NewGuid();
-            long gateway = await Id("insert into galmeliotransact_sprlpayments (referenceid, paymentamount, installedappid, versionguid, tenantid) values (@r, 500, 0, @g, 1) returning sprlpaymentid", ("r", reference), ("g", Guid.NewGuid().ToString()));
-            await Sql("insert into galmeliotransact_paymentseries (seriesid, ledgerid, journaltypeid, branchid, tenantid) values (0, 0, 6, @b, 1)", ("b", branch));
-            await Sql("insert into galmeliotransact_sprlpaymentitems (sprlpaymentid, invoiceid, tenantid) values (@s, 0, 1)", ("s", gateway));
+            var guid = Guid.NewGuid().ToString();
+            long gateway = await Id("insert into galmeliotransact_sprlpayments (referenceid, paymentamount, installedappid, versionguid, tenantid) values (@r, 500, 0, @g, 1) returning sprlpaymentid", ("r", reference), ("g", guid));
+            await Sql("insert into galmeliotransact_sprlpaymentitems (sprlpaymentid, invoiceid, tenantid) values (@s, @i, 1)", ("s", gateway), ("i", invoice));
 
             var result = await _host.PostAsync("/action/galmelio/transact/payments/updatepaymentstatus", new
             {
@@ -372,6 +387,8 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal("Ok", (string)result["Status"]);
             Assert.Equal("1|UPI|123456|42|INR|200|2024-05-03 10:00|T-77|1.5000|PG", (string)await Sql("select paymentstatusid || '|' || paymentmode || '|' || referencenumber || '|' || corporateid || '|' || currencytype || '|' || paymentstatuscode || '|' || to_char(transactiondatetime, 'YYYY-MM-DD HH24:MI') || '|' || transactionid || '|' || gatewayversion || '|' || gatewaytype from galmeliotransact_sprlpayments where sprlpaymentid = @s", ("s", gateway)));
+            // The receipt of the paid invoice, saved through the receipt form: an online receipt of the default series in the branch, of the gateway's transaction date.
+            Assert.Equal($"{series}|3|{branch}|2024-05-03 10:00|{receipts}", (string)await Sql("select seriesid || '|' || paymentmodeid || '|' || branchid || '|' || to_char(refdate, 'YYYY-MM-DD HH24:MI') || '|' || installedappid from galmeliotransact_journals where refid = @g", ("g", guid)));
         }
     }
 }

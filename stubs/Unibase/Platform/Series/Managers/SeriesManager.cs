@@ -40,11 +40,13 @@ namespace Unibase.Platform.Series.Managers
             return await GenerateSeriesCodeAsync(MadeWith != null ? ActionRequest.FromRequest(MadeWith) : new ActionRequest(), series);
         }
 
-        /// <summary>The series of the request's filter (if any) that also match the condition given.</summary>
+        /// <summary>The series of the request's filter (if any) that also match the condition given; the read takes
+        /// the request's filter, as every read does (010 GetDefaultVoucherSeriesAsync sets it again for its next read).</summary>
         private SelectRequest Where(SelectRequest request, Unibase.Data.Expressions.Exp exp)
         {
             var srequest = SelectRequest.FromRequest(request);
             srequest.Filter(request.Filter() & exp);
+            request.Filter(null);
             return srequest;
         }
 
