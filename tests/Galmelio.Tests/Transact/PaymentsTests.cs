@@ -53,6 +53,12 @@ namespace Galmelio.Tests.Transact
 
             var multiple = await _host.PostAsync("/select/galmelio/transact/payments/paymentmodeautcomplete?term=Multiple&authtoken=");
             Assert.Empty((JArray)multiple["Result"]);
+
+            // In a combined entry a cheque already chosen leaves only the cheque; outside one every mode but the combined one.
+            var cheque = (JArray)(await _host.PostAsync("/select/galmelio/transact/payments/newpaymentmodeautcomplete?paymentmodeid=2&ismultipaymentmode=true&term=&authtoken="))["Result"];
+            Assert.Equal("Cheque", (string)Assert.Single(cheque)["Label"]);
+            var all = (JArray)(await _host.PostAsync("/select/galmelio/transact/payments/newpaymentmodeautcomplete?paymentmodeid=2&ismultipaymentmode=false&term=&authtoken="))["Result"];
+            Assert.Equal(9, all.Count);
         }
 
         [Fact]
@@ -284,6 +290,10 @@ namespace Galmelio.Tests.Transact
             // 026: the payment and receipt template providers print it through the same manager.
             foreach (var provider in new[] { "PaymentTemplateProvider", "ReceiptTemplateProvider" })
                 Assert.Equal("<p>RCPT-0001: One thousand rupees and zero paise</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={journal}"));
+            // The payment print provider prints it with the payment's own template.
+            await HostFixture.SqlAsync("update galmeliotransact_payments set templateid = @t where paymentid = @j", ("t", template), ("j", journal));
+            var printed = await _host.PostAsync("/provider/PaymentPrintProvider/GetHtmlAsync", new { obj = new { PkId = journal } });
+            Assert.Equal("<p>RCPT-0001: One thousand rupees and zero paise</p>", (string)printed["Result"]["PrintHTML"]);
         }
 
         [Fact]
@@ -294,6 +304,9 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal("Z0x+8454yr2c7JwSWCOmOQ==", (string)action);
             Assert.Equal((string)action, (string)select);
+            // Decrypt takes the cipher URL-encoded, as a gateway hands it back.
+            var decrypted = await _host.PostAsync("/action/galmelio/transact/payments/Decrypt", new { Key = "0123456789abcdef", i = Uri.EscapeDataString((string)action) });
+            Assert.Equal("hello", (string)decrypted["Result"]);
         }
 
         [Fact]
@@ -426,6 +439,46 @@ namespace Galmelio.Tests.Transact
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/getsettingbynameandrefguid?name=TDSAccount&guid={guid}");
 
             Assert.Equal("41", (string)read["Result"]["SettingValue"]);
+        }
+
+        [Fact]
+        public async Task ContactPointDetails_by_organization_and_by_contact_point_give_its_name_organization_mail_and_phone()
+        {
+            long org = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid"));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            long spoc = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Ravi', 1, 1) returning contactid"));
+            long mail = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'ravi@acme.test', 1) returning contactemailid", ("c", spoc)));
+            long phone = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contactnumbers (contactid, phonenumber, tenantid) values (@c, '9800000001', 1) returning contactnumberid", ("c", spoc)));
+            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultemailid = @m, defaultnumberid = @p where contactid = @c", ("m", mail), ("p", phone), ("c", spoc));
+            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, photourl, tenantid) values (@c, @n, 'ravi.png', 1)", ("c", spoc), ("n", "ravi-" + spoc));
+            await HostFixture.SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, contactid, orgid, tenantid) values (@c, @c, @o, 1)", ("c", spoc), ("o", org));
+
+            foreach (var path in new[] { $"getcontactpointdetailsyorgid?orgid={org}", $"getcontactdetailsyorgcontactid?orgcontactid={spoc}" })
+            {
+                var row = Assert.Single(JArray.Parse((string)(await _host.PostAsync("/select/galmelio/transact/payments/" + path))["Result"]));
+                Assert.Equal("Ravi|Acme Traders|ravi@acme.test--9800000001|ravi.png", $"{row["contactname"]}|{row["orgname"]}|{row["mailandphone"]}|{row["photourl"]}");
+            }
+        }
+
+        [Fact]
+        public async Task TenderPrePayments_let_an_emd_within_the_deposit_and_a_refund_within_what_was_paid_through_and_refuse_more()
+        {
+            long org = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid"));
+            long tender = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_tenders (tendername, organizationid, emdamount, tenantid) values ('Bridge works', @o, 5000, 1) returning tenderid", ("o", org)));
+            await HostFixture.SqlAsync("insert into galmeliotransact_tenderpayments (tenderid, emdtypeid, emdpaidamount, organizationid, tenantid) values (@t, 1, 3000, @o, 1), (@t, 2, 1000, @o, 1)", ("t", tender), ("o", org));
+            async Task<JToken> PostAsync(Type provider, decimal amount) =>
+                await _host.PostAsync("/form/" + provider.FullName, new { defaultPKValue = 0, requestObject = new { tenderid = tender, emdpaidamount = amount } }, ok: false);
+
+            var emd = await PostAsync(typeof(Galmelio.CRM.Contacts.ActionProviders.TendersEmdPaymentPreActionProvider), 2000);
+            var tooMuch = await PostAsync(typeof(Galmelio.CRM.Contacts.ActionProviders.TendersEmdPaymentPreActionProvider), 2001);
+            var refund = await PostAsync(typeof(Galmelio.CRM.Contacts.ActionProviders.TendersReceivablePaymentPreActionProvider), 2000);
+            var tooMuchBack = await PostAsync(typeof(Galmelio.CRM.Contacts.ActionProviders.TendersReceivablePaymentPreActionProvider), 2001);
+
+            Assert.Equal("Sucess", (string)emd["Message"]);
+            Assert.Equal(2000m, (decimal)emd["Result"]["Obj"]["emdpaidamount"]);
+            Assert.Equal("given amount cannot be greater than Emd Amount.", (string)tooMuch["Message"]);
+            Assert.Equal("Sucess", (string)refund["Message"]);
+            Assert.Equal("given amount cannot be greater than EMD Paid Amount.", (string)tooMuchBack["Message"]);
         }
     }
 }
