@@ -58,7 +58,8 @@ namespace Galmelio.Tests.Transact
             var cheque = (JArray)(await _host.PostAsync("/select/galmelio/transact/payments/newpaymentmodeautcomplete?paymentmodeid=2&ismultipaymentmode=true&term=&authtoken="))["Result"];
             Assert.Equal("Cheque", (string)Assert.Single(cheque)["Label"]);
             var all = (JArray)(await _host.PostAsync("/select/galmelio/transact/payments/newpaymentmodeautcomplete?paymentmodeid=2&ismultipaymentmode=false&term=&authtoken="))["Result"];
-            Assert.Equal(9, all.Count);
+            Assert.Equal(Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_paymentmodes where paymentmodename <> 'MultiplePayments'")), all.Count);
+            Assert.DoesNotContain("MultiplePayments", all.ToString());
         }
 
         [Fact]
