@@ -12,8 +12,8 @@ namespace OutsideServices
     /// <summary>Stand-in: the outside services' replacements on one address of this machine (default
     /// http://127.0.0.1:5090): POST /{service code} for the integrator's services (the JSON payload as
     /// the body, the service's headers as headers), /conference for conference booking, /tally and
-    /// /busy for the accounting programs, GET /maps/api/geocode/json for the map service, GET /sms for the SMS gateway, and POST /payments/{order_id}/paid, a test's own call that
-    /// marks a payment order paid.</summary>
+    /// /busy for the accounting programs, GET /maps/api/geocode/json for the map service, GET /sms for the SMS gateway, POST /payments/{order_id}/paid, a test's own call that
+    /// marks a payment order paid, and POST /gst/otp, the taxpayer's request for the tax portal's one-time code.</summary>
     public static class ServicesApp
     {
         private static readonly Dictionary<string, Func<JObject, HttpContext, JToken>> Services = new Dictionary<string, Func<JObject, HttpContext, JToken>>(StringComparer.OrdinalIgnoreCase)
@@ -83,6 +83,7 @@ namespace OutsideServices
                 var order = PaymentGateway.MarkPaid((string)ctx.Request.RouteValues["orderId"]);
                 return WriteAsync(ctx, order == null ? 404 : 200, order ?? new JObject { ["message"] = "No such order" });
             });
+            app.MapPost("/gst/otp", async ctx => await WriteAsync(ctx, 200, TaxPortal.IssueOtp(await ReadJsonAsync(ctx))));
             app.MapPost("/{serviceCode}", async ctx =>
             {
                 if (!Services.TryGetValue((string)ctx.Request.RouteValues["serviceCode"], out var service))

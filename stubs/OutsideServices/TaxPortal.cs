@@ -137,6 +137,9 @@ namespace OutsideServices
             string gstin = headers["gstin"], period = headers["ret_period"];
             if (string.IsNullOrEmpty(gstin) || string.IsNullOrEmpty(period))
                 return new JObject { ["success"] = false, ["status"] = 400, ["errorCode"] = "RET11401", ["message"] = "The gstin and ret_period headers are required" };
+            var issued = Store.Find("gstotp", gstin + "|" + headers["username"]);
+            if (issued == null || (string)issued["otp"] != headers["otp"])
+                return new JObject { ["success"] = false, ["status"] = 401, ["errorCode"] = "RET11402", ["message"] = "Invalid OTP" };
             var errors = new JObject();
             foreach (var section in new[] { "b2b", "b2cl" })
             {
@@ -149,7 +152,7 @@ namespace OutsideServices
                     errors[section] = wrong;
             }
             var reference = Guid.NewGuid().ToString("N");
-            var saved = new JObject { ["gstin"] = gstin, ["ret_period"] = period, ["reference_id"] = reference, ["saved"] = DateTime.Now.ToString(Stamp), ["return"] = payload };
+            var saved = new JObject { ["gstin"] = gstin, ["ret_period"] = period, ["state_cd"] = (string)headers["state-cd"], ["reference_id"] = reference, ["saved"] = DateTime.Now.ToString(Stamp), ["return"] = payload };
             if (errors.HasValues)
             {
                 errors["error_cd"] = "RET191106";
@@ -158,6 +161,18 @@ namespace OutsideServices
             }
             Store.Keep("gstreturn", gstin + "|" + period, saved);
             return new JObject { ["success"] = true, ["status"] = 200, ["errorCode"] = "", ["message"] = "Return saved", ["result"] = new JObject { ["reference_id"] = reference } };
+        }
+
+        /// <summary>The taxpayer's request for a one-time code (the portal sends it to the registered mobile; here it
+        /// is answered back): six random digits, kept for the GSTIN and user until the next request.</summary>
+        public static JToken IssueOtp(JObject payload)
+        {
+            string gstin = Json.Text(payload, "gstin"), username = Json.Text(payload, "username");
+            if (string.IsNullOrEmpty(gstin) || string.IsNullOrEmpty(username))
+                return new JObject { ["success"] = false, ["status"] = 400, ["errorCode"] = "AUTH4033", ["message"] = "The gstin and username are required" };
+            var otp = RandomNumberGenerator.GetInt32(0, 1_000_000).ToString("D6");
+            Store.Keep("gstotp", gstin + "|" + username, new JObject { ["otp"] = otp });
+            return new JObject { ["success"] = true, ["status"] = 200, ["gstin"] = gstin, ["username"] = username, ["otp"] = otp };
         }
 
         public static JToken ReturnStatus(JObject payload)

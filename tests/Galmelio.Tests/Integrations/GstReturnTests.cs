@@ -1,5 +1,8 @@
 using System;
+using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Galmelio.Tests.Integrations
@@ -14,8 +17,9 @@ namespace Galmelio.Tests.Integrations
 
         private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
 
-        /// <summary>A filing job of the GSTIN in its app's Draft stage; gives the job and the app's Saved stage.</summary>
-        private static async Task<(long Filing, long Saved)> FilingAsync(string gstin)
+        /// <summary>A filing job of the GSTIN in its app's Draft stage; gives the job, the app's Saved stage and the one-time
+        /// code the tax portal issued the GSTIN's user.</summary>
+        internal static async Task<(long Filing, long Saved, string Otp)> FilingAsync(HostFixture host, string gstin)
         {
             await HostFixture.SqlAsync("update galmeliocrm_gstindetails set gstusername = 'acme_gst' where gstinno = @g", ("g", gstin));
             var app = await Id("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_gstintegrators', 1) returning installedappid", ("n", "gst_" + gstin));
@@ -23,22 +27,29 @@ namespace Galmelio.Tests.Integrations
             var saved = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Saved', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(2)), ("a", app));
             var filing = await Id("insert into galmeliotransact_gstintegrators (integratorname, installedappid, stageid, versionguid, tenantid) values ('GSTR-1', @a, @s, @v, 1) returning gstintegratorid",
                 ("a", app), ("s", draft), ("v", Guid.NewGuid().ToString()));
-            return (filing, saved);
+            var otp = await host.Services.PostAsync("/gst/otp", new StringContent(new JObject { ["gstin"] = gstin, ["username"] = "acme_gst" }.ToString(), Encoding.UTF8, "application/json"));
+            return (filing, saved, (string)JObject.Parse(await otp.Content.ReadAsStringAsync())["otp"]);
         }
+
+        /// <summary>The return the tax portal keeps for the GSTIN and period.</summary>
+        internal static JToken Return(string gstin, string period) => OutsideServices.Store.Find("gstreturn", gstin + "|" + period)["return"];
 
         [Fact]
         public async Task B2BSection_files_the_invoice_of_the_GSTIN_and_logs_it()
         {
             var invoice = await EInvoiceTests.InvoiceAsync();
-            var (filing, saved) = await FilingAsync(invoice.SellerGstin);
+            var (filing, saved, otp) = await FilingAsync(_host, invoice.SellerGstin);
             var result = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
             {
-                GstNo = invoice.SellerGstin, RtPeriod = "052024", Otp = "123456", GSTIntegratorId = filing, FromDate = "2024-05-01", ToDate = "2024-05-31", InvoiceTypeId = 1,
+                GstNo = invoice.SellerGstin, RtPeriod = "052024", Otp = otp, GSTIntegratorId = filing, FromDate = "2024-05-01", ToDate = "2024-05-31", InvoiceTypeId = 1,
                 TaxClassificationData = new[] { new { TaxclassificationId = 1, InvoiceTypeId = 1, InvoiceId = new[] { invoice.Id }, isSelectedInvoicesChecked = true, Rates = new[] { "18" } } }
             });
             Assert.Equal("Success", (string)result["Message"]);
             Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
             Assert.Equal(invoice.No, (string)await HostFixture.SqlAsync("select invoiceno from galmeliotransact_gstrinvoicelog where invoiceid = @i and gstintegratorid = @f", ("i", invoice.Id), ("f", filing)));
+            var b2b = Return(invoice.SellerGstin, "052024")["b2b"][0]["inv"][0];
+            Assert.Equal(invoice.No, (string)b2b["inum"]);
+            Assert.Equal(18m, (decimal)b2b["itms"][0]["itm_det"]["rt"]);
         }
 
         /// <summary>Files one section (a tax classification) of an invoice of that classification; gives the invoice and the filing job.</summary>
@@ -48,10 +59,10 @@ namespace Galmelio.Tests.Integrations
             await HostFixture.SqlAsync("update galmeliotransact_taxgroups set rate = @r where taxgroupid in (select taxgroupid from galmeliotransact_journalentries where journalid = @i)", ("r", rate), ("i", invoice.Id));
             await HostFixture.SqlAsync("insert into galmeliotransact_taxclassifications (taxclassificationid, name) select @c, 'B2C' where not exists (select 1 from galmeliotransact_taxclassifications where taxclassificationid = @c)", ("c", classification));
             await HostFixture.SqlAsync("update galmeliotransact_journals set taxclassificationid = @c where journalid = @i", ("c", classification), ("i", invoice.Id));
-            var (filing, saved) = await FilingAsync(invoice.SellerGstin);
+            var (filing, saved, otp) = await FilingAsync(_host, invoice.SellerGstin);
             var result = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
             {
-                GstNo = invoice.SellerGstin, RtPeriod = "052024", Otp = "123456", GSTIntegratorId = filing, FromDate = "2024-05-01", ToDate = "2024-05-31", InvoiceTypeId = 1,
+                GstNo = invoice.SellerGstin, RtPeriod = "052024", Otp = otp, GSTIntegratorId = filing, FromDate = "2024-05-01", ToDate = "2024-05-31", InvoiceTypeId = 1,
                 TaxClassificationData = new[] { new { TaxclassificationId = classification, InvoiceTypeId = 1, InvoiceId = new[] { invoice.Id }, isSelectedInvoicesChecked = true, Rates = new[] { rate.ToString() }, SupplyType = new[] { classification == 5 ? "INTRAB2B" : "INTRA" }, Pos = new[] { "29-Karnataka" }, HSNCodes = new[] { "8471" } } }
             });
             Assert.Equal("Success", (string)result["Message"]);
@@ -64,6 +75,7 @@ namespace Galmelio.Tests.Integrations
             var (invoice, filing, saved) = await FileSectionAsync(3);
             Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
             Assert.Equal(1L, await Id("select count(*) from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 3", ("f", filing)));
+            Assert.Equal(18m, (decimal)Return(invoice.SellerGstin, "052024")["b2cs"][0]["rt"]);
         }
 
         [Fact]
@@ -71,6 +83,7 @@ namespace Galmelio.Tests.Integrations
         {
             var (invoice, filing, saved) = await FileSectionAsync(2);
             Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            Assert.Equal(invoice.No, (string)Return(invoice.SellerGstin, "052024")["b2cl"][0]["inv"][0]["inum"]);
             Assert.Equal(invoice.No, (string)await HostFixture.SqlAsync("select invoiceno from galmeliotransact_gstrinvoicelog where invoiceid = @i and gstintegratorid = @f", ("i", invoice.Id), ("f", filing)));
         }
 
@@ -80,6 +93,7 @@ namespace Galmelio.Tests.Integrations
             var (invoice, filing, saved) = await FileSectionAsync(10);
             Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
             Assert.Equal("Saved Successfully", (string)await HostFixture.SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 10", ("f", filing)));
+            Assert.Equal("8471", (string)Return(invoice.SellerGstin, "052024")["hsn"]["data"][0]["hsn_sc"]);
         }
 
         [Fact]
@@ -89,26 +103,36 @@ namespace Galmelio.Tests.Integrations
             Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
             Assert.Equal(1000m, (decimal)await HostFixture.SqlAsync("select nilratedsupplies from vw_galmeliotransact_nil where invoiceid = @i", ("i", invoice.Id)));
             Assert.Equal("Saved Successfully", (string)await HostFixture.SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 5", ("f", filing)));
+            Assert.Equal(1000m, (decimal)Return(invoice.SellerGstin, "052024")["nil"]["inv"][0]["nil_amt"]);
         }
 
-        [Fact]
-        public async Task CreditNoteSection_files_the_return_of_an_invoice_of_the_GSTIN()
+        /// <summary>Classification 4 files a sales return to a registered buyer (cdnr), 9 a credit note to an unregistered one (cdnur).</summary>
+        [Theory]
+        [InlineData(4, 3)]
+        [InlineData(9, 7)]
+        public async Task CreditNoteSection_files_the_return_of_an_invoice_of_the_GSTIN(int classification, int invoiceType)
         {
             var sale = await EInvoiceTests.InvoiceAsync();
             var note = await EInvoiceTests.InvoiceAsync();
-            await HostFixture.SqlAsync("update galmeliotransact_invoices set invoicetypeid = 3, refinvoiceid = @s, billfromaddressid = (select billfromaddressid from galmeliotransact_invoices where invoiceid = @s) where invoiceid = @n", ("s", sale.Id), ("n", note.Id));
-            await HostFixture.SqlAsync("insert into galmeliotransact_taxclassifications (taxclassificationid, name) select 4, 'CDNR' where not exists (select 1 from galmeliotransact_taxclassifications where taxclassificationid = 4)");
-            await HostFixture.SqlAsync("update galmeliotransact_journals set taxclassificationid = 4 where journalid = @n", ("n", note.Id));
-            var (filing, saved) = await FilingAsync(sale.SellerGstin);
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set invoicetypeid = @t, refinvoiceid = @s, billfromaddressid = (select billfromaddressid from galmeliotransact_invoices where invoiceid = @s) where invoiceid = @n", ("t", invoiceType), ("s", sale.Id), ("n", note.Id));
+            if (classification == 9)
+                await HostFixture.SqlAsync("update galmeliocrm_contactaddress set gstindetailid = null where contactaddressid = (select billtoaddressid from galmeliotransact_invoices where invoiceid = @n)", ("n", note.Id));
+            await HostFixture.SqlAsync("insert into galmeliotransact_taxclassifications (taxclassificationid, name) select @c, 'CDN' where not exists (select 1 from galmeliotransact_taxclassifications where taxclassificationid = @c)", ("c", classification));
+            await HostFixture.SqlAsync("update galmeliotransact_journals set taxclassificationid = @c where journalid = @n", ("c", classification), ("n", note.Id));
+            var (filing, saved, otp) = await FilingAsync(_host, sale.SellerGstin);
             var result = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
             {
-                GstNo = sale.SellerGstin, RtPeriod = "052024", Otp = "123456", GSTIntegratorId = filing, FromDate = "2024-05-01", ToDate = "2024-05-31", InvoiceTypeId = 1,
-                TaxClassificationData = new[] { new { TaxclassificationId = 4, InvoiceTypeId = 1, InvoiceId = new[] { note.Id }, isSelectedInvoicesChecked = true, Rates = new[] { "18" } } }
+                GstNo = sale.SellerGstin, RtPeriod = "052024", Otp = otp, GSTIntegratorId = filing, FromDate = "2024-05-01", ToDate = "2024-05-31", InvoiceTypeId = 1,
+                TaxClassificationData = new[] { new { TaxclassificationId = classification, InvoiceTypeId = 1, InvoiceId = new[] { note.Id }, isSelectedInvoicesChecked = true, Rates = new[] { "18" } } }
             });
             Assert.Equal("Success", (string)result["Message"]);
             Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
             Assert.Equal(sale.No, (string)await HostFixture.SqlAsync("select invoiceno from vw_galmeliotransact_gstcrdrnotedetails where invoiceid = @n", ("n", note.Id)));
-            Assert.Equal("Saved Successfully", (string)await HostFixture.SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 4", ("f", filing)));
+            Assert.Equal("Saved Successfully", (string)await HostFixture.SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = @c", ("f", filing), ("c", classification)));
+            var filed = Return(sale.SellerGstin, "052024");
+            var notes = classification == 4 ? filed["cdnr"][0]["nt"] : filed["cdnur"];
+            Assert.Equal(note.No, (string)notes[0]["nt_num"]);
+            Assert.Equal(1180m, (decimal)notes[0]["val"]);
         }
     }
 }

@@ -61,18 +61,25 @@ namespace Galmelio.Tests.Integrations
         {
             var gstin = "29" + Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant() + "1Z5";
             await HostFixture.SqlAsync("insert into galmeliocrm_gstindetails (gstinno, gstusername, tenantid) values (@g, 'acme_gst', 1)", ("g", gstin));
-            var app = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_gstintegrators', 1) returning installedappid", ("n", "gst_" + gstin)));
-            var draft = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Draft', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("a", app)));
-            var saved = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Saved', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(2)), ("a", app)));
-            var filing = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_gstintegrators (integratorname, installedappid, stageid, versionguid, tenantid) values ('GSTR-1', @a, @s, @v, 1) returning gstintegratorid",
-                ("a", app), ("s", draft), ("v", Guid.NewGuid().ToString())));
+            var (filing, saved, otp) = await GstReturnTests.FilingAsync(_host, gstin);
+            var draft = Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+
+            // A code other than the one the portal issued: the portal refuses and the filing job stays where it was.
+            var refused = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
+            {
+                GstNo = gstin, RtPeriod = "042024", Otp = otp == "000000" ? "111111" : "000000", GSTIntegratorId = filing, FromDate = "2024-04-01", ToDate = "2024-04-30", InvoiceTypeId = 1, TaxClassificationData = new object[0]
+            });
+            Assert.Equal("RET11402", (string)refused["Code"]);
+            Assert.Equal("Invalid OTP", (string)refused["Message"]);
+            Assert.Equal(draft, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing))));
 
             var result = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
             {
-                GstNo = gstin, RtPeriod = "042024", Otp = "123456", GSTIntegratorId = filing, FromDate = "2024-04-01", ToDate = "2024-04-30", InvoiceTypeId = 1, TaxClassificationData = new object[0]
+                GstNo = gstin, RtPeriod = "042024", Otp = otp, GSTIntegratorId = filing, FromDate = "2024-04-01", ToDate = "2024-04-30", InvoiceTypeId = 1, TaxClassificationData = new object[0]
             });
             Assert.Equal("Success", (string)result["Message"]);
             Assert.Equal(saved, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing))));
+            Assert.Equal("29", (string)OutsideServices.Store.Find("gstreturn", gstin + "|042024")["state_cd"]);
 
             var status = await ServiceAsync("/gst_retstatus", new JObject { ["gstno"] = gstin, ["returnperiod"] = "042024" }.ToString());
             Assert.Equal("P", (string)status["status_cd"]);

@@ -60,6 +60,7 @@ namespace Galmelio.Integrations.GST.Infos
         public string CreditNoteNo { get; set; }
         public long InvoiceId { get; set; }
         public decimal TaxableValue { get; set; }
+        [Newtonsoft.Json.JsonProperty("invoicevalue")]
         public decimal TotalAmount { get; set; }
         public decimal TaxAmount { get; set; }
         public string ToGSTNo { get; set; }
