@@ -197,7 +197,7 @@ namespace Galmelio.Tests.Transact
             var refund = await _host.PostAsync("/field/" + Galmelio.Transact.Actions.TendersFlowStageChange + "?event=changed", new { versionguid = tenderGuid, oldId = reopened, newId = refunded });
 
             Assert.Equal("Last stage change date updated successfully", (string)refund["Message"]);
-            long journal = await Id("select journalid from galmeliotransact_journals where refid = @r", ("r", payment.ToString()));
+            long journal = await Id("select journalid from galmeliotransact_journals where refid = @r order by journalid desc limit 1", ("r", payment.ToString()));
             Assert.Equal("Reverse Entry : EMD", (string)await Sql("select notes from galmeliotransact_journals where journalid = @j", ("j", journal)));
             Assert.Equal(5000m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", refundable))));
             Assert.Equal(5000m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", own))));
@@ -230,7 +230,7 @@ namespace Galmelio.Tests.Transact
                 });
                 Assert.Equal("Sucess", (string)result["Message"]);
                 Assert.Equal(payment, (long)result["Result"]["PkValue"]);
-                return await Id("select journalid from galmeliotransact_journals where refid = @r", ("r", payment.ToString()));
+                return await Id("select journalid from galmeliotransact_journals where refid = @r order by journalid desc limit 1", ("r", payment.ToString()));
             }
 
             long paid = await PostAsync(typeof(Galmelio.CRM.Contacts.ActionProviders.TendersPaymentActionProvider), 5000);
