@@ -136,6 +136,27 @@ namespace Galmelio.Tests.Transact
             var type = await Id("insert into galmeliotransact_wallettypes (wallettypeid, wallettypename) values (@t, 'Offer') returning wallettypeid", ("t", NewId()));
             await Sql("insert into galmeliotransact_wallets (contactid, wallettypeid, walletno, walletvalue, walletstatusid, refguid, tenantid) values (@c, @t, 'W-1', 250, 1, @g, 1), (@x, @t, 'W-2', 90, 3, @g, 1)",
                 ("c", contact), ("x", closed), ("t", type), ("g", guid));
+            // A free-goods order of the offer (its sales agent guid), with its line; the sales order form saves it with its lines (the form's action).
+            var app = await Id("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) values (@n, 'galmeliotransact_orders', 'orderid', 1, 1) returning installedappid", ("n", "foc_" + guid));
+            var draft = await Stage(1, "Draft");
+            await Sql("update unibase_stages set installedappid = @a where stageid = @s", ("a", app), ("s", draft));
+            const string form = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder_CreateForm";
+            await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_orders', 'orderid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            await Sql("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", app), ("f", form));
+            await Sql("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
+                "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
+            var item = await Id("insert into galmeliotransact_items (itemname, sku, tenantid, statusid) values ('Free Widget', @k, 1, 1) returning itemid", ("k", "FW-" + guid));
+            await Sql("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (1, 'Sales') on conflict (ordertypeid) do nothing");
+            var series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid) values ('FOC', 'FOC-', 1, 4, @a, 1, 1) returning seriesid", ("a", app));
+            await Sql("update galmeliotransact_offers set orderseriesid = @s where offerid = @o", ("s", series), ("o", offer));
+            await Sql("insert into galmeliocrm_contacts (contactid, contactname, tenantid, statusid) values (@c, 'Dealer', 1, 1), (@p, 'Sales Person', 1, 1)", ("c", contact), ("p", closed));
+            var address = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, tenantid, statusid) values (@c, 'Dealer HQ', 1, 1) returning contactaddressid", ("c", contact));
+            await Sql("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1)", ("b", address));
+            var term = await Id("insert into galmeliotransact_paymentterms (paymenttermname, tenantid, statusid) values ('Net 30', 1, 1) returning paymenttermid");
+            var order = await Id("insert into galmeliotransact_orders (orderno, ordertypeid, organizationid, salespersonid, stageid, seriesid, lobid, installedappid, shippingaddressid, billingaddressid, shipfromaddressid, billfromaddressid, paymenttermid, orderdate, salesagentversionguid, versionguid, tenantid, statusid) " +
+                "values ('FOC-1', 1, @c, @p, @s, @se, @l, @a, @ad, @ad, @ad, @ad, @t, now(), @g, @v, 1, 1) returning orderid",
+                ("c", contact), ("p", closed), ("s", draft), ("se", series), ("l", lob), ("a", app), ("ad", address), ("t", term), ("g", guid), ("v", Guid.NewGuid().ToString()));
+            await Sql("insert into galmeliotransact_orderitems (orderid, itemid, quantity, unitprice, rowtotal, tenantid, statusid) values (@o, @i, 3, 40, 120, 1, 1)", ("o", order), ("i", item));
             const string notes = "select count(*) from galmeliotransact_invoices i join galmeliotransact_journals j on j.journalid = i.invoiceid " +
                 "where i.organizationid = @c and i.invoicetypeid = 7 and i.assessableamount = @a and i.lobid = @l and j.seriesid = 3";
 
@@ -145,6 +166,10 @@ namespace Galmelio.Tests.Transact
                 DocParameters = new object[0] } });
 
             Assert.Equal(1L, Convert.ToInt64(await Sql(notes, ("c", contact), ("a", 250m), ("l", lob))));
+            // The order is saved again through the sales order form in the offer's order series; the form's action keeps its lines (an order
+            // neither new nor flagged free-of-cost gets its totals refreshed, not its lines saved).
+            Assert.Equal(series + "|1|false", (string)await Sql("select o.seriesid || '|' || count(i.*) || '|' || bool_or(i.isfoc) from galmeliotransact_orders o " +
+                "join galmeliotransact_orderitems i on i.orderid = o.orderid where o.orderid = @o and o.lastupdateddate is not null group by o.orderid", ("o", order)));
             Assert.Equal(1L, Convert.ToInt64(await Sql(notes, ("c", contact), ("a", 120m), ("l", lob))));
             Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_invoices where organizationid = @c", ("c", closed))));
         }
