@@ -475,15 +475,19 @@ internal partial class OfferManager
         return await base.GetListAsync<ItemVolumePayout>(Filtered(request, (ItemVolumePayout.Property.PlanVolumeId.ToString(), PlanVolumeId)));
     }
 
-    /// <summary>Coupon values of the running offers whose plans hold the item on the goods-receipt date.</summary>
+    /// <summary>Coupon values of the running offers whose plans hold the item on the goods-receipt date, with each slab's lucky share.</summary>
     public async Task<List<CouponOffer>> GetCouponItemsAsync(SelectRequest request, long itemid, DateTime grndate)
     {
-        var sql = "SELECT o.offerid, o.offername, p.planid, p.planname, pi.itemid, pv.planvolumeid, pv.payoutvalue AS basevalue, pv.payoutpercent AS discount"
+        var sql = "SELECT o.offerid, o.offername, p.planid, p.planname, pi.itemid, pv.planvolumeid, pv.payoutvalue AS basevalue, pv.payoutpercent AS discount, pv.opayoutvalue AS luckyvalue, pv.opayoutpercent AS luckypercent"
             + " FROM galmeliotransact_planitems pi INNER JOIN galmeliotransact_plans p ON p.planid = pi.planid"
             + " INNER JOIN galmeliotransact_offers o ON o.offerid = p.offerid LEFT JOIN galmeliotransact_planvolumes pv ON pv.planid = p.planid"
             + " WHERE pi.itemid = @itemid AND o.fromdate <= @grndate AND (o.todate IS NULL OR o.todate >= @grndate)";
         var dt = await GetDataTableAsync(request, sql, new List<Parameter> { new Parameter("itemid", itemid), new Parameter("grndate", grndate.Date) });
-        return RowMapper.MapAll<CouponOffer>(dt);
+        var offers = RowMapper.MapAll<CouponOffer>(dt);
+        // The slab's lucky share: OPayoutPercent of the serials take OPayoutValue more (none for a plan without a slab).
+        for (int i = 0; i < offers.Count; i++)
+            offers[i].Randomvalues = dt.Rows[i]["luckypercent"] is DBNull ? new List<Randomvalue>() : new List<Randomvalue> { new Randomvalue { PlanVolumeId = offers[i].PlanVolumeId, Value = Convert.ToDecimal(dt.Rows[i]["luckyvalue"]), Percentage = Convert.ToDecimal(dt.Rows[i]["luckypercent"]) } };
+        return offers;
     }
 
     //Tab scheme

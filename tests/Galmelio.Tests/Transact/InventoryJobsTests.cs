@@ -232,6 +232,46 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("You will get notification once coupons generated.", (string)result["Message"]);
             Assert.Equal(dc, (long)result["Result"]["DcId"]);
         }
+
+        [Fact]
+        public async Task GenerateCouponForSNo_gives_each_serial_of_a_serial_numbered_line_a_coupon_of_the_offer_with_the_slabs_lucky_share()
+        {
+            var s = await NewItemsAsync();
+            await HostFixture.SqlAsync("update galmeliotransact_products set enableserialno = true, seriestypeid = 3 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
+            long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
+            await EnsureStageAsync(dcApp, 4);
+            await EnsureStageAsync(await AppAsync("Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers", "galmeliotransact_stocks", "stockid"), 1);
+            // The coupon form (one for the suite) on the coupons table, and an active series of its app.
+            long couponApp = await AppAsync("Galmelio_Paybacks_Coupons_Coupons_App_Coupons", "galmeliopaybacks_coupons", "couponid");
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, forminstalledappid, tenantid) select 'Galmelio_Paybacks_Apps_Coupons_CreateCoupon', @a, 1 where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Paybacks_Apps_Coupons_CreateCoupon')", ("a", couponApp));
+            await HostFixture.SqlAsync("update unibase_forms set tablename = 'galmeliopaybacks_coupons', pkcolumn = 'couponid' where uniquename = 'Galmelio_Paybacks_Apps_Coupons_CreateCoupon' and tablename is null");
+            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, statusid, installedappid) select 'Coupons', 'CPN-', 1, 6, 1, 1, f.forminstalledappid from unibase_forms f " +
+                "where f.uniquename = 'Galmelio_Paybacks_Apps_Coupons_CreateCoupon' and not exists (select 1 from unibase_series x where x.installedappid = f.forminstalledappid and x.statusid = 1)");
+            // A running offer whose plan holds the item: a slab of base 100, discount 20 and a lucky 50 for half the serials.
+            long offer = await IdAsync("insert into galmeliotransact_offers (offername, fromdate, todate, tenantid, statusid) values ('Coupons', now() - interval '10 days', now() + interval '10 days', 1, 1) returning offerid");
+            long plan = await IdAsync("insert into galmeliotransact_plans (offerid, planname, tenantid, statusid) values (@o, 'Lucky Plan', 1, 1) returning planid", ("o", offer));
+            await HostFixture.SqlAsync("insert into galmeliotransact_planitems (planid, itemid, tenantid, statusid) values (@p, @i, 1, 1)", ("p", plan), ("i", s.First));
+            await HostFixture.SqlAsync("insert into galmeliotransact_planvolumes (planid, payoutvalue, payoutpercent, opayoutvalue, opayoutpercent, tenantid, statusid) values (@p, 100, 20, 50, 50, 1, 1)", ("p", plan));
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, installedappid, dcdate, versionguid, tenantid) values ('DC', 1, @st, @se, @l, @a, now(), @g, 1) returning dcid",
+                ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("a", dcApp), ("g", Guid.NewGuid().ToString()));
+            long line = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, orderitemid, mrpid) values (@d, @i, 2, 0, 0) returning dcitemid", ("d", dc), ("i", s.First));
+            const string stock = "insert into galmeliotransact_stocks (itemid, stocktypeid, serialno, stockstatusid, inwarddcitemid, statusid, tenantid) values (@i, 1, @n, 7, @l, 1, 1) returning stockid";
+            long first = await IdAsync(stock, ("i", s.First), ("n", "SN1-" + s.Tag), ("l", line));
+            long second = await IdAsync(stock, ("i", s.First), ("n", "SN2-" + s.Tag), ("l", line));
+
+            var result = await _host.PostAsync("/action/galmelio/transact/dc/generatecouponforsno", new { DcId = dc });
+
+            Assert.Equal("You will get notification once coupons generated.", (string)result["Message"]);
+            // The coupons are made in the background: the first serial takes the lucky share (100 + 20 + 50), the second none.
+            string coupons = null;
+            for (int i = 0; i < 50 && coupons != "SN1-" + s.Tag + ":170.00:50.00|SN2-" + s.Tag + ":120.00:0.00"; i++)
+            {
+                await Task.Delay(200);
+                coupons = (string)await HostFixture.SqlAsync("select string_agg(ref1 || ':' || couponvalue || ':' || luckycouponvalue, '|' order by ref1) from galmeliopaybacks_coupons where planid = @p", ("p", plan));
+            }
+            Assert.Equal("SN1-" + s.Tag + ":170.00:50.00|SN2-" + s.Tag + ":120.00:0.00", coupons);
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliotransact_stocks where stockid in (@a, @b) and stockstatusid = 1", ("a", first), ("b", second)));
+        }
     
         /// <summary>A challan of that type of the branch (ship-to for inward, ship-from for outward) dated then, with one line of the item.</summary>
         private static async Task<(long Dc, long Line)> NewChallanAsync((string Tag, long Lob, long Stage, long Series, long First, long Second) s, int type, long branch, string date, long item, decimal qty, long mrp = 0, long app = 0)
