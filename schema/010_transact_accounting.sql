@@ -151,3 +151,12 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_ledgermerger (
     ledgermergerid bigserial PRIMARY KEY, actualledgerid bigint, duplicateledgerid bigint, isduplicateledger boolean DEFAULT false,
     oldactualledgerid bigint, oldactualledgername varchar(300), oldduplicateledgerid bigint, oldduplicateledgername varchar(300),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A fiscal year's closing balance of each ledger over a range of dates (savefiscalyearclosingbalance).
+CREATE TABLE IF NOT EXISTS galmeliotransact_fiscalyearclosingbalance (
+    fiscalyearclosingbalanceid bigserial PRIMARY KEY, fiscalyearid bigint, ledgerid bigint, fromdate timestamp, todate timestamp,
+    debit numeric(18,4) DEFAULT 0, credit numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The payment term types (refreshtermtypes writes them with their own ids).
+CREATE TABLE IF NOT EXISTS galmeliotransact_paymenttermtypes (
+    termtypeid bigint PRIMARY KEY, termtypename varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -781,5 +781,38 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal("Sundry Creditors:" + fresh, (string)await Sql("select g.groupname || ':' || l.portalgroupids from galmeliotransact_ledgers l join galmeliotransact_ledgergroups g on g.ledgergroupid = l.ledgergroupid where l.ledgername = @n", ("n", freshName)));
         }
+
+        [Fact]
+        public async Task SaveFiscalYearClosingBalance_KeepsEachLedgersBalanceOfTheRange_AndARerunReplacesIt()
+        {
+            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Current Assets', 1) returning ledgergroupid");
+            var cash = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Cash', @g, 1) returning ledgerid", ("g", group));
+            var bank = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Bank', @g, 1) returning ledgerid", ("g", group));
+            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, tenantid) values ('2024-05-10', @t, 'J-FY', 250, @c, @b, 2, 1) returning journalid",
+                ("t", type), ("c", cash), ("b", bank));
+            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @c, 250, 0, 1), (@j, @b, 0, 250, 1)", ("j", journal), ("c", cash), ("b", bank));
+            var year = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            const string Close = "/action/galmelio/transact/ledgers/savefiscalyearclosingbalance?fromdate=2024-04-01&todate=2025-03-31&fiscalyearid=";
+
+            await _host.PostAsync(Close + year);
+            var result = await _host.PostAsync(Close + year);
+
+            Assert.NotEqual("error", ((string)result["Status"]).ToLowerInvariant());
+            Assert.Equal("250.0000:0.0000", (string)await Sql("select string_agg(debit || ':' || credit, ',') from galmeliotransact_fiscalyearclosingbalance where fiscalyearid = @y and ledgerid = @l", ("y", year), ("l", cash)));
+            Assert.Equal("0.0000:250.0000", (string)await Sql("select string_agg(debit || ':' || credit, ',') from galmeliotransact_fiscalyearclosingbalance where fiscalyearid = @y and ledgerid = @l", ("y", year), ("l", bank)));
+        }
+
+        [Fact]
+        public async Task RefreshTermTypes_SeedsPercentFixedAndRemaining_AndGivesARenumberedTypeItsOwnIdBack()
+        {
+            await Sql("delete from galmeliotransact_paymenttermtypes where termtypename = 'Remaining'");
+            await Sql("insert into galmeliotransact_paymenttermtypes (termtypeid, termtypename, tenantid) values (33, 'Remaining', 1)");
+
+            var result = await _host.PostAsync("/action/galmelio/transact/paymentterms/refreshtermtypes");
+
+            Assert.NotEqual("error", ((string)result["Status"]).ToLowerInvariant());
+            Assert.Equal("1:Percent,2:Fixed,3:Remaining", (string)await Sql("select string_agg(termtypeid || ':' || termtypename, ',' order by termtypeid) from galmeliotransact_paymenttermtypes"));
+        }
     }
 }
