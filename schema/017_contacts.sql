@@ -31,3 +31,7 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_groupchangelogs (
 CREATE TABLE IF NOT EXISTS galmeliosm_hall (
     hallid bigserial PRIMARY KEY, activecaseid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A contact's product and its serial number (ContactProductManager.UpdateSerialNoAsync, by its coupon generation; 031's resavecoupongeneration).
+CREATE TABLE IF NOT EXISTS galmeliocrm_contactproducts (
+    contactproductid bigserial PRIMARY KEY, generationid bigint, serialno varchar(100),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

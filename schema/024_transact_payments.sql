@@ -85,3 +85,8 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_sprlpayments (
 CREATE TABLE IF NOT EXISTS galmeliotransact_sprlpaymentitems (
     sprlpaymentitemid bigserial PRIMARY KEY, sprlpaymentid bigint, invoiceid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A finance approval rule: the approvers ('|'-separated employee ids and, in the same order, their names) of payment
+-- processes in the band of its amount (ApprovedPaymentProcessAsync makes each a follower).
+CREATE TABLE IF NOT EXISTS galmeliotransact_financeapprovalrules (
+    financeapprovalruleid bigserial PRIMARY KEY, employeeids text, employeeids_text text, financeapprovalamount numeric(18,4) DEFAULT 0,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

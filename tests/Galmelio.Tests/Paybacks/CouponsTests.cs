@@ -63,8 +63,15 @@ namespace Galmelio.Tests.Paybacks
             Assert.Equal(item, (long)one["ItemId"]);
             var list = (JArray)(await _host.GetAsync("/select/galmelio/paybacks/coupons/getcoupongenerations?couponrequestid=" + request))["Result"];
             Assert.Equal(generation, (long)Assert.Single(list)["CouponGenerationId"]);
+            // A draft coupon of the batch whose Ref1 starts "#E" gives its contact product the serial after its index.
+            var draft = await Id("select coalesce((select s.stageid from unibase_stages s join unibase_stagestatus t on t.stagestatusid = s.stagestatusid where t.refstatusid = 1 order by s.stageindex, s.stageid limit 1), 1)");
+            var productGeneration = NewId();
+            await HostFixture.SqlAsync("insert into galmeliopaybacks_coupons (couponno, itemid, coupongenerationid, generationid, couponindex, ref1, stageid, tenantid) values (@n, @i, @g, @pg, 41, '#E1234567', @s, 1)",
+                ("n", couponNo + "E"), ("i", item), ("g", generation), ("pg", productGeneration), ("s", draft));
+            await HostFixture.SqlAsync("insert into galmeliocrm_contactproducts (generationid, serialno, tenantid) values (@pg, '', 1)", ("pg", productGeneration));
             var resaved = await _host.PostAsync("/action/galmelio/paybacks/coupons/resavecoupongeneration?coupongenerationid=" + generation);
             Assert.Equal("Coupons Regenerated Sucessfully", (string)resaved["Message"]);
+            Assert.Equal("0000000042", await HostFixture.SqlAsync("select serialno from galmeliocrm_contactproducts where generationid = @pg", ("pg", productGeneration)));
 
             // A serial number delivered on a challan (its stock row gone out) activates its in-active coupon.
             var stock = await Id("insert into galmeliotransact_stocks (serialno, itemid, outwarddcitemid, currentparentid, currentparentname) values (@s, @i, 9, 300, 'Org 300') returning stockid", ("s", couponNo), ("i", item));

@@ -125,6 +125,20 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal(first, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", process))));
             Assert.Equal(77L, Convert.ToInt64(await HostFixture.SqlAsync("select approvalid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", process))));
+
+            // An amount makes each approver of the rules of its band (over 15 crore here) a follower, as the rule's creator;
+            // with no rule of its band, the process is refused and left as it is.
+            long over15cr = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_paymentprocess (organizationid, installedappid, stageid, amount, versionguid, statusid, tenantid) values (78, @a, @s, 200000000, @g, 1, 1) returning paymentprocessid",
+                ("a", app), ("s", second), ("g", Guid.NewGuid().ToString())));
+            var refused = await _host.PostAsync($"/action/galmelio/transact/payments/approvedpaymentprocess?id={over15cr}", ok: false);
+            Assert.Equal("Rules Not Configured.", (string)refused["Message"]);
+            Assert.Equal(second, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", over15cr))));
+            long approver = Random.Shared.NextInt64(1_000_000_000, 9_000_000_000);
+            await HostFixture.SqlAsync("insert into galmeliotransact_financeapprovalrules (employeeids, employeeids_text, financeapprovalamount, createdby, statusid, tenantid) values (@e, 'Asha|Ravi', 160000000, 5, 1, 1)",
+                ("e", approver + "|" + (approver + 1)));
+            await _host.PostAsync($"/action/galmelio/transact/payments/approvedpaymentprocess?id={over15cr}");
+            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibase_followers where followid in (@e, @f) and contactid = 5", ("e", approver), ("f", approver + 1))));
+            Assert.Equal(first, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", over15cr))));
         }
 
         [Fact]
