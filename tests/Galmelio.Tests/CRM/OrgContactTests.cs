@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Galmelio.Tests.CRM
 {
-    /// <summary>017 org contacts (OrgContactManager) through the host.</summary>
+    /// <summary>017 org contacts (OrgContactManager) and the organization autocomplete through the host.</summary>
     [Collection("host")]
     public class OrgContactTests
     {
@@ -28,6 +28,23 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(orgName + " - " + personName, (string)byId["Result"]["OrgContactName"]);
             Assert.Equal(orgName, (string)byId["Result"]["OrganizationName"]);
             Assert.Equal(person, (long)byNames["Result"]["OrgContactId"]);
+        }
+
+        [Fact]
+        public async Task AutoOrganizationOffersTheOrganizationsNamedLikeTheTermOrSaysNoneIsFound()
+        {
+            var org = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var token = Guid.NewGuid().ToString("N");
+            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, @n, 1, 1)", ("o", org), ("n", "Acme " + token + " Ltd"));
+            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, statusid, tenantid) values (@o, 1, 1, 1)", ("o", org));
+
+            var found = await _host.GetAsync($"/select/galmelio/crm/organization/autoorganization?term={token}&authtoken=");
+            var none = await _host.GetAsync($"/select/galmelio/crm/organization/autoorganization?term=No{token}&authtoken=");
+
+            var option = Assert.Single((Newtonsoft.Json.Linq.JArray)found["Result"]);
+            Assert.Equal(org.ToString(), (string)option["Value"]);
+            Assert.Equal("Acme " + token + " Ltd", (string)option["Label"]);
+            Assert.Equal("Organization not found", (string)Assert.Single((Newtonsoft.Json.Linq.JArray)none["Result"])["Label"]);
         }
     }
 }
