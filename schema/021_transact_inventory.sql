@@ -73,3 +73,9 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_itemavailability (
 CREATE TABLE IF NOT EXISTS galmeliotransact_transferaccounts (
     transferaccountid bigserial PRIMARY KEY, branchid bigint, organizationid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A shipment booked with a courier (026 Logistics Info; LogisticsPostActionProvider writes the courier's order, tracking and price).
+CREATE TABLE IF NOT EXISTS galmeliotransact_logistics (
+    logisticid bigserial PRIMARY KEY, code varchar(100), leadid bigint, itemid bigint, fromaddressid bigint, toaddressid bigint, distance numeric(18,4) DEFAULT 0,
+    contactnumber varchar(50), ordertype int, unitprice numeric(18,4) DEFAULT 0, quantity numeric(18,4) DEFAULT 0, price numeric(18,4) DEFAULT 0, seriesid bigint, stageid bigint,
+    orderid bigint, courierid bigint, trackingid varchar(100), trackurl varchar(500), couriername varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -52,3 +52,7 @@ CREATE TABLE IF NOT EXISTS galmeliodcms_taxonomies (
 CREATE TABLE IF NOT EXISTS galmeliotransact_itemsettings (
     itemsettingid bigserial PRIMARY KEY, itemid bigint, settingname varchar(200), settingvalue varchar(500),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The tax slab of an HSN (ItemHSNPreActionProvider looks up the link of a slab and an HSN).
+CREATE TABLE IF NOT EXISTS galmeliotransact_taxslabhsns (
+    taxslabhsnid bigserial PRIMARY KEY, taxslabid bigint, hsnid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

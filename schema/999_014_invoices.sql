@@ -72,3 +72,13 @@ BEGIN
         END LOOP;
     END LOOP;
 END $$;
+-- vw_galmeliopaybacks_coupons_activeinfo: the active coupons with their item and stage, as 031's ActiveCoupon Info reads them;
+-- the invoice void checks (and 021's CheckCouponStage) read the stage of a redeemed coupon of a delivered stock row (refid1).
+CREATE OR REPLACE VIEW vw_galmeliopaybacks_coupons_activeinfo AS
+    SELECT a.activecouponid, a.couponid, a.couponno, a.couponvalue, a.couponpoints, a.itemid, concat(it.sku, ' - ', it.itemname) AS itemname, a.isredeemed, a.stageid,
+        a.appliedcontactid, a.redeemedby, a.planid, a.planname, a.validitydate, a.isscannedcoupon, a.couponname, a.ref1, a.refid1, a.ref2, a.refid2, a.ref3, a.refid3,
+        a.ref4, a.refid4, a.coupondate, a.createdby, a.statusid, a.payoutdate, a.basevalue, a.incentivevalue, a.luckycouponvalue, a.discountvalue,
+        a.discountcontacttags, a.spdiscountcontacttags, a.loyaltypoints, a.loyaltyscanned, a.appliedcountries, st.stagename
+    FROM galmeliopaybacks_coupons_active a
+    LEFT JOIN unibase_stages st ON st.stageid = a.stageid
+    INNER JOIN galmeliotransact_items it ON it.itemid = a.itemid;

@@ -77,3 +77,14 @@ BEGIN
       AND NOT EXISTS (SELECT 1 FROM galmeliotransact_itemsrecsdetails d WHERE d.itemrecid = p_itemrecid AND d.itemid = it.itemid);
 END;
 $$;
+
+-- vw_galmeliopaybacks_coupongenerationinfo: a coupon generation with its request, stage and creator, as 031's CouponGeneration Info
+-- reads it; the serial scans (GenerateMasterCodeScanControl, FiveStepScanControl) read the coupons received of a serial's generation.
+CREATE OR REPLACE VIEW vw_galmeliopaybacks_coupongenerationinfo AS
+    SELECT g.coupongenerationid, g.generationno, g.generatedquantity, g.quantityreceived, g.seriesid, g.couponrequestid, r.requestno, g.description,
+        st.colorcode AS stagecolorcode, g.stageid, st.shortcode, st.stagename, g.versionguid, u.username AS createdbyname, g.createdby, g.lastupdatedby,
+        g.lastupdateddate, g.createddate, g.tenantid, g.statusid, r.itemid, g.installedappid
+    FROM galmeliopaybacks_coupongenerations g
+    LEFT JOIN unibase_stages st ON st.stageid = g.stageid
+    LEFT JOIN galmeliopaybacks_couponrequests r ON r.couponrequestid = g.couponrequestid
+    LEFT JOIN unibasecmn_users u ON u.userid = g.createdby;

@@ -600,5 +600,36 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Description Added Successfully", (string)described["Message"]);
             Assert.Equal("1 inch", (string)await HostFixture.SqlAsync("select description from galmeliotransact_specificationitems where specificationid = @s", ("s", specification)));
         }
-}
+
+        [Fact]
+        public async Task Logistics_post_books_the_shipment_with_the_picked_courier_and_keeps_its_tracking()
+        {
+            var (tag, _, _, _, item, _) = await NewItemsAsync();
+            long lead = await IdAsync("insert into galmeliocrm_leads (organizationname, contactpersonname, addressline11, pincode1) values ('Acme', 'Ravi', '1 Main St', '600001') returning leadid");
+            long logistic = await IdAsync("insert into galmeliotransact_logistics (code, leadid, itemid, quantity, contactnumber) values (@c, @l, @i, 2, '9876543210') returning logisticid", ("c", "LG-" + tag), ("l", lead), ("i", item));
+
+            await _host.PostAsync("/form/" + Galmelio.Transact.Actions.Logistic, new { defaultPKValue = logistic, requestObject = new { logisticid = logistic, LogisticPicker = "[{\"CourierId\":3,\"Price\":250}]" } });
+
+            var booked = await HostFixture.SqlAsync("select courierid || '|' || couriername || '|' || price::numeric(18,2) || '|' || (orderid > 0) || '|' || trackingid from galmeliotransact_logistics where logisticid = @l", ("l", logistic));
+            Assert.StartsWith("3|Courier 3|250.00|true|PKR", (string)booked);
+        }
+
+        [Fact]
+        public async Task ItemHSNPre_saves_the_existing_HSN_of_the_code_under_its_tax_slab_and_gives_its_id_to_the_item()
+        {
+            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @u, 'galmeliotransact_hsns', 'hsnid', 1 where not exists (select 1 from unibase_forms where uniquename = @u)",
+                ("u", "Galmelio_Extension_Transact_HSN_App_HSN_CreateForm"));
+            string code = Guid.NewGuid().ToString("N").Substring(0, 8), slabName = "GST 18 " + code;
+            long hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode, effectivedate) values (@c, '2023-04-01') returning hsnid", ("c", code));
+            long slab = await IdAsync("insert into galmeliotransact_taxslabs (taxslabsname) values (@n) returning taxslabsid", ("n", slabName));
+            await HostFixture.SqlAsync("insert into galmeliotransact_taxslabhsns (taxslabid, hsnid) values (@s, @h)", ("s", slab), ("h", hsn));
+            var hsnJson = "[{\"HSNCode\":\"" + code + "\",\"EffectiveDate\":\"2024-04-01\",\"TaxSlabName\":\"" + slabName + "\",\"Description\":\"Pipes\"}]";
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.ItemHSNPreAction, new { defaultPKValue = 0, requestObject = new { HSN = hsnJson, itemname = "Pipe" } });
+
+            Assert.Equal(hsn, (long)result["Result"]["Obj"]["hsnid"]);
+            Assert.Equal(new DateTime(2024, 4, 1), (DateTime)await HostFixture.SqlAsync("select effectivedate from galmeliotransact_hsns where hsnid = @h", ("h", hsn)));
+            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_hsns where hsncode = @c", ("c", code))));
+        }
+    }
 }

@@ -340,6 +340,30 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task Void_is_refused_while_a_coupon_of_a_serial_the_invoices_dc_delivered_is_redeemed()
+        {
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            var invoice = await InvoiceAsync();
+            long series = await IdAsync("insert into unibase_series (seriesname) values ('DC') returning seriesid");
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, lobid, seriesid) values ('DC-V', 2, @s, @l, @se) returning dcid", ("s", invoice.Stage), ("l", invoice.Lob), ("se", series));
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set dcid = @d where invoiceid = @i", ("d", dc), ("i", invoice.Id));
+            long dcItem = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity) values (@d, @i, 1) returning dcitemid", ("d", dc), ("i", invoice.Item));
+            long stock = await IdAsync("insert into galmeliotransact_stocks (itemid, serialno, stockstatusid, outwarddcitemid) values (@i, @s, 2, @l) returning stockid", ("i", invoice.Item), ("s", "SN" + dcItem), ("l", dcItem));
+            await HostFixture.SqlAsync("insert into galmeliotransact_dcstocks (dcitemid, stockid) values (@l, @s)", ("l", dcItem), ("s", stock));
+            long redeemed = await StageAsync(app, "Redeemed", 3);
+            await HostFixture.SqlAsync("insert into galmeliopaybacks_coupons_active (couponno, itemid, refid1, isredeemed, stageid) values (@n, @i, @s, true, @st)", ("n", "C" + stock), ("i", invoice.Item), ("s", stock), ("st", redeemed));
+
+            // The invoice stage change takes a void stage as 6, the cost of goods one (before the change) as the platform's Void.
+            foreach (var (path, refStatus) in new[] { ("InvoiceStageChangeActionProvider?event=changed", 6), ("CostOfGoodsStageChangeActionProvider", 7) })
+            {
+                long voidStage = await StageAsync(app, "Void", refStatus);
+                var refused = await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders." + path, new { versionguid = invoice.Guid, oldId = invoice.Stage, newId = voidStage }, ok: false);
+                Assert.Equal("Coupons are Redeemed. You Can't Change Stage to Void", (string)refused["Message"]);
+            }
+            Assert.Equal(1180m, (decimal)await HostFixture.SqlAsync("select totalamount from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
+        }
+
+        [Fact]
         public async Task UpdateInvoiceTarget_recomputes_the_achievements_of_the_invoice_apps_targets()
         {
             var invoice = await InvoiceAsync();
