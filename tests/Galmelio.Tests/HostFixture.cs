@@ -50,25 +50,27 @@ namespace Galmelio.Tests
             await _services.DisposeAsync();
         }
 
-        /// <summary>Posts as the given user (default 7); ok: false takes an error status too.</summary>
-        public async Task<JToken> PostAsync(string path, object body = null, long? user = null, bool ok = true)
+        /// <summary>Posts as the given user (default 7) in the given tenant (default 1); ok: false takes an error status too.</summary>
+        public Task<JToken> PostAsync(string path, object body = null, long? user = null, bool ok = true, long? tenant = null)
         {
             var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new StringContent(body == null ? "" : JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json") };
-            if (user != null) request.Headers.Add("X-User-Id", user.ToString());
-            var response = await Client.SendAsync(request);
-            var text = await response.Content.ReadAsStringAsync();
-            Assert.True(!ok || response.IsSuccessStatusCode, path + ": " + (int)response.StatusCode + " " + text);
-            return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
+            return SendAsync(request, user, tenant, null, ok);
         }
 
-        /// <summary>Reads as the given user (default 7).</summary>
-        public async Task<JToken> GetAsync(string path, long? user = null)
+        /// <summary>Reads as the given user (default 7) in the given tenant (default 1), in the given app (X-App-Id).</summary>
+        public Task<JToken> GetAsync(string path, long? user = null, long? tenant = null, long? app = null)
         {
-            var request = new HttpRequestMessage(HttpMethod.Get, path);
+            return SendAsync(new HttpRequestMessage(HttpMethod.Get, path), user, tenant, app, true);
+        }
+
+        private async Task<JToken> SendAsync(HttpRequestMessage request, long? user, long? tenant, long? app, bool ok)
+        {
             if (user != null) request.Headers.Add("X-User-Id", user.ToString());
+            if (tenant != null) request.Headers.Add("X-Tenant-Id", tenant.ToString());
+            if (app != null) request.Headers.Add("X-App-Id", app.ToString());
             var response = await Client.SendAsync(request);
             var text = await response.Content.ReadAsStringAsync();
-            Assert.True(response.IsSuccessStatusCode, path + ": " + (int)response.StatusCode + " " + text);
+            Assert.True(!ok || response.IsSuccessStatusCode, request.RequestUri + ": " + (int)response.StatusCode + " " + text);
             return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
         }
 
@@ -86,6 +88,18 @@ namespace Galmelio.Tests
             await using var cmd = new NpgsqlCommand(sql, conn);
             foreach (var p in parameters) cmd.Parameters.AddWithValue(p.Name, p.Value ?? DBNull.Value);
             return await cmd.ExecuteScalarAsync();
+        }
+
+        /// <summary>Runs SQL with parameters; gives back the first column of the first row as a number (a key).</summary>
+        public static async Task<long> IdAsync(string sql, params (string Name, object Value)[] parameters)
+        {
+            return Convert.ToInt64(await SqlAsync(sql, parameters));
+        }
+
+        /// <summary>A fresh id for a test's own rows (a user, a contact, a tenant).</summary>
+        public static long NewId()
+        {
+            return Random.Shared.NextInt64(1_000_000, 1_000_000_000);
         }
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.CRM
 {
@@ -15,21 +16,19 @@ namespace Galmelio.Tests.CRM
 
         public AlremexSpocTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
         [Fact]
         public async Task ANewCustomerGetsItsNumbersManagerAndSummary()
         {
-            var user = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var user = NewId();
             var manager = user + 1;
-            var contact = Convert.ToInt64(await Sql("insert into galmeliocrm_contacts (contactname, locationid, statusid, tenantid) values ('Ravi Rao', 31, 1, 1) returning contactid"));
-            await Sql("delete from unibase_series where seriesname in ('Customer No', 'Balance Statement No')");
-            var customerSeries = Convert.ToInt64(await Sql("insert into unibase_series (seriesname, prefix, nextnumber, padding, currentdocno, tenantid) values ('Customer No', 'CU', 12, 4, 'CU0011', 1) returning seriesid"));
-            var balanceSeries = Convert.ToInt64(await Sql("insert into unibase_series (seriesname, prefix, nextnumber, padding, currentdocno, tenantid) values ('Balance Statement No', 'BS', 6, 4, '2026/0005', 1) returning seriesid"));
-            var docType = Convert.ToInt64(await Sql("insert into unibase_doctypes (doctypename, tablename, tenantid) values ('galmeliocrm_customers', 'galmeliocrm_customers', 1) returning doctypeid"));
-            await Sql("insert into unibase_docproperties (doctypeid, docpropertyname, alias, tenantid) values (@d, 'customerno', 'custno', 1), (@d, 'balancestatementno', 'bsno', 1)", ("d", docType));
-            await Sql("insert into unibasecmn_users (userid, username, tenantid) values (@m, @n, 1)", ("m", manager), ("n", "mgr" + manager));
-            await Sql("insert into unibase_settings (refguid, settingname, settingvalue, tenantid) values (@u, 'DefaultManager', @n, 1)", ("u", user.ToString()), ("n", "mgr" + manager));
+            var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, locationid, statusid, tenantid) values ('Ravi Rao', 31, 1, 1) returning contactid");
+            await SqlAsync("delete from unibase_series where seriesname in ('Customer No', 'Balance Statement No')");
+            var customerSeries = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, currentdocno, tenantid) values ('Customer No', 'CU', 12, 4, 'CU0011', 1) returning seriesid");
+            var balanceSeries = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, currentdocno, tenantid) values ('Balance Statement No', 'BS', 6, 4, '2026/0005', 1) returning seriesid");
+            var docType = await IdAsync("insert into unibase_doctypes (doctypename, tablename, tenantid) values ('galmeliocrm_customers', 'galmeliocrm_customers', 1) returning doctypeid");
+            await SqlAsync("insert into unibase_docproperties (doctypeid, docpropertyname, alias, tenantid) values (@d, 'customerno', 'custno', 1), (@d, 'balancestatementno', 'bsno', 1)", ("d", docType));
+            await SqlAsync("insert into unibasecmn_users (userid, username, tenantid) values (@m, @n, 1)", ("m", manager), ("n", "mgr" + manager));
+            await SqlAsync("insert into unibase_settings (refguid, settingname, settingvalue, tenantid) values (@u, 'DefaultManager', @n, 1)", ("u", user.ToString()), ("n", "mgr" + manager));
 
             var result = await _host.PostAsync(Path, new
             {
@@ -54,17 +53,17 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("CU0012", (string)summary["CustomerNo"]);
             Assert.Equal(contact, (long)summary["ContactId"]);
             Assert.Equal(88L, (long)summary["CustomerId"]);
-            Assert.Equal("2026/AL5", (string)await Sql("select currentdocno from unibase_series where seriesid = @s", ("s", balanceSeries)));
-            Assert.Equal("CU0011", (string)await Sql("select currentdocno from unibase_series where seriesid = @s", ("s", customerSeries)));
+            Assert.Equal("2026/AL5", (string)await SqlAsync("select currentdocno from unibase_series where seriesid = @s", ("s", balanceSeries)));
+            Assert.Equal("CU0011", (string)await SqlAsync("select currentdocno from unibase_series where seriesid = @s", ("s", customerSeries)));
         }
 
         [Fact]
         public async Task WithoutTheSeriesTheFormKeepsOnlyItsLocation()
         {
-            await Sql("delete from unibase_series where seriesname in ('Customer No', 'Balance Statement No')");
-            var contact = Convert.ToInt64(await Sql("insert into galmeliocrm_contacts (contactname, locationid, statusid, tenantid) values ('Nobody', 44, 1, 1) returning contactid"));
+            await SqlAsync("delete from unibase_series where seriesname in ('Customer No', 'Balance Statement No')");
+            var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, locationid, statusid, tenantid) values ('Nobody', 44, 1, 1) returning contactid");
 
-            var result = await _host.PostAsync(Path, new { idValue = contact, requestObject = new { contactname = "Nobody" } }, user: Random.Shared.NextInt64(1_000_000, 1_000_000_000));
+            var result = await _host.PostAsync(Path, new { idValue = contact, requestObject = new { contactname = "Nobody" } }, user: NewId());
 
             Assert.True(result["Result"].Type == JTokenType.Object, result.ToString());
             var obj = (JObject)result["Result"]["Obj"];

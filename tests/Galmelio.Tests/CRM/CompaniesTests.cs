@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.CRM
 {
@@ -18,25 +16,21 @@ namespace Galmelio.Tests.CRM
 
         public CompaniesTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
-        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         /// <summary>A company with its contact row and one branch (an address of the company, aliased), for a user with a contact; gives (company, branch).</summary>
         private static async Task<(long Company, long Branch, string Name)> NewCompanyBranchAsync(long user)
         {
             var company = NewId();
             var name = "Company " + Guid.NewGuid();
-            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, shortcode, tenantid) values (@c, @n, 'CO', 1)", ("c", company), ("n", name));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, @n, 1, 1)", ("c", company), ("n", name));
-            var country = await Id("insert into galmeliocrm_countries (countryname, tenantid) values ('India', 1) returning countryid");
-            var state = await Id("insert into galmeliocrm_states (statename, countryid, tenantid) values ('Karnataka', @c, 1) returning stateid", ("c", country));
-            var district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid) values ('Bangalore Urban', @s, 1) returning districtid", ("s", state));
-            var city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid) values ('Bangalore', @d, 1) returning cityid", ("d", district));
-            var branch = await Id("insert into galmeliocrm_contactaddress (contactid, aliasname, addressname, addressline1, cityid, statusid, tenantid) values (@c, 'Bangalore HO', 'Head Office', '12 MG Road', @city, 1, 1) returning contactaddressid",
+            await SqlAsync("insert into galmeliocrm_companies (companyid, companyname, shortcode, tenantid) values (@c, @n, 'CO', 1)", ("c", company), ("n", name));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, @n, 1, 1)", ("c", company), ("n", name));
+            var country = await IdAsync("insert into galmeliocrm_countries (countryname, tenantid) values ('India', 1) returning countryid");
+            var state = await IdAsync("insert into galmeliocrm_states (statename, countryid, tenantid) values ('Karnataka', @c, 1) returning stateid", ("c", country));
+            var district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid, tenantid) values ('Bangalore Urban', @s, 1) returning districtid", ("s", state));
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid, tenantid) values ('Bangalore', @d, 1) returning cityid", ("d", district));
+            var branch = await IdAsync("insert into galmeliocrm_contactaddress (contactid, aliasname, addressname, addressline1, cityid, statusid, tenantid) values (@c, 'Bangalore HO', 'Head Office', '12 MG Road', @city, 1, 1) returning contactaddressid",
                 ("c", company), ("city", city));
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, shortcode, branchtypeid, statusid, tenantid) values (@b, @c, 'HO', 2, 1, 1)", ("b", branch), ("c", company));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, userid, statusid, tenantid) values (@u, 'User', @u, 1, 1) on conflict do nothing", ("u", user));
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, shortcode, branchtypeid, statusid, tenantid) values (@b, @c, 'HO', 2, 1, 1)", ("b", branch), ("c", company));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, userid, statusid, tenantid) values (@u, 'User', @u, 1, 1) on conflict do nothing", ("u", user));
             return (company, branch, name);
         }
 
@@ -45,7 +39,7 @@ namespace Galmelio.Tests.CRM
         {
             var user = NewId();
             var (company, branch, name) = await NewCompanyBranchAsync(user);
-            await HostFixture.SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, statusid, tenantid) values (@u, @b, 1, 1)", ("u", user), ("b", branch));
+            await SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, statusid, tenantid) values (@u, @b, 1, 1)", ("u", user), ("b", branch));
 
             var userBranches = await _host.PostAsync($"/select/galmelio/crm/companies/getuserbranches?contactid={user}", user: user);
             var companies = await _host.PostAsync("/select/galmelio/crm/companies/getcompanies", user: user);
@@ -66,18 +60,18 @@ namespace Galmelio.Tests.CRM
             var user = NewId();
             var (company, branch, _) = await NewCompanyBranchAsync(user);
             var place = Guid.NewGuid().ToString("N");
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Platform_Crm_Cities_App_Cities_CreateForm', 'galmeliocrm_cities', 'cityid', 1 " +
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Platform_Crm_Cities_App_Cities_CreateForm', 'galmeliocrm_cities', 'cityid', 1 " +
                 "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Platform_Crm_Cities_App_Cities_CreateForm')");
-            var country = await Id("insert into galmeliocrm_countries (countryname, tenantid) values (@n, 1) returning countryid", ("n", "Country " + place));
-            var state = await Id("insert into galmeliocrm_states (statename, countryid, tenantid) values (@n, @c, 1) returning stateid", ("n", "State " + place), ("c", country));
-            await HostFixture.SqlAsync("insert into galmeliocrm_districts (districtname, stateid, tenantid) values (@n, @s, 1)", ("n", "District " + place), ("s", state));
+            var country = await IdAsync("insert into galmeliocrm_countries (countryname, tenantid) values (@n, 1) returning countryid", ("n", "Country " + place));
+            var state = await IdAsync("insert into galmeliocrm_states (statename, countryid, tenantid) values (@n, @c, 1) returning stateid", ("n", "State " + place), ("c", country));
+            await SqlAsync("insert into galmeliocrm_districts (districtname, stateid, tenantid) values (@n, @s, 1)", ("n", "District " + place), ("s", state));
 
             await _host.PostAsync("/action/galmelio/crm/Branches/updateBranchdetails",
                 new { BranchId = branch, ShortCode = "HOB", CompanyId = company, CityName = "City " + place, CityCode = "BLR", DistrictName = "District " + place, StateName = "State " + place, CountryName = "Country " + place,
                     AliasName = "Bangalore HO", Addressline1 = "1 MG Road", PinCode = "560001" });
 
-            Assert.Equal("HOB", (string)await HostFixture.SqlAsync("select shortcode from galmeliocrm_branches where branchid = @b", ("b", branch)));
-            Assert.Equal("1 MG Road", (string)await HostFixture.SqlAsync("select addressline1 from galmeliocrm_contactaddress where contactaddressid = @b", ("b", branch)));
+            Assert.Equal("HOB", (string)await SqlAsync("select shortcode from galmeliocrm_branches where branchid = @b", ("b", branch)));
+            Assert.Equal("1 MG Road", (string)await SqlAsync("select addressline1 from galmeliocrm_contactaddress where contactaddressid = @b", ("b", branch)));
         }
 
         [Fact]
@@ -101,9 +95,9 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task GetBankBranchGivesTheBranchWithBankAndCity()
         {
-            var bank = await Id("insert into galmeliotransact_banks (bankname, tenantid) values ('State Bank', 1) returning bankid");
-            var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Mysore', 1) returning cityid");
-            var bankBranch = await Id("insert into galmeliotransact_bankbranches (bankid, branchaddress, ifsccode, cityid, statusid, tenantid) values (@b, 'Main Road', 'SBIN0001', @c, 1, 1) returning bankbranchid",
+            var bank = await IdAsync("insert into galmeliotransact_banks (bankname, tenantid) values ('State Bank', 1) returning bankid");
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname, tenantid) values ('Mysore', 1) returning cityid");
+            var bankBranch = await IdAsync("insert into galmeliotransact_bankbranches (bankid, branchaddress, ifsccode, cityid, statusid, tenantid) values (@b, 'Main Road', 'SBIN0001', @c, 1, 1) returning bankbranchid",
                 ("b", bank), ("c", city));
 
             var result = await _host.PostAsync($"/select/galmelio/crm/companies/getbankbranches?bankbranchid={bankBranch}");
@@ -118,11 +112,11 @@ namespace Galmelio.Tests.CRM
         {
             var user = NewId();
             var (company, address, _) = await NewCompanyBranchAsync(user);
-            var group = await Id("insert into unibasecmn_taggroups (taggroupid, groupname, tenantid) values (@g, 'Retail', 1) returning taggroupid", ("g", NewId()));
+            var group = await IdAsync("insert into unibasecmn_taggroups (taggroupid, groupname, tenantid) values (@g, 'Retail', 1) returning taggroupid", ("g", NewId()));
             var name = "Retail " + Guid.NewGuid();
-            var lob = await Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, taggroupid, statusid, tenantid) values (@n, 'R', 1, @g, 1, 1) returning lobid", ("n", name), ("g", group));
-            await HostFixture.SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, statusid, tenantid) values (@l, @a, @u, 1, 1)", ("l", lob), ("a", address), ("u", user));
-            await HostFixture.SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, refid, tenantid) values (@g, @u, 1), (@g, @c, 1)", ("g", group), ("u", user), ("c", company));
+            var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, shortcode, isactive, taggroupid, statusid, tenantid) values (@n, 'R', 1, @g, 1, 1) returning lobid", ("n", name), ("g", group));
+            await SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, statusid, tenantid) values (@l, @a, @u, 1, 1)", ("l", lob), ("a", address), ("u", user));
+            await SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, refid, tenantid) values (@g, @u, 1), (@g, @c, 1)", ("g", group), ("u", user), ("c", company));
 
             var byAddress = await _host.PostAsync($"/select/galmelio/crm/lobs/getlobsbyaddressid?addressid={address}", user: user);
             var tagged = await _host.PostAsync("/select/galmelio/crm/lobs/gettaglobs", user: user);
@@ -137,22 +131,22 @@ namespace Galmelio.Tests.CRM
             var (_, first, _) = await NewCompanyBranchAsync(user);
             var (_, second, _) = await NewCompanyBranchAsync(user);
             var (_, dropped, _) = await NewCompanyBranchAsync(user);
-            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultbranchid = 0 where contactid = @u", ("u", user));
-            await HostFixture.SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, statusid, tenantid) values (@u, @b, 1, 1), (@u, @d, 1, 1)", ("u", user), ("b", first), ("d", dropped));
+            await SqlAsync("update galmeliocrm_contacts set defaultbranchid = 0 where contactid = @u", ("u", user));
+            await SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, statusid, tenantid) values (@u, @b, 1, 1), (@u, @d, 1, 1)", ("u", user), ("b", first), ("d", dropped));
 
             var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.BranchSettings, new { requestObject = new { branchid = $"|{first}|{second}|", userid = user } });
 
             Assert.Equal("Success", (string)result["Message"]);
-            var branches = ((string)await HostFixture.SqlAsync("select string_agg(branchid::text, ',' order by branchid) from galmeliocrm_userbranches where userid = @u", ("u", user)));
+            var branches = ((string)await SqlAsync("select string_agg(branchid::text, ',' order by branchid) from galmeliocrm_userbranches where userid = @u", ("u", user)));
             Assert.Equal(string.Join(",", new[] { first, second }.OrderBy(b => b)), branches);
-            Assert.Equal(first, Convert.ToInt64(await HostFixture.SqlAsync("select defaultbranchid from galmeliocrm_contacts where contactid = @u", ("u", user))));
+            Assert.Equal(first, await IdAsync("select defaultbranchid from galmeliocrm_contacts where contactid = @u", ("u", user)));
         }
 
         [Fact]
         public async Task LobBranchSettingsWriteTheSevenLedgerSettingsForEachBranch()
         {
-            var lob = await Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values ('Retail', 'R', 1, 1, 1) returning lobid");
-            var ledger = await Id("insert into galmeliotransact_lobledgers (lobid, tenantid) values (@l, 1) returning lobledgerid", ("l", lob));
+            var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values ('Retail', 'R', 1, 1, 1) returning lobid");
+            var ledger = await IdAsync("insert into galmeliotransact_lobledgers (lobid, tenantid) values (@l, 1) returning lobledgerid", ("l", lob));
             var (_, first, _) = await NewCompanyBranchAsync(NewId());
             var (_, second, _) = await NewCompanyBranchAsync(NewId());
 
@@ -168,9 +162,9 @@ namespace Galmelio.Tests.CRM
             });
 
             Assert.Equal("LobBranchSettings Saved Successfully", (string)result["Message"]);
-            var guid = (string)await HostFixture.SqlAsync("select updateguid from galmeliotransact_lobledgers where lobledgerid = @l", ("l", ledger));
-            Assert.Equal(14L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_lobledgersettings where lobid = @l and updateguid = @g", ("l", lob), ("g", guid))));
-            Assert.Equal("true", (string)await HostFixture.SqlAsync("select settingvalue2 from galmeliotransact_lobledgersettings where lobid = @l and branchid = @b and settingvalue1 = '11'", ("l", lob), ("b", first)));
+            var guid = (string)await SqlAsync("select updateguid from galmeliotransact_lobledgers where lobledgerid = @l", ("l", ledger));
+            Assert.Equal(14L, await IdAsync("select count(*) from galmeliotransact_lobledgersettings where lobid = @l and updateguid = @g", ("l", lob), ("g", guid)));
+            Assert.Equal("true", (string)await SqlAsync("select settingvalue2 from galmeliotransact_lobledgersettings where lobid = @l and branchid = @b and settingvalue1 = '11'", ("l", lob), ("b", first)));
         }
 
         [Fact]
@@ -186,18 +180,18 @@ namespace Galmelio.Tests.CRM
             }, user: user);
 
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_userbranches where branchid = @b", ("b", branch))));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliocrm_userbranches where branchid = @b", ("b", branch)));
         }
             [Fact]
         public async Task AnAdminSeesEveryCompanyBranchAndLineAndGetsAccessToTheBranchesItSaves()
         {
             var admin = NewId();
-            var role = await Id("insert into unibasepermissions_roles (rolename, isadminrole, tenantid) values ('Admin', true, 1) returning roleid");
-            await HostFixture.SqlAsync("insert into unibasepermissions_userroles (userid, roleid, statusid, tenantid) values (@u, @r, 1, 1)", ("u", admin), ("r", role));
+            var role = await IdAsync("insert into unibasepermissions_roles (rolename, isadminrole, tenantid) values ('Admin', true, 1) returning roleid");
+            await SqlAsync("insert into unibasepermissions_userroles (userid, roleid, statusid, tenantid) values (@u, @r, 1, 1)", ("u", admin), ("r", role));
             var (company, branch, _) = await NewCompanyBranchAsync(admin);
             var alias = "Branch " + Guid.NewGuid().ToString("N");
-            await HostFixture.SqlAsync("update galmeliocrm_contactaddress set aliasname = @n where contactaddressid = @b", ("n", alias), ("b", branch));
-            var lob = await Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values ('Projects', 'P', 1, 1, 1) returning lobid");
+            await SqlAsync("update galmeliocrm_contactaddress set aliasname = @n where contactaddressid = @b", ("n", alias), ("b", branch));
+            var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values ('Projects', 'P', 1, 1, 1) returning lobid");
 
             var companies = await _host.PostAsync("/select/galmelio/crm/companies/getcompanies", user: admin);
             var byIds = await _host.PostAsync($"/select/galmelio/crm/companies/getbranchesbyids?selectedbranchids={branch}&userid={admin}", user: admin);
@@ -216,7 +210,7 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(new[] { "isadmin", "HO" }, all["Result"].Select(o => (string)o["Id"]));
             Assert.Contains(lob, lobs["Result"].Select(l => (long)l["LobId"]));
             Assert.Equal("Success", (string)saved["Message"]);
-            Assert.Equal(admin, await Id("select userid from galmeliocrm_userbranches where branchid = @b", ("b", branch)));
+            Assert.Equal(admin, await IdAsync("select userid from galmeliocrm_userbranches where branchid = @b", ("b", branch)));
         }
 
         [Fact]
@@ -226,7 +220,7 @@ namespace Galmelio.Tests.CRM
             await _host.PostAsync("/apis/galmelio/crm/companies/refreshbranchtypes");
 
             Assert.Equal("Branch Types Refreshed Successfully", (string)action["Message"]);
-            Assert.Equal("Branch,Warehouse,Warehouse/Branch", (string)await HostFixture.SqlAsync("select string_agg(branchtypename, ',' order by branchtypename) from galmeliocrm_branchtypes"));
+            Assert.Equal("Branch,Warehouse,Warehouse/Branch", (string)await SqlAsync("select string_agg(branchtypename, ',' order by branchtypename) from galmeliocrm_branchtypes"));
         }
 
         [Fact]
@@ -239,7 +233,7 @@ namespace Galmelio.Tests.CRM
             var auto = await _host.PostAsync($"/select/galmelio/crm/companies/getcompaniesAutoComplete?term={name}");
 
             Assert.Equal("Company Updated Successfully", (string)result["Message"]);
-            Assert.Equal("GIP", (string)await HostFixture.SqlAsync("select shortcode from galmeliocrm_companies where companyid = @c and companyname = @n", ("c", company), ("n", name)));
+            Assert.Equal("GIP", (string)await SqlAsync("select shortcode from galmeliocrm_companies where companyid = @c and companyname = @n", ("c", company), ("n", name)));
             Assert.Equal(company.ToString(), (string)auto["Result"].Single()["Id"]);
         }
 
@@ -263,8 +257,8 @@ namespace Galmelio.Tests.CRM
         public async Task LobTagGroupAndAutoAssignTagTheUserToTheLine()
         {
             var user = NewId();
-            var group = await Id("insert into unibasecmn_taggroups (taggroupid, groupname, tenantid) values (@g, 'Wholesale', 1) returning taggroupid", ("g", NewId()));
-            var lob = await Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, taggroupid, statusid, tenantid) values ('Wholesale', 'W', 1, @g, 1, 1) returning lobid", ("g", group));
+            var group = await IdAsync("insert into unibasecmn_taggroups (taggroupid, groupname, tenantid) values (@g, 'Wholesale', 1) returning taggroupid", ("g", NewId()));
+            var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, shortcode, isactive, taggroupid, statusid, tenantid) values ('Wholesale', 'W', 1, @g, 1, 1) returning lobid", ("g", group));
 
             var lobs = await _host.PostAsync("/select/galmelio/crm/lobs/getlobs");
             var byGroup = await _host.PostAsync($"/select/galmelio/crm/lobs/getlobtaggroups?taggroupid={group}");
@@ -276,16 +270,16 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(lob, (long)byGroup["Result"]["LobId"]);
             Assert.Equal("success", (string)assigned["Message"]);
             Assert.Equal("success", (string)again["Message"]);
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibasecmn_groupwisetags where taggroupid = @g and refid = @u", ("g", group), ("u", user))));
+            Assert.Equal(1L, await IdAsync("select count(*) from unibasecmn_groupwisetags where taggroupid = @g and refid = @u", ("g", group), ("u", user)));
             Assert.Equal("Lob Not fount", (string)missing["Message"]);
         }
 
         [Fact]
         public async Task NewLobSavesTheSalesAndPurchaseOrderSettings()
         {
-            var lob = await Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values ('Retail', 'R', 1, 1, 1) returning lobid");
+            var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values ('Retail', 'R', 1, 1, 1) returning lobid");
             foreach (var form in new[] { "Galmelio_Transact_Lob_BranchSettings_Form_SalesOrder_CreateForm", "Galmelio_Transact_Lob_BranchSettings_Form_PurchaseOrder_CreateForm" })
-                await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_branchsettings', 'branchsettingid', 1 " +
+                await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_branchsettings', 'branchsettingid', 1 " +
                     "where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
 
             var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.Lob, new
@@ -295,7 +289,7 @@ namespace Galmelio.Tests.CRM
             });
 
             Assert.Equal("Lob Saved Successfully", (string)result["Message"]);
-            Assert.Equal("DC First,GRN First", (string)await HostFixture.SqlAsync("select string_agg(settingvalue, ',' order by settingvalue) from galmeliotransact_branchsettings where lobid = @l", ("l", lob)));
+            Assert.Equal("DC First,GRN First", (string)await SqlAsync("select string_agg(settingvalue, ',' order by settingvalue) from galmeliotransact_branchsettings where lobid = @l", ("l", lob)));
         }
 
         [Fact]
@@ -310,18 +304,6 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(company.ToString(), (string)byName["Result"]["Obj"]["contactid"]);
         }
 
-        /// <summary>Posts to the host as the user in the tenant given.</summary>
-        private async Task<JToken> PostAsTenantAsync(string path, object body, long user, long tenant)
-        {
-            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json") };
-            request.Headers.Add("X-User-Id", user.ToString());
-            request.Headers.Add("X-Tenant-Id", tenant.ToString());
-            var response = await _host.Client.SendAsync(request);
-            var text = await response.Content.ReadAsStringAsync();
-            Assert.True(response.IsSuccessStatusCode, text);
-            return JToken.Parse(text);
-        }
-
         [Fact]
         public async Task RoleSettingLinksTheRoleAndMakesTheOrganizationTheContactWithItsCode()
         {
@@ -329,20 +311,20 @@ namespace Galmelio.Tests.CRM
             var user = NewId();
             var contact = NewId();
             var organization = NewId();
-            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, @t) returning installedappid", ("u", "Customers" + tenant), ("t", tenant));
-            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, statusid, tenantid) values (@a, 'Lead', 0, 1, @t)", ("a", app), ("t", tenant));
-            var won = await Id("insert into unibase_stages (installedappid, stagename, stageindex, statusid, tenantid) values (@a, 'Won', 1, 1, @t) returning stageid", ("a", app), ("t", tenant));
-            var series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Customers', 'CU-', 7, 3, @t) returning seriesid", ("t", tenant));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contactseriessettings (contactseriesid, organizationseriesid, appinstalledappid, createddate, tenantid) values (0, @s, @a, now(), @t)", ("s", series), ("a", app), ("t", tenant));
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, @t) returning installedappid", ("u", "Customers" + tenant), ("t", tenant));
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, statusid, tenantid) values (@a, 'Lead', 0, 1, @t)", ("a", app), ("t", tenant));
+            var won = await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, statusid, tenantid) values (@a, 'Won', 1, 1, @t) returning stageid", ("a", app), ("t", tenant));
+            var series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Customers', 'CU-', 7, 3, @t) returning seriesid", ("t", tenant));
+            await SqlAsync("insert into galmeliocrm_contactseriessettings (contactseriesid, organizationseriesid, appinstalledappid, createddate, tenantid) values (0, @s, @a, now(), @t)", ("s", series), ("a", app), ("t", tenant));
             // The job reads the first settings row of the whole table (no filter): every row names this series.
-            await HostFixture.SqlAsync("update galmeliocrm_contactseriessettings set organizationseriesid = @s", ("s", series));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, userid, statusid, tenantid) values (@c, 'Delta Traders', @u, 1, @t)", ("c", contact), ("u", user), ("t", tenant));
-            var role = await Id("insert into unibasepermissions_roles (rolename, tenantid) values ('Customer', @t) returning roleid", ("t", tenant));
-            var userRole = await Id("insert into unibasepermissions_userroles (userid, roleid, tenantid) values (@u, @r, @t) returning userroleid", ("u", user), ("r", role), ("t", tenant));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, @t)", ("o", organization), ("t", tenant));
-            var tag = await Id("insert into unibasecmn_tagitems (tagid, refid, tenantid) values (1, @o, @t) returning tagitemid", ("o", organization), ("t", tenant));
+            await SqlAsync("update galmeliocrm_contactseriessettings set organizationseriesid = @s", ("s", series));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, userid, statusid, tenantid) values (@c, 'Delta Traders', @u, 1, @t)", ("c", contact), ("u", user), ("t", tenant));
+            var role = await IdAsync("insert into unibasepermissions_roles (rolename, tenantid) values ('Customer', @t) returning roleid", ("t", tenant));
+            var userRole = await IdAsync("insert into unibasepermissions_userroles (userid, roleid, tenantid) values (@u, @r, @t) returning userroleid", ("u", user), ("r", role), ("t", tenant));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, @t)", ("o", organization), ("t", tenant));
+            var tag = await IdAsync("insert into unibasecmn_tagitems (tagid, refid, tenantid) values (1, @o, @t) returning tagitemid", ("o", organization), ("t", tenant));
 
-            var result = await PostAsTenantAsync("/form/" + Galmelio.CRM.Actions.RoleSetting, new
+            var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.RoleSetting, new
             {
                 requestObject = new
                 {
@@ -354,27 +336,27 @@ namespace Galmelio.Tests.CRM
                         new { DocType = "galmeliocrm_organizations", PrimaryKeyColumn = "organizationid", Parameters = new { organizationid = organization } }
                     }
                 }
-            }, user, tenant);
+            }, user, tenant: tenant);
 
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal(user, await Id("select contactid from unibasepermissions_userroles where userroleid = @r", ("r", userRole)));
-            Assert.Equal(won, await Id("select stageid from galmeliocrm_organizations where organizationid = @c", ("c", contact)));
-            Assert.Equal("CU-007", (string)await HostFixture.SqlAsync("select cin from galmeliocrm_contacts where contactid = @c", ("c", contact)));
-            Assert.Equal(contact, await Id("select refid from unibasecmn_tagitems where tagitemid = @i", ("i", tag)));
+            Assert.Equal(user, await IdAsync("select contactid from unibasepermissions_userroles where userroleid = @r", ("r", userRole)));
+            Assert.Equal(won, await IdAsync("select stageid from galmeliocrm_organizations where organizationid = @c", ("c", contact)));
+            Assert.Equal("CU-007", (string)await SqlAsync("select cin from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            Assert.Equal(contact, await IdAsync("select refid from unibasecmn_tagitems where tagitemid = @i", ("i", tag)));
         }
 
         [Fact]
         public async Task RoleSettingsReplaceTheUsersRoles()
         {
             var user = NewId();
-            var kept = await Id("insert into unibasepermissions_roles (rolename, tenantid) values ('Kept', 1) returning roleid");
-            var added = await Id("insert into unibasepermissions_roles (rolename, tenantid) values ('Added', 1) returning roleid");
-            var dropped = await Id("insert into unibasepermissions_roles (rolename, tenantid) values ('Dropped', 1) returning roleid");
-            await HostFixture.SqlAsync("insert into unibasepermissions_userroles (userid, roleid, tenantid) values (@u, @k, 1), (@u, @d, 1)", ("u", user), ("k", kept), ("d", dropped));
+            var kept = await IdAsync("insert into unibasepermissions_roles (rolename, tenantid) values ('Kept', 1) returning roleid");
+            var added = await IdAsync("insert into unibasepermissions_roles (rolename, tenantid) values ('Added', 1) returning roleid");
+            var dropped = await IdAsync("insert into unibasepermissions_roles (rolename, tenantid) values ('Dropped', 1) returning roleid");
+            await SqlAsync("insert into unibasepermissions_userroles (userid, roleid, tenantid) values (@u, @k, 1), (@u, @d, 1)", ("u", user), ("k", kept), ("d", dropped));
 
             await _host.PostAsync("/form/" + Galmelio.CRM.Actions.RoleSettings, new { requestObject = new { roleid = $"|{kept}|{added}|", userid = user } });
 
-            var roles = (string)await HostFixture.SqlAsync("select string_agg(roleid::text, ',' order by roleid) from unibasepermissions_userroles where userid = @u", ("u", user));
+            var roles = (string)await SqlAsync("select string_agg(roleid::text, ',' order by roleid) from unibasepermissions_userroles where userid = @u", ("u", user));
             Assert.Equal($"{kept},{added}", roles);
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.CRM
 {
@@ -14,10 +15,6 @@ namespace Galmelio.Tests.CRM
 
         public ContactFormTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
-        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         private Task<JToken> FormAsync(string provider, object body) =>
             _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders." + provider, body, ok: false);
 
@@ -25,8 +22,8 @@ namespace Galmelio.Tests.CRM
         private static async Task<long> OrganizationAsync(string name, string cin = null)
         {
             var org = NewId();
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, cin, versionguid, statusid, tenantid) values (@o, @n, @c, @g, 1, 1)", ("o", org), ("n", name), ("c", cin), ("g", "g-" + org));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, statusid, tenantid) values (@o, 1, 1, 1)", ("o", org));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, cin, versionguid, statusid, tenantid) values (@o, @n, @c, @g, 1, 1)", ("o", org), ("n", name), ("c", cin), ("g", "g-" + org));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, statusid, tenantid) values (@o, 1, 1, 1)", ("o", org));
             return org;
         }
 
@@ -34,46 +31,46 @@ namespace Galmelio.Tests.CRM
         public async Task TagsTakenOffAContactAreLogged()
         {
             var contact = NewId();
-            var (kept, dropped) = (await Id("insert into unibasecmn_tags (tagname, statusid, tenantid) values ('Gold', 1, 1) returning tagid"), await Id("insert into unibasecmn_tags (tagname, statusid, tenantid) values ('Silver', 1, 1) returning tagid"));
-            await HostFixture.SqlAsync("insert into unibasecmn_tagitems (tagid, refid, statusid, tenantid) values (@k, @c, 1, 1), (@d, @c, 1, 1)", ("k", kept), ("d", dropped), ("c", contact));
+            var (kept, dropped) = (await IdAsync("insert into unibasecmn_tags (tagname, statusid, tenantid) values ('Gold', 1, 1) returning tagid"), await IdAsync("insert into unibasecmn_tags (tagname, statusid, tenantid) values ('Silver', 1, 1) returning tagid"));
+            await SqlAsync("insert into unibasecmn_tagitems (tagid, refid, statusid, tenantid) values (@k, @c, 1, 1), (@d, @c, 1, 1)", ("k", kept), ("d", dropped), ("c", contact));
 
             var result = await FormAsync("TagLogPreActionProvider", new { requestObject = new { contactid = contact, TagControl = "[{\"TagItems\":[{\"TagId\":" + kept + "}]}]" } });
 
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal(dropped.ToString(), (await HostFixture.SqlAsync("select string_agg(tagid::text, ',') from galmeliocrm_taglogs where userid = @c", ("c", contact))).ToString());
+            Assert.Equal(dropped.ToString(), (await SqlAsync("select string_agg(tagid::text, ',') from galmeliocrm_taglogs where userid = @c", ("c", contact))).ToString());
         }
 
         [Fact]
         public async Task AnOrganizationsCinAndGroupChangesAreLoggedAndItsLinesOffered()
         {
             var org = await OrganizationAsync("Acme", "C-OLD");
-            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tablename, statusid, tenantid) values (@u, 'Customers', 'galmeliocrm_organizations', 1, 1) returning installedappid", ("u", "Customers" + NewId()));
-            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
-            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Lead') returning stagestatusid");
-            var (from, to) = (await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Lead', @s, 1, 1) returning stageid", ("a", app), ("s", status)),
-                await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Customer', @s, 1, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(2))));
-            await HostFixture.SqlAsync("update galmeliocrm_organizations set installedappid = @a, stageid = @s, versionguid = @g where organizationid = @o", ("a", app), ("s", from), ("g", "g-" + org), ("o", org));
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tablename, statusid, tenantid) values (@u, 'Customers', 'galmeliocrm_organizations', 1, 1) returning installedappid", ("u", "Customers" + NewId()));
+            await SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Lead') returning stagestatusid");
+            var (from, to) = (await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Lead', @s, 1, 1) returning stageid", ("a", app), ("s", status)),
+                await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Customer', @s, 1, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(2))));
+            await SqlAsync("update galmeliocrm_organizations set installedappid = @a, stageid = @s, versionguid = @g where organizationid = @o", ("a", app), ("s", from), ("g", "g-" + org), ("o", org));
             var group = NewId();
-            await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, taggroupid, isactive, statusid, tenantid) values ('Retail', @g, 1, 1, 1)", ("g", group));
+            await SqlAsync("insert into galmeliocmn_lobs (lobname, taggroupid, isactive, statusid, tenantid) values ('Retail', @g, 1, 1, 1)", ("g", group));
 
             var logged = await FormAsync("UpdateCinLogPreActionProvider", new { requestObject = new { organizationid = org, organizationgroupid = 3, cin = "C-NEW", stageid = to } });
             var lines = await FormAsync("LobsAssigntoPreActionProvider", new { requestObject = new { } });
 
             Assert.Equal("Success", (string)logged["Message"]);
-            Assert.Equal("C-OLD|C-NEW|3", await HostFixture.SqlAsync("select oldcin || '|' || newcin || '|' || newid from galmeliocrm_groupchangelogs where organizationid = @o", ("o", org)));
-            Assert.Equal(to, await Id("select stageid from galmeliocrm_organizations where organizationid = @o", ("o", org)));
+            Assert.Equal("C-OLD|C-NEW|3", await SqlAsync("select oldcin || '|' || newcin || '|' || newid from galmeliocrm_groupchangelogs where organizationid = @o", ("o", org)));
+            Assert.Equal(to, await IdAsync("select stageid from galmeliocrm_organizations where organizationid = @o", ("o", org)));
             Assert.Contains("\"key\":" + group, (string)lines["Result"]["Obj"]["TagControl"]);
         }
 
         [Fact]
         public async Task AHallHearsTheSessionsCase()
         {
-            var hall = await Id("insert into galmeliosm_hall (activecaseid, statusid, tenantid) values (5, 1, 1) returning hallid");
+            var hall = await IdAsync("insert into galmeliosm_hall (activecaseid, statusid, tenantid) values (5, 1, 1) returning hallid");
 
             var result = await FormAsync("SessionCasesPreActionProvider", new { requestObject = new { caseid = 9, hallid = hall } });
 
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal(9, await Id("select activecaseid from galmeliosm_hall where hallid = @h", ("h", hall)));
+            Assert.Equal(9, await IdAsync("select activecaseid from galmeliosm_hall where hallid = @h", ("h", hall)));
         }
 
         [Fact]
@@ -93,8 +90,8 @@ namespace Galmelio.Tests.CRM
         public async Task AContactsFirstEmailBecomesItsDefaultAndAValidGstinIsSaved()
         {
             var contact = NewId();
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultemailid, statusid, tenantid) values (@c, 'Bravo', 0, 1, 1)", ("c", contact));
-            var email = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, statusid, tenantid) values (@c, 'b@x.in', 1, 1) returning contactemailid", ("c", contact));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultemailid, statusid, tenantid) values (@c, 'Bravo', 0, 1, 1)", ("c", contact));
+            var email = await IdAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, statusid, tenantid) values (@c, 'b@x.in', 1, 1) returning contactemailid", ("c", contact));
 
             var defaults = await FormAsync("ContactValidateDefaultPostActionProvider", new { requestObject = new { RequestObj = new { },
                 DocParameters = new[] { new { DocType = "galmeliocrm_contactemails", PrimaryKeyColumn = "contactemailid", Parameters = new { contactemailid = email } } } } });
@@ -102,8 +99,8 @@ namespace Galmelio.Tests.CRM
             var invalid = await FormAsync("SaveGstinDetailsActionProvider", new { requestObject = new { gstindetailid = "29-bad", contactid = contact } });
 
             Assert.Equal("Success", (string)defaults["Message"]);
-            Assert.Equal($"{email}|{email}", await HostFixture.SqlAsync("select defaultemailid || '|' || defaultloginemail from galmeliocrm_contacts where contactid = @c", ("c", contact)));
-            Assert.Equal("29ABCDE1234F1Z5", await HostFixture.SqlAsync("select gstinno from galmeliocrm_gstindetails where gstindetailid = @g", ("g", (long)gstin["Result"]["Obj"]["gstindetailid"])));
+            Assert.Equal($"{email}|{email}", await SqlAsync("select defaultemailid || '|' || defaultloginemail from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            Assert.Equal("29ABCDE1234F1Z5", await SqlAsync("select gstinno from galmeliocrm_gstindetails where gstindetailid = @g", ("g", (long)gstin["Result"]["Obj"]["gstindetailid"])));
             Assert.Equal("Please Enter Valid GST No.", (string)invalid["Message"]);
         }
 
@@ -113,7 +110,7 @@ namespace Galmelio.Tests.CRM
             var cin = "C" + NewId();
             var org = await OrganizationAsync("Acme", cin);
             var (follower, other) = (NewId(), NewId());
-            await HostFixture.SqlAsync("insert into unibase_followers (followid, contactid, tenantid) values (@o, @u, 1)", ("o", org), ("u", follower));
+            await SqlAsync("insert into unibase_followers (followid, contactid, tenantid) values (@o, @u, 1)", ("o", org), ("u", follower));
 
             var again = await FormAsync("FollowerPreActionProvider", new { requestObject = new { followid_cin = cin, userid = follower, followid = org, followguid = "" } });
             var added = await FormAsync("FollowerPreActionProvider", new { requestObject = new { followid_cin = cin, userid = other, followid = org, followguid = "" } });
@@ -130,9 +127,9 @@ namespace Galmelio.Tests.CRM
             var (first, second) = (NewId(), NewId());
             foreach (var (person, name) in new[] { (first, "Ravi"), (second, "Anil") })
             {
-                await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@p, @n, 1, 1)", ("p", person), ("n", name));
-                await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, statusid, tenantid) values (@p, @n, @u, 1, 1)", ("p", person), ("n", name), ("u", "U" + person));
-                await HostFixture.SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, contactid, statusid, tenantid) values (@p, @o, @p, 1, 1)", ("p", person), ("o", org));
+                await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@p, @n, 1, 1)", ("p", person), ("n", name));
+                await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, statusid, tenantid) values (@p, @n, @u, 1, 1)", ("p", person), ("n", name), ("u", "U" + person));
+                await SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, contactid, statusid, tenantid) values (@p, @o, @p, 1, 1)", ("p", person), ("o", org));
             }
 
             var taken = await FormAsync("SpocValidationPreActionProvider", new { requestObject = new { contactname = "ravi", contactid = second } });
@@ -145,31 +142,31 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task AManagerChangeMovesTheLinesOpportunitiesInItsPeriod()
         {
-            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tablename, statusid, tenantid) values (@u, 'Change Managers', 'galmeliocrm_changemanagers', 1, 1) returning installedappid", ("u", "ChangeManagers" + NewId()));
-            var draft = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, statusid, tenantid) values (@a, 'Draft', @ss, 0, 1, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("a", app));
-            var applied = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, statusid, tenantid) values (@a, 'Applied', @ss, 1, 1, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(2)), ("a", app));
-            var change = await Id("insert into galmeliocrm_changemanagers (stageid, installedappid, versionguid, statusid, tenantid) values (@s, @a, @g, 1, 1) returning changemanagerid", ("s", draft), ("a", app), ("g", "cm-" + app));
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tablename, statusid, tenantid) values (@u, 'Change Managers', 'galmeliocrm_changemanagers', 1, 1) returning installedappid", ("u", "ChangeManagers" + NewId()));
+            var draft = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, statusid, tenantid) values (@a, 'Draft', @ss, 0, 1, 1) returning stageid", ("ss", await StageStatusAsync(1)), ("a", app));
+            var applied = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, statusid, tenantid) values (@a, 'Applied', @ss, 1, 1, 1) returning stageid", ("ss", await StageStatusAsync(2)), ("a", app));
+            var change = await IdAsync("insert into galmeliocrm_changemanagers (stageid, installedappid, versionguid, statusid, tenantid) values (@s, @a, @g, 1, 1) returning changemanagerid", ("s", draft), ("a", app), ("g", "cm-" + app));
             var (lob, oldManager, newManager) = (NewId(), NewId(), NewId());
-            var inside = await Id("insert into galmeliotransact_opportunities (lobid, salespersonid, opportunitydate, statusid, tenantid) values (@l, @m, '2026-06-01', 1, 1) returning opportunityid", ("l", lob), ("m", oldManager));
-            var before = await Id("insert into galmeliotransact_opportunities (lobid, salespersonid, opportunitydate, statusid, tenantid) values (@l, @m, '2025-06-01', 1, 1) returning opportunityid", ("l", lob), ("m", oldManager));
+            var inside = await IdAsync("insert into galmeliotransact_opportunities (lobid, salespersonid, opportunitydate, statusid, tenantid) values (@l, @m, '2026-06-01', 1, 1) returning opportunityid", ("l", lob), ("m", oldManager));
+            var before = await IdAsync("insert into galmeliotransact_opportunities (lobid, salespersonid, opportunitydate, statusid, tenantid) values (@l, @m, '2025-06-01', 1, 1) returning opportunityid", ("l", lob), ("m", oldManager));
 
             var result = await FormAsync("ChangeManagerForOpportunityPostAction", new { defaultPKValue = change, requestObject = new { RequestObj = new { lobid = lob, oldmanagerid = oldManager, newmanagerid = newManager,
                 fromdate = "2026-01-01", todate = "2026-12-31", isnewmanagersameforall = true, ismanager = false, isapplyforopportunity = true }, DocParameters = new object[0] } });
 
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal($"{newManager}|cm-{app}", await HostFixture.SqlAsync("select salespersonid || '|' || remoteid from galmeliotransact_opportunities where opportunityid = @o", ("o", inside)));
-            Assert.Equal(oldManager, await Id("select salespersonid from galmeliotransact_opportunities where opportunityid = @o", ("o", before)));
-            Assert.Equal(applied, await Id("select stageid from galmeliocrm_changemanagers where changemanagerid = @c", ("c", change)));
+            Assert.Equal($"{newManager}|cm-{app}", await SqlAsync("select salespersonid || '|' || remoteid from galmeliotransact_opportunities where opportunityid = @o", ("o", inside)));
+            Assert.Equal(oldManager, await IdAsync("select salespersonid from galmeliotransact_opportunities where opportunityid = @o", ("o", before)));
+            Assert.Equal(applied, await IdAsync("select stageid from galmeliocrm_changemanagers where changemanagerid = @c", ("c", change)));
         }
 
         /// <summary>An organization of a fresh Customers app at its Lead stage (the Organization info's joins: tenant, stage status).</summary>
         private static async Task<(long Org, long App)> StagedOrganizationAsync(string name)
         {
             var org = await OrganizationAsync(name);
-            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
-            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tablename, statusid, tenantid) values (@u, 'Customers', 'galmeliocrm_organizations', 1, 1) returning installedappid", ("u", "Customers" + org));
-            var lead = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Lead', @s, 1, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(1)));
-            await HostFixture.SqlAsync("update galmeliocrm_organizations set installedappid = @a, stageid = @s where organizationid = @o", ("a", app), ("s", lead), ("o", org));
+            await SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tablename, statusid, tenantid) values (@u, 'Customers', 'galmeliocrm_organizations', 1, 1) returning installedappid", ("u", "Customers" + org));
+            var lead = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Lead', @s, 1, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(1)));
+            await SqlAsync("update galmeliocrm_organizations set installedappid = @a, stageid = @s where organizationid = @o", ("a", app), ("s", lead), ("o", org));
             return (org, app);
         }
 
@@ -178,15 +175,15 @@ namespace Galmelio.Tests.CRM
         {
             var (org, _) = await StagedOrganizationAsync("Acme");
             var person = NewId();
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@p, 'Bravo', 1, 1)", ("p", person));
-            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, statusid, tenantid) values (@p, 'Bravo', 1, 1)", ("p", person));
-            await HostFixture.SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, contactid, statusid, tenantid) values (@p, @o, @p, 1, 1)", ("p", person), ("o", org));
-            var number = await Id("insert into galmeliocrm_contactnumbers (contactid, phonenumber, statusid, tenantid) values (@p, '9811111111', 1, 1) returning contactnumberid", ("p", person));
-            var email = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, statusid, tenantid) values (@p, 'b@x.in', 1, 1) returning contactemailid", ("p", person));
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) select 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook', 'PhoneBook', 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook')");
-            var app = await Id("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook'");
-            var form = await Id("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, statusid, tenantid) values (@u, 'galmeliocrm_contacts', 'contactid', @a, 1, 1) returning formid", ("u", "PhoneBook" + NewId()), ("a", app));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contactseriessettings (contactseriesid, appinstalledappid, createddate) values (0, @a, now())", ("a", app));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@p, 'Bravo', 1, 1)", ("p", person));
+            await SqlAsync("insert into unibasecmn_users (userid, username, statusid, tenantid) values (@p, 'Bravo', 1, 1)", ("p", person));
+            await SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, contactid, statusid, tenantid) values (@p, @o, @p, 1, 1)", ("p", person), ("o", org));
+            var number = await IdAsync("insert into galmeliocrm_contactnumbers (contactid, phonenumber, statusid, tenantid) values (@p, '9811111111', 1, 1) returning contactnumberid", ("p", person));
+            var email = await IdAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, statusid, tenantid) values (@p, 'b@x.in', 1, 1) returning contactemailid", ("p", person));
+            await SqlAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) select 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook', 'PhoneBook', 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook')");
+            var app = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook'");
+            var form = await IdAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, statusid, tenantid) values (@u, 'galmeliocrm_contacts', 'contactid', @a, 1, 1) returning formid", ("u", "PhoneBook" + NewId()), ("a", app));
+            await SqlAsync("insert into galmeliocrm_contactseriessettings (contactseriesid, appinstalledappid, createddate) values (0, @a, now())", ("a", app));
 
             var result = await FormAsync("ContactPointActionProvider", new { idValue = form, requestObject = new { DocParameters = new object[] {
                 new { DocType = "galmeliocrm_contactnumbers", Parameters = new { contactnumberid = number, phonenumber = "9811111111" } },
@@ -195,40 +192,40 @@ namespace Galmelio.Tests.CRM
                 new { DocType = "galmeliocrm_contacts", Parameters = new { contactname = "Bravo Stores" } } } } });
 
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal("Bravo Stores|b@x.in|9811111111", await HostFixture.SqlAsync("select username || '|' || emailaddress || '|' || phonenumber from unibasecmn_users where userid = @p", ("p", person)));
-            Assert.Equal($"{email}|{number}", await HostFixture.SqlAsync("select defaultemailid || '|' || defaultnumberid from galmeliocrm_contacts where contactid = @p", ("p", person)));
-            Assert.Equal("1|1", await HostFixture.SqlAsync("select phonenameid || '|' || phonetype from galmeliocrm_contactnumbers where contactnumberid = @n", ("n", number)));
-            Assert.Equal(1, await Id("select count(*) from unibase_followers where contactid = @p and followid = @o", ("p", person), ("o", org)));
-            Assert.Equal(app, await Id("select installedappid from galmeliocrm_orgcontacts where orgcontactid = @p", ("p", person)));
-            Assert.Equal(person, await Id("select defaultorgcontactid from galmeliocrm_organizations where organizationid = @o", ("o", org)));
+            Assert.Equal("Bravo Stores|b@x.in|9811111111", await SqlAsync("select username || '|' || emailaddress || '|' || phonenumber from unibasecmn_users where userid = @p", ("p", person)));
+            Assert.Equal($"{email}|{number}", await SqlAsync("select defaultemailid || '|' || defaultnumberid from galmeliocrm_contacts where contactid = @p", ("p", person)));
+            Assert.Equal("1|1", await SqlAsync("select phonenameid || '|' || phonetype from galmeliocrm_contactnumbers where contactnumberid = @n", ("n", number)));
+            Assert.Equal(1, await IdAsync("select count(*) from unibase_followers where contactid = @p and followid = @o", ("p", person), ("o", org)));
+            Assert.Equal(app, await IdAsync("select installedappid from galmeliocrm_orgcontacts where orgcontactid = @p", ("p", person)));
+            Assert.Equal(person, await IdAsync("select defaultorgcontactid from galmeliocrm_organizations where organizationid = @o", ("o", org)));
         }
 
         [Fact]
         public async Task AnOrganizationMovedToAGroupGetsItsGlobalCinOnceAndCanBeUnlockedToTheLeadStage()
         {
             var (org, _) = await StagedOrganizationAsync("Acme");
-            var group = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, 1) returning installedappid", ("u", "Group" + org));
-            var stage = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Customer', @s, 1, 1) returning stageid", ("a", group), ("s", await HostFixture.StageStatusAsync(2)));
+            var group = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, 1) returning installedappid", ("u", "Group" + org));
+            var stage = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Customer', @s, 1, 1) returning stageid", ("a", group), ("s", await StageStatusAsync(2)));
             var prefix = "G" + org + "-";
-            var series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Global', @p, 5, 3, 1) returning seriesid", ("p", prefix));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contactseriessettings (contactseriesid, contactglobalseriesid, appinstalledappid, createddate) values (0, @s, @a, now())", ("s", series), ("a", group));
+            var series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Global', @p, 5, 3, 1) returning seriesid", ("p", prefix));
+            await SqlAsync("insert into galmeliocrm_contactseriessettings (contactseriesid, contactglobalseriesid, appinstalledappid, createddate) values (0, @s, @a, now())", ("s", series), ("a", group));
 
             var moved = await FormAsync("UpdateOrganizationGroupActionProvider", new { requestObject = new { organizationgroupid = group, organizationid = org, stageid = stage, cin = "C-1" } });
             var again = await FormAsync("UpdateOrganizationGroupActionProvider", new { requestObject = new { organizationgroupid = group, organizationid = org, stageid = stage, cin = "C-2" } });
 
             Assert.Equal("Success", (string)moved["Message"]);
             Assert.Equal("Success", (string)again["Message"]);
-            Assert.Equal($"{group}|{group}|{stage}", await HostFixture.SqlAsync("select installedappid || '|' || organizationgroupid || '|' || stageid from galmeliocrm_organizations where organizationid = @o", ("o", org)));
-            Assert.Equal($"{prefix}005|C-2|{group}", await HostFixture.SqlAsync("select globalcin || '|' || cin || '|' || installedappid from galmeliocrm_contacts where contactid = @o", ("o", org)));
+            Assert.Equal($"{group}|{group}|{stage}", await SqlAsync("select installedappid || '|' || organizationgroupid || '|' || stageid from galmeliocrm_organizations where organizationid = @o", ("o", org)));
+            Assert.Equal($"{prefix}005|C-2|{group}", await SqlAsync("select globalcin || '|' || cin || '|' || installedappid from galmeliocrm_contacts where contactid = @o", ("o", org)));
 
             // Unlocking by the global CIN moves the organization to the Lead stage of a Customers app (the first the whole
             // database holds) and clears its system lock.
-            await HostFixture.SqlAsync("update galmeliocrm_organizations set issystemlock = true, assaignedtenantid = 1 where organizationid = @o", ("o", org));
+            await SqlAsync("update galmeliocrm_organizations set issystemlock = true, assaignedtenantid = 1 where organizationid = @o", ("o", org));
             var unlocked = await FormAsync("UnlockOrganizationPrimaryPreActionProvider", new { requestObject = new { globalcin = prefix + "005", userid = org } });
             var unknown = await FormAsync("UnlockOrganizationPrimaryPreActionProvider", new { requestObject = new { globalcin = prefix + "999", userid = org } });
 
             Assert.Equal("success", (string)unlocked["Message"]);
-            Assert.Equal("false|lead|customers", await HostFixture.SqlAsync("select o.issystemlock || '|' || lower(s.stagename) || '|' || lower(i.apptitle) from galmeliocrm_organizations o join unibase_stages s on s.stageid = o.stageid join unibase_installedapps i on i.installedappid = s.installedappid where o.organizationid = @o", ("o", org)));
+            Assert.Equal("false|lead|customers", await SqlAsync("select o.issystemlock || '|' || lower(s.stagename) || '|' || lower(i.apptitle) from galmeliocrm_organizations o join unibase_stages s on s.stageid = o.stageid join unibase_installedapps i on i.installedappid = s.installedappid where o.organizationid = @o", ("o", org)));
             Assert.Equal("Global Cin Not found -" + prefix + "999", (string)unknown["Message"]);
         }
     }

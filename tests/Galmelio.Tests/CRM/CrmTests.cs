@@ -8,6 +8,7 @@ using Galmelio.CRM.Leads.Managers;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.CRM
 {
@@ -20,12 +21,8 @@ namespace Galmelio.Tests.CRM
 
         public CrmTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
-        private static long NewPerson() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         private static Task<long> NewLobAsync(string name, int active) =>
-            Id("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values (@n, 'L', @a, 1, 1) returning lobid", ("n", name), ("a", active));
+            IdAsync("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values (@n, 'L', @a, 1, 1) returning lobid", ("n", name), ("a", active));
 
         [Fact]
         public async Task GetLobByLobIdGivesTheLine()
@@ -55,15 +52,15 @@ namespace Galmelio.Tests.CRM
         private static async Task<string> NewVisitorAsync(int refStatus, string name)
         {
             var code = Guid.NewGuid().ToString("N").Substring(0, 10);
-            var host = await Id("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Host', 1, 1) returning contactid", ("c", NewPerson()));
-            await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, lastname, tenantid) values (@e, 'Host', 'One', 1)", ("e", host));
-            var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Pune', 1) returning cityid");
-            var stage = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Visit') returning stagestatusid) " +
+            var host = await IdAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Host', 1, 1) returning contactid", ("c", NewId()));
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, lastname, tenantid) values (@e, 'Host', 'One', 1)", ("e", host));
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname, tenantid) values ('Pune', 1) returning cityid");
+            var stage = await IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Visit') returning stagestatusid) " +
                 "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Visit', stagestatusid, 1 from ss returning stageid", ("s", refStatus));
-            var visitor = await Id("insert into galmeliocrm_visitors (code, fullname, purposeofvisit, employeeid, cityid, stageid, checkindate, createddate, statusid, tenantid) " +
+            var visitor = await IdAsync("insert into galmeliocrm_visitors (code, fullname, purposeofvisit, employeeid, cityid, stageid, checkindate, createddate, statusid, tenantid) " +
                 "values (@c, @n, 2, @e, @city, @s, now(), now(), 1, 1) returning visitorid", ("c", code), ("n", name), ("e", host), ("city", city), ("s", stage));
-            await HostFixture.SqlAsync("insert into galmeliocrm_visitornumbers (visitorid, mobilenumber, tenantid) values (@v, '9000000000', 1)", ("v", visitor));
-            await HostFixture.SqlAsync("insert into galmeliocrm_visitoremails (visitorid, emailid, tenantid) values (@v, 'visitor@example.com', 1)", ("v", visitor));
+            await SqlAsync("insert into galmeliocrm_visitornumbers (visitorid, mobilenumber, tenantid) values (@v, '9000000000', 1)", ("v", visitor));
+            await SqlAsync("insert into galmeliocrm_visitoremails (visitorid, emailid, tenantid) values (@v, 'visitor@example.com', 1)", ("v", visitor));
             return code;
         }
 
@@ -73,7 +70,7 @@ namespace Galmelio.Tests.CRM
             var name = "Visitor " + Guid.NewGuid();
             var code = await NewVisitorAsync(1, name);
 
-            var result = await _host.PostAsync($"/select/galmelio/crm/visitors/getprevisitorid?code={code}", user: NewPerson());
+            var result = await _host.PostAsync($"/select/galmelio/crm/visitors/getprevisitorid?code={code}", user: NewId());
 
             var rows = JArray.Parse((string)result["Result"]);
             Assert.Equal(name, (string)rows[0]["fullname"]);
@@ -86,7 +83,7 @@ namespace Galmelio.Tests.CRM
         {
             var code = await NewVisitorAsync(2, "Visitor " + Guid.NewGuid());
 
-            var result = await _host.PostAsync($"/select/galmelio/crm/visitors/getprevisitorid?code={code}", user: NewPerson());
+            var result = await _host.PostAsync($"/select/galmelio/crm/visitors/getprevisitorid?code={code}", user: NewId());
 
             Assert.Equal("417", (string)result["Code"]);
             Assert.Equal("you have been already checked out", (string)result["Message"]);
@@ -95,29 +92,29 @@ namespace Galmelio.Tests.CRM
         /// <summary>A branch (Kochi) of a new company: the branch id, the company id and name.</summary>
         private static async Task<(long Branch, long Company, string CompanyName)> NewBranchAsync()
         {
-            var company = NewPerson();
+            var company = NewId();
             var companyName = "Company " + Guid.NewGuid();
-            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, shortcode) values (@c, @n, 'CO')", ("c", company), ("n", companyName));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, @n, 1, 1)", ("c", company), ("n", companyName));
-            var country = await Id("insert into galmeliocrm_countries (countryname, tenantid) values ('India', 1) returning countryid");
-            var state = await Id("insert into galmeliocrm_states (statename, countryid, tenantid) values ('Kerala', @c, 1) returning stateid", ("c", country));
-            var district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid) values ('Ernakulam', @s, 1) returning districtid", ("s", state));
-            var city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid) values ('Kochi', @d, 1) returning cityid", ("d", district));
-            var branch = await Id("insert into galmeliocrm_contactaddress (contactid, aliasname, addressname, cityid, statusid, tenantid) values (@c, 'Kochi Branch', 'Kochi Branch', @city, 1, 1) returning contactaddressid",
+            await SqlAsync("insert into galmeliocrm_companies (companyid, companyname, shortcode) values (@c, @n, 'CO')", ("c", company), ("n", companyName));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, @n, 1, 1)", ("c", company), ("n", companyName));
+            var country = await IdAsync("insert into galmeliocrm_countries (countryname, tenantid) values ('India', 1) returning countryid");
+            var state = await IdAsync("insert into galmeliocrm_states (statename, countryid, tenantid) values ('Kerala', @c, 1) returning stateid", ("c", country));
+            var district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid, tenantid) values ('Ernakulam', @s, 1) returning districtid", ("s", state));
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid, tenantid) values ('Kochi', @d, 1) returning cityid", ("d", district));
+            var branch = await IdAsync("insert into galmeliocrm_contactaddress (contactid, aliasname, addressname, cityid, statusid, tenantid) values (@c, 'Kochi Branch', 'Kochi Branch', @city, 1, 1) returning contactaddressid",
                 ("c", company), ("city", city));
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, shortcode, branchtypeid, statusid, tenantid) values (@b, @c, 'KB', 2, 1, 1)", ("b", branch), ("c", company));
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, shortcode, branchtypeid, statusid, tenantid) values (@b, @c, 'KB', 2, 1, 1)", ("b", branch), ("c", company));
             return (branch, company, companyName);
         }
 
         [Fact]
         public async Task ChangeBranchSignsInAgainWithTheNewBranch()
         {
-            var user = NewPerson();
-            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1)", ("u", user), ("g", "u" + user));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, userid, statusid, tenantid) values (@u, 'Employee', 0, @u, 1, 1)", ("u", user));
-            var stage = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid) " +
+            var user = NewId();
+            await SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1)", ("u", user), ("g", "u" + user));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, userid, statusid, tenantid) values (@u, 'Employee', 0, @u, 1, 1)", ("u", user));
+            var stage = await IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid) " +
                 "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Active', stagestatusid, 1 from ss returning stageid");
-            await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, installedappid, tenantid) values (@u, 'Employee', @s, 41, 1)", ("u", user), ("s", stage));
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, installedappid, tenantid) values (@u, 'Employee', @s, 41, 1)", ("u", user), ("s", stage));
             var (branch, company, companyName) = await NewBranchAsync();
 
             var result = await _host.PostAsync($"/action/galmelio/crm/companies/changebranch?branchid={branch}&partitionid=3", user: user);
@@ -127,18 +124,18 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(company, (long)result["Result"]["Settings"]["companyid"]);
             Assert.Equal(companyName, (string)result["Result"]["Settings"]["companyname"]);
             Assert.Equal("Kochi", (string)result["Result"]["Settings"]["cityname"]);
-            Assert.Equal(branch, Convert.ToInt64(await HostFixture.SqlAsync("select defaultbranchid from galmeliocrm_contacts where contactid = @u", ("u", user))));
-            Assert.Equal(3L, Convert.ToInt64(await HostFixture.SqlAsync("select defaultpartitionid from unibasecmn_users where userid = @u", ("u", user))));
+            Assert.Equal(branch, await IdAsync("select defaultbranchid from galmeliocrm_contacts where contactid = @u", ("u", user)));
+            Assert.Equal(3L, await IdAsync("select defaultpartitionid from unibasecmn_users where userid = @u", ("u", user)));
         }
     
         [Fact]
         public async Task TcsContactsRefusesACompanyTheContactHasAlready()
         {
-            var contact = NewPerson();
+            var contact = NewId();
             var name = "Company " + Guid.NewGuid();
-            var linked = await Id("insert into galmeliocrm_companies (companyname) values (@n) returning companyid", ("n", name));
-            var other = await Id("insert into galmeliocrm_companies (companyname) values ('Other') returning companyid");
-            await HostFixture.SqlAsync("insert into galmeliocrm_tcscontacts (contactid, companyid, statusid, tenantid) values (@c, @co, 1, 1)", ("c", contact), ("co", linked));
+            var linked = await IdAsync("insert into galmeliocrm_companies (companyname) values (@n) returning companyid", ("n", name));
+            var other = await IdAsync("insert into galmeliocrm_companies (companyname) values ('Other') returning companyid");
+            await SqlAsync("insert into galmeliocrm_tcscontacts (contactid, companyid, statusid, tenantid) values (@c, @co, 1, 1)", ("c", contact), ("co", linked));
 
             var refused = await _host.PostAsync("/form/Galmelio_ADMIN_CRM_CRM_ACTION_TcsContactsAction",
                 new { defaultPKValue = contact, requestObject = new { contactid = contact, tcscontacts = new[] { new { companyid = linked } } } }, ok: false);
@@ -152,10 +149,10 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task ChangeDefaultAddressMakesTheAddressTheContactsDefault()
         {
-            var contact = NewPerson();
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultaddressid, statusid, tenantid) values (@c, 'Customer', 0, 1, 1)", ("c", contact));
-            var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Nagpur', 1) returning cityid");
-            var address = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, cityid, statusid, activestatus, tenantid) values (@c, 'Godown', @city, 2, 2, 1) returning contactaddressid",
+            var contact = NewId();
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultaddressid, statusid, tenantid) values (@c, 'Customer', 0, 1, 1)", ("c", contact));
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname, tenantid) values ('Nagpur', 1) returning cityid");
+            var address = await IdAsync("insert into galmeliocrm_contactaddress (contactid, addressname, cityid, statusid, activestatus, tenantid) values (@c, 'Godown', @city, 2, 2, 1) returning contactaddressid",
                 ("c", contact), ("city", city));
 
             await _host.PostAsync("/action/galmelio/crm/address/changedefaultaddress", new { ContactId = contact, ContactAddressId = address });
@@ -169,10 +166,10 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task GetLeadByLeadIdGivesTheLeadWithItsCities()
         {
-            var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Indore', 1) returning cityid");
-            var designation = await Id("insert into galmeliocrm_designations (designationname, tenantid) values ('Buyer', 1) returning designationid");
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname, tenantid) values ('Indore', 1) returning cityid");
+            var designation = await IdAsync("insert into galmeliocrm_designations (designationname, tenantid) values ('Buyer', 1) returning designationid");
             var name = "Lead " + Guid.NewGuid();
-            var lead = await Id("insert into galmeliocrm_leads (organizationname, contactpersonname, email, designationid, cityid1, leadtype, statusid, tenantid) " +
+            var lead = await IdAsync("insert into galmeliocrm_leads (organizationname, contactpersonname, email, designationid, cityid1, leadtype, statusid, tenantid) " +
                 "values (@n, 'Person', 'lead@example.com', @d, @c, 1, 1, 1) returning leadid", ("n", name), ("d", designation), ("c", city));
 
             var result = await _host.PostAsync($"/select/galmelio/crm/leads/getleadbyleadid?leadid={lead}");
@@ -193,8 +190,8 @@ namespace Galmelio.Tests.CRM
             await _host.PostAsync("/apis/galmelio/crm/companies/refreshbranchtypes");
 
             Assert.Equal(401, (int)refused.StatusCode);
-            var types = Convert.ToInt64(await HostFixture.SqlAsync(
-                "select count(*) from galmeliocrm_branchtypes where branchtypename in ('Warehouse', 'Branch', 'Warehouse/Branch')"));
+            var types = await IdAsync(
+                "select count(*) from galmeliocrm_branchtypes where branchtypename in ('Warehouse', 'Branch', 'Warehouse/Branch')");
             Assert.Equal(3L, types);
         }
     
@@ -202,20 +199,20 @@ namespace Galmelio.Tests.CRM
         public async Task VisitorTemplateFillsTheVisitorsPass()
         {
             const string provider = "Galmelio_Extension_CRM_CRM_TemplateProvider_Visitors";
-            if (Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibase_templates where providername = @p and tenantid = 1", ("p", provider))) == 0)
-                await HostFixture.SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Pass', @p, @t, 1)",
+            if (await IdAsync("select count(*) from unibase_templates where providername = @p and tenantid = 1", ("p", provider)) == 0)
+                await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Pass', @p, @t, 1)",
                     ("p", provider), ("t", "{{fullname}} meets {{HostName}} in {{cityname}} for {{purposeofvisit}}"));
             var name = "Visitor " + Guid.NewGuid();
             var code = await NewVisitorAsync(1, name);
-            var visitor = await Id("select visitorid from galmeliocrm_visitors where code = @c", ("c", code));
+            var visitor = await IdAsync("select visitorid from galmeliocrm_visitors where code = @c", ("c", code));
 
-            var html = await _host.PostAsync("/provider/VisitorTemplateProvider/GetHtmlAsync", new { TemplateId = 0, IsExcise = false, visitorid = visitor }, user: NewPerson());
+            var html = await _host.PostAsync("/provider/VisitorTemplateProvider/GetHtmlAsync", new { TemplateId = 0, IsExcise = false, visitorid = visitor }, user: NewId());
 
             Assert.Equal(name + " meets Host in Pune for Official Meeting", (string)html);
         }
     
         private static Task<long> NewStageAsync(int refStatus) =>
-            Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Lead') returning stagestatusid) " +
+            IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Lead') returning stagestatusid) " +
                 "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Lead', stagestatusid, 1 from ss returning stageid", ("s", refStatus));
 
         [Fact]
@@ -225,7 +222,7 @@ namespace Galmelio.Tests.CRM
             var open = await NewStageAsync(1);
             var unwon = await NewStageAsync(4);
             var guid = Guid.NewGuid().ToString();
-            await HostFixture.SqlAsync("insert into galmeliocrm_leads (organizationname, versionguid, statusid, tenantid) values ('Lead', @g, 1, 1)", ("g", guid));
+            await SqlAsync("insert into galmeliocrm_leads (organizationname, versionguid, statusid, tenantid) values ('Lead', @g, 1, 1)", ("g", guid));
             const string field = "/field/Galmelio_ADMIN_CRM_CRM_ACTION_LeadPreviousStageChange";
 
             var back = await _host.PostAsync(field, new { versionguid = guid, oldId = converted, newId = open }, ok: false);
@@ -255,9 +252,9 @@ namespace Galmelio.Tests.CRM
         {
             var name = "Guest " + Guid.NewGuid();
             var code = await NewVisitorAsync(1, name);
-            var app = NewPerson();
-            var visitor = await Id("update galmeliocrm_visitors set installedappid = @a where code = @c returning visitorid", ("a", app), ("c", code));
-            var preInvite = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Pre-Invite') returning stagestatusid) " +
+            var app = NewId();
+            var visitor = await IdAsync("update galmeliocrm_visitors set installedappid = @a where code = @c returning visitorid", ("a", app), ("c", code));
+            var preInvite = await IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Pre-Invite') returning stagestatusid) " +
                 "insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'Invited', stagestatusid, 1 from ss returning stageid", ("a", app));
 
             await _host.PostAsync("/form/" + Galmelio.CRM.Actions.VisitorStageChangeAndUpDateContacts, new
@@ -265,21 +262,21 @@ namespace Galmelio.Tests.CRM
                 defaultPKValue = visitor,
                 requestObject = new { },
                 docParametersList = new[] { new { DocType = "galmeliocrm_visitors", Parameters = new { typeofvisitor = 0, code, visitorid = visitor, seriesid = 0, installedappid = app } } }
-            }, user: NewPerson());
+            }, user: NewId());
 
-            var contact = await Id("select contactid from galmeliocrm_visitors where visitorid = @v and agreement and stageid = @s", ("v", visitor), ("s", preInvite));
-            Assert.Equal(name, await HostFixture.SqlAsync("select contactname from galmeliocrm_contacts where contactid = @c", ("c", contact)));
-            Assert.Equal(name, await HostFixture.SqlAsync("select username from unibasecmn_users where userid = @c", ("c", contact)));
-            Assert.Equal(visitor, await Id("select visitorid from galmeliocrm_visitorcheckout where uniqueid = @c", ("c", code)));
+            var contact = await IdAsync("select contactid from galmeliocrm_visitors where visitorid = @v and agreement and stageid = @s", ("v", visitor), ("s", preInvite));
+            Assert.Equal(name, await SqlAsync("select contactname from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            Assert.Equal(name, await SqlAsync("select username from unibasecmn_users where userid = @c", ("c", contact)));
+            Assert.Equal(visitor, await IdAsync("select visitorid from galmeliocrm_visitorcheckout where uniqueid = @c", ("c", code)));
         }
         [Fact]
         public async Task VisitorCheckInWithAPhotoEntryWithoutImageIsRefusedAndUndoesTheEntriesBefore()
         {
             var name = "Walk-in " + Guid.NewGuid();
             var code = await NewVisitorAsync(1, name);
-            var app = NewPerson();
-            var visitor = await Id("select visitorid from galmeliocrm_visitors where code = @c", ("c", code));
-            await HostFixture.SqlAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'CheckIn') returning stagestatusid) " +
+            var app = NewId();
+            var visitor = await IdAsync("select visitorid from galmeliocrm_visitors where code = @c", ("c", code));
+            await SqlAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'CheckIn') returning stagestatusid) " +
                 "insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'In', stagestatusid, 1 from ss", ("a", app));
 
             var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.VisitorStageChangeAndUpDateContacts, new
@@ -287,22 +284,22 @@ namespace Galmelio.Tests.CRM
                 defaultPKValue = visitor,
                 requestObject = new { CapturePhoto1 = "[{\"image\":\"photo-1\"},{\"name\":\"no image\"}]" },
                 docParametersList = new[] { new { DocType = "galmeliocrm_visitors", Parameters = new { typeofvisitor = 1, code, visitorid = visitor, seriesid = 0, installedappid = app } } }
-            }, user: NewPerson(), ok: false);
+            }, user: NewId(), ok: false);
 
             Assert.Equal("Take A Photo", (string)result["Message"]);
-            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_contacts where contactname = @n", ("n", name))));
-            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_visitors where visitorid = @v and photourl = 'photo-1'", ("v", visitor))));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliocrm_contacts where contactname = @n", ("n", name)));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliocrm_visitors where visitorid = @v and photourl = 'photo-1'", ("v", visitor)));
         }
 
         [Fact]
         public async Task CheckMobileNumberRefusesAKnownNumberOrEmailOnly()
         {
             var code = await NewVisitorAsync(1, "Visitor " + Guid.NewGuid());
-            var number = NewPerson().ToString();
-            await HostFixture.SqlAsync("update galmeliocrm_visitornumbers set mobilenumber = @m where visitorid = (select visitorid from galmeliocrm_visitors where code = @c)", ("m", number), ("c", code));
+            var number = NewId().ToString();
+            await SqlAsync("update galmeliocrm_visitornumbers set mobilenumber = @m where visitorid = (select visitorid from galmeliocrm_visitors where code = @c)", ("m", number), ("c", code));
 
-            var known = await _host.PostAsync($"/action/galmelio/crm/visitors/checkmobilenumber?mobilenumber={number}&emailid=new-{code}@example.com", user: NewPerson(), ok: false);
-            var unknown = await _host.PostAsync($"/action/galmelio/crm/visitors/checkmobilenumber?mobilenumber={NewPerson()}&emailid=new-{code}@example.com", user: NewPerson());
+            var known = await _host.PostAsync($"/action/galmelio/crm/visitors/checkmobilenumber?mobilenumber={number}&emailid=new-{code}@example.com", user: NewId(), ok: false);
+            var unknown = await _host.PostAsync($"/action/galmelio/crm/visitors/checkmobilenumber?mobilenumber={NewId()}&emailid=new-{code}@example.com", user: NewId());
 
             Assert.Equal("Mobile Number And Email Id Alredy Exit", (string)known["Message"]);
             Assert.Equal("success", (string)unknown["Message"]);
@@ -313,10 +310,10 @@ namespace Galmelio.Tests.CRM
         {
             var name = "Visitor " + Guid.NewGuid();
             var code = await NewVisitorAsync(1, name);
-            var number = NewPerson().ToString();
-            await HostFixture.SqlAsync("update galmeliocrm_visitornumbers set mobilenumber = @m, lastupdateddate = now() where visitorid = (select visitorid from galmeliocrm_visitors where code = @c)", ("m", number), ("c", code));
+            var number = NewId().ToString();
+            await SqlAsync("update galmeliocrm_visitornumbers set mobilenumber = @m, lastupdateddate = now() where visitorid = (select visitorid from galmeliocrm_visitors where code = @c)", ("m", number), ("c", code));
 
-            var result = await _host.PostAsync($"/select/galmelio/crm/visitors/visitorsbymobilenumber?mobilenumber={number}", user: NewPerson());
+            var result = await _host.PostAsync($"/select/galmelio/crm/visitors/visitorsbymobilenumber?mobilenumber={number}", user: NewId());
 
             Assert.Equal(name, (string)result["Result"]["FullName"]);
         }
@@ -325,30 +322,30 @@ namespace Galmelio.Tests.CRM
         public async Task CheckoutSavesTheFeedbackAndMovesTheVisitorToCheckOut()
         {
             var code = await NewVisitorAsync(1, "Guest " + Guid.NewGuid());
-            var app = NewPerson();
-            var visitor = await Id("update galmeliocrm_visitors set installedappid = @a, typeofvisitor = 1 where code = @c returning visitorid", ("a", app), ("c", code));
-            await HostFixture.SqlAsync("insert into galmeliocrm_visitorcheckout (visitorid, uniqueid, versionguid, tenantid) values (@v, @c, 'v-1', 1)", ("v", visitor), ("c", code));
-            var checkOut = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'CheckOut') returning stagestatusid) " +
+            var app = NewId();
+            var visitor = await IdAsync("update galmeliocrm_visitors set installedappid = @a, typeofvisitor = 1 where code = @c returning visitorid", ("a", app), ("c", code));
+            await SqlAsync("insert into galmeliocrm_visitorcheckout (visitorid, uniqueid, versionguid, tenantid) values (@v, @c, 'v-1', 1)", ("v", visitor), ("c", code));
+            var checkOut = await IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'CheckOut') returning stagestatusid) " +
                 "insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'Out', stagestatusid, 1 from ss returning stageid", ("a", app));
 
             await _host.PostAsync("/form/CRM.Visitors.ActionProviders.UpdateCheckoutPreAction", new
             {
                 requestObject = new { uniqueid = code, visitorid = visitor, feedbackrating = "{\"Comments\":\"Good\",\"Rating\":\"4\"}" }
-            }, user: NewPerson());
+            }, user: NewId());
 
-            Assert.Equal(4, Convert.ToInt32(await HostFixture.SqlAsync("select rating from galmeliocrm_visitorcheckout where visitorid = @v and checkoutdate is not null and comments = 'Good'", ("v", visitor))));
-            Assert.Equal(checkOut, await Id("select stageid from galmeliocrm_visitors where visitorid = @v", ("v", visitor)));
+            Assert.Equal(4, Convert.ToInt32(await SqlAsync("select rating from galmeliocrm_visitorcheckout where visitorid = @v and checkoutdate is not null and comments = 'Good'", ("v", visitor))));
+            Assert.Equal(checkOut, await IdAsync("select stageid from galmeliocrm_visitors where visitorid = @v", ("v", visitor)));
         }
 
         [Fact]
         public async Task CheckInOfAnInvitedVisitorSavesTheItemAndMovesToCheckIn()
         {
             var code = await NewVisitorAsync(3, "Invitee " + Guid.NewGuid());
-            var app = NewPerson();
-            var number = NewPerson().ToString();
-            var visitor = await Id("update galmeliocrm_visitors set installedappid = @a where code = @c returning visitorid", ("a", app), ("c", code));
-            await HostFixture.SqlAsync("update galmeliocrm_visitornumbers set mobilenumber = @m where visitorid = @v", ("m", number), ("v", visitor));
-            var checkIn = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'CheckIn') returning stagestatusid) " +
+            var app = NewId();
+            var number = NewId().ToString();
+            var visitor = await IdAsync("update galmeliocrm_visitors set installedappid = @a where code = @c returning visitorid", ("a", app), ("c", code));
+            await SqlAsync("update galmeliocrm_visitornumbers set mobilenumber = @m where visitorid = @v", ("m", number), ("v", visitor));
+            var checkIn = await IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'CheckIn') returning stagestatusid) " +
                 "insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'In', stagestatusid, 1 from ss returning stageid", ("a", app));
 
             await _host.PostAsync("/form/Galmelio.CRM.Visitors.ActionProviders.UpdateVisitorPreInvitePreAction", new
@@ -358,24 +355,24 @@ namespace Galmelio.Tests.CRM
                     Captureimage = "[{\"image\":\"/files/in.png\"}]", mobilenumber = number, employeeid = 7, cityid = 1, visitornumberid = 0, purposeofvisit = 2,
                     VisitorItems = "[{\"visitoritemname\":\"Laptop\",\"serialnumber\":\"SN1\",\"quantity\":\"1\",\"brand\":\"Acme\"}]"
                 }
-            }, user: NewPerson());
+            }, user: NewId());
 
-            Assert.Equal("Laptop", await HostFixture.SqlAsync("select visitoritemname from galmeliocrm_visitoritems where visitorid = @v", ("v", visitor)));
-            Assert.Equal(checkIn, await Id("select stageid from galmeliocrm_visitors where visitorid = @v and typeofvisitor = 1 and photourl = '/files/in.png'", ("v", visitor)));
+            Assert.Equal("Laptop", await SqlAsync("select visitoritemname from galmeliocrm_visitoritems where visitorid = @v", ("v", visitor)));
+            Assert.Equal(checkIn, await IdAsync("select stageid from galmeliocrm_visitors where visitorid = @v and typeofvisitor = 1 and photourl = '/files/in.png'", ("v", visitor)));
         }
 
         [Fact]
         public async Task FeedbackStampsTheVisitorsLastUpdate()
         {
             var code = await NewVisitorAsync(1, "Guest " + Guid.NewGuid());
-            var visitor = await Id("update galmeliocrm_visitors set lastupdateddate = null where code = @c returning visitorid", ("c", code));
+            var visitor = await IdAsync("update galmeliocrm_visitors set lastupdateddate = null where code = @c returning visitorid", ("c", code));
 
             await _host.PostAsync("/form/CRM.Visitors.ActionProviders.FeedBackPostActionProvider", new
             {
                 requestObject = new { DocParameters = new[] { new { DocType = "galmeliocrm_visitors", Parameters = new { visitorid = visitor } } } }
-            }, user: NewPerson());
+            }, user: NewId());
 
-            Assert.NotNull(await HostFixture.SqlAsync("select lastupdateddate from galmeliocrm_visitors where visitorid = @v", ("v", visitor)) as DateTime?);
+            Assert.NotNull(await SqlAsync("select lastupdateddate from galmeliocrm_visitors where visitorid = @v", ("v", visitor)) as DateTime?);
         }
     }
 }

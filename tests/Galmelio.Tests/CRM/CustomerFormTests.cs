@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.CRM
 {
@@ -14,18 +15,14 @@ namespace Galmelio.Tests.CRM
 
         public CustomerFormTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
-        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         private Task<JToken> FormAsync(string provider, object body) =>
             _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders." + provider, body, ok: false);
 
         /// <summary>A stage of the name and kind in the app (its own stage status).</summary>
         private static async Task<long> StageAsync(long app, string name, int refStatus, string statusName = null)
         {
-            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", statusName ?? name));
-            return await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, @n, @s, 1, 1) returning stageid",
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", statusName ?? name));
+            return await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, @n, @s, 1, 1) returning stageid",
                 ("a", app), ("n", name), ("s", status));
         }
 
@@ -33,17 +30,17 @@ namespace Galmelio.Tests.CRM
         private static async Task<long> OrganizationAsync(string name, int type = 1, string cin = null)
         {
             var org = NewId();
-            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, cin, statusid, tenantid) values (@o, @n, @c, 1, 1)", ("o", org), ("n", name), ("c", cin));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, cin, stageid, statusid, tenantid) values (@o, @t, @c, @s, 1, 1)",
+            await SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, cin, statusid, tenantid) values (@o, @n, @c, 1, 1)", ("o", org), ("n", name), ("c", cin));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, cin, stageid, statusid, tenantid) values (@o, @t, @c, @s, 1, 1)",
                 ("o", org), ("t", type), ("c", cin), ("s", await StageAsync(0, "Customer", 2)));
             return org;
         }
 
         private static async Task<long> AddressAsync(long contact, string name)
         {
-            var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Mysore', 1) returning cityid");
-            return await Id("insert into galmeliocrm_contactaddress (contactid, addressname, cityid, statusid, tenantid) values (@c, @n, @city, 1, 1) returning contactaddressid", ("c", contact), ("n", name), ("city", city));
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname, tenantid) values ('Mysore', 1) returning cityid");
+            return await IdAsync("insert into galmeliocrm_contactaddress (contactid, addressname, cityid, statusid, tenantid) values (@c, @n, @city, 1, 1) returning contactaddressid", ("c", contact), ("n", name), ("city", city));
         }
 
         [Fact]
@@ -83,9 +80,9 @@ namespace Galmelio.Tests.CRM
         {
             var contact = NewId();
             var name = "Company " + Guid.NewGuid();
-            var linked = await Id("insert into galmeliocrm_companies (companyname) values (@n) returning companyid", ("n", name));
-            var other = await Id("insert into galmeliocrm_companies (companyname) values ('Other') returning companyid");
-            await HostFixture.SqlAsync("insert into galmeliocrm_tcscontacts (contactid, companyid, statusid, tenantid) values (@c, @co, 1, 1)", ("c", contact), ("co", linked));
+            var linked = await IdAsync("insert into galmeliocrm_companies (companyname) values (@n) returning companyid", ("n", name));
+            var other = await IdAsync("insert into galmeliocrm_companies (companyname) values ('Other') returning companyid");
+            await SqlAsync("insert into galmeliocrm_tcscontacts (contactid, companyid, statusid, tenantid) values (@c, @co, 1, 1)", ("c", contact), ("co", linked));
 
             var refused = await FormAsync("CompanyValidationPreActionProvider", new { requestObject = new { contactid = contact, tcscontacts = new[] { new { companyid = other }, new { companyid = linked } } } });
             var passed = await FormAsync("CompanyValidationPreActionProvider", new { requestObject = new { contactid = contact, tcscontacts = new[] { new { companyid = other } } } });
@@ -100,9 +97,9 @@ namespace Galmelio.Tests.CRM
             var name = "Acme " + Guid.NewGuid().ToString("N");
             var owner = await OrganizationAsync(name);
             var gstin = "29" + Guid.NewGuid().ToString("N").Substring(0, 13).ToUpperInvariant();
-            await HostFixture.SqlAsync("insert into galmeliocrm_gstindetails (gstinno, contactid, statusid, tenantid) values (@g, @c, 1, 1)", ("g", gstin), ("c", owner));
-            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, 1) returning installedappid", ("u", "Customers" + owner));
-            await HostFixture.SqlAsync("update galmeliocrm_organizations set installedappid = @a where organizationid = @o", ("a", app), ("o", owner));
+            await SqlAsync("insert into galmeliocrm_gstindetails (gstinno, contactid, statusid, tenantid) values (@g, @c, 1, 1)", ("g", gstin), ("c", owner));
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, 1) returning installedappid", ("u", "Customers" + owner));
+            await SqlAsync("update galmeliocrm_organizations set installedappid = @a where organizationid = @o", ("a", app), ("o", owner));
 
             var taken = await FormAsync("GstinValidationActionProvider", new { requestObject = new { contactid = NewId(), gstindetailid = 0, gstinno = gstin } });
             var free = await FormAsync("GstinValidationActionProvider", new { requestObject = new { contactid = NewId(), gstindetailid = 0, gstinno = gstin + "X" } });
@@ -120,14 +117,14 @@ namespace Galmelio.Tests.CRM
         {
             var org = await OrganizationAsync("Acme " + Guid.NewGuid().ToString("N"));
             var contact = NewId();
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, currencyid, statusid, tenantid) values (@c, 'Owner', 0, 1, 1)", ("c", contact));
-            var currency = await Id("insert into unibase_currency (currencyname, statusid, tenantid) values ('INR', 1, 1) returning currencyid");
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, currencyid, statusid, tenantid) values (@c, 'Owner', 0, 1, 1)", ("c", contact));
+            var currency = await IdAsync("insert into unibase_currency (currencyname, statusid, tenantid) values ('INR', 1, 1) returning currencyid");
 
             var result = await FormAsync("CustomerCurrencyTagPostActionProvider", new { requestObject = new { RequestObj = new { contactid = contact, currencyid = currency, organizationid = org, organizationtypeid = 1 } } });
 
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal(currency, await Id("select currencyid from galmeliocrm_contacts where contactid = @o", ("o", org)));
-            Assert.Equal(0, await Id("select currencyid from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            Assert.Equal(currency, await IdAsync("select currencyid from galmeliocrm_contacts where contactid = @o", ("o", org)));
+            Assert.Equal(0, await IdAsync("select currencyid from galmeliocrm_contacts where contactid = @c", ("c", contact)));
         }
 
         [Fact]
@@ -137,21 +134,21 @@ namespace Galmelio.Tests.CRM
             var org = await OrganizationAsync("Acme " + Guid.NewGuid().ToString("N"), cin: cin);
             var address = await AddressAsync(org, "Head Office");
             var (lob, oldEmployee, newEmployee) = (NewId(), NewId(), NewId());
-            var manager = await Id("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, statusid, tenantid) values (@l, @a, @e, 1, 1) returning managerid", ("l", lob), ("a", address), ("e", oldEmployee));
+            var manager = await IdAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, statusid, tenantid) values (@l, @a, @e, 1, 1) returning managerid", ("l", lob), ("a", address), ("e", oldEmployee));
 
             var result = await FormAsync("ChangeSalesPersonActionProvider", new { defaultPKValue = org, requestObject = new { cin, employeeid = newEmployee, lobid = lob, contactaddressid_addressname = "Head Office", contactaddressid = address } });
 
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal(newEmployee, await Id("select employeeid from galmeliocrm_managers where managerid = @m", ("m", manager)));
-            Assert.Equal(1, await Id("select count(*) from galmeliocrm_salespersonlogdetails where oldemployeeid = @o and newemployeeid = @n", ("o", oldEmployee), ("n", newEmployee)));
+            Assert.Equal(newEmployee, await IdAsync("select employeeid from galmeliocrm_managers where managerid = @m", ("m", manager)));
+            Assert.Equal(1, await IdAsync("select count(*) from galmeliocrm_salespersonlogdetails where oldemployeeid = @o and newemployeeid = @n", ("o", oldEmployee), ("n", newEmployee)));
         }
 
         [Fact]
         public async Task CreditLimitAndGstFormsReadAndCloseTheContactsDetails()
         {
             var contact = NewId();
-            var detail = await Id("insert into galmeliotransact_contactdetails (contactid, creditlimit, statusid, tenantid) values (@c, 5000, 1, 1) returning contactdetailid", ("c", contact));
-            var gstin = await Id("insert into galmeliocrm_gstindetails (gstinno, contactid, gstvalidfromdate, gstvalidtodate, statusid, tenantid) values ('29ABCDE1234F1Z5', @c, '2026-01-01', '2026-12-31', 1, 1) returning gstindetailid", ("c", contact));
+            var detail = await IdAsync("insert into galmeliotransact_contactdetails (contactid, creditlimit, statusid, tenantid) values (@c, 5000, 1, 1) returning contactdetailid", ("c", contact));
+            var gstin = await IdAsync("insert into galmeliocrm_gstindetails (gstinno, contactid, gstvalidfromdate, gstvalidtodate, statusid, tenantid) values ('29ABCDE1234F1Z5', @c, '2026-01-01', '2026-12-31', 1, 1) returning gstindetailid", ("c", contact));
 
             var credit = await FormAsync("CreditLimitPreActionProvider", new { requestObject = new { contactid = contact, contactdetailid = 0, creditlimit = 9000 } });
             var gst = await FormAsync("GstUpdateActioProvider", new { requestObject = new { RequestObj = new { gstindetailid = gstin },
@@ -159,26 +156,26 @@ namespace Galmelio.Tests.CRM
 
             Assert.Equal(detail, (long)credit["Result"]["Obj"]["contactdetailid"]);
             Assert.Equal("Success", (string)gst["Message"]);
-            Assert.Equal("0001-01-01", await HostFixture.SqlAsync("select to_char(gstvalidtodate, 'YYYY-MM-DD') from galmeliocrm_gstindetails where gstindetailid = @g", ("g", gstin)));
+            Assert.Equal("0001-01-01", await SqlAsync("select to_char(gstvalidtodate, 'YYYY-MM-DD') from galmeliocrm_gstindetails where gstindetailid = @g", ("g", gstin)));
         }
 
         [Fact]
         public async Task ARetailerMovesToTheQualifyStageOfTheContactsApp()
         {
-            var contactsApp = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Contacts', 1, 1) returning installedappid", ("u", "Contacts" + NewId()));
+            var contactsApp = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Contacts', 1, 1) returning installedappid", ("u", "Contacts" + NewId()));
             var qualify = await StageAsync(contactsApp, "Qualified", 2, "Qualify");
             var retailer = await OrganizationAsync("Retailer");
 
             var qualified = await FormAsync("UpdateRetailerActionProvider", new { defaultPKValue = retailer, requestObject = new { } });
 
             Assert.Equal("Success", (string)qualified["Message"]);
-            Assert.Equal(qualify, await Id("select stageid from galmeliocrm_organizations where organizationid = @o", ("o", retailer)));
+            Assert.Equal(qualify, await IdAsync("select stageid from galmeliocrm_organizations where organizationid = @o", ("o", retailer)));
         }
 
         [Fact]
         public async Task ASubscriptionConfirmsThePartnerWithItsLineOfBusiness()
         {
-            var customersApp = await Id("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, 1) returning installedappid", ("u", "Customers" + NewId()));
+            var customersApp = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, 1) returning installedappid", ("u", "Customers" + NewId()));
             var confirmed = await StageAsync(customersApp, "Confirmed", 3);
             var partner = await OrganizationAsync("Partner");
             var group = NewId();
@@ -187,8 +184,8 @@ namespace Galmelio.Tests.CRM
                 docParametersList = new[] { new { DocType = "galmeliocrm_organizations", Parameters = new { stageid = 0, installedappid = customersApp } } } });
 
             Assert.Equal("admin", (string)subscribed["Result"]["Obj"]["RequestObj"]["salesperson"]);
-            Assert.Equal(confirmed, await Id("select stageid from galmeliocrm_organizations where organizationid = @o", ("o", partner)));
-            Assert.Equal(1, await Id("select count(*) from unibasecmn_groupwisetags where refid = @o and taggroupid = @g", ("o", partner), ("g", group)));
+            Assert.Equal(confirmed, await IdAsync("select stageid from galmeliocrm_organizations where organizationid = @o", ("o", partner)));
+            Assert.Equal(1, await IdAsync("select count(*) from unibasecmn_groupwisetags where refid = @o and taggroupid = @g", ("o", partner), ("g", group)));
         }
 
         [Fact]
@@ -197,18 +194,18 @@ namespace Galmelio.Tests.CRM
             var org = await OrganizationAsync("Acme " + Guid.NewGuid().ToString("N"));
             var (first, second) = (await AddressAsync(org, "Head Office"), await AddressAsync(org, "Warehouse"));
             var (keptGroup, droppedGroup, user) = (NewId(), NewId(), NewId());
-            var kept = await Id("insert into galmeliocmn_lobs (lobname, taggroupid, isactive, statusid, tenantid) values ('Retail', @g, 1, 1, 1) returning lobid", ("g", keptGroup));
-            var dropped = await Id("insert into galmeliocmn_lobs (lobname, taggroupid, isactive, statusid, tenantid) values ('Export', @g, 1, 1, 1) returning lobid", ("g", droppedGroup));
-            await HostFixture.SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, refid, statusid, tenantid) values (@g, @o, 1, 1)", ("g", keptGroup), ("o", org));
-            await HostFixture.SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, statusid, tenantid) values (@l, @a, 1, 1, 1)", ("l", dropped), ("a", first));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, userid, statusid, tenantid) values (@u, 'Sales', @u, 1, 1)", ("u", user));
-            var form = await Id("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, statusid, tenantid) values (@u, 'galmeliocrm_organizations', 'organizationid', 10, 1, 1) returning formid", ("u", "Customers" + NewId()));
+            var kept = await IdAsync("insert into galmeliocmn_lobs (lobname, taggroupid, isactive, statusid, tenantid) values ('Retail', @g, 1, 1, 1) returning lobid", ("g", keptGroup));
+            var dropped = await IdAsync("insert into galmeliocmn_lobs (lobname, taggroupid, isactive, statusid, tenantid) values ('Export', @g, 1, 1, 1) returning lobid", ("g", droppedGroup));
+            await SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, refid, statusid, tenantid) values (@g, @o, 1, 1)", ("g", keptGroup), ("o", org));
+            await SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, statusid, tenantid) values (@l, @a, 1, 1, 1)", ("l", dropped), ("a", first));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, userid, statusid, tenantid) values (@u, 'Sales', @u, 1, 1)", ("u", user));
+            var form = await IdAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, statusid, tenantid) values (@u, 'galmeliocrm_organizations', 'organizationid', 10, 1, 1) returning formid", ("u", "Customers" + NewId()));
 
             var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.SalesManagerActionProvider",
                 new { idValue = form, defaultPKValue = org, requestObject = new { RequestObj = new { contactid = org }, DocParameters = new object[0] } }, user);
 
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal($"{kept}:{first}:{user},{kept}:{second}:{user}", await HostFixture.SqlAsync(
+            Assert.Equal($"{kept}:{first}:{user},{kept}:{second}:{user}", await SqlAsync(
                 "select string_agg(lobid || ':' || contactaddressid || ':' || employeeid, ',' order by contactaddressid) from galmeliocrm_managers where contactaddressid in (@a, @b)", ("a", first), ("b", second)));
         }
 
@@ -216,28 +213,28 @@ namespace Galmelio.Tests.CRM
         public async Task ACustomersLedgerIsMadeInTheChosenGroup()
         {
             var org = await OrganizationAsync("Acme " + Guid.NewGuid().ToString("N"));
-            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, statusid, tenantid) values (@n, 1, 1) returning ledgergroupid", ("n", "Debtors " + NewId()));
+            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, statusid, tenantid) values (@n, 1, 1) returning ledgergroupid", ("n", "Debtors " + NewId()));
             var name = "Ledger " + Guid.NewGuid().ToString("N");
 
             var result = await FormAsync("CreateLedgersfromCustomersActionProvider", new { defaultPKValue = org, requestObject = new { RequestObj = new { ledgergroupid = group, ledgername = name, contactid = org }, DocParameters = new object[0] } });
 
             Assert.Equal("Sucess", (string)result["Message"]);
-            Assert.Equal(org + "|CUS", await HostFixture.SqlAsync("select contactid || '|' || shortcode from galmeliotransact_ledgers where ledgername = @n", ("n", name)));
+            Assert.Equal(org + "|CUS", await SqlAsync("select contactid || '|' || shortcode from galmeliotransact_ledgers where ledgername = @n", ("n", name)));
         }
 
         [Fact]
         public async Task ASubTypeMatrixIsReplacedByTheFormsLines()
         {
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) select 'Galmelio_Platform_Crm_Leads_App_Leads', 'Leads', 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_Crm_Leads_App_Leads')");
+            await SqlAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) select 'Galmelio_Platform_Crm_Leads_App_Leads', 'Leads', 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_Crm_Leads_App_Leads')");
             var (matrix, lead) = (NewId(), NewId());
-            await HostFixture.SqlAsync("insert into galmeliocrm_customerqualificationmatrix (customerqualificationmatrixid, customersubtypeid, leadid, statusid, tenantid) values (@m, 1, @l, 1, 1)", ("m", matrix), ("l", lead));
+            await SqlAsync("insert into galmeliocrm_customerqualificationmatrix (customerqualificationmatrixid, customersubtypeid, leadid, statusid, tenantid) values (@m, 1, @l, 1, 1)", ("m", matrix), ("l", lead));
             var lines = JsonConvert.SerializeObject(new[] { new { CustomerSubTypeId = 2, CustomerTypeId = 1, LeadId = lead, Description = "Retail" }, new { CustomerSubTypeId = 3, CustomerTypeId = 1, LeadId = lead, Description = "Bulk" } });
 
             var result = await FormAsync("CustomerSubTypeActionProvider", new { requestObject = new { RequestObj = new { CustomerSubType = lines },
                 DocParameters = new[] { new { DocType = "galmeliocrm_customerqualificationmatrix", Parameters = new { customerqualificationmatrixid = matrix, __Id = 0 } } } } });
 
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal("2:Retail,3:Bulk", await HostFixture.SqlAsync("select string_agg(customersubtypeid || ':' || description, ',' order by customersubtypeid) from galmeliocrm_customerqualificationmatrix where leadid = @l", ("l", lead)));
+            Assert.Equal("2:Retail,3:Bulk", await SqlAsync("select string_agg(customersubtypeid || ':' || description, ',' order by customersubtypeid) from galmeliocrm_customerqualificationmatrix where leadid = @l", ("l", lead)));
         }
 
         [Fact]
@@ -258,17 +255,17 @@ namespace Galmelio.Tests.CRM
         {
             var (globalCin, tenant, contact) = ("G" + NewId(), NewId(), NewId());
             var org = await OrganizationAsync("Acme " + Guid.NewGuid().ToString("N"));
-            await HostFixture.SqlAsync("update galmeliocrm_contacts set globalcin = @g where contactid = @o", ("g", globalCin), ("o", org));
-            await HostFixture.SqlAsync("update galmeliocrm_organizations set assaignedtenantid = @t where organizationid = @o", ("t", tenant), ("o", org));
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, statusid, tenantid) select 'Galmelio_Platform_Crm_Customer Tags_portability', 'galmeliocrm_contacts', 'contactid', 1, 1 where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Platform_Crm_Customer Tags_portability')");
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Customer', 1, 1)", ("c", contact));
+            await SqlAsync("update galmeliocrm_contacts set globalcin = @g where contactid = @o", ("g", globalCin), ("o", org));
+            await SqlAsync("update galmeliocrm_organizations set assaignedtenantid = @t where organizationid = @o", ("t", tenant), ("o", org));
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, statusid, tenantid) select 'Galmelio_Platform_Crm_Customer Tags_portability', 'galmeliocrm_contacts', 'contactid', 1, 1 where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Platform_Crm_Customer Tags_portability')");
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Customer', 1, 1)", ("c", contact));
             object Form(string cin) => new { requestObject = new { assaignedtenantid_globalcin = cin, globalcin = globalCin, cin = "C7", contactid = contact, TagControl = "[]" } };
 
             var copied = await FormAsync("CustomerTags_PrimaryPreAction", Form(globalCin));
             var unknown = await FormAsync("CustomerTags_PrimaryPreAction", Form("G" + NewId()));
 
             Assert.Equal("Success", (string)copied["Message"]);
-            Assert.Equal(globalCin + "|C7", await HostFixture.SqlAsync("select globalcin || '|' || cin from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            Assert.Equal(globalCin + "|C7", await SqlAsync("select globalcin || '|' || cin from galmeliocrm_contacts where contactid = @c", ("c", contact)));
             Assert.Equal("DIN Not Found", (string)unknown["Message"]);
         }
 
@@ -277,8 +274,8 @@ namespace Galmelio.Tests.CRM
         {
             var cin = "C" + NewId();
             var org = await OrganizationAsync("Acme " + Guid.NewGuid().ToString("N"), cin: cin);
-            var tag = await Id("insert into unibasecmn_tags (tagname, shortcode, statusid, tenantid) values ('Gold', 'G', 1, 1) returning tagid");
-            await HostFixture.SqlAsync("insert into unibasecmn_tagitems (tagid, refid, statusid, tenantid) values (@t, @o, 1, 1)", ("t", tag), ("o", org));
+            var tag = await IdAsync("insert into unibasecmn_tags (tagname, shortcode, statusid, tenantid) values ('Gold', 'G', 1, 1) returning tagid");
+            await SqlAsync("insert into unibasecmn_tagitems (tagid, refid, statusid, tenantid) values (@t, @o, 1, 1)", ("t", tag), ("o", org));
 
             var result = await FormAsync("CustomerTagsPreActionProvider", new { requestObject = new { globalcin = "", cin, contactid = 0, TagControl = "[{\"TagGroupId\":1,\"TagNames\":\"Retail|\"}]" } });
 
@@ -290,20 +287,20 @@ namespace Galmelio.Tests.CRM
         public async Task ANewCustomerFollowsItselfAndGetsTheFirstBranch()
         {
             var customer = NewId();
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Customer', 1, 1)", ("c", customer));
-            var branch = await Id("select coalesce(min(contactaddressid), 0) from galmeliocrm_contactaddress ca join galmeliocrm_branches b on b.branchid = ca.contactaddressid");
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Customer', 1, 1)", ("c", customer));
+            var branch = await IdAsync("select coalesce(min(contactaddressid), 0) from galmeliocrm_contactaddress ca join galmeliocrm_branches b on b.branchid = ca.contactaddressid");
             if (branch == 0)
             {
                 branch = await AddressAsync(NewId(), "Head Office");
-                await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, statusid, tenantid) values (@b, 1, 1)", ("b", branch));
+                await SqlAsync("insert into galmeliocrm_branches (branchid, statusid, tenantid) values (@b, 1, 1)", ("b", branch));
             }
 
             var result = await FormAsync("AlremexSystemsCustomerPostActionProvider", new { defaultPKValue = customer, requestObject = new { } });
 
             Assert.Equal("200", (string)result["Message"]);
-            Assert.Equal(1, await Id("select count(*) from unibase_followers where followid = @c and contactid = @c", ("c", customer)));
-            Assert.Equal(branch, await Id("select branchid from galmeliocrm_userbranches where userid = @c", ("c", customer)));
-            Assert.Equal(branch, await Id("select defaultbranchid from galmeliocrm_contacts where contactid = @c", ("c", customer)));
+            Assert.Equal(1, await IdAsync("select count(*) from unibase_followers where followid = @c and contactid = @c", ("c", customer)));
+            Assert.Equal(branch, await IdAsync("select branchid from galmeliocrm_userbranches where userid = @c", ("c", customer)));
+            Assert.Equal(branch, await IdAsync("select defaultbranchid from galmeliocrm_contacts where contactid = @c", ("c", customer)));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.CRM
 {
@@ -12,10 +13,6 @@ namespace Galmelio.Tests.CRM
         private readonly HostFixture _host;
 
         public EmployeeFormTests(HostFixture host) { _host = host; }
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
-        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
 
         private Task<JToken> FormAsync(string provider, object body) =>
             _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders." + provider, body, ok: false);
@@ -44,7 +41,7 @@ namespace Galmelio.Tests.CRM
         public async Task AnEmployeeNeedsATagAndOneLeveragePerLine()
         {
             var (employee, lob) = (NewId(), NewId());
-            await HostFixture.SqlAsync("insert into galmeliotransact_employeeleverages (employeeid, lobid, leveragepercent, statusid, tenantid) values (@e, @l, 10, 1, 1)", ("e", employee), ("l", lob));
+            await SqlAsync("insert into galmeliotransact_employeeleverages (employeeid, lobid, leveragepercent, statusid, tenantid) values (@e, @l, 10, 1, 1)", ("e", employee), ("l", lob));
 
             var untagged = await FormAsync("EmployeeTagValidationPreActionProvider", new { requestObject = new { TagControl = "[]" } });
             var tagged = await FormAsync("EmployeeTagValidationPreActionProvider", new { requestObject = new { TagControl = "[{\"TagItems\":[{\"TagId\":1}]}]" } });
@@ -63,7 +60,7 @@ namespace Galmelio.Tests.CRM
         public async Task AnEmployeesBankAccountIsKeptOnce()
         {
             var employee = NewId();
-            var account = await Id("insert into galmeliocrm_employeebankdetails (employeeid, accountno, ifsccode, statusid, tenantid) values (@e, '111', 'HDFC0001', 1, 1) returning employeebankdetailid", ("e", employee));
+            var account = await IdAsync("insert into galmeliocrm_employeebankdetails (employeeid, accountno, ifsccode, statusid, tenantid) values (@e, '111', 'HDFC0001', 1, 1) returning employeebankdetailid", ("e", employee));
 
             var known = await FormAsync("EmployeeBankDetailsActionProvider", new { requestObject = new { bank_employeeid = employee, accountno = "222" } });
             var first = await FormAsync("EmployeeBankDetailsActionProvider", new { requestObject = new { bank_employeeid = NewId(), accountno = "333" } });
@@ -76,9 +73,9 @@ namespace Galmelio.Tests.CRM
         public async Task AUserMovesFromABranchTheyHave()
         {
             var (user, from, to) = (NewId(), NewId(), NewId());
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, statusid, tenantid) values (@f, 1, 1)", ("f", from));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactaddressid, contactid, addressname, aliasname, statusid, tenantid) values (@f, 1, 'Head Office', 'HO', 1, 1)", ("f", from));
-            var userBranch = await Id("insert into galmeliocrm_userbranches (userid, branchid, statusid, tenantid) values (@u, @f, 1, 1) returning userbranchid", ("u", user), ("f", from));
+            await SqlAsync("insert into galmeliocrm_branches (branchid, statusid, tenantid) values (@f, 1, 1)", ("f", from));
+            await SqlAsync("insert into galmeliocrm_contactaddress (contactaddressid, contactid, addressname, aliasname, statusid, tenantid) values (@f, 1, 'Head Office', 'HO', 1, 1)", ("f", from));
+            var userBranch = await IdAsync("insert into galmeliocrm_userbranches (userid, branchid, statusid, tenantid) values (@u, @f, 1, 1) returning userbranchid", ("u", user), ("f", from));
 
             var moved = await FormAsync("UpdateBranchPreActionProvider", new { requestObject = new { userid = user, defaultbranchid = from, branchid = to, defaultbranchid_branchname = "HO" } });
             var invalid = await FormAsync("UpdateBranchPreActionProvider", new { requestObject = new { userid = user, defaultbranchid = to, branchid = from, defaultbranchid_branchname = "Elsewhere" } });
@@ -93,8 +90,8 @@ namespace Galmelio.Tests.CRM
         {
             var contact = NewId();
             var (number, email) = (NewId(), NewId());
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultnumberid, defaultemailid, statusid, tenantid) values (@c, 'Bravo', @n, @e, 1, 1)", ("c", contact), ("n", number), ("e", email));
-            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, emailaddress, phonenumber, statusid, tenantid) values (@c, 'Bravo', @u, 'old@x.in', '9800000000', 1, 1)", ("c", contact), ("u", "U" + contact));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultnumberid, defaultemailid, statusid, tenantid) values (@c, 'Bravo', @n, @e, 1, 1)", ("c", contact), ("n", number), ("e", email));
+            await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, emailaddress, phonenumber, statusid, tenantid) values (@c, 'Bravo', @u, 'old@x.in', '9800000000', 1, 1)", ("c", contact), ("u", "U" + contact));
             object Form(string docType, object parameters) => new { requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = docType, Parameters = parameters } } } };
 
             var byNumber = await FormAsync("UpdateLoginDetailsActionProvider", Form("galmeliocrm_contactnumbers", new { phonenumber = "9855555555", __IsNewEntity = false, contactid = contact, contactnumberid = number }));
@@ -104,7 +101,7 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("Success", (string)byNumber["Message"]);
             Assert.Equal("Success", (string)byEmail["Message"]);
             Assert.Equal("Success", (string)notDefault["Message"]);
-            Assert.Equal("9855555555|new@shop.in", await HostFixture.SqlAsync("select phonenumber || '|' || emailaddress from unibasecmn_users where userid = @c", ("c", contact)));
+            Assert.Equal("9855555555|new@shop.in", await SqlAsync("select phonenumber || '|' || emailaddress from unibasecmn_users where userid = @c", ("c", contact)));
         }
 
         [Fact]

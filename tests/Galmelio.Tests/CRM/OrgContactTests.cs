@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.CRM
 {
@@ -15,12 +16,12 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task AnOrgContactIsReadByIdAndByItsNames()
         {
-            var (org, person) = (Random.Shared.NextInt64(1_000_000, 1_000_000_000), Random.Shared.NextInt64(1_000_000, 1_000_000_000));
+            var (org, person) = (NewId(), NewId());
             var (orgName, personName) = ("Acme " + Guid.NewGuid().ToString("N"), "Bravo " + Guid.NewGuid().ToString("N"));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, @on, 1, 1), (@p, @pn, 1, 1)", ("o", org), ("on", orgName), ("p", person), ("pn", personName));
-            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, statusid, tenantid) values (@p, @pn, @u, 1, 1)", ("p", person), ("pn", personName), ("u", "U" + person));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, statusid, tenantid) values (@o, 1, 1, 1)", ("o", org));
-            await HostFixture.SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, contactid, statusid, tenantid) values (@p, @o, @p, 1, 1)", ("p", person), ("o", org));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, @on, 1, 1), (@p, @pn, 1, 1)", ("o", org), ("on", orgName), ("p", person), ("pn", personName));
+            await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, statusid, tenantid) values (@p, @pn, @u, 1, 1)", ("p", person), ("pn", personName), ("u", "U" + person));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, statusid, tenantid) values (@o, 1, 1, 1)", ("o", org));
+            await SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, contactid, statusid, tenantid) values (@p, @o, @p, 1, 1)", ("p", person), ("o", org));
 
             var byId = await _host.GetAsync($"/select/galmelio/crm/orgcontacts/getorgcontact?orgcontactid={person}");
             var byNames = await _host.GetAsync($"/select/galmelio/crm/orgcontacts/getorgcontactbyorgcontactname?orgcontactname={personName}&organizationame={orgName}");
@@ -33,10 +34,10 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task AutoOrganizationOffersTheOrganizationsNamedLikeTheTermOrSaysNoneIsFound()
         {
-            var org = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var org = NewId();
             var token = Guid.NewGuid().ToString("N");
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, @n, 1, 1)", ("o", org), ("n", "Acme " + token + " Ltd"));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, statusid, tenantid) values (@o, 1, 1, 1)", ("o", org));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, @n, 1, 1)", ("o", org), ("n", "Acme " + token + " Ltd"));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, statusid, tenantid) values (@o, 1, 1, 1)", ("o", org));
 
             var found = await _host.GetAsync($"/select/galmelio/crm/organization/autoorganization?term={token}&authtoken=");
             var none = await _host.GetAsync($"/select/galmelio/crm/organization/autoorganization?term=No{token}&authtoken=");

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.CRM
 {
@@ -16,35 +17,23 @@ namespace Galmelio.Tests.CRM
 
         public PlacesTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
         private static string Unique(string name) => name + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         /// <summary>A country, state, district and city of fresh names; gives the city's id and the names.</summary>
         private static async Task<(long City, string CityName, string District, string State, string Country)> NewPlaceAsync()
         {
             var (cityName, district, state, country) = (Unique("City"), Unique("District"), Unique("State"), Unique("Country"));
-            var countryId = await Id("insert into galmeliocrm_countries (countryname, tenantid) values (@n, 1) returning countryid", ("n", country));
-            var stateId = await Id("insert into galmeliocrm_states (statename, statecode, countryid, tenantid) values (@n, '29', @c, 1) returning stateid", ("n", state), ("c", countryId));
-            var districtId = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid) values (@n, @s, 1) returning districtid", ("n", district), ("s", stateId));
-            var city = await Id("insert into galmeliocrm_cities (cityname, citycode, districtid, tenantid) values (@n, 'C1', @d, 1) returning cityid", ("n", cityName), ("d", districtId));
+            var countryId = await IdAsync("insert into galmeliocrm_countries (countryname, tenantid) values (@n, 1) returning countryid", ("n", country));
+            var stateId = await IdAsync("insert into galmeliocrm_states (statename, statecode, countryid, tenantid) values (@n, '29', @c, 1) returning stateid", ("n", state), ("c", countryId));
+            var districtId = await IdAsync("insert into galmeliocrm_districts (districtname, stateid, tenantid) values (@n, @s, 1) returning districtid", ("n", district), ("s", stateId));
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname, citycode, districtid, tenantid) values (@n, 'C1', @d, 1) returning cityid", ("n", cityName), ("d", districtId));
             return (city, cityName, district, state, country);
         }
 
         /// <summary>The form of the unique name over the table, once.</summary>
         private static Task AddFormAsync(string uniqueName, string table, string pk) =>
-            HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, statusid, tenantid) select @u, @t, @p, 1, 1 where not exists (select 1 from unibase_forms where uniquename = @u)",
+            SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, statusid, tenantid) select @u, @t, @p, 1, 1 where not exists (select 1 from unibase_forms where uniquename = @u)",
                 ("u", uniqueName), ("t", table), ("p", pk));
-
-        private async Task<JToken> SelectAsTenantAsync(string path, long tenant)
-        {
-            var request = new HttpRequestMessage(HttpMethod.Get, path);
-            request.Headers.Add("X-Tenant-Id", tenant.ToString());
-            var response = await _host.Client.SendAsync(request);
-            var text = await response.Content.ReadAsStringAsync();
-            Assert.True(response.IsSuccessStatusCode, text);
-            return JToken.Parse(text);
-        }
 
         [Fact]
         public async Task ACityCountryStateAndDistrictAreFoundByName()
@@ -69,12 +58,12 @@ namespace Galmelio.Tests.CRM
         public async Task AChildTenantCompletesCitiesAndDistrictsFromItsCityParent()
         {
             var place = await NewPlaceAsync();
-            var child = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await HostFixture.SqlAsync("insert into unibase_connectedtenants (parenttenantid, childtenantid, tenantid, statusid) values (1, @c, @c, 1)", ("c", child));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, assaignedtenantid, cityparentid, statusid, tenantid) values (@c, 1, @c, 1, 1, 1)", ("c", child));
+            var child = NewId();
+            await SqlAsync("insert into unibase_connectedtenants (parenttenantid, childtenantid, tenantid, statusid) values (1, @c, @c, 1)", ("c", child));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, assaignedtenantid, cityparentid, statusid, tenantid) values (@c, 1, @c, 1, 1, 1)", ("c", child));
 
-            var cities = await SelectAsTenantAsync("/select/galmelio/crm/cities/citiesautotext?term=" + place.CityName.Substring(0, 10), child);
-            var districts = await SelectAsTenantAsync("/select/galmelio/crm/cities/districtsautotext?term=" + place.District.Substring(0, 12), child);
+            var cities = await _host.GetAsync("/select/galmelio/crm/cities/citiesautotext?term=" + place.CityName.Substring(0, 10), tenant: child);
+            var districts = await _host.GetAsync("/select/galmelio/crm/cities/districtsautotext?term=" + place.District.Substring(0, 12), tenant: child);
 
             var city = Assert.Single(cities["Result"]);
             Assert.Equal(place.CityName, (string)city["Label"]);
@@ -95,7 +84,7 @@ namespace Galmelio.Tests.CRM
             var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.CityAutoPreActionProvider", new { requestObject = new { City = city } });
 
             var cityId = (long)result["Result"]["Obj"]["cityid"];
-            Assert.Equal(cityName + "|HSR|" + district + "|KGI|" + place.State, await HostFixture.SqlAsync(
+            Assert.Equal(cityName + "|HSR|" + district + "|KGI|" + place.State, await SqlAsync(
                 "select c.cityname || '|' || c.citycode || '|' || d.districtname || '|' || d.districtcode || '|' || s.statename from galmeliocrm_cities c join galmeliocrm_districts d on d.districtid = c.districtid join galmeliocrm_states s on s.stateid = d.stateid where c.cityid = @c",
                 ("c", cityId)));
         }
@@ -104,7 +93,7 @@ namespace Galmelio.Tests.CRM
         public async Task TheOlderCityFormChecksItsState()
         {
             const string path = "/form/Galmelio.CRM.Contacts.ActionProviders.CityPreActionprovider";
-            var state = await Id("insert into galmeliocrm_states (statename, tenantid) values ('Goa', 1) returning stateid");
+            var state = await IdAsync("insert into galmeliocrm_states (statename, tenantid) values ('Goa', 1) returning stateid");
 
             var known = await _host.PostAsync(path, new { requestObject = new { stateid = state } });
             var unknown = await _host.PostAsync(path, new { requestObject = new { stateid = -state } });
@@ -125,24 +114,24 @@ namespace Galmelio.Tests.CRM
 
             var zipCodeId = (long)result["Result"]["Obj"]["zipcodeid"];
             Assert.Equal(zip, (string)result["Result"]["Obj"]["zipcode"]);
-            Assert.Equal(zip + "|GPO", await HostFixture.SqlAsync("select zipcode || '|' || poname from galmeliocrm_zipcodes where zipcodeid = @z and cityid = @c", ("z", zipCodeId), ("c", place.City)));
+            Assert.Equal(zip + "|GPO", await SqlAsync("select zipcode || '|' || poname from galmeliocrm_zipcodes where zipcodeid = @z and cityid = @c", ("z", zipCodeId), ("c", place.City)));
         }
 
         [Fact]
         public async Task AnOrganizationGetsAnAddressInItsCityAndACityNameMovesAnAddress()
         {
             var place = await NewPlaceAsync();
-            var org = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var org = NewId();
             await AddFormAsync("Galmelio_Platform_Customers_Create_CreateAddress", "galmeliocrm_contactaddress", "contactaddressid");
-            await HostFixture.SqlAsync("insert into unibasecmn_taggroups (groupname, statusid, tenantid) select 'North', 1, 1 where not exists (select 1 from unibasecmn_taggroups where tenantid = 1 and statusid = 1)");
+            await SqlAsync("insert into unibasecmn_taggroups (groupname, statusid, tenantid) select 'North', 1, 1 where not exists (select 1 from unibasecmn_taggroups where tenantid = 1 and statusid = 1)");
 
             await _host.PostAsync("/form/Galmelio_ADMIN_CRM_CRM_ACTION_OrganizationAddress", new { defaultPKValue = org, requestObject = new { RequestObj = new { organizationid = org, supcityid = place.City }, DocParameters = new object[0] } });
-            var address = await Id("select contactaddressid from galmeliocrm_contactaddress where contactid = @o and cityid = @c and addressname = @n", ("o", org), ("c", place.City), ("n", place.CityName));
-            Assert.Equal(1, await Id("select count(*) from unibasecmn_groupwisetags where refid = @o", ("o", org)));
+            var address = await IdAsync("select contactaddressid from galmeliocrm_contactaddress where contactid = @o and cityid = @c and addressname = @n", ("o", org), ("c", place.City), ("n", place.CityName));
+            Assert.Equal(1, await IdAsync("select count(*) from unibasecmn_groupwisetags where refid = @o", ("o", org)));
 
             var other = await NewPlaceAsync();
             await _host.PostAsync("/form/Galmelio_ADMIN_CRM_CRM_ACTION_CityUpdatePostActionProvider", new { defaultPKValue = address, requestObject = new { RequestObj = new { cityname = other.CityName } } });
-            Assert.Equal(other.City, await Id("select cityid from galmeliocrm_contactaddress where contactaddressid = @a", ("a", address)));
+            Assert.Equal(other.City, await IdAsync("select cityid from galmeliocrm_contactaddress where contactaddressid = @a", ("a", address)));
         }
 
         [Fact]
@@ -161,7 +150,7 @@ namespace Galmelio.Tests.CRM
             var unknown = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.CityAutoPortabilityPreActionProvider", new { requestObject = new { City = Unique("Nowhere") } }, ok: false);
 
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal(city + "|635109|Tamil Nadu", await HostFixture.SqlAsync(
+            Assert.Equal(city + "|635109|Tamil Nadu", await SqlAsync(
                 "select c.cityname || '|' || c.citycode || '|' || s.statename from galmeliocrm_cities c join galmeliocrm_districts d on d.districtid = c.districtid join galmeliocrm_states s on s.stateid = d.stateid where c.cityname = @c", ("c", city)));
             Assert.Equal("City Name Not Found", (string)unknown["Message"]);
         }

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.CRM
 {
@@ -17,21 +18,15 @@ namespace Galmelio.Tests.CRM
 
         private static readonly string Today = DateTime.Today.Day.ToString();
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
-
-        private static long NewPerson() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         private static Task<long> NewRouteAsync(string dates = null, long employee = 7, int type = 1) =>
-            Id("insert into galmeliocrm_routedefinition (routename, employeeid, schedulertypeid, schedulerdate, statusid, tenantid) values (@n, @e, @t, @d, 1, 1) returning routedefinitionid",
+            IdAsync("insert into galmeliocrm_routedefinition (routename, employeeid, schedulertypeid, schedulerdate, statusid, tenantid) values (@n, @e, @t, @d, 1, 1) returning routedefinitionid",
                 ("n", "Route " + Guid.NewGuid()), ("e", employee), ("t", type), ("d", dates));
 
         /// <summary>A customer stop on the route: its routeaddressid, contactaddressid, contactid and name.</summary>
         private static async Task<(long Stop, long Address, long Contact, string Name)> NewStopAsync(long route)
         {
             var name = "Customer " + Guid.NewGuid();
-            var ids = ((string)await Sql("with c as (insert into galmeliocrm_contacts (contactname, statusid, tenantid) values (@n, 1, 1) returning contactid), " +
+            var ids = ((string)await SqlAsync("with c as (insert into galmeliocrm_contacts (contactname, statusid, tenantid) values (@n, 1, 1) returning contactid), " +
                 "a as (insert into galmeliocrm_contactaddress (contactid, addressname, cityid, statusid, tenantid) select contactid, @n, 0, 1, 1 from c returning contactaddressid, contactid) " +
                 "insert into galmeliocrm_routeaddresses (routeid, contactaddressid, routeindex, statusid, tenantid) select @r, contactaddressid, 1, 1, 1 from a " +
                 "returning concat_ws(',', routeaddressid, contactaddressid, (select contactid from a))", ("n", name), ("r", route))).Split(',');
@@ -39,23 +34,23 @@ namespace Galmelio.Tests.CRM
         }
 
         private static Task<object> NewTripAsync(long route, (long Stop, long Address, long Contact, string Name) stop) =>
-            Sql("insert into galmeliogpstracking_trips (contactid, toaddressid, refid, tripstatusid, startdate, createdby, tenantid) values (@c, @a, @r, 1, now() at time zone 'utc', 7, 1)",
+            SqlAsync("insert into galmeliogpstracking_trips (contactid, toaddressid, refid, tripstatusid, startdate, createdby, tenantid) values (@c, @a, @r, 1, now() at time zone 'utc', 7, 1)",
                 ("c", stop.Contact), ("a", stop.Address), ("r", route));
 
         private static Task<long> NewScheduleAsync(long route, long assignee = 7, int days = 0) =>
-            Id("insert into galmeliocrm_routeschedule (routeid, scheduledate, assignedto, statusid, tenantid) values (@r, current_date + @d, @a, 1, 1) returning routescheduleid", ("r", route), ("d", days), ("a", assignee));
+            IdAsync("insert into galmeliocrm_routeschedule (routeid, scheduledate, assignedto, statusid, tenantid) values (@r, current_date + @d, @a, 1, 1) returning routescheduleid", ("r", route), ("d", days), ("a", assignee));
 
         private static Task<long> NewStageAsync(int refStatus) =>
-            Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Stage') returning stagestatusid) " +
+            IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Stage') returning stagestatusid) " +
                 "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Stage', stagestatusid, 1 from ss returning stageid", ("s", refStatus));
 
         /// <summary>A manager change of the route to a new DSR, from today on for the given days.</summary>
         private static async Task<(long Id, string Guid)> NewManagerChangeAsync(long route, long newDsr, int fromDays = 0, int days = 3, long stage = 0)
         {
             var guid = Guid.NewGuid().ToString();
-            var id = await Id("insert into galmeliocrm_changeroutemanagerdefinition (olddsrid, newdsrid, fromdate, todate, stageid, versionguid, statusid, tenantid) values (7, @n, current_date + @f, current_date + @f + @d, @s, @g, 1, 1) returning routemanagerdefinitionid",
+            var id = await IdAsync("insert into galmeliocrm_changeroutemanagerdefinition (olddsrid, newdsrid, fromdate, todate, stageid, versionguid, statusid, tenantid) values (7, @n, current_date + @f, current_date + @f + @d, @s, @g, 1, 1) returning routemanagerdefinitionid",
                 ("n", newDsr), ("f", fromDays), ("d", days), ("s", stage), ("g", guid));
-            await Sql("insert into galmeliocrm_changeroutemanager (routemanagerdefinitionid, routemanagerdefinitiontypeid, routeid, refid, statusid, tenantid) values (@d, 2, @r, @r, 1, 1)", ("d", id), ("r", route));
+            await SqlAsync("insert into galmeliocrm_changeroutemanager (routemanagerdefinitionid, routemanagerdefinitiontypeid, routeid, refid, statusid, tenantid) values (@d, 2, @r, @r, 1, 1)", ("d", id), ("r", route));
             return (id, guid);
         }
 
@@ -71,7 +66,7 @@ namespace Galmelio.Tests.CRM
             var id = await NewRouteAsync();
             var result = await _host.PostAsync($"/action/galmelio/crm/routes/saveroute?date=|3|10|&routeid={id}");
             Assert.Equal("Date Saved Successfully", (string)result["Message"]);
-            Assert.Equal("|3|10|", await Sql("select schedulerdate from galmeliocrm_routedefinition where routedefinitionid = @id", ("id", id)));
+            Assert.Equal("|3|10|", await SqlAsync("select schedulerdate from galmeliocrm_routedefinition where routedefinitionid = @id", ("id", id)));
         }
 
         [Fact]
@@ -79,7 +74,7 @@ namespace Galmelio.Tests.CRM
         {
             var id = await NewRouteAsync("|3||10|");
             await _host.PostAsync($"/action/galmelio/crm/routes/deleteroute?date=3&routeid={id}");
-            Assert.Equal("|10|", await Sql("select schedulerdate from galmeliocrm_routedefinition where routedefinitionid = @id", ("id", id)));
+            Assert.Equal("|10|", await SqlAsync("select schedulerdate from galmeliocrm_routedefinition where routedefinitionid = @id", ("id", id)));
         }
 
         [Fact]
@@ -90,7 +85,7 @@ namespace Galmelio.Tests.CRM
             var days = new[] { today.ToString(), Math.Min(today + 1, DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month)).ToString() };
             var result = await _host.PostAsync("/action/galmelio/crm/routes/saveweekdaysscheduler", new { RouteId = id, AssignedTo = 7, WeekWise = days });
             Assert.Equal("Route Refreshed Successfully", (string)result["Message"]);
-            Assert.Equal((long)(days[0] == days[1] ? 1 : 2), await Sql("select count(*) from galmeliocrm_routeschedule where routeid = @id", ("id", id)));
+            Assert.Equal((long)(days[0] == days[1] ? 1 : 2), await SqlAsync("select count(*) from galmeliocrm_routeschedule where routeid = @id", ("id", id)));
         }
 
         [Fact]
@@ -99,7 +94,7 @@ namespace Galmelio.Tests.CRM
             var id = await NewRouteAsync();
             var result = await _host.PostAsync("/action/galmelio/crm/routes/savedatewisescheduler", new { RouteId = id, AssignedTo = 7, SchedulerDates = new[] { Today } });
             Assert.Equal("Route Refreshed successfully", (string)result["Message"]);
-            Assert.Equal(1L, await Sql("select count(*) from galmeliocrm_routeschedule where routeid = @id and scheduledate = current_date", ("id", id)));
+            Assert.Equal(1L, await SqlAsync("select count(*) from galmeliocrm_routeschedule where routeid = @id and scheduledate = current_date", ("id", id)));
         }
 
         [Fact]
@@ -110,26 +105,26 @@ namespace Galmelio.Tests.CRM
             // "2" is the Monday of days 1 to 7.
             var result = await _host.PostAsync("/action/galmelio/crm/routes/saveweekwisescheduler", new { RouteId = id, AssignedTo = 7, FirstWeek = new[] { "2" }, SecondWeek = none, ThirdWeek = none, FourthWeek = none, FifthWeek = none });
             Assert.Equal("Route Refreshed Successfully", (string)result["Message"]);
-            Assert.Equal(1.0m, Convert.ToDecimal(await Sql("select extract(isodow from scheduledate) from galmeliocrm_routeschedule where routeid = @id and extract(day from scheduledate) <= 7", ("id", id))));
+            Assert.Equal(1.0m, Convert.ToDecimal(await SqlAsync("select extract(isodow from scheduledate) from galmeliocrm_routeschedule where routeid = @id and extract(day from scheduledate) <= 7", ("id", id))));
         }
 
         [Fact]
         public async Task ConfigureRoutesSchedulesTheDatesOfEveryActiveRoute()
         {
-            var id = await NewRouteAsync($"|{Today}|", NewPerson());
+            var id = await NewRouteAsync($"|{Today}|", NewId());
             var result = await _host.PostAsync("/action/galmelio/crm/routes/configureroutes");
             Assert.Equal("All Routes Re-Configured Successfully", (string)result["Message"]);
-            Assert.Equal(1L, await Sql("select count(*) from galmeliocrm_routeschedule where routeid = @id and scheduledate = current_date", ("id", id)));
+            Assert.Equal(1L, await SqlAsync("select count(*) from galmeliocrm_routeschedule where routeid = @id and scheduledate = current_date", ("id", id)));
         }
 
         [Fact]
         public async Task ReconfigureAllRoutesLogsARouteWhoseDatesDoNotFitItsType()
         {
             var id = await NewRouteAsync("|mon|");
-            var name = (string)await Sql("select routename from galmeliocrm_routedefinition where routedefinitionid = @id", ("id", id));
+            var name = (string)await SqlAsync("select routename from galmeliocrm_routedefinition where routedefinitionid = @id", ("id", id));
             var result = await _host.PostAsync("/action/galmelio/crm/routes/reconfigureallroutes");
             Assert.Equal("Re-Configure All Routes Completed With Partial Errors", (string)result["Message"]);
-            Assert.Equal(1L, await Sql("select count(*) from unibase_apilogs where apiname = 'Re-Configure All Routes' and stacktrace like @n", ("n", $"%DateWise Route - '{name}'%")));
+            Assert.Equal(1L, await SqlAsync("select count(*) from unibase_apilogs where apiname = 'Re-Configure All Routes' and stacktrace like @n", ("n", $"%DateWise Route - '{name}'%")));
         }
 
         [Fact]
@@ -140,16 +135,16 @@ namespace Galmelio.Tests.CRM
             await NewScheduleAsync(id);
             var result = await _host.PostAsync($"/action/galmelio/crm/routes/inactiverouteschedules?routeid={id}");
             Assert.Equal("Route Schedules InActivated Successfully", (string)result["Message"]);
-            Assert.Equal(6L, await Sql("select (select sum(statusid) from galmeliocrm_routeschedule where routeid = @id) + (select sum(statusid) from galmeliocrm_routeaddresses where routeid = @id)", ("id", id)));
+            Assert.Equal(6L, await SqlAsync("select (select sum(statusid) from galmeliocrm_routeschedule where routeid = @id) + (select sum(statusid) from galmeliocrm_routeaddresses where routeid = @id)", ("id", id)));
         }
 
         [Fact]
         public async Task SaveRouteManagerMovesTheRouteToTheEmployee()
         {
             var id = await NewRouteAsync();
-            var employee = NewPerson();
+            var employee = NewId();
             await _host.PostAsync($"/action/galmelio/crm/routes/saveroutemanager?routedefinitionid={id}&employeeid={employee}");
-            Assert.Equal(employee, await Sql("select employeeid from galmeliocrm_routedefinition where routedefinitionid = @id", ("id", id)));
+            Assert.Equal(employee, await SqlAsync("select employeeid from galmeliocrm_routedefinition where routedefinitionid = @id", ("id", id)));
         }
 
         [Fact]
@@ -158,7 +153,7 @@ namespace Galmelio.Tests.CRM
             var id = await NewRouteAsync();
             var result = await _host.PostAsync($"/action/galmelio/crm/routes/saverouteslog?routeid={id}&logtypeid=2&oldvalue=old&refid=5");
             Assert.Equal("Routes Log Saved Successfully", (string)result["Message"]);
-            Assert.Equal("2 old 5 7", await Sql("select concat_ws(' ', logtypeid, oldvalue, refid, createdby) from galmeliocrm_routeslog where routeid = @id", ("id", id)));
+            Assert.Equal("2 old 5 7", await SqlAsync("select concat_ws(' ', logtypeid, oldvalue, refid, createdby) from galmeliocrm_routeslog where routeid = @id", ("id", id)));
         }
 
         [Fact]
@@ -167,7 +162,7 @@ namespace Galmelio.Tests.CRM
             var (from, to) = (await NewRouteAsync(), await NewRouteAsync());
             var stop = await NewStopAsync(from);
             await _host.PostAsync($"/action/galmelio/crm/routes/transferroute?routedefinitionid={from}&newroutedefinitionid={to}");
-            Assert.Equal(to, await Sql("select routeid from galmeliocrm_routeaddresses where routeaddressid = @id", ("id", stop.Stop)));
+            Assert.Equal(to, await SqlAsync("select routeid from galmeliocrm_routeaddresses where routeaddressid = @id", ("id", stop.Stop)));
         }
 
         [Fact]
@@ -178,7 +173,7 @@ namespace Galmelio.Tests.CRM
             await NewStopAsync(id);
             var result = await _host.PostAsync($"/action/galmelio/crm/routes/deleterouteaddress?routeaddressid={stop.Stop}&routeid={id}");
             Assert.Equal("Route Address Deleted Successfully", (string)result["Message"]);
-            Assert.Equal(1L, await Sql("select count(*) from galmeliocrm_routeaddresses where routeid = @id", ("id", id)));
+            Assert.Equal(1L, await SqlAsync("select count(*) from galmeliocrm_routeaddresses where routeid = @id", ("id", id)));
         }
 
         [Fact]
@@ -191,13 +186,13 @@ namespace Galmelio.Tests.CRM
             await NewStopAsync(id);
             await NewTripAsync(id, stop);
             Assert.Equal(stop.Name, (string)(await _host.PostAsync(path))["Message"]);
-            Assert.Equal(2L, await Sql("select count(*) from galmeliocrm_routeaddresses where routeid = @id", ("id", id)));
+            Assert.Equal(2L, await SqlAsync("select count(*) from galmeliocrm_routeaddresses where routeid = @id", ("id", id)));
         }
 
         [Fact]
         public async Task AssignedRoutesByScheduleDatesListsTheOldDsrsScheduledRoutes()
         {
-            var employee = NewPerson();
+            var employee = NewId();
             var id = await NewRouteAsync(employee: employee);
             await NewScheduleAsync(id, employee, 1);
             var result = await _host.PostAsync("/action/galmelio/crm/routes/getassignedroutesbyscheduledates", new { OldDSRId = employee, FromDate = DateTime.Today, ToDate = DateTime.Today.AddDays(5) });
@@ -208,14 +203,14 @@ namespace Galmelio.Tests.CRM
         public async Task SaveGpsTrackingTripStartsOneTripADayWithItsCheckIn()
         {
             const string app = "Galmelio_Extension_Tracks_Trips_App_Trips";
-            await Sql("insert into unibase_installedapps (uniquename, tenantid) select @u, 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)", ("u", app));
-            await Sql("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select installedappid, 'Started', @ss, 1 from unibase_installedapps where uniquename = @u", ("ss", await HostFixture.StageStatusAsync(1)), ("u", app));
+            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select @u, 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)", ("u", app));
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select installedappid, 'Started', @ss, 1 from unibase_installedapps where uniquename = @u", ("ss", await StageStatusAsync(1)), ("u", app));
             var id = await NewRouteAsync();
             var stop = await NewStopAsync(id);
             var trip = new { RouteId = id, ContactId = stop.Contact, ContactAddressId = stop.Address, TripStatusId = 1, RefstatusId = 1, ImageURL = "data:image/png;base64,AAAA" };
             Assert.Equal("Route Started", (string)(await _host.PostAsync("/action/galmelio/crm/routes/savegpstrackingtrip", trip))["Message"]);
             Assert.Equal("Route Started", (string)(await _host.PostAsync("/action/galmelio/crm/routes/savegpstrackingtrip", trip))["Message"]);
-            Assert.Equal("1 1 t", await Sql("select concat_ws(' ', count(distinct t.tripid), count(l.imageurl), bool_and(a.isgpslock)) from galmeliogpstracking_trips t join galmeliogpstracking_triplogs l on l.tripid = t.tripid " +
+            Assert.Equal("1 1 t", await SqlAsync("select concat_ws(' ', count(distinct t.tripid), count(l.imageurl), bool_and(a.isgpslock)) from galmeliogpstracking_trips t join galmeliogpstracking_triplogs l on l.tripid = t.tripid " +
                 "join galmeliocrm_contactaddress a on a.contactaddressid = t.toaddressid where t.toaddressid = @a", ("a", stop.Address)));
         }
 
@@ -232,10 +227,10 @@ namespace Galmelio.Tests.CRM
         public async Task AssignedRouteListsTheCustomersOnTheRouteWithTheirIndex()
         {
             var id = await NewRouteAsync();
-            var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('City', 1) returning cityid");
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname, tenantid) values ('City', 1) returning cityid");
             var names = new[] { "Customer " + Guid.NewGuid(), "Customer " + Guid.NewGuid() };
             for (int i = 0; i < names.Length; i++)
-                await Sql("with c as (insert into galmeliocrm_contacts (contactname, statusid, tenantid) values (@n, 1, 1) returning contactid) " +
+                await SqlAsync("with c as (insert into galmeliocrm_contacts (contactname, statusid, tenantid) values (@n, 1, 1) returning contactid) " +
                     "insert into galmeliocrm_contactaddress (contactid, addressname, cityid, routeid, routeindex, statusid, tenantid) select contactid, @n, @c, @r, @i, 1, 1 from c",
                     ("n", names[i]), ("c", city), ("r", id), ("i", i + 1));
             var result = await _host.GetAsync($"/select/galmelio/crm/routes/getassignedroute?routedefinitionid={id}");
@@ -245,7 +240,7 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task MyRoutesListsTheUsersRoutesScheduledToday()
         {
-            var user = NewPerson();
+            var user = NewId();
             var (today, tomorrow) = (await NewRouteAsync(employee: user), await NewRouteAsync(employee: user));
             await NewScheduleAsync(today, user);
             await NewScheduleAsync(tomorrow, user, 1);
@@ -257,7 +252,7 @@ namespace Galmelio.Tests.CRM
         public async Task RouteNamesAutoCompleteFindsTheRouteOrSaysNone()
         {
             var id = await NewRouteAsync();
-            var name = (string)await Sql("select routename from galmeliocrm_routedefinition where routedefinitionid = @id", ("id", id));
+            var name = (string)await SqlAsync("select routename from galmeliocrm_routedefinition where routedefinitionid = @id", ("id", id));
             var found = await _host.PostAsync($"/select/galmelio/crm/routes/getroutenamesnamesauto?term={name.Substring(6)}");
             Assert.Equal(id.ToString(), (string)found["Result"].Single()["Id"]);
             var none = await _host.PostAsync($"/select/galmelio/crm/routes/getroutenamesnamesauto?term={Guid.NewGuid()}");
@@ -267,9 +262,9 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task RoutesByEmployeeIdListsTheActiveRoutes()
         {
-            var employee = NewPerson();
+            var employee = NewId();
             var id = await NewRouteAsync(employee: employee);
-            await Sql("update galmeliocrm_routedefinition set statusid = 3 where routedefinitionid = @id", ("id", await NewRouteAsync(employee: employee)));
+            await SqlAsync("update galmeliocrm_routedefinition set statusid = 3 where routedefinitionid = @id", ("id", await NewRouteAsync(employee: employee)));
             var result = await _host.PostAsync($"/select/galmelio/crm/routes/getroutesbyemployeeid?employeeid={employee}");
             Assert.Equal(id, (long)result["Result"].Single()["RouteDefinitionId"]);
         }
@@ -287,19 +282,19 @@ namespace Galmelio.Tests.CRM
         public async Task AddingNewEmployeeMovesTheRouteToTheNewManager()
         {
             var id = await NewRouteAsync();
-            var manager = NewPerson();
+            var manager = NewId();
             await Form("AddingNewEmployee", id, new { RequestObj = new { newmanagerid = manager } });
-            Assert.Equal(manager, await Sql("select employeeid from galmeliocrm_routedefinition where routedefinitionid = @id", ("id", id)));
+            Assert.Equal(manager, await SqlAsync("select employeeid from galmeliocrm_routedefinition where routedefinitionid = @id", ("id", id)));
         }
 
         [Fact]
         public async Task SaveChangeRouteManagerKeepsTheSubmittedRoutes()
         {
             var id = await NewRouteAsync();
-            var definition = await Id("insert into galmeliocrm_changeroutemanagerdefinition (statusid, tenantid) values (1, 1) returning routemanagerdefinitionid");
-            var result = await Form("SaveChangeRouteManager", definition, new { RequestObj = new { ChangeRouteManager = JsonConvert.SerializeObject(new[] { new { RouteId = id, RouteName = "R" } }) }, DocParameters = ChangeOfDsr(NewPerson(), 7) });
+            var definition = await IdAsync("insert into galmeliocrm_changeroutemanagerdefinition (statusid, tenantid) values (1, 1) returning routemanagerdefinitionid");
+            var result = await Form("SaveChangeRouteManager", definition, new { RequestObj = new { ChangeRouteManager = JsonConvert.SerializeObject(new[] { new { RouteId = id, RouteName = "R" } }) }, DocParameters = ChangeOfDsr(NewId(), 7) });
             Assert.Equal("success", (string)result["Message"]);
-            Assert.Equal(id, await Sql("select routeid from galmeliocrm_changeroutemanager where routemanagerdefinitionid = @d and statusid = 1", ("d", definition)));
+            Assert.Equal(id, await SqlAsync("select routeid from galmeliocrm_changeroutemanager where routemanagerdefinitionid = @d and statusid = 1", ("d", definition)));
         }
 
         [Fact]
@@ -309,8 +304,8 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("error", ((string)result["Status"]).ToLowerInvariant());
             Assert.Equal("Route DSR, Alternate DSR cannot be same", (string)result["Message"]);
             var id = await NewRouteAsync();
-            await NewManagerChangeAsync(id, NewPerson());
-            result = await Form("SaveChangeRouteManager", 0, new { RequestObj = new { ChangeRouteManager = JsonConvert.SerializeObject(new[] { new { RouteId = id, RouteName = "R" } }) }, DocParameters = ChangeOfDsr(NewPerson(), 7) });
+            await NewManagerChangeAsync(id, NewId());
+            result = await Form("SaveChangeRouteManager", 0, new { RequestObj = new { ChangeRouteManager = JsonConvert.SerializeObject(new[] { new { RouteId = id, RouteName = "R" } }) }, DocParameters = ChangeOfDsr(NewId(), 7) });
             Assert.Equal("Alternate DSR is already assigned to route 'R' for the selected date range.", (string)result["Message"]);
         }
 
@@ -320,7 +315,7 @@ namespace Galmelio.Tests.CRM
             var (old, id) = (await NewRouteAsync(), await NewRouteAsync());
             var stop = await NewStopAsync(old);
             await Form("ChangeSchedulerType", id, new { RequestObj = new { refrouteid = old } });
-            Assert.Equal(stop.Address, await Sql("select contactaddressid from galmeliocrm_routeaddresses where routeid = @id", ("id", id)));
+            Assert.Equal(stop.Address, await SqlAsync("select contactaddressid from galmeliocrm_routeaddresses where routeid = @id", ("id", id)));
         }
 
         [Fact]
@@ -342,11 +337,11 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task RouteSaveWithScheduleTypeMakesADayRouteAndAnInactiveOneOnce()
         {
-            var series = await Id("insert into unibase_series (seriesname, prefix, tenantid) values ('Routes', 'RT', 1) returning seriesid");
+            var series = await IdAsync("insert into unibase_series (seriesname, prefix, tenantid) values ('Routes', 'RT', 1) returning seriesid");
             var employee = "Employee " + Guid.NewGuid();
             var form = new { Route = JsonConvert.SerializeObject(new[] { new { RowId = 1, SchedulerDate = Today, Day = "3", IsValid = true } }), schedulertypeid = 1, employeeid_employeename = employee, employeeid = 7, seriesid = series };
             Assert.Equal("Success", (string)(await Form("RouteSaveWithScheduleType", 0, form))["Message"]);
-            Assert.Equal("RT0001 1, RT0002 0", await Sql("select string_agg(code || ' ' || (select count(*) from galmeliocrm_routeschedule s where s.routeid = r.routedefinitionid and s.scheduledate = current_date), ', ' order by code) " +
+            Assert.Equal("RT0001 1, RT0002 0", await SqlAsync("select string_agg(code || ' ' || (select count(*) from galmeliocrm_routeschedule s where s.routeid = r.routedefinitionid and s.scheduledate = current_date), ', ' order by code) " +
                 "from galmeliocrm_routedefinition r where routename in (@n || '-(3)', @n || '-(In-Active)')", ("n", employee)));
             Assert.Equal($"Route '{employee}-(3)' Already Exists", (string)(await Form("RouteSaveWithScheduleType", 0, form))["Message"]);
         }
@@ -354,13 +349,13 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task SaveRouteSchedulesSchedulesTheDaysForTheChangedManager()
         {
-            await Sql("insert into unibase_doctypes (doctypename, tablename, tenantid) select @t, @t, 1 where not exists (select 1 from unibase_doctypes where doctypename = @t)", ("t", "galmeliocrm_changeroutemanager"));
+            await SqlAsync("insert into unibase_doctypes (doctypename, tablename, tenantid) select @t, @t, 1 where not exists (select 1 from unibase_doctypes where doctypename = @t)", ("t", "galmeliocrm_changeroutemanager"));
             var id = await NewRouteAsync();
-            var dsr = NewPerson();
+            var dsr = NewId();
             await NewManagerChangeAsync(id, dsr, stage: await NewStageAsync(2));
             var scheduler = JsonConvert.SerializeObject(new { RouteId = id, AssignedTo = 7, SchedulerType = 1, SchedulerDates = new[] { Today } });
             Assert.Equal("success", (string)(await Form("SaveRouteSchedules", id, new { RequestObj = new { scheduler, routeid = id } }))["Message"]);
-            Assert.Equal(dsr, await Sql("select assignedto from galmeliocrm_routeschedule where routeid = @id and scheduledate = current_date", ("id", id)));
+            Assert.Equal(dsr, await SqlAsync("select assignedto from galmeliocrm_routeschedule where routeid = @id and scheduledate = current_date", ("id", id)));
         }
 
         [Fact]
@@ -373,14 +368,14 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task StartTripGroupValidationLetsAUserWithoutAnOpenGroupStart()
         {
-            Assert.Equal("Success", (string)(await Form("StartTripGroupValidation", 0, new { }, NewPerson()))["Message"]);
+            Assert.Equal("Success", (string)(await Form("StartTripGroupValidation", 0, new { }, NewId()))["Message"]);
         }
 
         [Fact]
         public async Task StartTripGroupValidationRefusesAUserWithAGroupOpenToday()
         {
-            var user = NewPerson();
-            await Sql("insert into galmeliogpstracking_tripgroups (tripgroupstatusid, startdate, createdby, tenantid) values (1, now() at time zone 'utc', @u, 1)", ("u", user));
+            var user = NewId();
+            await SqlAsync("insert into galmeliogpstracking_tripgroups (tripgroupstatusid, startdate, createdby, tenantid) values (1, now() at time zone 'utc', @u, 1)", ("u", user));
             var result = await Form("StartTripGroupValidation", 0, new { }, user);
             Assert.Equal("error Trip Group Already Started", ((string)result["Status"]).ToLowerInvariant() + " " + result["Message"]);
         }
@@ -393,10 +388,10 @@ namespace Galmelio.Tests.CRM
         {
             var id = await NewRouteAsync();
             var schedule = await NewScheduleAsync(id, 7, 1);
-            var dsr = NewPerson();
+            var dsr = NewId();
             var change = await NewManagerChangeAsync(id, dsr);
             Assert.Equal("Stage Change Successful", (string)(await StageChangeAsync(change.Guid, await NewStageAsync(2)))["Message"]);
-            Assert.Equal($"{dsr} t", await Sql("select concat_ws(' ', (select assignedto from galmeliocrm_routeschedule where routescheduleid = @s), issystemlock) from galmeliocrm_changeroutemanagerdefinition where routemanagerdefinitionid = @d",
+            Assert.Equal($"{dsr} t", await SqlAsync("select concat_ws(' ', (select assignedto from galmeliocrm_routeschedule where routescheduleid = @s), issystemlock) from galmeliocrm_changeroutemanagerdefinition where routemanagerdefinitionid = @d",
                 ("s", schedule), ("d", change.Id)));
         }
 
@@ -406,11 +401,11 @@ namespace Galmelio.Tests.CRM
             var stage = await NewStageAsync(2);
             Assert.Equal("ChangeRouteManagerDefInfo Not Found.", (string)(await StageChangeAsync(Guid.NewGuid().ToString(), stage))["Message"]);
             var id = await NewRouteAsync();
-            Assert.Equal("From Date cannot be lesser than Current Date.", (string)(await StageChangeAsync((await NewManagerChangeAsync(id, NewPerson(), -1)).Guid, stage))["Message"]);
-            var name = (string)await Sql("select routename from galmeliocrm_routedefinition where routedefinitionid = @id", ("id", id));
+            Assert.Equal("From Date cannot be lesser than Current Date.", (string)(await StageChangeAsync((await NewManagerChangeAsync(id, NewId(), -1)).Guid, stage))["Message"]);
+            var name = (string)await SqlAsync("select routename from galmeliocrm_routedefinition where routedefinitionid = @id", ("id", id));
             await NewScheduleAsync(id);
             await NewTripAsync(id, await NewStopAsync(id));
-            Assert.Equal($"Trip Already Started for Route - {name}, Kindly change the dates/routes and confirm.", (string)(await StageChangeAsync((await NewManagerChangeAsync(id, NewPerson())).Guid, stage))["Message"]);
+            Assert.Equal($"Trip Already Started for Route - {name}, Kindly change the dates/routes and confirm.", (string)(await StageChangeAsync((await NewManagerChangeAsync(id, NewId())).Guid, stage))["Message"]);
         }
     }
 }

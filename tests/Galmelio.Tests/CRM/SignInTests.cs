@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.CRM
 {
@@ -15,30 +16,26 @@ namespace Galmelio.Tests.CRM
 
         public SignInTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
-        private static long NewPerson() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         /// <summary>A user (its contact carrying the SAP code cin) with a branch of a company with a GSTIN; the identity's settings.</summary>
         private async Task<JToken> SignInAsync(string cin)
         {
-            var user = NewPerson();
-            var company = NewPerson();
-            var stage = await Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid) " +
+            var user = NewId();
+            var company = NewId();
+            var stage = await IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid) " +
                 "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Active', stagestatusid, 1 from ss returning stageid");
-            await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, installedappid, tenantid) values (@u, 'User', @s, 41, 1)", ("u", user), ("s", stage));
-            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1)", ("u", user), ("g", "u" + user));
-            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, shortcode) values (@c, 'Galmelio India', 'GIP')", ("c", company));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Galmelio India', 1, 1)", ("c", company));
-            await HostFixture.SqlAsync("insert into galmeliocrm_gstindetails (contactid, gstinno, tenantid) values (@c, '29ABCDE1234F1Z5', 1)", ("c", company));
-            var country = await Id("insert into galmeliocrm_countries (countryname, tenantid) values ('India', 1) returning countryid");
-            var state = await Id("insert into galmeliocrm_states (statename, countryid, tenantid) values ('Karnataka', @c, 1) returning stateid", ("c", country));
-            var district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid) values ('Bangalore Urban', @s, 1) returning districtid", ("s", state));
-            var city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid) values ('Bangalore', @d, 1) returning cityid", ("d", district));
-            var branch = await Id("insert into galmeliocrm_contactaddress (contactid, aliasname, addressname, zipcode, cityid, statusid, tenantid) values (@c, 'Bangalore HO', 'Bangalore HO', '560001', @city, 1, 1) returning contactaddressid",
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, installedappid, tenantid) values (@u, 'User', @s, 41, 1)", ("u", user), ("s", stage));
+            await SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1)", ("u", user), ("g", "u" + user));
+            await SqlAsync("insert into galmeliocrm_companies (companyid, companyname, shortcode) values (@c, 'Galmelio India', 'GIP')", ("c", company));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Galmelio India', 1, 1)", ("c", company));
+            await SqlAsync("insert into galmeliocrm_gstindetails (contactid, gstinno, tenantid) values (@c, '29ABCDE1234F1Z5', 1)", ("c", company));
+            var country = await IdAsync("insert into galmeliocrm_countries (countryname, tenantid) values ('India', 1) returning countryid");
+            var state = await IdAsync("insert into galmeliocrm_states (statename, countryid, tenantid) values ('Karnataka', @c, 1) returning stateid", ("c", country));
+            var district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid, tenantid) values ('Bangalore Urban', @s, 1) returning districtid", ("s", state));
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid, tenantid) values ('Bangalore', @d, 1) returning cityid", ("d", district));
+            var branch = await IdAsync("insert into galmeliocrm_contactaddress (contactid, aliasname, addressname, zipcode, cityid, statusid, tenantid) values (@c, 'Bangalore HO', 'Bangalore HO', '560001', @city, 1, 1) returning contactaddressid",
                 ("c", company), ("city", city));
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, shortcode, branchtypeid, statusid, tenantid) values (@b, @c, 'HO', 2, 1, 1)", ("b", branch), ("c", company));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, cin, defaultbranchid, userid, statusid, tenantid) values (@u, 'User', @cin, @b, @u, 1, 1)",
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, shortcode, branchtypeid, statusid, tenantid) values (@b, @c, 'HO', 2, 1, 1)", ("b", branch), ("c", company));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, cin, defaultbranchid, userid, statusid, tenantid) values (@u, 'User', @cin, @b, @u, 1, 1)",
                 ("u", user), ("cin", cin), ("b", branch));
             var result = await _host.PostAsync($"/action/galmelio/crm/companies/changebranch?branchid={branch}&partitionid=0", user: user);
             return result["Result"]["Settings"];
@@ -63,9 +60,7 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task AUserWithoutAContactStillSignsIn()
         {
-            var response = await _host.Client.SendAsync(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "/select/galmelio/crm/routes/getroutesbyemployeeid?employeeid=1")
-            { Headers = { { "X-User-Id", NewPerson().ToString() } } });
-            Assert.True(response.IsSuccessStatusCode);
+            await _host.GetAsync("/select/galmelio/crm/routes/getroutesbyemployeeid?employeeid=1", NewId());
         }
 
         [Fact]
@@ -78,9 +73,9 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task RenamingACustomerWithNoCustomerNamedChangesNoContact()
         {
-            var org = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Kept', 1) returning contactid");
+            var org = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Kept', 1) returning contactid");
             await _host.PostAsync("/form/Galmelio_ADMIN_CRM_CRM_ACTION_SprlcPreAction", new { requestObject = new { orgname = "Changed", organizationid = "" } }, ok: false);
-            Assert.Equal("Kept", (string)await HostFixture.SqlAsync("select contactname from galmeliocrm_contacts where contactid = @c", ("c", org)));
+            Assert.Equal("Kept", (string)await SqlAsync("select contactname from galmeliocrm_contacts where contactid = @c", ("c", org)));
         }
     }
 }

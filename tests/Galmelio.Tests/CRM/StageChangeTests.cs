@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.CRM
 {
@@ -13,27 +14,23 @@ namespace Galmelio.Tests.CRM
 
         public StageChangeTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
-        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         private Task<JToken> FieldAsync(string key, string guid, long oldId, long newId, bool changed = false) =>
             _host.PostAsync("/field/Galmelio_ADMIN_CRM_CRM_ACTION_" + key + (changed ? "?event=changed" : ""), new { versionguid = guid, oldId, newId }, ok: false);
 
         /// <summary>A stage of the given name and kind (its own stage status).</summary>
         private static async Task<long> StageAsync(string name, int refStatus)
         {
-            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
-            return await Id("insert into unibase_stages (stagename, stagestatusid, statusid, tenantid) values (@n, @s, 1, 1) returning stageid", ("n", name), ("s", status));
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
+            return await IdAsync("insert into unibase_stages (stagename, stagestatusid, statusid, tenantid) values (@n, @s, 1, 1) returning stageid", ("n", name), ("s", status));
         }
 
         /// <summary>An organization at a customer stage, with the given version guid.</summary>
         private static async Task<long> OrganizationAsync(string guid)
         {
             var org = NewId();
-            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, 'Customer', 1, 1)", ("o", org));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, stageid, versionguid, statusid, tenantid) values (@o, 1, @s, @g, 1, 1)",
+            await SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, 'Customer', 1, 1)", ("o", org));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, stageid, versionguid, statusid, tenantid) values (@o, 1, @s, @g, 1, 1)",
                 ("o", org), ("s", await StageAsync("Customer", 2)), ("g", guid));
             return org;
         }
@@ -42,10 +39,10 @@ namespace Galmelio.Tests.CRM
         private static async Task<long> EmployeeAsync(string guid, int refStatus)
         {
             var employee = NewId();
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@e, 'Employee', 1, 1)", ("e", employee));
-            await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, versionguid, statusid, tenantid) values (@e, 'Ravi', @s, @g, 1, 1)",
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@e, 'Employee', 1, 1)", ("e", employee));
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, versionguid, statusid, tenantid) values (@e, 'Ravi', @s, @g, 1, 1)",
                 ("e", employee), ("s", await StageAsync(refStatus == 5 ? "Resigned" : "Active", refStatus)), ("g", guid));
-            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, loginenabled, islocked, statusid, tenantid) values (@e, 'Ravi', @u, true, false, 1, 1)",
+            await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, loginenabled, islocked, statusid, tenantid) values (@e, 'Ravi', @u, true, false, 1, 1)",
                 ("e", employee), ("u", "U" + employee));
             return employee;
         }
@@ -53,10 +50,10 @@ namespace Galmelio.Tests.CRM
         /// <summary>The organization's address (its default when asked), managed by the employee.</summary>
         private static async Task<long> ManagedAddressAsync(long org, long employee, bool isDefault)
         {
-            var city = await Id("insert into galmeliocrm_cities (cityname, tenantid) values ('Mysore', 1) returning cityid");
-            var address = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, cityid, statusid, tenantid) values (@o, 'Head Office', @c, 1, 1) returning contactaddressid", ("o", org), ("c", city));
-            await HostFixture.SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, statusid, tenantid) values (1, @a, @e, 1, 1)", ("a", address), ("e", employee));
-            if (isDefault) await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultaddressid = @a where contactid = @o", ("a", address), ("o", org));
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname, tenantid) values ('Mysore', 1) returning cityid");
+            var address = await IdAsync("insert into galmeliocrm_contactaddress (contactid, addressname, cityid, statusid, tenantid) values (@o, 'Head Office', @c, 1, 1) returning contactaddressid", ("o", org), ("c", city));
+            await SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, statusid, tenantid) values (1, @a, @e, 1, 1)", ("a", address), ("e", employee));
+            if (isDefault) await SqlAsync("update galmeliocrm_contacts set defaultaddressid = @a where contactid = @o", ("a", address), ("o", org));
             return address;
         }
 
@@ -82,7 +79,7 @@ namespace Galmelio.Tests.CRM
             var confirm = await StageAsync("Confirm", 3);
 
             var refused = await FieldAsync("CustomerStagePre", orgGuid, 0, confirm);
-            await HostFixture.SqlAsync("update galmeliocrm_employees set stageid = @s where employeeid = @e", ("s", await StageAsync("Active", 1)), ("e", employee));
+            await SqlAsync("update galmeliocrm_employees set stageid = @s where employeeid = @e", ("s", await StageAsync("Active", 1)), ("e", employee));
             var passed = await FieldAsync("CustomerStagePre", orgGuid, 0, confirm);
             var unknown = await FieldAsync("CustomerStagePre", Guid.NewGuid().ToString(), 0, confirm);
 
@@ -100,7 +97,7 @@ namespace Galmelio.Tests.CRM
             var neither = await FieldAsync("AddressAndLoBValidation", guid, 0, 0, changed: true);
             await ManagedAddressAsync(org, NewId(), true);
             var noLob = await FieldAsync("AddressAndLoBValidation", guid, 0, 0, changed: true);
-            await HostFixture.SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, refid, statusid, tenantid) values (1, @o, 1, 1)", ("o", org));
+            await SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, refid, statusid, tenantid) values (1, @o, 1, 1)", ("o", org));
             var passed = await FieldAsync("AddressAndLoBValidation", guid, 0, 0, changed: true);
 
             Assert.Equal("Address & LoB Not Found", (string)neither["Message"]);
@@ -120,7 +117,7 @@ namespace Galmelio.Tests.CRM
 
             Assert.Equal("Success", (string)disabled["Message"]);
             Assert.Equal("Success", (string)locked["Message"]);
-            Assert.Equal("False|2|True", await HostFixture.SqlAsync("select initcap(loginenabled::text) || '|' || statusid || '|' || initcap(islocked::text) from unibasecmn_users where userid = @e", ("e", employee)));
+            Assert.Equal("False|2|True", await SqlAsync("select initcap(loginenabled::text) || '|' || statusid || '|' || initcap(islocked::text) from unibasecmn_users where userid = @e", ("e", employee)));
         }
 
         [Fact]
@@ -144,10 +141,10 @@ namespace Galmelio.Tests.CRM
         public async Task ALeadMovesOnOnlyOnceAssigned()
         {
             var guid = Guid.NewGuid().ToString();
-            var lead = await Id("insert into galmeliocrm_leads (organizationname, managerid, versionguid, statusid, tenantid) values ('Zen Foods', 0, @g, 1, 1) returning leadid", ("g", guid));
+            var lead = await IdAsync("insert into galmeliocrm_leads (organizationname, managerid, versionguid, statusid, tenantid) values ('Zen Foods', 0, @g, 1, 1) returning leadid", ("g", guid));
 
             var refused = await FieldAsync("LeadStageChange", guid, 1, 2);
-            await HostFixture.SqlAsync("update galmeliocrm_leads set managerid = 300 where leadid = @l", ("l", lead));
+            await SqlAsync("update galmeliocrm_leads set managerid = 300 where leadid = @l", ("l", lead));
             var passed = await FieldAsync("LeadStageChange", guid, 1, 2);
 
             Assert.Equal("Lead not assigned to concern person", (string)refused["Message"]);

@@ -16,7 +16,7 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task AReturnVisitInAnotherStageStopsTheVisit()
         {
-            var visitor = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_visitors (fullname, visittype, stageid, createddate, statusid, tenantid) values ('Guest', 1, 5, now(), 1, 1) returning visitorid"));
+            var visitor = await HostFixture.IdAsync("insert into galmeliocrm_visitors (fullname, visittype, stageid, createddate, statusid, tenantid) values ('Guest', 1, 5, now(), 1, 1) returning visitorid");
 
             var result = await _host.PostAsync(Path, new { requestObject = new { VisitorId = visitor, Hostedby = 7, VisitTemplateId = 1 }, form = new { industry = "Visitors" } });
 

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Communications
 {
@@ -15,14 +16,14 @@ namespace Galmelio.Tests.Communications
         [Fact]
         public async Task SendEmailMailsTheRuleTemplatedToTheListenersOneMailEach()
         {
-            var n = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            var provider = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_ruleproviders (doctypeid, installedappid, tenantid) values (0, 0, 1) returning ruleproviderid"));
-            var rule = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_rules (rulename, ruleproviderid, tenantid) values ('Order placed', @p, 1) returning ruleid", ("p", provider)));
-            var server = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocommunications_mailservers (servername, outservername, outportno, tenantid) values ('Local', '127.0.0.1', 1, 1) returning mailserverid"));
-            var account = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocommunications_mailaccounts (username, isdefault, mailserverid, userid, tenantid) values ('rules@example.com', false, @s, 0, 1) returning mailaccountid", ("s", server)));
-            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, emailaddress) values (@u, 'Asha', @m)", ("u", n), ("m", "asha" + n + "@example.com"));
-            var contact = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Ravi', 1) returning contactid"));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid, statusid) values (@c, @m, 1, 1)", ("c", contact), ("m", "ravi" + n + "@example.com"));
+            var n = NewId();
+            var provider = await IdAsync("insert into unibase_ruleproviders (doctypeid, installedappid, tenantid) values (0, 0, 1) returning ruleproviderid");
+            var rule = await IdAsync("insert into unibase_rules (rulename, ruleproviderid, tenantid) values ('Order placed', @p, 1) returning ruleid", ("p", provider));
+            var server = await IdAsync("insert into galmeliocommunications_mailservers (servername, outservername, outportno, tenantid) values ('Local', '127.0.0.1', 1, 1) returning mailserverid");
+            var account = await IdAsync("insert into galmeliocommunications_mailaccounts (username, isdefault, mailserverid, userid, tenantid) values ('rules@example.com', false, @s, 0, 1) returning mailaccountid", ("s", server));
+            await SqlAsync("insert into unibasecmn_users (userid, username, emailaddress) values (@u, 'Asha', @m)", ("u", n), ("m", "asha" + n + "@example.com"));
+            var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Ravi', 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid, statusid) values (@c, @m, 1, 1)", ("c", contact), ("m", "ravi" + n + "@example.com"));
             var action = "act-" + n;
 
             await _host.PostAsync("/provider/EmailAutomationProvider/ExecuteAsync", new
@@ -33,19 +34,19 @@ namespace Galmelio.Tests.Communications
                 activeRuleInfo = new { OldValue = "Draft", NewValue = "Placed" }
             }, ok: false);
 
-            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocommuncations_mails where executedactionid = @a", ("a", action))));
-            Assert.Equal(" Order SO-" + n + " ", await HostFixture.SqlAsync("select mailsubject from galmeliocommuncations_mails where executedactionid = @a and toemailaddress = @m", ("a", action), ("m", "asha" + n + "@example.com")));
-            Assert.Equal("Now Placed", await HostFixture.SqlAsync("select mailbody from galmeliocommuncations_mails where executedactionid = @a and toemailaddress = @m", ("a", action), ("m", "ravi" + n + "@example.com")));
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliocommuncations_mails where executedactionid = @a", ("a", action)));
+            Assert.Equal(" Order SO-" + n + " ", await SqlAsync("select mailsubject from galmeliocommuncations_mails where executedactionid = @a and toemailaddress = @m", ("a", action), ("m", "asha" + n + "@example.com")));
+            Assert.Equal("Now Placed", await SqlAsync("select mailbody from galmeliocommuncations_mails where executedactionid = @a and toemailaddress = @m", ("a", action), ("m", "ravi" + n + "@example.com")));
         }
 
         [Fact]
         public async Task SendTaskSavesOneTaskOfTheRuleForEachListenerUser()
         {
-            var n = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            var doctype = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_doctypes (doctypename, tablename, primarykeycolumn, tenantid) values ('Orders', 'galmeliotransact_orders', 'orderid', 1) returning doctypeid"));
-            var provider = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_ruleproviders (doctypeid, installedappid, tenantid) values (@d, 12, 1) returning ruleproviderid", ("d", doctype)));
-            var rule = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_rules (rulename, ruleproviderid, tenantid) values ('Order to approve', @p, 1) returning ruleid", ("p", provider)));
-            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, emailaddress) values (@u, 'Asha', 'asha@example.com'), (@v, 'Ravi', 'ravi@example.com')", ("u", n), ("v", n + 1));
+            var n = NewId();
+            var doctype = await IdAsync("insert into unibase_doctypes (doctypename, tablename, primarykeycolumn, tenantid) values ('Orders', 'galmeliotransact_orders', 'orderid', 1) returning doctypeid");
+            var provider = await IdAsync("insert into unibase_ruleproviders (doctypeid, installedappid, tenantid) values (@d, 12, 1) returning ruleproviderid", ("d", doctype));
+            var rule = await IdAsync("insert into unibase_rules (rulename, ruleproviderid, tenantid) values ('Order to approve', @p, 1) returning ruleid", ("p", provider));
+            await SqlAsync("insert into unibasecmn_users (userid, username, emailaddress) values (@u, 'Asha', 'asha@example.com'), (@v, 'Ravi', 'ravi@example.com')", ("u", n), ("v", n + 1));
             var action = "task-" + n;
 
             await _host.PostAsync("/provider/TaskAutomationProvider/Execute", new
@@ -57,10 +58,10 @@ namespace Galmelio.Tests.Communications
             });
 
             // One request object is saved for each user: two tasks, not one task updated twice.
-            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibasecommunications_tasks where executedactionid = @a", ("a", action))));
-            Assert.Equal("Approve SO-" + n, await HostFixture.SqlAsync("select subject from unibasecommunications_tasks where executedactionid = @a and assignedto = @u", ("a", action), ("u", n + 1)));
-            Assert.Equal(n.ToString(), await HostFixture.SqlAsync("select refid from unibasecommunications_tasks where executedactionid = @a and assignedto = @u", ("a", action), ("u", n)));
-            Assert.Equal(12L, Convert.ToInt64(await HostFixture.SqlAsync("select installedappid from unibasecommunications_tasks where executedactionid = @a and assignedto = @u", ("a", action), ("u", n))));
+            Assert.Equal(2L, await IdAsync("select count(*) from unibasecommunications_tasks where executedactionid = @a", ("a", action)));
+            Assert.Equal("Approve SO-" + n, await SqlAsync("select subject from unibasecommunications_tasks where executedactionid = @a and assignedto = @u", ("a", action), ("u", n + 1)));
+            Assert.Equal(n.ToString(), await SqlAsync("select refid from unibasecommunications_tasks where executedactionid = @a and assignedto = @u", ("a", action), ("u", n)));
+            Assert.Equal(12L, await IdAsync("select installedappid from unibasecommunications_tasks where executedactionid = @a and assignedto = @u", ("a", action), ("u", n)));
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Communications
 {
@@ -18,17 +19,17 @@ namespace Galmelio.Tests.Communications
         [Fact]
         public async Task LikeAndShareAPhotoOnceEachUser()
         {
-            var photo = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var photo = NewId();
 
             var liked = await _host.PostAsync("/action/galmelio/communications/events/likedphoto", new { PhotoId = photo, Liked = true });
             Assert.Equal("Photo Liked Saved", (string)liked["Message"]);
-            Assert.Equal(true, await HostFixture.SqlAsync("select liked from galmeliocommunications_likedphotos where photoid = @p and likedby = 7", ("p", photo)));
+            Assert.Equal(true, await SqlAsync("select liked from galmeliocommunications_likedphotos where photoid = @p and likedby = 7", ("p", photo)));
 
             var shared = await _host.PostAsync("/action/galmelio/communications/events/sharedphotos", new { ImageId = photo, UserIds = new[] { 7, 8 } });
             Assert.Equal("Photo Shared Sucesfull", (string)shared["Message"]);
             // Sharing again with one of the users updates that user's row: still one row a user.
             await _host.PostAsync("/action/galmelio/communications/events/sharedphotos", new { ImageId = photo, UserIds = new[] { 8 } });
-            Assert.Equal("7,8", await HostFixture.SqlAsync("select string_agg(sharedto::text, ',' order by sharedto) from galmeliocommunications_sharedimages where imageid = @p and sharedby = 7", ("p", photo)));
+            Assert.Equal("7,8", await SqlAsync("select string_agg(sharedto::text, ',' order by sharedto) from galmeliocommunications_sharedimages where imageid = @p and sharedby = 7", ("p", photo)));
         }
 
         [Fact]
@@ -36,29 +37,27 @@ namespace Galmelio.Tests.Communications
         {
             var first = "G" + Guid.NewGuid().ToString("N");
             var second = "G" + Guid.NewGuid().ToString("N");
-            await HostFixture.SqlAsync("insert into galmeliocommunications_guests (guestname, tenantid, statusid) values (@a, 1, 1)", ("a", first));
-            await HostFixture.SqlAsync("insert into galmeliocommunications_guests (guestname, tenantid, statusid) values (@b, 1, 1)", ("b", second));
+            await SqlAsync("insert into galmeliocommunications_guests (guestname, tenantid, statusid) values (@a, 1, 1)", ("a", first));
+            await SqlAsync("insert into galmeliocommunications_guests (guestname, tenantid, statusid) values (@b, 1, 1)", ("b", second));
 
             var guests = JArray.Parse((string)(await _host.GetAsync("/select/galmelio/communications/events/getguestusers"))["Result"]);
 
             Assert.Equal(new[] { second, first }, guests.Take(2).Select(g => (string)g["guestname"]));
         }
 
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
         [Fact]
         public async Task EventGuestsPostAddsTheGuestsSetsTheCodeAndMovesTheEventToItsStage()
         {
-            var app = await Id("insert into unibase_installedapps (uniquename, tablename, tenantid) values ('Galmelio_Platform_Communication_Events_App_Events', 'galmeliocommunications_meetings', 1) returning installedappid");
-            var created = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Created', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("a", app));
-            var completed = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Completed', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(3)), ("a", app));
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values ('Galmelio_Platform_Communication_Events_App_Events', 'galmeliocommunications_meetings', 1) returning installedappid");
+            var created = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Created', @ss, 1) returning stageid", ("ss", await StageStatusAsync(1)), ("a", app));
+            var completed = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Completed', @ss, 1) returning stageid", ("ss", await StageStatusAsync(3)), ("a", app));
             var guid = Guid.NewGuid().ToString();
             // An event is the meeting of its id.
             var evt = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliocommunications_meetings (meetingid, meetingsubject, installedappid, stageid, versionguid, tenantid) values (@e, 'Launch', @a, @s, @g, 1)", ("e", evt), ("a", app), ("s", created), ("g", guid));
-            await HostFixture.SqlAsync("insert into galmeliocommunications_events (eventid, eventname, versionguid, tenantid) values (@e, 'Launch', @g, 1)", ("e", evt), ("g", guid));
-            var a = await Id("insert into galmeliocommunications_guests (guestname, tenantid) values ('A', 1) returning guestid");
-            var b = await Id("insert into galmeliocommunications_guests (guestname, tenantid) values ('B', 1) returning guestid");
+            await SqlAsync("insert into galmeliocommunications_meetings (meetingid, meetingsubject, installedappid, stageid, versionguid, tenantid) values (@e, 'Launch', @a, @s, @g, 1)", ("e", evt), ("a", app), ("s", created), ("g", guid));
+            await SqlAsync("insert into galmeliocommunications_events (eventid, eventname, versionguid, tenantid) values (@e, 'Launch', @g, 1)", ("e", evt), ("g", guid));
+            var a = await IdAsync("insert into galmeliocommunications_guests (guestname, tenantid) values ('A', 1) returning guestid");
+            var b = await IdAsync("insert into galmeliocommunications_guests (guestname, tenantid) values ('B', 1) returning guestid");
 
             await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.EventGuestsPostActionProvider", new
             {
@@ -75,32 +74,32 @@ namespace Galmelio.Tests.Communications
                 }
             });
 
-            Assert.Equal(a + "," + b, await HostFixture.SqlAsync("select string_agg(guestid::text, ',' order by guestid) from galmeliocommunications_eventguests where eventid = @e and installedappid = @a", ("e", evt), ("a", app)));
-            Assert.Equal(6, ((string)await HostFixture.SqlAsync("select qrcodepath from galmeliocommunications_events where eventid = @e", ("e", evt))).Length);
+            Assert.Equal(a + "," + b, await SqlAsync("select string_agg(guestid::text, ',' order by guestid) from galmeliocommunications_eventguests where eventid = @e and installedappid = @a", ("e", evt), ("a", app)));
+            Assert.Equal(6, ((string)await SqlAsync("select qrcodepath from galmeliocommunications_events where eventid = @e", ("e", evt))).Length);
             // An event that ended is moved to the app's Completed stage.
-            Assert.Equal(completed, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliocommunications_meetings where meetingid = @e", ("e", evt))));
+            Assert.Equal(completed, await IdAsync("select stageid from galmeliocommunications_meetings where meetingid = @e", ("e", evt)));
         }
 
         [Fact]
         public async Task GuestsPostGivesTheGuestsUserABranchTheGuestsRoleItsDetailsAndAQrCode()
         {
-            await HostFixture.SqlAsync("insert into unibasecmn_roles (rolename, tenantid) select 'Guests', 1 where not exists (select 1 from unibasecmn_roles where rolename = 'Guests')");
-            var country = await Id("insert into galmeliocrm_countries (tenantid) values (1) returning countryid");
-            var state = await Id("insert into galmeliocrm_states (countryid) values (@c) returning stateid", ("c", country));
-            var district = await Id("insert into galmeliocrm_districts (stateid) values (@s) returning districtid", ("s", state));
-            var city = await Id("insert into galmeliocrm_cities (districtid) values (@d) returning cityid", ("d", district));
+            await SqlAsync("insert into unibasecmn_roles (rolename, tenantid) select 'Guests', 1 where not exists (select 1 from unibasecmn_roles where rolename = 'Guests')");
+            var country = await IdAsync("insert into galmeliocrm_countries (tenantid) values (1) returning countryid");
+            var state = await IdAsync("insert into galmeliocrm_states (countryid) values (@c) returning stateid", ("c", country));
+            var district = await IdAsync("insert into galmeliocrm_districts (stateid) values (@s) returning districtid", ("s", state));
+            var city = await IdAsync("insert into galmeliocrm_cities (districtid) values (@d) returning cityid", ("d", district));
             // A company is the contact of its id, a branch the address of its id: ids of this test's own, past what the
             // tables' sequences give.
             var company = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Acme', 1)", ("c", company));
-            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, tenantid) values (@c, 1)", ("c", company));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Acme', 1)", ("c", company));
+            await SqlAsync("insert into galmeliocrm_companies (companyid, tenantid) values (@c, 1)", ("c", company));
             var branch = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid) values (@b, @c, 1)", ("b", branch), ("c", company));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactaddressid, cityid, tenantid) values (@b, @c, 1)", ("b", branch), ("c", city));
-            var guest = await Id("insert into galmeliocommunications_guests (guestname, tenantid) values ('Kiran', 1) returning guestid");
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid) values (@b, @c, 1)", ("b", branch), ("c", company));
+            await SqlAsync("insert into galmeliocrm_contactaddress (contactaddressid, cityid, tenantid) values (@b, @c, 1)", ("b", branch), ("c", city));
+            var guest = await IdAsync("insert into galmeliocommunications_guests (guestname, tenantid) values ('Kiran', 1) returning guestid");
             var contact = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Kiran', 1)", ("c", contact));
-            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username) values (@u, 'Kiran')", ("u", contact));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Kiran', 1)", ("c", contact));
+            await SqlAsync("insert into unibasecmn_users (userid, username) values (@u, 'Kiran')", ("u", contact));
 
             var result = await _host.PostAsync("/form/Galmelio_Service_Communication_Communication_Action_Guests", new
             {
@@ -110,10 +109,10 @@ namespace Galmelio.Tests.Communications
             });
 
             Assert.Equal("Image Saved Successfully.", (string)result["Message"]);
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocrm_userbranches where userid = @g", ("g", guest))));
-            Assert.Equal("Guests", await HostFixture.SqlAsync("select r.rolename from unibasecmn_userroles u join unibasecmn_roles r on r.roleid = u.roleid where u.userid = @g", ("g", guest)));
-            Assert.Equal("kiran@example.com 9000000041 G-" + guest, await HostFixture.SqlAsync("select concat_ws(' ', emailaddress, phonenumber, cin) from unibasecmn_users where userid = @u", ("u", contact)));
-            Assert.EndsWith("Guests_" + guest + "_qrcode.png", (string)await HostFixture.SqlAsync("select qrcodepath from galmeliocommunications_guests where guestid = @g", ("g", guest)));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliocrm_userbranches where userid = @g", ("g", guest)));
+            Assert.Equal("Guests", await SqlAsync("select r.rolename from unibasecmn_userroles u join unibasecmn_roles r on r.roleid = u.roleid where u.userid = @g", ("g", guest)));
+            Assert.Equal("kiran@example.com 9000000041 G-" + guest, await SqlAsync("select concat_ws(' ', emailaddress, phonenumber, cin) from unibasecmn_users where userid = @u", ("u", contact)));
+            Assert.EndsWith("Guests_" + guest + "_qrcode.png", (string)await SqlAsync("select qrcodepath from galmeliocommunications_guests where guestid = @g", ("g", guest)));
         }
     }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Communications
 {
@@ -15,8 +16,6 @@ namespace Galmelio.Tests.Communications
         private readonly HostFixture _host;
 
         public FormProvidersTests(HostFixture host) { _host = host; }
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
 
         [Fact]
         public async Task MeetingPreTakesThePlacesCityAndRefusesAnEndBeforeTheStart()
@@ -36,19 +35,19 @@ namespace Galmelio.Tests.Communications
         [Fact]
         public async Task EventGalleryAndPredictedImagePreSavesFindTheStoredRow()
         {
-            var evt = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliocommunications_eventpreferences (preferencename, eventid, tenantid) values ('Veg', @e, 1)", ("e", evt));
+            var evt = NewId();
+            await SqlAsync("insert into galmeliocommunications_eventpreferences (preferencename, eventid, tenantid) values ('Veg', @e, 1)", ("e", evt));
             var preference = await _host.PostAsync("/form/Galmelio_Service_Communication_Communication_Action_EventPreferencesPre", new { requestObject = new { preferencename = "Veg", eventid = evt } });
             Assert.Equal("Preference Saved Successfully.", (string)preference["Message"]);
 
-            var gallery = await Id("insert into galmeliocommunications_gallery (refid, mediaid, tenantid) values (@r, 444, 1) returning galleryid", ("r", evt));
+            var gallery = await IdAsync("insert into galmeliocommunications_gallery (refid, mediaid, tenantid) values (@r, 444, 1) returning galleryid", ("r", evt));
             var media = await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.GalleryPreActionProvider",
                 new { requestObject = new { remoteid = "0", refid = evt.ToString(), mediaid = "[{\"FileId\":5,\"FilePath\":\"a.jpg\"},{\"FileId\":6,\"FilePath\":\"b.jpg\"}]" } });
             Assert.Equal(gallery, (long)media["Result"]["Obj"]["galleryid"]);
             Assert.Contains("{\"FileId\":444,", (string)media["Result"]["Obj"]["mediaid"]);
 
             var path = "/cam" + evt;
-            await HostFixture.SqlAsync("insert into galmeliocommunications_predictedimages (path, imagename, tenantid) values (@p, '1001', 1)", ("p", path));
+            await SqlAsync("insert into galmeliocommunications_predictedimages (path, imagename, tenantid) values (@p, '1001', 1)", ("p", path));
             const string predicted = "/form/Galmelio_Service_Communication_Communication_Action_PredictedImage";
             // An image already predicted on that path answers without the form's values (nothing to save); a new one goes on.
             Assert.Equal(Newtonsoft.Json.Linq.JTokenType.Null, (await _host.PostAsync(predicted, new { requestObject = new { imagename = "1001", path } }))["Result"].Type);
@@ -64,7 +63,7 @@ namespace Galmelio.Tests.Communications
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "meera.jpg"), "photo");
             var url = "~/_files/1/" + name + "/meera.jpg";
-            var guest = await Id("insert into galmeliocommunications_guests (guestname, photourl, tenantid) values ('Meera', @u, 1) returning guestid", ("u", url));
+            var guest = await IdAsync("insert into galmeliocommunications_guests (guestname, photourl, tenantid) values ('Meera', @u, 1) returning guestid", ("u", url));
 
             var result = await _host.PostAsync("/form/Galmelio_Service_Communication_Communication_Action_Events", new
             {
@@ -73,7 +72,7 @@ namespace Galmelio.Tests.Communications
             });
 
             Assert.Equal("Image Saved Successfully.", (string)result["Message"]);
-            Assert.Equal("~/_files/1/" + name + "/" + guest + ".jpg", await HostFixture.SqlAsync("select photourl from galmeliocommunications_guests where guestid = @g", ("g", guest)));
+            Assert.Equal("~/_files/1/" + name + "/" + guest + ".jpg", await SqlAsync("select photourl from galmeliocommunications_guests where guestid = @g", ("g", guest)));
             Assert.True(File.Exists(Path.Combine(folder, guest + ".jpg")));
         }
 
@@ -86,7 +85,7 @@ namespace Galmelio.Tests.Communications
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "meera.jpg"), name);
             var url = "~/_files/1/" + name + "/meera.jpg";
-            var guest = await Id("insert into galmeliocommunications_guests (guestname, photourl, tenantid) values ('Meera', @u, 1) returning guestid", ("u", url));
+            var guest = await IdAsync("insert into galmeliocommunications_guests (guestname, photourl, tenantid) values ('Meera', @u, 1) returning guestid", ("u", url));
 
             var result = await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.UploadImagePostActionProvider", new
             {
@@ -96,7 +95,7 @@ namespace Galmelio.Tests.Communications
             });
 
             Assert.Equal("Image Saved Successfully.", (string)result["Message"]);
-            Assert.Equal("~/_files/1/" + name + "/" + guest + ".jpg", await HostFixture.SqlAsync("select photourl from galmeliocommunications_guests where guestid = @g", ("g", guest)));
+            Assert.Equal("~/_files/1/" + name + "/" + guest + ".jpg", await SqlAsync("select photourl from galmeliocommunications_guests where guestid = @g", ("g", guest)));
             Assert.Equal(name, File.ReadAllText(Path.Combine(folder, guest + ".jpg")));
             Assert.Equal(name, File.ReadAllText(Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "People", guest + ".jpg")));
         }
@@ -109,7 +108,7 @@ namespace Galmelio.Tests.Communications
             var old = Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", "guests", name + ".jpg");
             Directory.CreateDirectory(Path.GetDirectoryName(old));
             File.WriteAllText(old, "photo");
-            var guest = await Id("insert into galmeliocommunications_guests (guestname, photourl, tenantid) values ('Meera', @u, 1) returning guestid", ("u", "_files/1/guests/" + name + ".jpg"));
+            var guest = await IdAsync("insert into galmeliocommunications_guests (guestname, photourl, tenantid) values ('Meera', @u, 1) returning guestid", ("u", "_files/1/guests/" + name + ".jpg"));
             var upload = "{\"FileName\":\"new.jpg\",\"FileData\":\"cGhvdG8=\"}";
 
             var saved = await _host.PostAsync(key, new { requestObject = new { guestid = guest.ToString(), photourl = upload, otp = "1234", isverified = "true" }, DocParametersList = new object[0] });
@@ -127,8 +126,8 @@ namespace Galmelio.Tests.Communications
             Unibase.Configurations.ConfigurationRegistry.Configuration["DefaultEmailSettings:setting"] = Convert.ToBase64String(Encoding.UTF8.GetBytes("noreply@galmelio.local:x"));
             try
             {
-            var server = await Id("insert into galmeliocommunications_mailservers (servername, outservername, outportno, requiresssl, tenantid) values ('Local', '127.0.0.1:10025', 10025, false, 1) returning mailserverid");
-            var user = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var server = await IdAsync("insert into galmeliocommunications_mailservers (servername, outservername, outportno, requiresssl, tenantid) values ('Local', '127.0.0.1:10025', 10025, false, 1) returning mailserverid");
+            var user = NewId();
 
             var result = await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.MailsPreActionProvider", new
             {

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Communications
 {
@@ -15,14 +16,12 @@ namespace Galmelio.Tests.Communications
 
         public SmsTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
         private static async Task<(long Provider, long Sender, string Name)> SenderAsync(bool isDefault)
         {
             var name = "S" + Guid.NewGuid().ToString("N").Substring(0, 10);
             var password = await new Unibase.Security.TokenHelper().EncryptAsync("secret");
-            var provider = await Id("insert into galmeliocommunications_smsproviders (smsprovidername, outgoingurl, tenantid) values (@n, 'http://127.0.0.1:9/sms?to={{mobileno}}&text={{message}}', 1) returning smsproviderid", ("n", "P" + name));
-            var sender = await Id("insert into galmeliocommunications_smssenders (smssendername, name, smsproviderid, username, password, apikey, isdefault, tenantid) values (@n, @n, @p, 'acme', @w, 'k1', @d, 1) returning smssenderid",
+            var provider = await IdAsync("insert into galmeliocommunications_smsproviders (smsprovidername, outgoingurl, tenantid) values (@n, 'http://127.0.0.1:9/sms?to={{mobileno}}&text={{message}}', 1) returning smsproviderid", ("n", "P" + name));
+            var sender = await IdAsync("insert into galmeliocommunications_smssenders (smssendername, name, smsproviderid, username, password, apikey, isdefault, tenantid) values (@n, @n, @p, 'acme', @w, 'k1', @d, 1) returning smssenderid",
                 ("n", name), ("p", provider), ("w", password), ("d", isDefault));
             return (provider, sender, name);
         }
@@ -31,21 +30,21 @@ namespace Galmelio.Tests.Communications
         public async Task SaveSmsSavesOneSmsForEachContactToItsDefaultNumber()
         {
             var (provider, sender, name) = await SenderAsync(false);
-            var asha = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', 1) returning contactid");
-            var ravi = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Ravi', 1) returning contactid");
+            var asha = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', 1) returning contactid");
+            var ravi = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Ravi', 1) returning contactid");
             foreach (var (contact, phone) in new[] { (asha, "9000000007"), (ravi, "9000000008") })
             {
-                var number = await Id("insert into galmeliocrm_contactnumbers (contactid, phonenumber, tenantid) values (@c, @p, 1) returning contactnumberid", ("c", contact), ("p", phone));
-                await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultnumberid = @n where contactid = @c", ("n", number), ("c", contact));
+                var number = await IdAsync("insert into galmeliocrm_contactnumbers (contactid, phonenumber, tenantid) values (@c, @p, 1) returning contactnumberid", ("c", contact), ("p", phone));
+                await SqlAsync("update galmeliocrm_contacts set defaultnumberid = @n where contactid = @c", ("n", number), ("c", contact));
             }
             var body = "Ticket " + Guid.NewGuid().ToString("N");
 
             var result = await _host.PostAsync("/action/galmelio/sms/communications/savesms", new { SmsSenderId = sender, ToUserId = new[] { asha, ravi }, SmsBody = body });
 
             Assert.Equal("Sent", (string)result["Message"]);
-            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocommuncations_sms where smsbody = @b and smssenderid = @s and smsproviderid = @p", ("b", body), ("s", sender), ("p", provider))));
-            Assert.Equal("9000000008", await HostFixture.SqlAsync("select tophonenumber from galmeliocommuncations_sms where smsbody = @b and touserid = @u", ("b", body), ("u", ravi)));
-            Assert.Equal(name, await HostFixture.SqlAsync("select sendername from galmeliocommuncations_sms where smsbody = @b and touserid = @u", ("b", body), ("u", asha)));
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliocommuncations_sms where smsbody = @b and smssenderid = @s and smsproviderid = @p", ("b", body), ("s", sender), ("p", provider)));
+            Assert.Equal("9000000008", await SqlAsync("select tophonenumber from galmeliocommuncations_sms where smsbody = @b and touserid = @u", ("b", body), ("u", ravi)));
+            Assert.Equal(name, await SqlAsync("select sendername from galmeliocommuncations_sms where smsbody = @b and touserid = @u", ("b", body), ("u", asha)));
 
             // The SMS data list reads the same rows (its query names the table galmeliocommunication_sms).
             var list = (JArray)await _host.PostAsync("/provider/SmsDataListProvider/GetData", new { });
@@ -71,7 +70,7 @@ namespace Galmelio.Tests.Communications
         public async Task SmsOfARuleActionAreReadByItsExecutedActionId()
         {
             var action = "EA-" + Guid.NewGuid().ToString("N");
-            await HostFixture.SqlAsync("insert into galmeliocommuncations_sms (smsid, smsbody, executedactionid, tenantid, statusid) values (@a, 'Hello A', @e, 1, 1), (@b, 'Hello B', @e, 1, 1), (@c, 'Other', 'EA-other', 1, 1)",
+            await SqlAsync("insert into galmeliocommuncations_sms (smsid, smsbody, executedactionid, tenantid, statusid) values (@a, 'Hello A', @e, 1, 1), (@b, 'Hello B', @e, 1, 1), (@c, 'Other', 'EA-other', 1, 1)",
                 ("a", Guid.NewGuid().ToString()), ("b", Guid.NewGuid().ToString()), ("c", Guid.NewGuid().ToString()), ("e", action));
 
             var result = await _host.GetAsync($"/select/galmelio/communications/sms/getsmsbyexecutedactionid?executedactionid={action}");

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.HRMS
 {
@@ -14,34 +15,30 @@ namespace Galmelio.Tests.HRMS
 
         public AttendanceCalendarTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
-
         private static async Task<long> StageAsync(int refStatus)
         {
-            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, 'S') returning stagestatusid", ("r", refStatus));
-            return await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('S', @s, 1) returning stageid", ("s", status));
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, 'S') returning stagestatusid", ("r", refStatus));
+            return await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('S', @s, 1) returning stageid", ("s", status));
         }
 
         private static async Task<long> LeaveAsync(long employee, DateTime day, long stage)
         {
-            var request = await Id("insert into galmeliohrms_leaverequests (employeeid, leavetypeid, fromdate, todate, noofdays, durationtype, stageid, tenantid) values (@e, 1, @d, @d, 1, 1, @s, 1) returning leaverequestid",
+            var request = await IdAsync("insert into galmeliohrms_leaverequests (employeeid, leavetypeid, fromdate, todate, noofdays, durationtype, stageid, tenantid) values (@e, 1, @d, @d, 1, 1, @s, 1) returning leaverequestid",
                 ("e", employee), ("d", day), ("s", stage));
-            await Sql("insert into galmeliohrms_leaves (leaverequestid, employeeid, leavedate, tenantid) values (@r, @e, @d, 1)", ("r", request), ("e", employee), ("d", day));
+            await SqlAsync("insert into galmeliohrms_leaves (leaverequestid, employeeid, leavedate, tenantid) values (@r, @e, @d, 1)", ("r", request), ("e", employee), ("d", day));
             return request;
         }
 
         [Fact]
         public async Task CalendarMarksThePresentDayAndTheApprovedLeave()
         {
-            var employee = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Meera', 1) returning contactid");
-            var shift = await Id("insert into galmeliohrms_shifts (shiftname, stageid, tenantid) values ('General', @s, 1) returning shiftid", ("s", await StageAsync(3)));
+            var employee = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Meera', 1) returning contactid");
+            var shift = await IdAsync("insert into galmeliohrms_shifts (shiftname, stageid, tenantid) values ('General', @s, 1) returning shiftid", ("s", await StageAsync(3)));
             DateTime day1 = new DateTime(2031, 4, 7), day2 = day1.AddDays(1), day3 = day1.AddDays(2), day4 = day1.AddDays(3);
-            await Sql("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, isweekend, tenantid) values (@a, @s, true, false, 1), (@b, @s, true, false, 1), (@d, @s, true, false, 1)", ("a", day1), ("b", day2), ("d", day4), ("s", shift));
-            await Sql("insert into galmeliohrms_holidays (holidaydate, holidayname, shiftid, isworkingday, isweekend, tenantid) values (@c, 'Founders Day', @s, false, false, 1)", ("c", day3), ("s", shift));
-            await Sql("insert into galmeliohrms_attendance (employeeid, checkin, ispresent, tenantid) values (@e, @c, true, 1)", ("e", employee), ("c", day1.AddHours(9)));
-            await Sql("insert into galmeliohrms_attendance (employeeid, checkin, ispresent, ishalfday, tenantid) values (@e, @c, true, true, 1)", ("e", employee), ("c", day4.AddHours(9)));
+            await SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, isweekend, tenantid) values (@a, @s, true, false, 1), (@b, @s, true, false, 1), (@d, @s, true, false, 1)", ("a", day1), ("b", day2), ("d", day4), ("s", shift));
+            await SqlAsync("insert into galmeliohrms_holidays (holidaydate, holidayname, shiftid, isworkingday, isweekend, tenantid) values (@c, 'Founders Day', @s, false, false, 1)", ("c", day3), ("s", shift));
+            await SqlAsync("insert into galmeliohrms_attendance (employeeid, checkin, ispresent, tenantid) values (@e, @c, true, 1)", ("e", employee), ("c", day1.AddHours(9)));
+            await SqlAsync("insert into galmeliohrms_attendance (employeeid, checkin, ispresent, ishalfday, tenantid) values (@e, @c, true, true, 1)", ("e", employee), ("c", day4.AddHours(9)));
             await LeaveAsync(employee, day2, await StageAsync(3));
             var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/attendance/getattendancecalendar?employeeid={employee}&fromdate=2031-04-07&todate=2031-04-10"))["Result"];
             var status = rows.ToDictionary(r => ((DateTime)r["attendancedate"]).Date, r => (string)r["status"]);

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.HRMS
 {
@@ -14,13 +15,11 @@ namespace Galmelio.Tests.HRMS
 
         public AttendanceTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
         [Fact]
         public async Task RegularizationByIdIsThatRequestOnly()
         {
-            var id = Convert.ToInt64(await Sql("insert into galmeliohrms_attendanceregularization (employeeid, checkin, checkout, reason, statusid, tenantid) values (7, '2026-03-02 09:00', '2026-03-02 18:00', 'Missed punch', 1, 1) returning regularizationid"));
-            await Sql("insert into galmeliohrms_attendanceregularization (employeeid, reason, statusid, tenantid) values (8, 'Other', 1, 1)");
+            var id = await IdAsync("insert into galmeliohrms_attendanceregularization (employeeid, checkin, checkout, reason, statusid, tenantid) values (7, '2026-03-02 09:00', '2026-03-02 18:00', 'Missed punch', 1, 1) returning regularizationid");
+            await SqlAsync("insert into galmeliohrms_attendanceregularization (employeeid, reason, statusid, tenantid) values (8, 'Other', 1, 1)");
             var result = await _host.GetAsync($"/select/galmelio/hrms/regularization/getregularizationbyid?regularizationid={id}");
             var rows = (JArray)result["Result"];
             Assert.Single(rows);
@@ -35,20 +34,18 @@ namespace Galmelio.Tests.HRMS
             var result = await _host.PostAsync("/action/galmelio/hrms/attendance/biometericattendance",
                 new { checkin = "2026-03-03T09:05:00", checkout = "2026-03-03T18:10:00", date = "2026-03-03", employeecode = code, attendancedeviceid = 4 });
             Assert.NotEqual("Error", (string)result["Status"]);
-            Assert.Equal(4L, Convert.ToInt64(await Sql("select attendancedeviceid from galmeliohrms_biometricattendance where employeecode = @c", ("c", code))));
-            Assert.Equal(new DateTime(2026, 3, 3, 18, 10, 0), Convert.ToDateTime(await Sql("select checkout from galmeliohrms_biometricattendance where employeecode = @c", ("c", code))));
+            Assert.Equal(4L, await IdAsync("select attendancedeviceid from galmeliohrms_biometricattendance where employeecode = @c", ("c", code)));
+            Assert.Equal(new DateTime(2026, 3, 3, 18, 10, 0), Convert.ToDateTime(await SqlAsync("select checkout from galmeliohrms_biometricattendance where employeecode = @c", ("c", code))));
         }
-
-        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
 
         [Fact]
         public async Task TodaysLogsGiveTheClosedLogTheLastLogAndTheOpenLogin()
         {
             var employee = NewId();
             var today = DateTime.UtcNow.Date;
-            var attendance = Convert.ToInt64(await Sql("insert into galmeliohrms_attendance (employeeid, checkin, checkout, ispresent, tenantid) values (@e, @c, '-infinity', true, 1) returning attendanceid", ("e", employee), ("c", today.AddHours(9))));
-            var closed = Convert.ToInt64(await Sql("insert into galmeliohrms_attendancelogs (attendanceid, checkin, checkout, totalminutes, tenantid, createddate) values (@a, @i, @o, 120, 1, now() - interval '1 hour') returning attendancelogid", ("a", attendance), ("i", today.AddHours(9)), ("o", today.AddHours(11))));
-            var open = Convert.ToInt64(await Sql("insert into galmeliohrms_attendancelogs (attendanceid, checkin, checkout, totalminutes, tenantid, createddate) values (@a, @i, '-infinity', 0, 1, now()) returning attendancelogid", ("a", attendance), ("i", today.AddHours(12))));
+            var attendance = await IdAsync("insert into galmeliohrms_attendance (employeeid, checkin, checkout, ispresent, tenantid) values (@e, @c, '-infinity', true, 1) returning attendanceid", ("e", employee), ("c", today.AddHours(9)));
+            var closed = await IdAsync("insert into galmeliohrms_attendancelogs (attendanceid, checkin, checkout, totalminutes, tenantid, createddate) values (@a, @i, @o, 120, 1, now() - interval '1 hour') returning attendancelogid", ("a", attendance), ("i", today.AddHours(9)), ("o", today.AddHours(11)));
+            var open = await IdAsync("insert into galmeliohrms_attendancelogs (attendanceid, checkin, checkout, totalminutes, tenantid, createddate) values (@a, @i, '-infinity', 0, 1, now()) returning attendancelogid", ("a", attendance), ("i", today.AddHours(12)));
             var log = await _host.GetAsync($"/select/galmelio/Hrms/attendence/GetAttendanceLog?employeeid={employee}");
             Assert.Equal(closed, (long)log["Result"]["AttendancelogId"]);
             var last = await _host.GetAsync($"/select/galmelio/Hrms/attendence/GetAttendanceLogLastRecord?employeeid={employee}");
@@ -62,8 +59,8 @@ namespace Galmelio.Tests.HRMS
         {
             var employee = NewId();
             var shift = NewId();
-            await Sql("insert into galmeliohrms_employeeshifts (employeeid, shiftid, tenantid) values (@e, @s, 1)", ("e", employee), ("s", shift));
-            await Sql("insert into galmeliohrms_holidays (holidaydate, shiftid, issytemgenerated, isworkingday, tenantid) values ('2026-05-04', @s, true, true, 1), ('2026-05-05', @s, true, true, 1), ('2026-05-10', @s, false, false, 1)", ("s", shift));
+            await SqlAsync("insert into galmeliohrms_employeeshifts (employeeid, shiftid, tenantid) values (@e, @s, 1)", ("e", employee), ("s", shift));
+            await SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, issytemgenerated, isworkingday, tenantid) values ('2026-05-04', @s, true, true, 1), ('2026-05-05', @s, true, true, 1), ('2026-05-10', @s, false, false, 1)", ("s", shift));
             var row = Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/Hrms/attendence/getAttendanceByUser?employeeid={employee}"))["Result"]);
             Assert.Equal(2, (int)row["payabledays"]);
             Assert.Equal(0, (int)row["lopdays"]);
@@ -74,7 +71,7 @@ namespace Galmelio.Tests.HRMS
         public async Task RegularizationCheckinCheckoutDetailsAreTheEmployeesWithinTheDates()
         {
             var employee = NewId();
-            await Sql("insert into galmeliohrms_regularizationapproval (employeeid, checkin, checkout, totalminutes, tenantid) values (@e, '2026-04-02 09:00', '2026-04-02 18:00', 540, 1), (@e, '2026-06-02 09:00', '2026-06-02 18:00', 540, 1), (@o, '2026-04-03 09:00', '2026-04-03 18:00', 540, 1)",
+            await SqlAsync("insert into galmeliohrms_regularizationapproval (employeeid, checkin, checkout, totalminutes, tenantid) values (@e, '2026-04-02 09:00', '2026-04-02 18:00', 540, 1), (@e, '2026-06-02 09:00', '2026-06-02 18:00', 540, 1), (@o, '2026-04-03 09:00', '2026-04-03 18:00', 540, 1)",
                 ("e", employee), ("o", employee + 1));
             var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/regularization/getregularizationcheckincheckoutdetails?employeeid={employee}&checkin=2026-04-01&checkout=2026-04-30"))["Result"];
             var row = Assert.Single(rows);
@@ -83,11 +80,11 @@ namespace Galmelio.Tests.HRMS
 
         private static async Task<long> NewEmployeeAsync(long branch = 0)
         {
-            var status = Convert.ToInt64(await Sql("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid"));
-            var stage = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status)));
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
+            var stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status));
             var contact = NewId();
-            await Sql("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, isemployee, tenantid) values (@c, 'Ravi', @b, true, 1)", ("c", contact), ("b", branch));
-            await Sql("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, statusid, tenantid) values (@c, 'Ravi', @code, @s, 1, 1)", ("c", contact), ("code", "E" + contact), ("s", stage));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, isemployee, tenantid) values (@c, 'Ravi', @b, true, 1)", ("c", contact), ("b", branch));
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, statusid, tenantid) values (@c, 'Ravi', @code, @s, 1, 1)", ("c", contact), ("code", "E" + contact), ("s", stage));
             return contact;
         }
 
@@ -96,17 +93,17 @@ namespace Galmelio.Tests.HRMS
         {
             var employee = await NewEmployeeAsync();
             var leaveType = NewId();
-            var shift = Convert.ToInt64(await Sql("insert into galmeliohrms_shifts (shiftname, fromtime, totime, tenantid) values ('Day', '2000-01-01 09:00', '2000-01-01 18:00', 1) returning shiftid"));
-            var rule = Convert.ToInt64(await Sql("insert into galmeliohrms_attendancerules (shifts, deviationtype, numberofdeviations, absent, deductleaves, enablefcilateby, fcilatebytime, tenantid) values (@s, 1, 3, false, 1, true, 15, 1) returning attendanceruleid", ("s", shift.ToString())));
-            await Sql("insert into galmeliohrms_attendanceruletypes (attendanceruleid, leavetypeid, tenantid) values (@r, @t, 1)", ("r", rule), ("t", leaveType));
-            var balance = Convert.ToInt64(await Sql("insert into galmeliohrms_userleaves (userid, leavetypeid, applicableyear, availableleaves, balanceleaves, tenantid) values (@e, @t, @y, 5, 5, 1) returning userleaveid", ("e", employee), ("t", leaveType), ("y", DateTime.Now.Year)));
+            var shift = await IdAsync("insert into galmeliohrms_shifts (shiftname, fromtime, totime, tenantid) values ('Day', '2000-01-01 09:00', '2000-01-01 18:00', 1) returning shiftid");
+            var rule = await IdAsync("insert into galmeliohrms_attendancerules (shifts, deviationtype, numberofdeviations, absent, deductleaves, enablefcilateby, fcilatebytime, tenantid) values (@s, 1, 3, false, 1, true, 15, 1) returning attendanceruleid", ("s", shift.ToString()));
+            await SqlAsync("insert into galmeliohrms_attendanceruletypes (attendanceruleid, leavetypeid, tenantid) values (@r, @t, 1)", ("r", rule), ("t", leaveType));
+            var balance = await IdAsync("insert into galmeliohrms_userleaves (userid, leavetypeid, applicableyear, availableleaves, balanceleaves, tenantid) values (@e, @t, @y, 5, 5, 1) returning userleaveid", ("e", employee), ("t", leaveType), ("y", DateTime.Now.Year));
             for (int day = 1; day <= 3; day++)
-                await Sql("insert into galmeliohrms_attendance (employeeid, checkin, checkout, ispresent, tenantid) values (@e, @c, @o, true, 1)", ("e", employee), ("c", DateTime.Today.AddDays(-day).AddHours(10)), ("o", DateTime.Today.AddDays(-day).AddHours(18)));
+                await SqlAsync("insert into galmeliohrms_attendance (employeeid, checkin, checkout, ispresent, tenantid) values (@e, @c, @o, true, 1)", ("e", employee), ("c", DateTime.Today.AddDays(-day).AddHours(10)), ("o", DateTime.Today.AddDays(-day).AddHours(18)));
             var result = await _host.PostAsync("/action/galmelio/hrms/attendance/attendancerules");
             Assert.Equal("Successfully", (string)result["Message"]);
-            Assert.Equal(4m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
-            Assert.Equal(1m, Convert.ToDecimal(await Sql("select usedleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
-            Assert.Equal(3L, Convert.ToInt64(await Sql("select numberofdeviations from galmeliohrms_attendancerulelogs where employeeid = @e and leavetypeid = @t", ("e", employee), ("t", leaveType))));
+            Assert.Equal(4m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
+            Assert.Equal(1m, Convert.ToDecimal(await SqlAsync("select usedleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
+            Assert.Equal(3L, await IdAsync("select numberofdeviations from galmeliohrms_attendancerulelogs where employeeid = @e and leavetypeid = @t", ("e", employee), ("t", leaveType)));
         }
 
         [Fact]
@@ -122,9 +119,9 @@ namespace Galmelio.Tests.HRMS
         public async Task AbsenteeIsLossOfPayUnlessAnApprovedLeaveCoversTheDay()
         {
             var employee = NewId();
-            var status = Convert.ToInt64(await Sql("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid"));
-            var approved = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status)));
-            await Sql("insert into galmeliohrms_leaverequests (employeeid, leavetypeid, fromdate, todate, noofdays, durationtype, stageid, tenantid) values (@e, 1, '2026-02-10', '2026-02-10', 1, 1, @s, 1)", ("e", employee), ("s", approved));
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
+            var approved = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status));
+            await SqlAsync("insert into galmeliohrms_leaverequests (employeeid, leavetypeid, fromdate, todate, noofdays, durationtype, stageid, tenantid) values (@e, 1, '2026-02-10', '2026-02-10', 1, 1, @s, 1)", ("e", employee), ("s", approved));
             var onLeave = await _host.PostAsync(Forms + "AttendanceAbsenteesActionProvider", new { requestObject = new { employeeid = employee, empcode = "E1", checkin = "2026-02-10T00:00:00" } });
             Assert.Null(onLeave["Result"]["Obj"]["islop"]);
             var absent = await _host.PostAsync(Forms + "AttendanceAbsenteesActionProvider", new { requestObject = new { employeeid = employee, empcode = "E1", checkin = "2026-02-11T00:00:00" } });
@@ -135,13 +132,13 @@ namespace Galmelio.Tests.HRMS
         public async Task RegularizationRequestAndAttendanceLogOfTheDay()
         {
             var employee = await NewEmployeeAsync();
-            var attendance = Convert.ToInt64(await Sql("insert into galmeliohrms_attendance (employeeid, checkin, checkout, ispresent, tenantid) values (@e, '2026-02-02 09:00', '2026-02-02 18:00', true, 1) returning attendanceid", ("e", employee)));
+            var attendance = await IdAsync("insert into galmeliohrms_attendance (employeeid, checkin, checkout, ispresent, tenantid) values (@e, '2026-02-02 09:00', '2026-02-02 18:00', true, 1) returning attendanceid", ("e", employee));
             await _host.PostAsync(Forms + "AttendancePostActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_attendance", Parameters = new { attendanceid = attendance, checkin = "2026-02-02T09:00:00", checkout = "2026-02-02T18:00:00", totalminutes = 540 } } }, RequestObj = new { employeeid = employee } } });
-            Assert.Equal(540, Convert.ToInt32(await Sql("select totalminutes from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))));
-            var regularization = Convert.ToInt64(await Sql("insert into galmeliohrms_attendanceregularization (employeeid, reason, statusid, tenantid) values (@e, 'Late bus', 1, 1) returning regularizationid", ("e", employee)));
+            Assert.Equal(540, Convert.ToInt32(await SqlAsync("select totalminutes from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))));
+            var regularization = await IdAsync("insert into galmeliohrms_attendanceregularization (employeeid, reason, statusid, tenantid) values (@e, 'Late bus', 1, 1) returning regularizationid", ("e", employee));
             var attendanceJson = "[{\"AttendanceId\":" + attendance + ",\"Date\":\"2026-02-02T00:00:00\",\"CheckIn\":\"2026-02-02T09:30:00\",\"CheckOut\":\"2026-02-02T18:00:00\",\"Description\":\"late\"}]";
             await _host.PostAsync(Forms + "AttendanceRequestActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_attendanceregularization", Parameters = new { regularizationid = regularization } } }, RequestObj = new { employeeid = employee, regularizationid = regularization, attendance = attendanceJson } } });
-            Assert.Equal(510, Convert.ToInt32(await Sql("select totalminutes from galmeliohrms_regularizationapproval where regularizationid = @r and attendanceid = @a", ("r", regularization), ("a", attendance))));
+            Assert.Equal(510, Convert.ToInt32(await SqlAsync("select totalminutes from galmeliohrms_regularizationapproval where regularizationid = @r and attendanceid = @a", ("r", regularization), ("a", attendance))));
         }
 
         [Fact]
@@ -158,27 +155,27 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task GeofenceAndDefaultAttendanceGroupsTakeTheirEmployees()
         {
-            var fence = Convert.ToInt64(await Sql("insert into galmeliohrms_geofencing (radius, tenantid) values (100, 1) returning geofencingid"));
-            var form = Convert.ToInt64(await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) values ('GeoFencingUsers', 'galmeliohrms_geofencingusers', 'geofencinguserid', 1) returning formid"));
+            var fence = await IdAsync("insert into galmeliohrms_geofencing (radius, tenantid) values (100, 1) returning geofencingid");
+            var form = await IdAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) values ('GeoFencingUsers', 'galmeliohrms_geofencingusers', 'geofencinguserid', 1) returning formid");
             long a = NewId(), b = NewId();
             var added = await _host.PostAsync("/action/galmelio/hrms/attendence/addgeofencinguser", new { formid = form, geofencingid = fence, userid = a });
             Assert.True((bool)added["Success"]);
-            Assert.Equal(a, Convert.ToInt64(await Sql("select userid from galmeliohrms_geofencingusers where geofencingid = @f", ("f", fence))));
+            Assert.Equal(a, await IdAsync("select userid from galmeliohrms_geofencingusers where geofencingid = @f", ("f", fence)));
             await _host.PostAsync(Forms + "GeoFencingUserPreActionProvider", new { requestObject = new { tagids = "0", departmentids = "0", employeeids = b.ToString(), geofencingid = fence, applicablefor = 2 } });
-            Assert.Equal(b, Convert.ToInt64(await Sql("select string_agg(userid::text, ',') from galmeliohrms_geofencingusers where geofencingid = @f", ("f", fence))));
+            Assert.Equal(b, await IdAsync("select string_agg(userid::text, ',') from galmeliohrms_geofencingusers where geofencingid = @f", ("f", fence)));
             var designation = NewId();
             var employee = await NewEmployeeAsync();
-            await Sql("update galmeliocrm_employees set designationid = @d where employeeid = @e", ("d", designation), ("e", employee));
-            var group = Convert.ToInt64(await Sql("insert into galmeliohrms_defaultattendgroups (groupname, designations, tenantid) values ('Field', @d, 1) returning attendgroupid", ("d", designation.ToString())));
+            await SqlAsync("update galmeliocrm_employees set designationid = @d where employeeid = @e", ("d", designation), ("e", employee));
+            var group = await IdAsync("insert into galmeliohrms_defaultattendgroups (groupname, designations, tenantid) values ('Field', @d, 1) returning attendgroupid", ("d", designation.ToString()));
             await _host.PostAsync(Forms + "IncludedEmployeesActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_defaultattendgroups", Parameters = new { attendgroupid = group, designations = designation.ToString() } } }, RequestObj = new { designations = designation.ToString() } } });
-            Assert.Equal(employee, Convert.ToInt64(await Sql("select employeeid from galmeliohrms_defaultattendees where attendgroupid = @g", ("g", group))));
+            Assert.Equal(employee, await IdAsync("select employeeid from galmeliohrms_defaultattendees where attendgroupid = @g", ("g", group)));
         }
 
         private static async Task<(long Employee, long Shift)> EmployeeOnShiftAsync()
         {
             var branch = NewId();
             var employee = await NewEmployeeAsync(branch);
-            var shift = Convert.ToInt64(await Sql("insert into galmeliohrms_shifts (shiftname, stageid, branches, fromtime, totime, tenantid) values ('Day', (select stageid from galmeliocrm_employees where employeeid = @e), @b, '2000-01-01 09:00', '2000-01-01 18:00', 1) returning shiftid", ("e", employee), ("b", branch.ToString())));
+            var shift = await IdAsync("insert into galmeliohrms_shifts (shiftname, stageid, branches, fromtime, totime, tenantid) values ('Day', (select stageid from galmeliocrm_employees where employeeid = @e), @b, '2000-01-01 09:00', '2000-01-01 18:00', 1) returning shiftid", ("e", employee), ("b", branch.ToString()));
             return (employee, shift);
         }
 
@@ -188,15 +185,15 @@ namespace Galmelio.Tests.HRMS
             var (absent, shift) = await EmployeeOnShiftAsync();
             var (onLeave, _) = await EmployeeOnShiftAsync();
             var day = new DateTime(2100 + Random.Shared.Next(0, 800), 2, 3);
-            await Sql("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, issytemgenerated, tenantid) values (@d, @s, true, true, 1)", ("d", day), ("s", shift));
-            await Sql("insert into galmeliohrms_leaverequests (employeeid, leavetypeid, fromdate, todate, noofdays, durationtype, stageid, tenantid) values (@e, 1, @d, @d, 1, 1, (select stageid from galmeliocrm_employees where employeeid = @e), 1)", ("e", onLeave), ("d", day));
+            await SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, issytemgenerated, tenantid) values (@d, @s, true, true, 1)", ("d", day), ("s", shift));
+            await SqlAsync("insert into galmeliohrms_leaverequests (employeeid, leavetypeid, fromdate, todate, noofdays, durationtype, stageid, tenantid) values (@e, 1, @d, @d, 1, 1, (select stageid from galmeliocrm_employees where employeeid = @e), 1)", ("e", onLeave), ("d", day));
             // The job goes over every approved employee of the database: other tests' employees are parked outside an approved stage.
-            await Sql("update galmeliocrm_employees set stageid = null where employeeid not in (@a, @l)", ("a", absent), ("l", onLeave));
+            await SqlAsync("update galmeliocrm_employees set stageid = null where employeeid not in (@a, @l)", ("a", absent), ("l", onLeave));
             await _host.PostAsync($"/action/galmelio/hrms/Attendance/saveAbsentees?Date={day:yyyy-MM-dd}");
-            Assert.True((bool)await Sql("select islop from galmeliohrms_attendance where employeeid = @e and checkin = @d and not ispresent", ("e", absent), ("d", day)));
-            Assert.False((bool)await Sql("select islop from galmeliohrms_attendance where employeeid = @e and checkin = @d and not ispresent", ("e", onLeave), ("d", day)));
+            Assert.True((bool)await SqlAsync("select islop from galmeliohrms_attendance where employeeid = @e and checkin = @d and not ispresent", ("e", absent), ("d", day)));
+            Assert.False((bool)await SqlAsync("select islop from galmeliohrms_attendance where employeeid = @e and checkin = @d and not ispresent", ("e", onLeave), ("d", day)));
             var lop = await _host.PostAsync(Forms + "LopPreActionProvider", new { requestObject = new { employeeid = absent, description = "No show", checkin = day.AddDays(0).ToString("yyyy-MM-dd") } });
-            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliohrms_attendance where employeeid = @e and checkin = @d", ("e", absent), ("d", day))));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliohrms_attendance where employeeid = @e and checkin = @d", ("e", absent), ("d", day)));
         }
 
         [Fact]
@@ -214,34 +211,34 @@ namespace Galmelio.Tests.HRMS
         public async Task ApprovedRegularizationMovesToTheApprovedStageAndWritesTheDay()
         {
             var (employee, _) = await EmployeeOnShiftAsync();
-            await Sql("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_HRMs_Attendance_App_Attendance', 'galmeliohrms_attendance', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_Attendance_App_Attendance')");
-            await Sql("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_HRMs_Regularization_App_Regularization', 'galmeliohrms_attendanceregularization', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_Regularization_App_Regularization')");
-            var app = Convert.ToInt64(await Sql("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_Regularization_App_Regularization'"));
-            var draft = Convert.ToInt64(await Sql("insert into unibase_stages (installedappid, stagename, tenantid) values (@a, 'Draft', 1) returning stageid", ("a", app)));
-            var approved = Convert.ToInt64(await Sql("insert into unibase_stages (installedappid, stagename, tenantid) values (@a, 'Approved', 1) returning stageid", ("a", app)));
+            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_HRMs_Attendance_App_Attendance', 'galmeliohrms_attendance', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_Attendance_App_Attendance')");
+            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_HRMs_Regularization_App_Regularization', 'galmeliohrms_attendanceregularization', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_Regularization_App_Regularization')");
+            var app = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_Regularization_App_Regularization'");
+            var draft = await IdAsync("insert into unibase_stages (installedappid, stagename, tenantid) values (@a, 'Draft', 1) returning stageid", ("a", app));
+            var approved = await IdAsync("insert into unibase_stages (installedappid, stagename, tenantid) values (@a, 'Approved', 1) returning stageid", ("a", app));
             var guid = Guid.NewGuid().ToString();
-            var regularization = Convert.ToInt64(await Sql("insert into galmeliohrms_attendanceregularization (employeeid, reason, installedappid, stageid, versionguid, statusid, tenantid) values (@e, 'Forgot', @a, @s, @g, 1, 1) returning regularizationid", ("e", employee), ("a", app), ("s", draft), ("g", guid)));
+            var regularization = await IdAsync("insert into galmeliohrms_attendanceregularization (employeeid, reason, installedappid, stageid, versionguid, statusid, tenantid) values (@e, 'Forgot', @a, @s, @g, 1, 1) returning regularizationid", ("e", employee), ("a", app), ("s", draft), ("g", guid));
             var attendanceJson = "[{\"AttendanceId\":0,\"Date\":\"2026-01-02T00:00:00\",\"CheckIn\":\"2026-01-02T09:00:00\",\"CheckOut\":\"2026-01-02T18:00:00\",\"IsApproved\":true,\"Description\":\"ok\"}]";
             await _host.PostAsync(Forms + "AttendanceApprovalActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_attendanceregularization", Parameters = new { regularizationid = regularization } } }, RequestObj = new { employeeid = employee, regularizationid = regularization, attendance = attendanceJson } } });
-            Assert.Equal(approved, Convert.ToInt64(await Sql("select stageid from galmeliohrms_attendanceregularization where regularizationid = @r", ("r", regularization))));
-            Assert.Equal(540, Convert.ToInt32(await Sql("select totalminutes from galmeliohrms_attendance where employeeid = @e and refid = @r", ("e", employee), ("r", regularization))));
+            Assert.Equal(approved, await IdAsync("select stageid from galmeliohrms_attendanceregularization where regularizationid = @r", ("r", regularization)));
+            Assert.Equal(540, Convert.ToInt32(await SqlAsync("select totalminutes from galmeliohrms_attendance where employeeid = @e and refid = @r", ("e", employee), ("r", regularization))));
         }
         [Fact]
         public async Task GeofenceUserChecksInInsideTheFenceAndOutAwayFromIt()
         {
             var employee = await NewEmployeeAsync();
-            await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Extension_HRMs_Regularization_App_Attendance_CreateForm', 'galmeliohrms_attendance', 'attendanceid', 1 where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_HRMs_Regularization_App_Attendance_CreateForm')");
-            var form = Convert.ToInt64(await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) values ('GeoFencingUsers', 'galmeliohrms_geofencingusers', 'geofencinguserid', 1) returning formid"));
-            var fence = Convert.ToInt64(await Sql("insert into galmeliohrms_geofencing (radius, latitude, longitude, tenantid) values (200, 17.385, 78.4867, 1) returning geofencingid"));
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Extension_HRMs_Regularization_App_Attendance_CreateForm', 'galmeliohrms_attendance', 'attendanceid', 1 where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_HRMs_Regularization_App_Attendance_CreateForm')");
+            var form = await IdAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) values ('GeoFencingUsers', 'galmeliohrms_geofencingusers', 'geofencinguserid', 1) returning formid");
+            var fence = await IdAsync("insert into galmeliohrms_geofencing (radius, latitude, longitude, tenantid) values (200, 17.385, 78.4867, 1) returning geofencingid");
             var added = await _host.PostAsync("/action/galmelio/hrms/attendence/addgeofencinguser", new { formid = form, geofencingid = fence, userid = employee });
             Assert.True((bool)added["Success"]);
             await _host.PostAsync("/action/galmelio/hrms/attendence/saveattendancebygeofencing", new { UserId = employee, Locations = "[{\"Latitude\":17.3851,\"Longitude\":78.4868,\"TrackingTime\":\"2026-02-03T09:00:00\"}]" });
-            var attendance = Convert.ToInt64(await Sql("select attendanceid from galmeliohrms_attendance where employeeid = @e and geofencingid = @f", ("e", employee), ("f", fence)));
-            Assert.Equal(DateTime.MinValue, Convert.ToDateTime(await Sql("select checkout from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))));
+            var attendance = await IdAsync("select attendanceid from galmeliohrms_attendance where employeeid = @e and geofencingid = @f", ("e", employee), ("f", fence));
+            Assert.Equal(DateTime.MinValue, Convert.ToDateTime(await SqlAsync("select checkout from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))));
             var result = await _host.PostAsync("/action/galmelio/hrms/attendence/saveattendancebygeofencing", new { UserId = employee, Locations = "[{\"Latitude\":17.3951,\"Longitude\":78.4867,\"TrackingTime\":\"2026-02-03T18:00:00\"}]" });
             Assert.Equal("Attendance saved for user location", (string)result["Message"]);
-            Assert.True(Convert.ToDateTime(await Sql("select checkout from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))) > DateTime.MinValue);
-            Assert.True(Convert.ToDateTime(await Sql("select checkout from galmeliohrms_attendance where attendanceid = @a", ("a", attendance))) > DateTime.MinValue);
+            Assert.True(Convert.ToDateTime(await SqlAsync("select checkout from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))) > DateTime.MinValue);
+            Assert.True(Convert.ToDateTime(await SqlAsync("select checkout from galmeliohrms_attendance where attendanceid = @a", ("a", attendance))) > DateTime.MinValue);
         }
 
         [Fact]
@@ -249,17 +246,17 @@ namespace Galmelio.Tests.HRMS
         {
             var (employee, shift) = await EmployeeOnShiftAsync();
             var guid = Guid.NewGuid().ToString();
-            await Sql("update galmeliocrm_employees set versionguid = @g where employeeid = @e", ("g", guid), ("e", employee));
+            await SqlAsync("update galmeliocrm_employees set versionguid = @g where employeeid = @e", ("g", guid), ("e", employee));
             var leaveType = NewId();
-            var policy = Convert.ToInt64(await Sql("insert into galmeliohrms_leavepolicies (policyname, allemployees, tenantid) values ('All', true, 1) returning leavepolicyid"));
-            await Sql("insert into galmeliohrms_policyleavetypes (leavepolicyid, leavetypeid, days, tenantid) values (@p, @t, 12, 1)", ("p", policy), ("t", leaveType));
-            var onboard = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Onboard', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(3))));
+            var policy = await IdAsync("insert into galmeliohrms_leavepolicies (policyname, allemployees, tenantid) values ('All', true, 1) returning leavepolicyid");
+            await SqlAsync("insert into galmeliohrms_policyleavetypes (leavepolicyid, leavetypeid, days, tenantid) values (@p, @t, 12, 1)", ("p", policy), ("t", leaveType));
+            var onboard = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Onboard', @s, 1) returning stageid", ("s", await StageStatusAsync(3)));
             await _host.PostAsync("/field/Galmelio.HRMS.Providers.ActionProviders.EmployeeShiftAndLeavePolicyAssignActionProvider?event=changed", new { versionguid = guid, oldId = 0, newId = onboard });
-            Assert.Equal(12m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where userid = @e and leavetypeid = @t", ("e", employee), ("t", leaveType))));
-            Assert.Equal(shift, Convert.ToInt64(await Sql("select shiftid from galmeliohrms_employeeshifts where employeeid = @e", ("e", employee))));
+            Assert.Equal(12m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where userid = @e and leavetypeid = @t", ("e", employee), ("t", leaveType))));
+            Assert.Equal(shift, await IdAsync("select shiftid from galmeliohrms_employeeshifts where employeeid = @e", ("e", employee)));
             var (other, otherShift) = await EmployeeOnShiftAsync();
             await _host.PostAsync("/form/Galmelio.HRMS.Providers.EmployeeShiftAssignActionProvider", new { requestObject = new { DocParameters = new object[0], RequestObj = new { employeeid = other, designationid = 0, branchid = 0 } } });
-            Assert.Equal(otherShift, Convert.ToInt64(await Sql("select shiftid from galmeliohrms_employeeshifts where employeeid = @e", ("e", other))));
+            Assert.Equal(otherShift, await IdAsync("select shiftid from galmeliohrms_employeeshifts where employeeid = @e", ("e", other)));
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.HRMS
 {
@@ -18,8 +19,8 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task StatutoryComponentsAreTheEmployeesOwn()
         {
-            var employee = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliohrms_statutorycomponents (employeeid, pfaccountnumber, uannumber, pfenabled, statusid, tenantid) values (@e, 'PF-1', 100200300, true, 1, 1), (@o, 'PF-2', 1, false, 1, 1)",
+            var employee = NewId();
+            await SqlAsync("insert into galmeliohrms_statutorycomponents (employeeid, pfaccountnumber, uannumber, pfenabled, statusid, tenantid) values (@e, 'PF-1', 100200300, true, 1, 1), (@o, 'PF-2', 1, false, 1, 1)",
                 ("e", employee), ("o", employee + 1));
             var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/employees/getstatutorycomponentsbyemployeeid?employeeid={employee}"))["Result"];
             var row = Assert.Single(rows);
@@ -31,9 +32,9 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task CandidateByIdGivesTheOfferAndTheNextPhaseFollowsTheIndex()
         {
-            var offer = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_joboffers (designationid, tenantid) values (null, 1) returning jobofferid"));
-            var candidate = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_candidateinformation (jobofferid, phaseid, genderid, firstname, tenantid) values (@o, 11, 2, 'Kiran', 1) returning candidateid", ("o", offer)));
-            await HostFixture.SqlAsync("insert into galmeliohrms_hiringphases (jobofferid, phaseid, indexno, tenantid) values (@o, 11, 1, 1), (@o, 12, 2, 1), (@o + 1, 13, 2, 1)", ("o", offer));
+            var offer = await IdAsync("insert into galmeliohrms_joboffers (designationid, tenantid) values (null, 1) returning jobofferid");
+            var candidate = await IdAsync("insert into galmeliohrms_candidateinformation (jobofferid, phaseid, genderid, firstname, tenantid) values (@o, 11, 2, 'Kiran', 1) returning candidateid", ("o", offer));
+            await SqlAsync("insert into galmeliohrms_hiringphases (jobofferid, phaseid, indexno, tenantid) values (@o, 11, 1, 1), (@o, 12, 2, 1), (@o + 1, 13, 2, 1)", ("o", offer));
             var row = Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/hrms/candidates/getcandidatebyid?candidateid={candidate}"))["Result"]);
             Assert.Equal("Kiran", (string)row["firstname"]);
             Assert.Equal("Female", (string)row["gender"]);
@@ -52,9 +53,9 @@ namespace Galmelio.Tests.HRMS
             var work = JsonConvert.SerializeObject(new[] { new { todate = "2024-01-01", fromdate = "2022-01-01", designation = "2", company = "Acme" } });
             var result = await _host.PostAsync("/action/galmelio/hrms/candidate/savecandidate", new { candidate, educationList = education, workExperienceList = work });
             Assert.Equal("Candidate Saved Sucessfully", (string)result["Message"]);
-            var id = Convert.ToInt64(await HostFixture.SqlAsync("select candidateid from galmeliohrms_candidateinformation where firstname = @n", ("n", name)));
-            Assert.Equal("BTech", (string)await HostFixture.SqlAsync("select degree from galmeliohrms_candidateeducationdetails where candidateid = @c", ("c", id)));
-            Assert.Equal("Acme", (string)await HostFixture.SqlAsync("select companyname from galmeliohrms_candidateworkexperience where candidateid = @c", ("c", id)));
+            var id = await IdAsync("select candidateid from galmeliohrms_candidateinformation where firstname = @n", ("n", name));
+            Assert.Equal("BTech", (string)await SqlAsync("select degree from galmeliohrms_candidateeducationdetails where candidateid = @c", ("c", id)));
+            Assert.Equal("Acme", (string)await SqlAsync("select companyname from galmeliohrms_candidateworkexperience where candidateid = @c", ("c", id)));
         }
 
         private const string Forms = "/form/Galmelio.HRMS.Providers.ActionProviders.";
@@ -62,9 +63,9 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task EpfAndEsiNumbersAreCheckedBeforeTheyAreKept()
         {
-            var employee = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var employee = NewId();
             var uan = Random.Shared.NextInt64(1_000_000_000, 9_999_999_999);
-            var existing = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_statutorycomponents (employeeid, pfaccountnumber, uannumber, pfenabled, statusid, tenantid) values (@e, 'PF-OLD', @u, true, 1, 1) returning statutorycomponentid", ("e", employee), ("u", uan - 1)));
+            var existing = await IdAsync("insert into galmeliohrms_statutorycomponents (employeeid, pfaccountnumber, uannumber, pfenabled, statusid, tenantid) values (@e, 'PF-OLD', @u, true, 1, 1) returning statutorycomponentid", ("e", employee), ("u", uan - 1));
             var wrong = await _host.PostAsync(Forms + "StatutoryComponentEPFActionProvider", new { requestObject = new { employeeid = employee, pfaccountnumber = "PF/8/002", uannumber = uan, pfenabled = true } }, ok: false);
             Assert.Equal("101", (string)wrong["Code"]);
             Assert.Equal("Please Enter Valid EPF Number", (string)wrong["Message"]);
@@ -82,33 +83,33 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task CandidateMovesPhaseAndIsQualifiedOnlyAtTheLastPhase()
         {
-            var offer = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_joboffers (tenantid) values (1) returning jobofferid"));
-            var candidate = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_candidateinformation (jobofferid, phaseid, firstname, tenantid) values (@o, 11, 'Kiran', 1) returning candidateid", ("o", offer)));
-            await HostFixture.SqlAsync("insert into galmeliohrms_hiringphases (jobofferid, phaseid, indexno, tenantid) values (@o, 11, 1, 1), (@o, 12, 2, 1)", ("o", offer));
+            var offer = await IdAsync("insert into galmeliohrms_joboffers (tenantid) values (1) returning jobofferid");
+            var candidate = await IdAsync("insert into galmeliohrms_candidateinformation (jobofferid, phaseid, firstname, tenantid) values (@o, 11, 'Kiran', 1) returning candidateid", ("o", offer));
+            await SqlAsync("insert into galmeliohrms_hiringphases (jobofferid, phaseid, indexno, tenantid) values (@o, 11, 1, 1), (@o, 12, 2, 1)", ("o", offer));
             await _host.PostAsync(Forms + "CandidatePostActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_candidateinformation", Parameters = new { candidateid = candidate, phaseid = 12 } } }, RequestObj = new { } } });
-            Assert.Equal(12L, Convert.ToInt64(await HostFixture.SqlAsync("select phaseid from galmeliohrms_candidatelogs where candidateid = @c", ("c", candidate))));
+            Assert.Equal(12L, await IdAsync("select phaseid from galmeliohrms_candidatelogs where candidateid = @c", ("c", candidate)));
             var early = await _host.PostAsync(Forms + "CandidateQualifiedActionProvider", new { requestObject = new { jobofferid = offer, candidateid = candidate, phaseid = 11, isqualified = true } }, ok: false);
             Assert.Equal("404", (string)early["Code"]);
-            await HostFixture.SqlAsync("update galmeliohrms_candidateinformation set phaseid = 12 where candidateid = @c", ("c", candidate));
+            await SqlAsync("update galmeliohrms_candidateinformation set phaseid = 12 where candidateid = @c", ("c", candidate));
             await _host.PostAsync(Forms + "CandidateQualifiedActionProvider", new { requestObject = new { jobofferid = offer, candidateid = candidate, phaseid = 12, isqualified = true } });
-            var interviewer = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var interviewer = NewId();
             await _host.PostAsync(Forms + "CandidateFollowers", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_candidatelogs", Parameters = new { candidateid = candidate, interviewerid = interviewer } } }, RequestObj = new { } } });
-            Assert.Equal(candidate, Convert.ToInt64(await HostFixture.SqlAsync("select followid from unibase_followers where contactid = @i", ("i", interviewer))));
+            Assert.Equal(candidate, await IdAsync("select followid from unibase_followers where contactid = @i", ("i", interviewer)));
         }
 
         [Fact]
         public async Task ShiftGoesToTheApprovedEmployeesOfItsBranch()
         {
-            var branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            var employee = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            var status = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid"));
-            var stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status)));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, tenantid) values (@e, 'Ravi', @b, 1)", ("e", employee), ("b", branch));
-            await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, tenantid) values (@e, 'Ravi', @s, 1)", ("e", employee), ("s", stage));
-            await HostFixture.SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@e, @b, 1)", ("e", employee), ("b", branch));
-            var shift = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_shifts (shiftname, tenantid) values ('Night', 1) returning shiftid"));
+            var branch = NewId();
+            var employee = NewId();
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
+            var stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, tenantid) values (@e, 'Ravi', @b, 1)", ("e", employee), ("b", branch));
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, tenantid) values (@e, 'Ravi', @s, 1)", ("e", employee), ("s", stage));
+            await SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@e, @b, 1)", ("e", employee), ("b", branch));
+            var shift = await IdAsync("insert into galmeliohrms_shifts (shiftname, tenantid) values ('Night', 1) returning shiftid");
             await _host.PostAsync(Forms + "EmployeeShiftActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_shifts", Parameters = new { shiftid = shift, departments = "0", branches = branch.ToString(), applicablefor = 2 } } }, RequestObj = new { } } });
-            Assert.Equal(employee, Convert.ToInt64(await HostFixture.SqlAsync("select employeeid from galmeliohrms_employeeshifts where shiftid = @s", ("s", shift))));
+            Assert.Equal(employee, await IdAsync("select employeeid from galmeliohrms_employeeshifts where shiftid = @s", ("s", shift)));
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.HRMS
 {
@@ -16,13 +17,13 @@ namespace Galmelio.Tests.HRMS
         public HolidaysTests(HostFixture host) { _host = host; }
 
         private static async Task<long> NewHolidayAsync(long shift, string date, string name) =>
-            Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_holidays (holidayname, holidaydate, shiftid, statusid, tenantid) values (@n, @d::timestamp + interval '9 hours', @s, 1, 1) returning holidayid",
-                ("n", name), ("d", date), ("s", shift)));
+            await IdAsync("insert into galmeliohrms_holidays (holidayname, holidaydate, shiftid, statusid, tenantid) values (@n, @d::timestamp + interval '9 hours', @s, 1, 1) returning holidayid",
+                ("n", name), ("d", date), ("s", shift));
 
         [Fact]
         public async Task HolidayByDateAndShiftMatchesTheDayOfThatShiftOnly()
         {
-            var shift = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var shift = NewId();
             var holiday = await NewHolidayAsync(shift, "2026-01-26", "Republic Day");
             await NewHolidayAsync(shift + 1, "2026-01-26", "Other shift");
             var result = (JObject)(await _host.GetAsync($"/select/galmelio/hrms/holidays/getholidaysbydateandShiftid?holidaydate=2026-01-26&shiftid={shift}"))["Result"];
@@ -33,7 +34,7 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task HolidayByDateAndShiftIsEmptyOnAnotherDay()
         {
-            var shift = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var shift = NewId();
             await NewHolidayAsync(shift, "2026-01-26", "Republic Day");
             var response = await _host.GetAsync($"/select/galmelio/hrms/holidays/getholidaysbydateandShiftid?holidaydate=2026-01-27&shiftid={shift}");
             Assert.Equal(JTokenType.Null, response["Result"].Type);
@@ -42,8 +43,8 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task HolidayCalendarGivesTheShiftsWeeklyOffs()
         {
-            var shift = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliohrms_holidayscalendar (shiftid, everysunday, statusid, tenantid) values (@s, true, 1, 1), (@o, false, 1, 1)", ("s", shift), ("o", shift + 1));
+            var shift = NewId();
+            await SqlAsync("insert into galmeliohrms_holidayscalendar (shiftid, everysunday, statusid, tenantid) values (@s, true, 1, 1), (@o, false, 1, 1)", ("s", shift), ("o", shift + 1));
             var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/holidays/getholidaycalendar?shiftid={shift}"))["Result"];
             var row = Assert.Single(rows);
             Assert.True((bool)row["everysunday"]);
@@ -52,8 +53,8 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task CalendarWeekItemsGiveTheShiftsWeeksInOrder()
         {
-            var shift = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliohrms_calendarweekitems (shiftid, weekid, saturday, statusid, tenantid) values (@s, 2, true, 1, 1), (@s, 4, true, 1, 1)", ("s", shift));
+            var shift = NewId();
+            await SqlAsync("insert into galmeliohrms_calendarweekitems (shiftid, weekid, saturday, statusid, tenantid) values (@s, 2, true, 1, 1), (@s, 4, true, 1, 1)", ("s", shift));
             var rows = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/holidays/getcalendarweekitems?shiftid={shift}"))["Result"];
             Assert.Equal(new[] { 2, 4 }, rows.Select(r => (int)r["weekid"]).ToArray());
         }
@@ -61,29 +62,27 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task HolidayDatesOfALeaveLeaveOutTheNamedHolidaysAndWeekendsOfTheEmployeesShift()
         {
-            var employee = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            var policy = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            var shift = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_shifts (shiftname, statusid, tenantid) values ('General', 1, 1) returning shiftid"));
-            await HostFixture.SqlAsync("insert into galmeliohrms_employeeshifts (employeeid, shiftid, tenantid) values (@e, @s, 1)", ("e", employee), ("s", shift));
-            await HostFixture.SqlAsync("insert into galmeliohrms_policysettings (leavepolicyid, isholidaycountasleave, isweekendcountasleave, tenantid) values (@p, 2, 2, 1)", ("p", policy));
+            var employee = NewId();
+            var policy = NewId();
+            var shift = await IdAsync("insert into galmeliohrms_shifts (shiftname, statusid, tenantid) values ('General', 1, 1) returning shiftid");
+            await SqlAsync("insert into galmeliohrms_employeeshifts (employeeid, shiftid, tenantid) values (@e, @s, 1)", ("e", employee), ("s", shift));
+            await SqlAsync("insert into galmeliohrms_policysettings (leavepolicyid, isholidaycountasleave, isweekendcountasleave, tenantid) values (@p, 2, 2, 1)", ("p", policy));
             await NewHolidayAsync(shift, "2026-01-26", "Republic Day");
-            await HostFixture.SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isweekend, tenantid) values ('2026-01-25', @s, true, 1), ('2026-01-27', @s, false, 1)", ("s", shift));
+            await SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isweekend, tenantid) values ('2026-01-25', @s, true, 1), ('2026-01-27', @s, false, 1)", ("s", shift));
             var result = await _host.GetAsync($"/select/galmelio/hrms/holidays/getholidaydates?fromdate=2026-01-23&todate=2026-01-27&leavepolicyid={policy}&employeeid={employee}");
             Assert.Equal("3", (string)result["Result"]);
         }
 
         private const string Forms = "/form/Galmelio.HRMS.Providers.ActionProviders.";
 
-        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         [Fact]
         public async Task ShiftCalendarKeepsItsWeeklyOffsAndWeekItems()
         {
             var shift = NewId();
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_HRMs_ShiftSchedule_App_ShiftSchedule', 'galmeliohrms_shifts', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_ShiftSchedule_App_ShiftSchedule')");
+            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_HRMs_ShiftSchedule_App_ShiftSchedule', 'galmeliohrms_shifts', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_ShiftSchedule_App_ShiftSchedule')");
             var calendar = "[{\"AllWeeks\":\"[{\\\"AllSundays\\\":true}]\",\"FirstWeek\":\"[]\",\"SecondWeek\":\"[{\\\"Saturday\\\":true}]\",\"ThirdWeek\":\"[]\",\"FourthWeek\":\"[{\\\"Saturday\\\":true}]\",\"FifthWeek\":\"[]\"}]";
             await _host.PostAsync(Forms + "HolidayCalendarActionProvider", new { defaultPKValue = shift, requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_shifts", Parameters = new Dictionary<string, object> { ["shiftid"] = shift, ["__Id"] = 0 } } }, RequestObj = new { Calendar = calendar } } });
-            Assert.True((bool)await HostFixture.SqlAsync("select everysunday from galmeliohrms_holidayscalendar where shiftid = @s", ("s", shift)));
+            Assert.True((bool)await SqlAsync("select everysunday from galmeliohrms_holidayscalendar where shiftid = @s", ("s", shift)));
             var weeks = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/holidays/getcalendarweekitems?shiftid={shift}"))["Result"];
             Assert.Equal(new[] { 2, 4 }, weeks.Select(r => (int)r["weekid"]).ToArray());
         }
@@ -93,23 +92,23 @@ namespace Galmelio.Tests.HRMS
         {
             var shift = NewId();
             var day = new DateTime(2100 + Random.Shared.Next(0, 800), 3, 14);
-            await HostFixture.SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, issytemgenerated, tenantid) values (@d, @s, true, true, 1)", ("d", day), ("s", shift));
-            var request = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_holidayrequests (holidayname, fromdate, todate, tenantid) values ('Holi', @d, @d, 1) returning holidayrequestid", ("d", day)));
+            await SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, issytemgenerated, tenantid) values (@d, @s, true, true, 1)", ("d", day), ("s", shift));
+            var request = await IdAsync("insert into galmeliohrms_holidayrequests (holidayname, fromdate, todate, tenantid) values ('Holi', @d, @d, 1) returning holidayrequestid", ("d", day));
             await _host.PostAsync(Forms + "HolidayDatesActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_holidayrequests", Parameters = new { holidayrequestid = request, holidayname = "Holi", fromdate = day.ToString("yyyy-MM-dd"), todate = day.ToString("yyyy-MM-dd"), branches = "0", applicablefor = 1, shifts = shift } } }, RequestObj = new { } } });
-            Assert.Equal("Holi", (string)await HostFixture.SqlAsync("select holidayname from galmeliohrms_holidays where shiftid = @s", ("s", shift)));
-            Assert.False((bool)await HostFixture.SqlAsync("select isworkingday from galmeliohrms_holidays where shiftid = @s", ("s", shift)));
+            Assert.Equal("Holi", (string)await SqlAsync("select holidayname from galmeliohrms_holidays where shiftid = @s", ("s", shift)));
+            Assert.False((bool)await SqlAsync("select isworkingday from galmeliohrms_holidays where shiftid = @s", ("s", shift)));
         }
 
         [Fact]
         public async Task ExceptionalWorkingDayIsRefusedOnADateAlreadyTaken()
         {
             var day = new DateTime(2100 + Random.Shared.Next(0, 800), 1, 5);
-            await HostFixture.SqlAsync("insert into galmeliohrms_exceptionworkingdays (date, applicable, tenantid) values (@d, 1, 1)", ("d", day));
+            await SqlAsync("insert into galmeliohrms_exceptionworkingdays (date, applicable, tenantid) values (@d, 1, 1)", ("d", day));
             var taken = await _host.PostAsync(Forms + "ExceptionalWorkingDayActionProvider", new { requestObject = new { date = day.ToString("yyyy-MM-dd"), exceptionworkingdayid = 0, applicable = 2, shifts = "0" } }, ok: false);
             Assert.Equal("A Working Day record for the selected date has already been created with the same date.", (string)taken["Message"]);
             var branch = NewId().ToString();
-            var shift = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliohrms_shifts (shiftname, branches, tenantid) values ('Day', @b, 1) returning shiftid", ("b", branch)));
-            await HostFixture.SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isweekend, tenantid) values (@d, @s, true, 1)", ("d", day.AddDays(1)), ("s", shift));
+            var shift = await IdAsync("insert into galmeliohrms_shifts (shiftname, branches, tenantid) values ('Day', @b, 1) returning shiftid", ("b", branch));
+            await SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isweekend, tenantid) values (@d, @s, true, 1)", ("d", day.AddDays(1)), ("s", shift));
             var free = await _host.PostAsync(Forms + "ExceptionalWorkingDayActionProvider", new { requestObject = new { date = day.AddDays(1).ToString("yyyy-MM-dd"), exceptionworkingdayid = 0, applicable = 1, branches = branch } });
             Assert.Equal("success", (string)free["Message"]);
         }
@@ -119,13 +118,13 @@ namespace Galmelio.Tests.HRMS
         {
             var shift = NewId();
             var day = new DateTime(2100 + Random.Shared.Next(0, 800), 1, 5);
-            await HostFixture.SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isweekend, tenantid) values (@d, @s, true, 1)", ("d", day), ("s", shift));
+            await SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isweekend, tenantid) values (@d, @s, true, 1)", ("d", day), ("s", shift));
             var guid = Guid.NewGuid().ToString();
-            await HostFixture.SqlAsync("insert into galmeliohrms_exceptionworkingdays (date, applicable, shifts, versionguid, tenantid) values (@d, 2, @s, @g, 1)", ("d", day), ("s", shift.ToString()), ("g", guid));
-            var confirmed = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Confirmed', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(2))));
+            await SqlAsync("insert into galmeliohrms_exceptionworkingdays (date, applicable, shifts, versionguid, tenantid) values (@d, 2, @s, @g, 1)", ("d", day), ("s", shift.ToString()), ("g", guid));
+            var confirmed = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Confirmed', @ss, 1) returning stageid", ("ss", await StageStatusAsync(2)));
             await _host.PostAsync("/field/Galmelio.HRMS.Providers.ActionProviders.ExceptionalWorkingDayStageChangeActionProvider?event=changed", new { versionguid = guid, oldId = 0, newId = confirmed });
-            Assert.True((bool)await HostFixture.SqlAsync("select isworkingday from galmeliohrms_holidays where shiftid = @s", ("s", shift)));
-            Assert.False((bool)await HostFixture.SqlAsync("select isweekend from galmeliohrms_holidays where shiftid = @s", ("s", shift)));
+            Assert.True((bool)await SqlAsync("select isworkingday from galmeliohrms_holidays where shiftid = @s", ("s", shift)));
+            Assert.False((bool)await SqlAsync("select isweekend from galmeliohrms_holidays where shiftid = @s", ("s", shift)));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.HRMS
 {
@@ -14,11 +15,9 @@ namespace Galmelio.Tests.HRMS
 
         public LeavesTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
         private static async Task<long> NewBalanceAsync(long user, long leaveType, decimal available, int year) =>
-            Convert.ToInt64(await Sql("insert into galmeliohrms_userleaves (userid, leavetypeid, leavepolicyid, applicableyear, availableleaves, balanceleaves, usedleaves, currentlybooked, tenantid) values (@u, @t, 1, @y, @a, @a, 0, 0, 1) returning userleaveid",
-                ("u", user), ("t", leaveType), ("y", year), ("a", available)));
+            await IdAsync("insert into galmeliohrms_userleaves (userid, leavetypeid, leavepolicyid, applicableyear, availableleaves, balanceleaves, usedleaves, currentlybooked, tenantid) values (@u, @t, 1, @y, @a, @a, 0, 0, 1) returning userleaveid",
+                ("u", user), ("t", leaveType), ("y", year), ("a", available));
 
         private static long NewUser() => 900000 + new Random().Next(90000);
 
@@ -50,8 +49,8 @@ namespace Galmelio.Tests.HRMS
             var balance = await NewBalanceAsync(user, 3, 5, DateTime.Now.Year);
             var batch = "[{\"EmployeeId\":" + user + ",\"LeaveTypeId\":3,\"ExistingBalance\":5,\"NewBalance\":14,\"Reason\":\"carry forward\"}]";
             await _host.PostAsync("/form/Galmelio.HRMS.Providers.ActionProviders.EmployeeManualBalanceActionProvider", new { requestObject = new { DocParameters = new object[0], RequestObj = new { ManualBalance = batch } } });
-            Assert.Equal(14m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
-            Assert.Equal(5m, Convert.ToDecimal(await Sql("select existingbalance from galmeliohrms_userleavebalancelog where userid = @u and newbalance = 14", ("u", user))));
+            Assert.Equal(14m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
+            Assert.Equal(5m, Convert.ToDecimal(await SqlAsync("select existingbalance from galmeliohrms_userleavebalancelog where userid = @u and newbalance = 14", ("u", user))));
         }
 
         [Fact]
@@ -69,36 +68,34 @@ namespace Galmelio.Tests.HRMS
         {
             var user = NewUser();
             var policy = NewUser();
-            var balance = Convert.ToInt64(await Sql("insert into galmeliohrms_userleaves (userid, leavetypeid, leavepolicyid, applicableyear, totalleaves, availableleaves, balanceleaves, usedleaves, tenantid) values (@u, 4, @p, @y, 10, 8, 8, 2, 1) returning userleaveid", ("u", user), ("p", policy), ("y", DateTime.Now.Year)));
+            var balance = await IdAsync("insert into galmeliohrms_userleaves (userid, leavetypeid, leavepolicyid, applicableyear, totalleaves, availableleaves, balanceleaves, usedleaves, tenantid) values (@u, 4, @p, @y, 10, 8, 8, 2, 1) returning userleaveid", ("u", user), ("p", policy), ("y", DateTime.Now.Year));
             await _host.PostAsync("/form/Galmelio.HRMS.Providers.ActionProviders.LeavePolicyActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_policyleavetypes", Parameters = new Dictionary<string, object> { ["days"] = 12, ["leavetypeid"] = 4, ["leavepolicyid"] = policy, ["__Id"] = 1 } } }, RequestObj = new { oldleavetypeid = 4 } } });
-            Assert.Equal(12m, Convert.ToDecimal(await Sql("select totalleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
-            Assert.Equal(10m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
+            Assert.Equal(12m, Convert.ToDecimal(await SqlAsync("select totalleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
+            Assert.Equal(10m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
         }
 
         private const string Forms = "/form/Galmelio.HRMS.Providers.ActionProviders.";
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
 
         [Fact]
         public async Task LeaveBooksTheWorkingDaysAndRejectingItGivesThemBack()
         {
             var user = NewUser();
             var policy = NewUser();
-            var balance = await Id("insert into galmeliohrms_userleaves (userid, leavetypeid, leavepolicyid, applicableyear, availableleaves, balanceleaves, usedleaves, currentlybooked, tenantid) values (@u, 1, @p, @y, 10, 10, 0, 0, 1) returning userleaveid", ("u", user), ("p", policy), ("y", DateTime.Now.Year));
-            await Sql("insert into galmeliohrms_policysettings (leavepolicyid, isholidaycountasleave, isweekendcountasleave, tenantid) values (@p, 2, 2, 1)", ("p", policy));
-            var shift = await Id("insert into galmeliohrms_shifts (shiftname, statusid, tenantid) values ('Day', 1, 1) returning shiftid");
-            await Sql("insert into galmeliohrms_employeeshifts (employeeid, shiftid, tenantid) values (@u, @s, 1)", ("u", user), ("s", shift));
-            await Sql("insert into galmeliohrms_holidays (holidaydate, holidayname, shiftid, tenantid) values ('2026-03-02', null, @s, 1), ('2026-03-03', 'Holi', @s, 1), ('2026-03-04', null, @s, 1)", ("s", shift));
+            var balance = await IdAsync("insert into galmeliohrms_userleaves (userid, leavetypeid, leavepolicyid, applicableyear, availableleaves, balanceleaves, usedleaves, currentlybooked, tenantid) values (@u, 1, @p, @y, 10, 10, 0, 0, 1) returning userleaveid", ("u", user), ("p", policy), ("y", DateTime.Now.Year));
+            await SqlAsync("insert into galmeliohrms_policysettings (leavepolicyid, isholidaycountasleave, isweekendcountasleave, tenantid) values (@p, 2, 2, 1)", ("p", policy));
+            var shift = await IdAsync("insert into galmeliohrms_shifts (shiftname, statusid, tenantid) values ('Day', 1, 1) returning shiftid");
+            await SqlAsync("insert into galmeliohrms_employeeshifts (employeeid, shiftid, tenantid) values (@u, @s, 1)", ("u", user), ("s", shift));
+            await SqlAsync("insert into galmeliohrms_holidays (holidaydate, holidayname, shiftid, tenantid) values ('2026-03-02', null, @s, 1), ('2026-03-03', 'Holi', @s, 1), ('2026-03-04', null, @s, 1)", ("s", shift));
             var guid = Guid.NewGuid().ToString();
-            var request = await Id("insert into galmeliohrms_leaverequests (employeeid, leavetypeid, fromdate, todate, noofdays, durationtype, versionguid, tenantid) values (@u, 1, '2026-03-02', '2026-03-04', 3, 1, @g, 1) returning leaverequestid", ("u", user), ("g", guid));
+            var request = await IdAsync("insert into galmeliohrms_leaverequests (employeeid, leavetypeid, fromdate, todate, noofdays, durationtype, versionguid, tenantid) values (@u, 1, '2026-03-02', '2026-03-04', 3, 1, @g, 1) returning leaverequestid", ("u", user), ("g", guid));
             await _host.PostAsync(Forms + "LeaveActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_leaverequests", Parameters = new Dictionary<string, object> { ["__Id"] = 0, ["leaverequestid"] = request, ["employeeid"] = user, ["leavetypeid"] = 1, ["fromdate"] = "2026-03-02", ["todate"] = "2026-03-04" } } }, RequestObj = new { fromdate = "2026-03-02", todate = "2026-03-04", durationtype = 1, noofdays = 3 } } });
-            Assert.Equal(8m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
-            Assert.Equal(2m, Convert.ToDecimal(await Sql("select noofdays from galmeliohrms_leaverequests where leaverequestid = @r", ("r", request))));
-            Assert.Equal(3L, Convert.ToInt64(await Sql("select count(*) from galmeliohrms_leaves where leaverequestid = @r", ("r", request))));
-            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (4, 'Rejected') returning stagestatusid");
-            var rejected = await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Rejected', @s, 1) returning stageid", ("s", status));
+            Assert.Equal(8m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
+            Assert.Equal(2m, Convert.ToDecimal(await SqlAsync("select noofdays from galmeliohrms_leaverequests where leaverequestid = @r", ("r", request))));
+            Assert.Equal(3L, await IdAsync("select count(*) from galmeliohrms_leaves where leaverequestid = @r", ("r", request)));
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (4, 'Rejected') returning stagestatusid");
+            var rejected = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Rejected', @s, 1) returning stageid", ("s", status));
             await _host.PostAsync("/field/Galmelio.HRMS.Providers.ActionProviders.LeaveRequestStageChangeActionProvider?event=changed", new { versionguid = guid, oldId = 0, newId = rejected });
-            Assert.Equal(10m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
+            Assert.Equal(10m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
         }
 
         [Fact]
@@ -106,15 +103,15 @@ namespace Galmelio.Tests.HRMS
         {
             var policy = NewUser();
             var leaveType = NewUser();
-            var policyType = await Id("insert into galmeliohrms_policyleavetypes (leavepolicyid, leavetypeid, days, tenantid) values (@p, @t, 12, 1) returning policytypeid", ("p", policy), ("t", leaveType));
+            var policyType = await IdAsync("insert into galmeliohrms_policyleavetypes (leavepolicyid, leavetypeid, days, tenantid) values (@p, @t, 12, 1) returning policytypeid", ("p", policy), ("t", leaveType));
             var pre = await _host.PostAsync(Forms + "PolicyLeaveTypesPreActionProvider", new { requestObject = new { policytypeid = policyType, leavetypeid = leaveType + 1, leavepolicyid = policy } });
             Assert.Equal(leaveType, (long)pre["Result"]["Obj"]["oldleavetypeid"]);
-            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
-            var stage = await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status));
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
+            var stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status));
             var employee = NewUser();
-            await Sql("insert into galmeliocrm_employees (employeeid, firstname, stageid, tenantid) values (@e, 'Ravi', @s, 1)", ("e", employee), ("s", stage));
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, tenantid) values (@e, 'Ravi', @s, 1)", ("e", employee), ("s", stage));
             await _host.PostAsync(Forms + "LeaveApplicableUserActionProvider", new { requestObject = new { DocParameters = new object[0], RequestObj = new { allemployees = "true", leavepolicyid = policy } } });
-            Assert.Equal(12m, Convert.ToDecimal(await Sql("select availableleaves from galmeliohrms_userleaves where leavepolicyid = @p and leavetypeid = @t and userid = @e", ("p", policy), ("t", leaveType), ("e", employee))));
+            Assert.Equal(12m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where leavepolicyid = @p and leavetypeid = @t and userid = @e", ("p", policy), ("t", leaveType), ("e", employee))));
         }
 
         [Fact]
@@ -122,14 +119,14 @@ namespace Galmelio.Tests.HRMS
         {
             var designation = NewUser();
             var employee = NewUser();
-            var leaveType = await Id("insert into galmeliohrms_leavetypes (leavetypename, tenantid) values ('Sick', 1) returning leavetypeid");
-            var policy = await Id("insert into galmeliohrms_leavepolicies (policyname, leavetypeid, tenantid) values ('P', @t, 1) returning leavepolicyid", ("t", leaveType));
-            await Sql("insert into galmeliohrms_policyaccurals (leavepolicyid, noofdays, tenantid) values (@p, 6, 1)", ("p", policy));
-            await Sql("insert into galmeliocrm_employees (employeeid, firstname, designationid, tenantid) values (@e, 'Ravi', @d, 1)", ("e", employee), ("d", designation));
-            await Sql("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_Hrm_LeaveTypes_App_LeaveTypes', 'galmeliohrms_leavetypes', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Hrm_LeaveTypes_App_LeaveTypes')");
+            var leaveType = await IdAsync("insert into galmeliohrms_leavetypes (leavetypename, tenantid) values ('Sick', 1) returning leavetypeid");
+            var policy = await IdAsync("insert into galmeliohrms_leavepolicies (policyname, leavetypeid, tenantid) values ('P', @t, 1) returning leavepolicyid", ("t", leaveType));
+            await SqlAsync("insert into galmeliohrms_policyaccurals (leavepolicyid, noofdays, tenantid) values (@p, 6, 1)", ("p", policy));
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, designationid, tenantid) values (@e, 'Ravi', @d, 1)", ("e", employee), ("d", designation));
+            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_Hrm_LeaveTypes_App_LeaveTypes', 'galmeliohrms_leavetypes', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Hrm_LeaveTypes_App_LeaveTypes')");
             await _host.PostAsync(Forms + "LeaveTypeActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_leaveapplicable", Parameters = new Dictionary<string, object> { ["__Id"] = 0, ["leavetypeid"] = leaveType, ["designations"] = designation.ToString() } } }, RequestObj = new { designations = designation.ToString() } } });
-            Assert.Equal(leaveType, Convert.ToInt64(await Sql("select leavetypeid from galmeliohrms_leavetypedesignations where designationid = @d", ("d", designation))));
-            Assert.Equal(6, Convert.ToInt32(await Sql("select leavecount from galmeliohrms_employeeapplicableleaves where employeeid = @e and leavetypeid = @t", ("e", employee), ("t", leaveType))));
+            Assert.Equal(leaveType, await IdAsync("select leavetypeid from galmeliohrms_leavetypedesignations where designationid = @d", ("d", designation)));
+            Assert.Equal(6, Convert.ToInt32(await SqlAsync("select leavecount from galmeliohrms_employeeapplicableleaves where employeeid = @e and leavetypeid = @t", ("e", employee), ("t", leaveType))));
         }
     }
 }

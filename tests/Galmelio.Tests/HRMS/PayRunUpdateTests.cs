@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.HRMS
 {
@@ -14,13 +15,11 @@ namespace Galmelio.Tests.HRMS
 
         public PayRunUpdateTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
         [Fact]
         public async Task UpdatePayRun_ReplacesTheEmployeesComponents()
         {
-            var payRunEmployee = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await Sql("insert into galmeliopayroll_payrunemployeesalarycomponents (payrunemployeeid, salarycomponentid, earningtypeid, earningamount, statusid, tenantid) values (@p, 9, 1, 100, 1, 1)", ("p", payRunEmployee));
+            var payRunEmployee = NewId();
+            await SqlAsync("insert into galmeliopayroll_payrunemployeesalarycomponents (payrunemployeeid, salarycomponentid, earningtypeid, earningamount, statusid, tenantid) values (@p, 9, 1, 100, 1, 1)", ("p", payRunEmployee));
             var earnings = JsonConvert.SerializeObject(new[]
             {
                 new { EarningType = 1, Amount = 25000m, PayRunId = 3, PayRunEmployeeId = payRunEmployee, SalaryComponentId = 11 },
@@ -36,7 +35,7 @@ namespace Galmelio.Tests.HRMS
                 }
             });
 
-            var rows = (string)await Sql("select string_agg(salarycomponentid || ':' || earningtypeid || ':' || earningamount, ',' order by salarycomponentid) from galmeliopayroll_payrunemployeesalarycomponents where payrunemployeeid = @p", ("p", payRunEmployee));
+            var rows = (string)await SqlAsync("select string_agg(salarycomponentid || ':' || earningtypeid || ':' || earningamount, ',' order by salarycomponentid) from galmeliopayroll_payrunemployeesalarycomponents where payrunemployeeid = @p", ("p", payRunEmployee));
             Assert.Equal("11:1:25000.00,12:2:4000.50", rows);
         }
     }

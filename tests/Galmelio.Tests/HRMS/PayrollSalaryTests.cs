@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.HRMS
 {
@@ -16,17 +17,14 @@ namespace Galmelio.Tests.HRMS
 
         public PayrollSalaryTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
-
         private static Task<long> Component(int componentType, int earningType, string payslipName, string earningName) =>
-            Id("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, earningname, calculationtypeid, amount, isactive, statusid, tenantid) values (@c, @e, @p, @n, 2, 50, true, 1, 1) returning salarycomponentid",
+            IdAsync("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, earningname, calculationtypeid, amount, isactive, statusid, tenantid) values (@c, @e, @p, @n, 2, 50, true, 1, 1) returning salarycomponentid",
                 ("c", componentType), ("e", earningType), ("p", payslipName), ("n", earningName));
 
         [Fact]
         public async Task SalaryComponentsAreFoundByIdEarningTypeAndTerm()
         {
-            await Sql("delete from galmeliopayroll_salarycomponents");
+            await SqlAsync("delete from galmeliopayroll_salarycomponents");
             var basic = await Component(1, 1, "Basic Salary", "Basic");
             var bank = await Component(1, 1, "Bank Allw", "Bank Allowance");
             var gratuity = await Component(1, 5, "Gratuity", "Gratuity");
@@ -52,18 +50,18 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task AnEmployeesSalaryDetailsAndTemplateAreReadAndTheTemplateDuplicated()
         {
-            await Sql("delete from galmeliopayroll_salarycomponents");
+            await SqlAsync("delete from galmeliopayroll_salarycomponents");
             var basic = await Component(1, 1, "Basic Salary", "Basic");
             var hra = await Component(1, 2, "HRA", "HRA");
-            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
-            var stage = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (0, 'Approved', @s, 1) returning stageid", ("s", status));
-            var employee = await Id("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Meera Iyer', true, 1) returning contactid");
-            await Sql("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, tenantid) values (@e, 'Meera', 'E-M', @s, 1)", ("e", employee), ("s", stage));
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
+            var stage = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (0, 'Approved', @s, 1) returning stageid", ("s", status));
+            var employee = await IdAsync("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Meera Iyer', true, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, tenantid) values (@e, 'Meera', 'E-M', @s, 1)", ("e", employee), ("s", stage));
             var name = "Standard " + Guid.NewGuid().ToString("N");
-            var template = await Id("insert into galmeliopayroll_salarytemplate (templatename, annualctc, installedappid, tenantid, createddate) values (@n, 600000, 81, 1, now()) returning templateid", ("n", name));
-            await Sql("insert into galmeliopayroll_salarytemplateitems (templateid, salarycomponentid, calculationtypeid, amount, amountmonthly, amountannually, rowid) values (@t, @b, 2, 50, 25000, 300000, 1), (@t, @h, 2, 40, 10000, 120000, 2)", ("t", template), ("b", basic), ("h", hra));
-            var detail = await Id("insert into galmeliopayroll_employeesalarydetails (employeeid, salarytemplateid, annualctc, netpay, revisesalaryeffectivefrom, statusid, tenantid) values (@e, @t, 600000, 50000, '2024-01-01', 1, 1) returning employeesalarydetailid", ("e", employee), ("t", template));
-            await Sql("insert into galmeliopayroll_employeesalarycomponents (employeesalaryid, salarycomponentid, amount, amountmonthly, amountannually, createddate) values (@d, @b, 50, 25000, 300000, now()), (@d, @h, 40, 10000, 120000, now())", ("d", detail), ("b", basic), ("h", hra));
+            var template = await IdAsync("insert into galmeliopayroll_salarytemplate (templatename, annualctc, installedappid, tenantid, createddate) values (@n, 600000, 81, 1, now()) returning templateid", ("n", name));
+            await SqlAsync("insert into galmeliopayroll_salarytemplateitems (templateid, salarycomponentid, calculationtypeid, amount, amountmonthly, amountannually, rowid) values (@t, @b, 2, 50, 25000, 300000, 1), (@t, @h, 2, 40, 10000, 120000, 2)", ("t", template), ("b", basic), ("h", hra));
+            var detail = await IdAsync("insert into galmeliopayroll_employeesalarydetails (employeeid, salarytemplateid, annualctc, netpay, revisesalaryeffectivefrom, statusid, tenantid) values (@e, @t, 600000, 50000, '2024-01-01', 1, 1) returning employeesalarydetailid", ("e", employee), ("t", template));
+            await SqlAsync("insert into galmeliopayroll_employeesalarycomponents (employeesalaryid, salarycomponentid, amount, amountmonthly, amountannually, createddate) values (@d, @b, 50, 25000, 300000, now()), (@d, @h, 40, 10000, 120000, now())", ("d", detail), ("b", basic), ("h", hra));
 
             var components = (JArray)(await _host.GetAsync(Select + "getsalarydetailsbyemployeeid?employeeid=" + employee))["Result"];
             Assert.Equal(new[] { "% of Basic:Basic Salary:25000.00", "% of Basic:HRA:10000.00" },
@@ -77,32 +75,32 @@ namespace Galmelio.Tests.HRMS
             var items = (JArray)(await _host.GetAsync(Select + "getsalarytemplatebyid?templateid=" + template))["Result"];
             Assert.Equal(new[] { "Basic Salary:300000.00", "HRA:120000.00" }, items.Select(i => (string)i["PaySlipName"] + ":" + ((decimal)i["AmountAnnually"]).ToString("0.00")));
 
-            await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) values ('Galmelio_Extension_HRMs_SalaryTemplate_App_SalaryTemplate_DuplicateSalaryTemplate', 'galmeliopayroll_salarytemplate', 'templateid', 1)");
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) values ('Galmelio_Extension_HRMs_SalaryTemplate_App_SalaryTemplate_DuplicateSalaryTemplate', 'galmeliopayroll_salarytemplate', 'templateid', 1)");
             var answer = await _host.PostAsync("/action/galmelio/hrms/payroll/duplicatesalarytemplate?templateid=" + template);
             Assert.Equal("Duplicate Salary Template Created Successfully", (string)answer["Message"]);
-            var copy = await Id("select max(templateid) from galmeliopayroll_salarytemplate where templatename = @n and templateid <> @t", ("n", name), ("t", template));
-            Assert.Equal("600000.00:81", (string)await Sql("select annualctc || ':' || installedappid from galmeliopayroll_salarytemplate where templateid = @c", ("c", copy)));
-            Assert.Equal(basic + ":25000.00," + hra + ":10000.00", (string)await Sql("select string_agg(salarycomponentid || ':' || amountmonthly, ',' order by amountmonthly desc) from galmeliopayroll_salarytemplateitems where templateid = @c", ("c", copy)));
+            var copy = await IdAsync("select max(templateid) from galmeliopayroll_salarytemplate where templatename = @n and templateid <> @t", ("n", name), ("t", template));
+            Assert.Equal("600000.00:81", (string)await SqlAsync("select annualctc || ':' || installedappid from galmeliopayroll_salarytemplate where templateid = @c", ("c", copy)));
+            Assert.Equal(basic + ":25000.00," + hra + ":10000.00", (string)await SqlAsync("select string_agg(salarycomponentid || ':' || amountmonthly, ',' order by amountmonthly desc) from galmeliopayroll_salarytemplateitems where templateid = @c", ("c", copy)));
         }
 
         [Fact]
         public async Task AnEmployeesSalaryIsSetUpRevisedAndItsTemplateEarningsSaved()
         {
             const string Forms = "/form/Galmelio.Hrms.Payroll.ActionProviders.";
-            await Sql("delete from galmeliopayroll_salarycomponents");
+            await SqlAsync("delete from galmeliopayroll_salarycomponents");
             var basic = await Component(1, 1, "Basic Salary", "Basic");
             var hra = await Component(1, 2, "HRA", "HRA");
-            var employee = await Id("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Tara Nair', true, 1) returning contactid");
-            await Sql("insert into galmeliocrm_employees (employeeid, firstname, tenantid) values (@e, 'Tara', 1)", ("e", employee));
-            var template = await Id("insert into galmeliopayroll_salarytemplate (templatename, annualctc, tenantid) values ('Standard', 600000, 1) returning templateid");
-            await Sql("insert into galmeliopayroll_salarytemplateitems (templateid, salarycomponentid, calculationtypeid, amount, amountmonthly, amountannually, rowid) values (@t, @b, 2, 50, 25000, 300000, 1), (@t, @h, 2, 40, 10000, 120000, 2)", ("t", template), ("b", basic), ("h", hra));
-            var detail = await Id("insert into galmeliopayroll_employeesalarydetails (employeeid, salarytemplateid, tenantid) values (@e, @t, 1) returning employeesalarydetailid", ("e", employee), ("t", template));
+            var employee = await IdAsync("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Tara Nair', true, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, tenantid) values (@e, 'Tara', 1)", ("e", employee));
+            var template = await IdAsync("insert into galmeliopayroll_salarytemplate (templatename, annualctc, tenantid) values ('Standard', 600000, 1) returning templateid");
+            await SqlAsync("insert into galmeliopayroll_salarytemplateitems (templateid, salarycomponentid, calculationtypeid, amount, amountmonthly, amountannually, rowid) values (@t, @b, 2, 50, 25000, 300000, 1), (@t, @h, 2, 40, 10000, 120000, 2)", ("t", template), ("b", basic), ("h", hra));
+            var detail = await IdAsync("insert into galmeliopayroll_employeesalarydetails (employeeid, salarytemplateid, tenantid) values (@e, @t, 1) returning employeesalarydetailid", ("e", employee), ("t", template));
             object Doc(object parameters) => new[] { new { DocType = "galmeliopayroll_employeesalarydetails", Parameters = parameters } };
 
             // The template's components and CTC become the employee's.
             await _host.PostAsync(Forms + "EmployeeSalaryPortabilityPostActionProvider", new { defaultPKValue = detail, requestObject = new { RequestObj = new { salarytemplateid = template, employeeid = employee }, DocParameters = Doc(new { installedappid = 0 }) } });
-            Assert.Equal("600000.00", (string)await Sql("select annualctc::text from galmeliopayroll_employeesalarydetails where employeesalarydetailid = @d", ("d", detail)));
-            Assert.Equal(basic + ":25000.00," + hra + ":10000.00", (string)await Sql("select string_agg(salarycomponentid || ':' || amountmonthly, ',' order by amountmonthly desc) from galmeliopayroll_employeesalarycomponents where employeesalaryid = @d", ("d", detail)));
+            Assert.Equal("600000.00", (string)await SqlAsync("select annualctc::text from galmeliopayroll_employeesalarydetails where employeesalarydetailid = @d", ("d", detail)));
+            Assert.Equal(basic + ":25000.00," + hra + ":10000.00", (string)await SqlAsync("select string_agg(salarycomponentid || ':' || amountmonthly, ',' order by amountmonthly desc) from galmeliopayroll_employeesalarycomponents where employeesalaryid = @d", ("d", detail)));
 
             // A revision rewrites the components in place and makes this detail the current one.
             var rows = Newtonsoft.Json.JsonConvert.SerializeObject(new[]
@@ -111,20 +109,20 @@ namespace Galmelio.Tests.HRMS
                 new { earningtypeid = 2, calculationtypeid = 2, amount = 40, monthlyamount = 11000, annualamount = 132000, salarycomponentid = hra, salarycomponenttypeid = 1 }
             });
             await _host.PostAsync(Forms + "EmployeeSalaryDetailsActionProvider", new { defaultPKValue = detail, requestObject = new { RequestObj = new { employeesalarydetailid = detail, annualctc = 660000, employeeid = employee, isrevision = true, reviseemployeesalarydetails = rows }, DocParameters = Doc(new { stageid = 0, installedappid = 0, employeesalarydetailid = detail }) } });
-            Assert.Equal(basic + ":27500.00," + hra + ":11000.00", (string)await Sql("select string_agg(salarycomponentid || ':' || amountmonthly, ',' order by amountmonthly desc) from galmeliopayroll_employeesalarycomponents where employeesalaryid = @d", ("d", detail)));
-            Assert.Equal(1, Convert.ToInt32(await Sql("select statusid from galmeliopayroll_employeesalarydetails where employeesalarydetailid = @d", ("d", detail))));
+            Assert.Equal(basic + ":27500.00," + hra + ":11000.00", (string)await SqlAsync("select string_agg(salarycomponentid || ':' || amountmonthly, ',' order by amountmonthly desc) from galmeliopayroll_employeesalarycomponents where employeesalaryid = @d", ("d", detail)));
+            Assert.Equal(1, Convert.ToInt32(await SqlAsync("select statusid from galmeliopayroll_employeesalarydetails where employeesalarydetailid = @d", ("d", detail))));
 
             var revised = await _host.PostAsync(Forms + "ReviseEmployeeSalaryActionProvider", new { defaultPKValue = detail, requestObject = new { employeesalarydetailid = detail } });
             Assert.Equal("0", (string)revised["Result"]["Obj"]["employeesalarydetailid"]);
             var sub = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { EarningTypeId = 1, CalculationType = 2, CalculationAmount = 50, AmountMonthly = 30000, AmountAnnually = 360000, ReimbursementTypeId = 0, SalaryComponentId = basic } });
             await _host.PostAsync(Forms + "EmployeeSalaryRevisePostActionProvider", new { defaultPKValue = detail, requestObject = new { RequestObj = new { EmployeeSalarySubComponents = sub }, DocParameters = Doc(new { employeesalarydetailid = detail }) } });
-            Assert.Equal("30000.00", (string)await Sql("select netpay::text from galmeliopayroll_employeesalarydetails where employeesalarydetailid = @d", ("d", detail)));
-            Assert.Equal(basic + ":30000.00:360000.00", (string)await Sql("select salarycomponentid || ':' || employeeamountmonthly || ':' || employeeamountannually from galmeliopayroll_employeesalarydetailsubcomponents where employeesalarydetailid = @d", ("d", detail)));
+            Assert.Equal("30000.00", (string)await SqlAsync("select netpay::text from galmeliopayroll_employeesalarydetails where employeesalarydetailid = @d", ("d", detail)));
+            Assert.Equal(basic + ":30000.00:360000.00", (string)await SqlAsync("select salarycomponentid || ':' || employeeamountmonthly || ':' || employeeamountannually from galmeliopayroll_employeesalarydetailsubcomponents where employeesalarydetailid = @d", ("d", detail)));
 
             // The template form's earnings grid.
             var earnings = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { TemplateItemId = 0, EarningTypeId = 1, SalaryComponentid = basic, CalculationType = 2, CalculationAmount = 50, AmountMonthly = 26000, AmountAnnually = 312000 } });
             await _host.PostAsync(Forms + "SalaryEarningsActionProvider", new { defaultPKValue = template, requestObject = new { RequestObj = new { Earnings = earnings }, DocParameters = new[] { new { DocType = "galmeliopayroll_salarytemplate", Parameters = new { templateid = template } } } } });
-            Assert.Equal("2:50.00:312000.00", (string)await Sql("select calculationtype || ':' || calculationamount || ':' || amountannually from galmeliopayroll_salarytemplateitems where templateid = @t and amountmonthly = 26000", ("t", template)));
+            Assert.Equal("2:50.00:312000.00", (string)await SqlAsync("select calculationtype || ':' || calculationamount || ':' || amountannually from galmeliopayroll_salarytemplateitems where templateid = @t and amountmonthly = 26000", ("t", template)));
         }
     }
 }

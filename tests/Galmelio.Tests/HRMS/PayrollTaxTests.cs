@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.HRMS
 {
@@ -17,29 +18,26 @@ namespace Galmelio.Tests.HRMS
 
         public PayrollTaxTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
-
         [Fact]
         public async Task AnEmployeesDeclarationsGiveTheRegimesTax()
         {
-            await Sql("delete from galmeliopayroll_salarycomponents");
-            var basic = await Id("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, calculationtypeid, isactive, statusid, tenantid) values (1, 1, 'Basic Salary', 2, true, 1, 1) returning salarycomponentid");
-            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
-            var stage = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (0, 'Approved', @s, 1) returning stageid", ("s", status));
-            var employee = await Id("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Kiran Das', true, 1) returning contactid");
-            await Sql("insert into galmeliocrm_employees (employeeid, firstname, stageid, tenantid) values (@e, 'Kiran', @s, 1)", ("e", employee), ("s", stage));
-            var template = await Id("insert into galmeliopayroll_salarytemplate (templatename, annualctc, tenantid) values ('Standard', 1200000, 1) returning templateid");
-            var detail = await Id("insert into galmeliopayroll_employeesalarydetails (employeeid, salarytemplateid, annualctc, revisesalaryeffectivefrom, statusid, tenantid) values (@e, @t, 1200000, '2024-01-01', 1, 1) returning employeesalarydetailid", ("e", employee), ("t", template));
-            await Sql("insert into galmeliopayroll_employeesalarycomponents (employeesalaryid, salarycomponentid, amount, amountmonthly, amountannually, createddate) values (@d, @b, 50, 100000, 1200000, now())", ("d", detail), ("b", basic));
-            await Sql("insert into galmeliopayroll_regime (employeeid, isnewtaxregime, tenantid) values (@e, false, 1)", ("e", employee));
-            var head = await Id("insert into galmeliopayroll_tdssubinvestments (tdsinvestmentname, isparent, maxlimit, dinvestmentisparent, otherinvestmentisparent) values ('80C', true, 150000, false, false) returning tdssubinvestmentid");
+            await SqlAsync("delete from galmeliopayroll_salarycomponents");
+            var basic = await IdAsync("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, calculationtypeid, isactive, statusid, tenantid) values (1, 1, 'Basic Salary', 2, true, 1, 1) returning salarycomponentid");
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
+            var stage = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (0, 'Approved', @s, 1) returning stageid", ("s", status));
+            var employee = await IdAsync("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Kiran Das', true, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, tenantid) values (@e, 'Kiran', @s, 1)", ("e", employee), ("s", stage));
+            var template = await IdAsync("insert into galmeliopayroll_salarytemplate (templatename, annualctc, tenantid) values ('Standard', 1200000, 1) returning templateid");
+            var detail = await IdAsync("insert into galmeliopayroll_employeesalarydetails (employeeid, salarytemplateid, annualctc, revisesalaryeffectivefrom, statusid, tenantid) values (@e, @t, 1200000, '2024-01-01', 1, 1) returning employeesalarydetailid", ("e", employee), ("t", template));
+            await SqlAsync("insert into galmeliopayroll_employeesalarycomponents (employeesalaryid, salarycomponentid, amount, amountmonthly, amountannually, createddate) values (@d, @b, 50, 100000, 1200000, now())", ("d", detail), ("b", basic));
+            await SqlAsync("insert into galmeliopayroll_regime (employeeid, isnewtaxregime, tenantid) values (@e, false, 1)", ("e", employee));
+            var head = await IdAsync("insert into galmeliopayroll_tdssubinvestments (tdsinvestmentname, isparent, maxlimit, dinvestmentisparent, otherinvestmentisparent) values ('80C', true, 150000, false, false) returning tdssubinvestmentid");
             var name = "PPF " + Guid.NewGuid().ToString("N");
-            var ppf = await Id("insert into galmeliopayroll_tdssubinvestments (tdsinvestmentname, isparent, tdsinvestmentparent, maxlimit, dinvestmentisparent, otherinvestmentisparent) values (@n, false, @h, 150000, false, false) returning tdssubinvestmentid", ("n", name), ("h", head));
-            var tds = await Id("insert into galmeliopayroll_tds (tdsname, employeeid, savingsdeposit, fixeddeposit, othersources, nationalsavingscertificate, prinicipalpaid, interestpaid, tenantid) values ('FY25', @e, 10000, 5000, 20000, 0, 0, 0, 1) returning tdsid", ("e", employee));
+            var ppf = await IdAsync("insert into galmeliopayroll_tdssubinvestments (tdsinvestmentname, isparent, tdsinvestmentparent, maxlimit, dinvestmentisparent, otherinvestmentisparent) values (@n, false, @h, 150000, false, false) returning tdssubinvestmentid", ("n", name), ("h", head));
+            var tds = await IdAsync("insert into galmeliopayroll_tds (tdsname, employeeid, savingsdeposit, fixeddeposit, othersources, nationalsavingscertificate, prinicipalpaid, interestpaid, tenantid) values ('FY25', @e, 10000, 5000, 20000, 0, 0, 0, 1) returning tdsid", ("e", employee));
             // House rent (type 1) and an 80C investment (type 3), over April to December.
-            await Sql("insert into galmeliopayroll_tdsinvestments (tdsid, employeeid, tdstypeid, amount, address, landlordname, urbanizationtype, totalrent, rentalperiodfromdate, rentalperiodlastdate) values (@t, @e, 1, 120000, 'MG Road', 'Lal', '1', 96000, '2025-04-01', '2025-12-01')", ("t", tds), ("e", employee));
-            await Sql("insert into galmeliopayroll_tdsinvestments (tdsid, employeeid, tdstypeid, investmentid, subinvestmentid, amount, rentalperiodfromdate, rentalperiodlastdate) values (@t, @e, 3, @h, @p, 50000, '2025-04-01', '2025-12-01')", ("t", tds), ("e", employee), ("h", head), ("p", ppf));
+            await SqlAsync("insert into galmeliopayroll_tdsinvestments (tdsid, employeeid, tdstypeid, amount, address, landlordname, urbanizationtype, totalrent, rentalperiodfromdate, rentalperiodlastdate) values (@t, @e, 1, 120000, 'MG Road', 'Lal', '1', 96000, '2025-04-01', '2025-12-01')", ("t", tds), ("e", employee));
+            await SqlAsync("insert into galmeliopayroll_tdsinvestments (tdsid, employeeid, tdstypeid, investmentid, subinvestmentid, amount, rentalperiodfromdate, rentalperiodlastdate) values (@t, @e, 3, @h, @p, 50000, '2025-04-01', '2025-12-01')", ("t", tds), ("e", employee), ("h", head), ("p", ppf));
 
             var regime = JArray.Parse((string)(await _host.GetAsync(Select + "getregimedetailsbyemployeeid?employeeid=" + employee))["Result"]);
             Assert.False((bool)Assert.Single(regime)["isnewtaxregime"]);
@@ -62,13 +60,13 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task TheTaxDetailsGiveTheEmployeesEpf()
         {
-            await Sql("delete from galmeliopayroll_statutorycomponents");
-            await Sql("delete from galmeliopayroll_salarycomponents");
-            var employee = await Id("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Nila Sen', true, 1) returning contactid");
-            await Sql("insert into galmeliohrms_statutorycomponents (employeeid, uannumber, pfenabled, tenantid) values (@e, @u, true, 1)", ("e", employee), ("u", Random.Shared.NextInt64(100_000_000_000, 999_999_999_999)));
-            var type = await Id("insert into galmeliopayroll_statutorytypes (statutorytype, statutorytypeid, statusid, tenantid) values ('EPF', 1, 1, 1) returning statutoryid");
-            await Sql("insert into galmeliopayroll_statutorycomponents (settingid, employeecontributionratetypeid, employeescontribution, employerscontribution, statusid, tenantid) values (@t, 1, 12, 12, 1, 1)", ("t", type));
-            var epf = await Id("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, isactive, statusid, tenantid) values (2, 1, 'EPF', true, 1, 1) returning salarycomponentid");
+            await SqlAsync("delete from galmeliopayroll_statutorycomponents");
+            await SqlAsync("delete from galmeliopayroll_salarycomponents");
+            var employee = await IdAsync("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Nila Sen', true, 1) returning contactid");
+            await SqlAsync("insert into galmeliohrms_statutorycomponents (employeeid, uannumber, pfenabled, tenantid) values (@e, @u, true, 1)", ("e", employee), ("u", Random.Shared.NextInt64(100_000_000_000, 999_999_999_999)));
+            var type = await IdAsync("insert into galmeliopayroll_statutorytypes (statutorytype, statutorytypeid, statusid, tenantid) values ('EPF', 1, 1, 1) returning statutoryid");
+            await SqlAsync("insert into galmeliopayroll_statutorycomponents (settingid, employeecontributionratetypeid, employeescontribution, employerscontribution, statusid, tenantid) values (@t, 1, 12, 12, 1, 1)", ("t", type));
+            var epf = await IdAsync("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, isactive, statusid, tenantid) values (2, 1, 'EPF', true, 1, 1) returning salarycomponentid");
 
             var rows = (JArray)(await _host.GetAsync(Select + "getemployeetaxdetailsbyemployeeid?employeeid=" + employee + "&annualctc=600000&Basic=300000"))["Result"];
 
@@ -79,18 +77,18 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task ThePayRunLedgerIsCreatedOnceUnderSundryDebtors()
         {
-            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tablename, tenantid) values ('Galmelio_Extension_Transact_LedgerGroups_App_LedgerGroups', 'Ledger Groups', 'galmeliotransact_ledgergroups', 1) returning installedappid");
-            await Sql("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid) values ('LG', 'LG', 1, 3, 1, @a, 1)", ("a", app));
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tablename, tenantid) values ('Galmelio_Extension_Transact_LedgerGroups_App_LedgerGroups', 'Ledger Groups', 'galmeliotransact_ledgergroups', 1) returning installedappid");
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid) values ('LG', 'LG', 1, 3, 1, @a, 1)", ("a", app));
             // A ledger group the code creates is of ledger type 1; the type's key sequence stays past it.
-            await Sql("insert into galmeliotransact_ledgertypes (ledgertypeid, ledgertypename) values (1, 'Assets') on conflict do nothing");
-            await Sql("select setval(pg_get_serial_sequence('galmeliotransact_ledgertypes', 'ledgertypeid'), (select max(ledgertypeid) from galmeliotransact_ledgertypes))");
+            await SqlAsync("insert into galmeliotransact_ledgertypes (ledgertypeid, ledgertypename) values (1, 'Assets') on conflict do nothing");
+            await SqlAsync("select setval(pg_get_serial_sequence('galmeliotransact_ledgertypes', 'ledgertypeid'), (select max(ledgertypeid) from galmeliotransact_ledgertypes))");
             var name = "Salary Payable " + Guid.NewGuid().ToString("N");
 
             var created = (await _host.GetAsync(Select + "getorcreatepayrunledger?ledgername=" + Uri.EscapeDataString(name)))["Result"];
             var again = (await _host.GetAsync(Select + "getorcreatepayrunledger?ledgername=" + Uri.EscapeDataString(name)))["Result"];
 
             Assert.Equal((long)created["LedgerId"], (long)again["LedgerId"]);
-            Assert.Equal("Sundry Debtors:PayRun", (string)await Sql("select g.groupname || ':' || l.shortcode from galmeliotransact_ledgers l join galmeliotransact_ledgergroups g on g.ledgergroupid = l.ledgergroupid where l.ledgername = @n", ("n", name)));
+            Assert.Equal("Sundry Debtors:PayRun", (string)await SqlAsync("select g.groupname || ':' || l.shortcode from galmeliotransact_ledgers l join galmeliotransact_ledgergroups g on g.ledgergroupid = l.ledgergroupid where l.ledgername = @n", ("n", name)));
         }
     }
 }

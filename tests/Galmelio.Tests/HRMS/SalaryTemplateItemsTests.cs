@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.HRMS
 {
@@ -14,8 +15,6 @@ namespace Galmelio.Tests.HRMS
         private readonly HostFixture _host;
 
         public SalaryTemplateItemsTests(HostFixture host) { _host = host; }
-
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
 
         private static object Form(long template, params object[] rows) => new
         {
@@ -34,19 +33,19 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task TheTemplatesItemsAreReplacedByTheFormsRows()
         {
-            var template = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await Sql("insert into galmeliopayroll_salarytemplateitems (templateid, salarycomponentid, amount, statusid, tenantid) values (@t, 99, 1, 1, 1)", ("t", template));
+            var template = NewId();
+            await SqlAsync("insert into galmeliopayroll_salarytemplateitems (templateid, salarycomponentid, amount, statusid, tenantid) values (@t, 99, 1, 1, 1)", ("t", template));
 
             await _host.PostAsync(Path, Form(template, Row(11, 25000m, 1), Row(12, 5000m, 2)));
 
-            var items = (string)await Sql("select string_agg(salarycomponentid || ':' || amountmonthly || ':' || amountannually, ',' order by rowid) from galmeliopayroll_salarytemplateitems where templateid = @t", ("t", template));
+            var items = (string)await SqlAsync("select string_agg(salarycomponentid || ':' || amountmonthly || ':' || amountannually, ',' order by rowid) from galmeliopayroll_salarytemplateitems where templateid = @t", ("t", template));
             Assert.Equal("11:25000.00:300000.00,12:5000.00:60000.00", items);
         }
 
         [Fact]
         public async Task ANegativeFixedAllowanceIsRefused()
         {
-            var template = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var template = NewId();
 
             var result = await _host.PostAsync(Path, Form(template, Row(11, -10m, 1)), ok: false);
 

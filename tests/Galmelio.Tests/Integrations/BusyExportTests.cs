@@ -39,7 +39,7 @@ namespace Galmelio.Tests.Integrations
         public async Task LedgersChangedSinceTheLastSyncAreBusyAccounts_DebitNegative()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-            var group = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid"));
+            var group = await HostFixture.IdAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid");
             await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, obamount, obaction, lastupdateddate, tenantid) values (@a, @g, 500, 'Dr', now(), 1), (@b, @g, 100, 'Cr', '2010-01-01', 1)", ("a", "Acme " + tag), ("b", "Old " + tag), ("g", group));
 
             var result = await _host.PostAsync("/provider/LedgerBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, DateTime.Now.AddMinutes(-5)));
@@ -73,10 +73,10 @@ namespace Galmelio.Tests.Integrations
         {
             var number = "INV-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             await HostFixture.SqlAsync("insert into galmeliotransact_invoicetypes (invoicetypeid, invoicetypename) values (1, 'Sales') on conflict do nothing");
-            var buyer = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Acme Buyer', 1, 1) returning contactid"));
-            var branch = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactid, aliasname, tenantid, statusid) values (@c, 'Head Office', 1, 1) returning contactaddressid", ("c", buyer)));
-            var stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagestatusid, tenantid) values (@s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(3))));
-            var journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journalno, journaldate, journaltypeid, contactid, branchid, totalamount, lastupdateddate, tenantid, statusid) values (@n, now(), 1, @c, @b, 1180, now(), 1, 1) returning journalid", ("n", number), ("c", buyer), ("b", branch)));
+            var buyer = await HostFixture.IdAsync("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Acme Buyer', 1, 1) returning contactid");
+            var branch = await HostFixture.IdAsync("insert into galmeliocrm_contactaddress (contactid, aliasname, tenantid, statusid) values (@c, 'Head Office', 1, 1) returning contactaddressid", ("c", buyer));
+            var stage = await HostFixture.IdAsync("insert into unibase_stages (stagestatusid, tenantid) values (@s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(3)));
+            var journal = await HostFixture.IdAsync("insert into galmeliotransact_journals (journalno, journaldate, journaltypeid, contactid, branchid, totalamount, lastupdateddate, tenantid, statusid) values (@n, now(), 1, @c, @b, 1180, now(), 1, 1) returning journalid", ("n", number), ("c", buyer), ("b", branch));
             await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, invoicetypeid, organizationid, branchid, stageid, versionguid, lastupdateddate, tenantid, statusid) values (@j, 1, @c, @b, @s, @n, now(), 1, 1)", ("j", journal), ("c", buyer), ("b", branch), ("s", stage), ("n", number));
 
             var result = await _host.PostAsync("/provider/VoucherBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, DateTime.Now.AddMinutes(-5)));
@@ -92,9 +92,9 @@ namespace Galmelio.Tests.Integrations
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
             var name = "Engine Oil " + tag;
-            var group = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_itemgroups (itemgroupname, tenantid) values ('Lubricants', 1) returning itemgroupid"));
-            var unit = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_unitofmeasurement (unitname, tenantid) values ('Nos', 1) returning unitid"));
-            var product = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_products (productname, itemgroupid, unitid, tenantid) values (@n, @g, @u, 1) returning productid", ("n", name), ("g", group), ("u", unit)));
+            var group = await HostFixture.IdAsync("insert into galmeliotransact_itemgroups (itemgroupname, tenantid) values ('Lubricants', 1) returning itemgroupid");
+            var unit = await HostFixture.IdAsync("insert into galmeliotransact_unitofmeasurement (unitname, tenantid) values ('Nos', 1) returning unitid");
+            var product = await HostFixture.IdAsync("insert into galmeliotransact_products (productname, itemgroupid, unitid, tenantid) values (@n, @g, @u, 1) returning productid", ("n", name), ("g", group), ("u", unit));
             await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, sku, productid, versionguid, lastupdateddate, tenantid, statusid) values (@n, @s, @p, @n, now(), 1, 1)", ("n", name), ("s", "EO-" + tag), ("p", product));
             var read = await _host.PostAsync("/provider/ItemBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, DateTime.Now.AddMinutes(-5)));
             Assert.Equal("<Item><Name>" + name + "</Name><Alias>EO-" + tag + "</Alias><ParentGroup>Lubricants</ParentGroup><MainUnit>Nos</MainUnit><OPStockInMainUnit>0</OPStockInMainUnit><OPAmount>0</OPAmount></Item>",

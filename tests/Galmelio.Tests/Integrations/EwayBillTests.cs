@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Integrations
 {
@@ -13,13 +14,11 @@ namespace Galmelio.Tests.Integrations
 
         public EwayBillTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
         [Fact]
         public async Task EwayBillComesWithItsSupplyTypeAndTransactionTypeName()
         {
-            var supply = await Id("insert into galmeliotransact_supplytypes (supplytype, supplytypename, tenantid) values ('O', 'Outward', 1) returning supplytypeid");
-            var bill = await Id("insert into galmeliotransact_ewaybill (supplytypeid, transactiontypeid, vehicleno, approxdistance, ewaybillno, statusid, tenantid) " +
+            var supply = await IdAsync("insert into galmeliotransact_supplytypes (supplytype, supplytypename, tenantid) values ('O', 'Outward', 1) returning supplytypeid");
+            var bill = await IdAsync("insert into galmeliotransact_ewaybill (supplytypeid, transactiontypeid, vehicleno, approxdistance, ewaybillno, statusid, tenantid) " +
                 "values (@s, 2, 'KA01AB1234', 120, '331000123456', 1, 1) returning ewaybillid", ("s", supply));
             var result = await _host.PostAsync($"/select/galmelio/transact/ewaybill/getewaybill?ewaybillid={bill}");
             Assert.Equal("Outward", (string)result["Result"]["SupplyTypeName"]);
@@ -31,7 +30,7 @@ namespace Galmelio.Tests.Integrations
         [Fact]
         public async Task CancelledEwayBillIsNotFound()
         {
-            var bill = await Id("insert into galmeliotransact_ewaybill (transactiontypeid, ewaybillno, statusid, tenantid) values (1, '331000654321', 2, 1) returning ewaybillid");
+            var bill = await IdAsync("insert into galmeliotransact_ewaybill (transactiontypeid, ewaybillno, statusid, tenantid) values (1, '331000654321', 2, 1) returning ewaybillid");
             var result = await _host.PostAsync($"/select/galmelio/transact/ewaybill/getewaybill?ewaybillid={bill}");
             Assert.Equal(JTokenType.Null, result["Result"].Type);
         }
@@ -39,9 +38,9 @@ namespace Galmelio.Tests.Integrations
         [Fact]
         public async Task EwayBillOfAnInvoiceIsItsActiveOne()
         {
-            var invoice = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliotransact_ewaybill (invoiceid, transactiontypeid, ewaybillno, statusid, tenantid) values (@i, 1, '331000000001', 2, 1)", ("i", invoice));
-            var active = await Id("insert into galmeliotransact_ewaybill (invoiceid, transactiontypeid, ewaybillno, statusid, tenantid) values (@i, 1, '331000000002', 1, 1) returning ewaybillid", ("i", invoice));
+            var invoice = NewId();
+            await SqlAsync("insert into galmeliotransact_ewaybill (invoiceid, transactiontypeid, ewaybillno, statusid, tenantid) values (@i, 1, '331000000001', 2, 1)", ("i", invoice));
+            var active = await IdAsync("insert into galmeliotransact_ewaybill (invoiceid, transactiontypeid, ewaybillno, statusid, tenantid) values (@i, 1, '331000000002', 1, 1) returning ewaybillid", ("i", invoice));
             var result = await _host.PostAsync($"/select/galmelio/transact/ewaybill/getewaybillbyinvoiceid?ewaybillinvoiceid={invoice}");
             Assert.Equal(active, (long)result["Result"]["EwayBillId"]);
             Assert.Equal("331000000002", (string)result["Result"]["ewaybillno"]);
@@ -51,7 +50,7 @@ namespace Galmelio.Tests.Integrations
         public async Task EwayBill_of_an_invoice_is_generated_with_its_items_and_its_vehicle_updated()
         {
             var invoice = await EInvoiceTests.InvoiceAsync();
-            var bill = await Id("select ewaybillid from galmeliotransact_ewaybill where invoiceid = @i", ("i", invoice.Id));
+            var bill = await IdAsync("select ewaybillid from galmeliotransact_ewaybill where invoiceid = @i", ("i", invoice.Id));
             var payload = (await _host.GetAsync($"/select/galmelio/transact/ewaybill/getewaybillpayload?ewaybillid={bill}"))["Result"];
             Assert.Equal(invoice.SellerGstin, (string)payload["fromGstin"]);
             Assert.Equal("8471", (string)Assert.Single((JArray)payload["itemList"])["hsnCode"]);
@@ -59,11 +58,11 @@ namespace Galmelio.Tests.Integrations
 
             var generated = await _host.PostAsync("/form/Galmelio.Transact.Integrations.ActionProviders.AdaequareEwayBillActionProvider", new { defaultPKValue = bill, requestObject = new { RequestObj = new { transportermode = 1 } } });
             Assert.Equal("Success", (string)generated["Message"]);
-            Assert.Matches("^[0-9]{12}$", (string)await HostFixture.SqlAsync("select ewaybillno from galmeliotransact_ewaybill where ewaybillid = @b", ("b", bill)));
+            Assert.Matches("^[0-9]{12}$", (string)await SqlAsync("select ewaybillno from galmeliotransact_ewaybill where ewaybillid = @b", ("b", bill)));
             var again = await _host.GetAsync($"/select/galmelio/transact/ewaybill/getewaybillpayload?ewaybillid={bill}");
             Assert.Equal("E-Way Bill Already generated", (string)again["Message"]);
 
-            await HostFixture.SqlAsync("update galmeliotransact_ewaybill set vehicleno = 'KA05XY9999', reasoncode = 1, reasonrem = 'Breakdown', fromplace = 'Bangalore', fromstatecode = 29 where ewaybillid = @b", ("b", bill));
+            await SqlAsync("update galmeliotransact_ewaybill set vehicleno = 'KA05XY9999', reasoncode = 1, reasonrem = 'Breakdown', fromplace = 'Bangalore', fromstatecode = 29 where ewaybillid = @b", ("b", bill));
             var updated = await _host.PostAsync("/form/Galmelio.Transact.Integrations.EwayBill.Providers.ActionProviders.AdaequareUpdateVehicleNoActionProvider", new { defaultPKValue = bill, requestObject = new { } });
             Assert.Equal("Success", (string)updated["Message"]);
         }
@@ -72,18 +71,18 @@ namespace Galmelio.Tests.Integrations
         public async Task PrintEwayBill_fills_the_template_of_its_app_with_the_bill_and_the_invoice_lines()
         {
             var invoice = await EInvoiceTests.InvoiceAsync();
-            var bill = await Id("select ewaybillid from galmeliotransact_ewaybill where invoiceid = @i", ("i", invoice.Id));
-            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tablename) values (@u, 'E-Way Bill', 'galmeliotransact_ewaybill') returning installedappid", ("u", "ewb_" + Guid.NewGuid().ToString("N")));
-            var supply = await Id("insert into galmeliotransact_supplytypes (supplytype, supplytypename, tenantid) values ('O', 'Outward', 1) returning supplytypeid");
+            var bill = await IdAsync("select ewaybillid from galmeliotransact_ewaybill where invoiceid = @i", ("i", invoice.Id));
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tablename) values (@u, 'E-Way Bill', 'galmeliotransact_ewaybill') returning installedappid", ("u", "ewb_" + Guid.NewGuid().ToString("N")));
+            var supply = await IdAsync("insert into galmeliotransact_supplytypes (supplytype, supplytypename, tenantid) values ('O', 'Outward', 1) returning supplytypeid");
             var subSupply = Random.Shared.Next(1_000_000, 1_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliotransact_subsupplytypes (subsupplytypeid, supplytypeid, subsupplytype, tenantid) values (@ss, @s, 'Supply', 1)", ("ss", subSupply), ("s", supply));
-            await HostFixture.SqlAsync("update galmeliotransact_ewaybill set installedappid = @a, supplytypeid = @s, subsupplytypeid = @ss, transporterdocno = 'LR-1', transporterdocdate = '2024-05-02' where ewaybillid = @b",
+            await SqlAsync("insert into galmeliotransact_subsupplytypes (subsupplytypeid, supplytypeid, subsupplytype, tenantid) values (@ss, @s, 'Supply', 1)", ("ss", subSupply), ("s", supply));
+            await SqlAsync("update galmeliotransact_ewaybill set installedappid = @a, supplytypeid = @s, subsupplytypeid = @ss, transporterdocno = 'LR-1', transporterdocdate = '2024-05-02' where ewaybillid = @b",
                 ("a", app), ("s", supply), ("ss", subSupply), ("b", bill));
-            var template = await Id("insert into unibase_templates (templatename, providername, templatetext, templateimageurl) values ('E-Way Bill', 'EWayBill', @t, 'logo.png') returning templateid",
+            var template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext, templateimageurl) values ('E-Way Bill', 'EWayBill', @t, 'logo.png') returning templateid",
                 ("t", "<h1>{{ewaybillno}}</h1><table><tr id=\"item-row\"><td>{{Item_ItemName}}</td><td>{{hsncode}}</td></tr></table>"));
-            await HostFixture.SqlAsync("insert into unibase_templatesettings (objecttypeid, additionalid, installedappid, templateid, statusid, tenantid) values (0, 0, @a, @t, 1, 1)", ("a", app), ("t", template));
+            await SqlAsync("insert into unibase_templatesettings (objecttypeid, additionalid, installedappid, templateid, statusid, tenantid) values (0, 0, @a, @t, 1, 1)", ("a", app), ("t", template));
             await _host.PostAsync("/form/Galmelio.Transact.Integrations.ActionProviders.AdaequareEwayBillActionProvider", new { defaultPKValue = bill, requestObject = new { RequestObj = new { transportermode = 1 } } });
-            var number = (string)await HostFixture.SqlAsync("select ewaybillno from galmeliotransact_ewaybill where ewaybillid = @b", ("b", bill));
+            var number = (string)await SqlAsync("select ewaybillno from galmeliotransact_ewaybill where ewaybillid = @b", ("b", bill));
 
             var print = await _host.GetAsync($"/select/galmelio/transact/ewaybill/getprintewaybill?ewaybillid={bill}");
             Assert.Equal(number, (string)print["Result"]["FileName"]);

@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Integrations
 {
@@ -15,17 +16,15 @@ namespace Galmelio.Tests.Integrations
 
         public GstReturnTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
         /// <summary>A filing job of the GSTIN in its app's Draft stage; gives the job, the app's Saved stage and the one-time
         /// code the tax portal issued the GSTIN's user.</summary>
         internal static async Task<(long Filing, long Saved, string Otp)> FilingAsync(HostFixture host, string gstin)
         {
-            await HostFixture.SqlAsync("update galmeliocrm_gstindetails set gstusername = 'acme_gst' where gstinno = @g", ("g", gstin));
-            var app = await Id("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_gstintegrators', 1) returning installedappid", ("n", "gst_" + gstin));
-            var draft = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Draft', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("a", app));
-            var saved = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Saved', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(2)), ("a", app));
-            var filing = await Id("insert into galmeliotransact_gstintegrators (integratorname, installedappid, stageid, versionguid, tenantid) values ('GSTR-1', @a, @s, @v, 1) returning gstintegratorid",
+            await SqlAsync("update galmeliocrm_gstindetails set gstusername = 'acme_gst' where gstinno = @g", ("g", gstin));
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_gstintegrators', 1) returning installedappid", ("n", "gst_" + gstin));
+            var draft = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Draft', @ss, 1) returning stageid", ("ss", await StageStatusAsync(1)), ("a", app));
+            var saved = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Saved', @ss, 1) returning stageid", ("ss", await StageStatusAsync(2)), ("a", app));
+            var filing = await IdAsync("insert into galmeliotransact_gstintegrators (integratorname, installedappid, stageid, versionguid, tenantid) values ('GSTR-1', @a, @s, @v, 1) returning gstintegratorid",
                 ("a", app), ("s", draft), ("v", Guid.NewGuid().ToString()));
             var otp = await host.Services.PostAsync("/gst/otp", new StringContent(new JObject { ["gstin"] = gstin, ["username"] = "acme_gst" }.ToString(), Encoding.UTF8, "application/json"));
             return (filing, saved, (string)JObject.Parse(await otp.Content.ReadAsStringAsync())["otp"]);
@@ -45,8 +44,8 @@ namespace Galmelio.Tests.Integrations
                 TaxClassificationData = new[] { new { TaxclassificationId = 1, InvoiceTypeId = 1, InvoiceId = new[] { invoice.Id }, isSelectedInvoicesChecked = true, Rates = new[] { "18" } } }
             });
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
-            Assert.Equal(invoice.No, (string)await HostFixture.SqlAsync("select invoiceno from galmeliotransact_gstrinvoicelog where invoiceid = @i and gstintegratorid = @f", ("i", invoice.Id), ("f", filing)));
+            Assert.Equal(saved, await IdAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            Assert.Equal(invoice.No, (string)await SqlAsync("select invoiceno from galmeliotransact_gstrinvoicelog where invoiceid = @i and gstintegratorid = @f", ("i", invoice.Id), ("f", filing)));
             var b2b = Return(invoice.SellerGstin, "052024")["b2b"][0]["inv"][0];
             Assert.Equal(invoice.No, (string)b2b["inum"]);
             Assert.Equal(18m, (decimal)b2b["itms"][0]["itm_det"]["rt"]);
@@ -56,9 +55,9 @@ namespace Galmelio.Tests.Integrations
         private async Task<(EInvoiceTests.Invoice Invoice, long Filing, long Saved)> FileSectionAsync(int classification, int rate = 18)
         {
             var invoice = await EInvoiceTests.InvoiceAsync();
-            await HostFixture.SqlAsync("update galmeliotransact_taxgroups set rate = @r where taxgroupid in (select taxgroupid from galmeliotransact_journalentries where journalid = @i)", ("r", rate), ("i", invoice.Id));
-            await HostFixture.SqlAsync("insert into galmeliotransact_taxclassifications (taxclassificationid, name) select @c, 'B2C' where not exists (select 1 from galmeliotransact_taxclassifications where taxclassificationid = @c)", ("c", classification));
-            await HostFixture.SqlAsync("update galmeliotransact_journals set taxclassificationid = @c where journalid = @i", ("c", classification), ("i", invoice.Id));
+            await SqlAsync("update galmeliotransact_taxgroups set rate = @r where taxgroupid in (select taxgroupid from galmeliotransact_journalentries where journalid = @i)", ("r", rate), ("i", invoice.Id));
+            await SqlAsync("insert into galmeliotransact_taxclassifications (taxclassificationid, name) select @c, 'B2C' where not exists (select 1 from galmeliotransact_taxclassifications where taxclassificationid = @c)", ("c", classification));
+            await SqlAsync("update galmeliotransact_journals set taxclassificationid = @c where journalid = @i", ("c", classification), ("i", invoice.Id));
             var (filing, saved, otp) = await FilingAsync(_host, invoice.SellerGstin);
             var result = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
             {
@@ -73,8 +72,8 @@ namespace Galmelio.Tests.Integrations
         public async Task B2CSSection_files_the_small_consumer_invoices_of_the_GSTIN()
         {
             var (invoice, filing, saved) = await FileSectionAsync(3);
-            Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
-            Assert.Equal(1L, await Id("select count(*) from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 3", ("f", filing)));
+            Assert.Equal(saved, await IdAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 3", ("f", filing)));
             Assert.Equal(18m, (decimal)Return(invoice.SellerGstin, "052024")["b2cs"][0]["rt"]);
         }
 
@@ -82,17 +81,17 @@ namespace Galmelio.Tests.Integrations
         public async Task B2CLSection_files_the_large_consumer_invoices_of_the_GSTIN()
         {
             var (invoice, filing, saved) = await FileSectionAsync(2);
-            Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            Assert.Equal(saved, await IdAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
             Assert.Equal(invoice.No, (string)Return(invoice.SellerGstin, "052024")["b2cl"][0]["inv"][0]["inum"]);
-            Assert.Equal(invoice.No, (string)await HostFixture.SqlAsync("select invoiceno from galmeliotransact_gstrinvoicelog where invoiceid = @i and gstintegratorid = @f", ("i", invoice.Id), ("f", filing)));
+            Assert.Equal(invoice.No, (string)await SqlAsync("select invoiceno from galmeliotransact_gstrinvoicelog where invoiceid = @i and gstintegratorid = @f", ("i", invoice.Id), ("f", filing)));
         }
 
         [Fact]
         public async Task HsnSection_files_the_HSN_summary_of_the_GSTIN()
         {
             var (invoice, filing, saved) = await FileSectionAsync(10);
-            Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
-            Assert.Equal("Saved Successfully", (string)await HostFixture.SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 10", ("f", filing)));
+            Assert.Equal(saved, await IdAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            Assert.Equal("Saved Successfully", (string)await SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 10", ("f", filing)));
             Assert.Equal("8471", (string)Return(invoice.SellerGstin, "052024")["hsn"]["data"][0]["hsn_sc"]);
         }
 
@@ -100,9 +99,9 @@ namespace Galmelio.Tests.Integrations
         public async Task NilSection_files_the_nil_rated_supplies_of_the_GSTIN()
         {
             var (invoice, filing, saved) = await FileSectionAsync(5, rate: 0);
-            Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
-            Assert.Equal(1000m, (decimal)await HostFixture.SqlAsync("select nilratedsupplies from vw_galmeliotransact_nil where invoiceid = @i", ("i", invoice.Id)));
-            Assert.Equal("Saved Successfully", (string)await HostFixture.SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 5", ("f", filing)));
+            Assert.Equal(saved, await IdAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            Assert.Equal(1000m, (decimal)await SqlAsync("select nilratedsupplies from vw_galmeliotransact_nil where invoiceid = @i", ("i", invoice.Id)));
+            Assert.Equal("Saved Successfully", (string)await SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 5", ("f", filing)));
             Assert.Equal(1000m, (decimal)Return(invoice.SellerGstin, "052024")["nil"]["inv"][0]["nil_amt"]);
         }
 
@@ -114,11 +113,11 @@ namespace Galmelio.Tests.Integrations
         {
             var sale = await EInvoiceTests.InvoiceAsync();
             var note = await EInvoiceTests.InvoiceAsync();
-            await HostFixture.SqlAsync("update galmeliotransact_invoices set invoicetypeid = @t, refinvoiceid = @s, billfromaddressid = (select billfromaddressid from galmeliotransact_invoices where invoiceid = @s) where invoiceid = @n", ("t", invoiceType), ("s", sale.Id), ("n", note.Id));
+            await SqlAsync("update galmeliotransact_invoices set invoicetypeid = @t, refinvoiceid = @s, billfromaddressid = (select billfromaddressid from galmeliotransact_invoices where invoiceid = @s) where invoiceid = @n", ("t", invoiceType), ("s", sale.Id), ("n", note.Id));
             if (classification == 9)
-                await HostFixture.SqlAsync("update galmeliocrm_contactaddress set gstindetailid = null where contactaddressid = (select billtoaddressid from galmeliotransact_invoices where invoiceid = @n)", ("n", note.Id));
-            await HostFixture.SqlAsync("insert into galmeliotransact_taxclassifications (taxclassificationid, name) select @c, 'CDN' where not exists (select 1 from galmeliotransact_taxclassifications where taxclassificationid = @c)", ("c", classification));
-            await HostFixture.SqlAsync("update galmeliotransact_journals set taxclassificationid = @c where journalid = @n", ("c", classification), ("n", note.Id));
+                await SqlAsync("update galmeliocrm_contactaddress set gstindetailid = null where contactaddressid = (select billtoaddressid from galmeliotransact_invoices where invoiceid = @n)", ("n", note.Id));
+            await SqlAsync("insert into galmeliotransact_taxclassifications (taxclassificationid, name) select @c, 'CDN' where not exists (select 1 from galmeliotransact_taxclassifications where taxclassificationid = @c)", ("c", classification));
+            await SqlAsync("update galmeliotransact_journals set taxclassificationid = @c where journalid = @n", ("c", classification), ("n", note.Id));
             var (filing, saved, otp) = await FilingAsync(_host, sale.SellerGstin);
             var result = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
             {
@@ -126,9 +125,9 @@ namespace Galmelio.Tests.Integrations
                 TaxClassificationData = new[] { new { TaxclassificationId = classification, InvoiceTypeId = 1, InvoiceId = new[] { note.Id }, isSelectedInvoicesChecked = true, Rates = new[] { "18" } } }
             });
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal(saved, await Id("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
-            Assert.Equal(sale.No, (string)await HostFixture.SqlAsync("select invoiceno from vw_galmeliotransact_gstcrdrnotedetails where invoiceid = @n", ("n", note.Id)));
-            Assert.Equal("Saved Successfully", (string)await HostFixture.SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = @c", ("f", filing), ("c", classification)));
+            Assert.Equal(saved, await IdAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            Assert.Equal(sale.No, (string)await SqlAsync("select invoiceno from vw_galmeliotransact_gstcrdrnotedetails where invoiceid = @n", ("n", note.Id)));
+            Assert.Equal("Saved Successfully", (string)await SqlAsync("select note from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = @c", ("f", filing), ("c", classification)));
             var filed = Return(sale.SellerGstin, "052024");
             var notes = classification == 4 ? filed["cdnr"][0]["nt"] : filed["cdnur"];
             Assert.Equal(note.No, (string)notes[0]["nt_num"]);

@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Integrations
 {
@@ -60,9 +61,9 @@ namespace Galmelio.Tests.Integrations
         public async Task GstReturnSave_gives_a_reference_whose_status_call_answers()
         {
             var gstin = "29" + Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant() + "1Z5";
-            await HostFixture.SqlAsync("insert into galmeliocrm_gstindetails (gstinno, gstusername, tenantid) values (@g, 'acme_gst', 1)", ("g", gstin));
+            await SqlAsync("insert into galmeliocrm_gstindetails (gstinno, gstusername, tenantid) values (@g, 'acme_gst', 1)", ("g", gstin));
             var (filing, saved, otp) = await GstReturnTests.FilingAsync(_host, gstin);
-            var draft = Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            var draft = await IdAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing));
 
             // A code other than the one the portal issued: the portal refuses and the filing job stays where it was.
             var refused = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
@@ -71,14 +72,14 @@ namespace Galmelio.Tests.Integrations
             });
             Assert.Equal("RET11402", (string)refused["Code"]);
             Assert.Equal("Invalid OTP", (string)refused["Message"]);
-            Assert.Equal(draft, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing))));
+            Assert.Equal(draft, await IdAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
 
             var result = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
             {
                 GstNo = gstin, RtPeriod = "042024", Otp = otp, GSTIntegratorId = filing, FromDate = "2024-04-01", ToDate = "2024-04-30", InvoiceTypeId = 1, TaxClassificationData = new object[0]
             });
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal(saved, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing))));
+            Assert.Equal(saved, await IdAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
             Assert.Equal("29", (string)OutsideServices.Store.Find("gstreturn", gstin + "|042024")["state_cd"]);
 
             var status = await ServiceAsync("/gst_retstatus", new JObject { ["gstno"] = gstin, ["returnperiod"] = "042024" }.ToString());
@@ -89,9 +90,9 @@ namespace Galmelio.Tests.Integrations
         [Fact]
         public async Task MeetingSave_books_a_conference_that_reads_back()
         {
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Platform_Communication_Meetings_App_Meetings', 'galmeliocommunications_meetings', 1 " +
+            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Platform_Communication_Meetings_App_Meetings', 'galmeliocommunications_meetings', 1 " +
                 "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_Communication_Meetings_App_Meetings')");
-            var meeting = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var meeting = NewId();
             await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.MeetingPostActionProvider", new
             {
                 defaultPKValue = 0,
@@ -122,8 +123,6 @@ namespace Galmelio.Tests.Integrations
             Assert.EndsWith("/conference/" + meeting + "/join", (string)conference["JoinUrl"]);
         }
     
-        private static async Task<long> IdAsync(string sql, params (string, object)[] parameters) => Convert.ToInt64(await HostFixture.SqlAsync(sql, parameters));
-
         [Fact]
         public async Task PaymentLink_of_an_order_is_created_and_reads_back_unpaid()
         {
@@ -131,7 +130,7 @@ namespace Galmelio.Tests.Integrations
             var app = await IdAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_orders', 1) returning installedappid", ("n", "orders_" + name));
             var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
             var draft = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Draft', @s, 1) returning stageid", ("a", app), ("s", status));
-            var confirmed = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Confirmed', @s, 1, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(2)));
+            var confirmed = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Confirmed', @s, 1, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(2)));
             var type = await IdAsync("insert into galmeliotransact_ordertypes (ordertypename) values ('Sales Order') returning ordertypeid");
             var series = await IdAsync("insert into unibase_series (seriesname, tenantid) values ('SO', 1) returning seriesid");
             var lob = await IdAsync("insert into galmeliocmn_lobs (lobname) values ('Retail') returning lobid");
@@ -141,7 +140,7 @@ namespace Galmelio.Tests.Integrations
             var order = await IdAsync("insert into galmeliotransact_orders (orderno, ordertypeid, seriesid, lobid, salespersonid, stageid, organizationid, shippingaddressid, shipfromaddressid, billingaddressid, billfromaddressid, " +
                 "totalamount, taxamount, discountamount, scrapdiscountamount, installedappid, versionguid, tenantid) values ('SO-1', @t, @s, @l, @p, @st, @o, @a, @a, @a, @a, 1000, 180, 0, 0, @app, @g, 1) returning orderid",
                 ("t", type), ("s", series), ("l", lob), ("p", person), ("st", confirmed), ("o", org), ("a", address), ("app", app), ("g", Guid.NewGuid().ToString()));
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction', 'galmeliotransact_paymentgatewaytransaction', 'paymentgatewaytransactionid', 1 " +
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction', 'galmeliotransact_paymentgatewaytransaction', 'paymentgatewaytransactionid', 1 " +
                 "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction')");
 
             var result = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderPaymentPostActionProvider", new { defaultPKValue = order, requestObject = new { RequestObj = new { ispaymentintegration = true } } });
@@ -180,8 +179,8 @@ namespace Galmelio.Tests.Integrations
 
             var result = await _host.PostAsync("/form/Galmelio.Transact.Integrations.ActionProviders.AdaequareCancelEwayBillActionProvider", new { defaultPKValue = bill, requestObject = new { } });
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal(2, Convert.ToInt32(await HostFixture.SqlAsync("select statusid from galmeliotransact_ewaybill where ewaybillid = @b", ("b", bill))));
-            Assert.False(string.IsNullOrEmpty((string)await HostFixture.SqlAsync("select cancelled_date from galmeliotransact_ewaybill where ewaybillid = @b", ("b", bill))));
+            Assert.Equal(2, Convert.ToInt32(await SqlAsync("select statusid from galmeliotransact_ewaybill where ewaybillid = @b", ("b", bill))));
+            Assert.False(string.IsNullOrEmpty((string)await SqlAsync("select cancelled_date from galmeliotransact_ewaybill where ewaybillid = @b", ("b", bill))));
 
             // The portal keeps it cancelled: a second cancel is refused.
             var again = await ServiceAsync("/e-waybill_e-waybill_cancelewaybill", new JObject { ["ewbNo"] = number, ["cancelRsnCode"] = 2 }.ToString());

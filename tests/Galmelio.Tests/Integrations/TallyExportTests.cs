@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Integrations
 {
@@ -26,21 +27,19 @@ namespace Galmelio.Tests.Integrations
             isToDate = false
         };
 
-        private static async Task<long> Id(string sql, params (string, object)[] parameters) => Convert.ToInt64(await HostFixture.SqlAsync(sql, parameters));
-
         private string Url => _host.Services.BaseAddress + "tally";
 
         /// <summary>A cash receipt of 1000 from a new party, approved (its stage's kind Paid), with the party's and the cash ledger's entries.</summary>
         internal static async Task<string> ReceiptAsync()
         {
             var number = "RC-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var party = await Id("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values (@n, 1, 1) returning contactid", ("n", "Party " + number));
-            var stage = await Id("insert into unibase_stages (stagestatusid, stagename, tenantid) values (@s, 'Approved', 1) returning stageid", ("s", await HostFixture.StageStatusAsync(2)));
-            var journal = await Id("insert into galmeliotransact_journals (journalno, journaldate, journaltypeid, contactid, totalamount, paymentmodeid, lastupdateddate, tenantid, statusid) values (@n, now(), 3, @c, 1000, 1, now(), 1, 1) returning journalid", ("n", number), ("c", party));
-            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymentamount, paymentmodeid, paymenttypeid, stageid, versionguid, tenantid, statusid) values (@j, @c, 1000, 1, 1, @s, @n, 1, 1)", ("j", journal), ("c", party), ("s", stage), ("n", number));
-            var partyLedger = await Id("insert into galmeliotransact_ledgers (ledgername, contactid, tenantid) values (@n, @c, 1) returning ledgerid", ("n", "Party " + number), ("c", party));
-            var cash = await Id("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Cash', 1) returning ledgerid");
-            await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, debit, entryindex, tenantid) values (@j, @p, 1000, 0, 1, 1), (@j, @k, 0, 1000, 2, 1)", ("j", journal), ("p", partyLedger), ("k", cash));
+            var party = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values (@n, 1, 1) returning contactid", ("n", "Party " + number));
+            var stage = await IdAsync("insert into unibase_stages (stagestatusid, stagename, tenantid) values (@s, 'Approved', 1) returning stageid", ("s", await StageStatusAsync(2)));
+            var journal = await IdAsync("insert into galmeliotransact_journals (journalno, journaldate, journaltypeid, contactid, totalamount, paymentmodeid, lastupdateddate, tenantid, statusid) values (@n, now(), 3, @c, 1000, 1, now(), 1, 1) returning journalid", ("n", number), ("c", party));
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymentamount, paymentmodeid, paymenttypeid, stageid, versionguid, tenantid, statusid) values (@j, @c, 1000, 1, 1, @s, @n, 1, 1)", ("j", journal), ("c", party), ("s", stage), ("n", number));
+            var partyLedger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, contactid, tenantid) values (@n, @c, 1) returning ledgerid", ("n", "Party " + number), ("c", party));
+            var cash = await IdAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Cash', 1) returning ledgerid");
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, debit, entryindex, tenantid) values (@j, @p, 1000, 0, 1, 1), (@j, @k, 0, 1000, 2, 1)", ("j", journal), ("p", partyLedger), ("k", cash));
             return number;
         }
 
@@ -48,14 +47,14 @@ namespace Galmelio.Tests.Integrations
         public async Task BranchChangedSinceTheLastSyncIsExportedAsAGodown()
         {
             var name = "Depot " + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var country = await Id("insert into galmeliocrm_countries (countryname, tenantid, statusid) values ('India', 1, 1) returning countryid");
-            var state = await Id("insert into galmeliocrm_states (statename, countryid, tenantid, statusid) values ('Karnataka', @c, 1, 1) returning stateid", ("c", country));
-            var district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid, statusid) values ('Bengaluru Urban', @s, 1, 1) returning districtid", ("s", state));
-            var city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid, statusid) values ('Bengaluru', @d, 1, 1) returning cityid", ("d", district));
-            var company = await Id("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Galmelio Co', 1, 1) returning contactid");
-            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid, statusid) values (@c, 'Galmelio Co', 1, 1)", ("c", company));
-            var branch = await Id("insert into galmeliocrm_contactaddress (contactid, aliasname, cityid, lastupdateddate, tenantid, statusid) values (@c, @n, @city, now(), 1, 1) returning contactaddressid", ("c", company), ("n", name), ("city", city));
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, branchtypeid, tenantid, statusid) values (@b, @c, 1, 1, 1)", ("b", branch), ("c", company));
+            var country = await IdAsync("insert into galmeliocrm_countries (countryname, tenantid, statusid) values ('India', 1, 1) returning countryid");
+            var state = await IdAsync("insert into galmeliocrm_states (statename, countryid, tenantid, statusid) values ('Karnataka', @c, 1, 1) returning stateid", ("c", country));
+            var district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid, tenantid, statusid) values ('Bengaluru Urban', @s, 1, 1) returning districtid", ("s", state));
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid, tenantid, statusid) values ('Bengaluru', @d, 1, 1) returning cityid", ("d", district));
+            var company = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Galmelio Co', 1, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid, statusid) values (@c, 'Galmelio Co', 1, 1)", ("c", company));
+            var branch = await IdAsync("insert into galmeliocrm_contactaddress (contactid, aliasname, cityid, lastupdateddate, tenantid, statusid) values (@c, @n, @city, now(), 1, 1) returning contactaddressid", ("c", company), ("n", name), ("city", city));
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, branchtypeid, tenantid, statusid) values (@b, @c, 1, 1, 1)", ("b", branch), ("c", company));
 
             var result = await _host.PostAsync("/provider/BranchTallyProvider/ExecuteRequestAsync", Body(Url, DateTime.Now.AddMinutes(-5)));
 
@@ -86,10 +85,10 @@ namespace Galmelio.Tests.Integrations
         public async Task ItemGroupsUnitsAndItemsChangedSinceTheLastSyncAreExportedAsStockMasters()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-            var group = await Id("insert into galmeliotransact_itemgroups (itemgroupname, lastupdateddate, tenantid) values (@n, now(), 1) returning itemgroupid", ("n", "Lubricants " + tag));
-            var unit = await Id("insert into galmeliotransact_unitofmeasurement (unitname, lastupdateddate, tenantid) values (@n, now(), 1) returning unitid", ("n", "Nos" + tag));
-            var product = await Id("insert into galmeliotransact_products (productname, itemgroupid, unitid, tenantid) values (@n, @g, @u, 1) returning productid", ("n", "Engine Oil " + tag), ("g", group), ("u", unit));
-            await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, sku, productid, versionguid, lastupdateddate, tenantid, statusid) values (@n, @s, @p, @n, now(), 1, 1)", ("n", "Engine Oil " + tag), ("s", "EO-" + tag), ("p", product));
+            var group = await IdAsync("insert into galmeliotransact_itemgroups (itemgroupname, lastupdateddate, tenantid) values (@n, now(), 1) returning itemgroupid", ("n", "Lubricants " + tag));
+            var unit = await IdAsync("insert into galmeliotransact_unitofmeasurement (unitname, lastupdateddate, tenantid) values (@n, now(), 1) returning unitid", ("n", "Nos" + tag));
+            var product = await IdAsync("insert into galmeliotransact_products (productname, itemgroupid, unitid, tenantid) values (@n, @g, @u, 1) returning productid", ("n", "Engine Oil " + tag), ("g", group), ("u", unit));
+            await SqlAsync("insert into galmeliotransact_items (itemname, sku, productid, versionguid, lastupdateddate, tenantid, statusid) values (@n, @s, @p, @n, now(), 1, 1)", ("n", "Engine Oil " + tag), ("s", "EO-" + tag), ("p", product));
             var since = DateTime.Now.AddMinutes(-5);
 
             var groups = JArray.Parse((string)(await _host.PostAsync("/provider/ItemGroupTallyProvider/ExecuteRequestAsync", Body(Url, since)))["Result"]["Xml"]);
@@ -105,8 +104,8 @@ namespace Galmelio.Tests.Integrations
         public async Task DeliveryChallanChangedSinceTheLastSyncIsExportedAsAnInventoryVoucher()
         {
             var number = "DC-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var maker = await Id("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Maker', 1, 1) returning contactid");
-            await HostFixture.SqlAsync("insert into galmeliotransact_dcs (dcno, dcdate, dctypeid, createdby, versionguid, lastupdateddate, tenantid, statusid) values (@n, now(), 2, @c, @n, now(), 1, 1)", ("n", number), ("c", maker));
+            var maker = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Maker', 1, 1) returning contactid");
+            await SqlAsync("insert into galmeliotransact_dcs (dcno, dcdate, dctypeid, createdby, versionguid, lastupdateddate, tenantid, statusid) values (@n, now(), 2, @c, @n, now(), 1, 1)", ("n", number), ("c", maker));
 
             var result = await _host.PostAsync("/provider/DcTallyProvider/ExecuteRequestAsync", Body(Url, DateTime.Now.AddMinutes(-5)));
 

@@ -42,7 +42,7 @@ namespace Galmelio.Tests.Integrations
         public async Task LedgersAreExportedAsTallyLedgerMastersUnderTheirGroup()
         {
             var name = "Ledger " + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var group = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid"));
+            var group = await HostFixture.IdAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid");
             await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, obamount, obaction, versionguid, lastupdateddate, tenantid) values (@n, @g, 500, 'Dr', 'g-1', now() - interval '1 minute', 1)", ("n", name), ("g", group));
             var body = new
             {

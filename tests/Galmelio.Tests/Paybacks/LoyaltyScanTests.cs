@@ -22,11 +22,11 @@ namespace Galmelio.Tests.Paybacks
             await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid, statusid) values (@o, 'Org', 1, 1)", ("o", organization));
             await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, stageid, statusid, tenantid) values (@o, @s, 1, 1)", ("o", organization), ("s", stage));
             await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid, statusid) select 7, 'User', 1, 1 where not exists (select 1 from galmeliocrm_contacts where contactid = 7)");
-            var tag = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibasecmn_tags (tagname, tenantid) values (@n, 1) returning tagid", ("n", "Retailer" + organization)));
+            var tag = await HostFixture.IdAsync("insert into unibasecmn_tags (tagname, tenantid) values (@n, 1) returning tagid", ("n", "Retailer" + organization));
             var item = await CouponsTests.ItemAsync();
             await HostFixture.SqlAsync("insert into unibasecmn_tagitems (tagid, refid, statusid) values (@t, @o, 1), (@t, @i, 1)", ("t", tag), ("o", organization), ("i", item));
-            var coupon = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliopaybacks_coupons (couponno, itemid, ref1, refid1, ref3, stageid, validitydate, loyaltypoints) values (@n, @i, @s, 77, @t, @u, now() + interval '30 days', 15) returning couponid",
-                ("n", "CP" + serial), ("i", item), ("s", serial), ("t", "Retailer" + organization), ("u", unredeemed)));
+            var coupon = await HostFixture.IdAsync("insert into galmeliopaybacks_coupons (couponno, itemid, ref1, refid1, ref3, stageid, validitydate, loyaltypoints) values (@n, @i, @s, 77, @t, @u, now() + interval '30 days', 15) returning couponid",
+                ("n", "CP" + serial), ("i", item), ("s", serial), ("t", "Retailer" + organization), ("u", unredeemed));
 
             var result = await _host.PostAsync("/action/galmelio/paybacks/coupons/loyaltypoints?serialno=" + serial, new[] { new { Value = organization.ToString(), IsScannedCoupon = "true" } });
 
@@ -45,8 +45,8 @@ namespace Galmelio.Tests.Paybacks
             var serial = "SN-" + Guid.NewGuid().ToString("N").Substring(0, 10);
             var item = await CouponsTests.ItemAsync();
             await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, sapcin, statusid, tenantid) values (@o, @s, 1, 1)", ("o", organization), ("s", sapCin));
-            var stock = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_stocks (serialno, itemid) values (@s, @i) returning stockid", ("s", serial), ("i", item)));
-            var audit = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliopaybacks_loyaltyaudits (contactid, stockid, serialno) values (@o, @k, @s) returning loyaltyauditid", ("o", organization), ("k", stock), ("s", serial)));
+            var stock = await HostFixture.IdAsync("insert into galmeliotransact_stocks (serialno, itemid) values (@s, @i) returning stockid", ("s", serial), ("i", item));
+            var audit = await HostFixture.IdAsync("insert into galmeliopaybacks_loyaltyaudits (contactid, stockid, serialno) values (@o, @k, @s) returning loyaltyauditid", ("o", organization), ("k", stock), ("s", serial));
             const string Portability = "/form/Galmelio.Paybacks.Providers.ActionProviders.LoyalityAuditsPortabilityActionProvider";
 
             var result = await _host.PostAsync(Portability, new { defaultPKValue = 0, requestObject = new { serialno = serial, sapcin = sapCin, gifteddate = "2026-06-01", gifttedstatus = "true" } });

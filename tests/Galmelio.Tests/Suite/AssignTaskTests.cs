@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Suite
 {
@@ -15,12 +16,12 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task TheTaskGetsTheTicket()
         {
-            var task = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibasecommunications_tasks (subject, statusid, tenantid) values ('Call back', 1, 1) returning taskid"));
-            var ticket = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var task = await IdAsync("insert into unibasecommunications_tasks (subject, statusid, tenantid) values ('Call back', 1, 1) returning taskid");
+            var ticket = NewId();
 
             var result = await _host.PostAsync("/form/" + Galmelio.Support.Actions.AssignTaskPreActionProvider, new { defaultPKValue = 5, requestObject = new { taskid = task, ticketid = ticket } });
 
-            Assert.Equal(ticket, Convert.ToInt64(await HostFixture.SqlAsync("select ticketid from unibasecommunications_tasks where taskid = @t", ("t", task))));
+            Assert.Equal(ticket, await IdAsync("select ticketid from unibasecommunications_tasks where taskid = @t", ("t", task)));
             Assert.Equal(5L, (long)result["Result"]["PkValue"]);
         }
     }

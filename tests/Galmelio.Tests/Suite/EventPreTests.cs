@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Suite
 {
@@ -14,35 +15,33 @@ namespace Galmelio.Tests.Suite
 
         public EventPreTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
         [Fact]
         public async Task GuestsDroppedFromTheFormLeaveTheEvent()
         {
-            var evt = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            var kept = await Id("insert into galmeliocommunications_guests (guestname, photourl, statusid, tenantid) values ('Kept', '', 1, 1) returning guestid");
-            var dropped = await Id("insert into galmeliocommunications_guests (guestname, photourl, statusid, tenantid) values ('Dropped', '', 1, 1) returning guestid");
-            var keptRow = await Id("insert into galmeliocommunications_eventguests (guestid, eventid, statusid, tenantid) values (@g, @e, 1, 1) returning eventguestid", ("g", kept), ("e", evt));
-            var droppedRow = await Id("insert into galmeliocommunications_eventguests (guestid, eventid, statusid, tenantid) values (@g, @e, 1, 1) returning eventguestid", ("g", dropped), ("e", evt));
+            var evt = NewId();
+            var kept = await IdAsync("insert into galmeliocommunications_guests (guestname, photourl, statusid, tenantid) values ('Kept', '', 1, 1) returning guestid");
+            var dropped = await IdAsync("insert into galmeliocommunications_guests (guestname, photourl, statusid, tenantid) values ('Dropped', '', 1, 1) returning guestid");
+            var keptRow = await IdAsync("insert into galmeliocommunications_eventguests (guestid, eventid, statusid, tenantid) values (@g, @e, 1, 1) returning eventguestid", ("g", kept), ("e", evt));
+            var droppedRow = await IdAsync("insert into galmeliocommunications_eventguests (guestid, eventid, statusid, tenantid) values (@g, @e, 1, 1) returning eventguestid", ("g", dropped), ("e", evt));
 
             await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.EventPreActionProvider", new
             {
                 requestObject = new { eventid = evt, scansetting = 1, guests = kept + "|0" }
             });
 
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocommunications_eventguests where eventguestid = @k", ("k", keptRow))));
-            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliocommunications_eventguests where eventguestid = @d", ("d", droppedRow))));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliocommunications_eventguests where eventguestid = @k", ("k", keptRow)));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliocommunications_eventguests where eventguestid = @d", ("d", droppedRow)));
         }
 
         [Fact]
         public async Task GuestsPhotosAreCopiedIntoTheEventsFolder()
         {
-            var evt = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var evt = NewId();
             var name = Guid.NewGuid().ToString("N");
             var photo = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", "guests", name + ".jpg");
             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(photo));
             await System.IO.File.WriteAllTextAsync(photo, "photo");
-            var guest = await Id("insert into galmeliocommunications_guests (guestname, photourl, statusid, tenantid) values ('Meera', @u, 1, 1) returning guestid", ("u", "~/_files/1/guests/" + name + ".jpg"));
+            var guest = await IdAsync("insert into galmeliocommunications_guests (guestname, photourl, statusid, tenantid) values ('Meera', @u, 1, 1) returning guestid", ("u", "~/_files/1/guests/" + name + ".jpg"));
 
             await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.EventPreActionProvider", new
             {

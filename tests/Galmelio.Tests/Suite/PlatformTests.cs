@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Suite
 {
@@ -14,17 +15,13 @@ namespace Galmelio.Tests.Suite
 
         public PlatformTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
-        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         [Fact]
         public async Task AFilterNamesAColumnOfTheInfosTablesItsQueryDoesNotSelect()
         {
             // 012 AddContact over a payment-term rule reads the contact's default with isdeleted = false,
             // which the ContactDefault query does not select.
             var contact = NewId();
-            await Sql("insert into galmeliotransact_contactdefault (contactid, lobid, paymenttermruleid, tenantid) values (@c, 2, 3, 1)", ("c", contact));
+            await SqlAsync("insert into galmeliotransact_contactdefault (contactid, lobid, paymenttermruleid, tenantid) values (@c, 2, 3, 1)", ("c", contact));
             var result = await _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_CustomAction_AddContact",
                 new { defaultPKValue = 0, requestObject = new { ContactId = contact, PaymentTermRuleId = 3, LobId = 2 } }, ok: false);
             Assert.Equal("Customer Already Exist In This Rule", (string)result["Message"]);
@@ -34,7 +31,7 @@ namespace Galmelio.Tests.Suite
         public async Task ADocumentsValuesAreReadByIndexThroughDynamic()
         {
             // 006 TaskFollowers reads the task's document values by index through dynamic (p["followers"]).
-            await Sql("insert into unibase_installedapps (uniquename, apptitle, tenantid) select 'Galmelio_Extension_Communication_Tasks_App_Tasks', 'Tasks', 1 " +
+            await SqlAsync("insert into unibase_installedapps (uniquename, apptitle, tenantid) select 'Galmelio_Extension_Communication_Tasks_App_Tasks', 'Tasks', 1 " +
                 "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Communication_Tasks_App_Tasks' and tenantid = 1)");
             var guid = Guid.NewGuid().ToString();
             var task = NewId();
@@ -43,7 +40,7 @@ namespace Galmelio.Tests.Suite
             var result = await _host.PostAsync("/form/Galmelio.PM.Providers.ActionProviders.TaskFollowersActionProvider",
                 new { defaultPKValue = 0, requestObject = new { RequestObj = new { followers = "4|9" }, DocParameters = new[] { document } } });
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal("4,9", await Sql("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where refguid = @g and followid = @t", ("g", guid), ("t", task)));
+            Assert.Equal("4,9", await SqlAsync("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where refguid = @g and followid = @t", ("g", guid), ("t", task)));
         }
     
         /// <summary>004 UpdateContactPost over a ticket of the given tenant, with a short phone number.</summary>
@@ -65,7 +62,7 @@ namespace Galmelio.Tests.Suite
         public async Task TheTenantsSettingIsReadByItsName()
         {
             var skipping = NewId();
-            await Sql("insert into unibase_settings (settingname, settingvalue, tenantid) values ('SkipMobileNumberValidation', '1', @t)", ("t", skipping));
+            await SqlAsync("insert into unibase_settings (settingname, settingvalue, tenantid) values ('SkipMobileNumberValidation', '1', @t)", ("t", skipping));
             Assert.Equal("Phone Number should contain 10 digits ", (string)(await UpdateTicketContactAsync(NewId()))["Message"]);
             Assert.NotEqual("Phone Number should contain 10 digits ", (string)(await UpdateTicketContactAsync(skipping))["Message"]);
         }
@@ -77,14 +74,9 @@ namespace Galmelio.Tests.Suite
             // where the CRM sign-in hook stops before it (no phone book app in the tenant).
             var user = NewId();
             var tenant = NewId();
-            await Sql("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, tenantid) values (@u, 'Meera', @b, @t)", ("u", user), ("b", NewId()), ("t", tenant));
-            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "/select/galmelio/transact/payments/getdiscountseriessetting");
-            request.Headers.Add("X-User-Id", user.ToString());
-            request.Headers.Add("X-Tenant-Id", tenant.ToString());
-            var response = await _host.Client.SendAsync(request);
-            var text = await response.Content.ReadAsStringAsync();
-            Assert.True(response.IsSuccessStatusCode, text);
-            Assert.Empty(JToken.Parse(text)["Result"]);
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, tenantid) values (@u, 'Meera', @b, @t)", ("u", user), ("b", NewId()), ("t", tenant));
+            var result = await _host.GetAsync("/select/galmelio/transact/payments/getdiscountseriessetting", user, tenant);
+            Assert.Empty(result["Result"]);
         }
 
         [Fact]
@@ -92,11 +84,11 @@ namespace Galmelio.Tests.Suite
         {
             // 009 getpermissions: a non-admin's level on the app's "Edit Price" is the one its role gives.
             var user = NewId();
-            var app = Convert.ToInt64(await Sql("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "orders_" + Guid.NewGuid())));
-            var permission = Convert.ToInt64(await Sql("insert into unibase_apppermissions (installedappid, permissionname, settingname, tenantid) values (@a, 'Edit Price', 'Edit Price', 1) returning permissionid", ("a", app)));
-            var role = Convert.ToInt64(await Sql("insert into unibasepermissions_roles (rolename, tenantid) values ('Pricing', 1) returning roleid"));
-            await Sql("insert into unibasepermissions_userroles (userid, roleid, tenantid) values (@u, @r, 1)", ("u", user), ("r", role));
-            await Sql("insert into unibasepermissions_rolepermissions (roleid, permissionid, permissionlevelid, tenantid) values (@r, @p, 7, 1)", ("r", role), ("p", permission));
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "orders_" + Guid.NewGuid()));
+            var permission = await IdAsync("insert into unibase_apppermissions (installedappid, permissionname, settingname, tenantid) values (@a, 'Edit Price', 'Edit Price', 1) returning permissionid", ("a", app));
+            var role = await IdAsync("insert into unibasepermissions_roles (rolename, tenantid) values ('Pricing', 1) returning roleid");
+            await SqlAsync("insert into unibasepermissions_userroles (userid, roleid, tenantid) values (@u, @r, 1)", ("u", user), ("r", role));
+            await SqlAsync("insert into unibasepermissions_rolepermissions (roleid, permissionid, permissionlevelid, tenantid) values (@r, @p, 7, 1)", ("r", role), ("p", permission));
             var result = await _host.PostAsync("/select/galmelio/transact/orders/getpermissions?installedappid=" + app, user: user);
             Assert.Equal("Branch", (string)result["Result"]["EditPrice"]);
             var other = await _host.PostAsync("/select/galmelio/transact/orders/getpermissions?installedappid=" + app, user: NewId());
@@ -107,7 +99,7 @@ namespace Galmelio.Tests.Suite
         public async Task TheHostGivesItsOwnAddressAsTheCurrentUrl()
         {
             // 016 MailsPre picks the mail server's port by the scheme of currenturl, then refuses without default mail settings.
-            var server = Convert.ToInt64(await Sql("insert into galmeliocommunications_mailservers (outservername, outportno, tenantid) values ('127.0.0.1', 25, 1) returning mailserverid"));
+            var server = await IdAsync("insert into galmeliocommunications_mailservers (outservername, outportno, tenantid) values ('127.0.0.1', 25, 1) returning mailserverid");
             var result = await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.MailsPreActionProvider",
                 new { defaultPKValue = 0, requestObject = new { mailserverid = server, username = "a@example.com", password = "x" } }, ok: false);
             Assert.Equal("DefaultEmailSettings Not Found", (string)result["Message"]);
@@ -117,12 +109,9 @@ namespace Galmelio.Tests.Suite
         public async Task TheCallIsMadeInTheAppItNames()
         {
             // 009 convert_estimate_or_opportunity_to_order takes the first stage of the app the call is made in.
-            var app = Convert.ToInt64(await Sql("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "orders_" + Guid.NewGuid())));
-            await Sql("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Draft', @ss, 1, 1)", ("ss", await HostFixture.StageStatusAsync(1)), ("a", app));
-            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "/select/galmelio/transact/orders/convert_estimate_or_opportunity_to_order?pkid=1&ordertype=2");
-            request.Headers.Add("X-App-Id", app.ToString());
-            var response = await _host.Client.SendAsync(request);
-            Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "orders_" + Guid.NewGuid()));
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Draft', @ss, 1, 1)", ("ss", await StageStatusAsync(1)), ("a", app));
+            await _host.GetAsync("/select/galmelio/transact/orders/convert_estimate_or_opportunity_to_order?pkid=1&ordertype=2", app: app);
         }
     
         [Fact]
@@ -137,16 +126,16 @@ namespace Galmelio.Tests.Suite
         public async Task PagesAreNumberedFromOne()
         {
             // 010 getledgerjournalentrylist passes the page asked for to SetPaging.
-            var type = Convert.ToInt64(await Sql("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid"));
-            var group = Convert.ToInt64(await Sql("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Cash-in-Hand', @t, 1) returning ledgergroupid", ("t", type)));
-            var cash = Convert.ToInt64(await Sql("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Cash', @g, 1) returning ledgerid", ("g", group)));
+            var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Cash-in-Hand', @t, 1) returning ledgergroupid", ("t", type));
+            var cash = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Cash', @g, 1) returning ledgerid", ("g", group));
             var user = NewId();
-            await Sql("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, tenantid) values (@u, 'Anil', 0, 1)", ("u", user));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, tenantid) values (@u, 'Anil', 0, 1)", ("u", user));
             foreach (var (no, date) in new[] { ("J-1", "2024-05-01"), ("J-2", "2024-06-01") })
             {
-                var journal = Convert.ToInt64(await Sql("insert into galmeliotransact_journals (journaldate, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, tenantid) values (@d::date, @n, 100, @c, @c, 2, 1) returning journalid",
-                    ("d", date), ("n", no), ("c", cash)));
-                await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @l, 100, 0, 1, 1)", ("j", journal), ("l", cash));
+                var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, tenantid) values (@d::date, @n, 100, @c, @c, 2, 1) returning journalid",
+                    ("d", date), ("n", no), ("c", cash));
+                await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @l, 100, 0, 1, 1)", ("j", journal), ("l", cash));
             }
             async Task<string> Page(int page) => (string)(await _host.PostAsync($"/select/galmelio/transact/ledgers/getledgerjournalentrylist?ledgerid={cash}&fromdate=2024-04-01&todate=2025-03-31&portalgroupwise=false&page={page}&rows=1&term=", user: user))["Result"]["_rows"].Single()["Cells"][1];
             Assert.Equal("J-1", await Page(1));
@@ -160,9 +149,9 @@ namespace Galmelio.Tests.Suite
             // e-mail through the user manager on a request of its own.
             var contact = NewId();
             var unibaseId = Guid.NewGuid().ToString();
-            var email = Convert.ToInt64(await Sql("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'new@example.com', 1) returning contactemailid", ("c", contact)));
-            await Sql("insert into galmeliocrm_contacts (contactid, contactname, defaultemailid, defaultloginemail, tenantid) values (@c, 'Kavya', @e, @e, 1)", ("c", contact), ("e", email));
-            await Sql("insert into unibasecmn_users (userid, username, unibaseid, emailaddress, tenantid) values (@c, @n, @u, 'old@example.com', 1)", ("c", contact), ("n", "kavya" + contact), ("u", unibaseId));
+            var email = await IdAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'new@example.com', 1) returning contactemailid", ("c", contact));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultemailid, defaultloginemail, tenantid) values (@c, 'Kavya', @e, @e, 1)", ("c", contact), ("e", email));
+            await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, emailaddress, tenantid) values (@c, @n, @u, 'old@example.com', 1)", ("c", contact), ("n", "kavya" + contact), ("u", unibaseId));
             var started = DateTime.UtcNow;
             var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.ContactDefaultsPostActionProvider", new
             {
@@ -170,7 +159,7 @@ namespace Galmelio.Tests.Suite
                 requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliocrm_contactemails", PrimaryKeyColumn = "contactemailid", Parameters = new { contactemailid = email } } } }
             });
             Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(10));
-            Assert.Equal("new@example.com", await Sql("select emailaddress from unibasecmn_users where unibaseid = @u", ("u", unibaseId)));
+            Assert.Equal("new@example.com", await SqlAsync("select emailaddress from unibasecmn_users where unibaseid = @u", ("u", unibaseId)));
         }
     
         [Fact]
@@ -191,10 +180,10 @@ namespace Galmelio.Tests.Suite
         {
             // 024 getlastfivepaymentsbycontactid reads its rows into payments with a non-nullable RefDate.
             var contact = NewId();
-            await Sql("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Acme', 1)", ("c", contact));
-            var mode = Convert.ToInt64(await Sql("insert into galmeliotransact_paymentmodes (paymentmodename, tenantid) values ('Cash', 1) returning paymentmodeid"));
-            var journal = Convert.ToInt64(await Sql("insert into galmeliotransact_journals (journaldate, journalno, totalamount, refno, tenantid) values ('2024-05-01', 'RCPT-1', 500, '0', 1) returning journalid"));
-            await Sql("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymentmodeid, tenantid) values (@j, @c, @c, @m, 1)", ("j", journal), ("c", contact), ("m", mode));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Acme', 1)", ("c", contact));
+            var mode = await IdAsync("insert into galmeliotransact_paymentmodes (paymentmodename, tenantid) values ('Cash', 1) returning paymentmodeid");
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, refno, tenantid) values ('2024-05-01', 'RCPT-1', 500, '0', 1) returning journalid");
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymentmodeid, tenantid) values (@j, @c, @c, @m, 1)", ("j", journal), ("c", contact), ("m", mode));
             var result = await _host.GetAsync("/select/galmelio/transact/payments/getlastfivepaymentsbycontactid?contactid=" + contact);
             Assert.Equal("RCPT-1", (string)result["Result"].Single()["PaymentNo"]);
         }
@@ -203,13 +192,13 @@ namespace Galmelio.Tests.Suite
         public async Task AnInListOfRowsTakesTheirMemberOfTheColumnsName()
         {
             // 012 TaxControl keeps a tax line's branch-wise ledgers other than the listed branches out (NOT IN BranchList).
-            var group = Convert.ToInt64(await Sql("insert into galmeliotransact_taxgroups (taxgroupname, tenantid) values ('GST 18', 1) returning taxgroupid"));
+            var group = await IdAsync("insert into galmeliotransact_taxgroups (taxgroupname, tenantid) values ('GST 18', 1) returning taxgroupid");
             var line = "[{\"TaxId\":0,\"TaxCodeId\":1,\"LedgerId\":11,\"Rate\":9,\"AmountPercent\":9,\"TaxRateTypeId\":1,\"TaxStatusId\":1,\"_FromDate\":\"2024-04-01\",\"_ToDate\":\"2025-03-31\"," +
                 "\"IsBranchWiseLedger\":true,\"BranchList\":[{\"BranchId\":3,\"LedgerId\":31},{\"BranchId\":4,\"LedgerId\":41}]}]";
             var document = new { DocType = "galmeliotransact_taxgroups", PrimaryKeyColumn = "taxgroupid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { taxgroupid = group, installedappid = 5, versionguid = Guid.NewGuid().ToString() } };
             await _host.PostAsync("/form/Galmelio.Transact.Taxes.ActionProviders.TaxControlActionProvider",
                 new { defaultPKValue = group, requestObject = new { DocParameters = new[] { document }, RequestObj = new { TaxControl = line } } });
-            Assert.Equal("3:31,4:41", await Sql("select string_agg(b.branchid || ':' || b.ledgerid, ',' order by b.branchid) from galmelio_branchwiseledgers b join galmeliotransact_taxes t on t.taxid = b.taxid where t.taxgroupid = @g", ("g", group)));
+            Assert.Equal("3:31,4:41", await SqlAsync("select string_agg(b.branchid || ':' || b.ledgerid, ',' order by b.branchid) from galmelio_branchwiseledgers b join galmeliotransact_taxes t on t.taxid = b.taxid where t.taxgroupid = @g", ("g", group)));
         }
     
         [Fact]
@@ -220,7 +209,7 @@ namespace Galmelio.Tests.Suite
             var photo = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", "guests", evt + ".jpg");
             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(photo));
             await System.IO.File.WriteAllBytesAsync(photo, new byte[] { 1, 2, 3 });
-            var guest = Convert.ToInt64(await Sql("insert into galmeliocommunications_guests (guestname, photourl, statusid, tenantid) values ('Meera', @p, 1, 1) returning guestid", ("p", "~/_files/1/guests/" + evt + ".jpg")));
+            var guest = await IdAsync("insert into galmeliocommunications_guests (guestname, photourl, statusid, tenantid) values ('Meera', @p, 1, 1) returning guestid", ("p", "~/_files/1/guests/" + evt + ".jpg"));
             var copy = System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", "guestimage", "0", guest + ".jpg");
             if (System.IO.File.Exists(copy)) System.IO.File.Delete(copy);
             await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.EventPreActionProvider",
@@ -272,11 +261,11 @@ namespace Galmelio.Tests.Suite
         {
             // 024 getadvancepaymentsbyorgid leaves out cancelled payments by the refstatusid it selects (its stage status's).
             var contact = NewId();
-            var status = Convert.ToInt64(await Sql("insert into unibase_stagestatus (refstatusid, stagestatusname) values (4, 'Confirmed') returning stagestatusid"));
-            var stage = Convert.ToInt64(await Sql("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Confirmed', @s, 1) returning stageid", ("s", status)));
-            var journal = Convert.ToInt64(await Sql("insert into galmeliotransact_journals (journaldate, journalno, totalamount, refno, tenantid) values ('2024-05-01', 'ADV-1', 700, '0', 1) returning journalid"));
-            await Sql("insert into galmeliotransact_journalallocs (alloctypeid, journalid, adjustedamount, tenantid) values (3, @j, 0, 1)", ("j", journal));
-            await Sql("insert into galmeliotransact_payments (paymentid, contactid, stageid, tenantid) values (@j, @c, @s, 1)", ("j", journal), ("c", contact), ("s", stage));
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (4, 'Confirmed') returning stagestatusid");
+            var stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Confirmed', @s, 1) returning stageid", ("s", status));
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, refno, tenantid) values ('2024-05-01', 'ADV-1', 700, '0', 1) returning journalid");
+            await SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, adjustedamount, tenantid) values (3, @j, 0, 1)", ("j", journal));
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, stageid, tenantid) values (@j, @c, @s, 1)", ("j", journal), ("c", contact), ("s", stage));
             var result = await _host.GetAsync("/select/galmelio/transact/payments/getadvancepaymentsbyorgid?contactid=" + contact);
             Assert.Equal("ADV-1", (string)result["Result"].Single()["PaymentNo"]);
         }
@@ -286,15 +275,15 @@ namespace Galmelio.Tests.Suite
         {
             // 017 ContactPoint makes the contact point a follower of its organization inside the form's save.
             var (org, contact) = (NewId(), NewId());
-            await Sql("insert into unibase_installedapps (uniquename, apptitle, tenantid) select 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook', 'Phone book', 1 " +
+            await SqlAsync("insert into unibase_installedapps (uniquename, apptitle, tenantid) select 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook', 'Phone book', 1 " +
                 "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_CRM_PhoneBook_App_PhoneBook' and tenantid = 1)");
-            var form = Convert.ToInt64(await Sql("insert into unibase_forms (uniquename, forminstalledappid, tenantid) values (@n, 0, 1) returning formid", ("n", "contactpoint_" + Guid.NewGuid())));
-            await Sql("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, tenantid) values (@c, @o, 1)", ("c", contact), ("o", org));
+            var form = await IdAsync("insert into unibase_forms (uniquename, forminstalledappid, tenantid) values (@n, 0, 1) returning formid", ("n", "contactpoint_" + Guid.NewGuid()));
+            await SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, tenantid) values (@c, @o, 1)", ("c", contact), ("o", org));
             var document = new { DocType = "galmeliocrm_orgcontacts", PrimaryKeyColumn = "orgcontactid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { orgcontactid = contact, orgid = 0 } };
             var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.ContactPointActionProvider",
                 new { idValue = form, defaultPKValue = contact, requestObject = new { DocParameters = new[] { document } } });
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from unibase_followers where contactid = @c", ("c", contact))));
+            Assert.Equal(1L, await IdAsync("select count(*) from unibase_followers where contactid = @c", ("c", contact)));
         }
     }
 }

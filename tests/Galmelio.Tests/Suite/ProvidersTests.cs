@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Galmelio.Communications.Resources;
 using Unibase.Platform.Data;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Suite
 {
@@ -47,12 +48,12 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task HelpPreEnablesSupportOnTheConnectedTenant()
         {
-            var child = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            var id = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_connectedtenants (parenttenantid, tenantid, statusid) values (1, @t, 1) returning connectedtenantid", ("t", child)));
+            var child = NewId();
+            var id = await IdAsync("insert into unibase_connectedtenants (parenttenantid, tenantid, statusid) values (1, @t, 1) returning connectedtenantid", ("t", child));
             var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.Help, new { requestObject = new { commontenantid = child, supportname = "Desk" } });
             Assert.Equal(ResponseStatus.Success, Enum.Parse<ResponseStatus>((string)res["Status"]));
-            Assert.Equal(true, await HostFixture.SqlAsync("select supportenabled from unibase_connectedtenants where connectedtenantid = @id", ("id", id)));
-            Assert.Equal("Desk", await HostFixture.SqlAsync("select supportname from unibase_connectedtenants where connectedtenantid = @id", ("id", id)));
+            Assert.Equal(true, await SqlAsync("select supportenabled from unibase_connectedtenants where connectedtenantid = @id", ("id", id)));
+            Assert.Equal("Desk", await SqlAsync("select supportname from unibase_connectedtenants where connectedtenantid = @id", ("id", id)));
         }
 
         [Fact]
@@ -64,9 +65,9 @@ namespace Galmelio.Tests.Suite
 
         private async Task<string> NewUser(bool anonymous)
         {
-            var id = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var id = NewId();
             var unibaseId = "u-" + id;
-            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, loginenabled, isanonymoususer, tenantid) values (@id, 'Guest', @u, false, @a, 1)",
+            await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, loginenabled, isanonymoususer, tenantid) values (@id, 'Guest', @u, false, @a, 1)",
                 ("id", id), ("u", unibaseId), ("a", anonymous));
             return unibaseId;
         }
@@ -77,8 +78,8 @@ namespace Galmelio.Tests.Suite
             var unibaseId = await NewUser(false);
             var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.SupportUserLoginPost, new { requestObject = new { RequestObj = new { reftenantid = 1, unibaseid = unibaseId } } });
             Assert.Equal(ResponseStatus.Success, Enum.Parse<ResponseStatus>((string)res["Status"]));
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibasecmn_usertenants where unibaseid = @u and tenantid = 1 and autologin", ("u", unibaseId))));
-            Assert.Equal(true, await HostFixture.SqlAsync("select loginenabled from unibasecmn_users where unibaseid = @u", ("u", unibaseId)));
+            Assert.Equal(1L, await IdAsync("select count(*) from unibasecmn_usertenants where unibaseid = @u and tenantid = 1 and autologin", ("u", unibaseId)));
+            Assert.Equal(true, await SqlAsync("select loginenabled from unibasecmn_users where unibaseid = @u", ("u", unibaseId)));
         }
 
         [Fact]
@@ -87,7 +88,7 @@ namespace Galmelio.Tests.Suite
             var unibaseId = await NewUser(true);
             var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.SupportUserLoginPost, new { requestObject = new { RequestObj = new { reftenantid = 1, unibaseid = unibaseId } } }, ok: false);
             Assert.Equal("Anonymous User Login!", (string)res["Message"]);
-            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibasecmn_usertenants where unibaseid = @u", ("u", unibaseId))));
+            Assert.Equal(0L, await IdAsync("select count(*) from unibasecmn_usertenants where unibaseid = @u", ("u", unibaseId)));
         }
     }
 }

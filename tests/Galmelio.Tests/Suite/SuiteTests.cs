@@ -6,6 +6,7 @@ using Unibase.Dependency;
 using Unibase.Platform.Automation.Requests;
 using Unibase.Platform.Data;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Suite
 {
@@ -17,26 +18,20 @@ namespace Galmelio.Tests.Suite
 
         public SuiteTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
-
-        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         [Fact]
         public async Task PmDeleteChecklistRemovesTheRow()
         {
-            var id = await Id("insert into galmeliocommunications_checklist (taskid, checklistname, tenantid) values (1, 'Check', 1) returning checklistid");
+            var id = await IdAsync("insert into galmeliocommunications_checklist (taskid, checklistname, tenantid) values (1, 'Check', 1) returning checklistid");
             var res = await _host.PostAsync("/action/unibase/pm/tasks/deletechecklist?checklistid=" + id);
             Assert.True(Enum.Parse<ResponseStatus>((string)res["Status"]) == ResponseStatus.Success, res.ToString());
-            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliocommunications_checklist where checklistid = @id", ("id", id))));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliocommunications_checklist where checklistid = @id", ("id", id)));
         }
 
         [Fact]
         public async Task PmGetDependentsGivesOnlyTheTasksDependents()
         {
             var task = NewId();
-            await Sql("insert into galmeliocommunications_taskdependents (taskid, dependenttaskid, tenantid) values (@t, 1, 1), (@t, 2, 1), (@o, 3, 1)", ("t", task), ("o", task + 1));
+            await SqlAsync("insert into galmeliocommunications_taskdependents (taskid, dependenttaskid, tenantid) values (@t, 1, 1), (@t, 2, 1), (@o, 3, 1)", ("t", task), ("o", task + 1));
             var res = await _host.GetAsync("/select/galmelio/pm/tasks/getdependents?taskid=" + task);
             var rows = Newtonsoft.Json.Linq.JArray.Parse((string)res["Result"]["Data"]);
             Assert.Equal(2, rows.Count);
@@ -46,10 +41,10 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task PmChangeProjectTeamStatusStoresTheStatus()
         {
-            var team = await Id("insert into galmeliopm_projectteams (teamname, statusid, tenantid) values ('Team', 1, 1) returning projectteamid");
+            var team = await IdAsync("insert into galmeliopm_projectteams (teamname, statusid, tenantid) values ('Team', 1, 1) returning projectteamid");
             var res = await _host.PostAsync("/action/unibase/pm/tasks/changeprojectteamstatus?projectteamid=" + team + "&statusid=2");
             Assert.Equal("ProjectTeam De-Activated successfully", (string)res["Message"]);
-            Assert.Equal(2, Convert.ToInt32(await Sql("select statusid from galmeliopm_projectteams where projectteamid = @t", ("t", team))));
+            Assert.Equal(2, Convert.ToInt32(await SqlAsync("select statusid from galmeliopm_projectteams where projectteamid = @t", ("t", team))));
         }
 
         [Fact]
@@ -61,8 +56,8 @@ namespace Galmelio.Tests.Suite
             // A second like of the same photo by the same user updates that row.
             var second = await _host.PostAsync("/action/galmelio/communications/events/likedphoto", new { PhotoId = photo, Liked = false });
             Assert.True(Enum.Parse<ResponseStatus>((string)second["Status"]) == ResponseStatus.Success, second.ToString());
-            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliocommunications_likedphotos where photoid = @p and likedby = 7", ("p", photo))));
-            Assert.False((bool)await Sql("select liked from galmeliocommunications_likedphotos where photoid = @p", ("p", photo)));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliocommunications_likedphotos where photoid = @p and likedby = 7", ("p", photo)));
+            Assert.False((bool)await SqlAsync("select liked from galmeliocommunications_likedphotos where photoid = @p", ("p", photo)));
         }
 
         [Fact]
@@ -70,7 +65,7 @@ namespace Galmelio.Tests.Suite
         {
             var step = Guid.NewGuid().ToString();
             for (int i = 0; i < 2; i++)
-                await Sql("insert into galmeliocommuncations_sms (smsid, executedactionid, tenantid) values (@id, @s, 1)", ("id", Guid.NewGuid().ToString()), ("s", step));
+                await SqlAsync("insert into galmeliocommuncations_sms (smsid, executedactionid, tenantid) values (@id, @s, 1)", ("id", Guid.NewGuid().ToString()), ("s", step));
             var action = new ExecuteAction { ActionTypeName = "Send Sms", ExecuteActionId = step };
             ExecuteAction.Executed(new ActionRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } }, action);
             Assert.Equal(2, action.ReminderCount);
@@ -83,20 +78,20 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task CommunicationsDeleteTemplateRemovesTheRow()
         {
-            var id = await Id("insert into galmeliocommunications_templates (templatename, tenantid) values ('Welcome', 1) returning templateid");
+            var id = await IdAsync("insert into galmeliocommunications_templates (templatename, tenantid) values ('Welcome', 1) returning templateid");
             await _host.PostAsync("/action/galmelio/communications/templates/deletetemplate?templateid=" + id);
-            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliocommunications_templates where templateid = @id", ("id", id))));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliocommunications_templates where templateid = @id", ("id", id)));
         }
 
         [Fact]
         public async Task CalbetraPreActionRenamesTheOrganization()
         {
-            var org = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Old', 1) returning contactid");
+            var org = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Old', 1) returning contactid");
             await _host.PostAsync("/form/Galmelio_ADMIN_CRM_CRM_ACTION_SprlcPreAction", new { requestObject = new { orgname = "O'Neil Traders", organizationid = org.ToString() } });
-            Assert.Equal("O'Neil Traders", (string)await Sql("select contactname from galmeliocrm_contacts where contactid = @c", ("c", org)));
+            Assert.Equal("O'Neil Traders", (string)await SqlAsync("select contactname from galmeliocrm_contacts where contactid = @c", ("c", org)));
             // A changed customer name goes to the contact name, the organization name to the legal name.
             await _host.PostAsync("/form/Galmelio_ADMIN_CRM_CRM_ACTION_SprlcPreAction", new { requestObject = new { chanedcustomername = "New Name", orgname = "Legal", organizationid = org.ToString() } });
-            Assert.Equal("New Name|Legal", (string)await Sql("select contactname || '|' || legalname from galmeliocrm_contacts where contactid = @c", ("c", org)));
+            Assert.Equal("New Name|Legal", (string)await SqlAsync("select contactname || '|' || legalname from galmeliocrm_contacts where contactid = @c", ("c", org)));
         }
 
     }

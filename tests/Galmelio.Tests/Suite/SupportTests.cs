@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Suite
 {
@@ -14,24 +15,18 @@ namespace Galmelio.Tests.Suite
 
         public SupportTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
-
-        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         /// <summary>A stage of that kind: its stage status carries the refstatusid.</summary>
         private static async Task<long> StageAsync(int refStatusId) =>
-            await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Stage', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(refStatusId)));
+            await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Stage', @s, 1) returning stageid", ("s", await StageStatusAsync(refStatusId)));
 
         private static async Task<long> InstalledAppAsync(string uniqueName)
         {
-            var id = await Sql("select installedappid from unibase_installedapps where uniquename = @u order by installedappid limit 1", ("u", uniqueName));
-            return id == null ? await Id("insert into unibase_installedapps (uniquename, tenantid) values (@u, 1) returning installedappid", ("u", uniqueName)) : Convert.ToInt64(id);
+            var id = await SqlAsync("select installedappid from unibase_installedapps where uniquename = @u order by installedappid limit 1", ("u", uniqueName));
+            return id == null ? await IdAsync("insert into unibase_installedapps (uniquename, tenantid) values (@u, 1) returning installedappid", ("u", uniqueName)) : Convert.ToInt64(id);
         }
 
         private static Task<long> TicketAsync(long ticketGroupId, string guid, long stageId = 0) =>
-            Id("insert into galmeliosupport_tickets (ticketid, ticketno, ticketgroupid, stageid, versionguid, tenantid, statusid) values (@t, 'T1', @g, @s, @v, 1, 1) returning ticketid",
+            IdAsync("insert into galmeliosupport_tickets (ticketid, ticketno, ticketgroupid, stageid, versionguid, tenantid, statusid) values (@t, 'T1', @g, @s, @v, 1, 1) returning ticketid",
                 ("t", NewId()), ("g", ticketGroupId), ("s", stageId), ("v", guid));
 
         [Fact]
@@ -45,13 +40,13 @@ namespace Galmelio.Tests.Suite
 
             var res = await _host.PostAsync(path, new { versionguid = guid, oldId = active, newId = closed }, user: 7);
             Assert.Equal("Success", (string)res["Message"]);
-            Assert.Equal(7L, Convert.ToInt64(await Sql("select closedby from galmeliosupport_tickets where ticketid = @t", ("t", ticket))));
-            var closedDate = (DateTime)await Sql("select closeddate from galmeliosupport_tickets where ticketid = @t", ("t", ticket));
+            Assert.Equal(7L, await IdAsync("select closedby from galmeliosupport_tickets where ticketid = @t", ("t", ticket)));
+            var closedDate = (DateTime)await SqlAsync("select closeddate from galmeliosupport_tickets where ticketid = @t", ("t", ticket));
             Assert.True((DateTime.UtcNow - closedDate).Duration() < TimeSpan.FromMinutes(5));
 
             await _host.PostAsync(path, new { versionguid = guid, oldId = closed, newId = active }, user: 7);
-            Assert.Equal(0L, Convert.ToInt64(await Sql("select closedby from galmeliosupport_tickets where ticketid = @t", ("t", ticket))));
-            Assert.Equal(DateTime.MinValue, (DateTime)await Sql("select closeddate from galmeliosupport_tickets where ticketid = @t", ("t", ticket)));
+            Assert.Equal(0L, await IdAsync("select closedby from galmeliosupport_tickets where ticketid = @t", ("t", ticket)));
+            Assert.Equal(DateTime.MinValue, (DateTime)await SqlAsync("select closeddate from galmeliosupport_tickets where ticketid = @t", ("t", ticket)));
         }
 
         [Fact]
@@ -60,11 +55,11 @@ namespace Galmelio.Tests.Suite
             var role = NewId();
             var group = NewId();
             foreach (var user in new[] { NewId(), NewId() })
-                await Sql("insert into unibasecmn_userroles (userid, roleid, tenantid) values (@u, @r, 1)", ("u", user), ("r", role));
+                await SqlAsync("insert into unibasecmn_userroles (userid, roleid, tenantid) values (@u, @r, 1)", ("u", user), ("r", role));
             var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.LevelMember, new { defaultPKValue = 0, requestObject = new { roleid = role.ToString(), ticketgroupid = group.ToString() } });
             Assert.Equal("Success", (string)res["Message"]);
-            Assert.Equal(2L, Convert.ToInt64(await Sql("select count(*) from unibasecmn_followers f join unibasecmn_userroles r on r.userid = f.userid and r.roleid = @r where f.followid = @g and f.statusid = 1",
-                ("r", role), ("g", group))));
+            Assert.Equal(2L, await IdAsync("select count(*) from unibasecmn_followers f join unibasecmn_userroles r on r.userid = f.userid and r.roleid = @r where f.followid = @g and f.statusid = 1",
+                ("r", role), ("g", group)));
         }
 
         [Fact]
@@ -72,13 +67,13 @@ namespace Galmelio.Tests.Suite
         {
             await InstalledAppAsync("Galmelio_Platform_Crm_Customers_App_Customers");
             var phonebook = await InstalledAppAsync("Galmelio_Platform_CRM_PhoneBook_App_PhoneBook");
-            var issueGroup = await Id("insert into galmeliosupport_issuegroups (issuegroupname, tenantid) values ('Billing', 1) returning issuegroupid");
-            var levelGroup = await Id("insert into galmeliosupport_levelgroups (levelgroupname, issuegroupid, tenantid) values ('First line', @i, 1) returning levelgroupid", ("i", issueGroup));
-            var level = await Id("insert into galmeliosupport_levels (levelname, levelgroupid, levelmembertypeid, tenantid) values ('L1', @g, 1, 1) returning levelid", ("g", levelGroup));
-            var ticketGroup = await Id("insert into galmeliosupport_ticketgroups (ticketgroupname, issuegroupid, tenantid) values ('Desk', @i, 1) returning ticketgroupid", ("i", "|" + issueGroup + "|"));
+            var issueGroup = await IdAsync("insert into galmeliosupport_issuegroups (issuegroupname, tenantid) values ('Billing', 1) returning issuegroupid");
+            var levelGroup = await IdAsync("insert into galmeliosupport_levelgroups (levelgroupname, issuegroupid, tenantid) values ('First line', @i, 1) returning levelgroupid", ("i", issueGroup));
+            var level = await IdAsync("insert into galmeliosupport_levels (levelname, levelgroupid, levelmembertypeid, tenantid) values ('L1', @g, 1, 1) returning levelid", ("g", levelGroup));
+            var ticketGroup = await IdAsync("insert into galmeliosupport_ticketgroups (ticketgroupname, issuegroupid, tenantid) values ('Desk', @i, 1) returning ticketgroupid", ("i", "|" + issueGroup + "|"));
             var guid = Guid.NewGuid().ToString();
             await TicketAsync(ticketGroup, guid);
-            var gone = await Id("insert into galmeliosupport_levelmembers (levelid, levelgroupid, userid, levelmembertypeid, tenantid) values (@l, @g, @u, 1, 1) returning levelmemberid",
+            var gone = await IdAsync("insert into galmeliosupport_levelmembers (levelid, levelgroupid, userid, levelmembertypeid, tenantid) values (@l, @g, @u, 1, 1) returning levelmemberid",
                 ("l", level), ("g", levelGroup), ("u", NewId()));
             var (first, second) = (NewId(), NewId());
             var members = JsonConvert.SerializeObject(new[] { new { LevelMemberId = 0, UserId = first, UserInstalledAppId = phonebook }, new { LevelMemberId = 0, UserId = second, UserInstalledAppId = phonebook } });
@@ -92,21 +87,21 @@ namespace Galmelio.Tests.Suite
 
             Assert.Equal("Success", (string)res["Message"]);
             Assert.Equal($"{Math.Min(first, second)},{Math.Max(first, second)}",
-                await Sql("select string_agg(userid::text, ',' order by userid) from galmeliosupport_levelmembers where levelid = @l", ("l", level)));
-            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliosupport_levelmembers where levelmemberid = @m", ("m", gone))));
+                await SqlAsync("select string_agg(userid::text, ',' order by userid) from galmeliosupport_levelmembers where levelid = @l", ("l", level)));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliosupport_levelmembers where levelmemberid = @m", ("m", gone)));
             Assert.Equal($"{Math.Min(first, second)},{Math.Max(first, second)}",
-                await Sql("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where refguid = @g", ("g", guid)));
+                await SqlAsync("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where refguid = @g", ("g", guid)));
         }
 
         [Fact]
         public async Task UpdateEmailPhonePostCarriesTheContactsNewEmailToTheLoginUser()
         {
-            var tenant = await Sql("select tenantid from unibase_tenants where tenantname = 'Galmelio App' order by tenantid limit 1")
-                ?? await Sql("insert into unibase_tenants (tenantid, tenantname) values (@t, 'Galmelio App') returning tenantid", ("t", NewId()));
-            var contact = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', @t) returning contactid", ("t", tenant));
-            var email = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'old@x.in', @t) returning contactemailid", ("c", contact), ("t", tenant));
-            await Sql("update galmeliocrm_contacts set defaultemailid = @e where contactid = @c", ("e", email), ("c", contact));
-            await Sql("insert into unibasecmn_users (userid, username, unibaseid, emailaddress, tenantid) values (@c, 'Asha', @u, 'old@x.in', @t)", ("c", contact), ("u", "u-" + contact), ("t", tenant));
+            var tenant = await SqlAsync("select tenantid from unibase_tenants where tenantname = 'Galmelio App' order by tenantid limit 1")
+                ?? await SqlAsync("insert into unibase_tenants (tenantid, tenantname) values (@t, 'Galmelio App') returning tenantid", ("t", NewId()));
+            var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', @t) returning contactid", ("t", tenant));
+            var email = await IdAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'old@x.in', @t) returning contactemailid", ("c", contact), ("t", tenant));
+            await SqlAsync("update galmeliocrm_contacts set defaultemailid = @e where contactid = @c", ("e", email), ("c", contact));
+            await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, emailaddress, tenantid) values (@c, 'Asha', @u, 'old@x.in', @t)", ("c", contact), ("u", "u-" + contact), ("t", tenant));
 
             var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.UpdateEmailPhonePost, new
             {
@@ -116,14 +111,14 @@ namespace Galmelio.Tests.Suite
             });
 
             Assert.Equal("Success", (string)res["Message"]);
-            Assert.Equal("new@x.in", await Sql("select emailaddress from galmeliocrm_contactemails where contactemailid = @e", ("e", email)));
-            Assert.Equal("new@x.in", await Sql("select emailaddress from unibasecmn_users where userid = @c", ("c", contact)));
+            Assert.Equal("new@x.in", await SqlAsync("select emailaddress from galmeliocrm_contactemails where contactemailid = @e", ("e", email)));
+            Assert.Equal("new@x.in", await SqlAsync("select emailaddress from unibasecmn_users where userid = @c", ("c", contact)));
         }
         [Fact]
         public async Task SupportSettingTagPreRefusesATagAnotherSettingUses()
         {
             var tag = NewId();
-            var setting = await Id("insert into galmeliosupport_settings (settingname, tagids, tagids_text, tenantid) values ('Retail', @t, 'Gold', 1) returning settingid", ("t", "|" + tag + "|"));
+            var setting = await IdAsync("insert into galmeliosupport_settings (settingname, tagids, tagids_text, tenantid) values ('Retail', @t, 'Gold', 1) returning settingid", ("t", "|" + tag + "|"));
             var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.SupportSettingTagPre, new { defaultPKValue = 0, requestObject = new { tagids = tag.ToString(), settingid = (setting + 1).ToString() } }, ok: false);
             Assert.Equal("Gold Tag has been assigned to Retail", (string)res["Message"]);
             res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.SupportSettingTagPre, new { defaultPKValue = 0, requestObject = new { tagids = tag.ToString(), settingid = setting.ToString() } });
@@ -133,11 +128,11 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task TicketGroupTagItemPreRefusesATagOfAnotherGroupAndAMissingSetting()
         {
-            var setting = await Id("insert into galmeliosupport_settings (settingname, tenantid) values ('Retail', 1) returning settingid");
+            var setting = await IdAsync("insert into galmeliosupport_settings (settingname, tenantid) values ('Retail', 1) returning settingid");
             var name = "Desk " + NewId();
-            var other = await Id("insert into galmeliosupport_ticketgroups (ticketgroupname, supportsettingid, tenantid) values (@n, @s, 1) returning ticketgroupid", ("n", name), ("s", setting));
-            var tag = await Id("insert into unibasecmn_tags (tagname, tenantid) values ('Gold', 1) returning tagid");
-            await Sql("insert into unibasecmn_tagitems (tagid, refid, tenantid) values (@t, @r, 1)", ("t", tag), ("r", other));
+            var other = await IdAsync("insert into galmeliosupport_ticketgroups (ticketgroupname, supportsettingid, tenantid) values (@n, @s, 1) returning ticketgroupid", ("n", name), ("s", setting));
+            var tag = await IdAsync("insert into unibasecmn_tags (tagname, tenantid) values ('Gold', 1) returning tagid");
+            await SqlAsync("insert into unibasecmn_tagitems (tagid, refid, tenantid) values (@t, @r, 1)", ("t", tag), ("r", other));
             var control = JsonConvert.SerializeObject(new[] { new { TagGroupId = 1, TagItems = JsonConvert.SerializeObject(new[] { new { TagId = tag } }) } });
             object Form(string settingId) => new { defaultPKValue = 0, requestObject = new { TagControl = control, ticketgroupid = "0", supportsettingid = settingId, issuegroupid = "" } };
 
@@ -151,12 +146,12 @@ namespace Galmelio.Tests.Suite
         /// <summary>A ticket of a group whose issue group has a level of the given member; answers the ticket's version guid.</summary>
         private static async Task<string> TicketWithMemberAsync(long user, long role, long settingId = 0)
         {
-            var issueGroup = await Id("insert into galmeliosupport_issuegroups (issuegroupname, tenantid) values ('Billing', 1) returning issuegroupid");
-            var levelGroup = await Id("insert into galmeliosupport_levelgroups (levelgroupname, issuegroupid, tenantid) values ('First line', @i, 1) returning levelgroupid", ("i", issueGroup));
-            var level = await Id("insert into galmeliosupport_levels (levelname, levelgroupid, levelmembertypeid, tenantid) values ('L1', @g, 1, 1) returning levelid", ("g", levelGroup));
-            var ticketGroup = await Id("insert into galmeliosupport_ticketgroups (ticketgroupname, issuegroupid, supportsettingid, tenantid) values ('Desk', @i, @s, 1) returning ticketgroupid",
+            var issueGroup = await IdAsync("insert into galmeliosupport_issuegroups (issuegroupname, tenantid) values ('Billing', 1) returning issuegroupid");
+            var levelGroup = await IdAsync("insert into galmeliosupport_levelgroups (levelgroupname, issuegroupid, tenantid) values ('First line', @i, 1) returning levelgroupid", ("i", issueGroup));
+            var level = await IdAsync("insert into galmeliosupport_levels (levelname, levelgroupid, levelmembertypeid, tenantid) values ('L1', @g, 1, 1) returning levelid", ("g", levelGroup));
+            var ticketGroup = await IdAsync("insert into galmeliosupport_ticketgroups (ticketgroupname, issuegroupid, supportsettingid, tenantid) values ('Desk', @i, @s, 1) returning ticketgroupid",
                 ("i", "|" + issueGroup + "|"), ("s", settingId));
-            await Sql("insert into galmeliosupport_levelmembers (levelid, levelgroupid, userid, roleid, levelmembertypeid, tenantid) values (@l, @g, @u, @r, 1, 1)",
+            await SqlAsync("insert into galmeliosupport_levelmembers (levelid, levelgroupid, userid, roleid, levelmembertypeid, tenantid) values (@l, @g, @u, @r, 1, 1)",
                 ("l", level), ("g", levelGroup), ("u", user), ("r", role));
             var guid = Guid.NewGuid().ToString();
             await TicketAsync(ticketGroup, guid);
@@ -168,8 +163,8 @@ namespace Galmelio.Tests.Suite
         {
             await InstalledAppAsync("Galmelio_Extension_Support_Tickets_App_Tickets");
             var (contact, role, tagGroup) = (NewId(), NewId(), NewId());
-            await Sql("insert into unibasecmn_userroles (userid, roleid, tenantid) values (@u, @r, 1)", ("u", contact), ("r", role));
-            var setting = await Id("insert into galmeliosupport_settings (settingname, taggroupid, tenantid) values ('Retail', @g, 1) returning settingid", ("g", tagGroup));
+            await SqlAsync("insert into unibasecmn_userroles (userid, roleid, tenantid) values (@u, @r, 1)", ("u", contact), ("r", role));
+            var setting = await IdAsync("insert into galmeliosupport_settings (settingname, taggroupid, tenantid) values ('Retail', @g, 1) returning settingid", ("g", tagGroup));
             var guid = await TicketWithMemberAsync(contact, role, setting);
 
             var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.TagLevelMemberPost, new
@@ -179,7 +174,7 @@ namespace Galmelio.Tests.Suite
             });
 
             Assert.Equal("Success", (string)res["Message"]);
-            Assert.Equal(contact.ToString(), await Sql("select string_agg(contactid::text, ',') from unibase_followers where refguid = @g", ("g", guid)));
+            Assert.Equal(contact.ToString(), await SqlAsync("select string_agg(contactid::text, ',') from unibase_followers where refguid = @g", ("g", guid)));
         }
         /// <summary>A new ticket's followers, given by AutoAllocateFollowerPost or TicketFollowerPost: the group's member who holds
         /// a tag of the setting's tag group and the signed-in user's branch, and the ticket's contact.</summary>
@@ -189,18 +184,18 @@ namespace Galmelio.Tests.Suite
         public async Task ANewTicketIsFollowedByItsQualifiedMembersAndItsContact(string action)
         {
             var (branch, tagGroup, contact) = (NewId(), NewId(), NewId());
-            var signedIn = await Id("insert into galmeliocrm_contacts (contactname, defaultbranchid, tenantid) values ('Desk lead', @b, 1) returning contactid", ("b", branch));
-            var member = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Ravi', 1) returning contactid");
-            var outsider = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Mina', 1) returning contactid");
-            await Sql("insert into galmeliocrm_branches (branchid) values (@b)", ("b", branch));
-            await Sql("insert into galmeliocrm_contactaddress (contactaddressid, contactid, aliasname) values (@b, @s, 'Main')", ("b", branch), ("s", signedIn));
-            await Sql("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@m, @b, 1), (@o, @b, 1)", ("m", member), ("o", outsider), ("b", branch));
-            await Sql("insert into unibasecmn_groupwisetags (taggroupid, tagid, refid, tenantid) values (@g, 1, @m, 1)", ("g", tagGroup), ("m", member));
-            var setting = await Id("insert into galmeliosupport_settings (settingname, taggroupid, tenantid) values ('Retail', @g, 1) returning settingid", ("g", tagGroup));
+            var signedIn = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, tenantid) values ('Desk lead', @b, 1) returning contactid", ("b", branch));
+            var member = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Ravi', 1) returning contactid");
+            var outsider = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Mina', 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_branches (branchid) values (@b)", ("b", branch));
+            await SqlAsync("insert into galmeliocrm_contactaddress (contactaddressid, contactid, aliasname) values (@b, @s, 'Main')", ("b", branch), ("s", signedIn));
+            await SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@m, @b, 1), (@o, @b, 1)", ("m", member), ("o", outsider), ("b", branch));
+            await SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, tagid, refid, tenantid) values (@g, 1, @m, 1)", ("g", tagGroup), ("m", member));
+            var setting = await IdAsync("insert into galmeliosupport_settings (settingname, taggroupid, tenantid) values ('Retail', @g, 1) returning settingid", ("g", tagGroup));
             var guid = await TicketWithMemberAsync(member, 0, setting);
-            var ticket = await Id("select ticketid from galmeliosupport_tickets where versionguid = @g", ("g", guid));
-            var group = await Id("select ticketgroupid from galmeliosupport_tickets where ticketid = @t", ("t", ticket));
-            await Sql("insert into galmeliosupport_levelmembers (levelid, levelgroupid, userid, levelmembertypeid, tenantid) select levelid, levelgroupid, @o, 1, 1 from galmeliosupport_levelmembers where userid = @m",
+            var ticket = await IdAsync("select ticketid from galmeliosupport_tickets where versionguid = @g", ("g", guid));
+            var group = await IdAsync("select ticketgroupid from galmeliosupport_tickets where ticketid = @t", ("t", ticket));
+            await SqlAsync("insert into galmeliosupport_levelmembers (levelid, levelgroupid, userid, levelmembertypeid, tenantid) select levelid, levelgroupid, @o, 1, 1 from galmeliosupport_levelmembers where userid = @m",
                 ("o", outsider), ("m", member));
 
             var res = await _host.PostAsync("/form/" + typeof(Galmelio.Support.Actions).GetField(action).GetValue(null), new
@@ -212,32 +207,32 @@ namespace Galmelio.Tests.Suite
 
             Assert.Equal("Success", (string)res["Message"]);
             Assert.Equal($"{Math.Min(member, contact)},{Math.Max(member, contact)}",
-                await Sql("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where followid = @t", ("t", ticket)));
+                await SqlAsync("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where followid = @t", ("t", ticket)));
         }
         [Fact]
         public async Task ServiceCallStageChangeStartsTheCallAndAllocatesItsTicket()
         {
             var (guid, agent) = (Guid.NewGuid().ToString(), NewId());
             var ticket = await TicketAsync(0, Guid.NewGuid().ToString());
-            var call = await Id("insert into galmeliosupport_servicecalls (servicecallno, ticketid, serviceagentid, versionguid, tenantid) values ('SC1', @t, @a, @g, 1) returning servicecallid",
+            var call = await IdAsync("insert into galmeliosupport_servicecalls (servicecallno, ticketid, serviceagentid, versionguid, tenantid) values ('SC1', @t, @a, @g, 1) returning servicecallid",
                 ("t", ticket), ("a", agent), ("g", guid));
             var started = await StageAsync(3);
 
             var res = await _host.PostAsync("/field/Galmelio.Support.Providers.ActionProviders.ServiceCallStageChangeActionProvider?event=changed", new { versionguid = guid, oldId = 0, newId = started }, user: 7);
 
             Assert.Equal("Success", (string)res["Message"]);
-            Assert.Equal("3|7|true", await Sql("select servicecallstatusid || '|' || serviceagentid || '|' || (startdate > now() - interval '5 minutes') from galmeliosupport_servicecalls where servicecallid = @c", ("c", call)));
-            Assert.Equal(agent, Convert.ToInt64(await Sql("select allocatedto from galmeliosupport_tickets where ticketid = @t", ("t", ticket))));
+            Assert.Equal("3|7|true", await SqlAsync("select servicecallstatusid || '|' || serviceagentid || '|' || (startdate > now() - interval '5 minutes') from galmeliosupport_servicecalls where servicecallid = @c", ("c", call)));
+            Assert.Equal(agent, await IdAsync("select allocatedto from galmeliosupport_tickets where ticketid = @t", ("t", ticket)));
         }
 
         /// <summary>An employee of the support app's stages, holding the role; answers the employee's id.</summary>
         private static async Task<long> EmployeeAsync(string guid, long role, int refStatusId)
         {
-            var employee = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', 1) returning contactid");
-            await Sql("insert into galmeliocrm_employees (employeeid, firstname, stageid, versionguid, statusid, tenantid) values (@e, 'Asha', @s, @g, 1, 1)",
+            var employee = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, versionguid, statusid, tenantid) values (@e, 'Asha', @s, @g, 1, 1)",
                 ("e", employee), ("s", await StageAsync(refStatusId)), ("g", guid));
-            await Sql("insert into unibasecmn_userroles (userid, roleid, tenantid) values (@u, @r, 1)", ("u", employee), ("r", role));
-            await Sql("insert into unibasecmn_users (userid, username, unibaseid, tenantid) values (@u, 'Asha', @n, 1)", ("u", employee), ("n", "u-" + employee));
+            await SqlAsync("insert into unibasecmn_userroles (userid, roleid, tenantid) values (@u, @r, 1)", ("u", employee), ("r", role));
+            await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, tenantid) values (@u, 'Asha', @n, 1)", ("u", employee), ("n", "u-" + employee));
             return employee;
         }
 
@@ -248,15 +243,15 @@ namespace Galmelio.Tests.Suite
                 await InstalledAppAsync(app);
             var (guid, role) = (Guid.NewGuid().ToString(), NewId());
             var employee = await EmployeeAsync(guid, role, 3);
-            var level = await Id("insert into galmeliosupport_levels (levelname, levelgroupid, roleids, levelmembertypeid, tenantid) values ('L1', @g, @r, 1, 1) returning levelid", ("g", NewId()), ("r", "|" + role + "|"));
+            var level = await IdAsync("insert into galmeliosupport_levels (levelname, levelgroupid, roleids, levelmembertypeid, tenantid) values ('L1', @g, @r, 1, 1) returning levelid", ("g", NewId()), ("r", "|" + role + "|"));
             var path = "/field/Galmelio.Support.Providers.ActionProviders.ContactStageChangeActionProvider?event=changed";
 
             var res = await _host.PostAsync(path, new { versionguid = guid, oldId = 0, newId = await StageAsync(3) });
             Assert.Equal("Success", (string)res["Message"]);
-            Assert.Equal(role, Convert.ToInt64(await Sql("select roleid from galmeliosupport_levelmembers where levelid = @l and userid = @u", ("l", level), ("u", employee))));
+            Assert.Equal(role, await IdAsync("select roleid from galmeliosupport_levelmembers where levelid = @l and userid = @u", ("l", level), ("u", employee)));
 
             await _host.PostAsync(path, new { versionguid = guid, oldId = 0, newId = await StageAsync(5) });
-            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliosupport_levelmembers where levelid = @l and userid = @u", ("l", level), ("u", employee))));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliosupport_levelmembers where levelid = @l and userid = @u", ("l", level), ("u", employee)));
         }
 
         /// <summary>The help desk's user of the contact, as the help desk keeps it, with no phone number.</summary>
@@ -304,11 +299,11 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task UpdateContactPreFillsTheTicketsContactOrTheSettingsOrganizationType()
         {
-            var setting = await Id("insert into galmeliosupport_settings (settingname, orgtypeid, tenantid) values ('Retail', 4, 1) returning settingid");
-            var contact = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', 1) returning contactid");
-            var number = await Id("insert into galmeliocrm_contactnumbers (contactid, phonenumber, tenantid) values (@c, '9000000001', 1) returning contactnumberid", ("c", contact));
-            var email = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'asha@x.in', 1) returning contactemailid", ("c", contact));
-            await Sql("update galmeliocrm_contacts set defaultnumberid = @n, defaultemailid = @e where contactid = @c", ("n", number), ("e", email), ("c", contact));
+            var setting = await IdAsync("insert into galmeliosupport_settings (settingname, orgtypeid, tenantid) values ('Retail', 4, 1) returning settingid");
+            var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', 1) returning contactid");
+            var number = await IdAsync("insert into galmeliocrm_contactnumbers (contactid, phonenumber, tenantid) values (@c, '9000000001', 1) returning contactnumberid", ("c", contact));
+            var email = await IdAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'asha@x.in', 1) returning contactemailid", ("c", contact));
+            await SqlAsync("update galmeliocrm_contacts set defaultnumberid = @n, defaultemailid = @e where contactid = @c", ("n", number), ("e", email), ("c", contact));
             object Form(long user, string mail) => new
             {
                 defaultPKValue = 0,
@@ -324,12 +319,12 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task UpdateContactPostGivesTheTicketItsContactIssuesAndTheLoginItsNumber()
         {
-            var contact = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', 1) returning contactid");
-            await Sql("insert into unibasecmn_users (userid, username, unibaseid, tenantid) values (@c, 'Asha', @u, 1)", ("c", contact), ("u", "u-" + contact));
-            var email = await Id("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'asha@x.in', 1) returning contactemailid", ("c", contact));
-            var number = await Id("insert into galmeliocrm_contactnumbers (contactid, phonenumber, tenantid) values (@c, '9000000001', 1) returning contactnumberid", ("c", contact));
-            var group = await Id("insert into galmeliosupport_ticketgroups (ticketgroupname, appid, tenantid) values ('Desk', 101, 1) returning ticketgroupid");
-            var issue = await Id("insert into galmeliosupport_issues (issuename, tenantid) values ('Login', 1) returning issueid");
+            var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Asha', 1) returning contactid");
+            await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, tenantid) values (@c, 'Asha', @u, 1)", ("c", contact), ("u", "u-" + contact));
+            var email = await IdAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'asha@x.in', 1) returning contactemailid", ("c", contact));
+            var number = await IdAsync("insert into galmeliocrm_contactnumbers (contactid, phonenumber, tenantid) values (@c, '9000000001', 1) returning contactnumberid", ("c", contact));
+            var group = await IdAsync("insert into galmeliosupport_ticketgroups (ticketgroupname, appid, tenantid) values ('Desk', 101, 1) returning ticketgroupid");
+            var issue = await IdAsync("insert into galmeliosupport_issues (issuename, tenantid) values ('Login', 1) returning issueid");
             var ticket = await TicketAsync(0, Guid.NewGuid().ToString());
 
             var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.UpdateContactMailAndPhoneNo, new
@@ -353,10 +348,10 @@ namespace Galmelio.Tests.Suite
             });
 
             Assert.Equal("Success", (string)res["Message"]);
-            Assert.Equal($"{contact}|{group}|12.97", await Sql("select contactid || '|' || ticketgroupid || '|' || latitude from galmeliosupport_tickets where ticketid = @t", ("t", ticket)));
-            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliosupport_ticketissues where ticketid = @t and issueid = @i", ("t", ticket), ("i", issue))));
-            Assert.Equal($"{email}|{number}|102", await Sql("select defaultemailid || '|' || defaultnumberid || '|' || installedappid from galmeliocrm_contacts where contactid = @c", ("c", contact)));
-            Assert.Equal("9000000001|asha@x.in", await Sql("select phonenumber || '|' || emailaddress from unibasecmn_users where userid = @c", ("c", contact)));
+            Assert.Equal($"{contact}|{group}|12.97", await SqlAsync("select contactid || '|' || ticketgroupid || '|' || latitude from galmeliosupport_tickets where ticketid = @t", ("t", ticket)));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliosupport_ticketissues where ticketid = @t and issueid = @i", ("t", ticket), ("i", issue)));
+            Assert.Equal($"{email}|{number}|102", await SqlAsync("select defaultemailid || '|' || defaultnumberid || '|' || installedappid from galmeliocrm_contacts where contactid = @c", ("c", contact)));
+            Assert.Equal("9000000001|asha@x.in", await SqlAsync("select phonenumber || '|' || emailaddress from unibasecmn_users where userid = @c", ("c", contact)));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Suite
 {
@@ -16,9 +17,9 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task TheTemplatesDocumentationIsCopiedToTheNewStory()
         {
-            var template = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var template = NewId();
             var story = template + 1;
-            await HostFixture.SqlAsync("insert into galmeliopm_documentation (userstoryid, heading, summary, documentationindex, statusid, tenantid) values (@t, 'Scope', 'What is in', 2, 1, 1)", ("t", template));
+            await SqlAsync("insert into galmeliopm_documentation (userstoryid, heading, summary, documentationindex, statusid, tenantid) values (@t, 'Scope', 'What is in', 2, 1, 1)", ("t", template));
 
             await _host.PostAsync("/form/Galmelio.PM.Providers.ActionProviders.UserStoryTemplateActionProvider", new
             {
@@ -29,7 +30,7 @@ namespace Galmelio.Tests.Suite
                 }
             });
 
-            var copied = (string)await HostFixture.SqlAsync("select heading || '|' || summary || '|' || documentationindex from galmeliopm_documentation where userstoryid = @s", ("s", story));
+            var copied = (string)await SqlAsync("select heading || '|' || summary || '|' || documentationindex from galmeliopm_documentation where userstoryid = @s", ("s", story));
             Assert.Equal("Scope|What is in|2", copied);
         }
     }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.TM
 {
@@ -15,18 +16,18 @@ namespace Galmelio.Tests.TM
         public TargetsTests(HostFixture host) { _host = host; }
 
         private static async Task<long> DefinitionAsync(string name, long providerId, long stageId = 0) =>
-            Convert.ToInt64(await HostFixture.SqlAsync(
+            await IdAsync(
                 "insert into galmeliotm_targetdefinitions (targetdefinitionname, providerid, stageid, breakuptenureid, breakupcolumns, breakupachievedcolumns, fromdate, todate, tenantid, statusid) " +
                 "values (@n, @p, @s, 14, 'Jan,', 'Achieved1', '2025-01-01', '2025-01-31', 1, 1) returning targetdefinitionid",
-                ("n", name), ("p", providerId), ("s", stageId)));
+                ("n", name), ("p", providerId), ("s", stageId));
 
         [Fact]
         public async Task SavingAContactTargetTwiceKeepsOneRowAndRebuildsTargetsVsAchieve()
         {
-            var provider = Convert.ToInt64(await HostFixture.SqlAsync(
+            var provider = await IdAsync(
                 "insert into galmeliotm_targetproviders (providername, uniqueid, updatetargetquery, tenantid) values ('Test', 'Test', " +
                 "'insert into galmeliotm_targetsvsachieve (targetdefinitionid, tagid, contactid, achieved1) select targetdefinitionid, tagid, contactid, sum(targetvalue) " +
-                "from galmeliotm_contacttargets where targetdefinitionid = {{TargetDefinitionId}} group by targetdefinitionid, tagid, contactid', 1) returning targetproviderid"));
+                "from galmeliotm_contacttargets where targetdefinitionid = {{TargetDefinitionId}} group by targetdefinitionid, tagid, contactid', 1) returning targetproviderid");
             var definition = await DefinitionAsync("Saved targets " + Guid.NewGuid().ToString("N"), provider);
             long contact = 800000 + new Random().Next(99999), tag = 55;
 
@@ -37,10 +38,10 @@ namespace Galmelio.Tests.TM
                 Assert.Equal("Ok", (string)saved["Status"]);
             }
 
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotm_contacttargets where targetdefinitionid = @d", ("d", definition))));
-            Assert.Equal(250m, Convert.ToDecimal(await HostFixture.SqlAsync("select targetvalue from galmeliotm_contacttargets where targetdefinitionid = @d", ("d", definition))));
-            Assert.Equal(250m, Convert.ToDecimal(await HostFixture.SqlAsync("select achieved1 from galmeliotm_targetsvsachieve where targetdefinitionid = @d and contactid = @c", ("d", definition), ("c", contact))));
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition))));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliotm_contacttargets where targetdefinitionid = @d", ("d", definition)));
+            Assert.Equal(250m, Convert.ToDecimal(await SqlAsync("select targetvalue from galmeliotm_contacttargets where targetdefinitionid = @d", ("d", definition))));
+            Assert.Equal(250m, Convert.ToDecimal(await SqlAsync("select achieved1 from galmeliotm_targetsvsachieve where targetdefinitionid = @d and contactid = @c", ("d", definition), ("c", contact))));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition)));
         }
 
         [Fact]
@@ -48,11 +49,11 @@ namespace Galmelio.Tests.TM
         {
             var stamp = Guid.NewGuid().ToString("N");
             long StageOf(object id) => Convert.ToInt64(id);
-            var activeStatus = StageOf(await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Active') returning stagestatusid"));
-            var draftStatus = StageOf(await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Draft') returning stagestatusid"));
-            var active = StageOf(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid) values ('Active', @s) returning stageid", ("s", activeStatus)));
-            var draft = StageOf(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid) values ('Draft', @s) returning stageid", ("s", draftStatus)));
-            var provider = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotm_targetproviders (providername, uniqueid, updatetargetquery, tenantid) values ('Offered', 'Offered', 'select 1', 1) returning targetproviderid"));
+            var activeStatus = StageOf(await SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Active') returning stagestatusid"));
+            var draftStatus = StageOf(await SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Draft') returning stagestatusid"));
+            var active = StageOf(await SqlAsync("insert into unibase_stages (stagename, stagestatusid) values ('Active', @s) returning stageid", ("s", activeStatus)));
+            var draft = StageOf(await SqlAsync("insert into unibase_stages (stagename, stagestatusid) values ('Draft', @s) returning stageid", ("s", draftStatus)));
+            var provider = await IdAsync("insert into galmeliotm_targetproviders (providername, uniqueid, updatetargetquery, tenantid) values ('Offered', 'Offered', 'select 1', 1) returning targetproviderid");
             var offered = await DefinitionAsync("Active " + stamp, provider, active);
             await DefinitionAsync("Draft " + stamp, provider, draft);
 
@@ -83,11 +84,11 @@ namespace Galmelio.Tests.TM
 
         /// <summary>A sales-by-value provider whose achievement query sums three made-up sales (employee, tag, date, amount).</summary>
         private static async Task<long> SalesProviderAsync(string uniqueId = "Galmelio_TM_SalesTargetByValue", long? targetType = null) =>
-            Convert.ToInt64(await HostFixture.SqlAsync(
+            await IdAsync(
                 "insert into galmeliotm_targetproviders (providername, uniqueid, calculatedtype, calculatedcolumn, breakupdatecolumn, targettype, updatetargetquery, tenantid) values ('Sales', @u, 1, 's.amount', 's.invoicedate', @t, " +
                 "'insert into galmeliotm_targetsvsachieve (targetdefinitionid, salespersonid, tagid, {{breakupAchievedcolumns}}) select {{TargetDefinitionId}}, s.emp, s.tag, {{breakupcolumns}} " +
                 "from (values (8, 101, date ''2025-04-10'', 500, 1), (8, 101, date ''2025-05-03'', 700, 1), (9, 102, date ''2025-04-20'', 300, 1)) as s(emp, tag, invoicedate, amount, invoicetypeid) " +
-                "where s.invoicetypeid = {{InvoiceTypeId}} group by s.emp, s.tag', 1) returning targetproviderid", ("u", uniqueId), ("t", (object)targetType)));
+                "where s.invoicetypeid = {{InvoiceTypeId}} group by s.emp, s.tag', 1) returning targetproviderid", ("u", uniqueId), ("t", (object)targetType));
 
         private async Task SaveBreakupDatesAsync(long definition, string breakupTenure, long provider) =>
             Assert.Equal("Ok", (string)(await _host.PostAsync("/form/Galmelio.TM.Targets.ActionProviders.TargetSaveBreakupTenureDatesPostActionProvider", new
@@ -107,31 +108,31 @@ namespace Galmelio.Tests.TM
             var definition = await DefinitionAsync("Quarters " + Guid.NewGuid().ToString("N"), provider);
             await SaveBreakupDatesAsync(definition, "[{\"IsPortabilityData\":true}]", provider);
 
-            Assert.Equal("Quarter1=Achieved1,Quarter2=Achieved2,Quarter3=Achieved3,Quarter4=Achieved4", (string)await HostFixture.SqlAsync(
+            Assert.Equal("Quarter1=Achieved1,Quarter2=Achieved2,Quarter3=Achieved3,Quarter4=Achieved4", (string)await SqlAsync(
                 "select string_agg(breakuptenurename || '=' || refachievecolumn, ',' order by breakuptenureid) from galmeliotm_breakuptenuredates where targetdefinitionid = @d", ("d", definition)));
             var saved = await _host.PostAsync("/action/galmelio/tm/targets/savecontacttargets",
                 new[] { new { ContactId = 8, TagId = 101, BreakupTenureId = 3, TargetDefinitionId = definition, TargetValue = 1000m } });
             Assert.Equal("Ok", (string)saved["Status"]);
-            Assert.Equal(1200m, Convert.ToDecimal(await HostFixture.SqlAsync("select achieved1 from galmeliotm_targetsvsachieve where targetdefinitionid = @d and salespersonid = 8", ("d", definition))));
-            Assert.Equal(0m, Convert.ToDecimal(await HostFixture.SqlAsync("select achieved2 from galmeliotm_targetsvsachieve where targetdefinitionid = @d and salespersonid = 8", ("d", definition))));
-            Assert.Equal(300m, Convert.ToDecimal(await HostFixture.SqlAsync("select achieved1 from galmeliotm_targetsvsachieve where targetdefinitionid = @d and salespersonid = 9", ("d", definition))));
+            Assert.Equal(1200m, Convert.ToDecimal(await SqlAsync("select achieved1 from galmeliotm_targetsvsachieve where targetdefinitionid = @d and salespersonid = 8", ("d", definition))));
+            Assert.Equal(0m, Convert.ToDecimal(await SqlAsync("select achieved2 from galmeliotm_targetsvsachieve where targetdefinitionid = @d and salespersonid = 8", ("d", definition))));
+            Assert.Equal(300m, Convert.ToDecimal(await SqlAsync("select achieved1 from galmeliotm_targetsvsachieve where targetdefinitionid = @d and salespersonid = 9", ("d", definition))));
         }
 
         [Fact]
         public async Task RefreshingTheUtilityProvidersRecountsTheCountTargetsRunningToday()
         {
-            var provider = Convert.ToInt64(await HostFixture.SqlAsync(
+            var provider = await IdAsync(
                 "insert into galmeliotm_targetproviders (providername, uniqueid, calculatedtype, tenantid, updatetargetquery) values ('Visits', @u, 2, 1, " +
                 "'insert into galmeliotm_targetsvsachieve (targetdefinitionid, salespersonid, {{breakupAchievedcolumns}}) select {{TargetDefinitionId}}, s.emp, {{breakupcolumns}} " +
-                "from (values (8, current_date), (8, current_date), (9, current_date - 400)) as s(emp, visitdate) group by s.emp') returning targetproviderid", ("u", "Visits" + Guid.NewGuid().ToString("N"))));
-            var definition = Convert.ToInt64(await HostFixture.SqlAsync(
+                "from (values (8, current_date), (8, current_date), (9, current_date - 400)) as s(emp, visitdate) group by s.emp') returning targetproviderid", ("u", "Visits" + Guid.NewGuid().ToString("N")));
+            var definition = await IdAsync(
                 "insert into galmeliotm_targetdefinitions (targetdefinitionname, providerid, breakuptenureid, fromdate, todate, breakupachievedcolumns, tenantid, breakupcolumns) " +
-                "values ('Visits today', @p, 23, current_date - 1, current_date + 1, 'Achieved1', 1, 'Count(CASE WHEN s.visitdate BETWEEN current_date - 1 AND current_date + 1 THEN 0 END) as Day1A,') returning targetdefinitionid", ("p", provider)));
-            await HostFixture.SqlAsync("insert into galmeliotm_targetsvsachieve (targetdefinitionid, salespersonid, achieved1) values (@d, 77, 5)", ("d", definition));
+                "values ('Visits today', @p, 23, current_date - 1, current_date + 1, 'Achieved1', 1, 'Count(CASE WHEN s.visitdate BETWEEN current_date - 1 AND current_date + 1 THEN 0 END) as Day1A,') returning targetdefinitionid", ("p", provider));
+            await SqlAsync("insert into galmeliotm_targetsvsachieve (targetdefinitionid, salespersonid, achieved1) values (@d, 77, 5)", ("d", definition));
 
             var refreshed = await _host.PostAsync("/action/galmelio/tm/targets/updateapputilityprocedure");
             Assert.Equal("Refershed Sucessfully", (string)refreshed["Message"]);
-            Assert.Equal("8:2,9:0", (string)await HostFixture.SqlAsync(
+            Assert.Equal("8:2,9:0", (string)await SqlAsync(
                 "select string_agg(salespersonid || ':' || achieved1::int, ',' order by salespersonid) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition)));
         }
 
@@ -140,7 +141,7 @@ namespace Galmelio.Tests.TM
         {
             var app = 900000 + new Random().Next(99999);
             var versionGuid = Guid.NewGuid().ToString();
-            await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, versionguid, installedappid, invoicetypeid) values (@i, @g, @a, 1)", ("i", (long)app), ("g", versionGuid), ("a", (long)app));
+            await SqlAsync("insert into galmeliotransact_invoices (invoiceid, versionguid, installedappid, invoicetypeid) values (@i, @g, @a, 1)", ("i", (long)app), ("g", versionGuid), ("a", (long)app));
             var provider = await SalesProviderAsync("InvoiceSales", app);
             var definition = await DefinitionAsync("Invoiced " + versionGuid, provider);
             await SaveBreakupDatesAsync(definition, "[{\"IsPortabilityData\":true}]", provider);
@@ -148,7 +149,7 @@ namespace Galmelio.Tests.TM
         }
 
         private static async Task<string> AchievedAsync(long definition) =>
-            (string)await HostFixture.SqlAsync("select string_agg(salespersonid || ':' || achieved1::int, ',' order by salespersonid) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition));
+            (string)await SqlAsync("select string_agg(salespersonid || ':' || achieved1::int, ',' order by salespersonid) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition));
 
         [Fact]
         public async Task AnInvoiceStageChangeRebuildsTheTargetsOfTheProvidersOfItsApp()
@@ -172,17 +173,16 @@ namespace Galmelio.Tests.TM
         [Fact]
         public async Task EmployeeTargetGridHasEveryTagAndTenureWithTheStoredTargetsAndZeroElsewhere()
         {
-            long Id(object v) => Convert.ToInt64(v);
-            var contact = Id(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, cin, tenantid) values ('Asha', 'CIN-T', 1) returning contactid"));
+            var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, cin, tenantid) values ('Asha', 'CIN-T', 1) returning contactid");
             var category = 700000 + new Random().Next(99999);
-            var parent = Id(await HostFixture.SqlAsync("insert into unibasecmn_tags (tagname, tagcategoryid, tenantid) values ('Products', @c, 1) returning tagid", ("c", category)));
-            var first = Id(await HostFixture.SqlAsync("insert into unibasecmn_tags (tagname, parentid, tagcategoryid, tenantid) values ('Pumps', @p, @c, 1) returning tagid", ("p", parent), ("c", category)));
-            var second = Id(await HostFixture.SqlAsync("insert into unibasecmn_tags (tagname, parentid, tagcategoryid, tenantid) values ('Valves', @p, @c, 1) returning tagid", ("p", parent), ("c", category)));
-            var provider = Id(await HostFixture.SqlAsync("insert into galmeliotm_targetproviders (providername, uniqueid, tagcategoryid, tenantid, updatetargetquery) values ('Grid', 'Grid', @c, 1, 'select 1') returning targetproviderid", ("c", category)));
+            var parent = await IdAsync("insert into unibasecmn_tags (tagname, tagcategoryid, tenantid) values ('Products', @c, 1) returning tagid", ("c", category));
+            var first = await IdAsync("insert into unibasecmn_tags (tagname, parentid, tagcategoryid, tenantid) values ('Pumps', @p, @c, 1) returning tagid", ("p", parent), ("c", category));
+            var second = await IdAsync("insert into unibasecmn_tags (tagname, parentid, tagcategoryid, tenantid) values ('Valves', @p, @c, 1) returning tagid", ("p", parent), ("c", category));
+            var provider = await IdAsync("insert into galmeliotm_targetproviders (providername, uniqueid, tagcategoryid, tenantid, updatetargetquery) values ('Grid', 'Grid', @c, 1, 'select 1') returning targetproviderid", ("c", category));
             var definition = await DefinitionAsync("Grid " + Guid.NewGuid().ToString("N"), provider);
-            await HostFixture.SqlAsync("update galmeliotm_targetdefinitions set tagparentid = @p where targetdefinitionid = @d", ("p", parent), ("d", definition));
-            await HostFixture.SqlAsync("insert into galmeliotm_breakuptenuredates (breakuptenureid, breakuptenurename, fromdate, todate, targetdefinitionid) values (7, 'Jan', '2025-01-01', '2025-01-31', @d), (8, 'Feb', '2025-02-01', '2025-02-28', @d)", ("d", definition));
-            await HostFixture.SqlAsync("insert into galmeliotm_contacttargets (tagid, breakuptenureid, targetdefinitionid, targetvalue, contactid) values (@a, 7, @d, 100, @c), (@b, 8, @d, 40, @c)", ("a", first), ("b", second), ("d", definition), ("c", contact));
+            await SqlAsync("update galmeliotm_targetdefinitions set tagparentid = @p where targetdefinitionid = @d", ("p", parent), ("d", definition));
+            await SqlAsync("insert into galmeliotm_breakuptenuredates (breakuptenureid, breakuptenurename, fromdate, todate, targetdefinitionid) values (7, 'Jan', '2025-01-01', '2025-01-31', @d), (8, 'Feb', '2025-02-01', '2025-02-28', @d)", ("d", definition));
+            await SqlAsync("insert into galmeliotm_contacttargets (tagid, breakuptenureid, targetdefinitionid, targetvalue, contactid) values (@a, 7, @d, 100, @c), (@b, 8, @d, 40, @c)", ("a", first), ("b", second), ("d", definition), ("c", contact));
 
             var grid = (JObject)(await _host.GetAsync($"/select/galmelio/tm/targets/getemptargetdetails?targetdefinitionid={definition}&Contactid={contact}"))["Result"];
             Assert.Equal("Asha", (string)grid["ContactName"]);
@@ -193,8 +193,6 @@ namespace Galmelio.Tests.TM
             Assert.Equal(new[] { 0m, 40m }, rows[1]["TargetValues"].Select(v => (decimal)v["TargetValue"]).ToArray());
         }
 
-        private static long Id(object value) => Convert.ToInt64(value);
-
         /// <summary>A sales team with its targets: manager M (the signed-in user) over A over B, all on board in one line of
         /// business; products Pumps and Motors under Products; customers C1 and C2 (approved, tagged under Customers, their
         /// address managed by M); a yearly, quarterly definition "Active" in a fresh targets app, its quarters saved through
@@ -203,27 +201,27 @@ namespace Galmelio.Tests.TM
         private async Task<World> WorldAsync()
         {
             var w = new World { Name = "FY25 " + Guid.NewGuid().ToString("N") };
-            w.App = Id(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn) values (@u, 'galmeliotm_targetdefinitions', 'targetdefinitionid') returning installedappid", ("u", w.Name)));
+            w.App = await IdAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn) values (@u, 'galmeliotm_targetdefinitions', 'targetdefinitionid') returning installedappid", ("u", w.Name));
             w.Active = await StageAsync(w.App, "Active", 2);
             w.Completed = await StageAsync(w.App, "Completed", 3);
             var onBoard = await StageAsync(null, "OnBoard", 2);
             var approved = await StageAsync(null, "Approved", 3);
             var category = 600000 + new Random().Next(99999);
-            async Task<long> Tag(string name, object parent, object root) => Id(await HostFixture.SqlAsync(
-                "insert into unibasecmn_tags (tagname, parentid, parentrootid, tagcategoryid, tenantid) values (@n, @p, @r, @c, 1) returning tagid", ("n", name), ("p", parent), ("r", root), ("c", category)));
+            async Task<long> Tag(string name, object parent, object root) => await IdAsync(
+                "insert into unibasecmn_tags (tagname, parentid, parentrootid, tagcategoryid, tenantid) values (@n, @p, @r, @c, 1) returning tagid", ("n", name), ("p", parent), ("r", root), ("c", category));
             w.Products = await Tag("Products", null, null);
             w.Pumps = await Tag("Pumps", w.Products, w.Products);
             w.Motors = await Tag("Motors", w.Products, w.Products);
             w.Customers = await Tag("Customers", null, null);
             var dealers = await Tag("Dealers", w.Customers, w.Customers);
             var group = category;
-            w.Lob = Id(await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, taggroupid, tenantid) values ('Sales', @g, 1) returning lobid", ("g", (long)group)));
-            async Task<long> Contact(string name) => Id(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, cin, tenantid) values (@n, @n, 1) returning contactid", ("n", name)));
+            w.Lob = await IdAsync("insert into galmeliocmn_lobs (lobname, taggroupid, tenantid) values ('Sales', @g, 1) returning lobid", ("g", (long)group));
+            async Task<long> Contact(string name) => await IdAsync("insert into galmeliocrm_contacts (contactname, cin, tenantid) values (@n, @n, 1) returning contactid", ("n", name));
             async Task<long> Employee(string first, string last, object manager)
             {
                 var id = await Contact(first + " " + last);
-                await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, lastname, code, managerid, stageid, tenantid) values (@i, @f, @l, @f, @m, @s, 1)", ("i", id), ("f", first), ("l", last), ("m", manager), ("s", onBoard));
-                await HostFixture.SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, refid, tenantid) values (@g, @i, 1)", ("g", (long)group), ("i", id));
+                await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, lastname, code, managerid, stageid, tenantid) values (@i, @f, @l, @f, @m, @s, 1)", ("i", id), ("f", first), ("l", last), ("m", manager), ("s", onBoard));
+                await SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, refid, tenantid) values (@g, @i, 1)", ("g", (long)group), ("i", id));
                 return id;
             }
             w.M = await Employee("Asha", "Rao", null);
@@ -232,26 +230,26 @@ namespace Galmelio.Tests.TM
             async Task<long> Customer(string name)
             {
                 var id = await Contact(name);
-                await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, stageid, tenantid) values (@i, @s, 1)", ("i", id), ("s", approved));
-                await HostFixture.SqlAsync("insert into unibasecmn_tagitems (tagid, refid, tenantid) values (@t, @i, 1)", ("t", dealers), ("i", id));
-                var address = Id(await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactid, tenantid) values (@i, 1) returning contactaddressid", ("i", id)));
-                await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultaddressid = @a where contactid = @i", ("a", address), ("i", id));
-                await HostFixture.SqlAsync("insert into galmeliocrm_managers (contactaddressid, employeeid, tenantid) values (@a, @m, 1)", ("a", address), ("m", w.M));
+                await SqlAsync("insert into galmeliocrm_organizations (organizationid, stageid, tenantid) values (@i, @s, 1)", ("i", id), ("s", approved));
+                await SqlAsync("insert into unibasecmn_tagitems (tagid, refid, tenantid) values (@t, @i, 1)", ("t", dealers), ("i", id));
+                var address = await IdAsync("insert into galmeliocrm_contactaddress (contactid, tenantid) values (@i, 1) returning contactaddressid", ("i", id));
+                await SqlAsync("update galmeliocrm_contacts set defaultaddressid = @a where contactid = @i", ("a", address), ("i", id));
+                await SqlAsync("insert into galmeliocrm_managers (contactaddressid, employeeid, tenantid) values (@a, @m, 1)", ("a", address), ("m", w.M));
                 return id;
             }
             w.C1 = await Customer("Sunrise Traders");
             w.C2 = await Customer("Blue Hill Stores");
-            w.Provider = Id(await HostFixture.SqlAsync(
+            w.Provider = await IdAsync(
                 "insert into galmeliotm_targetproviders (providername, uniqueid, tagcategoryid, calculatedtype, calculatedcolumn, breakupdatecolumn, tenantid, query, updatetargetquery) values ('Sales', 'Galmelio_TM_SalesTargetByValue', @c, 1, 's.amount', 's.invoicedate', 1, " +
                 "'select {{breakupcolumns}} from galmeliotm_targetsvsachieve where targetdefinitionid = @TargetDefinitionId', " +
                 "'insert into galmeliotm_targetsvsachieve (targetdefinitionid, salespersonid, contactid, tagid, {{breakupAchievedcolumns}}) select {{TargetDefinitionId}}, s.emp, s.customer, s.tag, {{breakupcolumns}} " +
                 $"from (values ({w.A}, {w.C1}, {w.Pumps}, date ''2025-04-10'', 500), ({w.A}, {w.C1}, {w.Pumps}, date ''2025-05-03'', 700), ({w.B}, {w.C2}, {w.Motors}, date ''2025-04-20'', 300)) as s(emp, customer, tag, invoicedate, amount) group by s.emp, s.customer, s.tag') returning targetproviderid",
-                ("c", (long)category)));
+                ("c", (long)category));
             Assert.Equal("Ok", (string)(await _host.PostAsync("/action/galmelio/tm/targetgroups/refreshtenuretypes"))["Status"]);
-            w.Definition = Id(await HostFixture.SqlAsync(
+            w.Definition = await IdAsync(
                 "insert into galmeliotm_targetdefinitions (targetdefinitionname, providerid, lobid, tagparentid, contacttagparentid, allowothercontacts, fromdate, todate, tenuretypeid, breakuptenureid, stageid, installedappid, versionguid, tenantid) " +
                 "values (@n, @p, @l, @t, @c, 1, '2025-04-01', '2026-03-31', 11, 13, @s, @a, @g, 1) returning targetdefinitionid",
-                ("n", w.Name), ("p", w.Provider), ("l", w.Lob), ("t", w.Products), ("c", w.Customers), ("s", w.Active), ("a", w.App), ("g", Guid.NewGuid().ToString())));
+                ("n", w.Name), ("p", w.Provider), ("l", w.Lob), ("t", w.Products), ("c", w.Customers), ("s", w.Active), ("a", w.App), ("g", Guid.NewGuid().ToString()));
             await SaveBreakupDatesAsync(w.Definition, "[{\"IsPortabilityData\":true}]", w.Provider);
             foreach (var targets in new[] { new[] { (w.A, w.Pumps, 3, 1000m), (w.A, w.Pumps, 4, 1500m), (w.B, w.Motors, 3, 400m) }, new[] { (w.C1, w.Pumps, 3, 5000m), (w.C2, w.Motors, 4, 800m) } })
                 Assert.Equal("Ok", (string)(await _host.PostAsync("/action/galmelio/tm/targets/savecontacttargets",
@@ -261,25 +259,14 @@ namespace Galmelio.Tests.TM
 
         private async Task<long> StageAsync(object app, string name, int refStatus)
         {
-            var status = Id(await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name)));
-            return Id(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid) values (@a, @n, @s) returning stageid", ("a", app), ("n", name), ("s", status)));
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
+            return await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid) values (@a, @n, @s) returning stageid", ("a", app), ("n", name), ("s", status));
         }
 
         private class World
         {
             public string Name;
             public long App, Active, Completed, Products, Pumps, Motors, Customers, Lob, M, A, B, C1, C2, Provider, Definition;
-        }
-
-        /// <summary>A select as another signed-in user.</summary>
-        private async Task<JToken> GetAsAsync(long user, string path)
-        {
-            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, path);
-            request.Headers.Add("X-User-Id", user.ToString());
-            var response = await _host.Client.SendAsync(request);
-            var text = await response.Content.ReadAsStringAsync();
-            Assert.True(response.IsSuccessStatusCode, path + ": " + text);
-            return JToken.Parse(text)["Result"];
         }
 
         [Fact]
@@ -315,7 +302,7 @@ namespace Galmelio.Tests.TM
         public async Task TheManagersTeamTreeCarriesEachMembersOwnAndTeamTargets()
         {
             var w = await WorldAsync();
-            var tree = ((JArray)await GetAsAsync(w.M, $"/select/galmelio/tm/targets/createempwisetarget?authToken=x&TargetDefinitionId={w.Definition}"))
+            var tree = ((JArray)(await _host.GetAsync($"/select/galmelio/tm/targets/createempwisetarget?authToken=x&TargetDefinitionId={w.Definition}", w.M))["Result"])
                 .ToDictionary(n => (string)n["EmployeeId"], n => ((decimal)n["TargetValue"], (long?)n["ParentId"]));
             Assert.Equal((2900m, (long?)null), tree[w.M + "p"]);
             Assert.Equal((0m, (long?)w.M), tree[w.M.ToString()]);
@@ -329,7 +316,7 @@ namespace Galmelio.Tests.TM
         public async Task TheManagersTeamTargetVsAchievementGivesEachNodesPercentage()
         {
             var w = await WorldAsync();
-            var tree = ((JArray)await GetAsAsync(w.M, $"/select/galmelio/tm/targets/getemployeetargetvsachive?authToken=x&targetdefinitionid={w.Definition}"))
+            var tree = ((JArray)(await _host.GetAsync($"/select/galmelio/tm/targets/getemployeetargetvsachive?authToken=x&targetdefinitionid={w.Definition}", w.M))["Result"])
                 .ToDictionary(n => (string)n["EmployeeId"], n => ((decimal)n["TargetValue"], (decimal)n["AchievedTarget"], (decimal)n["Percentage"]));
             Assert.Equal((2900m, 1500m, 51.72m), tree[w.M + "p"]);
             Assert.Equal((2500m, 1200m, 48m), tree[w.A.ToString()]);
@@ -340,9 +327,9 @@ namespace Galmelio.Tests.TM
         public async Task EmployeesUnderAManagerAreOfferedByName()
         {
             var w = await WorldAsync();
-            var all = (JArray)await GetAsAsync(w.M, $"/select/galmelio/tm/targets/getemployeesbymanageridautocomplete?managerid={w.M}&term=&authtoken=x");
+            var all = (JArray)(await _host.GetAsync($"/select/galmelio/tm/targets/getemployeesbymanageridautocomplete?managerid={w.M}&term=&authtoken=x", w.M))["Result"];
             Assert.Equal(new[] { w.A.ToString(), w.B.ToString() }, all.Select(o => (string)o["Value"]).OrderBy(v => long.Parse(v)).ToArray());
-            var meena = (JArray)await GetAsAsync(w.M, $"/select/galmelio/tm/targets/getemployeesbymanageridautocomplete?managerid={w.M}&term=mee&authtoken=x");
+            var meena = (JArray)(await _host.GetAsync($"/select/galmelio/tm/targets/getemployeesbymanageridautocomplete?managerid={w.M}&term=mee&authtoken=x", w.M))["Result"];
             Assert.Equal("Meena Iyer", (string)meena.Single()["Label"]);
         }
 
@@ -350,7 +337,7 @@ namespace Galmelio.Tests.TM
         public async Task TheManagersCustomersCarryTheirTargets()
         {
             var w = await WorldAsync();
-            var customers = ((JArray)await GetAsAsync(w.M, $"/select/galmelio/tm/targets/createcustomerwisetarget?authToken=x&TargetDefinitionId={w.Definition}"))
+            var customers = ((JArray)(await _host.GetAsync($"/select/galmelio/tm/targets/createcustomerwisetarget?authToken=x&TargetDefinitionId={w.Definition}", w.M))["Result"])
                 .ToDictionary(n => (string)n["EmployeeId"], n => (decimal)n["TargetValue"]);
             Assert.Equal(2, customers.Count);
             Assert.Equal(5000m, customers[w.C1.ToString()]);
@@ -361,7 +348,7 @@ namespace Galmelio.Tests.TM
         public async Task TheManagersCustomersTargetVsAchievementGivesEachCustomersPercentage()
         {
             var w = await WorldAsync();
-            var customers = ((JArray)await GetAsAsync(w.M, $"/select/galmelio/tm/targets/getcustomertargetvsachive?authToken=x&targetdefinitionid={w.Definition}"))
+            var customers = ((JArray)(await _host.GetAsync($"/select/galmelio/tm/targets/getcustomertargetvsachive?authToken=x&targetdefinitionid={w.Definition}", w.M))["Result"])
                 .ToDictionary(n => (string)n["EmployeeId"], n => ((decimal)n["TargetValue"], (decimal)n["AchievedTarget"], (decimal)n["Percentage"]));
             Assert.Equal((5000m, 1200m, 24m), customers[w.C1.ToString()]);
             Assert.Equal((800m, 300m, 37.5m), customers[w.C2.ToString()]);
@@ -387,7 +374,7 @@ namespace Galmelio.Tests.TM
             var w = await WorldAsync();
             var closed = await _host.PostAsync($"/action/galmelio/mobil/targets/changedbptargetdefinitionstatus?targetdefinitionid={w.Definition}");
             Assert.Equal("Stage Change Successfully", (string)closed["Message"]);
-            Assert.Equal(w.Completed, Id(await HostFixture.SqlAsync("select stageid from galmeliotm_targetdefinitions where targetdefinitionid = @d", ("d", w.Definition))));
+            Assert.Equal(w.Completed, await IdAsync("select stageid from galmeliotm_targetdefinitions where targetdefinitionid = @d", ("d", w.Definition)));
 
             var missing = await _host.PostAsync("/action/galmelio/mobil/targets/changedbptargetdefinitionstatus?targetdefinitionid=0", ok: false);
             Assert.Equal("417", (string)missing["Code"]);
@@ -398,10 +385,10 @@ namespace Galmelio.Tests.TM
         public async Task RecomputingEveryDefinitionRebuildsItsAchievements()
         {
             var w = await WorldAsync();
-            await HostFixture.SqlAsync("update galmeliotm_targetsvsachieve set achieved1 = 0 where targetdefinitionid = @d", ("d", w.Definition));
+            await SqlAsync("update galmeliotm_targetsvsachieve set achieved1 = 0 where targetdefinitionid = @d", ("d", w.Definition));
             var all = await _host.PostAsync("/action/galmelio/tm/targets/updatealltargetvsachievee");
             Assert.Equal("Targets vs achievements updated successfully", (string)all["Message"]);
-            Assert.Equal(1500m, Convert.ToDecimal(await HostFixture.SqlAsync("select sum(achieved1) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", w.Definition))));
+            Assert.Equal(1500m, Convert.ToDecimal(await SqlAsync("select sum(achieved1) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", w.Definition))));
         }
 
         [Fact]
@@ -409,9 +396,9 @@ namespace Galmelio.Tests.TM
         {
             for (var i = 0; i < 2; i++)
                 Assert.Equal("Tenure Types are Inserted Successfully", (string)(await _host.PostAsync("/action/galmelio/tm/targetgroups/refreshtenuretypes"))["Message"]);
-            Assert.Equal(16L, Id(await HostFixture.SqlAsync("select count(*) from galmeliotm_tenuretypes")));
-            Assert.Equal(60L, Id(await HostFixture.SqlAsync("select count(*) from galmeliotm_breakuptenures")));
-            Assert.Equal("Quarterly", (string)await HostFixture.SqlAsync("select tenuretypename from galmeliotm_tenuretypes where tenuretypeid = 13"));
+            Assert.Equal(16L, await IdAsync("select count(*) from galmeliotm_tenuretypes"));
+            Assert.Equal(60L, await IdAsync("select count(*) from galmeliotm_breakuptenures"));
+            Assert.Equal("Quarterly", (string)await SqlAsync("select tenuretypename from galmeliotm_tenuretypes where tenuretypeid = 13"));
         }
 
         [Fact]
@@ -425,11 +412,11 @@ namespace Galmelio.Tests.TM
             };
             var same = await _host.PostAsync("/form/Galmelio.TM.Targets.ActionProviders.DeleteContactTargetActionProvider", Form("2026-03-31"));
             Assert.Equal("Sucess", (string)same["Message"]);
-            Assert.Equal(5L, Id(await HostFixture.SqlAsync("select count(*) from galmeliotm_contacttargets where targetdefinitionid = @d", ("d", w.Definition))));
+            Assert.Equal(5L, await IdAsync("select count(*) from galmeliotm_contacttargets where targetdefinitionid = @d", ("d", w.Definition)));
 
             await _host.PostAsync("/form/Galmelio.TM.Targets.ActionProviders.DeleteContactTargetActionProvider", Form("2026-06-30"));
-            Assert.Equal(0L, Id(await HostFixture.SqlAsync("select count(*) from galmeliotm_contacttargets where targetdefinitionid = @d", ("d", w.Definition))));
-            Assert.Equal(0L, Id(await HostFixture.SqlAsync("select count(*) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", w.Definition))));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotm_contacttargets where targetdefinitionid = @d", ("d", w.Definition)));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", w.Definition)));
         }
 
         [Fact]
@@ -438,18 +425,18 @@ namespace Galmelio.Tests.TM
             var definitions = new System.Collections.Generic.List<long>();
             foreach (var (unique, leads) in new[] { ("Galmelio_TM_LeadsCountTargetforEmployee", "(8), (8), (9)"), ("Galmelio_TM_ConfirmedCountTargetforEmployee", "(8), (9), (9)") })
             {
-                var provider = Id(await HostFixture.SqlAsync(
+                var provider = await IdAsync(
                     "insert into galmeliotm_targetproviders (providername, uniqueid, calculatedtype, tenantid, updatetargetquery) values ('Leads', @u, 2, 1, " +
-                    $"'insert into galmeliotm_targetsvsachieve (targetdefinitionid, salespersonid, {{{{breakupAchievedcolumns}}}}) select {{{{TargetDefinitionId}}}}, s.emp, {{{{breakupcolumns}}}} from (values {leads}) as s(emp) group by s.emp') returning targetproviderid", ("u", unique)));
-                definitions.Add(Id(await HostFixture.SqlAsync(
-                    "insert into galmeliotm_targetdefinitions (targetdefinitionname, providerid, breakuptenureid, breakupcolumns, breakupachievedcolumns, fromdate, todate, tenantid) values ('Leads', @p, 14, 'Count(s.emp) as AprA,', 'Achieved1', '2025-04-01', '2025-04-30', 1) returning targetdefinitionid", ("p", provider))));
+                    $"'insert into galmeliotm_targetsvsachieve (targetdefinitionid, salespersonid, {{{{breakupAchievedcolumns}}}}) select {{{{TargetDefinitionId}}}}, s.emp, {{{{breakupcolumns}}}} from (values {leads}) as s(emp) group by s.emp') returning targetproviderid", ("u", unique));
+                definitions.Add(await IdAsync(
+                    "insert into galmeliotm_targetdefinitions (targetdefinitionname, providerid, breakuptenureid, breakupcolumns, breakupachievedcolumns, fromdate, todate, tenantid) values ('Leads', @p, 14, 'Count(s.emp) as AprA,', 'Achieved1', '2025-04-01', '2025-04-30', 1) returning targetdefinitionid", ("p", provider)));
             }
 
             Assert.Equal("Sucess", (string)(await _host.PostAsync("/form/Galmelio.TM.Targets.ActionProviders.LeadsCountTargetActionProvider", new { defaultPKValue = 55, requestObject = new { leadid = 55, leadname = "New lead" } }))["Message"]);
             Assert.Equal("8:2,9:1", await AchievedAsync(definitions[0]));
             Assert.Equal("8:1,9:2", await AchievedAsync(definitions[1]));
 
-            await HostFixture.SqlAsync("delete from galmeliotm_targetsvsachieve where targetdefinitionid = any(@d)", ("d", definitions.ToArray()));
+            await SqlAsync("delete from galmeliotm_targetsvsachieve where targetdefinitionid = any(@d)", ("d", definitions.ToArray()));
             Assert.Equal("Success", (string)(await _host.PostAsync("/field/Galmelio.TM.Targets.ActionProviders.ConfirmedCountStageChangeActionProvider?event=changed", new { versionguid = "lead", oldId = 1, newId = 2 }))["Message"]);
             Assert.Equal("8:2,9:1", await AchievedAsync(definitions[0]));
             Assert.Equal("8:1,9:2", await AchievedAsync(definitions[1]));

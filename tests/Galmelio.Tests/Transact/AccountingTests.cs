@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -14,15 +15,11 @@ namespace Galmelio.Tests.Transact
 
         public AccountingTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
-
         [Fact]
         public async Task GetPaymentTerm_GivesTheTermOfTheId()
         {
             var name = "Net 30 " + Guid.NewGuid();
-            var id = await Id("insert into galmeliotransact_paymentterms (paymenttermname, duedays, statusid, tenantid) values (@n, 30, 1, 1) returning paymenttermid", ("n", name));
+            var id = await IdAsync("insert into galmeliotransact_paymentterms (paymenttermname, duedays, statusid, tenantid) values (@n, 30, 1, 1) returning paymenttermid", ("n", name));
 
             var found = await _host.GetAsync($"/select/galmelio/transact/paymentterms/getpaymentterm?paymenttermid={id}");
             var missing = await _host.GetAsync("/select/galmelio/transact/paymentterms/getpaymentterm?paymenttermid=-1");
@@ -35,13 +32,13 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task GetJournalEntryData_GivesTheEntryOfTheLedgerInTheJournal()
         {
-            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
-            var cash = await Id("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Cash', 1) returning ledgerid");
-            var bank = await Id("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Bank', 1) returning ledgerid");
-            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, tenantid) values (now(), @t, 'J-1', 250, @c, @b, 2, 1) returning journalid",
+            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var cash = await IdAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Cash', 1) returning ledgerid");
+            var bank = await IdAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Bank', 1) returning ledgerid");
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, tenantid) values (now(), @t, 'J-1', 250, @c, @b, 2, 1) returning journalid",
                 ("t", type), ("c", cash), ("b", bank));
-            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @l, 250, 0, 1, 1)", ("j", journal), ("l", cash));
-            var bankEntry = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @l, 0, 250, 2, 1) returning journalentryid", ("j", journal), ("l", bank));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @l, 250, 0, 1, 1)", ("j", journal), ("l", cash));
+            var bankEntry = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @l, 0, 250, 2, 1) returning journalentryid", ("j", journal), ("l", bank));
 
             var entry = await _host.GetAsync($"/select/galmelio/transact/vouchers/getjournalentrydata?journalid={journal}&ledgerid={bank}");
 
@@ -53,11 +50,11 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task GetDefaultVoucherSeries_GivesTheDefaultSeriesOfTheVouchersApp()
         {
-            var appKey = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await Sql("delete from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers'");
-            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, appkeyid, tenantid) values ('Galmelio_Extension_Transact_Vouchers_App_Vouchers', 'Vouchers', @k, 1) returning installedappid", ("k", appKey));
-            await Sql("insert into unibase_series (seriesname, appkeyid, installedappid, isdefault, tenantid) values ('Other', @k, @a, 0, 1)", ("k", appKey), ("a", app));
-            var series = await Id("insert into unibase_series (seriesname, appkeyid, installedappid, isdefault, tenantid) values ('Cash Vouchers', @k, @a, 1, 1) returning seriesid", ("k", appKey), ("a", app));
+            var appKey = NewId();
+            await SqlAsync("delete from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers'");
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, appkeyid, tenantid) values ('Galmelio_Extension_Transact_Vouchers_App_Vouchers', 'Vouchers', @k, 1) returning installedappid", ("k", appKey));
+            await SqlAsync("insert into unibase_series (seriesname, appkeyid, installedappid, isdefault, tenantid) values ('Other', @k, @a, 0, 1)", ("k", appKey), ("a", app));
+            var series = await IdAsync("insert into unibase_series (seriesname, appkeyid, installedappid, isdefault, tenantid) values ('Cash Vouchers', @k, @a, 1, 1) returning seriesid", ("k", appKey), ("a", app));
 
             var result = await _host.GetAsync("/select/galmelio/transact/vouchers/getdefaultvoucherseries");
 
@@ -70,21 +67,21 @@ namespace Galmelio.Tests.Transact
         public async Task VouchersTemplate_PrintsTheJournalOnceACopy()
         {
             // No sign-in handler gives the user a branch here, so the voucher is printed for branch 0.
-            var company = await Id("insert into galmeliocrm_companies (companyname) values ('Acme') returning companyid");
-            await Sql("delete from galmeliocrm_branches where branchid = 0");
-            await Sql("insert into galmeliocrm_branches (branchid, companyid, phone) values (0, @c, '555')", ("c", company));
+            var company = await IdAsync("insert into galmeliocrm_companies (companyname) values ('Acme') returning companyid");
+            await SqlAsync("delete from galmeliocrm_branches where branchid = 0");
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, phone) values (0, @c, '555')", ("c", company));
             var provider = Galmelio.Transact.TemplateProviders.Vouchers.ToString();
-            await Sql("delete from unibase_templates where providername = @p", ("p", provider));
-            var template = await Id("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Voucher', @p, @t, 1) returning templateid",
+            await SqlAsync("delete from unibase_templates where providername = @p", ("p", provider));
+            var template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Voucher', @p, @t, 1) returning templateid",
                 ("p", provider), ("t", "<h1>{{CopyTitle}} {{journalno}}</h1><table><tr id=\"item-row\"><td></td></tr></table><p>{{Totaldebit}}</p>"));
-            await Sql("insert into unibase_templatecopyitems (templateid, copyitemname, displayindex) values (@t, 'Original', 1), (@t, 'Duplicate', 2)", ("t", template));
-            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
-            var cash = await Id("insert into galmeliotransact_ledgers (ledgername, code, tenantid) values ('Cash', 'C1', 1) returning ledgerid");
-            var bank = await Id("insert into galmeliotransact_ledgers (ledgername, code, tenantid) values ('Bank', 'B1', 1) returning ledgerid");
+            await SqlAsync("insert into unibase_templatecopyitems (templateid, copyitemname, displayindex) values (@t, 'Original', 1), (@t, 'Duplicate', 2)", ("t", template));
+            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var cash = await IdAsync("insert into galmeliotransact_ledgers (ledgername, code, tenantid) values ('Cash', 'C1', 1) returning ledgerid");
+            var bank = await IdAsync("insert into galmeliotransact_ledgers (ledgername, code, tenantid) values ('Bank', 'B1', 1) returning ledgerid");
             var number = "JV-" + Guid.NewGuid().ToString("N").Substring(0, 6);
-            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, branchid, tenantid) values (now(), @t, @n, 250, @c, @b, 2, 0, 1) returning journalid",
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, branchid, tenantid) values (now(), @t, @n, 250, @c, @b, 2, 0, 1) returning journalid",
                 ("t", type), ("n", number), ("c", cash), ("b", bank));
-            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @c, 250, 0, 1, 1), (@j, @b, 0, 250, 2, 1)", ("j", journal), ("c", cash), ("b", bank));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @c, 250, 0, 1, 1), (@j, @b, 0, 250, 2, 1)", ("j", journal), ("c", cash), ("b", bank));
 
             var html = (string)await _host.PostAsync($"/provider/VouchersTemplateProvider/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={journal}");
             var none = (string)await _host.PostAsync("/provider/VouchersTemplateProvider/GetHtmlAsync?TemplateId=0&IsExcise=false&Id=-1");
@@ -99,9 +96,9 @@ namespace Galmelio.Tests.Transact
         }
             private static async Task<long> NewLedgerAsync(string name, long contact = 0)
         {
-            var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
-            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Current Assets', @t, 1) returning ledgergroupid", ("t", type));
-            return await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values (@n, @g, @c, 1, 1) returning ledgerid", ("n", name), ("g", group), ("c", contact));
+            var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Current Assets', @t, 1) returning ledgergroupid", ("t", type));
+            return await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values (@n, @g, @c, 1, 1) returning ledgerid", ("n", name), ("g", group), ("c", contact));
         }
 
         [Fact]
@@ -121,12 +118,12 @@ namespace Galmelio.Tests.Transact
         {
             var word = "Zq" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var phone = Random.Shared.NextInt64(1_000_000_000, 9_999_999_999).ToString();
-            var contact = await Id("insert into galmeliocrm_contacts (contactname, phoneno, tenantid) values ('Buyer', @p, 1) returning contactid", ("p", phone));
+            var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, phoneno, tenantid) values ('Buyer', @p, 1) returning contactid", ("p", phone));
             var byName = await NewLedgerAsync(word + " Sales");
             var byPhone = await NewLedgerAsync("Buyer account " + Guid.NewGuid(), contact);
-            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
-            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'J-2', 2, 1) returning journalid", ("t", type));
-            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @l, 120, 20, 1)", ("j", journal), ("l", byName));
+            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'J-2', 2, 1) returning journalid", ("t", type));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @l, 120, 20, 1)", ("j", journal), ("l", byName));
 
             var named = (JArray)(await _host.GetAsync($"/select/galmelio/transact/ledgers/ledgerautocomplete?term={word}"))["Result"];
             var phoned = (JArray)(await _host.GetAsync($"/select/galmelio/transact/ledgers/ledgerautocomplete?term={phone}"))["Result"];
@@ -141,10 +138,10 @@ namespace Galmelio.Tests.Transact
         public async Task UpdateBalSheetIndexes_OrdersTheGroupsAsGiven_AndAllBalanceSheetsListsThemSo()
         {
             var report = Random.Shared.Next(1000, 1_000_000);
-            var assets = await Id("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Assets', 1) returning ledgergroupid");
-            var income = await Id("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Income', 1) returning ledgergroupid");
-            var first = await Id("insert into galmeliotransact_balancesheetgroups (ledgergroupid, reporttypeid, index, tenantid) values (@g, @r, 1, 1) returning balsheetid", ("g", assets), ("r", report));
-            var second = await Id("insert into galmeliotransact_balancesheetgroups (ledgergroupid, reporttypeid, index, tenantid) values (@g, @r, 2, 1) returning balsheetid", ("g", income), ("r", report));
+            var assets = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Assets', 1) returning ledgergroupid");
+            var income = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Income', 1) returning ledgergroupid");
+            var first = await IdAsync("insert into galmeliotransact_balancesheetgroups (ledgergroupid, reporttypeid, index, tenantid) values (@g, @r, 1, 1) returning balsheetid", ("g", assets), ("r", report));
+            var second = await IdAsync("insert into galmeliotransact_balancesheetgroups (ledgergroupid, reporttypeid, index, tenantid) values (@g, @r, 2, 1) returning balsheetid", ("g", income), ("r", report));
 
             var updated = await _host.PostAsync("/action/galmelio/transact/ledgers/UpdateBalSheetIndexes", new { balsheetids = $"[{second}, {first}]", reporttypeid = report.ToString() });
             var empty = await _host.PostAsync("/action/galmelio/transact/ledgers/UpdateBalSheetIndexes", new { balsheetids = "[]", reporttypeid = report.ToString() });
@@ -158,12 +155,12 @@ namespace Galmelio.Tests.Transact
             [Fact]
         public async Task SaveReconcile_StampsTheEntriesWithTheReconcileNumberAndDate()
         {
-            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
             var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
-            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'J-3', 2, 1) returning journalid", ("t", type));
-            var byId = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, tenantid) values (@j, @l, 75, 1) returning journalentryid", ("j", journal), ("l", bank));
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'J-3', 2, 1) returning journalid", ("t", type));
+            var byId = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, tenantid) values (@j, @l, 75, 1) returning journalentryid", ("j", journal), ("l", bank));
             var other = await NewLedgerAsync("Cash " + Guid.NewGuid());
-            var byLedger = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, tenantid) values (@j, @l, 75, 1) returning journalentryid", ("j", journal), ("l", other));
+            var byLedger = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, tenantid) values (@j, @l, 75, 1) returning journalentryid", ("j", journal), ("l", other));
 
             var result = await _host.PostAsync("/action/galmelio/transact/ledgers/savereconcile", new[]
             {
@@ -172,17 +169,17 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.NotEqual("error", ((string)result["Status"]).ToLowerInvariant());
-            Assert.Equal("R-1 2024-03-05", (string)await Sql("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byId)));
-            Assert.Equal("R-2 2024-03-06", (string)await Sql("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byLedger)));
+            Assert.Equal("R-1 2024-03-05", (string)await SqlAsync("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byId)));
+            Assert.Equal("R-2 2024-03-06", (string)await SqlAsync("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byLedger)));
         }
             [Fact]
         public async Task FiscalYearPost_SavesThePartition_PointsTheYearAtIt_AndMakesThePartitionTables()
         {
             var parent = "tc_fyparts_" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            await Sql($"create table {parent} (id bigint, partitionid bigint) partition by list (partitionid)");
-            await Sql("update unibase_doctypes set enablepartition = false");
-            await Sql("insert into unibase_doctypes (doctypename, tablename, enablepartition, tenantid) values (@n, @n, true, 1)", ("n", parent));
-            var year = await Id("insert into galmeliotransact_fiscalyears (fiscalyearname, tenantid) values ('FY 25-26', 1) returning fiscalyearid");
+            await SqlAsync($"create table {parent} (id bigint, partitionid bigint) partition by list (partitionid)");
+            await SqlAsync("update unibase_doctypes set enablepartition = false");
+            await SqlAsync("insert into unibase_doctypes (doctypename, tablename, enablepartition, tenantid) values (@n, @n, true, 1)", ("n", parent));
+            var year = await IdAsync("insert into galmeliotransact_fiscalyears (fiscalyearname, tenantid) values ('FY 25-26', 1) returning fiscalyearid");
             var key = Galmelio.Transact.Actions.FiscalYearPostAction.ToString();
 
             await _host.PostAsync("/form/" + key, new
@@ -194,18 +191,18 @@ namespace Galmelio.Tests.Transact
                 }
             });
 
-            var partition = Convert.ToInt64(await Sql("select partitionid from galmeliotransact_fiscalyears where fiscalyearid = @y", ("y", year)));
+            var partition = await IdAsync("select partitionid from galmeliotransact_fiscalyears where fiscalyearid = @y", ("y", year));
             Assert.NotEqual(0, partition);
-            Assert.Equal("FY 25-26", (string)await Sql("select partitionname from unibase_partitions where partitionid = @p and refid = @y", ("p", partition), ("y", year)));
-            Assert.Equal(parent + "_" + partition, (string)await Sql("select partitiontablename from unibase_partitionlogs where partitionid = @p", ("p", partition)));
-            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from pg_tables where tablename = @t", ("t", parent + "_" + partition))));
+            Assert.Equal("FY 25-26", (string)await SqlAsync("select partitionname from unibase_partitions where partitionid = @p and refid = @y", ("p", partition), ("y", year)));
+            Assert.Equal(parent + "_" + partition, (string)await SqlAsync("select partitiontablename from unibase_partitionlogs where partitionid = @p", ("p", partition)));
+            Assert.Equal(1L, await IdAsync("select count(*) from pg_tables where tablename = @t", ("t", parent + "_" + partition)));
         }
         [Fact]
         public async Task LedgerPreAction_TakesTheStoredCodeOfAnExistingLedger_AndMarksDebitAndBlanksAsZero()
         {
             var ledger = await NewLedgerAsync("Pre " + Guid.NewGuid());
-            var group = Convert.ToInt64(await Sql("select ledgergroupid from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger)));
-            await Sql("update galmeliotransact_ledgers set code = 'L-7', objournalid = 0 where ledgerid = @l", ("l", ledger));
+            var group = await IdAsync("select ledgergroupid from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger));
+            await SqlAsync("update galmeliotransact_ledgers set code = 'L-7', objournalid = 0 where ledgerid = @l", ("l", ledger));
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.LedgerPreAction, new
             {
@@ -221,12 +218,12 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task BankReconciliationPreAction_RefusesANewStatementOverlappingAnImportedOne()
         {
-            await Sql("insert into unibase_installedapps (uniquename, tenantid) select 'Galmelio_Extension_Transact_BankReconcile_App_BankReconcile', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_BankReconcile_App_BankReconcile')");
-            var app = await Id("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_BankReconcile_App_BankReconcile' order by installedappid limit 1");
-            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Reconciled') returning stagestatusid");
-            var stage = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Reconciled', @s, 1) returning stageid", ("a", app), ("s", status));
+            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select 'Galmelio_Extension_Transact_BankReconcile_App_BankReconcile', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_BankReconcile_App_BankReconcile')");
+            var app = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_BankReconcile_App_BankReconcile' order by installedappid limit 1");
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Reconciled') returning stagestatusid");
+            var stage = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Reconciled', @s, 1) returning stageid", ("a", app), ("s", status));
             var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
-            await Sql("insert into galmeliotransact_reconciliation (ledgerid, fromdate, todate, filepathname, stageid, tenantid) values (@l, '2024-03-10', '2024-03-20', 'march.csv', @s, 1)", ("l", bank), ("s", stage));
+            await SqlAsync("insert into galmeliotransact_reconciliation (ledgerid, fromdate, todate, filepathname, stageid, tenantid) values (@l, '2024-03-10', '2024-03-20', 'march.csv', @s, 1)", ("l", bank), ("s", stage));
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.BankReconcilitionPreAction, new
             {
@@ -239,11 +236,11 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task JournalEntriesPostAction_SavesTheVoucherEntriesOfTheJournal()
         {
-            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
-            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'JV-9', 2, 1) returning journalid", ("t", type));
+            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'JV-9', 2, 1) returning journalid", ("t", type));
             var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
             var sales = await NewLedgerAsync("Sales " + Guid.NewGuid());
-            await Sql("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+            await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
                 ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
             var entries = Newtonsoft.Json.JsonConvert.SerializeObject(new object[] { new { LedgerId = cash, Debit = 40m }, new { LedgerId = sales, Credit = 40m } });
 
@@ -258,17 +255,17 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal("Ok", (string)result["Status"]);
-            Assert.Equal(40m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", cash))));
-            Assert.Equal(40m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", sales))));
+            Assert.Equal(40m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", cash))));
+            Assert.Equal(40m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", sales))));
         }
             [Fact]
         public async Task GetLobLedgerSetting_GivesTheSettingOfTheLobAndBranchWithItsLedger()
         {
-            var lob = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var lob = NewId();
             var guid = Guid.NewGuid().ToString();
             var ledger = await NewLedgerAsync("Discount " + guid);
-            var lobLedger = await Id("insert into galmeliotransact_lobledgers (lobid, updateguid, tenantid) values (@l, @g, 1) returning lobledgerid", ("l", lob), ("g", guid));
-            await Sql("insert into galmeliotransact_lobledgersettings (lobid, branchid, settingname, settingvalue1, updateguid, tenantid) values (@l, 0, 'DiscountLedger', @v, @g, 1), (@l, 0, 'RoundOffLedger', '0', @g, 1)",
+            var lobLedger = await IdAsync("insert into galmeliotransact_lobledgers (lobid, updateguid, tenantid) values (@l, @g, 1) returning lobledgerid", ("l", lob), ("g", guid));
+            await SqlAsync("insert into galmeliotransact_lobledgersettings (lobid, branchid, settingname, settingvalue1, updateguid, tenantid) values (@l, 0, 'DiscountLedger', @v, @g, 1), (@l, 0, 'RoundOffLedger', '0', @g, 1)",
                 ("l", lob), ("v", ledger.ToString()), ("g", guid));
 
             var result = await _host.GetAsync($"/select/galmelio/transact/ledgers/getlobledgersetting?lobid={lob}&settingname=DiscountLedger&branchid=0");
@@ -281,17 +278,17 @@ namespace Galmelio.Tests.Transact
             /// <summary>The reports read ledger types by their ids 1-4 (assets, liabilities, income, expenses); the types' key sequence stays past them.</summary>
         private static async Task LedgerTypesAsync()
         {
-            await Sql("insert into galmeliotransact_ledgertypes (ledgertypeid, ledgertypename, tenantid) values (1, 'Assets', 1), (2, 'Liabilities', 1), (3, 'Income', 1), (4, 'Expenses', 1) on conflict do nothing");
-            await Sql("select setval('galmeliotransact_ledgergroups_ledgergroupid_seq', greatest((select max(ledgertypeid) from galmeliotransact_ledgertypes), (select last_value from galmeliotransact_ledgergroups_ledgergroupid_seq)))");
+            await SqlAsync("insert into galmeliotransact_ledgertypes (ledgertypeid, ledgertypename, tenantid) values (1, 'Assets', 1), (2, 'Liabilities', 1), (3, 'Income', 1), (4, 'Expenses', 1) on conflict do nothing");
+            await SqlAsync("select setval('galmeliotransact_ledgergroups_ledgergroupid_seq', greatest((select max(ledgertypeid) from galmeliotransact_ledgertypes), (select last_value from galmeliotransact_ledgergroups_ledgergroupid_seq)))");
         }
 
         [Fact]
         public async Task PaymentTermByOrg_GivesTheContactDefaultsTerm_AndTheDefaultByOrgAndLobFallsBackToTheLockedTerm()
         {
-            var contact = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            var lob = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            var term = await Id("insert into galmeliotransact_paymentterms (paymenttermname, duedays, lock, statusid, tenantid) values (@n, 45, false, 1, 1) returning paymenttermid", ("n", "Net 45 " + Guid.NewGuid()));
-            await Sql("insert into galmeliotransact_contactdefault (contactid, lobid, paymenttermid, lock, statusid, tenantid) values (@c, @l, @t, false, 1, 1)", ("c", contact), ("l", lob), ("t", term));
+            var contact = NewId();
+            var lob = NewId();
+            var term = await IdAsync("insert into galmeliotransact_paymentterms (paymenttermname, duedays, lock, statusid, tenantid) values (@n, 45, false, 1, 1) returning paymenttermid", ("n", "Net 45 " + Guid.NewGuid()));
+            await SqlAsync("insert into galmeliotransact_contactdefault (contactid, lobid, paymenttermid, lock, statusid, tenantid) values (@c, @l, @t, false, 1, 1)", ("c", contact), ("l", lob), ("t", term));
 
             var byOrg = await _host.GetAsync($"/select/galmelio/transact/paymentterms/getpaymenttermbyorg?organizationid={contact}&lobid={lob}");
             var byOrgAndLob = await _host.GetAsync($"/select/galmelio/transact/paymentterms/getdefaultpaymenttermbyorgandlob?organizationid={contact}&lobid={lob}");
@@ -305,10 +302,10 @@ namespace Galmelio.Tests.Transact
         public async Task CompanysAutoComplete_ListsTheCompaniesOfTheUsersBranches()
         {
             var name = "Acme " + Guid.NewGuid().ToString("N");
-            var company = await Id("insert into galmeliocrm_companies (companyname, tenantid) values (@n, 1) returning companyid", ("n", name));
-            var branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await Sql("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
-            await Sql("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (7, @b, 1)", ("b", branch));
+            var company = await IdAsync("insert into galmeliocrm_companies (companyname, tenantid) values (@n, 1) returning companyid", ("n", name));
+            var branch = NewId();
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
+            await SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (7, @b, 1)", ("b", branch));
 
             var options = (JArray)(await _host.GetAsync("/select/galmelio/transact/accounting/getcompanysautocomplete?term=" + name.Substring(0, 14)))["Result"];
 
@@ -319,14 +316,14 @@ namespace Galmelio.Tests.Transact
         public async Task BalanceSheetAndTrialBalance_BalanceTheLedgersOfTheCompany_WithTheProfitOrLossOnOneSide()
         {
             await LedgerTypesAsync();
-            var company = await Id("insert into galmeliocrm_companies (companyname, tenantid) values ('Books Co', 1) returning companyid");
-            var branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await Sql("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
+            var company = await IdAsync("insert into galmeliocrm_companies (companyname, tenantid) values ('Books Co', 1) returning companyid");
+            var branch = NewId();
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
             async Task<long> Ledger(int type, string name)
             {
-                var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", name + " group"), ("t", type));
-                var ledger = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name), ("g", group));
-                await Sql("insert into galmeliotransact_ledgerparents (ledgerid, parentid, ledgername, tenantid) values (@l, @l, @n, 1), (@l, @g, @n, 1)", ("l", ledger), ("g", group), ("n", name));
+                var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", name + " group"), ("t", type));
+                var ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name), ("g", group));
+                await SqlAsync("insert into galmeliotransact_ledgerparents (ledgerid, parentid, ledgername, tenantid) values (@l, @l, @n, 1), (@l, @g, @n, 1)", ("l", ledger), ("g", group), ("n", name));
                 return ledger;
             }
             var cash = await Ledger(1, "Cash " + Guid.NewGuid());
@@ -335,8 +332,8 @@ namespace Galmelio.Tests.Transact
             var rent = await Ledger(4, "Rent " + Guid.NewGuid());
             async Task Journal(string date, long debit, long credit, decimal amount)
             {
-                var journal = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, branchid, operatortype, conversionrate, tenantid) values (@d::date, 'J', 2, @b, '*', 1, 1) returning journalid", ("d", date), ("b", branch));
-                await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @d, @a, 0, 1), (@j, @c, 0, @a, 1)", ("j", journal), ("d", debit), ("c", credit), ("a", amount));
+                var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, branchid, operatortype, conversionrate, tenantid) values (@d::date, 'J', 2, @b, '*', 1, 1) returning journalid", ("d", date), ("b", branch));
+                await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @d, @a, 0, 1), (@j, @c, 0, @a, 1)", ("j", journal), ("d", debit), ("c", credit), ("a", amount));
             }
             await Journal("1991-05-01", cash, capital, 1000);
             await Journal("1991-06-01", cash, sales, 500);
@@ -358,11 +355,11 @@ namespace Galmelio.Tests.Transact
         {
             var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
             var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
-            var first = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, tenantid) values ('2024-07-01', 'J-3', 2, 1) returning journalid");
-            var second = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, tenantid) values ('2024-07-05', 'J-4', 2, 1) returning journalid");
-            var byLedger = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, tenantid) values (@j, @l, 90, 1) returning journalentryid", ("j", first), ("l", bank));
-            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, tenantid) values (@j, @l, 90, 1)", ("j", first), ("l", cash));
-            var byId = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, tenantid) values (@j, @l, 40, 1) returning journalentryid", ("j", second), ("l", bank));
+            var first = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, tenantid) values ('2024-07-01', 'J-3', 2, 1) returning journalid");
+            var second = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, tenantid) values ('2024-07-05', 'J-4', 2, 1) returning journalid");
+            var byLedger = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, tenantid) values (@j, @l, 90, 1) returning journalentryid", ("j", first), ("l", bank));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, tenantid) values (@j, @l, 90, 1)", ("j", first), ("l", cash));
+            var byId = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, credit, tenantid) values (@j, @l, 40, 1) returning journalentryid", ("j", second), ("l", bank));
 
             var result = await _host.PostAsync("/action/galmelio/transact/ledgers/saveledgerreconcile", new[]
             {
@@ -371,18 +368,18 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal("Reconcile saved successfully.", (string)result["Message"]);
-            Assert.Equal("BR-100 2024-07-03", (string)await Sql("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byLedger)));
-            Assert.Equal("BR-101 2024-07-07", (string)await Sql("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byId)));
-            Assert.Equal("2024-07-02", (string)await Sql("select to_char(journaldate, 'YYYY-MM-DD') from galmeliotransact_journals where journalid = @j", ("j", first)));
+            Assert.Equal("BR-100 2024-07-03", (string)await SqlAsync("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byLedger)));
+            Assert.Equal("BR-101 2024-07-07", (string)await SqlAsync("select reconcileno || ' ' || to_char(reconciledate, 'YYYY-MM-DD') from galmeliotransact_journalentries where journalentryid = @e", ("e", byId)));
+            Assert.Equal("2024-07-02", (string)await SqlAsync("select to_char(journaldate, 'YYYY-MM-DD') from galmeliotransact_journals where journalid = @j", ("j", first)));
         }
 
         [Fact]
         public async Task BalanceSheetPreAction_RefusesAGroupAlreadyInTheReport()
         {
             var report = Random.Shared.Next(1000, 1_000_000);
-            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Cash-in-Hand', 1, 1) returning ledgergroupid");
-            var other = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Bank Accounts', 1, 1) returning ledgergroupid");
-            await Sql("insert into galmeliotransact_balancesheetgroups (ledgertypeid, ledgergroupid, reporttypeid, index, tenantid) values (1, @g, @r, 1, 1)", ("g", group), ("r", report));
+            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Cash-in-Hand', 1, 1) returning ledgergroupid");
+            var other = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Bank Accounts', 1, 1) returning ledgergroupid");
+            await SqlAsync("insert into galmeliotransact_balancesheetgroups (ledgertypeid, ledgergroupid, reporttypeid, index, tenantid) values (1, @g, @r, 1, 1)", ("g", group), ("r", report));
             const string Pre = "/form/Galmelio.Transact.Ledgers.ActionProviders.BalanceSheetPreActionProviders";
 
             var taken = await _host.PostAsync(Pre, new { requestObject = new { LedgerTypeId = "1", LedgerGroupId = group.ToString(), reporttypeid = report.ToString(), index = "2" } }, ok: false);
@@ -396,37 +393,37 @@ namespace Galmelio.Tests.Transact
         {
             var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
             var freight = await NewLedgerAsync("Freight " + Guid.NewGuid());
-            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
-            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, tenantid) values ('2024-08-01', @t, 'JV-7', 2, 60, 1) returning journalid", ("t", type));
-            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @f, 60, 0, 1), (@j, @c, 0, 60, 1)", ("j", journal), ("f", freight), ("c", cash));
-            await Sql("insert into galmeliotransact_vouchers (voucherid, installedappid, tenantid) values (@j, 0, 1)", ("j", journal));
-            var invoice = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await Sql("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, tenantid) values (@j, @i, 60, 1)", ("j", journal), ("i", invoice));
-            var other = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, tenantid) values ('2024-08-02', 'JV-8', 2, 1) returning journalid");
-            await Sql("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, tenantid) values (@j, @i, 25, 1), (@j, @o, 5, 1)", ("j", other), ("i", invoice), ("o", invoice + 1));
+            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, tenantid) values ('2024-08-01', @t, 'JV-7', 2, 60, 1) returning journalid", ("t", type));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @f, 60, 0, 1), (@j, @c, 0, 60, 1)", ("j", journal), ("f", freight), ("c", cash));
+            await SqlAsync("insert into galmeliotransact_vouchers (voucherid, installedappid, tenantid) values (@j, 0, 1)", ("j", journal));
+            var invoice = NewId();
+            await SqlAsync("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, tenantid) values (@j, @i, 60, 1)", ("j", journal), ("i", invoice));
+            var other = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, tenantid) values ('2024-08-02', 'JV-8', 2, 1) returning journalid");
+            await SqlAsync("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, tenantid) values (@j, @i, 25, 1), (@j, @o, 5, 1)", ("j", other), ("i", invoice), ("o", invoice + 1));
 
             var deleted = await _host.PostAsync($"/action/galmelio/transact/vouchers/deletejournaldata?journalid={journal}");
             var landing = await _host.PostAsync($"/action/galmelio/transact/vouchers/deleteproductlandingcost?voucherid={other}&purchaseinvoiceid={invoice}");
 
             Assert.Equal("Voucher Deleted successfully", (string)deleted["Message"]);
-            Assert.Equal(0L, Convert.ToInt64(await Sql("select (select count(*) from galmeliotransact_journals where journalid = @j) + (select count(*) from galmeliotransact_journalentries where journalid = @j) + (select count(*) from galmeliotransact_vouchers where voucherid = @j) + (select count(*) from galmeliotransact_productlandingcost where invoiceid = @j)", ("j", journal))));
+            Assert.Equal(0L, await IdAsync("select (select count(*) from galmeliotransact_journals where journalid = @j) + (select count(*) from galmeliotransact_journalentries where journalid = @j) + (select count(*) from galmeliotransact_vouchers where voucherid = @j) + (select count(*) from galmeliotransact_productlandingcost where invoiceid = @j)", ("j", journal)));
             Assert.Equal("Product Landing cost Deleted Successfully", (string)landing["Message"]);
-            Assert.Equal(5m, Convert.ToDecimal(await Sql("select sum(amount) from galmeliotransact_productlandingcost where invoiceid = @j", ("j", other))));
+            Assert.Equal(5m, Convert.ToDecimal(await SqlAsync("select sum(amount) from galmeliotransact_productlandingcost where invoiceid = @j", ("j", other))));
         }
             [Fact]
         public async Task ProfitAndLoss_ListsEachCategorysLedgersByTheirOwnNames()
         {
             await LedgerTypesAsync();
-            var company = await Id("insert into galmeliocrm_companies (companyname, tenantid) values ('P and L Co', 1) returning companyid");
-            var branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await Sql("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
+            var company = await IdAsync("insert into galmeliocrm_companies (companyname, tenantid) values ('P and L Co', 1) returning companyid");
+            var branch = NewId();
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
             async Task<long> Ledger(int type, int report, string name)
             {
-                var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", name + " group " + tag), ("t", type));
-                var ledger = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name + " " + tag), ("g", group));
-                await Sql("insert into galmeliotransact_ledgerparents (ledgerid, parentid, ledgername, tenantid) values (@l, @l, @n, 1), (@l, @g, @n, 1)", ("l", ledger), ("g", group), ("n", name + " " + tag));
-                await Sql("insert into galmeliotransact_balancesheetgroups (ledgertypeid, ledgergroupid, reporttypeid, index, tenantid) values (@t, @g, @r, 1, 1)", ("t", type), ("g", group), ("r", report));
+                var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", name + " group " + tag), ("t", type));
+                var ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name + " " + tag), ("g", group));
+                await SqlAsync("insert into galmeliotransact_ledgerparents (ledgerid, parentid, ledgername, tenantid) values (@l, @l, @n, 1), (@l, @g, @n, 1)", ("l", ledger), ("g", group), ("n", name + " " + tag));
+                await SqlAsync("insert into galmeliotransact_balancesheetgroups (ledgertypeid, ledgergroupid, reporttypeid, index, tenantid) values (@t, @g, @r, 1, 1)", ("t", type), ("g", group), ("r", report));
                 return ledger;
             }
             var cash = await Ledger(1, 1, "Cash");
@@ -436,8 +433,8 @@ namespace Galmelio.Tests.Transact
             var rent = await Ledger(4, 7, "Rent");
             async Task Journal(long debit, long credit, decimal amount)
             {
-                var journal = await Id("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, branchid, operatortype, conversionrate, tenantid) values ('1993-05-01', 'J', 2, @b, '*', 1, 1) returning journalid", ("b", branch));
-                await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @d, @a, 0, 1), (@j, @c, 0, @a, 1)", ("j", journal), ("d", debit), ("c", credit), ("a", amount));
+                var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, branchid, operatortype, conversionrate, tenantid) values ('1993-05-01', 'J', 2, @b, '*', 1, 1) returning journalid", ("b", branch));
+                await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @d, @a, 0, 1), (@j, @c, 0, @a, 1)", ("j", journal), ("d", debit), ("c", credit), ("a", amount));
             }
             await Journal(cash, sales, 1500);
             await Journal(purchases, cash, 600);
@@ -457,12 +454,12 @@ namespace Galmelio.Tests.Transact
         public async Task LedgerSave_PostsTheOpeningBalanceJournalOfTheLedger()
         {
             var systemName = Galmelio.Transact.JournalTypes.Journals.ToString();
-            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
             await LedgerTypesAsync();
-            var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
-            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", "Cash-in-Hand " + Guid.NewGuid()), ("t", type));
+            var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", "Cash-in-Hand " + Guid.NewGuid()), ("t", type));
             var name = "Petty Cash " + Guid.NewGuid();
-            var ledger = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name), ("g", group));
+            var ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name), ("g", group));
 
             var result = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerActionProviders", new
             {
@@ -475,26 +472,26 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal("Sucess", (string)result["Message"]);
-            var journal = await Id("select objournalid from galmeliotransact_ledgers where ledgerid = @l and ob = 500 and obaction = 'Cr'", ("l", ledger));
-            Assert.Equal(500m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", ledger))));
-            Assert.Equal(journal, Convert.ToInt64(await Sql("select objournalid from galmeliotransact_portalgroupledgersopbaldetails where ledgerid = @l and obamount = 500", ("l", ledger))));
-            Assert.Equal($"{ledger}:Petty,{group}:Cash-in-Hand,{type}:Assets", (string)await Sql("select string_agg(parentid || ':' || split_part(ledgername, ' ', 1), ',' order by ledgerparentid) from galmeliotransact_ledgerparents where ledgerid = @l", ("l", ledger)));
+            var journal = await IdAsync("select objournalid from galmeliotransact_ledgers where ledgerid = @l and ob = 500 and obaction = 'Cr'", ("l", ledger));
+            Assert.Equal(500m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", ledger))));
+            Assert.Equal(journal, await IdAsync("select objournalid from galmeliotransact_portalgroupledgersopbaldetails where ledgerid = @l and obamount = 500", ("l", ledger)));
+            Assert.Equal($"{ledger}:Petty,{group}:Cash-in-Hand,{type}:Assets", (string)await SqlAsync("select string_agg(parentid || ':' || split_part(ledgername, ' ', 1), ',' order by ledgerparentid) from galmeliotransact_ledgerparents where ledgerid = @l", ("l", ledger)));
         }
             [Fact]
         public async Task JournalStageChange_ToACancelledStageVoidsTheVouchersJournal_AndToADraftOneChangesNothing()
         {
-            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Vouchers', 1) returning installedappid", ("n", "Vouchers " + Guid.NewGuid()));
-            long Stage(int kind, string name) => Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, @n, @s, @k, 1) returning stageid",
-                ("a", app), ("n", name), ("k", kind), ("s", Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@k, @n) returning stagestatusid", ("k", kind), ("n", name)).Result)).Result;
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Vouchers', 1) returning installedappid", ("n", "Vouchers " + Guid.NewGuid()));
+            long Stage(int kind, string name) => IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, @n, @s, @k, 1) returning stageid",
+                ("a", app), ("n", name), ("k", kind), ("s", IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@k, @n) returning stagestatusid", ("k", kind), ("n", name)).Result)).Result;
             var draft = Stage(1, "Draft");
             var cancelled = Stage(3, "Cancelled");
-            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
             var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
             var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
-            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, installedappid, tenantid) values ('2024-09-01', @t, 'JV-5', 2, 80, @a, 1) returning journalid", ("t", type), ("a", app));
-            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @c, 80, 0, 1), (@j, @b, 0, 80, 1)", ("j", journal), ("c", cash), ("b", bank));
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, installedappid, tenantid) values ('2024-09-01', @t, 'JV-5', 2, 80, @a, 1) returning journalid", ("t", type), ("a", app));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @c, 80, 0, 1), (@j, @b, 0, 80, 1)", ("j", journal), ("c", cash), ("b", bank));
             var guid = Guid.NewGuid().ToString();
-            await Sql("insert into galmeliotransact_vouchers (voucherid, stageid, installedappid, versionguid, tenantid) values (@j, @s, @a, @g, 1)", ("j", journal), ("s", draft), ("a", app), ("g", guid));
+            await SqlAsync("insert into galmeliotransact_vouchers (voucherid, stageid, installedappid, versionguid, tenantid) values (@j, @s, @a, @g, 1)", ("j", journal), ("s", draft), ("a", app), ("g", guid));
             var change = "/field/" + Galmelio.Transact.Actions.JournalStageChange;
 
             var toDraft = await _host.PostAsync(change, new { versionguid = guid, oldId = draft, newId = draft });
@@ -502,18 +499,18 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal("Stage Changed Successfully", (string)toDraft["Message"]);
             Assert.Equal("Stage Changed Successfully", (string)voided["Message"]);
-            Assert.Equal("3:0.0000:" + cancelled, (string)await Sql("select j.journalstatusid || ':' || j.totalamount || ':' || v.stageid from galmeliotransact_journals j join galmeliotransact_vouchers v on v.voucherid = j.journalid where j.journalid = @j", ("j", journal)));
-            Assert.Equal(0m, Convert.ToDecimal(await Sql("select sum(debit + credit) from galmeliotransact_journalentries where journalid = @j", ("j", journal))));
+            Assert.Equal("3:0.0000:" + cancelled, (string)await SqlAsync("select j.journalstatusid || ':' || j.totalamount || ':' || v.stageid from galmeliotransact_journals j join galmeliotransact_vouchers v on v.voucherid = j.journalid where j.journalid = @j", ("j", journal)));
+            Assert.Equal(0m, Convert.ToDecimal(await SqlAsync("select sum(debit + credit) from galmeliotransact_journalentries where journalid = @j", ("j", journal))));
         }
             [Fact]
         public async Task LedgerGroupForm_PreNotesAMovedGroupsOldParent_AndPostCodesTheGroupFromTheAppsSeriesIntoItsReports()
         {
             await LedgerTypesAsync();
-            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Ledger Groups', 1) returning installedappid", ("n", "Ledger Groups " + Guid.NewGuid()));
-            await Sql("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('LG', 'LG', 1, 3, 1, @a, 1, 1)", ("a", app));
-            var assets = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values ('Current Assets', 1, 0, 1) returning ledgergroupid");
-            var cash = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values ('Cash-in-Hand', 1, 0, 1) returning ledgergroupid");
-            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, installedappid, tenantid) values ('Bank Accounts', 0, @p, @a, 1) returning ledgergroupid", ("p", cash), ("a", app));
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Ledger Groups', 1) returning installedappid", ("n", "Ledger Groups " + Guid.NewGuid()));
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('LG', 'LG', 1, 3, 1, @a, 1, 1)", ("a", app));
+            var assets = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values ('Current Assets', 1, 0, 1) returning ledgergroupid");
+            var cash = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values ('Cash-in-Hand', 1, 0, 1) returning ledgergroupid");
+            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, installedappid, tenantid) values ('Bank Accounts', 0, @p, @a, 1) returning ledgergroupid", ("p", cash), ("a", app));
 
             var pre = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerGroupPreActionProvider", new { defaultPKValue = group, requestObject = new { ledgergroupid = group.ToString(), parentid = assets.ToString() } });
             var post = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerGroupPostActionProvider", new
@@ -528,16 +525,16 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal(cash, (long)pre["Result"]["Obj"]["oldledgergroupid"]);
             Assert.Equal("Sucess", (string)post["Message"]);
-            Assert.Equal("LG001:1", (string)await Sql("select code || ':' || ledgertypeid from galmeliotransact_ledgergroups where ledgergroupid = @g", ("g", group)));
-            Assert.Equal("1,2", (string)await Sql("select string_agg(reporttypeid::text, ',' order by reporttypeid) from galmeliotransact_balancesheetgroups where ledgergroupid = @g", ("g", group)));
+            Assert.Equal("LG001:1", (string)await SqlAsync("select code || ':' || ledgertypeid from galmeliotransact_ledgergroups where ledgergroupid = @g", ("g", group)));
+            Assert.Equal("1,2", (string)await SqlAsync("select string_agg(reporttypeid::text, ',' order by reporttypeid) from galmeliotransact_balancesheetgroups where ledgergroupid = @g", ("g", group)));
         }
             [Fact]
         public async Task GenerateLedgerTypeSerialNumber_CodesTheTypeFromItsSeries()
         {
             await LedgerTypesAsync();
-            var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Provisions', 1) returning ledgertypeid");
+            var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Provisions', 1) returning ledgertypeid");
             var prefix = "T" + Random.Shared.Next(1000, 10000);
-            var series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('Types', @p, 1, 3, 1, 0, 1, 1) returning seriesid", ("p", prefix));
+            var series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('Types', @p, 1, 3, 1, 0, 1, 1) returning seriesid", ("p", prefix));
 
             var result = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.GenerateLedgerTypeSerialNumber", new
             {
@@ -546,15 +543,15 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal("Sucess", (string)result["Message"]);
-            Assert.Equal(type + "_" + prefix + "001", (string)await Sql("select code from galmeliotransact_ledgertypes where ledgertypeid = @t", ("t", type)));
+            Assert.Equal(type + "_" + prefix + "001", (string)await SqlAsync("select code from galmeliotransact_ledgertypes where ledgertypeid = @t", ("t", type)));
         }
             [Fact]
         public async Task DuplicateJournalPreAction_GivesANewJournalFromTheGivenOne_WithItsTypeLedgersAndBranch()
         {
-            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
             var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
             var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
-            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, firstledgerid, secondledgerid, branchid, tenantid) values ('2024-10-01', @t, 'JV-11', 2, 90, @c, @b, 3, 1) returning journalid",
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, firstledgerid, secondledgerid, branchid, tenantid) values ('2024-10-01', @t, 'JV-11', 2, 90, @c, @b, 3, 1) returning journalid",
                 ("t", type), ("c", cash), ("b", bank));
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.DuplicatePreActionProvider, new
@@ -574,9 +571,9 @@ namespace Galmelio.Tests.Transact
             [Fact]
         public async Task ProductLandingCostPreAction_KeepsTheStoredAmountAndPassesTheNewOneOn()
         {
-            var voucher = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            var invoice = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            var cost = await Id("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, perunitcost, tenantid) values (@v, @i, 120, 12, 1) returning productlandingcostid", ("v", voucher), ("i", invoice));
+            var voucher = NewId();
+            var invoice = NewId();
+            var cost = await IdAsync("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, perunitcost, tenantid) values (@v, @i, 120, 12, 1) returning productlandingcostid", ("v", voucher), ("i", invoice));
 
             var result = await _host.PostAsync("/form/Galmelio.Transact.Vouchers.ActionProviders.VoucherProductLandingCostPreActionProvider", new
             {
@@ -591,18 +588,18 @@ namespace Galmelio.Tests.Transact
         public async Task GenerateVouchers_PostsTheReconciliationsSoldLessReturnedValueFromTheFirstLedgerToTheSecond()
         {
             var systemName = Galmelio.Transact.JournalTypes.Journals.ToString();
-            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
-            await Sql("insert into unibase_templates (templatename, providername, templatetext, statusid, tenantid) select 'Voucher', @p, 'voucher', 1, 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
+            await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, statusid, tenantid) select 'Voucher', @p, 'voucher', 1, 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
                 ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
             var stock = await NewLedgerAsync("Stock " + Guid.NewGuid());
             var shrink = await NewLedgerAsync("Shrinkage " + Guid.NewGuid());
-            var rec = await Id("insert into galmeliotransact_itemsrecs (tenantid) values (1) returning itemrecid");
-            var item = await Id("insert into galmeliotransact_items (itemname, tenantid) values ('Widget', 1) returning itemid");
+            var rec = await IdAsync("insert into galmeliotransact_itemsrecs (tenantid) values (1) returning itemrecid");
+            var item = await IdAsync("insert into galmeliotransact_items (itemname, tenantid) values ('Widget', 1) returning itemid");
             async Task Line(int dcType, decimal qty, decimal price)
             {
-                var dc = await Id("insert into galmeliotransact_dcs (dctypeid, tenantid) values (@t, 1) returning dcid", ("t", dcType));
-                var dcItem = await Id("insert into galmeliotransact_dcitems (dcid, itemid, in_deliveredqty, out_deliveredqty, tenantid) values (@d, @i, @q, @q, 1) returning dcitemid", ("d", dc), ("i", item), ("q", qty));
-                await Sql("insert into galmeliotransact_itemsrecsdetails (itemrecid, itemid, dcitemid, price, tenantid) values (@r, @i, @d, @p, 1)", ("r", rec), ("i", item), ("d", dcItem), ("p", price));
+                var dc = await IdAsync("insert into galmeliotransact_dcs (dctypeid, tenantid) values (@t, 1) returning dcid", ("t", dcType));
+                var dcItem = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_deliveredqty, out_deliveredqty, tenantid) values (@d, @i, @q, @q, 1) returning dcitemid", ("d", dc), ("i", item), ("q", qty));
+                await SqlAsync("insert into galmeliotransact_itemsrecsdetails (itemrecid, itemid, dcitemid, price, tenantid) values (@r, @i, @d, @p, 1)", ("r", rec), ("i", item), ("d", dcItem), ("p", price));
             }
             await Line(2, 10, 5);
             await Line(3, 4, 5);
@@ -619,19 +616,19 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal("Sucess", (string)result["Message"]);
-            Assert.Equal($"{shrink}:30.0000:0.0000,{stock}:0.0000:30.0000", (string)await Sql("select string_agg(e.ledgerid || ':' || e.debit || ':' || e.credit, ',' order by e.debit desc) from galmeliotransact_journals j join galmeliotransact_journalentries e on e.journalid = j.journalid where j.journalno = @n and j.totalamount = 30", ("n", number)));
+            Assert.Equal($"{shrink}:30.0000:0.0000,{stock}:0.0000:30.0000", (string)await SqlAsync("select string_agg(e.ledgerid || ':' || e.debit || ':' || e.credit, ',' order by e.debit desc) from galmeliotransact_journals j join galmeliotransact_journalentries e on e.journalid = j.journalid where j.journalno = @n and j.totalamount = 30", ("n", number)));
         }
             [Fact]
         public async Task DuplicateJournal_SavesTheGivenEntriesUnderTheNewJournal_NumbersItFromTheSeries_AndMakesItsVoucher()
         {
-            await Sql("insert into unibase_templates (templatename, providername, templatetext, statusid, tenantid) select 'Voucher', @p, 'voucher', 1, 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+            await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, statusid, tenantid) select 'Voucher', @p, 'voucher', 1, 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
                 ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
-            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
             var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
             var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
             var prefix = "D" + Random.Shared.Next(1000, 10000);
-            var series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('Journals', @p, 1, 3, 1, 0, 1, 1) returning seriesid", ("p", prefix));
-            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, firstledgerid, secondledgerid, branchid, seriesid, tenantid) values ('2024-11-01', @t, '', 2, 0, @c, @b, 3, @s, 1) returning journalid",
+            var series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('Journals', @p, 1, 3, 1, 0, 1, 1) returning seriesid", ("p", prefix));
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, firstledgerid, secondledgerid, branchid, seriesid, tenantid) values ('2024-11-01', @t, '', 2, 0, @c, @b, 3, @s, 1) returning journalid",
                 ("t", type), ("c", cash), ("b", bank), ("s", series));
             var entries = Newtonsoft.Json.JsonConvert.SerializeObject(new object[] { new { LedgerId = cash, Debit = 75m, Credit = 0m, CurrencyId = 0, ConversionRate = 1 }, new { LedgerId = bank, Debit = 0m, Credit = 75m, CurrencyId = 0, ConversionRate = 1 } });
 
@@ -646,9 +643,9 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal("Sucess", (string)result["Message"]);
-            Assert.Equal($"{prefix}001:75.0000:{cash}:{bank}:R-9:again", (string)await Sql("select journalno || ':' || totalamount || ':' || firstledgerid || ':' || secondledgerid || ':' || refno || ':' || notes from galmeliotransact_journals where journalid = @j", ("j", journal)));
-            Assert.Equal($"{cash}:75.0000,{bank}:-75.0000", (string)await Sql("select string_agg(ledgerid || ':' || (debit - credit), ',' order by entryindex) from galmeliotransact_journalentries where journalid = @j", ("j", journal)));
-            Assert.NotNull(await Sql("select templateid from galmeliotransact_vouchers where voucherid = @j", ("j", journal)));
+            Assert.Equal($"{prefix}001:75.0000:{cash}:{bank}:R-9:again", (string)await SqlAsync("select journalno || ':' || totalamount || ':' || firstledgerid || ':' || secondledgerid || ':' || refno || ':' || notes from galmeliotransact_journals where journalid = @j", ("j", journal)));
+            Assert.Equal($"{cash}:75.0000,{bank}:-75.0000", (string)await SqlAsync("select string_agg(ledgerid || ':' || (debit - credit), ',' order by entryindex) from galmeliotransact_journalentries where journalid = @j", ("j", journal)));
+            Assert.NotNull(await SqlAsync("select templateid from galmeliotransact_vouchers where voucherid = @j", ("j", journal)));
         }
             [Fact]
         public async Task JournalIntegration_TurnsTheTallyVoucherIntoEntriesByLedgerName_WithThePartyAllocated()
@@ -658,7 +655,7 @@ namespace Galmelio.Tests.Transact
             var partyLedger = await NewLedgerAsync(party);
             var cashLedger = await NewLedgerAsync(cash);
             var remote = "TALLY-" + Guid.NewGuid();
-            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, firstledgerid, secondledgerid, remoteid, tenantid) values ('2024-10-01', 0, 'RC-1', 2, @c, @p, @r, 1) returning journalid", ("c", cashLedger), ("p", partyLedger), ("r", remote));
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, firstledgerid, secondledgerid, remoteid, tenantid) values ('2024-10-01', 0, 'RC-1', 2, @c, @p, @r, 1) returning journalid", ("c", cashLedger), ("p", partyLedger), ("r", remote));
             var entries = Newtonsoft.Json.JsonConvert.SerializeObject(new object[] { new { LedgerName = cash, PaymentAmount = -500m }, new { LedgerName = party, PaymentAmount = 500m } });
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.JournalIntegration, new
@@ -680,9 +677,9 @@ namespace Galmelio.Tests.Transact
         public async Task LedgerOpeningBalance_PostsADebitJournalForTheBranch_AndThePreActionFindsItAgain()
         {
             var systemName = Galmelio.Transact.JournalTypes.Journals.ToString();
-            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
             var ledger = await NewLedgerAsync("Debtor " + Guid.NewGuid());
-            var balance = await Id("insert into galmeliotransact_portalgroupledgersopbaldetails (ledgerid, obamount, obdate, obactionid, portalids, portalgroupid, tenantid) values (@l, 300, '2024-04-01', 2, '5', 0, 1) returning portalgroupopballedgerid", ("l", ledger));
+            var balance = await IdAsync("insert into galmeliotransact_portalgroupledgersopbaldetails (ledgerid, obamount, obdate, obactionid, portalids, portalgroupid, tenantid) values (@l, 300, '2024-04-01', 2, '5', 0, 1) returning portalgroupopballedgerid", ("l", ledger));
 
             var post = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerOpeningBalanceActionProviders", new
             {
@@ -696,8 +693,8 @@ namespace Galmelio.Tests.Transact
             var pre = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerOpeningBalancePreActionProviders", new { defaultPKValue = balance, requestObject = new { portalgroupopballedgerid = balance.ToString() } });
 
             Assert.Equal("Sucess", (string)post["Message"]);
-            var journal = await Id("select objournalid from galmeliotransact_portalgroupledgersopbaldetails where portalgroupopballedgerid = @b", ("b", balance));
-            Assert.Equal("300.0000:5:300.0000:0.0000", (string)await Sql("select j.totalamount || ':' || j.branchid || ':' || e.debit || ':' || e.credit from galmeliotransact_journals j join galmeliotransact_journalentries e on e.journalid = j.journalid where j.journalid = @j and e.ledgerid = @l", ("j", journal), ("l", ledger)));
+            var journal = await IdAsync("select objournalid from galmeliotransact_portalgroupledgersopbaldetails where portalgroupopballedgerid = @b", ("b", balance));
+            Assert.Equal("300.0000:5:300.0000:0.0000", (string)await SqlAsync("select j.totalamount || ':' || j.branchid || ':' || e.debit || ':' || e.credit from galmeliotransact_journals j join galmeliotransact_journalentries e on e.journalid = j.journalid where j.journalid = @j and e.ledgerid = @l", ("j", journal), ("l", ledger)));
             Assert.Equal(journal, (long)pre["Result"]["Obj"]["objournalid"]);
         }
             [Fact]
@@ -706,46 +703,46 @@ namespace Galmelio.Tests.Transact
             var actual = await NewLedgerAsync("Ravi " + Guid.NewGuid());
             var duplicate = await NewLedgerAsync("Ravi copy " + Guid.NewGuid());
             var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
-            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, firstledgerid, secondledgerid, tenantid) values ('2024-10-01', 0, 'M-1', 2, @d, @c, 1) returning journalid", ("d", duplicate), ("c", cash));
-            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @d, 10, 0, 1), (@j, @c, 0, 10, 1)", ("j", journal), ("d", duplicate), ("c", cash));
-            var merger = await Id("insert into galmeliotransact_ledgermerger (actualledgerid, duplicateledgerid, isduplicateledger, tenantid) values (@a, @d, true, 1) returning ledgermergerid", ("a", actual), ("d", duplicate));
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, firstledgerid, secondledgerid, tenantid) values ('2024-10-01', 0, 'M-1', 2, @d, @c, 1) returning journalid", ("d", duplicate), ("c", cash));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @d, 10, 0, 1), (@j, @c, 0, 10, 1)", ("j", journal), ("d", duplicate), ("c", cash));
+            var merger = await IdAsync("insert into galmeliotransact_ledgermerger (actualledgerid, duplicateledgerid, isduplicateledger, tenantid) values (@a, @d, true, 1) returning ledgermergerid", ("a", actual), ("d", duplicate));
             var rows = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { actualledgerid = actual, duplicateledgerid = duplicate, isduplicateledger = "true" } });
 
             var result = await _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgermergerPostActionprovider", new { defaultPKValue = merger, requestObject = new { RequestObj = new { ledgermerger = rows } } });
 
             Assert.Equal("Sucess", (string)result["Message"]);
-            Assert.Equal(actual, Convert.ToInt64(await Sql("select firstledgerid from galmeliotransact_journals where journalid = @j", ("j", journal))));
-            Assert.Equal(actual, Convert.ToInt64(await Sql("select ledgerid from galmeliotransact_journalentries where journalid = @j and debit = 10", ("j", journal))));
-            Assert.StartsWith($"{duplicate}:Ravi copy", (string)await Sql("select oldduplicateledgerid || ':' || oldduplicateledgername from galmeliotransact_ledgermerger where ledgermergerid = @m", ("m", merger)));
-            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_ledgers where ledgerid = @d", ("d", duplicate))));
+            Assert.Equal(actual, await IdAsync("select firstledgerid from galmeliotransact_journals where journalid = @j", ("j", journal)));
+            Assert.Equal(actual, await IdAsync("select ledgerid from galmeliotransact_journalentries where journalid = @j and debit = 10", ("j", journal)));
+            Assert.StartsWith($"{duplicate}:Ravi copy", (string)await SqlAsync("select oldduplicateledgerid || ':' || oldduplicateledgername from galmeliotransact_ledgermerger where ledgermergerid = @m", ("m", merger)));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_ledgers where ledgerid = @d", ("d", duplicate)));
         }
             [Fact]
         public async Task ProductLandingCostPost_SpreadsTheVouchersCostOverThePurchaseLinesByTheirTotals()
         {
             var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
             var freight = await NewLedgerAsync("Freight " + Guid.NewGuid());
-            var voucher = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, firstledgerid, secondledgerid, tenantid) values ('2024-08-01', 0, 'FR-1', 2, 100, @f, @c, 1) returning journalid", ("f", freight), ("c", cash));
-            var purchase = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, tenantid) values ('2024-08-01', 0, 'PI-1', 2, 400, 1) returning journalid");
-            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
-            var stage = await Id("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, statusid) values (0, 'Open', 1, @s, 1) returning stageid", ("s", status));
-            var city = await Id("insert into galmeliocrm_cities (cityname) values ('Chennai') returning cityid");
-            var address = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, cityid) values (0, 'HQ', @c) returning contactaddressid", ("c", city));
-            await Sql("insert into galmeliotransact_invoices (invoiceid, stageid, billfromaddressid, billtoaddressid, tenantid) values (@i, @s, @a, @a, 1)", ("i", purchase), ("s", stage), ("a", address));
-            var tax = await Id("insert into galmeliotransact_taxgroups (taxgroupname, rate) values ('GST 0', 0) returning taxgroupid");
-            var hsn = await Id("insert into galmeliotransact_hsns (hsncode) values ('9965') returning hsnid");
-            var unit = await Id("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid");
-            var product = await Id("insert into galmeliotransact_products (hsnid, unitid, inventorytypeid) values (@h, @u, 2) returning productid", ("h", hsn), ("u", unit));
-            var item = await Id("insert into galmeliotransact_items (itemname, productid) values ('Crate', @p) returning itemid", ("p", product));
-            var entry = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, taxgroupid, tenantid) values (@j, @l, @t, 1) returning journalentryid", ("j", purchase), ("l", freight), ("t", tax));
+            var voucher = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, firstledgerid, secondledgerid, tenantid) values ('2024-08-01', 0, 'FR-1', 2, 100, @f, @c, 1) returning journalid", ("f", freight), ("c", cash));
+            var purchase = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, tenantid) values ('2024-08-01', 0, 'PI-1', 2, 400, 1) returning journalid");
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var stage = await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, statusid) values (0, 'Open', 1, @s, 1) returning stageid", ("s", status));
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname) values ('Chennai') returning cityid");
+            var address = await IdAsync("insert into galmeliocrm_contactaddress (contactid, addressname, cityid) values (0, 'HQ', @c) returning contactaddressid", ("c", city));
+            await SqlAsync("insert into galmeliotransact_invoices (invoiceid, stageid, billfromaddressid, billtoaddressid, tenantid) values (@i, @s, @a, @a, 1)", ("i", purchase), ("s", stage), ("a", address));
+            var tax = await IdAsync("insert into galmeliotransact_taxgroups (taxgroupname, rate) values ('GST 0', 0) returning taxgroupid");
+            var hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode) values ('9965') returning hsnid");
+            var unit = await IdAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid");
+            var product = await IdAsync("insert into galmeliotransact_products (hsnid, unitid, inventorytypeid) values (@h, @u, 2) returning productid", ("h", hsn), ("u", unit));
+            var item = await IdAsync("insert into galmeliotransact_items (itemname, productid) values ('Crate', @p) returning itemid", ("p", product));
+            var entry = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, taxgroupid, tenantid) values (@j, @l, @t, 1) returning journalentryid", ("j", purchase), ("l", freight), ("t", tax));
             async Task<long> Line(decimal quantity, decimal total)
             {
-                var line = await Id("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice, rowtotal) values (@e, @i, @q, @t / @q, @t) returning journalitemid", ("e", entry), ("i", item), ("q", quantity), ("t", total));
-                await Sql("insert into galmeliotransact_invoiceitems (invoiceitemid, rowno) values (@l, '1')", ("l", line));
+                var line = await IdAsync("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice, rowtotal) values (@e, @i, @q, @t / @q, @t) returning journalitemid", ("e", entry), ("i", item), ("q", quantity), ("t", total));
+                await SqlAsync("insert into galmeliotransact_invoiceitems (invoiceitemid, rowno) values (@l, '1')", ("l", line));
                 return line;
             }
             var big = await Line(3, 300);
             var small = await Line(1, 100);
-            var cost = await Id("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, tenantid) values (@v, @p, 100, 1) returning productlandingcostid", ("v", voucher), ("p", purchase));
+            var cost = await IdAsync("insert into galmeliotransact_productlandingcost (invoiceid, refjournalid, amount, tenantid) values (@v, @p, 100, 1) returning productlandingcostid", ("v", voucher), ("p", purchase));
 
             var result = await _host.PostAsync("/form/Galmelio.Transact.Vouchers.ActionProviders.VoucherProductLandingCostPost", new
             {
@@ -758,61 +755,61 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal("Sucess", (string)result["Message"]);
-            Assert.Equal($"{big}:75.0000:25.0000,{small}:25.0000:25.0000", (string)await Sql("select string_agg(journalitemid || ':' || amount || ':' || perunitcost, ',' order by amount desc) from galmeliotransact_productlandingcost where invoiceid = @v", ("v", voucher)));
+            Assert.Equal($"{big}:75.0000:25.0000,{small}:25.0000:25.0000", (string)await SqlAsync("select string_agg(journalitemid || ':' || amount || ':' || perunitcost, ',' order by amount desc) from galmeliotransact_productlandingcost where invoiceid = @v", ("v", voucher)));
         }
             [Fact]
         public async Task CompanyLedger_RenamesTheLedgerOfTheCompany_AndMakesOneUnderSundryCreditorsForANewCompany()
         {
-            var company = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var company = NewId();
             var ledger = await NewLedgerAsync("Old name " + Guid.NewGuid());
-            await Sql("update galmeliotransact_ledgers set portalgroupids = @p where ledgerid = @l", ("p", "5|" + company), ("l", ledger));
+            await SqlAsync("update galmeliotransact_ledgers set portalgroupids = @p where ledgerid = @l", ("p", "5|" + company), ("l", ledger));
             object Company(long id, string companyName) => new { defaultPKValue = id, requestObject = new { }, docParametersList = new[] { new { DocType = "galmeliocrm_companies", Parameters = new { companyid = id, companyname = companyName } } } };
             const string Provider = "/form/Galmelio.Transact.Ledgers.ActionProvider.CompanyLedgerActionProvider";
 
             await _host.PostAsync(Provider, Company(company, "Renamed Co"));
 
-            Assert.Equal("Renamed Co:" + company, (string)await Sql("select ledgername || ':' || portalgroupids from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger)));
+            Assert.Equal("Renamed Co:" + company, (string)await SqlAsync("select ledgername || ':' || portalgroupids from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger)));
 
-            var fresh = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var fresh = NewId();
             var freshName = "Fresh Co " + Guid.NewGuid();
-            await Sql("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) select 'Sundry Creditors', 2, 0, 1 where not exists (select 1 from galmeliotransact_ledgergroups where groupname = 'Sundry Creditors')");
+            await SqlAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) select 'Sundry Creditors', 2, 0, 1 where not exists (select 1 from galmeliotransact_ledgergroups where groupname = 'Sundry Creditors')");
 
             await _host.PostAsync(Provider, Company(fresh, freshName));
 
-            Assert.Equal("Sundry Creditors:" + fresh, (string)await Sql("select g.groupname || ':' || l.portalgroupids from galmeliotransact_ledgers l join galmeliotransact_ledgergroups g on g.ledgergroupid = l.ledgergroupid where l.ledgername = @n", ("n", freshName)));
+            Assert.Equal("Sundry Creditors:" + fresh, (string)await SqlAsync("select g.groupname || ':' || l.portalgroupids from galmeliotransact_ledgers l join galmeliotransact_ledgergroups g on g.ledgergroupid = l.ledgergroupid where l.ledgername = @n", ("n", freshName)));
         }
 
         [Fact]
         public async Task SaveFiscalYearClosingBalance_KeepsEachLedgersBalanceOfTheRange_AndARerunReplacesIt()
         {
-            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
-            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Current Assets', 1) returning ledgergroupid");
-            var cash = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Cash', @g, 1) returning ledgerid", ("g", group));
-            var bank = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Bank', @g, 1) returning ledgerid", ("g", group));
-            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, tenantid) values ('2024-05-10', @t, 'J-FY', 250, @c, @b, 2, 1) returning journalid",
+            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Current Assets', 1) returning ledgergroupid");
+            var cash = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Cash', @g, 1) returning ledgerid", ("g", group));
+            var bank = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Bank', @g, 1) returning ledgerid", ("g", group));
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, tenantid) values ('2024-05-10', @t, 'J-FY', 250, @c, @b, 2, 1) returning journalid",
                 ("t", type), ("c", cash), ("b", bank));
-            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @c, 250, 0, 1), (@j, @b, 0, 250, 1)", ("j", journal), ("c", cash), ("b", bank));
-            var year = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @c, 250, 0, 1), (@j, @b, 0, 250, 1)", ("j", journal), ("c", cash), ("b", bank));
+            var year = NewId();
             const string Close = "/action/galmelio/transact/ledgers/savefiscalyearclosingbalance?fromdate=2024-04-01&todate=2025-03-31&fiscalyearid=";
 
             await _host.PostAsync(Close + year);
             var result = await _host.PostAsync(Close + year);
 
             Assert.NotEqual("error", ((string)result["Status"]).ToLowerInvariant());
-            Assert.Equal("250.0000:0.0000", (string)await Sql("select string_agg(debit || ':' || credit, ',') from galmeliotransact_fiscalyearclosingbalance where fiscalyearid = @y and ledgerid = @l", ("y", year), ("l", cash)));
-            Assert.Equal("0.0000:250.0000", (string)await Sql("select string_agg(debit || ':' || credit, ',') from galmeliotransact_fiscalyearclosingbalance where fiscalyearid = @y and ledgerid = @l", ("y", year), ("l", bank)));
+            Assert.Equal("250.0000:0.0000", (string)await SqlAsync("select string_agg(debit || ':' || credit, ',') from galmeliotransact_fiscalyearclosingbalance where fiscalyearid = @y and ledgerid = @l", ("y", year), ("l", cash)));
+            Assert.Equal("0.0000:250.0000", (string)await SqlAsync("select string_agg(debit || ':' || credit, ',') from galmeliotransact_fiscalyearclosingbalance where fiscalyearid = @y and ledgerid = @l", ("y", year), ("l", bank)));
         }
 
         [Fact]
         public async Task RefreshTermTypes_SeedsPercentFixedAndRemaining_AndGivesARenumberedTypeItsOwnIdBack()
         {
-            await Sql("delete from galmeliotransact_paymenttermtypes where termtypename = 'Remaining'");
-            await Sql("insert into galmeliotransact_paymenttermtypes (termtypeid, termtypename, tenantid) values (33, 'Remaining', 1)");
+            await SqlAsync("delete from galmeliotransact_paymenttermtypes where termtypename = 'Remaining'");
+            await SqlAsync("insert into galmeliotransact_paymenttermtypes (termtypeid, termtypename, tenantid) values (33, 'Remaining', 1)");
 
             var result = await _host.PostAsync("/action/galmelio/transact/paymentterms/refreshtermtypes");
 
             Assert.NotEqual("error", ((string)result["Status"]).ToLowerInvariant());
-            Assert.Equal("1:Percent,2:Fixed,3:Remaining", (string)await Sql("select string_agg(termtypeid || ':' || termtypename, ',' order by termtypeid) from galmeliotransact_paymenttermtypes"));
+            Assert.Equal("1:Percent,2:Fixed,3:Remaining", (string)await SqlAsync("select string_agg(termtypeid || ':' || termtypename, ',' order by termtypeid) from galmeliotransact_paymenttermtypes"));
         }
     }
 }

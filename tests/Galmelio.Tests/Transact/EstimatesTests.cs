@@ -20,18 +20,18 @@ namespace Galmelio.Tests.Transact
         {
             string name = Guid.NewGuid().ToString("N").Substring(0, 8);
             await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) select 7, 'Sales Estimate' where not exists (select 1 from galmeliotransact_ordertypes where ordertypeid = 7)");
-            long hsn = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_hsns (hsncode) values ('8471') returning hsnid"));
-            long unit = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid"));
-            long lob = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname) values ('Retail') returning lobid"));
-            long product = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_products (productname, hsnid, unitid, lobid) values ('Widget', @h, @u, @l) returning productid", ("h", hsn), ("u", unit), ("l", lob)));
-            long item1 = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, sku, productid, tenantid, statusid) values ('Widget', @s, @p, 1, 1) returning itemid", ("s", "W-" + name), ("p", product)));
-            long item2 = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, sku, productid, tenantid, statusid) values ('Gadget', @s, @p, 1, 1) returning itemid", ("s", "G-" + name), ("p", product)));
-            long app = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values ('Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate', 'galmeliotransact_estimates', 1) returning installedappid"));
-            long draft = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Draft', @s, 1, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(1))));
-            long negotiation = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Negotiation', @s, 5, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(5))));
+            long hsn = await HostFixture.IdAsync("insert into galmeliotransact_hsns (hsncode) values ('8471') returning hsnid");
+            long unit = await HostFixture.IdAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid");
+            long lob = await HostFixture.IdAsync("insert into galmeliocmn_lobs (lobname) values ('Retail') returning lobid");
+            long product = await HostFixture.IdAsync("insert into galmeliotransact_products (productname, hsnid, unitid, lobid) values ('Widget', @h, @u, @l) returning productid", ("h", hsn), ("u", unit), ("l", lob));
+            long item1 = await HostFixture.IdAsync("insert into galmeliotransact_items (itemname, sku, productid, tenantid, statusid) values ('Widget', @s, @p, 1, 1) returning itemid", ("s", "W-" + name), ("p", product));
+            long item2 = await HostFixture.IdAsync("insert into galmeliotransact_items (itemname, sku, productid, tenantid, statusid) values ('Gadget', @s, @p, 1, 1) returning itemid", ("s", "G-" + name), ("p", product));
+            long app = await HostFixture.IdAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values ('Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate', 'galmeliotransact_estimates', 1) returning installedappid");
+            long draft = await HostFixture.IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Draft', @s, 1, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(1)));
+            long negotiation = await HostFixture.IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Negotiation', @s, 5, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(5)));
             await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Void', @s, 9, 1)", ("a", app), ("s", await HostFixture.StageStatusAsync(7)));
-            long estimate = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_estimates (estimateno, estimatetypeid, organizationid, installedappid, stageid, versionguid, tenantid, estimatedate, estimatevaliddate, duedate) values (@n, 7, 100, @a, @s, @g, 1, now(), now() + interval '30 days', now() + interval '30 days') returning estimateid",
-                ("n", "QT-" + name), ("a", app), ("s", draft), ("g", Guid.NewGuid().ToString())));
+            long estimate = await HostFixture.IdAsync("insert into galmeliotransact_estimates (estimateno, estimatetypeid, organizationid, installedappid, stageid, versionguid, tenantid, estimatedate, estimatevaliddate, duedate) values (@n, 7, 100, @a, @s, @g, 1, now(), now() + interval '30 days', now() + interval '30 days') returning estimateid",
+                ("n", "QT-" + name), ("a", app), ("s", draft), ("g", Guid.NewGuid().ToString()));
             if (lines) await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, estimateitemindex, packs, discountgroupid, tenantid) values (@e, @i1, 2, 100, 200, 1, 0, 0, 1), (@e, @i2, 1, 250, 250, 2, 0, 0, 1)",
                 ("e", estimate), ("i1", item1), ("i2", item2));
             return (estimate, app, negotiation, "W-" + name, "G-" + name, item1, item2);
@@ -58,7 +58,7 @@ namespace Galmelio.Tests.Transact
         public async Task SaveEstimateItem_saves_the_expected_prices_and_moves_the_estimate_to_negotiation()
         {
             var e = await EstimateAsync();
-            long estimates = Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimates"));
+            long estimates = await HostFixture.IdAsync("select count(*) from galmeliotransact_estimates");
             var saved = await _host.PostAsync("/action/galmelio/transact/estimates/saveestimateitem", new
             {
                 EstimateId = e.Estimate,
@@ -67,11 +67,11 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Item saved successfully", (string)saved["Message"]);
             Assert.Equal(90m, Convert.ToDecimal(await HostFixture.SqlAsync("select expectedprice from galmeliotransact_estimateitems where estimateid = @e and quantity = 2", ("e", e.Estimate))));
             Assert.Equal(240m, Convert.ToDecimal(await HostFixture.SqlAsync("select expectedprice from galmeliotransact_estimateitems where estimateid = @e and quantity = 1", ("e", e.Estimate))));
-            Assert.Equal(e.Negotiation, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_estimates where estimateid = @e", ("e", e.Estimate))));
+            Assert.Equal(e.Negotiation, await HostFixture.IdAsync("select stageid from galmeliotransact_estimates where estimateid = @e", ("e", e.Estimate)));
             Assert.Equal("true", (string)await HostFixture.SqlAsync("select negotiation from galmeliotransact_estimates where estimateid = @e", ("e", e.Estimate)));
             // The totals refresh updates the estimate itself; no other estimate is written.
-            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimateitems where estimateid = @e", ("e", e.Estimate))));
-            Assert.Equal(estimates, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimates")));
+            Assert.Equal(2L, await HostFixture.IdAsync("select count(*) from galmeliotransact_estimateitems where estimateid = @e", ("e", e.Estimate)));
+            Assert.Equal(estimates, await HostFixture.IdAsync("select count(*) from galmeliotransact_estimates"));
 
             // A price the estimate has no line at is no line of it: nothing is saved.
             var other = await _host.PostAsync("/action/galmelio/transact/estimates/saveestimateitem", new { EstimateId = e.Estimate, EstimateItems = new object[] { new { SKU = e.Sku1, UnitPrice = 95, ExpectedPrice = 80 } } }, ok: false);
@@ -87,10 +87,10 @@ namespace Galmelio.Tests.Transact
         public async Task AdjustEstimateItem_removes_a_line_and_refuses_no_item()
         {
             var e = await EstimateAsync();
-            long line = Convert.ToInt64(await HostFixture.SqlAsync("select estimateitemid from galmeliotransact_estimateitems where estimateid = @e and quantity = 1", ("e", e.Estimate)));
+            long line = await HostFixture.IdAsync("select estimateitemid from galmeliotransact_estimateitems where estimateid = @e and quantity = 1", ("e", e.Estimate));
             await _host.PostAsync("/action/galmelio/transact/estimates/adjustestimateitem?estimateitemid=" + line);
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimateitems where estimateid = @e", ("e", e.Estimate))));
-            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimateitems where estimateitemid = @l", ("l", line))));
+            Assert.Equal(1L, await HostFixture.IdAsync("select count(*) from galmeliotransact_estimateitems where estimateid = @e", ("e", e.Estimate)));
+            Assert.Equal(0L, await HostFixture.IdAsync("select count(*) from galmeliotransact_estimateitems where estimateitemid = @l", ("l", line)));
 
             var result = await _host.PostAsync("/action/galmelio/transact/estimates/adjustestimateitem?estimateitemid=0", ok: false);
             Assert.Equal("Invalid Item.", (string)result["Message"]);
@@ -100,8 +100,8 @@ namespace Galmelio.Tests.Transact
         public async Task GetEstimateHtml_fills_the_template_with_the_estimate()
         {
             var e = await EstimateAsync();
-            long template = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_templates (templatename, templatetext, tenantid) values ('Quote', @t, 1) returning templateid",
-                ("t", "<p>Quote {{estimateno}}</p><table><tr id=\"item-row\"><td>{{itemname}}</td></tr></table>")));
+            long template = await HostFixture.IdAsync("insert into unibase_templates (templatename, templatetext, tenantid) values ('Quote', @t, 1) returning templateid",
+                ("t", "<p>Quote {{estimateno}}</p><table><tr id=\"item-row\"><td>{{itemname}}</td></tr></table>"));
             var print = await _host.GetAsync($"/select/galmelio/transact/estimate/getestimatehtml?estimateid={e.Estimate}&templateid={template}");
             Assert.Equal("Html generated Successfully", (string)print["Message"]);
             Assert.StartsWith("<p>Quote QT-", (string)print["Result"]["PrintHTML"]);
@@ -161,13 +161,13 @@ namespace Galmelio.Tests.Transact
             await HostFixture.SqlAsync("update galmeliotransact_estimates set expirydate = now() + interval '1 day' where estimateid = @e", ("e", current.Estimate));
             // The job takes the expired stage (kind 8) of the installed sales estimate app; kind 8 is also
             // the estimates' Validate, which a line save moves to, so the stage is there for this test only.
-            long expired = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) select min(installedappid), 'Expired', @s, 10, 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate' returning stageid",
-                ("s", await HostFixture.StageStatusAsync(8))));
+            long expired = await HostFixture.IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) select min(installedappid), 'Expired', @s, 10, 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate' returning stageid",
+                ("s", await HostFixture.StageStatusAsync(8)));
             try
             {
                 var result = await _host.PostAsync("/action/galmelio/transact/estimates/updateestimtesstagetoexpired?estimatetypeid=7");
                 Assert.Equal("Stage Updated Successfully", (string)result["Message"]);
-                Assert.Equal(expired, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_estimates where estimateid = @e", ("e", past.Estimate))));
+                Assert.Equal(expired, await HostFixture.IdAsync("select stageid from galmeliotransact_estimates where estimateid = @e", ("e", past.Estimate)));
                 Assert.Equal(1, await StageKindAsync(current.Estimate));
             }
             finally
@@ -181,7 +181,7 @@ namespace Galmelio.Tests.Transact
         {
             var e = await EstimateAsync();
             string prefix = "QD-" + Guid.NewGuid().ToString("N").Substring(0, 6) + "-";
-            long series = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, tenantid) values ('Quote copies', @p, 1) returning seriesid", ("p", prefix)));
+            long series = await HostFixture.IdAsync("insert into unibase_series (seriesname, prefix, tenantid) values ('Quote copies', @p, 1) returning seriesid", ("p", prefix));
             await HostFixture.SqlAsync("update galmeliotransact_estimates set seriesid = @s where estimateid = @e", ("s", series), ("e", e.Estimate));
             // The sales estimate form of the test's app, with the estimate form's lines action as its action.
             const string form = "Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate_CreateForm";
@@ -195,7 +195,7 @@ namespace Galmelio.Tests.Transact
             long copy = (long)result["Result"]["EstimateId"];
             Assert.NotEqual(e.Estimate, copy);
             Assert.Equal(prefix + "0001", (string)result["Result"]["EstimateNo"]);
-            Assert.Equal(100L, Convert.ToInt64(await HostFixture.SqlAsync("select organizationid from galmeliotransact_estimates where estimateid = @e and estimatetypeid = 7", ("e", copy))));
+            Assert.Equal(100L, await HostFixture.IdAsync("select organizationid from galmeliotransact_estimates where estimateid = @e and estimatetypeid = 7", ("e", copy)));
             string Lines(long estimate) => "select string_agg(itemid || 'x' || quantity::int || '@' || unitprice::int, ',' order by itemid) from galmeliotransact_estimateitems where estimateid = " + estimate;
             string expected = $"{e.Widget}x2@100,{e.Gadget}x1@250";
             Assert.Equal(expected, (string)await HostFixture.SqlAsync(Lines(copy)));
@@ -210,12 +210,12 @@ namespace Galmelio.Tests.Transact
         {
             await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select @u, 'galmeliotransact_estimates', 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)",
                 ("u", "Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate"));
-            long app = Convert.ToInt64(await HostFixture.SqlAsync("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate'"));
-            long lob = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname) values ('Projects') returning lobid"));
+            long app = await HostFixture.IdAsync("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate'");
+            long lob = await HostFixture.IdAsync("insert into galmeliocmn_lobs (lobname) values ('Projects') returning lobid");
             long branch = 900000 + lob;
-            long series = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, installedappid, tenantid) values ('Project Quotes', 'PQ-', @a, 1) returning seriesid", ("a", app)));
+            long series = await HostFixture.IdAsync("insert into unibase_series (seriesname, prefix, installedappid, tenantid) values ('Project Quotes', 'PQ-', @a, 1) returning seriesid", ("a", app));
             await HostFixture.SqlAsync("insert into galmeliotransact_seriessettings (lobid, branchid, seriesid, installedappid, appisactive, tenantid) values (@l, @b, @s, @a, 1, 1)", ("l", lob), ("b", branch), ("s", series), ("a", app));
-            long lead = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_leads (organizationname, addressname1, branchid, contactid, statusid, tenantid) values ('Lead Co', 'Lead Office', @b, 0, 1, 1) returning leadid", ("b", branch)));
+            long lead = await HostFixture.IdAsync("insert into galmeliocrm_leads (organizationname, addressname1, branchid, contactid, statusid, tenantid) values ('Lead Co', 'Lead Office', @b, 0, 1, 1) returning leadid", ("b", branch));
 
             var details = await _host.GetAsync($"/select/galmelio/transact/estimates/getleaddetails?leadid={lead}&lobid={lob}&ordertypeid=7&branchid={branch}");
             Assert.Equal("", (string)details["Message"]);
@@ -233,8 +233,8 @@ namespace Galmelio.Tests.Transact
         {
             var e = await EstimateAsync();
             await HostFixture.SqlAsync("update galmeliotransact_estimateitems set packs = quantity where estimateid = @e", ("e", e.Estimate));
-            long widget = Convert.ToInt64(await HostFixture.SqlAsync("select estimateitemid from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Widget)));
-            long gadget = Convert.ToInt64(await HostFixture.SqlAsync("select estimateitemid from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Gadget)));
+            long widget = await HostFixture.IdAsync("select estimateitemid from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Widget));
+            long gadget = await HostFixture.IdAsync("select estimateitemid from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Gadget));
             var result = await _host.PostAsync("/action/galmelio/transact/estimates/manageprice", new
             {
                 EstimateId = e.Estimate, TotalAmount = 460, TaxAmount = 0,
@@ -269,15 +269,15 @@ namespace Galmelio.Tests.Transact
         public async Task ConfirmOrderPreActionProvider_saves_a_numbered_sales_order_from_the_estimate_and_hands_its_lines_to_the_form()
         {
             var e = await EstimateAsync();
-            long lob = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname) values ('Orders') returning lobid"));
+            long lob = await HostFixture.IdAsync("insert into galmeliocmn_lobs (lobname) values ('Orders') returning lobid");
             long branch = 800000 + lob;
             await HostFixture.SqlAsync("update galmeliotransact_estimates set lobid = @l, branchid = @b where estimateid = @e", ("l", lob), ("b", branch), ("e", e.Estimate));
             await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select @u, 'galmeliotransact_orders', 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)",
                 ("u", "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder"));
-            long app = Convert.ToInt64(await HostFixture.SqlAsync("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'"));
+            long app = await HostFixture.IdAsync("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
             // The order series of the estimate's line of business and branch in the sales order app.
             string prefix = "SE-" + lob + "-";
-            long series = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, installedappid, tenantid) values ('Orders from quotes', @p, @a, 1) returning seriesid", ("p", prefix), ("a", app)));
+            long series = await HostFixture.IdAsync("insert into unibase_series (seriesname, prefix, installedappid, tenantid) values ('Orders from quotes', @p, @a, 1) returning seriesid", ("p", prefix), ("a", app));
             await HostFixture.SqlAsync("insert into galmeliotransact_seriessettings (lobid, branchid, seriesid, installedappid, appisactive, tenantid) values (@l, @b, @s, @a, 1, 1)", ("l", lob), ("b", branch), ("s", series), ("a", app));
 
             var result = await _host.PostAsync("/form/Galmelio.Transact.Estimates.ActionProviders.ConfirmOrderPreActionProvider", new

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -12,38 +13,34 @@ namespace Galmelio.Tests.Transact
 
         public ExpensesTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
-
         private const string F = "/form/Galmelio.Transact.Expenses.ActionProviders.";
 
         [Fact]
         public async Task ReconcileKeepsTheItemsAndMovesTheReconciliationToApproval()
         {
-            var app = await Id("select coalesce((select min(installedappid) from unibase_installedapps where uniquename = 'Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205'), 0)");
-            if (app == 0) app = await Id("insert into unibase_installedapps (uniquename, apptitle, tenantid) values ('Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205', 'Reconciliation', 1) returning installedappid");
-            var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Approval') returning stagestatusid");
-            await Sql("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Approval', @s, 2, 1)", ("a", app), ("s", status));
-            var expense = await Id("insert into galmelioexpense_expenses (expensename, tenantid) values (@n, 1) returning expenseid", ("n", "Expense " + Guid.NewGuid()));
-            var item = await Id("insert into galmelioexpense_expenseitems (expenseid, expamount, tenantid, statusid) values (@e, 1200, 1, 1) returning expenseitemid", ("e", expense));
-            var rec = await Id("insert into galmelioexpense_reconciliation (expenseid, tenantid) values (@e, 1) returning reconciliationid", ("e", expense));
+            var app = await IdAsync("select coalesce((select min(installedappid) from unibase_installedapps where uniquename = 'Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205'), 0)");
+            if (app == 0) app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tenantid) values ('Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205', 'Reconciliation', 1) returning installedappid");
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Approval') returning stagestatusid");
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Approval', @s, 2, 1)", ("a", app), ("s", status));
+            var expense = await IdAsync("insert into galmelioexpense_expenses (expensename, tenantid) values (@n, 1) returning expenseid", ("n", "Expense " + Guid.NewGuid()));
+            var item = await IdAsync("insert into galmelioexpense_expenseitems (expenseid, expamount, tenantid, statusid) values (@e, 1200, 1, 1) returning expenseitemid", ("e", expense));
+            var rec = await IdAsync("insert into galmelioexpense_reconciliation (expenseid, tenantid) values (@e, 1) returning reconciliationid", ("e", expense));
             var items = $"[{{\"ExpenseItemId\":{item},\"ExpenseId\":{expense},\"ExpAmount\":1200,\"ReconciliationAmount\":1000}},{{\"ExpenseItemId\":0,\"ExpenseId\":{expense},\"ExpAmount\":150,\"ReconciliationAmount\":150}}]";
             var result = await _host.PostAsync(F + "ReconciliationActionProvider", new { defaultPKValue = rec, requestObject = new { RequestObj = new { reconciletype = 1, reconciliationid = rec, reconciliation = items } } });
             Assert.Equal("Create Reconcile Successfully", (string)result["Message"]);
-            Assert.Equal(1000m, Convert.ToDecimal(await Sql("select reconciliationamount from galmelioexpense_expenseitems where expenseitemid = @i", ("i", item))));
-            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmelioexpense_expenseitems where expenseid = @e and expamount = 150", ("e", expense))));
-            Assert.Equal("Approval", (string)await Sql("select ss.stagestatusname from galmelioexpense_reconciliation r join unibase_stages s on s.stageid = r.stageid join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where r.reconciliationid = @r and s.installedappid = @a", ("r", rec), ("a", app)));
+            Assert.Equal(1000m, Convert.ToDecimal(await SqlAsync("select reconciliationamount from galmelioexpense_expenseitems where expenseitemid = @i", ("i", item))));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmelioexpense_expenseitems where expenseid = @e and expamount = 150", ("e", expense)));
+            Assert.Equal("Approval", (string)await SqlAsync("select ss.stagestatusname from galmelioexpense_reconciliation r join unibase_stages s on s.stageid = r.stageid join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where r.reconciliationid = @r and s.installedappid = @a", ("r", rec), ("a", app)));
         }
         /// <summary>A new installed app with one stage for each stage status name given; returns the app and its stages in that order.</summary>
         private static async Task<(long App, long[] Stages)> AppWithStages(params string[] statusNames)
         {
-            var app = await Id("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Expenses', 1) returning installedappid", ("n", "Expenses " + Guid.NewGuid()));
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Expenses', 1) returning installedappid", ("n", "Expenses " + Guid.NewGuid()));
             var stages = new long[statusNames.Length];
             for (int i = 0; i < statusNames.Length; i++)
             {
-                var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, @n) returning stagestatusid", ("n", statusNames[i]));
-                stages[i] = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, @n, @s, @i, 1) returning stageid", ("a", app), ("n", statusNames[i]), ("s", status), ("i", i + 1));
+                var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, @n) returning stagestatusid", ("n", statusNames[i]));
+                stages[i] = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, @n, @s, @i, 1) returning stageid", ("a", app), ("n", statusNames[i]), ("s", status), ("i", i + 1));
             }
             return (app, stages);
         }
@@ -51,26 +48,26 @@ namespace Galmelio.Tests.Transact
         /// <summary>A ledger already in the books (its group and the group's ledger type, as the Ledger info reads it).</summary>
         private static async Task<long> Ledger(string name, long contact = 0)
         {
-            var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename) values ('Expenses') returning ledgertypeid");
-            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values (@n, @t, 1) returning ledgergroupid", ("n", "Group " + Guid.NewGuid()), ("t", type));
-            return await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, tenantid) values (@n, @g, @c, 1) returning ledgerid", ("n", name), ("g", group), ("c", contact));
+            var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename) values ('Expenses') returning ledgertypeid");
+            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values (@n, @t, 1) returning ledgergroupid", ("n", "Group " + Guid.NewGuid()), ("t", type));
+            return await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, tenantid) values (@n, @g, @c, 1) returning ledgerid", ("n", name), ("g", group), ("c", contact));
         }
 
         /// <summary>A user whose contact works in a branch of its own (the identity's branchid); returns the user and the branch.</summary>
         private static async Task<(long User, long Branch, string Name)> UserInBranch()
         {
-            var branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+            var branch = NewId();
             var name = "User " + Guid.NewGuid();
-            var user = await Id("insert into galmeliocrm_contacts (contactname, defaultbranchid, tenantid) values (@n, @b, 1) returning contactid", ("n", name), ("b", branch));
-            await Sql("update galmeliocrm_contacts set userid = contactid where contactid = @u", ("u", user));
+            var user = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, tenantid) values (@n, @b, 1) returning contactid", ("n", name), ("b", branch));
+            await SqlAsync("update galmeliocrm_contacts set userid = contactid where contactid = @u", ("u", user));
             return (user, branch, name);
         }
 
         /// <summary>An employee (its contact's id) of that name.</summary>
         private static async Task<long> Employee(string first, string last)
         {
-            var contact = await Id("insert into galmeliocrm_contacts (contactname, tenantid) values (@n, 1) returning contactid", ("n", first + " " + last));
-            await Sql("insert into galmeliocrm_employees (employeeid, firstname, lastname, tenantid) values (@e, @f, @l, 1)", ("e", contact), ("f", first), ("l", last));
+            var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values (@n, 1) returning contactid", ("n", first + " " + last));
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, lastname, tenantid) values (@e, @f, @l, 1)", ("e", contact), ("f", first), ("l", last));
             return contact;
         }
 
@@ -83,53 +80,53 @@ namespace Galmelio.Tests.Transact
             var employeeLedger = await Ledger(first + "Kumar", employee);
             var cash = await Ledger("Cash " + Guid.NewGuid());
             var prefix = "EJ" + Random.Shared.Next(100000, 999999) + "-";
-            var series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('Expense journals', @p, 1, 3, 1, 0, 1, 1) returning seriesid", ("p", prefix));
-            await Sql("insert into galmelioexpense_expensesettingseries (settingseriesid, tenantid) values (@s, 1)", ("s", series));
-            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journals', 'Galmelio_Extension_Transact_Transact_Journals', 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Galmelio_Extension_Transact_Transact_Journals')");
-            var expense = await Id("insert into galmelioexpense_expenses (code, expensename, installedappid, stageid, fromdate, createdby, tenantid) values ('EXP-1', 'April travel', @a, @s, '2024-04-01', @e, 1) returning expenseid", ("a", app), ("s", stages[0]), ("e", employee));
-            await Sql("insert into galmelioexpense_expenseitems (expenseid, expamount, statusid, tenantid) values (@e, 1200, 3, 1), (@e, 800, 3, 1)", ("e", expense));
+            var series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('Expense journals', @p, 1, 3, 1, 0, 1, 1) returning seriesid", ("p", prefix));
+            await SqlAsync("insert into galmelioexpense_expensesettingseries (settingseriesid, tenantid) values (@s, 1)", ("s", series));
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journals', 'Galmelio_Extension_Transact_Transact_Journals', 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Galmelio_Extension_Transact_Transact_Journals')");
+            var expense = await IdAsync("insert into galmelioexpense_expenses (code, expensename, installedappid, stageid, fromdate, createdby, tenantid) values ('EXP-1', 'April travel', @a, @s, '2024-04-01', @e, 1) returning expenseid", ("a", app), ("s", stages[0]), ("e", employee));
+            await SqlAsync("insert into galmelioexpense_expenseitems (expenseid, expamount, statusid, tenantid) values (@e, 1200, 3, 1), (@e, 800, 3, 1)", ("e", expense));
 
             var result = await _host.PostAsync(F + "ConfirmExpenseActionProvider", new { defaultPKValue = expense, requestObject = new { expenseid = expense, reason = "Paid", paymentmode = 1, ledgerid = cash } });
 
             Assert.Equal("Manager Approved Successfully", (string)result["Message"]);
-            var journal = await Id("select journalid from galmeliotransact_journals where refid = @r and journalno like @p", ("r", expense.ToString()), ("p", prefix + "%"));
-            Assert.Equal(2000m, Convert.ToDecimal(await Sql("select totalamount from galmeliotransact_journals where journalid = @j", ("j", journal))));
-            Assert.Equal(2000m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", cash))));
-            Assert.Equal(2000m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", employeeLedger))));
-            Assert.Equal(stages[1], await Id("select stageid from galmelioexpense_expenses where expenseid = @e", ("e", expense)));
+            var journal = await IdAsync("select journalid from galmeliotransact_journals where refid = @r and journalno like @p", ("r", expense.ToString()), ("p", prefix + "%"));
+            Assert.Equal(2000m, Convert.ToDecimal(await SqlAsync("select totalamount from galmeliotransact_journals where journalid = @j", ("j", journal))));
+            Assert.Equal(2000m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", cash))));
+            Assert.Equal(2000m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", employeeLedger))));
+            Assert.Equal(stages[1], await IdAsync("select stageid from galmelioexpense_expenses where expenseid = @e", ("e", expense)));
         }
 
         [Fact]
         public async Task ReReconciliationApproveAndRejectMarkTheItemsAndMoveTheReconciliation()
         {
-            var app = await Id("select coalesce((select min(installedappid) from unibase_installedapps where uniquename = 'Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205'), 0)");
-            if (app == 0) app = await Id("insert into unibase_installedapps (uniquename, apptitle, tenantid) values ('Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205', 'Reconciliation', 1) returning installedappid");
+            var app = await IdAsync("select coalesce((select min(installedappid) from unibase_installedapps where uniquename = 'Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205'), 0)");
+            if (app == 0) app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tenantid) values ('Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205', 'Reconciliation', 1) returning installedappid");
             async Task<long> Stage(string name)
             {
-                var existing = await Id("select coalesce((select min(s.stageid) from unibase_stages s join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where s.installedappid = @a and ss.stagestatusname = @n), 0)", ("a", app), ("n", name));
+                var existing = await IdAsync("select coalesce((select min(s.stageid) from unibase_stages s join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where s.installedappid = @a and ss.stagestatusname = @n), 0)", ("a", app), ("n", name));
                 if (existing != 0) return existing;
-                var status = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, @n) returning stagestatusid", ("n", name));
-                return await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, @n, @s, 3, 1) returning stageid", ("a", app), ("n", name), ("s", status));
+                var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, @n) returning stagestatusid", ("n", name));
+                return await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, @n, @s, 3, 1) returning stageid", ("a", app), ("n", name), ("s", status));
             }
             var approved = await Stage("FinancialManagerForApproved");
             var rejected = await Stage("Rejected");
             // The reconciliation's items carry its id as their expense id.
-            var rec = await Id("insert into galmelioexpense_reconciliation (tenantid) values (1) returning reconciliationid");
-            var first = await Id("insert into galmelioexpense_expenseitems (expenseid, expamount, statusid, tenantid) values (@r, 1200, 1, 1) returning expenseitemid", ("r", rec));
-            var second = await Id("insert into galmelioexpense_expenseitems (expenseid, expamount, statusid, tenantid) values (@r, 800, 1, 1) returning expenseitemid", ("r", rec));
-            async Task<string> Status(long item) => (string)await Sql("select statusid || ':' || coalesce(description, '') from galmelioexpense_expenseitems where expenseitemid = @i", ("i", item));
+            var rec = await IdAsync("insert into galmelioexpense_reconciliation (tenantid) values (1) returning reconciliationid");
+            var first = await IdAsync("insert into galmelioexpense_expenseitems (expenseid, expamount, statusid, tenantid) values (@r, 1200, 1, 1) returning expenseitemid", ("r", rec));
+            var second = await IdAsync("insert into galmelioexpense_expenseitems (expenseid, expamount, statusid, tenantid) values (@r, 800, 1, 1) returning expenseitemid", ("r", rec));
+            async Task<string> Status(long item) => (string)await SqlAsync("select statusid || ':' || coalesce(description, '') from galmelioexpense_expenseitems where expenseitemid = @i", ("i", item));
             var stage = "select stageid from galmelioexpense_reconciliation where reconciliationid = @r";
 
             var approve = await _host.PostAsync(F + "RecreconcileApproveActionProvider", new { defaultPKValue = rec, requestObject = new { RecreconcileApprove = $"[{{\"ExpenseItemId\":{first},\"ExpenseId\":{rec},\"ExpAmount\":1200}}]" } });
             Assert.Equal("Approve Reconcile Successfully", (string)approve["Message"]);
             Assert.Equal("3:", await Status(first));
-            Assert.Equal(approved, await Id(stage, ("r", rec)));
+            Assert.Equal(approved, await IdAsync(stage, ("r", rec)));
 
             var reject = await _host.PostAsync(F + "RecreconcileRejectActionProvider", new { defaultPKValue = rec, requestObject = new { RecreconcileReject = $"[{{\"ExpenseItemId\":{first},\"ExpenseId\":{rec},\"ExpAmount\":1200,\"Description\":\"No bill\",\"CheckExpenseItem\":true}},{{\"ExpenseItemId\":{second},\"ExpenseId\":{rec},\"ExpAmount\":800,\"Description\":\"\"}}]" } });
             Assert.Equal("Reconcile Reject Successfully", (string)reject["Message"]);
             Assert.Equal("2:No bill", await Status(first));
             Assert.Equal("3:", await Status(second));
-            Assert.Equal(rejected, await Id(stage, ("r", rec)));
+            Assert.Equal(rejected, await IdAsync(stage, ("r", rec)));
         }
 
         [Fact]
@@ -138,31 +135,31 @@ namespace Galmelio.Tests.Transact
             var (user, branch, _) = await UserInBranch();
             var first = Guid.NewGuid().ToString("N");
             var employee = await Employee(first, "Rao");
-            await Sql("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@e, @b, 1)", ("e", employee), ("b", branch));
+            await SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@e, @b, 1)", ("e", employee), ("b", branch));
             var employeeLedger = await Ledger(first + "Rao", employee);
             var travel = await Ledger("Travel " + Guid.NewGuid());
-            var category = await Id("insert into galmelioexpense_expensecategories (categoryname, tenantid) values (@n, 1) returning expensecategoryid", ("n", "Travel " + Guid.NewGuid()));
-            await Sql("insert into galmelioexpense_expledgersettings (expensecategoryid, branchid, ledgerid, tenantid) values (@c, @b, @l, 1)", ("c", category), ("b", branch), ("l", travel));
+            var category = await IdAsync("insert into galmelioexpense_expensecategories (categoryname, tenantid) values (@n, 1) returning expensecategoryid", ("n", "Travel " + Guid.NewGuid()));
+            await SqlAsync("insert into galmelioexpense_expledgersettings (expensecategoryid, branchid, ledgerid, tenantid) values (@c, @b, @l, 1)", ("c", category), ("b", branch), ("l", travel));
             // The vouchers app and its series the claim journal is numbered from.
-            var appKey = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await Sql("delete from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers'");
-            var vouchers = await Id("insert into unibase_installedapps (uniquename, apptitle, appkeyid, tenantid) values ('Galmelio_Extension_Transact_Vouchers_App_Vouchers', 'Vouchers', @k, 1) returning installedappid", ("k", appKey));
-            await Sql("insert into unibase_series (seriesname, prefix, nextnumber, padding, appkeyid, installedappid, statusid, isactive, tenantid) values ('Vouchers', 'JV', 1, 3, @k, @a, 1, 1, 1)", ("k", appKey), ("a", vouchers));
+            var appKey = NewId();
+            await SqlAsync("delete from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers'");
+            var vouchers = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, appkeyid, tenantid) values ('Galmelio_Extension_Transact_Vouchers_App_Vouchers', 'Vouchers', @k, 1) returning installedappid", ("k", appKey));
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, appkeyid, installedappid, statusid, isactive, tenantid) values ('Vouchers', 'JV', 1, 3, @k, @a, 1, 1, 1)", ("k", appKey), ("a", vouchers));
             var (app, stages) = await AppWithStages("Approval");
-            var approvedStatus = await HostFixture.StageStatusAsync(6);
-            var approved = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Approved', @s, 2, 1) returning stageid", ("a", app), ("s", approvedStatus));
+            var approvedStatus = await StageStatusAsync(6);
+            var approved = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Approved', @s, 2, 1) returning stageid", ("a", app), ("s", approvedStatus));
             var guid = Guid.NewGuid().ToString();
             var code = "EXP-" + Guid.NewGuid();
-            var expense = await Id("insert into galmelioexpense_expenses (code, installedappid, stageid, seriesid, ispartial, createdby, versionguid, tenantid) values (@c, @a, @s, 0, false, @e, @g, 1) returning expenseid", ("c", code), ("a", app), ("s", stages[0]), ("e", employee), ("g", guid));
-            await Sql("insert into galmelioexpense_expenseitems (expenseid, expensecategoryid, expamount, claimamount, fromdate, statusid, tenantid) values (@e, @c, 500, 500, '2024-06-02', 3, 1), (@e, @c, 250, 250, '2024-06-03', 3, 1)", ("e", expense), ("c", category));
+            var expense = await IdAsync("insert into galmelioexpense_expenses (code, installedappid, stageid, seriesid, ispartial, createdby, versionguid, tenantid) values (@c, @a, @s, 0, false, @e, @g, 1) returning expenseid", ("c", code), ("a", app), ("s", stages[0]), ("e", employee), ("g", guid));
+            await SqlAsync("insert into galmelioexpense_expenseitems (expenseid, expensecategoryid, expamount, claimamount, fromdate, statusid, tenantid) values (@e, @c, 500, 500, '2024-06-02', 3, 1), (@e, @c, 250, 250, '2024-06-03', 3, 1)", ("e", expense), ("c", category));
 
             var result = await _host.PostAsync("/field/Galmelio.Transact.Expenses.ActionProviders.ExpenseItemStageChangeActionProvider", new { versionguid = guid, oldId = stages[0], newId = approved }, user);
 
             Assert.Equal("Stage Save Successfully", (string)result["Result"]);
-            var journal = await Id("select journalid from galmeliotransact_journals where refid = @r and refno = @c", ("r", expense.ToString()), ("c", code));
-            Assert.Equal(750m, Convert.ToDecimal(await Sql("select totalamount from galmeliotransact_journals where journalid = @j", ("j", journal))));
-            Assert.Equal(750m, Convert.ToDecimal(await Sql("select sum(debit) from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", travel))));
-            Assert.Equal(750m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", employeeLedger))));
+            var journal = await IdAsync("select journalid from galmeliotransact_journals where refid = @r and refno = @c", ("r", expense.ToString()), ("c", code));
+            Assert.Equal(750m, Convert.ToDecimal(await SqlAsync("select totalamount from galmeliotransact_journals where journalid = @j", ("j", journal))));
+            Assert.Equal(750m, Convert.ToDecimal(await SqlAsync("select sum(debit) from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", travel))));
+            Assert.Equal(750m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", employeeLedger))));
         }
 
         [Fact]
@@ -171,10 +168,10 @@ namespace Galmelio.Tests.Transact
             var (user, branch, name) = await UserInBranch();
             await Ledger(name, user);
             var (app, stages) = await AppWithStages("Draft", "Approval");
-            var category = await Id("insert into galmelioexpense_expensecategories (categoryname, tenantid) values (@n, 1) returning expensecategoryid", ("n", "Category " + Guid.NewGuid()));
-            await Sql("insert into galmelioexpense_expledgersettings (expensecategoryid, branchid, ledgerid, tenantid) values (@c, @b, 0, 1)", ("c", category), ("b", branch));
-            var expense = await Id("insert into galmelioexpense_expenses (code, installedappid, stageid, tenantid) values ('EXP-2', @a, @s, 1) returning expenseid", ("a", app), ("s", stages[1]));
-            await Sql("insert into galmelioexpense_expenseitems (expenseid, expensecategoryid, expamount, fromdate, reason, tenantid, statusid) values (@e, @c, 500, '2024-06-02', 'late', 1, 1), (@e, @c, 300, '2024-06-05', '', 1, 1)", ("e", expense), ("c", category));
+            var category = await IdAsync("insert into galmelioexpense_expensecategories (categoryname, tenantid) values (@n, 1) returning expensecategoryid", ("n", "Category " + Guid.NewGuid()));
+            await SqlAsync("insert into galmelioexpense_expledgersettings (expensecategoryid, branchid, ledgerid, tenantid) values (@c, @b, 0, 1)", ("c", category), ("b", branch));
+            var expense = await IdAsync("insert into galmelioexpense_expenses (code, installedappid, stageid, tenantid) values ('EXP-2', @a, @s, 1) returning expenseid", ("a", app), ("s", stages[1]));
+            await SqlAsync("insert into galmelioexpense_expenseitems (expenseid, expensecategoryid, expamount, fromdate, reason, tenantid, statusid) values (@e, @c, 500, '2024-06-02', 'late', 1, 1), (@e, @c, 300, '2024-06-05', '', 1, 1)", ("e", expense), ("c", category));
             object Claim(long id, long categoryId) => new
             {
                 defaultPKValue = id,
@@ -192,14 +189,14 @@ namespace Galmelio.Tests.Transact
             var result = await _host.PostAsync(F + "ExpenseItemClaimPostActionProvider", Claim(expense, category), user);
 
             Assert.Equal("success", (string)result["Message"]);
-            Assert.Equal(stages[0], await Id("select stageid from galmelioexpense_expenses where expenseid = @e", ("e", expense)));
-            Assert.Equal("2024-06-02:2024-06-05", (string)await Sql("select to_char(fromdate, 'YYYY-MM-DD') || ':' || to_char(todate, 'YYYY-MM-DD') from galmelioexpense_expenses where expenseid = @e", ("e", expense)));
-            Assert.Equal(2L, Convert.ToInt64(await Sql("select count(*) from galmelioexpense_expenseitems where expenseid = @e and nodays = 2 and expenselimit = 5000 and reason = ''", ("e", expense))));
+            Assert.Equal(stages[0], await IdAsync("select stageid from galmelioexpense_expenses where expenseid = @e", ("e", expense)));
+            Assert.Equal("2024-06-02:2024-06-05", (string)await SqlAsync("select to_char(fromdate, 'YYYY-MM-DD') || ':' || to_char(todate, 'YYYY-MM-DD') from galmelioexpense_expenses where expenseid = @e", ("e", expense)));
+            Assert.Equal(2L, await IdAsync("select count(*) from galmelioexpense_expenseitems where expenseid = @e and nodays = 2 and expenselimit = 5000 and reason = ''", ("e", expense)));
 
             var other = "Category " + Guid.NewGuid();
-            var otherId = await Id("insert into galmelioexpense_expensecategories (categoryname, tenantid) values (@n, 1) returning expensecategoryid", ("n", other));
-            var unset = await Id("insert into galmelioexpense_expenses (expensename, code, tenantid) values ('Claim', 'EXP-1', 1) returning expenseid");
-            await Sql("insert into galmelioexpense_expenseitems (expenseid, expensecategoryid, expamount, fromdate, tenantid, statusid) values (@e, @c, 500, now(), 1, 1)", ("e", unset), ("c", otherId));
+            var otherId = await IdAsync("insert into galmelioexpense_expensecategories (categoryname, tenantid) values (@n, 1) returning expensecategoryid", ("n", other));
+            var unset = await IdAsync("insert into galmelioexpense_expenses (expensename, code, tenantid) values ('Claim', 'EXP-1', 1) returning expenseid");
+            await SqlAsync("insert into galmelioexpense_expenseitems (expenseid, expensecategoryid, expamount, fromdate, tenantid, statusid) values (@e, @c, 500, now(), 1, 1)", ("e", unset), ("c", otherId));
             var refused = await _host.PostAsync(F + "ExpenseItemClaimPostActionProvider", Claim(unset, otherId), user, ok: false);
             Assert.Contains("Please configure the Ledger settings for " + other, (string)refused["Message"]);
         }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -13,8 +14,6 @@ namespace Galmelio.Tests.Transact
         private readonly HostFixture _host;
 
         public InventoryDcTests(HostFixture host) { _host = host; }
-
-        private static async Task<long> IdAsync(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
 
         /// <summary>A line of business, a stage (open), a series, a product of a new HSN and unit, and two items of it.</summary>
         private static async Task<(long Lob, long Stage, long Series, long Unit, long First, long Second)> NewItemsAsync()
@@ -40,7 +39,7 @@ namespace Galmelio.Tests.Transact
             long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, shiptoaddressid, orderid, tenantid) values (@n, 1, @st, @se, @l, 31, 0, 1) returning dcid",
                 ("n", dcno), ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
             long line = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, orderitemid, mrpid) values (@d, @i, 4, 0, 0) returning dcitemid", ("d", dc), ("i", s.First));
-            await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, orderitemid, mrpid) values (@d, @i, 1, 0, 0)", ("d", dc), ("i", s.Second));
+            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, orderitemid, mrpid) values (@d, @i, 1, 0, 0)", ("d", dc), ("i", s.Second));
 
             var byId = (await _host.GetAsync($"/select/galmelio/transact/dcs/getdc?dcid={dc}"))["Result"];
             Assert.Equal(dcno, (string)byId["DcNo"]);
@@ -81,7 +80,7 @@ namespace Galmelio.Tests.Transact
             {
                 long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, shiptoaddressid, dcdate, tenantid) values ('GRN', 1, @st, @se, @l, @b, @d::timestamp, 1) returning dcid",
                     ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("b", branch), ("d", date));
-                await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, in_deliveredqty, uprice) values (@d, @i, @q, @q, @p)", ("d", dc), ("i", s.First), ("q", qty), ("p", price));
+                await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, in_deliveredqty, uprice) values (@d, @i, @q, @q, @p)", ("d", dc), ("i", s.First), ("q", qty), ("p", price));
             }
 
             Assert.Equal(100m, (decimal)(await _host.GetAsync($"/select/galmelio/transact/dc/getstockvalue?branchid={branch}&itemid={s.First}&date=2024-04-15"))["Result"]);
@@ -89,7 +88,7 @@ namespace Galmelio.Tests.Transact
 
             var refreshed = await _host.PostAsync("/action/galmelio/transact/dc/refreshstockvalue?fromdate=2024-04-15&todate=2024-04-30");
             Assert.Equal("StokValue Report Refreshed Successfully", (string)refreshed["Message"]);
-            Assert.Equal("10.0000|30.0000|40.0000|4600.0000", (string)await HostFixture.SqlAsync(
+            Assert.Equal("10.0000|30.0000|40.0000|4600.0000", (string)await SqlAsync(
                 "select openingqty || '|' || inwardqty || '|' || closingqty || '|' || closingvalue from galmeliotransact_stockvaluereport where itemid = @i and branchid = @b and fromdate = '2024-04-15'",
                 ("i", s.First), ("b", branch)));
         }
@@ -108,9 +107,9 @@ namespace Galmelio.Tests.Transact
 
             var scanned = (JArray)(await _host.GetAsync($"/select/galmelio/transact/dcs/getscannedserialnosbydcitemid?dcitemid={inward}"))["Result"];
             Assert.Equal(serials.OrderBy(n => n), scanned.Select(x => (string)x["SerialNo"]).OrderBy(n => n));
-            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_stocks where inwarddcitemid = @d and itemid = @i and currentinchargeid = 7", ("d", inward), ("i", s.First))));
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliotransact_stocks where inwarddcitemid = @d and itemid = @i and currentinchargeid = 7", ("d", inward), ("i", s.First)));
 
-            await HostFixture.SqlAsync("update galmeliotransact_stocks set outwarddcitemid = @o where serialno = @n", ("o", outward), ("n", serials[0]));
+            await SqlAsync("update galmeliotransact_stocks set outwarddcitemid = @o where serialno = @n", ("o", outward), ("n", serials[0]));
             var active = (JArray)(await _host.GetAsync($"/select/galmelio/transact/dcs/getactivestocks?dcitemid={outward}&stockstatusid=1"))["Result"];
             Assert.Equal(serials[0], (string)Assert.Single(active)["SerialNo"]);
         }
@@ -121,10 +120,10 @@ namespace Galmelio.Tests.Transact
             var s = await NewItemsAsync();
             long product = await IdAsync("select productid from galmeliotransact_items where itemid = @i", ("i", s.First));
             var name = "Valve " + Guid.NewGuid().ToString("N").Substring(0, 8);
-            await HostFixture.SqlAsync("update galmeliotransact_items set itemname = @n where itemid = @i", ("n", name), ("i", s.First));
+            await SqlAsync("update galmeliotransact_items set itemname = @n where itemid = @i", ("n", name), ("i", s.First));
             long spec = await IdAsync("insert into galmeliotransact_specifications (specificationname) values ('Diameter') returning specificationid");
             long group = await IdAsync("select coalesce(max(productgroupid), 0) + 1 from galmeliotransact_specificationitems");
-            await HostFixture.SqlAsync("insert into galmeliotransact_specificationitems (specificationid, productgroupid, itemid, description) values (@s, @g, @i, '1 inch')", ("s", spec), ("g", group), ("i", s.First));
+            await SqlAsync("insert into galmeliotransact_specificationitems (specificationid, productgroupid, itemid, description) values (@s, @g, @i, '1 inch')", ("s", spec), ("g", group), ("i", s.First));
 
             var found = (JArray)(await _host.GetAsync($"/select/unibase/transact/items/autocomplete?term={name}"))["Result"];
             Assert.Equal(s.First.ToString(), (string)Assert.Single(found)["Id"]);
@@ -157,10 +156,10 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewItemsAsync();
             long rec = await IdAsync("insert into galmeliotransact_itemsrecs (stageid, lobid, branchid, refno, tenantid) values (@st, @l, 31, 'REC', 1) returning itemrecid", ("st", s.Stage), ("l", s.Lob));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (contactaddressid, aliasname, addressname) values (31, 'Main WH', 'Main WH') on conflict do nothing");
+            await SqlAsync("insert into galmeliocrm_contactaddress (contactaddressid, aliasname, addressname) values (31, 'Main WH', 'Main WH') on conflict do nothing");
             long line = await IdAsync("insert into galmeliotransact_itemsrecsdetails (itemrecid, itemid, avalqty, phylqty) values (@r, @i, 5, 4) returning itemrecdetailid", ("r", rec), ("i", s.First));
             long list = await IdAsync("insert into galmeliotransact_pricelists (pricelistname, lobid, statusid, pricelistdate) values ('April', @l, 1, '2024-04-01') returning pricelistid", ("l", s.Lob));
-            await HostFixture.SqlAsync("insert into galmeliotransact_pricevalues (pricelistid, itemid, listprice, purchaseprice) values (@p, @i, 250, 180)", ("p", list), ("i", s.Second));
+            await SqlAsync("insert into galmeliotransact_pricevalues (pricelistid, itemid, listprice, purchaseprice) values (@p, @i, 250, 180)", ("p", list), ("i", s.Second));
             const string form = "/form/Galmelio.Transact.Inventory.ItemReconciliation.ItemReconciliationPreActionProvider";
 
             var priced = await _host.PostAsync(form, new { defaultPKValue = 0, requestObject = new { itemid = s.Second, price = 0, itemrecid = rec } });
@@ -176,7 +175,7 @@ namespace Galmelio.Tests.Transact
             for (int run = 0; run < 2; run++)
                 Assert.Equal("Inventory Types Refreshed Successfully", (string)(await _host.PostAsync("/action/galmelio/transact/items/refreshinventorytype"))["Message"]);
 
-            Assert.Equal("1 Transaction|2 Service|3 Lease|4 Fixed", (string)await HostFixture.SqlAsync(
+            Assert.Equal("1 Transaction|2 Service|3 Lease|4 Fixed", (string)await SqlAsync(
                 "select string_agg(inventorytypeid || ' ' || inventorytypename, '|' order by inventorytypeid) from galmeliotransact_inventorytypes"));
         }
 
@@ -211,7 +210,7 @@ namespace Galmelio.Tests.Transact
             var prefix = "P" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();
             long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Serials', @p, 1, 3, 1) returning seriesid", ("p", prefix));
             foreach (var item in new[] { s.First, s.Second })
-                await HostFixture.SqlAsync("insert into galmeliotransact_serialnumbersettings (itemid, snoseriesid, seriestypeid, enableserialno, stageid) values (@i, @s, 3, true, @st)", ("i", item), ("s", series), ("st", s.Stage));
+                await SqlAsync("insert into galmeliotransact_serialnumbersettings (itemid, snoseriesid, seriestypeid, enableserialno, stageid) values (@i, @s, 3, true, @st)", ("i", item), ("s", series), ("st", s.Stage));
             long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, shiptoaddressid, tenantid) values ('GRN', 1, @st, @se, @l, 31, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
             long first = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, in_deliveredqty, orderitemid, mrpid) values (@d, @i, 2, 2, 0, 0) returning dcitemid", ("d", dc), ("i", s.First));
             long second = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, in_deliveredqty, orderitemid, mrpid) values (@d, @i, 1, 1, 0, 0) returning dcitemid", ("d", dc), ("i", s.Second));
@@ -223,7 +222,7 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal("You will get notification once serial numbers generated", (string)result["Message"]);
-            var serials = ((string)await HostFixture.SqlAsync(
+            var serials = ((string)await SqlAsync(
                 "select string_agg(ds.dcitemid || ':' || st.serialno, ',') from galmeliotransact_dcstocks ds join galmeliotransact_stocks st on st.stockid = ds.stockid where ds.dcitemid in (@a, @b) and st.currentwarehouseid = 31",
                 ("a", first), ("b", second))).Split(',');
             Assert.Equal(2, serials.Count(x => x.StartsWith(first + ":")));
@@ -234,7 +233,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task ForeCast_form_clears_the_demand_forecast_lines_and_counts_them()
         {
-            await HostFixture.SqlAsync("insert into ft_demandforecastitems (tenantid) values (1), (1)");
+            await SqlAsync("insert into ft_demandforecastitems (tenantid) values (1), (1)");
             long lines = await IdAsync("select count(*) from ft_demandforecastitems");
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.ForeCast, new { defaultPKValue = 0, requestObject = new { } });
@@ -249,11 +248,11 @@ namespace Galmelio.Tests.Transact
             var s = await NewItemsAsync();
             var serial = "SN" + Guid.NewGuid().ToString("N").Substring(0, 10);
             long stock = await IdAsync("insert into galmeliotransact_stocks (itemid, stocktypeid, serialno, stockstatusid, tenantid) values (@i, 1, @n, 2, 1) returning stockid", ("i", s.First), ("n", serial));
-            await HostFixture.SqlAsync("insert into galmeliotransact_itemwarranties (itemid, tenuretypeid, tenuretype) values (@i, 2, 12)", ("i", s.First));
+            await SqlAsync("insert into galmeliotransact_itemwarranties (itemid, tenuretypeid, tenuretype) values (@i, 2, 12)", ("i", s.First));
 
             var saved = await _host.PostAsync("/action/galmelio/transact/items/savewarrantyasync", new { SerialNo = serial, WarrantyFromDate = "2024-04-01", ContactName = "Ravi", PhoneNumber = 9876543210 });
             Assert.Equal("Warranty Saved Successfully", (string)saved["Message"]);
-            Assert.Equal("Ravi 2025-04-01", (string)await HostFixture.SqlAsync("select contactname || ' ' || to_char(warrantytodate, 'YYYY-MM-DD') from galmeliotransact_warranty where stockid = @s and itemid = @i", ("s", stock), ("i", s.First)));
+            Assert.Equal("Ravi 2025-04-01", (string)await SqlAsync("select contactname || ' ' || to_char(warrantytodate, 'YYYY-MM-DD') from galmeliotransact_warranty where stockid = @s and itemid = @i", ("s", stock), ("i", s.First)));
 
             var again = await _host.PostAsync("/action/galmelio/transact/items/savewarrantyasync", new { SerialNo = serial, WarrantyFromDate = "2024-05-01", SKU = "SP1" }, ok: false);
             Assert.Equal(serial + " - Warranty already Activated - SP1", (string)again["Message"]);
@@ -265,7 +264,7 @@ namespace Galmelio.Tests.Transact
             var s = await NewItemsAsync();
             var prefix = "M" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();
             long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Masters', @p, 7, 3, 1) returning seriesid", ("p", prefix));
-            await HostFixture.SqlAsync("insert into galmeliotransact_serialnumbersettings (itemid, snoseriesid, seriestypeid, enableserialno) values (@i, @s, 3, true)", ("i", s.First), ("s", series));
+            await SqlAsync("insert into galmeliotransact_serialnumbersettings (itemid, snoseriesid, seriestypeid, enableserialno) values (@i, @s, 3, true)", ("i", s.First), ("s", series));
 
             var master = await _host.PostAsync("/action/galmelio/transact/dc/generatemasterserialno", new { ItemId = s.First });
 
@@ -276,10 +275,10 @@ namespace Galmelio.Tests.Transact
         public async Task ScrappedSNo_moves_the_stock_to_the_serial_number_apps_Scrapped_stage()
         {
             var s = await NewItemsAsync();
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, statusid, tenantid) select 'Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers', 'galmeliotransact_stocks', 'stockid', 1, 1 " +
+            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, statusid, tenantid) select 'Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers', 'galmeliotransact_stocks', 'stockid', 1, 1 " +
                 "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers')");
             long app = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers' limit 1");
-            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, tenantid) select @a, 'Scrapped', 1 where not exists (select 1 from unibase_stages where installedappid = @a and stagename = 'Scrapped')", ("a", app));
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, tenantid) select @a, 'Scrapped', 1 where not exists (select 1 from unibase_stages where installedappid = @a and stagename = 'Scrapped')", ("a", app));
             long scrapped = await IdAsync("select stageid from unibase_stages where installedappid = @a and stagename = 'Scrapped' order by stageid limit 1", ("a", app));
             long stock = await IdAsync("insert into galmeliotransact_stocks (itemid, stocktypeid, serialno, stockstatusid, stageid, versionguid, tenantid) values (@i, 1, @n, 1, @st, @g, 1) returning stockid",
                 ("i", s.First), ("n", "SN" + Guid.NewGuid().ToString("N").Substring(0, 10)), ("st", s.Stage), ("g", Guid.NewGuid().ToString()));
@@ -294,7 +293,7 @@ namespace Galmelio.Tests.Transact
         public async Task GetLobSettings_gives_the_batch_availability_and_MRP_settings_of_the_line_of_business_at_the_branch()
         {
             var s = await NewItemsAsync();
-            await HostFixture.SqlAsync("insert into galmeliotransact_branchsettings (settingname, settingvalue, lobid, branchids) values " +
+            await SqlAsync("insert into galmeliotransact_branchsettings (settingname, settingvalue, lobid, branchids) values " +
                 "('Galmelio_Extension_Transact_Orders_Setting_PurchaseBatch', 'All', @l, '0'), ('Galmelio_Extension_Transact_Orders_Setting_PurchaseBatch', 'MRP', @l, '31'), " +
                 "('Galmelio_Extension_Transact_Orders_Setting_Sales_CheckAvailability', 'Yes', @l, '31'), ('Galmelio_Extension_Transact_Orders_Setting_Sales_AutoMrp', 'No', @l, '0')", ("l", s.Lob));
 
@@ -309,7 +308,7 @@ namespace Galmelio.Tests.Transact
         public async Task ItemPre_takes_the_id_of_the_item_of_that_SKU_and_leaves_a_new_SKU_without_one()
         {
             var s = await NewItemsAsync();
-            var sku = (string)await HostFixture.SqlAsync("select sku from galmeliotransact_items where itemid = @i", ("i", s.Second));
+            var sku = (string)await SqlAsync("select sku from galmeliotransact_items where itemid = @i", ("i", s.Second));
             const string form = "/form/Galmelio.Transact.Providers.Inventory.ActionProviders.ItemPreActionProvider";
 
             var known = await _host.PostAsync(form, new { defaultPKValue = 0, requestObject = new { sku } });
@@ -332,7 +331,7 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal("DcItems saved successfully", (string)saved["Message"]);
-            Assert.Equal($"{s.First}:2.0000,{s.Second}:1.0000", (string)await HostFixture.SqlAsync(
+            Assert.Equal($"{s.First}:2.0000,{s.Second}:1.0000", (string)await SqlAsync(
                 "select string_agg(itemid || ':' || out_quantity, ',' order by itemid) from galmeliotransact_dcitems where dcid = @d and createdby = 7", ("d", dc)));
         }
     }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -15,14 +16,12 @@ namespace Galmelio.Tests.Transact
 
         public InventoryJobsTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> IdAsync(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
         /// <summary>A line of business, an open stage, a series, a product (unit, HSN) and two sellable items of it (part numbers tag + 1 / 2).</summary>
         private static async Task<(string Tag, long Lob, long Stage, long Series, long First, long Second)> NewItemsAsync()
         {
             var tag = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
             long lob = await IdAsync("insert into galmeliocmn_lobs (lobname) values (@n) returning lobid", ("n", "Lob " + tag));
-            long stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Draft', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(2)));
+            long stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Draft', @s, 1) returning stageid", ("s", await StageStatusAsync(2)));
             long series = await IdAsync("insert into unibase_series (seriesname, tenantid) values (@n, 1) returning seriesid", ("n", "DC " + tag));
             long unit = await IdAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid");
             long hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode) values ('7306') returning hsnid");
@@ -36,19 +35,19 @@ namespace Galmelio.Tests.Transact
         /// <summary>The installed app of that unique name (one for the whole suite), on the table given.</summary>
         private static async Task<long> AppAsync(string uniqueName, string table, string pk)
         {
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, statusid, tenantid) select @u, @t, @k, 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)", ("u", uniqueName), ("t", table), ("k", pk));
-            await HostFixture.SqlAsync("update unibase_installedapps set tablename = @t, primarykeycolumn = @k where uniquename = @u and tablename is null", ("u", uniqueName), ("t", table), ("k", pk));
+            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, statusid, tenantid) select @u, @t, @k, 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)", ("u", uniqueName), ("t", table), ("k", pk));
+            await SqlAsync("update unibase_installedapps set tablename = @t, primarykeycolumn = @k where uniquename = @u and tablename is null", ("u", uniqueName), ("t", table), ("k", pk));
             return await IdAsync("select installedappid from unibase_installedapps where uniquename = @u order by installedappid limit 1", ("u", uniqueName));
         }
 
         /// <summary>A stage of that kind (refstatusid) in the app, added when it has none.</summary>
         private static async Task EnsureStageAsync(long app, int kind)
         {
-            if (await HostFixture.SqlAsync("select 1 from unibase_stages s join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where s.installedappid = @a and ss.refstatusid = @k", ("a", app), ("k", kind)) != null) return;
-            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Stage', @s, 1)", ("a", app), ("s", await HostFixture.StageStatusAsync(kind)));
+            if (await SqlAsync("select 1 from unibase_stages s join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where s.installedappid = @a and ss.refstatusid = @k", ("a", app), ("k", kind)) != null) return;
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Stage', @s, 1)", ("a", app), ("s", await StageStatusAsync(kind)));
         }
 
-        private static Task<object> KindOfStockStageAsync(long stock) => HostFixture.SqlAsync(
+        private static Task<object> KindOfStockStageAsync(long stock) => SqlAsync(
             "select ss.refstatusid from galmeliotransact_stocks st join unibase_stages s on s.stageid = st.stageid join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where st.stockid = @s", ("s", stock));
 
         private static Task<long> NewStockAsync(long item, int type, int status) => IdAsync(
@@ -68,7 +67,7 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(new[] { s.First.ToString(), s.Second.ToString(), "-1" }, byType.Select(o => (string)o["Id"]));
 
             // The invoice autocompletes offer sell items of inventory types 1 and 2 whose internal name holds the term.
-            await HostFixture.SqlAsync("update galmeliotransact_items set issellitem = true, internalname = partno where itemid in (@a, @b); " +
+            await SqlAsync("update galmeliotransact_items set issellitem = true, internalname = partno where itemid in (@a, @b); " +
                 "update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @a)", ("a", s.First), ("b", s.Second));
             var other = (JArray)(await _host.PostAsync("/action/galmelio/transact/items/getitemsdcitemsandinvoiceitems", new { term = s.Tag, LobId = s.Lob, ItemIds = new[] { s.Second } }))["Result"];
             Assert.Equal(s.First.ToString(), (string)Assert.Single(other)["Id"]);
@@ -82,7 +81,7 @@ namespace Galmelio.Tests.Transact
             var s = await NewItemsAsync();
             long kit = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, statusid, tenantid) select 'Pipe Kit', @k, productid, 1, 1 from galmeliotransact_items where itemid = @i returning itemid", ("k", "KIT-" + s.Tag), ("i", s.First));
             long definition = await IdAsync("insert into galmeliotransact_itemdefinitions (definitionname, type, maxlimit, minlimit, isrequired, itemid) values ('Pipes', 1, 2, 1, true, @k) returning definitionid", ("k", kit));
-            await HostFixture.SqlAsync("insert into galmeliotransact_itembom (parentitemid, childitemid, definitionid, qty) values (@k, @a, @d, '2'), (@k, @b, @d, '1')", ("k", kit), ("a", s.First), ("b", s.Second), ("d", definition));
+            await SqlAsync("insert into galmeliotransact_itembom (parentitemid, childitemid, definitionid, qty) values (@k, @a, @d, '2'), (@k, @b, @d, '1')", ("k", kit), ("a", s.First), ("b", s.Second), ("d", definition));
 
             var lines = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/getitemdefinitionbyitemidasync?itemid={kit}&pricecodeid=0&contactid=0&ordertype=1&isexcise=false&warehouseid=0"))["Result"];
 
@@ -108,8 +107,8 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewItemsAsync();
             long list = await IdAsync("insert into galmeliotransact_pricelists (pricelistname) values ('Retail') returning pricelistid");
-            await HostFixture.SqlAsync("insert into galmeliotransact_pricevalues (pricelistid, itemid, listprice) values (@l, @i, 180)", ("l", list), ("i", s.Second));
-            await HostFixture.SqlAsync("insert into galmeliotransact_pospacks (itemid, packitemid, minqty) values (@i, @p, 5), (@i, @p, 10)", ("i", s.First), ("p", s.Second));
+            await SqlAsync("insert into galmeliotransact_pricevalues (pricelistid, itemid, listprice) values (@l, @i, 180)", ("l", list), ("i", s.Second));
+            await SqlAsync("insert into galmeliotransact_pospacks (itemid, packitemid, minqty) values (@i, @p, 5), (@i, @p, 10)", ("i", s.First), ("p", s.Second));
 
             var offers = (JArray)(await _host.PostAsync("/action/galmelio/transact/items/getrelatedofferwithprice", new { ProductIds = new[] { s.First } }))["Result"];
 
@@ -124,7 +123,7 @@ namespace Galmelio.Tests.Transact
 
             // An item without packs takes its packs from the taxonomy of the content type given.
             long contentType = await NewOutOfSequenceIdAsync();
-            await HostFixture.SqlAsync("insert into galmeliodcms_taxonomies (contenttypeid, detailsjson) values (@c, @d)", ("c", contentType), ("d", $"[{{\"GS2Id\":{s.First},\"GS2Name\":\"Steel Pipe 1in\",\"FetchID\":4}}]"));
+            await SqlAsync("insert into galmeliodcms_taxonomies (contenttypeid, detailsjson) values (@c, @d)", ("c", contentType), ("d", $"[{{\"GS2Id\":{s.First},\"GS2Name\":\"Steel Pipe 1in\",\"FetchID\":4}}]"));
             var taxonomy = Assert.Single((JArray)(await _host.PostAsync("/action/galmelio/transact/items/getrelatedofferwithprice", new { ProductIds = new[] { s.Second }, BacklogTid = contentType }))["Result"]);
             Assert.Equal(s.Second, (long)taxonomy["ItemId"]);
             Assert.Equal(4, (int)taxonomy["Pack"]["PackCount"]);
@@ -140,7 +139,7 @@ namespace Galmelio.Tests.Transact
             long inward = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, tenantid) values ('GRN', 1, @st, @se, @l, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
             long inLine = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, orderitemid, mrpid) values (@d, @i, 2, 0, 0) returning dcitemid", ("d", inward), ("i", s.First));
             long a = await NewStockAsync(s.First, 1, 1), b = await NewStockAsync(s.First, 1, 1);
-            await HostFixture.SqlAsync("update galmeliotransact_stocks set inwarddcitemid = @l where stockid in (@a, @b); insert into galmeliotransact_dcstocks (dcitemid, stockid) values (@l, @a), (@l, @b)", ("l", inLine), ("a", a), ("b", b));
+            await SqlAsync("update galmeliotransact_stocks set inwarddcitemid = @l where stockid in (@a, @b); insert into galmeliotransact_dcstocks (dcitemid, stockid) values (@l, @a), (@l, @b)", ("l", inLine), ("a", a), ("b", b));
 
             // The user works at branch 41 (its contact's default branch).
             long user = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid) values ('Storekeeper', 41) returning contactid");
@@ -148,15 +147,15 @@ namespace Galmelio.Tests.Transact
             var deleted = await _host.PostAsync($"/action/galmelio/transact/dc/deleteitemserialnoasync?dcitemid={inLine}&stockid={a}", new { }, user);
 
             Assert.Equal("SerialNo Deleted Successfully", (string)deleted["Message"]);
-            Assert.Equal($"11|0|{user}|41", (string)await HostFixture.SqlAsync("select stockstatusid || '|' || inwarddcitemid || '|' || currentinchargeid || '|' || currentwarehouseid from galmeliotransact_stocks where stockid = @b", ("b", b)));
+            Assert.Equal($"11|0|{user}|41", (string)await SqlAsync("select stockstatusid || '|' || inwarddcitemid || '|' || currentinchargeid || '|' || currentwarehouseid from galmeliotransact_stocks where stockid = @b", ("b", b)));
             Assert.Equal(11, Convert.ToInt32(await KindOfStockStageAsync(b)));
-            Assert.Equal(b.ToString(), Convert.ToString(await HostFixture.SqlAsync("select string_agg(stockid::text, ',') from galmeliotransact_dcstocks where dcitemid = @l", ("l", inLine))));
+            Assert.Equal(b.ToString(), Convert.ToString(await SqlAsync("select string_agg(stockid::text, ',') from galmeliotransact_dcstocks where dcitemid = @l", ("l", inLine))));
 
             // A box on an outward transfer line: the box and its serials go back, out for delivery, to the user's branch.
             long outward = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, istransfer, stageid, seriesid, lobid, shipfromaddressid, tenantid) values ('DC', 2, true, @st, @se, @l, 33, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
             long outLine = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, scannedqty, orderitemid, mrpid) values (@d, @i, 2, 2, 0, 0) returning dcitemid", ("d", outward), ("i", s.First));
             long box = await NewStockAsync(s.First, 2, 5), inBox = await NewStockAsync(s.First, 1, 5), loose = await NewStockAsync(s.First, 1, 5);
-            await HostFixture.SqlAsync("update galmeliotransact_stocks set outwarddcitemid = @l where stockid in (@x, @y, @z); update galmeliotransact_stocks set currentparentid = @x where stockid = @y; " +
+            await SqlAsync("update galmeliotransact_stocks set outwarddcitemid = @l where stockid in (@x, @y, @z); update galmeliotransact_stocks set currentparentid = @x where stockid = @y; " +
                 "insert into galmeliotransact_dcstocks (dcitemid, stockid) values (@l, @x), (@l, @y), (@l, @z)", ("l", outLine), ("x", box), ("y", inBox), ("z", loose));
 
             var boxDeleted = await _host.PostAsync("/action/galmelio/transact/dc/deleteserialno", new { DCItemId = outLine, StockId = box }, user);
@@ -164,11 +163,11 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Serial Numbers Deleted Successfully", (string)boxDeleted["Message"]);
             foreach (var stock in new[] { box, inBox })
             {
-                Assert.Equal("10|0|41", (string)await HostFixture.SqlAsync("select stockstatusid || '|' || outwarddcitemid || '|' || currentwarehouseid from galmeliotransact_stocks where stockid = @s", ("s", stock)));
+                Assert.Equal("10|0|41", (string)await SqlAsync("select stockstatusid || '|' || outwarddcitemid || '|' || currentwarehouseid from galmeliotransact_stocks where stockid = @s", ("s", stock)));
                 Assert.Equal(10, Convert.ToInt32(await KindOfStockStageAsync(stock)));
             }
-            Assert.Equal(loose.ToString(), Convert.ToString(await HostFixture.SqlAsync("select string_agg(stockid::text, ',') from galmeliotransact_dcstocks where dcitemid = @l", ("l", outLine))));
-            Assert.Equal(1m, (decimal)await HostFixture.SqlAsync("select scannedqty from galmeliotransact_dcitems where dcitemid = @l", ("l", outLine)));
+            Assert.Equal(loose.ToString(), Convert.ToString(await SqlAsync("select string_agg(stockid::text, ',') from galmeliotransact_dcstocks where dcitemid = @l", ("l", outLine))));
+            Assert.Equal(1m, (decimal)await SqlAsync("select scannedqty from galmeliotransact_dcitems where dcitemid = @l", ("l", outLine)));
         }
 
         [Fact]
@@ -180,15 +179,15 @@ namespace Galmelio.Tests.Transact
             long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, istransfer, stageid, seriesid, lobid, shipfromaddressid, tenantid) values ('DC', 2, true, @st, @se, @l, 33, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
             long line = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, scannedqty, orderitemid, mrpid) values (@d, @i, 1, 1, 0, 0) returning dcitemid", ("d", dc), ("i", s.First));
             long stock = await NewStockAsync(s.First, 1, 10);
-            await HostFixture.SqlAsync("update galmeliotransact_stocks set outwarddcitemid = @l where stockid = @s; insert into galmeliotransact_dcstocks (dcitemid, stockid) values (@l, @s)", ("l", line), ("s", stock));
+            await SqlAsync("update galmeliotransact_stocks set outwarddcitemid = @l where stockid = @s; insert into galmeliotransact_dcstocks (dcitemid, stockid) values (@l, @s)", ("l", line), ("s", stock));
 
             var changed = await _host.PostAsync($"/action/galmelio/transact/dc/ChangeSerialNoStage?dcitemid={line}&dcid={dc}&dctypeid=2&istransfer=true", new { });
 
             Assert.Equal("SerialNo Deleted Successfully", (string)changed["Message"]);
-            Assert.Equal("5|0|33", (string)await HostFixture.SqlAsync("select stockstatusid || '|' || outwarddcitemid || '|' || currentwarehouseid from galmeliotransact_stocks where stockid = @s", ("s", stock)));
+            Assert.Equal("5|0|33", (string)await SqlAsync("select stockstatusid || '|' || outwarddcitemid || '|' || currentwarehouseid from galmeliotransact_stocks where stockid = @s", ("s", stock)));
             Assert.Equal(5, Convert.ToInt32(await KindOfStockStageAsync(stock)));
-            Assert.Null(await HostFixture.SqlAsync("select 1 from galmeliotransact_dcstocks where dcitemid = @l", ("l", line)));
-            Assert.Equal(0m, (decimal)await HostFixture.SqlAsync("select scannedqty from galmeliotransact_dcitems where dcitemid = @l", ("l", line)));
+            Assert.Null(await SqlAsync("select 1 from galmeliotransact_dcstocks where dcitemid = @l", ("l", line)));
+            Assert.Equal(0m, (decimal)await SqlAsync("select scannedqty from galmeliotransact_dcitems where dcitemid = @l", ("l", line)));
         }
 
         [Fact]
@@ -199,20 +198,20 @@ namespace Galmelio.Tests.Transact
             long grnApp = await AppAsync("Galmelio_Extension_Transact_GRN_App_GRN", "galmeliotransact_dcs", "dcid");
             await EnsureStageAsync(dcApp, 4);
             await EnsureStageAsync(grnApp, 0);
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm', 'galmeliotransact_dcs', 'dcid', @a " +
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm', 'galmeliotransact_dcs', 'dcid', @a " +
                 "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm')", ("a", grnApp));
-            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'GRN', 'GRN-', 1, 4, @a, 1, 1 " +
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'GRN', 'GRN-', 1, 4, @a, 1, 1 " +
                 "where not exists (select 1 from unibase_series where installedappid = @a)", ("a", grnApp));
             long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, istransfer, stageid, seriesid, lobid, shipfromaddressid, shiptoaddressid, companyid, orderid, versionguid, tenantid) " +
                 "values ('DC', 2, true, @st, @se, @l, 32, 31, 5, 0, @g, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("g", Guid.NewGuid().ToString()));
-            await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, out_deliveredqty, uprice, orderitemid, mrpid) values (@d, @i, 2, 2, 120, 0, 0)", ("d", dc), ("i", s.First));
+            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, out_deliveredqty, uprice, orderitemid, mrpid) values (@d, @i, 2, 2, 120, 0, 0)", ("d", dc), ("i", s.First));
 
             for (int i = 0; i < 2; i++)
                 Assert.Equal("GRN Saved Successfully", (string)(await _host.PostAsync("/action/galmelio/transact/dc/savegrn", new { DcId = dc }))["Message"]);
 
-            Assert.Equal(4, Convert.ToInt32(await HostFixture.SqlAsync("select ss.refstatusid from galmeliotransact_dcs d join unibase_stages st on st.stageid = d.stageid join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where d.dcid = @d", ("d", dc))));
+            Assert.Equal(4, Convert.ToInt32(await SqlAsync("select ss.refstatusid from galmeliotransact_dcs d join unibase_stages st on st.stageid = d.stageid join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where d.dcid = @d", ("d", dc))));
             Assert.Equal(1L, await IdAsync("select count(*) from galmeliotransact_dcs where refdcid = @d", ("d", dc)));
-            Assert.Equal($"1|31|32|5|{s.First}|2.0000|120.0000", (string)await HostFixture.SqlAsync(
+            Assert.Equal($"1|31|32|5|{s.First}|2.0000|120.0000", (string)await SqlAsync(
                 "select g.dctypeid || '|' || g.shiptoaddressid || '|' || g.shipfromaddressid || '|' || g.organizationid || '|' || i.itemid || '|' || i.in_quantity || '|' || i.uprice " +
                 "from galmeliotransact_dcs g join galmeliotransact_dcitems i on i.dcid = g.dcid where g.refdcid = @d", ("d", dc)));
         }
@@ -225,7 +224,7 @@ namespace Galmelio.Tests.Transact
             await EnsureStageAsync(dcApp, 4);
             long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, installedappid, versionguid, tenantid) values ('DC', 1, @st, @se, @l, @a, @g, 1) returning dcid",
                 ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("a", dcApp), ("g", Guid.NewGuid().ToString()));
-            await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, orderitemid, mrpid) values (@d, @i, 1, 0, 0)", ("d", dc), ("i", s.First));
+            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, orderitemid, mrpid) values (@d, @i, 1, 0, 0)", ("d", dc), ("i", s.First));
 
             var result = await _host.PostAsync("/action/galmelio/transact/dc/generatecouponforsno", new { DcId = dc });
 
@@ -237,21 +236,21 @@ namespace Galmelio.Tests.Transact
         public async Task GenerateCouponForSNo_gives_each_serial_of_a_serial_numbered_line_a_coupon_of_the_offer_with_the_slabs_lucky_share()
         {
             var s = await NewItemsAsync();
-            await HostFixture.SqlAsync("update galmeliotransact_products set enableserialno = true, seriestypeid = 3 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
+            await SqlAsync("update galmeliotransact_products set enableserialno = true, seriestypeid = 3 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
             long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
             await EnsureStageAsync(dcApp, 4);
             await EnsureStageAsync(await AppAsync("Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers", "galmeliotransact_stocks", "stockid"), 1);
             // The coupon form (one for the suite) on the coupons table, and an active series of its app.
             long couponApp = await AppAsync("Galmelio_Paybacks_Coupons_Coupons_App_Coupons", "galmeliopaybacks_coupons", "couponid");
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, forminstalledappid, tenantid) select 'Galmelio_Paybacks_Apps_Coupons_CreateCoupon', @a, 1 where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Paybacks_Apps_Coupons_CreateCoupon')", ("a", couponApp));
-            await HostFixture.SqlAsync("update unibase_forms set tablename = 'galmeliopaybacks_coupons', pkcolumn = 'couponid' where uniquename = 'Galmelio_Paybacks_Apps_Coupons_CreateCoupon' and tablename is null");
-            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, statusid, installedappid) select 'Coupons', 'CPN-', 1, 6, 1, 1, f.forminstalledappid from unibase_forms f " +
+            await SqlAsync("insert into unibase_forms (uniquename, forminstalledappid, tenantid) select 'Galmelio_Paybacks_Apps_Coupons_CreateCoupon', @a, 1 where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Paybacks_Apps_Coupons_CreateCoupon')", ("a", couponApp));
+            await SqlAsync("update unibase_forms set tablename = 'galmeliopaybacks_coupons', pkcolumn = 'couponid' where uniquename = 'Galmelio_Paybacks_Apps_Coupons_CreateCoupon' and tablename is null");
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, statusid, installedappid) select 'Coupons', 'CPN-', 1, 6, 1, 1, f.forminstalledappid from unibase_forms f " +
                 "where f.uniquename = 'Galmelio_Paybacks_Apps_Coupons_CreateCoupon' and not exists (select 1 from unibase_series x where x.installedappid = f.forminstalledappid and x.statusid = 1)");
             // A running offer whose plan holds the item: a slab of base 100, discount 20 and a lucky 50 for half the serials.
             long offer = await IdAsync("insert into galmeliotransact_offers (offername, fromdate, todate, tenantid, statusid) values ('Coupons', now() - interval '10 days', now() + interval '10 days', 1, 1) returning offerid");
             long plan = await IdAsync("insert into galmeliotransact_plans (offerid, planname, tenantid, statusid) values (@o, 'Lucky Plan', 1, 1) returning planid", ("o", offer));
-            await HostFixture.SqlAsync("insert into galmeliotransact_planitems (planid, itemid, tenantid, statusid) values (@p, @i, 1, 1)", ("p", plan), ("i", s.First));
-            await HostFixture.SqlAsync("insert into galmeliotransact_planvolumes (planid, payoutvalue, payoutpercent, opayoutvalue, opayoutpercent, tenantid, statusid) values (@p, 100, 20, 50, 50, 1, 1)", ("p", plan));
+            await SqlAsync("insert into galmeliotransact_planitems (planid, itemid, tenantid, statusid) values (@p, @i, 1, 1)", ("p", plan), ("i", s.First));
+            await SqlAsync("insert into galmeliotransact_planvolumes (planid, payoutvalue, payoutpercent, opayoutvalue, opayoutpercent, tenantid, statusid) values (@p, 100, 20, 50, 50, 1, 1)", ("p", plan));
             long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, installedappid, dcdate, versionguid, tenantid) values ('DC', 1, @st, @se, @l, @a, now(), @g, 1) returning dcid",
                 ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("a", dcApp), ("g", Guid.NewGuid().ToString()));
             long line = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, orderitemid, mrpid) values (@d, @i, 2, 0, 0) returning dcitemid", ("d", dc), ("i", s.First));
@@ -267,7 +266,7 @@ namespace Galmelio.Tests.Transact
             for (int i = 0; i < 50 && coupons != "SN1-" + s.Tag + ":170.00:50.00|SN2-" + s.Tag + ":120.00:0.00"; i++)
             {
                 await Task.Delay(200);
-                coupons = (string)await HostFixture.SqlAsync("select string_agg(ref1 || ':' || couponvalue || ':' || luckycouponvalue, '|' order by ref1) from galmeliopaybacks_coupons where planid = @p", ("p", plan));
+                coupons = (string)await SqlAsync("select string_agg(ref1 || ':' || couponvalue || ':' || luckycouponvalue, '|' order by ref1) from galmeliopaybacks_coupons where planid = @p", ("p", plan));
             }
             Assert.Equal("SN1-" + s.Tag + ":170.00:50.00|SN2-" + s.Tag + ":120.00:0.00", coupons);
             Assert.Equal(2L, await IdAsync("select count(*) from galmeliotransact_stocks where stockid in (@a, @b) and stockstatusid = 1", ("a", first), ("b", second)));
@@ -297,7 +296,7 @@ namespace Galmelio.Tests.Transact
             long state = await IdAsync("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country));
             long district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state));
             long city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid) values ('Kochi', @d) returning cityid", ("d", district));
-            await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname) values (@c, 'Acme'); insert into galmeliocrm_companies (companyid, companyname) values (@c, 'Acme'); " +
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname) values (@c, 'Acme'); insert into galmeliocrm_companies (companyid, companyname) values (@c, 'Acme'); " +
                 "insert into galmeliocrm_contactaddress (contactaddressid, addressname, cityid) values (@b, 'Warehouse', @ci); insert into galmeliocrm_branches (branchid, shortcode, companyid) values (@b, @code, @c)",
                 ("c", company), ("b", branch), ("ci", city), ("code", code));
             return (branch, company);
@@ -307,7 +306,7 @@ namespace Galmelio.Tests.Transact
         public async Task Item_availability_reads_count_the_delivered_inward_less_outward_quantity_at_the_branch()
         {
             var s = await NewItemsAsync();
-            await HostFixture.SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
+            await SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
             long mrp = await IdAsync("insert into galmeliotransact_mrps (itemid, mrp, fromdate) values (@i, 150, '2024-01-01') returning mrpid", ("i", s.First));
             long branch = await NewOutOfSequenceIdAsync();
             await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 10, mrp);
@@ -341,7 +340,7 @@ namespace Galmelio.Tests.Transact
         public async Task VoidDC_voids_an_outward_challan_and_refuses_an_inward_one_whose_stock_went_out()
         {
             var s = await NewItemsAsync();
-            await HostFixture.SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
+            await SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
             long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
             await EnsureStageAsync(dcApp, 5);
             long branch = await NewOutOfSequenceIdAsync();
@@ -354,8 +353,8 @@ namespace Galmelio.Tests.Transact
             var voided = await _host.PostAsync($"/action/galmelio/transact/dcs/voiddc?dcid={outward.Dc}&isinvoice=false", new { });
 
             Assert.Equal("Success", (string)voided["Message"]);
-            Assert.Equal(5, Convert.ToInt32(await HostFixture.SqlAsync("select ss.refstatusid from galmeliotransact_dcs d join unibase_stages st on st.stageid = d.stageid join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where d.dcid = @d", ("d", outward.Dc))));
-            Assert.Equal(4, Convert.ToInt32(await HostFixture.SqlAsync("select dcitemstatusid from galmeliotransact_dcitems where dcitemid = @l", ("l", outward.Line))));
+            Assert.Equal(5, Convert.ToInt32(await SqlAsync("select ss.refstatusid from galmeliotransact_dcs d join unibase_stages st on st.stageid = d.stageid join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where d.dcid = @d", ("d", outward.Dc))));
+            Assert.Equal(4, Convert.ToInt32(await SqlAsync("select dcitemstatusid from galmeliotransact_dcitems where dcitemid = @l", ("l", outward.Line))));
             Assert.Equal(4m, (decimal)(await _host.GetAsync($"/select/galmelio/transact/items/getavailableqty?itemid={s.First}&branchid={branch}&isclaim=false&isdcqty=false"))["Result"]);
         }
 
@@ -373,18 +372,18 @@ namespace Galmelio.Tests.Transact
 
             var one = await _host.PostAsync($"/action/galmelio/transact/dc/stockreservationstatus?dcid={first.Dc}&dcitemid={first.Line}", new { });
             Assert.Equal("StockReserved status changed successfully", (string)one["Message"]);
-            Assert.Equal(4, Convert.ToInt32(await HostFixture.SqlAsync("select dcitemstatusid from galmeliotransact_dcitems where dcitemid = @l", ("l", first.Line))));
-            Assert.Equal(2, Convert.ToInt32(await HostFixture.SqlAsync(kind, ("d", first.Dc))));
+            Assert.Equal(4, Convert.ToInt32(await SqlAsync("select dcitemstatusid from galmeliotransact_dcitems where dcitemid = @l", ("l", first.Line))));
+            Assert.Equal(2, Convert.ToInt32(await SqlAsync(kind, ("d", first.Dc))));
 
             await _host.PostAsync($"/action/galmelio/transact/dc/stockreservationstatus?dcid={first.Dc}&dcitemid={second}", new { });
-            Assert.Equal(5, Convert.ToInt32(await HostFixture.SqlAsync(kind, ("d", first.Dc))));
+            Assert.Equal(5, Convert.ToInt32(await SqlAsync(kind, ("d", first.Dc))));
         }
 
         [Fact]
         public async Task DC_form_item_reads_give_the_lines_and_the_item_with_the_quantity_available_at_the_branch()
         {
             var s = await NewItemsAsync();
-            await HostFixture.SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
+            await SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
             long branch = await NewOutOfSequenceIdAsync();
             await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 6);
             var outward = await NewChallanAsync(s, 2, branch, "2024-04-02", s.First, 2);
@@ -403,20 +402,20 @@ namespace Galmelio.Tests.Transact
         public async Task Reconciliation_forms_list_the_LOBs_stock_items_with_their_available_quantity_and_purchase_price()
         {
             var s = await NewItemsAsync();
-            await HostFixture.SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i); " +
+            await SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i); " +
                 "update galmeliotransact_items set packsize = 1, packcount = 1 where itemid in (@i, @j)", ("i", s.First), ("j", s.Second));
             long branch = await NewOutOfSequenceIdAsync();
             await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 5);
-            await HostFixture.SqlAsync("update galmeliotransact_dcs set shiptoaddressid = @b where shipbranchid = @b", ("b", branch));
+            await SqlAsync("update galmeliotransact_dcs set shiptoaddressid = @b where shipbranchid = @b", ("b", branch));
             long list = await IdAsync("insert into galmeliotransact_pricelists (pricelistname, lobid, statusid, pricelistdate) values ('Buy', @l, 1, '2024-03-01') returning pricelistid", ("l", s.Lob));
-            await HostFixture.SqlAsync("insert into galmeliotransact_pricevalues (pricelistid, itemid, listprice, purchaseprice) values (@p, @i, 130, 95)", ("p", list), ("i", s.First));
+            await SqlAsync("insert into galmeliotransact_pricevalues (pricelistid, itemid, listprice, purchaseprice) values (@p, @i, 130, 95)", ("p", list), ("i", s.First));
             long rec = await IdAsync("insert into galmeliotransact_itemsrecs (stageid, lobid, branchid, tenantid) values (@st, @l, @b, 1) returning itemrecid", ("st", s.Stage), ("l", s.Lob), ("b", branch));
 
             var posted = await _host.PostAsync("/form/Galmelio.Transact.Inventory.ItemReconciliation.ItemReconciliationPostActionProvider",
                 new { defaultPKValue = rec, requestObject = new { RequestObj = new { branchid = branch, lobid = s.Lob, recdate = "2024-04-30" } } });
 
             Assert.Equal(rec, (long)posted["Result"]["PkValue"]);
-            Assert.Equal($"{s.First}:5.0000:95.0000:false,{s.Second}:0.0000:0.0000:false", (string)await HostFixture.SqlAsync(
+            Assert.Equal($"{s.First}:5.0000:95.0000:false,{s.Second}:0.0000:0.0000:false", (string)await SqlAsync(
                 "select string_agg(itemid || ':' || avalqty || ':' || price || ':' || isreconcil, ',' order by itemid) from galmeliotransact_itemsrecsdetails where itemrecid = @r", ("r", rec)));
 
             // The portability form makes the reconciliation of a new reference and fills the line's stock and price.
@@ -434,16 +433,16 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewItemsAsync();
             long kit = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, statusid, tenantid) select 'Pipe Kit', @k, productid, 1, 1 from galmeliotransact_items where itemid = @i returning itemid", ("k", "KIT-" + s.Tag), ("i", s.First));
-            await HostFixture.SqlAsync("insert into galmeliotransact_itembom (parentitemid, childitemid, quantity) values (@k, @a, 2), (@k, @b, 1)", ("k", kit), ("a", s.First), ("b", s.Second));
+            await SqlAsync("insert into galmeliotransact_itembom (parentitemid, childitemid, quantity) values (@k, @a, 2), (@k, @b, 1)", ("k", kit), ("a", s.First), ("b", s.Second));
             // The latest list is looked up on line of business 1 (PriceListManager.GetLatestPriceListAsync).
             long list = await IdAsync("insert into galmeliotransact_pricelists (pricelistname, lobid, statusid, pricelistdate) values ('May', 1, 1, '2099-05-01') returning pricelistid");
-            await HostFixture.SqlAsync("insert into galmeliotransact_pricevalues (pricelistid, itemid, listprice) values (@p, @a, 100), (@p, @b, 50), (@p, @k, 0)", ("p", list), ("a", s.First), ("b", s.Second), ("k", kit));
+            await SqlAsync("insert into galmeliotransact_pricevalues (pricelistid, itemid, listprice) values (@p, @a, 100), (@p, @b, 50), (@p, @k, 0)", ("p", list), ("a", s.First), ("b", s.Second), ("k", kit));
 
             var saved = await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.BoMItemActionProvider",
                 new { defaultPKValue = 1, requestObject = new { DocParameters = new object[0], RequestObj = new { parentitemid = kit, childitemid = s.First } } });
 
             Assert.Equal("BOM Item Saved Successfully", (string)saved["Message"]);
-            Assert.Equal(250m, (decimal)await HostFixture.SqlAsync("select listprice from galmeliotransact_pricevalues where pricelistid = @p and itemid = @k", ("p", list), ("k", kit)));
+            Assert.Equal(250m, (decimal)await SqlAsync("select listprice from galmeliotransact_pricevalues where pricelistid = @p and itemid = @k", ("p", list), ("k", kit)));
         }
 
         [Fact]
@@ -452,7 +451,7 @@ namespace Galmelio.Tests.Transact
             var s = await NewItemsAsync();
             var prefix = "W" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();
             long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Serials', @p, 1, 3, 1) returning seriesid", ("p", prefix));
-            await HostFixture.SqlAsync("insert into galmeliotransact_serialnumbersettings (itemid, snoseriesid, seriestypeid, enableserialno, stageid) values (@i, @s, 3, true, @st)", ("i", s.First), ("s", series), ("st", s.Stage));
+            await SqlAsync("insert into galmeliotransact_serialnumbersettings (itemid, snoseriesid, seriestypeid, enableserialno, stageid) values (@i, @s, 3, true, @st)", ("i", s.First), ("s", series), ("st", s.Stage));
             long branch = await NewOutOfSequenceIdAsync();
             var inward = await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 2);
 
@@ -463,7 +462,7 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal("You will get notification once serial numbers generated", (string)result["Message"]);
-            Assert.Equal($"{prefix}001,{prefix}002", (string)await HostFixture.SqlAsync(
+            Assert.Equal($"{prefix}001,{prefix}002", (string)await SqlAsync(
                 "select string_agg(st.serialno, ',' order by st.serialno) from galmeliotransact_dcstocks ds join galmeliotransact_stocks st on st.stockid = ds.stockid where ds.dcitemid = @l and st.currentwarehouseid = @b",
                 ("l", inward.Line), ("b", branch)));
         }
@@ -476,27 +475,27 @@ namespace Galmelio.Tests.Transact
             long grnApp = await AppAsync("Galmelio_Extension_Transact_GRN_App_GRN", "galmeliotransact_dcs", "dcid");
             await EnsureStageAsync(dcApp, 20);
             await EnsureStageAsync(grnApp, 0);
-            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'Draft', @s, 1 where not exists (select 1 from unibase_stages where installedappid = @a and stagename = 'Draft')",
-                ("a", grnApp), ("s", await HostFixture.StageStatusAsync(1)));
-            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'DC', 'DC-', 1, 4, @a, 1, 1 where not exists (select 1 from unibase_series where installedappid = @a)", ("a", dcApp));
-            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'GRN', 'GRN-', 1, 4, @a, 1, 1 where not exists (select 1 from unibase_series where installedappid = @a)", ("a", grnApp));
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm', 'galmeliotransact_dcs', 'dcid', @a " +
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'Draft', @s, 1 where not exists (select 1 from unibase_stages where installedappid = @a and stagename = 'Draft')",
+                ("a", grnApp), ("s", await StageStatusAsync(1)));
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'DC', 'DC-', 1, 4, @a, 1, 1 where not exists (select 1 from unibase_series where installedappid = @a)", ("a", dcApp));
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'GRN', 'GRN-', 1, 4, @a, 1, 1 where not exists (select 1 from unibase_series where installedappid = @a)", ("a", grnApp));
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm', 'galmeliotransact_dcs', 'dcid', @a " +
                 "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm')", ("a", grnApp));
             long from = await NewOutOfSequenceIdAsync(), to = await NewOutOfSequenceIdAsync();
 
             var pre = (await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.InternalTransferPreActionProvider",
                 new { defaultPKValue = 0, requestObject = new { dctypeid = 11, istransfer = true, lobid = s.Lob, shipfromaddressid = from, seriesid = "" } }))["Result"]["Obj"];
-            Assert.Equal(20, Convert.ToInt32(await HostFixture.SqlAsync("select ss.refstatusid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.stageid = @s", ("s", (long)pre["stageid"]))));
+            Assert.Equal(20, Convert.ToInt32(await SqlAsync("select ss.refstatusid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.stageid = @s", ("s", (long)pre["stageid"]))));
             Assert.Equal(dcApp, await IdAsync("select installedappid from unibase_series where seriesid = @s", ("s", (long)pre["seriesid"])));
 
             long transfer = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, istransfer, stageid, seriesid, lobid, shipfromaddressid, shiptoaddressid, companyid, orderid, installedappid, versionguid, tenantid) " +
                 "values ('PDC', 11, true, @st, @se, @l, @f, @t, 5, 0, @a, @g, 1) returning dcid", ("st", (long)pre["stageid"]), ("se", (long)pre["seriesid"]), ("l", s.Lob), ("f", from), ("t", to), ("a", dcApp), ("g", Guid.NewGuid().ToString()));
-            await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, out_deliveredqty, mrpid, orderitemid) values (@d, @i, 3, 3, 0, 0)", ("d", transfer), ("i", s.First));
+            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, out_deliveredqty, mrpid, orderitemid) values (@d, @i, 3, 3, 0, 0)", ("d", transfer), ("i", s.First));
 
             var post = await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.InternalTransferPostActionProvider", new { defaultPKValue = transfer, requestObject = new { } });
 
             Assert.Equal("Success", (string)post["Message"]);
-            Assert.Equal($"1|{to}|{from}|Draft|{s.First}", (string)await HostFixture.SqlAsync(
+            Assert.Equal($"1|{to}|{from}|Draft|{s.First}", (string)await SqlAsync(
                 "select g.dctypeid || '|' || g.shiptoaddressid || '|' || g.shipfromaddressid || '|' || st.stagename || '|' || i.itemid from galmeliotransact_dcs g " +
                 "join unibase_stages st on st.stageid = g.stageid join galmeliotransact_dcitems i on i.dcid = g.dcid where g.refdcid = @d", ("d", transfer)));
         }
@@ -506,7 +505,7 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewItemsAsync();
             var (branch, company) = await NewWarehouseAsync("I" + s.Tag);
-            await HostFixture.SqlAsync("update galmeliotransact_items set packsize = 1, packcount = 1 where itemid = @i", ("i", s.First));
+            await SqlAsync("update galmeliotransact_items set packsize = 1, packcount = 1 where itemid = @i", ("i", s.First));
             long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices", "invoiceid");
             long org = await IdAsync("insert into galmeliocrm_contacts (contactname, contacttypeid) values ('Buyer', 2) returning contactid");
             long buyer = await IdAsync("insert into galmeliocrm_contactaddress (contactid, addressname) values (@o, 'Buyer HQ') returning contactaddressid", ("o", org));
@@ -514,14 +513,14 @@ namespace Galmelio.Tests.Transact
             long invoice = await IdAsync("insert into galmeliotransact_journals (journaldate, refdate, journalno, refno, totalamount, journaltypeid, contactid, branchid, tenantid) values ('2024-05-01', '2024-05-01', 'INV', @r, 1000, @t, @o, @b, 1) returning journalid",
                 ("r", "R-" + s.Tag), ("t", type), ("o", org), ("b", branch));
             long salesPerson = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Sam Sales') returning contactid");
-            await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, installedappid, stageid, invoicetypeid, lobid, organizationid, salespersonid, billfromaddressid, billtoaddressid, shipfromaddressid, shiptoaddressid, versionguid, tenantid, createddate) " +
+            await SqlAsync("insert into galmeliotransact_invoices (invoiceid, installedappid, stageid, invoicetypeid, lobid, organizationid, salespersonid, billfromaddressid, billtoaddressid, shipfromaddressid, shiptoaddressid, versionguid, tenantid, createddate) " +
                 "values (@i, @a, @st, 1, @l, @o, @sp, @b, @c, @b, @c, @g, 1, now())", ("i", invoice), ("a", app), ("st", s.Stage), ("l", s.Lob), ("o", org), ("sp", salesPerson), ("b", branch), ("c", buyer), ("g", Guid.NewGuid().ToString()));
             long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername) values ('Sales') returning ledgerid");
             long tax = await IdAsync("insert into galmeliotransact_taxgroups (taxgroupname, rate) values ('GST 18', 18) returning taxgroupid");
             long entry = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, taxgroupid) values (@j, @l, @t) returning journalentryid", ("j", invoice), ("l", ledger), ("t", tax));
-            await HostFixture.SqlAsync("insert into galmeliotransact_invoiceterms (invoicetermid, invoiceid, description, totalamount, ledgerid) values (@e, @i, 'Sales', 1000, @l)", ("e", entry), ("i", invoice), ("l", ledger));
+            await SqlAsync("insert into galmeliotransact_invoiceterms (invoicetermid, invoiceid, description, totalamount, ledgerid) values (@e, @i, 'Sales', 1000, @l)", ("e", entry), ("i", invoice), ("l", ledger));
             long line = await IdAsync("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice, rowtotal) values (@e, @i, 10, 100, 1000) returning journalitemid", ("e", entry), ("i", s.First));
-            await HostFixture.SqlAsync("insert into galmeliotransact_invoiceitems (invoiceitemid, rowno) values (@l, '1')", ("l", line));
+            await SqlAsync("insert into galmeliotransact_invoiceitems (invoiceitemid, rowno) values (@l, '1')", ("l", line));
 
             var details = (await _host.GetAsync($"/select/galmelio/transact/dc/getinvoicedetails?invoiceid={invoice}&dctypeid=2"))["Result"];
             Assert.Equal(company, (long)details["CompanyId"]);
@@ -546,9 +545,9 @@ namespace Galmelio.Tests.Transact
             long first = await IdAsync("insert into galmeliotransact_productiontemplate (bomitemid, template) values (@i, 'A') returning bomtemplateid", ("i", s.First));
             long second = await IdAsync("insert into galmeliotransact_productiontemplate (bomitemid, template) values (@i, 'B') returning bomtemplateid", ("i", s.First));
             const string operation = "insert into galmeliotransact_operations (operationmasterid, bomtemplateid, operationindex, workstation_text, resourceid, time, cost, costperhour) values (@m, @t, @x, 'Saw', @e, '2', 40, @c)";
-            await HostFixture.SqlAsync(operation, ("m", cutting), ("t", first), ("x", 1), ("e", employee), ("c", 20m));
-            await HostFixture.SqlAsync(operation, ("m", welding), ("t", first), ("x", 2), ("e", employee), ("c", 30m));
-            await HostFixture.SqlAsync(operation, ("m", welding), ("t", second), ("x", 1), ("e", employee), ("c", 35m));
+            await SqlAsync(operation, ("m", cutting), ("t", first), ("x", 1), ("e", employee), ("c", 20m));
+            await SqlAsync(operation, ("m", welding), ("t", first), ("x", 2), ("e", employee), ("c", 30m));
+            await SqlAsync(operation, ("m", welding), ("t", second), ("x", 1), ("e", employee), ("c", 35m));
 
             var all = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/getoperationsbybom?bomitemid={s.First}"))["Result"];
             Assert.Equal(3, all.Count);
@@ -562,7 +561,7 @@ namespace Galmelio.Tests.Transact
         public async Task Order_item_reads_offer_the_items_of_the_search_term_of_their_inventory_types_with_their_units()
         {
             var s = await NewItemsAsync();
-            await HostFixture.SqlAsync("update galmeliotransact_items set isdigitalshelf = 1, sellable = true, installedappid = 0 where itemid in (@a, @b); " +
+            await SqlAsync("update galmeliotransact_items set isdigitalshelf = 1, sellable = true, installedappid = 0 where itemid in (@a, @b); " +
                 "update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @a)", ("a", s.First), ("b", s.Second));
             var order = new { LobId = s.Lob, SearchTerm = s.Tag, OrderType = 1, Page = 1, Rows = 10 };
 
@@ -575,7 +574,7 @@ namespace Galmelio.Tests.Transact
 
             // The variants read offers the service, receivable/payable and fixed-asset items only.
             Assert.Empty((JArray)(await _host.PostAsync("/action/galmelio/transact/items/getvariantsfororder", order))["Result"]);
-            await HostFixture.SqlAsync("update galmeliotransact_products set inventorytypeid = 2 where productid = (select productid from galmeliotransact_items where itemid = @a)", ("a", s.First));
+            await SqlAsync("update galmeliotransact_products set inventorytypeid = 2 where productid = (select productid from galmeliotransact_items where itemid = @a)", ("a", s.First));
             var variants = (JArray)(await _host.PostAsync("/action/galmelio/transact/items/getvariantsfororder", order))["Result"];
             Assert.Equal(new[] { s.First, s.Second }, variants.Select(i => (long)i["ItemId"]).OrderBy(i => i));
         }
@@ -590,15 +589,15 @@ namespace Galmelio.Tests.Transact
                 Assert.Equal("Warranty Setting Saved Successfully", (string)(await _host.PostAsync("/action/galmelio/transact/items/saveitemwarranty", warranty))["Message"]);
 
             Assert.Equal("GalmelioTransact_Items_Warranty_Duration_Number=12,GalmelioTransact_Items_Warranty_Duration_Tenure=Months,GalmelioTransact_Items_Warranty_HasWarranty=True,GalmelioTransact_Items_Warranty_Provider=Maker,Warranty_AppliedFrom=Invoice",
-                (string)await HostFixture.SqlAsync("select string_agg(settingname || '=' || settingvalue, ',' order by settingname) from galmeliotransact_itemsettings where itemid = @i and createdby = 7", ("i", s.First)));
+                (string)await SqlAsync("select string_agg(settingname || '=' || settingvalue, ',' order by settingname) from galmeliotransact_itemsettings where itemid = @i and createdby = 7", ("i", s.First)));
 
             long specification = await IdAsync("insert into galmeliotransact_specifications (specificationname) values ('Diameter') returning specificationid");
-            await HostFixture.SqlAsync("insert into galmeliotransact_specificationitems (specificationid, itemid, description) values (@s, @i, '')", ("s", specification), ("i", s.First));
+            await SqlAsync("insert into galmeliotransact_specificationitems (specificationid, itemid, description) values (@s, @i, '')", ("s", specification), ("i", s.First));
 
             var described = await _host.PostAsync("/action/galmelio/transact/items/saveitemspecificationdescription", new { Items = new[] { new { SpecificationId = specification, Description = "1 inch" } } });
 
             Assert.Equal("Description Added Successfully", (string)described["Message"]);
-            Assert.Equal("1 inch", (string)await HostFixture.SqlAsync("select description from galmeliotransact_specificationitems where specificationid = @s", ("s", specification)));
+            Assert.Equal("1 inch", (string)await SqlAsync("select description from galmeliotransact_specificationitems where specificationid = @s", ("s", specification)));
         }
 
         [Fact]
@@ -610,26 +609,26 @@ namespace Galmelio.Tests.Transact
 
             await _host.PostAsync("/form/" + Galmelio.Transact.Actions.Logistic, new { defaultPKValue = logistic, requestObject = new { logisticid = logistic, LogisticPicker = "[{\"CourierId\":3,\"Price\":250}]" } });
 
-            var booked = await HostFixture.SqlAsync("select courierid || '|' || couriername || '|' || price::numeric(18,2) || '|' || (orderid > 0) || '|' || trackingid from galmeliotransact_logistics where logisticid = @l", ("l", logistic));
+            var booked = await SqlAsync("select courierid || '|' || couriername || '|' || price::numeric(18,2) || '|' || (orderid > 0) || '|' || trackingid from galmeliotransact_logistics where logisticid = @l", ("l", logistic));
             Assert.StartsWith("3|Courier 3|250.00|true|PKR", (string)booked);
         }
 
         [Fact]
         public async Task ItemHSNPre_saves_the_existing_HSN_of_the_code_under_its_tax_slab_and_gives_its_id_to_the_item()
         {
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @u, 'galmeliotransact_hsns', 'hsnid', 1 where not exists (select 1 from unibase_forms where uniquename = @u)",
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @u, 'galmeliotransact_hsns', 'hsnid', 1 where not exists (select 1 from unibase_forms where uniquename = @u)",
                 ("u", "Galmelio_Extension_Transact_HSN_App_HSN_CreateForm"));
             string code = Guid.NewGuid().ToString("N").Substring(0, 8), slabName = "GST 18 " + code;
             long hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode, effectivedate) values (@c, '2023-04-01') returning hsnid", ("c", code));
             long slab = await IdAsync("insert into galmeliotransact_taxslabs (taxslabsname) values (@n) returning taxslabsid", ("n", slabName));
-            await HostFixture.SqlAsync("insert into galmeliotransact_taxslabhsns (taxslabid, hsnid) values (@s, @h)", ("s", slab), ("h", hsn));
+            await SqlAsync("insert into galmeliotransact_taxslabhsns (taxslabid, hsnid) values (@s, @h)", ("s", slab), ("h", hsn));
             var hsnJson = "[{\"HSNCode\":\"" + code + "\",\"EffectiveDate\":\"2024-04-01\",\"TaxSlabName\":\"" + slabName + "\",\"Description\":\"Pipes\"}]";
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.ItemHSNPreAction, new { defaultPKValue = 0, requestObject = new { HSN = hsnJson, itemname = "Pipe" } });
 
             Assert.Equal(hsn, (long)result["Result"]["Obj"]["hsnid"]);
-            Assert.Equal(new DateTime(2024, 4, 1), (DateTime)await HostFixture.SqlAsync("select effectivedate from galmeliotransact_hsns where hsnid = @h", ("h", hsn)));
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_hsns where hsncode = @c", ("c", code))));
+            Assert.Equal(new DateTime(2024, 4, 1), (DateTime)await SqlAsync("select effectivedate from galmeliotransact_hsns where hsnid = @h", ("h", hsn)));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliotransact_hsns where hsncode = @c", ("c", code)));
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Galmelio.Tests.Transact
         /// <summary>An item and one serial of it in the branch, with the given stock status; the serial's text.</summary>
         private static async Task<(long Item, string Serial)> NewSerialAsync(int stockStatus, long branch, long generation = 0)
         {
-            var item = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, size) values (@n, 'L') returning itemid", ("n", "Item " + Guid.NewGuid())));
+            var item = await HostFixture.IdAsync("insert into galmeliotransact_items (itemname, size) values (@n, 'L') returning itemid", ("n", "Item " + Guid.NewGuid()));
             var serial = "SN" + Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant();
             await HostFixture.SqlAsync("insert into galmeliotransact_stocks (itemid, stocktypeid, serialno, stockstatusid, currentwarehouseid, refid, statusid, tenantid) values (@i, 1, @s, @st, @b, @g, 1, 1)",
                 ("i", item), ("s", serial), ("st", stockStatus), ("b", branch), ("g", generation));
@@ -30,8 +30,8 @@ namespace Galmelio.Tests.Transact
         /// <summary>A serial of a new item (with its validation steps) in a stage of that name; the serial's text.</summary>
         private static async Task<string> NewStagedSerialAsync(int stockStatus, int stockType, int validationSteps, string stageName)
         {
-            var item = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, size, itemvalidationsteps) values (@n, 'L', @v) returning itemid", ("n", "Item " + Guid.NewGuid()), ("v", validationSteps)));
-            var stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values (@n, @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("n", stageName)));
+            var item = await HostFixture.IdAsync("insert into galmeliotransact_items (itemname, size, itemvalidationsteps) values (@n, 'L', @v) returning itemid", ("n", "Item " + Guid.NewGuid()), ("v", validationSteps));
+            var stage = await HostFixture.IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values (@n, @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("n", stageName));
             var serial = "SN" + Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant();
             await HostFixture.SqlAsync("insert into galmeliotransact_stocks (itemid, stocktypeid, serialno, stockstatusid, stageid, statusid, tenantid) values (@i, @t, @s, @st, @g, 1, 1)",
                 ("i", item), ("t", stockType), ("s", serial), ("st", stockStatus), ("g", stage));
@@ -107,12 +107,12 @@ namespace Galmelio.Tests.Transact
         public async Task Scans_of_a_coupon_generations_serial_wait_for_its_coupons_to_be_received()
         {
             const string generation = "insert into galmeliopaybacks_coupongenerations (generationno, generatedquantity, quantityreceived, tenantid) values ('CG', 10, @q, 1) returning coupongenerationid";
-            var (item, serial) = await NewSerialAsync(1, 14, Convert.ToInt64(await HostFixture.SqlAsync(generation, ("q", 0))));
+            var (item, serial) = await NewSerialAsync(1, 14, await HostFixture.IdAsync(generation, ("q", 0)));
             var refused = await _host.PostAsync(MasterCodeScan, new { serialno = serial, itemid = item.ToString(), currentwarehouseid = "14" }, ok: false);
             Assert.Equal(serial + "-Cannot use the coupon before receiving coupons", (string)refused["Message"]);
 
             // A serial still to be validated (12) of a generation whose coupons came in is validated by the five-step scan.
-            var (validated, received) = await NewSerialAsync(12, 15, Convert.ToInt64(await HostFixture.SqlAsync(generation, ("q", 10))));
+            var (validated, received) = await NewSerialAsync(12, 15, await HostFixture.IdAsync(generation, ("q", 10)));
             var result = await _host.PostAsync("/scan/" + Galmelio.Transact.Actions.FiveStepScanControl, new { serialno = received, itemid = validated.ToString(), currentwarehouseid = "15" });
             Assert.Equal("Sucess", (string)result["Message"]);
             Assert.Equal(1, Convert.ToInt32(await HostFixture.SqlAsync("select stockstatusid from galmeliotransact_stocks where serialno = @s", ("s", received))));

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -13,9 +14,6 @@ namespace Galmelio.Tests.Transact
         private readonly HostFixture _host;
 
         public InvoicesTests(HostFixture host) { _host = host; }
-
-        private static async Task<long> IdAsync(string sql, params (string, object)[] parameters) =>
-            Convert.ToInt64(await HostFixture.SqlAsync(sql, parameters));
 
         /// <summary>The installed app of the unique name (made once).</summary>
         private static Task<long> AppAsync(string uniqueName, string table) =>
@@ -47,7 +45,7 @@ namespace Galmelio.Tests.Transact
             long id = await IdAsync("insert into galmeliotransact_journals (journaldate, refdate, journalno, refno, totalamount, journaltypeid, contactid, tenantid) " +
                                     "values ('2024-05-01', '2024-05-01', @n, 'R1', 1180, @t, @o, 1) returning journalid", ("n", no), ("t", journaltype), ("o", org));
             string guid = Guid.NewGuid().ToString();
-            await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, installedappid, stageid, invoicetypeid, lobid, organizationid, orgcontactid, salespersonid, duedate, " +
+            await SqlAsync("insert into galmeliotransact_invoices (invoiceid, installedappid, stageid, invoicetypeid, lobid, organizationid, orgcontactid, salespersonid, duedate, " +
                                        "billfromaddressid, billtoaddressid, shipfromaddressid, shiptoaddressid, assessableamount, taxamount, paidamount, versionguid, tenantid, createddate) " +
                                        "values (@i, @a, @s, @ty, @l, @o, @sp, @sa, '2024-05-31', @ad, @ad, @ad, @ad, 1000, 180, @p, @g, 1, now())",
                 ("sa", salesPerson), ("i", id), ("a", app), ("s", stage), ("ty", type), ("l", lob), ("o", org), ("sp", spoc), ("ad", address), ("p", paid), ("g", guid));
@@ -58,9 +56,9 @@ namespace Galmelio.Tests.Transact
             long product = await IdAsync("insert into galmeliotransact_products (hsnid, unitid, inventorytypeid, lobid) values (@h, @u, 1, @l) returning productid", ("h", hsn), ("u", unit), ("l", lob));
             long item = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount) values ('Widget', @s, @p, 1, 1) returning itemid", ("s", "W-" + id), ("p", product));
             long entry = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, taxgroupid) values (@j, @l, @t) returning journalentryid", ("j", id), ("l", ledger), ("t", tax));
-            await HostFixture.SqlAsync("insert into galmeliotransact_invoiceterms (invoicetermid, invoiceid, description, totalamount, ledgerid) values (@e, @i, 'Sales', 1000, @l)", ("e", entry), ("i", id), ("l", ledger));
+            await SqlAsync("insert into galmeliotransact_invoiceterms (invoicetermid, invoiceid, description, totalamount, ledgerid) values (@e, @i, 'Sales', 1000, @l)", ("e", entry), ("i", id), ("l", ledger));
             long line = await IdAsync("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice, rowtotal, description) values (@e, @i, 10, 100, 1000, 'Widgets') returning journalitemid", ("e", entry), ("i", item));
-            await HostFixture.SqlAsync("insert into galmeliotransact_invoiceitems (invoiceitemid, rowno) values (@l, '1')", ("l", line));
+            await SqlAsync("insert into galmeliotransact_invoiceitems (invoiceitemid, rowno) values (@l, '1')", ("l", line));
             return new Invoice(id, org, lob, stage, item, line, guid, no, salesPerson);
         }
 
@@ -90,7 +88,7 @@ namespace Galmelio.Tests.Transact
             long dc = await IdAsync("insert into galmeliotransact_dcs (dcno) values ('DC-1') returning dcid");
             var result = await _host.PostAsync($"/action/galmelio/transact/invoices/Updateconnecteddc?dcid={dc}&invoiceid={invoice.Id}");
             Assert.Equal("Invoice Updated Successfully.", (string)result["Message"]);
-            Assert.Equal(dc, Convert.ToInt64(await HostFixture.SqlAsync("select dcid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id))));
+            Assert.Equal(dc, await IdAsync("select dcid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
 
             var found = await _host.GetAsync($"/select/galmelio/transact/invoices/getinvoicebydc?dcid={dc}");
             Assert.Equal(invoice.Id, (long)found["Result"]["InvoiceId"]);
@@ -102,14 +100,14 @@ namespace Galmelio.Tests.Transact
         {
             var invoice = await InvoiceAsync();
             long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext) values ('Invoice', 'Invoice', '<h1>{{invoiceno}}</h1>') returning templateid");
-            await HostFixture.SqlAsync("update galmeliotransact_invoices set templateid = @t where invoiceid = @i", ("t", template), ("i", invoice.Id));
+            await SqlAsync("update galmeliotransact_invoices set templateid = @t where invoiceid = @i", ("t", template), ("i", invoice.Id));
             long last = await IdAsync("select coalesce(max(reminderid), 0) from unibase_reminders");
             var answer = await _host.GetAsync($"/select/galmelio/transact/invoices/getbulkinvoiceprint?organizationid={invoice.Org}&salespersonid=0&fromdate=2024-05-01&todate=2024-05-31&invoicetype=1");
             Assert.Equal("You will receive a notification once your report is ready to download!", (string)answer["Message"]);
             // The print is made in the background: its reminder carries the PDF's path.
             string url = null;
             for (var i = 0; i < 50 && url == null; i++, await Task.Delay(100))
-                url = (string)await HostFixture.SqlAsync("select reminderurl from unibase_reminders where reminderid > @r and subject = 'Bulk Invoice Print'", ("r", last));
+                url = (string)await SqlAsync("select reminderurl from unibase_reminders where reminderid > @r and subject = 'Bulk Invoice Print'", ("r", last));
             Assert.Matches("/temp/[0-9a-f]{32}/invoice_builkprint.pdf$", url); // in a temporary folder of its own
             Assert.True(System.IO.File.Exists(url));
         }
@@ -121,10 +119,10 @@ namespace Galmelio.Tests.Transact
             var sale = await InvoiceAsync();
             var returned = await InvoiceAsync(type: 3);
             var draft = await InvoiceAsync(refStatus: 1, stageName: "Draft");
-            await HostFixture.SqlAsync("update galmeliotransact_invoices set organizationid = @o, istransferinvoice = false, isobinvoice = false where invoiceid in (@a, @b, @c)",
+            await SqlAsync("update galmeliotransact_invoices set organizationid = @o, istransferinvoice = false, isobinvoice = false where invoiceid in (@a, @b, @c)",
                 ("o", sale.Org), ("a", sale.Id), ("b", returned.Id), ("c", draft.Id));
-            await HostFixture.SqlAsync("update galmeliotransact_journals set journaldate = date_trunc('month', current_date) - interval '1 month' where journalid in (@a, @b, @c)", ("a", sale.Id), ("b", returned.Id), ("c", draft.Id));
-            await HostFixture.SqlAsync("update galmeliotransact_journalitems set quantity = 4 where journalitemid = @l", ("l", returned.ItemLine));
+            await SqlAsync("update galmeliotransact_journals set journaldate = date_trunc('month', current_date) - interval '1 month' where journalid in (@a, @b, @c)", ("a", sale.Id), ("b", returned.Id), ("c", draft.Id));
+            await SqlAsync("update galmeliotransact_journalitems set quantity = 4 where journalitemid = @l", ("l", returned.ItemLine));
             var average = await _host.GetAsync($"/select/galmelio/transact/invoices/getcustomermonthlyaverage?organizationid={sale.Org}&tenuretype=3");
             Assert.Equal(2.000m, (decimal)average["Result"]); // (10 - 4) / 3
         }
@@ -168,7 +166,7 @@ namespace Galmelio.Tests.Transact
             var paid = await InvoiceAsync(paid: 1180);
             Assert.Equal(JTokenType.Null, (await _host.GetAsync($"/select/galmelio/transact/invoices/getpendingsalesinvoicesbycontactid?contactid={paid.Org}&isoverdue=false"))["Result"].Type);
             var note = await InvoiceAsync(type: 7);
-            await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (journalid, alloctypeid, credit) values (@i, 1, 1180)", ("i", note.Id));
+            await SqlAsync("insert into galmeliotransact_journalallocs (journalid, alloctypeid, credit) values (@i, 1, 1180)", ("i", note.Id));
             var notes = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getcreditnotesbycontactid?contactid={note.Org}"))["Result"];
             Assert.Equal(note.Id, (long)Assert.Single(notes)["InvoiceId"]);
 
@@ -182,13 +180,13 @@ namespace Galmelio.Tests.Transact
         {
             var invoice = await InvoiceAsync();
             long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
-            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, statusid) select @a, 'Void', @ss, 99, 1 where not exists (select 1 from unibase_stages s join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where s.installedappid = @a and ss.refstatusid = 6)", ("ss", await HostFixture.StageStatusAsync(6)), ("a", app));
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, statusid) select @a, 'Void', @ss, 99, 1 where not exists (select 1 from unibase_stages s join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where s.installedappid = @a and ss.refstatusid = 6)", ("ss", await StageStatusAsync(6)), ("a", app));
             var result = await _host.PostAsync($"/action/galmelio/transact/invoices/voidinvoice?invoiceid={invoice.Id}");
             Assert.Equal("Invoice voided successfully.", (string)result["Message"]);
-            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_invoiceitems where invoiceitemid = @l", ("l", invoice.ItemLine))));
-            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_journalitems where journalitemid = @l", ("l", invoice.ItemLine))));
-            Assert.Equal("Void", (string)await HostFixture.SqlAsync("select s.stagename from galmeliotransact_invoices i join unibase_stages s on s.stageid = i.stageid where i.invoiceid = @i", ("i", invoice.Id)));
-            Assert.Equal(0m, (decimal)await HostFixture.SqlAsync("select totalamount from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_invoiceitems where invoiceitemid = @l", ("l", invoice.ItemLine)));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_journalitems where journalitemid = @l", ("l", invoice.ItemLine)));
+            Assert.Equal("Void", (string)await SqlAsync("select s.stagename from galmeliotransact_invoices i join unibase_stages s on s.stageid = i.stageid where i.invoiceid = @i", ("i", invoice.Id)));
+            Assert.Equal(0m, (decimal)await SqlAsync("select totalamount from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
         }
 
         [Fact]
@@ -197,7 +195,7 @@ namespace Galmelio.Tests.Transact
             var invoice = await InvoiceAsync();
             long other = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Nina New') returning contactid");
             await _host.PostAsync($"/action/galmelio/transact/invoices/updateinvoicesalesperson?invoiceid={invoice.Id}&salespersonid={other}");
-            Assert.Equal(other, Convert.ToInt64(await HostFixture.SqlAsync("select salespersonid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id))));
+            Assert.Equal(other, await IdAsync("select salespersonid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
             var missing = await _host.PostAsync($"/action/galmelio/transact/invoices/updateinvoicesalesperson?invoiceid={invoice.Id}&salespersonid=0", ok: false);
             Assert.Equal("Sales Person mandatory ", (string)missing["Message"]);
         }
@@ -212,9 +210,9 @@ namespace Galmelio.Tests.Transact
             {
                 InvItemTaxAllocs = new object[] { new { InvoiceTaxAllocId = first, InvoiceItemId = invoice.ItemLine, Adjustment = 1.5m, AssesableAdjustment = 2m }, new { InvoiceTaxAllocId = second, InvoiceItemId = invoice.ItemLine, Adjustment = -0.5m } }
             });
-            Assert.Equal(1.5m, (decimal)await HostFixture.SqlAsync("select adjustment from galmeliotransact_invoicetaxallocs where invoicetaxallocid = @i", ("i", first)));
-            Assert.Equal(2m, (decimal)await HostFixture.SqlAsync("select assesableadjustment from galmeliotransact_invoicetaxallocs where invoicetaxallocid = @i", ("i", first)));
-            Assert.Equal(-0.5m, (decimal)await HostFixture.SqlAsync("select adjustment from galmeliotransact_invoicetaxallocs where invoicetaxallocid = @i", ("i", second)));
+            Assert.Equal(1.5m, (decimal)await SqlAsync("select adjustment from galmeliotransact_invoicetaxallocs where invoicetaxallocid = @i", ("i", first)));
+            Assert.Equal(2m, (decimal)await SqlAsync("select assesableadjustment from galmeliotransact_invoicetaxallocs where invoicetaxallocid = @i", ("i", first)));
+            Assert.Equal(-0.5m, (decimal)await SqlAsync("select adjustment from galmeliotransact_invoicetaxallocs where invoicetaxallocid = @i", ("i", second)));
 
             var refused = await _host.PostAsync("/action/galmelio/transact/invoices/updateinvoiceitemtaxallocs", new { InvItemTaxAllocs = new[] { new { InvoiceTaxAllocId = 0, Adjustment = 3m } } }, ok: false);
             Assert.Equal("TaxAllocs updation failed.", (string)refused["Message"]);
@@ -223,11 +221,11 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task RefreshInvoiceTypes_writes_the_invoice_types_and_tax_classifications()
         {
-            await HostFixture.SqlAsync("update galmeliotransact_invoicetypes set invoicetypename = 'old' where invoicetypeid = 7");
+            await SqlAsync("update galmeliotransact_invoicetypes set invoicetypename = 'old' where invoicetypeid = 7");
             await _host.PostAsync("/action/galmelio/transact/invoices/refreshinvoicetypes");
-            Assert.Equal("Credit Note", (string)await HostFixture.SqlAsync("select invoicetypename from galmeliotransact_invoicetypes where invoicetypeid = 7"));
-            Assert.Equal(6L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_invoicetypes")));
-            Assert.Equal("Exports Invoices", (string)await HostFixture.SqlAsync("select name from galmeliotransact_taxclassifications where taxclassificationid = 6"));
+            Assert.Equal("Credit Note", (string)await SqlAsync("select invoicetypename from galmeliotransact_invoicetypes where invoicetypeid = 7"));
+            Assert.Equal(6L, await IdAsync("select count(*) from galmeliotransact_invoicetypes"));
+            Assert.Equal("Exports Invoices", (string)await SqlAsync("select name from galmeliotransact_taxclassifications where taxclassificationid = 6"));
         }
 
         [Fact]
@@ -255,25 +253,25 @@ namespace Galmelio.Tests.Transact
 
             var result = await _host.PostAsync($"/action/galmelio/transact/invoices/updatemanagerdetails?changemanagerid={change}&isconfirm=false");
             Assert.Equal("Manager Updated Successfully", (string)result["Message"]);
-            Assert.Equal(approved, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliocrm_changemanagers where changemanagerid = @c", ("c", change))));
-            Assert.Equal(newManager, Convert.ToInt64(await HostFixture.SqlAsync("select salespersonid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id))));
-            Assert.Equal(newManager, Convert.ToInt64(await HostFixture.SqlAsync("select employeeid from galmeliocrm_managers where managerid = @m", ("m", manager))));
+            Assert.Equal(approved, await IdAsync("select stageid from galmeliocrm_changemanagers where changemanagerid = @c", ("c", change)));
+            Assert.Equal(newManager, await IdAsync("select salespersonid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
+            Assert.Equal(newManager, await IdAsync("select employeeid from galmeliocrm_managers where managerid = @m", ("m", manager)));
 
             // Confirmed again, the change goes back to its draft stage.
             await _host.PostAsync($"/action/galmelio/transact/invoices/updatemanagerdetails?changemanagerid={change}&isconfirm=true");
-            Assert.Equal(draft, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliocrm_changemanagers where changemanagerid = @c", ("c", change))));
+            Assert.Equal(draft, await IdAsync("select stageid from galmeliocrm_changemanagers where changemanagerid = @c", ("c", change)));
         }
 
         [Fact]
         public async Task LobOutstandingSummary_breaks_the_outstanding_up_by_line_of_business()
         {
             var invoice = await InvoiceAsync();
-            await HostFixture.SqlAsync("update galmeliotransact_invoices set paidamount = 180 where invoiceid = @i", ("i", invoice.Id));
+            await SqlAsync("update galmeliotransact_invoices set paidamount = 180 where invoiceid = @i", ("i", invoice.Id));
             var summary = await _host.GetAsync("/select/galmelio/transact/invoices/loboutstandingsummary");
             Assert.Equal("Success", (string)summary["Message"]);
-            Assert.Equal(1000m, (decimal)await HostFixture.SqlAsync("select outstandingamount from galmeliotransact_lobbreakup where lobid = @l", ("l", invoice.Lob)));
+            Assert.Equal(1000m, (decimal)await SqlAsync("select outstandingamount from galmeliotransact_lobbreakup where lobid = @l", ("l", invoice.Lob)));
             // Due on 31 May 2024, it is more than 90 days past due.
-            Assert.Equal(1000m, (decimal)await HostFixture.SqlAsync("select overdue_above_90 from galmeliotransact_lobbreakup where lobid = @l", ("l", invoice.Lob)));
+            Assert.Equal(1000m, (decimal)await SqlAsync("select overdue_above_90 from galmeliotransact_lobbreakup where lobid = @l", ("l", invoice.Lob)));
         }
 
         [Fact]
@@ -283,13 +281,13 @@ namespace Galmelio.Tests.Transact
             var next = await _host.GetAsync($"/select/galmelio/transact/invoices/getinvoicenextnumber?seriesid={series}&invoicedate=2024-05-01");
             Assert.Equal("INV/0012", (string)next["Result"]["SeriesName"]);
             // Only a preview: the series keeps its number.
-            Assert.Equal(12L, Convert.ToInt64(await HostFixture.SqlAsync("select nextnumber from unibase_series where seriesid = @s", ("s", series))));
+            Assert.Equal(12L, await IdAsync("select nextnumber from unibase_series where seriesid = @s", ("s", series)));
 
             long tenant = await IdAsync("insert into unibase_tenants (tenantid, tenantname) select coalesce(max(tenantid), 0) + 1, 'Second Co' from unibase_tenants returning tenantid");
             Assert.Equal("Second Co", (string)(await _host.GetAsync($"/select/galmelio/transact/invoices/gettenant?tenantid={tenant}"))["Result"]["TenantName"]);
 
             long app = await AppAsync("Galmelio_Extension_Transact_DebitNotes_App_DebitNotes", "galmeliotransact_invoices");
-            await HostFixture.SqlAsync("insert into unibase_apppermissions (installedappid, permissionname) values (@a, 'AllowEditPrice'), (@a, 'AllowBackDate')", ("a", app));
+            await SqlAsync("insert into unibase_apppermissions (installedappid, permissionname) values (@a, 'AllowEditPrice'), (@a, 'AllowBackDate')", ("a", app));
             var permissions = (JArray)(await _host.GetAsync("/select/galmelio/transact/invoices/getinvoicepermissions?invoicetypeid=6"))["Result"];
             Assert.Equal(new[] { "AllowBackDate", "AllowEditPrice" }, permissions.Select(x => (string)x["PermissionName"]).OrderBy(x => x).ToArray());
         }
@@ -299,11 +297,11 @@ namespace Galmelio.Tests.Transact
         {
             var invoice = await InvoiceAsync();
             long gst = await IdAsync("insert into galmeliocrm_gstindetails (gstinno, gstvalidfromdate, gstvalidtodate) values ('33AAACA1234A1Z5', '2020-01-01', '2030-01-01') returning gstindetailid");
-            await HostFixture.SqlAsync("update galmeliocrm_contactaddress set gstindetailid = @g where contactid = @o", ("g", gst), ("o", invoice.Org));
+            await SqlAsync("update galmeliocrm_contactaddress set gstindetailid = @g where contactid = @o", ("g", gst), ("o", invoice.Org));
             await _host.PostAsync("/action/galmelio/transact/invoices/refreshinvoicetypes");
             var result = await _host.PostAsync("/action/galmelio/transact/invoices/refreshtaxclassificaions?fromdate=2024-01-01&todate=2024-12-31");
             Assert.Equal("Invoice TaxClassifications refreshed successfully.", (string)result["Message"]);
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select taxclassificationid from galmeliotransact_journals where journalid = @i", ("i", invoice.Id))));
+            Assert.Equal(1L, await IdAsync("select taxclassificationid from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
         }
 
         [Fact]
@@ -311,7 +309,7 @@ namespace Galmelio.Tests.Transact
         {
             var invoice = await InvoiceAsync();
             long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext) values ('Invoice', 'Invoice', '<h1>{{invoiceno}}</h1><p>{{totalamount}}</p>') returning templateid");
-            await HostFixture.SqlAsync("update galmeliotransact_invoices set templateid = @t where invoiceid = @i", ("t", template), ("i", invoice.Id));
+            await SqlAsync("update galmeliotransact_invoices set templateid = @t where invoiceid = @i", ("t", template), ("i", invoice.Id));
             var print = await _host.PostAsync("/provider/InvoicePrintProvider/GetHtmlAsync", new { obj = new { PkId = invoice.Id } });
             Assert.Equal($"<h1>{invoice.No}</h1><p>1180.00</p>", (string)print["Result"]["PrintHTML"]);
             // 026: the invoice, note and return template providers print it through the same manager.
@@ -326,17 +324,17 @@ namespace Galmelio.Tests.Transact
             var invoice = await InvoiceAsync();
             long won = await StageAsync(app, "Locked", 13);
             await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.InvoiceLokedActionProvider?event=changed", new { versionguid = invoice.Guid, oldId = invoice.Stage, newId = won });
-            Assert.True((bool)await HostFixture.SqlAsync("select issystemlock from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
+            Assert.True((bool)await SqlAsync("select issystemlock from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
 
             long voidLanding = await StageAsync(app, "Void", 7);
-            await HostFixture.SqlAsync("insert into galmeliotransact_productlandingcost (invoiceid, amount, refjournalid) values (@i, 50, @i)", ("i", invoice.Id));
+            await SqlAsync("insert into galmeliotransact_productlandingcost (invoiceid, amount, refjournalid) values (@i, 50, @i)", ("i", invoice.Id));
             await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.VoidProductLandingCostActionProvider?event=changed", new { versionguid = invoice.Guid, oldId = invoice.Stage, newId = voidLanding });
-            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_productlandingcost where refjournalid = @i", ("i", invoice.Id))));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_productlandingcost where refjournalid = @i", ("i", invoice.Id)));
 
             long voidStage = await StageAsync(app, "Void", 6);
             await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.InvoiceStageChangeActionProvider?event=changed", new { versionguid = invoice.Guid, oldId = invoice.Stage, newId = voidStage });
-            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_invoiceitems where invoiceitemid = @l", ("l", invoice.ItemLine))));
-            Assert.Equal(0m, (decimal)await HostFixture.SqlAsync("select totalamount from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_invoiceitems where invoiceitemid = @l", ("l", invoice.ItemLine)));
+            Assert.Equal(0m, (decimal)await SqlAsync("select totalamount from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
         }
 
         [Fact]
@@ -346,12 +344,12 @@ namespace Galmelio.Tests.Transact
             var invoice = await InvoiceAsync();
             long series = await IdAsync("insert into unibase_series (seriesname) values ('DC') returning seriesid");
             long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, lobid, seriesid) values ('DC-V', 2, @s, @l, @se) returning dcid", ("s", invoice.Stage), ("l", invoice.Lob), ("se", series));
-            await HostFixture.SqlAsync("update galmeliotransact_invoices set dcid = @d where invoiceid = @i", ("d", dc), ("i", invoice.Id));
+            await SqlAsync("update galmeliotransact_invoices set dcid = @d where invoiceid = @i", ("d", dc), ("i", invoice.Id));
             long dcItem = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity) values (@d, @i, 1) returning dcitemid", ("d", dc), ("i", invoice.Item));
             long stock = await IdAsync("insert into galmeliotransact_stocks (itemid, serialno, stockstatusid, outwarddcitemid) values (@i, @s, 2, @l) returning stockid", ("i", invoice.Item), ("s", "SN" + dcItem), ("l", dcItem));
-            await HostFixture.SqlAsync("insert into galmeliotransact_dcstocks (dcitemid, stockid) values (@l, @s)", ("l", dcItem), ("s", stock));
+            await SqlAsync("insert into galmeliotransact_dcstocks (dcitemid, stockid) values (@l, @s)", ("l", dcItem), ("s", stock));
             long redeemed = await StageAsync(app, "Redeemed", 3);
-            await HostFixture.SqlAsync("insert into galmeliopaybacks_coupons_active (couponno, itemid, refid1, isredeemed, stageid) values (@n, @i, @s, true, @st)", ("n", "C" + stock), ("i", invoice.Item), ("s", stock), ("st", redeemed));
+            await SqlAsync("insert into galmeliopaybacks_coupons_active (couponno, itemid, refid1, isredeemed, stageid) values (@n, @i, @s, true, @st)", ("n", "C" + stock), ("i", invoice.Item), ("s", stock), ("st", redeemed));
 
             // The invoice stage change takes a void stage as 6, the cost of goods one (before the change) as the platform's Void.
             foreach (var (path, refStatus) in new[] { ("InvoiceStageChangeActionProvider?event=changed", 6), ("CostOfGoodsStageChangeActionProvider", 7) })
@@ -360,7 +358,7 @@ namespace Galmelio.Tests.Transact
                 var refused = await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders." + path, new { versionguid = invoice.Guid, oldId = invoice.Stage, newId = voidStage }, ok: false);
                 Assert.Equal("Coupons are Redeemed. You Can't Change Stage to Void", (string)refused["Message"]);
             }
-            Assert.Equal(1180m, (decimal)await HostFixture.SqlAsync("select totalamount from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
+            Assert.Equal(1180m, (decimal)await SqlAsync("select totalamount from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
         }
 
         [Fact]
@@ -371,12 +369,12 @@ namespace Galmelio.Tests.Transact
                 ("a", await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices")),
                 ("q", "insert into galmeliotm_targetsvsachieve (targetdefinitionid, achieved1) select {{TargetDefinitionId}}, sum(j.totalamount) from galmeliotransact_journals j join galmeliotransact_invoices i on i.invoiceid = j.journalid where i.invoicetypeid = {{InvoiceTypeId}} and i.invoiceid = " + invoice.Id));
             long definition = await IdAsync("insert into galmeliotm_targetdefinitions (providerid, breakuptenureid, tagparentid, breakupcolumns, breakupachievedcolumns) values (@p, 1, 0, 'a,', 'b') returning targetdefinitionid", ("p", provider));
-            await HostFixture.SqlAsync("insert into galmeliotm_targetsvsachieve (targetdefinitionid, achieved1) values (@d, 5)", ("d", definition));
+            await SqlAsync("insert into galmeliotm_targetsvsachieve (targetdefinitionid, achieved1) values (@d, 5)", ("d", definition));
 
             await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceTargetActionProvider?event=changed", new { versionguid = invoice.Guid, oldId = invoice.Stage, newId = invoice.Stage });
-            Assert.Equal(1180m, (decimal)await HostFixture.SqlAsync("select achieved1 from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition)));
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition))));
-            await HostFixture.SqlAsync("delete from galmeliotm_targetproviders where targetproviderid = @p", ("p", provider));
+            Assert.Equal(1180m, (decimal)await SqlAsync("select achieved1 from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition)));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition)));
+            await SqlAsync("delete from galmeliotm_targetproviders where targetproviderid = @p", ("p", provider));
         }
 
         [Fact]
@@ -384,18 +382,18 @@ namespace Galmelio.Tests.Transact
         {
             var invoice = await InvoiceAsync();
             await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceDatePreActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { journalno = invoice.Id.ToString() } });
-            Assert.NotNull(await HostFixture.SqlAsync("select lastupdateddate from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
-            Assert.NotNull(await HostFixture.SqlAsync("select lastupdateddate from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
+            Assert.NotNull(await SqlAsync("select lastupdateddate from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
+            Assert.NotNull(await SqlAsync("select lastupdateddate from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
 
             // A confirmed invoice's DC gets its delivery status anew (no lines delivered: 1).
             long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, dcstatusid) values ('DC-2', 2, 9) returning dcid");
-            await HostFixture.SqlAsync("update galmeliotransact_invoices set dcid = @d where invoiceid = @i", ("d", dc), ("i", invoice.Id));
+            await SqlAsync("update galmeliotransact_invoices set dcid = @d where invoiceid = @i", ("d", dc), ("i", invoice.Id));
             await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.InvoiceToDCStageChangeActionProvider", new
             {
                 defaultPKValue = invoice.Id,
                 requestObject = new { DocParameters = new[] { new { DocType = "galmeliotransact_invoices", Parameters = new { versionguid = invoice.Guid } } }, RequestObj = new { invoiceid = invoice.Id } }
             });
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select dcstatusid from galmeliotransact_dcs where dcid = @d", ("d", dc))));
+            Assert.Equal(1L, await IdAsync("select dcstatusid from galmeliotransact_dcs where dcid = @d", ("d", dc)));
         }
 
         [Fact]
@@ -404,8 +402,8 @@ namespace Galmelio.Tests.Transact
             var invoice = await InvoiceAsync();
             string path = $"/select/galmelio/transact/invoices/getcustomerturnover?organizationid={invoice.Org}&excludeinvoiceid=0&invoicedate=2024-05-01&applytype=1";
             Assert.False((bool)(await _host.GetAsync(path))["Result"]["PanAvailable"]);
-            await HostFixture.SqlAsync("insert into galmeliotransact_contactdetails (contactid, panno) values (@o, 'ABCDE1234F')", ("o", invoice.Org));
-            await HostFixture.SqlAsync("insert into galmeliotransact_tcsdeclaration (declared, userid, partitionid) select true, 7, 0 where not exists (select 1 from galmeliotransact_tcsdeclaration where partitionid = 0)");
+            await SqlAsync("insert into galmeliotransact_contactdetails (contactid, panno) values (@o, 'ABCDE1234F')", ("o", invoice.Org));
+            await SqlAsync("insert into galmeliotransact_tcsdeclaration (declared, userid, partitionid) select true, 7, 0 where not exists (select 1 from galmeliotransact_tcsdeclaration where partitionid = 0)");
             var turnover = (await _host.GetAsync(path))["Result"];
             Assert.True((bool)turnover["PanAvailable"]);
             Assert.True((bool)turnover["EnableTenantTcs"]);
@@ -444,22 +442,22 @@ namespace Galmelio.Tests.Transact
             string name = "EB" + Guid.NewGuid().ToString("N").Substring(0, 8);
             long buyer = await IdAsync("insert into galmeliocrm_contacts (contactname) values (@n || ' Traders') returning contactid", ("n", name));
             long gone = await IdAsync("insert into galmeliocrm_contacts (contactname) values (@n || ' Closed') returning contactid", ("n", name));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid) values (@b, @a, @o, 1), (@g, @a, @c, 1)", ("b", buyer), ("g", gone), ("a", app), ("o", open), ("c", closed));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid) values (@b, @a, @o, 1), (@g, @a, @c, 1)", ("b", buyer), ("g", gone), ("a", app), ("o", open), ("c", closed));
             var ebs = (JArray)(await _host.GetAsync($"/select/galmelio/crm/contacts/getcontactebs?term={name}"))["Result"];
             Assert.Equal(new[] { buyer.ToString(), "-1" }, ebs.Select(x => (string)x["Id"]).ToArray());
 
             var invoice = await InvoiceAsync();
-            await HostFixture.SqlAsync("insert into galmeliotransact_eb (orderid, ebcontactid, volume, invoiceid) values (10, @b, 5, @i)", ("b", buyer), ("i", invoice.Id));
+            await SqlAsync("insert into galmeliotransact_eb (orderid, ebcontactid, volume, invoiceid) values (10, @b, 5, @i)", ("b", buyer), ("i", invoice.Id));
             var shares = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getopportunityebsbyinvoiceid?InvoiceId={invoice.Id}"))["Result"];
             Assert.Equal(5m, (decimal)Assert.Single(shares)["Volume"]);
 
             // A service invoice of the MOBIL line for an industrial customer runs through the sales pipeline.
-            await HostFixture.SqlAsync("insert into unibase_syncsettings (sourcename) select 'Mobil_L360' where not exists (select 1 from unibase_syncsettings where sourcename = 'Mobil_L360')");
+            await SqlAsync("insert into unibase_syncsettings (sourcename) select 'Mobil_L360' where not exists (select 1 from unibase_syncsettings where sourcename = 'Mobil_L360')");
             long mobil = await IdAsync("insert into galmeliocmn_lobs (lobname) values ('MOBIL') returning lobid");
             long industrial = await IdAsync("insert into unibasecmn_tags (tagname, tenantid) select 'Industrial', 1 where not exists (select 1 from unibasecmn_tags where tagname = 'Industrial' and tenantid = 1); select tagid from unibasecmn_tags where tagname = 'Industrial' and tenantid = 1 order by tagid limit 1");
             long kind = await IdAsync("insert into unibasecmn_tags (tagname, parentid) values ('Cement', @p) returning tagid", ("p", industrial));
-            await HostFixture.SqlAsync("insert into unibasecmn_tagparents (tagid, parentid) values (@k, @p)", ("k", kind), ("p", industrial));
-            await HostFixture.SqlAsync("insert into unibasecmn_tagitems (tagid, refid) values (@k, @b)", ("k", kind), ("b", buyer));
+            await SqlAsync("insert into unibasecmn_tagparents (tagid, parentid) values (@k, @p)", ("k", kind), ("p", industrial));
+            await SqlAsync("insert into unibasecmn_tagitems (tagid, refid) values (@k, @b)", ("k", kind), ("b", buyer));
             Assert.True((bool)(await _host.GetAsync($"/select/galmelio/transact/invoice/CheckIsEnableSalesPipeline?invoicetype=14&lobid={mobil}&organizationid={buyer}"))["Result"]);
             Assert.False((bool)(await _host.GetAsync($"/select/galmelio/transact/invoice/CheckIsEnableSalesPipeline?invoicetype=14&lobid={mobil}&organizationid={gone}"))["Result"]);
             Assert.False((bool)(await _host.GetAsync($"/select/galmelio/transact/invoice/CheckIsEnableSalesPipeline?invoicetype=1&lobid={mobil}&organizationid={buyer}"))["Result"]);
@@ -470,15 +468,15 @@ namespace Galmelio.Tests.Transact
         private static async Task<(Invoice Sale, long Debit, long Credit)> CostOfGoodsAsync(DateTime day)
         {
             var sale = await InvoiceAsync();
-            await HostFixture.SqlAsync("update galmeliotransact_journals set journaldate = @d where journalid = @i", ("d", day), ("i", sale.Id));
+            await SqlAsync("update galmeliotransact_journals set journaldate = @d where journalid = @i", ("d", day), ("i", sale.Id));
             long purchase = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount) values (@d, 'PI', 1200) returning journalid", ("d", day.AddDays(-1)));
-            await HostFixture.SqlAsync("insert into galmeliotransact_invoices (invoiceid, stageid, invoicetypeid, lobid, organizationid) values (@p, @s, 2, @l, @o)", ("p", purchase), ("s", sale.Stage), ("l", sale.Lob), ("o", sale.Org));
+            await SqlAsync("insert into galmeliotransact_invoices (invoiceid, stageid, invoicetypeid, lobid, organizationid) values (@p, @s, 2, @l, @o)", ("p", purchase), ("s", sale.Stage), ("l", sale.Lob), ("o", sale.Org));
             long entry = await IdAsync("insert into galmeliotransact_journalentries (journalid) values (@p) returning journalentryid", ("p", purchase));
-            await HostFixture.SqlAsync("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice) values (@e, @i, 20, 60)", ("e", entry), ("i", sale.Item));
+            await SqlAsync("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice) values (@e, @i, 20, 60)", ("e", entry), ("i", sale.Item));
             long debit = await IdAsync("insert into galmeliotransact_ledgers (ledgername) values ('Cost of goods') returning ledgerid");
             long credit = await IdAsync("insert into galmeliotransact_ledgers (ledgername) values ('Stock') returning ledgerid");
-            await HostFixture.SqlAsync("insert into galmeliotransact_inventoryledgersettings (inventoryledgersettingtypeid, creditaccount, debitaccount, lobid, branchid) values (2, @c, @d, @l, 0)", ("c", credit), ("d", debit), ("l", sale.Lob));
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select 'GalmelioTransact_itemreconciliation_vouchergenerate', 'galmeliotransact_journals', 'journalid' " +
+            await SqlAsync("insert into galmeliotransact_inventoryledgersettings (inventoryledgersettingtypeid, creditaccount, debitaccount, lobid, branchid) values (2, @c, @d, @l, 0)", ("c", credit), ("d", debit), ("l", sale.Lob));
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select 'GalmelioTransact_itemreconciliation_vouchergenerate', 'galmeliotransact_journals', 'journalid' " +
                                        "where not exists (select 1 from unibase_forms where uniquename = 'GalmelioTransact_itemreconciliation_vouchergenerate')");
             return (sale, debit, credit);
         }
@@ -487,7 +485,7 @@ namespace Galmelio.Tests.Transact
         {
             for (int i = 0; i < 50; i++)
             {
-                var value = await HostFixture.SqlAsync($"select {column} from galmeliotransact_journals where refid = @r and issystemgenerated", ("r", invoice.ToString()));
+                var value = await SqlAsync($"select {column} from galmeliotransact_journals where refid = @r and issystemgenerated", ("r", invoice.ToString()));
                 if (value != null) return value;
                 await Task.Delay(100);
             }
@@ -503,14 +501,14 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(600m, (decimal)await VoucherAsync(sale.Id, "totalamount")); // 10 taken from the purchase at 60
             Assert.Equal(debit, Convert.ToInt64(await VoucherAsync(sale.Id, "firstledgerid")));
             Assert.Equal(credit, Convert.ToInt64(await VoucherAsync(sale.Id, "secondledgerid")));
-            Assert.Equal(10m, (decimal)await HostFixture.SqlAsync("select allocatedquantity from galmeliotransact_cogsallocation where salesinvoiceitemid = @l", ("l", sale.ItemLine)));
+            Assert.Equal(10m, (decimal)await SqlAsync("select allocatedquantity from galmeliotransact_cogsallocation where salesinvoiceitemid = @l", ("l", sale.ItemLine)));
 
             // A sale moved from draft to final gets its cost of goods when the stage change is saved.
             var (final, _, _) = await CostOfGoodsAsync(new DateTime(2023, 3, 4));
             long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
             long draft = await StageAsync(app, "Draft", 9);
             long done = await StageAsync(app, "Final", 11);
-            await HostFixture.SqlAsync("update galmeliotransact_invoices set stageid = @s where invoiceid = @i", ("s", done), ("i", final.Id));
+            await SqlAsync("update galmeliotransact_invoices set stageid = @s where invoiceid = @i", ("s", done), ("i", final.Id));
             await _host.PostAsync("/field/Galmelio.Transact.Invoices.ActionProviders.CostOfGoodsStageChangeActionProvider?event=changed", new { versionguid = final.Guid, oldId = draft, newId = done });
             Assert.Equal(600m, (decimal)await VoucherAsync(final.Id, "totalamount"));
 
@@ -520,7 +518,7 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(600m, (decimal)await VoucherAsync(listed.Id, "totalamount"));
             // Saved again, the invoice keeps its one voucher.
             await _host.PostAsync("/action/galmelio/transact/invoice/UpdateCOG", new { InvoiceList = new[] { listed.No } });
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_journals where refid = @r and issystemgenerated", ("r", listed.Id.ToString()))));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliotransact_journals where refid = @r and issystemgenerated", ("r", listed.Id.ToString())));
             var (posted, _, _) = await CostOfGoodsAsync(new DateTime(2023, 5, 6));
             await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CostOfGoodsPostActionProvider", new
             {
@@ -559,7 +557,7 @@ namespace Galmelio.Tests.Transact
         public async Task SplitExpenses_refuses_shares_beyond_the_split_total()
         {
             long split = await IdAsync("insert into galmeliotransact_splitexpenses (splittotal) values (1000) returning splitexpenseid");
-            await HostFixture.SqlAsync("insert into galmeliotransact_splitexpenseitems (splitexpenseid, splititemamount) values (@s, 400)", ("s", split));
+            await SqlAsync("insert into galmeliotransact_splitexpenseitems (splitexpenseid, splititemamount) values (@s, 400)", ("s", split));
             long second = await IdAsync("insert into galmeliotransact_splitexpenseitems (splitexpenseid, splititemamount) values (@s, 300) returning splititemid", ("s", split));
             const string path = "/form/Galmelio.Transact.Invoices.ActionProviders.SplitExpensesPreActionProvider";
 
@@ -579,14 +577,14 @@ namespace Galmelio.Tests.Transact
         {
             var invoice = await InvoiceAsync();
             await AppAsync("Galmelio_Platform_Crm_Customers_App_Customers", "galmeliocrm_contacts");
-            await HostFixture.SqlAsync("update galmeliocrm_contacts set versionguid = @g where contactid = @o", ("g", Guid.NewGuid().ToString()), ("o", invoice.Org));
+            await SqlAsync("update galmeliocrm_contacts set versionguid = @g where contactid = @o", ("g", Guid.NewGuid().ToString()), ("o", invoice.Org));
             long address = await IdAsync("select contactaddressid from galmeliocrm_contactaddress where contactid = @o", ("o", invoice.Org));
             long manager = await IdAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid) values (@l, @a, @e) returning managerid", ("l", invoice.Lob), ("a", address), ("e", invoice.SalesPerson));
             long newManager = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Nina New') returning contactid");
 
             var result = await _host.PostAsync("/action/galmelio/transact/invoices/changemanagers", new { LobId = invoice.Lob, OldEmployeeId = invoice.SalesPerson, EmployeeId = newManager, InvoiceDate = "2024-01-01", InvoiceToDate = "2024-12-31" });
             Assert.Equal("Manager Updated Successfully", (string)result["Message"]);
-            Assert.Equal(newManager, Convert.ToInt64(await HostFixture.SqlAsync("select employeeid from galmeliocrm_managers where managerid = @m", ("m", manager))));
+            Assert.Equal(newManager, await IdAsync("select employeeid from galmeliocrm_managers where managerid = @m", ("m", manager)));
         }
 
         [Fact]
@@ -614,14 +612,14 @@ namespace Galmelio.Tests.Transact
                     }
                 }
             });
-            Assert.Equal(1500m, (decimal)await HostFixture.SqlAsync("select totalamount from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id)));
+            Assert.Equal(1500m, (decimal)await SqlAsync("select totalamount from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id)));
             var lines = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getinvoiceitemsbyinvoiceid?invoiceid={invoice.Id}&isreturn=true&itemid=0"))["Result"];
             Assert.Equal(new[] { 10m, 5m }, lines.Select(x => (decimal)x["Quantity"]).ToArray());
             Assert.Equal(500m, (decimal)lines[1]["RowTotal"]);
 
             // A cancelled invoice is voided instead.
             await _host.PostAsync(path, new { defaultPKValue = invoice.Id, requestObject = new { DocParameters = docs, RequestObj = new { iscancelled = true, invoiceid = invoice.Id } } });
-            Assert.Equal(0L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id))));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id)));
         }
 
         [Fact]
@@ -633,15 +631,15 @@ namespace Galmelio.Tests.Transact
             long mobil = await IdAsync("insert into galmeliocmn_lobs (lobname) values ('MOBIL') returning lobid");
             long customers = await AppAsync("Galmelio_Platform_Crm_Customers_App_Customers", "galmeliocrm_contacts");
             string gcin = "GC" + Guid.NewGuid().ToString("N").Substring(0, 10);
-            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname) select 1, 'Tenant' where not exists (select 1 from unibase_tenants where tenantid = 1)");
-            await HostFixture.SqlAsync("update galmeliocrm_contacts set globalcin = @g, tenantid = 1 where contactid = @o", ("g", gcin), ("o", invoice.Org));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid) values (@o, @a, @s, 1)", ("o", invoice.Org), ("a", customers), ("s", invoice.Stage));
-            await HostFixture.SqlAsync("update galmeliotransact_invoices set lobid = @l, stageid = @s where invoiceid = @i", ("l", mobil), ("s", won), ("i", invoice.Id));
-            await HostFixture.SqlAsync("insert into galmeliotransact_items (itemname, sku, productid) select 'Loyalty points', 'ITPLoyaltyPoints', productid from galmeliotransact_items where itemid = @i " +
+            await SqlAsync("insert into unibase_tenants (tenantid, tenantname) select 1, 'Tenant' where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            await SqlAsync("update galmeliocrm_contacts set globalcin = @g, tenantid = 1 where contactid = @o", ("g", gcin), ("o", invoice.Org));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid) values (@o, @a, @s, 1)", ("o", invoice.Org), ("a", customers), ("s", invoice.Stage));
+            await SqlAsync("update galmeliotransact_invoices set lobid = @l, stageid = @s where invoiceid = @i", ("l", mobil), ("s", won), ("i", invoice.Id));
+            await SqlAsync("insert into galmeliotransact_items (itemname, sku, productid) select 'Loyalty points', 'ITPLoyaltyPoints', productid from galmeliotransact_items where itemid = @i " +
                                        "and not exists (select 1 from galmeliotransact_items where sku = 'ITPLoyaltyPoints')", ("i", invoice.Item));
 
             await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_SaveInvoiceActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { isconfirmed = true } });
-            Assert.True((bool)await HostFixture.SqlAsync("select isitppushed and issystemlock from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
+            Assert.True((bool)await SqlAsync("select isitppushed and issystemlock from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
 
             // The invoice pushed, the customer has points in the programme, offered as a discount line.
             var points = await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPointsActionProvider", new { requestObject = new { organizationid = invoice.Org, lobid = mobil } });
@@ -650,16 +648,16 @@ namespace Galmelio.Tests.Transact
 
             // Redeeming one point of the balance read adjusts the customer's balance.
             decimal balance = (decimal)points["Result"]["Obj"]["AddlDisountValue"];
-            await HostFixture.SqlAsync("update galmeliotransact_invoices set issystemlock = false, pointsbalance = @b, redemptionpoints = 1, redemptionpercentage = 10 where invoiceid = @i", ("b", balance), ("i", invoice.Id));
+            await SqlAsync("update galmeliotransact_invoices set issystemlock = false, pointsbalance = @b, redemptionpoints = 1, redemptionpercentage = 10 where invoiceid = @i", ("b", balance), ("i", invoice.Id));
             await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_AdjustLoyaltyPointsActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { isconfirmed = true } });
             points = await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPointsActionProvider", new { requestObject = new { organizationid = invoice.Org, lobid = mobil } });
             Assert.Equal(balance - 1, (decimal)points["Result"]["Obj"]["AddlDisountValue"]);
 
             // Through the select method once the ITP action is enabled.
-            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, uniqueid, statusid) values ('ITP', 'Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPoints', @u, 1)", ("u", Galmelio.Transact.Actions.ITP_RetrieveLoyaltyPoints.ToString()));
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, uniqueid, statusid) values ('ITP', 'Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPoints', @u, 1)", ("u", Galmelio.Transact.Actions.ITP_RetrieveLoyaltyPoints.ToString()));
             var selected = await _host.GetAsync($"/select/galmelio/transact/invoice/getitp_loyaltipoints?organizationid={invoice.Org}&lobid={mobil}");
             Assert.Equal((decimal)points["Result"]["Obj"]["AddlDisountValue"], (decimal)selected["Result"]["AddlDisountValue"]);
-            await HostFixture.SqlAsync("delete from unibase_formactions where controllerclass = 'Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPoints'");
+            await SqlAsync("delete from unibase_formactions where controllerclass = 'Transact.Providers.ActionProviders.ITP_RetrieveLoyaltyPoints'");
         }
 
         [Fact]
@@ -677,7 +675,7 @@ namespace Galmelio.Tests.Transact
         public async Task UpdateInvoice_saves_the_invoice_again_through_the_sales_invoice_form()
         {
             var invoice = await InvoiceAsync();
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select @u, 'galmeliotransact_invoices', 'invoiceid' where not exists (select 1 from unibase_forms where uniquename = @u)",
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select @u, 'galmeliotransact_invoices', 'invoiceid' where not exists (select 1 from unibase_forms where uniquename = @u)",
                 ("u", "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm"));
             var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { InvoiceNo = invoice.No } });
             Assert.Equal("Sucess", (string)result["Message"]);
@@ -701,16 +699,16 @@ namespace Galmelio.Tests.Transact
             var invoice = await InvoiceAsync();
             long app = await AppAsync("Galmelio_Extension_Transact_CreditNote_App_CreditNote", "galmeliotransact_invoices");
             long stage = await StageAsync(app, "Draft", 1, -30);
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select @u, 'galmeliotransact_invoices', 'invoiceid', @a where not exists (select 1 from unibase_forms where uniquename = @u)",
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select @u, 'galmeliotransact_invoices', 'invoiceid', @a where not exists (select 1 from unibase_forms where uniquename = @u)",
                 ("u", "Galmelio_Extension_Transact_CreditNote_App_CreditNote_CreateCreditNote"), ("a", app));
             long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('CN', 'CN/', 7, 3, 1) returning seriesid");
             long salesPerson = await IdAsync("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Ravi', true, 1) returning contactid");
-            await HostFixture.SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, statusid, tenantid) values (@e, 'Ravi', @c, @s, 1, 1)", ("e", salesPerson), ("c", "E" + salesPerson), ("s", invoice.Stage));
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, statusid, tenantid) values (@e, 'Ravi', @c, @s, 1, 1)", ("e", salesPerson), ("c", "E" + salesPerson), ("s", invoice.Stage));
             long ledger = await IdAsync("select ledgerid from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id));
             long customers = await AppAsync("Galmelio_Platform_Crm_Customers_App_Customers", "galmeliocrm_contacts");
-            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname) select 1, 'Tenant' where not exists (select 1 from unibase_tenants where tenantid = 1)");
-            await HostFixture.SqlAsync("update galmeliocrm_contacts set tenantid = 1 where contactid = @o", ("o", invoice.Org));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid) values (@o, @a, @s, 1)", ("o", invoice.Org), ("a", customers), ("s", invoice.Stage));
+            await SqlAsync("insert into unibase_tenants (tenantid, tenantname) select 1, 'Tenant' where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            await SqlAsync("update galmeliocrm_contacts set tenantid = 1 where contactid = @o", ("o", invoice.Org));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid) values (@o, @a, @s, 1)", ("o", invoice.Org), ("a", customers), ("s", invoice.Stage));
             var note = new
             {
                 journalno = "", refno = "CN-REF", journaldate = "2024-05-10", totalamount = "1500.00", seriesid = series, lobid = invoice.Lob, invoicetypeid = 7,
@@ -719,7 +717,7 @@ namespace Galmelio.Tests.Transact
             var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider", new { defaultPKValue = 0, requestObject = note });
             long id = long.Parse((string)result["Result"]["Obj"]["journalid"]);
             Assert.Equal(invoice.Org, (long)result["Result"]["Obj"]["organizationid"]); // filled in from the contact
-            var saved = await HostFixture.SqlAsync("select invoicetypeid || '|' || organizationid || '|' || salespersonid || '|' || assessableamount::numeric(18,2) || '|' || stageid || '|' || systemnotes from galmeliotransact_invoices where invoiceid = @i", ("i", id));
+            var saved = await SqlAsync("select invoicetypeid || '|' || organizationid || '|' || salespersonid || '|' || assessableamount::numeric(18,2) || '|' || stageid || '|' || systemnotes from galmeliotransact_invoices where invoiceid = @i", ("i", id));
             Assert.Equal($"7|{invoice.Org}|{salesPerson}|1500.00|{stage}|Rate difference", saved);
 
             // An unknown series saves nothing.

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -15,26 +16,20 @@ namespace Galmelio.Tests.Transact
 
         public OffersTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
-
-        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         /// <summary>A stage of that kind (refstatusid) and name.</summary>
         private static Task<long> Stage(int refStatusId, string name) =>
-            Id("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid) " +
+            IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid) " +
                "insert into unibase_stages (stagename, stagestatusid, tenantid) select @n, stagestatusid, 1 from ss returning stageid", ("r", refStatusId), ("n", name));
 
         /// <summary>An offer of a new group (line of business of that tag group, the incentive type) in a live stage, running for a year.</summary>
         private static async Task<(long Offer, long Lob, string Guid)> Offer(long tagGroup = 0, int incentiveType = 0)
         {
             var guid = Guid.NewGuid().ToString();
-            var lob = await Id("insert into galmeliocmn_lobs (lobname, taggroupid, tenantid) values ('Offers', @t, 1) returning lobid", ("t", tagGroup));
-            var scheme = await Id("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
-            var group = await Id("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, incentivetypeid, tenantid) values ('Campaign', @l, @s, @i, 1) returning offergroupid", ("l", lob), ("s", scheme), ("i", incentiveType));
+            var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, taggroupid, tenantid) values ('Offers', @t, 1) returning lobid", ("t", tagGroup));
+            var scheme = await IdAsync("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
+            var group = await IdAsync("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, incentivetypeid, tenantid) values ('Campaign', @l, @s, @i, 1) returning offergroupid", ("l", lob), ("s", scheme), ("i", incentiveType));
             var live = await Stage(1, "Active");
-            var offer = await Id("insert into galmeliotransact_offers (offername, offergroupid, stageid, fromdate, todate, creditnoteseriesid, versionguid, tenantid) " +
+            var offer = await IdAsync("insert into galmeliotransact_offers (offername, offergroupid, stageid, fromdate, todate, creditnoteseriesid, versionguid, tenantid) " +
                 "values ('Offer', @g, @st, now() - interval '30 days', now() + interval '1 year', 3, @v, 1) returning offerid", ("g", group), ("st", live), ("v", guid));
             return (offer, lob, guid);
         }
@@ -43,10 +38,10 @@ namespace Galmelio.Tests.Transact
         private static async Task<(long Org, string Guid)> Customer(long stage)
         {
             var guid = Guid.NewGuid().ToString();
-            await Sql("insert into unibase_tenants (tenantid) values (1) on conflict do nothing");
-            var app = await Id("insert into unibase_installedapps (uniquename, tenantid) values ('Galmelio_Platform_CRM_Customers_App_Customers', 1) returning installedappid");
-            var org = await Id("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Dealer', 1) returning contactid", ("c", NewId()));
-            await Sql("insert into galmeliocrm_organizations (organizationid, stageid, installedappid, versionguid, tenantid) values (@o, @s, @a, @g, 1)", ("o", org), ("s", stage), ("a", app), ("g", guid));
+            await SqlAsync("insert into unibase_tenants (tenantid) values (1) on conflict do nothing");
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, tenantid) values ('Galmelio_Platform_CRM_Customers_App_Customers', 1) returning installedappid");
+            var org = await IdAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Dealer', 1) returning contactid", ("c", NewId()));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, stageid, installedappid, versionguid, tenantid) values (@o, @s, @a, @g, 1)", ("o", org), ("s", stage), ("a", app), ("g", guid));
             return (org, guid);
         }
 
@@ -54,10 +49,10 @@ namespace Galmelio.Tests.Transact
         public async Task AnItemAlreadyOnThePlanOrTheOfferIsRefused()
         {
             var (offer, _, _) = await Offer();
-            var plan = await Id("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('P1', @o, 1, 1) returning planid", ("o", offer));
-            var other = await Id("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('P2', @o, 1, 1) returning planid", ("o", offer));
+            var plan = await IdAsync("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('P1', @o, 1, 1) returning planid", ("o", offer));
+            var other = await IdAsync("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('P2', @o, 1, 1) returning planid", ("o", offer));
             var item = NewId();
-            await Sql("insert into galmeliotransact_planitems (planid, itemid, tenantid) values (@p, @i, 1)", ("p", plan), ("i", item));
+            await SqlAsync("insert into galmeliotransact_planitems (planid, itemid, tenantid) values (@p, @i, 1)", ("p", plan), ("i", item));
 
             var samePlan = await _host.PostAsync(OfferForms + "AddingPlanItemsPreActionProvider", new { defaultPKValue = 0, requestObject = new { planid = plan.ToString(), itemid = item.ToString() } }, ok: false);
             var otherPlan = await _host.PostAsync(OfferForms + "AddingPlanItemsPreActionProvider", new { defaultPKValue = 0, requestObject = new { planid = other.ToString(), itemid = item.ToString() } });
@@ -76,20 +71,20 @@ namespace Galmelio.Tests.Transact
         public async Task OfferStageChangeSetsTheOffersStatus()
         {
             var (offer, _, guid) = await Offer();
-            await Sql("update galmeliotransact_offers set includedtags = '|5|' where offerid = @o", ("o", offer));
-            var plan = await Id("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('P1', @o, 1, 1) returning planid", ("o", offer));
+            await SqlAsync("update galmeliotransact_offers set includedtags = '|5|' where offerid = @o", ("o", offer));
+            var plan = await IdAsync("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('P1', @o, 1, 1) returning planid", ("o", offer));
             var inactive = await Stage(2, "InActive");
             var active = await Stage(1, "Active");
 
             await _host.PostAsync(Fields + "OfferStageChangeActionProvider?event=changed", new { versionguid = guid, oldId = active, newId = inactive });
-            var offStatus = Convert.ToInt32(await Sql("select statusid from galmeliotransact_offers where offerid = @o", ("o", offer)));
+            var offStatus = Convert.ToInt32(await SqlAsync("select statusid from galmeliotransact_offers where offerid = @o", ("o", offer)));
             var noIncentives = await _host.PostAsync(Fields + "OfferStageChangeActionProvider_Sprl", new { versionguid = guid, oldId = inactive, newId = active }, ok: false);
-            await Sql("insert into galmeliotransact_planvolumes (planid, volume, tenantid) values (@p, 100, 1)", ("p", plan));
+            await SqlAsync("insert into galmeliotransact_planvolumes (planid, volume, tenantid) values (@p, 100, 1)", ("p", plan));
             await _host.PostAsync(Fields + "OfferStageChangeActionProvider_Sprl", new { versionguid = guid, oldId = inactive, newId = active });
 
             Assert.Equal(2, offStatus);
             Assert.Equal("Offer doesn't Contain Incentives", (string)noIncentives["Message"]);
-            Assert.Equal(1, Convert.ToInt32(await Sql("select statusid from galmeliotransact_offers where offerid = @o", ("o", offer))));
+            Assert.Equal(1, Convert.ToInt32(await SqlAsync("select statusid from galmeliotransact_offers where offerid = @o", ("o", offer))));
         }
 
         [Fact]
@@ -97,29 +92,29 @@ namespace Galmelio.Tests.Transact
         {
             long tagGroup = NewId(), tag = NewId();
             var (offer, _, _) = await Offer(tagGroup);
-            await Sql("update galmeliotransact_offers set isauto = true, includedtags = @t where offerid = @o", ("t", "|" + tag + "|"), ("o", offer));
+            await SqlAsync("update galmeliotransact_offers set isauto = true, includedtags = @t where offerid = @o", ("t", "|" + tag + "|"), ("o", offer));
             var decided = await Stage(3, "Decided");
             var (org, guid) = await Customer(decided);
-            await Sql("insert into unibasecmn_groupwisetags (refid, taggroupid, tagid, tenantid) values (@r, @g, @t, 1)", ("r", org), ("g", tagGroup), ("t", tag));
-            await Sql("insert into unibasecmn_tagitems (refid, tagid, tenantid) values (@r, @t, 1)", ("r", org), ("t", tag));
+            await SqlAsync("insert into unibasecmn_groupwisetags (refid, taggroupid, tagid, tenantid) values (@r, @g, @t, 1)", ("r", org), ("g", tagGroup), ("t", tag));
+            await SqlAsync("insert into unibasecmn_tagitems (refid, tagid, tenantid) values (@r, @t, 1)", ("r", org), ("t", tag));
 
             var rule = await _host.PostAsync(Fields + "CampaignRulePostProvider?event=changed", new { versionguid = guid, oldId = 0, newId = decided });
-            var enrolledByRule = Convert.ToInt32(await Sql("select statusid from galmeliotransact_offercontacts where offerid = @o and organizationid = @c", ("o", offer), ("c", org)));
+            var enrolledByRule = Convert.ToInt32(await SqlAsync("select statusid from galmeliotransact_offercontacts where offerid = @o and organizationid = @c", ("o", offer), ("c", org)));
             var tags = await _host.PostAsync(OfferForms + "CampaignContactTagsPostActionProvider", new { defaultPKValue = org, requestObject = new { VersionGuid = org.ToString() } });
 
             Assert.Equal("Offer Rule reconfigured successfully", (string)rule["Message"]);
             Assert.Equal(1, enrolledByRule);
             Assert.Equal("Contact Successfully Added to Offer", (string)tags["Message"]);
-            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_offercontacts where offerid = @o and organizationid = @c and statusid = 1", ("o", offer), ("c", org))));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliotransact_offercontacts where offerid = @o and organizationid = @c and statusid = 1", ("o", offer), ("c", org)));
         }
 
         [Fact]
         public async Task OfferContactsWithTagsAreRefusedWhileTheOfferAssignsATag()
         {
             var (offer, _, _) = await Offer();
-            await Sql("update galmeliotransact_offers set autoassigntag = @t where offerid = @o", ("t", NewId()), ("o", offer));
+            await SqlAsync("update galmeliotransact_offers set autoassigntag = @t where offerid = @o", ("t", NewId()), ("o", offer));
             long tagged = NewId(), untagged = NewId();
-            await Sql("insert into unibasecmn_tagitems (refid, tagid, tenantid) values (@r, @t, 1)", ("r", tagged), ("t", NewId()));
+            await SqlAsync("insert into unibasecmn_tagitems (refid, tagid, tenantid) values (@r, @t, 1)", ("r", tagged), ("t", NewId()));
 
             var refused = await _host.PostAsync(OfferForms + "OfferContactsPostActionProvider", new { defaultPKValue = 0, requestObject = new { RequestObj = new { includedcontacts = $"[{{\"organizationid\":{tagged},\"offerid\":{offer}}}]" } } }, ok: false);
             var passed = await _host.PostAsync(OfferForms + "OfferContactsPostActionProvider", new { defaultPKValue = 0, requestObject = new { RequestObj = new { includedcontacts = $"[{{\"organizationid\":{untagged},\"offerid\":{offer}}}]" } } });
@@ -133,30 +128,30 @@ namespace Galmelio.Tests.Transact
         {
             var (offer, lob, guid) = await Offer(incentiveType: 1);
             long contact = NewId(), closed = NewId();
-            var type = await Id("insert into galmeliotransact_wallettypes (wallettypeid, wallettypename) values (@t, 'Offer') returning wallettypeid", ("t", NewId()));
-            await Sql("insert into galmeliotransact_wallets (contactid, wallettypeid, walletno, walletvalue, walletstatusid, refguid, tenantid) values (@c, @t, 'W-1', 250, 1, @g, 1), (@x, @t, 'W-2', 90, 3, @g, 1)",
+            var type = await IdAsync("insert into galmeliotransact_wallettypes (wallettypeid, wallettypename) values (@t, 'Offer') returning wallettypeid", ("t", NewId()));
+            await SqlAsync("insert into galmeliotransact_wallets (contactid, wallettypeid, walletno, walletvalue, walletstatusid, refguid, tenantid) values (@c, @t, 'W-1', 250, 1, @g, 1), (@x, @t, 'W-2', 90, 3, @g, 1)",
                 ("c", contact), ("x", closed), ("t", type), ("g", guid));
             // A free-goods order of the offer (its sales agent guid), with its line; the sales order form saves it with its lines (the form's action).
-            var app = await Id("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) values (@n, 'galmeliotransact_orders', 'orderid', 1, 1) returning installedappid", ("n", "foc_" + guid));
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) values (@n, 'galmeliotransact_orders', 'orderid', 1, 1) returning installedappid", ("n", "foc_" + guid));
             var draft = await Stage(1, "Draft");
-            await Sql("update unibase_stages set installedappid = @a where stageid = @s", ("a", app), ("s", draft));
+            await SqlAsync("update unibase_stages set installedappid = @a where stageid = @s", ("a", app), ("s", draft));
             const string form = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder_CreateForm";
-            await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_orders', 'orderid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
-            await Sql("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", app), ("f", form));
-            await Sql("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_orders', 'orderid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            await SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", app), ("f", form));
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
                 "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
-            var item = await Id("insert into galmeliotransact_items (itemname, sku, tenantid, statusid) values ('Free Widget', @k, 1, 1) returning itemid", ("k", "FW-" + guid));
-            await Sql("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (1, 'Sales') on conflict (ordertypeid) do nothing");
-            var series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid) values ('FOC', 'FOC-', 1, 4, @a, 1, 1) returning seriesid", ("a", app));
-            await Sql("update galmeliotransact_offers set orderseriesid = @s where offerid = @o", ("s", series), ("o", offer));
-            await Sql("insert into galmeliocrm_contacts (contactid, contactname, tenantid, statusid) values (@c, 'Dealer', 1, 1), (@p, 'Sales Person', 1, 1)", ("c", contact), ("p", closed));
-            var address = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, tenantid, statusid) values (@c, 'Dealer HQ', 1, 1) returning contactaddressid", ("c", contact));
-            await Sql("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1)", ("b", address));
-            var term = await Id("insert into galmeliotransact_paymentterms (paymenttermname, tenantid, statusid) values ('Net 30', 1, 1) returning paymenttermid");
-            var order = await Id("insert into galmeliotransact_orders (orderno, ordertypeid, organizationid, salespersonid, stageid, seriesid, lobid, installedappid, shippingaddressid, billingaddressid, shipfromaddressid, billfromaddressid, paymenttermid, orderdate, salesagentversionguid, versionguid, tenantid, statusid) " +
+            var item = await IdAsync("insert into galmeliotransact_items (itemname, sku, tenantid, statusid) values ('Free Widget', @k, 1, 1) returning itemid", ("k", "FW-" + guid));
+            await SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (1, 'Sales') on conflict (ordertypeid) do nothing");
+            var series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid) values ('FOC', 'FOC-', 1, 4, @a, 1, 1) returning seriesid", ("a", app));
+            await SqlAsync("update galmeliotransact_offers set orderseriesid = @s where offerid = @o", ("s", series), ("o", offer));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid, statusid) values (@c, 'Dealer', 1, 1), (@p, 'Sales Person', 1, 1)", ("c", contact), ("p", closed));
+            var address = await IdAsync("insert into galmeliocrm_contactaddress (contactid, addressname, tenantid, statusid) values (@c, 'Dealer HQ', 1, 1) returning contactaddressid", ("c", contact));
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1)", ("b", address));
+            var term = await IdAsync("insert into galmeliotransact_paymentterms (paymenttermname, tenantid, statusid) values ('Net 30', 1, 1) returning paymenttermid");
+            var order = await IdAsync("insert into galmeliotransact_orders (orderno, ordertypeid, organizationid, salespersonid, stageid, seriesid, lobid, installedappid, shippingaddressid, billingaddressid, shipfromaddressid, billfromaddressid, paymenttermid, orderdate, salesagentversionguid, versionguid, tenantid, statusid) " +
                 "values ('FOC-1', 1, @c, @p, @s, @se, @l, @a, @ad, @ad, @ad, @ad, @t, now(), @g, @v, 1, 1) returning orderid",
                 ("c", contact), ("p", closed), ("s", draft), ("se", series), ("l", lob), ("a", app), ("ad", address), ("t", term), ("g", guid), ("v", Guid.NewGuid().ToString()));
-            await Sql("insert into galmeliotransact_orderitems (orderid, itemid, quantity, unitprice, rowtotal, tenantid, statusid) values (@o, @i, 3, 40, 120, 1, 1)", ("o", order), ("i", item));
+            await SqlAsync("insert into galmeliotransact_orderitems (orderid, itemid, quantity, unitprice, rowtotal, tenantid, statusid) values (@o, @i, 3, 40, 120, 1, 1)", ("o", order), ("i", item));
             const string notes = "select count(*) from galmeliotransact_invoices i join galmeliotransact_journals j on j.journalid = i.invoiceid " +
                 "where i.organizationid = @c and i.invoicetypeid = 7 and i.assessableamount = @a and i.lobid = @l and j.seriesid = 3";
 
@@ -165,26 +160,26 @@ namespace Galmelio.Tests.Transact
             await _host.PostAsync(OfferForms + "WalletsCreditNoteActionProviders", new { defaultPKValue = 0, requestObject = new { RequestObj = new { offerid = offer, contactid = contact, walletvalue = 120, walletassesibleamount = 100, description = "Settled" },
                 DocParameters = new object[0] } });
 
-            Assert.Equal(1L, Convert.ToInt64(await Sql(notes, ("c", contact), ("a", 250m), ("l", lob))));
+            Assert.Equal(1L, await IdAsync(notes, ("c", contact), ("a", 250m), ("l", lob)));
             // The order is saved again through the sales order form in the offer's order series; the form's action keeps its lines (an order
             // neither new nor flagged free-of-cost gets its totals refreshed, not its lines saved).
-            Assert.Equal(series + "|1|false", (string)await Sql("select o.seriesid || '|' || count(i.*) || '|' || bool_or(i.isfoc) from galmeliotransact_orders o " +
+            Assert.Equal(series + "|1|false", (string)await SqlAsync("select o.seriesid || '|' || count(i.*) || '|' || bool_or(i.isfoc) from galmeliotransact_orders o " +
                 "join galmeliotransact_orderitems i on i.orderid = o.orderid where o.orderid = @o and o.lastupdateddate is not null group by o.orderid", ("o", order)));
-            Assert.Equal(1L, Convert.ToInt64(await Sql(notes, ("c", contact), ("a", 120m), ("l", lob))));
-            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_invoices where organizationid = @c", ("c", closed))));
+            Assert.Equal(1L, await IdAsync(notes, ("c", contact), ("a", 120m), ("l", lob)));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_invoices where organizationid = @c", ("c", closed)));
         }
 
         [Fact]
         public async Task ConfirmingADealerOpensOneStoreCreditWallet()
         {
-            await Sql("insert into galmeliotransact_wallettypes (wallettypeid, wallettypename) values (8, 'Store credit') on conflict do nothing");
+            await SqlAsync("insert into galmeliotransact_wallettypes (wallettypeid, wallettypename) values (8, 'Store credit') on conflict do nothing");
             var confirmed = await Stage(3, "Confirmed");
             var (org, guid) = await Customer(confirmed);
 
             await _host.PostAsync(Fields + "WalletCreation?event=changed", new { versionguid = guid, oldId = 0, newId = confirmed });
             await _host.PostAsync(Fields + "WalletCreation?event=changed", new { versionguid = guid, oldId = 0, newId = confirmed });
 
-            Assert.Equal(1L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_wallets where contactid = @c and wallettypeid = 8", ("c", org))));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliotransact_wallets where contactid = @c and wallettypeid = 8", ("c", org)));
         }
     }
 }

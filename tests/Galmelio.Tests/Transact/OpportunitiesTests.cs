@@ -6,6 +6,7 @@ using Galmelio.Transact.Opportunities.Managers;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -16,9 +17,6 @@ namespace Galmelio.Tests.Transact
         private readonly HostFixture _host;
 
         public OpportunitiesTests(HostFixture host) { _host = host; }
-
-        private static async Task<long> IdAsync(string sql, params (string, object)[] parameters) =>
-            Convert.ToInt64(await HostFixture.SqlAsync(sql, parameters));
 
         [Fact]
         public async Task GetEBsDetailsByOrderId_gives_the_end_buyers_of_the_order_opportunity()
@@ -37,7 +35,7 @@ namespace Galmelio.Tests.Transact
                 + "values (@no, @t, @se, @l, @o, @s, @o, @a, @a, @a, @a, @op, 100, 18, 0, 0, 1) returning orderid",
                 ("no", "SO-" + n), ("t", type), ("se", series), ("l", lob), ("o", org), ("s", stage), ("a", address), ("op", opportunity));
             // The EB rows of an opportunity carry its id in their orderid column.
-            await HostFixture.SqlAsync("insert into galmeliotransact_eb (orderid, ebcontactid, volume, notes, tenantid) values (@op, -1, 120, @m, 1)", ("op", opportunity), ("m", "eb-" + n));
+            await SqlAsync("insert into galmeliotransact_eb (orderid, ebcontactid, volume, notes, tenantid) values (@op, -1, 120, @m, 1)", ("op", opportunity), ("m", "eb-" + n));
 
             var found = await _host.GetAsync("/select/galmelio/transact/invoices/getebsdetailsbyorderid?orderid=" + order);
 

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -17,8 +18,6 @@ namespace Galmelio.Tests.Transact
 
         public OrderJobsTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
         private sealed class Sale
         {
             public long Org, OrgContact, Lob, App, Series, Draft, Confirmed, Order, Widget, Gadget, Address, Branch, SalesPerson, Term;
@@ -29,29 +28,29 @@ namespace Galmelio.Tests.Transact
         {
             var s = new Sale { No = "SO-" + Guid.NewGuid().ToString("N").Substring(0, 8) };
             // Order type 1 is the sales order; its name is the OrderType the code parses.
-            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (1, 'Sales') on conflict (ordertypeid) do update set ordertypename = excluded.ordertypename");
-            await HostFixture.SqlAsync("select setval(pg_get_serial_sequence('galmeliotransact_ordertypes', 'ordertypeid'), greatest((select max(ordertypeid) from galmeliotransact_ordertypes), 1))");
-            s.Org = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Acme Traders', 2, 1, 1) returning contactid");
-            s.OrgContact = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Ravi Kumar', 1, 1, 1) returning contactid");
-            s.SalesPerson = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, isemployee, tenantid, statusid) values ('Sales Person Sam', 1, true, 1, 1) returning contactid");
-            s.Address = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, tenantid, statusid) values (@c, 'Acme HQ', 1, 1) returning contactaddressid", ("c", s.Org));
-            s.Branch = await Id("insert into galmeliocrm_contactaddress (contactid, addressname, aliasname, tenantid, statusid) values (@c, 'Our Branch', 'Our Branch', 1, 1) returning contactaddressid", ("c", s.SalesPerson));
-            s.Term = await Id("insert into galmeliotransact_paymentterms (paymenttermname, tenantid, statusid) values ('Net 30', 1, 1) returning paymenttermid");
-            s.Lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid, statusid) values (@n, 1, 1) returning lobid", ("n", "Retail " + s.No));
-            s.App = await Id("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) values (@n, 'galmeliotransact_orders', 'orderid', 1, 1) returning installedappid", ("n", "orders_" + s.No));
-            s.Series = await Id("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) values ('SO Series', 'SO-', 1, 4, @a, 1, 1, 1, 1) returning seriesid", ("a", s.App));
-            long draft = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Draft') returning stagestatusid");
-            long confirmed = await Id("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Confirmed') returning stagestatusid");
-            s.Draft = await Id("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Draft', 1, @s, 1, 1) returning stageid", ("a", s.App), ("s", draft));
-            s.Confirmed = await Id("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Confirmed', 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", confirmed));
-            long unit = await Id("insert into galmeliotransact_unitofmeasurement (unitname, tenantid) values ('Nos', 1) returning unitid");
-            long hsn = await Id("insert into galmeliotransact_hsns (hsncode, tenantid) values ('8471', 1) returning hsnid");
-            long product = await Id("insert into galmeliotransact_products (productname, unitid, hsnid, lobid, tenantid) values ('Gadgets', @u, @h, @l, 1) returning productid", ("u", unit), ("h", hsn), ("l", s.Lob));
-            s.Widget = await Id("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount, tenantid, statusid) values ('Widget', @k, @p, 1, 1, 1, 1) returning itemid", ("k", "W-" + s.No), ("p", product));
-            s.Gadget = await Id("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount, tenantid, statusid) values ('Gadget', @k, @p, 1, 1, 1, 1) returning itemid", ("k", "G-" + s.No), ("p", product));
+            await SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (1, 'Sales') on conflict (ordertypeid) do update set ordertypename = excluded.ordertypename");
+            await SqlAsync("select setval(pg_get_serial_sequence('galmeliotransact_ordertypes', 'ordertypeid'), greatest((select max(ordertypeid) from galmeliotransact_ordertypes), 1))");
+            s.Org = await IdAsync("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Acme Traders', 2, 1, 1) returning contactid");
+            s.OrgContact = await IdAsync("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Ravi Kumar', 1, 1, 1) returning contactid");
+            s.SalesPerson = await IdAsync("insert into galmeliocrm_contacts (contactname, contacttypeid, isemployee, tenantid, statusid) values ('Sales Person Sam', 1, true, 1, 1) returning contactid");
+            s.Address = await IdAsync("insert into galmeliocrm_contactaddress (contactid, addressname, tenantid, statusid) values (@c, 'Acme HQ', 1, 1) returning contactaddressid", ("c", s.Org));
+            s.Branch = await IdAsync("insert into galmeliocrm_contactaddress (contactid, addressname, aliasname, tenantid, statusid) values (@c, 'Our Branch', 'Our Branch', 1, 1) returning contactaddressid", ("c", s.SalesPerson));
+            s.Term = await IdAsync("insert into galmeliotransact_paymentterms (paymenttermname, tenantid, statusid) values ('Net 30', 1, 1) returning paymenttermid");
+            s.Lob = await IdAsync("insert into galmeliocmn_lobs (lobname, tenantid, statusid) values (@n, 1, 1) returning lobid", ("n", "Retail " + s.No));
+            s.App = await IdAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) values (@n, 'galmeliotransact_orders', 'orderid', 1, 1) returning installedappid", ("n", "orders_" + s.No));
+            s.Series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) values ('SO Series', 'SO-', 1, 4, @a, 1, 1, 1, 1) returning seriesid", ("a", s.App));
+            long draft = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Draft') returning stagestatusid");
+            long confirmed = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Confirmed') returning stagestatusid");
+            s.Draft = await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Draft', 1, @s, 1, 1) returning stageid", ("a", s.App), ("s", draft));
+            s.Confirmed = await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Confirmed', 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", confirmed));
+            long unit = await IdAsync("insert into galmeliotransact_unitofmeasurement (unitname, tenantid) values ('Nos', 1) returning unitid");
+            long hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode, tenantid) values ('8471', 1) returning hsnid");
+            long product = await IdAsync("insert into galmeliotransact_products (productname, unitid, hsnid, lobid, tenantid) values ('Gadgets', @u, @h, @l, 1) returning productid", ("u", unit), ("h", hsn), ("l", s.Lob));
+            s.Widget = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount, tenantid, statusid) values ('Widget', @k, @p, 1, 1, 1, 1) returning itemid", ("k", "W-" + s.No), ("p", product));
+            s.Gadget = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount, tenantid, statusid) values ('Gadget', @k, @p, 1, 1, 1, 1) returning itemid", ("k", "G-" + s.No), ("p", product));
             // The template rule of the line of business, the branch (the bill-from address) and the app.
-            await HostFixture.SqlAsync("insert into unibase_templatesettings (objecttypeid, additionalid, installedappid, templateid, tenantid, statusid) values (@l, @b, @a, 1, 1, 1)", ("l", s.Lob), ("b", s.Branch), ("a", s.App));
-            s.Order = await Id("insert into galmeliotransact_orders (orderno, ordertypeid, organizationid, orgcontactid, stageid, seriesid, lobid, salespersonid, shippingaddressid, billingaddressid, " +
+            await SqlAsync("insert into unibase_templatesettings (objecttypeid, additionalid, installedappid, templateid, tenantid, statusid) values (@l, @b, @a, 1, 1, 1)", ("l", s.Lob), ("b", s.Branch), ("a", s.App));
+            s.Order = await IdAsync("insert into galmeliotransact_orders (orderno, ordertypeid, organizationid, orgcontactid, stageid, seriesid, lobid, salespersonid, shippingaddressid, billingaddressid, " +
                 "shipfromaddressid, billfromaddressid, installedappid, paymenttermid, orderstatusid, orderdate, versionguid, createdby, tenantid, statusid) " +
                 "values (@no, 1, @o, @oc, @st, @se, @l, @sp, @a, @a, @b, @b, @app, @t, 1, now(), @g, 7, 1, 1) returning orderid",
                 ("no", s.No), ("o", s.Org), ("oc", s.OrgContact), ("st", s.Draft), ("se", s.Series), ("l", s.Lob), ("sp", s.SalesPerson), ("a", s.Address), ("b", s.Branch),
@@ -96,15 +95,15 @@ namespace Galmelio.Tests.Transact
 
             var refused = await SaveOrderFormAsync(s, withCompanyAndSalesPerson: false);
             Assert.Equal("Company,SalesPerson are mandatory", (string)refused["Message"]);
-            Assert.Equal(0L, await Id("select count(*) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order)));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order)));
 
             var saved = await SaveOrderFormAsync(s);
             Assert.Equal("Ok", (string)saved["Status"]);
-            Assert.Equal(2L, await Id("select count(*) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order)));
-            Assert.Equal(200m, Convert.ToDecimal(await HostFixture.SqlAsync("select rowtotal from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget))));
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order)));
+            Assert.Equal(200m, Convert.ToDecimal(await SqlAsync("select rowtotal from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget))));
             // The order's header takes the branch (its bill-from address) and the template of the rule.
-            Assert.Equal(s.Branch, await Id("select branchid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
-            Assert.Equal(450m, Convert.ToDecimal(await HostFixture.SqlAsync("select totalamount from galmeliotransact_orders where orderid = @o", ("o", s.Order))));
+            Assert.Equal(s.Branch, await IdAsync("select branchid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
+            Assert.Equal(450m, Convert.ToDecimal(await SqlAsync("select totalamount from galmeliotransact_orders where orderid = @o", ("o", s.Order))));
         }
 
         [Fact]
@@ -124,7 +123,7 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(s.Widget, (long)one["Result"]["ItemId"]);
 
             // What is left to invoice, for a user of a branch (the tax account of a line is the branch's): all of both lines, nothing in stock.
-            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b where contactid = @u", ("b", s.Branch), ("u", s.SalesPerson));
+            await SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b where contactid = @u", ("b", s.Branch), ("u", s.SalesPerson));
             var pending = ((JArray)(await _host.GetAsync($"/select/galmelio/transact/Orders/getpendingitemsforinvoice?orderid={s.Order}&ismergeorder=false", user: s.SalesPerson))["Result"])
                 .OrderBy(l => (string)l["ItemName"]).ToList();
             Assert.Equal(new[] { 1m, 2m }, pending.Select(l => (decimal)l["Quantity"]));
@@ -135,11 +134,11 @@ namespace Galmelio.Tests.Transact
         public async Task GetOrder_reads_an_order_by_id_by_organization_and_by_the_order_it_refers_to()
         {
             var s = await NewSaleAsync();
-            long copy = await Id("insert into galmeliotransact_orders (orderno, ordertypeid, organizationid, orgcontactid, stageid, seriesid, lobid, salespersonid, shippingaddressid, billingaddressid, " +
+            long copy = await IdAsync("insert into galmeliotransact_orders (orderno, ordertypeid, organizationid, orgcontactid, stageid, seriesid, lobid, salespersonid, shippingaddressid, billingaddressid, " +
                 "shipfromaddressid, billfromaddressid, installedappid, reforderid, totalamount, tenantid, statusid) " +
                 "select orderno || '-R', ordertypeid, organizationid, orgcontactid, stageid, seriesid, lobid, salespersonid, shippingaddressid, billingaddressid, shipfromaddressid, billfromaddressid, installedappid, orderid, 500, 1, 1 " +
                 "from galmeliotransact_orders where orderid = @o returning orderid", ("o", s.Order));
-            await HostFixture.SqlAsync("update galmeliotransact_orders set totalamount = 1180, taxamount = 180 where orderid = @o", ("o", s.Order));
+            await SqlAsync("update galmeliotransact_orders set totalamount = 1180, taxamount = 180 where orderid = @o", ("o", s.Order));
 
             var order = (await _host.GetAsync("/select/galmelio/transact/orders/getorderbyorderid?id=" + s.Order))["Result"];
             Assert.Equal(s.No, (string)order["OrderNo"]);
@@ -173,11 +172,11 @@ namespace Galmelio.Tests.Transact
         private static async Task<long> SalesOrderFormAsync(Sale s)
         {
             const string form = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder_CreateForm";
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_orders', 'orderid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
-            await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", s.App), ("f", form));
-            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_orders', 'orderid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            await SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", s.App), ("f", form));
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
                 "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
-            return await Id("select min(formid) from unibase_forms where uniquename = @f", ("f", form));
+            return await IdAsync("select min(formid) from unibase_forms where uniquename = @f", ("f", form));
         }
 
         [Fact]
@@ -186,9 +185,9 @@ namespace Galmelio.Tests.Transact
             var s = await NewSaleAsync();
             await SaveOrderFormAsync(s);
             // The company is the one of the order's branch (its bill-from address).
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
             await SalesOrderFormAsync(s);
-            await HostFixture.SqlAsync("update galmeliotransact_orders set stageid = @c where orderid = @o", ("c", s.Confirmed), ("o", s.Order));
+            await SqlAsync("update galmeliotransact_orders set stageid = @c where orderid = @o", ("c", s.Confirmed), ("o", s.Order));
 
             var dup = await _host.PostAsync("/action/galmelio/transact/orders/duplicateorder?orderid=" + s.Order);
             Assert.Equal("Duplicate Order Created Successfully", (string)dup["Message"]);
@@ -197,7 +196,7 @@ namespace Galmelio.Tests.Transact
             Assert.NotEqual(s.Order, copyId);
             Assert.Equal("SO-0001", (string)copy["OrderNo"]);
             Assert.Equal("Draft", (string)copy["StageName"]);
-            Assert.Equal(new[] { 1m, 2m }, (await HostFixture.SqlAsync("select string_agg(quantity::int::text, ',' order by quantity) from galmeliotransact_orderitems where orderid = @o", ("o", copyId)) as string).Split(',').Select(decimal.Parse));
+            Assert.Equal(new[] { 1m, 2m }, (await SqlAsync("select string_agg(quantity::int::text, ',' order by quantity) from galmeliotransact_orderitems where orderid = @o", ("o", copyId)) as string).Split(',').Select(decimal.Parse));
             Assert.Equal("Order not Found", (string)(await _host.PostAsync("/action/galmelio/transact/orders/duplicateorder?orderid=0", ok: false))["Message"]);
         }
 
@@ -207,7 +206,7 @@ namespace Galmelio.Tests.Transact
             var s = await NewSaleAsync();
             await SaveOrderFormAsync(s);
             const string O = "/select/galmelio/transact/orders/";
-            long widgetLine = await Id("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
+            long widgetLine = await IdAsync("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
 
             var summary = ((JArray)(await _host.GetAsync($"{O}getorderitemsummary?orderid={s.Order}&ispendingqty=true"))["Result"]).OrderBy(l => (string)l["ItemName"]).ToList();
             Assert.Equal(new[] { 1m, 2m }, summary.Select(l => (decimal)l["PendingQty"]));
@@ -230,16 +229,16 @@ namespace Galmelio.Tests.Transact
             var s = await NewSaleAsync();
             await SaveOrderFormAsync(s);
             const string A = "/action/galmelio/transact/orders/";
-            long widgetLine = await Id("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
+            long widgetLine = await IdAsync("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
 
             Assert.Equal("Order DC, Invoice Quantities are Refreshed.", (string)(await _host.PostAsync($"{A}refreshdcandinvoiceqty?orderid={s.Order}"))["Message"]);
             Assert.Equal("Order Items are Refreshed", (string)(await _host.PostAsync($"{A}refreshinvoicedqty?orderid={s.Order}"))["Message"]);
-            Assert.Equal(0m, Convert.ToDecimal(await HostFixture.SqlAsync("select sum(dcqty + invoicedqty) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order))));
+            Assert.Equal(0m, Convert.ToDecimal(await SqlAsync("select sum(dcqty + invoicedqty) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order))));
 
             var refused = await _host.PostAsync($"{A}adjustorderitemquantitybyitem?orderitemid={widgetLine}", ok: false);
             Assert.Equal("Quantity can't be zero for item with SKU 'W-" + s.No + "'", (string)refused["Message"]);
             Assert.Equal("Adjusted Order Quantity Successfully.", (string)(await _host.PostAsync($"{A}adjustorderitemquantitybyorder?orderid={s.Order}"))["Message"]);
-            Assert.Equal(3m, Convert.ToDecimal(await HostFixture.SqlAsync("select sum(quantity) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order))));
+            Assert.Equal(3m, Convert.ToDecimal(await SqlAsync("select sum(quantity) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order))));
         }
 
         [Fact]
@@ -247,17 +246,17 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewSaleAsync();
             const string app = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder";
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select @n, 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", app));
-            long salesApp = await Id("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", app));
-            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Void', 9, @s, 1, 1 " +
+            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select @n, 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", app));
+            long salesApp = await IdAsync("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", app));
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Void', 9, @s, 1, 1 " +
                 "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 7)",
-                ("a", salesApp), ("s", await HostFixture.StageStatusAsync(7)));
-            long voidStage = await Id("select min(stageid) from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 7", ("a", salesApp));
+                ("a", salesApp), ("s", await StageStatusAsync(7)));
+            long voidStage = await IdAsync("select min(stageid) from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 7", ("a", salesApp));
 
             var voided = await _host.PostAsync("/action/galmelio/transact/orders/voidorder?orderid=" + s.Order);
             Assert.Equal("Order moved to Void", (string)voided["Message"]);
-            Assert.Equal(voidStage, await Id("select stageid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
-            Assert.Equal(7L, await Id("select orderstatusid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
+            Assert.Equal(voidStage, await IdAsync("select stageid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
+            Assert.Equal(7L, await IdAsync("select orderstatusid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
         }
 
         [Fact]
@@ -265,9 +264,9 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewSaleAsync();
             await SaveOrderFormAsync(s);
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
             long form = await SalesOrderFormAsync(s);
-            long widgetLine = await Id("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
+            long widgetLine = await IdAsync("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
             // The order's form request as kept for re-saving (a user's edit: no stage sent): the Widget line alone, now 5.
             var kept = new JObject
             {
@@ -276,28 +275,28 @@ namespace Galmelio.Tests.Transact
                 ["paymenttermid"] = s.Term, ["ordertypeid"] = 1, ["installedappid"] = s.App, ["ispointsorder"] = "false", ["scrapdiscountamount"] = "0",
                 ["OrderItems"] = JsonConvert.SerializeObject(new[] { new { OrderItemId = widgetLine, ItemId = s.Widget, SKU = "W-" + s.No, Quantity = 5m, UnitPrice = 100m } })
             };
-            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1) on conflict do nothing", ("u", s.SalesPerson), ("g", "u-" + s.No));
-            await HostFixture.SqlAsync("insert into temp_galmeliotransact_orders (orderid, formid, requestobject, unibaseid, tenantid) values (@o, @f, @r, @g, 1)",
+            await SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1) on conflict do nothing", ("u", s.SalesPerson), ("g", "u-" + s.No));
+            await SqlAsync("insert into temp_galmeliotransact_orders (orderid, formid, requestobject, unibaseid, tenantid) values (@o, @f, @r, @g, 1)",
                 ("o", s.Order), ("f", form), ("r", kept.ToString()), ("g", "u-" + s.No));
 
             var resaved = await _host.PostAsync($"/action/galmelio/transact/orders/resaveorder?orderid={s.Order}&tenantid=1&formid={form}");
             Assert.Equal("Sales Order Saved successfully", (string)resaved["Message"]);
-            Assert.Equal("5.0000", (string)await HostFixture.SqlAsync("select string_agg(quantity::text, ',') from galmeliotransact_orderitems where orderid = @o", ("o", s.Order)));
-            Assert.Equal(500m, Convert.ToDecimal(await HostFixture.SqlAsync("select totalamount from galmeliotransact_orders where orderid = @o", ("o", s.Order))));
+            Assert.Equal("5.0000", (string)await SqlAsync("select string_agg(quantity::text, ',') from galmeliotransact_orderitems where orderid = @o", ("o", s.Order)));
+            Assert.Equal(500m, Convert.ToDecimal(await SqlAsync("select totalamount from galmeliotransact_orders where orderid = @o", ("o", s.Order))));
         }
 
         [Fact]
         public async Task Template_tokens_are_listed_written_in_lower_case_and_replaced()
         {
-            long template = await Id("insert into galmeliocommunications_templates (templatename, templatetext, tenantid) values ('Order', '<p>{{OrderNo}} for {{CustomerName}}</p>', 1) returning templateid");
+            long template = await IdAsync("insert into galmeliocommunications_templates (templatename, templatetext, tenantid) values ('Order', '<p>{{OrderNo}} for {{CustomerName}}</p>', 1) returning templateid");
 
             var refreshed = await _host.PostAsync("/action/galmelio/transact/orders/refreshtokens?templateids=" + template);
             Assert.Equal("Tokens Refreshed Successfully", (string)refreshed["Message"]);
-            Assert.Equal("{{CustomerName}},{{OrderNo}}", (string)await HostFixture.SqlAsync("select string_agg(token, ',' order by token) from templatetext_tokens where templateid = @t", ("t", template)));
+            Assert.Equal("{{CustomerName}},{{OrderNo}}", (string)await SqlAsync("select string_agg(token, ',' order by token) from templatetext_tokens where templateid = @t", ("t", template)));
 
             await _host.PostAsync($"/action/galmelio/transact/orders/updatetokenstolowercase?templateids={template}&columns=templatetext");
             await _host.PostAsync("/action/galmelio/transact/orders/replacetokens", new { FromValue = "{{customername}}", ToValue = "{{organizationname}}", TemplateIds = template.ToString() });
-            Assert.Equal("<p>{{orderno}} for {{organizationname}}</p>", (string)await HostFixture.SqlAsync("select templatetext from galmeliocommunications_templates where templateid = @t", ("t", template)));
+            Assert.Equal("<p>{{orderno}} for {{organizationname}}</p>", (string)await SqlAsync("select templatetext from galmeliocommunications_templates where templateid = @t", ("t", template)));
         }
     
         [Fact]
@@ -305,7 +304,7 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewSaleAsync();
             var draft = await NewSaleAsync();
-            await HostFixture.SqlAsync("update galmeliotransact_orders set lobid = @l where orderid = @o", ("l", s.Lob), ("o", draft.Order));
+            await SqlAsync("update galmeliotransact_orders set lobid = @l where orderid = @o", ("l", s.Lob), ("o", draft.Order));
             await SaveOrderFormAsync(s);
             await _host.PostAsync("/action/galmelio/transact/orders/confirmorder?orderid=" + s.Order);
             var period = $"fromdate={DateTime.UtcNow.AddDays(-1):yyyyMMddHHmmss}&todate={DateTime.UtcNow.AddDays(1):yyyyMMddHHmmss}&ordertypeid=1";
@@ -329,9 +328,9 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task OrderSettings_form_writes_the_setting_for_each_branch_and_the_lob_setting_reads_back()
         {
-            long lob = await Id("insert into galmeliocmn_lobs (lobname, tenantid, statusid) values ('Retail', 1, 1) returning lobid");
+            long lob = await IdAsync("insert into galmeliocmn_lobs (lobname, tenantid, statusid) values ('Retail', 1, 1) returning lobid");
             // The branch settings row the platform's form saved; the action writes it out per branch.
-            long setting = await Id("insert into galmeliotransact_branchsettings (lobid, branchids, ordertypeid, settingname, settingvalue, tenantid) values (@l, '0|2', 1, 'InventoryApplyType', 'Direct', 1) returning branchsettingid", ("l", lob));
+            long setting = await IdAsync("insert into galmeliotransact_branchsettings (lobid, branchids, ordertypeid, settingname, settingvalue, tenantid) values (@l, '0|2', 1, 'InventoryApplyType', 'Direct', 1) returning branchsettingid", ("l", lob));
 
             var saved = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderSettingsActionProvider", new
             {
@@ -343,9 +342,9 @@ namespace Galmelio.Tests.Transact
                 }
             });
             Assert.Equal("OrdersSettings Saved Successfully", (string)saved["Message"]);
-            Assert.Equal("0,2", (string)await HostFixture.SqlAsync("select string_agg(branchid::text, ',' order by branchid) from galmeliotransact_orderssettings where lobid = @l", ("l", lob)));
-            Assert.Equal((string)await HostFixture.SqlAsync("select updateguid from galmeliotransact_branchsettings where branchsettingid = @s", ("s", setting)),
-                (string)await HostFixture.SqlAsync("select min(updateguid) from galmeliotransact_orderssettings where lobid = @l", ("l", lob)));
+            Assert.Equal("0,2", (string)await SqlAsync("select string_agg(branchid::text, ',' order by branchid) from galmeliotransact_orderssettings where lobid = @l", ("l", lob)));
+            Assert.Equal((string)await SqlAsync("select updateguid from galmeliotransact_branchsettings where branchsettingid = @s", ("s", setting)),
+                (string)await SqlAsync("select min(updateguid) from galmeliotransact_orderssettings where lobid = @l", ("l", lob)));
 
             var read = await _host.GetAsync($"/select/galmelio/transact/orders/getordersettingsbylob?settingname=InventoryApplyType&lobid={lob}&branchid=2");
             Assert.Equal("Direct", (string)read["Result"]["SettingValue"]);
@@ -356,7 +355,7 @@ namespace Galmelio.Tests.Transact
         public async Task Order_stage_change_checks_find_the_order_by_its_guid_and_refuse_confirming_one_without_lines()
         {
             var s = await NewSaleAsync();
-            var guid = (string)await HostFixture.SqlAsync("select versionguid from galmeliotransact_orders where orderid = @o", ("o", s.Order));
+            var guid = (string)await SqlAsync("select versionguid from galmeliotransact_orders where orderid = @o", ("o", s.Order));
             Task<JToken> Change(string provider, string versionguid) =>
                 _host.PostAsync("/field/" + provider, new { versionguid, oldId = s.Draft, newId = s.Confirmed }, ok: false);
             const string order = "Galmelio.Transact.Providers.ActionProviders.Orders.OrderStageChangeActionProvider";
@@ -372,15 +371,15 @@ namespace Galmelio.Tests.Transact
         public async Task OrderItemsPre_imports_a_line_by_order_number_and_material_code()
         {
             var s = await NewSaleAsync();
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder', 1, 1 " +
+            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder', 1, 1 " +
                 "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder')");
             Task<JToken> Import(string sku) => _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderItemsPreActionProvider",
                 new { requestObject = new { orderid_orderno = s.No, itemid_sku = sku, quantity = "3", portabilityrefid = "P-" + s.No } }, ok: false);
 
             Assert.Equal("X-" + s.No + " MaterialCode not found", (string)(await Import("X-" + s.No))["Message"]);
             Assert.Equal("success", (string)(await Import("W-" + s.No))["Message"]);
-            Assert.Equal(3m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget))));
-            Assert.Equal("P-" + s.No, (string)await HostFixture.SqlAsync("select portabilityrefid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
+            Assert.Equal(3m, Convert.ToDecimal(await SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget))));
+            Assert.Equal("P-" + s.No, (string)await SqlAsync("select portabilityrefid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
         }
     
         [Fact]
@@ -388,18 +387,18 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewSaleAsync();
             // The print names who created the order and the billing address's city.
-            long state = await Id("insert into galmeliocrm_states (statename, statecode, tenantid, statusid) values ('Karnataka', '29', 1, 1) returning stateid");
-            long district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid, statusid) values ('Bengaluru Urban', @s, 1, 1) returning districtid", ("s", state));
-            long city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid, statusid) values ('Bengaluru', @d, 1, 1) returning cityid", ("d", district));
-            await HostFixture.SqlAsync("update galmeliocrm_contactaddress set cityid = @c where contactaddressid in (@a, @b)", ("c", city), ("a", s.Address), ("b", s.Branch));
-            await HostFixture.SqlAsync("update galmeliotransact_orders set createdby = @sp, branchid = @b where orderid = @o", ("sp", s.SalesPerson), ("b", s.Branch), ("o", s.Order));
+            long state = await IdAsync("insert into galmeliocrm_states (statename, statecode, tenantid, statusid) values ('Karnataka', '29', 1, 1) returning stateid");
+            long district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid, tenantid, statusid) values ('Bengaluru Urban', @s, 1, 1) returning districtid", ("s", state));
+            long city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid, tenantid, statusid) values ('Bengaluru', @d, 1, 1) returning cityid", ("d", district));
+            await SqlAsync("update galmeliocrm_contactaddress set cityid = @c where contactaddressid in (@a, @b)", ("c", city), ("a", s.Address), ("b", s.Branch));
+            await SqlAsync("update galmeliotransact_orders set createdby = @sp, branchid = @b where orderid = @o", ("sp", s.SalesPerson), ("b", s.Branch), ("o", s.Order));
             // The branch is keyed by its address and belongs to a company keyed by the company's contact.
-            long company = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Galmelio Co', 3, 1, 1) returning contactid");
-            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid, statusid) values (@c, 'Galmelio Co', 1, 1)", ("c", company));
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid, statusid) values (@b, @c, 1, 1)", ("b", s.Branch), ("c", company));
-            await HostFixture.SqlAsync("select setval(pg_get_serial_sequence('galmeliocrm_companies', 'companyid'), (select max(companyid) from galmeliocrm_companies)), " +
+            long company = await IdAsync("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Galmelio Co', 3, 1, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid, statusid) values (@c, 'Galmelio Co', 1, 1)", ("c", company));
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid, statusid) values (@b, @c, 1, 1)", ("b", s.Branch), ("c", company));
+            await SqlAsync("select setval(pg_get_serial_sequence('galmeliocrm_companies', 'companyid'), (select max(companyid) from galmeliocrm_companies)), " +
                 "setval(pg_get_serial_sequence('galmeliocrm_branches', 'branchid'), (select max(branchid) from galmeliocrm_branches))");
-            long template = await Id("insert into unibase_templates (templatename, templatetext, templateheader, tenantid) values ('Print', @t, '', 1) returning templateid",
+            long template = await IdAsync("insert into unibase_templates (templatename, templatetext, templateheader, tenantid) values ('Print', @t, '', 1) returning templateid",
                 ("t", Uri.EscapeDataString("<p>{{orderno}} for {{organizationname}}</p>")));
             var order = await _host.GetAsync($"/select/galmelio/transact/orders/getorderhtml?orderid={s.Order}&templateid={template}");
             Assert.Equal($"<p>{s.No} for Acme Traders</p>", (string)order["Result"]["PrintHTML"]);
@@ -407,9 +406,9 @@ namespace Galmelio.Tests.Transact
             foreach (var provider in new[] { "SalesOrderTemplateProvider", "PurchaseOrderTemplateProvider", "SalesClaimTemplateProvider", "PurchaseClaimTemplateProvider" })
                 Assert.Equal($"<p>{s.No} for Acme Traders</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={s.Order}"));
 
-            long indent = await Id("insert into galmeliotransact_purchaseindent (indentno, purchaseindentdate, companyid, branchid, stageid, installedappid, templateid, tenantid, versionguid) " +
+            long indent = await IdAsync("insert into galmeliotransact_purchaseindent (indentno, purchaseindentdate, companyid, branchid, stageid, installedappid, templateid, tenantid, versionguid) " +
                 "values (@no, now(), @c, @b, @st, @a, @t, 1, @g) returning purchaseindentid", ("no", "PI-" + s.No), ("c", company), ("b", s.Branch), ("st", s.Draft), ("a", s.App), ("t", template), ("g", Guid.NewGuid().ToString()));
-            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @w, 5, 1), (@p, @g, 4, 1)", ("p", indent), ("w", s.Widget), ("g", s.Gadget));
+            await SqlAsync("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @w, 5, 1), (@p, @g, 4, 1)", ("p", indent), ("w", s.Widget), ("g", s.Gadget));
             var printed = await _host.PostAsync("/provider/PurchaseIndentPrintProvider/GetHtmlAsync", new { obj = new { TemplateId = 0, PkId = indent } });
             Assert.Equal("PI-" + s.No, (string)printed["Result"]["FileName"]);
             Assert.Equal((string)printed["Result"]["PrintHTML"], (string)await _host.PostAsync($"/provider/PurchaseIndentTemplateProvider/GetHtmlAsync?TemplateId=0&IsExcise=false&Id={indent}"));
@@ -419,11 +418,11 @@ namespace Galmelio.Tests.Transact
         public async Task Estimate_and_contract_template_providers_fill_the_template_from_the_estimate()
         {
             var s = await NewSaleAsync();
-            long template = await Id("insert into unibase_templates (templatename, templatetext, templateheader, tenantid) values ('Quote', @t, '', 1) returning templateid",
+            long template = await IdAsync("insert into unibase_templates (templatename, templatetext, templateheader, tenantid) values ('Quote', @t, '', 1) returning templateid",
                 ("t", Uri.EscapeDataString("<p>{{estimateno}}</p>")));
-            long estimate = await Id("insert into galmeliotransact_estimates (estimateno, estimatedate, organizationid, lobid, salespersonid, billingaddressid, shippingaddressid, shipfromaddressid, totalamount, templateid, tenantid) " +
+            long estimate = await IdAsync("insert into galmeliotransact_estimates (estimateno, estimatedate, organizationid, lobid, salespersonid, billingaddressid, shippingaddressid, shipfromaddressid, totalamount, templateid, tenantid) " +
                 "values (@no, now(), @o, @l, @sp, @a, @a, @b, 450, @t, 1) returning estimateid", ("no", "EST-" + s.No), ("o", s.Org), ("l", s.Lob), ("sp", s.SalesPerson), ("a", s.Address), ("b", s.Branch), ("t", template));
-            await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, tenantid) values (@e, @w, 2, 100, 200, 1), (@e, @g, 1, 250, 250, 1)",
+            await SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, tenantid) values (@e, @w, 2, 100, 200, 1), (@e, @g, 1, 250, 250, 1)",
                 ("e", estimate), ("w", s.Widget), ("g", s.Gadget));
             foreach (var provider in new[] { "SalesEstimateTemplateProvider", "PurchaseEstimateTemplateProvider", "SalesContractTemplateProvider", "PurchaseContractTemplateProvider" })
                 Assert.Equal($"<p>EST-{s.No}</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={estimate}"));
@@ -433,9 +432,9 @@ namespace Galmelio.Tests.Transact
         public async Task Purchase_indent_items_are_listed_and_found_by_name()
         {
             var s = await NewSaleAsync();
-            long indent = await Id("insert into galmeliotransact_purchaseindent (indentno, purchaseindentdate, branchid, stageid, installedappid, tenantid) values (@no, now(), @b, @st, @a, 1) returning purchaseindentid",
+            long indent = await IdAsync("insert into galmeliotransact_purchaseindent (indentno, purchaseindentdate, branchid, stageid, installedappid, tenantid) values (@no, now(), @b, @st, @a, 1) returning purchaseindentid",
                 ("no", "PI-" + s.No), ("b", s.Branch), ("st", s.Draft), ("a", s.App));
-            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @w, 5, 1), (@p, @g, 4, 1)", ("p", indent), ("w", s.Widget), ("g", s.Gadget));
+            await SqlAsync("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @w, 5, 1), (@p, @g, 4, 1)", ("p", indent), ("w", s.Widget), ("g", s.Gadget));
 
             var items = (JArray)(await _host.GetAsync("/select/galmelio/transact/orders/getpurchaseindentitems?purchaseindentid=" + indent))["Result"];
             Assert.Equal(new[] { 4m, 5m }, items.Select(i => (decimal)i["Quantity"]).OrderBy(q => q));
@@ -449,12 +448,12 @@ namespace Galmelio.Tests.Transact
         public async Task Work_order_operations_are_listed_and_each_gets_one_job_card_task_for_its_resource()
         {
             var s = await NewSaleAsync();
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'JobCard_App_6e6bb823-4047-44c3-b87c-c91f6a7396bb', 1, 1 " +
+            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'JobCard_App_6e6bb823-4047-44c3-b87c-c91f6a7396bb', 1, 1 " +
                 "where not exists (select 1 from unibase_installedapps where uniquename = 'JobCard_App_6e6bb823-4047-44c3-b87c-c91f6a7396bb')");
-            long template = await Id("insert into galmeliotransact_productiontemplate (bomitemid, parentbomitemid, template, tenantid) values (@i, @i, 'Widget assembly', 1) returning bomtemplateid", ("i", s.Widget));
-            long master = await Id("insert into galmeliotransact_operationmasters (operationname, tenantid) values ('Cutting', 1) returning operationmasterid");
-            long operation = await Id("insert into galmeliotransact_operations (operationmasterid, bomtemplateid, tenantid) values (@m, @t, 1) returning operationid", ("m", master), ("t", template));
-            await HostFixture.SqlAsync("insert into galmeliotransact_workorderoperations (operationid, orderid, resourceid, time, timeunit, actualstartdate, actualenddate, tenantid) " +
+            long template = await IdAsync("insert into galmeliotransact_productiontemplate (bomitemid, parentbomitemid, template, tenantid) values (@i, @i, 'Widget assembly', 1) returning bomtemplateid", ("i", s.Widget));
+            long master = await IdAsync("insert into galmeliotransact_operationmasters (operationname, tenantid) values ('Cutting', 1) returning operationmasterid");
+            long operation = await IdAsync("insert into galmeliotransact_operations (operationmasterid, bomtemplateid, tenantid) values (@m, @t, 1) returning operationid", ("m", master), ("t", template));
+            await SqlAsync("insert into galmeliotransact_workorderoperations (operationid, orderid, resourceid, time, timeunit, actualstartdate, actualenddate, tenantid) " +
                 "values (@op, @o, @r, '2', 'days', now(), now() + interval '2 days', 1)", ("op", operation), ("o", s.Order), ("r", s.SalesPerson));
 
             var listed = (JArray)(await _host.GetAsync("/select/galmelio/transact/orders/getworkorderoperations?orderid=" + s.Order))["Result"];
@@ -465,7 +464,7 @@ namespace Galmelio.Tests.Transact
             var operations = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getoperationsautocomplete?bomtemplateid={template}&term=&authtoken="))["Result"];
             Assert.Equal("Cutting - Widget", (string)Assert.Single(operations)["Label"]);
             // The Widget is made of 3 Gadgets: its bill of materials, with no Gadget in stock at the branch.
-            await HostFixture.SqlAsync("insert into galmeliotransact_itembom (parentitemid, childitemid, quantity, createdby, lastupdatedby, tenantid) values (@p, @c, 3, 7, 7, 1)", ("p", s.Widget), ("c", s.Gadget));
+            await SqlAsync("insert into galmeliotransact_itembom (parentitemid, childitemid, quantity, createdby, lastupdatedby, tenantid) values (@p, @c, 3, 7, 7, 1)", ("p", s.Widget), ("c", s.Gadget));
             var bom = Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getitembomsdetails?parentitemid={s.Widget}&branchid={s.Branch}"))["Result"]);
             Assert.Equal("Gadget", (string)bom["ChildItemName"]);
             Assert.Equal(3m, (decimal)bom["Quantity"]);
@@ -474,17 +473,17 @@ namespace Galmelio.Tests.Transact
             var body = new { defaultPKValue = s.Order, requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliotransact_workorderoperations", Parameters = new { orderid = s.Order } } } } };
             await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.WorkOrderOperationsActionProvider", body);
             await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.WorkOrderAutoTaskActionProvider", body);
-            var guid = (string)await HostFixture.SqlAsync("select versionguid from galmeliotransact_orders where orderid = @o", ("o", s.Order));
-            Assert.Equal(1L, await Id("select count(*) from unibasecommunications_tasks where refguid = @g", ("g", guid)));
-            Assert.Equal(s.SalesPerson, await Id("select assignedto from unibasecommunications_tasks where refguid = @g", ("g", guid)));
-            Assert.Equal(s.No + " - Cutting", (string)await HostFixture.SqlAsync("select subject from unibasecommunications_tasks where refguid = @g", ("g", guid)));
+            var guid = (string)await SqlAsync("select versionguid from galmeliotransact_orders where orderid = @o", ("o", s.Order));
+            Assert.Equal(1L, await IdAsync("select count(*) from unibasecommunications_tasks where refguid = @g", ("g", guid)));
+            Assert.Equal(s.SalesPerson, await IdAsync("select assignedto from unibasecommunications_tasks where refguid = @g", ("g", guid)));
+            Assert.Equal(s.No + " - Cutting", (string)await SqlAsync("select subject from unibasecommunications_tasks where refguid = @g", ("g", guid)));
         }
 
         [Fact]
         public async Task GetCartItems_gives_the_cart_of_the_customer_in_the_line_of_business()
         {
             var s = await NewSaleAsync();
-            await HostFixture.SqlAsync("insert into galmeliotransact_cartitems (itemid, contactid, lobid, quantity, unitprice, tenantid) values (@w, @c, @l, 2, 100, 1), (@g, @c, @l + 1, 1, 250, 1)",
+            await SqlAsync("insert into galmeliotransact_cartitems (itemid, contactid, lobid, quantity, unitprice, tenantid) values (@w, @c, @l, 2, 100, 1), (@g, @c, @l + 1, 1, 250, 1)",
                 ("w", s.Widget), ("g", s.Gadget), ("c", s.Org), ("l", s.Lob));
             var cart = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getcartitems?contactid={s.Org}&lobid={s.Lob}"))["Result"];
             Assert.Equal(s.Widget, (long)Assert.Single(cart)["ItemId"]);
@@ -503,8 +502,8 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task GetTenantWisePurchasePlanCalculations_gives_the_item_calculations_of_all_branches_of_the_tenant()
         {
-            long estimate = await Id("select coalesce(max(estimateid), 0) + 1000 from galmeliotransact_purchaseplancalculations");
-            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseplancalculations (estimateid, itemid, tenant_id, branch_id, itemname, calculations) " +
+            long estimate = await IdAsync("select coalesce(max(estimateid), 0) + 1000 from galmeliotransact_purchaseplancalculations");
+            await SqlAsync("insert into galmeliotransact_purchaseplancalculations (estimateid, itemid, tenant_id, branch_id, itemname, calculations) " +
                 "values (@e, 11, 1, 2, 'Bolt', '{\"moq\":5}'), (@e, 11, 1, 3, 'Bolt', '{\"moq\":7}'), (@e, 12, 1, 2, 'Nut', '{\"moq\":1}')", ("e", estimate));
 
             var found = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/gettenantwisepurchaseplancalculations?estimateid={estimate}&itemid=11&tenantid=1"))["Result"];
@@ -517,40 +516,37 @@ namespace Galmelio.Tests.Transact
         public async Task ConvertEstimateToOrder_makes_a_sales_order_with_the_estimate_lines_in_the_app_first_confirmed_stage()
         {
             var s = await NewSaleAsync();
-            long estimate = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, salespersonid, billingaddressid, shippingaddressid, shipfromaddressid, totalamount, tenantid) " +
+            long estimate = await IdAsync("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, salespersonid, billingaddressid, shippingaddressid, shipfromaddressid, totalamount, tenantid) " +
                 "values (@no, @o, @l, @sp, @a, @a, @b, 450, 1) returning estimateid", ("no", "EST-" + s.No), ("o", s.Org), ("l", s.Lob), ("sp", s.SalesPerson), ("a", s.Address), ("b", s.Branch));
-            await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, tenantid) values (@e, @w, 2, 100, 200, 1), (@e, @g, 1, 250, 250, 1)",
+            await SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, tenantid) values (@e, @w, 2, 100, 200, 1), (@e, @g, 1, 250, 250, 1)",
                 ("e", estimate), ("w", s.Widget), ("g", s.Gadget));
 
             // The call is made in the sales order app (X-App-Id); 7 is a sales estimate.
-            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, $"/select/galmelio/transact/orders/convert_estimate_or_opportunity_to_order?pkid={estimate}&ordertype=7");
-            request.Headers.Add("X-App-Id", s.App.ToString());
-            var response = await _host.Client.SendAsync(request);
-            Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+            await _host.GetAsync($"/select/galmelio/transact/orders/convert_estimate_or_opportunity_to_order?pkid={estimate}&ordertype=7", app: s.App);
 
-            long order = await Id("select orderid from galmeliotransact_orders where refestimateid = @e", ("e", estimate));
-            Assert.Equal(s.Confirmed, await Id("select stageid from galmeliotransact_orders where orderid = @o", ("o", order)));
-            Assert.Equal(2m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @w", ("o", order), ("w", s.Widget))));
-            Assert.Equal(1m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @g", ("o", order), ("g", s.Gadget))));
+            long order = await IdAsync("select orderid from galmeliotransact_orders where refestimateid = @e", ("e", estimate));
+            Assert.Equal(s.Confirmed, await IdAsync("select stageid from galmeliotransact_orders where orderid = @o", ("o", order)));
+            Assert.Equal(2m, Convert.ToDecimal(await SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @w", ("o", order), ("w", s.Widget))));
+            Assert.Equal(1m, Convert.ToDecimal(await SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @g", ("o", order), ("g", s.Gadget))));
         }
     
         /// <summary>The order's customer as an organization with a default address in a city, and its line of business's sales person
         /// managing it there (what a new order and an integration order read).</summary>
         private static async Task CustomerAsync(Sale s)
         {
-            await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'T1', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder', 1, 1 " +
+            await SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'T1', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
+            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder', 1, 1 " +
                 "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder')");
             // The customer is an organization with a default address; the line of business's sales person is its manager there.
-            long country = await Id("insert into galmeliocrm_countries (countryname, tenantid, statusid) values ('India', 1, 1) returning countryid");
-            long state = await Id("insert into galmeliocrm_states (statename, statecode, countryid, tenantid, statusid) values ('Karnataka', '29', @c, 1, 1) returning stateid", ("c", country));
-            long district = await Id("insert into galmeliocrm_districts (districtname, stateid, tenantid, statusid) values ('Bengaluru Urban', @s, 1, 1) returning districtid", ("s", state));
-            long city = await Id("insert into galmeliocrm_cities (cityname, districtid, tenantid, statusid) values ('Bengaluru', @d, 1, 1) returning cityid", ("d", district));
-            await HostFixture.SqlAsync("update galmeliocrm_contactaddress set cityid = @c where contactaddressid in (@a, @b)", ("c", city), ("a", s.Address), ("b", s.Branch));
-            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultaddressid = @a where contactid = @o", ("a", s.Address), ("o", s.Org));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, defaultorgcontactid, stageid, tenantid, statusid) values (@o, @oc, @st, 1, 1)",
+            long country = await IdAsync("insert into galmeliocrm_countries (countryname, tenantid, statusid) values ('India', 1, 1) returning countryid");
+            long state = await IdAsync("insert into galmeliocrm_states (statename, statecode, countryid, tenantid, statusid) values ('Karnataka', '29', @c, 1, 1) returning stateid", ("c", country));
+            long district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid, tenantid, statusid) values ('Bengaluru Urban', @s, 1, 1) returning districtid", ("s", state));
+            long city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid, tenantid, statusid) values ('Bengaluru', @d, 1, 1) returning cityid", ("d", district));
+            await SqlAsync("update galmeliocrm_contactaddress set cityid = @c where contactaddressid in (@a, @b)", ("c", city), ("a", s.Address), ("b", s.Branch));
+            await SqlAsync("update galmeliocrm_contacts set defaultaddressid = @a where contactid = @o", ("a", s.Address), ("o", s.Org));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, defaultorgcontactid, stageid, tenantid, statusid) values (@o, @oc, @st, 1, 1)",
                 ("o", s.Org), ("oc", s.OrgContact), ("st", s.Draft));
-            await HostFixture.SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, tenantid, statusid) values (@l, @a, @sp, 1, 1)", ("l", s.Lob), ("a", s.Address), ("sp", s.SalesPerson));
+            await SqlAsync("insert into galmeliocrm_managers (lobid, contactaddressid, employeeid, tenantid, statusid) values (@l, @a, @sp, 1, 1)", ("l", s.Lob), ("a", s.Address), ("sp", s.SalesPerson));
         }
 
         [Fact]
@@ -571,39 +567,39 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewSaleAsync();
             await CustomerAsync(s);
-            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b where contactid = @u", ("b", s.Branch), ("u", s.SalesPerson));
+            await SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b where contactid = @u", ("b", s.Branch), ("u", s.SalesPerson));
             // The purchase quotation app (its first stage and its series) and its form, with the quotation lines' action.
             const string quotes = "Galmelio_Extension_Transact_PurchaseEstimate_App_PurchaseEstimate";
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) select @n, 'galmeliotransact_estimates', 'estimateid', 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", quotes));
-            long app = await Id("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", quotes));
-            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Draft', 1, @s, 1, 1 " +
-                "where not exists (select 1 from unibase_stages where installedappid = @a)", ("a", app), ("s", await HostFixture.StageStatusAsync(1)));
-            long draft = await Id("select stageid from unibase_stages where installedappid = @a order by stageindex, stageid limit 1", ("a", app));
-            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) select 'PQ', 'PQ-', 1, 3, @a, 1, 1, 1, 1 " +
+            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) select @n, 'galmeliotransact_estimates', 'estimateid', 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", quotes));
+            long app = await IdAsync("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", quotes));
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Draft', 1, @s, 1, 1 " +
+                "where not exists (select 1 from unibase_stages where installedappid = @a)", ("a", app), ("s", await StageStatusAsync(1)));
+            long draft = await IdAsync("select stageid from unibase_stages where installedappid = @a order by stageindex, stageid limit 1", ("a", app));
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) select 'PQ', 'PQ-', 1, 3, @a, 1, 1, 1, 1 " +
                 "where not exists (select 1 from unibase_series where installedappid = @a)", ("a", app));
-            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (8, 'Purchase Estimate') on conflict (ordertypeid) do nothing");
+            await SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (8, 'Purchase Estimate') on conflict (ordertypeid) do nothing");
             const string form = "Galmelio_Extension_Transact_PurchaseEstimate_App_PurchaseEstimate_CreatePurchaseEstimate";
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_estimates', 'estimateid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
-            await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", app), ("f", form));
-            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'EstimateItems', 'Galmelio.Transact.Estimates.ActionProviders.EstimateItemsActionProvider', formid from unibase_forms f " +
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_estimates', 'estimateid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            await SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", app), ("f", form));
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'EstimateItems', 'Galmelio.Transact.Estimates.ActionProviders.EstimateItemsActionProvider', formid from unibase_forms f " +
                 "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
             // The indent: 5 Widgets, whose quotation is asked from the customer (here a supplier).
-            long rfqSent = await Id("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'RFQ Sent', 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", await HostFixture.StageStatusAsync(4)));
-            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname) values (1, 'Galmelio Co') on conflict (companyid) do nothing");
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
+            long rfqSent = await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'RFQ Sent', 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", await StageStatusAsync(4)));
+            await SqlAsync("insert into galmeliocrm_companies (companyid, companyname) values (1, 'Galmelio Co') on conflict (companyid) do nothing");
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
             var guid = Guid.NewGuid().ToString();
-            long indent = await Id("insert into galmeliotransact_purchaseindent (indentno, companyid, branchid, stageid, versionguid, tenantid) values (@n, 1, @b, @st, @g, 1) returning purchaseindentid",
+            long indent = await IdAsync("insert into galmeliotransact_purchaseindent (indentno, companyid, branchid, stageid, versionguid, tenantid) values (@n, 1, @b, @st, @g, 1) returning purchaseindentid",
                 ("n", "PI-" + s.No), ("b", s.Branch), ("st", s.Draft), ("g", guid));
-            long line = await Id("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @i, 5, 1) returning purchaseindentitemid", ("p", indent), ("i", s.Widget));
-            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseindentrfq (purchaseindentitemid, purchaseindentid, itemid, contactid, qty, tenantid) values (@l, @p, @i, @c, 5, 1)",
+            long line = await IdAsync("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @i, 5, 1) returning purchaseindentitemid", ("p", indent), ("i", s.Widget));
+            await SqlAsync("insert into galmeliotransact_purchaseindentrfq (purchaseindentitemid, purchaseindentid, itemid, contactid, qty, tenantid) values (@l, @p, @i, @c, 5, 1)",
                 ("l", line), ("p", indent), ("i", s.Widget), ("c", s.Org.ToString()));
 
             var moved = await _host.PostAsync("/field/Galmelio.Transact.Orders.ActionProviders.SendRFQStageChangeActionProvider", new { versionguid = guid, oldId = s.Draft, newId = rfqSent }, user: s.SalesPerson, ok: false);
             Assert.Equal("Indent Stage Changed Successfully", (string)moved["Message"]);
-            long quote = await Id("select estimateid from galmeliotransact_estimates where indentid = @p and organizationid = @o", ("p", indent), ("o", s.Org));
-            Assert.Matches("^PQ-[0-9]{3}$", (string)await HostFixture.SqlAsync("select estimateno from galmeliotransact_estimates where estimateid = @e", ("e", quote)));
-            Assert.Equal(draft, await Id("select stageid from galmeliotransact_estimates where estimateid = @e", ("e", quote)));
-            Assert.Equal(5m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", quote), ("i", s.Widget))));
+            long quote = await IdAsync("select estimateid from galmeliotransact_estimates where indentid = @p and organizationid = @o", ("p", indent), ("o", s.Org));
+            Assert.Matches("^PQ-[0-9]{3}$", (string)await SqlAsync("select estimateno from galmeliotransact_estimates where estimateid = @e", ("e", quote)));
+            Assert.Equal(draft, await IdAsync("select stageid from galmeliotransact_estimates where estimateid = @e", ("e", quote)));
+            Assert.Equal(5m, Convert.ToDecimal(await SqlAsync("select quantity from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", quote), ("i", s.Widget))));
         }
 
         [Fact]
@@ -612,16 +608,16 @@ namespace Galmelio.Tests.Transact
             var s = await NewSaleAsync();
             await CustomerAsync(s);
             // The customer's default contact (a user of its organization).
-            await HostFixture.SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, tenantid, statusid) values (@oc, @o, 1, 1)", ("oc", s.OrgContact), ("o", s.Org));
-            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1) on conflict do nothing", ("u", s.OrgContact), ("g", "oc-" + s.No));
+            await SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, tenantid, statusid) values (@oc, @o, 1, 1)", ("oc", s.OrgContact), ("o", s.Org));
+            await SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1) on conflict do nothing", ("u", s.OrgContact), ("g", "oc-" + s.No));
             var last = await _host.GetAsync("/select/galmelio/transact/orders/getlastorder?contactid=" + s.Org);
             Assert.Equal(s.No, (string)last["Result"]["OrderNo"]);
 
-            long salesApp = await Id("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
-            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Confirmed', 2, @s, 1, 1 " +
+            long salesApp = await IdAsync("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Confirmed', 2, @s, 1, 1 " +
                 "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 2)",
-                ("a", salesApp), ("s", await HostFixture.StageStatusAsync(2)));
-            long confirmed = await Id("select st.stageid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 2 order by st.stageindex, st.stageid limit 1", ("a", salesApp));
+                ("a", salesApp), ("s", await StageStatusAsync(2)));
+            long confirmed = await IdAsync("select st.stageid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 2 order by st.stageindex, st.stageid limit 1", ("a", salesApp));
             Assert.Equal(confirmed, (long)(await _host.GetAsync("/select/galmelio/transact/orders/getstageidbyordertypeandrefstatus?ordertypeid=1&refstatusid=2"))["Result"]);
         }
 
@@ -629,7 +625,7 @@ namespace Galmelio.Tests.Transact
         public async Task GetItemDetails_gives_the_items_with_no_stock_and_no_purchase_price_before_any_challan_or_purchase_invoice()
         {
             var s = await NewSaleAsync();
-            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b where contactid = @u", ("b", s.Branch), ("u", s.SalesPerson));
+            await SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b where contactid = @u", ("b", s.Branch), ("u", s.SalesPerson));
             var items = ((JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getitemdetails?itemids={s.Widget},{s.Gadget}", user: s.SalesPerson))["Result"]).OrderBy(i => (string)i["ItemName"]).ToList();
             Assert.Equal(new[] { "Gadget", "Widget" }, items.Select(i => (string)i["ItemName"]));
             Assert.All(items, i => { Assert.Equal(0m, (decimal)i["AvailableQuantity"]); Assert.Equal(0m, (decimal)i["PurchasePrice"]); });
@@ -642,12 +638,12 @@ namespace Galmelio.Tests.Transact
             var s = await NewSaleAsync();
             await CustomerAsync(s);
             const string app = "Galmelio_Extension_Transact_PurchaseClaim_App_PurchaseClaim";
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select @n, 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", app));
+            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select @n, 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", app));
             // The user's branch, of company 1 (the sign-in's company), is the claim order's branch.
-            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b, installedappid = @a where contactid = @u", ("b", s.Branch), ("a", s.App), ("u", s.SalesPerson));
-            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname) values (1, 'Galmelio Co') on conflict (companyid) do nothing");
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
-            await HostFixture.SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
+            await SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b, installedappid = @a where contactid = @u", ("b", s.Branch), ("a", s.App), ("u", s.SalesPerson));
+            await SqlAsync("insert into galmeliocrm_companies (companyid, companyname) values (1, 'Galmelio Co') on conflict (companyid) do nothing");
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
+            await SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
 
             var claim = (await _host.GetAsync("/select/galmelio/transact/orders/getclaimdetails?claimid=" + s.Order, user: s.SalesPerson))["Result"];
             Assert.Equal(s.Branch, (long)claim["BranchId"]);
@@ -662,11 +658,11 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewSaleAsync();
             await SaveOrderFormAsync(s);
-            long gadget = await Id("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Gadget));
+            long gadget = await IdAsync("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Gadget));
 
             var deleted = await _host.PostAsync("/action/galmelio/transact/orders/deleteorderitem?orderitemid=" + gadget);
             Assert.Equal("Item Deleted Successfully", (string)deleted["Message"]);
-            Assert.Equal("3:3", (string)await HostFixture.SqlAsync("select orderitemstatusid || ':' || statusid from galmeliotransact_orderitems where orderitemid = @l", ("l", gadget)));
+            Assert.Equal("3:3", (string)await SqlAsync("select orderitemstatusid || ':' || statusid from galmeliotransact_orderitems where orderitemid = @l", ("l", gadget)));
             Assert.Equal("OrderItem not found.", (string)(await _host.PostAsync("/action/galmelio/transact/orders/deleteorderitem?orderitemid=-1", ok: false))["Message"]);
         }
 
@@ -675,47 +671,47 @@ namespace Galmelio.Tests.Transact
         {
             const string app = "Galmelio_Extension_Transact_PurchasePlanning_App_PurchasePlanning";
             // A purchase plan is an estimate of type 14.
-            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (14, 'Purchase Plan') on conflict (ordertypeid) do nothing");
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) select @n, 'galmeliotransact_estimates', 'estimateid', 1, 1 " +
+            await SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (14, 'Purchase Plan') on conflict (ordertypeid) do nothing");
+            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) select @n, 'galmeliotransact_estimates', 'estimateid', 1, 1 " +
                 "where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", app));
-            long id = await Id("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", app));
+            long id = await IdAsync("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", app));
             foreach (var (name, refStatus) in new[] { ("Loaded", 3), ("In Progress", 4), ("Ordered", 6) })
-                await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, @n, @r, @s, 1, 1 " +
+                await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, @n, @r, @s, 1, 1 " +
                     "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = @r)",
-                    ("a", id), ("n", name), ("r", refStatus), ("s", await HostFixture.StageStatusAsync(refStatus)));
+                    ("a", id), ("n", name), ("r", refStatus), ("s", await StageStatusAsync(refStatus)));
             return id;
         }
 
         private static Task<long> PlanStageAsync(long app, int refStatus) =>
-            Id("select st.stageid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = @r order by st.stageindex, st.stageid limit 1", ("a", app), ("r", refStatus));
+            IdAsync("select st.stageid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = @r order by st.stageindex, st.stageid limit 1", ("a", app), ("r", refStatus));
 
         [Fact]
         public async Task GetReorderItems_for_one_item_saves_its_plan_line_and_the_open_sales_lines_of_the_plan_branches()
         {
             var s = await NewSaleAsync();
             long app = await PurchasePlanningAppAsync();
-            long plan = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, branchid, billingaddressid, estimatetypeid, installedappid, versionguid, tenantid) " +
+            long plan = await IdAsync("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, branchid, billingaddressid, estimatetypeid, installedappid, versionguid, tenantid) " +
                 "values (@no, @o, @l, @b, @b, 14, @a, @g, 1) returning estimateid", ("no", "PP-" + s.No), ("o", s.Org), ("l", s.Lob), ("b", s.Branch), ("a", app), ("g", Guid.NewGuid().ToString()));
             // The plan's branches are chosen on the plan (updatepurchaseplandetails).
             var updated = await _host.PostAsync("/action/galmelio/transact/orders/updatepurchaseplandetails", new { EstimateId = plan, BranchIds = s.Branch.ToString(), BranchNames = "Our Branch", CompanyIds = "1", CompanyNames = "Galmelio Co", IsGenerateForAllBranches = false });
             Assert.Equal("Updated Successfully", (string)updated["Message"]);
-            Assert.Equal("Our Branch", (string)await HostFixture.SqlAsync("select branchids_text from galmeliotransact_estimates where estimateid = @p and branchids = @b", ("p", plan), ("b", s.Branch.ToString())));
+            Assert.Equal("Our Branch", (string)await SqlAsync("select branchids_text from galmeliotransact_estimates where estimateid = @p and branchids = @b", ("p", plan), ("b", s.Branch.ToString())));
             Assert.Equal("Purchase Plan Not Found", (string)(await _host.PostAsync("/action/galmelio/transact/orders/updatepurchaseplandetails", new { EstimateId = 0 }, ok: false))["Message"]);
 
             // A sales order of the branch in a stage of ref status 3 (confirmed) holds 2 Widgets; the Widget's levels there: minimum 5, reorder 10.
             await SaveOrderFormAsync(s);
-            long confirmed = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Approved', @s, 1, 1) returning stageid", ("a", s.App), ("s", await HostFixture.StageStatusAsync(3)));
-            await HostFixture.SqlAsync("update galmeliotransact_orders set stageid = @st, orderdate = now() - interval '1 hour' where orderid = @o", ("st", confirmed), ("o", s.Order));
-            await HostFixture.SqlAsync("update galmeliotransact_orderitems set orderitemstatusid = 1 where orderid = @o", ("o", s.Order));
-            await HostFixture.SqlAsync("insert into galmeliotransact_itembranches (itemid, branchid, minqty, roq, avg, ismanualentry, tenantid) values (@i, @b, 5, 10, 3, false, 1)", ("i", s.Widget), ("b", s.Branch));
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do nothing", ("b", s.Branch));
+            long confirmed = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Approved', @s, 1, 1) returning stageid", ("a", s.App), ("s", await StageStatusAsync(3)));
+            await SqlAsync("update galmeliotransact_orders set stageid = @st, orderdate = now() - interval '1 hour' where orderid = @o", ("st", confirmed), ("o", s.Order));
+            await SqlAsync("update galmeliotransact_orderitems set orderitemstatusid = 1 where orderid = @o", ("o", s.Order));
+            await SqlAsync("insert into galmeliotransact_itembranches (itemid, branchid, minqty, roq, avg, ismanualentry, tenantid) values (@i, @b, 5, 10, 3, false, 1)", ("i", s.Widget), ("b", s.Branch));
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do nothing", ("b", s.Branch));
 
             var refreshed = await _host.PostAsync("/action/galmelio/transact/orders/getreorderitems", new { EstimateId = plan, LobId = s.Lob, BranchId = s.Branch, ItemId = s.Widget });
             Assert.Equal("You will receive a notification once Purchase Plan is Refreshed.", (string)refreshed["Message"]);
             // Nothing in stock and 2 going out: below the minimum, one reorder lot of 10.
-            Assert.Equal("Widget:10:2", (string)await HostFixture.SqlAsync("select string_agg(itemname || ':' || suggestedpacks::int || ':' || outwardorderpacks::int, ',') from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan)));
-            Assert.Equal(s.No + ":2:Our Branch", (string)await HostFixture.SqlAsync("select string_agg(orderno || ':' || pendingpacks::int || ':' || branchname, ',' order by orderno) from galmeliotransact_purchaseplandetails where estimateid = @p and itemid = @i", ("p", plan), ("i", s.Widget)));
-            Assert.Equal(await PlanStageAsync(app, 3), await Id("select stageid from galmeliotransact_estimates where estimateid = @p", ("p", plan)));
+            Assert.Equal("Widget:10:2", (string)await SqlAsync("select string_agg(itemname || ':' || suggestedpacks::int || ':' || outwardorderpacks::int, ',') from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan)));
+            Assert.Equal(s.No + ":2:Our Branch", (string)await SqlAsync("select string_agg(orderno || ':' || pendingpacks::int || ':' || branchname, ',' order by orderno) from galmeliotransact_purchaseplandetails where estimateid = @p and itemid = @i", ("p", plan), ("i", s.Widget)));
+            Assert.Equal(await PlanStageAsync(app, 3), await IdAsync("select stageid from galmeliotransact_estimates where estimateid = @p", ("p", plan)));
         }
 
         [Fact]
@@ -724,29 +720,29 @@ namespace Galmelio.Tests.Transact
             var s = await NewSaleAsync();
             long app = await PurchasePlanningAppAsync();
             const string O = "/action/galmelio/transact/orders/";
-            long plan = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, orgcontactid, companyid, salespersonid, lobid, branchid, billingaddressid, shippingaddressid, shipfromaddressid, " +
+            long plan = await IdAsync("insert into galmeliotransact_estimates (estimateno, organizationid, orgcontactid, companyid, salespersonid, lobid, branchid, billingaddressid, shippingaddressid, shipfromaddressid, " +
                 "paymenttermid, branchids, estimatetypeid, installedappid, versionguid, tenantid) values (@no, @o, @oc, 1, @sp, @l, @b, @b, @b, @a, @t, @bs, 14, @app, @g, 1) returning estimateid",
                 ("no", "PP-" + s.No), ("o", s.Org), ("oc", s.OrgContact), ("sp", s.SalesPerson), ("l", s.Lob), ("b", s.Branch), ("a", s.Address), ("t", s.Term), ("bs", s.Branch.ToString()),
                 ("app", app), ("g", Guid.NewGuid().ToString()));
-            await HostFixture.SqlAsync("update galmeliotransact_items set purchasable = true where itemid in (@w, @g)", ("w", s.Widget), ("g", s.Gadget));
-            await HostFixture.SqlAsync("insert into galmeliotransact_itembranches (itemid, branchid, minqty, roq, avg, ismanualentry, tenantid) values (@i, @b, 5, 10, 3, false, 1)", ("i", s.Widget), ("b", s.Branch));
+            await SqlAsync("update galmeliotransact_items set purchasable = true where itemid in (@w, @g)", ("w", s.Widget), ("g", s.Gadget));
+            await SqlAsync("insert into galmeliotransact_itembranches (itemid, branchid, minqty, roq, avg, ismanualentry, tenantid) values (@i, @b, 5, 10, 3, false, 1)", ("i", s.Widget), ("b", s.Branch));
             await _host.PostAsync($"{O}predictpurchaseplan_proc?estimateid={plan}");
             // The buyer confirms 8 Widgets at 40 on the plan (the plan grid's own save).
-            await HostFixture.SqlAsync("update galmeliotransact_purchaseplanitems set isconfirmed = true, confirmedqty = 8, confirmedpacks = 8, confirmedunitprice = 40 where estimateid = @p and itemid = @i", ("p", plan), ("i", s.Widget));
+            await SqlAsync("update galmeliotransact_purchaseplanitems set isconfirmed = true, confirmedqty = 8, confirmedpacks = 8, confirmedunitprice = 40 where estimateid = @p and itemid = @i", ("p", plan), ("i", s.Widget));
 
             // The purchase order app, its first stage of ref status 2 and series, and its form, whose action saves the lines.
-            long po = await Id("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) select 'Galmelio_Extension_Transact_PurchaseOrder_App_PurchaseOrder', 'galmeliotransact_orders', 'orderid', 1, 1 " +
+            long po = await IdAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) select 'Galmelio_Extension_Transact_PurchaseOrder_App_PurchaseOrder', 'galmeliotransact_orders', 'orderid', 1, 1 " +
                 "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_PurchaseOrder_App_PurchaseOrder'); " +
                 "select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_PurchaseOrder_App_PurchaseOrder'");
-            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Open', 1, @s, 1, 1 " +
-                "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 2)", ("a", po), ("s", await HostFixture.StageStatusAsync(2)));
-            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) select 'PO Series', 'PO-', 1, 4, @a, 1, 1, 1, 1 " +
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Open', 1, @s, 1, 1 " +
+                "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 2)", ("a", po), ("s", await StageStatusAsync(2)));
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) select 'PO Series', 'PO-', 1, 4, @a, 1, 1, 1, 1 " +
                 "where not exists (select 1 from unibase_series where installedappid = @a)", ("a", po));
-            await HostFixture.SqlAsync("insert into unibase_templatesettings (objecttypeid, additionalid, installedappid, templateid, tenantid, statusid) values (@l, @b, @a, 1, 1, 1)", ("l", s.Lob), ("b", s.Branch), ("a", po));
-            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (2, 'Purchase') on conflict (ordertypeid) do update set ordertypename = excluded.ordertypename");
+            await SqlAsync("insert into unibase_templatesettings (objecttypeid, additionalid, installedappid, templateid, tenantid, statusid) values (@l, @b, @a, 1, 1, 1)", ("l", s.Lob), ("b", s.Branch), ("a", po));
+            await SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (2, 'Purchase') on conflict (ordertypeid) do update set ordertypename = excluded.ordertypename");
             const string form = "Galmelio_Extension_Transact_PurchaseOrder_App_PurchaseOrder_CreatePurchaseOrder";
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, tenantid) select @f, 'galmeliotransact_orders', 'orderid', @a, 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form), ("a", po));
-            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, tenantid) select @f, 'galmeliotransact_orders', 'orderid', @a, 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form), ("a", po));
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
                 "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
 
             var saved = await _host.PostAsync($"{O}savepurchaseplanorder?estimateid={plan}");
@@ -754,11 +750,11 @@ namespace Galmelio.Tests.Transact
             // The order is saved by a task of its own.
             object found = null;
             for (int i = 0; i < 50 && found == null; i++, await Task.Delay(200))
-                found = await HostFixture.SqlAsync("select orderid from galmeliotransact_orders where refestimateid = @p", ("p", plan));
+                found = await SqlAsync("select orderid from galmeliotransact_orders where refestimateid = @p", ("p", plan));
             long order = Convert.ToInt64(found);
-            Assert.Matches("^PO-[0-9]{4}$", (string)await HostFixture.SqlAsync("select orderno from galmeliotransact_orders where orderid = @o and ordertypeid = 2", ("o", order)));
-            Assert.Equal("8:40", (string)await HostFixture.SqlAsync("select string_agg(quantity::int || ':' || unitprice::int, ',') from galmeliotransact_orderitems where orderid = @o", ("o", order)));
-            Assert.Equal(await PlanStageAsync(app, 6), await Id("select stageid from galmeliotransact_estimates where estimateid = @p", ("p", plan)));
+            Assert.Matches("^PO-[0-9]{4}$", (string)await SqlAsync("select orderno from galmeliotransact_orders where orderid = @o and ordertypeid = 2", ("o", order)));
+            Assert.Equal("8:40", (string)await SqlAsync("select string_agg(quantity::int || ':' || unitprice::int, ',') from galmeliotransact_orderitems where orderid = @o", ("o", order)));
+            Assert.Equal(await PlanStageAsync(app, 6), await IdAsync("select stageid from galmeliotransact_estimates where estimateid = @p", ("p", plan)));
 
             var again = await _host.PostAsync($"{O}savepurchaseplanorder?estimateid={plan}", ok: false);
             Assert.StartsWith("Already Order (PO-", (string)again["Message"]);
@@ -768,15 +764,15 @@ namespace Galmelio.Tests.Transact
         public async Task ResetMOQ_recomputes_the_branch_levels_of_the_line_of_business_items_from_six_months_of_challans()
         {
             var s = await NewSaleAsync();
-            long plan = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, billingaddressid, branchids, estimatetypeid, tenantid) values (@no, @o, @l, @b, @bs, 14, 1) returning estimateid",
+            long plan = await IdAsync("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, billingaddressid, branchids, estimatetypeid, tenantid) values (@no, @o, @l, @b, @bs, 14, 1) returning estimateid",
                 ("no", "PP-" + s.No), ("o", s.Org), ("l", s.Lob), ("b", s.Branch), ("bs", s.Branch.ToString()));
             // 60 Widgets out this month on a completed challan; lead time 60 days, service level 95%: minimum 57, reorder 77, average 10 (as resetmoq_proc).
-            await HostFixture.SqlAsync("update galmeliotransact_items set isifb = true where itemid = @w", ("w", s.Widget));
-            await HostFixture.SqlAsync("insert into galmeliotransact_itemalias (itemid, contactid, leadtime, sdleadtime, servicelevel, tenantid) values (@i, @o, 60, 0, 95, 1)", ("i", s.Widget), ("o", s.Org));
-            long done = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Completed', @s, 1, 1) returning stageid", ("a", s.App), ("s", await HostFixture.StageStatusAsync(6)));
-            long dc = await Id("insert into galmeliotransact_dcs (dctypeid, orderid, stageid, dcdate, tenantid) values (2, @o, @s, now(), 1) returning dcid", ("o", s.Order), ("s", done));
-            await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_deliveredqty, tenantid) values (@d, @i, 60, 1)", ("d", dc), ("i", s.Widget));
-            await HostFixture.SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
+            await SqlAsync("update galmeliotransact_items set isifb = true where itemid = @w", ("w", s.Widget));
+            await SqlAsync("insert into galmeliotransact_itemalias (itemid, contactid, leadtime, sdleadtime, servicelevel, tenantid) values (@i, @o, 60, 0, 95, 1)", ("i", s.Widget), ("o", s.Org));
+            long done = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Completed', @s, 1, 1) returning stageid", ("a", s.App), ("s", await StageStatusAsync(6)));
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dctypeid, orderid, stageid, dcdate, tenantid) values (2, @o, @s, now(), 1) returning dcid", ("o", s.Order), ("s", done));
+            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_deliveredqty, tenantid) values (@d, @i, 60, 1)", ("d", dc), ("i", s.Widget));
+            await SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
 
             await PurchasePlanningAppAsync();
             var reset = await _host.PostAsync($"/action/galmelio/transact/orders/resetmoq?lobid={s.Lob}&branchid={s.Branch}&contactid={s.Org}&estimateid={plan}");
@@ -784,7 +780,7 @@ namespace Galmelio.Tests.Transact
             // The reset runs as a task of its own.
             string levels = null;
             for (int i = 0; i < 50 && levels == null; i++, await Task.Delay(200))
-                levels = await HostFixture.SqlAsync("select minqty::int || ',' || roq::int || ',' || avg::int from galmeliotransact_itembranches where itemid = @i and branchid = @b", ("i", s.Widget), ("b", s.Branch)) as string;
+                levels = await SqlAsync("select minqty::int || ',' || roq::int || ',' || avg::int from galmeliotransact_itembranches where itemid = @i and branchid = @b", ("i", s.Widget), ("b", s.Branch)) as string;
             Assert.Equal("57,77,10", levels);
         }
 
@@ -792,9 +788,9 @@ namespace Galmelio.Tests.Transact
         public async Task UpdatePaymentTransactionStatus_of_a_paid_order_raises_its_sales_invoice_in_the_first_stage_of_its_process()
         {
             var s = await NewSaleAsync();
-            await HostFixture.SqlAsync("update galmeliotransact_orders set stageid = @c, totalamount = 1000, taxamount = 180, discountamount = 0, scrapdiscountamount = 0 where orderid = @o", ("c", s.Confirmed), ("o", s.Order));
+            await SqlAsync("update galmeliotransact_orders set stageid = @c, totalamount = 1000, taxamount = 180, discountamount = 0, scrapdiscountamount = 0 where orderid = @o", ("c", s.Confirmed), ("o", s.Order));
             // The order's payment link (its payment form action) gives the gateway transaction; the gateway is told it is paid (the test's own call).
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction', 'galmeliotransact_paymentgatewaytransaction', 'paymentgatewaytransactionid', 1 " +
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction', 'galmeliotransact_paymentgatewaytransaction', 'paymentgatewaytransactionid', 1 " +
                 "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction')");
             await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderPaymentPostActionProvider", new { defaultPKValue = s.Order, requestObject = new { RequestObj = new { ispaymentintegration = true } } });
             var reference = (string)(await _host.GetAsync("/select/galmelio/transact/orders/getpaymentgatewaytransaction?refid=" + s.Order))["Result"]["Ref_TransactionId"];
@@ -802,36 +798,36 @@ namespace Galmelio.Tests.Transact
 
             // The sales invoice app with its active series, its form and the first stage of its process (ref status 3); the order's payment term item.
             const string app = "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice";
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) select @n, 'galmeliotransact_invoices', 'invoiceid', 1, 1 " +
+            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) select @n, 'galmeliotransact_invoices', 'invoiceid', 1, 1 " +
                 "where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", app));
-            long invoiceApp = await Id("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", app));
-            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) select 'SI Series', 'SI-', 1, 4, @a, 1, 1, 1, 1 " +
+            long invoiceApp = await IdAsync("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", app));
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) select 'SI Series', 'SI-', 1, 4, @a, 1, 1, 1, 1 " +
                 "where not exists (select 1 from unibase_series where installedappid = @a)", ("a", invoiceApp));
-            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Draft', 1, @s, 1, 1 " +
-                "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 1)", ("a", invoiceApp), ("s", await HostFixture.StageStatusAsync(1)));
-            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Paid', 3, @s, 1, 1 " +
-                "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 3)", ("a", invoiceApp), ("s", await HostFixture.StageStatusAsync(3)));
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Draft', 1, @s, 1, 1 " +
+                "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 1)", ("a", invoiceApp), ("s", await StageStatusAsync(1)));
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Paid', 3, @s, 1, 1 " +
+                "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 3)", ("a", invoiceApp), ("s", await StageStatusAsync(3)));
             const string form = "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm";
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_invoices', 'invoiceid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_invoices', 'invoiceid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
             // The invoice is a journal: the form saves the journal (numbered) and the invoice under its key.
-            await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a, parenttablename = 'galmeliotransact_journals', parentpkcolumn = 'journalid' where uniquename = @f", ("a", invoiceApp), ("f", form));
-            await HostFixture.SqlAsync("insert into galmeliotransact_paymenttermitems (paymenttermid, description, duetypeid, duerate, tenantid) values (@t, 'Full', 1, 100, 1)", ("t", s.Term));
+            await SqlAsync("update unibase_forms set forminstalledappid = @a, parenttablename = 'galmeliotransact_journals', parentpkcolumn = 'journalid' where uniquename = @f", ("a", invoiceApp), ("f", form));
+            await SqlAsync("insert into galmeliotransact_paymenttermitems (paymenttermid, description, duetypeid, duerate, tenantid) values (@t, 'Full', 1, 100, 1)", ("t", s.Term));
 
             var paid = await _host.PostAsync("/action/galmelio/transact/orders/updatepaymenttransactionstatus?refid=" + reference);
             Assert.Equal("Payment Status Updated Successfully", (string)paid["Message"]);
-            long invoice = await Id("select invoiceid from galmeliotransact_invoices where orderid = @o", ("o", s.Order));
-            Assert.Matches("^SI-[0-9]{4}$", (string)await HostFixture.SqlAsync("select journalno from galmeliotransact_journals where journalid = @i", ("i", invoice)));
-            Assert.Equal(await Id("select st.stageid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 3 order by st.stageindex, st.stageid limit 1", ("a", invoiceApp)),
-                await Id("select stageid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice)));
+            long invoice = await IdAsync("select invoiceid from galmeliotransact_invoices where orderid = @o", ("o", s.Order));
+            Assert.Matches("^SI-[0-9]{4}$", (string)await SqlAsync("select journalno from galmeliotransact_journals where journalid = @i", ("i", invoice)));
+            Assert.Equal(await IdAsync("select st.stageid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 3 order by st.stageindex, st.stageid limit 1", ("a", invoiceApp)),
+                await IdAsync("select stageid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice)));
         }
 
         [Fact]
         public async Task EditROQ_writes_the_plan_line_the_supplier_lead_times_and_the_branch_stock_levels()
         {
             var s = await NewSaleAsync();
-            long plan = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, branchid, estimatetypeid, tenantid) values (@no, @o, @l, @b, 14, 1) returning estimateid",
+            long plan = await IdAsync("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, branchid, estimatetypeid, tenantid) values (@no, @o, @l, @b, 14, 1) returning estimateid",
                 ("no", "PP-" + s.No), ("o", s.Org), ("l", s.Lob), ("b", s.Branch));
-            await HostFixture.SqlAsync("insert into galmeliotransact_purchaseplanitems (estimateid, itemid, itemname, sku, branchid, minqty, reorderqty) values (@p, @i, 'Widget', @k, @b, 1, 2)",
+            await SqlAsync("insert into galmeliotransact_purchaseplanitems (estimateid, itemid, itemname, sku, branchid, minqty, reorderqty) values (@p, @i, 'Widget', @k, @b, 1, 2)",
                 ("p", plan), ("i", s.Widget), ("k", "W-" + s.No), ("b", s.Branch));
 
             var edited = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.EditROQPreAction, new
@@ -840,9 +836,9 @@ namespace Galmelio.Tests.Transact
                 requestObject = new { estimateid = plan.ToString(), itemid = s.Widget.ToString(), minqty = "3", roq = "6", avg = "2", leadtime = "4", ismanualentry = "true" }
             });
             Assert.Equal("Edit ROQ Successful", (string)edited["Message"]);
-            Assert.Equal(6m, Convert.ToDecimal(await HostFixture.SqlAsync("select reorderqty from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan))));
-            Assert.Equal(4m, Convert.ToDecimal(await HostFixture.SqlAsync("select leadtime from galmeliotransact_itemalias where itemid = @i", ("i", s.Widget))));
-            Assert.Equal(6m, Convert.ToDecimal(await HostFixture.SqlAsync("select roq from galmeliotransact_itembranches where itemid = @i", ("i", s.Widget))));
+            Assert.Equal(6m, Convert.ToDecimal(await SqlAsync("select reorderqty from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan))));
+            Assert.Equal(4m, Convert.ToDecimal(await SqlAsync("select leadtime from galmeliotransact_itemalias where itemid = @i", ("i", s.Widget))));
+            Assert.Equal(6m, Convert.ToDecimal(await SqlAsync("select roq from galmeliotransact_itembranches where itemid = @i", ("i", s.Widget))));
         }
     
         [Fact]
@@ -850,14 +846,14 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewSaleAsync();
             const string O = "/action/galmelio/transact/orders/";
-            long plan = await Id("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, billingaddressid, branchids, estimatetypeid, tenantid) values (@no, @o, @l, @b, @bs, 14, 1) returning estimateid",
+            long plan = await IdAsync("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, billingaddressid, branchids, estimatetypeid, tenantid) values (@no, @o, @l, @b, @bs, 14, 1) returning estimateid",
                 ("no", "PP-" + s.No), ("o", s.Org), ("l", s.Lob), ("b", s.Branch), ("bs", s.Branch.ToString()));
-            await HostFixture.SqlAsync("update galmeliotransact_items set purchasable = true where itemid in (@w, @g)", ("w", s.Widget), ("g", s.Gadget));
-            await HostFixture.SqlAsync("insert into galmeliotransact_itembranches (itemid, branchid, minqty, roq, avg, ismanualentry, tenantid) values (@i, @b, 5, 10, 3, false, 1)", ("i", s.Widget), ("b", s.Branch));
+            await SqlAsync("update galmeliotransact_items set purchasable = true where itemid in (@w, @g)", ("w", s.Widget), ("g", s.Gadget));
+            await SqlAsync("insert into galmeliotransact_itembranches (itemid, branchid, minqty, roq, avg, ismanualentry, tenantid) values (@i, @b, 5, 10, 3, false, 1)", ("i", s.Widget), ("b", s.Branch));
 
             // No stock and no open orders: the Widget is below its minimum of 5 and its reorder quantity 10 is suggested; the Gadget has no levels.
             await _host.PostAsync($"{O}predictpurchaseplan_proc?estimateid={plan}");
-            Assert.Equal("Gadget:0:2,Widget:10:1", (string)await HostFixture.SqlAsync("select string_agg(itemname || ':' || suggestedpacks::int || ':' || loadtypeid, ',' order by itemname) from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan)));
+            Assert.Equal("Gadget:0:2,Widget:10:1", (string)await SqlAsync("select string_agg(itemname || ':' || suggestedpacks::int || ':' || loadtypeid, ',' order by itemname) from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan)));
             var toOrder = (JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getpurchaseplanitems?estimateid={plan}&loadtypeid=1&searchterm=&itemid=0"))["Result"];
             Assert.Equal(s.Widget, (long)Assert.Single(toOrder)["ItemId"]);
             // Nothing of the plan is confirmed yet: no purchase order is made of it.
@@ -865,22 +861,22 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Purchase Plan Items not selected", (string)notSelected["Message"]);
 
             await _host.PostAsync($"{O}refreshpurchaseplancalculations_proc?estimateid={plan}&itemid={s.Widget}");
-            var figures = JObject.Parse((string)await HostFixture.SqlAsync("select calculations from galmeliotransact_purchaseplancalculations where estimateid = @p and itemid = @i and branch_id = @b", ("p", plan), ("i", s.Widget), ("b", s.Branch)));
+            var figures = JObject.Parse((string)await SqlAsync("select calculations from galmeliotransact_purchaseplancalculations where estimateid = @p and itemid = @i and branch_id = @b", ("p", plan), ("i", s.Widget), ("b", s.Branch)));
             Assert.Equal(5m, (decimal)figures["MinQty"]);
             Assert.Equal(10m, (decimal)figures["ReorderQty"]);
 
             // 60 Widgets out this month on a completed challan, none the five months before; lead time 60 days, service level 95%:
             // average 10, deviation sqrt(600), safety stock round(sqrt(2 x 600) x 1.6449) = 57, reorder 2 x 10 + 57 = 77.
-            await HostFixture.SqlAsync("update galmeliotransact_items set isifb = true where itemid = @w", ("w", s.Widget));
-            await HostFixture.SqlAsync("insert into galmeliotransact_itemalias (itemid, contactid, leadtime, sdleadtime, servicelevel, tenantid) values (@i, @o, 60, 0, 95, 1)", ("i", s.Widget), ("o", s.Org));
-            long done = await Id("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Completed', @s, 1, 1) returning stageid", ("a", s.App), ("s", await HostFixture.StageStatusAsync(6)));
-            long dc = await Id("insert into galmeliotransact_dcs (dctypeid, orderid, stageid, dcdate, tenantid) values (2, @o, @s, now(), 1) returning dcid", ("o", s.Order), ("s", done));
-            await HostFixture.SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_deliveredqty, tenantid) values (@d, @i, 60, 1)", ("d", dc), ("i", s.Widget));
-            await HostFixture.SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
+            await SqlAsync("update galmeliotransact_items set isifb = true where itemid = @w", ("w", s.Widget));
+            await SqlAsync("insert into galmeliotransact_itemalias (itemid, contactid, leadtime, sdleadtime, servicelevel, tenantid) values (@i, @o, 60, 0, 95, 1)", ("i", s.Widget), ("o", s.Org));
+            long done = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Completed', @s, 1, 1) returning stageid", ("a", s.App), ("s", await StageStatusAsync(6)));
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dctypeid, orderid, stageid, dcdate, tenantid) values (2, @o, @s, now(), 1) returning dcid", ("o", s.Order), ("s", done));
+            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_deliveredqty, tenantid) values (@d, @i, 60, 1)", ("d", dc), ("i", s.Widget));
+            await SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
 
             await _host.PostAsync($"{O}resetmoq_proc?estimateid={plan}");
-            Assert.Equal("57,77,10", (string)await HostFixture.SqlAsync("select minqty::int || ',' || roq::int || ',' || avg::int from galmeliotransact_itembranches where itemid = @i and branchid = @b", ("i", s.Widget), ("b", s.Branch)));
-            Assert.Equal(77m, Convert.ToDecimal(await HostFixture.SqlAsync("select suggestedpacks from galmeliotransact_purchaseplanitems where estimateid = @p and itemid = @i", ("p", plan), ("i", s.Widget))));
+            Assert.Equal("57,77,10", (string)await SqlAsync("select minqty::int || ',' || roq::int || ',' || avg::int from galmeliotransact_itembranches where itemid = @i and branchid = @b", ("i", s.Widget), ("b", s.Branch)));
+            Assert.Equal(77m, Convert.ToDecimal(await SqlAsync("select suggestedpacks from galmeliotransact_purchaseplanitems where estimateid = @p and itemid = @i", ("p", plan), ("i", s.Widget))));
         }
 
         [Fact]
@@ -889,11 +885,11 @@ namespace Galmelio.Tests.Transact
             var s = await NewSaleAsync();
             await CustomerAsync(s);
             // The branch is keyed by its address and belongs to a company keyed by the company's contact.
-            long company = await Id("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Galmelio Co', 3, 1, 1) returning contactid");
-            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid, statusid) values (@c, 'Galmelio Co', 1, 1)", ("c", company));
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid, statusid) values (@b, @c, 1, 1)", ("b", s.Branch), ("c", company));
+            long company = await IdAsync("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Galmelio Co', 3, 1, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid, statusid) values (@c, 'Galmelio Co', 1, 1)", ("c", company));
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid, statusid) values (@b, @c, 1, 1)", ("b", s.Branch), ("c", company));
             // The sales order app's active series numbers the order.
-            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) " +
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) " +
                 "select 'SO Series', 'SO-', 1, 4, min(installedappid), 1, 1, 1, 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
             var items = JsonConvert.SerializeObject(new[] { new { sku = "W-" + s.No, quantity = 2 }, new { sku = "G-" + s.No, quantity = 1 } });
 

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -11,8 +12,6 @@ namespace Galmelio.Tests.Transact
         private readonly HostFixture _host;
 
         public OrderProvidersTests(HostFixture host) { _host = host; }
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
 
         private Task<Newtonsoft.Json.Linq.JToken> SaveCurrencyAsync(long currencyId, string name) =>
             _host.PostAsync("/form/" + Galmelio.Transact.Actions.CurrencyPostActionProvider, new
@@ -97,33 +96,33 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task CurrencyPost_files_the_currency_as_a_tag_under_the_Currency_tag_once()
         {
-            await HostFixture.SqlAsync("insert into unibasecmn_tagcategories (categoryname, uniquekey, tenantid) select 'Organizations', 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations', 1 " +
+            await SqlAsync("insert into unibasecmn_tagcategories (categoryname, uniquekey, tenantid) select 'Organizations', 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations', 1 " +
                 "where not exists (select 1 from unibasecmn_tagcategories where uniquekey = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations')");
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Unibase_Platform_Cmn_Tags_App_CreateTagForm', 'unibasecmn_tags', 'tagid', 1 " +
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Unibase_Platform_Cmn_Tags_App_CreateTagForm', 'unibasecmn_tags', 'tagid', 1 " +
                 "where not exists (select 1 from unibase_forms where uniquename = 'Unibase_Platform_Cmn_Tags_App_CreateTagForm')");
-            var category = await Id("select min(tagcategoryid) from unibasecmn_tagcategories where uniquekey = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations'");
+            var category = await IdAsync("select min(tagcategoryid) from unibasecmn_tagcategories where uniquekey = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations'");
             // The "Currency" parent tag an earlier currency made.
-            await HostFixture.SqlAsync("insert into unibasecmn_tags (tagname, tagcategoryid, parentid, parentrootid, remoteid, statusid, tenantid) select 'Currency', @c, 0, 0, 'an earlier currency', 1, 1 " +
+            await SqlAsync("insert into unibasecmn_tags (tagname, tagcategoryid, parentid, parentrootid, remoteid, statusid, tenantid) select 'Currency', @c, 0, 0, 'an earlier currency', 1, 1 " +
                 "where not exists (select 1 from unibasecmn_tags where tagname = 'Currency' and tenantid = 1)", ("c", category));
             var guid = Guid.NewGuid().ToString();
             var name = "Dinar " + guid.Substring(0, 8);
-            var currency = await Id("insert into unibase_currency (currencyname, currencysymbol, versionguid, tenantid) values (@n, '0', @g, 1) returning currencyid", ("n", name), ("g", guid));
+            var currency = await IdAsync("insert into unibase_currency (currencyname, currencysymbol, versionguid, tenantid) values (@n, '0', @g, 1) returning currencyid", ("n", name), ("g", guid));
 
-            var parent = await Id("select tagid from unibasecmn_tags where tagname = 'Currency' and tenantid = 1");
+            var parent = await IdAsync("select tagid from unibasecmn_tags where tagname = 'Currency' and tenantid = 1");
 
             var result = await SaveCurrencyAsync(currency, name);
 
             Assert.Equal("Success", (string)result["Message"]);
-            Assert.Equal(name, (string)await HostFixture.SqlAsync("select tagname from unibasecmn_tags where remoteid = @g", ("g", guid)));
-            Assert.Equal(parent, await Id("select parentid from unibasecmn_tags where remoteid = @g", ("g", guid)));
-            Assert.Equal(category, await Id("select tagcategoryid from unibasecmn_tags where remoteid = @g", ("g", guid)));
+            Assert.Equal(name, (string)await SqlAsync("select tagname from unibasecmn_tags where remoteid = @g", ("g", guid)));
+            Assert.Equal(parent, await IdAsync("select parentid from unibasecmn_tags where remoteid = @g", ("g", guid)));
+            Assert.Equal(category, await IdAsync("select tagcategoryid from unibasecmn_tags where remoteid = @g", ("g", guid)));
             // A "0" symbol is blanked.
-            Assert.Equal(DBNull.Value, await HostFixture.SqlAsync("select currencysymbol from unibase_currency where currencyid = @c", ("c", currency)));
+            Assert.Equal(DBNull.Value, await SqlAsync("select currencysymbol from unibase_currency where currencyid = @c", ("c", currency)));
 
             // Saving the currency again updates its tag, under the same parent: no second tag, no second parent.
             await SaveCurrencyAsync(currency, name);
-            Assert.Equal(1L, await Id("select count(*) from unibasecmn_tags where remoteid = @g", ("g", guid)));
-            Assert.Equal(1L, await Id("select count(*) from unibasecmn_tags where tagname = 'Currency' and tenantid = 1"));
+            Assert.Equal(1L, await IdAsync("select count(*) from unibasecmn_tags where remoteid = @g", ("g", guid)));
+            Assert.Equal(1L, await IdAsync("select count(*) from unibasecmn_tags where tagname = 'Currency' and tenantid = 1"));
         }
     }
 }

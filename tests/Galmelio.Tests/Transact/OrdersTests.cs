@@ -29,13 +29,13 @@ namespace Galmelio.Tests.Transact
             var guid = Guid.NewGuid().ToString();
             await DescribeAsync(guid, "Deliver before noon");
             Assert.Equal("Deliver before noon", (string)await HostFixture.SqlAsync("select commentsubject from unibase_comments where refguid = @g", ("g", guid)));
-            Assert.Equal(5L, Convert.ToInt64(await HostFixture.SqlAsync("select refid from unibase_comments where refguid = @g", ("g", guid))));
+            Assert.Equal(5L, await HostFixture.IdAsync("select refid from unibase_comments where refguid = @g", ("g", guid)));
 
             // The same description again adds no comment; a changed one does.
             await DescribeAsync(guid, "Deliver before noon");
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibase_comments where refguid = @g", ("g", guid))));
+            Assert.Equal(1L, await HostFixture.IdAsync("select count(*) from unibase_comments where refguid = @g", ("g", guid)));
             await DescribeAsync(guid, "Deliver after noon");
-            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibase_comments where refguid = @g", ("g", guid))));
+            Assert.Equal(2L, await HostFixture.IdAsync("select count(*) from unibase_comments where refguid = @g", ("g", guid)));
         }
 
         [Fact]
@@ -61,8 +61,8 @@ namespace Galmelio.Tests.Transact
         public async Task GetPermissions_reports_the_app_settings_it_has_and_the_create_permissions_found_by_system_name()
         {
             var name = Guid.NewGuid().ToString("N");
-            long app = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "orders_" + name)));
-            long other = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "dc_" + name)));
+            long app = await HostFixture.IdAsync("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "orders_" + name));
+            long other = await HostFixture.IdAsync("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "dc_" + name));
             await HostFixture.SqlAsync("insert into unibase_apppermissions (installedappid, permissionname, settingname, tenantid) values (@a, 'Edit Price', 'Edit Price', 1)", ("a", app));
             await HostFixture.SqlAsync("delete from unibase_apppermissions where systemname = 'Galmelio_Extension_Transact_DC_RoleSetting_CreateDC'");
             await HostFixture.SqlAsync("insert into unibase_apppermissions (installedappid, permissionname, settingname, systemname, tenantid) values (@a, 'Create DC', 'Create DC', 'Galmelio_Extension_Transact_DC_RoleSetting_CreateDC', 1)", ("a", other));

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -12,21 +13,17 @@ namespace Galmelio.Tests.Transact
 
         public PaymentEntryPointsTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
-
         [Fact]
         public async Task LoanRePaymentPreAction_PostsANewRepaymentFromTheDepositAccountToTheUsersLedger()
         {
             var name = "Borrower " + Guid.NewGuid();
-            var user = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values (@n, 1, 1) returning contactid", ("n", name));
-            var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
-            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Current assets', @t, 1) returning ledgergroupid", ("t", type));
-            var own = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values (@n, @g, @c, 1, 1) returning ledgerid", ("n", name), ("g", group), ("c", user));
-            var deposit = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", "Bank " + Guid.NewGuid()), ("g", group));
-            await Sql("insert into unibase_installedapps (uniquename, tenantid) select 'Galmelio_Extension_Transact_Vouchers_App_Vouchers', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers')");
-            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1)", ("s", Guid.NewGuid().ToString()));
+            var user = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values (@n, 1, 1) returning contactid", ("n", name));
+            var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Current assets', @t, 1) returning ledgergroupid", ("t", type));
+            var own = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values (@n, @g, @c, 1, 1) returning ledgerid", ("n", name), ("g", group), ("c", user));
+            var deposit = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", "Bank " + Guid.NewGuid()), ("g", group));
+            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select 'Galmelio_Extension_Transact_Vouchers_App_Vouchers', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers')");
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1)", ("s", Guid.NewGuid().ToString()));
             var code = "LR-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.LoanRePayment, new
@@ -35,21 +32,21 @@ namespace Galmelio.Tests.Transact
             }, user);
 
             Assert.Equal(code, (string)result["Result"]["Obj"]["code"]);
-            var journal = await Id("select journalid from galmeliotransact_journals where journalno = @c", ("c", code));
-            Assert.Equal(1500m, Convert.ToDecimal(await Sql("select totalamount from galmeliotransact_journals where journalid = @j", ("j", journal))));
-            Assert.Equal("CHQ-11", (string)await Sql("select refno from galmeliotransact_journals where journalid = @j", ("j", journal)));
-            Assert.Equal(1500m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", deposit))));
-            Assert.Equal(1500m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", own))));
+            var journal = await IdAsync("select journalid from galmeliotransact_journals where journalno = @c", ("c", code));
+            Assert.Equal(1500m, Convert.ToDecimal(await SqlAsync("select totalamount from galmeliotransact_journals where journalid = @j", ("j", journal))));
+            Assert.Equal("CHQ-11", (string)await SqlAsync("select refno from galmeliotransact_journals where journalid = @j", ("j", journal)));
+            Assert.Equal(1500m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", deposit))));
+            Assert.Equal(1500m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", own))));
         }
 
         [Fact]
         public async Task PaymentPortability_FindsAChequesBankByName_AndRefusesOneNoBankHolds()
         {
-            var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
-            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", type));
-            await Sql("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select '', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = '')", ("g", group));
+            var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", type));
+            await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select '', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = '')", ("g", group));
             var bank = "Bank " + Guid.NewGuid();
-            await Sql("insert into galmeliotransact_banks (bankname, statusid, tenantid) values (@b, 1, 1)", ("b", bank));
+            await SqlAsync("insert into galmeliotransact_banks (bankname, statusid, tenantid) values (@b, 1, 1)", ("b", bank));
 
             object Body(string bankName) => new
             {
@@ -87,19 +84,19 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task VlogEntryPost_PostsTheAdjustmentItemsAsAVlogCreditedToTheOrganizationAndDebitedToTheBranchsLedger()
         {
-            var org = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Vlog Org', 1, 1) returning contactid");
-            var type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
-            var group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", type));
-            var own = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Vlog Org', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", org));
-            var vlogLedger = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values ('Vlog Adjustments', @g, 1, 1) returning ledgerid", ("g", group));
-            var branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            var user = await Id("insert into galmeliocrm_contacts (contactname, defaultbranchid, statusid, tenantid) values ('Vlog Clerk', @b, 1, 1) returning contactid", ("b", branch));
-            await Sql("insert into galmeliotransact_vlogsettings (branchid, ledgerid, tenantid) values (@b, @l, 1)", ("b", branch), ("l", vlogLedger));
-            await Sql("insert into unibase_installedapps (uniquename, appkeyid, tenantid) select 'Galmelio_Extension_Transact_vlog_App_vlog', 41, 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_vlog_App_vlog')");
-            var app = await Id("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_vlog_App_vlog'");
-            await Sql("insert into unibase_series (seriesname, prefix, installedappid, appkeyid, tenantid) select 'Vlogs', 'VL-', @a, appkeyid, 1 from unibase_installedapps where installedappid = @a and not exists (select 1 from unibase_series where installedappid = @a)", ("a", app));
-            var adjustment = await Id("insert into galmeliotransact_orderadjustment (organizationid, totalamount, tenantid, versionguid) values (@o, 100, 1, @g) returning orderadjustmentid", ("o", org), ("g", Guid.NewGuid().ToString()));
-            await Sql("insert into galmeliotransact_orderadjustmentitems (orderadjustmentid, adjustmentamount, tenantid) values (@a, 40, 1), (@a, 15, 1)", ("a", adjustment));
+            var org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Vlog Org', 1, 1) returning contactid");
+            var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", type));
+            var own = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Vlog Org', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", org));
+            var vlogLedger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values ('Vlog Adjustments', @g, 1, 1) returning ledgerid", ("g", group));
+            var branch = NewId();
+            var user = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, statusid, tenantid) values ('Vlog Clerk', @b, 1, 1) returning contactid", ("b", branch));
+            await SqlAsync("insert into galmeliotransact_vlogsettings (branchid, ledgerid, tenantid) values (@b, @l, 1)", ("b", branch), ("l", vlogLedger));
+            await SqlAsync("insert into unibase_installedapps (uniquename, appkeyid, tenantid) select 'Galmelio_Extension_Transact_vlog_App_vlog', 41, 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_vlog_App_vlog')");
+            var app = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_vlog_App_vlog'");
+            await SqlAsync("insert into unibase_series (seriesname, prefix, installedappid, appkeyid, tenantid) select 'Vlogs', 'VL-', @a, appkeyid, 1 from unibase_installedapps where installedappid = @a and not exists (select 1 from unibase_series where installedappid = @a)", ("a", app));
+            var adjustment = await IdAsync("insert into galmeliotransact_orderadjustment (organizationid, totalamount, tenantid, versionguid) values (@o, 100, 1, @g) returning orderadjustmentid", ("o", org), ("g", Guid.NewGuid().ToString()));
+            await SqlAsync("insert into galmeliotransact_orderadjustmentitems (orderadjustmentid, adjustmentamount, tenantid) values (@a, 40, 1), (@a, 15, 1)", ("a", adjustment));
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.VlogEntryPostActionProviders, new
             {
@@ -107,19 +104,19 @@ namespace Galmelio.Tests.Transact
             }, user);
 
             Assert.Equal("Sucess", (string)result["Message"]);
-            var vlog = await Id("select vlogid from galmeliotransact_vlog where refid = @a", ("a", adjustment));
-            Assert.Equal(55m, Convert.ToDecimal(await Sql("select totalamount from galmeliotransact_vlog where vlogid = @v", ("v", vlog))));
-            Assert.Equal(55m, Convert.ToDecimal(await Sql("select sum(credit) from galmeliotransact_vlogentry where vlogid = @v and ledgerid = @l", ("v", vlog), ("l", own))));
-            Assert.Equal(55m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_vlogentry where vlogid = @v and ledgerid = @l", ("v", vlog), ("l", vlogLedger))));
+            var vlog = await IdAsync("select vlogid from galmeliotransact_vlog where refid = @a", ("a", adjustment));
+            Assert.Equal(55m, Convert.ToDecimal(await SqlAsync("select totalamount from galmeliotransact_vlog where vlogid = @v", ("v", vlog))));
+            Assert.Equal(55m, Convert.ToDecimal(await SqlAsync("select sum(credit) from galmeliotransact_vlogentry where vlogid = @v and ledgerid = @l", ("v", vlog), ("l", own))));
+            Assert.Equal(55m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_vlogentry where vlogid = @v and ledgerid = @l", ("v", vlog), ("l", vlogLedger))));
         }
 
         [Fact]
         public async Task VlogReceiptPre_FillsTheReceiptOfAnOrderAdjustmentWithItsTotalLessItsItems()
         {
-            var org = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Receipt Org', 1, 1) returning contactid");
+            var org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Receipt Org', 1, 1) returning contactid");
             var guid = Guid.NewGuid().ToString();
-            var adjustment = await Id("insert into galmeliotransact_orderadjustment (organizationid, refdate, paymentmodeid, paymentaccountid, totalamount, installedappid, versionguid, tenantid) values (@o, '2024-05-02', 2, 12, 1000, 5, @g, 1) returning orderadjustmentid", ("o", org), ("g", guid));
-            await Sql("insert into galmeliotransact_orderadjustmentitems (orderadjustmentid, adjustmentamount, tenantid) values (@a, 150, 1), (@a, -50, 1)", ("a", adjustment));
+            var adjustment = await IdAsync("insert into galmeliotransact_orderadjustment (organizationid, refdate, paymentmodeid, paymentaccountid, totalamount, installedappid, versionguid, tenantid) values (@o, '2024-05-02', 2, 12, 1000, 5, @g, 1) returning orderadjustmentid", ("o", org), ("g", guid));
+            await SqlAsync("insert into galmeliotransact_orderadjustmentitems (orderadjustmentid, adjustmentamount, tenantid) values (@a, 150, 1), (@a, -50, 1)", ("a", adjustment));
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.VlogReceiptPreActionProvider, new
             {

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -13,35 +14,31 @@ namespace Galmelio.Tests.Transact
 
         public PaymentFlowTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
-
         /// <summary>A user whose branch belongs to a company keeping the given currency (the user's base currency).</summary>
         private static async Task<long> UserOfCompanyCurrencyAsync(long currency)
         {
-            long country = await Id("insert into galmeliocrm_countries (countryname) values ('India') returning countryid");
-            long state = await Id("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country));
-            long district = await Id("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state));
-            long city = await Id("insert into galmeliocrm_cities (cityname, districtid) values ('Kochi', @d) returning cityid", ("d", district));
-            long branch = await Id("insert into galmeliocrm_contactaddress (addressname, cityid, versionguid) values ('Kochi branch', @c, @g) returning contactaddressid", ("c", city), ("g", Guid.NewGuid().ToString()));
-            long company = await Id("insert into galmeliocrm_contacts (contactname, currencyid, statusid, tenantid) values ('Acme Co', @u, 1, 1) returning contactid", ("u", currency));
-            await Sql("insert into galmeliocrm_companies (companyid, companyname, tenantid) values (@c, 'Acme Co', 1)", ("c", company));
-            await Sql("insert into galmeliocrm_branches (branchid, companyid, branchname, tenantid) values (@b, @c, 'Kochi', 1)", ("b", branch), ("c", company));
-            return await Id("insert into galmeliocrm_contacts (contactname, defaultbranchid, installedappid, statusid, tenantid) values ('Cashier', @b, 1, 1, 1) returning contactid", ("b", branch));
+            long country = await IdAsync("insert into galmeliocrm_countries (countryname) values ('India') returning countryid");
+            long state = await IdAsync("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country));
+            long district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state));
+            long city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid) values ('Kochi', @d) returning cityid", ("d", district));
+            long branch = await IdAsync("insert into galmeliocrm_contactaddress (addressname, cityid, versionguid) values ('Kochi branch', @c, @g) returning contactaddressid", ("c", city), ("g", Guid.NewGuid().ToString()));
+            long company = await IdAsync("insert into galmeliocrm_contacts (contactname, currencyid, statusid, tenantid) values ('Acme Co', @u, 1, 1) returning contactid", ("u", currency));
+            await SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid) values (@c, 'Acme Co', 1)", ("c", company));
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, branchname, tenantid) values (@b, @c, 'Kochi', 1)", ("b", branch), ("c", company));
+            return await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, installedappid, statusid, tenantid) values ('Cashier', @b, 1, 1, 1) returning contactid", ("b", branch));
         }
 
         [Fact]
         public async Task CheckConversionRate_of_an_organization_is_the_latest_rate_from_the_users_base_currency_to_its_currency()
         {
-            long rupee = await Id("insert into unibase_currency (currencyname, shortcode) values ('Rupee', 'INR') returning currencyid");
-            long dollar = await Id("insert into unibase_currency (currencyname, shortcode) values ('Dollar', 'USD') returning currencyid");
+            long rupee = await IdAsync("insert into unibase_currency (currencyname, shortcode) values ('Rupee', 'INR') returning currencyid");
+            long dollar = await IdAsync("insert into unibase_currency (currencyname, shortcode) values ('Dollar', 'USD') returning currencyid");
             long user = await UserOfCompanyCurrencyAsync(rupee);
-            await Sql("insert into unibase_tenants (tenantid, tenantname) values (1, 'Tenant 1') on conflict do nothing");
-            long stage = await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Active', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(1)));
-            long org = await Id("insert into galmeliocrm_contacts (contactname, currencyid, statusid, tenantid) values ('Acme Intl', @u, 1, 1) returning contactid", ("u", dollar));
-            await Sql("insert into galmeliocrm_organizations (organizationid, stageid, statusid, tenantid) values (@o, @s, 1, 1)", ("o", org), ("s", stage));
-            await Sql("insert into unibase_currencyconversion (fromcurrencyid, tocurrencyid, fromcurrencyvalue, tocurrencyvalue, exchangevalue, effectivedate, tenantid) " +
+            await SqlAsync("insert into unibase_tenants (tenantid, tenantname) values (1, 'Tenant 1') on conflict do nothing");
+            long stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Active', @s, 1) returning stageid", ("s", await StageStatusAsync(1)));
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, currencyid, statusid, tenantid) values ('Acme Intl', @u, 1, 1) returning contactid", ("u", dollar));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, stageid, statusid, tenantid) values (@o, @s, 1, 1)", ("o", org), ("s", stage));
+            await SqlAsync("insert into unibase_currencyconversion (fromcurrencyid, tocurrencyid, fromcurrencyvalue, tocurrencyvalue, exchangevalue, effectivedate, tenantid) " +
                 "values (@f, @t, 1, 83, 83, '2024-01-01', 1), (@f, @t, 1, 84, 84, '2024-03-01', 1)", ("f", rupee), ("t", dollar));
 
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/checkconversionratebyorganization?organizationid={org}", null, user);
@@ -55,12 +52,12 @@ namespace Galmelio.Tests.Transact
         public async Task FinanceApprovalStageChange_stamps_the_payment_process_of_that_versionguid()
         {
             var guid = Guid.NewGuid().ToString();
-            long process = await Id("insert into galmeliotransact_paymentprocess (amount, versionguid, tenantid) values (500, @g, 1) returning paymentprocessid", ("g", guid));
+            long process = await IdAsync("insert into galmeliotransact_paymentprocess (amount, versionguid, tenantid) values (500, @g, 1) returning paymentprocessid", ("g", guid));
 
             var result = await _host.PostAsync("/field/" + Galmelio.Transact.Actions.FinanceApprovalStageChange + "?event=changed", new { versionguid = guid, oldId = 1, newId = 2 });
 
             Assert.Equal("Last stage change date updated successfully", (string)result["Message"]);
-            Assert.NotNull(await Sql("select laststagechangedate from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", process)));
+            Assert.NotNull(await SqlAsync("select laststagechangedate from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", process)));
         }
 
         [Fact]
@@ -88,16 +85,16 @@ namespace Galmelio.Tests.Transact
         public async Task PaymentStageChangeByStatus_moves_payments_and_receipts_to_their_apps_first_stage_of_that_status()
         {
             foreach (var name in new[] { "Galmelio_Extension_Transact_Payments_App_Payments", "Galmelio_Extension_Transact_Receipts_App_Receipts" })
-                await Sql("insert into unibase_installedapps (uniquename, tenantid) select @n, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", name));
-            long paymentsApp = await Id("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Payments_App_Payments'");
-            long receiptsApp = await Id("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Receipts_App_Receipts'");
-            long status = await HostFixture.StageStatusAsync(4);
-            long paid = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, stageindex, tenantid) values ('Paid', @a, @s, -1000, 1) returning stageid", ("a", paymentsApp), ("s", status));
-            long received = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, stageindex, tenantid) values ('Received', @a, @s, -1000, 1) returning stageid", ("a", receiptsApp), ("s", status));
-            long payment = await Id("insert into galmeliotransact_journals (journalno, totalamount, statusid, tenantid) values ('PAY', 10, 1, 1) returning journalid");
-            await Sql("insert into galmeliotransact_payments (paymentid, paymenttypeid, stageid, paymentamount, statusid, tenantid) values (@p, 2, 0, 10, 1, 1)", ("p", payment));
-            long receipt = await Id("insert into galmeliotransact_journals (journalno, totalamount, statusid, tenantid) values ('PAY', 20, 1, 1) returning journalid");
-            await Sql("insert into galmeliotransact_payments (paymentid, paymenttypeid, stageid, paymentamount, statusid, tenantid) values (@p, 1, 0, 20, 1, 1)", ("p", receipt));
+                await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select @n, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", name));
+            long paymentsApp = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Payments_App_Payments'");
+            long receiptsApp = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Receipts_App_Receipts'");
+            long status = await StageStatusAsync(4);
+            long paid = await IdAsync("insert into unibase_stages (stagename, installedappid, stagestatusid, stageindex, tenantid) values ('Paid', @a, @s, -1000, 1) returning stageid", ("a", paymentsApp), ("s", status));
+            long received = await IdAsync("insert into unibase_stages (stagename, installedappid, stagestatusid, stageindex, tenantid) values ('Received', @a, @s, -1000, 1) returning stageid", ("a", receiptsApp), ("s", status));
+            long payment = await IdAsync("insert into galmeliotransact_journals (journalno, totalamount, statusid, tenantid) values ('PAY', 10, 1, 1) returning journalid");
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, paymenttypeid, stageid, paymentamount, statusid, tenantid) values (@p, 2, 0, 10, 1, 1)", ("p", payment));
+            long receipt = await IdAsync("insert into galmeliotransact_journals (journalno, totalamount, statusid, tenantid) values ('PAY', 20, 1, 1) returning journalid");
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, paymenttypeid, stageid, paymentamount, statusid, tenantid) values (@p, 1, 0, 20, 1, 1)", ("p", receipt));
 
             var result = await _host.PostAsync("/action/galmelio/transact/payments/paymentstagechangebystatus", new[]
             {
@@ -106,22 +103,22 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal("Stage Changed Successfully", (string)result["Message"]);
-            Assert.Equal(paid, await Id("select stageid from galmeliotransact_payments where paymentid = @p", ("p", payment)));
-            Assert.Equal(received, await Id("select stageid from galmeliotransact_payments where paymentid = @p", ("p", receipt)));
+            Assert.Equal(paid, await IdAsync("select stageid from galmeliotransact_payments where paymentid = @p", ("p", payment)));
+            Assert.Equal(received, await IdAsync("select stageid from galmeliotransact_payments where paymentid = @p", ("p", receipt)));
         }
 
         [Fact]
         public async Task ConfirmPayment_moves_the_payment_to_its_apps_confirmed_stage_and_books_the_chosen_account()
         {
-            long app = await Id("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "Receipts " + Guid.NewGuid()));
-            long confirmed = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Confirmed', @a, @s, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(4)));
-            long bank = await Id("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('HDFC Bank', 1, 1) returning ledgerid");
-            long suspense = await Id("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Suspense', 1, 1) returning ledgerid");
-            long debtor = await Id("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Acme Traders', 1, 1) returning ledgerid");
-            long journal = await Id("insert into galmeliotransact_journals (journaldate, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, statusid, tenantid) values ('2024-05-02', 'RCT-C1', 100, @s, @d, 1, 1, 1) returning journalid", ("s", suspense), ("d", debtor));
-            await Sql("insert into galmeliotransact_payments (paymentid, paymenttypeid, paymentmodeid, installedappid, stageid, paymentamount, paymentstatusid, statusid, tenantid) values (@j, 1, 1, @a, 0, 100, 2, 1, 1)", ("j", journal), ("a", app));
-            long entry = await Id("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, statusid, tenantid) values (@j, @s, 100, 0, 1, 1) returning journalentryid", ("j", journal), ("s", suspense));
-            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, statusid, tenantid) values (@j, @d, 0, 100, 1, 1)", ("j", journal), ("d", debtor));
+            long app = await IdAsync("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "Receipts " + Guid.NewGuid()));
+            long confirmed = await IdAsync("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Confirmed', @a, @s, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(4)));
+            long bank = await IdAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('HDFC Bank', 1, 1) returning ledgerid");
+            long suspense = await IdAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Suspense', 1, 1) returning ledgerid");
+            long debtor = await IdAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Acme Traders', 1, 1) returning ledgerid");
+            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, statusid, tenantid) values ('2024-05-02', 'RCT-C1', 100, @s, @d, 1, 1, 1) returning journalid", ("s", suspense), ("d", debtor));
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, paymenttypeid, paymentmodeid, installedappid, stageid, paymentamount, paymentstatusid, statusid, tenantid) values (@j, 1, 1, @a, 0, 100, 2, 1, 1)", ("j", journal), ("a", app));
+            long entry = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, statusid, tenantid) values (@j, @s, 100, 0, 1, 1) returning journalentryid", ("j", journal), ("s", suspense));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, statusid, tenantid) values (@j, @d, 0, 100, 1, 1)", ("j", journal), ("d", debtor));
             var decision = "{\"RefNo\":\"UTR-77\",\"RefDate\":\"2024-05-03\",\"Payments\":[{\"JournalEntryId\":" + entry + ",\"LedgerId\":" + bank + ",\"Debit\":100,\"Credit\":0},{\"JournalEntryId\":0,\"LedgerId\":" + debtor + ",\"Debit\":0,\"Credit\":100}]}";
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.ConfirmPayment, new
@@ -130,28 +127,28 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal("Success.", (string)result["Message"]);
-            Assert.Equal($"4|{confirmed}|{debtor}|Cleared|2024-05-04", (string)await Sql("select paymentstatusid || '|' || stageid || '|' || paymentaccountid || '|' || notes || '|' || to_char(decideddate, 'YYYY-MM-DD') from galmeliotransact_payments where paymentid = @j", ("j", journal)));
-            Assert.Equal($"2|{debtor}|{debtor}|UTR-77", (string)await Sql("select journalstatusid || '|' || firstledgerid || '|' || secondledgerid || '|' || refno from galmeliotransact_journals where journalid = @j", ("j", journal)));
-            Assert.Equal($"{bank}|UTR-77", (string)await Sql("select ledgerid || '|' || refno from galmeliotransact_journalentries where journalentryid = @e", ("e", entry)));
+            Assert.Equal($"4|{confirmed}|{debtor}|Cleared|2024-05-04", (string)await SqlAsync("select paymentstatusid || '|' || stageid || '|' || paymentaccountid || '|' || notes || '|' || to_char(decideddate, 'YYYY-MM-DD') from galmeliotransact_payments where paymentid = @j", ("j", journal)));
+            Assert.Equal($"2|{debtor}|{debtor}|UTR-77", (string)await SqlAsync("select journalstatusid || '|' || firstledgerid || '|' || secondledgerid || '|' || refno from galmeliotransact_journals where journalid = @j", ("j", journal)));
+            Assert.Equal($"{bank}|UTR-77", (string)await SqlAsync("select ledgerid || '|' || refno from galmeliotransact_journalentries where journalentryid = @e", ("e", entry)));
         }
 
         [Fact]
         public async Task RejectPayment_moves_a_cash_receipt_to_its_apps_rejected_stage_and_drops_its_allocations()
         {
             await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
-            await Sql("insert into unibase_installedapps (uniquename, tenantid) select 'Galmelio_Extension_Transact_Payments_App_Payments', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Payments_App_Payments')");
+            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select 'Galmelio_Extension_Transact_Payments_App_Payments', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Payments_App_Payments')");
             long user = await UserOfCompanyCurrencyAsync(0);
-            long app = await Id("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "Receipts " + Guid.NewGuid()));
-            long rejected = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Rejected', @a, @s, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(5)));
-            long contact = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid");
-            long cash = await Id("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Cash', 1, 1) returning ledgerid");
-            long group = await Id("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid");
-            long debtor = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Acme Traders', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", contact));
-            long type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Receipts', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
-            long journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, firstledgerid, secondledgerid, journalstatusid, statusid, tenantid) values ('2024-05-02', @t, 'RCT-R1', 100, @c, @f, @d, 2, 1, 1) returning journalid", ("t", type), ("c", contact), ("f", cash), ("d", debtor));
-            await Sql("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymenttypeid, paymentmodeid, installedappid, stageid, paymentamount, advanceamount, paymentstatusid, statusid, tenantid) values (@j, @c, @c, 1, 1, @a, 0, 100, 100, 4, 1, 1)", ("j", journal), ("c", contact), ("a", app));
-            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, statusid, tenantid) values (@j, @f, 100, 0, 1, 1, 1), (@j, @d, 0, 100, 2, 1, 1)", ("j", journal), ("f", cash), ("d", debtor));
-            await Sql("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, refallocid, credit, tenantid) values (3, @j, @d, 0, 100, 1)", ("j", journal), ("d", debtor));
+            long app = await IdAsync("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "Receipts " + Guid.NewGuid()));
+            long rejected = await IdAsync("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Rejected', @a, @s, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(5)));
+            long contact = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid");
+            long cash = await IdAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Cash', 1, 1) returning ledgerid");
+            long group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid");
+            long debtor = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Acme Traders', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", contact));
+            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Receipts', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, firstledgerid, secondledgerid, journalstatusid, statusid, tenantid) values ('2024-05-02', @t, 'RCT-R1', 100, @c, @f, @d, 2, 1, 1) returning journalid", ("t", type), ("c", contact), ("f", cash), ("d", debtor));
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymenttypeid, paymentmodeid, installedappid, stageid, paymentamount, advanceamount, paymentstatusid, statusid, tenantid) values (@j, @c, @c, 1, 1, @a, 0, 100, 100, 4, 1, 1)", ("j", journal), ("c", contact), ("a", app));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, statusid, tenantid) values (@j, @f, 100, 0, 1, 1, 1), (@j, @d, 0, 100, 2, 1, 1)", ("j", journal), ("f", cash), ("d", debtor));
+            await SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, refallocid, credit, tenantid) values (3, @j, @d, 0, 100, 1)", ("j", journal), ("d", debtor));
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.RejectPayment, new
             {
@@ -160,66 +157,66 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal("Success.", (string)result["Message"]);
             Assert.Equal(journal, (long)result["Result"]["PkValue"]);
-            Assert.Equal($"5|{rejected}|0.0000|Returned|2024-05-04", (string)await Sql("select paymentstatusid || '|' || stageid || '|' || advanceamount || '|' || notes || '|' || to_char(todepositdate, 'YYYY-MM-DD') from galmeliotransact_payments where paymentid = @j", ("j", journal)));
-            Assert.Equal(0L, await Id("select count(*) from galmeliotransact_journalallocs where journalid = @j", ("j", journal)));
+            Assert.Equal($"5|{rejected}|0.0000|Returned|2024-05-04", (string)await SqlAsync("select paymentstatusid || '|' || stageid || '|' || advanceamount || '|' || notes || '|' || to_char(todepositdate, 'YYYY-MM-DD') from galmeliotransact_payments where paymentid = @j", ("j", journal)));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_journalallocs where journalid = @j", ("j", journal)));
         }
 
         [Fact]
         public async Task TendersFlowStageChange_reopening_moves_the_emd_payment_back_to_its_first_active_stage_and_refunding_posts_it_back()
         {
-            long app = await Id("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_tenderpayments', 1) returning installedappid", ("n", "Tender payments " + Guid.NewGuid()));
-            long paid = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Paid', @a, @s, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(4)));
-            long active = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Active', @a, @s, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(2)));
-            long reopened = await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Reopened', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(8)));
+            long app = await IdAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_tenderpayments', 1) returning installedappid", ("n", "Tender payments " + Guid.NewGuid()));
+            long paid = await IdAsync("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Paid', @a, @s, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(4)));
+            long active = await IdAsync("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Active', @a, @s, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(2)));
+            long reopened = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Reopened', @s, 1) returning stageid", ("s", await StageStatusAsync(8)));
             var tenderGuid = Guid.NewGuid().ToString();
             var paymentGuid = Guid.NewGuid().ToString();
-            long org = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid");
-            long tender = await Id("insert into galmeliocrm_tenders (tendername, organizationid, emdamount, versionguid, tenantid) values ('Bridge works', @o, 5000, @g, 1) returning tenderid", ("o", org), ("g", tenderGuid));
-            long payment = await Id("insert into galmeliotransact_tenderpayments (tenderid, emdpaidamount, organizationid, paymentdate, description, refno, stageid, installedappid, versionguid, tenantid) values (@t, 5000, @o, '2024-05-02', 'EMD', 'DD-1', @s, @a, @g, 1) returning tenderpaymentid",
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid");
+            long tender = await IdAsync("insert into galmeliocrm_tenders (tendername, organizationid, emdamount, versionguid, tenantid) values ('Bridge works', @o, 5000, @g, 1) returning tenderid", ("o", org), ("g", tenderGuid));
+            long payment = await IdAsync("insert into galmeliotransact_tenderpayments (tenderid, emdpaidamount, organizationid, paymentdate, description, refno, stageid, installedappid, versionguid, tenantid) values (@t, 5000, @o, '2024-05-02', 'EMD', 'DD-1', @s, @a, @g, 1) returning tenderpaymentid",
                 ("t", tender), ("o", org), ("s", paid), ("a", app), ("g", paymentGuid));
 
             var result = await _host.PostAsync("/field/" + Galmelio.Transact.Actions.TendersFlowStageChange + "?event=changed", new { versionguid = tenderGuid, oldId = 0, newId = reopened });
 
             Assert.Equal("Stage Change Successfully", (string)result["Message"]);
-            Assert.Equal(active, await Id("select stageid from galmeliotransact_tenderpayments where tenderpaymentid = @p", ("p", payment)));
+            Assert.Equal(active, await IdAsync("select stageid from galmeliotransact_tenderpayments where tenderpaymentid = @p", ("p", payment)));
 
             // A refunding stage (ref status 9) posts the EMD back: Refundable debited, the organization's ledger credited.
-            long type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
-            long group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Deposits', @t, 1) returning ledgergroupid", ("t", type));
-            await Sql("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select 'Refundable', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = 'Refundable')", ("g", group));
-            long refundable = await Id("select min(ledgerid) from galmeliotransact_ledgers where ledgername = 'Refundable'");
-            long own = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Tender Org', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", org));
-            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', 'Galmelio_Sales_Transact_Transact_Sample_Journals', 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Galmelio_Sales_Transact_Transact_Sample_Journals')");
-            await Sql("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+            long type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            long group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Deposits', @t, 1) returning ledgergroupid", ("t", type));
+            await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select 'Refundable', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = 'Refundable')", ("g", group));
+            long refundable = await IdAsync("select min(ledgerid) from galmeliotransact_ledgers where ledgername = 'Refundable'");
+            long own = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Tender Org', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", org));
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', 'Galmelio_Sales_Transact_Transact_Sample_Journals', 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Galmelio_Sales_Transact_Transact_Sample_Journals')");
+            await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
                 ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
-            long refunded = await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Refunded', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(9)));
+            long refunded = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Refunded', @s, 1) returning stageid", ("s", await StageStatusAsync(9)));
 
             var refund = await _host.PostAsync("/field/" + Galmelio.Transact.Actions.TendersFlowStageChange + "?event=changed", new { versionguid = tenderGuid, oldId = reopened, newId = refunded });
 
             Assert.Equal("Last stage change date updated successfully", (string)refund["Message"]);
-            long journal = await Id("select journalid from galmeliotransact_journals where refid = @r", ("r", payment.ToString()));
-            Assert.Equal("Reverse Entry : EMD", (string)await Sql("select notes from galmeliotransact_journals where journalid = @j", ("j", journal)));
-            Assert.Equal(5000m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", refundable))));
-            Assert.Equal(5000m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", own))));
+            long journal = await IdAsync("select journalid from galmeliotransact_journals where refid = @r", ("r", payment.ToString()));
+            Assert.Equal("Reverse Entry : EMD", (string)await SqlAsync("select notes from galmeliotransact_journals where journalid = @j", ("j", journal)));
+            Assert.Equal(5000m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", refundable))));
+            Assert.Equal(5000m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", own))));
         }
 
         [Fact]
         public async Task TenderPayments_post_the_emd_paid_and_received_back_between_the_organizations_ledger_and_refundable()
         {
-            long type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
-            long group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Deposits', @t, 1) returning ledgergroupid", ("t", type));
-            await Sql("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select 'Refundable', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = 'Refundable')", ("g", group));
-            long refundable = await Id("select min(ledgerid) from galmeliotransact_ledgers where ledgername = 'Refundable'");
-            await Sql("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', 'Galmelio_Sales_Transact_Transact_Sample_Journals', 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Galmelio_Sales_Transact_Transact_Sample_Journals')");
-            await Sql("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+            long type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            long group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Deposits', @t, 1) returning ledgergroupid", ("t", type));
+            await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select 'Refundable', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = 'Refundable')", ("g", group));
+            long refundable = await IdAsync("select min(ledgerid) from galmeliotransact_ledgers where ledgername = 'Refundable'");
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', 'Galmelio_Sales_Transact_Transact_Sample_Journals', 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Galmelio_Sales_Transact_Transact_Sample_Journals')");
+            await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
                 ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
-            long org = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid");
-            long own = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Tender Org', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", org));
-            long tender = await Id("insert into galmeliocrm_tenders (tendername, organizationid, emdamount, tenantid) values ('Bridge works', @o, 5000, 1) returning tenderid", ("o", org));
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid");
+            long own = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Tender Org', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", org));
+            long tender = await IdAsync("insert into galmeliocrm_tenders (tendername, organizationid, emdamount, tenantid) values ('Bridge works', @o, 5000, 1) returning tenderid", ("o", org));
 
             async Task<long> PostAsync(Type provider, decimal amount)
             {
-                long payment = await Id("insert into galmeliotransact_tenderpayments (tenderid, emdpaidamount, organizationid, paymentdate, description, refno, tenantid) values (@t, @m, @o, '2024-05-02', 'EMD', 'DD-1', 1) returning tenderpaymentid", ("t", tender), ("m", amount), ("o", org));
+                long payment = await IdAsync("insert into galmeliotransact_tenderpayments (tenderid, emdpaidamount, organizationid, paymentdate, description, refno, tenantid) values (@t, @m, @o, '2024-05-02', 'EMD', 'DD-1', 1) returning tenderpaymentid", ("t", tender), ("m", amount), ("o", org));
                 var result = await _host.PostAsync("/form/" + provider.FullName, new
                 {
                     requestObject = new
@@ -231,32 +228,32 @@ namespace Galmelio.Tests.Transact
                 Assert.Equal("Sucess", (string)result["Message"]);
                 Assert.Equal(payment, (long)result["Result"]["PkValue"]);
                 // Another document's journal may name the same refid (a loan's id): the one just posted is the latest.
-                return await Id("select max(journalid) from galmeliotransact_journals where refid = @r", ("r", payment.ToString()));
+                return await IdAsync("select max(journalid) from galmeliotransact_journals where refid = @r", ("r", payment.ToString()));
             }
 
             long paid = await PostAsync(typeof(Galmelio.CRM.Contacts.ActionProviders.TendersPaymentActionProvider), 5000);
             long received = await PostAsync(typeof(Galmelio.CRM.Contacts.ActionProviders.TendersReceivablePaymentActionProvider), -5000);
 
-            Assert.Equal(5000m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", paid), ("l", refundable))));
-            Assert.Equal(5000m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", paid), ("l", own))));
-            Assert.Equal(5000m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", received), ("l", refundable))));
-            Assert.Equal(5000m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", received), ("l", own))));
+            Assert.Equal(5000m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", paid), ("l", refundable))));
+            Assert.Equal(5000m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", paid), ("l", own))));
+            Assert.Equal(5000m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", received), ("l", refundable))));
+            Assert.Equal(5000m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", received), ("l", own))));
         }
 
         [Fact]
         public async Task SapPayment_of_an_issued_credit_note_builds_the_upi_payment_that_settles_it()
         {
-            await Sql("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) select 'Assets', 1 where not exists (select 1 from galmeliotransact_ledgertypes where ledgertypename = 'Assets')");
-            long assets = await Id("select min(ledgertypeid) from galmeliotransact_ledgertypes where ledgertypename = 'Assets'");
-            await Sql("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) select 'Bank Accounts', @t, 1 where not exists (select 1 from galmeliotransact_ledgergroups where groupname = 'Bank Accounts')", ("t", assets));
-            await Sql("insert into unibase_series (seriesname, prefix, tenantid) select 'Payment', 'PAY-', 1 where not exists (select 1 from unibase_series where seriesname = 'Payment')");
-            long group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", assets));
-            long dealer = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Dealer', 1, 1) returning contactid");
-            long ledger = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Dealer', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", dealer));
-            long type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Credit Note', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            await SqlAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) select 'Assets', 1 where not exists (select 1 from galmeliotransact_ledgertypes where ledgertypename = 'Assets')");
+            long assets = await IdAsync("select min(ledgertypeid) from galmeliotransact_ledgertypes where ledgertypename = 'Assets'");
+            await SqlAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) select 'Bank Accounts', @t, 1 where not exists (select 1 from galmeliotransact_ledgergroups where groupname = 'Bank Accounts')", ("t", assets));
+            await SqlAsync("insert into unibase_series (seriesname, prefix, tenantid) select 'Payment', 'PAY-', 1 where not exists (select 1 from unibase_series where seriesname = 'Payment')");
+            long group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", assets));
+            long dealer = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Dealer', 1, 1) returning contactid");
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Dealer', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", dealer));
+            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Credit Note', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
             var creditNote = "CN-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            long journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, firstledgerid, secondledgerid, statusid, tenantid) values ('2024-05-01', @t, @n, 250, @c, @l, @l, 1, 1) returning journalid", ("t", type), ("n", creditNote), ("c", dealer), ("l", ledger));
-            long due = await Id("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, refno, tenantid) values (1, @j, @l, 250, @n, 1) returning journalallocid", ("j", journal), ("l", ledger), ("n", creditNote));
+            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, firstledgerid, secondledgerid, statusid, tenantid) values ('2024-05-01', @t, @n, 250, @c, @l, @l, 1, 1) returning journalid", ("t", type), ("n", creditNote), ("c", dealer), ("l", ledger));
+            long due = await IdAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, refno, tenantid) values (1, @j, @l, 250, @n, 1) returning journalallocid", ("j", journal), ("l", ledger), ("n", creditNote));
             var body = new Newtonsoft.Json.Linq.JObject
             {
                 ["isintegration"] = true, ["SAP_Payment_Txn_No"] = "TXN-1", ["SAP_Payment_Date "] = "03-05-2024", ["SAP_Payment Document_Number"] = "SAPDOC-" + Guid.NewGuid(),
@@ -279,15 +276,15 @@ namespace Galmelio.Tests.Transact
         /// <summary>A receipt as the payment form saves it (its journal and payment rows), from the organization's ledger to a bank.</summary>
         private static async Task<(long Org, long Party, long Bank, long Type, long Journal)> SavedReceiptAsync(decimal amount)
         {
-            long org = await Id("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Receipt Org', 1, 1) returning contactid");
-            await Sql("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
-            long group = await Id("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid");
-            long party = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Receipt Org', @g, @o, 1, 1) returning ledgerid", ("g", group), ("o", org));
-            long bank = await Id("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values ('Bank', @g, 1, 1) returning ledgerid", ("g", group));
-            long type = await Id("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Receipts', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
-            long journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, firstledgerid, secondledgerid, statusid, tenantid) values ('2024-05-02', @t, 'RCT-S1', @m, @o, @p, @b, 1, 1) returning journalid",
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Receipt Org', 1, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            long group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid");
+            long party = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Receipt Org', @g, @o, 1, 1) returning ledgerid", ("g", group), ("o", org));
+            long bank = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values ('Bank', @g, 1, 1) returning ledgerid", ("g", group));
+            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Receipts', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, firstledgerid, secondledgerid, statusid, tenantid) values ('2024-05-02', @t, 'RCT-S1', @m, @o, @p, @b, 1, 1) returning journalid",
                 ("t", type), ("m", amount), ("o", org), ("p", party), ("b", bank));
-            await Sql("insert into galmeliotransact_payments (paymentid, contactid, paymenttypeid, paymentmodeid, paymentamount, statusid, tenantid) values (@j, @o, 1, 1, @m, 1, 1)", ("j", journal), ("o", org), ("m", amount));
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymenttypeid, paymentmodeid, paymentamount, statusid, tenantid) values (@j, @o, 1, 1, @m, 1, 1)", ("j", journal), ("o", org), ("m", amount));
             return (org, party, bank, type, journal);
         }
 
@@ -301,8 +298,8 @@ namespace Galmelio.Tests.Transact
         public async Task PaymentAction_posts_the_receipt_from_the_bank_to_the_party_with_its_allocation_to_the_invoice()
         {
             var r = await SavedReceiptAsync(100);
-            long invoice = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, statusid, tenantid) values ('2024-04-01', @t, 'INV-S1', 100, @o, 1, 1) returning journalid", ("t", r.Type), ("o", r.Org));
-            long due = await Id("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, refno, tenantid) values (1, @i, @p, 100, 'INV-S1', 1) returning journalallocid", ("i", invoice), ("p", r.Party));
+            long invoice = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, statusid, tenantid) values ('2024-04-01', @t, 'INV-S1', 100, @o, 1, 1) returning journalid", ("t", r.Type), ("o", r.Org));
+            long due = await IdAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, refno, tenantid) values (1, @i, @p, 100, 'INV-S1', 1) returning journalallocid", ("i", invoice), ("p", r.Party));
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.Payments, new
             {
@@ -319,18 +316,18 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal("Success.", (string)result["Message"]);
-            Assert.Equal(100m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", r.Journal), ("l", r.Bank))));
-            Assert.Equal(100m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", r.Journal), ("l", r.Party))));
-            Assert.Equal($"2|{due}|100.0000", (string)await Sql("select alloctypeid || '|' || refallocid || '|' || credit from galmeliotransact_journalallocs where journalid = @j", ("j", r.Journal)));
+            Assert.Equal(100m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", r.Journal), ("l", r.Bank))));
+            Assert.Equal(100m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", r.Journal), ("l", r.Party))));
+            Assert.Equal($"2|{due}|100.0000", (string)await SqlAsync("select alloctypeid || '|' || refallocid || '|' || credit from galmeliotransact_journalallocs where journalid = @j", ("j", r.Journal)));
         }
 
         [Fact]
         public async Task VlogPayment_posts_the_receipt_of_an_order_adjustment_and_moves_the_adjustment_to_its_apps_rejected_stage()
         {
             var r = await SavedReceiptAsync(300);
-            long app = await Id("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "Adjustments " + Guid.NewGuid()));
-            long stage = await Id("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Settled', @a, @s, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(5)));
-            long adjustment = await Id("insert into galmeliotransact_orderadjustment (organizationid, totalamount, tenantid) values (@o, 300, 1) returning orderadjustmentid", ("o", r.Org));
+            long app = await IdAsync("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "Adjustments " + Guid.NewGuid()));
+            long stage = await IdAsync("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Settled', @a, @s, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(5)));
+            long adjustment = await IdAsync("insert into galmeliotransact_orderadjustment (organizationid, totalamount, tenantid) values (@o, 300, 1) returning orderadjustmentid", ("o", r.Org));
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.VlogPayment, new
             {
@@ -346,9 +343,9 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal("Success.", (string)result["Message"]);
-            Assert.Equal(300m, Convert.ToDecimal(await Sql("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", r.Journal), ("l", r.Bank))));
-            Assert.Equal(300m, Convert.ToDecimal(await Sql("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", r.Journal), ("l", r.Party))));
-            Assert.Equal($"{stage}|{app}", (string)await Sql("select stageid || '|' || installedappid from galmeliotransact_orderadjustment where orderadjustmentid = @a", ("a", adjustment)));
+            Assert.Equal(300m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", r.Journal), ("l", r.Bank))));
+            Assert.Equal(300m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", r.Journal), ("l", r.Party))));
+            Assert.Equal($"{stage}|{app}", (string)await SqlAsync("select stageid || '|' || installedappid from galmeliotransact_orderadjustment where orderadjustmentid = @a", ("a", adjustment)));
         }
 
         [Fact]
@@ -356,29 +353,29 @@ namespace Galmelio.Tests.Transact
         {
             await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
             await _host.PostAsync("/action/galmelio/transact/invoices/refreshinvoicetypes");
-            long branch = await Id("insert into galmeliocrm_contactaddress (addressname, versionguid) values ('Gateway branch', @g) returning contactaddressid", ("g", Guid.NewGuid().ToString()));
-            long payer = await Id("insert into galmeliocrm_contacts (contactname, defaultbranchid, installedappid, statusid, tenantid) values ('Paying Org', @b, 1, 1, 1) returning contactid", ("b", branch));
-            await Sql("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", payer));
-            long type = await Id("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
-            long group = await Id("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", type));
-            await Sql("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Paying Org', @g, @o, 1, 1)", ("g", group), ("o", payer));
-            long bank = await Id("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Gateway Bank', 1, 1) returning ledgerid");
+            long branch = await IdAsync("insert into galmeliocrm_contactaddress (addressname, versionguid) values ('Gateway branch', @g) returning contactaddressid", ("g", Guid.NewGuid().ToString()));
+            long payer = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, installedappid, statusid, tenantid) values ('Paying Org', @b, 1, 1, 1) returning contactid", ("b", branch));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", payer));
+            long type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            long group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", type));
+            await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Paying Org', @g, @o, 1, 1)", ("g", group), ("o", payer));
+            long bank = await IdAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Gateway Bank', 1, 1) returning ledgerid");
             // The receipts app, its series and the receipt form; the default series of an online receipt in the payer's branch.
-            await Sql("insert into unibase_installedapps (uniquename, tenantid) select @n, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", "Galmelio_Extension_Transact_Receipts_App_Receipts"));
-            long receipts = await Id("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Receipts_App_Receipts'");
-            await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, tenantid) select @u, 'galmeliotransact_journals', 'journalid', @a, 1 where not exists (select 1 from unibase_forms where uniquename = @u)",
+            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select @n, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", "Galmelio_Extension_Transact_Receipts_App_Receipts"));
+            long receipts = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Receipts_App_Receipts'");
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, tenantid) select @u, 'galmeliotransact_journals', 'journalid', @a, 1 where not exists (select 1 from unibase_forms where uniquename = @u)",
                 ("u", "Galmelio_Extension_Transact_Receipt_App_Receipt_CreateForm"), ("a", receipts));
-            long series = await Id("insert into unibase_series (seriesname, prefix, appkeyid, isactive, tenantid) select @n, 'RCT/', coalesce(appkeyid, 0), 1, 1 from unibase_installedapps where installedappid = @a returning seriesid", ("n", "Online " + Guid.NewGuid()), ("a", receipts));
-            long online = await Id("select receiptjournaltypeid from galmeliotransact_paymentmodes where paymentmodeid = 3");
-            await Sql("insert into galmeliotransact_paymentseries (seriesid, ledgerid, journaltypeid, paymentmodeid, branchid, tenantid) values (@s, @l, @t, 3, @b, 1), (@s, @l, 6, 3, @b, 1)", ("s", series), ("l", bank), ("t", online), ("b", branch));
+            long series = await IdAsync("insert into unibase_series (seriesname, prefix, appkeyid, isactive, tenantid) select @n, 'RCT/', coalesce(appkeyid, 0), 1, 1 from unibase_installedapps where installedappid = @a returning seriesid", ("n", "Online " + Guid.NewGuid()), ("a", receipts));
+            long online = await IdAsync("select receiptjournaltypeid from galmeliotransact_paymentmodes where paymentmodeid = 3");
+            await SqlAsync("insert into galmeliotransact_paymentseries (seriesid, ledgerid, journaltypeid, paymentmodeid, branchid, tenantid) values (@s, @l, @t, 3, @b, 1), (@s, @l, 6, 3, @b, 1)", ("s", series), ("l", bank), ("t", online), ("b", branch));
             // The invoice the gateway's payment pays: its journal in the branch and its due.
-            long invoice = await Id("insert into galmeliotransact_journals (journaldate, journalno, totalamount, contactid, branchid, statusid, tenantid) values ('2024-05-01', 'INV-G1', 500, @o, @b, 1, 1) returning journalid", ("o", payer), ("b", branch));
-            await Sql("insert into galmeliotransact_invoices (invoiceid, invoicetypeid, organizationid, assessableamount, paidamount, tenantid) values (@i, 1, @o, 500, 0, 1)", ("i", invoice), ("o", payer));
-            long due = await Id("insert into galmeliotransact_journalallocs (alloctypeid, journalid, debit, refno, tenantid) values (1, @i, 500, 'INV-G1', 1) returning journalallocid", ("i", invoice));
+            long invoice = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, contactid, branchid, statusid, tenantid) values ('2024-05-01', 'INV-G1', 500, @o, @b, 1, 1) returning journalid", ("o", payer), ("b", branch));
+            await SqlAsync("insert into galmeliotransact_invoices (invoiceid, invoicetypeid, organizationid, assessableamount, paidamount, tenantid) values (@i, 1, @o, 500, 0, 1)", ("i", invoice), ("o", payer));
+            long due = await IdAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, debit, refno, tenantid) values (1, @i, 500, 'INV-G1', 1) returning journalallocid", ("i", invoice));
             var reference = "RID-" + Guid.NewGuid();
             var guid = Guid.NewGuid().ToString();
-            long gateway = await Id("insert into galmeliotransact_sprlpayments (referenceid, paymentamount, installedappid, versionguid, tenantid) values (@r, 500, 0, @g, 1) returning sprlpaymentid", ("r", reference), ("g", guid));
-            await Sql("insert into galmeliotransact_sprlpaymentitems (sprlpaymentid, invoiceid, tenantid) values (@s, @i, 1)", ("s", gateway), ("i", invoice));
+            long gateway = await IdAsync("insert into galmeliotransact_sprlpayments (referenceid, paymentamount, installedappid, versionguid, tenantid) values (@r, 500, 0, @g, 1) returning sprlpaymentid", ("r", reference), ("g", guid));
+            await SqlAsync("insert into galmeliotransact_sprlpaymentitems (sprlpaymentid, invoiceid, tenantid) values (@s, @i, 1)", ("s", gateway), ("i", invoice));
 
             var result = await _host.PostAsync("/action/galmelio/transact/payments/updatepaymentstatus", new
             {
@@ -386,9 +383,9 @@ namespace Galmelio.Tests.Transact
             }, payer);
 
             Assert.Equal("Ok", (string)result["Status"]);
-            Assert.Equal("1|UPI|123456|42|INR|200|2024-05-03 10:00|T-77|1.5000|PG", (string)await Sql("select paymentstatusid || '|' || paymentmode || '|' || referencenumber || '|' || corporateid || '|' || currencytype || '|' || paymentstatuscode || '|' || to_char(transactiondatetime, 'YYYY-MM-DD HH24:MI') || '|' || transactionid || '|' || gatewayversion || '|' || gatewaytype from galmeliotransact_sprlpayments where sprlpaymentid = @s", ("s", gateway)));
+            Assert.Equal("1|UPI|123456|42|INR|200|2024-05-03 10:00|T-77|1.5000|PG", (string)await SqlAsync("select paymentstatusid || '|' || paymentmode || '|' || referencenumber || '|' || corporateid || '|' || currencytype || '|' || paymentstatuscode || '|' || to_char(transactiondatetime, 'YYYY-MM-DD HH24:MI') || '|' || transactionid || '|' || gatewayversion || '|' || gatewaytype from galmeliotransact_sprlpayments where sprlpaymentid = @s", ("s", gateway)));
             // The receipt of the paid invoice, saved through the receipt form: an online receipt of the default series in the branch, of the gateway's transaction date.
-            Assert.Equal($"{series}|3|{branch}|2024-05-03 10:00|{receipts}", (string)await Sql("select seriesid || '|' || paymentmodeid || '|' || branchid || '|' || to_char(refdate, 'YYYY-MM-DD HH24:MI') || '|' || installedappid from galmeliotransact_journals where refid = @g", ("g", guid)));
+            Assert.Equal($"{series}|3|{branch}|2024-05-03 10:00|{receipts}", (string)await SqlAsync("select seriesid || '|' || paymentmodeid || '|' || branchid || '|' || to_char(refdate, 'YYYY-MM-DD HH24:MI') || '|' || installedappid from galmeliotransact_journals where refid = @g", ("g", guid)));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -16,13 +17,13 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task GetPaymentTermItemsByInvoiceId_runs_the_report_for_that_invoice_only()
         {
-            await HostFixture.SqlAsync("insert into unibase_reports (reportname, uniquename, query, statusid, tenantid) " +
+            await SqlAsync("insert into unibase_reports (reportname, uniquename, query, statusid, tenantid) " +
                 "select 'Payment term items', 'Galmelio_Platform_Analytics_Reports_Subinvoicepaymenttermitems', " +
                 "'select * from galmeliotest_paymentterms', 1, 1 " +
                 "where not exists (select 1 from unibase_reports where uniquename = 'Galmelio_Platform_Analytics_Reports_Subinvoicepaymenttermitems')");
-            await HostFixture.SqlAsync("create table if not exists galmeliotest_paymentterms (invoiceid bigint, termname varchar(50))");
-            long invoice = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliotest_paymentterms values (@i, 'Advance'), (@o, 'Balance')", ("i", invoice), ("o", invoice + 1));
+            await SqlAsync("create table if not exists galmeliotest_paymentterms (invoiceid bigint, termname varchar(50))");
+            long invoice = NewId();
+            await SqlAsync("insert into galmeliotest_paymentterms values (@i, 'Advance'), (@o, 'Balance')", ("i", invoice), ("o", invoice + 1));
 
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymenttermitemsbyinvoiceid?invoiceid={invoice}");
 
@@ -36,10 +37,10 @@ namespace Galmelio.Tests.Transact
         {
             await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
 
-            Assert.Equal(10L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_paymentmodes where paymentmodeid between 1 and 10 and issystemgenerated")));
-            long receipts = Convert.ToInt64(await HostFixture.SqlAsync("select receiptjournaltypeid from galmeliotransact_paymentmodes where paymentmodeid = 1"));
-            Assert.EndsWith("CashReceipt", (string)await HostFixture.SqlAsync("select systemname from galmeliotransact_journaltypes where journaltypeid = @j", ("j", receipts)));
-            Assert.Equal("Cheque", (string)await HostFixture.SqlAsync("select paymentmodename from galmeliotransact_paymentmodes where paymentmodeid = 2"));
+            Assert.Equal(10L, await IdAsync("select count(*) from galmeliotransact_paymentmodes where paymentmodeid between 1 and 10 and issystemgenerated"));
+            long receipts = await IdAsync("select receiptjournaltypeid from galmeliotransact_paymentmodes where paymentmodeid = 1");
+            Assert.EndsWith("CashReceipt", (string)await SqlAsync("select systemname from galmeliotransact_journaltypes where journaltypeid = @j", ("j", receipts)));
+            Assert.Equal("Cheque", (string)await SqlAsync("select paymentmodename from galmeliotransact_paymentmodes where paymentmodeid = 2"));
         }
 
         [Fact]
@@ -58,7 +59,7 @@ namespace Galmelio.Tests.Transact
             var cheque = (JArray)(await _host.PostAsync("/select/galmelio/transact/payments/newpaymentmodeautcomplete?paymentmodeid=2&ismultipaymentmode=true&term=&authtoken="))["Result"];
             Assert.Equal("Cheque", (string)Assert.Single(cheque)["Label"]);
             var all = (JArray)(await _host.PostAsync("/select/galmelio/transact/payments/newpaymentmodeautcomplete?paymentmodeid=2&ismultipaymentmode=false&term=&authtoken="))["Result"];
-            Assert.Equal(Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_paymentmodes where paymentmodename <> 'MultiplePayments'")), all.Count);
+            Assert.Equal(await IdAsync("select count(*) from galmeliotransact_paymentmodes where paymentmodename <> 'MultiplePayments'"), all.Count);
             Assert.DoesNotContain("MultiplePayments", all.ToString());
         }
 
@@ -66,8 +67,8 @@ namespace Galmelio.Tests.Transact
         public async Task GetPaymentByRemoteId_gives_the_payment_rows_of_that_remote_id()
         {
             var remote = "pg-" + Guid.NewGuid();
-            long payment = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, remoteid, paymenttypeid, statusid, tenantid) values (@p, 250, @r, 1, 1, 1)", ("p", payment), ("r", remote));
+            long payment = NewId();
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, remoteid, paymenttypeid, statusid, tenantid) values (@p, 250, @r, 1, 1, 1)", ("p", payment), ("r", remote));
 
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymentbyremoteid?remoteid={remote}");
 
@@ -80,13 +81,13 @@ namespace Galmelio.Tests.Transact
         public async Task GetLastFivePayments_gives_the_contacts_five_latest_payments_newest_first()
         {
             await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
-            long contact = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Payer', 1, 1) returning contactid"));
-            long spoc = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Spoc', 1, 1) returning contactid"));
+            long contact = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Payer', 1, 1) returning contactid");
+            long spoc = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Spoc', 1, 1) returning contactid");
             for (int day = 1; day <= 6; day++)
             {
-                long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, refdate, journalno, refno, totalamount, statusid, tenantid) values (@d, @d, @n, '0', @a, 1, 1) returning journalid",
-                    ("d", new DateTime(2026, 3, day)), ("n", "RCT-" + day), ("a", 100m * day)));
-                await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymentmodeid, paymentamount, statusid, tenantid) values (@j, @c, @s, 1, @a, 1, 1)",
+                long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, refdate, journalno, refno, totalamount, statusid, tenantid) values (@d, @d, @n, '0', @a, 1, 1) returning journalid",
+                    ("d", new DateTime(2026, 3, day)), ("n", "RCT-" + day), ("a", 100m * day));
+                await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymentmodeid, paymentamount, statusid, tenantid) values (@j, @c, @s, 1, @a, 1, 1)",
                     ("j", journal), ("c", contact), ("s", spoc), ("a", 100m * day));
             }
 
@@ -102,50 +103,50 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task ReconcileEntry_locks_the_payment_once_an_entry_of_its_journal_is_reconciled()
         {
-            long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, statusid, tenantid) values (now(), 'RCT-R', 10, 1, 1) returning journalid"));
-            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, statusid, tenantid) values (@j, 10, 1, 1)", ("j", journal));
-            await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, reconcileno, statusid, tenantid) values (@j, null, 1, 1), (@j, '1', 1, 1)", ("j", journal));
+            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, statusid, tenantid) values (now(), 'RCT-R', 10, 1, 1) returning journalid");
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, statusid, tenantid) values (@j, 10, 1, 1)", ("j", journal));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, reconcileno, statusid, tenantid) values (@j, null, 1, 1), (@j, '1', 1, 1)", ("j", journal));
 
             await _host.PostAsync($"/action/galmelio/transact/payments/reconcileentry?paymentid={journal}");
 
-            Assert.True((bool)await HostFixture.SqlAsync("select issystemlock from galmeliotransact_payments where paymentid = @j", ("j", journal)));
+            Assert.True((bool)await SqlAsync("select issystemlock from galmeliotransact_payments where paymentid = @j", ("j", journal)));
         }
 
         [Fact]
         public async Task ApprovedPaymentProcess_moves_the_process_to_its_apps_first_stage_and_marks_it_approved()
         {
-            long app = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@u, 'galmeliotransact_paymentprocess', 1) returning installedappid", ("u", "PaymentProcess " + Guid.NewGuid())));
-            long first = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Requested', @ss, 1, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(1)), ("a", app)));
-            long second = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Review', @ss, 2, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(3)), ("a", app)));
+            long app = await IdAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@u, 'galmeliotransact_paymentprocess', 1) returning installedappid", ("u", "PaymentProcess " + Guid.NewGuid()));
+            long first = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Requested', @ss, 1, 1) returning stageid", ("ss", await StageStatusAsync(1)), ("a", app));
+            long second = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Review', @ss, 2, 1) returning stageid", ("ss", await StageStatusAsync(3)), ("a", app));
             var guid = Guid.NewGuid().ToString();
-            long process = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_paymentprocess (organizationid, installedappid, stageid, amount, versionguid, statusid, tenantid) values (77, @a, @s, 0, @g, 1, 1) returning paymentprocessid",
-                ("a", app), ("s", second), ("g", guid)));
+            long process = await IdAsync("insert into galmeliotransact_paymentprocess (organizationid, installedappid, stageid, amount, versionguid, statusid, tenantid) values (77, @a, @s, 0, @g, 1, 1) returning paymentprocessid",
+                ("a", app), ("s", second), ("g", guid));
 
             await _host.PostAsync($"/action/galmelio/transact/payments/approvedpaymentprocess?id={process}");
 
-            Assert.Equal(first, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", process))));
-            Assert.Equal(77L, Convert.ToInt64(await HostFixture.SqlAsync("select approvalid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", process))));
+            Assert.Equal(first, await IdAsync("select stageid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", process)));
+            Assert.Equal(77L, await IdAsync("select approvalid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", process)));
 
             // An amount makes each approver of the rules of its band (over 15 crore here) a follower, as the rule's creator;
             // with no rule of its band, the process is refused and left as it is.
-            long over15cr = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_paymentprocess (organizationid, installedappid, stageid, amount, versionguid, statusid, tenantid) values (78, @a, @s, 200000000, @g, 1, 1) returning paymentprocessid",
-                ("a", app), ("s", second), ("g", Guid.NewGuid().ToString())));
+            long over15cr = await IdAsync("insert into galmeliotransact_paymentprocess (organizationid, installedappid, stageid, amount, versionguid, statusid, tenantid) values (78, @a, @s, 200000000, @g, 1, 1) returning paymentprocessid",
+                ("a", app), ("s", second), ("g", Guid.NewGuid().ToString()));
             var refused = await _host.PostAsync($"/action/galmelio/transact/payments/approvedpaymentprocess?id={over15cr}", ok: false);
             Assert.Equal("Rules Not Configured.", (string)refused["Message"]);
-            Assert.Equal(second, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", over15cr))));
+            Assert.Equal(second, await IdAsync("select stageid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", over15cr)));
             long approver = Random.Shared.NextInt64(1_000_000_000, 9_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliotransact_financeapprovalrules (employeeids, employeeids_text, financeapprovalamount, createdby, statusid, tenantid) values (@e, 'Asha|Ravi', 160000000, 5, 1, 1)",
+            await SqlAsync("insert into galmeliotransact_financeapprovalrules (employeeids, employeeids_text, financeapprovalamount, createdby, statusid, tenantid) values (@e, 'Asha|Ravi', 160000000, 5, 1, 1)",
                 ("e", approver + "|" + (approver + 1)));
             await _host.PostAsync($"/action/galmelio/transact/payments/approvedpaymentprocess?id={over15cr}");
-            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from unibase_followers where followid in (@e, @f) and contactid = 5", ("e", approver), ("f", approver + 1))));
-            Assert.Equal(first, Convert.ToInt64(await HostFixture.SqlAsync("select stageid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", over15cr))));
+            Assert.Equal(2L, await IdAsync("select count(*) from unibase_followers where followid in (@e, @f) and contactid = 5", ("e", approver), ("f", approver + 1)));
+            Assert.Equal(first, await IdAsync("select stageid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", over15cr)));
         }
 
         [Fact]
         public async Task PaymentBanksAutocomplete_offers_the_active_banks_matching_the_term()
         {
             var token = "Bank" + Guid.NewGuid().ToString("N");
-            await HostFixture.SqlAsync("insert into galmeliotransact_banks (bankname, statusid, tenantid) values (@a, 1, 1), (@b, 2, 1)", ("a", token + "Active"), ("b", token + "Closed"));
+            await SqlAsync("insert into galmeliotransact_banks (bankname, statusid, tenantid) values (@a, 1, 1), (@b, 2, 1)", ("a", token + "Active"), ("b", token + "Closed"));
 
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/paymentbanksautcomplete?term={token}&authtoken=");
             Assert.Contains(token + "Active", read["Result"].ToString());
@@ -158,33 +159,33 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task VoidPayment_zeroes_the_payment_its_journal_and_entries_and_marks_them_void()
         {
-            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Cash', 1) returning ledgerid"));
-            long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Receipts', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
-            long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, journalstatusid, statusid, tenantid) values (now(), @t, 'RCT-V', 40, 2, 1, 1) returning journalid", ("t", type)));
-            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, paymentstatusid, statusid, tenantid) values (@j, 40, 4, 1, 1)", ("j", journal));
-            await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, statusid, tenantid) values (@j, @l, 40, 0, 1, 1), (@j, @l, 0, 40, 1, 1)", ("j", journal), ("l", ledger));
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Cash', 1) returning ledgerid");
+            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Receipts', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, journalstatusid, statusid, tenantid) values (now(), @t, 'RCT-V', 40, 2, 1, 1) returning journalid", ("t", type));
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, paymentstatusid, statusid, tenantid) values (@j, 40, 4, 1, 1)", ("j", journal));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, statusid, tenantid) values (@j, @l, 40, 0, 1, 1), (@j, @l, 0, 40, 1, 1)", ("j", journal), ("l", ledger));
 
             await _host.PostAsync($"/action/galmelio/transact/payments/voidpayment?paymentid={journal}");
             var missing = await _host.PostAsync("/action/galmelio/transact/payments/voidpayment?paymentid=-999", ok: false);
 
             Assert.Equal("Payment Not Found.", (string)missing["Message"]);
 
-            Assert.Equal("7|0.0000", (string)await HostFixture.SqlAsync("select paymentstatusid || '|' || paymentamount from galmeliotransact_payments where paymentid = @j", ("j", journal)));
-            Assert.Equal("3|0.0000", (string)await HostFixture.SqlAsync("select journalstatusid || '|' || totalamount from galmeliotransact_journals where journalid = @j", ("j", journal)));
-            Assert.Equal(0m, Convert.ToDecimal(await HostFixture.SqlAsync("select sum(debit + credit) from galmeliotransact_journalentries where journalid = @j", ("j", journal))));
+            Assert.Equal("7|0.0000", (string)await SqlAsync("select paymentstatusid || '|' || paymentamount from galmeliotransact_payments where paymentid = @j", ("j", journal)));
+            Assert.Equal("3|0.0000", (string)await SqlAsync("select journalstatusid || '|' || totalamount from galmeliotransact_journals where journalid = @j", ("j", journal)));
+            Assert.Equal(0m, Convert.ToDecimal(await SqlAsync("select sum(debit + credit) from galmeliotransact_journalentries where journalid = @j", ("j", journal))));
         }
 
         [Fact]
         public async Task GetPaymentItems_gives_the_allocations_of_the_payment_with_what_they_settle()
         {
-            long org = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Buyer Org', 1, 1) returning contactid"));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
-            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Debtors', 1) returning ledgerid"));
-            long invoice = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, statusid, tenantid) values (now(), 'INV-9', 100, 1, 1) returning journalid"));
-            long due = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, tenantid) values (1, @i, @l, 100, 1) returning journalallocid", ("i", invoice), ("l", ledger)));
-            long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, contactid, statusid, tenantid) values (now(), 'RCT-I', 60, @o, 1, 1) returning journalid", ("o", org)));
-            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymentamount, statusid, tenantid) values (@j, @o, 60, 1, 1)", ("j", journal), ("o", org));
-            await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, refallocid, credit, tenantid) values (2, @j, @l, @d, 60, 1)", ("j", journal), ("l", ledger), ("d", due));
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Buyer Org', 1, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Debtors', 1) returning ledgerid");
+            long invoice = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, statusid, tenantid) values (now(), 'INV-9', 100, 1, 1) returning journalid");
+            long due = await IdAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, tenantid) values (1, @i, @l, 100, 1) returning journalallocid", ("i", invoice), ("l", ledger));
+            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, contactid, statusid, tenantid) values (now(), 'RCT-I', 60, @o, 1, 1) returning journalid", ("o", org));
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymentamount, statusid, tenantid) values (@j, @o, 60, 1, 1)", ("j", journal), ("o", org));
+            await SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, refallocid, credit, tenantid) values (2, @j, @l, @d, 60, 1)", ("j", journal), ("l", ledger), ("d", due));
 
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymentitemsbypaymentid?paymentid={journal}");
 
@@ -198,11 +199,11 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task GetPaymentDetails_names_the_foreign_exchange_account_of_the_payment()
         {
-            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("with t as (insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Income', 1) returning ledgertypeid), " +
+            long ledger = await IdAsync("with t as (insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Income', 1) returning ledgertypeid), " +
                 "g as (insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) select 'Indirect Income', ledgertypeid, 1 from t returning ledgergroupid) " +
-                "insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select 'Exchange Gain', ledgergroupid, 1, 1 from g returning ledgerid"));
-            long payment = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, exchangeaccountid, statusid, tenantid) values (@p, 10, @l, 1, 1)", ("p", payment), ("l", ledger));
+                "insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select 'Exchange Gain', ledgergroupid, 1, 1 from g returning ledgerid");
+            long payment = NewId();
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, exchangeaccountid, statusid, tenantid) values (@p, 10, @l, 1, 1)", ("p", payment), ("l", ledger));
 
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymentdetailsbypaymentid?paymentid={payment}");
 
@@ -220,8 +221,8 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task PaymentSettings_marks_the_ledger_as_cash_for_a_cash_journal_type_and_keys_the_save_by_series()
         {
-            long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Cash Payment', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
-            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, accounttypeid, statusid, tenantid) values ('Petty Cash', 0, 1, 1) returning ledgerid"));
+            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Cash Payment', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, accounttypeid, statusid, tenantid) values ('Petty Cash', 0, 1, 1) returning ledgerid");
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.PaymentSettings, new
             {
@@ -230,71 +231,71 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal(77L, (long)result["Result"]["PkValue"]);
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select accounttypeid from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger))));
+            Assert.Equal(1L, await IdAsync("select accounttypeid from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger)));
         }
 
         [Fact]
         public async Task PaymentSettings_marks_the_ledger_as_bank_for_any_other_journal_type()
         {
-            long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Neft Payment', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
-            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, accounttypeid, statusid, tenantid) values ('Current Account', 0, 1, 1) returning ledgerid"));
+            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Neft Payment', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, accounttypeid, statusid, tenantid) values ('Current Account', 0, 1, 1) returning ledgerid");
 
             await _host.PostAsync("/form/" + Galmelio.Transact.Actions.PaymentSettings, new { requestObject = new { RequestObj = new { journaltypeid = type, ledgerid = ledger } } });
 
-            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select accounttypeid from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger))));
+            Assert.Equal(2L, await IdAsync("select accounttypeid from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger)));
         }
 
 
         [Fact]
         public async Task PaymentStageChange_to_a_void_stage_voids_the_payment_of_that_versionguid()
         {
-            long status = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (7, 'Void') returning stagestatusid"));
-            long stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Void', @s, 1) returning stageid", ("s", status)));
-            long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Receipts', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
-            long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, journalstatusid, statusid, tenantid) values (now(), @t, 'RCT-S', 25, 2, 1, 1) returning journalid", ("t", type)));
+            long status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (7, 'Void') returning stagestatusid");
+            long stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Void', @s, 1) returning stageid", ("s", status));
+            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Receipts', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, journalstatusid, statusid, tenantid) values (now(), @t, 'RCT-S', 25, 2, 1, 1) returning journalid", ("t", type));
             string guid = Guid.NewGuid().ToString();
-            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, paymentstatusid, versionguid, statusid, tenantid) values (@j, 25, 4, @g, 1, 1)", ("j", journal), ("g", guid));
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, paymentstatusid, versionguid, statusid, tenantid) values (@j, 25, 4, @g, 1, 1)", ("j", journal), ("g", guid));
 
             var result = await _host.PostAsync("/field/" + Galmelio.Transact.Actions.PaymentStageChange, new { versionguid = guid, oldId = 0, newId = stage });
 
             Assert.Equal("Stage Changed Successfully", (string)result["Message"]);
-            Assert.Equal(7L, Convert.ToInt64(await HostFixture.SqlAsync("select paymentstatusid from galmeliotransact_payments where paymentid = @j", ("j", journal))));
+            Assert.Equal(7L, await IdAsync("select paymentstatusid from galmeliotransact_payments where paymentid = @j", ("j", journal)));
         }
 
         [Fact]
         public async Task SaveSeriesSetting_writes_the_series_of_the_mode_in_the_branch_and_GetSeriesSetting_reads_it_for_the_users_branch()
         {
             await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
-            long journalType = Convert.ToInt64(await HostFixture.SqlAsync("select receiptjournaltypeid from galmeliotransact_paymentmodes where paymentmodeid = 1"));
-            long branch = Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-            long user = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, statusid, tenantid) values ('Cashier', @b, 1, 1) returning contactid", ("b", branch)));
+            long journalType = await IdAsync("select receiptjournaltypeid from galmeliotransact_paymentmodes where paymentmodeid = 1");
+            long branch = NewId();
+            long user = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, statusid, tenantid) values ('Cashier', @b, 1, 1) returning contactid", ("b", branch));
 
             var saved = await _host.PostAsync("/action/galmelio/transact/payments/saveseriessetting", new { PaymentModeId = 1, JournalTypeId = journalType, BranchId = branch, SeriesId = 1, LedgerId = 12 });
             var read = await _host.PostAsync("/select/galmelio/transact/payments/getseriessetting?paymentmodeid=1&paymenttypeid=1", null, user);
 
             Assert.Equal("Series Settings saved successfully", (string)saved["Message"]);
             Assert.Equal(1L, (long)read["Result"]["SeriesId"]);
-            Assert.Equal(12L, Convert.ToInt64(await HostFixture.SqlAsync("select ledgerid from galmeliotransact_paymentseries where branchid = @b and paymentmodeid = 1", ("b", branch))));
+            Assert.Equal(12L, await IdAsync("select ledgerid from galmeliotransact_paymentseries where branchid = @b and paymentmodeid = 1", ("b", branch)));
         }
 
         [Fact]
         public async Task GetPayment_and_its_print_give_the_payment_with_its_number_entries_and_amount_in_words_and_refuse_an_unknown_one()
         {
-            long contact = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid"));
-            long status = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (11, 'Received') returning stagestatusid"));
-            long stage = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Received', @s, 1) returning stageid", ("s", status)));
-            long bank = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('HDFC Bank', 1, 1) returning ledgerid"));
-            long debtor = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, contactid, statusid, tenantid) values ('Acme Traders', @c, 1, 1) returning ledgerid", ("c", contact)));
-            long series = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_series (seriesname, tenantid) values ('Receipts', 1) returning seriesid"));
-            long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Cash Receipt', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
-            long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, refdate, journaltypeid, journalno, totalamount, contactid, seriesid, journalstatusid, statusid, tenantid) values (now(), now(), @t, 'RCPT-0001', 1000, @c, @s, 2, 1, 1) returning journalid", ("t", type), ("c", contact), ("s", series)));
-            await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, stageid, paymentaccountid, paymentmodeid, paymentamount, paymenttypeid, statusid, tenantid) values (@j, @c, @c, @s, @b, 1, 1000, 1, 1, 1)",
+            long contact = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid");
+            long status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (11, 'Received') returning stagestatusid");
+            long stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Received', @s, 1) returning stageid", ("s", status));
+            long bank = await IdAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('HDFC Bank', 1, 1) returning ledgerid");
+            long debtor = await IdAsync("insert into galmeliotransact_ledgers (ledgername, contactid, statusid, tenantid) values ('Acme Traders', @c, 1, 1) returning ledgerid", ("c", contact));
+            long series = await IdAsync("insert into unibase_series (seriesname, tenantid) values ('Receipts', 1) returning seriesid");
+            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Cash Receipt', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, refdate, journaltypeid, journalno, totalamount, contactid, seriesid, journalstatusid, statusid, tenantid) values (now(), now(), @t, 'RCPT-0001', 1000, @c, @s, 2, 1, 1) returning journalid", ("t", type), ("c", contact), ("s", series));
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, stageid, paymentaccountid, paymentmodeid, paymentamount, paymenttypeid, statusid, tenantid) values (@j, @c, @c, @s, @b, 1, 1000, 1, 1, 1)",
                 ("j", journal), ("c", contact), ("s", stage), ("b", bank));
-            await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, statusid, tenantid) values (@j, @b, 1000, 0, 1, 1, 1), (@j, @d, 0, 1000, 2, 1, 1)", ("j", journal), ("b", bank), ("d", debtor));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, statusid, tenantid) values (@j, @b, 1000, 0, 1, 1, 1), (@j, @d, 0, 1000, 2, 1, 1)", ("j", journal), ("b", bank), ("d", debtor));
 
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpayment?paymentid={journal}");
             var missing = await _host.PostAsync("/select/galmelio/transact/payments/getpayment?paymentid=-999", ok: false);
-            long template = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Receipt', 'Payment', '<p>{{paymentno}}: {{itemamountinwords}}</p>', 1) returning templateid"));
+            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Receipt', 'Payment', '<p>{{paymentno}}: {{itemamountinwords}}</p>', 1) returning templateid");
             var print = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymenthtml?paymentid={journal}&templateid={template}");
 
             Assert.Equal("RCPT-0001", (string)read["Result"]["PaymentNo"]);
@@ -306,7 +307,7 @@ namespace Galmelio.Tests.Transact
             foreach (var provider in new[] { "PaymentTemplateProvider", "ReceiptTemplateProvider" })
                 Assert.Equal("<p>RCPT-0001: One thousand rupees and zero paise</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={journal}"));
             // The payment print provider prints it with the payment's own template.
-            await HostFixture.SqlAsync("update galmeliotransact_payments set templateid = @t where paymentid = @j", ("t", template), ("j", journal));
+            await SqlAsync("update galmeliotransact_payments set templateid = @t where paymentid = @j", ("t", template), ("j", journal));
             var printed = await _host.PostAsync("/provider/PaymentPrintProvider/GetHtmlAsync", new { obj = new { PkId = journal } });
             Assert.Equal("<p>RCPT-0001: One thousand rupees and zero paise</p>", (string)printed["Result"]["PrintHTML"]);
         }
@@ -327,14 +328,14 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task GetPendings_offers_the_open_invoice_of_the_contacts_organization_with_its_balance()
         {
-            long org = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid"));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
-            long group = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid"));
-            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Acme Traders', @g, @o, 1, 1) returning ledgerid", ("g", group), ("o", org)));
-            long type = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Sales', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString())));
-            long invoice = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, branchid, journalstatusid, statusid, tenantid) values ('2026-12-01', @t, 'INV-0007', 500, @o, 1, 2, 1, 1) returning journalid", ("t", type), ("o", org)));
-            long entry = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, contactid, statusid, tenantid) values (@j, @l, 500, 0, @o, 1, 1) returning journalentryid", ("j", invoice), ("l", ledger), ("o", org)));
-            await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, journalentryid, ledgerid, debit, adjustedamount, tenantid) values (1, @j, @e, @l, 500, 200, 1)", ("j", invoice), ("e", entry), ("l", ledger));
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            long group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid");
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Acme Traders', @g, @o, 1, 1) returning ledgerid", ("g", group), ("o", org));
+            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Sales', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            long invoice = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, branchid, journalstatusid, statusid, tenantid) values ('2026-12-01', @t, 'INV-0007', 500, @o, 1, 2, 1, 1) returning journalid", ("t", type), ("o", org));
+            long entry = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, contactid, statusid, tenantid) values (@j, @l, 500, 0, @o, 1, 1) returning journalentryid", ("j", invoice), ("l", ledger), ("o", org));
+            await SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, journalentryid, ledgerid, debit, adjustedamount, tenantid) values (1, @j, @e, @l, 500, 200, 1)", ("j", invoice), ("e", entry), ("l", ledger));
 
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpendings?contactid={org}&paymentid=0&query=&journaltypeid=4&lobid=0&paymentdate=2026-12-13&controltype=Dues");
 
@@ -349,15 +350,15 @@ namespace Galmelio.Tests.Transact
         public async Task AdvanceAndPendingPayments_of_a_contact_leave_out_the_void_ones()
         {
             await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
-            long contact = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Advance Payer', 1, 1) returning contactid"));
-            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Advance Payer', 1, 1) returning ledgerid"));
-            long received = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Received', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(1))));
-            long voided = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Void', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(7))));
+            long contact = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Advance Payer', 1, 1) returning contactid");
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Advance Payer', 1, 1) returning ledgerid");
+            long received = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Received', @s, 1) returning stageid", ("s", await StageStatusAsync(1)));
+            long voided = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Void', @s, 1) returning stageid", ("s", await StageStatusAsync(7)));
             foreach (var (no, stage) in new[] { ("ADV-1", received), ("ADV-2", voided) })
             {
-                long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, statusid, tenantid) values (now(), @n, 300, 1, 1) returning journalid", ("n", no)));
-                await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymentmodeid, stageid, paymentamount, statusid, tenantid) values (@j, @c, 1, @s, 300, 1, 1)", ("j", journal), ("c", contact), ("s", stage));
-                await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, credit, adjustedamount, tenantid) values (3, @j, @l, 300, 100, 1)", ("j", journal), ("l", ledger));
+                long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, statusid, tenantid) values (now(), @n, 300, 1, 1) returning journalid", ("n", no));
+                await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymentmodeid, stageid, paymentamount, statusid, tenantid) values (@j, @c, 1, @s, 300, 1, 1)", ("j", journal), ("c", contact), ("s", stage));
+                await SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, credit, adjustedamount, tenantid) values (3, @j, @l, 300, 100, 1)", ("j", journal), ("l", ledger));
             }
 
             var advances = (JArray)(await _host.PostAsync($"/select/galmelio/transact/payments/getadvancepaymentsbyorgid?contactid={contact}"))["Result"];
@@ -372,8 +373,8 @@ namespace Galmelio.Tests.Transact
         public async Task AccountSettings_by_payment_type_give_the_settings_of_that_type_and_branch()
         {
             int type = (int)Random.Shared.NextInt64(1000, 1_000_000);
-            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Discount Allowed', 1, 1) returning ledgerid"));
-            await HostFixture.SqlAsync("insert into galmeliotransact_paymentsettings (settingname, paymenttypeid, branchid, settingtypeid, settingledgerid, settingmode, tenantid) values " +
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Discount Allowed', 1, 1) returning ledgerid");
+            await SqlAsync("insert into galmeliotransact_paymentsettings (settingname, paymenttypeid, branchid, settingtypeid, settingledgerid, settingmode, tenantid) values " +
                 "('Discount', @t, 1, 1, @l, true, 1), ('Setting Type', @t, 2, 2, 0, false, 1)", ("t", type), ("l", ledger));
 
             var branch = (JArray)(await _host.PostAsync($"/select/galmelio/transact/payments/getaccountsettingsbypaymenttype?paymenttypeid={type}&branchid=1"))["Result"];
@@ -389,10 +390,10 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task GetTenderDetails_sums_the_emd_paid_and_received_back_of_the_tender()
         {
-            long org = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid"));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
-            long tender = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_tenders (tendername, tenderrefnumber, organizationid, emdamount, tenantid) values ('Road works', 'T-77', @o, 500, 1) returning tenderid", ("o", org)));
-            await HostFixture.SqlAsync("insert into galmeliotransact_tenderpayments (tenderid, emdtypeid, emdpaidamount, tenantid) values (@t, 1, 500, 1), (@t, 2, 200, 1)", ("t", tender));
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            long tender = await IdAsync("insert into galmeliocrm_tenders (tendername, tenderrefnumber, organizationid, emdamount, tenantid) values ('Road works', 'T-77', @o, 500, 1) returning tenderid", ("o", org));
+            await SqlAsync("insert into galmeliotransact_tenderpayments (tenderid, emdtypeid, emdpaidamount, tenantid) values (@t, 1, 500, 1), (@t, 2, 200, 1)", ("t", tender));
 
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/gettenderdetailsbytid?tenderid={tender}");
 
@@ -406,17 +407,17 @@ namespace Galmelio.Tests.Transact
         public async Task DiscountSeriesSetting_lists_the_ledgers_the_users_branch_settings_name()
         {
             var guid = Guid.NewGuid().ToString();
-            long country = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_countries (countryname) values ('India') returning countryid"));
-            long state = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country)));
-            long district = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state)));
-            long city = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_cities (cityname, districtid) values ('Kochi', @d) returning cityid", ("d", district)));
-            long branch = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contactaddress (addressname, cityid, versionguid) values ('Kochi branch', @c, @g) returning contactaddressid", ("c", city), ("g", guid)));
-            long company = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Co', 1, 1) returning contactid"));
-            await HostFixture.SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid) values (@c, 'Acme Co', 1)", ("c", company));
-            await HostFixture.SqlAsync("insert into galmeliocrm_branches (branchid, companyid, branchname, tenantid) values (@b, @c, 'Kochi', 1)", ("b", branch), ("c", company));
-            long user = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, statusid, tenantid) values ('Cashier', @b, 1, 1) returning contactid", ("b", branch)));
-            long ledger = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Discount Allowed', 1, 1) returning ledgerid"));
-            await HostFixture.SqlAsync("insert into unibase_settings (refguid, settingname, settingvalue, tenantid) values (@g, 'DiscountAccount', @l, 1), (@g, 'RoundOffAccount', '0', 1)", ("g", guid), ("l", ledger.ToString()));
+            long country = await IdAsync("insert into galmeliocrm_countries (countryname) values ('India') returning countryid");
+            long state = await IdAsync("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country));
+            long district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state));
+            long city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid) values ('Kochi', @d) returning cityid", ("d", district));
+            long branch = await IdAsync("insert into galmeliocrm_contactaddress (addressname, cityid, versionguid) values ('Kochi branch', @c, @g) returning contactaddressid", ("c", city), ("g", guid));
+            long company = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Co', 1, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid) values (@c, 'Acme Co', 1)", ("c", company));
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, branchname, tenantid) values (@b, @c, 'Kochi', 1)", ("b", branch), ("c", company));
+            long user = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, statusid, tenantid) values ('Cashier', @b, 1, 1) returning contactid", ("b", branch));
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Discount Allowed', 1, 1) returning ledgerid");
+            await SqlAsync("insert into unibase_settings (refguid, settingname, settingvalue, tenantid) values (@g, 'DiscountAccount', @l, 1), (@g, 'RoundOffAccount', '0', 1)", ("g", guid), ("l", ledger.ToString()));
 
             var read = await _host.PostAsync("/select/galmelio/transact/payments/getdiscountseriessetting", null, user);
 
@@ -430,12 +431,12 @@ namespace Galmelio.Tests.Transact
         public async Task ReturnedCheques_of_a_contact_are_its_rejected_cheque_payments_of_the_last_six_months()
         {
             await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
-            long contact = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Cheque Payer', 1, 1) returning contactid"));
-            long rejected = Convert.ToInt64(await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Bounced', @s, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(5))));
+            long contact = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Cheque Payer', 1, 1) returning contactid");
+            long rejected = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Bounced', @s, 1) returning stageid", ("s", await StageStatusAsync(5)));
             foreach (var (no, mode, days) in new[] { ("CHQ-1", 2, 10), ("CSH-1", 1, 10), ("CHQ-OLD", 2, 400) })
             {
-                long journal = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_journals (journaldate, refdate, journalno, refno, totalamount, statusid, tenantid) values (current_date - @d, current_date, @n, '0', 75, 1, 1) returning journalid", ("d", days), ("n", no)));
-                await HostFixture.SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymentmodeid, stageid, paymentamount, statusid, tenantid) values (@j, @c, @c, @m, @s, 75, 1, 1)", ("j", journal), ("c", contact), ("m", mode), ("s", rejected));
+                long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, refdate, journalno, refno, totalamount, statusid, tenantid) values (current_date - @d, current_date, @n, '0', 75, 1, 1) returning journalid", ("d", days), ("n", no));
+                await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, paymentmodeid, stageid, paymentamount, statusid, tenantid) values (@j, @c, @c, @m, @s, 75, 1, 1)", ("j", journal), ("c", contact), ("m", mode), ("s", rejected));
             }
 
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/getreturnedchequesbyspocid?spocid={contact}");
@@ -449,7 +450,7 @@ namespace Galmelio.Tests.Transact
         public async Task SettingByNameAndRefGuid_gives_that_setting_of_that_record()
         {
             var guid = Guid.NewGuid().ToString();
-            await HostFixture.SqlAsync("insert into unibase_settings (refguid, settingname, settingvalue, tenantid) values (@g, 'TDSAccount', '41', 1), (@g, 'DiscountAccount', '42', 1)", ("g", guid));
+            await SqlAsync("insert into unibase_settings (refguid, settingname, settingvalue, tenantid) values (@g, 'TDSAccount', '41', 1), (@g, 'DiscountAccount', '42', 1)", ("g", guid));
 
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/getsettingbynameandrefguid?name=TDSAccount&guid={guid}");
 
@@ -459,14 +460,14 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task ContactPointDetails_by_organization_and_by_contact_point_give_its_name_organization_mail_and_phone()
         {
-            long org = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid"));
-            await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
-            long spoc = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Ravi', 1, 1) returning contactid"));
-            long mail = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'ravi@acme.test', 1) returning contactemailid", ("c", spoc)));
-            long phone = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contactnumbers (contactid, phonenumber, tenantid) values (@c, '9800000001', 1) returning contactnumberid", ("c", spoc)));
-            await HostFixture.SqlAsync("update galmeliocrm_contacts set defaultemailid = @m, defaultnumberid = @p where contactid = @c", ("m", mail), ("p", phone), ("c", spoc));
-            await HostFixture.SqlAsync("insert into unibasecmn_users (userid, username, photourl, tenantid) values (@c, @n, 'ravi.png', 1)", ("c", spoc), ("n", "ravi-" + spoc));
-            await HostFixture.SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, contactid, orgid, tenantid) values (@c, @c, @o, 1)", ("c", spoc), ("o", org));
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            long spoc = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Ravi', 1, 1) returning contactid");
+            long mail = await IdAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'ravi@acme.test', 1) returning contactemailid", ("c", spoc));
+            long phone = await IdAsync("insert into galmeliocrm_contactnumbers (contactid, phonenumber, tenantid) values (@c, '9800000001', 1) returning contactnumberid", ("c", spoc));
+            await SqlAsync("update galmeliocrm_contacts set defaultemailid = @m, defaultnumberid = @p where contactid = @c", ("m", mail), ("p", phone), ("c", spoc));
+            await SqlAsync("insert into unibasecmn_users (userid, username, photourl, tenantid) values (@c, @n, 'ravi.png', 1)", ("c", spoc), ("n", "ravi-" + spoc));
+            await SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, contactid, orgid, tenantid) values (@c, @c, @o, 1)", ("c", spoc), ("o", org));
 
             foreach (var path in new[] { $"getcontactpointdetailsyorgid?orgid={org}", $"getcontactdetailsyorgcontactid?orgcontactid={spoc}" })
             {
@@ -478,9 +479,9 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task TenderPrePayments_let_an_emd_within_the_deposit_and_a_refund_within_what_was_paid_through_and_refuse_more()
         {
-            long org = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid"));
-            long tender = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocrm_tenders (tendername, organizationid, emdamount, tenantid) values ('Bridge works', @o, 5000, 1) returning tenderid", ("o", org)));
-            await HostFixture.SqlAsync("insert into galmeliotransact_tenderpayments (tenderid, emdtypeid, emdpaidamount, organizationid, tenantid) values (@t, 1, 3000, @o, 1), (@t, 2, 1000, @o, 1)", ("t", tender), ("o", org));
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid");
+            long tender = await IdAsync("insert into galmeliocrm_tenders (tendername, organizationid, emdamount, tenantid) values ('Bridge works', @o, 5000, 1) returning tenderid", ("o", org));
+            await SqlAsync("insert into galmeliotransact_tenderpayments (tenderid, emdtypeid, emdpaidamount, organizationid, tenantid) values (@t, 1, 3000, @o, 1), (@t, 2, 1000, @o, 1)", ("t", tender), ("o", org));
             async Task<JToken> PostAsync(Type provider, decimal amount) =>
                 await _host.PostAsync("/form/" + provider.FullName, new { defaultPKValue = 0, requestObject = new { tenderid = tender, emdpaidamount = amount } }, ok: false);
 

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Unibase.Platform.Data;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -16,21 +17,19 @@ namespace Galmelio.Tests.Transact
 
         public PriceListsTests(HostFixture host) { _host = host; }
 
-        private static long NewItem() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         /// <summary>A line of business (the given one, else a new one) with a product of item group 3 and two items of it.</summary>
         private static async Task<(long Lob, long First, long Second)> ItemsAsync(long lob = 0)
         {
             if (lob == 0)
-                lob = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, tenantid) values (@n, 1) returning lobid", ("n", "Lob " + Guid.NewGuid())));
+                lob = await IdAsync("insert into galmeliocmn_lobs (lobname, tenantid) values (@n, 1) returning lobid", ("n", "Lob " + Guid.NewGuid()));
             else
-                await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobid, lobname, tenantid) values (@l, 'Pumps', 1) on conflict do nothing", ("l", lob));
-            var unit = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid"));
-            var product = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_products (productname, lobid, unitid, inventorytypeid, itemgroupid, statusid) values ('Pumps', @l, @u, 1, 3, 1) returning productid", ("l", lob), ("u", unit)));
+                await SqlAsync("insert into galmeliocmn_lobs (lobid, lobname, tenantid) values (@l, 'Pumps', 1) on conflict do nothing", ("l", lob));
+            var unit = await IdAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid");
+            var product = await IdAsync("insert into galmeliotransact_products (productname, lobid, unitid, inventorytypeid, itemgroupid, statusid) values ('Pumps', @l, @u, 1, 3, 1) returning productid", ("l", lob), ("u", unit));
             const string item = "insert into galmeliotransact_items (itemname, sku, productid, statusid, tenantid, createdby, createddate, versionguid) values (@n, @s, @p, 1, 1, 7, now(), @g) returning itemid";
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-            var i1 = Convert.ToInt64(await HostFixture.SqlAsync(item, ("n", "Pump " + tag), ("s", "P" + tag), ("p", product), ("g", Guid.NewGuid().ToString())));
-            var i2 = Convert.ToInt64(await HostFixture.SqlAsync(item, ("n", "Motor " + tag), ("s", "M" + tag), ("p", product), ("g", Guid.NewGuid().ToString())));
+            var i1 = await IdAsync(item, ("n", "Pump " + tag), ("s", "P" + tag), ("p", product), ("g", Guid.NewGuid().ToString()));
+            var i2 = await IdAsync(item, ("n", "Motor " + tag), ("s", "M" + tag), ("p", product), ("g", Guid.NewGuid().ToString()));
             return (lob, i1, i2);
         }
 
@@ -43,18 +42,18 @@ namespace Galmelio.Tests.Transact
             var name = "Retail " + Guid.NewGuid();
             await _host.PostAsync("/action/galmelio/transact/pricelists/savepricelist",
                 new { PriceListId = 0, PriceListName = name, LobId = lob, IsDefault = true, PriceListDate = "2025-04-01", PriceValues = values });
-            return Convert.ToInt64(await HostFixture.SqlAsync("select pricelistid from galmeliotransact_pricelists where pricelistname = @n", ("n", name)));
+            return await IdAsync("select pricelistid from galmeliotransact_pricelists where pricelistname = @n", ("n", name));
         }
 
         [Fact]
         public async Task SaveMrp_adds_the_row_and_getmrp_reads_it()
         {
-            long item = NewItem();
+            long item = NewId();
             var saved = await _host.PostAsync("/action/galmelio/transact/pricelists/savemrp",
                 new { MrpId = 0, ItemId = item, Mrp = 120.5m, FromDate = "2026-01-01", ToDate = "2026-12-31", StatusId = 1 });
             long id = (long)saved["Result"]["MrpId"];
             Assert.True(id > 0, saved.ToString());
-            Assert.Equal(item, Convert.ToInt64(await HostFixture.SqlAsync("select itemid from galmeliotransact_mrps where mrpid = @id", ("id", id))));
+            Assert.Equal(item, await IdAsync("select itemid from galmeliotransact_mrps where mrpid = @id", ("id", id)));
 
             var read = await _host.PostAsync($"/select/galmelio/transact/pricelists/getmrp?mrpid={id}");
             Assert.Equal(120.5m, (decimal)read["Result"]["Mrp"]);
@@ -63,11 +62,11 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task SaveMrp_refuses_a_second_mrp_of_the_same_amount_for_the_item()
         {
-            long item = NewItem();
+            long item = NewId();
             await _host.PostAsync("/action/galmelio/transact/pricelists/savemrp", new { MrpId = 0, ItemId = item, Mrp = 99m, FromDate = "2026-01-01", ToDate = "2026-12-31", StatusId = 1 });
             var again = await _host.PostAsync("/action/galmelio/transact/pricelists/savemrp", new { MrpId = 0, ItemId = item, Mrp = 99m, FromDate = "2026-02-01", ToDate = "2026-12-31", StatusId = 1 }, ok: false);
             Assert.Equal("Mrp Already Exists", (string)again["Message"]);
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_mrps where itemid = @i", ("i", item))));
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliotransact_mrps where itemid = @i", ("i", item)));
         }
 
         [Fact]
@@ -77,11 +76,11 @@ namespace Galmelio.Tests.Transact
             long mrp = await SaveMrpAsync(i1, 125m);
             long list = await SavePriceListAsync(lob, new { PriceValueId = 0, ItemId = i1, ListPrice = 100m, Mrp = 125m, MrpId = mrp }, new { PriceValueId = 0, ItemId = i2, ListPrice = 80m });
             Assert.True(list > 0);
-            Assert.Equal(2L, Convert.ToInt64(await HostFixture.SqlAsync("select count(*) from galmeliotransact_pricevalues where pricelistid = @l", ("l", list))));
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliotransact_pricevalues where pricelistid = @l", ("l", list)));
 
             var read = await _host.GetAsync($"/select/galmelio/transact/pricelists/pricelist?pricelistid={list}");
             Assert.Equal(lob, (long)read["Result"]["LobId"]);
-            await HostFixture.SqlAsync("insert into galmeliotransact_pricecodes (pricecodename, lobid, percentage, fixedvalue, tenantid) values ('Dealer', @l, 10, 0, 1)", ("l", lob));
+            await SqlAsync("insert into galmeliotransact_pricecodes (pricecodename, lobid, percentage, fixedvalue, tenantid) values ('Dealer', @l, 10, 0, 1)", ("l", lob));
             var codes = await _host.GetAsync($"/select/galmelio/transact/pricelists/pricecode?lobid={lob}");
             Assert.Equal("Dealer", (string)codes["Result"].Single()["PriceCodeName"]);
 
@@ -106,7 +105,7 @@ namespace Galmelio.Tests.Transact
             var body = new { PriceListId = list, PriceValueId = 0, ItemId = i1, MrpId = mrp2, Mrp = 135m };
             var allocated = await _host.PostAsync("/action/galmelio/transact/pricelists/savepricevalues", body);
             Assert.Equal("Mrp Allocated Successfully", (string)allocated["Message"]);
-            Assert.Equal(135m, Convert.ToDecimal(await HostFixture.SqlAsync("select mrp from galmeliotransact_pricevalues where pricelistid = @l and mrpid = @m", ("l", list), ("m", mrp2))));
+            Assert.Equal(135m, Convert.ToDecimal(await SqlAsync("select mrp from galmeliotransact_pricevalues where pricelistid = @l and mrpid = @m", ("l", list), ("m", mrp2))));
             var again = await _host.PostAsync("/action/galmelio/transact/pricelists/savepricevalues", body, ok: false);
             Assert.Equal("417", (string)again["Code"]);
             Assert.Equal("Allocated Mrp Already Exists", (string)again["Message"]);
@@ -132,7 +131,7 @@ namespace Galmelio.Tests.Transact
             // a points list alone answers getlatestpricevalue
             var value = await _host.GetAsync($"/select/galmelio/transact/pricelist/getlatestpricevalue?itemid={i1}&mrpid={mrp}&lobid={lob}");
             Assert.Equal(JTokenType.Null, value["Result"].Type);
-            await HostFixture.SqlAsync("update galmeliotransact_pricelists set ispoints = true where pricelistid = @l", ("l", list));
+            await SqlAsync("update galmeliotransact_pricelists set ispoints = true where pricelistid = @l", ("l", list));
             value = await _host.GetAsync($"/select/galmelio/transact/pricelist/getlatestpricevalue?itemid={i1}&mrpid={mrp}&lobid={lob}");
             Assert.Equal(100m, (decimal)value["Result"]["ListPrice"]);
         }
@@ -141,10 +140,10 @@ namespace Galmelio.Tests.Transact
         public async Task Export_writes_the_items_prices_and_custom_prices_as_csv()
         {
             var (lob, i1, i2) = await ItemsAsync();
-            var code = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_pricecodes (pricecodename, lobid, isitemwise, tenantid) values ('Dealer', @l, true, 1) returning pricecodeid", ("l", lob)));
+            var code = await IdAsync("insert into galmeliotransact_pricecodes (pricecodename, lobid, isitemwise, tenantid) values ('Dealer', @l, true, 1) returning pricecodeid", ("l", lob));
             long list = await SavePriceListAsync(lob, new { PriceValueId = 0, ItemId = i1, ListPrice = 100m });
-            var pv = Convert.ToInt64(await HostFixture.SqlAsync("select pricevalueid from galmeliotransact_pricevalues where pricelistid = @l", ("l", list)));
-            await HostFixture.SqlAsync("insert into galmeliotransact_customprices (pricecodeid, pricevalue, pricelistid, itemid, pricevalueid) values (@c, 95, @l, @i, @pv)", ("c", code), ("l", list), ("i", i1), ("pv", pv));
+            var pv = await IdAsync("select pricevalueid from galmeliotransact_pricevalues where pricelistid = @l", ("l", list));
+            await SqlAsync("insert into galmeliotransact_customprices (pricecodeid, pricevalue, pricelistid, itemid, pricevalueid) values (@c, 95, @l, @i, @pv)", ("c", code), ("l", list), ("i", i1), ("pv", pv));
 
             var file = await _host.GetAsync($"/select/galmelio/transact/pricelist/export?pricelistid={list}");
             var lines = Encoding.UTF8.GetString(Convert.FromBase64String((string)file["Result"]["FileData"])).Split('\n', StringSplitOptions.RemoveEmptyEntries);
@@ -154,28 +153,28 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(3, lines.Length);
         }
 
-        private static async Task<object> ItemNameAsync(long item) => await HostFixture.SqlAsync("select itemname from galmeliotransact_items where itemid = @i", ("i", item));
+        private static async Task<object> ItemNameAsync(long item) => await SqlAsync("select itemname from galmeliotransact_items where itemid = @i", ("i", item));
 
         [Fact]
         public async Task Import_saves_the_csv_rows_as_a_list_with_mrps_and_custom_prices()
         {
             var (lob, i1, i2) = await ItemsAsync();
-            await HostFixture.SqlAsync("insert into galmeliotransact_pricecodes (pricecodename, lobid, tenantid) values ('Dealer', @l, 1)", ("l", lob));
-            var key = Convert.ToInt64(await HostFixture.SqlAsync("select appkeyid from unibase_appkeys where uniquename = 'Galmelio_Extension_Transact_PriceLists_AppKey_PriceLists'")
-                ?? await HostFixture.SqlAsync("insert into unibase_appkeys (uniquename) values ('Galmelio_Extension_Transact_PriceLists_AppKey_PriceLists') returning appkeyid"));
-            await HostFixture.SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, appkeyid, installedappid, statusid) select 'Price Lists', 'PL', 1, 3, 1, @k, 0, 1 where not exists (select 1 from unibase_series where appkeyid = @k)", ("k", key));
+            await SqlAsync("insert into galmeliotransact_pricecodes (pricecodename, lobid, tenantid) values ('Dealer', @l, 1)", ("l", lob));
+            var key = Convert.ToInt64(await SqlAsync("select appkeyid from unibase_appkeys where uniquename = 'Galmelio_Extension_Transact_PriceLists_AppKey_PriceLists'")
+                ?? await SqlAsync("insert into unibase_appkeys (uniquename) values ('Galmelio_Extension_Transact_PriceLists_AppKey_PriceLists') returning appkeyid"));
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, appkeyid, installedappid, statusid) select 'Price Lists', 'PL', 1, 3, 1, @k, 0, 1 where not exists (select 1 from unibase_series where appkeyid = @k)", ("k", key));
             var name = "Wholesale " + Guid.NewGuid();
             var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "galmelio-pricelists-" + Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(folder);
             var path = System.IO.Path.Combine(folder, "pl.csv");
             await System.IO.File.WriteAllTextAsync(path, "pricelistname,itemname,itemsku,mrp,listprice,purchaseprice,pricelistdate,Dealer\n"
-                + $"{name},{await ItemNameAsync(i1)},,125,100,90,2025-04-01,95\n{name},,{(string)await HostFixture.SqlAsync("select sku from galmeliotransact_items where itemid = @i", ("i", i2))},240,210,190,2025-04-01,\n");
+                + $"{name},{await ItemNameAsync(i1)},,125,100,90,2025-04-01,95\n{name},,{(string)await SqlAsync("select sku from galmeliotransact_items where itemid = @i", ("i", i2))},240,210,190,2025-04-01,\n");
 
             var answer = await _host.PostAsync("/action/galmelio/transact/pricelist/importpricelistdata?isalltenants=false", new { FileName = "pl.csv", FilePath = path });
             Assert.Equal("You will get notification once data imported", (string)answer["Message"]);
-            var list = Convert.ToInt64(await HostFixture.SqlAsync("select pricelistid from galmeliotransact_pricelists where pricelistname = @n and lobid = @l and code like 'PL%'", ("n", name), ("l", lob)));
-            Assert.Equal(210m, Convert.ToDecimal(await HostFixture.SqlAsync("select v.listprice from galmeliotransact_pricevalues v join galmeliotransact_mrps m on m.mrpid = v.mrpid where v.pricelistid = @l and v.itemid = @i and m.mrp = 240", ("l", list), ("i", i2))));
-            Assert.Equal(95m, Convert.ToDecimal(await HostFixture.SqlAsync("select pricevalue from galmeliotransact_customprices where pricelistid = @l and itemid = @i", ("l", list), ("i", i1))));
+            var list = await IdAsync("select pricelistid from galmeliotransact_pricelists where pricelistname = @n and lobid = @l and code like 'PL%'", ("n", name), ("l", lob));
+            Assert.Equal(210m, Convert.ToDecimal(await SqlAsync("select v.listprice from galmeliotransact_pricevalues v join galmeliotransact_mrps m on m.mrpid = v.mrpid where v.pricelistid = @l and v.itemid = @i and m.mrp = 240", ("l", list), ("i", i2))));
+            Assert.Equal(95m, Convert.ToDecimal(await SqlAsync("select pricevalue from galmeliotransact_customprices where pricelistid = @l and itemid = @i", ("l", list), ("i", i1))));
         }
 
         [Fact]
@@ -209,16 +208,16 @@ namespace Galmelio.Tests.Transact
         public async Task PriceCodeByContact_gives_the_contacts_manual_price_code()
         {
             var (lob, _, _) = await ItemsAsync();
-            long contact = NewItem();
-            var code = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_pricecodes (pricecodename, lobid, taxinclusive, tenantid) values ('Dealer', @l, true, 1) returning pricecodeid", ("l", lob)));
+            long contact = NewId();
+            var code = await IdAsync("insert into galmeliotransact_pricecodes (pricecodename, lobid, taxinclusive, tenantid) values ('Dealer', @l, true, 1) returning pricecodeid", ("l", lob));
             var byContact = $"/select/galmelio/transact/pricelist/getpricecodebycontact?contactid={contact}&lobid={lob}";
             Assert.Equal(JTokenType.Null, (await _host.GetAsync(byContact))["Result"].Type);
-            await HostFixture.SqlAsync("insert into galmeliotransact_contactdefault (contactid, lobid, pricecodeid, pricecoderuleid, manualpricecode, isprimary, lastupdateddate, tenantid) values (@c, @l, @p, 0, true, 1, now(), 1)", ("c", contact), ("l", lob), ("p", code));
+            await SqlAsync("insert into galmeliotransact_contactdefault (contactid, lobid, pricecodeid, pricecoderuleid, manualpricecode, isprimary, lastupdateddate, tenantid) values (@c, @l, @p, 0, true, 1, now(), 1)", ("c", contact), ("l", lob), ("p", code));
             var found = await _host.GetAsync(byContact);
             Assert.Equal(code, (long)found["Result"]["PriceCodeId"]);
             Assert.True((bool)found["Result"]["TaxInclusive"]);
             // a prospect has no default price code
-            await HostFixture.SqlAsync("update galmeliotransact_contactdefault set isprospect = true where contactid = @c", ("c", contact));
+            await SqlAsync("update galmeliotransact_contactdefault set isprospect = true where contactid = @c", ("c", contact));
             Assert.Equal(JTokenType.Null, (await _host.GetAsync(byContact))["Result"].Type);
         }
 
@@ -235,22 +234,22 @@ namespace Galmelio.Tests.Transact
             var (lob, i1, _) = await ItemsAsync();
             long mrp1 = await SaveMrpAsync(i1, 120.5m), mrp2 = await SaveMrpAsync(i1, 135m);
             long list = await SavePriceListAsync(lob, new { PriceValueId = 0, ItemId = i1, ListPrice = 100m, MrpId = mrp1 });
-            var pv = Convert.ToInt64(await HostFixture.SqlAsync("select pricevalueid from galmeliotransact_pricevalues where pricelistid = @l", ("l", list)));
+            var pv = await IdAsync("select pricevalueid from galmeliotransact_pricevalues where pricelistid = @l", ("l", list));
             var value = await _host.PostAsync(ns + "PriceValuePreActionProvider", new { defaultPKValue = 0, requestObject = new { pricelistid = list.ToString(), itemid = i1.ToString(), mrpid = mrp2.ToString(), pricevalueid = "0", listprice = "110" } });
             Assert.Equal(pv, (long)value["Result"]["Obj"]["pricevalueid"]);
-            Assert.Equal(mrp2, Convert.ToInt64(await HostFixture.SqlAsync("select mrpid from galmeliotransact_pricevalues where pricevalueid = @v and listprice = 110", ("v", pv))));
+            Assert.Equal(mrp2, await IdAsync("select mrpid from galmeliotransact_pricevalues where pricevalueid = @v and listprice = 110", ("v", pv)));
 
-            var purPrice = Convert.ToInt64(await HostFixture.SqlAsync("insert into galmeliotransact_pricecodes (pricecodename, lobid, tenantid) values ('PurPrice', @l, 1) returning pricecodeid", ("l", lob)));
+            var purPrice = await IdAsync("insert into galmeliotransact_pricecodes (pricecodename, lobid, tenantid) values ('PurPrice', @l, 1) returning pricecodeid", ("l", lob));
             await _host.PostAsync(ns + "CustomPricePreActionProvider", new { defaultPKValue = 0, requestObject = new { pricelistid = list.ToString(), itemid = i1.ToString(), pricevalueid = pv.ToString(), pricevalue = "90" } });
             await _host.PostAsync(ns + "CustomPricePreActionProvider", new { defaultPKValue = 0, requestObject = new { pricelistid = list.ToString(), itemid = i1.ToString(), pricevalueid = pv.ToString(), pricevalue = "92" } });
-            Assert.Equal(92m, Convert.ToDecimal(await HostFixture.SqlAsync("select string_agg(pricevalue::text, ',') from galmeliotransact_customprices where pricevalueid = @v and pricecodeid = @c", ("v", pv), ("c", purPrice))));
+            Assert.Equal(92m, Convert.ToDecimal(await SqlAsync("select string_agg(pricevalue::text, ',') from galmeliotransact_customprices where pricevalueid = @v and pricecodeid = @c", ("v", pv), ("c", purPrice))));
         }
 
         [Fact]
         public async Task Rule_reconfigure_runs_the_provider_its_form_action_names()
         {
             // the credit limit rule's provider, named by its form action row, is run: it wants the rule's contact
-            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass) select 'CreditLimit Rule', @c where not exists (select 1 from unibase_formactions where formactionname = 'CreditLimit Rule')",
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass) select 'CreditLimit Rule', @c where not exists (select 1 from unibase_formactions where formactionname = 'CreditLimit Rule')",
                 ("c", "Galmelio.Transact.Objects.Providers.ActionProviders.AddCreditLimitRuleContactActionProvider"));
             var manager = Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.PriceLists.Managers.IPriceListManager>();
             var request = new SelectRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } };

@@ -255,7 +255,7 @@ namespace Galmelio.Tests.Transact
             var (org, _, user, _) = await SeedSubscribedOrganizationAsync();
             var unibaseId = (string)await HostFixture.SqlAsync("select unibaseid from unibasecmn_users where userid = @u", ("u", user));
             Assert.Equal("User UnibaseID Updated Successfully", (string)(await _host.PostAsync($"/action/{Route}savesubscribeduser?organizationid={org}"))["Message"]);
-            Assert.Equal(1L, Convert.ToInt64(await HostFixture.SqlAsync("select tenantid from unibasecmn_usertenants where unibaseid = @u", ("u", unibaseId))));
+            Assert.Equal(1L, await HostFixture.IdAsync("select tenantid from unibasecmn_usertenants where unibaseid = @u", ("u", unibaseId)));
 
             await HostFixture.SqlAsync("insert into unibasecmn_roles (rolename, tenantid) select 'Subscription User', 1 where not exists (select 1 from unibasecmn_roles where rolename = 'Subscription User')");
             Assert.Equal("User Assign Role Successfully", (string)(await _host.PostAsync($"/action/{Route}assignroletosubcribeduser?organizationid={org}"))["Message"]);
@@ -391,7 +391,7 @@ namespace Galmelio.Tests.Transact
                 var phone = Random.Shared.NextInt64(6_000_000_000, 9_999_999_999).ToString();
                 var sent = await _host.PostAsync($"/action/{Route}sendemailtoregisteruser?toemail={phone}&ismail=false");
                 Assert.Equal("Ok", (string)sent["Status"]);
-                Assert.Equal(Convert.ToInt64(await HostFixture.SqlAsync("select max(otpid) from unibasecmn_userotps")), Convert.ToInt64((string)sent["Result"]));
+                Assert.Equal(await HostFixture.IdAsync("select max(otpid) from unibasecmn_userotps"), Convert.ToInt64((string)sent["Result"]));
                 object report = null;
                 for (var i = 0; i < 50 && report == null; i++, await Task.Delay(100))
                     report = await HostFixture.SqlAsync("select deliveryreport from galmeliocommuncations_sms where tophonenumber = @p and description = 'Registration OTP'", ("p", phone));

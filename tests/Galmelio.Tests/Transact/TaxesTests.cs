@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -13,20 +14,14 @@ namespace Galmelio.Tests.Transact
 
         public TaxesTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
-
-        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         private async Task<(long Group, long Code1, long Code2)> TaxGroupAsync()
         {
-            await Sql("insert into unibase_status (statusid) values (1) on conflict do nothing");
-            var agency = await Id("insert into galmeliotransact_taxagencies (taxagencyname, tenantid) values ('GST', 1) returning taxagencyid");
-            var taxClass = await Id("insert into galmeliotransact_taxclassifications (taxclassname, tenantid) values ('Goods', 1) returning taxclassid");
-            var code1 = await Id("insert into galmeliotransact_taxcodes (taxcodename, agencyid, taxclassid, tenantid) values ('CGST', @a, @c, 1) returning taxcodeid", ("a", agency), ("c", taxClass));
-            var code2 = await Id("insert into galmeliotransact_taxcodes (taxcodename, agencyid, taxclassid, tenantid) values ('SGST', @a, @c, 1) returning taxcodeid", ("a", agency), ("c", taxClass));
-            var group = await Id("insert into galmeliotransact_taxgroups (taxgroupname, tenantid) values ('GST 18', 1) returning taxgroupid");
+            await SqlAsync("insert into unibase_status (statusid) values (1) on conflict do nothing");
+            var agency = await IdAsync("insert into galmeliotransact_taxagencies (taxagencyname, tenantid) values ('GST', 1) returning taxagencyid");
+            var taxClass = await IdAsync("insert into galmeliotransact_taxclassifications (taxclassname, tenantid) values ('Goods', 1) returning taxclassid");
+            var code1 = await IdAsync("insert into galmeliotransact_taxcodes (taxcodename, agencyid, taxclassid, tenantid) values ('CGST', @a, @c, 1) returning taxcodeid", ("a", agency), ("c", taxClass));
+            var code2 = await IdAsync("insert into galmeliotransact_taxcodes (taxcodename, agencyid, taxclassid, tenantid) values ('SGST', @a, @c, 1) returning taxcodeid", ("a", agency), ("c", taxClass));
+            var group = await IdAsync("insert into galmeliotransact_taxgroups (taxgroupname, tenantid) values ('GST 18', 1) returning taxgroupid");
             return (group, code1, code2);
         }
 
@@ -46,32 +41,32 @@ namespace Galmelio.Tests.Transact
             var (group, code1, code2) = await TaxGroupAsync();
             var refused = await TaxControlAsync(group, "[" + Line(0, code1, 9, "2024-04-01", "2023-03-31") + "]");
             Assert.Equal("To Date must be greater than or equal to From Date", (string)refused["Message"]);
-            Assert.Equal(0L, Convert.ToInt64(await Sql("select count(*) from galmeliotransact_taxes where taxgroupid = @g", ("g", group))));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_taxes where taxgroupid = @g", ("g", group)));
 
             var saved = await TaxControlAsync(group, "[" + Line(0, code1, 9, "2024-04-01", "2025-03-31") + "," + Line(0, code2, 9, "2024-04-01", "2025-03-31") + "]");
             Assert.Equal("Tax Group Saved Successfully", (string)saved["Message"]);
-            Assert.Equal("9.0000:5,9.0000:5", await Sql("select string_agg(rate || ':' || installedappid, ',' order by taxcodeid) from galmeliotransact_taxes where taxgroupid = @g and fromdate = '2024-04-01' and todate = '2025-03-31'", ("g", group)));
+            Assert.Equal("9.0000:5,9.0000:5", await SqlAsync("select string_agg(rate || ':' || installedappid, ',' order by taxcodeid) from galmeliotransact_taxes where taxgroupid = @g and fromdate = '2024-04-01' and todate = '2025-03-31'", ("g", group)));
         }
 
         [Fact]
         public async Task TaxControlRefusesARateChangeOnAGroupWithJournalEntries()
         {
             var (group, code1, _) = await TaxGroupAsync();
-            var tax = await Id("insert into galmeliotransact_taxes (taxgroupid, taxcodeid, ledgerid, rate, statusid, tenantid) values (@g, @c, 11, 15, 1, 1) returning taxid", ("g", group), ("c", code1));
-            var ledger = await Id("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Output GST', 1) returning ledgerid");
-            var type = await Id("insert into galmeliotransact_journaltypes (journaltypename, tenantid) values ('Sales', 1) returning journaltypeid");
-            var journal = await Id("insert into galmeliotransact_journals (journaldate, journaltypeid, tenantid) values (now(), @t, 1) returning journalid", ("t", type));
-            await Sql("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, taxgroupid, tenantid) values (@j, @l, 100, @g, 1)", ("j", journal), ("l", ledger), ("g", group));
+            var tax = await IdAsync("insert into galmeliotransact_taxes (taxgroupid, taxcodeid, ledgerid, rate, statusid, tenantid) values (@g, @c, 11, 15, 1, 1) returning taxid", ("g", group), ("c", code1));
+            var ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Output GST', 1) returning ledgerid");
+            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, tenantid) values ('Sales', 1) returning journaltypeid");
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, tenantid) values (now(), @t, 1) returning journalid", ("t", type));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, taxgroupid, tenantid) values (@j, @l, 100, @g, 1)", ("j", journal), ("l", ledger), ("g", group));
             var result = await TaxControlAsync(group, "[" + Line(tax, code1, 18, "2024-04-01", "2025-03-31") + "]");
             Assert.Equal("Cannot modify Tax Rate, Since Transaction Exists With this Tax Group", (string)result["Message"]);
-            Assert.Equal(15m, Convert.ToDecimal(await Sql("select rate from galmeliotransact_taxes where taxid = @t", ("t", tax))));
+            Assert.Equal(15m, Convert.ToDecimal(await SqlAsync("select rate from galmeliotransact_taxes where taxid = @t", ("t", tax))));
         }
 
         [Fact]
         public async Task AddContactAddsTheContactToAnOrderApprovalAndAPaymentTermRuleOnce()
         {
             foreach (var form in new[] { "Galmelio_Transct_OrderApprovalruleConatct", "Galmelio_Transact_automation_paymenttermrule_includedContacts" })
-                await Sql("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @u, 'galmeliotransact_contactdefault', 'contactdefaultid', 1 where not exists (select 1 from unibase_forms where uniquename = @u)", ("u", form));
+                await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @u, 'galmeliotransact_contactdefault', 'contactdefaultid', 1 where not exists (select 1 from unibase_forms where uniquename = @u)", ("u", form));
             var contact = NewId();
             var rule = NewId();
             var requests = new object[]
@@ -87,7 +82,7 @@ namespace Galmelio.Tests.Transact
                 Assert.Equal("Customer Already Exist In This Rule", (string)again["Message"]);
             }
             Assert.Equal(rule + "|," + "|" + rule,
-                await Sql("select string_agg(coalesce(orderapprovalruleid::text, '') || '|' || coalesce(paymenttermruleid::text, ''), ',' order by contactdefaultid) from galmeliotransact_contactdefault where contactid = @c", ("c", contact)));
+                await SqlAsync("select string_agg(coalesce(orderapprovalruleid::text, '') || '|' || coalesce(paymenttermruleid::text, ''), ',' order by contactdefaultid) from galmeliotransact_contactdefault where contactid = @c", ("c", contact)));
         }
     }
 }

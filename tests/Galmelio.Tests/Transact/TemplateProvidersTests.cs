@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -12,18 +13,16 @@ namespace Galmelio.Tests.Transact
 
         public TemplateProvidersTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await HostFixture.SqlAsync(sql, p));
-
         [Fact]
         public async Task ItemTemplateProviderFillsTheTemplateFromTheItem()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-            var lob = await Id("insert into galmeliocmn_lobs (lobname) values (@n) returning lobid", ("n", "Lob " + tag));
-            var hsn = await Id("insert into galmeliotransact_hsns (hsncode) values ('7306') returning hsnid");
-            var unit = await Id("insert into galmeliotransact_unitofmeasurement (unitname) values (@n) returning unitid", ("n", "Nos " + tag));
-            var product = await Id("insert into galmeliotransact_products (productname, lobid, hsnid, unitid) values ('Pipes', @l, @h, @u) returning productid", ("l", lob), ("h", hsn), ("u", unit));
-            var item = await Id("insert into galmeliotransact_items (itemname, sku, salesprice, productid, packcount, packsize, statusid, tenantid) values ('Steel Pipe', @s, 120, @p, 1, 10, 1, 1) returning itemid", ("s", "SP-" + tag), ("p", product));
-            var template = await Id("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Item', 'Item', '<h1>{{itemname}}</h1><p>{{sku}}</p>', 1) returning templateid");
+            var lob = await IdAsync("insert into galmeliocmn_lobs (lobname) values (@n) returning lobid", ("n", "Lob " + tag));
+            var hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode) values ('7306') returning hsnid");
+            var unit = await IdAsync("insert into galmeliotransact_unitofmeasurement (unitname) values (@n) returning unitid", ("n", "Nos " + tag));
+            var product = await IdAsync("insert into galmeliotransact_products (productname, lobid, hsnid, unitid) values ('Pipes', @l, @h, @u) returning productid", ("l", lob), ("h", hsn), ("u", unit));
+            var item = await IdAsync("insert into galmeliotransact_items (itemname, sku, salesprice, productid, packcount, packsize, statusid, tenantid) values ('Steel Pipe', @s, 120, @p, 1, 10, 1, 1) returning itemid", ("s", "SP-" + tag), ("p", product));
+            var template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Item', 'Item', '<h1>{{itemname}}</h1><p>{{sku}}</p>', 1) returning templateid");
             var html = (string)await _host.PostAsync($"/provider/ItemTemplateProvider/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={item}");
             Assert.Contains($"<h1>Steel Pipe</h1><p>SP-{tag}</p>", html);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -13,19 +14,13 @@ namespace Galmelio.Tests.Transact
 
         public WalletsTests(HostFixture host) { _host = host; }
 
-        private static Task<object> Sql(string sql, params (string, object)[] p) => HostFixture.SqlAsync(sql, p);
-
-        private static async Task<long> Id(string sql, params (string, object)[] p) => Convert.ToInt64(await Sql(sql, p));
-
-        private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000);
-
         [Fact]
         public async Task WalletAmountIsTheContactsUnconsumedValue()
         {
             var contact = NewId();
-            await Sql("insert into galmeliocrm_contacts (contactid, contactname, tenantid, statusid) values (@c, 'Acme Traders', 1, 1)", ("c", contact));
-            await Sql("insert into galmeliocrm_organizations (organizationid, tenantid, versionguid, statusid) values (@c, 1, @g, 1)", ("c", contact), ("g", Guid.NewGuid().ToString()));
-            var wallet = await Id("insert into galmeliotransact_wallets (contactid, refguid, walletvalue, consumedvalue, tenantid) values (@c, '0', 1000, 250, 1) returning walletid", ("c", contact));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid, statusid) values (@c, 'Acme Traders', 1, 1)", ("c", contact));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid, versionguid, statusid) values (@c, 1, @g, 1)", ("c", contact), ("g", Guid.NewGuid().ToString()));
+            var wallet = await IdAsync("insert into galmeliotransact_wallets (contactid, refguid, walletvalue, consumedvalue, tenantid) values (@c, '0', 1000, 250, 1) returning walletid", ("c", contact));
             var result = await _host.PostAsync($"/select/galmelio/transact/wallets/getwalletamount?contactid={contact}");
             Assert.Equal(750m, (decimal)result["Result"]["WalletValue"]);
             Assert.Equal(wallet, (long)result["Result"]["WalletId"]);
@@ -34,9 +29,9 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task StageWiseDataListsTheStagesPayoutRequests()
         {
-            var stage = await Id("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @ss, 1) returning stageid", ("ss", await HostFixture.StageStatusAsync(2)));
-            var contact = await Id("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Ravi Kumar', 1, 1) returning contactid");
-            var request = await Id("insert into galmeliotransact_payoutrequest (contactid, stageid, code, redeemvalue, walletvalue, payoutrequestdate, createddate, tenantid, statusid) " +
+            var stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @ss, 1) returning stageid", ("ss", await StageStatusAsync(2)));
+            var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Ravi Kumar', 1, 1) returning contactid");
+            var request = await IdAsync("insert into galmeliotransact_payoutrequest (contactid, stageid, code, redeemvalue, walletvalue, payoutrequestdate, createddate, tenantid, statusid) " +
                 "values (@c, @s, 'PR-1', 250, 1000, '2026-12-13 13:51:16', now(), 1, 1) returning payoutrequestid", ("c", contact), ("s", stage));
             var result = await _host.PostAsync($"/select/galmelio/transact/wallets/getpayoutrequestsubmissionstagewisedata?stageid={stage}&page=0&rows=10");
             Assert.Equal(1, (int)result["Result"]["_totalRecords"]);
