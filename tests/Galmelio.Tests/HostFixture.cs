@@ -75,9 +75,15 @@ namespace Galmelio.Tests
         }
 
         /// <summary>A new stage status of that kind (its refstatusid), for a test's stage (unibase_stages.stagestatusid).</summary>
-        public static async Task<long> StageStatusAsync(int refStatusId)
+        public static async Task<long> StageStatusAsync(int refStatusId, string name = "Stage")
         {
-            return Convert.ToInt64(await SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, 'Stage') returning stagestatusid", ("r", refStatusId)));
+            return Convert.ToInt64(await SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatusId), ("n", name)));
+        }
+
+        /// <summary>A new stage of that kind (its stage status carries the refstatusid) and name, of no app.</summary>
+        public static async Task<long> StageAsync(int refStatusId, string name = "Stage")
+        {
+            return await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values (@n, @s, 1) returning stageid", ("n", name), ("s", await StageStatusAsync(refStatusId, name)));
         }
 
         /// <summary>Runs SQL with parameters; gives back the first column of the first row.</summary>

@@ -211,16 +211,12 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(name + " meets Host in Pune for Official Meeting", (string)html);
         }
     
-        private static Task<long> NewStageAsync(int refStatus) =>
-            IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Lead') returning stagestatusid) " +
-                "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Lead', stagestatusid, 1 from ss returning stageid", ("s", refStatus));
-
         [Fact]
         public async Task AConvertedLeadMovesOnlyToClosedUnwon()
         {
-            var converted = await NewStageAsync(3);
-            var open = await NewStageAsync(1);
-            var unwon = await NewStageAsync(4);
+            var converted = await StageAsync(3, "Lead");
+            var open = await StageAsync(1, "Lead");
+            var unwon = await StageAsync(4, "Lead");
             var guid = Guid.NewGuid().ToString();
             await SqlAsync("insert into galmeliocrm_leads (organizationname, versionguid, statusid, tenantid) values ('Lead', @g, 1, 1)", ("g", guid));
             const string field = "/field/Galmelio_ADMIN_CRM_CRM_ACTION_LeadPreviousStageChange";

@@ -40,10 +40,6 @@ namespace Galmelio.Tests.CRM
         private static Task<long> NewScheduleAsync(long route, long assignee = 7, int days = 0) =>
             IdAsync("insert into galmeliocrm_routeschedule (routeid, scheduledate, assignedto, statusid, tenantid) values (@r, current_date + @d, @a, 1, 1) returning routescheduleid", ("r", route), ("d", days), ("a", assignee));
 
-        private static Task<long> NewStageAsync(int refStatus) =>
-            IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Stage') returning stagestatusid) " +
-                "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Stage', stagestatusid, 1 from ss returning stageid", ("s", refStatus));
-
         /// <summary>A manager change of the route to a new DSR, from today on for the given days.</summary>
         private static async Task<(long Id, string Guid)> NewManagerChangeAsync(long route, long newDsr, int fromDays = 0, int days = 3, long stage = 0)
         {
@@ -352,7 +348,7 @@ namespace Galmelio.Tests.CRM
             await SqlAsync("insert into unibase_doctypes (doctypename, tablename, tenantid) select @t, @t, 1 where not exists (select 1 from unibase_doctypes where doctypename = @t)", ("t", "galmeliocrm_changeroutemanager"));
             var id = await NewRouteAsync();
             var dsr = NewId();
-            await NewManagerChangeAsync(id, dsr, stage: await NewStageAsync(2));
+            await NewManagerChangeAsync(id, dsr, stage: await StageAsync(2));
             var scheduler = JsonConvert.SerializeObject(new { RouteId = id, AssignedTo = 7, SchedulerType = 1, SchedulerDates = new[] { Today } });
             Assert.Equal("success", (string)(await Form("SaveRouteSchedules", id, new { RequestObj = new { scheduler, routeid = id } }))["Message"]);
             Assert.Equal(dsr, await SqlAsync("select assignedto from galmeliocrm_routeschedule where routeid = @id and scheduledate = current_date", ("id", id)));
@@ -390,7 +386,7 @@ namespace Galmelio.Tests.CRM
             var schedule = await NewScheduleAsync(id, 7, 1);
             var dsr = NewId();
             var change = await NewManagerChangeAsync(id, dsr);
-            Assert.Equal("Stage Change Successful", (string)(await StageChangeAsync(change.Guid, await NewStageAsync(2)))["Message"]);
+            Assert.Equal("Stage Change Successful", (string)(await StageChangeAsync(change.Guid, await StageAsync(2)))["Message"]);
             Assert.Equal($"{dsr} t", await SqlAsync("select concat_ws(' ', (select assignedto from galmeliocrm_routeschedule where routescheduleid = @s), issystemlock) from galmeliocrm_changeroutemanagerdefinition where routemanagerdefinitionid = @d",
                 ("s", schedule), ("d", change.Id)));
         }
@@ -398,7 +394,7 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task StageChangeRefusesAnUnknownPlanAPastStartAndAStartedTrip()
         {
-            var stage = await NewStageAsync(2);
+            var stage = await StageAsync(2);
             Assert.Equal("ChangeRouteManagerDefInfo Not Found.", (string)(await StageChangeAsync(Guid.NewGuid().ToString(), stage))["Message"]);
             var id = await NewRouteAsync();
             Assert.Equal("From Date cannot be lesser than Current Date.", (string)(await StageChangeAsync((await NewManagerChangeAsync(id, NewId(), -1)).Guid, stage))["Message"]);

@@ -15,10 +15,6 @@ namespace Galmelio.Tests.Suite
 
         public SupportTests(HostFixture host) { _host = host; }
 
-        /// <summary>A stage of that kind: its stage status carries the refstatusid.</summary>
-        private static async Task<long> StageAsync(int refStatusId) =>
-            await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Stage', @s, 1) returning stageid", ("s", await StageStatusAsync(refStatusId)));
-
         private static async Task<long> InstalledAppAsync(string uniqueName)
         {
             var id = await SqlAsync("select installedappid from unibase_installedapps where uniquename = @u order by installedappid limit 1", ("u", uniqueName));

@@ -16,11 +16,6 @@ namespace Galmelio.Tests.Transact
 
         public OffersTests(HostFixture host) { _host = host; }
 
-        /// <summary>A stage of that kind (refstatusid) and name.</summary>
-        private static Task<long> Stage(int refStatusId, string name) =>
-            IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid) " +
-               "insert into unibase_stages (stagename, stagestatusid, tenantid) select @n, stagestatusid, 1 from ss returning stageid", ("r", refStatusId), ("n", name));
-
         /// <summary>An offer of a new group (line of business of that tag group, the incentive type) in a live stage, running for a year.</summary>
         private static async Task<(long Offer, long Lob, string Guid)> Offer(long tagGroup = 0, int incentiveType = 0)
         {
@@ -28,7 +23,7 @@ namespace Galmelio.Tests.Transact
             var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, taggroupid, tenantid) values ('Offers', @t, 1) returning lobid", ("t", tagGroup));
             var scheme = await IdAsync("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
             var group = await IdAsync("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, incentivetypeid, tenantid) values ('Campaign', @l, @s, @i, 1) returning offergroupid", ("l", lob), ("s", scheme), ("i", incentiveType));
-            var live = await Stage(1, "Active");
+            var live = await StageAsync(1, "Active");
             var offer = await IdAsync("insert into galmeliotransact_offers (offername, offergroupid, stageid, fromdate, todate, creditnoteseriesid, versionguid, tenantid) " +
                 "values ('Offer', @g, @st, now() - interval '30 days', now() + interval '1 year', 3, @v, 1) returning offerid", ("g", group), ("st", live), ("v", guid));
             return (offer, lob, guid);
@@ -73,8 +68,8 @@ namespace Galmelio.Tests.Transact
             var (offer, _, guid) = await Offer();
             await SqlAsync("update galmeliotransact_offers set includedtags = '|5|' where offerid = @o", ("o", offer));
             var plan = await IdAsync("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('P1', @o, 1, 1) returning planid", ("o", offer));
-            var inactive = await Stage(2, "InActive");
-            var active = await Stage(1, "Active");
+            var inactive = await StageAsync(2, "InActive");
+            var active = await StageAsync(1, "Active");
 
             await _host.PostAsync(Fields + "OfferStageChangeActionProvider?event=changed", new { versionguid = guid, oldId = active, newId = inactive });
             var offStatus = Convert.ToInt32(await SqlAsync("select statusid from galmeliotransact_offers where offerid = @o", ("o", offer)));
@@ -93,7 +88,7 @@ namespace Galmelio.Tests.Transact
             long tagGroup = NewId(), tag = NewId();
             var (offer, _, _) = await Offer(tagGroup);
             await SqlAsync("update galmeliotransact_offers set isauto = true, includedtags = @t where offerid = @o", ("t", "|" + tag + "|"), ("o", offer));
-            var decided = await Stage(3, "Decided");
+            var decided = await StageAsync(3, "Decided");
             var (org, guid) = await Customer(decided);
             await SqlAsync("insert into unibasecmn_groupwisetags (refid, taggroupid, tagid, tenantid) values (@r, @g, @t, 1)", ("r", org), ("g", tagGroup), ("t", tag));
             await SqlAsync("insert into unibasecmn_tagitems (refid, tagid, tenantid) values (@r, @t, 1)", ("r", org), ("t", tag));
@@ -133,7 +128,7 @@ namespace Galmelio.Tests.Transact
                 ("c", contact), ("x", closed), ("t", type), ("g", guid));
             // A free-goods order of the offer (its sales agent guid), with its line; the sales order form saves it with its lines (the form's action).
             var app = await IdAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) values (@n, 'galmeliotransact_orders', 'orderid', 1, 1) returning installedappid", ("n", "foc_" + guid));
-            var draft = await Stage(1, "Draft");
+            var draft = await StageAsync(1, "Draft");
             await SqlAsync("update unibase_stages set installedappid = @a where stageid = @s", ("a", app), ("s", draft));
             const string form = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder_CreateForm";
             await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_orders', 'orderid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
@@ -173,7 +168,7 @@ namespace Galmelio.Tests.Transact
         public async Task ConfirmingADealerOpensOneStoreCreditWallet()
         {
             await SqlAsync("insert into galmeliotransact_wallettypes (wallettypeid, wallettypename) values (8, 'Store credit') on conflict do nothing");
-            var confirmed = await Stage(3, "Confirmed");
+            var confirmed = await StageAsync(3, "Confirmed");
             var (org, guid) = await Customer(confirmed);
 
             await _host.PostAsync(Fields + "WalletCreation?event=changed", new { versionguid = guid, oldId = 0, newId = confirmed });
