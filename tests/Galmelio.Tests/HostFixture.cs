@@ -80,6 +80,13 @@ namespace Galmelio.Tests
             return Convert.ToInt64(await SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatusId), ("n", name)));
         }
 
+        /// <summary>The first installed app of the unique name, else a new one over the table.</summary>
+        public static async Task<long> AppAsync(string uniqueName, string table = null)
+        {
+            var id = await SqlAsync("select installedappid from unibase_installedapps where uniquename = @u order by installedappid limit 1", ("u", uniqueName));
+            return id != null ? Convert.ToInt64(id) : await IdAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@u, @t, 1) returning installedappid", ("u", uniqueName), ("t", table));
+        }
+
         /// <summary>A new stage of that kind (its stage status carries the refstatusid) and name, of no app.</summary>
         public static async Task<long> StageAsync(int refStatusId, string name = "Stage")
         {

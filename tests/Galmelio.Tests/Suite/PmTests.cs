@@ -15,14 +15,6 @@ namespace Galmelio.Tests.Suite
 
         public PmTests(HostFixture host) { _host = host; }
 
-        /// <summary>The installed app of that name (made once, with the table its stages change).</summary>
-        private static async Task<long> App(string name, string table)
-        {
-            var id = await SqlAsync("select installedappid from unibase_installedapps where uniquename = @n order by installedappid limit 1", ("n", name));
-            if (id != null) return Convert.ToInt64(id);
-            return await IdAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, @t, 1) returning installedappid", ("n", name), ("t", table));
-        }
-
         /// <summary>The app's stage of that name, of the given stage kind (made once).</summary>
         private static async Task<long> Stage(long app, string name, int refStatus)
         {
@@ -33,7 +25,7 @@ namespace Galmelio.Tests.Suite
                 ("a", app), ("n", name), ("s", status));
         }
 
-        private static Task<long> TasksApp() => App("Galmelio_Extension_Communication_Tasks_App_Tasks", "unibasecommunications_tasks");
+        private static Task<long> TasksApp() => AppAsync("Galmelio_Extension_Communication_Tasks_App_Tasks", "unibasecommunications_tasks");
 
         /// <summary>A project task (its PM row too) created by user 7, at the stage, assigned to the contact.</summary>
         private static async Task<long> NewTask(long stage, long assignee = 7, long project = 0, long milestone = 0, long taskGroup = 0)
@@ -85,7 +77,7 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task ApprovingABidRejectsTheOthersAndGivesTheTaskToTheBidder()
         {
-            var bidding = await App("Galmelio_Extension_PM_Bidding_App_Bidding", "galmeliopm_biddings");
+            var bidding = await AppAsync("Galmelio_Extension_PM_Bidding_App_Bidding", "galmeliopm_biddings");
             var submitted = await Stage(bidding, "Submitted", 3);
             var approved = await Stage(bidding, "Approved", 4);
             var rejected = await Stage(bidding, "Rejected", 6);
@@ -143,7 +135,7 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task AReopenedTaskGoesBackToTheActiveStage()
         {
-            var app = await App("Galmelio_Extension_PM_Task_App_Task", "unibasecommunications_tasks");
+            var app = await AppAsync("Galmelio_Extension_PM_Task_App_Task", "unibasecommunications_tasks");
             var closed = await Stage(app, "Closed", 6);
             var active = await Stage(app, "Active", 3);
             var task = await NewTask(closed);
@@ -155,7 +147,7 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task MilestonesStartingFromTodayMoveToInProgressAndOneIsDeactivated()
         {
-            var app = await App("Galmelio_Extension_PM_Milestones_App_Milestones", "galmeliopm_milestones");
+            var app = await AppAsync("Galmelio_Extension_PM_Milestones_App_Milestones", "galmeliopm_milestones");
             var inProgress = await Stage(app, "InProgress", 4);
             var coming = await IdAsync("insert into galmeliopm_milestones (milestonename, startdate, enddate, tenantid) values ('GA', now() + interval '2 days', now() + interval '30 days', 1) returning milestoneid");
             var past = await IdAsync("insert into galmeliopm_milestones (milestonename, startdate, enddate, stageid, tenantid) values ('Beta', '2025-01-01', '2025-02-01', 0, 1) returning milestoneid");
@@ -338,7 +330,7 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task ABidIsPlacedOnceOnAnOpenTaskWithinItsDates()
         {
-            var open = await Stage(await App("Galmelio_Extension_Communication_UserstoryTask_App_UserstoryTask", "unibasecommunications_tasks"), "Open", 3);
+            var open = await Stage(await AppAsync("Galmelio_Extension_Communication_UserstoryTask_App_UserstoryTask", "unibasecommunications_tasks"), "Open", 3);
             var task = await NewTask(open);
             object Bid(string end) => new { requestObject = new { startdate = "2025-04-01", enddate = end, biddingid = "0", taskid = task.ToString(), remoteid = "7" } };
             var placed = await _host.PostAsync("/form/Galmelio.PM.Providers.ActionProviders.TaskBiddingActionProvider", Bid("2025-04-03"));

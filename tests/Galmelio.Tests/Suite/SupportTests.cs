@@ -15,12 +15,6 @@ namespace Galmelio.Tests.Suite
 
         public SupportTests(HostFixture host) { _host = host; }
 
-        private static async Task<long> InstalledAppAsync(string uniqueName)
-        {
-            var id = await SqlAsync("select installedappid from unibase_installedapps where uniquename = @u order by installedappid limit 1", ("u", uniqueName));
-            return id == null ? await IdAsync("insert into unibase_installedapps (uniquename, tenantid) values (@u, 1) returning installedappid", ("u", uniqueName)) : Convert.ToInt64(id);
-        }
-
         private static Task<long> TicketAsync(long ticketGroupId, string guid, long stageId = 0) =>
             IdAsync("insert into galmeliosupport_tickets (ticketid, ticketno, ticketgroupid, stageid, versionguid, tenantid, statusid) values (@t, 'T1', @g, @s, @v, 1, 1) returning ticketid",
                 ("t", NewId()), ("g", ticketGroupId), ("s", stageId), ("v", guid));
@@ -61,8 +55,8 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task LevelMemberPostKeepsTheGivenMembersAndMakesThemFollowTheGroupsTickets()
         {
-            await InstalledAppAsync("Galmelio_Platform_Crm_Customers_App_Customers");
-            var phonebook = await InstalledAppAsync("Galmelio_Platform_CRM_PhoneBook_App_PhoneBook");
+            await AppAsync("Galmelio_Platform_Crm_Customers_App_Customers");
+            var phonebook = await AppAsync("Galmelio_Platform_CRM_PhoneBook_App_PhoneBook");
             var issueGroup = await IdAsync("insert into galmeliosupport_issuegroups (issuegroupname, tenantid) values ('Billing', 1) returning issuegroupid");
             var levelGroup = await IdAsync("insert into galmeliosupport_levelgroups (levelgroupname, issuegroupid, tenantid) values ('First line', @i, 1) returning levelgroupid", ("i", issueGroup));
             var level = await IdAsync("insert into galmeliosupport_levels (levelname, levelgroupid, levelmembertypeid, tenantid) values ('L1', @g, 1, 1) returning levelid", ("g", levelGroup));
@@ -157,7 +151,7 @@ namespace Galmelio.Tests.Suite
         [Fact]
         public async Task TagLevelMemberPostMakesTheContactFollowTheTicketsOfItsTagGroups()
         {
-            await InstalledAppAsync("Galmelio_Extension_Support_Tickets_App_Tickets");
+            await AppAsync("Galmelio_Extension_Support_Tickets_App_Tickets");
             var (contact, role, tagGroup) = (NewId(), NewId(), NewId());
             await SqlAsync("insert into unibasecmn_userroles (userid, roleid, tenantid) values (@u, @r, 1)", ("u", contact), ("r", role));
             var setting = await IdAsync("insert into galmeliosupport_settings (settingname, taggroupid, tenantid) values ('Retail', @g, 1) returning settingid", ("g", tagGroup));
@@ -236,7 +230,7 @@ namespace Galmelio.Tests.Suite
         public async Task ContactStageChangeAddsTheEmployeeToTheLevelsOfItsRoleAndRemovesItWhenInactive()
         {
             foreach (var app in new[] { "Galmelio_Extension_Support_Tickets_App_Tickets", "Galmelio_Platform_Crm_Customers_App_Customers", "Galmelio_Platform_CRM_PhoneBook_App_PhoneBook" })
-                await InstalledAppAsync(app);
+                await AppAsync(app);
             var (guid, role) = (Guid.NewGuid().ToString(), NewId());
             var employee = await EmployeeAsync(guid, role, 3);
             var level = await IdAsync("insert into galmeliosupport_levels (levelname, levelgroupid, roleids, levelmembertypeid, tenantid) values ('L1', @g, @r, 1, 1) returning levelid", ("g", NewId()), ("r", "|" + role + "|"));
