@@ -87,6 +87,12 @@ namespace Galmelio.Tests
             return id != null ? Convert.ToInt64(id) : await IdAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@u, @t, 1) returning installedappid", ("u", uniqueName), ("t", table));
         }
 
+        /// <summary>The form of the unique name over the table, once.</summary>
+        public static async Task AddFormAsync(string uniqueName, string table, string pk)
+        {
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @u, @t, @p, 1 where not exists (select 1 from unibase_forms where uniquename = @u)", ("u", uniqueName), ("t", table), ("p", pk));
+        }
+
         /// <summary>A new stage of that kind (its stage status carries the refstatusid) and name, of no app.</summary>
         public static async Task<long> StageAsync(int refStatusId, string name = "Stage")
         {

@@ -60,8 +60,7 @@ namespace Galmelio.Tests.CRM
             var user = NewId();
             var (company, branch, _) = await NewCompanyBranchAsync(user);
             var place = Guid.NewGuid().ToString("N");
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Platform_Crm_Cities_App_Cities_CreateForm', 'galmeliocrm_cities', 'cityid', 1 " +
-                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Platform_Crm_Cities_App_Cities_CreateForm')");
+            await AddFormAsync("Galmelio_Platform_Crm_Cities_App_Cities_CreateForm", "galmeliocrm_cities", "cityid");
             var country = await IdAsync("insert into galmeliocrm_countries (countryname, tenantid) values (@n, 1) returning countryid", ("n", "Country " + place));
             var state = await IdAsync("insert into galmeliocrm_states (statename, countryid, tenantid) values (@n, @c, 1) returning stateid", ("n", "State " + place), ("c", country));
             await SqlAsync("insert into galmeliocrm_districts (districtname, stateid, tenantid) values (@n, @s, 1)", ("n", "District " + place), ("s", state));
@@ -279,8 +278,7 @@ namespace Galmelio.Tests.CRM
         {
             var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values ('Retail', 'R', 1, 1, 1) returning lobid");
             foreach (var form in new[] { "Galmelio_Transact_Lob_BranchSettings_Form_SalesOrder_CreateForm", "Galmelio_Transact_Lob_BranchSettings_Form_PurchaseOrder_CreateForm" })
-                await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_branchsettings', 'branchsettingid', 1 " +
-                    "where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+                await AddFormAsync(form, "galmeliotransact_branchsettings", "branchsettingid");
 
             var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.Lob, new
             {

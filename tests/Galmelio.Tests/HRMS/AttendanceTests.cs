@@ -227,7 +227,7 @@ namespace Galmelio.Tests.HRMS
         public async Task GeofenceUserChecksInInsideTheFenceAndOutAwayFromIt()
         {
             var employee = await NewEmployeeAsync();
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Extension_HRMs_Regularization_App_Attendance_CreateForm', 'galmeliohrms_attendance', 'attendanceid', 1 where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_HRMs_Regularization_App_Attendance_CreateForm')");
+            await AddFormAsync("Galmelio_Extension_HRMs_Regularization_App_Attendance_CreateForm", "galmeliohrms_attendance", "attendanceid");
             var form = await IdAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) values ('GeoFencingUsers', 'galmeliohrms_geofencingusers', 'geofencinguserid', 1) returning formid");
             var fence = await IdAsync("insert into galmeliohrms_geofencing (radius, latitude, longitude, tenantid) values (200, 17.385, 78.4867, 1) returning geofencingid");
             var added = await _host.PostAsync("/action/galmelio/hrms/attendence/addgeofencinguser", new { formid = form, geofencingid = fence, userid = employee });

@@ -140,8 +140,7 @@ namespace Galmelio.Tests.Integrations
             var order = await IdAsync("insert into galmeliotransact_orders (orderno, ordertypeid, seriesid, lobid, salespersonid, stageid, organizationid, shippingaddressid, shipfromaddressid, billingaddressid, billfromaddressid, " +
                 "totalamount, taxamount, discountamount, scrapdiscountamount, installedappid, versionguid, tenantid) values ('SO-1', @t, @s, @l, @p, @st, @o, @a, @a, @a, @a, 1000, 180, 0, 0, @app, @g, 1) returning orderid",
                 ("t", type), ("s", series), ("l", lob), ("p", person), ("st", confirmed), ("o", org), ("a", address), ("app", app), ("g", Guid.NewGuid().ToString()));
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction', 'galmeliotransact_paymentgatewaytransaction', 'paymentgatewaytransactionid', 1 " +
-                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction')");
+            await AddFormAsync("Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction", "galmeliotransact_paymentgatewaytransaction", "paymentgatewaytransactionid");
 
             var result = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderPaymentPostActionProvider", new { defaultPKValue = order, requestObject = new { RequestObj = new { ispaymentintegration = true } } });
             Assert.Equal("Payment link generated", (string)result["Message"]);

@@ -616,8 +616,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task ItemHSNPre_saves_the_existing_HSN_of_the_code_under_its_tax_slab_and_gives_its_id_to_the_item()
         {
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @u, 'galmeliotransact_hsns', 'hsnid', 1 where not exists (select 1 from unibase_forms where uniquename = @u)",
-                ("u", "Galmelio_Extension_Transact_HSN_App_HSN_CreateForm"));
+            await AddFormAsync("Galmelio_Extension_Transact_HSN_App_HSN_CreateForm", "galmeliotransact_hsns", "hsnid");
             string code = Guid.NewGuid().ToString("N").Substring(0, 8), slabName = "GST 18 " + code;
             long hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode, effectivedate) values (@c, '2023-04-01') returning hsnid", ("c", code));
             long slab = await IdAsync("insert into galmeliotransact_taxslabs (taxslabsname) values (@n) returning taxslabsid", ("n", slabName));

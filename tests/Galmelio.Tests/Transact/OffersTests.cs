@@ -131,7 +131,7 @@ namespace Galmelio.Tests.Transact
             var draft = await StageAsync(1, "Draft");
             await SqlAsync("update unibase_stages set installedappid = @a where stageid = @s", ("a", app), ("s", draft));
             const string form = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder_CreateForm";
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_orders', 'orderid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            await AddFormAsync(form, "galmeliotransact_orders", "orderid");
             await SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", app), ("f", form));
             await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
                 "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));

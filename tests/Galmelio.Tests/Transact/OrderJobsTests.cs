@@ -172,7 +172,7 @@ namespace Galmelio.Tests.Transact
         private static async Task<long> SalesOrderFormAsync(Sale s)
         {
             const string form = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder_CreateForm";
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_orders', 'orderid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            await AddFormAsync(form, "galmeliotransact_orders", "orderid");
             await SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", s.App), ("f", form));
             await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
                 "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
@@ -579,7 +579,7 @@ namespace Galmelio.Tests.Transact
                 "where not exists (select 1 from unibase_series where installedappid = @a)", ("a", app));
             await SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (8, 'Purchase Estimate') on conflict (ordertypeid) do nothing");
             const string form = "Galmelio_Extension_Transact_PurchaseEstimate_App_PurchaseEstimate_CreatePurchaseEstimate";
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_estimates', 'estimateid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            await AddFormAsync(form, "galmeliotransact_estimates", "estimateid");
             await SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", app), ("f", form));
             await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'EstimateItems', 'Galmelio.Transact.Estimates.ActionProviders.EstimateItemsActionProvider', formid from unibase_forms f " +
                 "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
@@ -790,8 +790,7 @@ namespace Galmelio.Tests.Transact
             var s = await NewSaleAsync();
             await SqlAsync("update galmeliotransact_orders set stageid = @c, totalamount = 1000, taxamount = 180, discountamount = 0, scrapdiscountamount = 0 where orderid = @o", ("c", s.Confirmed), ("o", s.Order));
             // The order's payment link (its payment form action) gives the gateway transaction; the gateway is told it is paid (the test's own call).
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction', 'galmeliotransact_paymentgatewaytransaction', 'paymentgatewaytransactionid', 1 " +
-                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction')");
+            await AddFormAsync("Galmelio_Extension_Transact_App_SalesOrder_Form_CreatePaymentGateWayTransaction", "galmeliotransact_paymentgatewaytransaction", "paymentgatewaytransactionid");
             await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderPaymentPostActionProvider", new { defaultPKValue = s.Order, requestObject = new { RequestObj = new { ispaymentintegration = true } } });
             var reference = (string)(await _host.GetAsync("/select/galmelio/transact/orders/getpaymentgatewaytransaction?refid=" + s.Order))["Result"]["Ref_TransactionId"];
             (await _host.Services.PostAsync($"/payments/{reference}/paid", null)).EnsureSuccessStatusCode();
@@ -808,7 +807,7 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Paid', 3, @s, 1, 1 " +
                 "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 3)", ("a", invoiceApp), ("s", await StageStatusAsync(3)));
             const string form = "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm";
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @f, 'galmeliotransact_invoices', 'invoiceid', 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form));
+            await AddFormAsync(form, "galmeliotransact_invoices", "invoiceid");
             // The invoice is a journal: the form saves the journal (numbered) and the invoice under its key.
             await SqlAsync("update unibase_forms set forminstalledappid = @a, parenttablename = 'galmeliotransact_journals', parentpkcolumn = 'journalid' where uniquename = @f", ("a", invoiceApp), ("f", form));
             await SqlAsync("insert into galmeliotransact_paymenttermitems (paymenttermid, description, duetypeid, duerate, tenantid) values (@t, 'Full', 1, 100, 1)", ("t", s.Term));

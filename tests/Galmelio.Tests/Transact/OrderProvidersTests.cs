@@ -98,8 +98,7 @@ namespace Galmelio.Tests.Transact
         {
             await SqlAsync("insert into unibasecmn_tagcategories (categoryname, uniquekey, tenantid) select 'Organizations', 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations', 1 " +
                 "where not exists (select 1 from unibasecmn_tagcategories where uniquekey = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations')");
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Unibase_Platform_Cmn_Tags_App_CreateTagForm', 'unibasecmn_tags', 'tagid', 1 " +
-                "where not exists (select 1 from unibase_forms where uniquename = 'Unibase_Platform_Cmn_Tags_App_CreateTagForm')");
+            await AddFormAsync("Unibase_Platform_Cmn_Tags_App_CreateTagForm", "unibasecmn_tags", "tagid");
             var category = await IdAsync("select min(tagcategoryid) from unibasecmn_tagcategories where uniquekey = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations'");
             // The "Currency" parent tag an earlier currency made.
             await SqlAsync("insert into unibasecmn_tags (tagname, tagcategoryid, parentid, parentrootid, remoteid, statusid, tenantid) select 'Currency', @c, 0, 0, 'an earlier currency', 1, 1 " +

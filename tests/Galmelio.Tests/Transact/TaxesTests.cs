@@ -66,7 +66,7 @@ namespace Galmelio.Tests.Transact
         public async Task AddContactAddsTheContactToAnOrderApprovalAndAPaymentTermRuleOnce()
         {
             foreach (var form in new[] { "Galmelio_Transct_OrderApprovalruleConatct", "Galmelio_Transact_automation_paymenttermrule_includedContacts" })
-                await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @u, 'galmeliotransact_contactdefault', 'contactdefaultid', 1 where not exists (select 1 from unibase_forms where uniquename = @u)", ("u", form));
+                await AddFormAsync(form, "galmeliotransact_contactdefault", "contactdefaultid");
             var contact = NewId();
             var rule = NewId();
             var requests = new object[]

@@ -90,8 +90,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task AddContactToAPriceCodeRuleSavesItThroughTheRulesForm()
         {
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select 'Galmelio_Transact_PriceCodeRules_CreatePriceCodeRules', 'galmeliotransact_contactdefault', 'contactdefaultid', 1 " +
-                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Transact_PriceCodeRules_CreatePriceCodeRules')");
+            await AddFormAsync("Galmelio_Transact_PriceCodeRules_CreatePriceCodeRules", "galmeliotransact_contactdefault", "contactdefaultid");
             var contact = NewId();
             var result = await CustomForm("AddContact", new { pricecoderuleid = 5, contactid = contact, lobid = 2 });
             Assert.Equal("Customer Added Successfully", (string)result["Message"]);
