@@ -98,17 +98,20 @@ namespace Unibase.Data.Sql
         {
             if (filter == null) return false;
             var setReturning = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
-            foreach (var column in _columns.SelectMany(c => System.Text.RegularExpressions.Regex.Split(c, @",(?![^()]*\))")))
-            {
-                var alias = System.Text.RegularExpressions.Regex.Match(column.Trim(), @"^(.*\S)\s+as\s+""?(\w+)""?$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+            foreach (var (_, alias) in SelectedColumns())
                 if (alias.Success && System.Text.RegularExpressions.Regex.IsMatch(alias.Groups[1].Value, @"\b(unnest|generate_series)\s*\(", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
                     setReturning.Add(alias.Groups[2].Value);
-            }
             if (setReturning.Count == 0) return false;
             bool named = false;
             filter.ToSql(new SqlBuilder { ColumnNames = n => { named |= setReturning.Contains(n.Trim()); return n; } });
             return named;
         }
+
+        /// <summary>The columns the query selects one by one (a column entry may hold several, comma-separated outside
+        /// brackets), each with its match of "expression AS alias" (Groups 1 and 2; not Success when it has no alias).</summary>
+        private IEnumerable<(string Column, System.Text.RegularExpressions.Match Alias)> SelectedColumns() =>
+            _columns.SelectMany(c => System.Text.RegularExpressions.Regex.Split(c, @",(?![^()]*\))")).Select(c => c.Trim())
+                .Select(c => (c, System.Text.RegularExpressions.Regex.Match(c, @"^(.*\S)\s+as\s+""?(\w+)""?$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline)));
 
         /// <summary>How a condition's names are read in this query: a name it selects as what it selects, a name of
         /// more than one of its tables as the one whose columns it selects (x.*), else the first; for the query's own
@@ -116,11 +119,8 @@ namespace Unibase.Data.Sql
         private System.Func<string, string> Names(Dictionary<string, Dictionary<string, string>> tableColumns, bool ambiguousOnly)
         {
             var selected = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase);
-            // A column entry may hold several columns, comma-separated (outside brackets).
-            foreach (var column in _columns.SelectMany(c => System.Text.RegularExpressions.Regex.Split(c, @",(?![^()]*\))")))
+            foreach (var (c, alias) in SelectedColumns())
             {
-                var c = column.Trim();
-                var alias = System.Text.RegularExpressions.Regex.Match(c, @"^(.*\S)\s+as\s+""?(\w+)""?$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
                 if (alias.Success)
                 {
                     var expression = alias.Groups[1].Value.Trim();
@@ -144,7 +144,6 @@ namespace Unibase.Data.Sql
             }
             return Named;
         }
-
 
         private string Render(SqlBuilder b, Exp filter, System.Func<string, string> names, List<string> orderBy, int? limit, System.Func<string, string> ownNames)
         {
