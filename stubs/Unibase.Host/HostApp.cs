@@ -382,11 +382,10 @@ namespace Unibase.Host
             if (!saved.ContainsKey("FormKey")) saved["FormKey"] = obj.Form.FormKey;
             // The provider runs inside the form save's transaction: kept when it succeeds, else undone.
             var request = new ActionRequest { Identity = Identity(ctx), Parameters = saved };
-            if (provider is BaseFormActionProvider withFields) { withFields.request = request; withFields.providerObject = obj; }
             using (var save = await request.BeginTransactionAsync())
             {
                 // A provider that answers nothing (null) refuses nothing: the save goes on with the form's values.
-                var result = await (OlderFormActions.PerformAsync(provider) ?? provider.ExecuteAsync(request, obj)) ?? ActionResponse<FormActionResponse>.CreateSuccessResponse(null, new FormActionResponse { Obj = obj.RequestObject, PkValue = obj.DefaultPKValue });
+                var result = await OlderFormActions.ExecuteAsync(provider, request, obj) ?? ActionResponse<FormActionResponse>.CreateSuccessResponse(null, new FormActionResponse { Obj = obj.RequestObject, PkValue = obj.DefaultPKValue });
                 if (result.Status == ResponseStatus.Success && request.Session.InTransaction) await request.CommitTransactionAsync();
                 await Write(ctx, result);
             }

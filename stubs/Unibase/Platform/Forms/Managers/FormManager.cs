@@ -125,8 +125,7 @@ namespace Unibase.Platform.Forms.Managers
                 posted["RequestObj"] = fields is ExpandoObject e ? e : (ExpandoObject)fields.Aggregate((IDictionary<string, object>)new ExpandoObject(), (o, f) => { o[f.Key] = f.Value; return o; });
                 posted["DocParameters"] = new List<Unibase.Platform.Forms.Requests.DocParameter> { new Unibase.Platform.Forms.Requests.DocParameter { DocType = form.TableName, Parameters = document, PrimaryKeyColumn = form.PkColumn } };
                 var providerObject = new Unibase.Platform.Forms.Providers.FormActionProviderObject { IdValue = newId, DefaultPKValue = newId, FormId = formId, RequestObject = (ExpandoObject)posted, DocParametersList = (List<Unibase.Platform.Forms.Requests.DocParameter>)posted["DocParameters"] };
-                if (provider is Unibase.Platform.Forms.Providers.BaseFormActionProvider withFields) { withFields.request = request; withFields.providerObject = providerObject; }
-                var ran = await (Unibase.Platform.Forms.Providers.OlderFormActions.PerformAsync(provider) ?? provider.ExecuteAsync(request, providerObject));
+                var ran = await Unibase.Platform.Forms.Providers.OlderFormActions.ExecuteAsync(provider, request, providerObject);
                 if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
             }
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };

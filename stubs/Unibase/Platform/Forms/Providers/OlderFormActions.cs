@@ -34,10 +34,15 @@ namespace Unibase.Platform.Forms.Providers
             return null;
         }
 
-        /// <summary>The action of a provider of the form that reads its request and posted form from itself
-        /// (the platform sets them first): PerformAction(), run in place of ExecuteAsync; null when it gives none.</summary>
-        public static Task<ActionResponse<FormActionResponse>> PerformAsync(object provider) =>
-            provider.GetType().GetMethod("PerformAction", BindingFlags.Public | BindingFlags.Instance, null, System.Type.EmptyTypes, null)?.Invoke(provider, null) as Task<ActionResponse<FormActionResponse>>;
+        /// <summary>Runs a form's action provider as the form save does: a provider of the form that reads its request
+        /// and posted form from itself is given them first, and its PerformAction(), when it has one, runs in place of
+        /// ExecuteAsync (the host's form route and FormManager's save).</summary>
+        public static Task<ActionResponse<FormActionResponse>> ExecuteAsync(IFormActionProvider provider, ActionRequest request, FormActionProviderObject providerObject)
+        {
+            if (provider is BaseFormActionProvider withFields) { withFields.request = request; withFields.providerObject = providerObject; }
+            return provider.GetType().GetMethod("PerformAction", BindingFlags.Public | BindingFlags.Instance, null, System.Type.EmptyTypes, null)?.Invoke(provider, null) as Task<ActionResponse<FormActionResponse>>
+                ?? provider.ExecuteAsync(request, providerObject);
+        }
 
         private static T Copy<T>(FormActionProviderObject source) where T : FormActionProviderObject, new()
         {
