@@ -66,10 +66,7 @@ namespace Unibase.Platform.Forms.Managers
             if (form == null) return ActionResponse<long>.CreateErrorResponse("404", "Form not found");
             var fields = data as IDictionary<string, object>
                 ?? data.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(data));
-            var columns = await Db.TableAsync(request.Connection,
-                "SELECT column_name, data_type FROM information_schema.columns WHERE table_name = @t",
-                new List<Parameter> { new Parameter("@t", form.TableName.ToLowerInvariant()) });
-            var names = columns.Rows.Cast<System.Data.DataRow>().ToDictionary(r => (string)r[0], r => (string)r[1], StringComparer.OrdinalIgnoreCase);
+            var names = await ColumnsAsync(form.TableName);
             var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             object id = null;
             foreach (var f in fields)
@@ -86,7 +83,7 @@ namespace Unibase.Platform.Forms.Managers
             var numberColumn = form.PkColumn.ToLowerInvariant().EndsWith("id") ? form.PkColumn.ToLowerInvariant()[..^2] + "no" : null;
             if (isNew && numberColumn != null && names.ContainsKey(numberColumn) && string.IsNullOrEmpty(values.GetValueOrDefault(numberColumn)?.ToString())
                 && values.GetValueOrDefault("seriesid") is object series && Convert.ToInt64(series) > 0)
-                values[numberColumn] = (await new Unibase.Platform.Series.Managers.SeriesManager().GenerateSeriesCodeAsync(request, new Unibase.Platform.Series.Requests.GenerateSeries { SeriesId = Convert.ToInt64(series) })).Result?.SeriesCode;
+                values[numberColumn] = await NextCodeAsync(series);
             if (isNew && names.ContainsKey("stageid") && Convert.ToInt64(values.GetValueOrDefault("stageid") ?? 0L) == 0)
                 values["stageid"] = (await new Unibase.Platform.Apps.Managers.StageManager().GetStagesAsync(srequest, form.FormInstalledAppId)).Result?.FirstOrDefault()?.StageId;
             if (isNew && names.ContainsKey("installedappid") && !values.ContainsKey("installedappid")) values["installedappid"] = form.FormInstalledAppId;
@@ -94,15 +91,14 @@ namespace Unibase.Platform.Forms.Managers
             if (!string.IsNullOrEmpty(form.ParentTableName))
             {
                 // The parent row (the journal of an invoice) takes the fields that are its columns and its own number; its key is the document's.
-                var parentColumns = (await Db.TableAsync(request.Connection, "SELECT column_name FROM information_schema.columns WHERE table_name = @t",
-                    new List<Parameter> { new Parameter("@t", form.ParentTableName.ToLowerInvariant()) })).Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]).ToHashSet(StringComparer.OrdinalIgnoreCase);
-                var parentValues = fields.Where(f => parentColumns.Contains(f.Key) && !string.Equals(f.Key, form.ParentPkColumn, StringComparison.OrdinalIgnoreCase))
+                var parentColumns = await ColumnsAsync(form.ParentTableName);
+                var parentValues = fields.Where(f => parentColumns.ContainsKey(f.Key) && !string.Equals(f.Key, form.ParentPkColumn, StringComparison.OrdinalIgnoreCase))
                     .ToDictionary(f => f.Key.ToLowerInvariant(), f => values.TryGetValue(f.Key, out var v) ? v : f.Value is string text && text.Length == 0 ? null : f.Value);
                 var parentNumber = form.ParentPkColumn.ToLowerInvariant()[..^2] + "no";
                 // A number posted as 0 is one left for the save to give (the invoice raised from an order posts journalno 0).
-                if (isNew && parentColumns.Contains(parentNumber) && (parentValues.GetValueOrDefault(parentNumber)?.ToString() ?? "0") is "" or "0"
+                if (isNew && parentColumns.ContainsKey(parentNumber) && (parentValues.GetValueOrDefault(parentNumber)?.ToString() ?? "0") is "" or "0"
                     && parentValues.GetValueOrDefault("seriesid") is object parentSeries && Convert.ToInt64(parentSeries) > 0)
-                    parentValues[parentNumber] = (await new Unibase.Platform.Series.Managers.SeriesManager().GenerateSeriesCodeAsync(request, new Unibase.Platform.Series.Requests.GenerateSeries { SeriesId = Convert.ToInt64(parentSeries) })).Result?.SeriesCode;
+                    parentValues[parentNumber] = await NextCodeAsync(parentSeries);
                 var parent = await _repository.SaveAsync(request, new EntityOptions { TableName = form.ParentTableName, PkColumn = form.ParentPkColumn, Id = id, IsNewEntity = isNew, IsIdentity = true }, parentValues);
                 if (parent.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(parent.Code, parent.Message);
                 id = parent.PkValue;
@@ -129,6 +125,21 @@ namespace Unibase.Platform.Forms.Managers
                 if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
             }
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
+
+            // The columns of a table with their types (the document's and its parent's).
+            async Task<Dictionary<string, string>> ColumnsAsync(string table)
+            {
+                var columns = await Db.TableAsync(request.Connection, "SELECT column_name, data_type FROM information_schema.columns WHERE table_name = @t",
+                    new List<Parameter> { new Parameter("@t", table.ToLowerInvariant()) });
+                return columns.Rows.Cast<System.Data.DataRow>().ToDictionary(r => (string)r[0], r => (string)r[1], StringComparer.OrdinalIgnoreCase);
+            }
+
+            // The next code of the series (the document's number or its parent's).
+            async Task<string> NextCodeAsync(object series)
+            {
+                var generated = await new Unibase.Platform.Series.Managers.SeriesManager().GenerateSeriesCodeAsync(request, new Unibase.Platform.Series.Requests.GenerateSeries { SeriesId = Convert.ToInt64(series) });
+                return generated.Result?.SeriesCode;
+            }
         }
 
     
