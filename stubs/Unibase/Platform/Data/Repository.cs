@@ -104,9 +104,6 @@ namespace Unibase.Platform.Data
                 values.Remove(empty);
             if (id == null)
             {
-                // An audit column given as "" (the callers' placeholder) is the platform's to fill.
-                foreach (var a in new[] { "createdby", "createddate", "lastupdatedby", "lastupdateddate", "tenantid" })
-                    if (values.TryGetValue(a, out var given) && given is string text && text.Length == 0) values.Remove(a);
                 if (!values.ContainsKey("createdby") || Convert.ToInt64(values["createdby"] ?? 0) == 0) values["createdby"] = identity?.UserId ?? 0;
                 if (!values.ContainsKey("createddate") || values["createddate"] is DateTime d && d == default) values["createddate"] = DateTime.Now;
                 if (!values.ContainsKey("tenantid") || Convert.ToInt64(values["tenantid"] ?? 0) == 0) values["tenantid"] = identity?.TenantId ?? 0;
