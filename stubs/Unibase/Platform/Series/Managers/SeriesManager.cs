@@ -110,10 +110,10 @@ namespace Unibase.Platform.Series.Managers
         /// when none), whose name holds the term (all of them for an empty term), in the request's order.</summary>
         public Task<SelectResponse<List<Infos.Series>>> GetSeriesAsync(SelectRequest request, string term = null)
         {
-            var srequest = SelectRequest.FromRequest(request).SortBy(request.Sort).Filter(request.Filter());
-            if (request.ContextAppId != 0) srequest.Filter(srequest.Filter() & Exp.Eq("installedappid", request.ContextAppId));
-            if (!string.IsNullOrEmpty(term)) srequest.Filter(srequest.Filter() & Exp.Like("seriesname", term));
-            return GetListAsync<Infos.Series>(srequest);
+            var exp = request.Filter();
+            if (request.ContextAppId != 0) exp &= Exp.Eq("installedappid", request.ContextAppId);
+            if (!string.IsNullOrEmpty(term)) exp &= Exp.Like("seriesname", term);
+            return GetListAsync<Infos.Series>(SelectRequest.FromRequest(request).SortBy(request.Sort).Filter(exp));
         }
 
         /// <summary>The active series (statusid 1) of the installed app, the first by id.</summary>
