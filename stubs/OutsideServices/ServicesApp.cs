@@ -51,11 +51,7 @@ namespace OutsideServices
                 var (status, body) = Conferences.Book(await ReadJsonAsync(ctx), Address(ctx));
                 await WriteAsync(ctx, status, body);
             });
-            app.MapGet("/conference/{id}", ctx =>
-            {
-                var conference = Conferences.Read((string)ctx.Request.RouteValues["id"]);
-                return WriteAsync(ctx, conference == null ? 404 : 200, conference ?? new JObject { ["message"] = "No such conference" });
-            });
+            app.MapGet("/conference/{id}", ctx => WriteFoundAsync(ctx, Conferences.Read((string)ctx.Request.RouteValues["id"]), "No such conference"));
             app.MapGet("/maps/api/geocode/json", async ctx => await WriteAsync(ctx, 200, await Maps.GeocodeAsync(ctx.Request.Query["address"])));
             app.MapPost("/tally", async ctx =>
             {
@@ -73,16 +69,8 @@ namespace OutsideServices
                 ctx.Response.ContentType = "text/plain";
                 return ctx.Response.WriteAsync(SmsGateway.Send(ctx.Request.Query["to"], ctx.Request.Query["text"]));
             });
-            app.MapGet("/sms/{id}", ctx =>
-            {
-                var message = SmsGateway.Read((string)ctx.Request.RouteValues["id"]);
-                return WriteAsync(ctx, message == null ? 404 : 200, message ?? new JObject { ["message"] = "No such message" });
-            });
-            app.MapPost("/payments/{orderId}/paid", ctx =>
-            {
-                var order = PaymentGateway.MarkPaid((string)ctx.Request.RouteValues["orderId"]);
-                return WriteAsync(ctx, order == null ? 404 : 200, order ?? new JObject { ["message"] = "No such order" });
-            });
+            app.MapGet("/sms/{id}", ctx => WriteFoundAsync(ctx, SmsGateway.Read((string)ctx.Request.RouteValues["id"]), "No such message"));
+            app.MapPost("/payments/{orderId}/paid", ctx => WriteFoundAsync(ctx, PaymentGateway.MarkPaid((string)ctx.Request.RouteValues["orderId"]), "No such order"));
             app.MapPost("/gst/otp", async ctx => await WriteAsync(ctx, 200, TaxPortal.IssueOtp(await ReadJsonAsync(ctx))));
             app.MapPost("/{serviceCode}", async ctx =>
             {
@@ -91,8 +79,7 @@ namespace OutsideServices
                     await WriteAsync(ctx, 404, new JObject { ["message"] = "No service " + ctx.Request.RouteValues["serviceCode"] });
                     return;
                 }
-                var answer = service(await ReadJsonAsync(ctx), ctx);
-                await WriteAsync(ctx, answer == null ? 404 : 200, answer ?? new JObject { ["message"] = "Not found" });
+                await WriteFoundAsync(ctx, service(await ReadJsonAsync(ctx), ctx), "Not found");
             });
             return app;
         }
@@ -107,6 +94,12 @@ namespace OutsideServices
             using var reader = new StreamReader(ctx.Request.Body);
             var text = await reader.ReadToEndAsync();
             return string.IsNullOrWhiteSpace(text) || text.Trim() == "null" ? new JObject() : JObject.Parse(text);
+        }
+
+        /// <summary>What was asked for, or 404 with the message when there is none.</summary>
+        private static Task WriteFoundAsync(HttpContext ctx, JToken found, string notFound)
+        {
+            return WriteAsync(ctx, found == null ? 404 : 200, found ?? new JObject { ["message"] = notFound });
         }
 
         private static Task WriteAsync(HttpContext ctx, int status, JToken body)
