@@ -20,12 +20,3 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_customprices (
 CREATE TABLE IF NOT EXISTS galmeliotransact_mrps (
     mrpid bigserial PRIMARY KEY, mrp numeric(18,4), itemid bigint, fromdate timestamp, todate timestamp, mrpquantity numeric(18,4), itemdcid bigint, batchid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
--- Price lists and their item prices (the PriceList and PriceValue Infos), which an order line without a price is priced from.
-CREATE TABLE IF NOT EXISTS galmeliotransact_pricelists (
-    pricelistid bigserial PRIMARY KEY, pricelistname varchar(200), pricelistdate timestamp, isdefault boolean DEFAULT false, lobid bigint, code varchar(100), seriesid bigint,
-    description text, ispoints boolean DEFAULT false, remoteid varchar(100),
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
-CREATE TABLE IF NOT EXISTS galmeliotransact_pricevalues (
-    pricevalueid bigserial PRIMARY KEY, pricelistid bigint, itemid bigint, listprice numeric(18,4) DEFAULT 0, purchaseprice numeric(18,4) DEFAULT 0, contactid bigint, mrpid bigint,
-    pricestatusid bigint, excise numeric(18,4) DEFAULT 0, excisepercent numeric(18,4) DEFAULT 0,
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

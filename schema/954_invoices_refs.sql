@@ -73,15 +73,12 @@ ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS statusid int DEFAU
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS salesdescription varchar(200);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS internalname varchar(200);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS tariffno varchar(200);
-CREATE TABLE IF NOT EXISTS galmeliotransact_products (productid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS hsnid bigint;
 ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS unitid bigint;
 ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS inventorytypeid bigint;
 ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS ismultipleuoms boolean DEFAULT false;
 ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS ismanualuom boolean DEFAULT false;
-CREATE TABLE IF NOT EXISTS galmeliotransact_hsns (hsnid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_hsns ADD COLUMN IF NOT EXISTS hsncode varchar(200);
-CREATE TABLE IF NOT EXISTS galmeliotransact_unitofmeasurement (unitid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_unitofmeasurement ADD COLUMN IF NOT EXISTS unitname varchar(200);
 -- Journal items (010/026 JournalItemEntity): an invoice line is a journal item of the invoice's journal entry.
 CREATE TABLE IF NOT EXISTS galmeliotransact_journalitems (journalitemid bigserial PRIMARY KEY);
@@ -121,7 +118,6 @@ ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tenantid bigi
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 -- Order items (009 OrderItemEntity): what the pending order item lists and the invoice lines read.
-CREATE TABLE IF NOT EXISTS galmeliotransact_orderitems (orderitemid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS orderid bigint;
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS itemid bigint;
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS description text;
@@ -155,7 +151,6 @@ ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS tenantid bigint
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 -- Contact details (028 ContactDetailEntity): the PAN and GST numbers the turnover and print queries read.
-CREATE TABLE IF NOT EXISTS galmeliotransact_contactdetails (contactdetailid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS contactid bigint;
 ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS creditlimit numeric(18,4);
 ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS panno varchar(200);
@@ -182,7 +177,6 @@ ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS statusid in
 ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS isautomated int DEFAULT 0;
 ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS isoverridecreditlimit bigint DEFAULT 0;
 -- Manager changes (032 ChangeManager): the change and its organizations that UpdateManagerDetails applies.
-CREATE TABLE IF NOT EXISTS galmeliocrm_changemanagers (changemanagerid bigserial PRIMARY KEY);
 ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS stageid bigint;
 ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS oldmanagerid bigint;
 ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS newmanagerid bigint;
@@ -220,7 +214,6 @@ ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstvalidtodate tim
 ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS lobid bigint;
 -- The item read of 021 (its Info query): the item's accounts and settings, the charges of its ledger; the order item read of 009: its
 -- pricing columns, the item's discounts and the order's price code.
-CREATE TABLE IF NOT EXISTS galmeliotransact_charges (chargeid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS purchasedescription varchar(200);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS photourl varchar(200);
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS ipaddress varchar(50);
@@ -238,8 +231,6 @@ ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS template varchar(200
 ALTER TABLE galmeliotransact_charges ADD COLUMN IF NOT EXISTS defaultpercent numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_charges ADD COLUMN IF NOT EXISTS defaultvalue numeric(18,4) DEFAULT 0;
 -- Contact details' credit rule (028, turnover), the unit schemes of an order item (009), batches and price values of a DC line (021).
-CREATE TABLE IF NOT EXISTS galmeliotransact_creditrules (creditruleid bigserial PRIMARY KEY);
-CREATE TABLE IF NOT EXISTS galmeliotransact_uomschemadetails (uomschemadetailid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS schemadetailid bigint;
 ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS alternateunitid bigint;
 ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS discountpercent numeric(18,4) DEFAULT 0;
@@ -265,7 +256,6 @@ ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS itemtypeid bigi
 CREATE TABLE IF NOT EXISTS galmeliotransact_batches (batchid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_batches ADD COLUMN IF NOT EXISTS batchno varchar(200);
 ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS enableserialno boolean DEFAULT false;
-CREATE TABLE IF NOT EXISTS galmeliotransact_pricevalues (pricevalueid bigserial PRIMARY KEY);
 -- Tax classifications (012): the id and name the invoice types' refresh writes and the GST summary reads.
 ALTER TABLE galmeliotransact_taxclassifications ADD COLUMN IF NOT EXISTS taxclassificationid bigint;
 ALTER TABLE galmeliotransact_taxclassifications ADD COLUMN IF NOT EXISTS name varchar(200);

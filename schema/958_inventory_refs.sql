@@ -135,7 +135,6 @@ ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS redemptionpercent
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS additionaldiscountvalue numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS dcid bigint;
 -- The invoice types (014's table).
-CREATE TABLE IF NOT EXISTS galmeliotransact_invoicetypes (invoicetypeid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_invoicetypes ADD COLUMN IF NOT EXISTS createdby bigint;
 ALTER TABLE galmeliotransact_invoicetypes ADD COLUMN IF NOT EXISTS createddate timestamp;
 ALTER TABLE galmeliotransact_invoicetypes ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
@@ -153,7 +152,6 @@ ALTER TABLE galmeliotransact_charges ADD COLUMN IF NOT EXISTS tenantid bigint;
 ALTER TABLE galmeliotransact_charges ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 ALTER TABLE galmeliotransact_charges ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 -- The per line of business and branch settings a challan save reads (026's BranchSetting Info; 009 writes them).
-CREATE TABLE IF NOT EXISTS galmeliotransact_branchsettings (branchsettingid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_branchsettings ADD COLUMN IF NOT EXISTS createdby bigint;
 ALTER TABLE galmeliotransact_branchsettings ADD COLUMN IF NOT EXISTS createddate timestamp;
 ALTER TABLE galmeliotransact_branchsettings ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
@@ -182,7 +180,6 @@ ALTER TABLE galmeliotransact_branchsettings ADD COLUMN IF NOT EXISTS ipaddress v
 ALTER TABLE galmeliotransact_branchsettings ADD COLUMN IF NOT EXISTS deviceid varchar(500);
 -- The landing cost of a purchase line.
 -- The bill of materials of an item (ItemBoM Info).
-CREATE TABLE IF NOT EXISTS galmeliotransact_itembom (itembomid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_itembom ADD COLUMN IF NOT EXISTS createdby bigint;
 ALTER TABLE galmeliotransact_itembom ADD COLUMN IF NOT EXISTS createddate timestamp;
 ALTER TABLE galmeliotransact_itembom ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
@@ -199,7 +196,6 @@ ALTER TABLE galmeliotransact_itembom ADD COLUMN IF NOT EXISTS itemtype bigint DE
 ALTER TABLE galmeliotransact_itembom ADD COLUMN IF NOT EXISTS definitionid bigint DEFAULT 0;
 ALTER TABLE galmeliotransact_itembom ADD COLUMN IF NOT EXISTS isdeleted int DEFAULT 0;
 -- The unit schemes' alternate units (UOMSchemaDetails Info).
-CREATE TABLE IF NOT EXISTS galmeliotransact_uomschemadetails (schemadetailid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS createdby bigint;
 ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS createddate timestamp;
 ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
@@ -217,7 +213,6 @@ ALTER TABLE galmeliotransact_itemsrecs ADD COLUMN IF NOT EXISTS refno varchar(10
 ALTER TABLE galmeliotransact_itemsrecs ADD COLUMN IF NOT EXISTS lobid bigint;
 ALTER TABLE galmeliotransact_itemsrecs ADD COLUMN IF NOT EXISTS branchid bigint;
 -- The price lists whose latest prices a reconciliation line takes (022's table).
-CREATE TABLE IF NOT EXISTS galmeliotransact_pricelists (pricelistid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS createdby bigint;
 ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS createddate timestamp;
 ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
@@ -235,7 +230,6 @@ ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS description tex
 ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS ispoints boolean DEFAULT false;
 ALTER TABLE galmeliotransact_pricelists ADD COLUMN IF NOT EXISTS remoteid varchar(100);
 -- The operations of a bill of materials (026's Operation Info).
-CREATE TABLE IF NOT EXISTS galmeliotransact_operations (operationid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS createdby bigint;
 ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS createddate timestamp;
 ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
@@ -255,7 +249,6 @@ ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS cost numeric(18
 ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS costperhour numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS workstation_text varchar(500);
 -- The operation masters.
-CREATE TABLE IF NOT EXISTS galmeliotransact_operationmasters (operationmasterid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS createdby bigint;
 ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS createddate timestamp;
 ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
@@ -265,7 +258,6 @@ ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS versiongu
 ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 ALTER TABLE galmeliotransact_operationmasters ADD COLUMN IF NOT EXISTS operationname varchar(300);
 -- The production templates of a bill of materials.
-CREATE TABLE IF NOT EXISTS galmeliotransact_productiontemplate (bomtemplateid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS createdby bigint;
 ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS createddate timestamp;
 ALTER TABLE galmeliotransact_productiontemplate ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
@@ -293,7 +285,6 @@ ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS isrequired
 ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS itemid bigint;
 ALTER TABLE galmeliotransact_itembom ADD COLUMN IF NOT EXISTS qty varchar(50);
 -- The layout's logo a challan print reads (009 creates it too).
-CREATE TABLE IF NOT EXISTS unibasethemes_layoutsettings (layoutsettingid bigserial PRIMARY KEY);
 ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS createdby bigint;
 ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS createddate timestamp;
 ALTER TABLE unibasethemes_layoutsettings ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
