@@ -12,7 +12,4 @@ ALTER TABLE unibase_status ADD COLUMN IF NOT EXISTS statusname varchar(100);
 INSERT INTO unibase_status (statusid, statusname) VALUES (1, 'Active'), (2, 'Inactive') ON CONFLICT DO NOTHING;
 CREATE TABLE IF NOT EXISTS unibase_appkeys (appkeyid bigserial PRIMARY KEY);
 ALTER TABLE unibase_appkeys ADD COLUMN IF NOT EXISTS uniqueid varchar(300);
-ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS lobid bigint;
-ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS paidamount numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS systemnotes text;
 ALTER TABLE galmeliotransact_contactdefault ADD COLUMN IF NOT EXISTS lock boolean DEFAULT false;

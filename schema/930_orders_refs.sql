@@ -91,8 +91,6 @@ ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS taxgroupid bigint DE
 ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS portabilityrefid varchar(100);
 -- The order's company (the order form gives it; the order print reads it).
 ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS companyid bigint;
--- The template's image (the order print reads it).
-ALTER TABLE galmeliocommunications_templates ADD COLUMN IF NOT EXISTS templateimageurl varchar(500);
 -- Whether a contact's default is a prospect's (022 PriceListManager leaves them out; the claim defaults read them).
 ALTER TABLE galmeliotransact_contactdefault ADD COLUMN IF NOT EXISTS isprospect boolean DEFAULT false;
 -- Whether a series is numbered by hand (the series rules' read gives it).

@@ -1,7 +1,4 @@
--- Support (004): columns of platform tables its jobs write (a follower row of a ticket group: its status and version).
-ALTER TABLE unibase_followers ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
-ALTER TABLE unibase_followers ADD COLUMN IF NOT EXISTS versionguid varchar(50);
--- The installed app UpdateContactPost writes on the ticket's contact, its e-mails and numbers, and the stage of a new contact.
+-- Support (004): the installed app UpdateContactPost writes on the ticket's contact, its e-mails and numbers, and the stage of a new contact.
 ALTER TABLE galmeliocrm_contactemails ADD COLUMN IF NOT EXISTS installedappid bigint;
 ALTER TABLE galmeliocrm_contactnumbers ADD COLUMN IF NOT EXISTS installedappid bigint;
 ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS stageid bigint;

@@ -69,17 +69,6 @@ ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS lastupdateddate ti
 ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS tenantid bigint;
 ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
--- Items (021): the product an item is of, and the item columns the invoice line and print queries read.
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS salesdescription varchar(200);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS internalname varchar(200);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS tariffno varchar(200);
-ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS hsnid bigint;
-ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS unitid bigint;
-ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS inventorytypeid bigint;
-ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS ismultipleuoms boolean DEFAULT false;
-ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS ismanualuom boolean DEFAULT false;
-ALTER TABLE galmeliotransact_hsns ADD COLUMN IF NOT EXISTS hsncode varchar(200);
-ALTER TABLE galmeliotransact_unitofmeasurement ADD COLUMN IF NOT EXISTS unitname varchar(200);
 -- Journal items (010/026 JournalItemEntity): an invoice line is a journal item of the invoice's journal entry.
 CREATE TABLE IF NOT EXISTS galmeliotransact_journalitems (journalitemid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS journalentryid bigint;
@@ -117,83 +106,7 @@ ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS lastupdatedda
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tenantid bigint;
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
--- Order items (009 OrderItemEntity): what the pending order item lists and the invoice lines read.
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS orderid bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS itemid bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS description text;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS orderitemstatusid bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS quantity numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS returnedqty numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS unitprice numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS refno varchar(200);
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS taxgroupid bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS parentid bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS rowtotal numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS invoicedqty numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS dcqty numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS in_dcqty numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS out_dcqty numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS rowdiscount numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS packs numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS pieces numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS isfoc boolean DEFAULT false;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS orderitemindex varchar(200);
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS alternateunitid bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS defaultsize numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS installedappid bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS conversionquantity numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS isitemlock boolean DEFAULT false;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS createdby bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS createddate timestamp;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS tenantid bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS versionguid varchar(50);
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
--- Contact details (028 ContactDetailEntity): the PAN and GST numbers the turnover and print queries read.
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS contactid bigint;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS creditlimit numeric(18,4);
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS panno varchar(200);
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS paymenttermid bigint;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS taxtypeid bigint;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS ledgerid bigint;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS tinno varchar(200);
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS tindate timestamp;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS itdate timestamp;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS itno varchar(200);
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS cstno varchar(200);
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS cstdate timestamp;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS creditruleid bigint;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS gstno varchar(200);
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS isexcluded boolean DEFAULT false;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS iscreditlimitmanualcontact boolean DEFAULT false;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS createdby bigint;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS createddate timestamp;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS tenantid bigint;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS versionguid varchar(50);
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS isautomated int DEFAULT 0;
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS isoverridecreditlimit bigint DEFAULT 0;
 -- Manager changes (032 ChangeManager): the change and its organizations that UpdateManagerDetails applies.
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS stageid bigint;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS oldmanagerid bigint;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS newmanagerid bigint;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS lobid bigint;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS fromdate timestamp;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS todate timestamp;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS ismanager boolean DEFAULT false;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS isnewmanagersameforall boolean DEFAULT false;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS isapplyforopportunity boolean DEFAULT false;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS installedappid bigint;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS createdby bigint;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS createddate timestamp;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS tenantid bigint;
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS versionguid varchar(50);
-ALTER TABLE galmeliocrm_changemanagers ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 CREATE TABLE IF NOT EXISTS galmeliocrm_changemanagerbyorganizations (changemanagerbyorganizationid bigserial PRIMARY KEY);
 ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS changemanagerid bigint;
 ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS organizationid bigint;
@@ -211,51 +124,9 @@ ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS st
 ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS stateid bigint;
 ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstvalidfromdate timestamp;
 ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstvalidtodate timestamp;
-ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS lobid bigint;
--- The item read of 021 (its Info query): the item's accounts and settings, the charges of its ledger; the order item read of 009: its
--- pricing columns, the item's discounts and the order's price code.
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS purchasedescription varchar(200);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS photourl varchar(200);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS ipaddress varchar(50);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS deviceid varchar(100);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS subscriptionitemtype int;
-ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
-ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS productname varchar(200);
-ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS enablebatchno boolean DEFAULT false;
-ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS itemgroupid bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS partno varchar(200);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS division int;
-ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS uomschemaid bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS addonimage varchar(200);
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS template varchar(200);
-ALTER TABLE galmeliotransact_charges ADD COLUMN IF NOT EXISTS defaultpercent numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_charges ADD COLUMN IF NOT EXISTS defaultvalue numeric(18,4) DEFAULT 0;
--- Contact details' credit rule (028, turnover), the unit schemes of an order item (009), batches and price values of a DC line (021).
-ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS schemadetailid bigint;
-ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS alternateunitid bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS discountpercent numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS discountvalue numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS taxtotal numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS exciseamount numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS pricetypeid bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS expectedprice numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS deliverydays int DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS pricelistid bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS hideoninvoice boolean DEFAULT false;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS exchangedc boolean DEFAULT false;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS discountgroupid bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS stockjournaltype int DEFAULT 0;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS salesdiscountid bigint;
-ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS purchasediscountid bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS refitemids varchar(200);
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS reforderitemids varchar(200);
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS reforderitemid bigint;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS confirmedqty numeric(18,4) DEFAULT 0;
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS categoryname varchar(200);
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS itemtypeid bigint;
+-- Batches of a DC line (021).
 CREATE TABLE IF NOT EXISTS galmeliotransact_batches (batchid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_batches ADD COLUMN IF NOT EXISTS batchno varchar(200);
-ALTER TABLE galmeliotransact_products ADD COLUMN IF NOT EXISTS enableserialno boolean DEFAULT false;
 -- Tax classifications (012): the id and name the invoice types' refresh writes and the GST summary reads.
 ALTER TABLE galmeliotransact_taxclassifications ADD COLUMN IF NOT EXISTS taxclassificationid bigint;
 ALTER TABLE galmeliotransact_taxclassifications ADD COLUMN IF NOT EXISTS name varchar(200);
@@ -264,12 +135,7 @@ ALTER TABLE galmeliotransact_taxclassifications ADD COLUMN IF NOT EXISTS name va
 ALTER TABLE unibase_formactions ADD COLUMN IF NOT EXISTS uniqueid varchar(200);
 -- Tax groups (012): the apply type the TCS look-up of the customer turnover filters on.
 ALTER TABLE galmeliotransact_taxgroups ADD COLUMN IF NOT EXISTS applytypeid int;
-ALTER TABLE galmeliotransact_creditrules ADD COLUMN IF NOT EXISTS rulename varchar(200);
-ALTER TABLE galmeliotransact_pricevalues ADD COLUMN IF NOT EXISTS itemid bigint;
-ALTER TABLE galmeliotransact_pricevalues ADD COLUMN IF NOT EXISTS listprice numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS dcstatusid bigint;
--- Product landing cost (010): the journal of the invoice a landing cost was booked against (VoidProductLandingCost deletes by it).
-ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS isdeleted int DEFAULT 0;
 -- Inventory ledger settings (021 InventoryLedgerSetting): the accounts the cost of goods voucher of an invoice posts to.
 CREATE TABLE IF NOT EXISTS galmeliotransact_inventoryledgersettings (
     inventoryledgersettingid bigserial PRIMARY KEY, inventoryledgersettingtypeid int, creditaccount bigint, debitaccount bigint, lobid bigint, branchid bigint,
@@ -292,4 +158,3 @@ ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS netpurprice n
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS netprice numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS additionaldiscountvalue numeric(18,4) DEFAULT 0;
 -- Organizations (032 Organization.Property): the org contact the organization read (017 GetOrganizationAsync) also finds it by.
-ALTER TABLE unibasecmn_tagcategories ADD COLUMN IF NOT EXISTS uniquekey varchar(200);
