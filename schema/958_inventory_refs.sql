@@ -18,8 +18,6 @@ ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS canbuyable boolean D
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS issellitem boolean DEFAULT false;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS isdigitalshelf int DEFAULT 0;
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS skutypeid int DEFAULT 0;
--- The unit schemes' alternate units (UOMSchemaDetails Info).
-ALTER TABLE galmeliotransact_uomschemadetails ADD COLUMN IF NOT EXISTS uomschemadetailid bigint;
 -- The reconciliation's number, line of business and branch (ItemReconcilation Info).
 ALTER TABLE galmeliotransact_itemsrecs ADD COLUMN IF NOT EXISTS refno varchar(100);
 ALTER TABLE galmeliotransact_itemsrecs ADD COLUMN IF NOT EXISTS lobid bigint;
