@@ -79,3 +79,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_logistics (
     contactnumber varchar(50), ordertype int, unitprice numeric(18,4) DEFAULT 0, quantity numeric(18,4) DEFAULT 0, price numeric(18,4) DEFAULT 0, seriesid bigint, stageid bigint,
     orderid bigint, courierid bigint, trackingid varchar(100), trackurl varchar(500), couriername varchar(200),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- Inventory ledger settings (InventoryLedgerSetting): the accounts the cost of goods voucher of an invoice posts to.
+CREATE TABLE IF NOT EXISTS galmeliotransact_inventoryledgersettings (
+    inventoryledgersettingid bigserial PRIMARY KEY, inventoryledgersettingtypeid int, creditaccount bigint, debitaccount bigint, lobid bigint, branchid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -30,6 +30,10 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_itembom (
     itembomid bigserial PRIMARY KEY, parentitemid bigint, childitemid bigint, quantity numeric(18,4) DEFAULT 0, isflexibleqty boolean DEFAULT false, installedappid bigint,
     itemtype bigint DEFAULT 0, definitionid bigint DEFAULT 0, isdeleted int DEFAULT 0,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A bill-of-materials option group (ItemBoMDefinition): its limits and required flag, for the parent item.
+CREATE TABLE IF NOT EXISTS galmeliotransact_itemdefinitions (
+    definitionid bigserial PRIMARY KEY, definitionname varchar(300), type int DEFAULT 0, maxlimit int DEFAULT 0, minlimit int DEFAULT 0, isrequired boolean DEFAULT false, itemid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- A supplier's name, code, price and lead times for an item (ItemAlias), and an item's stock levels at a branch (the purchase plan's
 -- edit of a reorder quantity writes both).
 CREATE TABLE IF NOT EXISTS galmeliotransact_itemalias (

@@ -235,3 +235,7 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_changemanagers (
     changemanagerid bigserial PRIMARY KEY, stageid bigint, oldmanagerid bigint, newmanagerid bigint, lobid bigint, fromdate timestamp, todate timestamp,
     ismanager boolean DEFAULT false, isnewmanagersameforall boolean DEFAULT false, isapplyforopportunity boolean DEFAULT false, installedappid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The organizations of a manager change (UpdateManagerDetails applies it to each).
+CREATE TABLE IF NOT EXISTS galmeliocrm_changemanagerbyorganizations (
+    changemanagerbyorganizationid bigserial PRIMARY KEY, changemanagerid bigint, organizationid bigint, addressid bigint, oldmanagerid bigint, newmanagerid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

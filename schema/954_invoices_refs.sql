@@ -106,20 +106,6 @@ ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS lastupdatedda
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tenantid bigint;
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
--- Manager changes (032 ChangeManager): the change and its organizations that UpdateManagerDetails applies.
-CREATE TABLE IF NOT EXISTS galmeliocrm_changemanagerbyorganizations (changemanagerbyorganizationid bigserial PRIMARY KEY);
-ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS changemanagerid bigint;
-ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS organizationid bigint;
-ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS addressid bigint;
-ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS oldmanagerid bigint;
-ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS newmanagerid bigint;
-ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS createdby bigint;
-ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS createddate timestamp;
-ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
-ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
-ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS tenantid bigint;
-ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS versionguid varchar(50);
-ALTER TABLE galmeliocrm_changemanagerbyorganizations ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 -- Addresses and GST numbers (017/032): the state of an address and the validity of a GSTIN, as the print query reads them.
 ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS stateid bigint;
 ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS gstvalidfromdate timestamp;
@@ -136,10 +122,6 @@ ALTER TABLE unibase_formactions ADD COLUMN IF NOT EXISTS uniqueid varchar(200);
 -- Tax groups (012): the apply type the TCS look-up of the customer turnover filters on.
 ALTER TABLE galmeliotransact_taxgroups ADD COLUMN IF NOT EXISTS applytypeid int;
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS dcstatusid bigint;
--- Inventory ledger settings (021 InventoryLedgerSetting): the accounts the cost of goods voucher of an invoice posts to.
-CREATE TABLE IF NOT EXISTS galmeliotransact_inventoryledgersettings (
-    inventoryledgersettingid bigserial PRIMARY KEY, inventoryledgersettingtypeid int, creditaccount bigint, debitaccount bigint, lobid bigint, branchid bigint,
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS itemassessableamount numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS calculatedprice numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS totaldiscountvalue numeric(18,4) DEFAULT 0;

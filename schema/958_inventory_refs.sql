@@ -25,21 +25,6 @@ ALTER TABLE galmeliotransact_itemsrecs ADD COLUMN IF NOT EXISTS branchid bigint;
 -- The operations of a bill of materials (026's Operation Info).
 ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS costperhour numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS workstation_text varchar(500);
--- A bill-of-materials option group (ItemBoMDefinition Info: its limits and required flag, for the parent item).
-CREATE TABLE IF NOT EXISTS galmeliotransact_itemdefinitions (definitionid bigserial PRIMARY KEY);
-ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS createdby bigint;
-ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS createddate timestamp;
-ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
-ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
-ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS tenantid bigint;
-ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS versionguid varchar(50);
-ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
-ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS definitionname varchar(300);
-ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS type int DEFAULT 0;
-ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS maxlimit int DEFAULT 0;
-ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS minlimit int DEFAULT 0;
-ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS isrequired boolean DEFAULT false;
-ALTER TABLE galmeliotransact_itemdefinitions ADD COLUMN IF NOT EXISTS itemid bigint;
 ALTER TABLE galmeliotransact_itembom ADD COLUMN IF NOT EXISTS qty varchar(50);
 -- The branch's jurisdiction and name a challan print reads.
 ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS jurisdiction varchar(200);
