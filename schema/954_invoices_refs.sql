@@ -139,4 +139,3 @@ ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tax5amount nu
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS netpurprice numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS netprice numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS additionaldiscountvalue numeric(18,4) DEFAULT 0;
--- Organizations (032 Organization.Property): the org contact the organization read (017 GetOrganizationAsync) also finds it by.
