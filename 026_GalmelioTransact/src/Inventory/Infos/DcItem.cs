@@ -56,8 +56,7 @@ namespace Galmelio.Transact.Inventory.Infos
 			DcDate,
 			ShipToAddressId,
 			UPrice,
-			OrderTypeId, // 009's OrderManager
-			DocumentId // 009's OrderManager
+			OrderTypeId // 009's OrderManager
 		}
 		/// <summary>
 		/// Several properties, such as TotalQty and MissingQty, are not selected by GetQuery. They

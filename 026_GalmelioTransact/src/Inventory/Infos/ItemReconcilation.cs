@@ -54,7 +54,6 @@ namespace Galmelio.Transact.Inventory.Infos
         public enum Property
         {
             ItemRecId,
-            ItemRecDetailId,
             VersionGuid,
             RefNo,
             ReconcileId // 021's ItemManager reads a reconciliation by it

@@ -378,7 +378,6 @@ namespace Galmelio.Transact.Orders.Infos
             ProposedDeliveryDate, ExpectedDeliveryDate, PaymentTermId, PaymentTermName, IsTaxInclusive, RefGuid, FutureOrderDate, AdvanceOrderDate, PaymentMethodId, ProposedDelivery, ProposedDeliveryType,
             ScrapDiscountAmount, PriceListId, Terms, RecurringOpportunity, RefEstimateId, RefOpportunityId, SeriesId, IsPointsOrder,VersionGuid,OrderName,
             SalesAgentVersionGuid, // 009's OrderManager
-            SalesPersonVersionGuid, // 009's OrderManager
             ORDERSTATUSID, // 009's OrderManager
             ORDERTYPEID, // 009's OrderManager
             ORDERDATE, // 009's OrderManager

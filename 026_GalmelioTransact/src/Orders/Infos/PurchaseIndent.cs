@@ -185,8 +185,7 @@ namespace Galmelio.Transact.Orders.Infos
             CompanyId,
             StageId,
             TenantId,
-            VersionGuid,
-            VersionNoGuid // 009's OrderManager
+            VersionGuid
         }
     }
 }
