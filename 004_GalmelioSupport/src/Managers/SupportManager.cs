@@ -25,58 +25,37 @@ namespace Galmelio.Support.Managers
     {
         public async Task<SelectResponse<Ticket>> GetTicketByGuidAsync(SelectRequest request, string VersionGuid)
         {
-            var exp = request.Filter();
-            exp &= Exp.Eq(Ticket.Property.Versionguid.ToString(), VersionGuid);
-            request.Filter(exp);
-            return await GetSingleAsync<Ticket>(request);
+            return await GetSingleAsync<Ticket>(request, Exp.Eq(Ticket.Property.Versionguid.ToString(), VersionGuid));
         }
 
         public async Task<SelectResponse<Ticket>> GetTicketAsync(SelectRequest request, long TicketId)
         {
-            var exp = request.Filter();
-            exp &= Exp.Eq(Ticket.Property.TicketId.ToString(), TicketId);
-            request.Filter(exp);
-            return await GetSingleAsync<Ticket>(request);
+            return await GetSingleAsync<Ticket>(request, Exp.Eq(Ticket.Property.TicketId.ToString(), TicketId));
         }
 
         public async Task<SelectResponse<List<Ticket>>> GetTicketByTicketGroupAsync(SelectRequest request, long TicketGroupId)
         {
-            var exp = request.Filter();
-            exp &= Exp.Eq(Ticket.Property.TicketGroupId.ToString(), TicketGroupId);
-            request.Filter(exp);
-            return await GetListAsync<Ticket>(request);
+            return await GetListAsync<Ticket>(request, Exp.Eq(Ticket.Property.TicketGroupId.ToString(), TicketGroupId));
         }
 
         public async Task<SelectResponse<List<TicketIssue>>> GetTicketIssuesbyTicketIdAsync(SelectRequest srequest, long TicketId)
         {
-            var exp = srequest.Filter();
-            exp &= Exp.Eq(TicketIssue.Property.TicketId.ToString(), TicketId);
-            srequest.Filter(exp);
-            return await GetListAsync<TicketIssue>(srequest);
+            return await GetListAsync<TicketIssue>(srequest, Exp.Eq(TicketIssue.Property.TicketId.ToString(), TicketId));
         }
 
         public async Task<SelectResponse<List<TicketIssue>>> GetTicketIssuesAsync(SelectRequest srequest, long TicketId, long IssueId)
         {
-            var exp = srequest.Filter();
-            exp &= Exp.Eq(TicketIssue.Property.TicketId.ToString(), TicketId) & Exp.Eq(TicketIssue.Property.IssueId.ToString(), IssueId);
-            srequest.Filter(exp);
-            return await GetListAsync<TicketIssue>(srequest);
+            return await GetListAsync<TicketIssue>(srequest, Exp.Eq(TicketIssue.Property.TicketId.ToString(), TicketId) & Exp.Eq(TicketIssue.Property.IssueId.ToString(), IssueId));
         }
 
         public async Task<SelectResponse<List<Ticket>>> GetTicketsAsync(SelectRequest srequest, long CreatedBy, int Refstatusid)
         {
-            var exp = srequest.Filter();
-            exp &= Exp.Eq(Ticket.Property.CreatedBy.ToString(), CreatedBy) & Exp.Eq(Ticket.Property.RefStatusId.ToString(), Refstatusid);
-            srequest.Filter(exp);
-            return await GetListAsync<Ticket>(srequest);
+            return await GetListAsync<Ticket>(srequest, Exp.Eq(Ticket.Property.CreatedBy.ToString(), CreatedBy) & Exp.Eq(Ticket.Property.RefStatusId.ToString(), Refstatusid));
         }
 
         public async Task<SelectResponse<List<Ticket>>> GetTicketsAsync(SelectRequest srequest, long CreatedBy, long AcceptedBy, int Refstatusid)
         {
-            var exp = srequest.Filter();
-            exp &= Exp.Eq(Ticket.Property.CreatedBy.ToString(), CreatedBy) & Exp.Eq(Ticket.Property.AcceptedBy.ToString(), AcceptedBy) & Exp.Eq(Ticket.Property.RefStatusId.ToString(), Refstatusid);
-            srequest.Filter(exp);
-            return await GetListAsync<Ticket>(srequest);
+            return await GetListAsync<Ticket>(srequest, Exp.Eq(Ticket.Property.CreatedBy.ToString(), CreatedBy) & Exp.Eq(Ticket.Property.AcceptedBy.ToString(), AcceptedBy) & Exp.Eq(Ticket.Property.RefStatusId.ToString(), Refstatusid));
         }
 
         public async Task<ActionResponse<TicketIssue>> SaveTicketIssueAsync(ActionRequest request, Requests.TicketIssue req)
@@ -107,10 +86,7 @@ namespace Galmelio.Support.Managers
 
         public async Task<SelectResponse<TicketGroup>> GetTicketGroupAsync(SelectRequest request, long TicketGroupId)
         {
-            var exp = request.Filter();
-            exp &= Exp.Eq(TicketGroup.Property.TicketGroupId.ToString(), TicketGroupId);
-            request.Filter(exp);
-            return await GetSingleAsync<TicketGroup>(request);
+            return await GetSingleAsync<TicketGroup>(request, Exp.Eq(TicketGroup.Property.TicketGroupId.ToString(), TicketGroupId));
         }
 
         /// <summary>
@@ -140,10 +116,7 @@ namespace Galmelio.Support.Managers
         {
             var ids = (issuegroupids ?? "").Split(new[] { ',', '|' }, StringSplitOptions.RemoveEmptyEntries).Select(s => (object)Convert.ToInt64(s.Trim())).ToArray();
             if (ids.Length == 0) return new SelectResponse<List<LevelMemberUsers>> { Result = new List<LevelMemberUsers>() };
-            var exp = request.Filter();
-            exp &= Exp.In(LevelMemberUsers.Property.IssueGroupId.ToString(), ids);
-            request.Filter(exp);
-            return await GetListAsync<LevelMemberUsers>(request);
+            return await GetListAsync<LevelMemberUsers>(request, Exp.In(LevelMemberUsers.Property.IssueGroupId.ToString(), ids));
         }
 
         public async Task<SelectResponse<List<Setting>>> GetSettingAsync(SelectRequest request)
@@ -153,10 +126,7 @@ namespace Galmelio.Support.Managers
 
         public async Task<SelectResponse<Setting>> GetSupportSettingAsync(SelectRequest request, long SettingId)
         {
-            var exp = request.Filter();
-            exp &= Exp.Eq(Setting.Property.SettingId.ToString(), SettingId);
-            request.Filter(exp);
-            return await GetSingleAsync<Setting>(request);
+            return await GetSingleAsync<Setting>(request, Exp.Eq(Setting.Property.SettingId.ToString(), SettingId));
         }
 
         public async Task<SelectResponse<Setting>> GetSupportSettingAsync(SelectRequest request)
@@ -166,10 +136,7 @@ namespace Galmelio.Support.Managers
 
         public async Task<SelectResponse<Issue>> GetIssueAsync(SelectRequest request, string IssueName)
         {
-            var exp = request.Filter();
-            exp &= Exp.Eq(Issue.Property.Issuename.ToString(), IssueName);
-            request.Filter(exp);
-            return await GetSingleAsync<Issue>(request);
+            return await GetSingleAsync<Issue>(request, Exp.Eq(Issue.Property.Issuename.ToString(), IssueName));
         }
 
         /// <summary>
@@ -177,18 +144,12 @@ namespace Galmelio.Support.Managers
         /// </summary>
         public async Task<SelectResponse<List<Level>>> GetLevelsByRoleIdAsync(SelectRequest srequest, string roleid)
         {
-            var exp = srequest.Filter();
-            exp &= Exp.Like(Level.Property.RoleIds.ToString(), roleid);
-            srequest.Filter(exp);
-            return await GetListAsync<Level>(srequest);
+            return await GetListAsync<Level>(srequest, Exp.Like(Level.Property.RoleIds.ToString(), roleid));
         }
 
         public async Task<SelectResponse<LevelMember>> GetLevelMembersAsync(SelectRequest srequest, long levelid, long userid)
         {
-            var exp = srequest.Filter();
-            exp &= Exp.Eq(LevelMember.Property.LevelId.ToString(), levelid) & Exp.Eq(LevelMember.Property.UserId.ToString(), userid);
-            srequest.Filter(exp);
-            return await GetSingleAsync<LevelMember>(srequest);
+            return await GetSingleAsync<LevelMember>(srequest, Exp.Eq(LevelMember.Property.LevelId.ToString(), levelid) & Exp.Eq(LevelMember.Property.UserId.ToString(), userid));
         }
 
         public async Task<SelectResponse<List<LevelMember>>> GetLevelMembersAsync(SelectRequest srequest)
@@ -198,18 +159,12 @@ namespace Galmelio.Support.Managers
 
         public async Task<SelectResponse<List<LevelMember>>> GetLevelMembersByLevelIdAsync(SelectRequest srequest, long levelid)
         {
-            var exp = srequest.Filter();
-            exp &= Exp.Eq(LevelMember.Property.LevelId.ToString(), levelid);
-            srequest.Filter(exp);
-            return await GetListAsync<LevelMember>(srequest);
+            return await GetListAsync<LevelMember>(srequest, Exp.Eq(LevelMember.Property.LevelId.ToString(), levelid));
         }
 
         public async Task<SelectResponse<List<LevelMember>>> GetLevelMembersByLevelGroupIdAsync(SelectRequest srequest, long levelgroupid)
         {
-            var exp = srequest.Filter();
-            exp &= Exp.Eq(LevelMember.Property.LevelGroupId.ToString(), levelgroupid);
-            srequest.Filter(exp);
-            return await GetListAsync<LevelMember>(srequest);
+            return await GetListAsync<LevelMember>(srequest, Exp.Eq(LevelMember.Property.LevelGroupId.ToString(), levelgroupid));
         }
 
         public async Task<ActionResponse<List<LevelMember>>> SaveLevelMemberAsync(ActionRequest request, List<Requests.LevelMember> obj)
@@ -256,34 +211,22 @@ namespace Galmelio.Support.Managers
 
         public async Task<SelectResponse<ServiceCall>> GetServiceCallAsync(SelectRequest request, long ServiceCallId)
         {
-            var exp = request.Filter();
-            exp &= Exp.Eq(ServiceCall.Property.ServiceCallId.ToString(), ServiceCallId);
-            request.Filter(exp);
-            return await GetSingleAsync<ServiceCall>(request);
+            return await GetSingleAsync<ServiceCall>(request, Exp.Eq(ServiceCall.Property.ServiceCallId.ToString(), ServiceCallId));
         }
 
         public async Task<SelectResponse<List<ServiceCall>>> GetServiceCallTicketIdAsync(SelectRequest request, long TicketId)
         {
-            var exp = request.Filter();
-            exp &= Exp.Eq(ServiceCall.Property.TicketId.ToString(), TicketId);
-            request.Filter(exp);
-            return await GetListAsync<ServiceCall>(request);
+            return await GetListAsync<ServiceCall>(request, Exp.Eq(ServiceCall.Property.TicketId.ToString(), TicketId));
         }
 
         public async Task<SelectResponse<List<ServiceCall>>> GetServiceCallAsync(SelectRequest request, long TicketId, long ServiceAgentId)
         {
-            var exp = request.Filter();
-            exp &= Exp.Eq(ServiceCall.Property.TicketId.ToString(), TicketId) & Exp.Eq(ServiceCall.Property.ServiceAgentId.ToString(), ServiceAgentId);
-            request.Filter(exp);
-            return await GetListAsync<ServiceCall>(request);
+            return await GetListAsync<ServiceCall>(request, Exp.Eq(ServiceCall.Property.TicketId.ToString(), TicketId) & Exp.Eq(ServiceCall.Property.ServiceAgentId.ToString(), ServiceAgentId));
         }
 
         public async Task<SelectResponse<ServiceCall>> GetServiceCallByGuidAsync(SelectRequest request, string VersionGuid)
         {
-            var exp = request.Filter();
-            exp &= Exp.Eq(ServiceCall.Property.VersionGuid.ToString(), VersionGuid);
-            request.Filter(exp);
-            return await GetSingleAsync<ServiceCall>(request);
+            return await GetSingleAsync<ServiceCall>(request, Exp.Eq(ServiceCall.Property.VersionGuid.ToString(), VersionGuid));
         }
 
         /// <summary>
