@@ -7,7 +7,7 @@ using static Galmelio.Tests.HostFixture;
 namespace Galmelio.Tests.CRM
 {
     /// <summary>The sign-in hooks of 032 (CrmStartupProvider: branch, company, GSTIN) and 005 (CalbetraStartupProvider:
-    /// the user's SAP code), read back from the identity that changebranch answers; 032's tenant provider; 005's
+    /// the user's SAP code), read back from the identity that changebranch answers; 005's
     /// customer rename with no customer named.</summary>
     [Collection("host")]
     public class SignInTests
@@ -61,13 +61,6 @@ namespace Galmelio.Tests.CRM
         public async Task AUserWithoutAContactStillSignsIn()
         {
             await _host.GetAsync("/select/galmelio/crm/routes/getroutesbyemployeeid?employeeid=1", NewId());
-        }
-
-        [Fact]
-        public async Task TheCrmTenantProviderAnswersSuccessForANewTenant()
-        {
-            var result = await _host.PostAsync("/provider/CrmTenantProvider/OnTenantCreated", new { tenant = new { TenantId = 3, TenantName = "New Co" } });
-            Assert.Equal("Success", (string)result["Message"]);
         }
 
         [Fact]

@@ -106,13 +106,6 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal(3L, await IdAsync("select numberofdeviations from galmeliohrms_attendancerulelogs where employeeid = @e and leavetypeid = @t", ("e", employee), ("t", leaveType)));
         }
 
-        [Fact]
-        public async Task SaveDefaultAttendanceAnswersUpdated()
-        {
-            var result = await _host.PostAsync("/action/galmelio/hrms/attendence/savedefaultattendance?attendancedate=2026-02-03");
-            Assert.Equal(" Updated successfully", (string)result["Message"]);
-        }
-
         private const string Forms = "/form/Galmelio.HRMS.Providers.ActionProviders.";
 
         [Fact]

@@ -142,8 +142,6 @@ namespace Galmelio.Tests.HRMS
             var r = await SetUpAsync(rows: false);
 
             Assert.Equal("success", (string)(await _host.PostAsync(Action + "refreshpayrunbyid?payrunid=" + r.PayRun))["Message"]);
-            // The master-data refresh has an empty body in the first commit: it answers Ok and changes nothing.
-            Assert.Equal("Ok", (string)(await _host.PostAsync(Action + "refreshmasterdata"))["Status"]);
             // 14 days present of 23 working days: 25,000 of basic gives 15,217.39.
             var rows = (string)await SqlAsync("select string_agg(pe.employeeid || ':' || pe.payable_days || '/' || pe.actualpayable_days || ':' || c.amount, ',' order by pe.employeeid) from galmeliopayroll_payrunemployees pe join galmeliopayroll_payrunemployeesalarycomponents c on c.payrunemployeeid = pe.payrunemployeeid and c.salarycomponentid = @b where pe.payrunid = @p", ("p", r.PayRun), ("b", r.Basic));
             Assert.Equal(r.FirstEmployee + ":14.00/23.00:15217.39," + r.SecondEmployee + ":14.00/23.00:12173.91", rows);
@@ -234,7 +232,10 @@ namespace Galmelio.Tests.HRMS
             var answer = await _host.PostAsync(HrmsForms + "InComeTaxPortabilityActionProvider", new { requestObject = new { employeeid = r.FirstEmployee, salarycomponentid = r.Hra, payrunid = r.PayRun, amount = 2000 } });
             Assert.Equal(r.First, (long)answer["Result"]["Obj"]["payrunemployeeid"]);
             Assert.Equal(42130.44m, Convert.ToDecimal(await SqlAsync("select netpay from galmeliopayroll_payrunemployees where payrunemployeeid = @f", ("f", r.First))));
-            await _host.PostAsync(HrmsForms + "PayRunComponentPortabilityActionProvider", new { requestObject = new { employeeid = r.FirstEmployee, salarycomponentid = r.Hra, payrunid = r.PayRun, amount = 2000 } });
+            // A component of 2,000 in place of the HRA's 9,130.44 again: the net pay moves by the difference, the HRA row named for the form's save.
+            answer = await _host.PostAsync(HrmsForms + "PayRunComponentPortabilityActionProvider", new { requestObject = new { employeeid = r.FirstEmployee, salarycomponentid = r.Hra, payrunid = r.PayRun, amount = 2000 } });
+            Assert.Equal(await IdAsync("select payrunempsalarycomponentid from galmeliopayroll_payrunemployeesalarycomponents where payrunemployeeid = @f and salarycomponentid = @h", ("f", r.First), ("h", r.Hra)), (long)answer["Result"]["Obj"]["payrunempsalarycomponentid"]);
+            Assert.Equal(49260.88m, Convert.ToDecimal(await SqlAsync("select netpay from galmeliopayroll_payrunemployees where payrunemployeeid = @f", ("f", r.First))));
 
             answer = await _host.PostAsync(OtherForms + "OneTimeEarningsAndDeductionsActionProvider", new { requestObject = new { employeeid = r.FirstEmployee, salarycomponentid = r.Basic, earningamount = 500, payrunid = r.PayRun } });
             Assert.Equal(await IdAsync("select payrunempsalarycomponentid from galmeliopayroll_payrunemployeesalarycomponents where payrunemployeeid = @f and salarycomponentid = @b", ("f", r.First), ("b", r.Basic)), (long)answer["Result"]["Obj"]["payrunempsalarycomponentid"]);

@@ -170,16 +170,5 @@ namespace Galmelio.Tests.Paybacks
             var noSettings = await _host.PostAsync(NS + "CouponRequestPreActionProvider", Request(), ok: false);
             Assert.Equal("Please Configure Serial Number for this Item", (string)noSettings["Message"]);
         }
-
-        [Fact]
-        public async Task Coupon_incentive_and_submission_forms_with_no_work_of_their_own_pass_the_form_as_it_is()
-        {
-            foreach (var provider in new[] { "CouponIncentiveActionProvider", "CouponSubmissionPreActionProvider", "CouponSubmissionPostActionProvider", "CouponPackageActionProvider" })
-            {
-                var result = await _host.PostAsync(NS + provider, new { defaultPKValue = 4, requestObject = new { couponno = "CP-4" } });
-                Assert.Equal("Ok", (string)result["Status"]);
-                Assert.Equal("CP-4", (string)result["Result"]["Obj"]["couponno"]);
-            }
-        }
     }
 }

@@ -17,7 +17,7 @@ namespace Galmelio.Tests.Transact
         public OffersTests(HostFixture host) { _host = host; }
 
         /// <summary>An offer of a new group (line of business of that tag group, the incentive type) in a live stage, running for a year.</summary>
-        private static async Task<(long Offer, long Lob, string Guid)> Offer(long tagGroup = 0, int incentiveType = 0)
+        internal static async Task<(long Offer, long Lob, string Guid)> Offer(long tagGroup = 0, int incentiveType = 0)
         {
             var guid = Guid.NewGuid().ToString();
             var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, taggroupid, tenantid) values ('Offers', @t, 1) returning lobid", ("t", tagGroup));
@@ -30,7 +30,7 @@ namespace Galmelio.Tests.Transact
         }
 
         /// <summary>A customer (organization) in a stage of that kind, of the customers app.</summary>
-        private static async Task<(long Org, string Guid)> Customer(long stage)
+        internal static async Task<(long Org, string Guid)> Customer(long stage)
         {
             var guid = Guid.NewGuid().ToString();
             await SqlAsync("insert into unibase_tenants (tenantid) values (1) on conflict do nothing");

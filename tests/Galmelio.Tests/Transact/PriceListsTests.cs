@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
-using Unibase.Platform.Data;
 using Xunit;
 using static Galmelio.Tests.HostFixture;
 
@@ -248,17 +247,21 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task Rule_reconfigure_runs_the_provider_its_form_action_names()
         {
-            // the credit limit rule's provider, named by its form action row, is run: it wants the rule's contact
-            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass) select 'CreditLimit Rule', @c where not exists (select 1 from unibase_formactions where formactionname = 'CreditLimit Rule')",
-                ("c", "Galmelio.Transact.Objects.Providers.ActionProviders.AddCreditLimitRuleContactActionProvider"));
-            var manager = Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.PriceLists.Managers.IPriceListManager>();
-            var request = new SelectRequest { Identity = new AppIdentity { UserId = 7, TenantId = 1 } };
-            var error = await Assert.ThrowsAsync<System.Collections.Generic.KeyNotFoundException>(() => manager.ConfigureAsync(request, "0", "CreditLimit Rule", 0));
-            Assert.Contains("creditruleid", error.Message);
-            var answer = await _host.GetAsync("/select/galmelio/transact/pricelists/creditlimitrule");
-            Assert.Equal("rule Reconfigured Successfully", (string)answer["Result"]);
+            // A rule whose form action names 007's enrolment provider: the customer whose id goes as the VersionGuid is enrolled in the automatic offer of its tag.
+            long tagGroup = NewId(), tag = NewId();
+            var (offer, _, _) = await OffersTests.Offer(tagGroup);
+            await SqlAsync("update galmeliotransact_offers set isauto = true, includedtags = @t where offerid = @o", ("t", "|" + tag + "|"), ("o", offer));
+            var (org, _) = await OffersTests.Customer(await StageAsync(3, "Decided"));
+            await SqlAsync("insert into unibasecmn_groupwisetags (refid, taggroupid, tagid, tenantid) values (@r, @g, @t, 1)", ("r", org), ("g", tagGroup), ("t", tag));
+            await SqlAsync("insert into unibasecmn_tagitems (refid, tagid, tenantid) values (@r, @t, 1)", ("r", org), ("t", tag));
+            var rule = "Campaign Rule " + tag;
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass) values (@n, @c)", ("n", rule), ("c", typeof(Galmelio.Transact.Offers.ActionProviders.CampaignContactTagsPostActionProvider).AssemblyQualifiedName));
 
-            answer = await _host.GetAsync("/select/galmelio/transact/pricelists/configureruleactionprovider?versionguid=0&rulename=CreditLimit%20Rule&pkid=0&lobid=1");
+            var answer = await _host.GetAsync($"/select/galmelio/transact/pricelists/configureruleactionprovider?versionguid={org}&rulename={Uri.EscapeDataString(rule)}&pkid=0&lobid=0");
+            Assert.Equal("rule Reconfigured Successfully", (string)answer["Result"]);
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliotransact_offercontacts where offerid = @o and organizationid = @c and statusid = 1", ("o", offer), ("c", org)));
+
+            answer = await _host.GetAsync("/select/galmelio/transact/pricelists/creditlimitrule");
             Assert.Equal("rule Reconfigured Successfully", (string)answer["Result"]);
         }
     }

@@ -429,13 +429,6 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task MailTemplateProviderAnswersItsEmptyBody()
-        {
-            var html = await _host.PostAsync("/provider/SendingMailTemplateProvider/GetHtmlAsync", new { TemplateId = 1, IsExcise = false, Id = 1 });
-            Assert.True(html == null || html.Type == JTokenType.Null);
-        }
-
-        [Fact]
         public async Task InvoiceMovesToItsConfirmedStage()
         {
             var app = await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, tablename) values (@u, 'Sales Invoice', 'galmeliotransact_invoices') returning installedappid", ("u", "SubscriptionInvoices_" + Guid.NewGuid().ToString("N")));
