@@ -127,7 +127,7 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_tcscontacts (
     tcscontactid bigserial PRIMARY KEY, contactid bigint, companyid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_customerqualificationmatrix (
-    qualificationmatrixitemid bigserial PRIMARY KEY, customerqualificationmatrixid bigint, customersubtypeid bigint, customertypeid bigint, leadid bigint,
+    customerqualificationmatrixid bigserial PRIMARY KEY, customersubtypeid bigint, customertypeid bigint, leadid bigint,
     description varchar(500), installedappid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Settings by name (of a record by refguid, or of the tenant), which the contact and company managers read.

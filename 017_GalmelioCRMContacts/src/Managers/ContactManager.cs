@@ -432,7 +432,7 @@ namespace Galmelio.CRM.Contacts.Managers
         public Task<ActionResponse> DeleteCustomerQualificationMatrixAsync(ActionRequest request, long CustomerQualificationMatrixId) =>
             _repository.DeleteAsync(request, new EntityOptions { TableName = "galmeliocrm_customerqualificationmatrix", PkColumn = "customerqualificationmatrixid", Id = CustomerQualificationMatrixId });
 
-        /// <summary>Adds a row (a customer sub type of a customer type) to the qualification matrix.</summary>
+        /// <summary>Adds a row (a customer sub type of a customer type) to the qualification matrix (id 0: a new row with a fresh key), or updates the row of its id.</summary>
         public Task<ActionResponse> SaveCustomerQualificationAsync(ActionRequest request, Requests.CustomerQualificationMatrix obj)
         {
             var values = new Dictionary<string, object>
@@ -440,7 +440,7 @@ namespace Galmelio.CRM.Contacts.Managers
                 ["customerqualificationmatrixid"] = obj.CustomerQualificationMatrixId, ["customersubtypeid"] = obj.CustomerSubTypeId,
                 ["customertypeid"] = obj.CustomerTypeId, ["leadid"] = obj.LeadId, ["description"] = obj.Description, ["installedappid"] = obj.InstalledappId
             };
-            return _repository.SaveAsync(request, new EntityOptions { TableName = "galmeliocrm_customerqualificationmatrix", PkColumn = "qualificationmatrixitemid", IsNewEntity = true, IsIdentity = true }, values);
+            return _repository.SaveAsync(request, new EntityOptions { TableName = "galmeliocrm_customerqualificationmatrix", PkColumn = "customerqualificationmatrixid", Id = obj.CustomerQualificationMatrixId, IsNewEntity = obj.CustomerQualificationMatrixId == 0, IsIdentity = true }, values);
         }
 
         /// <summary>The customer sub type (with its type).</summary>

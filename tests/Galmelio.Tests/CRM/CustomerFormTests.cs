@@ -235,6 +235,12 @@ namespace Galmelio.Tests.CRM
 
             Assert.Equal("Success", (string)result["Message"]);
             Assert.Equal("2:Retail,3:Bulk", await SqlAsync("select string_agg(customersubtypeid || ':' || description, ',' order by customersubtypeid) from galmeliocrm_customerqualificationmatrix where leadid = @l", ("l", lead)));
+            // each line a new row with a fresh key of its own, read by that key alone
+            var ids = ((string)await SqlAsync("select string_agg(customerqualificationmatrixid::text, ',' order by customersubtypeid) from galmeliocrm_customerqualificationmatrix where leadid = @l", ("l", lead))).Split(',');
+            Assert.True(long.Parse(ids[0]) > 0 && long.Parse(ids[1]) > 0 && ids[0] != ids[1], string.Join(",", ids));
+            var manager = Unibase.Dependency.DependencyConfig.Resolve<Galmelio.CRM.Contacts.Managers.IContactManager>();
+            var first = await manager.GetCustomerQualificationMatrixAsync(new Unibase.Platform.Data.SelectRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } }, long.Parse(ids[0]));
+            Assert.Equal("2", string.Join(",", first.Result.ConvertAll(row => row["customersubtypeid"].ToString())));
         }
 
         [Fact]
