@@ -25,7 +25,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_orderitems (
     stockjournaltype int DEFAULT 0, stockjournalmrpid bigint DEFAULT 0, isflexibleqty boolean DEFAULT false, orderitemindex int DEFAULT 0,
     confirmedqty numeric(18,4) DEFAULT 0, actualqty numeric(18,4) DEFAULT 0, pricetypeid int DEFAULT 0, reforderitemid bigint DEFAULT 0, refitemids varchar(500),
     reforderitemids varchar(500), alternateunitid bigint DEFAULT 0, defaultsize numeric(18,4) DEFAULT 0, installedappid bigint, conversionquantity numeric(18,4) DEFAULT 0,
-    categoryname varchar(200), itemtypeid int DEFAULT 0, isitemlock boolean DEFAULT false, isdeleted int DEFAULT 0, lcstatus int DEFAULT 0, purchaseindentitemid bigint DEFAULT 0,
+    categoryname varchar(200), itemtypeid int DEFAULT 0, isitemlock boolean DEFAULT false, lcstatus int DEFAULT 0, purchaseindentitemid bigint DEFAULT 0,
     latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100), ipaddress varchar(100), deviceid varchar(500),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Order settings of a line of business for its branches (BranchSetting; the OrderSettings and LobInventorySettings Infos unnest branchids,

@@ -1,9 +1,10 @@
 namespace Galmelio.Transact.Orders.Enums
 {
-    /// <summary>Life-cycle status of an order line: a line replaced by a later version is no longer valid.</summary>
+    /// <summary>Life-cycle status of an order line: a line replaced by a later version is no longer valid. Replaced is the
+    /// status deleteorderitem writes (3), which 009's readers leave out by the line's IsDeleted.</summary>
     public enum OrderLCStatus
     {
         VALID = 0,
-        Replaced = 1
+        Replaced = 3
     }
 }

@@ -654,7 +654,7 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task DeleteOrderItem_marks_the_line_deleted_and_refuses_an_unknown_line()
+        public async Task DeleteOrderItem_takes_the_line_out_of_the_order_reads_and_total_and_refuses_an_unknown_line()
         {
             var s = await NewSaleAsync();
             await SaveOrderFormAsync(s);
@@ -663,6 +663,10 @@ namespace Galmelio.Tests.Transact
             var deleted = await _host.PostAsync("/action/galmelio/transact/orders/deleteorderitem?orderitemid=" + gadget);
             Assert.Equal("Item Deleted Successfully", (string)deleted["Message"]);
             Assert.Equal("3:3", (string)await SqlAsync("select orderitemstatusid || ':' || statusid from galmeliotransact_orderitems where orderitemid = @l", ("l", gadget)));
+            // the deleted line leaves the order's reads and its total (the job's own refresh)
+            var lines = (JArray)(await _host.GetAsync("/select/galmelio/transact/orders/getorderitems?orderid=" + s.Order))["Result"];
+            Assert.Equal(new[] { s.Widget }, lines.Select(l => (long)l["ItemId"]));
+            Assert.Equal(200m, Convert.ToDecimal(await SqlAsync("select totalamount from galmeliotransact_orders where orderid = @o", ("o", s.Order))));
             Assert.Equal("OrderItem not found.", (string)(await _host.PostAsync("/action/galmelio/transact/orders/deleteorderitem?orderitemid=-1", ok: false))["Message"]);
         }
 

@@ -286,6 +286,7 @@ namespace Galmelio.Transact.Orders.Infos
                   $"i.description as itemdescription",
                   $"i.subscriptionitemtype",
                   $"oi.statusid as orderitemstatusid",
+                  $"oi.statusid as isdeleted", // 3 once deleteorderitem removed the line: 009's readers leave those out
                   $"i.imageurl as itemimage",
                   $"p.ismultipleuoms",
                   $"oi.conversionquantity",
