@@ -314,9 +314,8 @@ namespace Galmelio.Transact.Orders.Managers
 
             var parameters = new List<Parameter>();
             var wr = Exp.Eq(Order.Property.OrgContactId.ToString(), spocInfo.OrgContactId);
-            // Orders are sorted by OrderDate and limited to one row, so the flag passed to OrderBy
-            // decides whether the latest or the earliest order is returned.
-            var sql = new Select("GalmelioTransact_Orders").AllColumns().Where(wr).OrderBy("OrderDate", true).SetMaxResults(1);
+            // Orders are sorted by OrderDate, latest first, and limited to one row: the last order.
+            var sql = new Select("GalmelioTransact_Orders").AllColumns().Where(wr).OrderBy("OrderDate", false).SetMaxResults(1);
             parameters.Add(new Parameter("@OrgContactId", spocInfo.OrgContactId));
             var orderInfo = await GetDataTableAsync(sRequest, sql, parameters);
             Order model = new Order();

@@ -610,8 +610,13 @@ namespace Galmelio.Tests.Transact
             // The customer's default contact (a user of its organization).
             await SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, tenantid, statusid) values (@oc, @o, 1, 1)", ("oc", s.OrgContact), ("o", s.Org));
             await SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1) on conflict do nothing", ("u", s.OrgContact), ("g", "oc-" + s.No));
+            // two orders of the contact: 2024-06-01 and, saved after it, 2024-05-01; the last is the June one
+            await SqlAsync("update galmeliotransact_orders set orderdate = '2024-06-01' where orderid = @o", ("o", s.Order));
+            await SqlAsync("insert into galmeliotransact_orders (orderno, ordertypeid, organizationid, orgcontactid, orderdate, tenantid, statusid) values (@no, 1, @o, @oc, '2024-05-01', 1, 1)",
+                ("no", s.No + "-MAY"), ("o", s.Org), ("oc", s.OrgContact));
             var last = await _host.GetAsync("/select/galmelio/transact/orders/getlastorder?contactid=" + s.Org);
             Assert.Equal(s.No, (string)last["Result"]["OrderNo"]);
+            Assert.Equal(new DateTime(2024, 6, 1), (DateTime)last["Result"]["OrderDate"]);
 
             long salesApp = await IdAsync("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
             await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Confirmed', 2, @s, 1, 1 " +
