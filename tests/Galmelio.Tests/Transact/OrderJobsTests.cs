@@ -610,8 +610,13 @@ namespace Galmelio.Tests.Transact
             // The customer's default contact (a user of its organization).
             await SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, tenantid, statusid) values (@oc, @o, 1, 1)", ("oc", s.OrgContact), ("o", s.Org));
             await SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1) on conflict do nothing", ("u", s.OrgContact), ("g", "oc-" + s.No));
+            // two orders of the contact: 2024-06-01 and, saved after it, 2024-05-01; the last is the June one
+            await SqlAsync("update galmeliotransact_orders set orderdate = '2024-06-01' where orderid = @o", ("o", s.Order));
+            await SqlAsync("insert into galmeliotransact_orders (orderno, ordertypeid, organizationid, orgcontactid, orderdate, tenantid, statusid) values (@no, 1, @o, @oc, '2024-05-01', 1, 1)",
+                ("no", s.No + "-MAY"), ("o", s.Org), ("oc", s.OrgContact));
             var last = await _host.GetAsync("/select/galmelio/transact/orders/getlastorder?contactid=" + s.Org);
             Assert.Equal(s.No, (string)last["Result"]["OrderNo"]);
+            Assert.Equal(new DateTime(2024, 6, 1), (DateTime)last["Result"]["OrderDate"]);
 
             long salesApp = await IdAsync("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
             await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Confirmed', 2, @s, 1, 1 " +
@@ -654,7 +659,7 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task DeleteOrderItem_marks_the_line_deleted_and_refuses_an_unknown_line()
+        public async Task DeleteOrderItem_takes_the_line_out_of_the_order_reads_and_total_and_refuses_an_unknown_line()
         {
             var s = await NewSaleAsync();
             await SaveOrderFormAsync(s);
@@ -663,6 +668,10 @@ namespace Galmelio.Tests.Transact
             var deleted = await _host.PostAsync("/action/galmelio/transact/orders/deleteorderitem?orderitemid=" + gadget);
             Assert.Equal("Item Deleted Successfully", (string)deleted["Message"]);
             Assert.Equal("3:3", (string)await SqlAsync("select orderitemstatusid || ':' || statusid from galmeliotransact_orderitems where orderitemid = @l", ("l", gadget)));
+            // the deleted line leaves the order's reads and its total (the job's own refresh)
+            var lines = (JArray)(await _host.GetAsync("/select/galmelio/transact/orders/getorderitems?orderid=" + s.Order))["Result"];
+            Assert.Equal(new[] { s.Widget }, lines.Select(l => (long)l["ItemId"]));
+            Assert.Equal(200m, Convert.ToDecimal(await SqlAsync("select totalamount from galmeliotransact_orders where orderid = @o", ("o", s.Order))));
             Assert.Equal("OrderItem not found.", (string)(await _host.PostAsync("/action/galmelio/transact/orders/deleteorderitem?orderitemid=-1", ok: false))["Message"]);
         }
 
