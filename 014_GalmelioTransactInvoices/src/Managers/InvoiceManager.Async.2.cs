@@ -397,7 +397,7 @@ partial class InvoiceManager
             if (serSettings.Result.Count == 0) // Setting For Default Record Screens
             {
                 var Settings = await seriesManager.GetSeriesByInstallAppIdAsync(srequest, InstalledAppInfo.Result.InstalledAppId);
-                if (Settings.Result.Count > 0)
+                if (Settings.Result != null)
                 {
                     obj.SeriesId = Settings.Result[0].SeriesId;
                 }

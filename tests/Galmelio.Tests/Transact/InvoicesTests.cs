@@ -397,16 +397,40 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task CustomerTurnover_tells_whether_the_customer_has_a_PAN_and_the_tenant_declared_TCS()
+        public async Task CustomerTurnover_sums_the_customers_approved_sales_of_the_users_financial_year_and_tells_whether_it_has_a_PAN_and_the_tenant_declared_TCS()
         {
+            // Three approved sales of the organization at a branch (its billing address): 1000 + 180 tax, 500 + 90 tax, and one of the year before.
             var invoice = await InvoiceAsync();
+            var half = await InvoiceAsync();
+            var before = await InvoiceAsync();
+            long branch = NewId();
+            await SqlAsync("insert into galmeliocrm_branches (branchid, branchname, tenantid) values (@b, 'Chennai', 1)", ("b", branch));
+            await SqlAsync("update galmeliotransact_invoices set branchid = @b, organizationid = @o, billtoaddressid = (select billtoaddressid from galmeliotransact_invoices where invoiceid = @i) where invoiceid in (@i, @h, @e)",
+                ("b", branch), ("o", invoice.Org), ("i", invoice.Id), ("h", half.Id), ("e", before.Id));
+            await SqlAsync("update galmeliotransact_journalitems set rowtotal = 500 where journalitemid = @l", ("l", half.ItemLine));
+            await SqlAsync("update galmeliotransact_journals set journaldate = '2023-05-01' where journalid = @e", ("e", before.Id));
+            // The user's financial year is 2024-25 (the platform's users row names it).
+            long year = await IdAsync("insert into unibase_partitions (partitionname, fromdate, todate, tenantid) values ('2024-25', '2024-04-01', '2025-03-31', 1) returning partitionid");
+            long lastYear = await IdAsync("insert into unibase_partitions (partitionname, fromdate, todate, tenantid) values ('2023-24', '2023-04-01', '2024-03-31', 1) returning partitionid");
+            long user = NewId();
+            await SqlAsync("insert into unibasecmn_users (userid, unibaseid, defaultpartitionid, tenantid) values (@u, @g, @p, 1)", ("u", user), ("g", "u" + user), ("p", year));
             string path = $"/select/galmelio/transact/invoices/getcustomerturnover?organizationid={invoice.Org}&excludeinvoiceid=0&invoicedate=2024-05-01&applytype=1";
-            Assert.False((bool)(await _host.GetAsync(path))["Result"]["PanAvailable"]);
-            await SqlAsync("insert into galmeliotransact_contactdetails (contactid, panno) values (@o, 'ABCDE1234F')", ("o", invoice.Org));
-            await SqlAsync("insert into galmeliotransact_tcsdeclaration (declared, userid, partitionid) select true, 7, 0 where not exists (select 1 from galmeliotransact_tcsdeclaration where partitionid = 0)");
-            var turnover = (await _host.GetAsync(path))["Result"];
+
+            var turnover = (await _host.GetAsync(path, user))["Result"];
+            Assert.False((bool)turnover["PanAvailable"]);
+            Assert.Equal(1770m, (decimal)turnover["TurnOver"]);
+
+            await SqlAsync("insert into galmeliotransact_contactdetails (contactid, panno) values (@o, @p)", ("o", invoice.Org), ("p", "P" + Guid.NewGuid().ToString("N").Substring(0, 9)));
+            await SqlAsync("insert into galmeliotransact_tcsdeclaration (declared, userid, partitionid) values (true, @u, @p)", ("u", user), ("p", year));
+            turnover = (await _host.GetAsync(path, user))["Result"];
             Assert.True((bool)turnover["PanAvailable"]);
             Assert.True((bool)turnover["EnableTenantTcs"]);
+            Assert.Equal(1770m, (decimal)turnover["TurnOver"]);
+
+            // The user changes to the year before: the identity made again carries it, and the turnover is that year's.
+            var changed = await _host.PostAsync($"/action/galmelio/crm/companies/changebranch?branchid={branch}&partitionid={lastYear}", user: user);
+            Assert.Equal(lastYear, (long)changed["Result"]["Settings"]["partitionid"]);
+            Assert.Equal(1180m, (decimal)(await _host.GetAsync(path, user))["Result"]["TurnOver"]);
         }
 
         [Fact]

@@ -131,6 +131,25 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetOrderItemsByOrderId_lists_the_lines_to_deliver_and_leaves_out_a_line_of_a_delivery_at_a_closed_stage()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+            string path = $"/select/galmelio/transact/orders/getorderitemsbyorderid?id={s.Order}&dctype=0&orderitemid=0&branchid={s.Branch}";
+
+            // Neither line has a delivery note yet (no stage of one to read): both are to deliver, all of their quantity.
+            var lines = (JArray)(await _host.GetAsync(path))["Result"];
+            Assert.Equal(new[] { "Gadget", "Widget" }, lines.Select(l => (string)l["ItemName"]));
+            Assert.Equal(new[] { 1m, 2m }, lines.Select(l => (decimal)l["PendingQty"]));
+
+            long widgetLine = await IdAsync("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
+            long closed = await StageAsync(3, "Closed");
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dctypeid, orderid, stageid, dcdate, tenantid) values (2, @o, @s, now(), 1) returning dcid", ("o", s.Order), ("s", closed));
+            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, orderitemid, out_quantity, tenantid) values (@d, @i, @l, 2, 1)", ("d", dc), ("i", s.Widget), ("l", widgetLine));
+            Assert.Equal("Gadget", (string)Assert.Single((JArray)(await _host.GetAsync(path))["Result"])["ItemName"]);
+        }
+
+        [Fact]
         public async Task GetOrder_reads_an_order_by_id_by_organization_and_by_the_order_it_refers_to()
         {
             var s = await NewSaleAsync();

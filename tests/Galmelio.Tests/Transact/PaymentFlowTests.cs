@@ -238,6 +238,21 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(5000m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", paid), ("l", own))));
             Assert.Equal(5000m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", received), ("l", refundable))));
             Assert.Equal(5000m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", received), ("l", own))));
+
+            // The EMD of an organization without a ledger, with no "Sundry Creditors" group and no series of the ledger-groups app:
+            // the group is made, the organization's ledger in it, and the EMD posted to that ledger.
+            await SqlAsync("update galmeliotransact_ledgergroups set groupname = 'Sundry Creditors (earlier)' where groupname = 'Sundry Creditors'");
+            long groupsApp = await AppAsync("Galmelio_Extension_Transact_LedgerGroups_App_LedgerGroups", "galmeliotransact_ledgergroups");
+            await SqlAsync("update unibase_series set installedappid = null where installedappid = @a", ("a", groupsApp));
+            org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Delta Infra', 1, 1) returning contactid");
+            tender = await IdAsync("insert into galmeliocrm_tenders (tendername, organizationid, emdamount, tenantid) values ('Port road', @o, 3000, 1) returning tenderid", ("o", org));
+
+            long delta = await PostAsync(typeof(Galmelio.CRM.Contacts.ActionProviders.TendersPaymentActionProvider), 3000);
+
+            long creditors = await IdAsync("select ledgergroupid from galmeliotransact_ledgergroups where groupname = 'Sundry Creditors'");
+            long deltaLedger = await IdAsync("select ledgerid from galmeliotransact_ledgers where contactid = @o and ledgername = 'Delta Infra' and shortcode = 'RCR' and ledgergroupid = @g", ("o", org), ("g", creditors));
+            Assert.Equal(3000m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", delta), ("l", refundable))));
+            Assert.Equal(3000m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", delta), ("l", deltaLedger))));
         }
 
         [Fact]

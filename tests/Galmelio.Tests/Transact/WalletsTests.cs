@@ -38,6 +38,12 @@ namespace Galmelio.Tests.Transact
             var row = result["Result"]["_rows"].Single();
             Assert.Equal(request, (long)row["Id"]);
             Assert.Equal(new[] { request.ToString(), "PR-1", "Ravi Kumar", "Approved", stage.ToString(), "250.00" }, row["Cells"].Select(c => (string)c).Take(6).ToArray());
+
+            // A page of two of the stage's three requests: its total is of all three.
+            await SqlAsync("insert into galmeliotransact_payoutrequest (contactid, stageid, code, redeemvalue, createddate, tenantid, statusid) values (@c, @s, 'PR-2', 300, now(), 1, 1), (@c, @s, 'PR-3', 120, now(), 1, 1)", ("c", contact), ("s", stage));
+            var page = await _host.PostAsync($"/select/galmelio/transact/wallets/getpayoutrequestsubmissionstagewisedata?stageid={stage}&page=1&rows=2");
+            Assert.Equal(2, page["Result"]["_rows"].Count());
+            Assert.Equal(3, (int)page["Result"]["_totalRecords"]);
         }
     }
 }

@@ -85,6 +85,8 @@ namespace Unibase.Data.Expressions
 
         public static Exp operator &(Exp a, Exp b) => a == null ? b : b == null ? a : new Exp(s => "(" + a.ToSql(s) + " AND " + b.ToSql(s) + ")");
         public static Exp operator |(Exp a, Exp b) => a == null ? b : b == null ? a : new Exp(s => "(" + a.ToSql(s) + " OR " + b.ToSql(s) + ")");
-        public static Exp operator !(Exp a) => a == null ? null : new Exp(s => "NOT (" + a.ToSql(s) + ")");
+        /// <summary>The condition does not hold: a row where it is unknown (its column NULL) is kept, as the code means
+        /// a negation (leave out the deleted or cancelled rows).</summary>
+        public static Exp operator !(Exp a) => a == null ? null : new Exp(s => "(" + a.ToSql(s) + ") IS NOT TRUE");
     }
 }

@@ -86,6 +86,19 @@ namespace Unibase.Platform.Data
                 "SELECT 1 FROM unibasepermissions_userroles ur INNER JOIN unibasepermissions_roles r ON r.roleid = ur.roleid " +
                 "WHERE ur.userid = @userid AND ur.tenantid = @tenantid AND coalesce(ur.statusid, 1) = 1 AND r.isadminrole LIMIT 1", parameters).GetAwaiter().GetResult();
             identity.IsAdmin = admin != null && !(admin is DBNull);
+            AddPartitionSettings(identity);
+        }
+
+        /// <summary>The user's financial year (unibasecmn_users.defaultpartitionid, which 011's changebranch writes) and its
+        /// dates (unibase_partitions), as the settings partitionid, partitionfromdate and partitiontodate.</summary>
+        internal static void AddPartitionSettings(AppIdentity identity)
+        {
+            var partition = Unibase.Data.Db.TableAsync(null, "SELECT p.partitionid, p.fromdate, p.todate FROM unibasecmn_users u INNER JOIN unibase_partitions p ON p.partitionid = u.defaultpartitionid WHERE u.userid = @userid",
+                new List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("userid", identity.UserId) }).GetAwaiter().GetResult();
+            if (partition.Rows.Count == 0) return;
+            identity.AddSetting("partitionid", Convert.ToInt64(partition.Rows[0]["partitionid"]));
+            identity.AddSetting("partitionfromdate", partition.Rows[0]["fromdate"]);
+            identity.AddSetting("partitiontodate", partition.Rows[0]["todate"]);
         }
 
         /// <summary>Runs the OnIdentityCreated handlers for an identity built again (same session).</summary>

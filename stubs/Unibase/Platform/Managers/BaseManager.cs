@@ -83,7 +83,8 @@ namespace Unibase.Platform.Managers
 
         public ConnectionInfo GetConnection(BaseRequest request) => request.Connection;
 
-        private static async Task<(string Sql, List<Parameter> Parameters)> InfoQuery<T>(SelectRequest request, bool single) where T : new()
+        /// <summary>The read's SQL and parameters; for a paged read also the count of the rows its filter keeps (else null).</summary>
+        private static async Task<(string Sql, List<Parameter> Parameters, string CountSql, List<Parameter> CountParameters)> InfoQuery<T>(SelectRequest request, bool single) where T : new()
         {
             var columns = await Db.ColumnsAsync(request.Connection);
             var info = new T();
@@ -91,7 +92,11 @@ namespace Unibase.Platform.Managers
             var query = info is BaseInfo bi ? bi.GetQuery(request) : new Select(((IInfo)info).__TableName).AllColumns();
             var sort = request.Sort != null && request.Sort.Count > 0 ? request.Sort : (info as IInfo)?.GetDefaultSort();
             var sql = single ? query.ToSql(b, request.Filter(), sort, 1, 0, columns) : query.ToSql(b, request.Filter(), sort, request.Rows, request.Offset, columns);
-            return (sql, b.Parameters);
+            if (single || request.Rows <= 0) return (sql, b.Parameters, null, null);
+            // The same read with every row in one page (the query's own limit left out, as on a page).
+            var cb = new SqlBuilder();
+            var count = "SELECT count(*) FROM (" + query.ToSql(cb, request.Filter(), sort, int.MaxValue, 0, columns) + ") AS paged";
+            return (sql, b.Parameters, count, cb.Parameters);
         }
 
         /// <summary>Inserts the Info attached to the request (ActionRequest.AddEntity) as a new row of its
@@ -128,7 +133,7 @@ namespace Unibase.Platform.Managers
 
         public async Task<SelectResponse<T>> GetSingleAsync<T>(SelectRequest request) where T : new()
         {
-            var (sql, parameters) = await InfoQuery<T>(request, true);
+            var (sql, parameters, _, _) = await InfoQuery<T>(request, true);
             // A read takes the request's filter and sort: callers set them before each read and go on with the
             // same request (TargetManager's grids read cell after cell through one request; 017 savebillinginfo
             // reads an organization sorted by city, then an employee).
@@ -157,11 +162,13 @@ namespace Unibase.Platform.Managers
 
         public async Task<SelectResponse<List<T>>> GetListAsync<T>(SelectRequest request) where T : new()
         {
-            var (sql, parameters) = await InfoQuery<T>(request, false);
+            var (sql, parameters, countSql, countParameters) = await InfoQuery<T>(request, false);
             request.Filter(null); // as in GetSingleAsync
             request.SortBy(null);
             var list = RowMapper.MapAll<T>(await Db.TableAsync(request.Connection, sql, parameters));
-            return new SelectResponse<List<T>> { Result = list, TotalRecords = list.Count };
+            // A paged read's total is of every row its filter keeps.
+            var total = countSql == null ? list.Count : System.Convert.ToInt64(await Db.ScalarAsync(request.Connection, countSql, countParameters));
+            return new SelectResponse<List<T>> { Result = list, TotalRecords = total };
         }
 
         public SelectResponse<List<T>> GetList<T>(SelectRequest request) where T : new() =>
@@ -202,6 +209,7 @@ namespace Unibase.Platform.Managers
             var filter = request.Filter();
             request.Filter(null); // as in GetSingleAsync
             var sort = request.Sort;
+            string countSql = null;
             if (filter != null || (sort != null && sort.Count > 0) || request.Rows > 0)
             {
                 var b = new SqlBuilder();
@@ -209,14 +217,17 @@ namespace Unibase.Platform.Managers
                 var seeded = b.Parameters.Count;
                 sql = "SELECT * FROM (" + sql + ") AS json";
                 if (filter != null) sql += " WHERE " + filter.ToSql(b);
+                parameters.AddRange(b.Parameters.Skip(seeded));
+                // A paged read's total is of every row its filter keeps.
+                if (request.Rows > 0) countSql = "SELECT count(*) FROM (" + sql + ") AS paged";
                 if (sort != null && sort.Count > 0) sql += " ORDER BY " + sort;
                 if (request.Rows > 0) sql += " LIMIT " + request.Rows + " OFFSET " + request.Offset;
-                parameters.AddRange(b.Parameters.Skip(seeded));
             }
             // The sort is the query's own (it names the query's columns): the request's next read sorts by its own.
             request.SortBy(null);
             var dt = await Db.TableAsync(request.Connection, sql, parameters);
-            return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : RowsJson(dt) }, TotalRecords = dt.Rows.Count };
+            var total = countSql == null ? dt.Rows.Count : System.Convert.ToInt64(await Db.ScalarAsync(request.Connection, countSql, parameters));
+            return new SelectResponse<Json> { Result = new Json { Data = dt.Rows.Count == 0 ? "" : RowsJson(dt) }, TotalRecords = total };
         }
 
         /// <summary>The rows as a JSON array of objects, a column a member; a date left empty is left out of its row,

@@ -56,8 +56,8 @@ namespace Unibase.Platform.Common.Managers
                 TotalRecords = 1
             };
         }
-        /// <summary>Builds the session's identity again (as at sign-in, so OnIdentityCreated runs and
-        /// the settings are read anew), under the same session id; null for an unknown session.</summary>
+        /// <summary>Builds the session's identity again (as at sign-in, so the user's financial year is read anew and
+        /// OnIdentityCreated runs), under the same session id; null for an unknown session.</summary>
         public Task<AppIdentity> ReGenerateIdentityAsync(string sessionId)
         {
             var old = IdentityRegistry.GetIdentityBySessionId(sessionId);
@@ -67,6 +67,7 @@ namespace Unibase.Platform.Common.Managers
                 UserId = old.UserId, TenantId = old.TenantId, Name = old.Name, SessionId = old.SessionId,
                 IsAdmin = old.IsAdmin, SecDataEnabled = old.SecDataEnabled, Latd = old.Latd, LgId = old.LgId
             };
+            if (identity.UserId != 0) AppIdentity.AddPartitionSettings(identity);
             AppIdentity.Raise(identity);
             IdentityRegistry.Register(identity);
             return Task.FromResult(identity);

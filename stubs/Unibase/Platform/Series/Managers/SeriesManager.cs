@@ -103,8 +103,13 @@ namespace Unibase.Platform.Series.Managers
         public Task<SelectResponse<List<Infos.Series>>> GetSeriesbyAppkeyAsync(SelectRequest request, long appKeyId) =>
             GetListAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("appkeyid", appKeyId)));
 
-        public Task<SelectResponse<List<Infos.Series>>> GetSeriesByInstallAppIdAsync(SelectRequest request, long installedAppId) =>
-            GetListAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("installedappid", installedAppId)));
+        /// <summary>The series of the installed app; Result null when it has none, as its callers read it.</summary>
+        public async Task<SelectResponse<List<Infos.Series>>> GetSeriesByInstallAppIdAsync(SelectRequest request, long installedAppId)
+        {
+            var list = await GetListAsync<Infos.Series>(Where(request, Unibase.Data.Expressions.Exp.Eq("installedappid", installedAppId)));
+            if (list.Result.Count == 0) list.Result = null;
+            return list;
+        }
 
         /// <summary>The series the request's filter keeps, of the installed app the request is made in (of every app
         /// when none), whose name holds the term (all of them for an empty term), in the request's order.</summary>
