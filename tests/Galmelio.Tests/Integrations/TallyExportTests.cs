@@ -70,6 +70,11 @@ namespace Galmelio.Tests.Integrations
             var import = "<ENVELOPE><HEADER><TALLYREQUEST>Import</TALLYREQUEST></HEADER><BODY><DATA><TALLYMESSAGE>" + Ledger("Acme Traders", "Sundry Debtors")
                 + Ledger("HDFC Bank", "Bank Accounts") + Ledger("Steel Supplier", "Sundry Creditors") + "</TALLYMESSAGE></DATA></BODY></ENVELOPE>";
             (await _host.Services.PostAsync("/tally", new System.Net.Http.StringContent(import))).EnsureSuccessStatusCode();
+            // A customer and a supplier the program itself pushed (LedgerTallyProvider writes PARENT inside NAME.LIST).
+            var pushed = new[] { new { LedgerId = 1, LedgerName = "Nova Retail " + tag, GroupName = "Sundry Debtors", VersionGuid = "nova-" + tag },
+                new { LedgerId = 2, LedgerName = "Iron Works " + tag, GroupName = "Sundry Creditors", VersionGuid = "iron-" + tag } };
+            var push = await _host.PostAsync("/provider/LedgerTallyProvider/ExecuteRequestAsync", Body(Url, DateTime.Now, isXml: false, json: JArray.FromObject(pushed).ToString()));
+            Assert.Equal("Ledger Nova Retail " + tag + " Saved\nLedger Iron Works " + tag + " Saved", (string)push["Result"]);
             var body = JObject.FromObject(Body(Url, DateTime.Now, isXml: false));
             body["postData"] = "<ENVELOPE><HEADER><TALLYREQUEST>Export</TALLYREQUEST><TYPE>Collection</TYPE><ID>Ledger</ID></HEADER></ENVELOPE>";
 
@@ -79,6 +84,8 @@ namespace Galmelio.Tests.Integrations
             Assert.Contains(ledgers, l => (string)l["LedgerName"] == "Acme Traders " + tag && (string)l["LedgerGroupName"] == "Sundry Debtors");
             Assert.Contains(ledgers, l => (string)l["LedgerName"] == "Steel Supplier " + tag);
             Assert.DoesNotContain(ledgers, l => (string)l["LedgerName"] == "HDFC Bank " + tag);
+            Assert.Contains(ledgers, l => (string)l["LedgerName"] == "Nova Retail " + tag && (string)l["Guid"] == "nova-" + tag && (string)l["LedgerGroupName"] == "Sundry Debtors");
+            Assert.Contains(ledgers, l => (string)l["LedgerName"] == "Iron Works " + tag && (string)l["Guid"] == "iron-" + tag && (string)l["LedgerGroupName"] == "Sundry Creditors");
         }
 
         [Fact]
