@@ -116,6 +116,26 @@ namespace Galmelio.Tests.Paybacks
         }
 
         [Fact]
+        public async Task Coupon_request_form_takes_its_apps_active_stage_or_the_first_stage_when_none_is_active()
+        {
+            const string App = "Galmelio_Paybacks_Coupons_CouponRequests_App_CouponRequests";
+            var draft = await StageAsync(App, "Draft", 1, "Draft");
+            var request = await IdAsync("insert into galmeliopaybacks_couponrequests (requestno, stageid, tenantid) values ('CR', 0, 1) returning couponrequestid");
+            object Form(long stage) => new { defaultPKValue = request, requestObject = new { RequestObj = new { stageid = stage }, DocParameters = new[] { new { DocType = "galmeliopaybacks_couponrequests", PrimaryKeyColumn = "couponrequestid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { couponrequestid = request } } } } };
+
+            // No stage named Active yet: the app's first stage.
+            var first = await _host.PostAsync(NS + "CuponRequestActionProvider", Form(0));
+            Assert.Equal(draft, (long)first["Result"]["Obj"]["RequestObj"]["stageid"]);
+            Assert.Equal(draft, await IdAsync("select stageid from galmeliopaybacks_couponrequests where couponrequestid = @r", ("r", request)));
+
+            var active = await StageAsync(App, "Active", 2);
+            var result = await _host.PostAsync(NS + "CuponRequestActionProvider", Form(draft));
+            Assert.Equal("success", (string)result["Message"]);
+            Assert.Equal(active, (long)result["Result"]["Obj"]["RequestObj"]["stageid"]);
+            Assert.Equal(active, await IdAsync("select stageid from galmeliopaybacks_couponrequests where couponrequestid = @r", ("r", request)));
+        }
+
+        [Fact]
         public async Task Coupon_forms_activate_renumber_and_submit_coupons_and_only_an_unredeemed_coupon_is_scrapped()
         {
             var item = await ItemAsync();

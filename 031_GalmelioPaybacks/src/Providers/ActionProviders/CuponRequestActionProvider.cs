@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
-using Galmelio.CRM.Forms.Providers;
 using Galmelio.Paybacks.Managers;
 using Unibase.Platform.Apps.Managers;
 using Unibase.Platform.Data;

@@ -6,9 +6,10 @@ using Unibase.Platform.Managers;
 
 namespace Unibase.Platform.Forms.Providers
 {
-    /// <summary>Stand-in (Unibase platform): base of the form action providers, with a manager's data
-    /// access; a provider may give its name, key and action type by overriding.</summary>
-    public class BaseFormActionProvider : BaseManager
+    /// <summary>Stand-in (Unibase platform): base of the form action providers (itself one, so a provider
+    /// that derives from it alone is run as one), with a manager's data access; a provider may give its
+    /// name, key and action type by overriding.</summary>
+    public class BaseFormActionProvider : BaseManager, IFormActionProvider
     {
         /// <summary>The provider's class name, by which a form action row names it.</summary>
         public virtual string ControllerClass => GetType().FullName;
