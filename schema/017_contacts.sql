@@ -35,3 +35,8 @@ CREATE TABLE IF NOT EXISTS galmeliosm_hall (
 CREATE TABLE IF NOT EXISTS galmeliocrm_contactproducts (
     contactproductid bigserial PRIMARY KEY, generationid bigint, serialno varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The primary-contact mapping form's lines (MappingPrimaryContactPreActionProvider fills each line's subcontactid and primaryorgid;
+-- OrganizationManager.DeleteMappingContactAsync deletes one by its mappingcontactid).
+CREATE TABLE IF NOT EXISTS sprlcrm_mappingprimarycontacts (
+    mappingcontactid bigserial PRIMARY KEY, subcontactid bigint, primaryorgid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

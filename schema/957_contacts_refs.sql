@@ -32,3 +32,6 @@ ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS createdby bigint, 
 ALTER TABLE galmeliotransact_opportunities ADD COLUMN IF NOT EXISTS remoteid varchar(100);
 -- Whether an organization is locked by the system (OrganizationManager.UnLockOrganization clears it).
 ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS issystemlock boolean DEFAULT false;
+-- The employee in charge of an invoice and of an order (OrganizationManager.ChangeOrganizationManagerAsync hands them to the new manager).
+ALTER TABLE galmeliotransact_invoices ADD COLUMN IF NOT EXISTS inchargeid bigint;
+ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS inchargeid bigint;

@@ -95,7 +95,7 @@ namespace Galmelio.Transact.Inventory.Managers
         {
 
             Exp exp = request.Filter();
-            exp &= Exp.Eq(ItemReconcilation.Property.ReconcileId.ToString(), ReconcileId);
+            exp &= Exp.Eq(ItemReconcilation.Property.ItemRecId.ToString(), ReconcileId);
             request.Filter(exp);
 
             return await GetSingleAsync<ItemReconcilation>(request);

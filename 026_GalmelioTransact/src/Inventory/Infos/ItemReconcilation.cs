@@ -55,8 +55,7 @@ namespace Galmelio.Transact.Inventory.Infos
         {
             ItemRecId,
             VersionGuid,
-            RefNo,
-            ReconcileId // 021's ItemManager reads a reconciliation by it
+            RefNo
         }
     }
 

@@ -28,11 +28,11 @@ namespace Unibase.Platform.Membership.Managers
             return GetSingleAsync<User>(srequest);
         }
 
-        /// <summary>The user whose e-mail address or phone number is the given text.</summary>
+        /// <summary>The user of the request's tenant whose e-mail address or phone number is the given text.</summary>
         public Task<SelectResponse<User>> GetUserByPhoneorMailAsync(SelectRequest request, string phoneOrMail)
         {
             var srequest = SelectRequest.FromRequest(request);
-            srequest.Filter(Exp.EqCaseInSensitive("emailaddress", phoneOrMail) | Exp.Eq("phonenumber", phoneOrMail));
+            srequest.Filter((Exp.EqCaseInSensitive("emailaddress", phoneOrMail) | Exp.Eq("phonenumber", phoneOrMail)) & Exp.Eq("tenantid", request.Identity.TenantId));
             return GetSingleAsync<User>(srequest);
         }
 
