@@ -50,7 +50,7 @@ namespace Galmelio.Tests.CRM
             var organizations = (JArray)(await _host.GetAsync($"/select/galmelio/crm/organization/organizationautocompleteasync?term={token}&authtoken="))["Result"];
             var customers = (JArray)(await _host.GetAsync($"/select/galmelio/crm/organization/customerautocompleteasync?term={token}&authtoken="))["Result"];
 
-            Assert.Equal($"{closed}:Acme {token} Closed,{open}:Acme {token} Ltd", string.Join(",", found.Select(o => (string)o["Value"] + ":" + (string)o["Label"]).OrderBy(o => o)));
+            Assert.Equal(new[] { $"{closed}:Acme {token} Closed", $"{open}:Acme {token} Ltd" }.OrderBy(o => o), found.Select(o => (string)o["Value"] + ":" + (string)o["Label"]).OrderBy(o => o));
             Assert.Equal("Organization not found", (string)Assert.Single((JArray)none["Result"])["Label"]);
             Assert.Equal(new[] { closed, open }.OrderBy(o => o), organizations.Select(o => (long)o["Id"]).OrderBy(o => o));
             Assert.Equal(open, (long)Assert.Single(customers)["Id"]);
