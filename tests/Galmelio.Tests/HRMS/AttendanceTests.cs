@@ -251,5 +251,56 @@ namespace Galmelio.Tests.HRMS
             await _host.PostAsync("/form/Galmelio.HRMS.Providers.EmployeeShiftAssignActionProvider", new { requestObject = new { DocParameters = new object[0], RequestObj = new { employeeid = other, designationid = 0, branchid = 0 } } });
             Assert.Equal(otherShift, await IdAsync("select shiftid from galmeliohrms_employeeshifts where employeeid = @e", ("e", other)));
         }
+
+        private static Task<long> ShiftAsync(long stage, string branches, string departments = null) =>
+            IdAsync("insert into galmeliohrms_shifts (shiftname, stageid, branches, departments, fromtime, totime, tenantid) values ('Shift', @s, @b, @d, '2000-01-01 09:00', '2000-01-01 18:00', 1) returning shiftid",
+                ("s", stage), ("b", branches), ("d", departments));
+
+        [Fact]
+        public async Task ApplicableShiftsAreTheApprovedOnesOfTheEmployeesBranchOrDepartment_AndCheckInsThoseBetweenTheDatesNewestFirst()
+        {
+            long branch = NewId(), department = NewId();
+            var employee = await NewEmployeeAsync(branch);
+            var designation = await IdAsync("insert into galmeliocrm_designations (designationname, departmentid, tenantid) values ('Analyst', @d, 1) returning designationid", ("d", department));
+            await SqlAsync("update galmeliocrm_employees set designationid = @d where employeeid = @e", ("d", designation), ("e", employee));
+            var approved = await IdAsync("select stageid from galmeliocrm_employees where employeeid = @e", ("e", employee));
+            var byBranch = await ShiftAsync(approved, branch.ToString());
+            var byDepartment = await ShiftAsync(approved, null, department.ToString());
+            await ShiftAsync(await StageAsync(1, "Draft"), branch.ToString());
+            await ShiftAsync(approved, (branch + 1).ToString());
+            var shifts = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/attendence/getuserapplicableshifts?employeeid={employee}"))["Result"];
+            Assert.Equal(new[] { byBranch, byDepartment }, shifts.Select(shift => (long)shift["shiftid"]));
+
+            const string attendance = "insert into galmeliohrms_attendance (employeeid, checkin, checkout, ispresent, createddate, tenantid) values (@e, @i, @o, true, @c, 1) returning attendanceid";
+            var first = await IdAsync(attendance, ("e", employee), ("i", new DateTime(2026, 3, 2, 9, 10, 0)), ("o", new DateTime(2026, 3, 2, 18, 0, 0)), ("c", DateTime.Now.AddHours(-1)));
+            var last = await IdAsync(attendance, ("e", employee), ("i", new DateTime(2026, 3, 3, 9, 0, 0)), ("o", new DateTime(2026, 3, 3, 13, 0, 0)), ("c", DateTime.Now));
+            await IdAsync(attendance, ("e", employee), ("i", new DateTime(2026, 3, 6, 9, 0, 0)), ("o", new DateTime(2026, 3, 6, 18, 0, 0)), ("c", DateTime.Now));
+            var checkIns = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/attendence/getemployeecheckincheckoutdetails?employeeid={employee}&checkin=2026-03-01&checkout=2026-03-03"))["Result"];
+            Assert.Equal(new[] { last, first }, checkIns.Select(row => (long)row["AttendanceId"]));
+        }
+
+        [Fact]
+        public async Task DeletingAGroupsAttendeeOrAnEmployeesShiftRemovesThatRowOnly()
+        {
+            long branch = NewId(), designation = NewId();
+            var employees = new[] { await NewEmployeeAsync(branch), await NewEmployeeAsync(branch) };
+            foreach (var employee in employees)
+            {
+                await SqlAsync("update galmeliocrm_employees set designationid = @d where employeeid = @e", ("d", designation), ("e", employee));
+                await SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@e, @b, 1)", ("e", employee), ("b", branch));
+            }
+            var group = await IdAsync("insert into galmeliohrms_defaultattendgroups (groupname, designations, tenantid) values ('Field', @d, 1) returning attendgroupid", ("d", designation.ToString()));
+            await _host.PostAsync(Forms + "IncludedEmployeesActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_defaultattendgroups", Parameters = new { attendgroupid = group, designations = designation.ToString() } } }, RequestObj = new { designations = designation.ToString() } } });
+            var shift = await ShiftAsync(await IdAsync("select stageid from galmeliocrm_employees where employeeid = @e", ("e", employees[0])), branch.ToString());
+            await _host.PostAsync(Forms + "EmployeeShiftActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_shifts", Parameters = new { shiftid = shift, departments = "0", branches = branch.ToString(), applicablefor = 2 } } }, RequestObj = new { } } });
+
+            var attendee = await IdAsync("select attendeeid from galmeliohrms_defaultattendees where attendgroupid = @g and employeeid = @e", ("g", group), ("e", employees[0]));
+            await _host.PostAsync($"/action/galmelio/Hrms/presentbydefault/DeleteIncludedEmployees?id={attendee}");
+            var employeeShift = await IdAsync("select employeeshiftid from galmeliohrms_employeeshifts where shiftid = @s and employeeid = @e", ("s", shift), ("e", employees[0]));
+            await _host.PostAsync($"/action/galmelio/Hrms/shifts/deleteincludedemployeeshift?employeeshiftid={employeeShift}");
+
+            Assert.Equal(employees[1].ToString(), await SqlAsync("select string_agg(employeeid::text, ',') from galmeliohrms_defaultattendees where attendgroupid = @g", ("g", group)));
+            Assert.Equal(employees[1].ToString(), await SqlAsync("select string_agg(employeeid::text, ',') from galmeliohrms_employeeshifts where shiftid = @s", ("s", shift)));
+        }
     }
 }

@@ -801,6 +801,19 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task DeletePaymentTermItem_RemovesThatItemOfTheTermOnly()
+        {
+            var term = await IdAsync("insert into galmeliotransact_paymentterms (paymenttermname, tenantid) values ('Split 50/50', 1) returning paymenttermid");
+            var onOrder = await IdAsync("insert into galmeliotransact_paymenttermitems (paymenttermid, description, duerate, tenantid) values (@t, 'On order', 50, 1) returning paymenttermitemid", ("t", term));
+            var later = await IdAsync("insert into galmeliotransact_paymenttermitems (paymenttermid, description, duerate, tenantid) values (@t, 'At 60 days', 50, 1) returning paymenttermitemid", ("t", term));
+
+            var result = await _host.PostAsync($"/action/galmelio/transact/paymentterms/deletepaymenttermitem?id={later}");
+
+            Assert.Equal("Payment Term Item Deleted Successfully", (string)result["Message"]);
+            Assert.Equal(onOrder.ToString(), await SqlAsync("select string_agg(paymenttermitemid::text, ',') from galmeliotransact_paymenttermitems where paymenttermid = @t", ("t", term)));
+        }
+
+        [Fact]
         public async Task RefreshTermTypes_SeedsPercentFixedAndRemaining_AndGivesARenumberedTypeItsOwnIdBack()
         {
             await SqlAsync("delete from galmeliotransact_paymenttermtypes where termtypename = 'Remaining'");

@@ -724,5 +724,38 @@ namespace Galmelio.Tests.Transact
             var refused = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider", new { defaultPKValue = 0, requestObject = new { seriesid = -1, contactid = invoice.Org } }, ok: false);
             Assert.Equal("Series Name Does Not Exist", (string)refused["Message"]);
         }
+
+        [Fact]
+        public async Task ExportGstr1ReturnDetails_runs_each_defined_report_over_the_gstin_and_period_with_sales_and_purchase_b2b_apart()
+        {
+            // The GST reports are the platform's definitions (by unique name): here the summary and the B2B invoices, each over the invoices' journals.
+            const string invoices = "select j.journalno, j.totalamount, i.billfrom_gstno as fromgstno, t.journaltypename as type from galmeliotransact_invoices i " +
+                "join galmeliotransact_journals j on j.journalid = i.invoiceid join galmeliotransact_journaltypes t on t.journaltypeid = j.journaltypeid where j.journaldate between @fromdate::date and @todate::date";
+            foreach (var (name, query) in new[] { ("GSTSummaryReport", $"select fromgstno, count(*) as invoices, sum(totalamount) as total from ({invoices}) x group by fromgstno"), ("B2BInvoices_d", invoices) })
+                await SqlAsync("insert into unibase_reports (reportname, uniquename, query, statusid, tenantid) select @u, @u, @q, 1, 1 where not exists (select 1 from unibase_reports where uniquename = @u)",
+                    ("u", "Galmelio_Platform_Analytics_Reports_" + name), ("q", query));
+            string gstin = ("29" + Guid.NewGuid().ToString("N")).Substring(0, 15).ToUpperInvariant();
+            async Task<string> InvoiceAsync(string type, string date, string from, decimal total)
+            {
+                string no = type[0] + "I-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                long journalType = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename) values (@t) returning journaltypeid", ("t", type));
+                long id = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, journaltypeid, tenantid) values (@d::date, @n, @a, @t, 1) returning journalid", ("d", date), ("n", no), ("a", total), ("t", journalType));
+                await SqlAsync("insert into galmeliotransact_invoices (invoiceid, billfrom_gstno, tenantid) values (@i, @g, 1)", ("i", id), ("g", from));
+                return no;
+            }
+            string sale = await InvoiceAsync("Sales", "2026-11-05", gstin, 1180);
+            string purchase = await InvoiceAsync("Purchase", "2026-11-20", gstin, 2360);
+            await InvoiceAsync("Sales", "2026-10-31", gstin, 500); // before the period
+            await InvoiceAsync("Sales", "2026-11-05", gstin.Replace("29", "27"), 4000); // another GSTIN
+
+            var result = await _host.GetAsync($"/select/galmelio/transact/invoices/exportgstr1returndetails?gstno={gstin}&fromdate=2026-11-01&todate=2026-11-30");
+
+            var tables = result["Result"].Select(t => JArray.Parse((string)t)).ToList();
+            Assert.Equal(3, tables.Count); // the summary, the sales B2B and the purchase B2B
+            var summary = Assert.Single(tables[0]);
+            Assert.Equal((2L, 3540m), ((long)summary["invoices"], (decimal)summary["total"]));
+            Assert.Equal(sale, (string)Assert.Single(tables[1])["journalno"]);
+            Assert.Equal(purchase, (string)Assert.Single(tables[2])["journalno"]);
+        }
     }
 }

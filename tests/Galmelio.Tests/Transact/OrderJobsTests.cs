@@ -490,6 +490,33 @@ namespace Galmelio.Tests.Transact
         }
     
         [Fact]
+        public async Task GetTotals_sums_the_discounted_lines_with_the_taxes_of_each_item_tax_group_and_keeps_the_changed_cart_line()
+        {
+            var s = await NewSaleAsync();
+            await SqlAsync("insert into unibase_status (statusid) values (1) on conflict do nothing");
+            long agency = await IdAsync("insert into galmeliotransact_taxagencies (taxagencyname, tenantid) values ('GST', 1) returning taxagencyid");
+            long taxClass = await IdAsync("insert into galmeliotransact_taxclassifications (taxclassname, tenantid) values ('Goods', 1) returning taxclassid");
+            long code = await IdAsync("insert into galmeliotransact_taxcodes (taxcodename, agencyid, taxclassid, tenantid) values ('GST', @a, @c, 1) returning taxcodeid", ("a", agency), ("c", taxClass));
+            // Each item's tax group: two halves of 18% on the Widget, of 5% on the Gadget.
+            foreach (var (item, half) in new[] { (s.Widget, 9m), (s.Gadget, 2.5m) })
+            {
+                long group = await IdAsync("insert into galmeliotransact_taxgroups (taxgroupname, tenantid) values ('GST', 1) returning taxgroupid");
+                await SqlAsync("insert into galmeliotransact_taxes (taxgroupid, taxcodeid, ledgerid, amountpercent, statusid, tenantid) values (@g, @c, 11, @p, 1, 1), (@g, @c, 12, @p, 1, 1)", ("g", group), ("c", code), ("p", half));
+                await SqlAsync("update galmeliotransact_items set taxgroupid = @g where itemid = @i", ("g", group), ("i", item));
+            }
+            var widget = new { ItemId = s.Widget, Quantity = 4m, UnitPrice = 250m, DiscountPercent = 10m, DiscountValue = 0m };
+            var totals = (await _host.PostAsync("/action/galmelio/transact/orders/gettotals", new
+            {
+                BranchId = 1, IsCalculateTax = true, OrderTypeId = 1, ItemId = s.Widget, ContactId = s.Org, LobId = s.Lob, ModifiedItem = widget,
+                OrderItems = new[] { widget, new { ItemId = s.Gadget, Quantity = 2m, UnitPrice = 100m, DiscountPercent = 0m, DiscountValue = 5m } }
+            }))["Result"];
+            Assert.Equal(new[] { 1200m, 110m, 1090m, 171.5m, 1261.5m }, new[] { "GrossAmount", "TotalDiscount", "AssessableAmount", "TotalTax", "NetTotal" }.Select(k => (decimal)totals[k]));
+            Assert.Equal(new[] { 162m, 9.5m }, totals["OrderItems"].Select(l => (decimal)l["TaxTotal"])); // 18% of 900, 5% of 190
+            Assert.Equal("4.0000:250.0000:10.0000", await SqlAsync("select quantity || ':' || unitprice || ':' || discountpercent from galmeliotransact_cartitems where contactid = @c and lobid = @l and itemid = @i",
+                ("c", s.Org), ("l", s.Lob), ("i", s.Widget)));
+        }
+
+        [Fact]
         public async Task GetOrderItemQuantity_gives_each_line_ordered_and_nothing_delivered_before_any_challan()
         {
             var s = await NewSaleAsync();

@@ -137,6 +137,21 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("6,7", await SqlAsync("select concat_ws(',', paymenttermid, paymenttermruleid) from galmeliotransact_contactdefault where contactid = @c and lobid = 4", ("c", contact)));
         }
 
+        [Fact]
+        public async Task SavePriceCodeRuleDefaultContactExcludesContactsFromTheRuleAndPutsThemBackUnderIt()
+        {
+            long contact = NewId(), lob = NewId();
+            var rule = await IdAsync("insert into galmeliotransact_pricecoderules (pricecoderulename, pricecodeid, lobid, statusid, tenantid) values ('Gold codes', 41, @l, 1, 1) returning pricecoderuleid", ("l", lob));
+            const string save = "/action/galmelio/transact/automationrules/savepricecoderuledefaultcontact";
+            const string defaults = "select string_agg(concat_ws(':', lobid, pricecodeid, pricecoderuleid, ispricecodeexcluded::text), ',' order by contactdefaultid) from galmeliotransact_contactdefault where contactid = @c";
+            await _host.PostAsync(save, new { ContactId = contact, LobId = lob, PriceCodeId = 0, PriceCodeRuleId = 0 });
+            await _host.PostAsync(save, new { ContactIds = contact.ToString(), PriceCodeRuleId = rule, IsPriceCodeExcluded = true });
+            Assert.Equal($"{lob}:0:0:false,{lob}:41:{rule}:true", await SqlAsync(defaults, ("c", contact)));
+            var excluded = await IdAsync("select contactdefaultid from galmeliotransact_contactdefault where contactid = @c and ispricecodeexcluded", ("c", contact));
+            await _host.PostAsync(save, new { ContactIds = contact.ToString(), ContactDefaultId = excluded, PriceCodeRuleId = rule, IsPriceCodeAutomated = 1 });
+            Assert.Equal($"{lob}:41:{rule}:false", await SqlAsync(defaults, ("c", contact)));
+        }
+
         private static Task<long> NewCouponAsync() =>
             IdAsync("insert into galmeliotransact_coupons (couponname, statusid, tenantid) values (@n, 1, 1) returning couponid", ("n", "Coupon " + Guid.NewGuid()));
 
