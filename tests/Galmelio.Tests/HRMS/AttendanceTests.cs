@@ -268,8 +268,16 @@ namespace Galmelio.Tests.HRMS
             var byDepartment = await ShiftAsync(approved, null, department.ToString());
             await ShiftAsync(await StageAsync(1, "Draft"), branch.ToString());
             await ShiftAsync(approved, (branch + 1).ToString());
-            var shifts = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/attendence/getuserapplicableshifts?employeeid={employee}"))["Result"];
-            Assert.Equal(new[] { byBranch, byDepartment }, shifts.Select(shift => (long)shift["shiftid"]));
+            try
+            {
+                var shifts = (JArray)(await _host.GetAsync($"/select/galmelio/hrms/attendence/getuserapplicableshifts?employeeid={employee}"))["Result"];
+                Assert.Equal(new[] { byBranch, byDepartment }, shifts.Select(shift => (long)shift["shiftid"]));
+            }
+            finally
+            {
+                // A shift of a department applies to every employee without one (the code's match on ""): it goes before other tests onboard theirs.
+                await SqlAsync("delete from galmeliohrms_shifts where shiftid = @s", ("s", byDepartment));
+            }
 
             const string attendance = "insert into galmeliohrms_attendance (employeeid, checkin, checkout, ispresent, createddate, tenantid) values (@e, @i, @o, true, @c, 1) returning attendanceid";
             var first = await IdAsync(attendance, ("e", employee), ("i", new DateTime(2026, 3, 2, 9, 10, 0)), ("o", new DateTime(2026, 3, 2, 18, 0, 0)), ("c", DateTime.Now.AddHours(-1)));
