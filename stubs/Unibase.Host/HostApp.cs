@@ -122,6 +122,8 @@ namespace Unibase.Host
                     if (t.Name.EndsWith("Provider", StringComparison.OrdinalIgnoreCase) && t.GetInterfaces().Any(i => i.Namespace != null && i.Namespace.StartsWith("Unibase")))
                     {
                         Providers[t.Name] = t;
+                        // By its full name too, as a form action names its provider: two providers may share a short name.
+                        Providers[t.FullName] = t;
                         if (t.GetProperty("UniqueId") != null) Providers[UniqueId(t)] = t;
                     }
                 }
@@ -187,6 +189,17 @@ namespace Unibase.Host
             // there it is the files folder (GALMELIO_FILES), where the file helper keeps it.
             System.IO.Directory.CreateDirectory(Unibase.Core.Helpers.FileHelper.Root);
             try { if (!System.IO.Directory.Exists("/wwwroot")) System.IO.Directory.CreateSymbolicLink("/wwwroot", Unibase.Core.Helpers.FileHelper.Root); }
+            catch (System.IO.IOException) { }
+            catch (UnauthorizedAccessException) { }
+            // The code also finds the web root under the working folder ({current directory}/wwwroot, 016 EventsPost):
+            // there it is the same files folder (a link to it, made again when it leads elsewhere).
+            var local = System.IO.Path.Combine(AppContext.BaseDirectory, "wwwroot");
+            try
+            {
+                var target = new System.IO.DirectoryInfo(local).LinkTarget;
+                if (target != null && target != Unibase.Core.Helpers.FileHelper.Root) System.IO.File.Delete(local);
+                if (!System.IO.Directory.Exists(local)) System.IO.Directory.CreateSymbolicLink(local, Unibase.Core.Helpers.FileHelper.Root);
+            }
             catch (System.IO.IOException) { }
             catch (UnauthorizedAccessException) { }
             builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
@@ -357,7 +370,7 @@ namespace Unibase.Host
             }).ToList();
 
         /// <summary>A form save's action: body {"idValue", "defaultPKValue", "requestObject", "docParametersList",
-        /// "formKey", "parameters"}.</summary>
+        /// "formKey", "parameters"}; ?event=load runs the form's load step instead.</summary>
         private static async Task FormAction(HttpContext ctx)
         {
             if (!FormProviders.TryGetValue((string)ctx.Request.RouteValues["uniqueKey"], out var type)) { ctx.Response.StatusCode = 404; return; }
@@ -376,6 +389,14 @@ namespace Unibase.Host
                 }
             };
             var provider = (IFormActionProvider)Activator.CreateInstance(type, true);
+            // ?event=load runs the form's load step (as the form opens) in place of its save's action.
+            if (ctx.Request.Query["event"] == "load")
+            {
+                if (!(provider is BaseFormActionProvider form)) { ctx.Response.StatusCode = 404; return; }
+                await Write(ctx, await form.LoadAsync(new FormActionProvider { IdValue = obj.IdValue, RequestObject = obj.RequestObject, DocParametersList = obj.DocParametersList, DefaultPKValue = obj.DefaultPKValue },
+                    new ActionRequest { Identity = Identity(ctx) }));
+                return;
+            }
             // The save's parameters (posted, else the form's values) with the key of the form saved.
             IDictionary<string, object> saved = Get("parameters") is JObject parameters ? (ExpandoObject)Plain(parameters) : new ExpandoObject();
             if (!(Get("parameters") is JObject)) foreach (var v in (IDictionary<string, object>)obj.RequestObject) saved[v.Key] = v.Value;

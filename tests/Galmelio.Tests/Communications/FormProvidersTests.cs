@@ -57,11 +57,9 @@ namespace Galmelio.Tests.Communications
         [Fact]
         public async Task EventsPostRenamesTheGuestsPhotoAfterTheGuest()
         {
-            // The host's own web root (wwwroot under its working folder), in a folder of this test's own.
+            // The photo stored as the program stores an upload (the platform's file helper), in a folder of this test's own.
             var name = Guid.NewGuid().ToString("N");
-            var folder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "_files", "1", name);
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "meera.jpg"), "photo");
+            await Unibase.Dependency.DependencyConfig.Resolve<Unibase.Core.Helpers.IFileHelper>().SaveFileAsync(new Unibase.Core.Helpers.Files.Requests.File { FilePath = "_files/1/" + name + "/meera.jpg", ByteData = Encoding.UTF8.GetBytes(name) }, 1);
             var url = "~/_files/1/" + name + "/meera.jpg";
             var guest = await IdAsync("insert into galmeliocommunications_guests (guestname, photourl, tenantid) values ('Meera', @u, 1) returning guestid", ("u", url));
 
@@ -73,7 +71,7 @@ namespace Galmelio.Tests.Communications
 
             Assert.Equal("Image Saved Successfully.", (string)result["Message"]);
             Assert.Equal("~/_files/1/" + name + "/" + guest + ".jpg", await SqlAsync("select photourl from galmeliocommunications_guests where guestid = @g", ("g", guest)));
-            Assert.True(File.Exists(Path.Combine(folder, guest + ".jpg")));
+            Assert.Equal(name, File.ReadAllText(Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", name, guest + ".jpg")));
         }
 
         [Fact]

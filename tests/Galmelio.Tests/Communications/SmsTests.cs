@@ -8,7 +8,7 @@ using static Galmelio.Tests.HostFixture;
 namespace Galmelio.Tests.Communications
 {
     /// <summary>016 SMS through the host: sending to several contacts, the senders and providers, the SMS of a rule
-    /// action and the SMS data list.</summary>
+    /// action, the SMS data list and the SMS detail widget.</summary>
     [Collection("host")]
     public class SmsTests
     {
@@ -76,6 +76,16 @@ namespace Galmelio.Tests.Communications
             var result = await _host.GetAsync($"/select/galmelio/communications/sms/getsmsbyexecutedactionid?executedactionid={action}");
 
             Assert.Equal(new[] { "Hello A", "Hello B" }, result["Result"].Select(r => (string)r["SmsBody"]).OrderBy(s => s));
+        }
+
+        [Fact]
+        public async Task SmsDetailWidgetShowsTheSmsBodyAlsoByItsFullClassName()
+        {
+            // Two widget classes share the short name SmsDetailWidgetProvider: the second is reached by its full name.
+            var properties = await _host.PostAsync("/provider/" + typeof(Galmelio.Communications.Providers.WidgetProviders.Sms.SmsDetailWidgetProvider).FullName + "/DetailWidgetProperties", new { });
+
+            Assert.Equal("Sms Body", (string)properties.Single()["Label"]);
+            Assert.Equal("{{SmsBody}}", (string)properties.Single()["Value"]);
         }
     }
 }

@@ -614,6 +614,30 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task ItemsPost_saves_an_item_of_each_tag_combination_of_the_product_numbered_by_the_items_series()
+        {
+            await AddFormAsync("Galmelio_Extension_Transact_Items_App_Items_CreateForm", "galmeliotransact_items", "itemid");
+            long app = await AppAsync("Galmelio_Extension_Transact_Items_App_Items", "galmeliotransact_items", "itemid");
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'Items', 'ITM-', 1, 3, @a, 1, 1 where not exists (select 1 from unibase_series where installedappid = @a)", ("a", app));
+            long product = await IdAsync("insert into galmeliotransact_products (productid, productname, tenantid) values (@p, 'Valve', 1) returning productid", ("p", NewId()));
+            long size = await IdAsync("insert into unibasecmn_tags (tagname, tenantid) values ('Size', 1) returning tagid");
+            long material = await IdAsync("insert into unibasecmn_tags (tagname, tenantid) values ('Material', 1) returning tagid");
+            foreach (var (name, root) in new[] { ("1in", size), ("2in", size), ("Brass", material) })
+                await SqlAsync("with t as (insert into unibasecmn_tags (tagname, parentid, parentrootid, tenantid) values (@n, @r, @r, 1) returning tagid) insert into unibasecmn_tagitems (tagid, refid, tenantid) select tagid, @p, 1 from t", ("p", product), ("n", name), ("r", root));
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Providers.Inventory.ActionProviders.Items", new
+            {
+                defaultPKValue = product,
+                requestObject = new { RequestObj = new { productname = "Valve", TagControl = "[]" } }
+            });
+
+            Assert.Equal("Success", (string)result["Message"]);
+            var items = (await SqlAsync("select string_agg(itemname || '|' || sku, ',' order by sku) from galmeliotransact_items where productid = @p", ("p", product))).ToString();
+            Assert.Equal("Valve - 1in - Brass|ITM-001,Valve - 2in - Brass|ITM-002", items);
+            Assert.Equal(4L, await IdAsync("select count(*) from unibasecmn_tagitems where refid in (select itemid from galmeliotransact_items where productid = @p)", ("p", product)));
+        }
+
+        [Fact]
         public async Task ItemHSNPre_saves_the_existing_HSN_of_the_code_under_its_tax_slab_and_gives_its_id_to_the_item()
         {
             await AddFormAsync("Galmelio_Extension_Transact_HSN_App_HSN_CreateForm", "galmeliotransact_hsns", "hsnid");

@@ -82,6 +82,42 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task VlogPaymentLoad_RefusesAChequeWithAnotherLineAndFillsANewChequeReceiptForTheUsersBranch()
+        {
+            var branch = NewId();
+            var user = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, statusid, tenantid) values ('Vlog Cashier', @b, 1, 1) returning contactid", ("b", branch));
+            var cheque = Galmelio.Transact.JournalTypes.ChequeReceipt.ToString();
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Cheque Receipt', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", cheque));
+            var type = await IdAsync("select journaltypeid from galmeliotransact_journaltypes where systemname = @s order by journaltypeid limit 1", ("s", cheque));
+            // The receipts app, with a stage of the kind a cheque receipt starts in (4).
+            const string receipts = "Galmelio_Extension_Transact_Receipts_App_Receipts";
+            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select @n, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", receipts));
+            long app = await IdAsync("select installedappid from unibase_installedapps where uniquename = @n order by installedappid limit 1", ("n", receipts));
+            await SqlAsync("insert into unibase_stages (stagename, installedappid, stagestatusid, stageindex, tenantid) select 'Received', @a, @s, -1000, 1 where not exists (select 1 from unibase_stages s join unibase_stagestatus t on t.stagestatusid = s.stagestatusid where s.installedappid = @a and t.refstatusid = 4)",
+                ("a", app), ("s", await StageStatusAsync(4)));
+            var ledgerType = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", ledgerType));
+            await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select '', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = '')", ("g", group));
+            const string line = "{\"PaymentModeId\":2,\"PaymentAmount\":100,\"ChequeNo\":\"0009\",\"LedgerId\":1}";
+            const string load = "/form/Galmelio.Transact.Payments.ActionProviders.VlogPaymentPreActionProvider?event=load";
+            object Form(string entries) => new
+            {
+                requestObject = new { stageid = 0, journalid = 0, journalno = "", paymenttypeid = 1, seriesid = 1, journaltypeid = 0, branchid = 0, chequeno = "", Wallets = "", Dues = "", PaymentEntries = entries }
+            };
+
+            var refused = await _host.PostAsync(load, Form("[" + line + ",{\"PaymentModeId\":1,\"PaymentAmount\":50}]"), user);
+            var loaded = await _host.PostAsync(load, Form("[" + line + "]"), user);
+
+            Assert.Equal("417", (string)refused["Code"]);
+            Assert.Equal("Multiple Payments are not allowed with Cheque", (string)refused["Message"]);
+            var form = loaded["Result"]["Obj"];
+            Assert.True((bool)form["isNew"]);
+            Assert.Equal(branch, (long)form["branchid"]);
+            Assert.Equal(type, (long)form["journaltypeid"]);
+            Assert.Equal("0009", (string)form["chequeno"]);
+        }
+
+        [Fact]
         public async Task VlogEntryPost_PostsTheAdjustmentItemsAsAVlogCreditedToTheOrganizationAndDebitedToTheBranchsLedger()
         {
             var org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Vlog Org', 1, 1) returning contactid");

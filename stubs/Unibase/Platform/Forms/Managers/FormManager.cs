@@ -75,7 +75,7 @@ namespace Unibase.Platform.Forms.Managers
                 // A field left empty ("") is no value for a column that holds no text (a number, a date), nor a 0 for a date.
                 if (names.TryGetValue(f.Key, out var type))
                     values[f.Key.ToLowerInvariant()] = (f.Value is string text && text.Length == 0 && type != "text" && !type.StartsWith("char"))
-                        || ((type == "date" || type.StartsWith("timestamp")) && (f.Value is int || f.Value is long) && Convert.ToInt64(f.Value) == 0) ? null : f.Value;
+                        || ((type == "date" || type.StartsWith("timestamp")) && (f.Value is int || f.Value is long) && Convert.ToInt64(f.Value) == 0) ? null : AsColumn(f.Value, type);
             }
             bool isNew = id == null || Convert.ToInt64(id) == 0;
             // A new document left without number takes its series' next code (the number column is the key's
@@ -93,7 +93,7 @@ namespace Unibase.Platform.Forms.Managers
                 // The parent row (the journal of an invoice) takes the fields that are its columns and its own number; its key is the document's.
                 var parentColumns = await ColumnsAsync(form.ParentTableName);
                 var parentValues = fields.Where(f => parentColumns.ContainsKey(f.Key) && !string.Equals(f.Key, form.ParentPkColumn, StringComparison.OrdinalIgnoreCase))
-                    .ToDictionary(f => f.Key.ToLowerInvariant(), f => values.TryGetValue(f.Key, out var v) ? v : f.Value is string text && text.Length == 0 ? null : f.Value);
+                    .ToDictionary(f => f.Key.ToLowerInvariant(), f => values.TryGetValue(f.Key, out var v) ? v : f.Value is string text && text.Length == 0 ? null : AsColumn(f.Value, parentColumns[f.Key]));
                 var parentNumber = form.ParentPkColumn.ToLowerInvariant()[..^2] + "no";
                 // A number posted as 0 is one left for the save to give (the invoice raised from an order posts journalno 0).
                 if (isNew && parentColumns.ContainsKey(parentNumber) && (parentValues.GetValueOrDefault(parentNumber)?.ToString() ?? "0") is "" or "0"
@@ -125,6 +125,14 @@ namespace Unibase.Platform.Forms.Managers
                 if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
             }
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
+
+            // A value the database takes into no column of another kind (a flag into a number column, 021 Items'
+            // packingtypeid false, or a number into a flag column) written as the column's type.
+            static object AsColumn(object value, string type)
+            {
+                var clr = type switch { "integer" => typeof(int), "smallint" => typeof(short), "bigint" => typeof(long), "numeric" => typeof(decimal), "double precision" => typeof(double), "real" => typeof(float), "boolean" => typeof(bool), _ => null };
+                return clr != null && (value is bool) != (clr == typeof(bool)) && (value is bool || value is int || value is long || value is short || value is decimal || value is double || value is float) ? Db.ConvertTo(value, clr) : value;
+            }
 
             // The columns of a table with their types (the document's and its parent's).
             async Task<Dictionary<string, string>> ColumnsAsync(string table)
