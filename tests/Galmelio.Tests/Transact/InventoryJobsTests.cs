@@ -634,7 +634,7 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Success", (string)result["Message"]);
             var items = (await SqlAsync("select string_agg(itemname || '|' || sku, ',' order by sku) from galmeliotransact_items where productid = @p", ("p", product))).ToString();
             Assert.Equal("Valve - 1in - Brass|ITM-001,Valve - 2in - Brass|ITM-002", items);
-            Assert.Equal(4L, await IdAsync("select count(*) from unibasecmn_tagitems where refid in (select itemid from galmeliotransact_items where productid = @p)", ("p", product)));
+            Assert.Equal(4L, await IdAsync("select count(*) from unibasecmn_tagitems i join unibasecmn_tags t on t.tagid = i.tagid where t.tagname in ('1in', '2in', 'Brass') and i.refid in (select itemid from galmeliotransact_items where productid = @p)", ("p", product)));
         }
 
         [Fact]
