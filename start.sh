@@ -15,6 +15,7 @@ fi
 export GALMELIO_INTEGRATIONS="${GALMELIO_INTEGRATIONS:-http://127.0.0.1:5090}"
 export GALMELIO_CONFERENCE="${GALMELIO_CONFERENCE:-$GALMELIO_INTEGRATIONS/conference}"
 export GALMELIO_MAPS="${GALMELIO_MAPS:-$GALMELIO_INTEGRATIONS}"
+export GALMELIO_HOST="${GALMELIO_HOST:-http://127.0.0.1:${GALMELIO_PORT:-5080}}"
 export GALMELIO_SERVICES_STORE="${GALMELIO_SERVICES_STORE:-/tmp/galmelio-services-$DBNAME.json}"
 dotnet build stubs/OutsideServices -v q -nologo
 dotnet build stubs/Unibase.Host -v q -nologo

@@ -6,8 +6,7 @@ namespace OutsideServices
 {
     /// <summary>Stand-in: the payment gateway (a billing service). It creates a payment order for the
     /// amount and currency asked, with its own payment link, and answers it unpaid: only a test's own
-    /// call (POST /payments/{order_id}/paid) marks an order paid. Subscription orders are created the
-    /// same way, their amount the sum of their items.</summary>
+    /// call (POST /payments/{order_id}/paid) marks an order paid.</summary>
     public static class PaymentGateway
     {
         public static JToken CreateOrder(JObject payload, string address)
@@ -16,16 +15,6 @@ namespace OutsideServices
             if (amount <= 0)
                 return new JObject { ["message"] = "order_amount must be more than zero", ["code"] = "order_amount_invalid" };
             return Create(amount, Json.Text(payload, "OrderCurrency") ?? "INR", address, payload);
-        }
-
-        public static JToken CreateSubscriptionOrder(JObject payload, string address)
-        {
-            var items = Json.Get(payload, "OrderItems");
-            if (items is JValue text && text.Type == JTokenType.String)
-                items = JToken.Parse((string)text);
-            var list = items as JArray ?? new JArray(items ?? new JObject());
-            var amount = list.Sum(i => Math.Max(1, Json.Number(i, "Quantity")) * (Json.Number(i, "Rate") + Json.Number(i, "Price") + Json.Number(i, "Amount")));
-            return Create(amount, "INR", address, payload);
         }
 
         /// <summary>The payments of an order (none yet: one not attempted); an unknown order is no answer (404).</summary>

@@ -12,7 +12,7 @@ namespace OutsideServices
     /// <summary>Stand-in: the outside services' replacements on one address of this machine (default
     /// http://127.0.0.1:5090): POST /{service code} for the integrator's services (the JSON payload as
     /// the body, the service's headers as headers), /conference for conference booking, /tally and
-    /// /busy for the accounting programs, GET /maps/api/geocode/json for the map service, GET /sms for the SMS gateway, POST /payments/{order_id}/paid, a test's own call that
+    /// /busy for the accounting programs, POST /subscription_createorder (a sales order made in the program, SalesOrders), GET /maps/api/geocode/json for the map service, GET /sms for the SMS gateway, POST /payments/{order_id}/paid, a test's own call that
     /// marks a payment order paid, and POST /gst/otp, the taxpayer's request for the tax portal's one-time code.</summary>
     public static class ServicesApp
     {
@@ -36,7 +36,6 @@ namespace OutsideServices
             ["items_stagechange"] = (p, c) => Items.StageChange(p),
             ["welviviapaymentgateway_createorder"] = (p, c) => PaymentGateway.CreateOrder(p, Address(c)),
             ["welviviapaymentgateway_getwelviviapaymentdetails"] = (p, c) => PaymentGateway.Details(p),
-            ["subscription_createorder"] = (p, c) => PaymentGateway.CreateSubscriptionOrder(p, Address(c)),
             ["facerecognization_register"] = (p, c) => FaceRecognition.Register(p),
             ["facerecognization_detect"] = (p, c) => FaceRecognition.Detect(p)
         };
@@ -71,6 +70,11 @@ namespace OutsideServices
             });
             app.MapGet("/sms/{id}", ctx => WriteFoundAsync(ctx, SmsGateway.Read((string)ctx.Request.RouteValues["id"]), "No such message"));
             app.MapPost("/payments/{orderId}/paid", ctx => WriteFoundAsync(ctx, PaymentGateway.MarkPaid((string)ctx.Request.RouteValues["orderId"]), "No such order"));
+            app.MapPost("/subscription_createorder", async ctx =>
+            {
+                var (status, body) = await SalesOrders.CreateAsync(await ReadJsonAsync(ctx), ctx.Request.Headers);
+                await WriteAsync(ctx, status, body);
+            });
             app.MapPost("/gst/otp", async ctx => await WriteAsync(ctx, 200, TaxPortal.IssueOtp(await ReadJsonAsync(ctx))));
             app.MapPost("/{serviceCode}", async ctx =>
             {

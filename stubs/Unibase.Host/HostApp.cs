@@ -209,6 +209,7 @@ namespace Unibase.Host
             app.MapMethods("/action/{package}/{app}/{module}/{method}", new[] { "POST" }, ctx => Call(ctx, Actions));
             app.MapMethods("/select/{package}/{app}/{module}/{method}", new[] { "GET", "POST" }, ctx => Call(ctx, Selects));
             app.MapPost("/form/{uniqueKey}", FormAction);
+            app.MapPost("/forms/{uniqueName}/save", FormSave);
             app.MapPost("/field/{uniqueKey}", FieldChange);
             app.MapPost("/scan/{uniqueKey}", ScanAction);
             app.MapPost("/provider/{name}/{method}", ProviderCall);
@@ -388,6 +389,25 @@ namespace Unibase.Host
                 var result = await OlderFormActions.ExecuteAsync(provider, request, obj) ?? ActionResponse<FormActionResponse>.CreateSuccessResponse(null, new FormActionResponse { Obj = obj.RequestObject, PkValue = obj.DefaultPKValue });
                 if (result.Status == ResponseStatus.Success && request.Session.InTransaction) await request.CommitTransactionAsync();
                 await Write(ctx, result);
+            }
+        }
+
+        /// <summary>The platform's save of a form, as an integration calls the platform back: the form of the unique name
+        /// saves the posted values (a new record when its key is 0 or missing) and runs its actions; the answer carries the
+        /// record's key as its Result, a refusal its message with status 417.</summary>
+        private static async Task FormSave(HttpContext ctx)
+        {
+            var request = new ActionRequest { Identity = Identity(ctx) };
+            var forms = DependencyConfig.Resolve<IFormManager>();
+            var form = await forms.GetFormAsync(SelectRequest.FromRequest(request), (string)ctx.Request.RouteValues["uniqueName"]);
+            if (form.Result == null) { ctx.Response.StatusCode = 404; return; }
+            var values = (ExpandoObject)Plain(JObject.Parse(await Body(ctx)));
+            using (var save = await request.BeginTransactionAsync())
+            {
+                var saved = await forms.SaveDynamicFormAsync(request, form.Result.FormId, values);
+                if (saved.Status == ResponseStatus.Success && request.Session.InTransaction) await request.CommitTransactionAsync();
+                if (saved.Status != ResponseStatus.Success) ctx.Response.StatusCode = 417;
+                await Write(ctx, saved);
             }
         }
 

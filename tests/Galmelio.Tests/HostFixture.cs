@@ -40,6 +40,8 @@ namespace Galmelio.Tests
             await _app.StartAsync();
             var address = _app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             Client = new HttpClient { BaseAddress = new Uri(address) };
+            // The host's address, where an outside service calls the program back (subscription_createorder).
+            Environment.SetEnvironmentVariable("GALMELIO_HOST", address);
             Client.DefaultRequestHeaders.Add("X-User-Id", "7");
             Client.DefaultRequestHeaders.Add("X-Tenant-Id", "1");
         }

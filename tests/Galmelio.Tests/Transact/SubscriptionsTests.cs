@@ -321,6 +321,57 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(company, (string)(await _host.GetAsync($"/select/{Route}gettryuserinfo?leadid={lead}"))["Result"]["OrganizationName"]);
         }
 
+        /// <summary>A subscriber of a plan item and its add-on (their order lines, 11800 and two of 1180), signed up through
+        /// savesubcriptionuserinfo with the type-1 setting and the registration form, and its gateway payment
+        /// (savesubscriptionPaymentgetwaydeatils); gives its order id and e-mail address.</summary>
+        private async Task<(string Order, string Mail)> SeedSubscriberAsync()
+        {
+            var (plan, addOn) = await SeedPlanAsync();
+            await SeedSettingsAsync();
+            await HostFixture.AddFormAsync("galmelio_crm_customer_userregistration_form_subscriptions", "galmeliocrm_contacts", "contactid");
+            var order = "ORD-" + Guid.NewGuid().ToString("N")[..12];
+            var mail = $"{order.ToLowerInvariant()}@tulsi.example";
+            var lines = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { ItemId = plan, Quantity = 1, Rate = 11800 }, new { ItemId = addOn, Quantity = 2, Rate = 1180 } });
+            await _host.PostAsync("/action/" + Route + "savesubcriptionuserinfo", new { UserName = "Rohit Shenoy", Email = mail, ContactNumber = Random.Shared.NextInt64(6_000_000_000, 9_999_999_999).ToString(), Organigationname = "Tulsi " + order, PlanId = plan, TenureId = 2, TenurePeriod = 12, TotalAmount = 14160, OrderId = order, OrderObject = lines, SubscriptionUserCount = 8 });
+            await _host.PostAsync("/action/" + Route + "savesubscriptionPaymentgetwaydeatils", new { OrderId = order, OrderToken = "tok", CFPaymentId = "cf_" + order, TotalAmount = 14160, PaymentStatus = "SUCCESS", PaymentMethod = "upi", DueDate = "2027-12-13" });
+            return (order, mail);
+        }
+
+        /// <summary>The steps a subscriber's background job logged (api name, status and message or answer), once it logged the named step (within twenty seconds).</summary>
+        private static async Task<string> StepsAsync(string order, string last)
+        {
+            string steps = null;
+            for (var i = 0; i < 100 && (steps == null || !steps.Contains(last)); i++, await Task.Delay(200))
+                steps = (string)await HostFixture.SqlAsync("select string_agg(apiname || ':' || statuscode || ':' || coalesce(exceptionmessage, responseobject), ' | ' order by dataapilogitemid) from unibase_dataapilogitems " +
+                    "where refid = (select subscriptionsuserid from galmeliotransact_subscriptionsuser where orderid = @o)", ("o", order));
+            return steps;
+        }
+
+        [Fact]
+        public async Task PaidSubscriptionSavesTheCustomerAndAsksTheProgramForItsSalesOrder()
+        {
+            var (order, _) = await SeedSubscriberAsync();
+            var answer = await _host.PostAsync($"/action/{Route}subcriptionsbackgroundprocessallapi?orderid={order}&duedate=2027-12-13&loginurl=https:-app.example-login");
+            Assert.Equal("You will get notification after Process Is done", (string)answer["Message"]);
+            var steps = await StepsAsync(order, "Sales Order:");
+            Assert.StartsWith("Customer:0:", steps);
+            Assert.Contains("Sales Order:2:Sales Order{\"message\":\"Please Assign Billing Address & Shipping Address\"}", steps);
+        }
+
+        [Fact]
+        public async Task TrialSubscriptionSavesTheCustomerFindsTheLeadAndAsksTheProgramForItsSalesOrder()
+        {
+            var (order, mail) = await SeedSubscriberAsync();
+            var leads = await HostFixture.AppAsync("TrialLeads_" + order, "galmeliocrm_leads");
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Converted', @s, 1, 1)", ("a", leads), ("s", await HostFixture.StageStatusAsync(3, "Converted")));
+            await HostFixture.SqlAsync("insert into galmeliocrm_leads (organizationname, email, installedappid, statusid, tenantid) values ('Tulsi', @m, @a, 1, 1)", ("m", mail), ("a", leads));
+            var answer = await _host.PostAsync($"/action/{Route}trynowsubscriptionsbackgroundprocessallapi?orderid={order}&duedate=2027-01-13&loginurl=x");
+            Assert.Equal("You will get notification after Process Is done", (string)answer["Message"]);
+            var steps = await StepsAsync(order, "Sales Order:");
+            Assert.StartsWith("Try Now Customer:0:", steps);
+            Assert.Contains("Sales Order:2:Try Now UserSales Order{\"message\":\"Please Assign Billing Address & Shipping Address\"}", steps);
+        }
+
         /// <summary>The mail that reached the local mailbox (GALMELIO_MAIL) for the recipient; null when none came within ten seconds.</summary>
         private static async Task<string> MailToAsync(string recipient)
         {
@@ -371,6 +422,12 @@ namespace Galmelio.Tests.Transact
                     ("t", Uri.EscapeDataString("Welcome {{userName}}, sign in as {{userId}}")), ("a", app));
                 Assert.Equal("Mail sent", (string)(await _host.PostAsync($"/action/{Route}sendemailandpasswordtoregisterformat?toemail={formatMail}&password=x&loginurl=https://app.example/login&username=Nisha"))["Message"]);
                 Assert.Contains("Welcome Nisha, sign in as " + formatMail, await MailToAsync(formatMail));
+
+                // The login mail of the same template: the user's name, the address as the login id (the url's "-" read as "//").
+                var loginMail = $"login{n}@greenleaf.example";
+                var sent = await _host.PostAsync($"/action/{Route}getmailbodyhtml?usermail={loginMail}&password=Qw{n}&url=https:-app.example-login&username=Meera%20Rao");
+                Assert.Equal("Mail sent", (string)sent["Message"]);
+                Assert.Contains("Welcome Meera Rao, sign in as " + loginMail, await MailToAsync(loginMail));
             }
             finally
             {
@@ -426,6 +483,42 @@ namespace Galmelio.Tests.Transact
             for (var i = 0; i < 50 && logged == null; i++, await Task.Delay(100))
                 logged = await HostFixture.SqlAsync("select apiname from unibase_dataapilogitems where refid = @s and apiname = 'Sales Order'", ("s", subscriber));
             Assert.Equal("Sales Order", logged);
+        }
+
+        [Fact]
+        public async Task SubscribersPlanOrderIsUpgradedAndMarkedPaid()
+        {
+            var order = "ORD-" + Guid.NewGuid().ToString("N")[..12];
+            var subscriber = await HostFixture.IdAsync("insert into galmeliotransact_subscriptionsuser (username, email, planid, tenureid, tenureperiod, totalamount, paymentstatus, tenantid) values ('Meera', @m, 11, 2, 12, 11800, false, 1) returning subscriptionsuserid",
+                ("m", order + "@coastal.example"));
+            var upgraded = await _host.PostAsync($"/action/{Route}upgradesubcriptionuserinfo", new { SubscriptionsUserId = subscriber, OrderObject = "{\"plan\":\"Pro\"}", OrderToken = "otk-77", OrderId = order, TenureId = 3, TenurePeriod = 24, PlanId = 12, TotalAmount = 26000, SubscriptionUserCount = 12 });
+            Assert.Equal("Subscription User Successfully", (string)upgraded["Message"]);
+            Assert.Equal("12|3|24|26000.00|12|otk-77|{\"plan\":\"Pro\"}|" + order + "|Meera", await HostFixture.SqlAsync("select concat_ws('|', planid, tenureid, tenureperiod, totalamount, subscriptionusercount, ordertoken, orderobject, orderid, username) from galmeliotransact_subscriptionsuser where subscriptionsuserid = @s", ("s", subscriber)));
+            // A subscriber not yet known is a new row of the order alone.
+            await _host.PostAsync($"/action/{Route}upgradesubcriptionuserinfo", new { SubscriptionsUserId = 0, OrderId = order + "-N", PlanId = 12, TotalAmount = 1200 });
+            Assert.Equal(1200m, Convert.ToDecimal(await HostFixture.SqlAsync("select totalamount from galmeliotransact_subscriptionsuser where orderid = @o and username is null", ("o", order + "-N"))));
+
+            // Marking it paid answers as its code does: an error response whose code is 200.
+            var paid = await _host.PostAsync($"/action/{Route}UpdateSubscriptionData", new { SubscriptionsUserId = subscriber });
+            Assert.Equal("Subscription user data update is true", (string)paid["Message"]);
+            Assert.Equal(true, await HostFixture.SqlAsync("select paymentstatus from galmeliotransact_subscriptionsuser where subscriptionsuserid = @s", ("s", subscriber)));
+        }
+
+        [Fact]
+        public async Task CitiesOfTheSignUpAreOfferedByName()
+        {
+            var n = Guid.NewGuid().ToString("N")[..8];
+            // A city is offered with its district, state and country.
+            var country = await HostFixture.IdAsync("insert into galmeliocrm_countries (countryname, tenantid, statusid) values ('India', 1, 1) returning countryid");
+            var state = await HostFixture.IdAsync("insert into galmeliocrm_states (statename, countryid, tenantid, statusid) values ('Karnataka', @c, 1, 1) returning stateid", ("c", country));
+            var district = await HostFixture.IdAsync("insert into galmeliocrm_districts (districtname, stateid, tenantid, statusid) values ('Udupi', @s, 1, 1) returning districtid", ("s", state));
+            const string city = "insert into galmeliocrm_cities (cityname, districtid, tenantid, statusid) values (@c, @d, 1, 1) returning cityid";
+            var udupi = await HostFixture.IdAsync(city, ("c", "Udupi " + n), ("d", district));
+            await HostFixture.IdAsync(city, ("c", "Mulki " + n), ("d", district));
+            var found = Assert.Single((JArray)(await _host.GetAsync($"/select/{Route}getcities?term=udupi%20{n}&authtoken=x"))["Result"]);
+            Assert.Equal(udupi.ToString(), (string)found["Id"]);
+            Assert.Equal("Udupi " + n, (string)found["Label"]);
+            Assert.Equal("No item found", (string)Assert.Single((JArray)(await _host.GetAsync($"/select/{Route}getcities?term=zz{n}&authtoken=x"))["Result"])["Label"]);
         }
 
         [Fact]

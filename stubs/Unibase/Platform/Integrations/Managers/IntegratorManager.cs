@@ -9,7 +9,8 @@ namespace Unibase.Platform.Integrations.Managers
 {
     /// <summary>Stand-in (Unibase platform): posts the service's JSON body, with its headers, to
     /// {GALMELIO_INTEGRATIONS}/{service code} (default http://127.0.0.1:5090, this machine) and hands
-    /// back the reply's text as Result; a reply that is not 2xx, or no reply, is a failed response.</summary>
+    /// back the reply's text as Result; a reply that is not 2xx, or no reply, is a failed response. The caller's tenant and
+    /// user go along as the X-Tenant-Id and X-User-Id headers.</summary>
     public class IntegratorManager : IIntegratorManager
     {
         private static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
@@ -44,6 +45,13 @@ namespace Unibase.Platform.Integrations.Managers
             if (service?.Headers != null)
                 foreach (var h in service.Headers)
                     message.Headers.TryAddWithoutValidation(h.Key, Convert.ToString(h.Value));
+            // The integrator knows the account of the tenant that calls it: the caller's tenant and user go along, as a
+            // service that calls the platform back (subscription_createorder) signs in with them.
+            if (request?.Identity != null)
+            {
+                message.Headers.TryAddWithoutValidation("X-Tenant-Id", request.Identity.TenantId.ToString());
+                message.Headers.TryAddWithoutValidation("X-User-Id", request.Identity.UserId.ToString());
+            }
             try
             {
                 using var reply = await Http.SendAsync(message);
