@@ -71,7 +71,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                         var dciteminfo = await _dcmanager.GetDcItemsbydcIdAsync(sRequest, dcinfo.Result.DcId);
                         foreach (var item in dciteminfo.Result)
                         {
-                            // Each copied line keeps only item and quantity fields; order links,
+                            // Each copied line keeps only item, quantity and price fields; order links,
                             // batch, MRP and damage values are reset so the receipt stands alone
                             // as a direct DC.
                             var req = new DcItem
@@ -81,6 +81,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                                 Pieces = item.Pieces,
                                 Quantity = item.Quantity,
                                 DeliveredQty = item.DeliveredQty,
+                                UPrice = item.UPrice,
                                 OrderItemId = 0,
                                 OrderId = 0,
                                 DamagedQty = 0,

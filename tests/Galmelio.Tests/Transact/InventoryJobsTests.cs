@@ -484,20 +484,23 @@ namespace Galmelio.Tests.Transact
             long from = await NewOutOfSequenceIdAsync(), to = await NewOutOfSequenceIdAsync();
 
             var pre = (await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.InternalTransferPreActionProvider",
-                new { defaultPKValue = 0, requestObject = new { dctypeid = 11, istransfer = true, lobid = s.Lob, shipfromaddressid = from, seriesid = "" } }))["Result"]["Obj"];
+                new { defaultPKValue = 0, requestObject = new { dctypeid = 2, istransfer = true, lobid = s.Lob, shipfromaddressid = from, seriesid = "" } }))["Result"]["Obj"];
             Assert.Equal(20, Convert.ToInt32(await SqlAsync("select ss.refstatusid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.stageid = @s", ("s", (long)pre["stageid"]))));
             Assert.Equal(dcApp, await IdAsync("select installedappid from unibase_series where seriesid = @s", ("s", (long)pre["seriesid"])));
 
             long transfer = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, istransfer, stageid, seriesid, lobid, shipfromaddressid, shiptoaddressid, companyid, orderid, installedappid, versionguid, tenantid) " +
-                "values ('PDC', 11, true, @st, @se, @l, @f, @t, 5, 0, @a, @g, 1) returning dcid", ("st", (long)pre["stageid"]), ("se", (long)pre["seriesid"]), ("l", s.Lob), ("f", from), ("t", to), ("a", dcApp), ("g", Guid.NewGuid().ToString()));
-            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, out_deliveredqty, mrpid, orderitemid) values (@d, @i, 3, 3, 0, 0)", ("d", transfer), ("i", s.First));
+                "values ('PDC', 2, true, @st, @se, @l, @f, @t, 5, 0, @a, @g, 1) returning dcid", ("st", (long)pre["stageid"]), ("se", (long)pre["seriesid"]), ("l", s.Lob), ("f", from), ("t", to), ("a", dcApp), ("g", Guid.NewGuid().ToString()));
+            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, out_deliveredqty, uprice, mrpid, orderitemid) values (@d, @i, 3, 3, 100, 0, 0), (@d, @j, 2, 2, 180, 0, 0)",
+                ("d", transfer), ("i", s.First), ("j", s.Second));
 
             var post = await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.InternalTransferPostActionProvider", new { defaultPKValue = transfer, requestObject = new { } });
 
             Assert.Equal("Success", (string)post["Message"]);
-            Assert.Equal($"1|{to}|{from}|Draft|{s.First}", (string)await SqlAsync(
-                "select g.dctypeid || '|' || g.shiptoaddressid || '|' || g.shipfromaddressid || '|' || st.stagename || '|' || i.itemid from galmeliotransact_dcs g " +
-                "join unibase_stages st on st.stageid = g.stageid join galmeliotransact_dcitems i on i.dcid = g.dcid where g.refdcid = @d", ("d", transfer)));
+            // the transfer's lines received at their quantities and prices
+            Assert.Equal($"1|{to}|{from}|Draft|{s.First} 3 100,{s.Second} 2 180", (string)await SqlAsync(
+                "select g.dctypeid || '|' || g.shiptoaddressid || '|' || g.shipfromaddressid || '|' || st.stagename || '|' || string_agg(i.itemid || ' ' || i.in_quantity::int || ' ' || i.uprice::int, ',' order by i.itemid) " +
+                "from galmeliotransact_dcs g join unibase_stages st on st.stageid = g.stageid join galmeliotransact_dcitems i on i.dcid = g.dcid where g.refdcid = @d " +
+                "group by g.dctypeid, g.shiptoaddressid, g.shipfromaddressid, st.stagename", ("d", transfer)));
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace Galmelio.Transact.Inventory.Enums
         DC = Outward, // a delivery challan (021's ItemRecStageChange/InternalTransferPost providers, as DCTypes/DcTypeEnum)
         Issue = 9, // a transfer's issue (021's GenerateSerialNoActionProvider)
         Request = 10, // a transfer's request (021's GenerateSerialNoActionProvider)
-        PDC = 11, // a transfer challan between branches, received by a GRN (021's InternalTransferPostActionProvider, as DcTypeEnum)
+        PDC = Outward, // a transfer challan between branches (an outward DC with istransfer), received by a GRN (021's InternalTransferPostActionProvider, as DcTypeEnum)
         Transfer = PDC, // the same, as the transfer pre action names it (021's InternalTransferPreActionProvider, as DispatchChallanType)
         Goods_Receipt_Note = Inward, // 009's OrderManager
         DeliveryNotes = Outward, // 009's OrderManager
