@@ -185,23 +185,22 @@ namespace Unibase.Host
             var builder = WebApplication.CreateBuilder(args);
             // The host works in its own folder, where the code finds again what it writes under a relative path (016 generatepdf).
             System.IO.Directory.SetCurrentDirectory(AppContext.BaseDirectory);
-            // The platform's web root is /wwwroot, where the code also moves files with plain file calls (016 UploadImagePost):
-            // there it is the files folder (GALMELIO_FILES), where the file helper keeps it.
+            // The platform's web root is /wwwroot, where the code also moves files with plain file calls (016 UploadImagePost),
+            // and the code also finds it under the working folder ({current directory}/wwwroot, 016 EventsPost): both are the
+            // files folder (GALMELIO_FILES), where the file helper keeps it (a link to it, made again when it leads elsewhere,
+            // as to another host's files folder).
             System.IO.Directory.CreateDirectory(Unibase.Core.Helpers.FileHelper.Root);
-            try { if (!System.IO.Directory.Exists("/wwwroot")) System.IO.Directory.CreateSymbolicLink("/wwwroot", Unibase.Core.Helpers.FileHelper.Root); }
-            catch (System.IO.IOException) { }
-            catch (UnauthorizedAccessException) { }
-            // The code also finds the web root under the working folder ({current directory}/wwwroot, 016 EventsPost):
-            // there it is the same files folder (a link to it, made again when it leads elsewhere).
-            var local = System.IO.Path.Combine(AppContext.BaseDirectory, "wwwroot");
-            try
+            foreach (var root in new[] { "/wwwroot", System.IO.Path.Combine(AppContext.BaseDirectory, "wwwroot") })
             {
-                var target = new System.IO.DirectoryInfo(local).LinkTarget;
-                if (target != null && target != Unibase.Core.Helpers.FileHelper.Root) System.IO.File.Delete(local);
-                if (!System.IO.Directory.Exists(local)) System.IO.Directory.CreateSymbolicLink(local, Unibase.Core.Helpers.FileHelper.Root);
+                try
+                {
+                    var target = new System.IO.DirectoryInfo(root).LinkTarget;
+                    if (target != null && target != Unibase.Core.Helpers.FileHelper.Root) System.IO.File.Delete(root);
+                    if (!System.IO.Directory.Exists(root)) System.IO.Directory.CreateSymbolicLink(root, Unibase.Core.Helpers.FileHelper.Root);
+                }
+                catch (System.IO.IOException) { }
+                catch (UnauthorizedAccessException) { }
             }
-            catch (System.IO.IOException) { }
-            catch (UnauthorizedAccessException) { }
             builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
             // The host's own address, which the code reads as "currenturl".
             builder.Configuration["currenturl"] ??= (builder.Configuration["urls"] ?? "http://127.0.0.1:5080").Split(';')[0];

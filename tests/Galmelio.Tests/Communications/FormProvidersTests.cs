@@ -84,6 +84,11 @@ namespace Galmelio.Tests.Communications
             File.WriteAllText(Path.Combine(folder, "meera.jpg"), name);
             var url = "~/_files/1/" + name + "/meera.jpg";
             var guest = await IdAsync("insert into galmeliocommunications_guests (guestname, photourl, tenantid) values ('Meera', @u, 1) returning guestid", ("u", url));
+            // Another host made /wwwroot first, a link to its own files folder; the host's start (run again here) takes it back.
+            var other = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "other-host-files-" + name)).FullName;
+            File.Delete("/wwwroot");
+            Directory.CreateSymbolicLink("/wwwroot", other);
+            await using (Unibase.Host.HostApp.Build(new[] { "--urls", "http://127.0.0.1:0" })) { }
 
             var result = await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.UploadImagePostActionProvider", new
             {
@@ -96,6 +101,8 @@ namespace Galmelio.Tests.Communications
             Assert.Equal("~/_files/1/" + name + "/" + guest + ".jpg", await SqlAsync("select photourl from galmeliocommunications_guests where guestid = @g", ("g", guest)));
             Assert.Equal(name, File.ReadAllText(Path.Combine(folder, guest + ".jpg")));
             Assert.Equal(name, File.ReadAllText(Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "People", guest + ".jpg")));
+            Assert.Empty(Directory.GetFileSystemEntries(other));
+            Directory.Delete(other);
         }
 
         [Fact]
