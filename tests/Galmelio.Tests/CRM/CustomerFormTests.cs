@@ -226,8 +226,9 @@ namespace Galmelio.Tests.CRM
         public async Task ASubTypeMatrixIsReplacedByTheFormsLines()
         {
             await SqlAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) select 'Galmelio_Platform_Crm_Leads_App_Leads', 'Leads', 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_Crm_Leads_App_Leads')");
-            var (matrix, lead) = (NewId(), NewId());
-            await SqlAsync("insert into galmeliocrm_customerqualificationmatrix (customerqualificationmatrixid, customersubtypeid, leadid, statusid, tenantid) values (@m, 1, @l, 1, 1)", ("m", matrix), ("l", lead));
+            var (matrix, lead, other) = (NewId(), NewId(), NewId());
+            await SqlAsync("insert into galmeliocrm_customerqualificationmatrix (customerqualificationmatrixid, customersubtypeid, leadid, statusid, tenantid) values (@m, 1, @l, 1, 1), (@o, 7, @ol, 1, 1)",
+                ("m", matrix), ("l", lead), ("o", NewId()), ("ol", other));
             var lines = JsonConvert.SerializeObject(new[] { new { CustomerSubTypeId = 2, CustomerTypeId = 1, LeadId = lead, Description = "Retail" }, new { CustomerSubTypeId = 3, CustomerTypeId = 1, LeadId = lead, Description = "Bulk" } });
 
             var result = await FormAsync("CustomerSubTypeActionProvider", new { requestObject = new { RequestObj = new { CustomerSubType = lines },
@@ -241,6 +242,13 @@ namespace Galmelio.Tests.CRM
             var manager = Unibase.Dependency.DependencyConfig.Resolve<Galmelio.CRM.Contacts.Managers.IContactManager>();
             var first = await manager.GetCustomerQualificationMatrixAsync(new Unibase.Platform.Data.SelectRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } }, long.Parse(ids[0]));
             Assert.Equal("2", string.Join(",", first.Result.ConvertAll(row => row["customersubtypeid"].ToString())));
+
+            // posted for a saved row (its __Id), the line replaces that row alone; the other lead's row stays
+            var export = JsonConvert.SerializeObject(new[] { new { CustomerSubTypeId = 4, CustomerTypeId = 1, LeadId = lead, Description = "Export" } });
+            await FormAsync("CustomerSubTypeActionProvider", new { requestObject = new { RequestObj = new { CustomerSubType = export },
+                DocParameters = new[] { new { DocType = "galmeliocrm_customerqualificationmatrix", Parameters = new { customerqualificationmatrixid = long.Parse(ids[0]), __Id = long.Parse(ids[0]) } } } } });
+            Assert.Equal($"{ids[1]}:3:Bulk,{ids[0]}:4:Export", await SqlAsync("select string_agg(customerqualificationmatrixid || ':' || customersubtypeid || ':' || description, ',' order by customersubtypeid) from galmeliocrm_customerqualificationmatrix where leadid = @l", ("l", lead)));
+            Assert.Equal("7", await SqlAsync("select string_agg(customersubtypeid::text, ',') from galmeliocrm_customerqualificationmatrix where leadid = @l", ("l", other)));
         }
 
         [Fact]
