@@ -65,12 +65,16 @@ namespace Galmelio.Tests.Paybacks
             // A draft coupon of the batch whose Ref1 starts "#E" gives its contact product the serial after its index.
             var draft = await IdAsync("select coalesce((select s.stageid from unibase_stages s join unibase_stagestatus t on t.stagestatusid = s.stagestatusid where t.refstatusid = 1 order by s.stageindex, s.stageid limit 1), 1)");
             var productGeneration = NewId();
-            await SqlAsync("insert into galmeliopaybacks_coupons (couponno, itemid, coupongenerationid, generationid, couponindex, ref1, stageid, tenantid) values (@n, @i, @g, @pg, 41, '#E1234567', @s, 1)",
+            // Every draft coupon of the batch takes the first one's values (validity, points).
+            await SqlAsync("insert into galmeliopaybacks_coupons (couponno, itemid, coupongenerationid, generationid, couponindex, ref1, stageid, validitydate, bizloyaltypoints, tenantid) values (@n, @i, @g, @pg, 41, '#E1234567', @s, current_date + 60, 5, 1)",
                 ("n", couponNo + "E"), ("i", item), ("g", generation), ("pg", productGeneration), ("s", draft));
+            await SqlAsync("insert into galmeliopaybacks_coupons (couponno, itemid, coupongenerationid, couponindex, ref1, stageid, validitydate, bizloyaltypoints, tenantid) values (@n, @i, @g, 42, 'X', @s, current_date + 90, 7, 1)",
+                ("n", couponNo + "F"), ("i", item), ("g", generation), ("s", draft));
             await SqlAsync("insert into galmeliocrm_contactproducts (generationid, serialno, tenantid) values (@pg, '', 1)", ("pg", productGeneration));
             var resaved = await _host.PostAsync("/action/galmelio/paybacks/coupons/resavecoupongeneration?coupongenerationid=" + generation);
             Assert.Equal("Coupons Regenerated Sucessfully", (string)resaved["Message"]);
             Assert.Equal("0000000042", await SqlAsync("select serialno from galmeliocrm_contactproducts where generationid = @pg", ("pg", productGeneration)));
+            Assert.Equal("2 rewritten, 1 value", await SqlAsync("select count(*) || ' rewritten, ' || count(distinct (validitydate, bizloyaltypoints)) || ' value' from galmeliopaybacks_coupons where coupongenerationid = @g and lastupdateddate is not null and validitydate in (current_date + 60, current_date + 90)", ("g", generation)));
 
             // A serial number delivered on a challan (its stock row gone out) activates its in-active coupon.
             var stock = await IdAsync("insert into galmeliotransact_stocks (serialno, itemid, outwarddcitemid, currentparentid, currentparentname) values (@s, @i, 9, 300, 'Org 300') returning stockid", ("s", couponNo), ("i", item));

@@ -17,7 +17,7 @@ namespace Unibase.Platform.Data
         public AutomationSettings AutomationSettings { get; set; }
 
         /// <summary>The values of the record an update writes (BaseManager.UpdateAsync), by column name;
-        /// "__tablename"/"__pkcolumn" name the table and its key, keys beginning "__" are no column.</summary>
+        /// "__tablename"/"__pkcolumn" name the table and its key (else the columns do), keys beginning "__" are no column.</summary>
         public System.Collections.Generic.Dictionary<string, object> Data { get; set; } =
             new System.Collections.Generic.Dictionary<string, object>(System.StringComparer.OrdinalIgnoreCase);
 

@@ -118,15 +118,27 @@ namespace Unibase.Platform.Managers
             return await _repository.SaveAsync(request, options, values);
         }
 
-        /// <summary>Updates the row request.Parameter of the table request.Data names ("__tablename", key
-        /// "__pkcolumn") with the other Data values; a request that names no table is answered with an error.</summary>
+        /// <summary>Updates the row request.Parameter of a table with the Data values that are its columns. The table
+        /// and its key are the ones Data names ("__tablename", key "__pkcolumn"), else the table (with a primary key)
+        /// that holds the most of Data's names as columns: 031's ReSaveCouponGeneration gives a coupon's values by
+        /// their column names. A request that names no record, or whose names are no table's, is answered with an error.</summary>
         public async Task<ActionResponse> UpdateAsync(ActionRequest request)
         {
             var table = request.Data.TryGetValue("__tablename", out var t) ? t?.ToString() : null;
             var pk = request.Data.TryGetValue("__pkcolumn", out var k) ? k?.ToString() : null;
+            if (string.IsNullOrEmpty(table))
+            {
+                var found = await Db.TableAsync(request.Connection, "SELECT c.table_name, u.column_name FROM information_schema.columns c "
+                    + "JOIN information_schema.table_constraints p ON p.table_schema = c.table_schema AND p.table_name = c.table_name AND p.constraint_type = 'PRIMARY KEY' "
+                    + "JOIN information_schema.key_column_usage u ON u.constraint_schema = p.constraint_schema AND u.constraint_name = p.constraint_name "
+                    + "WHERE c.table_schema = current_schema() AND c.column_name = ANY(@names) GROUP BY c.table_name, u.column_name ORDER BY count(*) DESC, c.table_name LIMIT 1",
+                    new List<Parameter> { new Parameter("@names", request.Data.Keys.Select(n => n.ToLowerInvariant()).ToArray()) });
+                if (found.Rows.Count > 0) { table = (string)found.Rows[0][0]; pk = (string)found.Rows[0][1]; }
+            }
             if (string.IsNullOrEmpty(table) || string.IsNullOrEmpty(pk) || string.IsNullOrEmpty(request.Parameter))
                 return ActionResponse.CreateErrorResponse("417", "The update names no table, key column or record");
-            var values = request.Data.Where(v => !v.Key.StartsWith("__")).ToDictionary(v => v.Key, v => v.Value);
+            var columns = (await Db.ColumnsAsync(request.Connection)).GetValueOrDefault(table) ?? new Dictionary<string, string>();
+            var values = request.Data.Where(v => !v.Key.StartsWith("__") && columns.ContainsKey(v.Key)).ToDictionary(v => v.Key, v => v.Value);
             var options = new EntityOptions { TableName = table, PkColumn = pk, Id = long.Parse(request.Parameter), IsNewEntity = false };
             return await _repository.SaveAsync(request, options, values);
         }
