@@ -386,6 +386,8 @@ namespace Galmelio.Tests.Transact
         public async Task Order_and_purchase_indent_prints_fill_the_template_from_the_document()
         {
             var s = await NewSaleAsync();
+            // The order's lines, saved by the order form with no price code (a NULL column of the lines' print rows).
+            await SaveOrderFormAsync(s);
             // The print names who created the order and the billing address's city.
             long state = await IdAsync("insert into galmeliocrm_states (statename, statecode, tenantid, statusid) values ('Karnataka', '29', 1, 1) returning stateid");
             long district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid, tenantid, statusid) values ('Bengaluru Urban', @s, 1, 1) returning districtid", ("s", state));
@@ -399,18 +401,26 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("select setval(pg_get_serial_sequence('galmeliocrm_companies', 'companyid'), (select max(companyid) from galmeliocrm_companies)), " +
                 "setval(pg_get_serial_sequence('galmeliocrm_branches', 'branchid'), (select max(branchid) from galmeliocrm_branches))");
             long template = await IdAsync("insert into unibase_templates (templatename, templatetext, templateheader, tenantid) values ('Print', @t, '', 1) returning templateid",
-                ("t", Uri.EscapeDataString("<p>{{orderno}} for {{organizationname}}</p>")));
+                ("t", Uri.EscapeDataString("<p>{{orderno}} for {{organizationname}}</p><table><tr id=\"item-row\"><td>{{sku}}</td><td>{{quantity}}</td><td>{{rowtotal}}</td></tr></table>")));
             var order = await _host.GetAsync($"/select/galmelio/transact/orders/getorderhtml?orderid={s.Order}&templateid={template}");
-            Assert.Equal($"<p>{s.No} for Acme Traders</p>", (string)order["Result"]["PrintHTML"]);
+            string orderHtml = $"<p>{s.No} for Acme Traders</p><table><tr id=\"item-row\"><td>W-{s.No}</td><td>2.00</td><td>200.00</td></tr><tr id=\"item-row\"><td>G-{s.No}</td><td>1.00</td><td>250.00</td></tr></table>";
+            Assert.Equal(orderHtml, (string)order["Result"]["PrintHTML"]);
             // 026: the order and claim template providers print it through the same manager.
             foreach (var provider in new[] { "SalesOrderTemplateProvider", "PurchaseOrderTemplateProvider", "SalesClaimTemplateProvider", "PurchaseClaimTemplateProvider" })
-                Assert.Equal($"<p>{s.No} for Acme Traders</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={s.Order}"));
+                Assert.Equal(orderHtml, (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={s.Order}"));
 
+            long indentTemplate = await IdAsync("insert into unibase_templates (templatename, templatetext, templateheader, tenantid) values ('Indent', @t, '', 1) returning templateid",
+                ("t", Uri.EscapeDataString("<table><tr id=\"item-row\"><td>{{sku}}</td><td>{{quantity}}</td></tr></table>")));
             long indent = await IdAsync("insert into galmeliotransact_purchaseindent (indentno, purchaseindentdate, companyid, branchid, stageid, installedappid, templateid, tenantid, versionguid) " +
-                "values (@no, now(), @c, @b, @st, @a, @t, 1, @g) returning purchaseindentid", ("no", "PI-" + s.No), ("c", company), ("b", s.Branch), ("st", s.Draft), ("a", s.App), ("t", template), ("g", Guid.NewGuid().ToString()));
+                "values (@no, now(), @c, @b, @st, @a, @t, 1, @g) returning purchaseindentid", ("no", "PI-" + s.No), ("c", company), ("b", s.Branch), ("st", s.Draft), ("a", s.App), ("t", indentTemplate), ("g", Guid.NewGuid().ToString()));
             await SqlAsync("insert into galmeliotransact_purchaseindentitems (purchaseindentid, itemid, qty, tenantid) values (@p, @w, 5, 1), (@p, @g, 4, 1)", ("p", indent), ("w", s.Widget), ("g", s.Gadget));
+            // The print's lines are the quotations asked for the indent's lines.
+            await SqlAsync("insert into galmeliotransact_purchaseindentrfq (purchaseindentitemid, purchaseindentid, itemid, contactid, qty, tenantid) " +
+                "select purchaseindentitemid, purchaseindentid, itemid, @c, qty, 1 from galmeliotransact_purchaseindentitems where purchaseindentid = @p order by purchaseindentitemid", ("c", s.Org.ToString()), ("p", indent));
             var printed = await _host.PostAsync("/provider/PurchaseIndentPrintProvider/GetHtmlAsync", new { obj = new { TemplateId = 0, PkId = indent } });
             Assert.Equal("PI-" + s.No, (string)printed["Result"]["FileName"]);
+            Assert.Contains($"<tr id=\"item-row\"><td>W-{s.No}</td><td>5.0000</td></tr>", (string)printed["Result"]["PrintHTML"]);
+            Assert.Contains($"<tr id=\"item-row\"><td>G-{s.No}</td><td>4.0000</td></tr>", (string)printed["Result"]["PrintHTML"]);
             Assert.Equal((string)printed["Result"]["PrintHTML"], (string)await _host.PostAsync($"/provider/PurchaseIndentTemplateProvider/GetHtmlAsync?TemplateId=0&IsExcise=false&Id={indent}"));
         }
 

@@ -7,11 +7,15 @@ namespace Unibase.Core.Helpers
     /// <summary>Stand-in (Unibase platform): JSON through Newtonsoft.Json.</summary>
     public static class JsonHelper
     {
-        public static T DeserializeJson<T>(this string json) => JsonConvert.DeserializeObject<T>(json);
+        /// <summary>A null value (a NULL column of a query's row) leaves the member at its default, as the
+        /// platform's other reads of rows do.</summary>
+        private static readonly JsonSerializerSettings Reading = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
+
+        public static T DeserializeJson<T>(this string json) => JsonConvert.DeserializeObject<T>(json, Reading);
 
         /// <summary>The object's JSON text (or the text itself) read as T.</summary>
         public static T DeserializeJson<T>(object json) =>
-            JsonConvert.DeserializeObject<T>(json as string ?? JsonConvert.SerializeObject(json));
+            JsonConvert.DeserializeObject<T>(json as string ?? JsonConvert.SerializeObject(json), Reading);
 
         public static string SerializeJson(this object obj) => JsonConvert.SerializeObject(obj);
 
