@@ -376,8 +376,9 @@ namespace Galmelio.Transact.Invoices.Managers
         }
 
         /// <summary>
-        /// The template filled with the invoice's values (its columns as tokens), once per copy of
-        /// the template; null when the template or the invoice is not found.
+        /// The template filled with the invoice's values (its columns as tokens), its item row once a
+        /// line (the lines' print query columns as tokens), once per copy of the template; null when
+        /// the template or the invoice is not found.
         /// </summary>
         public async Task<string> GetVatInvoiceHtmlAsync(SelectRequest srequest, long InvoiceId, long TemplateId, bool isPrintPreview = false)
         {
@@ -394,7 +395,10 @@ namespace Galmelio.Transact.Invoices.Managers
             DataRow row = dt.NewRow();
             foreach (var p in props) row[p.Name.ToLowerInvariant()] = Convert.ToString(p.GetValue(invoice.Result), System.Globalization.CultureInfo.InvariantCulture);
             dt.Rows.Add(row);
-            string text = await new TemplateHelper(_dbContext).GetTemplatedTextAsync(SelectRequest.FromRequest(srequest), template.TemplateText, new Dictionary<string, string>(), row);
+            var helper = new TemplateHelper(_dbContext);
+            var lines = await GetDataTableAsync(srequest, new InvoiceItem().PrintQuery(srequest).Where("galmeliotransact_invoices.invoiceid", InvoiceId).OrderBy("galmeliotransact_invoiceitems.invoiceitemid"));
+            string text = await PrintItemRows.FillAsync(SelectRequest.FromRequest(srequest), helper, template.TemplateText, lines);
+            text = await helper.GetTemplatedTextAsync(SelectRequest.FromRequest(srequest), text, new Dictionary<string, string>(), row);
             var copies = await templateManager.GetCopyItemsAsync(SelectRequest.FromRequest(srequest), template.TemplateId);
             if (copies.Result == null || copies.Result.Count == 0)
                 return text;

@@ -21,7 +21,8 @@ namespace Galmelio.Transact.Inventory.Managers
     internal partial class DcManager
     {
         /// <summary>
-        /// Renders the challan through a print template; a template id of 0 uses the challan's own.
+        /// Renders the challan through a print template, its item row once a line of the challan;
+        /// a template id of 0 uses the challan's own.
         /// </summary>
         public async Task<SelectResponse<PrintTemplate>> GetDcHtmlAsync(SelectRequest srequest, long DcId, long TemplateId)
         {
@@ -43,7 +44,8 @@ namespace Galmelio.Transact.Inventory.Managers
                 return SelectResponse<PrintTemplate>.CreateErrorResponse("1", "Template Not Found");
             }
             var helper = new Unibase.Platform.Templates.Helpers.TemplateHelper(DependencyConfig.Resolve<IDbContext>());
-            var templateText = System.Web.HttpUtility.UrlDecode(templateinfo.Result.TemplateText);
+            var lines = await GetDataTableAsync(srequest, new DcItem().GetQuery(srequest).Where("galmeliotransact_dcitems.dcid", DcId).OrderBy("galmeliotransact_dcitems.dcitemid"));
+            var templateText = await PrintItemRows.FillAsync(srequest, helper, System.Web.HttpUtility.UrlDecode(templateinfo.Result.TemplateText), lines);
             var template = dt.Rows.Count > 0 ? await helper.GetTemplatedTextAsync(srequest, templateText, new Dictionary<string, string>(), dt.Rows[0]) : templateText;
             return SelectResponse<PrintTemplate>.CreateSuccessResponse("Dc Html", new PrintTemplate { PrintHTML = template });
         }

@@ -180,7 +180,7 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task DC_print_fills_the_challan_template_with_its_number_addresses_and_company()
+        public async Task DC_print_fills_the_challan_template_with_its_number_addresses_and_company_and_its_item_row_once_a_line()
         {
             var s = await NewItemsAsync();
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -190,17 +190,26 @@ namespace Galmelio.Tests.Transact
             long from = await IdAsync("insert into galmeliocrm_contactaddress (aliasname, addressname, addressline1, cityid, zipcode) values ('Main WH', 'Main WH', 'Dock Rd', @c, '682001') returning contactaddressid", ("c", city));
             long to = await IdAsync("insert into galmeliocrm_contactaddress (aliasname, addressname, addressline1, cityid, zipcode) values ('Buyer', 'Buyer', 'MG Rd', @c, '682011') returning contactaddressid", ("c", city));
             long company = await IdAsync("insert into galmeliocrm_companies (companyname) values (@n) returning companyid", ("n", "Acme " + tag));
-            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('DC', 'DC', '<h1>{{dcno}}</h1><p>{{shipto_cityname}} {{shiptozipcode}} {{companyname}}</p>', 1) returning templateid");
-            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, companyid, shipfromaddressid, shiptoaddressid, billtoaddressid, templateid, dcdate, tenantid) " +
-                "values (@n, 2, @st, @se, @l, @c, @f, @t, @t, @tp, '2024-04-10', 1) returning dcid",
-                ("n", "DC-" + tag), ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("c", company), ("f", from), ("t", to), ("tp", template));
+            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('DC', 'DC', " +
+                "'<h1>{{dcno}}</h1><p>{{shipto_cityname}} {{shiptozipcode}} {{companyname}}</p><table><tr id=\"item-row\"><td>{{itemname}}</td><td>{{quantity}}</td><td>{{unitprice}}</td><td>{{rowtotal}}</td></tr></table>', 1) returning templateid");
+            // The challan delivers two lines of an order: 3 of the first item at 120 and 1 of the second at 200.
+            long order = await IdAsync("insert into galmeliotransact_orders (orderno, tenantid) values (@n, 1) returning orderid", ("n", "SO-" + tag));
+            long first = await IdAsync("insert into galmeliotransact_orderitems (orderid, itemid, quantity, unitprice, discountvalue) values (@o, @i, 3, 120, 0) returning orderitemid", ("o", order), ("i", s.First));
+            long second = await IdAsync("insert into galmeliotransact_orderitems (orderid, itemid, quantity, unitprice, discountvalue) values (@o, @i, 1, 200, 0) returning orderitemid", ("o", order), ("i", s.Second));
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, companyid, shipfromaddressid, shiptoaddressid, billtoaddressid, templateid, dcdate, orderid, tenantid) " +
+                "values (@n, 2, @st, @se, @l, @c, @f, @t, @t, @tp, '2024-04-10', @o, 1) returning dcid",
+                ("n", "DC-" + tag), ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("c", company), ("f", from), ("t", to), ("tp", template), ("o", order));
+            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, orderitemid, out_quantity, out_deliveredqty, mrpid) values (@d, @i, @l, 3, 3, 0), (@d, @j, @m, 1, 1, 0)",
+                ("d", dc), ("i", s.First), ("l", first), ("j", s.Second), ("m", second));
 
             var print = await _host.PostAsync("/provider/DCandGrnPrintprovider/GetHtmlAsync", new { obj = new { TemplateId = 0, PkId = dc } });
 
-            Assert.Equal($"<h1>DC-{tag}</h1><p>Kochi {tag} 682011 Acme {tag}</p>", (string)print["Result"]["PrintHTML"]);
+            string printed = $"<h1>DC-{tag}</h1><p>Kochi {tag} 682011 Acme {tag}</p><table><tr id=\"item-row\"><td>Steel Pipe 1in</td><td>3.00</td><td>120.0000</td><td>360.00000000</td></tr>" +
+                "<tr id=\"item-row\"><td>Steel Pipe 2in</td><td>1.00</td><td>200.0000</td><td>200.00000000</td></tr></table>";
+            Assert.Equal(printed, (string)print["Result"]["PrintHTML"]);
             // 026: the DC and GRN template providers print it through the same manager.
             foreach (var provider in new[] { "DcTemplateProvider", "GrnTemplateProvider" })
-                Assert.Equal($"<h1>DC-{tag}</h1><p>Kochi {tag} 682011 Acme {tag}</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={dc}"));
+                Assert.Equal(printed, (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={dc}"));
         }
 
         [Fact]

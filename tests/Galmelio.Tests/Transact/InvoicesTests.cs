@@ -305,16 +305,24 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task InvoicePrint_fills_the_invoice_template()
+        public async Task InvoicePrint_fills_the_invoice_template_and_its_item_row_once_a_line()
         {
             var invoice = await InvoiceAsync();
-            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext) values ('Invoice', 'Invoice', '<h1>{{invoiceno}}</h1><p>{{totalamount}}</p>') returning templateid");
+            // A second line: 2 Gadgets at 50.
+            long gadget = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount) select 'Gadget', 'G-' || itemid, productid, 1, 1 from galmeliotransact_items where itemid = @i returning itemid", ("i", invoice.Item));
+            long second = await IdAsync("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice, rowtotal, description) select journalentryid, @g, 2, 50, 100, 'Gadgets' from galmeliotransact_journalitems where journalitemid = @l returning journalitemid",
+                ("g", gadget), ("l", invoice.ItemLine));
+            await SqlAsync("insert into galmeliotransact_invoiceitems (invoiceitemid, rowno) values (@l, '2')", ("l", second));
+            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext) values ('Invoice', 'Invoice', " +
+                "'<h1>{{invoiceno}}</h1><table><tr id=\"item-row\"><td>{{item_itemname}}</td><td>{{quantity}}</td><td>{{unitprice}}</td><td>{{rowtotal}}</td></tr></table><p>{{totalamount}}</p>') returning templateid");
             await SqlAsync("update galmeliotransact_invoices set templateid = @t where invoiceid = @i", ("t", template), ("i", invoice.Id));
             var print = await _host.PostAsync("/provider/InvoicePrintProvider/GetHtmlAsync", new { obj = new { PkId = invoice.Id } });
-            Assert.Equal($"<h1>{invoice.No}</h1><p>1180.00</p>", (string)print["Result"]["PrintHTML"]);
+            string printed = $"<h1>{invoice.No}</h1><table><tr id=\"item-row\"><td>Widget</td><td>10.00</td><td>100.00</td><td>1000.00</td></tr>" +
+                "<tr id=\"item-row\"><td>Gadget</td><td>2.00</td><td>50.00</td><td>100.00</td></tr></table><p>1180.00</p>";
+            Assert.Equal(printed, (string)print["Result"]["PrintHTML"]);
             // 026: the invoice, note and return template providers print it through the same manager.
             foreach (var provider in new[] { "SalesInvoiceTemplateProvider", "PurchaseInvoiceTemplateProvider", "CreditNotesTemplateProvider", "DebitNotesTemplateProvider", "SalesReturnTemplateProvider", "PurchaseReturnTemplateProvider" })
-                Assert.Equal($"<h1>{invoice.No}</h1><p>1180.00</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={invoice.Id}"));
+                Assert.Equal(printed, (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={invoice.Id}"));
         }
 
         [Fact]
