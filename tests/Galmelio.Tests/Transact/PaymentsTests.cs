@@ -292,24 +292,39 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, stageid, paymentaccountid, paymentmodeid, paymentamount, paymenttypeid, statusid, tenantid) values (@j, @c, @c, @s, @b, 1, 1000, 1, 1, 1)",
                 ("j", journal), ("c", contact), ("s", stage), ("b", bank));
             await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, statusid, tenantid) values (@j, @b, 1000, 0, 1, 1, 1), (@j, @d, 0, 1000, 2, 1, 1)", ("j", journal), ("b", bank), ("d", debtor));
+            // The payment settles two bills of the organization: 600 of INV-A and 400 of INV-B.
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid) values (@c)", ("c", contact));
+            foreach (var (bill, amount) in new[] { ("INV-A", 600), ("INV-B", 400) })
+            {
+                long invoice = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, journalstatusid, statusid, tenantid) values (now(), @t, @n, @a, @c, 2, 1, 1) returning journalid",
+                    ("t", type), ("n", bill), ("a", amount), ("c", contact));
+                long due = await IdAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, refno, tenantid) values (1, @i, @d, @a, @n, 1) returning journalallocid", ("i", invoice), ("d", debtor), ("a", amount), ("n", bill));
+                await SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, refallocid, credit, tenantid) values (2, @j, @d, @r, @a, 1)", ("j", journal), ("d", debtor), ("r", due), ("a", amount));
+            }
 
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpayment?paymentid={journal}");
             var missing = await _host.PostAsync("/select/galmelio/transact/payments/getpayment?paymentid=-999", ok: false);
-            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Receipt', 'Payment', '<p>{{paymentno}}: {{itemamountinwords}}</p>', 1) returning templateid");
+            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Receipt', 'Payment', " +
+                "'<p>{{paymentno}}: {{itemamountinwords}}</p><table><tr id=\"item-row\"><td>{{refjournalno}}</td><td>{{paid}}</td></tr></table>', 1) returning templateid");
             var print = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymenthtml?paymentid={journal}&templateid={template}");
 
             Assert.Equal("RCPT-0001", (string)read["Result"]["PaymentNo"]);
             Assert.Equal(1000m, (decimal)read["Result"]["PaymentAmount"]);
             Assert.Equal(2, ((JArray)read["Result"]["Payments"]).Count);
             Assert.Equal("Payment Does Not Exist.", (string)missing["Message"]);
-            Assert.Equal("<p>RCPT-0001: One thousand rupees and zero paise</p>", (string)print["Result"]["PrintHTML"]);
+            // A row for each bill settled (in the order the allocations are read).
+            var html = (string)print["Result"]["PrintHTML"];
+            Assert.StartsWith("<p>RCPT-0001: One thousand rupees and zero paise</p><table><tr id=\"item-row\">", html);
+            Assert.Contains("<td>INV-A</td><td>600.0000</td></tr>", html);
+            Assert.Contains("<td>INV-B</td><td>400.0000</td></tr>", html);
+            Assert.Equal(2, html.Split("id=\"item-row\"").Length - 1);
             // 026: the payment and receipt template providers print it through the same manager.
             foreach (var provider in new[] { "PaymentTemplateProvider", "ReceiptTemplateProvider" })
-                Assert.Equal("<p>RCPT-0001: One thousand rupees and zero paise</p>", (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={journal}"));
+                Assert.Equal(html, (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={journal}"));
             // The payment print provider prints it with the payment's own template.
             await SqlAsync("update galmeliotransact_payments set templateid = @t where paymentid = @j", ("t", template), ("j", journal));
             var printed = await _host.PostAsync("/provider/PaymentPrintProvider/GetHtmlAsync", new { obj = new { PkId = journal } });
-            Assert.Equal("<p>RCPT-0001: One thousand rupees and zero paise</p>", (string)printed["Result"]["PrintHTML"]);
+            Assert.Equal(html, (string)printed["Result"]["PrintHTML"]);
         }
 
         [Fact]
