@@ -38,3 +38,16 @@ ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS shipaddressid bigint D
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS shipmentduedate timestamp;
 -- The app an item was created in (the order item reads of ItemManager select it).
 ALTER TABLE galmeliotransact_items ADD COLUMN IF NOT EXISTS installedappid bigint;
+-- An item group that has child groups is flagged (ItemGroupPost, when a child group names it as its tariff group).
+ALTER TABLE galmeliotransact_itemgroups ADD COLUMN IF NOT EXISTS haschild boolean DEFAULT false;
+-- The tag group an item group is kept as: its code and the item group's versionguid (ItemGroupTagPost finds it by that).
+ALTER TABLE unibasecmn_taggroups ADD COLUMN IF NOT EXISTS shortcode varchar(50);
+ALTER TABLE unibasecmn_taggroups ADD COLUMN IF NOT EXISTS remoteid varchar(100);
+-- The name of a coupon's stage, kept beside its stage id (SerialNoStageChange finds a serial's unredeemed coupons by it and writes both).
+ALTER TABLE galmeliopaybacks_coupons_active ADD COLUMN IF NOT EXISTS stagename varchar(200);
+ALTER TABLE galmeliopaybacks_coupons ADD COLUMN IF NOT EXISTS stagename varchar(200);
+-- A reconciliation is locked once reconciled (ItemRecStageChange); each line keeps the challan that settles it (DcManager.SaveDcItemAsync).
+ALTER TABLE galmeliotransact_itemsrecs ADD COLUMN IF NOT EXISTS issystemlock boolean DEFAULT false;
+ALTER TABLE galmeliotransact_itemsrecsdetails ADD COLUMN IF NOT EXISTS dcid bigint DEFAULT 0;
+-- Whether a branch is active (the DC lines' form refuses a challan from or to an inactive one: DcItemActionProvider).
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS isactive int DEFAULT 1;

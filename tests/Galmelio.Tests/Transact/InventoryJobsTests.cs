@@ -629,5 +629,117 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(new DateTime(2024, 4, 1), (DateTime)await SqlAsync("select effectivedate from galmeliotransact_hsns where hsnid = @h", ("h", hsn)));
             Assert.Equal(1L, await IdAsync("select count(*) from galmeliotransact_hsns where hsncode = @c", ("c", code)));
         }
+            [Fact]
+        public async Task Item_group_forms_flag_the_group_a_child_names_and_keep_the_group_as_a_tag_group()
+        {
+            var name = "Pipes " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var guid = Guid.NewGuid().ToString();
+            long parent = await IdAsync("insert into galmeliotransact_itemgroups (itemgroupname, tariffgroupid, versionguid, tenantid) values (@n, 0, @g, 1) returning itemgroupid", ("n", name), ("g", guid));
+            long child = await IdAsync("insert into galmeliotransact_itemgroups (itemgroupname, tariffgroupid, tenantid) values ('Fittings', @p, 1) returning itemgroupid", ("p", parent));
+
+            var flagged = await _host.PostAsync("/form/Galmelio.Transact.Providers.Inventory.ActionProviders.ItemGroupPostActionProvider",
+                new { defaultPKValue = child, requestObject = new { RequestObj = new { tariffgroupid = parent.ToString() } } });
+            Assert.Equal("Success", (string)flagged["Message"]);
+            Assert.Equal("true|7", (string)await SqlAsync("select haschild || '|' || lastupdatedby from galmeliotransact_itemgroups where itemgroupid = @p", ("p", parent)));
+
+            // The item group is kept as a tag group (the platform's tag group form), found again by the item group's versionguid.
+            await AddFormAsync("Unibase_Platform_Cmn_TagGroup_App_TagGroupForm", "unibasecmn_taggroups", "taggroupid");
+            const string tagPost = "/form/Galmelio.Transact.Providers.Inventory.ActionProviders.ItemGroupTagPostActionProvider";
+            Assert.Equal("Success", (string)(await _host.PostAsync(tagPost, new { defaultPKValue = parent, requestObject = new { RequestObj = new { itemgroupname = name, shortcode = "PF" } } }))["Message"]);
+            long tagGroup = await IdAsync("select taggroupid from unibasecmn_taggroups where remoteid = @g and groupname = @n and shortcode = 'PF'", ("g", guid), ("n", name));
+            await _host.PostAsync(tagPost, new { defaultPKValue = parent, requestObject = new { RequestObj = new { itemgroupname = name + " & Fittings", shortcode = "PFF" } } });
+            Assert.Equal($"{tagGroup}|{name} & Fittings|PFF", (string)await SqlAsync("select string_agg(taggroupid || '|' || groupname || '|' || shortcode, ',') from unibasecmn_taggroups where remoteid = @g", ("g", guid)));
+        }
+
+        [Fact]
+        public async Task SerialNoStageChange_scraps_an_item_serial_and_moves_its_unredeemed_coupons_to_the_coupon_apps_scrapped_stage()
+        {
+            var s = await NewItemsAsync();
+            long serials = await AppAsync("Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers", "galmeliotransact_stocks", "stockid");
+            long coupons = await AppAsync("Galmelio_Paybacks_Coupons_Coupons_App_Coupons", "galmeliopaybacks_coupons", "couponid");
+            long status = await StageStatusAsync(20, "Scrapped");
+            long scrapped = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Scrapped', @s, 1) returning stageid", ("a", serials), ("s", status));
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'Scrapped', @s, 1 where not exists " +
+                "(select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.stagestatusname = 'Scrapped')", ("a", coupons), ("s", status));
+            var guid = Guid.NewGuid().ToString();
+            long stock = await IdAsync("insert into galmeliotransact_stocks (itemid, stocktypeid, serialno, stockstatusid, currentparentid, currentwarehouseid, versionguid, statusid, tenantid) " +
+                "values (@i, 1, @n, 1, 0, 31, @g, 1, 1) returning stockid", ("i", s.First), ("n", "SN" + s.Tag), ("g", guid));
+            long coupon = await IdAsync("insert into galmeliopaybacks_coupons (couponno, itemid, refid1, stagename, tenantid) values (@n, @i, @s, 'UnRedeemed', 1) returning couponid", ("n", "CP" + s.Tag), ("i", s.First), ("s", stock));
+            await SqlAsync("insert into galmeliopaybacks_coupons_active (couponid, couponno, itemid, refid1, stagename, tenantid) values (@c, @n, @i, @s, 'UnRedeemed', 1)", ("c", coupon), ("n", "CP" + s.Tag), ("i", s.First), ("s", stock));
+
+            var moved = await _host.PostAsync("/field/Galmelio.Transact.Inventory.ActionProviders.SerialNoStageChangeActionProvider?event=changed", new { versionguid = guid, oldId = s.Stage, newId = scrapped });
+
+            Assert.Equal("Success", (string)moved["Message"]);
+            Assert.Equal(20, Convert.ToInt32(await KindOfStockStageAsync(stock)));
+            const string couponStage = "select c.stagename || '|' || ss.stagestatusname from {0} c join unibase_stages st on st.stageid = c.stageid join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where c.refid1 = @s";
+            foreach (var table in new[] { "galmeliopaybacks_coupons", "galmeliopaybacks_coupons_active" })
+                Assert.Equal("Scrapped|Scrapped", (string)await SqlAsync(string.Format(couponStage, table), ("s", stock)));
+        }
+
+        [Fact]
+        public async Task ItemRecStageChange_raises_a_DC_of_the_shortfall_and_a_GRN_of_the_excess_and_locks_the_reconciliation()
+        {
+            var s = await NewItemsAsync();
+            var (branch, _) = await NewWarehouseAsync("R" + s.Tag);
+            // The DC and GRN forms (each saves its lines through the DC lines' form action), their apps' stage (kind 4) and series.
+            foreach (var (app, form, prefix) in new[] { ("Galmelio_Extension_Transact_DC_App_DC", "Galmelio_Extension_Transact_Dc_App_Dc_CreateForm", "DC"), ("Galmelio_Extension_Transact_GRN_App_GRN", "Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm", "GRN") })
+            {
+                long id = await AppAsync(app, "galmeliotransact_dcs", "dcid");
+                await EnsureStageAsync(id, 4);
+                await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select @p, @p || '-', 1, 4, @a, 1, 1 where not exists (select 1 from unibase_series where installedappid = @a)", ("p", prefix), ("a", id));
+                await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select @f, 'galmeliotransact_dcs', 'dcid', @a where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form), ("a", id));
+                await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'DcItems', 'Galmelio.Transact.Inventory.ActionProviders.DcItemActionProvider', formid from unibase_forms f " +
+                    "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid and a.controllerclass = 'Galmelio.Transact.Inventory.ActionProviders.DcItemActionProvider')", ("f", form));
+            }
+            long recApp = await AppAsync("Galmelio_Extension_Transact_ItemReconciliation_App_ItemReconciliation", "galmeliotransact_itemsrecs", "itemrecid");
+            long draft = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Draft', @s, 1) returning stageid", ("a", recApp), ("s", await StageStatusAsync(1)));
+            long reconciled = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Reconciled', @s, 1) returning stageid", ("a", recApp), ("s", await StageStatusAsync(3)));
+            var guid = Guid.NewGuid().ToString();
+            long rec = await IdAsync("insert into galmeliotransact_itemsrecs (stageid, lobid, branchid, refno, versionguid, tenantid) values (@st, @l, @b, @n, @g, 1) returning itemrecid",
+                ("st", draft), ("l", s.Lob), ("b", branch), ("n", "REC-" + s.Tag), ("g", guid));
+            // 10 of the first item on the books, 8 counted; 5 of the second, 6 counted.
+            await SqlAsync("insert into galmeliotransact_itemsrecsdetails (itemrecid, itemid, avalqty, phylqty, phydmgqty, price, isreconcil, dcitemid) values (@r, @i, 10, 8, 0, 120, true, 0), (@r, @j, 5, 6, 0, 200, true, 0)",
+                ("r", rec), ("i", s.First), ("j", s.Second));
+
+            var moved = await _host.PostAsync("/field/Galmelio.Transact.Inventory.ActionProviders.ItemRecStageChangeActionProvider?event=changed", new { versionguid = guid, oldId = draft, newId = reconciled });
+
+            Assert.Equal("Success", (string)moved["Message"]);
+            // Each reconciliation line points at the challan line that settles it.
+            Assert.Equal($"{s.First}:2:out 2.0000,{s.Second}:1:in 1.0000", (string)await SqlAsync(
+                "select string_agg(d.itemid || ':' || c.dctypeid || ':' || case when c.dctypeid = 2 then 'out ' || i.out_quantity else 'in ' || i.in_quantity end, ',' order by d.itemid) " +
+                "from galmeliotransact_itemsrecsdetails d join galmeliotransact_dcitems i on i.dcitemid = d.dcitemid join galmeliotransact_dcs c on c.dcid = i.dcid and c.dcid = d.dcid where d.itemrecid = @r and c.refno = @n",
+                ("r", rec), ("n", "REC-" + s.Tag)));
+            Assert.True((bool)await SqlAsync("select issystemlock from galmeliotransact_itemsrecs where itemrecid = @r", ("r", rec)));
+        }
+
+        [Fact]
+        public async Task DcItems_form_saves_the_lines_of_a_challan_from_an_active_branch_and_refuses_an_inactive_one()
+        {
+            var s = await NewItemsAsync();
+            var (branch, _) = await NewWarehouseAsync("A" + s.Tag);
+            var guid = Guid.NewGuid().ToString();
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, shipfromaddressid, billfromaddressid, dcdate, orderid, versionguid, tenantid) " +
+                "values ('DC', 2, @st, @se, @l, @b, @b, '2024-04-10', 0, @g, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("b", branch), ("g", guid));
+            var lines = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { ItemId = s.First, Quantity = 2m, DeliveredQty = 2m }, new { ItemId = s.Second, Quantity = 1m, DeliveredQty = 1m } });
+            object Posted() => new
+            {
+                defaultPKValue = dc,
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "galmeliotransact_dcs", PrimaryKeyColumn = "dcid", Parameters = new {
+                        __IsNewEntity = false, dcid = dc, dctypeid = 2, shipfromaddressid = branch, billfromaddressid = branch, shiptoaddressid = 0, billtoaddressid = 0,
+                        lobid = s.Lob, installedappid = 0, istransfer = false, versionguid = guid, dcdate = "2024-04-10" } } },
+                    RequestObj = new { DcItem = lines }
+                }
+            };
+            const string form = "/form/Galmelio.Transact.Inventory.ActionProviders.DcItemActionProvider";
+
+            Assert.Equal("success", (string)(await _host.PostAsync(form, Posted()))["Message"]);
+            Assert.Equal($"{s.First}:2.0000:7,{s.Second}:1.0000:7", (string)await SqlAsync(
+                "select string_agg(itemid || ':' || out_quantity || ':' || createdby, ',' order by itemid) from galmeliotransact_dcitems where dcid = @d", ("d", dc)));
+
+            await SqlAsync("update galmeliocrm_branches set isactive = 0 where branchid = @b", ("b", branch));
+            Assert.Equal("BillFrom Address is In-Active", (string)(await _host.PostAsync(form, Posted(), ok: false))["Message"]);
+        }
     }
 }

@@ -109,17 +109,17 @@ namespace Unibase.Platform.Forms.Managers
             if (saved.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(saved.Code, saved.Message);
             var newId = Convert.ToInt64(saved.PkValue);
             // The form's actions (unibase_formactions of the form, by provider class) run after the save, each given the
-            // posted values and the saved document as the host's form route gives them.
+            // posted values and the saved document (its row as saved, with the audit values the save wrote) as the host's form route gives them.
             var actions = await Db.TableAsync(request.Connection, "SELECT controllerclass FROM unibase_formactions WHERE formid = @f ORDER BY formactionid",
                 new List<Parameter> { new Parameter("@f", formId) });
             foreach (System.Data.DataRow action in actions.Rows)
             {
                 var provider = GetActionProvidersAsync().FirstOrDefault(p => string.Equals(p.ControllerClass, (string)action[0], StringComparison.OrdinalIgnoreCase) || string.Equals(p.GetType().FullName, (string)action[0], StringComparison.OrdinalIgnoreCase));
                 if (provider == null) continue;
-                var document = new Dictionary<string, object>(values, StringComparer.OrdinalIgnoreCase) { [form.PkColumn] = newId, ["__IsNewEntity"] = isNew };
+                var document = new Dictionary<string, object>(saved.Result as IDictionary<string, object> ?? values, StringComparer.OrdinalIgnoreCase) { [form.PkColumn] = newId, ["__IsNewEntity"] = isNew };
                 IDictionary<string, object> posted = new ExpandoObject();
                 posted["RequestObj"] = fields is ExpandoObject e ? e : (ExpandoObject)fields.Aggregate((IDictionary<string, object>)new ExpandoObject(), (o, f) => { o[f.Key] = f.Value; return o; });
-                posted["DocParameters"] = new List<Unibase.Platform.Forms.Requests.DocParameter> { new Unibase.Platform.Forms.Requests.DocParameter { DocType = form.TableName, Parameters = document, PrimaryKeyColumn = form.PkColumn } };
+                posted["DocParameters"] = new List<Unibase.Platform.Forms.Requests.DocParameter> { new Unibase.Platform.Forms.Requests.DocParameter { DocType = form.TableName, Parameters = document, PrimaryKeyColumn = form.PkColumn, Pk_DatatypeUniqueKey = typeof(long).FullName } };
                 var providerObject = new Unibase.Platform.Forms.Providers.FormActionProviderObject { IdValue = newId, DefaultPKValue = newId, FormId = formId, RequestObject = (ExpandoObject)posted, DocParametersList = (List<Unibase.Platform.Forms.Requests.DocParameter>)posted["DocParameters"] };
                 var ran = await Unibase.Platform.Forms.Providers.OlderFormActions.ExecuteAsync(provider, request, providerObject);
                 if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
