@@ -117,6 +117,7 @@ namespace Unibase.Platform.Forms.Managers
                 var provider = GetActionProvidersAsync().FirstOrDefault(p => string.Equals(p.ControllerClass, (string)action[0], StringComparison.OrdinalIgnoreCase) || string.Equals(p.GetType().FullName, (string)action[0], StringComparison.OrdinalIgnoreCase));
                 if (provider == null) continue;
                 var document = new Dictionary<string, object>(saved.Result as IDictionary<string, object> ?? values, StringComparer.OrdinalIgnoreCase) { [form.PkColumn] = newId, ["__IsNewEntity"] = isNew };
+                document.Remove("_Id");
                 IDictionary<string, object> posted = new ExpandoObject();
                 posted["RequestObj"] = fields is ExpandoObject e ? e : (ExpandoObject)fields.Aggregate((IDictionary<string, object>)new ExpandoObject(), (o, f) => { o[f.Key] = f.Value; return o; });
                 posted["DocParameters"] = new List<Unibase.Platform.Forms.Requests.DocParameter> { new Unibase.Platform.Forms.Requests.DocParameter { DocType = form.TableName, Parameters = document, PrimaryKeyColumn = form.PkColumn, Pk_DatatypeUniqueKey = typeof(long).FullName } };
