@@ -342,6 +342,7 @@ namespace Galmelio.Transact.Orders.Managers
 
                     if (template.IndexOf("<tr id=\"item-row\"") != -1)
                         itemRowTemplateText = template.Substring(template.IndexOf("<tr id=\"item-row\""));
+                    itemRowTemplateText = itemRowTemplateText.Substring(0, itemRowTemplateText.IndexOf("</tr>") + 5);
                     var purchaseIndentItemsInfo = new Infos.Rfq();
                     Select = new Unibase.Data.Sql.Select().FromQuery(purchaseIndentItemsInfo.GetQuery().ToString()).AllColumns().Where(filter);
                     System.Data.DataTable itemDt = await GetDataTableAsync(srequest, Select, Select.GetParameters(SqlDialect.Default()));

@@ -440,6 +440,8 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("PI-" + s.No, (string)printed["Result"]["FileName"]);
             Assert.Contains($"<tr id=\"item-row\"><td>W-{s.No}</td><td>5.0000</td></tr>", (string)printed["Result"]["PrintHTML"]);
             Assert.Contains($"<tr id=\"item-row\"><td>G-{s.No}</td><td>4.0000</td></tr>", (string)printed["Result"]["PrintHTML"]);
+            // One row a line, the rest of the template once.
+            Assert.Equal(2, ((string)printed["Result"]["PrintHTML"]).Split("</table>").Length);
             Assert.Equal((string)printed["Result"]["PrintHTML"], (string)await _host.PostAsync($"/provider/PurchaseIndentTemplateProvider/GetHtmlAsync?TemplateId=0&IsExcise=false&Id={indent}"));
         }
 
