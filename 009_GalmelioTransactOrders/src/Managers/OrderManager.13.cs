@@ -14,6 +14,7 @@ using Newtonsoft.Json;
 using Unibase.Core.Helpers;
 using Unibase.Data.Expressions;
 using Unibase.Data.Sql;
+using Unibase.Data.Sorting;
 using Unibase.Dependency;
 using Unibase.Platform.Apps.Infos;
 using Unibase.Platform.Apps.Managers;
@@ -472,14 +473,16 @@ namespace Galmelio.Transact.Orders.Managers
                 var stageRes = await _stageManager.GetFirstStageAsync(request, request.ContextAppId, OrderType == OrderType.Estimate ? (int)ProcessType.Estimate : (int)ProcessType.SalesOrder);
 
                 // The procedure response is cast to ActionResponse; if it is some other type, res
-                // is null and reading Result throws.
+                // is null and reading Result throws. The procedure answers no row: the order it made
+                // is read back by the estimate or opportunity it refers to, the newest first.
                 var res = await _repository.ExecuteProcedureAsync(request,
                        "sp_convert_estimate_or_opportunity_to_order",
                        new Parameter("v_pkid", PkId),
                        new Parameter("v_ordertype", (long)OrderType),
                        new Parameter("v_stageid", stageRes.Result.StageId)
                        ) as ActionResponse;
-                var orderinfo = res.Result as Order;
+                request.SortBy(new SortList() { new Sort(Order.Property.OrderId.ToString(), Unibase.Data.Enums.SortOrder.Descending) });
+                var orderinfo = res.Status == ResponseStatus.Error ? null : (OrderType == OrderType.Estimate ? await GetOrderByRefEstimateIdAsync(request, PkId) : await GetOrderByOpportunityIdAsync(request, PkId)).Result;
                 result = new SelectResponse<Order>
                 {
                     Result = orderinfo

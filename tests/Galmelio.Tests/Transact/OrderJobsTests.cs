@@ -562,15 +562,17 @@ namespace Galmelio.Tests.Transact
         public async Task ConvertEstimateToOrder_makes_a_sales_order_with_the_estimate_lines_in_the_app_first_confirmed_stage()
         {
             var s = await NewSaleAsync();
-            long estimate = await IdAsync("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, salespersonid, billingaddressid, shippingaddressid, shipfromaddressid, totalamount, tenantid) " +
-                "values (@no, @o, @l, @sp, @a, @a, @b, 450, 1) returning estimateid", ("no", "EST-" + s.No), ("o", s.Org), ("l", s.Lob), ("sp", s.SalesPerson), ("a", s.Address), ("b", s.Branch));
+            long estimate = await IdAsync("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, salespersonid, billingaddressid, shippingaddressid, shipfromaddressid, seriesid, totalamount, tenantid) " +
+                "values (@no, @o, @l, @sp, @a, @a, @b, @se, 450, 1) returning estimateid", ("no", "EST-" + s.No), ("o", s.Org), ("l", s.Lob), ("sp", s.SalesPerson), ("a", s.Address), ("b", s.Branch), ("se", s.Series));
             await SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, tenantid) values (@e, @w, 2, 100, 200, 1), (@e, @g, 1, 250, 250, 1)",
                 ("e", estimate), ("w", s.Widget), ("g", s.Gadget));
 
             // The call is made in the sales order app (X-App-Id); 7 is a sales estimate.
-            await _host.GetAsync($"/select/galmelio/transact/orders/convert_estimate_or_opportunity_to_order?pkid={estimate}&ordertype=7", app: s.App);
+            var made = await _host.GetAsync($"/select/galmelio/transact/orders/convert_estimate_or_opportunity_to_order?pkid={estimate}&ordertype=7", app: s.App);
 
             long order = await IdAsync("select orderid from galmeliotransact_orders where refestimateid = @e", ("e", estimate));
+            Assert.Equal(order, (long)made["Result"]["OrderId"]);
+            Assert.Equal("EST-" + s.No, (string)made["Result"]["OrderNo"]);
             Assert.Equal(s.Confirmed, await IdAsync("select stageid from galmeliotransact_orders where orderid = @o", ("o", order)));
             Assert.Equal(2m, Convert.ToDecimal(await SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @w", ("o", order), ("w", s.Widget))));
             Assert.Equal(1m, Convert.ToDecimal(await SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @g", ("o", order), ("g", s.Gadget))));
