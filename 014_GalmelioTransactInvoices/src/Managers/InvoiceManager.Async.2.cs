@@ -1287,9 +1287,11 @@ partial class InvoiceManager
 
                 JournalAllocType allocType = JournalAllocType.NewRef;
 
+                // A debit or credit note's own allocation is on account (type 3), as its wallet
+                // look-up below and RefreshJournalAllocAsync read it.
                 if (obj.InvoiceTypeId == 6 || obj.InvoiceTypeId == 7)
                 {
-                    allocType = JournalAllocType.Adjust;
+                    allocType = JournalAllocType.Advance;
                 }
 
                 if (journalInfo.Result.JournalId != 0)

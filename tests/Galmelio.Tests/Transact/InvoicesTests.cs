@@ -723,8 +723,17 @@ namespace Galmelio.Tests.Transact
             var invoice = await InvoiceAsync();
             long app = await AppAsync("Galmelio_Extension_Transact_CreditNote_App_CreditNote", "galmeliotransact_invoices");
             long stage = await StageAsync(app, "Draft", 1, -30);
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select @u, 'galmeliotransact_invoices', 'invoiceid', @a where not exists (select 1 from unibase_forms where uniquename = @u)",
+            // The credit note form keeps the note as a journal (its parent) and an invoice, with the invoice line post-action joined.
+            long form = await IdAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, parenttablename, parentpkcolumn) values (@u, 'galmeliotransact_invoices', 'invoiceid', @a, 'galmeliotransact_journals', 'journalid') returning formid",
                 ("u", "Galmelio_Extension_Transact_CreditNote_App_CreditNote_CreateCreditNote"), ("a", app));
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) values ('InvoiceItem', 'Galmelio.Transact.Providers.ActionProviders.Invoices.InvoiceItemActionProvider', @f)", ("f", form));
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname) values ('Credit Note', 'Galmelio_Sales_Transact_Transact_Sample_CreditNote')");
+            long untaxed = await IdAsync("insert into galmeliotransact_taxgroups (taxgroupname, rate) values ('Nil', 0) returning taxgroupid");
+            // The customer's account: its ledger under Sundry Debtors, named in its contact details.
+            long assets = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename) values ('Assets') returning ledgertypeid");
+            long debtors = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid, statusid) values ('Sundry Debtors', @t, 1, 1) returning ledgergroupid", ("t", assets));
+            long account = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, tenantid, statusid) values ('Acme', @g, @o, 1, 1) returning ledgerid", ("g", debtors), ("o", invoice.Org));
+            await SqlAsync("insert into galmeliotransact_contactdetails (contactid, ledgerid) values (@o, @l)", ("o", invoice.Org), ("l", account));
             long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('CN', 'CN/', 7, 3, 1) returning seriesid");
             long salesPerson = await IdAsync("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Ravi', true, 1) returning contactid");
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, statusid, tenantid) values (@e, 'Ravi', @c, @s, 1, 1)", ("e", salesPerson), ("c", "E" + salesPerson), ("s", invoice.Stage));
@@ -736,13 +745,22 @@ namespace Galmelio.Tests.Transact
             var note = new
             {
                 journalno = "", refno = "CN-REF", journaldate = "2024-05-10", totalamount = "1500.00", seriesid = series, lobid = invoice.Lob, invoicetypeid = 7,
-                contactid = invoice.Org, salespersonid = salesPerson, itemid = invoice.Item, branchid = 0, taxgroupid = 0, ledgerid = ledger, systemnotes = "Rate difference"
+                contactid = invoice.Org, salespersonid = salesPerson, itemid = invoice.Item, branchid = 0, taxgroupid = untaxed, ledgerid = ledger, systemnotes = "Rate difference"
             };
             var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider", new { defaultPKValue = 0, requestObject = note });
             long id = long.Parse((string)result["Result"]["Obj"]["journalid"]);
             Assert.Equal(invoice.Org, (long)result["Result"]["Obj"]["organizationid"]); // filled in from the contact
             var saved = await SqlAsync("select invoicetypeid || '|' || organizationid || '|' || salespersonid || '|' || assessableamount::numeric(18,2) || '|' || stageid || '|' || systemnotes from galmeliotransact_invoices where invoiceid = @i", ("i", id));
             Assert.Equal($"7|{invoice.Org}|{salesPerson}|1500.00|{stage}|Rate difference", saved);
+            // Its journal: numbered from the series, of the credit note type, for the note's total, with the one line under the ledger.
+            var journal = await SqlAsync("select j.journalno || '|' || t.systemname || '|' || j.totalamount::numeric(18,2) from galmeliotransact_journals j join galmeliotransact_journaltypes t on t.journaltypeid = j.journaltypeid where j.journalid = @i", ("i", id));
+            Assert.Equal("CN/007|Galmelio_Sales_Transact_Transact_Sample_CreditNote|1500.00", journal);
+            Assert.Equal("CN/007", (string)result["Result"]["Obj"]["journalno"]);
+            var line = await SqlAsync("select ji.itemid || '|' || ji.quantity::numeric(18,2) || '|' || ji.unitprice::numeric(18,2) || '|' || je.ledgerid from galmeliotransact_journalitems ji join galmeliotransact_journalentries je on je.journalentryid = ji.journalentryid " +
+                "join galmeliotransact_invoiceitems ii on ii.invoiceitemid = ji.journalitemid where je.journalid = @i", ("i", id));
+            Assert.Equal($"{invoice.Item}|1.00|1500.00|{ledger}", line);
+            var notes = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getcreditnotesbycontactid?contactid={invoice.Org}"))["Result"];
+            Assert.Equal(1500m, (decimal)Assert.Single(notes, n => (long)n["InvoiceId"] == id)["TotalAmount"]);
 
             // An unknown series saves nothing.
             var refused = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider", new { defaultPKValue = 0, requestObject = new { seriesid = -1, contactid = invoice.Org } }, ok: false);

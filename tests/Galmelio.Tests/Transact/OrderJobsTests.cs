@@ -865,14 +865,15 @@ namespace Galmelio.Tests.Transact
                 "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 3)", ("a", invoiceApp), ("s", await StageStatusAsync(3)));
             const string form = "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm";
             await AddFormAsync(form, "galmeliotransact_invoices", "invoiceid");
-            // The invoice is a journal: the form saves the journal (numbered) and the invoice under its key.
+            // The invoice is a journal: the invoice manager makes the journal and the form saves the invoice under its key.
             await SqlAsync("update unibase_forms set forminstalledappid = @a, parenttablename = 'galmeliotransact_journals', parentpkcolumn = 'journalid' where uniquename = @f", ("a", invoiceApp), ("f", form));
             await SqlAsync("insert into galmeliotransact_paymenttermitems (paymenttermid, description, duetypeid, duerate, tenantid) values (@t, 'Full', 1, 100, 1)", ("t", s.Term));
 
             var paid = await _host.PostAsync("/action/galmelio/transact/orders/updatepaymenttransactionstatus?refid=" + reference);
             Assert.Equal("Payment Status Updated Successfully", (string)paid["Message"]);
             long invoice = await IdAsync("select invoiceid from galmeliotransact_invoices where orderid = @o", ("o", s.Order));
-            Assert.Matches("^SI-[0-9]{4}$", (string)await SqlAsync("select journalno from galmeliotransact_journals where journalid = @i", ("i", invoice)));
+            // Saved unconfirmed, the sales invoice has a provisional number until it is confirmed.
+            Assert.Matches("^#[0-9]{13}$", (string)await SqlAsync("select journalno from galmeliotransact_journals where journalid = @i", ("i", invoice)));
             Assert.Equal(await IdAsync("select st.stageid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 3 order by st.stageindex, st.stageid limit 1", ("a", invoiceApp)),
                 await IdAsync("select stageid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice)));
         }

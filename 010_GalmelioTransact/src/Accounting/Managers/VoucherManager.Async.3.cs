@@ -18,8 +18,8 @@ internal partial class VoucherManager : BaseManager, IVoucherManager {
                 var jEntity = new JournalEntity();
                 var journalReq = new Requests.Journal();
                 var selectRequest = SelectRequest.FromRequest(request);
-                // When no journal type matches the standard system name, the header is stored with
-                // journal type 0.
+                // A journal given no type takes the standard one; when no journal type matches its
+                // system name, the header is stored with journal type 0.
                 var journalTypeInfo = await GetJournalTypeBySystemNameAsync(selectRequest, JournalTypes.Journals.ToString());
                 var journalTypeId = 0;
                 if (journalTypeInfo.Result != null) {
@@ -39,7 +39,7 @@ internal partial class VoucherManager : BaseManager, IVoucherManager {
                     FirstLedgerId = obj.FirstLedgerId,
                     SecondLedgerId = obj.SecondLedgerId,
                     ContactId = obj.ContactId,
-                    JournalTypeId = journalTypeId,
+                    JournalTypeId = obj.JournalTypeId != 0 ? obj.JournalTypeId : journalTypeId,
                     RefNo = obj.RefNo,
                     TotalAmount = obj.TotalAmount,
                     JournalNo = obj.JournalNo,
@@ -98,7 +98,7 @@ internal partial class VoucherManager : BaseManager, IVoucherManager {
                         await request.CommitTransactionAsync();
                 }
 
-                return ActionResponse<Infos.Journal>.CreateSuccessResponse("Voucher Saved Successfully", default);
+                return ActionResponse<Infos.Journal>.CreateSuccessResponse("Voucher Saved Successfully", (await GetJournalAsync(selectRequest, jEntity.__Id)).Result);
             }
         }
         catch (Exception ex) {

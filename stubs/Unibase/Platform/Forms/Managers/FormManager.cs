@@ -2,6 +2,7 @@ using System.Dynamic;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Unibase.Data;
 using Unibase.Data.Expressions;
@@ -12,7 +13,8 @@ using Unibase.Platform.Managers;
 namespace Unibase.Platform.Forms.Managers
 {
     /// <summary>Stand-in (Unibase platform): reads unibase_forms; a form's data is saved into the form's
-    /// table, as a new row when its key is 0 or missing, else onto the row of that key.</summary>
+    /// table, as a new row when its key is 0 or missing, else onto the row of that key; a new document posted with its model
+    /// (an invoice) has its journal made by the model's manager first.</summary>
     public class FormManager : BaseManager, IFormManager
     {
         public FormManager() { }
@@ -42,11 +44,14 @@ namespace Unibase.Platform.Forms.Managers
 
         /// <summary>An instance of each concrete form action provider class in the loaded assemblies.</summary>
         public List<Unibase.Platform.Forms.Providers.IFormActionProvider> GetActionProvidersAsync() =>
-            AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+            LoadedTypes()
                 .Where(t => t.IsClass && !t.IsAbstract && typeof(Unibase.Platform.Forms.Providers.IFormActionProvider).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
                 .Select(t => (Unibase.Platform.Forms.Providers.IFormActionProvider)Activator.CreateInstance(t))
                 .ToList();
+
+        /// <summary>The types of the loaded assemblies.</summary>
+        private static IEnumerable<Type> LoadedTypes() => AppDomain.CurrentDomain.GetAssemblies()
+            .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } });
 
         /// <summary>The form action of the name (its provider class in ControllerClass).</summary>
         public Task<SelectResponse<FormAction>> GetruleFormActionAsync(SelectRequest request, string formActionName)
@@ -88,7 +93,20 @@ namespace Unibase.Platform.Forms.Managers
                 values["stageid"] = (await new Unibase.Platform.Apps.Managers.StageManager().GetStagesAsync(srequest, form.FormInstalledAppId)).Result?.FirstOrDefault()?.StageId;
             if (isNew && names.ContainsKey("installedappid") && !values.ContainsKey("installedappid")) values["installedappid"] = form.FormInstalledAppId;
             bool identity = true;
-            if (!string.IsNullOrEmpty(form.ParentTableName))
+            // A document posted with its model (a request object under one field: the invoice forms' "invoiceitem", the invoice with
+            // its lines) whose manager offers Save{model}JournalAsync is kept as that manager keeps it: the manager makes the parent
+            // journal (number, type, total, entries, allocation) and the document is saved under the journal's key.
+            var model = isNew && !string.IsNullOrEmpty(form.ParentTableName) ? fields.Values.OfType<BaseRequest>().FirstOrDefault() : null;
+            var saveJournal = model == null ? null : LoadedTypes().Where(t => t.IsInterface).Select(t => t.GetMethod("Save" + model.GetType().Name + "JournalAsync"))
+                .FirstOrDefault(m => m != null && m.GetParameters().Length > 1 && m.GetParameters()[1].ParameterType == model.GetType());
+            if (saveJournal != null)
+            {
+                var journal = await SaveModelJournalAsync(model, saveJournal);
+                if (journal.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(journal.Code, journal.Message);
+                id = journal.PkValue;
+                identity = false;
+            }
+            else if (!string.IsNullOrEmpty(form.ParentTableName))
             {
                 // The parent row (the journal of an invoice) takes the fields that are its columns and its own number; its key is the document's.
                 var parentColumns = await ColumnsAsync(form.ParentTableName);
@@ -108,6 +126,8 @@ namespace Unibase.Platform.Forms.Managers
             var saved = await _repository.SaveAsync(request, options, values);
             if (saved.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(saved.Code, saved.Message);
             var newId = Convert.ToInt64(saved.PkValue);
+            // The model takes the document's key (InvoiceId), as the form's actions read it.
+            if (saveJournal != null) model.GetType().GetProperty(form.PkColumn, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance)?.SetValue(model, newId);
             // The form's actions (unibase_formactions of the form, by provider class) run after the save, each given the
             // posted values and the saved document as the host's form route gives them.
             var actions = await Db.TableAsync(request.Connection, "SELECT controllerclass FROM unibase_formactions WHERE formid = @f ORDER BY formactionid",
@@ -132,6 +152,46 @@ namespace Unibase.Platform.Forms.Managers
             {
                 var clr = type switch { "integer" => typeof(int), "smallint" => typeof(short), "bigint" => typeof(long), "numeric" => typeof(decimal), "double precision" => typeof(double), "real" => typeof(float), "boolean" => typeof(bool), _ => null };
                 return clr != null && (value is bool) != (clr == typeof(bool)) && (value is bool || value is int || value is long || value is short || value is decimal || value is double || value is float) ? Db.ConvertTo(value, clr) : value;
+            }
+
+            // The model's journal by its manager: the posted fields fill what the model leaves unset (the parent's fields named after
+            // its key as the document's: journaldate, journalno as invoicedate, invoiceno); its terms, when it names none, are its lines
+            // by ledger and tax group (their price times quantity, less their discount); the manager is given the model, its terms, the
+            // model's lists of the other types it takes and the posted values.
+            async Task<ActionResponse> SaveModelJournalAsync(BaseRequest model, MethodInfo save)
+            {
+                var type = model.GetType();
+                string parentStem = form.ParentPkColumn[..^2], stem = form.PkColumn[..^2];
+                foreach (var f in fields.Where(f => f.Value != null && !(f.Value is string { Length: 0 })))
+                {
+                    var property = type.GetProperty(f.Key.StartsWith(parentStem, StringComparison.OrdinalIgnoreCase) ? stem + f.Key[parentStem.Length..] : f.Key, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance);
+                    if (property == null || !property.CanWrite || !(property.PropertyType.IsValueType || property.PropertyType == typeof(string))
+                        || !Equals(property.GetValue(model), property.PropertyType.IsValueType ? Activator.CreateInstance(property.PropertyType) : null)) continue;
+                    try { property.SetValue(model, Db.ConvertTo(f.Value, property.PropertyType)); } catch (InvalidCastException) { } catch (FormatException) { }
+                }
+                var termsProperty = type.GetProperty(type.Name + "Terms");
+                if (termsProperty.GetValue(model) == null)
+                {
+                    var terms = (System.Collections.IList)Activator.CreateInstance(termsProperty.PropertyType);
+                    var termType = termsProperty.PropertyType.GetGenericArguments()[0];
+                    var lines = ((System.Collections.IEnumerable)type.GetProperty(type.Name + "Items").GetValue(model) ?? Array.Empty<object>()).Cast<dynamic>();
+                    foreach (var byLedger in lines.GroupBy(l => ((long)l.AccountId, (long)l.TaxGroupId)))
+                    {
+                        dynamic term = Activator.CreateInstance(termType);
+                        term.AccountId = byLedger.Key.Item1;
+                        term.TaxGroupId = byLedger.Key.Item2;
+                        term.TotalAmount = byLedger.Sum(l => (decimal)(l.UnitPrice * l.Quantity));
+                        term.DiscountAmount = byLedger.Sum(l => (decimal)l.RowDiscount);
+                        term.TaxAdjustments = (dynamic)Activator.CreateInstance(termType.GetProperty("TaxAdjustments").PropertyType);
+                        terms.Add(term);
+                    }
+                    termsProperty.SetValue(model, terms);
+                }
+                var arguments = save.GetParameters().Select((p, i) => i == 0 ? request : i == 1 ? model : p.ParameterType == typeof(object) ? fields
+                    : type.GetProperties().FirstOrDefault(q => q.PropertyType == p.ParameterType)?.GetValue(model)).ToArray();
+                dynamic made = await (dynamic)save.Invoke(Unibase.Dependency.DependencyConfig.Container.Resolve(save.DeclaringType), arguments);
+                return made.Status != ResponseStatus.Success ? ActionResponse.CreateErrorResponse(made.Code ?? "1", made.Message)
+                    : new ActionResponse { PkValue = (long)made.Result.JournalId };
             }
 
             // The columns of a table with their types (the document's and its parent's).
