@@ -139,3 +139,4 @@ ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS tax5amount nu
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS netpurprice numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS netprice numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_journalitems ADD COLUMN IF NOT EXISTS additionaldiscountvalue numeric(18,4) DEFAULT 0;
+ALTER TABLE galmeliotransact_journals ADD COLUMN IF NOT EXISTS fiscalyearid bigint;
