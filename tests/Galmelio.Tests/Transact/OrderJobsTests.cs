@@ -574,15 +574,17 @@ namespace Galmelio.Tests.Transact
         public async Task ConvertEstimateToOrder_makes_a_sales_order_with_the_estimate_lines_in_the_app_first_confirmed_stage()
         {
             var s = await NewSaleAsync();
-            long estimate = await IdAsync("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, salespersonid, billingaddressid, shippingaddressid, shipfromaddressid, totalamount, tenantid) " +
-                "values (@no, @o, @l, @sp, @a, @a, @b, 450, 1) returning estimateid", ("no", "EST-" + s.No), ("o", s.Org), ("l", s.Lob), ("sp", s.SalesPerson), ("a", s.Address), ("b", s.Branch));
+            long estimate = await IdAsync("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, salespersonid, billingaddressid, shippingaddressid, shipfromaddressid, seriesid, totalamount, tenantid) " +
+                "values (@no, @o, @l, @sp, @a, @a, @b, @se, 450, 1) returning estimateid", ("no", "EST-" + s.No), ("o", s.Org), ("l", s.Lob), ("sp", s.SalesPerson), ("a", s.Address), ("b", s.Branch), ("se", s.Series));
             await SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, tenantid) values (@e, @w, 2, 100, 200, 1), (@e, @g, 1, 250, 250, 1)",
                 ("e", estimate), ("w", s.Widget), ("g", s.Gadget));
 
             // The call is made in the sales order app (X-App-Id); 7 is a sales estimate.
-            await _host.GetAsync($"/select/galmelio/transact/orders/convert_estimate_or_opportunity_to_order?pkid={estimate}&ordertype=7", app: s.App);
+            var made = await _host.GetAsync($"/select/galmelio/transact/orders/convert_estimate_or_opportunity_to_order?pkid={estimate}&ordertype=7", app: s.App);
 
             long order = await IdAsync("select orderid from galmeliotransact_orders where refestimateid = @e", ("e", estimate));
+            Assert.Equal(order, (long)made["Result"]["OrderId"]);
+            Assert.Equal("EST-" + s.No, (string)made["Result"]["OrderNo"]);
             Assert.Equal(s.Confirmed, await IdAsync("select stageid from galmeliotransact_orders where orderid = @o", ("o", order)));
             Assert.Equal(2m, Convert.ToDecimal(await SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @w", ("o", order), ("w", s.Widget))));
             Assert.Equal(1m, Convert.ToDecimal(await SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @g", ("o", order), ("g", s.Gadget))));
@@ -875,14 +877,15 @@ namespace Galmelio.Tests.Transact
                 "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 3)", ("a", invoiceApp), ("s", await StageStatusAsync(3)));
             const string form = "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm";
             await AddFormAsync(form, "galmeliotransact_invoices", "invoiceid");
-            // The invoice is a journal: the form saves the journal (numbered) and the invoice under its key.
+            // The invoice is a journal: the invoice manager makes the journal and the form saves the invoice under its key.
             await SqlAsync("update unibase_forms set forminstalledappid = @a, parenttablename = 'galmeliotransact_journals', parentpkcolumn = 'journalid' where uniquename = @f", ("a", invoiceApp), ("f", form));
             await SqlAsync("insert into galmeliotransact_paymenttermitems (paymenttermid, description, duetypeid, duerate, tenantid) values (@t, 'Full', 1, 100, 1)", ("t", s.Term));
 
             var paid = await _host.PostAsync("/action/galmelio/transact/orders/updatepaymenttransactionstatus?refid=" + reference);
             Assert.Equal("Payment Status Updated Successfully", (string)paid["Message"]);
             long invoice = await IdAsync("select invoiceid from galmeliotransact_invoices where orderid = @o", ("o", s.Order));
-            Assert.Matches("^SI-[0-9]{4}$", (string)await SqlAsync("select journalno from galmeliotransact_journals where journalid = @i", ("i", invoice)));
+            // Saved unconfirmed, the sales invoice has a provisional number until it is confirmed.
+            Assert.Matches("^#[0-9]{13}$", (string)await SqlAsync("select journalno from galmeliotransact_journals where journalid = @i", ("i", invoice)));
             Assert.Equal(await IdAsync("select st.stageid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 3 order by st.stageindex, st.stageid limit 1", ("a", invoiceApp)),
                 await IdAsync("select stageid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice)));
         }
