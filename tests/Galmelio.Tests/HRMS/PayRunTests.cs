@@ -172,7 +172,7 @@ namespace Galmelio.Tests.HRMS
         {
             var r = await SetUpAsync();
             var company = await IdAsync("insert into galmeliocrm_companies (companyname, imageurl, tenantid) values ('Acme', '~/logo.png', 1) returning companyid");
-            var branch = await IdAsync("insert into galmeliocrm_branches (companyid, email, phone, tenantid) values (@c, 'hr@acme.test', '0401234567', 1) returning branchid", ("c", company));
+            var branch = await IdAsync("insert into galmeliocrm_branches (branchid, companyid, email, phone, tenantid) values (@b, @c, 'hr@acme.test', '0401234567', 1) returning branchid", ("b", NewId()), ("c", company));
             var designation = await IdAsync("insert into galmeliocrm_designations (designationname, tenantid) values ('Engineer', 1) returning designationid");
             await SqlAsync("update galmeliocrm_employees set designationid = @d where employeeid = @e", ("d", designation), ("e", r.FirstEmployee));
             await SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@e, @b, 1)", ("e", r.FirstEmployee), ("b", branch));
@@ -321,7 +321,7 @@ namespace Galmelio.Tests.HRMS
             var r = await SetUpAsync();
             var template = await IdAsync("insert into unibase_templates (templatename, templatetext, tenantid) values ('Payslip', '<p>{{netpay}}</p><table><tr id=\"item-row\"><td>{{componentname}}</td></tr><tr id=\"earning-grandtotal\"><td>{{earninggrandtotal}}</td></tr><tr id=\"deduction-item-row\"><td>{{deductionname}}</td></tr><tr id=\"deduction-grandtotal\"><td></td></tr></table>', 1) returning templateid");
             var company = await IdAsync("insert into galmeliocrm_companies (companyname, tenantid) values ('Acme', 1) returning companyid");
-            var branch = await IdAsync("insert into galmeliocrm_branches (companyid, tenantid) values (@c, 1) returning branchid", ("c", company));
+            var branch = await IdAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid) values (@b, @c, 1) returning branchid", ("b", NewId()), ("c", company));
             var designation = await IdAsync("insert into galmeliocrm_designations (designationname, tenantid) values ('Engineer', 1) returning designationid");
             await SqlAsync("update galmeliocrm_employees set designationid = @d where employeeid = @e", ("d", designation), ("e", r.SecondEmployee));
             await SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@e, @b, 1)", ("e", r.SecondEmployee), ("b", branch));
