@@ -354,7 +354,7 @@ namespace Unibase.Host
             {
                 string type = null;
                 types?.TryGetValue(v.Key, out type);
-                var clr = type switch { "integer" => typeof(int), "smallint" => typeof(short), "bigint" => typeof(long), "numeric" => typeof(decimal), "double precision" => typeof(double), "real" => typeof(float), "boolean" => typeof(bool), _ => null };
+                var clr = Db.ClrType(type);
                 document[v.Key] = clr != null && (v.Value is long || v.Value is double || v.Value is bool) ? Db.ConvertTo(v.Value, clr) : v.Value;
             }
             return document;

@@ -108,6 +108,9 @@ namespace Unibase.Data
             return Catalogs.GetOrAdd(key, columns);
         }
 
+        /// <summary>The CLR type of a column's data_type as ColumnsAsync gives it (a number or a flag), else null.</summary>
+        public static Type ClrType(string dataType) => dataType switch { "integer" => typeof(int), "smallint" => typeof(short), "bigint" => typeof(long), "numeric" => typeof(decimal), "double precision" => typeof(double), "real" => typeof(float), "boolean" => typeof(bool), _ => null };
+
         /// <summary>Converts a database value to the type a caller asks for.</summary>
         public static object ConvertTo(object value, Type type)
         {

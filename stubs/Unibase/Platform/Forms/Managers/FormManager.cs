@@ -151,7 +151,7 @@ namespace Unibase.Platform.Forms.Managers
             // packingtypeid false, or a number into a flag column) written as the column's type.
             static object AsColumn(object value, string type)
             {
-                var clr = type switch { "integer" => typeof(int), "smallint" => typeof(short), "bigint" => typeof(long), "numeric" => typeof(decimal), "double precision" => typeof(double), "real" => typeof(float), "boolean" => typeof(bool), _ => null };
+                var clr = Db.ClrType(type);
                 return clr != null && (value is bool) != (clr == typeof(bool)) && (value is bool || value is int || value is long || value is short || value is decimal || value is double || value is float) ? Db.ConvertTo(value, clr) : value;
             }
 
