@@ -195,13 +195,9 @@ namespace Unibase.Platform.Forms.Managers
                     : new ActionResponse { PkValue = (long)made.Result.JournalId };
             }
 
-            // The columns of a table with their types (the document's and its parent's).
-            async Task<Dictionary<string, string>> ColumnsAsync(string table)
-            {
-                var columns = await Db.TableAsync(request.Connection, "SELECT column_name, data_type FROM information_schema.columns WHERE table_name = @t",
-                    new List<Parameter> { new Parameter("@t", table.ToLowerInvariant()) });
-                return columns.Rows.Cast<System.Data.DataRow>().ToDictionary(r => (string)r[0], r => (string)r[1], StringComparer.OrdinalIgnoreCase);
-            }
+            // The columns of a table with their types (the document's and its parent's), as the database's catalogue gives them.
+            async Task<Dictionary<string, string>> ColumnsAsync(string table) =>
+                (await Db.ColumnsAsync(request.Connection)).GetValueOrDefault(table) ?? new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
             // The next code of the series (the document's number or its parent's).
             async Task<string> NextCodeAsync(object series)
