@@ -132,9 +132,10 @@ namespace Unibase.Platform.Forms.Managers
             // posted values and the saved document (its row as saved, with the audit values the save wrote) as the host's form route gives them.
             var actions = await Db.TableAsync(request.Connection, "SELECT controllerclass FROM unibase_formactions WHERE formid = @f ORDER BY formactionid",
                 new List<Parameter> { new Parameter("@f", formId) });
+            List<Unibase.Platform.Forms.Providers.IFormActionProvider> providers = null;
             foreach (System.Data.DataRow action in actions.Rows)
             {
-                var provider = GetActionProvidersAsync().FirstOrDefault(p => string.Equals(p.ControllerClass, (string)action[0], StringComparison.OrdinalIgnoreCase) || string.Equals(p.GetType().FullName, (string)action[0], StringComparison.OrdinalIgnoreCase));
+                var provider = (providers ??= GetActionProvidersAsync()).FirstOrDefault(p => string.Equals(p.ControllerClass, (string)action[0], StringComparison.OrdinalIgnoreCase) || string.Equals(p.GetType().FullName, (string)action[0], StringComparison.OrdinalIgnoreCase));
                 if (provider == null) continue;
                 var document = new Dictionary<string, object>(saved.Result as IDictionary<string, object> ?? values, StringComparer.OrdinalIgnoreCase) { [form.PkColumn] = newId, ["__IsNewEntity"] = isNew };
                 document.Remove("_Id");
