@@ -4,7 +4,7 @@ namespace OutsideServices
 {
     /// <summary>Stand-in: an SMS gateway reached by a GET on the URL a provider setting gives
     /// (/sms?to={{mobileno}}&amp;text={{message}}): it keeps the message under a new message id and answers
-    /// the delivery report "MsgID:{id}"; GET /sms/{id} answers the message kept (number, text), or null.</summary>
+    /// the delivery report "MsgID:{id}"; GET /sms/{id} answers the message kept (number, text), or 404 when there is none.</summary>
     public static class SmsGateway
     {
         public static string Send(string to, string text)
