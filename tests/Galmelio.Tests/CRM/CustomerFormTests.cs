@@ -271,7 +271,7 @@ namespace Galmelio.Tests.CRM
             var org = await OrganizationAsync("Acme " + Guid.NewGuid().ToString("N"));
             await SqlAsync("update galmeliocrm_contacts set globalcin = @g where contactid = @o", ("g", globalCin), ("o", org));
             await SqlAsync("update galmeliocrm_organizations set assaignedtenantid = @t where organizationid = @o", ("t", tenant), ("o", org));
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, statusid, tenantid) select 'Galmelio_Platform_Crm_Customer Tags_portability', 'galmeliocrm_contacts', 'contactid', 1, 1 where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Platform_Crm_Customer Tags_portability')");
+            await AddFormAsync("Galmelio_Platform_Crm_Customer Tags_portability", "galmeliocrm_contacts", "contactid");
             await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Customer', 1, 1)", ("c", contact));
             object Form(string cin) => new { requestObject = new { assaignedtenantid_globalcin = cin, globalcin = globalCin, cin = "C7", contactid = contact, TagControl = "[]" } };
 

@@ -30,11 +30,6 @@ namespace Galmelio.Tests.CRM
             return (city, cityName, district, state, country);
         }
 
-        /// <summary>The form of the unique name over the table, once.</summary>
-        private static Task AddFormAsync(string uniqueName, string table, string pk) =>
-            SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, statusid, tenantid) select @u, @t, @p, 1, 1 where not exists (select 1 from unibase_forms where uniquename = @u)",
-                ("u", uniqueName), ("t", table), ("p", pk));
-
         [Fact]
         public async Task ACityCountryStateAndDistrictAreFoundByName()
         {

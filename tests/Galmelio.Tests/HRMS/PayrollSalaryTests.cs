@@ -75,7 +75,7 @@ namespace Galmelio.Tests.HRMS
             var items = (JArray)(await _host.GetAsync(Select + "getsalarytemplatebyid?templateid=" + template))["Result"];
             Assert.Equal(new[] { "Basic Salary:300000.00", "HRA:120000.00" }, items.Select(i => (string)i["PaySlipName"] + ":" + ((decimal)i["AmountAnnually"]).ToString("0.00")));
 
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) values ('Galmelio_Extension_HRMs_SalaryTemplate_App_SalaryTemplate_DuplicateSalaryTemplate', 'galmeliopayroll_salarytemplate', 'templateid', 1)");
+            await AddFormAsync("Galmelio_Extension_HRMs_SalaryTemplate_App_SalaryTemplate_DuplicateSalaryTemplate", "galmeliopayroll_salarytemplate", "templateid");
             var answer = await _host.PostAsync("/action/galmelio/hrms/payroll/duplicatesalarytemplate?templateid=" + template);
             Assert.Equal("Duplicate Salary Template Created Successfully", (string)answer["Message"]);
             var copy = await IdAsync("select max(templateid) from galmeliopayroll_salarytemplate where templatename = @n and templateid <> @t", ("n", name), ("t", template));
