@@ -97,7 +97,7 @@ namespace Galmelio.Tests.CRM
             await SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
             var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, 1) returning installedappid", ("u", "Customers" + org));
             var lead = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Lead', @s, 1, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(1)));
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Customer') returning stagestatusid");
+            var status = await StageStatusAsync(2, "Customer");
             await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Customer', @s, 1, 1)", ("a", app), ("s", status));
             await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, 'Acme', 1, 1), (@c, 'Bravo', 1, 1)", ("o", org), ("c", contact));
             await SqlAsync("insert into unibasecmn_users (userid, username, statusid, tenantid) values (@c, 'Bravo', 1, 1)", ("c", contact));

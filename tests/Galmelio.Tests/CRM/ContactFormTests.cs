@@ -46,7 +46,7 @@ namespace Galmelio.Tests.CRM
             var org = await OrganizationAsync("Acme", "C-OLD");
             var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tablename, statusid, tenantid) values (@u, 'Customers', 'galmeliocrm_organizations', 1, 1) returning installedappid", ("u", "Customers" + NewId()));
             await SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Lead') returning stagestatusid");
+            var status = await StageStatusAsync(1, "Lead");
             var (from, to) = (await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Lead', @s, 1, 1) returning stageid", ("a", app), ("s", status)),
                 await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Customer', @s, 1, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(2))));
             await SqlAsync("update galmeliocrm_organizations set installedappid = @a, stageid = @s, versionguid = @g where organizationid = @o", ("a", app), ("s", from), ("g", "g-" + org), ("o", org));

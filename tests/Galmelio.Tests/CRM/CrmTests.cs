@@ -55,8 +55,7 @@ namespace Galmelio.Tests.CRM
             var host = await IdAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Host', 1, 1) returning contactid", ("c", NewId()));
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, lastname, tenantid) values (@e, 'Host', 'One', 1)", ("e", host));
             var city = await IdAsync("insert into galmeliocrm_cities (cityname, tenantid) values ('Pune', 1) returning cityid");
-            var stage = await IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (@s, 'Visit') returning stagestatusid) " +
-                "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Visit', stagestatusid, 1 from ss returning stageid", ("s", refStatus));
+            var stage = await StageAsync(refStatus, "Visit");
             var visitor = await IdAsync("insert into galmeliocrm_visitors (code, fullname, purposeofvisit, employeeid, cityid, stageid, checkindate, createddate, statusid, tenantid) " +
                 "values (@c, @n, 2, @e, @city, @s, now(), now(), 1, 1) returning visitorid", ("c", code), ("n", name), ("e", host), ("city", city), ("s", stage));
             await SqlAsync("insert into galmeliocrm_visitornumbers (visitorid, mobilenumber, tenantid) values (@v, '9000000000', 1)", ("v", visitor));
@@ -112,8 +111,7 @@ namespace Galmelio.Tests.CRM
             var user = NewId();
             await SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1)", ("u", user), ("g", "u" + user));
             await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, userid, statusid, tenantid) values (@u, 'Employee', 0, @u, 1, 1)", ("u", user));
-            var stage = await IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid) " +
-                "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Active', stagestatusid, 1 from ss returning stageid");
+            var stage = await StageAsync(1, "Active");
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, installedappid, tenantid) values (@u, 'Employee', @s, 41, 1)", ("u", user), ("s", stage));
             var (branch, company, companyName) = await NewBranchAsync();
 

@@ -21,7 +21,7 @@ namespace Galmelio.Tests.CRM
         /// <summary>A stage of the name and kind in the app (its own stage status).</summary>
         private static async Task<long> StageAsync(long app, string name, int refStatus, string statusName = null)
         {
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", statusName ?? name));
+            var status = await StageStatusAsync(refStatus, statusName ?? name);
             return await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, @n, @s, 1, 1) returning stageid",
                 ("a", app), ("n", name), ("s", status));
         }

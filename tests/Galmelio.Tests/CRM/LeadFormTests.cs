@@ -56,7 +56,7 @@ namespace Galmelio.Tests.CRM
 
             await SqlAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) select 'Galmelio_Platform_Crm_Leads_App_Leads', 'Leads', 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_Crm_Leads_App_Leads')");
             var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Leads', 1, 1) returning installedappid", ("u", "Leads" + NewId()));
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Converted') returning stagestatusid");
+            var status = await StageStatusAsync(3, "Converted");
             var converted = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Converted', @s, 1, 1) returning stageid", ("a", app), ("s", status));
             var (manager, org) = (NewId(), NewId());
             var lead = await IdAsync("insert into galmeliocrm_leads (organizationname, managerid, installedappid, versionguid, statusid, tenantid) values ('Zen Foods', @m, @a, 'l-1', 1, 1) returning leadid", ("m", manager), ("a", app));

@@ -21,8 +21,7 @@ namespace Galmelio.Tests.CRM
         {
             var user = NewId();
             var company = NewId();
-            var stage = await IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid) " +
-                "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Active', stagestatusid, 1 from ss returning stageid");
+            var stage = await StageAsync(1, "Active");
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, installedappid, tenantid) values (@u, 'User', @s, 41, 1)", ("u", user), ("s", stage));
             await SqlAsync("insert into unibasecmn_users (userid, unibaseid, tenantid) values (@u, @g, 1)", ("u", user), ("g", "u" + user));
             await SqlAsync("insert into galmeliocrm_companies (companyid, companyname, shortcode) values (@c, 'Galmelio India', 'GIP')", ("c", company));

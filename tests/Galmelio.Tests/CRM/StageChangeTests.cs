@@ -17,13 +17,6 @@ namespace Galmelio.Tests.CRM
         private Task<JToken> FieldAsync(string key, string guid, long oldId, long newId, bool changed = false) =>
             _host.PostAsync("/field/Galmelio_ADMIN_CRM_CRM_ACTION_" + key + (changed ? "?event=changed" : ""), new { versionguid = guid, oldId, newId }, ok: false);
 
-        /// <summary>A stage of the given name and kind (its own stage status).</summary>
-        private static async Task<long> StageAsync(string name, int refStatus)
-        {
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
-            return await IdAsync("insert into unibase_stages (stagename, stagestatusid, statusid, tenantid) values (@n, @s, 1, 1) returning stageid", ("n", name), ("s", status));
-        }
-
         /// <summary>An organization at a customer stage, with the given version guid.</summary>
         private static async Task<long> OrganizationAsync(string guid)
         {
@@ -31,7 +24,7 @@ namespace Galmelio.Tests.CRM
             await SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'Tenant', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
             await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, 'Customer', 1, 1)", ("o", org));
             await SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, stageid, versionguid, statusid, tenantid) values (@o, 1, @s, @g, 1, 1)",
-                ("o", org), ("s", await StageAsync("Customer", 2)), ("g", guid));
+                ("o", org), ("s", await StageAsync(2, "Customer")), ("g", guid));
             return org;
         }
 
@@ -41,7 +34,7 @@ namespace Galmelio.Tests.CRM
             var employee = NewId();
             await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@e, 'Employee', 1, 1)", ("e", employee));
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, versionguid, statusid, tenantid) values (@e, 'Ravi', @s, @g, 1, 1)",
-                ("e", employee), ("s", await StageAsync(refStatus == 5 ? "Resigned" : "Active", refStatus)), ("g", guid));
+                ("e", employee), ("s", await StageAsync(refStatus, refStatus == 5 ? "Resigned" : "Active")), ("g", guid));
             await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, loginenabled, islocked, statusid, tenantid) values (@e, 'Ravi', @u, true, false, 1, 1)",
                 ("e", employee), ("u", "U" + employee));
             return employee;
@@ -60,7 +53,7 @@ namespace Galmelio.Tests.CRM
         [Fact]
         public async Task AnAccountAndALeadStageDoNotSwap()
         {
-            var (lead, account, prospect) = (await StageAsync("Lead", 1), await StageAsync("Account", 2), await StageAsync("Prospect", 1));
+            var (lead, account, prospect) = (await StageAsync(1, "Lead"), await StageAsync(2, "Account"), await StageAsync(1, "Prospect"));
 
             var refused = await FieldAsync("AccountStagetoLead", "any", lead, account);
             var passed = await FieldAsync("AccountStagetoLead", "any", lead, prospect);
@@ -76,10 +69,10 @@ namespace Galmelio.Tests.CRM
             var org = await OrganizationAsync(orgGuid);
             var employee = await EmployeeAsync(employeeGuid, 5);
             await ManagedAddressAsync(org, employee, false);
-            var confirm = await StageAsync("Confirm", 3);
+            var confirm = await StageAsync(3, "Confirm");
 
             var refused = await FieldAsync("CustomerStagePre", orgGuid, 0, confirm);
-            await SqlAsync("update galmeliocrm_employees set stageid = @s where employeeid = @e", ("s", await StageAsync("Active", 1)), ("e", employee));
+            await SqlAsync("update galmeliocrm_employees set stageid = @s where employeeid = @e", ("s", await StageAsync(1, "Active")), ("e", employee));
             var passed = await FieldAsync("CustomerStagePre", orgGuid, 0, confirm);
             var unknown = await FieldAsync("CustomerStagePre", Guid.NewGuid().ToString(), 0, confirm);
 
@@ -110,7 +103,7 @@ namespace Galmelio.Tests.CRM
         {
             var guid = Guid.NewGuid().ToString();
             var employee = await EmployeeAsync(guid, 1);
-            var resigned = await StageAsync("Resigned", 5);
+            var resigned = await StageAsync(5, "Resigned");
 
             var disabled = await FieldAsync("DisableEmployeeLogin", guid, 0, resigned, changed: true);
             var locked = await FieldAsync("EnableStageUserLock", guid, 0, resigned);
@@ -125,7 +118,7 @@ namespace Galmelio.Tests.CRM
         {
             var guid = Guid.NewGuid().ToString();
             var employee = await EmployeeAsync(guid, 1);
-            var relieved = await StageAsync("Relieved", 5);
+            var relieved = await StageAsync(5, "Relieved");
 
             var free = await FieldAsync("EmployeeStagePre", guid, 0, relieved);
             await ManagedAddressAsync(await OrganizationAsync(Guid.NewGuid().ToString()), employee, false);

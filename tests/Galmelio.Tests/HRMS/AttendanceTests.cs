@@ -80,8 +80,7 @@ namespace Galmelio.Tests.HRMS
 
         private static async Task<long> NewEmployeeAsync(long branch = 0)
         {
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
-            var stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status));
+            var stage = await StageAsync(3, "Approved");
             var contact = NewId();
             await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, isemployee, tenantid) values (@c, 'Ravi', @b, true, 1)", ("c", contact), ("b", branch));
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, statusid, tenantid) values (@c, 'Ravi', @code, @s, 1, 1)", ("c", contact), ("code", "E" + contact), ("s", stage));
@@ -112,8 +111,7 @@ namespace Galmelio.Tests.HRMS
         public async Task AbsenteeIsLossOfPayUnlessAnApprovedLeaveCoversTheDay()
         {
             var employee = NewId();
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
-            var approved = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status));
+            var approved = await StageAsync(3, "Approved");
             await SqlAsync("insert into galmeliohrms_leaverequests (employeeid, leavetypeid, fromdate, todate, noofdays, durationtype, stageid, tenantid) values (@e, 1, '2026-02-10', '2026-02-10', 1, 1, @s, 1)", ("e", employee), ("s", approved));
             var onLeave = await _host.PostAsync(Forms + "AttendanceAbsenteesActionProvider", new { requestObject = new { employeeid = employee, empcode = "E1", checkin = "2026-02-10T00:00:00" } });
             Assert.Null(onLeave["Result"]["Obj"]["islop"]);

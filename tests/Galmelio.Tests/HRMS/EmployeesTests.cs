@@ -102,8 +102,7 @@ namespace Galmelio.Tests.HRMS
         {
             var branch = NewId();
             var employee = NewId();
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
-            var stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status));
+            var stage = await StageAsync(3, "Approved");
             await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, tenantid) values (@e, 'Ravi', @b, 1)", ("e", employee), ("b", branch));
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, tenantid) values (@e, 'Ravi', @s, 1)", ("e", employee), ("s", stage));
             await SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@e, @b, 1)", ("e", employee), ("b", branch));

@@ -92,8 +92,7 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal(8m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
             Assert.Equal(2m, Convert.ToDecimal(await SqlAsync("select noofdays from galmeliohrms_leaverequests where leaverequestid = @r", ("r", request))));
             Assert.Equal(3L, await IdAsync("select count(*) from galmeliohrms_leaves where leaverequestid = @r", ("r", request)));
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (4, 'Rejected') returning stagestatusid");
-            var rejected = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Rejected', @s, 1) returning stageid", ("s", status));
+            var rejected = await StageAsync(4, "Rejected");
             await _host.PostAsync("/field/Galmelio.HRMS.Providers.ActionProviders.LeaveRequestStageChangeActionProvider?event=changed", new { versionguid = guid, oldId = 0, newId = rejected });
             Assert.Equal(10m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
         }
@@ -106,8 +105,7 @@ namespace Galmelio.Tests.HRMS
             var policyType = await IdAsync("insert into galmeliohrms_policyleavetypes (leavepolicyid, leavetypeid, days, tenantid) values (@p, @t, 12, 1) returning policytypeid", ("p", policy), ("t", leaveType));
             var pre = await _host.PostAsync(Forms + "PolicyLeaveTypesPreActionProvider", new { requestObject = new { policytypeid = policyType, leavetypeid = leaveType + 1, leavepolicyid = policy } });
             Assert.Equal(leaveType, (long)pre["Result"]["Obj"]["oldleavetypeid"]);
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
-            var stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @s, 1) returning stageid", ("s", status));
+            var stage = await StageAsync(3, "Approved");
             var employee = NewUser();
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, tenantid) values (@e, 'Ravi', @s, 1)", ("e", employee), ("s", stage));
             await _host.PostAsync(Forms + "LeaveApplicableUserActionProvider", new { requestObject = new { DocParameters = new object[0], RequestObj = new { allemployees = "true", leavepolicyid = policy } } });

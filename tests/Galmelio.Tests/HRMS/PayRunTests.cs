@@ -36,12 +36,11 @@ namespace Galmelio.Tests.HRMS
             r.Basic = await IdAsync("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, earningname, calculationtypeid, amount, isactive, statusid, tenantid) values (1, 1, 'Basic Salary', 'Basic', 2, 50, true, 1, 1) returning salarycomponentid");
             r.Hra = await IdAsync("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, earningname, calculationtypeid, amount, isactive, statusid, tenantid) values (1, 2, 'HRA', 'HRA', 2, 40, true, 1, 1) returning salarycomponentid");
             r.App = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tablename, tenantid) values ('Galmelio_Extension_HRMs_PayRun_App_PayRun', 'Pay Run', 'galmeliopayroll_payrun', 1) returning installedappid");
-            long Status(int refStatus, string name) => IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name)).Result;
-            long Stage(long app, int refStatus, long status, int index) => IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'S', @s, @i, 1) returning stageid", ("a", app), ("s", status), ("i", index)).Result;
-            r.Draft = Stage(r.App, 1, Status(1, "Draft"), 1);
-            r.Approval = Stage(r.App, 3, Status(3, "Approval"), 2);
-            r.Rejected = Stage(r.App, 4, Status(4, "Rejected"), 3);
-            var approved = Stage(0, 3, Status(3, "Approved"), 1);
+            async Task<long> Stage(long app, int refStatus, string name, int index) => await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'S', @s, @i, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(refStatus, name)), ("i", index));
+            r.Draft = await Stage(r.App, 1, "Draft", 1);
+            r.Approval = await Stage(r.App, 3, "Approval", 2);
+            r.Rejected = await Stage(r.App, 4, "Rejected", 3);
+            var approved = await Stage(0, 3, "Approved", 1);
             var template = await IdAsync("insert into galmeliopayroll_salarytemplate (templatename, annualctc, tenantid) values ('Standard', 600000, 1) returning templateid");
             await SqlAsync("insert into galmeliopayroll_salarytemplateitems (templateid, salarycomponentid, calculationtypeid, amount, amountmonthly, amountannually, rowid) values (@t, @b, 2, 50, 25000, 300000, 1), (@t, @h, 2, 40, 10000, 120000, 2)", ("t", template), ("b", r.Basic), ("h", r.Hra));
             var shift = await IdAsync("insert into galmeliohrms_shifts (shiftname, stageid, tenantid) values ('General', @s, 1) returning shiftid", ("s", approved));
@@ -307,7 +306,7 @@ namespace Galmelio.Tests.HRMS
 
             // The journal's voucher is voided through its app's one void stage (ref status 3).
             var vouchers = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Vouchers', 1) returning installedappid", ("n", "Vouchers " + r.Guid));
-            var voided = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Void', @s, 1, 1) returning stageid", ("a", vouchers), ("s", await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Void') returning stagestatusid")));
+            var voided = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Void', @s, 1, 1) returning stageid", ("a", vouchers), ("s", await StageStatusAsync(3, "Void")));
             await SqlAsync("update galmeliotransact_vouchers set installedappid = @a where voucherid = @j", ("a", vouchers), ("j", journal));
             // The run's stage moving to a cancelled one voids its journal.
             await _host.PostAsync("/field/Galmelio.Hrms.Payroll.ActionProviders.PayrunStageChangeActionProvider?event=changed", new { versionguid = r.Guid, oldId = r.Approval, newId = r.Rejected });
@@ -337,7 +336,7 @@ namespace Galmelio.Tests.HRMS
         public async Task ATerminatedEmployeeGetsAPayRunOfTheirOwn()
         {
             var r = await SetUpAsync(rows: false);
-            var terminate = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Terminate') returning stagestatusid");
+            var terminate = await StageStatusAsync(2, "Terminate");
             var stage = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Terminate', @s, 4, 1) returning stageid", ("a", r.App), ("s", terminate));
             await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('PR', 'TR', 1, 3, 1, @a, 1, 1)", ("a", r.App));
             // Only the first installed pay-run app is looked up: this test's.
@@ -354,7 +353,7 @@ namespace Galmelio.Tests.HRMS
         {
             var r = await SetUpAsync();
             var completed = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Completed', @s, 4, 1) returning stageid",
-                ("a", r.App), ("s", await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'completed') returning stagestatusid")));
+                ("a", r.App), ("s", await StageStatusAsync(3, "completed")));
             // Only the first installed pay-run app is looked up: this test's.
             await SqlAsync("update unibase_installedapps set uniquename = 'Galmelio_Extension_HRMs_PayRun_App_PayRun_Old' where uniquename = 'Galmelio_Extension_HRMs_PayRun_App_PayRun' and installedappid <> @a", ("a", r.App));
             var salaries = await IdAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Salaries', 1) returning ledgerid");

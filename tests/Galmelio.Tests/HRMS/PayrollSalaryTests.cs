@@ -53,7 +53,7 @@ namespace Galmelio.Tests.HRMS
             await SqlAsync("delete from galmeliopayroll_salarycomponents");
             var basic = await Component(1, 1, "Basic Salary", "Basic");
             var hra = await Component(1, 2, "HRA", "HRA");
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
+            var status = await StageStatusAsync(3, "Approved");
             var stage = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (0, 'Approved', @s, 1) returning stageid", ("s", status));
             var employee = await IdAsync("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Meera Iyer', true, 1) returning contactid");
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, tenantid) values (@e, 'Meera', 'E-M', @s, 1)", ("e", employee), ("s", stage));

@@ -23,7 +23,7 @@ namespace Galmelio.Tests.HRMS
         {
             await SqlAsync("delete from galmeliopayroll_salarycomponents");
             var basic = await IdAsync("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, calculationtypeid, isactive, statusid, tenantid) values (1, 1, 'Basic Salary', 2, true, 1, 1) returning salarycomponentid");
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
+            var status = await StageStatusAsync(3, "Approved");
             var stage = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (0, 'Approved', @s, 1) returning stageid", ("s", status));
             var employee = await IdAsync("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Kiran Das', true, 1) returning contactid");
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, tenantid) values (@e, 'Kiran', @s, 1)", ("e", employee), ("s", stage));

@@ -128,7 +128,7 @@ namespace Galmelio.Tests.Integrations
         {
             var name = Guid.NewGuid().ToString("N");
             var app = await IdAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_orders', 1) returning installedappid", ("n", "orders_" + name));
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var status = await StageStatusAsync(1, "Open");
             var draft = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Draft', @s, 1) returning stageid", ("a", app), ("s", status));
             var confirmed = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Confirmed', @s, 1, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(2)));
             var type = await IdAsync("insert into galmeliotransact_ordertypes (ordertypename) values ('Sales Order') returning ordertypeid");

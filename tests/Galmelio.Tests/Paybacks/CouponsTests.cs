@@ -28,7 +28,7 @@ namespace Galmelio.Tests.Paybacks
             var appId = await IdAsync("select min(installedappid) from unibase_installedapps where uniquename = @u", ("u", app));
             var found = await SqlAsync("select stageid from unibase_stages where installedappid = @a and stagename = @s", ("a", appId), ("s", stage));
             if (found != null) return Convert.ToInt64(found);
-            var statusId = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", status));
+            var statusId = await StageStatusAsync(refStatus, status);
             return await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, @s, @t, 1, 1) returning stageid",
                 ("a", appId), ("s", stage), ("t", statusId));
         }

@@ -261,8 +261,7 @@ namespace Galmelio.Tests.Suite
         {
             // 024 getadvancepaymentsbyorgid leaves out cancelled payments by the refstatusid it selects (its stage status's).
             var contact = NewId();
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (4, 'Confirmed') returning stagestatusid");
-            var stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Confirmed', @s, 1) returning stageid", ("s", status));
+            var stage = await StageAsync(4, "Confirmed");
             var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, refno, tenantid) values ('2024-05-01', 'ADV-1', 700, '0', 1) returning journalid");
             await SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, adjustedamount, tenantid) values (3, @j, 0, 1)", ("j", journal));
             await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, stageid, tenantid) values (@j, @c, @s, 1)", ("j", journal), ("c", contact), ("s", stage));

@@ -20,7 +20,7 @@ namespace Galmelio.Tests.Suite
         {
             var id = await SqlAsync("select stageid from unibase_stages where installedappid = @a and stagename = @n", ("a", app), ("n", name));
             if (id != null) return Convert.ToInt64(id);
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
+            var status = await StageStatusAsync(refStatus, name);
             return await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, @n, @s, 1) returning stageid",
                 ("a", app), ("n", name), ("s", status));
         }

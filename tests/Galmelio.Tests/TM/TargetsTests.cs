@@ -48,11 +48,8 @@ namespace Galmelio.Tests.TM
         public async Task AutocompleteOffersOnlyDefinitionsWhoseStageIsRefStatus2Or3()
         {
             var stamp = Guid.NewGuid().ToString("N");
-            long StageOf(object id) => Convert.ToInt64(id);
-            var activeStatus = StageOf(await SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Active') returning stagestatusid"));
-            var draftStatus = StageOf(await SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Draft') returning stagestatusid"));
-            var active = StageOf(await SqlAsync("insert into unibase_stages (stagename, stagestatusid) values ('Active', @s) returning stageid", ("s", activeStatus)));
-            var draft = StageOf(await SqlAsync("insert into unibase_stages (stagename, stagestatusid) values ('Draft', @s) returning stageid", ("s", draftStatus)));
+            var active = await StageAsync(null, "Active", 2);
+            var draft = await StageAsync(null, "Draft", 1);
             var provider = await IdAsync("insert into galmeliotm_targetproviders (providername, uniqueid, updatetargetquery, tenantid) values ('Offered', 'Offered', 'select 1', 1) returning targetproviderid");
             var offered = await DefinitionAsync("Active " + stamp, provider, active);
             await DefinitionAsync("Draft " + stamp, provider, draft);
@@ -259,7 +256,7 @@ namespace Galmelio.Tests.TM
 
         private async Task<long> StageAsync(object app, string name, int refStatus)
         {
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
+            var status = await StageStatusAsync(refStatus, name);
             return await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid) values (@a, @n, @s) returning stageid", ("a", app), ("n", name), ("s", status));
         }
 
