@@ -199,7 +199,7 @@ namespace Galmelio.Tests.CRM
         public async Task SaveGpsTrackingTripStartsOneTripADayWithItsCheckIn()
         {
             const string app = "Galmelio_Extension_Tracks_Trips_App_Trips";
-            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select @u, 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)", ("u", app));
+            await AppAsync(app);
             await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select installedappid, 'Started', @ss, 1 from unibase_installedapps where uniquename = @u", ("ss", await StageStatusAsync(1)), ("u", app));
             var id = await NewRouteAsync();
             var stop = await NewStopAsync(id);

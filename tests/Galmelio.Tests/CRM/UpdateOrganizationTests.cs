@@ -69,8 +69,7 @@ namespace Galmelio.Tests.CRM
         {
             await SqlAsync("insert into unibase_tenants (tenantid, tenantname) values (1, 'Tenant') on conflict do nothing");
             const string customers = "Galmelio_ADMIN_CRM_CRM_ACTION_Customers";
-            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select @u, 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)", ("u", customers));
-            var app = await IdAsync("select installedappid from unibase_installedapps where uniquename = @u order by installedappid limit 1", ("u", customers));
+            var app = await AppAsync(customers);
             var active = await StageStatusAsync(1, "Active");
             await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'Account', @s, 1 where not exists (select 1 from unibase_stages where installedappid = @a and lower(stagename) = 'account')", ("a", app), ("s", active));
             var account = await IdAsync("select stageid from unibase_stages where installedappid = @a and lower(stagename) = 'account'", ("a", app));

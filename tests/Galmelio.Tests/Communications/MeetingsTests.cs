@@ -49,8 +49,7 @@ namespace Galmelio.Tests.Communications
         [Fact]
         public async Task MeetingPostReplacesTheFollowersAndLinksTheTag()
         {
-            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Platform_Communication_Meetings_App_Meetings', 'galmeliocommunications_meetings', 1 " +
-                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_Communication_Meetings_App_Meetings')");
+            await AppAsync("Galmelio_Platform_Communication_Meetings_App_Meetings", "galmeliocommunications_meetings");
             var guid = Guid.NewGuid().ToString();
             var meeting = await IdAsync("insert into galmeliocommunications_meetings (meetingsubject, tenantid, versionguid) values ('Review', 1, @g) returning meetingid", ("g", guid));
             await SqlAsync("insert into unibase_followers (followid, refguid, contactid, tenantid) values (@m, @g, 99, 1)", ("m", meeting), ("g", guid));

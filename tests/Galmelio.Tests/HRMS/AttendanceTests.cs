@@ -202,9 +202,8 @@ namespace Galmelio.Tests.HRMS
         public async Task ApprovedRegularizationMovesToTheApprovedStageAndWritesTheDay()
         {
             var (employee, _) = await EmployeeOnShiftAsync();
-            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_HRMs_Attendance_App_Attendance', 'galmeliohrms_attendance', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_Attendance_App_Attendance')");
-            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_HRMs_Regularization_App_Regularization', 'galmeliohrms_attendanceregularization', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_Regularization_App_Regularization')");
-            var app = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_Regularization_App_Regularization'");
+            await AppAsync("Galmelio_Extension_HRMs_Attendance_App_Attendance", "galmeliohrms_attendance");
+            var app = await AppAsync("Galmelio_Extension_HRMs_Regularization_App_Regularization", "galmeliohrms_attendanceregularization");
             var draft = await IdAsync("insert into unibase_stages (installedappid, stagename, tenantid) values (@a, 'Draft', 1) returning stageid", ("a", app));
             var approved = await IdAsync("insert into unibase_stages (installedappid, stagename, tenantid) values (@a, 'Approved', 1) returning stageid", ("a", app));
             var guid = Guid.NewGuid().ToString();

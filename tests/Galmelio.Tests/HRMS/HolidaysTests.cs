@@ -79,7 +79,7 @@ namespace Galmelio.Tests.HRMS
         public async Task ShiftCalendarKeepsItsWeeklyOffsAndWeekItems()
         {
             var shift = NewId();
-            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_HRMs_ShiftSchedule_App_ShiftSchedule', 'galmeliohrms_shifts', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_HRMs_ShiftSchedule_App_ShiftSchedule')");
+            await AppAsync("Galmelio_Extension_HRMs_ShiftSchedule_App_ShiftSchedule", "galmeliohrms_shifts");
             var calendar = "[{\"AllWeeks\":\"[{\\\"AllSundays\\\":true}]\",\"FirstWeek\":\"[]\",\"SecondWeek\":\"[{\\\"Saturday\\\":true}]\",\"ThirdWeek\":\"[]\",\"FourthWeek\":\"[{\\\"Saturday\\\":true}]\",\"FifthWeek\":\"[]\"}]";
             await _host.PostAsync(Forms + "HolidayCalendarActionProvider", new { defaultPKValue = shift, requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_shifts", Parameters = new Dictionary<string, object> { ["shiftid"] = shift, ["__Id"] = 0 } } }, RequestObj = new { Calendar = calendar } } });
             Assert.True((bool)await SqlAsync("select everysunday from galmeliohrms_holidayscalendar where shiftid = @s", ("s", shift)));

@@ -121,7 +121,7 @@ namespace Galmelio.Tests.HRMS
             var policy = await IdAsync("insert into galmeliohrms_leavepolicies (policyname, leavetypeid, tenantid) values ('P', @t, 1) returning leavepolicyid", ("t", leaveType));
             await SqlAsync("insert into galmeliohrms_policyaccurals (leavepolicyid, noofdays, tenantid) values (@p, 6, 1)", ("p", policy));
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, designationid, tenantid) values (@e, 'Ravi', @d, 1)", ("e", employee), ("d", designation));
-            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Extension_Hrm_LeaveTypes_App_LeaveTypes', 'galmeliohrms_leavetypes', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Hrm_LeaveTypes_App_LeaveTypes')");
+            await AppAsync("Galmelio_Extension_Hrm_LeaveTypes_App_LeaveTypes", "galmeliohrms_leavetypes");
             await _host.PostAsync(Forms + "LeaveTypeActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_leaveapplicable", Parameters = new Dictionary<string, object> { ["__Id"] = 0, ["leavetypeid"] = leaveType, ["designations"] = designation.ToString() } } }, RequestObj = new { designations = designation.ToString() } } });
             Assert.Equal(leaveType, await IdAsync("select leavetypeid from galmeliohrms_leavetypedesignations where designationid = @d", ("d", designation)));
             Assert.Equal(6, Convert.ToInt32(await SqlAsync("select leavecount from galmeliohrms_employeeapplicableleaves where employeeid = @e and leavetypeid = @t", ("e", employee), ("t", leaveType))));

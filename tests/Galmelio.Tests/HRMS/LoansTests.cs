@@ -96,7 +96,7 @@ namespace Galmelio.Tests.HRMS
             var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Current assets', @t, 1) returning ledgergroupid", ("t", type));
             var own = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values (@n, @g, @c, 1, 1) returning ledgerid", ("n", name), ("g", group), ("c", employee));
             var deposit = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", "Bank " + Guid.NewGuid()), ("g", group));
-            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select 'Galmelio_Extension_Transact_Vouchers_App_Vouchers', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers')");
+            await AppAsync("Galmelio_Extension_Transact_Vouchers_App_Vouchers");
             await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1)", ("s", Guid.NewGuid().ToString()));
             var code = "LN-" + Guid.NewGuid().ToString("N")[..8];
             var loan = await IdAsync("insert into galmeliohrms_loans (employeeid, loanamount, code, statusid, tenantid) values (@e, 30000, @c, 1, 1) returning loanid", ("e", employee), ("c", code));

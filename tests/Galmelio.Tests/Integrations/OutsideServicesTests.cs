@@ -90,8 +90,7 @@ namespace Galmelio.Tests.Integrations
         [Fact]
         public async Task MeetingSave_books_a_conference_that_reads_back()
         {
-            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Platform_Communication_Meetings_App_Meetings', 'galmeliocommunications_meetings', 1 " +
-                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_Communication_Meetings_App_Meetings')");
+            await AppAsync("Galmelio_Platform_Communication_Meetings_App_Meetings", "galmeliocommunications_meetings");
             var meeting = NewId();
             await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.MeetingPostActionProvider", new
             {
