@@ -53,7 +53,7 @@ namespace Galmelio.Tests.Communications
             var completed = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Completed', @ss, 1) returning stageid", ("ss", await StageStatusAsync(3)), ("a", app));
             var guid = Guid.NewGuid().ToString();
             // An event is the meeting of its id.
-            var evt = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);
+            var evt = NewId();
             await SqlAsync("insert into galmeliocommunications_meetings (meetingid, meetingsubject, installedappid, stageid, versionguid, tenantid) values (@e, 'Launch', @a, @s, @g, 1)", ("e", evt), ("a", app), ("s", created), ("g", guid));
             await SqlAsync("insert into galmeliocommunications_events (eventid, eventname, versionguid, tenantid) values (@e, 'Launch', @g, 1)", ("e", evt), ("g", guid));
             var a = await IdAsync("insert into galmeliocommunications_guests (guestname, tenantid) values ('A', 1) returning guestid");
@@ -90,14 +90,14 @@ namespace Galmelio.Tests.Communications
             var city = await IdAsync("insert into galmeliocrm_cities (districtid) values (@d) returning cityid", ("d", district));
             // A company is the contact of its id, a branch the address of its id: ids of this test's own, past what the
             // tables' sequences give.
-            var company = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);
+            var company = NewId();
             await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Acme', 1)", ("c", company));
             await SqlAsync("insert into galmeliocrm_companies (companyid, tenantid) values (@c, 1)", ("c", company));
-            var branch = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);
+            var branch = NewId();
             await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid) values (@b, @c, 1)", ("b", branch), ("c", company));
             await SqlAsync("insert into galmeliocrm_contactaddress (contactaddressid, cityid, tenantid) values (@b, @c, 1)", ("b", branch), ("c", city));
             var guest = await IdAsync("insert into galmeliocommunications_guests (guestname, tenantid) values ('Kiran', 1) returning guestid");
-            var contact = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);
+            var contact = NewId();
             await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Kiran', 1)", ("c", contact));
             await SqlAsync("insert into unibasecmn_users (userid, username) values (@u, 'Kiran')", ("u", contact));
 

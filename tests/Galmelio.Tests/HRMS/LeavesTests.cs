@@ -19,12 +19,10 @@ namespace Galmelio.Tests.HRMS
             await IdAsync("insert into galmeliohrms_userleaves (userid, leavetypeid, leavepolicyid, applicableyear, availableleaves, balanceleaves, usedleaves, currentlybooked, tenantid) values (@u, @t, 1, @y, @a, @a, 0, 0, 1) returning userleaveid",
                 ("u", user), ("t", leaveType), ("y", year), ("a", available));
 
-        private static long NewUser() => 900000 + new Random().Next(90000);
-
         [Fact]
         public async Task ManualBalanceTakesTheIdOfThisYearsBalance()
         {
-            var user = NewUser();
+            var user = NewId();
             await NewBalanceAsync(user, 3, 4, DateTime.Now.Year - 1);
             var current = await NewBalanceAsync(user, 3, 6, DateTime.Now.Year);
             var result = await _host.PostAsync(ManualBalance, new { requestObject = new { leavetypeid = 3, userid = user, userleaveid = 0 } });
@@ -34,7 +32,7 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task ManualBalanceIsRefusedForAnEmployeeUnderNoPolicyOrLeaveType()
         {
-            var user = NewUser();
+            var user = NewId();
             var none = await _host.PostAsync(ManualBalance, new { requestObject = new { leavetypeid = 3, userid = user } }, ok: false);
             Assert.Equal("This Employee is not under any Policy.", (string)none["Message"]);
             await NewBalanceAsync(user, 5, 2, DateTime.Now.Year);
@@ -45,7 +43,7 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task ManualBalancesAreKeptWithTheirLog()
         {
-            var user = NewUser();
+            var user = NewId();
             var balance = await NewBalanceAsync(user, 3, 5, DateTime.Now.Year);
             var batch = "[{\"EmployeeId\":" + user + ",\"LeaveTypeId\":3,\"ExistingBalance\":5,\"NewBalance\":14,\"Reason\":\"carry forward\"}]";
             await _host.PostAsync("/form/Galmelio.HRMS.Providers.ActionProviders.EmployeeManualBalanceActionProvider", new { requestObject = new { DocParameters = new object[0], RequestObj = new { ManualBalance = batch } } });
@@ -66,8 +64,8 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task PolicyLeaveTypeDaysResetTheBalancesHeldUnderIt()
         {
-            var user = NewUser();
-            var policy = NewUser();
+            var user = NewId();
+            var policy = NewId();
             var balance = await IdAsync("insert into galmeliohrms_userleaves (userid, leavetypeid, leavepolicyid, applicableyear, totalleaves, availableleaves, balanceleaves, usedleaves, tenantid) values (@u, 4, @p, @y, 10, 8, 8, 2, 1) returning userleaveid", ("u", user), ("p", policy), ("y", DateTime.Now.Year));
             await _host.PostAsync("/form/Galmelio.HRMS.Providers.ActionProviders.LeavePolicyActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_policyleavetypes", Parameters = new Dictionary<string, object> { ["days"] = 12, ["leavetypeid"] = 4, ["leavepolicyid"] = policy, ["__Id"] = 1 } } }, RequestObj = new { oldleavetypeid = 4 } } });
             Assert.Equal(12m, Convert.ToDecimal(await SqlAsync("select totalleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
@@ -79,8 +77,8 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task LeaveBooksTheWorkingDaysAndRejectingItGivesThemBack()
         {
-            var user = NewUser();
-            var policy = NewUser();
+            var user = NewId();
+            var policy = NewId();
             var balance = await IdAsync("insert into galmeliohrms_userleaves (userid, leavetypeid, leavepolicyid, applicableyear, availableleaves, balanceleaves, usedleaves, currentlybooked, tenantid) values (@u, 1, @p, @y, 10, 10, 0, 0, 1) returning userleaveid", ("u", user), ("p", policy), ("y", DateTime.Now.Year));
             await SqlAsync("insert into galmeliohrms_policysettings (leavepolicyid, isholidaycountasleave, isweekendcountasleave, tenantid) values (@p, 2, 2, 1)", ("p", policy));
             var shift = await IdAsync("insert into galmeliohrms_shifts (shiftname, statusid, tenantid) values ('Day', 1, 1) returning shiftid");
@@ -100,13 +98,13 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task PolicyLeaveTypesReachTheirEmployees()
         {
-            var policy = NewUser();
-            var leaveType = NewUser();
+            var policy = NewId();
+            var leaveType = NewId();
             var policyType = await IdAsync("insert into galmeliohrms_policyleavetypes (leavepolicyid, leavetypeid, days, tenantid) values (@p, @t, 12, 1) returning policytypeid", ("p", policy), ("t", leaveType));
             var pre = await _host.PostAsync(Forms + "PolicyLeaveTypesPreActionProvider", new { requestObject = new { policytypeid = policyType, leavetypeid = leaveType + 1, leavepolicyid = policy } });
             Assert.Equal(leaveType, (long)pre["Result"]["Obj"]["oldleavetypeid"]);
             var stage = await StageAsync(3, "Approved");
-            var employee = NewUser();
+            var employee = NewId();
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, tenantid) values (@e, 'Ravi', @s, 1)", ("e", employee), ("s", stage));
             await _host.PostAsync(Forms + "LeaveApplicableUserActionProvider", new { requestObject = new { DocParameters = new object[0], RequestObj = new { allemployees = "true", leavepolicyid = policy } } });
             Assert.Equal(12m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where leavepolicyid = @p and leavetypeid = @t and userid = @e", ("p", policy), ("t", leaveType), ("e", employee))));
@@ -115,8 +113,8 @@ namespace Galmelio.Tests.HRMS
         [Fact]
         public async Task LeaveTypeGoesToTheEmployeesOfItsDesignations()
         {
-            var designation = NewUser();
-            var employee = NewUser();
+            var designation = NewId();
+            var employee = NewId();
             var leaveType = await IdAsync("insert into galmeliohrms_leavetypes (leavetypename, tenantid) values ('Sick', 1) returning leavetypeid");
             var policy = await IdAsync("insert into galmeliohrms_leavepolicies (policyname, leavetypeid, tenantid) values ('P', @t, 1) returning leavepolicyid", ("t", leaveType));
             await SqlAsync("insert into galmeliohrms_policyaccurals (leavepolicyid, noofdays, tenantid) values (@p, 6, 1)", ("p", policy));

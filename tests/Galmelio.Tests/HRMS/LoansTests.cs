@@ -89,7 +89,7 @@ namespace Galmelio.Tests.HRMS
         public async Task RepaymentVoucherMovesTheInstallmentFromTheDepositAccountToTheEmployeesLedger()
         {
             var name = "Borrower " + Guid.NewGuid();
-            var employee = Random.Shared.NextInt64(1_000_000_000, 2_000_000_000);
+            var employee = NewId();
             await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@e, @n, 1, 1)", ("e", employee), ("n", name));
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, code, statusid, tenantid) values (@e, 'Borrower', 'EB', 1, 1)", ("e", employee));
             var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");

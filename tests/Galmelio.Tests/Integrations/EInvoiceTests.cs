@@ -34,9 +34,9 @@ namespace Galmelio.Tests.Integrations
             var org = await IdAsync("insert into galmeliocrm_contacts (contactname, contacttypeid) values ('Acme Buyer', 2) returning contactid");
             var salesPerson = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Sam Sales') returning contactid");
             // The company and the branch (an address) take keys of their own: other tests give branch and company ids of their own choosing.
-            var company = await IdAsync("insert into galmeliocrm_companies (companyid, companyname) values (@c, 'Seller Co') returning companyid", ("c", Random.Shared.NextInt64(1_000_000_000, 2_000_000_000)));
+            var company = await IdAsync("insert into galmeliocrm_companies (companyid, companyname) values (@c, 'Seller Co') returning companyid", ("c", NewId()));
             var branch = await IdAsync("insert into galmeliocrm_contactaddress (contactaddressid, contactid, addressname, aliasname, addressline1, zipcode, cityid, stateid, gstindetailid) values (@k, @o, 'Branch', 'Main Branch', '1 Seller Rd', '560001', @c, @s, @g) returning contactaddressid",
-                ("k", Random.Shared.NextInt64(1_000_000_000, 2_000_000_000)), ("o", org), ("c", city), ("s", state), ("g", fromGst));
+                ("k", NewId()), ("o", org), ("c", city), ("s", state), ("g", fromGst));
             await SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, @c)", ("b", branch), ("c", company));
             var buyer = await IdAsync("insert into galmeliocrm_contactaddress (contactid, addressname, addressline1, zipcode, cityid, stateid, gstindetailid) values (@o, 'HQ', '2 Buyer St', '560002', @c, @s, @g) returning contactaddressid",
                 ("o", org), ("c", city), ("s", state), ("g", toGst));

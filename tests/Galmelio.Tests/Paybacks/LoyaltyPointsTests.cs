@@ -16,7 +16,7 @@ namespace Galmelio.Tests.Paybacks
         [Fact]
         public async Task LoyaltyPointsOfAContactAreItsAllTimeWalletNotAnOldYearsRow()
         {
-            long contact = 900000 + new Random().Next(99999);
+            long contact = HostFixture.NewId();
             await HostFixture.SqlAsync("insert into galmeliopaybacks_loyaltypoints (contactid, points, year, statusid, tenantid) values (@c, 40, 2019, 1, 1)", ("c", contact));
             var wallet = await HostFixture.IdAsync("insert into galmeliopaybacks_loyaltypoints (contactid, points, year, statusid, tenantid) values (@c, 125.5, 0, 1, 1) returning loyaltypointid", ("c", contact));
             var result = (JObject)(await _host.GetAsync($"/select/galmelio/paybacks/coupons/getloyaltypointsbycontactid?contactid={contact}"))["Result"];

@@ -29,7 +29,7 @@ namespace Galmelio.Tests.TM
                 "'insert into galmeliotm_targetsvsachieve (targetdefinitionid, tagid, contactid, achieved1) select targetdefinitionid, tagid, contactid, sum(targetvalue) " +
                 "from galmeliotm_contacttargets where targetdefinitionid = {{TargetDefinitionId}} group by targetdefinitionid, tagid, contactid', 1) returning targetproviderid");
             var definition = await DefinitionAsync("Saved targets " + Guid.NewGuid().ToString("N"), provider);
-            long contact = 800000 + new Random().Next(99999), tag = 55;
+            long contact = NewId(), tag = 55;
 
             foreach (var value in new[] { 100m, 250m })
             {
@@ -136,7 +136,7 @@ namespace Galmelio.Tests.TM
         /// <summary>An invoice of a fresh installed app, and a definition (computed quarters) of a sales provider whose target type is that app.</summary>
         private async Task<(long App, string VersionGuid, long Definition)> InvoiceTargetAsync()
         {
-            var app = 900000 + new Random().Next(99999);
+            var app = NewId();
             var versionGuid = Guid.NewGuid().ToString();
             await SqlAsync("insert into galmeliotransact_invoices (invoiceid, versionguid, installedappid, invoicetypeid) values (@i, @g, @a, 1)", ("i", (long)app), ("g", versionGuid), ("a", (long)app));
             var provider = await SalesProviderAsync("InvoiceSales", app);
@@ -171,7 +171,7 @@ namespace Galmelio.Tests.TM
         public async Task EmployeeTargetGridHasEveryTagAndTenureWithTheStoredTargetsAndZeroElsewhere()
         {
             var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, cin, tenantid) values ('Asha', 'CIN-T', 1) returning contactid");
-            var category = 700000 + new Random().Next(99999);
+            var category = NewId();
             var parent = await IdAsync("insert into unibasecmn_tags (tagname, tagcategoryid, tenantid) values ('Products', @c, 1) returning tagid", ("c", category));
             var first = await IdAsync("insert into unibasecmn_tags (tagname, parentid, tagcategoryid, tenantid) values ('Pumps', @p, @c, 1) returning tagid", ("p", parent), ("c", category));
             var second = await IdAsync("insert into unibasecmn_tags (tagname, parentid, tagcategoryid, tenantid) values ('Valves', @p, @c, 1) returning tagid", ("p", parent), ("c", category));
@@ -203,7 +203,7 @@ namespace Galmelio.Tests.TM
             w.Completed = await StageAsync(w.App, "Completed", 3);
             var onBoard = await StageAsync(null, "OnBoard", 2);
             var approved = await StageAsync(null, "Approved", 3);
-            var category = 600000 + new Random().Next(99999);
+            var category = NewId();
             async Task<long> Tag(string name, object parent, object root) => await IdAsync(
                 "insert into unibasecmn_tags (tagname, parentid, parentrootid, tagcategoryid, tenantid) values (@n, @p, @r, @c, 1) returning tagid", ("n", name), ("p", parent), ("r", root), ("c", category));
             w.Products = await Tag("Products", null, null);
