@@ -53,7 +53,7 @@ namespace Galmelio.Tests.HRMS
             await SqlAsync("delete from galmeliopayroll_salarycomponents");
             var basic = await Component(1, 1, "Basic Salary", "Basic");
             var hra = await Component(1, 2, "HRA", "HRA");
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, 'Approved') returning stagestatusid");
+            var status = await StageStatusAsync(3, "Approved");
             var stage = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (0, 'Approved', @s, 1) returning stageid", ("s", status));
             var employee = await IdAsync("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Meera Iyer', true, 1) returning contactid");
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, tenantid) values (@e, 'Meera', 'E-M', @s, 1)", ("e", employee), ("s", stage));
@@ -75,7 +75,7 @@ namespace Galmelio.Tests.HRMS
             var items = (JArray)(await _host.GetAsync(Select + "getsalarytemplatebyid?templateid=" + template))["Result"];
             Assert.Equal(new[] { "Basic Salary:300000.00", "HRA:120000.00" }, items.Select(i => (string)i["PaySlipName"] + ":" + ((decimal)i["AmountAnnually"]).ToString("0.00")));
 
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) values ('Galmelio_Extension_HRMs_SalaryTemplate_App_SalaryTemplate_DuplicateSalaryTemplate', 'galmeliopayroll_salarytemplate', 'templateid', 1)");
+            await AddFormAsync("Galmelio_Extension_HRMs_SalaryTemplate_App_SalaryTemplate_DuplicateSalaryTemplate", "galmeliopayroll_salarytemplate", "templateid");
             var answer = await _host.PostAsync("/action/galmelio/hrms/payroll/duplicatesalarytemplate?templateid=" + template);
             Assert.Equal("Duplicate Salary Template Created Successfully", (string)answer["Message"]);
             var copy = await IdAsync("select max(templateid) from galmeliopayroll_salarytemplate where templatename = @n and templateid <> @t", ("n", name), ("t", template));

@@ -90,8 +90,7 @@ namespace Galmelio.Tests.Integrations
         [Fact]
         public async Task MeetingSave_books_a_conference_that_reads_back()
         {
-            await SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select 'Galmelio_Platform_Communication_Meetings_App_Meetings', 'galmeliocommunications_meetings', 1 " +
-                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Platform_Communication_Meetings_App_Meetings')");
+            await AppAsync("Galmelio_Platform_Communication_Meetings_App_Meetings", "galmeliocommunications_meetings");
             var meeting = NewId();
             await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.MeetingPostActionProvider", new
             {
@@ -128,7 +127,7 @@ namespace Galmelio.Tests.Integrations
         {
             var name = Guid.NewGuid().ToString("N");
             var app = await IdAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) values (@n, 'galmeliotransact_orders', 1) returning installedappid", ("n", "orders_" + name));
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var status = await StageStatusAsync(1, "Open");
             var draft = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Draft', @s, 1) returning stageid", ("a", app), ("s", status));
             var confirmed = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Confirmed', @s, 1, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(2)));
             var type = await IdAsync("insert into galmeliotransact_ordertypes (ordertypename) values ('Sales Order') returning ordertypeid");

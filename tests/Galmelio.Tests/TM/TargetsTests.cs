@@ -29,7 +29,7 @@ namespace Galmelio.Tests.TM
                 "'insert into galmeliotm_targetsvsachieve (targetdefinitionid, tagid, contactid, achieved1) select targetdefinitionid, tagid, contactid, sum(targetvalue) " +
                 "from galmeliotm_contacttargets where targetdefinitionid = {{TargetDefinitionId}} group by targetdefinitionid, tagid, contactid', 1) returning targetproviderid");
             var definition = await DefinitionAsync("Saved targets " + Guid.NewGuid().ToString("N"), provider);
-            long contact = 800000 + new Random().Next(99999), tag = 55;
+            long contact = NewId(), tag = 55;
 
             foreach (var value in new[] { 100m, 250m })
             {
@@ -48,11 +48,8 @@ namespace Galmelio.Tests.TM
         public async Task AutocompleteOffersOnlyDefinitionsWhoseStageIsRefStatus2Or3()
         {
             var stamp = Guid.NewGuid().ToString("N");
-            long StageOf(object id) => Convert.ToInt64(id);
-            var activeStatus = StageOf(await SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Active') returning stagestatusid"));
-            var draftStatus = StageOf(await SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Draft') returning stagestatusid"));
-            var active = StageOf(await SqlAsync("insert into unibase_stages (stagename, stagestatusid) values ('Active', @s) returning stageid", ("s", activeStatus)));
-            var draft = StageOf(await SqlAsync("insert into unibase_stages (stagename, stagestatusid) values ('Draft', @s) returning stageid", ("s", draftStatus)));
+            var active = await StageAsync(null, "Active", 2);
+            var draft = await StageAsync(null, "Draft", 1);
             var provider = await IdAsync("insert into galmeliotm_targetproviders (providername, uniqueid, updatetargetquery, tenantid) values ('Offered', 'Offered', 'select 1', 1) returning targetproviderid");
             var offered = await DefinitionAsync("Active " + stamp, provider, active);
             await DefinitionAsync("Draft " + stamp, provider, draft);
@@ -139,7 +136,7 @@ namespace Galmelio.Tests.TM
         /// <summary>An invoice of a fresh installed app, and a definition (computed quarters) of a sales provider whose target type is that app.</summary>
         private async Task<(long App, string VersionGuid, long Definition)> InvoiceTargetAsync()
         {
-            var app = 900000 + new Random().Next(99999);
+            var app = NewId();
             var versionGuid = Guid.NewGuid().ToString();
             await SqlAsync("insert into galmeliotransact_invoices (invoiceid, versionguid, installedappid, invoicetypeid) values (@i, @g, @a, 1)", ("i", (long)app), ("g", versionGuid), ("a", (long)app));
             var provider = await SalesProviderAsync("InvoiceSales", app);
@@ -174,7 +171,7 @@ namespace Galmelio.Tests.TM
         public async Task EmployeeTargetGridHasEveryTagAndTenureWithTheStoredTargetsAndZeroElsewhere()
         {
             var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, cin, tenantid) values ('Asha', 'CIN-T', 1) returning contactid");
-            var category = 700000 + new Random().Next(99999);
+            var category = NewId();
             var parent = await IdAsync("insert into unibasecmn_tags (tagname, tagcategoryid, tenantid) values ('Products', @c, 1) returning tagid", ("c", category));
             var first = await IdAsync("insert into unibasecmn_tags (tagname, parentid, tagcategoryid, tenantid) values ('Pumps', @p, @c, 1) returning tagid", ("p", parent), ("c", category));
             var second = await IdAsync("insert into unibasecmn_tags (tagname, parentid, tagcategoryid, tenantid) values ('Valves', @p, @c, 1) returning tagid", ("p", parent), ("c", category));
@@ -206,7 +203,7 @@ namespace Galmelio.Tests.TM
             w.Completed = await StageAsync(w.App, "Completed", 3);
             var onBoard = await StageAsync(null, "OnBoard", 2);
             var approved = await StageAsync(null, "Approved", 3);
-            var category = 600000 + new Random().Next(99999);
+            var category = NewId();
             async Task<long> Tag(string name, object parent, object root) => await IdAsync(
                 "insert into unibasecmn_tags (tagname, parentid, parentrootid, tagcategoryid, tenantid) values (@n, @p, @r, @c, 1) returning tagid", ("n", name), ("p", parent), ("r", root), ("c", category));
             w.Products = await Tag("Products", null, null);
@@ -259,7 +256,7 @@ namespace Galmelio.Tests.TM
 
         private async Task<long> StageAsync(object app, string name, int refStatus)
         {
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
+            var status = await StageStatusAsync(refStatus, name);
             return await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid) values (@a, @n, @s) returning stageid", ("a", app), ("n", name), ("s", status));
         }
 
