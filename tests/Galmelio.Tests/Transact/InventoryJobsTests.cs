@@ -21,7 +21,7 @@ namespace Galmelio.Tests.Transact
         {
             var tag = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
             long lob = await IdAsync("insert into galmeliocmn_lobs (lobname) values (@n) returning lobid", ("n", "Lob " + tag));
-            long stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Draft', @s, 1) returning stageid", ("s", await StageStatusAsync(2)));
+            long stage = await StageAsync(2, "Draft");
             long series = await IdAsync("insert into unibase_series (seriesname, tenantid) values (@n, 1) returning seriesid", ("n", "DC " + tag));
             long unit = await IdAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid");
             long hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode) values ('7306') returning hsnid");
@@ -49,6 +49,17 @@ namespace Galmelio.Tests.Transact
 
         private static Task<object> KindOfStockStageAsync(long stock) => SqlAsync(
             "select ss.refstatusid from galmeliotransact_stocks st join unibase_stages s on s.stageid = st.stageid join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where st.stockid = @s", ("s", stock));
+
+        /// <summary>The GRN app (one for the suite) with a stage of kind 0, an active series and its create form (each once); its id.</summary>
+        private static async Task<long> GrnAppAsync()
+        {
+            long app = await AppAsync("Galmelio_Extension_Transact_GRN_App_GRN", "galmeliotransact_dcs", "dcid");
+            await EnsureStageAsync(app, 0);
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'GRN', 'GRN-', 1, 4, @a, 1, 1 where not exists (select 1 from unibase_series where installedappid = @a)", ("a", app));
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm', 'galmeliotransact_dcs', 'dcid', @a " +
+                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm')", ("a", app));
+            return app;
+        }
 
         private static Task<long> NewStockAsync(long item, int type, int status) => IdAsync(
             "insert into galmeliotransact_stocks (itemid, stocktypeid, serialno, stockstatusid, currentwarehouseid, statusid, tenantid) values (@i, @t, @n, @st, 31, 1, 1) returning stockid",
@@ -122,7 +133,7 @@ namespace Galmelio.Tests.Transact
             });
 
             // An item without packs takes its packs from the taxonomy of the content type given.
-            long contentType = await NewOutOfSequenceIdAsync();
+            long contentType = NewId();
             await SqlAsync("insert into galmeliodcms_taxonomies (contenttypeid, detailsjson) values (@c, @d)", ("c", contentType), ("d", $"[{{\"GS2Id\":{s.First},\"GS2Name\":\"Steel Pipe 1in\",\"FetchID\":4}}]"));
             var taxonomy = Assert.Single((JArray)(await _host.PostAsync("/action/galmelio/transact/items/getrelatedofferwithprice", new { ProductIds = new[] { s.Second }, BacklogTid = contentType }))["Result"]);
             Assert.Equal(s.Second, (long)taxonomy["ItemId"]);
@@ -195,13 +206,8 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewItemsAsync();
             long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
-            long grnApp = await AppAsync("Galmelio_Extension_Transact_GRN_App_GRN", "galmeliotransact_dcs", "dcid");
+            await GrnAppAsync();
             await EnsureStageAsync(dcApp, 4);
-            await EnsureStageAsync(grnApp, 0);
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm', 'galmeliotransact_dcs', 'dcid', @a " +
-                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm')", ("a", grnApp));
-            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'GRN', 'GRN-', 1, 4, @a, 1, 1 " +
-                "where not exists (select 1 from unibase_series where installedappid = @a)", ("a", grnApp));
             long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, istransfer, stageid, seriesid, lobid, shipfromaddressid, shiptoaddressid, companyid, orderid, versionguid, tenantid) " +
                 "values ('DC', 2, true, @st, @se, @l, 32, 31, 5, 0, @g, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob), ("g", Guid.NewGuid().ToString()));
             await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, out_deliveredqty, uprice, orderitemid, mrpid) values (@d, @i, 2, 2, 120, 0, 0)", ("d", dc), ("i", s.First));
@@ -284,14 +290,11 @@ namespace Galmelio.Tests.Transact
             return (dc, line);
         }
 
-        /// <summary>A key far above what the tables' sequences give, for rows the test keys itself (branches, companies, employees).</summary>
-        private static Task<long> NewOutOfSequenceIdAsync() => IdAsync("select 900000000 + (random() * 99999999)::bigint");
-
         /// <summary>A branch of that short code with its address (city, district, state, country) and its company; the branch and company ids.</summary>
         private static async Task<(long Branch, long Company)> NewWarehouseAsync(string code)
         {
-            long branch = await NewOutOfSequenceIdAsync();
-            long company = await NewOutOfSequenceIdAsync();
+            long branch = NewId();
+            long company = NewId();
             long country = await IdAsync("insert into galmeliocrm_countries (countryname) values ('India') returning countryid");
             long state = await IdAsync("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country));
             long district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state));
@@ -308,7 +311,7 @@ namespace Galmelio.Tests.Transact
             var s = await NewItemsAsync();
             await SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
             long mrp = await IdAsync("insert into galmeliotransact_mrps (itemid, mrp, fromdate) values (@i, 150, '2024-01-01') returning mrpid", ("i", s.First));
-            long branch = await NewOutOfSequenceIdAsync();
+            long branch = NewId();
             await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 10, mrp);
             await NewChallanAsync(s, 2, branch, "2024-04-02", s.First, 3, mrp);
 
@@ -343,7 +346,7 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
             long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
             await EnsureStageAsync(dcApp, 5);
-            long branch = await NewOutOfSequenceIdAsync();
+            long branch = NewId();
             var inward = await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 4, 0, dcApp);
             var outward = await NewChallanAsync(s, 2, branch, "2024-04-02", s.First, 3, 0, dcApp);
 
@@ -365,7 +368,7 @@ namespace Galmelio.Tests.Transact
             long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
             await EnsureStageAsync(dcApp, 5);
             await EnsureStageAsync(dcApp, 2);
-            long branch = await NewOutOfSequenceIdAsync();
+            long branch = NewId();
             var first = await NewChallanAsync(s, 2, branch, "2024-04-02", s.First, 1, 0, dcApp);
             long second = await IdAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_quantity, mrpid, orderitemid) values (@d, @i, 1, 0, 0) returning dcitemid", ("d", first.Dc), ("i", s.Second));
             const string kind = "select ss.refstatusid from galmeliotransact_dcs d join unibase_stages st on st.stageid = d.stageid join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where d.dcid = @d";
@@ -384,7 +387,7 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewItemsAsync();
             await SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i)", ("i", s.First));
-            long branch = await NewOutOfSequenceIdAsync();
+            long branch = NewId();
             await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 6);
             var outward = await NewChallanAsync(s, 2, branch, "2024-04-02", s.First, 2);
 
@@ -404,7 +407,7 @@ namespace Galmelio.Tests.Transact
             var s = await NewItemsAsync();
             await SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i); " +
                 "update galmeliotransact_items set packsize = 1, packcount = 1 where itemid in (@i, @j)", ("i", s.First), ("j", s.Second));
-            long branch = await NewOutOfSequenceIdAsync();
+            long branch = NewId();
             await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 5);
             await SqlAsync("update galmeliotransact_dcs set shiptoaddressid = @b where shipbranchid = @b", ("b", branch));
             long list = await IdAsync("insert into galmeliotransact_pricelists (pricelistname, lobid, statusid, pricelistdate) values ('Buy', @l, 1, '2024-03-01') returning pricelistid", ("l", s.Lob));
@@ -452,7 +455,7 @@ namespace Galmelio.Tests.Transact
             var prefix = "W" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();
             long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Serials', @p, 1, 3, 1) returning seriesid", ("p", prefix));
             await SqlAsync("insert into galmeliotransact_serialnumbersettings (itemid, snoseriesid, seriestypeid, enableserialno, stageid) values (@i, @s, 3, true, @st)", ("i", s.First), ("s", series), ("st", s.Stage));
-            long branch = await NewOutOfSequenceIdAsync();
+            long branch = NewId();
             var inward = await NewChallanAsync(s, 1, branch, "2024-04-01", s.First, 2);
 
             var result = await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.WelviviaGenerateSerialNoActionProvider", new
@@ -472,16 +475,12 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewItemsAsync();
             long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
-            long grnApp = await AppAsync("Galmelio_Extension_Transact_GRN_App_GRN", "galmeliotransact_dcs", "dcid");
+            long grnApp = await GrnAppAsync();
             await EnsureStageAsync(dcApp, 20);
-            await EnsureStageAsync(grnApp, 0);
             await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'Draft', @s, 1 where not exists (select 1 from unibase_stages where installedappid = @a and stagename = 'Draft')",
                 ("a", grnApp), ("s", await StageStatusAsync(1)));
             await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'DC', 'DC-', 1, 4, @a, 1, 1 where not exists (select 1 from unibase_series where installedappid = @a)", ("a", dcApp));
-            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'GRN', 'GRN-', 1, 4, @a, 1, 1 where not exists (select 1 from unibase_series where installedappid = @a)", ("a", grnApp));
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid) select 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm', 'galmeliotransact_dcs', 'dcid', @a " +
-                "where not exists (select 1 from unibase_forms where uniquename = 'Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm')", ("a", grnApp));
-            long from = await NewOutOfSequenceIdAsync(), to = await NewOutOfSequenceIdAsync();
+            long from = NewId(), to = NewId();
 
             var pre = (await _host.PostAsync("/form/Galmelio.Transact.Inventory.ActionProviders.InternalTransferPreActionProvider",
                 new { defaultPKValue = 0, requestObject = new { dctypeid = 2, istransfer = true, lobid = s.Lob, shipfromaddressid = from, seriesid = "" } }))["Result"]["Obj"];
@@ -542,7 +541,7 @@ namespace Galmelio.Tests.Transact
         public async Task BOM_operation_reads_give_the_operations_of_the_items_production_templates_with_their_resource_and_cost()
         {
             var s = await NewItemsAsync();
-            long employee = await IdAsync("insert into galmeliocrm_employees (employeeid, firstname) values (@e, 'Ravi') returning employeeid", ("e", await NewOutOfSequenceIdAsync()));
+            long employee = await IdAsync("insert into galmeliocrm_employees (employeeid, firstname) values (@e, 'Ravi') returning employeeid", ("e", NewId()));
             long cutting = await IdAsync("insert into galmeliotransact_operationmasters (operationname) values ('Cutting') returning operationmasterid");
             long welding = await IdAsync("insert into galmeliotransact_operationmasters (operationname) values ('Welding') returning operationmasterid");
             long first = await IdAsync("insert into galmeliotransact_productiontemplate (bomitemid, template) values (@i, 'A') returning bomtemplateid", ("i", s.First));
