@@ -130,11 +130,7 @@ namespace Galmelio.Tests.Transact
             var app = await IdAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) values (@n, 'galmeliotransact_orders', 'orderid', 1, 1) returning installedappid", ("n", "foc_" + guid));
             var draft = await StageAsync(1, "Draft");
             await SqlAsync("update unibase_stages set installedappid = @a where stageid = @s", ("a", app), ("s", draft));
-            const string form = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder_CreateForm";
-            await AddFormAsync(form, "galmeliotransact_orders", "orderid");
-            await SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", app), ("f", form));
-            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
-                "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
+            await OrderJobsTests.SalesOrderFormAsync(app);
             var item = await IdAsync("insert into galmeliotransact_items (itemname, sku, tenantid, statusid) values ('Free Widget', @k, 1, 1) returning itemid", ("k", "FW-" + guid));
             await SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (1, 'Sales') on conflict (ordertypeid) do nothing");
             var series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid) values ('FOC', 'FOC-', 1, 4, @a, 1, 1) returning seriesid", ("a", app));

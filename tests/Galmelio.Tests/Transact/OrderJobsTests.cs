@@ -39,8 +39,8 @@ namespace Galmelio.Tests.Transact
             s.Lob = await IdAsync("insert into galmeliocmn_lobs (lobname, tenantid, statusid) values (@n, 1, 1) returning lobid", ("n", "Retail " + s.No));
             s.App = await IdAsync("insert into unibase_installedapps (uniquename, tablename, primarykeycolumn, tenantid, statusid) values (@n, 'galmeliotransact_orders', 'orderid', 1, 1) returning installedappid", ("n", "orders_" + s.No));
             s.Series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) values ('SO Series', 'SO-', 1, 4, @a, 1, 1, 1, 1) returning seriesid", ("a", s.App));
-            long draft = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Draft') returning stagestatusid");
-            long confirmed = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Confirmed') returning stagestatusid");
+            long draft = await StageStatusAsync(1, "Draft");
+            long confirmed = await StageStatusAsync(2, "Confirmed");
             s.Draft = await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Draft', 1, @s, 1, 1) returning stageid", ("a", s.App), ("s", draft));
             s.Confirmed = await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Confirmed', 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", confirmed));
             long unit = await IdAsync("insert into galmeliotransact_unitofmeasurement (unitname, tenantid) values ('Nos', 1) returning unitid");
@@ -56,6 +56,19 @@ namespace Galmelio.Tests.Transact
                 ("no", s.No), ("o", s.Org), ("oc", s.OrgContact), ("st", s.Draft), ("se", s.Series), ("l", s.Lob), ("sp", s.SalesPerson), ("a", s.Address), ("b", s.Branch),
                 ("app", s.App), ("t", s.Term), ("g", Guid.NewGuid().ToString()));
             return s;
+        }
+
+        /// <summary>The order's line of the item.</summary>
+        private static Task<long> LineAsync(Sale s, long item) =>
+            IdAsync("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", item));
+
+        /// <summary>The company the sale's branch belongs to: the branch is keyed by its address, the company by the company's contact; its id.</summary>
+        private static async Task<long> CompanyOfBranchAsync(Sale s)
+        {
+            long company = await IdAsync("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Galmelio Co', 3, 1, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid, statusid) values (@c, 'Galmelio Co', 1, 1)", ("c", company));
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid, statusid) values (@b, @c, 1, 1)", ("b", s.Branch), ("c", company));
+            return company;
         }
 
         /// <summary>The order form's action (OrderItemsActionProvider) for a new order with a Widget 2 x 100 and a Gadget 1 x 250.</summary>
@@ -142,7 +155,7 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(new[] { "Gadget", "Widget" }, lines.Select(l => (string)l["ItemName"]));
             Assert.Equal(new[] { 1m, 2m }, lines.Select(l => (decimal)l["PendingQty"]));
 
-            long widgetLine = await IdAsync("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
+            long widgetLine = await LineAsync(s, s.Widget);
             long closed = await StageAsync(3, "Closed");
             long dc = await IdAsync("insert into galmeliotransact_dcs (dctypeid, orderid, stageid, dcdate, tenantid) values (2, @o, @s, now(), 1) returning dcid", ("o", s.Order), ("s", closed));
             await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, orderitemid, out_quantity, tenantid) values (@d, @i, @l, 2, 1)", ("d", dc), ("i", s.Widget), ("l", widgetLine));
@@ -187,12 +200,12 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(s.Confirmed, (long)order["StageId"]);
         }
     
-        /// <summary>The sales order form (in the sale's app), with the order form's action (the lines) as its action; its id.</summary>
-        private static async Task<long> SalesOrderFormAsync(Sale s)
+        /// <summary>The sales order form (in the app given), with the order form's action (the lines) as its action; its id.</summary>
+        internal static async Task<long> SalesOrderFormAsync(long app)
         {
             const string form = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder_CreateForm";
             await AddFormAsync(form, "galmeliotransact_orders", "orderid");
-            await SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", s.App), ("f", form));
+            await SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", app), ("f", form));
             await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
                 "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
             return await IdAsync("select min(formid) from unibase_forms where uniquename = @f", ("f", form));
@@ -205,7 +218,7 @@ namespace Galmelio.Tests.Transact
             await SaveOrderFormAsync(s);
             // The company is the one of the order's branch (its bill-from address).
             await SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
-            await SalesOrderFormAsync(s);
+            await SalesOrderFormAsync(s.App);
             await SqlAsync("update galmeliotransact_orders set stageid = @c where orderid = @o", ("c", s.Confirmed), ("o", s.Order));
 
             var dup = await _host.PostAsync("/action/galmelio/transact/orders/duplicateorder?orderid=" + s.Order);
@@ -225,7 +238,7 @@ namespace Galmelio.Tests.Transact
             var s = await NewSaleAsync();
             await SaveOrderFormAsync(s);
             const string O = "/select/galmelio/transact/orders/";
-            long widgetLine = await IdAsync("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
+            long widgetLine = await LineAsync(s, s.Widget);
 
             var summary = ((JArray)(await _host.GetAsync($"{O}getorderitemsummary?orderid={s.Order}&ispendingqty=true"))["Result"]).OrderBy(l => (string)l["ItemName"]).ToList();
             Assert.Equal(new[] { 1m, 2m }, summary.Select(l => (decimal)l["PendingQty"]));
@@ -248,7 +261,7 @@ namespace Galmelio.Tests.Transact
             var s = await NewSaleAsync();
             await SaveOrderFormAsync(s);
             const string A = "/action/galmelio/transact/orders/";
-            long widgetLine = await IdAsync("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
+            long widgetLine = await LineAsync(s, s.Widget);
 
             Assert.Equal("Order DC, Invoice Quantities are Refreshed.", (string)(await _host.PostAsync($"{A}refreshdcandinvoiceqty?orderid={s.Order}"))["Message"]);
             Assert.Equal("Order Items are Refreshed", (string)(await _host.PostAsync($"{A}refreshinvoicedqty?orderid={s.Order}"))["Message"]);
@@ -264,9 +277,7 @@ namespace Galmelio.Tests.Transact
         public async Task VoidOrder_moves_an_order_without_challans_or_invoices_to_the_void_stage_of_the_sales_order_app()
         {
             var s = await NewSaleAsync();
-            const string app = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder";
-            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select @n, 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", app));
-            long salesApp = await IdAsync("select min(installedappid) from unibase_installedapps where uniquename = @n", ("n", app));
+            long salesApp = await AppAsync("Galmelio_Extension_Transact_SalesOrder_App_SalesOrder");
             await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Void', 9, @s, 1, 1 " +
                 "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 7)",
                 ("a", salesApp), ("s", await StageStatusAsync(7)));
@@ -284,8 +295,8 @@ namespace Galmelio.Tests.Transact
             var s = await NewSaleAsync();
             await SaveOrderFormAsync(s);
             await SqlAsync("insert into galmeliocrm_branches (branchid, companyid) values (@b, 1) on conflict (branchid) do update set companyid = 1", ("b", s.Branch));
-            long form = await SalesOrderFormAsync(s);
-            long widgetLine = await IdAsync("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget));
+            long form = await SalesOrderFormAsync(s.App);
+            long widgetLine = await LineAsync(s, s.Widget);
             // The order's form request as kept for re-saving (a user's edit: no stage sent): the Widget line alone, now 5.
             var kept = new JObject
             {
@@ -390,8 +401,7 @@ namespace Galmelio.Tests.Transact
         public async Task OrderItemsPre_imports_a_line_by_order_number_and_material_code()
         {
             var s = await NewSaleAsync();
-            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder', 1, 1 " +
-                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder')");
+            await AppAsync("Galmelio_Extension_Transact_SalesOrder_App_SalesOrder");
             Task<JToken> Import(string sku) => _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderItemsPreActionProvider",
                 new { requestObject = new { orderid_orderno = s.No, itemid_sku = sku, quantity = "3", portabilityrefid = "P-" + s.No } }, ok: false);
 
@@ -413,10 +423,7 @@ namespace Galmelio.Tests.Transact
             long city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid, tenantid, statusid) values ('Bengaluru', @d, 1, 1) returning cityid", ("d", district));
             await SqlAsync("update galmeliocrm_contactaddress set cityid = @c where contactaddressid in (@a, @b)", ("c", city), ("a", s.Address), ("b", s.Branch));
             await SqlAsync("update galmeliotransact_orders set createdby = @sp, branchid = @b where orderid = @o", ("sp", s.SalesPerson), ("b", s.Branch), ("o", s.Order));
-            // The branch is keyed by its address and belongs to a company keyed by the company's contact.
-            long company = await IdAsync("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Galmelio Co', 3, 1, 1) returning contactid");
-            await SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid, statusid) values (@c, 'Galmelio Co', 1, 1)", ("c", company));
-            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid, statusid) values (@b, @c, 1, 1)", ("b", s.Branch), ("c", company));
+            long company = await CompanyOfBranchAsync(s);
             await SqlAsync("select setval(pg_get_serial_sequence('galmeliocrm_companies', 'companyid'), (select max(companyid) from galmeliocrm_companies)), " +
                 "setval(pg_get_serial_sequence('galmeliocrm_branches', 'branchid'), (select max(branchid) from galmeliocrm_branches))");
             long template = await IdAsync("insert into unibase_templates (templatename, templatetext, templateheader, tenantid) values ('Print', @t, '', 1) returning templateid",
@@ -479,8 +486,7 @@ namespace Galmelio.Tests.Transact
         public async Task Work_order_operations_are_listed_and_each_gets_one_job_card_task_for_its_resource()
         {
             var s = await NewSaleAsync();
-            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'JobCard_App_6e6bb823-4047-44c3-b87c-c91f6a7396bb', 1, 1 " +
-                "where not exists (select 1 from unibase_installedapps where uniquename = 'JobCard_App_6e6bb823-4047-44c3-b87c-c91f6a7396bb')");
+            await AppAsync("JobCard_App_6e6bb823-4047-44c3-b87c-c91f6a7396bb");
             long template = await IdAsync("insert into galmeliotransact_productiontemplate (bomitemid, parentbomitemid, template, tenantid) values (@i, @i, 'Widget assembly', 1) returning bomtemplateid", ("i", s.Widget));
             long master = await IdAsync("insert into galmeliotransact_operationmasters (operationname, tenantid) values ('Cutting', 1) returning operationmasterid");
             long operation = await IdAsync("insert into galmeliotransact_operations (operationmasterid, bomtemplateid, tenantid) values (@m, @t, 1) returning operationid", ("m", master), ("t", template));
@@ -595,8 +601,7 @@ namespace Galmelio.Tests.Transact
         private static async Task CustomerAsync(Sale s)
         {
             await SqlAsync("insert into unibase_tenants (tenantid, tenantname, statusid) select 1, 'T1', 1 where not exists (select 1 from unibase_tenants where tenantid = 1)");
-            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder', 1, 1 " +
-                "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder')");
+            await AppAsync("Galmelio_Extension_Transact_SalesOrder_App_SalesOrder");
             // The customer is an organization with a default address; the line of business's sales person is its manager there.
             long country = await IdAsync("insert into galmeliocrm_countries (countryname, tenantid, statusid) values ('India', 1, 1) returning countryid");
             long state = await IdAsync("insert into galmeliocrm_states (statename, statecode, countryid, tenantid, statusid) values ('Karnataka', '29', @c, 1, 1) returning stateid", ("c", country));
@@ -678,7 +683,7 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(s.No, (string)last["Result"]["OrderNo"]);
             Assert.Equal(new DateTime(2024, 6, 1), (DateTime)last["Result"]["OrderDate"]);
 
-            long salesApp = await IdAsync("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
+            long salesApp = await AppAsync("Galmelio_Extension_Transact_SalesOrder_App_SalesOrder");
             await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) select @a, 'Confirmed', 2, @s, 1, 1 " +
                 "where not exists (select 1 from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = 2)",
                 ("a", salesApp), ("s", await StageStatusAsync(2)));
@@ -702,8 +707,7 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewSaleAsync();
             await CustomerAsync(s);
-            const string app = "Galmelio_Extension_Transact_PurchaseClaim_App_PurchaseClaim";
-            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid, statusid) select @n, 1, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", app));
+            await AppAsync("Galmelio_Extension_Transact_PurchaseClaim_App_PurchaseClaim");
             // The user's branch, of company 1 (the sign-in's company), is the claim order's branch.
             await SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b, installedappid = @a where contactid = @u", ("b", s.Branch), ("a", s.App), ("u", s.SalesPerson));
             await SqlAsync("insert into galmeliocrm_companies (companyid, companyname) values (1, 'Galmelio Co') on conflict (companyid) do nothing");
@@ -723,7 +727,7 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewSaleAsync();
             await SaveOrderFormAsync(s);
-            long gadget = await IdAsync("select orderitemid from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Gadget));
+            long gadget = await LineAsync(s, s.Gadget);
 
             var deleted = await _host.PostAsync("/action/galmelio/transact/orders/deleteorderitem?orderitemid=" + gadget);
             Assert.Equal("Item Deleted Successfully", (string)deleted["Message"]);
@@ -953,10 +957,7 @@ namespace Galmelio.Tests.Transact
         {
             var s = await NewSaleAsync();
             await CustomerAsync(s);
-            // The branch is keyed by its address and belongs to a company keyed by the company's contact.
-            long company = await IdAsync("insert into galmeliocrm_contacts (contactname, contacttypeid, tenantid, statusid) values ('Galmelio Co', 3, 1, 1) returning contactid");
-            await SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid, statusid) values (@c, 'Galmelio Co', 1, 1)", ("c", company));
-            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid, statusid) values (@b, @c, 1, 1)", ("b", s.Branch), ("c", company));
+            await CompanyOfBranchAsync(s);
             // The sales order app's active series numbers the order.
             await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) " +
                 "select 'SO Series', 'SO-', 1, 4, min(installedappid), 1, 1, 1, 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
