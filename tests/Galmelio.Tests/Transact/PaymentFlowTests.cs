@@ -15,7 +15,7 @@ namespace Galmelio.Tests.Transact
         public PaymentFlowTests(HostFixture host) { _host = host; }
 
         /// <summary>A user whose branch belongs to a company keeping the given currency (the user's base currency).</summary>
-        private static async Task<long> UserOfCompanyCurrencyAsync(long currency)
+        internal static async Task<long> UserOfCompanyCurrencyAsync(long currency)
         {
             long country = await IdAsync("insert into galmeliocrm_countries (countryname) values ('India') returning countryid");
             long state = await IdAsync("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country));
@@ -84,10 +84,8 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task PaymentStageChangeByStatus_moves_payments_and_receipts_to_their_apps_first_stage_of_that_status()
         {
-            foreach (var name in new[] { "Galmelio_Extension_Transact_Payments_App_Payments", "Galmelio_Extension_Transact_Receipts_App_Receipts" })
-                await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select @n, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", name));
-            long paymentsApp = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Payments_App_Payments'");
-            long receiptsApp = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Receipts_App_Receipts'");
+            long paymentsApp = await AppAsync("Galmelio_Extension_Transact_Payments_App_Payments");
+            long receiptsApp = await AppAsync("Galmelio_Extension_Transact_Receipts_App_Receipts");
             long status = await StageStatusAsync(4);
             long paid = await IdAsync("insert into unibase_stages (stagename, installedappid, stagestatusid, stageindex, tenantid) values ('Paid', @a, @s, -1000, 1) returning stageid", ("a", paymentsApp), ("s", status));
             long received = await IdAsync("insert into unibase_stages (stagename, installedappid, stagestatusid, stageindex, tenantid) values ('Received', @a, @s, -1000, 1) returning stageid", ("a", receiptsApp), ("s", status));
@@ -136,7 +134,7 @@ namespace Galmelio.Tests.Transact
         public async Task RejectPayment_moves_a_cash_receipt_to_its_apps_rejected_stage_and_drops_its_allocations()
         {
             await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
-            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select 'Galmelio_Extension_Transact_Payments_App_Payments', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Payments_App_Payments')");
+            await AppAsync("Galmelio_Extension_Transact_Payments_App_Payments");
             long user = await UserOfCompanyCurrencyAsync(0);
             long app = await IdAsync("insert into unibase_installedapps (uniquename, tenantid) values (@n, 1) returning installedappid", ("n", "Receipts " + Guid.NewGuid()));
             long rejected = await IdAsync("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Rejected', @a, @s, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(5)));
@@ -161,6 +159,20 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_journalallocs where journalid = @j", ("j", journal)));
         }
 
+        /// <summary>A deposits group (of a new ledger type), the Refundable ledger an EMD is posted against (one for the suite), and the
+        /// journal type and voucher template its posting takes; the group and the Refundable ledger.</summary>
+        private static async Task<(long Group, long Refundable)> RefundableAsync()
+        {
+            long type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            long group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Deposits', @t, 1) returning ledgergroupid", ("t", type));
+            await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select 'Refundable', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = 'Refundable')", ("g", group));
+            long refundable = await IdAsync("select min(ledgerid) from galmeliotransact_ledgers where ledgername = 'Refundable'");
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', 'Galmelio_Sales_Transact_Transact_Sample_Journals', 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Galmelio_Sales_Transact_Transact_Sample_Journals')");
+            await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+                ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
+            return (group, refundable);
+        }
+
         [Fact]
         public async Task TendersFlowStageChange_reopening_moves_the_emd_payment_back_to_its_first_active_stage_and_refunding_posts_it_back()
         {
@@ -181,14 +193,8 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(active, await IdAsync("select stageid from galmeliotransact_tenderpayments where tenderpaymentid = @p", ("p", payment)));
 
             // A refunding stage (ref status 9) posts the EMD back: Refundable debited, the organization's ledger credited.
-            long type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
-            long group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Deposits', @t, 1) returning ledgergroupid", ("t", type));
-            await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select 'Refundable', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = 'Refundable')", ("g", group));
-            long refundable = await IdAsync("select min(ledgerid) from galmeliotransact_ledgers where ledgername = 'Refundable'");
+            var (group, refundable) = await RefundableAsync();
             long own = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Tender Org', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", org));
-            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', 'Galmelio_Sales_Transact_Transact_Sample_Journals', 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Galmelio_Sales_Transact_Transact_Sample_Journals')");
-            await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
-                ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
             long refunded = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Refunded', @s, 1) returning stageid", ("s", await StageStatusAsync(9)));
 
             var refund = await _host.PostAsync("/field/" + Galmelio.Transact.Actions.TendersFlowStageChange + "?event=changed", new { versionguid = tenderGuid, oldId = reopened, newId = refunded });
@@ -203,13 +209,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task TenderPayments_post_the_emd_paid_and_received_back_between_the_organizations_ledger_and_refundable()
         {
-            long type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
-            long group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Deposits', @t, 1) returning ledgergroupid", ("t", type));
-            await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select 'Refundable', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = 'Refundable')", ("g", group));
-            long refundable = await IdAsync("select min(ledgerid) from galmeliotransact_ledgers where ledgername = 'Refundable'");
-            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', 'Galmelio_Sales_Transact_Transact_Sample_Journals', 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = 'Galmelio_Sales_Transact_Transact_Sample_Journals')");
-            await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
-                ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
+            var (group, refundable) = await RefundableAsync();
             long org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid");
             long own = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Tender Org', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", org));
             long tender = await IdAsync("insert into galmeliocrm_tenders (tendername, organizationid, emdamount, tenantid) values ('Bridge works', @o, 5000, 1) returning tenderid", ("o", org));
@@ -376,8 +376,7 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Paying Org', @g, @o, 1, 1)", ("g", group), ("o", payer));
             long bank = await IdAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Gateway Bank', 1, 1) returning ledgerid");
             // The receipts app, its series and the receipt form; the default series of an online receipt in the payer's branch.
-            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select @n, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", "Galmelio_Extension_Transact_Receipts_App_Receipts"));
-            long receipts = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Receipts_App_Receipts'");
+            long receipts = await AppAsync("Galmelio_Extension_Transact_Receipts_App_Receipts");
             await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, tenantid) select @u, 'galmeliotransact_journals', 'journalid', @a, 1 where not exists (select 1 from unibase_forms where uniquename = @u)",
                 ("u", "Galmelio_Extension_Transact_Receipt_App_Receipt_CreateForm"), ("a", receipts));
             long series = await IdAsync("insert into unibase_series (seriesname, prefix, appkeyid, isactive, tenantid) select @n, 'RCT/', coalesce(appkeyid, 0), 1, 1 from unibase_installedapps where installedappid = @a returning seriesid", ("n", "Online " + Guid.NewGuid()), ("a", receipts));

@@ -249,8 +249,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task PaymentStageChange_to_a_void_stage_voids_the_payment_of_that_versionguid()
         {
-            long status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (7, 'Void') returning stagestatusid");
-            long stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Void', @s, 1) returning stageid", ("s", status));
+            long stage = await StageAsync(7, "Void");
             long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Receipts', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
             long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, journalstatusid, statusid, tenantid) values (now(), @t, 'RCT-S', 25, 2, 1, 1) returning journalid", ("t", type));
             string guid = Guid.NewGuid().ToString();
@@ -282,8 +281,7 @@ namespace Galmelio.Tests.Transact
         public async Task GetPayment_and_its_print_give_the_payment_with_its_number_entries_and_amount_in_words_and_refuse_an_unknown_one()
         {
             long contact = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid");
-            long status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (11, 'Received') returning stagestatusid");
-            long stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Received', @s, 1) returning stageid", ("s", status));
+            long stage = await StageAsync(11, "Received");
             long bank = await IdAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('HDFC Bank', 1, 1) returning ledgerid");
             long debtor = await IdAsync("insert into galmeliotransact_ledgers (ledgername, contactid, statusid, tenantid) values ('Acme Traders', @c, 1, 1) returning ledgerid", ("c", contact));
             long series = await IdAsync("insert into unibase_series (seriesname, tenantid) values ('Receipts', 1) returning seriesid");
@@ -421,16 +419,9 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task DiscountSeriesSetting_lists_the_ledgers_the_users_branch_settings_name()
         {
-            var guid = Guid.NewGuid().ToString();
-            long country = await IdAsync("insert into galmeliocrm_countries (countryname) values ('India') returning countryid");
-            long state = await IdAsync("insert into galmeliocrm_states (statename, countryid) values ('Kerala', @c) returning stateid", ("c", country));
-            long district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid) values ('Ernakulam', @s) returning districtid", ("s", state));
-            long city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid) values ('Kochi', @d) returning cityid", ("d", district));
-            long branch = await IdAsync("insert into galmeliocrm_contactaddress (addressname, cityid, versionguid) values ('Kochi branch', @c, @g) returning contactaddressid", ("c", city), ("g", guid));
-            long company = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Co', 1, 1) returning contactid");
-            await SqlAsync("insert into galmeliocrm_companies (companyid, companyname, tenantid) values (@c, 'Acme Co', 1)", ("c", company));
-            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, branchname, tenantid) values (@b, @c, 'Kochi', 1)", ("b", branch), ("c", company));
-            long user = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, statusid, tenantid) values ('Cashier', @b, 1, 1) returning contactid", ("b", branch));
+            long user = await PaymentFlowTests.UserOfCompanyCurrencyAsync(0);
+            // The settings are keyed by the user's branch's versionguid.
+            var guid = (string)await SqlAsync("select a.versionguid from galmeliocrm_contacts c join galmeliocrm_contactaddress a on a.contactaddressid = c.defaultbranchid where c.contactid = @u", ("u", user));
             long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('Discount Allowed', 1, 1) returning ledgerid");
             await SqlAsync("insert into unibase_settings (refguid, settingname, settingvalue, tenantid) values (@g, 'DiscountAccount', @l, 1), (@g, 'RoundOffAccount', '0', 1)", ("g", guid), ("l", ledger.ToString()));
 
