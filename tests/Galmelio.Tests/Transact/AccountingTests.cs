@@ -32,7 +32,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task GetJournalEntryData_GivesTheEntryOfTheLedgerInTheJournal()
         {
-            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var type = await NewJournalTypeAsync();
             var cash = await IdAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Cash', 1) returning ledgerid");
             var bank = await IdAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Bank', 1) returning ledgerid");
             var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, tenantid) values (now(), @t, 'J-1', 250, @c, @b, 2, 1) returning journalid",
@@ -75,7 +75,7 @@ namespace Galmelio.Tests.Transact
             var template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Voucher', @p, @t, 1) returning templateid",
                 ("p", provider), ("t", "<h1>{{CopyTitle}} {{journalno}}</h1><table><tr id=\"item-row\"><td></td></tr></table><p>{{Totaldebit}}</p>"));
             await SqlAsync("insert into unibase_templatecopyitems (templateid, copyitemname, displayindex) values (@t, 'Original', 1), (@t, 'Duplicate', 2)", ("t", template));
-            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var type = await NewJournalTypeAsync();
             var cash = await IdAsync("insert into galmeliotransact_ledgers (ledgername, code, tenantid) values ('Cash', 'C1', 1) returning ledgerid");
             var bank = await IdAsync("insert into galmeliotransact_ledgers (ledgername, code, tenantid) values ('Bank', 'B1', 1) returning ledgerid");
             var number = "JV-" + Guid.NewGuid().ToString("N").Substring(0, 6);
@@ -94,7 +94,13 @@ namespace Galmelio.Tests.Transact
             Assert.Contains("<p>250.00</p>", html);
             Assert.Equal("Voucher Not Found", none);
         }
-            private static async Task<long> NewLedgerAsync(string name, long contact = 0)
+
+        /// <summary>A journal type of its own (a system name no code names).</summary>
+        private static Task<long> NewJournalTypeAsync() =>
+            IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+
+        /// <summary>A ledger already in the books (its group and the group's ledger type, as the Ledger info reads it).</summary>
+        internal static async Task<long> NewLedgerAsync(string name, long contact = 0)
         {
             var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
             var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Current Assets', @t, 1) returning ledgergroupid", ("t", type));
@@ -121,7 +127,7 @@ namespace Galmelio.Tests.Transact
             var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, phoneno, tenantid) values ('Buyer', @p, 1) returning contactid", ("p", phone));
             var byName = await NewLedgerAsync(word + " Sales");
             var byPhone = await NewLedgerAsync("Buyer account " + Guid.NewGuid(), contact);
-            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var type = await NewJournalTypeAsync();
             var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'J-2', 2, 1) returning journalid", ("t", type));
             await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @l, 120, 20, 1)", ("j", journal), ("l", byName));
 
@@ -155,7 +161,7 @@ namespace Galmelio.Tests.Transact
             [Fact]
         public async Task SaveReconcile_StampsTheEntriesWithTheReconcileNumberAndDate()
         {
-            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var type = await NewJournalTypeAsync();
             var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
             var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'J-3', 2, 1) returning journalid", ("t", type));
             var byId = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, tenantid) values (@j, @l, 75, 1) returning journalentryid", ("j", journal), ("l", bank));
@@ -218,9 +224,8 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task BankReconciliationPreAction_RefusesANewStatementOverlappingAnImportedOne()
         {
-            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select 'Galmelio_Extension_Transact_BankReconcile_App_BankReconcile', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_BankReconcile_App_BankReconcile')");
-            var app = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_BankReconcile_App_BankReconcile' order by installedappid limit 1");
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Reconciled') returning stagestatusid");
+            var app = await AppAsync("Galmelio_Extension_Transact_BankReconcile_App_BankReconcile");
+            var status = await StageStatusAsync(2, "Reconciled");
             var stage = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Reconciled', @s, 1) returning stageid", ("a", app), ("s", status));
             var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
             await SqlAsync("insert into galmeliotransact_reconciliation (ledgerid, fromdate, todate, filepathname, stageid, tenantid) values (@l, '2024-03-10', '2024-03-20', 'march.csv', @s, 1)", ("l", bank), ("s", stage));
@@ -236,7 +241,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task JournalEntriesPostAction_SavesTheVoucherEntriesOfTheJournal()
         {
-            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var type = await NewJournalTypeAsync();
             var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'JV-9', 2, 1) returning journalid", ("t", type));
             var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
             var sales = await NewLedgerAsync("Sales " + Guid.NewGuid());
@@ -393,7 +398,7 @@ namespace Galmelio.Tests.Transact
         {
             var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
             var freight = await NewLedgerAsync("Freight " + Guid.NewGuid());
-            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var type = await NewJournalTypeAsync();
             var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, tenantid) values ('2024-08-01', @t, 'JV-7', 2, 60, 1) returning journalid", ("t", type));
             await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @f, 60, 0, 1), (@j, @c, 0, 60, 1)", ("j", journal), ("f", freight), ("c", cash));
             await SqlAsync("insert into galmeliotransact_vouchers (voucherid, installedappid, tenantid) values (@j, 0, 1)", ("j", journal));
@@ -481,11 +486,11 @@ namespace Galmelio.Tests.Transact
         public async Task JournalStageChange_ToACancelledStageVoidsTheVouchersJournal_AndToADraftOneChangesNothing()
         {
             var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Vouchers', 1) returning installedappid", ("n", "Vouchers " + Guid.NewGuid()));
-            long Stage(int kind, string name) => IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, @n, @s, @k, 1) returning stageid",
-                ("a", app), ("n", name), ("k", kind), ("s", IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@k, @n) returning stagestatusid", ("k", kind), ("n", name)).Result)).Result;
-            var draft = Stage(1, "Draft");
-            var cancelled = Stage(3, "Cancelled");
-            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            async Task<long> Stage(int kind, string name) => await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, @n, @s, @k, 1) returning stageid",
+                ("a", app), ("n", name), ("k", kind), ("s", await StageStatusAsync(kind, name)));
+            var draft = await Stage(1, "Draft");
+            var cancelled = await Stage(3, "Cancelled");
+            var type = await NewJournalTypeAsync();
             var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
             var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
             var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, installedappid, tenantid) values ('2024-09-01', @t, 'JV-5', 2, 80, @a, 1) returning journalid", ("t", type), ("a", app));
@@ -548,7 +553,7 @@ namespace Galmelio.Tests.Transact
             [Fact]
         public async Task DuplicateJournalPreAction_GivesANewJournalFromTheGivenOne_WithItsTypeLedgersAndBranch()
         {
-            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var type = await NewJournalTypeAsync();
             var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
             var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
             var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, firstledgerid, secondledgerid, branchid, tenantid) values ('2024-10-01', @t, 'JV-11', 2, 90, @c, @b, 3, 1) returning journalid",
@@ -623,7 +628,7 @@ namespace Galmelio.Tests.Transact
         {
             await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, statusid, tenantid) select 'Voucher', @p, 'voucher', 1, 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
                 ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
-            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var type = await NewJournalTypeAsync();
             var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
             var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
             var prefix = "D" + Random.Shared.Next(1000, 10000);
@@ -723,7 +728,7 @@ namespace Galmelio.Tests.Transact
             var freight = await NewLedgerAsync("Freight " + Guid.NewGuid());
             var voucher = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, firstledgerid, secondledgerid, tenantid) values ('2024-08-01', 0, 'FR-1', 2, 100, @f, @c, 1) returning journalid", ("f", freight), ("c", cash));
             var purchase = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, tenantid) values ('2024-08-01', 0, 'PI-1', 2, 400, 1) returning journalid");
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var status = await StageStatusAsync(1, "Open");
             var stage = await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, statusid) values (0, 'Open', 1, @s, 1) returning stageid", ("s", status));
             var city = await IdAsync("insert into galmeliocrm_cities (cityname) values ('Chennai') returning cityid");
             var address = await IdAsync("insert into galmeliocrm_contactaddress (contactid, addressname, cityid) values (0, 'HQ', @c) returning contactaddressid", ("c", city));
@@ -782,7 +787,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task SaveFiscalYearClosingBalance_KeepsEachLedgersBalanceOfTheRange_AndARerunReplacesIt()
         {
-            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            var type = await NewJournalTypeAsync();
             var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Current Assets', 1) returning ledgergroupid");
             var cash = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Cash', @g, 1) returning ledgerid", ("g", group));
             var bank = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Bank', @g, 1) returning ledgerid", ("g", group));

@@ -18,9 +18,8 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task ReconcileKeepsTheItemsAndMovesTheReconciliationToApproval()
         {
-            var app = await IdAsync("select coalesce((select min(installedappid) from unibase_installedapps where uniquename = 'Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205'), 0)");
-            if (app == 0) app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tenantid) values ('Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205', 'Reconciliation', 1) returning installedappid");
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Approval') returning stagestatusid");
+            var app = await AppAsync("Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205");
+            var status = await StageStatusAsync(2, "Approval");
             await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Approval', @s, 2, 1)", ("a", app), ("s", status));
             var expense = await IdAsync("insert into galmelioexpense_expenses (expensename, tenantid) values (@n, 1) returning expenseid", ("n", "Expense " + Guid.NewGuid()));
             var item = await IdAsync("insert into galmelioexpense_expenseitems (expenseid, expamount, tenantid, statusid) values (@e, 1200, 1, 1) returning expenseitemid", ("e", expense));
@@ -39,18 +38,10 @@ namespace Galmelio.Tests.Transact
             var stages = new long[statusNames.Length];
             for (int i = 0; i < statusNames.Length; i++)
             {
-                var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, @n) returning stagestatusid", ("n", statusNames[i]));
+                var status = await StageStatusAsync(1, statusNames[i]);
                 stages[i] = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, @n, @s, @i, 1) returning stageid", ("a", app), ("n", statusNames[i]), ("s", status), ("i", i + 1));
             }
             return (app, stages);
-        }
-
-        /// <summary>A ledger already in the books (its group and the group's ledger type, as the Ledger info reads it).</summary>
-        private static async Task<long> Ledger(string name, long contact = 0)
-        {
-            var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename) values ('Expenses') returning ledgertypeid");
-            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values (@n, @t, 1) returning ledgergroupid", ("n", "Group " + Guid.NewGuid()), ("t", type));
-            return await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, tenantid) values (@n, @g, @c, 1) returning ledgerid", ("n", name), ("g", group), ("c", contact));
         }
 
         /// <summary>A user whose contact works in a branch of its own (the identity's branchid); returns the user and the branch.</summary>
@@ -77,8 +68,8 @@ namespace Galmelio.Tests.Transact
             var (app, stages) = await AppWithStages("Approval", "Reimbursed");
             var first = Guid.NewGuid().ToString("N");
             var employee = await Employee(first, "Kumar");
-            var employeeLedger = await Ledger(first + "Kumar", employee);
-            var cash = await Ledger("Cash " + Guid.NewGuid());
+            var employeeLedger = await AccountingTests.NewLedgerAsync(first + "Kumar", employee);
+            var cash = await AccountingTests.NewLedgerAsync("Cash " + Guid.NewGuid());
             var prefix = "EJ" + Random.Shared.Next(100000, 999999) + "-";
             var series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('Expense journals', @p, 1, 3, 1, 0, 1, 1) returning seriesid", ("p", prefix));
             await SqlAsync("insert into galmelioexpense_expensesettingseries (settingseriesid, tenantid) values (@s, 1)", ("s", series));
@@ -99,13 +90,12 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task ReReconciliationApproveAndRejectMarkTheItemsAndMoveTheReconciliation()
         {
-            var app = await IdAsync("select coalesce((select min(installedappid) from unibase_installedapps where uniquename = 'Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205'), 0)");
-            if (app == 0) app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tenantid) values ('Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205', 'Reconciliation', 1) returning installedappid");
+            var app = await AppAsync("Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205");
             async Task<long> Stage(string name)
             {
                 var existing = await IdAsync("select coalesce((select min(s.stageid) from unibase_stages s join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where s.installedappid = @a and ss.stagestatusname = @n), 0)", ("a", app), ("n", name));
                 if (existing != 0) return existing;
-                var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, @n) returning stagestatusid", ("n", name));
+                var status = await StageStatusAsync(2, name);
                 return await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, @n, @s, 3, 1) returning stageid", ("a", app), ("n", name), ("s", status));
             }
             var approved = await Stage("FinancialManagerForApproved");
@@ -136,8 +126,8 @@ namespace Galmelio.Tests.Transact
             var first = Guid.NewGuid().ToString("N");
             var employee = await Employee(first, "Rao");
             await SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@e, @b, 1)", ("e", employee), ("b", branch));
-            var employeeLedger = await Ledger(first + "Rao", employee);
-            var travel = await Ledger("Travel " + Guid.NewGuid());
+            var employeeLedger = await AccountingTests.NewLedgerAsync(first + "Rao", employee);
+            var travel = await AccountingTests.NewLedgerAsync("Travel " + Guid.NewGuid());
             var category = await IdAsync("insert into galmelioexpense_expensecategories (categoryname, tenantid) values (@n, 1) returning expensecategoryid", ("n", "Travel " + Guid.NewGuid()));
             await SqlAsync("insert into galmelioexpense_expledgersettings (expensecategoryid, branchid, ledgerid, tenantid) values (@c, @b, @l, 1)", ("c", category), ("b", branch), ("l", travel));
             // The vouchers app and its series the claim journal is numbered from.
@@ -166,7 +156,7 @@ namespace Galmelio.Tests.Transact
         public async Task ClaimPostMovesTheClaimToDraftOrAsksForTheCategorysLedgerSettings()
         {
             var (user, branch, name) = await UserInBranch();
-            await Ledger(name, user);
+            await AccountingTests.NewLedgerAsync(name, user);
             var (app, stages) = await AppWithStages("Draft", "Approval");
             var category = await IdAsync("insert into galmelioexpense_expensecategories (categoryname, tenantid) values (@n, 1) returning expensecategoryid", ("n", "Category " + Guid.NewGuid()));
             await SqlAsync("insert into galmelioexpense_expledgersettings (expensecategoryid, branchid, ledgerid, tenantid) values (@c, @b, 0, 1)", ("c", category), ("b", branch));
