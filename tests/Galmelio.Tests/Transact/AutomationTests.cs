@@ -19,9 +19,7 @@ namespace Galmelio.Tests.Transact
             var group = NewId();
             var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, taggroupid, tenantid) values (@n, @g, 1) returning lobid", ("n", "Lob " + Guid.NewGuid()), ("g", group));
             var tag = await IdAsync("insert into unibasecmn_tags (tagname, taggroupid, tenantid) values (@n, @g, 1) returning tagid", ("n", "Tag " + Guid.NewGuid()), ("g", group));
-            var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values (@n, 1) returning contactid", ("n", "Contact " + Guid.NewGuid()));
-            await SqlAsync("insert into unibasecmn_tagitems (tagid, refid, tenantid) values (@t, @c, 1)", ("t", tag), ("c", contact));
-            return (contact, lob, tag);
+            return (await ContactTaggedAsync(tag), lob, tag);
         }
 
         /// <summary>The installed app of that unique name (added once to the shared database).</summary>

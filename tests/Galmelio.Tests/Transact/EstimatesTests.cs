@@ -208,9 +208,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task GetLeadDetails_gives_a_new_estimate_the_app_line_of_business_series_and_lead_address()
         {
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select @u, 'galmeliotransact_estimates', 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)",
-                ("u", "Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate"));
-            long app = await HostFixture.IdAsync("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate'");
+            long app = await HostFixture.AppAsync("Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate", "galmeliotransact_estimates");
             long lob = await HostFixture.IdAsync("insert into galmeliocmn_lobs (lobname) values ('Projects') returning lobid");
             long branch = 900000 + lob;
             long series = await HostFixture.IdAsync("insert into unibase_series (seriesname, prefix, installedappid, tenantid) values ('Project Quotes', 'PQ-', @a, 1) returning seriesid", ("a", app));
@@ -272,9 +270,7 @@ namespace Galmelio.Tests.Transact
             long lob = await HostFixture.IdAsync("insert into galmeliocmn_lobs (lobname) values ('Orders') returning lobid");
             long branch = 800000 + lob;
             await HostFixture.SqlAsync("update galmeliotransact_estimates set lobid = @l, branchid = @b where estimateid = @e", ("l", lob), ("b", branch), ("e", e.Estimate));
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select @u, 'galmeliotransact_orders', 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)",
-                ("u", "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder"));
-            long app = await HostFixture.IdAsync("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
+            long app = await HostFixture.AppAsync("Galmelio_Extension_Transact_SalesOrder_App_SalesOrder", "galmeliotransact_orders");
             // The order series of the estimate's line of business and branch in the sales order app.
             string prefix = "SE-" + lob + "-";
             long series = await HostFixture.IdAsync("insert into unibase_series (seriesname, prefix, installedappid, tenantid) values ('Orders from quotes', @p, @a, 1) returning seriesid", ("p", prefix), ("a", app));

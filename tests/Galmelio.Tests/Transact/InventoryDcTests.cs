@@ -20,7 +20,7 @@ namespace Galmelio.Tests.Transact
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
             long lob = await IdAsync("insert into galmeliocmn_lobs (lobname) values (@n) returning lobid", ("n", "Lob " + tag));
-            long status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Open') returning stagestatusid");
+            long status = await StageStatusAsync(2, "Open");
             long stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Draft', @s, 1) returning stageid", ("s", status));
             long series = await IdAsync("insert into unibase_series (seriesname, tenantid) values (@n, 1) returning seriesid", ("n", "DC " + tag));
             long hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode) values ('7306') returning hsnid");

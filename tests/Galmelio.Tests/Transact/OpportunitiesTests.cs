@@ -23,8 +23,7 @@ namespace Galmelio.Tests.Transact
         {
             var n = Guid.NewGuid().ToString("N").Substring(0, 10);
             long lob = await IdAsync("insert into galmeliocmn_lobs (lobname, tenantid) values ('Lubes', 1) returning lobid");
-            long status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
-            long stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Open', @s, 1) returning stageid", ("s", status));
+            long stage = await StageAsync(1, "Open");
             long series = await IdAsync("insert into unibase_series (seriesname, tenantid) values ('SO', 1) returning seriesid");
             long type = await IdAsync("insert into galmeliotransact_ordertypes (ordertypename) values ('Sales') returning ordertypeid");
             long org = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Kiran Motors', 1) returning contactid");

@@ -22,7 +22,7 @@ namespace Galmelio.Tests.Transact
             var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Current assets', @t, 1) returning ledgergroupid", ("t", type));
             var own = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values (@n, @g, @c, 1, 1) returning ledgerid", ("n", name), ("g", group), ("c", user));
             var deposit = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", "Bank " + Guid.NewGuid()), ("g", group));
-            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select 'Galmelio_Extension_Transact_Vouchers_App_Vouchers', 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers')");
+            await AppAsync("Galmelio_Extension_Transact_Vouchers_App_Vouchers");
             await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1)", ("s", Guid.NewGuid().ToString()));
             var code = "LR-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
@@ -91,8 +91,7 @@ namespace Galmelio.Tests.Transact
             var type = await IdAsync("select journaltypeid from galmeliotransact_journaltypes where systemname = @s order by journaltypeid limit 1", ("s", cheque));
             // The receipts app, with a stage of the kind a cheque receipt starts in (4).
             const string receipts = "Galmelio_Extension_Transact_Receipts_App_Receipts";
-            await SqlAsync("insert into unibase_installedapps (uniquename, tenantid) select @n, 1 where not exists (select 1 from unibase_installedapps where uniquename = @n)", ("n", receipts));
-            long app = await IdAsync("select installedappid from unibase_installedapps where uniquename = @n order by installedappid limit 1", ("n", receipts));
+            long app = await AppAsync(receipts);
             await SqlAsync("insert into unibase_stages (stagename, installedappid, stagestatusid, stageindex, tenantid) select 'Received', @a, @s, -1000, 1 where not exists (select 1 from unibase_stages s join unibase_stagestatus t on t.stagestatusid = s.stagestatusid where s.installedappid = @a and t.refstatusid = 4)",
                 ("a", app), ("s", await StageStatusAsync(4)));
             var ledgerType = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");

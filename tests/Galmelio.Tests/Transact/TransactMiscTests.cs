@@ -204,7 +204,7 @@ namespace Galmelio.Tests.Transact
         private static async Task<(long, long, long, long)> Claim()
         {
             var app = NewId();
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (5, 'Rejected') returning stagestatusid");
+            var status = await StageStatusAsync(5, "Rejected");
             var draft = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Draft', @ss, 1, 1) returning stageid", ("ss", await StageStatusAsync(1)), ("a", app));
             var rejected = await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid) values (@a, 'Rejected', 2, @s, 1) returning stageid", ("a", app), ("s", status));
             var expense = await IdAsync("insert into galmelioexpense_expenses (code, installedappid, stageid, tenantid) values ('EXP-1', @a, @d, 1) returning expenseid", ("a", app), ("d", draft));
@@ -262,10 +262,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task DeactivatingAPlanSetsItsStatusToInactive()
         {
-            var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, tenantid) values ('Offers', 1) returning lobid");
-            var scheme = await IdAsync("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
-            var group = await IdAsync("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, tenantid) values ('Campaign', @l, @s, 1) returning offergroupid", ("l", lob), ("s", scheme));
-            var offer = await IdAsync("insert into galmeliotransact_offers (offername, offergroupid, fromdate, tenantid) values ('Offer', @g, now(), 1) returning offerid", ("g", group));
+            var (offer, _, _) = await OffersTests.Offer();
             var plan = await IdAsync("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('Plan', @o, 1, 1) returning planid", ("o", offer));
             await _host.PostAsync("/form/Galmelio_Sales_Transact_Transact_Action_PlanDeactivate", new { defaultPKValue = 0, requestObject = new { RequestObj = new { },
                 DocParameters = new[] { new { DocType = "galmeliotransact_plans", Parameters = new { planid = plan } } } } });
@@ -279,7 +276,7 @@ namespace Galmelio.Tests.Transact
             var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, tenantid) values ('Offers', 1) returning lobid");
             var scheme = await IdAsync("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
             var group = await IdAsync("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, statusid, tenantid) values ('Campaign', @l, @s, 1, 1) returning offergroupid", ("l", lob), ("s", scheme));
-            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Active') returning stagestatusid");
+            var status = await StageStatusAsync(1, "Active");
             var stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Live', @s, 1) returning stageid", ("s", status));
             var offer = await IdAsync("insert into galmeliotransact_offers (offername, offergroupid, stageid, fromdate, todate, tenantid) values ('Offer', @g, @st, '2026-01-01', '2026-12-31', 1) returning offerid", ("g", group), ("st", stage));
             var tagged = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Tagged', 1) returning contactid");
@@ -299,10 +296,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task PlanStatusChangeSwitchesEachPlanOnOrOff()
         {
-            var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, tenantid) values ('Retail', 1) returning lobid");
-            var scheme = await IdAsync("insert into galmeliotransact_schemetype (schemename, tenantid) values ('Volume', 1) returning schemetypeid");
-            var group = await IdAsync("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, tenantid) values ('Campaign', @l, @s, 1) returning offergroupid", ("l", lob), ("s", scheme));
-            var offer = await IdAsync("insert into galmeliotransact_offers (offername, offergroupid, fromdate, tenantid) values ('Offer', @g, now(), 1) returning offerid", ("g", group));
+            var (offer, _, _) = await OffersTests.Offer();
             var active = await IdAsync("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('On', @o, 1, 1) returning planid", ("o", offer));
             var inactive = await IdAsync("insert into galmeliotransact_plans (planname, offerid, statusid, tenantid) values ('Off', @o, 2, 1) returning planid", ("o", offer));
 
@@ -346,8 +340,7 @@ namespace Galmelio.Tests.Transact
             var user = NewId();
             var unibaseId = "u-" + guid;
             await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, statusid) values (@u, @n, @n, 1)", ("u", user), ("n", unibaseId));
-            var rejected = await IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Rejected') returning stagestatusid) " +
-                "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Rejected', stagestatusid, 1 from ss returning stageid");
+            var rejected = await StageAsync(2, "Rejected");
             await SqlAsync("insert into unibase_tenants (tenantid) values (1) on conflict do nothing");
             var org = await IdAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Dealer', 1) returning contactid", ("c", NewId()));
             await SqlAsync("insert into galmeliocrm_organizations (organizationid, defaultorgcontactid, stageid, versionguid, tenantid) values (@o, @u, @s, @g, 1)", ("o", org), ("u", user), ("s", rejected), ("g", guid));
