@@ -41,9 +41,9 @@ namespace Galmelio.Tests.Transact
         /// <summary>An organization (its contact, stage and tenant) named as given.</summary>
         private static async Task<long> SeedOrganizationAsync(string name)
         {
-            var id = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var id = HostFixture.NewId();
             await HostFixture.SqlAsync("insert into unibase_tenants (tenantid, tenantname) values (1, 'Tenant 1') on conflict do nothing");
-            var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var status = await HostFixture.StageStatusAsync(1, "Open");
             var stage = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Active', @s, 1) returning stageid", ("s", status));
             await HostFixture.SqlAsync("insert into galmeliocrm_organizations (organizationid, stageid, tenantid) values (@i, @s, 1)", ("i", id), ("s", stage));
             await HostFixture.SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@i, @n, 1)", ("i", id), ("n", name));
@@ -79,7 +79,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task TenuresOfAPlanItemAndTheirPrice()
         {
-            var item = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var item = HostFixture.NewId();
             await HostFixture.SqlAsync("insert into galmeliotransact_subscriptiontenure (itemid, tenure, price, tenureperiod, minimumuser, maximumuser, tenantid) values (@i, 1, 1000, 1, 1, 5, 1), (@i, 2, 11800, 12, 1, 10, 1)", ("i", item));
             var tenures = (JArray)(await _host.GetAsync($"/select/{Route}gettenuresbyitemid?itemid={item}"))["Result"];
             Assert.Equal(new[] { 1, 12 }, tenures.Select(t => (int)t["TenurePeriod"]));
@@ -104,9 +104,9 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task OrderAndItsPaymentAreSavedAndReadBack()
         {
-            var org = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var org = HostFixture.NewId();
             var order = "ORD-" + Guid.NewGuid().ToString("N").Substring(0, 12);
-            var biz = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var biz = HostFixture.NewId();
             var saved = await _host.PostAsync("/action/" + Route + "savesubscripuionorderdata", new { OrganizationId = org, BranchId = 1, PlanItemId = 11, TenureId = 2, TenurePeriod = 12, SubscriptionsUserId = 1, PaymentDetails = new { OrderId = order, OrderToken = "tok1", BizOrderId = biz, TenureId = 2, TotalAmount = 11800 } });
             Assert.Equal("Subscription Order Successfully", (string)saved["Message"]);
             var byOrg = (await _host.GetAsync($"/select/{Route}getsubscripuionorderdata?organizationid={org}"))["Result"];
@@ -139,7 +139,7 @@ namespace Galmelio.Tests.Transact
         /// <summary>A plan item with one add-on item (its BOM line, add-on row and tenures) under a product, unit and line of business.</summary>
         private static async Task<(long Plan, long AddOn)> SeedPlanAsync()
         {
-            var plan = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var plan = HostFixture.NewId();
             var addOn = plan + 1;
             var lob = await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, taggroupid) values ('Software', 0) returning lobid");
             var unit = await HostFixture.SqlAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid");
@@ -156,7 +156,7 @@ namespace Galmelio.Tests.Transact
         {
             var (plan, addOn) = await SeedPlanAsync();
             var lob = await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, taggroupid) values ('Offers', 0) returning lobid");
-            var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var status = await HostFixture.StageStatusAsync(1, "Open");
             var stage = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Running', @s, 1) returning stageid", ("s", status));
             var scheme = await HostFixture.SqlAsync("insert into galmeliotransact_schemetype (schemename) values ('Launch') returning schemetypeid");
             var group = await HostFixture.SqlAsync("insert into galmeliotransact_offergroups (offergroupname, lobid, schemetypeid, invoiceapplytypeid, tenantid) values ('Launch', @l, @s, 0, 1) returning offergroupid", ("l", lob), ("s", scheme));
@@ -226,7 +226,7 @@ namespace Galmelio.Tests.Transact
             // The sales order of the subscription (the platform's form saves it): the plan and one add-on.
             var order = await HostFixture.SqlAsync("insert into galmeliotransact_orders (orderno, tenantid) values (@n, 1) returning orderid", ("n", "SO-" + plan));
             await HostFixture.SqlAsync("insert into galmeliotransact_orderitems (orderid, itemid, quantity, unitprice, tenantid) values (@o, @p, 1, 11800, 1), (@o, @a, 1, 250, 1)", ("o", order), ("p", plan), ("a", addOn));
-            var org = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var org = HostFixture.NewId();
             await _host.PostAsync("/action/" + Route + "savesubscripuionorderdata", new { OrganizationId = org, BranchId = 1, PlanItemId = plan, TenureId = 2, TenurePeriod = 12, SubscriptionsUserId = 1, PaymentDetails = new { OrderId = "ORD-" + org, BizOrderId = order, TenureId = 2, TotalAmount = 12050 } });
 
             var items = (JArray)(await _host.GetAsync($"/select/{Route}paymentorderitemdata?organizationid={org}"))["Result"];
@@ -282,7 +282,7 @@ namespace Galmelio.Tests.Transact
             var n = Guid.NewGuid().ToString("N").Substring(0, 10);
             var app = await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, tablename) values (@u, 'Sales Order', 'galmeliotransact_orders') returning installedappid", ("u", "SubscriptionOrders_" + n));
             var lob = await HostFixture.SqlAsync("insert into galmeliocmn_lobs (lobname, tenantid) values ('Lubes', 1) returning lobid");
-            var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (1, 'Open') returning stagestatusid");
+            var status = await HostFixture.StageStatusAsync(1, "Open");
             var open = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, installedappid, stageindex, tenantid) values ('Open', @s, @a, 0, 1) returning stageid", ("s", status), ("a", app));
             var confirmed = await HostFixture.SqlAsync("insert into unibase_stages (stagename, stagestatusid, installedappid, stageindex, tenantid) values ('Confirmed', @s, @a, 0, 1) returning stageid", ("s", await HostFixture.StageStatusAsync(2)), ("a", app));
             var series = await HostFixture.SqlAsync("insert into unibase_series (seriesname, tenantid) values ('SO', 1) returning seriesid");
@@ -473,8 +473,8 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task RepaymentProcessRunsInTheBackgroundFromTheOrdersPayment()
         {
-            var org = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
-            var subscriber = Random.Shared.NextInt64(1_000_000, 9_000_000_000);
+            var org = HostFixture.NewId();
+            var subscriber = HostFixture.NewId();
             var order = "ORD-" + Guid.NewGuid().ToString("N").Substring(0, 12);
             await _host.PostAsync("/action/" + Route + "savesubscripuionorderdata", new { OrganizationId = org, BranchId = 1, PlanItemId = 11, TenureId = 2, SubscriptionsUserId = subscriber, PaymentDetails = new { OrderId = order, BizOrderId = -org, TenureId = 2, TotalAmount = 11800 } });
             var answer = await _host.PostAsync($"/action/{Route}subscribeuserrepayementprocess?orderid={order}");
@@ -527,7 +527,7 @@ namespace Galmelio.Tests.Transact
             var app = await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, apptitle, tablename) values (@u, 'Sales Invoice', 'galmeliotransact_invoices') returning installedappid", ("u", "SubscriptionInvoices_" + Guid.NewGuid().ToString("N")));
             async Task<object> Stage(string name, int refStatus)
             {
-                var status = await HostFixture.SqlAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
+                var status = await HostFixture.StageStatusAsync(refStatus, name);
                 return await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, statusid) values (@a, @n, 1, @s, 1) returning stageid", ("a", app), ("n", name), ("r", refStatus), ("s", status));
             }
             var draft = await Stage("Draft", 1);
