@@ -185,7 +185,7 @@ namespace Galmelio.Tests.Transact
             await HostFixture.SqlAsync("update galmeliotransact_estimates set seriesid = @s where estimateid = @e", ("s", series), ("e", e.Estimate));
             // The sales estimate form of the test's app, with the estimate form's lines action as its action.
             const string form = "Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate_CreateForm";
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select @u, 'galmeliotransact_estimates', 'estimateid' where not exists (select 1 from unibase_forms where uniquename = @u)", ("u", form));
+            await HostFixture.AddFormAsync(form, "galmeliotransact_estimates", "estimateid");
             await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @u", ("a", e.App), ("u", form));
             await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'EstimateItems', 'Galmelio.Transact.Providers.ActionProviders.Estimates.EstimateItemsActionProvider', formid from unibase_forms f " +
                 "where uniquename = @u and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("u", form));

@@ -22,7 +22,7 @@ namespace Galmelio.Tests.Transact
 
         private static async Task<long> StageAsync(long app, string name, int refStatus, int index = 1)
         {
-            long status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (@r, @n) returning stagestatusid", ("r", refStatus), ("n", name));
+            long status = await StageStatusAsync(refStatus, name);
             return await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, statusid) values (@a, @n, @i, @s, 1) returning stageid",
                 ("a", app), ("n", name), ("i", index), ("s", status));
         }
@@ -508,8 +508,7 @@ namespace Galmelio.Tests.Transact
             long debit = await IdAsync("insert into galmeliotransact_ledgers (ledgername) values ('Cost of goods') returning ledgerid");
             long credit = await IdAsync("insert into galmeliotransact_ledgers (ledgername) values ('Stock') returning ledgerid");
             await SqlAsync("insert into galmeliotransact_inventoryledgersettings (inventoryledgersettingtypeid, creditaccount, debitaccount, lobid, branchid) values (2, @c, @d, @l, 0)", ("c", credit), ("d", debit), ("l", sale.Lob));
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select 'GalmelioTransact_itemreconciliation_vouchergenerate', 'galmeliotransact_journals', 'journalid' " +
-                                       "where not exists (select 1 from unibase_forms where uniquename = 'GalmelioTransact_itemreconciliation_vouchergenerate')");
+            await AddFormAsync("GalmelioTransact_itemreconciliation_vouchergenerate", "galmeliotransact_journals", "journalid");
             return (sale, debit, credit);
         }
 
@@ -707,8 +706,7 @@ namespace Galmelio.Tests.Transact
         public async Task UpdateInvoice_saves_the_invoice_again_through_the_sales_invoice_form()
         {
             var invoice = await InvoiceAsync();
-            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select @u, 'galmeliotransact_invoices', 'invoiceid' where not exists (select 1 from unibase_forms where uniquename = @u)",
-                ("u", "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm"));
+            await AddFormAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm", "galmeliotransact_invoices", "invoiceid");
             var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { InvoiceNo = invoice.No } });
             Assert.Equal("Sucess", (string)result["Message"]);
         }
