@@ -210,7 +210,7 @@ namespace Galmelio.Tests.Transact
         {
             long app = await HostFixture.AppAsync("Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate", "galmeliotransact_estimates");
             long lob = await HostFixture.IdAsync("insert into galmeliocmn_lobs (lobname) values ('Projects') returning lobid");
-            long branch = 900000 + lob;
+            long branch = HostFixture.NewId();
             long series = await HostFixture.IdAsync("insert into unibase_series (seriesname, prefix, installedappid, tenantid) values ('Project Quotes', 'PQ-', @a, 1) returning seriesid", ("a", app));
             await HostFixture.SqlAsync("insert into galmeliotransact_seriessettings (lobid, branchid, seriesid, installedappid, appisactive, tenantid) values (@l, @b, @s, @a, 1, 1)", ("l", lob), ("b", branch), ("s", series), ("a", app));
             long lead = await HostFixture.IdAsync("insert into galmeliocrm_leads (organizationname, addressname1, branchid, contactid, statusid, tenantid) values ('Lead Co', 'Lead Office', @b, 0, 1, 1) returning leadid", ("b", branch));
@@ -268,7 +268,7 @@ namespace Galmelio.Tests.Transact
         {
             var e = await EstimateAsync();
             long lob = await HostFixture.IdAsync("insert into galmeliocmn_lobs (lobname) values ('Orders') returning lobid");
-            long branch = 800000 + lob;
+            long branch = HostFixture.NewId();
             await HostFixture.SqlAsync("update galmeliotransact_estimates set lobid = @l, branchid = @b where estimateid = @e", ("l", lob), ("b", branch), ("e", e.Estimate));
             long app = await HostFixture.AppAsync("Galmelio_Extension_Transact_SalesOrder_App_SalesOrder", "galmeliotransact_orders");
             // The order series of the estimate's line of business and branch in the sales order app.

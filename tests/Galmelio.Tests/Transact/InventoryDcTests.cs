@@ -75,7 +75,7 @@ namespace Galmelio.Tests.Transact
         public async Task GetStockValue_averages_the_inward_prices_up_to_the_date_and_RefreshStockValue_writes_the_period()
         {
             var s = await NewItemsAsync();
-            long branch = await IdAsync("select coalesce(max(shiptoaddressid), 0) + 1000 from galmeliotransact_dcs");
+            long branch = NewId();
             foreach (var (date, qty, price) in new[] { ("2024-04-10", 10m, 100m), ("2024-04-20", 30m, 120m) })
             {
                 long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, shiptoaddressid, dcdate, tenantid) values ('GRN', 1, @st, @se, @l, @b, @d::timestamp, 1) returning dcid",

@@ -231,7 +231,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task SaveTCSDeclaration_is_read_back_by_its_partition()
         {
-            long partition = await IdAsync("select coalesce(max(partitionid), 0) + 1000 from galmeliotransact_tcsdeclaration");
+            long partition = NewId();
             await _host.PostAsync("/action/galmelio/transact/invoices/savetcsdeclaration", new { Declared = true, UserId = 7, DeclarationDate = "2024-05-01", PartitionId = partition });
             var saved = await _host.GetAsync($"/select/galmelio/transact/invoices/gettcsdeclarationbypartitionid?partitionid={partition}");
             Assert.True((bool)saved["Result"]["Declared"]);

@@ -566,7 +566,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task GetTenantWisePurchasePlanCalculations_gives_the_item_calculations_of_all_branches_of_the_tenant()
         {
-            long estimate = await IdAsync("select coalesce(max(estimateid), 0) + 1000 from galmeliotransact_purchaseplancalculations");
+            long estimate = NewId();
             await SqlAsync("insert into galmeliotransact_purchaseplancalculations (estimateid, itemid, tenant_id, branch_id, itemname, calculations) " +
                 "values (@e, 11, 1, 2, 'Bolt', '{\"moq\":5}'), (@e, 11, 1, 3, 'Bolt', '{\"moq\":7}'), (@e, 12, 1, 2, 'Nut', '{\"moq\":1}')", ("e", estimate));
 

@@ -134,7 +134,7 @@ namespace Galmelio.Tests.Transact
             var refused = await _host.PostAsync($"/action/galmelio/transact/payments/approvedpaymentprocess?id={over15cr}", ok: false);
             Assert.Equal("Rules Not Configured.", (string)refused["Message"]);
             Assert.Equal(second, await IdAsync("select stageid from galmeliotransact_paymentprocess where paymentprocessid = @p", ("p", over15cr)));
-            long approver = Random.Shared.NextInt64(1_000_000_000, 9_000_000_000);
+            long approver = NewId();
             await SqlAsync("insert into galmeliotransact_financeapprovalrules (employeeids, employeeids_text, financeapprovalamount, createdby, statusid, tenantid) values (@e, 'Asha|Ravi', 160000000, 5, 1, 1)",
                 ("e", approver + "|" + (approver + 1)));
             await _host.PostAsync($"/action/galmelio/transact/payments/approvedpaymentprocess?id={over15cr}");
