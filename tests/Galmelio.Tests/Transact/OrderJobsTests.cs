@@ -755,6 +755,18 @@ namespace Galmelio.Tests.Transact
             return id;
         }
 
+        /// <summary>60 Widgets out this month on a completed challan of the order, which is of the sale's branch; the Widget bought in
+        /// from the customer with a lead time of 60 days at a service level of 95%.</summary>
+        private static async Task SixtyWidgetsOutAsync(Sale s)
+        {
+            await SqlAsync("update galmeliotransact_items set isifb = true where itemid = @w", ("w", s.Widget));
+            await SqlAsync("insert into galmeliotransact_itemalias (itemid, contactid, leadtime, sdleadtime, servicelevel, tenantid) values (@i, @o, 60, 0, 95, 1)", ("i", s.Widget), ("o", s.Org));
+            long done = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Completed', @s, 1, 1) returning stageid", ("a", s.App), ("s", await StageStatusAsync(6)));
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dctypeid, orderid, stageid, dcdate, tenantid) values (2, @o, @s, now(), 1) returning dcid", ("o", s.Order), ("s", done));
+            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_deliveredqty, tenantid) values (@d, @i, 60, 1)", ("d", dc), ("i", s.Widget));
+            await SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
+        }
+
         private static Task<long> PlanStageAsync(long app, int refStatus) =>
             IdAsync("select st.stageid from unibase_stages st join unibase_stagestatus ss on ss.stagestatusid = st.stagestatusid where st.installedappid = @a and ss.refstatusid = @r order by st.stageindex, st.stageid limit 1", ("a", app), ("r", refStatus));
 
@@ -840,12 +852,7 @@ namespace Galmelio.Tests.Transact
             long plan = await IdAsync("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, billingaddressid, branchids, estimatetypeid, tenantid) values (@no, @o, @l, @b, @bs, 14, 1) returning estimateid",
                 ("no", "PP-" + s.No), ("o", s.Org), ("l", s.Lob), ("b", s.Branch), ("bs", s.Branch.ToString()));
             // 60 Widgets out this month on a completed challan; lead time 60 days, service level 95%: minimum 57, reorder 77, average 10 (as resetmoq_proc).
-            await SqlAsync("update galmeliotransact_items set isifb = true where itemid = @w", ("w", s.Widget));
-            await SqlAsync("insert into galmeliotransact_itemalias (itemid, contactid, leadtime, sdleadtime, servicelevel, tenantid) values (@i, @o, 60, 0, 95, 1)", ("i", s.Widget), ("o", s.Org));
-            long done = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Completed', @s, 1, 1) returning stageid", ("a", s.App), ("s", await StageStatusAsync(6)));
-            long dc = await IdAsync("insert into galmeliotransact_dcs (dctypeid, orderid, stageid, dcdate, tenantid) values (2, @o, @s, now(), 1) returning dcid", ("o", s.Order), ("s", done));
-            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_deliveredqty, tenantid) values (@d, @i, 60, 1)", ("d", dc), ("i", s.Widget));
-            await SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
+            await SixtyWidgetsOutAsync(s);
 
             await PurchasePlanningAppAsync();
             var reset = await _host.PostAsync($"/action/galmelio/transact/orders/resetmoq?lobid={s.Lob}&branchid={s.Branch}&contactid={s.Org}&estimateid={plan}");
@@ -940,12 +947,7 @@ namespace Galmelio.Tests.Transact
 
             // 60 Widgets out this month on a completed challan, none the five months before; lead time 60 days, service level 95%:
             // average 10, deviation sqrt(600), safety stock round(sqrt(2 x 600) x 1.6449) = 57, reorder 2 x 10 + 57 = 77.
-            await SqlAsync("update galmeliotransact_items set isifb = true where itemid = @w", ("w", s.Widget));
-            await SqlAsync("insert into galmeliotransact_itemalias (itemid, contactid, leadtime, sdleadtime, servicelevel, tenantid) values (@i, @o, 60, 0, 95, 1)", ("i", s.Widget), ("o", s.Org));
-            long done = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Completed', @s, 1, 1) returning stageid", ("a", s.App), ("s", await StageStatusAsync(6)));
-            long dc = await IdAsync("insert into galmeliotransact_dcs (dctypeid, orderid, stageid, dcdate, tenantid) values (2, @o, @s, now(), 1) returning dcid", ("o", s.Order), ("s", done));
-            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, out_deliveredqty, tenantid) values (@d, @i, 60, 1)", ("d", dc), ("i", s.Widget));
-            await SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
+            await SixtyWidgetsOutAsync(s);
 
             await _host.PostAsync($"{O}resetmoq_proc?estimateid={plan}");
             Assert.Equal("57,77,10", (string)await SqlAsync("select minqty::int || ',' || roq::int || ',' || avg::int from galmeliotransact_itembranches where itemid = @i and branchid = @b", ("i", s.Widget), ("b", s.Branch)));
