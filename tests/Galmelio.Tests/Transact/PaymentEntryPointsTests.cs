@@ -39,12 +39,18 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(1500m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", own))));
         }
 
-        [Fact]
-        public async Task PaymentPortability_FindsAChequesBankByName_AndRefusesOneNoBankHolds()
+        /// <summary>The ledger of no name (one for the suite, under a Sundry Debtors group of a new ledger type).</summary>
+        private static async Task BlankLedgerAsync()
         {
             var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
             var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", type));
             await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select '', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = '')", ("g", group));
+        }
+
+        [Fact]
+        public async Task PaymentPortability_FindsAChequesBankByName_AndRefusesOneNoBankHolds()
+        {
+            await BlankLedgerAsync();
             var bank = "Bank " + Guid.NewGuid();
             await SqlAsync("insert into galmeliotransact_banks (bankname, statusid, tenantid) values (@b, 1, 1)", ("b", bank));
 
@@ -94,9 +100,7 @@ namespace Galmelio.Tests.Transact
             long app = await AppAsync(receipts);
             await SqlAsync("insert into unibase_stages (stagename, installedappid, stagestatusid, stageindex, tenantid) select 'Received', @a, @s, -1000, 1 where not exists (select 1 from unibase_stages s join unibase_stagestatus t on t.stagestatusid = s.stagestatusid where s.installedappid = @a and t.refstatusid = 4)",
                 ("a", app), ("s", await StageStatusAsync(4)));
-            var ledgerType = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
-            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", ledgerType));
-            await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select '', @g, 1, 1 where not exists (select 1 from galmeliotransact_ledgers where ledgername = '')", ("g", group));
+            await BlankLedgerAsync();
             const string line = "{\"PaymentModeId\":2,\"PaymentAmount\":100,\"ChequeNo\":\"0009\",\"LedgerId\":1}";
             const string load = "/form/Galmelio.Transact.Payments.ActionProviders.VlogPaymentPreActionProvider?event=load";
             object Form(string entries) => new
