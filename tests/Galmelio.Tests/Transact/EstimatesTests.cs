@@ -185,7 +185,7 @@ namespace Galmelio.Tests.Transact
             await HostFixture.SqlAsync("update galmeliotransact_estimates set seriesid = @s where estimateid = @e", ("s", series), ("e", e.Estimate));
             // The sales estimate form of the test's app, with the estimate form's lines action as its action.
             const string form = "Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate_CreateForm";
-            await HostFixture.SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn) select @u, 'galmeliotransact_estimates', 'estimateid' where not exists (select 1 from unibase_forms where uniquename = @u)", ("u", form));
+            await HostFixture.AddFormAsync(form, "galmeliotransact_estimates", "estimateid");
             await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @u", ("a", e.App), ("u", form));
             await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'EstimateItems', 'Galmelio.Transact.Providers.ActionProviders.Estimates.EstimateItemsActionProvider', formid from unibase_forms f " +
                 "where uniquename = @u and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("u", form));
@@ -208,11 +208,9 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task GetLeadDetails_gives_a_new_estimate_the_app_line_of_business_series_and_lead_address()
         {
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select @u, 'galmeliotransact_estimates', 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)",
-                ("u", "Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate"));
-            long app = await HostFixture.IdAsync("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate'");
+            long app = await HostFixture.AppAsync("Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate", "galmeliotransact_estimates");
             long lob = await HostFixture.IdAsync("insert into galmeliocmn_lobs (lobname) values ('Projects') returning lobid");
-            long branch = 900000 + lob;
+            long branch = HostFixture.NewId();
             long series = await HostFixture.IdAsync("insert into unibase_series (seriesname, prefix, installedappid, tenantid) values ('Project Quotes', 'PQ-', @a, 1) returning seriesid", ("a", app));
             await HostFixture.SqlAsync("insert into galmeliotransact_seriessettings (lobid, branchid, seriesid, installedappid, appisactive, tenantid) values (@l, @b, @s, @a, 1, 1)", ("l", lob), ("b", branch), ("s", series), ("a", app));
             long lead = await HostFixture.IdAsync("insert into galmeliocrm_leads (organizationname, addressname1, branchid, contactid, statusid, tenantid) values ('Lead Co', 'Lead Office', @b, 0, 1, 1) returning leadid", ("b", branch));
@@ -270,11 +268,9 @@ namespace Galmelio.Tests.Transact
         {
             var e = await EstimateAsync();
             long lob = await HostFixture.IdAsync("insert into galmeliocmn_lobs (lobname) values ('Orders') returning lobid");
-            long branch = 800000 + lob;
+            long branch = HostFixture.NewId();
             await HostFixture.SqlAsync("update galmeliotransact_estimates set lobid = @l, branchid = @b where estimateid = @e", ("l", lob), ("b", branch), ("e", e.Estimate));
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, tablename, tenantid) select @u, 'galmeliotransact_orders', 1 where not exists (select 1 from unibase_installedapps where uniquename = @u)",
-                ("u", "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder"));
-            long app = await HostFixture.IdAsync("select min(installedappid) from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
+            long app = await HostFixture.AppAsync("Galmelio_Extension_Transact_SalesOrder_App_SalesOrder", "galmeliotransact_orders");
             // The order series of the estimate's line of business and branch in the sales order app.
             string prefix = "SE-" + lob + "-";
             long series = await HostFixture.IdAsync("insert into unibase_series (seriesname, prefix, installedappid, tenantid) values ('Orders from quotes', @p, @a, 1) returning seriesid", ("p", prefix), ("a", app));

@@ -20,7 +20,7 @@ namespace Galmelio.Tests.Transact
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
             long lob = await IdAsync("insert into galmeliocmn_lobs (lobname) values (@n) returning lobid", ("n", "Lob " + tag));
-            long status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'Open') returning stagestatusid");
+            long status = await StageStatusAsync(2, "Open");
             long stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Draft', @s, 1) returning stageid", ("s", status));
             long series = await IdAsync("insert into unibase_series (seriesname, tenantid) values (@n, 1) returning seriesid", ("n", "DC " + tag));
             long hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode) values ('7306') returning hsnid");
@@ -75,7 +75,7 @@ namespace Galmelio.Tests.Transact
         public async Task GetStockValue_averages_the_inward_prices_up_to_the_date_and_RefreshStockValue_writes_the_period()
         {
             var s = await NewItemsAsync();
-            long branch = await IdAsync("select coalesce(max(shiptoaddressid), 0) + 1000 from galmeliotransact_dcs");
+            long branch = NewId();
             foreach (var (date, qty, price) in new[] { ("2024-04-10", 10m, 100m), ("2024-04-20", 30m, 120m) })
             {
                 long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, shiptoaddressid, dcdate, tenantid) values ('GRN', 1, @st, @se, @l, @b, @d::timestamp, 1) returning dcid",
