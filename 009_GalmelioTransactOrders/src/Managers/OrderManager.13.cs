@@ -473,7 +473,7 @@ namespace Galmelio.Transact.Orders.Managers
                 var stageRes = await _stageManager.GetFirstStageAsync(request, request.ContextAppId, OrderType == OrderType.Estimate ? (int)ProcessType.Estimate : (int)ProcessType.SalesOrder);
 
                 // The procedure response is cast to ActionResponse; if it is some other type, res
-                // is null and reading Result throws. The procedure answers no row: the order it made
+                // is null and reading Status throws. The procedure answers no row: the order it made
                 // is read back by the estimate or opportunity it refers to, the newest first.
                 var res = await _repository.ExecuteProcedureAsync(request,
                        "sp_convert_estimate_or_opportunity_to_order",

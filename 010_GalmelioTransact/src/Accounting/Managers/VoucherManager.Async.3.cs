@@ -10,7 +10,7 @@ namespace Galmelio.Transact.Accounting.Managers;
 internal partial class VoucherManager : BaseManager, IVoucherManager {
     /// <summary>
     /// Saves the journal header and then its entry lines in one transaction. The returned success
-    /// response never carries the saved journal; callers get only the status and message.
+    /// response carries the saved journal as read back.
     /// </summary>
     public async Task<ActionResponse<Infos.Journal>> SaveJournalAsync(ActionRequest request, Requests.Journal obj, List<Requests.JournalEntry> JournalEntries, bool isVoucherEntry) {
         try {
