@@ -24,9 +24,10 @@ ALTER TABLE unibase_installedapps ADD COLUMN IF NOT EXISTS tablename varchar(200
 CREATE TABLE IF NOT EXISTS unibase_templates (
     templateid bigserial PRIMARY KEY, templatename varchar(200), providername varchar(200), templatetext text,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A form whose document is kept in two tables sharing its key (an invoice is a journal) names the parent table the form save writes first.
 CREATE TABLE IF NOT EXISTS unibase_forms (
     formid bigserial PRIMARY KEY, uniquename varchar(200), tablename varchar(200), pkcolumn varchar(100), forminstalledappid bigint,
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1, parenttablename varchar(200), parentpkcolumn varchar(100));
 CREATE TABLE IF NOT EXISTS unibase_connectedtenants (
     connectedtenantid bigserial PRIMARY KEY, parenttenantid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
@@ -42,11 +43,10 @@ CREATE TABLE IF NOT EXISTS unibase_dataapilogitems (
     refguid varchar(50), refid bigint, refcolumnname1 varchar(200), refcolumnvalue1 text, refcolumnname2 varchar(200), refcolumnvalue2 text,
     errorcode varchar(100), requestobject text, responseobject text, exceptionmessage text, innerexception text, stacktrace text,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A form action and the form it belongs to: its actions run after the form is saved (FormManager.SaveDynFormAsync).
 CREATE TABLE IF NOT EXISTS unibase_formactions (
     formactionid bigserial PRIMARY KEY, formactionname varchar(200), controllerclass varchar(500),
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
--- The form a form action belongs to: its actions run after the form is saved (FormManager.SaveDynFormAsync).
-ALTER TABLE unibase_formactions ADD COLUMN IF NOT EXISTS formid bigint;
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1, formid bigint);
 -- The level each permission role gives on an app permission (read into the signed-in user's settings).
 CREATE TABLE IF NOT EXISTS unibasepermissions_rolepermissions (
     rolepermissionid bigserial PRIMARY KEY, roleid bigint, permissionid bigint, permissionlevelid int,
@@ -61,6 +61,3 @@ CREATE TABLE IF NOT EXISTS unibase_currencyconversion (
 -- calculations) reads to start a table's ids in a range of its own: the database's code x 10^10 + the table's identity x 10^7.
 CREATE TABLE IF NOT EXISTS _db (dbcode bigint PRIMARY KEY);
 CREATE TABLE IF NOT EXISTS _tableidentity (tableidentityid bigserial PRIMARY KEY, tablename varchar(200));
--- A form whose document is kept in two tables sharing its key (an invoice is a journal): the parent table the form save writes first.
-ALTER TABLE unibase_forms ADD COLUMN IF NOT EXISTS parenttablename varchar(200);
-ALTER TABLE unibase_forms ADD COLUMN IF NOT EXISTS parentpkcolumn varchar(100);

@@ -1,4 +1,5 @@
--- Inventory (021), ItemManager: item groups, and the item reconciliations with their detail lines.
+-- Inventory (021), ItemManager: item groups, and the item reconciliations with their detail lines (each keeps the challan
+-- that settles it: DcManager.SaveDcItemAsync).
 CREATE TABLE IF NOT EXISTS galmeliotransact_itemgroups (
     itemgroupid bigserial PRIMARY KEY, itemgroupname varchar(200), tariffgroupid bigint DEFAULT 0,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
@@ -9,7 +10,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_itemsrecsdetails (
     itemrecdetailid bigserial PRIMARY KEY, itemrecid bigint, itemid bigint, dcitemid bigint,
     avalqty numeric(18,4), avaldmgqty numeric(18,4), phylqty numeric(18,4), phydmgqty numeric(18,4),
     missingqty numeric(18,4), missingdmgqty numeric(18,4), price numeric(18,4), isreconcil boolean DEFAULT false,
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1, dcid bigint DEFAULT 0);
 -- Inventory (021): products, units, HSN codes and unit schemes (the Product, UOM, Hsn and UOMSchemaDetails Infos) that item lines join.
 CREATE TABLE IF NOT EXISTS galmeliotransact_products (
     productid bigserial PRIMARY KEY, productname varchar(300), lobid bigint, itemgroupid bigint, snoseriesid bigint, hsnid bigint, unitid bigint, seriestypeid int,
@@ -29,7 +30,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_uomschemadetails (
 CREATE TABLE IF NOT EXISTS galmeliotransact_itembom (
     itembomid bigserial PRIMARY KEY, parentitemid bigint, childitemid bigint, quantity numeric(18,4) DEFAULT 0, isflexibleqty boolean DEFAULT false, installedappid bigint,
     itemtype bigint DEFAULT 0, definitionid bigint DEFAULT 0, isdeleted int DEFAULT 0,
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1, qty varchar(50));
 -- A bill-of-materials option group (ItemBoMDefinition): its limits and required flag, for the parent item.
 CREATE TABLE IF NOT EXISTS galmeliotransact_itemdefinitions (
     definitionid bigserial PRIMARY KEY, definitionname varchar(300), type int DEFAULT 0, maxlimit int DEFAULT 0, minlimit int DEFAULT 0, isrequired boolean DEFAULT false, itemid bigint,

@@ -34,10 +34,10 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_payments (
     chequeno varchar(100), remoteid varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 ALTER TABLE galmeliotransact_payments ADD COLUMN IF NOT EXISTS issystemlock boolean DEFAULT false;
--- a payment process awaiting approval (approvedpaymentprocess)
+-- a payment process awaiting approval (approvedpaymentprocess), and the time of its latest approval stage change (FinanceApprovalStageChange)
 CREATE TABLE IF NOT EXISTS galmeliotransact_paymentprocess (
     paymentprocessid bigserial PRIMARY KEY, organizationid bigint, installedappid bigint, stageid bigint, amount numeric(18,4) DEFAULT 0, approvalid bigint,
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1, laststagechangedate timestamp);
 ALTER TABLE galmeliotransact_payments ADD COLUMN IF NOT EXISTS exchangeaccountid bigint DEFAULT 0;
 -- a payment setting's switch (Setting Type, Company Wise Payments) that the open items of a payment read
 ALTER TABLE galmeliotransact_paymentsettings ADD COLUMN IF NOT EXISTS settingmode boolean DEFAULT false;
@@ -73,8 +73,6 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_vlogentry (
 CREATE TABLE IF NOT EXISTS galmeliotransact_vlogsettings (
     vlogsettingid bigserial PRIMARY KEY, branchid bigint, ledgerid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
--- the time of a payment process's latest approval stage change (FinanceApprovalStageChange)
-ALTER TABLE galmeliotransact_paymentprocess ADD COLUMN IF NOT EXISTS laststagechangedate timestamp;
 -- a payment made through the payment gateway (its reference, the status the gateway's callback gives,
 -- updatepaymentstatus) and the invoices it pays
 CREATE TABLE IF NOT EXISTS galmeliotransact_sprlpayments (

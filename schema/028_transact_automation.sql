@@ -1,9 +1,10 @@
--- 028 (Transact automation): a contact's credit and tax details (ContactDetailEntity; 017's credit limit reads them).
+-- 028 (Transact automation): a contact's credit and tax details (ContactDetailEntity; 017's credit limit reads them); a row may be
+-- soft-deleted (ContactDetail's IsDeleted; the credit-limit default contact save skips deleted rows).
 CREATE TABLE IF NOT EXISTS galmeliotransact_contactdetails (
     contactdetailid bigserial PRIMARY KEY, contactid bigint, creditlimit numeric(18,2), panno varchar(20), paymenttermid bigint, taxtypeid bigint,
     ledgerid bigint, tinno varchar(50), tindate timestamp, itdate timestamp, itno varchar(50), cstno varchar(50), cstdate timestamp, creditruleid bigint,
     gstno varchar(20), isautomated int DEFAULT 0, isexcluded boolean DEFAULT false, isoverridecreditlimit bigint DEFAULT 0, iscreditlimitmanualcontact boolean DEFAULT false,
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1, isdeleted boolean DEFAULT false);
 -- Price code rules (the PriceCodeRule info's table; 017's customer post-action refreshes a contact's rules).
 CREATE TABLE IF NOT EXISTS galmeliotransact_pricecoderules (
     pricecoderuleid bigserial PRIMARY KEY, pricecoderulename varchar(200), pricecodeid bigint, includedtags text, excludedtags text, lobid bigint, branches text,
@@ -49,13 +50,11 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_paymenttermrules (
 CREATE TABLE IF NOT EXISTS galmeliotransact_creditruleexcludedcontact (
     excludedcontactid bigserial PRIMARY KEY, contactid bigint, creditruleid bigint, isexcluded boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
--- Template rules: the template a line of business, branch and company use in an app (RuleManager.GetTemplateSettingAsync).
+-- Template rules: the template a line of business, branch and company use in an app (RuleManager.GetTemplateSettingAsync). The template
+-- setting read filters on its group and on the app being active (TemplateSetting's GroupId, AppIsActive); its rule's status is read as parentstatusid.
 CREATE TABLE IF NOT EXISTS galmeliotransact_templatesettings (
     templatesettingid bigserial PRIMARY KEY, templateruleid bigint, templateid bigint, lobid bigint, branchid bigint, companyid bigint, appinstalledappid bigint,
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
--- The template setting read filters on its group and on the app being active (TemplateSetting's GroupId, AppIsActive); its rule's status is read as parentstatusid.
-ALTER TABLE galmeliotransact_templatesettings ADD COLUMN IF NOT EXISTS groupid bigint;
-ALTER TABLE galmeliotransact_templatesettings ADD COLUMN IF NOT EXISTS appisactive int DEFAULT 1;
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1, groupid bigint, appisactive int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_templaterules (
     templateruleid bigserial PRIMARY KEY,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
@@ -89,5 +88,3 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_zones (
 CREATE TABLE IF NOT EXISTS galmeliotransact_zonerules (
     zoneruleid bigserial PRIMARY KEY, zoneid bigint, tagid bigint, ruletype int,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
--- A contact's details row may be soft-deleted (ContactDetail's IsDeleted; the credit-limit default contact save skips deleted rows).
-ALTER TABLE galmeliotransact_contactdetails ADD COLUMN IF NOT EXISTS isdeleted boolean DEFAULT false;

@@ -1,5 +1,5 @@
 -- Inventory (021): the columns its jobs read and write on the tables of the challans, items, products and the
--- other tables they join (created here when missing, as the tables' own parts may create them too).
+-- other tables they join.
 -- The challan lines (DcItem Info query, DcItemEntity).
 ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS weight numeric(18,4) DEFAULT 0;
 -- The batch of a challan line (014's table).
@@ -25,7 +25,6 @@ ALTER TABLE galmeliotransact_itemsrecs ADD COLUMN IF NOT EXISTS branchid bigint;
 -- The operations of a bill of materials (026's Operation Info).
 ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS costperhour numeric(18,4) DEFAULT 0;
 ALTER TABLE galmeliotransact_operations ADD COLUMN IF NOT EXISTS workstation_text varchar(500);
-ALTER TABLE galmeliotransact_itembom ADD COLUMN IF NOT EXISTS qty varchar(50);
 -- The branch's jurisdiction and name a challan print reads.
 ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS jurisdiction varchar(200);
 ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS branchname varchar(200);
@@ -46,8 +45,7 @@ ALTER TABLE unibasecmn_taggroups ADD COLUMN IF NOT EXISTS remoteid varchar(100);
 -- The name of a coupon's stage, kept beside its stage id (SerialNoStageChange finds a serial's unredeemed coupons by it and writes both).
 ALTER TABLE galmeliopaybacks_coupons_active ADD COLUMN IF NOT EXISTS stagename varchar(200);
 ALTER TABLE galmeliopaybacks_coupons ADD COLUMN IF NOT EXISTS stagename varchar(200);
--- A reconciliation is locked once reconciled (ItemRecStageChange); each line keeps the challan that settles it (DcManager.SaveDcItemAsync).
+-- A reconciliation is locked once reconciled (ItemRecStageChange).
 ALTER TABLE galmeliotransact_itemsrecs ADD COLUMN IF NOT EXISTS issystemlock boolean DEFAULT false;
-ALTER TABLE galmeliotransact_itemsrecsdetails ADD COLUMN IF NOT EXISTS dcid bigint DEFAULT 0;
 -- Whether a branch is active (the DC lines' form refuses a challan from or to an inactive one: DcItemActionProvider).
 ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS isactive int DEFAULT 1;
