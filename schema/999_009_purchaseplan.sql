@@ -62,14 +62,7 @@ BEGIN
             SELECT t.*, CASE WHEN t.avail + t.inward - t.outward < t.minqty THEN t.roq ELSE 0 END AS cur_order
             FROM (
                 SELECT itm.itemid, itm.itemname, itm.sku, itm.packsize, itm.packcount, p.productid, u.unitname,
-                    coalesce((SELECT sum(oi.quantity - oi.dcqty) FROM galmeliotransact_orderitems oi JOIN galmeliotransact_orders ord ON ord.orderid = oi.orderid
-                              JOIN unibase_stages st ON st.stageid = ord.stageid JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
-                              WHERE oi.itemid = itm.itemid AND ord.ordertypeid = 2 AND ord.orderdate < now() AND ord.branchid = ANY (v_branches)
-                                AND ss.refstatusid IN (3, 5) AND oi.orderitemstatusid IN (1, 2, 3)), 0) AS inward,
-                    coalesce((SELECT sum(oi.quantity - oi.dcqty) FROM galmeliotransact_orderitems oi JOIN galmeliotransact_orders ord ON ord.orderid = oi.orderid
-                              JOIN unibase_stages st ON st.stageid = ord.stageid JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
-                              WHERE oi.itemid = itm.itemid AND ord.ordertypeid = 1 AND ord.orderdate < now() AND ord.branchid = ANY (v_branches)
-                                AND ss.refstatusid IN (3, 5) AND oi.orderitemstatusid IN (1, 2, 3)), 0) AS outward,
+                    coalesce(oq.inward, 0) AS inward, coalesce(oq.outward, 0) AS outward,
                     coalesce((SELECT sum(CASE WHEN dc.dctypeid = 1 AND dc.shiptoaddressid = ANY (v_branches) THEN di.in_deliveredqty
                                               WHEN dc.dctypeid = 2 AND dc.shipfromaddressid = ANY (v_branches) THEN -di.out_deliveredqty ELSE 0 END)
                               FROM galmeliotransact_dcitems di JOIN galmeliotransact_dcs dc ON dc.dcid = di.dcid
@@ -79,6 +72,11 @@ BEGIN
                 FROM galmeliotransact_products p
                 JOIN galmeliotransact_items itm ON itm.productid = p.productid
                 LEFT JOIN galmeliotransact_unitofmeasurement u ON u.unitid = p.unitid
+                CROSS JOIN LATERAL (SELECT sum(oi.quantity - oi.dcqty) FILTER (WHERE ord.ordertypeid = 2) AS inward, sum(oi.quantity - oi.dcqty) FILTER (WHERE ord.ordertypeid = 1) AS outward
+                    FROM galmeliotransact_orderitems oi JOIN galmeliotransact_orders ord ON ord.orderid = oi.orderid
+                    JOIN unibase_stages st ON st.stageid = ord.stageid JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
+                    WHERE oi.itemid = itm.itemid AND ord.orderdate < now() AND ord.branchid = ANY (v_branches)
+                      AND ss.refstatusid IN (3, 5) AND oi.orderitemstatusid IN (1, 2, 3)) oq
                 LEFT JOIN LATERAL (SELECT * FROM galmeliotransact_itembranches b WHERE b.itemid = itm.itemid AND b.branchid = e.billingaddressid ORDER BY b.itembranchid DESC LIMIT 1) ib ON true
                 LEFT JOIN LATERAL (SELECT * FROM galmeliotransact_itemalias a WHERE a.itemid = itm.itemid AND a.contactid = e.organizationid ORDER BY a.itemaliasid DESC LIMIT 1) ia ON true
                 WHERE p.lobid = e.lobid AND itm.statusid = 1 AND itm.purchasable = true) t) s) o;
@@ -153,15 +151,14 @@ BEGIN
                                                       WHEN dc.dctypeid = 2 AND dc.shipfromaddressid = b.branchid THEN -di.out_deliveredqty ELSE 0 END)
                                       FROM galmeliotransact_dcitems di JOIN galmeliotransact_dcs dc ON dc.dcid = di.dcid
                                       WHERE di.itemid = pi.itemid AND dc.dcstatusid IN (2, 3, 4) AND dc.dcdate <= now()), 0),
-            'InwardOrderQty', coalesce((SELECT sum(oi.quantity - oi.dcqty) FROM galmeliotransact_orderitems oi JOIN galmeliotransact_orders ord ON ord.orderid = oi.orderid
-                                        JOIN unibase_stages st ON st.stageid = ord.stageid JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
-                                        WHERE oi.itemid = pi.itemid AND ord.ordertypeid = 2 AND ord.branchid = b.branchid AND ss.refstatusid IN (3, 5) AND oi.orderitemstatusid IN (1, 2, 3)), 0),
-            'OutwardOrderQty', coalesce((SELECT sum(oi.quantity - oi.dcqty) FROM galmeliotransact_orderitems oi JOIN galmeliotransact_orders ord ON ord.orderid = oi.orderid
-                                         JOIN unibase_stages st ON st.stageid = ord.stageid JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
-                                         WHERE oi.itemid = pi.itemid AND ord.ordertypeid = 1 AND ord.branchid = b.branchid AND ss.refstatusid IN (3, 5) AND oi.orderitemstatusid IN (1, 2, 3)), 0),
+            'InwardOrderQty', coalesce(oq.inward, 0), 'OutwardOrderQty', coalesce(oq.outward, 0),
             'MinQty', coalesce(ib.minqty, 0), 'ReorderQty', coalesce(ib.roq, 0), 'AvgQty', coalesce(ib.avg, 0), 'IsManualEntry', coalesce(ib.ismanualentry, false))::text,
         p_userid, now(), e.tenantid, 1
     FROM (SELECT DISTINCT ON (itemid) itemid, itemname, sku FROM galmeliotransact_purchaseplanitems WHERE estimateid = p_estimateid AND (p_itemid = 0 OR itemid = p_itemid) ORDER BY itemid) pi
     CROSS JOIN unnest(fn_purchaseplan_branches(e.branchids)) AS b(branchid)
+    CROSS JOIN LATERAL (SELECT sum(oi.quantity - oi.dcqty) FILTER (WHERE ord.ordertypeid = 2) AS inward, sum(oi.quantity - oi.dcqty) FILTER (WHERE ord.ordertypeid = 1) AS outward
+        FROM galmeliotransact_orderitems oi JOIN galmeliotransact_orders ord ON ord.orderid = oi.orderid
+        JOIN unibase_stages st ON st.stageid = ord.stageid JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
+        WHERE oi.itemid = pi.itemid AND ord.branchid = b.branchid AND ss.refstatusid IN (3, 5) AND oi.orderitemstatusid IN (1, 2, 3)) oq
     LEFT JOIN LATERAL (SELECT * FROM galmeliotransact_itembranches x WHERE x.itemid = pi.itemid AND x.branchid = b.branchid ORDER BY x.itembranchid DESC LIMIT 1) ib ON true;
 END $$;

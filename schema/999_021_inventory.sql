@@ -51,19 +51,7 @@ CREATE OR REPLACE PROCEDURE sp_insertitemsrecsdetails(p_branchid bigint, p_itemr
 LANGUAGE plpgsql AS $$
 BEGIN
     INSERT INTO galmeliotransact_itemsrecsdetails (itemrecid, itemid, avalqty, avaldmgqty, phylqty, phydmgqty, missingqty, missingdmgqty, price, isreconcil, tenantid, createddate, statusid)
-    SELECT p_itemrecid, it.itemid,
-           COALESCE((SELECT SUM(COALESCE(dci.in_deliveredqty, 0) - COALESCE(dci.out_deliveredqty, 0))
-                     FROM galmeliotransact_dcitems dci
-                     INNER JOIN galmeliotransact_dcs dcs ON dcs.dcid = dci.dcid
-                     INNER JOIN unibase_stages st ON st.stageid = dcs.stageid
-                     INNER JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
-                     WHERE dci.itemid = it.itemid AND dcs.shipbranchid = p_branchid AND dcs.dctypeid IN (1, 2) AND ss.refstatusid NOT IN (1, 5)), 0),
-           COALESCE((SELECT SUM(COALESCE(dci.in_deliveredqty, 0) - COALESCE(dci.out_deliveredqty, 0))
-                     FROM galmeliotransact_dcitems dci
-                     INNER JOIN galmeliotransact_dcs dcs ON dcs.dcid = dci.dcid
-                     INNER JOIN unibase_stages st ON st.stageid = dcs.stageid
-                     INNER JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
-                     WHERE dci.itemid = it.itemid AND dcs.shipbranchid = p_branchid AND dcs.dctypeid IN (3, 4) AND ss.refstatusid NOT IN (1, 5)), 0),
+    SELECT p_itemrecid, it.itemid, COALESCE(q.avalqty, 0), COALESCE(q.avaldmgqty, 0),
            0, 0, 0, 0,
            COALESCE((SELECT pv.purchaseprice FROM galmeliotransact_pricevalues pv
                      INNER JOIN galmeliotransact_pricelists pl ON pl.pricelistid = pv.pricelistid
@@ -73,6 +61,13 @@ BEGIN
     FROM galmeliotransact_items it
     INNER JOIN galmeliotransact_products pd ON pd.productid = it.productid
     INNER JOIN galmeliotransact_itemsrecs rec ON rec.itemrecid = p_itemrecid
+    CROSS JOIN LATERAL (SELECT SUM(COALESCE(dci.in_deliveredqty, 0) - COALESCE(dci.out_deliveredqty, 0)) FILTER (WHERE dcs.dctypeid IN (1, 2)) AS avalqty,
+                               SUM(COALESCE(dci.in_deliveredqty, 0) - COALESCE(dci.out_deliveredqty, 0)) FILTER (WHERE dcs.dctypeid IN (3, 4)) AS avaldmgqty
+                        FROM galmeliotransact_dcitems dci
+                        INNER JOIN galmeliotransact_dcs dcs ON dcs.dcid = dci.dcid
+                        INNER JOIN unibase_stages st ON st.stageid = dcs.stageid
+                        INNER JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid
+                        WHERE dci.itemid = it.itemid AND dcs.shipbranchid = p_branchid AND ss.refstatusid NOT IN (1, 5)) q
     WHERE pd.lobid = p_lobid AND pd.inventorytypeid = 1 AND COALESCE(it.statusid, 1) = 1
       AND NOT EXISTS (SELECT 1 FROM galmeliotransact_itemsrecsdetails d WHERE d.itemrecid = p_itemrecid AND d.itemid = it.itemid);
 END;
