@@ -891,6 +891,10 @@ namespace Galmelio.Tests.Transact
             // The invoice is a journal: the invoice manager makes the journal and the form saves the invoice under its key.
             await SqlAsync("update unibase_forms set forminstalledappid = @a, parenttablename = 'galmeliotransact_journals', parentpkcolumn = 'journalid' where uniquename = @f", ("a", invoiceApp), ("f", form));
             await SqlAsync("insert into galmeliotransact_paymenttermitems (paymenttermid, description, duetypeid, duerate, tenantid) values (@t, 'Full', 1, 100, 1)", ("t", s.Term));
+            // The journal types (the sales invoice's journal is of the Sales type) as the program writes them.
+            await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
+            // The customer's account, named in the organization's contact details.
+            await SqlAsync("insert into galmeliotransact_contactdetails (contactid, ledgerid, tenantid) values (@o, @l, 1)", ("o", s.Org), ("l", await AccountingTests.NewLedgerAsync("Acme Traders", s.Org)));
 
             var paid = await _host.PostAsync("/action/galmelio/transact/orders/updatepaymenttransactionstatus?refid=" + reference);
             Assert.Equal("Payment Status Updated Successfully", (string)paid["Message"]);
