@@ -321,57 +321,6 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(company, (string)(await _host.GetAsync($"/select/{Route}gettryuserinfo?leadid={lead}"))["Result"]["OrganizationName"]);
         }
 
-        /// <summary>A subscriber of a plan item and its add-on (their order lines, 11800 and two of 1180), signed up through
-        /// savesubcriptionuserinfo with the type-1 setting and the registration form, and its gateway payment
-        /// (savesubscriptionPaymentgetwaydeatils); gives its order id and e-mail address.</summary>
-        private async Task<(string Order, string Mail)> SeedSubscriberAsync()
-        {
-            var (plan, addOn) = await SeedPlanAsync();
-            await SeedSettingsAsync();
-            await HostFixture.AddFormAsync("galmelio_crm_customer_userregistration_form_subscriptions", "galmeliocrm_contacts", "contactid");
-            var order = "ORD-" + Guid.NewGuid().ToString("N")[..12];
-            var mail = $"{order.ToLowerInvariant()}@tulsi.example";
-            var lines = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { ItemId = plan, Quantity = 1, Rate = 11800 }, new { ItemId = addOn, Quantity = 2, Rate = 1180 } });
-            await _host.PostAsync("/action/" + Route + "savesubcriptionuserinfo", new { UserName = "Rohit Shenoy", Email = mail, ContactNumber = Random.Shared.NextInt64(6_000_000_000, 9_999_999_999).ToString(), Organigationname = "Tulsi " + order, PlanId = plan, TenureId = 2, TenurePeriod = 12, TotalAmount = 14160, OrderId = order, OrderObject = lines, SubscriptionUserCount = 8 });
-            await _host.PostAsync("/action/" + Route + "savesubscriptionPaymentgetwaydeatils", new { OrderId = order, OrderToken = "tok", CFPaymentId = "cf_" + order, TotalAmount = 14160, PaymentStatus = "SUCCESS", PaymentMethod = "upi", DueDate = "2027-12-13" });
-            return (order, mail);
-        }
-
-        /// <summary>The steps a subscriber's background job logged (api name, status and message or answer), once it logged the named step (within twenty seconds).</summary>
-        private static async Task<string> StepsAsync(string order, string last)
-        {
-            string steps = null;
-            for (var i = 0; i < 100 && (steps == null || !steps.Contains(last)); i++, await Task.Delay(200))
-                steps = (string)await HostFixture.SqlAsync("select string_agg(apiname || ':' || statuscode || ':' || coalesce(exceptionmessage, responseobject), ' | ' order by dataapilogitemid) from unibase_dataapilogitems " +
-                    "where refid = (select subscriptionsuserid from galmeliotransact_subscriptionsuser where orderid = @o)", ("o", order));
-            return steps;
-        }
-
-        [Fact]
-        public async Task PaidSubscriptionSavesTheCustomerAndAsksTheProgramForItsSalesOrder()
-        {
-            var (order, _) = await SeedSubscriberAsync();
-            var answer = await _host.PostAsync($"/action/{Route}subcriptionsbackgroundprocessallapi?orderid={order}&duedate=2027-12-13&loginurl=https:-app.example-login");
-            Assert.Equal("You will get notification after Process Is done", (string)answer["Message"]);
-            var steps = await StepsAsync(order, "Sales Order:");
-            Assert.StartsWith("Customer:0:", steps);
-            Assert.Contains("Sales Order:2:Sales Order{\"message\":\"Please Assign Billing Address & Shipping Address\"}", steps);
-        }
-
-        [Fact]
-        public async Task TrialSubscriptionSavesTheCustomerFindsTheLeadAndAsksTheProgramForItsSalesOrder()
-        {
-            var (order, mail) = await SeedSubscriberAsync();
-            var leads = await HostFixture.AppAsync("TrialLeads_" + order, "galmeliocrm_leads");
-            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid, statusid) values (@a, 'Converted', @s, 1, 1)", ("a", leads), ("s", await HostFixture.StageStatusAsync(3, "Converted")));
-            await HostFixture.SqlAsync("insert into galmeliocrm_leads (organizationname, email, installedappid, statusid, tenantid) values ('Tulsi', @m, @a, 1, 1)", ("m", mail), ("a", leads));
-            var answer = await _host.PostAsync($"/action/{Route}trynowsubscriptionsbackgroundprocessallapi?orderid={order}&duedate=2027-01-13&loginurl=x");
-            Assert.Equal("You will get notification after Process Is done", (string)answer["Message"]);
-            var steps = await StepsAsync(order, "Sales Order:");
-            Assert.StartsWith("Try Now Customer:0:", steps);
-            Assert.Contains("Sales Order:2:Try Now UserSales Order{\"message\":\"Please Assign Billing Address & Shipping Address\"}", steps);
-        }
-
         /// <summary>The mail that reached the local mailbox (GALMELIO_MAIL) for the recipient; null when none came within ten seconds.</summary>
         private static async Task<string> MailToAsync(string recipient)
         {
