@@ -397,7 +397,7 @@ namespace Galmelio.Transact.Invoices.Managers
             dt.Rows.Add(row);
             var helper = new TemplateHelper(_dbContext);
             var lines = await GetDataTableAsync(srequest, new InvoiceItem().PrintQuery(srequest).Where("galmeliotransact_invoices.invoiceid", InvoiceId).OrderBy("galmeliotransact_invoiceitems.invoiceitemid"));
-            string text = await PrintItemRows.FillAsync(SelectRequest.FromRequest(srequest), helper, template.TemplateText, lines);
+            string text = await PrintItemRows.FillAsync(SelectRequest.FromRequest(srequest), helper, System.Web.HttpUtility.UrlDecode(template.TemplateText), lines);
             text = await helper.GetTemplatedTextAsync(SelectRequest.FromRequest(srequest), text, new Dictionary<string, string>(), row);
             var copies = await templateManager.GetCopyItemsAsync(SelectRequest.FromRequest(srequest), template.TemplateId);
             if (copies.Result == null || copies.Result.Count == 0)

@@ -313,8 +313,9 @@ namespace Galmelio.Tests.Transact
             long second = await IdAsync("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice, rowtotal, description) select journalentryid, @g, 2, 50, 100, 'Gadgets' from galmeliotransact_journalitems where journalitemid = @l returning journalitemid",
                 ("g", gadget), ("l", invoice.ItemLine));
             await SqlAsync("insert into galmeliotransact_invoiceitems (invoiceitemid, rowno) values (@l, '2')", ("l", second));
-            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext) values ('Invoice', 'Invoice', " +
-                "'<h1>{{invoiceno}}</h1><table><tr id=\"item-row\"><td>{{item_itemname}}</td><td>{{quantity}}</td><td>{{unitprice}}</td><td>{{rowtotal}}</td></tr></table><p>{{totalamount}}</p>') returning templateid");
+            // Stored URL-encoded, as the program's other prints read their templates.
+            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext) values ('Invoice', 'Invoice', @t) returning templateid",
+                ("t", Uri.EscapeDataString("<h1>{{invoiceno}}</h1><table><tr id=\"item-row\"><td>{{item_itemname}}</td><td>{{quantity}}</td><td>{{unitprice}}</td><td>{{rowtotal}}</td></tr></table><p>{{totalamount}}</p>")));
             await SqlAsync("update galmeliotransact_invoices set templateid = @t where invoiceid = @i", ("t", template), ("i", invoice.Id));
             var print = await _host.PostAsync("/provider/InvoicePrintProvider/GetHtmlAsync", new { obj = new { PkId = invoice.Id } });
             string printed = $"<h1>{invoice.No}</h1><table><tr id=\"item-row\"><td>Widget</td><td>10.00</td><td>100.00</td><td>1000.00</td></tr>" +
