@@ -14,7 +14,7 @@ namespace Galmelio.Tests.Transact
 
         public EstimatesTests(HostFixture host) { _host = host; }
 
-        /// <summary>An estimate (type 7, org 100) of a new sales estimate app at its draft stage, with two items
+        /// <summary>An estimate (type 7, org 100) of a new sales estimate app (stages of kinds 1, 5, 7, 8) at its draft stage, with two items
         /// of new SKUs: x 2 @ 100 and x 1 @ 250. Gives the estimate, its app, stage of kind 5 and the SKUs.</summary>
         private static async Task<(long Estimate, long App, long Negotiation, string Sku1, string Sku2, long Widget, long Gadget)> EstimateAsync(bool lines = true)
         {
@@ -30,6 +30,7 @@ namespace Galmelio.Tests.Transact
             long draft = await HostFixture.IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Draft', @s, 1, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(1)));
             long negotiation = await HostFixture.IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Negotiation', @s, 5, 1) returning stageid", ("a", app), ("s", await HostFixture.StageStatusAsync(5)));
             await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Void', @s, 9, 1)", ("a", app), ("s", await HostFixture.StageStatusAsync(7)));
+            await HostFixture.SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Expired', @s, 10, 1)", ("a", app), ("s", await HostFixture.StageStatusAsync(8)));
             long estimate = await HostFixture.IdAsync("insert into galmeliotransact_estimates (estimateno, estimatetypeid, organizationid, installedappid, stageid, versionguid, tenantid, estimatedate, estimatevaliddate, duedate) values (@n, 7, 100, @a, @s, @g, 1, now(), now() + interval '30 days', now() + interval '30 days') returning estimateid",
                 ("n", "QT-" + name), ("a", app), ("s", draft), ("g", Guid.NewGuid().ToString()));
             if (lines) await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, rowtotal, estimateitemindex, packs, discountgroupid, tenantid) values (@e, @i1, 2, 100, 200, 1, 0, 0, 1), (@e, @i2, 1, 250, 250, 2, 0, 0, 1)",
@@ -127,6 +128,7 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("success", (string)result["Message"]);
             Assert.Equal(3m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Widget))));
             Assert.Equal(250m, Convert.ToDecimal(await HostFixture.SqlAsync("select unitprice from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Gadget))));
+            Assert.Equal(1, await StageKindAsync(e.Estimate));
         }
 
         private static async Task<int> StageKindAsync(long estimate)
@@ -159,15 +161,14 @@ namespace Galmelio.Tests.Transact
             var current = await EstimateAsync();
             await HostFixture.SqlAsync("update galmeliotransact_estimates set expirydate = now() - interval '1 day' where estimateid = @e", ("e", past.Estimate));
             await HostFixture.SqlAsync("update galmeliotransact_estimates set expirydate = now() + interval '1 day' where estimateid = @e", ("e", current.Estimate));
-            // The job takes the expired stage (kind 8) of the installed sales estimate app; kind 8 is also
-            // the estimates' Validate, which a line save moves to, so the stage is there for this test only.
+            // The job takes the expired stage (kind 8) of the first installed sales estimate app, which may be one with no stages.
             long expired = await HostFixture.IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) select min(installedappid), 'Expired', @s, 10, 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate' returning stageid",
                 ("s", await HostFixture.StageStatusAsync(8)));
             try
             {
                 var result = await _host.PostAsync("/action/galmelio/transact/estimates/updateestimtesstagetoexpired?estimatetypeid=7");
                 Assert.Equal("Stage Updated Successfully", (string)result["Message"]);
-                Assert.Equal(expired, await HostFixture.IdAsync("select stageid from galmeliotransact_estimates where estimateid = @e", ("e", past.Estimate)));
+                Assert.Equal(8, await StageKindAsync(past.Estimate));
                 Assert.Equal(1, await StageKindAsync(current.Estimate));
             }
             finally
@@ -200,6 +201,7 @@ namespace Galmelio.Tests.Transact
             string expected = $"{e.Widget}x2@100,{e.Gadget}x1@250";
             Assert.Equal(expected, (string)await HostFixture.SqlAsync(Lines(copy)));
             Assert.Equal(expected, (string)await HostFixture.SqlAsync(Lines(e.Estimate)));
+            Assert.Equal(1, await StageKindAsync(copy));
 
             var missing = await _host.PostAsync("/action/galmelio/transact/estimate/duplicateestimate?estimateid=0", ok: false);
             Assert.Equal("Estimate not Found", (string)missing["Message"]);
