@@ -218,10 +218,14 @@ namespace Galmelio.Tests.Transact
             Assert.Contains("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", read.ToString());
         }
 
-        [Fact]
-        public async Task PaymentSettings_marks_the_ledger_as_cash_for_a_cash_journal_type_and_keys_the_save_by_series()
+        [Theory]
+        [InlineData("CashPayment", 1)]
+        [InlineData("PaymentAdjustment", 5)]
+        [InlineData("NeftPayment", 2)]
+        public async Task PaymentSettings_sets_the_ledgers_account_type_by_the_refreshed_journal_type_and_keys_the_save_by_series(string key, long accountType)
         {
-            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Cash Payment', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
+            long type = await IdAsync("select journaltypeid from galmeliotransact_journaltypes where systemname = @s", ("s", "Galmelio_Sales_Transact_Transact_Sample_" + key));
             long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, accounttypeid, statusid, tenantid) values ('Petty Cash', 0, 1, 1) returning ledgerid");
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.PaymentSettings, new
@@ -231,20 +235,8 @@ namespace Galmelio.Tests.Transact
             });
 
             Assert.Equal(77L, (long)result["Result"]["PkValue"]);
-            Assert.Equal(1L, await IdAsync("select accounttypeid from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger)));
+            Assert.Equal(accountType, await IdAsync("select accounttypeid from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger)));
         }
-
-        [Fact]
-        public async Task PaymentSettings_marks_the_ledger_as_bank_for_any_other_journal_type()
-        {
-            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Neft Payment', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
-            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, accounttypeid, statusid, tenantid) values ('Current Account', 0, 1, 1) returning ledgerid");
-
-            await _host.PostAsync("/form/" + Galmelio.Transact.Actions.PaymentSettings, new { requestObject = new { RequestObj = new { journaltypeid = type, ledgerid = ledger } } });
-
-            Assert.Equal(2L, await IdAsync("select accounttypeid from galmeliotransact_ledgers where ledgerid = @l", ("l", ledger)));
-        }
-
 
         [Fact]
         public async Task PaymentStageChange_to_a_void_stage_voids_the_payment_of_that_versionguid()

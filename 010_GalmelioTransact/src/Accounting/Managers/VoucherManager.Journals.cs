@@ -357,25 +357,28 @@ namespace Galmelio.Transact.Accounting.Managers
 
         /// <summary>
         /// Writes every journal type of JournalTypes: a type whose system name is stored gets its name
-        /// again, a missing one is added.
+        /// again, a missing one is added. The name is the key's, but for the types the payment settings
+        /// tell apart by name, which get the names they compare.
         /// </summary>
         public async Task<ActionResponse> RefreshTypesAsync(ActionRequest request)
         {
             using (var requestTrans = await request.BeginTransactionAsync())
             {
                 var srequest = SelectRequest.FromRequest(request);
+                var names = new Dictionary<string, string> { { "CashReceipt", "Cash Receipt" }, { "CashPayment", "Cash Payment" }, { "ReceiptAdjustment", "Adjustment Receipt" }, { "PaymentAdjustment", "Adjustment Payment" } };
                 foreach (var field in typeof(JournalTypes).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
                 {
                     var key = (Unibase.Platform.Keys.UniqueKey)field.GetValue(null);
+                    string name = names.GetValueOrDefault(key.Name, key.Name);
                     var select = new Select("galmeliotransact_journaltypes").Columns("journaltypeid").Where("systemname", key.ToString());
                     var dt = await GetDataTableAsync(srequest, select);
                     ActionResponse result;
                     if (dt.Rows.Count > 0)
-                        result = await _repository.ExecuteAsync(request, new Update("galmeliotransact_journaltypes").Value("journaltypename", key.Name).Where(Exp.Eq("systemname", key.ToString())));
+                        result = await _repository.ExecuteAsync(request, new Update("galmeliotransact_journaltypes").Value("journaltypename", name).Where(Exp.Eq("systemname", key.ToString())));
                     else
                     {
                         var options = new EntityOptions { IsNewEntity = true, IsIdentity = true, TableName = "galmeliotransact_journaltypes", PkColumn = "journaltypeid" };
-                        result = await _repository.SaveAsync(request, options, new Dictionary<string, object> { { "journaltypename", key.Name }, { "systemname", key.ToString() }, { "statusid", 1 } });
+                        result = await _repository.SaveAsync(request, options, new Dictionary<string, object> { { "journaltypename", name }, { "systemname", key.ToString() }, { "statusid", 1 } });
                     }
                     if (result.Status == ResponseStatus.Error)
                     {
