@@ -120,6 +120,10 @@ BEGIN
     RETURN result;
 END;
 $$ LANGUAGE plpgsql;
+-- A journal saved with no operator (GenerateVouchers gives none) is stored as multiplying by its rate, as the ledger balance reads a NULL
+-- operatortype (LedgerManager.cs), so the reports' eval(debit || ' ' || operatortype || ' ' || rate) has an expression.
+CREATE OR REPLACE FUNCTION fn_journaloperatortype() RETURNS trigger AS $$ BEGIN NEW.operatortype := COALESCE(NEW.operatortype, '*'); RETURN NEW; END; $$ LANGUAGE plpgsql;
+CREATE OR REPLACE TRIGGER tr_journaloperatortype BEFORE INSERT OR UPDATE ON galmeliotransact_journals FOR EACH ROW EXECUTE FUNCTION fn_journaloperatortype();
 CREATE TABLE IF NOT EXISTS galmeliotransact_reporttypes (
     reporttypeid bigint PRIMARY KEY, reporttype varchar(100));
 INSERT INTO galmeliotransact_reporttypes (reporttypeid, reporttype) VALUES (1, 'Balance Sheet'), (2, 'Trial Balance'), (3, 'Profit And Loss'),

@@ -317,6 +317,15 @@ namespace Galmelio.Tests.Transact
             Assert.Contains(options, o => (string)o["Id"] == company.ToString() && ((string)o["Label"]).StartsWith("Acme "));
         }
 
+        /// <summary>A ledger in a top-level group of the type, linked to both as the reports read it.</summary>
+        private static async Task<long> GroupedLedgerAsync(int type, string name)
+        {
+            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", name + " group"), ("t", type));
+            var ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name), ("g", group));
+            await SqlAsync("insert into galmeliotransact_ledgerparents (ledgerid, parentid, ledgername, tenantid) values (@l, @l, @n, 1), (@l, @g, @n, 1)", ("l", ledger), ("g", group), ("n", name));
+            return ledger;
+        }
+
         [Fact]
         public async Task BalanceSheetAndTrialBalance_BalanceTheLedgersOfTheCompany_WithTheProfitOrLossOnOneSide()
         {
@@ -324,17 +333,10 @@ namespace Galmelio.Tests.Transact
             var company = await IdAsync("insert into galmeliocrm_companies (companyname, tenantid) values ('Books Co', 1) returning companyid");
             var branch = NewId();
             await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
-            async Task<long> Ledger(int type, string name)
-            {
-                var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", name + " group"), ("t", type));
-                var ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name), ("g", group));
-                await SqlAsync("insert into galmeliotransact_ledgerparents (ledgerid, parentid, ledgername, tenantid) values (@l, @l, @n, 1), (@l, @g, @n, 1)", ("l", ledger), ("g", group), ("n", name));
-                return ledger;
-            }
-            var cash = await Ledger(1, "Cash " + Guid.NewGuid());
-            var capital = await Ledger(2, "Capital " + Guid.NewGuid());
-            var sales = await Ledger(3, "Sales " + Guid.NewGuid());
-            var rent = await Ledger(4, "Rent " + Guid.NewGuid());
+            var cash = await GroupedLedgerAsync(1, "Cash " + Guid.NewGuid());
+            var capital = await GroupedLedgerAsync(2, "Capital " + Guid.NewGuid());
+            var sales = await GroupedLedgerAsync(3, "Sales " + Guid.NewGuid());
+            var rent = await GroupedLedgerAsync(4, "Rent " + Guid.NewGuid());
             async Task Journal(string date, long debit, long credit, decimal amount)
             {
                 var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, branchid, operatortype, conversionrate, tenantid) values (@d::date, 'J', 2, @b, '*', 1, 1) returning journalid", ("d", date), ("b", branch));
@@ -590,14 +592,18 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(120m, (decimal)result["Result"]["Obj"]["amount"]);
         }
             [Fact]
-        public async Task GenerateVouchers_PostsTheReconciliationsSoldLessReturnedValueFromTheFirstLedgerToTheSecond()
+        public async Task GenerateVouchers_PostsTheReconciliationsSoldLessReturnedValueFromTheFirstLedgerToTheSecond_AndTheTrialBalanceReadsIt()
         {
+            await LedgerTypesAsync();
+            var company = await IdAsync("insert into galmeliocrm_companies (companyname, tenantid) values ('Stock Co', 1) returning companyid");
+            var branch = NewId();
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
             var systemName = Galmelio.Transact.JournalTypes.Journals.ToString();
             await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
             await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, statusid, tenantid) select 'Voucher', @p, 'voucher', 1, 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
                 ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
-            var stock = await NewLedgerAsync("Stock " + Guid.NewGuid());
-            var shrink = await NewLedgerAsync("Shrinkage " + Guid.NewGuid());
+            var stock = await GroupedLedgerAsync(1, "Stock " + Guid.NewGuid());
+            var shrink = await GroupedLedgerAsync(4, "Shrinkage " + Guid.NewGuid());
             var rec = await IdAsync("insert into galmeliotransact_itemsrecs (tenantid) values (1) returning itemrecid");
             var item = await IdAsync("insert into galmeliotransact_items (itemname, tenantid) values ('Widget', 1) returning itemid");
             async Task Line(int dcType, decimal qty, decimal price)
@@ -616,12 +622,14 @@ namespace Galmelio.Tests.Transact
                 requestObject = new
                 {
                     RequestObj = new { },
-                    DocParameters = new[] { new { DocType = "galmeliotransact_journals", PrimaryKeyColumn = "journalid", Parameters = new { journalid = 0, journalno = number, journaldate = "2024-06-01", notes = "reconciliation", installedappid = 0, refno = "REC-1", refid = rec.ToString(), refdate = "2024-06-01", totalamount = 99.5m, firstledgerid = shrink, secondledgerid = stock, branchid = 0 } } }
+                    DocParameters = new[] { new { DocType = "galmeliotransact_journals", PrimaryKeyColumn = "journalid", Parameters = new { journalid = 0, journalno = number, journaldate = "2024-06-01", notes = "reconciliation", installedappid = 0, refno = "REC-1", refid = rec.ToString(), refdate = "2024-06-01", totalamount = 99.5m, firstledgerid = shrink, secondledgerid = stock, branchid = branch } } }
                 }
             });
 
             Assert.Equal("Sucess", (string)result["Message"]);
             Assert.Equal($"{shrink}:30.0000:0.0000,{stock}:0.0000:30.0000", (string)await SqlAsync("select string_agg(e.ledgerid || ':' || e.debit || ':' || e.credit, ',' order by e.debit desc) from galmeliotransact_journals j join galmeliotransact_journalentries e on e.journalid = j.journalid where j.journalno = @n and j.totalamount = 30", ("n", number)));
+            var trial = (JArray)(await _host.GetAsync($"/select/galmelio/transact/accounting/gettrialbalancereport?fromdate=2024-04-01&todate=2025-03-31&companyid={company}&period=1&range=1"))["Result"];
+            Assert.Equal(30m, (decimal)trial.First(r => (long)r["ChildId"] == shrink)["NetDebit1"]);
         }
             [Fact]
         public async Task DuplicateJournal_SavesTheGivenEntriesUnderTheNewJournal_NumbersItFromTheSeries_AndMakesItsVoucher()
