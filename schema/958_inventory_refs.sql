@@ -2,6 +2,8 @@
 -- other tables they join.
 -- The challan lines (DcItem Info query, DcItemEntity).
 ALTER TABLE galmeliotransact_dcitems ADD COLUMN IF NOT EXISTS weight numeric(18,4) DEFAULT 0;
+-- The order lines that carry an offer charge (DcManager's pending lines of a challan for an invoice filter on the OrderItem Info's IsOfferChargeApplied).
+ALTER TABLE galmeliotransact_orderitems ADD COLUMN IF NOT EXISTS isofferchargeapplied boolean DEFAULT false;
 -- The batch of a challan line (014's table).
 ALTER TABLE galmeliotransact_batches ADD COLUMN IF NOT EXISTS createdby bigint;
 ALTER TABLE galmeliotransact_batches ADD COLUMN IF NOT EXISTS createddate timestamp;

@@ -83,3 +83,19 @@ CREATE OR REPLACE VIEW vw_galmeliopaybacks_coupongenerationinfo AS
     LEFT JOIN unibase_stages st ON st.stageid = g.stageid
     LEFT JOIN galmeliopaybacks_couponrequests r ON r.couponrequestid = g.couponrequestid
     LEFT JOIN unibasecmn_users u ON u.userid = g.createdby;
+
+-- vw_galmeliotransact_dcitemsinfo: the lines of a challan with its type and order, as 009's OrderManager (the order items of a
+-- challan, GetOrderItemsByDcIdAsync) and 026's DcItemSummary read it; the quantities of a challan in a void stage (refstatusid 5)
+-- are 0, as the DcItem Info's own query gives them.
+CREATE OR REPLACE VIEW vw_galmeliotransact_dcitemsinfo AS
+    SELECT dci.dcitemid, dci.dcid, dci.orderitemid, dci.parentid, dcs.orderid, dcs.dctypeid,
+        CASE WHEN ss.refstatusid NOT IN (5) THEN dci.in_quantity ELSE 0 END AS in_quantity,
+        CASE WHEN ss.refstatusid NOT IN (5) THEN dci.in_deliveredqty ELSE 0 END AS in_deliveredqty,
+        CASE WHEN ss.refstatusid NOT IN (5) THEN dci.in_damagedqty ELSE 0 END AS in_damagedqty,
+        CASE WHEN ss.refstatusid NOT IN (5) THEN dci.out_quantity ELSE 0 END AS out_quantity,
+        CASE WHEN ss.refstatusid NOT IN (5) THEN dci.out_deliveredqty ELSE 0 END AS out_deliveredqty,
+        CASE WHEN ss.refstatusid NOT IN (5) THEN dci.out_damagedqty ELSE 0 END AS out_damagedqty
+    FROM galmeliotransact_dcitems dci
+    INNER JOIN galmeliotransact_dcs dcs ON dcs.dcid = dci.dcid
+    INNER JOIN unibase_stages st ON st.stageid = dcs.stageid
+    INNER JOIN unibase_stagestatus ss ON ss.stagestatusid = st.stagestatusid;

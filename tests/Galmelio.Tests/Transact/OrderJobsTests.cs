@@ -163,6 +163,25 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetPendingDcItemsForInvoice_gives_a_row_a_line_of_an_outward_challan_of_the_order_with_its_quantity_and_price()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+            // An order past approval (a stage of kind 3) takes challans.
+            await SqlAsync("update galmeliotransact_orders set stageid = @s where orderid = @o", ("s", await StageAsync(3, "Open")), ("o", s.Order));
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, orderid, shipfromaddressid, dcdate, tenantid) values ('DC', 2, @st, @se, @l, @o, @b, now(), 1) returning dcid",
+                ("st", s.Confirmed), ("se", s.Series), ("l", s.Lob), ("o", s.Order), ("b", s.Branch));
+            object Line(long item, long line, decimal qty) => new { DcId = dc, OrderId = s.Order, OrderItemId = line, ItemId = item, Quantity = qty, LobId = s.Lob, BranchId = s.Branch, DcTypeId = 2 };
+            var saved = (JArray)(await _host.PostAsync("/action/galmelio/transact/dc/savedcitemlist", new[] { Line(s.Widget, await LineAsync(s, s.Widget), 2), Line(s.Gadget, await LineAsync(s, s.Gadget), 1) }))["Result"];
+
+            // One row a challan line: its item, the quantity it delivers, the line and the order's price (for a user of a branch, as the tax account is the branch's).
+            await SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b where contactid = @u", ("b", s.Branch), ("u", s.SalesPerson));
+            var rows = (JArray)(await _host.GetAsync("/select/galmelio/transact/Dc/getpendingdcitemsforinvoice?dcid=" + dc, user: s.SalesPerson))["Result"];
+            Assert.Equal(new[] { $"{s.Widget}:2:{saved[0]["DcItemId"]}:100", $"{s.Gadget}:1:{saved[1]["DcItemId"]}:250" },
+                rows.OrderBy(r => (string)r["ItemName"] == "Gadget").Select(r => $"{r["ItemId"]}:{(int)r["Quantity"]}:{r["DcItemId"]}:{(int)r["UnitPrice"]}"));
+        }
+
+        [Fact]
         public async Task GetOrder_reads_an_order_by_id_by_organization_and_by_the_order_it_refers_to()
         {
             var s = await NewSaleAsync();
