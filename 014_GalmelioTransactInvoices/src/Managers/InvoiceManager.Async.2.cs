@@ -1285,13 +1285,11 @@ partial class InvoiceManager
                     }
                 }
 
-                JournalAllocType allocType = JournalAllocType.NewRef;
+                JournalAllocType allocType = JournalAllocType.Invoice;
 
-                // A debit or credit note's own allocation is on account (type 3), as its wallet
-                // look-up below and RefreshJournalAllocAsync read it.
                 if (obj.InvoiceTypeId == 6 || obj.InvoiceTypeId == 7)
                 {
-                    allocType = JournalAllocType.Advance;
+                    allocType = JournalAllocType.CreditDebitNote;
                 }
 
                 if (journalInfo.Result.JournalId != 0)

@@ -27,7 +27,7 @@ namespace Galmelio.Tests.Transact
                 ("a", app), ("n", name), ("i", index), ("s", status));
         }
 
-        private record Invoice(long Id, long Org, long Lob, long Stage, long Item, long ItemLine, string Guid, string No, long SalesPerson);
+        internal record Invoice(long Id, long Org, long Lob, long Stage, long Item, long ItemLine, string Guid, string No, long SalesPerson);
 
         /// <summary>A sales invoice of a new organization: its journal (same key), one line of 10 x 100 under an 18% tax group.</summary>
         private static async Task<Invoice> InvoiceAsync(int type = 1, int refStatus = 3, decimal paid = 0, string stageName = "Approved")
@@ -723,24 +723,24 @@ namespace Galmelio.Tests.Transact
             Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getlastfiveclearedinvoices?orgcontactid={openSpoc}&orgid={open.Org}"))["Result"]);
         }
 
-        [Fact]
-        public async Task CreditDebitNote_saves_a_one_line_credit_note_through_the_credit_note_form()
+        /// <summary>A one-line credit note to the customer of a new invoice (its ledger, the account, named in its contact details), saved through the credit note form, numbered from a series of the prefix from 7.</summary>
+        internal static async Task<(JToken Result, Invoice Invoice, long Stage, long SalesPerson, long Ledger, long Account)> CreditNoteAsync(HostFixture host, decimal total, string prefix)
         {
             var invoice = await InvoiceAsync();
             long app = await AppAsync("Galmelio_Extension_Transact_CreditNote_App_CreditNote", "galmeliotransact_invoices");
-            long stage = await StageAsync(app, "Draft", 1, -30);
+            long stage = await SqlAsync("select min(stageid) from unibase_stages where installedappid = @a and stageindex = -30", ("a", app)) is long first ? first : await StageAsync(app, "Draft", 1, -30);
             // The credit note form keeps the note as a journal (its parent) and an invoice, with the invoice line post-action joined.
             long form = await IdAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, parenttablename, parentpkcolumn) values (@u, 'galmeliotransact_invoices', 'invoiceid', @a, 'galmeliotransact_journals', 'journalid') returning formid",
                 ("u", "Galmelio_Extension_Transact_CreditNote_App_CreditNote_CreateCreditNote"), ("a", app));
             await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) values ('InvoiceItem', 'Galmelio.Transact.Providers.ActionProviders.Invoices.InvoiceItemActionProvider', @f)", ("f", form));
-            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname) values ('Credit Note', 'Galmelio_Sales_Transact_Transact_Sample_CreditNote')");
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname) select 'Credit Note', @s where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", "Galmelio_Sales_Transact_Transact_Sample_CreditNote"));
             long untaxed = await IdAsync("insert into galmeliotransact_taxgroups (taxgroupname, rate) values ('Nil', 0) returning taxgroupid");
             // The customer's account: its ledger under Sundry Debtors, named in its contact details.
             long assets = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename) values ('Assets') returning ledgertypeid");
             long debtors = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid, statusid) values ('Sundry Debtors', @t, 1, 1) returning ledgergroupid", ("t", assets));
             long account = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, tenantid, statusid) values ('Acme', @g, @o, 1, 1) returning ledgerid", ("g", debtors), ("o", invoice.Org));
             await SqlAsync("insert into galmeliotransact_contactdetails (contactid, ledgerid) values (@o, @l)", ("o", invoice.Org), ("l", account));
-            long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('CN', 'CN/', 7, 3, 1) returning seriesid");
+            long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('CN', @p, 7, 3, 1) returning seriesid", ("p", prefix));
             long salesPerson = await IdAsync("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Ravi', true, 1) returning contactid");
             await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, code, stageid, statusid, tenantid) values (@e, 'Ravi', @c, @s, 1, 1)", ("e", salesPerson), ("c", "E" + salesPerson), ("s", invoice.Stage));
             long ledger = await IdAsync("select ledgerid from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id));
@@ -750,10 +750,17 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid) values (@o, @a, @s, 1)", ("o", invoice.Org), ("a", customers), ("s", invoice.Stage));
             var note = new
             {
-                journalno = "", refno = "CN-REF", journaldate = "2024-05-10", totalamount = "1500.00", seriesid = series, lobid = invoice.Lob, invoicetypeid = 7,
+                journalno = "", refno = "CN-REF", journaldate = "2024-05-10", totalamount = total.ToString(System.Globalization.CultureInfo.InvariantCulture), seriesid = series, lobid = invoice.Lob, invoicetypeid = 7,
                 contactid = invoice.Org, salespersonid = salesPerson, itemid = invoice.Item, branchid = 0, taxgroupid = untaxed, ledgerid = ledger, systemnotes = "Rate difference"
             };
-            var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider", new { defaultPKValue = 0, requestObject = note });
+            var result = await host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider", new { defaultPKValue = 0, requestObject = note });
+            return (result, invoice, stage, salesPerson, ledger, account);
+        }
+
+        [Fact]
+        public async Task CreditDebitNote_saves_a_one_line_credit_note_through_the_credit_note_form()
+        {
+            var (result, invoice, stage, salesPerson, ledger, _) = await CreditNoteAsync(_host, 1500.00m, "CN/");
             long id = long.Parse((string)result["Result"]["Obj"]["journalid"]);
             Assert.Equal(invoice.Org, (long)result["Result"]["Obj"]["organizationid"]); // filled in from the contact
             var saved = await SqlAsync("select invoicetypeid || '|' || organizationid || '|' || salespersonid || '|' || assessableamount::numeric(18,2) || '|' || stageid || '|' || systemnotes from galmeliotransact_invoices where invoiceid = @i", ("i", id));

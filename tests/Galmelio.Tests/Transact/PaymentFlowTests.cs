@@ -256,36 +256,31 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task SapPayment_of_an_issued_credit_note_builds_the_upi_payment_that_settles_it()
+        public async Task SapPayment_of_a_saved_credit_note_builds_the_upi_payment_that_settles_it()
         {
-            await SqlAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) select 'Assets', 1 where not exists (select 1 from galmeliotransact_ledgertypes where ledgertypename = 'Assets')");
-            long assets = await IdAsync("select min(ledgertypeid) from galmeliotransact_ledgertypes where ledgertypename = 'Assets'");
-            await SqlAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) select 'Bank Accounts', @t, 1 where not exists (select 1 from galmeliotransact_ledgergroups where groupname = 'Bank Accounts')", ("t", assets));
             await SqlAsync("insert into unibase_series (seriesname, prefix, tenantid) select 'Payment', 'PAY-', 1 where not exists (select 1 from unibase_series where seriesname = 'Payment')");
-            long group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", assets));
-            long dealer = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Dealer', 1, 1) returning contactid");
-            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Dealer', @g, @c, 1, 1) returning ledgerid", ("g", group), ("c", dealer));
-            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Credit Note', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
-            var creditNote = "CN-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, firstledgerid, secondledgerid, statusid, tenantid) values ('2024-05-01', @t, @n, 250, @c, @l, @l, 1, 1) returning journalid", ("t", type), ("n", creditNote), ("c", dealer), ("l", ledger));
-            long due = await IdAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, refno, tenantid) values (1, @j, @l, 250, @n, 1) returning journalallocid", ("j", journal), ("l", ledger), ("n", creditNote));
+            var (saved, invoice, _, _, _, account) = await InvoicesTests.CreditNoteAsync(_host, 120.50m, "CN" + NewId() + "/");
+            long note = long.Parse((string)saved["Result"]["Obj"]["journalid"]);
+            long due = await IdAsync("select journalallocid from galmeliotransact_journalallocs where journalid = @j", ("j", note));
             var body = new Newtonsoft.Json.Linq.JObject
             {
                 ["isintegration"] = true, ["SAP_Payment_Txn_No"] = "TXN-1", ["SAP_Payment_Date "] = "03-05-2024", ["SAP_Payment Document_Number"] = "SAPDOC-" + Guid.NewGuid(),
                 ["SAP_Payment_Document_Date"] = "02-05-2024", ["Status"] = "Paid",
-                ["Credit_Note"] = "[{\"Credit_Note_No\":\"" + creditNote + "\",\"Credit_Note_Issue_Date\":\"01-05-2024\",\"CSreferenceNumber\":\"CS-1\",\"Adjusted_Amount\":250}]"
+                ["Credit_Note"] = "[{\"Credit_Note_No\":\"" + saved["Result"]["Obj"]["journalno"] + "\",\"Credit_Note_Issue_Date\":\"10-05-2024\",\"CSreferenceNumber\":\"CS-1\",\"Adjusted_Amount\":120.50}]"
             };
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.SAP_Payment, new { requestObject = body });
 
             var payment = result["Result"]["Obj"];
             Assert.Equal("Sucess", (string)result["Message"]);
-            Assert.Equal(dealer, (long)payment["contactid"]);
-            Assert.Equal(ledger, (long)payment["secondledgerid"]);
+            Assert.Equal(invoice.Org, (long)payment["contactid"]);
+            Assert.Equal(account, (long)payment["secondledgerid"]);
             Assert.StartsWith("PAY-", (string)payment["journalno"]);
-            Assert.Equal(250m, (decimal)payment["PaymentEntries"][0]["PaymentAmount"]);
+            Assert.Equal(120.50m, (decimal)payment["PaymentEntries"][0]["PaymentAmount"]);
             Assert.Equal(due, (long)payment["Dues"][0]["RefAllocId"]);
-            Assert.Equal(250m, (decimal)payment["Dues"][0]["Debit"]);
+            Assert.Equal(120.50m, (decimal)payment["Dues"][0]["Debit"]);
+            var notes = (JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getcreditnotesbycontactid?contactid={invoice.Org}"))["Result"];
+            Assert.Single(notes, n => (long)n["InvoiceId"] == note);
         }
 
         /// <summary>A receipt as the payment form saves it (its journal and payment rows), from the organization's ledger to a bank.</summary>

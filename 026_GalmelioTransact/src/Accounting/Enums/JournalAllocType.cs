@@ -36,5 +36,13 @@ namespace Galmelio.Transact.Accounting.Enums
         /// Wallet : an amount beyond the dues, kept as an advance (024's payment pre-actions)
         /// </summary>
         Wallet = Advance,
+        /// <summary>
+        /// Invoice : an invoice's own allocation (NewRef), as 014's SaveInvoiceJournalAsync names it
+        /// </summary>
+        Invoice = NewRef,
+        /// <summary>
+        /// CreditDebitNote : a debit or credit note's own allocation (NewRef), the type 024's SAP payment reads for the note
+        /// </summary>
+        CreditDebitNote = NewRef,
     }
 }
