@@ -307,9 +307,7 @@ namespace Galmelio.Tests.Transact
         public async Task CompanysAutoComplete_ListsTheCompaniesOfTheUsersBranches()
         {
             var name = "Acme " + Guid.NewGuid().ToString("N");
-            var company = await IdAsync("insert into galmeliocrm_companies (companyname, tenantid) values (@n, 1) returning companyid", ("n", name));
-            var branch = NewId();
-            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
+            var (company, branch) = await CompanyBranchAsync(name);
             await SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (7, @b, 1)", ("b", branch));
 
             var options = (JArray)(await _host.GetAsync("/select/galmelio/transact/accounting/getcompanysautocomplete?term=" + name.Substring(0, 14)))["Result"];
@@ -317,12 +315,24 @@ namespace Galmelio.Tests.Transact
             Assert.Contains(options, o => (string)o["Id"] == company.ToString() && ((string)o["Label"]).StartsWith("Acme "));
         }
 
-        /// <summary>A ledger in a top-level group of the type, linked to both as the reports read it.</summary>
-        private static async Task<long> GroupedLedgerAsync(int type, string name)
+        /// <summary>A company and a branch of it.</summary>
+        private static async Task<(long Company, long Branch)> CompanyBranchAsync(string name)
+        {
+            var company = await IdAsync("insert into galmeliocrm_companies (companyname, tenantid) values (@n, 1) returning companyid", ("n", name));
+            var branch = NewId();
+            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
+            return (company, branch);
+        }
+
+        /// <summary>A ledger in a top-level group of the type, linked to both as the reports read it; with a report type, the group is
+        /// placed in that report (balance sheet groups).</summary>
+        private static async Task<long> GroupedLedgerAsync(int type, string name, int report = 0)
         {
             var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", name + " group"), ("t", type));
             var ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name), ("g", group));
             await SqlAsync("insert into galmeliotransact_ledgerparents (ledgerid, parentid, ledgername, tenantid) values (@l, @l, @n, 1), (@l, @g, @n, 1)", ("l", ledger), ("g", group), ("n", name));
+            if (report != 0)
+                await SqlAsync("insert into galmeliotransact_balancesheetgroups (ledgertypeid, ledgergroupid, reporttypeid, index, tenantid) values (@t, @g, @r, 1, 1)", ("t", type), ("g", group), ("r", report));
             return ledger;
         }
 
@@ -330,9 +340,7 @@ namespace Galmelio.Tests.Transact
         public async Task BalanceSheetAndTrialBalance_BalanceTheLedgersOfTheCompany_WithTheProfitOrLossOnOneSide()
         {
             await LedgerTypesAsync();
-            var company = await IdAsync("insert into galmeliocrm_companies (companyname, tenantid) values ('Books Co', 1) returning companyid");
-            var branch = NewId();
-            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
+            var (company, branch) = await CompanyBranchAsync("Books Co");
             var cash = await GroupedLedgerAsync(1, "Cash " + Guid.NewGuid());
             var capital = await GroupedLedgerAsync(2, "Capital " + Guid.NewGuid());
             var sales = await GroupedLedgerAsync(3, "Sales " + Guid.NewGuid());
@@ -421,18 +429,9 @@ namespace Galmelio.Tests.Transact
         public async Task ProfitAndLoss_ListsEachCategorysLedgersByTheirOwnNames()
         {
             await LedgerTypesAsync();
-            var company = await IdAsync("insert into galmeliocrm_companies (companyname, tenantid) values ('P and L Co', 1) returning companyid");
-            var branch = NewId();
-            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
+            var (company, branch) = await CompanyBranchAsync("P and L Co");
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-            async Task<long> Ledger(int type, int report, string name)
-            {
-                var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", name + " group " + tag), ("t", type));
-                var ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name + " " + tag), ("g", group));
-                await SqlAsync("insert into galmeliotransact_ledgerparents (ledgerid, parentid, ledgername, tenantid) values (@l, @l, @n, 1), (@l, @g, @n, 1)", ("l", ledger), ("g", group), ("n", name + " " + tag));
-                await SqlAsync("insert into galmeliotransact_balancesheetgroups (ledgertypeid, ledgergroupid, reporttypeid, index, tenantid) values (@t, @g, @r, 1, 1)", ("t", type), ("g", group), ("r", report));
-                return ledger;
-            }
+            Task<long> Ledger(int type, int report, string name) => GroupedLedgerAsync(type, name + " " + tag, report);
             var cash = await Ledger(1, 1, "Cash");
             var sales = await Ledger(3, 4, "Sales");
             var purchases = await Ledger(4, 5, "Purchases");
@@ -595,9 +594,7 @@ namespace Galmelio.Tests.Transact
         public async Task GenerateVouchers_PostsTheReconciliationsSoldLessReturnedValueFromTheFirstLedgerToTheSecond_AndTheTrialBalanceReadsIt()
         {
             await LedgerTypesAsync();
-            var company = await IdAsync("insert into galmeliocrm_companies (companyname, tenantid) values ('Stock Co', 1) returning companyid");
-            var branch = NewId();
-            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, statusid, tenantid) values (@b, @c, 1, 1)", ("b", branch), ("c", company));
+            var (company, branch) = await CompanyBranchAsync("Stock Co");
             var systemName = Galmelio.Transact.JournalTypes.Journals.ToString();
             await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
             await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, statusid, tenantid) select 'Voucher', @p, 'voucher', 1, 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
