@@ -76,6 +76,8 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_reconciliation (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_reconciliationdetails (
     reconciliationdetailsid bigserial PRIMARY KEY, bankreconcileid bigint, ledgerid bigint, refid2 bigint, refid3 bigint,
+    narration text, transactiondate timestamp, refno varchar(100), debit numeric(18,4) DEFAULT 0, credit numeric(18,4) DEFAULT 0,
+    portabilityid bigint, reconciliatiodetailsid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Platform tables and columns the accounting code names (partitions, template copies, series of apps).
 CREATE TABLE IF NOT EXISTS unibase_partitions (

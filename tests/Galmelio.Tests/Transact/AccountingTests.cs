@@ -222,13 +222,13 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(group, (long)obj["oldledgergroupid"]);
         }
         [Fact]
-        public async Task BankReconciliationPreAction_RefusesANewStatementOverlappingAnImportedOne()
+        public async Task BankReconciliationPreAction_ReadsTheStatementsDates_RefusingAnOverlapOrAChangedAmount()
         {
             var app = await AppAsync("Galmelio_Extension_Transact_BankReconcile_App_BankReconcile");
             var status = await StageStatusAsync(2, "Reconciled");
             var stage = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Reconciled', @s, 1) returning stageid", ("a", app), ("s", status));
             var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
-            await SqlAsync("insert into galmeliotransact_reconciliation (ledgerid, fromdate, todate, filepathname, stageid, tenantid) values (@l, '2024-03-10', '2024-03-20', 'march.csv', @s, 1)", ("l", bank), ("s", stage));
+            var march = await IdAsync("insert into galmeliotransact_reconciliation (ledgerid, fromdate, todate, filepathname, stageid, tenantid) values (@l, '2024-03-10', '2024-03-20', 'march.csv', @s, 1) returning bankreconcileid", ("l", bank), ("s", stage));
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.BankReconcilitionPreAction, new
             {
@@ -237,6 +237,24 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal("417", (string)result["Code"]);
             Assert.Contains("Statement already imported", (string)result["Message"]);
+
+            var refNo = "UTR" + NewId();
+            var portability = NewId();
+            await SqlAsync("insert into unibase_importcolumns (portabilityid, columnname, docpropertyname, tenantid) values (@p, 'Date', 'transactiondate', 1), (@p, 'Narration', 'narration', 1), (@p, 'RefNo', 'refno', 1), (@p, 'Debit', 'debit', 1), (@p, 'Credit', 'credit', 1)", ("p", portability));
+            var file = "statements/" + refNo + ".csv";
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "statements"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, file), $"Date,Narration,RefNo,Debit,Credit\n02/08/2024,NEFT from Tulsi Agro,{refNo},,1500\n05/08/2024,Bank charges,CHG01,25,\n");
+            var august = new { requestObject = new { ledgerid = bank, fromdate = "2024-08-01", todate = "2024-08-31", ref1 = "dd@MM@yyyy", portabilityid = portability, filepathid = "[{\"FileId\":0},{\"FileId\":0,\"FilePath\":\"~/" + file + "\"}]", bankreconcileid = "0" } };
+
+            var imported = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.BankReconcilitionPreAction, august);
+            // March's import holding the statement's first line with another amount.
+            await SqlAsync("insert into galmeliotransact_reconciliationdetails (bankreconcileid, narration, transactiondate, refno, debit, credit, tenantid) values (@r, 'NEFT from Tulsi Agro', '2024-08-02', @n, 0, 1400, 1)", ("r", march), ("n", refNo));
+            var modified = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.BankReconcilitionPreAction, august);
+
+            Assert.Equal("Sucess", (string)imported["Message"]);
+            Assert.Equal("2024-08-02 0:00:00", (string)imported["Result"]["Obj"]["statementfromdate"]);
+            Assert.Equal("2024-08-05 0:00:00", (string)imported["Result"]["Obj"]["statementtodate"]);
+            Assert.Equal(" Please Do not Modified Bank Statement : 2024-08-01 and 2024-08-31", (string)modified["Message"]);
         }
         [Fact]
         public async Task JournalEntriesPostAction_SavesTheVoucherEntriesOfTheJournal()
