@@ -72,8 +72,9 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, phone) values (0, @c, '555')", ("c", company));
             var provider = Galmelio.Transact.TemplateProviders.Vouchers.ToString();
             await SqlAsync("delete from unibase_templates where providername = @p", ("p", provider));
+            // Stored URL-encoded, as the program's other prints read their templates.
             var template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) values ('Voucher', @p, @t, 1) returning templateid",
-                ("p", provider), ("t", "<h1>{{CopyTitle}} {{journalno}}</h1><table><tr id=\"item-row\"><td></td></tr></table><p>{{Totaldebit}}</p>"));
+                ("p", provider), ("t", Uri.EscapeDataString("<h1>{{CopyTitle}} {{journalno}}</h1><table><tr id=\"item-row\"><td></td></tr></table><p>{{Totaldebit}}</p>")));
             await SqlAsync("insert into unibase_templatecopyitems (templateid, copyitemname, displayindex) values (@t, 'Original', 1), (@t, 'Duplicate', 2)", ("t", template));
             var type = await NewJournalTypeAsync();
             var cash = await IdAsync("insert into galmeliotransact_ledgers (ledgername, code, tenantid) values ('Cash', 'C1', 1) returning ledgerid");

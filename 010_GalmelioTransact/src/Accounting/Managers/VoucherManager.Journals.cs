@@ -411,7 +411,7 @@ namespace Galmelio.Transact.Accounting.Managers
             if (dt.Rows.Count == 0)
                 return SelectResponse<PrintTemplate>.CreateErrorResponse("1", "Voucher Not Found");
             var helper = new TemplateHelper(_dbContext);
-            var html = await ProcessTemplateAsync(request, helper, template.TemplateText, dt);
+            var html = await ProcessTemplateAsync(request, helper, System.Web.HttpUtility.UrlDecode(template.TemplateText), dt);
             html = await GetMultiTemplateTextAsync(request, templateManager, template.TemplateId, html);
             return SelectResponse<PrintTemplate>.CreateSuccessResponse("Success", new PrintTemplate { PrintHTML = html, PkId = Id });
         }
