@@ -1460,7 +1460,7 @@ partial class InvoiceManager
 
                     Exp ex = Exp.Eq(Accounting.Infos.JournalAlloc.Property.JournalId.ToString(), journalInfo.Result.JournalId);
                     if (obj.InvoiceTypeId == 7 || obj.InvoiceTypeId == 6)
-                        ex &= Exp.Eq(Accounting.Infos.JournalAlloc.Property.AllocTypeId.ToString(), 3);
+                        ex &= Exp.Eq(Accounting.Infos.JournalAlloc.Property.AllocTypeId.ToString(), (int)JournalAllocType.CreditDebitNote);
                     else
                         ex &= Exp.Eq(Accounting.Infos.JournalAlloc.Property.AllocTypeId.ToString(), 1);
 

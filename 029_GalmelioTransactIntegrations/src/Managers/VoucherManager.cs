@@ -260,24 +260,25 @@ namespace Galmelio.Transact.Integrations.Managers
 			request.Filter(exp);
 
 			var billAllocationInfo = await GetListAsync<BillAllocation>(request);
-            // For debit notes and purchase return debits, the first allocation of type 3 is
-            // relabelled as a new bill reference.
+            // For debit notes and purchase return debits, the voucher's own allocation is
+            // labelled as a new bill reference. 014 saves it as NewRef (a note's as
+            // CreditDebitNote, a return's as Invoice).
             if(billAllocationInfo.Result.Count!=0)
             {
                 if (invoiceTypeId == (int)Galmelio.Transact.Invoices.Enums.InvoiceType.DebitNote || invoiceTypeId== (int)Galmelio.Transact.Invoices.Enums.InvoiceType.PurchaseReturn)
-                    billAllocationInfo.Result.Where(x => x.JournalAllocTypeId == 3).FirstOrDefault().BillType = JournalAllocType.NewRef.ToString();
+                    billAllocationInfo.Result.Where(x => x.JournalAllocTypeId == (int)JournalAllocType.NewRef).FirstOrDefault().BillType = JournalAllocType.NewRef.ToString();
             }
-            // With more than one allocation, the main allocation is reduced by the sum of type-2
-            // allocations. The main one is type 3 for debit notes and purchase return debits and
-            // type 1 otherwise. For example, main 1000 with type-2 rows of 400 and 200 leaves 400.
+            // With more than one allocation, the main allocation (type 1, the voucher's own) is
+            // reduced by the sum of type-2 allocations. For example, main 1000 with type-2 rows
+            // of 400 and 200 leaves 400.
             if(billAllocationInfo.Result.Count>1)
             {
                 var refallocAmounts = billAllocationInfo.Result.Where(x => x.JournalAllocTypeId == 2).Select(x => x.Amount).ToList().Sum();
                 decimal amount;
                 if(invoiceTypeId== (int)Galmelio.Transact.Invoices.Enums.InvoiceType.DebitNote || invoiceTypeId == (int)Galmelio.Transact.Invoices.Enums.InvoiceType.PurchaseReturn)
                 {
-                    amount = billAllocationInfo.Result.Where(x => x.JournalAllocTypeId == 3).FirstOrDefault().Amount;
-                    billAllocationInfo.Result.Where(x => x.JournalAllocTypeId == 3).FirstOrDefault().Amount = amount - refallocAmounts;
+                    amount = billAllocationInfo.Result.Where(x => x.JournalAllocTypeId == (int)JournalAllocType.NewRef).FirstOrDefault().Amount;
+                    billAllocationInfo.Result.Where(x => x.JournalAllocTypeId == (int)JournalAllocType.NewRef).FirstOrDefault().Amount = amount - refallocAmounts;
                 }
                 else
                 {

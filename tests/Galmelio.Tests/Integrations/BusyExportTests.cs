@@ -88,6 +88,29 @@ namespace Galmelio.Tests.Integrations
         }
 
         [Fact]
+        public async Task ApprovedDebitNoteAndPurchaseReturnSavedByTheNoteFormAreInTheWholeExport_TheNoteBilledLessItsRefund()
+        {
+            await HostFixture.SqlAsync("insert into galmeliotransact_invoicetypes (invoicetypeid, invoicetypename) values (4, 'Purchase Return'), (6, 'Debit Note') on conflict do nothing");
+            var branch = await HostFixture.IdAsync("insert into galmeliocrm_contactaddress (aliasname, tenantid, statusid) values ('Head Office', 1, 1) returning contactaddressid");
+            var (note, sale, _, _, _, account) = await Transact.InvoicesTests.CreditNoteAsync(_host, 300m, "DN" + HostFixture.NewId() + "/", 6, branch);
+            var (ret, bought, _, _, _, _) = await Transact.InvoicesTests.CreditNoteAsync(_host, 1000m, "PR" + HostFixture.NewId() + "/", 4, branch);
+            var (noteId, noteNo, retNo) = (long.Parse((string)note["Result"]["Obj"]["journalid"]), (string)note["Result"]["Obj"]["journalno"], (string)ret["Result"]["Obj"]["journalno"]);
+            // Both approved (the sale's stage, of kind 3); a refund of 100 allocated against the note.
+            await HostFixture.SqlAsync("update galmeliotransact_invoices set stageid = @s where invoiceid in (@n, @r)", ("s", sale.Stage), ("n", noteId), ("r", long.Parse((string)ret["Result"]["Obj"]["journalid"])));
+            await HostFixture.SqlAsync("insert into galmeliotransact_journalallocs (journalid, alloctypeid, ledgerid, credit, debit, tenantid) values (@j, 2, @l, 100, 0, 1)", ("j", noteId), ("l", account));
+
+            var result = await _host.PostAsync("/provider/VoucherBusyProvider/ExecuteRequestAsync", TallyExportTests.Body(Url, DateTime.Now.AddMinutes(-5)));
+
+            var debit = Entry(result["Result"]["Xml"], noteNo)["HeaderCollection"];
+            Assert.Equal("17", (string)debit["Vchtype"]);
+            Assert.Contains("<AccountName>Debit Note</AccountName><AmountType>2</AmountType><AmtMainCur>300", (string)debit["VchXML"]);
+            Assert.Matches("<RefNo>" + noteNo + "</RefNo>.*<Value1>200.*<Value1>100", (string)debit["VchXML"]); // its own allocation less the refund, then the refund
+            var purchaseReturn = Entry(result["Result"]["Xml"], retNo)["HeaderCollection"];
+            Assert.Equal("10", (string)purchaseReturn["Vchtype"]);
+            Assert.Matches("<PurchaseReturn>.*<VchNo>" + retNo + "</VchNo>.*<ItemName>W-" + bought.Id + "</ItemName>.*<Amt>1000", (string)purchaseReturn["VchXML"]);
+        }
+
+        [Fact]
         public async Task ItemReadFromGalmelioOrPushedIsAWholeBusyItemMaster()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -724,8 +724,8 @@ namespace Galmelio.Tests.Transact
             Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/getlastfiveclearedinvoices?orgcontactid={openSpoc}&orgid={open.Org}"))["Result"]);
         }
 
-        /// <summary>A one-line credit note to the customer of a new invoice (its ledger, the account, named in its contact details), saved through the credit note form, numbered from a series of the prefix from 7.</summary>
-        internal static async Task<(JToken Result, Invoice Invoice, long Stage, long SalesPerson, long Ledger, long Account)> CreditNoteAsync(HostFixture host, decimal total, string prefix)
+        /// <summary>A one-line credit note (or another type: 6 a debit note, 4 a purchase return) to the customer of a new invoice (its ledger, the account, named in its contact details), saved through the credit note form in the branch given, numbered from a series of the prefix from 7.</summary>
+        internal static async Task<(JToken Result, Invoice Invoice, long Stage, long SalesPerson, long Ledger, long Account)> CreditNoteAsync(HostFixture host, decimal total, string prefix, int type = 7, long branch = 0)
         {
             var invoice = await InvoiceAsync();
             long app = await AppAsync("Galmelio_Extension_Transact_CreditNote_App_CreditNote", "galmeliotransact_invoices");
@@ -734,7 +734,8 @@ namespace Galmelio.Tests.Transact
             long form = await IdAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, parenttablename, parentpkcolumn) values (@u, 'galmeliotransact_invoices', 'invoiceid', @a, 'galmeliotransact_journals', 'journalid') returning formid",
                 ("u", "Galmelio_Extension_Transact_CreditNote_App_CreditNote_CreateCreditNote"), ("a", app));
             await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) values ('InvoiceItem', 'Galmelio.Transact.Providers.ActionProviders.Invoices.InvoiceItemActionProvider', @f)", ("f", form));
-            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname) select 'Credit Note', @s where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", "Galmelio_Sales_Transact_Transact_Sample_CreditNote"));
+            var (typeName, kind) = type switch { 6 => ("Debit Note", "DebitNote"), 4 => ("Purchase Return", "PurchaseReturn"), _ => ("Credit Note", "CreditNote") };
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname) select @n, @s where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("n", typeName), ("s", "Galmelio_Sales_Transact_Transact_Sample_" + kind));
             long untaxed = await IdAsync("insert into galmeliotransact_taxgroups (taxgroupname, rate) values ('Nil', 0) returning taxgroupid");
             // The customer's account: its ledger under Sundry Debtors, named in its contact details.
             long assets = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename) values ('Assets') returning ledgertypeid");
@@ -751,8 +752,8 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid) values (@o, @a, @s, 1)", ("o", invoice.Org), ("a", customers), ("s", invoice.Stage));
             var note = new
             {
-                journalno = "", refno = "CN-REF", journaldate = "2024-05-10", totalamount = total.ToString(System.Globalization.CultureInfo.InvariantCulture), seriesid = series, lobid = invoice.Lob, invoicetypeid = 7,
-                contactid = invoice.Org, salespersonid = salesPerson, itemid = invoice.Item, branchid = 0, taxgroupid = untaxed, ledgerid = ledger, systemnotes = "Rate difference"
+                journalno = "", refno = "CN-REF", journaldate = "2024-05-10", totalamount = total.ToString(System.Globalization.CultureInfo.InvariantCulture), seriesid = series, lobid = invoice.Lob, invoicetypeid = type,
+                contactid = invoice.Org, salespersonid = salesPerson, itemid = invoice.Item, branchid = branch, taxgroupid = untaxed, ledgerid = ledger, systemnotes = "Rate difference"
             };
             var result = await host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider", new { defaultPKValue = 0, requestObject = note });
             return (result, invoice, stage, salesPerson, ledger, account);
@@ -779,6 +780,21 @@ namespace Galmelio.Tests.Transact
             // An unknown series saves nothing.
             var refused = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider", new { defaultPKValue = 0, requestObject = new { seriesid = -1, contactid = invoice.Org } }, ok: false);
             Assert.Equal("Series Name Does Not Exist", (string)refused["Message"]);
+        }
+
+        [Fact]
+        public async Task SaveInvoiceJournal_of_a_saved_credit_note_counts_the_payments_against_it_in_its_wallet_adjustment_check()
+        {
+            var (saved, invoice, _, _, _, _) = await CreditNoteAsync(_host, 500m, "CN" + NewId() + "/");
+            long note = long.Parse((string)saved["Result"]["Obj"]["journalid"]);
+            // A payment of 300 already made against the note's own allocation.
+            await SqlAsync("with pay as (insert into galmeliotransact_journals (journalno, journaltypeid, tenantid) select 'PAY-1', journaltypeid, 1 from galmeliotransact_journals where journalid = @j returning journalid) " +
+                "insert into galmeliotransact_journalallocs (journalid, alloctypeid, ledgerid, refallocid, debit, credit, tenantid) select pay.journalid, 2, a.ledgerid, a.journalallocid, 300, 0, 1 from pay, galmeliotransact_journalallocs a where a.journalid = @j", ("j", note));
+            // The note saved again, as its form does through the manager, with a wallet adjustment of 300: 600 against 500.
+            var again = new Galmelio.Transact.Invoices.Requests.Invoice { InvoiceId = note, InvoiceTypeId = 7, InvoiceNo = (string)saved["Result"]["Obj"]["journalno"], OrganizationId = invoice.Org, LobId = invoice.Lob, TotalAmount = 500, InvoiceDate = new DateTime(2024, 5, 10) };
+            var result = await Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Invoices.Managers.IInvoiceManager>().SaveInvoiceJournalAsync(new Unibase.Platform.Data.ActionRequest { Identity = Unibase.Platform.Data.AppIdentity.Create(7, 1, "user") },
+                again, new(), null, new() { new Galmelio.Transact.Accounting.Requests.JournalAlloc { Debit = 300 } }, new System.Dynamic.ExpandoObject());
+            Assert.Equal("Invalid Adjustment. Adjustement Amt. can't be greater than Due Amt.", result.Message);
         }
 
         [Fact]

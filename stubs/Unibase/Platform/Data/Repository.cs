@@ -130,6 +130,7 @@ namespace Unibase.Platform.Data
             var b = new SqlBuilder();
             var sql = "SELECT * FROM " + table;
             var filter = request.Filter();
+            request.Filter(null); // a read takes the request's filter, as BaseManager's reads do
             if (filter != null) sql += " WHERE " + filter.ToSql(b);
             var dt = await Db.TableAsync(request.Connection, sql, b.Parameters);
             var list = new List<T>();
