@@ -703,13 +703,75 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(invoice.Id, (long)cancelled["Result"]["PkValue"]);
         }
 
+        /// <summary>The sales invoice form as the program keeps it (the invoice a journal, its parent; the invoice line post-action) and what
+        /// its save reads for the customer of a new invoice: the customer's account (Acme), 18% of the invoice's tax group to an Output GST
+        /// ledger, the Sales journal type, a series; the form's post of a confirmed invoice of the key, number and lines (item, quantity, price) given.
+        /// The test takes the line action off the form again (the other tests keep the shared form without it).</summary>
+        private static async Task<(Invoice Invoice, Func<long, string, (long Line, long Item, decimal Quantity, decimal Price)[], object> Post, long Form)> SalesFormAsync()
+        {
+            var invoice = await InvoiceAsync();
+            const string form = "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm";
+            await AddFormAsync(form, "galmeliotransact_invoices", "invoiceid");
+            long formId = await IdAsync("update unibase_forms set parenttablename = 'galmeliotransact_journals', parentpkcolumn = 'journalid', forminstalledappid = (select installedappid from galmeliotransact_invoices where invoiceid = @i) " +
+                "where uniquename = @f returning formid", ("i", invoice.Id), ("f", form));
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'InvoiceItem', @c, @f where not exists (select 1 from unibase_formactions where formid = @f and controllerclass = @c)",
+                ("c", "Galmelio.Transact.Providers.ActionProviders.Invoices.InvoiceItemActionProvider"), ("f", formId));
+            await SqlAsync("insert into galmeliotransact_contactdetails (contactid, ledgerid) values (@o, @l)", ("o", invoice.Org), ("l", await AccountingTests.NewLedgerAsync("Acme", invoice.Org)));
+            long sales = await IdAsync("select ledgerid from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id));
+            long tax = await IdAsync("select taxgroupid from galmeliotransact_journalentries where journalid = @i", ("i", invoice.Id));
+            await SqlAsync("insert into unibase_status (statusid) values (1) on conflict do nothing");
+            await SqlAsync("with a as (insert into galmeliotransact_taxagencies (taxagencyname) values ('GST') returning taxagencyid), c as (insert into galmeliotransact_taxclassifications (taxclassname) values ('Goods') returning taxclassid), " +
+                "code as (insert into galmeliotransact_taxcodes (taxcodename, agencyid, taxclassid) select 'GST', taxagencyid, taxclassid from a, c returning taxcodeid), l as (insert into galmeliotransact_ledgers (ledgername) values ('Output GST') returning ledgerid) " +
+                "insert into galmeliotransact_taxes (taxgroupid, taxcodeid, ledgerid, amountpercent, statusid) select @g, taxcodeid, ledgerid, 18, 1 from code, l", ("g", tax));
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname) select 'Sales', @s where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", "Galmelio_Sales_Transact_Transact_Sample_Sales"));
+            long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('SI', @p, 1, 4, 1) returning seriesid", ("p", "SI" + invoice.Id + "/"));
+            long address = await IdAsync("select billfromaddressid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id));
+            return (invoice, (id, no, lines) => new
+            {
+                invoiceid = id, journalid = id, journalno = no, invoicetypeid = 1, invoicestatusid = 3, stageid = invoice.Stage, salespersonid = invoice.SalesPerson, organizationid = invoice.Org, billfromaddressid = address, billtoaddressid = address, lobid = invoice.Lob, seriesid = series, journaldate = "2024-06-10", duedate = "2024-07-10",
+                invoiceitem = new { InvoiceItems = lines.Select(l => new { InvoiceItemId = l.Line, ItemId = l.Item, l.Quantity, UnitPrice = l.Price, AccountId = sales, TaxGroupId = tax }) }
+            }, formId);
+        }
+
+        /// <summary>The invoice's number and total | its entries (ledger debit/credit) | its allocations (type debit/credit) | its lines (quantity x price).</summary>
+        private static async Task<string> BooksAsync(long id) => (string)await SqlAsync("select j.journalno || '|' || j.totalamount::numeric(18,2) || '|' || " +
+            "(select string_agg(l.ledgername || ' ' || e.debit::numeric(18,2) || '/' || e.credit::numeric(18,2), ', ' order by e.debit desc, e.credit desc) from galmeliotransact_journalentries e join galmeliotransact_ledgers l on l.ledgerid = e.ledgerid where e.journalid = j.journalid) || '|' || " +
+            "(select string_agg(a.alloctypeid || ' ' || a.debit::numeric(18,2) || '/' || a.credit::numeric(18,2), ', ' order by a.alloctypeid) from galmeliotransact_journalallocs a where a.journalid = j.journalid) || '|' || " +
+            "(select string_agg(ji.quantity::int || 'x' || ji.unitprice::int, ', ' order by ji.unitprice desc) from galmeliotransact_journalitems ji join galmeliotransact_invoiceitems ii on ii.invoiceitemid = ji.journalitemid " +
+            "join galmeliotransact_journalentries e on e.journalentryid = ji.journalentryid where e.journalid = j.journalid) from galmeliotransact_journals j where j.journalid = @i", ("i", id));
+
+        [Fact]
+        public async Task Sales_invoice_form_saves_a_new_invoice_and_a_changed_one_through_the_invoice_journal()
+        {
+            var (invoice, post, form) = await SalesFormAsync();
+            long nut = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount) select 'Nut', 'N-' || itemid, productid, 1, 1 from galmeliotransact_items where itemid = @i returning itemid", ("i", invoice.Item));
+            const string path = "/forms/Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm/save";
+            var saved = await _host.PostAsync(path, post(0, "", new[] { (0L, invoice.Item, 2m, 250m), (0L, nut, 4m, 50m) }));
+            Assert.Equal("Saved", (string)saved["Message"]);
+            long id = (long)saved["Result"];
+            string no = $"SI{invoice.Id}/0001";
+            Assert.Equal($"{no}|826.00|Acme 826.00/0.00, Sales 0.00/700.00, Output GST 0.00/126.00|1 826.00/0.00|2x250, 4x50", await BooksAsync(id));
+
+            // Saved again with 8 nuts: the same journal, number and lines, for 900 and its 162 tax.
+            Task<long> LineAsync(long item) => IdAsync("select ji.journalitemid from galmeliotransact_journalitems ji join galmeliotransact_journalentries e on e.journalentryid = ji.journalentryid where e.journalid = @i and ji.itemid = @t", ("i", id), ("t", item));
+            Assert.Equal("Saved", (string)(await _host.PostAsync(path, post(id, no, new[] { (await LineAsync(invoice.Item), invoice.Item, 2m, 250m), (await LineAsync(nut), nut, 8m, 50m) })))["Message"]);
+            Assert.Equal($"{no}|1062.00|Acme 1062.00/0.00, Sales 0.00/900.00, Output GST 0.00/162.00|1 1062.00/0.00|2x250, 8x50", await BooksAsync(id));
+            await SqlAsync("delete from unibase_formactions where formid = @f", ("f", form));
+        }
+
         [Fact]
         public async Task UpdateInvoice_saves_the_invoice_again_through_the_sales_invoice_form()
         {
-            var invoice = await InvoiceAsync();
-            await AddFormAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm", "galmeliotransact_invoices", "invoiceid");
-            var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { InvoiceNo = invoice.No } });
+            var (invoice, post, form) = await SalesFormAsync();
+            long id = (long)(await _host.PostAsync("/forms/Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm/save", post(0, "", new[] { (0L, invoice.Item, 2m, 250m) })))["Result"];
+            string books = await BooksAsync(id);
+            Assert.Equal($"SI{invoice.Id}/0001|590.00|Acme 590.00/0.00, Sales 0.00/500.00, Output GST 0.00/90.00|1 590.00/0.00|2x250", books);
+            await SqlAsync("update galmeliotransact_journals set totalamount = 0 where journalid = @i", ("i", id));
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceActionProvider", new { defaultPKValue = id, requestObject = new { InvoiceNo = $"SI{invoice.Id}/0001" } });
             Assert.Equal("Sucess", (string)result["Message"]);
+            // Saved again from its stored lines through the invoice journal: its total made again, the same entries, allocation and lines, each once.
+            Assert.Equal(books, await BooksAsync(id));
+            await SqlAsync("delete from unibase_formactions where formid = @f", ("f", form));
         }
 
         [Fact]
@@ -783,18 +845,31 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task SaveInvoiceJournal_of_a_saved_credit_note_counts_the_payments_against_it_in_its_wallet_adjustment_check()
+        public async Task Credit_note_form_refuses_a_wallet_adjustment_over_the_notes_due_with_the_payments_against_it()
         {
-            var (saved, invoice, _, _, _, _) = await CreditNoteAsync(_host, 500m, "CN" + NewId() + "/");
+            var (saved, invoice, _, _, ledger, account) = await CreditNoteAsync(_host, 500m, "CN" + NewId() + "/");
             long note = long.Parse((string)saved["Result"]["Obj"]["journalid"]);
+            long line = await IdAsync("select ji.journalitemid from galmeliotransact_journalitems ji join galmeliotransact_journalentries e on e.journalentryid = ji.journalentryid where e.journalid = @j", ("j", note));
+            long untaxed = await IdAsync("select taxgroupid from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", note), ("l", ledger));
             // A payment of 300 already made against the note's own allocation.
             await SqlAsync("with pay as (insert into galmeliotransact_journals (journalno, journaltypeid, tenantid) select 'PAY-1', journaltypeid, 1 from galmeliotransact_journals where journalid = @j returning journalid) " +
                 "insert into galmeliotransact_journalallocs (journalid, alloctypeid, ledgerid, refallocid, debit, credit, tenantid) select pay.journalid, 2, a.ledgerid, a.journalallocid, 300, 0, 1 from pay, galmeliotransact_journalallocs a where a.journalid = @j", ("j", note));
-            // The note saved again, as its form does through the manager, with a wallet adjustment of 300: 600 against 500.
-            var again = new Galmelio.Transact.Invoices.Requests.Invoice { InvoiceId = note, InvoiceTypeId = 7, InvoiceNo = (string)saved["Result"]["Obj"]["journalno"], OrganizationId = invoice.Org, LobId = invoice.Lob, TotalAmount = 500, InvoiceDate = new DateTime(2024, 5, 10) };
-            var result = await Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Invoices.Managers.IInvoiceManager>().SaveInvoiceJournalAsync(new Unibase.Platform.Data.ActionRequest { Identity = Unibase.Platform.Data.AppIdentity.Create(7, 1, "user") },
-                again, new(), null, new() { new Galmelio.Transact.Accounting.Requests.JournalAlloc { Debit = 300 } }, new System.Dynamic.ExpandoObject());
-            Assert.Equal("Invalid Adjustment. Adjustement Amt. can't be greater than Due Amt.", result.Message);
+            string books = await BooksAsync(note);
+            // The note saved again through its form with an adjustment from the customer's wallet, its invoice: 300 more is 600 against its 500.
+            long wallet = await IdAsync("insert into galmeliotransact_journalallocs (journalid, alloctypeid, ledgerid, debit, credit, tenantid) values (@i, 1, @l, 1180, 0, 1) returning journalallocid", ("i", invoice.Id), ("l", account));
+            object Note(decimal adjustment) => new
+            {
+                invoiceid = note, journalid = note, journalno = (string)saved["Result"]["Obj"]["journalno"], invoicetypeid = 7, organizationid = invoice.Org, lobid = invoice.Lob, journaldate = "2024-05-10", totalamount = 500m,
+                invoiceitem = new { InvoiceItems = new[] { new { InvoiceItemId = line, ItemId = invoice.Item, Quantity = 1m, UnitPrice = 500m, AccountId = ledger, TaxGroupId = untaxed } }, JournalAlloc = new[] { new { RefAllocId = wallet, AllocType = 2, Debit = adjustment } } }
+            };
+            const string path = "/forms/Galmelio_Extension_Transact_CreditNote_App_CreditNote_CreateCreditNote/save";
+            var refused = await _host.PostAsync(path, Note(300m), ok: false);
+            Assert.Equal("Invalid Adjustment. Adjustement Amt. can't be greater than Due Amt.", (string)refused["Message"]);
+            Assert.Equal(books, await BooksAsync(note));
+
+            // 200 is within its due: kept as an allocation of the note beside its own.
+            Assert.Equal("Saved", (string)(await _host.PostAsync(path, Note(200m)))["Message"]);
+            Assert.Equal(books.Replace("|1 0.00/500.00|", "|1 0.00/500.00, 2 200.00/0.00|"), await BooksAsync(note));
         }
 
         [Fact]

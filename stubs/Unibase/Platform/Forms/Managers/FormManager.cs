@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Unibase.Data;
 using Unibase.Data.Expressions;
 using Unibase.Platform.Data;
@@ -13,8 +14,8 @@ using Unibase.Platform.Managers;
 namespace Unibase.Platform.Forms.Managers
 {
     /// <summary>Stand-in (Unibase platform): reads unibase_forms; a form's data is saved into the form's
-    /// table, as a new row when its key is 0 or missing, else onto the row of that key; a new document posted with its model
-    /// (an invoice) has its journal made by the model's manager first.</summary>
+    /// table, as a new row when its key is 0 or missing, else onto the row of that key; a document posted with its model
+    /// (an invoice) has its journal made, or made again, by the model's manager first.</summary>
     public class FormManager : BaseManager, IFormManager
     {
         public FormManager() { }
@@ -93,14 +94,25 @@ namespace Unibase.Platform.Forms.Managers
                 values["stageid"] = (await new Unibase.Platform.Apps.Managers.StageManager().GetStagesAsync(srequest, form.FormInstalledAppId)).Result?.FirstOrDefault()?.StageId;
             if (isNew && names.ContainsKey("installedappid") && !values.ContainsKey("installedappid")) values["installedappid"] = form.FormInstalledAppId;
             bool identity = true;
-            // A document posted with its model (a request object under one field: the invoice forms' "invoiceitem", the invoice with
-            // its lines) whose manager offers Save{model}JournalAsync is kept as that manager keeps it: the manager makes the parent
-            // journal (number, type, total, entries, allocation) and the document is saved under the journal's key.
-            var model = isNew && !string.IsNullOrEmpty(form.ParentTableName) ? fields.Values.OfType<BaseRequest>().FirstOrDefault() : null;
-            var saveJournal = model == null ? null : LoadedTypes().Where(t => t.IsInterface).Select(t => t.GetMethod("Save" + model.GetType().Name + "JournalAsync"))
-                .FirstOrDefault(m => m != null && m.GetParameters().Length > 1 && m.GetParameters()[1].ParameterType == model.GetType());
-            if (saveJournal != null)
+            // A document, new or saved, posted with its model (the invoice forms' "invoiceitem", the invoice with its lines) is kept as
+            // the manager of the model named after the document (invoiceid: Invoice) keeps it, when it offers Save{model}JournalAsync:
+            // it makes the parent journal (number, type, total, entries, allocation), or a saved one's again under its key, and the
+            // document is saved under the journal's key. A model posted plain (the host's DocumentValues, an ExpandoObject) under a
+            // field named after the document is read as the model type through its JSON and put back typed, as the form's actions read it.
+            var stem = form.PkColumn[..^2];
+            var saveJournal = string.IsNullOrEmpty(form.ParentTableName) ? null : LoadedTypes().Where(t => t.IsInterface)
+                .Select(t => t.GetMethod("Save" + stem + "JournalAsync", BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance))
+                .FirstOrDefault(m => m != null && m.GetParameters().Length > 1 && typeof(BaseRequest).IsAssignableFrom(m.GetParameters()[1].ParameterType));
+            var modelType = saveJournal?.GetParameters()[1].ParameterType;
+            var modelField = modelType == null ? null : fields.FirstOrDefault(f => modelType.IsInstanceOfType(f.Value)
+                || f.Value is IDictionary<string, object> && f.Key.StartsWith(stem, StringComparison.OrdinalIgnoreCase)).Key;
+            if (modelField != null && !modelType.IsInstanceOfType(fields[modelField]))
+                fields[modelField] = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(fields[modelField]), modelType);
+            var model = modelField == null ? null : (BaseRequest)fields[modelField];
+            var key = model?.GetType().GetProperty(form.PkColumn, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance);
+            if (model != null)
             {
+                if (!isNew) key?.SetValue(model, Convert.ToInt64(id));
                 var journal = await SaveModelJournalAsync(model, saveJournal);
                 if (journal.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(journal.Code, journal.Message);
                 id = journal.PkValue;
@@ -127,7 +139,7 @@ namespace Unibase.Platform.Forms.Managers
             if (saved.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(saved.Code, saved.Message);
             var newId = Convert.ToInt64(saved.PkValue);
             // The model takes the document's key (InvoiceId), as the form's actions read it.
-            if (saveJournal != null) model.GetType().GetProperty(form.PkColumn, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance)?.SetValue(model, newId);
+            key?.SetValue(model, newId);
             // The form's actions (unibase_formactions of the form, by provider class) run after the save, each given the
             // posted values and the saved document (its row as saved, with the audit values the save wrote) as the host's form route gives them.
             var actions = await Db.TableAsync(request.Connection, "SELECT controllerclass FROM unibase_formactions WHERE formid = @f ORDER BY formactionid",
@@ -163,7 +175,7 @@ namespace Unibase.Platform.Forms.Managers
             async Task<ActionResponse> SaveModelJournalAsync(BaseRequest model, MethodInfo save)
             {
                 var type = model.GetType();
-                string parentStem = form.ParentPkColumn[..^2], stem = form.PkColumn[..^2];
+                string parentStem = form.ParentPkColumn[..^2];
                 foreach (var f in fields.Where(f => f.Value != null && !(f.Value is string { Length: 0 })))
                 {
                     var property = type.GetProperty(f.Key.StartsWith(parentStem, StringComparison.OrdinalIgnoreCase) ? stem + f.Key[parentStem.Length..] : f.Key, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance);
