@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Transact
 {
@@ -15,18 +16,80 @@ namespace Galmelio.Tests.Transact
         public InventoryTests(HostFixture host) { _host = host; }
 
         [Fact]
-        public async Task SchedulerSaveInvoice_invoices_no_challan_type_whose_flow_is_not_the_scheduled_one()
+        public async Task SchedulerSaveInvoice_invoices_each_challan_of_the_scheduled_flow_once_through_the_sales_invoice_form()
         {
-            await HostFixture.SqlAsync("insert into unibase_installedapps (uniquename, statusid, tenantid) select 'Galmelio_Extension_Transact_DC_App_DC', 1, 1 " +
+            // The sales invoice app and its form (the invoice a journal, with the invoice line post-action); the Sales journal type;
+            // an 18% tax group to its tax ledger, and the sales ledger of its tax account settings; a user of a branch.
+            long invoiceApp = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, statusid, tenantid) values (@a, 'Draft', 1, @s, 1, 1)", ("a", invoiceApp), ("s", await StageStatusAsync(1)));
+            const string form = "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm";
+            await AddFormAsync(form, "galmeliotransact_invoices", "invoiceid");
+            long formId = await IdAsync("update unibase_forms set forminstalledappid = @a, parenttablename = 'galmeliotransact_journals', parentpkcolumn = 'journalid' where uniquename = @f returning formid", ("a", invoiceApp), ("f", form));
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'InvoiceItem', 'Galmelio.Transact.Providers.ActionProviders.Invoices.InvoiceItemActionProvider', @f " +
+                "where not exists (select 1 from unibase_formactions where formid = @f)", ("f", formId));
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname) select 'Sales', @s where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", "Galmelio_Sales_Transact_Transact_Sample_Sales"));
+            long journalType = await IdAsync("select min(journaltypeid) from galmeliotransact_journaltypes where systemname = 'Galmelio_Sales_Transact_Transact_Sample_Sales'");
+            var (taxGroup, code, _) = await TaxesTests.TaxGroupAsync();
+            long taxLedger = await AccountingTests.NewLedgerAsync("Output GST 18");
+            await SqlAsync("insert into galmeliotransact_taxes (taxgroupid, taxcodeid, ledgerid, amountpercent, rate, statusid, tenantid) values (@g, @c, @l, 18, 18, 1, 1)", ("g", taxGroup), ("c", code), ("l", taxLedger));
+            long sales = await AccountingTests.NewLedgerAsync("Sales");
+            long rule = await IdAsync("insert into galmeliotransact_ledgerpostingrules (statusid, tenantid) values (1, 1) returning ledgerpostingruleid");
+            long branch = NewId();
+            long user = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, tenantid) values ('Biller', @b, 1) returning contactid", ("b", branch));
+            // The DC app's invoice-on-page-load flow for a challan type of its own, not the scheduled one (action type 1) at first.
+            await SqlAsync("insert into unibase_installedapps (uniquename, statusid, tenantid) select 'Galmelio_Extension_Transact_DC_App_DC', 1, 1 " +
                 "where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_DC_App_DC')");
-            long app = await HostFixture.IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_DC_App_DC' limit 1");
-            await HostFixture.SqlAsync("delete from galmeliotransact_dctypeflows where installedappid = @a", ("a", app));
-            await HostFixture.SqlAsync("insert into galmeliotransact_dctypeflows (dctypeid, installedappid, flowactionid, actiontype, statusid, tenantid) values (1, @a, 1, 1, 1, 1)", ("a", app));
+            long app = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_DC_App_DC' limit 1");
+            int type = (int)NewId();
+            await SqlAsync("delete from galmeliotransact_dctypeflows where installedappid = @a", ("a", app));
+            await SqlAsync("insert into galmeliotransact_dctypeflows (dctypeid, installedappid, flowactionid, actiontype, statusid, tenantid) values (@t, @a, 1, 1, 1, 1)", ("t", type), ("a", app));
+            long approved = await StageAsync(3, "Approved");
 
-            var resp = await _host.PostAsync("/action/galmelio/transact/dc/schedulersaveinvoice?fromdate=2026-01-01&todate=2026-12-31");
+            // A challan of that type of an approved sales order (Widget 4 x 250, Gadget 2 x 75 under the tax group), with the settings of the order's
+            // line of business its invoice reads: "DC First" (the challan is there), the invoice series and the tax group's sales account.
+            async Task<(long Dc, OrderJobsTests.Sale Sale, long Party)> ChallanAsync()
+            {
+                var s = await OrderJobsTests.NewSaleAsync();
+                await SqlAsync("update galmeliotransact_orders set stageid = @st where orderid = @o", ("st", approved), ("o", s.Order));
+                await SqlAsync("insert into galmeliotransact_orderitems (orderid, itemid, quantity, unitprice, rowtotal, taxtotal, taxgroupid, tenantid) values (@o, @w, 4, 250, 1000, 180, @g, 1), (@o, @d, 2, 75, 150, 27, @g, 1)",
+                    ("o", s.Order), ("w", s.Widget), ("d", s.Gadget), ("g", taxGroup));
+                await SqlAsync("insert into galmeliotransact_paymenttermitems (paymenttermid, description, duetypeid, duerate, tenantid) values (@t, 'Full', 1, 100, 1)", ("t", s.Term));
+                await SqlAsync("insert into galmeliotransact_branchsettings (settingname, settingvalue, lobid, branchids, tenantid) values ('Galmelio_Extension_Transact_Orders_Setting_SalesOrder', 'DC First', @l, '0', 1)", ("l", s.Lob));
+                await SqlAsync("insert into galmeliotransact_seriessettings (lobid, branchid, seriesid, installedappid, appisactive, tenantid) values (@l, @b, @s, @a, 1, 1)", ("l", s.Lob), ("b", s.Branch), ("s", s.Series), ("a", invoiceApp));
+                await SqlAsync("insert into galmeliotransact_taxaccountsettings (lobid, taxgroupid, journaltypeid, branchid, ledgerid, ledgerpostingruleid, tenantid) values (@l, @g, @j, @b, @s, @r, 1)",
+                    ("l", s.Lob), ("g", taxGroup), ("j", journalType), ("b", branch), ("s", sales), ("r", rule));
+                long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, orderid, organizationid, dcdate, tenantid) values ('DC', @t, @st, @se, @l, @o, @org, '2026-12-05', 1) returning dcid",
+                    ("t", type), ("st", approved), ("se", s.Series), ("l", s.Lob), ("o", s.Order), ("org", s.Org));
+                // The customer's account, named in its contact details.
+                long party = await AccountingTests.NewLedgerAsync("Acme Traders", s.Org);
+                await SqlAsync("insert into galmeliotransact_contactdetails (contactid, ledgerid, tenantid) values (@o, @l, 1)", ("o", s.Org), ("l", party));
+                return (dc, s, party);
+            }
+            var challans = new[] { await ChallanAsync(), await ChallanAsync() };
+            const string path = "/action/galmelio/transact/dc/schedulersaveinvoice?fromdate=2026-12-01&todate=2026-12-31";
 
-            Assert.Equal("0 Auto Invoice Completed", (string)resp["Message"]);
-            Assert.Empty((JArray)resp["Result"]);
+            var none = await _host.PostAsync(path, user: user);
+            Assert.Equal("0 Auto Invoice Completed", (string)none["Message"]);
+            Assert.Empty((JArray)none["Result"]);
+
+            await SqlAsync("update galmeliotransact_dctypeflows set actiontype = 0 where dctypeid = @t", ("t", type));
+            var done = await _host.PostAsync(path, user: user);
+            Assert.Equal(challans.Select(c => c.Dc.ToString()), done["Result"].Select(d => (string)d));
+            foreach (var (dc, s, party) in challans)
+            {
+                // Its invoice, linked to it: the party debited 1150 + 18% tax, the sales and tax ledgers credited, the order's lines, its own allocation.
+                long invoice = (long)(await _host.GetAsync($"/select/galmelio/transact/invoices/getinvoicebydc?dcid={dc}"))["Result"]["InvoiceId"];
+                Assert.Equal($"{party}:1357.00:0.00,{sales}:0.00:1150.00,{taxLedger}:0.00:207.00", await SqlAsync("select string_agg(ledgerid || ':' || debit::numeric(18,2) || ':' || credit::numeric(18,2), ',' order by journalentryid) from galmeliotransact_journalentries where journalid = @i", ("i", invoice)));
+                Assert.Equal($"{s.Widget}:4:1000.00,{s.Gadget}:2:150.00", await SqlAsync("select string_agg(ji.itemid || ':' || ji.quantity::int || ':' || ji.rowtotal::numeric(18,2), ',' order by ji.journalitemid) from galmeliotransact_journalitems ji " +
+                    "join galmeliotransact_invoiceitems ii on ii.invoiceitemid = ji.journalitemid join galmeliotransact_journalentries je on je.journalentryid = ji.journalentryid where je.journalid = @i", ("i", invoice)));
+                Assert.Equal($"1:{party}:1357.00", await SqlAsync("select string_agg(alloctypeid || ':' || ledgerid || ':' || debit::numeric(18,2), ',') from galmeliotransact_journalallocs where journalid = @i", ("i", invoice)));
+            }
+
+            // No challan made for the orders ("DC First"); run again, nothing new: each challan has its invoice.
+            await _host.PostAsync(path, user: user);
+            Assert.Equal("2:2", await SqlAsync("select (select count(*) from galmeliotransact_invoices where orderid = any(@o)) || ':' || (select count(*) from galmeliotransact_dcs where orderid = any(@o))", ("o", challans.Select(c => c.Sale.Order).ToArray())));
+            // The form's action taken off again: the other tests save through this form without it.
+            await SqlAsync("delete from unibase_formactions where formid = @f", ("f", formId));
         }
 
         [Fact]

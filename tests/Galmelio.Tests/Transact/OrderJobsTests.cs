@@ -18,13 +18,13 @@ namespace Galmelio.Tests.Transact
 
         public OrderJobsTests(HostFixture host) { _host = host; }
 
-        private sealed class Sale
+        internal sealed class Sale
         {
             public long Org, OrgContact, Lob, App, Series, Draft, Confirmed, Order, Widget, Gadget, Address, Branch, SalesPerson, Term;
             public string No;
         }
 
-        private static async Task<Sale> NewSaleAsync()
+        internal static async Task<Sale> NewSaleAsync()
         {
             var s = new Sale { No = "SO-" + Guid.NewGuid().ToString("N").Substring(0, 8) };
             // Order type 1 is the sales order; its name is the OrderType the code parses.

@@ -14,7 +14,7 @@ namespace Galmelio.Tests.Transact
 
         public TaxesTests(HostFixture host) { _host = host; }
 
-        private async Task<(long Group, long Code1, long Code2)> TaxGroupAsync()
+        internal static async Task<(long Group, long Code1, long Code2)> TaxGroupAsync()
         {
             await SqlAsync("insert into unibase_status (statusid) values (1) on conflict do nothing");
             var agency = await IdAsync("insert into galmeliotransact_taxagencies (taxagencyname, tenantid) values ('GST', 1) returning taxagencyid");
