@@ -728,7 +728,7 @@ namespace Galmelio.Tests.Transact
             long address = await IdAsync("select billfromaddressid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id));
             return (invoice, (id, no, lines) => new
             {
-                invoiceid = id, journalid = id, journalno = no, invoicetypeid = 1, invoicestatusid = 3, stageid = invoice.Stage, salespersonid = invoice.SalesPerson, organizationid = invoice.Org, billfromaddressid = address, billtoaddressid = address, lobid = invoice.Lob, seriesid = series, journaldate = "2024-06-10", duedate = "2024-07-10",
+                invoiceid = id, journalid = id, journalno = no, invoicetypeid = 1, invoicestatusid = 3, stageid = invoice.Stage, salespersonid = invoice.SalesPerson, organizationid = invoice.Org, billfromaddressid = address, billtoaddressid = address, lobid = invoice.Lob, seriesid = series, journaldate = "2024-06-10",
                 invoiceitem = new { InvoiceItems = lines.Select(l => new { InvoiceItemId = l.Line, ItemId = l.Item, l.Quantity, UnitPrice = l.Price, AccountId = sales, TaxGroupId = tax }) }
             }, formId);
         }
@@ -771,6 +771,7 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Sucess", (string)result["Message"]);
             // Saved again from its stored lines through the invoice journal: its total made again, the same entries, allocation and lines, each once.
             Assert.Equal(books, await BooksAsync(id));
+            Assert.Equal("Success", (string)(await _host.GetAsync("/select/galmelio/transact/invoices/loboutstandingsummary"))["Message"]);
             await SqlAsync("delete from unibase_formactions where formid = @f", ("f", form));
         }
 
