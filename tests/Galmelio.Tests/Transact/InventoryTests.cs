@@ -22,16 +22,9 @@ namespace Galmelio.Tests.Transact
             // an 18% tax group to its tax ledger, and the sales ledger of its tax account settings; a user of a branch.
             long invoiceApp = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
             await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, statusid, tenantid) values (@a, 'Draft', 1, @s, 1, 1)", ("a", invoiceApp), ("s", await StageStatusAsync(1)));
-            const string form = "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm";
-            await AddFormAsync(form, "galmeliotransact_invoices", "invoiceid");
-            long formId = await IdAsync("update unibase_forms set forminstalledappid = @a, parenttablename = 'galmeliotransact_journals', parentpkcolumn = 'journalid' where uniquename = @f returning formid", ("a", invoiceApp), ("f", form));
-            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'InvoiceItem', 'Galmelio.Transact.Providers.ActionProviders.Invoices.InvoiceItemActionProvider', @f " +
-                "where not exists (select 1 from unibase_formactions where formid = @f)", ("f", formId));
-            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname) select 'Sales', @s where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", "Galmelio_Sales_Transact_Transact_Sample_Sales"));
+            var (taxGroup, _, _) = await TaxesTests.TaxGroupAsync();
+            var (formId, taxLedger) = await InvoicesTests.SalesInvoiceFormAsync(invoiceApp, taxGroup);
             long journalType = await IdAsync("select min(journaltypeid) from galmeliotransact_journaltypes where systemname = 'Galmelio_Sales_Transact_Transact_Sample_Sales'");
-            var (taxGroup, code, _) = await TaxesTests.TaxGroupAsync();
-            long taxLedger = await AccountingTests.NewLedgerAsync("Output GST 18");
-            await SqlAsync("insert into galmeliotransact_taxes (taxgroupid, taxcodeid, ledgerid, amountpercent, rate, statusid, tenantid) values (@g, @c, @l, 18, 18, 1, 1)", ("g", taxGroup), ("c", code), ("l", taxLedger));
             long sales = await AccountingTests.NewLedgerAsync("Sales");
             long rule = await IdAsync("insert into galmeliotransact_ledgerpostingrules (statusid, tenantid) values (1, 1) returning ledgerpostingruleid");
             long branch = NewId();

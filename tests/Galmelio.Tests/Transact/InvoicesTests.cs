@@ -703,27 +703,32 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(invoice.Id, (long)cancelled["Result"]["PkValue"]);
         }
 
-        /// <summary>The sales invoice form as the program keeps it (the invoice a journal, its parent; the invoice line post-action) and what
-        /// its save reads for the customer of a new invoice: the customer's account (Acme), 18% of the invoice's tax group to an Output GST
-        /// ledger, the Sales journal type, a series; the form's post of a confirmed invoice of the key, number and lines (item, quantity, price) given.
+        /// <summary>The sales invoice form as the program keeps it, in the app given (the invoice a journal, its parent; the invoice line post-action),
+        /// the Sales journal type, and 18% of the tax group given to a new Output GST ledger; gives the form and the ledger.</summary>
+        internal static async Task<(long Form, long TaxLedger)> SalesInvoiceFormAsync(long app, long taxGroup)
+        {
+            const string form = "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm";
+            await AddFormAsync(form, "galmeliotransact_invoices", "invoiceid");
+            long formId = await IdAsync("update unibase_forms set forminstalledappid = @a, parenttablename = 'galmeliotransact_journals', parentpkcolumn = 'journalid' where uniquename = @f returning formid", ("a", app), ("f", form));
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'InvoiceItem', @c, @f where not exists (select 1 from unibase_formactions where formid = @f and controllerclass = @c)",
+                ("c", "Galmelio.Transact.Providers.ActionProviders.Invoices.InvoiceItemActionProvider"), ("f", formId));
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname) select 'Sales', @s where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", "Galmelio_Sales_Transact_Transact_Sample_Sales"));
+            var (_, code, _) = await TaxesTests.TaxGroupAsync();
+            long ledger = await AccountingTests.NewLedgerAsync("Output GST");
+            await SqlAsync("insert into galmeliotransact_taxes (taxgroupid, taxcodeid, ledgerid, amountpercent, rate, statusid, tenantid) values (@g, @c, @l, 18, 18, 1, 1)", ("g", taxGroup), ("c", code), ("l", ledger));
+            return (formId, ledger);
+        }
+
+        /// <summary>The sales invoice form (SalesInvoiceFormAsync, in the app and tax group of a new invoice) and what its save reads for
+        /// the customer of that invoice: the customer's account (Acme), a series; the form's post of a confirmed invoice of the key, number and lines (item, quantity, price) given.
         /// The test takes the line action off the form again (the other tests keep the shared form without it).</summary>
         private static async Task<(Invoice Invoice, Func<long, string, (long Line, long Item, decimal Quantity, decimal Price)[], object> Post, long Form)> SalesFormAsync()
         {
             var invoice = await InvoiceAsync();
-            const string form = "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm";
-            await AddFormAsync(form, "galmeliotransact_invoices", "invoiceid");
-            long formId = await IdAsync("update unibase_forms set parenttablename = 'galmeliotransact_journals', parentpkcolumn = 'journalid', forminstalledappid = (select installedappid from galmeliotransact_invoices where invoiceid = @i) " +
-                "where uniquename = @f returning formid", ("i", invoice.Id), ("f", form));
-            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'InvoiceItem', @c, @f where not exists (select 1 from unibase_formactions where formid = @f and controllerclass = @c)",
-                ("c", "Galmelio.Transact.Providers.ActionProviders.Invoices.InvoiceItemActionProvider"), ("f", formId));
+            long tax = await IdAsync("select taxgroupid from galmeliotransact_journalentries where journalid = @i", ("i", invoice.Id));
+            long formId = (await SalesInvoiceFormAsync(await IdAsync("select installedappid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)), tax)).Form;
             await SqlAsync("insert into galmeliotransact_contactdetails (contactid, ledgerid) values (@o, @l)", ("o", invoice.Org), ("l", await AccountingTests.NewLedgerAsync("Acme", invoice.Org)));
             long sales = await IdAsync("select ledgerid from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id));
-            long tax = await IdAsync("select taxgroupid from galmeliotransact_journalentries where journalid = @i", ("i", invoice.Id));
-            await SqlAsync("insert into unibase_status (statusid) values (1) on conflict do nothing");
-            await SqlAsync("with a as (insert into galmeliotransact_taxagencies (taxagencyname) values ('GST') returning taxagencyid), c as (insert into galmeliotransact_taxclassifications (taxclassname) values ('Goods') returning taxclassid), " +
-                "code as (insert into galmeliotransact_taxcodes (taxcodename, agencyid, taxclassid) select 'GST', taxagencyid, taxclassid from a, c returning taxcodeid), l as (insert into galmeliotransact_ledgers (ledgername) values ('Output GST') returning ledgerid) " +
-                "insert into galmeliotransact_taxes (taxgroupid, taxcodeid, ledgerid, amountpercent, statusid) select @g, taxcodeid, ledgerid, 18, 1 from code, l", ("g", tax));
-            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname) select 'Sales', @s where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", "Galmelio_Sales_Transact_Transact_Sample_Sales"));
             long series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('SI', @p, 1, 4, 1) returning seriesid", ("p", "SI" + invoice.Id + "/"));
             long address = await IdAsync("select billfromaddressid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id));
             return (invoice, (id, no, lines) => new
