@@ -2,7 +2,7 @@
 -- A number of minutes as hours:minutes:seconds.
 CREATE OR REPLACE FUNCTION MinutesToDuration(minutes numeric) RETURNS varchar AS $$
     SELECT CASE WHEN minutes < 0 THEN '-' ELSE '' END
-        || lpad((floor(abs(minutes) * 60) / 3600)::bigint::text, 2, '0') || ':'
+        || lpad((floor(abs(minutes) * 60)::bigint / 3600)::text, 2, '0') || ':'
         || lpad(((floor(abs(minutes) * 60)::bigint % 3600) / 60)::text, 2, '0') || ':'
         || lpad((floor(abs(minutes) * 60)::bigint % 60)::text, 2, '0');
 $$ LANGUAGE sql IMMUTABLE;

@@ -33,7 +33,7 @@ namespace Galmelio.Tests.Suite
             await SqlAsync("insert into unibasecmn_users (userid, username, tenantid) values (7, 'Asha', 1) on conflict do nothing");
             var task = NewId();
             await SqlAsync("insert into unibasecommunications_tasks (taskid, subject, assignedto, fromuserid, stageid, startdate, duedate, alerttime, duration, createdby, tenantid, versionguid) " +
-                "values (@t, 'Build login', @a, 7, @s, '2025-03-01 09:00', '2025-03-01 17:00', '8 hrs', 480, 7, 1, @g)", ("t", task), ("a", assignee), ("s", stage), ("g", Guid.NewGuid().ToString()));
+                "values (@t, 'Build login', @a, 7, @s, '2025-03-01 09:00', '2025-03-01 17:45', '525 mins', 525, 7, 1, @g)", ("t", task), ("a", assignee), ("s", stage), ("g", Guid.NewGuid().ToString()));
             await SqlAsync("insert into galmeliopm_tasks (pmtaskid, projectid, milestoneid, taskgroupid, tenantid) values (@t, @p, @m, @g, 1)", ("t", task), ("p", project), ("m", milestone), ("g", taskGroup));
             return task;
         }
@@ -129,7 +129,7 @@ namespace Galmelio.Tests.Suite
             await NewTask(working, employee, project);
             var res = await _host.PostAsync("/action/galmelio/pm/tasks/tasksummarydata", new { FromDate = "2025-01-01", ToDate = "2025-12-31", WidgetId = project, Title = name });
             var row = Assert.Single(Rows(res));
-            Assert.Equal("08:00:00|1|08:00:00|1", $"{row["upcomingtasks"]}|{row["upcomingtaskcount"]}|{row["inprotasks"]}|{row["inprotaskcount"]}");
+            Assert.Equal("08:45:00|1|08:45:00|1", $"{row["upcomingtasks"]}|{row["upcomingtaskcount"]}|{row["inprotasks"]}|{row["inprotaskcount"]}");
         }
 
         [Fact]
@@ -232,9 +232,9 @@ namespace Galmelio.Tests.Suite
             var task = await NewTask(await OpenStage(), assignee, project, milestone, group);
 
             var read = await _host.GetAsync("/select/unibase/pm/tasks/gettask?taskid=" + task);
-            Assert.Equal($"{task}|Ravi|{project}|{milestone}|{group}", $"{read["Result"]["TaskId"]}|{read["Result"]["AssignedUser"]}|{read["Result"]["ProjectId"]}|{read["Result"]["MileStoneId"]}|{read["Result"]["TaskGroupId"]}");
+            Assert.Equal($"{task}|Ravi|{project}|{milestone}|{group}|08:45:00", $"{read["Result"]["TaskId"]}|{read["Result"]["AssignedUser"]}|{read["Result"]["ProjectId"]}|{read["Result"]["MileStoneId"]}|{read["Result"]["TaskGroupId"]}|{read["Result"]["TotalDuration"]}");
             var row = Rows(await _host.GetAsync($"/select/unibase/pm/tasks/gettaskbyassigntoandrefstatus?contactid={assignee}&refstatus=3")).Single();
-            Assert.Equal($"{task}|Portal|Beta|Backend|08:00:00", $"{row["taskid"]}|{row["projectname"]}|{row["milestonename"]}|{row["taskgroupname"]}|{row["totalduration"]}");
+            Assert.Equal($"{task}|Portal|Beta|Backend|08:45:00", $"{row["taskid"]}|{row["projectname"]}|{row["milestonename"]}|{row["taskgroupname"]}|{row["totalduration"]}");
             Assert.Equal(task, (long)Rows(await _host.GetAsync("/select/unibase/pm/tasks/getassigntotasks?memberid=" + assignee)).Single()["taskid"]);
 
             Assert.Equal("Task deleted successfully", (string)(await _host.PostAsync("/action/unibase/pm/tasks/deletetask?taskid=" + task))["Message"]);
