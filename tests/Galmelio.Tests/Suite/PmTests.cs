@@ -286,6 +286,22 @@ namespace Galmelio.Tests.Suite
         }
 
         [Fact]
+        public async Task ATeamSavedThroughItsFormNewAndAgainHasTheMembersLastGiven()
+        {
+            var (project, _, a, b) = await NewProjectTeam();
+            const string form = "Galmelio_PM_ProjectTeams_Form";
+            await AddFormAsync(form, "galmeliopm_projectteams", "projectteamid");
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'ProjectTeam', @c, formid from unibase_forms f where uniquename = @f " +
+                "and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("c", "Galmelio.PM.Providers.ActionProviders.ProjectTeamActionProvider"), ("f", form));
+            var saved = await _host.PostAsync($"/forms/{form}/save", new { projectteamid = 0, projectid = project, teamname = "Kiosk", memberids = $"{a}|{b}" });
+            Assert.Equal("Saved", (string)saved["Message"]);
+            const string members = "select string_agg(memberid::text, '|' order by memberid) from galmeliopm_teammembers where projectteamid = @t";
+            Assert.Equal($"{a}|{b}", await SqlAsync(members, ("t", (long)saved["Result"])));
+            await _host.PostAsync($"/forms/{form}/save", new { projectteamid = (long)saved["Result"], memberids = $"{b}|{b + 1}" });
+            Assert.Equal($"{b}|{b + 1}", await SqlAsync(members, ("t", (long)saved["Result"])));
+        }
+
+        [Fact]
         public async Task ATeamsTaskGroupsAreListedAndOneRemoved()
         {
             var backend = await IdAsync("insert into galmeliopm_taskgroup (taskgroupname, tenantid) values ('Backend', 1) returning taskgroupid");

@@ -141,7 +141,7 @@ namespace Unibase.Platform.Forms.Managers
             // The model takes the document's key (InvoiceId), as the form's actions read it.
             key?.SetValue(model, newId);
             // The form's actions (unibase_formactions of the form, by provider class) run after the save, each given the
-            // posted values and the saved document (its row as saved, with the audit values the save wrote) as the host's form route gives them.
+            // posted values and the saved document (its row as saved, with the audit values the save wrote; its key as __Id, 0 when new) as the host's form route gives them.
             var actions = await Db.TableAsync(request.Connection, "SELECT controllerclass FROM unibase_formactions WHERE formid = @f ORDER BY formactionid",
                 new List<Parameter> { new Parameter("@f", formId) });
             List<Unibase.Platform.Forms.Providers.IFormActionProvider> providers = null;
@@ -149,7 +149,7 @@ namespace Unibase.Platform.Forms.Managers
             {
                 var provider = (providers ??= GetActionProvidersAsync()).FirstOrDefault(p => string.Equals(p.ControllerClass, (string)action[0], StringComparison.OrdinalIgnoreCase) || string.Equals(p.GetType().FullName, (string)action[0], StringComparison.OrdinalIgnoreCase));
                 if (provider == null) continue;
-                var document = new Dictionary<string, object>(saved.Result as IDictionary<string, object> ?? values, StringComparer.OrdinalIgnoreCase) { [form.PkColumn] = newId, ["__IsNewEntity"] = isNew };
+                var document = new Dictionary<string, object>(saved.Result as IDictionary<string, object> ?? values, StringComparer.OrdinalIgnoreCase) { [form.PkColumn] = newId, ["__Id"] = isNew ? 0L : newId, ["__IsNewEntity"] = isNew };
                 document.Remove("_Id");
                 IDictionary<string, object> posted = new ExpandoObject();
                 posted["RequestObj"] = fields is ExpandoObject e ? e : (ExpandoObject)fields.Aggregate((IDictionary<string, object>)new ExpandoObject(), (o, f) => { o[f.Key] = f.Value; return o; });
