@@ -18,7 +18,7 @@ BEGIN
         coalesce(sum(o.due) FILTER (WHERE o.days > 90), 0), now()
     FROM galmeliocmn_lobs l
     LEFT JOIN (SELECT i.invoiceid, i.lobid, j.totalamount, coalesce(i.paidamount, 0) AS paidamount,
-                      j.totalamount - coalesce(i.paidamount, 0) AS due, current_date - coalesce(i.duedate, j.journaldate)::date AS days
+                      j.totalamount - coalesce(i.paidamount, 0) AS due, current_date - coalesce(nullif(i.duedate, '-infinity'), j.journaldate)::date AS days
                FROM galmeliotransact_invoices i
                JOIN galmeliotransact_journals j ON j.journalid = i.invoiceid
                JOIN unibase_stages s ON s.stageid = i.stageid

@@ -39,13 +39,18 @@ namespace Galmelio.Tests.HRMS
         }
 
         [Fact]
-        public async Task TodaysLogsGiveTheClosedLogTheLastLogAndTheOpenLogin()
+        public async Task TodaysLogsGiveTheClosedLogTheLastLogAndTheOpenLoginPostedOnce()
         {
             var employee = NewId();
             var today = DateTime.UtcNow.Date;
-            var attendance = await IdAsync("insert into galmeliohrms_attendance (employeeid, checkin, checkout, ispresent, tenantid) values (@e, @c, '-infinity', true, 1) returning attendanceid", ("e", employee), ("c", today.AddHours(9)));
+            var attendance = await IdAsync("insert into galmeliohrms_attendance (employeeid, checkin, ispresent, tenantid) values (@e, @c, true, 1) returning attendanceid", ("e", employee), ("c", today.AddHours(9)));
             var closed = await IdAsync("insert into galmeliohrms_attendancelogs (attendanceid, checkin, checkout, totalminutes, tenantid, createddate) values (@a, @i, @o, 120, 1, now() - interval '1 hour') returning attendancelogid", ("a", attendance), ("i", today.AddHours(9)), ("o", today.AddHours(11)));
-            var open = await IdAsync("insert into galmeliohrms_attendancelogs (attendanceid, checkin, checkout, totalminutes, tenantid, createddate) values (@a, @i, '-infinity', 0, 1, now()) returning attendancelogid", ("a", attendance), ("i", today.AddHours(12)));
+            // The open log is AttendancePost's, with no check-out (DateTime's default); posted again, it adds no log.
+            var post = new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_attendance", Parameters = new { attendanceid = attendance, checkin = today.AddHours(12).ToString("s"), checkout = "0001-01-01T00:00:00", totalminutes = 0 } } }, RequestObj = new { employeeid = employee } } };
+            await _host.PostAsync(Forms + "AttendancePostActionProvider", post);
+            await _host.PostAsync(Forms + "AttendancePostActionProvider", post);
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance)));
+            var open = await IdAsync("select max(attendancelogid) from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance));
             var log = await _host.GetAsync($"/select/galmelio/Hrms/attendence/GetAttendanceLog?employeeid={employee}");
             Assert.Equal(closed, (long)log["Result"]["AttendancelogId"]);
             var last = await _host.GetAsync($"/select/galmelio/Hrms/attendence/GetAttendanceLogLastRecord?employeeid={employee}");

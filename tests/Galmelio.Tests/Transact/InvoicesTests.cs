@@ -777,6 +777,8 @@ namespace Galmelio.Tests.Transact
             // Saved again from its stored lines through the invoice journal: its total made again, the same entries, allocation and lines, each once.
             Assert.Equal(books, await BooksAsync(id));
             Assert.Equal("Success", (string)(await _host.GetAsync("/select/galmelio/transact/invoices/loboutstandingsummary"))["Message"]);
+            // With no due date it ages from its journal date (10 June 2024): more than 90 days past, beside the 1180 of its line of business's first invoice.
+            Assert.Equal(1770m, (decimal)await SqlAsync("select overdue_above_90 from galmeliotransact_lobbreakup where lobid = @l", ("l", invoice.Lob)));
             await SqlAsync("delete from unibase_formactions where formid = @f", ("f", form));
         }
 

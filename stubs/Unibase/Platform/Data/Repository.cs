@@ -102,9 +102,6 @@ namespace Unibase.Platform.Data
             // An audit value given empty ("") is the platform's to write.
             foreach (var empty in values.Where(v => v.Value is string text && text.Length == 0 && (Audit.Contains(v.Key.ToLowerInvariant()) || v.Key.StartsWith("lastupdated", StringComparison.OrdinalIgnoreCase))).Select(v => v.Key).ToList())
                 values.Remove(empty);
-            // A date left unset (DateTime's default) is written as no date, as an empty date is read back unset.
-            foreach (var unset in values.Where(v => v.Value is DateTime { Ticks: 0 } && !Audit.Contains(v.Key.ToLowerInvariant())).Select(v => v.Key).ToList())
-                values[unset] = null;
             if (id == null)
             {
                 if (!values.ContainsKey("createdby") || Convert.ToInt64(values["createdby"] ?? 0) == 0) values["createdby"] = identity?.UserId ?? 0;
