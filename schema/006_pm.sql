@@ -54,6 +54,10 @@ CREATE TABLE IF NOT EXISTS galmeliopm_userstories (
     userstoryid bigserial PRIMARY KEY, code varchar(100), parentuserstoryid bigint, templateid bigint, istemplate boolean DEFAULT false, isdefault boolean DEFAULT false,
     stageid bigint, seriesid bigint, installedappid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A deployment log: a milestone's tasks (all tasks when no milestone) moved from one stage to another up to its date (DeploymentStageChangeActionProvider).
+CREATE TABLE IF NOT EXISTS unibasecommunications_deploymentlogs (
+    deploymentlogid bigserial PRIMARY KEY, fromstageid bigint, tostageid bigint, milestoneid bigint, date timestamp,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- A bid on a task: its bidder is the row's creator.
 CREATE TABLE IF NOT EXISTS galmeliopm_biddings (
     biddingid bigserial PRIMARY KEY, taskid bigint, startdate timestamp, enddate timestamp, points numeric, stageid bigint, installedappid bigint, remoteid varchar(100),

@@ -38,6 +38,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_ledgertypes (
 CREATE TABLE IF NOT EXISTS galmeliotransact_ledgergroups (
     ledgergroupid bigserial PRIMARY KEY, groupname varchar(200), seriesid bigint, installedappid bigint, code varchar(100), ledgertypeid int,
     parentid bigint, description text, providerkey varchar(200), seriesgroupid bigint, systemgenerated boolean DEFAULT false, portalgroupids varchar(500),
+    isbalancesheet boolean DEFAULT false, istrialbalance boolean DEFAULT false, isprofitandloss boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_ledgers (
     ledgerid bigserial PRIMARY KEY, fiscalyearid bigint, ledgergroupid bigint, seriesid bigint, installedappid bigint, parentid bigint,
@@ -47,6 +48,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_ledgers (
     portalgroupids varchar(500), portalids varchar(500), enabletds boolean DEFAULT false, enablereversechg boolean DEFAULT false,
     enableitc boolean DEFAULT false, enabletcs boolean DEFAULT false, contactid bigint, code varchar(100), obactionid bigint,
     ledgerdefinitionid bigint, accounttypeid bigint DEFAULT 0, latid varchar(50), lngid varchar(50), sourceid int, ownerid bigint, remoteid varchar(100),
+    isreconciliation boolean DEFAULT false, portabilityid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_ledgerparents (
     ledgerparentid bigserial PRIMARY KEY, parentid bigint, ledgerid bigint, ledgername varchar(300),

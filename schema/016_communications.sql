@@ -103,6 +103,10 @@ CREATE TABLE IF NOT EXISTS galmeliocommunications_meetings (
     plannedexpense numeric(18,4), actualexpense numeric(18,4), refstatusid int, installedappid bigint, stageid bigint, refguid varchar(50), isalert boolean,
     alerttime varchar(50), duedate timestamp, subject varchar(500), volume numeric(18,4), fromuserid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A banner: its name and its upload, an image or videos (BannerPreActionProvider).
+CREATE TABLE IF NOT EXISTS galmeliomkt_banner (
+    bannerid bigserial PRIMARY KEY, bannername varchar(200), uploadimage text, videoupload text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Templates: their providers and print copies (TemplateManager, the Template Info's query).
 CREATE TABLE IF NOT EXISTS galmeliocommunications_templateproviders (
     templateproviderid bigserial PRIMARY KEY, templateprovidername varchar(200), providerclass varchar(500), notes text, code varchar(100), systemname varchar(200),

@@ -182,4 +182,8 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_policyaccurals (
 CREATE TABLE IF NOT EXISTS galmeliohrms_employeeapplicableleaves (
     applicableleaveid bigserial PRIMARY KEY, employeeid bigint, leavetypeid bigint, leavecount int,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- A leave type's applicability form: the designations (pipe-separated ids) given the leave type (LeaveTypeActionProvider).
+CREATE TABLE IF NOT EXISTS galmeliohrms_leaveapplicable (
+    leaveapplicableid bigserial PRIMARY KEY, leavetypeid bigint, designations text,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 ALTER TABLE galmeliohrms_leaverequests ADD COLUMN IF NOT EXISTS approvedby bigint, ADD COLUMN IF NOT EXISTS approveddate timestamp;

@@ -31,6 +31,10 @@ CREATE TABLE IF NOT EXISTS galmeliopaybacks_coupons_active (
     loyaltypoints numeric(18,2), loyaltyscanned boolean DEFAULT false, isloyalty boolean DEFAULT false, stageid bigint,
     couponserialnumberid bigint, analysisstatus__c varchar(100), analysisstatusid__c int,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
+-- The coupon form's document: its key is the coupon whose number CouponPostActionProvider sets.
+CREATE TABLE IF NOT EXISTS galmeliopaybacks_activecoupons (
+    couponid bigserial PRIMARY KEY, couponno varchar(100), stageid bigint,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- GenerateCouponsAsync keeps each coupon's INSERT here (description) until Sp_Coupon_GenerateCoupons runs them.
 CREATE TABLE IF NOT EXISTS galmeliopaybacks_coupons_temp (
     couponstempid bigserial PRIMARY KEY, refid bigint, refid1 bigint, description text);

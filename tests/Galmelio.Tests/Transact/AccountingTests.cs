@@ -503,6 +503,32 @@ namespace Galmelio.Tests.Transact
             Assert.Equal($"{ledger}:Petty,{group}:Cash-in-Hand,{type}:Assets", (string)await SqlAsync("select string_agg(parentid || ':' || split_part(ledgername, ' ', 1), ',' order by ledgerparentid) from galmeliotransact_ledgerparents where ledgerid = @l", ("l", ledger)));
         }
             [Fact]
+        public async Task LedgerAndGroupForms_SaveTheLedgersOpeningJournal_AndTheGroupsReportRowsOnce()
+        {
+            var systemName = Galmelio.Transact.JournalTypes.Journals.ToString();
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Ledger Groups', 1) returning installedappid", ("n", "Ledger Groups " + Guid.NewGuid()));
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('LG', 'LG', 1, 3, 1, @a, 1, 1)", ("a", app));
+            var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            var cash = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values ('Cash-in-Hand', @t, 0, 1) returning ledgergroupid", ("t", type));
+            foreach (var (form, table, action) in new[] { ("Galmelio_Transact_Ledgers_Form", "ledgers", "LedgerActionProviders"), ("Galmelio_Transact_LedgerGroups_Form", "ledgergroups", "LedgerGroupPostActionProvider") })
+            {
+                await AddFormAsync(form, "galmeliotransact_" + table, table[..^1] + "id");
+                await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select @c, @c, formid from unibase_forms f where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)",
+                    ("c", "Galmelio.Transact.Providers.ActionProviders.Ledgers." + action), ("f", form));
+            }
+
+            var ledger = await _host.PostAsync("/forms/Galmelio_Transact_Ledgers_Form/save", new { ledgerid = 0, ledgername = "Imprest Cash", ledgergroupid = cash, ledgertypeid = type, obamount = "500", obactionid = 2, obdate = "2024-04-01", contactid = 0, objournalid = 0, isreconciliation = false, portabilityid = 0, portalids = "401" });
+            var group = new { ledgergroupid = 0L, groupname = "Deposits", seriesid = 0, installedappid = app, ledgertypeid = 1, parentid = cash, isbalancesheet = true, istrialbalance = true, isprofitandloss = false };
+            var saved = (long)(await _host.PostAsync("/forms/Galmelio_Transact_LedgerGroups_Form/save", group))["Result"];
+            var again = await _host.PostAsync("/forms/Galmelio_Transact_LedgerGroups_Form/save", group with { ledgergroupid = saved });
+
+            Assert.Equal("Saved", (string)ledger["Message"]);
+            Assert.Equal("Dr:500.0000:0.0000:500.0000", (string)await SqlAsync("select l.obaction || ':' || e.debit || ':' || e.credit || ':' || j.totalamount from galmeliotransact_ledgers l join galmeliotransact_journals j on j.journalid = l.objournalid join galmeliotransact_journalentries e on e.journalid = j.journalid and e.ledgerid = l.ledgerid where l.ledgerid = @l", ("l", (long)ledger["Result"])));
+            Assert.Equal("Saved", (string)again["Message"]);
+            Assert.Equal("1,2", (string)await SqlAsync("select string_agg(reporttypeid::text, ',' order by reporttypeid) from galmeliotransact_balancesheetgroups where ledgergroupid = @g", ("g", saved)));
+        }
+            [Fact]
         public async Task JournalStageChange_ToACancelledStageVoidsTheVouchersJournal_AndToADraftOneChangesNothing()
         {
             var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Vouchers', 1) returning installedappid", ("n", "Vouchers " + Guid.NewGuid()));
