@@ -57,6 +57,35 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task TheCouponFormNumbersANewCouponBeforeSavingIt()
+        {
+            const string setting = "Galmelio_Extension_Transact_Coupons_Setting_CouponNoSeries", form = "Galmelio_Extension_Transact_Coupons_App_Coupons_CreateForm";
+            await AddFormAsync(form, "galmeliotransact_coupons", "couponid");
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'Coupons', @c, formid from unibase_forms f where uniquename = @f " +
+                "and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("c", "Galmelio.Transact.Objects.Providers.ActionProviders.CouponActionProvider"), ("f", form));
+            var user = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, tenantid) values ('Coupon clerk', 1, 1) returning contactid");
+            var app = NewId();
+            var path = $"/forms/{form}/save?appid={app}";
+            var body = new { CouponId = 0, CouponNo = "0", CouponName = "Coupon " + Guid.NewGuid() };
+            const string numbers = "select coalesce(string_agg(couponno, '|' order by couponid), '') from galmeliotransact_coupons where couponname = @n";
+            await SqlAsync("delete from galmeliotransact_couponsettings where settingname = @s", ("s", setting));
+            Assert.Equal("Please Configure Coupon number format in Coupon settings.", (string)(await _host.PostAsync(path, body, user, ok: false))["Message"]);
+            Assert.Equal("", await SqlAsync(numbers, ("n", body.CouponName)));
+            await SqlAsync("insert into galmeliotransact_couponsettings (settingname, settingvalue, lobid, coupontypeid, tenantid) values (@s, '1', 0, 0, 1)", ("s", setting));
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid) values ('Coupons', 'CP-', 7, 4, @a, 1)", ("a", app));
+            try
+            {
+                Assert.Equal("Saved", (string)(await _host.PostAsync(path, body, user))["Message"]);
+                await _host.PostAsync(path, body, user);
+                Assert.Equal("CP-0007|CP-0008", await SqlAsync(numbers, ("n", body.CouponName)));
+            }
+            finally
+            {
+                await SqlAsync("delete from galmeliotransact_couponsettings where settingname = @s", ("s", setting));
+            }
+        }
+
+        [Fact]
         public async Task EmployeeLeverageIsTheEmployeesRowForTheLineOfBusiness()
         {
             var employee = NewId();

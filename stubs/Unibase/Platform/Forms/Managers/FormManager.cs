@@ -72,6 +72,25 @@ namespace Unibase.Platform.Forms.Managers
             if (form == null) return ActionResponse<long>.CreateErrorResponse("404", "Form not found");
             var fields = data as IDictionary<string, object>
                 ?? data.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(data));
+            // The form's actions (unibase_formactions of the form, by provider class) that run before the save (ActionType 1) run first, each given the
+            // posted values as its request object and as its document, as the host's form route gives them: a refusal ends the save with nothing
+            // written, and the values they leave (the object they answer, else the one they were given) are the ones saved.
+            var actions = await Db.TableAsync(request.Connection, "SELECT controllerclass FROM unibase_formactions WHERE formid = @f ORDER BY formactionid",
+                new List<Parameter> { new Parameter("@f", formId) });
+            List<Unibase.Platform.Forms.Providers.IFormActionProvider> providers = null;
+            foreach (System.Data.DataRow action in actions.Rows)
+            {
+                var provider = Provider(action);
+                if (provider == null || !Before(provider)) continue;
+                IDictionary<string, object> posted = new ExpandoObject();
+                foreach (var f in fields) posted[f.Key] = f.Value;
+                var postedId = fields.FirstOrDefault(f => string.Equals(f.Key, form.PkColumn, StringComparison.OrdinalIgnoreCase)).Value;
+                var providerObject = new Unibase.Platform.Forms.Providers.FormActionProviderObject { IdValue = postedId, DefaultPKValue = Convert.ToInt64(postedId ?? 0L), FormId = formId, RequestObject = (ExpandoObject)posted,
+                    DocParametersList = new List<Unibase.Platform.Forms.Requests.DocParameter> { new Unibase.Platform.Forms.Requests.DocParameter { DocType = form.TableName, Parameters = new Dictionary<string, object>(fields, StringComparer.OrdinalIgnoreCase), PrimaryKeyColumn = form.PkColumn, Pk_DatatypeUniqueKey = typeof(long).FullName } } };
+                var ran = await Unibase.Platform.Forms.Providers.OlderFormActions.ExecuteAsync(provider, request, providerObject);
+                if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
+                fields = new Dictionary<string, object>(ran?.Result?.Obj ?? providerObject.RequestObject, StringComparer.OrdinalIgnoreCase);
+            }
             var names = await ColumnsAsync(form.TableName);
             var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             object id = null;
@@ -140,15 +159,12 @@ namespace Unibase.Platform.Forms.Managers
             var newId = Convert.ToInt64(saved.PkValue);
             // The model takes the document's key (InvoiceId), as the form's actions read it.
             key?.SetValue(model, newId);
-            // The form's actions (unibase_formactions of the form, by provider class) run after the save, each given the
+            // The form's other actions (not ActionType 1) run after the save, each given the
             // posted values and the saved document (its row as saved, with the audit values the save wrote; its key as __Id, 0 when new) as the host's form route gives them.
-            var actions = await Db.TableAsync(request.Connection, "SELECT controllerclass FROM unibase_formactions WHERE formid = @f ORDER BY formactionid",
-                new List<Parameter> { new Parameter("@f", formId) });
-            List<Unibase.Platform.Forms.Providers.IFormActionProvider> providers = null;
             foreach (System.Data.DataRow action in actions.Rows)
             {
-                var provider = (providers ??= GetActionProvidersAsync()).FirstOrDefault(p => string.Equals(p.ControllerClass, (string)action[0], StringComparison.OrdinalIgnoreCase) || string.Equals(p.GetType().FullName, (string)action[0], StringComparison.OrdinalIgnoreCase));
-                if (provider == null) continue;
+                var provider = Provider(action);
+                if (provider == null || Before(provider)) continue;
                 var document = new Dictionary<string, object>(saved.Result as IDictionary<string, object> ?? values, StringComparer.OrdinalIgnoreCase) { [form.PkColumn] = newId, ["__Id"] = isNew ? 0L : newId, ["__IsNewEntity"] = isNew };
                 document.Remove("_Id");
                 IDictionary<string, object> posted = new ExpandoObject();
@@ -161,9 +177,11 @@ namespace Unibase.Platform.Forms.Managers
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
 
             // A value the database takes into no column of another kind (a flag into a number column, 021 Items'
-            // packingtypeid false, or a number into a flag column) written as the column's type.
+            // packingtypeid false, or a number into a flag column) written as the column's type; a list or object (016 Banner's
+            // VideoUpload, its files) into a column of text as its JSON.
             static object AsColumn(object value, string type)
             {
+                if (value is System.Collections.IEnumerable && !(value is string) && (type == "text" || type.StartsWith("char") || type.StartsWith("json"))) return JsonConvert.SerializeObject(value);
                 var clr = Db.ClrType(type);
                 return clr != null && (value is bool) != (clr == typeof(bool)) && (value is bool || value is int || value is long || value is short || value is decimal || value is double || value is float) ? Db.ConvertTo(value, clr) : value;
             }
@@ -207,6 +225,11 @@ namespace Unibase.Platform.Forms.Managers
                 return made.Status != ResponseStatus.Success ? ActionResponse.CreateErrorResponse(made.Code ?? "1", made.Message)
                     : new ActionResponse { PkValue = (long)made.Result.JournalId };
             }
+
+            // The provider of a form action row (by its ControllerClass or class name), and whether it runs before the save (its ActionType 1).
+            Unibase.Platform.Forms.Providers.IFormActionProvider Provider(System.Data.DataRow action) =>
+                (providers ??= GetActionProvidersAsync()).FirstOrDefault(p => string.Equals(p.ControllerClass, (string)action[0], StringComparison.OrdinalIgnoreCase) || string.Equals(p.GetType().FullName, (string)action[0], StringComparison.OrdinalIgnoreCase));
+            static bool Before(object provider) => Equals(provider.GetType().GetProperty("ActionType")?.GetValue(provider), 1);
 
             // The columns of a table with their types (the document's and its parent's), as the database's catalogue gives them.
             async Task<Dictionary<string, string>> ColumnsAsync(string table) =>
