@@ -702,12 +702,9 @@ namespace Galmelio.Tests.Transact
                 Assert.Equal("Scrapped|Scrapped", (string)await SqlAsync(string.Format(couponStage, table), ("s", stock)));
         }
 
-        [Fact]
-        public async Task ItemRecStageChange_raises_a_DC_of_the_shortfall_and_a_GRN_of_the_excess_and_locks_the_reconciliation()
+        /// <summary>The DC and GRN forms (each saves its lines through the DC lines' form action), their apps' stage (kind 4) and series.</summary>
+        private static async Task ChallanFormsAsync()
         {
-            var s = await NewItemsAsync();
-            var (branch, _) = await NewWarehouseAsync("R" + s.Tag);
-            // The DC and GRN forms (each saves its lines through the DC lines' form action), their apps' stage (kind 4) and series.
             foreach (var (app, form, prefix) in new[] { ("Galmelio_Extension_Transact_DC_App_DC", "Galmelio_Extension_Transact_Dc_App_Dc_CreateForm", "DC"), ("Galmelio_Extension_Transact_GRN_App_GRN", "Galmelio_Extension_Tansact_GRN_App_GRN_CreateForm", "GRN") })
             {
                 long id = await AppAsync(app, "galmeliotransact_dcs", "dcid");
@@ -717,6 +714,14 @@ namespace Galmelio.Tests.Transact
                 await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'DcItems', 'Galmelio.Transact.Inventory.ActionProviders.DcItemActionProvider', formid from unibase_forms f " +
                     "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid and a.controllerclass = 'Galmelio.Transact.Inventory.ActionProviders.DcItemActionProvider')", ("f", form));
             }
+        }
+
+        [Fact]
+        public async Task ItemRecStageChange_raises_a_DC_of_the_shortfall_and_a_GRN_of_the_excess_and_locks_the_reconciliation()
+        {
+            var s = await NewItemsAsync();
+            var (branch, _) = await NewWarehouseAsync("R" + s.Tag);
+            await ChallanFormsAsync();
             long recApp = await AppAsync("Galmelio_Extension_Transact_ItemReconciliation_App_ItemReconciliation", "galmeliotransact_itemsrecs", "itemrecid");
             long draft = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Draft', @s, 1) returning stageid", ("a", recApp), ("s", await StageStatusAsync(1)));
             long reconciled = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Reconciled', @s, 1) returning stageid", ("a", recApp), ("s", await StageStatusAsync(3)));
@@ -766,6 +771,27 @@ namespace Galmelio.Tests.Transact
 
             await SqlAsync("update galmeliocrm_branches set isactive = 0 where branchid = @b", ("b", branch));
             Assert.Equal("BillFrom Address is In-Active", (string)(await _host.PostAsync(form, Posted(), ok: false))["Message"]);
+        }
+
+        [Fact]
+        public async Task A_challan_saved_again_through_its_form_gives_the_lines_action_the_row_as_stored_and_keeps_its_lines_as_posted()
+        {
+            var s = await NewItemsAsync();
+            var (branch, _) = await NewWarehouseAsync("F" + s.Tag);
+            await ChallanFormsAsync();
+            const string path = "/forms/Galmelio_Extension_Transact_Dc_App_Dc_CreateForm/save";
+            long app = await IdAsync("select forminstalledappid from unibase_forms where uniquename = 'Galmelio_Extension_Transact_Dc_App_Dc_CreateForm'");
+            object Challan(long dc, params object[] lines) => new { dcid = dc, dctypeid = 2, installedappid = app, seriesid = s.Series, lobid = s.Lob, shipfromaddressid = branch, billfromaddressid = branch, shiptoaddressid = branch, billtoaddressid = branch,
+                istransfer = false, orderid = 0, DcItem = Newtonsoft.Json.JsonConvert.SerializeObject(lines) };
+
+            long dc = (long)(await _host.PostAsync(path, Challan(0, new { ItemId = s.First, Quantity = 1m, DeliveredQty = 1m })))["Result"];
+            long line = await IdAsync("select dcitemid from galmeliotransact_dcitems where dcid = @d", ("d", dc));
+            // Saved again, its line changed and a second added: the lines' action reads the row's versionguid from the document.
+            var again = await _host.PostAsync(path, Challan(dc, new { DcItemId = line, ItemId = s.First, Quantity = 3m, DeliveredQty = 3m }, new { ItemId = s.Second, Quantity = 1m, DeliveredQty = 1m }));
+
+            Assert.Equal(dc, (long)again["Result"]);
+            Assert.Equal($"{s.First}:3.0000:3.0000,{s.Second}:1.0000:1.0000", (string)await SqlAsync(
+                "select string_agg(itemid || ':' || out_quantity || ':' || out_deliveredqty, ',' order by itemid) from galmeliotransact_dcitems where dcid = @d", ("d", dc)));
         }
     }
 }

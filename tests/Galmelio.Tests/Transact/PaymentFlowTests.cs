@@ -304,12 +304,18 @@ namespace Galmelio.Tests.Transact
             new { DocType = "galmeliotransact_payments", Parameters = new { __Id = r.Journal, paymentid = r.Journal, paymentmodeid = 1, paymenttypeid = 1, notes = "Received" } }
         };
 
+        /// <summary>An invoice of the amount to the receipt's party, and its due (a type-1 allocation).</summary>
+        private static async Task<long> DueAsync((long Org, long Party, long Bank, long Type, long Journal) r, decimal amount)
+        {
+            long invoice = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, statusid, tenantid) values ('2024-04-01', @t, 'INV-S1', @m, @o, 1, 1) returning journalid", ("t", r.Type), ("m", amount), ("o", r.Org));
+            return await IdAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, refno, tenantid) values (1, @i, @p, @m, 'INV-S1', 1) returning journalallocid", ("i", invoice), ("p", r.Party), ("m", amount));
+        }
+
         [Fact]
         public async Task PaymentAction_posts_the_receipt_from_the_bank_to_the_party_with_its_allocation_to_the_invoice()
         {
             var r = await SavedReceiptAsync(100);
-            long invoice = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, statusid, tenantid) values ('2024-04-01', @t, 'INV-S1', 100, @o, 1, 1) returning journalid", ("t", r.Type), ("o", r.Org));
-            long due = await IdAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, refno, tenantid) values (1, @i, @p, 100, 'INV-S1', 1) returning journalallocid", ("i", invoice), ("p", r.Party));
+            long due = await DueAsync(r, 100);
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.Payments, new
             {
@@ -329,6 +335,38 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(100m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", r.Journal), ("l", r.Bank))));
             Assert.Equal(100m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", r.Journal), ("l", r.Party))));
             Assert.Equal($"2|{due}|100.0000", (string)await SqlAsync("select alloctypeid || '|' || refallocid || '|' || credit from galmeliotransact_journalallocs where journalid = @j", ("j", r.Journal)));
+        }
+
+        [Fact]
+        public async Task The_receipt_form_gives_PaymentAction_the_journal_it_saved_beside_the_payment_new_and_saved_again()
+        {
+            var r = await SavedReceiptAsync(0);
+            long due = await DueAsync(r, 5000);
+            // The receipt form: the payment under its journal, with PaymentActionProvider as its action.
+            var form = "Receipt " + Guid.NewGuid();
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, parenttablename, parentpkcolumn, tenantid) values (@f, 'galmeliotransact_payments', 'paymentid', 'galmeliotransact_journals', 'journalid', 1); " +
+                "insert into unibase_formactions (formactionname, controllerclass, formid) select 'Payments', 'Galmelio.Transact.Payments.ActionProviders.PaymentActionProvider', formid from unibase_forms where uniquename = @f", ("f", form));
+            object Receipt(long id, decimal amount, long entry, string dues) => new
+            {
+                paymentid = id, journaldate = "2024-05-10", journaltypeid = r.Type, contactid = r.Org, firstledgerid = r.Party, secondledgerid = r.Bank, totalamount = amount,
+                paymenttypeid = 1, paymentmodeid = 1, notes = "Part payment", isNew = id == 0 ? "true" : "false", Wallets = "", Dues = dues,
+                PaymentEntries = "[{\"JournalEntryId\":" + entry + ",\"LedgerId\":" + r.Bank + ",\"PaymentAmount\":" + amount + ",\"PaymentModeId\":1}]"
+            };
+            const string entries = "select string_agg(ledgerid || ':' || debit || ':' || credit, ',' order by ledgerid) from galmeliotransact_journalentries where journalid = @j";
+            const string allocations = "select string_agg(alloctypeid || ':' || refallocid || ':' || credit, ',' order by alloctypeid) from galmeliotransact_journalallocs where journalid = @j";
+
+            long receipt = (long)(await _host.PostAsync($"/forms/{form}/save", Receipt(0, 600, 0,
+                "[{\"RefAllocId\":" + due + ",\"Credit\":400,\"AllocType\":2,\"AllocTypeId\":2},{\"RefAllocId\":0,\"Credit\":200,\"AllocType\":3,\"AllocTypeId\":3}]")))["Result"];
+
+            Assert.Equal($"{r.Party}:0.0000:600.0000,{r.Bank}:600.0000:0.0000", (string)await SqlAsync(entries, ("j", receipt)));
+            Assert.Equal($"2:{due}:400.0000,3:0:200.0000", (string)await SqlAsync(allocations, ("j", receipt)));
+
+            // Saved again under its key with 300: its entries and its allocation to the due are the ones of 300.
+            long bankEntry = await IdAsync("select journalentryid from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", receipt), ("l", r.Bank));
+            await _host.PostAsync($"/forms/{form}/save", Receipt(receipt, 300, bankEntry, "[{\"RefAllocId\":" + due + ",\"Credit\":300,\"AllocType\":2,\"AllocTypeId\":2}]"));
+
+            Assert.Equal($"{r.Party}:0.0000:300.0000,{r.Bank}:300.0000:0.0000", (string)await SqlAsync(entries, ("j", receipt)));
+            Assert.Equal($"2:{due}:300.0000,3:0:200.0000", (string)await SqlAsync(allocations, ("j", receipt)));
         }
 
         [Fact]

@@ -86,6 +86,13 @@ namespace Unibase.Platform.Data
                         row[options.PkColumn] = given;
                 }
                 var id = await SaveRowAsync(request, options.TableName, options.PkColumn, options.IsNewEntity ? null : options.Id, row);
+                // A row saved again gives back its audit values as stored (the update leaves them).
+                if (!options.IsNewEntity && options.Id != null)
+                {
+                    var select = new Select(options.TableName).AllColumns().Where(options.PkColumn, id);
+                    foreach (var stored in (await Db.TableAsync(request.Connection, select.ToString(), select.GetParameters())).ToJson())
+                        foreach (var a in Audit.Where(stored.ContainsKey)) row[a] = stored[a];
+                }
                 // The saved values come back with the row's key under "_Id", where the callers read it.
                 row["_Id"] = id;
                 return new ActionResponse { PkValue = id, Result = row, Message = "Saved" };

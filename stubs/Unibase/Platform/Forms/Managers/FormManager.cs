@@ -94,6 +94,7 @@ namespace Unibase.Platform.Forms.Managers
                 values["stageid"] = (await new Unibase.Platform.Apps.Managers.StageManager().GetStagesAsync(srequest, form.FormInstalledAppId)).Result?.FirstOrDefault()?.StageId;
             if (isNew && names.ContainsKey("installedappid") && !values.ContainsKey("installedappid")) values["installedappid"] = form.FormInstalledAppId;
             bool identity = true;
+            IDictionary<string, object> parentSaved = null;
             // A document, new or saved, posted with its model (the invoice forms' "invoiceitem", the invoice with its lines) is kept as
             // the manager of the model named after the document (invoiceid: Invoice) keeps it, when it offers Save{model}JournalAsync:
             // it makes the parent journal (number, type, total, entries, allocation), or a saved one's again under its key, and the
@@ -132,6 +133,7 @@ namespace Unibase.Platform.Forms.Managers
                 var parent = await _repository.SaveAsync(request, new EntityOptions { TableName = form.ParentTableName, PkColumn = form.ParentPkColumn, Id = id, IsNewEntity = isNew, IsIdentity = true }, parentValues);
                 if (parent.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(parent.Code, parent.Message);
                 id = parent.PkValue;
+                parentSaved = (IDictionary<string, object>)parent.Result;
                 identity = false;
             }
             var options = new EntityOptions { TableName = form.TableName, PkColumn = form.PkColumn, Id = id, IsNewEntity = isNew, IsIdentity = identity };
@@ -154,18 +156,21 @@ namespace Unibase.Platform.Forms.Managers
                 IDictionary<string, object> posted = new ExpandoObject();
                 posted["RequestObj"] = fields is ExpandoObject e ? e : (ExpandoObject)fields.Aggregate((IDictionary<string, object>)new ExpandoObject(), (o, f) => { o[f.Key] = f.Value; return o; });
                 posted["DocParameters"] = new List<Unibase.Platform.Forms.Requests.DocParameter> { new Unibase.Platform.Forms.Requests.DocParameter { DocType = form.TableName, Parameters = document, PrimaryKeyColumn = form.PkColumn, Pk_DatatypeUniqueKey = typeof(long).FullName } };
+                // Where the form saved its parent row, the parent's document too: its row as saved, under the document's key.
+                if (parentSaved != null) ((List<Unibase.Platform.Forms.Requests.DocParameter>)posted["DocParameters"]).Add(new Unibase.Platform.Forms.Requests.DocParameter { DocType = form.ParentTableName, PrimaryKeyColumn = form.ParentPkColumn,
+                    Pk_DatatypeUniqueKey = typeof(long).FullName, Parameters = new Dictionary<string, object>(parentSaved.Where(p => p.Key != "_Id"), StringComparer.OrdinalIgnoreCase) { [form.ParentPkColumn] = newId, ["__Id"] = document["__Id"], ["__IsNewEntity"] = isNew } });
                 var providerObject = new Unibase.Platform.Forms.Providers.FormActionProviderObject { IdValue = newId, DefaultPKValue = newId, FormId = formId, RequestObject = (ExpandoObject)posted, DocParametersList = (List<Unibase.Platform.Forms.Requests.DocParameter>)posted["DocParameters"] };
                 var ran = await Unibase.Platform.Forms.Providers.OlderFormActions.ExecuteAsync(provider, request, providerObject);
                 if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
             }
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
 
-            // A value the database takes into no column of another kind (a flag into a number column, 021 Items'
-            // packingtypeid false, or a number into a flag column) written as the column's type.
+            // A posted flag or number written, and given to the actions, as its column's type (an integer column an int, a numeric one
+            // a decimal; a flag into a number column, 021 Items' packingtypeid false, or a number into a flag column).
             static object AsColumn(object value, string type)
             {
                 var clr = Db.ClrType(type);
-                return clr != null && (value is bool) != (clr == typeof(bool)) && (value is bool || value is int || value is long || value is short || value is decimal || value is double || value is float) ? Db.ConvertTo(value, clr) : value;
+                return clr != null && (value is bool || value is int || value is long || value is short || value is decimal || value is double || value is float) ? Db.ConvertTo(value, clr) : value;
             }
 
             // The model's journal by its manager: the posted fields fill what the model leaves unset (the parent's fields named after
