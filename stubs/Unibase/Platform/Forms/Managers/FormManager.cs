@@ -113,6 +113,7 @@ namespace Unibase.Platform.Forms.Managers
                 values["stageid"] = (await new Unibase.Platform.Apps.Managers.StageManager().GetStagesAsync(srequest, form.FormInstalledAppId)).Result?.FirstOrDefault()?.StageId;
             if (isNew && names.ContainsKey("installedappid") && !values.ContainsKey("installedappid")) values["installedappid"] = form.FormInstalledAppId;
             bool identity = true;
+            IDictionary<string, object> parentSaved = null;
             // A document, new or saved, posted with its model (the invoice forms' "invoiceitem", the invoice with its lines) is kept as
             // the manager of the model named after the document (invoiceid: Invoice) keeps it, when it offers Save{model}JournalAsync:
             // it makes the parent journal (number, type, total, entries, allocation), or a saved one's again under its key, and the
@@ -151,6 +152,7 @@ namespace Unibase.Platform.Forms.Managers
                 var parent = await _repository.SaveAsync(request, new EntityOptions { TableName = form.ParentTableName, PkColumn = form.ParentPkColumn, Id = id, IsNewEntity = isNew, IsIdentity = true }, parentValues);
                 if (parent.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(parent.Code, parent.Message);
                 id = parent.PkValue;
+                parentSaved = (IDictionary<string, object>)parent.Result;
                 identity = false;
             }
             var options = new EntityOptions { TableName = form.TableName, PkColumn = form.PkColumn, Id = id, IsNewEntity = isNew, IsIdentity = identity };
@@ -160,7 +162,7 @@ namespace Unibase.Platform.Forms.Managers
             // The model takes the document's key (InvoiceId), as the form's actions read it.
             key?.SetValue(model, newId);
             // The form's other actions (not ActionType 1) run after the save, each given the
-            // posted values and the saved document (its row as saved, with the audit values the save wrote; its key as __Id, 0 when new) as the host's form route gives them.
+            // posted values and the saved document (its values as saved, with its audit values as stored; its key as __Id, 0 when new) as the host's form route gives them.
             foreach (System.Data.DataRow action in actions.Rows)
             {
                 var provider = Provider(action);
@@ -170,20 +172,23 @@ namespace Unibase.Platform.Forms.Managers
                 IDictionary<string, object> posted = new ExpandoObject();
                 posted["RequestObj"] = fields is ExpandoObject e ? e : (ExpandoObject)fields.Aggregate((IDictionary<string, object>)new ExpandoObject(), (o, f) => { o[f.Key] = f.Value; return o; });
                 posted["DocParameters"] = new List<Unibase.Platform.Forms.Requests.DocParameter> { new Unibase.Platform.Forms.Requests.DocParameter { DocType = form.TableName, Parameters = document, PrimaryKeyColumn = form.PkColumn, Pk_DatatypeUniqueKey = typeof(long).FullName } };
+                // Where the form saved its parent row, the parent's document too: its row as saved, under the document's key.
+                if (parentSaved != null) ((List<Unibase.Platform.Forms.Requests.DocParameter>)posted["DocParameters"]).Add(new Unibase.Platform.Forms.Requests.DocParameter { DocType = form.ParentTableName, PrimaryKeyColumn = form.ParentPkColumn,
+                    Pk_DatatypeUniqueKey = typeof(long).FullName, Parameters = new Dictionary<string, object>(parentSaved.Where(p => p.Key != "_Id"), StringComparer.OrdinalIgnoreCase) { [form.ParentPkColumn] = newId, ["__Id"] = document["__Id"], ["__IsNewEntity"] = isNew } });
                 var providerObject = new Unibase.Platform.Forms.Providers.FormActionProviderObject { IdValue = newId, DefaultPKValue = newId, FormId = formId, RequestObject = (ExpandoObject)posted, DocParametersList = (List<Unibase.Platform.Forms.Requests.DocParameter>)posted["DocParameters"] };
                 var ran = await Unibase.Platform.Forms.Providers.OlderFormActions.ExecuteAsync(provider, request, providerObject);
                 if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
             }
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
 
-            // A value the database takes into no column of another kind (a flag into a number column, 021 Items'
-            // packingtypeid false, or a number into a flag column) written as the column's type; a list or object (016 Banner's
-            // VideoUpload, its files) into a column of text as its JSON.
+            // A posted flag or number written, and given to the actions, as its column's type (an integer column an int, a numeric one
+            // a decimal; a flag into a number column, 021 Items' packingtypeid false, or a number into a flag column); a list or object
+            // (016 Banner's VideoUpload, its files) into a column of text as its JSON.
             static object AsColumn(object value, string type)
             {
                 if (value is System.Collections.IEnumerable && !(value is string) && (type == "text" || type.StartsWith("char") || type.StartsWith("json"))) return JsonConvert.SerializeObject(value);
                 var clr = Db.ClrType(type);
-                return clr != null && (value is bool) != (clr == typeof(bool)) && (value is bool || value is int || value is long || value is short || value is decimal || value is double || value is float) ? Db.ConvertTo(value, clr) : value;
+                return clr != null && (value is bool || value is int || value is long || value is short || value is decimal || value is double || value is float) ? Db.ConvertTo(value, clr) : value;
             }
 
             // The model's journal by its manager: the posted fields fill what the model leaves unset (the parent's fields named after
