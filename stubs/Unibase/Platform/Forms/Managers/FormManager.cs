@@ -104,13 +104,14 @@ namespace Unibase.Platform.Forms.Managers
             }
             bool isNew = id == null || Convert.ToInt64(id) == 0;
             // A new document left without number takes its series' next code (the number column is the key's
-            // name with "no" for "id": orderid, orderno), and one left without stage the first stage of the form's app, in which it is saved.
+            // name with "no" for "id": orderid, orderno), and one left without stage the first stage of the form's app, in which it is saved (a posted 0 stands where the app has none).
             var numberColumn = form.PkColumn.ToLowerInvariant().EndsWith("id") ? form.PkColumn.ToLowerInvariant()[..^2] + "no" : null;
             if (isNew && numberColumn != null && names.ContainsKey(numberColumn) && string.IsNullOrEmpty(values.GetValueOrDefault(numberColumn)?.ToString())
                 && values.GetValueOrDefault("seriesid") is object series && Convert.ToInt64(series) > 0)
                 values[numberColumn] = await NextCodeAsync(series);
-            if (isNew && names.ContainsKey("stageid") && Convert.ToInt64(values.GetValueOrDefault("stageid") ?? 0L) == 0)
-                values["stageid"] = (await new Unibase.Platform.Apps.Managers.StageManager().GetStagesAsync(srequest, form.FormInstalledAppId)).Result?.FirstOrDefault()?.StageId;
+            if (isNew && names.ContainsKey("stageid") && Convert.ToInt64(values.GetValueOrDefault("stageid") ?? 0L) == 0
+                && (await new Unibase.Platform.Apps.Managers.StageManager().GetStagesAsync(srequest, form.FormInstalledAppId)).Result?.FirstOrDefault() is { } firstStage)
+                values["stageid"] = firstStage.StageId;
             if (isNew && names.ContainsKey("installedappid") && !values.ContainsKey("installedappid")) values["installedappid"] = form.FormInstalledAppId;
             bool identity = true;
             IDictionary<string, object> parentSaved = null;
