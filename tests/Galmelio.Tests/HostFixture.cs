@@ -95,6 +95,13 @@ namespace Galmelio.Tests
             await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, tenantid) select @u, @t, @p, 1 where not exists (select 1 from unibase_forms where uniquename = @u)", ("u", uniqueName), ("t", table), ("p", pk));
         }
 
+        /// <summary>The form's action, a unibase_formactions row of the provider class, unless the form has an action already.</summary>
+        public static async Task AddFormActionAsync(string form, string name, string controllerClass)
+        {
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select @n, @c, formid from unibase_forms f where uniquename = @f " +
+                "and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("n", name), ("c", controllerClass), ("f", form));
+        }
+
         /// <summary>A new stage of that kind (its stage status carries the refstatusid) and name, of no app.</summary>
         public static async Task<long> StageAsync(int refStatusId, string name = "Stage")
         {

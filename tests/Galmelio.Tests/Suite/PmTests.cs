@@ -291,8 +291,7 @@ namespace Galmelio.Tests.Suite
             var (project, _, a, b) = await NewProjectTeam();
             const string form = "Galmelio_PM_ProjectTeams_Form";
             await AddFormAsync(form, "galmeliopm_projectteams", "projectteamid");
-            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'ProjectTeam', @c, formid from unibase_forms f where uniquename = @f " +
-                "and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("c", "Galmelio.PM.Providers.ActionProviders.ProjectTeamActionProvider"), ("f", form));
+            await AddFormActionAsync(form, "ProjectTeam", "Galmelio.PM.Providers.ActionProviders.ProjectTeamActionProvider");
             var saved = await _host.PostAsync($"/forms/{form}/save", new { projectteamid = 0, projectid = project, teamname = "Kiosk", memberids = $"{a}|{b}" });
             Assert.Equal("Saved", (string)saved["Message"]);
             const string members = "select string_agg(memberid::text, '|' order by memberid) from galmeliopm_teammembers where projectteamid = @t";

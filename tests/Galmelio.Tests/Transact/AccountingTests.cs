@@ -514,8 +514,8 @@ namespace Galmelio.Tests.Transact
             foreach (var (form, table, action) in new[] { ("Galmelio_Transact_Ledgers_Form", "ledgers", "LedgerActionProviders"), ("Galmelio_Transact_LedgerGroups_Form", "ledgergroups", "LedgerGroupPostActionProvider") })
             {
                 await AddFormAsync(form, "galmeliotransact_" + table, table[..^1] + "id");
-                await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select @c, @c, formid from unibase_forms f where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)",
-                    ("c", "Galmelio.Transact.Providers.ActionProviders.Ledgers." + action), ("f", form));
+                var provider = "Galmelio.Transact.Providers.ActionProviders.Ledgers." + action;
+                await AddFormActionAsync(form, provider, provider);
             }
 
             var ledger = await _host.PostAsync("/forms/Galmelio_Transact_Ledgers_Form/save", new { ledgerid = 0, ledgername = "Imprest Cash", ledgergroupid = cash, ledgertypeid = type, obamount = "500", obactionid = 2, obdate = "2024-04-01", contactid = 0, objournalid = 0, isreconciliation = false, portabilityid = 0, portalids = "401" });

@@ -188,8 +188,7 @@ namespace Galmelio.Tests.Transact
             const string form = "Galmelio_Extension_Transact_SalesEstimate_App_SalesEstimate_CreateForm";
             await HostFixture.AddFormAsync(form, "galmeliotransact_estimates", "estimateid");
             await HostFixture.SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @u", ("a", e.App), ("u", form));
-            await HostFixture.SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'EstimateItems', 'Galmelio.Transact.Providers.ActionProviders.Estimates.EstimateItemsActionProvider', formid from unibase_forms f " +
-                "where uniquename = @u and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("u", form));
+            await HostFixture.AddFormActionAsync(form, "EstimateItems", "Galmelio.Transact.Providers.ActionProviders.Estimates.EstimateItemsActionProvider");
 
             var result = await _host.PostAsync("/action/galmelio/transact/estimate/duplicateestimate?estimateid=" + e.Estimate);
             Assert.Equal("Duplicate Estimate Created Successfully", (string)result["Message"]);

@@ -225,8 +225,7 @@ namespace Galmelio.Tests.Transact
             const string form = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder_CreateForm";
             await AddFormAsync(form, "galmeliotransact_orders", "orderid");
             await SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", app), ("f", form));
-            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
-                "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
+            await AddFormActionAsync(form, "OrderItems", "Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider");
             return await IdAsync("select min(formid) from unibase_forms where uniquename = @f", ("f", form));
         }
 
@@ -665,8 +664,7 @@ namespace Galmelio.Tests.Transact
             const string form = "Galmelio_Extension_Transact_PurchaseEstimate_App_PurchaseEstimate_CreatePurchaseEstimate";
             await AddFormAsync(form, "galmeliotransact_estimates", "estimateid");
             await SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", app), ("f", form));
-            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'EstimateItems', 'Galmelio.Transact.Estimates.ActionProviders.EstimateItemsActionProvider', formid from unibase_forms f " +
-                "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
+            await AddFormActionAsync(form, "EstimateItems", "Galmelio.Transact.Estimates.ActionProviders.EstimateItemsActionProvider");
             // The indent: 5 Widgets, whose quotation is asked from the customer (here a supplier).
             long rfqSent = await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'RFQ Sent', 2, @s, 1, 1) returning stageid", ("a", s.App), ("s", await StageStatusAsync(4)));
             await SqlAsync("insert into galmeliocrm_companies (companyid, companyname) values (1, 'Galmelio Co') on conflict (companyid) do nothing");
@@ -846,8 +844,7 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (2, 'Purchase') on conflict (ordertypeid) do update set ordertypename = excluded.ordertypename");
             const string form = "Galmelio_Extension_Transact_PurchaseOrder_App_PurchaseOrder_CreatePurchaseOrder";
             await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, forminstalledappid, tenantid) select @f, 'galmeliotransact_orders', 'orderid', @a, 1 where not exists (select 1 from unibase_forms where uniquename = @f)", ("f", form), ("a", po));
-            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'OrderItems', 'Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider', formid from unibase_forms f " +
-                "where uniquename = @f and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("f", form));
+            await AddFormActionAsync(form, "OrderItems", "Galmelio.Transact.Orders.ActionProviders.OrderItemsActionProvider");
 
             var saved = await _host.PostAsync($"{O}savepurchaseplanorder?estimateid={plan}");
             Assert.Equal("Purchase Plan Order Saved Successfully", (string)saved["Message"]);

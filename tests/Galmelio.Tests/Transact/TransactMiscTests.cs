@@ -61,8 +61,7 @@ namespace Galmelio.Tests.Transact
         {
             const string setting = "Galmelio_Extension_Transact_Coupons_Setting_CouponNoSeries", form = "Galmelio_Extension_Transact_Coupons_App_Coupons_CreateForm";
             await AddFormAsync(form, "galmeliotransact_coupons", "couponid");
-            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'Coupons', @c, formid from unibase_forms f where uniquename = @f " +
-                "and not exists (select 1 from unibase_formactions a where a.formid = f.formid)", ("c", "Galmelio.Transact.Objects.Providers.ActionProviders.CouponActionProvider"), ("f", form));
+            await AddFormActionAsync(form, "Coupons", "Galmelio.Transact.Objects.Providers.ActionProviders.CouponActionProvider");
             var user = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, tenantid) values ('Coupon clerk', 1, 1) returning contactid");
             var app = NewId();
             var path = $"/forms/{form}/save?appid={app}";

@@ -82,14 +82,11 @@ namespace Unibase.Platform.Forms.Managers
             {
                 var provider = Provider(action);
                 if (provider == null || !Before(provider)) continue;
-                IDictionary<string, object> posted = new ExpandoObject();
-                foreach (var f in fields) posted[f.Key] = f.Value;
-                var postedId = fields.FirstOrDefault(f => string.Equals(f.Key, form.PkColumn, StringComparison.OrdinalIgnoreCase)).Value;
-                var providerObject = new Unibase.Platform.Forms.Providers.FormActionProviderObject { IdValue = postedId, DefaultPKValue = Convert.ToInt64(postedId ?? 0L), FormId = formId, RequestObject = (ExpandoObject)posted,
-                    DocParametersList = new List<Unibase.Platform.Forms.Requests.DocParameter> { new Unibase.Platform.Forms.Requests.DocParameter { DocType = form.TableName, Parameters = new Dictionary<string, object>(fields, StringComparer.OrdinalIgnoreCase), PrimaryKeyColumn = form.PkColumn, Pk_DatatypeUniqueKey = typeof(long).FullName } } };
-                var ran = await Unibase.Platform.Forms.Providers.OlderFormActions.ExecuteAsync(provider, request, providerObject);
+                var posted = Expando(fields);
+                var ran = await RunAsync(provider, fields.FirstOrDefault(f => string.Equals(f.Key, form.PkColumn, StringComparison.OrdinalIgnoreCase)).Value, posted,
+                    new List<Unibase.Platform.Forms.Requests.DocParameter> { Document(form.TableName, form.PkColumn, new Dictionary<string, object>(fields, StringComparer.OrdinalIgnoreCase)) });
                 if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
-                fields = new Dictionary<string, object>(ran?.Result?.Obj ?? providerObject.RequestObject, StringComparer.OrdinalIgnoreCase);
+                fields = new Dictionary<string, object>(ran?.Result?.Obj ?? posted, StringComparer.OrdinalIgnoreCase);
             }
             var names = await ColumnsAsync(form.TableName);
             var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -170,14 +167,14 @@ namespace Unibase.Platform.Forms.Managers
                 if (provider == null || Before(provider)) continue;
                 var document = new Dictionary<string, object>(saved.Result as IDictionary<string, object> ?? values, StringComparer.OrdinalIgnoreCase) { [form.PkColumn] = newId, ["__Id"] = isNew ? 0L : newId, ["__IsNewEntity"] = isNew };
                 document.Remove("_Id");
-                IDictionary<string, object> posted = new ExpandoObject();
-                posted["RequestObj"] = fields is ExpandoObject e ? e : (ExpandoObject)fields.Aggregate((IDictionary<string, object>)new ExpandoObject(), (o, f) => { o[f.Key] = f.Value; return o; });
-                posted["DocParameters"] = new List<Unibase.Platform.Forms.Requests.DocParameter> { new Unibase.Platform.Forms.Requests.DocParameter { DocType = form.TableName, Parameters = document, PrimaryKeyColumn = form.PkColumn, Pk_DatatypeUniqueKey = typeof(long).FullName } };
+                var documents = new List<Unibase.Platform.Forms.Requests.DocParameter> { Document(form.TableName, form.PkColumn, document) };
                 // Where the form saved its parent row, the parent's document too: its row as saved, under the document's key.
-                if (parentSaved != null) ((List<Unibase.Platform.Forms.Requests.DocParameter>)posted["DocParameters"]).Add(new Unibase.Platform.Forms.Requests.DocParameter { DocType = form.ParentTableName, PrimaryKeyColumn = form.ParentPkColumn,
-                    Pk_DatatypeUniqueKey = typeof(long).FullName, Parameters = new Dictionary<string, object>(parentSaved.Where(p => p.Key != "_Id"), StringComparer.OrdinalIgnoreCase) { [form.ParentPkColumn] = newId, ["__Id"] = document["__Id"], ["__IsNewEntity"] = isNew } });
-                var providerObject = new Unibase.Platform.Forms.Providers.FormActionProviderObject { IdValue = newId, DefaultPKValue = newId, FormId = formId, RequestObject = (ExpandoObject)posted, DocParametersList = (List<Unibase.Platform.Forms.Requests.DocParameter>)posted["DocParameters"] };
-                var ran = await Unibase.Platform.Forms.Providers.OlderFormActions.ExecuteAsync(provider, request, providerObject);
+                if (parentSaved != null) documents.Add(Document(form.ParentTableName, form.ParentPkColumn,
+                    new Dictionary<string, object>(parentSaved.Where(p => p.Key != "_Id"), StringComparer.OrdinalIgnoreCase) { [form.ParentPkColumn] = newId, ["__Id"] = document["__Id"], ["__IsNewEntity"] = isNew }));
+                IDictionary<string, object> posted = new ExpandoObject();
+                posted["RequestObj"] = Expando(fields);
+                posted["DocParameters"] = documents;
+                var ran = await RunAsync(provider, newId, (ExpandoObject)posted, documents);
                 if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
             }
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
@@ -236,6 +233,15 @@ namespace Unibase.Platform.Forms.Managers
             Unibase.Platform.Forms.Providers.IFormActionProvider Provider(System.Data.DataRow action) =>
                 (providers ??= GetActionProvidersAsync()).FirstOrDefault(p => string.Equals(p.ControllerClass, (string)action[0], StringComparison.OrdinalIgnoreCase) || string.Equals(p.GetType().FullName, (string)action[0], StringComparison.OrdinalIgnoreCase));
             static bool Before(object provider) => Equals(provider.GetType().GetProperty("ActionType")?.GetValue(provider), 1);
+
+            // An action run as the host's form route runs it, given the key, its request object and its documents (each a table's row
+            // under its key column); the posted values as the Expando object the actions read.
+            Task<ActionResponse<Unibase.Platform.Forms.Providers.FormActionResponse>> RunAsync(Unibase.Platform.Forms.Providers.IFormActionProvider provider, object idValue, ExpandoObject requestObject, List<Unibase.Platform.Forms.Requests.DocParameter> documents) =>
+                Unibase.Platform.Forms.Providers.OlderFormActions.ExecuteAsync(provider, request, new Unibase.Platform.Forms.Providers.FormActionProviderObject { IdValue = idValue, DefaultPKValue = Convert.ToInt64(idValue ?? 0L), FormId = formId, RequestObject = requestObject, DocParametersList = documents });
+            static Unibase.Platform.Forms.Requests.DocParameter Document(string table, string pkColumn, IDictionary<string, object> parameters) =>
+                new Unibase.Platform.Forms.Requests.DocParameter { DocType = table, Parameters = parameters, PrimaryKeyColumn = pkColumn, Pk_DatatypeUniqueKey = typeof(long).FullName };
+            static ExpandoObject Expando(IDictionary<string, object> values) =>
+                values as ExpandoObject ?? (ExpandoObject)values.Aggregate((IDictionary<string, object>)new ExpandoObject(), (o, f) => { o[f.Key] = f.Value; return o; });
 
             // The columns of a table with their types (the document's and its parent's), as the database's catalogue gives them.
             async Task<Dictionary<string, string>> ColumnsAsync(string table) =>
