@@ -130,6 +130,29 @@ namespace Galmelio.Tests.CRM
         }
 
         [Fact]
+        public async Task ACustomersFormActionsReadThePostedValuesAtTheTopAndUnderRequestObjWithTheSavedKey()
+        {
+            var place = await NewPlaceAsync();
+            const string customers = "Galmelio_Platform_Customers_Create_Customer", calbetra = "Galmelio_CRM_Customer_Calbetra_Form";
+            await AddFormAsync(customers, "galmeliocrm_organizations", "organizationid");
+            await SqlAsync("update unibase_forms set parenttablename = 'galmeliocrm_contacts', parentpkcolumn = 'contactid' where uniquename = @f", ("f", customers));
+            await AddFormActionAsync(customers, "OrganizationAddress", "Galmelio.CRM.Contacts.ActionProviders.OrganizationAddressActionProvider");
+            await AddFormAsync("Galmelio_Platform_Customers_Create_CreateAddress", "galmeliocrm_contactaddress", "contactaddressid");
+            await SqlAsync("insert into unibasecmn_taggroups (groupname, statusid, tenantid) select 'North', 1, 1 where not exists (select 1 from unibasecmn_taggroups where tenantid = 1 and statusid = 1)");
+            await AddFormAsync(calbetra, "galmeliocrm_contacts", "contactid");
+            await AddFormActionAsync(calbetra, "UpdateCalbetra", "Galmelio.CALBETRA.Providers.ActionProviders.CALBETRAActionProvider");
+
+            // A new customer: the after-save action reads the saved key from RequestObj; its address and tag go under it.
+            var org = (long)(await _host.PostAsync($"/forms/{customers}/save", new { organizationid = 0, contactname = "Kiran Traders", organizationtypeid = 2, supcityid = place.City }))["Result"];
+            Assert.Equal(place.CityName, (string)await SqlAsync("select addressname from galmeliocrm_contactaddress where contactid = @o", ("o", org)));
+            Assert.Equal(1L, await IdAsync("select count(*) from unibasecmn_groupwisetags where refid = @o", ("o", org)));
+
+            // Saved again through 005's form: its after-save action reads orgname and organizationid at the top of its request object.
+            await _host.PostAsync($"/forms/{calbetra}/save", new { contactid = org, contactname = "Kiran Traders", orgname = "Kiran Traders Pvt Ltd", organizationid = org.ToString() });
+            Assert.Equal("Kiran Traders Pvt Ltd|Kiran Traders Pvt Ltd", (string)await SqlAsync("select contactname || '|' || legalname from galmeliocrm_contacts where contactid = @o", ("o", org)));
+        }
+
+        [Fact]
         public async Task CityPortabilityMakesACityTheIntegratorKnows()
         {
             foreach (var form in new[] { ("Countries", "countries", "countryid"), ("States", "states", "stateid"), ("Districts", "districts", "districtid"), ("Cities", "cities", "cityid") })

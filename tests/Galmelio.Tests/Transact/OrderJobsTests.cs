@@ -974,15 +974,18 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(77m, Convert.ToDecimal(await SqlAsync("select suggestedpacks from galmeliotransact_purchaseplanitems where estimateid = @p and itemid = @i", ("p", plan), ("i", s.Widget))));
         }
 
+        /// <summary>The sales order app's active series, which numbers an integration order.</summary>
+        private static Task SalesOrderSeriesAsync() =>
+            SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) " +
+                "select 'SO Series', 'SO-', 1, 4, min(installedappid), 1, 1, 1, 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
+
         [Fact]
         public async Task OrderPre_fills_an_integration_order_from_the_customer_and_the_items_by_code()
         {
             var s = await NewSaleAsync();
             await CustomerAsync(s);
             await CompanyOfBranchAsync(s);
-            // The sales order app's active series numbers the order.
-            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) " +
-                "select 'SO Series', 'SO-', 1, 4, min(installedappid), 1, 1, 1, 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_SalesOrder_App_SalesOrder'");
+            await SalesOrderSeriesAsync();
             var items = JsonConvert.SerializeObject(new[] { new { sku = "W-" + s.No, quantity = 2 }, new { sku = "G-" + s.No, quantity = 1 } });
 
             var filled = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderPreActionProvider", new
@@ -1001,6 +1004,31 @@ namespace Galmelio.Tests.Transact
                 requestObject = new { isintegration = true, branchid = s.Branch }
             }, ok: false);
             Assert.Equal("OrganizationId is Mandatory", (string)refused["Message"]);
+        }
+
+        [Fact]
+        public async Task A_pre_actions_answer_is_laid_over_the_posted_values_through_the_form_save()
+        {
+            const string forecast = "Galmelio_Transact_ForeCast_Form", orders = "Galmelio_Transact_IntegrationOrder_Form";
+            await AddFormAsync(forecast, "galmeliotransact_itemgroups", "itemgroupid");
+            await AddFormActionAsync(forecast, "ForeCast", "Galmelio.Transact.Inventory.ActionProviders.ForeCastPreActionProvider");
+            await AddFormAsync(orders, "galmeliotransact_orders", "orderid");
+            await AddFormActionAsync(orders, "OrderPre", "Galmelio.Transact.Orders.ActionProviders.OrderPreActionProvider");
+
+            // 021's forecast action answers no values: the posted ones are saved, new and again onto its own row.
+            var group = (long)(await _host.PostAsync($"/forms/{forecast}/save", new { itemgroupid = 0, itemgroupname = "Forecast group" }))["Result"];
+            var again = await _host.PostAsync($"/forms/{forecast}/save", new { itemgroupid = group, itemgroupname = "Forecast group 2" });
+            Assert.Equal(group, (long)again["Result"]);
+            Assert.Equal("Forecast group 2", (string)await SqlAsync("select itemgroupname from galmeliotransact_itemgroups where itemgroupid = @g", ("g", group)));
+
+            // The integration order's action answers orderitems and OrderItems, and the post names the organization in two cases (the later stands).
+            var s = await NewSaleAsync();
+            await CustomerAsync(s);
+            var company = await CompanyOfBranchAsync(s);
+            await SalesOrderSeriesAsync();
+            var items = JsonConvert.SerializeObject(new[] { new { sku = "W-" + s.No, quantity = 2 } });
+            var order = (long)(await _host.PostAsync($"/forms/{orders}/save", new { orderid = 0, isintegration = true, OrganizationId = 0, organizationid = s.Org, branchid = s.Branch, lobid = s.Lob, ordertypeid = 1, orderitems = items }))["Result"];
+            Assert.Equal($"{s.Org}|{s.OrgContact}|{company}|SO-", (string)await SqlAsync("select organizationid || '|' || orgcontactid || '|' || companyid || '|' || left(orderno, 3) from galmeliotransact_orders where orderid = @o", ("o", order)));
         }
     }
 }

@@ -70,11 +70,11 @@ namespace Unibase.Platform.Forms.Managers
             srequest.Filter(Exp.Eq("formid", formId));
             var form = (await GetSingleAsync<Form>(srequest)).Result;
             if (form == null) return ActionResponse<long>.CreateErrorResponse("404", "Form not found");
-            var fields = data as IDictionary<string, object>
-                ?? data.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(data));
+            var fields = Over(new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), data as IDictionary<string, object>
+                ?? data.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(data)));
             // The form's actions (unibase_formactions of the form, by provider class) that run before the save (ActionType 1) run first, each given the
             // posted values as its request object and as its document, as the host's form route gives them: a refusal ends the save with nothing
-            // written, and the values they leave (the object they answer, else the one they were given) are the ones saved.
+            // written, and the values they leave (the object they answer, else the one they were given) are laid over the posted ones and saved.
             var actions = await Db.TableAsync(request.Connection, "SELECT controllerclass FROM unibase_formactions WHERE formid = @f ORDER BY formactionid",
                 new List<Parameter> { new Parameter("@f", formId) });
             List<Unibase.Platform.Forms.Providers.IFormActionProvider> providers = null;
@@ -82,11 +82,11 @@ namespace Unibase.Platform.Forms.Managers
             {
                 var provider = Provider(action);
                 if (provider == null || !Before(provider)) continue;
-                var posted = Expando(fields);
-                var ran = await RunAsync(provider, fields.FirstOrDefault(f => string.Equals(f.Key, form.PkColumn, StringComparison.OrdinalIgnoreCase)).Value, posted,
-                    new List<Unibase.Platform.Forms.Requests.DocParameter> { Document(form.TableName, form.PkColumn, new Dictionary<string, object>(fields, StringComparer.OrdinalIgnoreCase)) });
+                var documents = new List<Unibase.Platform.Forms.Requests.DocParameter> { Document(form.TableName, form.PkColumn, new Dictionary<string, object>(fields, StringComparer.OrdinalIgnoreCase)) };
+                var posted = Posted(fields, documents);
+                var ran = await RunAsync(provider, fields.GetValueOrDefault(form.PkColumn), posted, documents);
                 if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
-                fields = new Dictionary<string, object>(ran?.Result?.Obj ?? posted, StringComparer.OrdinalIgnoreCase);
+                fields = Over(fields, (ran?.Result?.Obj ?? posted).Where(f => !f.Key.Equals("RequestObj", StringComparison.OrdinalIgnoreCase) && !f.Key.Equals("DocParameters", StringComparison.OrdinalIgnoreCase)));
             }
             var names = await ColumnsAsync(form.TableName);
             var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -159,8 +159,9 @@ namespace Unibase.Platform.Forms.Managers
             var newId = Convert.ToInt64(saved.PkValue);
             // The model takes the document's key (InvoiceId), as the form's actions read it.
             key?.SetValue(model, newId);
-            // The form's other actions (not ActionType 1) run after the save, each given the
-            // posted values and the saved document (its values as saved, with its audit values as stored; its key as __Id, 0 when new) as the host's form route gives them.
+            // The form's other actions (not ActionType 1) run after the save, each given the posted values, now with the
+            // saved row's key, and the saved document (its values as saved, with its audit values as stored; its key as __Id, 0 when new) as the host's form route gives them.
+            fields[form.PkColumn] = newId;
             foreach (System.Data.DataRow action in actions.Rows)
             {
                 var provider = Provider(action);
@@ -171,20 +172,18 @@ namespace Unibase.Platform.Forms.Managers
                 // Where the form saved its parent row, the parent's document too: its row as saved, under the document's key.
                 if (parentSaved != null) documents.Add(Document(form.ParentTableName, form.ParentPkColumn,
                     new Dictionary<string, object>(parentSaved.Where(p => p.Key != "_Id"), StringComparer.OrdinalIgnoreCase) { [form.ParentPkColumn] = newId, ["__Id"] = document["__Id"], ["__IsNewEntity"] = isNew }));
-                IDictionary<string, object> posted = new ExpandoObject();
-                posted["RequestObj"] = Expando(fields);
-                posted["DocParameters"] = documents;
-                var ran = await RunAsync(provider, newId, (ExpandoObject)posted, documents);
+                var ran = await RunAsync(provider, newId, Posted(fields, documents), documents);
                 if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
             }
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
 
             // A posted flag or number written, and given to the actions, as its column's type (an integer column an int, a numeric one
             // a decimal; a flag into a number column, 021 Items' packingtypeid false, or a number into a flag column); a list or object
-            // (016 Banner's VideoUpload, its files) into a column of text as its JSON.
+            // (016 Banner's VideoUpload, its files) into a column of text as its JSON; a "0" into a date column no date (024 PaymentPortability's bankrefdate).
             static object AsColumn(object value, string type)
             {
                 if (value is System.Collections.IEnumerable && !(value is string) && (type == "text" || type.StartsWith("char") || type.StartsWith("json"))) return JsonConvert.SerializeObject(value);
+                if (value is "0" && (type == "date" || type.StartsWith("timestamp"))) return null;
                 var clr = Db.ClrType(type);
                 return clr != null && (value is bool || value is int || value is long || value is short || value is decimal || value is double || value is float) ? Db.ConvertTo(value, clr) : value;
             }
@@ -242,6 +241,14 @@ namespace Unibase.Platform.Forms.Managers
                 new Unibase.Platform.Forms.Requests.DocParameter { DocType = table, Parameters = parameters, PrimaryKeyColumn = pkColumn, Pk_DatatypeUniqueKey = typeof(long).FullName };
             static ExpandoObject Expando(IDictionary<string, object> values) =>
                 values as ExpandoObject ?? (ExpandoObject)values.Aggregate((IDictionary<string, object>)new ExpandoObject(), (o, f) => { o[f.Key] = f.Value; return o; });
+            // An action's request object, before the save and after it: the posted values at its top, and again as RequestObj with its documents as DocParameters.
+            static ExpandoObject Posted(IDictionary<string, object> values, List<Unibase.Platform.Forms.Requests.DocParameter> documents)
+            {
+                IDictionary<string, object> posted = Expando(values);
+                posted["RequestObj"] = Expando(values);
+                posted["DocParameters"] = documents;
+                return (ExpandoObject)posted;
+            }
 
             // The columns of a table with their types (the document's and its parent's), as the database's catalogue gives them.
             async Task<Dictionary<string, string>> ColumnsAsync(string table) =>
@@ -257,11 +264,18 @@ namespace Unibase.Platform.Forms.Managers
 
     
 
+        /// <summary>Values laid over others by name, whatever their case: where two names differ only in case, the later stands, under its own name.</summary>
+        private static Dictionary<string, object> Over(Dictionary<string, object> under, IEnumerable<KeyValuePair<string, object>> values)
+        {
+            foreach (var v in values) { under.Remove(v.Key); under[v.Key] = v.Value; }
+            return under;
+        }
+
         /// <summary>The posted form saved as a row of the form's table (a new row when recordId is
         /// 0); the result is the row's key.</summary>
         public async Task<ActionResponse> SaveDynamicFormAsync(ActionRequest request, long formId, System.Dynamic.ExpandoObject obj, object parentObject, long recordId, bool skipPermissionCheck)
         {
-            var data = new Dictionary<string, object>(obj, StringComparer.OrdinalIgnoreCase);
+            var data = Over(new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), obj);
             if (recordId > 0)
             {
                 var srequest = SelectRequest.FromRequest(request);
