@@ -26,7 +26,7 @@ CREATE TABLE IF NOT EXISTS unibase_templates (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- A form whose document is kept in two tables sharing its key (an invoice is a journal) names the parent table the form save writes first.
 CREATE TABLE IF NOT EXISTS unibase_forms (
-    formid bigserial PRIMARY KEY, uniquename varchar(200), tablename varchar(200), pkcolumn varchar(100), forminstalledappid bigint,
+    formid bigserial PRIMARY KEY, uniquename varchar(200), tablename varchar(200), pkcolumn varchar(100), forminstalledappid bigint, industry varchar(200),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1, parenttablename varchar(200), parentpkcolumn varchar(100));
 CREATE TABLE IF NOT EXISTS unibase_connectedtenants (
     connectedtenantid bigserial PRIMARY KEY, parenttenantid bigint,

@@ -257,6 +257,55 @@ namespace Galmelio.Tests.Suite
         }
     
         [Fact]
+        public async Task AFormsActionsAreHandedItsDatesAsDatesItsFilesIdItsIndustryTheClassNamedAndTheParentsApp()
+        {
+            foreach (var (form, table, pk, action) in new[] { ("I67_Journal", "galmeliotransact_journals", "journalid", "Galmelio.Transact.Providers.ActionProviders.Vouchers.JournalEntriesActionProvider"),
+                ("I67_BankRec", "galmeliotransact_reconciliation", "bankreconcileid", "Galmelio.Transact.Providers.ActionProviders.Ledgers.BankReconciliationPreActionProviders"),
+                ("I67_Visitor", "galmeliocrm_visitors", "visitorid", "Galmelio.CRM.Visitors.ActionProviders.UpdateVisitorBeenHerePreAction"),
+                ("I67_Epf", "galmeliohrms_statutorycomponents", "statutorycomponentid", "Galmelio.HRMS.Providers.ActionProviders.StatutoryComponentEPFActionProvider"),
+                ("I67_Event", "galmeliocommunications_events", "eventid", "Galmelio.Communication.Objects.Providers.ActionProviders.EventGuestsPostActionProvider") })
+            {
+                await AddFormAsync(form, table, pk);
+                await AddFormActionAsync(form, action, action);
+            }
+            // 010 JournalEntries takes the journal's date posted as "2024-06-05" as the DateTime it is.
+            var (cash, sales) = (await Transact.AccountingTests.NewLedgerAsync("Cash 67"), await Transact.AccountingTests.NewLedgerAsync("Sales 67"));
+            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Journals', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+                ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
+            var journal = await _host.PostAsync("/forms/I67_Journal/save", new { journalid = 0, journalno = "JV-67", journaldate = "2024-06-05", notes = "cash sale", installedappid = 0, journaltypeid = type, journalstatusid = 2, totalamount = 40, isNew = true,
+                VoucherEntries = Newtonsoft.Json.JsonConvert.SerializeObject(new object[] { new { LedgerId = cash, Debit = 40m }, new { LedgerId = sales, Credit = 40m } }) });
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliotransact_journalentries where journalid = @j", ("j", (long)journal["Result"])));
+            // 010 bank reconciliation's statement, posted as the file list: the row holds its file's id.
+            await AppAsync("Galmelio_Extension_Transact_BankReconcile_App_BankReconcile");
+            var portability = NewId();
+            await SqlAsync("insert into unibase_importcolumns (portabilityid, columnname, docpropertyname, tenantid) values (@p, 'Date', 'transactiondate', 1), (@p, 'Narration', 'narration', 1), (@p, 'RefNo', 'refno', 1), (@p, 'Debit', 'debit', 1), (@p, 'Credit', 'credit', 1)", ("p", portability));
+            var file = "statements/" + portability + ".csv";
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "statements"));
+            await System.IO.File.WriteAllTextAsync(System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, file), "Date,Narration,RefNo,Debit,Credit\n02/08/2024,NEFT,UTR" + portability + ",,1500\n05/08/2024,Charges,CHG" + portability + ",25,\n");
+            var statement = await _host.PostAsync("/forms/I67_BankRec/save", new { bankreconcileid = 0, ledgerid = cash, fromdate = "2024-08-01", todate = "2024-08-31", ref1 = "dd@MM@yyyy", portabilityid = portability,
+                filepathid = "[{\"FileId\":0},{\"FileId\":0,\"FilePath\":\"~/" + file + "\"}]" });
+            Assert.Equal("~/" + file, await SqlAsync("select f.documentfilepath from galmeliotransact_reconciliation r join unibase_documentfiles f on f.documentfileid = r.filepathid where r.bankreconcileid = @r", ("r", (long)statement["Result"])));
+            // 019 UpdateVisitorBeenHere reads the form's industry: a return visit in another stage is stopped, nothing checked in.
+            await SqlAsync("update unibase_forms set industry = 'Visitors' where uniquename = 'I67_Visitor'");
+            var visitor = await IdAsync("insert into galmeliocrm_visitors (fullname, visittype, stageid, createddate, statusid, tenantid) values ('Guest', 1, 5, now(), 1, 1) returning visitorid");
+            await _host.PostAsync("/forms/I67_Visitor/save", new { VisitorId = visitor, Hostedby = 7, VisitTemplateId = 1 });
+            Assert.Null(await SqlAsync("select checkindate from galmeliocrm_visitors where visitorid = @v", ("v", visitor)) as DateTime?);
+            // 023's EPF form runs the class it names (not its lower-case copy): a PF number held by another employee is refused.
+            var number = "TN/MAS/" + Random.Shared.Next(1_000_000, 9_999_999) + "/000/" + Random.Shared.Next(10_000_000, 99_999_999);
+            await SqlAsync("insert into galmeliohrms_statutorycomponents (employeeid, pfaccountnumber, uannumber, pfenabled, tenantid) values (@e, @n, 1002003001, true, 1)", ("e", NewId()), ("n", number));
+            var epf = await _host.PostAsync("/forms/I67_Epf/save", new { statutorycomponentid = 0, employeeid = NewId(), pfaccountnumber = number, uannumber = 1002003010, pfenabled = true }, ok: false);
+            Assert.Equal("PFAccountNumber Already Exists", (string)epf["Message"]);
+            // 016 EventGuestsPost reads the event's meeting's app: a new event posted without it gets the form's on both rows.
+            var app = await AppAsync("Galmelio_Platform_Communication_Events_App_Events", "galmeliocommunications_meetings");
+            var created = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Created', @s, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(1)));
+            await SqlAsync("update unibase_forms set forminstalledappid = @a, parenttablename = 'galmeliocommunications_meetings', parentpkcolumn = 'meetingid' where uniquename = 'I67_Event'", ("a", app));
+            var guest = await IdAsync("insert into galmeliocommunications_guests (guestname, tenantid) values ('A', 1) returning guestid");
+            var evt = await _host.PostAsync("/forms/I67_Event/save", new { eventid = 0, eventname = "Launch", eventdescription = "Spring launch", meetingsubject = "Launch", startdate = "2099-01-01T10:00:00", enddate = "2099-01-01T12:00:00", scansetting = 2, guests = guest.ToString(), stageid = created, TagControl = "[]" });
+            Assert.Equal(app, await IdAsync("select installedappid from galmeliocommunications_eventguests where eventid = @e", ("e", (long)evt["Result"])));
+        }
+    
+        [Fact]
         public async Task AStagesKindIsTheOneItsQueryReads()
         {
             // 024 getadvancepaymentsbyorgid leaves out cancelled payments by the refstatusid it selects (its stage status's).

@@ -13,6 +13,8 @@ namespace Unibase.Platform.Forms.Infos
         public string UniqueId { get => UniqueName; set => UniqueName = value; }
         public string PkColumnName { get => PkColumn; set => PkColumn = value; }
         public long FormInstalledAppId { get; set; }
+        /// <summary>The industry (the entity) the form's records are kept under, as its actions read it.</summary>
+        public string Industry { get; set; }
         /// <summary>A document kept in two tables that share its key (an invoice is a journal: the Invoice Info joins
         /// galmeliotransact_invoices.invoiceid to galmeliotransact_journals.journalid): the parent table, saved first.</summary>
         public string ParentTableName { get; set; }

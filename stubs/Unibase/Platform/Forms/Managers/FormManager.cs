@@ -97,7 +97,9 @@ namespace Unibase.Platform.Forms.Managers
                 // A field left empty ("") is no value for a column that holds no text (a number, a date), nor a 0 for a date.
                 if (names.TryGetValue(f.Key, out var type))
                     values[f.Key.ToLowerInvariant()] = (f.Value is string text && text.Length == 0 && type != "text" && !type.StartsWith("char"))
-                        || ((type == "date" || type.StartsWith("timestamp")) && (f.Value is int || f.Value is long) && Convert.ToInt64(f.Value) == 0) ? null : AsColumn(f.Value, type);
+                        || ((type == "date" || type.StartsWith("timestamp")) && (f.Value is int || f.Value is long) && Convert.ToInt64(f.Value) == 0) ? null
+                        // A file list in a key column (010 bank reconciliation's filepathid) is kept as the platform keeps an uploaded file: the column holds its file's id.
+                        : f.Value is string files && files.StartsWith("[") && type == "bigint" ? await FileIdAsync(files) : AsColumn(f.Value, type);
             }
             bool isNew = id == null || Convert.ToInt64(id) == 0;
             // A new document left without number takes its series' next code (the number column is the key's
@@ -142,6 +144,7 @@ namespace Unibase.Platform.Forms.Managers
                 var parentColumns = await ColumnsAsync(form.ParentTableName);
                 var parentValues = fields.Where(f => parentColumns.ContainsKey(f.Key) && !string.Equals(f.Key, form.ParentPkColumn, StringComparison.OrdinalIgnoreCase))
                     .ToDictionary(f => f.Key.ToLowerInvariant(), f => values.TryGetValue(f.Key, out var v) ? v : f.Value is string text && text.Length == 0 ? null : AsColumn(f.Value, parentColumns[f.Key]));
+                if (isNew && parentColumns.ContainsKey("installedappid") && !parentValues.ContainsKey("installedappid")) parentValues["installedappid"] = form.FormInstalledAppId;
                 var parentNumber = form.ParentPkColumn.ToLowerInvariant()[..^2] + "no";
                 // A number posted as 0 is one left for the save to give (the invoice raised from an order posts journalno 0).
                 if (isNew && parentColumns.ContainsKey(parentNumber) && (parentValues.GetValueOrDefault(parentNumber)?.ToString() ?? "0") is "" or "0"
@@ -180,13 +183,24 @@ namespace Unibase.Platform.Forms.Managers
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
 
             // A posted flag or number written, and given to the actions, as its column's type (an integer column an int, a numeric one
-            // a decimal; a flag into a number column, 021 Items' packingtypeid false, or a number into a flag column); a list or object
-            // (016 Banner's VideoUpload, its files) into a column of text as its JSON.
+            // a decimal; a flag into a number column, 021 Items' packingtypeid false, or a number into a flag column; a date posted as text,
+            // "2024-06-05", into a date column a DateTime); a list or object (016 Banner's VideoUpload, its files) into a column of text as its JSON.
             static object AsColumn(object value, string type)
             {
+                if (value is string text && (type == "date" || type.StartsWith("timestamp")) && DateTime.TryParse(text, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var date)) return date;
                 if (value is System.Collections.IEnumerable && !(value is string) && (type == "text" || type.StartsWith("char") || type.StartsWith("json"))) return JsonConvert.SerializeObject(value);
                 var clr = Db.ClrType(type);
                 return clr != null && (value is bool || value is int || value is long || value is short || value is decimal || value is double || value is float) ? Db.ConvertTo(value, clr) : value;
+            }
+
+            // The id of the posted file list's file: one kept already (its FileId), else a unibase_documentfiles row of the uploaded one's path.
+            async Task<object> FileIdAsync(string list)
+            {
+                var file = JsonConvert.DeserializeObject<List<Unibase.Platform.Files.Requests.File>>(list).LastOrDefault(f => f.FileId > 0 || !string.IsNullOrEmpty(f.FilePath));
+                if (file == null || file.FileId > 0) return file?.FileId;
+                var kept = await _repository.SaveAsync(request, new EntityOptions { TableName = "unibase_documentfiles", PkColumn = "documentfileid", IsNewEntity = true, IsIdentity = true },
+                    new Dictionary<string, object> { ["documentfilename"] = System.IO.Path.GetFileName(file.FilePath), ["documentfilepath"] = file.FilePath, ["filetype"] = file.FileType });
+                return kept.PkValue;
             }
 
             // The model's journal by its manager: the posted fields fill what the model leaves unset (the parent's fields named after
@@ -229,15 +243,16 @@ namespace Unibase.Platform.Forms.Managers
                     : new ActionResponse { PkValue = (long)made.Result.JournalId };
             }
 
-            // The provider of a form action row (by its ControllerClass or class name), and whether it runs before the save (its ActionType 1).
+            // The provider of a form action row (by its ControllerClass or class name; one named in the row's own case first), and whether it runs before the save (its ActionType 1).
             Unibase.Platform.Forms.Providers.IFormActionProvider Provider(System.Data.DataRow action) =>
-                (providers ??= GetActionProvidersAsync()).FirstOrDefault(p => string.Equals(p.ControllerClass, (string)action[0], StringComparison.OrdinalIgnoreCase) || string.Equals(p.GetType().FullName, (string)action[0], StringComparison.OrdinalIgnoreCase));
+                (providers ??= GetActionProvidersAsync()).OrderBy(p => p.ControllerClass != (string)action[0] && p.GetType().FullName != (string)action[0]).FirstOrDefault(p => string.Equals(p.ControllerClass, (string)action[0], StringComparison.OrdinalIgnoreCase) || string.Equals(p.GetType().FullName, (string)action[0], StringComparison.OrdinalIgnoreCase));
             static bool Before(object provider) => Equals(provider.GetType().GetProperty("ActionType")?.GetValue(provider), 1);
 
-            // An action run as the host's form route runs it, given the key, its request object and its documents (each a table's row
-            // under its key column); the posted values as the Expando object the actions read.
+            // An action run as the host's form route runs it, given the key, its request object, its documents (each a table's row
+            // under its key column) and the form with its industry; the posted values as the Expando object the actions read.
             Task<ActionResponse<Unibase.Platform.Forms.Providers.FormActionResponse>> RunAsync(Unibase.Platform.Forms.Providers.IFormActionProvider provider, object idValue, ExpandoObject requestObject, List<Unibase.Platform.Forms.Requests.DocParameter> documents) =>
-                Unibase.Platform.Forms.Providers.OlderFormActions.ExecuteAsync(provider, request, new Unibase.Platform.Forms.Providers.FormActionProviderObject { IdValue = idValue, DefaultPKValue = Convert.ToInt64(idValue ?? 0L), FormId = formId, RequestObject = requestObject, DocParametersList = documents });
+                Unibase.Platform.Forms.Providers.OlderFormActions.ExecuteAsync(provider, request, new Unibase.Platform.Forms.Providers.FormActionProviderObject { IdValue = idValue, DefaultPKValue = Convert.ToInt64(idValue ?? 0L), FormId = formId, RequestObject = requestObject, DocParametersList = documents,
+                    Form = new Unibase.Platform.Forms.Providers.FormActionForm { Industry = form.Industry, FormKey = formId } });
             static Unibase.Platform.Forms.Requests.DocParameter Document(string table, string pkColumn, IDictionary<string, object> parameters) =>
                 new Unibase.Platform.Forms.Requests.DocParameter { DocType = table, Parameters = parameters, PrimaryKeyColumn = pkColumn, Pk_DatatypeUniqueKey = typeof(long).FullName };
             static ExpandoObject Expando(IDictionary<string, object> values) =>
