@@ -19,6 +19,7 @@ using Unibase.Platform.Helpers;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Series.Managers;
 using Series = Unibase.Platform.Series.Infos.Series;
+using Unibase.Platform.Keys;
 
 #endregion Using Directives
 
@@ -26,6 +27,15 @@ namespace Galmelio.Transact.Orders.ActionProviders
 {
     public partial class OrderItemsPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
+        // The provider's name, key and action type, as OrderItemsPreActionProvider.cs gives them (that file stays out:
+        // it is written against another platform form).
+        public string ControllerClass => "Galmelio.Transact.Providers.ActionProviders.Orders.OrderItemsPreActionProvider";
+        public string FormActionName => "OrderItemsPreAction";
+        public string Description => "OrderItemsPreActionProvider";
+        public UniqueKey UniqueId => Actions.OrderItemsPre;
+        public int ActionType => 1;
+        public List<UniqueKey> AppliedApps => new List<UniqueKey>();
+
         public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, dynamic providerObject)
         {
             #region Initialization

@@ -9,6 +9,7 @@ using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Security;
+using Unibase.Platform.Keys;
 
 namespace Galmelio.Transact.Orders.ActionProviders
 {
@@ -18,6 +19,15 @@ namespace Galmelio.Transact.Orders.ActionProviders
     /// </summary>
     public partial class OrderSettingsPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
+        // The provider's name, key and action type, as OrderSettingsPreActionProvider.cs gives them (that file stays out:
+        // it is written against another platform's query objects).
+        public string ControllerClass => "Galmelio.Transact.Providers.ActionProviders.Orders.OrderSettingsPreActionProvider";
+        public string FormActionName => "OrderSettingsPreAction";
+        public string Description => "OrderSettingsPreActionProvider";
+        public UniqueKey UniqueId => Actions.OrderSettingsPre;
+        public int ActionType => 1;
+        public List<UniqueKey> AppliedApps => new List<UniqueKey>();
+
         public async Task<ActionResponse<FormActionResponse>> ActionExecute(ProviderObject providerObject, Request request)
         {
             long IdValue = providerObject.IdValue;

@@ -19,12 +19,22 @@ using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Managers;
 using Unibase.Platform.Objects;
 using Unibase.Security.Principal;
+using Unibase.Platform.Keys;
 
 
 namespace Galmelio.CRM.Contacts.ActionProviders
 {
     public partial class CityPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
+        // The provider's name, key and action type, as CityPreActionProvider.cs gives them (that file stays out:
+        // it is another version, over a platform model nothing here has).
+        public string ControllerClass { get { return "Galmelio.CRM.Providers.ActionProviders.CityPreActionProvider,Galmelio.CRM.Contacts"; } }
+        public string FormActionName { get { return "CityActionprovider"; } }
+        public string Description { get { return "City ActionProvider"; } }
+        public UniqueKey UniqueId { get { return Actions.CityActionprovider; } }
+        public int ActionType { get { return 1; } }
+        public List<UniqueKey> AppliedApps { get { return new List<UniqueKey>() { Actions.CityActionprovider }; } }
+
         /// <summary>
         /// Runs before a city form is saved. It takes city and district records from the parent
         /// tenant, copies any missing country, state and district rows into the current tenant by

@@ -19,11 +19,21 @@ using Unibase.Platform.Data.Enums;
 using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Templates.Managers;
+using Unibase.Platform.Keys;
 
 namespace Galmelio.Transact.Payments.ActionProviders
 {
     public partial class PaymentPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
+        // The provider's name, key and action type, as PaymentPreActionProvider.cs gives them (that file stays out:
+        // its ExecuteAsync is written against another form of the form-action base and of the managers).
+        public string ControllerClass => $"Galmelio.Transact.Providers.ActionProviders.Payments.PaymentPreActionProvider";
+        public string FormActionName => "Paymentspre";
+        public string Description => "Payment Pre ActionProvider";
+        public UniqueKey UniqueId => Actions.PaymentsPreAction;
+        public int ActionType => 1;
+        public List<UniqueKey> AppliedApps => new() { Actions.Payments };
+
         public async Task<ActionResponse<FormActionResponse>> Execute(FormActionRequest providerObject, Request request)
         {
             var pkValue = providerObject.IdValue;

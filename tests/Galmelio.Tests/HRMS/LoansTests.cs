@@ -85,6 +85,25 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal("Pay InstallmentAmount", (string)wrong["Message"]);
         }
 
+        /// <summary>The repayment form's save runs LoanRepayment (a view-type action) before it writes the row: another amount than the
+        /// instalment is refused with nothing saved, the instalment is saved with the balances the action computes.</summary>
+        [Fact]
+        public async Task TheRepaymentFormSavesTheBalancesOfTheInstalmentAndRefusesAnotherAmount()
+        {
+            const string form = "Galmelio_HRMS_LoanRepayment_Form";
+            await AddFormAsync(form, "galmeliohrms_loanrepaymentdetails", "repaymentdetailid");
+            await AddFormActionAsync(form, "Loan", "Galmelio.HRMS.Providers.ActionProviders.LoanRepaymentActionProvider");
+            var loan = await IdAsync("insert into galmeliohrms_loans (employeeid, loanamount, code, statusid, tenantid) values (@e, 50000, 'LN-3', 1, 1) returning loanid", ("e", await NewEmployeeAsync()));
+            await SqlAsync("insert into galmeliohrms_loandisbursals (loanid, installmentamount, statusid, tenantid) values (@l, 5000, 1, 1)", ("l", loan));
+            object Repayment(int amount) => new { repaymentdetailid = 0, loanid = loan, repaymentamount = amount, remainingamount = 0, totalamount = 0 };
+
+            var refused = await _host.PostAsync($"/forms/{form}/save", Repayment(4500), ok: false);
+            await _host.PostAsync($"/forms/{form}/save", Repayment(5000));
+
+            Assert.Equal("Pay InstallmentAmount", (string)refused["Message"]);
+            Assert.Equal("45000.00|5000.00", await SqlAsync("select string_agg(remainingamount || '|' || totalamount, ',') from galmeliohrms_loanrepaymentdetails where loanid = @l", ("l", loan)));
+        }
+
         [Fact]
         public async Task RepaymentVoucherMovesTheInstallmentFromTheDepositAccountToTheEmployeesLedger()
         {

@@ -166,12 +166,12 @@ namespace Galmelio.Tests.Suite
             Assert.Equal("Success", (string)res["Message"]);
             Assert.Equal(contact.ToString(), await SqlAsync("select string_agg(contactid::text, ',') from unibase_followers where refguid = @g", ("g", guid)));
         }
-        /// <summary>A new ticket's followers, given by AutoAllocateFollowerPost or TicketFollowerPost: the group's member who holds
-        /// a tag of the setting's tag group and the signed-in user's branch, and the ticket's contact.</summary>
+        /// <summary>A ticket's followers, given by AutoAllocateFollowerPost or TicketFollowerPost after the tickets form's save: the group's
+        /// member who holds a tag of the setting's tag group and the signed-in user's branch, and the ticket's contact; once each, new and saved again.</summary>
         [Theory]
-        [InlineData("AutoAllocateFollowerPost")]
-        [InlineData("TicketFollowerPost")]
-        public async Task ANewTicketIsFollowedByItsQualifiedMembersAndItsContact(string action)
+        [InlineData("AutoAllocateFollowerPostActionProvider")]
+        [InlineData("TicketFollowerPostActionProvider")]
+        public async Task ATicketIsFollowedOnceByItsQualifiedMembersAndItsContactNewAndSavedAgain(string action)
         {
             var (branch, tagGroup, contact) = (NewId(), NewId(), NewId());
             var signedIn = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, tenantid) values ('Desk lead', @b, 1) returning contactid", ("b", branch));
@@ -183,21 +183,19 @@ namespace Galmelio.Tests.Suite
             await SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, tagid, refid, tenantid) values (@g, 1, @m, 1)", ("g", tagGroup), ("m", member));
             var setting = await IdAsync("insert into galmeliosupport_settings (settingname, taggroupid, tenantid) values ('Retail', @g, 1) returning settingid", ("g", tagGroup));
             var guid = await TicketWithMemberAsync(member, 0, setting);
-            var ticket = await IdAsync("select ticketid from galmeliosupport_tickets where versionguid = @g", ("g", guid));
-            var group = await IdAsync("select ticketgroupid from galmeliosupport_tickets where ticketid = @t", ("t", ticket));
+            var group = await IdAsync("select ticketgroupid from galmeliosupport_tickets where versionguid = @g", ("g", guid));
             await SqlAsync("insert into galmeliosupport_levelmembers (levelid, levelgroupid, userid, levelmembertypeid, tenantid) select levelid, levelgroupid, @o, 1, 1 from galmeliosupport_levelmembers where userid = @m",
                 ("o", outsider), ("m", member));
+            var form = "Galmelio_Support_Tickets_" + action;
+            await AddFormAsync(form, "galmeliosupport_tickets", "ticketid");
+            await AddFormActionAsync(form, action, "Galmelio.Support.Providers.ActionProviders." + action);
+            object Ticket(long id) => new { ticketid = id, ticketgroupid = group, contactid = contact, contact_type = "0", navigationtag = JsonConvert.SerializeObject(new[] { new { TicketGroupId = group } }) };
 
-            var res = await _host.PostAsync("/form/" + typeof(Galmelio.Support.Actions).GetField(action).GetValue(null), new
-            {
-                defaultPKValue = ticket,
-                requestObject = new { RequestObj = new { navigationtag = JsonConvert.SerializeObject(new[] { new { TicketGroupId = group } }), contactid = contact.ToString(), contact_type = "0" } },
-                docParametersList = new[] { new { DocType = "galmeliosupport_tickets", Parameters = new { ticketid = ticket } } }
-            }, user: signedIn);
+            var ticket = (long)(await _host.PostAsync($"/forms/{form}/save", Ticket(0), user: signedIn))["Result"];
+            await _host.PostAsync($"/forms/{form}/save", Ticket(ticket), user: signedIn);
 
-            Assert.Equal("Success", (string)res["Message"]);
             Assert.Equal($"{Math.Min(member, contact)},{Math.Max(member, contact)}",
-                await SqlAsync("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where followid = @t", ("t", ticket)));
+                await SqlAsync("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where followid = @t and contactid in (@m, @o, @c)", ("t", ticket), ("m", member), ("o", outsider), ("c", contact)));
         }
         [Fact]
         public async Task ServiceCallStageChangeStartsTheCallAndAllocatesItsTicket()

@@ -11,7 +11,7 @@ using Unibase.Platform.Managers;
 namespace Unibase.Platform.Forms.Managers
 {
     /// <summary>Stand-in (Unibase platform): writes one unibase_followers row for each listed contact
-    /// that does not follow the record yet.</summary>
+    /// that does not follow the record yet (the record by its guid, else by its key, FollowId).</summary>
     public class FollowerManager : BaseManager, IFollowerManager
     {
         /// <summary>One unibase_followerparents row a user and parent (kept when it is there).</summary>
@@ -46,7 +46,7 @@ namespace Unibase.Platform.Forms.Managers
                     await Db.ExecuteAsync(request.Connection,
                         "INSERT INTO unibase_followers (followid, refguid, contactid, issystemgenerated, installedappid, createdby, createddate, tenantid) " +
                         "SELECT @followid, @refguid::varchar, @contactid, @issystemgenerated, @installedappid, @createdby, now(), @tenantid WHERE NOT EXISTS " +
-                        "(SELECT 1 FROM unibase_followers WHERE refguid = @refguid::varchar AND contactid = @contactid)",
+                        "(SELECT 1 FROM unibase_followers WHERE (refguid = @refguid::varchar OR @refguid::varchar IS NULL AND followid = @followid) AND contactid = @contactid)",
                         new List<Parameter>
                         {
                             new Parameter("followid", follower.FollowId), new Parameter("refguid", follower.RefGuid ?? follower.FollowGuid),

@@ -1,7 +1,7 @@
 namespace Unibase.Platform.Forms.Providers
 {
     /// <summary>Stand-in (Unibase platform): the kind of an action provider, as its int ActionType: 1 runs before
-    /// the save, 2 after it; the other kinds are run on their own.</summary>
+    /// the save (a View fills the posted values before they are written), 2 after it; the other kinds are run on their own.</summary>
     public enum FormActionType
     {
         Pre = 1,
@@ -15,6 +15,6 @@ namespace Unibase.Platform.Forms.Providers
         Provider = 6,
         Trigger = 7,
         UserStoryTemplateCreation = 8,
-        View = 9
+        View = 1
     }
 }

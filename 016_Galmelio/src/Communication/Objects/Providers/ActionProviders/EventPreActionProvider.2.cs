@@ -16,11 +16,21 @@ using Unibase.Platform.Objects;
 using Galmelio.Communication.Infos;
 using Galmelio.Communication.Managers;
 using Unibase.Dependency;
+using Unibase.Platform.Keys;
 
 namespace Galmelio.Communication.Objects.Providers.ActionProviders
 {
     public partial class EventPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
+        // The provider's name, key and action type, as EventPreActionProvider.cs gives them (that file stays out:
+        // it is another product's version).
+        public string ControllerClass => GetType().AssemblyQualifiedName;
+        public string FormActionName => "EventPreActionProvider";
+        public string Description => "EventPreActionProvider";
+        public int ActionType => 1;
+        public UniqueKey UniqueId => Galmelio.Communications.Resources.Actions.EventPre;
+        public List<UniqueKey> AppliedApps => new() { Galmelio.Communications.Resources.Actions.EventPre };
+
         #region Public Methods
         public async Task<ActionResponse<FormActionResponse>> RunAction(FormProviderObject providerObject, SelectRequest request)
         {
