@@ -67,7 +67,7 @@ CREATE TABLE IF NOT EXISTS galmelio_branchwiseledgers (
 -- Expenses (030): claims and their items (the columns the providers and the ExpenseManager name).
 CREATE TABLE IF NOT EXISTS galmelioexpense_expenses (
     expenseid bigserial PRIMARY KEY, code varchar(100), expensename varchar(200), customerid bigint, submitto bigint, fromdate timestamp, todate timestamp,
-    employeesid varchar(500), description text, lob bigint, installedappid bigint, stageid bigint, seriesid bigint, ispartial boolean DEFAULT false,
+    employeesid varchar(500), description text, lob bigint, installedappid bigint, stageid bigint, seriesid bigint, ispartial boolean DEFAULT false, expensetypeid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmelioexpense_expenseitems (
     expenseitemid bigserial PRIMARY KEY, expenseid bigint, expensecategoryid bigint, fromdate timestamp, expensetypeid boolean, mileagerate numeric(18,4), mileagetypeid bigint,

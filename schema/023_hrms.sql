@@ -118,7 +118,7 @@ CREATE TABLE IF NOT EXISTS galmeliohrms_userleavebalancelog (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Holiday requests (a named holiday over a range of dates) and exceptional working days.
 CREATE TABLE IF NOT EXISTS galmeliohrms_holidayrequests (
-    holidayrequestid bigserial PRIMARY KEY, holidayname varchar(200), fromdate timestamp, todate timestamp, stageid bigint,
+    holidayrequestid bigserial PRIMARY KEY, holidayname varchar(200), fromdate timestamp, todate timestamp, stageid bigint, branches text, applicablefor bigint, shifts bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliohrms_exceptionworkingdays (
     exceptionworkingdayid bigserial PRIMARY KEY, date timestamp, applicable smallint, shifts text, branches text, stageid bigint,

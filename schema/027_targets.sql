@@ -41,5 +41,5 @@ CREATE TABLE IF NOT EXISTS unibasepermissions_roles (
     roleid bigserial PRIMARY KEY, rolename varchar(200), isadminrole boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS unibasepermissions_userroles (
-    userroleid bigserial PRIMARY KEY, userid bigint, roleid bigint,
+    userroleid bigserial PRIMARY KEY, userid bigint, roleid bigint, issysgenerated boolean DEFAULT false,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);

@@ -99,11 +99,13 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_organizations (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_contacttitles (contacttitleid bigserial PRIMARY KEY, titlename varchar(50));
 CREATE TABLE IF NOT EXISTS galmeliocrm_contactemails (
-    contactemailid bigserial PRIMARY KEY, contactid bigint, emailaddress varchar(200), tenantid bigint, statusid int DEFAULT 1);
+    contactemailid bigserial PRIMARY KEY, contactid bigint, emailaddress varchar(200),
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_contactnumbers (
-    contactnumberid bigserial PRIMARY KEY, contactid bigint, phonenumber varchar(20), phonetypeid int, isverified boolean DEFAULT false, tenantid bigint, statusid int DEFAULT 1);
+    contactnumberid bigserial PRIMARY KEY, contactid bigint, phonenumber varchar(20), phonetypeid int, isverified boolean DEFAULT false,
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_designations (
-    designationid bigserial PRIMARY KEY, designationname varchar(100), departmentid bigint, appliedtypeid int, tenantid bigint, statusid int DEFAULT 1);
+    designationid bigserial PRIMARY KEY, designationname varchar(100), departmentid bigint, appliedtypeid int, defaultroles text, tenantid bigint, statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS unibasecmn_users (
     userid bigint PRIMARY KEY, username varchar(200), unibaseid varchar(50), emailaddress varchar(200), phonenumber varchar(20), cin varchar(50),
     defaulttenantid bigint, defaultpartitionid bigint, isrestricteduser boolean DEFAULT false, loginenabled boolean DEFAULT true, islocked boolean DEFAULT false,
@@ -154,6 +156,10 @@ ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS imageurl varchar(500)
 ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS tenantid bigint;
+ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS createdby bigint;
+ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS createddate timestamp;
+ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
+ALTER TABLE galmeliocrm_companies ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
 CREATE TABLE IF NOT EXISTS galmeliocrm_branches (branchid bigserial PRIMARY KEY);
 ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS companyid bigint;
 ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS shortcode varchar(50);
@@ -166,9 +172,18 @@ ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS islocationcapture bool
 ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS seriesid bigint;
 ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS tenantid bigint;
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS createdby bigint;
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS createddate timestamp;
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
+ALTER TABLE galmeliocrm_branches ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 CREATE TABLE IF NOT EXISTS unibase_currency (currencyid bigserial PRIMARY KEY);
 ALTER TABLE unibase_currency ADD COLUMN IF NOT EXISTS currencyname varchar(100);
 ALTER TABLE unibase_currency ADD COLUMN IF NOT EXISTS shortcode varchar(20);
+ALTER TABLE unibase_currency ADD COLUMN IF NOT EXISTS createdby bigint;
+ALTER TABLE unibase_currency ADD COLUMN IF NOT EXISTS createddate timestamp;
+ALTER TABLE unibase_currency ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
+ALTER TABLE unibase_currency ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
 ALTER TABLE galmeliocrm_contacts ADD COLUMN IF NOT EXISTS currencyid bigint;
 ALTER TABLE galmeliocrm_contactaddress ADD COLUMN IF NOT EXISTS gstno varchar(20);
 ALTER TABLE galmeliocrm_gstindetails ADD COLUMN IF NOT EXISTS contactid bigint;
@@ -188,8 +203,6 @@ CREATE TABLE IF NOT EXISTS galmeliogpstrack_gpsusers (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 ALTER TABLE unibasecmn_userlogins ADD COLUMN IF NOT EXISTS sessionid varchar(100);
 ALTER TABLE galmeliocrm_contactnumbers ADD COLUMN IF NOT EXISTS otp varchar(10);
-ALTER TABLE galmeliocrm_contactnumbers ADD COLUMN IF NOT EXISTS lastupdatedby bigint;
-ALTER TABLE galmeliocrm_contactnumbers ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
 ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS sapcin varchar(50);
 CREATE TABLE IF NOT EXISTS unibase_tenants (tenantid bigserial PRIMARY KEY, tenantname varchar(200), asseturl varchar(500), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_managers (

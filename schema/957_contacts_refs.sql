@@ -19,8 +19,7 @@ ALTER TABLE galmeliocrm_countries ADD COLUMN IF NOT EXISTS remoteid varchar(100)
     ADD COLUMN IF NOT EXISTS createddate timestamp, ADD COLUMN IF NOT EXISTS lastupdatedby bigint, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp, ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 -- The kind and name of a contact's number and e-mail (ContactNumber and Email infos; ContactPointActionProvider sets them).
 ALTER TABLE galmeliocrm_contactnumbers ADD COLUMN IF NOT EXISTS phonenameid int, ADD COLUMN IF NOT EXISTS phonetype int;
-ALTER TABLE galmeliocrm_contactemails ADD COLUMN IF NOT EXISTS emailnameid int,
-    ADD COLUMN IF NOT EXISTS lastupdatedby bigint, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp;
+ALTER TABLE galmeliocrm_contactemails ADD COLUMN IF NOT EXISTS emailnameid int;
 -- A lead's stage and whether it became a customer (LeadConversionActionProvider; 008's subscription writes them too).
 ALTER TABLE galmeliocrm_leads ADD COLUMN IF NOT EXISTS stageid bigint, ADD COLUMN IF NOT EXISTS isconvertedtocustomer boolean DEFAULT false;
 -- Whether a currency is active (save billing info takes only an active one).

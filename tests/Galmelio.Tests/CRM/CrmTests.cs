@@ -368,5 +368,53 @@ namespace Galmelio.Tests.CRM
 
             Assert.NotNull(await SqlAsync("select lastupdateddate from galmeliocrm_visitors where visitorid = @v", ("v", visitor)) as DateTime?);
         }
+
+        [Fact]
+        public async Task CompanyBranchEmailNumberAndCurrencyFormsSaveNewAndAgain_AndRunTheirActions()
+        {
+            // A form over each of these tables (032) with its action, saved new and then again through the form save.
+            async Task<long> Save(string table, string pk, string provider, object body, long? user = null)
+            {
+                await AddFormAsync("Audit_" + table, table, pk);
+                await AddFormActionAsync("Audit_" + table, provider, provider);
+                var saved = await _host.PostAsync($"/forms/Audit_{table}/save", body, user);
+                Assert.Equal("Saved", (string)saved["Message"]);
+                return (long)saved["Result"];
+            }
+            // 010 company ledger: the new company's ledger under Sundry Creditors, renamed with the company.
+            var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Liabilities', 1) returning ledgertypeid");
+            await SqlAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) select 'Sundry Creditors', @t, 0, 1 where not exists (select 1 from galmeliotransact_ledgergroups where groupname = 'Sundry Creditors')", ("t", type));
+            const string CompanyLedger = "Galmelio.Transact.Ledgers.ActionProvider.CompanyLedgerActionProvider";
+            var name = "Hampi Agro " + Guid.NewGuid();
+            var company = await Save("galmeliocrm_companies", "companyid", CompanyLedger, new { companyid = 0, companyname = name, shortcode = "HA" });
+            await Save("galmeliocrm_companies", "companyid", CompanyLedger, new { companyid = company, companyname = name + " Ltd", shortcode = "HA" });
+            // 011 user branch: an admin gets the branch it saves.
+            var admin = NewId();
+            var role = await IdAsync("insert into unibasepermissions_roles (rolename, isadminrole, tenantid) values ('Admin', true, 1) returning roleid");
+            await SqlAsync("insert into unibasepermissions_userroles (userid, roleid, statusid, tenantid) values (@u, @r, 1, 1)", ("u", admin), ("r", role));
+            const string UserBranch = "Unibase.CRM.Providers.ActionProviders.UserBranchActionProvider";
+            var branch = await Save("galmeliocrm_branches", "branchid", UserBranch, new { branchid = 0, companyid = company, shortcode = "HB" }, admin);
+            await Save("galmeliocrm_branches", "branchid", UserBranch, new { branchid = branch, companyid = company, shortcode = "HB2" }, admin);
+            // 017 contact defaults: a contact's first e-mail and number become its defaults and its user's, and follow the user when saved again.
+            const string Defaults = "Galmelio.CRM.Contacts.ActionProviders.ContactValidateDefaultPostActionProvider";
+            var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Cee', 1) returning contactid");
+            await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, tenantid) values (@c, 'Cee', @u, 1)", ("c", contact), ("u", "u-" + contact));
+            var email = await Save("galmeliocrm_contactemails", "contactemailid", Defaults, new { contactemailid = 0, contactid = contact, emailaddress = "c.new@x.in" });
+            await Save("galmeliocrm_contactemails", "contactemailid", Defaults, new { contactemailid = email, contactid = contact, emailaddress = "c.login@x.in" });
+            var number = await Save("galmeliocrm_contactnumbers", "contactnumberid", Defaults, new { contactnumberid = 0, contactid = contact, phonenumber = "9800000011", phonetype = 1 });
+            await Save("galmeliocrm_contactnumbers", "contactnumberid", Defaults, new { contactnumberid = number, contactid = contact, phonenumber = "9800000022", phonetype = 1 });
+            // 009 currency: the currency's tag, renamed with it.
+            await Transact.OrderProvidersTests.CurrencyTagAsync();
+            const string CurrencyPost = "Galmelio.Transact.Providers.Inventory.ActionProviders.CurrencyPostActionProvider";
+            var currency = await Save("unibase_currency", "currencyid", CurrencyPost, new { currencyid = 0, currencyname = name, currencysymbol = "0" });
+            await Save("unibase_currency", "currencyid", CurrencyPost, new { currencyid = currency, currencyname = name + " Dinar", currencysymbol = "0" });
+
+            Assert.Equal($"{name} Ltd:Sundry Creditors:{company}", (string)await SqlAsync("select string_agg(l.ledgername || ':' || g.groupname || ':' || l.portalgroupids, ',') from galmeliotransact_ledgers l " +
+                "join galmeliotransact_ledgergroups g on g.ledgergroupid = l.ledgergroupid where l.ledgername like @n", ("n", name + "%")));
+            Assert.Equal($"HB2:{admin}", (string)await SqlAsync("select string_agg(b.shortcode || ':' || u.userid, ',') from galmeliocrm_branches b join galmeliocrm_userbranches u on u.branchid = b.branchid where b.branchid = @b", ("b", branch)));
+            Assert.Equal($"{email}:{number}:c.login@x.in:9800000022", (string)await SqlAsync("select c.defaultemailid || ':' || c.defaultnumberid || ':' || u.emailaddress || ':' || u.phonenumber from galmeliocrm_contacts c " +
+                "join unibasecmn_users u on u.userid = c.contactid where c.contactid = @c", ("c", contact)));
+            Assert.Equal(name + " Dinar", (string)await SqlAsync("select string_agg(t.tagname, ',') from unibasecmn_tags t join unibase_currency c on t.remoteid = c.versionguid where c.currencyid = @c", ("c", currency)));
+        }
     }
 }

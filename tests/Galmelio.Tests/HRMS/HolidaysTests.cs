@@ -126,5 +126,35 @@ namespace Galmelio.Tests.HRMS
             Assert.True((bool)await SqlAsync("select isworkingday from galmeliohrms_holidays where shiftid = @s", ("s", shift)));
             Assert.False((bool)await SqlAsync("select isweekend from galmeliohrms_holidays where shiftid = @s", ("s", shift)));
         }
+
+        [Fact]
+        public async Task HolidayRequestAndEmployeeFormsGiveTheirActionsTheColumnsTheyRead()
+        {
+            // 023 holiday dates: a holiday request saved through its form, new and again, names its days on the shift.
+            var shift = NewId();
+            var day = new DateTime(2100 + Random.Shared.Next(0, 800), 3, 22);
+            await SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, issytemgenerated, tenantid) values (@d, @s, true, true, 1), (@d::timestamp + interval '1 day', @s, true, true, 1)", ("d", day), ("s", shift));
+            await AddFormAsync("HolidayRequests_Form", "galmeliohrms_holidayrequests", "holidayrequestid");
+            await AddFormActionAsync("HolidayRequests_Form", "HolidayDates", "Galmelio.HRMS.Providers.ActionProviders.HolidayDatesActionProvider");
+            object Request(long id) => new { holidayrequestid = id, holidayname = "Holi", fromdate = day.ToString("yyyy-MM-dd"), todate = day.AddDays(1).ToString("yyyy-MM-dd"), applicablefor = 2, shifts = shift.ToString(), branches = "" };
+            var request = (long)(await _host.PostAsync("/forms/HolidayRequests_Form/save", Request(0)))["Result"];
+            Assert.Equal("Saved", (string)(await _host.PostAsync("/forms/HolidayRequests_Form/save", Request(request)))["Message"]);
+            Assert.Equal($"Holi:False:{request},Holi:False:{request}", (string)await SqlAsync("select string_agg(holidayname || ':' || initcap(isworkingday::text) || ':' || holidayrequestid, ',') from galmeliohrms_holidays where shiftid = @s", ("s", shift)));
+
+            // 017 employee form: an employee saved again gets its designation's default role, once.
+            var role = NewId();
+            var designation = await IdAsync("insert into galmeliocrm_designations (designationname, defaultroles, tenantid) values ('Sales', @r, 1) returning designationid", ("r", $"|{role}|"));
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, parenttablename, parentpkcolumn, tenantid) select 'Employees_Form', 'galmeliocrm_employees', 'employeeid', 'galmeliocrm_contacts', 'contactid', 1 " +
+                "where not exists (select 1 from unibase_forms where uniquename = 'Employees_Form')");
+            await AddFormActionAsync("Employees_Form", "EmployeeValidtePre", "Galmelio.CRM.Contacts.ActionProviders.EmployeeValidtePreActionProvider");
+            var (name, active) = ("Emp " + Guid.NewGuid().ToString("N"), await StageAsync(1, "Active"));
+            object Employee(long id, string first) => new { employeeid = id, contactid = id, contactname = name, firstname = first, lastname = "K", phonenumber = "9800000000", managerid = 7,
+                designationid = designation, dob = "1990-01-01", joindate = "2020-01-01", emailaddress = "", Address = "", stageid = active };
+            var employee = (long)(await _host.PostAsync("/forms/Employees_Form/save", Employee(0, name)))["Result"];
+            await _host.PostAsync("/forms/Employees_Form/save", Employee(employee, name + " 2"));
+            await _host.PostAsync("/forms/Employees_Form/save", Employee(employee, name + " 2"));
+            Assert.Equal(name + " 2", await SqlAsync("select firstname from galmeliocrm_employees where employeeid = @e", ("e", employee)));
+            Assert.Equal(1L, await IdAsync("select count(*) from unibasepermissions_userroles where userid = @e and roleid = @r", ("e", employee), ("r", role)));
+        }
     }
 }

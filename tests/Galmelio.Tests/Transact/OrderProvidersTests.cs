@@ -13,6 +13,19 @@ namespace Galmelio.Tests.Transact
 
         public OrderProvidersTests(HostFixture host) { _host = host; }
 
+        /// <summary>The organizations' tag category, the tag form and the "Currency" parent tag an earlier currency made, which the
+        /// currency post action files a currency under; gives the category.</summary>
+        internal static async Task<long> CurrencyTagAsync()
+        {
+            await SqlAsync("insert into unibasecmn_tagcategories (categoryname, uniquekey, tenantid) select 'Organizations', 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations', 1 " +
+                "where not exists (select 1 from unibasecmn_tagcategories where uniquekey = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations')");
+            await AddFormAsync("Unibase_Platform_Cmn_Tags_App_CreateTagForm", "unibasecmn_tags", "tagid");
+            var category = await IdAsync("select min(tagcategoryid) from unibasecmn_tagcategories where uniquekey = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations'");
+            await SqlAsync("insert into unibasecmn_tags (tagname, tagcategoryid, parentid, parentrootid, remoteid, statusid, tenantid) select 'Currency', @c, 0, 0, 'an earlier currency', 1, 1 " +
+                "where not exists (select 1 from unibasecmn_tags where tagname = 'Currency' and tenantid = 1)", ("c", category));
+            return category;
+        }
+
         private Task<Newtonsoft.Json.Linq.JToken> SaveCurrencyAsync(long currencyId, string name) =>
             _host.PostAsync("/form/" + Galmelio.Transact.Actions.CurrencyPostActionProvider, new
             {
@@ -96,13 +109,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task CurrencyPost_files_the_currency_as_a_tag_under_the_Currency_tag_once()
         {
-            await SqlAsync("insert into unibasecmn_tagcategories (categoryname, uniquekey, tenantid) select 'Organizations', 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations', 1 " +
-                "where not exists (select 1 from unibasecmn_tagcategories where uniquekey = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations')");
-            await AddFormAsync("Unibase_Platform_Cmn_Tags_App_CreateTagForm", "unibasecmn_tags", "tagid");
-            var category = await IdAsync("select min(tagcategoryid) from unibasecmn_tagcategories where uniquekey = 'Galmelio_Platform_Crm_Crm_TagCategory_Organizations'");
-            // The "Currency" parent tag an earlier currency made.
-            await SqlAsync("insert into unibasecmn_tags (tagname, tagcategoryid, parentid, parentrootid, remoteid, statusid, tenantid) select 'Currency', @c, 0, 0, 'an earlier currency', 1, 1 " +
-                "where not exists (select 1 from unibasecmn_tags where tagname = 'Currency' and tenantid = 1)", ("c", category));
+            var category = await CurrencyTagAsync();
             var guid = Guid.NewGuid().ToString();
             var name = "Dinar " + guid.Substring(0, 8);
             var currency = await IdAsync("insert into unibase_currency (currencyname, currencysymbol, versionguid, tenantid) values (@n, '0', @g, 1) returning currencyid", ("n", name), ("g", guid));
