@@ -16,7 +16,7 @@ namespace Galmelio.Tests.HRMS
         public LoansTests(HostFixture host) { _host = host; }
 
         private static Task<long> NewEmployeeAsync() =>
-            IdAsync("insert into galmeliocrm_employees (employeeid, firstname, lastname, code, statusid, tenantid) values ((select coalesce(max(employeeid), 0) + 1 from galmeliocrm_employees), 'Asha', 'Rao', @c, 1, 1) returning employeeid", ("c", "E" + Guid.NewGuid().ToString("N")[..6]));
+            IdAsync("insert into galmeliocrm_employees (employeeid, firstname, lastname, code, statusid, tenantid) values (@e, 'Asha', 'Rao', @c, 1, 1) returning employeeid", ("e", NewId()), ("c", "E" + Guid.NewGuid().ToString("N")[..6]));
 
         private static Task<long> NewLoanAsync(long employee, long app = 0, long stage = 0, string guid = null) =>
             IdAsync("insert into galmeliohrms_loans (employeeid, loanamount, loantypeid, installedappid, stageid, code, versionguid, statusid, tenantid) values (@e, 5000, 1, @a, @s, 'LN-1', @g, 1, 1) returning loanid",
