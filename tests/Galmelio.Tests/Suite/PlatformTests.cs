@@ -296,12 +296,12 @@ namespace Galmelio.Tests.Suite
             await SqlAsync("insert into galmeliohrms_statutorycomponents (employeeid, pfaccountnumber, uannumber, pfenabled, tenantid) values (@e, @n, 1002003001, true, 1)", ("e", NewId()), ("n", number));
             var epf = await _host.PostAsync("/forms/I67_Epf/save", new { statutorycomponentid = 0, employeeid = NewId(), pfaccountnumber = number, uannumber = 1002003010, pfenabled = true }, ok: false);
             Assert.Equal("PFAccountNumber Already Exists", (string)epf["Message"]);
-            // 016 EventGuestsPost reads the event's meeting's app: a new event posted without it gets the form's on both rows.
+            // 016 EventGuestsPost reads the event's meeting's app and stage: a new event posted without them gets the form's app and its first stage on both rows.
             var app = await AppAsync("Galmelio_Platform_Communication_Events_App_Events", "galmeliocommunications_meetings");
-            var created = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Created', @s, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(1)));
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Created', @s, 1)", ("a", app), ("s", await StageStatusAsync(1)));
             await SqlAsync("update unibase_forms set forminstalledappid = @a, parenttablename = 'galmeliocommunications_meetings', parentpkcolumn = 'meetingid' where uniquename = 'I67_Event'", ("a", app));
             var guest = await IdAsync("insert into galmeliocommunications_guests (guestname, tenantid) values ('A', 1) returning guestid");
-            var evt = await _host.PostAsync("/forms/I67_Event/save", new { eventid = 0, eventname = "Launch", eventdescription = "Spring launch", meetingsubject = "Launch", startdate = "2099-01-01T10:00:00", enddate = "2099-01-01T12:00:00", scansetting = 2, guests = guest.ToString(), stageid = created, TagControl = "[]" });
+            var evt = await _host.PostAsync("/forms/I67_Event/save", new { eventid = 0, eventname = "Launch", eventdescription = "Spring launch", meetingsubject = "Launch", startdate = "2099-01-01T10:00:00", enddate = "2099-01-01T12:00:00", scansetting = 2, guests = guest.ToString(), TagControl = "[]" });
             Assert.Equal(app, await IdAsync("select installedappid from galmeliocommunications_eventguests where eventid = @e", ("e", (long)evt["Result"])));
         }
     

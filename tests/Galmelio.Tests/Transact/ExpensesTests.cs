@@ -190,5 +190,37 @@ namespace Galmelio.Tests.Transact
             var refused = await _host.PostAsync(F + "ExpenseItemClaimPostActionProvider", Claim(unset, otherId), user, ok: false);
             Assert.Contains("Please configure the Ledger settings for " + other, (string)refused["Message"]);
         }
+
+        [Fact]
+        public async Task TheClaimFormsSaveMovesItsExpenseToDraftOrRefusesACategoryWithoutLedgerSettings()
+        {
+            var (user, branch, name) = await UserInBranch();
+            await AccountingTests.NewLedgerAsync(name, user);
+            var (app, stages) = await AppWithStages("Draft", "Approval");
+            // The claim form: the expense's items under the expense, with the claim post after the save.
+            const string form = "Galmelio_Extension_Transact_Expenses_App_Expenses_ClaimForm";
+            await AddFormAsync(form, "galmelioexpense_expenseitems", "expenseitemid");
+            await SqlAsync("update unibase_forms set parenttablename = 'galmelioexpense_expenses', parentpkcolumn = 'expenseid' where uniquename = @f", ("f", form));
+            await AddFormActionAsync(form, "ExpenseItemClaim", "Galmelio.Transact.Expenses.ActionProviders.ExpenseItemClaimPostActionProvider");
+            // An expense in Approval with two items (400 on 2026-07-01, 100 on 2026-07-03) of a new category, with ledger settings in the user's branch or none; the claim's post of its first item.
+            async Task<(long Expense, long Item, string Category, object Post)> ClaimAsync(bool settings)
+            {
+                var category = "Category " + Guid.NewGuid();
+                var id = await IdAsync("insert into galmelioexpense_expensecategories (categoryname, tenantid) values (@n, 1) returning expensecategoryid", ("n", category));
+                if (settings) await SqlAsync("insert into galmelioexpense_expledgersettings (expensecategoryid, branchid, ledgerid, tenantid) values (@c, @b, 0, 1)", ("c", id), ("b", branch));
+                var expense = await IdAsync("insert into galmelioexpense_expenses (expenseid, code, installedappid, stageid, tenantid) values (@e, 'EXP-3', @a, @s, 1) returning expenseid", ("e", NewId()), ("a", app), ("s", stages[1]));
+                var item = await IdAsync("insert into galmelioexpense_expenseitems (expenseid, expensecategoryid, expamount, fromdate, reason, tenantid, statusid) values (@e, @c, 400, '2026-07-01', 'x', 1, 1), (@e, @c, 100, '2026-07-03', '', 1, 1) returning expenseitemid", ("e", expense), ("c", id));
+                return (expense, item, category, new { expenseitemid = item, expenseid = expense, expensetypeid = 1, installedappid = app, expensecategoryid = id, expenselimit = 3000, nodays = 3 });
+            }
+
+            var claim = await ClaimAsync(true);
+            Assert.Equal("Saved", (string)(await _host.PostAsync($"/forms/{form}/save", claim.Post, user))["Message"]);
+            Assert.Equal($"{stages[0]}|2026-07-01|2026-07-03", await SqlAsync("select stageid || '|' || to_char(fromdate, 'YYYY-MM-DD') || '|' || to_char(todate, 'YYYY-MM-DD') from galmelioexpense_expenses where expenseid = @e", ("e", claim.Expense)));
+            Assert.Equal(2L, await IdAsync("select count(*) from galmelioexpense_expenseitems where expenseid = @e and nodays = 3 and expenselimit = 3000 and reason = ''", ("e", claim.Expense)));
+
+            var refused = await ClaimAsync(false);
+            Assert.Equal("Please configure the Ledger settings for " + refused.Category, (string)(await _host.PostAsync($"/forms/{form}/save", refused.Post, user, ok: false))["Message"]);
+            Assert.Equal("x", await SqlAsync("select reason from galmelioexpense_expenseitems where expenseitemid = @i and nodays is null", ("i", refused.Item)));
+        }
     }
 }

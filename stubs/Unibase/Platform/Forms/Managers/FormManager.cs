@@ -140,21 +140,26 @@ namespace Unibase.Platform.Forms.Managers
             }
             else if (!string.IsNullOrEmpty(form.ParentTableName))
             {
-                // The parent row (the journal of an invoice) takes the fields that are its columns and its own number; its key is the document's.
+                // The parent row (the journal of an invoice) takes the fields that are its columns, typed by its own columns, and its own number; its key is
+                // the document's, unless the post carries the parent's key (an expense claim's expense): then the parent is that row, and the document keeps its own key.
                 var parentColumns = await ColumnsAsync(form.ParentTableName);
                 var parentValues = fields.Where(f => parentColumns.ContainsKey(f.Key) && !string.Equals(f.Key, form.ParentPkColumn, StringComparison.OrdinalIgnoreCase))
-                    .ToDictionary(f => f.Key.ToLowerInvariant(), f => values.TryGetValue(f.Key, out var v) ? v : f.Value is string text && text.Length == 0 ? null : AsColumn(f.Value, parentColumns[f.Key]));
-                if (isNew && parentColumns.ContainsKey("installedappid") && !parentValues.ContainsKey("installedappid")) parentValues["installedappid"] = form.FormInstalledAppId;
+                    .ToDictionary(f => f.Key.ToLowerInvariant(), f => values.TryGetValue(f.Key, out var v) && names[f.Key] == parentColumns[f.Key] ? v : f.Value is string text && text.Length == 0 ? null : AsColumn(f.Value, parentColumns[f.Key]));
+                var parentId = fields.GetValueOrDefault(form.ParentPkColumn) is { } posted && Convert.ToInt64(posted) != 0 ? posted : null;
+                bool parentNew = isNew && parentId == null;
+                // A new parent takes the app and stage its document's row is saved with (posted, else given above).
+                foreach (var column in new[] { "installedappid", "stageid" })
+                    if (parentNew && parentColumns.ContainsKey(column) && values.TryGetValue(column, out var given)) parentValues[column] = given;
                 var parentNumber = form.ParentPkColumn.ToLowerInvariant()[..^2] + "no";
                 // A number posted as 0 is one left for the save to give (the invoice raised from an order posts journalno 0).
-                if (isNew && parentColumns.ContainsKey(parentNumber) && (parentValues.GetValueOrDefault(parentNumber)?.ToString() ?? "0") is "" or "0"
+                if (parentNew && parentColumns.ContainsKey(parentNumber) && (parentValues.GetValueOrDefault(parentNumber)?.ToString() ?? "0") is "" or "0"
                     && parentValues.GetValueOrDefault("seriesid") is object parentSeries && Convert.ToInt64(parentSeries) > 0)
                     parentValues[parentNumber] = await NextCodeAsync(parentSeries);
-                var parent = await _repository.SaveAsync(request, new EntityOptions { TableName = form.ParentTableName, PkColumn = form.ParentPkColumn, Id = id, IsNewEntity = isNew, IsIdentity = true }, parentValues);
+                var parent = await _repository.SaveAsync(request, new EntityOptions { TableName = form.ParentTableName, PkColumn = form.ParentPkColumn, Id = parentId ?? id, IsNewEntity = parentNew, IsIdentity = true }, parentValues);
                 if (parent.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(parent.Code, parent.Message);
-                id = parent.PkValue;
-                parentSaved = (IDictionary<string, object>)parent.Result;
-                identity = false;
+                var parentKey = Convert.ToInt64(parent.PkValue);
+                parentSaved = new Dictionary<string, object>(((IDictionary<string, object>)parent.Result).Where(p => p.Key != "_Id"), StringComparer.OrdinalIgnoreCase) { [form.ParentPkColumn] = parentKey, ["__Id"] = parentNew ? 0L : parentKey, ["__IsNewEntity"] = parentNew };
+                if (parentId == null) { id = parentKey; identity = false; }
             }
             var options = new EntityOptions { TableName = form.TableName, PkColumn = form.PkColumn, Id = id, IsNewEntity = isNew, IsIdentity = identity };
             var saved = await _repository.SaveAsync(request, options, values);
@@ -172,9 +177,8 @@ namespace Unibase.Platform.Forms.Managers
                 var document = new Dictionary<string, object>(saved.Result as IDictionary<string, object> ?? values, StringComparer.OrdinalIgnoreCase) { [form.PkColumn] = newId, ["__Id"] = isNew ? 0L : newId, ["__IsNewEntity"] = isNew };
                 document.Remove("_Id");
                 var documents = new List<Unibase.Platform.Forms.Requests.DocParameter> { Document(form.TableName, form.PkColumn, document) };
-                // Where the form saved its parent row, the parent's document too: its row as saved, under the document's key.
-                if (parentSaved != null) documents.Add(Document(form.ParentTableName, form.ParentPkColumn,
-                    new Dictionary<string, object>(parentSaved.Where(p => p.Key != "_Id"), StringComparer.OrdinalIgnoreCase) { [form.ParentPkColumn] = newId, ["__Id"] = document["__Id"], ["__IsNewEntity"] = isNew }));
+                // Where the form saved its parent row, the parent's document too: its row as saved, under its key.
+                if (parentSaved != null) documents.Add(Document(form.ParentTableName, form.ParentPkColumn, new Dictionary<string, object>(parentSaved, StringComparer.OrdinalIgnoreCase)));
                 var ran = await RunAsync(provider, newId, Posted(fields, documents), documents);
                 if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
             }
