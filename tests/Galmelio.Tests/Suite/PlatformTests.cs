@@ -286,11 +286,11 @@ namespace Galmelio.Tests.Suite
             var statement = await _host.PostAsync("/forms/I67_BankRec/save", new { bankreconcileid = 0, ledgerid = cash, fromdate = "2024-08-01", todate = "2024-08-31", ref1 = "dd@MM@yyyy", portabilityid = portability,
                 filepathid = "[{\"FileId\":0},{\"FileId\":0,\"FilePath\":\"~/" + file + "\"}]" });
             Assert.Equal("~/" + file, await SqlAsync("select f.documentfilepath from galmeliotransact_reconciliation r join unibase_documentfiles f on f.documentfileid = r.filepathid where r.bankreconcileid = @r", ("r", (long)statement["Result"])));
-            // 019 UpdateVisitorBeenHere reads the form's industry: a return visit in another stage is stopped, nothing checked in.
+            // 019 UpdateVisitorBeenHere reads the form's industry: a return visit in another stage is stopped: the form goes no further, nothing written.
             await SqlAsync("update unibase_forms set industry = 'Visitors' where uniquename = 'I67_Visitor'");
             var visitor = await IdAsync("insert into galmeliocrm_visitors (fullname, visittype, stageid, createddate, statusid, tenantid) values ('Guest', 1, 5, now(), 1, 1) returning visitorid");
             await _host.PostAsync("/forms/I67_Visitor/save", new { VisitorId = visitor, Hostedby = 7, VisitTemplateId = 1 });
-            Assert.Null(await SqlAsync("select checkindate from galmeliocrm_visitors where visitorid = @v", ("v", visitor)) as DateTime?);
+            Assert.Null(await SqlAsync("select coalesce(checkindate, lastupdateddate) from galmeliocrm_visitors where visitorid = @v", ("v", visitor)) as DateTime?);
             // 023's EPF form runs the class it names (not its lower-case copy): a PF number held by another employee is refused.
             var number = "TN/MAS/" + Random.Shared.Next(1_000_000, 9_999_999) + "/000/" + Random.Shared.Next(10_000_000, 99_999_999);
             await SqlAsync("insert into galmeliohrms_statutorycomponents (employeeid, pfaccountnumber, uannumber, pfenabled, tenantid) values (@e, @n, 1002003001, true, 1)", ("e", NewId()), ("n", number));

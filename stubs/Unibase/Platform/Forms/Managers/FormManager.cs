@@ -73,8 +73,9 @@ namespace Unibase.Platform.Forms.Managers
             var fields = Over(new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), data as IDictionary<string, object>
                 ?? data.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(data)));
             // The form's actions (unibase_formactions of the form, by provider class) that run before the save (ActionType 1) run first, each given the
-            // posted values as its request object and as its document, as the host's form route gives them: a refusal ends the save with nothing
-            // written, and the values they leave (the object they answer, else the one they were given) are laid over the posted ones and saved.
+            // posted values as its request object and as its document, as the host's form route gives them: a refusal, or an answer that the form
+            // goes no further (CanContinue false), ends the save with nothing written, and the values they leave (the object they answer, else
+            // the one they were given) are laid over the posted ones and saved.
             var actions = await Db.TableAsync(request.Connection, "SELECT controllerclass FROM unibase_formactions WHERE formid = @f ORDER BY formactionid",
                 new List<Parameter> { new Parameter("@f", formId) });
             List<Unibase.Platform.Forms.Providers.IFormActionProvider> providers = null;
@@ -86,6 +87,7 @@ namespace Unibase.Platform.Forms.Managers
                 var posted = Posted(fields, documents);
                 var ran = await RunAsync(provider, fields.GetValueOrDefault(form.PkColumn), posted, documents);
                 if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
+                if (ran?.Result?.CanContinue == false) return new ActionResponse<long> { Message = ran.Message };
                 fields = Over(fields, (ran?.Result?.Obj ?? posted).Where(f => !f.Key.Equals("RequestObj", StringComparison.OrdinalIgnoreCase) && !f.Key.Equals("DocParameters", StringComparison.OrdinalIgnoreCase)));
             }
             var names = await ColumnsAsync(form.TableName);
