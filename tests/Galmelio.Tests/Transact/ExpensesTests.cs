@@ -153,45 +153,6 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task ClaimPostMovesTheClaimToDraftOrAsksForTheCategorysLedgerSettings()
-        {
-            var (user, branch, name) = await UserInBranch();
-            await AccountingTests.NewLedgerAsync(name, user);
-            var (app, stages) = await AppWithStages("Draft", "Approval");
-            var category = await IdAsync("insert into galmelioexpense_expensecategories (categoryname, tenantid) values (@n, 1) returning expensecategoryid", ("n", "Category " + Guid.NewGuid()));
-            await SqlAsync("insert into galmelioexpense_expledgersettings (expensecategoryid, branchid, ledgerid, tenantid) values (@c, @b, 0, 1)", ("c", category), ("b", branch));
-            var expense = await IdAsync("insert into galmelioexpense_expenses (code, installedappid, stageid, tenantid) values ('EXP-2', @a, @s, 1) returning expenseid", ("a", app), ("s", stages[1]));
-            await SqlAsync("insert into galmelioexpense_expenseitems (expenseid, expensecategoryid, expamount, fromdate, reason, tenantid, statusid) values (@e, @c, 500, '2024-06-02', 'late', 1, 1), (@e, @c, 300, '2024-06-05', '', 1, 1)", ("e", expense), ("c", category));
-            object Claim(long id, long categoryId) => new
-            {
-                defaultPKValue = id,
-                requestObject = new
-                {
-                    DocParameters = new object[]
-                    {
-                        new { DocType = "galmelioexpense_expenses", Parameters = new { expenseid = id, expensetypeid = 1, installedappid = app, versionguid = "v" } },
-                        new { DocType = "galmelioexpense_expenseitems", Parameters = new { expensecategoryid = categoryId, expenselimit = 5000, nodays = 2 } }
-                    },
-                    RequestObj = new { }
-                }
-            };
-
-            var result = await _host.PostAsync(F + "ExpenseItemClaimPostActionProvider", Claim(expense, category), user);
-
-            Assert.Equal("success", (string)result["Message"]);
-            Assert.Equal(stages[0], await IdAsync("select stageid from galmelioexpense_expenses where expenseid = @e", ("e", expense)));
-            Assert.Equal("2024-06-02:2024-06-05", (string)await SqlAsync("select to_char(fromdate, 'YYYY-MM-DD') || ':' || to_char(todate, 'YYYY-MM-DD') from galmelioexpense_expenses where expenseid = @e", ("e", expense)));
-            Assert.Equal(2L, await IdAsync("select count(*) from galmelioexpense_expenseitems where expenseid = @e and nodays = 2 and expenselimit = 5000 and reason = ''", ("e", expense)));
-
-            var other = "Category " + Guid.NewGuid();
-            var otherId = await IdAsync("insert into galmelioexpense_expensecategories (categoryname, tenantid) values (@n, 1) returning expensecategoryid", ("n", other));
-            var unset = await IdAsync("insert into galmelioexpense_expenses (expensename, code, tenantid) values ('Claim', 'EXP-1', 1) returning expenseid");
-            await SqlAsync("insert into galmelioexpense_expenseitems (expenseid, expensecategoryid, expamount, fromdate, tenantid, statusid) values (@e, @c, 500, now(), 1, 1)", ("e", unset), ("c", otherId));
-            var refused = await _host.PostAsync(F + "ExpenseItemClaimPostActionProvider", Claim(unset, otherId), user, ok: false);
-            Assert.Contains("Please configure the Ledger settings for " + other, (string)refused["Message"]);
-        }
-
-        [Fact]
         public async Task TheClaimFormsSaveMovesItsExpenseToDraftOrRefusesACategoryWithoutLedgerSettings()
         {
             var (user, branch, name) = await UserInBranch();

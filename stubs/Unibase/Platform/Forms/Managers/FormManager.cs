@@ -96,10 +96,9 @@ namespace Unibase.Platform.Forms.Managers
             foreach (var f in fields)
             {
                 if (string.Equals(f.Key, form.PkColumn, StringComparison.OrdinalIgnoreCase)) { id = f.Value; continue; }
-                // A field left empty ("") is no value for a column that holds no text (a number, a date), nor a 0 for a date.
+                // A field left empty ("") is no value for a column that holds no text (a number, a date).
                 if (names.TryGetValue(f.Key, out var type))
-                    values[f.Key.ToLowerInvariant()] = (f.Value is string text && text.Length == 0 && type != "text" && !type.StartsWith("char"))
-                        || ((type == "date" || type.StartsWith("timestamp")) && (f.Value is int || f.Value is long) && Convert.ToInt64(f.Value) == 0) ? null
+                    values[f.Key.ToLowerInvariant()] = f.Value is string text && text.Length == 0 && type != "text" && !type.StartsWith("char") ? null
                         // A file list in a key column (010 bank reconciliation's filepathid) is kept as the platform keeps an uploaded file: the column holds its file's id.
                         : f.Value is string files && files.StartsWith("[") && type == "bigint" ? await FileIdAsync(files) : AsColumn(f.Value, type);
             }
@@ -188,12 +187,13 @@ namespace Unibase.Platform.Forms.Managers
 
             // A posted flag or number written, and given to the actions, as its column's type (an integer column an int, a numeric one
             // a decimal; a flag into a number column, 021 Items' packingtypeid false, or a number into a flag column; a date posted as text,
-            // "2024-06-05", into a date column a DateTime, and a "0" no date, 024 PaymentPortability's bankrefdate); a list or object
+            // "2024-06-05", into a date column a DateTime, and a 0 or "0" no date, 024 PaymentPortability's bankrefdate); a list or object
             // (016 Banner's VideoUpload, its files) into a column of text as its JSON.
             static object AsColumn(object value, string type)
             {
-                if (value is string text && (type == "date" || type.StartsWith("timestamp")) && DateTime.TryParse(text, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var date)) return date;
-                if (value is "0" && (type == "date" || type.StartsWith("timestamp"))) return null;
+                bool isDate = type == "date" || type.StartsWith("timestamp");
+                if (isDate && (value is "0" || (value is int || value is long) && Convert.ToInt64(value) == 0)) return null;
+                if (isDate && value is string text && DateTime.TryParse(text, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var date)) return date;
                 if (value is System.Collections.IEnumerable && !(value is string) && (type == "text" || type.StartsWith("char") || type.StartsWith("json"))) return JsonConvert.SerializeObject(value);
                 var clr = Db.ClrType(type);
                 return clr != null && (value is bool || value is int || value is long || value is short || value is decimal || value is double || value is float) ? Db.ConvertTo(value, clr) : value;
