@@ -142,31 +142,6 @@ namespace Galmelio.Tests.CRM
         }
 
         [Fact]
-        public async Task LobBranchSettingsWriteTheSevenLedgerSettingsForEachBranch()
-        {
-            var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values ('Retail', 'R', 1, 1, 1) returning lobid");
-            var ledger = await IdAsync("insert into galmeliotransact_lobledgers (lobid, tenantid) values (@l, 1) returning lobledgerid", ("l", lob));
-            var (_, first, _) = await NewCompanyBranchAsync(NewId());
-            var (_, second, _) = await NewCompanyBranchAsync(NewId());
-
-            var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.LobBranchSettings, new
-            {
-                defaultPKValue = ledger,
-                requestObject = new
-                {
-                    RequestObj = new { lobledgerid = 0, branchids = $"|{first}|{second}|", lobid = lob, discountsales_setting = true, discountpurchase_setting = false, discountsales_id = 11,
-                        discountpurchase_id = 12, expensesales_id = 13, expensepurchase_id = 14, adjustment_id = 15, itemreconcilcreditaccountid = 16, itemreconcildebitaccountid = 17 },
-                    DocParameters = new[] { new { DocType = "galmeliotransact_lobledgers", PrimaryKeyColumn = "lobledgerid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { lobledgerid = ledger, updateguid = "" } } }
-                }
-            });
-
-            Assert.Equal("LobBranchSettings Saved Successfully", (string)result["Message"]);
-            var guid = (string)await SqlAsync("select updateguid from galmeliotransact_lobledgers where lobledgerid = @l", ("l", ledger));
-            Assert.Equal(14L, await IdAsync("select count(*) from galmeliotransact_lobledgersettings where lobid = @l and updateguid = @g", ("l", lob), ("g", guid)));
-            Assert.Equal("true", (string)await SqlAsync("select settingvalue2 from galmeliotransact_lobledgersettings where lobid = @l and branchid = @b and settingvalue1 = '11'", ("l", lob), ("b", first)));
-        }
-
-        [Fact]
         public async Task UserBranchSaveOfAnotherBranchByAUserGivesNoAccessRow()
         {
             var user = NewId();
@@ -274,20 +249,32 @@ namespace Galmelio.Tests.CRM
         }
 
         [Fact]
-        public async Task NewLobSavesTheSalesAndPurchaseOrderSettings()
+        public async Task ANewLobAndANewLobLedgerSavedThroughTheirFormsGetTheirSettingsOnce()
         {
-            var lob = await IdAsync("insert into galmeliocmn_lobs (lobname, shortcode, isactive, statusid, tenantid) values ('Retail', 'R', 1, 1, 1) returning lobid");
+            // The actions tell a new record by its key in RequestObj, 0 as posted. A new LOB: the user's branch gets its sales and purchase order settings, once.
+            var user = NewId();
+            var (_, first, _) = await NewCompanyBranchAsync(user);
+            var (_, second, _) = await NewCompanyBranchAsync(NewId());
+            await SqlAsync("update galmeliocrm_contacts set defaultbranchid = @b where contactid = @u", ("b", first), ("u", user));
             foreach (var form in new[] { "Galmelio_Transact_Lob_BranchSettings_Form_SalesOrder_CreateForm", "Galmelio_Transact_Lob_BranchSettings_Form_PurchaseOrder_CreateForm" })
                 await AddFormAsync(form, "galmeliotransact_branchsettings", "branchsettingid");
+            await AddFormAsync("I71_Lobs", "galmeliocmn_lobs", "lobid");
+            await AddFormActionAsync("I71_Lobs", "Lob", "Galmelio.CRM.Companies.ActionProviders.LobActionProvider");
+            var lob = (long)(await _host.PostAsync("/forms/I71_Lobs/save", new { lobid = 0, lobname = "Services", shortcode = "SV", isactive = 1 }, user: user))["Result"];
+            await _host.PostAsync("/forms/I71_Lobs/save", new { lobid = lob, lobname = "Services 2", shortcode = "SV", isactive = 1 }, user: user);
+            Assert.Equal($"{first}:DC First,{first}:GRN First", await SqlAsync("select string_agg(branchids || ':' || settingvalue, ',' order by settingvalue) from galmeliotransact_branchsettings where lobid = @l", ("l", lob)));
 
-            var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.Lob, new
-            {
-                defaultPKValue = lob,
-                requestObject = new { RequestObj = new { lobid = 0 }, DocParameters = new[] { new { DocType = "galmeliocmn_lobs", PrimaryKeyColumn = "lobid", Parameters = new { lobid = lob, versionguid = Guid.NewGuid().ToString() } } } }
-            });
-
-            Assert.Equal("Lob Saved Successfully", (string)result["Message"]);
-            Assert.Equal("DC First,GRN First", (string)await SqlAsync("select string_agg(settingvalue, ',' order by settingvalue) from galmeliotransact_branchsettings where lobid = @l", ("l", lob)));
+            // A new lob ledger gets its own update guid with the seven ledger settings of each branch; another new ledger of the LOB leaves them.
+            await AddFormAsync("I71_LobLedgers", "galmeliotransact_lobledgers", "lobledgerid");
+            await AddFormActionAsync("I71_LobLedgers", "LobBranchSettings", "Galmelio.CRM.Companies.ActionProviders.LobBranchSettingsActionProvider");
+            object Ledger(string branches) => new { lobledgerid = 0, lobid = lob, updateguid = "", branchids = branches, discountsales_setting = true, discountpurchase_setting = false, discountsales_id = 11,
+                discountpurchase_id = 12, expensesales_id = 13, expensepurchase_id = 14, adjustment_id = 15, itemreconcilcreditaccountid = 16, itemreconcildebitaccountid = 17 };
+            var ledger = (long)(await _host.PostAsync("/forms/I71_LobLedgers/save", Ledger($"|{first}|{second}|")))["Result"];
+            await _host.PostAsync("/forms/I71_LobLedgers/save", Ledger($"|{second}|"));
+            var guid = (string)await SqlAsync("select updateguid from galmeliotransact_lobledgers where lobledgerid = @l", ("l", ledger));
+            Assert.NotEqual("", guid);
+            Assert.Equal(14L, await IdAsync("select count(*) from galmeliotransact_lobledgersettings where lobid = @l and updateguid = @g", ("l", lob), ("g", guid)));
+            Assert.Equal("true", (string)await SqlAsync("select settingvalue2 from galmeliotransact_lobledgersettings where updateguid = @g and branchid = @b and settingvalue1 = '11'", ("g", guid), ("b", first)));
         }
 
         [Fact]

@@ -153,7 +153,7 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task TheClaimFormsSaveMovesItsExpenseToDraftOrRefusesACategoryWithoutLedgerSettings()
+        public async Task TheClaimFormsSaveMovesItsExpenseSavedOrNewToDraftOrRefusesACategoryWithoutLedgerSettings()
         {
             var (user, branch, name) = await UserInBranch();
             await AccountingTests.NewLedgerAsync(name, user);
@@ -164,14 +164,14 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("update unibase_forms set parenttablename = 'galmelioexpense_expenses', parentpkcolumn = 'expenseid' where uniquename = @f", ("f", form));
             await AddFormActionAsync(form, "ExpenseItemClaim", "Galmelio.Transact.Expenses.ActionProviders.ExpenseItemClaimPostActionProvider");
             // An expense in Approval with two items (400 on 2026-07-01, 100 on 2026-07-03) of a new category, with ledger settings in the user's branch or none; the claim's post of its first item.
-            async Task<(long Expense, long Item, string Category, object Post)> ClaimAsync(bool settings)
+            async Task<(long Expense, long Item, string Category, long CategoryId, object Post)> ClaimAsync(bool settings)
             {
                 var category = "Category " + Guid.NewGuid();
                 var id = await IdAsync("insert into galmelioexpense_expensecategories (categoryname, tenantid) values (@n, 1) returning expensecategoryid", ("n", category));
                 if (settings) await SqlAsync("insert into galmelioexpense_expledgersettings (expensecategoryid, branchid, ledgerid, tenantid) values (@c, @b, 0, 1)", ("c", id), ("b", branch));
                 var expense = await IdAsync("insert into galmelioexpense_expenses (expenseid, code, installedappid, stageid, tenantid) values (@e, 'EXP-3', @a, @s, 1) returning expenseid", ("e", NewId()), ("a", app), ("s", stages[1]));
                 var item = await IdAsync("insert into galmelioexpense_expenseitems (expenseid, expensecategoryid, expamount, fromdate, reason, tenantid, statusid) values (@e, @c, 400, '2026-07-01', 'x', 1, 1), (@e, @c, 100, '2026-07-03', '', 1, 1) returning expenseitemid", ("e", expense), ("c", id));
-                return (expense, item, category, new { expenseitemid = item, expenseid = expense, expensetypeid = 1, installedappid = app, expensecategoryid = id, expenselimit = 3000, nodays = 3 });
+                return (expense, item, category, id, new { expenseitemid = item, expenseid = expense, expensetypeid = 1, installedappid = app, expensecategoryid = id, expenselimit = 3000, nodays = 3 });
             }
 
             var claim = await ClaimAsync(true);
@@ -182,6 +182,16 @@ namespace Galmelio.Tests.Transact
             var refused = await ClaimAsync(false);
             Assert.Equal("Please configure the Ledger settings for " + refused.Category, (string)(await _host.PostAsync($"/forms/{form}/save", refused.Post, user, ok: false))["Message"]);
             Assert.Equal("x", await SqlAsync("select reason from galmelioexpense_expenseitems where expenseitemid = @i and nodays is null", ("i", refused.Item)));
+
+            // A claim whose expense is new: the new expense in Draft with its item's dates, its item under it; a category without ledger settings: no expense, no item.
+            object NewClaim(long category, string code) => new { expenseitemid = 0, expenseid = 0, expensetypeid = 1, installedappid = app, code, expensename = "New claim", expensecategoryid = category,
+                expamount = 70, fromdate = "2026-08-01", reason = "", expenselimit = 1000, nodays = 1 };
+            var (code, refusedCode) = ("EXP-" + Guid.NewGuid(), "EXP-" + Guid.NewGuid());
+            Assert.Equal("Saved", (string)(await _host.PostAsync($"/forms/{form}/save", NewClaim(claim.CategoryId, code), user))["Message"]);
+            Assert.Equal($"{stages[0]}|{app}|2026-08-01|2026-08-01|70.0000|1|1000|", await SqlAsync("select e.stageid || '|' || e.installedappid || '|' || to_char(e.fromdate, 'YYYY-MM-DD') || '|' || to_char(e.todate, 'YYYY-MM-DD') || '|' || " +
+                "i.expamount || '|' || i.nodays || '|' || i.expenselimit || '|' || i.reason from galmelioexpense_expenses e join galmelioexpense_expenseitems i on i.expenseid = e.expenseid where e.code = @c", ("c", code)));
+            Assert.Equal("Please configure the Ledger settings for " + refused.Category, (string)(await _host.PostAsync($"/forms/{form}/save", NewClaim(refused.CategoryId, refusedCode), user, ok: false))["Message"]);
+            Assert.Equal(0L, await IdAsync("select (select count(*) from galmelioexpense_expenses where code = @c) + (select count(*) from galmelioexpense_expenseitems where expensecategoryid = @k and expamount = 70)", ("c", refusedCode), ("k", refused.CategoryId)));
         }
     }
 }

@@ -48,7 +48,7 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task PaymentPortability_FindsAChequesBankByName_AndRefusesOneNoBankHolds()
+        public async Task PaymentPortability_FindsAChequesBankByName_RefusesOneNoBankHolds_AndItsFormSavesAnImportAgainUnderItsJournalsKey()
         {
             await BlankLedgerAsync();
             var bank = "Bank " + Guid.NewGuid();
@@ -69,6 +69,25 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal("Bank Doesn't Exists", (string)unknown["Message"]);
             Assert.Equal("Ledger  is not configured.", (string)known["Message"]);
+
+            // Through the receipt form (the payment keyed by its journal): an import saved again, the action answering paymentid 0, is the same journal and payment saved again.
+            var ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) select @n, ledgergroupid, 1, 1 from galmeliotransact_ledgers where ledgername = '' limit 1 returning ledgerid", ("n", bank));
+            var invoice = "INV-" + Guid.NewGuid();
+            var type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Sales', @s, 1) returning journaltypeid", ("s", invoice));
+            var due = await IdAsync("insert into galmeliotransact_journals (journalno, journaltypeid, firstledgerid, secondledgerid, totalamount, tenantid) values (@n, @t, @l, @l, 1000, 1) returning journalid", ("n", invoice), ("t", type), ("l", ledger));
+            await SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, refno, tenantid) values (1, @j, @l, 1000, @n, 1)", ("j", due), ("l", ledger), ("n", invoice));
+            var form = "Portability " + Guid.NewGuid();
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, parenttablename, parentpkcolumn, tenantid) values (@f, 'galmeliotransact_payments', 'paymentid', 'galmeliotransact_journals', 'journalid', 1)", ("f", form));
+            await AddFormActionAsync(form, "PaymentPortability", "Galmelio.Transact.Payments.ActionProviders.PaymentPortabilityActionProvider");
+            object Import(long id, int amount) => new
+            {
+                paymentid = id, journalid = id, journalno = "", adjustedamount = amount, contactid_cin = "", journaldate = "2026-12-12", paymentaccountid = bank, journaltypeid = 5, totalamount = amount,
+                branchid_branchname = "", journalstatusid = 1, paymenttypeid = 1,
+                PaymentEntries = "[{\"PortabilityPaymentModeName\":\"Cheque\",\"RefNo\":\"" + invoice + "\",\"PortabilityRefDate\":\"2026-12-12\",\"PortabilityChequeDate\":\"2026-12-12\",\"ChequeNo\":\"CHQ-55\",\"BankName\":\"" + bank + "\",\"BankBranch\":\"MG Road\"}]"
+            };
+            var import = (long)(await _host.PostAsync($"/forms/{form}/save", Import(0, 200)))["Result"];
+            Assert.Equal(import, (long)(await _host.PostAsync($"/forms/{form}/save", Import(import, 300)))["Result"]);
+            Assert.Equal("300.0000|300.0000|1", (string)await SqlAsync("select j.totalamount || '|' || p.paymentamount || '|' || (select count(*) from galmeliotransact_journals where refno = @n) from galmeliotransact_journals j join galmeliotransact_payments p on p.paymentid = j.journalid where j.journalid = @j", ("j", import), ("n", invoice)));
         }
 
         [Fact]

@@ -141,13 +141,15 @@ namespace Unibase.Platform.Forms.Managers
             }
             else if (!string.IsNullOrEmpty(form.ParentTableName))
             {
-                // The parent row (the journal of an invoice) takes the fields that are its columns, typed by its own columns, and its own number; its key is
-                // the document's, unless the post carries the parent's key (an expense claim's expense): then the parent is that row, and the document keeps its own key.
+                // The parent row (the journal of an invoice) takes the fields that are its columns, typed by its own columns, and its own number; where the post
+                // carries the parent's key (an expense claim's expense, a payment saved again) the parent is that row saved again, else a new row. A document whose
+                // table has a column named as the parent's key (an expense item's expenseid) keeps its own key, that column taking the parent's; one without (a payment,
+                // an invoice, a customer's organization) is keyed by its parent, and under a parent saved again is that row saved again.
                 var parentColumns = await ColumnsAsync(form.ParentTableName);
                 var parentValues = fields.Where(f => parentColumns.ContainsKey(f.Key) && !string.Equals(f.Key, form.ParentPkColumn, StringComparison.OrdinalIgnoreCase))
                     .ToDictionary(f => f.Key.ToLowerInvariant(), f => values.TryGetValue(f.Key, out var v) && names[f.Key] == parentColumns[f.Key] ? v : f.Value is string text && text.Length == 0 ? null : AsColumn(f.Value, parentColumns[f.Key]));
                 var parentId = fields.GetValueOrDefault(form.ParentPkColumn) is { } posted && Convert.ToInt64(posted) != 0 ? posted : null;
-                bool parentNew = isNew && parentId == null;
+                bool ownKey = names.ContainsKey(form.ParentPkColumn), parentNew = (isNew || ownKey) && parentId == null;
                 // A new parent takes the app and stage its document's row is saved with (posted, else given above).
                 foreach (var column in new[] { "installedappid", "stageid" })
                     if (parentNew && parentColumns.ContainsKey(column) && values.TryGetValue(column, out var given)) parentValues[column] = given;
@@ -160,7 +162,8 @@ namespace Unibase.Platform.Forms.Managers
                 if (parent.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(parent.Code, parent.Message);
                 var parentKey = Convert.ToInt64(parent.PkValue);
                 parentSaved = new Dictionary<string, object>(((IDictionary<string, object>)parent.Result).Where(p => p.Key != "_Id"), StringComparer.OrdinalIgnoreCase) { [form.ParentPkColumn] = parentKey, ["__Id"] = parentNew ? 0L : parentKey, ["__IsNewEntity"] = parentNew };
-                if (parentId == null) { id = parentKey; identity = false; }
+                if (ownKey) values[form.ParentPkColumn.ToLowerInvariant()] = parentKey;
+                else { id = parentKey; identity = false; isNew = parentNew; }
             }
             var options = new EntityOptions { TableName = form.TableName, PkColumn = form.PkColumn, Id = id, IsNewEntity = isNew, IsIdentity = identity };
             var saved = await _repository.SaveAsync(request, options, values);
@@ -168,8 +171,11 @@ namespace Unibase.Platform.Forms.Managers
             var newId = Convert.ToInt64(saved.PkValue);
             // The model takes the document's key (InvoiceId), as the form's actions read it.
             key?.SetValue(model, newId);
-            // The form's other actions (not ActionType 1) run after the save, each given the posted values, now with the
-            // saved row's key, and the saved document (its values as saved, with its audit values as stored; its key as __Id, 0 when new) as the host's form route gives them.
+            // The form's other actions (not ActionType 1) run after the save, each given the posted values, at its top with the saved row's key and as RequestObj
+            // as posted (a new row's key 0; a document keyed by its parent with that key), and the saved document (its values as saved, with its audit values as
+            // stored; its key as __Id, 0 when new) as the host's form route gives them.
+            var asPosted = new Dictionary<string, object>(fields, StringComparer.OrdinalIgnoreCase);
+            if (!identity) asPosted[form.PkColumn] = newId;
             fields[form.PkColumn] = newId;
             foreach (System.Data.DataRow action in actions.Rows)
             {
@@ -180,7 +186,7 @@ namespace Unibase.Platform.Forms.Managers
                 var documents = new List<Unibase.Platform.Forms.Requests.DocParameter> { Document(form.TableName, form.PkColumn, document) };
                 // Where the form saved its parent row, the parent's document too: its row as saved, under its key.
                 if (parentSaved != null) documents.Add(Document(form.ParentTableName, form.ParentPkColumn, new Dictionary<string, object>(parentSaved, StringComparer.OrdinalIgnoreCase)));
-                var ran = await RunAsync(provider, newId, Posted(fields, documents), documents);
+                var ran = await RunAsync(provider, newId, Posted(fields, documents, asPosted), documents);
                 if (ran != null && ran.Status == ResponseStatus.Error) return ActionResponse<long>.CreateErrorResponse(ran.Code, ran.Message);
             }
             return new ActionResponse<long> { Result = newId, PkValue = newId, Message = "Saved" };
@@ -263,11 +269,11 @@ namespace Unibase.Platform.Forms.Managers
                 new Unibase.Platform.Forms.Requests.DocParameter { DocType = table, Parameters = parameters, PrimaryKeyColumn = pkColumn, Pk_DatatypeUniqueKey = typeof(long).FullName };
             static ExpandoObject Expando(IDictionary<string, object> values) =>
                 values as ExpandoObject ?? (ExpandoObject)values.Aggregate((IDictionary<string, object>)new ExpandoObject(), (o, f) => { o[f.Key] = f.Value; return o; });
-            // An action's request object, before the save and after it: the posted values at its top, and again as RequestObj with its documents as DocParameters.
-            static ExpandoObject Posted(IDictionary<string, object> values, List<Unibase.Platform.Forms.Requests.DocParameter> documents)
+            // An action's request object, before the save and after it: the posted values at its top, and again (or as given) as RequestObj with its documents as DocParameters.
+            static ExpandoObject Posted(IDictionary<string, object> values, List<Unibase.Platform.Forms.Requests.DocParameter> documents, IDictionary<string, object> requestObj = null)
             {
                 IDictionary<string, object> posted = Expando(values);
-                posted["RequestObj"] = Expando(values);
+                posted["RequestObj"] = Expando(requestObj ?? values);
                 posted["DocParameters"] = documents;
                 return (ExpandoObject)posted;
             }
