@@ -190,25 +190,26 @@ namespace Galmelio.Transact.Invoices.Managers
 
         /// <summary>
         /// Copies the public properties of source onto a new T by name (case-insensitive), then the
-        /// values of extra (when given) the same way.
+        /// values of extra (when given) the same way, for the properties source does not have.
         /// </summary>
         private static T _CopyTo<T>(object source, IDictionary<string, object> extra = null) where T : new()
         {
             T target = new T();
+            var carried = source.GetType().GetProperties().Select(p => p.Name.ToLowerInvariant()).ToHashSet();
             var props = typeof(T).GetProperties().Where(p => p.CanWrite && !p.Name.StartsWith("__")).ToDictionary(p => p.Name.ToLowerInvariant());
             foreach (var sp in source.GetType().GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0))
                 if (props.TryGetValue(sp.Name.ToLowerInvariant(), out var tp) && tp.PropertyType.IsAssignableFrom(sp.PropertyType))
                     tp.SetValue(target, sp.GetValue(source));
             if (extra != null)
                 foreach (var kv in extra)
-                    if (kv.Value != null && props.TryGetValue(kv.Key.ToLowerInvariant(), out var tp))
+                    if (kv.Value != null && props.TryGetValue(kv.Key.ToLowerInvariant(), out var tp) && !carried.Contains(kv.Key.ToLowerInvariant()))
                         tp.SetValue(target, Unibase.Data.Db.ConvertTo(kv.Value, Nullable.GetUnderlyingType(tp.PropertyType) ?? tp.PropertyType));
             return target;
         }
 
         /// <summary>
-        /// Saves the line (a new one when InvoiceItemId is 0), with the values of dictObj over those
-        /// of the request: its journal item under the line's term (journal entry), then the invoice
+        /// Saves the line (a new one when InvoiceItemId is 0), its own values with those of dictObj where
+        /// the request has no such property: its journal item under the line's term (journal entry), then the invoice
         /// item of the same key; returns it as read back.
         /// </summary>
         public async Task<ActionResponse<InvoiceItem>> SaveInvoiceItemAsync(ActionRequest request, Requests.InvoiceItem invItemRequest, ExpandoObject dictObj)

@@ -751,11 +751,17 @@ namespace Galmelio.Tests.Transact
             var (invoice, post, form) = await SalesFormAsync();
             long nut = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount) select 'Nut', 'N-' || itemid, productid, 1, 1 from galmeliotransact_items where itemid = @i returning itemid", ("i", invoice.Item));
             const string path = "/forms/Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm/save";
-            var saved = await _host.PostAsync(path, post(0, "", new[] { (0L, invoice.Item, 2m, 250m), (0L, nut, 4m, 50m) }));
+            // The header's refno and description are the journal's; the lines keep their own (none posted).
+            var body = JObject.FromObject(post(0, "", new[] { (0L, invoice.Item, 2m, 250m), (0L, nut, 4m, 50m) }));
+            body["refno"] = "PO-77";
+            body["description"] = "December supply";
+            var saved = await _host.PostAsync(path, body);
             Assert.Equal("Saved", (string)saved["Message"]);
             long id = (long)saved["Result"];
             string no = $"SI{invoice.Id}/0001";
             Assert.Equal($"{no}|826.00|Acme 826.00/0.00, Sales 0.00/700.00, Output GST 0.00/126.00|1 826.00/0.00|2x250, 4x50", await BooksAsync(id));
+            Assert.Equal("PO-77|:, :", (string)await SqlAsync("select j.refno || '|' || (select string_agg(coalesce(ji.refno, '') || ':' || coalesce(ji.description, ''), ', ') from galmeliotransact_journalitems ji " +
+                "join galmeliotransact_journalentries e on e.journalentryid = ji.journalentryid where e.journalid = j.journalid) from galmeliotransact_journals j where j.journalid = @i", ("i", id)));
 
             // Saved again with 8 nuts: the same journal, number and lines, for 900 and its 162 tax.
             Task<long> LineAsync(long item) => IdAsync("select ji.journalitemid from galmeliotransact_journalitems ji join galmeliotransact_journalentries e on e.journalentryid = ji.journalentryid where e.journalid = @i and ji.itemid = @t", ("i", id), ("t", item));
