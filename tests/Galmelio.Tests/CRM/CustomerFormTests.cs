@@ -297,11 +297,13 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("Gold-G|Retail|", (string)JArray.Parse((string)result["Result"]["Obj"]["TagControl"])[0]["TagNames"]);
         }
 
+        /// <summary>The customer form's save (AlremexSystemsCustomerPost after it): the new customer follows itself, once however often it is saved.</summary>
         [Fact]
-        public async Task ANewCustomerFollowsItselfAndGetsTheFirstBranch()
+        public async Task ANewCustomerFollowsItselfOnceAndGetsTheFirstBranch()
         {
-            var customer = NewId();
-            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@c, 'Customer', 1, 1)", ("c", customer));
+            var form = "Galmelio_CRM_Customers_AlremexPost";
+            await AddFormAsync(form, "galmeliocrm_contacts", "contactid");
+            await AddFormActionAsync(form, "AlremexSystemsCustomerPostAction", "Galmelio.CRM.Contacts.ActionProviders.AlremexSystemsCustomerPostActionProvider");
             var branch = await IdAsync("select coalesce(min(contactaddressid), 0) from galmeliocrm_contactaddress ca join galmeliocrm_branches b on b.branchid = ca.contactaddressid");
             if (branch == 0)
             {
@@ -309,9 +311,9 @@ namespace Galmelio.Tests.CRM
                 await SqlAsync("insert into galmeliocrm_branches (branchid, statusid, tenantid) values (@b, 1, 1)", ("b", branch));
             }
 
-            var result = await FormAsync("AlremexSystemsCustomerPostActionProvider", new { defaultPKValue = customer, requestObject = new { } });
+            var customer = (long)(await _host.PostAsync($"/forms/{form}/save", new { contactid = 0, contactname = "Customer" }))["Result"];
+            await _host.PostAsync($"/forms/{form}/save", new { contactid = customer, contactname = "Customer" });
 
-            Assert.Equal("200", (string)result["Message"]);
             Assert.Equal(1, await IdAsync("select count(*) from unibase_followers where followid = @c and contactid = @c", ("c", customer)));
             Assert.Equal(branch, await IdAsync("select branchid from galmeliocrm_userbranches where userid = @c", ("c", customer)));
             Assert.Equal(branch, await IdAsync("select defaultbranchid from galmeliocrm_contacts where contactid = @c", ("c", customer)));

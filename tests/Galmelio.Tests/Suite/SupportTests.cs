@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -167,11 +168,12 @@ namespace Galmelio.Tests.Suite
             Assert.Equal(contact.ToString(), await SqlAsync("select string_agg(contactid::text, ',') from unibase_followers where refguid = @g", ("g", guid)));
         }
         /// <summary>A ticket's followers, given by AutoAllocateFollowerPost or TicketFollowerPost after the tickets form's save: the group's
-        /// member who holds a tag of the setting's tag group and the signed-in user's branch, and the ticket's contact; once each, new and saved again.</summary>
+        /// member who holds a tag of the setting's tag group and the signed-in user's branch, and the ticket's contact; once each, new and saved again,
+        /// whatever another app's record of the same key has, and once more when the level of the ticket's group is saved (the levels form, LevelMemberPost).</summary>
         [Theory]
         [InlineData("AutoAllocateFollowerPostActionProvider")]
         [InlineData("TicketFollowerPostActionProvider")]
-        public async Task ATicketIsFollowedOnceByItsQualifiedMembersAndItsContactNewAndSavedAgain(string action)
+        public async Task ATicketIsFollowedOnceByItsQualifiedMembersAndItsContactNewSavedAgainAndWhenItsLevelIsSaved(string action)
         {
             var (branch, tagGroup, contact) = (NewId(), NewId(), NewId());
             var signedIn = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, tenantid) values ('Desk lead', @b, 1) returning contactid", ("b", branch));
@@ -193,9 +195,32 @@ namespace Galmelio.Tests.Suite
 
             var ticket = (long)(await _host.PostAsync($"/forms/{form}/save", Ticket(0), user: signedIn))["Result"];
             await _host.PostAsync($"/forms/{form}/save", Ticket(ticket), user: signedIn);
+            Task<object> Followers() => SqlAsync("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where followid = @t and coalesce(installedappid, 0) = 0 and contactid in (@m, @o, @c)",
+                ("t", ticket), ("m", member), ("o", outsider), ("c", contact));
+            Assert.Equal(string.Join(",", new[] { member, contact }.OrderBy(i => i)), await Followers());
 
-            Assert.Equal($"{Math.Min(member, contact)},{Math.Max(member, contact)}",
-                await SqlAsync("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where followid = @t and contactid in (@m, @o, @c)", ("t", ticket), ("m", member), ("o", outsider), ("c", contact)));
+            // The outsider, qualified now, already follows another app's record of the ticket's key: it follows the ticket too.
+            await SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, tagid, refid, tenantid) values (@g, 1, @o, 1)", ("g", tagGroup), ("o", outsider));
+            await SqlAsync("insert into unibase_followers (followid, contactid, installedappid, tenantid) values (@t, @o, @a, 1)", ("t", ticket), ("o", outsider), ("a", NewId()));
+            await _host.PostAsync($"/forms/{form}/save", Ticket(ticket), user: signedIn);
+            var following = string.Join(",", new[] { member, outsider, contact }.OrderBy(i => i));
+            Assert.Equal(following, await Followers());
+
+            // The level's save makes its members follow the group's tickets under their guid: those following by key are not written again.
+            await AppAsync("Galmelio_Platform_Crm_Customers_App_Customers");
+            await AppAsync("Galmelio_Platform_CRM_PhoneBook_App_PhoneBook");
+            var levels = "Galmelio_Support_Levels_Form";
+            await AddFormAsync(levels, "galmeliosupport_levels", "levelid");
+            await AddFormActionAsync(levels, "Level Member Post", "Galmelio.Support.Providers.ActionProviders.LevelMemberPostActionProvider");
+            var level = await IdAsync("select levelid from galmeliosupport_levelmembers where userid = @m", ("m", member));
+            await _host.PostAsync($"/forms/{levels}/save", new
+            {
+                levelid = level, levelname = "L1", levelgroupid = await IdAsync("select levelgroupid from galmeliosupport_levels where levelid = @l", ("l", level)), levelmembertypeid = 1, installedappid = 0,
+                levelmembers = await SqlAsync("select json_agg(json_build_object('LevelMemberId', levelmemberid, 'UserId', userid))::text from galmeliosupport_levelmembers where levelid = @l", ("l", level))
+            });
+            Assert.Equal(following, await Followers());
+            Assert.Equal(string.Join(",", new[] { member, outsider }.OrderBy(i => i)),
+                await SqlAsync("select string_agg(contactid::text, ',' order by contactid) from unibase_followers where refguid = @g", ("g", guid)));
         }
         [Fact]
         public async Task ServiceCallStageChangeStartsTheCallAndAllocatesItsTicket()

@@ -11,9 +11,13 @@ using Unibase.Platform.Managers;
 namespace Unibase.Platform.Forms.Managers
 {
     /// <summary>Stand-in (Unibase platform): writes one unibase_followers row for each listed contact
-    /// that does not follow the record yet (the record by its guid, else by its key, FollowId).</summary>
+    /// that does not follow the record yet (the record by its guid, or by its key, FollowId, in its app).</summary>
     public class FollowerManager : BaseManager, IFollowerManager
     {
+        /// <summary>The contact's row of the record: its guid, or its key in its app where one of the two has no guid.</summary>
+        private const string Follows = "SELECT 1 FROM unibase_followers WHERE contactid = @contactid AND (refguid = @refguid::varchar OR followid = @followid " +
+            "AND coalesce(installedappid, 0) = @installedappid AND (refguid IS NULL OR @refguid::varchar IS NULL))";
+
         /// <summary>One unibase_followerparents row a user and parent (kept when it is there).</summary>
         public async Task<ActionResponse> SaveFollowerParentAsync(ActionRequest request, FollowerParent parent)
         {
@@ -45,8 +49,7 @@ namespace Unibase.Platform.Forms.Managers
                 {
                     await Db.ExecuteAsync(request.Connection,
                         "INSERT INTO unibase_followers (followid, refguid, contactid, issystemgenerated, installedappid, createdby, createddate, tenantid) " +
-                        "SELECT @followid, @refguid::varchar, @contactid, @issystemgenerated, @installedappid, @createdby, now(), @tenantid WHERE NOT EXISTS " +
-                        "(SELECT 1 FROM unibase_followers WHERE (refguid = @refguid::varchar OR @refguid::varchar IS NULL AND followid = @followid) AND contactid = @contactid)",
+                        "SELECT @followid, @refguid::varchar, @contactid, @issystemgenerated, @installedappid, @createdby, now(), @tenantid WHERE NOT EXISTS (" + Follows + ")",
                         new List<Parameter>
                         {
                             new Parameter("followid", follower.FollowId), new Parameter("refguid", follower.RefGuid ?? follower.FollowGuid),
@@ -81,6 +84,9 @@ namespace Unibase.Platform.Forms.Managers
 
         public async Task<ActionResponse> AddFollowerAsync(ActionRequest request, Follower follower)
         {
+            if (await Db.ScalarAsync(request.Connection, Follows, new List<Parameter> { new Parameter("contactid", follower.UserId), new Parameter("refguid", follower.RefGuid ?? follower.FollowGuid),
+                new Parameter("followid", follower.FollowId), new Parameter("installedappid", follower.InstalledAppId) }) != null)
+                return ActionResponse.CreateSuccessResponse("Follower saved");
             var values = new Dictionary<string, object>
             {
                 ["followid"] = follower.FollowId, ["refguid"] = follower.RefGuid ?? follower.FollowGuid, ["contactid"] = follower.UserId,
