@@ -39,7 +39,7 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_countries (countryid bigserial PRIMARY KE
 CREATE TABLE IF NOT EXISTS galmeliocrm_states (stateid bigserial PRIMARY KEY, statename varchar(100), statecode varchar(10), countryid bigint, tenantid bigint, statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_districts (districtid bigserial PRIMARY KEY, districtname varchar(100), stateid bigint, tenantid bigint, statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_cities (cityid bigserial PRIMARY KEY, cityname varchar(100), districtid bigint, tenantid bigint, statusid int DEFAULT 1);
-CREATE TABLE IF NOT EXISTS galmeliocrm_gstindetails (gstindetailid bigserial PRIMARY KEY, gstinno varchar(20), tenantid bigint, statusid int DEFAULT 1);
+CREATE TABLE IF NOT EXISTS galmeliocrm_gstindetails (gstindetailid bigserial PRIMARY KEY, gstinno varchar(20), istodateundefined boolean DEFAULT false, tenantid bigint, statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocrm_routeslog (
     routeslogid bigserial PRIMARY KEY, logtypeid int, routeid bigint, oldvalue text, refid bigint, createdby bigint, createddate timestamp DEFAULT now());
 

@@ -45,7 +45,7 @@ CREATE TABLE IF NOT EXISTS galmelioexpense_tires (
 CREATE TABLE IF NOT EXISTS galmeliotransact_taxgroups (
     taxgroupid bigserial PRIMARY KEY, taxgroupname varchar(200), taxgroupcode varchar(100), notes text, taxtypeid int, displaytext varchar(200), displaypercent varchar(100),
     reversetaxgroupid bigint, rate numeric(18,4), seriesid bigint, tcsapplicable boolean DEFAULT false, tdsapplicable boolean DEFAULT false, appliedon int,
-    latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100),
+    latid varchar(50), lngid varchar(50), sourceid bigint, ownerid bigint, remoteid varchar(100), installedappid bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliotransact_taxagencies (
     taxagencyid bigserial PRIMARY KEY, taxagencyname varchar(200),

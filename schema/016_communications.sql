@@ -64,7 +64,7 @@ CREATE TABLE IF NOT EXISTS galmeliocommunications_mailservers (
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- Events: the guests and the guests of an event (EventPreActionProvider, MeetingManager, EventManager).
 CREATE TABLE IF NOT EXISTS galmeliocommunications_guests (
-    guestid bigserial PRIMARY KEY, guestname varchar(200), photourl varchar(500), qrcodepath varchar(500),
+    guestid bigserial PRIMARY KEY, guestname varchar(200), photourl varchar(500), qrcodepath varchar(500), code varchar(100), guestcode varchar(100),
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliocommunications_eventguests (
     eventguestid bigserial PRIMARY KEY, guestid bigint, eventid bigint, installedappid bigint, latid varchar(50), lngid varchar(50), sourceid varchar(50), deviceid varchar(100),

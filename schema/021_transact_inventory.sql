@@ -13,7 +13,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_stocks (
     itemid bigint, stocktypeid int, packingtypeid int, packagename varchar(200), barcode varchar(100), serialno varchar(100), aliasserialno varchar(100),
     inwarddcitemid bigint DEFAULT 0, outwarddcitemid bigint DEFAULT 0, stockstatusid int, packs numeric(18,4) DEFAULT 0, quantity numeric(18,4) DEFAULT 0,
     purchaseprice numeric(18,4) DEFAULT 0, salesprice numeric(18,4) DEFAULT 0, currentwarehouseid bigint DEFAULT 0, currentparentid bigint DEFAULT 0,
-    currentparentname varchar(200), currentinchargeid bigint DEFAULT 0, stageid bigint DEFAULT 0, itemname varchar(300), sku varchar(100), refid bigint DEFAULT 0,
+    currentparentname varchar(200), oldparentid bigint DEFAULT 0, oldparentname varchar(200), currentinchargeid bigint DEFAULT 0, stageid bigint DEFAULT 0, itemname varchar(300), sku varchar(100), refid bigint DEFAULT 0,
     partitionid bigint DEFAULT 0, plantregisterdate timestamp, validationdate timestamp,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1
 );

@@ -18,7 +18,7 @@ CREATE TABLE IF NOT EXISTS galmeliopaybacks_coupons (
     custom1 varchar(200), custom2 varchar(200), custom3 varchar(200), custom4 varchar(200), custom5 varchar(200),
     multiql boolean DEFAULT false, multiftc boolean DEFAULT false, multiscratch boolean DEFAULT false,
     couponserialnumberid bigint, couponpackageid bigint, couponuin varchar(100), partitionid bigint, installedappid bigint,
-    submissionid bigint DEFAULT 0, lastsyncdate timestamp,
+    submissionid bigint DEFAULT 0, lastsyncdate timestamp, scrapdate timestamp, scrappedby bigint,
     createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 CREATE TABLE IF NOT EXISTS galmeliopaybacks_coupons_active (
     activecouponid bigserial PRIMARY KEY, couponid bigint, couponname varchar(200), couponno varchar(100), appliedcontactid bigint DEFAULT 0,

@@ -306,6 +306,58 @@ namespace Galmelio.Tests.Suite
         }
     
         [Fact]
+        public async Task TheValuesAFormsActionsReadFromTheirDocumentAndWriteAreColumnsOfTheirTables()
+        {
+            foreach (var (form, table, pk, action) in new[] { ("I72_Guests", "galmeliocommunications_guests", "guestid", "Galmelio.Communication.Objects.Providers.ActionProviders.GuestsPostActionProvider"),
+                ("I72_Gstin", "galmeliocrm_gstindetails", "gstindetailid", "Galmelio.CRM.Contacts.ActionProviders.GstUpdateActioProvider"),
+                ("I72_TaxGroup", "galmeliotransact_taxgroups", "taxgroupid", "Galmelio.Transact.Objects.Providers.ActionProviders.TaxControlActionProvider"),
+                ("I72_MasterCode", "galmeliotransact_stocks", "stockid", "Galmelio.Transact.Inventory.ActionProviders.GenerateMasterCode"),
+                ("I72_Scrap", "galmeliotransact_stocks", "stockid", "Galmelio.Transact.Inventory.ActionProviders.SerialNumberScrappedActionProvider") })
+            {
+                await AddFormAsync(form, table, pk);
+                await AddFormActionAsync(form, action, action);
+            }
+            // 016 GuestsPost: a guest of a new user gives the user its guestcode as cin (its code empty), then its QR code.
+            var (company, branch, contact) = (NewId(), NewId(), NewId());
+            await SqlAsync("insert into unibasecmn_roles (rolename, tenantid) select 'Guests', 1 where not exists (select 1 from unibasecmn_roles where rolename = 'Guests'); " +
+                "with co as (insert into galmeliocrm_countries (tenantid) values (1) returning countryid), st as (insert into galmeliocrm_states (countryid) select countryid from co returning stateid), " +
+                "di as (insert into galmeliocrm_districts (stateid) select stateid from st returning districtid), ci as (insert into galmeliocrm_cities (districtid) select districtid from di returning cityid) " +
+                "insert into galmeliocrm_contactaddress (contactaddressid, cityid, tenantid) select @b, cityid, 1 from ci; insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Acme', 1), (@u, 'Kiran', 1); " +
+                "insert into galmeliocrm_companies (companyid, tenantid) values (@c, 1); insert into galmeliocrm_branches (branchid, companyid, tenantid) values (@b, @c, 1); insert into unibasecmn_users (userid, username) values (@u, 'Kiran')",
+                ("b", branch), ("c", company), ("u", contact));
+            var guest = (long)(await _host.PostAsync("/forms/I72_Guests/save", new { guestid = 0, guestname = "Kiran", photourl = "", code = "", guestcode = "G-" + contact, contactid = contact.ToString(),
+                emailaddress = "kiran@example.com", phonenumber = "9000000041", userid = "0", TagControl = "[]", isupdateimage = "false" }))["Result"];
+            Assert.Equal("G-" + contact, await SqlAsync("select cin from unibasecmn_users where userid = @u", ("u", contact)));
+            Assert.EndsWith("Guests_" + guest + "_qrcode.png", (string)await SqlAsync("select qrcodepath from galmeliocommunications_guests where guestid = @g", ("g", guest)));
+            // 017 GstUpdate: a GSTIN saved with "to date undefined" loses its valid-to date (the code's DateTime.MinValue).
+            var gstin = await IdAsync("insert into galmeliocrm_gstindetails (gstinno, tenantid) values ('29ABCDE1234F1Z5', 1) returning gstindetailid");
+            await _host.PostAsync("/forms/I72_Gstin/save", new { gstindetailid = gstin, gstinno = "29ABCDE1234F1Z5", gstvalidfromdate = "2026-01-01", gstvalidtodate = "2026-12-31", istodateundefined = true });
+            Assert.Equal(1, ((DateTime)await SqlAsync("select gstvalidtodate from galmeliocrm_gstindetails where gstindetailid = @g", ("g", gstin))).Year);
+            // 012 TaxControl: the group's tax is written under its group's app, new and saved again (posted without its app) at another rate.
+            var taxApp = await AppAsync("Galmelio_Extension_Transact_TaxGroups_App_TaxGroups", "galmeliotransact_taxgroups");
+            await SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = 'I72_TaxGroup'", ("a", taxApp));
+            string Taxes(long tax, int rate) => Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { TaxId = tax, TaxCodeId = 3, LedgerId = 27, Rate = rate, AmountPercent = rate, TaxRateTypeId = 1, TaxStatusId = 1,
+                _FromDate = "2026-04-01", _ToDate = "2027-03-31", BranchList = new[] { new { BranchId = 0 } } } });
+            var group = (long)(await _host.PostAsync("/forms/I72_TaxGroup/save", new { taxgroupid = 0, taxgroupname = "GST 28", rate = 28, taxtypeid = 1, TaxControl = Taxes(0, 14) }))["Result"];
+            var taxId = await IdAsync("select taxid from galmeliotransact_taxes where taxgroupid = @g and installedappid = @a", ("g", group), ("a", taxApp));
+            await _host.PostAsync("/forms/I72_TaxGroup/save", new { taxgroupid = group, taxgroupname = "GST 28", rate = 28, taxtypeid = 1, TaxControl = Taxes(taxId, 12) });
+            Assert.Equal("12.0000:" + taxApp, await SqlAsync("select string_agg(rate || ':' || installedappid, ',') from galmeliotransact_taxes where taxgroupid = @g", ("g", group)));
+            // 021 GenerateMasterCode puts the scanned stocks under a new master stock; SerialNumberScrapped scraps a serial's coupon with its date and user.
+            var item = await IdAsync("insert into galmeliotransact_items (itemname, sku, itemvalidationsteps, tenantid) values ('Steel Pipe', 'SP', 0, 1) returning itemid");
+            var (box, serial) = ("BOX-" + NewId(), "MSN" + NewId());
+            const string stock = "insert into galmeliotransact_stocks (itemid, stocktypeid, serialno, stockstatusid, tenantid) values (@i, 1, @n, 1, 1) returning stockid";
+            var stocks = new[] { await IdAsync(stock, ("i", item), ("n", serial)), await IdAsync(stock, ("i", item), ("n", serial + "B")) };
+            await _host.PostAsync("/forms/I72_MasterCode/save", new { stockid = 0, MasterScanSerialNumber = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { stockid = stocks[0], otherscount = 2, currentparentname = box },
+                new { stockid = stocks[1], otherscount = 2, currentparentname = "" } }) });
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliotransact_stocks s join galmeliotransact_stocks m on m.stockid = s.currentparentid where m.serialno = @b and s.currentparentname = @b", ("b", box)));
+            await AppAsync("Galmelio_Extension_Transact_SerialNumbers_App_SerialNumbers", "galmeliotransact_stocks");
+            await AppAsync("Galmelio_Paybacks_Coupons_Coupons_App_Coupons", "galmeliopaybacks_coupons");
+            await SqlAsync("insert into galmeliopaybacks_coupons (ref1, tenantid) values (@n, 1)", ("n", serial));
+            await _host.PostAsync("/forms/I72_Scrap/save", new { stockid = 0, stockid_serialno = serial, stockdate = "2026-12-13" });
+            Assert.Equal("2026-12-13 7", await SqlAsync("select to_char(scrapdate, 'YYYY-MM-DD') || ' ' || scrappedby from galmeliopaybacks_coupons where ref1 = @n", ("n", serial)));
+        }
+
+        [Fact]
         public async Task AStagesKindIsTheOneItsQueryReads()
         {
             // 024 getadvancepaymentsbyorgid leaves out cancelled payments by the refstatusid it selects (its stage status's).

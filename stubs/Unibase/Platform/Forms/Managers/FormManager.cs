@@ -113,6 +113,9 @@ namespace Unibase.Platform.Forms.Managers
                 && (await new Unibase.Platform.Apps.Managers.StageManager().GetStagesAsync(srequest, form.FormInstalledAppId)).Result?.FirstOrDefault() is { } firstStage)
                 values["stageid"] = firstStage.StageId;
             if (isNew && names.ContainsKey("installedappid") && !values.ContainsKey("installedappid")) values["installedappid"] = form.FormInstalledAppId;
+            // One saved again, posted without its app, keeps the app it is stored under, which its document carries (012 TaxControl writes its taxes under it).
+            else if (!isNew && names.ContainsKey("installedappid") && !values.ContainsKey("installedappid") && await Db.ScalarAsync(request.Connection,
+                "SELECT installedappid FROM " + form.TableName + " WHERE " + form.PkColumn + " = @id", new List<Parameter> { new Parameter("@id", Convert.ToInt64(id)) }) is long app) values["installedappid"] = app;
             bool identity = true;
             IDictionary<string, object> parentSaved = null;
             // A document, new or saved, posted with its model (the invoice forms' "invoiceitem", the invoice with its lines) is kept as
