@@ -15,8 +15,9 @@ namespace Unibase.Data
     {
         static Db() { AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true); }
 
+        /// <summary>GALMELIO_DB; its sessions read a date written as text day first (DateStyle DMY), as the host's culture (en-IN) writes it.</summary>
         public static string ConnectionString =>
-            Environment.GetEnvironmentVariable("GALMELIO_DB") ?? "Host=127.0.0.1;Port=5432;Username=postgres;Database=galmelio";
+            new NpgsqlConnectionStringBuilder(Environment.GetEnvironmentVariable("GALMELIO_DB") ?? "Host=127.0.0.1;Port=5432;Username=postgres;Database=galmelio") { Options = "-c DateStyle=DMY" }.ConnectionString;
 
         /// <summary>Runs work on the session's connection when a transaction is open (else the current one's), else on a new one.</summary>
         public static async Task<T> RunAsync<T>(ConnectionInfo connection, string sql, IEnumerable<Parameter> parameters, Func<NpgsqlCommand, Task<T>> work)

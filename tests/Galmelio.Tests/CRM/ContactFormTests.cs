@@ -105,6 +105,30 @@ namespace Galmelio.Tests.CRM
         }
 
         [Fact]
+        public async Task AContactsNewEmailAndNumberChangeItsUsersLoginAndNoOtherUsers()
+        {
+            // The contact's user and another tenant's have no unibase id.
+            var (contact, other) = (NewId(), NewId());
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultemailid, defaultnumberid, statusid, tenantid) values (@c, 'Kumar', 0, 0, 1, 1)", ("c", contact));
+            await SqlAsync("insert into unibasecmn_users (userid, username, emailaddress, phonenumber, statusid, tenantid) values (@c, 'Kumar', 'old@x.in', '9800000000', 1, 1), (@o, 'Other', 'other@x.in', '9811111111', 1, @o)", ("c", contact), ("o", other));
+            async Task<string> DefaultsFormAsync(string table, string pk)
+            {
+                var form = table + NewId();
+                await AddFormAsync(form, table, pk);
+                foreach (var action in new[] { "ContactValidateDefault", "ContactDefaults" })
+                    await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select @n, @c, formid from unibase_forms where uniquename = @f",
+                        ("n", action), ("c", $"Galmelio.CRM.Contacts.ActionProviders.{action}PostActionProvider"), ("f", form));
+                return form;
+            }
+
+            await _host.PostAsync($"/forms/{await DefaultsFormAsync("galmeliocrm_contactemails", "contactemailid")}/save", new { contactemailid = 0, contactid = contact, emailaddress = "kumar@x.in" });
+            await _host.PostAsync($"/forms/{await DefaultsFormAsync("galmeliocrm_contactnumbers", "contactnumberid")}/save", new { contactnumberid = 0, contactid = contact, phonenumber = "9822222222", phonetype = 1 });
+
+            Assert.Equal("kumar@x.in|9822222222", await SqlAsync("select emailaddress || '|' || phonenumber from unibasecmn_users where userid = @c", ("c", contact)));
+            Assert.Equal("other@x.in|9811111111", await SqlAsync("select emailaddress || '|' || phonenumber from unibasecmn_users where userid = @o", ("o", other)));
+        }
+
+        [Fact]
         public async Task AFollowerIsAddedOnceWithTheFollowedContactsGuid()
         {
             var cin = "C" + NewId();

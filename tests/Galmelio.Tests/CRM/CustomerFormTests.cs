@@ -173,19 +173,24 @@ namespace Galmelio.Tests.CRM
         }
 
         [Fact]
-        public async Task ASubscriptionConfirmsThePartnerWithItsLineOfBusiness()
+        public async Task ASubscriptionConfirmsThePartnerSavedThroughItsFormAndTagsItUnderItsOwnKey()
         {
-            var customersApp = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, 1) returning installedappid", ("u", "Customers" + NewId()));
-            var confirmed = await StageAsync(customersApp, "Confirmed", 3);
-            var partner = await OrganizationAsync("Partner");
-            var group = NewId();
+            var partners = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tablename, statusid, tenantid) values (@u, 'Partners', 'galmeliocrm_organizations', 1, 1) returning installedappid", ("u", "Partners" + NewId()));
+            var (applied, confirmed) = (await StageAsync(partners, "Applied", 1), await StageAsync(partners, "Confirmed", 3));
+            var (form, group) = ("Partners" + NewId(), NewId());
+            await AddFormAsync(form, "galmeliocrm_organizations", "organizationid");
+            await SqlAsync("update unibase_forms set parenttablename = 'galmeliocrm_contacts', parentpkcolumn = 'contactid' where uniquename = @f", ("f", form));
+            await AddFormActionAsync(form, "SubscriptionUser", "Galmelio.CRM.Contacts.ActionProviders.SubScriptionUserActionProvider");
+            object Partner(long id) => new { organizationid = id, contactname = "Partner", installedappid = partners, stageid = applied, orgcontactid = 0, taggroupid = group };
 
-            var subscribed = await FormAsync("SubScriptionUserActionProvider", new { requestObject = new { RequestObj = new { organizationid = partner, orgcontactid = partner, taggroupid = group } },
-                docParametersList = new[] { new { DocType = "galmeliocrm_organizations", Parameters = new { stageid = 0, installedappid = customersApp } } } });
-
-            Assert.Equal("admin", (string)subscribed["Result"]["Obj"]["RequestObj"]["salesperson"]);
+            // A new partner: confirmed and tagged under the key the save gives it, none under 0.
+            var partner = (long)(await _host.PostAsync($"/forms/{form}/save", Partner(0)))["Result"];
             Assert.Equal(confirmed, await IdAsync("select stageid from galmeliocrm_organizations where organizationid = @o", ("o", partner)));
-            Assert.Equal(1, await IdAsync("select count(*) from unibasecmn_groupwisetags where refid = @o and taggroupid = @g", ("o", partner), ("g", group)));
+            Assert.Equal($"{partner}", await SqlAsync("select string_agg(refid::text, ',') from unibasecmn_groupwisetags where taggroupid = @g", ("g", group)));
+
+            // Saved again with the stage the form posts: the save does not write it back over Confirmed.
+            await _host.PostAsync($"/forms/{form}/save", Partner(partner));
+            Assert.Equal(confirmed, await IdAsync("select stageid from galmeliocrm_organizations where organizationid = @o", ("o", partner)));
         }
 
         [Fact]

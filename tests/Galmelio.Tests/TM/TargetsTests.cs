@@ -99,14 +99,21 @@ namespace Galmelio.Tests.TM
             }))["Status"]);
 
         [Fact]
-        public async Task ComputedQuarterlyBreakupDatesGiveAchievementColumnsThatSumTheSalesOfEachQuarter()
+        public async Task ADefinitionsFormSavesItsQuarterlyBreakupDatesWithAchievementColumnsThatSumTheSalesOfEachQuarter()
         {
             var provider = await SalesProviderAsync();
-            var definition = await DefinitionAsync("Quarters " + Guid.NewGuid().ToString("N"), provider);
-            await SaveBreakupDatesAsync(definition, "[{\"IsPortabilityData\":true}]", provider);
+            var form = "TargetDefinitions" + NewId();
+            await AddFormAsync(form, "galmeliotm_targetdefinitions", "targetdefinitionid");
+            await AddFormActionAsync(form, "TargetSaveBreakupTenureDates", "Galmelio.TM.Targets.ActionProviders.TargetSaveBreakupTenureDatesPostActionProvider");
+            object Definition(long id) => new { targetdefinitionid = id, targetdefinitionname = "Quarters", providerid = provider, fromdate = "2025-04-01", todate = "2026-03-31", breakuptenureid = 13, breakuptenure = "[{\"IsPortabilityData\":true}]" };
 
-            Assert.Equal("Quarter1=Achieved1,Quarter2=Achieved2,Quarter3=Achieved3,Quarter4=Achieved4", (string)await SqlAsync(
-                "select string_agg(breakuptenurename || '=' || refachievecolumn, ',' order by breakuptenureid) from galmeliotm_breakuptenuredates where targetdefinitionid = @d", ("d", definition)));
+            // The saved dates reach the action as dates, which it reads back as the host's culture (en-IN) writes them; saved again, the same quarters.
+            var definition = (long)(await _host.PostAsync($"/forms/{form}/save", Definition(0)))["Result"];
+            await _host.PostAsync($"/forms/{form}/save", Definition(definition));
+
+            Assert.Equal("Quarter1=Achieved1 2025-04-01 2025-06-30,Quarter2=Achieved2 2025-07-01 2025-09-30,Quarter3=Achieved3 2025-10-01 2025-12-31,Quarter4=Achieved4 2026-01-01 2026-03-31", (string)await SqlAsync(
+                "select string_agg(breakuptenurename || '=' || refachievecolumn || ' ' || fromdate::date || ' ' || todate::date, ',' order by breakuptenureid) from galmeliotm_breakuptenuredates where targetdefinitionid = @d", ("d", definition)));
+            Assert.Equal("Achieved1,Achieved2,Achieved3,Achieved4", await SqlAsync("select breakupachievedcolumns from galmeliotm_targetdefinitions where targetdefinitionid = @d", ("d", definition)));
             var saved = await _host.PostAsync("/action/galmelio/tm/targets/savecontacttargets",
                 new[] { new { ContactId = 8, TagId = 101, BreakupTenureId = 3, TargetDefinitionId = definition, TargetValue = 1000m } });
             Assert.Equal("Ok", (string)saved["Status"]);

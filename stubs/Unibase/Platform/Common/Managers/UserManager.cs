@@ -75,11 +75,16 @@ namespace Unibase.Platform.Common.Managers
     
         /// <summary>The user's sign-in e-mail becomes the given one.</summary>
         public Task<ActionResponse> ChangeUserEmailLoginAsync(ActionRequest request, string unibaseId, string emailAddress) =>
-            _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value("emailaddress", emailAddress).Where("unibaseid", unibaseId));
+            ChangeLoginAsync(request, unibaseId, "emailaddress", emailAddress);
 
         /// <summary>The user's sign-in phone number becomes the given one.</summary>
         public Task<ActionResponse> ChangeUserPhoneNumberLoginAsync(ActionRequest request, string unibaseId, string phoneNumber) =>
-            _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value("phonenumber", phoneNumber).Where("unibaseid", unibaseId));
+            ChangeLoginAsync(request, unibaseId, "phonenumber", phoneNumber);
+
+        /// <summary>The sign-in of the user of that unibase id; no id (a contact's user without one) names no user: none is changed.</summary>
+        private Task<ActionResponse> ChangeLoginAsync(ActionRequest request, string unibaseId, string column, string value) =>
+            string.IsNullOrEmpty(unibaseId) ? Task.FromResult(ActionResponse.CreateSuccessResponse("Executed", 0))
+                : _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value(column, value).Where("unibaseid", unibaseId));
 
         /// <summary>Marks the user deleted (statusid 2); the row stays for the records that name it.</summary>
         public Task<ActionResponse> DeleteUserAsync(ActionRequest request, string unibaseId) =>
