@@ -75,24 +75,24 @@ namespace Unibase.Platform.Common.Managers
     
         /// <summary>The user's sign-in e-mail becomes the given one.</summary>
         public Task<ActionResponse> ChangeUserEmailLoginAsync(ActionRequest request, string unibaseId, string emailAddress) =>
-            ChangeLoginAsync(request, unibaseId, "emailaddress", emailAddress);
+            UpdateUserAsync(request, unibaseId, "emailaddress", emailAddress);
 
         /// <summary>The user's sign-in phone number becomes the given one.</summary>
         public Task<ActionResponse> ChangeUserPhoneNumberLoginAsync(ActionRequest request, string unibaseId, string phoneNumber) =>
-            ChangeLoginAsync(request, unibaseId, "phonenumber", phoneNumber);
+            UpdateUserAsync(request, unibaseId, "phonenumber", phoneNumber);
 
-        /// <summary>The sign-in of the user of that unibase id; no id (a contact's user without one) names no user: none is changed.</summary>
-        private Task<ActionResponse> ChangeLoginAsync(ActionRequest request, string unibaseId, string column, string value) =>
+        /// <summary>A column of the user of that unibase id; no id (a contact's or employee's user without one) names no user: none is changed.</summary>
+        private Task<ActionResponse> UpdateUserAsync(ActionRequest request, string unibaseId, string column, object value) =>
             string.IsNullOrEmpty(unibaseId) ? Task.FromResult(ActionResponse.CreateSuccessResponse("Executed", 0))
                 : _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value(column, value).Where("unibaseid", unibaseId));
 
         /// <summary>Marks the user deleted (statusid 2); the row stays for the records that name it.</summary>
         public Task<ActionResponse> DeleteUserAsync(ActionRequest request, string unibaseId) =>
-            _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value("statusid", 2).Where("unibaseid", unibaseId));
+            UpdateUserAsync(request, unibaseId, "statusid", 2);
 
         /// <summary>Locks the user out of signing in.</summary>
         public Task<ActionResponse> EnableUserLockAsync(ActionRequest request, string unibaseId) =>
-            _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value("islocked", true).Where("unibaseid", unibaseId));
+            UpdateUserAsync(request, unibaseId, "islocked", true);
 
         /// <summary>An admin identity of the tenant (as the platform signs in its system user there).</summary>
         public Task<AppIdentity> GenerateAdminAuthenticationAsync(long tenantId)
