@@ -79,40 +79,5 @@ namespace Galmelio.Tests.Communications
             // An event that ended is moved to the app's Completed stage.
             Assert.Equal(completed, await IdAsync("select stageid from galmeliocommunications_meetings where meetingid = @e", ("e", evt)));
         }
-
-        [Fact]
-        public async Task GuestsPostGivesTheGuestsUserABranchTheGuestsRoleItsDetailsAndAQrCode()
-        {
-            await SqlAsync("insert into unibasecmn_roles (rolename, tenantid) select 'Guests', 1 where not exists (select 1 from unibasecmn_roles where rolename = 'Guests')");
-            var country = await IdAsync("insert into galmeliocrm_countries (tenantid) values (1) returning countryid");
-            var state = await IdAsync("insert into galmeliocrm_states (countryid) values (@c) returning stateid", ("c", country));
-            var district = await IdAsync("insert into galmeliocrm_districts (stateid) values (@s) returning districtid", ("s", state));
-            var city = await IdAsync("insert into galmeliocrm_cities (districtid) values (@d) returning cityid", ("d", district));
-            // A company is the contact of its id, a branch the address of its id: ids of this test's own, past what the
-            // tables' sequences give.
-            var company = NewId();
-            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Acme', 1)", ("c", company));
-            await SqlAsync("insert into galmeliocrm_companies (companyid, tenantid) values (@c, 1)", ("c", company));
-            var branch = NewId();
-            await SqlAsync("insert into galmeliocrm_branches (branchid, companyid, tenantid) values (@b, @c, 1)", ("b", branch), ("c", company));
-            await SqlAsync("insert into galmeliocrm_contactaddress (contactaddressid, cityid, tenantid) values (@b, @c, 1)", ("b", branch), ("c", city));
-            var guest = await IdAsync("insert into galmeliocommunications_guests (guestname, tenantid) values ('Kiran', 1) returning guestid");
-            var contact = NewId();
-            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Kiran', 1)", ("c", contact));
-            await SqlAsync("insert into unibasecmn_users (userid, username) values (@u, 'Kiran')", ("u", contact));
-
-            var result = await _host.PostAsync("/form/Galmelio_Service_Communication_Communication_Action_Guests", new
-            {
-                defaultPKValue = guest,
-                DocParametersList = new[] { new { DocType = "galmeliocommunications_guests", Parameters = new { guestid = guest, guestname = "Kiran", photourl = "", code = "", guestcode = "G-" + guest } } },
-                requestObject = new { RequestObj = new { contactid = contact.ToString(), emailaddress = "kiran@example.com", phonenumber = "9000000041", userid = "0", TagControl = "[]", isupdateimage = "false" } }
-            });
-
-            Assert.Equal("Image Saved Successfully.", (string)result["Message"]);
-            Assert.Equal(1L, await IdAsync("select count(*) from galmeliocrm_userbranches where userid = @g", ("g", guest)));
-            Assert.Equal("Guests", await SqlAsync("select r.rolename from unibasecmn_userroles u join unibasecmn_roles r on r.roleid = u.roleid where u.userid = @g", ("g", guest)));
-            Assert.Equal("kiran@example.com 9000000041 G-" + guest, await SqlAsync("select concat_ws(' ', emailaddress, phonenumber, cin) from unibasecmn_users where userid = @u", ("u", contact)));
-            Assert.EndsWith("Guests_" + guest + "_qrcode.png", (string)await SqlAsync("select qrcodepath from galmeliocommunications_guests where guestid = @g", ("g", guest)));
-        }
     }
 }

@@ -317,7 +317,7 @@ namespace Galmelio.Tests.Suite
                 await AddFormAsync(form, table, pk);
                 await AddFormActionAsync(form, action, action);
             }
-            // 016 GuestsPost: a guest of a new user gives the user its guestcode as cin (its code empty), then its QR code.
+            // 016 GuestsPost: a guest of a new user gets a branch and the Guests role, gives the user its details and its guestcode as cin (its code empty), then its QR code.
             var (company, branch, contact) = (NewId(), NewId(), NewId());
             await SqlAsync("insert into unibasecmn_roles (rolename, tenantid) select 'Guests', 1 where not exists (select 1 from unibasecmn_roles where rolename = 'Guests'); " +
                 "with co as (insert into galmeliocrm_countries (tenantid) values (1) returning countryid), st as (insert into galmeliocrm_states (countryid) select countryid from co returning stateid), " +
@@ -327,7 +327,9 @@ namespace Galmelio.Tests.Suite
                 ("b", branch), ("c", company), ("u", contact));
             var guest = (long)(await _host.PostAsync("/forms/I72_Guests/save", new { guestid = 0, guestname = "Kiran", photourl = "", code = "", guestcode = "G-" + contact, contactid = contact.ToString(),
                 emailaddress = "kiran@example.com", phonenumber = "9000000041", userid = "0", TagControl = "[]", isupdateimage = "false" }))["Result"];
-            Assert.Equal("G-" + contact, await SqlAsync("select cin from unibasecmn_users where userid = @u", ("u", contact)));
+            Assert.Equal("kiran@example.com 9000000041 G-" + contact, await SqlAsync("select concat_ws(' ', emailaddress, phonenumber, cin) from unibasecmn_users where userid = @u", ("u", contact)));
+            Assert.Equal("True True", await SqlAsync("select initcap(exists (select 1 from galmeliocrm_userbranches where userid = @g)::text) || ' ' || initcap(exists (select 1 from unibasecmn_userroles u " +
+                "join unibasecmn_roles r on r.roleid = u.roleid where u.userid = @g and r.rolename = 'Guests')::text)", ("g", guest)));
             Assert.EndsWith("Guests_" + guest + "_qrcode.png", (string)await SqlAsync("select qrcodepath from galmeliocommunications_guests where guestid = @g", ("g", guest)));
             // 017 GstUpdate: a GSTIN saved with "to date undefined" loses its valid-to date (the code's DateTime.MinValue).
             var gstin = await IdAsync("insert into galmeliocrm_gstindetails (gstinno, tenantid) values ('29ABCDE1234F1Z5', 1) returning gstindetailid");
