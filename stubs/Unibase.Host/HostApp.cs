@@ -52,10 +52,12 @@ namespace Unibase.Host
                 if (_started) return;
                 _started = true;
                 // The platform runs in India's English (en-IN), the culture the program writes its figures and dates in (day first,
-                // 31/03/2026 4:05:00 pm); a time's space before am/pm is a plain one, as the database reads it (ICU gives a narrow no-break space).
+                // 31/03/2026 4:05:00 pm); a time's space before am/pm is a plain one, as the database reads it (ICU gives a narrow no-break space), and
+                // its months' short names are the program's (027 TargetManager reads Sep as BreakupTenureType; ICU gives Sept).
                 var culture = new System.Globalization.CultureInfo("en-IN");
                 culture.DateTimeFormat.LongTimePattern = culture.DateTimeFormat.LongTimePattern.Replace('\u202F', ' ');
                 culture.DateTimeFormat.ShortTimePattern = culture.DateTimeFormat.ShortTimePattern.Replace('\u202F', ' ');
+                culture.DateTimeFormat.AbbreviatedMonthNames = culture.DateTimeFormat.AbbreviatedMonthGenitiveNames = System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.AbbreviatedMonthNames;
                 System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = culture;
                 var c = DependencyConfig.Container;
                 c.RegisterType<IDbContext, DbContext>();

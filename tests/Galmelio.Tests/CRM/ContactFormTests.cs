@@ -144,7 +144,7 @@ namespace Galmelio.Tests.CRM
         }
 
         [Fact]
-        public async Task AnOrgContactsNameIsTakenOncePerOrganization()
+        public async Task AnOrgContactsNameIsTakenOncePerOrganizationAndANewOneIsKeyedByItsContact()
         {
             var orgName = "Acme " + Guid.NewGuid().ToString("N");
             var org = await OrganizationAsync(orgName);
@@ -155,12 +155,21 @@ namespace Galmelio.Tests.CRM
                 await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, statusid, tenantid) values (@p, @n, @u, 1, 1)", ("p", person), ("n", name), ("u", "U" + person));
                 await SqlAsync("insert into galmeliocrm_orgcontacts (orgcontactid, orgid, contactid, statusid, tenantid) values (@p, @o, @p, 1, 1)", ("p", person), ("o", org));
             }
+            var form = "OrgContacts" + NewId();
+            await SqlAsync("insert into unibase_forms (uniquename, tablename, pkcolumn, parenttablename, parentpkcolumn, tenantid) values (@f, 'galmeliocrm_orgcontacts', 'orgcontactid', 'galmeliocrm_contacts', 'contactid', 1)", ("f", form));
+            await AddFormActionAsync(form, "SpocValidation", "Galmelio.CRM.Contacts.ActionProviders.SpocValidationPreActionProvider");
+            Task<JToken> SaveAsync(long person, string name) => _host.PostAsync($"/forms/{form}/save", new { orgcontactid = person, contactid = person, orgid = org, contactname = name }, ok: false);
 
-            var taken = await FormAsync("SpocValidationPreActionProvider", new { requestObject = new { contactname = "ravi", contactid = second } });
-            var own = await FormAsync("SpocValidationPreActionProvider", new { requestObject = new { contactname = "Ravi", contactid = first } });
+            var taken = await SaveAsync(second, "ravi");
+            var own = await SaveAsync(first, "Ravi");
+            // A new org contact is keyed by its new contact (its table gives no key of its own).
+            var added = await SaveAsync(0, "New Spoc");
 
             Assert.Equal("Ravi Already Exists for Organization : " + orgName, (string)taken["Message"]);
-            Assert.Equal("Success", (string)own["Message"]);
+            Assert.Equal("Anil", await SqlAsync("select contactname from galmeliocrm_contacts where contactid = @p", ("p", second)));
+            Assert.Equal(first, (long)own["Result"]);
+            Assert.Equal("Saved", (string)added["Message"]);
+            Assert.Equal($"New Spoc|{added["Result"]}|{org}", await SqlAsync("select c.contactname || '|' || o.contactid || '|' || o.orgid from galmeliocrm_orgcontacts o join galmeliocrm_contacts c on c.contactid = o.orgcontactid where o.orgcontactid = @k", ("k", (long)added["Result"])));
         }
 
         [Fact]

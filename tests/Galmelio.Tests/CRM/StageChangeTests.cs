@@ -112,14 +112,19 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("Success", (string)locked["Message"]);
             Assert.Equal("False|2|True", await SqlAsync("select initcap(loginenabled::text) || '|' || statusid || '|' || initcap(islocked::text) from unibasecmn_users where userid = @e", ("e", employee)));
 
-            // An employee whose user has no unibase id names no other user: one without an id is left as it is.
-            var noIdGuid = Guid.NewGuid().ToString();
-            await SqlAsync("update unibasecmn_users set unibaseid = null where userid = @e", ("e", await EmployeeAsync(noIdGuid, 1)));
-            var bystander = NewId();
-            await SqlAsync("insert into unibasecmn_users (userid, username, loginenabled, islocked, statusid, tenantid) values (@u, 'Other', true, false, 1, 1)", ("u", bystander));
-            await FieldAsync("DisableEmployeeLogin", noIdGuid, 0, resigned, changed: true);
-            await FieldAsync("EnableStageUserLock", noIdGuid, 0, resigned);
-            Assert.Equal("1|False", await SqlAsync("select statusid || '|' || initcap(islocked::text) from unibasecmn_users where userid = @u", ("u", bystander)));
+            // An employee whose user has no unibase id (none, or empty) names no other user: those without one, of any tenant, are left as they are.
+            var bystanders = new (long User, string Id, int Tenant)[] { (NewId(), null, 1), (NewId(), "", 2) };
+            foreach (var (user, id, tenant) in bystanders)
+                await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, loginenabled, islocked, statusid, tenantid) values (@u, 'Other', @i, true, false, 1, @t)", ("u", user), ("i", id), ("t", tenant));
+            foreach (var none in new[] { null, "" })
+            {
+                var noIdGuid = Guid.NewGuid().ToString();
+                await SqlAsync("update unibasecmn_users set unibaseid = @i where userid = @e", ("i", none), ("e", await EmployeeAsync(noIdGuid, 1)));
+                Assert.Equal("Success", (string)(await FieldAsync("DisableEmployeeLogin", noIdGuid, 0, resigned, changed: true))["Message"]);
+                await FieldAsync("EnableStageUserLock", noIdGuid, 0, resigned);
+            }
+            foreach (var bystander in bystanders)
+                Assert.Equal("True|1|False", await SqlAsync("select initcap(loginenabled::text) || '|' || statusid || '|' || initcap(islocked::text) from unibasecmn_users where userid = @u", ("u", bystander.User)));
         }
 
         [Fact]

@@ -120,6 +120,11 @@ namespace Galmelio.Tests.TM
             Assert.Equal(1200m, Convert.ToDecimal(await SqlAsync("select achieved1 from galmeliotm_targetsvsachieve where targetdefinitionid = @d and salespersonid = 8", ("d", definition))));
             Assert.Equal(0m, Convert.ToDecimal(await SqlAsync("select achieved2 from galmeliotm_targetsvsachieve where targetdefinitionid = @d and salespersonid = 8", ("d", definition))));
             Assert.Equal(300m, Convert.ToDecimal(await SqlAsync("select achieved1 from galmeliotm_targetsvsachieve where targetdefinitionid = @d and salespersonid = 9", ("d", definition))));
+
+            // Monthly, the twelve months through September, which the host's culture writes as the program names it (Sep).
+            var monthly = (long)(await _host.PostAsync($"/forms/{form}/save", new { targetdefinitionid = 0, targetdefinitionname = "Months", providerid = provider, fromdate = "2025-04-01", todate = "2026-03-31", breakuptenureid = 14, breakuptenure = "[{\"IsPortabilityData\":true}]" }))["Result"];
+            Assert.Equal("12 Sep=15 Achieved9 2025-09-01 2025-09-30", await SqlAsync("select count(*) || ' ' || max(breakuptenurename || '=' || breakuptenureid || ' ' || refachievecolumn || ' ' || fromdate::date || ' ' || todate::date) " +
+                "filter (where breakuptenurename = 'Sep') from galmeliotm_breakuptenuredates where targetdefinitionid = @d", ("d", monthly)));
         }
 
         [Fact]

@@ -82,7 +82,7 @@ namespace Unibase.Platform.Common.Managers
             UpdateUserAsync(request, unibaseId, "phonenumber", phoneNumber);
 
         /// <summary>A column of the user of that unibase id; no id (a contact's or employee's user without one) names no user: none is changed.</summary>
-        private Task<ActionResponse> UpdateUserAsync(ActionRequest request, string unibaseId, string column, object value) =>
+        internal Task<ActionResponse> UpdateUserAsync(ActionRequest request, string unibaseId, string column, object value) =>
             string.IsNullOrEmpty(unibaseId) ? Task.FromResult(ActionResponse.CreateSuccessResponse("Executed", 0))
                 : _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value(column, value).Where("unibaseid", unibaseId));
 

@@ -146,13 +146,16 @@ namespace Unibase.Platform.Forms.Managers
             {
                 // The parent row (the journal of an invoice) takes the fields that are its columns, typed by its own columns, and its own number; where the post
                 // carries the parent's key (an expense claim's expense, a payment saved again) the parent is that row saved again, else a new row. A document whose
-                // table has a column named as the parent's key (an expense item's expenseid) keeps its own key, that column taking the parent's; one without (a payment,
-                // an invoice, a customer's organization) is keyed by its parent, and under a parent saved again is that row saved again.
+                // table has a column named as the parent's key and gives its own key (an expense item's serial expenseitemid) keeps that key; any other (a payment,
+                // an invoice, a customer's organization, an org contact) is keyed by its parent, and under a parent saved again is that row saved again. Its column
+                // named as the parent's key (expenseid, an org contact's contactid) takes the parent's key.
                 var parentColumns = await ColumnsAsync(form.ParentTableName);
                 var parentValues = fields.Where(f => parentColumns.ContainsKey(f.Key) && !string.Equals(f.Key, form.ParentPkColumn, StringComparison.OrdinalIgnoreCase))
                     .ToDictionary(f => f.Key.ToLowerInvariant(), f => values.TryGetValue(f.Key, out var v) && names[f.Key] == parentColumns[f.Key] ? v : f.Value is string text && text.Length == 0 ? null : AsColumn(f.Value, parentColumns[f.Key]));
                 var parentId = fields.GetValueOrDefault(form.ParentPkColumn) is { } posted && Convert.ToInt64(posted) != 0 ? posted : null;
-                bool ownKey = names.ContainsKey(form.ParentPkColumn), parentNew = (isNew || ownKey) && parentId == null;
+                bool ownKey = names.ContainsKey(form.ParentPkColumn) && await Db.ScalarAsync(request.Connection, "SELECT column_default IS NOT NULL OR is_identity = 'YES' FROM information_schema.columns " +
+                    "WHERE table_schema = current_schema() AND table_name = @t AND column_name = @c", new List<Parameter> { new Parameter("@t", form.TableName.ToLowerInvariant()), new Parameter("@c", form.PkColumn.ToLowerInvariant()) }) is true,
+                    parentNew = (isNew || ownKey) && parentId == null;
                 // A new parent takes the app and stage its document's row is saved with (posted, else given above).
                 foreach (var column in new[] { "installedappid", "stageid" })
                     if (parentNew && parentColumns.ContainsKey(column) && values.TryGetValue(column, out var given)) parentValues[column] = given;
@@ -165,8 +168,8 @@ namespace Unibase.Platform.Forms.Managers
                 if (parent.Status != ResponseStatus.Success) return ActionResponse<long>.CreateErrorResponse(parent.Code, parent.Message);
                 var parentKey = Convert.ToInt64(parent.PkValue);
                 parentSaved = new Dictionary<string, object>(((IDictionary<string, object>)parent.Result).Where(p => p.Key != "_Id"), StringComparer.OrdinalIgnoreCase) { [form.ParentPkColumn] = parentKey, ["__Id"] = parentNew ? 0L : parentKey, ["__IsNewEntity"] = parentNew };
-                if (ownKey) values[form.ParentPkColumn.ToLowerInvariant()] = parentKey;
-                else { id = parentKey; identity = false; isNew = parentNew; }
+                if (names.ContainsKey(form.ParentPkColumn)) values[form.ParentPkColumn.ToLowerInvariant()] = parentKey;
+                if (!ownKey) { id = parentKey; identity = false; isNew = parentNew; }
             }
             var options = new EntityOptions { TableName = form.TableName, PkColumn = form.PkColumn, Id = id, IsNewEntity = isNew, IsIdentity = identity };
             var saved = await _repository.SaveAsync(request, options, values);

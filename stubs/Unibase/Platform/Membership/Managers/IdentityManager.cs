@@ -60,13 +60,13 @@ namespace Unibase.Platform.Membership.Managers
             return GetSingleAsync<Infos.User>(srequest);
         }
 
-        /// <summary>The user can no longer sign in (loginenabled false).</summary>
+        /// <summary>The user can no longer sign in (loginenabled false); no unibase id names no user, as UserManager changes one.</summary>
         public Task<ActionResponse> DisableLoginAsync(ActionRequest request, string unibaseId) =>
-            _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value("loginenabled", false).Where("unibaseid", unibaseId));
+            new Common.Managers.UserManager().UpdateUserAsync(request, unibaseId, "loginenabled", false);
 
         /// <summary>The user can sign in again (loginenabled true).</summary>
         public Task<ActionResponse> EnableLoginAsync(ActionRequest request, string unibaseId) =>
-            _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("unibasecmn_users").Value("loginenabled", true).Where("unibaseid", unibaseId));
+            new Common.Managers.UserManager().UpdateUserAsync(request, unibaseId, "loginenabled", true);
 
         public Task<SelectResponse<List<UserLogin>>> UserLoginsAsync(SelectRequest request, long userId)
         {
