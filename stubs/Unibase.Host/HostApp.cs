@@ -93,8 +93,8 @@ namespace Unibase.Host
                 c.RegisterType<Unibase.Platform.Apps.Managers.IServicesManager, Unibase.Platform.Apps.Managers.ServicesManager>();
                 c.RegisterType<Unibase.Platform.Communications.Managers.ITaskManager, Unibase.Platform.Communications.Managers.TaskManager>();
                 c.RegisterType<IRepository, Repository>();
-                // The code's own JsonConvert calls write a posted JsonElement as the JSON it holds.
-                JsonConvert.DefaultSettings = () => new JsonSerializerSettings { Converters = { new JsonElementConverter() } };
+                // The code's own JsonConvert calls write a posted JsonElement as the JSON it holds, and read a text date in the host's culture (day first).
+                JsonConvert.DefaultSettings = () => new JsonSerializerSettings { Culture = System.Globalization.CultureInfo.CurrentCulture, Converters = { new JsonElementConverter() } };
                 var types = Program.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
                 foreach (var t in types.Where(t => typeof(IDependencyProvider).IsAssignableFrom(t)))
                     ((IDependencyProvider)Activator.CreateInstance(t, true)).BuildContainer(c);

@@ -112,7 +112,7 @@ namespace Unibase.Data
         /// <summary>The CLR type of a column's data_type as ColumnsAsync gives it (a number or a flag), else null.</summary>
         public static Type ClrType(string dataType) => dataType switch { "integer" => typeof(int), "smallint" => typeof(short), "bigint" => typeof(long), "numeric" => typeof(decimal), "double precision" => typeof(double), "real" => typeof(float), "boolean" => typeof(bool), _ => null };
 
-        /// <summary>Converts a database value to the type a caller asks for.</summary>
+        /// <summary>Converts a database value to the type a caller asks for: a number as the invariant culture writes it, a date given as text as the host's culture does (day first).</summary>
         public static object ConvertTo(object value, Type type)
         {
             var target = Nullable.GetUnderlyingType(type) ?? type;
@@ -127,7 +127,7 @@ namespace Unibase.Data
             if (target == typeof(string)) return value is DateTime dt ? dt.ToString("yyyy-MM-dd HH:mm:ss") : value.ToString();
             if (target == typeof(bool) && value is string text && bool.TryParse(text, out var flag)) return flag;
             if (target == typeof(bool) && !(value is bool)) return Convert.ToInt64(value) != 0;
-            return Convert.ChangeType(value, target, System.Globalization.CultureInfo.InvariantCulture);
+            return Convert.ChangeType(value, target, value is string && target == typeof(DateTime) ? System.Globalization.CultureInfo.CurrentCulture : System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }

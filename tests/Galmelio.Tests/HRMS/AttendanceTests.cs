@@ -196,11 +196,15 @@ namespace Galmelio.Tests.HRMS
         public async Task ManualAttendanceTakesItsMinutesAndLateCheckInFromTheShift()
         {
             var (employee, _) = await EmployeeOnShiftAsync();
-            var result = await _host.PostAsync(Forms + "AttendanceActionProvider", new { requestObject = new { employeeid = employee, empcode = "E1", checkin = "2026-02-05T09:10:00", checkout = "2026-02-05T18:00:00", attendanceid = 0 } });
-            var obj = result["Result"]["Obj"];
-            Assert.Equal(530, (int)obj["totalminutes"]);
-            Assert.True((bool)obj["islatecheckin"]);
-            Assert.Equal(10, (int)obj["latecheckin"]);
+            await AddFormAsync("T_Attendance", "galmeliohrms_attendance", "attendanceid");
+            await AddFormActionAsync("T_Attendance", "Attendance", "Galmelio.HRMS.Providers.ActionProviders.AttendanceActionProvider");
+            // The action writes its check-in back as text in the host's culture (day first), which the save reads back as 5 February;
+            // the day's second post is that row again.
+            long id = (long)(await _host.PostAsync("/forms/T_Attendance/save", new { attendanceid = 0, employeeid = employee, empcode = "E1", checkin = "2026-02-05T09:10:00", checkout = "2026-02-05T18:00:00" }))["Result"];
+            const string row = "select count(*) || '|' || string_agg(to_char(checkin, 'YYYY-MM-DD HH24:MI') || '|' || totalminutes || '|' || case when islatecheckin then 'late ' || latecheckin when isontimecheckin then 'on time' end, '') from galmeliohrms_attendance where employeeid = @e";
+            Assert.Equal("1|2026-02-05 09:10|530|late 10", (string)await SqlAsync(row, ("e", employee)));
+            Assert.Equal(id, (long)(await _host.PostAsync("/forms/T_Attendance/save", new { attendanceid = 0, employeeid = employee, empcode = "E1", checkin = "2026-02-05T09:00:00", checkout = "2026-02-05T18:00:00" }))["Result"]);
+            Assert.Equal("1|2026-02-05 09:00|540|on time", (string)await SqlAsync(row, ("e", employee)));
         }
 
         [Fact]

@@ -59,7 +59,8 @@ namespace Galmelio.Tests.Transact
                 return (dc, s, party);
             }
             var challans = new[] { await ChallanAsync(), await ChallanAsync() };
-            const string path = "/action/galmelio/transact/dc/schedulersaveinvoice?fromdate=2026-12-01&todate=2026-12-31";
+            // The dates day first, as the host's culture writes them: 1 to 5 December, the challans' day the last.
+            const string path = "/action/galmelio/transact/dc/schedulersaveinvoice?fromdate=01/12/2026&todate=05/12/2026";
 
             var none = await _host.PostAsync(path, user: user);
             Assert.Equal("0 Auto Invoice Completed", (string)none["Message"]);

@@ -232,9 +232,11 @@ namespace Galmelio.Tests.Transact
         public async Task SaveTCSDeclaration_is_read_back_by_its_partition()
         {
             long partition = NewId();
-            await _host.PostAsync("/action/galmelio/transact/invoices/savetcsdeclaration", new { Declared = true, UserId = 7, DeclarationDate = "2024-05-01", PartitionId = partition });
+            await _host.PostAsync("/action/galmelio/transact/invoices/savetcsdeclaration", new { Declared = true, UserId = 7, DeclarationDate = "05/04/2026", PartitionId = partition });
             var saved = await _host.GetAsync($"/select/galmelio/transact/invoices/gettcsdeclarationbypartitionid?partitionid={partition}");
             Assert.True((bool)saved["Result"]["Declared"]);
+            // Its date posted day first, as the host's culture writes it.
+            Assert.Equal(new DateTime(2026, 4, 5), (DateTime)saved["Result"]["DeclarationDate"]);
             Assert.Equal(7L, (long)saved["Result"]["UserId"]);
         }
 
@@ -755,11 +757,15 @@ namespace Galmelio.Tests.Transact
             var body = JObject.FromObject(post(0, "", new[] { (0L, invoice.Item, 2m, 250m), (0L, nut, 4m, 50m) }));
             body["refno"] = "PO-77";
             body["description"] = "December supply";
+            // Its dates day first, as the host's culture writes them.
+            body["journaldate"] = "10/12/2026";
+            body["duedate"] = "09/01/2027";
             var saved = await _host.PostAsync(path, body);
             Assert.Equal("Saved", (string)saved["Message"]);
             long id = (long)saved["Result"];
             string no = $"SI{invoice.Id}/0001";
             Assert.Equal($"{no}|826.00|Acme 826.00/0.00, Sales 0.00/700.00, Output GST 0.00/126.00|1 826.00/0.00|2x250, 4x50", await BooksAsync(id));
+            Assert.Equal("2026-12-10|2027-01-09", (string)await SqlAsync("select to_char(j.journaldate, 'YYYY-MM-DD') || '|' || to_char(i.duedate, 'YYYY-MM-DD') from galmeliotransact_journals j join galmeliotransact_invoices i on i.invoiceid = j.journalid where j.journalid = @i", ("i", id)));
             Assert.Equal("PO-77|:, :", (string)await SqlAsync("select j.refno || '|' || (select string_agg(coalesce(ji.refno, '') || ':' || coalesce(ji.description, ''), ', ') from galmeliotransact_journalitems ji " +
                 "join galmeliotransact_journalentries e on e.journalentryid = ji.journalentryid where e.journalid = j.journalid) from galmeliotransact_journals j where j.journalid = @i", ("i", id)));
 

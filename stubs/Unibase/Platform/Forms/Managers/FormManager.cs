@@ -196,13 +196,13 @@ namespace Unibase.Platform.Forms.Managers
 
             // A posted flag or number written, and given to the actions, as its column's type (an integer column an int, a numeric one
             // a decimal; a flag into a number column, 021 Items' packingtypeid false, or a number into a flag column; a date posted as text,
-            // "2024-06-05", into a date column a DateTime, and a 0 or "0" no date, 024 PaymentPortability's bankrefdate); a list or object
+            // "2024-06-05" or day first in the host's culture, "05/06/2024", into a date column a DateTime, and a 0 or "0" no date, 024 PaymentPortability's bankrefdate); a list or object
             // (016 Banner's VideoUpload, its files) into a column of text as its JSON.
             static object AsColumn(object value, string type)
             {
                 bool isDate = type == "date" || type.StartsWith("timestamp");
                 if (isDate && (value is "0" || (value is int || value is long) && Convert.ToInt64(value) == 0)) return null;
-                if (isDate && value is string text && DateTime.TryParse(text, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var date)) return date;
+                if (isDate && value is string text && DateTime.TryParse(text, out var date)) return date;
                 if (value is System.Collections.IEnumerable && !(value is string) && (type == "text" || type.StartsWith("char") || type.StartsWith("json"))) return JsonConvert.SerializeObject(value);
                 var clr = Db.ClrType(type);
                 return clr != null && (value is bool || value is int || value is long || value is short || value is decimal || value is double || value is float) ? Db.ConvertTo(value, clr) : value;
