@@ -73,6 +73,9 @@ ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS tenantid bigint;
 ALTER TABLE galmeliotransact_orders ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1;
 CREATE TABLE IF NOT EXISTS galmeliotransact_ordertypes (ordertypeid bigserial PRIMARY KEY);
 ALTER TABLE galmeliotransact_ordertypes ADD COLUMN IF NOT EXISTS ordertypename varchar(200);
+-- The audit columns the estimate form's first save (025 EstimateItemsActionProvider) writes when it makes the order types.
+ALTER TABLE galmeliotransact_ordertypes ADD COLUMN IF NOT EXISTS statusid int DEFAULT 1, ADD COLUMN IF NOT EXISTS createdby bigint, ADD COLUMN IF NOT EXISTS createddate timestamp,
+    ADD COLUMN IF NOT EXISTS lastupdatedby bigint, ADD COLUMN IF NOT EXISTS lastupdateddate timestamp, ADD COLUMN IF NOT EXISTS tenantid bigint, ADD COLUMN IF NOT EXISTS versionguid varchar(50);
 CREATE TABLE IF NOT EXISTS unibase_stagereasons (stagereasonid bigserial PRIMARY KEY);
 ALTER TABLE unibase_stagereasons ADD COLUMN IF NOT EXISTS reason varchar(500);
 ALTER TABLE unibase_currency ADD COLUMN IF NOT EXISTS currencyvalue varchar(50);

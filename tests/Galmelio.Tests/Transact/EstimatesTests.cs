@@ -120,11 +120,23 @@ namespace Galmelio.Tests.Transact
                 ["__IsNewEntity"] = true, ["estimateid"] = e.Estimate, ["installedappid"] = e.App, ["estimatetypeid"] = 7, ["shipfromaddressid"] = 0, ["shippingaddressid"] = 0,
                 ["billingaddressid"] = 0, ["organizationid"] = 100, ["orgcontactid"] = 0, ["branchid"] = 0, ["lobid"] = 0, ["istaxinclusive"] = false, ["stageid"] = 0
             };
-            var result = await _host.PostAsync("/form/Galmelio.Transact.Estimates.ActionProviders.EstimateItemsActionProvider", new
+            // The first save where no order type is kept yet makes them, 1 onward (the other tests' types are put back after).
+            string kept = "tc_ordertypes_" + HostFixture.NewId();
+            await HostFixture.SqlAsync($"create table {kept} as select * from galmeliotransact_ordertypes; delete from galmeliotransact_ordertypes");
+            JToken result;
+            try
             {
-                defaultPKValue = e.Estimate,
-                requestObject = new { RequestObj = new { EstimateItems = items }, DocParameters = new[] { new { DocType = "galmeliotransact_estimates", Parameters = parameters } } }
-            }, user: 103);
+                result = await _host.PostAsync("/form/Galmelio.Transact.Estimates.ActionProviders.EstimateItemsActionProvider", new
+                {
+                    defaultPKValue = e.Estimate,
+                    requestObject = new { RequestObj = new { EstimateItems = items }, DocParameters = new[] { new { DocType = "galmeliotransact_estimates", Parameters = parameters } } }
+                }, user: 103);
+                Assert.Equal("1:Outward,11:Calibration", (string)await HostFixture.SqlAsync("select string_agg(ordertypeid || ':' || ordertypename, ',' order by ordertypeid) from galmeliotransact_ordertypes where ordertypeid in (1, 11)"));
+            }
+            finally
+            {
+                await HostFixture.SqlAsync($"delete from galmeliotransact_ordertypes; insert into galmeliotransact_ordertypes select * from {kept}; drop table {kept}");
+            }
             Assert.Equal("success", (string)result["Message"]);
             Assert.Equal(3m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Widget))));
             Assert.Equal(250m, Convert.ToDecimal(await HostFixture.SqlAsync("select unitprice from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Gadget))));
