@@ -621,22 +621,35 @@ namespace Galmelio.Tests.Transact
             await AddFormAsync("Galmelio_Extension_Transact_Items_App_Items_CreateForm", "galmeliotransact_items", "itemid");
             long app = await AppAsync("Galmelio_Extension_Transact_Items_App_Items", "galmeliotransact_items", "itemid");
             await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, statusid, tenantid) select 'Items', 'ITM-', 1, 3, @a, 1, 1 where not exists (select 1 from unibase_series where installedappid = @a)", ("a", app));
-            long product = await IdAsync("insert into galmeliotransact_products (productid, productname, tenantid) values (@p, 'Valve', 1) returning productid", ("p", NewId()));
+            await AddFormAsync("T_Products", "galmeliotransact_products", "productid");
+            await AddFormActionAsync("T_Products", "ItemPostAction", "Galmelio.Transact.Providers.Inventory.ActionProviders.Items");
             long size = await IdAsync("insert into unibasecmn_tags (tagname, tenantid) values ('Size', 1) returning tagid");
             long material = await IdAsync("insert into unibasecmn_tags (tagname, tenantid) values ('Material', 1) returning tagid");
+            var tags = new System.Collections.Generic.List<long>();
             foreach (var (name, root) in new[] { ("1in", size), ("2in", size), ("Brass", material) })
-                await SqlAsync("with t as (insert into unibasecmn_tags (tagname, parentid, parentrootid, tenantid) values (@n, @r, @r, 1) returning tagid) insert into unibasecmn_tagitems (tagid, refid, tenantid) select tagid, @p, 1 from t", ("p", product), ("n", name), ("r", root));
+                tags.Add(await IdAsync("insert into unibasecmn_tags (tagname, parentid, parentrootid, tenantid) values (@n, @r, @r, 1) returning tagid", ("n", name), ("r", root)));
+            long lob = await IdAsync("insert into galmeliocmn_lobs (lobname) values ('Valves') returning lobid");
+            long unit = await IdAsync("insert into galmeliotransact_unitofmeasurement (unitname) values ('Nos') returning unitid");
+            long hsn = await IdAsync("insert into galmeliotransact_hsns (hsncode) values ('8481') returning hsnid");
+            // The product's tags are the ones its form's tag control names, kept by the save before the action reads them.
+            object Product(long id, params long[] named) => new { productid = id, productname = "Valve", lobid = lob, unitid = unit, hsnid = hsn, TagControl = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { TagItems = named.Select(t => new { TagId = t }) } }) };
+            Task<object> TagsOf(long product) => SqlAsync("select string_agg(tagid::text, ',' order by tagid) from unibasecmn_tagitems where refid = @p", ("p", product));
+            const string items = "select string_agg(itemname || '|' || sku, ',' order by sku) from galmeliotransact_items where productid = @p";
 
-            var result = await _host.PostAsync("/form/Galmelio.Transact.Providers.Inventory.ActionProviders.Items", new
-            {
-                defaultPKValue = product,
-                requestObject = new { RequestObj = new { productname = "Valve", TagControl = "[]" } }
-            });
+            // Tag items are keyed by refid alone: the new product takes a key far from the items' keys.
+            await SqlAsync("select setval(pg_get_serial_sequence('galmeliotransact_products', 'productid'), @k)", ("k", NewId()));
+            var saved = await _host.PostAsync("/forms/T_Products/save", Product(0, tags.ToArray()));
 
-            Assert.Equal("Success", (string)result["Message"]);
-            var items = (await SqlAsync("select string_agg(itemname || '|' || sku, ',' order by sku) from galmeliotransact_items where productid = @p", ("p", product))).ToString();
-            Assert.Equal("Valve - 1in - Brass|ITM-001,Valve - 2in - Brass|ITM-002", items);
+            Assert.Equal("Saved", (string)saved["Message"]);
+            long product = (long)saved["Result"];
+            Assert.Equal(string.Join(",", tags), await TagsOf(product));
+            Assert.Equal("Valve - 1in - Brass|ITM-001,Valve - 2in - Brass|ITM-002", (await SqlAsync(items, ("p", product))).ToString());
             Assert.Equal(4L, await IdAsync("select count(*) from unibasecmn_tagitems i join unibasecmn_tags t on t.tagid = i.tagid where t.tagname in ('1in', '2in', 'Brass') and i.refid in (select itemid from galmeliotransact_items where productid = @p)", ("p", product)));
+
+            // Saved again without 2in: the product's tags are 1in and Brass, and its 2in item is dropped.
+            await _host.PostAsync("/forms/T_Products/save", Product(product, tags[0], tags[2]));
+            Assert.Equal($"{tags[0]},{tags[2]}", await TagsOf(product));
+            Assert.Equal("Valve - 1in - Brass|ITM-001", (await SqlAsync(items, ("p", product))).ToString());
         }
 
         [Fact]

@@ -177,6 +177,32 @@ namespace Unibase.Platform.Forms.Managers
             var newId = Convert.ToInt64(saved.PkValue);
             // The model takes the document's key (InvoiceId), as the form's actions read it.
             key?.SetValue(model, newId);
+            // A tag control (its tag groups as JSON, each with its TagItems, as a list or as the list's JSON; "[]" none), as the last action before the save
+            // left it, makes the record's tag items (unibasecmn_tagitems, refid the saved key) exactly the tags it names: one newly named is added, one no
+            // longer named dropped. A control of another shape (a group without TagItems: [{"TagGroupId":..}], [{"val":0,"key":..}]) or none leaves them.
+            if (fields.GetValueOrDefault("TagControl") is object tagControl)
+            {
+                var tagIds = new List<long>();
+                try
+                {
+                    foreach (var group in Newtonsoft.Json.Linq.JArray.Parse(tagControl as string ?? JsonConvert.SerializeObject(tagControl)))
+                    {
+                        var tagItems = (group as Newtonsoft.Json.Linq.JObject)?["TagItems"];
+                        if (tagItems?.Type == Newtonsoft.Json.Linq.JTokenType.String) tagItems = Newtonsoft.Json.Linq.JArray.Parse((string)tagItems);
+                        if (!(tagItems is Newtonsoft.Json.Linq.JArray items) || items.Any(i => i.Type != Newtonsoft.Json.Linq.JTokenType.Object)) { tagIds = null; break; }
+                        tagIds.AddRange(items.Select(i => i.Value<long>("TagId")));
+                    }
+                }
+                catch (Exception e) when (e is JsonException || e is FormatException || e is InvalidCastException) { tagIds = null; }
+                if (tagIds != null)
+                {
+                    var tags = new TagManager();
+                    var had = (await tags.GetTagItemsByRefIdAsync(SelectRequest.FromRequest(request), newId)).Result;
+                    foreach (var item in had.Where(t => !tagIds.Contains(t.TagId))) await tags.DeleteTagItemAsync(SelectRequest.FromRequest(request), item);
+                    foreach (var tagId in tagIds.Except(had.Select(t => t.TagId)))
+                        await tags.SaveTagItemAsync(request, new Unibase.Platform.Forms.Requests.TagItem { TagId = tagId, RefId = newId });
+                }
+            }
             // The form's other actions (not ActionType 1) run after the save, each given the posted values, at its top with the saved row's key and as RequestObj
             // as posted (a new row's key 0; a document keyed by its parent with that key), and the saved document (its values as saved, with its audit values as
             // stored; its key as __Id, 0 when new) as the host's form route gives them.
