@@ -325,12 +325,24 @@ namespace Galmelio.Tests.Suite
                 "insert into galmeliocrm_contactaddress (contactaddressid, cityid, tenantid) select @b, cityid, 1 from ci; insert into galmeliocrm_contacts (contactid, contactname, tenantid) values (@c, 'Acme', 1), (@u, 'Kiran', 1); " +
                 "insert into galmeliocrm_companies (companyid, tenantid) values (@c, 1); insert into galmeliocrm_branches (branchid, companyid, tenantid) values (@b, @c, 1); insert into unibasecmn_users (userid, username) values (@u, 'Kiran')",
                 ("b", branch), ("c", company), ("u", contact));
-            var guest = (long)(await _host.PostAsync("/forms/I72_Guests/save", new { guestid = 0, guestname = "Kiran", photourl = "", code = "", guestcode = "G-" + contact, contactid = contact.ToString(),
-                emailaddress = "kiran@example.com", phonenumber = "9000000041", userid = "0", TagControl = "[]", isupdateimage = "false" }))["Result"];
+            await SqlAsync("insert into unibase_formactions (formactionname, controllerclass, formid) select 'Guests Pre', @c, formid from unibase_forms where uniquename = 'I72_Guests'",
+                ("c", "Galmelio.Communication.Objects.Providers.ActionProviders.GuestsPreActionProvider"));
+            object Guest(long id, string photo, string user) => new { guestid = id, guestname = "Kiran", photourl = photo, code = "", guestcode = "G-" + contact, contactid = contact.ToString(),
+                emailaddress = "kiran@example.com", phonenumber = "9000000041", userid = user, TagControl = "[]" };
+            var guest = (long)(await _host.PostAsync("/forms/I72_Guests/save", Guest(0, "", "0")))["Result"];
             Assert.Equal("kiran@example.com 9000000041 G-" + contact, await SqlAsync("select concat_ws(' ', emailaddress, phonenumber, cin) from unibasecmn_users where userid = @u", ("u", contact)));
             Assert.Equal("True True", await SqlAsync("select initcap(exists (select 1 from galmeliocrm_userbranches where userid = @g)::text) || ' ' || initcap(exists (select 1 from unibasecmn_userroles u " +
                 "join unibasecmn_roles r on r.roleid = u.roleid where u.userid = @g and r.rolename = 'Guests')::text)", ("g", guest)));
             Assert.EndsWith("Guests_" + guest + "_qrcode.png", (string)await SqlAsync("select qrcodepath from galmeliocommunications_guests where guestid = @g", ("g", guest)));
+            // GuestsPre/GuestsPost: a photo posted as the form's file control is kept as its file's path, then renamed after the guest and copied to People; posted again without its data it stays.
+            var (name, kept) = (Guid.NewGuid().ToString("N"), new[] { System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", "Guest", guest + ".jpg"),
+                System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "People", guest + ".jpg") });
+            foreach (var file in kept.Where(System.IO.File.Exists)) System.IO.File.Delete(file);
+            await _host.PostAsync("/forms/I72_Guests/save", Guest(guest, Newtonsoft.Json.JsonConvert.SerializeObject(new { FileName = "kiran.jpg", FilePath = "~/_files/1/" + name + "/kiran.jpg",
+                FileData = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(name)) }), contact.ToString()));
+            await _host.PostAsync("/forms/I72_Guests/save", Guest(guest, Newtonsoft.Json.JsonConvert.SerializeObject(new { FileName = guest + ".jpg", FilePath = "~/_files/1/Guest/" + guest + ".jpg" }), contact.ToString()));
+            Assert.Equal("~/_files/1/Guest/" + guest + ".jpg", await SqlAsync("select photourl from galmeliocommunications_guests where guestid = @g", ("g", guest)));
+            Assert.All(kept, file => Assert.Equal(name, System.IO.File.ReadAllText(file)));
             // 017 GstUpdate: a GSTIN saved with "to date undefined" loses its valid-to date (the code's DateTime.MinValue).
             var gstin = await IdAsync("insert into galmeliocrm_gstindetails (gstinno, tenantid) values ('29ABCDE1234F1Z5', 1) returning gstindetailid");
             await _host.PostAsync("/forms/I72_Gstin/save", new { gstindetailid = gstin, gstinno = "29ABCDE1234F1Z5", gstvalidfromdate = "2026-01-01", gstvalidtodate = "2026-12-31", istodateundefined = true });

@@ -13,7 +13,7 @@ namespace Unibase.Core.Helpers
         public async Task<string> SaveFileAsync(Files.Requests.File file, long tenantId)
         {
             var relative = file.FilePath ?? Path.Combine(tenantId.ToString(), file.FileName);
-            var full = Path.Combine(Root, relative);
+            var full = Full(relative);
             Directory.CreateDirectory(Path.GetDirectoryName(full));
             await System.IO.File.WriteAllBytesAsync(full, file.ByteData ?? Convert.FromBase64String(file.Content ?? ""));
             return relative;
@@ -36,10 +36,11 @@ namespace Unibase.Core.Helpers
         }
 
         /// <summary>The platform's web root ("/wwwroot/..." or "~/...", as the stored paths write it) is the files folder; any other
-        /// rooted path is taken as it is (the callers move files by the same path); any other under the files folder.</summary>
+        /// rooted path is taken as it is (the callers move files by the same path); any other under the files folder. "~" followed by the web
+        /// root's folder is the folder above it (016 GuestsPost makes "~//wwwroot/_files/..." of a stored "~/_files/...").</summary>
         internal static string Full(string path)
         {
-            if (path.StartsWith("~/")) path = "/wwwroot" + path.Substring(1);
+            if (path.StartsWith("~/")) path = "/" + path.Substring(1).TrimStart('/') is var rest && rest.StartsWith("/wwwroot/", StringComparison.OrdinalIgnoreCase) ? rest : "/wwwroot" + rest;
             if (path.StartsWith("/wwwroot/", StringComparison.OrdinalIgnoreCase)) return Path.Combine(Root, path.Substring("/wwwroot/".Length).TrimStart('/'));
             return Path.IsPathRooted(path) ? path : Path.Combine(Root, path);
         }

@@ -100,7 +100,9 @@ namespace Unibase.Platform.Forms.Managers
                 if (names.TryGetValue(f.Key, out var type))
                     values[f.Key.ToLowerInvariant()] = f.Value is string text && text.Length == 0 && type != "text" && !type.StartsWith("char") ? null
                         // A file list in a key column (010 bank reconciliation's filepathid) is kept as the platform keeps an uploaded file: the column holds its file's id.
-                        : f.Value is string files && files.StartsWith("[") && type == "bigint" ? await FileIdAsync(files) : AsColumn(f.Value, type);
+                        : f.Value is string files && files.StartsWith("[") && type == "bigint" ? await FileIdAsync(files)
+                        // A file control in a text column (016 guests' photourl) is kept so too: its data, when it has some, written at its path, and the column holds the path.
+                        : f.Value is string file && file.StartsWith("{") && (type == "text" || type.StartsWith("char")) && await FilePathAsync(file) is string path ? path : AsColumn(f.Value, type);
             }
             bool isNew = id == null || Convert.ToInt64(id) == 0;
             // A new document left without number takes its series' next code (the number column is the key's
@@ -219,6 +221,16 @@ namespace Unibase.Platform.Forms.Managers
                 var kept = await _repository.SaveAsync(request, new EntityOptions { TableName = "unibase_documentfiles", PkColumn = "documentfileid", IsNewEntity = true, IsIdentity = true },
                     new Dictionary<string, object> { ["documentfilename"] = System.IO.Path.GetFileName(file.FilePath), ["documentfilepath"] = file.FilePath, ["filetype"] = file.FileType });
                 return kept.PkValue;
+            }
+
+            // The path of a posted file control (one object with FilePath or FileData), its data, when it has some, written there by the file helper; none for other text.
+            async Task<string> FilePathAsync(string text)
+            {
+                Unibase.Core.Helpers.Files.Requests.File file;
+                try { file = JsonConvert.DeserializeObject<Unibase.Core.Helpers.Files.Requests.File>(text); } catch (JsonException) { return null; }
+                if (string.IsNullOrEmpty(file?.FilePath) && string.IsNullOrEmpty(file?.FileData)) return null;
+                return string.IsNullOrEmpty(file.FileData) ? file.FilePath
+                    : await Unibase.Dependency.DependencyConfig.Resolve<Unibase.Core.Helpers.IFileHelper>().SaveFileAsync(file, request.Identity?.TenantId ?? 0);
             }
 
             // The model's journal by its manager: the posted fields fill what the model leaves unset (the parent's fields named after
