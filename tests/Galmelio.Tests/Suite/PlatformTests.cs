@@ -329,7 +329,12 @@ namespace Galmelio.Tests.Suite
                 ("c", "Galmelio.Communication.Objects.Providers.ActionProviders.GuestsPreActionProvider"));
             object Guest(long id, string photo, string user) => new { guestid = id, guestname = "Kiran", photourl = photo, code = "", guestcode = "G-" + contact, contactid = contact.ToString(),
                 emailaddress = "kiran@example.com", phonenumber = "9000000041", userid = user, TagControl = "[]" };
+            // A new guest had no tags: another record's tag under the key it takes stays (tag items are keyed by refid alone).
+            var taken = NewId();
+            await SqlAsync("select setval(pg_get_serial_sequence('galmeliocommunications_guests', 'guestid'), @k)", ("k", taken));
+            var other = await IdAsync("with t as (insert into unibasecmn_tags (tagname, tenantid) values ('Gold', 1) returning tagid) insert into unibasecmn_tagitems (tagid, refid, tenantid) select tagid, @k, 1 from t returning tagitemid", ("k", taken + 1));
             var guest = (long)(await _host.PostAsync("/forms/I72_Guests/save", Guest(0, "", "0")))["Result"];
+            Assert.Equal(1L, await IdAsync("select count(*) from unibasecmn_tagitems where tagitemid = @o", ("o", other)));
             Assert.Equal("kiran@example.com 9000000041 G-" + contact, await SqlAsync("select concat_ws(' ', emailaddress, phonenumber, cin) from unibasecmn_users where userid = @u", ("u", contact)));
             Assert.Equal("True True", await SqlAsync("select initcap(exists (select 1 from galmeliocrm_userbranches where userid = @g)::text) || ' ' || initcap(exists (select 1 from unibasecmn_userroles u " +
                 "join unibasecmn_roles r on r.roleid = u.roleid where u.userid = @g and r.rolename = 'Guests')::text)", ("g", guest)));

@@ -182,6 +182,7 @@ namespace Unibase.Platform.Forms.Managers
             // A tag control (its tag groups as JSON, each with its TagItems, as a list or as the list's JSON; "[]" none), as the last action before the save
             // left it, makes the record's tag items (unibasecmn_tagitems, refid the saved key) exactly the tags it names: one newly named is added, one no
             // longer named dropped. A control of another shape (a group without TagItems: [{"TagGroupId":..}], [{"val":0,"key":..}]) or none leaves them.
+            // A new record had none: the items already under its new key are other records' (tag items are keyed by refid alone), and stay.
             if (fields.GetValueOrDefault("TagControl") is object tagControl)
             {
                 var tagIds = new List<long>();
@@ -199,7 +200,7 @@ namespace Unibase.Platform.Forms.Managers
                 if (tagIds != null)
                 {
                     var tags = new TagManager();
-                    var had = (await tags.GetTagItemsByRefIdAsync(SelectRequest.FromRequest(request), newId)).Result;
+                    var had = isNew ? new List<Unibase.Platform.Forms.Requests.TagItem>() : (await tags.GetTagItemsByRefIdAsync(SelectRequest.FromRequest(request), newId)).Result;
                     foreach (var item in had.Where(t => !tagIds.Contains(t.TagId))) await tags.DeleteTagItemAsync(SelectRequest.FromRequest(request), item);
                     foreach (var tagId in tagIds.Except(had.Select(t => t.TagId)))
                         await tags.SaveTagItemAsync(request, new Unibase.Platform.Forms.Requests.TagItem { TagId = tagId, RefId = newId });
