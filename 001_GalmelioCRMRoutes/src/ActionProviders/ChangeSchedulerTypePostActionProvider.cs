@@ -63,7 +63,7 @@ namespace Galmelio.CRM.Routes.ActionProviders
             long RefRouteId = 0;
             // Without "refrouteid" the old route id stays 0 and the procedure is still called with
             // it.
-            if (req1.ContainsKey("refrouteid"))
+            if (req1.ContainsKey("refrouteid") && !string.IsNullOrEmpty(Convert.ToString(req1["refrouteid"])))
             {
                 // The value is converted through its string form so that boxed ints, longs or
                 // numeric strings all end up as a long.
