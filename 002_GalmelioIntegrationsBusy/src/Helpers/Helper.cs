@@ -26,7 +26,7 @@ namespace Galmelio.Integrations.Busy.Helpers
         public static async Task<ActionResponse> PostDataToBusyAsync(ActionRequest request, string Url, BusyHeaderCollection Headers, string dataApiLogId, long serviceIntegratorId)
         {
             HttpWebRequest WinHTTP;
-            HttpWebResponse responses;
+            HttpWebResponse responses = null;
             var apiLogReq = new ApiLog { RefId = serviceIntegratorId, ParentId = dataApiLogId };
             apiLogReq.LogSourceId = LogSource.Backend;
             var apiName = "Busy Integration";
@@ -126,6 +126,7 @@ namespace Galmelio.Integrations.Busy.Helpers
                 // The user-facing error list always carries the outer message, while the log
                 // prefers the inner exception's message and stack trace when one exists.
                 string exceptionMessage = ex.InnerException == null ? ex.Message : ex.InnerException.Message;
+                (ex as WebException)?.Response?.Close();
 
                 apiLogReq.ExceptionMessage = exceptionMessage;
                 apiLogReq.StackTrace = ex.InnerException == null ? ex.StackTrace : ex.InnerException.StackTrace;
@@ -137,6 +138,7 @@ namespace Galmelio.Integrations.Busy.Helpers
             }
             finally
             {
+                responses?.Close();
                 var _apiLogger = new ApiLogger();
                 // This runs on every path. If request or request.Identity is null, the exception
                 // raised here replaces the response being returned.
