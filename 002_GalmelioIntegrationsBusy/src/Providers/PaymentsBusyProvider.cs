@@ -109,7 +109,7 @@ namespace Galmelio.Integrations.Busy.Providers
                     // the "No Data" entry; only a non-empty string is deserialized.
                     List<Payment> pInfo = new List<Payment>();
                     //Get json from vendor
-                    if (json != "") pInfo = JsonHelper.DeserializeJson(json, typeof(List<Payment>)) as List<Payment>;
+                    if (!String.IsNullOrEmpty(json)) pInfo = JsonHelper.DeserializeJson(json, typeof(List<Payment>)) as List<Payment>;
                     if (pInfo.Count > 0)
                     {
                         foreach (var voucher in pInfo)
