@@ -98,14 +98,10 @@ namespace Galmelio.Integrations.Busy.Providers
                 {
 
                     var uomInfo = await _itemManager.GetUnitsAsync(selectRequest, settings, lastSyncDate);
-                    List<string> resultList = new List<string>();
-                    foreach (var unit in uomInfo.Result)
-                    {
-                        // Credentials come from the setting with type 3; this path throws if that
-                        // setting is absent.
-                        var result = await SaveUnitstoBusyAsync(aRequest, unit, Url, authorization.SettingName, authorization.SettingValue, dataApiLogId, serviceIntegratorId, false);
-                    }
-                    return ActionResponse.CreateSuccessResponse("success", resultList);
+                    // As the other exports' JSON mode: the changed units are answered as JSON, which the
+                    // caller sends back through the json parameter to be saved.
+                    string result = System.Text.Json.JsonSerializer.Serialize(uomInfo.Result);
+                    return ActionResponse.CreateSuccessResponse("success", result);
                 }
                 else
                 {
