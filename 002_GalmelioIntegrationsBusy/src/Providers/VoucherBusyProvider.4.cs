@@ -137,9 +137,6 @@ namespace Galmelio.Integrations.Busy.Providers
 
             d1 += "<tmpTranCurString>Rupees</tmpTranCurString><tmpTranCurSubString>Paisa</tmpTranCurSubString>";
 
-
-            d1 += "<VchOtherInfoDetails><Narration1>" + EscapeXml(data.Narration) + "</Narration1></VchOtherInfoDetails>";
-
             return d1;
         }
 
