@@ -47,7 +47,7 @@ namespace Galmelio.Support.Infos
 		public long StageId { get; set; }
 		/// <summary>
 		/// This property is spelled SatgeUpdatedDate while the column is stageupdateddate. The
-		/// names do not match, so mapping by name may skip it.
+		/// query also selects that column aliased satgeupdateddate, so mapping by name fills it.
 		/// </summary>
 		public DateTime SatgeUpdatedDate { get; set; }
 		/// <summary>
@@ -82,6 +82,7 @@ namespace Galmelio.Support.Infos
 							"galmeliosupport_servicecalls.serviceagentid", "galmeliocrm_contacts.contactname AS servicecallagentname", "galmeliocrm_contactnumbers.phonenumber AS servicecallagentphone",
 							"galmeliocrm_contactemails.emailaddress AS servicecallagentemail","galmeliosupport_servicecalls.arriveddate", "galmeliosupport_servicecalls.startdate",
 							"galmeliosupport_servicecalls.reasonid", "galmeliosupport_servicecalls.stageid", "unibase_stages.stagename", "unibase_stages.colorcode","unibase_stages.shortcode", "galmeliosupport_servicecalls.stageupdateddate",
+							"galmeliosupport_servicecalls.stageupdateddate AS satgeupdateddate",
 							"galmeliosupport_servicecalls.createddate","galmeliosupport_servicecalls.createdby", "galmeliosupport_servicecalls.tenantid", "galmeliosupport_servicecalls.versionguid", 
 							"galmeliosupport_servicecalls.statusid", "galmeliosupport_servicecalls.lastupdateddate", "galmeliosupport_servicecalls.lastupdatedby",
 							"galmeliosupport_servicecalls.latid", "galmeliosupport_servicecalls.lngid", "galmeliosupport_servicecalls.ownerid", "galmeliosupport_servicecalls.remoteid",
