@@ -55,7 +55,7 @@ public class ServiceCallStageChangeActionProvider : BaseDocPropertyActionProvide
         var ticketinfo = ticketinfoRes.Result;
 
         var newstageinfo = await stagemanager.GetStageAsync(sRequest, NewId);
-        var stagestatus = StageStatus.Completed;
+        StageStatus? stagestatus = null;
 
         if (newstageinfo.Result != null)
         {
@@ -164,7 +164,6 @@ public class ServiceCallStageChangeActionProvider : BaseDocPropertyActionProvide
             var Parameter = new Dictionary<string, object>
                 {
                     { Galmelio.Support.Infos.ServiceCall.Property.ClosedDate.DbColumnName(),DateTime.UtcNow },
-                    { Galmelio.Support.Infos.ServiceCall.Property.StartDate.DbColumnName(),DateTime.MinValue },
                     { Galmelio.Support.Infos.ServiceCall.Property.ServiceCallStatusId.DbColumnName(),(int)StageStatus.Completed},
                     { Galmelio.Support.Infos.ServiceCall.Property.ServiceAgentId.DbColumnName(),sRequest.Identity.UserId}
                 };
