@@ -44,13 +44,11 @@ public class SupportSettingTagPreActionProvider : BaseFormActionProvider, IFormA
                 Exp supexp = Exp.Like(Setting.Property.TagIds.ToString(), tagid);
                 srequest.Filter(supexp);
 
-                var supsettinginfo = await supportmanager.GetSupportSettingAsync(srequest);
-                if (supsettinginfo.Result != null)
+                var supsettinginfo = await supportmanager.GetSettingAsync(srequest);
+                var assigned = supsettinginfo.Result?.Find(s => supportsettingid != s.SettingId && Array.IndexOf((s.TagIds ?? "").Split('|'), tagidss[i]) >= 0);
+                if (assigned != null)
                 {
-                    if (supportsettingid != supsettinginfo.Result.SettingId)
-                    {
-                        return ActionResponse<FormActionResponse>.CreateErrorResponse("", supsettinginfo.Result.Tagids_Text + " Tag has been assigned to " + supsettinginfo.Result.SettingName);
-                    }
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("", assigned.Tagids_Text + " Tag has been assigned to " + assigned.SettingName);
                 }
             }
         }
