@@ -68,7 +68,7 @@ namespace Galmelio.Support.Providers.ActionProviders
             var installedappinfo = await appmanager.GetInstalledAppAsync (srequest, supportuniqueid);
             // The ticket lookup runs only when the support tickets app reports an installed app
             // id.
-            if (!string.IsNullOrEmpty(installedappinfo.Result.InstalledAppId.ToString()))
+            if (installedappinfo.Result != null && !string.IsNullOrEmpty(installedappinfo.Result.InstalledAppId.ToString()))
             {
                 string[] columns = new string[] { "tic.ticketid"};
                 // Tickets are found through their ticket group's support setting, so only tickets
