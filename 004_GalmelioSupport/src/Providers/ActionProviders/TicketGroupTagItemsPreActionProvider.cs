@@ -98,7 +98,7 @@ namespace Galmelio.Support.Providers.ActionProviders
                         if (supportTicketGroupTags != null)
                         {
                             SelectResponse<TagItem> tgrefid = await tagmanager.GetTagItemTagIdAsync(sr, Convert.ToInt64(supportTicketGroupTags.TagId));
-                            if (tgrefid.Result != null)
+                            if (tgrefid.Result != null && tgrefid.Result.RefId != TagRefid)
                             {
                                 SelectResponse<TicketGroup> sup = await supmanager.GetTicketGroupAsync(sr, tgrefid.Result.RefId);
                                 if (sup.Result != null)
@@ -158,11 +158,10 @@ namespace Galmelio.Support.Providers.ActionProviders
                             var del_diffids = TicketMemberList.Result.Where(a => !del_diffid.Contains(a.UserId)).ToList();
                             var filterTicketmembers = del_diffids.Select(s => s.UserId).ToList();
                             var BatchDel = await supmanager.DeleteFollowerLevelMembersAsync(sr, filterTicketmembers, library);
-                            // The add step only looks at users already recorded as level members
-                            // of this ticket, so a level member with no such record is never added
-                            // here.
+                            // The add step only looks at level members not yet recorded as level
+                            // members of this ticket.
                             HashSet<long> diffid = new HashSet<long>(TicketMemberList.Result.Select(s => s.UserId));
-                            var difffounds = LevelMemberInfo.Result.Where(a => diffid.Contains(a.UserId)).ToList();
+                            var difffounds = LevelMemberInfo.Result.Where(a => !diffid.Contains(a.UserId)).ToList();
                             foreach (var l in difffounds)
                             {
                                 var getgrpsupport = await tagmanager.GetGroupWiseTagAsync(sr, l.UserId);
