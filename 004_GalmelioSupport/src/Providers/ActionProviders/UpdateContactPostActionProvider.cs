@@ -57,8 +57,8 @@ namespace Galmelio.Support.Providers.ActionProviders
             var emailAddress = contatcemailData.Parameters["emailaddress"].ToString();
 
             var contactnumberData = docParametersList.Find(x=>x.DocType== "galmeliocrm_contactnumbers");
-            long contactnumberid = Convert.ToInt64(contactnumberData.Parameters["contactnumberid"]);
-            var phoneNo = contactnumberData.Parameters["phonenumber"].ToString();
+            long contactnumberid = contactnumberData != null ? Convert.ToInt64(contactnumberData.Parameters["contactnumberid"]) : 0;
+            var phoneNo = contactnumberData?.Parameters["phonenumber"].ToString();
 
             long installedAppId = Convert.ToInt64(requestObj["con_installedappid"]);
             long contacttype = Convert.ToInt64(requestObj["contact_type"]);
