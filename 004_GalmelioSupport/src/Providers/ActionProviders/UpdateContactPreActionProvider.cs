@@ -191,19 +191,25 @@ namespace Galmelio.Support.Providers.ActionProviders
                 var getemailresultt = await contactmanager2.getdefautcontactemailAsync(selectrequest, Convert.ToInt64(userIdNew));
 
                 expando["contactid"] = userIdNew.ToString();
-                expando["contactname"] = getcontact_resultt.Result.ContactName;
-                expando["contactnumberid"] = getcontact_numberresultt.Result.ContactNumberId;
-                expando["phonenumber"] = getcontact_numberresultt.Result.PhoneNumber;
+                if (getcontact_resultt.Result != null)
+                {
+                    expando["contactname"] = getcontact_resultt.Result.ContactName;
+                }
+                if (getcontact_numberresultt.Result != null)
+                {
+                    expando["contactnumberid"] = getcontact_numberresultt.Result.ContactNumberId;
+                    expando["phonenumber"] = getcontact_numberresultt.Result.PhoneNumber;
+                }
                 // The contact e-mail id is set only when a default e-mail exists with a non-zero
                 // id; otherwise any value the form already has is kept.
                 if (getemailresultt.Result != null && getemailresultt.Result.ContactEmailId != 0)
                 {
                     expando["contactemailid"] = getemailresultt.Result.ContactEmailId;
                 }
-                expando["con_installedappid"] = getcontact_resultt.Result.InstalledAppId;
+                expando["con_installedappid"] = (object)getcontact_resultt.Result?.InstalledAppId ?? 0;
                 // A restricted user is treated as an organization and takes its organization type
                 // from the support setting; anyone else is sent as a customer.
-                if (getcontact_resultt.Result.IsRestrictedUser == true)
+                if (getcontact_resultt.Result?.IsRestrictedUser == true)
                 {
                     expando["organizationtypeid"] = Convert.ToInt32(response.Result.OrgTypeId);
                     expando["organizationid"] = userIdNew.ToString();
