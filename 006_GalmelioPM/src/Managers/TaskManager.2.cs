@@ -74,8 +74,8 @@ namespace Galmelio.PM.Managers
                             // The same obj and assignment instances are reused for every assignee
                             // and overwritten each pass, so only their values at insert time
                             // count.
-                            assignment[AssignmentField.UserId.ToString()] = u;
-                            assignment[AssignmentField.TaskId.ToString()] = obj;
+                            assignment[AssignmentField.UserId.ToString()] = assin[UserField.Id.ToString()];
+                            assignment[AssignmentField.TaskId.ToString()] = task[TaskField.Id.ToString()];
                             assignment[AssignmentField.AssignmentType.ToString()] = "Assignee";
                             await InsertEntity(transaction.Request, EntityNames.TaskAssignmentEntity, assignment, ProgramFeature.UpdateTask);
                         }
