@@ -84,6 +84,11 @@ namespace Galmelio.PM.Managers
                 dict.Add("memberid", obj.MemberId);
 
                 ActionResponse result = await _repository.SaveAsync(request, options, dict);
+                if (result.Status == ResponseStatus.Error)
+                {
+                    if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                    return result;
+                }
                 IDictionary<string, object> dictObj = result.Result as IDictionary<string, object>;
                 if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
                 return ActionResponse.CreateSuccessResponse("ProjectTeam saved successfully", null);
@@ -283,6 +288,7 @@ namespace Galmelio.PM.Managers
                 };
 
                 ActionResponse deleteinfo = await _repository.DeleteAsync(request, entityoptions);
+                if (deleteinfo.Status == ResponseStatus.Error) return deleteinfo;
             }
 
             return ActionResponse.CreateSuccessResponse("CheckList item deleted successfully", null);
@@ -338,6 +344,7 @@ namespace Galmelio.PM.Managers
                     if (result.Status == ResponseStatus.Error)
                     {
                         if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                        return result;
                     }
 
 
@@ -377,6 +384,7 @@ namespace Galmelio.PM.Managers
                     if (result.Status == ResponseStatus.Error)
                     {
                         if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                        return result;
                     }
 
 
