@@ -47,9 +47,9 @@ namespace Galmelio.PM.Managers
 
                     if (result.Status == ResponseStatus.Failed)
                     {
-                        // After a rollback execution continues to the commit below, and the method
-                        // still returns success. Callers cannot tell a failed save from here.
+                        // A failed save is rolled back and its response is returned to the caller.
                         if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                        return result;
                     }
                     if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
 
@@ -139,8 +139,8 @@ namespace Galmelio.PM.Managers
             {
                 SelectRequest selectRequest = SelectRequest.FromRequest(request);
                 SelectResponse<Unibase.Platform.Data.Json> entity = await GetMilestoneAsync(selectRequest, Id);
-                // The status is written only if the milestone exists. Success is reported in
-                // either case, and the SaveAsync result is not checked.
+                // The status is written only if the milestone exists. A failed save is rolled
+                // back and returned; otherwise success is reported.
                 var SystemTextJson = JsonHelper.DeserializeJson<List<Dictionary<string, object>>>(entity.Result.Data);
                 if (SystemTextJson.Count > 0)
                 {
@@ -158,6 +158,11 @@ namespace Galmelio.PM.Managers
                     dict.Add("StatusId", (int)NewStatus);
 
                     ActionResponse result = await _repository.SaveAsync(request, options, dict);
+                    if (result.Status == ResponseStatus.Failed)
+                    {
+                        if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                        return result;
+                    }
 
                 }
                 // The message stays empty for any status other than Activated or Deactivated.
@@ -376,27 +381,18 @@ namespace Galmelio.PM.Managers
 
                     string str = ids;
                     string AssignTaskGroups = "";
-                    // TaskGroupIds is a pipe-delimited list of ids. Matching is by substring, so
-                    // an id such as 1 also matches inside 12 or 21. For example, removing 2 from
-                    // "12|5" finds "2|" and leaves "15". Any edit here has to keep that in mind or
-                    // compare whole tokens.
-                    if ((str.IndexOf(TaskGroupId.ToString() + "|")) >= 0)
+                    // TaskGroupIds is a pipe-delimited list of ids. Matching compares whole
+                    // tokens, so an id such as 1 does not match inside 12 or 21.
+                    string padded = "|" + str + "|";
+                    string key = "|" + TaskGroupId.ToString() + "|";
+                    if (padded.Contains(key))
                     {
-                        // Replace removes every occurrence, not just the first. For "3|4|3|" and
-                        // id 3 the result is "4|".
-                        AssignTaskGroups = str.Replace(TaskGroupId.ToString() + "|", "").Replace("  ", " ");
-                    }
-                    else if ((str.IndexOf("|" + TaskGroupId.ToString())) >= 0)
-                    {
-                        AssignTaskGroups = str.Replace("|" + TaskGroupId.ToString(), "").Replace("  ", " ");
-                    }
-                    else if ((str.Contains(TaskGroupId.ToString())))
-                    {
-                        // This branch is reached when the id appears with no pipe next to it, as
-                        // in a single-entry list. The column is then set to "0" instead of an
-                        // empty string. GetTaskGroupsAsync would parse that "0" as a single
-                        // TaskGroupId of 0.
-                        AssignTaskGroups = "0";
+                        // Every occurrence is removed, not just the first.
+                        while (padded.Contains(key)) padded = padded.Replace(key, "|");
+                        // When the id was the only entry and had no pipes beside it, the column
+                        // is set to "0" instead of an empty string. GetTaskGroupsAsync would parse
+                        // that "0" as a single TaskGroupId of 0.
+                        AssignTaskGroups = padded.Length > 1 ? padded.Substring(1, padded.Length - 2) : "0";
                     }
                     else { AssignTaskGroups = str; }
 
@@ -413,6 +409,11 @@ namespace Galmelio.PM.Managers
                     dict.Add("TaskGroupIds", AssignTaskGroups);
 
                     ActionResponse result = await _repository.SaveAsync(request, options, dict);
+                    if (result.Status == ResponseStatus.Failed)
+                    {
+                        if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                        return result;
+                    }
                     // There is no rollback on the exception path. A transaction opened locally is
                     // left to be disposed by the using block.
                     if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
