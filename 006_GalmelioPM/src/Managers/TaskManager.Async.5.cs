@@ -84,7 +84,7 @@ namespace Galmelio.PM.Managers
             parameters.Add("stageid", StageId);
             var datetime = DateTime.UtcNow.ToString("yyyy-MM-dd 00:00:00");
             update.Values(parameters);
-            update.Where(Exp.Ge("startdate", Convert.ToDateTime(datetime)));
+            update.Where(Exp.Le("startdate", Convert.ToDateTime(datetime)) & Exp.Ge("enddate", Convert.ToDateTime(datetime)));
             ActionResponse response = await _repository.ExecuteAsync(request, update);
             string sql = "update galmeliopm_milestones set stageid=(select distinct s.stageid from galmeliopm_milestones m inner join unibase_stages s on s.stageid=m.stageid inner join unibase_stagestatus ss on ss.stagestatusid=s.stagestatusid where ss.refstatusid=3) from (select m.milestoneid from unibasecommunications_tasks t inner join galmeliopm_tasks pt on pt.pmtaskid=t.taskid inner join unibase_stages s on s.stageid=t.stageid inner join unibase_stagestatus ss on ss.stagestatusid=s.stagestatusid inner join galmeliopm_milestones m on m.milestoneid=pt.milestoneid where ss.refstatusid in (5,7) and ss.refstatusid not in (1,2,3,4,6)and date(m.enddate)= current_date) t where t.milestoneid = galmeliopm_milestones.milestoneid";
             await _dbContext.ExecuteAsync(GetConnectionAsync(request), sql);
