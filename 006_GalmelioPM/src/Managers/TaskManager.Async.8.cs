@@ -20,19 +20,23 @@ namespace Galmelio.PM.Managers
 
                 SelectRequest selectRequest = SelectRequest.FromRequest(request);
                 List<Dictionary<string, object>> dyObj = new List<Dictionary<string, object>>();
-                var taskSessionLog = new Select()
+                var taskQuery = new Select()
                                   .AllColumns()
                                   .From("GalmelioPM_TaskSessionLog")
                                   .Where("TaskId", obj["TaskId"])
                                   .OrderBy("TaskId", false);
+                var taskParameters = new List<Parameter>();
+                taskParameters.Add(new Parameter("TaskId", obj["TaskId"]));
+                List<Dictionary<string, object>> taskRows = JsonHelper.ToJson(await GetDataTableAsync(selectRequest, taskQuery, taskParameters));
+                var taskSessionLog = taskRows.FirstOrDefault();
                 if (taskSessionLog != null)
                 {
                     var sessionQuery = new Select()
                                     .AllColumns()
                                     .From("GalmelioPM_TaskSessionLog")
-                                    .Where("SessionId", taskSessionLog.Id);
+                                    .Where("SessionId", taskSessionLog["sessionid"]);
                     var parameters = new List<Parameter>();
-                    parameters.Add(new Parameter("SessionId", taskSessionLog.Id));
+                    parameters.Add(new Parameter("SessionId", taskSessionLog["sessionid"]));
                     var sessionDetails = await GetDataTableAsync(selectRequest, sessionQuery, parameters);
                     dyObj = JsonHelper.ToJson(sessionDetails);
                 }   
