@@ -43,7 +43,7 @@ namespace Galmelio.PM.Managers
                 {
                     values.Add("Timer", Convert.ChangeType(data["timer"].ToString(), Type.GetType("System.String")));
                     values.Add("IsTaskPause", false);
-                    values.Add("TimerStoppedDate", Convert.ChangeType(data["istaskstopped"].ToString(), Type.GetType("System.Boolean")));
+                    values.Add("TimerStoppedDate", DateTime.UtcNow);
                 }
                 else if (isResumeTask == true)
                 {
