@@ -58,7 +58,7 @@ namespace Galmelio.PM.Providers.ActionProviders
 			var taskManager = DependencyConfig.Resolve<ITaskManager>();
 
 			// Split never returns an empty array, so this check is always true; an empty
-			// "memberids" yields one empty entry, and Convert.ToInt64("") then throws.
+			// "memberids" yields one empty entry, which is skipped below.
 			var teamMemberRequestIdsArray = docParameterObj["memberids"].ToString().ToLower().Split('|');
 			if (teamMemberRequestIdsArray.Length > 0)
 			{
@@ -71,6 +71,10 @@ namespace Galmelio.PM.Providers.ActionProviders
 				}
 				foreach (var item in teamMemberRequestIdsArray)
 				{
+					if (string.IsNullOrWhiteSpace(item))
+					{
+						continue;
+					}
 					var add = new TeamMember()
 					{
 						ProjectTeamId = primaryKeyValue,
