@@ -115,7 +115,7 @@ namespace Galmelio.PM.Providers.ActionProviders
             // Runs after the Confirmed update, so this start date is written last and overrides
             // nothing else. It back-dates the start by the task's Duration taken as minutes: a
             // Duration of 90 gives a start 90 minutes before now.
-            if (oldStageInfo.Result.RefStatusId == (int)Data.StageStatuses.Planning && newStageInfo.Result.RefStatusId == (int)Data.StageStatuses.Confirmed)
+            if (oldStageInfo.Result.RefStatusId == (int)Data.StageStatuses.Planning && stagestatus == (int)Data.StageStatuses.Confirmed)
             {
                 decimal alertime = taskinfo.Result.Duration;
                 DateTime actualstartdate = DateTime.UtcNow.AddMinutes(-Convert.ToInt32(alertime));
