@@ -162,7 +162,7 @@ namespace Galmelio.PM.Providers.ActionProviders
                         // already saved and stay saved.
                         if(getTaskSkillById.Result.Data=="")
                         {
-                            return ActionResponse.CreateErrorResponse("404",data.Rows[i]["Code"]+" Please Assign Skill to This task");
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("404",data.Rows[i]["Code"]+" Please Assign Skill to This task");
                         }
 
                         IDictionary<string,object>[] taskResult = Unibase.Core.Helpers.JsonHelper.DeserializeJson(getTaskSkillById.Result.Data, typeof(IDictionary<string, object>[])) as IDictionary<string,object>[];
