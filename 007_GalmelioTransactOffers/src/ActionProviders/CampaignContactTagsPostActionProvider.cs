@@ -147,10 +147,16 @@ namespace Galmelio.Transact.Offers.ActionProviders
                                         if (!string.IsNullOrEmpty(excluditem) && excluditem != "|")
                                         {
                                             var exctag = ToIdList(excluditem);
-                                            // Excluded groups are concatenated with no UNION
-                                            // between them, so a single usable group is the
-                                            // well-formed case.
-                                            exsql = exsql + " select coalesce(refId,0) from unibasecmn_TagItems as internal_tagitems where internal_tagitems.tagid in (select tagid from UnibaseCmn_TagParents where parentid in (" + exctag + ")) or internal_tagitems.tagid in (" + exctag + ") ";
+                                            // Excluded groups are joined with UNION, and a group
+                                            // with no parsable ids is skipped.
+                                            if (exctag.Length > 0)
+                                            {
+                                                if (!string.IsNullOrEmpty(exsql))
+                                                {
+                                                    exsql += " union ";
+                                                }
+                                                exsql = exsql + " select coalesce(refId,0) from unibasecmn_TagItems as internal_tagitems where internal_tagitems.tagid in (select tagid from UnibaseCmn_TagParents where parentid in (" + exctag + ")) or internal_tagitems.tagid in (" + exctag + ") ";
+                                            }
 
 
                                         }
@@ -238,7 +244,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
                                 // Active enrolments of this organization in displaced offers are
                                 // closed. StatusId becomes 2 and ToDate becomes the day before,
                                 // using cgs.createddate as the date in that formula.
-                                string qsql = "update public.GalmelioTransact_OfferContacts set ToDate=date(c.FromDate)-1,StatusId=2 from (select * from (select  cgs.createddate as FromDate, cgs.ToDate,cg.OfferName,cg.OfferId,cgs.organizationid from public.GalmelioTransact_OfferContacts cgs inner join public.GalmelioTransact_Offers cg on cg.OfferId=cgs.OfferId where cg.OfferId     in ("+ ToIdList(CInfo.IsExcludeOffer)+ ") and cgs.statusid=1) a  inner join  (select OfferContactId, FromDate as distfromdate, ToDate as disttodate, StatusId, OrganizationId, OfferId from  public.GalmelioTransact_OfferContacts where organizationid="+ ContactId.ToString() +" and  OfferId   in (select offerid from public.GalmelioTransact_Offers where OfferId   in ("+ CInfo.OfferId.ToString() +")  and StatusId <> 2 )) b on  a.organizationid=b.organizationid ) c where c.OfferContactId=public.GalmelioTransact_OfferContacts.OfferContactId ";
+                                string qsql = "update public.GalmelioTransact_OfferContacts set ToDate=date(c.FromDate)-1,StatusId=2 from (select * from (select  cgs.createddate as FromDate, cgs.ToDate,cg.OfferName,cg.OfferId,cgs.organizationid,cgs.OfferContactId as ExclOfferContactId from public.GalmelioTransact_OfferContacts cgs inner join public.GalmelioTransact_Offers cg on cg.OfferId=cgs.OfferId where cg.OfferId     in ("+ ToIdList(CInfo.IsExcludeOffer)+ ") and cgs.statusid=1) a  inner join  (select OfferContactId, FromDate as distfromdate, ToDate as disttodate, StatusId, OrganizationId, OfferId from  public.GalmelioTransact_OfferContacts where organizationid="+ ContactId.ToString() +" and  OfferId   in (select offerid from public.GalmelioTransact_Offers where OfferId   in ("+ CInfo.OfferId.ToString() +")  and StatusId <> 2 )) b on  a.organizationid=b.organizationid ) c where c.ExclOfferContactId=public.GalmelioTransact_OfferContacts.OfferContactId ";
                                 var result = await BaseManager._dbContext.ExecuteScalarAsync<string>(this.GetConnectionAsync(request), qsql, InstructionType.Sql, null);
 
                             }
