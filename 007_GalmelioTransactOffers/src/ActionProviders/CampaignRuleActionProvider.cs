@@ -132,6 +132,10 @@ namespace Galmelio.Transact.Offers.ActionProviders
 									{
 										if (!string.IsNullOrEmpty(excluditem) && excluditem != "|")
 										{
+											if (!string.IsNullOrEmpty(exsql))
+											{
+												exsql += "union ";
+											}
 											var exctag = ToIdList(excluditem);
 											exsql = exsql + " select coalesce(refId,0) from unibasecmn_TagItems as internal_tagitems where internal_tagitems.tagid in (select tagid from UnibaseCmn_TagParents where parentid in (" + exctag + ")) or internal_tagitems.tagid in (" + exctag + ") ";
 
