@@ -79,7 +79,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
                 // Rows[0] requires the offer row to exist. A zero autoassigntag means the offer
                 // has no tag to assign, and every contact is left unchecked.
                 long dbvalue = Convert.ToInt64(taggedTask.Rows[0]["autoassigntag"]);
-                long tagedat = 0;
+                long tagedat = dbvalue;
                 if (dbvalue != 0)
                 {
                     for (int i = 0; i < phones.Count; i++)
