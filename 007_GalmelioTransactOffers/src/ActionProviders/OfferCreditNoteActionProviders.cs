@@ -111,12 +111,11 @@ namespace Galmelio.Transact.Offers.ActionProviders
                 foreach (var order in FoCOrders.Result)
                 {
                     var ordItems = await _orderManager._GetOrderItemsAsync(srequest, order.OrderId);
-                    // One OrderItem is built per order and refilled for each source item, so it
-                    // ends up holding only the last item's values, or stays at its defaults when
-                    // the order has no items.
-                    var orderItem = new Galmelio.Transact.Orders.Requests.OrderItem();
+                    orderItems = new List<OrderItem>();
+                    // One OrderItem is built for each source item of the order.
                     foreach (var oi in ordItems.Result)
                     {
+                        var orderItem = new Galmelio.Transact.Orders.Requests.OrderItem();
                         orderItem.OrderItemStatusId = 1;
                         orderItem.Description = order.Description;
                         orderItem.ItemId = oi.ItemId;
@@ -145,10 +144,10 @@ namespace Galmelio.Transact.Offers.ActionProviders
                         orderItem.Packs = oi.Packs;
                         orderItem.Pieces = oi.Pieces;
                         orderItem.DiscountGroupId = 0;
+                        // orderItems is started afresh for each order, so each saved order carries
+                        // only its own items.
+                        orderItems.Add(orderItem);
                     }
-                    // orderItems is shared across all orders and never cleared, so the order saved
-                    // for the third FOC order carries three items, one from each order so far.
-                    orderItems.Add(orderItem);
 
                     // OrderId stays the same and OrderStatus becomes ReturnRequest, so
                     // SaveOrderAsync gets the existing order as a return request under the offer's
@@ -213,9 +212,12 @@ namespace Galmelio.Transact.Offers.ActionProviders
                         OrderTypeId = order.OrderTypeId,
                         StageId = order.StageId
                     };
-                    // The save result is not checked; a failed save does not stop later orders or
-                    // change the success response.
+                    // A failed save stops later orders and returns an error response.
                     var result = await _orderManager.SaveOrderAsync(request, odr);
+                    if (result.Status == ResponseStatus.Error)
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("417", result.Message.ToString());
+                    }
                 }          
             }
                         
