@@ -75,6 +75,8 @@ namespace Galmelio.Transact.Offers.ActionProviders
             // Contacts are refreshed first, and this call's Message is what the success response
             // carries, even when the tab scheme step also runs.
             var response = await offerManager.RefreshContactsAsync(request, offerid, IncludedTags, ExcludedTags);
+            if (response.Status != ResponseStatus.OK)
+                return ActionResponse<FormActionResponse>.CreateErrorResponse("1", response.Message);
 
             // The offer's group is looked up by offer id, then loaded in full to read its
             // incentive type.
@@ -90,6 +92,8 @@ namespace Galmelio.Transact.Offers.ActionProviders
             if (incentivename == "Tab Scheme")
             {
             ActionResponse tabscheme = await offerManager.TabSchemeDataAsync(request, offerid);
+            if (tabscheme.Status != ResponseStatus.OK)
+                return ActionResponse<FormActionResponse>.CreateErrorResponse("1", tabscheme.Message);
             }
 
             FormActionResponse returnresponse = new FormActionResponse();
