@@ -47,7 +47,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
             var result = await offerManager.GetOfferContactAsync(selectRequest, offerContactId);
             // When no stored contact is found, the request data is returned unchanged and still
             // reported as a success.
-            if (result != null)
+            if (result != null && result.Result != null)
             {
                 var existingactualtarget = result.Result.actualtarget;
                 var existingsalespersontarget = result.Result.salespersontarget;
@@ -56,7 +56,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
                 var reducedsalespersontarget = result.Result.reducedsalespersontarget;
                 var reducedcustomertarget = result.Result.reducedcustomertarget;
                 var existingupdatecount = result.Result.targetupdatecount;
-                int targetupdatecount = 0;
+                int targetupdatecount = Convert.ToInt32(existingupdatecount);
                 // All three targets are compared together, so a change to any one of them counts
                 // as a single update and moves all three reduced totals.
                 if ((existingactualtarget != actualtarget)
