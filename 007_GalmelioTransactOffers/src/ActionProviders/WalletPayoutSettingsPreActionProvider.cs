@@ -116,7 +116,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
                 var maxpayout = (Convert.ToDecimal(dt.Rows[0]["maxpayout"]));
                    
 
-                if (redeemValue < maxpayout)
+                if (redeemValue > maxpayout)
                 {
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Maximium Amount to Redeem from Wallet " + maxpayout);
                 }
