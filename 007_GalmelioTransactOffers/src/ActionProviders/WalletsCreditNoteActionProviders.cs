@@ -179,6 +179,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
                         BillingAddressId = order.BillingAddressId,
                         Notes = order.Notes,
                         ShipFromAddressId = order.ShipFromAddressId,
+                        BillFromAddressId = order.BillFromAddressId,
                         SalesPersonId = order.SalesPersonId,
                         SystemNotes = order.SystemNotes,
                         BranchId = order.BranchId,
@@ -220,6 +221,10 @@ namespace Galmelio.Transact.Offers.ActionProviders
                         StageId = order.StageId,
                     };
                     ActionResponse<Orders.Infos.Order> result2 = await _orderManager.SaveOrderAsync(request, odr);
+                    if (result2.Status == ResponseStatus.Failure)
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("417", result2.Message.ToString());
+                    }
                 }
             }
             FormActionResponse returnresponse = new FormActionResponse();
