@@ -54,7 +54,7 @@ internal partial class OfferManager : BaseManager, IOfferManager, IManager
         if (result.Result != null) { InvoiceApplyTypeId = result.Result.InvoiceApplyTypeId; }
         int invoiceType = (int)Galmelio.Transact.Common.Common.InvoiceType.Sales;
         // A reverse-apply offer is computed from return lines in place of sales lines. Return
-        // lines are still subtracted separately below.
+        // lines are then not subtracted separately below.
         if (InvoiceApplyTypeId == (long)Galmelio.Transact.Common.Common.InvoiceApplyType.ReverseApply)
         {
             invoiceType = (int)Galmelio.Transact.Common.Common.InvoiceType.SalesReturn;
@@ -64,7 +64,7 @@ internal partial class OfferManager : BaseManager, IOfferManager, IManager
 
         var InvoiceItems = SalesInvoiceItems.Select(m => new { m.InvoiceItemId, m.ItemId, m.Quantity }).Distinct().ToList();
 
-        var SalesReturnInvitems = AllInvoiceItems.Where(m => m.InvoiceTypeId == (long)Galmelio.Transact.Common.Common.InvoiceType.SalesReturn);
+        var SalesReturnInvitems = AllInvoiceItems.Where(m => InvoiceApplyTypeId != reverseApplyType && m.InvoiceTypeId == (long)Galmelio.Transact.Common.Common.InvoiceType.SalesReturn);
 
         var TotReturnInvItem = SalesReturnInvitems.Select(m => new { m.InvoiceItemId, m.ItemId, m.Quantity, m.RefInvoiceItemId, m.Packs, m.RowTotal, m.TaxGroupId, m.DiscountAmount, m.InvoiceDate, m.CreatedDate }).Distinct().ToList();
 
@@ -254,9 +254,10 @@ internal partial class OfferManager : BaseManager, IOfferManager, IManager
                                     // A zero net quantity leaves payoutMultiple at zero, so the
                                     // line payouts below come out as zero even when the plan
                                     // amount is not.
-                                    if (sumItem.Quantity != 0)
+                                    decimal planNetQty = SumInvItem.Quantity - sumReturnInvItem.Quantity;
+                                    if (planNetQty != 0)
                                     {
-                                        payoutMultiple = pvamt / sumItem.Quantity;
+                                        payoutMultiple = pvamt / planNetQty;
                                     }
                                     break;
                                 case 3:
@@ -274,6 +275,7 @@ internal partial class OfferManager : BaseManager, IOfferManager, IManager
                         {
                             if (planwalletAmount > vol.MaxPayout)
                             {
+                                payoutMultiple = payoutMultiple * vol.MaxPayout / planwalletAmount;
                                 planwalletAmount = vol.MaxPayout;
                             }
                         }
@@ -411,7 +413,7 @@ internal partial class OfferManager : BaseManager, IOfferManager, IManager
                 LobId = OfferGroup.Result.LobId,
                 WalletNo = wallet == null ? "" : wallet.WalletNo,
                 RefGuid = result.Result.VersionGuid,
-                RefDate = result.Result.ToDate.Value,
+                RefDate = result.Result.ToDate ?? toDate,
                 WalletStatusId = (int)WalletStatus.Approved,
                 PointValue = result.Result.PointValue == 0 ? 1 : result.Result.PointValue,
                 SystemStatusId = Sysstemstatusid,
