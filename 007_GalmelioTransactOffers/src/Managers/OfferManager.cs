@@ -112,8 +112,10 @@ namespace Galmelio.Transact.Offers.Managers
             var invoice = responseInvoice.Item;
             var invoiceCode = invoice.InvoiceCode;
             // Takes the default order address of the existing invoice; if none is marked default,
-            // address is null and building BillTo and ShipTo below throws.
+            // the stage change stops with a message.
             Address address = invoice.OrderAddress.Where(x => x.IsDefault == true).FirstOrDefault();
+            if (address == null)
+                return new ActionResponse<Invoice>("There is no default order address on the invoice");
 
             // This check runs after the invoice and apply types have already been loaded, so a
             // zero type still costs those calls before returning.
@@ -126,8 +128,8 @@ namespace Galmelio.Transact.Offers.Managers
             InvoiceApplyType invoiceApplyType = (InvoiceApplyType)responseInvoiceApplyTypeResponse.Items.Where(x => x.Id == (long)InvoiceApplyType.Recovery).First().Id;
             InventoryApplyType inventoryApplyType = (InventoryApplyType)responseInventoryApplyType.Items.Where(x => x.Id == (long)InventoryApplyType.None).First().Id;
             decimal invoiceAmount = 0;
-            // Sum of unit prices only; quantities are applied later in the item loop.
-            decimal taxableAmount = offerGroup.Items.Sum(x => x.Price);
+            // Sum of price times quantity over the items that are not tax-exempt.
+            decimal taxableAmount = offerGroup.Items.Where(x => x.Product.IsTaxExempt == false).Sum(x => x.Price * x.Quantity);
             decimal invoiceTotalTax = 0;
             decimal balance = 0;
 
@@ -185,18 +187,15 @@ namespace Galmelio.Transact.Offers.Managers
 
             foreach (OfferItem item in offerGroup.Items)
             {
-                // For non-exempt items the running taxableAmount (all items' prices plus VAT) is
-                // multiplied by this item's quantity, not the item's own price. Example: two items
-                // priced 40 and 60, quantity 1 each, 10% VAT: each adds 110, so 220 before tax is
-                // added.
+                // Each item adds its own price times its quantity; taxes are added after the loop.
                 if (item.Product.IsTaxExempt == false)
-                    invoiceAmount += (taxableAmount * item.Quantity);
+                    invoiceAmount += (item.Price * item.Quantity);
                 else
                     invoiceAmount += (item.Price * item.Quantity);
             }
 
-            // Total tax is added once on top of the per-item sum, so VAT reaches the total both
-            // through taxableAmount and through invoiceTotalTax.
+            // Total tax is added once on top of the per-item sum, so VAT reaches the total only
+            // through invoiceTotalTax.
             invoiceAmount += invoiceTotalTax;
             // A new invoice starts with nothing paid, so its balance equals its amount; AmountPaid
             // is sent as 0 below to match.
