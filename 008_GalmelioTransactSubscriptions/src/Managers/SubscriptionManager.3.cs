@@ -67,7 +67,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
             }
             // city holds a city id as text. Convert.ToInt64 returns 0 for null, and text that is
             // not a number throws before any log entry is written.
-            var cityInfo = await _cityManager.GetCityByIdAsync(ssrequest, Convert.ToInt64(city));
+            var cityInfo = await _cityManager.GetCityByIdAsync(ssrequest, string.IsNullOrEmpty(city) ? 0 : Convert.ToInt64(city));
             // If the city is not found, all place names and codes stay empty strings and are still
             // passed to the procedure.
             if (cityInfo.Result != null)
@@ -132,7 +132,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
             try
             {
                 // An exception is logged and returned here. A procedure that returns a Failed
-                // status is not checked until line 219, after the order, invoice and tenure reads.
+                // status is checked right after, before the common database is updated.
                 tenant_result = await _repository.ExecuteProcedureAsync(commonreq, procedure, parameters);
             }
             catch (Exception ex)
@@ -145,6 +145,15 @@ namespace Galmelio.Transact.Subscriptions.Managers
                 dataApiLogReq.ResponseObject = System.Text.Json.JsonSerializer.Serialize(ex.StackTrace);
                 var logResult = await _dataApiManager.SaveApiLogItemAsync(request, dataApiLogReq);
                 return ActionResponse.CreateErrorResponse(GetErrorCodeAsync(this.GetType().Name, MethodInfo.GetCurrentMethod().Name, ex.Message.ToString()), ex.Message.ToString());
+            }
+            if (tenant_result.Status == ResponseStatus.Failed)
+            {
+                dataApiLogReq.RefId = SubscriptionsUserId;
+                dataApiLogReq.StatusCode = 2;
+                dataApiLogReq.ApiName = "Create Register Tenant";
+                dataApiLogReq.ExceptionMessage = System.Text.Json.JsonSerializer.Serialize(tenant_result);
+                var failLog = await _dataApiManager.SaveApiLogItemAsync(request, dataApiLogReq);
+                return ActionResponse.CreateErrorResponse("Process Not Completed ", tenant_result.Message);
             }
             SelectRequest s_request = SelectRequest.FromRequest(commonreq);
             var _CmnData = await _Membershipmanager.GetUserAsync(s_request, obj.Email);
@@ -183,7 +192,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
             // Keeps the caller's tenant id so logging can switch back to it after the
             // tenant-scoped inserts.
             long apiLogTenantId = request.Identity.TenantId;
-            int tenantId = 0;
+            long tenantId = 0;
             SelectRequest srequest = SelectRequest.FromRequest(request);
             var subSavedetails = await getSubscribtionUserInfoByIdAsync(srequest, SubscriptionsUserId);
             var subOrderdetails = await getSubscribtionOrderInfoByUserIdAsync(srequest, SubscriptionsUserId);
@@ -219,8 +228,8 @@ namespace Galmelio.Transact.Subscriptions.Managers
             int oneTime= TenureData.Result.OneTime;
             Decimal price = TenureData.Result.Price;
             // Reads the most recently allocated tenant from the common allocation table, newest
-            // first with at most one row. If no row matches, tenantId stays 0 and userObj is built
-            // with TenantId 0.
+            // first with at most one row. If no row matches, tenantId stays 0. userObj takes the
+            // tenant allocated above.
             var select_sql = new Select("unibasecommon_allocatedtenants").Columns("tenantid").Where(Exp.Eq("isallocated", true)).OrderBy("allocatedtenantid", false).Top(1);
             // The allocation table lives in the common database, so this select must run as a
             // common request. srequest keeps this flag for any later use.
@@ -235,13 +244,13 @@ namespace Galmelio.Transact.Subscriptions.Managers
             // win.
             for (int i = 0; i < tabledata.Count; i++)
             {
-                tenantId = Convert.ToInt32(tabledata[i]["tenantid"]);
+                tenantId = Convert.ToInt64(tabledata[i]["tenantid"]);
             }
          
             SubscribtionUser userObj = new SubscribtionUser
             {
                 TenurePeriod = subSavedetails.Result.TenurePeriod,
-                TenantId = tenantId,
+                TenantId = tenantid,
                 TenureId = subSavedetails.Result.TenureId,
                 TotalAmount = subSavedetails.Result.TotalAmount,
                 ContactNumber = subSavedetails.Result.ContactNumber,
@@ -258,8 +267,8 @@ namespace Galmelio.Transact.Subscriptions.Managers
             request.Identity.TenantId = tenantId;
             request.IsCommonRequest = false;
             request.Identity.TenantId = apiLogTenantId;
-            // This is the tenant update result from line 119. It is checked only now, so those
-            // reads run even when the update failed.
+            // This is the tenant update result from line 119. It was already checked before the
+            // common update, so this check does not fail here.
             if (tenant_result.Status == ResponseStatus.Failed)
             {
                 dataApiLogReq.ExceptionMessage = "Process Not Complete" + tenant_result.Message;
