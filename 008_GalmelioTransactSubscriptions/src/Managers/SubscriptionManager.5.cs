@@ -236,8 +236,9 @@ namespace Galmelio.Transact.Subscriptions.Managers
                 var dataentity = await _repository.GetAsync<SubscriptionUserEntities>(srequest, userid);
                 dataentity.PaymentStatus = true;
                 var data = await _repository.SaveAsync<SubscriptionUserEntities>(request, dataentity);
+                return ActionResponse.CreateSuccessResponse("Subscription user data update is true", data);
             }
-            return ActionResponse.CreateErrorResponse("200", "Subscription user data update is true");
+            return ActionResponse.CreateErrorResponse("404", "Subscription user data update is false");
         }
         [Unibase.Platform.DataSources.Attributes.ActionMethod(ApiName = "updatesubscriptionsuser", AppName = "transact", Description = "upgradsubcriptionsinfo", UniqueName = "galmelio_transact_subscriptions_updatesubcribtionsuserinfo", MethodName = "upgradesubcriptionuserinfo", ModuleName = "subscriptions", PackageName = "galmelio")]
         public async Task<ActionResponse> UpdatePlanSubscripuionUserInfoAsync(ActionRequest request, Galmelio.Transact.Subscriptions.Requests.SubscribtionUser obj)
