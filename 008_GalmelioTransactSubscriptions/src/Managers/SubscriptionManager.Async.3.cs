@@ -130,18 +130,21 @@ namespace Galmelio.Transact.Subscriptions.Managers
                     }
                     SelectRequest csrequest = new SelectRequest(request.Transaction);
                     csrequest.Identity = request.Identity;
-                    if (userinfo != null)
+                    if (userinfo.Result != null)
                     {
                         var UserId = userinfo.Result.UserId;
                         var select = new Update("unibasecmn_users")
                    .Value("unibaseid", commonUserInfo.Result.UnibaseId)
                    .Where(Exp.Eq("userid", UserId));
                         var data = await _repository.ExecuteAsync(request, select);
-                        if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
 
                     }
+                    if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
                     return ActionResponse<User>.CreateSuccessResponse("User UnibaseID Updated Successfully", null);
                 }
+                request.IsCommonRequest = false;
+                request.Identity.TenantId = tenantid;
+                srequest.Identity.TenantId = tenantid;
                 return ActionResponse<User>.CreateSuccessResponse("User Unibaseid Failed Updated ", null);
             }
         }
