@@ -300,7 +300,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
                 var MessageSetting = await _commonManager.GetSettingByKeyAsync(srequest, SettingKey);
                 srequest.Identity.TenantId = tenantid;
                 string smsurl = MessageSetting.Result.SettingValue;
-                smsurl = smsurl.Replace("{{mobileno}}", PhoneNumber).Replace("{{message}}", body);
+                smsurl = smsurl.Replace("{{mobileno}}", WebUtility.UrlEncode(PhoneNumber)).Replace("{{message}}", body);
                 if (!string.IsNullOrEmpty(PhoneNumber))
                 {
                     try
