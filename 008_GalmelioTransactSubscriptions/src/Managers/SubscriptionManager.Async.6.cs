@@ -59,8 +59,12 @@ namespace Galmelio.Transact.Subscriptions.Managers
         {
             var items = new List<OrderItem>(); 
             SelectResponse<SubscriptionOrderDetails> orderinfo = await GetSubscripuionOrderDataAsync(request, OrganizationId);
+            if(orderinfo.Result==null)
+                return SelectResponse<List<OrderItem>>.CreateErrorResponse("404", "Order info doesnot exists");
             var subscriptionorderid=orderinfo.Result.SubscriptionOrderId;
             SelectResponse<SubscriptionPaymentDetails> oldpaymentinfo = await GetSubscripuionPaymentBysubscriptionsIdAsync(request, subscriptionorderid);
+            if(oldpaymentinfo.Result==null)
+                return SelectResponse<List<OrderItem>>.CreateErrorResponse("404", "Payment info doesnot exists");
             IOrderManager ordermanger=DependencyConfig.Resolve<IOrderManager>();
             var iteminfo= await ordermanger._GetOrderItemsAsync(request, oldpaymentinfo.Result.BizOrderId);
             items.AddRange(iteminfo.Result);
@@ -80,6 +84,8 @@ namespace Galmelio.Transact.Subscriptions.Managers
             exp &= Exp.Eq(SubscriptionTenures.Property.TenurePeriod.ToString(), TenurePeriod);
             request.Filter(exp);
             var res=await GetSingleAsync<SubscriptionTenures>(request);
+            if(res.Result==null)
+                return SelectResponse<SubscriptionTenures>.CreateErrorResponse("404", "Tenure info doesnot exists");
             var userCount=res.Result.Price;
             int defaultUser=0;
             if(MaxUser==0)
