@@ -103,9 +103,8 @@ namespace Galmelio.Transact.Orders.ActionProviders
                     tagg.parentid = 0;
                     tagg.ismultiple = false;
                     tagg.isrequired = false;
-                    // The parent tag takes the remote id of whichever currency first triggers its
-                    // creation.
-                    tagg.remoteid = remoteID;
+                    // The parent tag carries no remote id, so currency lookups never match it.
+                    tagg.remoteid = "";
                     tagg.tagtypeid = 1;
                     tagg.parenttagcategoryid = 0;
                     tagg.description = name1;
@@ -124,7 +123,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
                 }
 
                 // Without a version guid the filter is skipped, so the lookup below can return an
-                // unrelated tag and its id will be reused.
+                // unrelated tag and its result is not used.
                 if (!string.IsNullOrEmpty(remoteID))
                 {
                     req.Filter(Exp.Eq("remoteid", remoteID));
@@ -149,7 +148,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
 
                 // When a tag already carries this currency's remote id, its id is reused so the
                 // save updates that tag instead of adding a duplicate; TagId 0 means create.
-                if (tagsObject.Result != null && tagsObject.Result.Count > 0)
+                if (!string.IsNullOrEmpty(remoteID) && tagsObject.Result != null && tagsObject.Result.Count > 0)
                 {
                     tag.TagId = tagsObject.Result[0].TagId;
                 }
