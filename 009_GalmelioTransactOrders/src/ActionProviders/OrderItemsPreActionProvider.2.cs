@@ -192,10 +192,10 @@ namespace Galmelio.Transact.Orders.ActionProviders
                     {
                         return ActionResponse<FormActionResponse>.CreateErrorResponse("1", materiacode + " MaterialCode not found");
                     }
-                    // Packs are whole sets of PackCount × PackSize units, rounded away from zero
-                    // by RoundHelper using the request's rounding. Example: PackCount 10, PackSize
-                    // 6 and quantity 130 give 130 / 60 ≈ 2.17 packs.
-                    packs = RoundHelper.AwayFromZero(selectRequest, quantity / (item.Result.PackCount * item.Result.PackSize));
+                    // Packs are whole sets of PackCount × PackSize units, rounded down to a whole
+                    // number. Example: PackCount 10, PackSize
+                    // 6 and quantity 130 give 130 / 60 ≈ 2.17, which is 2 packs.
+                    packs = Math.Floor(quantity / (item.Result.PackCount * item.Result.PackSize));
                     // Pieces are the units left after whole packs, counted in PackSize units and
                     // rounded away from zero to 0 decimals. Example: with 2 packs, (130 − 120) / 6
                     // ≈ 1.67, which rounds to 2 pieces.
@@ -247,6 +247,10 @@ namespace Galmelio.Transact.Orders.ActionProviders
                         Pieces = pieces
                     });
                     ActionResponse<List<Infos.OrderItem>?> itemSaveResult = await _ordermanager.SaveOrderItemsAsync(request, items, (false), recordId, false, false);
+                    if (itemSaveResult.Status == ResponseStatus.Error)
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("error", itemSaveResult.Message.ToString());
+                    }
 
                     if (totQuantity > 0)
                     {
@@ -375,7 +379,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
                             {
                                 OrderItemId = itemSaveResult.Result[0].OrderItemId,
                                 DcId = dcId,
-                                DcTypeId = 2,
+                                DcTypeId = dcTypeId,
                                 Quantity = totQuantity,
                                 ItemId = item.Result.ItemId,
                                 DeliveredQty = totQuantity,
