@@ -234,6 +234,11 @@ public partial class OrderItemsPreActionProvider : BaseFormActionProvider, IForm
                             var itemId = items[i].ItemId;
                             var orderQuantity = items[i].ItemQuantity;
 
+                            if (itemId == null)
+                            {
+                                continue;
+                            }
+
                             var selectDcItemRequest = new SelectRequest
                             {
                                 Id = request.App.Id,
@@ -264,9 +269,9 @@ public partial class OrderItemsPreActionProvider : BaseFormActionProvider, IForm
                             {
                                 var availability = 0;
 
-                                var orderQuantity = (decimal)itemAvailabilityList[index].OrderQuantity!;
+                                var orderQuantity = (decimal)(itemAvailabilityList[index].OrderQuantity ?? 0);
                                 var itemAvailabilityQuantity =
-                                    (decimal)itemAvailabilityList[index].ItemAvailabilityQuantity!;
+                                    (decimal)(itemAvailabilityList[index].ItemAvailabilityQuantity ?? 0);
                                 if (orderQuantity > 0 && itemAvailabilityQuantity > 0)
                                 {
                                     if (itemAvailabilityQuantity > orderQuantity)
@@ -297,14 +302,14 @@ public partial class OrderItemsPreActionProvider : BaseFormActionProvider, IForm
 
                                     var itemQuantityValue = (decimal?)items[index].ItemQuantity;
 
-                                    orderItem.OrderQuantity = (decimal)itemAvailability.OrderQuantity!;
+                                    orderItem.OrderQuantity = (decimal)(itemAvailability.OrderQuantity ?? 0);
                                     orderItem.QtyAvailable = itemAvailability.ItemAvailabilityQuantity.ToString()!;
                                     orderItem.Availability = itemAvailability.Availability.ToString()!;
                                     orderItem.StockAvailable = orderItem.QtyAvailable;
                                     // Shortfall is ordered minus available and can go negative
                                     // when stock exceeds the order: ordering 5 with 8 on hand
                                     // gives -3, ordering 10 with 4 on hand gives 6.
-                                    orderItem.AvailabilityReqQty = (decimal)(itemQuantityValue! - itemAvailability.ItemAvailabilityQuantity)!;
+                                    orderItem.AvailabilityReqQty = (decimal)((itemQuantityValue ?? 0) - itemAvailability.ItemAvailabilityQuantity)!;
 
                                     items[index] = orderItem;
                                 }
