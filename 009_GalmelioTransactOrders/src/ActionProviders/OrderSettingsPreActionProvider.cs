@@ -142,11 +142,10 @@ namespace Galmelio.Transact.Orders.ActionProviders
             //proceed to the main processing of assembling the response */
             var dynamicObject1 = result as IDictionary<string, object>;
             var valueStore1 = await orderManager.GetOrderSettingValuesAsync();
-            // When no order setting values are stored, ProcessOrderSettingValues is skipped
-            // entirely, so the result then has no "Values" key at all rather than an empty list.
-            if (valueStore1.Any())
-                ProcessOrderSettingValues(data["Values"]
-                    as IEnumerable, dynamicObject1, valueStore1);
+            // ProcessOrderSettingValues runs even when no order setting values are stored, so
+            // the result always has a "Values" key.
+            ProcessOrderSettingValues(data["Values"]
+                as IEnumerable, dynamicObject1, valueStore1);
 
             return new ActionResponse<FormActionResponse>()
             {
@@ -201,16 +200,15 @@ namespace Galmelio.Transact.Orders.ActionProviders
                             ? ((CMConstant)ord["ActiveStatus"]).UniqueId : (long?)null;
 
                     // A value id already present in the stored settings is reported as an error
-                    // under "ValueUniqueId" instead of being added to "Values". Adding to the
-                    // dictionary throws if a second input value also collides, since the key
-                    // already exists.
+                    // under "ValueUniqueId" instead of being added to "Values". If a second
+                    // input value also collides, its error replaces the earlier one.
                     if (valueStore1.Any() && valueStore1.Contains((long)ord["ValueUniqueId"]))
-                        dynamicObject1.Add("ValueUniqueId", new DataListErrorResult()
+                        dynamicObject1["ValueUniqueId"] = new DataListErrorResult()
                         {
                             Field = "ValueUniqueId",
                             ErrrorLabel = "Policy order value already exists, please enter an appropriate increment",
                             Value = (long)ord["ValueUniqueId"]
-                        });
+                        };
                     else
                     {
                         // Required keys such as SequenceNumber, KeepOriginalCode and AutoCloseDays
