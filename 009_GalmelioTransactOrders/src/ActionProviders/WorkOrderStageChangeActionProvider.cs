@@ -85,10 +85,10 @@ namespace Galmelio.Transact.Orders.ActionProviders
                     }
                 }
                 #region Check Stock Availablity for Items provided in WorkOrder
-                // Note that the stock check runs when the new status is Cancelled. When it passes,
+                // Note that the stock check runs when the new status is Progress. When it passes,
                 // operation tasks are saved and the method returns early, skipping the checks
                 // below.
-                if (NewRefStatusId == (int)OrderStatus.Cancelled)
+                if (NewRefStatusId == (int)OrderStatus.Progress)
                 {
                     int[] RefStatusIds = { (int)RefStatuses.Active, (int)RefStatuses.Default };
                     // The dc type ids 1 and 2 are included in the stock sum as they stand.
