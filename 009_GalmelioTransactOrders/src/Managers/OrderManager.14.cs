@@ -74,15 +74,14 @@ namespace Galmelio.Transact.Orders.Managers
                         // A zero or negative net quantity leaves DcPacks and DcPieces at 0.
                         if (DcQty > 0)
                         {
-                            // Packs come from RoundHelper.AwayFromZero rather than truncation, and
+                            // Packs are the whole packs that fit in the quantity, and
                             // the loose pieces are whatever is left after those packs. For
                             // example, with PackCount 2, PackSize 5 and DcQty 23, one pack holds 2
                             // × 5 = 10, so Packs = 2, the leftover is 3 and the pieces are 3 / 5 =
                             // 0.6 before rounding. If PackCount or PackSize is zero, the decimal
                             // division throws DivideByZeroException.
-                            var onlyPacks = (int)RoundHelper.AwayFromZero((DcQty / (orditem.PackCount * orditem.PackSize)));
-                            // The leftover can be negative if the pack count was rounded up past
-                            // DcQty. Nothing here clamps it at zero.
+                            var onlyPacks = (int)Math.Floor((DcQty / (orditem.PackCount * orditem.PackSize)));
+                            // The packs are rounded down, so the leftover is never negative.
                             var remainingQty = DcQty - (onlyPacks * orditem.PackCount * orditem.PackSize);
                             var onlyPieces = remainingQty / orditem.PackSize;
                             DcPacks = onlyPacks;
@@ -122,7 +121,7 @@ namespace Galmelio.Transact.Orders.Managers
                         {
                             // This uses the same pack and piece split as the DC block, applied to
                             // the net invoiced quantity.
-                            var onlyPacks = (int)RoundHelper.AwayFromZero((InvoiceQty / (orditem.PackCount * orditem.PackSize)));
+                            var onlyPacks = (int)Math.Floor((InvoiceQty / (orditem.PackCount * orditem.PackSize)));
                             var remainingQty = InvoiceQty - (onlyPacks * orditem.PackCount * orditem.PackSize);
                             var onlyPieces = remainingQty / orditem.PackSize;
                             InvoicePacks = onlyPacks;
