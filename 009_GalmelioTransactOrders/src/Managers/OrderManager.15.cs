@@ -184,7 +184,7 @@ namespace Galmelio.Transact.Orders.Managers
 
             var Sql = "";
             Sql = select_Qry.ToString();
-            srequest.SortBy(new SortList { new Sort("itemid", Unibase.Data.Enums.SortOrder.Ascending) });
+            srequest.SortBy(new SortList { new Sort("itemid", Unibase.Data.Enums.SortOrder.Ascending), new Sort("journaldate", Unibase.Data.Enums.SortOrder.Descending) });
             var options = new SelectOptions
             {
                 DefaultSort = "itemid",
