@@ -151,10 +151,13 @@ namespace Galmelio.Transact.Orders.Managers
                         // are needed to start the lookups below.
                         Task<SelectResponse<Estimate>> estimateTask = estimateManager.GetById(estimateRequest, PkId);
                         SelectResponse<Estimate> estimateResponse = await estimateTask;
-                        // estimate is read from the first await and dereferenced below
-                        // (estimate.LobId) before the null check at the second await. A missing
-                        // estimate therefore surfaces at that first dereference.
+                        // estimate is read from the first await and checked for null here,
+                        // before it is dereferenced below (estimate.LobId).
                         var estimate = estimateResponse.Data;
+                        if (estimate == null)
+                        {
+                            throw new ApplicationException("Invalid estimate Id");
+                        }
                         selectRequest = new SelectRequest();
                         selectRequest.Expand.Add(RelatedEntity.Organization);
                         var organizationRequest = selectRequest;
@@ -181,8 +184,8 @@ namespace Galmelio.Transact.Orders.Managers
                         selectRequest.Columns.Add(QueryBuilderHelper.GetColumnForSelect<Organization>((OrganizationQueryFilter org) => org.Custom.Discount, 0, null, ColumnType.Decimal));
                         selectRequest.Filters.Add(QueryBuilderHelper.GetParameterFilter<Organization>((OrganizationQueryFilter filter) => filter.Required.OrganizationId, CompareType.Equal, estimate.OrgId, RequestType.Filter, FilterType.Required, ColumnType.Long, ValueStatus.Required));
                         Task<SelectResponse<Organization>> organizationTask = IOrganizationManager.GetById(estimate.OrgId);
-                        // The app check comes first, so a missing sales-order app is reported
-                        // before any problem with the estimate, branches, customer or lob. An
+                        // The app check comes after the estimate check, so a missing sales-order app
+                        // is reported before any problem with the branches, customer or lob. An
                         // InstalledAppId of 0 means the app is not installed.
                         salesOrderApp = await appTask;
                         salesOrderAppId = salesOrderApp.Data.InstalledAppId;
@@ -357,9 +360,13 @@ namespace Galmelio.Transact.Orders.Managers
                         opportunityRequest.SortOrder = 0;
                         var opportunityTask = oppManager.GetById(opportunityRequest, PkId);
                         SelectResponse<Opportunity> opportunityResponse = await opportunityTask;
-                        // opportunity is dereferenced (opportunity.LobId) before the null check
-                        // further down, so a missing opportunity fails at that first use.
+                        // opportunity is checked for null here, before it is dereferenced
+                        // (opportunity.LobId) below.
                         var opportunity = opportunityResponse.Data;
+                        if (opportunity == null)
+                        {
+                            throw new ApplicationException("Invalid Opportunity Id");
+                        }
                         selectRequest = new SelectRequest();
                         selectRequest.Expand.Add(RelatedEntity.Organization);
                         var organizationRequest = selectRequest;
