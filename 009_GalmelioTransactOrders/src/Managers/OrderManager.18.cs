@@ -303,9 +303,8 @@ namespace Galmelio.Transact.Orders.Managers
                 // selectRequest is rebuilt from the incoming request before the LOB-dependent
                 // lookups.
                 selectRequest = SelectRequest.FromRequest((Unibase.Platform.Data.Request)request);
-                // The apply type is always requested for StockTransfer and the order's branch, not
-                // for the OrderType passed in.
-                var applyType = await GetInventoryApplyTypeAsync(selectRequest, order.LobId, Galmelio.Transact.Orders.Enums.OrderType.StockTransfer, order.BranchId);
+                // The apply type is requested for the OrderType passed in and the order's branch.
+                var applyType = await GetInventoryApplyTypeAsync(selectRequest, order.LobId, OrderType, order.BranchId);
                 order.InventoryApplyType = (int)applyType.Result;
 
                 var permissions = await GetPermissionsAsync(selectRequest, order.InstalledAppId);
