@@ -82,7 +82,7 @@ namespace Galmelio.Transact.Orders.Managers
                     // The id map is cleared for every operation, so it only ever holds the entry
                     // for the current Guid.
                     WorkOrderIdInDb.Value.Clear();
-                    if (result != null)
+                    if (result != null && result.Any())
                     {
                         isNew = false;
 
@@ -168,13 +168,13 @@ namespace Galmelio.Transact.Orders.Managers
 
                             // Only rows that still hold '3' are overwritten. Rows with any other
                             // value are kept as they are.
-                            await Repository.Value.QuerySingleAsync<dynamic>(request,
+                            await Repository.Value.ExecuteAsync(request,
                                 @"UPDATE public.peb_txn_order_materialspecifications
                                 SET ""MultipleFactor_Value"" = @MultipleFactorValue
                                 WHERE ""_ParentId"" = @UNID AND ""MultipleFactor_Value"" = '3'",
                                 new { UNID = r.UNID.ToString(), MultipleFactorValue = multipleFactorValue });
 
-                            await Repository.Value.QuerySingleAsync<dynamic>(request,
+                            await Repository.Value.ExecuteAsync(request,
                                 @"UPDATE public.peb_txn_order_orderquantitybreakups
                                 SET ""MultipleFactorMultiplyFactor_Value"" = @MultipleFactorValue
                                 WHERE ""_ParentId"" = @UNID AND ""MultipleFactorMultiplyFactor_Value"" = '3'",
