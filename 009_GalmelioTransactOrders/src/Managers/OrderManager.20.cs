@@ -86,6 +86,10 @@ namespace Galmelio.Transact.Orders.Managers
                     Id = workOrderOperationId
                 };
                 var r = await _repository.SaveAsync(request, entityOpt, dataDict);
+                if (r.Status == ResponseStatus.Error)
+                {
+                    return ActionResponse<List<WorkOrderOperation>>.CreateErrorResponse("1", r.Message);
+                }
             }
             if(obj.Count > 0)
             {
