@@ -57,6 +57,8 @@ namespace Galmelio.Transact.Orders.Managers
             {
                 SettingName = "Galmelio_Extension_Transact_Orders_Setting_PurchaseBatch";
             }
+            if (OrderInfo.Result == null)
+                return new SelectResponse<List<OrderItemSummary>> { Result = models };
             // The setting is looked up once per call, keyed by the order's LobId and the branch,
             // and then shared by every line.
             var settinginfo = await GetSettingByLobIdAsync(request, SettingName, OrderInfo.Result.LobId, BranchId);           
@@ -65,7 +67,7 @@ namespace Galmelio.Transact.Orders.Managers
                 var iteminfo = await itemManager.GetItemAsync(request, oItem.ItemId);
                 string Itemtype = "";
                 if (settinginfo.Result != null)
-                    Itemtype = iteminfo.Result != null && iteminfo.Result.EnableBatchNo && settinginfo.Result.SettingValue == "Batch/MRP" ? "Batch" : iteminfo.Result.EnableMRP && settinginfo.Result.SettingValue == "MRP" ? "MRP" : null;
+                    Itemtype = iteminfo.Result != null && iteminfo.Result.EnableBatchNo && settinginfo.Result.SettingValue == "Batch/MRP" ? "Batch" : iteminfo.Result != null && iteminfo.Result.EnableMRP && settinginfo.Result.SettingValue == "MRP" ? "MRP" : null;
                 else
                 {
                 Itemtype = null;    
@@ -179,7 +181,7 @@ namespace Galmelio.Transact.Orders.Managers
                         DefaultSize = oItem.DefaultSize,
                         AlternateSize = UomInfo.Result == null ? decimal.Zero : UomInfo.Result.AlternateSize,
                         DefaultUnitName = UomInfo.Result == null ? "" : UomInfo.Result.DefaultUnitName,
-                        IsMultipleUOMs = iteminfo.Result.IsMultipleUOMs,
+                        IsMultipleUOMs = iteminfo.Result?.IsMultipleUOMs ?? false,
                         ParentId = oItem.ParentId,
                         IsBoMItem = IsBomItem,
                         IsItemLock = oItem.IsItemLock
