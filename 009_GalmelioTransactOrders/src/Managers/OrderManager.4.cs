@@ -240,10 +240,10 @@ namespace Galmelio.Transact.Orders.Managers
                 {
                     info.Result.PackSize = 1;
                 }
-                // Packs are rounded half away from zero, not truncated, so pieces can come out
-                // negative. For example, with PendingQty 15, PackCount 1 and PackSize 10, 1.5
-                // rounds to 2 packs and pieces = (15 - 20) / 10 = -0.5, which rounds to -1.
-                pendingPacks = (int)RoundHelper.AwayFromZero(request, info.Result.PendingQty / (info.Result.PackCount * info.Result.PackSize));
+                // Packs are truncated to whole packs, so pieces hold the remainder. For example,
+                // with PendingQty 15, PackCount 1 and PackSize 10, 1.5 gives 1 pack and
+                // pieces = (15 - 10) / 10 = 0.5, which rounds to 1.
+                pendingPacks = (int)Math.Truncate(info.Result.PendingQty / (info.Result.PackCount * info.Result.PackSize));
                 // Leftover pieces are what remains after the whole packs, counted in PackSize
                 // units and rounded to 0 decimals.
                 pendingPieces = (int)RoundHelper.AwayFromZero((info.Result.PendingQty - ((decimal)pendingPacks * info.Result.PackCount * info.Result.PackSize)) / info.Result.PackSize, 0);
