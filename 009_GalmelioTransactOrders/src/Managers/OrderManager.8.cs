@@ -154,6 +154,7 @@ namespace Galmelio.Transact.Orders.Managers
                 decimal InwardOrder = Total_InwardOrder;
                 decimal OutwardOrder = Total_OutwardOrder;
                 decimal Total_OutwardQuantity = 0;
+                decimal Total_InwardQuantity = 0;
 
                 decimal Avail = 0;
                 decimal AvailQty = 0;
@@ -183,7 +184,7 @@ namespace Galmelio.Transact.Orders.Managers
                     decimal Total_InwardDeliveredPacks = RoundHelper.AwayFromZero(srequest, (Total_InwardDelivered / (PackCount * PackSize)));
                     decimal Total_OutwardDeliveredPacks = RoundHelper.AwayFromZero(srequest, (Total_OutwardDelivered / (PackCount * PackSize)));
 
-                    decimal Total_InwardQuantity = InwardOrder - Total_InwardDelivered;
+                    Total_InwardQuantity = InwardOrder - Total_InwardDelivered;
                     Total_OutwardQuantity = Total_OutwardOrder - Total_OutwardDelivered;
 
                     InwardOrder = Total_InwardOrderPacks - Total_InwardDeliveredPacks;
@@ -319,7 +320,7 @@ namespace Galmelio.Transact.Orders.Managers
                     SDLeadTime = SDLeadTime,
                     ServiceLevel = ServiceLevel,
                     Total_OutwardQuantity = OutwardOrder != 0 ? Total_OutwardQuantity : 0,
-                    Total_InwardQuantity = InwardOrder != 0 ? Total_InwardDelivered : 0,
+                    Total_InwardQuantity = InwardOrder != 0 ? Total_InwardQuantity : 0,
                     IsManualEntry = ItemBranchInfo.Result != null ? ItemBranchInfo.Result.IsManualEntry : false,
                     MinQty = MinQty,
                     ReorderQty = ReOrderQty,
@@ -360,7 +361,7 @@ namespace Galmelio.Transact.Orders.Managers
                     SDLeadTime = SDLeadTime,
                     ServiceLevel = ServiceLevel,
                     Total_OutwardQuantity = OutwardOrder != 0 ? Total_OutwardQuantity : 0,
-                    Total_InwardQuantity = InwardOrder != 0 ? Total_InwardDelivered : 0,
+                    Total_InwardQuantity = InwardOrder != 0 ? Total_InwardQuantity : 0,
                     IsManualEntry = ItemBranchInfo.Result != null ? ItemBranchInfo.Result.IsManualEntry : false,
                     MinQty = MinQty,
                     ReorderQty = ReOrderQty,
