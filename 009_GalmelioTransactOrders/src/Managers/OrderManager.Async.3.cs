@@ -226,8 +226,8 @@ namespace Galmelio.Transact.Orders.Managers
                     var _dcManager = DependencyConfig.Resolve<IDcManager>();
                     var _invoiceManager = DependencyConfig.Resolve<IInvoiceManager>();
                     // The same srequest carries this filter into the DC lookup. The invoice filter
-                    // that follows is added to it as well, so the invoice query runs with both
-                    // conditions applied.
+                    // that follows replaces it (Filter sets the request's filter), so the invoice
+                    // query does not carry the DC condition.
                     srequest.Filter(!Exp.Eq(Galmelio.Transact.Inventory.Entities.DcItemEntity.Fields.DcRefStatusId, 5));
                     var dcItemInfo = await _dcManager.GetDcItemsByOrderItemAsync(srequest, orderItemInfo.Result.OrderItemId);
                     srequest.Filter(!Exp.Eq(Galmelio.Transact.Invoices.Entities.InvoiceItemEntity.Fields.InvoiceRefStatusId, 6));
@@ -264,23 +264,28 @@ namespace Galmelio.Transact.Orders.Managers
                 {
                     if (requestTrans.StartedLocal)
                         await request.RollbackTransactionAsync();
-                    result = ActionResponse<Info.OrderItem>.CreateErrorResponse("1", info.Message);
+                    return ActionResponse<Info.OrderItem>.CreateErrorResponse("1", info.Message);
                 }
-                // The refresh steps run even when the status update above failed and was rolled
-                // back. In that case they execute after the rollback, and their own results other
-                // than ores are not checked.
+                // The refresh steps run only when the status update above succeeded. The result
+                // of the BoM delete is not checked.
                 var sresult = await _RefreshFocItemsAsync(request, orderItemInfo.Result.OrderId);
                 await DeleteBoMItemsAsync(request, OrderItemId);
                 var sres = await RefreshTotalsAsync(request, orderItemInfo.Result.OrderId, false);
+                if (sresult.Status == ResponseStatus.Error || sres.Status == ResponseStatus.Error)
+                {
+                    if (requestTrans.StartedLocal)
+                        await request.RollbackTransactionAsync();
+                    return ActionResponse<Info.OrderItem>.CreateErrorResponse("1", sresult.Status == ResponseStatus.Error ? sresult.Message : sres.Message);
+                }
                 var ores = await _UpdateOrderStatusOnAddedItemAsync(request, orderItemInfo.Result.OrderId, false);
-                // Only a failed order-status update turns the result into an error. A failure in
-                // the free-item refresh, the BoM delete or the totals refresh still ends in a
-                // commit with the success message.
+                // A failed free-item refresh, totals refresh or order-status update turns the result
+                // into an error. A failure in the BoM delete still ends in a commit with the
+                // success message.
                 if (ores.Status == ResponseStatus.Error)
                 {
                     if (requestTrans.StartedLocal)
                         await request.RollbackTransactionAsync();
-                    result = ActionResponse<Info.OrderItem>.CreateErrorResponse("1", ores.Message);
+                    return ActionResponse<Info.OrderItem>.CreateErrorResponse("1", ores.Message);
                 }
 
                 // The commit and rollback are made only when this call opened the transaction.
@@ -345,6 +350,12 @@ namespace Galmelio.Transact.Orders.Managers
                 // value that matches nothing still refreshes the order and returns success.
                 var sresult = await _RefreshFocItemsAsync(request, OrderId);
                 var sres = await RefreshTotalsAsync(request, OrderId, false);
+                if (sresult.Status == ResponseStatus.Error || sres.Status == ResponseStatus.Error)
+                {
+                    if (requestTrans.StartedLocal)
+                        await request.RollbackTransactionAsync();
+                    return ActionResponse<Info.OrderItem>.CreateErrorResponse("1", sresult.Status == ResponseStatus.Error ? sresult.Message : sres.Message);
+                }
                 // This path uses _UpdateOrderStatusAsync, while the single-item delete uses
                 // _UpdateOrderStatusOnAddedItemAsync. Its result is not checked.
                 var orderStatusres = await _UpdateOrderStatusAsync(request, OrderId);
