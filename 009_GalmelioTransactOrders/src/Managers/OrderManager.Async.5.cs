@@ -281,7 +281,7 @@ namespace Galmelio.Transact.Orders.Managers
 
             var ordItmInfo = await _GetOrderItemsAsync(srequest, OrderId);
 
-            if (ordInfo == null)
+            if (ordInfo == null || ordInfo.Result == null)
                 return ActionResponse.CreateErrorResponse("1", "Order does not exist.");
 
             return await _UpdateOrderStatusOnAddedItemAsync(request, ordInfo.Result, ordItmInfo.Result, UpdateDraftStage);
@@ -363,6 +363,9 @@ namespace Galmelio.Transact.Orders.Managers
 
                                 await UpdateOrderStatusIdAsync(request, orderId, OrderStatusId);
                             }
+
+                            if (requestTrans.StartedLocal)
+                                await ((Unibase.Platform.Data.Request)request).CommitTransactionAsync(nameof(_UpdateOrderStatusOnAddedItemAsync), "/opt/galmelio/galmelio/transact.orders/Transact.Orders/Managers/OrderManager.Async.cs", 6500);
 
                             return ActionResponse.CreateSuccessResponse("");
                         }
