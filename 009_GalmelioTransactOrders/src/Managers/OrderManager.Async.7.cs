@@ -99,7 +99,7 @@ namespace Galmelio.Transact.Orders.Managers
 						" LEFT JOIN (select GalmelioTransact_Items.itemid, round((case when dctypeid in (2, 4) then sum(outwardallocation.out_DeliveredQty) when dctypeid in (1, 3) then sum(outwardallocation.in_deliveredqty) end) / 3, " + decimals + ") as AvgQty" +
 						 $" from GalmelioTransact_Items, { Schema.OrderItems.TableName} as outwardorderitems, { Schema.DcItems.TableName} as outwardallocation, " +
 						$"{ Schema.Dcs.TableName} as outwarddcs  where GalmelioTransact_Items.itemid = outwardorderitems.itemid  and outwarddcs.DcTypeId in ({ (int)DcType.DeliveryNotes}) and  outwarddcs.dcStatusId in ({dcstatus}) and outwarddcs.dcid = outwardallocation.DcId " +
-						$" and outwarddcs.dcDate <= (select now() - '3 month'::INTERVAL) and outwarddcs.ShipFromAddressId = { BranchId} and outwardorderitems.orderitemid = outwardallocation.OrderItemId" +
+						$" and outwarddcs.dcDate >= (select now() - '3 month'::INTERVAL) and outwarddcs.dcDate <= now() and outwarddcs.ShipFromAddressId = { BranchId} and outwardorderitems.orderitemid = outwardallocation.OrderItemId" +
 						$" group by galmeliotransact_items.itemid, dctypeid) avgItems on avgItems.itemid = itm.ItemId ";
 
 			// The inner query is closed and aliased as q here, so any further filter has to be
