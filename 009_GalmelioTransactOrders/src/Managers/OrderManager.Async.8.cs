@@ -185,7 +185,7 @@ namespace Galmelio.Transact.Orders.Managers
                 #region Paybacks
                 // The response carries only the OrderId, not the refreshed totals.
                 var order = new Order() { OrderId = OrderId };
-                if (orderInfo.IsPointsOrder)
+                if (orderInfo.IsPointsOrder && entityPropValues.Count > 0)
                 { 
                     // The points change is the order's previous TotalAmount minus the new total. A
                     // positive difference uses transaction type 1. Zero or a negative difference
