@@ -81,7 +81,7 @@ internal partial class OrderManager
                 parameters.Add(new Parameter("v_templateid", tokensToReplace[0].TemplateId));
                 // Runs once, after every token has been saved.
                 var tags = await _repository.ExecuteProcedureAsync(request, "sp_replacetokens", parameters);
-                if (tags.Message == "Error") return ActionResponse.CreateErrorResponse("1", tags.Message);
+                if (tags.Status.ToString() == "Error") return ActionResponse.CreateErrorResponse("1", tags.Message);
                 //End of Stored Procedure
             }
 
