@@ -282,7 +282,14 @@ namespace Galmelio.Transact.Orders.Managers
                                 VersionGuid = orderInfo.Result.VersionGuid,
                             };
 
-                            await _stageManager.ChangeStageAsync(request, StageReq);
+                            var stageRes = await _stageManager.ChangeStageAsync(request, StageReq);
+                            if (stageRes.Status == ResponseStatus.Error)
+                            {
+                                if (requestTrans.StartedLocal)
+                                    await request.RollbackTransactionAsync();
+
+                                return ActionResponse<Order>.CreateErrorResponse("1", stageRes.Message);
+                            }
                             // The status id is set only after the stage change call.
                             await UpdateOrderStatusIdAsync(request, OrderId, 7);
                         }
