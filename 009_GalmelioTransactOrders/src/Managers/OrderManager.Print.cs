@@ -232,6 +232,7 @@ namespace Galmelio.Transact.Orders.Managers
                                 itemsText += message;
                                 totalItemsQty += row.Quantity;
                                 totalItemsPacks += row.Packs;
+                                netTotal += row.Quantity * row.UnitPrice;
                                 // Discount rows are built only when the template has a
                                 // multi-discount cell, the item has a discount group, and that
                                 // group has discounts.
