@@ -225,7 +225,7 @@ namespace Galmelio.Transact.Orders.Managers
 
                 // When no default warehouse is set, goods ship from the branch itself. A warehouse
                 // with no short code borrows the branch short code.
-                if (companyInfo.Result.DefaultWarehouseId != 0)
+                if (companyInfo.Result != null && companyInfo.Result.DefaultWarehouseId != 0)
                 {
                     res.ShipFromAddressId = companyInfo.Result.DefaultWarehouseId;
                     res.ShipFromAddressName = companyInfo.Result.DefaultWarehouseName;
@@ -235,7 +235,7 @@ namespace Galmelio.Transact.Orders.Managers
                 {
                     res.ShipFromAddressId = BranchId;
                     res.ShipFromAddressName = res.BranchName;
-                    res.WarehouseShortCode = companyInfo.Result.ShortCode;
+                    res.WarehouseShortCode = companyInfo.Result?.ShortCode;
                 }
 
                 res.BranchId = BranchId;
