@@ -199,7 +199,7 @@ namespace Galmelio.Transact.Accounting.Managers
                     Totalrecrd = Convert.ToInt32(dt.Rows[0]["totalrecords"].ToString());
                 }
             }
-            if (InfoList.TotalRecords == 0)
+            if (InfoList.TotalRecords == 0 && InfoList.Result.Count > 0)
             {
                 InfoList.TotalRecords = Totalrecrd;
             }
