@@ -144,9 +144,10 @@ namespace Galmelio.Transact.Accounting.Managers
             {
                 if (dt.Rows.Count > 0)
                 {
-                    // Rows are grouped per ledger, and only the first row's balance is returned. A
-                    // contact spread over several ledgers gets one ledger's figure, not the total.
-                    DueAmount = Convert.ToDecimal(dt.Rows[0]["closingbalance"]);
+                    // Rows are grouped per ledger, and the balances of all rows are added up, so a
+                    // contact spread over several ledgers gets the total.
+                    foreach (DataRow row in dt.Rows)
+                        DueAmount += Convert.ToDecimal(row["closingbalance"]);
                 }
             }
             return DueAmount;
