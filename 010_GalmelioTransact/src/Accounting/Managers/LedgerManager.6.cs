@@ -43,10 +43,6 @@ namespace Galmelio.Transact.Accounting.Managers
                         index++;
                         var updateQuery = "update galmeliotransact_balancesheetgroups set index=" + index.ToString() + " where balsheetid=" + balSheetId;
                         var result = await _dbContext.ExecuteAsync(connection, updateQuery, InstructionType.Text, null);
-                        // Commits inside the loop when this call opened the transaction, so rows
-                        // updated before a later failure are not undone by the rollback.
-                        if (transaction.StartedLocal)
-                            await request.CommitTransactionAsync();
                     }
                 }
 
