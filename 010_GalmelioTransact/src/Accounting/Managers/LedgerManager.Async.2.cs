@@ -116,10 +116,10 @@ namespace Galmelio.Transact.Accounting.Managers
                         if (bankresult.Status == ResponseStatus.Error)
                         {
                             // A failed detail save rolls back only a transaction this method
-                            // started, yet the loop keeps going and the batch save below still
-                            // runs afterwards.
+                            // started, and the whole batch ends with an error.
                             if (requestTrans.StartedLocal)
                                 await request.RollbackTransactionAsync();
+                            return ActionResponse.CreateErrorResponse("417", "Reconcile saving failed.");
                         }
                         else
                         {
