@@ -125,9 +125,9 @@ namespace Galmelio.Transact.Accounting.Managers
                 entity.CB = 0;
                 entity.OB = entity.ObAmount;
                 entity.InstalledAppId = obj.InstalledAppId;
-                // This overwrites Code for every save. On an update code is still empty here, so
-                // the stored code is replaced by an empty string.
-                entity.Code = code;
+                // A new ledger without a series takes the supplied code. An update keeps the
+                // stored code, and a series code was already set above.
+                if (isNew && obj.SeriesId == 0) entity.Code = obj.Code ?? "";
                 entity.ContactId = obj.ContactId;
                 entity.OBAction = obj.OBAction;
                 // This replaces the InstalledAppId taken from obj a few lines above. The app
@@ -135,6 +135,11 @@ namespace Galmelio.Transact.Accounting.Managers
                 entity.InstalledAppId = InstalledAppId;
 
                 var response = await _repository.SaveAsync<LedgerEntity>(request, entity);
+                if (response.Status == ResponseStatus.Error)
+                {
+                    if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                    return ActionResponse<Ledger>.CreateErrorResponse("417", "Ledger saving failed.");
+                }
 
                 // The generated id is copied back before the journal is built, because both
                 // journal entries and the allocation point at entity.__Id.
