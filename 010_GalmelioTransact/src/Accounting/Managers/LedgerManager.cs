@@ -33,15 +33,13 @@ namespace Galmelio.Transact.Accounting.Managers
                 // empty term leave the search unfiltered.
                 if (!String.IsNullOrEmpty(term) && term != "undefined")
                 {
-                    // Spaces are removed from the term before matching, so "A B" searches for
-                    // "AB".
-                    if (term != null) term = term.Replace(" ", "");
-                    exp &= Exp.Like(Ledger.Property.LedgerName.ToString(), term);
-                    // These are OR-ed onto the whole expression built so far, so an email or phone
-                    // match is returned even when the request filter, the status 1 check or the
-                    // name match fails.
-                    exp |= Exp.Like(Ledger.Property.Email.ToString(), term);
-                    exp |= Exp.Like(Ledger.Property.PhoneNo.ToString(), term);
+                    // Leading and trailing spaces are trimmed from the term before matching.
+                    if (term != null) term = term.Trim();
+                    // A name, email or phone match is accepted, but only together with the
+                    // request filter and the status 1 check.
+                    exp &= (Exp.Like(Ledger.Property.LedgerName.ToString(), term)
+                        | Exp.Like(Ledger.Property.Email.ToString(), term)
+                        | Exp.Like(Ledger.Property.PhoneNo.ToString(), term));
                 }
 
                 request.Filter(exp);
@@ -136,9 +134,9 @@ namespace Galmelio.Transact.Accounting.Managers
                 }
                 if (!String.IsNullOrEmpty(term) && term != "undefined")
                 {
-                    // The term loses its spaces for the LIKE filter, but the exact-name check
+                    // The term is trimmed for the LIKE filter, and the exact-name check
                     // below compares against the unmodified ledgerName.
-                    if (term != null) term = term.Replace(" ", "");
+                    if (term != null) term = term.Trim();
                     exp &= Exp.Like(Ledger.Property.LedgerName.ToString(), term);
 
                 }
