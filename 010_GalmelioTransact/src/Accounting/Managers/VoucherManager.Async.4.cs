@@ -424,7 +424,7 @@ namespace Galmelio.Transact.Accounting.Managers
                         "<td align='left'>{0}</td><td>{1}</td><td>{2}</td><td>{3} {4}</td><td>{3} {5}</td>",
                         row["branchname"],
                         row["Refcode"],
-                        row["ledgername"],
+                        System.Net.WebUtility.HtmlEncode(Convert.ToString(row["ledgername"])),
                         row["currshortcode"],
                         row["debit"],
                         row["credit"]);
@@ -434,8 +434,8 @@ namespace Galmelio.Transact.Accounting.Managers
                     tableTextBuilder.AppendFormat(
                         "<td>{0}</td><td align='left'>{1}</td><td>{2}</td><td>{3} {4}</td><td>{3} {5}</td>",
                         row["Refcode"],
-                        row["ledgername"],
-                        row["description"],
+                        System.Net.WebUtility.HtmlEncode(Convert.ToString(row["ledgername"])),
+                        System.Net.WebUtility.HtmlEncode(Convert.ToString(row["description"])),
                         row["currshortcode"],
                         row["debit"],
                         row["credit"]);
