@@ -179,6 +179,11 @@ namespace Galmelio.Transact.Accounting.Managers
                             journalEntryEntity.Credit = 0;
                             journalEntryEntity.Debit = 0;
                             ActionResponse<JournalEntryEntity> jEntryInfo = await _repository.SaveAsync<JournalEntryEntity>(request, journalEntryEntity);
+                            if (jEntryInfo.Status == ResponseStatus.Error)
+                            {
+                                if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                                return ActionResponse<Journal>.CreateErrorResponse("error", jEntryInfo.Message);
+                            }
 
                         }
                     }
@@ -187,6 +192,11 @@ namespace Galmelio.Transact.Accounting.Managers
                     journalEntity.JournalStatusId = 3;
                     journalEntity.TotalAmount = 0;
                     ActionResponse<JournalEntity> jInfo = await _repository.SaveAsync<JournalEntity>(request, journalEntity);
+                    if (jInfo.Status == ResponseStatus.Error)
+                    {
+                        if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                        return ActionResponse<Journal>.CreateErrorResponse("error", jInfo.Message);
+                    }
 
 
                     ConnectionInfo connection = GetConnectionAsync(request);
@@ -245,7 +255,12 @@ namespace Galmelio.Transact.Accounting.Managers
                 {
                     foreach (JournalEntry jEntry in journalentry.Result)
                     {
-                        await _repository.DeleteAsync<JournalEntryEntity>(request, jEntry.JournalEntryId);
+                        ActionResponse result = await _repository.DeleteAsync<JournalEntryEntity>(request, jEntry.JournalEntryId);
+                        if (result.Status == ResponseStatus.Error)
+                        {
+                            if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                            return ActionResponse<JournalEntry>.CreateErrorResponse("", result.Message);
+                        }
                     }
                 }
 
@@ -347,7 +362,12 @@ namespace Galmelio.Transact.Accounting.Managers
             {
                 SelectRequest srequest = SelectRequest.FromRequest(request);
                 //Delete Voucher
-                await _repository.DeleteAsync<VoucherEntity>(request, VoucherId);
+                ActionResponse result = await _repository.DeleteAsync<VoucherEntity>(request, VoucherId);
+                if (result.Status == ResponseStatus.Error)
+                {
+                    if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                    return ActionResponse<Journal>.CreateErrorResponse("", result.Message);
+                }
 
                 if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
                 return ActionResponse<Journal>.CreateSuccessResponse("Voucher Deleted Successfully.");
