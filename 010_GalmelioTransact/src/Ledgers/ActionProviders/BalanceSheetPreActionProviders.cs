@@ -54,10 +54,17 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
 
                 var dtstable = await this.GetDataTableAsync(selectquery,selectRequest,keyValues);
 
-                // Any existing row with the same three ids rejects the save, including when the
-                // form is editing that same grouping, since the query does not exclude the current
-                // id.
-                if (dtstable.Rows.Count != 0)
+                // Any other row with the same three ids rejects the save; the row whose id matches
+                // the current id is the one being edited and is ignored.
+                var duplicateFound = false;
+                foreach (System.Data.DataRow row in dtstable.Rows)
+                {
+                    if (idValue == null || Convert.ToString(row["balsheetid"]) != Convert.ToString(idValue))
+                    {
+                        duplicateFound = true;
+                    }
+                }
+                if (duplicateFound)
                 {
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "Already Exists");
                 }
