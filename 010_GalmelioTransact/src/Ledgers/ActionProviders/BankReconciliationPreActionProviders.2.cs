@@ -173,10 +173,10 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                                 typestatus = firstdate.ToString("yyyy-MM-dd H:mm:ss");
                                 response["statementfromdate"] = typestatus;
 
-                                // The last row gives the statement end date. It is read from the
-                                // first column by position, not by the mapped name.
-                                DataRow secons = datatable.Rows[datatable.Rows.Count - 1];
-                                DateTime ts = DateTime.ParseExact(secons.ItemArray[0].ToString().ToString(), importcolumndate, null);
+                                // The last row with a date gives the statement end date. It is read
+                                // from the same mapped "transactiondate" column.
+                                DataRow secons = datatable.Rows.Cast<DataRow>().Last(r => !string.IsNullOrEmpty(r[datecolumn].ToString()));
+                                DateTime ts = DateTime.ParseExact(secons[datecolumn].ToString(), importcolumndate, null);
                                 reconcileproperty = ts.ToString("yyyy-MM-dd H:mm:ss");
                                 response["statementtodate"] = reconcileproperty;
                             }
