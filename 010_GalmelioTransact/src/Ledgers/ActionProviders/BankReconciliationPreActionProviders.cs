@@ -332,6 +332,8 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
 
 										int ParamOrginalArrayValueCount = FinanceParsedJson.Values.Count();
 
+										DefaultColumns = ImportDestinationColumns;
+
 										TransactionDate = DefaultColumns.Where(s => s.DocPropertyName == "transactiondate").Where(s=>s.DocPropertyName.Contains("__") == false).Select(s => s.ExcelColumnName).FirstOrDefault();
 
 										Credit = DefaultColumns.Where(s => s.DocPropertyName == "credit").Where(s=>s.DocPropertyName.Contains("__") == false).Select(s => s.ExcelColumnName).FirstOrDefault();
@@ -424,10 +426,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
 
 												System.Data.Common.DbCommand BankReconciliationDataSetter = new SqlCommandSetter().GetSqlCommandSetter(Sql, ParameterSet.Params);
 
-												// The insert and the total updates run only on the
-												// row where RowCount reaches the table's row count.
-												if (RowCount == ParamOrginalArrayValueCount)
-												{
+												// The insert and the total updates run for every row.
 													try
 													{
 														await new Unibase.Data.DataProvider().ExecuteActionAsync(BankReconciliationDataSetter);
@@ -454,7 +453,6 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
 											{
 												Response.AddError(Resources.ImportDestinationColumnsNotFound);
 											}
-										}
 
 									}
 
@@ -466,6 +464,11 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
 									foreach (var Json in BankReconciliationJson)
 									{
 										var BankReconciliation_Results = ImportDestinationColumns.Where(S => S.ExcelColumnName == Json.Key).FirstOrDefault();
+
+										if (BankReconciliation_Results == null)
+										{
+											continue;
+										}
 
 										// A header made only of digits, commas and dots is mapped
 										// to the table value itself. Any other header is mapped to
