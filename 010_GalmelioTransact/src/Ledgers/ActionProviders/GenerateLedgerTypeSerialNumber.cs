@@ -209,6 +209,8 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
 					}
 				}
 
+				if (transaction.StartedLocal)
+					await request.CommitTransactionAsync();
 				// Returns the incoming request object unchanged, so the new code does not appear
 				// in the response object.
 				return ActionResponse<FormActionResponse>.CreateSuccessResponse("Sucess",
