@@ -119,9 +119,10 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                 // that already exists.
                 if (amount != 0)
                 {
-                    // obactionid 1 means credit. Any other value is a debit, stored as a negative
+                    // obactionid 1 means credit, and 0 is taken as credit too. Any other value is a
+                    // debit, stored as a negative
                     // amount, so 500 debit becomes -500 for the sign checks on the entry below.
-                    if (obactionid == 1)
+                    if (obactionid == 1 || obactionid == 0)
                     {
                         Crdr = "Cr";
                     }
@@ -185,7 +186,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                     }
                     if (Crdr == "Dr")
                     {
-                        Ledgers1.Add(new JournalEntry() { CanInclude = true, ContactId = 0, JournalId = Convert.ToInt64(((IDictionary<string, object>)docs.Parameters)["objournalid"]), Credit = 0, Debit = amount < 0 ? -amount : 0, JournalEntryId = 0, LedgerId = ledgerid_2 });
+                        Ledgers1.Add(new JournalEntry() { CanInclude = true, ContactId = journal.ContactId, JournalId = Convert.ToInt64(((IDictionary<string, object>)docs.Parameters)["objournalid"]), Credit = 0, Debit = amount < 0 ? -amount : 0, JournalEntryId = 0, LedgerId = ledgerid_2 });
                     }
                     decimal debittotal = Convert.ToDecimal(Ledgers1.Sum(l => l.Debit));
                     decimal credittotal = Convert.ToDecimal(Ledgers1.Sum(l => l.Credit));
@@ -242,7 +243,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                 // The sign flip runs a second time for debits. After a posted debit, amount was
                 // already negative, so -500 becomes 500 again before it is stored as "ob". After a
                 // zero amount it stays 0.
-                if (obactionid == 1)
+                if (obactionid == 1 || obactionid == 0)
                 {
                     Crdr = "Cr";
                 }
@@ -259,8 +260,8 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                 values.Add("obaction", Crdr);
                 values.Add("ledgertypeid", LedgerTypeId);
                 // An obactionid of 0 is written back as 1 (credit), and that 1 is also what the
-                // portal row records. Crdr is changed here, but it was already added to the values
-                // as "Dr".
+                // portal row records. Crdr is already "Cr" here, matching what was added to the
+                // values.
                 if (obactionid == 0)
                 {
                     Crdr = "Cr";
@@ -273,9 +274,9 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                 var result1 = await _repository.ExecuteAsync(request, update);
 
                 DocParameter uploaddoc = docParameters.Find(x => x.DocType == "galmeliotransact_charges");
-                // A charge DocParameter is optional. When one is present, its row's ledgerid
-                // column is set to the chargeid value converted to the charge key type, not to
-                // this ledger's id.
+                // A charge DocParameter is optional. When one is present, the row matched by the
+                // chargeid value (converted to the charge key type) has its ledgerid column set
+                // to this ledger's id.
                 if(uploaddoc != null)
                 {
                     Update update1 = new Update(uploaddoc.DocType);
@@ -285,16 +286,16 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                     // ledger id until this point. Everything after this uses ledgerid_1 instead.
                     ledgerid = ((IDictionary<string, object>)uploaddoc.Parameters)["chargeid"].ToString();
                     dynamic pkvalue1 = Convert.ChangeType(ledgerid, Type.GetType(uploaddoc.Pk_DatatypeUniqueKey));
-                    values1.Add("ledgerid", pkvalue1);
+                    values1.Add("ledgerid", ledgerid_1);
                     update1.Values(values1).Where(Exp.Eq(pkname1, pkvalue1));
                     var result2 = await _repository.ExecuteAsync(request, update1);
 
                 }
                
 
-                // The per-portal balance row is kept only while the amount is non-zero. Clearing
-                // the amount leaves any existing row in place.
-                if (amount != 0)
+                // The per-portal balance row is saved while the amount is non-zero, and also when
+                // the amount is cleared on a ledger that had an opening journal, so the row drops it.
+                if (amount != 0 || Convert.ToInt64(((IDictionary<string, object>)docs.Parameters)["objournalid"]) != 0)
                 {
                     long PortalGroupOPBalLedgerId = 0;
                     // When no portal list is supplied, or it is "0", the row is tagged with the
