@@ -129,9 +129,9 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                         // date.Value throws here and below.
                         var vseries = new VoucherSeriesGenerator().NextVoucherSeries(seriesResponse.Single, date.Value, extension);
                         var journal_no = (await seriesManager.Series.NextAsync(vseries)).Single;
-                        // When the series yields no number, the lookup status is returned and
-                        // nothing is posted.
-                        if (journal_no == null) return new ActionResponse<FormActionResponse>(seriesResponse.Status, seriesResponse.StatusMessage);
+                        // When the series yields no number, an out-of-series status is returned
+                        // and nothing is posted.
+                        if (journal_no == null) return new ActionResponse<FormActionResponse>(Outcomes.OutOfSeries, "No number is available from the series.");
                         journal.VoucherNumber = journal_no;
                         journal.ActiveFrom = date.Value;
                     }
