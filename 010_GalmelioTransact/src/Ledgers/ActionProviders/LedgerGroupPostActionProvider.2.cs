@@ -223,7 +223,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                     {
                         if (trans.StartedLocal)
                             await request.RollbackTransactionAsync();
-                        return ActionResponse<FormActionResponse>.CreateSuccessResponse("LedgerGroup not updated sucessfully", (object)requestData as FormActionResponse);
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "LedgerGroup not updated sucessfully");
                     }
                 }
             }
