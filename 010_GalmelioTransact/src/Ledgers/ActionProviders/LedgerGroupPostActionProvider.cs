@@ -117,7 +117,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                         {
                             Exp = AccountingConstants.EntityField.LedgerGroupName == currentObj2[Galmelio.Transact.Ledgers.Constants.EntityField.LedgerGroupName],
                             Expands = new List<Unibase.Data.Expressions.Expand> { AccountingConstants.EntityRelation.LedgerGroup_Ledgers.Expand() },
-                            Select = new List<Unibase.Data.Expressions.Field> { AccountingConstants.EntityField.LedgerGroupId }
+                            Select = new List<Unibase.Data.Expressions.Field> { AccountingConstants.EntityField.LedgerGroupId, AccountingConstants.EntityField.LedgerGroupName, AccountingConstants.EntityField.LedgerGroupCode, AccountingConstants.EntityField.HierarchyPath, AccountingConstants.EntityField.HierarchyParentId }
 
                         });
 
