@@ -287,9 +287,9 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                 }
 
                 var docAfterUpdate = Params.Find(x => x.DocType == "galmeliotransact_portalgroupledgersopbaldetails");
-                // The journal id is written back only for a new record; existing records already
-                // hold their journal id.
-                if (docAfterUpdate != null && Id == 0)
+                // The journal id is written back for a new record, and for an existing record
+                // whenever a journal id is known, so a journal created for an empty link is kept.
+                if (docAfterUpdate != null && (Id == 0 || objJournalId != 0))
                 {
                     var journalentry = new Unibase.Data.Sql.Update(docAfterUpdate.DocType);
                     dynamic SaveMap = new Dictionary<string, object>();
