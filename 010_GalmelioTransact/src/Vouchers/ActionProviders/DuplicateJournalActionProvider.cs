@@ -186,14 +186,15 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
                 if (journalEntryresult != null)
                 {
                     int index = 0;
+                    var savedEntries = new List<Galmelio.Transact.Accounting.Entities.JournalEntryEntity>();
                     // The list is rebuilt here so that the totals and ledger choice below come
                     // from the entries actually saved, whichever source they came from.
                     journalEntries = new List<Galmelio.Transact.Accounting.Requests.JournalEntry>();
                     foreach (var Jdata in journalEntryresult)
                     {
                         decimal Credit = Convert.ToDecimal(Jdata.Credit);
-                        // Entries are saved with the source JournalId, not the id of the journal
-                        // created later in this method.
+                        // Entries are first saved with the source JournalId and are moved to the
+                        // journal saved later in this method.
                         Galmelio.Transact.Accounting.Entities.JournalEntryEntity inforeq = new Galmelio.Transact.Accounting.Entities.JournalEntryEntity
                         {
                             __IsNewEntity = true,
@@ -252,6 +253,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
                                 await request.RollbackTransactionAsync();
                             return ActionResponse<FormActionResponse>.CreateErrorResponse("error", inforeq_new.Message);
                         }
+                        savedEntries.Add(inforeq);
                     }
 
                     if (journalEntries != null && journalEntries.Count > 0)
@@ -343,7 +345,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
                         ObjReq.BankRefDate = JournalsInfo.BankRefDate;
                         ObjReq.BankId = JournalsInfo.BankId;
                         ObjReq.BankBranch = JournalsInfo.BankBranch;
-                        ObjReq.Notes = duplicatenarration == "" ? JournalsInfo.BankBranch : duplicatenarration;
+                        ObjReq.Notes = duplicatenarration == "" ? JournalsInfo.Notes : duplicatenarration;
                         // A conversion rate of zero means none was supplied and becomes 1. A
                         // currency of zero falls back to the identity's base currency setting, or
                         // 0 when the identity has no settings.
@@ -370,7 +372,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
                         ISeriesManager seriesManager = DependencyConfig.Resolve<ISeriesManager>();
                         var generateSeries = new GenerateSeries
                         {
-                            SeriesId = SeriesId,
+                            SeriesId = ObjReq.SeriesId,
                             SeriesColumnName = "journalno",
                             TableName = "galmeliotransact_journals",
                             TransactionDate = DateTime.Now
@@ -468,6 +470,19 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
                         return ActionResponse<FormActionResponse>.CreateErrorResponse("2", "Debit and Credit Amount Should be Equal");
                     }
 
+                    foreach (var savedEntry in savedEntries)
+                    {
+                        savedEntry.__IsNewEntity = false;
+                        savedEntry.JournalId = entity.__Id;
+                        var savedEntry_new = await _repository.SaveAsync(request, savedEntry);
+                        if (savedEntry_new.Status == ResponseStatus.Error)
+                        {
+                            if (requestTrans.StartedLocal)
+                                await request.RollbackTransactionAsync();
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("error", savedEntry_new.Message);
+                        }
+                    }
+
                     // The task result is read directly here rather than awaited, so this call
                     // blocks until the journal is loaded.
                     var info1 = voucherManager.GetJournalAsync(srequest, entity.__Id);
@@ -488,10 +503,10 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
                         JournalEntryID = journalentryinfo.JournalEntryId;
                     }
 
-                    // The voucher is looked up by the source JournalId. Only when none exists is a
+                    // The voucher is looked up by the saved journal's id. Only when none exists is a
                     // voucher created for the saved journal, at stage one of type 2 or at stage 0
                     // when no first stage is found.
-                    VoucherEntity _voucherEntity = await _repository.GetAsync<VoucherEntity>(srequest, JournalId);
+                    VoucherEntity _voucherEntity = await _repository.GetAsync<VoucherEntity>(srequest, jornal.JournalId);
 
                     if (_voucherEntity == null)
                     {
@@ -527,7 +542,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
                 ITemplateManager templateManager = DependencyConfig.Resolve<ITemplateManager>();
 
                 SelectResponse<List<Template>> templateInfo = await templateManager.GetTemplatesAsync(srequest, "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers");
-                if (templateInfo.Result != null && templateInfo.Result.Count > 0)
+                if (templateInfo.Result != null && templateInfo.Result.Any(item => item.StatusId == 1))
                 {
                     // Only templates with status 1 are kept, and the first one left supplies the
                     // template id. This assumes at least one active template remains after
