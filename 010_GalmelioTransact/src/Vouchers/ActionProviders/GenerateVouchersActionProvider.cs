@@ -327,8 +327,12 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
             if (templateResponse.Result != null && templateResponse.Result.Count > 0)
             {
                 // Only templates with StatusId 1 are kept, and the first is used. If none are
-                // active, index 0 throws.
+                // active, the action ends with the same error.
                 templateResponse.Result = templateResponse.Result.Where(item => item.StatusId == 1).ToList();
+                if (templateResponse.Result.Count == 0)
+                {
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Please configure Template.");
+                }
                 templateID = templateResponse.Result[0].TemplateId;
             }
             else
