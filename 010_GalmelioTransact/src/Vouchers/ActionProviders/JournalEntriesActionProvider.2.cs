@@ -59,7 +59,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
 
             var inJournalAllocs = true;
 
-            if (requestObj.ContainsKey("isvoucherentry"))
+            if (requestParams.ContainsKey("isvoucherentry"))
             {
                 string isVoucherEntry = Convert.ChangeType(requestParams["isvoucherentry"].ToString(), typeof(System.Boolean)).ToString();
 
@@ -217,7 +217,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
             var appManager = DependencyConfig.Resolve<IAppManager>();
             var templateManager = DependencyConfig.Resolve<ITemplateManager>();
             var templatesResponse = await templateManager.GetTemplatesAsync(innerRequest, "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers");
-            if (templatesResponse.Result != null && templatesResponse.Result.Count > 0)
+            if (templatesResponse.Result != null && templatesResponse.Result.Any(item => item.StatusId == 1))
             {
                 templatesResponse.Result = templatesResponse.Result.Where(item => item.StatusId == 1).ToList();
                 templateId = templatesResponse.Result[0].TemplateId;
@@ -238,7 +238,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
 
             // if it is recurring journal, then on click save, it should link, end or remove the recurring journal
 
-            if (requestParams.ContainsKey("isautorecurring"))
+            if (requestParams.ContainsKey("isautorecurring") && docParameters.Exists(x => x.DocType == "galmeliotransact_recurjournals"))
             {
 
                 string isAutoRecurring = Convert.ChangeType(requestParams["isautorecurring"].ToString(), typeof(System.Boolean)).ToString();
