@@ -56,7 +56,8 @@ public partial class JournalEntriesActionProvider : BaseFormActionProvider, IFor
 
         // The journal request is queued on the provider object before any stage handling, so
         // StampJournal and later providers see it.
-        providerObject.Requests.Add(DocParameter.Create("GalmelioTransact_Journals", updatedObject));
+        var journalRequest = DocParameter.Create("GalmelioTransact_Journals", updatedObject);
+        providerObject.Requests.Add(journalRequest);
         var isRecurejournal = extraParam.Jo.ContainsKey("document_id") &&
                               extraParam.Jo["document_id"].ToString() == "GalmelioTransact_RecurJournals";
 
@@ -88,10 +89,17 @@ public partial class JournalEntriesActionProvider : BaseFormActionProvider, IFor
                 var extraVoucherParam = request.Parameters;
                 extraVoucherParam["serial"] = $"Voucher/{serial}";
                 extraVoucherParam["_extraParameters"] = voucherEntity.ToJObject();
-                // Posting and the wallet revert run at the same time. The result of RevertWallets
-                // is not checked, so a wallet failure does not stop the flow.
-                await Task.WhenAll(voucherManager.PostVoucherAsync(value, extraVoucherParam),
-                    RevertWallets(extraVoucherParam.JsonSerialize())).ConfigureAwait(false);
+                // Posting and the wallet revert run at the same time, and a failure from either
+                // stops the flow.
+                var revertPostTask = voucherManager.PostVoucherAsync(value, extraVoucherParam);
+                var revertWalletTask = RevertWallets(extraVoucherParam.JsonSerialize());
+                await Task.WhenAll(revertPostTask, revertWalletTask).ConfigureAwait(false);
+                if (revertPostTask.Result.HasErrors)
+                    return await revertPostTask.Result.Fail();
+                if (revertWalletTask.Result.HasErrors)
+                    return await revertWalletTask.Result.Fail();
+
+                return new ActionResponse<FormActionResponse>(formResponse);
             }
 
             if (result.Any() &&
@@ -105,9 +113,7 @@ public partial class JournalEntriesActionProvider : BaseFormActionProvider, IFor
                 else
                     extraParam.Jo["StageId"] = value;
 
-                // The journal is stamped before the balance checks run. If a check fails, the
-                // journal data has already been updated.
-                await StampJournal(request, extraParam, serial, providerObject, value).ConfigureAwait(false);
+                // The journal is stamped only after the balance checks pass.
                 var ext = extraParam.Jo["GalmelioTransact_JournalEntries"];
                 var entries = ext.Select(jToken => jToken.CastAs<JournalEntry>()).ToList();
                 var total_debit = entries.Sum(x => x.debit);
@@ -129,28 +135,35 @@ public partial class JournalEntriesActionProvider : BaseFormActionProvider, IFor
                         "Create Journal/Voucher Validation",
                         Status.Failed, request.Parameters.ToNonDefaultExpando());
 
+                await StampJournal(request, extraParam, serial, providerObject, value).ConfigureAwait(false);
                 var voucherEntity = await extraParam.CastAs<Journal>().DeSerializeAs<VoucherEntity>();
                 var extraVoucherParam = request.Parameters;
                 extraVoucherParam["serial"] = $"Voucher/{serial}";
                 extraVoucherParam["_extraParameters"] = voucherEntity.ToJObject();
 
-                // The wallet save runs alongside posting, and its result is ignored the same way
+                // The wallet save runs alongside posting, and a failure from either is returned,
                 // as in the revert branch.
-                await Task.WhenAll(voucherManager.PostVoucherAsync(value, extraVoucherParam),
-                    SaveWallets(extraVoucherParam.JsonSerialize())).ConfigureAwait(false);
+                var postTask = voucherManager.PostVoucherAsync(value, extraVoucherParam);
+                var saveWalletTask = SaveWallets(extraVoucherParam.JsonSerialize());
+                await Task.WhenAll(postTask, saveWalletTask).ConfigureAwait(false);
+                if (postTask.Result.HasErrors)
+                    return await postTask.Result.Fail();
+                if (saveWalletTask.Result.HasErrors)
+                    return await saveWalletTask.Result.Fail();
 
                 return new ActionResponse<FormActionResponse>(formResponse);
             }
 
             // Prepared and ready journals are moved to the reviewed stage. updatedObject is
-            // rebuilt from the JSON, but the request queued on the provider object still holds the
-            // earlier object.
+            // rebuilt from the JSON and replaces the request queued on the provider object.
             if (result.Any() && (result[0].UniqueId.Equals(voucherManager.PreparedStageId) ||
                                  result[0].UniqueId.Equals(voucherManager.ReadyStageId)))
             {
                 extraParam.Jo["ClosingId"] = voucherManager.ReviewedStageId;
                 updatedObject = await extraParam.CastAs<ExpandoObject>().DeSerializeAs<ExpandoObject>()
                     .ConfigureAwait(false);
+                providerObject.Requests[providerObject.Requests.IndexOf(journalRequest)] =
+                    DocParameter.Create("GalmelioTransact_Journals", updatedObject);
             }
         }
 
@@ -242,8 +255,9 @@ public partial class JournalEntriesActionProvider : BaseFormActionProvider, IFor
         var tmpManager = Factory.Resolve<ITemplateManager>();
 
         var tmpAppReq = new AppPrivilegeRequest {AppIdType = nameof(IBaseEntity.UniqueId), AppId = journalAppId};
+        var jvIdText = token["jv_id"].ToStringSilently();
         var tmpFilter = Filter.Or(QueryFilter.Contains("Data", serial),
-            QueryFilter.Contains("Data", token["jv_id"].ToStringSilently()));
+            QueryFilter.Contains("Data", string.IsNullOrEmpty(jvIdText) ? serial : jvIdText));
         var appTemplateResponse =
             await tmpManager.GetTemplatesByTypeAsync("document_template", tmpAppReq, filter: tmpFilter)
                 .ConfigureAwait(false);
