@@ -49,10 +49,10 @@ namespace Galmelio.CRM.Companies.ActionProviders
 
                 var info = await this.GetSingleAsync<Company>(srequest);
 
-                // If no company matches, info.Result is null and this line throws.
-                var id = info.Result.CompanyId;
+                // If no company matches, info.Result is null and companyId keeps its value.
+                var id = info.Result?.CompanyId;
 
-                companyId = id.ToString();
+                companyId = id?.ToString() ?? companyId;
             }
 
             // The resolved company id is written into the contactid field of the form object.
