@@ -76,9 +76,10 @@ namespace Galmelio.CRM.Companies.ActionProviders
                 }
 
                 // Uses the non-short-circuit | so both conditions are always evaluated; the
-                // default becomes the first chosen branch when the contact has none or exactly one
-                // branch was chosen, e.g. "|7|" sets default 7.
-                if (defBranch == 0 | tIds.Length == 1)
+                // default becomes the first chosen branch when the contact has none, exactly one
+                // branch was chosen, or the current default is not among those chosen, e.g. "|7|"
+                // sets default 7.
+                if (defBranch == 0 | tIds.Length == 1 | Array.IndexOf(tIds, defBranch.ToString()) < 0)
                 {
                     var updQuery = "update galmeliocrm_contacts set defaultbranchid=@DefaultBranchId where contactid=@ContactId";
                     var updParam = new System.Collections.Generic.List<Parameter>() { new Parameter("@DefaultBranchId", Convert.ToInt64(tIds[0])), new Parameter("@ContactId", Convert.ToInt64(userid)) };
