@@ -78,6 +78,11 @@ namespace Galmelio.CRM.Companies.ActionProviders
                         }
                     }
 
+                    if (stageInfo.Result.Count == 0)
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("error", "The installed app has no stages.");
+                    }
+
                     //Userroleld
                     long userro = Convert.ToInt64(permissionsinfo.Parameters["userroleid"]);
                     long useconidrro = Convert.ToInt64(contactinfo.Parameters["userid"]);
