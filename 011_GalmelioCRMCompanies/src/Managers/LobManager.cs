@@ -132,8 +132,8 @@ namespace Galmelio.CRM.Companies.Managers
                 var sql = new Select("vw_galmeliocrm_contacttags")
               .Columns("lobid")
               .Where("contactid", request.Identity.UserId);
-                // This assignment discards the caller's existing filter in the non-admin branch.
-                exp = Exp.InQuery(Lob.Property.LobId.ToString(), sql);
+                // This condition is ANDed onto the caller's existing filter in the non-admin branch.
+                exp &= Exp.InQuery(Lob.Property.LobId.ToString(), sql);
 
                 exp &= Exp.Eq(Lob.Property.IsActive.ToString(), 1);
 
