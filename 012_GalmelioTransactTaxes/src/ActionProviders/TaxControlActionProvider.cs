@@ -120,7 +120,7 @@ internal class TaxControlActionProvider : BaseFormActionProvider, IFormActionPro
             // An imported line is matched to a tax already in this group with the same code only
             // when the rate is equal. A different rate keeps the line as a new record, so the old
             // tax stays and a second one is added.
-            if (Convert.ToDecimal(existingTax.Result.Rate) == Convert.ToDecimal(item.Rate))
+            if (Convert.ToDecimal(existingTax.Result.Rate) == Convert.ToDecimal(item.TaxRate))
             {
               isNewRecord = false;
               item.TaxId = existingTax.Result.TaxId;
@@ -128,11 +128,14 @@ internal class TaxControlActionProvider : BaseFormActionProvider, IFormActionPro
           }
         }
 
-        // This line runs even when the tax code lookup found nothing, so an unknown TaxCodeName
-        // fails here with a null reference, not with an error message.
+        // An unknown TaxCodeName stops the whole action with an error message.
+        if (taxCode.Result == null)
+        {
+          return ActionResponse<FormActionResponse>.CreateErrorResponse("", "Tax Code Doesnot Exist with the given TaxCodeName");
+        }
         document.Add("TaxCodeId", taxCode.Result.TaxCodeId);
-        // Imported lines take TaxRate for the stored Rate, while the rate check above uses
-        // item.Rate.
+        // Imported lines take TaxRate for the stored Rate, which the rate check above also
+        // uses.
         document.Add("Rate", Convert.ToDecimal(item.TaxRate));
         // The rate type name is matched without regard to case or outside spaces. Any value other
         // than "flat" maps to 1, the same id as "percent".
@@ -212,9 +215,9 @@ internal class TaxControlActionProvider : BaseFormActionProvider, IFormActionPro
       }
 
       // Only the first entry of BranchList decides whether branch mappings are rebuilt, so an
-      // empty list throws here and a list whose first BranchId is 0 skips the rebuild for every
+      // empty list or a list whose first BranchId is 0 skips the rebuild for every
       // branch.
-      if (item.BranchList[0].BranchId != 0)
+      if (item.BranchList.Count > 0 && item.BranchList[0].BranchId != 0)
       {
         //Define dataTable
         var where = sRequest.Filter();
