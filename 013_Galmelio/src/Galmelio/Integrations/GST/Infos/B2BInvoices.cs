@@ -90,11 +90,9 @@ namespace Galmelio.Integrations.GST.Infos
             // Only journals whose TaxClassificationId equals 1 are kept; the column is compared
             // against the literal "1" passed as a column operand.
             Exp FilterExp = Exp.EqColumns("galmeliotransact_journals.TaxClassificationId", "1");
-            // The HAVING compares the same NOT LIKE expression with itself, so a group whose
-            // JournalNo starts with '#' yields false on both sides and is still kept by the
-            // equality; removing the '#' numbers needs a real predicate rather than this
-            // comparison.
-            Exp Condition = Exp.EqColumns("NOT (galmeliotransact_Journals.JournalNo LIKE N'#%')", "NOT (galmeliotransact_Journals.JournalNo LIKE N'#%')");
+            // The HAVING compares the NOT LIKE expression with TRUE, so a group whose
+            // JournalNo starts with '#' is removed from the result.
+            Exp Condition = Exp.EqColumns("NOT (galmeliotransact_Journals.JournalNo LIKE N'#%')", "TRUE");
             // Every non-aggregated selected column must appear here, or the database rejects the
             // GROUP BY; adding a column to InvoiceColumns means adding its source column too.
             string[] GroupByColumns = new string[]
