@@ -117,7 +117,7 @@ namespace Galmelio.Integrations.GST.Infos
             Exp righttaxassociation = Exp.EqColumns("galmeliotransact_journals.TaxClassificationId", "1");
             // Applied as HAVING, after grouping: journal numbers starting with '#' are left out of
             // the result.
-            Exp gstorvatindicator = Exp.EqColumns("NOT (galmeliotransact_Journals.JournalNo LIKE N'#%')", "NOT (galmeliotransact_Journals.JournalNo LIKE N'#%')");
+            Exp gstorvatindicator = Exp.EqColumns("(CASE WHEN galmeliotransact_Journals.JournalNo LIKE N'#%' THEN 1 ELSE 0 END)", "0");
 
 
             // Journals are joined twice. The alias _1 is matched on RefInvoiceId, and the
