@@ -64,6 +64,7 @@ namespace Galmelio.Integrations.GST.Infos
         {
             string[] f =
                 {
+                "GalmelioTransact_GSTRShowLog.GSTRLogId",
                 "GalmelioTransact_GSTRShowLog.GSTStatusId",
                 "GalmelioTransact_GSTRShowLog.TaxclassificationId",
                 "GalmelioTransact_GSTRShowLog.Note AS GSTRDescription",
