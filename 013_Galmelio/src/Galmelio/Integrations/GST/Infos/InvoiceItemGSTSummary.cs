@@ -48,7 +48,7 @@ namespace Galmelio.Integrations.GST.Infos
             {
                 "CASE WHEN fromstate.StateId = tostate.StateId THEN round((SUM(coalesce((((galmeliotransact_JournalItems.Quantity*galmeliotransact_JournalItems.unitprice) - galmeliotransact_JournalItems.RowDiscount) * galmeliotransact_TaxGroups.Rate / 100), 0))/2),2 ) else 0 end AS SGST",
                 " CASE WHEN fromstate.StateId = tostate.StateId THEN round((SUM(coalesce((((galmeliotransact_JournalItems.Quantity*galmeliotransact_JournalItems.unitprice) - galmeliotransact_JournalItems.RowDiscount) * galmeliotransact_TaxGroups.Rate / 100), 0))/2),2) else 0 end  AS CGST",
-                "CASE WHEN fromstate.StateId <> tostate.StateId THEN round(SUM(coalesce((((galmeliotransact_JournalItems.Quantity*galmeliotransact_JournalItems.unitprice) - galmeliotransact_JournalItems.RowDiscount)* galmeliotransact_TaxGroups.Rate / 100), 0)),2) else 0 END AS IGST",
+                "CASE WHEN fromstate.StateId = tostate.StateId THEN 0 else round(SUM(coalesce((((galmeliotransact_JournalItems.Quantity*galmeliotransact_JournalItems.unitprice) - galmeliotransact_JournalItems.RowDiscount)* galmeliotransact_TaxGroups.Rate / 100), 0)),2) END AS IGST",
                 "round(sum(coalesce((galmeliotransact_JournalItems.Quantity*galmeliotransact_JournalItems.unitprice) - galmeliotransact_JournalItems.RowDiscount,0)),2) as TaxableValue",
                 "galmeliotransact_TaxGroups.Rate",
                 "GalmelioTransact_Invoices.invoiceid",
