@@ -31,7 +31,7 @@ namespace Galmelio.Integrations.GST.Managers
                 if (item.InvoiceId.Count > 0)
                     InvoiceIdString = string.Join(",", item.InvoiceId);
             }
-            if (item.DeleteInvoices != null)
+            if (item.DeleteInvoices != null && item.DeleteInvoices.DeletedInvoiceIds != null)
                 DeletedInvoice = string.Join(",", item.DeleteInvoices.DeletedInvoiceIds);
 
             // Joining both lists with a comma and trimming commas handles either side being empty,
@@ -63,8 +63,8 @@ namespace Galmelio.Integrations.GST.Managers
             var invoices = await GetB2clargeInvoicesAsync(srequest, obj.FromDate, obj.ToDate, obj.InvoiceTypeId, obj.GstNo, invids, ratelist);
 
             // Only a non-empty result builds entries; when nothing matches, "No Data Found" is
-            // returned with Failure status. A null Result from the query step is not guarded here.
-            if (invoices.Result.Count > 0)
+            // returned with Failure status. A null Result from the query step also gives that response.
+            if (invoices.Result != null && invoices.Result.Count > 0)
             {
                 foreach (B2CLInvoices inv in invoices.Result)
                 {
@@ -152,7 +152,7 @@ namespace Galmelio.Integrations.GST.Managers
                         Error = "Some InvoiceNo's are greater than 16 digits </br> InvoiceNo Should not be greater than 16 characters </br> Remaining Invoice's";
                     }
                 }
-                return new SelectResponse<List<B2clInvoices>> { Result = b2clData, Status = ResponseStatus.Success };
+                return new SelectResponse<List<B2clInvoices>> { Result = b2clData, Message = Error, Status = ResponseStatus.Success };
             }
             return new SelectResponse<List<B2clInvoices>> { Message = "No Data Found", Status = ResponseStatus.Failure };
         }
@@ -175,10 +175,10 @@ namespace Galmelio.Integrations.GST.Managers
             exp &= !Exp.Like(B2CLInvoices.Property.InvoiceNo.ToString(), "#");
             exp &= Exp.Eq(B2CLInvoices.Property.TaxClassificationId.ToString(), 2);
             SelectResponse<List<B2CLInvoices>> infolist = new SelectResponse<List<B2CLInvoices>>();
-            // Rows are grouped by supply attributes and the tax amounts are summed. InvoiceId,
-            // InvoiceNo, InvoiceDate, Rate and TotalAmount are not among the selected columns.
-            var groupBy = new string[] { "SupplyType", "ModeOfSupply", "PlaceOfSupply", "cessamount", "InvoiceTypeId", "FromGSTNo" };
-            string[] Cols = { "FromGSTNo", "InvoiceTypeId", "SupplyType", "cessamount", "ModeOfSupply", "PlaceOfSupply as POS", "sum(TaxableValue) as TaxableValue", "sum(IGST) as IGST", "sum(CGST) as CGST", "sum(SGST) as SGST" };
+            // Rows are grouped by invoice and supply attributes and the tax amounts are summed.
+            // Rate is not among the selected columns.
+            var groupBy = new string[] { "InvoiceId", "InvoiceNo", "InvoiceDate", "TotalAmount", "SupplyType", "ModeOfSupply", "PlaceOfSupply", "cessamount", "InvoiceTypeId", "FromGSTNo" };
+            string[] Cols = { "InvoiceId", "InvoiceNo", "InvoiceDate", "TotalAmount", "FromGSTNo", "InvoiceTypeId", "SupplyType", "cessamount", "ModeOfSupply", "PlaceOfSupply as POS", "sum(TaxableValue) as TaxableValue", "sum(IGST) as IGST", "sum(CGST) as CGST", "sum(SGST) as SGST" };
             var select = new Select().From(new string[] { "vw_galmeliotransact_b2cl" }).Where(exp).GroupBy(groupBy).Columns(Cols);
             string Sql = select.ToString();
             List<Parameter> Param = new List<Parameter>();
@@ -222,7 +222,7 @@ namespace Galmelio.Integrations.GST.Managers
                 if (item.InvoiceId.Count > 0)
                     InvoiceIdString = string.Join(",", item.InvoiceId);
             }
-            if (item.DeleteInvoices != null)
+            if (item.DeleteInvoices != null && item.DeleteInvoices.DeletedInvoiceIds != null)
                 DeletedInvoice = string.Join(",", item.DeleteInvoices.DeletedInvoiceIds);
 
             InvoiceIdString = InvoiceIdString + "," + DeletedInvoice;
@@ -279,8 +279,7 @@ namespace Galmelio.Integrations.GST.Managers
                     var invcdata = invoices.Result[i];
                     B2csInvoices B2cs = new B2csInvoices();
                     // A delete request that has a rate list emits only rows at a deleted rate,
-                    // flagged "D" with no amounts. Rows at any other rate are still added as empty
-                    // entries.
+                    // flagged "D" with no amounts. Rows at any other rate are skipped.
                     if (item.DeleteInvoices != null)
                     {
                         if (item.DeleteInvoices.DeletedRates != null)
@@ -293,6 +292,8 @@ namespace Galmelio.Integrations.GST.Managers
                                 B2cs.pos = invcdata.POS.Substring(0, 2);
                                 B2cs.flag = "D";
                             }
+                            else
+                                continue;
                         }
                         else
                         {
