@@ -114,11 +114,10 @@ namespace Galmelio.Integrations.GST.Managers
                                 }
                             }
                             TaxLog.Type = "B2B";
-                            item.InvoiceId = new List<long> { 36, 18 };
-                            if (!(item.InvoiceId is null) && !(item.DeleteInvoices is null))
+                            if (!(item.Rates is null) && !(item.DeleteInvoices is null))
                             {
-                                if (item.InvoiceId.Count > 0)
-                                    Rates = string.Join(",", item.InvoiceId);
+                                if (item.Rates.Count > 0)
+                                    Rates = string.Join(",", item.Rates);
                                 else if (!(item.DeleteInvoices is null))
                                 {
                                     if (!(item.DeleteInvoices.DeletedRates is null))
@@ -169,9 +168,8 @@ namespace Galmelio.Integrations.GST.Managers
                                         if (!(string.IsNullOrEmpty(inv.GSTIN)))
                                             B2b.ctin = inv.GSTIN.Replace(" ", "");
                                         List<InvoicesDetails> b2binvsDetails = new List<InvoicesDetails>();
-                                        if (!(item.DeleteInvoices is null))
+                                        if (!(item.DeleteInvoices is null) && item.DeleteInvoices.IsDeleteAll)
                                         {
-                                            item.DeleteInvoices.IsDeleteAll = true;
                                             if (item.DeleteInvoices.IsDeleteAll)
                                             {
                                                 var info = await GetGSTRShowLogByInvoiceNoAsync(srequest, inv.InvoiceNo);
@@ -185,6 +183,7 @@ namespace Galmelio.Integrations.GST.Managers
                                                         flag = "D",
 
                                                     };
+                                                    b2binvsDetails.Add(b2binvs);
                                                     B2b.inv = b2binvsDetails;
                                                     inv.Flag = "D";
                                                     // The "D_" prefix marks the invoice for deletion
@@ -237,7 +236,8 @@ namespace Galmelio.Integrations.GST.Managers
                                                 inv_typ = inv.InvoiceTypeName,
                                                 itms = ListItemDetails
                                             };
-                                            b2binvsDetails.Add(b2binvs);
+                                            if (inv.Flag != "D")
+                                                b2binvsDetails.Add(b2binvs);
                                             B2b.inv = b2binvsDetails;
                                             b2bData.Add(B2b);
                                             b2binvoiceslist.Add(inv);
@@ -323,7 +323,6 @@ namespace Galmelio.Integrations.GST.Managers
                                     if (!(item.DeleteInvoices is null))
                                     {
                                         TaxLog.Flag = (item.DeleteInvoices.DeletedInvoiceIds.Count > 0 || item.DeleteInvoices.IsDeleteAll) ? "Delete" : "Save";
-                                        item.DeleteInvoices.DeletedRates = new List<decimal> { 36, 18 };
                                         if (!(item.DeleteInvoices.DeletedRates is null))
                                         {
                                             if (item.DeleteInvoices.DeletedRates.Contains(invcdata.Rate))
@@ -342,7 +341,7 @@ namespace Galmelio.Integrations.GST.Managers
                                                 B2csTaxLog.InvoiceTypeId = 1;
                                                 B2csTaxLog.POS = B2cs.pos;
                                                 invcdata.InvoiceNo = "D_" + invcdata.InvoiceNo;
-                                                b2csinvoiceslist.Add(invcdata);
+                                                invcdata.Flag = "D";
                                             }
                                         }
                                         else
@@ -362,7 +361,6 @@ namespace Galmelio.Integrations.GST.Managers
                                             B2csTaxLog.Flag = TaxLog.Flag;
                                             B2csTaxLog.InvoiceTypeId = 1;
                                             B2csTaxLog.POS = B2cs.pos;
-                                            b2csinvoiceslist.Add(invcdata);
                                         }
                                     }
                                     else
@@ -432,10 +430,10 @@ namespace Galmelio.Integrations.GST.Managers
                             }
                             TaxLog.Type = "B2CL";
                             GSTR1Log.Add(TaxLog);
-                            if (!(item.InvoiceId is null) && !(item.DeleteInvoices is null))
+                            if (!(item.Rates is null) && !(item.DeleteInvoices is null))
                             {
-                                if (item.InvoiceId.Count > 0)
-                                    Rates = string.Join(",", item.InvoiceId);
+                                if (item.Rates.Count > 0)
+                                    Rates = string.Join(",", item.Rates);
                                 else if (!(item.DeleteInvoices is null))
                                 {
                                     if (!(item.DeleteInvoices.DeletedRates is null))
@@ -484,9 +482,8 @@ namespace Galmelio.Integrations.GST.Managers
                                         if (!(string.IsNullOrEmpty(inv.FromGSTNo)))
                                             B2clinv.ctin = inv.FromGSTNo.Replace(" ", "");
                                         List<b2clInvoiceDetails> b2clinvoicesDetails = new List<b2clInvoiceDetails>();
-                                        if (!(item.DeleteInvoices is null))
+                                        if (!(item.DeleteInvoices is null) && item.DeleteInvoices.IsDeleteAll)
                                         {
-                                            item.DeleteInvoices.IsDeleteAll = true;
                                             if (item.DeleteInvoices.IsDeleteAll)
                                             {
                                                 var info = await GetGSTRShowLogByInvoiceNoAsync(srequest, inv.InvoiceNo);
@@ -500,8 +497,7 @@ namespace Galmelio.Integrations.GST.Managers
                                                     };
                                                     b2clinvoicesDetails.Add(b2clinvs);
                                                     B2clinv.inv = b2clinvoicesDetails;
-                                                    b2clData.Add(B2cl);
-                                                    b2clinvoiceslist.Add(inv);
+                                                    b2clData.Add(B2clinv);
                                                 }
                                             }
                                         }
@@ -608,7 +604,7 @@ namespace Galmelio.Integrations.GST.Managers
                                     InvoiceIdString = InvoiceIdString.Trim(',');
                                 }
                             }
-                            if (!(item.Rates is null) || !(item.DeleteInvoices is null))
+                            if (!(item.Rates is null))
                             {
                                 if (item.Rates.Count > 0)
                                     Rates = string.Join(",", item.Rates);
@@ -619,7 +615,7 @@ namespace Galmelio.Integrations.GST.Managers
                                 }
 
                             }
-                            if (!(item.SupplyType is null) || !(item.DeleteInvoices is null))
+                            if (!(item.SupplyType is null))
                             {
                                 if (item.SupplyType.Count > 0)
                                     SupplyTypes = string.Join(",", item.SupplyType);
@@ -738,11 +734,10 @@ namespace Galmelio.Integrations.GST.Managers
                                                 items.itm_det = itm_det;
                                                 ListItemDetails.Add(items);
                                             }
-                                            if (!(item.DeleteInvoices is null))
+                                            if (!(item.DeleteInvoices is null) && item.DeleteInvoices.IsDeleteAll)
                                             {
                                                 TaxLog.Flag = "Delete";
                                                 GSTR1Log.Add(TaxLog);
-                                                item.DeleteInvoices.IsDeleteAll = true;
                                                 if (item.DeleteInvoices.IsDeleteAll)
                                                 {
                                                     var d_cdnr = new CreditNoteData
@@ -758,8 +753,8 @@ namespace Galmelio.Integrations.GST.Managers
                                                     };
                                                     TaxLog.POS = d_cdnr.pos;
                                                     GSTR1Log.Add(TaxLog);
-                                                    cdnrData.Add(d_cdnr);
-                                                    slsrtn.nt = cdnrData;
+                                                    cdnrDt.Add(d_cdnr);
+                                                    slsrtn.nt = cdnrDt;
                                                     salesreturn.Add(slsrtn);
                                                     Cdnrdata.InvoiceNo = "D_" + Cdnrdata.InvoiceNo;
                                                     salesreturninvoicelist.Add(Cdnrdata);
@@ -788,8 +783,8 @@ namespace Galmelio.Integrations.GST.Managers
                                                             };
                                                             TaxLog.POS = d_cdnr.pos;
                                                             GSTR1Log.Add(TaxLog);
-                                                            cdnrData.Add(d_cdnr);
-                                                            slsrtn.nt = cdnrData;
+                                                            cdnrDt.Add(d_cdnr);
+                                                            slsrtn.nt = cdnrDt;
                                                             salesreturn.Add(slsrtn);
                                                             Cdnrdata.InvoiceNo = "D_" + Cdnrdata.InvoiceNo;
                                                             salesreturninvoicelist.Add(Cdnrdata);
@@ -1326,7 +1321,7 @@ namespace Galmelio.Integrations.GST.Managers
             // The status result is parsed with no check of its response status, so Result must
             // hold JSON.
             var responseStatusObj = (IDictionary<string, object>)Unibase.Core.Helpers.JsonHelper.DeserializeJson(Retresult.Result.ToString(), typeof(ExpandoObject));
-            var Retsuccsess = responseSaveObj["success"].ToString();
+            var Retsuccsess = responseStatusObj["success"].ToString();
             var RetStatus = responseStatusObj["status_cd"].ToString();
             // Status failure follows the same both-conditions rule. A "500" passes the portal
             // message through; anything else returns a generic error.
