@@ -250,6 +250,8 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                     // The resolved branch is also exposed as an identity setting so that later
                     // steps can read it.
                     request.Identity.AddSetting("branchid", BranchId);
+                    if (orderinfo.Result == null)
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Order " + Invoice.OrderNo + " not found");
                     req.BillFromAddressId = orderinfo.Result.BillFromAddressId;
                     req.ShipFromAddressId = ShipfromAddressId;
                     req.BranchId = BranchId;
