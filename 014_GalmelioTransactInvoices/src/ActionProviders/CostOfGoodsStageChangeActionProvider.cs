@@ -126,9 +126,10 @@ namespace Galmelio.Transact.Invoices.ActionProviders
             {
                 case (int)StageStatus.Final:
 
-                    // Confirmation runs before the stage is stored. Any failure it reports is not
-                    // checked here, so the move to Final still succeeds.
-                    await manager.ConfirmInvoiceAsync(request, Versionguid.ToString(), true);
+                    // Confirmation runs before the stage is stored. Any failure it reports stops
+                    // the move to Final.
+                    var confirmResult = await manager.ConfirmInvoiceAsync(request, Versionguid.ToString(), true);
+                    if (confirmResult.Status == ResponseStatus.Error) return ActionResponse.CreateErrorResponse("1", confirmResult.Message);
                     break;
 
 
