@@ -166,7 +166,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
 
                     if (Invoice.KeyVal("ExchangeRate") != null && Invoice.KeyVal("ExchangeRate") != "")
                     {
-                        invoice.ExchangeRate = (long)Invoice.KeyVal("ExchangeRate");
+                        invoice.ExchangeRate = (decimal)Invoice.KeyVal("ExchangeRate");
                     }
 
                     if (Invoice.KeyVal("OrganizationCurrencyKey") != null && Invoice.KeyVal("OrganizationCurrencyKey") != "")
