@@ -630,14 +630,14 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                                 Galmelio.Transact.Inventory.Managers.IItemManager itemmng = DependencyConfig.Resolve<Galmelio.Transact.Inventory.Managers.IItemManager>();
                                 SelectResponse<Galmelio.Transact.Inventory.Infos.Item> iteminfo = await itemmng.GetItemAsync(srequest, invItem.ItemId);
                                 // Packs is the delivered quantity divided by pack size × pack
-                                // count, and Convert.ToInt32 rounds half to even. For example, 25
-                                // / (5 × 2) = 2.5 gives 2 packs, and 35 / 10 = 3.5 gives 4. A pack
+                                // count, truncated to whole packs. For example, 25
+                                // / (5 × 2) = 2.5 gives 2 packs, and 35 / 10 = 3.5 gives 3. A pack
                                 // size or pack count of 0 divides by zero and throws.
-                                dcItemReq.Packs = Convert.ToInt32(dcItemReq.DeliveredQty / (iteminfo.Result.PackSize * iteminfo.Result.PackCount));
+                                dcItemReq.Packs = Convert.ToInt32(Math.Truncate(dcItemReq.DeliveredQty / (iteminfo.Result.PackSize * iteminfo.Result.PackCount)));
                                 // Pieces is what is left over after the packs, measured in
                                 // pack-size units. For example, 25 − 2 × 10 = 5, and 5 / 5 = 1
-                                // piece. If Packs rounded up, the result can be negative: 35 − 40
-                                // = −5 gives −1.
+                                // piece. Since Packs is truncated, the result is not negative: 35 − 30
+                                // = 5 gives 1.
                                 dcItemReq.Pieces = (int)Math.Round((Convert.ToDecimal(dcItemReq.DeliveredQty) - dcItemReq.Packs * iteminfo.Result.PackCount * iteminfo.Result.PackSize) / iteminfo.Result.PackSize, 0);
 
                                 if (dcItemReq.DcTypeId == 1)
@@ -786,7 +786,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                             if (TotalAmount == 0 && (oldStatusId != 1 && oldStatusId != 6 && oldStatusId != 3))
                             {
                                 InvoiceStatusId = 3;
-                                _values.Add("stageid", Convert.ToInt64(ConfirmedStageId[0]));
+                                _values["stageid"] = Convert.ToInt64(ConfirmedStageId[0]);
                             }
                             decimal totalPaidAmount = SalesInvoiceInfo.Result.PaidAmount;
                             // A confirmed, partly returned or returned original that has been
@@ -794,7 +794,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                             if ((InvoiceStatusId == 3 || InvoiceStatusId == 5 || InvoiceStatusId == 4) && TotalAmount != totalPaidAmount && totalPaidAmount > 0)
                             {
                                 InvoiceStatusId = 4;
-                                _values.Add("stageid", Convert.ToInt64(PartialReturnedStageId[0]));
+                                _values["stageid"] = Convert.ToInt64(PartialReturnedStageId[0]);
 
                             }
                             // When the paid amount equals the total, including 0 = 0, the original
@@ -802,17 +802,17 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                             if (TotalAmount == totalPaidAmount)
                             {
                                 InvoiceStatusId = 5;
-                                _values.Add("stageid", Convert.ToInt64(ReturnedStageId[0]));
+                                _values["stageid"] = Convert.ToInt64(ReturnedStageId[0]);
 
                             }
                             // An unpaid original with a positive total goes back to confirmed.
                             if (totalPaidAmount == 0 && TotalAmount > 0 && InvoiceStatusId != 3)
                             {
                                 InvoiceStatusId = 3;
-                                _values.Add("stageid", Convert.ToInt64(ConfirmedStageId[0]));
+                                _values["stageid"] = Convert.ToInt64(ConfirmedStageId[0]);
                             }
-                            // These checks run one after another. When two of them both add
-                            // "stageid", Dictionary.Add throws. For example, a total of 100 fully
+                            // These checks run one after another. When two of them both set
+                            // "stageid", the last one that matches wins. For example, a total of 100 fully
                             // paid while in status 3 matches both the partly returned check and
                             // the returned check.
                             if (_values.Count > 0)
