@@ -71,9 +71,12 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                 infoList = JsonHelper.DeserializeJson<List<Invoice>>(ItemsList_Json.Result.Data);
             }
             var response = new SelectResponse<Invoice>();
-            // Only the first row is returned; with no match infoList is empty and indexing it
-            // throws ArgumentOutOfRangeException instead of returning an empty response.
-            response.Result = infoList[0];
+            // Only the first row is returned; with no match infoList is empty and the
+            // response is returned without a result.
+            if (infoList.Count > 0)
+            {
+                response.Result = infoList[0];
+            }
             return response;
         }
 
