@@ -51,8 +51,8 @@ namespace Galmelio.Transact.Invoices.ActionProviders
 
         /// <summary>
         /// Returns the first lookup failure as an error with code "1", so one bad reference stops
-        /// the whole import. On success the response carries the incoming dictionary, not the
-        /// expando built here.
+        /// the whole import. On success an integration response carries the expando built here;
+        /// other requests carry the incoming dictionary.
         /// </summary>
         public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {
@@ -249,6 +249,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                     expando.Add(propertyInfo.Name.ToLower(), currentValue);
                 }
                 expando.Add("isintegration", true);
+                dictObj = expando;
             }
             FormActionResponse returnresponse = new FormActionResponse();
             returnresponse.Obj = dictObj as System.Dynamic.ExpandoObject;
