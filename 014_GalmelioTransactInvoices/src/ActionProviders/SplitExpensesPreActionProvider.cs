@@ -74,6 +74,7 @@ public class SplitExpensesPreActionProvider : BaseFormActionProvider, IFormActio
             SelectResponse<SplitExpenses> expenseResult = new SelectResponse<SplitExpenses>();
 
             long splitExpensesId = 0;
+            List<long> submittedItemIds = new List<long>();
 
             // This is used only when no stored expense is found below; a stored SplitTotal
             // replaces it.
@@ -96,6 +97,11 @@ public class SplitExpensesPreActionProvider : BaseFormActionProvider, IFormActio
                         splitExpensesId = Convert.ToInt64(dictObjItem["splitexpenseid"].ToString());
                     }
 
+                    if (dictObjItem.ContainsKey("splititemid"))
+                    {
+                        submittedItemIds.Add(Convert.ToInt64(dictObjItem["splititemid"].ToString()));
+                    }
+
                     decimal splititemamount = 0;
                     if (dictObjItem.ContainsKey("splititemamount"))
                     {
@@ -110,11 +116,15 @@ public class SplitExpensesPreActionProvider : BaseFormActionProvider, IFormActio
 
                     var exp = srequest.Filter();
                     exp &= Exp.Eq(SplitExpenseItems.Property.SplitExpenseId.ToString(), splitExpensesId);
+                    foreach (var submittedItemId in submittedItemIds)
+                    {
+                        exp &= !Exp.Eq(SplitExpenseItems.Property.SplitItemId.ToString(), submittedItemId);
+                    }
 
                     srequest.Filter(exp);
 
-                    // Stored items are added on top of the submitted ones without excluding any,
-                    // so an item both submitted and stored counts twice.
+                    // Stored items are added on top of the submitted ones, leaving out the
+                    // stored items whose ids were submitted.
                     expenseItemResult = await GetListAsync<SplitExpenseItems>(srequest);
 
                     if (expenseItemResult.Result != null)
