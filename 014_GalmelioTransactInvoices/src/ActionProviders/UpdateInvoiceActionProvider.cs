@@ -89,8 +89,11 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                 invoiceReq.Add("invoiceitem", new Infos.Invoice());
                 invoiceReq.Add("orgcontactid", invoiceRes.Result.OrgContactId);
                 invoiceReq.Add("iscancelled", invReq.Cancelled);
-                // Cancelled invoices skip the rebuild, the wallet check and the form save, and go
-                // straight to the success response.
+                // Cancelled invoices skip the rebuild and the wallet check, are saved through the
+                // form, and then go to the success response.
+                var voidFormManager = DependencyConfig.Resolve<IFormManager>();
+                var voidFormRes = await voidFormManager.GetFormAsync(selectRequest, "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm");
+                await voidFormManager.SaveDynFormAsync(request, voidFormRes.Result.FormId, invoiceReq);
                 goto addData;
 
             }
@@ -268,7 +271,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
             {
                 // Only the fractional part of the total is used. For example, TotalAmount 100.30
                 // gives 0.30, which is below 0.5, so Adjustment drops by 0.30; 100.70 gives 0.70,
-                // which is added instead. This runs only when AutoAdjustment is set and Adjustment
+                // whose complement 0.30 is added instead. This runs only when AutoAdjustment is set and Adjustment
                 // is already non-zero.
                 double decimalPart = (double)(invoice.TotalAmount % 1);
                 if (decimalPart < 0.5)
@@ -277,7 +280,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                 }
                 else
                 {
-                    invoice.Adjustment = invoice.Adjustment + (decimal)decimalPart;
+                    invoice.Adjustment = invoice.Adjustment + (decimal)(1 - decimalPart);
                 }
             }
 
