@@ -159,11 +159,11 @@ namespace Galmelio.Transact.Invoices.Managers
             {
                 if (item.InventoryTypeId == 1)
                 {
-                    // Packs are rounded to the nearest whole number, and only the remainder
+                    // Packs are truncated to a whole number, and only the remainder
                     // becomes loose pieces. For example, Quantity 25 with PackCount 4 and PackSize
-                    // 1 gives 25 / 4 = 6.25, which rounds to 6 packs, leaving (25 - 24) / 1 = 1
+                    // 1 gives 25 / 4 = 6.25, which truncates to 6 packs, leaving (25 - 24) / 1 = 1
                     // piece.
-                    int packs = (int)RoundHelper.AwayFromZero(item.Quantity / (item.PackCount * item.PackSize));
+                    int packs = (int)(item.Quantity / (item.PackCount * item.PackSize));
                     int Pieces = (int)RoundHelper.AwayFromZero((item.Quantity - packs * item.PackCount * item.PackSize) / item.PackSize,2);
                     //if pack is 0 then skip pack
                     if(packs > 0)
