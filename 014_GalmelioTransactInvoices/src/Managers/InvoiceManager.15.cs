@@ -216,9 +216,11 @@ namespace Galmelio.Transact.Invoices.Managers
         if(journalresponse.Result is not null)
         {
             
-            // The void result is not checked, so the stage reset and the allocation removal below
-            // still run even if voiding fails.
-            await voucherManager.VoidJournalAsync(request,journalresponse.Result.JournalId);
+            // If voiding fails, the method returns the error before the stage reset and the
+            // allocation removal below.
+            var voidres = await voucherManager.VoidJournalAsync(request,journalresponse.Result.JournalId);
+            if(voidres.Status==ResponseStatus.Error)
+            return ActionResponse<Invoice>.CreateErrorResponse("",voidres.Message);
             
             var data = await _repository.GetAsync<VoucherEntity>(selectRequest,journalresponse.Result.JournalId);
             // A voucher whose stage is 0 keeps that stage. Any other stage is put back to the
