@@ -44,7 +44,7 @@ internal partial class InvoiceManager : BaseManager, IInvoiceManager
     {
         var filter = srequest.Filter();
         if (!string.IsNullOrEmpty(term) && term != "undefined")
-            filter &= Exp.Or(Exp.Eq(InvoiceItem.Property.ItemName.ToString(), term), Exp.Eq(InvoiceItem.Property.SKU.ToString(), term));
+            filter &= Exp.Or(Exp.Like(InvoiceItem.Property.ItemName.ToString(), term), Exp.Like(InvoiceItem.Property.SKU.ToString(), term));
         srequest.Filter(filter);
         IInvoiceManager manager = DependencyConfig.Resolve<IInvoiceManager>();
         var returnItemslist = await manager.GetReturnItemsAsync(srequest, invoiceid);
