@@ -87,7 +87,7 @@ namespace Galmelio.Transact.Invoices.Managers
                         var select = new Select("Galmelio_Branches p1")
             .Columns("p1.BranchId")
             .InnerJoin("Galmelio_Branches p2", Exp.EqColumns("p1.CompanyId", "p2.CompanyId"))
-            .Where(Exp.Eq("p2.BranchId", Convert.ToInt64(selRequest.Identity.GetSetting("branchid"))));
+            .Where(Exp.Eq("p2.BranchId", Convert.ToInt64(selRequest.Identity.GetSetting("branchid").SettingValue)));
                         mexp &= Exp.InQuery(Accounting.Infos.JournalAlloc.Property.JournalTypeId.ToString(), select);
                     }
                 }
