@@ -61,7 +61,7 @@ namespace Galmelio.Transact.Invoices.Managers
                 }
 
                 //scenario  when IsNewManagerSameForAll = true
-                if (stageInfo.Result.RefStatusId == (int)RefStatusIdEnum.Approved && info.Result.IsNewManagerSameForAll && !info.Result.IsManager)
+                if (stageInfo.Result?.RefStatusId == (int)RefStatusIdEnum.Approved && info.Result.IsNewManagerSameForAll && !info.Result.IsManager)
                 {
                     string sql = "";
 
@@ -85,7 +85,7 @@ namespace Galmelio.Transact.Invoices.Managers
                 }
 
                 //scenario  when IsNewManagerSameForAll = false
-                else if (stageInfo.Result.RefStatusId == (int)RefStatusIdEnum.Approved && !info.Result.IsManager && !info.Result.IsNewManagerSameForAll && !info.Result.IsApplyForOpportunity)
+                else if (stageInfo.Result?.RefStatusId == (int)RefStatusIdEnum.Approved && !info.Result.IsManager && !info.Result.IsNewManagerSameForAll && !info.Result.IsApplyForOpportunity)
                 {
                     Select select = new Select();
                     select = new Select()
@@ -123,7 +123,7 @@ namespace Galmelio.Transact.Invoices.Managers
 
                 //scenario  when IsNewManagerSameForAll = true  Apply to Opportunity true.
                 //  invoices - followers , invoice salespersonid , invoice adhocfollowers and Opportunity salespersonid. should be changed.
-                if (stageInfo.Result.RefStatusId == (int)RefStatusIdEnum.Approved && info.Result.IsManager && info.Result.IsNewManagerSameForAll && info.Result.IsApplyForOpportunity)
+                if (stageInfo.Result?.RefStatusId == (int)RefStatusIdEnum.Approved && info.Result.IsManager && info.Result.IsNewManagerSameForAll && info.Result.IsApplyForOpportunity)
                 {
 
                     string sql = "";
@@ -176,7 +176,7 @@ namespace Galmelio.Transact.Invoices.Managers
 
                 //scenario  when IsNewManagerSameForAll = true  Apply to Opportunity false.
                 //  invoices - followers , invoice salespersonid , invoice adhocfollowers. should be changed.
-                else if (stageInfo.Result.RefStatusId == (int)RefStatusIdEnum.Approved && info.Result.IsManager && info.Result.IsNewManagerSameForAll && !info.Result.IsApplyForOpportunity)
+                else if (stageInfo.Result?.RefStatusId == (int)RefStatusIdEnum.Approved && info.Result.IsManager && info.Result.IsNewManagerSameForAll && !info.Result.IsApplyForOpportunity)
                 {
                     string sql = "";
 
@@ -216,7 +216,7 @@ namespace Galmelio.Transact.Invoices.Managers
                     await _dbContext.ExecuteAsync(connection, sql, InstructionType.Text, null);
                 }
 
-                else if (info.Result.IsManager)
+                else if (stageInfo.Result != null && info.Result.IsManager)
                 {
                     Select select = new Select();
                     select = new Select()
@@ -262,6 +262,8 @@ namespace Galmelio.Transact.Invoices.Managers
                 };
 
                 var stageresult = await _stagemanager.ChangeStageAsync(request, StageReq);
+                if (stageresult.Status == ResponseStatus.Error)
+                    return ActionResponse<ChangeManager>.CreateErrorResponse("417", stageresult.Message.ToString());
             }
 
             return ActionResponse<ChangeManager>.CreateSuccessResponse("Manager Updated Successfully", null);
