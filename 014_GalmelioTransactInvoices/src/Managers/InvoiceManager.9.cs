@@ -67,8 +67,8 @@ internal partial class InvoiceManager : BaseManager, IInvoiceManager
         }
         catch (Exception ex)
         {
-            // Any exception yields null, not an error response.
-            return null;
+            // Any exception yields an error response carrying its message.
+            return SelectResponse<object>.CreateErrorResponse("1", ex.Message);
         }
     }
 	#endregion Actions	
