@@ -644,6 +644,7 @@ partial class InvoiceManager
             int taxindex = 0;
             List<JournalEntry> taxJournalEntries = new List<JournalEntry>();
 
+            decimal termAssesableAdjustment = 0.0M;
             Infos.InvoiceTaxAlloc adjustmentsList = new Infos.InvoiceTaxAlloc();
             if (term.TaxAdjustments.Count != 0)
             {
@@ -651,7 +652,8 @@ partial class InvoiceManager
 
                 if (adjustmentsList != null && adjustmentsList.TaxAllocAdjustments != null)
                 {
-                    totalAssesableAdjustment += adjustmentsList.TaxAllocAdjustments.Select(x => x.AssesableAdjustment).Sum();
+                    termAssesableAdjustment = adjustmentsList.TaxAllocAdjustments.Select(x => x.AssesableAdjustment).Sum();
+                    totalAssesableAdjustment += termAssesableAdjustment;
                     totalTaxAdjustment += adjustmentsList.TaxAllocAdjustments.Select(x => x.Adjustment).Sum();
                 }
             }
@@ -664,9 +666,9 @@ partial class InvoiceManager
 
                     decimal tamt = RoundHelper.AwayFromZero(srequest, amountTaxes.TaxAmount);
 
-                    // The invoice-level TaxAdjustment is added to the first tax line of every
-                    // term. This is because taxindex resets for each term.
-                    if (taxindex == 0 && obj.TaxAdjustment != 0)
+                    // The invoice-level TaxAdjustment is added to the first tax line of the
+                    // first term only.
+                    if (termindex == 0 && taxindex == 0 && obj.TaxAdjustment != 0)
                     {
                         tamt += obj.TaxAdjustment;
                     }
@@ -737,20 +739,19 @@ partial class InvoiceManager
             invoiceTotalTax += totalTax;
 
             decimal termAmt = term.TotalAmount;
-            // termindex is never incremented, so the assessable adjustment is applied to every
-            // term, not just the first.
+            // The invoice-level assessable adjustment is applied to the first term only.
             if (termindex == 0 && obj.AssessableAdjustment != 0)
                 termAmt += obj.AssessableAdjustment;
+            termindex += 1;
 
             // For tax-inclusive prices the tax is taken out of the line amount. The sales or
             // purchase ledger then gets the net value and the tax ledger gets the tax.
             if (obj.IsTaxInclusive)
                 termAmt = termAmt - totalTax;
 
-            // totalAssesableAdjustment is a running sum across terms. A later term therefore also
-            // picks up the adjustments of the earlier terms.
-            if (totalAssesableAdjustment != 0)
-                termAmt += totalAssesableAdjustment;
+            // Each term picks up only its own assessable adjustments.
+            if (termAssesableAdjustment != 0)
+                termAmt += termAssesableAdjustment;
 
             decimal rowDiscount = RoundHelper.AwayFromZero(srequest, term.DiscountAmount);
 
