@@ -71,8 +71,8 @@ namespace Galmelio.Transact.Invoices.Managers
 
                     // First check: find allocations whose RefAllocId points at one of this
                     // journal's own allocations, meaning another entry was adjusted against this
-                    // document. SetMaxResults(1) limits the subquery to a single allocation id.
-                    var sub1 = new Select("GalmelioTransact_JournalAllocs").Columns("JournalAllocId").Where(Exp.Eq("journalid", Id)).SetMaxResults(1);
+                    // document. The subquery covers every allocation id of this journal.
+                    var sub1 = new Select("GalmelioTransact_JournalAllocs").Columns("JournalAllocId").Where(Exp.Eq("journalid", Id));
                     var exp = Exp.InQuery("RefAllocId", sub1);
 
                     sRequest.Filter(exp);
@@ -84,7 +84,7 @@ namespace Galmelio.Transact.Invoices.Managers
                     if (_journalAllocInfo.Result.Count == 0)
                     {
                         var exp1 = Exp.Eq("journalid", Id) & !Exp.Eq("RefAllocId", 0);
-                        var sub2 = new Select("GalmelioTransact_JournalAllocs").Columns("RefAllocId").Where(exp1).SetMaxResults(1);
+                        var sub2 = new Select("GalmelioTransact_JournalAllocs").Columns("RefAllocId").Where(exp1);
                         var exp2 = Exp.InQuery("RefAllocId", sub2) & !Exp.Eq("alloctypeid", 1);
 
 
