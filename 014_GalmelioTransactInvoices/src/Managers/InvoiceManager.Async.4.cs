@@ -302,12 +302,11 @@ namespace Galmelio.Transact.Invoices.Managers
 
             var update = new Unibase.Data.Sql.Update("GalmelioTransact_Invoices").Values(dict).Where(Exp.Eq("Invoiceid", invoiceid));
             var res = await _repository.ExecuteAsync(request, update);
-            // The message chosen for an EXECUTED status reads "Not Updated", and every other
-            // status falls through to "Updated Successfully"; callers get a success response on
-            // both paths.
-            if(res.Status == ResponseStatus.EXECUTED)
+            // Any status other than EXECUTED returns an error reading "Not Updated"; an EXECUTED
+            // status falls through to "Updated Successfully".
+            if(res.Status != ResponseStatus.EXECUTED)
             {
-                return ActionResponse<Galmelio.Transact.Invoices.Infos.Invoice>.CreateSuccessResponse($"Sales Person Not Updated ", null);
+                return ActionResponse<Galmelio.Transact.Invoices.Infos.Invoice>.CreateErrorResponse("1", $"Sales Person Not Updated ");
             }
 
             return ActionResponse<Galmelio.Transact.Invoices.Infos.Invoice>.CreateSuccessResponse($"Sales Person Updated Successfully", null);
@@ -378,9 +377,9 @@ namespace Galmelio.Transact.Invoices.Managers
             // Blank entries from leading, trailing or doubled commas are dropped before the count.
             var arrayitems = ItemIds.Split(',').Where(x => !string.IsNullOrEmpty(x)).ToArray();
             List<DcItem> DcItemList = new List<DcItem>();
-            // Exclusion applies only when two or more ids are given; a single id leaves every dc
-            // item in the list.
-            if (arrayitems.Count() > 1)
+            // Exclusion applies when one or more ids are given; with no ids every dc item stays
+            // in the list.
+            if (arrayitems.Count() > 0)
             {
                 DcItemList = itemList.Result.Where(x =>! arrayitems.Contains(x.ItemId.ToString())).ToList();
             }
