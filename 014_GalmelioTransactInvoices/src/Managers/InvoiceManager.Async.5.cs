@@ -60,7 +60,7 @@ namespace Galmelio.Transact.Invoices.Managers
                 PanAvailable = PanAvailable,
                 EnableTenantTcs = TcsDeclaration.Result == null ? false : true
             };
-            if (Invoicedate < model.DeclarationDate)
+            if (TcsDeclaration.Result != null && Invoicedate < TcsDeclaration.Result.DeclarationDate)
                 model.Enable = false;
             Exp filter = Exp.Eq(Galmelio.Transact.Taxes.Infos.TaxGroup.Property.TCSApplicable.ToString(), true);
             if (Convert.ToInt32(applytype) == 3 || Convert.ToInt32(applytype) == 6)
