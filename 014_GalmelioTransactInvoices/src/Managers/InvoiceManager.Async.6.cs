@@ -54,8 +54,11 @@ namespace Galmelio.Transact.Invoices.Managers
 
             var manager = DependencyConfig.Resolve<IAppManager>();
             var installedappinfo = await manager.GetInstalledAppAsync(srequest, appUniqueName);
-            // This assumes the app is installed. If the lookup returns no result, reading
-            // InstalledAppId throws.
+            // When the app is not installed, an empty permission list is returned.
+            if (installedappinfo?.Result == null)
+            {
+                return new SelectResponse<List<AppPermission>> { Result = new List<AppPermission>() };
+            }
             var permission = await manager.GetAppPermissionsAsync(srequest, installedappinfo.Result.InstalledAppId);
             if (permission.Result.Count > 0)
             {
