@@ -61,10 +61,12 @@ namespace Galmelio.Transact.Invoices.Managers
 				exp &= Exp.Eq("isoverridetaxclassification", false);
 
 				// The exact "yyyy-MM-dd" format throws FormatException on any other input, before
-				// any update runs. The parsed dates are not added to any filter, so the passes are
-				// not limited to this range.
+				// any update runs. The parsed dates are added to the filter of every pass, so the
+				// passes are limited to this range.
 				DateTime fromdate = DateTime.ParseExact(FromDate, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 				DateTime todate = DateTime.ParseExact(ToDate, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+				exp &= Exp.Ge("InvoiceDate", fromdate) & Exp.Lt("InvoiceDate", todate.AddDays(1));
+				srequest.Filter(srequest.Filter() & Exp.Ge("InvoiceDate", fromdate) & Exp.Lt("InvoiceDate", todate.AddDays(1)));
 
 				Select GstInvoicesQuery = GstinvoiceInfo.GetQuery();
 				// The GST query is wrapped as a derived table "q" so its computed columns
@@ -75,9 +77,9 @@ namespace Galmelio.Transact.Invoices.Managers
 				dict.Add("taxclassificationid", taxclassificationid);
 				Update UGst = new Update("galmeliotransact_journals").Values(dict).Where(Exp.In("journalid", NewGstInvoicesQuery));
 				ActionResponse response = await _repository.ExecuteAsync(request, UGst);
-				// On error the transaction is rolled back only when this method started it, but
-				// execution continues to the next pass.
-				if (response.Status == ResponseStatus.Error) if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+				// On error the transaction is rolled back only when this method started it, and
+				// the error is returned without running the next pass.
+				if (response.Status == ResponseStatus.Error) { if (requestTrans.StartedLocal) await request.RollbackTransactionAsync(); return response; }
 
 				exp = srequest.Filter();
 				exp &= Exp.Gt("TaxAmount", 0);
@@ -101,7 +103,7 @@ namespace Galmelio.Transact.Invoices.Managers
 				dict["taxclassificationid"] = 2;
 				UGst = new Update("galmeliotransact_journals").Values(dict).Where(Exp.In("journalid", NewGstInvoicesQuery));
 				response = await _repository.ExecuteAsync(request, UGst);
-				if (response.Status == ResponseStatus.Error) if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+				if (response.Status == ResponseStatus.Error) { if (requestTrans.StartedLocal) await request.RollbackTransactionAsync(); return response; }
 
 				exp = srequest.Filter();
 				exp &= Exp.Gt("TaxAmount", 0);
@@ -123,7 +125,7 @@ namespace Galmelio.Transact.Invoices.Managers
 				dict["taxclassificationid"] = 3;
 				UGst = new Update("galmeliotransact_journals").Values(dict).Where(Exp.In("journalid", NewGstInvoicesQuery));
 				response = await _repository.ExecuteAsync(request, UGst);
-				if (response.Status == ResponseStatus.Error) if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+				if (response.Status == ResponseStatus.Error) { if (requestTrans.StartedLocal) await request.RollbackTransactionAsync(); return response; }
 
 				exp = srequest.Filter();
 				exp &= Exp.Gt("TaxAmount", 0);
@@ -139,7 +141,7 @@ namespace Galmelio.Transact.Invoices.Managers
 				dict["taxclassificationid"] = 4;
 				UGst = new Update("galmeliotransact_journals").Values(dict).Where(Exp.In("journalid", NewGstInvoicesQuery));
 				response = await _repository.ExecuteAsync(request, UGst);
-				if (response.Status == ResponseStatus.Error) if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+				if (response.Status == ResponseStatus.Error) { if (requestTrans.StartedLocal) await request.RollbackTransactionAsync(); return response; }
 
 
 				exp = srequest.Filter();
@@ -156,7 +158,7 @@ namespace Galmelio.Transact.Invoices.Managers
 				dict["taxclassificationid"] = 9;
 				UGst = new Update("galmeliotransact_journals").Values(dict).Where(Exp.In("journalid", NewGstInvoicesQuery));
 				response = await _repository.ExecuteAsync(request, UGst);
-				if (response.Status == ResponseStatus.Error) if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+				if (response.Status == ResponseStatus.Error) { if (requestTrans.StartedLocal) await request.RollbackTransactionAsync(); return response; }
 
 				exp = srequest.Filter();
 				// Pass 6 assigns 5 to untaxed invoices (TaxAmount exactly 0) outside the listed
@@ -170,9 +172,9 @@ namespace Galmelio.Transact.Invoices.Managers
 				dict["taxclassificationid"] = 5;
 				UGst = new Update("galmeliotransact_journals").Values(dict).Where(Exp.In("journalid", NewGstInvoicesQuery));
 				response = await _repository.ExecuteAsync(request, UGst);
-				if (response.Status == ResponseStatus.Error) if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
-				// The commit is reached even after a failed pass, and the method reports success
-				// regardless of any pass's status.
+				if (response.Status == ResponseStatus.Error) { if (requestTrans.StartedLocal) await request.RollbackTransactionAsync(); return response; }
+				// The commit is reached only when every pass succeeded, and the method then
+				// reports success.
 				if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
 			}
 			return ActionResponse.CreateSuccessResponse("Invoice TaxClassifications refreshed successfully.");
