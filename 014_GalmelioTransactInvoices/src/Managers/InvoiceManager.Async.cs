@@ -318,15 +318,15 @@ namespace Galmelio.Transact.Invoices.Managers
                     }
 
 
-                    // The model takes the flags as resolved above.
-                    model.EnableMRP = EnableMrp;
-                    model.EnableBatch = EnableBatch;
-
                     if(model.IsItemLock == true)
                     {
                         EnableBatch = false;
                         EnableMrp = false;
                     }
+
+                    // The model takes the flags as resolved above.
+                    model.EnableMRP = EnableMrp;
+                    model.EnableBatch = EnableBatch;
 
                     models.Add(model);
 
