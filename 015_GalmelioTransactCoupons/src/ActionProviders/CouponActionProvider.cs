@@ -58,7 +58,7 @@ namespace Galmelio.Transact.Coupons.ActionProviders
             var branchid =long.Parse(request.Identity.GetSetting("branchid").ToString());
             // A number is assigned only when the incoming number is empty or "0" and the record is
             // new. Existing records keep whatever number was sent.
-            if (CouponNo == null || CouponNo == "0")
+            if (string.IsNullOrEmpty(CouponNo) || CouponNo == "0")
             {
                 if (IsNewEntity)
                 {
