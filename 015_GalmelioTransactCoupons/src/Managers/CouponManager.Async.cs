@@ -54,8 +54,8 @@ namespace Galmelio.Transact.Coupons.Managers
                     ParamName1 ="term", ParamName2 ="authtoken")]
 		public async Task<SelectResponse<List<Option>>> GetCouponsAutoCompleteAsync(Unibase.Platform.Data.SelectRequest request, string term, string authtoken)
 		{
-            // No term filter is applied, so every coupon is returned apart from any filters
-            // already on the request.
+            // Rows are narrowed by the term on the coupon name below; a null or empty term
+            // returns every coupon apart from any filters already on the request.
             var select = new Select()
 				.Columns("CouponId")
 				.Columns("CouponName")
@@ -70,12 +70,14 @@ namespace Galmelio.Transact.Coupons.Managers
     	    var model=new List<AutoCompleteProperty>();
     	    foreach (DataRow dr in dt.Rows)
     	    {
+        	    if (!string.IsNullOrEmpty(term) && dr[1].ToString().IndexOf(term, StringComparison.OrdinalIgnoreCase) < 0)
+        	        continue;
         	    // The first column is used as the id and the second as the text, matching the
         	    // column order of the select above.
         	    var autocompletes=new AutoCompleteProperty() { AutoCompleteIdColumn=dr[0].ToString(),AutoCompleteTextColumn=dr[1].ToString()};
         	    model.Add(autocompletes);
     	    }
-    	    if(dt.Rows.Count>0)
+    	    if(model.Count>0)
         		options = model.Select(row => new Option(row.AutoCompleteTextColumn ,row.AutoCompleteTextColumn, row.AutoCompleteIdColumn.ToString())).ToList();
 			else
 			{
