@@ -54,7 +54,7 @@ namespace Galmelio.Support.Providers.ActionProviders
             var newstageinfo = await stagemanager.GetStageAsync(sRequest, NewId);
             var supportuniqueid = "Galmelio_Extension_Support_Tickets_App_Tickets";
             var supinstalledappinfo = await appmanager.GetInstalledAppAsync(srequest, supportuniqueid);
-            if (!string.IsNullOrEmpty(supinstalledappinfo.Result.InstalledAppId.ToString()))
+            if (supinstalledappinfo.Result != null && !string.IsNullOrEmpty(supinstalledappinfo.Result.InstalledAppId.ToString()))
             {
                 var customeruniqueid = "Galmelio_Platform_Crm_Customers_App_Customers";
                 var phonebookuniqueid = "Galmelio_Platform_CRM_PhoneBook_App_PhoneBook";
