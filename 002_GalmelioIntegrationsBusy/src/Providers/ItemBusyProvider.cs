@@ -97,7 +97,7 @@ namespace Galmelio.Integrations.Busy.Providers
                 List<Item> iInfo = new();
                 // An empty json string leaves the list empty, which leads to the "No Data" message
                 // below.
-                if (json != "")
+                if (!String.IsNullOrEmpty(json))
                     iInfo = JsonHelper.DeserializeJson(json, typeof(List<Item>)) as List<Item>;
                 if (iInfo.Count > 0)
                 {
