@@ -108,7 +108,7 @@ namespace Galmelio.Integrations.Busy.Providers
                     List<UOM> uInfo = new List<UOM>();
                     // An empty json string leaves the list empty, which is reported as no data
                     // below.
-                    if (json != "")
+                    if (!string.IsNullOrEmpty(json))
                         uInfo = JsonHelper.DeserializeJson(json, typeof(List<UOM>)) as List<UOM>;
                     // A json value that does not deserialise to a unit list gives null here and
                     // fails on Count.
