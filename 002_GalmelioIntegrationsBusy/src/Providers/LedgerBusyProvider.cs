@@ -146,9 +146,8 @@ namespace Galmelio.Integrations.Busy.Providers
                 }
 
                 List<Infos.Ledger> lInfo = new();
-                // A null json is not equal to "" and reaches the deserializer. Only an exact empty
-                // string skips it and leaves the list empty.
-                if (json != "")
+                // A null or empty json skips the deserializer and leaves the list empty.
+                if (!string.IsNullOrEmpty(json))
                     lInfo = JsonHelper.DeserializeJson(json, typeof(List<Infos.Ledger>)) as List<Infos.Ledger>;
 
                 if (lInfo.Count > 0)
