@@ -158,9 +158,9 @@ namespace Galmelio.Integrations.Busy.Providers
 				else
 				{
 					var iInfo = new List<Galmelio.Transact.Integrations.Infos.Invoice>();
-					// An empty json string leaves the list empty and goes to the "No Data"
-					// message; a null json is passed on to the deserializer.
-					if (json != "")
+					// A null or empty json string leaves the list empty and goes to the "No Data"
+					// message.
+					if (!string.IsNullOrEmpty(json))
 						iInfo = JsonHelper.DeserializeJson(json, typeof(List<Galmelio.Transact.Integrations.Infos.Invoice>), null) as List<Galmelio.Transact.Integrations.Infos.Invoice>;
 					if (iInfo.Count > 0)
 					{
