@@ -101,9 +101,9 @@ namespace Galmelio.Integrations.Tally.Providers
                 }
 
                 List<Payment> pInfo = new List<Payment>();
-                // When json is an empty string, pInfo stays an empty list and the run reports "No
-                // Data". A null json is not equal to "" and is passed to the deserializer.
-                if (json != "") pInfo = JsonHelper.DeserializeJson(json, typeof(List<Payment>)) as List<Payment>;
+                // When json is null or an empty string, pInfo stays an empty list and the run
+                // reports "No Data".
+                if (!string.IsNullOrEmpty(json)) pInfo = JsonHelper.DeserializeJson(json, typeof(List<Payment>)) as List<Payment>;
 
                 if (pInfo.Count > 0)
                 {
