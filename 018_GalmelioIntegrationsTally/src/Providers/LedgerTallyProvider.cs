@@ -205,7 +205,7 @@ namespace Galmelio.Integrations.Tally.Providers
                 List<TransactInfos.Ledger> lInfo = new List<TransactInfos.Ledger>();
                 // An empty string keeps the list empty, which leads to the "No Data" log entry
                 // instead of a parse attempt.
-                if (json != "")
+                if (!string.IsNullOrEmpty(json))
                     lInfo = JsonHelper.DeserializeJson(json, typeof(List<TransactInfos.Ledger>)) as List<TransactInfos.Ledger>;
                 if (lInfo.Count > 0)
                 {
