@@ -98,9 +98,9 @@ namespace Galmelio.Integrations.Tally.Providers
             else
             {
                    List<Lob> lInfo = new List<Galmelio.CRM.Companies.Infos.Lob>();
-                   // An empty json string leaves the list empty and the "No Data" line is logged;
-                   // a null json is passed on to the deserializer.
-                   if (json != "") lInfo = JsonHelper.DeserializeJson(json, typeof(List<Lob>)) as List<Lob>;
+                   // A null or empty json string leaves the list empty and the "No Data" line is
+                   // logged.
+                   if (!string.IsNullOrEmpty(json)) lInfo = JsonHelper.DeserializeJson(json, typeof(List<Lob>)) as List<Lob>;
 
                    // If deserialization yields something other than List<Lob>, the "as" cast gives
                    // null and this count check throws.
