@@ -150,7 +150,7 @@ namespace Galmelio.Integrations.Tally.Providers
             var lgInfo = new List<LG>();
             // An empty json keeps lgInfo as an empty list, which leads to the "No Data" log line
             // instead of a deserialize call.
-            if (json != "")
+            if (!string.IsNullOrEmpty(json))
                 lgInfo = JsonHelper.DeserializeJson(json, typeof(List<LG>)) as List<LG>;
 
             if (lgInfo.Count > 0)
