@@ -91,7 +91,7 @@ namespace Galmelio.Integrations.Tally.Providers
                     return ActionResponse.CreateSuccessResponse("success", resultList);
                 }
                 List<Branch> bInfo = new List<Branch>();
-                if (json != "")
+                if (!string.IsNullOrEmpty(json))
                     bInfo = JsonHelper.DeserializeJson(json, typeof(List<Branch>)) as List<Branch>;
                 // Reached either with branches deserialized from the passed JSON or with an empty
                 // list, which logs a no-data line covering last sync to now.
