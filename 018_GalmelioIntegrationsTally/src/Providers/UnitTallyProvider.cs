@@ -95,10 +95,9 @@ namespace Galmelio.Integrations.Tally.Providers
             }
 
             List<UOM> uInfo = new List<UOM>();
-            if (json != "")
+            if (!String.IsNullOrEmpty(json))
                 uInfo = JsonHelper.DeserializeJson(json, typeof(List<UOM>)) as List<UOM>;
-            // If json is null this line throws; only an empty string yields the empty list and the
-            // "No Data" entry.
+            // A null or empty json string yields the empty list and the "No Data" entry.
             if (uInfo.Count > 0)
             {
                 foreach (UOM unit in uInfo)
