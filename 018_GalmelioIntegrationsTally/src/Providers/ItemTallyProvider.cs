@@ -79,7 +79,7 @@ namespace Galmelio.Integrations.Tally.Providers
             else
             {
                 List<Item> iInfo = new List<Item>();
-                if (json != "")
+                if (!string.IsNullOrEmpty(json))
                     iInfo = JsonHelper.DeserializeJson(json, typeof(List<Item>)) as List<Item>;
                 if (iInfo.Count > 0)
                 {
