@@ -125,8 +125,8 @@ namespace Galmelio.Integrations.Tally.Providers
                 {
                     List<Dc> iInfo = new List<Dc>();
                     // A null json reaches this check as well, because the branch above is skipped
-                    // whenever isJson is false, and null is not equal to "".
-                    if (json != "")
+                    // whenever isJson is false; like an empty one it leaves the list empty.
+                    if (!string.IsNullOrEmpty(json))
                         iInfo = JsonHelper.DeserializeJson(json, typeof(List<Dc>)) as List<Dc>;
                     // If deserialization yields null, for example when the JSON is not a list of
                     // Dc, this Count access throws.
