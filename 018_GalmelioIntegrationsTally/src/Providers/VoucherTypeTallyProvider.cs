@@ -108,8 +108,8 @@ class VoucherTypeTallyProvider : IIntegrationProvider
         // Reached with a JSON payload, or when neither flag is set. Each deserialized series is
         // posted and its outcome logged.
         List<Series> vtInfo = new List<Series>();
-        // A null json is not equal to the empty string, so it is passed to the deserializer.
-        if (json != "")
+        // A null or empty json is not passed to the deserializer and leaves the list empty.
+        if (!string.IsNullOrEmpty(json))
         vtInfo = JsonHelper.DeserializeJson(json, typeof(List<Series>)) as List<Series>;
         if (vtInfo.Count > 0)
         {
