@@ -163,7 +163,7 @@ namespace Galmelio.Integrations.Tally.Providers
                 List<ItemGroup> igInfo = new List<ItemGroup>();
                 // Without incoming json the list stays empty and the "No Data" message is logged
                 // instead.
-                if (json != "")
+                if (!string.IsNullOrEmpty(json))
                     igInfo = JsonHelper.DeserializeJson(json, typeof(List<ItemGroup>), null) as List<ItemGroup>;
                 if (igInfo.Count > 0)
                 {
