@@ -366,5 +366,93 @@ namespace Galmelio.Tests.Suite
             Assert.Equal($"{email}|{number}|102", await SqlAsync("select defaultemailid || '|' || defaultnumberid || '|' || installedappid from galmeliocrm_contacts where contactid = @c", ("c", contact)));
             Assert.Equal("9000000001|asha@x.in", await SqlAsync("select phonenumber || '|' || emailaddress from unibasecmn_users where userid = @c", ("c", contact)));
         }
+
+        [Fact]
+        public async Task ServiceCallStageChangeKeepsTheStartOnCompletionAndAStageNotFoundClosesNothing()
+        {
+            var (guid, appKey) = (Guid.NewGuid().ToString(), NewId());
+            var app = await IdAsync("insert into unibase_installedapps (uniquename, tablename, appkeyid, tenantid) values ('Tickets', 'galmeliosupport_tickets', @k, 1) returning installedappid", ("k", appKey));
+            var status = await IdAsync("insert into unibase_stagestatus (refstatusid, stagestatusname, appkeyid) values (17, @n, @k) returning stagestatusid", ("n", "Done " + appKey), ("k", appKey));
+            var done = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (@a, 'Done', @s, 1) returning stageid", ("a", app), ("s", status));
+            var ticket = await IdAsync("insert into galmeliosupport_tickets (ticketno, installedappid, stageid, versionguid, tenantid, statusid) values ('T1', @a, 0, @v, 1, 1) returning ticketid", ("a", app), ("v", Guid.NewGuid().ToString()));
+            var start = new DateTime(2026, 3, 5, 9, 30, 0);
+            var call = await IdAsync("insert into galmeliosupport_servicecalls (servicecallno, ticketid, startdate, servicecallstatusid, versionguid, tenantid) values ('SC1', @t, @d, 3, @g, 1) returning servicecallid",
+                ("t", ticket), ("d", start), ("g", guid));
+            var path = "/field/Galmelio.Support.Providers.ActionProviders.ServiceCallStageChangeActionProvider?event=changed";
+            Task<object> Call() => SqlAsync("select servicecallstatusid || '|' || coalesce(closeddate::text, '') || '|' || startdate from galmeliosupport_servicecalls where servicecallid = @c", ("c", call));
+
+            var res = await _host.PostAsync(path, new { versionguid = guid, oldId = 0, newId = NewId() }, user: 7);
+            Assert.Equal("Success", (string)res["Message"]);
+            Assert.Equal("3||2026-03-05 09:30:00", await Call());
+            Assert.Equal(0L, await IdAsync("select stageid from galmeliosupport_tickets where ticketid = @t", ("t", ticket)));
+
+            res = await _host.PostAsync(path, new { versionguid = guid, oldId = 0, newId = await StageAsync(17) }, user: 7);
+            Assert.Equal("Success", (string)res["Message"]);
+            Assert.Matches(@"^17\|2\d{3}-.+\|2026-03-05 09:30:00$", (string)await Call());
+            Assert.Equal(done, await IdAsync("select stageid from galmeliosupport_tickets where ticketid = @t", ("t", ticket)));
+        }
+
+        [Fact]
+        public async Task SupportSettingTagPreLetsATagThatIsOnlyPartOfAnotherSettingsTagThrough_AndRefusesTheSettingHoldingIt()
+        {
+            var tag = NewId();
+            await SqlAsync("insert into galmeliosupport_settings (settingname, tagids, tagids_text, tenantid) values ('Part', @t, 'Silver', 1)", ("t", "|" + tag + "5|"));
+            object Form() => new { defaultPKValue = 0, requestObject = new { tagids = tag.ToString(), settingid = "0" } };
+
+            Assert.Equal("Success", (string)(await _host.PostAsync("/form/" + Galmelio.Support.Actions.SupportSettingTagPre, Form()))["Message"]);
+            await SqlAsync("insert into galmeliosupport_settings (settingname, tagids, tagids_text, tenantid) values ('Whole', @t, 'Gold', 1)", ("t", "|" + tag + "|"));
+            var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.SupportSettingTagPre, Form(), ok: false);
+            Assert.Equal("Gold Tag has been assigned to Whole", (string)res["Message"]);
+        }
+
+        [Fact]
+        public async Task TicketGroupTagItemPreKeepsTheGroupsOwnTagByNameAndMakesTheNewLevelsMemberFollowItsTickets()
+        {
+            var (branch, tagGroup) = (NewId(), NewId());
+            var signedIn = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, tenantid) values ('Desk lead', @b, 1) returning contactid", ("b", branch));
+            await SqlAsync("insert into galmeliocrm_branches (branchid) values (@b)", ("b", branch));
+            await SqlAsync("insert into galmeliocrm_contactaddress (contactaddressid, contactid, aliasname) values (@b, @s, 'Main')", ("b", branch), ("s", signedIn));
+            var setting = await IdAsync("insert into galmeliosupport_settings (settingname, taggroupid, tenantid) values ('Retail', @g, 1) returning settingid", ("g", tagGroup));
+            var guid = await TicketWithMemberAsync(NewId(), 0, setting);
+            var (group, ticket) = (await IdAsync("select ticketgroupid from galmeliosupport_tickets where versionguid = @g", ("g", guid)), await IdAsync("select ticketid from galmeliosupport_tickets where versionguid = @g", ("g", guid)));
+            var tagName = "Gold " + NewId();
+            var tag = await IdAsync("insert into unibasecmn_tags (tagname, tenantid) values (@n, 1) returning tagid", ("n", tagName));
+            await SqlAsync("insert into unibasecmn_tagitems (tagid, refid, tenantid) values (@t, @r, 1)", ("t", tag), ("r", group));
+            // The level the group is given now: its member holds a tag of the setting's tag group and the signed-in user's branch.
+            var member = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Ravi', 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_userbranches (userid, branchid, tenantid) values (@m, @b, 1)", ("m", member), ("b", branch));
+            await SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, tagid, refid, tenantid) values (@g, 1, @m, 1)", ("g", tagGroup), ("m", member));
+            var issueGroup = await IdAsync("insert into galmeliosupport_issuegroups (issuegroupname, tenantid) values ('Returns', 1) returning issuegroupid");
+            var levelGroup = await IdAsync("insert into galmeliosupport_levelgroups (levelgroupname, issuegroupid, tenantid) values ('Second line', @i, 1) returning levelgroupid", ("i", issueGroup));
+            var level = await IdAsync("insert into galmeliosupport_levels (levelname, levelgroupid, levelmembertypeid, tenantid) values ('L2', @g, 1, 1) returning levelid", ("g", levelGroup));
+            await SqlAsync("insert into galmeliosupport_levelmembers (levelid, levelgroupid, userid, levelmembertypeid, tenantid) values (@l, @g, @u, 1, 1)", ("l", level), ("g", levelGroup), ("u", member));
+            var control = JsonConvert.SerializeObject(new[] { new { IsPortabilityProvider = true, TagNames = tagName } });
+
+            var res = await _host.PostAsync("/form/" + Galmelio.Support.Actions.TicketGroupTagItemPre, new
+            {
+                defaultPKValue = group,
+                requestObject = new { TagControl = control, ticketgroupid = group.ToString(), supportsettingid = setting.ToString(), issuegroupid = "|" + issueGroup + "|" }
+            }, user: signedIn);
+
+            Assert.Equal("Success", (string)res["Message"]);
+            Assert.Equal(member.ToString(), await SqlAsync("select string_agg(contactid::text, ',') from unibase_followers where followid = @t", ("t", ticket)));
+        }
+
+        [Fact]
+        public async Task UpdateContactPreFillsTheContactOfAUserWithoutADefaultNumber()
+        {
+            var setting = await IdAsync("insert into galmeliosupport_settings (settingname, orgtypeid, tenantid) values ('Retail', 4, 1) returning settingid");
+            var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Ravi', 1) returning contactid");
+            var email = await IdAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@c, 'ravi@x.in', 1) returning contactemailid", ("c", contact));
+            await SqlAsync("update galmeliocrm_contacts set defaultemailid = @e where contactid = @c", ("e", email), ("c", contact));
+
+            var obj = (await _host.PostAsync("/form/Galmelio.Support.Providers.ActionProviders.UpdateContactPreActionProvider", new
+            {
+                defaultPKValue = 0,
+                requestObject = new { navigationtag = JsonConvert.SerializeObject(new[] { new { SupportSettingId = setting, TicketGroupId = 1 } }), userid = contact.ToString(), emailaddress = "ravi@x.in", phonenumber = "", roleid = "0" }
+            }))["Result"]["Obj"];
+
+            Assert.Equal(("Ravi", "", email, contact.ToString()), ((string)obj["contactname"], (string)obj["phonenumber"], (long)obj["contactemailid"], (string)obj["contactid"]));
+        }
     }
 }
