@@ -315,6 +315,15 @@ namespace Galmelio.Tests.CRM
         }
 
         [Fact]
+        public async Task ChangeSchedulerTypeWithTheReferenceRouteLeftEmptyCopiesNone()
+        {
+            var id = await NewRouteAsync();
+            var result = await Form("ChangeSchedulerType", id, new { RequestObj = new { refrouteid = "" } });
+            Assert.Equal("success", (string)result["Message"]);
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliocrm_routeaddresses where routeid = @id", ("id", id)));
+        }
+
+        [Fact]
         public async Task DuplicateRouteClearsTheKeysAndCode()
         {
             var result = await Form("DuplicateRoute", 5, new { routeid = 5, routedefinitionid = 5, code = "R-5", routename = "North" });

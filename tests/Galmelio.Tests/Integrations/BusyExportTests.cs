@@ -129,5 +129,22 @@ namespace Galmelio.Tests.Integrations
 
             Assert.Equal("Item " + name + " Saved", ((string)result["Result"]).Trim());
         }
+
+        [Fact]
+        public async Task UnitsReadAsJsonAreTheChangedUnits_AndAnExportGivenNoJsonIsNoData()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            await HostFixture.SqlAsync("insert into galmeliotransact_unitofmeasurement (unitname, lastupdateddate, tenantid) values (@a, now(), 1)", ("a", "Box" + tag));
+            var read = JObject.FromObject(TallyExportTests.Body(Url, DateTime.Now.AddMinutes(-5), isXml: false));
+            read["settings"] = new JArray(new JObject { ["SettingName"] = "ISJSON", ["SettingValue"] = "true" });
+
+            var units = JArray.Parse((string)(await _host.PostAsync("/provider/UnitBusyProvider/ExecuteRequestAsync", read))["Result"]);
+            Assert.Contains(units, u => (string)u["UnitName"] == "Box" + tag);
+
+            var none = JObject.FromObject(TallyExportTests.Body(Url, new DateTime(2020, 1, 1), isXml: false));
+            none.Remove("json");
+            Assert.StartsWith("No Data : Units Not Found in Galmelio.", (string)(await _host.PostAsync("/provider/UnitBusyProvider/ExecuteRequestAsync", none))["Result"]);
+            Assert.StartsWith("No Data : Payments/Receipts Not Found in Galmelio.", ((string)(await _host.PostAsync("/provider/PaymentsBusyProvider/ExecuteRequestAsync", none))["Result"]).Trim());
+        }
     }
 }
