@@ -53,6 +53,8 @@ namespace Galmelio.Transact.Subscriptions.Managers
         public async Task<SelectResponse<List<AddonsItems>>> WithoutPurchaseAddonItemListAsync(SelectRequest request, long OrganizationId, long ItemId, int TenureId)
         {
             var OrderItems = await paymentOrderItemAsync(request, OrganizationId);
+            if (OrderItems.Result == null)
+                return SelectResponse<List<AddonsItems>>.CreateErrorResponse(OrderItems.Code, OrderItems.Message);
             List<long> addOnItemId = new List<long>();
             addOnItemId = OrderItems.Result.Where(s => s.SubscriptionItemType == 2).Select(s => s.ItemId).ToList();
             var AdonItems = await GetAddonsItemsAsync(request, ItemId, TenureId);
