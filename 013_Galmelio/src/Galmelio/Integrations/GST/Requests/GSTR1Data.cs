@@ -41,7 +41,7 @@ namespace Galmelio.Integrations.GST.Requests
     }
     public class DeleteRecords
     {
-        public List<long> DeletedInvoiceIds { get; set; }
+        public List<long> DeletedInvoiceIds { get; set; } = new List<long>();
         public bool DeletedNilRate { get; set; }
         public List<decimal> DeletedRates { get; set; }
         public bool DeletedHSNSummary { get; set; }
