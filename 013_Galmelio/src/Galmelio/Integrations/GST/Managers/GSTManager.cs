@@ -343,6 +343,8 @@ namespace Galmelio.Integrations.GST.Managers
                                                 invcdata.InvoiceNo = "D_" + invcdata.InvoiceNo;
                                                 invcdata.Flag = "D";
                                             }
+                                            else
+                                                continue;
                                         }
                                         else
                                         {
