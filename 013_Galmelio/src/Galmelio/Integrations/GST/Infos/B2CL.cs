@@ -191,7 +191,7 @@ namespace Galmelio.Integrations.GST.Infos
 
 .GroupBy(new string[]{"galmeliotransact_journals.journalid","fromstate.statename","tostate.StateCode","tostate.statename","billtogst.gstinno","galmeliotransact_Invoices.invoicetypeid","FromGSt.gstinno","galmeliotransact_Invoices.AssessableAmount","galmeliotransact_Invoices.TaxAmount","galmeliotransact_Invoices.Adjustment","galmeliotransact_taxgroups_1.rate"})
 
-.Having(Exp.EqColumns("(NOT (galmeliotransact_Journals.JournalNo LIKE N'#%'))","(NOT (galmeliotransact_Journals.JournalNo LIKE N'#%'))"));
+.Having(Exp.EqColumns("(NOT (galmeliotransact_Journals.JournalNo LIKE N'#%'))","TRUE"));
       // Rows are limited to tax classification 2 and grouped per journal, buyer state and GST
       // number, tax rate and invoice amounts. An invoice whose lines fall under two tax rates
       // therefore yields one row per rate. Each such row repeats the same TotalAmount, so summing
