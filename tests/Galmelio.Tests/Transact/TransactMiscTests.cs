@@ -16,12 +16,16 @@ namespace Galmelio.Tests.Transact
         public TransactMiscTests(HostFixture host) { _host = host; }
 
         [Fact]
-        public async Task CouponAutocompleteOffersEveryCouponByName()
+        public async Task CouponAutocompleteOffersTheCouponsWhoseNameHasTheTerm()
         {
-            var name = "Coupon " + Guid.NewGuid();
+            var key = Guid.NewGuid().ToString("N");
+            var name = "Coupon " + key;
             var id = await IdAsync("insert into galmeliotransact_coupons (couponname, statusid, tenantid) values (@n, 1, 1) returning couponid", ("n", name));
-            var result = await _host.PostAsync("/select/galmelio/transact/coupons/getcouponsautcomplete?term=x&authtoken=t");
-            var option = result["Result"].Single(o => (string)o["Label"] == name);
+            await IdAsync("insert into galmeliotransact_coupons (couponname, statusid, tenantid) values (@n, 1, 1) returning couponid", ("n", "Coupon " + Guid.NewGuid().ToString("N")));
+            // The term is a part of the name, in another case; a coupon whose name lacks it is not offered.
+            var result = await _host.PostAsync($"/select/galmelio/transact/coupons/getcouponsautcomplete?term={key.Substring(4, 12).ToUpperInvariant()}&authtoken=t");
+            var option = Assert.Single(result["Result"]);
+            Assert.Equal(name, (string)option["Label"]);
             Assert.Equal(id.ToString(), (string)option["Id"]);
         }
 
@@ -40,6 +44,9 @@ namespace Galmelio.Tests.Transact
             {
                 var numbered = await _host.PostAsync(form, body, user);
                 Assert.Matches("^[0-9]+$", (string)numbered["Result"]["Obj"]["CouponNo"]);
+                // A new coupon posted with an empty number is numbered as well.
+                var blank = await _host.PostAsync(form, new { defaultPKValue = 0, requestObject = new { CouponId = 0, CouponNo = "", CouponName = "New" } }, user);
+                Assert.Matches("^[0-9]+$", (string)blank["Result"]["Obj"]["CouponNo"]);
                 // "1": the first series of the app the form is saved in.
                 await SqlAsync("update galmeliotransact_couponsettings set settingvalue = '1' where settingname = @s", ("s", setting));
                 var app = NewId();
