@@ -88,6 +88,8 @@ namespace Galmelio.Tests.Transact
             Assert.Single((JArray)(await _host.GetAsync($"/select/{Route}gettenurelist?itemid={item}&tenure=2"))["Result"]);
             Assert.Equal(11800m, (decimal)(await _host.GetAsync($"/select/{Route}gettenureperiodandprice?itemid={item}&tenure=2&tenureperiod=12"))["Result"]["Price"]);
             Assert.Equal(118000m, (decimal)(await _host.GetAsync($"/select/{Route}gettenureperiodandpriceanduser?itemid={item}&tenure=2&tenureperiod=12&maxuser=10"))["Result"]["Price"]);
+            // A tenure period the item does not have is not found.
+            Assert.Equal("Tenure info doesnot exists", (string)(await _host.GetAsync($"/select/{Route}gettenureperiodandpriceanduser?itemid={item}&tenure=2&tenureperiod=24&maxuser=10"))["Message"]);
         }
 
         [Fact]
@@ -234,6 +236,10 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(2, (int)items.Single(i => (long)i["ItemId"] == addOn)["SubscriptionItemType"]);
             var notBought = ((JArray)(await _host.GetAsync($"/select/{Route}withoutpurchaseaddonitem?organizationid={org}&itemid={plan}&tenureid=2"))["Result"]).Single();
             Assert.Equal(other, (long)notBought["ItemId"]);
+            // An organization with no subscription order has none.
+            var none = HostFixture.NewId();
+            Assert.Equal("Order info doesnot exists", (string)(await _host.GetAsync($"/select/{Route}paymentorderitemdata?organizationid={none}"))["Message"]);
+            Assert.Equal("Order info doesnot exists", (string)(await _host.GetAsync($"/select/{Route}withoutpurchaseaddonitem?organizationid={none}&itemid={plan}&tenureid=2"))["Message"]);
         }
 
         /// <summary>An organization of an app with a Confirmed stage, its contact's e-mail address, and the platform user of that address.</summary>
@@ -404,6 +410,13 @@ namespace Galmelio.Tests.Transact
                 var message = JObject.Parse(await _host.Services.GetStringAsync("/sms/" + ((string)report).Substring("MsgID:".Length)));
                 Assert.Equal(phone, (string)message["to"]);
                 Assert.Contains("Your OTP for registration is 123456", (string)message["text"]);
+                // A number written with its country code reaches the gateway as written.
+                var international = "+91" + phone;
+                await _host.PostAsync($"/action/{Route}sendemailtoregisteruser?toemail={Uri.EscapeDataString(international)}&ismail=false");
+                report = null;
+                for (var i = 0; i < 50 && report == null; i++, await Task.Delay(100))
+                    report = await HostFixture.SqlAsync("select deliveryreport from galmeliocommuncations_sms where tophonenumber = @p and description = 'Registration OTP'", ("p", international));
+                Assert.Equal(international, (string)JObject.Parse(await _host.Services.GetStringAsync("/sms/" + ((string)report).Substring("MsgID:".Length)))["to"]);
             }
             finally
             {
@@ -447,8 +460,9 @@ namespace Galmelio.Tests.Transact
             await _host.PostAsync($"/action/{Route}upgradesubcriptionuserinfo", new { SubscriptionsUserId = 0, OrderId = order + "-N", PlanId = 12, TotalAmount = 1200 });
             Assert.Equal(1200m, Convert.ToDecimal(await HostFixture.SqlAsync("select totalamount from galmeliotransact_subscriptionsuser where orderid = @o and username is null", ("o", order + "-N"))));
 
-            // Marking it paid answers as its code does: an error response whose code is 200.
+            // Marking it paid answers a success.
             var paid = await _host.PostAsync($"/action/{Route}UpdateSubscriptionData", new { SubscriptionsUserId = subscriber });
+            Assert.Equal("Ok", (string)paid["Status"]);
             Assert.Equal("Subscription user data update is true", (string)paid["Message"]);
             Assert.Equal(true, await HostFixture.SqlAsync("select paymentstatus from galmeliotransact_subscriptionsuser where subscriptionsuserid = @s", ("s", subscriber)));
         }
