@@ -139,6 +139,10 @@ namespace Galmelio.Tests.CRM
             var branches = ((string)await SqlAsync("select string_agg(branchid::text, ',' order by branchid) from galmeliocrm_userbranches where userid = @u", ("u", user)));
             Assert.Equal(string.Join(",", new[] { first, second }.OrderBy(b => b)), branches);
             Assert.Equal(first, await IdAsync("select defaultbranchid from galmeliocrm_contacts where contactid = @u", ("u", user)));
+
+            // The default branch dropped from the chosen ones gives way to the first chosen.
+            await _host.PostAsync("/form/" + Galmelio.CRM.Actions.BranchSettings, new { requestObject = new { branchid = $"|{second}|{dropped}|", userid = user } });
+            Assert.Equal(second, await IdAsync("select defaultbranchid from galmeliocrm_contacts where contactid = @u", ("u", user)));
         }
 
         [Fact]
@@ -287,6 +291,9 @@ namespace Galmelio.Tests.CRM
 
             Assert.Equal(company.ToString(), (string)byId["Result"]["Obj"]["contactid"]);
             Assert.Equal(company.ToString(), (string)byName["Result"]["Obj"]["contactid"]);
+            // A name no company has leaves the company unpicked.
+            var byNewName = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.Branch, new { requestObject = new { companyid = 0, companyid_companyname = "Company " + Guid.NewGuid() } });
+            Assert.Equal("0", (string)byNewName["Result"]["Obj"]["contactid"]);
         }
 
         [Fact]
@@ -297,8 +304,6 @@ namespace Galmelio.Tests.CRM
             var contact = NewId();
             var organization = NewId();
             var app = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, statusid, tenantid) values (@u, 'Customers', 1, @t) returning installedappid", ("u", "Customers" + tenant), ("t", tenant));
-            await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, statusid, tenantid) values (@a, 'Lead', 0, 1, @t)", ("a", app), ("t", tenant));
-            var won = await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, statusid, tenantid) values (@a, 'Won', 1, 1, @t) returning stageid", ("a", app), ("t", tenant));
             var series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Customers', 'CU-', 7, 3, @t) returning seriesid", ("t", tenant));
             await SqlAsync("insert into galmeliocrm_contactseriessettings (contactseriesid, organizationseriesid, appinstalledappid, createddate, tenantid) values (0, @s, @a, now(), @t)", ("s", series), ("a", app), ("t", tenant));
             // The job reads the first settings row of the whole table (no filter): every row names this series.
@@ -308,8 +313,7 @@ namespace Galmelio.Tests.CRM
             var userRole = await IdAsync("insert into unibasepermissions_userroles (userid, roleid, tenantid) values (@u, @r, @t) returning userroleid", ("u", user), ("r", role), ("t", tenant));
             await SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, @t)", ("o", organization), ("t", tenant));
             var tag = await IdAsync("insert into unibasecmn_tagitems (tagid, refid, tenantid) values (1, @o, @t) returning tagitemid", ("o", organization), ("t", tenant));
-
-            var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.RoleSetting, new
+            var body = new
             {
                 requestObject = new
                 {
@@ -321,7 +325,16 @@ namespace Galmelio.Tests.CRM
                         new { DocType = "galmeliocrm_organizations", PrimaryKeyColumn = "organizationid", Parameters = new { organizationid = organization } }
                     }
                 }
-            }, user, tenant: tenant);
+            };
+
+            // While the Customers app has no stages the setting is refused before anything is written.
+            var refused = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.RoleSetting, body, user, ok: false, tenant: tenant);
+            Assert.Equal("The installed app has no stages.", (string)refused["Message"]);
+            Assert.Equal(0L, await IdAsync("select coalesce(contactid, 0) from unibasepermissions_userroles where userroleid = @r", ("r", userRole)));
+
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, statusid, tenantid) values (@a, 'Lead', 0, 1, @t)", ("a", app), ("t", tenant));
+            var won = await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, statusid, tenantid) values (@a, 'Won', 1, 1, @t) returning stageid", ("a", app), ("t", tenant));
+            var result = await _host.PostAsync("/form/" + Galmelio.CRM.Actions.RoleSetting, body, user, tenant: tenant);
 
             Assert.Equal("Success", (string)result["Message"]);
             Assert.Equal(user, await IdAsync("select contactid from unibasepermissions_userroles where userroleid = @r", ("r", userRole)));
