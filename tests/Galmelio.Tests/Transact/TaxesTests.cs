@@ -63,6 +63,27 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task TaxControlImportsALineByNamesOnceAndRefusesAnUnknownTaxCode()
+        {
+            var (group, gstCode, _) = await TaxGroupAsync();
+            var name = "IGST " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var code = await IdAsync("insert into galmeliotransact_taxcodes (taxcodename, agencyid, taxclassid, tenantid) select @n, agencyid, taxclassid, 1 from galmeliotransact_taxcodes where taxcodeid = @c returning taxcodeid", ("n", name), ("c", gstCode));
+            var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Liabilities', 1) returning ledgertypeid");
+            var ledgerGroup = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Duties and taxes', @t, 1) returning ledgergroupid", ("t", type));
+            await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values (@n, @g, 1)", ("n", "Output " + name), ("g", ledgerGroup));
+            string Imported(string codeName) => $"[{{\"TaxId\":0,\"IsPortabilityProvider\":true,\"TaxCodeName\":\" {codeName} \",\"LedgerName\":\"Output {name}\",\"TaxRate\":\"9\",\"TaxRateType\":\"Percent\",\"TaxStatusId\":1," +
+                "\"_FromDate\":\"2024-04-01\",\"_ToDate\":\"2025-03-31\",\"IsBranchWiseLedger\":false,\"BranchList\":[]}]";
+
+            // Imported twice at the same rate (and with no branch list), the group keeps one tax of the code.
+            Assert.Equal("Tax Group Saved Successfully", (string)(await TaxControlAsync(group, Imported(name)))["Message"]);
+            Assert.Equal("Tax Group Saved Successfully", (string)(await TaxControlAsync(group, Imported(name)))["Message"]);
+            Assert.Equal("9.0000", (string)await SqlAsync("select string_agg(rate::text, ',') from galmeliotransact_taxes where taxgroupid = @g and taxcodeid = @c", ("g", group), ("c", code)));
+
+            var refused = await TaxControlAsync(group, Imported("No code " + Guid.NewGuid()));
+            Assert.Equal("Tax Code Doesnot Exist with the given TaxCodeName", (string)refused["Message"]);
+        }
+
+        [Fact]
         public async Task AddContactAddsTheContactToAnOrderApprovalAndAPaymentTermRuleOnce()
         {
             foreach (var form in new[] { "Galmelio_Transct_OrderApprovalruleConatct", "Galmelio_Transact_automation_paymenttermrule_includedContacts" })
