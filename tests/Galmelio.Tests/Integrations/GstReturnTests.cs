@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -49,6 +50,34 @@ namespace Galmelio.Tests.Integrations
             var b2b = Return(invoice.SellerGstin, "052024")["b2b"][0]["inv"][0];
             Assert.Equal(invoice.No, (string)b2b["inum"]);
             Assert.Equal(18m, (decimal)b2b["itms"][0]["itm_det"]["rt"]);
+        }
+
+        /// <summary>Two invoices of one seller whose branch address has no city; the request deletes the second one only.</summary>
+        [Fact]
+        public async Task B2BSection_deletes_only_the_invoice_the_request_names_and_files_the_tax_of_a_seller_without_a_city_as_IGST()
+        {
+            var kept = await EInvoiceTests.InvoiceAsync();
+            var deleted = await EInvoiceTests.InvoiceAsync();
+            await SqlAsync("update galmeliotransact_invoices set billfromaddressid = @b where invoiceid = @i", ("b", kept.Branch), ("i", deleted.Id));
+            await SqlAsync("update galmeliocrm_contactaddress set cityid = null where contactaddressid = @b", ("b", kept.Branch));
+            var (filing, _, otp) = await FilingAsync(_host, kept.SellerGstin);
+            // The portal keeps the return (its check of the entries answers in the filing's message).
+            await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
+            {
+                GstNo = kept.SellerGstin, RtPeriod = "052024", Otp = otp, GSTIntegratorId = filing, FromDate = "2024-05-01", ToDate = "2024-05-31", InvoiceTypeId = 1,
+                TaxClassificationData = new[] { new { TaxclassificationId = 1, InvoiceTypeId = 1, InvoiceId = new[] { kept.Id, deleted.Id }, isSelectedInvoicesChecked = true, Rates = new[] { "18" },
+                    DeleteInvoices = new { DeletedInvoiceIds = new[] { deleted.Id }, IsDeleteAll = false } } }
+            });
+            var filed = Return(kept.SellerGstin, "052024")["b2b"].SelectMany(b => b["inv"]).ToList();
+            var keptInv = Assert.Single(filed, i => (string)i["inum"] == kept.No);
+            Assert.Null((string)keptInv["flag"]);
+            Assert.Equal("D", (string)Assert.Single(filed, i => (string)i["inum"] == deleted.No)["flag"]);
+            Assert.Equal(2, filed.Count);
+            Assert.Equal(kept.No, (string)await SqlAsync("select invoiceno from galmeliotransact_gstrinvoicelog where invoiceid = @i and gstintegratorid = @f", ("i", kept.Id), ("f", filing)));
+            // No state for the seller: not a sale within one state, so the whole 18% of 1000 is integrated tax.
+            var tax = keptInv["itms"][0]["itm_det"];
+            Assert.Equal(180m, (decimal)tax["iamt"]);
+            Assert.Equal(0m, (decimal)tax["camt"]);
         }
 
         /// <summary>Files one section (a tax classification) of an invoice of that classification; gives the invoice and the filing job.</summary>
