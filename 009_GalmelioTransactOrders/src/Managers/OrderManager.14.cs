@@ -384,10 +384,10 @@ namespace Galmelio.Transact.Orders.Managers
                             decimal PackCount = decimal.Parse(row["packcount"].ToString());
                             decimal ItemQty = decimal.Parse(row["quantity"].ToString());
                             totalItemsQty += ItemQty;
-                            // Packs are rounded by the request's rule, while pieces are rounded to
+                            // Packs are the whole packs that fit in the quantity, while pieces are rounded to
                             // whole numbers. For example, quantity 23 with PackCount 2 and
                             // PackSize 5 gives 2 packs and 3 / 5 = 0.6, which rounds to 1 piece.
-                            decimal Packs = RoundHelper.AwayFromZero(srequest, ItemQty / (PackCount * PackSize));
+                            decimal Packs = Math.Floor(ItemQty / (PackCount * PackSize));
                             decimal Pieces = RoundHelper.AwayFromZero((ItemQty - (Packs * PackCount * PackSize)) / PackSize, 0);
 
                             totalItemsPacks += decimal.Parse(Packs.ToString());
