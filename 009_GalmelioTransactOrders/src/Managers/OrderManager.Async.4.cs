@@ -207,7 +207,7 @@ partial class OrderManager : BaseManager_Ext, IOrderManager
         var item = orderiteminfo.Result;
         // PackCount and PackSize must be nonzero, or the decimal division throws. For example,
         // with PackCount 2, PackSize 6 and 24 delivered, Packs = 24 / 12 = 2.
-        decimal Packs = RoundHelper.AwayFromZero(srequest, DeliveredQty / (item.PackCount * item.PackSize));
+        decimal Packs = Math.Floor(DeliveredQty / (item.PackCount * item.PackSize));
         // Pieces is the remainder after full packs, counted in units of PackSize and rounded to a
         // whole number. In the example above, Pieces = (24 - 2 * 12) / 6 = 0.
         decimal Pieces = RoundHelper.AwayFromZero((DeliveredQty - Packs * item.PackCount * item.PackSize) / (item.PackSize), 0);
