@@ -178,10 +178,10 @@ namespace Galmelio.Transact.Inventory.ActionProviders
 
                         }
                         // Whole packs are quantity over units per pack, e.g. 25 with PackCount 2
-                        // and PackSize 5 gives 25/10 = 2.5, rounded away from zero to 3.
-                        DcItemReq.Packs = RoundHelper.AwayFromZero(srequest, Convert.ToDecimal(Req["in_quantity"]) / (iteminfo.Result.PackCount * iteminfo.Result.PackSize));
+                        // and PackSize 5 gives 25/10 = 2.5, rounded down to 2.
+                        DcItemReq.Packs = Math.Floor(Convert.ToDecimal(Req["in_quantity"]) / (iteminfo.Result.PackCount * iteminfo.Result.PackSize));
                         // Loose pieces are the remainder divided by PackSize; with the numbers
-                        // above, (25 - 30)/5 = -1, because Packs was rounded up.
+                        // above, (25 - 20)/5 = 1.
                         DcItemReq.Pieces = ((Convert.ToDecimal(Req["in_quantity"]) - ((DcItemReq.Packs) * iteminfo.Result.PackCount * iteminfo.Result.PackSize)) / iteminfo.Result.PackSize).AwayFromZero(0);
                         DcItemReq.OrderId = dcinfo.Result.OrderId;
                         DcItemReq.ItemId = iteminfo.Result.ItemId;
