@@ -218,6 +218,8 @@ namespace Galmelio.Transact.Orders.Managers
                             // New FOC lines are saved through the normal item save path, so the
                             // order item rules that apply there apply to these lines as well.
                             var result = await SaveOrderItemsAsync(request, OrdItems, true, OrderId, false, false);
+                            if (result.Status == ResponseStatus.Error)
+                                return ActionResponse<OrderItem>.CreateErrorResponse("1", result.Message);
                         }
 
                     }
