@@ -428,6 +428,27 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(3m, Convert.ToDecimal(await SqlAsync("select quantity from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Widget))));
             Assert.Equal("P-" + s.No, (string)await SqlAsync("select portabilityrefid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
         }
+
+        /// <summary>An imported line's quantity is split into whole packs and the pieces left over; a confirmed quantity of a
+        /// stage the sales order app does not have is refused before the line is saved.</summary>
+        [Fact]
+        public async Task OrderItemsPre_gives_whole_packs_and_refuses_an_unknown_stage_before_confirming_the_line()
+        {
+            var s = await NewSaleAsync();
+            await AppAsync("Galmelio_Extension_Transact_SalesOrder_App_SalesOrder");
+            await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs");
+            await SqlAsync("update galmeliotransact_items set packcount = 10, packsize = 6 where itemid = @i", ("i", s.Gadget));
+            Task<JToken> Import(object line) => _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderItemsPreActionProvider", new { requestObject = line }, ok: false);
+
+            // 130 with packs of 10 x 6: 2 packs of 60 and 10 left, which is 2 pieces of 6 (rounded).
+            Assert.Equal("success", (string)(await Import(new { orderid_orderno = s.No, itemid_sku = "G-" + s.No, quantity = "130", portabilityrefid = "P-" + s.No }))["Message"]);
+            Assert.Equal(2m, Convert.ToDecimal(await SqlAsync("select packs from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Gadget))));
+            Assert.Equal(2m, Convert.ToDecimal(await SqlAsync("select pieces from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Gadget))));
+
+            var refused = await Import(new { orderid_orderno = s.No, itemid_sku = "G-" + s.No, quantity = "130", confirmedqty = "60", stageid_stagename = "Shipped", portabilityrefid = "P-" + s.No });
+            Assert.Equal("Shipped stage not found", (string)refused["Message"]);
+            Assert.Equal(0m, Convert.ToDecimal(await SqlAsync("select coalesce(confirmedqty, 0) from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Gadget))));
+        }
     
         [Fact]
         public async Task Order_and_purchase_indent_prints_fill_the_template_from_the_document()
@@ -532,6 +553,35 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(1L, await IdAsync("select count(*) from unibasecommunications_tasks where refguid = @g", ("g", guid)));
             Assert.Equal(s.SalesPerson, await IdAsync("select assignedto from unibasecommunications_tasks where refguid = @g", ("g", guid)));
             Assert.Equal(s.No + " - Cutting", (string)await SqlAsync("select subject from unibasecommunications_tasks where refguid = @g", ("g", guid)));
+        }
+
+        /// <summary>A work order is started (a stage of status Progress) only with its raw materials in stock at its branch; it is
+        /// cancelled whatever the stock.</summary>
+        [Fact]
+        public async Task WorkOrderStageChange_checks_the_raw_materials_stock_when_the_work_order_starts_and_not_when_it_is_cancelled()
+        {
+            var s = await NewSaleAsync();
+            await SaveOrderFormAsync(s);
+            long master = await IdAsync("insert into galmeliotransact_operationmasters (operationname, tenantid) values ('Cutting', 1) returning operationmasterid");
+            long operation = await IdAsync("insert into galmeliotransact_operations (operationmasterid, tenantid) values (@m, 1) returning operationid", ("m", master));
+            var guid = (string)await SqlAsync("select versionguid from galmeliotransact_orders where orderid = @o", ("o", s.Order));
+            // The Widget is made from 6 Gadgets (raw material, item type 2), none of which is in stock.
+            var rawMaterials = JsonConvert.SerializeObject(new[] { new { ItemId = s.Widget, ItemTypeId = 1, Quantity = 1m }, new { ItemId = s.Gadget, ItemTypeId = 2, Quantity = 6m } });
+            var operations = JsonConvert.SerializeObject(new[] { new { OperationId = operation, ResourceId = s.SalesPerson, Time = "1", TimeUnit = "days" } });
+            await _host.PostAsync("/form/" + Galmelio.Transact.Actions.WorkOrderItems, new
+            {
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "galmeliotransact_orders", Parameters = new { orderid = s.Order, installedappid = s.App, versionguid = guid } } },
+                    RequestObj = new { WorkOrderItems = JsonConvert.SerializeObject(new[] { new { RawMaterials = rawMaterials, Operations = operations } }) }
+                }
+            });
+            long progress = await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'In Progress', 3, @s, 1, 1) returning stageid", ("a", s.App), ("s", await StageStatusAsync(12, "In Progress")));
+            long cancelled = await IdAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Cancelled', 4, @s, 1, 1) returning stageid", ("a", s.App), ("s", await StageStatusAsync(14, "Cancelled")));
+            Task<JToken> Change(long stage) => _host.PostAsync("/field/Galmelio.Transact.Orders.ActionProviders.WorkOrderStageChangeActionProvider", new { versionguid = guid, oldId = s.Draft, newId = stage }, ok: false);
+
+            Assert.Equal($"Stock Not Available for Items with SKU -  'G-{s.No}'", (string)(await Change(progress))["Message"]);
+            Assert.Equal("Work Order Stage Changed Successfully", (string)(await Change(cancelled))["Message"]);
         }
 
         [Fact]
@@ -1004,6 +1054,28 @@ namespace Galmelio.Tests.Transact
                 requestObject = new { isintegration = true, branchid = s.Branch }
             }, ok: false);
             Assert.Equal("OrganizationId is Mandatory", (string)refused["Message"]);
+        }
+
+        /// <summary>An integration order posted again with other lines for a customer that has lost its address is refused by
+        /// the defaults lookup, and the order keeps the lines it had.</summary>
+        [Fact]
+        public async Task OrderPre_refused_by_the_defaults_lookup_keeps_the_lines_of_the_order()
+        {
+            var s = await NewSaleAsync();
+            await CustomerAsync(s);
+            await CompanyOfBranchAsync(s);
+            await SalesOrderSeriesAsync();
+            await SaveOrderFormAsync(s);
+            await SqlAsync("update galmeliocrm_contacts set defaultaddressid = null where contactid = @o", ("o", s.Org));
+            var items = JsonConvert.SerializeObject(new[] { new { sku = "W-" + s.No, quantity = 2, unitprice = 120 } });
+
+            var refused = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderPreActionProvider", new
+            {
+                defaultPKValue = 0,
+                requestObject = new { isintegration = true, orderno = s.No, organizationid = s.Org, branchid = s.Branch, lobid = s.Lob, orderitems = items }
+            }, ok: false);
+            Assert.Equal("Please Assign Billing Address & Shipping Address", (string)refused["Message"]);
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliotransact_orderitems where orderid = @o and statusid = 1", ("o", s.Order)));
         }
 
         [Fact]

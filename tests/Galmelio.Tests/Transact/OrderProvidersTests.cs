@@ -130,5 +130,27 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(1L, await IdAsync("select count(*) from unibasecmn_tags where remoteid = @g", ("g", guid)));
             Assert.Equal(1L, await IdAsync("select count(*) from unibasecmn_tags where tagname = 'Currency' and tenantid = 1"));
         }
+
+        /// <summary>The first currency of a tenant makes the "Currency" tag and is filed under it, which stays the parent; a
+        /// currency without a version guid gets a tag of its own and leaves the other tags as they are.</summary>
+        [Fact]
+        public async Task CurrencyPost_makes_the_Currency_tag_with_the_first_currency_and_a_currency_without_guid_renames_no_tag()
+        {
+            await CurrencyTagAsync();
+            var tenant = NewId();
+            var guid = Guid.NewGuid().ToString();
+            Task<Newtonsoft.Json.Linq.JToken> Save(long currency, string name) => _host.PostAsync("/form/" + Galmelio.Transact.Actions.CurrencyPostActionProvider,
+                new { defaultPKValue = currency, requestObject = new { RequestObj = new { currencyname = name } } }, tenant: tenant);
+            var dinar = await IdAsync("insert into unibase_currency (currencyname, versionguid, tenantid) values ('Dinar', @g, @t) returning currencyid", ("g", guid), ("t", tenant));
+
+            Assert.Equal("Success", (string)(await Save(dinar, "Dinar"))["Message"]);
+            Assert.Equal("Currency|0", (string)await SqlAsync("select string_agg(tagname || '|' || parentid, ',') from unibasecmn_tags where tenantid = @t and parentid = 0", ("t", tenant)));
+            var parent = await IdAsync("select tagid from unibasecmn_tags where tagname = 'Currency' and tenantid = @t", ("t", tenant));
+            Assert.Equal(parent, await IdAsync("select parentid from unibasecmn_tags where remoteid = @g and tagname = 'Dinar'", ("g", guid)));
+
+            var euro = await IdAsync("insert into unibase_currency (currencyname, tenantid) values ('Euro', @t) returning currencyid", ("t", tenant));
+            Assert.Equal("Success", (string)(await Save(euro, "Euro"))["Message"]);
+            Assert.Equal($"Currency:0,Dinar:{parent},Euro:{parent}", (string)await SqlAsync("select string_agg(tagname || ':' || parentid, ',' order by tagid) from unibasecmn_tags where tenantid = @t", ("t", tenant)));
+        }
     }
 }
