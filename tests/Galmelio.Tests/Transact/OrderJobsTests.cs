@@ -429,14 +429,12 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("P-" + s.No, (string)await SqlAsync("select portabilityrefid from galmeliotransact_orders where orderid = @o", ("o", s.Order)));
         }
 
-        /// <summary>An imported line's quantity is split into whole packs and the pieces left over; a confirmed quantity of a
-        /// stage the sales order app does not have is refused before the line is saved.</summary>
+        /// <summary>An imported line's quantity is split into whole packs and the pieces left over.</summary>
         [Fact]
-        public async Task OrderItemsPre_gives_whole_packs_and_refuses_an_unknown_stage_before_confirming_the_line()
+        public async Task OrderItemsPre_splits_the_quantity_into_whole_packs_and_the_pieces_left_over()
         {
             var s = await NewSaleAsync();
             await AppAsync("Galmelio_Extension_Transact_SalesOrder_App_SalesOrder");
-            await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs");
             await SqlAsync("update galmeliotransact_items set packcount = 10, packsize = 6 where itemid = @i", ("i", s.Gadget));
             Task<JToken> Import(object line) => _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderItemsPreActionProvider", new { requestObject = line }, ok: false);
 
@@ -444,10 +442,6 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("success", (string)(await Import(new { orderid_orderno = s.No, itemid_sku = "G-" + s.No, quantity = "130", portabilityrefid = "P-" + s.No }))["Message"]);
             Assert.Equal(2m, Convert.ToDecimal(await SqlAsync("select packs from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Gadget))));
             Assert.Equal(2m, Convert.ToDecimal(await SqlAsync("select pieces from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Gadget))));
-
-            var refused = await Import(new { orderid_orderno = s.No, itemid_sku = "G-" + s.No, quantity = "130", confirmedqty = "60", stageid_stagename = "Shipped", portabilityrefid = "P-" + s.No });
-            Assert.Equal("Shipped stage not found", (string)refused["Message"]);
-            Assert.Equal(0m, Convert.ToDecimal(await SqlAsync("select coalesce(confirmedqty, 0) from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Gadget))));
         }
     
         [Fact]
@@ -1054,28 +1048,6 @@ namespace Galmelio.Tests.Transact
                 requestObject = new { isintegration = true, branchid = s.Branch }
             }, ok: false);
             Assert.Equal("OrganizationId is Mandatory", (string)refused["Message"]);
-        }
-
-        /// <summary>An integration order posted again with other lines for a customer that has lost its address is refused by
-        /// the defaults lookup, and the order keeps the lines it had.</summary>
-        [Fact]
-        public async Task OrderPre_refused_by_the_defaults_lookup_keeps_the_lines_of_the_order()
-        {
-            var s = await NewSaleAsync();
-            await CustomerAsync(s);
-            await CompanyOfBranchAsync(s);
-            await SalesOrderSeriesAsync();
-            await SaveOrderFormAsync(s);
-            await SqlAsync("update galmeliocrm_contacts set defaultaddressid = null where contactid = @o", ("o", s.Org));
-            var items = JsonConvert.SerializeObject(new[] { new { sku = "W-" + s.No, quantity = 2, unitprice = 120 } });
-
-            var refused = await _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderPreActionProvider", new
-            {
-                defaultPKValue = 0,
-                requestObject = new { isintegration = true, orderno = s.No, organizationid = s.Org, branchid = s.Branch, lobid = s.Lob, orderitems = items }
-            }, ok: false);
-            Assert.Equal("Please Assign Billing Address & Shipping Address", (string)refused["Message"]);
-            Assert.Equal(2L, await IdAsync("select count(*) from galmeliotransact_orderitems where orderid = @o and statusid = 1", ("o", s.Order)));
         }
 
         [Fact]

@@ -144,7 +144,7 @@ namespace Galmelio.Tests.Transact
             var dinar = await IdAsync("insert into unibase_currency (currencyname, versionguid, tenantid) values ('Dinar', @g, @t) returning currencyid", ("g", guid), ("t", tenant));
 
             Assert.Equal("Success", (string)(await Save(dinar, "Dinar"))["Message"]);
-            Assert.Equal("Currency|0", (string)await SqlAsync("select string_agg(tagname || '|' || parentid, ',') from unibasecmn_tags where tenantid = @t and parentid = 0", ("t", tenant)));
+            Assert.Equal("Currency|0", Convert.ToString(await SqlAsync("select string_agg(tagname || '|' || parentid, ',') from unibasecmn_tags where tenantid = @t and parentid = 0", ("t", tenant))));
             var parent = await IdAsync("select tagid from unibasecmn_tags where tagname = 'Currency' and tenantid = @t", ("t", tenant));
             Assert.Equal(parent, await IdAsync("select parentid from unibasecmn_tags where remoteid = @g and tagname = 'Dinar'", ("g", guid)));
 
