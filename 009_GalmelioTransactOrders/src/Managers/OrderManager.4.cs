@@ -349,9 +349,8 @@ namespace Galmelio.Transact.Orders.Managers
             var ordInfo = await GetOrderAsync(srequest, OrderId);
             var ordItmInfo = await _GetOrderItemsAsync(srequest, OrderId);
 
-            // This checks the response object, not its Result, so a missing order is passed on to
-            // the overload as a null Result.
-            if (ordInfo == null)
+            // A missing order (no response or a null Result) ends here with the error.
+            if (ordInfo == null || ordInfo.Result == null)
                 return ActionResponse<OrderItem>.CreateErrorResponse("1", "Order does not exist.");
 
             return await _RefreshFocItemsAsync(request, ordInfo.Result, ordItmInfo.Result);
