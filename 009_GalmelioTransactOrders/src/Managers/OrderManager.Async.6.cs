@@ -135,7 +135,14 @@ namespace Galmelio.Transact.Orders.Managers
                             };
                             // The old stage and VersionGuid are passed along, which lets the stage
                             // manager act on the order's current version.
-                            await stageManager.ChangeStageAsync(request, StageReq);
+                            var stageRes = await stageManager.ChangeStageAsync(request, StageReq);
+                            if (stageRes.Status == ResponseStatus.Error)
+                            {
+                                if (requestTrans.StartedLocal)
+                                    await request.RollbackTransactionAsync();
+
+                                return ActionResponse.CreateErrorResponse("1", stageRes.Message);
+                            }
                             // This runs only after the stage change. If the stage is already
                             // correct, the stored status stays as it is.
                             await UpdateOrderStatusIdAsync(request, orderId, OrderStatusId);
