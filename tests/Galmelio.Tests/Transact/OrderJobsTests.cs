@@ -154,6 +154,8 @@ namespace Galmelio.Tests.Transact
             var lines = (JArray)(await _host.GetAsync(path))["Result"];
             Assert.Equal(new[] { "Gadget", "Widget" }, lines.Select(l => (string)l["ItemName"]));
             Assert.Equal(new[] { 1m, 2m }, lines.Select(l => (decimal)l["PendingQty"]));
+            // An order id that no order has: no lines to deliver.
+            Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/transact/orders/getorderitemsbyorderid?id=-1&dctype=0&orderitemid=0&branchid={s.Branch}"))["Result"]);
 
             long widgetLine = await LineAsync(s, s.Widget);
             long closed = await StageAsync(3, "Closed");
@@ -467,6 +469,10 @@ namespace Galmelio.Tests.Transact
             // 026: the order and claim template providers print it through the same manager.
             foreach (var provider in new[] { "SalesOrderTemplateProvider", "PurchaseOrderTemplateProvider", "SalesClaimTemplateProvider", "PurchaseClaimTemplateProvider" })
                 Assert.Equal(orderHtml, (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={s.Order}"));
+            // The net item total is the printed lines' quantity times price: 2 x 100 + 1 x 250.
+            long netTemplate = await IdAsync("insert into unibase_templates (templatename, templatetext, templateheader, tenantid) values ('Net', @t, '', 1) returning templateid",
+                ("t", Uri.EscapeDataString("<table><tr id=\"item-row\"><td>{{sku}}</td></tr></table><p>{{netitemtotal}}</p>")));
+            Assert.EndsWith("</table><p>450.00</p>", (string)(await _host.GetAsync($"/select/galmelio/transact/orders/getorderhtml?orderid={s.Order}&templateid={netTemplate}"))["Result"]["PrintHTML"]);
 
             long indentTemplate = await IdAsync("insert into unibase_templates (templatename, templatetext, templateheader, tenantid) values ('Indent', @t, '', 1) returning templateid",
                 ("t", Uri.EscapeDataString("<table><tr id=\"item-row\"><td>{{sku}}</td><td>{{quantity}}</td></tr></table>")));
@@ -800,6 +806,20 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("OrderItem not found.", (string)(await _host.PostAsync("/action/galmelio/transact/orders/deleteorderitem?orderitemid=-1", ok: false))["Message"]);
         }
 
+        [Fact]
+        public async Task A_points_order_saved_through_the_order_form_leaves_the_customer_loyalty_points_alone()
+        {
+            var s = await NewSaleAsync();
+            // A points order whose header the form saved with its total; the customer holds 1000 points.
+            await SqlAsync("update galmeliotransact_orders set ispointsorder = true, totalamount = 300 where orderid = @o", ("o", s.Order));
+            await SqlAsync("insert into galmeliopaybacks_loyaltypoints (contactid, points, tenantid, statusid) values (@c, 1000, 1, 1)", ("c", s.Org));
+
+            Assert.Equal("Ok", (string)(await SaveOrderFormAsync(s))["Status"]);
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliotransact_orderitems where orderid = @o", ("o", s.Order)));
+            // No totals are worked out for a points order, so there is no change of its total to move the points by.
+            Assert.Equal(1000m, Convert.ToDecimal(await SqlAsync("select points from galmeliopaybacks_loyaltypoints where contactid = @c", ("c", s.Org))));
+        }
+
         /// <summary>The purchase planning app (once) with its stages of ref status 3 (loaded), 4 (in progress) and 6 (ordered); its id.</summary>
         private static async Task<long> PurchasePlanningAppAsync()
         {
@@ -858,6 +878,14 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Widget:10:2", (string)await SqlAsync("select string_agg(itemname || ':' || suggestedpacks::int || ':' || outwardorderpacks::int, ',') from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan)));
             Assert.Equal(s.No + ":2:Our Branch", (string)await SqlAsync("select string_agg(orderno || ':' || pendingpacks::int || ':' || branchname, ',' order by orderno) from galmeliotransact_purchaseplandetails where estimateid = @p and itemid = @i", ("p", plan), ("i", s.Widget)));
             Assert.Equal(await PlanStageAsync(app, 3), await IdAsync("select stageid from galmeliotransact_estimates where estimateid = @p", ("p", plan)));
+
+            // A purchase order of the branch, confirmed, for 8 Widgets of which 3 came in: in a warehouse mode (10) the plan line keeps the 5 still to come.
+            await SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (2, 'Purchase') on conflict (ordertypeid) do nothing");
+            long purchase = await IdAsync("insert into galmeliotransact_orders (orderno, ordertypeid, organizationid, stageid, lobid, branchid, installedappid, orderdate, versionguid, tenantid, statusid) " +
+                "values (@no, 2, @o, @st, @l, @b, @a, now() - interval '1 hour', @g, 1, 1) returning orderid", ("no", "PO-" + s.No), ("o", s.Org), ("st", confirmed), ("l", s.Lob), ("b", s.Branch), ("a", s.App), ("g", Guid.NewGuid().ToString()));
+            await SqlAsync("insert into galmeliotransact_orderitems (orderid, itemid, quantity, dcqty, orderitemstatusid, tenantid, statusid) values (@o, @i, 8, 3, 1, 1, 1)", ("o", purchase), ("i", s.Widget));
+            await _host.PostAsync("/action/galmelio/transact/orders/getreorderitems", new { EstimateId = plan, LobId = s.Lob, BranchId = s.Branch, ItemId = s.Widget, InventoryApplyType = 10 });
+            Assert.Equal("5:5", (string)await SqlAsync("select inwardorderpacks::int || ':' || total_inwardquantity::int from galmeliotransact_purchaseplanitems where estimateid = @p and itemid = @i order by purchaseplanitemid desc limit 1", ("p", plan), ("i", s.Widget)));
         }
 
         [Fact]
