@@ -252,7 +252,12 @@ namespace Galmelio.Transact.Estimates.Managers
                         OldStageId = estimateInfo.Result.StageId,
                         VersionGuid = estimateInfo.Result.VersionGuid
                     };
-                    await _stageManager.ChangeStageAsync(request, StageReq);
+                    var stageRes = await _stageManager.ChangeStageAsync(request, StageReq);
+                    if (stageRes.Status == ResponseStatus.Error)
+                    {
+                        if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                        return ActionResponse<Estimate>.CreateErrorResponse("1", stageRes.Message);
+                    }
                     SelectResponse<Estimate> EstimateInfo = await GetEstimateAsync(srequest, EstimateId);
                     if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
                     // The message carries both the stage name and its id, for example "Moved to
@@ -361,7 +366,12 @@ namespace Galmelio.Transact.Estimates.Managers
                 };
                 // The document's VersionGuid is sent along with the old stage, so the stage
                 // manager receives the version that was read at the start of this method.
-                await stageManager.ChangeStageAsync(request, StageReq);
+                var stageRes = await stageManager.ChangeStageAsync(request, StageReq);
+                if (stageRes.Status == ResponseStatus.Error)
+                {
+                    if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                    return ActionResponse<Estimate>.CreateErrorResponse("1", stageRes.Message);
+                }
                 SelectResponse<Unibase.Platform.Apps.Infos.Stage> NewStageinfo = await stageManager.GetStageAsync(srequest, NewStageId);
                 SelectResponse<Estimate> EstimateInfo = await GetEstimateAsync(srequest, EstimateId);
                 if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
@@ -442,7 +452,12 @@ namespace Galmelio.Transact.Estimates.Managers
                     OldStageId = estimateInfo.Result.StageId,
                     VersionGuid = estimateInfo.Result.VersionGuid
                 };
-                await stageManager.ChangeStageAsync(request, StageReq);
+                var stageRes = await stageManager.ChangeStageAsync(request, StageReq);
+                if (stageRes.Status == ResponseStatus.Error)
+                {
+                    if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                    return ActionResponse<Estimate>.CreateErrorResponse("1", stageRes.Message);
+                }
                 SelectResponse<Estimate> EstimateInfo = await GetEstimateAsync(srequest, EstimateNo);
                 if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
                 // The success message is empty; the refreshed estimate is the payload.
