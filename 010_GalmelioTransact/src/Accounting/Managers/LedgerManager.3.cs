@@ -164,8 +164,8 @@ namespace Galmelio.Transact.Accounting.Managers
                 // The literal text "undefined" is treated the same as no search term.
                 if (!string.IsNullOrEmpty(term) && term != "undefined")
                 {
-                    // Spaces are removed before matching, so "cash book" searches as "cashbook".
-                    term = term?.Replace(" ", "");
+                    // Leading and trailing spaces are trimmed from the term before matching.
+                    term = term?.Trim();
                     exp &= Exp.Like(Ledger.Property.LedgerName.ToString(), term);
                 }
                 // Ledgers with AccountType 0 are excluded, which leaves only account-type ledgers.
