@@ -141,6 +141,51 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("-1", (string)named[1]["Id"]);
             Assert.Contains(phoned, o => (string)o["Id"] == byPhone.ToString());
         }
+
+        [Fact]
+        public async Task LedgerAutoCompletes_FindALedgerByATermWithASpace_AndTheReceiptsSettingLedgerByItsName()
+        {
+            var word = "Zq" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var ledger = await NewLedgerAsync(word + " Petty Cash");
+            await SqlAsync("update galmeliotransact_ledgers set accounttypeid = 1 where ledgerid = @l", ("l", ledger));
+            var user = NewId();
+            var branch = NewId();
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, tenantid) values (@u, 'Cashier', @b, 1)", ("u", user), ("b", branch));
+            var type = (int)Random.Shared.NextInt64(1000, 1_000_000);
+            await SqlAsync("insert into galmeliotransact_paymentsettings (settingname, paymenttypeid, branchid, settingtypeid, settingledgerid, tenantid) values ('Discount', @t, @b, 1, @l, 1)", ("t", type), ("b", branch), ("l", ledger));
+
+            var named = (JArray)(await _host.GetAsync($"/select/galmelio/transact/ledgers/ledgerautocomplete?term={word}%20Petty", user: user))["Result"];
+            var accountType = (JArray)(await _host.GetAsync($"/select/galmelio/transact/ledgers/accounttypeledgersautocompleteasync?term={word}%20Petty", user: user))["Result"];
+            var receipt = (JArray)(await _host.GetAsync($"/select/galmelio/transact/ledgers/receiptledgerautocomplete?discount=Discount&paymenttypeid={type}&term=", user: user))["Result"];
+
+            Assert.Equal(new[] { ledger.ToString(), "-1" }, named.Select(o => (string)o["Id"]));
+            Assert.Equal(new[] { ledger.ToString(), "-1" }, accountType.Select(o => (string)o["Id"]));
+            Assert.Equal(new[] { ledger.ToString(), "-1" }, receipt.Select(o => (string)o["Id"]));
+        }
+
+        [Fact]
+        public async Task LedgerJournalEntryList_CountsOnlyTheEntriesItsTermKeeps()
+        {
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var user = NewId();
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultbranchid, tenantid) values (@u, 'Anil', 0, 1)", ("u", user));
+            var type = await NewJournalTypeAsync();
+            foreach (var (no, date) in new[] { ("JQ-1", "2024-05-01"), ("JQ-2", "2024-06-01") })
+            {
+                var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, firstledgerid, secondledgerid, journalstatusid, tenantid) values (@d::date, @t, @n, 100, @c, @c, 2, 1) returning journalid",
+                    ("d", date), ("t", type), ("n", no), ("c", cash));
+                await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @l, 100, 0, 1, 1)", ("j", journal), ("l", cash));
+            }
+            async Task<JToken> List(string term) => (await _host.PostAsync($"/select/galmelio/transact/ledgers/getledgerjournalentrylist?ledgerid={cash}&fromdate=2024-04-01&todate=2025-03-31&portalgroupwise=false&page=1&rows=10&term={term}", user: user))["Result"];
+
+            var all = await List("");
+            var none = await List("nomatch");
+
+            Assert.Equal(2, all["_rows"].Count());
+            Assert.Equal(2, (int)all["_totalRecords"]);
+            Assert.Empty(none["_rows"]);
+            Assert.Equal(0, (int)none["_totalRecords"]);
+        }
             [Fact]
         public async Task UpdateBalSheetIndexes_OrdersTheGroupsAsGiven_AndAllBalanceSheetsListsThemSo()
         {
