@@ -304,6 +304,8 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
             // updates.
             requestdata.PkValue = pkValue;
 
+            if (trans.StartedLocal)
+                await request.CommitTransactionAsync();
             return ActionResponse<FormActionResponse>.CreateSuccessResponse("Sucess", requestdata);
         }
 
