@@ -434,6 +434,8 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
                 returnresponse.Obj = null;
                 returnresponse.PkValue = defaultPKValue;
 
+                if (requestTrans.StartedLocal)
+                    await request.CommitTransactionAsync();
                 return ActionResponse<FormActionResponse>.CreateSuccessResponse("Sucess", returnresponse);
 
             }
