@@ -242,7 +242,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                         {
                             JournalId = Convert.ToInt64(objJournalId),
                             CanInclude = true,
-                            ContactId = 0,
+                            ContactId = journal.ContactId,
                             LedgerId = Convert.ToInt64(PofolioLedgerId),
                             Credit = 0M,
                             Debit = (OpAmount < 0 ? -OpAmount : 0),
