@@ -421,11 +421,10 @@ namespace Galmelio.Transact.Payments.ActionProviders
                                         ITemplateManager templateManager = DependencyConfig.Resolve<ITemplateManager>();
 
                                         var templateInfo = await templateManager.GetTemplatesAsync(srequest, "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers");
-                                        if (templateInfo.Result != null && templateInfo.Result.Count > 0)
+                                        if (templateInfo.Result != null && templateInfo.Result.Any(item => item.StatusId == 1))
                                         {
-                                            // Only templates with StatusId 1 are kept. Indexing
-                                            // [0] then needs at least one such template, because
-                                            // the Count check above ran before this filter.
+                                            // Only templates with StatusId 1 are kept. The check
+                                            // above makes sure one is left for index [0].
                                             templateInfo.Result = templateInfo.Result.Where(item => item.StatusId == 1).ToList();
                                             templateid = templateInfo.Result[0].TemplateId;
                                         }
