@@ -302,6 +302,28 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("2024-08-05 0:00:00", (string)imported["Result"]["Obj"]["statementtodate"]);
             Assert.Equal(" Please Do not Modified Bank Statement : 2024-08-01 and 2024-08-31", (string)modified["Message"]);
         }
+
+        [Fact]
+        public async Task BankReconciliationPreAction_ReadsTheStatementsEndDateFromItsMappedDateColumn_PastATrailingBlankLine()
+        {
+            await AppAsync("Galmelio_Extension_Transact_BankReconcile_App_BankReconcile");
+            var bank = await NewLedgerAsync("Bank " + Guid.NewGuid());
+            var portability = NewId();
+            await SqlAsync("insert into unibase_importcolumns (portabilityid, columnname, docpropertyname, tenantid) values (@p, 'Date', 'transactiondate', 1), (@p, 'Narration', 'narration', 1), (@p, 'RefNo', 'refno', 1), (@p, 'Debit', 'debit', 1), (@p, 'Credit', 'credit', 1)", ("p", portability));
+            var file = "statements/sep-" + NewId() + ".csv";
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "statements"));
+            // The bank's export puts the date in its third column and ends with an empty line of separators.
+            System.IO.File.WriteAllText(System.IO.Path.Combine(Unibase.Core.Helpers.FileHelper.Root, file), "Narration,RefNo,Date,Debit,Credit\nSalary,SAL09,03/09/2024,,1500\nBank charges,CHG09,16/09/2024,25,\n,,,,\n");
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.BankReconcilitionPreAction, new
+            {
+                requestObject = new { ledgerid = bank, fromdate = "2024-09-01", todate = "2024-09-30", ref1 = "dd@MM@yyyy", portabilityid = portability, filepathid = "[{\"FileId\":0},{\"FileId\":0,\"FilePath\":\"~/" + file + "\"}]", bankreconcileid = "0" }
+            });
+
+            Assert.Equal("Sucess", (string)result["Message"]);
+            Assert.Equal("2024-09-03 0:00:00", (string)result["Result"]["Obj"]["statementfromdate"]);
+            Assert.Equal("2024-09-16 0:00:00", (string)result["Result"]["Obj"]["statementtodate"]);
+        }
         [Fact]
         public async Task JournalEntriesPostAction_SavesTheVoucherEntriesOfTheJournal()
         {
@@ -326,6 +348,30 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Ok", (string)result["Status"]);
             Assert.Equal(40m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", cash))));
             Assert.Equal(40m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", sales))));
+        }
+            [Fact]
+        public async Task JournalEntriesPostAction_SavesAJournalMarkedNotRecurring_ThatHasNoRecurringJournal()
+        {
+            var type = await NewJournalTypeAsync();
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'JV-21', 2, 1) returning journalid", ("t", type));
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var sales = await NewLedgerAsync("Sales " + Guid.NewGuid());
+            await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+                ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
+            var entries = Newtonsoft.Json.JsonConvert.SerializeObject(new object[] { new { LedgerId = cash, Debit = 65m }, new { LedgerId = sales, Credit = 65m } });
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.JournalEntry, new
+            {
+                defaultPKValue = journal,
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "galmeliotransact_journals", Parameters = new { journalid = journal, journalno = "JV-21", journaldate = "2024-03-06T00:00:00", notes = "", installedappid = 0L } } },
+                    RequestObj = new { isNew = false, VoucherEntries = entries, isautorecurring = false }
+                }
+            });
+
+            Assert.Equal("Ok", (string)result["Status"]);
+            Assert.Equal($"{cash}:65.0000,{sales}:-65.0000", (string)await SqlAsync("select string_agg(ledgerid || ':' || (debit - credit), ',' order by entryindex) from galmeliotransact_journalentries where journalid = @j", ("j", journal)));
         }
             [Fact]
         public async Task GetLobLedgerSetting_GivesTheSettingOfTheLobAndBranchWithItsLedger()
@@ -466,6 +512,11 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal("Already Exists", (string)taken["Message"]);
             Assert.Equal("Sucess", (string)free["Message"]);
+
+            // The grouping itself saved again (its index changed) under its own id is no duplicate of itself.
+            var own = await IdAsync("select balsheetid from galmeliotransact_balancesheetgroups where ledgergroupid = @g and reporttypeid = @r", ("g", group), ("r", report));
+            var edited = await _host.PostAsync(Pre, new { idValue = own, defaultPKValue = own, requestObject = new { balsheetid = own, LedgerTypeId = "1", LedgerGroupId = group.ToString(), reporttypeid = report.ToString(), index = "3" } });
+            Assert.Equal("Sucess", (string)edited["Message"]);
         }
             [Fact]
         public async Task DeleteJournal_RemovesTheJournalItsEntriesVoucherAndLandingCosts_AndDeleteProductLandingCostTheInvoicesRows()
@@ -546,6 +597,44 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(500m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", ledger))));
             Assert.Equal(journal, await IdAsync("select objournalid from galmeliotransact_portalgroupledgersopbaldetails where ledgerid = @l and obamount = 500", ("l", ledger)));
             Assert.Equal($"{ledger}:Petty,{group}:Cash-in-Hand,{type}:Assets", (string)await SqlAsync("select string_agg(parentid || ':' || split_part(ledgername, ' ', 1), ',' order by ledgerparentid) from galmeliotransact_ledgerparents where ledgerid = @l", ("l", ledger)));
+        }
+            [Fact]
+        public async Task LedgerSave_KeepsADebitsContact_LinksItsCharge_TakesABlankActionAsCredit_AndClearingTheAmountEmptiesItsBalanceRow()
+        {
+            var systemName = Galmelio.Transact.JournalTypes.Journals.ToString();
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
+            await LedgerTypesAsync();
+            var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
+            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, parentid, tenantid) values (@n, @t, 0, 1) returning ledgergroupid", ("n", "Sundry Debtors " + Guid.NewGuid()), ("t", type));
+            async Task<long> Ledger(string name) => await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values (@n, @g, 1, 1) returning ledgerid", ("n", name), ("g", group));
+            var debtor = await Ledger("Ravi Traders " + Guid.NewGuid());
+            var freight = await Ledger("Freight " + Guid.NewGuid());
+            var contact = NewId();
+            var charge = await IdAsync("insert into galmeliotransact_charges (defaultpercent, tenantid) values (5, 1) returning chargeid");
+            Task<JToken> Save(long ledger, string amount, int action, long journal, long contactId, bool withCharge = false) => _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerActionProviders", new
+            {
+                defaultPKValue = ledger,
+                requestObject = new
+                {
+                    RequestObj = new { },
+                    DocParameters = new object[] { new { DocType = "galmeliotransact_ledgers", PrimaryKeyColumn = "ledgerid", Parameters = new { ledgerid = ledger, obamount = amount, obactionid = action, ledgertypeid = type, ledgergroupid = group, contactid = contactId, objournalid = journal, isreconciliation = false, portabilityid = 0, __Id = 0, ledgername = "Ledger", portalids = "0", obdate = "2024-04-01" } } }
+                        .Concat(withCharge ? new object[] { new { DocType = "galmeliotransact_charges", PrimaryKeyColumn = "chargeid", Parameters = new { chargeid = charge } } } : new object[0]).ToArray()
+                }
+            });
+
+            var debit = await Save(debtor, "500", 2, 0, contact, withCharge: true);
+            var journal = await IdAsync("select objournalid from galmeliotransact_ledgers where ledgerid = @l", ("l", debtor));
+            var entryContact = await IdAsync("select contactid from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", debtor));
+            var cleared = await Save(debtor, "0", 2, journal, contact);
+            var blank = await Save(freight, "200", 0, 0, 0);
+
+            Assert.Equal("Sucess", (string)debit["Message"]);
+            Assert.Equal(contact, entryContact);
+            Assert.Equal(debtor, await IdAsync("select ledgerid from galmeliotransact_charges where chargeid = @c", ("c", charge)));
+            Assert.Equal("Sucess", (string)cleared["Message"]);
+            Assert.Equal("0.0000:0", (string)await SqlAsync("select obamount || ':' || objournalid from galmeliotransact_portalgroupledgersopbaldetails where ledgerid = @l", ("l", debtor)));
+            Assert.Equal("Sucess", (string)blank["Message"]);
+            Assert.Equal("Cr:1:200.0000", (string)await SqlAsync("select l.obaction || ':' || l.obactionid || ':' || e.credit from galmeliotransact_ledgers l join galmeliotransact_journalentries e on e.journalid = l.objournalid and e.ledgerid = l.ledgerid where l.ledgerid = @l", ("l", freight)));
         }
             [Fact]
         public async Task LedgerAndGroupForms_SaveTheLedgersOpeningJournal_AndTheGroupsReportRowsOnce()
@@ -748,6 +837,38 @@ namespace Galmelio.Tests.Transact
             Assert.NotNull(await SqlAsync("select templateid from galmeliotransact_vouchers where voucherid = @j", ("j", journal)));
         }
             [Fact]
+        public async Task DuplicateJournal_WithoutGivenEntries_CopiesTheJournalsEntriesNotesAndSeriesOntoTheCopy_AndMakesTheCopysVoucher()
+        {
+            await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, statusid, tenantid) select 'Voucher', @p, 'voucher', 1, 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
+                ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
+            var type = await NewJournalTypeAsync();
+            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
+            var rent = await NewLedgerAsync("Rent " + Guid.NewGuid());
+            var prefix = "R" + Random.Shared.Next(1000, 10000);
+            var series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('Rent', @p, 1, 3, 1, 0, 1, 1) returning seriesid", ("p", prefix));
+            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, totalamount, firstledgerid, secondledgerid, branchid, seriesid, notes, bankbranch, tenantid) values ('2024-11-01', @t, 'JV-R', 2, 60, @r, @c, 3, @s, 'November rent', 'MG Road', 1) returning journalid",
+                ("t", type), ("r", rent), ("c", cash), ("s", series));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, tenantid) values (@j, @r, 60, 0, 0, 1), (@j, @c, 0, 60, 1, 1)", ("j", journal), ("r", rent), ("c", cash));
+            await SqlAsync("insert into galmeliotransact_vouchers (voucherid, stageid, installedappid, tenantid) values (@j, 0, 0, 1)", ("j", journal));
+
+            var result = await _host.PostAsync("/form/Galmelio.Transact.Vouchers.ActionProviders.DuplicateJournalActionProvider", new
+            {
+                defaultPKValue = journal,
+                requestObject = new
+                {
+                    RequestObj = new { },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_journals", PrimaryKeyColumn = "journalid", Parameters = new { journalid = journal, installedappid = 0, journaldate = "2024-12-01", totalamount = "60" } } }
+                }
+            });
+
+            Assert.Equal("Sucess", (string)result["Message"]);
+            var copy = await IdAsync("select journalid from galmeliotransact_journals where journalno = @n", ("n", prefix + "001"));
+            Assert.Equal("November rent 2024-12-01", (string)await SqlAsync("select notes || ' ' || to_char(journaldate, 'YYYY-MM-DD') from galmeliotransact_journals where journalid = @j", ("j", copy)));
+            Assert.Equal($"{rent}:60.0000,{cash}:-60.0000", (string)await SqlAsync("select string_agg(ledgerid || ':' || (debit - credit), ',' order by entryindex) from galmeliotransact_journalentries where journalid = @j", ("j", copy)));
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliotransact_journalentries where journalid = @j", ("j", journal)));
+            Assert.NotNull(await SqlAsync("select templateid from galmeliotransact_vouchers where voucherid = @j", ("j", copy)));
+        }
+            [Fact]
         public async Task JournalIntegration_TurnsTheTallyVoucherIntoEntriesByLedgerName_WithThePartyAllocated()
         {
             var party = "Ravi Stores " + Guid.NewGuid();
@@ -796,6 +917,33 @@ namespace Galmelio.Tests.Transact
             var journal = await IdAsync("select objournalid from galmeliotransact_portalgroupledgersopbaldetails where portalgroupopballedgerid = @b", ("b", balance));
             Assert.Equal("300.0000:5:300.0000:0.0000", (string)await SqlAsync("select j.totalamount || ':' || j.branchid || ':' || e.debit || ':' || e.credit from galmeliotransact_journals j join galmeliotransact_journalentries e on e.journalid = j.journalid where j.journalid = @j and e.ledgerid = @l", ("j", journal), ("l", ledger)));
             Assert.Equal(journal, (long)pre["Result"]["Obj"]["objournalid"]);
+        }
+            [Fact]
+        public async Task LedgerOpeningBalance_AStoredRowWithoutJournalKeepsTheOneItsSaveMakes_AndTheDebitKeepsTheLedgersContact()
+        {
+            var systemName = Galmelio.Transact.JournalTypes.Journals.ToString();
+            await SqlAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) select 'Journal', @s, 1 where not exists (select 1 from galmeliotransact_journaltypes where systemname = @s)", ("s", systemName));
+            var contact = NewId();
+            var ledger = await NewLedgerAsync("Debtor " + Guid.NewGuid(), contact);
+            var balance = await IdAsync("insert into galmeliotransact_portalgroupledgersopbaldetails (ledgerid, obamount, obdate, obactionid, portalids, portalgroupid, tenantid) values (@l, 300, '2024-04-01', 2, '5', 0, 1) returning portalgroupopballedgerid", ("l", ledger));
+            Task<JToken> Save(string amount) => _host.PostAsync("/form/Galmelio.Transact.Ledgers.ActionProviders.LedgerOpeningBalanceActionProviders", new
+            {
+                defaultPKValue = balance,
+                requestObject = new
+                {
+                    RequestObj = new { },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_portalgroupledgersopbaldetails", PrimaryKeyColumn = "portalgroupopballedgerid", Parameters = new { __Id = balance, portalgroupopballedgerid = balance, obamount = amount, obdate = "2024-04-01", ledgerid = ledger, portalgroupid = 0, portalids = "5", obactionid = 2 } } }
+                }
+            });
+
+            var first = await Save("300");
+            var journal = await SqlAsync("select objournalid from galmeliotransact_portalgroupledgersopbaldetails where portalgroupopballedgerid = @b", ("b", balance));
+            var again = await Save("350");
+
+            Assert.Equal("Sucess", (string)first["Message"]);
+            Assert.Equal("Sucess", (string)again["Message"]);
+            Assert.NotEqual(0L, Convert.ToInt64(journal is DBNull ? 0L : journal));
+            Assert.Equal($"1:{contact}", (string)await SqlAsync("select count(distinct journalid) || ':' || max(contactid) from galmeliotransact_journalentries where ledgerid = @l", ("l", ledger)));
         }
             [Fact]
         public async Task LedgerMerger_MovesTheDuplicatesJournalsToTheActualLedger_KeepsTheirOldNames_AndDropsTheDuplicate()
