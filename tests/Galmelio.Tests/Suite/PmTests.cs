@@ -150,9 +150,11 @@ namespace Galmelio.Tests.Suite
             var app = await AppAsync("Galmelio_Extension_PM_Milestones_App_Milestones", "galmeliopm_milestones");
             var inProgress = await Stage(app, "InProgress", 4);
             var coming = await IdAsync("insert into galmeliopm_milestones (milestonename, startdate, enddate, tenantid) values ('GA', now() + interval '2 days', now() + interval '30 days', 1) returning milestoneid");
+            var started = await IdAsync("insert into galmeliopm_milestones (milestonename, startdate, enddate, stageid, tenantid) values ('RC', now() - interval '2 days', now() + interval '30 days', 0, 1) returning milestoneid");
             var past = await IdAsync("insert into galmeliopm_milestones (milestonename, startdate, enddate, stageid, tenantid) values ('Beta', '2025-01-01', '2025-02-01', 0, 1) returning milestoneid");
             await _host.PostAsync("/action/galmelio/pm/tasks/updatemilestonestage");
-            Assert.Equal(inProgress, await IdAsync("select stageid from galmeliopm_milestones where milestoneid = @m", ("m", coming)));
+            Assert.Equal(inProgress, await IdAsync("select stageid from galmeliopm_milestones where milestoneid = @m", ("m", started)));
+            Assert.Equal(DBNull.Value, await SqlAsync("select stageid from galmeliopm_milestones where milestoneid = @m", ("m", coming)));
             Assert.Equal(0L, await IdAsync("select stageid from galmeliopm_milestones where milestoneid = @m", ("m", past)));
 
             var res = await _host.PostAsync($"/action/unibase/pm/tasks/changemilestonestatus?milestoneid={coming}&statusid=2");

@@ -104,17 +104,19 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
-        public async Task OfferContactsWithTagsAreRefusedWhileTheOfferAssignsATag()
+        public async Task OfferContactsWithTagsGetTheTagTheOfferAssigns()
         {
             var (offer, _, _) = await Offer();
-            await SqlAsync("update galmeliotransact_offers set autoassigntag = @t where offerid = @o", ("t", NewId()), ("o", offer));
+            var assigned = NewId();
+            await SqlAsync("update galmeliotransact_offers set autoassigntag = @t where offerid = @o", ("t", assigned), ("o", offer));
             long tagged = NewId(), untagged = NewId();
             await SqlAsync("insert into unibasecmn_tagitems (refid, tagid, tenantid) values (@r, @t, 1)", ("r", tagged), ("t", NewId()));
 
-            var refused = await _host.PostAsync(OfferForms + "OfferContactsPostActionProvider", new { defaultPKValue = 0, requestObject = new { RequestObj = new { includedcontacts = $"[{{\"organizationid\":{tagged},\"offerid\":{offer}}}]" } } }, ok: false);
+            var withTags = await _host.PostAsync(OfferForms + "OfferContactsPostActionProvider", new { defaultPKValue = 0, requestObject = new { RequestObj = new { includedcontacts = $"[{{\"organizationid\":{tagged},\"offerid\":{offer}}}]" } } });
             var passed = await _host.PostAsync(OfferForms + "OfferContactsPostActionProvider", new { defaultPKValue = 0, requestObject = new { RequestObj = new { includedcontacts = $"[{{\"organizationid\":{untagged},\"offerid\":{offer}}}]" } } });
 
-            Assert.Equal("customer have no segment tag or autoassaign  tag not updated in offers", (string)refused["Message"]);
+            Assert.Equal("success", (string)withTags["Message"]);
+            Assert.Equal(1L, await IdAsync("select count(*) from unibasecmn_tagitems where refid = @r and tagid = @t", ("r", tagged), ("t", assigned)));
             Assert.Equal("success", (string)passed["Message"]);
         }
 
