@@ -300,6 +300,10 @@ namespace Galmelio.Tests.Suite
             Assert.Equal($"{a}|{b}", await SqlAsync(members, ("t", (long)saved["Result"])));
             await _host.PostAsync($"/forms/{form}/save", new { projectteamid = (long)saved["Result"], memberids = $"{b}|{b + 1}" });
             Assert.Equal($"{b}|{b + 1}", await SqlAsync(members, ("t", (long)saved["Result"])));
+            // Every member taken off: the team is saved with none.
+            var emptied = await _host.PostAsync($"/forms/{form}/save", new { projectteamid = (long)saved["Result"], memberids = "" });
+            Assert.Equal("Saved", (string)emptied["Message"]);
+            Assert.Equal(DBNull.Value, await SqlAsync(members, ("t", (long)saved["Result"])));
         }
 
         [Fact]
@@ -313,6 +317,10 @@ namespace Galmelio.Tests.Suite
             var res = await _host.PostAsync($"/action/unibase/pm/tasks/removetaskgroup?projectteamid={team}&taskgroupid={backend}");
             Assert.Equal("TaskGroup removed successfully", (string)res["Message"]);
             Assert.Equal($"|{frontend}|", await SqlAsync("select taskgroupids from galmeliopm_projectteams where projectteamid = @t", ("t", team)));
+            // A group whose id ends another group's id: only its own entry goes.
+            var (_, other, _, _) = await NewProjectTeam($"|1{backend}|{backend}|");
+            await _host.PostAsync($"/action/unibase/pm/tasks/removetaskgroup?projectteamid={other}&taskgroupid={backend}");
+            Assert.Equal($"|1{backend}|", await SqlAsync("select taskgroupids from galmeliopm_projectteams where projectteamid = @t", ("t", other)));
         }
 
         [Fact]

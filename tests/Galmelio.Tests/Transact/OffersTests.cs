@@ -104,6 +104,30 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task AnOfferExcludingTwoTagGroupsEnrolsItsCustomerAndClosesTheOfferItDisplaces()
+        {
+            long tagGroup = NewId(), tag = NewId();
+            var (offer, _, _) = await Offer(tagGroup);
+            var (displaced, _, _) = await Offer();
+            await SqlAsync("update galmeliotransact_offers set isauto = true, includedtags = @t, excludedtags = @x, isexcludeoffer = @d where offerid = @o",
+                ("t", "|" + tag + "|"), ("x", $"|{NewId()}|&|{NewId()}|"), ("d", "|" + displaced + "|"), ("o", offer));
+            var decided = await StageAsync(3, "Decided");
+            var (org, guid) = await Customer(decided);
+            await SqlAsync("insert into unibasecmn_groupwisetags (refid, taggroupid, tagid, tenantid) values (@r, @g, @t, 1)", ("r", org), ("g", tagGroup), ("t", tag));
+            await SqlAsync("insert into unibasecmn_tagitems (refid, tagid, tenantid) values (@r, @t, 1)", ("r", org), ("t", tag));
+            await SqlAsync("insert into galmeliotransact_offercontacts (offerid, organizationid, fromdate, statusid, createddate, tenantid) values (@d, @c, now() - interval '10 days', 1, now() - interval '10 days', 1)", ("d", displaced), ("c", org));
+
+            var rule = await _host.PostAsync(Fields + "CampaignRulePostProvider?event=changed", new { versionguid = guid, oldId = 0, newId = decided });
+            var tags = await _host.PostAsync(OfferForms + "CampaignContactTagsPostActionProvider", new { defaultPKValue = org, requestObject = new { VersionGuid = org.ToString() } });
+
+            Assert.Equal("Offer Rule reconfigured successfully", (string)rule["Message"]);
+            Assert.Equal("Contact Successfully Added to Offer", (string)tags["Message"]);
+            const string status = "select string_agg(statusid::text, ',') from galmeliotransact_offercontacts where offerid = @o and organizationid = @c";
+            Assert.Equal("1", (string)await SqlAsync(status, ("o", offer), ("c", org)));
+            Assert.Equal("2", (string)await SqlAsync(status, ("o", displaced), ("c", org)));
+        }
+
+        [Fact]
         public async Task OfferContactsWithTagsGetTheTagTheOfferAssigns()
         {
             var (offer, _, _) = await Offer();

@@ -350,8 +350,12 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("insert into galmeliotransact_walletpayoutsettings (maxpayout, createddate, tenantid) values (1000000, now() + interval '1 day', 1)");
 
             var result = await _host.PostAsync(OfferForms + "WalletPayoutSettingsPreActionProvider", new { defaultPKValue = 0, requestObject = new { redeemvalue = 500, walletvalue = 800 } }, ok: false);
+            var within = await _host.PostAsync(OfferForms + "WalletPayoutSettingsPreActionProvider", new { defaultPKValue = 0, requestObject = new { redeemvalue = 500, walletvalue = 3000000 } });
+            var above = await _host.PostAsync(OfferForms + "WalletPayoutSettingsPreActionProvider", new { defaultPKValue = 0, requestObject = new { redeemvalue = 2000000, walletvalue = 3000000 } }, ok: false);
 
             Assert.Equal("Maximium Amount to Redeem from Wallet 1000000.00", (string)result["Message"]);
+            Assert.Equal("success", (string)within["Message"]);
+            Assert.Equal("Maximium Amount to Redeem from Wallet 1000000.00", (string)above["Message"]);
         }
 
         [Fact]
@@ -366,6 +370,14 @@ namespace Galmelio.Tests.Transact
 
             Assert.Equal(20m, (decimal)result["Result"]["Obj"]["reducedactualtarget"]);
             Assert.Equal(1, (int)result["Result"]["Obj"]["targetupdatecount"]);
+
+            // Saved again with its targets unchanged, the contact keeps its count of updates; a new contact has none stored.
+            await SqlAsync("update galmeliotransact_offercontacts set actualtarget = 80, targetupdatecount = 1, reducedactualtarget = 20 where offercontactid = @c", ("c", contact));
+            var again = await _host.PostAsync(OfferForms + "SchemeOfferContactsActionProvider", new { defaultPKValue = contact, requestObject = new { offerid = offer, offercontactid = contact, actualtarget = 80, salespersontarget = 50, customertarget = 40 } });
+            var fresh = await _host.PostAsync(OfferForms + "SchemeOfferContactsActionProvider", new { defaultPKValue = 0, requestObject = new { offerid = offer, offercontactid = 0, actualtarget = 80, salespersontarget = 50, customertarget = 40 } });
+            Assert.Equal(1, (int)again["Result"]["Obj"]["targetupdatecount"]);
+            Assert.Equal(20m, (decimal)again["Result"]["Obj"]["reducedactualtarget"]);
+            Assert.Equal("Sucess", (string)fresh["Message"]);
         }
 
         [Fact]
