@@ -130,7 +130,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
 								{/*using unibasecmn_TagItems as internal_tagitems*/
 									foreach (var excluditem in excludedTags)
 									{
-										if (!string.IsNullOrEmpty(excluditem) && excluditem != "|")
+										if (!string.IsNullOrEmpty(excluditem) && excluditem != "|" && ToIdList(excluditem).Length > 0)
 										{
 											if (!string.IsNullOrEmpty(exsql))
 											{
