@@ -167,10 +167,10 @@ namespace Galmelio.Transact.Invoices.Managers
             Exp filter = srequest.Filter();
 
             // "undefined" is treated like an empty term because clients can send that literal
-            // text. The match is exact on name or SKU, not a prefix.
+            // text. The match is Like on name or SKU, so part of either finds the item.
             if (!string.IsNullOrEmpty(term) && term != "undefined")
-                filter &= (Exp.Eq(Orders.Infos.OrderItem.Property.ItemName, term) |
-                      Exp.Eq(Orders.Infos.OrderItem.Property.SKU, term));
+                filter &= (Exp.Like(Orders.Infos.OrderItem.Property.ItemName, term) |
+                      Exp.Like(Orders.Infos.OrderItem.Property.SKU, term));
 
             if (!string.IsNullOrEmpty(ItemIds))
             {
@@ -213,8 +213,8 @@ namespace Galmelio.Transact.Invoices.Managers
 
             // Same term rule as the order version, applied to invoice item fields.
             if (!string.IsNullOrEmpty(term) && term != "undefined")
-                filter &= (Exp.Eq(Invoices.Infos.InvoiceItem.Property.ItemName, term) |
-                      Exp.Eq(Invoices.Infos.InvoiceItem.Property.SKU, term));
+                filter &= (Exp.Like(Invoices.Infos.InvoiceItem.Property.ItemName, term) |
+                      Exp.Like(Invoices.Infos.InvoiceItem.Property.SKU, term));
 
             if (!string.IsNullOrEmpty(ItemIds))
             {
