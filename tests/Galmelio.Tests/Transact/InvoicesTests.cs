@@ -187,6 +187,16 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_journalitems where journalitemid = @l", ("l", invoice.ItemLine)));
             Assert.Equal("Void", (string)await SqlAsync("select s.stagename from galmeliotransact_invoices i join unibase_stages s on s.stageid = i.stageid where i.invoiceid = @i", ("i", invoice.Id)));
             Assert.Equal(0m, (decimal)await SqlAsync("select totalamount from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
+
+            // One whose later allocation another entry is adjusted against is not voided.
+            var adjusted = await InvoiceAsync();
+            var receipt = await InvoiceAsync();
+            await SqlAsync("insert into galmeliotransact_journalallocs (journalid, alloctypeid, debit) values (@i, 1, 1000)", ("i", adjusted.Id));
+            long later = await IdAsync("insert into galmeliotransact_journalallocs (journalid, alloctypeid, debit) values (@i, 2, 180) returning journalallocid", ("i", adjusted.Id));
+            await SqlAsync("insert into galmeliotransact_journalallocs (journalid, alloctypeid, credit, refallocid, ledgerid) values (@r, 2, 180, @l, @a)", ("r", receipt.Id), ("l", later), ("a", await AccountingTests.NewLedgerAsync("Acme", adjusted.Org)));
+            var refused = await _host.PostAsync($"/action/galmelio/transact/invoices/voidinvoice?invoiceid={adjusted.Id}", ok: false);
+            Assert.StartsWith("The connected Invoice is Adjusted with", (string)refused["Message"]);
+            Assert.Equal(1180m, (decimal)await SqlAsync("select totalamount from galmeliotransact_journals where journalid = @i", ("i", adjusted.Id)));
         }
 
         [Fact]
@@ -194,7 +204,7 @@ namespace Galmelio.Tests.Transact
         {
             var invoice = await InvoiceAsync();
             long other = await IdAsync("insert into galmeliocrm_contacts (contactname) values ('Nina New') returning contactid");
-            await _host.PostAsync($"/action/galmelio/transact/invoices/updateinvoicesalesperson?invoiceid={invoice.Id}&salespersonid={other}");
+            Assert.Equal("Sales Person Updated Successfully", (string)(await _host.PostAsync($"/action/galmelio/transact/invoices/updateinvoicesalesperson?invoiceid={invoice.Id}&salespersonid={other}"))["Message"]);
             Assert.Equal(other, await IdAsync("select salespersonid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
             var missing = await _host.PostAsync($"/action/galmelio/transact/invoices/updateinvoicesalesperson?invoiceid={invoice.Id}&salespersonid=0", ok: false);
             Assert.Equal("Sales Person mandatory ", (string)missing["Message"]);
@@ -292,18 +302,24 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("insert into unibase_apppermissions (installedappid, permissionname) values (@a, 'AllowEditPrice'), (@a, 'AllowBackDate')", ("a", app));
             var permissions = (JArray)(await _host.GetAsync("/select/galmelio/transact/invoices/getinvoicepermissions?invoicetypeid=6"))["Result"];
             Assert.Equal(new[] { "AllowBackDate", "AllowEditPrice" }, permissions.Select(x => (string)x["PermissionName"]).OrderBy(x => x).ToArray());
+            // A type whose app is not installed (purchase returns) has none.
+            Assert.Empty((JArray)(await _host.GetAsync("/select/galmelio/transact/invoices/getinvoicepermissions?invoicetypeid=4"))["Result"]);
         }
 
         [Fact]
         public async Task RefreshTaxClassifications_classes_an_invoice_between_registered_parties_as_B2B()
         {
             var invoice = await InvoiceAsync();
+            // One of the year before, between the same parties, lies outside the dates asked for.
+            var earlier = await InvoiceAsync();
+            await SqlAsync("update galmeliotransact_journals set journaldate = '2023-05-01', taxclassificationid = null where journalid = @i", ("i", earlier.Id));
             long gst = await IdAsync("insert into galmeliocrm_gstindetails (gstinno, gstvalidfromdate, gstvalidtodate) values ('33AAACA1234A1Z5', '2020-01-01', '2030-01-01') returning gstindetailid");
-            await SqlAsync("update galmeliocrm_contactaddress set gstindetailid = @g where contactid = @o", ("g", gst), ("o", invoice.Org));
+            await SqlAsync("update galmeliocrm_contactaddress set gstindetailid = @g where contactid in (@o, @e)", ("g", gst), ("o", invoice.Org), ("e", earlier.Org));
             await _host.PostAsync("/action/galmelio/transact/invoices/refreshinvoicetypes");
             var result = await _host.PostAsync("/action/galmelio/transact/invoices/refreshtaxclassificaions?fromdate=2024-01-01&todate=2024-12-31");
             Assert.Equal("Invoice TaxClassifications refreshed successfully.", (string)result["Message"]);
             Assert.Equal(1L, await IdAsync("select taxclassificationid from galmeliotransact_journals where journalid = @i", ("i", invoice.Id)));
+            Assert.Equal(0L, await IdAsync("select coalesce(taxclassificationid, 0) from galmeliotransact_journals where journalid = @i", ("i", earlier.Id)));
         }
 
         [Fact]
@@ -466,6 +482,11 @@ namespace Galmelio.Tests.Transact
             // A line already picked is not offered again.
             Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autodcitemforinvoice?dcid={dc}&itemids={dcItem}&term=undefined"))["Result"]);
             Assert.Equal(invoice.Item.ToString(), (string)Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingebdcitemsforinvoice?dcid={dc}&itemids=&term=undefined"))["Result"])["Id"]);
+            // Part of the item's name finds it, in the return and EB pick lists.
+            Assert.Equal($"{invoice.ItemLine}:{invoice.Item}", (string)Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingreturnitemforinvoice?invoiceid={invoice.Id}&itemids=&term=idge"))["Result"])["Id"]);
+            Assert.Equal(invoice.Item.ToString(), (string)Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autopendingebitemsforinvoicebyinvoiceid?invoiceid={invoice.Id}&itemids=&term=idge"))["Result"])["Id"]);
+            // One item already picked is not offered again by the DC list without order.
+            Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/transact/invoices/autodcitemforinvoicewithoutorder?dcid={dc}&itemids={invoice.Item}&term=undefined"))["Result"]);
         }
 
         [Fact]
@@ -580,6 +601,11 @@ namespace Galmelio.Tests.Transact
             // A parsed invoice names its buyer; without one it is refused.
             var parsed = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.InvoiceParsingActionProvider", new { defaultPKValue = 0, requestObject = new { isintegration = true, InvoiceNo = invoice.No } }, ok: false);
             Assert.Equal("Buyer Name not found", (string)parsed["Message"]);
+            // A buyer named is placed: the values go on with its organization and address.
+            string buyer = (string)await SqlAsync("select contactname from galmeliocrm_contacts where contactid = @o", ("o", invoice.Org));
+            parsed = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.InvoiceParsingActionProvider", new { defaultPKValue = 0, requestObject = new { isintegration = true, InvoiceNo = invoice.No, BuyerName = buyer, InvoiceItems = new object[0] } });
+            Assert.Equal(invoice.Org, (long)parsed["Result"]["Obj"]["organizationid"]);
+            Assert.Equal(await IdAsync("select billtoaddressid from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)), (long)parsed["Result"]["Obj"]["billtoaddressid"]);
 
             // Outside an integration the form's values go on unchanged.
             var plain = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.InvoiceItemPortabilityPreactionProvider", new { defaultPKValue = 0, requestObject = new { invoiceid = invoice.Id } });
@@ -604,6 +630,8 @@ namespace Galmelio.Tests.Transact
             await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { SplitItems = $"[{{\"splitexpenseid\":{split},\"splititemamount\":200}}]" } });
             var beyond = await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { SplitItems = $"[{{\"splitexpenseid\":{split},\"splititemamount\":400}}]" } }, ok: false);
             Assert.Equal("1", (string)beyond["Code"]);
+            // A saved share posted in the list again stands for its saved amount: 400 + 500 fits.
+            Assert.Equal("Sucess", (string)(await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { SplitItems = $"[{{\"splitexpenseid\":{split},\"splititemid\":{second},\"splititemamount\":500}}]" } }))["Message"]);
         }
 
         [Fact]
@@ -654,6 +682,25 @@ namespace Galmelio.Tests.Transact
             // A cancelled invoice is voided instead.
             await _host.PostAsync(path, new { defaultPKValue = invoice.Id, requestObject = new { DocParameters = docs, RequestObj = new { iscancelled = true, invoiceid = invoice.Id } } });
             Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_invoiceterms where invoiceid = @i", ("i", invoice.Id)));
+
+            // A return of an original with nothing left to pay (total 0) moves the original to its returned stage.
+            var original = await InvoiceAsync(refStatus: 5, stageName: "Paid");
+            var sales = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            long returned = await StageAsync(sales, "Returned", 20, 98);
+            await StageAsync(sales, "Partial Returned", 20, 99);
+            await SqlAsync("update galmeliotransact_journals set totalamount = 0 where journalid = @i", ("i", original.Id));
+            var salesReturn = await InvoiceAsync(type: 3);
+            await SqlAsync("update galmeliotransact_invoices set refinvoiceid = @o where invoiceid = @r", ("o", original.Id), ("r", salesReturn.Id));
+            await _host.PostAsync(path, new
+            {
+                defaultPKValue = salesReturn.Id,
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "galmeliotransact_invoices", Parameters = new { versionguid = salesReturn.Guid, invoiceid = salesReturn.Id } } },
+                    RequestObj = new { invoiceitem = new { InvoiceId = salesReturn.Id, InvoiceTypeId = 3, LobId = salesReturn.Lob, OrganizationId = salesReturn.Org, InvoiceDate = "2024-05-01", InvoiceTerms = new object[0], InvoiceItems = new object[0] } }
+                }
+            });
+            Assert.Equal(returned, await IdAsync("select stageid from galmeliotransact_invoices where invoiceid = @i", ("i", original.Id)));
         }
 
         [Fact]
@@ -697,12 +744,18 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task UpdateInvoice_refuses_an_unknown_invoice_number_and_lets_a_cancellation_through()
         {
-            var invoice = await InvoiceAsync();
+            var (invoice, _, form) = await SalesFormAsync();
             const string path = "/form/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceActionProvider";
             var unknown = await _host.PostAsync(path, new { defaultPKValue = 0, requestObject = new { InvoiceNo = "NO-" + invoice.Id } }, ok: false);
             Assert.Equal($"this invoice :NO-{invoice.Id}' not found", (string)unknown["Message"]);
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, statusid) select @a, 'Void', @ss, 99, 1 where not exists (select 1 from unibase_stages s join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where s.installedappid = @a and ss.refstatusid = 6)", ("ss", await StageStatusAsync(6)), ("a", app));
             var cancelled = await _host.PostAsync(path, new { defaultPKValue = invoice.Id, requestObject = new { InvoiceNo = invoice.No, Cancelled = true } });
             Assert.Equal(invoice.Id, (long)cancelled["Result"]["PkValue"]);
+            // The cancellation is saved through the sales invoice form, whose line action voids the invoice.
+            Assert.Equal("Void|0.00|0", (string)await SqlAsync("select s.stagename || '|' || j.totalamount::numeric(18,2) || '|' || (select count(*) from galmeliotransact_invoiceitems where invoiceitemid = @l) from galmeliotransact_invoices i " +
+                "join galmeliotransact_journals j on j.journalid = i.invoiceid join unibase_stages s on s.stageid = i.stageid where i.invoiceid = @i", ("i", invoice.Id), ("l", invoice.ItemLine)));
+            await SqlAsync("delete from unibase_formactions where formid = @f", ("f", form));
         }
 
         /// <summary>The sales invoice form as the program keeps it, in the app given (the invoice a journal, its parent; the invoice line post-action),
@@ -773,6 +826,14 @@ namespace Galmelio.Tests.Transact
             Task<long> LineAsync(long item) => IdAsync("select ji.journalitemid from galmeliotransact_journalitems ji join galmeliotransact_journalentries e on e.journalentryid = ji.journalentryid where e.journalid = @i and ji.itemid = @t", ("i", id), ("t", item));
             Assert.Equal("Saved", (string)(await _host.PostAsync(path, post(id, no, new[] { (await LineAsync(invoice.Item), invoice.Item, 2m, 250m), (await LineAsync(nut), nut, 8m, 50m) })))["Message"]);
             Assert.Equal($"{no}|1062.00|Acme 1062.00/0.00, Sales 0.00/900.00, Output GST 0.00/162.00|1 1062.00/0.00|2x250, 8x50", await BooksAsync(id));
+
+            // Lines under two ledgers make two terms; the invoice's own tax and assessable adjustments go to the first term only.
+            var twoTerms = JObject.FromObject(post(0, "", new[] { (0L, invoice.Item, 2m, 250m), (0L, nut, 4m, 50m) }));
+            twoTerms["invoiceitem"]["InvoiceItems"][1]["AccountId"] = await AccountingTests.NewLedgerAsync("Services");
+            twoTerms["invoiceitem"]["TaxAdjustment"] = 1m;
+            twoTerms["invoiceitem"]["AssessableAdjustment"] = 10m;
+            long split = (long)(await _host.PostAsync(path, twoTerms))["Result"];
+            Assert.Equal($"SI{invoice.Id}/0002|837.00|Acme 837.00/0.00, Sales 0.00/510.00, Services 0.00/200.00, Output GST 0.00/127.00|1 837.00/0.00|2x250, 4x50", await BooksAsync(split));
             await SqlAsync("delete from unibase_formactions where formid = @f", ("f", form));
         }
 
