@@ -381,7 +381,7 @@ namespace Galmelio.Transact.Orders.Managers
                                     // reaches zero.
                                     if (ItemQty > decimal.Zero && ItemQty <= batch.Quantity)
                                     {
-                                        odritm = CopyOrderItem(obj);
+                                        odritm = obj.Clone().ShallowClone();
                                         odritm.AvailableQty = batch.BatchQuantity;
                                         odritm.EnableMRP = false;
                                         odritm.EnableBatch = true;
@@ -393,7 +393,7 @@ namespace Galmelio.Transact.Orders.Managers
                                     }
                                     else if (ItemQty > decimal.Zero)
                                     {
-                                        odritm = CopyOrderItem(obj);
+                                        odritm = obj.Clone().ShallowClone();
                                         odritm.EnableMRP = false;
                                         odritm.EnableBatch = true;
                                         odritm.MrpId = batch.MrpId;
@@ -447,7 +447,7 @@ namespace Galmelio.Transact.Orders.Managers
                                     OrderItem odritm = new OrderItem();
                                     if (ItemQty > decimal.Zero && ItemQty <= mrp.Quantity)
                                     {
-                                        odritm = CopyOrderItem(obj);
+                                        odritm = obj.Clone().ShallowClone();
                                         odritm.AvailableQty = mrp.Quantity;
                                         odritm.EnableMRP = true;
                                         odritm.EnableBatch = false;
@@ -459,7 +459,7 @@ namespace Galmelio.Transact.Orders.Managers
                                     }
                                     else if (ItemQty > decimal.Zero)
                                     {
-                                        odritm = CopyOrderItem(obj);
+                                        odritm = obj.Clone().ShallowClone();
                                         odritm.EnableMRP = true;
                                         odritm.EnableBatch = false;
                                         odritm.MrpId = mrp.MrpId;
@@ -511,17 +511,6 @@ namespace Galmelio.Transact.Orders.Managers
             };
 
             return res;
-        }
-
-        private static OrderItem CopyOrderItem(OrderItem source)
-        {
-            OrderItem copy = new OrderItem();
-            foreach (System.Reflection.PropertyInfo p in typeof(OrderItem).GetProperties())
-            {
-                if (p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0)
-                    p.SetValue(copy, p.GetValue(source));
-            }
-            return copy;
         }
 
         public async Task<SelectResponse<List<OrderItem>>> GetPendingOrderItemsAsync(SelectRequest srequest, long OrderId)

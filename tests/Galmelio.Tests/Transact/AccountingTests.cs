@@ -328,48 +328,32 @@ namespace Galmelio.Tests.Transact
         public async Task JournalEntriesPostAction_SavesTheVoucherEntriesOfTheJournal()
         {
             var type = await NewJournalTypeAsync();
-            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'JV-9', 2, 1) returning journalid", ("t", type));
             var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
             var sales = await NewLedgerAsync("Sales " + Guid.NewGuid());
             await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
                 ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
-            var entries = Newtonsoft.Json.JsonConvert.SerializeObject(new object[] { new { LedgerId = cash, Debit = 40m }, new { LedgerId = sales, Credit = 40m } });
-
-            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.JournalEntry, new
+            async Task<(long Journal, JToken Result)> Post(string no, string date, string notes, decimal amount, Func<string, object> requestObj)
             {
-                defaultPKValue = journal,
-                requestObject = new
+                var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, @n, 2, 1) returning journalid", ("t", type), ("n", no));
+                var entries = Newtonsoft.Json.JsonConvert.SerializeObject(new object[] { new { LedgerId = cash, Debit = amount }, new { LedgerId = sales, Credit = amount } });
+                return (journal, await _host.PostAsync("/form/" + Galmelio.Transact.Actions.JournalEntry, new
                 {
-                    DocParameters = new[] { new { DocType = "galmeliotransact_journals", Parameters = new { journalid = journal, journalno = "JV-9", journaldate = "2024-03-05T00:00:00", notes = "cash sale", installedappid = 0L } } },
-                    RequestObj = new { isNew = false, VoucherEntries = entries }
-                }
-            });
+                    defaultPKValue = journal,
+                    requestObject = new
+                    {
+                        DocParameters = new[] { new { DocType = "galmeliotransact_journals", Parameters = new { journalid = journal, journalno = no, journaldate = date, notes, installedappid = 0L } } },
+                        RequestObj = requestObj(entries)
+                    }
+                }));
+            }
 
+            var (journal, result) = await Post("JV-9", "2024-03-05T00:00:00", "cash sale", 40m, entries => new { isNew = false, VoucherEntries = entries });
             Assert.Equal("Ok", (string)result["Status"]);
             Assert.Equal(40m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", cash))));
             Assert.Equal(40m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", sales))));
-        }
-            [Fact]
-        public async Task JournalEntriesPostAction_SavesAJournalMarkedNotRecurring_ThatHasNoRecurringJournal()
-        {
-            var type = await NewJournalTypeAsync();
-            var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, journalstatusid, tenantid) values (now(), @t, 'JV-21', 2, 1) returning journalid", ("t", type));
-            var cash = await NewLedgerAsync("Cash " + Guid.NewGuid());
-            var sales = await NewLedgerAsync("Sales " + Guid.NewGuid());
-            await SqlAsync("insert into unibase_templates (templatename, providername, templatetext, tenantid) select 'Voucher', @p, 'voucher', 1 where not exists (select 1 from unibase_templates where providername = @p and tenantid = 1)",
-                ("p", "Galmelio_Extension_Transact_Transact_TemplateProvider_Vouchers"));
-            var entries = Newtonsoft.Json.JsonConvert.SerializeObject(new object[] { new { LedgerId = cash, Debit = 65m }, new { LedgerId = sales, Credit = 65m } });
 
-            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.JournalEntry, new
-            {
-                defaultPKValue = journal,
-                requestObject = new
-                {
-                    DocParameters = new[] { new { DocType = "galmeliotransact_journals", Parameters = new { journalid = journal, journalno = "JV-21", journaldate = "2024-03-06T00:00:00", notes = "", installedappid = 0L } } },
-                    RequestObj = new { isNew = false, VoucherEntries = entries, isautorecurring = false }
-                }
-            });
-
+            // A journal marked not recurring that has no recurring journal is saved as any other.
+            (journal, result) = await Post("JV-21", "2024-03-06T00:00:00", "", 65m, entries => new { isNew = false, VoucherEntries = entries, isautorecurring = false });
             Assert.Equal("Ok", (string)result["Status"]);
             Assert.Equal($"{cash}:65.0000,{sales}:-65.0000", (string)await SqlAsync("select string_agg(ledgerid || ':' || (debit - credit), ',' order by entryindex) from galmeliotransact_journalentries where journalid = @j", ("j", journal)));
         }
