@@ -171,6 +171,8 @@ namespace Galmelio.Communication.Infos
 				"galmeliocommunications_templates.versionguid",
 				"galmeliocommunications_templates.templateid AS pk_id",
 				"galmeliocommunications_templateproviders.appproviderid",
+				"galmeliocommunications_templates.seriesid",
+				"unibase_series.seriesname",
 			};
 			// The inner join drops templates whose provider row is missing; the series join is
 			// outer so a template with no series still shows.
