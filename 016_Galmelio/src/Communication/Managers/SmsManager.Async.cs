@@ -176,7 +176,7 @@ namespace Galmelio.Communication.Managers
                 entity.tenantid = request.Identity.TenantId;
                 entity.FromUserId = request.Identity.UserId;
                 entity.ToUserId = ToUserId;
-                entity.SendDate = DateTime.Now;
+                entity.SendDate = obj.SendDate > DateTime.Now ? (DateTime)obj.SendDate : DateTime.Now;
                 entity.IsSystemGenerated = obj.IsSystemGenerated;
                 entity.ToPhoneNumber = obj.ToPhoneNumber;
                 entity.DeliveryReport = obj.DeliveryReport;
@@ -321,6 +321,7 @@ namespace Galmelio.Communication.Managers
                 }
                 catch (Exception ex)
                 {
+                    throw;
                 }
                 if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
                 return ActionResponse<Sms>.CreateSuccessResponse("SMS Send successfully", Messageinfo);
@@ -372,12 +373,17 @@ namespace Galmelio.Communication.Managers
             if (request.Identity == null) return ActionResponse.CreateErrorResponse("1", "InvalidToken");
 
             var info = new ActionResponse<Sms>();
+            ActionResponse<Sms> errorInfo = null;
+            var toPhoneNumber = requestobj.ToPhoneNumber;
             for (int i=0; i < requestobj.ToUserId.Count;i++) 
             {
                 var smssenderid = requestobj.SmsSenderId;
+                requestobj.ToPhoneNumber = toPhoneNumber;
 
                 info = await SendSmsAsync(request,smssenderid, requestobj.ToUserId[i],requestobj);
+                if (info.Status == ResponseStatus.Error) errorInfo = info;
             }
+            if (errorInfo != null) info = errorInfo;
             if (info.Status == ResponseStatus.Error)
             {
                 ActionResponse message = ActionResponse.CreateErrorResponse(("Failed"), info.Message);
