@@ -253,7 +253,7 @@ namespace Galmelio.Communication.Managers
                             if (CopyItem != null)
                             {
                                 CopyItem.ItemIndex = item.ItemIndex;
-                                CopyItem.__IsNewEntity = true;
+                                CopyItem.__IsNewEntity = false;
                                 _repository.Save(request, CopyItem);
                             }
                         }
@@ -528,6 +528,7 @@ namespace Galmelio.Communication.Managers
                     {
                         if (transaction.StartedLocal)
                             request.RollbackTransaction();
+                        return ActionResponse.CreateErrorResponse("", "template updated failed.");
                     }
 
                     if (transaction.StartedLocal)
@@ -555,7 +556,7 @@ namespace Galmelio.Communication.Managers
 
                     var seriesmanager = DependencyConfig.Resolve<ISeriesManager>();
                     var template_objext = seriesmanager.GetSeriesFormatBySeriesId(sr, obj.SeriesId);
-                    if (template_objext.Result.ToDate < DateTime.Today)
+                    if (template_objext?.Result != null && template_objext.Result.ToDate < DateTime.Today)
                     {
                         return ActionResponse<Template>.CreateErrorResponse("1", "Series is Expired");
                     }
@@ -715,6 +716,8 @@ namespace Galmelio.Communication.Managers
             }
 
             string pdfBase64String = "";
+            if (template.Result == null)
+                return new SelectResponse() { Result = pdfBase64String };
 
             var path = "wwwroot/_files/" + request.Identity.TenantId + "/template/generatepdf/" + template.Result.VersionGuid + ".pdf";
 
