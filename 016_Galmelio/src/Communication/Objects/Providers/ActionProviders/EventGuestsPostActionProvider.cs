@@ -114,7 +114,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                     for (int j = 0; j < tagItems.Count; j++)
                     {
                         // Guests from every tag are collected before saving, so a guest shared by
-                        // two tags appears twice in the list and is saved twice.
+                        // two tags appears twice in the list; the save loop skips the repeat.
                         var guestResponse = await _eventManager.GetGuestByTagIdAsync(selectRequest, tagItems[j].TagId);
                         var queryRes = JsonHelper.DeserializeJson<List<Dictionary<string, object>>>(guestResponse.Result.ToString());
                         tagList.AddRange(queryRes);
@@ -130,9 +130,14 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                     {
                         await _meetingManager.DeleteEventGuestAsync(request, eventId);
                     }
+                    var savedTagGuests = new HashSet<long>();
                     for (int i = 0; i < tagList.Count; i++)
                     {
                         tagId = Convert.ToInt64(tagList[i]["guestid"].ToString());
+                        if (!savedTagGuests.Add((long)tagId))
+                        {
+                            continue;
+                        }
                         EventGuest eventGuestObj = new EventGuest()
                         {
                             EventId = eventId,
