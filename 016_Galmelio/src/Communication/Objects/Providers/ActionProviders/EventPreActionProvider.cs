@@ -91,7 +91,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
 
             List<Parameter> parameters = new();
 
-            foreach (var item in formDataRequest)
+            foreach (var item in formDataRequest ?? new List<DocParameter>())
             {
                 // Only fields with a non-null value become parameters.
                 parameters.AddIfNotNull(item.FieldId, item.Value);
