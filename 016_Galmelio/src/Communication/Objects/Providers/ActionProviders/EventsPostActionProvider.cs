@@ -70,7 +70,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                             // The file is renamed only after the database update succeeds. If the
                             // move then throws, the row already holds the new URL, yet the caller
                             // still gets the 417 error.
-                            System.IO.File.Move(filePath, filePath1);
+                            System.IO.File.Move(filePath, filePath1, true);
                         }
                     }
                 }
