@@ -124,8 +124,12 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                         var oldpath1 = oldImageFile;
                         oldpath = path;
 
-                        if (!await IFile.IsFileExistsAsync(oldpath) & await IFile.IsFileExistsAsync(oldpath1))
+                        if (oldpath != oldpath1 && await IFile.IsFileExistsAsync(oldpath1))
                         {
+                            if (await IFile.IsFileExistsAsync(oldpath))
+                            {
+                                await IFile.DeleteFileAsync(oldpath);
+                            }
                             await IFile.CopyFileAsync(oldpath1, oldpath);
                             await IFile.DeleteFileAsync(oldpath1);
                         }
@@ -145,6 +149,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                     else
                     {
                         await IFile.DeleteFileAsync(path + guestId.ToString() + "." + fname[fname.Length - 1]);
+                        await IFile.CopyFileAsync(oldpath, path + guestId.ToString() + "." + fname[fname.Length - 1]);
                     }
                     oldpath = null;
                     fileName = null;
