@@ -83,7 +83,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
             IDictionary<string, dynamic> result = obj;
             var mailServer = await GetMailServerAsync(request, Convert.ToInt64(result["mailserverid"].ToString()));
 
-            bool isSecure = ConfigurationRegistry.Configuration["currenturl"].StartsWith("https");
+            bool isSecure = mailServer.Result.RequiresSsl;
             string host = "";
             int port = 0;
             if (!isSecure)
@@ -143,7 +143,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
 
             string UserId = result["userid"].ToString();
 
-            if (result["isdefault"].ToString() == "true")
+            if (string.Equals(result["isdefault"].ToString(), "true", StringComparison.OrdinalIgnoreCase))
             {
                 Update updateRecord = new(Tables.MailAccounts);
                 updateRecord.Value("isdefault", false);
