@@ -93,6 +93,8 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
 
         private async void _CreateConferenceAsync(SelectRequest srequest, IDictionary<string, object> requestObj, IDictionary<string, object> parameters,long meetingid)
         {
+            try
+            {
             List<Unibase.Core.Helpers.Conference.Requests.Participant> meetingparticipants = new List<Unibase.Core.Helpers.Conference.Requests.Participant>();
             Unibase.Core.Helpers.Conference.Requests.Participant participant = new Unibase.Core.Helpers.Conference.Requests.Participant();
             if (requestObj.ContainsKey("assignedcolleagues"))
@@ -210,6 +212,11 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
             }
 
             var ClientResponse = await Unibase.Core.Helpers.ConferenceHelper.CreateAsync(conObj);
+            }
+            catch (Exception)
+            {
+                // The meeting is already saved; a conference that cannot be booked leaves it as it is.
+            }
 
         }
 
