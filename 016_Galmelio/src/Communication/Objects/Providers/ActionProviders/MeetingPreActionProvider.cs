@@ -86,10 +86,11 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
 
                 }
             }
-            // Both dates are parsed with the current culture, so a text that cannot be read as a
-            // date throws here instead of returning an error response.
-            var convertEndDateN = Convert.ToDateTime(endDate);
-            var convertEndStartDate = Convert.ToDateTime(startDate);
+            // Both dates are parsed with the current culture; a text that cannot be read as a
+            // date returns an error response.
+            DateTime convertEndDateN, convertEndStartDate;
+            if (!DateTime.TryParse((string)endDate, out convertEndDateN) || !DateTime.TryParse((string)startDate, out convertEndStartDate))
+                return ActionResponse<FormActionResponse>.CreateErrorResponse("", "Start Date and End Date must be valid dates");
             if (convertEndDateN < convertEndStartDate)
                 return ActionResponse<FormActionResponse>.CreateErrorResponse("", "End Date  cannot be less than Start  Date");
 
