@@ -86,7 +86,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                             {
                                 System.IO.File.Move(image, updatedImagePath);
                             }
-                            else
+                            else if (image != updatedImagePath)
                             {
                                 // File.Move without the overwrite flag throws when the target
                                 // exists, so an older file with the guest's name is deleted first.
