@@ -65,15 +65,15 @@ namespace Galmelio.Communication.Providers.ReportProviders
                 var template = new List<TemplateView>();
 
 
-                // The row template binds the {{ruleid}}, {{versionguid}}, {{rulename}} and
+                // The row template binds the {{smsid}}, {{versionguid}}, {{smsbody}} and
                 // {{onclick}} placeholders.
                 TemplateView rule = new TemplateView
                 {
                     TemplateName = "Sms",
 
-                    HeaderText = "<div id='layout_list_header' class='font-14 d-none d-md-block'><strong><div class='row'><div class='col-sm-3'>Rule Name</div></div></strong></div>",
+                    HeaderText = "<div id='layout_list_header' class='font-14 d-none d-md-block'><strong><div class='row'><div class='col-sm-3'>Sms Body</div></div></strong></div>",
 
-                   TemplateText = "<li class='list-group-item data-list-item'	id='list-group-item-{{ruleid}}'><input type='hidden'	id='hf_list_Id'	value='{{ruleid}}' /><input type='hidden'	id='hf_VersionGuid'	value={{versionguid}} /><a href='javascript:;' onclick={{onclick}}	class='text-light-60'><div class='row'><div class='col-sm-3'><span>{{rulename}}</span></div></div></a></li>"
+                   TemplateText = "<li class='list-group-item data-list-item'	id='list-group-item-{{smsid}}'><input type='hidden'	id='hf_list_Id'	value='{{smsid}}' /><input type='hidden'	id='hf_VersionGuid'	value={{versionguid}} /><a href='javascript:;' onclick={{onclick}}	class='text-light-60'><div class='row'><div class='col-sm-3'><span>{{smsbody}}</span></div></div></a></li>"
 
                 };
                 template.Add(rule);
