@@ -47,20 +47,9 @@ namespace Galmelio.Communication.Requests
             // Every later step reads mailserverinfo.Result, so a missing server row shows up as a
             // null dereference below.
             var mailserverinfo = await manager.GetMailServerAsync(request,MailServerId);
-            bool isSsl = false;
-            // The hosted configuration is preferred; the legacy app settings are read only when it
-            // is absent. Either source must contain "currenturl".
-            if(ConfigurationRegistry.Configuration!=null)
-            { 
-            isSsl = ConfigurationRegistry.Configuration["currenturl"].StartsWith("https");
-            }
-            else
-            {
-                isSsl = ConfigurationManager.AppSettings["currenturl"].StartsWith("https");
-            }
             string host = "";
             int port = 0;
-            if (!isSsl)
+            if (!mailserverinfo.Result.RequiresSsl)
                 port = mailserverinfo.Result.OutPortNo;
             else
                 port = mailserverinfo.Result.OutSslPortNo;
@@ -84,8 +73,7 @@ namespace Galmelio.Communication.Requests
             
                 smtp.UseDefaultCredentials = mailserverinfo.Result.IsDefaultCredentials;
             
-            // EnableSsl comes from the server row, independently of the scheme check that picked
-            // the port.
+            // EnableSsl comes from the server row, the same flag that picked the port.
             smtp.EnableSsl = mailserverinfo.Result.RequiresSsl;
             // Credentials are set after UseDefaultCredentials, so the account's username and
             // password end up on the client.
@@ -93,7 +81,7 @@ namespace Galmelio.Communication.Requests
             return smtp;
         }
         /// <summary>
-        /// Builds a client from the incoming server settings. Unlike the outgoing path, the SSL
+        /// Builds a client from the incoming server settings. As in the outgoing path, the SSL
         /// flag alone decides the port.
         /// </summary>
         public async Task<SmtpClient> GetIncomingCredentialsAsync(SelectRequest request)
