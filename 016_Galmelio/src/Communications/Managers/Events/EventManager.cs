@@ -90,6 +90,10 @@ namespace Galmelio.Communications.Managers.Events
                     {
                         obj.LinkedPotoId = response.Result.LikedPhotoId;
                     }
+                    else
+                    {
+                        obj.LinkedPotoId = 0;
+                    }
                     if (obj.LinkedPotoId == 0)
                     {
                         LikedObj.__IsNewEntity = true;
