@@ -41,18 +41,18 @@ namespace Galmelio.Communications.Providers.ReportProviders
                 var reportColumns = new List<ReportColumn>();
 
                 // The declared types must match the data the list returns. Several columns here,
-                // such as name, path and message, are marked Int.
+                // such as name, path and message, are marked Text.
                 reportColumns.Add(new ReportColumn() { ReportColumnName = "success", DataType = Unibase.Platform.DataLists.Enums.DataTypes.Int, SortIndex = 0 });
                 reportColumns.Add(new ReportColumn() { ReportColumnName = "id", DataType = Unibase.Platform.DataLists.Enums.DataTypes.Int, SortIndex = 0 });
-                reportColumns.Add(new ReportColumn() { ReportColumnName = "name", DataType = Unibase.Platform.DataLists.Enums.DataTypes.Int, SortIndex = 0 });
-                reportColumns.Add(new ReportColumn() { ReportColumnName = "path", DataType = Unibase.Platform.DataLists.Enums.DataTypes.Int, SortIndex = 0 });
+                reportColumns.Add(new ReportColumn() { ReportColumnName = "name", DataType = Unibase.Platform.DataLists.Enums.DataTypes.Text, SortIndex = 0 });
+                reportColumns.Add(new ReportColumn() { ReportColumnName = "path", DataType = Unibase.Platform.DataLists.Enums.DataTypes.Text, SortIndex = 0 });
                 reportColumns.Add(new ReportColumn() { ReportColumnName = "modifyIndex", DataType = Unibase.Platform.DataLists.Enums.DataTypes.Text, SortIndex = 0 });
                 reportColumns.Add(new ReportColumn() { ReportColumnName = "subscribed", DataType = Unibase.Platform.DataLists.Enums.DataTypes.Bool, SortIndex = 0 });
                 reportColumns.Add(new ReportColumn() { ReportColumnName = "hidden", DataType = Unibase.Platform.DataLists.Enums.DataTypes.Bool, SortIndex = 0 });
                 reportColumns.Add(new ReportColumn() { ReportColumnName = "total", DataType = Unibase.Platform.DataLists.Enums.DataTypes.Int, SortIndex = 0 });
                 reportColumns.Add(new ReportColumn() { ReportColumnName = "unseen", DataType = Unibase.Platform.DataLists.Enums.DataTypes.Int, SortIndex = 0 });
                 reportColumns.Add(new ReportColumn() { ReportColumnName = "error", DataType = Unibase.Platform.DataLists.Enums.DataTypes.Int, SortIndex = 0 });
-                reportColumns.Add(new ReportColumn() { ReportColumnName = "message", DataType = Unibase.Platform.DataLists.Enums.DataTypes.Int, SortIndex = 0 });
+                reportColumns.Add(new ReportColumn() { ReportColumnName = "message", DataType = Unibase.Platform.DataLists.Enums.DataTypes.Text, SortIndex = 0 });
                 return reportColumns;
             }
         }
