@@ -136,14 +136,19 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
                             if (seriesNo2 is not null)
                             {
-                               // The current balance statement number must contain at least one
-                               // '/'. The part before it is kept and the part after is parsed as
-                               // an integer, so leading zeros are dropped. For example, "X/0005"
+                               // A number without a '/' is used as it is. Otherwise the part
+                               // before it is kept and the part after is parsed as an integer,
+                               // so leading zeros are dropped. For example, "X/0005"
                                // becomes "X/AL5".
                                string[] seriesSplitted = seriesNo2.Split('/');
+                               if (seriesSplitted.Length > 1)
+                               {
                                var year = seriesSplitted[0];
-                               var balancestatementno = seriesSplitted[1];
+                               var balancestatementno = seriesSplitted[1].StartsWith("AL") ? seriesSplitted[1].Substring(2) : seriesSplitted[1];
                                seriesBalanceNo = year + "/" + "AL" + (Convert.ToInt32(balancestatementno));
+                               }
+                               else
+                                   seriesBalanceNo = seriesNo2;
                             }
                             else
                             {
