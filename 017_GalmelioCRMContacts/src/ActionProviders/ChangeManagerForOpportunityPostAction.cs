@@ -98,7 +98,9 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             if (isNewManagerSameForAll == true && isManager == false && IsApplyForOpportunity == true)
             {
                 string sql = "";
-                sql = "update galmeliotransact_opportunities set salespersonid = " + newManagerId.ToString() + ",remoteid = '" + changemanagerinfo.Result.VersionGuid + "' where lobid = " + LobId.ToString() + "  and salespersonid = " + oldManagerId.ToString() + " and opportunitydate >= '" + fromDate.Replace("'", "''") + "' and opportunitydate <= '" + toDate.Replace("'", "''") + "'";
+                sql = "update galmeliotransact_opportunities set salespersonid = " + newManagerId.ToString() + ",remoteid = '" + changemanagerinfo.Result.VersionGuid + "' where lobid = " + LobId.ToString() + "  and salespersonid = " + oldManagerId.ToString()
+                    + (string.IsNullOrEmpty(fromDate) ? "" : " and opportunitydate >= '" + fromDate.Replace("'", "''") + "'")
+                    + (string.IsNullOrEmpty(toDate) ? "" : " and opportunitydate <= '" + toDate.Replace("'", "''") + "'");
                 var connection = GetConnectionAsync(request);
                 await _dbContext.ExecuteAsync(connection, sql, InstructionType.Update, null);
                 var stageInfo = await _stagemanager.GetFirstStageAsync(srequest, changemanagerinfo.Result.InstalledAppId, 2);
