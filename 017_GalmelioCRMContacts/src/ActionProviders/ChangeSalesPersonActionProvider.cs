@@ -79,6 +79,10 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
             var _iContactManager = DependencyConfig.Resolve<IContactManager>();
             var organization = await _iContactManager.GetOrganizationByCINAsync(dpRequest, objDic["cin"].ToString());
+            if (organization == null || organization.Result == null)
+            {
+                return ActionResponse<FormActionResponse>.CreateErrorResponse("0", "Organization Data Not Found");
+            }
             var organizationId = organization.Result.OrganizationId;
 
             #endregion
