@@ -155,8 +155,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 if (!string.IsNullOrEmpty(stateName))
                 {
 
-                    // States and districts are matched by name alone, not by parent. A same-named
-                    // record under another country or state is reused.
+                    // States are matched by name alone, not by parent. A same-named record under
+                    // another country is reused.
                     var getStateQuery = new Select()
                                           .From("GALMELIOCRM_STATES")
                                           .Where("statename", stateName)
@@ -175,6 +175,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     var getDistrictQuery = new Select()
                                           .From("GALMELIOCRM_DISTRICTS")
                                           .Where("districtname", districtName)
+                                          .Where("stateid", stateId)
                                           .Columns("Districtid");
                     var getDistrictExist = await dbContext.ExecuteScalarAsync<long>(connection, getDistrictQuery.ToString(), Unibase.Data.Enums.InstructionType.Sql, getDistrictQuery.GetParameters(SqlDialect.Default()));
                     districtId = getDistrictExist;
