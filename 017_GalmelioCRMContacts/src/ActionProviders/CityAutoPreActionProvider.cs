@@ -72,7 +72,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
                 // With an empty array, every lookup and save is skipped and the form data goes
                 // back unchanged as a success.
-                if (customerModel.Count > 0)
+                if (customerModel != null && customerModel.Count > 0)
                 {
                     var CityCode = customerModel[0].CityCode;
                     var CityName = customerModel[0].CityName;
