@@ -54,9 +54,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                             Skip = 0
                         });
                         // This looks up the installed app whose PARENT_APP_UNIQUE_ID matches the
-                        // fixed key. The next query reads Rows[0] of this result with no count
-                        // check. If no such app is installed it throws, and the empty catch hides
-                        // the error, so nothing below runs.
+                        // fixed key. The next query reads Rows[0] of this result. If no such app
+                        // is installed it falls back to the requesting installed app.
                         var _Apps = await _App.FindInstalledAppAsync(new TenantConnection(_TntCtx.ConnectionInfo.ConnectionString), new SelectRequest
                         {
                             Filter = new Filter("PARENT_APP_UNIQUE_ID", Actions.adb1b3324f07437b875feaac6d34a77c),
@@ -66,7 +65,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
                         var Apps = await _App.FindInstalledAppAsync(new TenantConnection(_TntCtx.ConnectionInfo.ConnectionString), new SelectRequest
                         {
-                            Filter = new Filter("ID", _Apps.Result.Rows[0]["ID"]),
+                            Filter = new Filter("ID", _Apps.Result.Rows.Count > 0 ? _Apps.Result.Rows[0]["ID"] : request.InstalledAppId),
                             Take = 1,
                             Skip = 0
                         });
