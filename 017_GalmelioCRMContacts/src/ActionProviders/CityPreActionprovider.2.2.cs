@@ -81,11 +81,10 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     {
                         return ActionResponse<ExpandoObject>.CreateErrorResponse("1", string.Format("Generate Identity failed for Tenant - {0}", parentTenant));
                     }
-                    // The lookups below run under parentIdentity. parentCityIdentity is only
-                    // checked for null and is not used afterwards.
+                    // The lookups below run under parentCityIdentity.
                     var countryActionRequest = new ActionRequest
                     {
-                        Identity = parentIdentity
+                        Identity = parentCityIdentity
                     };
                     var selectCityRequest = SelectRequest.FromRequest(countryActionRequest);
                     var cityWhereCondition = Exp.Eq("cityid", cityid);
@@ -233,8 +232,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             {
 
                 string cityGuid = dtCities.Rows[0]["versionguid"].ToString();
-                    // cityName is never assigned in this method, so the query compares against an
-                    // empty string rather than the parent city's name.
+                    cityName = dtCities.Rows[0]["cityname"].ToString();
+                    // The local city is matched by the parent city's name.
                     var cityWhereParCondition = Exp.Eq("cityname", cityName);
                 var citySelectRecordSelect = new Select().AllColumns().From(new[] { "galmeliocrm_cities" }).Where(cityWhereParCondition);
                 var districtParQuery1 = citySelectRecordSelect.ToString();
@@ -256,9 +255,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 }
                 else
                 {
-                    // When a local match exists, the id is set from the incoming cityautoid value
-                    // and not from the matched row's cityid.
-                    _obj["cityid"] = cityid;
+                    // When a local match exists, the id is set from the matched row's cityid.
+                    _obj["cityid"] = Convert.ToInt64(dtParCity.Rows[0]["cityid"]);
                 }
 
             }
