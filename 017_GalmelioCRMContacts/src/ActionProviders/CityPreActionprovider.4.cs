@@ -69,8 +69,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             SelectRequest localReq = new SelectRequest();
             if (tenantResponse.Result != null && Convert.ToInt64(cityAutoId)!= 0)
             {
-                // Identity for the parent tenant, whose data holds the master rows that the autoid
-                // fields point at.
+                // Identity for the parent tenant, whose data holds the organisation row for this
+                // tenant.
                 var adminIdentity = (await _userManager.GenerateAdminAuthenticationAsync(tenantResponse.Result.ParentTenantId));
                 if (adminIdentity == null)
                 {
@@ -83,6 +83,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 };
 
                 var adminSelect = SelectRequest.FromRequest(adminRequest);
+                var masterIdentity = adminIdentity;
 
                 // The organisation row for this tenant lives in the parent tenant's data, so it is
                 // read through adminSelect.
@@ -108,14 +109,16 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         return ActionResponse<FormActionResponse>.CreateErrorResponse("1",
                             "Generate Identity failed for Tenant - " + childTenantId);
                     }
+                    masterIdentity = childAdminIdentity;
                 }
 
                 var localRequest = new ActionRequest()
                 {
-                    Identity = adminIdentity
+                    Identity = masterIdentity
                 };
 
-                // From here on, localReq reads the parent tenant's master data. Lookups by an
+                // From here on, localReq reads the master data of the tenant named in cityparentid,
+                // or of the parent tenant when there is no organisation row. Lookups by an
                 // autoid, or by a master row's foreign key, go through localReq. Lookups by name
                 // go through rSelect.
                 localReq = SelectRequest.FromRequest(localRequest);
