@@ -104,7 +104,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     var sqlString = $"{sql1.Where(sql1.Where() & wh)}";
 
                     // The parameter value is lower-cased to match the lower-cased column.
-                    var strParams1 = new Parameter("@contactname", contactname1.Replace("'", "''").ToLower());
+                    var strParams1 = new Parameter("@contactname", contactname1.ToLower());
 
                     strParams.Add(strParams1);
 
@@ -164,7 +164,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     var wh = srequest.GetSettings().Filter;
                     var sqlString = $"{sql1.Where(sql1.Where() & wh)}";
 
-                    var strParams1 = new Parameter("@contactname", orgname.Replace("'", "''").ToLower());
+                    var strParams1 = new Parameter("@contactname", orgname.ToLower());
 
 
                     strParams.Add(strParams1);
