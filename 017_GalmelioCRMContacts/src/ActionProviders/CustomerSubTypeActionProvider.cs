@@ -77,8 +77,8 @@ public class CustomerSubTypeActionProvider : BaseFormActionProvider, IFormAction
       IsNewEntity = false;
     }
 
-		// New entities save with id 0 so each row gets a fresh key; otherwise every row reuses the
-		// existing key.
+		// New entities save with id 0 so each row gets a fresh key; otherwise the first row reuses the
+		// existing key and the rest get fresh keys.
 		if (Convert.ToBoolean(IsNewEntity))
 		{
 			customerqualifificationid = 0;
@@ -107,6 +107,7 @@ public class CustomerSubTypeActionProvider : BaseFormActionProvider, IFormAction
         // Each row saves separately and the results are not checked, so a failure partway leaves
         // the earlier rows stored.
         await _contactManager.SaveCustomerQualificationAsync(request, requestCustomerQualificationMatrix);
+        customerqualifificationid = 0;
 			}
 		
 		}
