@@ -86,7 +86,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             var ContactManager = DependencyConfig.Resolve<IContactManager>();
 
             // An employeeid of 0 marks a new employee. A nonzero value is an existing one.
-            long managerassigneeId = Convert.ToInt64(Convert.ChangeType(param["managerid"].ToString(), typeof(object)));
+            long managerassigneeId = param.ContainsKey("managerid") ? Convert.ToInt64(Convert.ChangeType(param["managerid"].ToString(), typeof(object))) : 0;
             long employeeid = Convert.ToInt64(Convert.ChangeType(param["employeeid"].ToString(), typeof(object)));
 
 
@@ -227,7 +227,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         var des1 = JsonHelper.DeserializeJson(param["Address"].ToString(), typeof(List<object>)) as List<object>;
                         // Only the first address entry is kept. The Address field is rewritten
                         // below as a one-element list.
-                        dynamic dydes = JsonHelper.DeserializeJson(des1[0].ToString(), typeof(ExpandoObject));
+                        dynamic dydes = des1.Count > 0 ? JsonHelper.DeserializeJson(des1[0].ToString(), typeof(ExpandoObject)) : null;
                         var tt = dydes as IDictionary<String, Object>;
                         var custFields1 = new List<IDictionary<string, object>>();
                         if (des1.Count > 0)
@@ -270,7 +270,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 if (empuserid != 0)
                 {
                     //-----To generate Authentication------//
-                    var designationgid = Convert.ToInt64((Convert.ChangeType(param["designationid"].ToString(), typeof(object))));
+                    var designationgid = param.ContainsKey("designationid") ? Convert.ToInt64((Convert.ChangeType(param["designationid"].ToString(), typeof(object)))) : 0;
                     selectRequest.Filter(null);
 
                     var exp = Exp.Eq("designationid", designationgid);
