@@ -110,7 +110,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
             // Both ids must parse as whole numbers. The value 0 means "none" for the manager and
             // "new record" for the employee.
-            long ManagerUserId = Convert.ToInt64(Convert.ChangeType(requestObject["managerid"].ToString(), typeof(object)).ToString());
+            long ManagerUserId = requestObject.ContainsKey("managerid") ? Convert.ToInt64(Convert.ChangeType(requestObject["managerid"].ToString(), typeof(object)).ToString()) : 0;
             long EmployeeUserId = Convert.ToInt64(Convert.ChangeType(requestObject["employeeid"].ToString(), typeof(object)).ToString());
             // Self-assignment is checked only when both ids are set. For example, employee 42 with
             // manager 42 is rejected.
