@@ -63,7 +63,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             // When an employee record comes back, an empty version guid yields an error response
             // and a non-empty one leads to the lock. Without an employee record the change still
             // succeeds.
-            if (empinfo != null)
+            if (empinfo != null && empinfo.Result != null)
             {
                 if (!String.IsNullOrEmpty(obj.Versionguid))
                 {
