@@ -68,7 +68,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             {
 
             var contact = await _contactmanager.GetContactByCINAsync(srequest, dictObj["followid_cin"].ToString());
-            followguid=contact.Result.VersionGuid;
+            followguid=contact.Result?.VersionGuid ?? string.Empty;
             var follower = await _followermanager.GetFollowerbyfollowidAsync(srequest,Convert.ToInt64(dictObj["userid"]),Convert.ToInt64(dictObj["followid"]));
                 if (follower.Result !=null)
                 {
