@@ -64,7 +64,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             var dictObj = (IDictionary<string, object>) the_obj;
             SelectRequest srequest = SelectRequest.FromRequest(request);
 
-            string GSTNO = dictObj["gstinno"].ToString();
+            string GSTNO = dictObj["gstinno"]?.ToString();
             // An empty GSTIN skips the check and the form is accepted.
             if (GSTNO != "" && GSTNO != null) //check for empty Gstin
             {
@@ -86,7 +86,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                         .InnerJoin("GALMELIOCRM_CONTACTS c", Exp.EqColumns("c.contactid", "g.contactid"))
                                         .InnerJoin("UNIBASE_INSTALLEDAPPS i", Exp.EqColumns("i.INSTALLEDAPPID", "c.INSTALLEDAPPID"))
                                         .Columns("concat(contactname,'  ','(',i.apptitle,')') as contactname,g.gstinno,c.contactid,g.gstindetailid")
-                                        .Where("gstinno", GSTNO).Top(1));
+                                        .Where("gstinno", GSTNO));
 
 
                     var parama = new List<Unibase.Data.Parameter>();
