@@ -34,7 +34,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             IOrganizationManager orgManager = Unibase.Dependency.DependencyConfig.Resolve<IOrganizationManager>();
             var expObject = new Dictionary<string, object>();
             // Each form field is inspected. A string or a JSON array is parsed as a list of
-            // sub-contact lines. Any other value is recorded as 0 in expObject.
+            // sub-contact lines. Any other value is kept as it is in expObject.
             foreach (KeyValuePair<string, dynamic> dict in dictObj)
             {
                 string jsonString = "";
@@ -46,7 +46,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     }
                     else
                     {
-                        expObject[dict.Key] = 0;
+                        expObject[dict.Key] = dict.Value;
                     }
                 }
                 else
@@ -126,8 +126,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             var listJson = System.Text.Json.JsonSerializer.Serialize(expObject);
             object expandoObj = JsonHelper.DeserializeJson(listJson, typeof(ExpandoObject));
             FormActionResponse Returnresponse = new FormActionResponse();
-            // The response carries the incoming form object and the default primary key value.
-            Returnresponse.Obj = dictObj as ExpandoObject;
+            // The response carries the mapped form object and the default primary key value.
+            Returnresponse.Obj = expandoObj as ExpandoObject;
             Returnresponse.PkValue = defaultPKValue;
             return ActionResponse<FormActionResponse>.CreateSuccessResponse("Success", Returnresponse);
         }
