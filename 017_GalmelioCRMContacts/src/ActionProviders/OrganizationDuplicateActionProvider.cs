@@ -64,7 +64,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             var _organizationInfo = await _contactManager.GetOrganizationAsync(srequest, _organizationId);
             // The name checked is the one loaded from storage for this id, not a name from the
             // submitted form data.
-            string _organizationName = _organizationInfo.Result.OrganizationName;
+            string _organizationName = _organizationInfo.Result?.OrganizationName;
 
             int _organizationType = 0;
             if (dictObj.ContainsKey("organizationtypeid"))
@@ -72,14 +72,15 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 _organizationType = Convert.ToInt32(dictObj["organizationtypeid"].ToString());
             }
 
-            // Only organization type 1 is checked; any other type, or a missing
-            // "organizationtypeid" key (left at 0), skips the duplicate check and saves unchanged.
-            if (_organizationType == 1)
+            // Only organization type 1 is checked; any other type, a missing "organizationtypeid"
+            // key (left at 0), or an organization not stored yet skips the duplicate check and
+            // saves unchanged.
+            if (_organizationType == 1 && _organizationName != null)
             {
                 // The join matches organization ids to contact ids, so only contacts that are also
                 // organizations are compared.
                 Select orgSelect = new Select("galmeliocrm_contacts")
-                    .Columns("lower(replace(contactname, ' ', '')) as contactname", "organizationtypeid")
+                    .Columns("lower(replace(contactname, ' ', '')) as contactname", "organizationtypeid", "galmeliocrm_contacts.contactid as contactid")
                     .InnerJoin("galmeliocrm_organizations", Exp.EqColumns("galmeliocrm_organizations.organizationid", "galmeliocrm_contacts.contactid"));
 
                 Select newselect = new Select("(" + orgSelect.ToString() + ")t").Columns("*");
@@ -102,9 +103,9 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 // The filter is cleared again after the query so the duplicate conditions are not
                 // left on the request.
                 srequest.Filter(null);
-                // Any matching row refuses the save, including a row for the organization being
-                // checked.
-                if (checkdatatable1.Rows.Count > 0)
+                // Any matching row for another organization refuses the save; the row for the
+                // organization being checked is ignored.
+                if (checkdatatable1.Rows.Cast<DataRow>().Any(r => Convert.ToInt64(r["contactid"]) != _organizationId))
                 {
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Organization Name Exists", null);
                 }
