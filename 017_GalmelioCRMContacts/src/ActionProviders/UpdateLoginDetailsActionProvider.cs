@@ -77,7 +77,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         }
                     }
                 }
-                else
+                if (contactemails != null)
                 {
                     email = System.Convert.ToString(contactemails.Parameters["emailaddress"]);
                     bool ismailnewEntity = (bool)contactemails.Parameters["__IsNewEntity"];
