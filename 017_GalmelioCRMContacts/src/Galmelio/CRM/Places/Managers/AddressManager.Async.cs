@@ -348,12 +348,13 @@ namespace Galmelio.CRM.Places.Managers
                 }
                 
                 var result = await _repository.SaveAsync<ContactAddressEntity>(request, addressentity);
-                // The id of the saved row is returned to the caller in the success response.
-                long contataddressid = result.Result.__Id;
-                if (result == null)
+                if (result == null || result.Result == null)
                 {
                     if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                    return ActionResponse.CreateErrorResponse("1", "Address Save Failed");
                 }
+                // The id of the saved row is returned to the caller in the success response.
+                long contataddressid = result.Result.__Id;
                 if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
                 return ActionResponse.CreateSuccessResponse("Address Saved Successfully", contataddressid);                
             }
@@ -562,7 +563,7 @@ namespace Galmelio.CRM.Places.Managers
 
                         parameters = new Dictionary<string, object>();
                         parameters.Add(GalmelioCrmContactsEntity.Property.ContactName.ToString(), Obj.ContactName);
-                        parameters.Add(GalmelioCrmContactsEntity.Property.CIN.ToString(), Obj.ZipCode);
+                        parameters.Add(GalmelioCrmContactsEntity.Property.CIN.ToString(), seriesInfo.Result.SeriesCode);
                         parameters.Add(GalmelioCrmContactsEntity.Property.InstalledAppId.ToString(), appInfo.Result.InstalledAppId);
                         parameters.Add(GalmelioCrmContactsEntity.Property.UserId.ToString(), userResponse.Result.UserId);
                         parameters.Add(GalmelioCrmContactsEntity.Property.StageId.ToString(), csInfo.Result.StageId);
