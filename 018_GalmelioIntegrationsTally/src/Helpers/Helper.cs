@@ -92,15 +92,16 @@ namespace Galmelio.Integrations.Tally.Helpers
             try
             {
                 /***Removed invalid XML characters****/
-                xml = xml.Replace("&", "&amp;");
+                xml = Regex.Replace(xml, "&(?!(amp|lt|gt|quot|apos);)", "&amp;");
                 // Order matters: "&" is escaped before this step, and removing "#" then affects
                 // any "&#" character references in the input.
                 xml = xml.Replace("#", "");
                 // This is a single pass, so four spaces become two, not one.
                 xml = xml.Replace("  ", " ");
                 xml = xml.Replace("> ", ">");
-                // Converting to ASCII with an empty replacement fallback silently drops every
-                // non-ASCII character, so "café" is sent as "caf".
+                // Non-ASCII characters are first written as numeric character references, so the
+                // ASCII conversion below keeps them; only unpaired surrogates are dropped.
+                xml = Regex.Replace(xml, @"[\uD800-\uDBFF][\uDC00-\uDFFF]|[^\x00-\x7F\uD800-\uDFFF]", m => "&#" + char.ConvertToUtf32(m.Value, 0) + ";");
                 xml = Encoding.ASCII.GetString(Encoding.Convert(Encoding.UTF8, Encoding.GetEncoding(Encoding.ASCII.EncodingName,
                         new EncoderReplacementFallback(string.Empty), new DecoderExceptionFallback()), Encoding.UTF8.GetBytes(xml)));
                 String lTallyLocalHost = tallyUrl;
