@@ -47,7 +47,7 @@ namespace Galmelio.Integrations.Tally.Infos
 				"dci.dcid",
 				 "i.itemname as stockitemname",
                  "dci.in_quantity",
-                 "dci.in_quantity",
+                 "dci.out_quantity",
                  "oi.rowtotal as amount",
                  "oi.unitprice as rate",
                  "oi.rowdiscount",
@@ -61,7 +61,7 @@ namespace Galmelio.Integrations.Tally.Infos
 				.Columns(keys)
 				.InnerJoin("galmeliotransact_orderitems oi", Unibase.Data.Expressions.Exp.EqColumns("dci.orderitemid", "oi.orderitemid"))
                 .LeftOuterJoin("galmeliotransact_batches b", Unibase.Data.Expressions.Exp.EqColumns("dci.batchid", "b.batchid"))
-                .LeftOuterJoin("galmeliotransact_items i", Unibase.Data.Expressions.Exp.EqColumns("i.itemid", "oi.orderitemid"))
+                .LeftOuterJoin("galmeliotransact_items i", Unibase.Data.Expressions.Exp.EqColumns("i.itemid", "oi.itemid"))
                 .LeftOuterJoin("galmeliotransact_mrps m", Unibase.Data.Expressions.Exp.EqColumns("dci.mrpid", "m.mrpid"));
 		}
 
