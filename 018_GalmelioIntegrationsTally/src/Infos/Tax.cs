@@ -33,7 +33,7 @@ namespace Galmelio.Integrations.Tally.Infos
                "galmeliotransact_taxgroups.taxgroupid",
             };
 
-            return new Unibase.Data.Sql.Select("galmeliotransact_taxgroups")
+            return new Unibase.Data.Sql.Select("galmeliotransact_taxgroups").Columns(keys)
                 .InnerJoin("galmeliotransact_taxclasses tc", Unibase.Data.Expressions.Exp.EqColumns("tc.taxclassid", "galmeliotransact_taxgroups.taxclassid"));
         }
 
