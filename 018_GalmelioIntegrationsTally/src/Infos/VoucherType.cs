@@ -44,7 +44,7 @@ namespace Galmelio.Integrations.Tally.Infos
             // keeps its empty default.
             return new Select("unibase_series s")
             .Columns(
-                "s.seriesis as vouchertypeid",
+                "s.seriesid as vouchertypeid",
                 "s.seriesname as vouchertypename",
                 "s.versionguid as versionid"
             );
