@@ -20,7 +20,7 @@ namespace Galmelio.Integrations.Tally.Providers
             descriptionHtmlString = descriptionHtmlString != null && descriptionHtmlString != "<p><br></p>" ? descriptionHtmlString : "";
             if (!string.IsNullOrEmpty(descriptionHtmlString))
             {
-                result = "<BASICUSERDESCRIPTION.LIST TYPE='String'>" + "<BASICUSERDESCRIPTION>" + descriptionHtmlString + "</BASICUSERDESCRIPTION>" + "</BASICUSERDESCRIPTION.LIST>";
+                result = "<BASICUSERDESCRIPTION.LIST TYPE='String'>" + "<BASICUSERDESCRIPTION>" + SecurityElement.Escape(descriptionHtmlString) + "</BASICUSERDESCRIPTION>" + "</BASICUSERDESCRIPTION.LIST>";
             }
             return result += " <STOCKITEMNAME>" + SecurityElement.Escape((string)data.StockItemName) + "</STOCKITEMNAME>" + "<ISDEEMEDPOSITIVE>" + "No" + "</ISDEEMEDPOSITIVE>" + "<AMOUNT>" + data.Amount + "</AMOUNT>" + "<ACTUALQTY>" + data.Quantity.ToString("0.00") + "</ACTUALQTY>" + "<BILLEDQTY>" + data.Quantity.ToString("0.00") + "</BILLEDQTY>" + "<DISCOUNT>" + data.RowDiscount.ToString("0.00") + "</DISCOUNT>" + "<RATE>" + data.Rate.ToString("0.00") + "</RATE>" + (data.BatchAllocations != null ? "<BATCHALLOCATIONS.LIST>" + ToBatchAllocXmlString(data.BatchAllocations, branchName) + "</BATCHALLOCATIONS.LIST>" : "");
         }
