@@ -53,14 +53,15 @@ namespace Galmelio.Integrations.Tally.Providers
             // A missing ISXML setting gives null, which Convert.ToBoolean turns into false, so the
             // group data is then fetched from the provider Url.
             bool IsXml = Convert.ToBoolean(settings.Where(s => s.SettingName== "ISXML").Select(s => s.SettingValue).FirstOrDefault());
-            // When ISXML is true nothing is fetched and json is still empty, so LoadXml below
-            // throws on the empty string.
+            // When ISXML is true nothing is fetched: the post data already carries the export.
             if (!IsXml)
             {
                 var url = pSettings.Where(s => s.SettingTypeId == (long)ProviderSettings.Url).Select(s => s.SettingValue).FirstOrDefault();
                 var response = await Helpers.Helper.GetDataAsync((dynamic)postData, url);
                 json = response;
             }
+            else
+                json = Convert.ToString(postData);
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(json);
             var itemGroupInfoList = new List<ItemGroup>();
