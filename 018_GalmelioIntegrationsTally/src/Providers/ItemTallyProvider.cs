@@ -116,6 +116,10 @@ namespace Galmelio.Integrations.Tally.Providers
                 result = await Helpers.Helper.GetDataAsync((dynamic)postData, Url);
                 #endregion
             }
+            else
+            {
+                result = Convert.ToString(postData);
+            }
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(result);
             List<ET.DTO.Product> tallyProductList2 = new List<ET.DTO.Product>();
