@@ -83,6 +83,11 @@ namespace Galmelio.Integrations.Tally.Providers
                 string Url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
                 result = await Helper.GetDataAsync((dynamic)postData, Url);
             }
+            else
+            {
+                // In XML mode the post data already carries the response document.
+                result = Convert.ToString(postData);
+            }
 
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(result);
