@@ -11,21 +11,21 @@ namespace Galmelio.Integrations.Tally.Providers
     {
         /// <summary>
         /// Builds one inventory line as sibling XML elements with no wrapping element, so the
-        /// caller must place the result inside its own enclosing element. Values are concatenated
-        /// as they are, with no escaping.
+        /// caller must place the result inside its own enclosing element. Values are escaped
+        /// for XML before they are concatenated.
         /// </summary>
         public string ToInventoryXmlString(dynamic data, string costCenterName, string branchName)
         {
             string xml = "";
             // The space before the closing tag becomes part of the stock item name in the output.
-            xml += (string)"<STOCKITEMNAME>" + data.StockItemName +" </STOCKITEMNAME>";
-            xml += "<ISDEEMEDPOSITIVE>" + data.IsDeemedPositive + "</ISDEEMEDPOSITIVE>";
-            xml += "<AMOUNT>" + data.RowAmount + "</AMOUNT>";
-            xml += "<ACTUALQTY>" + data.Quantity + "</ACTUALQTY>";
+            xml += (string)"<STOCKITEMNAME>" + EscapeInventoryXmlValue(data.StockItemName) +" </STOCKITEMNAME>";
+            xml += "<ISDEEMEDPOSITIVE>" + EscapeInventoryXmlValue(data.IsDeemedPositive) + "</ISDEEMEDPOSITIVE>";
+            xml += "<AMOUNT>" + EscapeInventoryXmlValue(data.RowAmount) + "</AMOUNT>";
+            xml += "<ACTUALQTY>" + EscapeInventoryXmlValue(data.Quantity) + "</ACTUALQTY>";
             // Actual and billed quantity always carry the same value.
-            xml += "<BILLEDQTY>" + data.Quantity + "</BILLEDQTY>";
-            xml += "<DISCOUNT>" + data.Discount + "</DISCOUNT>";
-            xml += "<RATE>" + data.Rate + "</RATE>";
+            xml += "<BILLEDQTY>" + EscapeInventoryXmlValue(data.Quantity) + "</BILLEDQTY>";
+            xml += "<DISCOUNT>" + EscapeInventoryXmlValue(data.Discount) + "</DISCOUNT>";
+            xml += "<RATE>" + EscapeInventoryXmlValue(data.Rate) + "</RATE>";
             // A null allocation collection adds nothing.
             if (data.AccountAllocations != null)
             {
@@ -46,6 +46,11 @@ namespace Galmelio.Integrations.Tally.Providers
             }
 
             return xml;
+        }
+
+        private static string EscapeInventoryXmlValue(object value)
+        {
+            return System.Security.SecurityElement.Escape(System.Convert.ToString(value));
         }
     }
 }
