@@ -132,7 +132,7 @@ namespace CRM.Visitors.ActionProviders
                     await _repository.ExecuteAsync(srequest, new Update("galmeliocrm_visitorcheckout").Value("checkoutdate", DateTime.Now).Where(Exp.Eq("visitorId", visitorid)));
                     feedbackobject.Add("createddate", DateTime.Now);
                     feedbackobject.Add("uniqueid", uniqueId);
-                    feedbackobject.Add("comments", comments.ToString());
+                    feedbackobject.Add("comments", comments);
                     // Rating arrives as text and must parse as an int, so "4" saves as 4 and
                     // non-numeric text throws.
                     feedbackobject.Add("rating", Convert.ToInt32(rating));
