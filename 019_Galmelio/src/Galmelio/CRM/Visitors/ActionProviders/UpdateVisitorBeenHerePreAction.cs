@@ -151,7 +151,7 @@ namespace Galmelio.CRM.Visitors.ActionProviders
                 visitorsManager.UpdateVisitorBeenHere(entityName, visitorId, iTemplateId);
             }
 
-            return res.GetActionResponse(false);
+            return res.GetActionResponse(true);
         }
 
         public List<UniqueKey> AppliedApps
