@@ -104,6 +104,10 @@ namespace Galmelio.CRM.Visitors.Managers
             request.Filter(exp);
             var select = "select code from galmeliocrm_visitors  where visitorid=" + VisitorId.ToString() + "";
             var dt = await _dbContext.GetTableAsync(GetConnectionAsync(request), select);
+            if (dt.Rows.Count == 0)
+            {
+                return SelectResponse.CreateErrorResponse("1", "visitor  Not Found");
+            }
             var code = dt.Rows[0]["code"].ToString();
             var select1 = "select visitorid from galmeliocrm_visitors  where code=@code order by createddate desc";
             var codeParams = new List<Parameter> { new Parameter("@code", code) };
@@ -148,6 +152,10 @@ namespace Galmelio.CRM.Visitors.Managers
             var visitordata = GetVisitordataByIdAsync(srequest, VisitorId);
 
             var res=  visitordata.Result;
+            if (res.Result == null)
+            {
+                return SelectResponse<PrintTemplate>.CreateErrorResponse("1", "visitor  Not Found");
+            }
 
             var deserializeObj = JsonHelper.DeserializeJson<List<Dictionary<string, object>>>(res.Result);
             var city = deserializeObj[0]["cityname"].ToString();
@@ -282,6 +290,10 @@ namespace Galmelio.CRM.Visitors.Managers
             var select = "select visitorid,* from galmeliocrm_visitornumbers  where mobilenumber=@mobilenumber order by lastupdateddate desc";
             var mobileParams = new List<Parameter> { new Parameter("@mobilenumber", MobileNumber) };
             var dt = await _dbContext.GetTableAsync(GetConnectionAsync(srequest), select, InstructionType.Text, mobileParams);
+            if (dt.Rows.Count == 0)
+            {
+                return SelectResponse<Visitor>.CreateErrorResponse("404", "Visitor Not Found");
+            }
             var visitorid = dt.Rows[0]["visitorid"];
             exp &= Exp.Eq(Visitor.Property.VisitorId.ToString(), visitorid);
             srequest.Filter(exp);
