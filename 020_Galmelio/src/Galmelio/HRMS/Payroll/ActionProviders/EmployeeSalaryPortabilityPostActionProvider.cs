@@ -128,11 +128,12 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
 
                 DataTable dt = await GetDataTableAsync(rules, sQuery, parameters);
 
-                // The row at index 0 is deleted only when the employee has more than one
-                // salary-detail row. With a single row, that row is kept and nothing is removed.
+                // A row other than the one this post created is deleted only when the employee has
+                // more than one salary-detail row. With a single row, that row is kept and nothing is
+                // removed.
                 if (dt.Rows.Count > 1)
                 {
-                    var employeesalarydetailid = Convert.ToInt64(dt.Rows[0]["employeesalarydetailid"]);
+                    var employeesalarydetailid = dt.Rows.Cast<DataRow>().Select(r => Convert.ToInt64(r["employeesalarydetailid"])).First(id => id != defaultPKValue);
                     var deleteEmployee = await payrunManager.DeleteEmployeeSalaryDetailsByIDAsync(request, employeesalarydetailid, employeeId);
                 }
 
@@ -193,9 +194,13 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
                 }
                 // Professional tax is looked up from the annual CTC of the first template
                 // returned, which is the same CTC written to the salary detail above.
-                SelectResponse<SalaryComponents> PT = await payrunManager.GetProfessionalTaxDetailsAsync(rules, employeeId, salaryTemplates.Result.FirstOrDefault().AnnualCTC);
+                SelectResponse<SalaryComponents> PT = null;
+                if (salaryTemplates.Result.Count > 0)
+                {
+                    PT = await payrunManager.GetProfessionalTaxDetailsAsync(rules, employeeId, salaryTemplates.Result.FirstOrDefault().AnnualCTC);
+                }
 
-                if (PT.Result != null)
+                if (PT?.Result != null)
                 {
                     var ptDetails = templateItems?.Result?.FirstOrDefault(x => x.ComponentTypeId == 2 && x.SettingTypeId == 3);
 
