@@ -113,9 +113,10 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
                         PkColumn = "payrunemployeeid",
                         IsExcludeFromAudit = false
                     };
-                    // Save results are not checked, so one failed insert does not stop the loop or
-                    // the success response.
+                    // A failed insert stops the loop and its error is returned.
                     ActionResponse empsalaryResult = await _repository.SaveAsync(request, options, dict);
+                    if (empsalaryResult.Status == ResponseStatus.Error)
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("0", empsalaryResult.Message);
                 }
             }
             #region Return 
