@@ -74,15 +74,15 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
                 // prEmpInfo.Result is dereferenced without a null check, so a missing pay run
                 // employee throws here.
                 decimal annualCTC = prEmpInfo.Result.AnnualCTC;
-                // Each total is rounded after summing, using Math.Round's default banker's
-                // rounding: 10.5 becomes 10 and 11.5 becomes 12.
-                decimal earningsTotal = Math.Round(latestCmpList.Where(x => x.ComponentTypeId == 1).Sum(x => x.Amount));
-                decimal tdsAmount = Math.Round(latestCmpList.Where(x => x.ComponentTypeId == 7).Sum(x => x.Amount));
-                decimal professionalTax = Math.Round(latestCmpList.Where(x => x.ComponentTypeId == 2 && x.SettingTypeId == 3).Sum(x => x.Amount));
-                decimal deductionsTotal = Math.Round(latestCmpList.Where(x => x.ComponentTypeId == 3).Sum(x => x.Amount));
-                decimal pretaxdeductions = Math.Round(latestCmpList.Where(x => x.ComponentTypeId == 2 && x.SettingTypeId == 0).Sum(x => x.Amount));
-                decimal benefitsTotal = Math.Round(latestCmpList.Where(x => x.ComponentTypeId == 2 && x.SettingTypeId == 1).Sum(x => x.Amount));
-                decimal reimbursementsTotal = Math.Round(latestCmpList.Where(x => x.ComponentTypeId == 4).Sum(x => x.Amount));
+                // Each total sums the component amounts as rounded for storage, using Math.Round's
+                // default banker's rounding: 10.5 becomes 10 and 11.5 becomes 12.
+                decimal earningsTotal = Math.Round(latestCmpList.Where(x => x.ComponentTypeId == 1).Sum(x => Math.Round(Convert.ToDecimal(x.Amount))));
+                decimal tdsAmount = Math.Round(latestCmpList.Where(x => x.ComponentTypeId == 7).Sum(x => Math.Round(Convert.ToDecimal(x.Amount))));
+                decimal professionalTax = Math.Round(latestCmpList.Where(x => x.ComponentTypeId == 2 && x.SettingTypeId == 3).Sum(x => Math.Round(Convert.ToDecimal(x.Amount))));
+                decimal deductionsTotal = Math.Round(latestCmpList.Where(x => x.ComponentTypeId == 3).Sum(x => Math.Round(Convert.ToDecimal(x.Amount))));
+                decimal pretaxdeductions = Math.Round(latestCmpList.Where(x => x.ComponentTypeId == 2 && x.SettingTypeId == 0).Sum(x => Math.Round(Convert.ToDecimal(x.Amount))));
+                decimal benefitsTotal = Math.Round(latestCmpList.Where(x => x.ComponentTypeId == 2 && x.SettingTypeId == 1).Sum(x => Math.Round(Convert.ToDecimal(x.Amount))));
+                decimal reimbursementsTotal = Math.Round(latestCmpList.Where(x => x.ComponentTypeId == 4).Sum(x => Math.Round(Convert.ToDecimal(x.Amount))));
 
                 var options = new EntityOptions();
                 var parameters = new Dictionary<string, object>();
@@ -103,6 +103,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
                     parameters = new Dictionary<string, object>();
                     parameters.Add("amount", Math.Round(Convert.ToDecimal(deductableEarning.Amount)));
                     var response = await _repository.SaveAsync(request, options, parameters);
+                    if (response.Status == Unibase.Platform.Data.ResponseStatus.Error) { return ActionResponse<FormActionResponse>.CreateErrorResponse("0", response.Message); }
                 }
 
                 //Gross Pay
@@ -134,6 +135,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
                 parameters.Add("lop_days", lopDays);
                 parameters.Add("netPay", Math.Round(netPay));
                 var preRes = await _repository.SaveAsync(request, options, parameters);
+                if (preRes.Status == Unibase.Platform.Data.ResponseStatus.Error) { return ActionResponse<FormActionResponse>.CreateErrorResponse("0", preRes.Message); }
             }
             #region Return 
             FormActionResponse formAction_res = new FormActionResponse();
