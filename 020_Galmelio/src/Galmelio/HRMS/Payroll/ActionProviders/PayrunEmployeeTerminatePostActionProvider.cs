@@ -193,8 +193,7 @@ namespace Galmelio.HRMS.Payroll.ActionProviders
 
                 long payrunid = 0;
 
-                // If saving fails payrunid stays 0 and the employee lookup below runs against pay
-                // run 0.
+                // If saving fails the action ends with an error before any employee lookup.
                 var result = await Unibase.Platform.Managers.BaseManager._repository.SaveAsync(request, entity);
 
                 if (result.Status == ResponseStatus.Success)
@@ -202,13 +201,17 @@ namespace Galmelio.HRMS.Payroll.ActionProviders
                     payrunid = result.Result.__Id;
                     var data = await payrollManager.RefreshTerminatePayRunAsync(request, payrunid, employeeid);
                 }
+                else
+                {
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("error", result.Message);
+                }
 
                 long payrunEmployeeId = 0;
                 // Not awaited; Result blocks until the task finishes, so this check is on the
                 // task's result object rather than on the task.
                 var payrunemployeeinfo = payrollManager.GetPayrunEmployeeByPayrunIdAsync(sRequest, payrunid);
 
-                if (payrunemployeeinfo.Result != null)
+                if (payrunemployeeinfo.Result != null && payrunemployeeinfo.Result.Result != null)
                 {
                     var payempresult = payrunemployeeinfo.Result;
                     payrunEmployeeId = Convert.ToInt64(payempresult.Result.PayRunEmployeeId);
@@ -234,9 +237,13 @@ namespace Galmelio.HRMS.Payroll.ActionProviders
 
                         Unibase.Data.Sql.Update updatesql = new Unibase.Data.Sql.Update(Unibase.Core.Common.Schema + "." + "galmeliopayroll_payrunemployees").Values(empdict).Where(Exp.Eq("payrunemployeeid", payrunEmployeeId));
                         var res1 = await Unibase.Platform.Managers.BaseManager._repository.ExecuteAsync(request, updatesql);
-                        // The component update task is not awaited, so its outcome never affects
-                        // the response.
-                        Task<ActionResponse> updatetersalarycomp = payrollManager.UpdatePayrunEmployeeSalaryComponentsAsync(request, payrunEmployeeId);
+                        // The component update is awaited, and a failure ends the action with an
+                        // error.
+                        ActionResponse updatetersalarycomp = await payrollManager.UpdatePayrunEmployeeSalaryComponentsAsync(request, payrunEmployeeId);
+                        if (updatetersalarycomp.Status == ResponseStatus.Fail)
+                        {
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("error", updatetersalarycomp.Message);
+                        }
 
                     }
                     else
@@ -263,7 +270,7 @@ namespace Galmelio.HRMS.Payroll.ActionProviders
 
             }
 
-            // Success is returned even when the settlement pay run or its updates were not
+            // Success is returned even when the settlement pay run row updates were not
             // written.
             FormActionResponse formAction_res = new FormActionResponse();
             formAction_res.Obj = dictObj as ExpandoObject;
