@@ -295,8 +295,8 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
                     // deduction amounts.
                     var salaryobj = await payrollManager.GetCtcCalculateAsync(srequest, CTC, _salarycomponents);
                     var basicobj = salaryobj.Result.Find(x => x.SettingTypeId == (int)EarningType.Basic && x.ComponentTypeId == (int)ComponentType.Earnings);
-                    var epfComponent = await payrollManager.GetEPFCalculationAsync(srequest, basicobj.AmountMonthly);
-                    if (epfComponent.Result != null)
+                    var epfComponent = basicobj != null ? await payrollManager.GetEPFCalculationAsync(srequest, basicobj.AmountMonthly) : null;
+                    if (epfComponent?.Result != null)
                     {
                         // The EPF row is located with SettingTypeId equal to EarningType.Basic
                         // under the Deductions type. It is updated only if the imported data
