@@ -45,7 +45,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
             var  payableDays = System.Convert.ChangeType(requestObj["payabledays"].ToString(), typeof(int));
             var lopDays = System.Convert.ChangeType(requestObj["lopdays"].ToString(), typeof(int));
             var actualPayableDays = System.Convert.ChangeType(requestObj["actualpayabledays"].ToString(), typeof(int));
-            var netPay = System.Convert.ChangeType(requestObj["netpay"].ToString(), typeof(int));
+            var netPay = System.Convert.ChangeType(requestObj["netpay"].ToString(), typeof(decimal));
 
             EntityOptions payRunEmployeeDetails = new EntityOptions();
 
