@@ -151,9 +151,12 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
                     InstalledAppId = installedAppId,
                     OldStageId = oldStageId
                 };
-                // On this branch the result of the stage change is not checked. A failed move to
-                // "partialpaid" still lets the voucher posting go ahead.
+                // A failed move to "partialpaid" stops the action before any journal is touched.
                 var changedStageInfo = await stageManager.ChangeStageAsync(request, stageChangeReq);
+                if (changedStageInfo.Status == ResponseStatus.Failure)
+                {
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("1", changedStageInfo.Message);
+                }
             }
             else
             {
@@ -168,8 +171,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
                     OldStageId = oldStageId
                 };
                 var changedStageInfo = await stageManager.ChangeStageAsync(request, stageChangeReq);
-                // Only a failed move to "completed" stops the action, and it does so before any
-                // journal is touched.
+                // A failed move to "completed" stops the action before any journal is touched.
                 if (changedStageInfo.Status == ResponseStatus.Failure)
                 {
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("1", changedStageInfo.Message);
@@ -203,13 +205,11 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
                     // ledger stays 0.
                     ExpenseLedgerId = Convert.ToInt64(payrollInfo.Rows[0]["secondledgerid"]);
                     payrunLedgerId = Convert.ToInt64(payrollInfo.Rows[0]["firstledgerid"]);
-                    // Each total goes through Convert.ToInt64 before the cast to decimal. A
-                    // fractional value is rounded to the nearest whole number, with halves going
-                    // to even: 1250.50 becomes 1250. A database NULL, such as when no employee has
-                    // status 1, throws here.
-                    decimal netPayAmt = (decimal)Convert.ToInt64(payrollInfo.Rows[0]["netpay"]);
-                    decimal taxPayableAmt = (decimal)Convert.ToInt64(payrollInfo.Rows[0]["taxes"]);
-                    decimal benfitsPayableAmt = (decimal)Convert.ToInt64(payrollInfo.Rows[0]["benefits"]);
+                    // Each total is read as a decimal with its fractional part kept. A database
+                    // NULL, such as when no employee has status 1, throws here.
+                    decimal netPayAmt = Convert.ToDecimal(payrollInfo.Rows[0]["netpay"]);
+                    decimal taxPayableAmt = Convert.ToDecimal(payrollInfo.Rows[0]["taxes"]);
+                    decimal benfitsPayableAmt = Convert.ToDecimal(payrollInfo.Rows[0]["benefits"]);
                     // This is the expense debit. For example, net 90000 + taxes 8000 + benefits
                     // 2000 gives 100000.
                     salaryExpAmt = netPayAmt + taxPayableAmt + benfitsPayableAmt;
@@ -258,7 +258,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
                     if (payrollInfo.Rows.Count > 0)
                     {
                         ExpenseLedgerId = Convert.ToInt64(payrollInfo.Rows[0]["secondledgerid"]);
-                        decimal netPayAmt = (decimal)Convert.ToInt64(payrollInfo.Rows[0]["netpay"]);
+                        decimal netPayAmt = Convert.ToDecimal(payrollInfo.Rows[0]["netpay"]);
                         
                         // This credit is for the net pay total and goes to the ledger of the first
                         // component row.
