@@ -59,7 +59,7 @@ namespace Galmelio.Hrms.Payroll.Managers
                 long payrunledgerid = 0;
                 long secledgerid = 0;
                 //earnings payrun
-                var earningsamount = payrunledgersetting.Result.FirstOrDefault().NetPay;
+                var earningsamount = payrunledgersetting.Result.FirstOrDefault()?.NetPay ?? 0;
                 if (earningsamount != 0)
                 {
                     payrunledgerid = payrunledgersetting.Result.Where(x => x.ComponentTypeId == 1).FirstOrDefault().LedgerId;
