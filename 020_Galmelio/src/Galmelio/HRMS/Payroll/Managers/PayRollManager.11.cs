@@ -116,7 +116,7 @@ namespace Galmelio.Hrms.Payroll.Managers
 				RefNo = "",
 				FirstLedgerId = firseledgerId,
 				SecondLedgerId = secledgerId,
-				TotalAmount = Credit + Debit,
+				TotalAmount = Debit,
 				ContactId = 0,
 				JournalDate = DateTime.UtcNow,
 				JournalNo = JournalNo,
@@ -178,9 +178,13 @@ namespace Galmelio.Hrms.Payroll.Managers
 				InstalledAppId = installedAppId,
 				OldStageId = stageId
 			};
-			// The changed stage is returned whatever status the stage manager reports, always
-			// under a success response.
+			// A failed stage change is reported as an error; otherwise the changed stage is
+			// returned under a success response.
 			var changedStageInfo = await stageManager.ChangeStageAsync(arequest, stageChangeReq);
+			if (changedStageInfo.Status == ResponseStatus.Failure)
+			{
+				return ActionResponse.CreateErrorResponse("error", changedStageInfo.Message);
+			}
 			return ActionResponse.CreateSuccessResponse("Stage Change Successfully", changedStageInfo);
 
 		}
