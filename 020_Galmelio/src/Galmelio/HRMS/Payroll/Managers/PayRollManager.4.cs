@@ -52,10 +52,10 @@ namespace Galmelio.Hrms.Payroll.Managers
             // untouched components first and the LOP-adjusted earnings last.
             var updatedCmpLsit = existingCmpList.Result.Where(cmp => !updatedEarnings.Any(x => x.PayRunEmpSalaryComponentId == cmp.PayRunEmpSalaryComponentId));
             var finalCmpList = updatedCmpLsit.Concat(updatedEarnings).ToList();
-            // This expects exactly one Basic earning row and one Allowence earning row. If either
-            // is missing, FirstOrDefault returns null and reading Amount throws.
-            decimal basic = finalCmpList.Where(x => x.ComponentTypeId == (int)ComponentType.Earnings && x.SettingTypeId == (int)EarningComponents.Basic).FirstOrDefault().Amount;
-            decimal fixedallowence = finalCmpList.Where(x => x.ComponentTypeId == (int)ComponentType.Earnings && x.SettingTypeId == (int)EarningComponents.Allowence).FirstOrDefault().Amount;
+            // This expects at most one Basic earning row and one Allowence earning row. If either
+            // is missing, its amount is taken as 0.
+            decimal basic = finalCmpList.Where(x => x.ComponentTypeId == (int)ComponentType.Earnings && x.SettingTypeId == (int)EarningComponents.Basic).FirstOrDefault()?.Amount ?? 0;
+            decimal fixedallowence = finalCmpList.Where(x => x.ComponentTypeId == (int)ComponentType.Earnings && x.SettingTypeId == (int)EarningComponents.Allowence).FirstOrDefault()?.Amount ?? 0;
             decimal componentamount_ = finalCmpList.Where(x => x.ComponentTypeId == (int)ComponentType.Earnings && x.IsActive).Sum(x => x.Amount);
             // Active earnings other than Basic and the fixed allowance, after the LOP reduction.
             // These are passed with basic so PF is worked out on reduced pay.
@@ -72,10 +72,10 @@ namespace Galmelio.Hrms.Payroll.Managers
             {
                 ptamount = ptinfo.Result.Amount;
             }
-            // The PF and PT deduction rows must exist, or the assignment throws. If no EPF or PT
+            // A missing PF or PT deduction row is skipped. If no EPF or PT
             // details come back, the row is set to 0.
-            finalCmpList.Where(x => x.ComponentTypeId == (int)ComponentType.Deduction && x.SettingTypeId == (int)DeductionComponents.PF).FirstOrDefault().Amount = epfamount;
-            finalCmpList.Where(x => x.ComponentTypeId == (int)ComponentType.Deduction && x.SettingTypeId == (int)DeductionComponents.PT).FirstOrDefault().Amount = ptamount;
+            finalCmpList.Where(x => x.ComponentTypeId == (int)ComponentType.Deduction && x.SettingTypeId == (int)DeductionComponents.PF).Take(1).ToList().ForEach(x => x.Amount = epfamount);
+            finalCmpList.Where(x => x.ComponentTypeId == (int)ComponentType.Deduction && x.SettingTypeId == (int)DeductionComponents.PT).Take(1).ToList().ForEach(x => x.Amount = ptamount);
 
             return ActionResponse<List<PayRunEmployeeSalaryComponents>>.CreateSuccessResponse("Emp salary components caluclated", finalCmpList);
         }
