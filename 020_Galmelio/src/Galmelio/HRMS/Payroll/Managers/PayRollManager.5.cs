@@ -64,7 +64,7 @@ namespace Galmelio.Hrms.Payroll.Managers
                             {
                                 epfamount = epfinfo.Result.TotalShare;
                             }
-                            if (SalaryComponentDetails.Result != null && SalaryComponentDetails.Result.Count > 0)
+                            if (SalaryComponentDetails.Result != null && SalaryComponentDetails.Result.Any(x => x.SettingTypeId == (int)StatutoryType.EPF))
                             {
                                 // The list is created fresh here, so EPF must come before ESI and
                                 // PT in the loop. The OrderBy on StatutoryTypeId guarantees that
@@ -89,7 +89,7 @@ namespace Galmelio.Hrms.Payroll.Managers
                             {
                                 esi_amount = info.Result.Amount;
                             }
-                            if (SalaryComponentDetails.Result != null && SalaryComponentDetails.Result.Count > 0)
+                            if (SalaryComponentDetails.Result != null && SalaryComponentDetails.Result.Any(x => x.SettingTypeId == (int)StatutoryType.ESI))
                             {
                                 if (statutorytypes == null)
                                     statutorytypes = new List<SalaryComponents>();
@@ -113,18 +113,20 @@ namespace Galmelio.Hrms.Payroll.Managers
                             {
                                 pt_amount = info.Result;
                             }
-                            // Unlike EPF and ESI, the PT entry is added without checking that
-                            // salary components were loaded. A null or empty result therefore
-                            // throws on the lookup below.
-                            if (statutorytypes == null)
-                                statutorytypes = new List<SalaryComponents>();
-                            statutorytypes.Add(new SalaryComponents
+                            // The PT entry is added only when salary components were loaded and
+                            // one of them is the PT setting component.
+                            if (SalaryComponentDetails.Result != null && SalaryComponentDetails.Result.Any(x => x.SettingTypeId == (int)StatutoryType.PT))
                             {
-                                PaySlipName = StatutoryType.PT.ToString(),
-                                SalaryComponentId = SalaryComponentDetails.Result.Where(x => x.SettingTypeId == (int)StatutoryType.PT).FirstOrDefault().SalaryComponentId,
-                                Amount = pt_amount,
-                                ComponentTypeId = SalaryComponentDetails.Result.Where(x => x.SettingTypeId == (int)StatutoryType.PT).FirstOrDefault().ComponentTypeId
-                            });
+                                if (statutorytypes == null)
+                                    statutorytypes = new List<SalaryComponents>();
+                                statutorytypes.Add(new SalaryComponents
+                                {
+                                    PaySlipName = StatutoryType.PT.ToString(),
+                                    SalaryComponentId = SalaryComponentDetails.Result.Where(x => x.SettingTypeId == (int)StatutoryType.PT).FirstOrDefault().SalaryComponentId,
+                                    Amount = pt_amount,
+                                    ComponentTypeId = SalaryComponentDetails.Result.Where(x => x.SettingTypeId == (int)StatutoryType.PT).FirstOrDefault().ComponentTypeId
+                                });
+                            }
 
                         }
 
@@ -296,8 +298,8 @@ namespace Galmelio.Hrms.Payroll.Managers
                         letOutProperty = Convert.ToDecimal(dr["netincome"]);
                         InvestmentsJsonObject.RentalIncomeDtls.Add(RentalIncomeDtls);
                     }
-                    // The same type 2 rows also supply other income. Each one overwrites the
-                    // deposit and other-source totals rather than adding to them.
+                    // The same type 2 rows also supply other income entries. The deposit and
+                    // other-source totals are the declaration's, repeated on every row.
                     if (tdsTypeId == 2)
                     {
                         Requests.TdsObject OtherIncome = new Requests.TdsObject()
@@ -306,11 +308,11 @@ namespace Galmelio.Hrms.Payroll.Managers
                             
                         };
                         InvestmentsJsonObject.OtherIncome.Add(OtherIncome);
-                        savingsDeposit = Convert.ToDecimal(dr["savingsdeposit"]);
-                        otherSources = Convert.ToDecimal(dr["othersources"]);
-                        fixedDeposit = Convert.ToDecimal(dr["fixeddeposit"]);
-                        nationalSavingsCertificate = Convert.ToDecimal(dr["nationalsavingscertificate"]);
                     }
+                    savingsDeposit = Convert.ToDecimal(dr["savingsdeposit"]);
+                    otherSources = Convert.ToDecimal(dr["othersources"]);
+                    fixedDeposit = Convert.ToDecimal(dr["fixeddeposit"]);
+                    nationalSavingsCertificate = Convert.ToDecimal(dr["nationalsavingscertificate"]);
                 }
             }
                 // The tax input is built even when no rows were found, in which case every value
