@@ -118,11 +118,16 @@ namespace Galmelio.Hrms.Payroll.Managers
 
             if (dt.Rows.Count > 0)
             {
-                // The TDS-level principal and interest are read from the first row only. Every row
-                // of the join repeats them.
+                // The TDS-level principal, interest and other income are read from the first row
+                // only. Every row of the join repeats them.
                 principalPaid =  Convert.ToDecimal(dt.Rows[0]["prinicipalpaid"]);
 
                 interestPaid = Convert.ToDecimal(dt.Rows[0]["interestpaid"]);
+
+                savingsDeposit = Convert.ToDecimal(dt.Rows[0]["savingsdeposit"]);
+                otherSources = Convert.ToDecimal(dt.Rows[0]["othersources"]);
+                fixedDeposit = Convert.ToDecimal(dt.Rows[0]["fixeddeposit"]);
+                nationalSavingsCertificate = Convert.ToDecimal(dt.Rows[0]["nationalsavingscertificate"]);
 
                 foreach (DataRow dr in dt.Rows)
                 {
@@ -257,8 +262,7 @@ namespace Galmelio.Hrms.Payroll.Managers
                         InvestmentsJsonObject.OtherInvesmentsDtls.Add(OtherInvestmentDtls);
                     }
 
-                    // Other income is read from type 2 (let-out) rows only, so the TDS-level
-                    // savings, FD, NSC and other sources stay 0 when no let-out row exists.
+                    // The other income list gets an entry for each type 2 (let-out) row.
                     if (tdsTypeId == 2)//// To fetch Other Income Data
                     {
                         savingsDeposit = Convert.ToDecimal(dr["savingsdeposit"]);
@@ -272,10 +276,13 @@ namespace Galmelio.Hrms.Payroll.Managers
                         };
                         InvestmentsJsonObject.OtherIncome.Add(OtherIncome);
                     }
-                    // After the loop, months and urbanizationType hold the last row's values,
-                    // whatever its type.
+                    // After the loop, months holds the last row's value, whatever its type, and
+                    // urbanizationType the last house rent row's value.
                     months = Convert.ToInt32(dr["months"]);
-                    urbanizationType = Convert.ToString(dr["urbanizationtypename"]);
+                    if (tdsTypeId == 1)
+                    {
+                        urbanizationType = Convert.ToString(dr["urbanizationtypename"]);
+                    }
                 }
        
             }
@@ -357,16 +364,16 @@ namespace Galmelio.Hrms.Payroll.Managers
 
 
             // The HRA exemption is the least of annual HRA, 50% (Metro) or 40% (any other value,
-            // including empty) of annualRent, and rent less 10% of basic. Example: HRA 110000,
-            // rent 240000 in a Metro city, basic 360000: min(110000, 120000, 204000) = 110000.
+            // including empty) of annual basic, and rent less 10% of basic. Example: HRA 110000,
+            // rent 240000 in a Metro city, basic 360000: min(110000, 180000, 204000) = 110000.
             decimal section10AAmount;
             if (taxSlabObjects.UrbanizationType == "Metro")
             {
-                section10AAmount = (anualRent * 50) / 100;
+                section10AAmount = (basicAmount * 50) / 100;
             }
             else
             {
-                section10AAmount = (anualRent * 40) / 100;
+                section10AAmount = (basicAmount * 40) / 100;
             }
             decimal basic10 = (basicAmount * 10) / 100;
 
@@ -420,11 +427,11 @@ namespace Galmelio.Hrms.Payroll.Managers
                     {
                         remainingamountslab1 = totalIncomeRoundBy10Rupees - 250000;
                         // 12500 is 5% of the 250000 slab width.
-                        Taxslab1 = 12500; //Fixed Value 12500
+                        Taxslab1 = remainingamountslab1 > 250000 ? 12500 : remainingamountslab1 * 5 / 100; //Fixed Value 12500
                     }
                     else
                     {
-                        Taxslab1 = totalIncomeRoundBy10Rupees * 5 / 100;
+                        Taxslab1 = 0;
                     }
                     // remainingamountslab1 stays 0 when income is at most 250000, so this goes
                     // negative and the slab 2 and 3 checks below skip those slabs.
@@ -455,48 +462,48 @@ namespace Galmelio.Hrms.Payroll.Managers
                     if (grossTotalIncome > 300000)
                     {
                         remainingamountslab1 = grossTotalIncome - 300000;
-                        // Each full 300000 slab adds a fixed amount at its rate: 15000 at 5%,
-                        // 30000 at 10%, 45000 at 15% and 60000 at 20%. The remainder above them is
-                        // taxed at 30%.
-                        Taxslab1 = 15000; //Fixed Value 15000
+                        // The first 300000 is nil. Each following full 300000 slab adds a fixed
+                        // amount at its rate: 15000 at 5%, 30000 at 10%, 45000 at 15% and 60000 at
+                        // 20%. The remainder above them is taxed at 30%.
+                        Taxslab1 = 0; //Nil slab
                     }
                     else
                     {
-                        Taxslab1 = grossTotalIncome * 5 / 100;
+                        Taxslab1 = 0;
                     }
 
                     if (remainingamountslab1 > 300000)
                     {
                         remainingamountslab2 = remainingamountslab1 - 300000;
-                        Taxslab2 = 30000;
+                        Taxslab2 = 15000;
                     }
                     else
                     {
-                        Taxslab2 = remainingamountslab1 * 10 / 100;
+                        Taxslab2 = remainingamountslab1 * 5 / 100;
                     }
 
                     if (remainingamountslab2 > 300000)
                     {
                         remainingamountslab3 = remainingamountslab2 - 300000;
-                        Taxslab3 = 45000;
+                        Taxslab3 = 30000;
                     }
                     else
                     {
-                        Taxslab3 = remainingamountslab2 * 15 / 100;
+                        Taxslab3 = remainingamountslab2 * 10 / 100;
                     }
 
                     if (remainingamountslab3 > 300000)
                     {
                         remainingamountslab4 = remainingamountslab3 - 300000;
-                        Taxslab4 = 60000;
+                        Taxslab4 = 45000;
                     }
                     else
                     {
-                        Taxslab4 = remainingamountslab3 * 20 / 100;
+                        Taxslab4 = remainingamountslab3 * 15 / 100;
                     }
                     if (remainingamountslab4 > 0)
                     {
-                        Taxslab5 = remainingamountslab4 * 30 / 100;
+                        Taxslab5 = remainingamountslab4 > 300000 ? 60000 + (remainingamountslab4 - 300000) * 30 / 100 : remainingamountslab4 * 20 / 100;
                     }
                 }
                 TotalTaxonincome = Taxslab1 + Taxslab2 + Taxslab3 + Taxslab4 + Taxslab5;
@@ -505,10 +512,9 @@ namespace Galmelio.Hrms.Payroll.Managers
 
             
             decimal surcharge = default;
-            // The surcharge is only looked up when the rounded old-regime income is above 5000000.
-            // totalIncomeRoundBy10Rupees stays 0 on the new-regime path, so the new slab never
-            // gets a surcharge.
-            if (totalIncomeRoundBy10Rupees > 5000000)
+            // The surcharge is only looked up when the taxable income of the chosen regime is
+            // above 5000000: the rounded income for the old regime, grossTotalIncome for the new.
+            if ((isNewtaxSlab ? grossTotalIncome : totalIncomeRoundBy10Rupees) > 5000000)
             {
                  surcharge = await GetTdSurcharge(srequest, taxSlabObjects.EmployeeId, TotalTaxonincome);
             }
