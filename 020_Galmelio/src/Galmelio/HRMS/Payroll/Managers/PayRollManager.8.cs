@@ -236,7 +236,7 @@ namespace Galmelio.Hrms.Payroll.Managers
                 earningGrandStartIndex = template.Substring(template.IndexOf("<tr id=\"earning-grandtotal\""));
             }
 
-            if (!string.IsNullOrEmpty(itemRowTemplateText))
+            if (!string.IsNullOrEmpty(earningGrandStartIndex))
             {
                 var earningGrandTotaltrEndIndex = earningGrandStartIndex.IndexOf("</tr>");
                 earningGrandStartIndex = earningGrandStartIndex.Substring(0, earningGrandTotaltrEndIndex + 5);
@@ -247,7 +247,7 @@ namespace Galmelio.Hrms.Payroll.Managers
                 earningGrandStartIndex = template.Substring(template.IndexOf("<tr id=\"earning-grandtotal\""));
             }
 
-            if (!string.IsNullOrEmpty(itemRowTemplateText))
+            if (!string.IsNullOrEmpty(earningGrandStartIndex))
             {
                 var earningGrandTotaltrEndIndex = earningGrandStartIndex.IndexOf("</tr>");
                 earningGrandStartIndex = earningGrandStartIndex.Substring(0, earningGrandTotaltrEndIndex + 5);
@@ -258,7 +258,7 @@ namespace Galmelio.Hrms.Payroll.Managers
                 deductionGrandStartIndex = template.Substring(template.IndexOf("<tr id=\"deduction-grandtotal\""));
             }
 
-            if (!string.IsNullOrEmpty(deductionitemRowTemplateText))
+            if (!string.IsNullOrEmpty(deductionGrandStartIndex))
             {
                 var deductionGrandTotaltrEndIndex = deductionGrandStartIndex.IndexOf("</tr>");
                 deductionGrandStartIndex = deductionGrandStartIndex.Substring(0, deductionGrandTotaltrEndIndex + 5);
@@ -269,7 +269,7 @@ namespace Galmelio.Hrms.Payroll.Managers
                 reimbursementGrandStartIndex = template.Substring(template.IndexOf("<tr id=\"reimbursement-grandtotal\""));
             }
 
-            if (!string.IsNullOrEmpty(reimbursementitemRowTemplateText))
+            if (!string.IsNullOrEmpty(reimbursementGrandStartIndex))
             {
                 var reimbursementGrandTotaltrEndIndex = reimbursementGrandStartIndex.IndexOf("</tr>");
                 reimbursementGrandStartIndex = reimbursementGrandStartIndex.Substring(0, reimbursementGrandTotaltrEndIndex + 5);
@@ -567,18 +567,22 @@ namespace Galmelio.Hrms.Payroll.Managers
                 }
 
                 // Each cut-out pattern is swapped for its expanded rows by exact text match.
-                // string.Replace rejects an empty search string, so this step needs each pattern
-                // to have been found in the template.
-                template = template.Replace(itemRowTemplateText, earningTemplateText_);
-                template = template.Replace(earningGrandStartIndex, earninggtotal);
-                template = template.Replace(deductionGrandStartIndex, deductiongtotal);
+                // string.Replace rejects an empty search string, so a pattern that was not found
+                // in the template is skipped.
+                if (itemRowTemplateText != "")
+                    template = template.Replace(itemRowTemplateText, earningTemplateText_);
+                if (earningGrandStartIndex != "")
+                    template = template.Replace(earningGrandStartIndex, earninggtotal);
+                if (deductionGrandStartIndex != "")
+                    template = template.Replace(deductionGrandStartIndex, deductiongtotal);
                 // The reimbursement grand total row is replaced only when a total was built.
                 // Otherwise the original row is left as it is.
                 if (reimbursementgtotal != "")
                 {
                     template = template.Replace(reimbursementGrandStartIndex, reimbursementgtotal);
                 }
-                template = template.Replace(deductionitemRowTemplateText, deductionTemplateText_);
+                if (deductionitemRowTemplateText != "")
+                    template = template.Replace(deductionitemRowTemplateText, deductionTemplateText_);
 
                 // With no reimbursement components, the reimbursement row is removed only while
                 // its {{reimbursementname}} token is still present.
