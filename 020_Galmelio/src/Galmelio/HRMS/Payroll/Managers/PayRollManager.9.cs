@@ -69,11 +69,8 @@ from
  
  coalesce(((components.basicamount)
 	+ (hra)
-	+ (pt)
-	+ (tds)
 	+ (travellingallowence)
 	+ (uniformallowence)
-	+ (benefits)
 	+ (fixedallowence)),
  
  1) / case when(empdetails.actualpayabledays) = 0 then 1 else (empdetails.actualpayabledays)end as netpayablesalaryperday
