@@ -309,11 +309,7 @@ namespace Galmelio.Hrms.Payroll.Managers
 					var srnoResult = await _repository.SaveAsync(arequest, options, dict);
 
 
-					if (srnoResult.Status == ResponseStatus.Success)
-					{
-						if (requestTrans.StartedLocal) await arequest.CommitTransactionAsync();
-					}
-					else
+					if (srnoResult.Status != ResponseStatus.Success)
 					{
 						if (requestTrans.StartedLocal) await arequest.RollbackTransactionAsync();
 
