@@ -96,6 +96,7 @@ namespace Galmelio.Hrms.Payroll.Managers
         public async Task<ActionResponse> DeletePayRunEmployeeByIDAsync(ActionRequest request, long payRunId, long employeeId)
         {
             var sRequest = SelectRequest.FromRequest(request);
+            sRequest.Filter(Exp.Eq(PayRunEmployee.Property.EmployeeId.ToString(), employeeId));
             var payrunempinfo = await GetPayrunEmployeeByPayrunIdAsync(sRequest, payRunId);
             if (payrunempinfo.Result is not null)
             {
@@ -111,7 +112,7 @@ namespace Galmelio.Hrms.Payroll.Managers
 
         public async Task<ActionResponse> UpdateTerminateEmployeeNetpayAsync(ActionRequest request, long payrunEmployeeId, decimal netpay)
         {
-            decimal totalnetpay = 0m;
+            decimal totalnetpay = netpay;
             var sRequest = SelectRequest.FromRequest(request);
             var terminfo = await GetEmployeeTerminateSalaryComponentsAsync(sRequest, payrunEmployeeId);
             if (terminfo.Result.Count > 0)
@@ -120,7 +121,7 @@ namespace Galmelio.Hrms.Payroll.Managers
                 {
                     if (data.ComponentTypeId == 1)
                     {
-                        totalnetpay = netpay - data.Amount;
+                        totalnetpay = totalnetpay - data.Amount;
                     }
                     else
                     {
