@@ -65,7 +65,7 @@ namespace Payroll.ActionProviders
 
             // With no matching pay run employee the object goes back without the stamp or
             // payrunemployeeid fields.
-            if (payrunemployee != null)
+            if (payrunemployee != null && payrunemployee.Result != null)
             {
                 // Writes back the parsed decimal so the stored value is numeric rather than the
                 // posted text.
