@@ -67,9 +67,9 @@ namespace Payroll.ActionProviders
             // The employee filter is ANDed onto whatever filter came with the request, so any
             // caller-supplied conditions still apply; payrunid is 0 when the form omits it.
             SelectResponse<PayRunEmployee> payrunemployee = await payRollManager.GetPayrunEmployeeByPayrunIdAsync(srequest, payrunid);
-            // Only a null response skips the update; the form data is returned and saved either
+            // A null response or a missing record skips the update; the form data is returned and saved either
             // way, just without the status fields when no record was found.
-            if (payrunemployee != null)
+            if (payrunemployee != null && payrunemployee.Result != null)
             {
                 dictObj["payrunstatusid"] = payrunstatusid;
                 // UTC time, not server-local, is written as the update stamp.
