@@ -216,6 +216,19 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                         Objext.Add("versionguid", res.Result.VersionGuid);
                     }
 
+                    //Delete Dc Items
+                    if (deleteditems != null && deleteditems.Count > 0)
+                    {
+                        foreach (var item in deleteditems)
+                        {
+                            var delres = await _dcManager.DeleteDcItemAsync(request, item, false);
+                            if (delres.Status == ResponseStatus.Error)
+                            {
+                                return ActionResponse<FormActionResponse>.CreateErrorResponse("1", delres.Message);
+                            }
+                        }
+                    }
+
                     if (dctypeid == 1 || dctypeid == 3)
                         BranchId = sellToId;
                     else
