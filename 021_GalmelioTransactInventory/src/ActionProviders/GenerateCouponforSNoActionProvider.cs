@@ -123,6 +123,13 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                 int SNoCount = 0;
                 foreach (var stock in SerialNos)
                 {
+                    // The active series is fetched again for every serial, and each call to
+                    // generate a code gives the next coupon number.
+                    var SeriesGroupinfo = await _seriesManager.GetActiveSeriesAsync(srequest, InstalledAppId);
+                    if (SeriesGroupinfo.Result == null)
+                    {
+                        return ActionResponse.CreateErrorResponse("1", "Active series not found.");
+                    }
                     // Status 1 is written to the stock before the coupon number is generated, so a
                     // series failure further down leaves the stocks already updated in this run
                     // marked without a coupon.
@@ -140,9 +147,6 @@ namespace Galmelio.Transact.Inventory.ActionProviders
 
                     var couponid = 0L;
 
-                    // The active series is fetched again for every serial, and each call to
-                    // generate a code gives the next coupon number.
-                    var SeriesGroupinfo = await _seriesManager.GetActiveSeriesAsync(srequest, InstalledAppId);
                     Series Seriesinfo = SeriesGroupinfo.Result;
                     GenerateSeries seriesData = new GenerateSeries()
                     {
@@ -208,6 +212,10 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                         var _request = new ActionRequest();
                         _request.Identity = request.Identity;
                         var Result = await _formManager.SaveDynFormAsync(_request, FormId, body);
+                        if (Result.Status == ResponseStatus.Exception)
+                        {
+                            return ActionResponse.CreateErrorResponse("1", Result.Message);
+                        }
 
                     }
                 }
@@ -269,7 +277,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                                     // The task is started and not awaited, so this method returns
                                     // success before any coupon exists, and a series error inside
                                     // the task does not reach the caller.
-                                    _reminderManager.RunUnibaseTaskAsync(arequest, "Coupons Genarated", async () => await GenerateCouponsAsync(arequest, offers, SerialNos, item, dcinfo.Result, stageinfo.Result.StageId, form.Result.FormId, form.Result.FormInstalledAppId), true, InstalledAppId);
+                                    _reminderManager.RunUnibaseTaskAsync(arequest, "Coupons Genarated", async () => await GenerateCouponsAsync(arequest, offers, SerialNos, item, dcinfo.Result, stageinfo.Result?.StageId ?? 0, form.Result.FormId, form.Result.FormInstalledAppId), true, InstalledAppId);
 
                                 }
                                 else
