@@ -91,6 +91,10 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                             return ActionResponse<FormActionResponse>.CreateErrorResponse("1", $"Serial No Count Exceeded " + maxcount);
                         }
                         var info = await UpdateMasterCodeAsync(request, Obj);
+                        if (info.Status == ResponseStatus.Error)
+                        {
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("1", info.Message);
+                        }
                         defaultPKValue = info.Result.StockId;
 
                     }
@@ -187,6 +191,10 @@ namespace Galmelio.Transact.Inventory.ActionProviders
             obj.ForEach(e => e.StageId = (stageinfo.Result == null) ? 0 : stageinfo.Result.StageId);
             obj.ForEach(e => e.StockStatusId = (int)StockStatus.Allocated);
             ActionResponse<Stock> Stockinfo = await _dcManager.UpdateStockAsync(request, obj);
+            if (Stockinfo.Status == ResponseStatus.Error)
+            {
+                return ActionResponse<FormActionResponse>.CreateErrorResponse(((int)ErrorCodes.ValidationError).ToString(), Stockinfo.Message.ToString(), null);
+            }
             return controlResult;
         }
         public async Task<ActionResponse<FormActionResponse>> DeliveredSerialNosAsync(ActionRequest request, long DcId, List<Galmelio.Transact.Inventory.Requests.Stock> obj)
@@ -289,6 +297,10 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                 {
                     string currentparentname = Convert.ToString(serialnoObj["currentparentname"].ToString());
                     result = await SaveMasterCodeAsync(request, currentparentname, stockid);
+                    if (result.Status == ResponseStatus.Error)
+                    {
+                        return result;
+                    }
                     CurrentParentName = result.Result.SerialNo;
                     CurrentParentId = result.Result.StockId;
                 }
