@@ -62,7 +62,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
             long LoBId = Convert.ToInt64(dictObj["lobid"].ToString());
             // The ship-from address id is passed as the branch for the series rule lookup.
             long BranchId = Convert.ToInt64(dictObj["shipfromaddressid"].ToString());
-            var seriesid = dictObj["seriesid"].ToString();
+            var seriesid = dictObj["seriesid"]?.ToString();
             // The mere presence of the isintegration key skips all defaulting, whatever its value.
             if (!dictObj.ContainsKey("isintegration"))
             {
@@ -74,8 +74,8 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                         
                     // The first stage is looked up with the sales dispatch challan order type; if
                     // no stage is found, any incoming stageid is kept.
-                    var P_StageInfo = await _stageManager.GetFirstStageAsync(srequest, InstalledAppInfo.Result.InstalledAppId, (int)OrderType.SalesDC);
-                    if (P_StageInfo.Result != null)
+                    var P_StageInfo = InstalledAppInfo.Result == null ? null : await _stageManager.GetFirstStageAsync(srequest, InstalledAppInfo.Result.InstalledAppId, (int)OrderType.SalesDC);
+                    if (P_StageInfo?.Result != null)
                     {
                         dictObj["stageid"] = P_StageInfo.Result.StageId;
                     }
@@ -103,8 +103,11 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                                     // An empty rule list falls back to the app's active series; a
                                     // null rule result leaves seriesid unchanged.
                                     var SeriesInfo = await _seriesManager.GetActiveSeriesAsync(srequest, InstalledAppdId);
-                                    long SeriesId = SeriesInfo.Result.SeriesId;
-                                    dictObj["seriesid"] = SeriesId;
+                                    if (SeriesInfo.Result != null)
+                                    {
+                                        long SeriesId = SeriesInfo.Result.SeriesId;
+                                        dictObj["seriesid"] = SeriesId;
+                                    }
                                 }
 
                             }
