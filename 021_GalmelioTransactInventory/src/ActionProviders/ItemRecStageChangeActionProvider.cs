@@ -124,12 +124,12 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                                         decimal Quantity = decimal.MinusOne * (items.AvalQty - items.PhylQty);
                                         // When the system quantity is negative and something was
                                         // counted, a second quantity is worked out. Example:
-                                        // AvalQty -4, PhylQty 4 gives 4 - 4 = 0, so Quantity
-                                        // becomes PhylQty = 4 instead of the default 8.
+                                        // AvalQty -4, PhylQty 4 gives 4 - 4 = 0, and Quantity
+                                        // stays the full difference PhylQty - AvalQty = 8.
                                         if(items.AvalQty < decimal.Zero && items.PhylQty > decimal.Zero)
                                         {
                                             decimal qty = decimal.MinusOne * items.AvalQty - items.PhylQty;
-                                            if (qty == decimal.Zero) Quantity = items.PhylQty;
+                                            if (qty == decimal.Zero) Quantity = items.PhylQty - items.AvalQty;
                                         }
                                         DcItem Req = new()
                                         {
