@@ -91,9 +91,14 @@ public class SerialNumberStatusChangeActionProvider: BaseFormActionProvider, IFo
                 if (stageData.Result != null)
                 {
                     stageid = stageData.Result.StageId;
-                    // The id is written back only when the stage name matches. Otherwise the key
-                    // keeps its original value of 0.
+                    // The id is written back only when the stage name matches. Otherwise an error
+                    // is returned.
                     dict["stageid"] = stageid;
+                }
+                else
+                {
+                    await request.RollbackTransactionAsync();
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Stage Name not found");
                 }
             }
         }
