@@ -47,8 +47,8 @@ namespace Galmelio.Transact.Inventory.ActionProviders
 
             // Both values are read from keys named after the form fields; the branch arrives as a
             // short code, not an id.
-            string serialnunber = parameters["serialno_serialno"].ToString();
-            string currentwarehouseid = parameters["currentwarehouseid_branchshortcode"].ToString();
+            string serialnunber = parameters["serialno_serialno"]?.ToString();
+            string currentwarehouseid = parameters["currentwarehouseid_branchshortcode"]?.ToString();
 
             var stockr = DcManager.GetStockbySerialNoAsync(sreq, serialnunber, 0, 0).GetAwaiter().GetResult();
             
