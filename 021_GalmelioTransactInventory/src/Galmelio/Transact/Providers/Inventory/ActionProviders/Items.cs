@@ -133,7 +133,7 @@ namespace Galmelio.Transact.Providers.Inventory.ActionProviders
                         var Tags = tagitemlist.FindAll(x => x.ParentRootName == parentRoots[i]);
                         var TagNames_Array = new List<string>();
                         // The " - " prefix is what later lets the name be split back into tag
-                        // names on '-'.
+                        // names on " - ".
                         Tags.ForEach(x => { TagNames_Array.Add(" - " + x.TagName); });
                         // Dimensions with no tags are skipped so they do not empty the cross
                         // product.
@@ -275,10 +275,12 @@ namespace Galmelio.Transact.Providers.Inventory.ActionProviders
                     // step below.
                     itms.Add(Convert.ToInt64(savedyn.Result.ToString()));
 
-                    // Segment 0 is the product name; every later '-'-separated segment is looked
-                    // up as a tag. A product or tag name that itself contains '-' splits into the
-                    // wrong segments.
-                    var tagnameslist = ItemName.Split('-');
+                    // Segment 0 is the product name; every later " - "-separated segment is looked
+                    // up as a tag. The product name prefix is taken whole, so a hyphen inside it
+                    // or inside a tag name does not split it.
+                    var tagnameslist = ItemName.StartsWith(ProductName + " - ")
+                        ? new[] { ProductName }.Concat(ItemName.Substring(ProductName.Length + 3).Split(new[] { " - " }, StringSplitOptions.None)).ToArray()
+                        : ItemName.Split(new[] { " - " }, StringSplitOptions.None);
                     for (int i = 0; i < tagnameslist.Length - 1; i++)
                     {
                         var tagname = tagnameslist[i + 1].Trim();
