@@ -63,6 +63,10 @@ namespace Galmelio.Transact.Inventory.Managers
                 .Where(Exp.Eq("dcitemid", dcItemId));
 
             ActionResponse result = await _repository.ExecuteAsync(request, stockResult);
+            if (result.Status == ResponseStatus.Error)
+            {
+                return ActionResponse.CreateErrorResponse("417", result.Message.ToString());
+            }
 
             IStageManager stageManager = DependencyConfig.Resolve<IStageManager>();
             // Retrive DC Items by dcId
