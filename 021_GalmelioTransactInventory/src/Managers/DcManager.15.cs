@@ -39,7 +39,7 @@ namespace Galmelio.Transact.Inventory.Managers
 
                 if ((obj as IDictionary<string, object>).ContainsKey("discountamount"))
                 {
-                    var discountamount = (obj as IDictionary<string, object>)["discountamount"].ToString();
+                    var discountamount = (obj as IDictionary<string, object>)["discountamount"]?.ToString();
                     (obj as IDictionary<string, object>).Remove("discountamount");
                     // Blank, a single space and the text "null" become 0, so "12.50" gives 12.50m
                     // and " " gives 0m.
