@@ -225,18 +225,18 @@ namespace Galmelio.Transact.Inventory.Managers
                                     }
                                 }
                                 #endregion
-                                // The running totals use the order item's full Quantity, RowTotal
-                                // and TaxTotal, not the delivered dc.Quantity. A partially
-                                // delivered order line therefore still adds its whole order
-                                // amounts.
-                                templesssubtotal = templesssubtotal + currItem.Result.RowTotal;
-                                activeitemtaxtotal = activeitemtaxtotal + currItem.Result.TaxTotal;
+                                // The running totals take the delivered dc.Quantity's share of the
+                                // order item's RowTotal and TaxTotal. A partially delivered order
+                                // line therefore adds only its delivered amounts.
+                                decimal deliveredRatio = currItem.Result.Quantity == 0 ? 1 : dc.Quantity / currItem.Result.Quantity;
+                                templesssubtotal = templesssubtotal + (currItem.Result.RowTotal * deliveredRatio);
+                                activeitemtaxtotal = activeitemtaxtotal + (currItem.Result.TaxTotal * deliveredRatio);
                                 // This accumulates the discount on the order line: the percentage
-                                // share of quantity times price, plus the per-unit discount value
-                                // times quantity. For example, qty 10 at 50 with 5% and 2 per unit
+                                // share of delivered quantity times price, plus the per-unit discount
+                                // value times delivered quantity. For example, qty 10 at 50 with 5% and 2 per unit
                                 // gives 25 + 20 = 45. It is subtracted from the subtotal to give
                                 // the assessable amount.
-                                roundoffamount = roundoffamount + (((currItem.Result.Quantity * currItem.Result.UnitPrice) * (currItem.Result.DiscountPercent / 100)) + (currItem.Result.DiscountValue * currItem.Result.Quantity));
+                                roundoffamount = roundoffamount + (((dc.Quantity * currItem.Result.UnitPrice) * (currItem.Result.DiscountPercent / 100)) + (currItem.Result.DiscountValue * dc.Quantity));
                                 unitprice = currItem.Result.UnitPrice;
 
                             }
@@ -416,7 +416,7 @@ namespace Galmelio.Transact.Inventory.Managers
                     }
                     #endregion
                     #region invoice ObjectProperties
-                    // TotalAmount is the sum of order item row totals. It includes no adjustment
+                    // TotalAmount is the sum of delivered order item row totals. It includes no adjustment
                     // lines.
                     invoiceRequest.TotalAmount = templesssubtotal;
                     invoiceRequest.InvoiceItems = invoiceitemRequest;
