@@ -92,8 +92,8 @@ internal partial class DcManager : BaseManager_Ext, IDcManager
         }
 
         // When FormId is 0 the save is skipped and formresponse stays null, so this status check
-        // is reached with no form response.
-        if (formresponse.Status == ResponseStatus.Error)
+        // passes it by.
+        if (formresponse != null && formresponse.Status == ResponseStatus.Error)
         {
             return ActionResponse<Dc>.CreateErrorResponse("417", formresponse.Message.ToString());
         }
