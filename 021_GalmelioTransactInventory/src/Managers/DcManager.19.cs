@@ -54,7 +54,7 @@ namespace Galmelio.Transact.Inventory.Managers
                                 // The value is removed and added again so the form receives a
                                 // decimal, not the stored text. For example, "12.5" becomes 12.5m,
                                 // and a blank, space or "null" value becomes 0.
-                                var discPer = Props["discountamount"].ToString();
+                                var discPer = Props["discountamount"]?.ToString();
                                 Props.Remove("discountamount");
                                 if ((discPer != "") && (discPer != " ") && (discPer != "null") && (discPer != null))
                                 {
@@ -110,12 +110,9 @@ namespace Galmelio.Transact.Inventory.Managers
                             {
                                 // Only success messages are collected, and the overall response
                                 // reports success either way.
+                                await _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("galmeliotransact_invoices").Value("dcid", dcId).Where(Exp.Eq("invoiceid", saveRes.Result)));
                                 responseMsg.Add(saveRes.Message.ToString());
                                 continue;
-                            }
-                            else
-                            {
-                                await _repository.ExecuteAsync(request, new Unibase.Data.Sql.Update("galmeliotransact_invoices").Value("dcid", dcId).Where(Exp.Eq("invoiceid", saveRes.Result)));
                             }
 
                         }
