@@ -84,7 +84,8 @@ namespace Galmelio.Transact.Inventory.Managers
 					{
 						 // For types 1 and 3 the stored in-quantities are divided back into
 						 // alternate units, e.g. 24 stored with a default size of 12 shows as 2.
-						 // For other types the out-quantities are left exactly as stored.
+						 // For other types the out-quantity is divided the same way; the
+						 // delivered quantity, which the save keeps as posted, is left as stored.
 						 if(DcTypeId==1 || DcTypeId == 3)
 						{
 							inQty = item.In_Quantity/ item.DefaultSize;
@@ -92,7 +93,7 @@ namespace Galmelio.Transact.Inventory.Managers
 						}
 						else
 						{
-							outQty = item.Out_Quantity;
+							outQty = item.Out_Quantity / item.DefaultSize;
 							o_DelQty =item.Out_DeliveredQty;
 						}					
 					}
