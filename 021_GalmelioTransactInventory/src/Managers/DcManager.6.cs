@@ -53,9 +53,8 @@ namespace Galmelio.Transact.Inventory.Managers
                     // earlier invoices.
                     decimal availQty = oItem.Quantity;
                     // Pack count is quantity divided by PackCount times PackSize. For example 120
-                    // / (2 * 6) = 10. A zero PackCount or PackSize throws DivideByZeroException
-                    // here, before any row is built.
-                    decimal availPacks = availQty / (oItem.PackCount * oItem.PackSize);
+                    // / (2 * 6) = 10. A zero PackCount or PackSize gives 0 packs.
+                    decimal availPacks = (oItem.PackCount * oItem.PackSize) != 0 ? availQty / (oItem.PackCount * oItem.PackSize) : 0;
 
                     decimal qty = oItem.Quantity;
                     // Only delivery lines tied to this order item are taken, so every row carries
@@ -220,6 +219,7 @@ namespace Galmelio.Transact.Inventory.Managers
                                     DiscountGroupId = oItem.DiscountGroupId,
                                     DiscountGroupName = oItem.DiscountGroupName,
                                     MrpId = dcitem != null ? dcitem.MrpId : 0,
+                                    LobId = oItem.LobId,
                                     BatchId = dcitem != null ? dcitem.BatchId : 0,
                                     InventoryTypeId = oItem.InventoryTypeId,
                                     IsBoMItem = IsBomItem,
@@ -299,10 +299,10 @@ namespace Galmelio.Transact.Inventory.Managers
                                     }
 
                                     Automation.Managers.IRuleManager setManager = DependencyConfig.Resolve<Automation.Managers.IRuleManager>();
-                                    // The ledger lookup still passes the order item's tax group,
-                                    // not one just filled in above. So a group found by the lookup
-                                    // above does not change the ledger.
-                                    SelectResponse<Taxes.Infos.TaxAccountSetting> acc = await setManager.GetTaxAccountAsync(request, oItem.LobId, oItem.TaxGroupId, journalTypeId);
+                                    // The ledger lookup passes the row's tax group, including one
+                                    // just filled in above. So a group found by the lookup above
+                                    // decides the ledger.
+                                    SelectResponse<Taxes.Infos.TaxAccountSetting> acc = await setManager.GetTaxAccountAsync(request, oItem.LobId, row.TaxGroupId, journalTypeId);
                                     if (acc.Result != null)
                                     {
 
