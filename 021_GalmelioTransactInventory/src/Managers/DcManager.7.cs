@@ -256,7 +256,7 @@ namespace Galmelio.Transact.Inventory.Managers
 
                     // Unlike the split branch, the tax-account rule here uses the note's LOB and
                     // the tax group just looked up, not the values on the note line.
-                    if (item.Result.AccountId != 0)
+                    if (item.Result != null && item.Result.AccountId != 0)
                     {
                         row.LedgerId = item.Result.AccountId;
                         row.LedgerName = item.Result.AccountName;
