@@ -300,6 +300,10 @@ namespace Galmelio.Transact.Inventory.Managers
             };
 
             var response = await _repository.SaveAsync(request, options, parameter);
+            if (response.Status == ResponseStatus.Failed)
+            {
+                return ActionResponse<Dc>.CreateErrorResponse("1", response.Message);
+            }
             var data = response.Result as Dictionary<string, object>;
            
             long pkValue = obj.DcId;
