@@ -152,6 +152,10 @@ namespace Galmelio.Transact.Inventory.Managers
                         // In this path info is never assigned, so the success response returned
                         // below carries an empty result.
                         var result = await _repository.ExecuteProcedureAsync(request, procedure, parameters);
+                        if (result.Status == ResponseStatus.Error)
+                        {
+                            return ActionResponse<Stock>.CreateErrorResponse("1", result.Message);
+                        }
                     }
                     else
                     {
@@ -337,19 +341,23 @@ namespace Galmelio.Transact.Inventory.Managers
                             DcStockId = 0
                         };
                         var dcstock = await SaveDCStockAsync(request, DcStockReq);
-                        // The commit runs only when this method opened the transaction. It then
-                        // runs after each saved item, not once at the end.
-                        if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
+                        if (dcstock.Status == ResponseStatus.Error)
+                        {
+                            if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                            return ActionResponse<Stock>.CreateErrorResponse("1", dcstock.Message);
+                        }
                     }
                     else
                     {
-                        // A failed save rolls back a locally started transaction. The response is
-                        // still created as a success, with a null result and the message "stock
-                        // not saved".
+                        // A failed save rolls back a locally started transaction and returns an
+                        // error.
                         if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
-                        return ActionResponse<Stock>.CreateSuccessResponse("stock not  saved", null);
+                        return ActionResponse<Stock>.CreateErrorResponse("1", result.Message);
                     }
                 }
+                // The commit runs only when this method opened the transaction, once after all
+                // items are saved.
+                if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
                 // This response always has a null result, even when every stock was saved.
                 return ActionResponse<Stock>.CreateSuccessResponse("stock  saved", null);
             }
