@@ -88,6 +88,7 @@ namespace Galmelio.Transact.Inventory.Managers
                 res.BranchName = companyInfo.Result.BranchName + " - " + companyInfo.Result.ShortCode;
                 res.BranchShortCode = companyInfo.Result.ShortCode;
             }
+            long DefaultBranchId = BranchId;
             // Receipts and returns into GRN ship to our warehouse and bill to our branch; every
             // other type ships and bills from our side. The counterparty address fills the other
             // side further down.
@@ -110,10 +111,9 @@ namespace Galmelio.Transact.Inventory.Managers
                     res.ShipToAddressId = BranchId;
                     res.ShipToAddressName = companyInfo.Result.BranchName + " - " + companyInfo.Result.ShortCode;
                 }
-                // BillTo uses BranchId after any warehouse swap, while the name still comes from
-                // the branch. So with a default warehouse of 50 and a branch of 10, the id is 50
-                // but the name is the branch's.
-                res.BillToAddressId = BranchId;
+                // BillTo uses the configured branch, before any warehouse swap, matching the
+                // branch name.
+                res.BillToAddressId = DefaultBranchId;
                 res.BillToAddressName = companyInfo.Result.BranchName + " - " + companyInfo.Result.ShortCode;
             }
             else
