@@ -82,10 +82,12 @@ namespace Galmelio.Transact.Inventory.Managers
                     // When no availability record exists for the item in this branch, the
                     // available quantity is zero instead of failing.
                     decimal availQty = ItemAvailQtyinfo.Result == null ? decimal.Zero : ItemAvailQtyinfo.Result.Quantity;
-                    // A zero pack count or pack size on the item record is treated as 1, so a zero
-                    // never reaches later arithmetic on these fields.
+                    // A zero pack count or pack size on the item record or the invoice line is
+                    // treated as 1, so a zero never reaches later arithmetic on these fields.
                     if (iteminfo.Result.PackCount == 0) iteminfo.Result.PackCount = 1;
                     if (iteminfo.Result.PackSize == 0) iteminfo.Result.PackSize = 1;
+                    if (item.PackCount == 0) item.PackCount = 1;
+                    if (item.PackSize == 0) item.PackSize = 1;
                     // Packs are whole packs of PackCount * PackSize units, taken from the invoice
                     // line's counts. If the first rounding yields a whole number, then with
                     // availQty 23, PackCount 2 and PackSize 5 this gives 23 / 10 = 2 packs.
@@ -224,9 +226,9 @@ namespace Galmelio.Transact.Inventory.Managers
                     }
                     else
                     {
-                        // An entry whose location matches no branch ends the whole import here
-                        // with a success message. Later entries are not processed.
-                        return ActionResponse<ExpandoObject>.CreateSuccessResponse("Item Updated Sucessfully", request.Get);
+                        // An entry whose location matches no branch is skipped, and later entries
+                        // are still processed.
+                        continue;
                     }
                 }
 
