@@ -148,6 +148,48 @@ namespace Galmelio.Transact.Inventory.Managers
                                         // remainder is what the next lot is asked to cover.
                                         OrderQty = OrderQty - MrpQty;
 
+                                        // When no lot is left, the unallocated remainder is
+                                        // written out with MrpId 0.
+                                        if (i == mrps.Count - 1)
+                                        {
+                                            int restPacks = (int)RoundHelper.AwayFromZero(srequest, OrderQty / (iteminfo.Result.PackCount * iteminfo.Result.PackSize));
+                                            int restPieces = (int)RoundHelper.AwayFromZero((OrderQty - (decimal)restPacks * iteminfo.Result.PackCount * iteminfo.Result.PackSize) / iteminfo.Result.PackSize, 0);
+                                            if (InventoryInfo != null && InventoryInfo.Result == InventoryApplyType.PacksonlyOnly)
+                                            {
+                                                restPacks = 0;
+                                                restPieces = (int)RoundHelper.AwayFromZero(OrderQty / iteminfo.Result.PackSize, 0);
+                                            }
+
+                                            DcItemList.Add(new Requests.DcItem
+                                            {
+                                                DcId = item.DcId,
+                                                Quantity = OrderQty,
+                                                DamagedQty = 0,
+                                                BatchId = 0,
+                                                DeliveredQty = OrderQty,
+                                                DcItemId = item.DcItemId,
+                                                DcItemStatusId = (int)DcItemStatus.InProgress,
+                                                MrpId = 0,
+                                                OrderItemId = item.OrderItemId,
+                                                Packs = restPacks,
+                                                ParentId = item.ParentId,
+                                                Pieces = restPieces,
+                                                IsFlexibleQty = item.IsFlexibleQty,
+                                                ItemId = item.ItemId,
+                                                OldDcItemId = item.OldDcItemId,
+                                                LobId = item.LobId,
+                                                BranchId = item.BranchId,
+                                                InvoiceItemId = item.InvoiceItemId,
+                                                ItemRecId = item.ItemRecId,
+                                                AlternateUnitId = item.AlternateUnitId,
+                                                DefaultSize = item.DefaultSize,
+                                                OrderId = item.OrderId,
+                                                IsBomItem = item.IsBomItem,
+                                                Weight = item.Weight,
+                                                OldBranchId = item.OldBranchId
+                                            });
+                                        }
+
                                     }
                                     else
                                     {
@@ -277,6 +319,11 @@ namespace Galmelio.Transact.Inventory.Managers
             #region GenerateSerialNo
 
             SelectResponse<SNoSeriesSetting> Serialnosettinginfo = await _itemManager.GetSnoSeriesSettingAsync(srequest, obj.ItemId);
+
+            if (Serialnosettinginfo.Result == null)
+            {
+                return ActionResponse<Infos.Stock>.CreateErrorResponse("1", "Please configure SnoSeriesSetting for item " + obj.ItemId);
+            }
 
             GenerateSeries _generateReq = new GenerateSeries
             {
