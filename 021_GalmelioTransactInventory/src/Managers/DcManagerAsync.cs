@@ -71,6 +71,7 @@ namespace Galmelio.Transact.Inventory.Managers
                     obj.MrpId = 0;
             }
             decimal Qty = obj.Quantity;
+            decimal StoredQty = decimal.Zero;
             DcItemEntity entity;
             if (obj.DcItemId == 0)
             {
@@ -88,6 +89,7 @@ namespace Galmelio.Transact.Inventory.Managers
                     // Merging adds the incoming amounts to the stored line, so Quantity, Packs,
                     // Pieces and DeliveredQty now hold running totals; a stored line of 10 plus an
                     // incoming 4 becomes 14.
+                    StoredQty = olddciteminfo.Result.Quantity;
                     obj.Quantity = obj.Quantity + olddciteminfo.Result.Quantity;
                     obj.Packs = obj.Packs + olddciteminfo.Result.Packs;
                     obj.Pieces = obj.Pieces + olddciteminfo.Result.Pieces;
@@ -246,11 +248,11 @@ namespace Galmelio.Transact.Inventory.Managers
                 }
             }
             // Without an order, a quantity entered in an alternate unit other than 1 is turned
-            // into base units: 3 units of size 12 becomes 36. This runs after the merge, so a
-            // merged total is scaled as a whole.
+            // into base units: 3 units of size 12 becomes 36. This runs after the merge, so only
+            // the incoming part of a merged total is scaled.
             if (obj.AlternateUnitId != 0 && obj.AlternateUnitId != 1 && obj.OrderId == 0)
             {
-                obj.Quantity = obj.Quantity * obj.DefaultSize;
+                obj.Quantity = (obj.Quantity - StoredQty) * obj.DefaultSize + StoredQty;
             }
             if (obj.OrderItemId != 0)
             {
@@ -418,15 +420,13 @@ namespace Galmelio.Transact.Inventory.Managers
                     if (packcount == decimal.Zero) packcount = decimal.One;
                     
                     decimal DeliveredQty = entity.In_DeliveredQty;
-                    // Only type 2 reads the outward delivered amount here; type 4 uses the inward
-                    // column.
-                    if (obj.DcTypeId == 2)
+                    // Types 2 and 4 read the outward delivered amount here; types 1 and 3 use the
+                    // inward column.
+                    if (obj.DcTypeId == 2 || obj.DcTypeId == 4)
                         DeliveredQty = entity.Out_DeliveredQty;
 
-                    // Convert.ToInt32 rounds to the nearest even number rather than truncating, so
-                    // 4.5 packs becomes 4 and 5.5 becomes 6; the pieces can then come out
-                    // negative.
-                    entity.Packs = Convert.ToInt32(DeliveredQty / (packsize * packcount));
+                    // The pack count is truncated, so 4.5 packs and 4.9 packs both become 4.
+                    entity.Packs = (int)(DeliveredQty / (packsize * packcount));
                     entity.Pieces = (int)RoundHelper.AwayFromZero((DeliveredQty - (entity.Packs * packcount * packsize)) / packsize, 0);
                 }
 
@@ -438,6 +438,12 @@ namespace Galmelio.Transact.Inventory.Managers
                 {
                     entity = result.Result;
                     dciteminfo = await GetDcItemAsync(srequest, entity.__Id);
+                }
+                else
+                {
+                    if (requestTrans.StartedLocal)
+                        await request.RollbackTransactionAsync();
+                    return ActionResponse<DcItem>.CreateErrorResponse("1", "Dc item could not be saved");
                 }
                 if (dciteminfo.Result != null)
                 {
@@ -501,8 +507,8 @@ namespace Galmelio.Transact.Inventory.Managers
                     await request.CommitTransactionAsync();
             }
 
-            // Success is reported even when the save failed, in which case the returned item is
-            // null.
+            // Success is reported with the saved line as read back; the returned item is null
+            // when it cannot be read.
             return ActionResponse<DcItem>.CreateSuccessResponse("Dc item updated successfully.", dciteminfo.Result);
 
         }
