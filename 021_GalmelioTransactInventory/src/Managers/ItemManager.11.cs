@@ -45,7 +45,7 @@ internal partial class ItemManager : BaseManager, IItemManager
         {
             // Ids are collected before the zero/null check, so skipped items are still recorded
             // here.
-            scriptOutput.Add(Convert.ToInt64(item.itemid));
+            scriptOutput.Add(item.itemid == null ? 0L : (long)Convert.ToInt64(item.itemid));
 
             // Items with id 0 or null are skipped, never saved.
             if (item.itemid == 0 || item.itemid == null)
