@@ -58,7 +58,7 @@ internal partial class ItemManager : BaseManager, IItemManager
                     AlternateItemId = plan.AlternateItemId,
                     UOMId = plan.UOMId,
                     Price = plan.Rate,
-                    Cost =  long.Parse(plan.CostPrice.ToString() ?? "0"),
+                    Cost =  Convert.ToInt64(Convert.ToDecimal((object)plan.CostPrice)),
                     IsShowItemName = false
                 };
                 // When tax applies, the tax group is looked up by item id. If no group is found,
@@ -84,9 +84,10 @@ internal partial class ItemManager : BaseManager, IItemManager
                         // before any JSON parsing.
                         if (string.IsNullOrEmpty(pw.Keywords))
                             continue;
-                        JsonElement jsonElement = JsonSerializer.Deserialize<JsonElement>(pw.Keywords);
+                        JsonElement jsonElement;
                         try 
                         {    
+                            jsonElement = JsonSerializer.Deserialize<JsonElement>(pw.Keywords);
                             if (jsonElement.TryGetProperty("ItemId", out JsonElement itemIdElement)
                                     && int.Parse(itemIdElement.ToString()) == posItem.ItemId)
                             {
@@ -95,10 +96,9 @@ internal partial class ItemManager : BaseManager, IItemManager
                                 posItem.Price = pw.RSPPrice;
                                 break;
                             }
-                            // Here the AlternateItemId key is compared with the line's ItemId, not
-                            // with its AlternateItemId.
+                            // Here the AlternateItemId key is compared with the line's AlternateItemId.
                             if (jsonElement.TryGetProperty("AlternateItemId", out JsonElement alternateItemIdElement)
-                                    && int.Parse(alternateItemIdElement.ToString()) == posItem.ItemId)
+                                    && int.Parse(alternateItemIdElement.ToString()) == posItem.AlternateItemId)
                             {
                                 posItem.Price = pw.RSPPrice;
                                 break;
@@ -106,8 +106,8 @@ internal partial class ItemManager : BaseManager, IItemManager
                         }
                         catch (Exception ex) 
                         {
-                            // A key that fails int parsing is reported, and only that entry is
-                            // skipped. The scan then moves on to the next price value.
+                            // Keywords that fail JSON parsing, or a key that fails int parsing, are
+                            // reported, and only that entry is skipped. The scan then moves on to the next price value.
                             Context.Report(ex.Message);
                             continue;
                         }
