@@ -76,7 +76,7 @@ namespace Galmelio.Transact.Inventory.Managers
                         {
                             ItemId=posItem.ItemId,
                             UnitPrice=0,
-                            TaxRate=taxRate.Result.Rate                           
+                            TaxRate=taxRate?.Result?.Rate ?? 0                           
                         };
                         
                         // Builds a comma-separated id list with a trailing comma, e.g. items 12
