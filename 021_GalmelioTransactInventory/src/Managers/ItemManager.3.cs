@@ -35,10 +35,10 @@ namespace Galmelio.Transact.Inventory.Managers
                 Exp itemname = Exp.Like(Item.Property.ItemName.ToString(), obj.term);
                 Exp sku = Exp.Like(Item.Property.SKU.ToString(), obj.term);
                 Exp partno = Exp.Like(Item.Property.PartNo.ToString(), obj.term);
-                exp &= itemname | sku | partno;
-                // This is ANDed, not ORed, so a row must match the InternalName pattern as well as
-                // one of ItemName, SKU or PartNo.
-                exp &= Exp.Like(Item.Property.InternalName.ToString(), obj.term);
+                Exp names = itemname | sku | partno;
+                // This is ORed, so a row may match the InternalName pattern or any one of
+                // ItemName, SKU or PartNo.
+                exp &= names | Exp.Like(Item.Property.InternalName.ToString(), obj.term);
 
             }
             List<int> InventoryTypes = new List<int>();
@@ -102,10 +102,10 @@ namespace Galmelio.Transact.Inventory.Managers
                 Exp itemname = Exp.Like(Item.Property.ItemName.ToString(), obj.term);
                 Exp sku = Exp.Like(Item.Property.SKU.ToString(), obj.term);
 
-                exp &= Exp.Or(itemname, sku);
-                // As in the other lookup, InternalName must match as well as ItemName or SKU;
+                Exp names = Exp.Or(itemname, sku);
+                // As in the other lookup, InternalName is an alternative to ItemName or SKU;
                 // PartNo is not searched here.
-                exp &= Exp.Like(Item.Property.InternalName.ToString(), obj.term);
+                exp &= names | Exp.Like(Item.Property.InternalName.ToString(), obj.term);
             }
             List<int> InventoryTypes = new List<int>();
             InventoryTypes.Add(1);
