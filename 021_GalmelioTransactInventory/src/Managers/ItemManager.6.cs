@@ -244,10 +244,9 @@ namespace Galmelio.Transact.Inventory.Managers
                         if (unitPrice != 0)
                         {
                             isSpecialPrice = true;
-                            // This reassignment outlives the current item. Every later item in the
-                            // loop reads its DefaultPrice from the special-price list instead of
-                            // the price-code list.
-                            priceDetail = SpecialPriceDetail;
+                            // This item takes its DefaultPrice from the special-price entry
+                            // instead of the price-code list. Later items are not affected.
+                            priceDetailInfo = SPDetailInfo;
                         }
                         else
                         {
@@ -257,7 +256,7 @@ namespace Galmelio.Transact.Inventory.Managers
                         }
                     }
                 }
-                if (priceDetail != null && priceDetail.Result != null && priceDetail.Result.Count != 0)
+                if (!isSpecialPrice && priceDetail != null && priceDetail.Result != null && priceDetail.Result.Count != 0)
                 {
                     priceDetailInfo = priceDetail.Result.Find(a => a.ItemId == ItemAvail.Result[i].ItemId);
                 }
