@@ -124,9 +124,9 @@ namespace Galmelio.Transact.Inventory.Managers
                         Pack = new Pack
                         {
                             ItemId = pack.PackItemId,
-                            PackName = citem.Result.FirstOrDefault().ItemName,
+                            PackName = citem.Result?.FirstOrDefault()?.ItemName,
                             PackCount =(int) pack.MinQty,
-                            AmountPerPack = price.Result.FirstOrDefault().UnitPrice,
+                            AmountPerPack = price.Result?.FirstOrDefault()?.UnitPrice ?? 0,
                             PriceEntry = price.Result
                         }
                     };
@@ -177,7 +177,7 @@ namespace Galmelio.Transact.Inventory.Managers
             var items = await _itemManager.GetItemByIdsAsync(new SelectRequest(), ids);
             foreach (var i in data.Result)
             {
-                i.Pack.Sku = items.Result.Where(x => x.__Id == i.Pack.ItemId).FirstOrDefault().SKU;
+                i.Pack.Sku = items.Result?.Where(x => x.__Id == i.Pack.ItemId).FirstOrDefault()?.SKU;
             }
             Exp filter = Exp.True;
             Exp IdExp = Exp.In(Item.Property.ItemId.ToString(), ids);
@@ -216,9 +216,12 @@ namespace Galmelio.Transact.Inventory.Managers
                 {
                     itemAttributes.Result.Specifications.ForEach(c =>
                     {
-                        var sp = spres.Result.Where(x => x.__Id == c.SpecificationId).FirstOrDefault();
-                        c.SpecificationName = sp.Name;
-                        c.SequenceNo = sp.SequenceNo;
+                        var sp = spres.Result?.Where(x => x.__Id == c.SpecificationId).FirstOrDefault();
+                        if (sp != null)
+                        {
+                            c.SpecificationName = sp.Name;
+                            c.SequenceNo = sp.SequenceNo;
+                        }
                         // Specifications are serialized once for each row. A row that already has
                         // a value keeps it.
                         if (string.IsNullOrEmpty(d.Specifications))
@@ -667,6 +670,7 @@ namespace Galmelio.Transact.Inventory.Managers
                                 return ActionResponse<Warranty>.CreateSuccessResponse("Warranty Saved Successfully");
 
                             }
+                            return ActionResponse<Warranty>.CreateErrorResponse(result.Status.ToString(), "Warranty not saved");
                         }
                         else
                         {
