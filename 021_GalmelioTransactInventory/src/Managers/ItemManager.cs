@@ -127,8 +127,8 @@ namespace Galmelio.Transact.Inventory.Managers
                     term = term.Replace(" ", "");
                     var name = Exp.Like(Item.Property.ItemName.ToString(), term);
                     var skus = Exp.Like(Item.Property.SKU.ToString(), term);
-                    exp &= Exp.Or(name, skus);
-                    exp &= Exp.Like(Item.Property.PartNo.ToString(), term);
+                    var partno = Exp.Like(Item.Property.PartNo.ToString(), term);
+                    exp &= Exp.Or(Exp.Or(name, skus), partno);
                 }
                 List<int> _cChnanels = new List<int>();
                 _cChnanels.Add(1);
