@@ -264,7 +264,11 @@ namespace Galmelio.Transact.Inventory.Managers
                 {
                     foreach (long item in ParentBoM)
                     {
-                        await UpdateBoMListPriceAsync(request, item, PriceListId);
+                        var result = await UpdateBoMListPriceAsync(request, item, PriceListId);
+                        if (result.Status == ResponseStatus.Error)
+                        {
+                            return result;
+                        }
                     }
                 }
             }
@@ -305,6 +309,10 @@ namespace Galmelio.Transact.Inventory.Managers
                 var update = new Unibase.Data.Sql.Update("galmeliotransact_pricevalues");
                 update.Values(pricevalueparameterss).Where(Exp.Eq("pricevalueid", ParentPriceValue.Result.PriceValueId));
                 ActionResponse response = await _repository.ExecuteAsync(request, update);
+                if (response.Status == ResponseStatus.Error)
+                {
+                    return response;
+                }
             }
             else
             {
@@ -317,6 +325,10 @@ namespace Galmelio.Transact.Inventory.Managers
                     ListPrice = ListPrice
                 };
                 var result = await _priceListManager.SavePriceValueAsync(request, req);
+                if (result.Status == ResponseStatus.Error)
+                {
+                    return ActionResponse.CreateErrorResponse("417", result.Message);
+                }
             }
             return ActionResponse.CreateSuccessResponse("ListPrice Refreshed Successfully");
         }
