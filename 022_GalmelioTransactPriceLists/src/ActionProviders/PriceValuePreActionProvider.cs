@@ -49,18 +49,18 @@ namespace Galmelio.Transact.PriceLists.ActionProviders
             IDbContext _dbContext = DependencyConfig.Resolve<IDbContext>();
 
             IDictionary<string, object> dictObj = (IDictionary<string, object>)obj;
-            // Each field is turned into a string first, so null values become 0. A missing key in
-            // the dictionary throws instead.
-            var pricelistid = Convert.ToInt64(Convert.ToString(dictObj["pricelistid"]));
-            var ItemId = Convert.ToInt64(Convert.ToString(dictObj["itemid"]));
-            var mrpid = Convert.ToInt64(Convert.ToString(dictObj["mrpid"]));
-            var pricevalueid = Convert.ToInt64(Convert.ToString(dictObj["pricevalueid"]));
-            var listprice = Convert.ToDecimal(Convert.ToString(dictObj["listprice"]));
+            // Each field is turned into a string first, and a null or blank one counts as 0. A
+            // missing key in the dictionary throws instead.
+            var pricelistid = string.IsNullOrWhiteSpace(Convert.ToString(dictObj["pricelistid"])) ? 0 : Convert.ToInt64(Convert.ToString(dictObj["pricelistid"]));
+            var ItemId = string.IsNullOrWhiteSpace(Convert.ToString(dictObj["itemid"])) ? 0 : Convert.ToInt64(Convert.ToString(dictObj["itemid"]));
+            var mrpid = string.IsNullOrWhiteSpace(Convert.ToString(dictObj["mrpid"])) ? 0 : Convert.ToInt64(Convert.ToString(dictObj["mrpid"]));
+            var pricevalueid = string.IsNullOrWhiteSpace(Convert.ToString(dictObj["pricevalueid"])) ? 0 : Convert.ToInt64(Convert.ToString(dictObj["pricevalueid"]));
+            var listprice = string.IsNullOrWhiteSpace(Convert.ToString(dictObj["listprice"])) ? 0m : Convert.ToDecimal(Convert.ToString(dictObj["listprice"]));
 
             if (ItemId == 0)
             {
-                // An item id of 0 comes from an empty or "0" value, since Convert.ToInt64 of a
-                // null string gives 0. The save stops before any query runs.
+                // An item id of 0 comes from an empty or "0" value. The save stops before any
+                // query runs.
                 return ActionResponse<FormActionResponse>.CreateErrorResponse("", "Item Doesn't Exist");
             }
 
