@@ -293,15 +293,14 @@ namespace Galmelio.Transact.PriceLists.Managers
                 if (iteminfo.Result.PackCount != 0 && iteminfo.Result.PackSize != 0)
                 {
                     // Packs is the number of whole outer packs in MrpQty, each holding PackCount *
-                    // PackSize units, rounded away from zero. Example: MrpQty 50, PackCount 4,
+                    // PackSize units, truncated toward zero. Example: MrpQty 50, PackCount 4,
                     // PackSize 6 gives 50 / 24 = 2.08, so Packs = 2.
-                    Packs = (int)RoundHelper.AwayFromZero(request, Convert.ToDecimal(MrpQty) / (iteminfo.Result.PackCount * iteminfo.Result.PackSize));
+                    Packs = (int)Math.Truncate(Convert.ToDecimal(MrpQty) / (iteminfo.Result.PackCount * iteminfo.Result.PackSize));
                     // Pieces converts what is left after the whole packs into pieces of PackSize
                     // units. For the same numbers, 50 - 2 * 24 = 2 units, 2 / 6 = 0.33, so Pieces
-                    // = 0. Because the rounding goes to the nearest value, Pieces can come out
-                    // negative: MrpQty 44 rounds Packs up to 2 and leaves -4 / 6, which rounds to
-                    // -1.
-                    Pieces = (int)RoundHelper.AwayFromZero((Convert.ToDecimal(MrpQty) - (Packs * iteminfo.Result.PackCount * iteminfo.Result.PackSize)) / iteminfo.Result.PackSize, 0);
+                    // = 0. Both values are truncated, so MrpQty 44 gives Packs 1 and leaves
+                    // 20 / 6, which truncates to 3.
+                    Pieces = (int)Math.Truncate((Convert.ToDecimal(MrpQty) - (Packs * iteminfo.Result.PackCount * iteminfo.Result.PackSize)) / iteminfo.Result.PackSize);
                 }
                 // Quantity is reported in the unit the inventory apply type for this item's line
                 // of business and order type requires. Both and UOM use the raw MRP quantity, and
