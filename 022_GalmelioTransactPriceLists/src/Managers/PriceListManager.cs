@@ -371,12 +371,12 @@ namespace Galmelio.Transact.PriceLists.Managers
 
             Info.custpricelist = customPriceslist;
             ActionResponse<PriceList> result = await SavePriceListAsync(request, Info);
-            // Both outcomes return null, so the caller receives no status from the save.
+            // Both outcomes return the save response, so the caller receives its status.
             if (result.Status == ResponseStatus.Exists)
             {
-                return null;
+                return result;
             }
-            return null;
+            return result;
 
         }
         
