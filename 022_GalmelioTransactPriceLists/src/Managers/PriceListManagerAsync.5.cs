@@ -123,7 +123,7 @@ public async Task<ActionResponse<List<string>>> AllTenantsImportPriceListDataAsy
                             // An empty MRP counts as 0. A value that is present must parse as a
                             // double. The parse uses the current culture, so decimal separators
                             // follow the server's settings.
-                            if (!String.IsNullOrEmpty(ItemMrp))
+                            if (!String.IsNullOrEmpty(Convert.ToString(ItemMrp)))
                             {
                                 double mrp = 0;
                                 bool isNum = double.TryParse(ItemMrp, out mrp);
@@ -142,7 +142,7 @@ public async Task<ActionResponse<List<string>>> AllTenantsImportPriceListDataAsy
 
                             // The list price check runs even after the MRP check fails. A row can
                             // therefore log two errors before it is skipped.
-                            if (!String.IsNullOrEmpty(ItemCostPrice))
+                            if (!String.IsNullOrEmpty(Convert.ToString(ItemCostPrice)))
                             {
                                 double mrp = 0;
                                 bool isNum = double.TryParse(ItemCostPrice, out mrp);
@@ -200,6 +200,13 @@ public async Task<ActionResponse<List<string>>> AllTenantsImportPriceListDataAsy
                                 if (ExistpriceListResponse.Count > 0) { pricelistRefid = ExistpriceListResponse[0].PriceListId; }
 
                                 {
+                                    if (String.IsNullOrEmpty(Convert.ToString(dt.Rows[k][PriceListProvider.Property.PriceListDate.ToString()])))
+                                    {
+                                        ErrroLog.Add("RowId " + k + " - List date should not be empty");
+                                        if (transactionContext.StartedLocal)
+                                            await request.RollbackTransactionAsync();
+                                        continue;
+                                    }
                                     var responseappkey = await apikeyManager.GetOrCreateAppKeyAsync(request, "Galmelio_Extension_Transact_PriceLists_AppKey_PriceLists");
                                     // The series comes from the price list app key, which is
                                     // created when it does not yet exist.
@@ -316,6 +323,7 @@ public async Task<ActionResponse<List<string>>> AllTenantsImportPriceListDataAsy
                             }
 
                             //Start - CustomPrice
+                            bool customPriceFailed = false;
                             foreach (var y in priceListid)
                             {
                                 var pricecodeid = y.PriceCodeId;
@@ -357,12 +365,16 @@ public async Task<ActionResponse<List<string>>> AllTenantsImportPriceListDataAsy
                                         ErrroLog.Add("RowId " + k + " - " + Custpricevalueresponse.Message);
                                         if (transactionContext.StartedLocal)
                                             await request.RollbackTransactionAsync();
-                                        continue;
+                                        customPriceFailed = true;
+                                        break;
                                     }
 
                                 }
                             }
                             //End
+
+                            if (customPriceFailed)
+                                continue;
 
                             if (transactionContext.StartedLocal)
                                 await request.CommitTransactionAsync();
