@@ -213,7 +213,12 @@ namespace Galmelio.Transact.PriceLists.Managers
 				Custentity.PriceValueId = custvalue.PriceValueId;
 
 				ActionResponse<Entities.CustomPriceEntity> result = await _repository.SaveAsync<Entities.CustomPriceEntity>(request, Custentity);
-				// The commit happens whatever status the save returned, and the saved row is read
+				if (result.Status != ResponseStatus.Success)
+				{
+					if (requestTrans.StartedLocal) await request.RollbackTransactionAsync(nameof(SaveCustomPriceAsync));
+					return ActionResponse<Infos.CustomPrice>.CreateErrorResponse("417", result.Message);
+				}
+				// The commit happens only after a successful save, and the saved row is read
 				// back after the commit.
 				if (requestTrans.StartedLocal) await request.CommitTransactionAsync(nameof(SaveCustomPriceAsync));
 
