@@ -69,7 +69,7 @@ namespace Galmelio.HRMS.Infos
              "galmeliohrms_loans.stageid",
              "galmeliohrms_loans.code",
              "galmeliocrm_employees.employeeid as employee",
-             "concat(galmeliocrm_employees.firstname ||galmeliocrm_employees.lastname) as employename",
+             "concat(galmeliocrm_employees.firstname, ' ', galmeliocrm_employees.lastname) as employeename",
              "galmeliocrm_employees.code as empcode",
              "case when galmeliohrms_loandisbursals.loandisbursalid is null then 0 when galmeliohrms_loandisbursals.loandisbursalid is not null then galmeliohrms_loandisbursals.loandisbursalid end as loandisbursalid",
              "galmeliohrms_loandisbursals.installmentstartdate",
