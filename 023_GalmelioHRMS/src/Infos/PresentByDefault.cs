@@ -43,7 +43,7 @@ namespace Galmelio.HRMS.Infos
             "galmeliohrms_defaultattendgroups.groupname",
             "galmeliohrms_defaultattendgroups.applytypeid",
             "galmeliohrms_defaultattendgroups.designations",
-            "galmeliohrms_defaultattendgroups.customers",
+            "galmeliohrms_defaultattendgroups.customusers",
             "galmeliohrms_defaultattendgroups.effectivefrom",
             "galmeliohrms_defaultattendgroups.effectiveto");
         }
