@@ -192,6 +192,11 @@ namespace Galmelio.HRMS.Managers
                 d.Add("ishalfday", ishalfday);
                 checkoutUpdate.Values(d).Where(Exp.Eq("attendanceid", Attendenceid));
                 var Timesheetresult = await _repository.ExecuteAsync(request, checkoutUpdate);
+                if (Timesheetresult.Status == ResponseStatus.Error)
+                {
+                    if (transaction.StartedLocal) await request.RollbackTransactionAsync();
+                    return Timesheetresult;
+                }
 
                 /***Update AttendenceLog Table***/
                 var Attendencelogid = Convert.ToInt64(obj["Attendencelogid"].ToString());
