@@ -127,12 +127,14 @@ namespace Galmelio.HRMS.Managers
                                     {
                                          
                                         // fromtime and Totime keep the previous shift's values
-                                        // when a shift row is missing. Before the first shift
-                                        // found, they stay at DateTime.MinValue.
+                                        // when a shift row is missing. Shifts listed before the
+                                        // first one found are skipped.
                                         fromtime = Convert.ToDateTime(dt.Rows[0]["fromtime"].ToString());
                                         Totime = Convert.ToDateTime(dt.Rows[0]["totime"].ToString());
 
                                     }
+                                    else if (fromtime == DateTime.MinValue.Date)
+                                        continue;
 
                                     if (enablefcilateby == true)
                                     {
@@ -240,7 +242,7 @@ namespace Galmelio.HRMS.Managers
                                     {
                                         if ((enablelcoearlyby == true) && enablewhlessby != true)
                                         {
-                                            string selecttable = "select * from (select count(employeeid) as noofdeviations,employeeid from Galmeliohrms_attendance where ispresent =true and date(checkin) between '" + firstday.ToString() + "' and '" + currentday.ToString() + "'  and   checkin ::time > ' " + fcilatebytimes.ToString() + "'  and checkout::time < '" + lcoearlybytimes.ToString() + "' or totalminutes< '" + TotalMinutes.ToString() + "' group by employeeid)q where noofdeviations >=" + noofdeviation.ToString();
+                                            string selecttable = "select * from (select count(employeeid) as noofdeviations,employeeid from Galmeliohrms_attendance where ispresent =true and date(checkin) between '" + firstday.ToString() + "' and '" + currentday.ToString() + "'  and   (checkin ::time > ' " + fcilatebytimes.ToString() + "'  or checkout::time < '" + lcoearlybytimes.ToString() + "' or totalminutes< '" + TotalMinutes.ToString() + "') group by employeeid)q where noofdeviations >=" + noofdeviation.ToString();
 
                                             Json attendancedata = await _dbContext.GetJsonAsync(GetConnection(ssrequest), selecttable, InstructionType.SqlText, Parameters);
 
@@ -296,6 +298,10 @@ namespace Galmelio.HRMS.Managers
                                         decimal noofdeduct = Convert.ToDecimal(attendancerules.Rows[i]["deductleaves"]);
                                         employeeId = Convert.ToInt64(employee["employeeid"].ToString());
                                         noofdeviations= Convert.ToInt64(employee["noofdeviations"].ToString());
+
+                                        var employeeShift = await getEmployeeShift(ssrequest, shiftid, employeeId);
+                                        if (employeeShift.TotalRecords == 0)
+                                            continue;
 
 
                                         // Find Last date of checkin of an given employeeid
@@ -354,8 +360,8 @@ namespace Galmelio.HRMS.Managers
                                                             if (availableLeaves < noofdeduct)
                                                             {
                                                                 // Example: with 2 leaves to deduct and 0.5
-                                                                // available, 1.5 is passed to the deduction call.
-                                                                decimal _noofdeductforleave = noofdeduct - availableLeaves;
+                                                                // available, 0.5 is passed to the deduction call.
+                                                                decimal _noofdeductforleave = availableLeaves;
 
                                                                 ActionResponse _deductLeave1 = await _leaveManager.LeaveDeductedFromAttendenceAsync(request, employeeId, leaveTypeId, _noofdeductforleave);
 
@@ -366,7 +372,7 @@ namespace Galmelio.HRMS.Managers
                                                                     Dictionary<string, object> dict = new Dictionary<string, object>();
                                                                     dict.Add("employeeid", employeeId);
                                                                     dict.Add("leavetypeid", leaveTypeId);
-                                                                    dict.Add("leavededuct", noofdeduct);
+                                                                    dict.Add("leavededuct", _noofdeductforleave);
                                                                     dict.Add("numberofdeviations", noofdeviations);
                                                                     ActionResponse log = await SaveAttendanceRuleLogAsync(request, dict);
 
