@@ -16,11 +16,13 @@ namespace Galmelio.Tests.Communications
 
         public SmsTests(HostFixture host) { _host = host; }
 
-        private static async Task<(long Provider, long Sender, string Name)> SenderAsync(bool isDefault)
+        /// <summary>A sender of a new provider whose URL is the outside services' SMS gateway.</summary>
+        private async Task<(long Provider, long Sender, string Name)> SenderAsync(bool isDefault)
         {
             var name = "S" + Guid.NewGuid().ToString("N").Substring(0, 10);
             var password = await new Unibase.Security.TokenHelper().EncryptAsync("secret");
-            var provider = await IdAsync("insert into galmeliocommunications_smsproviders (smsprovidername, outgoingurl, tenantid) values (@n, 'http://127.0.0.1:9/sms?to={{mobileno}}&text={{message}}', 1) returning smsproviderid", ("n", "P" + name));
+            var provider = await IdAsync("insert into galmeliocommunications_smsproviders (smsprovidername, outgoingurl, tenantid) values (@n, @u, 1) returning smsproviderid",
+                ("n", "P" + name), ("u", _host.Services.BaseAddress.ToString().TrimEnd('/') + "/sms?to={{mobileno}}&text={{message}}"));
             var sender = await IdAsync("insert into galmeliocommunications_smssenders (smssendername, name, smsproviderid, username, password, apikey, isdefault, tenantid) values (@n, @n, @p, 'acme', @w, 'k1', @d, 1) returning smssenderid",
                 ("n", name), ("p", provider), ("w", password), ("d", isDefault));
             return (provider, sender, name);
@@ -45,6 +47,19 @@ namespace Galmelio.Tests.Communications
             Assert.Equal(2L, await IdAsync("select count(*) from galmeliocommuncations_sms where smsbody = @b and smssenderid = @s and smsproviderid = @p", ("b", body), ("s", sender), ("p", provider)));
             Assert.Equal("9000000008", await SqlAsync("select tophonenumber from galmeliocommuncations_sms where smsbody = @b and touserid = @u", ("b", body), ("u", ravi)));
             Assert.Equal(name, await SqlAsync("select sendername from galmeliocommuncations_sms where smsbody = @b and touserid = @u", ("b", body), ("u", asha)));
+            Assert.StartsWith("MsgID:", (string)await SqlAsync("select deliveryreport from galmeliocommuncations_sms where smsbody = @b and touserid = @u", ("b", body), ("u", asha)));
+
+            // A contact without a number between two that have one gets no SMS, not the number before it, and the answer tells of it.
+            var nobody = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid) values ('Nobody', 1) returning contactid");
+            var failed = await _host.PostAsync("/action/galmelio/sms/communications/savesms", new { SmsSenderId = sender, ToUserId = new[] { asha, nobody, ravi }, SmsBody = body + " again" }, ok: false);
+            Assert.Equal("PhoneNumber is not add To Contact", (string)failed["Message"]);
+            Assert.Null(await SqlAsync("select tophonenumber from galmeliocommuncations_sms where smsbody = @b and touserid = @u", ("b", body + " again"), ("u", nobody)));
+            // An SMS for later keeps its send date.
+            await _host.PostAsync("/action/galmelio/sms/communications/savesms", new { SmsSenderId = sender, ToUserId = new[] { asha }, SmsBody = body + " later", SendDate = "2030-12-16T10:00:00" });
+            Assert.Equal(new DateTime(2030, 12, 16, 10, 0, 0), await SqlAsync("select senddate from galmeliocommuncations_sms where smsbody = @b", ("b", body + " later")));
+            // A gateway that cannot be reached sends nothing: the answer is a failure.
+            await SqlAsync("update galmeliocommunications_smsproviders set outgoingurl = 'http://127.0.0.1:9/sms?to={{mobileno}}&text={{message}}' where smsproviderid = @p", ("p", provider));
+            Assert.Equal("Failed", (string)(await _host.PostAsync("/action/galmelio/sms/communications/savesms", new { SmsSenderId = sender, ToUserId = new[] { asha }, SmsBody = body + " lost" }, ok: false))["Code"]);
 
             // The SMS data list reads the same rows (its query names the table galmeliocommunication_sms).
             var list = (JArray)await _host.PostAsync("/provider/SmsDataListProvider/GetData", new { });
