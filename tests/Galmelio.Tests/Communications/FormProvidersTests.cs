@@ -101,6 +101,15 @@ namespace Galmelio.Tests.Communications
             Assert.Equal("~/_files/1/" + name + "/" + guest + ".jpg", await SqlAsync("select photourl from galmeliocommunications_guests where guestid = @g", ("g", guest)));
             Assert.Equal(name, File.ReadAllText(Path.Combine(folder, guest + ".jpg")));
             Assert.Equal(name, File.ReadAllText(Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "People", guest + ".jpg")));
+            // Saved again with the photo already under the guest's number: the photo stays.
+            var again = await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.UploadImagePostActionProvider", new
+            {
+                defaultPKValue = guest,
+                DocParametersList = new[] { new { DocType = "galmeliocommunications_guests", Parameters = new { guestid = guest, photourl = "~/_files/1/" + name + "/" + guest + ".jpg" } } },
+                requestObject = new { RequestObj = new { } }
+            });
+            Assert.Equal("Image Saved Successfully.", (string)again["Message"]);
+            Assert.Equal(name, File.ReadAllText(Path.Combine(folder, guest + ".jpg")));
             Assert.Empty(Directory.GetFileSystemEntries(other));
             Directory.Delete(other);
         }
