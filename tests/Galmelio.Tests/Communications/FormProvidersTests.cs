@@ -72,6 +72,15 @@ namespace Galmelio.Tests.Communications
             Assert.Equal("Image Saved Successfully.", (string)result["Message"]);
             Assert.Equal("~/_files/1/" + name + "/" + guest + ".jpg", await SqlAsync("select photourl from galmeliocommunications_guests where guestid = @g", ("g", guest)));
             Assert.Equal(name, File.ReadAllText(Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", name, guest + ".jpg")));
+            // A second photo of the guest takes the place of the first.
+            await Unibase.Dependency.DependencyConfig.Resolve<Unibase.Core.Helpers.IFileHelper>().SaveFileAsync(new Unibase.Core.Helpers.Files.Requests.File { FilePath = "_files/1/" + name + "/meera2.jpg", ByteData = Encoding.UTF8.GetBytes("second") }, 1);
+            var again = await _host.PostAsync("/form/Galmelio_Service_Communication_Communication_Action_Events", new
+            {
+                defaultPKValue = guest,
+                requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliocommunications_guests", Parameters = new { guestid = guest, photourl = "~/_files/1/" + name + "/meera2.jpg" } } } }
+            });
+            Assert.Equal("Image Saved Successfully.", (string)again["Message"]);
+            Assert.Equal("second", File.ReadAllText(Path.Combine(Unibase.Core.Helpers.FileHelper.Root, "_files", "1", name, guest + ".jpg")));
         }
 
         [Fact]
