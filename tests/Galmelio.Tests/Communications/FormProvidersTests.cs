@@ -160,6 +160,14 @@ namespace Galmelio.Tests.Communications
             var obj = result["Result"]["Obj"];
             Assert.True((bool)obj["isdefault"]);
             Assert.Equal("galmelio", await new Unibase.Security.TokenHelper().DecryptAsync((string)obj["password"]));
+
+            // isdefault posted as a boolean, as a check box gives it: the user's other account stops being the default.
+            var first = await IdAsync("insert into galmeliocommunications_mailaccounts (username, isdefault, mailserverid, userid, tenantid) values ('old@localhost', true, @s, @u, 1) returning mailaccountid", ("s", server), ("u", user));
+            await _host.PostAsync("/form/Galmelio.Communication.Objects.Providers.ActionProviders.MailsPreActionProvider", new
+            {
+                requestObject = new { mailserverid = server.ToString(), username = "galmelio@localhost", password = "galmelio", userid = user.ToString(), isdefault = true, mailaccountid = "0" }
+            });
+            Assert.False((bool)await SqlAsync("select isdefault from galmeliocommunications_mailaccounts where mailaccountid = @a", ("a", first)));
             }
             finally
             {
