@@ -156,9 +156,10 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         var DistrictQuery = new Select()
                                         .From("GALMELIOCRM_DISTRICTS")
                                         .Where("districtname", DistrictName)
+                                        .Where("stateid", StateId)
                                         .Columns("Districtid");
-                        // As with the state lookup, 0 means no district of this name exists, so
-                        // the district is created further down.
+                        // As with the state lookup, 0 means no district of this name exists in the
+                        // state, so the district is created further down.
                         DistrictId = await dbContext.ExecuteScalarAsync<long>(connectionInfo, DistrictQuery.ToString(), InstructionType.Sql, DistrictQuery.GetParameters(SqlDialect.Default()));
                     }
                     else
