@@ -465,6 +465,7 @@ namespace Galmelio.CRM.Places.Managers
                 
                 if (!string.IsNullOrEmpty(obj.DistrictName))
                 {
+                    sreq.Filter(Exp.Eq(District.Property.stateid.ToString(), stateparentid));
                     var districtRes = await GetDistrictByNameAsync(sreq, obj.DistrictName);
                     if (districtRes.Result != null)
                     {
