@@ -292,7 +292,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
                     // The district lookup sits outside the state branch. If the parent state row
                     // is missing, stateResult stays 0 and a new district is saved with stateid 0.
-                    var queryValidDistrict = Exp.Eq("districtname", districtName);
+                    var queryValidDistrict = Exp.Eq("districtname", districtName) & Exp.Eq("stateid", stateResult);
                     var sqlValidDistrict = new Select().AllColumns().From("galmeliocrm_districts").Where(queryValidDistrict)
                         .ToString();
                     var tableValidDistrict = await dbContext.GetTableAsync(GetConnectionAsync(selectRequest), sqlValidDistrict,
@@ -470,7 +470,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         }
                     }
 
-                    var queryValidDistrict = Exp.Eq("districtname", districtName);
+                    var queryValidDistrict = Exp.Eq("districtname", districtName) & Exp.Eq("stateid", stateResult);
                     var sqlValidDistrict = new Select().AllColumns().From("galmeliocrm_districts").Where(queryValidDistrict)
                         .ToString();
                     var tableValidDistrict = await dbContext.GetTableAsync(GetConnectionAsync(selectRequest), sqlValidDistrict,
