@@ -120,8 +120,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     InstructionType.Select, new Select().Where(query).GetParameters(SqlDialect.Default()));
 
                 // The organization row is read and a second admin identity is generated for its
-                // "cityparentid". Only a failed generation affects the outcome, by returning an
-                // error.
+                // "cityparentid", the tenant whose cities the parent lookups below read. A failed
+                // generation returns an error.
                 if (table.Rows.Count > 0 && table.Rows[0] != null)
                 {
                     var parentTenantId = Convert.ToInt64(table.Rows[0]["cityparentid"]);
@@ -133,10 +133,12 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         return ActionResponse<FormActionResponse>.CreateErrorResponse("1",
                             $"Generate Identity failed for Tenant - {parentTenantId}");
                     }
+                    appIdentity = appIdentityParent;
                 }
 
-                // From here on, actionRequest carries the parent tenant's admin identity. Every
-                // GetConnectionAsync(actionRequest) below reads parent data, and every
+                // From here on, actionRequest carries the admin identity of the "cityparentid"
+                // tenant (else the parent tenant's). Every GetConnectionAsync(actionRequest) below
+                // reads parent data, and every
                 // GetConnectionAsync(selectRequest) reads the caller's own tenant.
                 actionRequest = SelectRequest.FromRequest(new ActionRequest { Identity = appIdentity });
             }
