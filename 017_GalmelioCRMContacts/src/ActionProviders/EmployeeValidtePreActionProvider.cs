@@ -290,7 +290,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 string defaultrole = "";
                 if (userId != 0)
                 {
-                    long designation = Convert.ToInt64(Convert.ChangeType(requestObject["designationid"].ToString(), typeof(object)).ToString());
+                    long designation = requestObject.ContainsKey("designationid") ? Convert.ToInt64(Convert.ChangeType(requestObject["designationid"].ToString(), typeof(object)).ToString()) : 0;
                     selectRequest.Filter(null);
                     Exp filter = Exp.Eq("designationid", designation);
                     selectRequest.Filter(filter);
