@@ -60,7 +60,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
             // Only the new stage decides the outcome; the old stage is loaded but never consulted.
             // The onboarding status is likewise unused here.
-            if (newStageInfo.Result != null && (newStageInfo.Result.RefStatusId == stagestatus || newStageInfo.Result.RefStatusId == stagestatus1))
+            if (newStageInfo.Result != null && employeeinfo.Result != null && (newStageInfo.Result.RefStatusId == stagestatus || newStageInfo.Result.RefStatusId == stagestatus1))
             {
                 var userInfo = await identityManager.GetUserAsync(srequest, employeeinfo.Result.UnibaseId);
 
@@ -96,8 +96,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
             }
 
-            // Success is returned even when nothing changed, for example when the stage is missing
-            // or the user has no login.
+            // Success is returned even when nothing changed, for example when the stage or the
+            // employee is missing or the user has no login.
             return ActionResponse.CreateSuccessResponse("Success");
         }
 
