@@ -68,11 +68,17 @@ namespace Galmelio.Tests.CRM
             var kept = await FormAsync("ContactEditDuplicateContactPreAction", new { requestObject = new { contactid = acme, contactname = name } });
             var organization = await FormAsync("OrganizationDuplicateActionProvider", new { requestObject = new { organizationid = acme, organizationtypeid = 1 } });
             var individual = await FormAsync("OrganizationDuplicateActionProvider", new { requestObject = new { organizationid = person, organizationtypeid = 2 } });
+            var unsaved = await FormAsync("OrganizationDuplicateActionProvider", new { requestObject = new { organizationid = 0, organizationtypeid = 1 } });
+            await OrganizationAsync(name.Replace(" ", "").ToUpperInvariant());
+            var taken = await FormAsync("OrganizationDuplicateActionProvider", new { requestObject = new { organizationid = acme, organizationtypeid = 1 } });
 
             Assert.Equal("Organization Name Already Exists", (string)renamed["Message"]);
             Assert.Equal("Success", (string)kept["Message"]);
-            Assert.Equal("Organization Name Exists", (string)organization["Message"]);
+            // an organization saved again is not its own duplicate; another of its name is
+            Assert.Equal("Success", (string)organization["Message"]);
             Assert.Equal("Success", (string)individual["Message"]);
+            Assert.Equal("Success", (string)unsaved["Message"]);
+            Assert.Equal("Organization Name Exists", (string)taken["Message"]);
         }
 
         [Fact]
