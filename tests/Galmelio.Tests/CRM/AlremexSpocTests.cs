@@ -30,7 +30,7 @@ namespace Galmelio.Tests.CRM
             await SqlAsync("insert into unibasecmn_users (userid, username, tenantid) values (@m, @n, 1)", ("m", manager), ("n", "mgr" + manager));
             await SqlAsync("insert into unibase_settings (refguid, settingname, settingvalue, tenantid) values (@u, 'DefaultManager', @n, 1)", ("u", user.ToString()), ("n", "mgr" + manager));
 
-            var result = await _host.PostAsync(Path, new
+            var body = new
             {
                 idValue = contact,
                 defaultPKValue = 88,
@@ -39,7 +39,8 @@ namespace Galmelio.Tests.CRM
                     contactname = "Ravi Rao", contacttypeid = 1, title = "Mr", initial = "A", firstname = "Ravi", middlename = "K", lastname = "Rao", address = "MG Road",
                     contactnumbers = new[] { new { phonenumber = "9800000001" } }, contactemails = new[] { new { emailaddress = "ravi@example.com" } }
                 }
-            }, user: user);
+            };
+            var result = await _host.PostAsync(Path, body, user: user);
 
             var obj = result["Result"]["Obj"];
             Assert.Equal(31L, (long)obj["locationid"]);
@@ -55,6 +56,11 @@ namespace Galmelio.Tests.CRM
             Assert.Equal(88L, (long)summary["CustomerId"]);
             Assert.Equal("2026/AL5", (string)await SqlAsync("select currentdocno from unibase_series where seriesid = @s", ("s", balanceSeries)));
             Assert.Equal("CU0011", (string)await SqlAsync("select currentdocno from unibase_series where seriesid = @s", ("s", customerSeries)));
+
+            // the next customer reads the number stored back, and one stored without a year as it is
+            Assert.Equal("2026/AL5", (string)(await _host.PostAsync(Path, body, user: user))["Result"]["Obj"]["bsno"]);
+            await SqlAsync("update unibase_series set currentdocno = 'AL-00000001' where seriesid = @s", ("s", balanceSeries));
+            Assert.Equal("AL-00000001", (string)(await _host.PostAsync(Path, body, user: user))["Result"]["Obj"]["bsno"]);
         }
 
         [Fact]

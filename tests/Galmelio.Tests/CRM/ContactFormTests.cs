@@ -84,6 +84,12 @@ namespace Galmelio.Tests.CRM
 
             Assert.Equal(2, (int)person["Result"]["Obj"]["organizationtypeid"]);
             Assert.Equal("Organization Name Exists", (string)taken["Message"]);
+
+            // a name with an apostrophe is found as it is stored
+            var quoted = "O'Neil " + Guid.NewGuid().ToString("N");
+            await OrganizationAsync(quoted);
+            var takenQuoted = await FormAsync("ContactPreActionProvider", new { requestObject = new { organizationid = quoted, contactname = "Owner", phonenumber = "98" } });
+            Assert.Equal("Organization Name Exists", (string)takenQuoted["Message"]);
         }
 
         [Fact]

@@ -273,6 +273,9 @@ namespace Galmelio.Tests.CRM
 
             Assert.Equal("Success", (string)result["Message"]);
             Assert.Equal(org, (long)result["Result"]["PkValue"]);
+            // the form goes on with its lines mapped (an empty primary the line's own organization), its other values as posted
+            Assert.Equal(org, (long)result["Result"]["Obj"]["subcontacts"][0]["primaryorgid"]);
+            Assert.Equal(org, (long)result["Result"]["Obj"]["organizationid"]);
         }
 
         [Fact]

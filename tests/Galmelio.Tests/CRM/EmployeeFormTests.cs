@@ -35,6 +35,14 @@ namespace Galmelio.Tests.CRM
             Assert.Equal("can't assign same user as manager.", (string)ownManager["Message"]);
             Assert.Equal("Date of Birth cannot be greater than Date of Join", (string)bornLater["Message"]);
             Assert.Equal("Ok", (string)good["Status"]);
+
+            // a saved employee, posted without manager and designation (each optional) and with no address, goes on
+            var stage = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (0, 'Active', @s, 1, 1) returning stageid", ("s", await StageStatusAsync(1)));
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@e, 'Saved', 1, 1)", ("e", employee));
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, statusid, tenantid) values (@e, 'Saved', @s, 1, 1)", ("e", employee), ("s", stage));
+            var saved = await FormAsync(provider, new { requestObject = new { phonenumber = "9800000000", emailaddress = "", employeeid = employee, contactid = employee,
+                firstname = "Saved", dob = "1990-01-01", joindate = "2020-01-01", Address = "[]" } });
+            Assert.Equal("Ok", (string)saved["Status"]);
         }
 
         [Fact]
