@@ -125,6 +125,22 @@ namespace Galmelio.Tests.CRM
             var address = await IdAsync("select defaultaddressid from galmeliocrm_contacts where contactid = @o", ("o", org));
             Assert.Equal("Primary|7 Brigade Rd|560002", await SqlAsync("select addressname || '|' || addressline1 || '|' || zipcode from galmeliocrm_contactaddress where contactaddressid = @a and contactid = @o", ("a", address), ("o", org)));
             Assert.Equal("AS Default Employee", await SqlAsync("select e.firstname from galmeliocrm_managers m join galmeliocrm_employees e on e.employeeid = m.employeeid where m.contactaddressid = @a and m.lobid = 1", ("a", address)));
+
+            // an organization without its contact gets one, coded as its new user is (the Customers app's contact series), not by the zip code
+            var customers = await AppAsync("Galmelio_Platform_Crm_Customers_App_Customers");
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, statusid, tenantid) values (@a, 'Customer', @s, 1, 1)", ("a", customers), ("s", status));
+            var series = await IdAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid) values ('Contacts', 'CB', 1, 4, 1) returning seriesid");
+            await SqlAsync("insert into galmeliocrm_contactseriessettings (contactseriesid, appinstalledappid, createddate, statusid, tenantid) values (@s, @a, now(), 1, 1)", ("s", series), ("a", customers));
+            await AppAsync("Galmelio_Platform_CRM_PhoneBook_App_PhoneBook");
+            var bare = NewId();
+            await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, statusid, tenantid) values (@o, 'Delta', 1, 1)", ("o", bare));
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, organizationtypeid, installedappid, stageid, statusid, tenantid) values (@o, 2, @a, @s, 1, 1)", ("o", bare), ("a", app), ("s", lead));
+            var owner = "Delta Owner " + bare;
+            var made = await _host.PostAsync("/action/Galmelio/crm/address/savebillinginfo", new { OrganizationId = bare, OrganizationType = 1, ContactId = 0, ContactName = owner,
+                TaxNo = "29ABCDE1234F1Z7", CurrencyId = currency, CityId = city, ZipCode = "560003", AddressLine1 = "9 Church St", LobId = 1, PhoneNumber = "9876543211" });
+            Assert.Equal("Billing info saved succesfully", (string)made["Result"]);
+            Assert.Equal(await SqlAsync("select cin from unibasecmn_users where username = @n", ("n", owner)), await SqlAsync("select cin from galmeliocrm_contacts where contactname = @n", ("n", owner)));
+            Assert.StartsWith("CB", (string)await SqlAsync("select cin from galmeliocrm_contacts where contactname = @n", ("n", owner)));
         }
     }
 }
