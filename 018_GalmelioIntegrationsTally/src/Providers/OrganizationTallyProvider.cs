@@ -43,8 +43,7 @@ namespace Galmelio.Integrations.Tally.Providers
             // the export is fetched.
             bool isXML = Convert.ToBoolean((from s in settings where s.SettingName == "ISXML" select s.SettingValue).FirstOrDefault());
 
-            // When ISXML is true nothing is fetched and serializeData stays empty, so LoadXml
-            // below throws.
+            // When ISXML is true nothing is fetched: the post data already carries the export.
             if (!isXML)
             {
 
@@ -54,6 +53,8 @@ namespace Galmelio.Integrations.Tally.Providers
 
                 serializeData = await Galmelio.Integrations.Tally.Helpers.Helper.GetDataAsync((dynamic)postData, jsonExportData);
             }
+            else
+                serializeData = Convert.ToString(postData);
 
             var xmlData = new XmlDocument();
             xmlData.LoadXml(serializeData);
