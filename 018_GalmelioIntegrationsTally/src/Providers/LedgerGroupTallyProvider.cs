@@ -55,13 +55,15 @@ namespace Galmelio.Integrations.Tally.Providers
         {
             var xml = "";
             var isXml = Convert.ToBoolean(settings.Where(s => s.SettingName == "ISXML").Select(s => s.SettingValue).FirstOrDefault());
-            // With ISXML set, xml stays empty and LoadXml throws on it; only the non-XML path
-            // fetches data from the setting-type-32 URL.
+            // Only the non-XML path fetches data from the setting-type-32 URL; with ISXML set the
+            // post data already carries the export.
             if (!isXml)
             {
                 var url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
                 xml = await Galmelio.Integrations.Tally.Helpers.Helper.GetDataAsync((dynamic)postData, url);
             }
+            else
+                xml = Convert.ToString(postData);
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(xml);
             var ssgList = new List<LedgerGroup>();
