@@ -70,7 +70,7 @@ namespace Galmelio.Transact.Integrations.Infos
                                 "dci.dcid",
                                  "i.itemname as stockitemname",
                                 "dci.in_quantity",
-                                "dci.in_quantity",
+                                "dci.out_quantity",
                                  "oi.rowtotal as amount",
                                   "oi.unitprice as rate",
                                     "oi.rowdiscount",
@@ -81,8 +81,7 @@ namespace Galmelio.Transact.Integrations.Infos
                            .LeftOuterJoin("galmeliotransact_items i", Exp.EqColumns("i.itemid", "oi.itemid"))
                            .LeftOuterJoin("galmeliotransact_mrps m", Exp.EqColumns("dci.mrpid", "m.mrpid"));
                            
-            // in_quantity is selected twice and out_quantity never is, so Out_Quantity and
-            // Quantity keep their default unless set elsewhere.
+            // Quantity is not selected and keeps its default unless set elsewhere.
             return query;
         }
         public  DcInventoryEntry()
