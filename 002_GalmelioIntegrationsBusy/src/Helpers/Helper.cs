@@ -66,9 +66,7 @@ namespace Galmelio.Integrations.Busy.Helpers
                     xml = Headers.VchXML;
                 }
 
-                // Escapes every ampersand, including ones that already start an entity, so "&amp;"
-                // becomes "&amp;amp;".
-                xml = xml.Replace("&", "&amp;");
+                xml = Regex.Replace(xml, "&(?!(amp|lt|gt|quot|apos);)", "&amp;");
                 // Strips every '#', which also breaks numeric character references such as
                 // "&#38;".
                 xml = xml.Replace("#", "");
