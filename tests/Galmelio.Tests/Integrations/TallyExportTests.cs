@@ -89,6 +89,21 @@ namespace Galmelio.Tests.Integrations
         }
 
         [Fact]
+        public async Task ALedgerNamedWithAnAmpersandAndAnAccentIsKeptInTallyAsNamed()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var name = "Café & Sons " + tag;
+            var pushed = new[] { new { LedgerId = 3, LedgerName = name, GroupName = "Sundry Debtors", VersionGuid = "cafe-" + tag } };
+            await _host.PostAsync("/provider/LedgerTallyProvider/ExecuteRequestAsync", Body(Url, DateTime.Now, isXml: false, json: JArray.FromObject(pushed).ToString()));
+            var body = JObject.FromObject(Body(Url, DateTime.Now, isXml: false));
+            body["postData"] = "<ENVELOPE><HEADER><TALLYREQUEST>Export</TALLYREQUEST><TYPE>Collection</TYPE><ID>Ledger</ID></HEADER></ENVELOPE>";
+
+            var ledgers = JArray.Parse((string)await _host.PostAsync("/provider/OrganizationTallyProvider/BuildRequestAsync", body));
+
+            Assert.Contains(ledgers, l => (string)l["Guid"] == "cafe-" + tag && (string)l["LedgerName"] == name);
+        }
+
+        [Fact]
         public async Task ItemGroupsUnitsAndItemsChangedSinceTheLastSyncAreExportedAsStockMasters()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -112,12 +127,18 @@ namespace Galmelio.Tests.Integrations
         {
             var number = "DC-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var maker = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Maker', 1, 1) returning contactid");
-            await SqlAsync("insert into galmeliotransact_dcs (dcno, dcdate, dctypeid, createdby, versionguid, lastupdateddate, tenantid, statusid) values (@n, now(), 2, @c, @n, now(), 1, 1)", ("n", number), ("c", maker));
+            var dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dcdate, dctypeid, createdby, versionguid, lastupdateddate, tenantid, statusid) values (@n, now(), 2, @c, @n, now(), 1, 1) returning dcid", ("n", number), ("c", maker));
+            // An outward line of 5 goes out with its quantity.
+            var item = await IdAsync("insert into galmeliotransact_items (itemname, tenantid, statusid) values (@n, 1, 1) returning itemid", ("n", "Pipe " + number));
+            var orderItem = await IdAsync("insert into galmeliotransact_orderitems (itemid, quantity, unitprice, rowtotal) values (@i, 5, 10, 50) returning orderitemid", ("i", item));
+            await SqlAsync("insert into galmeliotransact_dcitems (dcid, orderitemid, in_quantity, out_quantity) values (@d, @o, 0, 5)", ("d", dc), ("o", orderItem));
 
             var result = await _host.PostAsync("/provider/DcTallyProvider/ExecuteRequestAsync", Body(Url, DateTime.Now.AddMinutes(-5)));
 
             var envelopes = JArray.Parse((string)result["Result"]["Xml"]);
-            Assert.Single(envelopes, e => ((string)e).Contains("<VOUCHER REMOTEID=\"" + number + "\"") && ((string)e).Contains("<VOUCHERNUMBER>" + number + "</VOUCHERNUMBER>"));
+            var voucher = Assert.Single(envelopes, e => ((string)e).Contains("<VOUCHER REMOTEID=\"" + number + "\"") && ((string)e).Contains("<VOUCHERNUMBER>" + number + "</VOUCHERNUMBER>"));
+            Assert.Contains("<STOCKITEMNAME>Pipe " + number + "</STOCKITEMNAME>", (string)voucher);
+            Assert.Contains("<ACTUALQTY>5.0000</ACTUALQTY>", (string)voucher);
         }
 
         [Fact]
