@@ -205,8 +205,10 @@ namespace Galmelio.Tests.CRM
             var visitor = await IdAsync("select visitorid from galmeliocrm_visitors where code = @c", ("c", code));
 
             var html = await _host.PostAsync("/provider/VisitorTemplateProvider/GetHtmlAsync", new { TemplateId = 0, IsExcise = false, visitorid = visitor }, user: NewId());
+            var unknown = await _host.PostAsync("/provider/VisitorTemplateProvider/GetHtmlAsync", new { TemplateId = 0, IsExcise = false, visitorid = NewId() }, user: NewId());
 
             Assert.Equal(name + " meets Host in Pune for Official Meeting", (string)html);
+            Assert.Equal("visitor  Not Found", (string)unknown);
         }
     
         [Fact]
@@ -308,8 +310,10 @@ namespace Galmelio.Tests.CRM
             await SqlAsync("update galmeliocrm_visitornumbers set mobilenumber = @m, lastupdateddate = now() where visitorid = (select visitorid from galmeliocrm_visitors where code = @c)", ("m", number), ("c", code));
 
             var result = await _host.PostAsync($"/select/galmelio/crm/visitors/visitorsbymobilenumber?mobilenumber={number}", user: NewId());
+            var unknown = await _host.PostAsync($"/select/galmelio/crm/visitors/visitorsbymobilenumber?mobilenumber={NewId()}", user: NewId(), ok: false);
 
             Assert.Equal(name, (string)result["Result"]["FullName"]);
+            Assert.Equal("Visitor Not Found", (string)unknown["Message"]);
         }
 
         [Fact]
@@ -329,6 +333,24 @@ namespace Galmelio.Tests.CRM
 
             Assert.Equal(4, Convert.ToInt32(await SqlAsync("select rating from galmeliocrm_visitorcheckout where visitorid = @v and checkoutdate is not null and comments = 'Good'", ("v", visitor))));
             Assert.Equal(checkOut, await IdAsync("select stageid from galmeliocrm_visitors where visitorid = @v", ("v", visitor)));
+        }
+
+        [Fact]
+        public async Task CheckoutWithARatingAndNoCommentsSavesTheRating()
+        {
+            var code = await NewVisitorAsync(1, "Guest " + Guid.NewGuid());
+            var app = NewId();
+            var visitor = await IdAsync("update galmeliocrm_visitors set installedappid = @a, typeofvisitor = 1 where code = @c returning visitorid", ("a", app), ("c", code));
+            await SqlAsync("insert into galmeliocrm_visitorcheckout (visitorid, uniqueid, versionguid, tenantid) values (@v, @c, 'v-1', 1)", ("v", visitor), ("c", code));
+            await SqlAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (2, 'CheckOut') returning stagestatusid) " +
+                "insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) select @a, 'Out', stagestatusid, 1 from ss", ("a", app));
+
+            await _host.PostAsync("/form/CRM.Visitors.ActionProviders.UpdateCheckoutPreAction", new
+            {
+                requestObject = new { uniqueid = code, visitorid = visitor, feedbackrating = "{\"Rating\":\"5\"}" }
+            }, user: NewId());
+
+            Assert.Equal(5, Convert.ToInt32(await SqlAsync("select rating from galmeliocrm_visitorcheckout where visitorid = @v and checkoutdate is not null and comments is null", ("v", visitor))));
         }
 
         [Fact]

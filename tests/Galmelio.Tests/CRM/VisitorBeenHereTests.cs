@@ -25,6 +25,16 @@ namespace Galmelio.Tests.CRM
         }
 
         [Fact]
+        public async Task AFirstVisitGoesOnToTheSave()
+        {
+            var visitor = await HostFixture.IdAsync("insert into galmeliocrm_visitors (fullname, visittype, stageid, createddate, statusid, tenantid) values ('Guest', 0, 5, now(), 1, 1) returning visitorid");
+
+            var result = await _host.PostAsync(Path, new { requestObject = new { VisitorId = visitor, Hostedby = 7, VisitTemplateId = 1 }, form = new { industry = "Visitors" } });
+
+            Assert.True((bool)result["Result"]["CanContinue"]);
+        }
+
+        [Fact]
         public async Task MissingHostIsASetupError()
         {
             var result = await _host.PostAsync(Path, new { requestObject = new { VisitorId = 1 }, form = new { industry = "Visitors" } }, ok: false);
