@@ -128,9 +128,9 @@ namespace Galmelio.Tests.Integrations
             var number = "DC-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var maker = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Maker', 1, 1) returning contactid");
             var dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dcdate, dctypeid, createdby, versionguid, lastupdateddate, tenantid, statusid) values (@n, now(), 2, @c, @n, now(), 1, 1) returning dcid", ("n", number), ("c", maker));
-            // An outward line of 5 goes out with its quantity.
+            // An outward line of 5 goes out with its quantity, and its description (the editor's HTML, URL-encoded) as text.
             var item = await IdAsync("insert into galmeliotransact_items (itemname, tenantid, statusid) values (@n, 1, 1) returning itemid", ("n", "Pipe " + number));
-            var orderItem = await IdAsync("insert into galmeliotransact_orderitems (itemid, quantity, unitprice, rowtotal) values (@i, 5, 10, 50) returning orderitemid", ("i", item));
+            var orderItem = await IdAsync("insert into galmeliotransact_orderitems (itemid, quantity, unitprice, rowtotal, description) values (@i, 5, 10, 50, '%3Cp%3EBlue%3Cbr%3E%3C%2Fp%3E') returning orderitemid", ("i", item));
             await SqlAsync("insert into galmeliotransact_dcitems (dcid, orderitemid, in_quantity, out_quantity) values (@d, @o, 0, 5)", ("d", dc), ("o", orderItem));
 
             var result = await _host.PostAsync("/provider/DcTallyProvider/ExecuteRequestAsync", Body(Url, DateTime.Now.AddMinutes(-5)));
@@ -139,6 +139,7 @@ namespace Galmelio.Tests.Integrations
             var voucher = Assert.Single(envelopes, e => ((string)e).Contains("<VOUCHER REMOTEID=\"" + number + "\"") && ((string)e).Contains("<VOUCHERNUMBER>" + number + "</VOUCHERNUMBER>"));
             Assert.Contains("<STOCKITEMNAME>Pipe " + number + "</STOCKITEMNAME>", (string)voucher);
             Assert.Contains("<ACTUALQTY>5.0000</ACTUALQTY>", (string)voucher);
+            Assert.Equal("<p>Blue<br></p>", (string)Assert.Single(System.Xml.Linq.XElement.Parse((string)voucher).Descendants("BASICUSERDESCRIPTION")));
         }
 
         [Fact]
