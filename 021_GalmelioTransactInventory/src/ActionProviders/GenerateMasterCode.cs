@@ -71,6 +71,10 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                 }
 
                 var info = await UpdateMasterCodeAsync(request, Obj);
+                if (info.Status == ResponseStatus.Error)
+                {
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("1", info.Message);
+                }
                 pkId = info.Result.StockId;
             }
 
@@ -166,6 +170,10 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                 {
                     string currentparentname = Convert.ToString(serialnoObj["currentparentname"].ToString());
                     result = await SaveMasterCodeAsync(request, currentparentname, stockid); // parent
+                    if (result.Status == ResponseStatus.Error)
+                    {
+                        return result;
+                    }
                     CurrentParentName = result.Result.SerialNo;
                     CurrentParentId = result.Result.StockId;
                 }
