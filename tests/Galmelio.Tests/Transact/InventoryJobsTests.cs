@@ -650,6 +650,11 @@ namespace Galmelio.Tests.Transact
             await _host.PostAsync("/forms/T_Products/save", Product(product, tags[0], tags[2]));
             Assert.Equal($"{tags[0]},{tags[2]}", await TagsOf(product));
             Assert.Equal("Valve - 1in - Brass|ITM-001", (await SqlAsync(items, ("p", product))).ToString());
+
+            // A tag whose name holds a hyphen tags its item whole.
+            long gloss = await IdAsync("insert into unibasecmn_tags (tagname, parentid, parentrootid, tenantid) values (@n, @r, @r, 1) returning tagid", ("n", "Semi-Gloss " + product), ("r", material));
+            await _host.PostAsync("/forms/T_Products/save", Product(product, tags[0], gloss));
+            Assert.Equal(1L, await IdAsync("select count(*) from unibasecmn_tagitems i join galmeliotransact_items it on it.itemid = i.refid where i.tagid = @t and it.productid = @p", ("t", gloss), ("p", product)));
         }
 
         [Fact]
@@ -754,6 +759,15 @@ namespace Galmelio.Tests.Transact
                 "from galmeliotransact_itemsrecsdetails d join galmeliotransact_dcitems i on i.dcitemid = d.dcitemid join galmeliotransact_dcs c on c.dcid = i.dcid and c.dcid = d.dcid where d.itemrecid = @r and c.refno = @n",
                 ("r", rec), ("n", "REC-" + s.Tag)));
             Assert.True((bool)await SqlAsync("select issystemlock from galmeliotransact_itemsrecs where itemrecid = @r", ("r", rec)));
+
+            // -4 on the books and 4 counted: the GRN takes in the whole difference, 8, so the stock comes to the count.
+            var negative = Guid.NewGuid().ToString();
+            long rec2 = await IdAsync("insert into galmeliotransact_itemsrecs (stageid, lobid, branchid, refno, versionguid, tenantid) values (@st, @l, @b, @n, @g, 1) returning itemrecid",
+                ("st", draft), ("l", s.Lob), ("b", branch), ("n", "RECN-" + s.Tag), ("g", negative));
+            await SqlAsync("insert into galmeliotransact_itemsrecsdetails (itemrecid, itemid, avalqty, phylqty, phydmgqty, price, isreconcil, dcitemid) values (@r, @i, -4, 4, 0, 120, true, 0)", ("r", rec2), ("i", s.First));
+            Assert.Equal("Success", (string)(await _host.PostAsync("/field/Galmelio.Transact.Inventory.ActionProviders.ItemRecStageChangeActionProvider?event=changed", new { versionguid = negative, oldId = draft, newId = reconciled }))["Message"]);
+            Assert.Equal("1:8.0000", (string)await SqlAsync("select string_agg(c.dctypeid || ':' || i.in_quantity, ',') from galmeliotransact_dcitems i join galmeliotransact_dcs c on c.dcid = i.dcid where c.refno = @n",
+                ("n", "RECN-" + s.Tag)));
         }
 
         [Fact]
@@ -781,6 +795,13 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("success", (string)(await _host.PostAsync(form, Posted()))["Message"]);
             Assert.Equal($"{s.First}:2.0000:7,{s.Second}:1.0000:7", (string)await SqlAsync(
                 "select string_agg(itemid || ':' || out_quantity || ':' || createdby, ',' order by itemid) from galmeliotransact_dcitems where dcid = @d", ("d", dc)));
+
+            // Lines posted without the challan's document (it is read from the store) take the line the user removed off the challan.
+            long removed = await IdAsync("select dcitemid from galmeliotransact_dcitems where dcid = @d and itemid = @i", ("d", dc), ("i", s.Second));
+            var linesOnly = new { defaultPKValue = dc, requestObject = new { DocParameters = new object[0],
+                RequestObj = new { DcItem = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { DcId = dc, ItemId = 0L, DeleteDcItems = new[] { removed } } }) } } };
+            Assert.Equal("success", (string)(await _host.PostAsync(form, linesOnly))["Message"]);
+            Assert.Equal($"{s.First}", (string)await SqlAsync("select string_agg(itemid::text, ',') from galmeliotransact_dcitems where dcid = @d", ("d", dc)));
 
             await SqlAsync("update galmeliocrm_branches set isactive = 0 where branchid = @b", ("b", branch));
             Assert.Equal("BillFrom Address is In-Active", (string)(await _host.PostAsync(form, Posted(), ok: false))["Message"]);
