@@ -219,9 +219,9 @@ namespace Galmelio.Transact.Orders.Managers
 
                 SelectResponse<ItemAvailability> availQty = await itemManager.GetItemAvailabilityAsync(sRequest, oItem.ItemId, BranchId, false);
 
-                // Throws DivideByZeroException when PackCount or PackSize is zero. For example,
-                // 120 units in stock with PackCount 2 and PackSize 12 gives 120 / 24 = 5 packs.
-                decimal availPacks = availQty.Result.Quantity / (oItem.PackCount * oItem.PackSize);
+                // A zero PackCount or PackSize gives 0 packs. For example, 120 units in stock with
+                // PackCount 2 and PackSize 12 gives 120 / 24 = 5 packs.
+                decimal availPacks = (oItem.PackCount * oItem.PackSize) != 0 ? availQty.Result.Quantity / (oItem.PackCount * oItem.PackSize) : 0;
 
                 decimal qty;
                 // For PaidMounts and ConsignmentSales orders, quantity already sent on a DC is
