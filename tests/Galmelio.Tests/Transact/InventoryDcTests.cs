@@ -342,6 +342,12 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("DcItems saved successfully", (string)saved["Message"]);
             Assert.Equal($"{s.First}:2.0000,{s.Second}:1.0000", (string)await SqlAsync(
                 "select string_agg(itemid || ':' || out_quantity, ',' order by itemid) from galmeliotransact_dcitems where dcid = @d and createdby = 7", ("d", dc)));
+
+            // Packs and pieces of a line given neither come from the delivered quantity: 66 of packs of 12 are 5 packs and 6 pieces.
+            await SqlAsync("update galmeliotransact_items set packcount = 12 where itemid = @i", ("i", s.First));
+            long dc2 = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, tenantid) values ('DC', 2, @st, @se, @l, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
+            await _host.PostAsync("/action/galmelio/transact/dc/savedcitemlist", new[] { new { DcId = dc2, ItemId = s.First, Quantity = 66m, DeliveredQty = 66m, LobId = s.Lob, BranchId = 31L, DcTypeId = 2 } });
+            Assert.Equal("5:6", (string)await SqlAsync("select packs::int || ':' || pieces::int from galmeliotransact_dcitems where dcid = @d", ("d", dc2)));
         }
     }
 }

@@ -84,6 +84,12 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(s.First.ToString(), (string)Assert.Single(other)["Id"]);
             var chosen = (JArray)(await _host.PostAsync("/action/galmelio/transact/items/getebitemsforinvoice", new { term = s.Tag, LobId = s.Lob, ItemIds = new[] { s.Second } }))["Result"];
             Assert.Equal(s.Second.ToString(), (string)Assert.Single(chosen)["Id"]);
+
+            // A term found in the SKU alone (not in the part number or the internal name) finds the item.
+            var bySku = (JArray)(await _host.GetAsync($"/select/unibase/transact/items/getitems?itemids=,&lobid={s.Lob}&term=SP1-{s.Tag}"))["Result"];
+            Assert.Equal(s.First.ToString(), (string)Assert.Single(bySku)["Id"]);
+            var skuOther = (JArray)(await _host.PostAsync("/action/galmelio/transact/items/getitemsdcitemsandinvoiceitems", new { term = "SP1-" + s.Tag, LobId = s.Lob, ItemIds = new long[0] }))["Result"];
+            Assert.Equal(s.First.ToString(), (string)Assert.Single(skuOther)["Id"]);
         }
 
         [Fact]
@@ -337,6 +343,12 @@ namespace Galmelio.Tests.Transact
             var availability = (await _host.GetAsync($"/select/galmelio/transact/dc/getitemavailability?itemid={item}&mrpid=0&branchid={branch}&isclaim=false"))["Result"];
             Assert.Equal(12.5m, (decimal)availability["Quantity"]);
             Assert.Equal(new DateTime(2024, 4, 1), (DateTime)availability["OldLastUpdatedDate"]);
+
+            // An entry at a location that is no branch's is passed over; the entries after it are still saved.
+            long rod = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, statusid, tenantid) select @n, @n, productid, 1, 1 from galmeliotransact_items where itemid = @i returning itemid", ("n", "Rod " + s.Tag), ("i", s.First));
+            await _host.PostAsync("/action/galmelio/transact/dc/SaveItemAvailability", new[] { new { Material = "Pipe " + s.Tag, BatchNumber = "No batch", Location = "NONE" + s.Tag, UnrestrictedUseStock = "3", LastUpdatedDate = "2024-04-02" },
+                new { Material = "Rod " + s.Tag, BatchNumber = "No batch", Location = "W" + s.Tag, UnrestrictedUseStock = "4", LastUpdatedDate = "2024-04-02" } });
+            Assert.Equal(4m, (decimal)(await _host.GetAsync($"/select/galmelio/transact/dc/getitemavailability?itemid={rod}&mrpid=0&branchid={branch}&isclaim=false"))["Result"]["Quantity"]);
         }
 
         [Fact]

@@ -141,6 +141,11 @@ namespace Galmelio.Tests.Transact
                 .OrderBy(l => (string)l["ItemName"]).ToList();
             Assert.Equal(new[] { 1m, 2m }, pending.Select(l => (decimal)l["Quantity"]));
             Assert.Equal(0m, (decimal)pending[1]["AvailableQty"]);
+
+            // An item whose pack count was never set (0) still gives its line, with no packs.
+            await SqlAsync("update galmeliotransact_items set packcount = 0 where itemid = @i", ("i", s.Widget));
+            var unpacked = (JArray)(await _host.GetAsync($"/select/galmelio/transact/Orders/getpendingitemsforinvoice?orderid={s.Order}&ismergeorder=false", user: s.SalesPerson))["Result"];
+            Assert.Equal(0m, (decimal)unpacked.Single(l => (long)l["ItemId"] == s.Widget)["AvailablePacks"]);
         }
 
         [Fact]
@@ -181,6 +186,11 @@ namespace Galmelio.Tests.Transact
             var rows = (JArray)(await _host.GetAsync("/select/galmelio/transact/Dc/getpendingdcitemsforinvoice?dcid=" + dc, user: s.SalesPerson))["Result"];
             Assert.Equal(new[] { $"{s.Widget}:2:{saved[0]["DcItemId"]}:100", $"{s.Gadget}:1:{saved[1]["DcItemId"]}:250" },
                 rows.OrderBy(r => (string)r["ItemName"] == "Gadget").Select(r => $"{r["ItemId"]}:{(int)r["Quantity"]}:{r["DcItemId"]}:{(int)r["UnitPrice"]}"));
+
+            // An item whose pack count was never set (0) still gives its row, with no packs.
+            await SqlAsync("update galmeliotransact_items set packcount = 0 where itemid = @i", ("i", s.Widget));
+            rows = (JArray)(await _host.GetAsync("/select/galmelio/transact/Dc/getpendingdcitemsforinvoice?dcid=" + dc, user: s.SalesPerson))["Result"];
+            Assert.Equal(0m, (decimal)rows.Single(r => (long)r["ItemId"] == s.Widget)["AvailablePacks"]);
         }
 
         [Fact]
