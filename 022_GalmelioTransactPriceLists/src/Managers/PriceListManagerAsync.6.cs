@@ -279,6 +279,17 @@ namespace Galmelio.Transact.PriceLists.Managers
                             priceListId = pricelistresponse.Result[0].PriceListId;
                         }
 
+                        if (String.IsNullOrEmpty(Convert.ToString(dt.Rows[rowNo][PriceListProvider.Property.PriceListDate.ToString()])))
+                        {
+                            itemNames.Add("RowId " + rowNo + " - List date should not be empty");
+
+                            if (transac.StartedLocal)
+                            {
+                                await request.RollbackTransactionAsync();
+                            }
+                            continue;
+                        }
+
                         // The app key is fetched or created on every row inside the row
                         // transaction, so a rollback also undoes a key that was created in that
                         // row.
@@ -415,6 +426,7 @@ namespace Galmelio.Transact.PriceLists.Managers
                             continue;
                         }
 
+                        bool customPriceFailed = false;
                         foreach (var code in priceCodesFiltered)
                         {
                             var priceCodeId = code.PriceCodeId;
@@ -460,9 +472,8 @@ namespace Galmelio.Transact.PriceLists.Managers
 
                                 customPricesaveresult = await SaveCustomPriceAsync(request, customPrice);
 
-                                // A failed custom price save rolls back the row but does not skip
-                                // it: the loop goes on with the other codes and the commit below
-                                // still runs.
+                                // A failed custom price save rolls back the row and skips it:
+                                // no other code is saved and the commit below does not run.
                                 if (customPricesaveresult.Status == ResponseStatus.Error)
                                 {
 
@@ -472,9 +483,14 @@ namespace Galmelio.Transact.PriceLists.Managers
                                     {
                                         await request.RollbackTransactionAsync();
                                     }
+                                    customPriceFailed = true;
+                                    break;
                                 }
                             }
                         }
+
+                        if (customPriceFailed)
+                            continue;
 
                         if (transac.StartedLocal)
                         {
