@@ -98,6 +98,7 @@ namespace Galmelio.Tests.HRMS
             var employee = await NewEmployeeAsync();
             var leaveType = NewId();
             var shift = await IdAsync("insert into galmeliohrms_shifts (shiftname, fromtime, totime, tenantid) values ('Day', '2000-01-01 09:00', '2000-01-01 18:00', 1) returning shiftid");
+            await SqlAsync("insert into galmeliohrms_employeeshifts (employeeid, shiftid, tenantid) values (@e, @s, 1)", ("e", employee), ("s", shift));
             var rule = await IdAsync("insert into galmeliohrms_attendancerules (shifts, deviationtype, numberofdeviations, absent, deductleaves, enablefcilateby, fcilatebytime, tenantid) values (@s, 1, 3, false, 1, true, 15, 1) returning attendanceruleid", ("s", shift.ToString()));
             await SqlAsync("insert into galmeliohrms_attendanceruletypes (attendanceruleid, leavetypeid, tenantid) values (@r, @t, 1)", ("r", rule), ("t", leaveType));
             var balance = await IdAsync("insert into galmeliohrms_userleaves (userid, leavetypeid, applicableyear, availableleaves, balanceleaves, tenantid) values (@e, @t, @y, 5, 5, 1) returning userleaveid", ("e", employee), ("t", leaveType), ("y", DateTime.Now.Year));
@@ -108,6 +109,31 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal(4m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
             Assert.Equal(1m, Convert.ToDecimal(await SqlAsync("select usedleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
             Assert.Equal(3L, await IdAsync("select numberofdeviations from galmeliohrms_attendancerulelogs where employeeid = @e and leavetypeid = @t", ("e", employee), ("t", leaveType)));
+        }
+
+        [Fact]
+        public async Task AttendanceRulesOfSeveralShiftsJudgeTheEmployeeOnItsOwnShiftAndUseUpABalanceBeforeTheNext()
+        {
+            // A rule of a shift that no longer exists, the employee's day shift and an early shift, checking late check-in and early check-out;
+            // 2 leaves to deduct, 0.5 of the first leave type left.
+            var employee = await NewEmployeeAsync();
+            long casual = NewId(), sick = NewId();
+            var day = await IdAsync("insert into galmeliohrms_shifts (shiftname, fromtime, totime, tenantid) values ('Day', '2000-01-01 09:00', '2000-01-01 18:00', 1) returning shiftid");
+            var early = await IdAsync("insert into galmeliohrms_shifts (shiftname, fromtime, totime, tenantid) values ('Early', '2000-01-01 07:00', '2000-01-01 16:00', 1) returning shiftid");
+            await SqlAsync("insert into galmeliohrms_employeeshifts (employeeid, shiftid, tenantid) values (@e, @s, 1)", ("e", employee), ("s", day));
+            var rule = await IdAsync("insert into galmeliohrms_attendancerules (shifts, deviationtype, numberofdeviations, absent, deductleaves, enablefcilateby, fcilatebytime, enablelcoearlyby, lcoearlybytime, tenantid) values (@s, 1, 3, false, 2, true, 15, true, 30, 1) returning attendanceruleid",
+                ("s", NewId() + "|" + day + "|" + early));
+            await SqlAsync("insert into galmeliohrms_attendanceruletypes (attendanceruleid, leavetypeid, tenantid) values (@r, @c, 1), (@r, @k, 1)", ("r", rule), ("c", casual), ("k", sick));
+            const string balance = "insert into galmeliohrms_userleaves (userid, leavetypeid, applicableyear, availableleaves, balanceleaves, tenantid) values (@e, @t, @y, @a, @a, 1) returning userleaveid";
+            var casualLeft = await IdAsync(balance, ("e", employee), ("t", casual), ("y", DateTime.Now.Year), ("a", 0.5m));
+            var sickLeft = await IdAsync(balance, ("e", employee), ("t", sick), ("y", DateTime.Now.Year), ("a", 5m));
+            for (int d = 1; d <= 3; d++)
+                await SqlAsync("insert into galmeliohrms_attendance (employeeid, checkin, checkout, ispresent, tenantid) values (@e, @c, @o, true, 1)", ("e", employee), ("c", DateTime.Today.AddDays(-d).AddHours(10)), ("o", DateTime.Today.AddDays(-d).AddHours(18)));
+
+            Assert.Equal("Successfully", (string)(await _host.PostAsync("/action/galmelio/hrms/attendance/attendancerules"))["Message"]);
+            // late three times on the day shift, once: the 0.5 casual leave left, then 1.5 sick leave
+            Assert.Equal(0m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", casualLeft))));
+            Assert.Equal(3.5m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", sickLeft))));
         }
 
         private const string Forms = "/form/Galmelio.HRMS.Providers.ActionProviders.";
