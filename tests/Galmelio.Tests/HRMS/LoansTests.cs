@@ -31,6 +31,7 @@ namespace Galmelio.Tests.HRMS
             var result = (JObject)(await _host.GetAsync($"/select/galmelio/hrms/loans/getloan?loanid={loan}"))["Result"];
             Assert.Equal(loan, (long)result["LoanId"]);
             Assert.Equal(employee, (long)result["EmployeeId"]);
+            Assert.Equal("Asha Rao", (string)result["EmployeeName"]);
             Assert.Equal(10, (long)result["TotalInstallments"]);
         }
 
