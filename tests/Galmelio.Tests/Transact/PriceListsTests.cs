@@ -35,7 +35,7 @@ namespace Galmelio.Tests.Transact
         private async Task<long> SaveMrpAsync(long item, decimal mrp, string from = "2025-04-01") =>
             (long)(await _host.PostAsync("/action/galmelio/transact/pricelists/savemrp", new { MrpId = 0, ItemId = item, Mrp = mrp, FromDate = from, ToDate = "2030-03-31", StatusId = 1 }))["Result"]["MrpId"];
 
-        /// <summary>A new price list through savepricelist (it answers no body): its id read back by its name.</summary>
+        /// <summary>A new price list through savepricelist: its id read back by its name.</summary>
         private async Task<long> SavePriceListAsync(long lob, params object[] values)
         {
             var name = "Retail " + Guid.NewGuid();
@@ -76,6 +76,9 @@ namespace Galmelio.Tests.Transact
             long list = await SavePriceListAsync(lob, new { PriceValueId = 0, ItemId = i1, ListPrice = 100m, Mrp = 125m, MrpId = mrp }, new { PriceValueId = 0, ItemId = i2, ListPrice = 80m });
             Assert.True(list > 0);
             Assert.Equal(2L, await IdAsync("select count(*) from galmeliotransact_pricevalues where pricelistid = @l", ("l", list)));
+            var again = await _host.PostAsync("/action/galmelio/transact/pricelists/savepricelist", new { PriceListId = list, PriceListName = "Retail " + Guid.NewGuid(), LobId = lob, PriceListDate = "2025-04-01" });
+            Assert.Equal("Price List Updated Successfully", (string)again["Message"]);
+            Assert.Equal(list, (long)again["Result"]["PriceListId"]);
 
             var read = await _host.GetAsync($"/select/galmelio/transact/pricelists/pricelist?pricelistid={list}");
             Assert.Equal(lob, (long)read["Result"]["LobId"]);
@@ -174,6 +177,16 @@ namespace Galmelio.Tests.Transact
             var list = await IdAsync("select pricelistid from galmeliotransact_pricelists where pricelistname = @n and lobid = @l and code like 'PL%'", ("n", name), ("l", lob));
             Assert.Equal(210m, Convert.ToDecimal(await SqlAsync("select v.listprice from galmeliotransact_pricevalues v join galmeliotransact_mrps m on m.mrpid = v.mrpid where v.pricelistid = @l and v.itemid = @i and m.mrp = 240", ("l", list), ("i", i2))));
             Assert.Equal(95m, Convert.ToDecimal(await SqlAsync("select pricevalue from galmeliotransact_customprices where pricelistid = @l and itemid = @i", ("l", list), ("i", i1))));
+
+            // a row without its list date is left out; the rows after it are imported
+            string undated = "Undated " + Guid.NewGuid(), dated = "Dated " + Guid.NewGuid();
+            await System.IO.File.WriteAllTextAsync(path, "pricelistname,itemname,itemsku,mrp,listprice,purchaseprice,pricelistdate,Dealer\n"
+                + $"{undated},{await ItemNameAsync(i1)},,125,100,90,,\n{dated},{await ItemNameAsync(i1)},,125,105,95,2025-05-01,\n");
+            answer = await _host.PostAsync("/action/galmelio/transact/pricelist/importpricelistdata?isalltenants=false", new { FileName = "pl.csv", FilePath = path });
+            Assert.Equal("You will get notification once data imported", (string)answer["Message"]);
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_pricelists where pricelistname = @n", ("n", undated)));
+            var datedList = await IdAsync("select pricelistid from galmeliotransact_pricelists where pricelistname = @n", ("n", dated));
+            Assert.Equal(105m, Convert.ToDecimal(await SqlAsync("select listprice from galmeliotransact_pricevalues where pricelistid = @l and itemid = @i", ("l", datedList), ("i", i1))));
         }
 
         [Fact]
@@ -237,6 +250,9 @@ namespace Galmelio.Tests.Transact
             var value = await _host.PostAsync(ns + "PriceValuePreActionProvider", new { defaultPKValue = 0, requestObject = new { pricelistid = list.ToString(), itemid = i1.ToString(), mrpid = mrp2.ToString(), pricevalueid = "0", listprice = "110" } });
             Assert.Equal(pv, (long)value["Result"]["Obj"]["pricevalueid"]);
             Assert.Equal(mrp2, await IdAsync("select mrpid from galmeliotransact_pricevalues where pricevalueid = @v and listprice = 110", ("v", pv)));
+            // a new line left without its key and list price lands on the item's row too
+            value = await _host.PostAsync(ns + "PriceValuePreActionProvider", new { defaultPKValue = 0, requestObject = new { pricelistid = list.ToString(), itemid = i1.ToString(), mrpid = mrp1.ToString(), pricevalueid = "", listprice = "" } });
+            Assert.Equal(pv, (long)value["Result"]["Obj"]["pricevalueid"]);
 
             var purPrice = await IdAsync("insert into galmeliotransact_pricecodes (pricecodename, lobid, tenantid) values ('PurPrice', @l, 1) returning pricecodeid", ("l", lob));
             await _host.PostAsync(ns + "CustomPricePreActionProvider", new { defaultPKValue = 0, requestObject = new { pricelistid = list.ToString(), itemid = i1.ToString(), pricevalueid = pv.ToString(), pricevalue = "90" } });
