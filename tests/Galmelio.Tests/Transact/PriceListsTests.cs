@@ -217,6 +217,25 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task Batch_list_in_pieces_counts_the_whole_pieces_left_after_whole_packs()
+        {
+            // packs of 4 pieces of 6; 47 received into the batch's MRP at the branch: 1 pack (24), 23 left, 3 whole pieces
+            var (lob, i1, _) = await ItemsAsync();
+            long branch = NewId(), mrp = await SaveMrpAsync(i1, 120.5m);
+            var guid = Guid.NewGuid().ToString();
+            await SqlAsync("update galmeliotransact_items set packcount = 4, packsize = 6 where itemid = @i", ("i", i1));
+            await SqlAsync("update galmeliocmn_lobs set versionguid = @g where lobid = @l", ("g", guid), ("l", lob));
+            await SqlAsync("insert into galmeliotransact_branchsettings (settingname, settingvalue, lobid, branchids, tenantid, versionguid) values ('Galmelio_Extension_Transact_Orders_Setting_PurchaseInventoryType', 'Pieces', @l, '0', 1, @g)", ("l", lob), ("g", guid));
+            var dc = await IdAsync("insert into galmeliotransact_dcs (dctypeid, shiptoaddressid, stageid, tenantid) values (1, @b, @s, 1) returning dcid", ("b", branch), ("s", await StageAsync(3, "Approved")));
+            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, mrpid, in_deliveredqty, tenantid) values (@d, @i, @m, 47, 1)", ("d", dc), ("i", i1), ("m", mrp));
+            await _host.PostAsync("/action/galmelio/transact/pricelists/savebatch", new { BatchId = 0, BatchNo = "B-47", ItemId = i1, MrpId = mrp, PackedDate = "2025-04-01", ExpiryDate = "2026-03-31" });
+
+            var batch = (await _host.GetAsync($"/select/galmelio/transact/pricelist/getbatchlistbyitemid?itemid={i1}&dctype=1&branchid={branch}"))["Result"].Single();
+            Assert.Equal(47m, (decimal)batch["BatchQuantity"]);
+            Assert.Equal(3m, (decimal)batch["Quantity"]);
+        }
+
+        [Fact]
         public async Task PriceCodeByContact_gives_the_contacts_manual_price_code()
         {
             var (lob, _, _) = await ItemsAsync();
