@@ -52,6 +52,16 @@ namespace Galmelio.Tests.HRMS
             Assert.True((decimal)next["TotalTax"][0]["totalTax"] > 0);
             Assert.Equal((decimal)next["TotalTax"][0]["totalTax"] * 4 / 104, (decimal)next["TotalTax"][0]["cess"], 2);
 
+            // A basic of 30,000 and an HRA of 20,000 a month. Old regime: 360,000 + 220,000 less the HRA exemption, the least of
+            // 220,000, half the basic (180,000) and the rent less a tenth of the basic (60,000); less 50,000 standard deduction;
+            // plus the declared savings, deposit and other sources (35,000); less the 50,000 of 80C: 455,000, taxed 5% over
+            // 250,000 = 10,250, and 4% cess. New regime: 580,000 - 50,000 + 35,000 = 565,000, nil to 300,000 and 5% above = 13,250.
+            var hra = await IdAsync("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, calculationtypeid, isactive, statusid, tenantid) values (1, 2, 'HRA', 2, true, 1, 1) returning salarycomponentid");
+            await SqlAsync("update galmeliopayroll_employeesalarycomponents set amountmonthly = 30000 where employeesalaryid = @d", ("d", detail));
+            await SqlAsync("insert into galmeliopayroll_employeesalarycomponents (employeesalaryid, salarycomponentid, amount, amountmonthly, amountannually, createddate) values (@d, @h, 40, 20000, 240000, now())", ("d", detail), ("h", hra));
+            Assert.Equal(10660m, (decimal)(await _host.GetAsync(Select + "employeeoldregimedetails?employeeid=" + employee))["Result"]["TotalTax"][0]["totalTax"]);
+            Assert.Equal(13780m, (decimal)(await _host.GetAsync(Select + "employeenewregimedetails?employeeid=" + employee))["Result"]["TotalTax"][0]["totalTax"]);
+
             var limit = (await _host.GetAsync(Select + "tdsinvestmentdetails?tdsinvestmentname=" + Uri.EscapeDataString(name)))["Result"];
             Assert.Equal(ppf, (long)limit["TdsSubInvestmentId"]);
             Assert.Equal(150000m, (decimal)(await _host.GetAsync(Select + "getotherinvestmentmaxlimit?otherinvestmentname=" + Uri.EscapeDataString(name)))["Result"]["MaxLimit"]);
