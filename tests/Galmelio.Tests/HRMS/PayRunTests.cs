@@ -185,6 +185,11 @@ namespace Galmelio.Tests.HRMS
             Assert.Contains("<td>Basic Salary</td><td>25000.00</td>", html);
             Assert.Contains("<td>HRA</td><td>10000.00</td>", html);
             Assert.Contains("<tr id=\"earning-grandtotal\"><td>35000.00</td></tr>", html);
+
+            // A template of earning rows alone, without grand-total or deduction rows.
+            await SqlAsync("update unibase_templates set templatetext = @x where templateid = @t", ("x", "<table><tr id=\"item-row\"><td>{{componentname}}</td></tr></table>"), ("t", template));
+            html = (string)(await _host.GetAsync(Select + "getpaysliphtml?payrunemployeeid=" + r.First))["Result"]["PrintHTML"];
+            Assert.Contains("<tr id=\"item-row\"><td>HRA</td></tr>", html);
         }
 
         private static string Json(params object[] rows) => Newtonsoft.Json.JsonConvert.SerializeObject(rows);
@@ -242,6 +247,11 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal(r.First, (long)answer["Result"]["Obj"]["payrunemployeeid"]);
             answer = await _host.PostAsync(OtherForms + "PayRunEmployeeStatusActionProvider", new { requestObject = new { employeeid = r.FirstEmployee, payrunstatusid = 2, payrunid = r.PayRun } });
             Assert.Equal(r.First, (long)answer["Result"]["Obj"]["payrunemployeeid"]);
+            // A form without its pay run finds no row of the employee: the values pass on unchanged.
+            answer = await _host.PostAsync(OtherForms + "EmployeeLopDetailsActionProvider", new { requestObject = new { employeeid = r.FirstEmployee, lop_days = 2 } });
+            Assert.Null(answer["Result"]["Obj"]["payrunemployeeid"]);
+            answer = await _host.PostAsync(OtherForms + "PayRunEmployeeStatusActionProvider", new { requestObject = new { employeeid = r.FirstEmployee, payrunstatusid = 2 } });
+            Assert.Null(answer["Result"]["Obj"]["payrunemployeeid"]);
 
             // The pay run's earnings replaced by the edited ones.
             await _host.PostAsync(Forms + "UpdatePayRunPreActionProvider", new { requestObject = new { employeeid = r.FirstEmployee, payrunemployeeid = r.First, updatepayrunearnings = Json(new { Amount = 24000, PayRunId = r.PayRun, SalaryComponentId = r.Basic, IsAdded = false }, new { Amount = 3000, PayRunId = r.PayRun, SalaryComponentId = gratuity, IsAdded = true }) } });
@@ -347,6 +357,20 @@ namespace Galmelio.Tests.HRMS
             var run = await IdAsync("select payrunid from galmeliopayroll_payrun where payrunname = 'Terminate For Asha' and installedappid = @a", ("a", r.App));
             Assert.Equal("2:TR001:" + stage + ":2025-01-01:2025-01-15", (string)await SqlAsync("select payruntypeid || ':' || code || ':' || stageid || ':' || fromdate::date || ':' || todate::date from galmeliopayroll_payrun where payrunid = @p", ("p", run)));
             Assert.Equal(r.FirstEmployee + ":11.00:23.00", (string)await SqlAsync("select employeeid || ':' || payable_days || ':' || actualpayable_days from galmeliopayroll_payrunemployees where payrunid = @p", ("p", run)));
+        }
+
+        [Fact]
+        public async Task TerminatingAnEmployeeTakesOnlyTheirRowsOutOfTheDraftRun()
+        {
+            var r = await SetUpAsync();
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Terminate', @s, 4, 1)", ("a", r.App), ("s", await StageStatusAsync(2, "Terminate")));
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, tenantid, installedappid, statusid, isactive) values ('PR', 'TR', 1, 3, 1, @a, 1, 1)", ("a", r.App));
+            await SqlAsync("update unibase_installedapps set uniquename = 'Galmelio_Extension_HRMs_PayRun_App_PayRun_Old' where uniquename = 'Galmelio_Extension_HRMs_PayRun_App_PayRun' and installedappid <> @a", ("a", r.App));
+
+            await _host.PostAsync(HrmsForms + "PayrunEmployeeTerminatePostActionProvider", new { requestObject = new { RequestObj = new { contactid = r.FirstEmployee, finalsettlementdate = "2025-02-05", lastworkingdate = "2025-01-15" } } });
+
+            // Asha's row and components leave the draft run; Ravi's stay.
+            Assert.Equal(r.Second + ":20000.00", (string)await SqlAsync("select string_agg(payrunemployeeid || ':' || amount, ',') from galmeliopayroll_payrunemployeesalarycomponents where payrunemployeeid in (@f, @s)", ("f", r.First), ("s", r.Second)));
         }
         [Fact]
         public async Task AFinishedPayRunIsCompletedWithItsSalaryJournalAndItsEmployeesMarkedPaid()
