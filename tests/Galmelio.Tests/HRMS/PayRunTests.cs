@@ -226,7 +226,9 @@ namespace Galmelio.Tests.HRMS
             await SqlAsync("update galmeliopayroll_payrunemployees set lop_days = 2 where payrunemployeeid = @f", ("f", r.First));
             await _host.PostAsync(Forms + "PayRunEmployeePostActionProvider", new { defaultPKValue = r.First, requestObject = new { RequestObj = new { payrunemployeeid = r.First, lop_days = 2, actualpayable_days = 23, payable_days = 21 } } });
             Assert.Equal(22826m, Convert.ToDecimal(await Amount(r.Basic)));
-            Assert.Equal("21.00:2.00:31957.00", (string)await SqlAsync("select payable_days || ':' || lop_days || ':' || netpay from galmeliopayroll_payrunemployees where payrunemployeeid = @f", ("f", r.First)));
+            // The net pay is the sum of the components as stored, each rounded: 22,826 + 9,130.
+            Assert.Equal(9130m, Convert.ToDecimal(await Amount(r.Hra)));
+            Assert.Equal("21.00:2.00:31956.00", (string)await SqlAsync("select payable_days || ':' || lop_days || ':' || netpay from galmeliopayroll_payrunemployees where payrunemployeeid = @f", ("f", r.First)));
 
             await _host.PostAsync(HrmsForms + "PayrunEmployeeLopdaysPostActionProvider", new { defaultPKValue = r.First, requestObject = new { RequestObj = new { payrunemployeeid = r.First, lop_days = 1 } } });
             Assert.Equal(20m, Convert.ToDecimal(await SqlAsync("select payable_days from galmeliopayroll_payrunemployees where payrunemployeeid = @f", ("f", r.First))));
