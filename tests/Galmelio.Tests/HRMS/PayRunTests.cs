@@ -315,6 +315,8 @@ namespace Galmelio.Tests.HRMS
 
             var journal = await IdAsync("select journalid from galmeliotransact_journals where refid = @p", ("p", r.PayRun.ToString()));
             Assert.Equal("true", (string)await SqlAsync("select (sum(debit) = sum(credit) and sum(debit) > 0)::text from galmeliotransact_journalentries where journalid = @j", ("j", journal)));
+            // The journal's total is the amount of one side, its debits.
+            Assert.Equal("true", (string)await SqlAsync("select (totalamount = (select sum(debit) from galmeliotransact_journalentries where journalid = @j))::text from galmeliotransact_journals where journalid = @j", ("j", journal)));
 
             // The journal's voucher is voided through its app's one void stage (ref status 3).
             var vouchers = await IdAsync("insert into unibase_installedapps (uniquename, apptitle, tenantid) values (@n, 'Vouchers', 1) returning installedappid", ("n", "Vouchers " + r.Guid));
