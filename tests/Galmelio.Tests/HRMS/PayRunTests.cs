@@ -326,6 +326,10 @@ namespace Galmelio.Tests.HRMS
             await _host.PostAsync("/field/Galmelio.Hrms.Payroll.ActionProviders.PayrunStageChangeActionProvider?event=changed", new { versionguid = r.Guid, oldId = r.Approval, newId = r.Rejected });
             Assert.Equal(3, Convert.ToInt32(await SqlAsync("select journalstatusid from galmeliotransact_journals where journalid = @j", ("j", journal))));
             Assert.Equal(voided, await IdAsync("select stageid from galmeliotransact_vouchers where voucherid = @j", ("j", journal)));
+
+            // A run whose employees are all paid has no components left to post: its setting still saves.
+            await SqlAsync("update galmeliopayroll_payrunemployees set ispayment = true where payrunid = @p", ("p", r.PayRun));
+            await _host.PostAsync(HrmsForms + "PayrunLedgerSettingActionProvider", new { defaultPKValue = r.PayRun, requestObject = new { payrunid = r.PayRun } });
         }
 
         [Fact]
