@@ -403,6 +403,11 @@ namespace Galmelio.Tests.HRMS
             // The net pay of both employees (35,000 and 20,000): owed on the components' ledger, spent on the run's.
             Assert.Equal(payable + ":0:55000," + salaries + ":55000:0", (string)await SqlAsync("select string_agg(ledgerid || ':' || debit::int || ':' || credit::int, ',' order by credit desc) from galmeliotransact_journalentries where journalid = @j", ("j", journal)));
             Assert.Equal(2, Convert.ToInt32(await SqlAsync("select count(*) from galmeliopayroll_payrunemployees where payrunid = @p and ispayment", ("p", r.PayRun))));
+
+            // Completed again with a net pay in paise: the journal keeps them.
+            await SqlAsync("update galmeliopayroll_payrunemployees set netpay = 35000.50 where payrunemployeeid = @f", ("f", r.First));
+            await _host.PostAsync(Forms + "UpdatePayrunStageChangeActionProvider", new { defaultPKValue = r.PayRun, requestObject = new { RequestObj = new { payrunid = r.PayRun, stageid = completed } } });
+            Assert.Equal(payable + ":0.00:55000.50," + salaries + ":55000.50:0.00", (string)await SqlAsync("select string_agg(ledgerid || ':' || debit::numeric(18, 2) || ':' || credit::numeric(18, 2), ',' order by credit desc) from galmeliotransact_journalentries where journalid = @j", ("j", journal)));
         }
 
         [Fact]
