@@ -37,6 +37,12 @@ namespace Galmelio.Tests.HRMS
 
             var rows = (string)await SqlAsync("select string_agg(salarycomponentid || ':' || earningtypeid || ':' || earningamount, ',' order by salarycomponentid) from galmeliopayroll_payrunemployeesalarycomponents where payrunemployeeid = @p", ("p", payRunEmployee));
             Assert.Equal("11:1:25000.00,12:2:4000.50", rows);
+
+            // A net pay in paise, as a pay run employee's net pay can be.
+            await _host.PostAsync("/form/Galmelio.Hrms.Payroll.ActionProviders.UpdatePayRunPostActionProvider", new
+            {
+                requestObject = new { RequestObj = new { employeeid = 5, payrunemployeeid = payRunEmployee, payabledays = 30, lopdays = 0, actualpayabledays = 30, netpay = 29000.5m, updatepayrunearnings = earnings } }
+            });
         }
     }
 }
