@@ -43,6 +43,20 @@ namespace Galmelio.Tests.HRMS
         }
 
         [Fact]
+        public async Task AnImportedTemplateWithoutBasicGetsItsFixedAllowance()
+        {
+            var template = NewId();
+            await SqlAsync("delete from galmeliopayroll_salarycomponents");
+            var fixedAllowance = await IdAsync("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, calculationtypeid, amount, isactive, statusid, tenantid) values (1, 2, 'Fixed Allowance', 1, 0, true, 1, 1) returning salarycomponentid");
+
+            // An imported row (IsPortabilityProvider) with no Basic: the fixed allowance takes the whole CTC.
+            await _host.PostAsync(Path, Form(template, new { IsPortabilityProvider = "1", FixedAllowance = "20000" }));
+
+            var items = (string)await SqlAsync("select string_agg(salarycomponentid || ':' || amountmonthly || ':' || amountannually, ',') from galmeliopayroll_salarytemplateitems where templateid = @t", ("t", template));
+            Assert.Equal(fixedAllowance + ":50000.00:600000.00", items);
+        }
+
+        [Fact]
         public async Task ANegativeFixedAllowanceIsRefused()
         {
             var template = NewId();
