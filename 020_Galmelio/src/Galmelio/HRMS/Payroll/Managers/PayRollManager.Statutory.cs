@@ -253,7 +253,8 @@ namespace Galmelio.Hrms.Payroll.Managers
                 Update update = new Update("galmeliopayroll_payrunemployeesalarycomponents")
                     .Value("amount", component.Amount)
                     .Where(Exp.Eq("payrunempsalarycomponentid", component.PayRunEmpSalaryComponentId));
-                await _repository.ExecuteAsync(aRequest, update);
+                ActionResponse updated = await _repository.ExecuteAsync(aRequest, update);
+                if (updated.Status == ResponseStatus.Error) return updated;
             }
             return ActionResponse.CreateSuccessResponse("Payrun employee salary components updated");
         }
