@@ -91,10 +91,12 @@ namespace Galmelio.HRMS.Payroll.ActionProviders
                 empdict.Add("payable_days", paiddays - lopDays);
                 var updatesql = new Unibase.Data.Sql.Update("public.galmeliopayroll_payrunemployees").Values(empdict).Where(Unibase.Data.Expressions.Exp.Eq("payrunemployeeid", payRunEmployeeId));
                 ActionResponse res = await BaseManager._repository.ExecuteAsync(request, updatesql);
+                if (res.Status == ResponseStatus.Error) { return ActionResponse<FormActionResponse>.CreateErrorResponse("0", res.Message); }
             }
             // This runs even when no pay-run employee was found, so components are recalculated
             // from whatever payable days are stored at that point.
             ActionResponse result = await payrollManager.UpdatePayrunEmployeeSalaryComponentsAsync(request, payRunEmployeeId);
+            if (result.Status == ResponseStatus.Error) { return ActionResponse<FormActionResponse>.CreateErrorResponse("0", result.Message); }
             var formAction_res = new FormActionResponse();
             formAction_res.Obj = dictObj as System.Dynamic.ExpandoObject;
             formAction_res.PkValue = defaultPKValue;
