@@ -237,6 +237,10 @@ namespace Galmelio.HRMS.Payroll.ActionProviders
 
                         Unibase.Data.Sql.Update updatesql = new Unibase.Data.Sql.Update(Unibase.Core.Common.Schema + "." + "galmeliopayroll_payrunemployees").Values(empdict).Where(Exp.Eq("payrunemployeeid", payrunEmployeeId));
                         var res1 = await Unibase.Platform.Managers.BaseManager._repository.ExecuteAsync(request, updatesql);
+                        if (res1.Status == ResponseStatus.Fail)
+                        {
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("error", res1.Message);
+                        }
                         // The component update is awaited, and a failure ends the action with an
                         // error.
                         ActionResponse updatetersalarycomp = await payrollManager.UpdatePayrunEmployeeSalaryComponentsAsync(request, payrunEmployeeId);
@@ -255,12 +259,20 @@ namespace Galmelio.HRMS.Payroll.ActionProviders
                         payemp.Add("grosspay", 0);
                         var updatesqlque = new Unibase.Data.Sql.Update(Unibase.Core.Common.Schema + "." + "galmeliopayroll_payrunemployees").Values(payemp).Where(Exp.Eq("payrunemployeeid", payrunEmployeeId));
                         var res1 = await Unibase.Platform.Managers.BaseManager._repository.ExecuteAsync(request, updatesqlque);
+                        if (res1.Status == ResponseStatus.Fail)
+                        {
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("error", res1.Message);
+                        }
 
                         Dictionary<string, object> payempsalcomp = new Dictionary<string, object>();
                         payempsalcomp.Add("amount", 0);
                         payempsalcomp.Add("baseamount", 0);
                         var salarycompupdate = new Unibase.Data.Sql.Update(Unibase.Core.Common.Schema + "." + "galmeliopayroll_payrunemployeesalarycomponents").Values(payempsalcomp).Where(Exp.Eq("payrunemployeeid", payrunEmployeeId));
                         var res = await Unibase.Platform.Managers.BaseManager._repository.ExecuteAsync(request, salarycompupdate);
+                        if (res.Status == ResponseStatus.Fail)
+                        {
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("error", res.Message);
+                        }
                     }
 
 
@@ -270,8 +282,6 @@ namespace Galmelio.HRMS.Payroll.ActionProviders
 
             }
 
-            // Success is returned even when the settlement pay run row updates were not
-            // written.
             FormActionResponse formAction_res = new FormActionResponse();
             formAction_res.Obj = dictObj as ExpandoObject;
             formAction_res.PkValue = defaultPKValue;
