@@ -95,6 +95,10 @@ namespace Galmelio.Hrms.Payroll.Managers
                 OldStageId = stageId
             };
             var changedStageInfo = await stageManager.ChangeStageAsync(arequest, stageChangeReq);
+            if (changedStageInfo.Status == ResponseStatus.Failure)
+            {
+                return ActionResponse.CreateErrorResponse("error", changedStageInfo.Message);
+            }
             return ActionResponse.CreateSuccessResponse("Stage Change Successfully", changedStageInfo);
         }
 
