@@ -104,7 +104,7 @@ namespace Unibase.Platform.Forms.Managers
         public async Task<SelectResponse<System.Collections.Generic.List<Requests.TagItem>>> GetTagItemsByRefIdAsync(SelectRequest request, long refId)
         {
             var dt = await Unibase.Data.Db.TableAsync(request.Connection,
-                "SELECT ti.tagitemid, ti.tagid, ti.refid, t.tagname AS tagnames, COALESCE(r.tagname, t.tagname) AS parentrootname FROM unibasecmn_tagitems ti INNER JOIN unibasecmn_tags t ON t.tagid = ti.tagid LEFT JOIN unibasecmn_tags r ON r.tagid = t.parentrootid WHERE ti.refid = @refid AND ti.statusid = 1",
+                "SELECT ti.tagitemid, ti.tagid, ti.refid, t.tagname AS tagnames, COALESCE(r.tagname, t.tagname) AS parentrootname FROM unibasecmn_tagitems ti INNER JOIN unibasecmn_tags t ON t.tagid = ti.tagid LEFT JOIN unibasecmn_tags r ON r.tagid = t.parentrootid WHERE ti.refid = @refid AND ti.statusid = 1 ORDER BY ti.tagitemid",
                 new System.Collections.Generic.List<Unibase.Data.Parameter> { new Unibase.Data.Parameter("@refid", refId) });
             var items = RowMapper.MapAll<Requests.TagItem>(dt);
             return new SelectResponse<System.Collections.Generic.List<Requests.TagItem>> { Result = items, TotalRecords = items.Count };
