@@ -348,6 +348,16 @@ namespace Galmelio.Tests.Transact
             long dc2 = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, tenantid) values ('DC', 2, @st, @se, @l, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
             await _host.PostAsync("/action/galmelio/transact/dc/savedcitemlist", new[] { new { DcId = dc2, ItemId = s.First, Quantity = 66m, DeliveredQty = 66m, LobId = s.Lob, BranchId = 31L, DcTypeId = 2 } });
             Assert.Equal("5:6", (string)await SqlAsync("select packs::int || ':' || pieces::int from galmeliotransact_dcitems where dcid = @d", ("d", dc2)));
+
+            // A line beyond the MRP lots of an MRP-batched line of business keeps the rest: 10 of 4 in stock under the lot and 6 without MRP are 4 under the lot and 6 without MRP.
+            await SqlAsync("update galmeliotransact_products set inventorytypeid = 1 where productid = (select productid from galmeliotransact_items where itemid = @i); update galmeliotransact_items set enablemrp = true where itemid = @i; " +
+                "insert into galmeliotransact_branchsettings (settingname, settingvalue, lobid, branchids) values ('Galmelio_Extension_Transact_Orders_Setting_SalesBatch', 'MRP', @l, '31')", ("i", s.Second), ("l", s.Lob));
+            long mrp = await IdAsync("insert into galmeliotransact_mrps (itemid, mrp, fromdate) values (@i, 250, '2024-01-01') returning mrpid", ("i", s.Second));
+            long grn = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, shipbranchid, tenantid) values ('GRN', 1, @st, @se, @l, 31, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
+            await SqlAsync("insert into galmeliotransact_dcitems (dcid, itemid, in_quantity, in_deliveredqty, out_deliveredqty, mrpid, orderitemid) values (@d, @i, 4, 4, 0, @m, 0), (@d, @i, 6, 6, 0, 0, 0)", ("d", grn), ("i", s.Second), ("m", mrp));
+            long dc3 = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, tenantid) values ('DC', 2, @st, @se, @l, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
+            await _host.PostAsync("/action/galmelio/transact/dc/savedcitemlist", new[] { new { DcId = dc3, ItemId = s.Second, Quantity = 10m, LobId = s.Lob, BranchId = 31L, DcTypeId = 2 } });
+            Assert.Equal($"{mrp}:4.0000,0:6.0000", (string)await SqlAsync("select string_agg(mrpid || ':' || out_quantity, ',' order by out_quantity) from galmeliotransact_dcitems where dcid = @d", ("d", dc3)));
         }
     }
 }
