@@ -160,34 +160,15 @@ namespace Galmelio.Transact.Inventory.Managers
                                                 restPieces = (int)RoundHelper.AwayFromZero(OrderQty / iteminfo.Result.PackSize, 0);
                                             }
 
-                                            DcItemList.Add(new Requests.DcItem
-                                            {
-                                                DcId = item.DcId,
-                                                Quantity = OrderQty,
-                                                DamagedQty = 0,
-                                                BatchId = 0,
-                                                DeliveredQty = OrderQty,
-                                                DcItemId = item.DcItemId,
-                                                DcItemStatusId = (int)DcItemStatus.InProgress,
-                                                MrpId = 0,
-                                                OrderItemId = item.OrderItemId,
-                                                Packs = restPacks,
-                                                ParentId = item.ParentId,
-                                                Pieces = restPieces,
-                                                IsFlexibleQty = item.IsFlexibleQty,
-                                                ItemId = item.ItemId,
-                                                OldDcItemId = item.OldDcItemId,
-                                                LobId = item.LobId,
-                                                BranchId = item.BranchId,
-                                                InvoiceItemId = item.InvoiceItemId,
-                                                ItemRecId = item.ItemRecId,
-                                                AlternateUnitId = item.AlternateUnitId,
-                                                DefaultSize = item.DefaultSize,
-                                                OrderId = item.OrderId,
-                                                IsBomItem = item.IsBomItem,
-                                                Weight = item.Weight,
-                                                OldBranchId = item.OldBranchId
-                                            });
+                                            // The remainder is the lot's line again, with its own quantity, packs and pieces
+                                            // and no MRP.
+                                            var restItem = DcItemList[DcItemList.Count - 1].Clone().ShallowClone();
+                                            restItem.Quantity = OrderQty;
+                                            restItem.DeliveredQty = OrderQty;
+                                            restItem.MrpId = 0;
+                                            restItem.Packs = restPacks;
+                                            restItem.Pieces = restPieces;
+                                            DcItemList.Add(restItem);
                                         }
 
                                     }
