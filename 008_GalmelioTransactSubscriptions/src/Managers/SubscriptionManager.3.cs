@@ -148,11 +148,14 @@ namespace Galmelio.Transact.Subscriptions.Managers
             }
             if (tenant_result.Status == ResponseStatus.Failed)
             {
+                dataApiLogReq.ExceptionMessage = "Process Not Complete" + tenant_result.Message;
                 dataApiLogReq.RefId = SubscriptionsUserId;
                 dataApiLogReq.StatusCode = 2;
                 dataApiLogReq.ApiName = "Create Register Tenant";
+                // This overwrites the message set two lines above, so the entry keeps the
+                // serialized response and not the text.
                 dataApiLogReq.ExceptionMessage = System.Text.Json.JsonSerializer.Serialize(tenant_result);
-                var failLog = await _dataApiManager.SaveApiLogItemAsync(request, dataApiLogReq);
+                var logInfo = await _dataApiManager.SaveApiLogItemAsync(request, dataApiLogReq);
                 return ActionResponse.CreateErrorResponse("Process Not Completed ", tenant_result.Message);
             }
             SelectRequest s_request = SelectRequest.FromRequest(commonreq);
@@ -267,20 +270,6 @@ namespace Galmelio.Transact.Subscriptions.Managers
             request.Identity.TenantId = tenantId;
             request.IsCommonRequest = false;
             request.Identity.TenantId = apiLogTenantId;
-            // This is the tenant update result from line 119. It was already checked before the
-            // common update, so this check does not fail here.
-            if (tenant_result.Status == ResponseStatus.Failed)
-            {
-                dataApiLogReq.ExceptionMessage = "Process Not Complete" + tenant_result.Message;
-                dataApiLogReq.RefId = SubscriptionsUserId;
-                dataApiLogReq.StatusCode = 2;
-                dataApiLogReq.ApiName = "Create Register Tenant";
-                // This overwrites the message set two lines above, so the entry keeps the
-                // serialized response and not the text.
-                dataApiLogReq.ExceptionMessage = System.Text.Json.JsonSerializer.Serialize(tenant_result);
-                var logInfo = await _dataApiManager.SaveApiLogItemAsync(request, dataApiLogReq);
-                return ActionResponse.CreateErrorResponse("Process Not Completed ", tenant_result.Message);
-            }
             // The same log object is reused for every step. A field not set here, such as
             // ExceptionMessage, keeps whatever an earlier step stored in it.
             dataApiLogReq.RefId = SubscriptionsUserId;

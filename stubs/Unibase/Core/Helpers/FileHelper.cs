@@ -40,7 +40,11 @@ namespace Unibase.Core.Helpers
         /// root's folder is the folder above it (016 GuestsPost makes "~//wwwroot/_files/..." of a stored "~/_files/...").</summary>
         internal static string Full(string path)
         {
-            if (path.StartsWith("~/")) path = "/" + path.Substring(1).TrimStart('/') is var rest && rest.StartsWith("/wwwroot/", StringComparison.OrdinalIgnoreCase) ? rest : "/wwwroot" + rest;
+            if (path.StartsWith("~/"))
+            {
+                path = "/" + path.Substring(1).TrimStart('/');
+                if (!path.StartsWith("/wwwroot/", StringComparison.OrdinalIgnoreCase)) path = "/wwwroot" + path;
+            }
             if (path.StartsWith("/wwwroot/", StringComparison.OrdinalIgnoreCase)) return Path.Combine(Root, path.Substring("/wwwroot/".Length).TrimStart('/'));
             return Path.IsPathRooted(path) ? path : Path.Combine(Root, path);
         }
