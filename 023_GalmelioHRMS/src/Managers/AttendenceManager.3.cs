@@ -134,6 +134,8 @@ namespace Galmelio.HRMS.Managers
                     Update.Values(parameters).Where(Exp.Eq("attendanceid", Attendanceid));
                     {
                         var Result = await _repository.ExecuteAsync(request, Update);
+                        if (Result.Status == Unibase.Platform.Data.ResponseStatus.Error)
+                            return ActionResponse.CreateErrorResponse("417", "Attendance update failed.");
                         DateTime CheckOutTime = Convert.ToDateTime("1900-01-01 00:00:00");
                         Exp exp1 = Exp.Eq("Attendanceid", Attendanceid);
                         // Log rows whose Checkout still equals 1900-01-01 are the ones this
@@ -176,6 +178,8 @@ namespace Galmelio.HRMS.Managers
                             dict1.Add("Attendancetypeid", obj.AttendanceTypeId);
                             dict1.Add("installedappid", _installedAppId);
                             var Result1 = await _repository.SaveAsync(request, options1, dict1);
+                            if (Result1.Status == Unibase.Platform.Data.ResponseStatus.Error)
+                                return ActionResponse.CreateErrorResponse("417", "Attendance update failed.");
                         }
                         if (requestTrans.StartedLocal)
                             await request.CommitTransactionAsync();
@@ -355,7 +359,7 @@ namespace Galmelio.HRMS.Managers
             // payabledays counts rows with issytemgenerated true, and lopdays counts rows with
             // islop true; actualdays is their difference, so 22 payable and 3 loss-of-pay give 19.
             string select = "select employeeid,payabledays,lopdays,(payabledays-lopdays) as actualdays from(select es.employeeid, es.shiftid, count(case when issytemgenerated = true then 0 end) as payabledays," +
-                "count(case when islop = true then 0 end) as lopdays from galmeliohrms_holidays h left join galmeliohrms_employeeshifts es on es.shiftid = h.shiftid left join galmeliohrms_attendance a on " +
+                "coalesce(max(a.lopdays), 0) as lopdays from galmeliohrms_holidays h left join galmeliohrms_employeeshifts es on es.shiftid = h.shiftid left join (select employeeid, count(case when islop = true then 0 end) as lopdays from galmeliohrms_attendance group by employeeid) a on " +
                 "a.employeeid = es.employeeid left join galmeliocrm_employees emp on emp.employeeid =  a.employeeid group by es.employeeid, es.shiftid)q where employeeid = "+ Employeeid.ToString();
             // The query is passed as a whole, so DefaultSort and the sort below apply to this one
             // result.
