@@ -36,7 +36,6 @@ namespace Galmelio.HRMS.Managers
                 // Only subleases with status 'Accepted' for the requesting user are read.
                 string sql_amt = $@"SELECT ""LossAmount"" FROM ""TrnThirdPartyHouseSublease"" WHERE status='Accepted' AND ""Employee""='{SqlText(request.AppUserId)}'";
                 var amtResults = RuntimeContext.DataContext.RetrieveSql(sql_amt);
-                while (amtResults.IsForwardOnly)
                 {
                     var resultamt = RuntimeContext.DataResourceManager.AccumulateData(amtResults);
                     foreach (var res in resultamt)
@@ -88,7 +87,10 @@ namespace Galmelio.HRMS.Managers
                             where ""XtoId""='{SqlText(request.XtoId)}'
                   ";
             commandv.CommandText = sql_query2;
-            commandv.ExecuteReader();
+            using (commandv)
+            {
+                commandv.ExecuteNonQuery();
+            }
             return new ActionResponse<FormActionResponse>()
             {
                 Status = true,
@@ -139,7 +141,10 @@ namespace Galmelio.HRMS.Managers
                             where ""XtoId""='{SqlText(request.XtoId)}'
                   ";
             commandv.CommandText = sql_query2;
-            commandv.ExecuteReader();
+            using (commandv)
+            {
+                commandv.ExecuteNonQuery();
+            }
             return new ActionResponse<FormActionResponse>()
             {
                 Status = true,
