@@ -91,13 +91,14 @@ namespace Galmelio.HRMS.Managers
                         // opted-out employees dropped.
                         rows.SetTotal(rows.List.Count);
                         retVal = true;
+                        return new ActionResponse((object)searchResponse);
                     }
                 }
 
             }
 
-            // Whatever the branches above did, the caller always receives an empty SELECT with
-            // TOTAL 0; the filtered rows and retVal are not returned from here.
+            // When no filtered rows were returned above, the caller receives an empty SELECT with
+            // TOTAL 0.
             IDictionary<string, object> searchResponse1 = (IDictionary<string, object>)(new ExpandoObject());
             searchResponse1.Add("SELECT", (object)new SelectResponse<List<dynamic>>());
             searchResponse1.Add("TOTAL", (object)0);
