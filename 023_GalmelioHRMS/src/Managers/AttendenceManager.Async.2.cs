@@ -368,11 +368,19 @@ namespace Galmelio.HRMS.Managers
                     Update.Values(parameters).Where(Exp.Eq("AttendanceId", AttendanceId));
 
                     var ds = await _repository.ExecuteAsync(request, Update);
+                    if (ds.Status == ResponseStatus.Error)
+                    {
+                        return ActionResponse.CreateErrorResponse("417", "Attendance Saved Failed.");
+                    }
 
                     // Before the new log row is added, every existing log row of this attendance
                     // is moved to status 2. The row inserted next carries statusId 1.
                     var Updatelog = new Update("Galmeliohrms_AttendanceLogs").Value("StatusId", 2).Where(Exp.Eq("AttendanceId", AttendanceId));
                     ActionResponse resobj = await _repository.ExecuteAsync(request, Updatelog);
+                    if (resobj.Status == ResponseStatus.Error)
+                    {
+                        return ActionResponse.CreateErrorResponse("417", "Attendance Saved Failed.");
+                    }
                 }
 
                 // This is reached with a nonzero id after both branches, so each approval adds
@@ -401,6 +409,10 @@ namespace Galmelio.HRMS.Managers
                     dict.Add("installedappid", _installedAppId);
 
                     ActionResponse Result = await _repository.SaveAsync(request, options, dict);
+                    if (Result.Status == ResponseStatus.Error)
+                    {
+                        return ActionResponse.CreateErrorResponse("417", "Attendance Saved Failed.");
+                    }
                 }
 
                 // The regularization request is flagged approved only when the caller says so. The
@@ -409,6 +421,10 @@ namespace Galmelio.HRMS.Managers
                 {
                     var update = new Update("Galmeliohrms_regularizationapproval").Value("IsApproved", true).Where(Exp.Eq("RegularizationApprovalId", obj.RegularizationapprovalId));
                     ActionResponse dsobj = await _repository.ExecuteAsync(request, update);
+                    if (dsobj.Status == ResponseStatus.Error)
+                    {
+                        return ActionResponse.CreateErrorResponse("417", "Attendance Saved Failed.");
+                    }
                 }
                 // The commit runs only when this call opened the transaction. When an outer caller
                 // owns it, committing is left to that caller.
