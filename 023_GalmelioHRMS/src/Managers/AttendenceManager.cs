@@ -84,6 +84,8 @@ namespace Galmelio.HRMS.Managers
                     apiLogReq.RequestObject = JsonSerializer.Serialize(locations);
                     apiLogReq.ExceptionMessage = aInfo.Result == null ? "Failed to save attendance" : aInfo.Message;
                     await _dataApiManager.SaveApiLogItemAsync(aRequest, apiLogReq);
+                    if (aInfo.Result == null)
+                        continue;
                 }
 
                 if (distance != 0)
