@@ -93,7 +93,7 @@ namespace Galmelio.HRMS.Managers
                 var StageReq = new ChangeStage
                 {
                     StageId = StageId,
-                    InstalledAppId = loanAppInfo.Result.InstalledAppId,
+                    InstalledAppId = loanAppInfo.Result?.InstalledAppId ?? 0,
                     OldStageId = loanInfo.Result.StageId,
                     VersionGuid = loanInfo.Result.VersionGuid
                 };
