@@ -95,8 +95,8 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                             return ActionResponse<FormActionResponse>.CreateErrorResponse("", "Regularization Request less Then CutoffDate");
                         }
                     }
-                    string TimeCheckin = Attendence.CheckIn.ToString();
-                    string TimeCheckOut = Attendence.CheckOut.ToString();
+                    string TimeCheckin = Attendence.CheckIn?.ToString() ?? "";
+                    string TimeCheckOut = Attendence.CheckOut?.ToString() ?? "";
 
                     // Only empty text counts as missing here; text that does not parse as a date
                     // throws in Convert.ToDateTime below.
