@@ -56,6 +56,10 @@ namespace Galmelio.HRMS.Providers.ActionProviders
 					if(employeeManualBlance.NewBalance!=0)
 					{
 						var userleave = await leaveManager.GetEmployeeLeavesAsync(lrequest, employeeManualBlance.EmployeeId, employeeManualBlance.LeaveTypeId);
+						if (userleave.Result.Count == 0)
+						{
+							continue;
+						}
 						// This reads the first matching row only, so at least one leave row must
 						// exist for the employee and leave type.
 						var leaveId = Convert.ToInt64(userleave.Result[0]["userleaveid"].ToString());
