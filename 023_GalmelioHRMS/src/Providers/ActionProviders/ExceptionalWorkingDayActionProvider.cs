@@ -115,10 +115,9 @@ namespace Galmelio.HRMS.Providers.ActionProviders
             {
                 string branchIds= dictObj["branches"].ToString();
                 
-                // Branch ids arrive pipe-separated; an empty entry from a leading or trailing pipe
-                // is still queried and, finding no shift row, ends in the "please select shift
-                // branch" error.
-                string[] BrancheId = branchIds.ToLower().Split('|');
+                // Branch ids arrive pipe-separated; empty entries from a leading or trailing pipe
+                // are skipped.
+                string[] BrancheId = branchIds.ToLower().Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
                 if (BrancheId.Length > 0)
                 {
                     for (int i = 0; i < BrancheId.Length; i++)
@@ -133,10 +132,15 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                         DataTable Dt = await GetDataTableAsync(srequest, query, parameter);
                         if (Dt.Rows.Count > 0)
                         {
-                            // Only the first matching shift row is read, and its id is parsed as a
-                            // single number, so the later split always yields one element.
+                            // Every matching shift row is read; each id is parsed as a number and
+                            // the ids are joined, so the later split yields one element per shift.
                             long shif= Convert.ToInt64(Dt.Rows[0]["shiftid"].ToString());
-                            string _ids = shif.ToString().TrimStart('|').TrimEnd('|');
+                            string _ids = shif.ToString();
+                            for (int r = 1; r < Dt.Rows.Count; r++)
+                            {
+                                _ids += "|" + Convert.ToInt64(Dt.Rows[r]["shiftid"].ToString()).ToString();
+                            }
+                            _ids = _ids.TrimStart('|').TrimEnd('|');
                             string _shiftIds = _ids.Replace("|", ",");
                             string[] splt = _shiftIds.Split(",");
 
