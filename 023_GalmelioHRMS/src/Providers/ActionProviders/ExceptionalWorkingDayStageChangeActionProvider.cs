@@ -77,11 +77,11 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                             List<Parameter> parameter = new List<Parameter>();
                             parameter.Add(new Parameter("branches", subject));
                             var Dt = await GetDataTableAsync(srequest, query, parameter);
-                            // A branch with no shift rows is skipped. Only the first returned row
+                            // A branch with no shift rows is skipped. Every returned row
                             // is read.
-                            if (Dt.Rows.Count > 0)
+                            for (int r = 0; r < Dt.Rows.Count; r++)
                             {
-                                var shif = Convert.ToInt64(Dt.Rows[0]["shiftid"].ToString());
+                                var shif = Convert.ToInt64(Dt.Rows[r]["shiftid"].ToString());
                                 var _ids = shif.ToString().TrimStart('|').TrimEnd('|');
                                 var shiftIds = _ids.Replace("|", ",");
                                 string[] splt = shiftIds.Split(",");
@@ -139,9 +139,9 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                             List<Parameter> parameter = new List<Parameter>();
                             parameter.Add(new Parameter("branches", subject));
                             var Dt = await GetDataTableAsync(srequest, query, parameter);
-                            if (Dt.Rows.Count > 0)
+                            for (int r = 0; r < Dt.Rows.Count; r++)
                             {
-                                var shif = Convert.ToInt64(Dt.Rows[0]["shiftid"].ToString());
+                                var shif = Convert.ToInt64(Dt.Rows[r]["shiftid"].ToString());
                                 var _ids = shif.ToString().TrimStart('|').TrimEnd('|');
                                 var shiftIds = _ids.Replace("|", ",");
                                 string[] splt = shiftIds.Split(",");
