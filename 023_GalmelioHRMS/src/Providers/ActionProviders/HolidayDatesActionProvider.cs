@@ -93,50 +93,24 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                 {
                     // Each day is looked up by request id and date, one query per day.
                     SelectResponse<Holiday> existingRequest = await holidayManager.GetHolidayAsync(req, holidayrequestid, selectedDates[i]);
-                    if (existingRequest.Result != null)
+                    var data = new dict()
                     {
-                        // Id 0 with IsNewEntity and IsIdentity makes SaveAsync insert a row and
-                        // leaves holidayid to the database identity.
-                        var opt = new EntityOptions()
-                        {
-                            Id = 0,
-                            IsNewEntity = true,
-                            
-                            IsIdentity = true,
-                            PkColumn = "holidayid",
-                            TableName = "galmeliohrms_holidays",
-                        };
+                        ["holidaydate"] = selectedDates[i],
+                        ["holidayname"] = holidayname,
+                    };
+                    data.Add("holidayrequestid", holidayrequestid);
+                    data.Add("issytemgenerated", false);
+                    data.Add("isworkingday", false);
+                    data.Add("isweekend", false);
+                    // A day this request already holds is updated under its request id, so no
+                    // second row is made; a new day names the rows of that date (the shifts'
+                    // calendar days) that no other request holds.
+                    var upd = new Update("galmeliohrms_holidays").Values(data)
+                           .Where(Exp.Eq("holidaydate", selectedDates[i]) & (existingRequest.Result != null
+                               ? Exp.Eq("holidayrequestid", (long)holidayrequestid)
+                               : Exp.Null("holidayrequestid") | Exp.Eq("holidayrequestid", 0L)));
 
-                        var data = new dict()
-                        {
-                            ["__IsNewEntity"] = true,
-                            ["__Id"] = (int)0,
-                            ["statusid"] = 1,
-                            ["holidayname"] = holidayname,
-                            ["holidaydate"] = selectedDates[i]
-                        };
-
-                        data.Add("holidayrequestid", holidayrequestid);
-                        var holidayActionRes = await _repository.SaveAsync(request, opt, data);
-                    }
-                    else
-                    {
-                        var data = new dict()
-                        {
-                            ["holidaydate"] = selectedDates[i],
-                            ["holidayname"] = holidayname,
-                        };
-                        data.Add("holidayrequestid", holidayrequestid);
-                        data.Add("issytemgenerated", false);
-                        data.Add("isworkingday", false);
-                        data.Add("isweekend", false);
-                        // Rows are selected by holidaydate only. The request id is written as a
-                        // value and is not part of the filter.
-                        var upd = new Update("galmeliohrms_holidays").Values(data)
-                               .Where(Exp.Eq("holidaydate", selectedDates[i]));
-
-                        var updRes = await _repository.ExecuteAsync(request, upd);
-                    }
+                    var updRes = await _repository.ExecuteAsync(request, upd);
                 }
             }
             //add Case
