@@ -351,7 +351,7 @@ internal class LeaveActionProvider : BaseFormActionProvider, IFormActionProvider
                 var holidayifo=await holidaymanager.GetHolidayIdByDateAsync(srequest,selectedDates[i],shiftid);
                 if (LeaveInfo.Result == null && holidayifo.Result != null)
                 {
-                    if (!holidayifo.Result.IsWeekend || (holidayifo.Result.HoliDayName == null && holidayifo.Result.HoliDayName == ""))
+                    if (!holidayifo.Result.IsWeekend && (holidayifo.Result.HoliDayName == null || holidayifo.Result.HoliDayName == ""))
                     {
                         var options = new EntityOptions();
                         var dict = new Dictionary<string, object>();
@@ -381,7 +381,7 @@ internal class LeaveActionProvider : BaseFormActionProvider, IFormActionProvider
                     var holidayifo=await holidaymanager.GetHolidayIdByDateAsync(srequest,date,shiftid);
                     if (holidayifo.Result != null)
                     {
-                        if (!holidayifo.Result.IsWeekend || (holidayifo.Result.HoliDayName == null && holidayifo.Result.HoliDayName == ""))
+                        if (!holidayifo.Result.IsWeekend && (holidayifo.Result.HoliDayName == null || holidayifo.Result.HoliDayName == ""))
                         {
                             var options = new EntityOptions();
                             var dict = new Dictionary<string, object>();
