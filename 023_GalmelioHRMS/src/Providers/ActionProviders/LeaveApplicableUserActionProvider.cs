@@ -340,11 +340,12 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                                 }
                             }
                         }
-                        // Existing allowances are matched by policy and leave type only, across
-                        // all years. A user with a row from any year is therefore not inserted
+                        // Existing allowances are matched by policy, leave type and the current
+                        // year. A user with a row from this year is therefore not inserted
                         // again.
                         Exp cond = Exp.Eq("leavepolicyid", leavePolicyId);
                         cond &= Exp.Eq("leavetypeid", leavetypeid);
+                        cond &= Exp.Eq("applicableyear", current_year);
 
                         var sel = new Select("galmeliohrms_userleaves")
                           .Columns("userid")
@@ -371,18 +372,18 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                         // lose their rows before new ones are added.
                         if (removableList != null && removableList.Count > 0)
                         {
-                            // This lookup is limited to the current year and is not narrowed by
-                            // leave type, so it returns the user's rows for every leave type of
-                            // the policy.
+                            // This lookup is limited to the current year and to this leave type,
+                            // so it returns only the user's rows for this leave type of the
+                            // policy.
                             var select = new Select("galmeliohrms_userleaves")
                                          .Columns("userleaveid")
                                          .Where(Exp.In("userid", removableList))
                                          .Where(Exp.Eq("leavepolicyid", leavePolicyId))
+                                         .Where(Exp.Eq("leavetypeid", leavetypeid))
                                         .Where(Exp.Eq("applicableyear", DateTime.Now.Year));
                             DataTable geofencinguserid = await GetDataTableAsync(srequest, select, (List<Parameter>)select.GetParameters(SqlDialect.Default()));
-                            // Walks the rows returned by the lookup. The count of removable users
-                            // also caps how many rows are deleted in one pass.
-                            for (int j = 0; j < removableList.Count && j < geofencinguserid.Rows.Count; j++)
+                            // Walks the rows returned by the lookup and deletes each of them.
+                            for (int j = 0; j < geofencinguserid.Rows.Count; j++)
                             {
                                 EntityOptions opts = new EntityOptions();
                                 opts = new EntityOptions
