@@ -56,7 +56,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
             var leaveRequestinfo = await _leaveManager.GetLeaveRequestByGuidAsync(selectRequest, obj.Versionguid.ToString());
             // Runs for both the rejected (4) and cancelled (5) statuses: the booked days go back
             // to the balance in either case.
-            if ((newstageinfo.Result != null && newstageinfo.Result.RefStatusId == rejectedStatusId) || (newstageinfo.Result.RefStatusId == CancelStatusId))
+            if (newstageinfo.Result != null && (newstageinfo.Result.RefStatusId == rejectedStatusId || newstageinfo.Result.RefStatusId == CancelStatusId))
             {
                 if(newstageinfo.Result.RefStatusId == CancelStatusId)
                 {
