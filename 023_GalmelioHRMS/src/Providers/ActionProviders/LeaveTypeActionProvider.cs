@@ -87,11 +87,14 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                     ILeaveManager _service = DependencyConfig.Resolve<ILeaveManager>();
                     if (Iids.Length > 0)
                     {
-                        // Every entry goes through Convert.ToInt64, so an empty segment such as
-                        // the trailing one in "3|7|" throws a FormatException here, before the
-                        // empty-skipping loop below is reached.
+                        // Empty segments, such as the trailing one in "3|7|", are skipped here
+                        // before the entry goes through Convert.ToInt64.
                         foreach (var _Id in Iids)
                         {
+                            if (_Id == "")
+                            {
+                                continue;
+                            }
                             var designid = Convert.ToInt64(_Id);
                             Exp exp = Exp.Eq("designationid", designid) & Exp.Eq("leavetypeid", leavetypeid);
                             var newSelect = new Select()
@@ -177,12 +180,26 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                             noOfDays = Convert.ToInt32(dt11.Rows[0]["noofdays"].ToString());
                         }
 
-                        // Unlike the designation links, no existence check is made here, so each
-                        // save inserts a fresh applicable-leave row for every matching employee,
-                        // even one already holding this leave type.
+                        // As with the designation links, an applicable-leave row is inserted only
+                        // for an employee not already holding this leave type.
                         for (int i = 0; i < dtJson.Count; i++)
                         {
                             var employeeid = dtJson[i]["employeeid"];
+
+                            var empId = Convert.ToInt64(employeeid.ToString());
+                            Exp expEmp = Exp.Eq("employeeid", empId) & Exp.Eq("leavetypeid", leavetypeid);
+                            var empSelect = new Select()
+                                .AllColumns()
+                                .From("galmeliohrms_employeeapplicableleaves")
+                                .Where(expEmp);
+                            var empParams = new List<Parameter>();
+                            empParams.Add(new Parameter($"employeeid", empId));
+                            empParams.Add(new Parameter($"leavetypeid", leavetypeid));
+                            DataTable dtExisting = await GetDataTableAsync(r, empSelect, empParams);
+                            if (dtExisting.Rows.Count > 0)
+                            {
+                                continue;
+                            }
 
                             EntityOptions _entityOptions = new EntityOptions();
                             var p2 = new Dictionary<string, dynamic>();
