@@ -237,6 +237,10 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                 journalentries.Add(new JournalEntry { CanInclude = true, JournalId = loanledgerid, Credit = (repamount >= 0) ? repamount : 0, Debit = (repamount < 0) ? -repamount : 0, JournalEntryId = 0, LedgerId = accountid, ContactId = contactid });
                 journalentries.Add(new JournalEntry { CanInclude = true, JournalId = loanledgerid, Credit = (repamount < 0) ? -repamount : 0, Debit = (repamount >= 0) ? repamount : 0, JournalEntryId = 0, LedgerId = ledgerid });
                 var result = await voucherManager.SaveJournalAsync(request, journal, journalentries, true);
+                if (result.Status == ResponseStatus.Error)
+                {
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("error", result.Message);
+                }
             }
             else
             {
@@ -285,6 +289,10 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                 journalentries.Add(new JournalEntry { CanInclude = true, JournalId = loanledgerid, Credit = (repamount >= 0) ? repamount : 0, Debit = (repamount < 0) ? -repamount : 0, JournalEntryId = 0, LedgerId = accountid, ContactId = contactid });
                 journalentries.Add(new JournalEntry { CanInclude = true, JournalId = loanledgerid, Credit = (repamount < 0) ? -repamount : 0, Debit = (repamount >= 0) ? repamount : 0, JournalEntryId = 0, LedgerId = ledgerid });
                 var result = await voucherManager.SaveJournalAsync(request, journal, journalentries, true);
+                if (result.Status == ResponseStatus.Error)
+                {
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("error", result.Message);
+                }
             }
             // The request object and default key are passed back unchanged so the form save can
             // continue.
