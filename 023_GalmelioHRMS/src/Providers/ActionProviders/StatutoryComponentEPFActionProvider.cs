@@ -121,6 +121,10 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                 {
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
+                        if (Convert.ToString(dt.Rows[i]["employeeid"]) == Convert.ToString(employeeId))
+                        {
+                            continue;
+                        }
                         string pfAccount = dt.Rows[i]["pfaccountnumber"].ToString();
                         long uan = Convert.ToInt64(dt.Rows[i]["uannumber"]);
 
