@@ -152,6 +152,10 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     jEntity.RefDate = Convert.ToDateTime(confirmPaymentObj.RefDate);
                     pEntity.PaymentAccountId = paymentAccountId;
                     var jEntityResult = await _repository.SaveAsync<JournalEntity>(request, jEntity);
+                    if (jEntityResult.Status == ResponseStatus.Error)
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("error", jEntityResult.Message);
+                    }
 
                     // Mode 10 is the only mode that updates every payment line; all other modes
                     // update only the first line and need its JournalEntryId to be non-zero.
@@ -165,6 +169,10 @@ namespace Galmelio.Transact.Payments.ActionProviders
                             jeEntity.RefDate = Convert.ToDateTime(confirmPaymentObj.RefDate);
                             jeEntity.RefNo = confirmPaymentObj.RefNo;
                             var jeEntityUpdated = await _repository.SaveAsync<JournalEntryEntity>(request, jeEntity);
+                            if (jeEntityUpdated.Status == ResponseStatus.Error)
+                            {
+                                return ActionResponse<FormActionResponse>.CreateErrorResponse("error", jeEntityUpdated.Message);
+                            }
                         }
                         else
                         {
@@ -188,6 +196,10 @@ namespace Galmelio.Transact.Payments.ActionProviders
                                     jeEntity.RefDate = Convert.ToDateTime(payment.RefDate);
                                     jeEntity.RefNo = payment.RefNo;
                                     var jeEntityUpdated = await _repository.SaveAsync<JournalEntryEntity>(request, jeEntity);
+                                    if (jeEntityUpdated.Status == ResponseStatus.Error)
+                                    {
+                                        return ActionResponse<FormActionResponse>.CreateErrorResponse("error", jeEntityUpdated.Message);
+                                    }
                                 }
                         }
                     }
@@ -219,6 +231,10 @@ namespace Galmelio.Transact.Payments.ActionProviders
                                 var jAllocEntity = await _repository.GetAsync<JournalAllocEntity>(srequest, paymentItem.JournalAllocId);
                                 jAllocEntity.RefNo = jEntity.JournalNo;
                                 var jAlloc = await _repository.SaveAsync<JournalAllocEntity>(request, jAllocEntity);
+                                if (jAlloc.Status == ResponseStatus.Error)
+                                {
+                                    return ActionResponse<FormActionResponse>.CreateErrorResponse("error", jAlloc.Message);
+                                }
                                 jAllocEntity = jAlloc.Result;
                             }
                         }
@@ -230,6 +246,10 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     pEntity.DecidedDate = Convert.ToDateTime(decidedDate);
                     pEntity.Notes = notes;
                     var pEntityResult = await _repository.SaveAsync<PaymentEntity>(request, pEntity);
+                    if (pEntityResult.Status == ResponseStatus.Error)
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("error", pEntityResult.Message);
+                    }
 
                     var returnresponse = new FormActionResponse();
                     // The response echoes the original form object and the default primary key
