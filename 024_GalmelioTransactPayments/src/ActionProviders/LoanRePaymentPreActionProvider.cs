@@ -151,7 +151,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                 journal.JournalDate = jlRes.Result.JournalDate;
                 journal.JournalNo = jlRes.Result.JournalNo;
                 journal.RefNo = jlRes.Result.RefNo;
-                journal.InstalledAppId = appresponse.Result.InstalledAppId;
+                journal.InstalledAppId = appresponse.Result != null ? appresponse.Result.InstalledAppId : 0;
                 journal.JournalStatusId = 2;
                 journal.BranchId = jlRes.Result.BranchId;
                 journal.JournalTypeId = jlRes.Result.JournalTypeId;
@@ -196,7 +196,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                 journal.JournalDate = repaymentdate;
                 journal.JournalNo = paymentid;
                 journal.RefNo = chequenumber;
-                journal.InstalledAppId = appresponse.Result.InstalledAppId;
+                journal.InstalledAppId = appresponse.Result != null ? appresponse.Result.InstalledAppId : 0;
                 journal.JournalStatusId = 2; 
                 journal.BranchId = branchId;
                 journal.JournalTypeId = journalType;
