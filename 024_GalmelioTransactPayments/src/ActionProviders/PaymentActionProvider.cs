@@ -326,9 +326,9 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
                         var adjustableMaxAmt = allocInfo.Result.Credit + allocInfo.Result.Debit;
 
-                        // An allocation whose adjusted amount already equals its full amount skips
-                        // the over-adjustment check entirely.
-                        if (allocInfo.Result.AdjustedAmount != adjustableMaxAmt)
+                        // A new allocation to an item whose adjusted amount already equals its full
+                        // amount is still checked for over-adjustment.
+                        if (allocInfo.Result.AdjustedAmount != adjustableMaxAmt || (alloc.JournalAllocId == 0 && adjAmount + newAdjustmentAmt > adjustableMaxAmt))
                         {
                             // Rejects the whole payment when prior plus new adjustment exceeds the
                             // open amount. Example: amount 1000, 600 already adjusted, 500 new
@@ -410,7 +410,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
                         var adjustableMaxAmt = allocInfo.Result.Credit + allocInfo.Result.Debit;
 
-                        if (allocInfo.Result.AdjustedAmount != adjustableMaxAmt)
+                        if (allocInfo.Result.AdjustedAmount != adjustableMaxAmt || (alloc.JournalAllocId == 0 && adjAmount + newAdjustmentAmt > adjustableMaxAmt))
                         {
                             if (adjAmount + newAdjustmentAmt > adjustableMaxAmt)
                             {
@@ -543,7 +543,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         Credit = isPartyDebit ? totalAmount : 0,
                         Debit = isPartyDebit ? 0 : totalAmount,
                         JournalEntryId = jEntryObj[0].JournalEntryId,
-                        LedgerId = jEntryObj[0].LedgerId,
+                        LedgerId = jEntryObj[0].LedgerId != 0 ? jEntryObj[0].LedgerId : LedgerId,
                         ChequeNo = jEntryObj[0].ChequeNo,
                         ChequeDate = jEntryObj[0].ChequeDate,
                         BankId = jEntryObj[0].BankId,
