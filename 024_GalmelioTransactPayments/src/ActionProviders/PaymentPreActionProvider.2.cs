@@ -207,10 +207,9 @@ namespace Galmelio.Transact.Payments.ActionProviders
                                 var journalResponse = await _voucherManager.GetJournalAsync(selectRequest, due.RefNo);
                                 var allocTypes = new int[] { 3, 1 };
                                 // The wallet amount is whatever the validated entries added beyond
-                                // this due's credit. For example, an additional amount of 1000
-                                // against a credit of 600 leaves 400 for the wallet. Each due with
-                                // a credit overwrites the value, so only the last one counts.
-                                walletAmount = additionalAmount - due.Credit;
+                                // the credits of all referenced dues. For example, an additional
+                                // amount of 1000 against credits of 600 leaves 400 for the wallet.
+                                walletAmount = additionalAmount - dues.Where(d => d.RefNo != "" && d.Credit > 0).Sum(d => d.Credit);
                                 if (journalResponse.Result != null)
                                 {
                                     var filter = Exp.In(Accounting.Infos.JournalAlloc.Property.AllocTypeId.ToString(), allocTypes);
@@ -231,10 +230,11 @@ namespace Galmelio.Transact.Payments.ActionProviders
                             else if (due.RefNo != "" && due.Credit == 0)
                             {
                                 // When a due has a reference but no credit, nothing is allocated
-                                // and the full additional amount goes to the wallet. A later due
-                                // with a credit can still overwrite Dues and walletAmount.
-                                exObj["Dues"] = "[]";
-                                walletAmount = additionalAmount;
+                                // for it. Dues is cleared only when no due carries a credit, and
+                                // the wallet gets what is left after the credited dues.
+                                if (!dues.Any(d => d.RefNo != "" && d.Credit > 0))
+                                    exObj["Dues"] = "[]";
+                                walletAmount = additionalAmount - dues.Where(d => d.RefNo != "" && d.Credit > 0).Sum(d => d.Credit);
                             }
                             else if (due.RefNo == "")
                             {
