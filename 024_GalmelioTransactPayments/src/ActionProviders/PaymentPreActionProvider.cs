@@ -355,6 +355,13 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         default:
                             break;
                     }
+                    var addFormActionResponse = new FormActionResponse();
+                    addFormActionResponse.Form = new
+                    {
+                        BillView = billview,
+                        ProcessName = this._ActionSearchKey
+                    };
+                    return new ActionResponse<FormActionResponse>(addFormActionResponse);
                 }
                 else
                 {
@@ -396,6 +403,10 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         };
                         SelectResponse<Journal> response;
                         response = await _JournalManager.Get(_ModuleId, _AppDoc.DocId);
+                        if (response.Item == null || response.Exception != null)
+                        {
+                            return new ActionResponse<FormActionResponse>(response);
+                        }
                         // This expression limits the additional data to rows of this journal.
                         var Filter1 = new Unibase.Data.Expressions.Exp("AND", new Unibase.Data.Expressions.Cnd("JournalId", "=", response.Item.JournalId), null, null);
                         var getstageIds = await _StageManager.Search(new SelectRequest { Filters = new { JournalId = response.Item.JournalId } });
@@ -559,8 +570,8 @@ namespace Galmelio.Transact.Payments.ActionProviders
                                     int flag = 0;
                                     // Object initializer members run in order. The JournalEntries
                                     // lambda runs during ToList, before JournalAlloc and Amount
-                                    // are evaluated, so those members see the paymentModeId and
-                                    // additionalAmount left by the last entry.
+                                    // are evaluated, so those members see the paymentModeId left
+                                    // by the last entry and the summed totalPaymentAmount.
                                     paymentData = new PaymentsRequest
                                     {
                                         JournalEntries = response.Items.Select(x =>
@@ -570,10 +581,8 @@ namespace Galmelio.Transact.Payments.ActionProviders
                                             // ArgumentException.
                                             x.PaymentModeId = (int)Enum.Parse(typeof(PaymentMode), x.PaymentModeName.ToString());
                                             x.PaymentAmount = x.PaymentAmount;
-                                            // additionalAmount is overwritten with
-                                            // totalPaymentAmount for every entry.
-                                            // totalPaymentAmount is not added to in this branch.
-                                            additionalAmount = System.Convert.ToDecimal(totalPaymentAmount);
+                                            // The request Amount is the sum of all entry amounts.
+                                            totalPaymentAmount += x.PaymentAmount;
                                             paymentModeId = x.PaymentModeId;
                                             // flag holds only the last condition met across all
                                             // entries. A later entry can overwrite an earlier
@@ -844,8 +853,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     }
                 }
             }
-            // This is reached when the module or action key is not handled by any branch above, or
-            // when an add case leaves the switch.
+            // This is reached when the module or action key is not handled by any branch above.
             return new ActionResponse<FormActionResponse>(new ActionError(UnibaseNextKey.NotAuthorized));
 
         }
