@@ -75,9 +75,12 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     {
                         long PaymentId=Convert.ToInt64(dt.Rows[0]["paymentid"]);
                             // The payment is voided before the journal, and the journal and
-                            // voucher steps run even when this call fails. Only afterwards does
-                            // its status decide the response.
+                            // voucher steps run only when this call succeeds.
                             ActionResponse<Payment> pInfo = await pmanager.VoidPaymentAsync(request, PaymentId);
+                            if (pInfo.Status == ResponseStatus.Failure)
+                            {
+                                return ActionResponse.CreateErrorResponse("error", "Stage Change Failed");
+                            }
                             if (PaymentId != 0L)
                             {
                                 // The journal is looked up by the payment id as text, so a payment
