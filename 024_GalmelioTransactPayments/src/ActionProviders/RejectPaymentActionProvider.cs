@@ -103,7 +103,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     {                      
 						bounceCharges = Convert.ToDecimal(Convert.ToString(dictObj["debit"]));
                     }
-                    long bounceAccountId = Convert.ToInt64(dictObj["secondledgerid"]);
+                    long bounceAccountId = Convert.ToString(dictObj["secondledgerid"]) != "" ? Convert.ToInt64(dictObj["secondledgerid"]) : 0;
                     // isChequeBounce is read from issystemgenerated.
                     bool isChequeBounce = Convert.ToBoolean(Convert.ToString(dictObj["issystemgenerated"]));
                     string rejectedDescription = Convert.ToString(dictObj["notes"]);
@@ -274,6 +274,15 @@ namespace Galmelio.Transact.Payments.ActionProviders
                                 }
                                 jEntity.CurrencyId = jEntity.CurrencyId == 0 ? CurrencyId : jEntity.CurrencyId;
                                 var jEntityResult = await BaseManager._repository.SaveAsync<JournalEntity>(request, jEntity);
+                                if (journalno.Contains("#"))
+                                {
+                                    var nextSeriesInfo = await seriesManager.GenerateSeriesCodeAsync(request, generateSeries);
+                                    if (nextSeriesInfo.Status == ResponseStatus.Failed)
+                                    {
+                                        return ActionResponse<FormActionResponse>.CreateErrorResponse("error", nextSeriesInfo.Message);
+                                    }
+                                    reverseJournalNo = nextSeriesInfo.Result.SeriesCode;
+                                }
                                 if (jEntity.SecondLedgerId != settingInfo.Result.LedgerId && reverseEntryPaymentTypeId == (int)PaymentType.Payment)
                                 {
                                     reverseJSecondLedger = jEntity.SecondLedgerId;
