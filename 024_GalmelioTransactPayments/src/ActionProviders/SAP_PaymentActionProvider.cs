@@ -144,6 +144,8 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         formate = "dd/MM/yyyy";
                 }
 
+                string journalFormate = formate;
+
                 if (creditNoteDate.Contains("-"))
                 {
                     formate = "dd-MM-yy";
@@ -159,7 +161,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         formate = "dd/MM/yyyy";
                 }
 
-                string sJournalDate = System.DateTime.ParseExact(paymentDate, formate, System.Globalization.CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
+                string sJournalDate = System.DateTime.ParseExact(paymentDate, journalFormate, System.Globalization.CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                 var d_journalDate = Convert.ToDateTime(sJournalDate);
 
                 string sLastReceiptDate = System.DateTime.ParseExact(creditNoteDate, formate, System.Globalization.CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
@@ -258,6 +260,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                             existingSubmission.Payment_Txn_No = paymentTxnno;
                             existingSubmission.CSreferenceNumber = csReferenceNumber;
                             couponSubmissions.Add(existingSubmission);
+                            totalAmt += adjustedAmount;
                             continue;
                         }
 
@@ -500,11 +503,20 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
                         #region Save
 
+                        if (journalEntries.Count == 0)
+                        {
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Please Enter CSreferenceNumber for Credit Note " + creditNoteNumber);
+                        }
+
                         var saveResponse = await _voucherManager.SaveJournalAsync(request, journal, journalEntries, true);
 
                         if (creditNoteJournal.Result == null)
                         {
                             creditNoteJournal = await _voucherManager.GetJournalAsync(selectRequest, creditNoteNumber);
+                        }
+                        if (creditNoteJournal.Result == null)
+                        {
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Credit Note " + creditNoteNumber + " could not be saved.");
                         }
 
                         Exp filter;
