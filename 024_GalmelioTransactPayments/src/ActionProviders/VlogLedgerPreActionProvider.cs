@@ -45,9 +45,9 @@ namespace Galmelio.Transact.Payments.ActionProviders
                 if (DeductionsData.Count > 0)
                 {
                     string CreditAmount = Convert.ToString(DeductionsData["credit"]);
-                    // Checked as text, so only the literal "0" counts as no credit; "0.00" or ""
-                    // still enters this branch and is converted as a credit.
-                    if (CreditAmount != "0")
+                    // Checked as a number, so an empty credit or any zero such as "0.00" counts
+                    // as no credit and the line's debit is read instead.
+                    if (!string.IsNullOrWhiteSpace(CreditAmount) && Convert.ToDecimal(CreditAmount) != 0)
                     {
                         decimal Diffamount = Convert.ToDecimal(Convert.ToString(CreditAmount));
                         Credit += Diffamount;
@@ -60,7 +60,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     }
                     else
                     {
-                        // Debit is read only when credit is "0", so a line carrying both amounts
+                        // Debit is read only when credit is zero or empty, so a line carrying both amounts
                         // counts toward the credit total alone.
                         string DebitAmount = Convert.ToString(DeductionsData["debit"]);
                         if (DebitAmount != "0")
