@@ -157,6 +157,7 @@ namespace Galmelio.Transact.Payments.ActionProviders {
                                 break;
                             }
                         }
+                    }
                         if (receiptamount > 0)
                         {
                             var AdvAlloc = new JournalAlloc()
@@ -174,7 +175,6 @@ namespace Galmelio.Transact.Payments.ActionProviders {
                             };
                             jAllocs.Add(AdvAlloc);
                         }
-                    }
 
                     decimal discountAmt = 0;
                     decimal penaltyAmt = 0;
@@ -225,7 +225,7 @@ namespace Galmelio.Transact.Payments.ActionProviders {
                             var newAdjustmentAmt = (alloc.Debit + alloc.Credit + alloc.Discount + alloc.TDSAmount);
                             var adjustableMaxAmt = allocInfo.Result.Credit + allocInfo.Result.Debit;
 
-                            if (allocInfo.Result.AdjustedAmount != adjustableMaxAmt)
+                            if (allocInfo.Result.AdjustedAmount != adjustableMaxAmt || adjAmount + newAdjustmentAmt > adjustableMaxAmt)
                             {
                                 if (adjAmount + newAdjustmentAmt > adjustableMaxAmt)
                                 {
@@ -308,7 +308,7 @@ namespace Galmelio.Transact.Payments.ActionProviders {
                             Credit = isPartyDebit ? totalAmount : 0,
                             Debit = isPartyDebit ? 0 : totalAmount,
                             JournalEntryId = jEntryObj[0].JournalEntryId,
-                            LedgerId = jEntryObj[0].LedgerId,
+                            LedgerId = jEntryObj[0].LedgerId != 0 ? jEntryObj[0].LedgerId : LedgerId,
                             ChequeNo = jEntryObj[0].ChequeNo,
                             ChequeDate = jEntryObj[0].ChequeDate,
                             BankId = jEntryObj[0].BankId,
