@@ -164,6 +164,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     }
 
                     List<RequestJournalEntry> paymentEntryRequests = JsonHelper.DeserializeJson<List<RequestJournalEntry>>(paymentEntriesJson);
+                    paymentEntryRequests.ForEach(x => x.LedgerId = paymentAccountId);
                     if (paymentEntryRequests.Count > 0)
                     {
                         int flag = 0;
@@ -210,15 +211,15 @@ namespace Galmelio.Transact.Payments.ActionProviders
                             }
                             else if (due.RefNo != "" && due.Credit == 0)
                             {
-                                req["Dues"] = "[]";
-                                walletAmount = additionalAmount;
+                                req["Dues"] = JsonSerializer.Serialize(Dues.Where(d => d.Credit > 0).ToList());
+                                walletAmount = additionalAmount - Dues.Where(d => d.Credit > 0).Sum(d => d.Credit);
                             }
                             else if (due.RefNo == "")
                             {
                                 return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Please Select Invoice Number");
                             }
-                            var paymentAmount = paymentEntryRequests[0].PaymentAmount;
-                            var adjustedAmount = Dues.FirstOrDefault().Credit;
+                            var paymentAmount = paymentEntryRequests.Sum(x => x.PaymentAmount);
+                            var adjustedAmount = Dues.Sum(x => x.Credit);
                             if (adjustedAmount > paymentAmount)
                             {
                                 return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "PaymentAmount is greater than adjustedamount");
