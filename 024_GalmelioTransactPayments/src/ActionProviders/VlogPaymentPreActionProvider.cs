@@ -113,7 +113,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
             // match a PaymentType member name or Enum.Parse throws.
             var paymentTypeId = (PaymentType)Enum.Parse(typeof(PaymentType), param.PaymentType);
             var financialYears = await FinanceParamLoader.FetchFinancialYears(request);
-            var journalEntryCollection = param.JournalEntries as List<JournalEntry>;
+            var journalEntryCollection = param.JournalEntries as List<RequestJournalEntry>;
             // Only cheque entries are summed. For example, a 500 cheque and a 200 cash entry give
             // 500.
             var result = journalEntryCollection.FindAll(x => x.PaymentModeId == (int)PaymentMode.Cheque);
