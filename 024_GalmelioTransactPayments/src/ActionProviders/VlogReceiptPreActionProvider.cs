@@ -178,9 +178,8 @@ public class VlogReceiptPreActionProvider : BaseFormActionProvider, IFormActionP
 
         object PaymentEntriesObj = JsonHelper.DeserializeJson(jsondata.ToString(), typeof(object));
         dictObj.Add("PaymentEntries", PaymentEntriesObj);
-        // OrgContactId is never assigned in this method, so this always writes zero; the default
-        // person's id goes only into the payment entry.
-        if (dictObj.ContainsKey("payment_orgcontactid")) dictObj["payment_orgcontactid"] = OrgContactId;
+        // The default person's id goes into both the payment entry and this field.
+        if (dictObj.ContainsKey("payment_orgcontactid")) dictObj["payment_orgcontactid"] = spocInfo.Result.OrgContactId;
         if (dictObj.ContainsKey("contactid")) dictObj["contactid"] = contactid;
         if (dictObj.ContainsKey("secondledgerid")) dictObj["secondledgerid"] = vlogaccountid;
         if (dictObj.ContainsKey("paymentmodeid")) dictObj["paymentmodeid"] = paymentmodeid;
