@@ -232,10 +232,10 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
             var journalReq = new Galmelio.Transact.Accounting.Requests.Journal();
 
-            string JournalNo = string.Empty;
+            string JournalNo = JournalId != 0 ? journalinfo.Result.JournalNo : string.Empty;
             var seriesid = JournalSeriesId;
-            // JournalNo is always empty at this point, so the check reduces to whether a series
-            // was found.
+            // JournalNo holds the existing voucher's number when one is being updated, so a new
+            // code is generated only for vouchers without a number when a series was found.
             if (seriesid != 0 && string.IsNullOrEmpty(JournalNo))
             {
                 // The series is generated against the journalno column of
