@@ -392,7 +392,7 @@ namespace Galmelio.Transact.Payments.Managers
                                     {
                                         string journaltype = Convert.ToString(row["JournalAllocTypeName"].ToString());
 
-                                        if (!string.IsNullOrEmpty(row["DiscountAmount"].ToString())) discount = decimal.Parse(row["DiscountAmount"].ToString());
+                                        discount = !string.IsNullOrEmpty(row["DiscountAmount"].ToString()) ? decimal.Parse(row["DiscountAmount"].ToString()) : 0;
                                         if (!string.IsNullOrEmpty(row["DiscountAmount"].ToString())) grandDiscount += decimal.Parse(row["DiscountAmount"].ToString());
                                         // The grand item total counts the discount as paid. For
                                         // example, a total of 900 with a discount of 100 adds
@@ -411,14 +411,14 @@ namespace Galmelio.Transact.Payments.Managers
                                         if (!string.IsNullOrEmpty(row["RefAdjustmentAmount"].ToString())) RefAdjustment = decimal.Parse(row["RefAdjustmentAmount"].ToString());
 
 
-                                        // These values are read from the first item row, not the
-                                        // current one, so every rendered row shares them.
+                                        // The payment date and number are read from the first item
+                                        // row; the reference values come from the current row.
                                         var paymentdate = Convert.ToString(itemDt.Rows[0]["PaymentDate"].ToString());
 
-                                        var RefJournal = Convert.ToString(itemDt.Rows[0]["RefJournalNo"].ToString());
-                                        var reftype = Convert.ToString(itemDt.Rows[0]["RefNo"].ToString());
+                                        var RefJournal = Convert.ToString(row["RefJournalNo"].ToString());
+                                        var reftype = Convert.ToString(row["RefNo"].ToString());
 
-                                        var RefJournalId = Convert.ToInt64(itemDt.Rows[0]["RefJournalId"].ToString());
+                                        var RefJournalId = Convert.ToInt64(row["RefJournalId"].ToString());
 
                                         var paymentno = Convert.ToString(itemDt.Rows[0]["PaymentNo"].ToString());
                                         var paymentItems = new Invoice();
