@@ -182,7 +182,7 @@ namespace Galmelio.Transact.Payments.Managers
                 if (result.Status == Unibase.Platform.Data.ResponseStatus.Error)
                 {
                     if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
-                    return ActionResponse<PaymentItem>.CreateSuccessResponse("", null);
+                    return ActionResponse<PaymentItem>.CreateErrorResponse("1", result.Message);
                 }
                 var Refreshresult = await _RefreshPaidAmountAsync(request, payitem.RefAllocId, payitem.JournalId);
                 if (Refreshresult.Status == Unibase.Platform.Data.ResponseStatus.Error)
@@ -312,10 +312,10 @@ namespace Galmelio.Transact.Payments.Managers
                             decimal adjAmount = allocInfo.Result.AdjustedAmount + allocInfo.Result.ClearanceAmount + allocInfo.Result.DiscountAmount - (oldAdjustmentAmt);
                             decimal newAdjustmentAmt = item.Debit + item.Credit + item.Discount;
                             decimal adjustableMaxAmt = allocInfo.Result.Credit + allocInfo.Result.Debit;
-                            // The overpay check runs only when AdjustedAmount differs from
-                            // Debit+Credit; when they are equal the item is saved without this
-                            // comparison.
-                            if (allocInfo.Result.AdjustedAmount != adjustableMaxAmt)
+                            // The overpay check runs for every new allocation, and for an edited
+                            // one when AdjustedAmount differs from Debit+Credit; an edit on a full
+                            // bill is saved without this comparison.
+                            if (allocInfo.Result.AdjustedAmount != adjustableMaxAmt || item.JournalAllocId == 0)
                             {
                                 if ((adjAmount + newAdjustmentAmt) > adjustableMaxAmt)
                                 {
