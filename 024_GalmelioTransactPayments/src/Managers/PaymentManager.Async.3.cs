@@ -60,10 +60,16 @@ namespace Galmelio.Transact.Payments.Managers
                         // with a 100 discount settles 1000. Allocations whose journal is not
                         // found, or whose journal is in any other status, add nothing.
                         if (journal.Result.JournalStatusId == (int)Accounting.Enums.JournalStatus.Cleared)
+                        {
                             ClearanceAmount += (payitem.TotalAmount + payitem.DiscountAmount + payitem.TDSAmount);
+                            DiscountAmount += payitem.DiscountAmount; TdsAmomunt += payitem.TDSAmount;
+                        }
                         else if (journal.Result.JournalStatusId == (int)Accounting.Enums.JournalStatus.Approved ||
                               journal.Result.JournalStatusId == (int)Accounting.Enums.JournalStatus.InProgress)
+                        {
                             paidamount += (payitem.TotalAmount + payitem.DiscountAmount + payitem.TDSAmount);
+                            DiscountAmount += payitem.DiscountAmount; TdsAmomunt += payitem.TDSAmount;
+                        }
                     }
                 }
 
@@ -198,6 +204,7 @@ namespace Galmelio.Transact.Payments.Managers
                         if (statusResult.Status == ResponseStatus.Error)
                         {
                             if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                            return ActionResponse.CreateErrorResponse("1", "Invoice status could not be changed.");
                         }
 
                     }
