@@ -168,7 +168,7 @@ namespace Galmelio.Transact.Payments.Managers
 					  .Columns("paymentmodeid")
 					  .Columns("paymentmodename")
 					  .From("galmeliotransact_paymentmodes")
-					  .Where(!Exp.Eq("paymentmodeid", excludeChequeExp));
+					  .Where(excludeChequeExp);
 				}
 				else if (paymentModeId == 2)
 				{
@@ -379,10 +379,10 @@ namespace Galmelio.Transact.Payments.Managers
 				// 1 to 10 present, the next generated id is 11.
 				string updateSeq = "select setval('galmeliotransact_paymentmodes_paymentmodeid_seq',(select max(paymentmodeid) from galmeliotransact_paymentmodes),true)";
 				await _dbContext.ExecuteAsync(connection, updateSeq, Unibase.Data.Enums.InstructionType.Sql, null);
-				// Commits only when this call began the transaction, leaving an outer caller in
-				// charge of its own commit.
-				if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
 			}
+			// Commits only when this call began the transaction, leaving an outer caller in
+			// charge of its own commit.
+			if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
 			return ActionResponse.CreateSuccessResponse("PaymentModes Refreshed Successfully", null);
 		}
 	}
