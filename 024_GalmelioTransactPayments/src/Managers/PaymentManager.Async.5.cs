@@ -101,13 +101,11 @@ namespace Galmelio.Transact.Payments.Managers
                                 parameters.Add("stageid", stageinfo.Result.StageId);
                                 update.Values(parameters).Where(Exp.In("Paymentid", paymentIds));
                                 var response = await _repository.ExecuteAsync(request, update);
-
-                                // This commits after the first batch that gets updated. Later
-                                // batches then run after that commit, so one failure does not undo
-                                // the batches already written.
-                                if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
                             }
                         }
+
+                        // All batches are committed together once every batch has been updated.
+                        if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
                     }
                     else
                     {
@@ -189,9 +187,8 @@ namespace Galmelio.Transact.Payments.Managers
 
                         Int32 paymentStatusId = (Int32)Enums.PaymentStatus.Confirmed;
 
-                        // The new status is set on the entity here, but the only entity saved
-                        // below is the journal. The payment row itself is changed only through the
-                        // stage and date UPDATEs.
+                        // The new status is set on the entity here and is written to the payment
+                        // row by an UPDATE below, along with the stage and date UPDATEs.
                         pEntity.PaymentStatusId = paymentStatusId;
 
                         long stageId = 0;
@@ -244,6 +241,8 @@ namespace Galmelio.Transact.Payments.Managers
                         // branch does the same.
                         Update UpdateConfirmedDate = new Update("galmeliotransact_payments").Value("decideddate", jEntity.JournalDate).Where(Exp.Eq("paymentid", journalId));
                         await _repository.ExecuteAsync(request, UpdateConfirmedDate);
+                        Update UpdateConfirmedStatus = new Update("galmeliotransact_payments").Value("paymentstatusid", paymentStatusId).Where(Exp.Eq("paymentid", journalId));
+                        await _repository.ExecuteAsync(request, UpdateConfirmedStatus);
                         if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
                     }
                 }
@@ -298,6 +297,8 @@ namespace Galmelio.Transact.Payments.Managers
 
                         Update UpdateRejectedDate = new Update("galmeliotransact_payments").Value("decideddate", jEntity.JournalDate).Where(Exp.Eq("paymentid", journalId));
                         await _repository.ExecuteAsync(request, UpdateRejectedDate);
+                        Update UpdateRejectedStatus = new Update("galmeliotransact_payments").Value("paymentstatusid", paymentStatusId).Where(Exp.Eq("paymentid", journalId));
+                        await _repository.ExecuteAsync(request, UpdateRejectedStatus);
                         if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
                     }
                 }
