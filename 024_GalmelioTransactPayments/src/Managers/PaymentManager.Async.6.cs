@@ -174,7 +174,7 @@ namespace Galmelio.Transact.Payments.Managers
 			
 			var response = await _repository.ExecuteAsync(arequest, update);
 
-			if (response.Status == ResponseStatus.Success)
+			if (response.Status == ResponseStatus.Success && statusMessage == 1)
 			{
 				var select = new Unibase.Data.Sql.Select()
 				.AllColumns()
