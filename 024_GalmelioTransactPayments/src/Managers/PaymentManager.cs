@@ -538,9 +538,9 @@ namespace Galmelio.Transact.Payments.Managers
                             int validInvoice = iStatus.FindIndex(x => x == invoiceStatusId);
                             int dueDays = days;
                             payitem.JournalAlloc.DueDays = dueDays;
-                            // A due whose invoice is new, part paid or overdue is dropped here,
+                            // A due whose invoice is not new, part paid or overdue is dropped here,
                             // after its fields have already been filled in.
-                            if (validInvoice != -1)
+                            if (validInvoice == -1)
                                 continue;
                         }
                     }
@@ -700,13 +700,10 @@ namespace Galmelio.Transact.Payments.Managers
                                 payitem.LobName = invoiceInfo.Result.LobName;
                             }
                         }
-                        // The built item is added only when it replaces an entry with the same
-                        // allocation id. If nothing was removed, the allocation is left out.
+                        // The built item replaces any entry with the same allocation id, and is
+                        // added even when nothing was removed.
                         int deleted = tItems.RemoveAll(p => p.JournalAlloc.JournalAllocId == alloc.JournalAllocId);
-                        if (deleted > 0)
-                        {
-                            tItems.Add(payitem);
-                        }
+                        tItems.Add(payitem);
                     }
                 }
             }
