@@ -79,6 +79,7 @@ namespace Galmelio.Transact.Estimates.ActionProviders
                 isLead = true;
                 var resLead = await _orgManager.GetOrganizationByLeadIdAsync(selectRequest, estimateResponse.Result.LeadId);
                 organizationId = resLead.Result != null ? resLead.Result.OrganizationId : organizationId;
+                estimateResponse.Result.OrganizationId = organizationId;
                 var resOrderLead = await _orderManager.GetDetailsAsync(selectRequest, organizationId, 0, Galmelio.Transact.Orders.Enums.OrderType.OrderTransfer, false, 0, false);
                 if (resOrderLead.Result != null)
                 {
@@ -293,6 +294,10 @@ namespace Galmelio.Transact.Estimates.ActionProviders
             // The header is saved before the items are built, because every item needs the new
             // order id from saveResponse.Result["_Id"].
             var saveResponse = await Unibase.Platform.Managers.BaseManager._repository.SaveAsync(request, inputs, csExpnd);
+            if (saveResponse.Status == ResponseStatus.Error)
+            {
+                return ActionResponse<FormActionResponse>.CreateErrorResponse("1", Convert.ToString(saveResponse.Message));
+            }
 
             List<Galmelio.Transact.Orders.Requests.OrderItem> orderItemList = new List<Galmelio.Transact.Orders.Requests.OrderItem>();
             // Each item is fetched again by its own id to get its full record. Items already
