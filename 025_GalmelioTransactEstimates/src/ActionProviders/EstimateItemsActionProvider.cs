@@ -295,6 +295,10 @@ namespace Galmelio.Transact.Estimates.ActionProviders
                 // The flag passed as true and the estimate id tie the saved lines to this
                 // estimate.
                 var dataresults = await _estimateManager.SaveEstimateItemsAsync(request, _estimateItemList, true, estimateId);
+                if (dataresults.Status == ResponseStatus.Error)
+                {
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("1", dataresults.Message);
+                }
 
                 dataresults = null;
 
