@@ -66,13 +66,13 @@ namespace Galmelio.Transact.Estimates.ActionProviders
             }
             if (req1.ContainsKey("quantity"))
             {
-                decimal Qty = Convert.ToDecimal(req1["quantity"]);
-                // A converted decimal never gives an empty string, so this check never fires.
-                // Empty or non-numeric input fails earlier, inside Convert.ToDecimal.
-                if (String.IsNullOrEmpty(Qty.ToString()))
+                // Blank input is rejected before conversion. Non-numeric input fails inside
+                // Convert.ToDecimal.
+                if (String.IsNullOrEmpty(Convert.ToString(req1["quantity"])))
                 {
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Quantity can't be empty");
                 }
+                decimal Qty = Convert.ToDecimal(req1["quantity"]);
                 if (Qty < 0)
                 {
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Quantity shouldn't be negative");
@@ -116,10 +116,12 @@ namespace Galmelio.Transact.Estimates.ActionProviders
                     }
                     if (Req.ContainsKey("unitprice"))
                     {
+                        if (!string.IsNullOrEmpty(Convert.ToString(Req["unitprice"])))
                         UnitPrice = Convert.ToDecimal(Req["unitprice"]);
                     }
                     if (Req.ContainsKey("expectedprice"))
                     {
+                        if (!string.IsNullOrEmpty(Convert.ToString(Req["expectedprice"])))
                         ExpectedPrice = Convert.ToDecimal(Req["expectedprice"]);
                     }
                     if (Req.ContainsKey("discountamount"))
@@ -145,6 +147,7 @@ namespace Galmelio.Transact.Estimates.ActionProviders
                             else if (DiscountType.ToLower()== "percent")
                             {
                                 DiscountPercent = Discount;
+                                DiscountValue = 0;
                             }
                         }
                     }
@@ -158,11 +161,10 @@ namespace Galmelio.Transact.Estimates.ActionProviders
                 var iteminfo = await _itemManager.GetItemBySKUandLobAsync(srequest, ItemSku, estimateinfo.Result.LobId);
                 if (iteminfo.Result != null)
                 {
-                            // A pack holds PackCount × PackSize units. The ratio is rounded away
-                            // from zero at the precision taken from srequest, and then turned into
-                            // an int below. A zero PackCount or PackSize makes this decimal
-                            // division throw.
-                            decimal Packs = Unibase.Platform.Helpers.RoundHelper.AwayFromZero(srequest, (Quantity / (iteminfo.Result.PackCount * iteminfo.Result.PackSize)));
+                            // A pack holds PackCount × PackSize units. The ratio is truncated to
+                            // whole packs, and then turned into an int below. A zero PackCount or
+                            // PackSize makes this decimal division throw.
+                            decimal Packs = Math.Truncate(Quantity / (iteminfo.Result.PackCount * iteminfo.Result.PackSize));
                             // Pieces counts only the leftover units after the whole packs are
                             // removed, rounded to whole pieces. With PackCount 10, PackSize 6 and
                             // Quantity 130, Packs is 2 (130/60 ≈ 2.17), leaving 10 units, so
