@@ -235,7 +235,7 @@ namespace Galmelio.Transact.Estimates.Managers
                         // the initial array, are skipped.
                         for (int j = 0; j < taxpercentarray.Length; j++)
                         {
-                            string taxPercent = taxpercentarray[j];
+                            string taxPercent = taxpercentarray[j] ?? "";
                             string[] tax = taxPercent.Split(":");
 
                             if (taxPercent == "")
@@ -400,7 +400,7 @@ namespace Galmelio.Transact.Estimates.Managers
 
                 SelectResponse<InstalledApp> InstalledAppInfo = await appManager.GetInstalledAppAsync(srequest, appUniqueName);
 
-                if (InstalledAppInfo != null)
+                if (InstalledAppInfo != null && InstalledAppInfo.Result != null)
                 { 
                         // This blocks on the task result inside an async method. The first stage
                         // at the Expired index of the installed estimate app becomes the target
