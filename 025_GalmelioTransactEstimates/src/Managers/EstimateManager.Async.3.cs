@@ -78,7 +78,7 @@ namespace Galmelio.Transact.Estimates.Managers
                 // neither go on to the delete below.
                 if (olditeminfo.Result.InvoicedQty > 0 || olditeminfo.Result.DcQty > 0)
                 {
-
+                    return ActionResponse<EstimateItem>.CreateErrorResponse("1", "Item has invoiced or delivered quantity and cannot be deleted.");
                 }
                 else
                 {
@@ -89,7 +89,7 @@ namespace Galmelio.Transact.Estimates.Managers
                     }
                     else
                     {
-                        result = new ActionResponse<EstimateItem>() { Message = info.Message };
+                        return ActionResponse<EstimateItem>.CreateErrorResponse("1", info.Message);
                     }
 
                 }
