@@ -216,7 +216,7 @@ namespace Galmelio.Transact.Estimates.Managers
            
             var leadInfo = await GetLeadDetailsAsync(request, LeadId);
 
-            if(leadInfo.Result != null)
+            if(leadInfo != null && leadInfo.Result != null)
             {
                 // The lead lookup returns its rows as a JSON string, so it is parsed back into a
                 // list here. Only the first row is used.
@@ -253,7 +253,7 @@ namespace Galmelio.Transact.Estimates.Managers
                     // the installed app. The first entry becomes the default series.
                     var _SeriesInfo = await _seriesManager.GetActiveSeriesListAsync(request, 0, InstalledAppId);
 
-                    if (_SeriesInfo.Result != null)
+                    if (_SeriesInfo.Result != null && _SeriesInfo.Result.Count > 0)
                     {
                         SeriesId = _SeriesInfo.Result[0].SeriesId;
                         res.SeriesId = SeriesId;
