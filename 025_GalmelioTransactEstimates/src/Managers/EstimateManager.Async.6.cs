@@ -189,6 +189,12 @@ namespace Galmelio.Transact.Estimates.Managers
             {
                 var options = new EntityOptions { IsIdentity = true, IsNewEntity = false, TableName = "galmeliotransact_estimates", PkColumn = "estimateid",  IsExcludeFromAudit = false, Id = EstimateId };
                 var saveResult= await _repository.SaveAsync(request, options, saveRequest);
+                if (saveResult == null || saveResult.Status == ResponseStatus.Error)
+                {
+                    if (transaction.StartedLocal)
+                        await request.RollbackTransactionAsync();
+                    return ActionResponse<Estimate>.CreateErrorResponse("1", "Unable to save the estimate totals.");
+                }
             }
 
             // The response carries only the identifier. A caller that needs the new totals has to
