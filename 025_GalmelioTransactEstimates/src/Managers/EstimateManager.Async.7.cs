@@ -175,6 +175,8 @@ namespace Galmelio.Transact.Estimates.Managers
                         }
                         // Saves only the keys added to updateData. This is at most StageId.
                         var r = await _repository.SaveAsync(request, ids, updateData);
+                        if (r.Status == ResponseStatus.Error)
+                            return r;
 
                         // Commit only when this call opened the transaction. If the caller already
                         // holds one, that caller owns the commit, and this save stays part of its
