@@ -350,7 +350,7 @@ namespace Galmelio.Transact.Estimates.Managers
                         entity.ConversionQuantity = item.ConversionQuantity;
                         entity.AlternateUnitId = item.alternateunitid;
                     }
-                    else if (itemInfo.Result.EstimateItemId != 0 && item.IsFoc)
+                    else if (itemInfo.Result != null && itemInfo.Result.EstimateItemId != 0 && item.IsFoc)
                     {
                         entity = await _repository.GetAsync<EstimateItemEntity>(rrequest, itemInfo.Result.EstimateItemId);
                         entity.IsFoc = item.IsFoc;
@@ -370,7 +370,7 @@ namespace Galmelio.Transact.Estimates.Managers
                     }
                     else
                     {
-                        long EstimateItemId = itemInfo.Result.EstimateItemId;
+                        long EstimateItemId = itemInfo.Result != null ? itemInfo.Result.EstimateItemId : existingFocItem.EstimateItemId;
                         entity = await _repository.GetAsync<EstimateItemEntity>(rrequest, EstimateItemId);
                         
                         entity.IsFoc = item.IsFoc;
@@ -392,10 +392,9 @@ namespace Galmelio.Transact.Estimates.Managers
                     entity.StockJournalMrpId = item.MrpId;
                     entity.StockJournalType = item.StockJournalType;
                     entity.PriceTypeId = item.PriceTypeId;
-                    string RefEstimateItemIds = "";
-                    // When no reference ids are sent, the split yields nothing, so
-                    // RefEstimateItemIds stays empty.
-                    if (item.RefEstimateItemIds == "")
+                    string RefEstimateItemIds = item.RefEstimateItemIds;
+                    // When no reference ids are sent, the sent value is kept as it is.
+                    if (!string.IsNullOrEmpty(item.RefEstimateItemIds))
                     {
                         string[] RefOrdItms = item.RefEstimateItemIds.Split(",").Where(x => x != "").ToArray();
                         long[] RefOrdItm_Ids = RefOrdItms.Select(long.Parse).ToArray();
@@ -440,8 +439,7 @@ namespace Galmelio.Transact.Estimates.Managers
                     if (BOMItems.Result.Count > 0)
                     {
                         // One child entity is reused for all children. Its id and new-entity flag
-                        // carry over, so once an existing child is found, later children with no
-                        // stored row reuse that row's id.
+                        // are set again for each child.
                         EstimateItemEntity BOM_entity = new EstimateItemEntity();
                         foreach (ItemBoM BOMItem in BOMItems.Result)
                         {
@@ -449,6 +447,8 @@ namespace Galmelio.Transact.Estimates.Managers
                             // after every row saved so far.
                             int _itemsIndex = await GetEstimateItemsCountAsync(rrequest, EstimateId);
                             int estimateItemIndex = _itemsIndex + 1;
+                            BOM_EstimateItemId = 0;
+                            IsNewEntity = true;
                             SelectResponse<Galmelio.Transact.Estimates.Infos.EstimateItem> BOM_EstimateItem = await GetEstimateItemByParentIdAndItemIdAsync(rrequest, entity.__Id, BOMItem.ChildItemId);
 
                             if (BOM_EstimateItem.Result != null)
