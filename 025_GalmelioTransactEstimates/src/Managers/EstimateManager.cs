@@ -76,9 +76,12 @@ namespace Galmelio.Transact.Estimates.Managers
             EstimateId = _estimateInfo.Result.EstimateId;
 
             List<Transact.Estimates.Requests.EstimateItem> newEstimateItemList = new List<Transact.Estimates.Requests.EstimateItem>();
-            // Count is read without a null check, so a request with no EstimateItems list fails
-            // here. An empty list skips the loop and still saves, changes the stage and sets
-            // IsNegotiate.
+            // A request with no EstimateItems list is rejected here. An empty list skips the loop
+            // and still saves, changes the stage and sets IsNegotiate.
+            if (obj.EstimateItems == null)
+            {
+                return ActionResponse<string>.CreateErrorResponse(ResponseCode.InternalServerError, "Quotation Items Not Found");
+            }
             if (obj.EstimateItems.Count > 0)
             {
                 foreach (var ApiItems in obj.EstimateItems)
