@@ -99,7 +99,7 @@ ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS latid varchar
 ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS lngid varchar(50);
 ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS providerkeyid bigint;
 ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS createurl varchar(500);
-ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS widgetur varchar(500);
+ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS widgeturl varchar(500);
 ALTER TABLE galmeliotransact_ledgergroups ADD COLUMN IF NOT EXISTS providerclass varchar(500);
 CREATE TABLE IF NOT EXISTS galmeliotransact_journalalloctypes (
     journalalloctypeid int PRIMARY KEY, journalalloctypename varchar(100));

@@ -109,7 +109,7 @@ namespace Galmelio.Transact.Accounting.Infos
 			// as providerkey.
 			string[] cols = { "galmeliotransact_ledgergroups.ledgergroupid", "galmeliotransact_ledgergroups.groupname", "galmeliotransact_ledgergroups.tenantid", "galmeliotransact_ledgergroups.parentid", "galmeliotransact_ledgergroups.ischild"
 				, "galmeliotransact_ledgergroups.systemgenerated", "galmeliotransact_ledgergroups.seriesid", "galmeliotransact_ledgergroups.parentgroup", "parent.groupname AS parentname", "galmeliotransact_ledgergroups.description", "galmeliotransact_ledgergroups.versionguid", "galmeliotransact_ledgergroups.ledgertypeid", "galmeliotransact_ledgergroups.createddate", "galmeliotransact_ledgergroups.createdby", "galmeliotransact_ledgergroups.lastupdateddate", "galmeliotransact_ledgergroups.lastupdatedby", "galmeliotransact_ledgergroups.statusid", "galmeliotransact_ledgergroups.latid", "galmeliotransact_ledgergroups.lngid", "0 AS closingbal", "0 AS openingbal ",
-			"galmeliotransact_ledgergroups.providerkeyid", "galmeliotransact_ledgergroups.createurl", "galmeliotransact_ledgergroups.widgetur", "galmeliotransact_ledgergroups.providerclass", "unibase_appkeys.uniqueid AS providerkey", "galmeliotransact_ledgergroups.portalgroupids"
+			"galmeliotransact_ledgergroups.providerkeyid", "galmeliotransact_ledgergroups.createurl", "galmeliotransact_ledgergroups.widgeturl", "galmeliotransact_ledgergroups.providerclass", "unibase_appkeys.uniqueid AS providerkey", "galmeliotransact_ledgergroups.portalgroupids"
 			, "galmeliotransact_ledgertypes.ledgertypename", "galmeliotransact_ledgergroups.code", "unibase_series.seriesname","galmeliotransact_ledgergroups.ledgergroupid AS pk_id","galmeliotransact_ledgergroups.installedappid"
 			};
 
