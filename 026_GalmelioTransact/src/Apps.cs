@@ -31,7 +31,7 @@ namespace Galmelio.Transact
         /// The strings passed here are the ones written below, not the field name. Callers that
         /// reach this module through the string go by those strings.
         /// </summary>
-        public static UniqueKey SchemeTypes = new UniqueKey(KeyParameters.Company, KeyParameters.ModuleType, KeyParameters.Module, "JournalTypes", UniqueType.Module, "JournalTypes");
+        public static UniqueKey SchemeTypes = new UniqueKey(KeyParameters.Company, KeyParameters.ModuleType, KeyParameters.Module, "SchemeTypes", UniqueType.Module, "SchemeTypes");
         public static UniqueKey PaymentMethods = new UniqueKey(KeyParameters.Company, KeyParameters.ModuleType, KeyParameters.Module, "PaymentMethods", UniqueType.Module, "PaymentMethods");
         public static UniqueKey Banks = new UniqueKey(KeyParameters.Company, KeyParameters.ModuleType, KeyParameters.Module, "Banks", UniqueType.Module, "Banks");
         public static UniqueKey TaxManager = new UniqueKey(KeyParameters.Company, KeyParameters.ModuleType, KeyParameters.Module, "TaxManager", UniqueType.Module, "TaxManager");
