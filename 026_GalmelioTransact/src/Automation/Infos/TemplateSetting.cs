@@ -66,7 +66,7 @@ namespace Galmelio.Transact.Automation.Infos
                 "galmeliotransact_templatesettings.templateruleid",
                 "galmeliotransact_templatesettings.templateid",
                 "galmeliocmn_lobs.lobname",
-                "galmeliocrm_contactaddress.aliasname",
+                "galmeliocrm_contactaddress.aliasname AS branchname",
                 "galmeliocommunications_templates.templatename",
                 "galmeliotransact_templatesettings.templatesettingid",
                 "galmeliotransact_templatesettings.companyid",
