@@ -364,7 +364,7 @@ namespace Galmelio.Transact.Estimates.Infos
                 "galmeliotransact_estimateitems.quantity::numeric(18," + round.ToString() + ") AS quantity",
                 "galmeliotransact_estimateitems.packs",
                 "galmeliotransact_estimateitems.unitprice::numeric(18," + round.ToString() + ") AS unitprice",
-                "(galmeliotransact_estimateitems.unitprice - (galmeliotransact_estimateitems.quantity * galmeliotransact_estimateitems.unitprice * galmeliotransact_estimateitems.discountpercent / 100::numeric + galmeliotransact_estimateitems.discountvalue))::numeric(18," + round.ToString() + ") AS unitpricewithdiscount",
+                "(galmeliotransact_estimateitems.unitprice - (galmeliotransact_estimateitems.unitprice * galmeliotransact_estimateitems.discountpercent / 100::numeric + galmeliotransact_estimateitems.discountvalue))::numeric(18," + round.ToString() + ") AS unitpricewithdiscount",
                 "galmeliotransact_estimateitems.discountpercent::numeric(18," + round.ToString() + ") AS discountpercent",
                 "galmeliotransact_estimateitems.discountvalue::numeric(18," + round.ToString() + ") AS discountvalue",
                 "galmeliotransact_estimateitems.refno",
@@ -403,7 +403,7 @@ namespace Galmelio.Transact.Estimates.Infos
                 "CASE WHEN galmeliotransact_estimateitems.discountpercent = 0::numeric THEN ''::text ELSE galmeliotransact_estimateitems.discountpercent::numeric(18," + round.ToString() + ")::text || '%'::text END AS display_discountpercent",
                 "galmeliotransact_estimateitems.optoutamount",
                 "galmeliotransact_estimateitems.rowoptout",
-                "(galmeliotransact_estimateitems.unitprice - (galmeliotransact_estimateitems.quantity * galmeliotransact_estimateitems.unitprice * galmeliotransact_estimateitems.discountpercent / 100::numeric + galmeliotransact_estimateitems.discountvalue))::numeric(18," + round.ToString() + ") + (galmeliotransact_estimateitems.taxtotal / NULLIF(galmeliotransact_estimateitems.quantity, 0::numeric))::numeric(18," + round.ToString() + ") AS itemtaxamount",
+                "(galmeliotransact_estimateitems.unitprice - (galmeliotransact_estimateitems.unitprice * galmeliotransact_estimateitems.discountpercent / 100::numeric + galmeliotransact_estimateitems.discountvalue))::numeric(18," + round.ToString() + ") + (galmeliotransact_estimateitems.taxtotal / NULLIF(galmeliotransact_estimateitems.quantity, 0::numeric))::numeric(18," + round.ToString() + ") AS itemtaxamount",
                 "galmeliotransact_estimateitems.isfoc",
                 "COALESCE(galmeliotransact_products.inventorytypeid, 0) as inventorytypeid",
                 "galmeliotransact_taxgroups.rate::numeric(18,0) as rate",
@@ -438,7 +438,7 @@ namespace Galmelio.Transact.Estimates.Infos
                                                             .InnerJoin("galmeliotransact_estimates", Exp.EqColumns("galmeliotransact_estimateitems.estimateid", "galmeliotransact_estimates.estimateid"))
                                                             .LeftOuterJoin("galmeliotransact_items", Exp.EqColumns("galmeliotransact_estimateitems.itemid", "galmeliotransact_items.itemid"))
                                                             .LeftOuterJoin("galmeliotransact_products", Exp.EqColumns("galmeliotransact_products.productid", "galmeliotransact_items.productid"))
-                                                            .InnerJoin("galmeliotransact_hsns hsn", Exp.EqColumns("hsn.hsnid", "galmeliotransact_products.hsnid"))
+                                                            .LeftOuterJoin("galmeliotransact_hsns hsn", Exp.EqColumns("hsn.hsnid", "galmeliotransact_products.hsnid"))
                                                             .LeftOuterJoin("galmeliotransact_itemgroups", Exp.EqColumns("galmeliotransact_products.itemgroupid", "galmeliotransact_itemgroups.itemgroupid"))
                                                             .LeftOuterJoin("galmeliotransact_unitofmeasurement", Exp.EqColumns("galmeliotransact_unitofmeasurement.unitid", "galmeliotransact_products.unitid"))
                                                             .LeftOuterJoin("galmeliotransact_taxgroups", Exp.EqColumns("galmeliotransact_estimateitems.taxgroupid", "galmeliotransact_taxgroups.taxgroupid"));
