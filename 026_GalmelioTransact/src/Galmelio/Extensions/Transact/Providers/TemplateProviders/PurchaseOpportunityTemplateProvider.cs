@@ -124,19 +124,18 @@ namespace Galmelio.Extensions.Transact.Providers.TemplateProviders
         }  
 
         /// <summary>
-        /// Returns a null Task rather than a Task holding null, so awaiting it throws a
-        /// NullReferenceException.
+        /// Returns a completed Task holding an empty string, so awaiting it yields empty HTML.
         /// </summary>
         public Task<string> GetHtmlAsync(SelectRequest srequest, long TemplateId, bool IsExcise, long Id)
         {
-            return null;
+            return Task.FromResult(string.Empty);
         }
         /// <summary>
-        /// The same null Task as GetHtmlAsync, so callers must check it before awaiting.
+        /// The same completed Task as GetHtmlAsync, so callers can await it directly.
         /// </summary>
         public Task<string> GenerateTemplatePdfAsync(SelectRequest srequest, long TemplateId, long Id)
         {
-            return null;
+            return Task.FromResult(string.Empty);
         }
     }
 }
