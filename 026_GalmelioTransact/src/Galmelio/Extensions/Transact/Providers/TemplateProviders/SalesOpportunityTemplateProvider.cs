@@ -84,17 +84,16 @@ namespace Galmelio.Extensions.Transact.Providers.TemplateProviders
         }
 
         /// <summary>
-        /// Returns a null task rather than a completed one, so a caller that awaits it gets a
-        /// NullReferenceException.
+        /// Returns a completed task holding an empty string.
         /// </summary>
         public Task<string> GetHtmlAsync(SelectRequest srequest, long TemplateId, bool IsExcise, long Id)
         {
-            return null;
+            return Task.FromResult(string.Empty);
         }
 
         public Task<string> GenerateTemplatePdfAsync(SelectRequest srequest, long TemplateId, long Id)
         {
-            return null;
+            return Task.FromResult(string.Empty);
         }
         #endregion Public Methods
     }
