@@ -71,7 +71,7 @@ namespace Galmelio.Transact.Inventory.Infos
 			[SqlColumn("galmeliotransact_dcs", "shippercontactperson", Pk = false, Type = (int) DataType.Varchar, MaxLength = 500)]
 			ShipperContactPerson,
 
-			[SqlColumn("galmeliotransact_dcs", "shipperscontactno", Pk = false, Type = (int) DataType.Varchar, MaxLength = 500)]
+			[SqlColumn("galmeliotransact_dcs", "shippercontactno", Pk = false, Type = (int) DataType.Varchar, MaxLength = 500)]
 			ShipperContactNo,
 
 			[SqlColumn("galmeliotransact_dcs", "shipmentDate", Pk = false, Type = (int) DataType.DateTime, MaxLength = 8)]
@@ -102,9 +102,9 @@ namespace Galmelio.Transact.Inventory.Infos
 			RemoteId,
 
 			/// <summary>
-			/// This column is mapped to the users table, not the dcs table.
+			/// This column is mapped to the dcs table.
 			/// </summary>
-			[SqlColumn("unibasecmn_users", "lastupdateddate", Pk = false, Type = (int) DataType.DateTime, MaxLength = 4)]
+			[SqlColumn("galmeliotransact_dcs", "lastupdateddate", Pk = false, Type = (int) DataType.DateTime, MaxLength = 4)]
 			LastUpdatedDate,
 
 			BranchId,
@@ -756,7 +756,7 @@ namespace Galmelio.Transact.Inventory.Infos
 					.LeftOuterJoin("galmeliocrm_branches bnch", Exp.EqColumns("dc.shiptoaddressid", "bnch.branchid"))
 					.LeftOuterJoin("galmeliocrm_branches shipfrombranch", Exp.EqColumns("dc.shipfromaddressid", "shipfrombranch.branchid"))
 					.LeftOuterJoin("galmeliocrm_branches shipbranch", Exp.EqColumns("dc.shipbranchid", "shipbranch.branchid"))
-					.LeftOuterJoin("galmeliotransact_invoices inv", Exp.EqColumns("inv.orderid", "dc.dcid"))
+					.LeftOuterJoin("galmeliotransact_invoices inv", Exp.EqColumns("inv.dcid", "dc.dcid"))
 					.LeftOuterJoin("galmeliotransact_orders pclm", Exp.EqColumns("pclm.orderid", "dc.orderid"))
 				.LeftOuterJoin("galmeliotransact_orders sclm", Exp.EqColumns("pclm.reforderid", "sclm.orderid"))
 				.LeftOuterJoin("galmeliocrm_contacts sclmcontact", Exp.EqColumns("sclmcontact.contactid", "sclm.organizationid"))
