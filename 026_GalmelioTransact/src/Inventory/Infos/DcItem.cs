@@ -262,7 +262,7 @@ namespace Galmelio.Transact.Inventory.Infos
 					"galmeliotransact_items.salesdescription AS description",
 					"galmeliotransact_items.description as itemdescription",
 					"galmeliotransact_orderitems.description as orderitemdescription",
-					"CASE WHEN galmeliotransact_dcs.dctypeid = 1 then " + "(galmeliotransact_dcitems.in_deliveredqty * " +
+					"CASE WHEN galmeliotransact_dcs.dctypeid = 1 or galmeliotransact_dcs.dctypeid = 3 then " + "(galmeliotransact_dcitems.in_deliveredqty * " +
 									"COALESCE(galmeliotransact_orderitems.unitprice, 0::numeric)" + "-" +
 									"COALESCE(galmeliotransact_orderitems.discountvalue, 0::numeric)) " +
                                    "else " + "(galmeliotransact_dcitems.out_deliveredqty* " +
