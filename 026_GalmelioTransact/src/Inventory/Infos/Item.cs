@@ -500,7 +500,7 @@ namespace Galmelio.Transact.Inventory.Infos
                            Exp.EqColumns("item.productid", "products.productid"))
                 .InnerJoin("galmeliotransact_unitofmeasurement unit",
                            Exp.EqColumns("products.unitid", "unit.unitid"))
-                           .InnerJoin("galmeliotransact_hsns hsn",
+                           .LeftOuterJoin("galmeliotransact_hsns hsn",
                            Exp.EqColumns("products.hsnid","hsn.hsnid"))
                 .InnerJoin("galmeliocmn_lobs lob",
                            Exp.EqColumns("lob.lobid", "products.lobid"))
