@@ -30,7 +30,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_uomschemadetails (
 CREATE TABLE IF NOT EXISTS galmeliotransact_itembom (
     itembomid bigserial PRIMARY KEY, parentitemid bigint, childitemid bigint, quantity numeric(18,4) DEFAULT 0, isflexibleqty boolean DEFAULT false, installedappid bigint,
     itemtype bigint DEFAULT 0, definitionid bigint DEFAULT 0, isdeleted int DEFAULT 0,
-    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1, qty varchar(50));
+    createdby bigint, createddate timestamp, lastupdatedby bigint, lastupdateddate timestamp, tenantid bigint, versionguid varchar(50), statusid int DEFAULT 1);
 -- A bill-of-materials option group (ItemBoMDefinition): its limits and required flag, for the parent item.
 CREATE TABLE IF NOT EXISTS galmeliotransact_itemdefinitions (
     definitionid bigserial PRIMARY KEY, definitionname varchar(300), type int DEFAULT 0, maxlimit int DEFAULT 0, minlimit int DEFAULT 0, isrequired boolean DEFAULT false, itemid bigint,

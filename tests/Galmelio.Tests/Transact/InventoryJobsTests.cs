@@ -98,13 +98,13 @@ namespace Galmelio.Tests.Transact
             var s = await NewItemsAsync();
             long kit = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, statusid, tenantid) select 'Pipe Kit', @k, productid, 1, 1 from galmeliotransact_items where itemid = @i returning itemid", ("k", "KIT-" + s.Tag), ("i", s.First));
             long definition = await IdAsync("insert into galmeliotransact_itemdefinitions (definitionname, type, maxlimit, minlimit, isrequired, itemid) values ('Pipes', 1, 2, 1, true, @k) returning definitionid", ("k", kit));
-            await SqlAsync("insert into galmeliotransact_itembom (parentitemid, childitemid, definitionid, qty) values (@k, @a, @d, '2'), (@k, @b, @d, '1')", ("k", kit), ("a", s.First), ("b", s.Second), ("d", definition));
+            await SqlAsync("insert into galmeliotransact_itembom (parentitemid, childitemid, definitionid, quantity) values (@k, @a, @d, 2), (@k, @b, @d, 1)", ("k", kit), ("a", s.First), ("b", s.Second), ("d", definition));
 
             var lines = (JArray)(await _host.GetAsync($"/select/galmelio/transact/items/getitemdefinitionbyitemidasync?itemid={kit}&pricecodeid=0&contactid=0&ordertype=1&isexcise=false&warehouseid=0"))["Result"];
 
             Assert.Equal(new[] { s.First, s.Second }, lines.Select(l => (long)l["ChildItemId"]));
             Assert.All(lines, l => { Assert.Equal("Pipes", (string)l["DefinitionName"]); Assert.Equal(2, (int)l["Maxlimit"]); Assert.Equal("Nos", (string)l["UnitName"]); });
-            Assert.Equal("2", (string)lines[0]["Qty"]);
+            Assert.Equal("2.0000", (string)lines[0]["Qty"]);
         }
 
         [Fact]

@@ -69,7 +69,7 @@ namespace Galmelio.Transact.Inventory.Infos
         public override Select GetQuery()
         {
             string[] columns = new string[]{
-                "ib.ParentItemId, id.definitionid, id.definitionname, id.type, id.maxlimit, id.minlimit, id.isrequired, id.itemid, it.itemname, it.sku, it.itemname, it.sku, ib.childitemid, ib.definitionid, itembomid, ib.qty, it.packcount, it.packsize"
+                "ib.ParentItemId, id.definitionid, id.definitionname, id.type, id.maxlimit, id.minlimit, id.isrequired, id.itemid, it.itemname, it.sku, it.itemname, it.sku, ib.childitemid, ib.definitionid, itembomid, ib.quantity as qty, it.packcount, it.packsize"
             };
             // Inner join on definitions, so bill-of-materials lines without a definition id are
             // not returned here. Unlike ItemBoM, no itemtype filter is applied.
