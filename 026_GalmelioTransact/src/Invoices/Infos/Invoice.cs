@@ -387,7 +387,7 @@ public class Invoice : BaseInfo, IInfo
             "galmeliotransact_invoices.ownerid",
             "galmeliotransact_invoices.remoteid",
             "galmeliotransact_invoices.stageid",
-            "unibase_stagestatus.stagestatusname AS invoicestatusnamed",
+            "unibase_stagestatus.stagestatusname AS invoicestatusname",
             "COALESCE(unibase_stagestatus.refstatusid, 0) AS invoicestatusid",
             "unibase_stages.colorcode AS stagecolorcode",
             "unibase_stages.shortcode AS stageshortcod",
