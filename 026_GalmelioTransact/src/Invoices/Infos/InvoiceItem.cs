@@ -591,7 +591,7 @@ namespace Galmelio.Transact.Invoices.Infos
             "galmeliotransact_taxgroups.displaytext AS taxgroup_displaytext",
             "galmeliotransact_taxgroups.displaypercent AS taxgroup_displaypercent",
            
-            $"trunc(galmeliotransact_journalitems.unitprice - galmeliotransact_journalitems.rowdiscount / galmeliotransact_journalitems.quantity, {RoundOff.ToString()}) AS unitpriceinclusivediscount",
+            $"trunc(galmeliotransact_journalitems.unitprice - COALESCE(galmeliotransact_journalitems.rowdiscount / NULLIF(galmeliotransact_journalitems.quantity, 0), 0), {RoundOff.ToString()}) AS unitpriceinclusivediscount",
             "galmeliotransact_journalitems.discountamount AS display_discountamount",
             "COALESCE(galmeliotransact_journalitems.discountpercent::text, ''::text) || '%'::text AS display_discountpercent",
             "(SELECT galmeliotransact_itemalias.aliasitemname FROM galmeliotransact_itemalias WHERE galmeliotransact_itemalias.itemid = galmeliotransact_items.itemid AND galmeliotransact_itemalias.contactid = (( SELECT galmeliotransact_invoices.organizationid FROM galmeliotransact_invoices WHERE galmeliotransact_invoices.invoiceid = galmeliotransact_journalentries.journalid LIMIT 1))) AS itemcode",
