@@ -232,22 +232,22 @@ namespace Galmelio.Transact.Orders.Infos
                 "CASE WHEN COALESCE(bfa.aliasname, ''::character varying)::text = ''::text THEN bfa.addressname ELSE bfa.aliasname END AS billfromaddressname",
                 "COALESCE(st.stageindex, 0) as stageindex", "COALESCE(o.refid, '') AS refid" , "o.versionguid", "o.refsourceid", "src.sourcename", "o.name", "o.isindent" ,
                 "o.createddate", "o.lastupdateddate", "o.currencyid", "o.conversionrate", "o.operatortype", "curr.currencyname" ,"coalesce(curr.shortcode,'') as currency_shortcode", "coalesce(curr.currencyvalue, 'INR') as currencyvalue"
-                ,"round(TotalAmount + TaxAmount - DiscountAmount + ScrapDiscountAmount, " + orderCurRounding.ToString() + "):: decimal as nettotal" , "case when o.ordertypeid=1 then sa_gst.gstinno else sfa_gst.gstinno end as gstinno"
+                ,"round(TotalAmount + TaxAmount - DiscountAmount + COALESCE(ScrapDiscountAmount, 0), " + orderCurRounding.ToString() + "):: decimal as nettotal" , "case when o.ordertypeid=1 then sa_gst.gstinno else sfa_gst.gstinno end as gstinno"
                 ,"case when (sa_gst.gstinno = '' or sa_gst.gstinno is null) then 'UnRegistered' else sa_gst.gstinno end as shipping_gstno"
                 ,"case when (sfa_gst.gstinno = '' or sfa_gst.gstinno is null) then 'UnRegistered' else sfa_gst.gstinno end as shipfrom_gstno"
                 , "org.globalcin", "o.isfullydispatch", "o.stagereasonid", "o.reason", "sr.reason as stagereasonname", "ordername"};
-            // Eight inner joins (order type, series, line of business, sales person, stage, stage
-            // status, organization and all four addresses) drop any order whose row is missing a
-            // match, so an order with stage id null or an address id of zero never appears in this
-            // list. The COALESCE on stageid in the column list only affects the selected value,
+            // Inner joins (order type, series, line of business, sales person, organization and
+            // all four addresses) drop any order whose row is missing a match, so an order with an
+            // address id of zero never appears in this list. Stage and stage status are outer
+            // joins. The COALESCE on stageid in the column list only affects the selected value,
             // not the join.
             return new Unibase.Data.Sql.Select("galmeliotransact_orders o").Columns(cols)
                 .InnerJoin("galmeliotransact_ordertypes ot", Exp.EqColumns("o.ordertypeid", "ot.ordertypeid"))
                 .InnerJoin("unibase_series s", Exp.EqColumns("s.seriesid", "o.seriesid"))
                 .InnerJoin("galmeliocmn_lobs l", Exp.EqColumns("o.lobid", "l.lobid"))
                 .InnerJoin("galmeliocrm_contacts sp", Exp.EqColumns("o.salespersonid", "sp.contactid"))
-                .InnerJoin("unibase_stages st", Exp.EqColumns("o.stageid", "st.stageid"))
-                .InnerJoin("unibase_stagestatus ss", Exp.EqColumns("ss.stagestatusid", "st.stagestatusid"))
+                .LeftOuterJoin("unibase_stages st", Exp.EqColumns("o.stageid", "st.stageid"))
+                .LeftOuterJoin("unibase_stagestatus ss", Exp.EqColumns("ss.stagestatusid", "st.stagestatusid"))
                 .LeftOuterJoin("galmeliotransact_paymentterms pt", Exp.EqColumns("o.paymenttermid", "pt.paymenttermid"))
                 .InnerJoin("galmeliocrm_contacts org", Exp.EqColumns("org.contactid", "o.organizationid"))
                 .InnerJoin("galmeliocrm_contactaddress sa", Exp.EqColumns("o.shippingaddressid", "sa.contactaddressid"))
@@ -280,7 +280,7 @@ namespace Galmelio.Transact.Orders.Infos
             // values. Newlines in the description become <br/> so the description renders as HTML
             // line breaks.
             var cols = new string[] { "o.orderno", "o.ordername", "o.refno", "o.terms", "to_char(o.orderdate, 'DD/MM/YYYY'::text) AS orderdate", "to_char(o.expecteddeliverydate, 'DD/MM/YYYY'::text) AS expecteddeliverydate",
-                "replace(o.description, chr(10), '<br/>') AS orderdescription", "o.scrapdiscountamount", "o.totalamount::numeric(18," + orderCurRounding.ToString() + ") AS totalamount", "o.discountamount", "o.taxamount::numeric(18," + orderCurRounding.ToString() + ") AS taxamount",
+                "replace(replace(replace(replace(o.description, '&', '&amp;'), '<', '&lt;'), '>', '&gt;'), chr(10), '<br/>') AS orderdescription", "o.scrapdiscountamount", "o.totalamount::numeric(18," + orderCurRounding.ToString() + ") AS totalamount", "o.discountamount", "o.taxamount::numeric(18," + orderCurRounding.ToString() + ") AS taxamount",
                 "o.advanceorder", "orgc.contactname AS orgcontactname", "COALESCE(org.contactname, orgc.contactname) AS organizationname", "ba.addressname AS billing_addressname", "ba.addressline1 AS billing_addressline1", "ba.addressline2 AS billing_addressline2",
                 "ba.zipcode AS billing_zipcode", "ba_c.cityname AS billing_cityname", "ba_s.statename AS billing_statename", "case when (ba_gst.gstinno = '' or ba_gst.gstinno is null) then 'UnRegistered' else ba_gst.gstinno end as billing_gstno", "ba_ce.emailaddress AS billing_email", "ba_cn.phonenumber AS billing_phone", "ba_s.statecode AS billing_statecode", "bfa.addressname AS billfrom_addressname",
                 "bfa.addressline1 AS billfrom_addressline1", "bfa.addressline2 AS billfrom_addressline2",
@@ -293,7 +293,7 @@ namespace Galmelio.Transact.Orders.Infos
                 "cb_ce.emailaddress AS createdby_email", "cb_cn.phonenumber AS createdby_phone", "COALESCE(orgc_phnno.phonenumber, ''::text) AS orgcontact_phonenumber", "comp.companyname",
                 "case when (comp_ce.emailaddress = '' or comp_ce.emailaddress is null) then 'NA' else comp_ce.emailaddress end as companyemail", "ca.gstno AS fromgst", "o.istaxinclusive", "o.ordermodeid",
                 "case when ScrapDiscountAmount <> 0 then TotalAmount + ScrapDiscountAmount  else TotalAmount end  as TotalAmountWithScrap", "case when ScrapDiscountAmount <> 0 then TotalAmount - DiscountAmount + ScrapDiscountAmount else TotalAmount - DiscountAmount end as assessableamount",
-                "TotalAmount - DiscountAmount as amountwithdiscount", "TotalAmount - DiscountAmount + TaxAmount as amountwithdiscountandtax", "TotalAmount - DiscountAmount + TaxAmount + ScrapDiscountAmount as amountwithdiscount_tax_scrap", "replace(replace(cash_words(case when ScrapDiscountAmount <> 0 then TotalAmount + ScrapDiscountAmount  else TotalAmount end::money),'dollars','rupees'), 'cents', 'paise') as itemamountinwords", "cash_words(round(TotalAmount + TaxAmount - DiscountAmount + ScrapDiscountAmount," + orderCurRounding.ToString() + "):: decimal) as itemamountinwords_ind", "cash_words(round(TotalAmount + TaxAmount - DiscountAmount + ScrapDiscountAmount," + orderCurRounding.ToString() + "):: decimal, o.currencyid) as itemamountinwords_currency",
+                "TotalAmount - DiscountAmount as amountwithdiscount", "TotalAmount - DiscountAmount + TaxAmount as amountwithdiscountandtax", "TotalAmount - DiscountAmount + TaxAmount + COALESCE(ScrapDiscountAmount, 0) as amountwithdiscount_tax_scrap", "replace(replace(cash_words(case when ScrapDiscountAmount <> 0 then TotalAmount + ScrapDiscountAmount  else TotalAmount end::money),'dollars','rupees'), 'cents', 'paise') as itemamountinwords", "cash_words(round(TotalAmount + TaxAmount - DiscountAmount + COALESCE(ScrapDiscountAmount, 0)," + orderCurRounding.ToString() + "):: decimal) as itemamountinwords_ind", "cash_words(round(TotalAmount + TaxAmount - DiscountAmount + COALESCE(ScrapDiscountAmount, 0)," + orderCurRounding.ToString() + "):: decimal, o.currencyid) as itemamountinwords_currency",
                 "COALESCE(ls.logoimageurl,'') as logoimageurl", "case when tmpl.templateimageurl is null or tmpl.templateimageurl ='' then regexp_replace(comp.imageurl, '~', '')  else regexp_replace(tmpl.templateimageurl,'~','') end as companyimageurl", "org.globalcin", "pt.paymenttermname", "o.paymenttermid",
                 "coalesce(bnch.email, '') as branch_emailaddress", "coalesce(bnch.phone, '') as branch_phonenumber", "coalesce(ca.aliasname, ca.addressname) as branchname", "o.currencyid", "o.conversionrate","to_char(o.refdate, 'DD/MM/YYYY'::text) as refdate", "o.operatortype", "curr.currencyname",  "coalesce(curr.shortcode, cmpny_curr.shortcode) as currency_shortcode" , "l.lobname"
             };
