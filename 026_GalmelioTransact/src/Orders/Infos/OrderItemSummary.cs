@@ -257,7 +257,7 @@ namespace Galmelio.Transact.Orders.Infos
                 "galmeliotransact_orders.ordertypeid = 2 and galmeliotransact_orderitems.exchangedc = false and COALESCE(galmeliotransact_dcitems.dcitemstatusid,0::numeric) not in(4) then "+
                 "sum(COALESCE(galmeliotransact_dcitems.in_deliveredqty, 0::numeric)) else 0 end AS deliveredqty",
                 "sum(COALESCE(galmeliotransact_dcitems.out_damagedqty, 0::numeric)) AS damagedqty",
-                "sum(COALESCE(galmeliotransact_dcitems.out_quantity, 0::numeric)) - sum(COALESCE(galmeliotransact_dcitems.out_deliveredqty, 0::numeric)) AS missingquantity",
+                "sum(COALESCE(galmeliotransact_dcitems.out_quantity, 0::numeric)) - sum(COALESCE(galmeliotransact_dcitems.out_deliveredqty, 0::numeric)) AS missingqty",
                 "sum(COALESCE(galmeliotransact_dcitems.packs, 0)) AS challanpacks",
                 "sum(COALESCE(galmeliotransact_dcitems.pieces, 0)) AS challanpieces",
                 "sum(COALESCE((COALESCE(galmeliotransact_dcitems.out_deliveredqty, 0::numeric) / NULLIF(galmeliotransact_items.packsize, 0::numeric) * NULLIF(galmeliotransact_items.packcount, 0::numeric))::numeric(10,2), 0::numeric)) AS deliveredpacks",
