@@ -56,7 +56,7 @@ namespace Galmelio.Transact.Orders.Infos
                 "CASE WHEN b.branchid = 0 THEN 'All'::character varying ELSE ca.aliasname END AS branchname",
                 "c.contactname AS vendorname",
                 "l.lobname",
-                "unnest(string_to_array(p.branchids, '|'::text))::bigint AS branchid",
+                "pp.branchid AS branchid",
                 "p.createdby",
                 "p.servicelevel",
                 "p.sdleadtime",
@@ -81,7 +81,7 @@ namespace Galmelio.Transact.Orders.Infos
                 "p.installedappid"
             };
 
-            // The pp subquery also splits branchids, so each branch can be joined to its name. The
+            // The pp subquery splits branchids, so each branch can be joined to its name. The
             // left join on branches is followed by an inner join on contact address, so a branch
             // id that has no address row drops out.
             var qry = new Select(@"galmeliotransact_purplanlobsettings p")
