@@ -298,7 +298,7 @@ namespace Galmelio.Transact.Payments.Infos
                 "galmeliotransact_payments.versionguid",
                 "galmeliotransact_paymentmodes.paymentmodename",
                 "galmeliotransact_payments.templateid",
-                "unibase_stages.colorcode AS stagecolorcoded",
+                "unibase_stages.colorcode AS stagecolorcode",
                 "unibase_stages.shortcode AS stageshortcode",
                 "galmeliotransact_ledgers.ledgername AS account",
                 "galmeliotransact_journals.bankrefno AS chequenumber",
