@@ -194,7 +194,7 @@ namespace Galmelio.Transact.Payments.Infos
    "galmeliotransact_payments.tenantid ", "unibase_stages.stagename",
    "galmeliotransact_payments.stageid","galmeliotransact_payments.stageupdateddate",
   "galmeliotransact_payments.reasonid",
-  "galmeliocrm_contacts.contactname AS createdbyname",
+  "createdby.contactname AS createdbyname",
   "galmeliotransact_payments.createdby","galmeliocrm_contactnumbers.phonenumber AS orgphonenumber",
   "galmeliotransact_journals.tempjournalno AS temppaymentno",
   "galmeliotransact_journals.journalid","galmeliotransact_payments.versionguid",
