@@ -109,7 +109,7 @@ namespace Galmelio.Transact.Wallets.Infos
                 Requests.Wallet inforequest = new Requests.Wallet
                 {
                     WalletTypeId = info.Result.WalletTypeId,
-                    WalletStatusId = info.Result.StatusId,
+                    WalletStatusId = (int)info.Result.WalletStatusId,
                     ConsumedValue = info.Result.ConsumedValue,
                     AppliedTypeId = info.Result.AppliedTypeId,
                     LobId = info.Result.LobId,
