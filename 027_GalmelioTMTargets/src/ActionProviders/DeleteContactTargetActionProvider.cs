@@ -21,7 +21,7 @@ namespace Galmelio.TM.Targets.ActionProviders
     /// call reminders, then runs a follow-up sub-action for each of the contact's deals on other
     /// targets.
     /// </summary>
-    public class DeleteContactTargetActionProvider : BaseFormActionProvider, IFormActionProvider
+    public partial class DeleteContactTargetActionProvider : BaseFormActionProvider, IFormActionProvider
     {
         private const string className = "Galmelio.Transact.Providers.ActionProviders.DeleteContactTargetActionProvider";
 
@@ -131,7 +131,7 @@ namespace Galmelio.TM.Targets.ActionProviders
 
             var resq3 = _manager.List(query3, request.DbContext);
             // Every value of every row returned here is queued as a DeleteCallReminder entry in
-            // level1Req. These entries go out with the task delete requests below.
+            // level1Req. These entries go out with the first task delete request below.
             foreach (var item in resq3)
             {
                 foreach (var it in item.Values)
@@ -154,6 +154,7 @@ namespace Galmelio.TM.Targets.ActionProviders
                     level1Req.Add(new DocParameter { Code = "id", Value = ids[1] });
                     level1Req.Add(new DocParameter { Code = "value", Value = ids[2] });
                     var resp = await SendActionRequest(Actions.DeleteTaskController.Uid, request, level1Req);
+                    level1Req.Clear();
                 }
             }
 
