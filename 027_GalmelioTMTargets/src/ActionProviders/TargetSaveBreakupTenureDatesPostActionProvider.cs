@@ -191,11 +191,11 @@ namespace Galmelio.TM.Targets.ActionProviders
                         else
                         {
                             // Types other than 2 use an inclusive pair of >= tests. Matching rows
-                            // give the calculated column and others give 0. Under Sum (type 1)
-                            // that totals the column. Under any other type it is Count, which also
-                            // counts the 0 rows, so it returns the row count of every row.
+                            // give the calculated column and others give 0 under Sum (type 1), which
+                            // totals the column. Under any other type it is Count, and other rows
+                            // give null, so only the matching rows are counted.
                             breakupdata = breakupdata + datacals + " (CASE WHEN to_char(" + providerData.Rows[0]["breakupdatecolumn"]?.ToString() + ", ''YYYY/MM/DD'') " + ">=''" + LiteralText(id.FromDate) +
-                              "'' AND ''" + LiteralText(id.Todate) + "'' >= to_char(" + providerData.Rows[0]["breakupdatecolumn"]?.ToString() + ", ''YYYY/MM/DD'') THEN " + providerData.Rows[0]["calculatedcolumn"]?.ToString() + " ELSE 0 END) as " + AliasName(id.BreakupTenureName) + "A,";
+                              "'' AND ''" + LiteralText(id.Todate) + "'' >= to_char(" + providerData.Rows[0]["breakupdatecolumn"]?.ToString() + ", ''YYYY/MM/DD'') THEN " + providerData.Rows[0]["calculatedcolumn"]?.ToString() + (calculatedtype == 1 ? " ELSE 0" : "") + " END) as " + AliasName(id.BreakupTenureName) + "A,";
                         }
                     }
                 }
@@ -219,10 +219,9 @@ namespace Galmelio.TM.Targets.ActionProviders
                 var breakupdata = "";
                 var achieveddata = "";
                 // The request order is kept, with no sort, so numbering follows the order the
-                // ranges arrive in. Ranges with a null id are still counted in achieveddata, but
-                // the insert and expression loops skip them. A null-id range can therefore shift
-                // the Achieved numbering out of step.
-                var breakupdat = breakupTenureList.GroupBy(c => new { c.BreakupTenureId, c.BreakupTenureDateName, c.FromDate, c.Todate }).Select(c => c.First()).ToList();
+                // ranges arrive in. Ranges with a null id are left out of achieveddata, as the
+                // insert and expression loops skip them too.
+                var breakupdat = breakupTenureList.GroupBy(c => new { c.BreakupTenureId, c.BreakupTenureDateName, c.FromDate, c.Todate }).Select(c => c.First()).Where(c => c.BreakupTenureId != null).ToList();
                 for (var i = 1; i <= breakupdat.Count; i++)
                 {
                     achieveddata += $"Achieved{i},";
@@ -287,7 +286,7 @@ namespace Galmelio.TM.Targets.ActionProviders
                         else
                         {
                             breakupdata = breakupdata + datacals + " (CASE WHEN to_char(" + providerData.Rows[0]["breakupdatecolumn"]?.ToString() + ", ''YYYY/MM/DD'') " + ">=''" + LiteralText(id.FromDate) +
-                              "'' AND ''" + LiteralText(id.Todate) + "'' >= to_char(" + providerData.Rows[0]["breakupdatecolumn"]?.ToString() + ", ''YYYY/MM/DD'') THEN " + providerData.Rows[0]["calculatedcolumn"]?.ToString() + " ELSE 0 END) as " + AliasName(id.BreakupTenureDateName) + "A,";
+                              "'' AND ''" + LiteralText(id.Todate) + "'' >= to_char(" + providerData.Rows[0]["breakupdatecolumn"]?.ToString() + ", ''YYYY/MM/DD'') THEN " + providerData.Rows[0]["calculatedcolumn"]?.ToString() + (calculatedtype == 1 ? " ELSE 0" : "") + " END) as " + AliasName(id.BreakupTenureDateName) + "A,";
                         }
                     }
                 }
