@@ -114,9 +114,8 @@ namespace Galmelio.TM.Targets.Managers
                             {
                                 sql = sql + " contactid = " + ContactId.ToString() + " ";
                             }
-                            // Rows whose summed achieved value is null are dropped, so AchivedList
-                            // can be shorter than Breakupdatalist and its entries do not line up
-                            // by position with a period.
+                            // Rows whose summed achieved value is null are dropped; the period
+                            // they belong to counts as 0 in AchivedList.
                             sql = sql + " and tagid = " + tagId.ToString() + " )t where column1 is not null ";
                             var achivedTargets = await GetDataTableAsync(srequest, sql);
                             var item = new EmployeeTargets();
@@ -142,12 +141,18 @@ namespace Galmelio.TM.Targets.Managers
                             item.AchivedList = new List<decimal>();
                             if (achivedTargets.Rows.Count > 0)
                             {
-                                foreach (DataRow achiveTarget in achivedTargets.Rows)
+                                for (int j = 0; j < breakupDatesInfo.Result.Count; j++)
                                 {
-                                    // Convert.ToDecimal on a DBNull achieved value throws; the
-                                    // outer where clause keeps nulls out.
-                                    item.AchivedList.Add(Convert.ToDecimal(achiveTarget["Achived"]));
-                                    item.TotalA = item.TotalA + Convert.ToDecimal(achiveTarget["Achived"]);
+                                    var achiveTarget = achivedTargets.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToString(r["target"]) == "Achieved" + (j + 1).ToString());
+                                    decimal achivedValue = 0;
+                                    if (achiveTarget != null)
+                                    {
+                                        // Convert.ToDecimal on a DBNull achieved value throws; the
+                                        // outer where clause keeps nulls out.
+                                        achivedValue = Convert.ToDecimal(achiveTarget["Achived"]);
+                                    }
+                                    item.AchivedList.Add(achivedValue);
+                                    item.TotalA = item.TotalA + achivedValue;
                                 }
                             }
                             item.TagId = tagId;
