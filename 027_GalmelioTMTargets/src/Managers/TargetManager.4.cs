@@ -101,8 +101,7 @@ namespace Galmelio.TM.Targets.Managers
 
                         // AllowOtherContacts chooses the grouping and filter column. 1 uses
                         // SalespersonId and 2 uses contactid. With any other value no column is
-                        // added, which leaves a trailing comma after "group by TargetDefinitionId"
-                        // and a dangling "and" in the WHERE clause.
+                        // added and the WHERE clause filters on the definition only.
                         if (targetDefinitionInfo.Result.AllowOtherContacts == 1)
                         {
                             sql += "SalespersonId,";
@@ -134,17 +133,17 @@ namespace Galmelio.TM.Targets.Managers
      " sum(Achieved25) as Achieved25, sum(Achieved26) as Achieved26, sum(Achieved27) as Achieved27, sum(Achieved28) as Achieved28," +
      " sum(Achieved29) as Achieved29, sum(Achieved30) as Achieved30, sum(Achieved31) as Achieved31" +
     " FROM " +
-    " galmeliotm_targetsvsachieve group by TargetDefinitionId, ";
+    " galmeliotm_targetsvsachieve group by TargetDefinitionId ";
 
                         // The GROUP BY column must match the one chosen for the inner select.
                         // Every non-aggregated column selected there has to be grouped.
                         if (targetDefinitionInfo.Result.AllowOtherContacts == 1)
                         {
-                            sql += "SalespersonId ";
+                            sql += ", SalespersonId ";
                         }
                         if (targetDefinitionInfo.Result.AllowOtherContacts == 2)
                         {
-                            sql += "contactid ";
+                            sql += ", contactid ";
                         }
 
 
@@ -153,18 +152,18 @@ namespace Galmelio.TM.Targets.Managers
                         // column1 (value) and column2 (label) and drops rows where the value is
                         // null.
                         sql += " ) p cross join lateral( values ( p.Achieved1, 'Achieved1') , (p.Achieved2, 'Achieved2') , (p.Achieved3, 'Achieved3') , (p.Achieved4, 'Achieved4') ,(p.Achieved5, 'Achieved5'), (p.Achieved6, 'Achieved6'), (p.Achieved7, 'Achieved7') , (p.Achieved8, 'Achieved8') , (p.Achieved9, 'Achieved9') , (p.Achieved10, 'Achieved10') , (p.Achieved11, 'Achieved11') , (p.Achieved12, 'Achieved12') , " +
-" (p.Achieved13, 'Achieved13') , (p.Achieved14, 'Achieved14') , (p.Achieved15, 'Achieved15') , (p.Achieved16, 'Achieved16') , (p.Achieved17, 'Achieved17') , (p.Achieved18, 'Achieved18') , (p.Achieved19, 'Achieved19') , (p.Achieved20, 'Achieved20') , (p.Achieved21, 'Achieved21') , (p.Achieved22, 'Achieved22') , (p.Achieved23, 'Achieved23') , (p.Achieved24, 'Achieved24') , (p.Achieved25, 'Achieved25') , (p.Achieved26, 'Achieved26') , (p.Achieved27, 'Achieved27') , (p.Achieved28, 'Achieved28') , (p.Achieved29, 'Achieved29') , (p.Achieved30, 'Achieved30') , (p.Achieved31, 'Achieved31') ) as unpvt where targetdefinitionid = " + targetDefinitionInfo.Result.TargetDefinitionId.ToString() + " and";
+" (p.Achieved13, 'Achieved13') , (p.Achieved14, 'Achieved14') , (p.Achieved15, 'Achieved15') , (p.Achieved16, 'Achieved16') , (p.Achieved17, 'Achieved17') , (p.Achieved18, 'Achieved18') , (p.Achieved19, 'Achieved19') , (p.Achieved20, 'Achieved20') , (p.Achieved21, 'Achieved21') , (p.Achieved22, 'Achieved22') , (p.Achieved23, 'Achieved23') , (p.Achieved24, 'Achieved24') , (p.Achieved25, 'Achieved25') , (p.Achieved26, 'Achieved26') , (p.Achieved27, 'Achieved27') , (p.Achieved28, 'Achieved28') , (p.Achieved29, 'Achieved29') , (p.Achieved30, 'Achieved30') , (p.Achieved31, 'Achieved31') ) as unpvt where targetdefinitionid = " + targetDefinitionInfo.Result.TargetDefinitionId.ToString() + " ";
 
                         if (targetDefinitionInfo.Result.AllowOtherContacts == 1)
                         {
                             // The ids are concatenated into the SQL text here rather than passed
                             // as parameters. They are long values, so only digits can reach the
                             // query.
-                            sql += " salespersonid = " + ContactId.ToString() + " ";
+                            sql += " and salespersonid = " + ContactId.ToString() + " ";
                         }
                         if (targetDefinitionInfo.Result.AllowOtherContacts == 2)
                         {
-                            sql += " contactid = " + ContactId.ToString() + " ";
+                            sql += " and contactid = " + ContactId.ToString() + " ";
                         }
 
                         sql += "   )t where column1 is not null ";
@@ -306,9 +305,8 @@ namespace Galmelio.TM.Targets.Managers
             {
                 models.Add(new EmployeesTarget { EmployeeId = cuserinfo.Result.EmployeeId.ToString(), EmployeeName = cuserinfo.Result.EmployeeName, ParentId = cuserinfo.Result.EmployeeId, TargetValue = TotalTarget, AchievedTarget = achievedTarget, Percentage = Percentage });
             }
-            // targetdef.Result is dereferenced without a null check, so an unknown
-            // TargetDefinitionId throws here.
-            var Groupdt = await GetEmployeesAsync(srequest, pId, targetdef.Result.LobId, null);
+            // When no target definition is found, the default LobId is passed.
+            var Groupdt = await GetEmployeesAsync(srequest, pId, targetdef.Result != null ? targetdef.Result.LobId : default, null);
 
             for (int i = 0; i < Groupdt.Rows.Count; i++)
             {
