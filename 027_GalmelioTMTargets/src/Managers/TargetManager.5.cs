@@ -306,7 +306,7 @@ join unibase_stagestatus stus on stus.stagestatusid = stgs.stagestatusid where s
         {
             var isSuperAdmin = srequest.Identity.IsAdmin;
 
-            string sql = "select * from (select ct.contactid,ct.ContactName,ct.CIN,COALESCE(sum(cta.TargetValue),0) as targetvalue from galmeliocrm_contacts ct inner join unibasecmn_tagitems ti on ct.ContactId=ti.RefId left join galmeliotm_contacttargets cta on cta.ContactId=ct.ContactId " +
+            string sql = "select * from (select ct.contactid,ct.ContactName,ct.CIN,COALESCE(sum(cta.TargetValue),0) as targetvalue from galmeliocrm_contacts ct inner join unibasecmn_tagitems ti on ct.ContactId=ti.RefId left join galmeliotm_contacttargets cta on cta.ContactId=ct.ContactId and cta.targetdefinitionid=" + TargetDefintionId.ToString() + " " +
                           "inner join galmeliocrm_organizations o on ct.contactid = o.organizationid inner join unibase_stages s on o.stageid = s.stageid inner join unibase_stagestatus ss on s.stagestatusid = ss.stagestatusid ";
             if (!isSuperAdmin)
             {
