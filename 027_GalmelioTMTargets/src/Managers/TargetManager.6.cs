@@ -83,7 +83,7 @@ internal partial class TargetManager : BaseManager, ITargetManager
                                 else if (breakupTenure == "Daily")
 
                                     columnsA =
-                                        "coalesce((coalesce(Achieved1,0) +coalesce(Achieved2,0) +coalesce(Achieved3,0) +coalesce(Achieved4,0)+coalesce(Achieved5,0) +coalesce(Achieved6,0) +coalesce(Achieved7,0) +coalesce(Achieved8,0) +coalesce(Achieved9,0) +coalesce(Achieved10,0)+coalesce(Achieved11,0) +coalesce(Achieved12,0) +coalesce(Achieved13,0)+coalesce(Achieved14,0)+coalesce(Achieved15,0) +coalesce(Achieved16,0) +coalesce(Achieved17,0) +coalesce(Achieved18,0)+coalesce(Achieved19,0)+coalesce(Achieved20,0)+coalesce(Achieved21,0) +coalesce(Achieved22,0)+coalesce(Achieved23,0) +coalesce(Achieved24,0)+coalesce(Achieved25,0) +coalesce(Achieved26,0)+coalesce(Achieved27,0) +coalesce(Achieved28,0) +coalesce(Achieved29,0) +coalesce(Achieved30,0)+coalesce(Achieved31,0)),0)";
+                                        "coalesce(sum(coalesce(Achieved1,0) +coalesce(Achieved2,0) +coalesce(Achieved3,0) +coalesce(Achieved4,0)+coalesce(Achieved5,0) +coalesce(Achieved6,0) +coalesce(Achieved7,0) +coalesce(Achieved8,0) +coalesce(Achieved9,0) +coalesce(Achieved10,0)+coalesce(Achieved11,0) +coalesce(Achieved12,0) +coalesce(Achieved13,0)+coalesce(Achieved14,0)+coalesce(Achieved15,0) +coalesce(Achieved16,0) +coalesce(Achieved17,0) +coalesce(Achieved18,0)+coalesce(Achieved19,0)+coalesce(Achieved20,0)+coalesce(Achieved21,0) +coalesce(Achieved22,0)+coalesce(Achieved23,0) +coalesce(Achieved24,0)+coalesce(Achieved25,0) +coalesce(Achieved26,0)+coalesce(Achieved27,0) +coalesce(Achieved28,0) +coalesce(Achieved29,0) +coalesce(Achieved30,0)+coalesce(Achieved31,0)),0)";
                             }
                             SelectResponse<TargetProvider> targetProviderInfo =
                                await this.GetTargetProviderAsync(srequest, targetDefinitionInfo.Result.ProviderId);
@@ -383,12 +383,12 @@ internal partial class TargetManager : BaseManager, ITargetManager
 
         string stageStatusName = "Active";
 
-        // This looks up the stage by the definition's InstalledAppId, so each installed app has
-        // its own Active stage.
-        var stageInfo = await stageManager.GetStageByStageStatusAsync(srequest, targetDefinitionInfo.Result.InstalledAppId, stageStatusName);
-
         if (targetDefinitionInfo.Result != null)
         {
+            // This looks up the stage by the definition's InstalledAppId, so each installed app has
+            // its own Active stage.
+            var stageInfo = await stageManager.GetStageByStageStatusAsync(srequest, targetDefinitionInfo.Result.InstalledAppId, stageStatusName);
+
             if (stageInfo.Result != null)
             {
                 // The VersionGuid and OldStageId come from the definition as loaded, so the stage
