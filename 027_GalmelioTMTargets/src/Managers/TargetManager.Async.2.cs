@@ -92,7 +92,7 @@ namespace Galmelio.TM.Targets.Managers
                             string tenureName = targetdt.Columns[c].ColumnName.ToString();
                             int breakupTenureId = 0;
                             // Each tenure header is resolved once, before any row is read. If the
-                            // header matches no record, Result is null and the id stays 0. Only a
+                            // header matches no record, Result is null. A missing record or a
                             // record that comes back with id 0 stops the import.
                             var breakupTenureInfo = await GetBreakupTenureDateAsync(srequest, TargetDefinitionId, tenureName);
                             if (breakupTenureInfo.Result != null)
@@ -106,6 +106,10 @@ namespace Galmelio.TM.Targets.Managers
                                     return ActionResponse<List<string>>.CreateErrorResponse("417", "Please Enter Valid Breakup Tenure");
                                 }
                             }
+                            else
+                            {
+                                return ActionResponse<List<string>>.CreateErrorResponse("417", "Please Enter Valid Breakup Tenure");
+                            }
 
 
 
@@ -116,6 +120,7 @@ namespace Galmelio.TM.Targets.Managers
 
 
                         string tempcontactname = "";
+                        string tempcin = "";
                         string temptagname = "";
 
                         var contactInfo = new SelectResponse<Contact>();
@@ -150,14 +155,15 @@ namespace Galmelio.TM.Targets.Managers
                             }
 
                             var contactManager = DependencyConfig.Resolve<IContactManager>();
-                            // The contact is fetched again only when the name differs from the
-                            // previous row. Rows for the same contact should sit next to each
+                            // The contact is fetched again only when the name or CIN differs from
+                            // the previous row. Rows for the same contact should sit next to each
                             // other, or each new run of rows repeats the lookups. The cache is
-                            // keyed on the name, not the CIN.
-                            if (tempcontactname != contactName)
+                            // keyed on both the name and the CIN.
+                            if (tempcontactname != contactName || tempcin != cin)
                             {
                                 tempcontactname = "";
                                 tempcontactname = contactName;
+                                tempcin = cin;
                                 // The CIN is tried first. The name is used as a user name only
                                 // when no contact has that CIN.
                                 contactInfo = await contactManager.GetContactByCINAsync(srequest, cin);
