@@ -263,13 +263,14 @@ namespace Galmelio.TM.Targets.Managers
                             // Week numbers come from the current culture's calendar rule and first
                             // day of week, so the number of periods can change with the server
                             // culture. weeksCount is endWeek - startWeek + 1, counting both
-                            // partial weeks.
+                            // partial weeks. Weeks stop once one has reached the end date, as a
+                            // Monday-to-Sunday range counts two Sunday-first weeks.
                             int startWeek = calendar.GetWeekOfYear(__fromDate, culture.DateTimeFormat.CalendarWeekRule, culture.DateTimeFormat.FirstDayOfWeek);
                             int endWeek = calendar.GetWeekOfYear(__toDate, culture.DateTimeFormat.CalendarWeekRule, culture.DateTimeFormat.FirstDayOfWeek);
                             int weeksCount = endWeek - startWeek + 1;
 
                             diffdate = _FromDate;
-                            for (int i = 1; i <= weeksCount; i++)
+                            for (int i = 1; i <= weeksCount && diffdate <= _ToDate; i++)
                             {
                                 item = new BreakupTenuresDates();
 
