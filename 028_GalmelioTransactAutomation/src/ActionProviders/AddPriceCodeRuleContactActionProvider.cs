@@ -137,7 +137,7 @@ namespace Galmelio.Transact.Automation.ActionProviders
 
         public List<UniqueKey> AppliedApps => new List<UniqueKey>
                                               {
-                                                  Actions.AddCreditLimitRuleContact
+                                                  Actions.AddPriceCodeRuleContact
                                               };
 
         #endregion
