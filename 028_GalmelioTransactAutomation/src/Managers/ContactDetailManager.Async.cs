@@ -206,12 +206,13 @@ namespace Galmelio.Transact.Automation.Managers
                                     "CreditLimit"
                                 )
                                 .Where("ContactId", ContactId)
+                                .OrderBy("CreatedDate", false)
                                 .Top(1);
             // The sort is set on the request only for this call and cleared afterwards, so later
             // queries on the same request are not left sorted by CreatedDate.
             srequest.SortBy(new SortList { new Sort("CreatedDate", Unibase.Data.Enums.SortOrder.Descending) });
             var Sql = select_sql.ToString();
-            // Reads a single scalar; the Top(1) query returns one CreditLimit for the contact.
+            // Reads a single scalar; the Top(1) query returns the latest CreditLimit for the contact.
             var CreditLimit = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(srequest), Sql, Unibase.Data.Enums.InstructionType.Text, select_sql.GetParameters(Unibase.Data.Sql.SqlDialect.Default()));
             srequest.SortBy(null);
             return CreditLimit;
