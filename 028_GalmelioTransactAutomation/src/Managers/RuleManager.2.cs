@@ -179,7 +179,7 @@ namespace Galmelio.Transact.Automation.Managers
                         }
                     }
                     // When business-line tag groups are set, qry is replaced outright, so the
-                    // included and excluded tag filters above are discarded.
+                    // included tag filter above is discarded; the excluded tags are applied again.
                     if (TagsLobs_Array.Length > 0 && TagLobs != "0")
                     {
                         long[] TagLob_Ids = Array.ConvertAll(TagsLobs_Array, s => long.Parse(s));
@@ -197,6 +197,23 @@ namespace Galmelio.Transact.Automation.Managers
                         else
                         {
                             qry = qry.Where(Exp.In("gwt.taggroupid", TagLob_Ids));
+                        }
+
+                        if (excludedTags_Array.Length > 0)
+                        {
+                            long[] excludedLobTags_Ids = Array.ConvertAll(excludedTags_Array, s => long.Parse(s));
+
+                            Select excludedParents = new Select()
+                                .From("unibasecmn_tagparents")
+                                .Where(Exp.In("parentid", excludedLobTags_Ids))
+                                .Columns("tagid");
+
+                            Select excludedRefs = new Select()
+                                .From("unibasecmn_tagitems as internal_tagitems")
+                                .Where(Exp.In("internal_tagitems.tagid", excludedParents) | Exp.In("internal_tagitems.tagid", excludedLobTags_Ids))
+                                .Columns("refid").Distinct();
+
+                            qry = qry.Where(!Exp.In("c.contactid", excludedRefs));
                         }
                     }
 
