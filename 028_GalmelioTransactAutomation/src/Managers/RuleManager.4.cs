@@ -149,7 +149,7 @@ namespace Galmelio.Transact.Automation.Managers
 
                     .Columns("c.contactid, l.lobid").Distinct();
 
-                if (includedTags_Array.Length > 0)
+                if (includedTags_Array.Length > 0 || excludedTags_Array.Length > 0)
                 {
                     if (includedTags_Array.Length > 0)
                     {
