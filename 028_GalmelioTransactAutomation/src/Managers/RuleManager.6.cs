@@ -100,7 +100,7 @@ namespace Galmelio.Transact.Automation.Managers
                     TableName = "galmeliotransact_creditruleexcludedcontact",
                     PkColumn = "excludedcontactid",
                     IsExcludeFromAudit = false,
-                    Id = ContactDetailId
+                    Id = Id
                 };
 
                 await BaseManager._repository.SaveAsync(request, options, obj);
@@ -108,8 +108,8 @@ namespace Galmelio.Transact.Automation.Managers
             else
             {
                 // Clearing the exclusion happens only when the contact is not excluded. Values are
-                // joined straight into the SQL text and matched against the contact detail id.
-                string query1 = "delete from galmeliotransact_creditruleexcludedcontact where ContactId= "+ model.ContactId+" and IsExcluded=true and excludedcontactid="+ ContactDetailId;
+                // joined straight into the SQL text and matched against the contact and credit rule.
+                string query1 = "delete from galmeliotransact_creditruleexcludedcontact where ContactId= "+ model.ContactId+" and IsExcluded=true and creditruleid="+ Convert.ToInt64(model.CreditRuleId);
 
                 await context.ExecuteAsync(GetConnectionAsync(sr), query1, InstructionType.Sql, null);
             }
