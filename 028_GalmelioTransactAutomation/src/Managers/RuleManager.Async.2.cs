@@ -103,9 +103,11 @@ namespace Galmelio.Transact.Automation.Managers{
 									// contact.
 									requestObject.LobId = Convert.ToInt64(LobId);
 									result = await SaveContactDefaultAsync(req, requestObject, paymentid);
+									if (result.Status == ResponseStatus.Failed) break;
 								}
 							}
 						}
+						if (result.Status == ResponseStatus.Failed) break;
 					}
 				}
                 else
@@ -127,14 +129,12 @@ namespace Galmelio.Transact.Automation.Managers{
 					};
 					result = await SaveContactDefaultAsync(req, requestObject, paymentid);
 				}
-                // The check covers only the last assigned result. An earlier failure inside the
-                // loop is overwritten by a later success.
+                // The loop stops at the first failed save, so the check sees that failure.
                 if (result.Status == ResponseStatus.Failed)
                 {
 					if (requestTrans.StartedLocal) await req.RollbackTransactionAsync();   
-					// The caller gets the same empty response whether the save failed or
-					// succeeded.
-					return new ActionResponse();
+					// The caller gets the failed response.
+					return result;
 				}
 				if (requestTrans.StartedLocal) await req.CommitTransactionAsync();            
 				return new ActionResponse();
@@ -278,10 +278,9 @@ namespace Galmelio.Transact.Automation.Managers{
 						var priceid = "Galmelio_Extension_Transact_Automation_App_PriceCodeRule";
 						if (model.IsPriceCodeAutomated == 1 && model.IsPriceCodeExcluded != true)
 						{
-							// The row is deleted by the model's ContactDefaultId alone, not by
-							// contact. With several contacts, every pass after the first deletes
-							// nothing.
-							var sql = "delete from GalmelioTransact_ContactDefault where  contactdefaultid=" + model.ContactDefaultId.ToString();
+							// Price-code exclusion rows for this contact and ContactDefaultId are
+							// deleted first.
+							var sql = "delete from GalmelioTransact_ContactDefault where ContactId= " + Convert.ToInt64(contact).ToString() + " and IsPriceCodeExcluded=true and contactdefaultid=" + model.ContactDefaultId.ToString();
 							await dbcon.ExecuteAsync(GetConnectionAsync(selectRequest), sql, Unibase.Data.Enums.InstructionType.Text);
 							// The rule is read again for every contact, and its PriceCodeId and
 							// LobId are written into the matching rows.
@@ -298,6 +297,10 @@ namespace Galmelio.Transact.Automation.Managers{
 							// As with payment terms, the whole contact list is passed on every
 							// pass.
 							await manager.ConfigureAsync(selectRequest, model.ContactIds, "PriceCode Rule");
+						}
+						else
+						{
+							result = await SaveContactDefaultAsync(request, requestObject, priceid);
 						}
 					}
 				}
