@@ -128,7 +128,7 @@ namespace Galmelio.Transact.Automation.Managers
                         if (model.IsAutomated == 1 && !model.IsExcluded)
                         {
                              string sql1 = "delete from galmeliotransact_creditruleexcludedcontact where ContactId= " + contactDetail.ContactId + " and IsExcluded=true and excludedcontactid="+contactDetail.ContactDetailId;
-                            db.ExecuteAsync(this.GetConnectionAsync(selectRequest), sql1, InstructionType.Delete);
+                            await db.ExecuteAsync(this.GetConnectionAsync(selectRequest), sql1, InstructionType.Delete);
 
                            var dbentity1 = new EntityOptions()
                             {
