@@ -190,7 +190,7 @@ namespace Galmelio.Transact.Automation.Managers
             if (CreditRuleId != 0)
                 exp &= Exp.Eq(CreditRule.properties.CreditRuleId.ToString(), CreditRuleId);
             var rrequest = new SelectRequest(request.Transaction) { Identity = request.Identity };
-            
+            rrequest.Filter(exp);
             var infoList = await GetListAsync<CreditRule>(rrequest);
             return infoList;
         }
@@ -240,6 +240,7 @@ namespace Galmelio.Transact.Automation.Managers
                 conentity.__IsNewEntity = false;
                 conentity.__Id = Id;
                 var data = await _repository.SaveAsync(request, conentity);
+                if (transaction.StartedLocal) await request.CommitTransactionAsync();
                 act.Result = data.Result;
             }
             return act;
@@ -342,7 +343,7 @@ namespace Galmelio.Transact.Automation.Managers
         {
             var expcol = srequest.Filter();
             expcol &= Exp.Eq(ContactDefault.Property.PaymentTermRuleId.ToString(), PaymentTermRuleId);
-            expcol &= Exp.Eq(ContactDefault.Property.IsDeleted.ToString(), IsPaymentTermExcluded);
+            expcol &= Exp.Eq(ContactDefault.Property.IsPaymentTermExcluded.ToString(), IsPaymentTermExcluded);
             srequest.Filter(expcol);
             var info = await GetListAsync<ContactDefault>(srequest);
             return info;
@@ -352,7 +353,7 @@ namespace Galmelio.Transact.Automation.Managers
             var expcol = srequest.Filter();
             expcol &= Exp.Eq(ContactDefault.Property.PaymentTermRuleId.ToString(), PaymentTermRuleId);
             expcol &= Exp.Eq(ContactDefault.Property.LobId.ToString(), lobid);
-            expcol &= Exp.Eq(ContactDefault.Property.IsDeleted.ToString(), IsPaymentTermExcluded);
+            expcol &= Exp.Eq(ContactDefault.Property.IsPaymentTermExcluded.ToString(), IsPaymentTermExcluded);
             expcol &= Exp.Eq(ContactDefault.Property.ContactId.ToString(), contactid);
             srequest.Filter(expcol);
             var info = await GetSingleAsync<ContactDefault>(srequest);
