@@ -188,9 +188,12 @@ namespace Galmelio.Transact.Integrations.ActionProviders
                 return ActionResponse<FormActionResponse>.CreateErrorResponse(System.Net.HttpStatusCode.ExpectationFailed.ToString(), resultset.message);
             }
 
-            // The result of the database update is not checked; success is returned even if no row
-            // was updated.
+            // An error from the database update is returned instead of success.
             var res = await UpdateEwayBillAsync(request, (long)ewaybillid, resultset);
+            if (res == null || res.Status == ResponseStatus.Error)
+            {
+                return ActionResponse<FormActionResponse>.CreateErrorResponse(System.Net.HttpStatusCode.ExpectationFailed.ToString(), res?.Message ?? "e-Way Bill update failed");
+            }
 
 
             FormActionResponse formAction_res = new FormActionResponse();
