@@ -313,7 +313,7 @@ internal class AdaequareEInvoiceActionProvider : BaseFormActionProvider, IFormAc
         // Rounds the invoice to a whole rupee using its two decimal digits. For example, 1234.56
         // has 56 ≥ 50, so the adjustment is +0.44 and the total becomes 1235.00. For 1234.20 the
         // adjustment is -0.20 and the total becomes 1234.00.
-        string[] splitTotal = TotInvVal.ToString().Split('.');
+        string[] splitTotal = TotInvVal.ToString("0.00", CultureInfo.InvariantCulture).Split('.');
         decimal newdecmalval = Convert.ToDecimal(splitTotal[1]);
         decimal AdjustmentValue = 0;
         decimal value = (decimal)100;
@@ -358,8 +358,8 @@ internal class AdaequareEInvoiceActionProvider : BaseFormActionProvider, IFormAc
 
         DocPerdDtls docPerdDtls = new DocPerdDtls()
         {
-            InvEndDt = invoiceinfo.InvoiceDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture),
-            InvStDt = invoiceinfo.DueDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture)
+            InvEndDt = invoiceinfo.DueDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture),
+            InvStDt = invoiceinfo.InvoiceDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture)
         };
         List<ContrDtls> contrDtls = new List<ContrDtls>();
 
@@ -373,7 +373,7 @@ internal class AdaequareEInvoiceActionProvider : BaseFormActionProvider, IFormAc
 
         List<AddlDocDtls> addlDocDtls = new List<AddlDocDtls>();
         ExpDtls expDtls = new ExpDtls();
-        if (string.IsNullOrEmpty(invoiceprintinfo.Shipping_ZipCode))
+        if (string.IsNullOrEmpty(invoiceprintinfo.ShipFrom_ZipCode) || string.IsNullOrEmpty(invoiceprintinfo.Shipping_ZipCode))
         {
             return ActionResponse.CreateErrorResponse(HttpStatusCode.ExpectationFailed.ToString(), "Dispatch Pin Code Should not be empty....");
         }
@@ -486,7 +486,7 @@ internal class AdaequareEInvoiceActionProvider : BaseFormActionProvider, IFormAc
         {
             return ActionResponse.CreateErrorResponse(HttpStatusCode.ExpectationFailed.ToString(), result.Message);
         }
-        IRNResult resultset;
+        IRNResult resultset = null;
         IRNDupResult dupresultset;
         // The reply is read first as a normal IRN result. If that parse throws, it is read again
         // in the duplicate-IRN shape.
@@ -500,11 +500,13 @@ internal class AdaequareEInvoiceActionProvider : BaseFormActionProvider, IFormAc
             else
                 return ActionResponse.CreateErrorResponse("407", resultset.message);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            if (resultset?.result != null)
+                return ActionResponse.CreateErrorResponse(HttpStatusCode.ExpectationFailed.ToString(), ex.Message);
             dupresultset = JsonHelper.DeserializeJson(result.Result.ToString(), typeof(IRNDupResult)) as IRNDupResult;
-            // Only a DUPIRN code is handled. Any other code in the duplicate shape falls through
-            // to the success response.
+            // Only a DUPIRN code is handled. Any other code in the duplicate shape is returned
+            // as an error.
             if (dupresultset.result[0].InfCd.ToUpper() == "DUPIRN")
             {
                 // Looks for the invoice with e-invoice status 1 to decide whether a record already
@@ -545,8 +547,12 @@ internal class AdaequareEInvoiceActionProvider : BaseFormActionProvider, IFormAc
                     }
                 }
             }
+            else
+            {
+                return ActionResponse.CreateErrorResponse(HttpStatusCode.ExpectationFailed.ToString(), "e-Invoice not generated: " + dupresultset.result[0].InfCd);
+            }
         }
-        // Reached after a stored result and after every handled or ignored duplicate reply.
+        // Reached after a stored result and after every handled duplicate reply.
         return ActionResponse.CreateSuccessResponse("E-Invoice Saved Successully", result.Message);
     }
     /// <summary>
