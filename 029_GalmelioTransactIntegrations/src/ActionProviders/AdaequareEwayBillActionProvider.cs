@@ -220,6 +220,10 @@ namespace Galmelio.Transact.Integrations.ActionProviders
             
             // Passes the same payload that was sent, including any blanked transport fields.
             var res = await UpdateEwayBillAsync(request, (long)ewaybillid, resultset, ewaybilllist.Result);
+            if (res.Status == ResponseStatus.Error)
+            {
+                return ActionResponse<FormActionResponse>.CreateErrorResponse(System.Net.HttpStatusCode.ExpectationFailed.ToString(), res.Message);
+            }
 
             FormActionResponse formAction_res = new FormActionResponse();
             formAction_res.Obj = null;
