@@ -174,8 +174,8 @@ namespace Galmelio.Transact.Integrations.Actionproviders
                 try
                 {
                     var dupresultset = JsonHelper.DeserializeJson(result.Result.ToString(), typeof(IRNDupResult)) as IRNDupResult;
-                    // Only a DUPIRN info code is handled here; other codes in this shape fall
-                    // through without an update and the method carries on.
+                    // Only a DUPIRN info code is handled here; other codes in this shape are
+                    // returned as an error without an update.
                     if (dupresultset.result[0].InfCd.ToUpper()=="DUPIRN")
                     {
                         Exp exp = Exp.Eq("einvoicestatusid", 1);
@@ -201,6 +201,8 @@ namespace Galmelio.Transact.Integrations.Actionproviders
                        
 
                     }
+                    else
+                        return ActionResponse.CreateErrorResponse(HttpStatusCode.ExpectationFailed.ToString(), "E-Invoice not generated: " + dupresultset.result[0].InfCd);
                 }
                 catch (Exception ep)
                 {
