@@ -151,7 +151,7 @@ namespace Galmelio.Transact.Integrations.EwayBill.Infos
                 "galmeliotransact_supplytypes.supplytype",
                 "galmeliotransact_subsupplytypes.subsupplytype",
                 "coalesce(galmeliotransact_subsupplytypes.subsupplytypeid,0) as subsupplytypeid",
-                "coalesce (galmeliotransact_doctypes.doctypeid,0) as doctypeid",
+                "coalesce (galmeliotransact_ewaybill.doctypeid,0) as doctypeid",
                 "galmeliotransact_doctypes.doctypename",
                 "galmeliotransact_unittypes.unittype",
                 "galmeliotransact_unittypes.unittypename",
