@@ -179,7 +179,8 @@ namespace Galmelio.Transact.Integrations.EwayBill.Managers
                 string ItemAssessableAmount = InvoiceItemInfo.Result[i].ItemAssessableAmount.ToString();
 
                 //rows
-                itemRowTemplateText = template.Substring(template.IndexOf("<tr id=\"item-row\""));
+                int itemRowIndex = template.IndexOf("<tr id=\"item-row\"");
+                itemRowTemplateText = itemRowIndex >= 0 ? template.Substring(itemRowIndex) : "";
 
                 if (!string.IsNullOrEmpty(itemRowTemplateText))
                 {
@@ -218,7 +219,10 @@ namespace Galmelio.Transact.Integrations.EwayBill.Managers
                 ReplacedItemTemp += tempitemrowTemplateText;
             }
             // Item Handling end
-            template = template.Replace(_olditemRowTemplateText, ReplacedItemTemp);
+            if (!string.IsNullOrEmpty(_olditemRowTemplateText))
+            {
+                template = template.Replace(_olditemRowTemplateText, ReplacedItemTemp);
+            }
 
 
 
@@ -315,7 +319,7 @@ namespace Galmelio.Transact.Integrations.EwayBill.Managers
             template = template.Replace("{{BillTo_AddressLine2}}", System.Net.WebUtility.HtmlEncode(ShippingAddressLine2));
             template = template.Replace("{{BillTo_CityName}}", System.Net.WebUtility.HtmlEncode(ShippingCityName));
             template = template.Replace("{{BillTo_StateName}}", System.Net.WebUtility.HtmlEncode(ShippingStateName));
-            template = template.Replace("{{ShipToPinCode}}", System.Net.WebUtility.HtmlEncode(BillToStateCode));
+            template = template.Replace("{{ShipToPinCode}}", System.Net.WebUtility.HtmlEncode(InvoiceAddresInfo.Result.Shipping_ZipCode));
             template = template.Replace("{{BillTo_StateCode}}", System.Net.WebUtility.HtmlEncode(BillToStateCode));
 
 
@@ -435,9 +439,8 @@ namespace Galmelio.Transact.Integrations.EwayBill.Managers
             //gst invoice details
             SelectResponse<GSTInvoiceDetails> gst_info = await _gstmanager.GetGSTInvoiceAsync(selectRequest, InvoiceId);
             gstinfo = gst_info.Result;
-            // This condition is added to the same request, so the print lookup runs with both the
-            // tax-id exclusion and the InvoiceTypeId != 2 filter.
-            selectRequest.Filter(!Exp.Eq(InvoicePrint.Property.InvoiceTypeId.ToString(), 2));
+            // The print lookup runs with no invoice type filter, so invoices of every type,
+            // including InvoiceTypeId 2, are found.
             SelectResponse<InvoicePrint> invoiceprint_info = await _invmanager.GetInvoicePrintAsync(selectRequest, InvoiceId);
             invoiceprintinfo = invoiceprint_info.Result;
 
@@ -587,7 +590,7 @@ namespace Galmelio.Transact.Integrations.EwayBill.Managers
                     fromPlace = invoiceprintinfo.BillTo_AddressName,
                     fromPincode = ewayinfo.FromPinCode,
                     fromTrdName = invoiceprintinfo.OrganizationName,
-                    actFromStateCode = int.Parse(invoiceprintinfo.BillFrom_StateCode == null ? "0" : invoiceprintinfo.BillFrom_StateCode),
+                    actFromStateCode = int.Parse(invoiceprintinfo.BillTo_StateCode == null ? "0" : invoiceprintinfo.BillTo_StateCode),
                     fromStateCode = 99,
 
                     toGstin = invoiceprintinfo.ShipFrom_Gstno,
