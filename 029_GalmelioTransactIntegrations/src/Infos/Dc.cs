@@ -80,6 +80,7 @@ namespace Galmelio.Transact.Integrations.Infos
                                         "s.seriesname as vouchertypename",
                                         "ca.aliasname as branchname",
                                         "subquery.dctypeid",
+                                        "subquery.dcstatusid",
                                         "l.lobname as costcenter",
                                         "subquery.lastupdateddate",
                                         "subquery.billfromaddressid",
@@ -92,7 +93,7 @@ namespace Galmelio.Transact.Integrations.Infos
                            .RightOuterJoin(
                                             new Select("galmeliotransact_dcs dc")
                                             .Columns("dc.dcid","dc.versionguid","dc.dcno","dc.dcdate","dc.refdate",
-                                                    "dc.dctypeid","dc.lastupdateddate","dc.statusid","dc.seriesid","dc.orderid","dc.billfromaddressid","dc.billtoaddressid")
+                                                    "dc.dctypeid","dc.lastupdateddate","dc.statusid","dc.dcstatusid","dc.seriesid","dc.orderid","dc.billfromaddressid","dc.billtoaddressid")
                                             .InnerJoin("galmeliocrm_contacts c", Exp.EqColumns("dc.createdby","c.contactid")),
                                                 "subquery",
                                                 Exp.EqColumns("i.dcid", "subquery.dcid")
@@ -115,8 +116,8 @@ namespace Galmelio.Transact.Integrations.Infos
                             .LeftOuterJoin(
                                             "galmeliocmn_lobs l", Exp.EqColumns("subquery1.lobid", "l.lobid")
                                         );
-            // RefNo, addresses, DcStatusId and the inventory lists are not selected here and keep
-            // their defaults unless set elsewhere. The subquery selects statusid, not dcstatusid.
+            // RefNo, addresses and the inventory lists are not selected here and keep
+            // their defaults unless set elsewhere. The subquery selects the challan's dcstatusid.
             return query;
         }
 
