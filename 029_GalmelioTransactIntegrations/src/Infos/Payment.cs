@@ -60,14 +60,14 @@ namespace Galmelio.Transact.Integrations.Infos
             var query = new Select("galmeliotransact_journals j").Columns
             (
                 "p.paymentid as voucherid",
-                "case when j.refno <>'0' and j.refno <> null then j.refno else j.journalno end as vouchernumber",
+                "case when j.refno <>'0' and j.refno is not null and j.refno <>'' then j.refno else j.journalno end as vouchernumber",
                 "ellano_series.seriesname as vouchertypename",
                 "p.notes as narration",
                 "spoc.contactname as partyname",
                 "spoc.contactname as partyledgername",
                 "p.lobid",
                 "lob.lobname as costcenter",
-                "case when j.refno =null or j.refno ='' then j.journalno else j.refno end as refno",
+                "case when j.refno is null or j.refno ='' then j.journalno else j.refno end as refno",
                 "j.refdate",
                 "j.bankrefno",
                 "j.journaldate as voucherdate",
