@@ -577,10 +577,9 @@ namespace Galmelio.Transact.Integrations.Managers
             var TotInvVal = RoundHelper.AwayFromZero(selectRequest, itemsum);
 
 
-            // TotInvVal is split on '.' in its current-culture text form, and the fraction digits
-            // are read as a whole number. Example: 1234.56 gives "56". A value with no '.' leaves
-            // only one part, so splitTotal[1] throws.
-            var splitTotal = TotInvVal.ToString().Split('.');
+            // TotInvVal is written with two decimals in invariant text, split on '.', and the
+            // fraction digits are read as a whole number. Example: 1234.56 gives "56".
+            var splitTotal = TotInvVal.ToString("0.00", CultureInfo.InvariantCulture).Split('.');
             var newdecmalval = Convert.ToDecimal(splitTotal[1]);
             var AdjustmentValue = 0.0M;
             var value = 100.00M;
@@ -630,8 +629,8 @@ namespace Galmelio.Transact.Integrations.Managers
 
             var docPerdDtls = new DocPerdDtls()
             {
-                InvEndDt = invoiceinfo.InvoiceDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture),
-                InvStDt = invoiceinfo.DueDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture)
+                InvEndDt = invoiceinfo.DueDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture),
+                InvStDt = invoiceinfo.InvoiceDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture)
             };
 
             var contrDtls = new List<ContrDtls>();
@@ -646,9 +645,9 @@ namespace Galmelio.Transact.Integrations.Managers
             var addlDocDtls = new List<AddlDocDtls>();
 
             var expDtls = new ExpDtls();
-            // This check is on the shipping pin, but the dispatch pin below is parsed from
-            // ShipFrom_ZipCode, which is not checked.
-            if (string.IsNullOrEmpty(invoiceprintinfo.Shipping_ZipCode))
+            // This check covers the shipping pin and the dispatch pin, which is parsed below from
+            // ShipFrom_ZipCode.
+            if (string.IsNullOrEmpty(invoiceprintinfo.Shipping_ZipCode) || string.IsNullOrEmpty(invoiceprintinfo.ShipFrom_ZipCode))
             {
                 return SelectResponse<EInvoiceJsonObject>.CreateErrorResponse(HttpStatusCode.ExpectationFailed.ToString(), "Dispatch Pin Code Should not be empty....");
             }
