@@ -222,6 +222,10 @@ namespace Galmelio.Transact.Expenses.ActionProviders
             });
 
             var vouchergInfo1 = await voucherManager.SaveJournalAsync(request, journalReq, journalEntries, true);
+            if (vouchergInfo1.Status == ResponseStatus.Error)
+            {
+                return ActionResponse<FormActionResponse>.CreateErrorResponse("417", vouchergInfo1.Message);
+            }
 
             var vousql = new Select("galmeliotransact_journals").AllColumns().Where("galmeliotransact_journals.journalno", JournalNo);
 
