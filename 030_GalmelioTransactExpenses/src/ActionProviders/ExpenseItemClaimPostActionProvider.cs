@@ -66,8 +66,8 @@ namespace Galmelio.Transact.Expenses.ActionProviders
                 ExpenseCategoryId = Convert.ToInt64(expenseItemInfo.Parameters["expensecategoryid"]);
             }
             string categoryName = "";
-            long expenselimit = Convert.ToInt64(expenseItemInfo.Parameters["expenselimit"]);
-            long nodays = Convert.ToInt64(expenseItemInfo.Parameters["nodays"]);
+            long expenselimit = expenseItemInfo == null ? 0 : Convert.ToInt64(expenseItemInfo.Parameters["expenselimit"]);
+            long nodays = expenseItemInfo == null ? 0 : Convert.ToInt64(expenseItemInfo.Parameters["nodays"]);
             long installedAppId = Convert.ToInt64(expenseInfo.Parameters["installedappid"]);
             string versionGuid = Convert.ToString(expenseInfo.Parameters["versionguid"]);
             string code = "";
