@@ -63,13 +63,13 @@ namespace Galmelio.Transact.Expenses.ActionProviders
             Select sql = new Select("galmelioexpense_expenses");
 
             // Each row is one expense item joined to its category, ledger setting and employee.
-            // The inner join on ledgers drops items whose category has no ledger setting row, so
-            // such items never reach the checks that follow.
+            // Items whose category has no ledger setting row are kept, so the checks that follow
+            // can report them.
             sql.Columns("galmelioexpense_expenses.expenseid,galmelioexpense_expenses.code,galmeliotransact_ledgers.portalids,galmelioexpense_expenses.createdby,galmelioexpense_expenseitems.statusid,galmelioexpense_expenses.installedappid,galmelioexpense_expenses.versionguid,galmelioexpense_expenses.submitto,galmelioexpense_expenseitems.expenseitemid,galmelioexpense_expenseitems.expamount,galmeliotransact_ledgers.contactid,galmelioexpense_expensecategories.expensecategoryid,galmelioexpense_expensecategories.categoryname,coalesce(galmelioexpense_expledgersettings.ledgerid,0) as categoryledgerid,coalesce(galmelioexpense_expledgersettings.expledgersettingid,0) as expledgersettingid,galmeliotransact_ledgers.ledgername,galmeliocrm_employees.employeeid,galmeliotransact_ledgergroups.groupname,galmeliotransact_ledgergroups.ledgergroupid,galmeliotransact_ledgers.ledgername,galmeliotransact_ledgers.shortcode,coalesce(galmeliocrm_employees.firstname,'')||coalesce(galmeliocrm_employees.lastname,'') as employeename, galmeliocrm_contactaddress.aliasname as branchname, galmeliocrm_userbranches.branchid")
             .InnerJoin("galmelioexpense_expenseitems", Exp.EqColumns("galmelioexpense_expenses.expenseid", "galmelioexpense_expenseitems.expenseid"))
             .InnerJoin("galmelioexpense_expensecategories", Exp.EqColumns("galmelioexpense_expenseitems.expensecategoryid", "galmelioexpense_expensecategories.expensecategoryid"))
             .LeftOuterJoin("galmelioexpense_expledgersettings", Exp.EqColumns("galmelioexpense_expensecategories.expensecategoryid", "galmelioexpense_expledgersettings.expensecategoryid"))
-            .InnerJoin("galmeliotransact_ledgers", Exp.EqColumns("galmelioexpense_expledgersettings.ledgerid", "galmeliotransact_ledgers.ledgerid"))
+            .LeftOuterJoin("galmeliotransact_ledgers", Exp.EqColumns("galmelioexpense_expledgersettings.ledgerid", "galmeliotransact_ledgers.ledgerid"))
             .LeftOuterJoin("galmeliocrm_employees", Exp.EqColumns("galmelioexpense_expenses.createdby", "galmeliocrm_employees.employeeid"))
             .LeftOuterJoin("galmeliotransact_ledgergroups", Exp.EqColumns("galmeliotransact_ledgers.ledgergroupid", "galmeliotransact_ledgergroups.ledgergroupid"))
             .LeftOuterJoin("galmeliocrm_contacts", Exp.EqColumns("galmeliotransact_ledgers.contactid", "galmeliocrm_contacts.contactid"))
@@ -103,8 +103,8 @@ namespace Galmelio.Transact.Expenses.ActionProviders
             long StageId = 0;
             long contactId=0;
             string code = "";
-            int amount = 0;
-            int claimAmount = 0;
+            decimal amount = 0;
+            decimal claimAmount = 0;
             long contactBranchId = 0;
             long createdby = 0;
             DateTime FromDate = DateTime.Now;
@@ -125,11 +125,11 @@ namespace Galmelio.Transact.Expenses.ActionProviders
                 var hasStatusApprove = statusIds.Where(x => x == 3).ToList();
                 
                 // A move to a stage with reference status 5 stops here if any item is rejected.
-                // The response is a success response whose text is "Error", not an error response.
+                // The response is an error response, which blocks the stage change.
                 if (newstageinfo.Result.RefStatusId == 5 && hasStatusReject.Count > 0)
                 {
                    
-                    return ActionResponse.CreateSuccessResponse("Error");
+                    return ActionResponse.CreateErrorResponse("Error", "Some items are rejected");
                 }
                 else if (newstageinfo.Result.RefStatusId == 5 && hasStatusReject.Count == 0 && dt.Rows.Count == 0)
                 {
@@ -235,16 +235,15 @@ namespace Galmelio.Transact.Expenses.ActionProviders
                             long branchidd = Convert.ToInt64(dt2.Rows[q]["branchid"]);
                             StageId = Convert.ToInt64(dt2.Rows[q]["stageid"]);
                             StageName = Convert.ToString(dt2.Rows[q]["stagename"]);
-                            amount = Convert.ToInt32(dt2.Rows[q]["expamount"]);
-                            claimAmount = Convert.ToInt32(dt2.Rows[q]["claimamount"]);
+                            amount = Convert.ToDecimal(dt2.Rows[q]["expamount"]);
+                            claimAmount = Convert.ToDecimal(dt2.Rows[q]["claimamount"]);
                             createdby = Convert.ToInt64(dt2.Rows[q]["createdby"]);
                             long seriesId = Convert.ToInt64(dt2.Rows[q]["seriesid"]);
                             bool ispartial = Convert.ToBoolean(dt2.Rows[q]["ispartial"]);
                             string categoryname = Convert.ToString(dt2.Rows[q]["categoryname"]);
                             versionGuid = Convert.ToString(dt2.Rows[q]["versionguid"]);
-                            // Items with a zero claim amount are skipped. Amounts go through
-                            // Convert.ToInt32, which rounds half to even, so 12.5 becomes 12 and
-                            // 13.5 becomes 14.
+                            // Items with a zero claim amount are skipped. Amounts are read as
+                            // decimals and keep their fractional part.
                             if (branchidd == contactBranchId && claimAmount!=0)
                             {
                                 // Items are built only for reference status 6 or 8. Statuses 4 and
