@@ -288,6 +288,11 @@ namespace Galmelio.Paybacks.Managers
                                     return ActionResponse.CreateErrorResponse("417", "Scanning failed");
                                 }
                             }
+                            else
+                            {
+                                if (requestTrans.StartedLocal) await request.RollbackTransactionAsync();
+                                return ActionResponse.CreateErrorResponse("417", loyaltyresponse.Message);
+                            }
                         }
                         else
                         {
@@ -364,7 +369,9 @@ namespace Galmelio.Paybacks.Managers
                 {
                     prp.Points = Convert.ToDecimal(LoyaltyPointsInfo.Result.Points) + Points;
                 }
-                LoyaltyPointsInfo.Result.Properties.Id = LoyaltyPointsInfo.Result.LoyaltyPointId;
+                prp.Properties.Id = LoyaltyPointsInfo.Result.LoyaltyPointId;
+                prp.LoyaltyPointId = LoyaltyPointsInfo.Result.LoyaltyPointId;
+                prp.Year = LoyaltyPointsInfo.Result.Year;
                 var _Ouput = await ObjectManager.SaveObjectAsync(arequest, LoyaltyPointsInfo.Schema.Entity, prp.Properties, false);
 
                 return ActionResponse<LoyaltyPoints>.CreateSuccessResponse("Loyalty Points Updated Successfully", null);
