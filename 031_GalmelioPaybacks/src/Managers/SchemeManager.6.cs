@@ -25,7 +25,7 @@ namespace Galmelio.Paybacks.Managers
             // Not awaited here; the record is read through .Result below, which blocks until the
             // lookup finishes.
             var coupongeneration = GetCouponGenerationAsync(srequest, CouponGeneratonId);
-            if (coupongeneration.Result != null)
+            if (coupongeneration.Result?.Result != null)
             {
                 var formmanager = DependencyConfig.Resolve<IFormManager>();
                 var form = await formmanager.GetFormAsync(srequest, "Galmelio_Paybacks_Coupons_CouponGenerations_App_CouponGenerations_CreateForm");
@@ -71,6 +71,10 @@ namespace Galmelio.Paybacks.Managers
         {
             var request = SelectRequest.FromRequest(arequest);
             var result = await GetLoyaltyPointsAsync(request, ContactId);
+            if (result?.Result == null)
+            {
+                return ActionResponse<LoyaltyPoints>.CreateErrorResponse("417", "Loyalty points not found");
+            }
 
             EntityOptions options = new EntityOptions();
             bool? isdebt = null;
