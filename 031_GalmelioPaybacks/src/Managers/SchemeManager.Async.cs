@@ -68,7 +68,7 @@ namespace Galmelio.Paybacks.Managers
             Galmelio.Paybacks.Infos.ActiveCoupon actcpninfo;
             SelectRequest sel = SelectRequest.FromRequest(request);
             string[] param = new string[obj.Count];
-            dynamic tag = obj[0];
+            dynamic tag = JObject.Parse(obj[0]);
             var orgid = Convert.ToInt64(tag["Value"].ToString());
             var isscannedcoupon = Convert.ToBoolean(tag["IsScannedCoupon"].ToString());
             if (request.Identity.IsRestrictedUser){
@@ -240,7 +240,7 @@ namespace Galmelio.Paybacks.Managers
                     if(datatable != null && datatable.Rows.Count > 0){
                         string countryid = datatable.Rows[0]["countryid"].ToString();
                         string countryname = datatable.Rows[0]["countryname"].ToString();
-                        if(!actcpninfo.appliedcountries.Contains(countryid)){
+                        if(!actcpninfo.appliedcountries.Split(',').Select(x => x.Trim()).Contains(countryid)){
                               if(transaction.StartedLocal)
                                     await request.RollbackTransactionAsync();
                               return ActionResponse.CreateErrorResponse("417", "Scanned coupon is not valid for "+countryname);
@@ -352,6 +352,11 @@ namespace Galmelio.Paybacks.Managers
                             RefGuid="0"       
                         }; 
             var resdsf = await _walletmanager.SaveWalletPayoutsAsync(request,walletinfo,walletpayoutlist);
+            if(resdsf.Status == ResponseStatus.Error){
+                  if(transaction.StartedLocal)
+                        await request.RollbackTransactionAsync();
+                  return ActionResponse.CreateErrorResponse("417", "Failed to save wallet payout");
+            }
             if(transaction.StartedLocal)
             await request.CommitTransactionAsync();
 
