@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Dynamic;
 using System.Linq;
@@ -21,6 +22,7 @@ namespace Galmelio.Paybacks.Managers
 {
     internal partial class SchemeManager : BaseManager, ISchemeManager
     {
+        private static readonly SemaphoreSlim _randomSeriesLock = new SemaphoreSlim(1, 1);
         /// <summary>
         /// Each lookup ANDs its condition onto the caller's existing filter and stores the result
         /// back on the request, so the request object itself is changed.
@@ -234,6 +236,9 @@ namespace Galmelio.Paybacks.Managers
             // The read and the update below run as two separate statements. Rows are chosen twice
             // with the same filter, top and sort, so the update only covers the rows in dt if
             // nothing changes the table between the two calls.
+            await _randomSeriesLock.WaitAsync();
+            try
+            {
             DataTable dt = await _dbContext.GetTableAsync(GetConnectionAsync(request), sql.ToString(), InstructionType.Sql, parameters);
 
             // The update filter starts from whatever filter the caller's request already carries,
@@ -253,6 +258,11 @@ namespace Galmelio.Paybacks.Managers
             await _repository.ExecuteAsync(arequest, Update);
 
             return dt;
+            }
+            finally
+            {
+                _randomSeriesLock.Release();
+            }
         }
     }
 }
