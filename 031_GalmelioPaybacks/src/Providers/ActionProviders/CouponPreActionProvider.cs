@@ -67,9 +67,9 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                 CouponAnalysisStatus aStatus = CouponAnalysisStatus.draft;
                 try
                 {
-                    // Enum.Parse is case-sensitive here, so lower-cased text matches only enum
-                    // names written in lower case; any failure leaves the status as draft.
-                    aStatus = (CouponAnalysisStatus)Enum.Parse(typeof(CouponAnalysisStatus), analysisStatus);
+                    // Enum.Parse ignores case here, so lower-cased text matches enum names in
+                    // any casing; any failure leaves the status as draft.
+                    aStatus = (CouponAnalysisStatus)Enum.Parse(typeof(CouponAnalysisStatus), analysisStatus, true);
                 }
                 catch (Exception)
                 {
