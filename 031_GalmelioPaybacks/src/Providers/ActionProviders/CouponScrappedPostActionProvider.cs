@@ -108,7 +108,7 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                                         // The error response carries code "417" and the coupon
                                         // number from the row that was just read, so the message
                                         // names the coupon the user tried to scrap.
-                                        return ActionResponse<ExpandoObject>.CreateErrorResponse("417", " This Coupon Number : " + dt.Rows[0]["couponno"].ToString() + " : already Redeemd Stage So not move to scrapped stage");
+                                        return ActionResponse<FormActionResponse>.CreateErrorResponse("417", " This Coupon Number : " + dt.Rows[0]["couponno"].ToString() + " : already Redeemd Stage So not move to scrapped stage");
                                     }
                                 }
                             }
