@@ -108,6 +108,10 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                     .Values(values)
                     .Where(Exp.Eq("loyaltyauditid", LoyaltyAuditStockResponse.Result.LoyaltyAuditId));
                         ActionResponse LoyalityAuditsUpdateResponse = await _repository.ExecuteAsync(request, LoyalityAuditsUpdateQuery);
+                        if (LoyalityAuditsUpdateResponse.Status == ResponseStatus.Error)
+                        {
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("1", LoyalityAuditsUpdateResponse.Message);
+                        }
                     }
                 }
                 else
@@ -181,6 +185,10 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                     .Where(Exp.Eq("loyaltyauditid", LoyaltyAuditStockResponse.Result.LoyaltyAuditId));
 
                         var LoyeltyAuditsUpdateresponse = _repository.Execute(request, LoyaltyAuditsUpdateQuery);
+                        if (LoyeltyAuditsUpdateresponse.Status == ResponseStatus.Error)
+                        {
+                            return ActionResponse<ExpandoObject>.CreateErrorResponse("1", LoyeltyAuditsUpdateresponse.Message);
+                        }
                     }
                 }
                 else
