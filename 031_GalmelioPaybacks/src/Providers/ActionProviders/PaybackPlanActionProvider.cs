@@ -76,9 +76,9 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                             if(lstContainers.ContainsKey("stageid"))
                             lstContainers["stageid"] = Stage.Result.StageId;
 
-                            // WfStageId is read back from the request, so when the request has no
-                            // stageid key this line throws even though a stage was found.
-                            WfStageId = lstContainers["stageid"];
+                            // WfStageId is taken from the found stage, whether or not the request
+                            // has a stageid key.
+                            WfStageId = Stage.Result.StageId;
                         }
                     }
                 }
@@ -93,10 +93,11 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                         {
                             // The stage named "Active" overrides the id of the first stage
                             // returned with the true flag; if several stages share that name, the
-                            // last one wins. If the true-flag call returns no stages, this index
-                            // throws.
+                            // last one wins. If the true-flag call returns no stages, only
+                            // WfStageId is set.
+                            if (Stage.Result.Count > 0)
                             Stage.Result[0].StageId = stage.StageId;
-                            WfStageId = Stage.Result[0].StageId;
+                            WfStageId = stage.StageId;
                         }
                     }
 
@@ -107,9 +108,9 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                         if (lstContainers.ContainsKey("stageid"))
                         lstContainers["stageid"] = Stage.Result[0].StageId;
 
-                        // Without a stageid key in the request this throws, even when an "Active"
-                        // stage was found.
-                        WfStageId = lstContainers["stageid"];
+                        // WfStageId is taken from the first stage, whether or not the request
+                        // has a stageid key.
+                        WfStageId = Stage.Result[0].StageId;
                     }
                 }
                 //Stage Details End
