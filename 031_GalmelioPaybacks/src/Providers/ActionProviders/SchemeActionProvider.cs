@@ -107,9 +107,12 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                    
                     Schemeupdate.Values(Schemeparametersdetails).Where(Exp.Eq(pkColumn, pkid));
 
-                    // The update's response is not checked; the action reports success whatever it
-                    // returns.
+                    // A failed update is returned to the caller as an error response.
                     ActionResponse orgcontupdate = await BaseManager._repository.ExecuteAsync(request, Schemeupdate);
+                    if (orgcontupdate.Status == ResponseStatus.Error)
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("0", orgcontupdate.Message);
+                    }
                 }
             }
             FormActionResponse returnresponse = new FormActionResponse();
