@@ -182,7 +182,11 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
 
                             ActionResponse<GeneratedSeries> generatedSeriesResponse = await seriesManager.GenerateSeriesCodeAsync(request, generateSeries);
                             if (generatedSeriesResponse.Status == ResponseStatus.Error)
+                            {
+                                if (transactionobject.StartedLocal)
+                                    await request.RollbackTransactionAsync();
                                 return ActionResponse<FormActionResponse>.CreateErrorResponse("417", generatedSeriesResponse.Message);
+                            }
 
                             submissionno = generatedSeriesResponse.Result.SeriesCode;
                         }
