@@ -110,8 +110,8 @@ namespace Galmelio.CRM.Contacts.Infos
                 .InnerJoin("galmeliocrm_orgcontacts", Exp.EqColumns("galmeliocrm_contacts_1.contactid", "galmeliocrm_orgcontacts.orgcontactid"))
                 .LeftOuterJoin("galmeliocrm_contactnumbers",
                         Exp.EqColumns("galmeliocrm_contacts_1.defaultnumberid", "galmeliocrm_contactnumbers.contactnumberid"))
-                .InnerJoin("galmeliocrm_organizations", Exp.EqColumns("galmeliocrm_organizations.organizationid", "galmeliocrm_orgcontacts.orgid"))
-                .InnerJoin("galmeliocrm_contacts tblorganizations", Exp.EqColumns("galmeliocrm_organizations.organizationid", "tblorganizations.contactid"))
+                .LeftOuterJoin("galmeliocrm_organizations", Exp.EqColumns("galmeliocrm_organizations.organizationid", "galmeliocrm_orgcontacts.orgid"))
+                .LeftOuterJoin("galmeliocrm_contacts tblorganizations", Exp.EqColumns("galmeliocrm_organizations.organizationid", "tblorganizations.contactid"))
                 .Union(new Select("galmeliocrm_organizations org")
                         .InnerJoin("galmeliocrm_contacts c", Exp.EqColumns("c.contactid", "org.organizationid"))
                         .LeftOuterJoin("galmeliocrm_contactnumbers cn", Exp.EqColumns("cn.contactnumberid", " c.defaultnumberid"))
