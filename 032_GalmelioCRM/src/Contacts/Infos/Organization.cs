@@ -170,11 +170,11 @@ namespace Galmelio.CRM.Contacts.Infos
                 .Columns(columns)
                 .InnerJoin("galmeliocrm_contacts", Exp.EqColumns("galmeliocrm_contacts.contactid", "galmeliocrm_organizations.organizationid"))
                 .LeftOuterJoin("galmeliocrm_contactnumbers", Exp.EqColumns("galmeliocrm_contacts.defaultnumberid", "galmeliocrm_contactnumbers.contactnumberid"))
-                .LeftOuterJoin("galmeliocrm_contacts galmeliocrm_contacts_1", Exp.EqColumns("galmeliocrm_organizations.organizationid", "galmeliocrm_contacts_1.contactid"))
+                .LeftOuterJoin("galmeliocrm_contacts galmeliocrm_contacts_1", Exp.EqColumns("galmeliocrm_organizations.accountmanagerid", "galmeliocrm_contacts_1.contactid"))
                 .LeftOuterJoin("galmeliocrm_contacts contacts_createdby", Exp.EqColumns("galmeliocrm_contacts.createdby", "contacts_createdby.contactid"))
                 .LeftOuterJoin("unibase_stages", Exp.EqColumns("galmeliocrm_organizations.stageid", "unibase_stages.stageid"))
                 .InnerJoin("unibase_tenants", Exp.EqColumns("unibase_tenants.tenantid", "galmeliocrm_contacts.tenantid"))
-                .InnerJoin("unibase_stagestatus", Exp.EqColumns("unibase_stagestatus.stagestatusid", "unibase_stages.stagestatusid"))
+                .LeftOuterJoin("unibase_stagestatus", Exp.EqColumns("unibase_stagestatus.stagestatusid", "unibase_stages.stagestatusid"))
                 .LeftOuterJoin("unibase_currency", Exp.EqColumns("unibase_currency.currencyid", "galmeliocrm_contacts.currencyid"))
                 .LeftOuterJoin("galmeliocrm_gstindetails", Exp.EqColumns("galmeliocrm_contacts.contactid", "galmeliocrm_gstindetails.contactid"))
                 ;
