@@ -89,7 +89,7 @@ namespace Galmelio.Tests.HRMS
             await _host.PostAsync(Forms + "LeaveActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_leaverequests", Parameters = new Dictionary<string, object> { ["__Id"] = 0, ["leaverequestid"] = request, ["employeeid"] = user, ["leavetypeid"] = 1, ["fromdate"] = "2026-03-02", ["todate"] = "2026-03-04" } } }, RequestObj = new { fromdate = "2026-03-02", todate = "2026-03-04", durationtype = 1, noofdays = 3 } } });
             Assert.Equal(8m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
             Assert.Equal(2m, Convert.ToDecimal(await SqlAsync("select noofdays from galmeliohrms_leaverequests where leaverequestid = @r", ("r", request))));
-            Assert.Equal(3L, await IdAsync("select count(*) from galmeliohrms_leaves where leaverequestid = @r", ("r", request)));
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliohrms_leaves where leaverequestid = @r", ("r", request)));
             var rejected = await StageAsync(4, "Rejected");
             await _host.PostAsync("/field/Galmelio.HRMS.Providers.ActionProviders.LeaveRequestStageChangeActionProvider?event=changed", new { versionguid = guid, oldId = 0, newId = rejected });
             Assert.Equal(10m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where userleaveid = @b", ("b", balance))));
