@@ -182,6 +182,10 @@ namespace Galmelio.Transact.Payments.ActionProviders
                  };
                       
                 var response = await voucherManager.SaveJournalAsync(request, journal, journal_entries);
+                if (response.Status == ResponseStatus.Error)
+                {
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("error", response.Message);
+                }
 
             }
             else
@@ -226,6 +230,10 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     }
                  };
                   var response = await voucherManager.SaveJournalAsync(request, journal, journal_entries);
+                  if (response.Status == ResponseStatus.Error)
+                  {
+                      return ActionResponse<FormActionResponse>.CreateErrorResponse("error", response.Message);
+                  }
             }
 
             var formActionResponse = new FormActionResponse();
