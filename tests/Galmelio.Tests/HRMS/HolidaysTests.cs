@@ -100,6 +100,20 @@ namespace Galmelio.Tests.HRMS
         }
 
         [Fact]
+        public async Task HolidayRequestSavedAgainRenamesItsDaysAndLeavesAnotherRequestsDays()
+        {
+            var (shift, first, second) = (NewId(), NewId(), NewId());
+            var day = new DateTime(2100 + Random.Shared.Next(0, 800), 4, 14);
+            await SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, isworkingday, issytemgenerated, tenantid) values (@d, @s, true, true, 1)", ("d", day), ("s", shift));
+            async Task SaveAsync(long request, string name) => await _host.PostAsync(Forms + "HolidayDatesActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_holidayrequests",
+                Parameters = new { holidayrequestid = request, holidayname = name, fromdate = day.ToString("yyyy-MM-dd"), todate = day.ToString("yyyy-MM-dd"), branches = "0", applicablefor = 2, shifts = shift } } }, RequestObj = new { } } });
+            await SaveAsync(first, "Holi");
+            await SaveAsync(first, "Holika");
+            await SaveAsync(second, "Ugadi");
+            Assert.Equal($"Holika:{first}", (string)await SqlAsync("select string_agg(holidayname || ':' || holidayrequestid, ',') from galmeliohrms_holidays where holidaydate = @d", ("d", day)));
+        }
+
+        [Fact]
         public async Task ExceptionalWorkingDayIsRefusedOnADateAlreadyTaken()
         {
             var day = new DateTime(2100 + Random.Shared.Next(0, 800), 1, 5);
