@@ -73,6 +73,17 @@ namespace Galmelio.Tests.HRMS
         }
 
         [Fact]
+        public async Task AttendanceByUserCountsEachDayOnceWhateverTheAttendanceRows()
+        {
+            var (employee, shift) = (NewId(), NewId());
+            await SqlAsync("insert into galmeliohrms_employeeshifts (employeeid, shiftid, tenantid) values (@e, @s, 1)", ("e", employee), ("s", shift));
+            await SqlAsync("insert into galmeliohrms_holidays (holidaydate, shiftid, issytemgenerated, isworkingday, tenantid) values ('2026-05-04', @s, true, true, 1), ('2026-05-05', @s, true, true, 1)", ("s", shift));
+            await SqlAsync("insert into galmeliohrms_attendance (employeeid, checkin, ispresent, islop, tenantid) values (@e, '2026-05-04 09:00', true, false, 1), (@e, '2026-05-05 09:00', false, true, 1)", ("e", employee));
+            var row = Assert.Single((JArray)(await _host.GetAsync($"/select/galmelio/Hrms/attendence/getAttendanceByUser?employeeid={employee}"))["Result"]);
+            Assert.Equal((2, 1, 1), ((int)row["payabledays"], (int)row["lopdays"], (int)row["actualdays"]));
+        }
+
+        [Fact]
         public async Task RegularizationCheckinCheckoutDetailsAreTheEmployeesWithinTheDates()
         {
             var employee = NewId();
