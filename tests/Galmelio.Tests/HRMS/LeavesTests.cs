@@ -124,5 +124,28 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal(leaveType, await IdAsync("select leavetypeid from galmeliohrms_leavetypedesignations where designationid = @d", ("d", designation)));
             Assert.Equal(6, Convert.ToInt32(await SqlAsync("select leavecount from galmeliohrms_employeeapplicableleaves where employeeid = @e and leavetypeid = @t", ("e", employee), ("t", leaveType))));
         }
+
+        [Fact]
+        public async Task LeaveTypeSavedAgainGivesItsEmployeesNoSecondRowAndSkipsAnEmptyDesignation()
+        {
+            var (designation, employee) = (NewId(), NewId());
+            var leaveType = await IdAsync("insert into galmeliohrms_leavetypes (leavetypename, tenantid) values ('Sick', 1) returning leavetypeid");
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, designationid, tenantid) values (@e, 'Ravi', @d, 1)", ("e", employee), ("d", designation));
+            await AppAsync("Galmelio_Extension_Hrm_LeaveTypes_App_LeaveTypes", "galmeliohrms_leavetypes");
+            foreach (var designations in new[] { designation.ToString(), designation.ToString(), designation + "|" })
+                await _host.PostAsync(Forms + "LeaveTypeActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliohrms_leaveapplicable", Parameters = new Dictionary<string, object> { ["__Id"] = 0, ["leavetypeid"] = leaveType, ["designations"] = designations } } }, RequestObj = new { designations } } });
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliohrms_employeeapplicableleaves where employeeid = @e and leavetypeid = @t", ("e", employee), ("t", leaveType)));
+        }
+
+        [Fact]
+        public async Task PolicyLeaveTypesReachAnEmployeeWhoHeldThemLastYear()
+        {
+            var (policy, leaveType, employee) = (NewId(), NewId(), NewId());
+            await SqlAsync("insert into galmeliohrms_policyleavetypes (leavepolicyid, leavetypeid, days, tenantid) values (@p, @t, 12, 1)", ("p", policy), ("t", leaveType));
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, tenantid) values (@e, 'Ravi', @s, 1)", ("e", employee), ("s", await StageAsync(3, "Approved")));
+            await SqlAsync("insert into galmeliohrms_userleaves (userid, leavetypeid, leavepolicyid, applicableyear, availableleaves, tenantid) values (@e, @t, @p, @y, 3, 1)", ("e", employee), ("t", leaveType), ("p", policy), ("y", DateTime.Now.Year - 1));
+            await _host.PostAsync(Forms + "LeaveApplicableUserActionProvider", new { requestObject = new { DocParameters = new object[0], RequestObj = new { allemployees = "true", leavepolicyid = policy } } });
+            Assert.Equal(12m, Convert.ToDecimal(await SqlAsync("select availableleaves from galmeliohrms_userleaves where leavepolicyid = @p and leavetypeid = @t and userid = @e and applicableyear = @y", ("p", policy), ("t", leaveType), ("e", employee), ("y", DateTime.Now.Year))));
+        }
     }
 }
