@@ -81,6 +81,16 @@ namespace Galmelio.Tests.HRMS
         }
 
         [Fact]
+        public async Task EpfOfAnEmployeeSavedAgainWithItsOwnNumbersIsKept()
+        {
+            var (employee, uan) = (NewId(), Random.Shared.NextInt64(1_000_000_000, 9_999_999_999));
+            var number = "TN/MAS/" + Random.Shared.Next(1_000_000, 9_999_999) + "/000/" + Random.Shared.Next(10_000_000, 99_999_999);
+            var existing = await IdAsync("insert into galmeliohrms_statutorycomponents (employeeid, pfaccountnumber, uannumber, pfenabled, statusid, tenantid) values (@e, @n, @u, true, 1, 1) returning statutorycomponentid", ("e", employee), ("n", number), ("u", uan));
+            var again = await _host.PostAsync(Forms + "StatutoryComponentEPFActionProvider", new { requestObject = new { employeeid = employee, pfaccountnumber = number, uannumber = uan, pfenabled = true } });
+            Assert.Equal(existing, (long)again["Result"]["Obj"]["statutorycomponentid"]);
+        }
+
+        [Fact]
         public async Task CandidateMovesPhaseAndIsQualifiedOnlyAtTheLastPhase()
         {
             var offer = await IdAsync("insert into galmeliohrms_joboffers (tenantid) values (1) returning jobofferid");
