@@ -194,14 +194,15 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
 
 
+                                        srequest.Filter(Exp.Eq("notes", Notes));
                                         var journalinfo = await voucherManager.GetJournalByRefIdAsync(srequest, TenderPaymentId.ToString());
 
                                         if (journalinfo.Result != null)
                                         {
-                                            // JournalId is 0 on both paths, so isnewentry below
-                                            // stays true and the journal is saved as a new entry
-                                            // even when one already exists for this payment.
-                                            JournalId = 0;
+                                            // The payment's own EMD journal bears the same RefId,
+                                            // so only a reversing journal (found by its notes) is
+                                            // reused: isnewentry below becomes false and it is updated.
+                                            JournalId = journalinfo.Result.JournalId;
                                         }
                                         long InstalledAppId = 0;
                                         long JournalSeriesId = 0;
