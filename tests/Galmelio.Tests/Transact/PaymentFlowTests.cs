@@ -207,6 +207,36 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task TendersFlowStageChange_refunding_again_keeps_one_reversing_journal_beside_the_emd_journal()
+        {
+            var (group, refundable) = await RefundableAsync();
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid");
+            await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Tender Org', @g, @c, 1, 1)", ("g", group), ("c", org));
+            var tenderGuid = Guid.NewGuid().ToString();
+            long tender = await IdAsync("insert into galmeliocrm_tenders (tendername, organizationid, emdamount, versionguid, tenantid) values ('Bridge works', @o, 5000, @g, 1) returning tenderid", ("o", org), ("g", tenderGuid));
+            long payment = await IdAsync("insert into galmeliotransact_tenderpayments (tenderid, emdpaidamount, organizationid, paymentdate, description, refno, stageid, installedappid, tenantid) values (@t, 5000, @o, '2024-05-02', 'EMD', 'DD-1', 0, 0, 1) returning tenderpaymentid", ("t", tender), ("o", org));
+            // The EMD paid, posted by its form's action: its journal bears the payment's id as RefId, as the reversing journal does.
+            await _host.PostAsync("/form/" + typeof(Galmelio.CRM.Contacts.ActionProviders.TendersPaymentActionProvider).FullName, new
+            {
+                requestObject = new
+                {
+                    RequestObj = new { tenderpaymentid = 0 },
+                    DocParameters = new[] { new { DocType = "galmeliotransact_tenderpayments", Parameters = new { tenderpaymentid = payment, emdpaidamount = 5000, organizationid = org, paymentdate = "2024-05-02T00:00:00", description = "EMD", refno = "DD-1" } } }
+                }
+            });
+            long emd = await IdAsync("select max(journalid) from galmeliotransact_journals where refid = @r", ("r", payment.ToString()));
+            long refunded = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Refunded', @s, 1) returning stageid", ("s", await StageStatusAsync(9)));
+
+            // Moved to the refunding stage twice: the EMD is posted back once, and the EMD journal stays as it was.
+            for (int i = 0; i < 2; i++)
+                Assert.Equal("Last stage change date updated successfully", (string)(await _host.PostAsync("/field/" + Galmelio.Transact.Actions.TendersFlowStageChange + "?event=changed", new { versionguid = tenderGuid, oldId = 0, newId = refunded }))["Message"]);
+
+            Assert.Equal(5000m, Convert.ToDecimal(await SqlAsync("select sum(e.debit) from galmeliotransact_journalentries e join galmeliotransact_journals j on j.journalid = e.journalid where j.refid = @r and j.contactid = @o and e.ledgerid = @l",
+                ("r", payment.ToString()), ("o", org), ("l", refundable))));
+            Assert.Equal(5000m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", emd), ("l", refundable))));
+        }
+
+        [Fact]
         public async Task TenderPayments_post_the_emd_paid_and_received_back_between_the_organizations_ledger_and_refundable()
         {
             var (group, refundable) = await RefundableAsync();
