@@ -368,6 +368,32 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task PaymentAction_refuses_a_receipt_to_an_invoice_already_fully_adjusted()
+        {
+            var r = await SavedReceiptAsync(100);
+            long due = await DueAsync(r, 100);
+            await SqlAsync("update galmeliotransact_journalallocs set adjustedamount = 100 where journalallocid = @d", ("d", due));
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.Payments, new
+            {
+                requestObject = new
+                {
+                    RequestObj = new
+                    {
+                        isNew = "true", Wallets = "",
+                        PaymentEntries = "[{\"JournalEntryId\":0,\"LedgerId\":" + r.Bank + ",\"PaymentAmount\":100,\"PaymentModeId\":1}]",
+                        Dues = "[{\"JournalAllocId\":0,\"RefAllocId\":" + due + ",\"Credit\":100,\"AllocType\":2,\"AllocTypeId\":2}]"
+                    },
+                    DocParameters = SavedDocuments(r, 100)
+                }
+            }, null, false);
+
+            Assert.Equal("417", (string)result["Code"]);
+            Assert.Equal("Invalid payment. Amount to be paid for INV-S1 is 100.0000, and 100.0000 is already adjusted", (string)result["Message"]);
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_journalallocs where journalid = @j", ("j", r.Journal)));
+        }
+
+        [Fact]
         public async Task The_receipt_form_gives_PaymentAction_the_journal_it_saved_beside_the_payment_new_and_saved_again()
         {
             var r = await SavedReceiptAsync(0);
