@@ -82,6 +82,23 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task VlogLedgerPre_counts_the_debit_of_a_line_whose_credit_is_empty_or_a_zero_with_decimals()
+        {
+            var balanced = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.VlogLedgerPreActionProvider, new
+            {
+                requestObject = new
+                {
+                    firstledgerid = "0", secondledgerid = "0",
+                    Adjustment = "[{\"credit\":\"100\",\"debit\":\"0\",\"ledgerid\":\"31\"},{\"credit\":\"0.00\",\"debit\":\"60\",\"ledgerid\":\"33\"},{\"credit\":\"\",\"debit\":\"40\",\"ledgerid\":\"34\"}]"
+                }
+            });
+
+            Assert.Equal("Sucess", (string)balanced["Message"]);
+            Assert.Equal("31", (string)balanced["Result"]["Obj"]["secondledgerid"]);
+            Assert.Equal("33", (string)balanced["Result"]["Obj"]["firstledgerid"]);
+        }
+
+        [Fact]
         public async Task PaymentStageChangeByStatus_moves_payments_and_receipts_to_their_apps_first_stage_of_that_status()
         {
             long paymentsApp = await AppAsync("Galmelio_Extension_Transact_Payments_App_Payments");
