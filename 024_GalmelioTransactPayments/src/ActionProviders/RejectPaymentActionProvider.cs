@@ -211,6 +211,10 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     // The rejected payment is saved before the reversal, so the counter entries
                     // below see it already rejected.
                     var pEntityResult = await BaseManager._repository.SaveAsync<PaymentEntity>(request, pEntity);
+                    if (pEntityResult.Status == ResponseStatus.Error)
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("error", pEntityResult.Message);
+                    }
                     // Mode 2 is compared as a raw number alongside CreditCard. Even then, the
                     // reversal is built only when at least one journal entry is in Cheque mode.
                     if (paymentModeId == 2||paymentModeId == (int)Galmelio.Transact.Payments.Enums.PaymentMode.CreditCard)
@@ -274,6 +278,10 @@ namespace Galmelio.Transact.Payments.ActionProviders
                                 }
                                 jEntity.CurrencyId = jEntity.CurrencyId == 0 ? CurrencyId : jEntity.CurrencyId;
                                 var jEntityResult = await BaseManager._repository.SaveAsync<JournalEntity>(request, jEntity);
+                                if (jEntityResult.Status == ResponseStatus.Error)
+                                {
+                                    return ActionResponse<FormActionResponse>.CreateErrorResponse("error", jEntityResult.Message);
+                                }
                                 if (journalno.Contains("#"))
                                 {
                                     var nextSeriesInfo = await seriesManager.GenerateSeriesCodeAsync(request, generateSeries);
