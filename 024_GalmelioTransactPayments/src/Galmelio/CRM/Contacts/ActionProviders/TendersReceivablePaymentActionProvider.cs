@@ -258,13 +258,14 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             var dt = await base.GetDataTableAsync(srequest, select, parameters).ConfigureAwait(false);
             int journaltypeid = Convert.ToInt32(dt.Rows[0]["journaltypeid"].ToString());
             Journal journalReq = new Journal();
-            string JournalNo = string.Empty;
+            string JournalNo = JournalId != 0 ? journalinfo.Result.JournalNo : string.Empty;
 
             long seriesid = JournalSeriesId;
 
-            // JournalNo is always empty at this point, so a number is generated whenever a series
-            // was found. The series may return a different SeriesId, which is kept in
-            // JournalSeriesId. The journal itself is saved with the original seriesid.
+            // JournalNo holds the existing voucher's number when one is being updated, so a number
+            // is generated only for a voucher without one, when a series was found. The series may
+            // return a different SeriesId, which is kept in JournalSeriesId. The journal itself is
+            // saved with the original seriesid.
             if (seriesid != 0 && string.IsNullOrEmpty(JournalNo))
             {
                 GenerateSeries generateSeries = new GenerateSeries
