@@ -303,6 +303,41 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task TenderPayments_saved_again_keep_the_number_of_their_voucher()
+        {
+            var (group, _) = await RefundableAsync();
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Canal Org', 1, 1) returning contactid");
+            await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Canal Org', @g, @c, 1, 1)", ("g", group), ("c", org));
+            long tender = await IdAsync("insert into galmeliocrm_tenders (tendername, organizationid, emdamount, tenantid) values ('Canal works', @o, 5000, 1) returning tenderid", ("o", org));
+            // The vouchers app numbers the vouchers from its series.
+            await AppAsync("Galmelio_Extension_Transact_Vouchers_App_Vouchers");
+            await SqlAsync("insert into unibase_series (seriesname, prefix, appkeyid, installedappid, tenantid) select 'Tender vouchers', 'TV-', coalesce(appkeyid, 0), installedappid, 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_Vouchers_App_Vouchers'");
+
+            foreach (var (provider, amount) in new[] { (typeof(Galmelio.CRM.Contacts.ActionProviders.TendersPaymentActionProvider), 4000m), (typeof(Galmelio.CRM.Contacts.ActionProviders.TendersReceivablePaymentActionProvider), -4000m) })
+            {
+                long payment = await IdAsync("insert into galmeliotransact_tenderpayments (tenderid, emdpaidamount, organizationid, paymentdate, description, refno, tenantid) values (@t, @m, @o, '2024-05-02', 'EMD', 'DD-7', 1) returning tenderpaymentid", ("t", tender), ("m", amount), ("o", org));
+                async Task<string> SaveAsync(long key, decimal paid)
+                {
+                    var result = await _host.PostAsync("/form/" + provider.FullName, new
+                    {
+                        requestObject = new
+                        {
+                            RequestObj = new { tenderpaymentid = key },
+                            DocParameters = new[] { new { DocType = "galmeliotransact_tenderpayments", Parameters = new { tenderpaymentid = payment, emdpaidamount = paid, organizationid = org, paymentdate = "2024-05-02T00:00:00", description = "EMD", refno = "DD-7" } } }
+                        }
+                    });
+                    Assert.Equal("Sucess", (string)result["Message"]);
+                    return (string)await SqlAsync("select journalid || '|' || journalno from galmeliotransact_journals where journalid = (select max(journalid) from galmeliotransact_journals where refid = @r)", ("r", payment.ToString()));
+                }
+
+                var saved = await SaveAsync(0, amount);
+                Assert.NotEqual("", saved.Split('|')[1]);
+                // Saved again, its voucher is the same and keeps its number.
+                Assert.Equal(saved, await SaveAsync(payment, amount * 1.25m));
+            }
+        }
+
+        [Fact]
         public async Task SapPayment_of_a_saved_credit_note_builds_the_upi_payment_that_settles_it()
         {
             await SqlAsync("insert into unibase_series (seriesname, prefix, tenantid) select 'Payment', 'PAY-', 1 where not exists (select 1 from unibase_series where seriesname = 'Payment')");
