@@ -352,6 +352,29 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetPendings_offers_an_invoice_posted_and_unpaid_at_its_stage()
+        {
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Posted Buyer', 1, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_organizations (organizationid, tenantid) values (@o, 1)", ("o", org));
+            long group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Debtors', 1) returning ledgergroupid");
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Posted Buyer', @g, @o, 1, 1) returning ledgerid", ("g", group), ("o", org));
+            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Sales', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            long lob = await IdAsync("insert into galmeliocmn_lobs (lobname, tenantid) values ('Retail', 1) returning lobid");
+            long posted = await StageAsync(3, "Posted");
+            long invoice = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, conversionrate, contactid, branchid, journalstatusid, statusid, tenantid) values ('2026-12-01', @t, 'INV-0031', 500, 1, @o, 1, 2, 1, 1) returning journalid", ("t", type), ("o", org));
+            await SqlAsync("insert into galmeliotransact_invoices (invoiceid, invoicetypeid, organizationid, lobid, stageid, assessableamount, paidamount, tcsamount, paymenttermid, duedate, tenantid) values (@i, 1, @o, @l, @s, 500, 0, 0, 0, '2026-12-31', 1)",
+                ("i", invoice), ("o", org), ("l", lob), ("s", posted));
+            long entry = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, contactid, statusid, tenantid) values (@j, @l, 500, 0, @o, 1, 1) returning journalentryid", ("j", invoice), ("l", ledger), ("o", org));
+            await SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, journalentryid, ledgerid, debit, adjustedamount, clearanceamount, tenantid) values (1, @j, @e, @l, 500, 0, 0, 1)", ("j", invoice), ("e", entry), ("l", ledger));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpendings?contactid={org}&paymentid=0&query=&journaltypeid=4&lobid=0&paymentdate=2026-12-13&controltype=Dues");
+
+            var items = (JArray)read["Result"];
+            Assert.Single(items);
+            Assert.Equal("INV-0031", (string)items[0]["JournalAlloc"]["JournalNo"]);
+        }
+
+        [Fact]
         public async Task AdvanceAndPendingPayments_of_a_contact_leave_out_the_void_ones()
         {
             await _host.PostAsync("/action/galmelio/transact/payments/refreshpaymentmodes");
