@@ -337,6 +337,7 @@ namespace Galmelio.Transact.Estimates.Managers
                     itementity.Amount = orderTotal;
                     itementity.OtherTax = taxamount;
                     ActionResponse e = await _repository.SaveAsync(ActionRequest.FromRequest(new SelectRequest()), itementity);
+                    if (e.Status == ResponseStatus.Error) return ActionResponse<Estimate>.CreateErrorResponse("1", e.Message);
                 }
             }
             else
@@ -354,6 +355,7 @@ namespace Galmelio.Transact.Estimates.Managers
                 itementity.Amount = orderTotal;
                 itementity.OtherTax = taxamount;
                 ActionResponse e = await _repository.SaveAsync(ActionRequest.FromRequest(new SelectRequest()), itementity);
+                if (e.Status == ResponseStatus.Error) return ActionResponse<Estimate>.CreateErrorResponse("1", e.Message);
             }
 
 
