@@ -335,8 +335,8 @@ namespace Galmelio.Transact.Orders.Managers
                 entity.ConfirmedQty = orditm.ConfirmedQty;
                 entity.PriceTypeId = orditm.PriceTypeId;
                 entity.ActualQty = orditm.Quantity;
-                string RefOrderItemIds = "";
-                if (orditm.RefOrderItemIds == "")
+                string RefOrderItemIds = orditm.RefOrderItemIds;
+                if (!string.IsNullOrEmpty(orditm.RefOrderItemIds))
                 {
                     var RefOrdItms = orditm.RefOrderItemIds.Split(",").Where(m => !String.IsNullOrWhiteSpace(m)).ToArray();
                     var RefOrdItm_Ids = RefOrdItms.Select(long.Parse).ToArray();
