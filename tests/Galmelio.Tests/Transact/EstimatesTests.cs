@@ -272,6 +272,11 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(e.Estimate, (long)result["Result"]["PkValue"]);
             Assert.Equal("3.0000 120.0000 360.0000", (string)await HostFixture.SqlAsync("select quantity || ' ' || unitprice || ' ' || rowtotal from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Widget)));
 
+            // Packs of 10 x 6: 150 is 2 whole packs and 30 units left, 5 pieces.
+            await HostFixture.SqlAsync("update galmeliotransact_items set packcount = 10, packsize = 6 where itemid = @i", ("i", e.Gadget));
+            Assert.Equal("success", (string)(await _host.PostAsync(provider, new { defaultPKValue = 0, requestObject = new { RequestObj = new { estimateid_estimateno = number, itemid_sku = e.Sku2, quantity = "150", unitprice = "5" }, DocParameters = new object[0] } }, user: 103))["Message"]);
+            Assert.Equal("150.0000 2 5", (string)await HostFixture.SqlAsync("select quantity || ' ' || packs || ' ' || pieces from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Gadget)));
+
             var unknown = await _host.PostAsync(provider, new { defaultPKValue = 0, requestObject = new { RequestObj = new { estimateid_estimateno = "NO-" + Guid.NewGuid().ToString("N"), itemid_sku = e.Sku1, quantity = "1" }, DocParameters = new object[0] } }, user: 103, ok: false);
             Assert.StartsWith("Estimate with EstimateNo", (string)unknown["Message"]);
         }
