@@ -150,6 +150,14 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(750m, Convert.ToDecimal(await SqlAsync("select totalamount from galmeliotransact_journals where journalid = @j", ("j", journal))));
             Assert.Equal(750m, Convert.ToDecimal(await SqlAsync("select sum(debit) from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", travel))));
             Assert.Equal(750m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", employeeLedger))));
+
+            // A claim of 12.50 is posted as 12.50, not rounded to a whole number.
+            var guid2 = Guid.NewGuid().ToString();
+            var expense2 = await IdAsync("insert into galmelioexpense_expenses (code, installedappid, stageid, seriesid, ispartial, createdby, versionguid, tenantid) values (@c, @a, @s, 0, false, @e, @g, 1) returning expenseid", ("c", code + "-2"), ("a", app), ("s", stages[0]), ("e", employee), ("g", guid2));
+            await SqlAsync("insert into galmelioexpense_expenseitems (expenseid, expensecategoryid, expamount, claimamount, fromdate, statusid, tenantid) values (@e, @c, 12.50, 12.50, '2024-06-04', 3, 1)", ("e", expense2), ("c", category));
+            Assert.Equal("Stage Save Successfully", (string)(await _host.PostAsync("/field/Galmelio.Transact.Expenses.ActionProviders.ExpenseItemStageChangeActionProvider", new { versionguid = guid2, oldId = stages[0], newId = approved }, user))["Result"]);
+            var journal2 = await IdAsync("select journalid from galmeliotransact_journals where refid = @r and refno = @c", ("r", expense2.ToString()), ("c", code + "-2"));
+            Assert.Equal(12.50m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal2), ("l", travel))));
         }
 
         [Fact]
