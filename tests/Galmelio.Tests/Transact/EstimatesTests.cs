@@ -92,6 +92,13 @@ namespace Galmelio.Tests.Transact
             await _host.PostAsync("/action/galmelio/transact/estimates/adjustestimateitem?estimateitemid=" + line);
             Assert.Equal(1L, await HostFixture.IdAsync("select count(*) from galmeliotransact_estimateitems where estimateid = @e", ("e", e.Estimate)));
             Assert.Equal(0L, await HostFixture.IdAsync("select count(*) from galmeliotransact_estimateitems where estimateitemid = @l", ("l", line)));
+            // A line already invoiced is refused, and neither it nor its sub-item is removed.
+            long invoiced = await HostFixture.IdAsync("select estimateitemid from galmeliotransact_estimateitems where estimateid = @e", ("e", e.Estimate));
+            await HostFixture.SqlAsync("update galmeliotransact_estimateitems set invoicedqty = 1 where estimateitemid = @l", ("l", invoiced));
+            await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, parentid, quantity, tenantid) values (@e, @i, @l, 2, 1)", ("e", e.Estimate), ("i", e.Gadget), ("l", invoiced));
+            var refused = await _host.PostAsync("/action/galmelio/transact/estimates/adjustestimateitem?estimateitemid=" + invoiced, ok: false);
+            Assert.Equal("Item has invoiced or delivered quantity and cannot be deleted.", (string)refused["Message"]);
+            Assert.Equal(2L, await HostFixture.IdAsync("select count(*) from galmeliotransact_estimateitems where estimateid = @e", ("e", e.Estimate)));
 
             var result = await _host.PostAsync("/action/galmelio/transact/estimates/adjustestimateitem?estimateitemid=0", ok: false);
             Assert.Equal("Invalid Item.", (string)result["Message"]);
