@@ -91,7 +91,7 @@ namespace Galmelio.CRM.Visitors.Providers.TemplateProvider
 
         public Task<string> GenerateTemplatePdfAsync(SelectRequest srequest, long TemplateId, long Id)
         {
-            return null;
+            return Task.FromResult<string>(null);
         }
 
     }
