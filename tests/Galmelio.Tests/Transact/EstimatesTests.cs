@@ -118,6 +118,19 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetEstimateHtml_gives_a_line_its_unit_price_less_one_units_discount()
+        {
+            var e = await EstimateAsync(lines: false);
+            // 2 Widgets at 100 less 10 %: each unit 90.
+            await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, discountpercent, discountvalue, rowtotal, rowdiscount, estimateitemindex, packs, discountgroupid, tenantid) values (@e, @i, 2, 100, 10, 0, 200, 20, 1, 0, 0, 1)",
+                ("e", e.Estimate), ("i", e.Widget));
+            long template = await HostFixture.IdAsync("insert into unibase_templates (templatename, templatetext, tenantid) values ('Quote', @t, 1) returning templateid",
+                ("t", "<table><tr id=\"item-row\"><td>{{sku}}</td><td>{{unitpricewithdiscount}}</td></tr></table>"));
+            var print = await _host.GetAsync($"/select/galmelio/transact/estimate/getestimatehtml?estimateid={e.Estimate}&templateid={template}");
+            Assert.Contains($"<td>{e.Sku1}</td><td>90.00</td>", (string)print["Result"]["PrintHTML"]);
+        }
+
+        [Fact]
         public async Task EstimateItemsActionProvider_saves_the_form_lines_of_a_new_estimate()
         {
             var e = await EstimateAsync(lines: false);

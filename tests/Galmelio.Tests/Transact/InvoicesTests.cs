@@ -345,6 +345,21 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task InvoicePrint_prints_a_line_of_quantity_zero()
+        {
+            var invoice = await InvoiceAsync();
+            long gadget = await IdAsync("insert into galmeliotransact_items (itemname, sku, productid, packsize, packcount) select 'Gadget', 'G-' || itemid, productid, 1, 1 from galmeliotransact_items where itemid = @i returning itemid", ("i", invoice.Item));
+            long free = await IdAsync("insert into galmeliotransact_journalitems (journalentryid, itemid, quantity, unitprice, rowtotal, rowdiscount, description) select journalentryid, @g, 0, 50, 0, 0, 'Sample' from galmeliotransact_journalitems where journalitemid = @l returning journalitemid",
+                ("g", gadget), ("l", invoice.ItemLine));
+            await SqlAsync("insert into galmeliotransact_invoiceitems (invoiceitemid, rowno) values (@l, '2')", ("l", free));
+            long template = await IdAsync("insert into unibase_templates (templatename, providername, templatetext) values ('Invoice', 'Invoice', @t) returning templateid",
+                ("t", Uri.EscapeDataString("<table><tr id=\"item-row\"><td>{{item_itemname}}</td><td>{{quantity}}</td><td>{{unitpriceinclusivediscount}}</td></tr></table>")));
+            await SqlAsync("update galmeliotransact_invoices set templateid = @t where invoiceid = @i", ("t", template), ("i", invoice.Id));
+            var print = await _host.PostAsync("/provider/InvoicePrintProvider/GetHtmlAsync", new { obj = new { PkId = invoice.Id } });
+            Assert.EndsWith("<tr id=\"item-row\"><td>Gadget</td><td>0.00</td><td>50.00</td></tr></table>", (string)print["Result"]["PrintHTML"]);
+        }
+
+        [Fact]
         public async Task Stage_changes_void_the_invoice_lock_it_and_drop_its_landing_costs()
         {
             long app = await AppAsync("Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice", "galmeliotransact_invoices");
