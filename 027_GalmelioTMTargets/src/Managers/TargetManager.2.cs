@@ -103,16 +103,16 @@ namespace Galmelio.TM.Targets.Managers
                             }
                             string str1 = sql;
                             string str2 = "tagid ) p cross join lateral( values ( p.Achieved1, 'Achieved1') , (p.Achieved2, 'Achieved2') , (p.Achieved3, 'Achieved3') , (p.Achieved4, 'Achieved4') ,(p.Achieved5, 'Achieved5'), (p.Achieved6, 'Achieved6'), (p.Achieved7, 'Achieved7') , (p.Achieved8, 'Achieved8') , (p.Achieved9, 'Achieved9') , (p.Achieved10, 'Achieved10') , (p.Achieved11, 'Achieved11') , (p.Achieved12, 'Achieved12') ,  (p.Achieved13, 'Achieved13') , (p.Achieved14, 'Achieved14') , (p.Achieved15, 'Achieved15') , (p.Achieved16, 'Achieved16') , (p.Achieved17, 'Achieved17') , (p.Achieved18, 'Achieved18') , (p.Achieved19, 'Achieved19') , (p.Achieved20, 'Achieved20') , (p.Achieved21, 'Achieved21') , (p.Achieved22, 'Achieved22') , (p.Achieved23, 'Achieved23') , (p.Achieved24, 'Achieved24') , (p.Achieved25, 'Achieved25') , (p.Achieved26, 'Achieved26') , (p.Achieved27, 'Achieved27') , (p.Achieved28, 'Achieved28') , (p.Achieved29, 'Achieved29') , (p.Achieved30, 'Achieved30') , (p.Achieved31, 'Achieved31') ) as unpvt where targetdefinitionid = ";
-                            // The where clause opens with "and" and expects a contact condition
-                            // next; it is only added for AllowOtherContacts 1 or 2.
-                            sql = str1 + str2 + targetDefinitionInfo.Result.TargetDefinitionId.ToString() + " and";
+                            // The contact condition is only added for AllowOtherContacts 1 or 2;
+                            // otherwise the WHERE clause filters on the definition and tag only.
+                            sql = str1 + str2 + targetDefinitionInfo.Result.TargetDefinitionId.ToString() + " ";
                             if (targetDefinitionInfo.Result.AllowOtherContacts == 1)
                             {
-                                sql = sql + " salespersonid = " + ContactId.ToString() + " ";
+                                sql = sql + " and salespersonid = " + ContactId.ToString() + " ";
                             }
                             if (targetDefinitionInfo.Result.AllowOtherContacts == 2)
                             {
-                                sql = sql + " contactid = " + ContactId.ToString() + " ";
+                                sql = sql + " and contactid = " + ContactId.ToString() + " ";
                             }
                             // Rows whose summed achieved value is null are dropped; the period
                             // they belong to counts as 0 in AchivedList.
