@@ -183,13 +183,13 @@ namespace Galmelio.TM.Targets.Managers
                                 item.Breakupdatalist.Add(target);
                                 item.TotalT = item.TotalT + target;
                                 decimal achiveTarget = new decimal();
-                                if (i < achivedTargets.Rows.Count)
+                                var achiveRow = achivedTargets.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToString(r["target"]) == "Achieved" + (i + 1).ToString());
+                                if (achiveRow != null)
                                 {
-                                    // Achieved values are matched to breakup tenures by row
-                                    // position only, since neither query has an ORDER BY on the
-                                    // achieved side. If there are fewer achieved rows than
-                                    // tenures, the extra tenures count as 0 achieved.
-                                    achiveTarget = Convert.ToDecimal(achivedTargets.Rows[i]["Achived"]);
+                                    // Achieved values are matched to breakup tenures by their
+                                    // AchievedN label, the tenure's position plus one. A tenure
+                                    // whose achieved row was dropped as null counts as 0 achieved.
+                                    achiveTarget = Convert.ToDecimal(achiveRow["Achived"]);
                                 }
                                 item.AchivedList.Add(achiveTarget);
                                 item.TotalA = item.TotalA + achiveTarget;
