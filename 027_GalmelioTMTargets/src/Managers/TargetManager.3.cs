@@ -44,7 +44,7 @@ namespace Galmelio.TM.Targets.Managers
             // under the calling user.
             if (aliasManagerInfo.Result != null)
                 parentId = aliasManagerInfo.Result.ManagerId;
-            var contactsbyTagParentInfo = await GetContactsbyTagParentIdAsync(srequest, targetDefinitionInfo.Result.ContactTagParentId, parentId);
+            var contactsbyTagParentInfo = await GetContactsbyTagParentIdAsync(srequest, targetDefinitionInfo.Result.ContactTagParentId, parentId, TargetDefinitionId);
             if (contactsbyTagParentInfo.Result.Count > 0)
             {
                 foreach (var contact in contactsbyTagParentInfo.Result)
