@@ -79,6 +79,15 @@ namespace Galmelio.Tests.TM
             Assert.Contains("String '2025-13-45' was not recognized as a valid DateTime.", await response.Content.ReadAsStringAsync());
         }
 
+        [Fact]
+        public async Task AWeekFromMondayToSundayIsOneWeek()
+        {
+            var week = Assert.Single((JArray)(await _host.GetAsync("/select/galmelio/tm/targets/getbreakupdates?fromdate=2025-06-02&todate=2025-06-08&targetdefinitionid=0&breakuptenureid=15"))["Result"]);
+            Assert.Equal("Week1", (string)week["BreakupTenureName"]);
+            Assert.Equal(new DateTime(2025, 6, 2), (DateTime)week["FromDate"]);
+            Assert.Equal(new DateTime(2025, 6, 8), (DateTime)week["Todate"]);
+        }
+
         /// <summary>A sales-by-value provider whose achievement query sums three made-up sales (employee, tag, date, amount).</summary>
         private static async Task<long> SalesProviderAsync(string uniqueId = "Galmelio_TM_SalesTargetByValue", long? targetType = null) =>
             await IdAsync(
