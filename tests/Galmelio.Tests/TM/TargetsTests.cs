@@ -88,6 +88,19 @@ namespace Galmelio.Tests.TM
             Assert.Equal(new DateTime(2025, 6, 8), (DateTime)week["Todate"]);
         }
 
+        [Fact]
+        public async Task ACountProviderCountsEachQuartersOwnSales()
+        {
+            var provider = await SalesProviderAsync();
+            await SqlAsync("update galmeliotm_targetproviders set calculatedtype = 3 where targetproviderid = @p", ("p", provider));
+            var definition = await DefinitionAsync("Counted " + Guid.NewGuid().ToString("N"), provider);
+            await SaveBreakupDatesAsync(definition, "[{\"IsPortabilityData\":true}]", provider);
+            Assert.Equal("Ok", (string)(await _host.PostAsync("/action/galmelio/tm/targets/savecontacttargets",
+                new[] { new { ContactId = 8, TagId = 101, BreakupTenureId = 3, TargetDefinitionId = definition, TargetValue = 5m } }))["Status"]);
+            Assert.Equal("8:2:0,9:1:0", (string)await SqlAsync(
+                "select string_agg(salespersonid || ':' || achieved1::int || ':' || achieved2::int, ',' order by salespersonid) from galmeliotm_targetsvsachieve where targetdefinitionid = @d", ("d", definition)));
+        }
+
         /// <summary>A sales-by-value provider whose achievement query sums three made-up sales (employee, tag, date, amount).</summary>
         private static async Task<long> SalesProviderAsync(string uniqueId = "Galmelio_TM_SalesTargetByValue", long? targetType = null) =>
             await IdAsync(
