@@ -330,6 +330,17 @@ namespace Galmelio.Tests.TM
         }
 
         [Fact]
+        public async Task ADefinitionOpenToEveryContactGivesItsContactWiseAndTagWiseAchievements()
+        {
+            var w = await WorldAsync();
+            await SqlAsync("update galmeliotm_targetdefinitions set allowothercontacts = 0 where targetdefinitionid = @d", ("d", w.Definition));
+            var item = ((JArray)(await _host.GetAsync($"/select/galmelio/tm/targets/getcontactwisetargetdetails?Contactid={w.A}"))["Result"]).Single(d => (string)d["TargetDefinitionname"] == w.Name);
+            Assert.Equal(1500m, (decimal)item["TotalA"]);
+            var tags = (JArray)(await _host.GetAsync($"/select/galmelio/tm/targets/gettagwisetargetdetails?targetdefinitionid={w.Definition}&Contactid={w.A}"))["Result"];
+            Assert.Equal(new[] { 1200m, 0m, 0m, 0m }, tags.Single(t => (long)t["TagId"] == w.Pumps)["AchivedList"].Select(v => (decimal)v).ToArray());
+        }
+
+        [Fact]
         public async Task TheManagersTeamTreeCarriesEachMembersOwnAndTeamTargets()
         {
             var w = await WorldAsync();
