@@ -68,6 +68,23 @@ namespace Galmelio.Tests.Integrations
         }
 
         [Fact]
+        public async Task EwayBillPayload_of_a_purchase_invoice_is_sent_from_its_supplier_in_the_suppliers_state()
+        {
+            var invoice = await EInvoiceTests.InvoiceAsync();
+            var country = await IdAsync("insert into galmeliocrm_countries (countryname) values ('India') returning countryid");
+            var state = await IdAsync("insert into galmeliocrm_states (statename, statecode, countryid) values ('Tamil Nadu', '33', @c) returning stateid", ("c", country));
+            var district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid) values ('Chennai', @s) returning districtid", ("s", state));
+            var city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid) values ('Chennai', @d) returning cityid", ("d", district));
+            await SqlAsync("update galmeliocrm_contactaddress set cityid = @c, stateid = @s where contactaddressid = (select billtoaddressid from galmeliotransact_invoices where invoiceid = @i)", ("c", city), ("s", state), ("i", invoice.Id));
+            await SqlAsync("update galmeliotransact_invoices set invoicetypeid = 2 where invoiceid = @i", ("i", invoice.Id));
+            var bill = await IdAsync("select ewaybillid from galmeliotransact_ewaybill where invoiceid = @i", ("i", invoice.Id));
+            var payload = (await _host.GetAsync($"/select/galmelio/transact/ewaybill/getewaybillpayload?ewaybillid={bill}"))["Result"];
+            Assert.Equal("URP", (string)payload["fromGstin"]);
+            Assert.Equal(33, (int)payload["actFromStateCode"]);
+            Assert.Equal(29, (int)payload["toStateCode"]);
+        }
+
+        [Fact]
         public async Task PrintEwayBill_fills_the_template_of_its_app_with_the_bill_and_the_invoice_lines()
         {
             var invoice = await EInvoiceTests.InvoiceAsync();
