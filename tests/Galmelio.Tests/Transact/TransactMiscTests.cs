@@ -187,6 +187,16 @@ namespace Galmelio.Tests.Transact
             Assert.Equal($"{lob}:41:{rule}:false", await SqlAsync(defaults, ("c", contact)));
         }
 
+        [Fact]
+        public async Task SavePriceCodeRuleDefaultContactSavesAManualPriceCodeForEachContactOfTheList()
+        {
+            long first = NewId(), second = NewId(), lob = NewId();
+            await _host.PostAsync("/action/galmelio/transact/automationrules/savepricecoderuledefaultcontact",
+                new { ContactIds = $"{first},{second}", LobId = lob, PriceCodeId = 45, ManualPriceCode = true });
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliotransact_contactdefault where contactid in (@a, @b) and lobid = @l and pricecodeid = 45 and manualpricecode",
+                ("a", first), ("b", second), ("l", lob)));
+        }
+
         private static Task<long> NewCouponAsync() =>
             IdAsync("insert into galmeliotransact_coupons (couponname, statusid, tenantid) values (@n, 1, 1) returning couponid", ("n", "Coupon " + Guid.NewGuid()));
 
