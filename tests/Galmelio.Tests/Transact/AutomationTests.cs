@@ -113,6 +113,23 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task CreditLimitRuleOfLineOfBusinessTagGroupsLeavesOutItsExcludedContacts()
+        {
+            await AppAsync("Galmelio_Extension_Transact_CreditLimitRule_App_CreditLimitRule");
+            var (contact, lob, tag) = await TaggedContactAsync();
+            var group = await IdAsync("select taggroupid from galmeliocmn_lobs where lobid = @l", ("l", lob));
+            var blockedTag = await IdAsync("insert into unibasecmn_tags (tagname, taggroupid, tenantid) values (@n, @g, 1) returning tagid", ("n", "Blocked " + Guid.NewGuid()), ("g", group));
+            var blocked = await ContactTaggedAsync(blockedTag);
+            await SqlAsync("insert into unibasecmn_groupwisetags (taggroupid, tagid, refid, tenantid) values (@g, @t, @a, 1), (@g, @b, @c, 1)", ("g", group), ("t", tag), ("a", contact), ("b", blockedTag), ("c", blocked));
+            var rule = await IdAsync("insert into galmeliotransact_creditrules (rulename, excludedtags, taglobids, avgduration, multiple, riskamount, statusid, tenantid) values (@n, @x, @g, 30, 1, 3000, 1, 1) returning creditruleid",
+                ("n", "Rule " + Guid.NewGuid()), ("x", "|" + blockedTag + "|"), ("g", "|" + group + "|"));
+            const string limit = "select creditlimit from galmeliotransact_contactdetails where contactid = @c and creditruleid = @r";
+            await _host.PostAsync($"{Rules}refreshcreditlimitrule?ruleid={rule}");
+            Assert.Equal(3000m, Convert.ToDecimal(await UntilAsync("3000.00", limit, ("c", contact), ("r", rule))));
+            Assert.Null(await SqlAsync(limit, ("c", blocked), ("r", rule)));
+        }
+
+        [Fact]
         public async Task PaymentTermRuleRefreshOneAndAllAndAddRuleContact()
         {
             await AppAsync("Galmelio_Extension_Transact_PaymentTermRules_App_PaymentTermRules");
