@@ -183,6 +183,10 @@ namespace Galmelio.Tests.Paybacks
             Assert.Equal("submitted", (string)analysed["Result"]["Obj"]["analysisstatus"]);
             Assert.Equal(24, (int)analysed["Result"]["Obj"]["analysisstatusid"]);
             Assert.Equal(redeemed, (long)analysed["Result"]["Obj"]["stageid"]);
+            // A status whose enum name is in camel case (jobOrderCreated) is read whatever its case.
+            var jobOrder = await _host.PostAsync(NS + "CouponPreActionProvider", new { defaultPKValue = 1, requestObject = new { couponno = "CP-1", analysisstatus = "Job Order Created", analysisstatusid = "0", stageid = "0" } });
+            Assert.Equal(25, (int)jobOrder["Result"]["Obj"]["analysisstatusid"]);
+            Assert.Equal(redeemed, (long)jobOrder["Result"]["Obj"]["stageid"]);
 
             var item = await ItemAsync();
             object Request() => new { defaultPKValue = 0, requestObject = new { itemid = item.ToString() } };
