@@ -117,6 +117,11 @@ namespace Galmelio.Tests.Paybacks
             Assert.Equal(contact, await IdAsync("select contactid from galmeliopaybacks_couponplancontacts where couponplanid = @p", ("p", plan)));
             var refused = await _host.PostAsync(NS + "PaybackPlanActionProvider", PlanForm("[{\"percentage\":\"70\"},{\"percentage\":\"40\"}]"), ok: false);
             Assert.Equal("Percentage cannot be not greater than 100.", (string)refused["Message"]);
+            // Saved again from a form that has no stageid field: the plan still takes the Active stage.
+            await SqlAsync("update galmeliopaybacks_couponplans set stageid = 0 where couponplanid = @p", ("p", plan));
+            var again = await _host.PostAsync(NS + "PaybackPlanActionProvider", new { defaultPKValue = plan, requestObject = new { DocParameters = new[] { Doc("galmeliopaybacks_couponplans", "couponplanid", new { couponplanid = plan, __Id = plan }) }, RequestObj = new { itemid = item.ToString(), tagid = tag.ToString() } } });
+            Assert.Equal("success", (string)again["Message"]);
+            Assert.Equal(planActive, await IdAsync("select stageid from galmeliopaybacks_couponplans where couponplanid = @p", ("p", plan)));
         }
 
         [Fact]
