@@ -44,9 +44,9 @@ namespace Galmelio.Transact.Payments.Managers
                 if (JournalAllocId == 0)
                     return ActionResponse.CreateSuccessResponse("0", "Success");
                 Exp jallocExp = srequest.Filter();
-                jallocExp &= Exp.Eq(JournalAlloc.Property.JournalAllocId.ToString(), JournalAllocId);
+                jallocExp &= Exp.Eq(JournalAlloc.Property.RefAllocId.ToString(), JournalAllocId);
                 srequest.Filter(jallocExp);
-                srequest.Filter(Exp.Eq(JournalAlloc.Property.JournalAllocId.ToString(), JournalAllocId));
+                srequest.Filter(Exp.Eq(JournalAlloc.Property.RefAllocId.ToString(), JournalAllocId));
                 var paymentItems = await voucherManager.GetJournalAllocsAsync(srequest);
                 decimal paidamount = 0; decimal ClearanceAmount = 0; decimal DiscountAmount = 0;
                 decimal oldadjamt = 0; decimal totalPaidAmount = 0; decimal TdsAmomunt = 0;
@@ -79,7 +79,7 @@ namespace Galmelio.Transact.Payments.Managers
                     var paymemtinfo = await GetPaymentAsync(srequest, journalalloc.JournalId);
                     // Older adjustment allocations (alloc type 2) are added only when the
                     // allocation's journal is not itself a payment. This filter is added on top of
-                    // the JournalAllocId filter already set on srequest.
+                    // the RefAllocId filter already set on srequest.
                     if (paymemtinfo.Result == null)
                     {
                         exp &= Exp.Eq(JournalAlloc.Property.AllocTypeId.ToString(), 2);
