@@ -446,6 +446,49 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task PaymentAction_takes_a_second_part_payment_of_an_invoice_and_refuses_one_beyond_its_balance()
+        {
+            var r = await SavedReceiptAsync(400);
+            long due = await DueAsync(r, 1000);
+            // The invoice and the receipts approved (the journals whose allocations count as paid), the invoice with its ledgers.
+            await SqlAsync("update galmeliotransact_journals set journalstatusid = 2, firstledgerid = @p, secondledgerid = @b where journalid = @r or journalid = (select journalid from galmeliotransact_journalallocs where journalallocid = @d)",
+                ("p", r.Party), ("b", r.Bank), ("r", r.Journal), ("d", due));
+            async Task<JToken> ReceiptAsync(decimal amount)
+            {
+                long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, contactid, firstledgerid, secondledgerid, journalstatusid, statusid, tenantid) values ('2024-05-02', @t, 'RCT-S1', @m, @o, @p, @b, 2, 1, 1) returning journalid",
+                    ("t", r.Type), ("m", amount), ("o", r.Org), ("p", r.Party), ("b", r.Bank));
+                await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymenttypeid, paymentmodeid, paymentamount, statusid, tenantid) values (@j, @o, 1, 1, @m, 1, 1)", ("j", journal), ("o", r.Org), ("m", amount));
+                return await PayAsync((r.Org, r.Party, r.Bank, r.Type, journal), amount);
+            }
+            Task<JToken> PayAsync((long Org, long Party, long Bank, long Type, long Journal) receipt, decimal amount) => _host.PostAsync("/form/" + Galmelio.Transact.Actions.Payments, new
+            {
+                requestObject = new
+                {
+                    RequestObj = new
+                    {
+                        isNew = "true", Wallets = "",
+                        PaymentEntries = "[{\"JournalEntryId\":0,\"LedgerId\":" + receipt.Bank + ",\"PaymentAmount\":" + amount + ",\"PaymentModeId\":1}]",
+                        Dues = "[{\"JournalAllocId\":0,\"RefAllocId\":" + due + ",\"Credit\":" + amount + ",\"AllocType\":2,\"AllocTypeId\":2}]"
+                    },
+                    DocParameters = SavedDocuments(receipt, amount)
+                }
+            }, null, false);
+            const string adjusted = "select adjustedamount from galmeliotransact_journalallocs where journalallocid = @d";
+
+            // 400 of the invoice's 1000, then 300 more: the due reads what was paid to it.
+            Assert.Equal("Success.", (string)(await PayAsync(r, 400))["Message"]);
+            Assert.Equal(400m, Convert.ToDecimal(await SqlAsync(adjusted, ("d", due))));
+            Assert.Equal("Success.", (string)(await ReceiptAsync(300))["Message"]);
+            Assert.Equal(700m, Convert.ToDecimal(await SqlAsync(adjusted, ("d", due))));
+
+            // 400 more is beyond the 300 left: refused, nothing allocated.
+            var over = await ReceiptAsync(400);
+            Assert.Equal("417", (string)over["Code"]);
+            Assert.Equal("Invalid payment. Amount to be paid for INV-S1 is 1000.0000, and 700.0000 is already adjusted", (string)over["Message"]);
+            Assert.Equal(700m, Convert.ToDecimal(await SqlAsync("select sum(credit) from galmeliotransact_journalallocs where refallocid = @d", ("d", due))));
+        }
+
+        [Fact]
         public async Task The_receipt_form_gives_PaymentAction_the_journal_it_saved_beside_the_payment_new_and_saved_again()
         {
             var r = await SavedReceiptAsync(0);
