@@ -146,40 +146,14 @@ namespace Galmelio.Transact.Automation.Managers
                             qry = qry.Where(Exp.In("ti.tagid", qry1) | Exp.In("ti.tagid", includedTags_Ids));
                         }
                         
-                        if (excludedTags_Array.Length > 0)
-                        {
-                            long[] excludedTags_Ids = Array.ConvertAll(excludedTags_Array, s => long.Parse(s));
-
-                            Select qry1 = new Select()                            
-                            .From("unibasecmn_tagparents")
-                            .Where(Exp.In("parentid", excludedTags_Ids))
-                            .Columns("tagid");
-
-                            Select qry2 = new Select()                            
-                                .From("unibasecmn_tagitems as internal_tagitems")
-                                .Where(Exp.In("internal_tagitems.tagid", qry1) | Exp.In("internal_tagitems.tagid", excludedTags_Ids))
-                                .Columns("refid").Distinct();
-
-                            // qry3 is built but never applied to qry.
-                            Select qry3 = new Select()
-                                .From("unibasecmn_tagitems as internal_tagitems")
-                                .InnerJoin("unibasecmn_tags t1", Exp.EqColumns("t1.tagid", "internal_tagitems.tagid"))
-                                .InnerJoin("galmeliocmn_lobs l1", Exp.EqColumns("t1.taggroupid", "l1.taggroupid"))
-                                .Where(Exp.In("internal_tagitems.tagid", qry1) | Exp.In("internal_tagitems.tagid", excludedTags_Ids))
-                                .Columns("lobid").Distinct();
-
-                            // Exclusion is by contact: any excluded tag, or a child of one,
-                            // removes the contact for every business line.
-                            qry = qry.Where(!Exp.In("c.contactid", qry2));
-                        }
-
                         if (ContactId != 0)
                         {
                             qry = qry.Where(Exp.Eq("c.contactid", ContactId));
                         }
                     }
                     // When business-line tag groups are set, qry is replaced outright, so the
-                    // included tag filter above is discarded; the excluded tags are applied again.
+                    // included tag filter above is discarded; the excluded tags below apply to
+                    // either query.
                     if (TagsLobs_Array.Length > 0 && TagLobs != "0")
                     {
                         long[] TagLob_Ids = Array.ConvertAll(TagsLobs_Array, s => long.Parse(s));
@@ -198,23 +172,33 @@ namespace Galmelio.Transact.Automation.Managers
                         {
                             qry = qry.Where(Exp.In("gwt.taggroupid", TagLob_Ids));
                         }
+                    }
 
-                        if (excludedTags_Array.Length > 0)
-                        {
-                            long[] excludedLobTags_Ids = Array.ConvertAll(excludedTags_Array, s => long.Parse(s));
+                    if (excludedTags_Array.Length > 0)
+                    {
+                        long[] excludedTags_Ids = Array.ConvertAll(excludedTags_Array, s => long.Parse(s));
 
-                            Select excludedParents = new Select()
-                                .From("unibasecmn_tagparents")
-                                .Where(Exp.In("parentid", excludedLobTags_Ids))
-                                .Columns("tagid");
+                        Select qry1 = new Select()                            
+                        .From("unibasecmn_tagparents")
+                        .Where(Exp.In("parentid", excludedTags_Ids))
+                        .Columns("tagid");
 
-                            Select excludedRefs = new Select()
-                                .From("unibasecmn_tagitems as internal_tagitems")
-                                .Where(Exp.In("internal_tagitems.tagid", excludedParents) | Exp.In("internal_tagitems.tagid", excludedLobTags_Ids))
-                                .Columns("refid").Distinct();
+                        Select qry2 = new Select()                            
+                            .From("unibasecmn_tagitems as internal_tagitems")
+                            .Where(Exp.In("internal_tagitems.tagid", qry1) | Exp.In("internal_tagitems.tagid", excludedTags_Ids))
+                            .Columns("refid").Distinct();
 
-                            qry = qry.Where(!Exp.In("c.contactid", excludedRefs));
-                        }
+                        // qry3 is built but never applied to qry.
+                        Select qry3 = new Select()
+                            .From("unibasecmn_tagitems as internal_tagitems")
+                            .InnerJoin("unibasecmn_tags t1", Exp.EqColumns("t1.tagid", "internal_tagitems.tagid"))
+                            .InnerJoin("galmeliocmn_lobs l1", Exp.EqColumns("t1.taggroupid", "l1.taggroupid"))
+                            .Where(Exp.In("internal_tagitems.tagid", qry1) | Exp.In("internal_tagitems.tagid", excludedTags_Ids))
+                            .Columns("lobid").Distinct();
+
+                        // Exclusion is by contact: any excluded tag, or a child of one,
+                        // removes the contact for every business line.
+                        qry = qry.Where(!Exp.In("c.contactid", qry2));
                     }
 
                     var ciq = srequest;
