@@ -7,7 +7,7 @@ using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Suite
 {
-    /// <summary>What the parts' jobs rest on in the platform (issue 7), each through a job that needed it.</summary>
+    /// <summary>What the parts' jobs rest on in the platform, each through a job that needed it.</summary>
     [Collection("host")]
     public class PlatformTests
     {
