@@ -225,7 +225,7 @@ namespace Galmelio.Tests.HRMS
             await _host.PostAsync($"/action/galmelio/hrms/Attendance/saveAbsentees?Date={day:yyyy-MM-dd}");
             Assert.True((bool)await SqlAsync("select islop from galmeliohrms_attendance where employeeid = @e and checkin = @d and not ispresent", ("e", absent), ("d", day)));
             Assert.False((bool)await SqlAsync("select islop from galmeliohrms_attendance where employeeid = @e and checkin = @d and not ispresent", ("e", onLeave), ("d", day)));
-            var lop = await _host.PostAsync(Forms + "LopPreActionProvider", new { requestObject = new { employeeid = absent, description = "No show", checkin = day.AddDays(0).ToString("yyyy-MM-dd") } });
+            await _host.PostAsync(Forms + "LopPreActionProvider", new { requestObject = new { employeeid = absent, description = "No show", checkin = day.AddDays(0).ToString("yyyy-MM-dd") } });
             Assert.Equal(1L, await IdAsync("select count(*) from galmeliohrms_attendance where employeeid = @e and checkin = @d", ("e", absent), ("d", day)));
         }
 

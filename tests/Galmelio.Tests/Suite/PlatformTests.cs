@@ -153,7 +153,7 @@ namespace Galmelio.Tests.Suite
             await SqlAsync("insert into galmeliocrm_contacts (contactid, contactname, defaultemailid, defaultloginemail, tenantid) values (@c, 'Kavya', @e, @e, 1)", ("c", contact), ("e", email));
             await SqlAsync("insert into unibasecmn_users (userid, username, unibaseid, emailaddress, tenantid) values (@c, @n, @u, 'old@example.com', 1)", ("c", contact), ("n", "kavya" + contact), ("u", unibaseId));
             var started = DateTime.UtcNow;
-            var result = await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.ContactDefaultsPostActionProvider", new
+            await _host.PostAsync("/form/Galmelio.CRM.Contacts.ActionProviders.ContactDefaultsPostActionProvider", new
             {
                 defaultPKValue = contact,
                 requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliocrm_contactemails", PrimaryKeyColumn = "contactemailid", Parameters = new { contactemailid = email } } } }

@@ -89,7 +89,7 @@ namespace Galmelio.Tests.Transact
         [Fact]
         public async Task GetItemGroup_gives_the_group_of_the_id()
         {
-            long first = await HostFixture.IdAsync("insert into galmeliotransact_itemgroups (itemgroupname, tenantid) values ('Spares', 1) returning itemgroupid");
+            await HostFixture.IdAsync("insert into galmeliotransact_itemgroups (itemgroupname, tenantid) values ('Spares', 1) returning itemgroupid");
             long second = await HostFixture.IdAsync("insert into galmeliotransact_itemgroups (itemgroupname, tenantid) values ('Tyres', 1) returning itemgroupid");
 
             var resp = await _host.GetAsync($"/select/galmelio/transact/items/getitemgroup?itemgroupid={second}");

@@ -569,7 +569,7 @@ namespace Galmelio.Tests.Transact
             // The invoice the gateway's payment pays: its journal in the branch and its due.
             long invoice = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, contactid, branchid, statusid, tenantid) values ('2024-05-01', 'INV-G1', 500, @o, @b, 1, 1) returning journalid", ("o", payer), ("b", branch));
             await SqlAsync("insert into galmeliotransact_invoices (invoiceid, invoicetypeid, organizationid, assessableamount, paidamount, tenantid) values (@i, 1, @o, 500, 0, 1)", ("i", invoice), ("o", payer));
-            long due = await IdAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, debit, refno, tenantid) values (1, @i, 500, 'INV-G1', 1) returning journalallocid", ("i", invoice));
+            await IdAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, debit, refno, tenantid) values (1, @i, 500, 'INV-G1', 1) returning journalallocid", ("i", invoice));
             var reference = "RID-" + Guid.NewGuid();
             var guid = Guid.NewGuid().ToString();
             long gateway = await IdAsync("insert into galmeliotransact_sprlpayments (referenceid, paymentamount, installedappid, versionguid, tenantid) values (@r, 500, 0, @g, 1) returning sprlpaymentid", ("r", reference), ("g", guid));
