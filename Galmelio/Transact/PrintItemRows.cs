@@ -7,7 +7,7 @@ using Unibase.Platform.Templates.Helpers;
 namespace Galmelio.Transact
 {
     /// <summary>
-    /// A print template's item row filled once a line, the way the order print (009 OrderManager.Print.cs)
+    /// A print template's item row filled once a line, the way the order print (OrderManager.Print.cs)
     /// fills its lines; the invoice and delivery challan prints use it.
     /// </summary>
     internal static class PrintItemRows

@@ -1,6 +1,6 @@
 namespace Galmelio.Transact.Estimates
 {
-    /// <summary>Tables the purchase plan look-ups of 009's OrderManager read.</summary>
+    /// <summary>Tables the purchase plan look-ups of OrderManager read.</summary>
     public static partial class Schema
     {
         public static class Products { public const string TableName = "galmeliotransact_products"; }

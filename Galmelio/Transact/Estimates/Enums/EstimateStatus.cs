@@ -16,7 +16,7 @@ namespace Galmelio.Transact.Estimates.Enums
         /// member before it would shift that number.
         /// </summary>
         Void,
-        Validate = 21, // an estimate waiting for its leverage validation (025's confirm); above every stage kind (StageStatuses 1-20)
-        Verified = 22 // an estimate whose validation passed (025's confirm)
+        Validate = 21, // an estimate waiting for its leverage validation (EstimateManager's confirm); above every stage kind (StageStatuses 1-20)
+        Verified = 22 // an estimate whose validation passed (EstimateManager's confirm)
     }
 }

@@ -1,6 +1,6 @@
 namespace Galmelio.Transact.Estimates.Enums
 {
-    /// <summary>Reference statuses of a purchase plan estimate's stage (009's OrderManager moves the plan
+    /// <summary>Reference statuses of a purchase plan estimate's stage (OrderManager moves the plan
     /// to InProgress once its minimum order quantities are reset).</summary>
     public enum StageStatus
     {

@@ -117,10 +117,10 @@ namespace Galmelio.Transact.Estimates.Infos
 
 		public string EstimateName { get; set; }
 		public long StageId { get; set; }
-		public decimal Tax { get; set; } // header totals that 025's RefreshTotalsAsync compares
+		public decimal Tax { get; set; } // header totals that EstimateManager's RefreshTotalsAsync compares
 		public decimal OtherTax { get; set; }
 		public decimal Charges { get; set; }
-		public const string TableName = "galmeliotransact_estimates"; // the table and columns 025's ConfirmQuotation writes by name
+		public const string TableName = "galmeliotransact_estimates"; // the table and columns EstimateManager writes by name
 		public const string Property_EstimateId = "estimateid";
 		public const string Property_IsNegotiate = "negotiation";
 		/// <summary>
@@ -146,7 +146,7 @@ namespace Galmelio.Transact.Estimates.Infos
 			ReasonId,
 			EstimateName,
 			EstimateValidDate,
-			ExpiryDate, // 025 filters on it
+			ExpiryDate, // EstimateManager filters on it
 			StageId
 		}
 

@@ -65,9 +65,9 @@ namespace Galmelio.Transact.Estimates.Infos
             StockJournalType,
             IndentItemId,
             IsFoc,
-            IsExchangeItem, // columns 025's line lookups filter on
+            IsExchangeItem, // columns EstimateManager's line lookups filter on
             ItemSerialNoId,
-            PurchaseIndentItemId // 009's OrderManager
+            PurchaseIndentItemId // OrderManager
         }
 
         /// <summary>
@@ -290,8 +290,8 @@ namespace Galmelio.Transact.Estimates.Infos
 
         [IgnoreProperty]
         public string RefEstimateItemIds { get; set; }
-        public decimal RowTax { get; set; } // the line's tax, that 025's RefreshTotalsAsync sums
-        public string RefOrderNo { get; set; } // the reference 025 matches saved lines on
+        public decimal RowTax { get; set; } // the line's tax, that EstimateManager's RefreshTotalsAsync sums
+        public string RefOrderNo { get; set; } // the reference EstimateManager matches saved lines on
 
         [IgnoreProperty]
         public string ItemImageUrl { get; set; }

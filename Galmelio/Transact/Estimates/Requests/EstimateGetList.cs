@@ -147,7 +147,7 @@ namespace Galmelio.Transact.Estimates.Requests
         public decimal ConversionQuantity { get; set; }
         public decimal RowDiscount { get; set; }
         public string RemoteId { get; set; }
-        public string RefOrderNo { get; set; } // the reference 025 matches saved lines on
+        public string RefOrderNo { get; set; } // the reference EstimateManager matches saved lines on
         public bool isChangeOrderStatus { get; set; }
         /// <summary>
         /// Packs and Pieces are whole numbers, while PackCount and PackSize may be fractional.

@@ -1,7 +1,7 @@
 namespace Galmelio.Transact.Invoices.Common
 {
     /// <summary>
-    /// The invoice types by the names 014's manager changes give them; the values of InvoiceType.
+    /// The invoice types by the names InvoiceManager's manager changes give them; the values of InvoiceType.
     /// </summary>
     public enum InvoiceTypeIdEnum
     {

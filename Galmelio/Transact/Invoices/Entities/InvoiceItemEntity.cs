@@ -26,7 +26,7 @@ namespace Galmelio.Transact.Invoices.Entities
 		/// </summary>
 		public string __PkColumn { get { return "InvoiceItemId"; } }
 		public string __TableName { get { return "GalmelioTransact_InvoiceItems"; } }
-		/// <summary>Column names for queries built by hand (009's OrderManager).</summary>
+		/// <summary>Column names for queries built by hand (OrderManager).</summary>
 		public static class Fields { public const string InvoiceRefStatusId = "invoicerefstatusid"; }
 		public override bool __IsIdentity => false;
 	}

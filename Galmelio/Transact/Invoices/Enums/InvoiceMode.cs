@@ -7,10 +7,10 @@ namespace Galmelio.Transact.Invoices.Enums
     {
         VAT = 1,
         Excise = 2,
-        Sale = 3, // the sales mode 014 asks the ledger of a tax group with
-        Production = 4, // the production mode 014 names for production invoices
-        Issue = Sale, // the sales (issue) mode 014's integration asks the ledger of a tax group with
-        Indirect = 5, // the indirect mode 014's credit/debit notes ask the ledger of a tax group with
-        System = 6 // 009's OrderManager
+        Sale = 3, // the sales mode InvoiceManager asks the ledger of a tax group with
+        Production = 4, // the production mode InvoiceManager names for production invoices
+        Issue = Sale, // the sales (issue) mode Biz_InvoiceActionProvider asks the ledger of a tax group with
+        Indirect = 5, // the indirect mode CreditDebitNoteInvoiceActionProvider asks the ledger of a tax group with
+        System = 6 // OrderManager
     }
 }

@@ -16,8 +16,8 @@ namespace Galmelio.Transact.Invoices.Enums
         Returned = 7,
         Unpaid = Confirmed,
         Cancelled = Void,
-        Approved = Active, // an invoice approved and not yet confirmed (014's credit lists)
-        Posted = Confirmed // an invoice posted to the ledgers (014's credit lists)
+        Approved = Active, // an invoice approved and not yet confirmed (InvoiceManager's credit lists)
+        Posted = Confirmed // an invoice posted to the ledgers (InvoiceManager's credit lists)
 
     }
 }

@@ -22,12 +22,12 @@ namespace Galmelio.Transact.Invoices.Enums
         ServicePurchaseInvoice=13,
         /// <summary>A sales invoice for services, posted on the sales side like Sales.</summary>
         ServiceInvoice=14,
-        /// <summary>A tax invoice: the sales invoice by the name 014's integration gives it.</summary>
+        /// <summary>A tax invoice: the sales invoice by the name Biz_InvoiceActionProvider gives it.</summary>
         TaxInvoice=Sales,
-        SalesInvoice = Sales, // 009's OrderManager
-        PurchaseInvoice = Purchase, // 009's OrderManager
-        InvoiceReturn = SalesReturn, // 009's OrderManager
-        INVReturn = PurchaseReturn // 009's OrderManager
+        SalesInvoice = Sales, // OrderManager
+        PurchaseInvoice = Purchase, // OrderManager
+        InvoiceReturn = SalesReturn, // OrderManager
+        INVReturn = PurchaseReturn // OrderManager
 
     }
 }

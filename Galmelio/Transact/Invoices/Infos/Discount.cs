@@ -29,7 +29,7 @@ namespace Galmelio.Transact.Invoices.Infos
             VersionGuid = 9,
             StatusId = 10,
             CreatedDate = 11,
-            OrderId // 009's OrderManager
+            OrderId // OrderManager
         }
 
         public long DiscountId { get; set; }

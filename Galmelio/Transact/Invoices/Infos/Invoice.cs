@@ -909,9 +909,9 @@ public class Invoice : BaseInfo, IInfo
         IsOfferChargeApplied = 75,
         IssystemLock = 76,
         EInvoiceStatusId = 77,
-        StageStatusDescription = 78, // the stage status description 014's overdue total filters on
-        ImportStatus = 79, // the import state 014's credit total filters on
-        InvoiceNumber = 80, // the invoice number 014's due total filters on
-        InvoiceStageId = 81 // the stage status 014's due total filters on
+        StageStatusDescription = 78, // the stage status description InvoiceManager's overdue total filters on
+        ImportStatus = 79, // the import state InvoiceManager's credit total filters on
+        InvoiceNumber = 80, // the invoice number InvoiceManager's due total filters on
+        InvoiceStageId = 81 // the stage status InvoiceManager's due total filters on
     }
 }

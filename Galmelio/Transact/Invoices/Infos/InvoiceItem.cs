@@ -404,7 +404,7 @@ namespace Galmelio.Transact.Invoices.Infos
             DcItemId,
             InventoryTypeId,
             InvoiceTypeId,
-            StatusId // 009's OrderManager
+            StatusId // OrderManager
         }
         #endregion
 

@@ -197,7 +197,7 @@ namespace Galmelio.Transact.Invoices.Infos
 			SignedInvoice,
 			EwaybillStatusId,
 			EwaybillId,
-			StageStatusDescription, Qrcodeage, Qrcodeirn, EinvoiceStatus // columns 014's invoice lists filter on
+			StageStatusDescription, Qrcodeage, Qrcodeirn, EinvoiceStatus // columns InvoiceManager's invoice lists filter on
 		}
 		/// <summary>
 		/// This is the name of the view backing this info.

@@ -163,7 +163,7 @@ namespace Galmelio.Transact.Invoices.Requests
         public string Organizationglobalcin { get; set; }
 
         /// <summary>
-        /// The invoice by the keys and currency totals of 014's credit/debit note integration: the
+        /// The invoice by the keys and currency totals of the credit/debit note integration: the
         /// order, organization, contact, line of business, currencies and payment term by key, the
         /// document's state and formatted number, its tags, and each total also in the transaction
         /// currency.

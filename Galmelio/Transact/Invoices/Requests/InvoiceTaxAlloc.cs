@@ -28,7 +28,7 @@ namespace Galmelio.Transact.Invoices.Requests
         public string TaxCodes { get; set; }
         public List<InvoiceTaxAlloc> InvItemTaxAllocs { get; set; }
         /// <summary>
-        /// A whole-document tax allocation by key (014's credit/debit notes): the tax, its amount,
+        /// A whole-document tax allocation by key (CreditDebitNoteInvoiceActionProvider): the tax, its amount,
         /// and the document type, document header and order it belongs to.
         /// </summary>
         public long TaxKey { get; set; }

@@ -20,7 +20,7 @@ namespace Galmelio.Transact.PriceLists.Infos
         public decimal ListPrice { get; set; }
         public decimal PurchasePrice { get; set; }
         public long ItemId { get; set; }
-        public long ContactId { get; set; } // the contact of a contact price (021's ItemManager picks its price)
+        public long ContactId { get; set; } // the contact of a contact price (ItemManager picks its price)
         public long MrpId { get; set; }
         public decimal Mrp { get; set; }
         public long PriceStatusId { get; set; }
