@@ -220,7 +220,7 @@ namespace Galmelio.Transact.Estimates.Managers
             {
                 // The lead lookup returns its rows as a JSON string, so it is parsed back into a
                 // list here. Only the first row is used.
-                string data = Convert.ChangeType(leadInfo.Result.ToString(), typeof(string)).ToString(); 
+                string data = leadInfo.Result.ToString(); 
                 var deserializeObj = JsonHelper.DeserializeJson<List<Galmelio.Transact.Estimates.Requests.Estimate>>(data);
                 if (leadInfo.Result != null && deserializeObj.Count > 0)
                 {

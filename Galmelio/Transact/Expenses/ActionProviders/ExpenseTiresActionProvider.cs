@@ -47,7 +47,7 @@ namespace Galmelio.Transact.Expenses.ActionProviders
             // The payload is expected under RequestObj with the entries as a JSON string in Tires;
             // a missing key throws.
             var reqobj = expandoObj["RequestObj"] as IDictionary<string, object>;
-            var _ExpenseTires = Convert.ChangeType(reqobj["Tires"].ToString(), typeof(Object)).ToString();
+            var _ExpenseTires = reqobj["Tires"].ToString();
           
             // Throws if the JSON is malformed; an empty list passes here but fails at the index
             // below.

@@ -42,7 +42,7 @@ namespace Galmelio.Transact.Expenses.ActionProviders
             IDictionary<string, object> req = reqExpando;
             int type = System.Convert.ToInt32(req["reconciletype"].ToString());
             long reconciliationId = System.Convert.ToInt64(req["reconciliationid"].ToString());
-            string data = System.Convert.ChangeType(req["reconciliation"].ToString(), typeof(object)).ToString();
+            string data = req["reconciliation"].ToString();
             reconciliationObj = JsonHelper.DeserializeJson<List<ExpenseItem>>(data);
 
             var _appManager = DependencyConfig.Resolve<IAppManager>();

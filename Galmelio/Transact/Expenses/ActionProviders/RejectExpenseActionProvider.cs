@@ -51,7 +51,7 @@ namespace Galmelio.Transact.Expenses.ActionProviders
             if (dictObj.ContainsKey("approvalby"))
                 approvalBy = Convert.ToString(dictObj["approvalby"].ToString());
 
-            var data = Convert.ChangeType(dictObj["RejectExpense"].ToString(), typeof(object)).ToString();
+            var data = dictObj["RejectExpense"].ToString();
 
             approvalExpenseItemsObj = JsonHelper.DeserializeJson<List<ExpenseItem>>(data);
 

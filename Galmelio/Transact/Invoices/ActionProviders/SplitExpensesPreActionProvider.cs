@@ -66,7 +66,7 @@ public class SplitExpensesPreActionProvider : BaseFormActionProvider, IFormActio
         {
             // The SplitItems value is turned into its string form so it can be parsed as a JSON
             // array of dynamic objects.
-            dynamic splitItemObj = Convert.ChangeType(dictObj["SplitItems"].ToString(), typeof(object)).ToString();
+            dynamic splitItemObj = dictObj["SplitItems"].ToString();
 
             dynamic splitItemList = JsonHelper.DeserializeJson<List<ExpandoObject>>(splitItemObj);
 

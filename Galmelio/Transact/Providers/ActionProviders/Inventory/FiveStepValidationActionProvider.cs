@@ -79,7 +79,7 @@ namespace Galmelio.Transact.Providers.ActionProviders.Inventory
 
             if (reqquest.ContainsKey("ScanFiveStepSerialNo"))
             {
-                string data = Convert.ChangeType(reqquest["ScanFiveStepSerialNo"].ToString(), typeof(Object)).ToString();
+                string data = reqquest["ScanFiveStepSerialNo"].ToString();
                 List<ExpandoObject> Obj = JsonHelper.DeserializeJson<List<ExpandoObject>>(data);
 
                 if (Obj.Count == 0)

@@ -52,7 +52,7 @@ namespace Galmelio.Transact.Providers.Inventory.ActionProviders
             var connInfo = GetConnectionAsync(request);
             // The "HSN" field carries a JSON array; a missing key throws here rather than skipping
             // the step.
-            var name = Convert.ChangeType(requestDict["HSN"].ToString(), typeof(object)).ToString();
+            var name = requestDict["HSN"].ToString();
             var hsnLists = JsonHelper.DeserializeJson<List<Hsn>>(name);
             // An empty array leaves the submission unchanged and still returns success; only the
             // first entry is ever used.
