@@ -4,7 +4,7 @@ namespace Galmelio.Transact.Inventory.Enums
     public enum DCFlowAction
     {
         None = 0,
-        /// <summary>Invoice the challan automatically (DcManager.13's schedulerSaveInvoiceAsync).</summary>
+        /// <summary>Invoice the challan automatically (schedulerSaveInvoiceAsync in DcManager.InvoiceAndGrn.cs).</summary>
         CreateInvoiceOnPageLoad = 1
     }
 }

@@ -12,7 +12,7 @@ using Unibase.Platform.Data;
 namespace Galmelio.Transact.Inventory.Managers
 {
     /// <summary>
-    /// What the auto invoice (DcManager.13) reads and calls: the challan-type flows of an app, the
+    /// What the auto invoice (DcManager.InvoiceAndGrn.cs) reads and calls: the challan-type flows of an app, the
     /// challans of some types in a date range, and the invoice of one challan.
     /// </summary>
     internal partial class DcManager

@@ -12,7 +12,7 @@ using MRP = Galmelio.Transact.PriceLists.Infos.MRP;
 namespace Galmelio.Transact.Inventory.Managers
 {
     /// <summary>
-    /// The lookups of the ERP (SAP) stock import (DcManagerAsync.2): item by name, MRP by item and
+    /// The lookups of the ERP (SAP) stock import (DcManager.ItemAvailability.cs): item by name, MRP by item and
     /// manufacturing date, batch by item and batch number, branch by its short code.
     /// </summary>
     internal partial class DcManager
