@@ -14,7 +14,7 @@ using Item = Galmelio.Transact.Inventory.Infos.Item;
 namespace Galmelio.Transact.Inventory.Managers
 {
     /// <summary>
-    /// What ItemManager.9.cs (POS packs, service and HSN refreshes) works through: the item reads and
+    /// What ItemManager.RelatedOffersAndRefreshes.cs (POS packs, service and HSN refreshes) works through: the item reads and
     /// the item save it calls on _itemManager (this manager), and the POS, document and service managers.
     /// </summary>
     internal partial class ItemManager : BaseManager, IItemManager
