@@ -45,12 +45,10 @@ namespace Galmelio.Transact.Inventory.Managers
         {
             using (RequestTransaction requestTrans = await request.BeginTransactionAsync())
             {
-                SelectRequest dc = new SelectRequest(request.Transaction)
+                SelectRequest srequest = new SelectRequest(request.Transaction)
                 {
                     Identity = request.Identity
                 };
-
-                SelectRequest srequest = dc;
 
                 // The ids 1 to 4 are the keys that decide insert or update on each run. Other rows
                 // may depend on these ids, so keep them stable when adding or renaming types.
