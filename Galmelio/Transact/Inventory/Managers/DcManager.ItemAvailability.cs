@@ -405,9 +405,9 @@ namespace Galmelio.Transact.Inventory.Managers
             }
             // The response is built directly with only its result set, not through the success
             // helper used elsewhere.
-            SelectResponse<List<Dc>> by = new SelectResponse<List<Dc>>();
-            by.Result = models;
-            return by;
+            SelectResponse<List<Dc>> response = new SelectResponse<List<Dc>>();
+            response.Result = models;
+            return response;
         }
 
         public async Task<SelectResponse<Dc>> GetDcAsync(SelectRequest request, long OrgContactId, long LobId, int DcTypeId)

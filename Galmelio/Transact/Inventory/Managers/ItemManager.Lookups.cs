@@ -193,9 +193,9 @@ namespace Galmelio.Transact.Inventory.Managers
                 
 
             }
-            SelectResponse<decimal> dc = new SelectResponse<decimal>();
-            dc.Result = AvailQty;
-            return dc;
+            SelectResponse<decimal> response = new SelectResponse<decimal>();
+            response.Result = AvailQty;
+            return response;
         }
         /// <summary>
         /// Works out the quantity on hand of one item at one branch for one MRP batch. This differs

@@ -21,7 +21,7 @@ namespace Galmelio.Transact.Inventory.Managers
             var i = new Item();
             var fMgr = DependencyConfig.Resolve<IFormManager>();
             var sMgr = DependencyConfig.Resolve<ISeriesManager>();
-            dynamic sr1 = new System.Dynamic.ExpandoObject();
+            dynamic dynData = new System.Dynamic.ExpandoObject();
             var res = await fMgr.GetFormAsync(sr, "Galmelio_Extension_Transact_ItemGroups_App_ItemGroups_CreateForm");
             if (res.Result != null)
             {
@@ -33,7 +33,7 @@ namespace Galmelio.Transact.Inventory.Managers
                     var res3 = await sMgr.GetActiveSeriesListAsync(sr, 0, res.Result.FormInstalledAppId);
                     if (res3.Result != null)
                     {
-                        sr1.seriesid = res3.Result[0].SeriesId;
+                        dynData.seriesid = res3.Result[0].SeriesId;
                     }
                     else
                     {
@@ -44,18 +44,18 @@ namespace Galmelio.Transact.Inventory.Managers
                     }
                     // Field names are lowercase keys of the dynamic form payload and must match
                     // the create form's fields.
-                    sr1.code = "0";
-                    sr1.description = "";
-                    sr1.isparent = "false";
-                    sr1.itemgroupid = "0";
-                    sr1.itemgroupname = "ServiceItemGroups";
-                    sr1.metergroupid = "0";
-                    sr1.tariffgroupid = "0";
-                    sr1.shortcode = "Ser";
+                    dynData.code = "0";
+                    dynData.description = "";
+                    dynData.isparent = "false";
+                    dynData.itemgroupid = "0";
+                    dynData.itemgroupname = "ServiceItemGroups";
+                    dynData.metergroupid = "0";
+                    dynData.tariffgroupid = "0";
+                    dynData.shortcode = "Ser";
 
                     // The save runs under a fresh request that shares only the caller's identity,
                     // so it does not carry the caller's request.
-                    var pr = await fMgr.SaveDynFormAsync(new ActionRequest { Identity = request.Identity }, res.Result.FormId, sr1);
+                    var pr = await fMgr.SaveDynFormAsync(new ActionRequest { Identity = request.Identity }, res.Result.FormId, dynData);
                     if (pr.Errors != null && pr.Errors.Count > 0)
                     {
                         return ActionResponse<Item>.CreateErrorResponse("417", "Product Group-" + pr.Errors.Message);
