@@ -31,7 +31,7 @@ namespace Galmelio.Transact.Inventory.Managers
                 dynData= new ExpandoObject();
                 // The series is looked up from the item-group form's installed app, not from the
                 // target form, so the item-group form must also resolve.
-                var serlist = await seriesManager.GetActiveSeriesListAsync(selectRequest, 0, (long)prodform.Result.FormInstalledAppId);
+                var serlist = await seriesManager.GetActiveSeriesListAsync(selectRequest, 0, prodform.Result.FormInstalledAppId);
                 if(serlist.Result != null && serlist.Result.Count > 0) {
 
                     // Only the first active series is used when several exist.
