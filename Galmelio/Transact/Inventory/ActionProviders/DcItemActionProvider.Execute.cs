@@ -77,7 +77,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                 long installedAppId = 0;
                 long BranchId = 0;
                 var isNewEntity = false;
-                var reqppppppp = SelectRequest.FromRequest(request);
+                var selectRequest = SelectRequest.FromRequest(request);
                 var _stageManager = DependencyConfig.Resolve<IStageManager>();
                 if (docpars != null)
                 {
@@ -99,13 +99,13 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                     // Existing headers keep their stage.
                     if (isNewEntity && itemlist[0].IsDraft)
                     {
-                        var res = await _stageManager.GetFirstStageAsync(reqppppppp, (long)parameters["installedappid"], 1);
+                        var res = await _stageManager.GetFirstStageAsync(selectRequest, (long)parameters["installedappid"], 1);
                         if (res.Result != null)
                         {
                             Objext.Add("stageid", res.Result.StageId);
                         }
                     }
-                    var orderres = await _orderManager.GetOrderAsync(reqppppppp, orderid);
+                    var orderres = await _orderManager.GetOrderAsync(selectRequest, orderid);
                     if (orderres.Result != null)
                     {
                         // Both dates are formatted to day precision and parsed back, so the time
@@ -131,15 +131,15 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                     if (dctypeid == 1 || dctypeid == 3)
                     {
                         // Filter is added to the shared request before each lookup, so filters
-                        // build up on reqppppppp and stay on it for every later call that uses it.
-                        reqppppppp.Filter(Exp.Eq(Branch.Property.IsActive.ToString(), 1));
-                        var res = await _companyManager.GetBranchAsync(reqppppppp, buyToId);
+                        // build up on selectRequest and stay on it for every later call that uses it.
+                        selectRequest.Filter(Exp.Eq(Branch.Property.IsActive.ToString(), 1));
+                        var res = await _companyManager.GetBranchAsync(selectRequest, buyToId);
                         if (res.Result == null)
                         {
                             return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "BillTo Address is In-Active");
                         }
-                        reqppppppp.Filter(Exp.Eq(Branch.Property.IsActive.ToString(), 1));
-                        var vres = await _companyManager.GetBranchAsync(reqppppppp, sellToId);
+                        selectRequest.Filter(Exp.Eq(Branch.Property.IsActive.ToString(), 1));
+                        var vres = await _companyManager.GetBranchAsync(selectRequest, sellToId);
                         if (vres.Result == null)
                         {
                             return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "ShipTo Address is In-Active");
@@ -148,14 +148,14 @@ namespace Galmelio.Transact.Inventory.ActionProviders
 
                     if (dctypeid == 2 || dctypeid == 4)
                     {
-                        reqppppppp.Filter(Exp.Eq(Branch.Property.IsActive.ToString(), 1));
-                        var res = await _companyManager.GetBranchAsync(reqppppppp, buyFromId);
+                        selectRequest.Filter(Exp.Eq(Branch.Property.IsActive.ToString(), 1));
+                        var res = await _companyManager.GetBranchAsync(selectRequest, buyFromId);
                         if (res.Result == null)
                         {
                             return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "BillFrom Address is In-Active");
                         }
-                        reqppppppp.Filter(Exp.Eq(Branch.Property.IsActive.ToString(), 1));
-                        var vres = await _companyManager.GetBranchAsync(reqppppppp, sellFromId);
+                        selectRequest.Filter(Exp.Eq(Branch.Property.IsActive.ToString(), 1));
+                        var vres = await _companyManager.GetBranchAsync(selectRequest, sellFromId);
                         if (vres.Result == null)
                         {
                             return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "ShipFrom Address is In-Active");
@@ -200,7 +200,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                     // No header was posted, so addresses, type and line of business come from the
                     // stored note. If it is not found, every id stays 0 and installedAppId is
                     // never set on this path.
-                    var res = await _dcManager.GetDcAsync(reqppppppp, itemlist[0].DcId);
+                    var res = await _dcManager.GetDcAsync(selectRequest, itemlist[0].DcId);
                     if (res.Result != null)
                     {
                         sellFromId = res.Result.ShipFromAddressId;
@@ -247,7 +247,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                 var _templateManager = DependencyConfig.Resolve<ITemplateManager>();
                 // A template setting matched on line of business, branch and app sets the print
                 // template. It is saved without an audit entry, unlike the header update above.
-                var res1 = await _templateManager.GetTemplateSettingAsync(reqppppppp, lobid, BranchId, installedAppId);
+                var res1 = await _templateManager.GetTemplateSettingAsync(selectRequest, lobid, BranchId, installedAppId);
                 long tempId = 0;
                 if (res1.Result != null)
                 {
@@ -324,7 +324,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                     // exchange lines are saved as posted.
                     if (exchangeDc.DcTypeId == 2)
                     {
-                        exchangeitemlist = await _dcManager.AllocateItemsbyMRPAsync(reqppppppp, exchangeitemlist, lobid);
+                        exchangeitemlist = await _dcManager.AllocateItemsbyMRPAsync(selectRequest, exchangeitemlist, lobid);
                     }
                     foreach (var item in exchangeitemlist)
                     {
@@ -357,7 +357,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                 if (dcentityitemlist.Count > 0)
                 {
 
-                    var res = await _dcManager.GetDcAsync(reqppppppp, pkid);
+                    var res = await _dcManager.GetDcAsync(selectRequest, pkid);
 
                     // The pack checks run only for the line of business named "mobil", compared
                     // case-insensitively. They also need the stored note, so a note that is not
@@ -369,7 +369,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                         foreach (var item in dcentityitemlist)
                         {
                             var _itemManager = DependencyConfig.Resolve<IItemManager>();
-                            var itemres = await _itemManager.GetItemAsync(reqppppppp, item.ItemId);
+                            var itemres = await _itemManager.GetItemAsync(selectRequest, item.ItemId);
                             if (itemres.Result == null || itemres.Status == ResponseStatus.Error)
                             {
                                 return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Item Not found");
@@ -453,7 +453,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                         int ordertypeid = 1;
                         if (orderid != 0)
                         {
-                            var ordresponse = await _orderManager.GetOrderAsync(reqppppppp, orderid);
+                            var ordresponse = await _orderManager.GetOrderAsync(selectRequest, orderid);
                             ordertypeid = ordresponse.Result.OrderTypeId;
                         }
                         if (ordertypeid != 5 && ordertypeid != 6)
@@ -471,7 +471,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
 
                             }
 
-                            var ordersettingsres = await _orderManager.GetSettingByLobIdAsync(reqppppppp, settingNode, lobid, BranchId);
+                            var ordersettingsres = await _orderManager.GetSettingByLobIdAsync(selectRequest, settingNode, lobid, BranchId);
                             if (ordersettingsres.Result != null)
                             {
                                 if (ordersettingsres.Result.AutoCreate)
