@@ -36,9 +36,8 @@ namespace Galmelio.Transact.Inventory.Managers
 			IItemManager _itemmanager = DependencyConfig.Resolve<IItemManager>();
 			IInvoiceManager _invoicemanager = DependencyConfig.Resolve<IInvoiceManager>();
 			IAddressManager _addressManager = DependencyConfig.Resolve<IAddressManager>();
-			var jvm = new Unibase.Data.Sorting.SortList();
-			jvm.Add(new Unibase.Data.Sorting.Sort("dcitemid", Unibase.Data.Enums.SortOrder.Ascending));
-			var sort = jvm;
+			var sort = new Unibase.Data.Sorting.SortList();
+			sort.Add(new Unibase.Data.Sorting.Sort("dcitemid", Unibase.Data.Enums.SortOrder.Ascending));
 			srequest.SortBy(sort);
 			Int64 InvoiceId = 0;
 			var DcItemInfo = await GetDcItembydcIdAsync(srequest, DcId);
