@@ -152,16 +152,16 @@ namespace Galmelio.Transact.Inventory.Managers
                 // Only the first column of the first row is read. A database null there makes
                 // Convert.ToDecimal throw InvalidCastException.
                 decimal Stock = Convert.ToDecimal(stockvalue.Rows[0][0]);
-                SelectResponse<decimal> u = new SelectResponse<decimal>();
-                u.Result = Stock;
-                return u;
+                SelectResponse<decimal> response = new SelectResponse<decimal>();
+                response.Result = Stock;
+                return response;
             }
             else
             {
                 // A missing table or an empty result is reported as a stock value of zero, not as
                 // an error.
-                SelectResponse<decimal> x = new SelectResponse<decimal>();
-                x.Result = Decimal.Zero; return x;
+                SelectResponse<decimal> response = new SelectResponse<decimal>();
+                response.Result = Decimal.Zero; return response;
             }
         }
 

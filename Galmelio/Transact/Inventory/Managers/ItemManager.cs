@@ -130,11 +130,11 @@ namespace Galmelio.Transact.Inventory.Managers
                     var partno = Exp.Like(Item.Property.PartNo.ToString(), term);
                     exp &= Exp.Or(Exp.Or(name, skus), partno);
                 }
-                List<int> _cChnanels = new List<int>();
-                _cChnanels.Add(1);
-                _cChnanels.Add(2);
+                List<int> itemTypeIds = new List<int>();
+                itemTypeIds.Add(1);
+                itemTypeIds.Add(2);
                 // Only item types 1 and 2 with status 1 are offered here.
-                exp &= Exp.In(Item.Property.ItemTypeId.ToString(), _cChnanels);
+                exp &= Exp.In(Item.Property.ItemTypeId.ToString(), itemTypeIds);
                 exp &= Exp.Eq("StatusId", Convert.ToInt32(1));
                 // A lone "," means no ids to exclude. Otherwise empty entries are dropped and each
                 // remaining id must parse as a long, or long.Parse throws.
