@@ -46,7 +46,7 @@ namespace Galmelio.Transact.Inventory.Managers
                     if (discountamount != null && discountamount != "" && discountamount != " " && discountamount != "null")
                         (obj as IDictionary<string, object>).Add("discountamount", Convert.ToDecimal(discountamount));
                     else
-                        (obj as IDictionary<string, object>).Add("discountamount", Convert.ToDecimal(0));
+                        (obj as IDictionary<string, object>).Add("discountamount", 0m);
                     discountamount = null;
                 }
 

@@ -135,7 +135,7 @@ namespace Galmelio.Transact.Inventory.Managers
                 itemTypeIds.Add(2);
                 // Only item types 1 and 2 with status 1 are offered here.
                 exp &= Exp.In(Item.Property.ItemTypeId.ToString(), itemTypeIds);
-                exp &= Exp.Eq("StatusId", Convert.ToInt32(1));
+                exp &= Exp.Eq("StatusId", 1);
                 // A lone "," means no ids to exclude. Otherwise empty entries are dropped and each
                 // remaining id must parse as a long, or long.Parse throws.
                 if (itemids != ",")
