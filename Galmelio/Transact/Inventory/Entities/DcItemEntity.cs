@@ -12,7 +12,7 @@ namespace Galmelio.Transact.Inventory.Entities
     public class DcItemEntity : BaseEntity, IEntity<Int64>
     {
         public const String c_TableName = "galmeliotransact_dcitems";
-        /// <summary>Column names for queries built by hand (009's OrderManager).</summary>
+        /// <summary>Column names for queries built by hand (OrderManager).</summary>
         public static class Fields { public const string DcRefStatusId = "dcrefstatusid"; }
 
         [Column("DcItemId"), Key, DatabaseGenerated(DatabaseGeneratedOption.Identity)]

@@ -10,7 +10,7 @@ namespace Galmelio.Transact.Inventory.Enums
         Partial = 2,
         Delivered = 3,
         Void = 4,
-        InProgress = Partial, // a line partly delivered (021's DcManager)
-        Closed = Delivered // 009's OrderManager
+        InProgress = Partial, // a line partly delivered (DcManager)
+        Closed = Delivered // OrderManager
     }
 }

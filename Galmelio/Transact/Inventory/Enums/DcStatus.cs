@@ -11,10 +11,10 @@ namespace Galmelio.Transact.Inventory.Enums
         Partial = 3,
         Completed = 4,
         Void = 5,
-        Approved = Active, // 009's OrderManager
-        Closed = Completed, // 009's OrderManager
-        Delivered = Completed, // 009's OrderManager
-        PartiallyDelivered = Partial, // 009's OrderManager
-        Invoiced = 6 // 009's OrderManager
+        Approved = Active, // OrderManager
+        Closed = Completed, // OrderManager
+        Delivered = Completed, // OrderManager
+        PartiallyDelivered = Partial, // OrderManager
+        Invoiced = 6 // OrderManager
     }
 }

@@ -11,13 +11,13 @@ namespace Galmelio.Transact.Inventory.Enums
         Numbers = 3,//Quantity field in dc item info
         Pieces = 4,//No. of pieces field in stock info
         PacksAndPieces = 5,
-        PacksonlyOnly = Packs, // 021's DcManager
-        BothPacksPieces = PacksAndPieces, // 009's OrderManager
-        FIFO = 6, // 009's OrderManager
-        PickList = 7, // 009's OrderManager
-        Direct = 8, // 009's OrderManager
-        Indirect = 9, // 009's OrderManager
-        Warehouse = 10, // 009's OrderManager
-        WarehouseSaleOut = 11 // 009's OrderManager
+        PacksonlyOnly = Packs, // DcManager
+        BothPacksPieces = PacksAndPieces, // OrderManager
+        FIFO = 6, // OrderManager
+        PickList = 7, // OrderManager
+        Direct = 8, // OrderManager
+        Indirect = 9, // OrderManager
+        Warehouse = 10, // OrderManager
+        WarehouseSaleOut = 11 // OrderManager
     }
 }

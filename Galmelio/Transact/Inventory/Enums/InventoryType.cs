@@ -14,6 +14,6 @@ namespace Galmelio.Transact.Inventory.Enums
         Expense = 7,
         Subscription =8,
         FixedAssets = 9,
-        PhysicalRegularItem = Item, ServiceItem = Service, SubscriptionItem = Subscription, VirtualItem = 10, ReceivableorPayable = 11, Transaction = 12, Lease = 13, Fixed = 14 // the names 021's ItemManager orders and seeds by
+        PhysicalRegularItem = Item, ServiceItem = Service, SubscriptionItem = Subscription, VirtualItem = 10, ReceivableorPayable = 11, Transaction = 12, Lease = 13, Fixed = 14 // the names ItemManager orders and seeds by
     }
 }

@@ -9,10 +9,10 @@ namespace Galmelio.Transact.Inventory.Enums
         BOM,
         BiProduct,
         RawMaterial,
-        Simple, // 009's OrderManager
-        Composite, // 009's OrderManager
-        Assembled, // 009's OrderManager
-        Purchase = 1, // 009's OrderManager: the item settings type of purchases (GetItemSettingAsync reads 1 as purchase, as the DC type Inward)
-        Sales = 2 // 009's OrderManager: the item settings type of sales (the DC type Outward)
+        Simple, // OrderManager
+        Composite, // OrderManager
+        Assembled, // OrderManager
+        Purchase = 1, // OrderManager: the item settings type of purchases (GetItemSettingAsync reads 1 as purchase, as the DC type Inward)
+        Sales = 2 // OrderManager: the item settings type of sales (the DC type Outward)
     }
 }

@@ -15,15 +15,15 @@ namespace Galmelio.Transact.Inventory.Enums
         InActive = 7,
         Void = 8,
         Transfer = 9,
-        InTransit = Transfer, // stock on its way between branches (021's DcManager)
-        InTransitForTransferIn = Transfer, // stock on its way to the receiving branch (021's DcManager)
-        OutForDelivery = 10, // stock dispatched to the customer, not yet delivered (021's DcManager)
-        Shelved = 11, // stock put on the shelf after receipt (021's DcManager)
-        Available = Active, // a validated serial, free to use (021's scan and serial-number providers)
-        Imported = 12, // a serial imported but not yet validated (021's GenerateMasterCodeScanControlActionProvider)
-        ValidationRequired = Imported, // the same, as the five-step scan names it (021's FiveStepScanControlActionProvider)
-        Distributed = 13, // a serial already given to a parent (master) code (021's GenerateMasterCodeScanControlActionProvider)
-        Scrapped = 14, // a scrapped serial (021's SerialNoStageChange/SerialNumberScrapped providers)
-        TransferDelivered = 15, // a serial delivered by an internal transfer (021's GenerateSerialNoActionProvider)
+        InTransit = Transfer, // stock on its way between branches (DcManager)
+        InTransitForTransferIn = Transfer, // stock on its way to the receiving branch (DcManager)
+        OutForDelivery = 10, // stock dispatched to the customer, not yet delivered (DcManager)
+        Shelved = 11, // stock put on the shelf after receipt (DcManager)
+        Available = Active, // a validated serial, free to use (the scan and serial-number providers)
+        Imported = 12, // a serial imported but not yet validated (GenerateMasterCodeScanControlActionProvider)
+        ValidationRequired = Imported, // the same, as the five-step scan names it (FiveStepScanControlActionProvider)
+        Distributed = 13, // a serial already given to a parent (master) code (GenerateMasterCodeScanControlActionProvider)
+        Scrapped = 14, // a scrapped serial (SerialNoStageChange/SerialNumberScrapped providers)
+        TransferDelivered = 15, // a serial delivered by an internal transfer (GenerateSerialNoActionProvider)
     }
 }

@@ -10,11 +10,11 @@ namespace Galmelio.Transact.Inventory.Enums
         Asset = 3,
         // Serial numbers generated into stock without a DC (coupon generation without GRN).
         inward = 4,
-        Generated = inward, // serial numbers generated into stock (021's DcManager)
-        Serial_No = 5, // serial-number stock linked to DC lines (021's DcManager)
-        SerialNo = Serial_No, // a serial (master) code whose item serials hang under it (021's SerialNoStageChangeActionProvider)
-        Serialized = Serial_No, // a master code made from a serial (021's GenerateMasterCode, as StockTypeEnum)
-        ForSale = Serial_No, // a master code made from a serial (021's GenerateSerialNoActionProvider, as StockTypes)
-        Transfer = 6 // stock of a transfer, which cannot be scrapped (021's SerialNumberScrappedActionProvider)
+        Generated = inward, // serial numbers generated into stock (DcManager)
+        Serial_No = 5, // serial-number stock linked to DC lines (DcManager)
+        SerialNo = Serial_No, // a serial (master) code whose item serials hang under it (SerialNoStageChangeActionProvider)
+        Serialized = Serial_No, // a master code made from a serial (GenerateMasterCode, as StockTypeEnum)
+        ForSale = Serial_No, // a master code made from a serial (GenerateSerialNoActionProvider, as StockTypes)
+        Transfer = 6 // stock of a transfer, which cannot be scrapped (SerialNumberScrappedActionProvider)
     }
 }

@@ -144,7 +144,7 @@ namespace Galmelio.Transact.Inventory.Infos
 		public DateTime DcDate { get; set; }
 
 		public long DcStageId { get; set; }
-		public long StageId { get; set; } // the challan's stage (column stageid; 021's ItemRecStageChangeActionProvider)
+		public long StageId { get; set; } // the challan's stage (column stageid; ItemRecStageChangeActionProvider)
 
 		public long LobId { get; set; }
 
@@ -159,11 +159,11 @@ namespace Galmelio.Transact.Inventory.Infos
 		public string SeriesName { get; set; }
 
 		public long InvoiceId { get; set; }
-		/// <summary>Whether the challan has been invoiced (InvoiceId set); 021's auto invoice reads it.</summary>
+		/// <summary>Whether the challan has been invoiced (InvoiceId set); the auto invoice reads it.</summary>
 		public bool HasInvoice => InvoiceId != 0;
-		public long Endstageid { get; set; } // the end stage the challan reached (021's auto invoice)
-		public string TaxinvoiceNo { get; set; } // the number of the challan's tax invoice (021's DcManager)
-		public string VouchernoBillable { get; set; } // the challan's billable voucher number (021's DcManager)
+		public long Endstageid { get; set; } // the end stage the challan reached (the auto invoice)
+		public string TaxinvoiceNo { get; set; } // the number of the challan's tax invoice (DcManager)
+		public string VouchernoBillable { get; set; } // the challan's billable voucher number (DcManager)
 
 		public long OrderId { get; set; }
 

@@ -56,7 +56,7 @@ namespace Galmelio.Transact.Inventory.Infos
 			DcDate,
 			ShipToAddressId,
 			UPrice,
-			OrderTypeId // 009's OrderManager
+			OrderTypeId // OrderManager
 		}
 		/// <summary>
 		/// Several properties, such as TotalQty and MissingQty, are not selected by GetQuery. They

@@ -21,7 +21,7 @@ namespace Galmelio.Transact.Inventory.Infos
 			Description,
 		}
 		public  Int64 HsnId { get ; set;}
-		public Int64 __Id => HsnId; // 021's ItemManager reads the key so
+		public Int64 __Id => HsnId; // ItemManager reads the key so
 		public Galmelio.Transact.Taxes.Infos.TaxGroup GSTCategory { get; set; } // the GST category (its rate) of the code
 		public  String HSNCode { get ; set;}
 		public  String TaxSlabName { get ; set;}

@@ -73,16 +73,16 @@ namespace Galmelio.Transact.Inventory.Infos
             Template,
             AddonImage,
             TemplateId,
-            IsOffer, // an item given as an offer (021's DcManager filters by it)
+            IsOffer, // an item given as an offer (DcManager filters by it)
             IsActive, KEY50, KEY20, // the subscription files filter items on these
-            ItemTypeId, CanSellable, CanBuyable, OriginId, IsSellItem, IsDigitalShelf, ITEMID, ITEMGROUPID, SkuTypeId, Gstrate, HsnId, VersionGUID, // columns 021's ItemManager filters items by
-            IsIFB // 009's OrderManager
+            ItemTypeId, CanSellable, CanBuyable, OriginId, IsSellItem, IsDigitalShelf, ITEMID, ITEMGROUPID, SkuTypeId, Gstrate, HsnId, VersionGUID, // columns ItemManager filters items by
+            IsIFB // OrderManager
 		}
 		public  Int64 ItemId { get ; set;}
-		public Int64 __Id => ItemId; // 021's ItemManager reads the key so
-		[System.Text.Json.Serialization.JsonIgnore] public String Hsn => HSN; // 021's ItemManager reads the HSN code so (not a second JSON name of HSN)
-		public String UOMName { get; set; } // the unit's name (021's ItemManager)
-		public Boolean IsRoomType { get; set; } // a room-type service item (021's ItemManager)
+		public Int64 __Id => ItemId; // ItemManager reads the key so
+		[System.Text.Json.Serialization.JsonIgnore] public String Hsn => HSN; // ItemManager reads the HSN code so (not a second JSON name of HSN)
+		public String UOMName { get; set; } // the unit's name (ItemManager)
+		public Boolean IsRoomType { get; set; } // a room-type service item (ItemManager)
 		public Int64 RoomTypeId { get; set; }
 		public Boolean IsOffer { get; set; }
         public  Int64 TemplateId { get; set; }

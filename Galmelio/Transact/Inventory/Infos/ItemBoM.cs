@@ -27,7 +27,7 @@ namespace Galmelio.Transact.Inventory.Infos
 			ChildSKU,
 			ParentSKU,
             DefinitionId,
-            IsDeleted // 021's ItemManager leaves out deleted BoM rows
+            IsDeleted // ItemManager leaves out deleted BoM rows
 		}
 		public  Int64 ItemBoMId { get ; set;}
 		public  Int64 ParentItemId { get ; set;}

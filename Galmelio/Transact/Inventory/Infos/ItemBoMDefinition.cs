@@ -20,7 +20,7 @@ namespace Galmelio.Transact.Inventory.Infos
             DefinitionId,
             ItemId,
             ParentItemId,
-            ITEMID // 021's ItemManager names the column in capitals
+            ITEMID // ItemManager names the column in capitals
         }
         public Int64 DefinitionId { get; set; }
         public String DefinitionName { get; set; }

@@ -10,7 +10,7 @@ namespace Galmelio.Transact.Inventory.Infos
     public class ItemGroups : BaseInfo, IInfo
     {
         public long ItemGroupId    { get; set; }
-        public long __Id => ItemGroupId; // 021's ItemManager reads the key so
+        public long __Id => ItemGroupId; // ItemManager reads the key so
         public string ItemGroupName { get; set; }
         public long TariffGroupid { get; set; }
         public string __TableName
@@ -30,7 +30,7 @@ namespace Galmelio.Transact.Inventory.Infos
             ItemGroupId,
             ItemGroupName,
             TariffGroupid,
-            TariffGroupId // 021's ItemManager names the column so
+            TariffGroupId // ItemManager names the column so
         }
     }
 }

@@ -77,7 +77,7 @@ namespace Galmelio.Transact.Inventory.Infos
             LocationIds,
             ContactId,
             ItemAliasId,
-            ITEMID, BRANCHID // 021's ItemManager names the columns in capitals
+            ITEMID, BRANCHID // ItemManager names the columns in capitals
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Galmelio.Transact.Inventory.Infos
     {
 
         public long ItemRecId { get; set; }
-        public long StageId { get; set; } // the stage 021's ItemManager moves a reconciliation from
+        public long StageId { get; set; } // the stage ItemManager moves a reconciliation from
         public string RefNo { get; set; }
         public long BranchId { get; set; }
         public long LobId { get; set; }

@@ -69,7 +69,7 @@ namespace Galmelio.Transact.Inventory.Infos
             OrderTypeId,
             BranchSettingId,
             CompositePriceType,
-            VersionGuid // 009's OrderManager
+            VersionGuid // OrderManager
         }
     }
 }

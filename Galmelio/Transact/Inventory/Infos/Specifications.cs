@@ -13,11 +13,11 @@ namespace Galmelio.Transact.Inventory.Infos
         public long ItemId { get; set; }
         public long ProductGroupId { get; set; }
         public long SpecificationId { get; set; }
-        public long __Id => SpecificationId; // 021's ItemManager reads the key so
+        public long __Id => SpecificationId; // ItemManager reads the key so
         public long SpecificationItemId { get; set; }
         public string Description { get; set; }
         public string SpecificationName { get; set; }
-        public string Name { get; set; } // the name and place 021's ItemManager shows a specification by (POS)
+        public string Name { get; set; } // the name and place ItemManager shows a specification by (POS)
         public int SequenceNo { get; set; }
 
         public string __TableName
@@ -49,7 +49,7 @@ namespace Galmelio.Transact.Inventory.Infos
             Description,
             SpecificationName,
             ItemId,
-            Criteria, Name // 021's ItemManager filters and orders specifications by these
+            Criteria, Name // ItemManager filters and orders specifications by these
         }
     }
 }

@@ -30,8 +30,8 @@ namespace Galmelio.Transact.Inventory.Infos
 			SKU,
 			VersionGuid,
 			OutwardDcItemId, AliasSerialNo,
-			DcItemId, IsActive, CurrentPortalId, // the line, active flag and branch portal 021's DcManager filters stock by
-			ExternalSerialNo // the outside serial number 021's ItemManager finds stock by
+			DcItemId, IsActive, CurrentPortalId, // the line, active flag and branch portal DcManager filters stock by
+			ExternalSerialNo // the outside serial number ItemManager finds stock by
 
 		}
 		public long StockId { get; set; }

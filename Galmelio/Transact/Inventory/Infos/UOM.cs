@@ -10,7 +10,7 @@ namespace Galmelio.Transact.Inventory.Infos
     public class Uom : BaseInfo, IInfo
     {
         public long UnitId { get; set; }
-        public long __Id => UnitId; // 021's ItemManager reads the key so
+        public long __Id => UnitId; // ItemManager reads the key so
         public string UOMName => UnitName; // and the name so
         public string UnitName { get; set; }
 

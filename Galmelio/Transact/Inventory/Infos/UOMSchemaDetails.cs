@@ -48,7 +48,7 @@ namespace Galmelio.Transact.Inventory.Infos
             SchemaDetailId,
             DefaultUnitId,
             AlternateUnitId,
-            DEFAULTUNITID, ALTERNATEUNITID, SCHEMADETAILID // 021's ItemManager names the columns in capitals
+            DEFAULTUNITID, ALTERNATEUNITID, SCHEMADETAILID // ItemManager names the columns in capitals
 
         }
     }

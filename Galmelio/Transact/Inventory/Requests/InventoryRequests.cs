@@ -18,7 +18,7 @@ namespace Galmelio.Transact.Inventory.Requests
 
         public string term { get; set; }
 
-        // The item's own columns, as 021's ItemManager.SaveItemAsync writes them (0 __Id: a new item)
+        // The item's own columns, as ItemManager.SaveItemAsync writes them (0 __Id: a new item)
         public long __Id { get; set; }
         public string SKU { get; set; }
         public string UPC { get; set; }

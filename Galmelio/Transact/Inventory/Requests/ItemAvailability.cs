@@ -21,7 +21,7 @@ namespace Galmelio.Transact.Inventory.Requests
         public bool IsmanualsecData { get; set; }
 
         public long MrpId { get; set; }
-        public long BatchId { get; set; } // the batch of the quantity (021's SAP import)
+        public long BatchId { get; set; } // the batch of the quantity (SAP import)
         public bool IsClaim { get; set; }
     }
 }

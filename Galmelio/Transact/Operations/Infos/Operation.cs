@@ -23,7 +23,7 @@ namespace Galmelio.Transact.Operations.Infos
             OperationName,
             BomItemName,
             BomTemplateId,
-            BoMItemId // 021's ItemManager filters operations by it
+            BoMItemId // ItemManager filters operations by it
         }
 
         public long OperationId { get; set; }

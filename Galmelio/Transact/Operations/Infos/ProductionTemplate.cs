@@ -14,7 +14,7 @@ namespace Galmelio.Transact.Operations.Infos
             BomTemplateId = 0,
             BomItemId,
             Template,
-            ParentBomItemId // 009's OrderManager
+            ParentBomItemId // OrderManager
 
         }
 

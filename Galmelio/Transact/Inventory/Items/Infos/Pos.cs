@@ -12,7 +12,7 @@ namespace Galmelio.Transact.Inventory.Items.Infos
 	{
 		public PlanVolume Offer { get; set; }
 		public List<PosItem> ItemDetails { get; set; }
-		// The POS row of an item with one of its packs (021's ItemManager.GetRelatedOfferWithPriceAsync)
+		// The POS row of an item with one of its packs (ItemManager.GetRelatedOfferWithPriceAsync)
 		public long ItemId { get; set; }
 		public string ItemName { get; set; }
 		public string UOMName { get; set; }
