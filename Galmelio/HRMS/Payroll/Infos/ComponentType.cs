@@ -2,7 +2,7 @@ namespace Galmelio.Hrms.Payroll.Infos
 {
     /// <summary>
     /// The componenttypeid of a pay-run salary component, as the pay-run sums read them
-    /// (PayRollManager.2): 1 earnings, 2 statutory (pre-tax) deductions, 3 deductions,
+    /// (PayRollManager.RefreshPayRun): 1 earnings, 2 statutory (pre-tax) deductions, 3 deductions,
     /// 4 reimbursements, 7 taxes (TDS). Declared beside the Infos the managers use, as the enum
     /// SalaryComponents of Payroll.Enums would clash with the Info of that name.
     /// </summary>
@@ -19,7 +19,7 @@ namespace Galmelio.Hrms.Payroll.Infos
     }
 
     /// <summary>
-    /// The settingtypeid of an earnings component: 1 Basic (as PayRollManager.2 reads it), 2 the
+    /// The settingtypeid of an earnings component: 1 Basic (as PayRollManager.RefreshPayRun reads it), 2 the
     /// fixed allowance that takes the rest of the CTC.
     /// </summary>
     public enum EarningComponents
@@ -29,7 +29,7 @@ namespace Galmelio.Hrms.Payroll.Infos
     }
 
     /// <summary>
-    /// The settingtypeid of a statutory deduction, as StatutoryType numbers them (PayRollManager.2):
+    /// The settingtypeid of a statutory deduction, as StatutoryType numbers them (PayRollManager.RefreshPayRun):
     /// 1 provident fund, 2 ESI, 3 professional tax.
     /// </summary>
     public enum DeductionComponents
