@@ -21,7 +21,7 @@ using Unibase.Platform.Keys;
 public class DeleteContactTargetActionProvider : BaseFormActionProvider, IFormActionProvider
 {
     #region Constructor and Member Variables
-    // The provider's name, key and action type, as the older DeleteContactTargetActionProvider.cs gives
+    // The provider's name, key and action type, as DeleteContactTargetActionProvider.OtherVersion.cs gives
     // them (that file stays out: its ExecuteAsync is another version, over a storage library nothing defines).
     public string ControllerClass { get { return "Galmelio.Transact.Providers.ActionProviders.DeleteContactTargetActionProvider"; } }
 
