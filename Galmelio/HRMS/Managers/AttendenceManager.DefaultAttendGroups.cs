@@ -22,7 +22,7 @@ namespace Galmelio.HRMS.Managers
     {
         public async Task<ActionResponse> SavePresentbyDefaultAttendence(ActionRequest request, DateTime AttendanceDate)
         {
-            List<string> messses = new List<string>();
+            List<string> messages = new List<string>();
             SelectRequest attendancerequest = SelectRequest.FromRequest(request);
             // Only the date part is kept, so check-in and check-out below are built from midnight
             // of the attendance day plus the shift's time of day.
@@ -137,12 +137,12 @@ namespace Galmelio.HRMS.Managers
                                         var attendanceResultresult = await this.SavePresentbyDefaultAttendenceAsync(ActionRequest.FromRequest(attendancerequest), request1);
                                         if (attendanceResultresult.Status == ResponseStatus.Error)
                                         {
-                                            messses.Add(attendanceResultresult.Message + " For this Employee " + employeeresponse.Result.EmployeeName);
+                                            messages.Add(attendanceResultresult.Message + " For this Employee " + employeeresponse.Result.EmployeeName);
                                         }
                                     }
                                     else
                                     {
-                                        messses.Add("Shift doesn't Exist For this Employee " + employeeresponse.Result.EmployeeName);
+                                        messages.Add("Shift doesn't Exist For this Employee " + employeeresponse.Result.EmployeeName);
                                     }
                                 }
                             }
@@ -163,22 +163,22 @@ namespace Galmelio.HRMS.Managers
                             dynamic dic1 = new Dictionary<string, object>();
                             dic1.Add("statusid", 2);
                             dic1.Add("stageid", stageId);
-                            dynamic hrm = new Update("galmeliohrms_defaultattendgroups").Values(dic1).Where(Exp.Eq("attendgroupid", attendgroupId));
-                            await _repository.ExecuteAsync(request, hrm);
+                            dynamic groupUpdate = new Update("galmeliohrms_defaultattendgroups").Values(dic1).Where(Exp.Eq("attendgroupid", attendgroupId));
+                            await _repository.ExecuteAsync(request, groupUpdate);
                         }
                     }
                 }
                 else
                 {
-                    messses.Add("Default Attendance  not Present In This Date.");
+                    messages.Add("Default Attendance  not Present In This Date.");
                 }
 
                 // Problems from every group and employee are collected first and returned as one
                 // error, so a failure for one employee does not stop the rest; saves already made
                 // are kept even when the response is an error.
-                if (messses.Count > 0)
+                if (messages.Count > 0)
                 {
-                    string mess = String.Join("; \n", messses);
+                    string mess = String.Join("; \n", messages);
                     return ActionResponse.CreateErrorResponse("417", mess);
                 }
             }
