@@ -159,25 +159,19 @@ namespace Galmelio.HRMS.Managers
                 if (compareResult1 < 0)
                 {
                     var result11 = std - chcin;
-                    var xx = result11.Hours;
-                    var yy = result11.Minutes;
-                    earlychin = xx * 60 + yy;
+                    earlychin = result11.Hours * 60 + result11.Minutes;
                     isEarlyCheckin = true;
                 }
                 else if (compareResult1 == 0 || (compareResult1 > 0 && compareResult <= 0))
                 {
                     var result11 = std - chcin;
-                    var xx = result11.Hours;
-                    var yy = result11.Minutes;
-                    latchin = xx * 60 + yy;
+                    latchin = result11.Hours * 60 + result11.Minutes;
                     isOnTimeChecki = true;
                 }
                 else if (compareResult1 > 0 && compareResult > 0)
                 {
                     var result11 = chcin - std;
-                    var xx = result11.Hours;
-                    var yy = result11.Minutes;
-                    latchin = xx * 60 + yy;
+                    latchin = result11.Hours * 60 + result11.Minutes;
                     isLateCheckIn = true;
                 }
                 long attendanceId = 0;

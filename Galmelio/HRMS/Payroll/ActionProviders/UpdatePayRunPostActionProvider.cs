@@ -57,7 +57,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
 
 
             var delete_empdata = "delete from galmeliopayroll_payrunemployeesalarycomponents where payrunemployeeid=" + payrunEmployeeId?.ToString();
-            var aaa = base.ExecuteJson(srequest, delete_empdata);
+            base.ExecuteJson(srequest, delete_empdata);
 
 
             if (requestObj.ContainsKey("updatepayrunearnings"))

@@ -265,17 +265,15 @@ namespace Galmelio.Hrms.Payroll.Managers
                                                                & FilterExp.Eq(PayRunEmployeeSalaryComponents.Property.SalaryComponentId.ToString(), data.SalaryComponentId));
 
 
-                            var egy = new PayrunEmployeeSalaryComponentEntity { __Id = 0 };
-                            egy.__IsNewEntity = true;
-                            egy.PayRunEmployeeId = result1.Result.__Id;
-                            egy.SalaryComponentId = data.SalaryComponentId;
+                            var payrunscentity = new PayrunEmployeeSalaryComponentEntity { __Id = 0 };
+                            payrunscentity.__IsNewEntity = true;
+                            payrunscentity.PayRunEmployeeId = result1.Result.__Id;
+                            payrunscentity.SalaryComponentId = data.SalaryComponentId;
                             // The monthly amount, which is prorated for basic, becomes both the
                             // paid amount and the base amount.
-                            egy.Amount = data.AmountMonthly;
-                            egy.BaseAmount = data.AmountMonthly;
-                            egy.SalaryComponentTypeId = data.SalaryComponentTypeId;
-
-                            var payrunscentity = egy;
+                            payrunscentity.Amount = data.AmountMonthly;
+                            payrunscentity.BaseAmount = data.AmountMonthly;
+                            payrunscentity.SalaryComponentTypeId = data.SalaryComponentTypeId;
 
                             var payrunempsalrycamponetinfo = await GetPayRunEmployeeSalaryComponentsAsync(sRequest, result1.Result.__Id);
 
