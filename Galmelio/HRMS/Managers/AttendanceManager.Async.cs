@@ -79,7 +79,7 @@ namespace Galmelio.HRMS.Managers
                     // absence. Otherwise leavetypes stays an empty table.
                     if (!absent)
                     {
-                        Exp exp3 = Exp.Eq("attendanceruleid", (long)Convert.ToInt64(attendanceRuleId));
+                        Exp exp3 = Exp.Eq("attendanceruleid", attendanceRuleId);
 
                         Select selectleaves = new Select().AllColumns().From(
                             new string[]
@@ -111,7 +111,7 @@ namespace Galmelio.HRMS.Managers
                                     // and the whole run fails.
                                     long shiftid = Convert.ToInt64(shiftsid);
 
-                                    Exp exp1shift = Exp.Eq("shiftid", (long)Convert.ToInt64(shiftid));
+                                    Exp exp1shift = Exp.Eq("shiftid", shiftid);
 
                                     Select select = new Select().AllColumns().From(
                                         new string[]

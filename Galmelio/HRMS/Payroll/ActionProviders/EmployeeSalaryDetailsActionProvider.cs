@@ -104,7 +104,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
             }
 
             decimal annually = Convert.ToDecimal(empannualctc);
-            decimal Monthlyamount = (decimal)0;
+            decimal Monthlyamount = 0;
             bool entity = true;
             bool Identity = true;
             DataTable dt = null;

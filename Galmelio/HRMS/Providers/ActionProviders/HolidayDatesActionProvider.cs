@@ -136,7 +136,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                         var data = new dict()
                         {
                             ["__IsNewEntity"] = true,
-                            ["__Id"] = (int)0,
+                            ["__Id"] = 0,
                             ["statusid"] = 1,
                             ["holidayname"] = holidayname,
                             ["holidaydate"] = holidaydate

@@ -422,7 +422,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                                 // above.
                                 parameters.Add("__IsNewEntity", true);
                                 parameters.Add("__Id", 0);
-                                parameters.Add("statusid", (int)1);
+                                parameters.Add("statusid", 1);
                                 parameters.Add("userid", finalList[i]);
                                 parameters.Add("leavepolicyid", leavePolicyId);
                                 parameters.Add("leavetypeid", leavetypeid);
