@@ -26,7 +26,7 @@ ALTER TABLE unibase_doctypes ADD COLUMN IF NOT EXISTS classid bigint;
 ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS tableurn bigint;
 ALTER TABLE unibase_series ADD COLUMN IF NOT EXISTS columnurn bigint;
 ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS businessemail varchar(200);
--- The account's location and address fields the older record action copies onto a contact (UpdateOrganizationPreActionProvider.2.cs).
+-- The account's location and address fields the older record action copies onto a contact (UpdateOrganizationPreActionProvider.AddressCopy.cs).
 ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS latitude varchar(50);
 ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS longitude varchar(50);
 ALTER TABLE galmeliocrm_organizations ADD COLUMN IF NOT EXISTS houseno varchar(100);
