@@ -26,7 +26,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 {
     public partial class CityPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
-        // The provider's name, key and action type, as CityPreActionProvider.cs gives them (that file stays out:
+        // The provider's name, key and action type, as CityPreActionProvider.OtherVersion.cs gives them (that file stays out:
         // it is another version, over a platform model nothing here has).
         public string ControllerClass { get { return "Galmelio.CRM.Providers.ActionProviders.CityPreActionProvider,Galmelio.CRM.Contacts"; } }
         public string FormActionName { get { return "CityActionprovider"; } }
