@@ -32,7 +32,7 @@ namespace Galmelio.CRM.Visitors.ActionProviders
     /// </summary>
     public partial class VisitorStageChangeAndUpDateContacts : BaseFormActionProvider, IFormActionProvider
     {
-        // The provider's name, key and action type, as the older VisitorStageChangeAndUpDateContacts.cs gives
+        // The provider's name, key and action type, as the older VisitorStageChangeAndUpDateContacts.OtherVersion.cs gives
         // them (that file stays out: its ExecuteAsync is another version, over a facade nothing defines).
         public string ControllerClass { get { return typeof(VisitorStageChangeAndUpDateContacts).ToString(); } }
 
