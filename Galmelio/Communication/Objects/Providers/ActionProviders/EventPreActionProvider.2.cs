@@ -22,7 +22,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
 {
     public partial class EventPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
-        // The provider's name, key and action type, as EventPreActionProvider.cs gives them (that file stays out:
+        // The provider's name, key and action type, as EventPreActionProvider.OtherVersion.cs gives them (that file stays out:
         // it is another product's version).
         public string ControllerClass => GetType().AssemblyQualifiedName;
         public string FormActionName => "EventPreActionProvider";
