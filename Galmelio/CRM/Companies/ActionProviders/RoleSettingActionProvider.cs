@@ -84,23 +84,23 @@ namespace Galmelio.CRM.Companies.ActionProviders
                     }
 
                     //Userroleld
-                    long userro = Convert.ToInt64(permissionsinfo.Parameters["userroleid"]);
-                    long useconidrro = Convert.ToInt64(contactinfo.Parameters["userid"]);
+                    long userRoleId = Convert.ToInt64(permissionsinfo.Parameters["userroleid"]);
+                    long userId = Convert.ToInt64(contactinfo.Parameters["userid"]);
 
-                    long useconidr = Convert.ToInt64(contactinfo.Parameters["contactid"]);
+                    long contactId = Convert.ToInt64(contactinfo.Parameters["contactid"]);
 
                     var dbcon = DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
                     // The role's contactid column receives the contact's userid parameter, not its
                     // contactid.
-                    string query = "update unibasepermissions_userroles set contactid=" + useconidrro + " where userroleid=" + userro;
+                    string query = "update unibasepermissions_userroles set contactid=" + userId + " where userroleid=" + userRoleId;
                     await dbcon.ExecuteAsync(GetConnectionAsync(request), query);
 
                     DocParameter orginfo = docParameters.Find(x => x.DocType == "galmeliocrm_organizations");
 
                     long orgdata = Convert.ToInt64(orginfo.Parameters["organizationid"]);
-                    // The organisation row is re-keyed from orgdata to the contact id (useconidr).
+                    // The organisation row is re-keyed from orgdata to the contact id (contactId).
                     // The tag update at the end still matches on the old orgdata value.
-                    string sql = "update galmeliocrm_organizations set organizationid=" + useconidr + ",stageid=" + stageInfo.Result[0].StageId + " where organizationid=" + orgdata + "";
+                    string sql = "update galmeliocrm_organizations set organizationid=" + contactId + ",stageid=" + stageInfo.Result[0].StageId + " where organizationid=" + orgdata + "";
                     await dbcon.ExecuteAsync(GetConnection(request), sql);
 
                     var countsql = new Unibase.Data.Sql.Select("galmeliocrm_contactseriessetting").AllColumns();
@@ -133,11 +133,11 @@ namespace Galmelio.CRM.Companies.ActionProviders
 
                     // Single quotes in the generated code are doubled so the code stays one SQL
                     // string literal.
-                    var sql2 = "update galmeliocrm_contacts set cin='" + Code?.Replace("'", "''") + "' where contactid=" + useconidr;
+                    var sql2 = "update galmeliocrm_contacts set cin='" + Code?.Replace("'", "''") + "' where contactid=" + contactId;
                     // Tags that still point at the old organisation id are moved to the contact
                     // id. For example, refid 42 becomes 1001 when orgdata is 42 and contactid is
                     // 1001.
-                    string query2 = "update unibasecmn_tagitems set refid=" + useconidr + " where refid=" + orgdata + "";
+                    string query2 = "update unibasecmn_tagitems set refid=" + contactId + " where refid=" + orgdata + "";
 
                     await dbcon.ExecuteAsync(GetConnection(request), sql2);
                     await dbcon.ExecuteAsync(GetConnection(request), query2);

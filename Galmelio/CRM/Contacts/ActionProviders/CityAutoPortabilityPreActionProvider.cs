@@ -54,8 +54,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             dynamic recordValue = providerObject.IdValue;
             var requestValue = providerObject.RequestObject;
             List<DocParameter> docParameters = providerObject.DocParametersList;
-            long recordValue12 = providerObject.DefaultPKValue;
-            IDictionary<string, object> eric = requestValue;
+            long defaultPKValue = providerObject.DefaultPKValue;
+            IDictionary<string, object> formValues = requestValue;
             var dbContext = DependencyConfig.Resolve<IDbContext>();
             var cityManager = DependencyConfig.Resolve<ICityManager>();
             var formManager = DependencyConfig.Resolve<IFormManager>();
@@ -66,7 +66,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             var connection = GetConnectionAsync(request);
             // The form must carry a "City" field. A missing key or null value throws here, outside
             // the try block, so it is not turned into an error response.
-            string Citycode = Convert.ChangeType(eric["City"].ToString(), typeof(object)).ToString();
+            string Citycode = Convert.ChangeType(formValues["City"].ToString(), typeof(object)).ToString();
             IDictionary<string, object> getCityRequest = new ExpandoObject();
             getCityRequest["cityname"] = Citycode;
 
@@ -75,18 +75,18 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             executeService.PayLoad = getCityRequest as ExpandoObject;
             // This blocks on the integration call instead of awaiting it. Any later lookup or save
             // runs only after the service has answered.
-            var eric1 = integratorManager.ExecuteRequestByServiceCodeAsync(request, "city_get", executeService).GetAwaiter().GetResult();
-            if (eric1.Status == ResponseStatus.Error)
+            var cityResponse = integratorManager.ExecuteRequestByServiceCodeAsync(request, "city_get", executeService).GetAwaiter().GetResult();
+            if (cityResponse.Status == ResponseStatus.Error)
             {
                 // The status name "ExpectationFailed" is sent as the error code, together with the
                 // service's own message.
-                return ActionResponse<FormActionResponse>.CreateErrorResponse(HttpStatusCode.ExpectationFailed.ToString(), eric1.Message);
+                return ActionResponse<FormActionResponse>.CreateErrorResponse(HttpStatusCode.ExpectationFailed.ToString(), cityResponse.Message);
             }
             try
             {
                 // The service reply must be a JSON object whose "result" member holds an array of
                 // place objects. Any other shape throws and ends as a "417" error.
-                var jsonConverter = JsonHelper.DeserializeJson(eric1.Result.ToString(), typeof(Dictionary<string, object>)) as Dictionary<string, object>;
+                var jsonConverter = JsonHelper.DeserializeJson(cityResponse.Result.ToString(), typeof(Dictionary<string, object>)) as Dictionary<string, object>;
                 var jsonConverte1 = JsonHelper.DeserializeJson(jsonConverter["result"].ToString(), typeof(List<Dictionary<string, object>>)) as List<Dictionary<string, object>>;
 
                 if (jsonConverte1.Count == 0)
@@ -130,7 +130,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 }
                 // Overwrites the request's "cityname" with the spelling the service returned. This
                 // is the value handed back in the response object.
-                eric["cityname"] = cityName;
+                formValues["cityname"] = cityName;
                 // An existing city is matched by name only. A match keeps its id, so the city save
                 // below carries that id instead of 0.
                 var getCityExistAsync = await cityManager.GetCityByNameAsync(optionRequest, cityName);
@@ -320,8 +320,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             FormActionResponse formActionResponse = new FormActionResponse();
             // The request object is returned as the form data, so later steps see the corrected
             // "cityname".
-            formActionResponse.Obj = eric as System.Dynamic.ExpandoObject;
-            formActionResponse.PkValue = recordValue12;
+            formActionResponse.Obj = formValues as System.Dynamic.ExpandoObject;
+            formActionResponse.PkValue = defaultPKValue;
             return ActionResponse<FormActionResponse>.CreateSuccessResponse("Success", formActionResponse);
         }
 

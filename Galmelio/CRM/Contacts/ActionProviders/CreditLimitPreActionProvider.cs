@@ -35,9 +35,9 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             // Throws when "contactid" is absent or null; the value must parse as a whole number
             // for Convert.ToInt64 below.
             var contactId = Convert.ChangeType(vObj["contactid"].ToString(), typeof(object)).ToString();
-            var vOLM = DependencyConfig.Resolve<IOrganizationManager>();
+            var organizationManager = DependencyConfig.Resolve<IOrganizationManager>();
             long vContactDetailsId = 0;
-            var vResult = await vOLM.GetContactDeatilsAsync(sr, Convert.ToInt64(contactId));
+            var vResult = await organizationManager.GetContactDeatilsAsync(sr, Convert.ToInt64(contactId));
             // An empty result stays at 0, and that zero is written into the form data when the key
             // is present.
             if (vResult.Result != "[]")

@@ -100,8 +100,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     // Only the first group object is written back, and it carries the tag names
                     // gathered from every group plus any taken over from the organization.
                     tagObjects[0]["TagNames"] = TagNames;
-                    string Desat = System.Text.Json.JsonSerializer.Serialize(tagObjects[0]);
-                    result = "[" + Desat + "]";
+                    string tagGroupJson = System.Text.Json.JsonSerializer.Serialize(tagObjects[0]);
+                    result = "[" + tagGroupJson + "]";
                 }
 
                 objdict["TagControl"] = result;
