@@ -106,7 +106,7 @@ namespace CRM.Visitors.ActionProviders
                     }
                     // The feedbackrating field carries a JSON string holding Comments and Rating,
                     // not a plain number.
-                    var feedbackJson = Convert.ChangeType(objects["feedbackrating"].ToString(), typeof(object)).ToString();
+                    var feedbackJson = objects["feedbackrating"].ToString();
                     VisitorRequest userfeedback = JsonHelper.DeserializeJson<VisitorRequest>(feedbackJson);
 
                     string comments = userfeedback.Comments;

@@ -35,13 +35,13 @@ namespace Galmelio.CRM.Companies.ActionProviders
             var srequest = SelectRequest.FromRequest(request);
             // The ChangeType call to object returns the same string, so companyId is just the
             // posted value as text. A missing key throws.
-            var companyId = Convert.ChangeType(dictObj["companyid"].ToString(), typeof(object)).ToString();
+            var companyId = dictObj["companyid"].ToString();
 
             // The value "0" means no existing company was picked, so the name field is used
             // instead.
             if (companyId == "0")
             {
-                var companyName = Convert.ChangeType(dictObj["companyid_companyname"].ToString(), typeof(object)).ToString();
+                var companyName = dictObj["companyid_companyname"].ToString();
                 var expression = Exp.Eq(Company.Property.CompanyName.ToString(), companyName);
                 // This replaces any filter on the request with an exact match on the name. If
                 // several companies share the name, only one is returned.

@@ -66,7 +66,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             var connection = GetConnectionAsync(request);
             // The form must carry a "City" field. A missing key or null value throws here, outside
             // the try block, so it is not turned into an error response.
-            string Citycode = Convert.ChangeType(formValues["City"].ToString(), typeof(object)).ToString();
+            string Citycode = formValues["City"].ToString();
             IDictionary<string, object> getCityRequest = new ExpandoObject();
             getCityRequest["cityname"] = Citycode;
 

@@ -67,7 +67,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             {
                 // The "City" value arrives as a JSON array of city records; only the first record
                 // is used further down.
-                string jsonString = Convert.ChangeType(item["City"].ToString(), typeof(object)).ToString();
+                string jsonString = item["City"].ToString();
                 List<City> customerModel = JsonHelper.DeserializeJson<List<City>>(jsonString);
 
                 // With an empty array, every lookup and save is skipped and the form data goes

@@ -34,7 +34,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
             // Throws when "contactid" is absent or null; the value must parse as a whole number
             // for Convert.ToInt64 below.
-            var contactId = Convert.ChangeType(vObj["contactid"].ToString(), typeof(object)).ToString();
+            var contactId = vObj["contactid"].ToString();
             var organizationManager = DependencyConfig.Resolve<IOrganizationManager>();
             long vContactDetailsId = 0;
             var vResult = await organizationManager.GetContactDeatilsAsync(sr, Convert.ToInt64(contactId));

@@ -91,7 +91,7 @@ public class CustomerSubTypeActionProvider : BaseFormActionProvider, IFormAction
 		{
 		 // CustomerSubType holds a JSON array of rows; a missing key skips saving, but malformed
 		 // JSON throws.
-		 string CustomerSubType = Convert.ChangeType(requestObj["CustomerSubType"].ToString(), typeof(object)).ToString();
+		 string CustomerSubType = requestObj["CustomerSubType"].ToString();
  		 List<CustomerQualificationMatrix> CustomerSubTypeReq = JsonHelper.DeserializeJson<List<CustomerQualificationMatrix>>(CustomerSubType);
 
       foreach(var CustomerQlyMatrix in CustomerSubTypeReq)

@@ -85,7 +85,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
                 string result = "[]";
 
-                var json = Convert.ChangeType(objdict["TagControl"].ToString(), typeof(object)).ToString();
+                var json = objdict["TagControl"].ToString();
 
                 // An empty list is kept as "[]", so the organization's tags are dropped when the
                 // form sends no tag groups.

@@ -87,9 +87,9 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 			// Each of these keys must be present in the submitted object and hold a value whose
 			// text parses as a whole number, otherwise the lookup throws or the conversion fails
 			// before any check runs.
-			employeeid = Convert.ToInt64(Convert.ChangeType(dictObj["employeeid"].ToString(), typeof(object)).ToString());
-			employeeleverageid = Convert.ToInt64(Convert.ChangeType(dictObj["employeeleverageid"].ToString(), typeof(object)).ToString());
-			lobid = Convert.ToInt64(Convert.ChangeType(dictObj["lobid"].ToString(), typeof(object)).ToString());
+			employeeid = Convert.ToInt64(dictObj["employeeid"].ToString());
+			employeeleverageid = Convert.ToInt64(dictObj["employeeleverageid"].ToString());
+			lobid = Convert.ToInt64(dictObj["lobid"].ToString());
 
 			// Selects every leverage row for this employee and line of business together; the
 			// record's own id is not part of the filter, so an existing record matches itself.

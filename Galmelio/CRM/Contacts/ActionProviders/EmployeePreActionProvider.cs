@@ -86,8 +86,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             var ContactManager = DependencyConfig.Resolve<IContactManager>();
 
             // An employeeid of 0 marks a new employee. A nonzero value is an existing one.
-            long managerassigneeId = param.ContainsKey("managerid") ? Convert.ToInt64(Convert.ChangeType(param["managerid"].ToString(), typeof(object))) : 0;
-            long employeeid = Convert.ToInt64(Convert.ChangeType(param["employeeid"].ToString(), typeof(object)));
+            long managerassigneeId = param.ContainsKey("managerid") ? Convert.ToInt64(param["managerid"].ToString()) : 0;
+            long employeeid = Convert.ToInt64(param["employeeid"].ToString());
 
 
             //==========Preventing same employee user to assign as manager============//
@@ -108,15 +108,15 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             var Name = "";
             if (param.ContainsKey("lastname"))
             {
-                FirstName = (Convert.ChangeType(param["firstname"].ToString(), typeof(object))).ToString();
-                LastName = (Convert.ChangeType(param["lastname"].ToString(), typeof(object))).ToString();
+                FirstName = param["firstname"].ToString();
+                LastName = param["lastname"].ToString();
                 // The name lookup uses "First Last", or just the first name when the form has no
                 // lastname field, trimmed at both ends.
                 Name = FirstName + ' ' + LastName;
             }
             else
             {
-                FirstName = (Convert.ChangeType(param["firstname"].ToString(), typeof(object))).ToString();
+                FirstName = param["firstname"].ToString();
                 Name = FirstName;
             }
             var employeeData = await ContactManager.GetEmployeeByNameAsync(selectRequest, Name.Trim());
@@ -139,8 +139,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 }
             }
             #endregion check for Duplicate Employee
-            var gendob = (Convert.ChangeType(param["dob"].ToString(), typeof(object))).ToString();
-            var joindate = (Convert.ChangeType(param["joindate"].ToString(), typeof(object))).ToString();
+            var gendob = param["dob"].ToString();
+            var joindate = param["joindate"].ToString();
             
             // The date check is skipped when both dates hold the same placeholder, either
             // 1901/01/01 or 0001/01/01.
@@ -207,7 +207,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
 
             #region Employee reporting manager
-            var empuserid = Convert.ToInt64((Convert.ChangeType(param["employeeid"].ToString(), typeof(object))));
+            var empuserid = Convert.ToInt64(param["employeeid"].ToString());
 
             if (Convert.ToInt64(empuserid) != 0)
             {
@@ -232,7 +232,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         var custFields1 = new List<IDictionary<string, object>>();
                         if (des1.Count > 0)
                         {
-                            var eId = Convert.ToInt64(Convert.ChangeType(param["employeeid"].ToString(), typeof(object)));
+                            var eId = Convert.ToInt64(param["employeeid"].ToString());
 
                             selectRequest.Filter(null);
 
@@ -270,7 +270,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 if (empuserid != 0)
                 {
                     //-----To generate Authentication------//
-                    var designationgid = param.ContainsKey("designationid") ? Convert.ToInt64((Convert.ChangeType(param["designationid"].ToString(), typeof(object)))) : 0;
+                    var designationgid = param.ContainsKey("designationid") ? Convert.ToInt64(param["designationid"].ToString()) : 0;
                     selectRequest.Filter(null);
 
                     var exp = Exp.Eq("designationid", designationgid);

@@ -110,8 +110,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
             // Both ids must parse as whole numbers. The value 0 means "none" for the manager and
             // "new record" for the employee.
-            long ManagerUserId = requestObject.ContainsKey("managerid") ? Convert.ToInt64(Convert.ChangeType(requestObject["managerid"].ToString(), typeof(object)).ToString()) : 0;
-            long EmployeeUserId = Convert.ToInt64(Convert.ChangeType(requestObject["employeeid"].ToString(), typeof(object)).ToString());
+            long ManagerUserId = requestObject.ContainsKey("managerid") ? Convert.ToInt64(requestObject["managerid"].ToString()) : 0;
+            long EmployeeUserId = Convert.ToInt64(requestObject["employeeid"].ToString());
             // Self-assignment is checked only when both ids are set. For example, employee 42 with
             // manager 42 is rejected.
             if (EmployeeUserId != 0 && ManagerUserId != 0)
@@ -130,14 +130,14 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             if (requestObject.ContainsKey("lastname"))
             {
 
-                 n1 = Convert.ChangeType(requestObject["firstname"].ToString(), typeof(object)).ToString();
-                n2 = Convert.ChangeType(requestObject["lastname"].ToString(), typeof(object)).ToString();
+                 n1 = requestObject["firstname"].ToString();
+                n2 = requestObject["lastname"].ToString();
                 employeename = n1 + " " + n2;
 
             }
             else
             {
-                n1 = Convert.ChangeType(requestObject["firstname"].ToString(), typeof(object)).ToString();
+                n1 = requestObject["firstname"].ToString();
                 employeename = n1;
 
             }
@@ -165,8 +165,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
             }
 
-            string dateofbirth = Convert.ChangeType(requestObject["dob"].ToString(), typeof(object)).ToString();
-            string dateofjoin = Convert.ChangeType(requestObject["joindate"].ToString(), typeof(object)).ToString();
+            string dateofbirth = requestObject["dob"].ToString();
+            string dateofjoin = requestObject["joindate"].ToString();
             // The values 1901/01/01 and 0001/01/01 are treated as unset dates. The order check is
             // skipped only when both dates carry the same placeholder.
             if ((dateofbirth != "1901/01/01" || dateofjoin != "1901/01/01") && (dateofjoin != "0001/01/01" || dateofbirth != "0001/01/01"))
@@ -230,7 +230,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             #region ContactAddressAdd
             // Everything below runs only for an existing employee. New employees leave this action
             // with just the field clean-up above.
-            long userId = Convert.ToInt64(Convert.ChangeType(requestObject["employeeid"].ToString(), typeof(object)).ToString());
+            long userId = Convert.ToInt64(requestObject["employeeid"].ToString());
             if (userId != 0)
             {
                 var emp1 = await contactManager.GetEmployeeAsync(selectRequest, userId);
@@ -255,7 +255,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
                         if (jsonlist.Count > 0)
                         {
-                            long contactid1 = Convert.ToInt64(Convert.ChangeType(requestObject["employeeid"].ToString(), typeof(object)).ToString());
+                            long contactid1 = Convert.ToInt64(requestObject["employeeid"].ToString());
 
                             selectRequest.Filter(null);
                             Exp filter = Exp.Eq("contactid", contactid1);
@@ -290,7 +290,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 string defaultrole = "";
                 if (userId != 0)
                 {
-                    long designation = requestObject.ContainsKey("designationid") ? Convert.ToInt64(Convert.ChangeType(requestObject["designationid"].ToString(), typeof(object)).ToString()) : 0;
+                    long designation = requestObject.ContainsKey("designationid") ? Convert.ToInt64(requestObject["designationid"].ToString()) : 0;
                     selectRequest.Filter(null);
                     Exp filter = Exp.Eq("designationid", designation);
                     selectRequest.Filter(filter);

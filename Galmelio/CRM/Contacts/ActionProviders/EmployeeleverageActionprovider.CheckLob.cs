@@ -46,9 +46,9 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             SelectRequest srequest = SelectRequest.FromRequest(request);
             var dbcon = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
 
-            long employeeid = Convert.ToInt64(Convert.ChangeType(dictObj["employeeid"].ToString(), typeof(Object)));
-            long employeeleverageid = Convert.ToInt64(Convert.ChangeType(dictObj["employeeleverageid"].ToString(), typeof(Object)));
-            long lobid = Convert.ToInt64(Convert.ChangeType(dictObj["lobid"].ToString(), typeof(Object)));
+            long employeeid = Convert.ToInt64(dictObj["employeeid"].ToString());
+            long employeeleverageid = Convert.ToInt64(dictObj["employeeleverageid"].ToString());
+            long lobid = Convert.ToInt64(dictObj["lobid"].ToString());
 
             string sql = new Unibase.Data.Sql.Select("galmeliotransact_employeeleverages").AllColumns().
                 Where("employeeid", employeeid).
@@ -81,9 +81,9 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             SelectRequest srequest = SelectRequest.FromRequest(request);
             var dbcon = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Data.IDbContext>();
 
-            long employeeid = Convert.ToInt64(Convert.ChangeType(dictObj["employeeid"].ToString(), typeof(Object)));
-            long employeeleverageid = Convert.ToInt64(Convert.ChangeType(dictObj["employeeleverageid"].ToString(), typeof(Object)));
-            long lobid = Convert.ToInt64(Convert.ChangeType(dictObj["lobid"].ToString(), typeof(Object)));
+            long employeeid = Convert.ToInt64(dictObj["employeeid"].ToString());
+            long employeeleverageid = Convert.ToInt64(dictObj["employeeleverageid"].ToString());
+            long lobid = Convert.ToInt64(dictObj["lobid"].ToString());
 
             string sql = new Unibase.Data.Sql.Select("galmeliotransact_employeeleverages").AllColumns().
                 Where("employeeid", employeeid).

@@ -49,8 +49,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             {
                 Lead[records] = Convert.ToInt64(splt[records]);
             }
-            string Leadname = Convert.ChangeType(dictObj["mergeid_organizationname"].ToString(), typeof(object)).ToString();
-            string Leadid = Convert.ChangeType(dictObj["leadid"].ToString(), typeof(object)).ToString();
+            string Leadname = dictObj["mergeid_organizationname"].ToString();
+            string Leadid = dictObj["leadid"].ToString();
             // A leadid of "0" ends the action with an error, so nothing is updated.
             if (Leadid != "0")
             {

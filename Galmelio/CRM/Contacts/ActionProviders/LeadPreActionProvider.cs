@@ -43,15 +43,15 @@ namespace Galmelio.CRM.Contacts.ActionProviders
         {
             IDictionary<string, object> dictObj = obj;
             var srequest = SelectRequest.FromRequest(request);
-            string leadid = Convert.ChangeType(dictObj["leadid"].ToString(), typeof(object)).ToString();
-            string email1 = Convert.ChangeType(dictObj["organizationemail"].ToString(), typeof(object)).ToString();
-            string email2 = Convert.ChangeType(dictObj["email"].ToString(), typeof(object)).ToString();
-            string phonenumber1 = Convert.ChangeType(dictObj["phonenumber"].ToString(), typeof(object)).ToString();
-            string phonenumber2 = Convert.ChangeType(dictObj["contactnumbers"].ToString(), typeof(object)).ToString();
+            string leadid = dictObj["leadid"].ToString();
+            string email1 = dictObj["organizationemail"].ToString();
+            string email2 = dictObj["email"].ToString();
+            string phonenumber1 = dictObj["phonenumber"].ToString();
+            string phonenumber2 = dictObj["contactnumbers"].ToString();
             // Addresses are upper-cased so the same-address check below ignores letter case.
             // Emails and phone numbers are compared exactly as typed.
-            string address1 = Convert.ChangeType(dictObj["addressname1"].ToString().ToUpper(), typeof(object)).ToString();
-            string address2 = Convert.ChangeType(dictObj["addressname2"].ToString().ToUpper(), typeof(object)).ToString();
+            string address1 = dictObj["addressname1"].ToString().ToUpper();
+            string address2 = dictObj["addressname2"].ToString().ToUpper();
             string mesage = "";
             if (!string.IsNullOrEmpty(address2) && !string.IsNullOrEmpty(address1))
             {
@@ -260,13 +260,13 @@ namespace Galmelio.CRM.Contacts.ActionProviders
             // fails the save.
             if (!string.IsNullOrEmpty(address1))
             {
-                string _cityId = Convert.ChangeType(dictObj["cityid1"].ToString(), typeof(object)).ToString();
+                string _cityId = dictObj["cityid1"].ToString();
                 if (Convert.ToInt64(_cityId) == 0)
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "City1 Is Required");
             }
             if (!string.IsNullOrEmpty(address2))
             {
-                string _cityId = Convert.ChangeType(dictObj["cityid2"].ToString(), typeof(object)).ToString();
+                string _cityId = dictObj["cityid2"].ToString();
                 if (Convert.ToInt64(_cityId) == 0)
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "City2 Is Required");
             }

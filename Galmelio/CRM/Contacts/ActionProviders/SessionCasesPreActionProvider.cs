@@ -77,8 +77,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
 			// Both "caseid" and "hallid" must be present and non-null in the submitted data, or
 			// the indexer or ToString throws before any update runs.
-			var __caseId = Convert.ChangeType(dictObj["caseid"].ToString(), typeof(Object)).ToString();
-			var __hallId = Convert.ChangeType(dictObj["hallid"].ToString(), typeof(Object)).ToString();
+			var __caseId = dictObj["caseid"].ToString();
+			var __hallId = dictObj["hallid"].ToString();
 
 			// Convert.ToInt64 throws on a non-numeric string, so a malformed id fails the whole
 			// action rather than being treated as zero.

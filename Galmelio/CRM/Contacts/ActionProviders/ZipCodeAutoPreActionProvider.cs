@@ -56,7 +56,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     // The PinCode value is a JSON array of city records; only the first entry is
                     // used, and an empty array skips the whole lookup and save, leaving the form
                     // data unchanged.
-                    string cityDetailsJson = Convert.ChangeType(obj["PinCode"].ToString(), typeof(object)).ToString();
+                    string cityDetailsJson = obj["PinCode"].ToString();
                     List<City> cityDetails = JsonHelper.DeserializeJson<List<City>>(cityDetailsJson);
                     if (cityDetails.Count > 0)
                     {

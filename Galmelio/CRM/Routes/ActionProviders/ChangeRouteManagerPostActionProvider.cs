@@ -77,7 +77,7 @@ namespace Galmelio.CRM.Routes.ActionProviders
 
                 // The raw value is turned into its string form and then parsed as JSON into the
                 // route list.
-                extspecificParam = Convert.ChangeType(requestExpObj["ChangeRouteManager"].ToString(), typeof(object)).ToString();
+                extspecificParam = requestExpObj["ChangeRouteManager"].ToString();
 
                 var changeRouteManagerdata = new List<ChangeRouteManager>();
                 changeRouteManagerdata = extspecificParam.DeserializeJson<List<ChangeRouteManager>>();

@@ -59,7 +59,7 @@ namespace Galmelio.CRM.Routes.ActionProviders
             SelectRequest srequest = SelectRequest.FromRequest(request);
             // "Route" holds a JSON array of schedule entries; casting the string to object and
             // back leaves it as the same string.
-            string scheduledates = (string)Convert.ChangeType(dictObj["Route"].ToString(), typeof(object));
+            string scheduledates = dictObj["Route"].ToString();
 
             List<SchedulerDates> listsched = JsonHelper.DeserializeJson<List<SchedulerDates>>(scheduledates);
             long schedulertypeid = Convert.ToInt64(dictObj["schedulertypeid"].ToString());

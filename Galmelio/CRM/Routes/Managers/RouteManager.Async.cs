@@ -1186,7 +1186,7 @@ namespace Galmelio.CRM.Routes.Managers
                             var _fileHelper = DependencyConfig.Resolve<Unibase.Core.Helpers.IFileHelper>();
                             // A new GUID folder per check-in keeps files from different visits
                             // apart, even though every file has the same name.
-                            var FilePath = $"_files/documents/BeatPlan/{request.Identity.TenantId}/{Guid.NewGuid()}/{System.Convert.ChangeType("BeatPlanCheckIn", typeof(object))}.{System.Convert.ChangeType("jpeg", typeof(object))}";
+                            var FilePath = $"_files/documents/BeatPlan/{request.Identity.TenantId}/{Guid.NewGuid()}/BeatPlanCheckIn.jpeg";
                             var _filePath = await _fileHelper.SaveFileAsync(new Unibase.Core.Helpers.Files.Requests.File(Image, string.Empty) { FilePath = FilePath }, request.Identity.TenantId);
                             // When the file is not stored, the log row is still saved, without an
                             // image path.

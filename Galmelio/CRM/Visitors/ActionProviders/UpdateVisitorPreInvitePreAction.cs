@@ -77,7 +77,7 @@ namespace Galmelio.CRM.Visitors.ActionProviders
             dictionary.Add("checkindate", DateTime.Now);
             // Captureimage holds a JSON array of entries, each with an "image" field. If the key
             // is absent the indexer throws, so this step assumes the form always sends it.
-            var base64Data = Convert.ChangeType(dictionary["Captureimage"].ToString(), typeof(object)).ToString();
+            var base64Data = dictionary["Captureimage"].ToString();
             var visitor = JsonHelper.DeserializeJson<List<ExpandoObject>>(base64Data);
             // Every path out of the first entry returns, so only visitor[0] is ever processed. An
             // empty array falls through to the "No visitor information found" error below.
@@ -153,7 +153,7 @@ namespace Galmelio.CRM.Visitors.ActionProviders
                         // Convert.ToInt64.
                         if (dictionary.ContainsKey("VisitorItems"))
                         {
-                            var visitorItemsJson = Convert.ChangeType(dictionary["VisitorItems"].ToString(), typeof(object)).ToString();
+                            var visitorItemsJson = dictionary["VisitorItems"].ToString();
                             var visitoritemobj = JsonHelper.DeserializeJson<List<Dictionary<string, object>>>(visitorItemsJson);
                             var itemname = visitoritemobj[0]["visitoritemname"].ToString();
                             var serialNumber = visitoritemobj[0]["serialnumber"].ToString();

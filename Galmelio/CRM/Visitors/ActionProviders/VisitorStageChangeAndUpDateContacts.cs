@@ -132,7 +132,7 @@ namespace Galmelio.CRM.Visitors.ActionProviders
                             // The photo field is expected to hold a JSON array of objects. A
                             // missing key throws, and each array element is handled in full by the
                             // loop below.
-                            string CapturePhoto = Convert.ChangeType(reqObj["CapturePhoto1"].ToString(), typeof(object)).ToString();
+                            string CapturePhoto = reqObj["CapturePhoto1"].ToString();
 
                             var photoUrls = JsonHelper.DeserializeJson<List<ExpandoObject>>(CapturePhoto);
 

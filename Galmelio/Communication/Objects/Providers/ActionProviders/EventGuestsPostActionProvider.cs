@@ -108,7 +108,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                 List<Dictionary<string, object>> tagList = new List<Dictionary<string, object>>();
                 if (tagNewObj.ContainsKey("TagItems"))
                 {
-                    dynamic tagItemsJson = Convert.ChangeType(tagNewObj["TagItems"].ToString(), typeof(object)).ToString();
+                    dynamic tagItemsJson = tagNewObj["TagItems"].ToString();
                     dynamic tagItemsObj = JsonHelper.DeserializeJson<List<TagItem>>(tagItemsJson);
                     List<TagItem> tagItems = tagItemsObj as List<TagItem>;
                     for (int j = 0; j < tagItems.Count; j++)

@@ -69,7 +69,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
             var id = Convert.ToInt64(requestObj["remoteid"].ToString());
 
             var selectReq = SelectRequest.FromRequest(request);
-            var gid = Convert.ChangeType(requestObj["mediaid"].ToString(), typeof(object)).ToString();
+            var gid = requestObj["mediaid"].ToString();
             var refId = Convert.ToInt64(requestObj["refid"].ToString());
             List<Unibase.Platform.Files.Requests.File> deserializeObject = JsonHelper.DeserializeJson<List<Unibase.Platform.Files.Requests.File>>(gid);
             long noofRecords = 0;

@@ -73,9 +73,9 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
             IDictionary<string, object> guestParams = cd.Parameters;
             var guestId = Convert.ToInt64(guestParams["guestid"]);
             var guestName = Convert.ToString(guestParams["guestname"]);
-            var contactId = Convert.ToInt64(Convert.ChangeType(po["contactid"].ToString(), typeof(object)));
-            var emailAddress = Convert.ChangeType(po["emailaddress"].ToString(), typeof(object)).ToString();
-            var phoneNumber = Convert.ChangeType(po["phonenumber"].ToString(), typeof(object)).ToString();
+            var contactId = Convert.ToInt64(po["contactid"].ToString());
+            var emailAddress = po["emailaddress"].ToString();
+            var phoneNumber = po["phonenumber"].ToString();
             var userId = Convert.ToInt64(po["userid"].ToString());
             #region Image Uploader
             var IEvent = DependencyConfig.Resolve<IEventManager>();
@@ -89,7 +89,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                 }
 
                 var oldImageFile = guestParams["photourl"].ToString();
-                var isUpdateImage = Convert.ChangeType(po["isupdateimage"].ToString(), typeof(object)).ToString();
+                var isUpdateImage = po["isupdateimage"].ToString();
                 if (!string.IsNullOrEmpty(oldImageFile) && isUpdateImage.ToLower() == "true")
                 {
                     //update to db

@@ -36,12 +36,12 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
 				var selectrequest = SelectRequest.FromRequest((Request)request);
 				IDictionary<string, dynamic> maindata = inputExpando;
 				var currentguestdocparameter = docparameterlist.Find(x => x.DocType == "galmeliocommunications_guests");
-				var guestid = Convert.ToInt64(Convert.ChangeType(maindata["guestid"].ToString(), typeof(object)).ToString());
+				var guestid = Convert.ToInt64(maindata["guestid"].ToString());
 				var fileManager = DependencyConfig.Resolve<IFileHelper>();
 				maindata.Add("isupdateimage", false);
 				if(guestid != 0)
 				{
-					var path = Convert.ChangeType(maindata["photourl"].ToString(), typeof(object)).ToString();
+					var path = maindata["photourl"].ToString();
 					if(!string.IsNullOrEmpty(path))
 					{
 						var currentguestsdata = await GetDataTableAsync(selectrequest, new Select("galmeliocommunications_guests").Columns(new string[] { "photourl" }).Where(Exp.Eq("guestid", guestid)).OrderBy("guestid", false).Top(1), 

@@ -162,12 +162,12 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
 
             // These parameter keys must be present, or the indexer throws before the conference is
             // built.
-            var MeetingSubject = System.Convert.ChangeType(parameters["meetingsubject"].ToString(), typeof(object)).ToString();    
+            var MeetingSubject = parameters["meetingsubject"].ToString();    
 
-            var Description = System.Convert.ChangeType(parameters["description"].ToString(), typeof(object)).ToString();
-            var startdate = System.Convert.ChangeType(parameters["startdate"].ToString(), typeof(object)).ToString();
-            var enddate = System.Convert.ChangeType(parameters["enddate"].ToString(), typeof(object)).ToString();
-            var versionguid = System.Convert.ChangeType(parameters["versionguid"].ToString(), typeof(object)).ToString();
+            var Description = parameters["description"].ToString();
+            var startdate = parameters["startdate"].ToString();
+            var enddate = parameters["enddate"].ToString();
+            var versionguid = parameters["versionguid"].ToString();
             // Each flag must read "true" or "false" in any case, or Convert.ToBoolean throws
             // FormatException; a missing key throws first.
             var IsControlAllowed = requestObj["iscontrolallowed"].ToString();
@@ -351,7 +351,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                             // items with a TagId.
                             string retrievedTagItem = responselist[i]["TagItems"].ToString();
 
-                            string tagitem = System.Convert.ChangeType(retrievedTagItem.ToString(), typeof(object)).ToString();
+                            string tagitem = retrievedTagItem.ToString();
 
                             List<ExpandoObject> responsetaglist = JsonHelper.DeserializeJson<List<ExpandoObject>>(tagitem);
 

@@ -32,17 +32,17 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
             IDictionary<string, dynamic> reqObject = obj;
 
             var GPSLocationManager = DependencyConfig.Resolve<IGPSLocationManager>();
-            var meetingStatus = Convert.ChangeType(reqObject["meetingid"].ToString(), typeof(object)).ToString();
-            var startDate = Convert.ChangeType(reqObject["startdate"].ToString(), typeof(object)).ToString();
-            var endDate = Convert.ChangeType(reqObject["enddate"].ToString(), typeof(object)).ToString();
-            var Plannedexpense = Convert.ChangeType(reqObject["plannedexpense"].ToString(), typeof(object)).ToString();
-            var ActualExpense = Convert.ChangeType(reqObject["actualexpense"].ToString(), typeof(object)).ToString();
+            var meetingStatus = reqObject["meetingid"].ToString();
+            var startDate = reqObject["startdate"].ToString();
+            var endDate = reqObject["enddate"].ToString();
+            var Plannedexpense = reqObject["plannedexpense"].ToString();
+            var ActualExpense = reqObject["actualexpense"].ToString();
             dynamic latId = "";
             dynamic lngId = "";
             dynamic cityName = "";
             if (reqObject.ContainsKey("meetinglocation"))
             {
-                var meetingLatLng = Convert.ChangeType(reqObject["meetinglocation"].ToString(), typeof(object)).ToString();
+                var meetingLatLng = reqObject["meetinglocation"].ToString();
                 var meetingLatLngList = JsonHelper.DeserializeJson<List<Dictionary<string, object>>>(meetingLatLng);
                 if (meetingLatLngList.Count > 0)
                 {

@@ -75,7 +75,7 @@ namespace Galmelio.Communications.Providers.ActionProviders.Banners
             string BannerName = dictObj["BannerName"].ToString();
             // UploadImage is read as text and later parsed as a serialized file object.
             // VideoUpload is serialized back to JSON so that it can be read as a list of files.
-            string ImageUpload = Convert.ChangeType(dictObj["UploadImage"].ToString(), typeof(object)).ToString();
+            string ImageUpload = dictObj["UploadImage"].ToString();
             string videoUpload = JsonSerializer.Serialize(dictObj["VideoUpload"]);
             string[] imagePathSplit = ImageUpload.Split("/");
 
