@@ -1,9 +1,0 @@
-using Unibase.Platform.Managers;
-
-namespace Galmelio.Transact.Orders.Managers
-{
-    internal partial class OrderManager : BaseManager_Ext, IOrderManager
-    {
-    }
-
-}
