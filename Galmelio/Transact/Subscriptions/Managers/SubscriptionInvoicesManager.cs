@@ -11,7 +11,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
 {
     /// <summary>
     /// Saves one invoice row for a subscription item through a stored procedure (the work the other copy of
-    /// InsertSubscriptionInvoiceDataAsync, SubscriptionManager.Async.7.cs, does inline).
+    /// InsertSubscriptionInvoiceDataAsync, SubscriptionManager.OtherVersion.InsertUserAndInvoiceData.cs, does inline).
     /// </summary>
     internal class SubscriptionInvoicesManager : BaseManager, ISubscriptionInvoicesManager
     {

@@ -13,7 +13,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
 {
     /// <summary>
     /// Saves the subscriber, organisation, plan, tenure and purchased item through one stored procedure call
-    /// (the work the other copy of InsertSubscriptionUserDataAsync, SubscriptionManager.Async.7.cs, does inline).
+    /// (the work the other copy of InsertSubscriptionUserDataAsync, SubscriptionManager.OtherVersion.InsertUserAndInvoiceData.cs, does inline).
     /// </summary>
     internal class SubscriptionsUserManager : BaseManager, ISubscriptionsUserManager
     {
