@@ -4,7 +4,7 @@ using Unibase.Dependency;
 
 namespace Galmelio.Transact.Orders;
 /// <summary>
-/// Makes IOrderManager resolvable, which PurchaseIndentPrintProvider.GetHtmlAsync relies on, and 026's
+/// Makes IOrderManager resolvable, which PurchaseIndentPrintProvider.GetHtmlAsync relies on, and
 /// IOpportunityManager (an order's opportunity: the invoices' EB query, the opportunity template providers).
 /// </summary>
 internal class OrdersDependencyProvider : IDependencyProvider

@@ -11,7 +11,7 @@ namespace Galmelio.Transact.Offers.Requests
         public long ContactId { get; set; }
         public DateTime ApplyDate { get; set; }
         public InvoiceApplyType ApplyType { get; set; }
-        /// <summary>The items whose POS packs and prices are asked for (021's ItemManager.GetRelatedOfferWithPriceAsync).</summary>
+        /// <summary>The items whose POS packs and prices are asked for (ItemManager.GetRelatedOfferWithPriceAsync).</summary>
         public List<long> ProductIds { get; set; }
         /// <summary>The content type whose taxonomy gives the packs when the items have no POS packs.</summary>
         public long BacklogTid { get; set; }

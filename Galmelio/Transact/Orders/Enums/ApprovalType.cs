@@ -8,6 +8,6 @@ namespace Galmelio.Transact.Orders.Enums
         CreditLimit = 1,
         Leverage = 2,
         OrderApproval = 3,
-        InternalApproval = 4 // 009's OrderManager
+        InternalApproval = 4 // OrderManager
     }
 }

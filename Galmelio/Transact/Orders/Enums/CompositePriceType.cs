@@ -9,9 +9,9 @@ namespace Galmelio.Transact.Orders.Enums
         CompositePrice = 2,
         PiecePrice = 3,
         Both = 4,
-        PostTax = 5, // the composite price taken after tax, that 025 names
-        PTR = 6, // 009's OrderManager
-        LineItem = 7, // 009's OrderManager
-        IncludeComponentPriceOnly = PiecePrice // 009's OrderManager
+        PostTax = 5, // the composite price taken after tax, that the Estimates module names
+        PTR = 6, // OrderManager
+        LineItem = 7, // OrderManager
+        IncludeComponentPriceOnly = PiecePrice // OrderManager
     }
 }

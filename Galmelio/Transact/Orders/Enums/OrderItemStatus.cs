@@ -12,9 +12,9 @@ namespace Galmelio.Transact.Orders.Enums
         Hold = 5,
         Removed = 6,
         DeliveredWithException = 7,
-        Pending_For_Confirm = Draft, // 009's OrderManager
-        Confirmed = Active, // 009's OrderManager
-        PartiallyDelivered = Partial, // 009's OrderManager
-        Intiated = Draft // 009's OrderManager
+        Pending_For_Confirm = Draft, // OrderManager
+        Confirmed = Active, // OrderManager
+        PartiallyDelivered = Partial, // OrderManager
+        Intiated = Draft // OrderManager
     }
 }

@@ -1,7 +1,7 @@
 namespace Galmelio.Transact.Orders.Enums
 {
     /// <summary>Life-cycle status of an order line: a line replaced by a later version is no longer valid. Replaced is the
-    /// status deleteorderitem writes (3), which 009's readers leave out by the line's IsDeleted.</summary>
+    /// status deleteorderitem writes (3), which OrderManager's readers leave out by the line's IsDeleted.</summary>
     public enum OrderLCStatus
     {
         VALID = 0,

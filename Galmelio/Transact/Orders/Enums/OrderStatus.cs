@@ -14,17 +14,17 @@ namespace Galmelio.Transact.Orders.Enums
         Void = 7,
         ReturnRequest = 8,
         FreeOfCostIssued = 9,
-        Created = Draft, // an order just created (009's OrderStageChangeActionProvider, as OrderStage)
+        Created = Draft, // an order just created (OrderStageChangeActionProvider, as OrderStage)
         Approved = Active, // alias: the subscription files name an approved order so
         Invoiced = 10, // an order its invoice was raised for (the subscription files)
-        Todo = 11, // a work order not yet started (009's WorkOrderStageChangeActionProvider)
-        Progress = 12, // a work order in production (009's WorkOrderStageChangeActionProvider)
-        Ready = 13, // a work order produced, ready to complete (009's WorkOrderStageChangeActionProvider)
-        Cancelled = 14, // a cancelled work order (009's WorkOrderStageChangeActionProvider)
-        Confirmed = Active, // 009's OrderManager
-        Closed = Completed, // 009's OrderManager
-        Pending = Approval, // 009's OrderManager
-        Feedback = 15, // 009's OrderManager
-        Delivered = 16 // 009's OrderManager
+        Todo = 11, // a work order not yet started (WorkOrderStageChangeActionProvider)
+        Progress = 12, // a work order in production (WorkOrderStageChangeActionProvider)
+        Ready = 13, // a work order produced, ready to complete (WorkOrderStageChangeActionProvider)
+        Cancelled = 14, // a cancelled work order (WorkOrderStageChangeActionProvider)
+        Confirmed = Active, // OrderManager
+        Closed = Completed, // OrderManager
+        Pending = Approval, // OrderManager
+        Feedback = 15, // OrderManager
+        Delivered = 16 // OrderManager
     }
 }

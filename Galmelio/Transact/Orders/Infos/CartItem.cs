@@ -18,9 +18,9 @@ namespace Galmelio.Transact.Orders.Infos
             ContactId,
             ItemId,
             LobId,
-            CONTACTID, // 009's OrderManager
-            LOBID, // 009's OrderManager
-            ITEMID // 009's OrderManager
+            CONTACTID, // OrderManager
+            LOBID, // OrderManager
+            ITEMID // OrderManager
         }
 
         [DataMember]

@@ -377,11 +377,11 @@ namespace Galmelio.Transact.Orders.Infos
             PriceCodeId, DecidedBy, PriorityOrder, AdvanceOrder, FutureOrder, DiscountAmount, TaxAmount, StageName, StageColorCode, StageShortCode, TemplateId,
             ProposedDeliveryDate, ExpectedDeliveryDate, PaymentTermId, PaymentTermName, IsTaxInclusive, RefGuid, FutureOrderDate, AdvanceOrderDate, PaymentMethodId, ProposedDelivery, ProposedDeliveryType,
             ScrapDiscountAmount, PriceListId, Terms, RecurringOpportunity, RefEstimateId, RefOpportunityId, SeriesId, IsPointsOrder,VersionGuid,OrderName,
-            SalesAgentVersionGuid, // 009's OrderManager
-            ORDERSTATUSID, // 009's OrderManager
-            ORDERTYPEID, // 009's OrderManager
-            ORDERDATE, // 009's OrderManager
-            LOBNAME // 009's OrderManager
+            SalesAgentVersionGuid, // OrderManager
+            ORDERSTATUSID, // OrderManager
+            ORDERTYPEID, // OrderManager
+            ORDERDATE, // OrderManager
+            LOBNAME // OrderManager
         }
     }
 }

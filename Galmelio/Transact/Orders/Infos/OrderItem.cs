@@ -29,8 +29,8 @@ namespace Galmelio.Transact.Orders.Infos
         public decimal Quantity { get; set; }
         public decimal ConfirmedQty { get; set; }
         public decimal UnitPrice { get; set; }
-        /// <summary>The price before an offer changed it (0 when none; 009's RefreshTotalsAsync) and the
-        /// order line this line was made from (009's SaveOrderItemsAsync).</summary>
+        /// <summary>The price before an offer changed it (0 when none; RefreshTotalsAsync) and the
+        /// order line this line was made from (SaveOrderItemsAsync).</summary>
         public decimal OriginalPrice { get; set; }
         public long ParentItemId { get; set; }
         public decimal UnitPrice_PackWise { get; set; }
@@ -286,7 +286,7 @@ namespace Galmelio.Transact.Orders.Infos
                   $"i.description as itemdescription",
                   $"i.subscriptionitemtype",
                   $"oi.statusid as orderitemstatusid",
-                  $"oi.statusid as isdeleted", // 3 once deleteorderitem removed the line: 009's readers leave those out
+                  $"oi.statusid as isdeleted", // 3 once deleteorderitem removed the line: OrderManager's readers leave those out
                   $"i.imageurl as itemimage",
                   $"p.ismultipleuoms",
                   $"oi.conversionquantity",
@@ -299,7 +299,7 @@ namespace Galmelio.Transact.Orders.Infos
                   $"o.installedappid",
                   $"oi.orderitemindex",
                   $"oi.lastupdateddate",
-                  $"o.orderstatusid as refstatusid" // the order's status (009's claim lines filter on it)
+                  $"o.orderstatusid as refstatusid" // the order's status (OrderManager's claim lines filter on it)
                     })
                     .InnerJoin("galmeliotransact_orders o", Exp.EqColumns("oi.orderid", "o.orderid"))
                     .InnerJoin("galmeliotransact_items i", Exp.EqColumns($"oi.{OrderItem.Property.ItemId.ToString().ToLower()}", "i.itemid"))
@@ -467,12 +467,12 @@ namespace Galmelio.Transact.Orders.Infos
             RefOrderItemId,
             ItemTypeId,
             ItemTypeId1,
-            StatusId, // 009's OrderManager
-            IsDeleted, // 009's OrderManager
-            Sku, // 009's OrderManager
-            LCStatus, // 009's OrderManager
-            RefStatusId, // 009's OrderManager
-            PurchaseIndentItemId // 009's OrderManager
+            StatusId, // OrderManager
+            IsDeleted, // OrderManager
+            Sku, // OrderManager
+            LCStatus, // OrderManager
+            RefStatusId, // OrderManager
+            PurchaseIndentItemId // OrderManager
         }
     }
 

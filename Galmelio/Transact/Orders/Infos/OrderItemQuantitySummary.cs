@@ -48,7 +48,7 @@ namespace Galmelio.Transact.Orders.Infos
             Outward_Damaged,
             Outward_Missing,
             OrderItemStatusId,
-            ProductType // 009's OrderManager
+            ProductType // OrderManager
         }
         #endregion
 

@@ -39,9 +39,9 @@ namespace Galmelio.Transact.Orders.Infos
             ParentId,
             OrderItemStatusId,
             DcTypeId,
-            StatusId, // 009's OrderManager
-            RefStatusId, // 009's OrderManager
-            OrderStatusId // 009's OrderManager
+            StatusId, // OrderManager
+            RefStatusId, // OrderManager
+            OrderStatusId // OrderManager
         }
         #endregion
 

@@ -102,7 +102,7 @@ namespace Galmelio.Transact.Orders.Infos
             BranchIds,
             VendorId,
             BranchId,
-            ContactId // 009's OrderManager
+            ContactId // OrderManager
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Galmelio.Transact.Orders.Requests
     {
         public List<Token> Token { get; set; }
         /// <summary>Text to find and its replacement, the comma-separated template ids ("all" or empty for every
-        /// template) and the template columns to replace in (009's ReplaceTokensAsync).</summary>
+        /// template) and the template columns to replace in (ReplaceTokensAsync).</summary>
         public string FromValue { get; set; }
         public string ToValue { get; set; }
         public string TemplateIds { get; set; }
