@@ -298,9 +298,7 @@ namespace Galmelio.Transact.Orders.Managers
                         List.Add(model);
                     }
                 }
-                var hyu = new SelectResponse<List<DefaultPrice>>();
-                hyu.Result = List;
-                return hyu;
+                return new SelectResponse<List<DefaultPrice>> { Result = List };
             }
             // With no document type for the estimates table the response has a null Result, not an
             // empty list.

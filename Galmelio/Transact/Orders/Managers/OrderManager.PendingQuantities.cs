@@ -329,8 +329,7 @@ namespace Galmelio.Transact.Orders.Managers
                         });
                     }
                 }
-                var hyt = new SelectResponse<List<OrderItem>> { Result = results };
-                return hyt;
+                return new SelectResponse<List<OrderItem>> { Result = results };
             }
             catch (Exception ex)
             {
