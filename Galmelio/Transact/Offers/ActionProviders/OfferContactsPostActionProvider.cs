@@ -79,7 +79,6 @@ namespace Galmelio.Transact.Offers.ActionProviders
                 // Rows[0] requires the offer row to exist. A zero autoassigntag means the offer
                 // has no tag to assign, and every contact is left unchecked.
                 long dbvalue = Convert.ToInt64(taggedTask.Rows[0]["autoassigntag"]);
-                long tagedat = dbvalue;
                 if (dbvalue != 0)
                 {
                     for (int i = 0; i < phones.Count; i++)
@@ -95,7 +94,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
                             // moves on to the next contact.
                             if (res.Count > 0)
                             {
-                                if (tagedat != 0 && res.Count > 0 && dbvalue != 0)
+                                if (res.Count > 0 && dbvalue != 0)
                                 { 
                                     var taskStatus = await OfferContactsManager.SaveAutoassaigntagtocustomerAsync(request, dbvalue, segmentval, res);
                                 }

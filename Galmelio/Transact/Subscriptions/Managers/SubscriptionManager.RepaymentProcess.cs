@@ -91,8 +91,7 @@ namespace Galmelio.Transact.Subscriptions.Managers
                 dataApiLogReq.ApiName = "Sales Invoice";
                 dataApiLogReq.ResponseObject = JsonSerializer.Serialize(InvoiceInfo);
                 var invoicelog = await _dataApiManager.SaveApiLogItemAsync(request, dataApiLogReq);
-                OrderStatus Statuscom = OrderStatus.Completed;
-                var UpdateOrderStagecomplte = await this.ChangeOrderStageAsync(request, Convert.ToInt64(paymentgetwayInfo.Result.BizOrderId), Convert.ToInt32(Statuscom));
+                var UpdateOrderStagecomplte = await this.ChangeOrderStageAsync(request, Convert.ToInt64(paymentgetwayInfo.Result.BizOrderId), Convert.ToInt32(OrderStatus.Completed));
                 var InvoiceId = InvoiceInfo.Result.InvoiceId;
                 var VersionGuid = InvoiceInfo.Result.VersionGuid;
                 var UpdateInvoiceStage = await this.UpdateInvoiceStageAsync(request, VersionGuid, Convert.ToInt64(paymentgetwayInfo.Result.BizOrderId));

@@ -169,9 +169,8 @@ namespace Galmelio.Transact.Subscriptions.Managers
                         dataApiLogReq.ApiName = "Try Now User Sales Invoice";
                         dataApiLogReq.ResponseObject = JsonSerializer.Serialize(InvoiceInfo);
                         ActionResponse invoicelog = await _dataApiManager.SaveApiLogItemAsync(request, dataApiLogReq);
-                        OrderStatus Statuscom = OrderStatus.Invoiced;
                         // order stage updated invoiced
-                        ActionResponse UpdateOrderStagecomplte = await ChangeOrderStageAsync(request, Convert.ToInt64(Order_Id), Convert.ToInt32(Statuscom));
+                        ActionResponse UpdateOrderStagecomplte = await ChangeOrderStageAsync(request, Convert.ToInt64(Order_Id), Convert.ToInt32(OrderStatus.Invoiced));
                         long InvoiceId = InvoiceInfo.Result.InvoiceId;
                         string VersionGuid = InvoiceInfo.Result.VersionGuid;
                         //Invoice Stage update 

@@ -148,9 +148,8 @@ namespace Galmelio.Transact.Subscriptions.Managers
                         }
 
 
-                        var Statuscom = OrderStatus.Completed;
 
-                        var UpdateOrderStagecomplte = await ChangeOrderStageAsync(request, Convert.ToInt64(Order_Id), (int)Statuscom);
+                        var UpdateOrderStagecomplte = await ChangeOrderStageAsync(request, Convert.ToInt64(Order_Id), (int)OrderStatus.Completed);
 
                         long InvoiceId = InvoiceInfo.Result.InvoiceId;
                         string VersionGuid = InvoiceInfo.Result.VersionGuid;
