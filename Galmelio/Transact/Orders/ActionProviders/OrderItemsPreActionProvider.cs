@@ -139,11 +139,11 @@ namespace Galmelio.Transact.Orders.ActionProviders
                 // Order type 1 maps to the sales order app and type 2 to the purchase order app.
                 // Every other type also falls back to the sales order app when resolving the
                 // stage.
-                if (order.Result.OrderTypeId == 1)//Sales
+                if (order.Result.OrderTypeId == (int)Enums.OrderType.Sales)
                 {
                     appCode = "Galmelio_Extension_Transact_SalesOrder_App_SalesOrder";
                 }
-                else if (order.Result.OrderTypeId == 2)//Purchase
+                else if (order.Result.OrderTypeId == (int)Enums.OrderType.Purchase)
                 {
                     appCode = "Galmelio_Extension_Transact_PurchaseOrder_App_PurchaseOrder";
                 }

@@ -177,7 +177,7 @@ namespace Galmelio.Transact.Orders.Managers
                     {
                         SuccessMsg = "Claim ";
                     }
-                    if (orderInfo.Result.RefStatusId == 1)// draft status
+                    if (orderInfo.Result.RefStatusId == (int)Enums.OrderStatus.Draft)
                     {
                         if (orderItemsInfo.Result.Count == 0)
                         {
@@ -191,7 +191,7 @@ namespace Galmelio.Transact.Orders.Managers
                         res = await _UpdateOrderStatusOnAddedItemAsync(request, OrderId, true);
 
                     }
-                    else if (orderInfo.Result.RefStatusId == 2)// pending approval status
+                    else if (orderInfo.Result.RefStatusId == (int)Enums.OrderStatus.Approval)
                     {
                         SuccessMsg += "Approved";
                         res = await _UpdateOrderStatusAsync(request, OrderId, false);
