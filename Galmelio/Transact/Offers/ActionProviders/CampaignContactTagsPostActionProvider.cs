@@ -59,7 +59,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
             var defaultPKValue = providerObject.DefaultPKValue;
             IOfferManager OfferManager = DependencyConfig.Resolve<IOfferManager>();
             IContactManager manager = DependencyConfig.Resolve<IContactManager>();
-            SelectRequest srequest = SelectRequest.FromRequest(request as Request);
+            SelectRequest srequest = SelectRequest.FromRequest(request);
             IOrganizationManager OManager = DependencyConfig.Resolve<IOrganizationManager>();
             var exp = srequest.Filter();
             // Candidate offers are those with RefStatusId 1, a ToDate from now on, and IsAuto set.
@@ -179,9 +179,9 @@ namespace Galmelio.Transact.Offers.ActionProviders
                             DataTable OrgList1 = await BaseManager._dbContext.GetTableAsync(this.GetConnectionAsync(request), sql, InstructionType.Sql, null);
 
 
-                            SelectRequest selectRequest = SelectRequest.FromRequest(request as Request);
+                            SelectRequest selectRequest = SelectRequest.FromRequest(request);
                             DateTime DecidedDate = DateTime.MinValue;
-                            SelectRequest srequest1 = SelectRequest.FromRequest(request as Request);
+                            SelectRequest srequest1 = SelectRequest.FromRequest(request);
                             if (OrgList1.Rows.Count  > 0 && OrgList1 != null)
                             {
 

@@ -50,7 +50,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
 			IContactManager contactmanager = DependencyConfig.Resolve<IContactManager>();
 			IOrganizationManager OManager = DependencyConfig.Resolve<IOrganizationManager>();
 			IStageManager stagemanager = DependencyConfig.Resolve<IStageManager>();
-			SelectRequest srequest = SelectRequest.FromRequest(request as Request);
+			SelectRequest srequest = SelectRequest.FromRequest(request);
 			SelectResponse<Organization> OrgList = await OManager.GetOrganizationByGuidAsync(srequest, Versionguid);
 			// NewId is the new stage id. When the stage is not found, stageinfo.Result is null and
 			// the check below throws outside the try.
@@ -162,9 +162,9 @@ namespace Galmelio.Transact.Offers.ActionProviders
 							DataTable OrgList1 = await BaseManager._dbContext.GetTableAsync(this.GetConnectionAsync(request), sql, InstructionType.Sql, null);
 
 
-							SelectRequest selectRequest = SelectRequest.FromRequest(request as Request);
+							SelectRequest selectRequest = SelectRequest.FromRequest(request);
 							DateTime DecidedDate = DateTime.MinValue;
-							SelectRequest srequest1 = SelectRequest.FromRequest(request as Request);
+							SelectRequest srequest1 = SelectRequest.FromRequest(request);
 							if (OrgList1.Rows.Count > 0 && OrgList1 != null)
 							{
 

@@ -54,7 +54,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
             // The offer id comes from the "galmeliotransact_offers" doc parameter; if that
             // parameter is absent, Find returns null and the next line throws.
             DocParameter offersinfo = docParameters.Find(x => x.DocType == "galmeliotransact_offers");
-            long offerId = Convert.ToInt64(((IDictionary<string, object>)offersinfo.Parameters)["offerid"]);
+            long offerId = Convert.ToInt64(offersinfo.Parameters["offerid"]);
             var offerinfo = await _offerManager.GetOffersAsync(srequest, offerId);
             var offergroupinfo = await _offerManager.GetOfferGroupAsync(srequest, offerinfo.Result.OfferGroupId);
             // Wallets, invoices and orders are all looked up by the offer's VersionGuid, so only

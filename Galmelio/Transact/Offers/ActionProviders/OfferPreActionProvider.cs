@@ -37,9 +37,9 @@ namespace Galmelio.Transact.Offers.ActionProviders
             long _idValue = providerObject.DefaultPKValue;
             IOfferManager offerManager = DependencyConfig.Resolve<IOfferManager>();
             SelectRequest sRequest = SelectRequest.FromRequest(request);
-            // The request object is read as an ExpandoObject; a different runtime type gives null
+            // The request object is an ExpandoObject; when the form sends none it is null
             // here and the key lookup below throws.
-            IDictionary<string, object> objectlist = obj as ExpandoObject;
+            IDictionary<string, object> objectlist = obj;
             if (objectlist.ContainsKey("offerid"))
             {
 

@@ -67,7 +67,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
            
 
             string pkColumn = payoutrequestinfo.PrimaryKeyColumn;
-            dynamic payoutrequestid = Convert.ChangeType(((IDictionary<string, object>)payoutrequestinfo.Parameters)[pkColumn].ToString(), Type.GetType(payoutrequestinfo.Pk_DatatypeUniqueKey));
+            dynamic payoutrequestid = Convert.ChangeType(payoutrequestinfo.Parameters[pkColumn].ToString(), Type.GetType(payoutrequestinfo.Pk_DatatypeUniqueKey));
            
             decimal walletValue = Convert.ToDecimal(walletvalue);
             WalletPayout payout = new WalletPayout()

@@ -50,7 +50,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
             IDictionary<string, object> dictObj = obj;
             List<DocParameter> docParameters = obj.DocParameters;
             DocParameter planinfo = docParameters.Find(x => x.DocType == "galmeliotransact_plans");
-            long planId = Convert.ToInt64(((IDictionary<string, object>)planinfo.Parameters)["planid"]);
+            long planId = Convert.ToInt64(planinfo.Parameters["planid"]);
 
             var res = await offermanager.GetPlanAsync(sRequest, planId);
             Plan Plandata = res.Result;

@@ -183,7 +183,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
             // The incoming request object and key are returned unchanged, so the caller gets back
             // what it posted.
             FormActionResponse formResponse = new FormActionResponse();
-            formResponse.Obj = requestObj as ExpandoObject;
+            formResponse.Obj = requestObj;
             formResponse.PkValue = id;
 
             return ActionResponse<FormActionResponse>.CreateSuccessResponse("Success", formResponse);

@@ -24,7 +24,7 @@ public class EditROQPreActionProvider : BaseFormActionProvider, IFormActionProvi
     public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
     {
         var idValue = providerObject.IdValue;
-        var requestObject = (ExpandoObject)providerObject.RequestObject;
+        var requestObject = providerObject.RequestObject;
         var paramList = providerObject.DocParametersList;
         var defaultPKValue = providerObject.DefaultPKValue;
         var sreq = SelectRequest.FromRequest(request);

@@ -76,7 +76,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
             bool isNewEntity = true;
             bool calculateTax = false;
             string composite = "";
-            var uniqueId = ((IDictionary<string, object>)orderPageParam.Parameters)["updateguid"].ToString();
+            var uniqueId = orderPageParam.Parameters["updateguid"].ToString();
             var branchsettingid = Convert.ChangeType(requestObj["branchsettingid"].ToString(), Type.GetType("System.Int64"));
             var branchIds = Convert.ChangeType(requestObj["branchids"].ToString(), Type.GetType("System.String"));
             var LOBId = Convert.ChangeType(requestObj["lobid"].ToString(), Type.GetType("System.Int64"));
@@ -97,7 +97,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
                 dynamic updateValues = new Dictionary<string, object>();
                 var update = new Update(orderPageParam.DocType);
                 pkColumn = orderPageParam.PrimaryKeyColumn;
-                pkValue = Convert.ChangeType(((IDictionary<string, object>)orderPageParam.Parameters)[pkColumn].ToString(), Type.GetType(orderPageParam.Pk_DatatypeUniqueKey));
+                pkValue = Convert.ChangeType(orderPageParam.Parameters[pkColumn].ToString(), Type.GetType(orderPageParam.Pk_DatatypeUniqueKey));
                 updateValues.Add("updateguid", uniqueId);
                 update.Values(updateValues).Where(Exp.Eq(pkColumn, pkValue));
                 _ = await BaseManager._repository.ExecuteAsync(request, update);
@@ -195,7 +195,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
                 }
             }
             var response = new FormActionResponse();
-            response.Obj = (ExpandoObject)request_dict as ExpandoObject;
+            response.Obj = (ExpandoObject)request_dict;
             response.PkValue = keyValue;
             return ActionResponse<FormActionResponse>.CreateSuccessResponse("OrdersSettings Saved Successfully", response); ;
         }

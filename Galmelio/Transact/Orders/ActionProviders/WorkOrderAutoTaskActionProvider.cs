@@ -50,7 +50,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
             List<DocParameter> docParameters = (dynamic)dictObj["DocParameters"];
             DocParameter workOrderOprDocParams = docParameters.Find(x => x.DocType == "galmeliotransact_workorderoperations");
             dynamic workorderparameters = new Dictionary<string, object>();
-            var orderId = Convert.ToInt64(((IDictionary<string, object>)workOrderOprDocParams.Parameters)["orderid"]);
+            var orderId = Convert.ToInt64(workOrderOprDocParams.Parameters["orderid"]);
 
 
             // Code to create auto task

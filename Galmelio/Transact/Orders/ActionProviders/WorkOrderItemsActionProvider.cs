@@ -67,9 +67,9 @@ namespace Galmelio.Transact.Orders.ActionProviders
             object workorderparameters = new Dictionary<string, object>();
 
 
-            orderId = Convert.ToInt64(((IDictionary<string, object>)workOrderDocParams.Parameters)["orderid"]);
-            InstalledAppId = Convert.ToInt64(((IDictionary<string, object>)workOrderDocParams.Parameters)["installedappid"]);
-            VersionGuid = ((IDictionary<string, object>)workOrderDocParams.Parameters)["versionguid"].ToString();
+            orderId = Convert.ToInt64(workOrderDocParams.Parameters["orderid"]);
+            InstalledAppId = Convert.ToInt64(workOrderDocParams.Parameters["installedappid"]);
+            VersionGuid = workOrderDocParams.Parameters["versionguid"].ToString();
             if (req1.ContainsKey("WorkOrderItems"))
             {
                 data = req1["WorkOrderItems"].ToString();

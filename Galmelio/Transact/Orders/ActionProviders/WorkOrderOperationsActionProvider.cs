@@ -53,7 +53,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
             // The "orderid" entry is read from the workorderoperations doc parameter; if no such
             // doc parameter was submitted, Find returns null and this line throws. Convert.ToInt64
             // also throws on a value that is not numeric.
-            long orderId = Convert.ToInt64(((IDictionary<string, object>)workOrderOprDocParams.Parameters)["orderid"]);
+            long orderId = Convert.ToInt64(workOrderOprDocParams.Parameters["orderid"]);
             var orderInfo = await _orderManager.GetOrderAsync(srequest, orderId);
             // When no order is found, nothing is saved and the action still reports success with
             // the submitted form data.

@@ -300,7 +300,7 @@ namespace Galmelio.Transact.Orders.Managers
 
             // The transaction is committed or rolled back here only when this call started it.
             // When a caller already holds a transaction, the caller decides.
-            using (var requestTrans = await ((Unibase.Platform.Data.Request)request).BeginTransactionAsync(nameof(_UpdateOrderStatusOnAddedItemAsync), "/opt/galmelio/galmelio/transact.orders/Transact.Orders/Managers/OrderManager.Async.cs", 6237))
+            using (var requestTrans = await request.BeginTransactionAsync(nameof(_UpdateOrderStatusOnAddedItemAsync), "/opt/galmelio/galmelio/transact.orders/Transact.Orders/Managers/OrderManager.Async.cs", 6237))
             {
 
                 var srequest = SelectRequest.FromRequest(request);
@@ -358,7 +358,7 @@ namespace Galmelio.Transact.Orders.Managers
                                 if (stage_res.Status == ResponseStatus.Error)
                                 {
                                     if (requestTrans.StartedLocal)
-                                        await ((Unibase.Platform.Data.Request)request).RollbackTransactionAsync(nameof(_UpdateOrderStatusOnAddedItemAsync), "/opt/galmelio/galmelio/transact.orders/Transact.Orders/Managers/OrderManager.Async.cs", 6323);
+                                        await request.RollbackTransactionAsync(nameof(_UpdateOrderStatusOnAddedItemAsync), "/opt/galmelio/galmelio/transact.orders/Transact.Orders/Managers/OrderManager.Async.cs", 6323);
 
                                     return ActionResponse.CreateErrorResponse("1", stage_res.Message);
                                 }
@@ -367,7 +367,7 @@ namespace Galmelio.Transact.Orders.Managers
                             }
 
                             if (requestTrans.StartedLocal)
-                                await ((Unibase.Platform.Data.Request)request).CommitTransactionAsync(nameof(_UpdateOrderStatusOnAddedItemAsync), "/opt/galmelio/galmelio/transact.orders/Transact.Orders/Managers/OrderManager.Async.cs", 6500);
+                                await request.CommitTransactionAsync(nameof(_UpdateOrderStatusOnAddedItemAsync), "/opt/galmelio/galmelio/transact.orders/Transact.Orders/Managers/OrderManager.Async.cs", 6500);
 
                             return ActionResponse.CreateSuccessResponse("");
                         }
@@ -513,7 +513,7 @@ namespace Galmelio.Transact.Orders.Managers
                                 if (stage_res.Status == ResponseStatus.Error)
                                 {
                                     if (requestTrans.StartedLocal)
-                                        await ((Unibase.Platform.Data.Request)request).RollbackTransactionAsync(nameof(_UpdateOrderStatusOnAddedItemAsync), "/opt/galmelio/galmelio/transact.orders/Transact.Orders/Managers/OrderManager.Async.cs", 6474);
+                                        await request.RollbackTransactionAsync(nameof(_UpdateOrderStatusOnAddedItemAsync), "/opt/galmelio/galmelio/transact.orders/Transact.Orders/Managers/OrderManager.Async.cs", 6474);
 
                                     return ActionResponse.CreateErrorResponse("1", stage_res.Message);
                                 }
@@ -530,13 +530,13 @@ namespace Galmelio.Transact.Orders.Managers
                     if (orderStatus_res.Status == ResponseStatus.Error)
                     {
                         if (requestTrans.StartedLocal)
-                            await ((Unibase.Platform.Data.Request)request).RollbackTransactionAsync(nameof(_UpdateOrderStatusOnAddedItemAsync), "/opt/galmelio/galmelio/transact.orders/Transact.Orders/Managers/OrderManager.Async.cs", 6493);
+                            await request.RollbackTransactionAsync(nameof(_UpdateOrderStatusOnAddedItemAsync), "/opt/galmelio/galmelio/transact.orders/Transact.Orders/Managers/OrderManager.Async.cs", 6493);
 
                         return ActionResponse.CreateErrorResponse("1", orderStatus_res.Message);
                     }
 
                     if (requestTrans.StartedLocal)
-                        await ((Unibase.Platform.Data.Request)request).CommitTransactionAsync(nameof(_UpdateOrderStatusOnAddedItemAsync), "/opt/galmelio/galmelio/transact.orders/Transact.Orders/Managers/OrderManager.Async.cs", 6500);
+                        await request.CommitTransactionAsync(nameof(_UpdateOrderStatusOnAddedItemAsync), "/opt/galmelio/galmelio/transact.orders/Transact.Orders/Managers/OrderManager.Async.cs", 6500);
                 }
             }
 

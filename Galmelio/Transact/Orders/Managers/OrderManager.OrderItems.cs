@@ -175,7 +175,7 @@ namespace Galmelio.Transact.Orders.Managers
                         OrderId = oItem.OrderId,
                         ItemType = Itemtype,
                         Quantity = oItem.Quantity,
-                        TotalPieces = (decimal)(ItemAvailQtyinfo.Result == null ? 0 : ItemAvailQtyinfo.Result.TotalPieces),
+                        TotalPieces = ItemAvailQtyinfo.Result == null ? 0 : ItemAvailQtyinfo.Result.TotalPieces,
                         AlternateUnitId = oItem.AlternateUnitId,
                         AlternateUnitName = UomInfo.Result == null ? "" : UomInfo.Result.AlternateUnitName,
                         DefaultSize = oItem.DefaultSize,

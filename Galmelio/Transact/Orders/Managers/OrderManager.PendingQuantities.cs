@@ -246,7 +246,7 @@ namespace Galmelio.Transact.Orders.Managers
                 pendingPacks = (int)Math.Truncate(info.Result.PendingQty / (info.Result.PackCount * info.Result.PackSize));
                 // Leftover pieces are what remains after the whole packs, counted in PackSize
                 // units and rounded to 0 decimals.
-                pendingPieces = (int)RoundHelper.AwayFromZero((info.Result.PendingQty - ((decimal)pendingPacks * info.Result.PackCount * info.Result.PackSize)) / info.Result.PackSize, 0);
+                pendingPieces = (int)RoundHelper.AwayFromZero((info.Result.PendingQty - (pendingPacks * info.Result.PackCount * info.Result.PackSize)) / info.Result.PackSize, 0);
                 decimal PendingQty = info.Result.PendingQty;
 
                 // When no row matches, an empty summary is returned with zero quantities instead

@@ -144,18 +144,18 @@ namespace Galmelio.Transact.Orders.Managers
                         // packs.
                         if (InventoryApplyType == (int)Inventory.Enums.InventoryApplyType.BothPacksPieces || InventoryApplyType == (int)Inventory.Enums.InventoryApplyType.FIFO)
                         {
-                            decimal Total_InwardOrderPacks = (decimal)RoundHelper.AwayFromZero(srequest, Total_InwardOrder / (PackCount * PackSize));
-                            decimal Total_OutwardOrderPacks = (decimal)RoundHelper.AwayFromZero(srequest, Total_OutwardOrder / (PackCount * PackSize));
+                            decimal Total_InwardOrderPacks = RoundHelper.AwayFromZero(srequest, Total_InwardOrder / (PackCount * PackSize));
+                            decimal Total_OutwardOrderPacks = RoundHelper.AwayFromZero(srequest, Total_OutwardOrder / (PackCount * PackSize));
 
-                            decimal Total_InwardDeliveredPacks = (decimal)RoundHelper.AwayFromZero(srequest, Total_InwardDelivered / (PackCount * PackSize));
-                            decimal Total_OutwardDeliveredPacks = (decimal)RoundHelper.AwayFromZero(srequest, Total_OutwardDelivered / (PackCount * PackSize));
+                            decimal Total_InwardDeliveredPacks = RoundHelper.AwayFromZero(srequest, Total_InwardDelivered / (PackCount * PackSize));
+                            decimal Total_OutwardDeliveredPacks = RoundHelper.AwayFromZero(srequest, Total_OutwardDelivered / (PackCount * PackSize));
 
                             decimal Total_InwardQuantity = InwardOrder - Total_InwardDelivered;
                             decimal Total_OutwardQuantity = Total_OutwardOrder - Total_OutwardDelivered;
                             InwardOrder = Total_InwardOrderPacks - Total_InwardDeliveredPacks;
                             OutwardOrder = Total_OutwardOrderPacks - Total_OutwardDeliveredPacks;
 
-                            Avail = (decimal)RoundHelper.AwayFromZero(srequest, Avail / (PackCount * PackSize));
+                            Avail = RoundHelper.AwayFromZero(srequest, Avail / (PackCount * PackSize));
                         }
 
                         ItemPortal ItemBranchInfo = ItemBranchesInfo.Result.Find(x => x.ItemId == dr.ItemId);
@@ -192,9 +192,9 @@ namespace Galmelio.Transact.Orders.Managers
                             // gives 1.5, rounded away from zero. The item's own values win over
                             // the plan defaults, and a zero value falls back to them; service
                             // level is a percentage divided by 100, e.g. 95 gives 0.95.
-                            LeadTime = ItemAliasInfo.LeadTime == 0 ? (Convert.ToDecimal(PurPlan_LeadTime / 30)) : (decimal)RoundHelper.AwayFromZero(srequest, ItemAliasInfo.LeadTime / 30);
-                            SDLeadTime = ItemAliasInfo.SDLeadTime == 0 ? Convert.ToDecimal(PurPlan_SDLeadTime / 30) : (decimal)RoundHelper.AwayFromZero(srequest, ItemAliasInfo.SDLeadTime / 30);
-                            ServiceLevel = ItemAliasInfo.ServiceLevel == 0 ? Convert.ToDecimal(PurPlan_ServiceLevel / 100) : (decimal)RoundHelper.AwayFromZero(srequest, ItemAliasInfo.ServiceLevel / 100);
+                            LeadTime = ItemAliasInfo.LeadTime == 0 ? (Convert.ToDecimal(PurPlan_LeadTime / 30)) : RoundHelper.AwayFromZero(srequest, ItemAliasInfo.LeadTime / 30);
+                            SDLeadTime = ItemAliasInfo.SDLeadTime == 0 ? Convert.ToDecimal(PurPlan_SDLeadTime / 30) : RoundHelper.AwayFromZero(srequest, ItemAliasInfo.SDLeadTime / 30);
+                            ServiceLevel = ItemAliasInfo.ServiceLevel == 0 ? Convert.ToDecimal(PurPlan_ServiceLevel / 100) : RoundHelper.AwayFromZero(srequest, ItemAliasInfo.ServiceLevel / 100);
                         }
 
                         decimal MinQty = 0;
@@ -278,7 +278,7 @@ namespace Galmelio.Transact.Orders.Managers
                             expr &= Exp.In("BranchId", Branch_Ids);
                         }
 
-                        expr &= Exp.Eq("ItemId", (long)ItemId);
+                        expr &= Exp.Eq("ItemId", ItemId);
 
                         Select Select = new Select().From("GalmelioTransact_Dcs d")
                             .InnerJoin("GalmelioTransact_DcItems dci", Exp.EqColumns("d.DcId", "dci.DcId"))

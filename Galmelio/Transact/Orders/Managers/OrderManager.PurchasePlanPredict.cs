@@ -120,7 +120,7 @@ namespace Galmelio.Transact.Orders.Managers
                     {
                         Avail = AvailInfo.Quantity;
                         AvailQty = AvailInfo.Quantity;
-                        AvailPacks = (decimal)AvailInfo.Packs;
+                        AvailPacks = AvailInfo.Packs;
                         AvailPieces = AvailInfo.Pieces;
 
                     }
@@ -164,12 +164,12 @@ namespace Galmelio.Transact.Orders.Managers
 
                     if (ItemBranchInfo != null)
                     {
-                        MinQty = (decimal)ItemBranchInfo.MinQty;
-                        ReOrderQty = (decimal)ItemBranchInfo.RoQ;
+                        MinQty = ItemBranchInfo.MinQty;
+                        ReOrderQty = ItemBranchInfo.RoQ;
                         AvgQty = ItemBranchInfo.Avg;
 
-                        MinPacks = (decimal)ItemBranchInfo.MinQty;
-                        ReOrderPacks = (decimal)ItemBranchInfo.RoQ;
+                        MinPacks = ItemBranchInfo.MinQty;
+                        ReOrderPacks = ItemBranchInfo.RoQ;
                         AvgPacks = ItemBranchInfo.Avg;
 
                         // Manual-entry levels are assumed to be in packs already, so they are not

@@ -158,7 +158,7 @@ namespace Galmelio.Transact.Orders.Managers
                         // is rounded before it is added, and the sum is rounded again below. The
                         // stored total can therefore differ slightly from rounding the unrounded
                         // sum once.
-                        totalAmount += ((decimal)((orderItemDetail.OriginalPrice != 0) ? orderItemDetail.OriginalPrice : orderItemDetail.UnitPrice) * orderItemDetail.Quantity).AwayFromZero();
+                        totalAmount += (((orderItemDetail.OriginalPrice != 0) ? orderItemDetail.OriginalPrice : orderItemDetail.UnitPrice) * orderItemDetail.Quantity).AwayFromZero();
                         taxTotal += (orderItemDetail.TaxAmount).AwayFromZero();
                         discountTotal += (orderItemDetail.DiscountAmount).AwayFromZero();
                         scrapDiscountAmount += (orderItemDetail.ScrapDiscountAmount).AwayFromZero();

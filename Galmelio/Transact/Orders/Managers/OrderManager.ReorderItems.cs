@@ -205,11 +205,11 @@ namespace Galmelio.Transact.Orders.Managers
 
                 if (ItemBranchInfo.Result != null)
                 {
-                    MinQty = (decimal)ItemBranchInfo.Result.MinQty;
-                    ReOrderQty = (decimal)ItemBranchInfo.Result.RoQ;
+                    MinQty = ItemBranchInfo.Result.MinQty;
+                    ReOrderQty = ItemBranchInfo.Result.RoQ;
                     AvgQty = ItemBranchInfo.Result.Avg;
-                    MinPacks = (decimal)ItemBranchInfo.Result.MinQty;
-                    ReOrderPacks = (decimal)ItemBranchInfo.Result.RoQ;
+                    MinPacks = ItemBranchInfo.Result.MinQty;
+                    ReOrderPacks = ItemBranchInfo.Result.RoQ;
                     AvgPacks = ItemBranchInfo.Result.Avg;
                     // Min, reorder and average levels are turned into packs only for warehouse
                     // modes and only when they were not entered manually. Manually entered levels

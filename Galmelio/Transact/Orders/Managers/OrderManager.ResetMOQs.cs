@@ -168,7 +168,7 @@ namespace Galmelio.Transact.Orders.Managers
 
                     // The average is always taken over six months, so the example above gives 90 /
                     // 6 = 15 per month.
-                    decimal Avg = (item_List.Sum() / (decimal)6);
+                    decimal Avg = (item_List.Sum() / 6);
                     dtDSQty.Add(itemid, Avg);
 
                     decimal DSStdDev1 = 0;
@@ -179,7 +179,7 @@ namespace Galmelio.Transact.Orders.Managers
                         // standard deviation divides by count minus one.
                         avg = item_List.Average();
                         decimal sum = Convert.ToDecimal(item_List.Sum(s => Math.Pow((double)(s - avg), 2)));
-                        DSStdDev1 = Convert.ToDecimal(Math.Sqrt((double)(sum / (decimal)(item_List.Count - 1))));
+                        DSStdDev1 = Convert.ToDecimal(Math.Sqrt((double)(sum / (item_List.Count - 1))));
                     }
                     else
                     {
@@ -257,7 +257,7 @@ namespace Galmelio.Transact.Orders.Managers
                     var estimate = eResponse.Result;
                     // Prediction is rerun with the estimate's addresses and branches so the plan
                     // reflects the new quantities. Its errors also roll back everything above.
-                    var iaRespones = await GetInventoryApplyTypeAsync(srequest, estimate.LobId, (Galmelio.Transact.Orders.Enums.OrderType)Galmelio.Transact.Orders.Enums.OrderType.PO, estimate.BillingAddressId);
+                    var iaRespones = await GetInventoryApplyTypeAsync(srequest, estimate.LobId, OrderType.PO, estimate.BillingAddressId);
                     Galmelio.Transact.Orders.Requests.Order srequestpl = new Galmelio.Transact.Orders.Requests.Order()
                     {
                         BranchIds = estimate.BranchIds,  

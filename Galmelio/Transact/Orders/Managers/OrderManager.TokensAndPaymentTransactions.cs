@@ -480,7 +480,7 @@ namespace Galmelio.Transact.Orders.Managers
                        new Parameter("v_pkid", PkId),
                        new Parameter("v_ordertype", (long)OrderType),
                        new Parameter("v_stageid", stageRes.Result.StageId)
-                       ) as ActionResponse;
+                       );
                 request.SortBy(new SortList() { new Sort(Order.Property.OrderId.ToString(), Unibase.Data.Enums.SortOrder.Descending) });
                 var orderinfo = res.Status == ResponseStatus.Error ? null : (OrderType == OrderType.Estimate ? await GetOrderByRefEstimateIdAsync(request, PkId) : await GetOrderByOpportunityIdAsync(request, PkId)).Result;
                 result = new SelectResponse<Order>
