@@ -25,7 +25,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
 {
     public partial class PaymentPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
-        // The provider's name, key and action type, as PaymentPreActionProvider.cs gives them (that file stays out:
+        // The provider's name, key and action type, as PaymentPreActionProvider.OtherVersion.cs gives them (that file stays out:
         // its ExecuteAsync is written against another form of the form-action base and of the managers).
         public string ControllerClass => $"Galmelio.Transact.Providers.ActionProviders.Payments.PaymentPreActionProvider";
         public string FormActionName => "Paymentspre";
