@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Galmelio.Tests.Integrations
 {
-    /// <summary>002 Busy exports through the host, Busy being the outside services' stand-in.</summary>
+    /// <summary>Busy exports through the host, Busy being the outside services' stand-in.</summary>
     [Collection("host")]
     public class BusyExportTests
     {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Galmelio.Tests.Integrations
 {
-    /// <summary>002 VoucherBusyProvider through the host: the Busy sales voucher built for one invoice.</summary>
+    /// <summary>VoucherBusyProvider through the host: the Busy sales voucher built for one invoice.</summary>
     [Collection("host")]
     public class BusyVoucherTests
     {

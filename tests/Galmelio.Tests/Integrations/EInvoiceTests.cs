@@ -6,7 +6,7 @@ using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Integrations
 {
-    /// <summary>E-invoices (029) through the host.</summary>
+    /// <summary>E-invoices through the host.</summary>
     [Collection("host")]
     public class EInvoiceTests
     {

@@ -6,7 +6,7 @@ using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Integrations
 {
-    /// <summary>E-way bills (029) through the host.</summary>
+    /// <summary>E-way bills through the host.</summary>
     [Collection("host")]
     public class EwayBillTests
     {

@@ -9,7 +9,7 @@ using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Integrations
 {
-    /// <summary>GST return filing (013) through the host, its sections read from invoices, the return saved on the tax portal's replacement.</summary>
+    /// <summary>GST return filing through the host, its sections read from invoices, the return saved on the tax portal's replacement.</summary>
     [Collection("host")]
     public class GstReturnTests
     {

@@ -154,7 +154,7 @@ namespace Galmelio.Tests.Integrations
             // The gateway answers the order unpaid: no payment comes of it.
             var details = await ServiceAsync("/welviviapaymentgateway_getwelviviapaymentdetails", new JObject { ["orderid"] = reference }.ToString());
             Assert.Equal("NOT_ATTEMPTED", (string)details[0]["payment_status"]);
-            // 009 updatepaymenttransactionstatus asks the gateway: unpaid, the order is answered as it is, with no invoice raised.
+            // The orders' updatepaymenttransactionstatus asks the gateway: unpaid, the order is answered as it is, with no invoice raised.
             var unpaid = await _host.PostAsync("/action/galmelio/transact/orders/updatepaymenttransactionstatus?refid=" + reference);
             Assert.Equal("Payment Status Updated Successfully", (string)unpaid["Message"]);
             Assert.Equal(order, (long)unpaid["Result"]["OrderId"]);
@@ -164,8 +164,8 @@ namespace Galmelio.Tests.Integrations
         [Fact]
         public async Task EwayBillCancel_finds_the_bill_the_tax_portal_issued()
         {
-            // The bill is issued by the tax portal's replacement (generating it through 029's provider
-            // reads the invoice's print query, whose invoice columns are 014's schema).
+            // The bill is issued by the tax portal's replacement (generating it through the integrations' provider
+            // reads the invoice's print query, whose invoice columns are the invoices' schema).
             var gstin = "29" + Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant() + "1Z5";
             var issued = await ServiceAsync("/e-waybill_generateewaybill", new JObject { ["fromGstin"] = gstin, ["docType"] = "INV", ["docNo"] = "INV-1", ["transDistance"] = "120" }.ToString());
             var number = (string)issued["result"]["ewayBillNo"];

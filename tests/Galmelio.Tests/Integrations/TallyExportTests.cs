@@ -6,7 +6,7 @@ using static Galmelio.Tests.HostFixture;
 
 namespace Galmelio.Tests.Integrations
 {
-    /// <summary>018 Tally exports and the customer/supplier import through the host, Tally being the outside services' stand-in.</summary>
+    /// <summary>Tally exports and the customer/supplier import through the host, Tally being the outside services' stand-in.</summary>
     [Collection("host")]
     public class TallyExportTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Galmelio.Tests.Integrations
 {
-    /// <summary>Tally providers (018) through the host.</summary>
+    /// <summary>Tally providers through the host.</summary>
     [Collection("host")]
     public class TallyTests
     {

@@ -308,7 +308,7 @@ namespace Galmelio.Tests.Transact
             Assert.Contains("<td>INV-A</td><td>600.0000</td></tr>", html);
             Assert.Contains("<td>INV-B</td><td>400.0000</td></tr>", html);
             Assert.Equal(2, html.Split("id=\"item-row\"").Length - 1);
-            // 026: the payment and receipt template providers print it through the same manager.
+            // The payment and receipt template providers print it through the same manager.
             foreach (var provider in new[] { "PaymentTemplateProvider", "ReceiptTemplateProvider" })
                 Assert.Equal(html, (string)await _host.PostAsync($"/provider/{provider}/GetHtmlAsync?TemplateId={template}&IsExcise=false&Id={journal}"));
             // The payment print provider prints it with the payment's own template.

@@ -25,23 +25,23 @@ namespace Galmelio.Transact.Accounting.Enums
         AdjustmentAlloc = Adjust,
         Nonadjustable = Ledger,
         /// <summary>
-        /// CurrentInvoice : the allocation on the invoice itself (NewRef), as 014's invoice update names it
+        /// CurrentInvoice : the allocation on the invoice itself (NewRef), as the invoice update names it
         /// </summary>
         CurrentInvoice = NewRef,
         /// <summary>
-        /// Full : a payment allocated in full against a journal (Adjust), as 024's portability names it
+        /// Full : a payment allocated in full against a journal (Adjust), as the payment portability names it
         /// </summary>
         Full = Adjust,
         /// <summary>
-        /// Wallet : an amount beyond the dues, kept as an advance (024's payment pre-actions)
+        /// Wallet : an amount beyond the dues, kept as an advance (the payment pre-actions)
         /// </summary>
         Wallet = Advance,
         /// <summary>
-        /// Invoice : an invoice's own allocation (NewRef), as 014's SaveInvoiceJournalAsync names it
+        /// Invoice : an invoice's own allocation (NewRef), as the invoices' SaveInvoiceJournalAsync names it
         /// </summary>
         Invoice = NewRef,
         /// <summary>
-        /// CreditDebitNote : a debit or credit note's own allocation (NewRef), the type 024's SAP payment reads for the note
+        /// CreditDebitNote : a debit or credit note's own allocation (NewRef), the type the SAP payment provider reads for the note
         /// </summary>
         CreditDebitNote = NewRef,
     }

@@ -54,12 +54,12 @@ namespace Galmelio.Transact.Accounting.Infos
             ConversionRate,
             ExchangeRateDifference,
             OperatorType,
-            CategoryId, // the contact's category (customer, vendor...) 014 filters vouchers on
+            CategoryId, // the contact's category (customer, vendor...) the invoices filter vouchers on
             BizDocId, BizDocTypeId, LinkedInvoiceId, JournalRefId, // the allocation's business document (invoice) the subscription files filter on
-            BalanceAmount // the allocation's amount (debit + credit) that 024's open items compare with what is adjusted
+            BalanceAmount // the allocation's amount (debit + credit) that the payments' open items compare with what is adjusted
         }
 
-        /// <summary>Allocation types as 024's open items name them: the item's own line, a line adjusted against it, an advance on account.</summary>
+        /// <summary>Allocation types as the payments' open items name them: the item's own line, a line adjusted against it, an advance on account.</summary>
         public enum AllocTypes
         {
             Against = (int)Enums.JournalAllocType.NewRef,
@@ -67,7 +67,7 @@ namespace Galmelio.Transact.Accounting.Infos
             OnAccount = (int)Enums.JournalAllocType.Advance
         }
 
-        /// <summary>Journal statuses whose allocations 024's open items offer.</summary>
+        /// <summary>Journal statuses whose allocations the payments' open items offer.</summary>
         public enum JournalStatuses
         {
             Approved = (int)Enums.JournalStatus.Approved,

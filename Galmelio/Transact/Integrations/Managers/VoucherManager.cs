@@ -261,7 +261,7 @@ namespace Galmelio.Transact.Integrations.Managers
 
 			var billAllocationInfo = await GetListAsync<BillAllocation>(request);
             // For debit notes and purchase return debits, the voucher's own allocation is
-            // labelled as a new bill reference. 014 saves it as NewRef (a note's as
+            // labelled as a new bill reference. The invoices save it as NewRef (a note's as
             // CreditDebitNote, a return's as Invoice).
             if(billAllocationInfo.Result.Count!=0)
             {

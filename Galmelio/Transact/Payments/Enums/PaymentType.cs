@@ -10,6 +10,6 @@ namespace Galmelio.Transact.Payments.Enums
         Outflow = Payment,
         Outward = Payment,
         PaymentAdjusment = 3,
-        Cash = 4 // 009's OrderManager
+        Cash = 4 // an order's payment method (OrderManager)
     }
 }
