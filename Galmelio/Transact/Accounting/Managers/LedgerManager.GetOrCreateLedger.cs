@@ -32,8 +32,7 @@ namespace Galmelio.Transact.Accounting.Managers
             {                
                 var branchId = request.Identity.Settings == null ? 0 :
                 Convert.ToInt64(request.Identity.GetSetting("branchid").SettingValue.ToString());
-                var lgrp_res = await GetLedgerGroupAsync(request, LedgerGroupName);
-                var tblGrp = lgrp_res;
+                var ledgerGroup = await GetLedgerGroupAsync(request, LedgerGroupName);
                 var data = new Galmelio.Transact.Accounting.Requests.Ledger
                 {
                     AddlData = null,
@@ -58,7 +57,7 @@ namespace Galmelio.Transact.Accounting.Managers
                 };
                 // A missing group is created under the "Assets" ledger type, whatever value
                 // ParentLedgerGroupName holds.
-                if (tblGrp?.Result == null)
+                if (ledgerGroup?.Result == null)
                 {
                     int lgrptypeid = 0;
                     //Select lgrptypeid
@@ -87,7 +86,7 @@ namespace Galmelio.Transact.Accounting.Managers
                         return SelectResponse<Ledger>.CreateErrorResponse("1", "LedgerGroup with name : " + LedgerGroupName + " Does Not Exist.");
                 }
                 else
-                    data.LedgerGroupId = tblGrp.Result.LedgerGroupId;
+                    data.LedgerGroupId = ledgerGroup.Result.LedgerGroupId;
                 var actionRequest = Unibase.Platform.Data.ActionRequest.FromRequest(request);
 
                 // LedgerTypeId is set to 0 in the initializer and a group id is always assigned

@@ -32,7 +32,6 @@ namespace Galmelio.Transact.Accounting.Managers
         {
 
             IVoucherManager _journalManager = DependencyConfig.Resolve<IVoucherManager>();
-            var manager = _journalManager;
             // Commit and rollback run only when this call opened the transaction. If the caller
             // already has one open, the caller decides the outcome, so journal date updates and
             // reconcile rows succeed or fail together.
@@ -99,7 +98,7 @@ namespace Galmelio.Transact.Accounting.Managers
                 }
                 // All reconcile rows are saved in one call after every journal update has
                 // succeeded. An empty models list passes an empty list here.
-                var result = await manager.SaveReconcileAsync(request, Reconcilelist);
+                var result = await _journalManager.SaveReconcileAsync(request, Reconcilelist);
 
 
                 if (result.Status == ResponseStatus.Success)
@@ -195,8 +194,7 @@ namespace Galmelio.Transact.Accounting.Managers
                 // TotalRecords includes the "Create New" option, so it is one more than the number
                 // of ledgers returned.
                 col.TotalRecords = options.Count;
-                var responseResult = col;
-                return responseResult;
+                return col;
             }
             catch (Exception ex)
             {

@@ -101,11 +101,8 @@ namespace Galmelio.Transact.Accounting.Managers
             string companyName = "";
             string companyAddress = "";
             ILedgerManager _ledgerManager = DependencyConfig.Resolve<ILedgerManager>();
-            IOrgContactManager _contactManager = DependencyConfig.Resolve<IOrgContactManager>();
-            IAddressManager _AddressManager = DependencyConfig.Resolve<IAddressManager>();
-            ILedgerManager ledgerManger = _ledgerManager;
-            IOrgContactManager contactManager = _contactManager;
-            IAddressManager AddressManager = _AddressManager;
+            IOrgContactManager contactManager = DependencyConfig.Resolve<IOrgContactManager>();
+            IAddressManager AddressManager = DependencyConfig.Resolve<IAddressManager>();
             if (ledgerid != 0)
             {
                 var LedgerInfo = await GetLedgerAsync(request, ledgerid);
@@ -121,10 +118,9 @@ namespace Galmelio.Transact.Accounting.Managers
                         }
                     }
                 }
-                ICompanyManager _CompanyManager = DependencyConfig.Resolve<ICompanyManager>();
-                ICompanyManager tenancyManager = _CompanyManager;
+                ICompanyManager companyManager = DependencyConfig.Resolve<ICompanyManager>();
                 long branchid = request.Identity.Settings == null ? 0 : Convert.ToInt64(request.Identity.GetSetting("branchid").SettingValue);
-                var portalInfo = await tenancyManager.GetBranchAsync(request, branchid);
+                var portalInfo = await companyManager.GetBranchAsync(request, branchid);
                 if (portalInfo.Result != null)
                 {
                    companyName = portalInfo.Result.CompanyName;
@@ -133,8 +129,7 @@ namespace Galmelio.Transact.Accounting.Managers
 
             }
             LedgerManager manager = DependencyConfig.Resolve<LedgerManager>();
-            SelectRequest hsh = new SelectRequest(request.Transaction) { Identity = request.Identity };
-            SelectRequest SelectRequest = hsh;
+            SelectRequest SelectRequest = new SelectRequest(request.Transaction) { Identity = request.Identity };
             Exp exptrem = SelectRequest.Filter();
             if (!string.IsNullOrEmpty(term) && term != "undefined" && term != "null")
             {
@@ -150,28 +145,24 @@ namespace Galmelio.Transact.Accounting.Managers
                 }
                 SelectRequest.Filter(exptrem);
             }
-            SelectRequest hsr = SelectRequest;
-            SortList hss = new SortList();
-            hss.Add(new Sort("createddate", SortOrder.Descending));
-            hsr.SortBy(hss);
+            SortList createdDateSort = new SortList();
+            createdDateSort.Add(new Sort("createddate", SortOrder.Descending));
+            SelectRequest.SortBy(createdDateSort);
             if (rows > 0)
             {
                 SelectRequest.SetPaging(page, rows);
                 SelectRequest.GetSettings().PageIndex = page;
                 SelectRequest.GetSettings().PageSize = rows;
             }
-            SelectRequest hst = SelectRequest;
-            SortList hsu = new SortList();
-            hsu.Add(new Sort(LedgerJournalEntry.Property.JournalId.ToString(), SortOrder.Ascending));
-            hst.SortBy(hsu);
-            SelectRequest hsv = SelectRequest;
-            SortList hsw = new SortList();
-            hsw.Add(new Sort(LedgerJournalEntry.Property.JournalTypeId.ToString(), SortOrder.Ascending));
-            hsv.SortBy(hsw);
-            SelectRequest hsx = SelectRequest;
-            SortList hsy = new SortList();
-            hsy.Add(new Sort(LedgerJournalEntry.Property.JournalDate.ToString(), SortOrder.Ascending));
-            hsx.SortBy(hsy);
+            SortList journalIdSort = new SortList();
+            journalIdSort.Add(new Sort(LedgerJournalEntry.Property.JournalId.ToString(), SortOrder.Ascending));
+            SelectRequest.SortBy(journalIdSort);
+            SortList journalTypeSort = new SortList();
+            journalTypeSort.Add(new Sort(LedgerJournalEntry.Property.JournalTypeId.ToString(), SortOrder.Ascending));
+            SelectRequest.SortBy(journalTypeSort);
+            SortList journalDateSort = new SortList();
+            journalDateSort.Add(new Sort(LedgerJournalEntry.Property.JournalDate.ToString(), SortOrder.Ascending));
+            SelectRequest.SortBy(journalDateSort);
             SelectResponse<List<LedgerJournalEntry>> InfoList = await  GetJournalEntriesAsync(SelectRequest, ledgerid, From, To, PortalGroupWise, page);
              SelectResponse<LedgerJournalEntry.PagedList> selectres = new SelectResponse<LedgerJournalEntry.PagedList>();
             var resultrows = InfoList.Result.Select(info => new LedgerJournalEntry.PagedRow

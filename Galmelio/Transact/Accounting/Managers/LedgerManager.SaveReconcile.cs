@@ -20,7 +20,6 @@ namespace Galmelio.Transact.Accounting.Managers
 
         {
             IVoucherManager _journalManager = DependencyConfig.Resolve<IVoucherManager>();
-            IVoucherManager manager = _journalManager;
             using (var requestTrans = await request.BeginTransactionAsync())
             {
                 var rrequest = SelectRequest.FromRequest(request);
@@ -131,7 +130,7 @@ namespace Galmelio.Transact.Accounting.Managers
                 }
                 // The batch save runs only after every row is processed, so all rows land in the
                 // one transaction opened above; its result alone decides commit or rollback.
-                var result = await manager.SaveReconcileAsync(request, Reconcilelist);
+                var result = await _journalManager.SaveReconcileAsync(request, Reconcilelist);
                 if (result.Status == ResponseStatus.Success)
                 {
                     if (requestTrans.StartedLocal)

@@ -212,7 +212,6 @@ namespace Galmelio.Transact.Accounting.Managers
                     return ActionResponse<Journal>.CreateErrorResponse("1", "Journal could not be saved");
 
                 List<JournalEntryEntity> list = new List<JournalEntryEntity>();
-                var groupedList = JournalEntries;
                 if (JournalEntries != null)
                 {
                     decimal totolamount = 0;

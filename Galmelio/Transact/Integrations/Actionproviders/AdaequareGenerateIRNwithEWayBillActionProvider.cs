@@ -114,7 +114,6 @@ namespace Galmelio.Transact.Integrations.Actionproviders
             var selectRequest = SelectRequest.FromRequest(request);
             var manager = DependencyConfig.Resolve<IInvoiceManager>();
             var einvmanager = DependencyConfig.Resolve<IEInvoiceManager>();
-            var _invoiceid = InvoiceId;
             var eInvoiceObj = await einvmanager.GenerateIRNwithEwayBillPayLoadAsync(selectRequest, InvoiceId);
             // A null payload means the invoice could not be mapped, so nothing is sent and the
             // manager's code and message are passed back.
@@ -137,7 +136,7 @@ namespace Galmelio.Transact.Integrations.Actionproviders
             // A fresh GUID per call gives each request its own id, so a retry is never sent with
             // the same request id.
             var requestid = "GalmeLio_e-Invoice-" + Guid.NewGuid().ToString();
-            var invoiceprint_info = await manager.GetInvoicePrintAsync(selectRequest, _invoiceid);
+            var invoiceprint_info = await manager.GetInvoicePrintAsync(selectRequest, InvoiceId);
             var invoiceprintinfo = invoiceprint_info.Result;
             // The error is raised only when both username and password are empty; if just one is
             // set the call still goes ahead.
@@ -182,7 +181,7 @@ namespace Galmelio.Transact.Integrations.Actionproviders
                         // The filter limits the lookup to rows with status 1, the same status the
                         // update in UpdateEInvoiceAsync requires.
                         selectRequest.Filter(exp);
-                        var inv_info = await manager.GetInvoiceAsync(selectRequest, _invoiceid);
+                        var inv_info = await manager.GetInvoiceAsync(selectRequest, InvoiceId);
                         if (inv_info.Result != null) {
                             var invinfo = inv_info.Result;
                             // The duplicate's number, ack number and ack date are copied in only

@@ -143,7 +143,6 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                         OpType = "Cr";
                     }
 
-                    var _voucherMgr = _voucherManager;
                     var journal = new Journal
                     {
                         JournalId = objJournalId,
@@ -271,7 +270,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                     journal.TotalAmount = (totalCredit == 0) ? totalDebit : totalCredit;
                     journal.FirstLedgerId = FirstLedgerId;
                     journal.SecondLedgerId = SecondLedgerId;
-                    var journalResponse = await _voucherMgr.SaveIsSingleEntryForOpeningBalanceAsync(request, journal, journalEntries);
+                    var journalResponse = await _voucherManager.SaveIsSingleEntryForOpeningBalanceAsync(request, journal, journalEntries);
 
                     // The rollback runs only when this action opened the transaction, so an outer
                     // caller keeps control of its own transaction.
@@ -283,7 +282,7 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
                     }
                     var journalResult = journalResponse.Result;
                     objJournalId = journalResult.JournalId;
-                    var journals = await _voucherMgr.GetJournalEntryAsync(selectRequest, journalResult.JournalId, PofolioLedgerId);
+                    var journals = await _voucherManager.GetJournalEntryAsync(selectRequest, journalResult.JournalId, PofolioLedgerId);
                 }
 
                 var docAfterUpdate = Params.Find(x => x.DocType == "galmeliotransact_portalgroupledgersopbaldetails");

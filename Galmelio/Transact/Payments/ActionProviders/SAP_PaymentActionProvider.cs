@@ -265,7 +265,6 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         }
 
                         string notes = "Credit Note Issued";
-                        var existingJournal = creditNoteJournal;
 
                         var refSelect = new Select().AllColumns().From(new string[] { journalInfo.__TableName }).Where("RefNo", csReferenceNumber);
                         var refParams = new List<Parameter>();
@@ -278,8 +277,8 @@ namespace Galmelio.Transact.Payments.ActionProviders
                                 return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "This coupon submission " + csReferenceNumber + " has another credit note " + refTable.Rows[0]["journalno"]?.ToString());
                             }
                         }
-                        if (existingJournal.Result != null)
-                            requestObj["journalid"] = existingJournal.Result.JournalId;
+                        if (creditNoteJournal.Result != null)
+                            requestObj["journalid"] = creditNoteJournal.Result.JournalId;
 
                         if (creditNoteIssueDate.Contains("-"))
                         {

@@ -322,11 +322,10 @@ namespace Galmelio.Transact.Payments.Managers
                 // stays open for the caller to commit.
                 using (var requestTrans = await request.BeginTransactionAsync())
                 {
-                    SelectRequest dt = new SelectRequest(request.Transaction)
+                    SelectRequest selectRequest = new SelectRequest(request.Transaction)
                     {
                         Identity = request.Identity
                     };
-                    SelectRequest selectRequest = dt;
                     SelectResponse<PaymentSeriesSetting> info = await _GetSeriesSettingAsync(selectRequest, obj.PaymentModeId, obj.JournalTypeId, obj.BranchId);
 
                     Entities.PaymentSeriesSettingEntity entity;

@@ -117,7 +117,6 @@ namespace Galmelio.Transact.Payments.Managers
 			var dt = await GetDataTableAsync(request, select, paymentModeParams);
 			var tabledata = Unibase.Core.Helpers.JsonHelper.ToJson(dt);
 			var json = JsonSerializer.Serialize(tabledata);
-			var result = json;
 			var options = new List<va::Option>();
 			var model = new List<AutoCompletePropertyAsync>();
 			foreach (DataRow dr in dt.Rows)
@@ -198,7 +197,6 @@ namespace Galmelio.Transact.Payments.Managers
 			var dt = await GetDataTableAsync(request, select, paymentModeParams);
 			var tabledata = Unibase.Core.Helpers.JsonHelper.ToJson(dt);
 			var json = JsonSerializer.Serialize(tabledata);
-			var result = json;
 			var options = new List<va::Option>();
 			var model = new List<AutoCompletePropertyAsync>();
 			foreach (DataRow dr in dt.Rows)

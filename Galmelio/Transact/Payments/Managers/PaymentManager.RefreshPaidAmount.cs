@@ -118,7 +118,6 @@ namespace Galmelio.Transact.Payments.Managers
                     totalPaidAmount = journalalloc.AdjustedAmount;
                 }
 
-                var invmanager = InvoiceManager;
                 var columns = new[] { 
                 "galmeliotransact_invoices.invoiceid",
                 "galmeliotransact_journals.journaldate AS invoicedate",
@@ -198,7 +197,7 @@ namespace Galmelio.Transact.Payments.Managers
                     // goes through the invoice manager using the row's version guid.
                     if (oldStatusId != InvoiceStatusId)
                     {
-                        var statusResult = await invmanager.ChangeInvoiceStatusByGuidAsync(request,
+                        var statusResult = await InvoiceManager.ChangeInvoiceStatusByGuidAsync(request,
                         (Invoices.Enums.InvoiceType)invoicetypeid, (Invoices.Enums.InvoiceStatus)InvoiceStatusId,
                         inv.Rows[0]["versionguid"].ToString());
                         if (statusResult.Status == ResponseStatus.Error)

@@ -82,7 +82,6 @@ namespace Galmelio.Transact.Payments.Managers
             var dt = await base.GetDataTableAsync(request, select,bankParams);
             var tabledata = JsonHelper.ToJson(dt);
             string json = JsonSerializer.Serialize(tabledata);
-            var result = json;
             var options = new List<Option>();
             var model = new List<AutoCompletePropertyAsync>();
 

@@ -93,8 +93,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
             RefID = Convert.ToInt64(journalDocParameter["refid"].ToString());
 
 
-            var ItemReconciliationDetailsList = await _itemManager.GetItemRecDetailsAsync(selectRequest, RefID, 0);
-            var ItemRecDetails = ItemReconciliationDetailsList;
+            var ItemRecDetails = await _itemManager.GetItemRecDetailsAsync(selectRequest, RefID, 0);
             // When the reconciliation has no detail rows, TotalAmount keeps the "totalamount"
             // value passed in the journal doc parameter; otherwise that value is replaced by the
             // computed difference.
