@@ -51,8 +51,8 @@ namespace Galmelio.Transact.Integrations.Managers
 			// used; without it every matching voucher is read regardless of when it changed.
 			if (!string.IsNullOrEmpty(dateColumn))
 			{
-				exp &= Exp.Gt(Invoice.Property.LastUpdatedDate.ToString(), (object)lastSyncDate, "lastSyncDate");
-				exp &= Exp.Lt(Invoice.Property.LastUpdatedDate.ToString(), (object)toDate, "toDate");
+				exp &= Exp.Gt(Invoice.Property.LastUpdatedDate.ToString(), lastSyncDate, "lastSyncDate");
+				exp &= Exp.Lt(Invoice.Property.LastUpdatedDate.ToString(), toDate, "toDate");
 			}
 			if (!string.IsNullOrEmpty(includeVoucherType))
 				exp &= Exp.In(Invoice.Property.VoucherTypeName.ToString(), includeVoucherType.Split((char)','));
@@ -107,8 +107,8 @@ namespace Galmelio.Transact.Integrations.Managers
 		public async Task<SelectResponse<List<InventoryEntry>>> GetInventoryEntriesAsync(SelectRequest request, long journalId, int invoiceTypeId, long branchId, long lobId)
 		{
 			Exp exp = request.Filter();
-			exp &= Exp.Eq(InventoryEntry.Property.InvoiceId.ToString(), (object)journalId);
-			exp &= !Exp.Eq(InventoryEntry.Property.Rate.ToString(), (object)0);
+			exp &= Exp.Eq(InventoryEntry.Property.InvoiceId.ToString(), journalId);
+			exp &= !Exp.Eq(InventoryEntry.Property.Rate.ToString(), 0);
 			request.Filter(exp);
 			var inventoryInfo = await GetListAsync<InventoryEntry>(request);
 			var _ledgermanager = DependencyConfig.Resolve<Galmelio.Transact.Accounting.Managers.ILedgerManager>();
@@ -205,7 +205,7 @@ namespace Galmelio.Transact.Integrations.Managers
 			Exp expPW = request.Filter();
 
             // Exp.Eq on JournalId is ANDed onto whatever filter the request already carries.
-            exp &= Exp.Eq(LedgerEntry.Property.JournalId.ToString(), (object)journalId);
+            exp &= Exp.Eq(LedgerEntry.Property.JournalId.ToString(), journalId);
 			request.Filter(exp);
 
 			var ledgerEntryInfo = await GetListAsync<LedgerEntry>(request);
@@ -327,8 +327,8 @@ namespace Galmelio.Transact.Integrations.Managers
 			{
 				// These bounds use the Invoice property name for the column, and the same applies
 				// in the journal and challan queries.
-				exp &= Exp.Gt(Invoice.Property.LastUpdatedDate.ToString(), (object)lastSyncDate, "lastSyncDate");
-				exp &= Exp.Lt(Invoice.Property.LastUpdatedDate.ToString(), (object)toDate, "toDate");
+				exp &= Exp.Gt(Invoice.Property.LastUpdatedDate.ToString(), lastSyncDate, "lastSyncDate");
+				exp &= Exp.Lt(Invoice.Property.LastUpdatedDate.ToString(), toDate, "toDate");
 			}
 			if (!string.IsNullOrEmpty(includeVoucherType))
 				exp &= Exp.In(Payment.Property.VoucherTypeName.ToString(), includeVoucherType.Split((char)','));
@@ -424,8 +424,8 @@ namespace Galmelio.Transact.Integrations.Managers
 				exp &= Exp.In(Journal.Property.BranchName.ToString(), branch.Split((char)','));
 			if (!string.IsNullOrEmpty(dateColumn))
 			{
-				exp &= Exp.Gt(Invoice.Property.LastUpdatedDate.ToString(), (object)lastSyncDate, "lastSyncDate");
-				exp &= Exp.Lt(Invoice.Property.LastUpdatedDate.ToString(), (object)toDate, "toDate");
+				exp &= Exp.Gt(Invoice.Property.LastUpdatedDate.ToString(), lastSyncDate, "lastSyncDate");
+				exp &= Exp.Lt(Invoice.Property.LastUpdatedDate.ToString(), toDate, "toDate");
 			}
 			if (!string.IsNullOrEmpty(includeVoucherType))
 				exp &= Exp.In(Journal.Property.VoucherTypeName.ToString(), includeVoucherType.Split((char)','));
@@ -463,8 +463,8 @@ namespace Galmelio.Transact.Integrations.Managers
 				exp &= Exp.In(Dc.Property.BranchName.ToString(), branch.Split((char)','));
 			if (!string.IsNullOrEmpty(dateColumn))
 			{
-				exp &= Exp.Gt(Invoice.Property.LastUpdatedDate.ToString(), (object)lastSyncDate, "lastSyncDate");
-				exp &= Exp.Lt(Invoice.Property.LastUpdatedDate.ToString(), (object)toDate, "toDate");
+				exp &= Exp.Gt(Invoice.Property.LastUpdatedDate.ToString(), lastSyncDate, "lastSyncDate");
+				exp &= Exp.Lt(Invoice.Property.LastUpdatedDate.ToString(), toDate, "toDate");
 			}
 			if (!string.IsNullOrEmpty(includeVoucherType))
 				exp &= Exp.In(Dc.Property.VoucherTypeName.ToString(), includeVoucherType.Split((char)','));

@@ -56,7 +56,7 @@ namespace Galmelio.Transact.Payments.Managers
                 .Columns("bankid")
                 .Columns("bankname")
                 .From("galmeliotransact_banks")
-                .Where(Exp.Eq("statusid", (object)1));
+                .Where(Exp.Eq("statusid", 1));
             var bankParams = new List<Parameter>();
             // The literal "undefined" is treated like an empty term, so every active bank is
             // returned.
@@ -65,7 +65,7 @@ namespace Galmelio.Transact.Payments.Managers
                 // Spaces are stripped before matching, so "state bank" is searched as
                 // "%statebank%".
                 string expTerm = term.Replace(" ", "");
-                var exp = Exp.And(Exp.Eq("statusid", (object)1), Exp.Like("bankname", expTerm));
+                var exp = Exp.And(Exp.Eq("statusid", 1), Exp.Like("bankname", expTerm));
                 select = new Select()
                  .Columns("bankid")
                  .Columns("bankname")
@@ -74,10 +74,10 @@ namespace Galmelio.Transact.Payments.Managers
 
                 // The wildcards are added here, so the LIKE expression matches the term anywhere
                 // in the bank name.
-                bankParams .Add (new Parameter("@bankname", (object)("%" + expTerm + "%")));
+                bankParams .Add (new Parameter("@bankname", "%" + expTerm + "%"));
             }
             // The status parameter is always sent, with or without a term.
-            bankParams.Add(new Parameter("@statusid", (object)1));
+            bankParams.Add(new Parameter("@statusid", 1));
 
             var dt = await base.GetDataTableAsync(request, select,bankParams);
             var tabledata = JsonHelper.ToJson(dt);
