@@ -61,14 +61,14 @@ namespace Galmelio.Transact.Accounting.Managers
                 {
                     int lgrptypeid = 0;
                     //Select lgrptypeid
-                    var gss = new Select()
+                    var ledgerTypeSelect = new Select()
                                   .Columns(new[] { "ledgertypeid"})
                                   .From("galmeliotransact_ledgertypes")
                                   .Where("ledgertypename", "Assets");
 
                     var p = new List<Unibase.Data.Parameter>();
                     p.Add(new Unibase.Data.Parameter("ledgertypename", "Assets"));
-                    var grpl = await GetDataTableAsync(request, gss, p);
+                    var grpl = await GetDataTableAsync(request, ledgerTypeSelect, p);
                     if (grpl.Rows.Count > 0)
                     {
                         // If several rows match "Assets", the last row's id is the one used.
@@ -79,9 +79,9 @@ namespace Galmelio.Transact.Accounting.Managers
                     }
                     else
                         return SelectResponse<Ledger>.CreateErrorResponse("1", "LedgerType Assets Does Not Exist.");
-                    var tb = await GetorCreateLedgerGroupAsync(request, LedgerGroupName, lgrptypeid);
-                    if (tb.Status == 0 && tb.Result != null)
-                        data.LedgerGroupId = tb.Result.LedgerGroupId;
+                    var newLedgerGroup = await GetorCreateLedgerGroupAsync(request, LedgerGroupName, lgrptypeid);
+                    if (newLedgerGroup.Status == 0 && newLedgerGroup.Result != null)
+                        data.LedgerGroupId = newLedgerGroup.Result.LedgerGroupId;
                     else
                         return SelectResponse<Ledger>.CreateErrorResponse("1", "LedgerGroup with name : " + LedgerGroupName + " Does Not Exist.");
                 }
@@ -103,14 +103,14 @@ namespace Galmelio.Transact.Accounting.Managers
                     {
                         var seriesmanager = DependencyConfig.Resolve<Unibase.Platform.Series.Managers.ISeriesManager>();
                         LedgerTypeId = ledtypid.Result.LedgerTypeId;
-                        var ss = new Select()
+                        var seriesSelect = new Select()
                                       .Columns(new[] { "seriesid,ledgertypeid,ledgertypename" })
                                       .From("galmeliotransact_ledgertypes")
                                       .Where("ledgertypeid", LedgerTypeId);
 
                         var p = new List<Unibase.Data.Parameter>();
                         p.Add(new Unibase.Data.Parameter("ledgertypeid", LedgerTypeId));
-                        var dt = await GetDataTableAsync(request, ss, p);
+                        var dt = await GetDataTableAsync(request, seriesSelect, p);
                         if (dt != null)
                         {
                             if (dt.Rows.Count > 0)

@@ -199,8 +199,7 @@ namespace Galmelio.Transact.Payments.Managers
 			using (var requestTrans = await arequest.BeginTransactionAsync("SavePaymentByGateWay"))
 			{
 
-				var erp = new SelectRequest(arequest.Transaction) { Identity = arequest.Identity };
-				SelectRequest? sRequest = erp;
+				SelectRequest? sRequest = new SelectRequest(arequest.Transaction) { Identity = arequest.Identity };
 
 				var dbcon = DependencyConfig.Resolve<IDbContext>();
 				var _ledgerManager = DependencyConfig.Resolve<ILedgerManager>();
