@@ -159,7 +159,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
                     // Mode 10 is the only mode that updates every payment line; all other modes
                     // update only the first line and need its JournalEntryId to be non-zero.
-                    if (!(pEntity.PaymentModeId == 10))
+                    if (!(pEntity.PaymentModeId == (int)PaymentMode.MultiplePayments))
                     {
                         var JEntryId = confirmPaymentObj.Payments[0].JournalEntryId;
                         if(JEntryId != 0)

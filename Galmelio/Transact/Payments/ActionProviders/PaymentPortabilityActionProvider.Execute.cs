@@ -119,7 +119,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     x.IsIntegrationData = true;
                     // Only mode 2 gets the cheque date, bank lookup and cheque checks. Entries in
                     // other modes pass through without them.
-                    if (x.PaymentModeId == 2)
+                    if (x.PaymentModeId == (int)PaymentMode.Cheque)
                     {
                         x.ChequeDate = Convert.ToDateTime(x.PortabilityChequeDate);
                         if (x.ChequeDate.ToString() == "")

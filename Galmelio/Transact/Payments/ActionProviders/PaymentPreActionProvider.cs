@@ -127,7 +127,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     // Cheque mode (PaymentModeId 2) must be the only payment line. The cheque
                     // number, date, bank and branch are then taken from line 0, which is the
                     // cheque line because it is the only one.
-                    int index = paymentLineEntryList.FindIndex(x => x.PaymentModeId == 2);
+                    int index = paymentLineEntryList.FindIndex(x => x.PaymentModeId == (int)Enums.PaymentMode.Cheque);
                     if (index != -1)
                     {
                         if (paymentLineEntryList.Count > 1)
@@ -281,7 +281,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                 // instead of a line's own mode. The journal type, default series and status rules
                 // below are all chosen from this single mode.
                 if (paymentLineEntryList.Count > 1)
-                    paymentModeId = 10;
+                    paymentModeId = (int)Enums.PaymentMode.MultiplePayments;
                 else
                     paymentModeId = paymentLineEntryList[0].PaymentModeId;
                 if (exObj.ContainsKey("paymentmodeid"))

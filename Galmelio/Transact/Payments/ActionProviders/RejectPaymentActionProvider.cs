@@ -215,9 +215,9 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     {
                         return ActionResponse<FormActionResponse>.CreateErrorResponse("error", pEntityResult.Message);
                     }
-                    // Mode 2 is compared as a raw number alongside CreditCard. Even then, the
+                    // Cheque mode is compared alongside CreditCard. Even then, the
                     // reversal is built only when at least one journal entry is in Cheque mode.
-                    if (paymentModeId == 2||paymentModeId == (int)Galmelio.Transact.Payments.Enums.PaymentMode.CreditCard)
+                    if (paymentModeId == (int)PaymentMode.Cheque||paymentModeId == (int)Galmelio.Transact.Payments.Enums.PaymentMode.CreditCard)
                     {
                         var jEInfo = await voucherManager.GetJournalEntriesAsync(srequest, paymentId);
                         var isChequeEntry = jEInfo.Result.FindAll(x => x.PaymentModeId == (int)Galmelio.Transact.Payments.Enums.PaymentMode.Cheque);

@@ -297,7 +297,7 @@ namespace Galmelio.Transact.Payments.ActionProviders {
                     var journalEntries = new List<JournalEntry>();
                     decimal consumedamount;
                     decimal totalAmount = 0;
-                    if (paymentModeId != 10)
+                    if (paymentModeId != (int)PaymentMode.MultiplePayments)
                     {
                         consumedamount = 0;
                         totalAmount += consumedamount + jEntryObj[0].PaymentAmount;

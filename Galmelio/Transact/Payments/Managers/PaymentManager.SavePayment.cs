@@ -46,7 +46,7 @@ namespace Galmelio.Transact.Payments.Managers
                 var formname = "Galmelio_Extension_Transact_Receipt_App_Receipt_CreateForm";
                 // Only type 2 uses the payments form; any other type id falls back to the receipt
                 // form.
-                if(paymentReq.PaymentTypeId == 2)
+                if(paymentReq.PaymentTypeId == (int)PaymentType.Payment)
                 {
                     formname = "Galmelio_Extension_Transact_Payments_App_Payments_CreateForm";
                 }

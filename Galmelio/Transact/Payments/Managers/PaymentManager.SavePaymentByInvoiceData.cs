@@ -54,7 +54,7 @@ namespace Galmelio.Transact.Payments.Managers
                 string formCode = "Galmelio_Extension_Transact_Receipt_App_Receipt_CreateForm";
                 // Type 2 selects the payments create form. Every other type falls back to the
                 // receipt create form.
-                if (paymentReq.PaymentTypeId == 2)
+                if (paymentReq.PaymentTypeId == (int)PaymentType.Payment)
                 {
                     formCode = "Galmelio_Extension_Transact_Payments_App_Payments_CreateForm";
                 }

@@ -174,7 +174,7 @@ namespace Galmelio.Transact.Payments.Managers
             var appUniqueKey = "";
             var seriesName = "";
 
-            if (paymentTypeId == 2)
+            if (paymentTypeId == (int)PaymentType.Payment)
             {
                 appUniqueKey = "Galmelio_Extension_Transact_Payments_App_Payments";
                 // The first lookup is by mode and type. Its journal type and branch then drive a

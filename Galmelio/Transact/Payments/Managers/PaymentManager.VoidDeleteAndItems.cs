@@ -58,7 +58,7 @@ namespace Galmelio.Transact.Payments.Managers
                 }
                 // Voiding keeps the payment, journal and entries as records and sets all their
                 // amounts to zero, unlike DeletePaymentAsync, which removes them.
-                payment.PaymentStatusId = 7;
+                payment.PaymentStatusId = (int)Enums.PaymentStatus.Void;
                 payment.AdvanceAmount = 0;
                 payment.DiscountAmount = 0;
                 payment.ConsumedAmount = 0;
@@ -72,7 +72,7 @@ namespace Galmelio.Transact.Payments.Managers
                 {
                     return ActionResponse<Payment>.CreateErrorResponse("error", "Payment Not Found.");
                 }
-                journal.JournalStatusId = 3;
+                journal.JournalStatusId = (int)Accounting.Enums.JournalStatus.Void;
                 journal.TotalAmount = 0;
                 var jInfo = await _repository.SaveAsync(request, journal);
 
@@ -154,8 +154,8 @@ namespace Galmelio.Transact.Payments.Managers
                 
                 string type = "";
                 // Type ids other than 1 and 2 leave the message prefix empty.
-                if (payment.PaymentTypeId == 1) { type = "Receipt"; }
-                else if (payment.PaymentTypeId == 2) { type = "Payment"; }
+                if (payment.PaymentTypeId == (int)Enums.PaymentType.Receipt) { type = "Receipt"; }
+                else if (payment.PaymentTypeId == (int)Enums.PaymentType.Payment) { type = "Payment"; }
                 if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
                 return ActionResponse<Payment>.CreateSuccessResponse(type + " Deleted Successfully", null);
             }
@@ -342,7 +342,7 @@ namespace Galmelio.Transact.Payments.Managers
 
                         // For this payment mode the ledger is taken from that journal entry
                         // instead of the payment account.
-                        if(paymentinfo.Result.PaymentModeId == 10)
+                        if(paymentinfo.Result.PaymentModeId == (int)Enums.PaymentMode.MultiplePayments)
                         {
                             item.LedgerId = jeInfo.LedgerId;
                         }    
