@@ -85,7 +85,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
                 string result = "[]";
 
-                var json = Convert.ChangeType(objdict["TagControl"].ToString(), typeof(object)).ToString();
+                var json = objdict["TagControl"].ToString();
 
                 // An empty list is kept as "[]", so the organization's tags are dropped when the
                 // form sends no tag groups.
@@ -100,8 +100,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     // Only the first group object is written back, and it carries the tag names
                     // gathered from every group plus any taken over from the organization.
                     tagObjects[0]["TagNames"] = TagNames;
-                    string Desat = System.Text.Json.JsonSerializer.Serialize(tagObjects[0]);
-                    result = "[" + Desat + "]";
+                    string tagGroupJson = System.Text.Json.JsonSerializer.Serialize(tagObjects[0]);
+                    result = "[" + tagGroupJson + "]";
                 }
 
                 objdict["TagControl"] = result;

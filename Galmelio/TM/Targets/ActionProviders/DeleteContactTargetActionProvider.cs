@@ -1,213 +1,171 @@
-using Microsoft.Extensions.Configuration;
-using System;
-using System.Collections.Generic;
-using System.Dynamic;
-using System.Linq;
-using System.Linq.Expressions;
+namespace Galmelio.TM.Targets.ActionProviders;
+
 using System.Threading.Tasks;
-using System.Xml;
+using Unibase.Platform.Objects;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Keys;
 using Unibase.Platform.Forms.Requests;
-using Galmelio.CRM;
+using System.Dynamic;
+using Unibase.Dependency;
+using System;
+using System.Collections.Generic;
 using Unibase.Data;
 using Galmelio.TM.Targets.Managers;
+using Unibase.Platform.Keys;
 
-namespace Galmelio.TM.Targets.ActionProviders
+/// <summary>
+/// Form action run on saving a target definition. It derives whether other contacts may join from
+/// the provider type. On an existing definition it clears contact targets and achievements when key
+/// settings changed.
+/// </summary>
+public class DeleteContactTargetActionProvider : BaseFormActionProvider, IFormActionProvider
 {
-    /// <summary>
-    /// Form action that detaches a contact from a sales target. It removes the target's tasks and
-    /// call reminders, then runs a follow-up sub-action for each of the contact's deals on other
-    /// targets.
-    /// </summary>
-    public partial class DeleteContactTargetActionProvider : BaseFormActionProvider, IFormActionProvider
+    #region Constructor and Member Variables
+    // The provider's name, key and action type, as DeleteContactTargetActionProvider.OtherVersion.cs gives
+    // them (that file stays out: its ExecuteAsync is another version, over a storage library nothing defines).
+    public string ControllerClass { get { return "Galmelio.Transact.Providers.ActionProviders.DeleteContactTargetActionProvider"; } }
+
+    public string FormActionName { get { return "DeleteContactTarget"; } }
+
+    public string Description { get { return "Targets"; } }
+
+    public UniqueKey UniqueId { get { return Resources.Actions.DeleteContactTarget; } }
+
+    public int ActionType { get { return 1; } }
+
+    public List<UniqueKey> AppliedApps { get { return new List<UniqueKey>() { Resources.Actions.DeleteContactTarget }; } }
+    #endregion Constructor and Member Variables
+
+    #region IFormActionProvider Implementation
+
+    public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
     {
-        private const string className = "Galmelio.Transact.Providers.ActionProviders.DeleteContactTargetActionProvider";
+        var targetManager = DependencyConfig.Resolve<ITargetManager>();
+        #region get the Proceed value
+        var targetDefinitionId = providerObject.IdValue;
+        dynamic requestObject = providerObject.RequestObject;
+        List<DocParameter> docParametersList = providerObject.DocParametersList;
+        long defaultPKValue = providerObject.DefaultPKValue;
+        #endregion get the Proceed value
 
-        public string ControllerClass
+        #region Update the Target Data 
+        IDictionary<string, object> projRequestObject = requestObject;
+
+        var docObj = SelectRequest.FromRequest(request);
+
+        var targetdefinitionidValue = Convert.ChangeType(projRequestObject["targetdefinitionid"].ToString(), typeof(object));
+        // A missing or non-numeric id throws here before any data is touched. The other fields are
+        // only converted to numbers and dates later, on the existing-definition path.
+        var targetdefinitionid = Convert.ToInt64(targetdefinitionidValue);
+        var targetdefinitionname = Convert.ChangeType(projRequestObject["targetdefinitionname"].ToString(), typeof(object));
+        var lobid = Convert.ChangeType(projRequestObject["lobid"].ToString(), typeof(object));
+        var providerid = Convert.ChangeType(projRequestObject["providerid"].ToString(), typeof(object));
+        var tagparentid = Convert.ChangeType(projRequestObject["tagparentid"].ToString(), typeof(object));
+        var allowothercontacts = Convert.ChangeType(projRequestObject["allowothercontacts"].ToString(), typeof(object));
+        var contacttagparentid = Convert.ChangeType(projRequestObject["contacttagparentid"].ToString(), typeof(object));
+        var tenuretypeid = Convert.ChangeType(projRequestObject["tenuretypeid"].ToString(), typeof(object));
+        var breakuptenureid = Convert.ChangeType(projRequestObject["breakuptenureid"].ToString(), typeof(object));
+        var fromdate = Convert.ChangeType(projRequestObject["fromdate"].ToString(), typeof(object));
+        var todate = Convert.ChangeType(projRequestObject["todate"].ToString(), typeof(object));
+
+        if (providerid != "0" || providerid != null)
         {
-            get
+            var providerId = Convert.ToInt64(providerid);
+            var providerResponse = await targetManager.GetTargetProviderAsync(docObj, providerId);
+
+            if (providerResponse.Result != null)
             {
-                return className;
-            }
-        }
+                var providerUniqueId = providerResponse.Result.UniqueId;
 
-        public string FormActionName
-        {
-            get
-            {
-                return "DeleteContactTarget";
-            }
-        }
-
-        public string Description
-        {
-            get
-            {
-                return "Targets";
-            }
-        }
-
-        public UniqueKey UniqueId
-        {
-            get
-            {
-                return Resources.Actions.DeleteContactTarget;
-            }
-        }
-
-        public int ActionType
-        {
-            get
-            {
-                return 1;
-            }
-        }
-
-        public async Task<ActionResponse<Unibase.Platform.Forms.Providers.FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
-        {
-            ActionResponse<FormActionResponse> actionResultResponse = new();
-
-            var mypage = providerObject;
-            ITargetManager _manager = GetSession<ITargetManager>(request);
-
-            dynamic expando = new ExpandoObject();
-            List<DocParameter> level1Req = new List<DocParameter>();
-            long contactId = 0;
-            long bId = 0;
-
-            // There are two entry paths. Form details come from an open form, and SelectedDocs
-            // come from a grid selection. If both are empty, contactId and bId stay 0.
-            if (mypage.FormDetails != null)
-            {
-                var data = (IDictionary<string, object>)mypage.FormDetails;
-                var query = new SelectRequest("ContactId", typeof(long));
-                query.Conditions.Add(x => x.Equal(nameof(Galmelio.Storage.CRM.TargetContacts.TargetGalmelioId), data["targets_tasks_tasks_id"]));
-                var ddd = _manager.List(query, request.DbContext);
-                // If no TargetContacts row matches, the ContactId field is used. Without that
-                // field, the targets_tasks_tasks_id value itself serves as the contact id.
-                if (ddd == null || ddd.Count == 0)
+                // value and volume targets for customers allow other contacts
+                if (providerUniqueId == "Galmelio_TM_SalesTargetByValueforCustomer" || providerUniqueId == "Galmelio_TM_SalesTargetByVolumeforCustomer")
                 {
-                    var dContactId = (data.ContainsKey("ContactId")) ? data["ContactId"].ToString() : "0";
-                    contactId = dContactId != "0" ? Convert.ToInt64(dContactId) : data["targets_tasks_tasks_id"].ToString().ToLong();
+                    // Only these two customer providers get 2. Any other provider found gets 1. If
+                    // no provider is found, the submitted value stays.
+                    allowothercontacts = 2;
                 }
                 else
                 {
-                    // The first value of the first matching row is used, so any further rows are
-                    // ignored.
-                    contactId = Convert.ToInt64(ddd[0]);
-                }
-                bId = data["targets_tasks_tasks_id"].ToString().ToLong();
-            }
-            else if (mypage.SelectedDocs.HasAny())
-            {
-                // Only the first selected row is handled, even when several are selected.
-                var row = mypage.SelectedDocs[0];
-                var query = new SelectRequest("ContactId,TargetGalmelioId", typeof(long));
-                query.Conditions.Add(x => x.Equal(nameof(Galmelio.Storage.CRM.TargetContacts.Id), row));
-                var res = _manager.List(query, request.DbContext);
-                // The values arrive in select-list order: index 0 is ContactId and index 1 is
-                // TargetGalmelioId.
-                contactId = Convert.ToInt64(res[0]);
-                bId = Convert.ToInt64(res[1]);
-            }
-
-            var query1 = new SelectRequest("tasks.id,targets_tasks_id,tasks_values_value", typeof(long), typeof(long), typeof(string));
-            query1.Conditions.AddRange(x => x.Equal(nameof(Galmelio.Core.Storage.Task.TargetId), bId));
-            // CanBeAnd combines the TargetId condition with the FormUid condition using AND.
-            query1.Conditions[query1.Conditions.Count - 1].Properties.CanBeAnd = true;
-            // Only tasks created by this action or by the two task controllers are collected for
-            // deletion.
-            query1.Conditions.AddRange(x => x.In(nameof(Galmelio.Core.Storage.Task.FormUid), new List<string>() { className, "TaskController", "AddTaskController" }));
-            query1.Joins.Add(x => x.LeftJoinWithSelect(
-                typeof(Galmelio.Core.Storage.TasksValues), nameof(Galmelio.Core.Storage.TaskValue.TaskId),
-                JoinTableOption.CompleteTable, nameof(Galmelio.Storage.CRM.Deal.SmartViewFieldId),
-                Galmelio.Core.Storage.Tables.TaskValueId.ToString(), JoinType.Left));
-            var res1 = _manager.List(query1, request.DbContext);
-
-            var query3 = new SelectRequest("ContactId,CallId", typeof(long), typeof(Guid), typeof(String));
-            query3.Conditions.Add(x => x.Equal("TargetGalmelioId", bId));
-
-            var resq3 = _manager.List(query3, request.DbContext);
-            // Every value of every row returned here is queued as a DeleteCallReminder entry in
-            // level1Req. These entries go out with the first task delete request below.
-            foreach (var item in resq3)
-            {
-                foreach (var it in item.Values)
-                {
-                    level1Req.Add(new DocParameter { ActionCode = "DeleteCallReminder", SubData = new List<DocParameter>() { new DocParameter { Code = "CallId", Value = it } } });
+                    allowothercontacts = 1;
                 }
             }
+        }
 
-            var query2 = new SelectRequest(GetSmartProperties("DealId", request.DbContext, typeof(long)), typeof(long), typeof(int), typeof(string));
-            query2.Conditions.Add(x => x.Equal(nameof(Galmelio.Core.Storage.TasksValues.Value), bId));
-            var res2 = _manager.List(query2, request.DbContext);
+        var _db = DependencyConfig.Resolve<IDbContext>();
+        var response = new FormActionResponse();
+        // An id of zero means a new definition. There is nothing to compare or clear, so the form
+        // data is returned directly at the end.
+        if (targetdefinitionid != 0)
+        {
+            var targetResponse = await targetManager.GetTargetDefinitionAsync(docObj, targetdefinitionid);
 
-            // If res1 is empty, no delete request is sent, so the queued reminder entries are
-            // never dispatched.
-            if (res1.HasAny())
+            if (targetResponse.Result != null)
             {
-                foreach (var ids in res1)
-                {
-                    level1Req.Add(new DocParameter { Code = "task_id", Value = ids[0] });
-                    level1Req.Add(new DocParameter { Code = "id", Value = ids[1] });
-                    level1Req.Add(new DocParameter { Code = "value", Value = ids[2] });
-                    var resp = await SendActionRequest(Actions.DeleteTaskController.Uid, request, level1Req);
-                    level1Req.Clear();
-                }
-            }
+                var lobId = Convert.ToInt64(lobid);
+                var providerId = Convert.ToInt64(providerid);
+                var tagParentId = Convert.ToInt64(tagparentid);
+                // This already holds the provider-derived value. Switching the provider to or from
+                // a customer value or volume target therefore changes it and triggers the clearing
+                // below.
+                var allowOtherContacts = Convert.ToInt32(allowothercontacts);
+                var contactTagParentId = Convert.ToInt64(contacttagparentid);
+                var tenureTypeId = Convert.ToInt32(tenuretypeid);
+                var breakupTenureId = Convert.ToInt32(breakuptenureid);
+                // Dates are compared exactly, time part included. A value that parses to a
+                // different time of day counts as a change and clears the data.
+                var fromDate = Convert.ToDateTime(fromdate);
+                var toDate = Convert.ToDateTime(todate);
+                var existingFromDate = Convert.ToDateTime(targetResponse.Result.FromDate);
+                var existingToDate = Convert.ToDateTime(targetResponse.Result.ToDate);
 
-            // A contactId of 0 means none was resolved, and the follow-up for other deals is
-            // skipped.
-            if (contactId > 0)
-            {
-                var squery = new SelectRequest("DealId,DealGalmelioId", typeof(long), typeof(long));
-                squery.Joins.Add(jn => jn.LeftJoinWithSelect(
-                    typeof(Galmelio.Storage.CRM.TargetContacts), nameof(Galmelio.Storage.CRM.Deal.SmartViewFieldId),
-                    JoinTableOption.SelectedFields, nameof(Galmelio.Storage.CRM.TargetContacts.TargetId).ToCamelCase(),
-                    Unibase.Platform.Core.Tables.TargetId.ToString(), JoinType.Left, null, resultAliases: new[] { "DealId", "DealGalmelioId" }));
-                // The AddWithNot condition excludes the target being removed, so only the
-                // contact's links to other targets are returned.
-                squery.Conditions.AddWithNot(x => x.Equal(nameof(Galmelio.Storage.CRM.TargetContacts.TargetGalmelioId), bId));
-                squery.Conditions[squery.Conditions.Count - 1].Properties.CanBeAnd = true;
-                squery.Conditions.Add(x => x.Equal(nameof(Galmelio.Storage.CRM.TargetContacts.ContactId), contactId));
-                var sres = _manager.List(squery, request.DbContext);
-                if (sres.HasAny())
+                if (targetResponse.Result.TargetDefinitionId != 0)
                 {
-                    // The casts need both columns to come back as long. A null or other type
-                    // raises InvalidCastException.
-                    long[] dealIds = sres.Select(x => (long)x[0]).ToArray();
-                    long[] dealBIds = sres.Select(x => (long)x[1]).ToArray();
-                    // dealIds and dealBIds are built from the same rows, so one index pairs each
-                    // deal with its Galmelio id.
-                    for (int i = 0; i < dealIds.Length; i++)
+                    // when the target settings changed, clear the contact targets and achievements
+                    if (Convert.ToInt64(lobId) != targetResponse.Result.LobId
+                        || Convert.ToInt64(providerId) != targetResponse.Result.ProviderId
+                        || Convert.ToInt64(tagParentId) != targetResponse.Result.TagParentId
+                        || Convert.ToInt32(tenureTypeId) != targetResponse.Result.TenureTypeId
+                        || Convert.ToInt64(breakupTenureId) != targetResponse.Result.BreakupTenureId
+                        || fromDate != existingFromDate
+                        || toDate != existingToDate
+                        || allowOtherContacts != targetResponse.Result.AllowOtherContacts)
                     {
-                        var pDocParameters = new List<DocParameter>()
-                        {
-                            new DocParameter(){ Code = "ContactId", Value = contactId},
-                            new DocParameter(){ Code = "DealId", Value = dealIds[i]},
-                            new DocParameter(){ Code = "DealGalmelioId", Value = dealBIds[i]}
-                        };
-                        // Each deal gets its own sub-action call, awaited in sequence, with the
-                        // contact and deal ids.
-                        await SendSubActionRequest("TM-000423", request, pDocParameters);
+                        // Both tables are cleared by the definition id. This keeps old contact
+                        // assignments and achievement figures from carrying over under the new
+                        // settings. Only rows of this definition are affected.
+                        string deleteContactTagsQuery = $"delete from galmeliotm_contacttargets where targetdefinitionid='" + targetdefinitionid + "'";
+                        var contactTagQueryResponse = await ExecuteAsync(docObj, deleteContactTagsQuery, null);
+
+                        string deleteServTargetQuery = $"delete from galmeliotm_targetsvsachieve where targetdefinitionid='" + targetdefinitionid + "'";
+                        var targetTagQueryResponse = await ExecuteAsync(docObj, deleteServTargetQuery, null);
                     }
                 }
+
+                #region Saving parameters
+                // Writes the provider-derived flag (2 or 1) back into the form data so it is what
+                // gets saved. This replaces whatever the user submitted.
+                projRequestObject["allowothercontacts"] = allowothercontacts;
+                response.Obj = projRequestObject as ExpandoObject;
+                // The key returned is the default from the action settings, not the target
+                // definition id read from the request.
+                response.PkValue = defaultPKValue;
+                return ActionResponse<FormActionResponse>.CreateSuccessResponse("Sucess", response);
+                #endregion Saving parameters
             }
-
-            // The audit entry is keyed by bId, which is 0 when neither entry path applied.
-            await AddAuditLog(Resources.Actions.DeleteContactTarget, request, bId, name: "bulkDelete");
-
-            return actionResultResponse;
-        }
-
-        public List<UniqueKey> AppliedApps
-        {
-            get
+            else
             {
-                return (new List<UniqueKey>() { Resources.Actions.DeleteContactTarget });
+                // A non-zero id with no stored definition is treated as an error. Nothing is
+                // cleared and the form data is not returned.
+                return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "Faild");
             }
         }
+
+        projRequestObject["allowothercontacts"] = allowothercontacts;
+        response.Obj = projRequestObject as ExpandoObject;
+        response.PkValue = defaultPKValue;
+        return ActionResponse<FormActionResponse>.CreateSuccessResponse("Success", response);
+
+        #endregion Update the Target Data 
     }
+    #endregion IFormActionProvider Implementation
 }

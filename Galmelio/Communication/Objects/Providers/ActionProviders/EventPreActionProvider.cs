@@ -3,294 +3,152 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
+using Unibase.Core;
 using Unibase.Core.Helpers;
 using Unibase.Data;
-using Unibase.Helpers.JsonHelper;
+using Unibase.Data.Expressions;
+using Unibase.Data.Sql;
 using Unibase.Platform.Data;
+using Unibase.Platform.Forms;
 using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Keys;
 using Unibase.Platform.Managers;
+using Unibase.Platform.Objects;
 using Galmelio.Communication.Infos;
 using Galmelio.Communication.Managers;
-using Galmelio.Communications;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using Unibase.Platform.Core.Tools;
-using Unibase.Platform.Objects.Stateless;
+using Unibase.Dependency;
+using Unibase.Platform.Keys;
 
 namespace Galmelio.Communication.Objects.Providers.ActionProviders
 {
-    /// <summary>
-    /// Pre-save form action for events. It cancels every guest judged removed from the event, then
-    /// the events sharing that guest's meeting, then the meeting itself. It ends by handing over to
-    /// the base implementation.
-    /// </summary>
-    public partial class EventPreActionProvider : BaseManager, IFormActionProvider
+    public partial class EventPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
+        // The provider's name, key and action type, as EventPreActionProvider.OtherVersion.cs gives them (that file stays out:
+        // it is another product's version).
         public string ControllerClass => GetType().AssemblyQualifiedName;
         public string FormActionName => "EventPreActionProvider";
         public string Description => "EventPreActionProvider";
         public int ActionType => 1;
-        public UniqueKey UniqueId => Resources.Actions.EventPre;
-        public List<UniqueKey> AppliedApps => new() { Resources.Actions.EventPre };
-        public bool IsNewEntity { get; private set; }
+        public UniqueKey UniqueId => Galmelio.Communications.Resources.Actions.EventPre;
+        public List<UniqueKey> AppliedApps => new() { Galmelio.Communications.Resources.Actions.EventPre };
 
-        public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
+        #region Public Methods
+        public async Task<ActionResponse<FormActionResponse>> RunAction(FormProviderObject providerObject, SelectRequest request)
         {
+            IDictionary<string, object> obj = providerObject.RequestObject;
+            var pkValue = providerObject.DefaultPKValue;
+            var selectRequest = SelectRequest.FromRequest(request);
+            IMeetingManager _meetingManager = DependencyConfig.Resolve<IMeetingManager>();
+            IFileHelper _fileHelper = DependencyConfig.Resolve<IFileHelper>();
+            IEventManager _eventManager = DependencyConfig.Resolve<IEventManager>();
 
-
-            List<DocParameter> formDataRequest = request.DocParameter;
-            long mid = 0;
-
-            
-            SelectRequest eReq = new SelectRequest
+            // Write your custom action logic here..
+            var _Eventid = Convert.ToInt64(Convert.ToString(obj["eventid"]));
+            var _Scansetting = Convert.ToInt64(Convert.ToString(obj["scansetting"]));
+            string _Guests = Convert.ToString(obj["guests"]);
+            // The guests value is a '|'-separated list of guest ids, for example "12|0|45" gives
+            // three entries, and "0" entries are skipped below.
+            string[] _Guestlist = _Guests.Split('|');
+            string _Urlvalue = string.Empty;
+            if (_Guests != null)
+            {
+                foreach (var item in _Guestlist)
                 {
-                    Query = "select meetingId,eventId from events where recordId = @id",
-                    Parameter = new Dictionary<string, object>
+
+                    if (item != "0")
                     {
+                        long eventguestid = Convert.ToInt64(Convert.ToInt64(item));
+                        var selectguestimagepaths = new Select("galmeliocommunications_guests").AllColumns()
+                            .Where(Exp.Eq("guestid", eventguestid));
+                        List<Parameter> dbParametersPhoto = new List<Parameter>();
+                        dbParametersPhoto.Add(new Parameter("guestid", eventguestid));
+                        var _Eventguestids = await GetDataTableAsync(selectRequest, selectguestimagepaths, dbParametersPhoto);
+                        // Only the first matching row is read; if no guest row matches the id,
+                        // Rows[0] throws.
+                        string _Urlguestid = _Eventguestids.Rows[0]["photourl"].ToString();
+                        if ((_Urlguestid != null) && (_Urlguestid != ""))
                         {
-                            "@id", Convert.ToInt64(providerObject.DataRecordId)
-                        }
-                    }
-                };
-                
-                var uRes = await providerObject.ExecuteActionAsync(Resources.ActionIds.Select, new SelectRequest
-                    {
-                        TableName = "DDFormFields",
-                        Parameter = new Dictionary<string, object>
-                        {
-                            {"@DataViewId", request.DataViewId},
-                            {"@FormFieldId", Resources.FormFieldId.Guests.Guestname}
-                        }
-                    }
-                );
-                
-                
-                // This looks up the Guestname field of the form's data view. An empty parameter
-                // list is substituted only when that field has a mapped Property and the request
-                // carried none.
-                if (uRes.Data().Children is List<object> { Count: > 0 } forms) 
-                {
-                    if (forms[0] is ExpandoObject form)
-                    {
-                        string mapFields = form.Value<string>("Property");
-                            
-                        if (!string.IsNullOrEmpty(mapFields))
-                        {
-                            if (request.DocParameter == null)
+                            // A leading "~" marks a web-root-relative path, so it is rewritten to
+                            // the physical "/wwwroot" prefix before the file is copied.
+                            _Urlguestid = _Urlguestid.Replace("~", "/wwwroot");
+                            string[] pathParts = _Urlguestid.Split("/");
+                            // The extension is taken after the last dot of the file name, so
+                            // "~/a/b/photo.v2.jpg" gives "jpg"; a name with no dot yields the
+                            // whole name.
+                            string[] fileParts = pathParts[pathParts.Length - 1].Split(".");
+                            string extension = fileParts[fileParts.Length - 1];
+
+                            string guestImagePath = "/wwwroot/_files/" + request.Identity.TenantId.ToString() + "/guestimage/";
+                            // The event folder is created on demand, so the copy below always has
+                            // a target directory.
+                            string eventFolderPath = guestImagePath + "/" + _Eventid + '/';
+                            bool isDirExist = await _fileHelper.IsDirectoryExistAsync(eventFolderPath);
+                            if (isDirExist == false)
                             {
-                                formDataRequest ??= new List<DocParameter>();
+                                await _fileHelper.CreateDirectoryAsync(eventFolderPath);
+                            }
+                            // The copy is named by guest id, so each guest has at most one photo
+                            // per event folder, and an existing file is kept rather than
+                            // overwritten.
+                            string targetPath = eventFolderPath + eventguestid.ToString() + "." + extension;
+                            bool isFileExist = await _fileHelper.IsFileExistsAsync(targetPath);
+                            if (isFileExist == false)
+                            {
+                                await _fileHelper.CopyFileAsync(_Urlguestid, targetPath);
                             }
                         }
                     }
                 }
-               
-           
-
-
-            List<Parameter> parameters = new();
-
-            foreach (var item in formDataRequest ?? new List<DocParameter>())
-            {
-                // Only fields with a non-null value become parameters.
-                parameters.AddIfNotNull(item.FieldId, item.Value);
             }
 
-            providerObject.OrgId = request.OrgId;
-
-            IMeetingManager meetingManager = GetInstance<IMeetingManager>();
-            IFileHelper uFile = GetHelper<IFileHelper>();
-            IEventManager eventManager = GetInstance<IEventManager>();
-
-            dynamic item1 = null;
-
-            Dictionary<string, object> parametersExpand = new() { { "@id", mid.ToString() }, { "@OrgId", providerObject.OrgId } };
-
-            var eventinfo =
-                await providerObject.ExecuteActionAsync(Resources.ActionIds.Select, new SelectRequest
-                    {
-                        TableName = "Events",
-                        Query = "select Users from Events where EventId =:eventId",
-                        Parameter = new Dictionary<string, object> { { "@eventId", request.RecordId } }
-                    }
-                );
-            string AttendeesUserIds = "";
-            string DelAttendeesUserId = "";
-
-            // Users keeps the first returned row's value and stays empty when the event is not
-            // found.
-            if (eventinfo.Data().Children is List<dynamic> chil && chil.Count > 0)
+            // An id of 0 means the event has not been stored yet, so there is no QR code or guest
+            // list to clean up.
+            if (_Eventid != 0)
             {
-                AttendeesUserIds = chil[0].Users;
-            }
-
-            // This gathers the guest rows linked to the record. Without any, nothing is cancelled.
-            string queryc = @"select * from eventguests where RecordId=:id";
-            var instance =
-                await providerObject.ExecuteActionAsync(Resources.ActionIds.Select, new SelectRequest(queryc,
-                    new Dictionary<string, object>
-                    {
-                        { "@id", request.RecordId }
-                    }));
-            List<long> missedGuest = new();
-            if (instance.Data().Children is List<dynamic> { Count: > 0 } ch)
-            {
-
-                if (!string.IsNullOrWhiteSpace(request.DeleteIds))
+                // With scan setting 2 the stored QR code image is deleted.
+                if (_Scansetting == 2)
                 {
-                    
-                    // DeleteIds must be a JSON object. Parse throws on anything else and stops the
-                    // whole action before any update runs.
-                    var jobj = JObject.Parse(request.DeleteIds);
-                    DelAttendeesUserId = jobj["userids"]?.ToString();
-                    // If the "userids" key is missing or empty, every guest of the record is
-                    // treated as removed.
-                    if (string.IsNullOrEmpty(DelAttendeesUserId))
-                        missedGuest = ch.Select(m => (long)m.GuestId).ToList();
-                    else
+                    var select = new Select("galmeliocommunications_events")
+                    .Columns("qrcodepath").
+                    Where(Exp.Eq("eventid", _Eventid)).OrderBy("eventid", false).Top(1).ToString();
+                    List<Parameter> dbParameters = new List<Parameter>();
+                    dbParameters.Add(new Parameter("eventid", _Eventid));
+                    var _Qrcodepath = await GetDataTableAsync(selectRequest, select, dbParameters);
+                    if (_Qrcodepath.Rows.Count > 0)
                     {
-                        string[] ids = DelAttendeesUserId.Split(',');
-                        // The join compares each guest's Userid, as a string, against the split
-                        // tokens exactly. A token with a surrounding space, such as " 9", matches
-                        // no guest.
-                        var res = ch.Join(ids, x => x.Userid.ToString(), y => y, (x, y) => x);
-                        var dr = res.Select(m => (long)m.GuestId).ToList();
-                        // Guests whose Userid is listed are kept, and all others are collected for
-                        // cancellation. For example, with guests of Userids 7, 8 and 9 and
-                        // "userids" of "7,9", only the guest with Userid 8 ends up in missedGuest.
-                        missedGuest = ch.Select(m => (long)m.GuestId).Except(dr).ToList();
+                        _Urlvalue = Convert.ToString(_Qrcodepath.Rows[0][0]);
+                        if (!string.IsNullOrEmpty(_Urlvalue))
+                        {
+                            _Urlvalue = _Urlvalue.Replace("~", "/wwwroot");
+                            string qrCodePath = _Urlvalue;
+                            await _fileHelper.DeleteFileAsync(qrCodePath);
+                        }
                     }
                 }
-                else
+
+                // Guests stored for the event but missing from the submitted list are removed one
+                // at a time.
+                var _Guestids = await _eventManager.GetEventGuestsAsync(selectRequest, _Eventid) as SelectResponse<List<Eventguests>>;
+                HashSet<string> deleteids = new HashSet<string>(_Guestlist);
+                // A guest is kept only if its id, as text, matches one of the split entries
+                // exactly, so the guest ids in the form value must use the same text form as
+                // Convert.ToString on Guestid.
+                var _Deleteguests = _Guestids.Result.Where(a => !deleteids.Contains(Convert.ToString(a.Guestid))).ToList();
+                if (_Deleteguests.Count > 0)
                 {
-                    // With no DeleteIds at all, every guest row of the record is collected, so all
-                    // of them get cancelled.
-                    missedGuest = ch.Select(m => (long)m.GuestId).ToList();
+                    foreach (var guest in _Deleteguests)
+                    {
+                        await _meetingManager.DeleteEventguestIdsAsync(ActionRequest.FromRequest(request), guest.Eventguestid, guest.Eventid);
+                    }
                 }
             }
 
-            // Updates run one guest at a time and in order. A failure partway leaves earlier
-            // guests already cancelled.
-            foreach (var event1 in missedGuest)
-            {
-                SelectRequest selr = new SelectRequest
-                {
-                    Query = "select * from events where eventId = @id",
-                    Parameter = new Dictionary<string, object>
-                    {
-                        {
-                            "@id", Convert.ToInt64(request.RecordId)
-                        }
-                    }
-                };
-                var uReq = await providerObject.ExecuteActionAsync(Resources.ActionIds.Select, selr);
-                    var uJToken1 = uReq.Data().Children;
+            // The form data is returned unchanged together with the primary key value.
+            FormActionResponse result = new FormActionResponse();
+            result.Obj = obj as ExpandoObject;
+            result.PkValue = pkValue;
 
-                    // The guest is only marked when the current event can still be selected by its
-                    // eventId.
-                    if (uJToken1 is List<object> { Count: > 0 } chd)
-                {
-                    if (uJToken1 is List<object> { Count: >= 0 } m)
-                    {
-                        // Status 3 is the value written to guests, events and the meeting alike.
-                        // Keep all three in step if it changes.
-                        var req = new UpdateRequest
-                        {
-                            ObjectName = "EventGuests",
-                            Object = new
-                            {
-                                RecordId = event1,
-                                RecordStatusId = 3
-                            }
-                        };
-
-                        var isSuccess = await providerObject.ExecuteActionAsync(ActionIds.Update, req);
-                    }
-                }
-                
-                SelectRequest eventReq = new SelectRequest
-                {
-                    Query = @"select * from eventguests where RecordId =@id"
-                    , Parameter = new Dictionary<string, object>
-                    {
-                        {
-                            "@id", event1
-                        }
-
-                    }
-                };
-                var eModRes = await providerObject.ExecuteActionAsync(Resources.ActionIds.Select, eventReq);
-                // This expects the guest row just selected to exist. Its MeetingId drives the
-                // event and meeting updates below.
-                var jEventModel = eModRes.Data().Children[0];
-                    var eventGuests = JsonConvert.DeserializeObject<Eventguests>(jEventModel.ToString());
-
-                    
-                    if (eReq != null)
-                    {
-                        // This update hits every event with the guest's MeetingId, not only the
-                        // current record. Each removed guest repeats it for its own meeting.
-                        var res = JsonHelper.Json<dynamic>(JsonConvert.SerializeObject(
-                            await providerObject.ExecuteActionAsync(ActionIds.Update, new UpdateRequest
-                            {
-                                ObjectName = "Events",
-                                ObjectFilter = new SelectRequest
-                                {
-                                    Query = "select * from events where meetingId = @id",
-                                    Parameter = new Dictionary<string, object>
-                                    {
-                                        {
-                                            "@id", Convert.ToInt64(eventGuests.MeetingId)
-                                        }
-                                    }
-                                },
-                                Object = new
-                                {
-                                    RecordStatusId = 3
-                                }
-                            }
-                            )));
-
-                        SelectRequest sreq = new SelectRequest
-                        {
-                            Query = "select meetingId from events where recordId = @id",
-                            Parameter = new Dictionary<string, object>
-                            {
-                                {
-                                    "@id", Convert.ToInt64(request.RecordId)
-                                }
-                            }
-                        };
-                        var uReq1 = await providerObject.ExecuteActionAsync(Resources.ActionIds.Select, sreq);
-                        var uJToken = uReq1.Data().Children;
-
-                        if (uJToken is List<object> { Count: > 0 } chE)
-                        {
-                            // The meeting to cancel comes from the current record's event row, so
-                            // every loop pass targets that same meeting.
-                            ExpandoObject obj = (ExpandoObject)chE[0];
-                            if (uJToken is List<object> { Count: >= 0 } m)
-                            {
-                                var req = new UpdateRequest
-                                {
-                                    ObjectName = "Meetings",
-                                    Object = new
-                                    {
-                                        RecordId = obj.Get<long>("MeetingId"),
-                                        RecordStatusId = 3
-                                    }
-                                };
-
-                                var isSuccess = await providerObject.ExecuteActionAsync(ActionIds.Update, req);
-                            }
-                        }
-                    }
-                
-            }
-
-            // The base action still runs after the cancellations, whatever they returned.
-            return await base.ExecuteAsync(request, providerObject);
+            return ActionResponse<FormActionResponse>.CreateSuccessResponse("success", result);
         }
+        #endregion
     }
 }
