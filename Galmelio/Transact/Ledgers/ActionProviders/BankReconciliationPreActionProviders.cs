@@ -1,523 +1,355 @@
-using Galmelio.Apps.Core.Constants;
-using Galmelio.Contacts.Infos;
-using Galmelio.Sales.Infos;
-using Galmelio.Sales.Managers;
-using Galmelio.Scope.Infos;
-using Galmelio.Scope.Managers;
-using Galmelio.Transact.Accounting.Infos;
-using Unibase.Core.Enums;
-using Unibase.Core.Extensions;
-using Unibase.Core.Helpers;
-using Unibase.Core.Helpers.Files;
-using Unibase.Core.Helpers.Files.Infos;
-using Unibase.Core.Services;
-using Unibase.Data.Base;
-using Unibase.Data.Expressions;
-using Unibase.Data.Sql;
-using Unibase.Helpers;
-using Unibase.Platform.Apps.Constants;
-using Unibase.Platform.Apps.Coordinator;
-using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Data;
-using Unibase.Platform.Forms.Infos;
-using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Forms.Responses;
-using Unibase.Platform.Managers;
-using Unibase.Platform.Portability.Infos;
-using Unibase.Platform.Portability.Managers;
-using Unibase.Platform.Security.Managers;
-using Unibase.Platform.Users.Infos;
-using Unibase.Platform.Users.Managers;
-using Unibase.Platform.Users.Services;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Dynamic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Unibase.Core.Loggers;
-using Unibase.Data.Extensions;
-using Galmelio.Sales.Helpers;
-using System.Collections;
-using Unibase.Core.Services.Ntp;
-using Unibase.Platform.Apps.Infos;
+using Galmelio.Transact.Accounting.Infos;
+using Unibase.Core.Helpers;
+using Unibase.Data;
+using Unibase.Data.Expressions;
+using Unibase.Data.Sql;
+using Unibase.Dependency;
+using Unibase.Platform.Apps.Managers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Keys;
-using Unibase.Platform.Portability.Services;
-using Unibase.Platform.Security.Infos;
-
-using Unibase.Platform.Actions.Managers;
-using Unibase.Platform.Actions.Interfaces;
-using Unibase.Helpers.WebHelpers;
-using Unibase.Platform.Actions.Services;
+using Unibase.Platform.Portability.Infos;
+using Unibase.Platform.Portability.Managers;
 
 namespace Galmelio.Transact.Ledgers.ActionProviders
 {
-	/// <summary>
-	/// Form action that imports the "Transactions" sheet of an uploaded bank statement, inserts
-	/// rows into bank reconciliation records, and returns counts, credit and debit totals, the
-	/// column mapping and the file details in Response.Data.
-	/// </summary>
-	public partial class BankReconciliationPreActionProviders : BaseFormActionProvider, IFormActionProvider
-	{
-		public string ControllerClass => "Galmelio.Transact.Providers.ActionProviders.Ledgers.BankReconciliationPreActionProviders";
-		public string FormActionName { get { return "Bank Reconciliation Pre Action Providers"; } }
-		public string Description { get { return "Ban kReconciliation PreActionProviders"; } }
-		public UniqueKey UniqueId => Actions.BankReconcilitionPreAction;
-
-		public int ActionType => 1;
-
-		public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
-		{
-			var userId = 0;
-
-			var FileId = 0L;
-
-			var Request = new SelectRequest();
-			var PortabilityManager = Kernel.GetManager<IPortabilityManager>();
-			var Response = new FormActionResponse();
-
-			var TransactionDate = "";
-			var Credit = "";
-			var Debit = "";
-			var Narration = "";
-			var RefNo = "";
-
-			dynamic TransactionObject;
-
-			var Amount = 0M;
-
-			var TransactionSource = "";
-
-			var SourceConfigFieldName = "";
-
-			// A missing or non-numeric UserId leaves userId at 0, and the same holds for FileId;
-			// neither case is rejected here.
-			if (request.FilterParams.TryGetValue("UserId", out string? UserIdString) && UserIdString != null)
-			{
-				if (Int32.TryParse(UserIdString, out int result))
-				{
-					userId = result;
-				}
-			}
-			if (request.FilterParams.TryGetValue("FileId", out string FileIdString) && FileIdString != null)
-			{
-				if (long.TryParse(FileIdString, out long result_))
-				{
-					FileId = result_;
-				}
-			}
-
-			var AppManager = Kernel.GetManager<IAppManager>();
-			var StageManager = Kernel.GetManager<IStageManager>();
-
-			// Everything below runs only when the transact_ledgers app is installed and has a
-			// bank_transactions stage; otherwise an empty FormActionResponse is returned with no
-			// error.
-			SelectResponse<InstalledApp> AppResults = await AppManager.SelectAppsAsync(Expression.Eq("key", "transact_ledgers"));
-
-			if (!AppResults.HasErrors && AppResults.Count > 0)
-			{
-				var AppResult = AppResults.Result;
-
-				SelectResponse<Stage> StageResults = await StageManager.SelectStagesAsync(Expression.And(Expression.Eq("appid", AppResult.Id), Expression.Eq("key", "bank_transactions")));
-
-				SelectResponse<Stage> StageResults1 = await StageManager.SelectStagesAsync(Expression.And(Expression.Eq("appid", AppResult.Id), Expression.Eq("key", "bank_reconciliation")));
-
-				if (StageResults.Count > 0)
-				{
-					var DocumentManager = Kernel.GetManager<IBankReconciliationManager>();
-
-					if (Request.Count > 0)
-					{
-						var _BankTransactionConfigName = Request.Result.Config.Name;
-						var _BankTransactionConfigFieldName = Request.Result.Config.FieldName;
-						var _BankTransactionConfigFieldDescription = Request.Result.Config.FieldDescription;
-						var _BankTransactionConfigSource = Request.Result.Config.Source;
-
-						Exp Filter;
-
-						// A "Policy Number" config matches on policydocid plus isactive; every
-						// other config matches on docid.
-						if (Request.Result.Config.Name == "Policy Number")
-						{
-							Filter = Expression.And(Expression.Eq("policydocid", Request.Result.Id), Expression.Eq("isactive", true));
-						}
-						else {
-							Filter = Expression.Eq("docid", Request.Result.Id);
-						}
-
-						SelectResponse<BankReconciliation> BankTransactions = await DocumentManager.GetRecordsAsync(Expression.And(Filter, Expression.Eq("isactive", true)));
-
-						if (TransactionSource == "0")
-						{
-							SelectResponse<InstalledApp> InstalledAppResults = await AppManager.SelectAppsAsync(Expression.Eq("key", "bank_transactions"));
-
-							if (!InstalledAppResults.HasErrors) {
-								SelectResponse<Stage> StageResults3 = await StageManager.SelectStagesAsync(Expression.And(Expression.Eq("key", SourceConfigFieldName), Expression.Eq("appid", InstalledAppResults.Result.Id)));
-						    } 
-						}
-
-						var SourceId = 5000;
-
-
-						var UploadArgs = new FileUploadArgs<InstalledApp,Stage>(this.SignedOrgOwnership.OrgId,userId,3000, TransactionSource, SourceId.ToString());
-
-						var FileHelper = FileHelperService.Instance;
-
-
-						// The file is uploaded again by its id, and the stored copy's relative
-						// FileUrl is joined to ApplicationStartPath so the sheet can be read from
-						// disk.
-						File File = await FileHelper.GetFileAsync(FileId);
-
-						FileUploadResult<InstalledApp,Stage> Result;
-
-						Result = await FileHelper.UploadFileAsync(FileUploadFrom.FileId, FileId.ToString(), UploadArgs);
-
-						var existingFile = await FileHelper.GetFileAsync(Result.FileUid);
-
-						var path = System.IO.Path.Combine(Kernel.ApplicationStartPath, existingFile.FileUrl);
-
-						// Only the worksheet named "Transactions" is read.
-						ExcelParser readArrayExcel = ExcelHelper.ReadExcelFile(path, "Transactions");
-
-						var FinanceParser = new readexcelTables(readArrayExcel.OrginalArrayValues, false);
-
-
-						var ReviseImportSourceColumns = new List<ImportColumn>();
-						var ImportSourceColumns = new List<ImportColumn>();
-						var ImportDestinationColumns = new List<ImportColumn>();
-
-						var ImportSourceUpdatableColumns = new List<ImportColumn>();
-						var ImportDestinationUpdatableColumns = new List<ImportColumn>();
-
-						var DefaultColumns = new List<ImportColumn>();
-
-						// Filter is reused here for the entity properties of the bank_transactions
-						// stage; the record filter above has already been used.
-						Filter = Expression.And(Expression.Eq("appid", AppResult.Id), Expression.Eq("stageid", StageResults.Result.Id));
-
-						IEnumerable<dynamic> Properties = await PortabilityManager.SelectEntityPropertiesAsync(Filter);
-
-						if (Properties.Any())
-						{
-							// Each entity property describes one expected column. Its alias
-							// becomes the document property and its title becomes the Excel header
-							// that must appear in the sheet.
-							ImportSourceColumns = Properties.Select(s => new ImportColumn() { DocPropertyName = s.alias, DocPropertyType = s.type, ExcelColumnName = s.title }).ToList();
-
-							// A column counts as updatable only when its property has
-							// readonlystatus false.
-							ImportSourceUpdatableColumns = Properties.Where(s => s.readonlystatus == false).Select(s => new ImportColumn() { DocPropertyName = s.alias, DocPropertyType = s.type, ExcelColumnName = s.title }).ToList();
-						}
-
-						var BankReconciliationDocumentMapping = new BankStatementMapping();
-
-						IDictionary<string, dynamic>? FinanceParsedJson;
-
-						int FinalTransactionValueCount = 0;
-						int FinalDocumentValueCount = 0;
-
-						List<ImportColumn> MandatoryColumns = new List<ImportColumn>(), MandatoryDataTypeWarningColumns = new List<ImportColumn>(), OptionalColumns = new List<ImportColumn>(), OptionalDataTypeWarningColumns = new List<ImportColumn>();
-
-						// Only the first failing check reports. Upload exceptions take precedence
-						// over missing properties, and both take precedence over parse errors.
-						if (Result.Exceptions.Any())
-						{
-							Response.AddError("Unknown error found while uploading your file, please download the file and try again");
-						}
-
-						else if (ImportSourceColumns.Count == 0)
-						{
-							Response.AddError(Resources.ImportSourceColumnsNotFound);
-						}
-
-						else if(FinanceParser.ParseErrors.Count > 0)
-						{
-							var ParseError = FinanceParser.ParseErrors.FirstOrDefault();
-
-							Response.AddError(ParseError.ToString());
-						}
-
-						else
-						{
-							IDictionary<string, dynamic>[] FinanceUploadedSources = FinanceParser.TablesJson.Values.ToArray();
-
-							// Properties whose alias contains "__" are left out of the column
-							// check and the mapping.
-							ReviseImportSourceColumns = ImportSourceColumns.Where(s => s.DocPropertyName.Contains("__") == false).ToList();
-
-							TransactionObject = new ExpandoObject();
-
-							TransactionObject.Config = new ExpandoObject();
-
-							TransactionObject.Config.Name = _BankTransactionConfigName;
-							TransactionObject.Config.FieldName = _BankTransactionConfigFieldName;
-							TransactionObject.Config.FieldDescription = _BankTransactionConfigFieldDescription;
-							TransactionObject.Config.Source = _BankTransactionConfigSource;
-
-							// Each entry in TablesJson is handled as its own table. A missing
-							// column, an empty table or no matched columns adds an error and
-							// breaks out of the loop, so Response.Data is not assigned for that
-							// table and later tables are skipped.
-							for (int t = 0; t < FinanceParser.TablesJson.Keys.Count; t++)
-							{
-								string BankName = FinanceParser.TablesJson.Keys.ElementAt(t);
-
-								FinanceParser.TablesJson.TryGetValue(BankName, out FinanceParsedJson);
-
-								int RowTotalCount = 0;
-								// These totals restart for every table, so the values returned
-								// reflect only the table handled last.
-								decimal PositiveSumTransactionValue = 0;
-								decimal NegativeSumTransactionValue = 0;
-
-								if (FinanceParsedJson != null)
-								{
-									var ErrColumnCount = 0;
-
-									foreach (ImportColumn ReviseImportSourceColumn in ReviseImportSourceColumns)
-									{
-										if (!FinanceParsedJson.ContainsKey(ReviseImportSourceColumn.ExcelColumnName))
-										{
-											MandatoryColumns.Add(ReviseImportSourceColumn);
-											ErrColumnCount++;
-										}
-
-										else
-										{
-											// An updatable column is recorded only when both the
-											// alias and the Excel title match.
-											if (ImportSourceUpdatableColumns.Any(s => s.DocPropertyName == ReviseImportSourceColumn.DocPropertyName && s.ExcelColumnName == ReviseImportSourceColumn.ExcelColumnName))
-											{
-												ImportDestinationUpdatableColumns.Add(ReviseImportSourceColumn);
-											}
-
-
-											ImportDestinationColumns.Add(ReviseImportSourceColumn);
-										}
-									}
-
-									if (ErrColumnCount > 0)
-									{
-										// The message lists every missing header, joined with ";
-										// ".
-										Response.AddError(Resources.MandatoryColumns.ParseTemplate("Column Names", String.Join("; ", MandatoryColumns.Select(s => s.ExcelColumnName))));
-										break;
-									}
-
-									else if (FinanceParsedJson.Values.Count() == 0)
-									{
-										Response.AddError(Resources.RowsNotFoundInSheet);
-										break;
-									}
-
-									else if (ImportDestinationColumns.Count == 0)
-									{
-										Response.AddError(Resources.NoExcelColumnsFound);
-										break;
-									}
-
-									else
-									{
-										// Both counts start at the table's row count and drop by
-										// one for each failed insert, so they report the rows
-										// taken as saved.
-										FinalTransactionValueCount = FinalTransactionValueCount + FinanceParsedJson.Values.Count();
-										FinalDocumentValueCount = FinalDocumentValueCount + FinanceParsedJson.Values.Count();
-
-										int RowCount = 0;
-
-										int ParamOrginalArrayValueCount = FinanceParsedJson.Values.Count();
-
-										DefaultColumns = ImportDestinationColumns;
-
-										TransactionDate = DefaultColumns.Where(s => s.DocPropertyName == "transactiondate").Where(s=>s.DocPropertyName.Contains("__") == false).Select(s => s.ExcelColumnName).FirstOrDefault();
-
-										Credit = DefaultColumns.Where(s => s.DocPropertyName == "credit").Where(s=>s.DocPropertyName.Contains("__") == false).Select(s => s.ExcelColumnName).FirstOrDefault();
-
-										Debit = DefaultColumns.Where(s => s.DocPropertyName == "debit").Where(s => s.DocPropertyName.Contains("__") == false).Select(s => s.ExcelColumnName).FirstOrDefault();
-
-										Narration = DefaultColumns.Where(s => s.DocPropertyName == "narration").Select(s => s.ExcelColumnName).FirstOrDefault();
-
-										RefNo = DefaultColumns.Where(s => s.DocPropertyName == "refno").Select(s => s.ExcelColumnName).FirstOrDefault();
-
-										foreach (var FinanceKeyData in FinanceParsedJson.Values.ToList())
-										{
-											DataRow ParamJsonData = FinanceKeyData;
-
-											if (ParamJsonData != null)
-											{
-												RowCount++;
-
-												var TransactionDateValue = ParamJsonData[TransactionDate];
-
-												// Convert.ToDateTime parses using the current
-												// culture, so how a day and month are ordered
-												// depends on the server settings.
-												var OpDateValueRaw = Convert.ToDateTime(TransactionDateValue);
-
-												var OpDateValue = OpDateValueRaw.GetDefaultDateTime();
-
-												var NarrationValue = ParamJsonData[Narration];
-
-												var crValue = ParamJsonData[Credit];
-
-												var drValue = ParamJsonData[Debit];
-
-												var ReferenceNoValue = ParamJsonData[RefNo];
-
-												// A null or blank credit or debit is read as 0, so a
-												// row that fills only one of the two still converts.
-												// Text that is not a number makes Convert.ToDecimal
-												// throw, and nothing here catches it.
-												if (crValue == null)
-												{
-													crValue = "0";
-												}
-
-												if (drValue == null)
-												{
-													drValue = "0";
-												}
-
-												var crValueFinal = crValue.ToString() == "" ? "0" : crValue;
-
-												var drValueFinal = drValue.ToString() == "" ? "0" : drValue;
-
-												decimal crvalueFinal = Convert.ToDecimal(crValueFinal);
-
-												decimal drvalueFinal = Convert.ToDecimal(drValueFinal);
-
-												// Amount adds credit and debit without a sign. For
-												// example, credit 0 and debit 250 gives 250.
-												// Direction is carried only by which of the two
-												// fields is set.
-												Amount = crvalueFinal + drvalueFinal;
-
-												BankReconciliationDocumentMapping.TransactionDate = DateTime.Parse(OpDateValue);
-												BankReconciliationDocumentMapping.Credit = Convert.ToDecimal(crValueFinal);
-												BankReconciliationDocumentMapping.Debit = Convert.ToDecimal(drValueFinal);
-												BankReconciliationDocumentMapping.Amount = Amount;
-												BankReconciliationDocumentMapping.Narration = NarrationValue;
-												BankReconciliationDocumentMapping.ReferenceNo = ReferenceNoValue;
-
-												BankReconciliationDocumentMapping.OrgId = SignedOrgOwnership.OrgId;
-												BankReconciliationDocumentMapping.AppId = AppResults.Result.Id;
-												BankReconciliationDocumentMapping.CreatedById = SignedOrgOwnership.LoginId;
-												// CreatedOn uses the server's local clock.
-												BankReconciliationDocumentMapping.CreatedOn = DateTime.Now;
-												BankReconciliationDocumentMapping.OwnerOrgUserId = SignedOrgOwnership.GetSignedId();
-												BankReconciliationDocumentMapping.Profiles = new List<ProfileIdentifier>() { SignedOrgOwnership.Profile.GetIdentifier() };
-												// -1 is written as the last modifier on newly
-												// created rows.
-												BankReconciliationDocumentMapping.LastModifiedById = -1;
-
-												// The mapping object is shared and overwritten for
-												// each row, so the parameter set must be built from
-												// it before the next row changes it.
-												var ParameterSet = new DataBaseBasedOnTableReferenceSetter().GetBankReconciliationParameterData(BankReconciliationDocumentMapping);
-
-												RowTotalCount++;
-
-												string Sql = BankReconciliation.GenerateSql(ParameterSet.Params, SqlOperation.Insert);
-
-												System.Data.Common.DbCommand BankReconciliationDataSetter = new SqlCommandSetter().GetSqlCommandSetter(Sql, ParameterSet.Params);
-
-												// The insert and the total updates run for every row.
-													try
-													{
-														await new Unibase.Data.DataProvider().ExecuteActionAsync(BankReconciliationDataSetter);
-
-														PositiveSumTransactionValue = PositiveSumTransactionValue + Convert.ToDecimal(crvalueFinal);
-
-														NegativeSumTransactionValue = NegativeSumTransactionValue + Convert.ToDecimal(drvalueFinal);
-													}
-
-													catch (Exception ex)
-													{
-														// A failed insert is written to the audit log. Its
-														// amounts are not added to the totals, and the
-														// record counts go down by one.
-														IAuditLogger AuditLogger = Kernel.GetLogger<IAuditLogger>();
-														await AuditLogger.LogErrorAsync("Ledgers Category Controller", "POST", ex.Message, ex);
-
-														FinalTransactionValueCount--;
-														FinalDocumentValueCount--;
-													}
-												}
-
-											else
-											{
-												Response.AddError(Resources.ImportDestinationColumnsNotFound);
-											}
-
-									}
-
-									}
-									IDictionary<string, dynamic> BankData = new ExpandoObject();
-
-									var BankReconciliationJson = FinanceParser.TablesJson;
-
-									foreach (var Json in BankReconciliationJson)
-									{
-										var BankReconciliation_Results = ImportDestinationColumns.Where(S => S.ExcelColumnName == Json.Key).FirstOrDefault();
-
-										if (BankReconciliation_Results == null)
-										{
-											continue;
-										}
-
-										// A header made only of digits, commas and dots is mapped
-										// to the table value itself. Any other header is mapped to
-										// its document property name.
-										if (Regex.IsMatch(BankReconciliation_Results.ExcelColumnName, @"^[0-9,.]+$"))
-										{
-											Json.Value[Json.Key.ToString()] = Json.Value;
-											BankData[Json.Key.ToString()] = Json.Value;
-										}
-										else
-										{
-											Json.Value[(Json.Key.ToString())] = BankReconciliation_Results.DocPropertyName;
-											BankData[(Json.Key)] = BankReconciliation_Results.DocPropertyName;
-										}
-									}
-
-									TransactionObject.Data = BankReconciliationJson;
-									TransactionObject.Mapping = BankData;
-									TransactionObject.RecCount = FinalDocumentValueCount;
-									TransactionObject.PositiveValue = PositiveSumTransactionValue;
-
-									TransactionObject.NegativeValue = NegativeSumTransactionValue;
-
-									TransactionObject.Message = Resources.ImportSuccessful;
-
-									dynamic FinalFileResult = Result;
-									FinalFileResult.FileName = existingFile.FileName;
-
-									TransactionObject.File = new ExpandoObject();
-									TransactionObject.File.SuccessFile = FinalFileResult;
-
-									TransactionObject.FileName = existingFile.FileName;
-									TransactionObject.Status = "Success";
-									TransactionObject.TotalRecords = FinalTransactionValueCount;
-									TransactionObject.DocCount = FinalDocumentValueCount;
-									// TotalValue is credits minus debits. For example, 1000
-									// credited and 250 debited gives 750.
-									TransactionObject.TotalValue = PositiveSumTransactionValue - NegativeSumTransactionValue;
-								}
-
-								Response.Data = TransactionObject;
-							}
-						}
-					}
-				}
-			}
-      return new(Response);
-		}
-
-		public List<UniqueKey> AppliedApps => new() { Actions.BankReconcilitionPreAction };
-	}
+    public partial class BankReconciliationPreActionProviders : BaseFormActionProvider, IFormActionProvider
+    {
+        public string ControllerClass => "Galmelio.Transact.Providers.ActionProviders.Ledgers.BankReconciliationPreActionProviders";
+        public string FormActionName { get { return "Bank Reconciliation Pre Action Providers"; } }
+        public string Description { get { return "Ban kReconciliation PreActionProviders"; } }
+        public UniqueKey UniqueId => Actions.BankReconcilitionPreAction;
+
+        public int ActionType => 1;
+
+        public List<UniqueKey> AppliedApps => new() { Actions.BankReconcilitionPreAction };
+
+        public new async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
+        {
+
+            string typestatus = "";
+            string befromdate = "";
+            string reconcileproperty = "";
+            string rowformat = "";
+            string datecolumnname = "";
+            string refnocolumnname = "";
+            string filepath = "";
+            dynamic bankreconcileid = 0;
+            dynamic ledgeridlong = 0;
+            dynamic portabilityidlong = 0;
+            dynamic filepathid = 0;
+            string FromDate = "";
+            string filepath_name = "";
+            DataTable datatable = new DataTable();
+            dynamic id = providerObject.IdValue;
+            dynamic Obj = providerObject.RequestObject;
+            dynamic dplist = providerObject.DocParametersList;
+            dynamic pkvalue = providerObject.DefaultPKValue;
+            // This is the same object as the request's RequestObject. Keys written below
+            // (bankreconcileid, filepathname, statementfromdate, statementtodate) go back to the
+            // caller in res.Obj.
+            IDictionary<string, dynamic> response = Obj;
+            SelectRequest objRequest = SelectRequest.FromRequest(request);
+
+            var portabilityManager = DependencyConfig.Resolve<IPortabilityManager>();
+            if (response != null)
+            {
+                if (response.ContainsKey("ref1") && Convert.ChangeType(response["ref1"].ToString(), Type.GetType("System.String")) != "")
+                {
+                    rowformat = Convert.ChangeType(response["ref1"].ToString(), typeof(string)).ToString();
+                    // In .NET date patterns "mm" means minutes and "MM" means months, so a
+                    // user-entered "dd@mm@yyyy" must become "dd@MM@yyyy" before parsing. Every
+                    // "mm" in the pattern is replaced.
+                    rowformat = rowformat.Replace("mm", "MM");
+                }
+                if (response.ContainsKey("fromdate") && Convert.ChangeType(response["fromdate"].ToString(), Type.GetType("System.String")) != "")
+                    befromdate = Convert.ChangeType(response["fromdate"].ToString(), typeof(string)).ToString();
+                if (response.ContainsKey("todate") && Convert.ChangeType(response["todate"].ToString(), Type.GetType("System.String")) != "")
+                    FromDate = Convert.ChangeType(response["todate"].ToString(), typeof(string)).ToString();
+                if (response.ContainsKey("bankreconcileid") && Convert.ChangeType(response["bankreconcileid"].ToString(), Type.GetType("System.String")) != "")
+                    bankreconcileid = Convert.ChangeType(response["bankreconcileid"].ToString(), typeof(long)).ToString();
+                if (response.ContainsKey("ledgerid") && Convert.ChangeType(response["ledgerid"].ToString(), Type.GetType("System.String")) != "")
+                    ledgeridlong = Convert.ChangeType(response["ledgerid"].ToString(), typeof(long)).ToString();
+                if (response.ContainsKey("portabilityid") && Convert.ChangeType(response["portabilityid"].ToString(), Type.GetType("System.String")) != "")
+                    portabilityidlong = Convert.ChangeType(response["portabilityid"].ToString(), typeof(long)).ToString();
+                string typeUrl = "Galmelio_Extension_Transact_BankReconcile_App_BankReconcile";
+                var appmanager = DependencyConfig.Resolve<IAppManager>();
+                var stagemanager = DependencyConfig.Resolve<IStageManager>();
+                long? statusid = 0;
+                long? firwtstatusid = 0;
+                var installedapp = await appmanager.GetInstalledAppAsync(objRequest, typeUrl);
+                var voidstage = await stagemanager.GetStageByStageStatusAsync(objRequest, installedapp.Result.InstalledAppId, "Void");
+                if (voidstage.Result != null)
+                    statusid = voidstage.Result.RefStatusId;
+                var firststage = await stagemanager.GetFirstStageAsync(objRequest, installedapp.Result.InstalledAppId, Convert.ToInt32(statusid));
+                if (firststage.Result != null)
+                    firwtstatusid = firststage.Result.StageId;
+
+                var where = objRequest.Filter();
+
+                where = where & Exp.Eq(BankReconciliation.Property.LedgerId.ToString(), Convert.ToInt64(ledgeridlong));
+                // Records still in the first stage after the "Void" status are left out of the
+                // overlap search. Only records past that stage block a new import for the range.
+                if (firwtstatusid != 0)
+                    where &= !Exp.Eq(BankReconciliation.Property.StageId.ToString(), Convert.ToInt64(firwtstatusid));
+                where &= Exp.Between(BankReconciliation.Property.FromDate.ToString(), Convert.ToDateTime(befromdate), Convert.ToDateTime(FromDate));
+
+                objRequest.Filter(where);
+
+                var result = await GetSingleAsync<BankReconciliation>(objRequest);
+                // A match in the range is a duplicate only when a new reconciliation is being
+                // created (id 0). When an existing one is edited, the found record supplies its id
+                // and stored file name instead.
+                if (result.Result != null && Convert.ToInt64(bankreconcileid) == 0)
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("417", " Statement already imported  Between These Date : " + befromdate + " and " + FromDate);
+                if (result.Result != null)
+                {
+                    filepath_name = result.Result.FilePathName;
+                    response["bankreconcileid"] = result.Result.BankReconcileId;
+                }
+
+                filepathid = response["filepathid"];
+                if (filepathid.ToString() != "")
+                {
+                    dynamic files = JsonHelper.DeserializeJson<List<Unibase.Core.Helpers.Files.Requests.File>>(filepathid.ToString());
+                    IFileHelper fileHelper = DependencyConfig.Resolve<IFileHelper>();
+                    // A list whose first entry has FileId 0 must have at least a second entry,
+                    // because the path is always taken from index 1.
+                    if (files[0].FileId == 0)
+                    {
+                        filepath = files[1].FilePath;
+                        filepath = filepath.Replace("~/", "");
+                        // The path is checked before any file read. Rooted paths and any ".."
+                        // segment stop the import here.
+                        if (!IsRelativeInsideBase(filepath))
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("417", " Invalid file path");
+                        var fileResult = await fileHelper.GetBase64Async(filepath);
+                        filepath_name = fileResult.FilePath;
+                        response["filepathname"] = filepath_name;
+                    }
+                    else if (files.Count > 1)
+                    {
+                        filepath = files[1].FilePath;
+                        filepath = filepath.Replace("~/", "");
+                        if (!IsRelativeInsideBase(filepath))
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("417", " Invalid file path");
+                        var fileResult = await fileHelper.GetBase64Async(filepath);
+                        filepath_name = fileResult.FilePath;
+                        response["filepathname"] = filepath_name;
+                    }
+                    // This runs even when neither branch above set a new file. In that case the
+                    // name comes from the already imported record found earlier.
+                    datatable = await ExcelHelper.ConvertCSVtoDataTableAsync(filepath_name);
+                    response["filepathname"] = filepath_name;
+                    if (datatable.Rows.Count > 0)
+                    {
+                        // A row format of "0" skips reading the statement's first and last dates
+                        // from the file.
+                        if (rowformat != "0")
+                        {
+                            try
+                            {
+                                var datecolumn = "";
+                                var importDetails = await portabilityManager.GetImportColumnsAsync(objRequest, Convert.ToInt64(portabilityidlong));
+                                if (importDetails.Result != null)
+                                {
+                                    List<ImportColumn> ImportColumns = importDetails.Result;
+                                    var columns = ImportColumns.Where(s => s.DocPropertyName == "transactiondate").ToList();
+                                    datecolumn = columns[0].ColumnName;
+                                }
+                                // The format carries "@" where a separator belongs. For example,
+                                // "dd@MM@yyyy" becomes "dd/MM/yyyy". With a null provider, "/" in
+                                // ParseExact matches the current culture's date separator.
+                                var importcolumndate = rowformat.Replace("@", "/");
+                                // The first data row gives the statement start date. Its column is
+                                // the one mapped to "transactiondate" in the import definition.
+                                DateTime firstdate = DateTime.ParseExact(datatable.Rows[0][datecolumn].ToString(), importcolumndate, null);
+                                typestatus = firstdate.ToString("yyyy-MM-dd H:mm:ss");
+                                response["statementfromdate"] = typestatus;
+
+                                // The last row with a date gives the statement end date. It is read
+                                // from the same mapped "transactiondate" column.
+                                DataRow secons = datatable.Rows.Cast<DataRow>().Last(r => !string.IsNullOrEmpty(r[datecolumn].ToString()));
+                                DateTime ts = DateTime.ParseExact(secons[datecolumn].ToString(), importcolumndate, null);
+                                reconcileproperty = ts.ToString("yyyy-MM-dd H:mm:ss");
+                                response["statementtodate"] = reconcileproperty;
+                            }
+                            catch (Exception ex)
+                            {
+                                return ActionResponse<FormActionResponse>.CreateErrorResponse("417", " Please Select Correct Date Format  : " + datatable.Rows[0][0].ToString());
+                            }
+                        }
+                        // Every date is cut to "yyyy-MM-dd" so that times of day don't affect the
+                        // comparisons below.
+                        befromdate = System.Convert.ToDateTime(befromdate).ToString("yyyy-MM-dd");
+                        FromDate = System.Convert.ToDateTime(FromDate).ToString("yyyy-MM-dd");
+                        typestatus = System.Convert.ToDateTime(typestatus).ToString("yyyy-MM-dd");
+                        reconcileproperty = System.Convert.ToDateTime(reconcileproperty).ToString("yyyy-MM-dd");
+                        // The bound checks run only when the chosen range is in order (from <=
+                        // to). The checks depend on whether the range starts on or after the
+                        // statement's first date.
+                        if (System.Convert.ToDateTime(befromdate) <= System.Convert.ToDateTime(FromDate))
+                        {
+                            if (System.Convert.ToDateTime(befromdate) >= System.Convert.ToDateTime(typestatus))
+                            {
+                                // Rejects a statement that ends on or before the range start while
+                                // also ending before the range end. In other words, the whole file
+                                // lies before the chosen range.
+                                if (System.Convert.ToDateTime(befromdate) >= System.Convert.ToDateTime(reconcileproperty) && System.Convert.ToDateTime(reconcileproperty) < System.Convert.ToDateTime(FromDate))
+                                    return ActionResponse<FormActionResponse>.CreateErrorResponse("417", " Statement dates not between these dates : " + System.Convert.ToDateTime(befromdate).ToString("dd-MM-yyyy") + " and " + System.Convert.ToDateTime(FromDate).ToString("dd-MM-yyyy"));
+                                // Rejects when the statement runs past the chosen end date.
+                                if (System.Convert.ToDateTime(FromDate) < System.Convert.ToDateTime(reconcileproperty))
+                                    return ActionResponse<FormActionResponse>.CreateErrorResponse("417", " Statement dates not between these dates : " + System.Convert.ToDateTime(befromdate).ToString("dd-MM-yyyy") + " and " + System.Convert.ToDateTime(FromDate).ToString("dd-MM-yyyy"));
+                                // Rejects when the statement starts before the chosen start date.
+                                // For example, a range from 2024-03-05 with a file starting
+                                // 2024-03-01 fails here.
+                                if (System.Convert.ToDateTime(typestatus) < System.Convert.ToDateTime(befromdate))
+                                    return ActionResponse<FormActionResponse>.CreateErrorResponse("417", " Statement dates not between these dates : " + System.Convert.ToDateTime(befromdate).ToString("dd-MM-yyyy") + " and " + System.Convert.ToDateTime(FromDate).ToString("dd-MM-yyyy"));
+                            }
+                            else
+                            {
+                                // The range starts before the statement here, so only a statement
+                                // start after the range end, or an end after it, is rejected.
+                                if (System.Convert.ToDateTime(typestatus) > System.Convert.ToDateTime(FromDate))
+                                    return ActionResponse<FormActionResponse>.CreateErrorResponse("417", " Statement dates not between these dates : " + System.Convert.ToDateTime(befromdate).ToString("dd-MM-yyyy") + " and " + System.Convert.ToDateTime(FromDate).ToString("dd-MM-yyyy"));
+                                if (System.Convert.ToDateTime(FromDate) < System.Convert.ToDateTime(reconcileproperty))
+                                    return ActionResponse<FormActionResponse>.CreateErrorResponse("417", " Statement dates not between these dates : " + System.Convert.ToDateTime(befromdate).ToString("dd-MM-yyyy") + " and " + System.Convert.ToDateTime(FromDate).ToString("dd-MM-yyyy"));
+                            }
+                        }
+
+                        // The column mapping must name all five properties: transactiondate,
+                        // credit, debit, narration and refno. Each lookup takes element 0 and
+                        // throws if that property is missing.
+                        var importColumnsResult = await portabilityManager.GetImportColumnsAsync(objRequest, Convert.ToInt64(portabilityidlong));
+                        datecolumnname = "";
+                        string creditcolumnname = "";
+                        string debitcolumnname = "";
+                        string narrationcolumnname = "";
+                        refnocolumnname = "";
+                        if (importColumnsResult.Result != null)
+                        {
+                            List<ImportColumn> ImportColumns = importColumnsResult.Result;
+                            var columns = ImportColumns.Where(s => s.DocPropertyName == "transactiondate").ToList();
+                            datecolumnname = columns[0].ColumnName;
+
+                            var columnscredit = ImportColumns.Where(s => s.DocPropertyName == "credit").ToList();
+                            creditcolumnname = columnscredit[0].ColumnName;
+
+                            var columnsdebit = ImportColumns.Where(s => s.DocPropertyName == "debit").ToList();
+                            debitcolumnname = columnsdebit[0].ColumnName;
+
+                            var columnsnarration = ImportColumns.Where(s => s.DocPropertyName == "narration").ToList();
+                            narrationcolumnname = columnsnarration[0].ColumnName;
+
+                            var columnsrefno = ImportColumns.Where(s => s.DocPropertyName == "refno").ToList();
+                            refnocolumnname = columnsrefno[0].ColumnName;
+                        }
+                        foreach (DataRow dr in datatable.Rows)
+                        {
+                            // Rows with a blank date cell are skipped, so empty lines in the CSV
+                            // are ignored.
+                            if (!string.IsNullOrEmpty(dr[datecolumnname].ToString()))
+                            {
+                                decimal credit = 0;
+                                decimal debit = 0;
+                                DateTime transactiondate = Convert.ToDateTime(DateTime.ParseExact(dr[datecolumnname].ToString(), rowformat.Replace("@", "/"), null));
+                                // A blank credit or debit cell counts as zero.
+                                if (!string.IsNullOrEmpty(dr[creditcolumnname].ToString()))
+                                    credit = Convert.ToDecimal(dr[creditcolumnname]);
+                                if (!string.IsNullOrEmpty(dr[debitcolumnname].ToString()))
+                                    debit = Convert.ToDecimal(dr[debitcolumnname]);
+                                string narration = dr[narrationcolumnname].ToString();
+                                string refno = dr[refnocolumnname].ToString();
+
+                                List<Parameter> ltParams = new List<Parameter>();
+                                // An exact match on narration, date, reference and both amounts
+                                // means the row is unchanged from an earlier import, so it needs
+                                // no further check.
+                                var sql = new Select().AllColumns().From("galmeliotransact_reconciliationdetails").Where("narration", narration)
+                                            .Where("transactiondate", transactiondate).Where("refno", refno)
+                                            .Where("debit", debit).Where("credit", credit);
+                                ltParams.Add(new Parameter("@bankreconcileid", Convert.ToInt64(bankreconcileid)));
+                                ltParams.Add(new Parameter("@narration", narration));
+                                ltParams.Add(new Parameter("@transactiondate", transactiondate));
+                                ltParams.Add(new Parameter("@refno", refno));
+                                ltParams.Add(new Parameter("@debit", debit));
+                                ltParams.Add(new Parameter("@credit", credit));
+                                var datatable1 = await GetDataTableAsync(objRequest, sql, ltParams);
+                                if (datatable1 != null)
+                                {
+                                    if (datatable1.Rows.Count == 0)
+                                    {
+                                        List<Parameter> ltParams1 = new List<Parameter>();
+                                        // With no exact match, the code looks up rows in this
+                                        // ledger's earlier reconciliations with the same
+                                        // narration, reference and date. These are the same
+                                        // transaction, possibly with a changed amount.
+                                        var sqldetails = new Select().Columns("galmeliotransact_reconciliationdetails.narration", "galmeliotransact_reconciliationdetails.credit"
+                                            , "galmeliotransact_reconciliationdetails.debit", "galmeliotransact_reconciliationdetails.ledgerid")
+                                                .From("galmeliotransact_reconciliation").InnerJoin("galmeliotransact_reconciliationdetails",
+                                                                        Exp.EqColumns("galmeliotransact_reconciliation.bankreconcileid", "galmeliotransact_reconciliationdetails.bankreconcileid"))
+                                                                        .Where("galmeliotransact_reconciliationdetails.narration", narration)
+                                                                        .Where("galmeliotransact_reconciliation.ledgerid", Convert.ToInt64(ledgeridlong))
+                                                                                            .Where("galmeliotransact_reconciliationdetails.refno", refno)
+                                                                                            .Where("galmeliotransact_reconciliationdetails.transactiondate", transactiondate);
+                                        ltParams1.Add(new Parameter("@galmeliotransact_reconciliationdetails.narration", narration));
+                                        ltParams1.Add(new Parameter("@galmeliotransact_reconciliation.ledgerid", Convert.ToInt64(ledgeridlong)));
+                                        ltParams1.Add(new Parameter("@galmeliotransact_reconciliationdetails.refno", refno));
+                                        ltParams1.Add(new Parameter("@galmeliotransact_reconciliationdetails.transactiondate", transactiondate));
+                                        var result1 = await GetDataTableAsync(objRequest, sqldetails, ltParams1);
+                                        if (result1 != null)
+                                        {
+                                            if (result1.Rows.Count > 0)
+                                            {
+                                                for (int i = 0; i < result1.Rows.Count; i++)
+                                                {
+                                                    decimal currentamount = 0;
+                                                    // Only the sum of credit and debit is compared. For
+                                                    // example, an earlier row of credit 100 and debit 0
+                                                    // matches a new row of credit 0 and debit 100,
+                                                    // because both total 100. A new row totaling 120 is
+                                                    // rejected.
+                                                    currentamount = Convert.ToDecimal(result1.Rows[i]["credit"].ToString()) + Convert.ToDecimal(result1.Rows[i]["debit"].ToString());
+                                                    if ((currentamount != credit + debit))
+                                                    {
+                                                        // The first mismatching earlier row ends the whole
+                                                        // check. Later rows in the file are not examined.
+                                                        return ActionResponse<FormActionResponse>.CreateErrorResponse("417", " Please Do not Modified Bank Statement : " + befromdate + " and " + FromDate);
+                                                    }
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+
+            // The request object goes back with the derived fields filled in. PkValue comes from
+            // the provider's default key, not from the matched reconciliation.
+            FormActionResponse res = new FormActionResponse();
+            res.Obj = response as ExpandoObject;
+            res.PkValue = pkvalue;
+            return ActionResponse<FormActionResponse>.CreateSuccessResponse("Sucess", res);
+        }
+
+        /// <summary>
+        /// Accepts only relative paths with no ".." segment. Segments are split on both "/" and "\"
+        /// and trimmed, so " .. " counts too. A null path is rejected.
+        /// </summary>
+        private static bool IsRelativeInsideBase(string path)
+        {
+            if (path == null || System.IO.Path.IsPathRooted(path))
+                return false;
+            return !path.Split('/', '\\').Any(segment => segment.Trim() == "..");
+        }
+    }
 }

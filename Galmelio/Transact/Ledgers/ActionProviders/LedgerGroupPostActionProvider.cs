@@ -1,60 +1,27 @@
-using Galmelio.CRM.Extensions;
-using Galmelio.CRM.Forms.Entities;
-using Galmelio.CRM.Forms.Managers;
-using Galmelio.CRM.Forms.Requests;
 using Galmelio.Transact.Accounting.Entities;
-using Galmelio.Transact.Accounting.Enums;
-using Galmelio.Transact.Accounting.Events;
-using Galmelio.Transact.Accounting.Extensions;
-using Galmelio.Transact.Forms.Enums;
-using Galmelio.Transact.Forms.Providers;
-using Unibase.Data.Expressions;
-using Unibase.Data.Sql;
-using Unibase.Helpers.JsonHelper;
-using Unibase.Platform.Attributes;
-using Unibase.Platform.Data;
-using Unibase.Platform.Extensions;
-using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Forms.Utils;
-using Unibase.Platform.Generic;
-using Unibase.Platform.Keys;
-using Unibase.Platform.Partners.Managers;
-using Unibase.Platform.Providers;
-using Unibase.Platform.Series.Events;
-using Unibase.Platform.Series.Requests;
-using Unibase.Core;
-using Unibase.Platform.Objects;
-using Unibase.Platform.Series.Managers;
-using Unibase.Platform.Enums;
-using Unibase.Data;
-using Unibase.Helpers.ExcelHelper;
-using Microsoft.Extensions.Configuration;
-using Unibase.Platform.Objects.Models;
-using Unibase.Platform.Exceptions;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
-using Galmelio.Transact.Accounting.Managers.AccountingManagers;
-using Galmelio.Transact.Accounting.Transact;
-using Unibase.Core.Extensions;
-
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
-using System.Net;
 using System.Threading.Tasks;
+using Unibase.Data;
+using Unibase.Data.Enums;
+using Unibase.Data.Expressions;
+using Unibase.Data.Sql;
+using Unibase.Dependency;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms;
+using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Forms.Requests;
+using Unibase.Platform.Keys;
+using Unibase.Platform.Series.Managers;
+using Unibase.Platform.Series.Requests;
 
 namespace Galmelio.Transact.Ledgers.ActionProviders
 {
-    /// <summary>
-    /// Post-operation form action for ledger groups. On save, it gives the group a generated code
-    /// and rewrites its hierarchy fields. It then either marks the group's ledgers primary or
-    /// rejects a group below a root template that still holds ledgers, listing the affected groups
-    /// and ledgers. On delete, it refuses while ledgers remain.
-    /// </summary>
-    public class LedgerGroupPostActionProvider : BaseFormActionProvider, IFormActionProvider
+    public partial class LedgerGroupPostActionProvider : BaseFormActionProvider, IFormActionProvider
     {
 
         public string ControllerClass { get { return "Galmelio.Transact.Providers.ActionProviders.Ledgers.LedgerGroupPostActionProvider"; } }
@@ -69,425 +36,277 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
         /// </summary>
         public int ActionType { get { return (int)FormActionType.PostOperation; } }
 
+        /// <summary>
+        /// Runs after a ledger group is saved. It may fill in the ledger type from the parent
+        /// group, refresh the group's report entries, assign a series code, and rebuild ledger
+        /// parent links when the group changes parent.
+        /// </summary>
         public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {
-            var existingData = request.TransactionArg.As<dynamic>().existingData;
+            var idValue = providerObject.IdValue;
+            var requestObj = providerObject.RequestObject;
+            var docParams = providerObject.DocParametersList;
+            var pkValue = providerObject.DefaultPKValue;
+            // Rollbacks below run only when StartedLocal is set. A transaction opened by an outer
+            // caller is left for that caller to end.
+            using var trans = await request.BeginTransactionAsync();
 
-            var currentObj = request.TransactionArg.As<dynamic>().currentObj;
+            IDictionary<string, dynamic> requestData = requestObj;
+            var reqQuery = SelectRequest.FromRequest(request);
+            // The group id taken here from RequestObj is the key for the report-entry deletes. The
+            // id in the doc parameters is what gets saved.
+            IDictionary<string, dynamic> objectEntity = (ExpandoObject)requestData["RequestObj"];
+            long balancesheetid = Convert.ToInt64(objectEntity["ledgergroupid"].ToString());
 
-            // docParams must be a List<DocParameter>. The as-cast yields null for anything else,
-            // and the Find below then throws.
-            var docParams = request.TransactionArg.As<dynamic>().docParams as List<DocParameter>;
+            var ledgerManager = DependencyConfig.Resolve<ILedgerManager>();
+            var seriesManager = DependencyConfig.Resolve<ISeriesManager>();
+            List<DocParameter> docParam = requestData["DocParameters"];
+            var currentdoc = docParam.Find(x => x.DocType == "galmeliotransact_ledgergroups");
+            object parameters = "";
+            string id = "";
+            dynamic ledgerGroupid = 0;
+            dynamic pk_Value = 0;
+            dynamic installedappid = 0;
+            string groupname = string.Empty;
+            // Each lookup into the doc parameters throws if the key is absent, and ToString throws
+            // if the value is null. Every key read here must therefore be present on save.
+            groupname = (currentdoc.Parameters as IDictionary<string, object>)["groupname"].ToString();
+            long parentlegerId = 0;
+            dynamic seriesid = 0;
+            string primaryKey = "";
+            dynamic columns = new Dictionary<string, object>();
+            parameters = currentdoc.Parameters as IDictionary<string, object>;
+            primaryKey = currentdoc.PrimaryKeyColumn;
+            id = (currentdoc.Parameters as IDictionary<string, object>)["ledgergroupid"].ToString();
+            // The key is converted to the CLR type named by Pk_DatatypeUniqueKey, so the Where
+            // clause compares values of the column's own type.
+            pk_Value = Convert.ChangeType(id, Type.GetType(currentdoc.Pk_DatatypeUniqueKey));
 
-            // The DBO_ID of this entry keys the generated series.
-            var ledgerGroup = docParams.Find(x => x.DocType == Constants.EntityName.LedgerGroup);
-            // The list opened here is closed only on the rejection path, after the offending items
-            // are appended.
-            var sb = new System.Text.StringBuilder();
-            sb.Append("<ul>");
-            var response = new ActionResponse<FormActionResponse>();
+            seriesid = Convert.ToInt64((currentdoc.Parameters as IDictionary<string, object>)["seriesid"].ToString());
+            dynamic entityId = Convert.ToInt64((currentdoc.Parameters as IDictionary<string, object>)["__Id"].ToString());
+            installedappid = Convert.ToInt64((currentdoc.Parameters as IDictionary<string, object>)["installedappid"].ToString());
+            dynamic ledgertypevalue = Convert.ToInt64((currentdoc.Parameters as IDictionary<string, object>)["ledgertypeid"].ToString());
+            parentlegerId = Convert.ToInt64((currentdoc.Parameters as IDictionary<string, object>)["parentid"].ToString());
 
-            // The save-side work runs only when the current object carries LedgerGroupName and the
-            // operation is not a delete. currentObj must be an ExpandoObject, or the cast throws.
-            if (currentObj != null && ((ExpandoObject)currentObj).AsDictionary().ContainsKey("LedgerGroupName") && request.OperationType != (int)DboOperation.Delete)
+            ledgerGroupid = Convert.ChangeType(id, Type.GetType(currentdoc.Pk_DatatypeUniqueKey));
+            // The flags are parsed from text, so each value must read as "True" or "False". Any
+            // other value makes Convert.ToBoolean throw.
+            dynamic isblsheeet = Convert.ToBoolean((currentdoc.Parameters as IDictionary<string, object>)["isbalancesheet"].ToString());
+            dynamic istrialbalance = Convert.ToBoolean((currentdoc.Parameters as IDictionary<string, object>)["istrialbalance"].ToString());
+            dynamic isprofit = Convert.ToBoolean((currentdoc.Parameters as IDictionary<string, object>)["isprofitandloss"].ToString());
+
+            object status_id = 0;
+            dynamic request_obj = new System.Dynamic.ExpandoObject();
+
+            request_obj.statusid = 1;
+            request_obj.ledgertypeid = ledgertypevalue;
+            request_obj.ledgergroupid = ledgerGroupid;
+
+            var result = new ActionResponse();
+
+            // A ledger type of 0 means the type is inherited from the parent group. If no parent
+            // row matches, it stays 0, and then no report entries are written at all.
+            if (ledgertypevalue == 0)
             {
-
-                if (docParams.Any(x =>
+                var exp = Exp.Eq(Galmelio.Transact.Accounting.Infos.LedgerGroup.Property.LedgerGroupId.ToString(), parentlegerId);
+                reqQuery.Filter(exp);
+                var parentGroup = await GetSingleAsync<Galmelio.Transact.Accounting.Infos.LedgerGroup>(reqQuery);
+                if (parentGroup.Result != null)
                 {
-                    return x.DocType == Galmelio.Transact.Ledgers.Constants.EntityName.LedgerGroup;
-                }))
+                    ledgertypevalue = parentGroup.Result.LedgerTypeId;
+                }
+            }
+
+            // Only for a group that already exists. Old rows are removed so the re-save below does
+            // not add duplicate report entries.
+            if (entityId != 0 && balancesheetid != 0)
+            {
+                // Ledger types 1, 2 and 5 belong on the balance sheet (report type 1). The delete
+                // uses the same condition as the save below, so rows are only removed when they
+                // will be written again.
+                if (isblsheeet == true && (ledgertypevalue == 1 || ledgertypevalue == 2 || ledgertypevalue == 5))
                 {
-                    // The Any check above guarantees that index 0 exists.
-                    IDictionary<string, object> currentObj2 = (docParams.Where(x =>
+                    string deleteQuery = "DELETE FROM galmeliotransact_balancesheetgroups  WHERE LedgerGroupid = " + balancesheetid + " and reporttypeid=" + 1;
+                    var deleteParams = new List<Parameter>();
+                    var connection = base.GetConnectionAsync(request);
+                    await _dbContext.ExecuteAsync(connection, deleteQuery, InstructionType.Text, deleteParams);
+                }
+                // Trial balance (report type 2) takes any group with a known type. It is paired
+                // with the save the same way.
+                if (istrialbalance == true && ledgertypevalue != 0)
+                {
+                    string deleteQuery = "DELETE FROM galmeliotransact_balancesheetgroups  WHERE LedgerGroupid = " + balancesheetid + " and reporttypeid=" + 2;
+                    var deleteParams = new List<Parameter>();
+                    var connection = base.GetConnectionAsync(request);
+                    await _dbContext.ExecuteAsync(connection, deleteQuery, InstructionType.Text, deleteParams);
+                }
+                // Profit and loss rows (report type 3) are also removed when the flag is off.
+                // Unchecking the flag on an existing group therefore drops the group from that
+                // report.
+                if ((isprofit == true && (ledgertypevalue == 3 || ledgertypevalue == 4)) || (isprofit == false && entityId != 0))
+                {
+                    string deleteQuery = "DELETE FROM galmeliotransact_balancesheetgroups  WHERE LedgerGroupid = " + balancesheetid + " and reporttypeid=" + 3;
+                    var deleteParams = new List<Parameter>();
+                    var connection = base.GetConnectionAsync(request);
+                    await _dbContext.ExecuteAsync(connection, deleteQuery, InstructionType.Text, deleteParams);
+                }
+            }
+
+            // The same request object is reused for every report. Only ReportTypeId changes
+            // between the three saves.
+            if (isblsheeet == true && (ledgertypevalue == 1 || ledgertypevalue == 2 || ledgertypevalue == 5))
+            {
+                request_obj.ReportTypeId = 1;
+                result = await ledgerManager.SaveBalanceSheetGroupIndexAsync(request, request_obj);
+                if (result.Status == ResponseStatus.Error)
+                {
+                    if (trans.StartedLocal)
+                        await request.RollbackTransactionAsync();
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "Balance Sheet Not saved sucessfully");
+                }
+            }
+
+            if (istrialbalance == true && ledgertypevalue != 0)
+            {
+                request_obj.ReportTypeId = 2;
+                result = await ledgerManager.SaveBalanceSheetGroupIndexAsync(request, request_obj);
+                if (result.Status == ResponseStatus.Error)
+                {
+                    if (trans.StartedLocal)
+                        await request.RollbackTransactionAsync();
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "Balance Sheet Not saved sucessfully");
+                }
+            }
+
+            if (isprofit == true && (ledgertypevalue == 3 || ledgertypevalue == 4))
+            {
+                request_obj.ReportTypeId = 3;
+                result = await ledgerManager.SaveBalanceSheetGroupIndexAsync(request, request_obj);
+                if (result.Status == ResponseStatus.Error)
+                {
+                    if (trans.StartedLocal)
+                        await request.RollbackTransactionAsync();
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "Balance Sheet Not saved sucessfully");
+                }
+            }
+
+            // A series id of 0 means the group has no code yet. The first series of the installed
+            // app is used, and the random code is kept only if no series is found.
+            if (seriesid == 0)
+            {
+                string code = RandomString(10);
+                // When the app has no series, no update runs here. In that case an inherited
+                // ledger type is not written back to the row either.
+                var seriesResult = await seriesManager.GetSeriesByInstallAppIdAsync(reqQuery, installedappid);
+                if (seriesResult.Result != null)
+                {
+                    seriesid = seriesResult.Result[0].SeriesId;
+                    var generateSeries = new GenerateSeries();
+                    generateSeries.SeriesId = seriesid;
+                    generateSeries.TransactionDate = DateTime.Now;
+                    generateSeries.TableName = "galmeliotransact_ledgergroups";
+                    generateSeries.SeriesColumnName = "code";
+                    var seriesResponse = await seriesManager.GenerateSeriesCodeAsync(request, generateSeries);
+                    if (seriesResponse.Status == ResponseStatus.Error)
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("417", seriesResponse.Message);
+
+                    code = seriesResponse.Result.SeriesCode;
+                    // The inherited ledger type is stored together with the series id and code,
+                    // because this update is the only place it is written back.
+                    var update = new Update(currentdoc.DocType);
+                    columns.Add("seriesid", seriesid);
+                    columns.Add("code", code);
+                    columns.Add("ledgertypeid", Convert.ToInt64(ledgertypevalue));
+                    update.Values(columns).Where(Exp.Eq(primaryKey, pk_Value));
+                    var updateResult = await _repository.ExecuteAsync(request, update);
+                    if (updateResult.Status == ResponseStatus.Error)
                     {
-                        return x.DocType == Galmelio.Transact.Ledgers.Constants.EntityName.LedgerGroup;
-                    }).ToList())[0].CurrentObject.AsDictionary();
-                    // An empty current object skips every update and check.
-                    if (currentObj2.Count > 0)
-                    {
-
-                        Unibase.Data.ConnectionInfo connectionInfo;
-                        List<Parameter> list;
-
-                        // All later checks run on this one in-memory result: the groups with the
-                        // saved name, with their ledgers expanded. The record for the current id
-                        // is picked out of it, so the root-template id lists below also come only
-                        // from groups sharing that name.
-                        var UpdatedLedgerGroups = await AppLedgerManager.SelectAsync<Galmelio.Transact.Accounting.Infos.LedgerGroup>(new SelectRequest()
-                        {
-                            Exp = AccountingConstants.EntityField.LedgerGroupName == currentObj2[Galmelio.Transact.Ledgers.Constants.EntityField.LedgerGroupName],
-                            Expands = new List<Unibase.Data.Expressions.Expand> { AccountingConstants.EntityRelation.LedgerGroup_Ledgers.Expand() },
-                            Select = new List<Unibase.Data.Expressions.Field> { AccountingConstants.EntityField.LedgerGroupId, AccountingConstants.EntityField.LedgerGroupName, AccountingConstants.EntityField.LedgerGroupCode, AccountingConstants.EntityField.HierarchyPath, AccountingConstants.EntityField.HierarchyParentId }
-
-                        });
-
-                        // The id must be present and numeric; long.Parse throws otherwise.
-                        long CurrentGroupId = long.Parse(currentObj2[Galmelio.Transact.Ledgers.Constants.EntityField.LedgerGroupId].ToString());
-                        // If the current id is not in the result, both lists are empty and
-                        // FirstOrDefault leaves null for the group's hierarchy fields in the
-                        // update below.
-                        var hierarchyParentIds = UpdatedLedgerGroups.Entities.Where(x => x.LedgerGroupId == CurrentGroupId).Select(x => x.HierarchyParentId).ToList();
-                        var hierarchypath = UpdatedLedgerGroups.Entities.Where(x => x.LedgerGroupId == CurrentGroupId).Select(x => x.HierarchyPath).ToList();
-
-                        // A new code is generated on every non-delete save, not only on creation,
-                        // so editing a group replaces its LedgerGroupCode. The series is keyed by
-                        // the DBO_ID of the LedgerGroup doc parameter, uses the prefix LG with the
-                        // tenant id prefix, and is padded on the left to width 6.
-                        var seriesResult = await SeriesManager.GenerateAsync(new GenerateSeries() { DocId = ledgerGroup.CurrentObject.AsDictionary()[Constants.EntityField.DBO_ID].ToString().ToLong(), Prefix = "LG", UseTenantIDPrefix = true, PadLeft = true, PadWidth = 6, IsRunning = true });
-                        await LedgerManager.UpdateAsync<bool>(exp: Galmelio.Transact.Accounting.Entities.LedgerParentEntity.Columns.LedgerCode == seriesResult.Entity.GeneratedText, update: () => new Galmelio.Transact.Accounting.Entities.LedgerParentEntity() { LedgerCode = seriesResult.Entity.GeneratedText });
-
-                        // The hierarchy values just read are written back onto the group together
-                        // with the new code.
-                        await LedgerManager.UpdateAsync<bool>(exp: Galmelio.Transact.Accounting.Entities.LedgerGroup.Columns.LedgerGroupId == CurrentGroupId, update: () => new Galmelio.Transact.Accounting.Entities.LedgerGroup()
-                        {
-                            LedgerGroupCode = seriesResult.Entity.GeneratedText,
-                            HierarchyPath = hierarchypath.FirstOrDefault(),
-                            HierarchyParentId = hierarchyParentIds.FirstOrDefault()
-                        });
-
-                        // IsPrimary must be a boxed bool; a null or any other type makes the cast
-                        // throw. A primary group marks every one of its ledgers primary and points
-                        // them at the group. A non-primary group gets the combination check
-                        // instead.
-                        if ((bool)currentObj2[Galmelio.Transact.Ledgers.Constants.EntityField.IsPrimary] == true)
-                        {
-                            Galmelio.Transact.Accounting.Entities.LedgerGroup parentEntity = new Galmelio.Transact.Accounting.Entities.LedgerGroup();
-                            var parentData = await LedgerGroupManager.SelectAsync(id: CurrentGroupId);
-                            if (parentData.Entity != null)
-                            {
-                                parentEntity = parentData.Entity as Galmelio.Transact.Accounting.Entities.LedgerGroup;
-
-                                long groupID = int.Parse(parentEntity.LedgerGroupId.ToString());
-                                // One update covers every ledger with this LedgerGroupId. The
-                                // loaded entity is needed only for its id and its key.
-                                await LedgerManager.UpdateAsync<bool>(exp: Galmelio.Transact.Accounting.Entities.Ledger.Columns.LedgerGroupId == groupID, update: () => new Galmelio.Transact.Accounting.Entities.Ledger()
-                                {
-                                    IsPrimary = true,
-                                    LedgerGroup = AccountingConstants.EntityManager.LedgerGroupManager.CreateEntityRef<Galmelio.Transact.Accounting.Entities.LedgerGroup>(key: parentData.Entity.PrimaryKey.UniqueId)
-                                });
-                            }
-
-                        }
-
-                        else if ((bool)currentObj2[Galmelio.Transact.Ledgers.Constants.EntityField.IsPrimary] == false)
-                        {
-
-                            long groupID = int.Parse(currentObj2[Galmelio.Transact.Ledgers.Constants.EntityField.LedgerGroupId].ToString());
-                            Galmelio.Transact.Accounting.Entities.LedgerGroup parentEntity = new Galmelio.Transact.Accounting.Entities.LedgerGroup();
-                            var parentData = await LedgerGroupManager.SelectAsync(id: groupID);
-
-
-                            if (parentData.Entity != null)
-                            {
-                                parentEntity = parentData.Entity as Galmelio.Transact.Accounting.Entities.LedgerGroup;
-
-                                string groupList = "";
-                                string ledger = "";
-                                // Each list joins the ids of the groups in the name-matched result
-                                // whose path equals one root template. For example, ids 7 and 12
-                                // under the Assets template give "7,12". An empty list skips that
-                                // root's check.
-                                var defaultPaths = string.Join(',', UpdatedLedgerGroups.Entities.Where(x => x.HierarchyPath == AccountingConstants.DefaultPathTemplates.Default.Template).Select(x => x.LedgerGroupId));
-                                var equityPaths = string.Join(',', UpdatedLedgerGroups.Entities.Where(x => x.HierarchyPath == AccountingConstants.DefaultPathTemplates.Equity.Template).Select(x => x.LedgerGroupId));
-                                var liabilitiesPaths = string.Join(',', UpdatedLedgerGroups.Entities.Where(x => x.HierarchyPath == AccountingConstants.DefaultPathTemplates.Liabilities.Template).Select(x => x.LedgerGroupId));
-                                var assetPaths = string.Join(',', UpdatedLedgerGroups.Entities.Where(x => x.HierarchyPath == AccountingConstants.DefaultPathTemplates.Assets.Template).Select(x => x.LedgerGroupId));
-                                var incomePaths = string.Join(',', UpdatedLedgerGroups.Entities.Where(x => x.HierarchyPath == AccountingConstants.DefaultPathTemplates.Income.Template).Select(x => x.LedgerGroupId));
-                                var expensePaths = string.Join(',', UpdatedLedgerGroups.Entities.Where(x => x.HierarchyPath == AccountingConstants.DefaultPathTemplates.Expense.Template).Select(x => x.LedgerGroupId));
-                                // parentPath holds the current group's id only when the group has
-                                // a hierarchy parent and its own path is not one of the six root
-                                // templates. For a root group, or a group without a parent, it is
-                                // empty and the whole combination check is skipped. For example,
-                                // group 25 with a parent and a non-root path gives "25".
-                                var parentPath = string.Join(',', UpdatedLedgerGroups.Entities.Where(x => x.LedgerGroupId == CurrentGroupId &&
-                                (x.HierarchyParentId != null && x.HierarchyPath != AccountingConstants.DefaultPathTemplates.Default.Template
-                                && x.HierarchyPath != AccountingConstants.DefaultPathTemplates.Equity.Template &&
-                                x.HierarchyPath != AccountingConstants.DefaultPathTemplates.Liabilities.Template &&
-                                x.HierarchyPath != AccountingConstants.DefaultPathTemplates.Assets.Template &&
-                                x.HierarchyPath != AccountingConstants.DefaultPathTemplates.Income.Template &&
-                                x.HierarchyPath != AccountingConstants.DefaultPathTemplates.Expense.Template)).Select(x => x.LedgerGroupId));
-
-                                if (!string.IsNullOrEmpty(parentPath))
-                                {
-                                    if (!string.IsNullOrEmpty(defaultPaths))
-                                    {
-                                        // Contains tests the joined text as a substring, not id by
-                                        // id.
-                                        if (parentPath.Contains(defaultPaths))
-                                        {
-                                            // The per-ledger loop ignores its item and tests the
-                                            // whole set on each pass, so the outcome depends only
-                                            // on whether the group has ledgers. With none, the
-                                            // loop never runs and nothing is rejected. With any,
-                                            // one of the two branches always fires, because a
-                                            // non-empty set either has a primary ledger or has one
-                                            // that is not primary.
-                                            var currentGroupLedgers = UpdatedLedgerGroups.Entities.Where(x => x.LedgerGroupId == CurrentGroupId).SelectMany(x => x.Ledgers);
-                                            currentGroupLedgers.ToList().ForEach(ledgerEntity =>
-                                            {
-                                                // If any ledger is primary, this lists the child
-                                                // groups of the group loaded through
-                                                // LedgerGroupManager, plus their ledgers. Otherwise
-                                                // it lists the children of the current group. Both
-                                                // ids come from the same LedgerGroupId field of the
-                                                // current object, so the two lists name the same
-                                                // groups.
-                                                if (currentGroupLedgers.Any(x => x.IsPrimary == true))
-                                                {
-                                                    parentEntity = parentData.Entity as Galmelio.Transact.Accounting.Entities.LedgerGroup;
-                                                    ledger = UpdatedLedgerGroups.Entities.Where(x => x.HierarchyParentId == parentEntity.LedgerGroupId).Select(x => $"{x.LedgerGroupCode} : {x.LedgerGroupName}").ToList().ToDelimitedString("<li>", "</li>");
-                                                    ledger = ledger + UpdatedLedgerGroups.Entities
-                                                    .Where(x => x.HierarchyParentId == parentEntity.LedgerGroupId).SelectMany(x => x.Ledgers.Select(y => $"{y.LedgerCode} : {y.LedgerName}")).ToList().ToDelimitedString("<li>", "</li>");
-                                                    groupList = "The Chart of account combination is not correct as the Group and ledger doesn't belong to the same correct combination.";
-                                                }
-                                                else if (currentGroupLedgers.Any(x => x.IsPrimary != true))
-                                                {
-                                                    parentEntity = parentData.Entity as Galmelio.Transact.Accounting.Entities.LedgerGroup;
-                                                    ledger = UpdatedLedgerGroups.Entities.Where(x => x.HierarchyParentId == CurrentGroupId && (x.LedgerGroupCode != groupList || groupList == "")).Select(x => $"{x.LedgerGroupCode} : {x.LedgerGroupName}").ToList().ToDelimitedString("<li>", "</li>");
-                                                    ledger = ledger + UpdatedLedgerGroups.Entities
-                         .Where(x => x.HierarchyParentId == CurrentGroupId).SelectMany(x => x.Ledgers.Select(y => $"{y.LedgerCode} : {y.LedgerName}")).ToList().ToDelimitedString("<li>", "</li>");
-                                                    groupList = "The Chart of account combination is not correct as the Group and ledger doesn't belong to the same correct combination.";
-
-                                                }
-                                            });
-
-                                        }
-                                    }
-
-                                    // The five blocks from here on repeat the check above for the
-                                    // equity, liabilities, assets, income and expense templates.
-                                    // When more than one matches, the last match decides the
-                                    // listed items, and every match sets the same message.
-                                    if (!string.IsNullOrEmpty(equityPaths))
-                                    {
-                                        if (parentPath.Contains(equityPaths))
-                                        {
-                                            var currentGroupLedgers = UpdatedLedgerGroups.Entities.Where(x => x.LedgerGroupId == CurrentGroupId).SelectMany(x => x.Ledgers);
-                                            currentGroupLedgers.ToList().ForEach(ledgerEntity =>
-                                            {
-                                                if (currentGroupLedgers.Any(x => x.IsPrimary == true))
-                                                {
-                                                    parentEntity = parentData.Entity as Galmelio.Transact.Accounting.Entities.LedgerGroup;
-                                                    ledger = UpdatedLedgerGroups.Entities.Where(x => x.HierarchyParentId == parentEntity.LedgerGroupId).Select(x => $"{x.LedgerGroupCode} : {x.LedgerGroupName}").ToList().ToDelimitedString("<li>", "</li>");
-                                                    ledger = ledger + UpdatedLedgerGroups.Entities
-                                   .Where(x => x.HierarchyParentId == parentEntity.LedgerGroupId).SelectMany(x => x.Ledgers.Select(y => $"{y.LedgerCode} : {y.LedgerName}")).ToList().ToDelimitedString("<li>", "</li>");
-                                                    groupList = "The Chart of account combination is not correct as the Group and ledger doesn't belong to the same correct combination.";
-                                                }
-                                                else if (currentGroupLedgers.Any(x => x.IsPrimary != true))
-                                                {
-                                                    parentEntity = parentData.Entity as Galmelio.Transact.Accounting.Entities.LedgerGroup;
-                                                    ledger = UpdatedLedgerGroups.Entities.Where(x => x.HierarchyParentId == CurrentGroupId && (x.LedgerGroupCode != groupList || groupList == "")).Select(x => $"{x.LedgerGroupCode} : {x.LedgerGroupName}").ToList().ToDelimitedString("<li>", "</li>");
-                                                    ledger = ledger + UpdatedLedgerGroups.Entities
-                                       .Where(x => x.HierarchyParentId == CurrentGroupId).SelectMany(x => x.Ledgers.Select(y => $"{y.LedgerCode} : {y.LedgerName}")).ToList().ToDelimitedString("<li>", "</li>");
-                                                    groupList = "The Chart of account combination is not correct as the Group and ledger doesn't belong to the same correct combination.";
-                                                }
-                                            });
-                                        }
-                                    }
-
-                                    if (!string.IsNullOrEmpty(liabilitiesPaths))
-                                    {
-                                        if (parentPath.Contains(liabilitiesPaths))
-                                        {
-                                            var currentGroupLedgers = UpdatedLedgerGroups.Entities.Where(x => x.LedgerGroupId == CurrentGroupId).SelectMany(x => x.Ledgers);
-                                            currentGroupLedgers.ToList().ForEach(ledgerEntity =>
-                                            {
-                                                if (currentGroupLedgers.Any(x => x.IsPrimary == true))
-                                                {
-                                                    parentEntity = parentData.Entity as Galmelio.Transact.Accounting.Entities.LedgerGroup;
-                                                    ledger = UpdatedLedgerGroups.Entities.Where(x => x.HierarchyParentId == parentEntity.LedgerGroupId).Select(x => $"{x.LedgerGroupCode} : {x.LedgerGroupName}").ToList().ToDelimitedString("<li>", "</li>");
-                                                    ledger = ledger + UpdatedLedgerGroups.Entities
-                                   .Where(x => x.HierarchyParentId == parentEntity.LedgerGroupId).SelectMany(x => x.Ledgers.Select(y => $"{y.LedgerCode} : {y.LedgerName}")).ToList().ToDelimitedString("<li>", "</li>");
-                                                    groupList = "The Chart of account combination is not correct as the Group and ledger doesn't belong to the same correct combination.";
-                                                }
-                                                else if (currentGroupLedgers.Any(x => x.IsPrimary != true))
-                                                {
-                                                    parentEntity = parentData.Entity as Galmelio.Transact.Accounting.Entities.LedgerGroup;
-                                                    ledger = UpdatedLedgerGroups.Entities.Where(x => x.HierarchyParentId == CurrentGroupId && (x.LedgerGroupCode != groupList || groupList == "")).Select(x => $"{x.LedgerGroupCode} : {x.LedgerGroupName}").ToList().ToDelimitedString("<li>", "</li>");
-                                                    ledger = ledger + UpdatedLedgerGroups.Entities
-                                       .Where(x => x.HierarchyParentId == CurrentGroupId).SelectMany(x => x.Ledgers.Select(y => $"{y.LedgerCode} : {y.LedgerName}")).ToList().ToDelimitedString("<li>", "</li>");
-                                                    groupList = "The Chart of account combination is not correct as the Group and ledger doesn't belong to the same correct combination.";
-                                                }
-                                            });
-                                        }
-                                    }
-
-                                    if (!string.IsNullOrEmpty(assetPaths))
-                                    {
-                                        if (parentPath.Contains(assetPaths))
-                                        {
-                                            var currentGroupLedgers = UpdatedLedgerGroups.Entities.Where(x => x.LedgerGroupId == CurrentGroupId).SelectMany(x => x.Ledgers);
-                                            currentGroupLedgers.ToList().ForEach(ledgerEntity =>
-                                            {
-                                                if (currentGroupLedgers.Any(x => x.IsPrimary == true))
-                                                {
-                                                    parentEntity = parentData.Entity as Galmelio.Transact.Accounting.Entities.LedgerGroup;
-                                                    ledger = UpdatedLedgerGroups.Entities.Where(x => x.HierarchyParentId == parentEntity.LedgerGroupId).Select(x => $"{x.LedgerGroupCode} : {x.LedgerGroupName}").ToList().ToDelimitedString("<li>", "</li>");
-                                                    ledger = ledger + UpdatedLedgerGroups.Entities
-                                   .Where(x => x.HierarchyParentId == parentEntity.LedgerGroupId).SelectMany(x => x.Ledgers.Select(y => $"{y.LedgerCode} : {y.LedgerName}")).ToList().ToDelimitedString("<li>", "</li>");
-                                                    groupList = "The Chart of account combination is not correct as the Group and ledger doesn't belong to the same correct combination.";
-                                                }
-                                                else if (currentGroupLedgers.Any(x => x.IsPrimary != true))
-                                                {
-                                                    parentEntity = parentData.Entity as Galmelio.Transact.Accounting.Entities.LedgerGroup;
-                                                    ledger = UpdatedLedgerGroups.Entities.Where(x => x.HierarchyParentId == CurrentGroupId && (x.LedgerGroupCode != groupList || groupList == "")).Select(x => $"{x.LedgerGroupCode} : {x.LedgerGroupName}").ToList().ToDelimitedString("<li>", "</li>");
-                                                    ledger = ledger + UpdatedLedgerGroups.Entities
-                                       .Where(x => x.HierarchyParentId == CurrentGroupId).SelectMany(x => x.Ledgers.Select(y => $"{y.LedgerCode} : {y.LedgerName}")).ToList().ToDelimitedString("<li>", "</li>");
-                                                    groupList = "The Chart of account combination is not correct as the Group and ledger doesn't belong to the same correct combination.";
-                                                }
-                                            });
-                                        }
-                                    }
-
-                                    if (!string.IsNullOrEmpty(incomePaths))
-                                    {
-                                        if (parentPath.Contains(incomePaths))
-                                        {
-                                            var currentGroupLedgers = UpdatedLedgerGroups.Entities.Where(x => x.LedgerGroupId == CurrentGroupId).SelectMany(x => x.Ledgers);
-                                            currentGroupLedgers.ToList().ForEach(ledgerEntity =>
-                                            {
-                                                if (currentGroupLedgers.Any(x => x.IsPrimary == true))
-                                                {
-                                                    parentEntity = parentData.Entity as Galmelio.Transact.Accounting.Entities.LedgerGroup;
-                                                    ledger = UpdatedLedgerGroups.Entities.Where(x => x.HierarchyParentId == parentEntity.LedgerGroupId).Select(x => $"{x.LedgerGroupCode} : {x.LedgerGroupName}").ToList().ToDelimitedString("<li>", "</li>");
-                                                    ledger = ledger + UpdatedLedgerGroups.Entities
-                                   .Where(x => x.HierarchyParentId == parentEntity.LedgerGroupId).SelectMany(x => x.Ledgers.Select(y => $"{y.LedgerCode} : {y.LedgerName}")).ToList().ToDelimitedString("<li>", "</li>");
-                                                    groupList = "The Chart of account combination is not correct as the Group and ledger doesn't belong to the same correct combination.";
-                                                }
-                                                else if (currentGroupLedgers.Any(x => x.IsPrimary != true))
-                                                {
-                                                    parentEntity = parentData.Entity as Galmelio.Transact.Accounting.Entities.LedgerGroup;
-                                                    ledger = UpdatedLedgerGroups.Entities.Where(x => x.HierarchyParentId == CurrentGroupId && (x.LedgerGroupCode != groupList || groupList == "")).Select(x => $"{x.LedgerGroupCode} : {x.LedgerGroupName}").ToList().ToDelimitedString("<li>", "</li>");
-                                                    ledger = ledger + UpdatedLedgerGroups.Entities
-                                       .Where(x => x.HierarchyParentId == CurrentGroupId).SelectMany(x => x.Ledgers.Select(y => $"{y.LedgerCode} : {y.LedgerName}")).ToList().ToDelimitedString("<li>", "</li>");
-                                                    groupList = "The Chart of account combination is not correct as the Group and ledger doesn't belong to the same correct combination.";
-                                                }
-                                            });
-                                        }
-                                    }
-
-                                    if (!string.IsNullOrEmpty(expensePaths))
-                                    {
-                                        if (parentPath.Contains(expensePaths))
-                                        {
-                                            var currentGroupLedgers = UpdatedLedgerGroups.Entities.Where(x => x.LedgerGroupId == CurrentGroupId).SelectMany(x => x.Ledgers);
-                                            currentGroupLedgers.ToList().ForEach(ledgerEntity =>
-                                            {
-                                                if (currentGroupLedgers.Any(x => x.IsPrimary == true))
-                                                {
-                                                    parentEntity = parentData.Entity as Galmelio.Transact.Accounting.Entities.LedgerGroup;
-                                                    ledger = UpdatedLedgerGroups.Entities.Where(x => x.HierarchyParentId == parentEntity.LedgerGroupId).Select(x => $"{x.LedgerGroupCode} : {x.LedgerGroupName}").ToList().ToDelimitedString("<li>", "</li>");
-                                                    ledger = ledger + UpdatedLedgerGroups.Entities
-                                   .Where(x => x.HierarchyParentId == parentEntity.LedgerGroupId).SelectMany(x => x.Ledgers.Select(y => $"{y.LedgerCode} : {y.LedgerName}")).ToList().ToDelimitedString("<li>", "</li>");
-                                                    groupList = "The Chart of account combination is not correct as the Group and ledger doesn't belong to the same correct combination.";
-                                                }
-                                                else if (currentGroupLedgers.Any(x => x.IsPrimary != true))
-                                                {
-                                                    parentEntity = parentData.Entity as Galmelio.Transact.Accounting.Entities.LedgerGroup;
-                                                    ledger = UpdatedLedgerGroups.Entities.Where(x => x.HierarchyParentId == CurrentGroupId && (x.LedgerGroupCode != groupList || groupList == "")).Select(x => $"{x.LedgerGroupCode} : {x.LedgerGroupName}").ToList().ToDelimitedString("<li>", "</li>");
-                                                    ledger = ledger + UpdatedLedgerGroups.Entities
-                                       .Where(x => x.HierarchyParentId == CurrentGroupId).SelectMany(x => x.Ledgers.Select(y => $"{y.LedgerCode} : {y.LedgerName}")).ToList().ToDelimitedString("<li>", "</li>");
-                                                    groupList = "The Chart of account combination is not correct as the Group and ledger doesn't belong to the same correct combination.";
-                                                }
-                                            });
-                                        }
-                                    }
-                                }
-
-                                // A non-empty groupList is the signal to reject. The message is
-                                // that sentence followed by an HTML list: the opening tag from the
-                                // builder, the collected group and ledger items, then the closing
-                                // tag. The series code and hierarchy updates above have already
-                                // been issued when this returns.
-                                if (!string.IsNullOrEmpty(groupList))
-                                {
-                                    sb.Append(ledger);
-                                    sb.Append("</ul>");
-                                    response.Code = (int)HttpStatusCode.BadRequest;
-                                    response.Errors = new List<string> { groupList };
-                                    response.Message = groupList + sb.ToString();
-                                    return response;
-                                }
-
-                                connectionInfo = ConnectionInfo;
-
-                                Func<string, List<Parameter>, Unibase.Data.ConnectionInfo, Task<DboExecuteResponse>> executeNoQueryAsync = async (String sqlText, List<Parameter> parameters, Unibase.Data.ConnectionInfo connectionInfo) =>
-                                {
-
-                                    // The text is split on ';' and each statement runs on its own
-                                    // with the same parameter list. Blank pieces are skipped,
-                                    // which the leading and trailing ';' in the query below rely
-                                    // on. A ';' inside a string literal in the SQL would be split
-                                    // at the wrong place.
-                                    var splittedQueryText2 = sqlText.Split(";");
-
-                                    int total = 0;
-
-                                    foreach (var str in splittedQueryText2)
-                                    {
-                                        if (string.IsNullOrWhiteSpace(str) is false)
-                                        {
-                                            total += await connectionInfo.Database.ExecuteNonQuery(str, parameters.ToArray());
-                                        }
-
-                                    }
-
-                                    // The response always reports code 200 and success, whatever
-                                    // the row counts; total is not returned.
-                                    return new DboExecuteResponse() { Code = 200, Success = true };
-                                };
-
-
-                                // The status statements run only when the group has a hierarchy
-                                // parent in the looked-up result.
-                                if (hierarchyParentIds.FirstOrDefault() != null)
-                                {
-                                    // @Result carries the parentPath text, the current group's id.
-                                    list = new List<Parameter>
-                                    {
-                                       new Parameter("@TenantId",TenantId),
-                                       new Parameter("@Result",parentPath),
-                                       new Parameter("@GroupId",CurrentGroupId)
-                                    };
-
-                                    // Only rows still at ApprovalStatus 18000 move to 9000, so
-                                    // running the statements again on the same ids changes
-                                    // nothing. Ledgers are updated before their groups, and both
-                                    // updates are limited to the current tenant.
-                                    string query = $@";update tnt_ledger set ApprovalStatus = 9000 where LedgerGroupId In (@Result) and TenantId = @TenantId and ApprovalStatus = 18000;
-           update tnt_ledgergroup set ApprovalStatus = 9000 where LedgerGroupId In (@Result) and TenantId = @TenantId and ApprovalStatus = 18000;";
-
-                                    var result2 = executeNoQueryAsync(query, list, connectionInfo).Result;
-                                }
-
-                            }
-                        }
-
+                        if (trans.StartedLocal)
+                            await request.RollbackTransactionAsync();
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "LedgerGroup not updated sucessfully");
                     }
                 }
             }
 
-            // A delete is refused while any ledger still references the group. existingData must
-            // carry LedgerGroupId as a numeric value.
-            if (request.OperationType == (int)DboOperation.Delete)
+            long curentLedgerparentid = 0;
+            // A move is detected when oldledgergroupid is present, non-zero and different from the
+            // new parentid. A missing or zero value skips the rebuild.
+            if (objectEntity.ContainsKey("oldledgergroupid"))
             {
-                long ledgerGroupId = long.Parse(existingData.LedgerGroupId.ToString());
-                var ledgers = await LedgerManager.SelectAsync<Galmelio.Transact.Accounting.Entities.LedgerParentEntity>(new SelectRequest()
-                {
-                    Exp = AccountingConstants.EntityField.LedgerGroupId == ledgerGroupId
-                });
+                curentLedgerparentid = Convert.ToInt64(objectEntity["oldledgergroupid"].ToString());
 
-                if (ledgers.Entities.Any())
+                if (curentLedgerparentid != 0 && parentlegerId != curentLedgerparentid)
                 {
-                    response.Code = (int)HttpStatusCode.BadRequest;
-                    response.Errors = new List<string> { "Ledger Group cannot be deleted, Clear Association" };
-                    response.Message = "Ledger Group cannot be deleted, Clear Association";
-                    return response;
+                    // Assumes the new parent exists. A null Result would throw when GroupName is
+                    // read.
+                    var ledgergroup = await ledgerManager.GetLedgerGroupAsync(reqQuery, parentlegerId);
+                    string parentledgername = ledgergroup.Result.GroupName;
+                    var ledgergrouplist = await ledgerManager.GetLedgerGroupsAsync(reqQuery);
+                    var ledgerlist = await ledgerManager.GetLedgersAsync(reqQuery);
+                    // This filter keeps only the saved group itself. The rebuild therefore covers
+                    // ledgers placed directly in it, not ledgers in its subgroups.
+                    var groupledger = ((SelectResponse<List<Galmelio.Transact.Accounting.Infos.LedgerGroup>>)ledgergrouplist).Result.Where(a => a.LedgerGroupId == ledgerGroupid);
+                    if (groupledger.Count() > 0)
+                    {
+                        foreach (var item in groupledger)
+                        {
+                            var currentGroupId = item.LedgerGroupId;
+                            var ledgerdetails = ((SelectResponse<List<Galmelio.Transact.Accounting.Infos.Ledger>>)ledgerlist).Result.Where(x => x.LedgerGroupId == currentGroupId);
+                            foreach (var ledgerData in ledgerdetails)
+                            {
+                                // delete already data save
+                                string deleteQuery1 = "DELETE FROM galmeliotransact_ledgerparents " +
+                                                            " WHERE ledgerid in(" + ledgerData.LedgerId + ") ";
+                                var connection = base.GetConnectionAsync(request);
+                                var deleteParams = new List<Parameter>();
+                                await _dbContext.ExecuteAsync(connection, deleteQuery1, InstructionType.Text, deleteParams);
+
+                                // ParentId equals LedgerId here. The chain is rebuilt starting
+                                // from the ledger itself.
+                                dynamic request_obj1 = new System.Dynamic.ExpandoObject();
+                                request_obj1.statusid = 1;
+                                request_obj1.LedgerparentId = 0;
+                                request_obj1.ParentId = ledgerData.LedgerId;
+                                request_obj1.LedgerId = ledgerData.LedgerId;
+                                request_obj1.__Id = 0;
+                                request_obj1.LedgerName = ledgerData.LedgerName;
+
+                                // The recursive rebuild runs first. The direct link to this group
+                                // is added next, and then the row for the new parent is renamed.
+                                var recursiveResult = await ledgerManager.RecursiveLedgerParentsAsync(request, request_obj1, pk_Value);
+
+                                var ledgerParent = new LedgerParentEntity
+                                {
+                                    LedgerparentId = 0,
+                                    ParentId = ledgerGroupid,
+                                    LedgerId = ledgerData.LedgerId,
+                                    LedgerName = groupname,
+                                    __Id = 0,
+                                    __IsNewEntity = true,
+                                };
+                                var saveResult = await _repository.SaveAsync<LedgerParentEntity>(request, ledgerParent);
+
+                                // Quotes in the parent name are doubled so the name stays inside
+                                // the SQL string literal.
+                                string updateQuery1 = "update galmeliotransact_ledgerparents set ledgername='" + parentledgername?.Replace("'", "''") + "' where parentid= " + parentlegerId + " and ledgerid= " + ledgerData.LedgerId;
+                                var updateConnection = base.GetConnectionAsync(request);
+                                var updateParams = new List<Parameter>();
+                                await _dbContext.ExecuteAsync(connection, updateQuery1, InstructionType.Text, updateParams);
+                            }
+                        }
+                    }
                 }
             }
 
-            // The response is returned untouched, with no code or errors set, when nothing was
-            // rejected.
-            return response;
+            var requestdata = new FormActionResponse();
+            requestdata.Obj = (object)requestData as ExpandoObject;
+            // The response carries the provider's default key, not the converted key used in the
+            // updates.
+            requestdata.PkValue = pkValue;
+
+            if (trans.StartedLocal)
+                await request.CommitTransactionAsync();
+            return ActionResponse<FormActionResponse>.CreateSuccessResponse("Sucess", requestdata);
         }
 
 
@@ -511,6 +330,5 @@ namespace Galmelio.Transact.Ledgers.ActionProviders
             return new string(Enumerable.Repeat(chars, length)
               .Select(s => s[random.Next(s.Length)]).ToArray());
         }
-
     }
 }

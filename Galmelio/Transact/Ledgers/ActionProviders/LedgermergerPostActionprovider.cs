@@ -1,179 +1,135 @@
+using Galmelio.Transact.Accounting.Entities;
+using Galmelio.Transact.Accounting.Managers;
+using System;
 using System.Collections.Generic;
 using System.Dynamic;
-using Galmelio.Transact.Accounting.Managers;
+using System.Linq;
 using System.Threading.Tasks;
-using Galmelio.Transact.Ledgers.Models;
-using Unibase.Platform.Core.Ledgers.Models;
-using Unibase.Platform.Keys;
-using Unibase.Platform.CRM.Parties.Models;
-using Galmelio.Platform.Transact.Ledgers.Models;
-using Unibase.Platform.Objects.Pagination;
-using Unibase.Platform.Data;
-using Unibase.Platform.Core.Ledgers.Managers;
-using Unibase.Core;
-using Unibase.Platform.Forms.Models;
-using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Accounting.Managers;
-using Unibase.Platform.Forms.Requests;
+using Unibase.Core.Helpers;
 using Unibase.Data;
+using Unibase.Data.Enums;
+using Unibase.Data.Expressions;
+using Unibase.Data.Sql;
+using Unibase.Dependency;
+using Unibase.Platform.Data;
+using Unibase.Platform.Forms.Providers;
+using Unibase.Platform.Keys;
+using Unibase.Platform.Managers;
 
 namespace Galmelio.Transact.Ledgers.ActionProviders
 {
-    public partial class LedgermergerPostActionprovider : BaseFormActionProvider, IFormActionProvider
+  public partial class LedgermergerPostActionprovider : BaseFormActionProvider, IFormActionProvider
+  {
+
+    public string ControllerClass { get => "Galmelio.Transact.Providers.ActionProviders.Ledgers.LedgerMergerPostActionProvider"; }
+    public string FormActionName { get => "LedgerMerger"; }
+    public override string Description { get => "LedgerMerger Post ActionProvider"; }
+    public override UniqueKey UniqueId { get => Actions.LedgerMergerPostAction; }
+    public override int ActionType { get => 2; }
+    public List<UniqueKey> AppliedApps { get => new List<UniqueKey> { Actions.LedgerMergerPostAction }; }
+    /// <summary>
+    /// Merges each requested pair by pointing every journal, allocation, entry and expense setting
+    /// at the ledger that stays, then recording old ids and names in the merge table.
+    /// </summary>
+    public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
     {
 
-        public string ControllerClass { get => "Galmelio.Transact.Providers.ActionProviders.Ledgers.LedgerMergerPostActionProvider"; }
-        public string FormActionName { get => "LedgerMerger"; }
-        public override string Description { get => "LedgerMerger Post ActionProvider"; }
-        public override UniqueKey UniqueId { get => Actions.LedgerMergerPostAction; }
-        public override int ActionType { get => 2; }
-        /// <summary>
-        /// Merges the customer's transactions into the ledger picked on the form. The target
-        /// ledger's form document is run first, and transactions move only when that returns a
-        /// result. Returns Failed/"Error" when the document manager gives no response at all.
-        /// </summary>
-        public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
+      var pkValue = providerObject.IdValue;
+      var formObj = providerObject.RequestObject;
+      var paramList = providerObject.DocParametersList;
+      var defaultPKValue = providerObject.DefaultPKValue;
+      IDictionary<string, dynamic> headerObj = formObj;
+      var selectRequest = SelectRequest.FromRequest(request);
+      //Childs
+      IDictionary<string, dynamic> dicItem0 = headerObj["RequestObj"] as IDictionary<string, dynamic>;
+
+      var ledgermerger = dicItem0["ledgermerger"].ToString();
+      // The "ledgermerger" value is a JSON array; each element needs actualledgerid,
+      // duplicateledgerid and isduplicateledger, or the indexer throws.
+      var lstldgmergerMap = (List<ExpandoObject>)JsonHelper.DeserializeJson(ledgermerger, typeof(List<ExpandoObject>));
+      for (int i = 0; i < lstldgmergerMap.Count; i++)
+      {
+        IDictionary<string, dynamic> item = lstldgmergerMap[i];
+        var ledgerid = Convert.ToInt64(item["actualledgerid"].ToString());
+        var duplicateledgerid = Convert.ToInt64(item["duplicateledgerid"].ToString());
+        // The connection is only used by the raw delete below, which goes through _dbContext
+        // rather than _repository.
+        var connectionInfo = GetConnectionAsync(request);
+        var isduplicateledger = Convert.ToString(item["isduplicateledger"].ToString());
+        var paramsList = new List<Parameter>();
+        var journalDA = DependencyConfig.Resolve<ILedgerManager>();
+
+        var duplicatejournalResult = await journalDA.GetLedgerAsync(selectRequest, duplicateledgerid);
+        var journalResult = await journalDA.GetLedgerAsync(selectRequest, ledgerid);
+        var actualLedgerResult = await journalDA.GetLedgerAsync(selectRequest, ledgerid);
+        var duplicateLedgerResult = await journalDA.GetLedgerAsync(selectRequest, duplicateledgerid);
+
+        // A pair is skipped without error when either ledger cannot be loaded, so nothing is moved
+        // or deleted for it.
+        if (duplicatejournalResult.Result != null && journalResult.Result != null)
         {
-            long formId = ObjectHelper.GetPropertyValue<long>(request.Parameters, "FormId");
-            long CustomerId = ObjectHelper.GetPropertyValue<long>(request.Parameters, "CustomerId");
-            int scopeId = ObjectHelper.GetPropertyValue<int>(request.Parameters, Constants.ApplicationScopeParameter);
-            long MergeLedgerCustomerId = 0.ToLong();
-            ExpandoObject MergeLedgerCustomerObj = new ExpandoObject();
-            List<ExpandoObject> ledgersToBeMerged = new List<ExpandoObject>();
-            // MergeLedgerCustomerId stays 0 when the key is absent or null. The document query and
-            // the transaction update then both run with LedgerId 0.
-            if (request.Params.ContainsKey("MergeLedgerCustomerId") == true && request.Params["MergeLedgerCustomerId"] != null)
-            {
-                MergeLedgerCustomerId = ObjectHelper.GetPropertyValue<long>(request.Params, "MergeLedgerCustomerId");
-            }
+          // Contacts are realigned only when both ledgers have a nonzero contact and they differ;
+          // a zero contact on either side leaves journals untouched.
+          if (duplicatejournalResult.Result.ContactId != 0 && journalResult.Result.ContactId != 0 && duplicatejournalResult.Result.ContactId != journalResult.Result.ContactId)
+          {
+            // Matches on the contact id across all journals, not only those tied to the duplicate
+            // ledger.
+            var contactUpdate = new Update("Galmeliotransact_Journals").Value("ContactId", journalResult.Result.ContactId).Where(Exp.Eq("Galmeliotransact_Journals.ContactId", duplicatejournalResult.Result.ContactId));
+            await _repository.ExecuteAsync(request, contactUpdate);
+          }
 
-            if (request.Params.ContainsKey("MergeLedgerCustomerObj") == true && request.Params["MergeLedgerCustomerObj"] != null)
-            {
-                MergeLedgerCustomerObj = ObjectHelper.GetPropertyValue<ExpandoObject>(request.Params, "MergeLedgerCustomerObj");
-                if (MergeLedgerCustomerObj != null)
-                {
-                    // A "use-existing-ledgers" key in the selected object's _tag turns on
-                    // UseExistingLedgers. Only the key's presence is checked, not its value, and
-                    // the flag is never reset to false here.
-                    MergeLedgerCustomerObj.getPropertyValue("_tag", out IDictionary<string, object> _tagProperties);
-                    if (_tagProperties != null && _tagProperties.ContainsKey("use-existing-ledgers") == true)
-                    {
-                        UseExistingLedgers = true;
-                    }
-                }
-            }
+          // Both ledger slots of a journal are rewritten separately, so a journal using the
+          // duplicate on either side ends up on the kept ledger.
+          var firstLedgerUpdate = new Update("Galmeliotransact_Journals").Value("FirstLedgerId", ledgerid).Where(Exp.Eq("Galmeliotransact_Journals.FirstLedgerId", duplicateledgerid));
+          await _repository.ExecuteAsync(request, firstLedgerUpdate);
 
-            if (request.Params.ContainsKey("ledgersToBeMerged"))
-            {
-                // This cast throws InvalidCastException if the value is not exactly a
-                // List<ExpandoObject>, and it stores null if the key is present with a null value.
-                ledgersToBeMerged = (List<ExpandoObject>)request.Params["ledgersToBeMerged"];
-            }
+          var secondLedgerUpdate = new Update("Galmeliotransact_Journals").Value("SecondLedgerId", ledgerid).Where(Exp.Eq("Galmeliotransact_Journals.SecondLedgerId", duplicateledgerid));
+          await _repository.ExecuteAsync(request, secondLedgerUpdate);
 
-            var response = new ActionResponse<FormActionResponse>(new FormActionResponse());
-            List<DocParameter> DocParameters = new List<DocParameter>() { };
-            // The "master" flag, together with the target LedgerId and ScopeId, is what the form's
-            // document query receives.
-            var docParameter = new DocParameter()
-            {
-                ParameterName = "master",
-                ParameterType = "Boolean",
-                ParameterValue = true
-            };
-            DocParameters.Add(docParameter);
-            DocParameters.Add(new DocParameter() { ParameterName = "LedgerId", ParameterValue = MergeLedgerCustomerId, ParameterType = "Number" });
-            DocParameters.Add(new DocParameter() { ParameterName = "ScopeId", ParameterValue = scopeId, ParameterType = "Number" });
+          var journalAllocsUpdate = new Update("GalmelioTransact_JournalAllocs").Value("LedgerId", ledgerid).Where(Exp.Eq("GalmelioTransact_JournalAllocs.Ledgerid", duplicateledgerid));
+          await _repository.ExecuteAsync(request, journalAllocsUpdate);
 
-            var _docRequest = new DocRequest
-            {
-                FormId = formId,
-                Parameters = DocParameters
-            };
+          var journalEntriesUpdate = new Update("GalmelioTransact_JournalEntries").Value("LedgerId", ledgerid).Where(Exp.Eq("GalmelioTransact_JournalEntries.Ledgerid", duplicateledgerid));
+          await _repository.ExecuteAsync(request, journalEntriesUpdate);
 
-            var docResponse = await GetRequiredManager<IDocManager>().ExecuteDocAsync(_docRequest);
-            if (docResponse != null)
-            {
-                IDictionary<string, object> masterParameters = null;
-                // On a non-success status or a null Result, the document's own status and reason
-                // are passed back unchanged, and no transactions are moved.
-                if (docResponse.Status == ResponseStatus.Success && docResponse.Result != null)
-                {
-                    var showFormResult = new System.Dynamic.ExpandoObject() as IDictionary<string, object>;
-                    var dynLedgerBalance = new System.Dynamic.ExpandoObject() as IDictionary<string, object>;
-                    showFormResult = docResponse.Result;
-                    // This expects the document result to hold a "result" entry that is a
-                    // dictionary. A missing key throws, and a value of another type fails the
-                    // cast.
-                    masterParameters = (IDictionary<string, object>)showFormResult["result"];
-                }
+          // Merge-table rows are matched by the current duplicate id, so they must exist before
+          // this runs or these updates change nothing.
+          var oldDuplicateIdUpdate = new Update("GalmelioTransact_LedgerMerger").Value("OldDuplicateLedgerId", duplicateledgerid).Where(Exp.Eq("DuplicateLedgerId", duplicateledgerid));
+          await _repository.ExecuteAsync(request, oldDuplicateIdUpdate);
 
-                else
-                {
-                    response.ReasonPhrase = docResponse.ReasonPhrase;
-                    response.Status = docResponse.Status;
-                    return response;
-                }
+          var oldDuplicateNameUpdate = new Update("GalmelioTransact_LedgerMerger").Value("OldDuplicateLedgerName", duplicateLedgerResult.Result.LedgerName).Where(Exp.Eq("DuplicateLedgerId", duplicateledgerid));
+          await _repository.ExecuteAsync(request, oldDuplicateNameUpdate);
 
-                if (masterParameters != null)
-                {
+          var oldActualIdUpdate = new Update("GalmelioTransact_LedgerMerger").Value("OldActualLedgerId", ledgerid).Where(Exp.Eq("ActualLedgerId", ledgerid));
+          await _repository.ExecuteAsync(request, oldActualIdUpdate);
 
+          var oldActualNameUpdate = new Update("GalmelioTransact_LedgerMerger").Value("OldActualLedgerName", actualLedgerResult.Result.LedgerName).Where(Exp.Eq("ActualLedgerId", ledgerid));
+          await _repository.ExecuteAsync(request, oldActualNameUpdate);
 
-                    // The earlier path went through the document query; this step talks to the
-                    // ledger store directly. The same CustomerId, target ledger and scope go both
-                    // into the SQL parameters and into the method arguments.
-                    var ledgerObj = masterParameters;
-                    List<Parameter> parameters = new List<Parameter>() { };
-                    var param = new Parameter("@ObjectTypeId", CustomerId);
-                    var param1 = new Parameter("@LedgerId", MergeLedgerCustomerId);
-                    var param2 = new Parameter("@ScopeId", scopeId);
-                    parameters.Add(param);
-                    parameters.Add(param1);
-                    parameters.Add(param2);
-                    var connectionInfo = new ConnectionInfo { ConnectionString = "DefaultConnectionString" };
-                    ILedgerManager _ledgerManager = new LedgerManager(connectionInfo);
-                    // The returned result is not inspected. The success actions below are sent
-                    // whatever the update reports.
-                    var result = await _ledgerManager.UpdateTransactionLedgers(CustomerId, scopeId, MergeLedgerCustomerId, connectionInfo, parameters);
+          var expLedgerSettingsUpdate = new Update("Galmelioexpense_ExpLedgerSettings").Value("LedgerId", ledgerid).Where(Exp.Eq("Galmelioexpense_ExpLedgerSettings.Ledgerid", duplicateledgerid));
+          await _repository.ExecuteAsync(request, expLedgerSettingsUpdate);
 
-                    // Both client actions fire on OnPrepareToSubmit. The popup closes with the
-                    // success message, and then the grid refreshes to show the merged ledger.
-                    response.Result.ClientActions.Add(new ClientAction()
-                    {
-                        On = Trigger.OnPrepareToSubmit.ToString(),
-                        ActionType = ClientActionType.ClosePopup,
-                        ActionProperties = new Dictionary<string, object> { { DynamicConstants.Message, "Merged ledger customers successfully!!" }, { DynamicConstants.Title, "Success" } }
-                        }
-                        
-                    );
-
-                    response.Result.ClientActions.Add(new ClientAction()
-                    {
-                        On = Trigger.OnPrepareToSubmit.ToString(),
-                        ActionType = ClientActionType.RefreshGrid,
-                        ActionProperties = new Dictionary<string, object> { { DynamicConstants.Message, "success" } }
-                    }
-                    );
-                        response.Status = ResponseStatus.Success;
-                    response.ReasonPhrase = "Success";
-                    response.Warnings = null;
-                    response.UserMessage = null;
-                    return response;
-                }
-
-                // Reached when the document succeeded but its "result" entry was null.
-                response.Status = ResponseStatus.Failed;
-                response.ReasonPhrase = "Failed";
-                response.Warnings = null;
-                response.UserMessage = null;
-                return response;
-            }
-
-            response.Status = ResponseStatus.Failed;
-            response.ReasonPhrase = "Error";
-            response.Warnings = null;
-            response.UserMessage = null;
-            return response;
+          // Only the literal string "true" triggers deletion; "True" or any other value keeps the
+          // duplicate ledger.
+          if (isduplicateledger == "true")
+          {
+            // Runs after every reference has been moved, so no journal, allocation, entry or
+            // expense setting still points at the deleted ledger.
+            var ledgerDelete = "delete from galmeliotransact_ledgers where ledgerid='" + duplicateledgerid + "'";
+            await _dbContext.ExecuteAsync(connectionInfo, ledgerDelete, InstructionType.Sql, paramsList);
+          }
         }
-        public List<UniqueKey> AppliedApps { get => new List<UniqueKey> { Actions.LedgerMergerPostAction }; }
+
+      }
+
+      var obj = new FormActionResponse();
+
+      obj.Obj = headerObj as ExpandoObject;
+      obj.PkValue = defaultPKValue;
+
+      // The response returns the request object unchanged with the default key; no per-pair
+      // outcome is reported.
+      return ActionResponse<FormActionResponse>.CreateSuccessResponse("Sucess", obj);
     }
+  }
 }

@@ -1,866 +1,688 @@
-using Galmelio.Transact.Accounting.Infos;
+using Galmelio.CRM.Contacts.Managers;
+using Galmelio.CRM.Places.Managers;
 using Galmelio.Transact.Accounting.Managers;
+using Galmelio.Transact.Payments.Infos;
+using Galmelio.Transact.Payments.Managers;
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Threading.Tasks;
-using Galmelio.Transact.Accounting.Requests;
-using Unibase.Platform.Data;
-using Unibase.Platform.Forms.Providers;
-using Unibase.Platform.Keys;
-using Unibase.Platform.Grids;
 using System.Dynamic;
-using Unibase.Platform.Apps.Managers;
-using Unibase.Helpers;
-using Unibase.Platform.Core;
-using Galmelio.Transact.Enums;
-using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.States.Enums;
-using Galmelio.Transact.Payments.Managers;
-using Galmelio.Transact.Payments.Infos;
-using Galmelio.Transact.Payments.Enums;
-using Galmelio.CRM.Contacts.Managers;
-using Galmelio.CRM.Contacts.Infos;
+using System.Linq;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Unibase.Core.Helpers;
+using Unibase.Data.Expressions;
+using Unibase.Dependency;
 using Unibase.Platform.Apps.Infos;
-using Unibase.Platform.Enums;
+using Unibase.Platform.Apps.Managers;
+using Unibase.Platform.Data;
+using Unibase.Platform.Data.Enums;
+using Unibase.Platform.Forms.Providers;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Templates.Managers;
-using Unibase.Platform.Templates.Infos;
-using Galmelio.CRM.Places.Managers;
-using JournalAlloc = Galmelio.Transact.Accounting.Requests.JournalAlloc;
-using JournalEntry = Galmelio.Transact.Accounting.Infos.JournalEntry;
-using PermissionLevel = Unibase.Platform.Data.Enums.PermissionLevel;
+using Unibase.Platform.Keys;
 
 namespace Galmelio.Transact.Payments.ActionProviders
 {
     public partial class PaymentPreActionProvider : BaseFormActionProvider, IFormActionProvider
     {
+        // The provider's name, key and action type, as PaymentPreActionProvider.OtherVersion.cs gives them (that file stays out:
+        // its ExecuteAsync is written against another form of the form-action base and of the managers).
         public string ControllerClass => $"Galmelio.Transact.Providers.ActionProviders.Payments.PaymentPreActionProvider";
-
         public string FormActionName => "Paymentspre";
-
         public string Description => "Payment Pre ActionProvider";
-
         public UniqueKey UniqueId => Actions.PaymentsPreAction;
-
         public int ActionType => 1;
+        public List<UniqueKey> AppliedApps => new() { Actions.Payments };
 
-        /// <summary>
-        /// Builds the payload for the payment entry screens. New receipts, payouts and refunds get
-        /// accounts, ledgers, numbering flags and per-module series data. The three edit views get
-        /// the stored voucher, its stages, due days, counterparty and linked invoices, plus a
-        /// prefilled PaymentsRequest. A view permission check on either path ends the call with
-        /// NotAuthorized.
-        /// </summary>
-        public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
+        public async Task<ActionResponse<FormActionResponse>> Execute(FormActionRequest providerObject, Request request)
         {
-            dynamic billview = new ExpandoObject();
-            List<DocParameter> docParameters = new List<DocParameter>();
-            long paymentSeriesSettingId = 0;
-            decimal additionalAmount = 0;
-            decimal totalPaymentAmount = 0;
-            int paymentModeId = 0;
-            PaymentsRequest paymentData;
-
-            // Only the payments module is handled. Any other module falls straight through to the
-            // NotAuthorized return at the end.
-            if (_ModuleId == Actions.Payments.AppId)
+            var pkValue = providerObject.IdValue;
+            var requestObject = providerObject.RequestObject;
+            var parameters = providerObject.DocParametersList;
+            var defaultPKValue = providerObject.DefaultPKValue;
+            try
             {
-                // Only these three add actions take the add path. Any other key in the payments
-                // module goes to the edit checks below.
-                if (this._ActionSearchKey == PaymentAction.ReceiptAdd.ToString() || this._ActionSearchKey == PaymentAction.PayOutAdd.ToString() || this._ActionSearchKey == PaymentAction.RefundAdd.ToString())
+                IPaymentManager _paymentManager = DependencyConfig.Resolve<IPaymentManager>();
+                ILedgerManager _ledgerManager = DependencyConfig.Resolve<ILedgerManager>();
+                IVoucherManager _voucherManager = DependencyConfig.Resolve<IVoucherManager>();
+                IContactManager _contactManager = DependencyConfig.Resolve<IContactManager>();
+                IOrgContactManager _orgContactManager = DependencyConfig.Resolve<IOrgContactManager>();
+                IStageManager _stageManager = DependencyConfig.Resolve<IStageManager>();
+                IAppManager _appManager = DependencyConfig.Resolve<IAppManager>();
+                ISeriesManager _seriesManager = DependencyConfig.Resolve<ISeriesManager>();
+                ITemplateManager _templateManager = DependencyConfig.Resolve<ITemplateManager>();
+                IAddressManager _addressManager = DependencyConfig.Resolve<IAddressManager>();
+                SelectRequest selectRequest = SelectRequest.FromRequest(request);
+                IDictionary<string, dynamic> exObj = (IDictionary<string, dynamic>)requestObject;
+                long journalId = 0;
+                string code = string.Empty;
+                int paymentTypeValue = 0;
+                string paymentseriesname = string.Empty;
+                long contactId = 0;
+                long orgContactId = 0;
+                string contactName = string.Empty;
+                int paymentModeId = 0;
+                int paymentTypeId = 0;
+                string paymentTypeName = string.Empty;
+                long installedAppId = 0;
+                int paymentStatusId = 1;
+                List<Accounting.Infos.JournalEntry> paymentLineEntryList = new List<Accounting.Infos.JournalEntry>();
+                long userBranchId = 0;
+                long ledgerId = 0;
+                long paymentledgerid = 0;
+                decimal totalPaymentAmount = 0;
+                long discountAccountId = 0;
+                long ForeingExchangeAccount = 0;
+                bool isOnlyTDSPmt = false;
+                // The stageid key must be present or the indexer throws. A non-zero stage here
+                // stops the default first-stage lookup further down from replacing it.
+                long stageId = Convert.ToInt64(exObj["stageid"].ToString());
+                string chequeNo = "";
+                DateTime chequeDate = DateTime.MinValue;
+                long BankId = 0;
+                string bankBranch = "";
+                decimal walletAmount = 0;
+                decimal additionalAmount = 0;
+
+                if (exObj.ContainsKey("journalid"))
                 {
-                    SelectResponse responses;
-                    // Numbering settings are read once, keyed by the action name. All three add
-                    // cases take their prefix and postfix flags from this response, including the
-                    // cases that fetch the setting again into another variable.
-                    responses = await _PaymentManager.PaymentInitSetting(_ActionSearchKey, 0);
-                    switch (_ActionSearchKey)
+                    journalId = Convert.ChangeType(exObj["journalid"].ToString(), typeof(long));
+                }
+                if (exObj.ContainsKey("journalno"))
+                {
+                    code = Convert.ChangeType(exObj["journalno"].ToString(), typeof(string));
+                }
+                // Later steps read this flag to tell an insert from an update. Add throws if isNew
+                // is already in the request object.
+                if (journalId == 0)
+                    exObj.Add("isNew", true);
+                else
+                    exObj.Add("isNew", false);
+                // A new entry takes its branch from the user's branchid setting, or 0 when there
+                // are no settings. An existing entry keeps the branch already stored on it, and in
+                // that case the branchid key must exist.
+                if (journalId == 0)
+                    userBranchId = selectRequest.Identity.Settings == null ? 0 : System.Convert.ToInt64(selectRequest.Identity.GetSetting("branchid").SettingValue);
+                else
+                    userBranchId = Convert.ChangeType(exObj["branchid"].ToString(), typeof(long));
+                if (exObj.ContainsKey("paymenttypeid"))
+                    paymentTypeValue = Convert.ChangeType(exObj["paymenttypeid"].ToString(), typeof(int));
+                var PaymentType = (Enums.PaymentType)Enum.ToObject(typeof(Enums.PaymentType), paymentTypeValue);
+                // A payment type value of 2 selects the Payments app. Every other value, including
+                // a missing one (0), falls back to the Receipts app. The app name drives the
+                // installed-app lookup used for stages, permissions and templates.
+                if (paymentTypeValue == 2)
+                    paymentseriesname = "Galmelio_Extension_Transact_Payments_App_Payments";
+                else
+                    paymentseriesname = "Galmelio_Extension_Transact_Receipts_App_Receipts";
+                if (PaymentType == Enums.PaymentType.Payment)
+                    isOnlyTDSPmt = true;
+                else
+                    isOnlyTDSPmt = false;
+
+                var paymentString = Convert.ChangeType(exObj["PaymentEntries"].ToString(), typeof(object)).ToString();
+                paymentLineEntryList = JsonHelper.DeserializeJson<List<Accounting.Infos.JournalEntry>>(paymentString);
+                if (paymentLineEntryList != null && paymentLineEntryList.Count > 0)
+                {
+                    // Cheque mode (PaymentModeId 2) must be the only payment line. The cheque
+                    // number, date, bank and branch are then taken from line 0, which is the
+                    // cheque line because it is the only one.
+                    int index = paymentLineEntryList.FindIndex(x => x.PaymentModeId == (int)Enums.PaymentMode.Cheque);
+                    if (index != -1)
                     {
-                        case "ReceiptAdd":
-                            // Receipts use journal type 5 and series setting 20. The mapping check
-                            // below must pass before any accounts or ledgers are loaded.
-                            long RJournalTypeId = 5;
-                            paymentSeriesSettingId = 20;
-                            var Validateres = await _LedgerManager.CheckJounalTypeMapValidation(5, "Receipt");
-                            // If the journal type mapping is missing, only an error message is
-                            // set. The loading and the permission check are skipped, and the
-                            // switch exits.
-                            if (Validateres.IsSuccess == true)
-                            {
-                                var result = await _CoreAccountingManager.ListCreditAccounts(RJournalTypeId);
-                                billview.JournalTypeId = RJournalTypeId;
-                                billview.CreditLedgers = result.Item;
-                                SelectResponse<JournalType> response1;
-                                // Only the first returned type name is used as the debit account
-                                // label. An empty result makes Items[0] throw.
-                                response1 = await _JournalManager.GetTypes(null, new int[] { 10, 9, 8, 6 });
-                                billview.DebitAccountTypeName = response1.Items[0].JournalTypeName;
-                                bool IsPrefixAvailable = responses.Data.GetBool("IsPrefixAvailable");
-                                bool IsPostfixAvailable = responses.Data.GetBool("IsPostfixAvailable");
-                                billview.PaymentInitSetting = new { IsPostfixAvailable, IsPrefixAvailable };
-                                SelectResponse<List<InstalledApp>> rest;
-                                // This is the same installed-app query as in the other cases. It
-                                // filters on IsPublished = false, and each app is then enriched
-                                // one module at a time.
-                                rest = await _InstalledAppManager.Search(new SelectRequest() { Take = -1, Skip = 0, Filters = new { IsPublished = false }.Serialize() });
-                                List<InstalledApp> InstalledApps = new List<InstalledApp>();
-                                foreach (var item in rest.Items)
-                                {
-                                    // Every listed module must have at least one series setting
-                                    // and at least one stage. Items[0] throws on an empty list.
-                                    // Only the first stage is exposed to the screen.
-                                    long moduleId = item.ModuleId;
-                                    var stageRes = await _StageManager.ListStagesByModuleId(moduleId);
-                                    var paymentSettings = await _PaymentManager.SearchSeriesSettings(paymentSeriesSettingId, moduleId);
-                                    var modulename = await _AppManager.Get(moduleId);
-                                    var seriesResponse = await _InstalledAppManager.ListSeriesById(paymentSeriesSettingId, moduleId);
-                                    // The series code and series text both come from the case's
-                                    // series setting id, so a receipt shows the receipt numbering
-                                    // of each module.
-                                    var seriescodeRes = await _SeriesManager.GetValue(paymentSeriesSettingId, moduleId);
-                                    item.ModuleName = modulename.AppName;
-                                    item.IsReceivable = paymentSettings.Items[0].IsReceivable;
-                                    item.IsPayable = paymentSettings.Items[0].IsPayable;
-                                    item.IsExpense = paymentSettings.Items[0].IsExpense;
-                                    item.IsInflow = paymentSettings.Items[0].IsInflow;
-                                    item.IsPurchase = paymentSettings.Items[0].IsPurchase;
-                                    item.IsOutflow = paymentSettings.Items[0].IsOutflow;
-                                    item.SeriesCode = seriescodeRes.GetString("Field");
-                                    item.SeriesFeild = seriesResponse.PlainText;
-                                    item.Stages = new { stageRes.Items[0].StageId, stageRes.Items[0].StageName };
-                                    InstalledApps.Add(item);
-                                }
-                                billview.InstalledApps = InstalledApps;
-                                SelectResponse<Ledger> response2;
-                                response2 = await _LedgerManager.ListDebitLedgersByJournalType(5);
-                                billview.DebitLedgers = response2.Items;
-                                // The AccountType document parameter takes the label of the first
-                                // credit account. The credit account list must not be empty.
-                                DocParameter JournalTypeName = new DocParameter() { Parameter = "AccountType", Value = result.Item[0].JournalTypeLabel };
-                                docParameters.Add(JournalTypeName);
-                                billview.DocParameters = docParameters;
-                                // These default levels of 10 stay in place only when no permission
-                                // rows are returned below.
-                                billview.Levels = new { select = 10, modify = 10 };
-                                SelectResponse<List<AppPermission>> res;
-                                // A new document has no id yet, so DocId is sent as 0. Contact and
-                                // branch are left out, unlike the edit lookup.
-                                res = await _AppPermissionManager.Search(new SelectRequest { Filters = new { AppId = this._ModuleId, AppEParameter = new { ContextId = this._LoginUserId, ModuleId = this._ModuleId, ViewName = this._ActionSearchKey, ActionContactId = this._LoginUserId, AdditionalParameters = new { AppDoc = new { DocId = new { Value = 0, OptionType = 0 } } } } } });
-                                bool IsPermissionView = true;
-                                // When no permission rows come back, the view stays allowed.
-                                if (res.TotalItems > 0)
-                                {
-                                    foreach (var permission in res.Items)
-                                    {
-                                        var SelectLevel = await _PermissionManager.GetFormPermission(new UniqueKey { UniqueCode = $"Forms.{permission.FormName}.Page.Select" });
-                                        var ModifyLevel = await _PermissionManager.GetFormPermission(new UniqueKey { UniqueCode = $"Forms.{permission.FormName}.Page.Modify" });
-                                        // View access is refused for level None, for Team, and for
-                                        // Self when the login user is not the document contact.
-                                        // One refusing form is enough to block the whole screen.
-                                        if (SelectLevel == PermissionLevel.None || (SelectLevel == PermissionLevel.Self && this._LoginUserId != this._AppDoc.ContactId) || (SelectLevel == PermissionLevel.Team))
-                                        {
-                                            IsPermissionView = false;
-                                        }
-                                        // Levels is overwritten on every pass, so the screen gets
-                                        // the levels of the last form in the list.
-                                        billview.Levels = new { select = SelectLevel, modify = ModifyLevel };
-                                    }
-                                }
-                                if (!IsPermissionView)
-                                {
-                                    return new ActionResponse<FormActionResponse>(new ActionError(UnibaseNextKey.NotAuthorized));
-                                }
-                                else
-                                {
-                                    break;
-                                }
-                            }
-                            else
-                            {
-                                billview.ErrorMessage = "Journal Type Mapping not found for Receipt";
-                                break;
-                            }
-                        case "PayOutAdd":
-                            // Payouts use journal type 6 and series setting 16. Only the payout
-                            // screen sets the fixed JournalTypeName "Expense".
-                            long PJournalTypeId = 6;
-                            paymentSeriesSettingId = 16;
-                            var Validate = await _LedgerManager.CheckJounalTypeMapValidation(6, "PayOut");
-                            if (Validate.IsSuccess == true)
-                            {
-                                SelectResponse resp;
-                                var result1 = await _CoreAccountingManager.ListCreditAccounts(PJournalTypeId);
-                                billview.JournalTypeId = PJournalTypeId;
-                                var ccDefaultDebitLedgers = await _LedgerManager.ListDebitLedgersByJournalType(6);
-                                billview.CreditLedgers = result1.Item;
-                                billview.JournalTypeName = "Expense";
-                                SelectResponse<JournalType> response1;
-                                // Payouts take the debit label from journal type 7 alone.
-                                response1 = await _JournalManager.GetTypes(null, new int[] { 7 });
-                                billview.DebitAccountTypeName = response1.Items[0].JournalTypeName;
-                                resp = await _PaymentManager.PaymentInitSetting("PayOutAdd", 0);
-                                bool IsPrefixAvailable = responses.Data.GetBool("IsPrefixAvailable");
-                                bool IsPostfixAvailable = responses.Data.GetBool("IsPostfixAvailable");
-                                billview.PaymentInitSetting = new { IsPostfixAvailable, IsPrefixAvailable };
-                                SelectResponse<Ledger> response2;
-                                response2 = await _LedgerManager.ListDebitLedgersByJournalType(6);
-                                billview.DebitLedgers = response2.Items;
-                                DocParameter JournalTypeName = new DocParameter() { Parameter = "AccountType", Value = result1.Item[0].JournalTypeLabel };
-                                docParameters.Add(JournalTypeName);
-                                billview.DocParameters = docParameters;
-                                SelectResponse<List<InstalledApp>> rest;
-                                rest = await _InstalledAppManager.Search(new SelectRequest() { Take = -1, Skip = 0, Filters = new { IsPublished = false }.Serialize() });
-                                List<InstalledApp> InstalledApps = new List<InstalledApp>();
-                                foreach (var item in rest.Items)
-                                {
-                                    long moduleId = item.ModuleId;
-                                    var stageRes = await _StageManager.ListStagesByModuleId(moduleId);
-                                    var paymentSettings = await _PaymentManager.SearchSeriesSettings(paymentSeriesSettingId, moduleId);
-                                    var modulename = await _AppManager.Get(moduleId);
-                                    // Payouts look up the series list with the fixed id 8 and the
-                                    // series value with the fixed id 16, instead of the
-                                    // paymentSeriesSettingId variable.
-                                    var seriesResponse = await _InstalledAppManager.ListSeriesById(8, moduleId);
-                                    var seriescodeRes = await _SeriesManager.GetValue(16, moduleId);
-                                    item.ModuleName = modulename.AppName;
-                                    item.IsReceivable = paymentSettings.Items[0].IsReceivable;
-                                    item.IsPayable = paymentSettings.Items[0].IsPayable;
-                                    item.IsExpense = paymentSettings.Items[0].IsExpense;
-                                    item.IsInflow = paymentSettings.Items[0].IsInflow;
-                                    item.IsPurchase = paymentSettings.Items[0].IsPurchase;
-                                    item.IsOutflow = paymentSettings.Items[0].IsOutflow;
-                                    item.SeriesCode = seriescodeRes.GetString("Field");
-                                    item.SeriesFeild = seriesResponse.PlainText;
-                                    item.Stages = new { stageRes.Items[0].StageId, stageRes.Items[0].StageName };
-                                    InstalledApps.Add(item);
-                                }
-                                billview.InstalledApps = InstalledApps;
-                                SelectResponse<List<AppPermission>> res;
-                                res = await _AppPermissionManager.Search(new SelectRequest { Filters = new { AppId = this._ModuleId, AppEParameter = new { ContextId = this._LoginUserId, ModuleId = this._ModuleId, ViewName = this._ActionSearchKey, ActionContactId = this._LoginUserId, AdditionalParameters = new { AppDoc = new { DocId = new { Value = 0, OptionType = 0 } } } } } });
-                                bool IsPermissionView = true;
-                                if (res.TotalItems > 0)
-                                {
-                                    foreach (var permission in res.Items)
-                                    {
-                                        var SelectLevel = await _PermissionManager.GetFormPermission(new UniqueKey { UniqueCode = $"Forms.{permission.FormName}.Page.Select" });
-                                        var ModifyLevel = await _PermissionManager.GetFormPermission(new UniqueKey { UniqueCode = $"Forms.{permission.FormName}.Page.Modify" });
-                                        if (SelectLevel == PermissionLevel.None || (SelectLevel == PermissionLevel.Self && this._LoginUserId != this._AppDoc.ContactId) || (SelectLevel == PermissionLevel.Team))
-                                        {
-                                            IsPermissionView = false;
-                                        }
-                                        billview.Levels = new { select = SelectLevel, modify = ModifyLevel };
-                                    }
-                                }
-                                if (!IsPermissionView)
-                                {
-                                    return new ActionResponse<FormActionResponse>(new ActionError(UnibaseNextKey.NotAuthorized));
-                                }
-                                else
-                                {
-                                    break;
-                                }
-                            }
-                            else
-                            {
-                                billview.ErrorMessage = "Journal Type Mapping not found for PayOut";
-                                break;
-                            }
-                        case "RefundAdd":
-                            // Refunds use journal type 7 and series setting 22.
-                            long RefJournalTypeId = 7;
-                            paymentSeriesSettingId = 22;
-                            var ValidateRes = await _LedgerManager.CheckJounalTypeMapValidation(7, "Refund");
-                            if (ValidateRes.IsSuccess == true)
-                            {
-                                SelectResponse response;
-                                var result1 = await _CoreAccountingManager.ListCreditAccounts(RefJournalTypeId);
-                                // The refund screen starts with one blank journal entry, so the
-                                // entry grid has a row to fill.
-                                var _JournalEntries = new List<JournalEntry>();
-                                JournalEntry journalEntry = new JournalEntry();
-                                _JournalEntries.Add(journalEntry);
-                                billview.JournalEntries = _JournalEntries;
-                                SelectResponse<JournalType> response1;
-                                // Refunds use the label of the first type returned for ids 6, 8
-                                // and 10.
-                                response1 = await _JournalManager.GetTypes(null, new int[] { 6, 8, 10 });
-                                billview.DebitAccountTypeName = response1.Items[0].JournalTypeName;
-                                billview.JournalTypeId = RefJournalTypeId;
-                                billview.CreditLedgers = result1.Item;
-                                response = await _PaymentManager.PaymentInitSetting("RefundAdd", 0);
-                                bool IsPrefixAvailable = responses.Data.GetBool("IsPrefixAvailable");
-                                bool IsPostfixAvailable = responses.Data.GetBool("IsPostfixAvailable");
-                                billview.PaymentInitSetting = new { IsPostfixAvailable, IsPrefixAvailable };
-                                SelectResponse<Ledger> response2;
-                                response2 = await _LedgerManager.ListDebitLedgersByJournalType(7);
-                                billview.DebitLedgers = response2.Items;
-                                DocParameter JournalTypeName = new DocParameter() { Parameter = "AccountType", Value = result1.Item[0].JournalTypeLabel };
-                                docParameters.Add(JournalTypeName);
-                                billview.DocParameters = docParameters;
-                                SelectResponse<List<InstalledApp>> rest;
-                                rest = await _InstalledAppManager.Search(new SelectRequest() { Take = -1, Skip = 0, Filters = new { IsPublished = false }.Serialize() });
-                                List<InstalledApp> InstalledApps = new List<InstalledApp>();
-                                foreach (var item in rest.Items)
-                                {
-                                    long moduleId = item.ModuleId;
-                                    var stageRes = await _StageManager.ListStagesByModuleId(moduleId);
-                                    var paymentSettings = await _PaymentManager.SearchSeriesSettings(paymentSeriesSettingId, moduleId);
-                                    var modulename = await _AppManager.Get(moduleId);
-                                    var seriesResponse = await _InstalledAppManager.ListSeriesById(paymentSeriesSettingId, moduleId);
-                                    var seriescodeRes = await _SeriesManager.GetValue(paymentSeriesSettingId, moduleId);
-                                    item.ModuleName = modulename.AppName;
-                                    item.IsReceivable = paymentSettings.Items[0].IsReceivable;
-                                    item.IsPayable = paymentSettings.Items[0].IsPayable;
-                                    item.IsExpense = paymentSettings.Items[0].IsExpense;
-                                    item.IsInflow = paymentSettings.Items[0].IsInflow;
-                                    item.IsPurchase = paymentSettings.Items[0].IsPurchase;
-                                    item.IsOutflow = paymentSettings.Items[0].IsOutflow;
-                                    item.SeriesCode = seriescodeRes.GetString("Field");
-                                    item.SeriesFeild = seriesResponse.PlainText;
-                                    item.Stages = new { stageRes.Items[0].StageId, stageRes.Items[0].StageName };
-                                    InstalledApps.Add(item);
-                                }
-                                billview.InstalledApps = InstalledApps;
-                                SelectResponse<List<AppPermission>> res;
-                                res = await _AppPermissionManager.Search(new SelectRequest { Filters = new { AppId = this._ModuleId, AppEParameter = new { ContextId = this._LoginUserId, ModuleId = this._ModuleId, ViewName = this._ActionSearchKey, ActionContactId = this._LoginUserId, AdditionalParameters = new { AppDoc = new { DocId = new { Value = 0, OptionType = 0 } } } } } });
-                                bool IsPermissionView = true;
-                                if (res.TotalItems > 0)
-                                {
-                                    foreach (var permission in res.Items)
-                                    {
-                                        var SelectLevel = await _PermissionManager.GetFormPermission(new UniqueKey { UniqueCode = $"Forms.{permission.FormName}.Page.Select" });
-                                        var ModifyLevel = await _PermissionManager.GetFormPermission(new UniqueKey { UniqueCode = $"Forms.{permission.FormName}.Page.Modify" });
-                                        if (SelectLevel == PermissionLevel.None || (SelectLevel == PermissionLevel.Self && this._LoginUserId != this._AppDoc.ContactId) || (SelectLevel == PermissionLevel.Team))
-                                        {
-                                            IsPermissionView = false;
-                                        }
-                                        billview.Levels = new { select = SelectLevel, modify = ModifyLevel };
-                                    }
-                                }
-                                if (!IsPermissionView)
-                                {
-                                    return new ActionResponse<FormActionResponse>(new ActionError(UnibaseNextKey.NotAuthorized));
-                                }
-                                else
-                                {
-                                    break;
-                                }
-                            }
-                            else
-                            {
-                                billview.ErrorMessage = "Journal Type Mapping not found for refund";
-                                break;
-                            }
-                        default:
-                            break;
+                        if (paymentLineEntryList.Count > 1)
+                        {
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "Multiple Payments are not allowed with Cheque");
+                        }
+                        chequeNo = paymentLineEntryList[0].ChequeNo;
+                        chequeDate = paymentLineEntryList[0].ChequeDate;
+                        BankId = paymentLineEntryList[0].BankId;
+                        bankBranch = paymentLineEntryList[0].BankBranch;
                     }
-                    var addFormActionResponse = new FormActionResponse();
-                    addFormActionResponse.Form = new
+                    totalPaymentAmount = Convert.ToDecimal(paymentLineEntryList.Sum(l => l.PaymentAmount));
+                    discountAccountId = paymentLineEntryList[0].DiscountAccountId;
+                    ForeingExchangeAccount = paymentLineEntryList[0].ForeingExchangeAccount;
+
+                    if (exObj.ContainsKey("totalamount"))
+                        exObj["totalamount"] = totalPaymentAmount;
+                    if (exObj.ContainsKey("paymentamount"))
+                        exObj["paymentamount"] = totalPaymentAmount;
+                    if (exObj.ContainsKey("chequeno"))
+                        exObj["chequeno"] = chequeNo;
+                }
+
+                if (exObj.ContainsKey("IsIntegrationData"))
+                {
+                    // Integration requests resolve one ledger by the first line's name and assign
+                    // it to every payment line. The lookup runs before the empty-name check, so an
+                    // empty name is still sent to the manager.
+                    string entryLedgerName = paymentLineEntryList.FirstOrDefault().LedgerName;
+                    dynamic ledgerLookupResponse = await _ledgerManager.GetLedgerAsync(selectRequest, entryLedgerName);
+                    if (entryLedgerName == "")
                     {
-                        BillView = billview,
-                        ProcessName = this._ActionSearchKey
-                    };
-                    return new ActionResponse<FormActionResponse>(addFormActionResponse);
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "Please Enter LedgerName");
+                    }
+                    if (ledgerLookupResponse.Result != null)
+                    {
+                        foreach (var entry in paymentLineEntryList)
+                        {
+                            ledgerId = ledgerLookupResponse.Result.LedgerId;
+                            entry.LedgerId = ledgerId;
+                        }
+                    }
+                    else
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "Please Enter Valid LedgerName");
+                    }
+
+                    // The same JSON is read again as request-shape entries so that validation can
+                    // rewrite them. The result is then serialised back into PaymentEntries.
+                    List<Accounting.Requests.JournalEntry> journalEntries = JsonHelper.DeserializeJson<List<Accounting.Requests.JournalEntry>>(paymentString);
+                    if (journalEntries.Count > 0)
+                    {
+                        int flag = 0;
+                        // ValidatePaymentEntry reports only one problem per call, through the flag
+                        // value. It can also add to additionalAmount. Because Select is lazy,
+                        // ToList must run before the flag is read, or the flag would still be
+                        // zero.
+                        journalEntries = journalEntries.Select(entry => ValidatePaymentEntry(entry, ref additionalAmount, ref flag)).ToList();
+                        if (flag == 1)
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "ChequeNo required");
+                        if (flag == 2)
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "BankName required");
+                        if (flag == 3)
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "BranchName required");
+                        if (flag == 4)
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "PaymentAmount required");
+                        exObj["PaymentEntries"] = JsonSerializer.Serialize(journalEntries);
+
+                        var duesString = Convert.ChangeType(exObj["Dues"].ToString(), typeof(object)).ToString();
+                        List<Accounting.Requests.JournalAlloc> dues = JsonHelper.DeserializeJson<List<Accounting.Requests.JournalAlloc>>(duesString) as List<Accounting.Requests.JournalAlloc>;
+                        // Every due must have a reference number. The first due with an empty
+                        // reference stops the whole request.
+                        foreach (var due in dues)
+                        {
+                            if (due.RefNo != "" && due.Credit > 0)
+                            {
+                                var journalResponse = await _voucherManager.GetJournalAsync(selectRequest, due.RefNo);
+                                var allocTypes = new int[] { 3, 1 };
+                                // The wallet amount is whatever the validated entries added beyond
+                                // the credits of all referenced dues. For example, an additional
+                                // amount of 1000 against credits of 600 leaves 400 for the wallet.
+                                walletAmount = additionalAmount - dues.Where(d => d.RefNo != "" && d.Credit > 0).Sum(d => d.Credit);
+                                if (journalResponse.Result != null)
+                                {
+                                    var filter = Exp.In(Accounting.Infos.JournalAlloc.Property.AllocTypeId.ToString(), allocTypes);
+                                    // The filter is added to the shared selectRequest, so it still
+                                    // applies to every later call that uses the same request
+                                    // object. That includes the series, ledger, stage and
+                                    // permission lookups further down.
+                                    selectRequest.Filter(filter);
+                                    var response = await _voucherManager.GetJournalAllocsAsync(selectRequest, journalResponse.Result.JournalId);
+                                    if (response.Result != null && response.Result.Count > 0)
+                                    {
+                                        var alId = response.Result.FirstOrDefault().JournalAllocId;
+                                        due.RefAllocId = alId;
+                                    }
+                                }
+                                exObj["Dues"] = JsonSerializer.Serialize(dues);
+                            }
+                            else if (due.RefNo != "" && due.Credit == 0)
+                            {
+                                // When a due has a reference but no credit, nothing is allocated
+                                // for it. Dues is cleared only when no due carries a credit, and
+                                // the wallet gets what is left after the credited dues.
+                                if (!dues.Any(d => d.RefNo != "" && d.Credit > 0))
+                                    exObj["Dues"] = "[]";
+                                walletAmount = additionalAmount - dues.Where(d => d.RefNo != "" && d.Credit > 0).Sum(d => d.Credit);
+                            }
+                            else if (due.RefNo == "")
+                            {
+                                return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Please Select Invoice Number");
+                            }
+                            decimal firstPaymentAmount = journalEntries[0].PaymentAmount;
+                            // Only the first due's credit is compared, and only against the first
+                            // payment line. The check runs inside the loop, so a later due that
+                            // returns early leaves Dues partly rewritten.
+                            decimal adjustedAmount = dues.FirstOrDefault().Credit;
+                            if (adjustedAmount > firstPaymentAmount)
+                            {
+                                return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "PaymentAmount is greater than adjustedamount");
+                            }
+                        }
+                    }
+
+                    // Integration requests always get exactly one wallet allocation of type 3. It
+                    // holds the computed wallet amount under the current journal number.
+                    // paymentledgerid is still 0 at this point because it is resolved later.
+                    exObj["Wallets"] = "";
+                    List<Accounting.Requests.JournalAlloc> listJournalAllocs = new List<Accounting.Requests.JournalAlloc>();
+                    listJournalAllocs.Add(new Accounting.Requests.JournalAlloc
+                    {
+                        JournalId = 0,
+                        AllocType = Accounting.Enums.JournalAllocType.Wallet,
+                        AllocTypeId = 3,
+                        Credit = walletAmount,
+                        Debit = 0,
+                        RefNo = code,
+                        RefAllocId = 0,
+                        JournalEntryId = 0,
+                        Notes = "",
+                        LedgerId = paymentledgerid
+                    });
+                    exObj["Wallets"] = JsonSerializer.Serialize(listJournalAllocs);
+                }
+
+                // This needs at least one payment line. An empty or missing PaymentEntries list
+                // throws here, and the outer catch turns that into an error response holding the
+                // exception message.
+                ledgerId = paymentLineEntryList.FirstOrDefault().LedgerId;
+                // When there is more than one payment line, the mixed mode value 10 is used
+                // instead of a line's own mode. The journal type, default series and status rules
+                // below are all chosen from this single mode.
+                if (paymentLineEntryList.Count > 1)
+                    paymentModeId = (int)Enums.PaymentMode.MultiplePayments;
+                else
+                    paymentModeId = paymentLineEntryList[0].PaymentModeId;
+                if (exObj.ContainsKey("paymentmodeid"))
+                    exObj["paymentmodeid"] = paymentModeId;
+                if (exObj.ContainsKey("journal_paymentmodeid"))
+                    exObj["journal_paymentmodeid"] = paymentModeId;
+                if (exObj.ContainsKey("refdate"))
+                    exObj["refdate"] = paymentLineEntryList[0].JournalDate;
+                var journalTypeResponse = await _voucherManager.GetPaymentModeJournalTypeAsync(selectRequest, paymentModeId, paymentTypeValue);
+                if (journalTypeResponse.Result == null)
+                {
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "JournalType not found for the PaymentMode: " + ((Enums.PaymentMode)paymentModeId).ToString());
+                }
+                paymentTypeId = journalTypeResponse.Result.JournalTypeId;
+                paymentTypeName = journalTypeResponse.Result.JournalTypeName;
+                if (exObj.ContainsKey("journaltypeid"))
+                    exObj["journaltypeid"] = paymentTypeId;
+
+                if (exObj.ContainsKey("contactid"))
+                    orgContactId = Convert.ChangeType(exObj["contactid"].ToString(), typeof(long));
+                if (exObj.ContainsKey("payment_orgcontactid"))
+                    exObj["payment_orgcontactid"] = orgContactId;
+                // An org contact id is mapped to its organisation. If the lookup finds nothing,
+                // contactid is written back as 0.
+                if (orgContactId != 0)
+                {
+                    var orgContactResponse = await _orgContactManager.GetOrgContactAsync(selectRequest, orgContactId);
+                    if (orgContactResponse.Result != null)
+                    {
+                        contactId = orgContactResponse.Result.OrgId;
+                        contactName = orgContactResponse.Result.OrganizationName;
+                    }
+                    if (exObj.ContainsKey("contactid"))
+                        exObj["contactid"] = contactId;
+                    if (exObj.ContainsKey("payment_contactid"))
+                        exObj["payment_contactid"] = contactId;
+                }
+                else if (exObj.ContainsKey("IsIntegrationData"))
+                {
+                    if (exObj.ContainsKey("cin"))
+                    {
+                        var cin = Convert.ChangeType(exObj["cin"].ToString(), typeof(object)).ToString();
+                        var contactInfo = await _contactManager.GetContactByCINAsync(selectRequest, cin);
+                        // This assumes the contact lookup returns a result. A CIN that resolves to
+                        // contact 0 is rejected.
+                        contactId = Convert.ToInt64(contactInfo.Result.ContactId);
+                        if (contactId == 0)
+                        {
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "CIN required");
+                        }
+                    }
+                    else if (exObj.ContainsKey("SAPCode"))
+                    {
+                        var sapCode = exObj["SAPCode"].ToString();
+                        if (sapCode == "")
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "SAPCode required");
+                        // contactId is never set from the SAP code before this check, so a
+                        // non-empty SAP code always gets the invalid-code error.
+                        if (contactId == 0)
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "Please Enter valid SAPCode");
+                    }
+                    if (exObj.ContainsKey("contactid"))
+                        exObj["contactid"] = contactId;
+                    if (exObj.ContainsKey("payment_contactid"))
+                        exObj["payment_contactid"] = contactId;
+                    if (exObj.ContainsKey("contactid"))
+                        orgContactId = Convert.ChangeType(exObj["contactid"].ToString(), typeof(long));
+                    if (exObj.ContainsKey("payment_orgcontactid"))
+                        exObj["payment_orgcontactid"] = orgContactId;
+                }
+
+                var installedAppsResponse = await _appManager.GetInstalledAppsAsync(selectRequest, paymentseriesname);
+                var installedApps = installedAppsResponse.Result;
+                if (installedApps != null)
+                    installedAppId = installedApps.FirstOrDefault().InstalledAppId;
+
+                // Integration posts use status 4. They skip series, ledger, permission and field
+                // setup, and go straight to the first stage for that status.
+                if (exObj.ContainsKey("isintegration"))
+                {
+                    paymentStatusId = 4;
+                    if (installedAppId != 0)
+                    {
+                        var integrationStageResponse = await _stageManager.GetFirstStageAsync(selectRequest, installedAppId, paymentStatusId);
+                        if (integrationStageResponse.Result != null)
+                        {
+                            if (exObj.ContainsKey("stageid"))
+                                exObj["stageid"] = integrationStageResponse.Result.StageId;
+                        }
+                        else
+                        {
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("2", "Problem with assigning Stage");
+                        }
+                    }
                 }
                 else
                 {
-                    // The edit path only handles these three view keys. "RefundModify" is compared
-                    // as a literal string, not as a PaymentAction value.
-                    if (this._ActionSearchKey == PaymentAction.ReceivableEdit.ToString() || this._ActionSearchKey == PaymentAction.PayableEdit.ToString() || this._ActionSearchKey == "RefundModify")
+                    var seriesSettingResponse = new SelectResponse<PaymentSeriesSetting>();
+                    // Branch and series settings are only needed for requests that are not
+                    // integration data. A missing branch is rejected only on that path.
+                    if (!exObj.ContainsKey("IsIntegrationData"))
                     {
+                        if (userBranchId == 0)
+                        {
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Default branch is not configured.");
+                        }
+                        seriesSettingResponse = await _paymentManager.GetSeriesSettingAsync(selectRequest, paymentTypeId, userBranchId);
+                    }
+                    // This needs a seriesid key. The value read here is then replaced by the
+                    // default series for the payment type and mode.
+                    var seriesId = Convert.ChangeType(exObj["seriesid"].ToString(), typeof(long));
+                    var paymentResponse = await _paymentManager.GetDefaultPaymentSeriesAsync(selectRequest, paymentTypeValue, paymentModeId);
+                    var seriesformatresult = await _paymentManager.GetJournalTypeAsync(selectRequest, paymentModeId, paymentTypeValue);
+                    if (String.IsNullOrEmpty(paymentResponse.Result as string))
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("error", "Default Series For " + seriesformatresult.Result.JournalTypeName + " is not found.");
+                    }
+                    Accounting.Requests.Voucher defaultSeries = JsonHelper.DeserializeJson<Accounting.Requests.Voucher>(paymentResponse.Result);
+                    seriesId = defaultSeries.SeriesId;
+                    if (seriesId == 0)
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("error", "Default Series For " + seriesformatresult.Result.JournalTypeName + " is not found.");
+                    }
+                    if (seriesId == 0)
+                    {
+                        seriesId = seriesSettingResponse.Result.SeriesId;
+                    }
 
-                        SelectResponse<List<AppPermission>> resp;
-                        billview.appDoc = this._AppDoc;
-                        // Unlike the add check, this lookup passes the document's contact, branch
-                        // and id, so permissions can depend on the record being opened.
-                        resp = await _AppPermissionManager.Search(new SelectRequest { Filters = new { AppId = this._ModuleId, AppEParameter = new { ContextId = this._LoginUserId, ModuleId = this._ModuleId, ViewName = this._ActionSearchKey, ActionContactId = this._LoginUserId, AdditionalParameters = new { AppDoc = new { ContactId = this._AppDoc.ContactId, BranchId = this._AppDoc.BranchId, DocId = new { Value = this._AppDoc.DocId, OptionType = 0 } } } } } });
-                        bool IsPermissionView = true;
-                        bool IsPermissionEdit = true;
-                        if (resp.TotalItems > 0)
-                        {
-                            foreach (var permission in resp.Items)
-                            {
-                                var SelectLevel = await _PermissionManager.GetFormPermission(new UniqueKey { UniqueCode = $"Forms.{permission.FormName}.Page.Select" });
-                                var ModifyLevel = await _PermissionManager.GetFormPermission(new UniqueKey { UniqueCode = $"Forms.{permission.FormName}.Page.Modify" });
-                                if (SelectLevel == PermissionLevel.None || (SelectLevel == PermissionLevel.Self && this._LoginUserId != this._AppDoc.ContactId) || (SelectLevel == PermissionLevel.Team))
-                                {
-                                    IsPermissionView = false;
-                                }
-                                // Modify access follows the same rule as view access. Only a
-                                // refused view stops the call here.
-                                if (ModifyLevel == PermissionLevel.None || (ModifyLevel == PermissionLevel.Self && this._LoginUserId != this._AppDoc.ContactId) || (ModifyLevel == PermissionLevel.Team))
-                                {
-                                    IsPermissionEdit = false;
-                                }
-                                billview.Levels = new { select = SelectLevel, modify = ModifyLevel };
-                            }
-                        }
-                        // A refused view ends the call before the journal is loaded.
-                        if (!IsPermissionView)
-                        {
-                            return new ActionResponse<FormActionResponse>(new ActionError(UnibaseNextKey.NotAuthorized));
-                        };
-                        SelectResponse<Journal> response;
-                        response = await _JournalManager.Get(_ModuleId, _AppDoc.DocId);
-                        if (response.Item == null || response.Exception != null)
-                        {
-                            return new ActionResponse<FormActionResponse>(response);
-                        }
-                        // This expression limits the additional data to rows of this journal.
-                        var Filter1 = new Unibase.Data.Expressions.Exp("AND", new Unibase.Data.Expressions.Cnd("JournalId", "=", response.Item.JournalId), null, null);
-                        var getstageIds = await _StageManager.Search(new SelectRequest { Filters = new { JournalId = response.Item.JournalId } });
-                        // StageId arrives as an array of strings and is parsed to integers. A
-                        // non-numeric entry throws FormatException.
-                        int[] int_Array = Array.ConvertAll(getstageIds.Item.StageId, int.Parse);
-                        // The stage category name is parsed as an integer here, so it must hold a
-                        // number.
-                        var getstagename = await _StageManager.GetStatusByCategories(int.Parse(getstageIds.Item.StageCategoryName), int_Array);
-                        billview.getstagename = getstagename.Items;
-                        // DueDay is signed. A due date 3 days ahead gives about 3.0, and one 2
-                        // days past gives about -2.0. The label tells the screen which meaning
-                        // applies.
-                        if (response.Item.DueDate > DateTime.Now)
-                        {
-                            billview.ddtext = "Upcoming Payment Report";
-                            billview.DueDay = (response.Item.DueDate - DateTime.UtcNow).TotalDays;
-                        }
+                    string conversionratevalue = "1";
+                    if (exObj.ContainsKey("conversionrate"))
+                    {
+                        var conversionrate = exObj["conversionrate"].ToString();
+                        // A conversion rate of "0" is stored as "1", so the rate difference
+                        // further down is never zero. When the key is absent, the later read of
+                        // conversionrate throws.
+                        if (conversionrate == "0")
+                            exObj["conversionrate"] = conversionratevalue;
                         else
-                        {
-                            billview.ddtext = "No Of Days OverDue";
-                            billview.DueDay = (response.Item.DueDate - DateTime.UtcNow).TotalDays;
-                        }
-                        var result = await _CoreAccountingManager.ListAdditionalData(response.Item, Filter1, new SelectRequest() { });
-                        billview.Info = response.Item;
-                        // Receipts, payments and refunds all map to document type 55. Any other
-                        // document type gets 0.
-                        billview.InfoId = 55;
-                        billview.DocumentType = response.Item.DocumentType;
-                        if (response.Item.DocumentType == "Receipt")
-                        {
-                            billview.doctypeid = 55;
-                        }
-                        else if (response.Item.DocumentType == "Payment")
-                        {
-                            billview.doctypeid = 55;
-                        }
-                        else if (response.Item.DocumentType == "Refund")
-                        {
-                            billview.doctypeid = 55;
-                        }
-                        else
-                        {
-                            billview.doctypeid = 0;
-                        }
-                        billview.results = result;
-                        // Everything below needs the loaded journal. A failed lookup returns the
-                        // journal response itself.
-                        if (response.Item != null && response.Exception == null)
-                        {
-                            SelectResponse<List<Galmelio.Transact.Accounting.Infos.JournalAlloc>> jourallocres;
-                            jourallocres = await _JournalManager.SearchAlloc(new SelectRequest { Filters = new { JournalId = response.Item.JournalId, JournalTypeId = response.Item.JournalTypeId } });
-                            long ContactId;
+                            conversionratevalue = exObj["conversionrate"].ToString();
+                    }
+                    if (conversionratevalue != "")
+                    {
+                        var conversionRateValue = Convert.ToDecimal(exObj["conversionrate"].ToString());
+                        decimal conversionRateDecimal = decimal.Parse(exObj["conversionrate"].ToString());
+                    }
+                    if (exObj.ContainsKey("seriesid"))
+                        exObj["seriesid"] = seriesId;
+                    if (exObj.ContainsKey("journal_seriesid"))
+                        exObj["journal_seriesid"] = seriesId;
 
-                            // The counterparty is taken from the first allocation when one exists.
-                            // Otherwise it falls back to the journal's own contact.
-                            if (jourallocres.Items.Count > 0)
+                    // The series format is looked up for today's date. No format for today is
+                    // reported as an expired series.
+                    var SeriesFormatResponse = await _seriesManager.GetSeriesFormatAsync(selectRequest, seriesId, DateTime.Today);
+                    if (SeriesFormatResponse.Result == null)
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Series is Expired");
+                    }
+
+                    string LedgerName = contactName;
+                    if (exObj.ContainsKey("IsIntegrationData"))
+                    {
+                        LedgerName = paymentLineEntryList.FirstOrDefault().LedgerName;
+                    }
+                    // An existing ledger for the contact wins. Otherwise a party ledger is fetched
+                    // or created by name, under Sundry Creditors for payments and Sundry Debtors
+                    // for receipts.
+                    var ledgerResponse = await _ledgerManager.GetLedgerByContactIdAsync(selectRequest, contactId);
+                    if (ledgerResponse.Result != null)
+                    {
+                        LedgerName = ledgerResponse.Result.LedgerName;
+                        paymentledgerid = ledgerResponse.Result.LedgerId;
+                    }
+                    else
+                    {
+                        var seriename = "Sundry Debtors";
+                        if (PaymentType == Enums.PaymentType.Payment)
+                        {
+                            seriename = "Sundry Creditors";
+                        }
+                        var ledgerinfo = await _ledgerManager.GetorCreateLedgerAsync(selectRequest, LedgerName, seriename, "SAL", contactId);
+                        paymentledgerid = ledgerinfo.Result.LedgerId;
+                    }
+                    if (exObj.ContainsKey("paymentaccountid"))
+                        exObj["paymentaccountid"] = ledgerId;
+
+                    // Permissions are checked only when creating an entry and the app is known.
+                    // Level 2 permissions block the request when denied, unless
+                    // request.DisablePermissionCheck is set. A denied level 5 permission only
+                    // lowers the resulting status.
+                    if (journalId == 0 && installedAppId != 0)
+                    {
+                        var permissionLevels = new int[] { 2, 5 };
+                        var permissionFilter = Exp.In(AppPermission.Property.PermissionLevelId.ToString(), permissionLevels);
+                        selectRequest.Filter(permissionFilter);
+                        var appPermissionsResponse = await _appManager.GetAppPermissionsAsync(selectRequest, installedAppId);
+                        bool hasPermission = true;
+                        foreach (var appPermission in appPermissionsResponse.Result)
+                        {
+                            selectRequest.AppPermissionId = appPermission.AppPermissionId;
+                            var permissionLevel = await CheckPermissionAsync(selectRequest);
+                            if (appPermission.PermissionLevelId == 2)
                             {
-                                ContactId = jourallocres.Items[0].ContactId;
+                                if (!request.DisablePermissionCheck)
+                                {
+                                    if (permissionLevel == PermissionLevel.Denied)
+                                    {
+                                        return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Invalid Permission");
+                                    }
+                                }
                             }
                             else
                             {
-                                ContactId = response.Item.ContactId;
+                                if (permissionLevel == PermissionLevel.Denied)
+                                {
+                                    hasPermission = false;
+                                }
                             }
+                        }
+                        if (hasPermission)
+                        {
+                            // With full permission, modes 1 and 2 get status 2. Without it they
+                            // get status 1. Every other mode gets status 3 either way.
+                            if (paymentModeId == 1 || paymentModeId == 2)
+                                paymentStatusId = 2;
+                            else
+                                paymentStatusId = 3;
+                        }
+                        if (!hasPermission)
+                        {
+                            if (paymentModeId == 1 || paymentModeId == 2)
+                                paymentStatusId = 1;
+                            else
+                                paymentStatusId = 3;
+                        }
+                    }
 
-                            SelectResponse<JournalType> response1;
-                            response1 = await _JournalManager.GetTypes(response.Item.JournalTypeId, null);
-                            SelectResponse<OrgContact> orgcontact;
-                            orgcontact = await _OrgContactManager.Search(new SelectRequest { Filters = new { ContactId = ContactId } });
-                            SelectResponse<OrgContact> orgcontact1;
-                            orgcontact1 = await _BranchManager.Search(new SelectRequest { Filters = new { ContactId = response.Item.BranchId } });
-                            // The branch is searched as a contact record. Its display name is the
-                            // first and last name joined by a single space.
-                            var Branchname = orgcontact1.Item.FirstName + ' ' + orgcontact1.Item.LastName;
-                            if (Branchname == "" || Branchname == null)
+                    if (paymentStatusId != 0)
+                    {
+                        // The first stage for the status is assigned only when the caller sent no
+                        // stage.
+                        if (installedAppId != 0 && stageId == 0)
+                        {
+                            var stageResponse = await _stageManager.GetFirstStageAsync(selectRequest, installedAppId, paymentStatusId);
+                            if (stageResponse.Result != null)
                             {
-                                // The fallback reads the branch id as a contact id from the
-                                // contact manager.
-                                var orgName = await _OrgContactManager.Get(response.Item.BranchId);
-                                Branchname = orgName.FirstName + ' ' + orgName.LastName;
+                                if (exObj.ContainsKey("stageid"))
+                                    exObj["stageid"] = stageResponse.Result.StageId;
                             }
                             else
                             {
-                                Branchname = orgcontact1.Item.FirstName + ' ' + orgcontact1.Item.LastName;
+                                return ActionResponse<FormActionResponse>.CreateErrorResponse("2", "Problem with assigning Stage");
+                            }
+                        }
+                        if (exObj.ContainsKey("paymentstatusid"))
+                            exObj["paymentstatusid"] = paymentStatusId;
+                    }
 
-                            }
-                            billview.DocumentNumber = response.Item.DocNo;
-                            // ToShortDateString follows the current culture, so the date text
-                            // format depends on the server culture.
-                            billview.DocumentDate = response.Item.DocDate.ToShortDateString();
-                            billview.Amount = response.Item.TransactionAmount;
-                            billview.BranchName = Branchname;
-                            // The account name comes from the resolved counterparty, and the
-                            // request below takes ContactId from the first item of the same
-                            // search. An empty search makes both throw.
-                            billview.AccountName = orgcontact.Item.FirstName + ' ' + orgcontact.Item.LastName;
-                            billview.JournalTypeLabel = response1.Item.JournalTypeLabel;
-                            SelectResponse<System.Collections.Generic.List<InstalledApp>> rest;
-                            rest = await _InstalledAppManager.Search(new SelectRequest() { Take = -1, Skip = 0, Filters = new { IsPublished = false }.Serialize() });
-                            List<InstalledApp> InstalledApps = new List<InstalledApp>();
-                            foreach (var items in rest.Items)
+                    if (exObj.ContainsKey("refno"))
+                    {
+                        var referenceno = exObj["refno"].ToString();
+                        // An empty or "0" reference takes the first line's RefNo. For existing
+                        // journals every line overwrites it in turn, so the last line's RefNo is
+                        // kept.
+                        for (int i = 0; i < paymentLineEntryList.Count; i++)
+                        {
+                            if (String.IsNullOrEmpty(referenceno) || referenceno == "0")
                             {
-                                long moduleId = items.ModuleId;
-                                var stageRes = await _StageManager.ListStagesByModuleId(moduleId);
-                                // paymentSeriesSettingId is never set on the edit path and is
-                                // still 0 here. Only the series value uses the journal's own
-                                // SeriesId.
-                                var paymentSettings = await _PaymentManager.SearchSeriesSettings(paymentSeriesSettingId, moduleId);
-                                
-                                var modulename = await _AppManager.Get(moduleId);
-                                var seriesResponse = await _InstalledAppManager.ListSeriesById(paymentSeriesSettingId, moduleId);
-                                var seriescodeRes = await _SeriesManager.GetValue(response.Item.SeriesId, moduleId);
-                                items.ModuleName = modulename.AppName;
-                                items.IsReceivable = paymentSettings.Items[0].IsReceivable;
-                                items.IsPayable = paymentSettings.Items[0].IsPayable;
-                                items.IsExpense = paymentSettings.Items[0].IsExpense;
-                                items.IsInflow = paymentSettings.Items[0].IsInflow;
-                                items.IsPurchase = paymentSettings.Items[0].IsPurchase;
-                                items.IsOutflow = paymentSettings.Items[0].IsOutflow;
-                                items.SeriesCode = seriescodeRes.GetString("Field");
-                                items.SeriesFeild = seriesResponse.PlainText;
-                                items.Stages = new { stageRes.Items[0].StageId, stageRes.Items[0].StageName };
-                                InstalledApps.Add(items);
+                                referenceno = paymentLineEntryList[i].RefNo;
+                                exObj["refno"] = referenceno;
                             }
-                            SelectResponse resr;
-                            // On edit, the numbering flags are keyed by the journal type name,
-                            // such as "Receipt", rather than by the action key.
-                            resr = await _PaymentManager.PaymentInitSetting(response1.Item.JournalTypeName, 0);
-                            bool IsPrefixAvailable = resr.Data.GetBool("IsPrefixAvailable");
-                            bool IsPostfixAvailable = resr.Data.GetBool("IsPostfixAvailable");
-                            if (response1.Item.JournalTypeName == "Receipt")
+                            if (journalId > 0)
                             {
-                                // A voucher is tied to an invoice through an item whose
-                                // DocKeyDescr is "Apps.ReceivableInvioces". The same spelling is
-                                // used to filter the invoices below, so both strings must match
-                                // the stored key.
-                                var getApps = response.Items.Find(x => x.DocKeyDescr == "Apps.ReceivableInvioces");
-                                if (getApps != null)
+                                referenceno = paymentLineEntryList[i].RefNo;
+                                exObj["refno"] = referenceno;
+                            }
+                        }
+                    }
+
+                    if (exObj.ContainsKey("reconciledate"))
+                        exObj["reconciledate"] = DateTime.MinValue;
+                    if (exObj.ContainsKey("bankid"))
+                        exObj["bankid"] = BankId;
+                    if (exObj.ContainsKey("bankrefdate"))
+                        exObj["bankrefdate"] = chequeDate;
+                    if (exObj.ContainsKey("bankrefno"))
+                        exObj["bankrefno"] = chequeNo;
+                    if (exObj.ContainsKey("bankbranch"))
+                        exObj["bankbranch"] = bankBranch;
+                    if (exObj.ContainsKey("branchid"))
+                        exObj["branchid"] = userBranchId;
+                    if (exObj.ContainsKey("issystemgenerated"))
+                        exObj["issystemgenerated"] = false;
+                    if (exObj.ContainsKey("decimalpoints"))
+                        exObj["decimalpoints"] = 0;
+                    if (exObj.ContainsKey("firstledgerid"))
+                        exObj["firstledgerid"] = isOnlyTDSPmt ? ledgerId : paymentledgerid;
+                    if (exObj.ContainsKey("secondledgerid"))
+                        exObj["secondledgerid"] = isOnlyTDSPmt ? paymentledgerid : ledgerId;
+                    // A new journal with no number gets a temporary code from the current time,
+                    // prefixed with "#", for example "#0314153012345". Only codes starting with
+                    // "#" are copied into the code field.
+                    if (string.IsNullOrEmpty(code) || code == "0")
+                    {
+                        code = DateTime.Now.ToString("#MMddHHmmssfff");
+                        if (exObj.ContainsKey("journalstatusid"))
+                            exObj["journalstatusid"] = 1;
+                        if (exObj.ContainsKey("journalno"))
+                            exObj["journalno"] = code;
+                        if (exObj.ContainsKey("tempjournalno"))
+                            exObj["tempjournalno"] = code;
+                    }
+
+                    var walletsValue = Convert.ChangeType(exObj["Wallets"].ToString(), typeof(object)).ToString();
+                    var duesValue = Convert.ChangeType(exObj["Dues"].ToString(), typeof(object)).ToString();
+                    var dueAllocs = JsonHelper.DeserializeJson<List<Accounting.Requests.JournalAlloc>>(duesValue);
+                    // The discount is the sum of all due discounts. The discount account from the
+                    // first payment line is set only when that sum is positive.
+                    decimal discount = 0;
+                    foreach (var dueAlloc in dueAllocs)
+                    {
+                        discount += dueAlloc.Discount;
+                    }
+                    if (exObj.ContainsKey("discountamount"))
+                        exObj["discountamount"] = discount;
+                    if (discount > 0)
+                    {
+                        if (exObj.ContainsKey("discountaccountid"))
+                            exObj["discountaccountid"] = discountAccountId;
+                    }
+                    // The field called conversion rate difference receives the rate itself. Since
+                    // the rate is never 0 after the earlier reset, any positive rate sets the
+                    // exchange account.
+                    var conversionratedifference = Convert.ChangeType(exObj["conversionrate"].ToString(), typeof(decimal));
+                    if (exObj.ContainsKey("conversionratedifference"))
+                        exObj["conversionratedifference"] = conversionratedifference;
+                    if (conversionratedifference > 0)
+                    {
+                        if (exObj.ContainsKey("exchangeaccountid"))
+                            exObj["exchangeaccountid"] = ForeingExchangeAccount;
+                    }
+                    if (exObj.ContainsKey("code"))
+                        if (code.StartsWith("#"))
+                            exObj["code"] = code;
+                    if (conversionratevalue != "" && dueAllocs.Count > 0)
+                    {
+                        if (exObj.ContainsKey("currencyid"))
+                            exObj["currencyid"] = dueAllocs[0].CurrencyId;
+                    }
+                    // The advance amount uses the wallet allocation's debit when it is non-zero,
+                    // and otherwise its credit. An empty wallet list resets it to 0 even when the
+                    // advanceamount key is absent.
+                    if (!String.IsNullOrEmpty(walletsValue))
+                    {
+                        List<Accounting.Requests.JournalAlloc> Wallets = JsonHelper.DeserializeJson<List<Accounting.Requests.JournalAlloc>>(walletsValue) as List<Accounting.Requests.JournalAlloc>;
+                        if (Wallets.Count > 0)
+                        {
+                            Accounting.Requests.JournalAlloc journalAlloc = Wallets.Find(x => x.AllocTypeId == 3);
+                            if (journalAlloc != null)
+                            {
+                                if (exObj.ContainsKey("advanceamount"))
                                 {
-                                    // Result blocks the thread until the journal and the contact
-                                    // load.
-                                    var getJournal = _JournalManager.Get(getApps.DocId).Result;
-                                    OrgContact getOrgContact = _OrgContactManager.Get(getJournal.ContactId).Result;
-                                    // The counterparty id is written into the incoming request's
-                                    // query string. actionRequest is the same object, so the
-                                    // receivable search is filtered by that contact, and the
-                                    // caller's request keeps the change.
-                                    request.QueryString.Set("ContactId", getOrgContact.ContactId);
-                                    ActionRequest actionRequest = new ActionRequest();
-                                    actionRequest = request;
-                                    var res = await _PaymentManager.ReceivableSearch(actionRequest);
-                                    billview.Invoices = res.Items.Where(m => m.TransactionTypeCode == "Apps.ReceivableInvioces").ToList();
-                                    billview.ContactId = getOrgContact.ContactId;
-                                    billview.DocumentType = response1.Item.JournalTypeName;
-                                    billview.PaymentMode = paymentModes();
-                                    billview.ddtext = "Partial Payment";
-                                    billview.DueDay = 0;
-                                    // The amount comes from the first matching invoice. If no
-                                    // invoice matches, indexing [0] throws.
-                                    additionalAmount = System.Convert.ToDecimal(res.Items.Where(m => m.TransactionTypeCode == "Apps.ReceivableInvioces").ToList()[0].AdditionalAmount);
-                                    int flag = 0;
-                                    // Object initializer members run in order. The JournalEntries
-                                    // lambda runs during ToList, before JournalAlloc and Amount
-                                    // are evaluated, so those members see the paymentModeId left
-                                    // by the last entry and the summed totalPaymentAmount.
-                                    paymentData = new PaymentsRequest
+                                    if (journalAlloc.Debit != 0)
                                     {
-                                        JournalEntries = response.Items.Select(x =>
-                                        {
-                                            // PaymentModeName must exactly match a PaymentMode
-                                            // member name. An unknown name makes Enum.Parse throw
-                                            // ArgumentException.
-                                            x.PaymentModeId = (int)Enum.Parse(typeof(PaymentMode), x.PaymentModeName.ToString());
-                                            x.PaymentAmount = x.PaymentAmount;
-                                            // The request Amount is the sum of all entry amounts.
-                                            totalPaymentAmount += x.PaymentAmount;
-                                            paymentModeId = x.PaymentModeId;
-                                            // flag holds only the last condition met across all
-                                            // entries. A later entry can overwrite an earlier
-                                            // code.
-                                            if (x.PaymentAmount == decimal.Zero)
-                                            {
-                                                flag = (int)CashError.PayIsZero;
-                                            }
-                                            // Cheque entries must have a number, a bank and a
-                                            // branch. They are checked in that order, and only the
-                                            // first missing one is recorded.
-                                            if (x.PaymentModeId == (int)PaymentMode.Cheque)
-                                            {
-                                                x.ChequeDate = Convert.ToDateTime(x.ChequeDate);
-                                                if (x.ChequeDate.ToString() == "")
-                                                {
-                                                    DateTime currentdate = DateTime.Now;
-                                                    x.ChequeDate = Convert.ToDateTime(currentdate);
-                                                }
-                                                  
-                                                x.ChequeNo = x.ChequeNo;
-                                                x.BankBranch = x.BankBranch;
-                                                // The bank name field is expected to hold the
-                                                // numeric bank id. Text that is not a number makes
-                                                // Convert.ToInt64 throw.
-                                                x.BankId =Convert.ToInt64(x.BankName);
-                                                if (x.ChequeNo.ToString()=="")
-                                                {
-                                                    flag = (int)CashError.ChequeNotFound;
-                                                }
-                                                else if(x.BankId==0)
-                                                {
-                                                    flag = (int)CashError.BankNotPresent;
-                                                }
-                                                else if (x.BankBranch.ToString() == "")
-                                                {
-                                                    flag = (int)CashError.BranchNotFound;
-                                                }
-                                            }
-                                            return x;
-                                        }).ToList(),
-                                        JournalAlloc = new List<JournalAlloc>()
-                                        { new JournalAlloc { AllocTypeId = (int)AllocType.Invoice, ContactId = getOrgContact.ContactId, BranchId = this._BranchId, OrgId = this._OrgId, IsMultiAlloc = false, DocNo = getJournal.DocNo, DocDate = getJournal.DocDate, FlowTypeId = (int)getJournal.FlowTypeId, PaymentModeId = paymentModeId, LedgerId = getJournal.DebitLedgerId, SubLedgerId = getJournal.DebitSubLedgerId, Amount = additionalAmount, Invoice = new JournalAlloc() } },
-                                        ReferenceDocId = getApps.DocId,
-                                        BranchId = this._BranchId,
-                                        OrgId = this._OrgId,
-                                        JournalId = 0,
-                                        PaymentType = PaymentType.ReceiptAdd,
-                                        JournalTypeId = response1.Item.JournalTypeId,
-                                        DueDate = getJournal.DueDate,
-                                        ContactId = orgcontact.Items[0].ContactId,
-                                        IsMultiAlloc = true,
-                                        Amount = totalPaymentAmount,
-                                        TaxAmount = 0,
-                                        CheckerCRN = _CheckerCRN,
-                                        CheckerRemarks = string.Empty,
-                                        MakerCRN = _MakerCRN
-                                    };
-                                }
-                                else
-                                {
-                                    // With no linked invoice, the request has no allocations and
-                                    // is not tied to a reference document.
-                                    paymentData = new PaymentsRequest
+                                        exObj["advanceamount"] = journalAlloc.Debit;
+                                    }
+                                    else
                                     {
-                                        JournalEntries = response.Items.Select(x =>
-                                        {
-                                            x.PaymentModeId = (int)Enum.Parse(typeof(PaymentMode), x.PaymentModeName.ToString());
-                                            x.PaymentAmount = x.PaymentAmount;
-                                            // The request Amount is the sum of all entry amounts.
-                                            // For example, entries of 100 and 50 give 150.
-                                            totalPaymentAmount += x.PaymentAmount;
-                                            paymentModeId = x.PaymentModeId;
-                                            return x;
-                                        }).ToList(),
-                                        JournalAlloc = new List<JournalAlloc>(),
-                                        ReferenceDocId = 0,
-                                        BranchId = this._BranchId,
-                                        OrgId = this._OrgId,
-                                        JournalId = 0,
-                                        PaymentType = PaymentType.ReceiptAdd,
-                                        JournalTypeId = response1.Item.JournalTypeId,
-                                        DueDate = DateTime.UtcNow,
-                                        ContactId = orgcontact.Items[0].ContactId,
-                                        IsMultiAlloc = true,
-                                        Amount = totalPaymentAmount,
-                                        TaxAmount = 0,
-                                        CheckerCRN = _CheckerCRN,
-                                        CheckerRemarks = string.Empty,
-                                        MakerCRN = _MakerCRN
-                                    };
+                                        exObj["advanceamount"] = journalAlloc.Credit;
+                                    }
                                 }
                             }
-                            else if (response1.Item.JournalTypeName == "Payment")
-                            {
-                                // Payments find their linked invoice through the
-                                // "Apps.PayableInvoices" key.
-                                var getApps = response.Items.Find(x => x.DocKeyDescr == "Apps.PayableInvoices");
-
-                                if (getApps != null)
-                                {
-                                    var getJournal = _JournalManager.Get(getApps.DocId).Result;
-
-                                    OrgContact getOrgContact = _OrgContactManager.Get(getJournal.ContactId).Result;
-                                    request.QueryString.Set("ContactId", getOrgContact.ContactId);
-                                    ActionRequest actionRequest = new ActionRequest();
-                                    actionRequest = request;
-                                    var res = await _PaymentManager.PayableSearch(actionRequest);
-
-                                    billview.ContactId = getOrgContact.ContactId;
-                                    billview.DocumentType = response1.Item.JournalTypeName;
-                                    billview.PaymentMode = paymentModes();
-                                    paymentData = new PaymentsRequest
-                                    {
-                                        JournalEntries = response.Items.Select(x =>
-                                        {
-                                            x.PaymentModeId = (int)Enum.Parse(typeof(PaymentMode), x.PaymentModeName.ToString());
-                                            x.PaymentAmount = x.PaymentAmount;
-                                            return x;
-                                        }).ToList(),
-                                        JournalAlloc = new List<JournalAlloc>()
-                                        { new JournalAlloc { AllocTypeId = (int)AllocType.Invoice, ContactId = getOrgContact.ContactId, BranchId = this._BranchId, OrgId = this._OrgId, IsMultiAlloc = false, DocNo = getJournal.DocNo, DocDate = getJournal.DocDate, FlowTypeId = (int)getJournal.FlowTypeId, PaymentModeId = (int)getJournal.PaymentModeId, LedgerId = getJournal.CreditLedgerId, SubLedgerId = getJournal.CreditSubLedgerId, Amount = res.Items[0].AdditionalAmount, Invoice = new JournalAlloc() } },
-                                        ReferenceDocId = getApps.DocId,
-                                        BranchId = this._BranchId,
-                                        OrgId = this._OrgId,
-                                        JournalId = 0,
-                                        PaymentType = PaymentType.PayOutAdd,
-                                        JournalTypeId = response1.Item.JournalTypeId,
-                                        DueDate = getJournal.DueDate,
-                                        ContactId = orgcontact.Items[0].ContactId,
-                                        IsMultiAlloc = true,
-                                        Amount = res.Items[0].AdditionalAmount,
-                                        TaxAmount = 0,
-                                        CheckerCRN = _CheckerCRN,
-                                        CheckerRemarks = string.Empty,
-                                        MakerCRN = _MakerCRN
-                                    };
-                                    // Invoices are set after the request is built, filtered to
-                                    // payable invoice rows only.
-                                    billview.Invoices = res.Items.Where(m => m.TransactionTypeCode == "Apps.PayableInvoices").ToList();
-                                }
-                                else
-                                {
-                                    // An unlinked payment is sent as a single allocation-free
-                                    // request with Amount 0.
-                                    paymentData = new PaymentsRequest
-                                    {
-                                        JournalEntries = response.Items.Select(x =>
-                                        {
-                                            x.PaymentModeId = (int)Enum.Parse(typeof(PaymentMode), x.PaymentModeName.ToString());
-                                            x.PaymentAmount = x.PaymentAmount;
-                                            return x;
-                                        }).ToList(),
-                                        JournalAlloc = new List<JournalAlloc>(),
-                                        ReferenceDocId= 0,
-                                        BranchId = this._BranchId,
-                                        OrgId = this._OrgId,
-                                        JournalId = 0,
-                                        PaymentType = PaymentType.PayOutAdd,
-                                        JournalTypeId = response1.Item.JournalTypeId,
-                                        DueDate = DateTime.UtcNow,
-                                        ContactId = orgcontact.Items[0].ContactId,
-                                        IsMultiAlloc = false,
-                                        Amount = 0,
-                                        TaxAmount = 0,
-                                        CheckerCRN = _CheckerCRN,
-                                        CheckerRemarks = string.Empty,
-                                        MakerCRN = _MakerCRN
-                                    };
-                                }
-
-                            }
-                            else
-                            {
-
-                                // Refunds are also linked through "Apps.PayableInvoices". The
-                                // allocation is recorded as a credit note, with the mode fixed to
-                                // NonCash.
-                                var getApps = response.Items.Find(x => x.DocKeyDescr == "Apps.PayableInvoices");
-                                if (getApps != null)
-                                {
-                                    var getJournal = _JournalManager.Get(getApps.DocId).Result;
-                                    OrgContact getOrgContact = _OrgContactManager.Get(getJournal.ContactId).Result;
-                                    request.QueryString.Set("ContactId", getOrgContact.ContactId);
-                                    ActionRequest actionRequest = new ActionRequest();
-                                    actionRequest = request;
-                                    var res = await _PaymentManager.PayableSearch(actionRequest);
-                                    billview.ContactId = getOrgContact.ContactId;
-                                    billview.DocumentType = response1.Item.JournalTypeName;
-                                    billview.PaymentMode = paymentModes();
-                                    paymentData = new PaymentsRequest
-                                    {
-                                        JournalEntries = response.Items.Select(x =>
-                                        {
-                                            x.PaymentModeId = (int)Enum.Parse(typeof(PaymentMode), x.PaymentModeName.ToString());
-                                            x.PaymentAmount = x.PaymentAmount;
-                                            return x;
-                                        }).ToList(),
-                                        JournalAlloc = new List<JournalAlloc>()
-                                        { new JournalAlloc { AllocTypeId = (int)AllocType.CreditNote, ContactId = getOrgContact.ContactId, BranchId = this._BranchId, OrgId = this._OrgId, IsMultiAlloc = false, DocNo = getJournal.DocNo, DocDate = getJournal.DocDate, FlowTypeId = (int)getJournal.FlowTypeId, PaymentModeId = (int)PaymentMode.NonCash, LedgerId = getJournal.CreditLedgerId, SubLedgerId = getJournal.CreditSubLedgerId, Amount = res.Items[0].AdditionalAmount, Invoice = new JournalAlloc() } },
-                                        ReferenceDocId = getApps.DocId,
-                                        BranchId = this._BranchId,
-                                        OrgId = this._OrgId,
-                                        JournalId = 0,
-                                        PaymentType = PaymentType.RefundAdd,
-                                        JournalTypeId = response1.Item.JournalTypeId,
-                                        DueDate = DateTime.UtcNow,
-                                        ContactId = orgcontact.Items[0].ContactId,
-                                        IsMultiAlloc = true,
-                                        Amount = res.Items[0].AdditionalAmount,
-                                        TaxAmount = 0,
-                                        CheckerCRN = _CheckerCRN,
-                                        CheckerRemarks = string.Empty,
-                                        MakerCRN = _MakerCRN
-                                    };
-                                }
-                                else
-                                {
-                                    paymentData = new PaymentsRequest
-                                    {
-                                        JournalEntries = response.Items.Select(x =>
-                                        {
-                                            x.PaymentModeId = (int)Enum.Parse(typeof(PaymentMode), x.PaymentModeName.ToString());
-                                            // Unlinked refunds store amounts as positive values.
-                                            // For example, -250 becomes 250.
-                                            x.PaymentAmount = Math.Abs(x.PaymentAmount);
-                                            return x;
-                                        }).ToList(),
-                                        JournalAlloc = new List<JournalAlloc>(),
-                                        ReferenceDocId = 0,
-                                        BranchId = this._BranchId,
-                                        OrgId = this._OrgId,
-                                        JournalId = 0,
-                                        PaymentType = PaymentType.RefundAdd,
-                                        JournalTypeId = response1.Item.JournalTypeId,
-                                        DueDate = DateTime.UtcNow,
-                                        ContactId = orgcontact.Items[0].ContactId,
-                                        IsMultiAlloc = false,
-                                        Amount = 0,
-                                        TaxAmount = 0,
-                                        CheckerCRN = _CheckerCRN,
-                                        CheckerRemarks = string.Empty,
-                                        MakerCRN = _MakerCRN
-                                    };
-                                }
-                            }
-                            // The numbering flags are shared by all three edit branches and are
-                            // set once here.
-                            billview.PaymentInitSetting = new { IsPostfixAvailable, IsPrefixAvailable };
-                            billview.InstalledApps = InstalledApps;
-                            var formActionResponse = new FormActionResponse();
-                            // The form carries the screen data, the view key and the prefilled
-                            // request. It also includes the raw journal response for fields not
-                            // copied into BillView.
-                            formActionResponse.Form = new
-                            {
-                                BillView = billview,
-                                ProcessName = this._ActionSearchKey,
-                                AccountItems = paymentData,
-                                Response = response
-                            };
-                            return new ActionResponse<FormActionResponse>(formActionResponse);
                         }
                         else
                         {
-                            return new ActionResponse<FormActionResponse>(response);
+                            exObj["advanceamount"] = 0;
                         }
                     }
                 }
+
+                // The print template is chosen by the user's branch and the installed app. It is
+                // skipped for integration data and when no branch is known.
+                if (exObj.ContainsKey("templateid") && userBranchId != 0 && !exObj.ContainsKey("IsIntegrationData"))
+                {
+                    var templateResponse = await _templateManager.GetTemplateSettingAsync(selectRequest, 0, userBranchId, installedAppId);
+                    if (templateResponse.Result != null)
+                    {
+                        exObj["templateid"] = templateResponse.Result.TemplateId;
+                    }
+                }
+
+                var actionResponse = new FormActionResponse();
+                actionResponse.Obj = exObj as ExpandoObject;
+                actionResponse.PkValue = defaultPKValue;
+                return ActionResponse<FormActionResponse>.CreateSuccessResponse("Sucess", actionResponse);
             }
-            // This is reached when the module or action key is not handled by any branch above.
-            return new ActionResponse<FormActionResponse>(new ActionError(UnibaseNextKey.NotAuthorized));
-
+            catch (Exception ex)
+            {
+                // Any exception, including a missing key or a null lookup result, is returned as
+                // an error with code "1" and the exception message.
+                return ActionResponse<FormActionResponse>.CreateErrorResponse("1", ex.Message);
+            }
         }
-
-        /// <summary>
-        /// This provider only applies to the payments app.
-        /// </summary>
-        public List<UniqueKey> AppliedApps => new() { Actions.Payments };
     }
 }

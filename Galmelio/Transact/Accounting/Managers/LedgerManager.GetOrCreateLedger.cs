@@ -32,8 +32,7 @@ namespace Galmelio.Transact.Accounting.Managers
             {                
                 var branchId = request.Identity.Settings == null ? 0 :
                 Convert.ToInt64(request.Identity.GetSetting("branchid").SettingValue.ToString());
-                var lgrp_res = await GetLedgerGroupAsync(request, LedgerGroupName);
-                var tblGrp = lgrp_res;
+                var ledgerGroup = await GetLedgerGroupAsync(request, LedgerGroupName);
                 var data = new Galmelio.Transact.Accounting.Requests.Ledger
                 {
                     AddlData = null,
@@ -58,18 +57,18 @@ namespace Galmelio.Transact.Accounting.Managers
                 };
                 // A missing group is created under the "Assets" ledger type, whatever value
                 // ParentLedgerGroupName holds.
-                if (tblGrp?.Result == null)
+                if (ledgerGroup?.Result == null)
                 {
                     int lgrptypeid = 0;
                     //Select lgrptypeid
-                    var gss = new Select()
+                    var ledgerTypeSelect = new Select()
                                   .Columns(new[] { "ledgertypeid"})
                                   .From("galmeliotransact_ledgertypes")
                                   .Where("ledgertypename", "Assets");
 
                     var p = new List<Unibase.Data.Parameter>();
                     p.Add(new Unibase.Data.Parameter("ledgertypename", "Assets"));
-                    var grpl = await GetDataTableAsync(request, gss, p);
+                    var grpl = await GetDataTableAsync(request, ledgerTypeSelect, p);
                     if (grpl.Rows.Count > 0)
                     {
                         // If several rows match "Assets", the last row's id is the one used.
@@ -80,14 +79,14 @@ namespace Galmelio.Transact.Accounting.Managers
                     }
                     else
                         return SelectResponse<Ledger>.CreateErrorResponse("1", "LedgerType Assets Does Not Exist.");
-                    var tb = await GetorCreateLedgerGroupAsync(request, LedgerGroupName, lgrptypeid);
-                    if (tb.Status == 0 && tb.Result != null)
-                        data.LedgerGroupId = tb.Result.LedgerGroupId;
+                    var newLedgerGroup = await GetorCreateLedgerGroupAsync(request, LedgerGroupName, lgrptypeid);
+                    if (newLedgerGroup.Status == 0 && newLedgerGroup.Result != null)
+                        data.LedgerGroupId = newLedgerGroup.Result.LedgerGroupId;
                     else
                         return SelectResponse<Ledger>.CreateErrorResponse("1", "LedgerGroup with name : " + LedgerGroupName + " Does Not Exist.");
                 }
                 else
-                    data.LedgerGroupId = tblGrp.Result.LedgerGroupId;
+                    data.LedgerGroupId = ledgerGroup.Result.LedgerGroupId;
                 var actionRequest = Unibase.Platform.Data.ActionRequest.FromRequest(request);
 
                 // LedgerTypeId is set to 0 in the initializer and a group id is always assigned
@@ -104,14 +103,14 @@ namespace Galmelio.Transact.Accounting.Managers
                     {
                         var seriesmanager = DependencyConfig.Resolve<Unibase.Platform.Series.Managers.ISeriesManager>();
                         LedgerTypeId = ledtypid.Result.LedgerTypeId;
-                        var ss = new Select()
+                        var seriesSelect = new Select()
                                       .Columns(new[] { "seriesid,ledgertypeid,ledgertypename" })
                                       .From("galmeliotransact_ledgertypes")
                                       .Where("ledgertypeid", LedgerTypeId);
 
                         var p = new List<Unibase.Data.Parameter>();
                         p.Add(new Unibase.Data.Parameter("ledgertypeid", LedgerTypeId));
-                        var dt = await GetDataTableAsync(request, ss, p);
+                        var dt = await GetDataTableAsync(request, seriesSelect, p);
                         if (dt != null)
                         {
                             if (dt.Rows.Count > 0)
