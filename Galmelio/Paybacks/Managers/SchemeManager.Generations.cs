@@ -11,7 +11,7 @@ using Galmelio.Paybacks.Infos;
 namespace Galmelio.Paybacks.Managers
 {
     /// <summary>
-    /// Members ReSaveCouponGeneration (SchemeManager.4.cs) calls that no copy holds: the generation
+    /// Members ReSaveCouponGeneration (SchemeManager.LoyaltyWalletAndAudits.cs) calls that no copy holds: the generation
     /// batch and its coupons, and the stage lookup it names _dataManager.
     /// </summary>
     internal partial class SchemeManager
