@@ -36,7 +36,7 @@ namespace Galmelio.Transact.Automation.Infos
             IsAutomated,
             sapcin,
             PanNo, CreditRuleId, IsDeleted,
-            LastUpdatedDate // the column 014 sorts contact details on
+            LastUpdatedDate // the column InvoiceManager sorts contact details on
         }
 
         /// <summary>
