@@ -66,12 +66,12 @@ namespace Galmelio.Transact.Automation.ActionProviders
             // makes Convert.ToInt64 throw.
             if (dictObj.ContainsKey("pricecoderuleid"))
             {
-                PriceCodeRuleId = (long)Convert.ToInt64(dictObj["pricecoderuleid"].ToString());
+                PriceCodeRuleId = Convert.ToInt64(dictObj["pricecoderuleid"].ToString());
             }
           
             if (dictObj.ContainsKey("pricecodeid"))
             {
-                PriceCodeId = (long)Convert.ToInt64(dictObj["pricecodeid"].ToString());
+                PriceCodeId = Convert.ToInt64(dictObj["pricecodeid"].ToString());
             }
             // Contact and business line are required: a missing key throws KeyNotFoundException
             // and a null value throws on ToString.
