@@ -84,7 +84,7 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                         couponDict.Add("couponvalue", Convert.ToDecimal((requestObj["couponvalue"]).ToString()));
                         couponDict.Add("stageid", 0);
                         couponDict.Add("analysisstatus__c", CouponAnalysisStatus.authenticnew.ToString());
-                        couponDict.Add("analysisstatusid__c", 11);
+                        couponDict.Add("analysisstatusid__c", (int)CouponAnalysisStatus.authenticnew);
                         var ActivecouponResult = await _repository.SaveAsync(request, couponOptions, (IDictionary<string, object>)couponDict);
 
                     }
