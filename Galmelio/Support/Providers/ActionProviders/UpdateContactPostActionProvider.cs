@@ -170,7 +170,7 @@ namespace Galmelio.Support.Providers.ActionProviders
             var addressManager = DependencyConfig.Resolve<IAddressManager>();
             var membershipManager = DependencyConfig.Resolve<IMembershipManager>();
             var checkContact = await contactManager.GetContactAsync(request2, contactid);
-            var stageId = (long)0;
+            long stageId = 0;
             var CiN = "";
             if (installedAppId == 0)
             {
