@@ -55,7 +55,7 @@ namespace Galmelio.Integrations.Busy.Providers
         {
             try
             {
-                var Url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
+                var Url = pSettings.Where(s => s.SettingTypeId == (long)ProviderSettings.Url).Select(s => s.SettingValue).FirstOrDefault();
                 var authorization = pSettings.Where(s => s.SettingTypeId == 3).FirstOrDefault();
                 List<string> resultlog = new List<string>();
                 ActionRequest aRequest = ActionRequest.FromRequest(selectRequest);

@@ -35,7 +35,7 @@ namespace Galmelio.Integrations.Tally.Providers
            List<ProviderSetting> pSettings, DateTime lastSyncDate, DateTime toDate, string dataApiLogId, long serviceIntegratorId, string json, bool isToDate)
         {
             // The setting of type 32 supplies the Tally endpoint; null when absent.
-            string Url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
+            string Url = pSettings.Where(s => s.SettingTypeId == (long)ProviderSettings.Url).Select(s => s.SettingValue).FirstOrDefault();
             var resultlog = new List<string>();
             ActionRequest aRequest = ActionRequest.FromRequest(selectRequest);
             ICompanyManager _companyManager = DependencyConfig.Resolve<ICompanyManager>();

@@ -70,7 +70,7 @@ namespace Galmelio.Integrations.Tally.Providers
             {
                 // Setting type 32 holds the accounting server URL; when it is missing, Url is null
                 // and is passed on as is.
-                string Url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
+                string Url = pSettings.Where(s => s.SettingTypeId == (long)ProviderSettings.Url).Select(s => s.SettingValue).FirstOrDefault();
                 List<string> resultlog = new List<string>();
                 ActionRequest aRequest = ActionRequest.FromRequest(selectRequest);
                 var _voucherManager = DependencyConfig.Resolve<IVoucherManager>();

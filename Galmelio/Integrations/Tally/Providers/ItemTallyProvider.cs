@@ -36,7 +36,7 @@ namespace Galmelio.Integrations.Tally.Providers
         public async Task<object> ExecuteRequestAsync(SelectRequest selectRequest, List<ServiceSetting> settings, List<ProviderSetting> pSettings, DateTime lastSyncDate,
             DateTime toDate, string dataApiLogId, long serviceIntegratorId, string json, bool isToDate)
         {
-            string Url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
+            string Url = pSettings.Where(s => s.SettingTypeId == (long)ProviderSettings.Url).Select(s => s.SettingValue).FirstOrDefault();
             List<string> resultlog = new List<string>();
             var aRequest = ActionRequest.FromRequest(selectRequest);
             var _itemManager = Unibase.Dependency.DependencyConfig.Resolve<IItemManager>();
@@ -112,7 +112,7 @@ namespace Galmelio.Integrations.Tally.Providers
             if (!IsXml)
             {
                 #region API
-                var Url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
+                var Url = pSettings.Where(s => s.SettingTypeId == (long)ProviderSettings.Url).Select(s => s.SettingValue).FirstOrDefault();
                 result = await Helpers.Helper.GetDataAsync((dynamic)postData, Url);
                 #endregion
             }

@@ -59,7 +59,7 @@ namespace Galmelio.Integrations.Tally.Providers
             // post data already carries the export.
             if (!isXml)
             {
-                var url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
+                var url = pSettings.Where(s => s.SettingTypeId == (long)ProviderSettings.Url).Select(s => s.SettingValue).FirstOrDefault();
                 xml = await Galmelio.Integrations.Tally.Helpers.Helper.GetDataAsync((dynamic)postData, url);
             }
             else
@@ -100,7 +100,7 @@ namespace Galmelio.Integrations.Tally.Providers
 
         public async Task<object> ExecuteRequestAsync(SelectRequest selectRequest, List<ServiceSetting> settings, List<ProviderSetting> pSettings, DateTime lastSyncDate, DateTime toDate, string dataApiLogId, long serviceIntegratorId, string json, bool isToDate)
         {
-            string Url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
+            string Url = pSettings.Where(s => s.SettingTypeId == (long)ProviderSettings.Url).Select(s => s.SettingValue).FirstOrDefault();
             List<string> resultlog = new List<string>();
             ActionRequest aRequest = ActionRequest.FromRequest(selectRequest);
             ILedgerManager _ledgermanager = DependencyConfig.Resolve<ILedgerManager>();

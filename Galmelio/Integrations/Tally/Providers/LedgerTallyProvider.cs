@@ -80,7 +80,7 @@ namespace Galmelio.Integrations.Tally.Providers
             {
                 // Setting type 32 holds the endpoint URL that is used for both fetching and
                 // posting.
-                string Url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
+                string Url = pSettings.Where(s => s.SettingTypeId == (long)Unibase.Platform.Integrations.Enums.ProviderSettings.Url).Select(s => s.SettingValue).FirstOrDefault();
                 result = await Helper.GetDataAsync((dynamic)postData, Url);
             }
             else
@@ -149,7 +149,7 @@ namespace Galmelio.Integrations.Tally.Providers
 
         public async Task<object> ExecuteRequestAsync(SelectRequest selectRequest, List<Unibase.Platform.Integrations.Infos.ServiceSetting> settings, List<Unibase.Platform.Integrations.Infos.ProviderSetting> pSettings, DateTime lastSyncDate, DateTime toDate, string dataApiLogId, long serviceIntegratorId, String json, bool isToDate)
         {
-            string Url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
+            string Url = pSettings.Where(s => s.SettingTypeId == (long)Unibase.Platform.Integrations.Enums.ProviderSettings.Url).Select(s => s.SettingValue).FirstOrDefault();
             List<string> resultlog = new List<string>();
             ActionRequest aRequest = ActionRequest.FromRequest(selectRequest);
             ILedgerManager _ledgermanager = DependencyConfig.Resolve<ILedgerManager>();

@@ -34,7 +34,7 @@ namespace Galmelio.Integrations.Tally.Providers
         {
             // Setting type 32 holds the accounting endpoint; if it is absent, Url is null and is
             // still passed on to every build and post.
-            var Url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
+            var Url = pSettings.Where(s => s.SettingTypeId == (long)ProviderSettings.Url).Select(s => s.SettingValue).FirstOrDefault();
 
             List<String> resultlog = new List<string>();
 

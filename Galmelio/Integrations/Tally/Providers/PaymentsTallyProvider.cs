@@ -44,7 +44,7 @@ namespace Galmelio.Integrations.Tally.Providers
         {
             try
             {
-                var Url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
+                var Url = pSettings.Where(s => s.SettingTypeId == (long)ProviderSettings.Url).Select(s => s.SettingValue).FirstOrDefault();
                 List<string> resultlog = new List<string>();
 
                 ActionRequest aRequest = ActionRequest.FromRequest(selectRequest);

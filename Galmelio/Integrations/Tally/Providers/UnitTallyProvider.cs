@@ -40,7 +40,7 @@ namespace Galmelio.Integrations.Tally.Providers
 
         public async Task<object> ExecuteRequestAsync(SelectRequest selectRequest, List<ServiceSetting> settings, List<ProviderSetting> pSettings, DateTime lastSyncDate, DateTime toDate, string dataApiLogId, long serviceIntegratorId, string json, bool isToDate)
         {
-            string Url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
+            string Url = pSettings.Where(s => s.SettingTypeId == (long)ProviderSettings.Url).Select(s => s.SettingValue).FirstOrDefault();
             var authorization = pSettings.Where(s => s.SettingTypeId == 3).FirstOrDefault();
             List<string> resultlog = new List<string>();
 

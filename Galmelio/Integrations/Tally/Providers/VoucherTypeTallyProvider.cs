@@ -52,7 +52,7 @@ class VoucherTypeTallyProvider : IIntegrationProvider
     public async Task<object> ExecuteRequestAsync(SelectRequest selectRequest,
         List<ServiceSetting> settings, List<ProviderSetting> pSettings, DateTime lastSyncDate, DateTime toDate, string dataApiLogId, long serviceIntegratorId, string json, bool isToDate)
     {
-        var Url = pSettings.Where(s => s.SettingTypeId == 32).Select(s => s.SettingValue).FirstOrDefault();
+        var Url = pSettings.Where(s => s.SettingTypeId == (long)ProviderSettings.Url).Select(s => s.SettingValue).FirstOrDefault();
         List<string> resultlog = new();
         ActionRequest aRequest = ActionRequest.FromRequest(selectRequest);
         ISeriesManager _seriesManager = DependencyConfig.Resolve<ISeriesManager>();
