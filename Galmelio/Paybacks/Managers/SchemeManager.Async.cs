@@ -205,16 +205,16 @@ namespace Galmelio.Paybacks.Managers
                         
                   var ss = "authenticaddedtowallet";
                   var authenticogeostage = await _stagemanager.GetStageByStageStatusAsync(sel,paymentapp.Result.InstalledAppId,ss);
-                  dynamic dddd = await _walletmanager.GetPayoutRequestAsync(sel,DateTime.UtcNow,orgid,1);
+                  dynamic existingPayout = await _walletmanager.GetPayoutRequestAsync(sel,DateTime.UtcNow,orgid,1);
                   long payoutrequestid = 0;
                   var wpquest = new Galmelio.Transact.Wallets.Requests.WalletPayoutRequest(){ WalletId =walletid,ContactId=orgid,PayoutRequestDate = Convert.ToDateTime(DateTime.UtcNow.ToString("yyyy/MM/dd")),WalletValue =walletvalue+TotalValue,RequestType = PaymentRequestType.TaskPoints};
                   if(authenticogeostage.Result != null)
                         wpquest.StageId = authenticogeostage.Result.StageId;
-                  if(dddd.Result != null){
-                  if(dddd.Result.PayoutRequestId != 0){
-                        wpquest.PayoutRequestId=dddd.Result.PayoutRequestId;
-                        payoutrequestid = Convert.ToInt64(dddd.Result.PayoutRequestId);
-                        wpquest.WalletValue = TotalValue+Convert.ToDecimal(dddd.Result.WalletValue);
+                  if(existingPayout.Result != null){
+                  if(existingPayout.Result.PayoutRequestId != 0){
+                        wpquest.PayoutRequestId=existingPayout.Result.PayoutRequestId;
+                        payoutrequestid = Convert.ToInt64(existingPayout.Result.PayoutRequestId);
+                        wpquest.WalletValue = TotalValue+Convert.ToDecimal(existingPayout.Result.WalletValue);
 
                         request.DisableEventLog = true;
                         var resp = await _walletmanager.SaveWalletPayoutRequestAsync(request,wpquest);
