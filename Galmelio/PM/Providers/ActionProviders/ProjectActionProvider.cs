@@ -54,9 +54,9 @@ namespace Galmelio.PM.Providers.ActionProviders
             IDictionary<string, dynamic> dictObj = obj;
             // All three keys must be in the body: a missing key makes the indexer throw
             // KeyNotFoundException before any check runs.
-            var startdate = Convert.ChangeType(dictObj["startdate"].ToString(), typeof(object)).ToString();
-            var enddate = Convert.ChangeType(dictObj["enddate"].ToString(), typeof(object)).ToString();
-            var isEndDateUndefined = Convert.ChangeType(dictObj["isenddateundefined"].ToString(), typeof(object)).ToString();
+            var startdate = dictObj["startdate"].ToString();
+            var enddate = dictObj["enddate"].ToString();
+            var isEndDateUndefined = dictObj["isenddateundefined"].ToString();
             dynamic ProjectEndDate;
             // Convert.ToBoolean on a string accepts only "true" or "false" in any letter case; any
             // other text, including an empty string, throws FormatException.

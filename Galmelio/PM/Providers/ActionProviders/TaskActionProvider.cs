@@ -111,10 +111,10 @@ namespace Galmelio.PM.Providers.ActionProviders
             // follower steps.
             if (_objs.ContainsKey("alerttime"))
             {
-                var task_alert_time = Convert.ChangeType(_objs["alerttime"].ToString(), typeof(object)).ToString();
-                var startdate = Convert.ChangeType(_objs["startdate"].ToString(), typeof(object)).ToString();
+                var task_alert_time = _objs["alerttime"].ToString();
+                var startdate = _objs["startdate"].ToString();
 
-                var task_subject = Convert.ChangeType(_objs["subject"].ToString(), typeof(object)).ToString();
+                var task_subject = _objs["subject"].ToString();
                 DateTime? alertdate = null;
                 decimal Duration = 0;
                 int percentage = 0;

@@ -239,7 +239,7 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                 {
                     // The raw value is turned into a string and looked at only when it mentions
                     // "percentage"; otherwise the total stays 0 and the check passes.
-                    var contactIncentives = Convert.ChangeType(couponIncentivesData["couponincentives"].ToString(), typeof(object)).ToString();
+                    var contactIncentives = couponIncentivesData["couponincentives"].ToString();
                     double totalPercentage = 0;
                     if (contactIncentives.Length > 0)
                     {

@@ -122,7 +122,7 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                         //coupons
                         if (RequestObj["couponscancontol"] != null)
                         {
-                            var scancontrol = Convert.ChangeType(RequestObj["couponscancontol"].ToString(), typeof(object)).ToString();
+                            var scancontrol = RequestObj["couponscancontol"].ToString();
                             List<ExpandoObject> parameterItems = JsonHelper.DeserializeJson<List<System.Dynamic.ExpandoObject>>(scancontrol);
 
                             for (int i = 0; i < parameterItems.Count; i++)

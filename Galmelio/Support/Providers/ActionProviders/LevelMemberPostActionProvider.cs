@@ -57,8 +57,8 @@ namespace Galmelio.Support.Providers.ActionProviders
             long levelId = Convert.ToInt64((levelinfo.Parameters as IDictionary<string, object>)["levelid"]);
             int levelmembertypeid = Convert.ToInt32((levelinfo.Parameters as IDictionary<string, object>)["levelmembertypeid"]);
             long installedappid = Convert.ToInt64((levelinfo.Parameters as IDictionary<string, object>)["installedappid"]);
-            long levelgroupId = Convert.ToInt64((Convert.ChangeType(requestObj["levelgroupid"].ToString(), typeof(object))).ToString());
-            var levelMemberInfo = Convert.ChangeType(requestObj["levelmembers"].ToString(), typeof(object)).ToString();
+            long levelgroupId = Convert.ToInt64(requestObj["levelgroupid"].ToString());
+            var levelMemberInfo = requestObj["levelmembers"].ToString();
             List<Requests.LevelMember> levmemReq = JsonHelper.DeserializeJson<List<Requests.LevelMember>>(levelMemberInfo);
             for (int i = 0; i < levmemReq.Count; i++)
             {

@@ -33,10 +33,10 @@ namespace Galmelio.Support.Providers.ActionProviders
             // The value is converted to a string and parsed with Convert.ToInt64 below, so a
             // missing "roleid" key throws and a non-numeric value throws FormatException before
             // any follower is saved.
-            var role = Convert.ChangeType(reqObj["roleid"].ToString(),typeof(object)).ToString();
+            var role = reqObj["roleid"].ToString();
             // Despite its name, this holds the ticket group id; it becomes "followid" on each
             // follower row.
-            var userId = Convert.ChangeType(reqObj["ticketgroupid"].ToString(),typeof(object)).ToString();
+            var userId = reqObj["ticketgroupid"].ToString();
 
             var iidentityManager = DependencyConfig.Resolve<IIdentityManager>();
             var identityManagerResponse = await iidentityManager.GetUserRolesByRoleIdAsync(selectRequest, Convert.ToInt64(role));

@@ -33,8 +33,8 @@ public class SupportSettingTagPreActionProvider : BaseFormActionProvider, IFormA
         var srequest = SelectRequest.FromRequest(request);
         IDictionary<string, object> dictObj = obj;
         ISupportManager supportmanager = Unibase.Dependency.DependencyConfig.Resolve<ISupportManager>();
-        var tagids = Convert.ChangeType(dictObj["tagids"].ToString(), typeof(object)).ToString();
-        var supportsettingid = Convert.ToInt64(Convert.ChangeType(dictObj["settingid"].ToString(), typeof(object)).ToString());
+        var tagids = dictObj["tagids"].ToString();
+        var supportsettingid = Convert.ToInt64(dictObj["settingid"].ToString());
         if (tagids != "" && tagids != "0")
         {
             string[] tagidss = tagids.ToString().Split('|');

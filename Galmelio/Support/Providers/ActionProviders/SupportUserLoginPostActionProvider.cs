@@ -39,8 +39,8 @@ public class SupportUserLoginPostActionProvider : BaseFormActionProvider, IFormA
         IDictionary<string, object> dictObj = obj;
         IDictionary<string, object> requestObj = dictObj["RequestObj"] as IDictionary<string, object>;
 
-        var reftenantid = Convert.ChangeType(requestObj["reftenantid"].ToString(), typeof(object)).ToString();
-        var oldunibaseid = Convert.ChangeType(requestObj["unibaseid"].ToString(), typeof(object)).ToString();
+        var reftenantid = requestObj["reftenantid"].ToString();
+        var oldunibaseid = requestObj["unibaseid"].ToString();
 
         long newtenantid = request.Identity.TenantId;
 

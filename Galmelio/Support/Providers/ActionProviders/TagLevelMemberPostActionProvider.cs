@@ -58,8 +58,8 @@ namespace Galmelio.Support.Providers.ActionProviders
 
             // The contact id and TagControl values are required; a missing key throws, and a
             // non-numeric contact id fails the conversion.
-            var contactid = System.Convert.ToInt64(System.Convert.ChangeType(requestObj["contactid"].ToString(), typeof(object)));
-            var groupWiseTags = System.Convert.ChangeType(requestObj["TagControl"].ToString(), typeof(object)).ToString();
+            var contactid = System.Convert.ToInt64(requestObj["contactid"].ToString());
+            var groupWiseTags = requestObj["TagControl"].ToString();
             // TagControl holds a JSON list of group-wise tags; only their tag group ids are used
             // to select tickets.
             var groupWiseTagsReq = JsonHelper.DeserializeJson<List<GroupWiseTag>>(groupWiseTags);

@@ -113,7 +113,7 @@ namespace Galmelio.Support.Providers.ActionProviders
            IDictionary<string, dynamic> reqdict = reqtag;
            // TicketGroupId may arrive as a string or a number, so it is turned into text first and
            // then parsed to a long.
-           var ticketgroupId = Convert.ToInt64(Convert.ChangeType(reqdict["TicketGroupId"].ToString(), typeof(object)).ToString());
+           var ticketgroupId = Convert.ToInt64(reqdict["TicketGroupId"].ToString());
            // The ticket id comes from the saved galmeliosupport_tickets document parameters, not
            // from the form values; if no such document is in the list, record is null and this
            // line throws.

@@ -54,11 +54,11 @@ namespace Galmelio.Support.Providers.ActionProviders
             ICompanyManager commanager = DependencyConfig.Resolve<ICompanyManager>();
             // TagRefid is the ticket group being saved; it is 0 when the group has no id yet. A
             // missing key in the request throws here.
-            long TagRefid = Convert.ToInt64(Convert.ChangeType(obj["ticketgroupid"].ToString(), typeof(object)).ToString());
-            var SupportSettingId = Convert.ChangeType(obj["supportsettingid"].ToString(), typeof(object)).ToString();
+            long TagRefid = Convert.ToInt64(obj["ticketgroupid"].ToString());
+            var SupportSettingId = obj["supportsettingid"].ToString();
             // Despite its name, this holds the issuegroupid value, which is used as the level
             // whose members are fetched.
-            string IsAllowAssign = Convert.ToString(Convert.ChangeType(obj["issuegroupid"].ToString(), typeof(object)).ToString());
+            string IsAllowAssign = Convert.ToString(obj["issuegroupid"].ToString());
             long defaultbranchid = Convert.ToInt64(sr.Identity.GetSetting("branchid").SettingValue);
             SelectResponse<Setting> supsettinginfo = new SelectResponse<Setting>();
             // An empty supportsettingid stops the action before any tag is checked or any follower
@@ -85,7 +85,7 @@ namespace Galmelio.Support.Providers.ActionProviders
                 // TagItems carry tag ids instead.
                 if (gdict.ContainsKey("IsPortabilityProvider"))
                 {
-                    var TagNames = Convert.ChangeType(gdict["TagNames"].ToString(), typeof(object)).ToString();
+                    var TagNames = gdict["TagNames"].ToString();
                     
                     // TagNames holds names separated by '|'. Each name is looked up on its own,
                     // and the first one already used by a group stops the save.
@@ -111,7 +111,7 @@ namespace Galmelio.Support.Providers.ActionProviders
                 }
                 else if (gdict.ContainsKey("TagItems"))
                 {
-                    var TagItems = Convert.ChangeType(gdict["TagItems"].ToString(), typeof(object)).ToString();
+                    var TagItems = gdict["TagItems"].ToString();
                     var tagitems = JsonHelper.DeserializeJson<List<Unibase.Platform.Forms.Requests.TagItem>>(TagItems) as List<Unibase.Platform.Forms.Requests.TagItem>;
                     // When TagRefid is 0 the group has no existing tags, so every submitted tag is
                     // checked.

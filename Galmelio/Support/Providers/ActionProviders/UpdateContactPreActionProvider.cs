@@ -157,7 +157,7 @@ namespace Galmelio.Support.Providers.ActionProviders
             }
             var response = await supportmanager.GetSupportSettingAsync(selectrequest, supportSettingId);
             // A user id of "0" means the caller is not yet linked to any user.
-            var userIdNew = Convert.ChangeType(expando["userid"].ToString(), typeof(object)).ToString();
+            var userIdNew = expando["userid"].ToString();
             if(userIdNew == "0")
             {
                 var emailaddress2 = expando["emailaddress"].ToString();
