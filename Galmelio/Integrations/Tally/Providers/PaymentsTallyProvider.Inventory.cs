@@ -18,7 +18,7 @@ namespace Galmelio.Integrations.Tally.Providers
         {
             string xml = "";
             // The space before the closing tag becomes part of the stock item name in the output.
-            xml += (string)"<STOCKITEMNAME>" + EscapeInventoryXmlValue(data.StockItemName) +" </STOCKITEMNAME>";
+            xml += "<STOCKITEMNAME>" + EscapeInventoryXmlValue(data.StockItemName) +" </STOCKITEMNAME>";
             xml += "<ISDEEMEDPOSITIVE>" + EscapeInventoryXmlValue(data.IsDeemedPositive) + "</ISDEEMEDPOSITIVE>";
             xml += "<AMOUNT>" + EscapeInventoryXmlValue(data.RowAmount) + "</AMOUNT>";
             xml += "<ACTUALQTY>" + EscapeInventoryXmlValue(data.Quantity) + "</ACTUALQTY>";

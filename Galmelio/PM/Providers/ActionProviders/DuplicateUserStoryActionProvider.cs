@@ -90,7 +90,7 @@ namespace Galmelio.PM.Providers.ActionProviders
             // The response key is the provider's default, not the source story's id.
             formAction_res.PkValue = defaultPKValue;
 
-            return ActionResponse<FormActionResponse>.CreateSuccessResponse("success", (FormActionResponse)formAction_res);
+            return ActionResponse<FormActionResponse>.CreateSuccessResponse("success", formAction_res);
         }
 
 

@@ -73,7 +73,7 @@ namespace Galmelio.PM.Providers.ActionProviders
 
             SelectRequest srequest = SelectRequest.FromRequest(request);
 
-            IDictionary<string, object> dictObj = (IDictionary<string, object>)_requestObject;
+            IDictionary<string, object> dictObj = _requestObject;
 
             #endregion
 

@@ -54,7 +54,7 @@ namespace Galmelio.Transact.Automation.ActionProviders
             // Keys are copied in lower case so later lookups match whatever casing the form
             // submitted; two keys differing only by case make Add throw.
             IDictionary<string, Object> targetObject = new ExpandoObject();
-            var itm = (IDictionary<string, object>)dictObj;
+            var itm = dictObj;
             foreach (var propertyInfo in itm)
             {
                 var Key = propertyInfo.Key;
