@@ -63,28 +63,28 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
 
                         EntityOptions couponOptions = new EntityOptions();
                         Dictionary<string, object> couponDict = new Dictionary<string, object>();
-                        couponOptions.Id = (object)0;
+                        couponOptions.Id = 0;
                         couponOptions.IsNewEntity = true;
-                        couponDict.Add("__IsNewEntity", (object)true);
-                        couponDict.Add("__Id", (object)0);
+                        couponDict.Add("__IsNewEntity", true);
+                        couponDict.Add("__Id", 0);
                         couponOptions.IsIdentity = false;
                         couponOptions.PkColumn = "activecouponid";
                         couponOptions.TableName = "galmeliopaybacks_coupons_active";
                         couponDict.Add("statusid", 1);
                         couponDict.Add("couponid", (object)couponId);
-                        couponDict.Add("couponno", (object)CouponNo.ToString());
-                        couponDict.Add("refid3", (object)Convert.ToInt64((requestObj["refid3"]).ToString()));
-                        couponDict.Add("couponname", (object)requestObj["couponname"].ToString());
-                        couponDict.Add("ref1", (object)requestObj["ref1"].ToString());
-                        couponDict.Add("ref2", (object)requestObj["ref2"].ToString());
-                        couponDict.Add("ref3", (object)requestObj["ref3"].ToString());
-                        couponDict.Add("refid1", (object)Convert.ToInt64((requestObj["refid1"]).ToString()));
-                        couponDict.Add("refid2", (object)Convert.ToInt64((requestObj["refid2"]).ToString()));
+                        couponDict.Add("couponno", CouponNo.ToString());
+                        couponDict.Add("refid3", Convert.ToInt64((requestObj["refid3"]).ToString()));
+                        couponDict.Add("couponname", requestObj["couponname"].ToString());
+                        couponDict.Add("ref1", requestObj["ref1"].ToString());
+                        couponDict.Add("ref2", requestObj["ref2"].ToString());
+                        couponDict.Add("ref3", requestObj["ref3"].ToString());
+                        couponDict.Add("refid1", Convert.ToInt64((requestObj["refid1"]).ToString()));
+                        couponDict.Add("refid2", Convert.ToInt64((requestObj["refid2"]).ToString()));
                         couponDict.Add("isscannedcoupon", false);
-                        couponDict.Add("couponvalue", (object)Convert.ToDecimal((requestObj["couponvalue"]).ToString()));
+                        couponDict.Add("couponvalue", Convert.ToDecimal((requestObj["couponvalue"]).ToString()));
                         couponDict.Add("stageid", 0);
                         couponDict.Add("analysisstatus__c", CouponAnalysisStatus.authenticnew.ToString());
-                        couponDict.Add("analysisstatusid__c", 11);
+                        couponDict.Add("analysisstatusid__c", (int)CouponAnalysisStatus.authenticnew);
                         var ActivecouponResult = await _repository.SaveAsync(request, couponOptions, (IDictionary<string, object>)couponDict);
 
                     }

@@ -54,7 +54,7 @@ namespace Galmelio.Transact.Automation.ActionProviders
             // Keys are copied in lower case so later lookups match whatever casing the form
             // submitted; two keys differing only by case make Add throw.
             IDictionary<string, Object> targetObject = new ExpandoObject();
-            var itm = (IDictionary<string, object>)dictObj;
+            var itm = dictObj;
             foreach (var propertyInfo in itm)
             {
                 var Key = propertyInfo.Key;
@@ -66,12 +66,12 @@ namespace Galmelio.Transact.Automation.ActionProviders
             // makes Convert.ToInt64 throw.
             if (dictObj.ContainsKey("pricecoderuleid"))
             {
-                PriceCodeRuleId = (long)Convert.ToInt64(dictObj["pricecoderuleid"].ToString());
+                PriceCodeRuleId = Convert.ToInt64(dictObj["pricecoderuleid"].ToString());
             }
           
             if (dictObj.ContainsKey("pricecodeid"))
             {
-                PriceCodeId = (long)Convert.ToInt64(dictObj["pricecodeid"].ToString());
+                PriceCodeId = Convert.ToInt64(dictObj["pricecodeid"].ToString());
             }
             // Contact and business line are required: a missing key throws KeyNotFoundException
             // and a null value throws on ToString.
