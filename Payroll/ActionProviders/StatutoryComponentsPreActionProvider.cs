@@ -61,7 +61,7 @@ namespace Payroll.ActionProviders
             var payrollManager = DependencyConfig.Resolve<IPayRollManager>();
             var stageManager = DependencyConfig.Resolve<IStageManager>();
 
-            var componentNo = Convert.ChangeType(dictObj["componentno"].ToString(), typeof(object)).ToString();
+            var componentNo = dictObj["componentno"].ToString();
             // Throws if "settingid" is missing or is not a valid long, so the save fails before
             // any lookup is made.
             long settingId = (long)Convert.ChangeType(dictObj["settingid"].ToString(), typeof(long));

@@ -165,7 +165,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
             //Employee Setail grid  
 
 
-            var SalarySubComponentEntriesObj = Convert.ChangeType((requestObj[controllname]).ToString(), typeof(object)).ToString();
+            var SalarySubComponentEntriesObj = (requestObj[controllname]).ToString();
             // The grid arrives as a JSON string holding a list of entries. Each entry must carry
             // every key read in the loop, or the indexer throws.
             var deserializeJEntriesObj = JsonHelper.DeserializeJson<List<ExpandoObject>>(SalarySubComponentEntriesObj);

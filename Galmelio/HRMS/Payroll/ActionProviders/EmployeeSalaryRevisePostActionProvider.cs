@@ -85,7 +85,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
             List<DocParameter> docParameters = dictObj["DocParameters"];
             // The components arrive as a JSON string, and ToString on a missing key's value
             // throws, so the field must be present.
-            var reviseemployeeobj = Convert.ChangeType(requestObj["EmployeeSalarySubComponents"].ToString(), typeof(object)).ToString();
+            var reviseemployeeobj = requestObj["EmployeeSalarySubComponents"].ToString();
 
             List<ExpandoObject> reviseEntriesObj = Unibase.Core.Helpers.JsonHelper.DeserializeJson<List<ExpandoObject>>(reviseemployeeobj);
 

@@ -68,7 +68,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
                 // The section value is JSON text holding an array of item objects. After
                 // deserializing into ExpandoObject, each field is a JsonElement, and ToString on
                 // it yields the raw number or string text that the Convert calls below parse.
-                var EarningEntriesObj = Convert.ChangeType(requestObj["Earnings"].ToString(), typeof(object)).ToString();
+                var EarningEntriesObj = requestObj["Earnings"].ToString();
                 List<ExpandoObject> deserializeJEntriesObj = JsonSerializer.Deserialize<List<ExpandoObject>>(EarningEntriesObj);
 
                 for (int i = 0; i < deserializeJEntriesObj.Count; i++)
@@ -158,7 +158,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
             }
             if (requestObj.ContainsKey("Deductions"))
             {
-                var DeductionEntriesObj = Convert.ChangeType(requestObj["Deductions"].ToString(), typeof(object)).ToString();
+                var DeductionEntriesObj = requestObj["Deductions"].ToString();
                 List<ExpandoObject> deserializeJEntriesObj = JsonSerializer.Deserialize<List<ExpandoObject>>(DeductionEntriesObj);
 
                 for (int i = 0; i < deserializeJEntriesObj.Count; i++)
@@ -235,7 +235,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
             }
             if (requestObj.ContainsKey("Reimbursements"))
             {
-                var ReimbursementEntriesObj = Convert.ChangeType(requestObj["Reimbursements"].ToString(), typeof(object)).ToString();
+                var ReimbursementEntriesObj = requestObj["Reimbursements"].ToString();
                 List<ExpandoObject> deserializeJEntriesObj = JsonSerializer.Deserialize<List<ExpandoObject>>(ReimbursementEntriesObj);
 
                 for (int i = 0; i < deserializeJEntriesObj.Count; i++)

@@ -88,7 +88,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
             // annualctc is the yearly cost to company, and both branches depend on it. Only the
             // imported branch uses it to balance the fixed allowance.
             decimal CTC = Convert.ToDecimal(Convert.ChangeType(requestObj["annualctc"].ToString(), typeof(object)).ToString());
-            string EarningEntriesObj = Convert.ChangeType(requestObj["salarytemplate"].ToString(), typeof(object)).ToString();
+            string EarningEntriesObj = requestObj["salarytemplate"].ToString();
             // The mode is chosen by a plain substring test on the raw JSON text, so the word
             // IsPortabilityProvider appearing anywhere, even inside a value, sends the payload
             // down the imported-data branch.

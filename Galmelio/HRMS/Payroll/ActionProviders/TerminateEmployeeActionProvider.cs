@@ -96,7 +96,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
             await Task.Delay(0);
 
             IPayRollManager payrollManager = DependencyConfig.Resolve<IPayRollManager>();
-            var EarningEntriesObj = System.Convert.ChangeType(requestObj["terminateemployee"].ToString(), typeof(object)).ToString();
+            var EarningEntriesObj = requestObj["terminateemployee"].ToString();
             TerminateEmployeeSalaryObject? terminate = (TerminateEmployeeSalaryObject?)System.Convert.ChangeType(JsonHelper.DeserializeJson(EarningEntriesObj, typeof(TerminateEmployeeSalaryObject)), typeof(TerminateEmployeeSalaryObject));
             List<Galmelio.Hrms.Payroll.Requests.payrun>? deletecomponents = terminate.DeleteComponents;
             List<Galmelio.Hrms.Payroll.Requests.payrun>? deserializeJEntriesObj = terminate.EarningComponents;

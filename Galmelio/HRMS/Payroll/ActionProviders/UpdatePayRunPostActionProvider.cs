@@ -52,7 +52,7 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
              bool entity = true;
              bool Identity = true;
 
-            var updatePayRunObj = (System.Convert.ChangeType(requestObj["updatepayrunearnings"].ToString(), typeof(object))).ToString();
+            var updatePayRunObj = requestObj["updatepayrunearnings"].ToString();
             List<ExpandoObject> deserializeupdatePayRunObj = JsonSerializer.Deserialize<List<ExpandoObject>>(updatePayRunObj);
 
 

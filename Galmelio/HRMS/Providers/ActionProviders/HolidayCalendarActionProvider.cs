@@ -112,7 +112,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
             // success.
             if (requestObj.ContainsKey("Calendar"))
             {
-                var ShiftCalender = Convert.ChangeType(requestObj["Calendar"].ToString(), typeof(object)).ToString();
+                var ShiftCalender = requestObj["Calendar"].ToString();
                 var deserializeObj = JsonHelper.DeserializeJson<List<ExpandoObject>>(ShiftCalender);
                 // Only the first element of the calendar array is read. An empty array saves
                 // nothing.
@@ -128,7 +128,7 @@ namespace Galmelio.HRMS.Providers.ActionProviders
                     var thirdweek = items["ThirdWeek"].ToString();
                     var fourthweek = items["FourthWeek"].ToString();
                     var fifthweek = items["FifthWeek"].ToString();
-                    var data = Convert.ChangeType(allweeks.ToString(), typeof(object)).ToString();
+                    var data = allweeks.ToString();
                     // Several objects in one week array are merged into a single object before
                     // deserializing, so [{"Sunday":true},{"Monday":false}] becomes
                     // [{"Sunday":true,"Monday":false}]. The comma check only skips the replace

@@ -76,9 +76,9 @@ namespace Galmelio.HRMS.Providers.ActionProviders
             IDictionary<string, dynamic> dictObj = obj;
             // Each field is read by indexer, so a request object missing fromdate, todate or
             // istodateeffective throws KeyNotFoundException. A null value throws on ToString().
-            var fromdate = Convert.ChangeType(dictObj["fromdate"].ToString(), typeof(object)).ToString();
-            var todate = Convert.ChangeType(dictObj["todate"].ToString(), typeof(object)).ToString();
-            var istodateeffective = Convert.ChangeType(dictObj["istodateeffective"].ToString(), typeof(object)).ToString();
+            var fromdate = dictObj["fromdate"].ToString();
+            var todate = dictObj["todate"].ToString();
+            var istodateeffective = dictObj["istodateeffective"].ToString();
 
 
             // When the to-date is flagged as effective, it is replaced with DateTime.MinValue and

@@ -135,7 +135,7 @@ namespace Galmelio.PM.Providers.ActionProviders
             // Series assignment runs whether or not followers were saved.
             if (applyLeaveObj.ContainsKey("seriesid"))
             {
-                dynamic seriesId = Convert.ChangeType(docParam_partialObj["seriesid"].ToString(), typeof(object)).ToString();
+                dynamic seriesId = docParam_partialObj["seriesid"].ToString();
 
                 // A series id of zero means none was chosen, so the app's "Task" series with key
                 // id 1 is looked up.

@@ -60,7 +60,7 @@ namespace Galmelio.Support.Providers.ActionProviders
             // already carry SupportSettingId in its navigation tag.
             if (singledata.ContainsKey("IsPortabilityProvider"))
             {
-                dynamic tagname = Convert.ChangeType(((dynamic)singledata["TagName"]).ToString(), typeof(object)).ToString();
+                dynamic tagname = ((dynamic)singledata["TagName"]).ToString();
 
                 dynamic tagresponse = await tagmanager.GetTagAsync(selectrequest, tagname);
                 long tagId = 0;

@@ -79,7 +79,7 @@ namespace Galmelio.TM.Targets.ActionProviders
 
             // This expects breakuptenure in the request as a JSON array of ranges. It throws if
             // the key is missing.
-            breakuptenure = Convert.ChangeType(requ["breakuptenure"].ToString(), typeof(object)).ToString();
+            breakuptenure = requ["breakuptenure"].ToString();
 
             
             var breakupTenureList = breakuptenure.DeserializeJson<List<BreakupTenureDates>>();

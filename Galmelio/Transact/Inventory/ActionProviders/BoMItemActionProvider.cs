@@ -76,7 +76,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
             // both ids stay 0 and pricing is skipped.
             if (req1.ContainsKey("BoMDetails"))
             {
-                data = Convert.ChangeType(req1["BoMDetails"].ToString(), typeof(object)).ToString();
+                data = req1["BoMDetails"].ToString();
                 deserializeObj = JsonHelper.DeserializeJson<List<ExpandoObject>>(data);
                 // An empty BoMDetails array makes this index throw. Extra elements past the first
                 // are ignored.

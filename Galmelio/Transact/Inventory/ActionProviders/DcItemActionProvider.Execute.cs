@@ -56,7 +56,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
             var _appManager = DependencyConfig.Resolve<IAppManager>();
             if (requestValues.ContainsKey("DcItem"))
             {
-                itemsdetails = Convert.ChangeType(requestValues["DcItem"].ToString(), typeof(object)).ToString();
+                itemsdetails = requestValues["DcItem"].ToString();
                 itemlist = JsonHelper.DeserializeJson<List<DcItem>>(itemsdetails);
                 // OrderId and DeleteDcItems are read only from the first line. Values on later
                 // lines are ignored.

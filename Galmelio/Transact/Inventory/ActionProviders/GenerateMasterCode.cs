@@ -56,7 +56,7 @@ namespace Galmelio.Transact.Inventory.ActionProviders
             IDictionary<string, object> reqquest = obj;
             if (reqquest.ContainsKey("MasterScanSerialNumber"))
             {
-                var data = Convert.ChangeType(reqquest["MasterScanSerialNumber"].ToString(), typeof(object)).ToString();
+                var data = reqquest["MasterScanSerialNumber"].ToString();
 
                 List<ExpandoObject> Obj = JsonHelper.DeserializeJson<List<ExpandoObject>>(data);
                 if (Obj.Count == 0)

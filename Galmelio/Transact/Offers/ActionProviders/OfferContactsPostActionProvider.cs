@@ -63,7 +63,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
             var dictionaryObject = requestObj as IDictionary<string, object>;
             // "includedcontacts" must exist in RequestObj, or the dictionary lookup throws; its
             // value is parsed as a JSON array of contact objects.
-            var includedContacts = Convert.ChangeType(dictionaryObject["includedcontacts"].ToString(), typeof(object)).ToString();
+            var includedContacts = dictionaryObject["includedcontacts"].ToString();
             var phones = JsonHelper.DeserializeJson<List<ExpandoObject>>(includedContacts);
             // An empty contact list skips all tag handling and falls through to the success
             // response.

@@ -47,15 +47,15 @@ namespace Galmelio.Transact.Offers.ActionProviders
             IDictionary<string, object> req = reqObj;
             
             DocParameter payoutrequestinfo = docParameters.Find(x => x.DocType == "galmeliotransact_payoutrequest");
-            string walletId = Convert.ChangeType(req["contactid"].ToString(), typeof(object)).ToString();
-            string walletvalue = Convert.ChangeType(req["walletvalue"].ToString(), typeof(object)).ToString();
+            string walletId = req["contactid"].ToString();
+            string walletvalue = req["walletvalue"].ToString();
             var redeemvalue = Convert.ChangeType(req["redeemvalue"].ToString(), typeof(object));
             decimal redeemValue = Convert.ToDecimal(redeemvalue);
             long walletid = Convert.ToInt64(walletId);
             DateTime payoutrequestDate;
             if (req.ContainsKey("payoutrequestdate"))
             { 
-                string payoutrequestdate = Convert.ChangeType(req["payoutrequestdate"].ToString(), typeof(object)).ToString();
+                string payoutrequestdate = req["payoutrequestdate"].ToString();
             
                 payoutrequestDate = Convert.ToDateTime(payoutrequestdate);
             }

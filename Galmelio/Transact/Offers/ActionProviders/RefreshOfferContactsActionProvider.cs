@@ -63,12 +63,12 @@ namespace Galmelio.Transact.Offers.ActionProviders
 
             // Each request key must be present or the indexer throws; offerid must parse as a
             // 64-bit integer, e.g. "42" becomes 42.
-            string data = Convert.ChangeType(req["offerid"].ToString(), typeof(object)).ToString();
+            string data = req["offerid"].ToString();
             long offerid = Convert.ToInt64(data);
             // Tag lists are passed through as raw strings; any parsing of the include and exclude
             // sets happens in the manager.
-            string IncludedTags = Convert.ChangeType(req["includedtags"].ToString(), typeof(object)).ToString();
-            string ExcludedTags = Convert.ChangeType(req["excludedtags"].ToString(), typeof(object)).ToString();
+            string IncludedTags = req["includedtags"].ToString();
+            string ExcludedTags = req["excludedtags"].ToString();
 
             var offerManager = DependencyConfig.Resolve<IOfferManager>();
 

@@ -32,16 +32,16 @@ namespace Galmelio.Transact.Offers.ActionProviders
             IDictionary<string, dynamic> dataObj = requestObj;
             // The dictionary indexer throws KeyNotFoundException if a key is absent, and a null
             // value fails on ToString, so every field here is required.
-            var offerid = Convert.ChangeType(dataObj["offerid"].ToString(), typeof(object)).ToString();
-            var offercontactid = Convert.ChangeType(dataObj["offercontactid"].ToString(), typeof(object)).ToString();
+            var offerid = dataObj["offerid"].ToString();
+            var offercontactid = dataObj["offercontactid"].ToString();
             // Convert.ToInt64 and Convert.ToDecimal parse with the current culture and throw
             // FormatException on non-numeric text.
             var offerContactId = Convert.ToInt64(offercontactid);
-            var actualtargetValue = Convert.ChangeType(dataObj["actualtarget"].ToString(), typeof(object)).ToString();
+            var actualtargetValue = dataObj["actualtarget"].ToString();
             var actualtarget = Convert.ToDecimal(actualtargetValue);
-            var salespersontargetValue = Convert.ChangeType(dataObj["salespersontarget"].ToString(), typeof(object)).ToString();
+            var salespersontargetValue = dataObj["salespersontarget"].ToString();
             var salespersontarget = Convert.ToDecimal(salespersontargetValue);
-            var customertargetValue = Convert.ChangeType(dataObj["customertarget"].ToString(), typeof(object)).ToString();
+            var customertargetValue = dataObj["customertarget"].ToString();
             var customertarget = Convert.ToDecimal(customertargetValue);
 
             var result = await offerManager.GetOfferContactAsync(selectRequest, offerContactId);

@@ -239,7 +239,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
 
                 if (requestObj.ContainsKey("OrderItems"))
                 {
-                    orderItems = Convert.ChangeType(requestObj["OrderItems"].ToString(), typeof(object)).ToString();
+                    orderItems = requestObj["OrderItems"].ToString();
                     ordItems = JsonHelper.DeserializeJson<List<Galmelio.Transact.Orders.Requests.OrderItem>>(orderItems);
                 }
                 // An order built from an estimate is always treated as new, so it goes through
@@ -272,7 +272,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
             {
                 // This branch reads ordItems[0] with no count check, so an empty "AddOrderItems"
                 // array throws here.
-                orderItems = Convert.ChangeType(requestObj["AddOrderItems"].ToString(), typeof(object)).ToString();
+                orderItems = requestObj["AddOrderItems"].ToString();
                 ordItems = JsonHelper.DeserializeJson<List<Galmelio.Transact.Orders.Requests.OrderItem>>(orderItems);
 
                 isFirstOrderItem = true;

@@ -70,7 +70,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     var paymentId = (long)Convert.ChangeType(requestObj["paymentid"].ToString(), typeof(long));
                     var decidedDate = Convert.ChangeType(requestObj["decideddate"].ToString(), typeof(string)).ToString();
                     var notes = requestObj["notes"].ToString();
-                    var confirmPaymentJson = Convert.ChangeType(requestObj["ConfirmPayment"].ToString(), typeof(object)).ToString();
+                    var confirmPaymentJson = requestObj["ConfirmPayment"].ToString();
 
                     var confirmPaymentObj = JsonHelper.DeserializeJson<DecidePayment>(confirmPaymentJson);
 

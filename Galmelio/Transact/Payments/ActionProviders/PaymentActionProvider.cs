@@ -169,7 +169,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
 
 
-                String data = Convert.ChangeType(requestObj["PaymentEntries"].ToString(), typeof(object)).ToString();
+                String data = requestObj["PaymentEntries"].ToString();
 
 
                 List<Galmelio.Transact.Accounting.Infos.JournalEntry> journalEntryObj = new List<Galmelio.Transact.Accounting.Infos.JournalEntry>();
@@ -245,12 +245,12 @@ namespace Galmelio.Transact.Payments.ActionProviders
                 List<JournalAlloc> dueJAllocObj = new List<JournalAlloc>();
                 List<JournalAlloc> walletJAllocObj = new List<JournalAlloc>();
 
-                String walletControlData = Convert.ChangeType(requestObj["Wallets"].ToString(), typeof(object)).ToString();
+                String walletControlData = requestObj["Wallets"].ToString();
 
                 if (!string.IsNullOrEmpty(walletControlData))
                     walletJAllocObj = JsonHelper.DeserializeJson<List<JournalAlloc>>((string)walletControlData);
 
-                String dueControlData = Convert.ChangeType(requestObj["Dues"].ToString(), typeof(object)).ToString();
+                String dueControlData = requestObj["Dues"].ToString();
 
                 if (!string.IsNullOrEmpty(dueControlData))
                     dueJAllocObj = JsonHelper.DeserializeJson<List<JournalAlloc>>((string)dueControlData);
@@ -498,7 +498,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
                             var couponsubmissions = requestObj["couponsubmission"];
                             var refAllocNo = Convert.ChangeType(requestObj["refallocrefno"].ToString(), typeof(string)).ToString();
-                            var couponSumbissionList = Convert.ChangeType(couponsubmissions.ToString(), typeof(object)).ToString();
+                            var couponSumbissionList = couponsubmissions.ToString();
 
                             var deserializeCouponSubmissions = JsonHelper.DeserializeJson<List<SAP_PaymentActionProvider.CreditNote>>(couponSumbissionList);
 

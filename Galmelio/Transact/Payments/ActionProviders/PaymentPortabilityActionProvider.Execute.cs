@@ -42,17 +42,17 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
             // Convert.ChangeType to object and back to string leaves the text unchanged, so each
             // of these values is the raw string form of the incoming field.
-            var journalid = Convert.ChangeType(o["journalid"].ToString(), typeof(object)).ToString();
-            var journalno = Convert.ChangeType(o["journalno"].ToString(), typeof(object)).ToString();
-            var adjustedamount = Convert.ChangeType(o["adjustedamount"].ToString(), typeof(object)).ToString();
-            var cin = Convert.ChangeType(o["contactid_cin"].ToString(), typeof(object)).ToString();
-            var journaldate = Convert.ChangeType(o["journaldate"].ToString(), typeof(object)).ToString();
-            var paymententries = Convert.ChangeType(o["PaymentEntries"].ToString(), typeof(object)).ToString();
-            var paymentaccountid = Convert.ChangeType(o["paymentaccountid"].ToString(), typeof(object)).ToString();
-            var journaltypeid = Convert.ChangeType(o["journaltypeid"].ToString(), typeof(object)).ToString();
-            var totalamount = Convert.ChangeType(o["totalamount"].ToString(), typeof(object)).ToString();
+            var journalid = o["journalid"].ToString();
+            var journalno = o["journalno"].ToString();
+            var adjustedamount = o["adjustedamount"].ToString();
+            var cin = o["contactid_cin"].ToString();
+            var journaldate = o["journaldate"].ToString();
+            var paymententries = o["PaymentEntries"].ToString();
+            var paymentaccountid = o["paymentaccountid"].ToString();
+            var journaltypeid = o["journaltypeid"].ToString();
+            var totalamount = o["totalamount"].ToString();
             int stageId = 0;
-            var branchName = Convert.ChangeType(o["branchid_branchname"].ToString(), typeof(object)).ToString();
+            var branchName = o["branchid_branchname"].ToString();
             var journalstatusid = Convert.ToInt32(Convert.ChangeType(o["journalstatusid"].ToString(), typeof(object)).ToString());
             string wallets = "";
             long paymentId = 0;

@@ -120,7 +120,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                 else
                     isOnlyTDSPmt = false;
 
-                var paymentString = Convert.ChangeType(exObj["PaymentEntries"].ToString(), typeof(object)).ToString();
+                var paymentString = exObj["PaymentEntries"].ToString();
                 paymentLineEntryList = JsonHelper.DeserializeJson<List<Accounting.Infos.JournalEntry>>(paymentString);
                 if (paymentLineEntryList != null && paymentLineEntryList.Count > 0)
                 {
@@ -196,7 +196,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                             return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "PaymentAmount required");
                         exObj["PaymentEntries"] = JsonSerializer.Serialize(journalEntries);
 
-                        var duesString = Convert.ChangeType(exObj["Dues"].ToString(), typeof(object)).ToString();
+                        var duesString = exObj["Dues"].ToString();
                         List<Accounting.Requests.JournalAlloc> dues = JsonHelper.DeserializeJson<List<Accounting.Requests.JournalAlloc>>(duesString) as List<Accounting.Requests.JournalAlloc>;
                         // Every due must have a reference number. The first due with an empty
                         // reference stops the whole request.
@@ -323,7 +323,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                 {
                     if (exObj.ContainsKey("cin"))
                     {
-                        var cin = Convert.ChangeType(exObj["cin"].ToString(), typeof(object)).ToString();
+                        var cin = exObj["cin"].ToString();
                         var contactInfo = await _contactManager.GetContactByCINAsync(selectRequest, cin);
                         // This assumes the contact lookup returns a result. A CIN that resolves to
                         // contact 0 is rejected.
@@ -594,8 +594,8 @@ namespace Galmelio.Transact.Payments.ActionProviders
                             exObj["tempjournalno"] = code;
                     }
 
-                    var walletsValue = Convert.ChangeType(exObj["Wallets"].ToString(), typeof(object)).ToString();
-                    var duesValue = Convert.ChangeType(exObj["Dues"].ToString(), typeof(object)).ToString();
+                    var walletsValue = exObj["Wallets"].ToString();
+                    var duesValue = exObj["Dues"].ToString();
                     var dueAllocs = JsonHelper.DeserializeJson<List<Accounting.Requests.JournalAlloc>>(duesValue);
                     // The discount is the sum of all due discounts. The discount account from the
                     // first payment line is set only when that sum is positive.

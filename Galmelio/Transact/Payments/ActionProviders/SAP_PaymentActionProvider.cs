@@ -82,7 +82,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                 var creditNoteNo = Convert.ChangeType(requestObj["SAP_Payment Document_Number"].ToString(), typeof(string)).ToString();
                 var creditNoteDate = Convert.ChangeType(requestObj["SAP_Payment_Document_Date"].ToString(), typeof(string)).ToString();
                 var paymentStatus = Convert.ChangeType(requestObj["Status"].ToString(), typeof(string)).ToString();
-                var creditNoteArray = Convert.ChangeType(requestObj["Credit_Note"].ToString(), typeof(object)).ToString();
+                var creditNoteArray = requestObj["Credit_Note"].ToString();
                 var creditNotes = JsonHelper.DeserializeJson<List<CreditNote>>(creditNoteArray) as List<CreditNote>;
 
                 long seriesId = 0;

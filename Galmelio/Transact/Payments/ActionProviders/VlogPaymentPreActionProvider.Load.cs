@@ -111,7 +111,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     isPayment = true;
                 else
                     isPayment = false;
-                var paymentEntriesJson = Convert.ChangeType(req["PaymentEntries"].ToString(), typeof(object)).ToString();
+                var paymentEntriesJson = req["PaymentEntries"].ToString();
                 PaymentEntries = JsonHelper.DeserializeJson<List<InfoJournalEntry>>(paymentEntriesJson);
                 if (PaymentEntries != null && PaymentEntries.Count > 0)
                 {
@@ -187,7 +187,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         }
                         req["PaymentEntries"] = JsonSerializer.Serialize(paymentEntryRequests);
 
-                        var alloc_dues = Convert.ChangeType(req["Dues"].ToString(), typeof(object)).ToString();
+                        var alloc_dues = req["Dues"].ToString();
                         List<RequestJournalAlloc> Dues = JsonHelper.DeserializeJson<List<RequestJournalAlloc>>(alloc_dues) as List<RequestJournalAlloc>;
                         foreach (var due in Dues)
                         {
@@ -294,7 +294,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                 {
                     if (req.ContainsKey("cin"))
                     {
-                        var cin = Convert.ChangeType(req["cin"].ToString(), typeof(object)).ToString();
+                        var cin = req["cin"].ToString();
                         var contactResp = await contactManager.GetContactByCINAsync(voucher_request, cin);
                         contactId = Convert.ToInt64(contactResp.Result.ContactId);
                         if (contactId == 0)
@@ -551,8 +551,8 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         if (req.ContainsKey("tempjournalno"))
                             req["tempjournalno"] = journalNo;
                     }
-                    var allocEntries = Convert.ChangeType(req["Wallets"].ToString(), typeof(object)).ToString();
-                    var alloc_dues = Convert.ChangeType(req["Dues"].ToString(), typeof(object)).ToString();
+                    var allocEntries = req["Wallets"].ToString();
+                    var alloc_dues = req["Dues"].ToString();
                     if (!string.IsNullOrEmpty(alloc_dues))
                     {
                         var Dues = JsonHelper.DeserializeJson<List<RequestJournalAlloc>>(alloc_dues);

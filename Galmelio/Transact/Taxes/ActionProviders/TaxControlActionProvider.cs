@@ -47,7 +47,7 @@ internal class TaxControlActionProvider : BaseFormActionProvider, IFormActionPro
     List<DocParameter> formParam = docparams;
     ExpandoObject expPgNumInfo = reqobj;
     var dictPageNumInfo = (IDictionary<string, object>)expPgNumInfo;
-    string requestObject = (System.Convert.ChangeType(dictPageNumInfo["TaxControl"].ToString(), typeof(object))).ToString();
+    string requestObject = dictPageNumInfo["TaxControl"].ToString();
     var taxControlData = JsonHelper.DeserializeJson<List<Galmelio.Transact.Taxes.Requests.Tax>>(requestObject);
     DocParameter taxParam = formParam.Find(x => x.DocType == "galmeliotransact_taxgroups");
 

@@ -76,7 +76,7 @@ namespace Galmelio.Transact.Vouchers.ActionProviders
                 {
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("417", partyLedgerName + " Ledger Does Not exist.");
                 }
-                var voucherObject = Convert.ChangeType(expandObj["VoucherEntries"].ToString(), typeof(object)).ToString();
+                var voucherObject = expandObj["VoucherEntries"].ToString();
 
                 journalEntries = JsonHelper.DeserializeJson<List<JournalEntry>>(voucherObject);
                 if (journalEntries.Count > 0)
