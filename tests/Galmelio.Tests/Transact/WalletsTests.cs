@@ -45,5 +45,17 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(2, page["Result"]["_rows"].Count());
             Assert.Equal(3, (int)page["Result"]["_totalRecords"]);
         }
+
+        [Fact]
+        public async Task WalletStatusUpdateChangesThatWalletAlone()
+        {
+            var contact = NewId();
+            var type = await IdAsync("insert into galmeliotransact_wallettypes (wallettypeid, wallettypename) values (@t, 'Offer') returning wallettypeid", ("t", NewId()));
+            var wallet = await IdAsync("insert into galmeliotransact_wallets (contactid, wallettypeid, walletvalue, tenantid) values (@c, @t, 1000, 1) returning walletid", ("c", contact), ("t", type));
+            var manager = Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Wallets.Managers.IWalletManager>();
+            var result = await manager.UpdateWalletStatusAsync(new Unibase.Platform.Data.ActionRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } }, wallet, 3);
+            Assert.Equal("Wallet Moved to Deleted State", result.Message);
+            Assert.Equal($"{wallet}:3:1000.0000", await SqlAsync("select string_agg(walletid || ':' || statusid || ':' || walletvalue, ',') from galmeliotransact_wallets where walletid >= @w", ("w", wallet)));
+        }
     }
 }

@@ -365,7 +365,7 @@ namespace Galmelio.Transact.Wallets.Managers
             {
                 using (var requestTrans = await request.BeginTransactionAsync())
                 {
-                    var entity = new WalletEntity();
+                    var entity = await _repository.GetAsync<WalletEntity>(sRequest, walletId);
                     entity.statusid = statusId;
 
                     var result = await _repository.SaveAsync(request, entity);
