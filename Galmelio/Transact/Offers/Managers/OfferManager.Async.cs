@@ -480,6 +480,7 @@ internal partial class OfferManager : BaseManager, IOfferManager, IManager
 
         }
 
+        if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
         return ActionResponse<Wallet>.CreateSuccessResponse("Wallet saved successfully");
     }
 
