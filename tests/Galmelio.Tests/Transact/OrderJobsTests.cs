@@ -899,6 +899,28 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task PredictPurchasePlan_of_a_production_plan_for_one_item_saves_the_line_of_that_bill_of_materials_parent()
+        {
+            var s = await NewSaleAsync();
+            await AppAsync("Galmelio_Extension_Transact_ProductionPlanning_App_ProductionPlanning", "galmeliotransact_estimates");
+            // A production plan is an estimate of type 16; the Widget, purchasable, is made of Gadgets.
+            await SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) values (16, 'Production Plan') on conflict (ordertypeid) do nothing");
+            long plan = await IdAsync("insert into galmeliotransact_estimates (estimateno, organizationid, lobid, branchid, billingaddressid, branchids, estimatetypeid, versionguid, tenantid) " +
+                "values (@no, @o, @l, @b, @b, @bs, 16, @g, 1) returning estimateid", ("no", "PR-" + s.No), ("o", s.Org), ("l", s.Lob), ("b", s.Branch), ("bs", s.Branch.ToString()), ("g", Guid.NewGuid().ToString()));
+            await SqlAsync("update galmeliotransact_items set purchasable = true where itemid = @w", ("w", s.Widget));
+            await SqlAsync("insert into galmeliotransact_itembom (parentitemid, childitemid, quantity, tenantid) values (@w, @g, 2, 1)", ("w", s.Widget), ("g", s.Gadget));
+
+            var predicted = await _host.PostAsync("/action/galmelio/transact/orders/predictpurchaseplan",
+                new { EstimateId = plan, LobId = s.Lob, BranchIds = s.Branch.ToString(), BranchId = s.Branch, ItemId = s.Widget, OrderTypeId = 16 });
+            Assert.Equal("You will receive a notification once Purchase Plan is Refreshed.", (string)predicted["Message"]);
+            // The prediction runs as a task of its own.
+            object line = null;
+            for (int i = 0; i < 50 && line == null; i++, await Task.Delay(200))
+                line = await SqlAsync("select itemname from galmeliotransact_purchaseplanitems where estimateid = @p", ("p", plan));
+            Assert.Equal("Widget", line);
+        }
+
+        [Fact]
         public async Task SavePurchasePlanOrder_makes_a_numbered_purchase_order_of_the_confirmed_plan_lines_and_only_one()
         {
             var s = await NewSaleAsync();

@@ -35,7 +35,7 @@ namespace Galmelio.Transact.Orders.Managers
             }
             if(EstimateTypeId == 16)
             {
-                Sql += " where itemid in (select distinct parentitemid from galmeliotransact_itembom)";
+                Sql += (ItemId != 0 ? " and" : " where") + " itemid in (select distinct parentitemid from galmeliotransact_itembom)";
             }
 
             List<Parameter>? parameters = new List<Parameter>();
