@@ -456,6 +456,37 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(2m, Convert.ToDecimal(await SqlAsync("select pieces from galmeliotransact_orderitems where orderid = @o and itemid = @i", ("o", s.Order), ("i", s.Gadget))));
         }
     
+        /// <summary>A confirmed quantity is made a challan only when the order setting is Invoice First with auto-create.</summary>
+        [Fact]
+        public async Task OrderItemsPre_makes_a_challan_of_a_confirmed_quantity_only_when_the_order_setting_is_invoice_first_with_auto_create()
+        {
+            var s = await NewSaleAsync();
+            // The order's branch (in a city) and the sales order app's stage the import names; the challan app with its series.
+            await CustomerAsync(s);
+            await CompanyOfBranchAsync(s);
+            long app = await AppAsync("Galmelio_Extension_Transact_SalesOrder_App_SalesOrder");
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, @n, 3, @s, 1, 1)", ("a", app), ("n", "Approved " + s.No), ("s", await StageStatusAsync(3)));
+            long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs");
+            await SqlAsync("insert into unibase_series (seriesname, prefix, nextnumber, padding, installedappid, tenantid, statusid, isdefault, isactive) select 'DC Series', 'DC-', 1, 4, @a, 1, 1, 1, 1 " +
+                "where not exists (select 1 from unibase_series where installedappid = @a)", ("a", dcApp));
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stageindex, stagestatusid, tenantid, statusid) values (@a, 'Dispatched', 1, @s, 1, 1)", ("a", dcApp), ("s", await StageStatusAsync(3)));
+            await SqlAsync("update galmeliotransact_orders set branchid = @b where orderid = @o", ("b", s.Branch), ("o", s.Order));
+            // The branch's sales order setting: DC First, with auto-create on.
+            await SqlAsync("insert into galmeliotransact_branchsettings (lobid, branchids, ordertypeid, settingname, settingvalue, autocreate, tenantid, statusid) values (@l, @b, 1, 'Galmelio_Extension_Transact_Orders_Setting_SalesOrder', 'DC First', true, 1, 1)",
+                ("l", s.Lob), ("b", s.Branch.ToString()));
+            Task<JToken> Import(object line) => _host.PostAsync("/form/Galmelio.Transact.Orders.ActionProviders.OrderItemsPreActionProvider", new { requestObject = line }, ok: false);
+
+            Assert.Equal("success", (string)(await Import(new { orderid_orderno = s.No, itemid_sku = "W-" + s.No, quantity = "3", portabilityrefid = s.Order.ToString() }))["Message"]);
+            Assert.Equal("success", (string)(await Import(new { orderid_orderno = s.No, itemid_sku = "W-" + s.No, quantity = "3", confirmedqty = "2", stageid_stagename = "Approved " + s.No, portabilityrefid = s.Order.ToString() }))["Message"]);
+            Assert.Equal(2m, Convert.ToDecimal(await SqlAsync("select confirmedqty from galmeliotransact_orderitems where orderid = @o", ("o", s.Order))));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_dcs where orderid = @o", ("o", s.Order)));
+
+            // Invoice First with auto-create on: the next confirmed quantity is made a challan.
+            await SqlAsync("update galmeliotransact_branchsettings set settingvalue = 'Invoice First' where lobid = @l", ("l", s.Lob));
+            Assert.Equal("success", (string)(await Import(new { orderid_orderno = s.No, itemid_sku = "W-" + s.No, quantity = "3", confirmedqty = "1", stageid_stagename = "Approved " + s.No, portabilityrefid = s.Order.ToString() }))["Message"]);
+            Assert.Equal(1L, await IdAsync("select count(*) from galmeliotransact_dcs where orderid = @o", ("o", s.Order)));
+        }
+
         [Fact]
         public async Task Order_and_purchase_indent_prints_fill_the_template_from_the_document()
         {

@@ -332,7 +332,7 @@ namespace Galmelio.Transact.Orders.ActionProviders
                         {
                             DcAutocreate = true;
                         }
-                        if (order.Result.OrderId != 0)
+                        if (order.Result.OrderId != 0 && DcAutocreate)
                         {
                             var dc = new Galmelio.Transact.Inventory.Requests.Dc()
                             {
