@@ -52,6 +52,17 @@ namespace Galmelio.Transact.Orders.Managers
             var orderEntityConfigId = request.EntityOptions.EntityConfigId;
             long workOrderEntityConfigId = EntityConfigs.Order_WorkOrderOperationTypes.EntityConfigId;
 
+            // An operation already stored under its Guid makes the call an edit. The mode and the
+            // permission below are chosen from isNew before the function runs, so it is known here.
+            request.EntityOptions.EntityConfigId = workOrderEntityConfigId;
+            foreach (var workOp in obj)
+            {
+                var stored = await Repository.Value.QueryListAsync<dynamic>(request, @"SELECT ""Guid"" from peb_txn_order_workorders where ""Guid""= @Guid", new { guid = workOp.Guid });
+                if (stored != null && stored.Any())
+                    isNew = false;
+            }
+            request.EntityOptions.EntityConfigId = orderEntityConfigId;
+
             return await this.ExecuteFunctionAsync(async () =>
             {
                 // OrderWorkOrderId and IsFullOrder are overwritten on every pass, so the code
