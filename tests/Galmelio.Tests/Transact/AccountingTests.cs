@@ -439,14 +439,17 @@ namespace Galmelio.Tests.Transact
             var capital = await GroupedLedgerAsync(2, "Capital " + Guid.NewGuid());
             var sales = await GroupedLedgerAsync(3, "Sales " + Guid.NewGuid());
             var rent = await GroupedLedgerAsync(4, "Rent " + Guid.NewGuid());
-            async Task Journal(string date, long debit, long credit, decimal amount)
+            async Task Journal(string date, long debit, long credit, decimal amount, long? of = null)
             {
-                var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, branchid, operatortype, conversionrate, tenantid) values (@d::date, 'J', 2, @b, '*', 1, 1) returning journalid", ("d", date), ("b", branch));
+                var journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, branchid, operatortype, conversionrate, tenantid) values (@d::date, 'J', 2, @b, '*', 1, 1) returning journalid", ("d", date), ("b", of ?? branch));
                 await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @d, @a, 0, 1), (@j, @c, 0, @a, 1)", ("j", journal), ("d", debit), ("c", credit), ("a", amount));
             }
             await Journal("1991-05-01", cash, capital, 1000);
             await Journal("1991-06-01", cash, sales, 500);
             await Journal("1991-07-01", rent, cash, 200);
+            // Another company's journal on the same ledgers is no part of this company's books.
+            var (_, otherBranch) = await CompanyBranchAsync("Other Co");
+            await Journal("1991-08-01", cash, capital, 400, otherBranch);
 
             var sheet = (JArray)(await _host.GetAsync($"/select/galmelio/transact/accounting/getbalancesheetreport?fromdate=1991-04-01&todate=1992-03-31&companyid={company}&period=1&range=1"))["Result"];
             var trial = (JArray)(await _host.GetAsync($"/select/galmelio/transact/accounting/gettrialbalancereport?fromdate=1991-04-01&todate=1992-03-31&companyid={company}&period=1&range=1"))["Result"];
