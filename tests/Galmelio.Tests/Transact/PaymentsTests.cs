@@ -176,6 +176,29 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task VoidPayment_of_a_paid_bill_whose_stage_the_platform_will_not_change_voids_nothing()
+        {
+            // The purchase return app keeps no table of its records here, so the platform refuses to move the bill's stage.
+            long app = await AppAsync("Galmelio_Extension_Transact_PurchaseReturn_App_PurchaseReturn");
+            long paid = await IdAsync("insert into unibase_stages (stagename, installedappid, stagestatusid, tenantid) values ('Paid', @a, @s, 1) returning stageid", ("a", app), ("s", await StageStatusAsync(5)));
+            long lob = await IdAsync("insert into galmeliocmn_lobs (lobname, tenantid) values ('Retail', 1) returning lobid");
+            long group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, tenantid) values ('Sundry Creditors', 1) returning ledgergroupid");
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, tenantid) values ('Supplier', @g, 1) returning ledgerid", ("g", group));
+            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Payments', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            long bill = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, journalstatusid, statusid, tenantid) values (now(), @t, 'PR-1', 100, 2, 1, 1) returning journalid", ("t", type));
+            await SqlAsync("insert into galmeliotransact_invoices (invoiceid, invoicetypeid, lobid, stageid, paidamount, versionguid, tenantid) values (@i, 4, @l, @s, 100, @g, 1)", ("i", bill), ("l", lob), ("s", paid), ("g", Guid.NewGuid().ToString()));
+            long due = await IdAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, adjustedamount, tenantid) values (1, @i, @l, 100, 100, 1) returning journalallocid", ("i", bill), ("l", ledger));
+            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journaltypeid, journalno, totalamount, journalstatusid, statusid, tenantid) values (now(), @t, 'PAY-PR', 100, 2, 1, 1) returning journalid", ("t", type));
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, paymentamount, paymentstatusid, statusid, tenantid) values (@j, 100, 4, 1, 1)", ("j", journal));
+            await SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, refallocid, credit, tenantid) values (2, @j, @l, @d, 100, 1)", ("j", journal), ("l", ledger), ("d", due));
+
+            var result = await _host.PostAsync($"/action/galmelio/transact/payments/voidpayment?paymentid={journal}", ok: false);
+
+            Assert.Equal("Invoice status could not be changed.", (string)result["Message"]);
+            Assert.Equal("4|100.0000", (string)await SqlAsync("select paymentstatusid || '|' || paymentamount from galmeliotransact_payments where paymentid = @j", ("j", journal)));
+        }
+
+        [Fact]
         public async Task GetPaymentItems_gives_the_allocations_of_the_payment_with_what_they_settle()
         {
             long org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Buyer Org', 1, 1) returning contactid");

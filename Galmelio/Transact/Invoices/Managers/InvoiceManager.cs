@@ -102,10 +102,11 @@ namespace Galmelio.Transact.Invoices.Managers
                         if (requestTrans.StartedLocal)
                             await request.RollbackTransactionAsync();
                 }
-                // Only the message is passed back; a failed stage change still returns a new
-                // response without its failure status.
+                // The stage change's status and message are passed back, so a failed change
+                // reaches the caller as a failure.
                 return new()
                 {
+                    Status = result.Status,
                     Message = result.Message
                 };
             }
