@@ -268,12 +268,12 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "item doesn't exist");
                 }
 
-                // When no ledger is posted, one is looked up by tax group, always using CreditNote
-                // and Indirect even for debit notes (type 6). If that lookup finds nothing,
-                // ledgerId stays 0 and the item's AccountId is 0.
+                // When no ledger is posted, one is looked up by tax group, for a debit note (type 6)
+                // as a debit note and otherwise as a credit note, always Indirect. If that lookup
+                // finds nothing, ledgerId stays 0 and the item's AccountId is 0.
                 if (ledgerId == 0)
                 {
-                    var ledgerResponse = await invoiceManager.GetLedgerByTaxGroupAsync(selectRequest, InvoiceType.CreditNote, InvoiceMode.Indirect, lobId, taxGroupId);
+                    var ledgerResponse = await invoiceManager.GetLedgerByTaxGroupAsync(selectRequest, invoiceTyypeId == 6 ? InvoiceType.DebitNote : InvoiceType.CreditNote, InvoiceMode.Indirect, lobId, taxGroupId);
                     if (ledgerResponse.Result != null)
                     {
                         ledgerId = ledgerResponse.Result.LedgerId;
