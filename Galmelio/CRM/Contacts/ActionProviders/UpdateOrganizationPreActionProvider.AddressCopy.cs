@@ -34,10 +34,10 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 // match is used, so with several contacts the search order decides whose
                 // organization data is copied.
                 var record = (await clientss.SearchByAsync(new ContactsFilter() { OrgId = recordActionEx.Model.OrgId }  )).FirstOrDefault();
-                if (record == null)
+                if (record == null && orgModel != null)
                 {
                     // Reached only when no contact shares the organization, so the account record
-                    // fetched above is the source; orgModel is not checked for null here.
+                    // fetched above is the source; an id that names no account leaves the fields as they are.
                     recordActionEx.Model.Latitude = orgModel.Latitude;
                     recordActionEx.Model.Longitude = orgModel.Longitude;
                     recordActionEx.Model.HouseNo = orgModel.HouseNo;
