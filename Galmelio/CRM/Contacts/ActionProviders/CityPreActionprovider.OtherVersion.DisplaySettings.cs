@@ -91,10 +91,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                                     & Exp.Property("Id", ExpOp.Eq, "Id"),
                     Entity = entManager.MapHelper.GetEntityType<Unibase.Platform.Common.Entities.FormsenterpriseSchema>().FullName
                 };
-                // nameof yields the literal text "tenant". So this entry maps the key
-                // "networkReq.Connection" to the string "tenant.ConnectionKey", which is a path
-                // name and not the tenant's own key value.
-                fileTenant = nameof(tenant) + $@".ConnectionKey";
+                // Maps the key "networkReq.Connection" to the visited tenant's own connection key.
+                fileTenant = $"{tenant.ConnectionKey}";
                 fileQuery = nameof(networkReq) + @"." + "Connection";
                 networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                 AppIdentity appIdentity = null;
@@ -125,7 +123,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                                     & Exp.Property("Id", ExpOp.Eq, "Id"),
                     Entity = entManager.MapHelper.GetEntityType<Unibase.Platform.Common.Entities.FormEnterprise>().FullName
                 };
-                fileTenant = nameof(tenant) + $@".ConnectionKey";
+                fileTenant = $"{tenant.ConnectionKey}";
                 fileQuery = nameof(networkReq) + @"." + "Connection";
                 networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                
@@ -140,11 +138,11 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 {
                     
                     // The found id is written back into the same request's config, as both the
-                    // criteria and the file-name path, before the detail read.
+                    // criteria and the file name, before the detail read.
                     sourceDocId = (long)fileContentRow1.Rows[0]["Id"];
                     folderQuery = nameof(networkReq) + @"." + "Criteria";                   
                     networkReq.Config.AddOrUpdate(folderQuery, Exp.Property("Id", ExpOp.Eq, sourceDocId) & Exp.Property("Name", ExpOp.Eq, "City From Details"));
-                    fileTenant = nameof(fileContentRow1) + $@".Rows[0][""Id""]";
+                    fileTenant = $"{fileContentRow1.Rows[0]["Id"]}";
                     folderQuery = nameof(networkReq) + @"." + "FileName";
                     networkReq.Config.AddOrUpdate(folderQuery, fileTenant);
                     AppIdentity appIdentity2 = null;
@@ -178,7 +176,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
 
                         folderQuery = nameof(networkReq) + @"." + "Criteria";
                         networkReq.Config.AddOrUpdate(folderQuery, Exp.Property("Id", ExpOp.Eq, screenFolderId) & Exp.Property("Name", ExpOp.Eq, "City From Details"));
-                        fileTenant = nameof(fileContentRow2) + $@".Rows[0][""ScreenFolder.Id""]";
+                        fileTenant = $"{fileContentRow2.Rows[0]["ScreenFolder.Id"]}";
                         folderQuery = nameof(networkReq) + @"." + "FileName";
                         networkReq.Config.AddOrUpdate(folderQuery, fileTenant);
                         
@@ -189,7 +187,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                                             & Exp.Property("Id", ExpOp.Eq, "Id"),
                             Entity = entManager.MapHelper.GetEntityType<Unibase.Platform.Common.Entities.FormsenterpriseSchema>().FullName
                         };
-                        fileTenant = nameof(tenant) + $@".ConnectionKey";
+                        fileTenant = $"{tenant.ConnectionKey}";
                         fileQuery = nameof(networkReq) + @"." + "Connection";
                         networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                         appIdentity = new AppIdentity(1, "", Unibase.Platform.GPS.Domain.UbaseCore, "", "");
@@ -202,7 +200,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                                             & Exp.Property("Id", ExpOp.Eq, "Id"),
                             Entity = entManager.MapHelper.GetEntityType<Unibase.Platform.Common.Entities.FormsenterpriseSchema>().FullName
                         };
-                        fileTenant = nameof(tenant) + $@".ConnectionKey";
+                        fileTenant = $"{tenant.ConnectionKey}";
                         fileQuery = nameof(networkReq) + @"." + "Connection";
                         networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                         appIdentity = new AppIdentity(1, "", Unibase.Platform.GPS.Domain.UbaseCore, "", "");
@@ -218,7 +216,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                                             & Exp.Property("Id", ExpOp.Eq, "DisplayName"),
                             Entity = entManager.MapHelper.GetEntityType<Unibase.Platform.Common.Entities.FormsenterpriseSchema>().FullName
                         };
-                        fileTenant = nameof(tenant) + $@".ConnectionKey";
+                        fileTenant = $"{tenant.ConnectionKey}";
                         fileQuery = nameof(networkReq) + @"." + "Connection";
                         networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                         appIdentity = new AppIdentity(1, "", Unibase.Platform.GPS.Domain.UbaseCore, "", "");
@@ -241,7 +239,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                                             & Exp.Property("Id", ExpOp.Eq, "Code"),
                             Entity = entManager.MapHelper.GetEntityType<Unibase.Platform.Common.Entities.FormsenterpriseSchema>().FullName
                         };
-                        fileTenant = nameof(tenant) + $@".ConnectionKey";
+                        fileTenant = $"{tenant.ConnectionKey}";
                         fileQuery = nameof(networkReq) + @"." + "Connection";
                         networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                         appIdentity = new AppIdentity(1, "", Unibase.Platform.GPS.Domain.UbaseCore, "", "");
@@ -270,7 +268,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                                             & Exp.Property("Id", ExpOp.Eq, "RegionCode"),
                             Entity = entManager.MapHelper.GetEntityType<Unibase.Platform.Common.Entities.FormsenterpriseSchema>().FullName
                         };
-                        fileTenant = nameof(tenant) + $@".ConnectionKey";
+                        fileTenant = $"{tenant.ConnectionKey}";
                         fileQuery = nameof(networkReq) + @"." + "Connection";
                         networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                         appIdentity = new AppIdentity(1, "", Unibase.Platform.GPS.Domain.UbaseCore, "", "");
@@ -291,7 +289,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                                                             & Exp.Property("Id", ExpOp.Eq, "Country"),
                             Entity = entManager.MapHelper.GetEntityType<Unibase.Platform.Common.Entities.FormsenterpriseSchema>().FullName
                         };
-                        fileTenant = nameof(tenant) + $@".ConnectionKey";
+                        fileTenant = $"{tenant.ConnectionKey}";
                         fileQuery = nameof(networkReq) + @"." + "Connection";
                         networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                         appIdentity = new AppIdentity(1, "", Unibase.Platform.GPS.Domain.UbaseCore, "", "");
