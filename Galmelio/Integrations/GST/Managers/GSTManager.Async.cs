@@ -22,6 +22,7 @@ namespace Galmelio.Integrations.GST.Managers
             // Only rows with StatusId 1 are listed, and rows with GSTStatusId 5 are left out.
             exp &= Exp.Eq(Galmelio.Integrations.GST.Infos.GSTRShowLog.Property.StatusId.ToString(), "1");
             exp &= !Exp.Eq(Galmelio.Integrations.GST.Infos.GSTRShowLog.Property.GSTStatusId.ToString(), "5");
+            request.Filter(exp);
 
             return await GetListAsync<Galmelio.Integrations.GST.Infos.GSTRShowLog>(request);
         }
