@@ -80,6 +80,22 @@ namespace Galmelio.Tests.Integrations
             Assert.Equal(0m, (decimal)tax["camt"]);
         }
 
+        /// <summary>A second filing of the job that deletes the only B2B invoice of its first marks the B2B section's log deleted.</summary>
+        [Fact]
+        public async Task B2BSection_whose_only_invoice_is_deleted_is_itself_deleted()
+        {
+            var invoice = await EInvoiceTests.InvoiceAsync();
+            var (filing, _, otp) = await FilingAsync(_host, invoice.SellerGstin);
+            object Filing(object section) => new { GstNo = invoice.SellerGstin, RtPeriod = "052024", Otp = otp, GSTIntegratorId = filing, FromDate = "2024-05-01", ToDate = "2024-05-31", InvoiceTypeId = 1, TaxClassificationData = new[] { section } };
+            await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", Filing(new { TaxclassificationId = 1, InvoiceTypeId = 1, InvoiceId = new[] { invoice.Id }, isSelectedInvoicesChecked = true, Rates = new[] { "18" } }));
+            Assert.Equal(1L, await IdAsync("select statusid from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 1", ("f", filing)));
+
+            await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", Filing(new { TaxclassificationId = 1, InvoiceTypeId = 1, isSelectedInvoicesChecked = true, Rates = new[] { "18" },
+                DeleteInvoices = new { DeletedInvoiceIds = new[] { invoice.Id }, IsDeleteAll = false } }));
+
+            Assert.Equal(3L, await IdAsync("select statusid from galmeliotransact_gstrshowlog where gstintegratorid = @f and taxclassificationid = 1", ("f", filing)));
+        }
+
         /// <summary>Files one section (a tax classification) of an invoice of that classification; gives the invoice and the filing job.</summary>
         private async Task<(EInvoiceTests.Invoice Invoice, long Filing, long Saved)> FileSectionAsync(int classification, int rate = 18)
         {

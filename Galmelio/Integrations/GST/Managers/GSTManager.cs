@@ -1275,7 +1275,8 @@ namespace Galmelio.Integrations.GST.Managers
                     GSTR1Type = GSTR1Log[i].Type,
                     TaxclassificationId = GSTR1Log[i].TaxClassificationId,
                     Flag = GSTR1Log[i].Flag,
-                    InvoiceTypeId = GSTR1Log[i].InvoiceTypeId
+                    InvoiceTypeId = GSTR1Log[i].InvoiceTypeId,
+                    POS = GSTR1Log[i].POS
                 };
                 // A B2B delete, or any B2CL entry, removes the section log only when no invoice
                 // rows remain for that integrator, classification and invoice type.
