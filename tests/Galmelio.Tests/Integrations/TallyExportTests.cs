@@ -104,6 +104,16 @@ namespace Galmelio.Tests.Integrations
         }
 
         [Fact]
+        public async Task ALedgerTallyRefusesIsReportedAsNotSaved()
+        {
+            var pushed = new[] { new { LedgerId = 4, LedgerName = "", GroupName = "Sundry Debtors", VersionGuid = "blank-" + Guid.NewGuid().ToString("N") } };
+
+            var push = await _host.PostAsync("/provider/LedgerTallyProvider/ExecuteRequestAsync", Body(Url, DateTime.Now, isXml: false, json: JArray.FromObject(pushed).ToString()));
+
+            Assert.StartsWith("ERROR : Ledger ID '4' LEDGER has no name", (string)push["Result"]);
+        }
+
+        [Fact]
         public async Task ItemGroupsUnitsAndItemsChangedSinceTheLastSyncAreExportedAsStockMasters()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -119,6 +119,10 @@ namespace Galmelio.Integrations.Tally.Helpers
                 StreamReader lStreamReader = new StreamReader(lhttpResponse.GetResponseStream());
                 lResponseStr = lStreamReader.ReadToEnd();
                 lStreamReader.Close();
+                // Tally answers the import with its counts: one it reports errors for has failed, with
+                // its line error as the message; the answer is the result either way.
+                TallyResult tallyResult = TallyResult.ToObject(lResponseStr);
+                result = tallyResult.Errors > 0 ? ActionResponse.CreateErrorResponse("Failed", tallyResult.ErrorMessage, lResponseStr) : ActionResponse.CreateSuccessResponse(tallyResult.ErrorMessage, lResponseStr);
                 // The log status is derived from result, which is the value this method returns.
                 if (result.Status == ResponseStatus.OK)
                 {
