@@ -114,6 +114,22 @@ namespace Galmelio.Tests.Integrations
         }
 
         [Fact]
+        public async Task VouchersOfAnExportGivenInXmlModeAreRead()
+        {
+            var number = "RV-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var body = JObject.FromObject(Body(Url, DateTime.Now));
+            body["postData"] = "<ENVELOPE><BODY><DATA><TALLYMESSAGE><VOUCHER OBJVIEW=\"Accounting Voucher View\"><DATE>20240510</DATE><VOUCHERTYPENAME>Receipt</VOUCHERTYPENAME>"
+                + "<VOUCHERNUMBER>" + number + "</VOUCHERNUMBER><PARTYLEDGERNAME>Walk-in " + number + "</PARTYLEDGERNAME><PARTYNAME>Walk-in " + number + "</PARTYNAME><COSTCENTRENAME/><CLASSNAME/>"
+                + "<LEDGERENTRIES.LIST><LEDGERNAME>Cash</LEDGERNAME><AMOUNT>-250.00</AMOUNT><ISPARTYLEDGER>No</ISPARTYLEDGER><ISDEEMEDPOSITIVE>Yes</ISDEEMEDPOSITIVE></LEDGERENTRIES.LIST></VOUCHER></TALLYMESSAGE></DATA></BODY></ENVELOPE>";
+
+            var rows = JArray.Parse((string)await _host.PostAsync("/provider/PaymentsTallyProvider/GetData", body));
+
+            var row = Assert.Single(rows);
+            Assert.Equal(number, (string)row["VoucherNumber"]);
+            Assert.Equal(-250m, (decimal)Assert.Single(row["Dues"])["Amount"]);
+        }
+
+        [Fact]
         public async Task ItemGroupsUnitsAndItemsChangedSinceTheLastSyncAreExportedAsStockMasters()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -36,14 +36,15 @@ namespace Galmelio.Integrations.Tally.Providers
             // makes the provider fetch the data from the URL setting.
             var ISXML = Convert.ToBoolean((from s in settings where s.SettingName == "ISXML" select s.SettingValue).FirstOrDefault());
 
-            // When ISXML is true nothing is fetched, and data stays an empty string before
-            // LoadXml.
+            // When ISXML is true nothing is fetched: the post data already carries the export.
             if (!ISXML)
             {
                 var settingObj = (from s in pSettings where s.SettingTypeId == (int)Unibase.Platform.Integrations.Enums.ProviderSettings.Url select s.SettingValue).FirstOrDefault(); 
 
                 data = await Helper.GetDataAsync(postData, settingObj);
             }
+            else
+                data = Convert.ToString(postData);
 
             var doc = new XmlDocument();
             doc.LoadXml(data);
