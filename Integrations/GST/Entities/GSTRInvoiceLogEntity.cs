@@ -5,19 +5,12 @@ using System.ComponentModel.DataAnnotations.Schema;
 namespace Integrations.GST.Entities
 {
     /// <summary>
-    /// Per-invoice sync log row. The mapped key is named InvoiceId but is stored in column
-    /// GSTLogId.
+    /// Per-invoice sync log row. The key is __Id, stored in the identity column GSTLogId.
     /// </summary>
     internal class GSTRInvoiceLogEntity : BaseEntity, IEntity<long>, IEntity
     {
         #region "fields"
 
-        /// <summary>
-        /// The identity key maps to GSTLogId, matching __PkColumn. This property is database
-        /// generated, so it is not an invoice id supplied by callers.
-        /// </summary>
-        [Column("GSTLogId")]
-        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public long InvoiceId { get; set; }
 
         public int GSTStatusId { get; set; }
@@ -40,6 +33,8 @@ namespace Integrations.GST.Entities
 
         public string __PkColumn => "GSTLogId";
         public string __TableName => "galmeliotransact_gstrinvoicelog";
+        [Column("GSTLogId")]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public long __Id { get; set; }
     }
 }

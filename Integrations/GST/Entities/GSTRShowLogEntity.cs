@@ -6,18 +6,13 @@ using Unibase.Platform.Data;
 namespace Integrations.GST.Entities
 {
     /// <summary>
-    /// Show log row for one return section. The mapped key is TaxclassificationId, stored in column
+    /// Show log row for one return section. The key is __Id, stored in the identity column
     /// GSTRLogId.
     /// </summary>
     internal class GSTRShowLogEntity : BaseEntity, IEntity<long>, IEntity
     {
         #region "fields"
 
-        /// <summary>
-        /// The identity column GSTRLogId is mapped onto an int, while __Id is long.
-        /// </summary>
-        [Column("GSTRLogId")]
-        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public int TaxclassificationId { get; set; }
 
         public string Note { get; set; }
@@ -35,6 +30,8 @@ namespace Integrations.GST.Entities
 
         public string __PkColumn => "GSTRLogId";
         public string __TableName => "galmeliotransact_gstrshowlog";
+        [Column("GSTRLogId")]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public long __Id { get; set; }
 
         /// <summary>
