@@ -230,8 +230,10 @@ namespace Galmelio.Tests.HRMS
             Assert.Equal(9130m, Convert.ToDecimal(await Amount(r.Hra)));
             Assert.Equal("21.00:2.00:31956.00", (string)await SqlAsync("select payable_days || ':' || lop_days || ':' || netpay from galmeliopayroll_payrunemployees where payrunemployeeid = @f", ("f", r.First)));
 
-            await _host.PostAsync(HrmsForms + "PayrunEmployeeLopdaysPostActionProvider", new { defaultPKValue = r.First, requestObject = new { RequestObj = new { payrunemployeeid = r.First, lop_days = 1 } } });
-            Assert.Equal(20m, Convert.ToDecimal(await SqlAsync("select payable_days from galmeliopayroll_payrunemployees where payrunemployeeid = @f", ("f", r.First))));
+            // 1 LOP day of 23, saved twice: 22 payable days, not 1 day taken off again on the second save.
+            for (var i = 0; i < 2; i++)
+                await _host.PostAsync(HrmsForms + "PayrunEmployeeLopdaysPostActionProvider", new { defaultPKValue = r.First, requestObject = new { RequestObj = new { payrunemployeeid = r.First, lop_days = 1 } } });
+            Assert.Equal(22m, Convert.ToDecimal(await SqlAsync("select payable_days from galmeliopayroll_payrunemployees where payrunemployeeid = @f", ("f", r.First))));
 
             // An income-tax amount of 2,000 in place of the HRA's 9,130.44 (after the LOP days) on the pay run.
             await SqlAsync("update galmeliopayroll_payrunemployees set netpay = 35000 where payrunemployeeid = @f", ("f", r.First));

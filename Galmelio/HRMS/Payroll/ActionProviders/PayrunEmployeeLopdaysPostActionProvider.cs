@@ -14,8 +14,8 @@ using Galmelio.Hrms.Payroll.Managers.Interfaces;
 namespace Galmelio.HRMS.Payroll.ActionProviders
 {
     /// <summary>
-    /// Post-save action for loss-of-pay days: it lowers the pay-run employee's payable days and
-    /// then recalculates that employee's salary components.
+    /// Post-save action for loss-of-pay days: it sets the pay-run employee's payable days to the
+    /// actual payable days less them and then recalculates that employee's salary components.
     /// </summary>
     public class PayrunEmployeeLopdaysPostActionProvider : BaseFormActionProvider, IFormActionProvider
     {
@@ -83,11 +83,11 @@ namespace Galmelio.HRMS.Payroll.ActionProviders
             var parunemployee = await payrollManager.GetPayrunEmployeeAsync(sRequest, payRunEmployeeId);
             if (parunemployee.Result != null)
             {
-                decimal paiddays = parunemployee.Result.PayableDays;
+                decimal paiddays = parunemployee.Result.ActualPayabledays;
                 Dictionary<string, object> empdict = new Dictionary<string, object>();
-                // Payable days are reduced by the entered loss-of-pay days with no lower bound, so
-                // entering 3 against 30 payable days stores 27. Entering the same value again
-                // subtracts it a second time.
+                // Payable days are the actual payable days less the entered loss-of-pay days, with
+                // no lower bound, so entering 3 against 30 actual payable days stores 27, and
+                // entering the same value again stores 27 again.
                 empdict.Add("payable_days", paiddays - lopDays);
                 var updatesql = new Unibase.Data.Sql.Update("public.galmeliopayroll_payrunemployees").Values(empdict).Where(Unibase.Data.Expressions.Exp.Eq("payrunemployeeid", payRunEmployeeId));
                 ActionResponse res = await BaseManager._repository.ExecuteAsync(request, updatesql);
