@@ -63,5 +63,16 @@ namespace Galmelio.Tests.Communications
             Assert.Equal(n.ToString(), await SqlAsync("select refid from unibasecommunications_tasks where executedactionid = @a and assignedto = @u", ("a", action), ("u", n)));
             Assert.Equal(12L, await IdAsync("select installedappid from unibasecommunications_tasks where executedactionid = @a and assignedto = @u", ("a", action), ("u", n)));
         }
+
+        /// <summary>The task Send Task saves is answered back as read: its remarks, points, followers, actual duration and assignee too.</summary>
+        [Fact]
+        public async Task ASavedTaskIsAnsweredWithItsRemarksPointsFollowersAndAssignee()
+        {
+            await SqlAsync("insert into unibasecmn_users (userid, username, tenantid) values (7, 'Asha', 1) on conflict do nothing");
+            var manager = Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Communications.Managers.ITaskManager>();
+            var saved = manager.SaveTask(new Unibase.Platform.Data.ActionRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } },
+                new Galmelio.Communications.Requests.Task { Subject = "Call Asha", Remarks = "Call back", Points = 3, Followers = "7|8", ActualDuration = 90, AssignedTo = 7 });
+            Assert.Equal("Call back|3|7|8|90|7", $"{saved.Result.Remarks}|{saved.Result.Points:0}|{saved.Result.Followers}|{saved.Result.ActualDuration:0}|{saved.Result.AssignedTo}");
+        }
     }
 }
