@@ -147,7 +147,7 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                     // If the "userids" key is missing or empty, every guest of the record is
                     // treated as removed.
                     if (string.IsNullOrEmpty(DelAttendeesUserId))
-                        missedGuest = ch.Select(m => (long)m.GuestId).ToList();
+                        missedGuest = ch.Select(m => (long)m.RecordId).ToList();
                     else
                     {
                         string[] ids = DelAttendeesUserId.Split(',');
@@ -155,18 +155,18 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                         // tokens exactly. A token with a surrounding space, such as " 9", matches
                         // no guest.
                         var res = ch.Join(ids, x => x.Userid.ToString(), y => y, (x, y) => x);
-                        var dr = res.Select(m => (long)m.GuestId).ToList();
+                        var dr = res.Select(m => (long)m.RecordId).ToList();
                         // Guests whose Userid is listed are kept, and all others are collected for
                         // cancellation. For example, with guests of Userids 7, 8 and 9 and
                         // "userids" of "7,9", only the guest with Userid 8 ends up in missedGuest.
-                        missedGuest = ch.Select(m => (long)m.GuestId).Except(dr).ToList();
+                        missedGuest = ch.Select(m => (long)m.RecordId).Except(dr).ToList();
                     }
                 }
                 else
                 {
                     // With no DeleteIds at all, every guest row of the record is collected, so all
                     // of them get cancelled.
-                    missedGuest = ch.Select(m => (long)m.GuestId).ToList();
+                    missedGuest = ch.Select(m => (long)m.RecordId).ToList();
                 }
             }
 
