@@ -18,7 +18,7 @@ ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS lrno varchar(200);
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS orderid bigint;
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS organizationid bigint;
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS orgcontactid bigint;
-ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS portabilityrefid bigint;
+ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS portabilityrefid varchar(250);
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS purchaserefno varchar(200);
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS refdcid bigint;
 ALTER TABLE galmeliotransact_dcs ADD COLUMN IF NOT EXISTS refno varchar(200);
