@@ -272,6 +272,18 @@ namespace Galmelio.Tests.HRMS
         }
 
         [Fact]
+        public async Task ATerminationWithoutEarningsStoresTheHeldNoticePayInTheNetPay()
+        {
+            var r = await SetUpAsync();
+            await _host.PostAsync(Forms + "TerminateEmployeeActionProvider", new
+            {
+                requestObject = new { RequestObj = new { payrunid = r.PayRun, payrunemployeeid = r.First, netpay = 30000, receivableamount = 1000, noticepaytypeid = 1, isholdnoticepay = true,
+                    terminateemployee = Newtonsoft.Json.JsonConvert.SerializeObject(new { EarningComponents = new object[0], DeleteComponents = new object[0] }) } }
+            });
+            Assert.Equal(31000m, Convert.ToDecimal(await SqlAsync("select netpay from galmeliopayroll_payrunemployees where payrunemployeeid = @f", ("f", r.First))));
+        }
+
+        [Fact]
         public async Task PayGroupsStatutoryNumbersSkippedRunsAndTdsAreChecked()
         {
             var r = await SetUpAsync(rows: false);

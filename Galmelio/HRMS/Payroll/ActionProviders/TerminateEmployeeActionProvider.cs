@@ -244,19 +244,18 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
                     dict.Add("salarycomponenttypeid", componenttypeid);
                     var response = await _repository.SaveAsync(request, options, dict);
                 }
-                // Netpay is written after every component, so the stored value follows the running
-                // total. If a later step fails, the earlier writes stay in place.
-                Dictionary<string, object> empdict = new Dictionary<string, object>();
-                empdict.Add("netpay", netpay);
-
-                // The row updated is the one from the request's payrunemployeeid, not the
-                // per-component PayRunEmployeeId.
-                var updatesql = new Update("public.galmeliopayroll_payrunemployees")
-                    .Values(empdict)
-                    .Where(Exp.Eq("payrunemployeeid", payrunEmloyeeId));
-                var res1 = await _repository.ExecuteAsync(request, updatesql);
-
             }
+            // Netpay is written once after the components, so held notice pay and deleted
+            // components are stored also when no earning component is sent.
+            Dictionary<string, object> empdict = new Dictionary<string, object>();
+            empdict.Add("netpay", netpay);
+
+            // The row updated is the one from the request's payrunemployeeid, not the
+            // per-component PayRunEmployeeId.
+            var updatesql = new Update("public.galmeliopayroll_payrunemployees")
+                .Values(empdict)
+                .Where(Exp.Eq("payrunemployeeid", payrunEmloyeeId));
+            var res1 = await _repository.ExecuteAsync(request, updatesql);
 
             FormActionResponse formAction_res = new FormActionResponse();
             // The response echoes the incoming request object unchanged, together with the default
