@@ -84,6 +84,21 @@ namespace Galmelio.Tests.HRMS
         }
 
         [Fact]
+        public async Task AnEmployeesSalaryDetailsKeepAFractionalRevisePercentage()
+        {
+            var basic = await Component(1, 1, "Basic Salary", "Basic");
+            var stage = await IdAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, tenantid) values (0, 'Approved', @s, 1) returning stageid", ("s", await StageStatusAsync(3, "Approved")));
+            var employee = await IdAsync("insert into galmeliocrm_contacts (contactname, isemployee, tenantid) values ('Kiran Das', true, 1) returning contactid");
+            await SqlAsync("insert into galmeliocrm_employees (employeeid, firstname, stageid, tenantid) values (@e, 'Kiran', @s, 1)", ("e", employee), ("s", stage));
+            var template = await IdAsync("insert into galmeliopayroll_salarytemplate (templatename, annualctc, tenantid) values ('Standard', 600000, 1) returning templateid");
+            var detail = await IdAsync("insert into galmeliopayroll_employeesalarydetails (employeeid, salarytemplateid, annualctc, revisecalculationtype, revisepercentage, statusid, tenantid) values (@e, @t, 645000, 1, 7.5, 1, 1) returning employeesalarydetailid", ("e", employee), ("t", template));
+            await SqlAsync("insert into galmeliopayroll_employeesalarycomponents (employeesalaryid, salarycomponentid, amount, amountmonthly, amountannually, createddate) values (@d, @b, 50, 26875, 322500, now())", ("d", detail), ("b", basic));
+
+            var components = (JArray)(await _host.GetAsync(Select + "getsalarydetailsbyemployeeid?employeeid=" + employee))["Result"];
+            Assert.Equal(7.5m, (decimal)Assert.Single(components)["RevisePercentage"]);
+        }
+
+        [Fact]
         public async Task AnEmployeesSalaryIsSetUpRevisedAndItsTemplateEarningsSaved()
         {
             const string Forms = "/form/Galmelio.Hrms.Payroll.ActionProviders.";

@@ -29,7 +29,7 @@ namespace Galmelio.Hrms.Payroll.Infos
         public DateTime PayoutMonth { get; set; }
         public decimal NetPay { get; set; }
         public decimal AnnualCTC { get; set; }
-        public int RevisePercentage { get; set; }
+        public decimal RevisePercentage { get; set; }
         public long SalaryComponentId { get; set; }
         public long SalaryTemplateId { get; set; }
         public long EmployeeSalaryComponentId { get; set; }
@@ -80,7 +80,7 @@ namespace Galmelio.Hrms.Payroll.Infos
                         "galmeliopayroll_employeesalarydetails.payoutmonth",
                         "galmeliopayroll_employeesalarydetails.netpay",
                         "galmeliopayroll_employeesalarydetails.annualctc",
-                        "galmeliopayroll_employeesalarydetails.revisepercentage",
+                        "COALESCE(galmeliopayroll_employeesalarydetails.revisepercentage,0) as revisepercentage",
                         "es.salarycomponentid",
                         "es.salarycomponenttypeid",
                         "es.Amount",

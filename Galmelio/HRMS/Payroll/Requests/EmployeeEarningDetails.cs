@@ -95,9 +95,9 @@ namespace Galmelio.Hrms.Payroll.Requests
         public int ReviseCalculationType { get; set; }
   	    public int ComponentTypeId { get; set; }
   	    /// <summary>
-  	    /// The percentage is an int, so a fractional revision such as 7.5 cannot be held here.
+  	    /// The percentage is a decimal, so a fractional revision such as 7.5 is held as such.
   	    /// </summary>
-  	    public int RevisePercentage { get; set; }
+  	    public decimal RevisePercentage { get; set; }
   	    /// <summary>
   	    /// DateTime defaults to DateTime.MinValue when a value is not supplied.
   	    /// </summary>
