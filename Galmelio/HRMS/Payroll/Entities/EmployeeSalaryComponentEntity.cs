@@ -12,13 +12,6 @@ namespace Galmelio.Hrms.Payroll.Entities
     public class EmployeeSalaryComponentEntity : BaseEntity, IEntity<long>
     {
 
-        /// <summary>
-        /// The Column attribute maps EmployeeSalaryId onto the EmployeeSalaryComponentId column,
-        /// while a separate EmployeeSalaryComponentId property also exists; keep both in mind when
-        /// renaming.
-        /// </summary>
-        [Column("EmployeeSalaryComponentId")]
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public long EmployeeSalaryId { get; set; }
         public long SalaryComponentId { get; set; }
         public long EmployeeSalaryComponentId { get; set; }
@@ -32,6 +25,11 @@ namespace Galmelio.Hrms.Payroll.Entities
         public decimal AmountAnnually { get; set; }
         public string deviceid { get; set; }
         public string __PkColumn => "EmployeeSalaryComponentId";
+        /// <summary>
+        /// Maps the generic key to the EmployeeSalaryComponentId column, which matches __PkColumn.
+        /// </summary>
+        [Column("EmployeeSalaryComponentId")]
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public long __Id { get; set; }
         public string __TableName => "galmeliopayroll_employeesalarycomponents";
         public override bool __IsIdentity => true;
