@@ -440,9 +440,11 @@ namespace Galmelio.HRMS.Managers
                 // Any time-of-day part on either date makes this fractional, and the result is
                 // later rounded by Convert.ToInt32 only in the branches that subtract days.
                 currentlybookedleaves = (ToDate - FromDate).TotalDays+1;
-                // The policy filter that was set on the request earlier is cleared, so the holiday
-                // query below is not also restricted by leavepolicyid.
+                // The policy filter and sort that were set on the request earlier are cleared, so
+                // the holiday query below is not also restricted by leavepolicyid nor sorted by
+                // policysettingid, a column the holidays table lacks.
                 request.Filter(null);
+                request.SortBy(null);
                 DateOnly fromdate = DateTimeHelper.ToDate(FromDate);
                 // The upper bound is moved one day past ToDate so that holidays falling on the
                 // last requested day are still matched by the Between filter. This can also match
