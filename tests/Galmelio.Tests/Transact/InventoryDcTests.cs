@@ -328,6 +328,20 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task SaveDcItemList_links_the_invoice_line_it_names_to_the_saved_line()
+        {
+            var s = await NewItemsAsync();
+            long dc = await IdAsync("insert into galmeliotransact_dcs (dcno, dctypeid, stageid, seriesid, lobid, tenantid) values ('DC', 2, @st, @se, @l, 1) returning dcid", ("st", s.Stage), ("se", s.Series), ("l", s.Lob));
+            long invoiceLine = await IdAsync("insert into galmeliotransact_journalitems (itemid, quantity, unitprice, tenantid) values (@i, 2, 120, 1) returning journalitemid", ("i", s.First));
+
+            var saved = await _host.PostAsync("/action/galmelio/transact/dc/savedcitemlist", new[] { new { DcId = dc, ItemId = s.First, Quantity = 2m, LobId = s.Lob, BranchId = 31L, DcTypeId = 2, InvoiceItemId = invoiceLine } });
+
+            Assert.Equal("DcItems saved successfully", (string)saved["Message"]);
+            long line = await IdAsync("select dcitemid from galmeliotransact_dcitems where dcid = @d", ("d", dc));
+            Assert.Equal(line, await IdAsync("select coalesce(dcitemid, 0) from galmeliotransact_journalitems where journalitemid = @j", ("j", invoiceLine)));
+        }
+
+        [Fact]
         public async Task SaveDcItemList_saves_two_lines_for_the_challan_with_their_items_and_quantities()
         {
             var s = await NewItemsAsync();

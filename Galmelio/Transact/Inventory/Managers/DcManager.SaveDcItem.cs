@@ -162,6 +162,7 @@ namespace Galmelio.Transact.Inventory.Managers
                         var jentity = await _repository.GetAsync<Accounting.Entities.JournalItemEntity>(srequest, item.InvoiceItemId);
 
                         jentity.DcItemId = result.Result.DcItemId;
+                        await _repository.SaveAsync(request, jentity);
                     }
                     //Update item reconciliation details with the dc item id
                     if (item.ItemRecId != 0)
