@@ -374,6 +374,25 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task VoidDC_keeps_the_challan_and_its_lines_when_the_refresh_of_its_order_fails()
+        {
+            var s = await NewItemsAsync();
+            long dcApp = await AppAsync("Galmelio_Extension_Transact_DC_App_DC", "galmeliotransact_dcs", "dcid");
+            await EnsureStageAsync(dcApp, 5);
+            // A sales order at no stage yet, in an app that names no table: the refresh's move of the order to its New stage fails.
+            var sale = await OrderJobsTests.NewSaleAsync();
+            await SqlAsync("update unibase_installedapps set tablename = null where installedappid = @a; update galmeliotransact_orders set stageid = null where orderid = @o", ("a", sale.App), ("o", sale.Order));
+            var outward = await NewChallanAsync(s, 2, NewId(), "2024-04-02", s.First, 3, 0, dcApp);
+            await SqlAsync("update galmeliotransact_dcs set orderid = @o where dcid = @d", ("o", sale.Order), ("d", outward.Dc));
+
+            var failed = await _host.PostAsync($"/action/galmelio/transact/dcs/voiddc?dcid={outward.Dc}&isinvoice=false", new { });
+
+            Assert.Equal("The app has no table to change the stage in.", (string)failed["Message"]);
+            Assert.Equal(s.Stage, await IdAsync("select stageid from galmeliotransact_dcs where dcid = @d", ("d", outward.Dc)));
+            Assert.Equal(0L, await IdAsync("select coalesce(dcitemstatusid, 0) from galmeliotransact_dcitems where dcitemid = @l", ("l", outward.Line)));
+        }
+
+        [Fact]
         public async Task StockReservationStatus_releases_a_line_and_voids_the_challan_once_every_line_is_released()
         {
             var s = await NewItemsAsync();

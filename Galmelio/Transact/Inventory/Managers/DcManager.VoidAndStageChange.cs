@@ -32,8 +32,8 @@ namespace Galmelio.Transact.Inventory.Managers
         [ActionMethod(ApiName = "void dc", ParamName1 = "dcid", ParamName2 = "isinvoice", AppName = "transact", Description = "void dc", UniqueName = "galmelio_transact_Dcs_VoidDc", MethodName = "voiddc", ModuleName = "dcs", PackageName = "galmelio")]
         public async Task<ActionResponse<Dc>> VoidDCAsync(ActionRequest request, long DcId,bool IsInvoice)
         {
-            // Everything below runs in one transaction; it is committed before the order refresh,
-            // so a later rollback only undoes work when this method started the transaction.
+            // Everything below, the order refresh too, runs in one transaction; it is committed or
+            // rolled back here only when this method started the transaction.
             using (var requestTrans = await request.BeginTransactionAsync())
             {
                 try
@@ -148,12 +148,8 @@ namespace Galmelio.Transact.Inventory.Managers
                             var dcresult = await _repository.ExecuteAsync(request, _dcresult);
                         }
 
-                        // Committed only when this call started the transaction; a caller's outer
-                        // transaction is left for the caller to commit.
-                        if (requestTrans.StartedLocal)
-                            await request.CommitTransactionAsync();
-                        // Order delivered quantities are recomputed after the commit so they see
-                        // the voided lines; an OrderId of 0 means no linked order.
+                        // Order delivered quantities are recomputed in the same transaction, before
+                        // the commit, so they see the voided lines; an OrderId of 0 means no linked order.
                         if(dcinfo.Result.OrderId!=0)
                         {
                             var refreshOrderInfo = await _OrderManager.Update_DeliveredQtyAsync(request, dcinfo.Result.OrderId);
@@ -161,9 +157,13 @@ namespace Galmelio.Transact.Inventory.Managers
                             {
                                 if (requestTrans.StartedLocal)
                                     await request.RollbackTransactionAsync();
-                                return new ActionResponse<Dc> { Code = "1", Message = refreshOrderInfo.Message };
+                                return ActionResponse<Dc>.CreateErrorResponse("1", refreshOrderInfo.Message);
                             }
                         }
+                        // Committed only when this call started the transaction; a caller's outer
+                        // transaction is left for the caller to commit.
+                        if (requestTrans.StartedLocal)
+                            await request.CommitTransactionAsync();
                         
                     }
                     // Success is also returned when the document is not found, with nothing
