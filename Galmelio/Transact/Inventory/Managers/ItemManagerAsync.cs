@@ -86,9 +86,9 @@ namespace Galmelio.Transact.Inventory.Managers
                     }
 
                     var result = await _repository.SaveAsync<InventoryTypeEntity>(request, InventoryType);
-                    //transaction commit
-                    if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
                 }
+                //transaction commit
+                if (requestTrans.StartedLocal) await request.CommitTransactionAsync();
 
                 request.DisableEventLog = false;
 
