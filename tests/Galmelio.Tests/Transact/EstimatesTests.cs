@@ -85,6 +85,20 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task SaveEstimateItem_notes_a_sales_order_over_its_customers_credit_limit()
+        {
+            var e = await EstimateAsync();
+            long organization = HostFixture.NewId();
+            await HostFixture.SqlAsync("insert into galmeliotransact_ordertypes (ordertypeid, ordertypename) select 1, 'Outward' where not exists (select 1 from galmeliotransact_ordertypes where ordertypeid = 1)");
+            // A sales order (type 1) of 450 for a customer whose credit limit is 300.
+            await HostFixture.SqlAsync("update galmeliotransact_estimates set estimatetypeid = 1, organizationid = @o where estimateid = @e", ("o", organization), ("e", e.Estimate));
+            await HostFixture.SqlAsync("insert into galmeliotransact_contactdetails (contactid, creditlimit, createddate, tenantid) values (@o, 300, now(), 1)", ("o", organization));
+            var saved = await _host.PostAsync("/action/galmelio/transact/estimates/saveestimateitem", new { EstimateId = e.Estimate, EstimateItems = new object[] { new { SKU = e.Sku1, UnitPrice = 100, ExpectedPrice = 90 } } });
+            Assert.Equal("Item saved successfully", (string)saved["Message"]);
+            Assert.StartsWith("Credit limit exceed, Available limit is 300", Convert.ToString(await HostFixture.SqlAsync("select notes from galmeliotransact_estimates where estimateid = @e", ("e", e.Estimate))));
+        }
+
+        [Fact]
         public async Task AdjustEstimateItem_removes_a_line_and_refuses_no_item()
         {
             var e = await EstimateAsync();

@@ -54,6 +54,7 @@ namespace Galmelio.Transact.Estimates.Managers
             IOrderManager OrderManager = DependencyConfig.Resolve<IOrderManager>();
             IDbContext _dbContext = DependencyConfig.Resolve<IDbContext>();
             IOrgContactManager spocmanager = DependencyConfig.Resolve<IOrgContactManager>();
+            bool isApproved = true;
 
             if (orderType == OrderType.Sales)
             {
@@ -74,9 +75,8 @@ namespace Galmelio.Transact.Estimates.Managers
                     // A comma separator is added only when earlier notes exist.
                     if (!string.IsNullOrEmpty(Notes)) message = ", " + message;
                     Notes = Notes + message;
-                    // Returns here at once, so the invoice-count rules and the notes update below
-                    // are not reached on this path.
-                    return true;
+                    // The order is not approved; the notes update below saves the message.
+                    isApproved = false;
                 }
             }
             int bouncecheques = 0;
@@ -109,7 +109,6 @@ namespace Galmelio.Transact.Estimates.Managers
                 string pendingoverinvoicesstring = await _dbContext.ExecuteScalarAsync<string>(GetConnectionAsync(srequest), sql, InstructionType.Sql);
                 int.TryParse(pendingoverinvoicesstring, out overdueinvoices);
             }
-            bool isApproved = true;
             Dictionary<string, object> _values = new Dictionary<string, object>();
             var exp = Exp.Eq("estimateid", EstimateId);
             // A rule fires once the count reaches the permitted number. A permitted number of zero
