@@ -132,6 +132,17 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetEstimateHtml_prints_the_net_total_of_the_lines()
+        {
+            var e = await EstimateAsync();
+            long template = await HostFixture.IdAsync("insert into unibase_templates (templatename, templatetext, tenantid) values ('Quote', @t, 1) returning templateid",
+                ("t", "<table><tr id=\"item-row\"><td>{{sku}}</td></tr></table><p>Net {{NetItemTotal}}</p>"));
+            var print = await _host.GetAsync($"/select/galmelio/transact/estimate/getestimatehtml?estimateid={e.Estimate}&templateid={template}");
+            // 2 x 100 and 1 x 250.
+            Assert.Contains("<p>Net 450.00</p>", (string)print["Result"]["PrintHTML"]);
+        }
+
+        [Fact]
         public async Task GetEstimateHtml_gives_a_line_its_unit_price_less_one_units_discount()
         {
             var e = await EstimateAsync(lines: false);

@@ -226,6 +226,7 @@ using Exp = Unibase.Data.Expressions.Exp;
                                         var DiscountPercent = decimal.Parse(row["discountpercent"].ToString());
                                         var PieceAssessableAmount1 = uPrice - DiscountValue;
                                         var rowTotal = qty * uPrice;
+                                        netTotal = netTotal + rowTotal;
                                         var Piecewisetax = qty == 0 ? 0 : RoundHelper.AwayFromZero(Itemtax / qty);
                                         var PiecewiseAssessableAmount = qty == 0 ? 0 : RoundHelper.AwayFromZero(ItemTotal / qty);
                                         var pieceassessableamount = qty == 0 ? 0 : RoundHelper.AwayFromZero(ItemTotal / qty);
@@ -391,7 +392,7 @@ using Exp = Unibase.Data.Expressions.Exp;
                                     template = template.Replace("{{TotalItemsPacks}}", totalItemsPacks.ToString());
                                     if (template.Contains("{{itemamountinwords}}"))
                                     {
-                                        template = template.Replace("{{itemamountinwords}}", netTotal.ToString(" ") + "Rupees Only");
+                                        template = template.Replace("{{itemamountinwords}}", netTotal.ToString("0.00 ") + "Rupees Only");
                                     }
                                 }
                             }
