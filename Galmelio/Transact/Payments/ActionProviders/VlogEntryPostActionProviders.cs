@@ -18,9 +18,8 @@ using UnibasePlatformSeriesRequest = Unibase.Platform.Series.Requests;
 namespace Galmelio.Transact.Payments.ActionProviders
 {
     /// <summary>
-    /// This form action posts one voucher per order adjustment. It writes a header, signed credit
-    /// lines for the items and one balancing debit to the branch ledger, all in a single
-    /// transaction.
+    /// This form action posts one voucher per order adjustment. It writes a header, credit lines
+    /// for the items and one balancing debit to the branch ledger, all in a single transaction.
     /// </summary>
     public class VlogEntryPostActionProviders: CoreFM.Providers.BaseFormActionProvider, CoreFM.Providers.IFormActionProvider
     {
@@ -85,9 +84,9 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     ContactId = Convert.ToInt64(dt.Rows[0]["organizationid"]);
                     OrderAdjustmentId = Convert.ToInt64(dt.Rows[0]["orderadjustmentid"]);
                 }
-                // The sum uses ABS per item, so the total is always non-negative and mixes signs,
-                // e.g. items of 40.00 and -15.00 give 55.00; the per-item credit lines below keep
-                // the raw signed amounts.
+                // The sum uses ABS per item, so the total is always non-negative, e.g. items of
+                // 40.00 and -15.00 give 55.00; the per-item credit lines below take the same
+                // absolute amounts.
                 string AdjustmentsSumInfo = new Select().From("galmeliotransact_orderadjustmentitems ")
                 .Where("orderadjustmentid", OrderAdjustmentId)
                 .SelectSum("coalesce(ABS(adjustmentamount)::numeric(18,2), 0.00)", "adjustmentamount").ToString();
@@ -165,7 +164,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         for (int i = 0; i < dt1.Rows.Count; i++)
                         {
                             long orderadjustmentitemid = Convert.ToInt64(dt1.Rows[i]["orderadjustmentitemid"]);
-                            decimal Creditamount = Convert.ToDecimal(dt1.Rows[i]["adjustmentamount"]);
+                            decimal Creditamount = Math.Abs(Convert.ToDecimal(dt1.Rows[i]["adjustmentamount"]));
                             // One credit line per adjustment item against the customer's ledger;
                             // firstledgerid stays 0 when the customer has no ledger.
                             entrysql += "INSERT INTO galmeliotransact_vlogentry(refid,contactid, ledgerid, createdby, tenantid, versionguid, statusid, createddate, lastupdateddate, lastupdatedby, latid, lngid, ownerid, remoteid, sourceid, ipaddress, deviceid, installedappid, vlogid, debit, credit, entryindex)   VALUES(" + orderadjustmentitemid.ToString() + "," + ContactId.ToString() + ", " + firstledgerid.ToString() + ", " + identity.UserId.ToString() + ", " + identity.TenantId.ToString() + ", '" + Guid.NewGuid().ToString() + "', 1, '" + DateTime.UtcNow.ToString() + "', '" + DateTime.UtcNow.ToString() + "', " + identity.UserId.ToString() + ", 0, 0, 0, 0, " + identity.SourceId.ToString() + ",@ipaddress, " + identity.DeviceId.ToString() + ", 0, " + VlogId.ToString() + ", 0, " + Creditamount.ToString() + ",0) returning vlogentryid; \n\n";
@@ -189,8 +188,8 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         {
                                 long vledgerid = Convert.ToInt64(branchresponse.Rows[0]["ledgerid"]);
                                 string newsql = "";
-                            // The balancing debit carries the ABS-based total, so it matches the
-                            // sum of credits only when every item amount is non-negative.
+                            // The balancing debit carries the ABS-based total, which is the sum
+                            // of the credits.
                             newsql = "INSERT INTO galmeliotransact_vlogentry(refid,contactid,ledgerid,createdby, tenantid, versionguid, statusid, createddate, lastupdateddate, lastupdatedby, latid, lngid, ownerid, remoteid, sourceid, ipaddress, deviceid, installedappid, vlogid, debit, credit, entryindex)\tVALUES (" + VlogId.ToString() + "," + ContactId.ToString() + ", " + vledgerid.ToString() + ", " + identity.UserId.ToString() + ", " + identity.TenantId.ToString() + ", '" + Guid.NewGuid().ToString() + "', 1, '" + DateTime.UtcNow.ToString() + "', '" + DateTime.UtcNow.ToString() + "', " + identity.UserId.ToString() + ", 0, 0, 0, 0, " + identity.SourceId.ToString() + ",@ipaddress, " + identity.DeviceId.ToString() + ", 0, " + VlogId.ToString() + ", " + TotalAmount.ToString() + ",0,0) returning vlogentryid; \n\n";
                             List<Unibase.Data.Parameter> newsqlParams = new List<Unibase.Data.Parameter>();
                             newsqlParams.Add(new Unibase.Data.Parameter("@ipaddress", (object)identity.IpAddress ?? ""));
