@@ -540,5 +540,19 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Sucess", (string)refund["Message"]);
             Assert.Equal("given amount cannot be greater than EMD Paid Amount.", (string)tooMuchBack["Message"]);
         }
+
+        [Fact]
+        public async Task TenderPrePayments_let_a_saved_emd_or_refund_be_saved_again_with_a_new_amount_within_the_limit_without_counting_its_old_amount()
+        {
+            long org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Tender Org', 1, 1) returning contactid");
+            long tender = await IdAsync("insert into galmeliocrm_tenders (tendername, organizationid, emdamount, tenantid) values ('Bridge works', @o, 5000, 1) returning tenderid", ("o", org));
+            long emd = await IdAsync("insert into galmeliotransact_tenderpayments (tenderid, emdtypeid, emdpaidamount, organizationid, tenantid) values (@t, 1, 3000, @o, 1) returning tenderpaymentid", ("t", tender), ("o", org));
+            long refund = await IdAsync("insert into galmeliotransact_tenderpayments (tenderid, emdtypeid, emdpaidamount, organizationid, tenantid) values (@t, 2, 2000, @o, 1) returning tenderpaymentid", ("t", tender), ("o", org));
+            async Task<JToken> PostAsync(Type provider, long id, decimal amount) =>
+                await _host.PostAsync("/form/" + provider.FullName, new { defaultPKValue = id, requestObject = new { tenderpaymentid = id, tenderid = tender, emdpaidamount = amount } }, ok: false);
+
+            Assert.Equal("Sucess", (string)(await PostAsync(typeof(Galmelio.CRM.Contacts.ActionProviders.TendersReceivablePaymentPreActionProvider), refund, 2500))["Message"]);
+            Assert.Equal("Sucess", (string)(await PostAsync(typeof(Galmelio.CRM.Contacts.ActionProviders.TendersEmdPaymentPreActionProvider), emd, 4000))["Message"]);
+        }
     }
 }

@@ -77,12 +77,12 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 if (TenderId != 0)
                 {
                     var columns = new string[] { "td.tenderid", "td.refid1", "td.refid2", "td.tendername", "td.tenderrefnumber","td.organizationid","td.emdamount" };
-                    // Only payment rows with emdtypeid 0 or 1 count toward the paid total. The
-                    // left join keeps a tender that has no payments, and its emdrecamount then
-                    // sums to 0 through COALESCE.
+                    // Only payment rows with emdtypeid 0 or 1, other than the one being saved,
+                    // count toward the paid total. The left join keeps a tender that has no
+                    // payments, and its emdrecamount then sums to 0 through COALESCE.
                     var select = new Select().Columns("td.tenderid", "td.refid1", "td.refid2", "td.tendername", "td.tenderrefnumber", "td.organizationid", "td.emdamount", "SUM(CASE WHEN tp.emdtypeid in (0,1) THEN COALESCE(tp.emdpaidamount, 0) ELSE 0 END) AS emdrecamount")
                         .From("galmeliocrm_tenders td")
-                        .LeftOuterJoin("galmeliotransact_tenderpayments tp", Exp.EqColumns("tp.tenderid", "td.tenderid"))
+                        .LeftOuterJoin("galmeliotransact_tenderpayments tp", Exp.EqColumns("tp.tenderid", "td.tenderid") & Exp.NotEq("tp.tenderpaymentid", defaultPKValue))
                         .GroupBy(columns)
                         .Where("td.tenderid",TenderId);
                     var parameters = new List<Parameter> { new Parameter("td.tenderid", TenderId) };

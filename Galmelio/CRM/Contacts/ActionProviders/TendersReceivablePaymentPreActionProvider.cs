@@ -96,7 +96,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     Select select = new Select()
                                  .Columns("td.tenderid", "td.refid1", "td.refid2", "td.tendername", "td.tenderrefnumber", "td.organizationid",  "td.emdamount", "SUM(CASE WHEN tp.emdtypeid = 2 THEN COALESCE(tp.emdpaidamount, 0) ELSE 0 END) AS emdrecamount", "SUM(CASE WHEN tp.emdtypeid in (0,1) THEN COALESCE(tp.emdpaidamount, 0) ELSE 0 END) AS emdpayableamount")
                                  .From("galmeliocrm_tenders td")
-                                 .LeftOuterJoin("galmeliotransact_tenderpayments tp", Exp.EqColumns("tp.tenderid", "td.tenderid"))
+                                 .LeftOuterJoin("galmeliotransact_tenderpayments tp", Exp.EqColumns("tp.tenderid", "td.tenderid") & Exp.NotEq("tp.tenderpaymentid", defpkvalue))
                                  .GroupBy(columns)
                                  .Where("td.tenderid", TenderId); 
                     var parameter = new List<Parameter>();
@@ -116,8 +116,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                             // refunds.
                             decimal EmdPaidAmount = Convert.ToDecimal(dt.Rows[0]["emdpayableamount"]);
                             // emdrecamount sums only emdtypeid 2 rows, the refunds already
-                            // recorded. Both sums come back 0 when the left join finds no payment
-                            // rows.
+                            // recorded other than the one being saved. Both sums come back 0 when
+                            // the left join finds no payment rows.
                             decimal EmdReceivableAmount = Convert.ToDecimal(dt.Rows[0]["emdrecamount"]);
                             if (linkobj.ContainsKey("emdpaidamount"))
                             {
