@@ -150,6 +150,26 @@ namespace Galmelio.Tests.TM
         }
 
         [Fact]
+        public async Task ADefinitionWhoseProviderIsChosenByNameOnlyTakesThatProvidersBreakupColumns()
+        {
+            await SalesProviderAsync();
+            var name = "Visits" + Guid.NewGuid().ToString("N");
+            await IdAsync("insert into galmeliotm_targetproviders (providername, uniqueid, calculatedtype, breakupdatecolumn, tenantid, updatetargetquery) values (@n, @n, 2, 'v.visitdate', 1, 'select 1') returning targetproviderid", ("n", name));
+            var definition = await DefinitionAsync(name, 0);
+            Assert.Equal("Ok", (string)(await _host.PostAsync("/form/Galmelio.TM.Targets.ActionProviders.TargetSaveBreakupTenureDatesPostActionProvider", new
+            {
+                defaultPKValue = definition,
+                requestObject = new
+                {
+                    DocParameters = new[] { new { DocType = "targetdefinitions", Parameters = new { targetdefinitionid = definition, fromdate = "2025-04-01", todate = "2026-03-31", breakuptenureid = "13" } } },
+                    RequestObj = new { providerid = "0", providerid_providername = name, breakuptenure = "[{\"IsPortabilityData\":true}]" }
+                }
+            }))["Status"]);
+            Assert.StartsWith("Count(CASE WHEN to_char(v.visitdate, 'YYYY/MM/DD') BETWEEN '2025/04/01' AND '2025/06/30' THEN 0 END) as Quarter1A,",
+                (string)await SqlAsync("select breakupcolumns from galmeliotm_targetdefinitions where targetdefinitionid = @d", ("d", definition)));
+        }
+
+        [Fact]
         public async Task RefreshingTheUtilityProvidersRecountsTheCountTargetsRunningToday()
         {
             var provider = await IdAsync(

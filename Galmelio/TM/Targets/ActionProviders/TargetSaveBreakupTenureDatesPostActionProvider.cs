@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Unibase.Core.Helpers;
 using Unibase.Data;
 using Unibase.Data.Enums;
+using Unibase.Data.Expressions;
 using Unibase.Dependency;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Providers;
@@ -60,12 +61,12 @@ namespace Galmelio.TM.Targets.ActionProviders
                     var pdata = new Unibase.Data.Sql.Select()
                                 .AllColumns()
                                 .From("galmeliotm_targetproviders")
-                                .Where("targetproviderid", Convert.ToInt64(pid.ToString()));
+                                .Where(Convert.ToInt64(pid.ToString()) != 0 ? Exp.Eq("targetproviderid", Convert.ToInt64(pid.ToString())) : Exp.Eq("providername", requ["providerid_providername"], "targetprovidername"));
 
 
             var parameters = new List<Parameter>();
-            // Provider id 0 means no id was chosen, so the provider name is passed instead. The
-            // select still filters on the id value.
+            // Provider id 0 means no id was chosen, so the provider name is passed instead, and the
+            // select filters on the name.
             if (Convert.ToInt64(pid.ToString()) != 0)
             {
                 parameters.Add(new Parameter("@targetproviderid", Convert.ToInt64(pid.ToString())));
