@@ -407,6 +407,18 @@ namespace Galmelio.Tests.TM
         }
 
         [Fact]
+        public async Task AContactWithAnAliasManagerSeesTheAliasManagersCustomersWithTheirTargets()
+        {
+            var w = await WorldAsync();
+            await SqlAsync("insert into galmeliotm_aliasmanagers (contactid, managerid, tenantid) values (@c, @m, 1)", ("c", w.B), ("m", w.M));
+            var customers = ((JArray)(await _host.GetAsync($"/select/galmelio/tm/targets/createcustomerwisetarget?authToken=x&TargetDefinitionId={w.Definition}", w.B))["Result"])
+                .ToDictionary(n => (string)n["EmployeeId"], n => (decimal)n["TargetValue"]);
+            Assert.Equal(2, customers.Count);
+            Assert.Equal(5000m, customers[w.C1.ToString()]);
+            Assert.Equal(800m, customers[w.C2.ToString()]);
+        }
+
+        [Fact]
         public async Task TheManagersCustomersTargetVsAchievementGivesEachCustomersPercentage()
         {
             var w = await WorldAsync();

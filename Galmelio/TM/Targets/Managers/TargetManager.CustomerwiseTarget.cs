@@ -30,11 +30,9 @@ namespace Galmelio.TM.Targets.Managers
             var targetDefinitionInfo = await GetTargetDefinitionAsync(srequest, TargetDefinitionId);
             parentId = srequest.Identity.UserId;
             var exp = srequest.Filter();
-            // Both conditions are on ContactId, so a row matches only when the user id and the
-            // definition id are the same value; otherwise no alias row is returned and parentId
-            // stays the calling user.
+            // The alias row is the calling user's (its ContactId); without one parentId stays the
+            // calling user.
             exp &= Exp.Eq(AliasManager.Property.ContactId.ToString(), srequest.Identity.UserId);
-            exp &= Exp.Eq(AliasManager.Property.ContactId.ToString(), TargetDefinitionId);
             srequest.Filter(exp);
             var aliasManagerInfo = await GetAliasManagerAsync(srequest);
             // Clears the filter so the lookups that follow reuse the request without the alias
