@@ -220,6 +220,25 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetPaymentItems_gives_the_allocations_of_a_payment_from_a_person_who_is_no_organization()
+        {
+            long person = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Ravi Kumar', 1, 1) returning contactid");
+            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Ravi Kumar', 1) returning ledgerid");
+            long invoice = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, statusid, tenantid) values (now(), 'INV-P', 100, 1, 1) returning journalid");
+            long due = await IdAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, tenantid) values (1, @i, @l, 100, 1) returning journalallocid", ("i", invoice), ("l", ledger));
+            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, contactid, statusid, tenantid) values (now(), 'RCT-P', 60, @p, 1, 1) returning journalid", ("p", person));
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymentamount, statusid, tenantid) values (@j, @p, 60, 1, 1)", ("j", journal), ("p", person));
+            await SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, refallocid, credit, tenantid) values (2, @j, @l, @d, 60, 1)", ("j", journal), ("l", ledger), ("d", due));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymentitemsbypaymentid?paymentid={journal}");
+
+            var items = (JArray)read["Result"];
+            Assert.Single(items);
+            Assert.Equal(60m, (decimal)items[0]["Credit"]);
+            Assert.Equal("INV-P", (string)items[0]["RefJournalNo"]);
+        }
+
+        [Fact]
         public async Task GetPaymentDetails_names_the_foreign_exchange_account_of_the_payment()
         {
             long ledger = await IdAsync("with t as (insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Income', 1) returning ledgertypeid), " +

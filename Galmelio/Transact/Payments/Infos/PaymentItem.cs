@@ -181,7 +181,7 @@ namespace Galmelio.Transact.Payments.Infos
                 .LeftOuterJoin("galmeliocrm_contactemails", Exp.EqColumns("galmeliocrm_contactemails.contactid", "galmeliocrm_contacts.contactid"))
                 .LeftOuterJoin("galmeliocrm_contactnumbers", Exp.EqColumns("galmeliocrm_contacts.defaultnumberid", "galmeliocrm_contactnumbers.contactnumberid"))
                 .LeftOuterJoin("galmeliocrm_organizations organ", Exp.EqColumns("organ.organizationid", "galmeliotransact_payments.contactid"))
-                .InnerJoin("galmeliocrm_contacts spoc_con", Exp.EqColumns("spoc_con.contactid", "organ.organizationid"))
+                .LeftOuterJoin("galmeliocrm_contacts spoc_con", Exp.EqColumns("spoc_con.contactid", "organ.organizationid"))
                 .LeftOuterJoin("galmeliocrm_contactnumbers contactnumbers", Exp.EqColumns("contactnumbers.contactnumberid", "spoc_con.defaultnumberid"))
                 .LeftOuterJoin("galmeliocrm_contactaddress", Exp.EqColumns("galmeliocrm_contactaddress.contactid", "galmeliotransact_journals.contactid"))
                 .GroupBy(new string[] {
