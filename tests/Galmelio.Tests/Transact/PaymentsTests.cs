@@ -360,6 +360,29 @@ namespace Galmelio.Tests.Transact
         }
 
         [Fact]
+        public async Task GetPayment_of_a_receipt_below_one_rupee_gives_each_entry_its_amount()
+        {
+            long contact = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid");
+            long stage = await StageAsync(11, "Received");
+            long bank = await IdAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('HDFC Bank', 1, 1) returning ledgerid");
+            long debtor = await IdAsync("insert into galmeliotransact_ledgers (ledgername, contactid, statusid, tenantid) values ('Acme Traders', @c, 1, 1) returning ledgerid", ("c", contact));
+            long series = await IdAsync("insert into unibase_series (seriesname, tenantid) values ('Receipts', 1) returning seriesid");
+            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Cash Receipt', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
+            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, refdate, journaltypeid, journalno, totalamount, contactid, seriesid, journalstatusid, statusid, tenantid) values (now(), now(), @t, 'RCPT-0050', 0.50, @c, @s, 2, 1, 1) returning journalid", ("t", type), ("c", contact), ("s", series));
+            await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, stageid, paymentaccountid, paymentmodeid, paymentamount, paymenttypeid, statusid, tenantid) values (@j, @c, @c, @s, @b, 1, 0.50, 1, 1, 1)",
+                ("j", journal), ("c", contact), ("s", stage), ("b", bank));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, statusid, tenantid) values (@j, @b, 0.50, 0, 1, 1, 1), (@j, @d, 0, 0.50, 2, 1, 1)", ("j", journal), ("b", bank), ("d", debtor));
+
+            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpayment?paymentid={journal}");
+
+            // The bank's debit and the party's credit are each the 0.50 paid.
+            var entries = (JArray)read["Result"]["Payments"];
+            Assert.Equal(2, entries.Count);
+            foreach (var entry in entries)
+                Assert.Equal(0.50m, (decimal)entry["PaymentAmount"]);
+        }
+
+        [Fact]
         public async Task AesEncrypt_as_a_select_gives_the_same_cipher_as_the_action()
         {
             var select = await _host.PostAsync("/select/galmelio/transact/payments/aesencrypt?plainText=hello&Key=0123456789abcdef");

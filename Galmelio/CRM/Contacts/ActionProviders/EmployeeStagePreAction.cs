@@ -71,10 +71,10 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 if (stageInfo.Result.RefStatusId == 5)
                 {
                     // Cheque total: for each payment-mode 2 journal line, takes the debit when
-                    // credit is under 1 and the credit when debit is under 1, so a line with 100
+                    // credit is 0 or less and the credit when debit is 0 or less, so a line with 100
                     // debit and 0 credit counts as 100.
-                    string chequesql = "select sum(CASE WHEN galmeliotransact_journalentries.credit < 1::numeric THEN galmeliotransact_journalentries.debit " +
-                    " WHEN galmeliotransact_journalentries.debit < 1::numeric THEN galmeliotransact_journalentries.credit ELSE 0.00 " +
+                    string chequesql = "select sum(CASE WHEN galmeliotransact_journalentries.credit <= 0::numeric THEN galmeliotransact_journalentries.debit " +
+                    " WHEN galmeliotransact_journalentries.debit <= 0::numeric THEN galmeliotransact_journalentries.credit ELSE 0.00 " +
                     " END ) as ChequePaymentAmount from GalmelioTransact_Payments p " +
                     " inner join   GalmelioTransact_Journals j on p." + "PaymentId" + "=j." + "JournalId" + "" +
                     " inner join unibase_Stages s on p." + "StageId" + "=s." + "StageId" + "" +
@@ -87,8 +87,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     var chequeAmount = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(request), chequesql);
                     // Cash total uses the same debit/credit rule for payment-mode 1 lines and also
                     // skips journals whose total amount is zero.
-                    string cashsql = "select sum(CASE WHEN galmeliotransact_journalentries.credit < 1::numeric THEN galmeliotransact_journalentries.debit " +
-                    " WHEN galmeliotransact_journalentries.debit < 1::numeric THEN galmeliotransact_journalentries.credit ELSE 0.00 " +
+                    string cashsql = "select sum(CASE WHEN galmeliotransact_journalentries.credit <= 0::numeric THEN galmeliotransact_journalentries.debit " +
+                    " WHEN galmeliotransact_journalentries.debit <= 0::numeric THEN galmeliotransact_journalentries.credit ELSE 0.00 " +
                     " END )  as CashPaymentAmount from GalmelioTransact_Payments p inner join GalmelioTransact_Journals j " +
                     " on p." + "PaymentId" + "=j." + "JournalId" + "" + 
                     " inner join unibase_Stages s on p." + "StageId" + "=s." + "StageId" + "" + 
