@@ -59,11 +59,22 @@ namespace Galmelio.Transact.Taxes.Infos
 
         /// <summary>
         /// Unlike most records here, this name is the base table itself, not a view, so the joined
-        /// names (agency, class, ledger) are not columns of this table.
+        /// names (agency, class) come from GetQuery; a code has no ledger of its own.
         /// </summary>
         public string __TableName
         {
             get { return "GalmelioTransact_TaxCodes"; }
+        }
+
+        /// <summary>
+        /// The tax code with its agency's and class's names.
+        /// </summary>
+        public override Select GetQuery()
+        {
+            return new Select("galmeliotransact_taxcodes")
+                .Columns("galmeliotransact_taxcodes.*", "galmeliotransact_taxagencies.taxagencyname", "galmeliotransact_taxclassifications.taxclassname")
+                .LeftOuterJoin("galmeliotransact_taxagencies", Exp.EqColumns("galmeliotransact_taxcodes.agencyid", "galmeliotransact_taxagencies.taxagencyid"))
+                .LeftOuterJoin("galmeliotransact_taxclassifications", Exp.EqColumns("galmeliotransact_taxcodes.taxclassid", "galmeliotransact_taxclassifications.taxclassid"));
         }
 
         /// <summary>
