@@ -173,9 +173,9 @@ namespace Galmelio.Transact.PriceLists.Managers
                         Custentity.PriceValue = custvalue.PriceValue;
                         Custentity.PriceListId = result.Result.__Id;
                         Custentity.ItemId = custvalue.ItemId;
-                        // The flag is set to false even when the entity was just created, so a new
-                        // customer price is saved with the same flag as an update.
-                        Custentity.__IsNewEntity = false;
+                        // A CustomPriceId of 0 saves a new customer price; any other value updates
+                        // the loaded row.
+                        Custentity.__IsNewEntity = custvalue.CustomPriceId == 0;
                         Custentity.PriceStatusId = custvalue.PriceStatusId;
                         // Points the customer price at the stored price value for this list, item
                         // and MRP when one exists; otherwise it keeps the PriceValueId sent by the
