@@ -284,6 +284,29 @@ namespace Galmelio.Tests.HRMS
         }
 
         [Fact]
+        public async Task TerminationComponentsAddedAndThenDeletedLeaveTheNetPayWhereItWas()
+        {
+            var r = await SetUpAsync();
+            var bonus = await IdAsync("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, isactive, statusid, tenantid) values (1, 6, 'Leave Encashment', true, 1, 1) returning salarycomponentid");
+            var recovery = await IdAsync("insert into galmeliopayroll_salarycomponents (componenttypeid, earningtypeid, payslipname, isactive, statusid, tenantid) values (2, 7, 'Asset Recovery', true, 1, 1) returning salarycomponentid");
+            Task Terminate(decimal netpay, object[] earnings, object[] deletes) => _host.PostAsync(Forms + "TerminateEmployeeActionProvider", new
+            {
+                requestObject = new { RequestObj = new { payrunid = r.PayRun, payrunemployeeid = r.First, netpay, receivableamount = 0, noticepaytypeid = 1, isholdnoticepay = false,
+                    terminateemployee = Newtonsoft.Json.JsonConvert.SerializeObject(new { EarningComponents = earnings, DeleteComponents = deletes }) } }
+            });
+            Task<object> NetPay() => SqlAsync("select netpay from galmeliopayroll_payrunemployees where payrunemployeeid = @f", ("f", r.First));
+
+            // An earning of 1,000 and a deduction of 500 added: 30,000 + 1,000 - 500.
+            await Terminate(30000, new object[] { new { PayRunId = r.PayRun, PayRunEmployeeId = r.First, ComponentTypeId = 1, EarningName = "Leave Encashment", SalaryComponentId = bonus, Amount = 1000, IsActive = true },
+                new { PayRunId = r.PayRun, PayRunEmployeeId = r.First, ComponentTypeId = 2, EarningName = "Asset Recovery", SalaryComponentId = recovery, Amount = 500, IsActive = true } }, new object[0]);
+            Assert.Equal(30500m, Convert.ToDecimal(await NetPay()));
+            // Both deleted again: the net pay goes back to 30,000 and the rows are gone.
+            await Terminate(30500, new object[0], new object[] { new { SalaryComponentId = bonus, ComponentTypeId = 1, Amount = 1000 }, new { SalaryComponentId = recovery, ComponentTypeId = 2, Amount = 500 } });
+            Assert.Equal(30000m, Convert.ToDecimal(await NetPay()));
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliopayroll_payrunemployeesalarycomponents where payrunemployeeid = @f and isterminate", ("f", r.First)));
+        }
+
+        [Fact]
         public async Task PayGroupsStatutoryNumbersSkippedRunsAndTdsAreChecked()
         {
             var r = await SetUpAsync(rows: false);

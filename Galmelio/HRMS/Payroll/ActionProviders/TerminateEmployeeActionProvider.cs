@@ -120,8 +120,8 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
                     netpay = netpay - receivableamount;
                 }
             }
-            // Each discarded component is deleted, and its amount moves netpay by the sign of its
-            // component type. Type 1 adds the amount and any other type subtracts it.
+            // Each discarded component is deleted, and its amount is taken back out of netpay.
+            // Type 1 subtracts the amount and any other type adds it back.
             if (deletecomponents.Count > 0)
             {
                 for (var i = 0; i < deletecomponents.Count; i++)
@@ -136,11 +136,11 @@ namespace Galmelio.Hrms.Payroll.ActionProviders
                     var res = await ExecuteAsync(sRequest, delete_empdata);
                     if (componenttypeid == 1)
                     {
-                        netpay = netpay + amount;
+                        netpay = netpay - amount;
                     }
                     else
                     {
-                        netpay = netpay - amount;
+                        netpay = netpay + amount;
                     }
                 }
             }
