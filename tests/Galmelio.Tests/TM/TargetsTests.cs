@@ -429,6 +429,14 @@ namespace Galmelio.Tests.TM
         }
 
         [Fact]
+        public async Task AnEmployeeWhoManagesNoCustomersGetsNoCustomerTargets()
+        {
+            var w = await WorldAsync();
+            Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/tm/targets/createcustomerwisetarget?authToken=x&TargetDefinitionId={w.Definition}", w.A))["Result"]);
+            Assert.Empty((JArray)(await _host.GetAsync($"/select/galmelio/tm/targets/getcustomertargetvsachive?authToken=x&targetdefinitionid={w.Definition}", w.A))["Result"]);
+        }
+
+        [Fact]
         public async Task ADefinitionReadsByIdAndByNameWithItsTenuresAndTagParent()
         {
             var w = await WorldAsync();

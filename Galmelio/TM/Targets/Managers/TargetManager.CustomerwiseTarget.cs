@@ -43,7 +43,7 @@ namespace Galmelio.TM.Targets.Managers
             if (aliasManagerInfo.Result != null)
                 parentId = aliasManagerInfo.Result.ManagerId;
             var contactsbyTagParentInfo = await GetContactsbyTagParentIdAsync(srequest, targetDefinitionInfo.Result.ContactTagParentId, parentId, TargetDefinitionId);
-            if (contactsbyTagParentInfo.Result.Count > 0)
+            if (contactsbyTagParentInfo.Result != null && contactsbyTagParentInfo.Result.Count > 0)
             {
                 foreach (var contact in contactsbyTagParentInfo.Result)
                 {

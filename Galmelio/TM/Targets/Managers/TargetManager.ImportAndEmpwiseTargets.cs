@@ -420,7 +420,7 @@ namespace Galmelio.TM.Targets.Managers
 
 
 
-            if (contactsInfo != null)
+            if (contactsInfo.Result != null)
             {
                 for (int i = 0; i < contactsInfo.Result.Count; i++)
                 {
