@@ -268,6 +268,7 @@ namespace Galmelio.Tests.Transact
             await _host.PostAsync("/form/Galmelio.Transact.Automation.ActionProviders.ZoneRuleConfigureActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliotransact_zonerules",
                 PrimaryKeyColumn = "zoneruleid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { zoneruleid = rule, ruletype = 1, tagid = staff, zoneid = zone } } } } });
             Assert.Equal($"{first},{first + 1},{first}", await SqlAsync("select string_agg(managerid::text, ',' order by leadid) from galmeliocrm_leads where leadid = any(@l)", ("l", leads)));
+            Assert.Equal(3L, await IdAsync("select count(*) from galmeliocrm_leads l join unibase_followers f on f.followid = l.leadid and f.contactid = l.managerid where l.leadid = any(@l)", ("l", leads)));
 
             // The turn follows the newest lead that has a manager (in the whole database): after this zone's staff member, the next one; else the first.
             var last = await IdAsync("select managerid from galmeliocrm_leads where managerid != 0 order by createddate desc limit 1");
@@ -276,26 +277,6 @@ namespace Galmelio.Tests.Transact
                 PrimaryKeyColumn = "leadid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { leadid = next, cityid1 = city } } } } });
             Assert.Equal(last == first ? first + 1 : first, await IdAsync("select managerid from galmeliocrm_leads where leadid = @l", ("l", next)));
             Assert.Equal(1L, await IdAsync("select count(*) from unibase_followers where followid = @l", ("l", next)));
-        }
-
-        [Fact]
-        public async Task ZoneRuleMakesEachLeadsNewManagerItsFollower()
-        {
-            var zone = await IdAsync("insert into galmeliocrm_zones (zonename, tenantid) values ('Zone', 1) returning zoneid");
-            var state = await IdAsync("insert into galmeliocrm_states (statename, zoneid, tenantid) values ('State', @z, 1) returning stateid", ("z", zone));
-            var district = await IdAsync("insert into galmeliocrm_districts (districtname, stateid, tenantid) values ('District', @s, 1) returning districtid", ("s", state));
-            var city = await IdAsync("insert into galmeliocrm_cities (cityname, districtid, tenantid) values ('City', @d, 1) returning cityid", ("d", district));
-            var staff = await IdAsync("insert into unibasecmn_tags (tagname, tenantid) values (@n, 1) returning tagid", ("n", "Staff " + Guid.NewGuid()));
-            var first = NewId();
-            await SqlAsync("insert into unibasecmn_tagitems (tagid, refid, tenantid) values (@t, @a, 1), (@t, @b, 1)", ("t", staff), ("a", first), ("b", first + 1));
-            if (await SqlAsync("select 1 from unibasecmn_tagcategories where uniquekey = 'Galmelio_Platform_Crm_Crm_TagCategory_Employees'") == null)
-                await SqlAsync("insert into unibasecmn_tagcategories (categoryname, uniquekey, statusid, tenantid) values ('Employees', 'Galmelio_Platform_Crm_Crm_TagCategory_Employees', 1, 1)");
-            const string lead = "insert into galmeliocrm_leads (organizationname, cityid1, managerid, createddate, tenantid) values ('Lead', @c, 0, now() + @m * interval '1 minute', 1) returning leadid";
-            var leads = new[] { await IdAsync(lead, ("c", city), ("m", 1)), await IdAsync(lead, ("c", city), ("m", 2)), await IdAsync(lead, ("c", city), ("m", 3)) };
-            await _host.PostAsync("/form/Galmelio.Transact.Automation.ActionProviders.ZoneRuleConfigureActionProvider", new { requestObject = new { DocParameters = new[] { new { DocType = "galmeliotransact_zonerules",
-                PrimaryKeyColumn = "zoneruleid", Pk_DatatypeUniqueKey = "System.Int64", Parameters = new { zoneruleid = 0, ruletype = 1, tagid = staff, zoneid = zone } } } } });
-            Assert.Equal($"{leads[0]}:{first},{leads[1]}:{first + 1},{leads[2]}:{first}", await SqlAsync(
-                "select string_agg(l.leadid || ':' || f.contactid, ',' order by l.leadid) from galmeliocrm_leads l join unibase_followers f on f.followid = l.leadid and f.contactid = l.managerid where l.leadid = any(@l)", ("l", leads)));
         }
 
         [Fact]

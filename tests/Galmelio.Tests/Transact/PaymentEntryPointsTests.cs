@@ -154,7 +154,7 @@ namespace Galmelio.Tests.Transact
             var app = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_vlog_App_vlog'");
             await SqlAsync("insert into unibase_series (seriesname, prefix, installedappid, appkeyid, tenantid) select 'Vlogs', 'VL-', @a, appkeyid, 1 from unibase_installedapps where installedappid = @a and not exists (select 1 from unibase_series where installedappid = @a)", ("a", app));
             var adjustment = await IdAsync("insert into galmeliotransact_orderadjustment (organizationid, totalamount, tenantid, versionguid) values (@o, 100, 1, @g) returning orderadjustmentid", ("o", org), ("g", Guid.NewGuid().ToString()));
-            await SqlAsync("insert into galmeliotransact_orderadjustmentitems (orderadjustmentid, adjustmentamount, tenantid) values (@a, 40, 1), (@a, 15, 1)", ("a", adjustment));
+            await SqlAsync("insert into galmeliotransact_orderadjustmentitems (orderadjustmentid, adjustmentamount, tenantid) values (@a, 40, 1), (@a, -15, 1)", ("a", adjustment));
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.VlogEntryPostActionProviders, new
             {
@@ -166,33 +166,6 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(55m, Convert.ToDecimal(await SqlAsync("select totalamount from galmeliotransact_vlog where vlogid = @v", ("v", vlog))));
             Assert.Equal(55m, Convert.ToDecimal(await SqlAsync("select sum(credit) from galmeliotransact_vlogentry where vlogid = @v and ledgerid = @l", ("v", vlog), ("l", own))));
             Assert.Equal(55m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_vlogentry where vlogid = @v and ledgerid = @l", ("v", vlog), ("l", vlogLedger))));
-        }
-
-        [Fact]
-        public async Task VlogEntryPost_CreditsAnItemOfANegativeAmountAtItsSize_SoTheVlogBalances()
-        {
-            var org = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Vlog Org', 1, 1) returning contactid");
-            var type = await IdAsync("insert into galmeliotransact_ledgertypes (ledgertypename, tenantid) values ('Assets', 1) returning ledgertypeid");
-            var group = await IdAsync("insert into galmeliotransact_ledgergroups (groupname, ledgertypeid, tenantid) values ('Sundry Debtors', @t, 1) returning ledgergroupid", ("t", type));
-            await SqlAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, contactid, statusid, tenantid) values ('Vlog Org', @g, @c, 1, 1)", ("g", group), ("c", org));
-            var vlogLedger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, ledgergroupid, statusid, tenantid) values ('Vlog Adjustments', @g, 1, 1) returning ledgerid", ("g", group));
-            var branch = NewId();
-            var user = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, statusid, tenantid) values ('Vlog Clerk', @b, 1, 1) returning contactid", ("b", branch));
-            await SqlAsync("insert into galmeliotransact_vlogsettings (branchid, ledgerid, tenantid) values (@b, @l, 1)", ("b", branch), ("l", vlogLedger));
-            await SqlAsync("insert into unibase_installedapps (uniquename, appkeyid, tenantid) select 'Galmelio_Extension_Transact_vlog_App_vlog', 41, 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_vlog_App_vlog')");
-            var app = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_vlog_App_vlog'");
-            await SqlAsync("insert into unibase_series (seriesname, prefix, installedappid, appkeyid, tenantid) select 'Vlogs', 'VL-', @a, appkeyid, 1 from unibase_installedapps where installedappid = @a and not exists (select 1 from unibase_series where installedappid = @a)", ("a", app));
-            var adjustment = await IdAsync("insert into galmeliotransact_orderadjustment (organizationid, totalamount, tenantid, versionguid) values (@o, 100, 1, @g) returning orderadjustmentid", ("o", org), ("g", Guid.NewGuid().ToString()));
-            await SqlAsync("insert into galmeliotransact_orderadjustmentitems (orderadjustmentid, adjustmentamount, tenantid) values (@a, 40, 1), (@a, -15, 1)", ("a", adjustment));
-
-            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.VlogEntryPostActionProviders, new
-            {
-                requestObject = new { RequestObj = new { orderadjustmentid = adjustment, refdate = "2024-05-02", secondledgerid = vlogLedger } }
-            }, user);
-
-            Assert.Equal("Sucess", (string)result["Message"]);
-            var vlog = await IdAsync("select vlogid from galmeliotransact_vlog where refid = @a", ("a", adjustment));
-            Assert.Equal("55.0000|55.0000", (string)await SqlAsync("select sum(debit) || '|' || sum(credit) from galmeliotransact_vlogentry where vlogid = @v", ("v", vlog)));
         }
 
         [Fact]
