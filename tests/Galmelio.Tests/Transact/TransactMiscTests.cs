@@ -225,6 +225,9 @@ namespace Galmelio.Tests.Transact
             var stage = await IdAsync("with ss as (insert into unibase_stagestatus (refstatusid, stagestatusname) values (3, @s) returning stagestatusid) " +
                 "insert into unibase_stages (stagename, stagestatusid, tenantid) select 'Settled', stagestatusid, 1 from ss returning stageid", ("s", status));
             var request = await IdAsync("insert into galmeliotransact_payoutrequest (contactid, stageid, redeemvalue, tenantid) values (@c, 0, 100, 1) returning payoutrequestid", ("c", NewId()));
+            // A list whose later row fails moves none of its rows: the first row's move is rolled back with it.
+            await _host.PostAsync("/action/galmelio/transact/wallets/payoutrequestsubmissonstagechanged", new object[] { new { PayoutRequestId = request, StageStatusName = status }, new { PayoutRequestId = "", StageStatusName = status } }, ok: false);
+            Assert.Equal(0L, await IdAsync("select stageid from galmeliotransact_payoutrequest where payoutrequestid = @id", ("id", request)));
             var result = await _host.PostAsync("/action/galmelio/transact/wallets/payoutrequestsubmissonstagechanged", new[] { new { PayoutRequestId = request, StageStatusName = status } });
             Assert.Equal("payoutrequest submission's stage changed successfully", (string)result["Message"]);
             Assert.Equal(stage, await IdAsync("select stageid from galmeliotransact_payoutrequest where payoutrequestid = @id", ("id", request)));

@@ -842,10 +842,10 @@ namespace Galmelio.Transact.Wallets.Managers
                             }
                         }
                     }
-
-                    if (requestTrans.StartedLocal)
-                        await request.CommitTransactionAsync();
                 }
+
+                if (requestTrans.StartedLocal)
+                    await request.CommitTransactionAsync();
             }
             return ActionResponse.CreateSuccessResponse("payoutrequest submission's stage changed successfully");
         }
