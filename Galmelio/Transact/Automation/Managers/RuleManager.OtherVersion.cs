@@ -81,7 +81,7 @@ namespace Galmelio.Transact.Automation.Managers
                             // zero.
                             if (duration == 0)
                                 duration = 1;
-                            var total = 0M;
+                            var total = await _dbContext.ExecuteScalarAsync<decimal>(this.GetConnectionAsync(selectRequest), query, InstructionType.Sql, null);
                             var average = total / duration;
                             
                             contactDetail = new ContactDetail
