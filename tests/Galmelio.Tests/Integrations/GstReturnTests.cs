@@ -38,7 +38,9 @@ namespace Galmelio.Tests.Integrations
         public async Task B2BSection_files_the_invoice_of_the_GSTIN_and_logs_it()
         {
             var invoice = await EInvoiceTests.InvoiceAsync();
+            await FilingAsync(_host, invoice.SellerGstin); // another job, of no return period
             var (filing, saved, otp) = await FilingAsync(_host, invoice.SellerGstin);
+            await SqlAsync("update galmeliotransact_gstintegrators set returnperiod = '052024' where gstintegratorid = @f", ("f", filing));
             var result = await _host.PostAsync("/action/galmelio/integrations/gst/savegstrtogstportal", new
             {
                 GstNo = invoice.SellerGstin, RtPeriod = "052024", Otp = otp, GSTIntegratorId = filing, FromDate = "2024-05-01", ToDate = "2024-05-31", InvoiceTypeId = 1,
@@ -46,6 +48,8 @@ namespace Galmelio.Tests.Integrations
             });
             Assert.Equal("Success", (string)result["Message"]);
             Assert.Equal(saved, await IdAsync("select stageid from galmeliotransact_gstintegrators where gstintegratorid = @f", ("f", filing)));
+            // The section's log takes the stage of the job of its return period.
+            Assert.Equal(saved, await IdAsync("select stageid from galmeliotransact_gstrshowlog where gstintegratorid = @f", ("f", filing)));
             Assert.Equal(invoice.No, (string)await SqlAsync("select invoiceno from galmeliotransact_gstrinvoicelog where invoiceid = @i and gstintegratorid = @f", ("i", invoice.Id), ("f", filing)));
             var b2b = Return(invoice.SellerGstin, "052024")["b2b"][0]["inv"][0];
             Assert.Equal(invoice.No, (string)b2b["inum"]);

@@ -74,6 +74,7 @@ namespace Galmelio.Integrations.GST.Managers
                         entity.__IsNewEntity = true;
                         Exp exp = srequest.Filter();
                         exp = Exp.Eq(Galmelio.Integrations.GST.Infos.GSTIntegrator.Property.ReturnPeriod.ToString(), obj.ReturnPeriod);
+                        srequest.Filter(exp);
                         var StageInfo = await GetGSTIntegratorStageByReturnPeriodAsync(srequest);
                         // StageId is set only when a stage lookup result comes back. Otherwise the
                         // new row keeps the entity's default StageId.
