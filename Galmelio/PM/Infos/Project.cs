@@ -84,9 +84,8 @@ namespace Galmelio.PM.Infos
 
         /// <summary>
         /// Builds the query behind the project view. Inner joins drop a project unless its group,
-        /// status and manager contact rows exist. Designations is inner-joined on the employee's
-        /// designationid, so a manager with no employee row or no designation also drops the
-        /// project.
+        /// status and manager contact rows exist. The manager's employee row and its designation
+        /// are left-joined, so a manager with no employee row or no designation keeps the project.
         /// </summary>
         public override Select GetQuery()
         {
@@ -99,7 +98,7 @@ namespace Galmelio.PM.Infos
             LeftOuterJoin("unibase_series", Exp.EqColumns("galmeliopm_projects.seriesid", "unibase_series.seriesid")).            
             InnerJoin("galmeliocrm_contacts", Exp.EqColumns("galmeliocrm_contacts.contactid", "galmeliopm_projects.managerid")).            
             LeftOuterJoin("galmeliocrm_employees", Exp.EqColumns("galmeliocrm_employees.employeeid", "galmeliocrm_contacts.contactid")).            
-            InnerJoin("galmeliocrm_designations", Exp.EqColumns("galmeliocrm_designations.designationid", "galmeliocrm_employees.designationid")).
+            LeftOuterJoin("galmeliocrm_designations", Exp.EqColumns("galmeliocrm_designations.designationid", "galmeliocrm_employees.designationid")).
             LeftOuterJoin("unibase_stages", Exp.EqColumns("unibase_stages.stageid", "galmeliopm_projects.stageid"));            
         }
 

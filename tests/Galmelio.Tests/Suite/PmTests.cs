@@ -267,6 +267,9 @@ namespace Galmelio.Tests.Suite
             Assert.Contains(all["Result"], p => (long)p["ProjectId"] == project);
             var one = await _host.GetAsync("/select/galmelio/pm/tasks/getproject?projectid=" + project);
             Assert.Equal($"{project}|Portal|Internal|{manager}", $"{one["Result"]["ProjectId"]}|{one["Result"]["ProjectName"]}|{one["Result"]["ProjectGroupName"]}|{one["Result"]["ManagerId"]}");
+            // A manager with no designation (or no employee row) still has the project read.
+            await SqlAsync("update galmeliocrm_employees set designationid = null where employeeid = @m", ("m", manager));
+            Assert.Equal(project, (long)(await _host.GetAsync("/select/galmelio/pm/tasks/getproject?projectid=" + project))["Result"]["ProjectId"]);
         }
 
         [Fact]
