@@ -10,12 +10,6 @@ namespace Galmelio.Hrms.Payroll.Entities
 
     public class PayrunEmployeeSalaryComponentEntity : BaseEntity, IEntity<long>
     {
-        /// <summary>
-        /// The Column attribute sits on InstalledAppId, mapping it to the primary key column name,
-        /// while __Id carries no mapping.
-        /// </summary>
-        [Column("payrunempsalarycomponentid")]
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public long InstalledAppId { get; set; }
         public long PayRunEmployeeId { get; set; }
         public long SalaryComponentId { get; set; }
@@ -29,6 +23,11 @@ namespace Galmelio.Hrms.Payroll.Entities
         public string Reason { get; set; }
         public string __PkColumn => "payrunempsalarycomponentid";
 
+        /// <summary>
+        /// Maps the generic key to the payrunempsalarycomponentid column, which matches __PkColumn.
+        /// </summary>
+        [Column("payrunempsalarycomponentid")]
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public long __Id { get; set; }
 
         public string __TableName => "galmeliopayroll_payrunemployeesalarycomponents";
