@@ -91,8 +91,8 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                             CitySearch citySearch = new CitySearch(Convert.ToInt64(_RefCity.Rows[0]["T_PROVINCE_ID"]), Convert.ToInt64(_RefCity.Rows[0]["T_COUNTRY_ID"]));
                             // The sequence counter is the COUNT read from the first M-table row
                             // plus one, so a count of 4 gives a counter of 5. A missing first row
-                            // or a null COUNT throws here, and the empty catch below then swallows
-                            // it.
+                            // or a null COUNT throws here, and the catch below answers it as an
+                            // error.
                             int _Count = (int)Convert.ToInt64(_City.Rows[0]["COUNT"]) + 1;
                             var _CityCode = await _Icm.GetCode(_TntConn, new CodeRequest
                             {
@@ -299,7 +299,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     }
                     catch (System.Exception ce)
                     {
-
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("417", ce.Message);
                     }
                 }
 
