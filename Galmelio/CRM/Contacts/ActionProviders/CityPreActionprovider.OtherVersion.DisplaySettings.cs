@@ -96,10 +96,10 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                 fileQuery = nameof(networkReq) + @"." + "Connection";
                 networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                 AppIdentity appIdentity = null;
-                // Every query in the loop runs under an identity with tenant id 1, whichever
-                // tenant is being visited.
+                // Every query in the loop runs under an identity of the tenant being visited, so
+                // each tenant's city is read and updated in that tenant.
                 appIdentity = new AppIdentity(1, "", Unibase.Platform.GPS.Domain.UbaseCore, "", "");
-                appIdentity.TenantId = 1;
+                appIdentity.TenantId = tenant.TenantId;
                 // The org connection is reassigned from the identity before each query that passes
                 // one, so each read runs against that identity's connection.
                 Network.Sets.OrgConnection = dbContext.GetCurrentOrgConnection(appIdentity);
@@ -147,7 +147,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                     networkReq.Config.AddOrUpdate(folderQuery, fileTenant);
                     AppIdentity appIdentity2 = null;
                     appIdentity2 = new AppIdentity(1, "", Unibase.Platform.GPS.Domain.UbaseCore, "", "");
-                    appIdentity2.TenantId = 1;
+                    appIdentity2.TenantId = tenant.TenantId;
                     Network.Sets.OrgConnection = dbContext.GetCurrentOrgConnection(appIdentity2);
                     fileContentRow2 = await platformManager.DataViewHelper.GetResultAsync(networkReq, appIdentity2);
                     // Rows[0] needs the detail query to return a row, and an empty result throws
@@ -191,7 +191,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         fileQuery = nameof(networkReq) + @"." + "Connection";
                         networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                         appIdentity = new AppIdentity(1, "", Unibase.Platform.GPS.Domain.UbaseCore, "", "");
-                        appIdentity.TenantId = 1;
+                        appIdentity.TenantId = tenant.TenantId;
                         Network.Sets.OrgConnection = dbContext.GetCurrentOrgConnection(appIdentity);
                         fileContentRow3 = await platformManager.DataViewHelper.GetResultAsync(networkReq, appIdentity);
                         networkReq = new SelectRequest()
@@ -204,7 +204,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         fileQuery = nameof(networkReq) + @"." + "Connection";
                         networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                         appIdentity = new AppIdentity(1, "", Unibase.Platform.GPS.Domain.UbaseCore, "", "");
-                        appIdentity.TenantId = 1;
+                        appIdentity.TenantId = tenant.TenantId;
                         Network.Sets.OrgConnection = dbContext.GetCurrentOrgConnection(appIdentity);
                         fileContentRow4 = await platformManager.DataViewHelper.GetResultAsync(networkReq, appIdentity);
                         // This needs a "Disp Sett" row. An empty result throws here, unlike the
@@ -220,7 +220,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         fileQuery = nameof(networkReq) + @"." + "Connection";
                         networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                         appIdentity = new AppIdentity(1, "", Unibase.Platform.GPS.Domain.UbaseCore, "", "");
-                        appIdentity.TenantId = 1;
+                        appIdentity.TenantId = tenant.TenantId;
                         Network.Sets.OrgConnection = dbContext.GetCurrentOrgConnection(appIdentity);
                         fileContentRow5 = await platformManager.DataViewHelper.GetResultAsync(networkReq, appIdentity);
                         // Missing defaults fall back instead of throwing: false for the flags and
@@ -243,7 +243,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         fileQuery = nameof(networkReq) + @"." + "Connection";
                         networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                         appIdentity = new AppIdentity(1, "", Unibase.Platform.GPS.Domain.UbaseCore, "", "");
-                        appIdentity.TenantId = 1;
+                        appIdentity.TenantId = tenant.TenantId;
                         Network.Sets.OrgConnection = dbContext.GetCurrentOrgConnection(appIdentity);
                         fileContentRow6 = await platformManager.DataViewHelper.GetResultAsync(networkReq, appIdentity);
                         // With no Code default row, all four text fields become null, and those
@@ -272,7 +272,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         fileQuery = nameof(networkReq) + @"." + "Connection";
                         networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                         appIdentity = new AppIdentity(1, "", Unibase.Platform.GPS.Domain.UbaseCore, "", "");
-                        appIdentity.TenantId = 1;
+                        appIdentity.TenantId = tenant.TenantId;
                         Network.Sets.OrgConnection = dbContext.GetCurrentOrgConnection(appIdentity);
                         fileContentRow7 = await platformManager.DataViewHelper.GetResultAsync(networkReq, appIdentity);
                         if (fileContentRow7.Rows.Count == 0)
@@ -293,7 +293,7 @@ namespace Galmelio.CRM.Contacts.ActionProviders
                         fileQuery = nameof(networkReq) + @"." + "Connection";
                         networkReq.Config.AddOrUpdate(fileQuery, fileTenant);
                         appIdentity = new AppIdentity(1, "", Unibase.Platform.GPS.Domain.UbaseCore, "", "");
-                        appIdentity.TenantId = 1;
+                        appIdentity.TenantId = tenant.TenantId;
                         Network.Sets.OrgConnection = dbContext.GetCurrentOrgConnection(appIdentity);
                         fileContentRow8 = await platformManager.DataViewHelper.GetResultAsync(networkReq, appIdentity);
                         if (fileContentRow8.Rows.Count == 0)
