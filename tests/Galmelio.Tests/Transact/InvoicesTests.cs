@@ -910,7 +910,7 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("insert into galmeliocrm_organizations (organizationid, installedappid, stageid, statusid) values (@o, @a, @s, 1)", ("o", invoice.Org), ("a", customers), ("s", invoice.Stage));
             var note = new
             {
-                journalno = "", refno = "CN-REF", journaldate = "2024-05-10", totalamount = total.ToString(System.Globalization.CultureInfo.InvariantCulture), seriesid = series, lobid = invoice.Lob, invoicetypeid = type,
+                journalno = "", refno = "CN-REF", refdate = "02/05/2024", journaldate = "2024-05-10", totalamount = total.ToString(System.Globalization.CultureInfo.InvariantCulture), seriesid = series, lobid = invoice.Lob, invoicetypeid = type,
                 contactid = invoice.Org, salespersonid = salesPerson, itemid = invoice.Item, branchid = branch, taxgroupid = untaxed, ledgerid = ledger, systemnotes = "Rate difference"
             };
             var result = await host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.CreditDebitNoteInvoiceActionProvider", new { defaultPKValue = 0, requestObject = note });
@@ -928,6 +928,7 @@ namespace Galmelio.Tests.Transact
             // Its journal: numbered from the series, of the credit note type, for the note's total, with the one line under the ledger.
             var journal = await SqlAsync("select j.journalno || '|' || t.systemname || '|' || j.totalamount::numeric(18,2) from galmeliotransact_journals j join galmeliotransact_journaltypes t on t.journaltypeid = j.journaltypeid where j.journalid = @i", ("i", id));
             Assert.Equal("CN/007|Galmelio_Sales_Transact_Transact_Sample_CreditNote|1500.00", journal);
+            Assert.Equal(new DateTime(2024, 5, 2), await SqlAsync("select refdate from galmeliotransact_journals where journalid = @i", ("i", id))); // the reference date posted, not the note's date
             Assert.Equal("CN/007", (string)result["Result"]["Obj"]["journalno"]);
             var line = await SqlAsync("select ji.itemid || '|' || ji.quantity::numeric(18,2) || '|' || ji.unitprice::numeric(18,2) || '|' || je.ledgerid from galmeliotransact_journalitems ji join galmeliotransact_journalentries je on je.journalentryid = ji.journalentryid " +
                 "join galmeliotransact_invoiceitems ii on ii.invoiceitemid = ji.journalitemid where je.journalid = @i", ("i", id));

@@ -53,7 +53,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
             var journalNo = "";
             var refNo = "";
             var journalDate = "";
-            DateTime refDate;
+            DateTime? refDate = null;
             long lobId = 0;
             long contactId = 0;
             long parameterOrgContactId = 0;
@@ -359,8 +359,8 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                 obj.clearanceamount = 0;
                 obj.paidamount = 0;
                 obj.cformdate = 0;
-                // The issue date is taken from the server clock in UTC. Duedate and refdate, by
-                // contrast, reuse the submitted journaldate string unchanged.
+                // The issue date is taken from the server clock in UTC. Duedate reuses the submitted
+                // journaldate string unchanged, and so does refdate when no refdate is posted.
                 obj.issuedate = DateTime.UtcNow;
                 obj.exchangerate = 0;
                 obj.currencyid = 0;
@@ -380,7 +380,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                 obj.orgcontactid = orgContactId;
                 obj.journaldate = journalDate;
                 obj.duedate = journalDate;
-                obj.refdate = journalDate;
+                obj.refdate = (object)refDate ?? journalDate;
                 obj.seriesid = seriesId;
                 obj.refno = refNo;
                 obj.gstno = "GSTIN not Assigned";
