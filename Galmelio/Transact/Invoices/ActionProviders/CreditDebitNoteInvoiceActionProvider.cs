@@ -315,8 +315,8 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                     if (request.ActorKey == Unibase.Platform.Core.Constants.UniqueKeys.Unknown)
                         request.ActorKey = Unibase.Platform.Core.Constants.UniqueKeys.Unassigned;
 
-                        var Invoic1Res = new Invoice();
-                        ExecuteDraftOrderToInvoiceRes = ActionResponse<FormActionResponse>.Return(Invoic1Res);
+                        invoice.InvItemTaxAdjustments = InvoiceTaxAllocs;
+                        ExecuteDraftOrderToInvoiceRes = ActionResponse<FormActionResponse>.Return(invoice);
 
             return ExecuteDraftOrderToInvoiceRes;
         }
