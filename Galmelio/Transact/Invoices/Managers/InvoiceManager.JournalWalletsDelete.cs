@@ -88,7 +88,7 @@ namespace Galmelio.Transact.Invoices.Managers
             .Columns("p1.BranchId")
             .InnerJoin("Galmelio_Branches p2", Exp.EqColumns("p1.CompanyId", "p2.CompanyId"))
             .Where(Exp.Eq("p2.BranchId", Convert.ToInt64(selRequest.Identity.GetSetting("branchid").SettingValue)));
-                        mexp &= Exp.InQuery(Accounting.Infos.JournalAlloc.Property.JournalTypeId.ToString(), select);
+                        mexp &= Exp.InQuery(Accounting.Infos.JournalAlloc.Property.BranchId.ToString(), select);
                     }
                 }
                 var journaltypes = new[] { JournalTypes.Sales.ToString(), JournalTypes.PurchaseReturn.ToString(), JournalTypes.DebitNote.ToString() };
