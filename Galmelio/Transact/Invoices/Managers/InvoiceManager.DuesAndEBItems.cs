@@ -78,9 +78,9 @@ namespace Galmelio.Transact.Invoices.Managers
             Select select = new Select()
              .From("GalmelioTransact_Invoices i")
              .InnerJoin("galmeliotransact_journals j", Exp.EqColumns("j.journalid", "i.invoiceid"))
-             .InnerJoin("galmeliotransact_journalallocs ja", Exp.EqColumns("j.journalid", "ja.journalid"))
+             .LeftOuterJoin("galmeliotransact_journalallocs ja", Exp.EqColumns("j.journalid", "ja.journalid") & Exp.Eq("ja.alloctypeid", 1))
              .Where(filter)
-             .SelectSum("coalesce(ABS(j.totalamount - ja.AdjustedAmount)::numeric(18,2), 0.00)", "CreditAmount");
+             .SelectSum("coalesce(ABS(j.totalamount - coalesce(ja.AdjustedAmount, 0))::numeric(18,2), 0.00)", "CreditAmount");
             string sql = select.ToString();
 
             decimal CreditAmount = await _dbContext.ExecuteScalarAsync<decimal>(GetConnectionAsync(request), sql,
