@@ -124,15 +124,19 @@ namespace Transact.Providers.ActionProviders
                     };
 
                     // The push is deferred until commit, so a rolled-back save never reaches the
-                    // external system. Its result is not checked here.
-                    request.Transaction.OnCommit(() => manager.ITP_SaveInvoice(newactionRequest, info.Result.InvoiceId));
+                    // external system. A push that fails clears the lock and pushed flags again, so
+                    // the invoice can be confirmed and pushed once more.
+                    request.Transaction.OnCommit(async () =>
+                    {
+                        if ((await manager.ITP_SaveInvoice(newactionRequest, info.Result.InvoiceId)).Status != ResponseStatus.Success)
+                            await BaseManager._repository.SaveAsync(newactionRequest, new EntityOptions { Id = info.Result.InvoiceId, IsIdentity = true, IsNewEntity = false, TableName = "galmeliotransact_invoices", PkColumn = "invoiceid", IsExcludeFromAudit = false, UserColumns = new List<string>() }, new Dictionary<string, object> { { "issystemlock", false }, { "isitppushed", false } });
+                    });
 
                     var usercolumns = new List<string>();
                     Dictionary<string, object> parameter = new Dictionary<string, object>();
 
                     // The lock and pushed flags are written in this transaction before the push
-                    // actually happens; if the push later fails, the invoice still reads as
-                    // pushed.
+                    // actually happens; a push that later fails clears them (above).
                     parameter.Add("issystemlock", (true));
                     parameter.Add("isitppushed", (true));
                     EntityOptions options = new EntityOptions { Id = info.Result.InvoiceId, IsIdentity = true, IsNewEntity = false, TableName = "galmeliotransact_invoices", PkColumn = "invoiceid", IsExcludeFromAudit = false, UserColumns = usercolumns };

@@ -734,6 +734,12 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("insert into galmeliotransact_items (itemname, sku, productid) select 'Loyalty points', 'ITPLoyaltyPoints', productid from galmeliotransact_items where itemid = @i " +
                                        "and not exists (select 1 from galmeliotransact_items where sku = 'ITPLoyaltyPoints')", ("i", invoice.Item));
 
+            // A push that does not reach the programme leaves the invoice open to be pushed again.
+            string services = Environment.GetEnvironmentVariable("GALMELIO_INTEGRATIONS");
+            Environment.SetEnvironmentVariable("GALMELIO_INTEGRATIONS", "http://127.0.0.1:9");
+            try { await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_SaveInvoiceActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { isconfirmed = true } }); }
+            finally { Environment.SetEnvironmentVariable("GALMELIO_INTEGRATIONS", services); }
+            Assert.False((bool)await SqlAsync("select coalesce(isitppushed or issystemlock, false) from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
             await _host.PostAsync("/form/Transact.Providers.ActionProviders.ITP_SaveInvoiceActionProvider", new { defaultPKValue = invoice.Id, requestObject = new { isconfirmed = true } });
             Assert.True((bool)await SqlAsync("select isitppushed and issystemlock from galmeliotransact_invoices where invoiceid = @i", ("i", invoice.Id)));
 
