@@ -102,7 +102,7 @@ namespace Galmelio.Transact.Invoices.ActionProviders
             var Invoice1Res = new Invoice();
             var ExecuteDraftOrderToInvoiceRes = ActionResponse<FormActionResponse>.Return(Invoice1Res);
           
-            var Orderres = (await iOrderManager.GetOrderAsync(SelectRequest.FromRequest(request), 50052)).Result;
+            var Orderres = (await iOrderManager.GetOrderAsync(SelectRequest.FromRequest(request), Invoice.KeyVal("OrderKey") as long? ?? 0)).Result;
           var iVoucherManager = IoC.Resolve<IVoucherManager>();
 
             var pInvoices = new SelectResponse<Galmelio.Transact.Invoices.Infos.Invoice>();
