@@ -457,7 +457,9 @@ namespace Galmelio.Tests.Transact
             decimal Line(JArray rows, string name, string field = "Balance1") => (decimal)rows.First(r => ((string)r["Particulers"]).Trim() == name)[field];
             Assert.Equal(1300m, (decimal)sheet.First(r => (long)r["ChildId"] == cash)["Balance1"]);
             Assert.Equal(Line(sheet, "Total Assets"), Line(sheet, "Total Liabilities & Equities"));
-            Assert.Contains(sheet, r => ((string)r["Particulers"]).Trim() == "Profit or Loss A/c");
+            // Sales 500 less rent 200: a profit of 300, with nothing left over as a difference.
+            Assert.Equal(300m, Line(sheet, "Profit or Loss A/c"));
+            Assert.DoesNotContain(sheet, r => ((string)r["Particulers"]).Trim() == "Differnce in Opening Balance");
             Assert.Equal(200m, (decimal)trial.First(r => (long)r["ChildId"] == rent)["NetDebit1"]);
             Assert.Equal(500m, (decimal)trial.First(r => (long)r["ChildId"] == sales)["NetCredit1"]);
         }

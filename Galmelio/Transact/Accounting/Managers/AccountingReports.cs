@@ -190,12 +190,15 @@ namespace Galmelio.Transact.Accounting.Managers
                     // FormatException.
                     IncomeTotal[i] = Convert.ToDecimal(IncomeTable.Compute("sum(totalbalance" + i + ")", "parentid=0").ToString());
                     ExpenceTotal[i] = Convert.ToDecimal(ExpenceTable.Compute("sum(totalbalance" + i + ")", "parentid=0").ToString());
-                    // Income minus expense, taken from debit-minus-credit totals. Example: income
-                    // total 500 and expense total 800 give -300. That lands on the asset side as
-                    // 300 through the else branch.
-                    netprofitorloss[i] = IncomeTotal[i] - ExpenceTotal[i];
+                    // Income minus expense. The totals are debit minus credit, so income (a credit)
+                    // comes out negative and is turned round. Example: income total -500 and
+                    // expense total 800 give -300. That lands on the asset side as 300 through the
+                    // else branch.
+                    netprofitorloss[i] = -1 * IncomeTotal[i] - ExpenceTotal[i];
                     AssetTotal[i] = Convert.ToDecimal(AssetTable.Compute("sum(totalbalance" + i + ")", "parentid=0").ToString());
-                    LiabilitesTotal[i] = Convert.ToDecimal(LiablitiesTable.Compute("sum(totalbalance" + i + ")", "parentid=0").ToString());
+                    // Liabilities are credits as well, so their total is turned round to be
+                    // compared with the assets.
+                    LiabilitesTotal[i] = -1 * Convert.ToDecimal(LiablitiesTable.Compute("sum(totalbalance" + i + ")", "parentid=0").ToString());
 
                     // A positive figure is added to the liabilities side and a negative one to the
                     // assets side, each as a positive amount. That way both totals include the
