@@ -37,6 +37,16 @@ namespace Galmelio.Tests.Communications
             Assert.Equal(2L, await IdAsync("select count(*) from galmeliocommuncations_mails where executedactionid = @a", ("a", action)));
             Assert.Equal(" Order SO-" + n + " ", await SqlAsync("select mailsubject from galmeliocommuncations_mails where executedactionid = @a and toemailaddress = @m", ("a", action), ("m", "asha" + n + "@example.com")));
             Assert.Equal("Now Placed", await SqlAsync("select mailbody from galmeliocommuncations_mails where executedactionid = @a and toemailaddress = @m", ("a", action), ("m", "ravi" + n + "@example.com")));
+
+            // An action with no subject of its own and no template still mails its body.
+            await _host.PostAsync("/provider/EmailAutomationProvider/ExecuteAsync", new
+            {
+                Tokens = new { orderid = n },
+                ruleActionInfo = new { RuleId = rule, RuleActionId = 8, ExecuteActionId = action + "b", String3 = account.ToString(), String7 = false, BString2 = "Now" },
+                Listeners = new object[] { new { ListenerTypeId = 1, Value = n.ToString() } },
+                activeRuleInfo = new { OldValue = "Draft", NewValue = "Placed" }
+            }, ok: false);
+            Assert.Equal("Now", await SqlAsync("select mailbody from galmeliocommuncations_mails where executedactionid = @a", ("a", action + "b")));
         }
 
         [Fact]

@@ -106,8 +106,8 @@ namespace Galmelio.Communication.Providers.AutomationProviders
 				}
 				// The subject line cannot show HTML block markup, so paragraph and break tags
 				// become spaces before token substitution. For example, "<p>Order {id}</p>"
-				// becomes " Order {id} ".
-				Header = Header.Replace("<p>", " ").Replace("</p>", " ").Replace("<br>", " ");
+				// becomes " Order {id} ". With no subject and no template header the subject is empty.
+				Header = (Header ?? "").Replace("<p>", " ").Replace("</p>", " ").Replace("<br>", " ");
 				// The default tokens carry the rule's old and new values. This gives the subject
 				// and body access to the change that fired the rule, as well as to the record's
 				// columns in Tokens.
@@ -342,7 +342,7 @@ namespace Galmelio.Communication.Providers.AutomationProviders
 				}
                 //Message Template
 				string Header = instantreminderinfo.Subject;
-				Header = Header.Replace("<p>", " ").Replace("</p>", " ").Replace("<br>", " ");
+				Header = (Header ?? "").Replace("<p>", " ").Replace("</p>", " ").Replace("<br>", " ");
 				// A null default-token set is passed, so only the record's own columns can be
 				// substituted here.
 				string subject = await Temhelper.GetTemplatedTextAsync(srequest, Header, null, Tokens);
