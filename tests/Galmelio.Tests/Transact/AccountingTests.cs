@@ -447,6 +447,9 @@ namespace Galmelio.Tests.Transact
             await Journal("1991-05-01", cash, capital, 1000);
             await Journal("1991-06-01", cash, sales, 500);
             await Journal("1991-07-01", rent, cash, 200);
+            // The capital's opening balance of 100 Cr, a journal of its one entry (as the ledger form saves it).
+            var opening = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, journalstatusid, branchid, operatortype, conversionrate, tenantid) values ('1991-04-01', 'OB', 2, @b, '*', 1, 1) returning journalid", ("b", branch));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, tenantid) values (@j, @c, 0, 100, 1)", ("j", opening), ("c", capital));
             // Another company's journal on the same ledgers is no part of this company's books.
             var (_, otherBranch) = await CompanyBranchAsync("Other Co");
             await Journal("1991-08-01", cash, capital, 400, otherBranch);
@@ -457,9 +460,10 @@ namespace Galmelio.Tests.Transact
             decimal Line(JArray rows, string name, string field = "Balance1") => (decimal)rows.First(r => ((string)r["Particulers"]).Trim() == name)[field];
             Assert.Equal(1300m, (decimal)sheet.First(r => (long)r["ChildId"] == cash)["Balance1"]);
             Assert.Equal(Line(sheet, "Total Assets"), Line(sheet, "Total Liabilities & Equities"));
-            // Sales 500 less rent 200: a profit of 300, with nothing left over as a difference.
+            // Sales 500 less rent 200: a profit of 300; the opening 100 Cr tops up the assets side.
             Assert.Equal(300m, Line(sheet, "Profit or Loss A/c"));
-            Assert.DoesNotContain(sheet, r => ((string)r["Particulers"]).Trim() == "Differnce in Opening Balance");
+            Assert.Equal(100m, Line(sheet, "Differnce in Opening Balance"));
+            Assert.Equal(1400m, Line(sheet, "Total Assets"));
             Assert.Equal(200m, (decimal)trial.First(r => (long)r["ChildId"] == rent)["NetDebit1"]);
             Assert.Equal(500m, (decimal)trial.First(r => (long)r["ChildId"] == sales)["NetCredit1"]);
         }

@@ -215,12 +215,11 @@ namespace Galmelio.Transact.Accounting.Managers
                     }
 
                     if (AssetTotal[i]!= LiabilitesTotal[i]) {
-                        // differnce is always zero or negative: the conditional returns whichever
-                        // subtraction is negative. So the > 0 branch never runs. Every mismatch
-                        // goes to liabilitiesdiffernce as a positive amount and raises
-                        // LiabilitesTotal to match AssetTotal only when liabilities were the
-                        // smaller side.
-                        differnce[i] = (AssetTotal[i]- LiabilitesTotal[i])< 0 ? AssetTotal[i] - LiabilitesTotal[i] : LiabilitesTotal[i] - AssetTotal[i];
+                        // differnce is liabilities less assets. A positive one goes to
+                        // assetdiffernce and raises AssetTotal, a negative one goes to
+                        // liabilitiesdiffernce as a positive amount and raises LiabilitesTotal,
+                        // so the smaller side is topped up to match the other.
+                        differnce[i] = LiabilitesTotal[i] - AssetTotal[i];
                         if (differnce[i] > 0)
                         {
                             AssetTotal[i] = AssetTotal[i] + differnce[i];
@@ -292,8 +291,8 @@ namespace Galmelio.Transact.Accounting.Managers
                     });
                 }
                 
-                // Per the arithmetic above, assetdiffernce is always all zeros, so this row is
-                // never added. It also sets no ClosingBal values.
+                // This row is added when the computed assets side needed topping up to equal
+                // the liabilities side in any column.
                 if (_assetdiffshow) {
                     Assetmodels.Add(new Galmelio.Transact.Accounting.Infos.AccountReport
                     {
@@ -306,6 +305,10 @@ namespace Galmelio.Transact.Accounting.Managers
                         Balance2 = Convert.ToDecimal(assetdiffernce[2]),
                         Balance3 = Convert.ToDecimal(assetdiffernce[3]),
                         Balance4 = Convert.ToDecimal(assetdiffernce[4]),
+                        ClosingBal1 = assetdiffernce[1].ToString("C", new System.Globalization.CultureInfo("EN-in")),
+                        ClosingBal2 = assetdiffernce[2].ToString("C", new System.Globalization.CultureInfo("EN-in")),
+                        ClosingBal3 = assetdiffernce[3].ToString("C", new System.Globalization.CultureInfo("EN-in")),
+                        ClosingBal4 = assetdiffernce[4].ToString("C", new System.Globalization.CultureInfo("EN-in")),
                         CompanyName = "",
                         FromDate = FromDate,
                         ToDate = ToDate
