@@ -123,22 +123,13 @@ namespace Galmelio.Tests.Transact
         {
             var e = await EstimateAsync();
             long template = await HostFixture.IdAsync("insert into unibase_templates (templatename, templatetext, tenantid) values ('Quote', @t, 1) returning templateid",
-                ("t", "<p>Quote {{estimateno}}</p><table><tr id=\"item-row\"><td>{{itemname}}</td></tr></table>"));
+                ("t", "<p>Quote {{estimateno}}</p><table><tr id=\"item-row\"><td>{{itemname}}</td></tr></table><p>Net {{NetItemTotal}}</p>"));
             var print = await _host.GetAsync($"/select/galmelio/transact/estimate/getestimatehtml?estimateid={e.Estimate}&templateid={template}");
             Assert.Equal("Html generated Successfully", (string)print["Message"]);
             Assert.StartsWith("<p>Quote QT-", (string)print["Result"]["PrintHTML"]);
             Assert.Contains("<td>Widget</td>", (string)print["Result"]["PrintHTML"]);
             Assert.Contains("<td>Gadget</td>", (string)print["Result"]["PrintHTML"]);
-        }
-
-        [Fact]
-        public async Task GetEstimateHtml_prints_the_net_total_of_the_lines()
-        {
-            var e = await EstimateAsync();
-            long template = await HostFixture.IdAsync("insert into unibase_templates (templatename, templatetext, tenantid) values ('Quote', @t, 1) returning templateid",
-                ("t", "<table><tr id=\"item-row\"><td>{{sku}}</td></tr></table><p>Net {{NetItemTotal}}</p>"));
-            var print = await _host.GetAsync($"/select/galmelio/transact/estimate/getestimatehtml?estimateid={e.Estimate}&templateid={template}");
-            // 2 x 100 and 1 x 250.
+            // The net total of the lines: 2 x 100 and 1 x 250.
             Assert.Contains("<p>Net 450.00</p>", (string)print["Result"]["PrintHTML"]);
         }
 

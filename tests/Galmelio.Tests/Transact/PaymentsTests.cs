@@ -217,25 +217,13 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(60m, (decimal)items[0]["Credit"]);
             Assert.Equal("INV-9", (string)items[0]["RefJournalNo"]);
             Assert.Equal("Adjust", (string)items[0]["JournalAllocTypeName"]);
-        }
 
-        [Fact]
-        public async Task GetPaymentItems_gives_the_allocations_of_a_payment_from_a_person_who_is_no_organization()
-        {
-            long person = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Ravi Kumar', 1, 1) returning contactid");
-            long ledger = await IdAsync("insert into galmeliotransact_ledgers (ledgername, tenantid) values ('Ravi Kumar', 1) returning ledgerid");
-            long invoice = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, statusid, tenantid) values (now(), 'INV-P', 100, 1, 1) returning journalid");
-            long due = await IdAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, tenantid) values (1, @i, @l, 100, 1) returning journalallocid", ("i", invoice), ("l", ledger));
-            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, contactid, statusid, tenantid) values (now(), 'RCT-P', 60, @p, 1, 1) returning journalid", ("p", person));
-            await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymentamount, statusid, tenantid) values (@j, @p, 60, 1, 1)", ("j", journal), ("p", person));
-            await SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, refallocid, credit, tenantid) values (2, @j, @l, @d, 60, 1)", ("j", journal), ("l", ledger), ("d", due));
-
-            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymentitemsbypaymentid?paymentid={journal}");
-
-            var items = (JArray)read["Result"];
+            // A payment from a person who is no organization still lists its allocation.
+            await SqlAsync("delete from galmeliocrm_organizations where organizationid = @o", ("o", org));
+            items = (JArray)(await _host.PostAsync($"/select/galmelio/transact/payments/getpaymentitemsbypaymentid?paymentid={journal}"))["Result"];
             Assert.Single(items);
             Assert.Equal(60m, (decimal)items[0]["Credit"]);
-            Assert.Equal("INV-P", (string)items[0]["RefJournalNo"]);
+            Assert.Equal("INV-9", (string)items[0]["RefJournalNo"]);
         }
 
         [Fact]
@@ -357,26 +345,13 @@ namespace Galmelio.Tests.Transact
             await SqlAsync("update galmeliotransact_payments set templateid = @t where paymentid = @j", ("t", template), ("j", journal));
             var printed = await _host.PostAsync("/provider/PaymentPrintProvider/GetHtmlAsync", new { obj = new { PkId = journal } });
             Assert.Equal(html, (string)printed["Result"]["PrintHTML"]);
-        }
 
-        [Fact]
-        public async Task GetPayment_of_a_receipt_below_one_rupee_gives_each_entry_its_amount()
-        {
-            long contact = await IdAsync("insert into galmeliocrm_contacts (contactname, statusid, tenantid) values ('Acme Traders', 1, 1) returning contactid");
-            long stage = await StageAsync(11, "Received");
-            long bank = await IdAsync("insert into galmeliotransact_ledgers (ledgername, statusid, tenantid) values ('HDFC Bank', 1, 1) returning ledgerid");
-            long debtor = await IdAsync("insert into galmeliotransact_ledgers (ledgername, contactid, statusid, tenantid) values ('Acme Traders', @c, 1, 1) returning ledgerid", ("c", contact));
-            long series = await IdAsync("insert into unibase_series (seriesname, tenantid) values ('Receipts', 1) returning seriesid");
-            long type = await IdAsync("insert into galmeliotransact_journaltypes (journaltypename, systemname, tenantid) values ('Cash Receipt', @s, 1) returning journaltypeid", ("s", Guid.NewGuid().ToString()));
-            long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, refdate, journaltypeid, journalno, totalamount, contactid, seriesid, journalstatusid, statusid, tenantid) values (now(), now(), @t, 'RCPT-0050', 0.50, @c, @s, 2, 1, 1) returning journalid", ("t", type), ("c", contact), ("s", series));
+            // A receipt below one rupee: the bank's debit and the party's credit are each the 0.50 paid.
+            long small = await IdAsync("insert into galmeliotransact_journals (journaldate, refdate, journaltypeid, journalno, totalamount, contactid, seriesid, journalstatusid, statusid, tenantid) values (now(), now(), @t, 'RCPT-0050', 0.50, @c, @s, 2, 1, 1) returning journalid", ("t", type), ("c", contact), ("s", series));
             await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, orgcontactid, stageid, paymentaccountid, paymentmodeid, paymentamount, paymenttypeid, statusid, tenantid) values (@j, @c, @c, @s, @b, 1, 0.50, 1, 1, 1)",
-                ("j", journal), ("c", contact), ("s", stage), ("b", bank));
-            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, statusid, tenantid) values (@j, @b, 0.50, 0, 1, 1, 1), (@j, @d, 0, 0.50, 2, 1, 1)", ("j", journal), ("b", bank), ("d", debtor));
-
-            var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpayment?paymentid={journal}");
-
-            // The bank's debit and the party's credit are each the 0.50 paid.
-            var entries = (JArray)read["Result"]["Payments"];
+                ("j", small), ("c", contact), ("s", stage), ("b", bank));
+            await SqlAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, debit, credit, entryindex, statusid, tenantid) values (@j, @b, 0.50, 0, 1, 1, 1), (@j, @d, 0, 0.50, 2, 1, 1)", ("j", small), ("b", bank), ("d", debtor));
+            var entries = (JArray)(await _host.PostAsync($"/select/galmelio/transact/payments/getpayment?paymentid={small}"))["Result"]["Payments"];
             Assert.Equal(2, entries.Count);
             foreach (var entry in entries)
                 Assert.Equal(0.50m, (decimal)entry["PaymentAmount"]);
