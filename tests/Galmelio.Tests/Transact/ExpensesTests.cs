@@ -85,6 +85,15 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(2000m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", cash))));
             Assert.Equal(2000m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", employeeLedger))));
             Assert.Equal(stages[1], await IdAsync("select stageid from galmelioexpense_expenses where expenseid = @e", ("e", expense)));
+
+            // Confirming a reconciliation of the expense journals the expense's items and reimburses the reconciliation.
+            var recApp = await AppAsync("Reconciliation_App_2aaa75cf-10ae-4a1b-8e0f-c1ba2169a205");
+            await SqlAsync("insert into unibase_stages (installedappid, stagename, stagestatusid, stageindex, tenantid) values (@a, 'Reimbursed', @s, 6, 1)", ("a", recApp), ("s", await StageStatusAsync(2, "Reimbursed")));
+            var rec = await IdAsync("insert into galmelioexpense_reconciliation (reconciliationid, expenseid, tenantid) values (@r, @e, 1) returning reconciliationid", ("r", NewId()), ("e", expense));
+            var reconciled = await _host.PostAsync(F + "ConfirmExpenseActionProvider", new { defaultPKValue = rec, requestObject = new { expenseid = expense, reconciliationid = rec, reason = "Paid", paymentmode = 1, ledgerid = cash } });
+            Assert.Equal("Manager Approved Successfully", (string)reconciled["Message"]);
+            Assert.Equal(2L, await IdAsync("select count(*) from galmeliotransact_journals where refid = @r and journalno like @p and totalamount = 2000", ("r", expense.ToString()), ("p", prefix + "%")));
+            Assert.Equal("Reimbursed", (string)await SqlAsync("select ss.stagestatusname from galmelioexpense_reconciliation r join unibase_stages s on s.stageid = r.stageid join unibase_stagestatus ss on ss.stagestatusid = s.stagestatusid where r.reconciliationid = @r and s.installedappid = @a", ("r", rec), ("a", recApp)));
         }
 
         [Fact]

@@ -51,6 +51,7 @@ namespace Galmelio.Transact.Expenses.ActionProviders
             var ledgerManager = DependencyConfig.Resolve<ILedgerManager>();
             string code = "";
             long ExpenseId = 0;
+            long ReconciliationId = 0;
             long JournalId = 0;
             if (dictRequest.ContainsKey("expenseid"))
             {
@@ -59,7 +60,7 @@ namespace Galmelio.Transact.Expenses.ActionProviders
 
             if (dictRequest.ContainsKey("reconciliationid"))
             {
-                ExpenseId = Convert.ToInt64(dictRequest["reconciliationid"].ToString());
+                ReconciliationId = Convert.ToInt64(dictRequest["reconciliationid"].ToString());
             }
 
             var Journalinfo = await voucherManager.GetJournalAsync(sRequest, JournalId);
@@ -264,7 +265,7 @@ namespace Galmelio.Transact.Expenses.ActionProviders
                 {
                     long NewStageId = stage.Result.StageId;
                     var UpdateStage = new Update("galmelioexpense_reconciliation").Value("stageid", NewStageId)
-                                     .Where(Exp.Eq("reconciliationid", ExpenseId));
+                                     .Where(Exp.Eq("reconciliationid", ReconciliationId));
                     await BaseManager._repository.ExecuteAsync(request, UpdateStage);
                 }
                 else
