@@ -79,6 +79,8 @@ namespace Galmelio.Transact.Offers.ActionProviders
                 InvoiceItemId = payoutrequestid,
             };
             var data=await _walletManager.SavePayoutAsync(request, payout);
+            if (data.Status == ResponseStatus.Error)
+                return ActionResponse<FormActionResponse>.CreateErrorResponse("417", data.Message);
             var returnresponse = new FormActionResponse();
             returnresponse.Obj = dictObj as ExpandoObject;
             returnresponse.PkValue = defaultPKValue;
