@@ -86,6 +86,8 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                         couponDict.Add("analysisstatus__c", CouponAnalysisStatus.authenticnew.ToString());
                         couponDict.Add("analysisstatusid__c", (int)CouponAnalysisStatus.authenticnew);
                         var ActivecouponResult = await _repository.SaveAsync(request, couponOptions, (IDictionary<string, object>)couponDict);
+                        if (ActivecouponResult.Status == ResponseStatus.Error)
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("417", ActivecouponResult.Message);
 
                     }
                 }
