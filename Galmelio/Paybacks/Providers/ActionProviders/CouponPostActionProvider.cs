@@ -128,7 +128,7 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
 
         public List<UniqueKey> AppliedApps
         {
-            get { return new List<UniqueKey>() { Actions.CouponPreAction }; }
+            get { return new List<UniqueKey>() { Actions.CouponPostAction }; }
         }        
     }
 }
