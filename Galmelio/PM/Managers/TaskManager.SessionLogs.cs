@@ -498,7 +498,7 @@ namespace Galmelio.PM.Managers
 
                 }
 
-                if (obj.IsManual) await UpdateTaskDateAsync(request, obj.TaskId, firstrecord.ToString(), null,null, false, true);
+                if (obj.IsManual) await UpdateTaskDateAsync(request, obj.TaskId, firstrecord.Rows[0].ItemArray.GetValue(0).ToString(), null,null, false, true);
 
                 else await UpdateTaskDateAsync(request, obj.TaskId, null, null, null, false, true);
 
@@ -570,7 +570,7 @@ namespace Galmelio.PM.Managers
 
                 if (firstrecord != null && lastrecord != null )
                 {
-                    await UpdateTaskDateAsync(request, obj.TaskId, firstrecord.ToString(), lastrecord.ToString(), null, false, true);
+                    await UpdateTaskDateAsync(request, obj.TaskId, firstrecord.Rows[0].ItemArray.GetValue(0).ToString(), lastrecord.Rows[0].ItemArray.GetValue(0).ToString(), null, false, true);
 
                 }
                 
