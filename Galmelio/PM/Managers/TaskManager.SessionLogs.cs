@@ -544,7 +544,7 @@ namespace Galmelio.PM.Managers
 
                 selrequest.Filter(exp);
 
-                 sq = new Select().SelectMax("StartDate").From("GalmelioPM_TaskSessionLog").Where(exp);
+                 sq = new Select().SelectMax("EndDate").From("GalmelioPM_TaskSessionLog").Where(exp);
                 
                  parameter = new List<Parameter> { new Parameter("TaskId", obj.TaskId) };
 

@@ -185,7 +185,7 @@ namespace Galmelio.Tests.Suite
             var first = (long)JArray.Parse((string)started["Result"])[0]["sessionid"];
             await _host.PostAsync("/action/unibase/pm/tasks/savesessionlog", new { TaskId = task, StartDate = "2025-03-01T12:00:00", EndDate = "2025-03-01T12:30:00", StageStatusId = 6 });
             // At a closed stage the task's actual dates are the first and last of its sessions.
-            Assert.Equal("100", await SqlAsync("select percentage::text from unibasecommunications_tasks where taskid = @t", ("t", task)));
+            Assert.Equal("2025-03-01 10:00:00|2025-03-01 12:30:00|100", await SqlAsync("select actualstartdate || '|' || actualenddate || '|' || percentage from unibasecommunications_tasks where taskid = @t", ("t", task)));
             var stopped = await _host.PostAsync("/action/unibase/pm/tasks/savesessionlog", new { TaskId = task, StartDate = "2025-03-01T13:00:00", EndDate = "2025-03-01T13:45:00", IsSessionStop = true, Timer = "02:15:00" });
             Assert.Equal("Task status changed & timer ended successfully.", (string)stopped["Message"]);
             Assert.Equal("2025-03-01 10:00:00|2025-03-01 13:45:00|02:15:00|135", await SqlAsync(
