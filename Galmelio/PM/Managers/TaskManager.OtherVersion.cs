@@ -86,10 +86,10 @@ namespace Galmelio.PM.Managers
                 else
                 {
                     var entityOptions = new EntityOptions();
-                    var updateBuilder = new Update(Entity.Task);
+                    var updateBuilder = new Update(Entity.Task).Values(task).Where(TaskField.Id.ToString(), task[TaskField.Id.ToString()]);
                     // Only the last update's response is returned; inserts and deletes leave it
                     // unchanged.
-                    response = await UpdateEntity(request, updateBuilder, entityOptions, Entity.Task);
+                    response = await UpdateEntity(transaction.Request, updateBuilder, entityOptions, Entity.Task);
                 }
 
             }
