@@ -132,8 +132,8 @@ namespace Galmelio.HRMS.Managers
                     else
                         parameters.Add("checkout", DateTime.UtcNow);
                     parameters.Add("location", currentLocation.Address);
-                    parameters.Add("lngid", currentLocation.Latitude);
-                    parameters.Add("latid", currentLocation.Longitude);
+                    parameters.Add("lngid", currentLocation.Longitude);
+                    parameters.Add("latid", currentLocation.Latitude);
                     parameters.Add("createddate", DateTime.Now);
                     parameters.Add("statusid", 1);
 

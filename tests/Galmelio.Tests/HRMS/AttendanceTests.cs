@@ -271,6 +271,7 @@ namespace Galmelio.Tests.HRMS
             await _host.PostAsync("/action/galmelio/hrms/attendence/saveattendancebygeofencing", new { UserId = employee, Locations = "[{\"Latitude\":17.3851,\"Longitude\":78.4868,\"TrackingTime\":\"2026-02-03T09:00:00\"}]" });
             var attendance = await IdAsync("select attendanceid from galmeliohrms_attendance where employeeid = @e and geofencingid = @f", ("e", employee), ("f", fence));
             Assert.Equal(DateTime.MinValue, Convert.ToDateTime(await SqlAsync("select checkout from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))));
+            Assert.Equal("17.3851|78.4868", await SqlAsync("select latid || '|' || lngid from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance)));
             var result = await _host.PostAsync("/action/galmelio/hrms/attendence/saveattendancebygeofencing", new { UserId = employee, Locations = "[{\"Latitude\":17.3951,\"Longitude\":78.4867,\"TrackingTime\":\"2026-02-03T18:00:00\"}]" });
             Assert.Equal("Attendance saved for user location", (string)result["Message"]);
             Assert.True(Convert.ToDateTime(await SqlAsync("select checkout from galmeliohrms_attendancelogs where attendanceid = @a", ("a", attendance))) > DateTime.MinValue);
