@@ -183,10 +183,9 @@ namespace Galmelio.PM.Managers
                                 // employee id becomes the task's assignedto.
                                 long _employeeId = Convert.ToInt64(_systemTextJsoninfo[0]["createdby"].ToString());
                                 DateTime _startTime = Convert.ToDateTime(_systemTextJsoninfo[0]["startdate"].ToString());
-                                // Both _startTime and _endTime read the "startdate" column, so the
-                                // winning bid's start date ends up in both the task's startdate
-                                // and its duedate.
-                                DateTime _endTime = Convert.ToDateTime(_systemTextJsoninfo[0]["startdate"].ToString());
+                                // The winning bid's start and end dates become the task's startdate
+                                // and duedate.
+                                DateTime _endTime = Convert.ToDateTime(_systemTextJsoninfo[0]["enddate"].ToString());
                                 long _points = Convert.ToInt64(_systemTextJsoninfo[0]["points"].ToString());
                                 var _parameters = new Dictionary<string, dynamic>();
                                     var _update = new Update("Unibasecommunications_tasks");

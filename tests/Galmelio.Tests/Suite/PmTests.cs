@@ -84,12 +84,12 @@ namespace Galmelio.Tests.Suite
             var task = await NewTask(await OpenStage());
             var lost = await IdAsync("insert into galmeliopm_biddings (taskid, startdate, points, stageid, createdby, versionguid, tenantid) values (@t, '2025-04-01', 5, @s, 7, @g, 1) returning biddingid",
                 ("t", task), ("s", submitted), ("g", Guid.NewGuid().ToString()));
-            var won = await IdAsync("insert into galmeliopm_biddings (taskid, startdate, points, stageid, createdby, versionguid, tenantid) values (@t, '2025-04-02', 8, @s, 8, @g, 1) returning biddingid",
+            var won = await IdAsync("insert into galmeliopm_biddings (taskid, startdate, enddate, points, stageid, createdby, versionguid, tenantid) values (@t, '2025-04-02', '2025-04-06', 8, @s, 8, @g, 1) returning biddingid",
                 ("t", task), ("s", submitted), ("g", Guid.NewGuid().ToString()));
             await _host.PostAsync($"/action/galmelio/pm/UserStories/updatetaskbiddingStage?biddingid={won}&taskid={task}");
             Assert.Equal(rejected, await IdAsync("select stageid from galmeliopm_biddings where biddingid = @b", ("b", lost)));
             Assert.Equal(approved, await IdAsync("select stageid from galmeliopm_biddings where biddingid = @b", ("b", won)));
-            Assert.Equal("8|8|2025-04-02", await SqlAsync("select assignedto || '|' || points || '|' || duedate::date from unibasecommunications_tasks where taskid = @t", ("t", task)));
+            Assert.Equal("8|8|2025-04-02|2025-04-06", await SqlAsync("select assignedto || '|' || points || '|' || startdate::date || '|' || duedate::date from unibasecommunications_tasks where taskid = @t", ("t", task)));
         }
 
         [Fact]
