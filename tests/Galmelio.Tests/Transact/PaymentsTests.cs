@@ -208,7 +208,10 @@ namespace Galmelio.Tests.Transact
             long due = await IdAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, debit, tenantid) values (1, @i, @l, 100, 1) returning journalallocid", ("i", invoice), ("l", ledger));
             long journal = await IdAsync("insert into galmeliotransact_journals (journaldate, journalno, totalamount, contactid, statusid, tenantid) values (now(), 'RCT-I', 60, @o, 1, 1) returning journalid", ("o", org));
             await SqlAsync("insert into galmeliotransact_payments (paymentid, contactid, paymentamount, statusid, tenantid) values (@j, @o, 60, 1, 1)", ("j", journal), ("o", org));
-            await SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, ledgerid, refallocid, credit, tenantid) values (2, @j, @l, @d, 60, 1)", ("j", journal), ("l", ledger), ("d", due));
+            // The allocation's entry names the organization, which has two e-mail addresses.
+            long entry = await IdAsync("insert into galmeliotransact_journalentries (journalid, ledgerid, contactid, credit, tenantid) values (@j, @l, @o, 60, 1) returning journalentryid", ("j", journal), ("l", ledger), ("o", org));
+            await SqlAsync("insert into galmeliocrm_contactemails (contactid, emailaddress, tenantid) values (@o, 'accounts@buyer.test', 1), (@o, 'owner@buyer.test', 1)", ("o", org));
+            await SqlAsync("insert into galmeliotransact_journalallocs (alloctypeid, journalid, journalentryid, ledgerid, refallocid, credit, tenantid) values (2, @j, @e, @l, @d, 60, 1)", ("j", journal), ("e", entry), ("l", ledger), ("d", due));
 
             var read = await _host.PostAsync($"/select/galmelio/transact/payments/getpaymentitemsbypaymentid?paymentid={journal}");
 

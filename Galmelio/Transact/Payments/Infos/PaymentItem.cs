@@ -165,7 +165,7 @@ namespace Galmelio.Transact.Payments.Infos
                 "contactnumbers.phonenumber as spocphone"
             };
 
-            // Email and address are joined one-to-many per contact, which can repeat an allocation
+            // The address is joined one-to-many per contact, which can repeat an allocation
             // row. The GROUP BY collapses those repeats. Every selected expression must also
             // appear in the GROUP BY with exactly the same text, so any column added here needs
             // the same expression added to that list.
@@ -178,7 +178,7 @@ namespace Galmelio.Transact.Payments.Infos
                 .LeftOuterJoin("galmeliocrm_contacts", Exp.EqColumns("galmeliotransact_journalentries.contactid", "galmeliocrm_contacts.contactid"))
                 .LeftOuterJoin("galmeliotransact_journalallocs refalloc", Exp.EqColumns("galmeliotransact_journalallocs.refallocid", "refalloc.journalallocid"))
                 .LeftOuterJoin("galmeliotransact_journals refjournal", Exp.EqColumns("refjournal.journalid", "refalloc.journalid"))
-                .LeftOuterJoin("galmeliocrm_contactemails", Exp.EqColumns("galmeliocrm_contactemails.contactid", "galmeliocrm_contacts.contactid"))
+                .LeftOuterJoin("galmeliocrm_contactemails", Exp.EqColumns("galmeliocrm_contacts.defaultemailid", "galmeliocrm_contactemails.contactemailid"))
                 .LeftOuterJoin("galmeliocrm_contactnumbers", Exp.EqColumns("galmeliocrm_contacts.defaultnumberid", "galmeliocrm_contactnumbers.contactnumberid"))
                 .LeftOuterJoin("galmeliocrm_organizations organ", Exp.EqColumns("organ.organizationid", "galmeliotransact_payments.contactid"))
                 .LeftOuterJoin("galmeliocrm_contacts spoc_con", Exp.EqColumns("spoc_con.contactid", "organ.organizationid"))
