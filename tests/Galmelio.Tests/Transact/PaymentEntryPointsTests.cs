@@ -28,15 +28,15 @@ namespace Galmelio.Tests.Transact
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.LoanRePayment, new
             {
-                requestObject = new { code, repaymentamount = 1500, repaymentdate = "2024-05-02", paymentmode = 2, depositaccountid = deposit, referencenumber = "CHQ-11" }
+                requestObject = new { code, repaymentamount = 1500.50m, repaymentdate = "2024-05-02", paymentmode = 2, depositaccountid = deposit, referencenumber = "CHQ-11" }
             }, user);
 
             Assert.Equal(code, (string)result["Result"]["Obj"]["code"]);
             var journal = await IdAsync("select journalid from galmeliotransact_journals where journalno = @c", ("c", code));
-            Assert.Equal(1500m, Convert.ToDecimal(await SqlAsync("select totalamount from galmeliotransact_journals where journalid = @j", ("j", journal))));
+            Assert.Equal(1500.50m, Convert.ToDecimal(await SqlAsync("select totalamount from galmeliotransact_journals where journalid = @j", ("j", journal))));
             Assert.Equal("CHQ-11", (string)await SqlAsync("select refno from galmeliotransact_journals where journalid = @j", ("j", journal)));
-            Assert.Equal(1500m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", deposit))));
-            Assert.Equal(1500m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", own))));
+            Assert.Equal(1500.50m, Convert.ToDecimal(await SqlAsync("select credit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", deposit))));
+            Assert.Equal(1500.50m, Convert.ToDecimal(await SqlAsync("select debit from galmeliotransact_journalentries where journalid = @j and ledgerid = @l", ("j", journal), ("l", own))));
         }
 
         /// <summary>The ledger of no name (one for the suite, under a Sundry Debtors group of a new ledger type).</summary>

@@ -122,7 +122,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
             IDictionary<string, dynamic> keyValuePairs = obj;
             var paymentid = Convert.ToString(keyValuePairs["code"].ToString());
-            var loanamount = Convert.ToInt64(keyValuePairs["repaymentamount"].ToString());
+            var loanamount = Convert.ToDecimal(keyValuePairs["repaymentamount"].ToString());
             var repaymentdate = Convert.ToDateTime(keyValuePairs["repaymentdate"].ToString());
             var paymentmode = Convert.ToInt64(keyValuePairs["paymentmode"].ToString());
             var depositaccount = Convert.ToInt64(keyValuePairs["depositaccountid"].ToString());
