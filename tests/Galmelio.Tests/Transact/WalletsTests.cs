@@ -31,13 +31,18 @@ namespace Galmelio.Tests.Transact
         {
             var stage = await IdAsync("insert into unibase_stages (stagename, stagestatusid, tenantid) values ('Approved', @ss, 1) returning stageid", ("ss", await StageStatusAsync(2)));
             var contact = await IdAsync("insert into galmeliocrm_contacts (contactname, tenantid, statusid) values ('Ravi Kumar', 1, 1) returning contactid");
-            var request = await IdAsync("insert into galmeliotransact_payoutrequest (contactid, stageid, code, redeemvalue, walletvalue, payoutrequestdate, createddate, tenantid, statusid) " +
-                "values (@c, @s, 'PR-1', 250, 1000, '2026-12-13 13:51:16', now(), 1, 1) returning payoutrequestid", ("c", contact), ("s", stage));
+            var request = await IdAsync("insert into galmeliotransact_payoutrequest (contactid, stageid, code, redeemvalue, walletvalue, payoutrequestdate, requesttype, createddate, tenantid, statusid) " +
+                "values (@c, @s, 'PR-1', 250, 1000, '2026-12-13 13:51:16', 1, now(), 1, 1) returning payoutrequestid", ("c", contact), ("s", stage));
             var result = await _host.PostAsync($"/select/galmelio/transact/wallets/getpayoutrequestsubmissionstagewisedata?stageid={stage}&page=0&rows=10");
             Assert.Equal(1, (int)result["Result"]["_totalRecords"]);
             var row = result["Result"]["_rows"].Single();
             Assert.Equal(request, (long)row["Id"]);
             Assert.Equal(new[] { request.ToString(), "PR-1", "Ravi Kumar", "Approved", stage.ToString(), "250.00" }, row["Cells"].Select(c => (string)c).Take(6).ToArray());
+            // The contact's request of a type, looked up by its day: found on that day, none on the next.
+            var manager = Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Transact.Wallets.Managers.IWalletManager>();
+            var read = new Unibase.Platform.Data.SelectRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } };
+            Assert.Equal(request, (await manager.GetPayoutRequestAsync(read, new DateTime(2026, 12, 13), contact, 1)).Result.PayoutRequestId);
+            Assert.Null((await manager.GetPayoutRequestAsync(read, new DateTime(2026, 12, 14), contact, 1)).Result);
 
             // A page of two of the stage's three requests: its total is of all three.
             await SqlAsync("insert into galmeliotransact_payoutrequest (contactid, stageid, code, redeemvalue, createddate, tenantid, statusid) values (@c, @s, 'PR-2', 300, now(), 1, 1), (@c, @s, 'PR-3', 120, now(), 1, 1)", ("c", contact), ("s", stage));

@@ -592,6 +592,7 @@ namespace Galmelio.Transact.Wallets.Managers
             var exp = req.Filter();
             exp = exp & Exp.Eq(Galmelio.Transact.Wallets.Infos.WalletPayoutRequest.Property.ContactId.ToString(), contactId);
             exp = exp & Exp.Eq(Galmelio.Transact.Wallets.Infos.WalletPayoutRequest.Property.requesttype.ToString(), requestType);
+            exp = exp & Exp.Eq(Galmelio.Transact.Wallets.Infos.WalletPayoutRequest.Property.payoutrequestdate.ToString() + "::date", payoutrequestDate);
             req.Filter(exp);
             var wlist = await base.GetSingleAsync<Galmelio.Transact.Wallets.Infos.WalletPayoutRequest>(req);
             return wlist;
