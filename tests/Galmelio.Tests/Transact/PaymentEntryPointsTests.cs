@@ -150,11 +150,17 @@ namespace Galmelio.Tests.Transact
             var branch = NewId();
             var user = await IdAsync("insert into galmeliocrm_contacts (contactname, defaultbranchid, statusid, tenantid) values ('Vlog Clerk', @b, 1, 1) returning contactid", ("b", branch));
             await SqlAsync("insert into galmeliotransact_vlogsettings (branchid, ledgerid, tenantid) values (@b, @l, 1)", ("b", branch), ("l", vlogLedger));
+            var adjustment = await IdAsync("insert into galmeliotransact_orderadjustment (organizationid, totalamount, tenantid, versionguid) values (@o, 100, 1, @g) returning orderadjustmentid", ("o", org), ("g", Guid.NewGuid().ToString()));
+            await SqlAsync("insert into galmeliotransact_orderadjustmentitems (orderadjustmentid, adjustmentamount, tenantid) values (@a, 40, 1), (@a, -15, 1)", ("a", adjustment));
+            // Before the vlog app is installed, the vlog has no series to be numbered from.
+            var refused = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.VlogEntryPostActionProviders, new
+            {
+                requestObject = new { RequestObj = new { orderadjustmentid = adjustment, refdate = "2024-05-02", secondledgerid = vlogLedger } }
+            }, user);
+            Assert.Equal("Series not found", (string)refused["Message"]);
             await SqlAsync("insert into unibase_installedapps (uniquename, appkeyid, tenantid) select 'Galmelio_Extension_Transact_vlog_App_vlog', 41, 1 where not exists (select 1 from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_vlog_App_vlog')");
             var app = await IdAsync("select installedappid from unibase_installedapps where uniquename = 'Galmelio_Extension_Transact_vlog_App_vlog'");
             await SqlAsync("insert into unibase_series (seriesname, prefix, installedappid, appkeyid, tenantid) select 'Vlogs', 'VL-', @a, appkeyid, 1 from unibase_installedapps where installedappid = @a and not exists (select 1 from unibase_series where installedappid = @a)", ("a", app));
-            var adjustment = await IdAsync("insert into galmeliotransact_orderadjustment (organizationid, totalamount, tenantid, versionguid) values (@o, 100, 1, @g) returning orderadjustmentid", ("o", org), ("g", Guid.NewGuid().ToString()));
-            await SqlAsync("insert into galmeliotransact_orderadjustmentitems (orderadjustmentid, adjustmentamount, tenantid) values (@a, 40, 1), (@a, -15, 1)", ("a", adjustment));
 
             var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.VlogEntryPostActionProviders, new
             {

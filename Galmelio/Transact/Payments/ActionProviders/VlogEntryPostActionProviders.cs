@@ -118,10 +118,11 @@ namespace Galmelio.Transact.Payments.ActionProviders
                         vloginstalledAppId = installedappInfo.Result.InstalledAppId;
                     }
                     long SeriesId = 0;
-                    // AppKeyId is read even when the installed-app lookup returned no result.
-                    long appkeyid = installedappInfo.Result.AppKeyId;
+                    // With the vlog app not installed (or no series for it), the app key and series
+                    // stay 0, and generating the code below answers the error.
+                    long appkeyid = installedappInfo.Result != null ? installedappInfo.Result.AppKeyId : 0;
                     var seriesInfo = await _seriesManager.GetSeriesByInstallAppIdandAppKeyidAsync(sRequest, vloginstalledAppId, appkeyid);
-                    SeriesId = seriesInfo.Result.SeriesId;
+                    SeriesId = seriesInfo.Result != null ? seriesInfo.Result.SeriesId : 0;
                     UnibasePlatformSeriesRequest.GenerateSeries generateSeries = new UnibasePlatformSeriesRequest.GenerateSeries()
                     {
                         SeriesId = SeriesId,
