@@ -374,6 +374,10 @@ namespace Galmelio.Tests.Suite
             await SqlAsync("insert into galmeliopaybacks_coupons (ref1, tenantid) values (@n, 1)", ("n", serial));
             await _host.PostAsync("/forms/I72_Scrap/save", new { stockid = 0, stockid_serialno = serial, stockdate = "2026-12-13" });
             Assert.Equal("2026-12-13 7", await SqlAsync("select to_char(scrapdate, 'YYYY-MM-DD') || ' ' || scrappedby from galmeliopaybacks_coupons where ref1 = @n", ("n", serial)));
+            // Without a stock date the scrap is refused and the serial stays as it was.
+            var undated = await IdAsync(stock, ("i", item), ("n", serial + "C"));
+            Assert.Equal("Invalid Stock Date", (string)(await _host.PostAsync("/forms/I72_Scrap/save", new { stockid = 0, stockid_serialno = serial + "C" }, ok: false))["Message"]);
+            Assert.Equal(1L, await IdAsync("select stockstatusid from galmeliotransact_stocks where stockid = @s", ("s", undated)));
         }
 
         [Fact]

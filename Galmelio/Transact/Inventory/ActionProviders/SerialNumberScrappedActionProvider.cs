@@ -136,10 +136,15 @@ namespace Galmelio.Transact.Inventory.ActionProviders
                                     couponstageid = CouponStageInfo.Result.StageId;
                                 }
                                 var Parameters = new List<Unibase.Data.Parameter>();
-                                // The form must supply stockdate in a format Convert.ToDateTime
-                                // accepts. If it is missing or cannot be parsed, this throws after
-                                // the stock row was updated.
-                                Parameters.Add(new Unibase.Data.Parameter("@scrapdate", Convert.ToDateTime(dictObj["stockdate"].ToString())));
+                                // The form must supply stockdate in a format DateTime.TryParse
+                                // accepts. If it is missing or cannot be parsed, the stock row's
+                                // update is rolled back and the scrap is refused.
+                                if (!dictObj.ContainsKey("stockdate") || !DateTime.TryParse((string)dictObj["stockdate"]?.ToString(), out DateTime scrapdate))
+                                {
+                                    await request.RollbackTransactionAsync();
+                                    return Unibase.Platform.Data.ActionResponse<Unibase.Platform.Forms.Providers.FormActionResponse>.CreateErrorResponse("1", "Invalid Stock Date");
+                                }
+                                Parameters.Add(new Unibase.Data.Parameter("@scrapdate", scrapdate));
                                 Parameters.Add(new Unibase.Data.Parameter("@stageid", couponstageid));
                                 Parameters.Add(new Unibase.Data.Parameter("@stagename", StageName));
                                 Parameters.Add(new Unibase.Data.Parameter("@scrappedby", srequest.Identity.UserId));
