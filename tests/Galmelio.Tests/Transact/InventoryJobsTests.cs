@@ -704,6 +704,30 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(new DateTime(2024, 4, 1), (DateTime)await SqlAsync("select effectivedate from galmeliotransact_hsns where hsnid = @h", ("h", hsn)));
             Assert.Equal(1L, await IdAsync("select count(*) from galmeliotransact_hsns where hsncode = @c", ("c", code)));
         }
+
+        [Fact]
+        public async Task CouponItemPre_refuses_a_coupon_item_whose_service_HSN_cannot_be_made()
+        {
+            // The coupon product is numbered by the products app's series; the service HSN takes the item groups app's, which has none.
+            long products = await AppAsync("Galmelio_Extension_Transact_Products_App_Products", "galmeliotransact_products", "productid");
+            await SqlAsync("insert into unibase_series (seriesname, installedappid, statusid, tenantid) select 'Products', @a, 1, 1 where not exists (select 1 from unibase_series where installedappid = @a)", ("a", products));
+            long groups = await AppAsync("Galmelio_Extension_Transact_ItemGroups_App_ItemGroups", "galmeliotransact_itemgroups", "itemgroupid");
+            foreach (var (form, table, pk, app) in new[] { ("Galmelio_Extension_Transact_Products_App_Products_CreateForm", "galmeliotransact_products", "productid", products),
+                ("Galmelio_Extension_Transact_ItemGroups_App_ItemGroups_CreateForm", "galmeliotransact_itemgroups", "itemgroupid", groups) })
+            {
+                await AddFormAsync(form, table, pk);
+                await SqlAsync("update unibase_forms set forminstalledappid = @a where uniquename = @f", ("a", app), ("f", form));
+            }
+            await AddFormAsync("Galmelio_Extension_Transact_HSN_App_HSN_CreateForm", "galmeliotransact_hsns", "hsnid");
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            long lob = await IdAsync("insert into galmeliocmn_lobs (lobname, shortcode) values ('Coupons', @t) returning lobid", ("t", tag));
+
+            var result = await _host.PostAsync("/form/" + Galmelio.Transact.Actions.CouponItemPreAction, new { defaultPKValue = 0,
+                requestObject = new { itemid = 0, itemname = "Coupon 100", lobid = lob.ToString(), inventorytypeid = "5", accountid = "0" } }, ok: false);
+
+            Assert.Equal("No Series Found", (string)result["Message"]);
+            Assert.Equal(0L, await IdAsync("select count(*) from galmeliotransact_products where productname = @n", ("n", "Coupons_" + tag)));
+        }
             [Fact]
         public async Task Item_group_forms_flag_the_group_a_child_names_and_keep_the_group_as_a_tag_group()
         {

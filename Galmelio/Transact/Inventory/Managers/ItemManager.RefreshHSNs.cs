@@ -16,7 +16,8 @@ namespace Galmelio.Transact.Inventory.Managers
 
         /// <summary>
         /// Creates one default service tax-classification record and returns an Item whose HSNId
-        /// holds the saved record's id; fails with code 417 when the target form is absent.
+        /// holds the saved record's id; fails with code 417 when the target form is absent or its
+        /// save fails.
         /// </summary>
         async Task<ActionResponse<Item>> IItemManager.RefreshHSNsAsync(ActionRequest request)
         {
@@ -61,6 +62,10 @@ namespace Galmelio.Transact.Inventory.Managers
                     Identity = request.Identity
                 };
                 var save = await formManager.SaveDynFormAsync(actionRequest, hsnform.Result.FormId, dynData);
+                if (save.Status != ResponseStatus.Success)
+                {
+                    return ActionResponse<Item>.CreateErrorResponse("417", save.Message);
+                }
                 item.HSNId = save.Result;
                 return ActionResponse<Item>.CreateSuccessResponse("Saved Successfully", item);
             }

@@ -127,9 +127,13 @@ namespace Galmelio.Transact.providers.Inventory.ActionProviders
                 else
                 {
                     // When no "ServiceHSN" tax code exists yet, the refresh is expected to create
-                    // it and return its id. Its status is not checked here, unlike the item-group
-                    // refresh below.
+                    // it and return its id. Its error stops the save, as the item-group refresh's
+                    // below does.
                     var hsnResponse = await _itemManager.RefreshHSNsAsync(request);
+                    if (hsnResponse.Status == ResponseStatus.Error)
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("1", hsnResponse.Message);
+                    }
                     dyFrm.hsnid = hsnResponse.Result.HSNId;
                 }
                 var item_grp = await _itemManager.GetItemGroupsAsync(sRequest, "ServiceItemGroups");
