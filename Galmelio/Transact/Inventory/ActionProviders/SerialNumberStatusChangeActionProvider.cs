@@ -148,6 +148,11 @@ public class SerialNumberStatusChangeActionProvider: BaseFormActionProvider, IFo
                         dictoDate.Add("stockstatusid", stockStatusID);
                         stockUpdate.Values(dictoDate).Where(Exp.Eq("stockid", childstockid));
                         var upresult = await _repository.ExecuteAsync(request, stockUpdate);
+                        if (upresult.Status != ResponseStatus.Success)
+                        {
+                            await request.RollbackTransactionAsync();
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("1", upresult.Message);
+                        }
                     }
                 }
             }
