@@ -18,8 +18,8 @@ namespace Galmelio.Transact.Inventory.Managers
     {
         /// <summary>
         /// Maps a delivery note's JSON onto the sales invoice create form, saves it, logs a failed
-        /// save to the API log and links the invoice to the delivery note; it always reports
-        /// success.
+        /// save to the API log and answers its error, else links the invoice to the delivery note
+        /// and reports success.
         /// </summary>
         public async Task<ActionResponse<string>> AutoSave(ActionRequest request, string Description, int DcId, int DataApiLogId)
         {
@@ -100,9 +100,9 @@ namespace Galmelio.Transact.Inventory.Managers
                     Dto.TenantName = "";
                     await dataApiManager.SaveApiLogItemAsync(request, Dto);
                     Dto = null;
+                    return ActionResponse<string>.CreateErrorResponse("1", polResponse.Message.ToString());
                 }
 
-                // The update still runs after a failed save, matching whatever id Result holds.
                 var updateQuery = new Update("galmeliotransact_invoices").Value("dcid", DcId).Where(Exp.Eq("invoiceid", polResponse.Result));
                 await _repository.ExecuteAsync(request, updateQuery);
             }
