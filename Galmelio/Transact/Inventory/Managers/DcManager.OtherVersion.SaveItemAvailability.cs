@@ -118,6 +118,11 @@ namespace Galmelio.Transact.Inventory.Managers
                     itemAvailability.IsClaim = false;
 
                     var savingResult = await SaveItemAvailabilityAsync(request, itemAvailability);
+                    if (savingResult.Status != ResponseStatus.Success)
+                    {
+                        if (trans.StartedLocal) await request.RollbackTransactionAsync(nameof(SaveItemAvailabilityAsync));
+                        return ActionResponse<ExpandoObject>.CreateErrorResponse("417", savingResult.Message);
+                    }
                 }
 
                 if (trans.StartedLocal)
