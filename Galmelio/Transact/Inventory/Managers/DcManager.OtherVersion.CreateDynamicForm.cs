@@ -36,8 +36,7 @@ namespace Galmelio.Transact.Inventory.Managers
         /// <summary>
         /// Builds a draft sales or purchase invoice from the given DcId and saves it through the
         /// invoice entry form. The first setup lookup that fails ends the method with a message and
-        /// nothing is saved. When the Dc or the form is not found, no invoice is saved, yet the
-        /// method still returns the success response.
+        /// nothing is saved, as does a Dc or form that is not found.
         /// </summary>
         public async Task<ActionResponse<Dc>> CreateDynamicForm(ActionRequest request, long DcId)
         {
@@ -521,6 +520,14 @@ namespace Galmelio.Transact.Inventory.Managers
                     }
                     #endregion
                 }
+                else
+                {
+                    return ActionResponse<Dc>.CreateErrorResponse("1", "Invoice Form Not Found");
+                }
+            }
+            else
+            {
+                return ActionResponse<Dc>.CreateErrorResponse("1", "Dc Not Found");
             }
             return ActionResponse<Dc>.CreateSuccessResponse("Invoice Saved Successfully", null);
         }
