@@ -28,7 +28,7 @@ namespace Galmelio.Transact.Inventory.Managers
             var dataApiManager = DependencyConfig.Resolve<IDataApiManager>();
             var formManager = DependencyConfig.Resolve<IFormManager>();
             var form = await formManager.GetFormAsync(statusRequest, "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm");
-            // A missing form, an empty description or "0" skips all work.
+            // An empty description or "0" skips all work; a missing form is refused.
             if (form.Result != null && !string.IsNullOrEmpty(Description) && Description != "0")
             {
                 dynamic obj = JsonHelper.DeserializeJson(Description, typeof(System.Dynamic.ExpandoObject));
@@ -105,6 +105,10 @@ namespace Galmelio.Transact.Inventory.Managers
 
                 var updateQuery = new Update("galmeliotransact_invoices").Value("dcid", DcId).Where(Exp.Eq("invoiceid", polResponse.Result));
                 await _repository.ExecuteAsync(request, updateQuery);
+            }
+            else if (form.Result == null)
+            {
+                return ActionResponse<string>.CreateErrorResponse("1", "Invoice Form Not Found");
             }
             return ActionResponse<string>.CreateSuccessResponse("Invoice saved Successfully");
 
