@@ -870,6 +870,11 @@ namespace Galmelio.Tests.Transact
             Assert.Equal("Sucess", (string)result["Message"]);
             // Saved again from its stored lines through the invoice journal: its total made again, the same entries, allocation and lines, each once.
             Assert.Equal(books, await BooksAsync(id));
+            // Made a cash sale, whose receipts have no account configured, the invoice form refuses it: so does the update, nothing changed.
+            await SqlAsync("update galmeliotransact_invoices set paymentmethodid = 1 where invoiceid = @i", ("i", id));
+            var refused = await _host.PostAsync("/form/Galmelio.Transact.Invoices.ActionProviders.UpdateInvoiceActionProvider", new { defaultPKValue = id, requestObject = new { InvoiceNo = $"SI{invoice.Id}/0001" } }, ok: false);
+            Assert.Equal("ERROR", (string)refused["Status"]);
+            Assert.Equal(books, await BooksAsync(id));
             Assert.Equal("Success", (string)(await _host.GetAsync("/select/galmelio/transact/invoices/loboutstandingsummary"))["Message"]);
             // With no due date it ages from its journal date (10 June 2024): more than 90 days past, beside the 1180 of its line of business's first invoice.
             Assert.Equal(1770m, (decimal)await SqlAsync("select overdue_above_90 from galmeliotransact_lobbreakup where lobid = @l", ("l", invoice.Lob)));

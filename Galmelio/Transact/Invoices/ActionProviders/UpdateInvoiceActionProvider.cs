@@ -90,10 +90,12 @@ namespace Galmelio.Transact.Invoices.ActionProviders
                 invoiceReq.Add("orgcontactid", invoiceRes.Result.OrgContactId);
                 invoiceReq.Add("iscancelled", invReq.Cancelled);
                 // Cancelled invoices skip the rebuild and the wallet check, are saved through the
-                // form, and then go to the success response.
+                // form, and once saved go to the success response.
                 var voidFormManager = DependencyConfig.Resolve<IFormManager>();
                 var voidFormRes = await voidFormManager.GetFormAsync(selectRequest, "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm");
-                await voidFormManager.SaveDynFormAsync(request, voidFormRes.Result.FormId, invoiceReq);
+                var voidRes = await voidFormManager.SaveDynFormAsync(request, voidFormRes.Result.FormId, invoiceReq);
+                if (voidRes.Status != ResponseStatus.Success)
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("200", voidRes.Message);
                 goto addData;
 
             }
@@ -381,10 +383,12 @@ namespace Galmelio.Transact.Invoices.ActionProviders
             var invRequestString = JsonSerializer.Serialize(invoiceReq);
             invRequest = U.DeserializeJson(invRequestString, typeof(ExpandoObject));
             var frmManager = DependencyConfig.Resolve<IFormManager>();
-            // The save goes through the sales-invoice create form identified by this name. Its
-            // result is not checked before success is returned.
+            // The save goes through the sales-invoice create form identified by this name. A save
+            // the form refuses is answered as this update's error.
             var formRes = await frmManager.GetFormAsync(selectRequest, "Galmelio_Extension_Transact_SalesInvoice_App_SalesInvoice_CreateForm");
             var reqresult = await frmManager.SaveDynFormAsync(request, formRes.Result.FormId, invRequest);
+            if (reqresult.Status != ResponseStatus.Success)
+                return ActionResponse<FormActionResponse>.CreateErrorResponse("200", reqresult.Message);
 
             addData:
             FormActionResponse frmActRes = new FormActionResponse
