@@ -177,6 +177,17 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(3m, Convert.ToDecimal(await HostFixture.SqlAsync("select quantity from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Widget))));
             Assert.Equal(250m, Convert.ToDecimal(await HostFixture.SqlAsync("select unitprice from galmeliotransact_estimateitems where estimateid = @e and itemid = @i", ("e", e.Estimate), ("i", e.Gadget))));
             Assert.Equal(1, await StageKindAsync(e.Estimate));
+
+            // Saved again with a half-price offer line that no offer of the customer gives any more: the save takes the line off.
+            await HostFixture.SqlAsync("insert into galmeliotransact_estimateitems (estimateid, itemid, quantity, unitprice, discountpercent, rowtotal, rowdiscount, packs, discountgroupid, isfoc, tenantid) values (@e, @i, 1, 200, 50, 200, 100, 0, 0, true, 1)", ("e", e.Estimate), ("i", e.Gadget));
+            parameters["__IsNewEntity"] = false;
+            var again = await _host.PostAsync("/form/Galmelio.Transact.Estimates.ActionProviders.EstimateItemsActionProvider", new
+            {
+                defaultPKValue = e.Estimate,
+                requestObject = new { RequestObj = new { }, DocParameters = new[] { new { DocType = "galmeliotransact_estimates", Parameters = parameters } } }
+            }, user: 103, ok: false);
+            Assert.Equal("success", (string)again["Message"]);
+            Assert.Equal(0L, await HostFixture.SqlAsync("select count(*) from galmeliotransact_estimateitems where estimateid = @e and isfoc", ("e", e.Estimate)));
         }
 
         private static async Task<int> StageKindAsync(long estimate)

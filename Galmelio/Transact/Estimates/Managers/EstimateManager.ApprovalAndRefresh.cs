@@ -274,7 +274,8 @@ namespace Galmelio.Transact.Estimates.Managers
         {
             SelectRequest srequest = SelectRequest.FromRequest(request);
             var estimate = await this.GetEstimateAsync(srequest, EstimateId);
-
+            // The free lines are refreshed first, so the lines and totals below are read after it.
+            if (IsRefresh) await _RefreshFocItemsAsync(request, EstimateId);
 
             var getInfo = await this._GetEstimateItemAsync(srequest, EstimateId);
             var totalAmount = getInfo.Result.Sum(o => o.RowTotal);
@@ -285,7 +286,6 @@ namespace Galmelio.Transact.Estimates.Managers
 
             if (IsRefresh)
             {
-                var focitemresult = _RefreshFocItemsAsync(request, EstimateId);
                 decimal taxtotalAmount = 0;
                 foreach (EstimateItem estimateitem in getInfo.Result)
                 {
