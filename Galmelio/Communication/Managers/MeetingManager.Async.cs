@@ -418,8 +418,7 @@ namespace Galmelio.Communication.Managers
 
                     // When the row exists, the id read from the database is used as the key. The
                     // Remove calls do nothing here because the dictionary is still empty on this
-                    // path. When no row is found, options keep the caller's id and IsNewEntity is
-                    // left unset.
+                    // path. When no row is found, there is no guest to update and the save is refused.
                     if (dbdt.Rows.Count > 0)
                     {
                         object eventguestid = dbdt.Rows[0]["eventguestid"];
@@ -441,6 +440,8 @@ namespace Galmelio.Communication.Managers
                         dict.Remove("deviceid");
                         dict.Remove("installedappid");
                     }
+                    else
+                        return ActionResponse.CreateErrorResponse("417", "Guest not found");
                 }
 
                 // These columns are written on both insert and update; tenantid always comes from
@@ -454,6 +455,8 @@ namespace Galmelio.Communication.Managers
               
 
                 ActionResponse result = await _repository.SaveAsync(request, options, dict);
+                if (result.Status != ResponseStatus.Success)
+                    return ActionResponse.CreateErrorResponse("417", result.Message);
                 IDictionary<string, object> dictObj = result.Result as IDictionary<string, object>;
 
                

@@ -78,6 +78,10 @@ namespace Galmelio.Tests.Communications
             Assert.Equal(6, ((string)await SqlAsync("select qrcodepath from galmeliocommunications_events where eventid = @e", ("e", evt))).Length);
             // An event that ended is moved to the app's Completed stage.
             Assert.Equal(completed, await IdAsync("select stageid from galmeliocommunications_meetings where meetingid = @e", ("e", evt)));
+            // A guest saved again under a key that no event guest has is refused, not answered as saved.
+            var missing = await Unibase.Dependency.DependencyConfig.Resolve<Galmelio.Communication.Managers.IMeetingManager>().SaveGuestAsync(new Unibase.Platform.Data.ActionRequest { Identity = new Unibase.Platform.Data.AppIdentity { UserId = 7, TenantId = 1 } },
+                new Galmelio.Communication.Requests.EventGuest { EventGuestId = NewId(), EventId = evt, GuestId = b, InstalledappId = app });
+            Assert.Equal("Guest not found", missing.Message);
         }
     }
 }

@@ -146,7 +146,9 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                             InstalledappId = groupApp.Result.InstalledAppId
 
                         };
-                        await _meetingManager.SaveGuestAsync(request, eventGuestObj);
+                        var tagGuestSaved = await _meetingManager.SaveGuestAsync(request, eventGuestObj);
+                        if (tagGuestSaved.Status == ResponseStatus.Error)
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse(tagGuestSaved.Code, tagGuestSaved.Message);
                     }
 
                 }
@@ -181,7 +183,9 @@ namespace Galmelio.Communication.Objects.Providers.ActionProviders
                     // follower, so a guest already added through a tag is not added again here.
                     if (checkIsexists.Result == null)
                     {
-                        await _meetingManager.SaveGuestAsync(request, eventGuestObj);
+                        var guestSaved = await _meetingManager.SaveGuestAsync(request, eventGuestObj);
+                        if (guestSaved.Status == ResponseStatus.Error)
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse(guestSaved.Code, guestSaved.Message);
                     }
                 }
 
