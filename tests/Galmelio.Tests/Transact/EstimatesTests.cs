@@ -303,6 +303,9 @@ namespace Galmelio.Tests.Transact
             Assert.Equal(460m, (decimal)result["Result"]["TotalAmount"]);
             Assert.Equal("110.0000 220.0000", (string)await HostFixture.SqlAsync("select unitprice || ' ' || rowtotal from galmeliotransact_estimateitems where estimateitemid = @i", ("i", widget)));
             Assert.Equal("240.0000 240.0000", (string)await HostFixture.SqlAsync("select unitprice || ' ' || rowtotal from galmeliotransact_estimateitems where estimateitemid = @i", ("i", gadget)));
+            // A line that is not on the estimate (a new one, without key) is refused.
+            var refused = await _host.PostAsync("/action/galmelio/transact/estimates/manageprice", new { EstimateId = e.Estimate, TotalAmount = 460, TaxAmount = 0, EstimateItems = new object[] { new { EstimateItemId = 0, Quantity = 1, UnitPrice = 50 } } }, ok: false);
+            Assert.Equal("Eror in Items.", (string)refused["Message"]);
         }
 
         [Fact]

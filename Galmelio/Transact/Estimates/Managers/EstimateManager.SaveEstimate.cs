@@ -74,8 +74,11 @@ namespace Galmelio.Transact.Estimates.Managers
                 foreach (var child in obj.EstimateItems)
                 {
 					// Each incoming item must already exist, because packing, tax group and
-					// description are copied from the stored row and never from the request.
+					// description are copied from the stored row and never from the request. One
+					// that does not is refused as an error in the items.
 					var Exist_EstimateItem = await GetEstimateItemAsync(req, child.EstimateItemId);
+					if (Exist_EstimateItem.Result == null)
+						return ActionResponse<Infos.Estimate>.CreateErrorResponse("1", "Eror in Items.");
 					var estimateModel = new Requests.EstimateItem()
                     {
                         UnitPrice = child.UnitPrice,
