@@ -55,6 +55,12 @@ namespace Galmelio.Transact.PriceLists.Managers
                 pricevalentity.PackPrice = obj.PackPrice;
                 pricevalentity.PiecePrice = obj.PiecePrice;
                 var pricevalentityResponse = await BaseManager._repository.SaveAsync(request, pricevalentity);
+                if (pricevalentityResponse.Status != ResponseStatus.Success)
+                {
+                    if (requestTrans.StartedLocal)
+                        await request.RollbackTransactionAsync();
+                    return ActionResponse<PriceValue>.CreateErrorResponse("417", pricevalentityResponse.Message);
+                }
 
                 // Commit only when this call opened the transaction. When it joins an outer
                 // transaction, the caller owns the commit.
